@@ -1,0 +1,71 @@
+using System;
+using XDPeople.Entities;
+using XDPeople.Helpers;
+using XDPeople.Utils;
+
+namespace GardeRel.Utils
+{
+    public enum AuthenticationMode
+    {
+        [EnumDisplayName(38633)]
+        WindowsAuthentication,
+        [EnumDisplayName(38634)]
+        SqlServer,
+        [EnumDisplayName(38635)]
+        MixedMode
+    }
+    /// <summary>
+    /// These values are numeric payment mechanism codes and are listed out of order. Casts depend
+    /// on the numbers, not the order, so a value must not be renumbered.
+    /// </summary>
+    public enum SagePaymentMechanism
+    {
+        Change = 1,
+        NU = 0,
+        CH = 4,
+        CC = 2,
+        CO = 5,
+        CS = 6,
+        DE = 7,
+        LC = 9,
+        TB = 11
+    }
+    /// <summary>
+    /// These are bit flags, so a selection can combine several tables, e.g. Client | Item = 5. Any
+    /// new member needs the next unused power of two.
+    /// </summary>
+    [Flags]
+    public enum ImportTables
+    {
+        None = 0,
+        Client = 1,
+        Supplier = 2,
+        Item = 4,
+        Family = 8,
+        User = 16,
+        ExtraAddress = 32,
+        ConvenantAgreement = 64,
+        Warehouses = 128,
+        OtherEntities = 256,
+        Banks = 512,
+        PaymentMode = 1024
+    }
+
+    [Flags]
+    public enum ImportDocuments
+    {
+        None = 0,
+        Sales = 1,
+        Purchases = 2,
+        Stocks = 4
+    }
+
+    [Flags]
+    public enum ImportMovements
+    {
+        None = 0,
+        CustomerBalance = 1,
+        SupplierBalance = 2,
+        ItemStock = 4
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace RalnoRa.GC.Core.Utils
+{
+    public enum MyDropTargetType
+    {
+        /// <summary>
+        /// None is 0, the default meaning there is no drop target.
+        /// </summary>
+        None,
+        InsertRowsAfter,
+        InsertRowsBefore,
+        InsertRowsIntoGroup,
+        InsertRowsIntoNode,
+        DataArea
+    }
+}

@@ -1,0 +1,25 @@
+namespace RalnoRa.GC.Utils.VatChecker {
+    using System.Xml.Serialization;
+    using System;
+    using System.Web.Services.Protocols;
+    using System.Xml.Schema;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+    public delegate void checkVatApproxCompletedEventHandler(object sender, checkVatApproxCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+    public delegate void checkVatCompletedEventHandler(object sender, checkVatCompletedEventArgs e);
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:ec.europa.eu:taxud:vies:services:checkVat:types")]
+    public enum matchCode {
+        
+        [System.Xml.Serialization.XmlEnumAttribute("1")]
+        Item1,
+        
+        [System.Xml.Serialization.XmlEnumAttribute("2")]
+        Item2,
+    }
+}

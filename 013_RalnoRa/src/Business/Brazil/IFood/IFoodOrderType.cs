@@ -1,0 +1,10 @@
+namespace RalnoRa.Business.Brazil.IFood
+{
+	public enum IFoodOrderType
+	{
+		INVALID,
+		DELIVERY,
+		TAKEOUT,
+		INDOOR
+	}
+}

@@ -1,0 +1,10 @@
+namespace RalnoRa.Business.Brazil.OpenDelivery
+{
+	public enum OpenDeliveryCategory
+	{
+		FOOD,
+		GROCERY,
+		DRUGSTORE,
+		PETSTORE
+	}
+}

@@ -1,0 +1,10 @@
+namespace RalnoRa.Business.Brazil.OpenDelivery
+{
+	public enum OpenDeliveryOrderOriginType
+	{
+		MARKETPLACE,
+		STOREFRONT,
+		INTERNAL,
+		EXTERNAL
+	}
+}

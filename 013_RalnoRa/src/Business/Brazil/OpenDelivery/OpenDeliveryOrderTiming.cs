@@ -1,0 +1,9 @@
+namespace RalnoRa.Business.Brazil.OpenDelivery
+{
+	public enum OpenDeliveryOrderTiming
+	{
+		INSTANT,
+		SCHEDULED,
+		ONDEMAND
+	}
+}

@@ -1,0 +1,30 @@
+namespace RalnoRa.Business.Brazil.OpenDelivery
+{
+	public enum OpenDeliveryPaymentBrand
+	{
+		VISA,
+		MASTERCARD,
+		DINERS,
+		AMEX,
+		HIPERCARD,
+		ELO,
+		AURA,
+		DISCOVER,
+		VR_BENEFICIOS,
+		SODEXO,
+		TICKET,
+		GOOD_CARD,
+		BANESCARD,
+		SOROCARD,
+		POLICARD,
+		VALECARD,
+		AGICARD,
+		JCB,
+		CREDSYSTEM,
+		CABAL,
+		GREEN_CARD,
+		VEROCHEQUE,
+		AVISTA,
+		OTHER
+	}
+}

@@ -1,0 +1,7 @@
+namespace RalnoRa.Business.Brazil.OpenDelivery
+{
+	public enum OpenDeliveryPaymentState
+	{
+		PREPAID, PENDING
+	}
+}

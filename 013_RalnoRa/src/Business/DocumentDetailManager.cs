@@ -1,0 +1,38 @@
+using System.Windows.Forms;
+using System.ComponentModel.Design;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Framework.TypeConverters;
+using RalnoRa.Utils;
+using RalnoRa.Visuals;
+using Edit = RalnoRa.Visuals.Edit;
+using List = RalnoRa.Visuals.List;
+using EPR.Utils;
+using RalnoRa.Utils.Json;
+using RalnoRa.Reporting;
+using RalnoRa.Utils.Communication;
+using Ecr;
+using RalnoRa.Interfaces;
+using RalnoRa.Utils.DataExchange;
+using RalnoRa.Utils.Logging;
+
+namespace RalnoRa.Business
+{
+	/// <summary>
+	/// Has no members beyond those inherited from BindableBase.
+	/// </summary>
+	public class DocumentDetailManager : BindableBase
+	{
+		#region Methods
+
+
+
+		#endregion
+	}
+}

@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using Newtonsoft.Json;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Business
+{
+    /// <summary>
+    /// Business object for document printer settings. It also builds the print layouts keyed by
+    /// report file name.
+    /// </summary>
+    public class XConfigDocumentsPrintersBO
+    {
+        private XConfigDocumentsPrintersBE _xConfigDocumentsPrinter;
+
+        public XConfigDocumentsPrintersBO()
+        {
+        }
+
+        public XConfigDocumentsPrintersBO(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
+        {
+            _xConfigDocumentsPrinter = xConfigDocumentsPrinter;
+        }
+
+        public XConfigDocumentsPrintersBE XConfigDocumentsPrinters
+        {
+            get { return _xConfigDocumentsPrinter; }
+            set { _xConfigDocumentsPrinter = value; }
+        }
+
+        public int DbInsert(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
+        {
+            return Db.XConfigDocumentsPrintersInsert(xConfigDocumentsPrinter);
+        }
+
+        public int DbUpdate(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
+        {
+            return Db.XConfigDocumentsPrintersUpdate(xConfigDocumentsPrinter);
+        }
+
+        public int DbDelete(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
+        {
+            return Db.XConfigDocumentsPrintersDelete(xConfigDocumentsPrinter);
+        }
+
+        public XConfigDocumentsPrintersBE DbSelect(int xConfigDocumentsPrinterId)
+        {
+            return Db.XConfigDocumentsPrintersSelect(xConfigDocumentsPrinterId);
+        }
+
+
+        /// <summary>
+        /// Returns one entry per configured row for the function. A null numeric column throws on
+        /// conversion. Any failure is logged and ends the read, so the rows read so far are
+        /// returned.
+        /// </summary>
+        public List<XConfigDocumentsPrintersBE> GetFunctionConfig(string functionName)
+        {
+            List<XConfigDocumentsPrintersBE> list = new List<XConfigDocumentsPrintersBE>();
+            XConfigDocumentsPrintersBE printer = new XConfigDocumentsPrintersBE();
+            try
+            {
+                DataTable dt = Db.XConfigDocumentsPrintersGetFunctionConfig(functionName);
+
+                for (int i = 0; i < dt.Rows.Count; i++)
+                {
+                    printer = new XConfigDocumentsPrintersBE();
+                    printer.Id = Convert.ToInt32(dt.Rows[i]["Id"].ToString());
+                    printer.FunctionName = dt.Rows[i]["FunctionName"].ToString();
+                    printer.PrinterId = Convert.ToInt32(dt.Rows[i]["PrinterId"].ToString());
+                    printer.TerminalId = Convert.ToInt32(dt.Rows[i]["TerminalId"].ToString());
+                    printer.Report = dt.Rows[i]["Report"].ToString();
+                    printer.PrinterDriver = dt.Rows[i]["Driver"].ToString();
+                    printer.PrinterDriverId = Convert.ToInt32(dt.Rows[i]["DriverId"].ToString());
+                    printer.PrinterPort = dt.Rows[i]["Port"].ToString();
+                    printer.FunctionParameter = dt.Rows[i]["FunctionParameter"].ToString();
+
+                    list.Add(printer);
+                }
+            }
+            catch(Exception ex) {
+                Log.Write(ex);
+            }
+
+            return list;
+        }
+
+        /// <summary>
+        /// Entries here always have Id 0.
+        /// </summary>
+        public List<XConfigDocumentsPrintersBE> GetDocumentsPrinters(string functionName, string functionParameter, int terminalId)
+        {
+            List<XConfigDocumentsPrintersBE> list = new List<XConfigDocumentsPrintersBE>();
+            XConfigDocumentsPrintersBE printer = new XConfigDocumentsPrintersBE();
+            try
+            {
+                DataTable dt = Db.XConfigDocumentsPrintersGetDocumentsPrinters(functionName, functionParameter,terminalId);
+
+                for (int i = 0; i < dt.Rows.Count; i++)
+                {
+                    printer = new XConfigDocumentsPrintersBE();
+                    printer.Id = 0;
+                    printer.FunctionName = dt.Rows[i]["FunctionName"].ToString();
+                    printer.PrinterId = Convert.ToInt32(dt.Rows[i]["PrinterId"].ToString());
+                    printer.TerminalId = Convert.ToInt32(dt.Rows[i]["TerminalId"].ToString());
+                    printer.Report = dt.Rows[i]["Report"].ToString();
+                    printer.PrinterDriver = dt.Rows[i]["Driver"].ToString();
+                    printer.PrinterDriverId = Convert.ToInt32(dt.Rows[i]["DriverId"].ToString());
+                    printer.PrinterPort = dt.Rows[i]["Port"].ToString();
+                    printer.FunctionParameter = dt.Rows[i]["FunctionParameter"].ToString();
+                    printer.NumberCopiesHolder = Convert.ToInt32(dt.Rows[i]["NumberCopies"].ToString());
+                    // The driver id must exist in GlobalVars.KitchenPrintersDriversList. A missing
+                    // id throws, so only the rows before it are returned, after the error is
+                    // logged.
+                    printer.PrinterDriverDescriptionHolder = GlobalVars.KitchenPrintersDriversList[printer.PrinterDriverId];
+
+                    list.Add(printer);
+                }
+
+            }catch(Exception ex){
+                Log.Write(ex);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Counts FCONTA_N settings whose printer uses one of the five listed drivers. The driver
+        /// filter in the where clause drops settings whose printer row is missing, even with the
+        /// left join. A null result gives 0.
+        /// </summary>
+        public int CountInstalledFiscalPrinters()
+        {
+            String sql = @"select 
+										1
+									    from XConfigDocumentsPrinters
+									    left join XConfigPrinters on
+									        XConfigDocumentsPrinters.PrinterId = XConfigPrinters.Id
+									    where
+									        XConfigDocumentsPrinters.FunctionName = 'FCONTA_N' and
+											XConfigPrinters.Driver in ('BEMATECHFB','EPSONFB','DARUMAFB','SWEDAFB','ELGINFB');";
+
+            DataTable result = Db.CurrentDatabase.GetDataTable(sql);
+            if (result == null){
+                return 0;
+            }
+            return result.Rows.Count;
+        }
+
+        /// <summary>
+        /// Counts distinct calendar dates of osdate over all document headers. For example, three
+        /// documents on two dates give 2.
+        /// </summary>
+        public int CountClosedDays()
+        {
+            String sql = "select distinct date(osdate) from DocumentsHeaders;";
+
+            DataTable result = Db.CurrentDatabase.GetDataTable(sql);
+            if (result == null)
+            {
+                return 0;
+            }
+            return result.Rows.Count;
+        }
+
+        /// <summary>
+        /// Maps each lower-cased report file name to its layout text. Each file is read from
+        /// Constant.PathDocLayout under its lower-cased name. An error on one file is logged, and
+        /// the loop moves on to the next.
+        /// </summary>
+        public Dictionary<string, string> GetDokDictionary()
+        {
+            Dictionary<String, String> dict = new Dictionary<String, String>();
+            string sRead = "";
+
+            DataTable result = Db.CurrentDatabase.GetDataTable(@"select distinct Report,FunctionName
+								    from XConfigDocumentsPrinters;");
+
+            if (result != null)
+            {
+                for (int i = 0; i < result.Rows.Count; i++)
+                {
+                    if (File.Exists(Constant.PathDocLayout + result.Rows[i]["Report"].ToString().ToLower()))
+                    {
+                        try
+                        {
+                            StreamReader ifile = new StreamReader(Constant.PathDocLayout + result.Rows[i]["Report"].ToString().ToLower());
+                            sRead = ifile.ReadToEnd();
+                            ifile.Close();
+
+                            List<DokRegionBE> list = null;
+                            // A "<report>_config" file beside the layout holds its region list.
+                            // When it lists regions, the layout is rewritten from them and saved
+                            // back before any further use.
+                            if (File.Exists(Constant.PathDocLayout + result.Rows[i]["Report"].ToString().ToLower() + "_config")){
+                                using (StreamReader file = System.IO.File.OpenText(Constant.PathDocLayout + result.Rows[i]["Report"].ToString().ToLower() + "_config"))
+                                {
+                                    JsonSerializer ser = new JsonSerializer();
+                                    list = (List<DokRegionBE>)ser.Deserialize(file, typeof(List<DokRegionBE>));
+                                }
+
+                                if (list != null && list.Count > 0)
+                                {
+                                    sRead = PrinterFixedBO.GetInstance().UpdateRegionList(sRead, list);
+                                    PrinterFixedBO.GetInstance().SaveDOK(sRead, Constant.PathDocLayout + result.Rows[i]["Report"].ToString().ToLower(), list, true);
+                                }
+                                
+                            }
+
+                            if (sRead != ""){
+                                // Swaps the series/number header for the single document id
+                                // placeholder on every load. Layouts already converted are
+                                // unchanged.
+                                sRead = sRead.Replace("[$DOCUMENTDESCRIPTION]: [$SERIE]/[$DOCUMENTNUMBER]", "[$DOCUMENTDESCRIPTION]: [$DOCUMENTID]");
+                                // Only layouts used by FCONTA_N or SCONTA are validated.
+                                if (result.Rows[i]["FunctionName"].ToString().ToUpper() == "FCONTA_N" || result.Rows[i]["FunctionName"].ToString().ToUpper() == "SCONTA")
+                                    PrinterFixedBO.GetInstance().ValidateDOK(sRead);
+
+                                // The same report can come with several function names. Only the
+                                // first layout read is kept, and empty layouts are never added.
+                                // Lookups must use lower-case names.
+                                if (!dict.ContainsKey(result.Rows[i][0].ToString().ToLower()))
+                                    dict.Add(result.Rows[i][0].ToString().ToLower(), sRead);
+                            }
+                            
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Write(ex);
+                            sRead = "";
+                        }
+                    }
+                    else
+                    {
+                        // Missing layout files are logged only when no debugger is attached.
+                        if (!Debugger.IsAttached)
+                            Log.Write("File not found: " + Constant.PathDocLayout + result.Rows[i]["Report"].ToString().ToLower());
+                    }
+                }
+            }
+            return dict;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+
+namespace RalnoRa.DataSync
+{
+    /// <summary>
+    /// Ignores the payload and only asks the scheduler to reload its appointments.
+    /// </summary>
+    public class SchedulerAppointmentInjector : ISyncInjector
+    {
+        public void Inject(SyncMessage message)
+        {
+            SchedulerUtil.SyncScheduler(SchedulerRefresh.Appointments);
+        }
+    }
+}

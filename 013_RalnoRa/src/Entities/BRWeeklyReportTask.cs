@@ -1,0 +1,272 @@
+using System;
+using System.ComponentModel;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// Scheduled task that emails last week's report, Monday through Sunday, then moves itself
+    /// seven days ahead and saves.
+    /// </summary>
+    public class BRWeeklyReportTask : BaseAppTask
+    {
+        private Guid _taskGuid;
+        private string _taskData;
+        private string _description;
+        private AppTaskStatus _status;
+        private DateTime _executionDate;
+        private bool _isNotify;
+        private bool _isExecuting;
+        private bool _isNotifying;
+        private bool _isNew;
+
+
+        /// <summary>
+        /// Localized status text for display; every status other than Error, Executing and
+        /// Successful falls back to the same default text.
+        /// </summary>
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public string StatusHolder
+        {
+            get
+            {
+                switch (_status)
+                {
+                    case AppTaskStatus.Error:
+                        return Localization.Language.Translate(32859);
+                    case AppTaskStatus.Executing:
+                        return Localization.Language.Translate(32860);
+                    case AppTaskStatus.Successful:
+                        return Localization.Language.Translate(32861);
+                    default:
+                        return Localization.Language.Translate(364);
+                }
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public string ExecutionDateHolder
+        {
+            get
+            {
+                // Fixed format that is culture independent, down to minutes, so seconds never
+                // show.
+                return _executionDate.ToString("yyyy-MM-dd HH:mm");
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public string NotifyHolder
+        {
+            get
+            {
+                // Localized yes/no style text for the notify flag.
+                if (!_isNotify)
+                    return Localization.Language.Translate(23);
+                else
+                    return Localization.Language.Translate(22);
+            }
+        }
+
+        #region IAppTask
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public override bool IsNew
+        {
+            get
+            {
+                return _isNew;
+            }
+            set
+            {
+                _isNew = value;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public override Guid TaskGuid
+        {
+            get
+            {
+                return _taskGuid;
+            }
+            set
+            {
+                _taskGuid = value;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public override Type TaskType
+        {
+            get
+            {
+                return typeof(BRWeeklyReportTask);
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public override string TaskData
+        {
+            get
+            {
+                return _taskData;
+            }
+            set
+            {
+                _taskData = value;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InReports)]
+        [DisplayNameLocalized(32819), ColumnWidth(150)]
+        public override string Description
+        {
+            get
+            {
+                return _description;
+            }
+            set
+            {
+                _description = value;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InReports)]
+        [EnumCellTemplate(typeof(AppTaskStatus)), DisplayNameLocalized(32822), ColumnWidth(100)]
+        public override AppTaskStatus Status
+        {
+            get
+            {
+                return _status;
+            }
+            set
+            {
+                _status = value;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InReports)]
+        [DateCellTemplate]
+        [DisplayNameLocalized(32820), ColumnWidth(120)]
+        public override DateTime ExecutionDate
+        {
+            get
+            {
+                return _executionDate;
+            }
+            set
+            {
+                _executionDate = value;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InReports)]
+        [DisplayNameLocalized(32821), ColumnWidth(75)]
+        public override bool IsNotify
+        {
+            get
+            {
+                return _isNotify;
+            }
+            set
+            {
+                _isNotify = value;
+            }
+        }
+
+        /// <summary>
+        /// Set to true when Execute starts and never reset in this class, so it stays true once the
+        /// task has run.
+        /// </summary>
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public override bool IsExecuting
+        {
+            get
+            {
+                return _isExecuting;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public override bool IsNotifying
+        {
+            get
+            {
+                return _isNotifying;
+            }
+            set
+            {
+                _isNotifying = value;
+            }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public override bool IsPersistent
+        {
+            // Always true, so the provider keeps this task stored between runs.
+            get { return true; }
+        }
+
+        /// <summary>
+        /// When the worker is already busy, the work runs synchronously on the calling thread
+        /// instead of queueing a second async run.
+        /// </summary>
+        public override void Execute(BackgroundWorker bw)
+        {
+            _isExecuting = true;
+            if (bw.IsBusy)
+                DoAction(new DoWorkEventArgs(null));
+            else
+            {
+                // A new handler is attached on every call, so a worker reused across calls runs
+                // every attached handler each time.
+                bw.DoWork +=
+                    delegate (object sender, DoWorkEventArgs e)
+                    {
+                        DoAction(e);
+                    };
+                bw.RunWorkerAsync();
+            }
+        }
+
+        /// <summary>
+        /// Sends the report, then reschedules and saves; if the send throws, the date is not
+        /// advanced and nothing is saved.
+        /// </summary>
+        private void DoAction(DoWorkEventArgs e)
+        {
+            // Uses a cloned database connection because this may run on a worker thread.
+            AppTaskProvider appTaskProvider = new AppTaskProvider(Db.CurrentDatabase.Clone());
+            // TaskData must hold an integer bit mask; Parse throws on null, empty or non-numeric
+            // text.
+            int typeTask = Int32.Parse(TaskData);
+            // Each TypeFilterTask flag switches on one report filter independently; a mask of 0
+            // turns all four off.
+            bool shopFilter = (typeTask & (int)TypeFilterTask.Shops) != 0;
+            bool itemsFilter = (typeTask & (int)TypeFilterTask.Items) != 0;
+            bool infoFilter = (typeTask & (int)TypeFilterTask.Info) != 0;
+            bool channelFilter = (typeTask & (int)TypeFilterTask.Channels) != 0;
+
+            // The range runs from the Monday of the week seven days back to the day before this
+            // week's Monday; run on Wednesday the 10th, it covers the 1st to the 7th.
+            NFCeBO.Backup.SendEmail(shopFilter, itemsFilter, infoFilter, channelFilter, 
+                DateTime.Now.AddDays(-7).FirstDayOfWeek(DayOfWeek.Monday), DateTime.Now.FirstDayOfWeek(DayOfWeek.Monday).AddDays(-1));
+            e.Result = Description;
+            // Advances from the stored date, not from now, so the weekday and time of the schedule
+            // are kept.
+            ExecutionDate = ExecutionDate.AddDays(7);
+            // Reset so the task shows as pending again for its next run.
+            Status = AppTaskStatus.NotExecuted;
+            appTaskProvider.Save(this, false);
+        }
+
+        #endregion
+
+
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Entities.Brazil.Keeta
+{
+    /// <summary>
+    /// Marketplace link settings stored as JSON. The credential and URL properties are JsonIgnore,
+    /// so they are never saved.
+    /// </summary>
+    public class KeetaConfig : IConfig
+    {
+        [JsonIgnore]
+        public string ClientId
+        {
+            get
+            {
+                // The KeetaTest special setting selects the test credentials over the production
+                // ones.
+                if (!GlobalVars.SpecialSettings.KeetaTest)
+                {
+                    return "<KEETA_CLIENT_ID>";
+                }
+
+                return "<KEETA_TEST_CLIENT_ID>";
+            }
+        }
+
+        [JsonIgnore]
+        public string ClientSecret
+        {
+            get
+            {
+                if (!GlobalVars.SpecialSettings.KeetaTest)
+                {
+                    return "<KEETA_CLIENT_SECRET>";
+                }
+
+                return "<KEETA_TEST_CLIENT_SECRET>";
+            }
+        }
+
+        [JsonIgnore]
+        public string BaseUrl => "https://open.mykeeta.com/api/open/opendelivery/v1/";
+        public List<KeetaPaymentMatch> PaymentsMatch { get; set; } = new List<KeetaPaymentMatch>();
+        /// <summary>
+        /// Defaults to 1 when a new config is created; a deserialized value overwrites it.
+        /// </summary>
+        public int PriceLine { get; set; } = 1;
+        public bool Active { get; set; }
+        public string MerchantId { get; set; }
+        public bool IsMerchantIdAlreadyAssociated { get; set; }
+        public bool BeepOnNewOrder { get; set; }
+        public bool AutoAccept { get; set; }
+        public bool PrintScontaInAutoAccept { get; set; }
+        public MediaProcessInfo CustomSoundInfo { get; set; }
+        public Guid UpdateObjectsId { get; set; }
+        public string Id => "KeetaConfig";
+        public string SecondaryId { get; set; }
+
+        /// <summary>
+        /// Any failure during serialization is swallowed and returns an empty string.
+        /// </summary>
+        public string Serialize()
+        {
+            try
+            {
+                return JsonConvert.SerializeObject(this);
+            }
+            catch
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// Copies the stored values into this instance. Returns false when the JSON is invalid or
+        /// deserializes to null; SecondaryId is not restored.
+        /// </summary>
+        public bool Deserialize(string objectString)
+        {
+            KeetaConfig configKeeta;
+
+            try
+            {
+                configKeeta = JsonConvert.DeserializeObject<KeetaConfig>(objectString);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            if (configKeeta != null)
+            {
+                Active = configKeeta.Active;
+                MerchantId = configKeeta.MerchantId;
+                IsMerchantIdAlreadyAssociated = configKeeta.IsMerchantIdAlreadyAssociated;
+                PaymentsMatch = configKeeta.PaymentsMatch;
+                PriceLine = configKeeta.PriceLine;
+                BeepOnNewOrder = configKeeta.BeepOnNewOrder;
+                CustomSoundInfo = configKeeta.CustomSoundInfo;
+                AutoAccept = configKeeta.AutoAccept;
+                PrintScontaInAutoAccept = configKeeta.PrintScontaInAutoAccept;
+                UpdateObjectsId = configKeeta.UpdateObjectsId;
+
+                // Stored JSON with a null list would otherwise leave PaymentsMatch null for its
+                // callers.
+                if (PaymentsMatch == null)
+                {
+                    PaymentsMatch = new List<KeetaPaymentMatch>();
+                }
+
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

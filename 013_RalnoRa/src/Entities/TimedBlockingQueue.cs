@@ -1,0 +1,82 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Timers;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// Blocking collection that drops items older than Ttl milliseconds. Expiry checks only run
+    /// between Start and Stop.
+    /// </summary>
+    public class TimedBlockingQueue<T> : BlockingCollection<T>
+    {
+        readonly ConcurrentDictionary<T, System.DateTime> objectEntry = new ConcurrentDictionary<T, System.DateTime>();
+        System.Timers.Timer ttlTimer;
+        int _ttl = 10000;
+        public TimedBlockingQueue()
+        {
+
+            // Polls every 100 ms. Each tick removes at most one expired item, so a backlog drains
+            // at about ten items per second.
+            ttlTimer = new System.Timers.Timer(100);
+            ttlTimer.Elapsed += ttlTimer_Elapsed;
+        }
+
+        private void ttlTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        {
+            if(this.Count > 0)
+            {
+                System.DateTime _objDate;
+                T _first = this.First();
+                objectEntry.TryGetValue(_first, out _objDate);
+
+                // An item with no recorded entry time is compared against DateTime.MinValue and is
+                // removed on the next tick.
+                if(System.DateTime.Now > _objDate.AddMilliseconds(this.Ttl))
+                {
+                    this.Take();
+                    System.DateTime time;
+                    objectEntry.TryRemove(_first, out time);
+                }
+            }
+        }
+
+        public int Ttl
+        {
+            get
+            {
+                return _ttl;
+            }
+            set
+            {
+                _ttl = value;
+            }
+        }
+
+        /// <summary>
+        /// TryAdd does not overwrite, so a duplicate item keeps the entry time of its first add.
+        /// </summary>
+        public void Add(T item)
+        {
+            base.Add(item);
+            objectEntry.TryAdd(item, System.DateTime.Now);
+
+        }
+
+        public new void Take()
+        {
+            base.Take();
+        }
+
+        public void Start()
+        {
+            ttlTimer.Start();
+        }
+
+        public void Stop()
+        {
+            ttlTimer.Stop();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.ComponentModel;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// TableId must stay equal to the key XDfreeBE.CreateNew maps to this class.
+    /// </summary>
+    [ClassTranslation(-3, 31586)]
+    public class XDfree03 : XDfreeBE
+    {
+        #region Properties 
+
+        [System.ComponentModel.Browsable(false)]
+        public override string TableId
+        {
+            get { return "XDfree03"; }
+        }
+
+        #endregion Properties 
+    }
+}

@@ -1,0 +1,16 @@
+namespace RalnoRa.Service.FA
+{
+    /// <summary>
+    /// Undefined is 0, so an unassigned status reads as Undefined. Declaration order sets each
+    /// numeric value.
+    /// </summary>
+    public enum SafeAccountStatus
+    {
+        Undefined,
+        Uninitialized,
+        AccessTokenExpired,
+        RefreshTokenExpired,
+        AccountExpired,
+        Valid,
+    }
+}

@@ -1,0 +1,12 @@
+using RestSharp;
+
+namespace RalnoRa.Service.Safe.Client
+{
+    /// <summary>
+    /// A delegate to ExceptionFactory method
+    /// </summary>
+    /// <param name="methodName">Method name</param>
+    /// <param name="response">Response</param>
+    /// <returns>Exceptions</returns>
+    public delegate System.Exception ExceptionFactory(string methodName, RestResponse response);
+}

@@ -1,0 +1,14 @@
+namespace RalnoRa.Service.TorleDor
+{
+    /// <summary>
+    /// Success is 0, so a default-initialized result reads as Success, not as an error.
+    /// </summary>
+    public enum EnumTorleDorConnectionResult
+    {
+        Success,
+        ErrorUnspecified,
+        InvalidCredentials,
+        CancellationRequested,
+        Timeout,
+    }
+}

@@ -1,0 +1,12 @@
+namespace RalnoRa.Utils
+{
+    /// <summary>
+    /// Values are explicit, starting at 0, so an unassigned option means ExecuteNow.
+    /// </summary>
+    public enum AppTaskOption
+    {
+        ExecuteNow = 0,
+        Cancel = 1,
+        Reschedule = 2
+    }
+}

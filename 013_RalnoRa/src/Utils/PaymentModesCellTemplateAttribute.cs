@@ -1,0 +1,14 @@
+using RalnoRa.Entities;
+namespace RalnoRa.Utils
+{
+    public class PaymentModesCellTemplateAttribute : ListCellTemplateAttribute
+    {
+        public override object Parameters => _listCellTemplateAttributeParameters;
+
+        /// <summary>
+        /// The global list is read when the attribute instance is created, not on each render.
+        /// </summary>
+        private ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters =
+            new ListCellTemplateAttributeParameters<PaymentModeBE>(GlobalVars.GlobalListPaymentMode, "cell_paymentModes");
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+
+namespace RalnoRa.GC.Factories
+{
+    [GenerateNavBarFactory]
+    [GenerateContextMenuFactory]
+    [SuppressMessage("ReSharper", "InconsistentNaming")]
+    public class CRMCrmSummaryViewModelFactory : CrmViewModelFactory
+    {
+        public override ViewModelBase GetNew()
+        {
+            // The view model is built with null and false, serving both nav bar and context menu
+            // entries.
+            return new CrmSummaryViewModel(null,false);
+        }
+    }
+}

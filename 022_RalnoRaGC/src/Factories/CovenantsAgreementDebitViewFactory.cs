@@ -1,0 +1,25 @@
+using System.Diagnostics.CodeAnalysis;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Views;
+
+namespace RalnoRa.GC.Factories
+{
+    [GenerateNavBarFactory]
+    [SuppressMessage("ReSharper", "InconsistentNaming")]
+    public class CovenantsAgreementDebitViewFactory : ViewFactory
+    {
+        public CovenantsAgreementDebitViewFactory(IViewManager manager) : base(manager)
+        {
+        }
+
+        public override IView CreateOrAppendView(ViewModelBase ViewModel)
+        {
+            // The cast requires a CovenantsAgreementDebitViewModel, or it throws. AppendView pairs
+            // the new view with that view model in the manager.
+            var view = new CovenantsAgreementDebitView((CovenantsAgreementDebitViewModel)ViewModel);
+            ViewManager.AppendView(ViewModel, view);
+            return view;
+        }
+    }
+}

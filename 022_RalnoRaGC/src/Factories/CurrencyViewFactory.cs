@@ -1,0 +1,25 @@
+using System.Diagnostics.CodeAnalysis;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Views;
+
+namespace RalnoRa.GC.Factories
+{
+    [GenerateNavBarFactory]
+    [SuppressMessage("ReSharper", "InconsistentNaming")]
+    public class CurrencyViewFactory : ViewFactory
+    {
+        public CurrencyViewFactory(IViewManager manager) : base(manager)
+        {
+        }
+
+        public override IView CreateOrAppendView(ViewModelBase ViewModel)
+        {
+            // The cast requires a CurrencyViewModel. The view is appended to the manager with that
+            // view model before being returned.
+            CurrencyView view = new CurrencyView((CurrencyViewModel)ViewModel);
+            ViewManager.AppendView(ViewModel, view);
+            return view;
+        }
+    }
+}

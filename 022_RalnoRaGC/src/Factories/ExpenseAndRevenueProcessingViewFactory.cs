@@ -1,0 +1,25 @@
+using System.Diagnostics.CodeAnalysis;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Views;
+
+namespace RalnoRa.GC.Factories
+{
+    [GenerateNavBarFactory]
+    [SuppressMessage("ReSharper", "InconsistentNaming")]
+    public class ExpenseAndRevenueProcessingViewFactory : ViewFactory
+    {
+        public ExpenseAndRevenueProcessingViewFactory(IViewManager manager)
+            : base(manager) { }
+
+        public override IView CreateOrAppendView(ViewModelBase ViewModel)
+        {
+            // The cast requires an ExpenseAndRevenueProcessingViewModel. The view is appended to
+            // the manager with that view model before being returned.
+            var view = new ExpenseAndRevenueProcessingView((ExpenseAndRevenueProcessingViewModel) ViewModel);
+            ViewManager.AppendView(ViewModel, view);
+            return view;
+        }
+
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Views;
+
+namespace RalnoRa.GC.Factories
+{
+    /// <summary>
+    /// Builds on ItemViewFactory rather than ViewFactory, unlike the other factories here.
+    /// </summary>
+    public class SerialNumberTypeViewFactory : ItemViewFactory
+    {
+        public SerialNumberTypeViewFactory(IViewManager manager) : base(manager) { }
+
+        public override IView CreateOrAppendView(ViewModelBase ViewModel)
+        {
+            var view = new SerialNumberTypeView((SerialNumberTypeViewModel)ViewModel);
+            ViewManager.AppendView(ViewModel, view);
+
+            return view;
+        }
+    }
+}

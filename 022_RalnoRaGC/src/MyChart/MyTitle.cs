@@ -1,0 +1,31 @@
+using System;
+using System.Windows;
+using DevExpress.Xpf.Charts;
+using RalnoRa.Utils.Localization;
+
+namespace MyChart
+{
+    /// <summary>
+    /// content must be a numeric string that is used as a translation key. Any other value makes
+    /// Convert.ToInt32 throw FormatException.
+    /// </summary>
+    public class MyTitle : Title
+    {
+        public MyTitle(string content) : base()
+        {
+            this.Content = Language.Translate(Convert.ToInt32(content));
+        }
+
+        public MyTitle(string content, HorizontalAlignment hAligment) : base()
+        {
+            this.Content = Language.Translate(Convert.ToInt32(content));
+            this.HorizontalAlignment = hAligment;
+        }
+        public MyTitle(string content, HorizontalAlignment hAligment, VerticalAlignment vAligment) : base()
+        {
+            this.Content = Language.Translate(Convert.ToInt32(content));
+            this.HorizontalAlignment = hAligment;
+            this.VerticalAlignment = vAligment;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Data;
+using RalnoRa.GC.Enums;
+using RalnoRa.GC.Core.Enums;
+
+namespace RalnoRa.GC.Utils
+{
+    public partial class HorizontalAlignmentEnumToHorizontalAlignmentGui : IValueConverter
+    {
+        /// <summary>
+        /// One-way only: edited alignments are never written back, since null is always returned.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {            
+            return null;
+        }
+    }
+}

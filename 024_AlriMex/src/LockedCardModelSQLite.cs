@@ -1,0 +1,46 @@
+using System;
+using System.Data.Common;
+using System.Collections.Generic;
+using Mono.Data.Sqlite;
+
+namespace AlriMex
+{
+	public class LockedCardModelSQLite : LockedCardModelSQL
+	{
+		private Database database;
+
+		public LockedCardModelSQLite(Database database)
+		{
+			this.database = database;
+		}
+
+		/// <summary>
+		/// Returns the first lock row for the card, or null if none. A failed query also gives
+		/// null, so the card is reported as not locked.
+		/// </summary>
+		public override LockedCardBE IsCardLocked(int cardNumber)
+		{
+			LockedCardBE card = null;
+			List<LockedCardBE> locked = new List<LockedCardBE>();
+			database.OpenConnection();
+			// The key is compared as text, so it must be stored exactly as the plain number.
+			// Description is read as empty text when NULL.
+			string query = "select id, keyId, ifnull(Description,'') as Description, LockedDate " +
+				"from LockedCards where keyid = '" + cardNumber.ToString() + "'";
+			try
+			{
+				locked = DataTableToList(database.GetDataTable(query));
+			}
+			catch (Exception)
+			{
+			}
+			database.CloseConnection();
+			if (locked != null && locked.Count > 0)
+			{
+				card = locked[0];
+			}
+			return card;
+		}
+
+	}
+}

@@ -1,0 +1,18 @@
+namespace DiscoCardVerification
+{
+    public static class Constants
+    {
+        /// <summary>
+        /// If used as file paths, these relative values resolve against the current working
+        /// directory.
+        /// </summary>
+        public const string PathConfig = "../../cfg/";
+        public const string LicencePath = "../../cfg/xd.lic";
+        public const string IniFile = "xd.ini";
+        public const string AppVersion = "2024.02";
+        public const string PathLog = "errorlog/";
+        public const string LogFile = "zennovex.log";
+        public const int DefaultMySqlPort = 3308;
+        public const string ConfigurationFileUri = "config.xml";
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using XDPeople.Utils;
+using XDPeople.Entities;
+using System.Data;
+using XDPeople.Data.Providers;
+using XDPeople.Forms;
+
+namespace DiscoCardVerification
+{
+    public class SeriesDiscountController
+    {
+        private Database database;
+
+        public SeriesDiscountController(Database database)
+        {
+            this.database = database;
+        }
+
+        public List<SeriesDiscountBE> RetrieveSeriesDiscount(PreferencesBE preferences)
+        {
+            List<SeriesDiscountBE> listSeriesDiscountBE = new List<SeriesDiscountBE>();
+            DataTable dataTable= new DataTable();
+			try
+			{
+                database.OpenConnection();
+                // Only active series are loaded; any failure returns whatever rows were read
+                // before it.
+                dataTable = database.GetDataTable("SELECT * FROM SeriesDiscount where Active=1");
+                if (dataTable != null && dataTable.Rows.Count > 0)
+                {
+                    for (int i = 0; i < dataTable.Rows.Count; i++)
+                    {
+                        SeriesDiscountBE seriesDiscountBE = new SeriesDiscountBE();
+                        seriesDiscountBE.StartSerie = Convert.ToInt32(dataTable.Rows[i]["StartSerie"].ToString());
+                        seriesDiscountBE.EndSerie = Convert.ToInt32(dataTable.Rows[i]["EndSerie"].ToString());
+                        seriesDiscountBE.MinConsumption = decimal.Parse(dataTable.Rows[i]["MinConsumption"].ToString());
+                        // Convert.ToBoolean parses the text form, so only "True" or "False" are
+                        // accepted; a stored "1" throws and ends the loop.
+                        seriesDiscountBE.PrepaidCards = Convert.ToBoolean(dataTable.Rows[i]["PrepaidCards"].ToString());
+                        seriesDiscountBE.SerieType = (SeriesDiscountType)Convert.ToInt32(dataTable.Rows[i]["SerieType"].ToString());
+                        seriesDiscountBE.EntryPrice = Convert.ToDecimal(dataTable.Rows[i]["EntryPrice"].ToString());
+
+                        // Any value other than "0", including an empty string from NULL, counts as
+                        // true.
+                        if (dataTable.Rows[i]["InitializedCardsOnly"].ToString() == "0")
+                            seriesDiscountBE.InitializedCardsOnly = false;
+                        else
+                            seriesDiscountBE.InitializedCardsOnly = true;
+
+                        if (dataTable.Rows[i]["OpenTablesOnce"].ToString() == "0")
+                            seriesDiscountBE.OpenTablesOnce = false;
+                        else
+                            seriesDiscountBE.OpenTablesOnce = true;
+                        listSeriesDiscountBE.Add(seriesDiscountBE);
+                    }
+                }
+                // Skipped when a row throws, leaving the connection open.
+                database.CloseConnection();
+			}
+			catch (Exception exception)
+			{
+			}
+            return listSeriesDiscountBE;
+        }
+    }
+}

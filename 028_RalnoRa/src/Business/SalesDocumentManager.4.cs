@@ -1,0 +1,643 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Collections.ObjectModel;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Framework;
+
+namespace RalnoRa.Business
+{
+    public partial class SalesDocumentManager : DocumentManager, IDisposable
+    {
+        public FunctionResponse ImportDetails(List<ItemDetailImport> list)
+        {
+            FunctionResponse response = new FunctionResponse();
+            response.Success = true;
+            if (list == null || list.Count == 0)
+            {
+                response.AppendError("Não há artigos a importar");
+                return response;
+            }
+
+            // A trailing line in the New state is the empty entry row. It is removed before
+            // rebuilding so it is not copied into the imported list or taken as an existing item.
+            if (_document.Details.Count >= 1 && _document.Details[_document.Details.Count - 1].State == DetailStateType.New)
+                _document.Details.RemoveAt(_document.Details.Count - 1);
+
+            var waitDialog = MessageDispatcher.ShowWaitingDialog(Language.Translate(39309));
+            List<SalesDocumentDetail> details = new List<SalesDocumentDetail>();
+            var existentItems = BuildDetailsDictionary(details);
+
+            // Repeated-item handling applies only to Supply and Inventory documents. For any other
+            // stock flow, every imported line is appended even when the same item is already on
+            // the document.
+            bool hasStockFlow = _document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Supply || _document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Inventory;
+            if (hasStockFlow)
+            {
+                // For stock-flow documents, the working list starts with only the saved,
+                // inventoriable lines that BuildDetailsDictionary copies in. The dictionary keyed
+                // by unique key is used to spot repeats.
+                details = new List<SalesDocumentDetail>();
+                existentItems = BuildDetailsDictionary(details);
+            }
+            else
+                details = _document.Details.ToList();
+
+            string itemUniqueKey;
+
+            ItemBE globalItem;
+            FunctionResponse fRetAux;
+            
+            SalesDocumentDetail newDetail;
+            foreach (var i in list)
+            {
+                // Entries whose KeyId is not in the global item dictionary are skipped with no
+                // error.
+                if (GlobalVars.GlobalDictionaryItems.ContainsKey(i.KeyId))
+                {
+                    globalItem = GlobalVars.GlobalDictionaryItems[i.KeyId];
+                    itemUniqueKey = i.GetUniqueKey();
+                    _detailManager.Init(false);
+
+                    // isBulkOperation is passed because many items are set in a row. A failed
+                    // SetItem adds its errors to the response and skips only that entry.
+                    fRetAux = _detailManager.SetItem(globalItem, i.Attributes, ItemDetailAdditionFlags.validate | ItemDetailAdditionFlags.updateStock | ItemDetailAdditionFlags.isBulkOperation);
+                    if (fRetAux.Success)
+                    {
+                        if (i.Quantity != null)
+                            _detailManager.SetQuantity(i.Quantity.Value);
+                        if (i.NetPrice != null)
+                            _detailManager.SetPrice(i.NetPrice.Value);
+
+                        //VALIDATE STOCK
+                        if (!_detailManager.ValidateDetailStock(_detailManager.CurrentDetail, false, false, details))
+                        {
+                            // A stock check failure is reported per item, and the import continues
+                            // with the next entry.
+                            response.AppendError(string.Format(Language.Translate(39891), globalItem.KeyId, globalItem.Description));
+                            continue;
+                        }
+
+                        _detailManager.CurrentDetail.State = DetailStateType.Edit;
+                    }
+                    else
+                    {
+                        response.Merge(fRetAux);
+                        continue;
+                    }
+
+                    newDetail = _detailManager.CurrentDetail;
+
+                    if (hasStockFlow && existentItems.ContainsKey(itemUniqueKey))
+                    {
+                        // The configured rule applies unless it is AlwaysAsk. In that case the
+                        // event handler's SelectedOption decides, and any other value leaves both
+                        // lines untouched and drops the new one.
+                        OptionRepeatItemStock option = _repeatedStockOption; 
+                        NotifyRepeatedItemStockEventArgs eventArgs = new NotifyRepeatedItemStockEventArgs() { CurrentDetail = existentItems[itemUniqueKey], NewDetail = newDetail };
+                        
+                        if (_repeatedStockOption == OptionRepeatItemStock.AlwaysAsk)
+                        {
+                            OnNotifyRepeatedItemStock(eventArgs);
+                            option = eventArgs.SelectedOption;
+                        }
+
+                        if (option == OptionRepeatItemStock.ReplaceOldItem)
+                        {
+                            // References pointing at the replaced line are removed with it, so
+                            // none target a Guid that is no longer in the document.
+                            details.Remove(eventArgs.CurrentDetail);
+                            _document.DocumentReferences.RemoveAll(x => x.DestinationBodyGuid == eventArgs.CurrentDetail.Guid);
+
+                            details.Add(newDetail);
+                        }
+                        else if (option == OptionRepeatItemStock.AddQuantityToNewItem)
+                        {
+                            details.Remove(eventArgs.CurrentDetail);
+                            _document.DocumentReferences.RemoveAll(x => x.DestinationBodyGuid == eventArgs.CurrentDetail.Guid);
+
+                            // The old line's references are moved to the new line's Guid, so the
+                            // merged line keeps the origin links of both.
+                            foreach (var reference in eventArgs.CurrentDetail.DetailReferences)
+                            {
+                                reference.DestinationBodyGuid = newDetail.Guid;
+                                newDetail.DetailReferences.Add(reference);
+                                _document.DocumentReferences.Add(reference);
+                            }
+
+                            // Quantities are summed on the new line. Init is repeated so the stock
+                            // update below works on the merged quantity; for example, 3 old plus 2
+                            // new gives 5.
+                            newDetail.Quantity += eventArgs.CurrentDetail.Quantity;
+                            _detailManager.Init(newDetail, false, true);
+                            if (newDetail.StockFlow != StockFlow.None)
+                                _detailManager.UpdateDetailStock(newDetail);
+
+                            details.Add(newDetail);
+                        }
+                        else if (option == OptionRepeatItemStock.AddQuantityToOldItem)
+                        {
+                            // The new detail is discarded here. The old line keeps its position
+                            // and grows by the imported quantity, or stays unchanged when the
+                            // import gave none.
+                            if (i.Quantity != null)
+                                eventArgs.CurrentDetail.Quantity += i.Quantity.Value;
+                            _detailManager.Init(eventArgs.CurrentDetail, false, true);
+                            if (eventArgs.CurrentDetail.StockFlow != StockFlow.None)
+                                _detailManager.UpdateDetailStock(eventArgs.CurrentDetail);
+                        }
+                    }
+                    else
+                        details.Add(_detailManager.CurrentDetail);
+                }
+            }
+
+            // The collection is replaced, not edited, so totals are recalculated and the Details
+            // property change is raised explicitly.
+            _document.Details = new ObservableCollection<SalesDocumentDetail>(details);
+            this.Calculate();
+            waitDialog.Cancel();
+            RaiseProperty("Details");
+            return response;
+        }
+
+        public void InsertStockableItems()
+        {
+            var details = new List<SalesDocumentDetail>();
+            var detailsDictionary = new Dictionary<string, SalesDocumentDetail>(StringComparer.InvariantCultureIgnoreCase);
+
+            int docDetailsCount = _document.Details.Count;
+
+            // The count leaves out the trailing empty entry row, so the question is asked only
+            // when real lines exist.
+            if (docDetailsCount >= 1 && (_document.Details[_document.Details.Count - 1].State == DetailStateType.New))
+                docDetailsCount--;
+
+
+            MessageOption selOption = null;
+
+            var options = new List<MessageOption>();
+            options.Add(new MessageOption("Images/32x32/table_rows-add.png", Language.Translate(37720), Language.Translate(37721), Language.Translate(37722)));
+            options.Add(new MessageOption("Images/32x32/table_rows-remove-add.png", Language.Translate(37723), Language.Translate(37724), Language.Translate(37725)));
+
+            if (docDetailsCount > 0)
+            {
+                var title = Language.Translate(33827);
+                var sub_title = Language.Translate(37556);
+                var description = Language.Translate(37557);
+
+
+                // The first option is preselected. A null result means the user cancelled, and the
+                // document is left unchanged.
+                selOption = MessageDispatcher.ShowOptionsMessage(true, title, sub_title, description, options, options[0]);
+
+
+                if (selOption == null)
+                    return;
+            }
+
+            var waitDialog = MessageDispatcher.ShowWaitingDialog(Language.Translate(39309));
+
+            try
+            {
+                ItemStockProvider stockProv = new ItemStockProvider(_context);
+
+                Dictionary<string, ItemStock> dictStock = null;
+                // Supply documents read stock at the document's tax point date; other types read
+                // current stock.
+                if (_document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Supply)
+                {
+                    dictStock = stockProv.GetAllForWarehouse(_defaultWarehouseId, this._defaultTaxPointDate);
+                }
+                else
+                {
+                    dictStock = stockProv.GetAllForWarehouse(_defaultWarehouseId);
+                }
+
+                
+
+                bool checkExistence = false;
+                // This compares references. Only the first option keeps existing lines and skips
+                // items already on them. Otherwise the working list starts empty, so the document
+                // lines are replaced with the full stock list. This also happens when there were
+                // no lines and no question was asked.
+                if ((object)selOption == (object)options[0])
+                {
+                    checkExistence = true;
+                    detailsDictionary = BuildDetailsDictionary(details);
+                }
+
+                for (int i = 0; i < GlobalVars.GlobalListItemBE.Count; i++)
+                {
+                    InsertItem(checkExistence, detailsDictionary, GlobalVars.GlobalListItemBE[i], details, dictStock);
+                }
+
+
+                // Any exception before this point is swallowed and the document keeps its previous
+                // lines. The wait dialog is always closed by the finally block.
+                _document.Details = new ObservableCollection<SalesDocumentDetail>(details);
+                this.Calculate();
+
+                this.OnRefreshDetails();
+            }
+            catch { }
+            finally { waitDialog.Cancel(); waitDialog.Dispose(); }
+        }
+
+        /// <summary>
+        /// Appends every saved, inventoriable document line to the caller's list. It returns them
+        /// keyed case-insensitively by GetUniqueKey(false). When two lines share a key, the first
+        /// one is kept in the dictionary.
+        /// </summary>
+        private Dictionary<string, SalesDocumentDetail> BuildDetailsDictionary(List<SalesDocumentDetail> details)
+        {
+            var existentItems = new Dictionary<string, SalesDocumentDetail>(StringComparer.InvariantCultureIgnoreCase);
+            foreach (var d in _document.Details)
+            {
+                if (d.State != DetailStateType.New && d.Item.ItemType != ItemType.NonInventoriable)
+                {
+                    var key = d.GetUniqueKey(false);
+
+                    details.Add(d);
+                    if (!existentItems.ContainsKey(key))
+                        existentItems.Add(key, d);
+                }
+            }
+            return existentItems;
+        }
+
+        /// <summary>
+        /// Skips non-inventoriable, non-stock-controlled and discontinued items. For items with
+        /// stock attributes, it inserts one line per combination of attribute values.
+        /// </summary>
+        private void InsertItem(bool checkExistence, Dictionary<string, SalesDocumentDetail> existentItems, ItemBE item, List<SalesDocumentDetail> details, Dictionary<string, ItemStock> stock)
+        {
+            if (item.ItemType == ItemType.NonInventoriable || !item.StockControl || item.Discontinued)
+                return;
+
+            bool isValid = true;
+            if (item.AttributeInfo != null && item.AttributeInfo.HasAttributes)
+            {
+                var attributes = item.AttributeInfo.GetStockAttributes();
+                var auxDetails = new List<List<ItemAttributeElement>>();
+                foreach (var att in attributes)
+                {
+                    // Snapshot of the combinations built before this attribute. Every value after
+                    // the first extends a fresh copy of this snapshot. For example, Color {R,B}
+                    // then Size {S,M}: S is appended to [R],[B] in place; M is appended to copies,
+                    // giving [R,S],[B,S],[R,M],[B,M].
+                    var detailsCopy = auxDetails.Select(x => x.ToList()).ToList();
+                    for (int i = 0; i < att.Values.Count; i++)
+                    {
+                        if (detailsCopy.Count > 0)
+                        {
+                            if (i == 0)
+                            {
+                                foreach (var det in auxDetails)
+                                {
+                                    det.Add(new ItemAttributeElement(att.Id, att.Values[i].Id));
+                                }
+                            }
+                            else
+                            {
+                                var detCopy = detailsCopy.Select(x => x.ToList()).ToList();
+                                foreach (var det in detCopy)
+                                {
+                                    det.Add(new ItemAttributeElement(att.Id, att.Values[i].Id));
+                                }
+
+                                auxDetails.AddRange(detCopy);
+                            }
+                        }
+                        else
+                        {
+                            // The first attribute seeds one single-element combination per value.
+                            // An attribute with no values adds nothing and leaves the list as it
+                            // was.
+                            auxDetails.Add(new List<ItemAttributeElement>() { new ItemAttributeElement(att.Id, att.Values[i].Id) });
+                        }
+                    }
+                }
+
+                foreach (var d in auxDetails)
+                {
+                    var stockKey = ItemAttributeElement.GetKey(d);
+                    // The item key and the attribute key are concatenated, so the result can be
+                    // compared with the keys produced by GetUniqueKey(false) in the dictionary.
+                    var currentKey = item.KeyId + stockKey;
+                    
+                    if(checkExistence)
+                        isValid = !existentItems.ContainsKey(currentKey);
+
+                    if (isValid)
+                        InsertItem(item, stockKey, details, stock, existentItems);
+                }
+            }
+            else
+            {
+                // Without attributes, the plain KeyId is the lookup key.
+                if (checkExistence)
+                    isValid = !existentItems.ContainsKey(item.KeyId);
+
+                if (isValid)
+                    InsertItem(item, null, details, stock, existentItems);
+            }
+        }
+
+        /// <summary>
+        /// Builds one line for an item and optional attribute key, with its stock attached. Any
+        /// failure is swallowed, so that item or combination is simply left out.
+        /// </summary>
+        private void InsertItem(ItemBE item, string stockKey, List<SalesDocumentDetail> details, Dictionary<string, ItemStock> stock, Dictionary<string, SalesDocumentDetail> detailsDictionary)
+        {
+            try
+            {
+                ItemStock itemStock = new ItemStock() { ItemKeyId = item.KeyId, AttributeCode = stockKey };
+                List<ItemAttributeElement> attElements = ItemAttributeElement.FromKey(stockKey);
+
+                ItemDetailAdditionFlags flags = ItemDetailAdditionFlags.validateStock | ItemDetailAdditionFlags.resetChildDetails;
+
+                _detailManager.Init(false, true);
+                _detailManager.SetItem(item, attElements, flags);
+
+                string uniqueKey = itemStock.GetUniqueKey(false);
+
+                // When the warehouse has no stock entry, the line keeps an ItemStock carrying only
+                // the item and attribute keys.
+                if (stock.ContainsKey(uniqueKey))
+                    itemStock = stock[uniqueKey];
+
+                _detailManager.CurrentDetail.CurrentStock = itemStock;
+
+                // On orders, outgoing documents are prefilled with the available quantity, but
+                // only when it is positive. Supply orders start at zero. Every other case keeps
+                // the default quantity set by SetItem.
+                if (_document.TypeEntity.DocumentType == (int)RalnoRa.Entities.EDocumentType.Order)
+                {
+                    if (_document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Out)
+                    {
+                        if (itemStock.AvailableQuantity > 0)
+                            _detailManager.SetQuantity(itemStock.AvailableQuantity);
+                    }
+                    else if (_document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Supply)
+                    {
+                        _detailManager.SetQuantity(0);
+                    }
+                }
+
+                SalesDocumentDetail newDetail = _detailManager.CurrentDetail;
+                newDetail.State = DetailStateType.Edit;
+                details.Add(newDetail);
+
+                // The line is registered so later combinations of the same key are not added twice
+                // when existence is checked.
+                if (!detailsDictionary.ContainsKey(newDetail.GetUniqueKey(false)))
+                    detailsDictionary.Add(newDetail.GetUniqueKey(false), newDetail);
+            }
+            catch { }
+        }
+
+        public void AppendDetailLines(ObservableCollection<RalnoRa.Entities.SalesDocumentDetail> DetailsToAppend, bool applyEntityPrices)
+        {
+            // Error line template; the quantity is formatted with the configured quantity mask.
+            string detailError1 = Language.Translate(30129) + ": {0} - " + Language.Translate(31595) + ": {1:" + RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityMask() + "}";
+
+            List<string> errorMessages = new List<string>();
+
+            if (DetailsToAppend == null || DetailsToAppend.Count == 0)
+                return;
+
+            if (this._document.Details.Count >= 1 && _document.Details[_document.Details.Count - 1].State == DetailStateType.New)
+                _document.Details.RemoveAt(_document.Details.Count - 1);
+
+            var waitDialog = MessageDispatcher.ShowWaitingDialog(Language.Translate(39309));
+
+            Dictionary<string, SalesDocumentDetail> existentItems = new Dictionary<string, SalesDocumentDetail>(StringComparer.InvariantCultureIgnoreCase);
+            List<SalesDocumentDetail> details;
+            bool hasStockFlow = _document.TypeEntity.StockFlow == (int)StockFlow.Supply || _document.TypeEntity.StockFlow == (int)StockFlow.Inventory;
+            if (hasStockFlow)
+            {
+                details = new List<SalesDocumentDetail>();
+                existentItems = BuildDetailsDictionary(details);
+            }
+            else
+                details = _document.Details.ToList();
+
+            bool hasNonInventoriableItems = false;
+
+            try
+            {
+                var now = DateTime.Now;
+
+                foreach (SalesDocumentDetail d in DetailsToAppend)
+                {
+                    // Associated lines from the source are dropped. They are regenerated below
+                    // from their parent lines through HandleAssociatedItems.
+                    if (d.Item.ItemType == ItemType.Associated)
+                    {
+                        hasNonInventoriableItems = true;
+                        continue;
+                    }
+
+                    var option = _repeatedStockOption;
+
+                    d.TaxPointDate = _defaultTaxPointDate;
+                    d.OriginWarehouse = _defaultWarehouseId;
+                    d.SystemEntryDate = now;
+                    d.UserId = this.SalesmanId;
+
+                    // When the tax-inclusion mode differs from the document, the unit price is
+                    // swapped to the matching price. The three discounts are then reapplied so the
+                    // amounts are recalculated on the new basis.
+                    if (_document.HasTaxIncludedPrices != d.IsTaxIncluded)
+                    {
+                        d.IsTaxIncluded = this._document.HasTaxIncludedPrices;
+                        if (_document.HasTaxIncludedPrices)
+                            d.UnitPrice = d.Price.TaxIncludedPrice;
+                        else
+                            d.UnitPrice = d.Price.NetPrice;
+
+                        _detailManager.Init(d, false);
+
+                        _detailManager.SetDiscountPercentage1(d.DiscountPercent.Percentage1, true);
+                        _detailManager.SetDiscountPercentage2(d.DiscountPercent.Percentage2, true);
+                        _detailManager.SetDiscountPercentage3(d.DiscountPercent.Percentage3, true);
+                    }
+
+                    if (hasStockFlow && existentItems.ContainsKey(d.GetUniqueKey(false)))
+                    {
+                        NotifyRepeatedItemStockEventArgs eventArgs = new NotifyRepeatedItemStockEventArgs() { CurrentDetail = existentItems[d.GetUniqueKey(false)], NewDetail = d };
+
+                        if (option == OptionRepeatItemStock.AlwaysAsk)
+                        {
+                            this.OnNotifyRepeatedItemStock(eventArgs);
+                            option = eventArgs.SelectedOption;
+                        }
+
+                        if (option == OptionRepeatItemStock.ReplaceOldItem)
+                        {
+                            details.Remove(eventArgs.CurrentDetail);
+                            _document.DocumentReferences.RemoveAll(x => x.DestinationBodyGuid == eventArgs.CurrentDetail.Guid);
+                            // Appended lines get a new Guid and this document's Guid, so they are
+                            // distinct from the lines they were copied from.
+                            d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.None;
+                            d.Guid = Guid.NewGuid();
+                            d.DocumentGuid = _document.Guid;
+                            d.ItemKeyId = d.Item.KeyId;
+                            _detailManager.Init(d, false, true);
+                            if (d.StockFlow != StockFlow.None)
+                                _detailManager.UpdateDetailStock(d);
+                            details.Add(d);
+                        }
+                        else if (option == OptionRepeatItemStock.AddQuantityToNewItem)
+                        {
+                            details.Remove(eventArgs.CurrentDetail);
+                            _document.DocumentReferences.RemoveAll(x => x.DestinationBodyGuid == eventArgs.CurrentDetail.Guid);
+
+                            d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.None;
+                            d.Guid = Guid.NewGuid();
+                            foreach (var reference in eventArgs.CurrentDetail.DetailReferences)
+                            {
+                                reference.DestinationBodyGuid = d.Guid;
+                                d.DetailReferences.Add(reference);
+                                _document.DocumentReferences.Add(reference);
+                            }
+                            d.DocumentGuid = _document.Guid;
+                            d.ItemKeyId = d.Item.KeyId;
+                            d.Quantity += eventArgs.CurrentDetail.Quantity;
+                            _detailManager.Init(d, false, true);
+                            if (d.StockFlow != StockFlow.None)
+                                _detailManager.UpdateDetailStock(d);
+                            details.Add(d);
+                        }
+                        else if (option == OptionRepeatItemStock.AddQuantityToOldItem)
+                        {
+                            // The copied line is not added; only the existing line's quantity and
+                            // stock are updated.
+                            eventArgs.CurrentDetail.Quantity += d.Quantity;
+                            _detailManager.Init(eventArgs.CurrentDetail, false, true);
+                            if (eventArgs.CurrentDetail.StockFlow != StockFlow.None)
+                                _detailManager.UpdateDetailStock(eventArgs.CurrentDetail);
+                        }
+                    }
+                    else
+                    {
+                        d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.None;
+                        d.Guid = Guid.NewGuid();
+                        d.DocumentGuid = _document.Guid;
+                        d.ItemKeyId = d.Item.KeyId;
+                        _detailManager.Init(d, false, true);
+                        _detailManager.SetTaxCodeId(d.Item.Tax1);
+                        if (d.StockFlow != StockFlow.None)
+                            _detailManager.UpdateDetailStock(d);
+                        // The line is registered here so a later line with the same key in this
+                        // same batch is treated as a repeat. The key was checked above, so Add
+                        // does not meet a duplicate.
+                        if (hasStockFlow)
+                            existentItems.Add(d.GetUniqueKey(false), d);
+
+                        bool validate = _detailManager.ValidateDetailStock(d, false, false, null);
+
+                        if (validate)
+                            details.Add(d);
+                        else
+                            errorMessages.Add(string.Format(detailError1, d.ItemKeyId.ToUpper(), d.Quantity));
+                    }
+                }
+
+                if (details.Count > 0)
+                {
+                    if (hasNonInventoriableItems)
+                    {
+                        SalesDocumentDetail detToAssociateTo = null;
+                        // Each parent's children are inserted right after it, and the index skips
+                        // past them. For example, [A,B] where A gets two children becomes
+                        // [A,c1,c2,B], and the loop continues at B.
+                        for (int i = 0; i < details.Count; i++)
+                        {
+                            detToAssociateTo = details[i];
+                            detToAssociateTo.ChildDetails.Clear();
+                            _detailManager.HandleAssociatedItems(detToAssociateTo, true, false);
+
+                            for (int j = 0; j < detToAssociateTo.ChildDetails.Count; j++)
+                            {
+                                detToAssociateTo.ChildDetails[j].State = DetailStateType.Edit;
+                                details.Insert(i + j + 1, detToAssociateTo.ChildDetails[j]);
+                            }
+
+                            i += detToAssociateTo.ChildDetails.Count;
+                        }
+                    }
+                }
+
+                _document.Details = new ObservableCollection<SalesDocumentDetail>(details);
+                // Except on stock documents, entity prices are reapplied when requested, and that
+                // also recalculates totals; otherwise only Calculate runs.
+                if (this.DocType != RalnoRa.Entities.EDocumentType.Stock && applyEntityPrices != false)
+                    this.UpdateDetailsForCustomer(true);
+                else
+                    this.Calculate();
+            }
+            catch { }
+            finally { waitDialog.Cancel(); waitDialog.Dispose(); }
+
+            this.RaisePropertyChanged("CanChangeTaxCalculationType");
+
+            if (errorMessages.Count > 0)
+                MessageDispatcher.ShowMessageList(Language.Translate(39310), Language.Translate(32275), errorMessages);
+        }
+
+        public void AppendAdvancements(List<ItemTransactionDocument> advancements, ItemBE advancementItem)
+        {
+            if (advancements == null || advancements.Count == 0)
+                return;
+
+            if (advancementItem == null || advancementItem.ItemType != ItemType.Advancement)
+                return;
+
+            // Nothing is appended unless the advancement usage check succeeds. The same response
+            // then collects errors for each document.
+            var response = _detailManager.CheckAdvancementUsage();
+            if (response.Success)
+            {
+                if (this._document.Details.Count >= 1 && _document.Details[_document.Details.Count - 1].State == DetailStateType.New)
+                    _document.Details.RemoveAt(_document.Details.Count - 1);
+
+                for (int i = 0; i < advancements.Count; i++)
+                {
+                    _detailManager.Init(false);
+                    var fResponseAux = _detailManager.AppendAdvancement(advancementItem, advancements[i]);
+                    if (fResponseAux.Success)
+                    {
+                        // Each successful advancement is committed on its own. Earlier successes
+                        // stay on the document even when a later one fails, and Calculate then
+                        // does not run.
+                        _detailManager.Commit(false, true);
+                    }
+                    else
+                    {
+                        response.Success = false;
+                        response.ErrorList.Add(string.Format("Documento {0} : {1}", advancements[i].DocumentIdentifier, fResponseAux.GetErrorMessage()));
+                    }
+                }
+
+                if (!response.Success)
+                {
+                    response.ShowErrorMessage(true);
+                }
+                else
+                {
+                    Calculate();
+                }
+            }
+            else
+            {
+                response.ShowErrorMessage(true);
+            }
+        }
+
+    }
+}

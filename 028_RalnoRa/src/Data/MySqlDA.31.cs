@@ -1,0 +1,33 @@
+using System;
+using MySql.Data.MySqlClient;
+using RalnoRa.Utils;
+using RalnoRa.Co;
+using RalnoRa.VO;
+using RalnoRa.Logging;
+using RalnoRa.Security;
+using RalnoRa.Exceptions;
+
+namespace RalnoRa.Data
+{
+  public partial class MySqlDA :GenericMySQLDA
+  {        
+        public void CheckIfOtherTerminalIsUpdatingDatabase()
+        {
+            object result = ExecuteScalarCommand(string.Format(@"
+                create table if not exists updatecheck (terminalnumber int);
+                select distinct terminalnumber from updatecheck where terminalnumber <> {0} limit 1;",IniFile.Terminal));
+
+            if (result != null)
+                throw new ApplicationIsAlreadyUpdatingException(Convert.ToInt32(result));
+
+            ExecuteCommand(String.Format("insert into updatecheck (terminalnumber) values ({0});",IniFile.Terminal));
+
+        }
+
+        public void FreeUpdateControl()
+        {
+            ExecuteCommand("delete from updatecheck;");
+        }
+
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+  /// <summary>
+  /// Holds one movement on a prepaid customer card. Flow and FlowType describe the movement's
+  /// direction, and Amount holds its value.
+  /// </summary>
+  public class CheckingAccountCardsBE
+  {
+    private int _initialHashCode;
+    private int _id;
+    private int _cardNumber;
+    private DateTime _creationDate;
+    private string _description;
+    private int _flow;
+    private string _flowType;
+    private decimal _amount;
+    private DateTime _expirationDate;
+
+    public CheckingAccountCardsBE()
+    {
+      _initialHashCode = GetHashCode();
+      // MinValue means no expiration date has been set. Code that reads ExpirationDate has to
+      // handle this sentinel.
+      _expirationDate = DateTime.MinValue;
+    }
+
+    #region get/set
+
+    public int Id
+    {
+      get
+      {
+        return _id;
+      }
+      set
+      {
+        _id = value;
+      }
+    }
+
+    public int CardNumber
+    {
+      get
+      {
+        return _cardNumber;
+      }
+      set
+      {
+        _cardNumber = value;
+      }
+    }
+
+    public DateTime CreationDate
+    {
+      get
+      {
+        return _creationDate;
+      }
+      set
+      {
+        _creationDate = value;
+      }
+    }
+
+    public string Description
+    {
+      get
+      {
+        return _description;
+      }
+      set
+      {
+        _description = value;
+      }
+    }
+
+    public int Flow
+    {
+      get
+      {
+        return _flow;
+      }
+      set
+      {
+        _flow = value;
+      }
+
+    }
+
+    public string FlowType
+    {
+ 
+      get 
+      {
+        return  _flowType;
+      }
+      set
+      {
+        _flowType = value;
+      }
+
+    }
+
+    public decimal Amount
+    {
+      get 
+      {
+        return _amount;
+      }
+      set
+      {
+        _amount = value;
+      }
+    }
+
+    public DateTime ExpirationDate
+    {
+      get
+      {
+        return _expirationDate;
+      }
+      set
+      {
+        _expirationDate = value;
+      }
+    }
+    #endregion
+
+    /// <summary>
+    /// This is a shallow copy. The clone also copies _initialHashCode, so it carries the original's
+    /// snapshot.
+    /// </summary>
+    public CheckingAccountCardsBE Clone()
+    {
+      return (CheckingAccountCardsBE)MemberwiseClone();
+    }
+
+    public bool HasChanges()
+    {
+      // Compares the current hash against the one captured in the constructor.
+      if (_initialHashCode != this.GetHashCode())
+        return true;
+      return false;
+    }
+  }
+}

@@ -1,0 +1,74 @@
+using System;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Entities
+{
+  /// <summary>
+  /// One cloakroom ticket. It links a card number to the employee who registered it.
+  /// </summary>
+  public class CloakRoomBE
+  {
+    private int _initialHashCode;
+    private int _id;
+    private int _cardNumber;
+    private int _employeeId;
+    private DateTime _syncStamp;
+    private string _employeeDescriptionHolder;
+
+    public CloakRoomBE()
+    {
+      _initialHashCode = GetHashCode();
+    }
+    #region Get/Set
+
+    public int Id
+    {
+      get { return _id; }
+      set { _id = value; }
+    }
+
+    public int CardNumber
+    {
+      get { return _cardNumber; }
+      set { _cardNumber = value; }
+    }
+
+    public int EmployeeId
+    {
+      get { return _employeeId; }
+      set { _employeeId = value; }
+    }
+
+    public DateTime SyncStamp
+    {
+      get { return _syncStamp; }
+      set { _syncStamp = value; }
+    }
+    /// <summary>
+    /// Show only, to use internal
+    /// </summary>
+    public string EmployeeDescriptionHolder
+    {
+      get { return _employeeDescriptionHolder; }
+      set { _employeeDescriptionHolder = value; }
+    }
+    public string TimeHolder
+    {
+      // Shows the sync stamp as a 24-hour time, e.g. 14:05.
+      get { return _syncStamp.ToString("HH:mm"); }
+      // The setter ignores its value, so TimeHolder always comes from SyncStamp.
+      set { }
+    }
+    #endregion
+    public CloakRoomBE Clone()
+    {
+      return (CloakRoomBE)MemberwiseClone();
+    }
+    public bool HasChanges()
+    {
+      if (_initialHashCode != this.GetHashCode())
+        return true;
+      return false;
+    }
+  }
+}

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+namespace RalnoRa.Entities
+{
+	public class DocumentType  
+	{
+		private int _initialHashCode;
+		private EDocumentType _id;
+		private string _description;
+		private List<DocumentNature> _documentNatures;
+		
+		public DocumentType ()
+		{
+			// The snapshot is the default object hash, which is identity-based unless a subclass
+			// overrides GetHashCode; property changes do not alter it.
+			this._initialHashCode = this.GetHashCode();
+		}
+		
+		public EDocumentType Id
+		{
+			get{return this._id;}
+			set{this._id = value;}
+		}
+		
+		public List<DocumentNature> DocumentNatures
+		{
+			get{return this._documentNatures;}
+			set{this._documentNatures = value;}
+		}
+		
+		public string Description
+		{
+			get{return this._description;}
+			set{this._description = value;}
+		}
+		
+		public override string ToString ()
+		{
+			return this._description;
+		}
+		
+		/// <summary>
+		/// Shallow copy: the clone shares the same DocumentNatures list instance.
+		/// </summary>
+		public DocumentType Clone(){
+			return (DocumentType)this.MemberwiseClone();
+		}
+		
+		public bool HasChanges(){
+			if(this._initialHashCode != this.GetHashCode())
+				return true;
+			else
+				return false;			
+		}
+
+	}
+
+}

@@ -1,0 +1,115 @@
+namespace RalnoRa.Entities
+{
+    using System.ComponentModel;
+    using RalnoRa.Utils;
+
+    /// <summary>
+    /// Id is the unique key. Save and Delete also match rows by Id.
+    /// </summary>
+    [UniqueKeyId(new string[] { "Id" })]
+    [ClassTranslation(32153)]
+    public class EntityTypes
+    {
+        private int _initialHashCode;
+        private int _id;
+        private string _description;
+        private bool _useConfig;
+        private string _prefix;
+        private int _startingNumber;
+        private int _padding;
+        private int _sensitiveLevel;
+
+        public EntityTypes()
+        {
+            // Stores this object's hash code at construction. HasChanges compares the current hash
+            // code against it.
+            _initialHashCode = this.GetHashCode();
+        }
+
+        #region public properties
+
+        [DisplayNameLocalized(32154)]
+        [ColumnWidth(150)]
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
+        public int Id
+        {
+            get { return _id; }
+            set { _id = value; }
+        }
+
+        [ColumnWidth(350)]
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
+        [DisplayNameLocalized(32155)]//Nome da Entidade//Descrição
+        public string Description
+        {
+            get { return _description; }
+            set { _description = value; }
+        }
+
+        [DisplayNameLocalized(32156)]
+        [ColumnWidth(100)]
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
+        public bool UseConfig
+        {
+            get { return _useConfig; }
+            set { _useConfig = value; }
+        }
+        
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
+        [ColumnWidth(150)]
+        [DisplayNameLocalized(32157)]
+        public string Prefix
+        {
+            get { return _prefix; }
+            set { _prefix = value; }
+        }
+
+        [ColumnWidth(150)]
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
+        [DisplayNameLocalized(32158)]
+        public int StartingNumber
+        {
+            get { return _startingNumber; }
+            set { _startingNumber = value; }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
+        [ColumnWidth(150)]
+        [DisplayNameLocalized(32159)]//Preenchimento com zeros a esquerda
+        public int Padding
+        {
+            get { return _padding; }
+            set { _padding = value; }
+        }
+
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
+        [DisplayNameLocalized(39910)]
+        [ColumnWidth(50)]
+        public int SensitiveLevel
+        {
+            get { return _sensitiveLevel; }
+            set { _sensitiveLevel = value; }
+
+        }
+        #endregion
+        #region Methods
+
+        public EntityTypes Clone()
+        {
+            // All fields are value types or strings, so the copy shares nothing mutable. It also
+            // copies the stored construction hash code, so HasChanges on the clone compares
+            // against the original's value.
+            return (EntityTypes)this.MemberwiseClone();
+        }
+
+        public bool HasChanges()
+        {
+            if (_initialHashCode != this.GetHashCode())
+            {
+                return true;
+            }
+            return false;
+        }
+        #endregion
+    }
+}

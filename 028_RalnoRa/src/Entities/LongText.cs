@@ -1,0 +1,9 @@
+namespace RalnoRa.Entities
+{
+	public class LongText
+	{
+		public LongText()
+		{
+		}
+	}
+}

@@ -1,0 +1,24 @@
+namespace RalnoRa.Entities
+{
+    public enum SmartConnectionType
+    {
+        /// <summary>
+        /// Starts at one, so zero is no valid connection type.
+        /// </summary>
+        XDOrders = 1,
+        XDItems = 2,
+        KitchenDisplay = 3,
+        XDService = 4,
+        XDSAT = 5
+    }
+
+    public enum SmartConnectionServer
+    {
+        /// <summary>
+        /// Zero means no server, the default for an unset field.
+        /// </summary>
+        None = 0,
+        XDPOS = 1,
+        XDGC = 2
+    }
+}

@@ -1,0 +1,21 @@
+using System.ComponentModel;
+
+namespace RalnoRa.Utils
+{
+	/// <summary>
+	/// Implicit values from 0. Reordering the members changes the stored numbers.
+	/// </summary>
+	[TypeConverter(typeof(EnumTypeConverter))]
+		public enum BoardStatus{ 
+		[EnumDisplayName(30144)]
+		NeverOpened, 
+		[EnumDisplayName(30145)]
+		WithMovement, 
+		[EnumDisplayName(30146)]
+		Closed, 
+		[EnumDisplayName(30147)]
+		SubTotal, 
+		[EnumDisplayName(30148)]
+		Activated
+	}
+}

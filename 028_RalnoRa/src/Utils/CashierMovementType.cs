@@ -1,0 +1,22 @@
+namespace RalnoRa.Utils
+{
+	/// <summary>
+	/// NotDefined, at 0, has no display text.
+	/// </summary>
+	public enum CashierMovementType
+	{
+		NotDefined = 0,
+		[EnumDisplayName(10155)]
+		Opening = 1,
+		[EnumDisplayName(10156)]
+		Inlet = 2,
+		[EnumDisplayName(10157)]
+		Outlet = 3,
+		[EnumDisplayName(10158)]
+		Depletion = 4,
+		[EnumDisplayName(10167)]
+		sales = 5,
+		[EnumDisplayName(10168)]
+		Closing = 6
+	}
+}

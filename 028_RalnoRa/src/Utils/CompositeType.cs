@@ -1,0 +1,16 @@
+namespace RalnoRa.Utils
+{
+    /// <summary>
+    /// The numbers are display text ids.
+    /// </summary>
+    public enum CompositeType
+	{
+		[EnumDisplayName (39717)]
+		Composite= 0,		
+		[EnumDisplayName (39751)]
+		ProductionComposite = 1,		
+		[EnumDisplayName (39752)]
+		ProductionDeComposite= 2
+		
+	}
+}

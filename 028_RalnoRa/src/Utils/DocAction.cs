@@ -1,0 +1,12 @@
+namespace RalnoRa.Utils
+{
+	/// <summary>
+	/// New is 0 and the default.
+	/// </summary>
+	public enum DocAction
+	{
+		New = 0,
+		Edit = 1,
+		Delete = 2
+	}
+}

@@ -1,0 +1,22 @@
+namespace RalnoRa.Utils.Printing
+{
+	/// <summary>
+	/// Specifies identifiers to indicate layout's documents type.
+	/// </summary>
+	public enum LayoutTypes
+	{
+		/// <summary>
+		/// Identifies the rich list and label format.
+		/// </summary>
+		[EnumDisplayName(31104)]
+		ListAndLabel = 0,
+		/// <summary>
+		/// Identifies the rich html format.
+		/// </summary>
+		Html = 1,
+		/// <summary>
+		/// Identifies the Short Message Service format.
+		/// </summary>
+		SMS
+	};
+}

@@ -1,0 +1,25 @@
+namespace RalnoRa.Utils
+{
+	/// <summary>
+	/// Specifies identifiers to indicate view's pages that are able to cache themselves and their UI.
+	/// </summary>
+	public enum ViewCacheOptions
+	{
+		/// <summary>
+		///Specifies that none allow this view cache itself and its UI.
+		/// </summary>
+		AllowNone		= 0x00,
+		/// <summary>
+		/// Specifies that user listing page is able to cache itself and its UI.
+		/// </summary>
+		AllowList		= 0x01,
+		/// <summary>
+		/// Specifies that user view page is able to cache itself and its UI.
+		/// </summary>
+		AllowView		= 0x02,
+		/// <summary>
+		/// Specifies that user listing and view pages are able to cache themselves and their UI.
+		/// </summary>
+		AllowPreload	= 0x04
+	}
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Models;
+
+namespace RalnoRa.Framework
+{
+    /// <summary>
+    /// Import contract: Parse builds an entity from one row and reports through isNew whether it is
+    /// new.
+    /// </summary>
+    public interface ISwiftImport
+    {
+
+        Type ModelType { get; }
+
+        PresenterBase Presenter { get; }
+
+        SwiftImportConfig Config { get; set; }
+
+        SwiftImportDataSource Source { get; set; }
+
+        /// <summary>
+        /// Validation returns a response rather than throwing, with extra arguments passed through.
+        /// </summary>
+        FunctionResponse Validate(object entity, params object[] args);
+
+        List<ImportDataField> GetFields();
+
+        System.Collections.ObjectModel.ObservableCollection<Column> GetColumns();
+
+        object Parse(DataRow tableRow, out bool isNew);
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace RalnoRa.Framework
+{
+    /// <summary>
+    /// Selects which kind of value serves as the secondary id.
+    /// </summary>
+    public enum SecondaryIdMode
+    {
+        Type,
+        User,
+        Terminal
+    }
+}

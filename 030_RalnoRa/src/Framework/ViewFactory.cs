@@ -1,0 +1,47 @@
+namespace RalnoRa.Framework
+{
+    /// <summary>
+    /// Encapsulates the process of retrieving/creating controls.
+    /// </summary>
+    public abstract class ViewFactory
+    {
+        /// <summary>
+        /// The view manager is passed in but can be replaced later through the setter.
+        /// </summary>
+        private IViewManager _ViewManager;
+
+        public ViewFactory(IViewManager ViewManager)
+        {
+            _ViewManager = ViewManager;
+        }
+
+
+        public IViewManager ViewManager
+        {
+            get { return _ViewManager; }
+            set { _ViewManager = value; }
+        }
+
+        /// <summary>
+        /// This function has to be overwritten to create or append a new View from a given ViewModel.
+        /// </summary>
+        /// <param name="ViewModel"></param>
+        /// <returns></returns>
+        public abstract IView CreateOrAppendView(ViewModelBase ViewModel);
+
+
+        /// <summary>
+        /// This function has to be overwritten to create or append a preloaded View from a given ViewModel.
+        /// In most cases PreloadView will create or append a View just like CreateOrAppendView. 
+        /// Than in the second Moment this View will be loaded and transfered to the ViewManager to be stored.
+        /// </summary>
+        /// <param name="ViewModel"></param>
+        /// <returns></returns>
+        public virtual IView PreloadView(ViewModelBase ViewModel)
+        {
+            // The base returns null, so factories that do not override this produce no preloaded
+            // view.
+            return null;
+        }
+    }
+}

@@ -1,0 +1,359 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using RalnoRa.Entities;
+using RalnoRa.Resources;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Framework;
+
+/// <summary>
+/// Base for all view models. Events are public delegate fields, not events, so any holder can
+/// invoke or overwrite them, and they are cleared on dispose, finalize and view close.
+/// </summary>
+public abstract class ViewModelBase : BindableBase, IDisposable
+{
+    private string _viewId;
+    public EventHandler ViewLoaded;
+    public EventHandler BaseModelUpdated;
+    public EventHandler RefreshReport;
+    public EventHandler RefreshData;
+    public EventHandler ForceCommitEditing;
+    public EventHandler EntityModelDataChanged;
+    private EntityReportSettings _reportSettings;
+    public abstract Type ModelType { get; }
+    public abstract string Title { get; }
+    public abstract MenuGroups Menu { get; }
+    protected abstract bool CanExecute(CommandParameter param);
+    public ViewClosureRequestEventHandler ViewClosureRequest;
+    private bool _linked;
+    private bool _isBeingEdited;
+    private object _extraData;
+    public abstract PresenterBase BasePresenter { get; }
+    public abstract object BaseModel { get; }
+
+    /// <summary>
+    /// The finalizer runs the same teardown as Dispose, so it also calls the base Dispose.
+    /// </summary>
+    ~ViewModelBase()
+    {
+        // liberar memória
+        base.Dispose();
+        ViewLoaded = null;
+        BaseModelUpdated = null;
+        RefreshReport = null;
+        RefreshData = null;
+        ForceCommitEditing = null;
+        EntityModelDataChanged = null;
+        ViewClosureRequest = null;
+    }
+
+    /// <summary>
+    /// Dropping the handler references releases the subscribers held by this view model.
+    /// </summary>
+    public void Dispose()
+    {
+        // liberar memória
+        base.Dispose();
+        ViewLoaded = null;
+        BaseModelUpdated = null;
+        RefreshReport = null;
+        RefreshData = null;
+        ForceCommitEditing = null;
+        EntityModelDataChanged = null;
+        ViewClosureRequest = null;
+    }
+
+    protected virtual void ViewModelBase_ViewLoaded(object sender, EventArgs e)
+    {
+        // nada, para submeter overrides on this (when needed)
+    }
+
+    public virtual bool CanReceivePresenter
+    {
+        get { return false; }
+    }
+
+    /// <summary>
+    /// Copies nothing before the null check, so a handler removed between the check and the call is
+    /// not guarded against.
+    /// </summary>
+    public void OnViewLoaded()
+    {
+        if (ViewLoaded != null)
+        {
+            ViewLoaded(this, EventArgs.Empty);
+        }
+    }
+
+    public virtual bool IsDirty()
+    {
+        return false;
+    }
+
+    protected virtual bool IsBeingEdited
+    {
+        get { return _isBeingEdited; }
+        set { _isBeingEdited = value; }
+    }
+
+    protected void RaiseRefreshData()
+    {
+        if (RefreshData != null)
+        {
+            RefreshData(this, new EventArgs());
+        }
+    }
+
+    protected void RaiseForceCommitEditing()
+    {
+        if (ForceCommitEditing != null)
+        {
+            ForceCommitEditing(this, new EventArgs());
+        }
+    }
+
+    public string ViewId
+    {
+        get { return _viewId; }
+        protected set { _viewId = value; }
+    }
+
+    public bool Linked
+    {
+        get { return _linked; }
+        internal set
+        {
+            _linked = value;
+            RaisePropertyChanged("Linked");
+        }
+    }
+
+    public object ExtraData
+    {
+        get { return _extraData; }
+        set { _extraData = value; }
+    }
+
+    public bool SupportsDigitalArchive { get; set; }
+
+    public virtual MenuGroups EntityListExtraMenu
+    {
+        get { return null; }
+    }
+
+    /// <summary>
+    /// The action string is wrapped in a new CommandParameter and passed to the overload below.
+    /// </summary>
+    protected virtual MenuButton CreateMenuButton(string key, string caption, string action, string smallIcon, string icon, Action<CommandParameter> command)
+    {
+        return CreateMenuButton(key, caption, new CommandParameter(action), smallIcon, icon, command);
+    }
+
+    protected virtual MenuButton CreateMenuButton(string key, string caption, CommandParameter commandParameter, string smallIcon, string icon, Action<CommandParameter> command)
+    {
+        // The command is registered under the view id, so it stays alive until OnViewClosed
+        // unregisters that view's commands.
+        DelegateCommand<CommandParameter> menuCommand = new DelegateCommand<CommandParameter>(key, command, CanExecute);
+        // Stamps the key onto the caller's parameter object, so a parameter reused across buttons
+        // ends up with the last key.
+        commandParameter.CommandId = key;
+        CommandBroker.RegisterViewCommand(ViewId, menuCommand);
+        MenuButton menu = new MenuButton(key, caption, key, commandParameter)
+        {
+            SmallIcon = ResourceManager.GetImage(smallIcon),
+            Icon = ResourceManager.GetImage(icon),
+        };
+
+        return menu;
+    }
+
+    protected virtual SplitMenuButton CreateSplitMenuButton(string key, string caption, string smallIcon, string icon, List<MenuButton> buttons)
+    {
+        // Without a command there is no main button. A command is still registered, built with a
+        // null action.
+        return CreateSplitMenuButton(key, caption, (CommandParameter)null, smallIcon, icon, null, buttons);
+    }
+
+    protected virtual SplitMenuButton CreateSplitMenuButton(string key, string caption, string action, string smallIcon, string icon, Action<CommandParameter> command, List<MenuButton> buttons)
+    {
+        return CreateSplitMenuButton(key, caption, new CommandParameter(action), smallIcon, icon, command, buttons);
+    }
+
+    protected virtual SplitMenuButton CreateSplitMenuButton(string key, string caption, CommandParameter commandParameter, string smallIcon, string icon, Action<CommandParameter> command, List<MenuButton> buttons)
+    {
+        SplitMenuButton menu = new SplitMenuButton(key, caption, key, commandParameter);
+        menu.CommandID = key;
+        menu.SmallIcon = ResourceManager.GetImage(smallIcon);
+        menu.Icon = ResourceManager.GetImage(icon);
+        // Only a supplied command makes the split button's main part clickable; otherwise it acts
+        // only as a dropdown.
+        if (command != null)
+        {
+            menu.HaveMainButton = true;
+        }
+        DelegateCommand<CommandParameter> menuCommand = new DelegateCommand<CommandParameter>(key, command, CanExecute);
+        CommandBroker.RegisterViewCommand(ViewId, menuCommand);
+        // The buttons list must not be null or this loop throws.
+        foreach (MenuButton button in buttons)
+        {
+            menu.Items.Add(button);
+        }
+
+        return menu;
+    }
+
+    /// <summary>
+    /// Order matters here. Subclass cleanup runs first, then the handlers are dropped, then
+    /// commands are unregistered, and last any linked views are closed.
+    /// </summary>
+    public void OnViewClosed()
+    {
+        ViewClosed();
+        // ViewClosureRequest is not cleared here; RaiseViewClosureRequest clears it after firing
+        // once.
+        ViewLoaded = null;
+        BaseModelUpdated = null;
+        RefreshReport = null;
+        RefreshData = null;
+        ForceCommitEditing = null;
+        EntityModelDataChanged = null;
+        // Commands are kept registered only when a cache delegate exists and returns true for this
+        // view, so a cached view can be reopened with its commands intact.
+        if ((AllowCacheST.AllowCacheDelegate == null) || (!AllowCacheST.AllowCacheDelegate(this)))
+        {
+            CommandBroker.UnregisterViewCommands(ViewId);
+        }
+        ClearLinks();
+    }
+
+    public virtual void ViewClosed()
+    {
+        // nothing
+    }
+
+    public bool AllowEntityReports { get; protected set; }
+    public bool AllowMultipleInstances { get; protected set; }
+
+    /// <summary>
+    /// Fires the closure request at most once, because the handler is nulled after use. It returns
+    /// true even when no handler is attached.
+    /// </summary>
+    public bool RaiseViewClosureRequest(bool forceClosure = false)
+    {
+        // forceClosure skips the CanCloseRecord veto; linked views closed by ClearLinks use it.
+        if (forceClosure || CanCloseRecord())
+        {
+            if (ViewClosureRequest != null)
+            {
+                ViewClosureRequest(this, new ViewClosureRequestEventArgs(ViewId));
+                ViewClosureRequest = null;
+            }
+            return true;
+        }
+        return false;
+    }
+
+    public virtual bool CanCloseRecord()
+    {
+        return true;
+    }
+
+    public virtual bool CanBeClosed
+    {
+        get { return true; }
+    }
+
+    public virtual Type ModelKeyType
+    {
+        get { return null; }
+    }
+
+    public virtual bool EntityIsBeingEdited(object KeyId)
+    {
+        return false;
+    }
+
+    public virtual string ModelKeyString
+    {
+        get { return ""; }
+    }
+
+    public virtual string ColumnGenerator
+    {
+        get { return null; }
+    }
+
+    public void LinkTo(ViewModelBase Target, string SourceProperty, string TargetPropertyPath, bool permanent = false)
+    {
+        DynamicBindingProvider.CreateBinding(this, SourceProperty, Target, TargetPropertyPath, permanent);
+    }
+
+    public void LinkTo<T>(ViewModelBase Target, string SourceProperty, string TargetPropertyPath, bool permanent = false) where T : class
+    {
+        DynamicBindingProvider.CreateBinding(this, SourceProperty, Target, TargetPropertyPath, typeof(T), permanent);
+    }
+
+    public void LinkTo(ViewModelBase Target, bool permanent = false)
+    {
+        DynamicBindingProvider.CreateBinding(this, Target, permanent);
+    }
+
+    /// <summary>
+    /// Dependent views are read before the binding is removed, because after removal they can no
+    /// longer be found; each is then force-closed.
+    /// </summary>
+    public void ClearLinks()
+    {
+        _linked = false;
+        List<ViewModelBase> dependentViews = DynamicBindingProvider.GetDependentViews(this);
+        DynamicBindingProvider.RemoveBinding(this);
+        foreach (ViewModelBase viewModelBase in dependentViews)
+        {
+            viewModelBase.RaiseViewClosureRequest(true);
+        };
+    }
+
+    public virtual void BaseSetModel(object model)
+    {
+        // nothing
+    }
+
+    public virtual object MasterLink
+    {
+        set
+        {
+            // nothing
+        }
+    }
+
+    public virtual bool AllowEntityModel
+    {
+        get { return false; }
+    }
+
+    /// <summary>
+    /// The entity data is deserialized as JSON without a target type, so BaseSetModel receives a
+    /// generic JSON object rather than a typed model.
+    /// </summary>
+    public virtual void ApplyEntityModel(EntityModel entityModel)
+    {
+        BaseSetModel(JsonConvert.DeserializeObject(entityModel.EntityData));
+    }
+
+    public EntityReportSettings ReportSettings
+    {
+        get { return _reportSettings; }
+        set { _reportSettings = value; }
+    }
+
+    public virtual bool SupportsPrinting
+    {
+        get { return true; }
+    }
+
+    public virtual bool SupportsExporting
+    {
+        get { return true; }
+    }
+}

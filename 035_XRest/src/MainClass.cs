@@ -1,0 +1,22 @@
+using XDPeople.Utils;
+using XDPeople.Utils.Localization;
+using Gtk;
+
+
+namespace XRest
+{
+    class MainClass
+    {
+
+        /// <summary>
+        /// GTK must be initialised before any widget is built; Run blocks until the main loop
+        /// quits.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            Application.Init();
+            new BriroTraDg();
+            Application.Run();
+        }
+    }
+}

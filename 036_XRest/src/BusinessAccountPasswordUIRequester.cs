@@ -1,0 +1,21 @@
+using XDPeople;
+using XDPeople.BusinessAccountFlow.Authorization;
+using XDPeople.Entities;
+using XDPeople.Utils.Localization;
+
+namespace XRest
+{
+    public class BusinessAccountPasswordUIRequester : IBusinessAccountPasswordRequester
+    {
+        /// <summary>
+        /// Returns true only when the dialog ends with Accept; any other response, including
+        /// closing it, counts as refusal.
+        /// </summary>
+        public bool RequestPassword(BusinessAccount businessAccount)
+        {
+            var dialog = new PasswordUI(WidgetUtil.GetActiveWindow(), businessAccount.Password, Language.Translate(2450) + " - " + businessAccount.Name);
+            var result = dialog.Run();
+            return result == (int)Gtk.ResponseType.Accept;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using Gtk;
+using HollyLibrary;
+using NLog;
+using System;
+using XDPeople.Entities;
+using XDPeople.GC.Widgets;
+using XDPeople.PosDevices;
+
+namespace XRest
+{
+	public partial class DeliveryUI : Dialog, IIcBoxListener, IDisposable
+	{
+		/// <summary>
+		/// Holds one delivery order so its predicates can find that order's customer account and
+		/// delivery address; set item before using either method.
+		/// </summary>
+		private sealed class DeliveryCustomerMatch
+		{
+			public DeliveryStatusBE item;
+
+			internal bool IsCustomer(Entity entity)
+			{
+				// Casts without a check, so a non-Account entity throws InvalidCastException.
+				return ((Account) entity).KeyId == item.CustomerKeyId;
+			}
+
+			internal bool IsAddress(EntityAddress x)
+			{
+				return x.Id == item.CustomerAddressId;
+			}
+		}
+
+		private sealed class DeliveryCustomerMatchAlt
+		{
+			public DeliveryStatusBE item;
+
+			internal bool IsCustomer(Entity x)
+			{
+				return ((Account) x).KeyId == item.CustomerKeyId;
+			}
+
+			internal bool IsAddress(EntityAddress x)
+			{
+				return x.Id == item.CustomerAddressId;
+			}
+		}
+	}
+}

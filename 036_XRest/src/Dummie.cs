@@ -1,0 +1,12 @@
+using Gtk;
+
+namespace XRest
+{
+	[System.ComponentModel.ToolboxItem (true)]
+	public class Dummie : Gtk.Bin
+	{
+		public Dummie ()
+		{
+		}
+	}
+}

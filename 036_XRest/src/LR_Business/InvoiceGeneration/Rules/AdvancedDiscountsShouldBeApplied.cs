@@ -1,0 +1,24 @@
+using XDPeople.License;
+using XDPeople.Utils;
+using XRest.LR_Entity.InvoiceGeneration;
+
+namespace XRest.LR_Business.InvoiceGeneration.Rules
+{
+    /// <summary>
+    /// Promotional discounts apply only to consumption sale documents that are not VCH, with the
+    /// module licensed and a discount manager present.
+    /// </summary>
+    public class AdvancedDiscountsShouldBeApplied: IInvoiceRule
+    {
+        public bool IsTrueFor(IInvoicePropertiesLoader context) 
+        {
+            var xRestContext = context.GetProperties<XRestInvoiceProperties>();
+            
+            return SolroMex.IsModuleActive(LicenseModules.PromotionalEngine) &&
+                   InvoicingHelper.DiscountManager != null &&
+                   xRestContext.DocumentType.DocumentType == (int)DocumentDataBE.Type.Sale &&
+                   xRestContext.DocumentType.CashierFlow == (int)CashierOperationType.Consumption &&
+                   xRestContext.DocumentType.InvoiceType != "VCH";
+        }
+    }
+}

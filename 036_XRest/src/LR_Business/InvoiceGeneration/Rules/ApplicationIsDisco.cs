@@ -1,0 +1,16 @@
+using XDPeople.License;
+using XDPeople.Utils;
+
+namespace XRest.LR_Business.InvoiceGeneration.Rules
+{
+    /// <summary>
+    /// True only for the XDPub program.
+    /// </summary>
+    public class ApplicationIsDisco : IInvoiceRule
+    {
+        public bool IsTrueFor(IInvoicePropertiesLoader context)
+        {
+            return SolroMex.XDProgram == XDProg.XDPub;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using XDPeople.License;
+using XDPeople.Utils;
+
+namespace XRest.LR_Business.InvoiceGeneration.Rules
+{
+    /// <summary>
+    /// True when the contracts module is licensed.
+    /// </summary>
+    public class ItemContractsAreAvailable: IInvoiceRule
+    {
+        public bool IsTrueFor(IInvoicePropertiesLoader context)
+        {
+            return SolroMex.IsModuleActive(LicenseModules.Contracts);
+        }
+    }
+}

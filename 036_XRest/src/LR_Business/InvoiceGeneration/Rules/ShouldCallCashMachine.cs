@@ -1,0 +1,26 @@
+using XDPeople.Business;
+using XDPeople.Entities;
+using XDPeople.Utils;
+using XRest.LR_Entity.InvoiceGeneration;
+
+namespace XRest.LR_Business.InvoiceGeneration.Rules
+{
+    /// <summary>
+    /// True when a cash machine is configured and cash is used, either as the header payment type
+    /// or as any payment detail.
+    /// </summary>
+    public class ShouldCallCashMachine: IInvoiceRule
+    {
+        public bool IsTrueFor(IInvoicePropertiesLoader context)
+        {
+            XRestInvoiceProperties xRestInvoiceProperties = context.GetProperties<XRestInvoiceProperties>();
+            if (CashMachine.HasConfiguredMachine)
+            {
+                if (!(xRestInvoiceProperties.PaymentTypeBE.PaymentMechanism == PaymentMechanism.Cash.ToString()))
+                    return xRestInvoiceProperties.InvoicePaymentDetailsList?.Exists(o => o.PaymentMechanism == PaymentMechanism.Cash.ToString()) ?? false;
+                return true;
+            }
+            return false;
+        }
+    }
+}

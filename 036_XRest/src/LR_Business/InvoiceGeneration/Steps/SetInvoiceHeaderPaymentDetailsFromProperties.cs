@@ -1,0 +1,36 @@
+using XDPeople.Business;
+using XDPeople.Entities.Business;
+using XDPeople.Utils;
+using LR_Money;
+using XDPeople.Entities;
+using XDPeople.Utils.Localization;
+using XRest.LR_Entity.InvoiceGeneration;
+
+namespace XRest.LR_Business.InvoiceGeneration.Steps
+{
+    /// <summary>
+    /// Must run before SetInvoiceHeaderDueValue, which reads this list.
+    /// </summary>
+    public class SetInvoiceHeaderPaymentDetailsFromProperties : IInvoiceStep
+    {
+        private XRestInvoiceProperties _properties;
+        private BoardInvoiceDetails _invoiceDetails;
+
+        public string Identifier => "SetInvoiceHeaderPaymentDetailsFromProperties";
+
+        public void Setup(IInvoicingEngine context)
+        {
+            _properties = context.GetProperties<XRestInvoiceProperties>();
+            _invoiceDetails = context.GetProperties<BoardInvoiceDetails>();
+        }
+
+        public FunctionResponse<InvoiceStepSummary> Execute()
+        {
+            var response = InvoicingEngineResponses.DefaultSuccess();
+            // This assigns the same list reference rather than a copy, so later changes through
+            // either the header or the properties show in both.
+            _invoiceDetails.InvoiceHeader.InvoicePaymentDetailsList = _properties.InvoicePaymentDetailsList;
+            return response;
+        }
+    }
+}

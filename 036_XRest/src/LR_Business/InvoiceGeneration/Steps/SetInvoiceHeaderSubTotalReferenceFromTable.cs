@@ -1,0 +1,33 @@
+using XDPeople.Business;
+using XDPeople.Entities.Business;
+using XDPeople.Utils;
+using LR_Money;
+using XDPeople.Entities;
+using XDPeople.Utils.Localization;
+using XRest.LR_Entity.InvoiceGeneration;
+
+namespace XRest.LR_Business.InvoiceGeneration.Steps
+{
+    public class SetInvoiceHeaderSubTotalReferenceFromTable : IInvoiceStep
+    {
+        private XRestInvoiceProperties _properties;
+        private BoardInvoiceDetails _invoiceDetails;
+
+        public string Identifier => "SetInvoiceHeaderSubTotalReferenceFromTable";
+
+        public void Setup(IInvoicingEngine context)
+        {
+            _properties = context.GetProperties<XRestInvoiceProperties>();
+            _invoiceDetails = context.GetProperties<BoardInvoiceDetails>();
+        }
+
+        public FunctionResponse<InvoiceStepSummary> Execute()
+        {
+            var response = InvoicingEngineResponses.DefaultSuccess();
+            // Copies the board's subtotal reference onto the invoice header, so the header always
+            // matches the board at the time this step runs.
+            _invoiceDetails.InvoiceHeader.SubTotalReference = _properties.Board.SubTotalReference;
+            return response;
+        }
+    }
+}

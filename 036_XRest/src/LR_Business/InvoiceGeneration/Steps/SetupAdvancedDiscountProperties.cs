@@ -1,0 +1,32 @@
+using XDPeople.Business;
+using XDPeople.Entities.Business;
+using XDPeople.Utils;
+using XDPeople.Entities;
+using XDPeople.Utils.Localization;
+using XRest.LR_Entity.InvoiceGeneration;
+using XDPeople.DbContext;
+
+namespace XRest.LR_Business.InvoiceGeneration.Steps
+{
+    public class SetupAdvancedDiscountProperties : IInvoiceStep
+    {
+        private IInvoicingEngine _context;
+
+        public string Identifier => "SetupAdvancedDiscountProperties";
+
+        public void Setup(IInvoicingEngine context)
+        {
+            _context = context;
+        }
+
+        public FunctionResponse<InvoiceStepSummary> Execute()
+        {
+            var response = InvoicingEngineResponses.DefaultSuccess();
+            // Registers discount properties whose Settings are null, which replaces any
+            // AdvancedDiscountProperties already held by the engine for the steps that follow.
+            var properties = new AdvancedDiscountProperties { Settings = null };
+            _context.SetProperties(properties);
+            return response;
+        }
+    }
+}

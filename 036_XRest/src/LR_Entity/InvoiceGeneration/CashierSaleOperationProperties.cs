@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using XDPeople.BusinessAccountFlow.Operation;
+using XDPeople.Entities;
+using XRest.LR_Business.InvoiceGeneration;
+
+namespace XRest.LR_Entity.InvoiceGeneration
+{
+    /// <summary>
+    /// Invoice step data with the cashier sale operation and the ledger lines it processed.
+    /// </summary>
+    public class CashierSaleOperationProperties : IInvoiceStepProperties
+    {
+        public CashierSalesDocumentOperation CashierSaleOperation { get; set; }
+        public List<BusinessAccountLedgerBE> ProcessedCashierProducts { get; set; }
+    }
+}

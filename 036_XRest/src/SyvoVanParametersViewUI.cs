@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using XDPeople.GC.Reports.Model;
+using XDPeople.GC.Reports.ViewModel;
+using XDPeople.Framework;
+using XDPeople.Framework.Dependency;
+
+using Gtk;
+using XDPeople;
+using XDPeople.Utils;
+using XDPeople.Utils.Localization;
+using XDPeople.Widgets;
+using XDPeople.GC.Widgets;
+using XDPeople.GC.RadioLibrary;
+
+using XDPeople.Services;
+
+namespace XRest
+{
+    /// <summary>
+    /// This class corresponds to a visual parameter interface generated for reports.
+    /// Class SyvoVanParametersViewUI 
+    /// Esta classe corresponde a uma interface visual dos parâmetros gerados para relatórios.
+    /// </summary>
+    public partial class SyvoVanParametersViewUI : CommonFormUI
+    {
+        private Boolean _dialogResult { get; set; }
+
+        /// <summary>
+        /// This dictionary maps each parameter to the value to restore on cancel or close. Only
+        /// entries in it are rolled back.
+        /// </summary>
+        private Dictionary<ReportParameter, object> paramOriginalValues = new Dictionary<ReportParameter, object>();
+
+        /// <summary>
+        /// SyvoVanParametersViewUI 
+        /// Constructor for report parameter viewing class    
+        /// </summary>
+        /// <param name="parent">Receives the parent window</param>
+        /// <param name="paramGroup">Receives the parameter system reference - Framework</param>
+        public SyvoVanParametersViewUI(Window parent, List<ReportParameterGroup> paramGroup) : base(parent,1024,768, "reportParameters", Language.Translate(43292)) {
+            // The controls are built before Initialize, and Run blocks inside the constructor, so
+            // the dialog has closed by the time the constructor returns and DialogResult can be
+            // read.
+            MyBuild(paramGroup);
+            Initialize(CommonFormUI.FormType.OkCancelForm, true);
+            this.Modal = true;
+            this.ShowAll();
+            this.Run();
+        } //Fim do construtor SyvoVanParametersViewUI	
+
+        /// <summary>
+        /// Obtém o dialog result.
+        /// </summary>
+        /// <returns>Retorna o valor do dialog result</returns>
+        public Boolean DialogResult
+        {
+            get { 
+                return _dialogResult; 
+            }
+        }
+
+        /// <summary>
+        /// Controla o estado de adição do box de parametros ao container de parametros.
+        /// </summary>
+        /// <param name="paramGroup">Recebe a parametrização do dialogo no formato padrão para xml</param>
+        /// <param name="control">Recebe o box com os valores</param>
+        /// <param name="e">Recebe os dados do evento</param>
+        private void ReportParameterGroupPropertyChaged(ReportParameterGroup paramGroup, Widget control, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            // Only visibility and enablement are mirrored on the group's widget. Other property
+            // changes are ignored.
+            switch (e.PropertyName)
+            {
+                case "IsVisible":
+                    control.Visible = paramGroup.IsVisible;
+                    break;
+                case "IsEnabled":
+                    control.Sensitive = paramGroup.IsEnabled;
+                    break;
+
+            }
+        }
+
+        /// <summary>
+        /// Controla o estado de adição do box de parametros unitários ao container de parametros.
+        /// </summary>
+        /// <param name="param">Recebe a parametrização do dialogo no formato padrão para xml</param>
+        /// <param name="control">Recebe o box com os valores</param>
+        /// <param name="e">Recebe os dados do evento</param>
+        private void ReportParameterPropertyChaged(ReportParameter param, Widget control, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case "IsVisible":
+                    control.Visible = param.IsVisible;
+                    break;
+                case "IsEnabled":
+                case "IsReadOnly":
+                    // The control is editable only when it is enabled and not read-only, so either
+                    // property change recomputes both.
+                    control.Sensitive = param.IsEnabled && !param.IsReadOnly;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// FormButtonOK_Clicked 
+        /// Método para liberar o butão ok do dialog dos parametros.
+        /// </summary>
+        /// <param name="button">Recebe o valor button</param>
+        public override void FormButtonOK_Clicked(XDctrButtonWT button)
+        {
+            // The result is set before the dialog is closed. The close goes through the base
+            // method directly, so the restore loop in the override below is skipped and the
+            // entered values are kept.
+            _dialogResult = true; //Liberado
+            base.FormButtonExit_Clicked(button);
+
+        } //Fim do método FormButtonOK_Clicked
+
+        /// <summary>
+        /// Método de tratamento para o botão de cancelar.
+        /// </summary>
+        /// <param name="button">Recebe o valor button</param>
+        public override void FormButtonExit_Clicked(XDctrButtonWT button) {
+            // Each stored value is restored and SelectedChanged is raised again, so dependent
+            // parameters recompute from the restored values.
+            foreach (var item in this.paramOriginalValues)
+            {
+                item.Key.SetParameterValue(item.Value, true);
+                CommandParameter commandParam = new CommandParameter("SelectedChanged");
+                if (item.Key.SelectedChanged.CanExecute(commandParam))
+                    item.Key.SelectedChanged.Execute(commandParam);
+            }
+            base.FormButtonExit_Clicked(button);
+        }
+
+    } //Fim da classe SyvoVanParametersViewUI
+} //Fim do namespace XRest
