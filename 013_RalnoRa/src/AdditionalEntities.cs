@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 using RalnoRa.Data;
-using RalnoRa.Data.AuxData.PreSale;
 using RalnoRa.Entities;
-using RalnoRa.Entities.FiscalPrinters.Control_Id;
 using RalnoRa.Entities.SyncServer;
 using RalnoRa.Entities.SyncServer.TransactionalOperations;
-using RalnoRa.UBL.DTO.Invoice;
-using RalnoRa.UBL.DTO.SpedFile;
-using RalnoRa.UBL.ObjectsBase;
-using RalnoRa.UBL.Product.Aliquot;
 using RalnoRa.Utils;
 
 namespace RalnoRa

@@ -1,18 +1,11 @@
 using MySqlConnector;
 using System;
 using System.Data;
-using Dapper.Contrib.Extensions;
 using RalnoRa.Entities;
-using RalnoRa.Database.MYSQL;
-using RalnoRa.Data.MySQL;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Dapper;
 using Microsoft.CSharp.RuntimeBinder;
-using RalnoRa.Entities.Util;
-using RalnoRa.Entities.BemaConstants;
-using RalnoRa.Entities.MyControls;
 using System.IO;
-using RalnoRa.Entities.Salespersons;
 using RalnoRa.Utils;
 using RalnoRa.Data;
 

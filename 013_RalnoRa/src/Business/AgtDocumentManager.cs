@@ -7,7 +7,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using ErrorMessages = RalnoRa.Entities.ErrorMessages;
 using DocumentHeaderProvider = RalnoRa.Data.Providers.DocumentHeaderProvider;
 

@@ -6,7 +6,7 @@ using RalnoRa.Framework;
 using RalnoRa.Framework.ParallelWaiting;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using NLog;
 
 namespace RalnoRa.Business

@@ -4,7 +4,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using RalnoRa.BusinessAccountFlow.CashierSession;
 using RalnoRa.BusinessAccountFlow.Operation;

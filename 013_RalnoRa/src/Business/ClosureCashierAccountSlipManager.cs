@@ -4,7 +4,7 @@ using RalnoRa.Entities;
 // Utils
 using RalnoRa.Utils;
 using RalnoRa.Utils.Application;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

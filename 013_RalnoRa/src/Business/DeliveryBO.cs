@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business

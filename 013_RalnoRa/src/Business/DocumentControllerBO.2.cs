@@ -7,7 +7,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.CommonStructures;
 
 using RalnoRa.Utils.Exceptions;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using RalnoRa.Utils;
 using RalnoRa.Utils.ExtensionMethods;

@@ -377,8 +377,6 @@ namespace RalnoRa.Business
       return happyHourPriceLine;
     }
 
-    public delegate void EventHandlerItemAdded(DocumentBodyBO documentBodyBO, DocumentBodyBE body, ItemBE item);
-    public delegate void EventHandlerItemRemoved(DocumentBodyBO documentBodyBO, DocumentBodyBE body);
 
     /// <summary>
     /// Faz o refresh da grelha de visualização dos documentos

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using RestSharp;
-using RestSharp.Serializers.NewtonsoftJson;
 using System.Configuration;
 using RalnoRa.Entities;
 using Method = RestSharp.Method;

@@ -14,7 +14,7 @@ using System.Xml.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Entities.IAInvoiceImporter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static System.Net.Mime.MediaTypeNames;
 using Customer = RalnoRa.Entities.IAInvoiceImporter.Customer;
 using Invoice = RalnoRa.Entities.IAInvoiceImporter.Invoice;

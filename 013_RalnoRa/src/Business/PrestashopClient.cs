@@ -12,7 +12,7 @@ using RalnoRa.License;
 using RalnoRa.Plugins;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

@@ -5,7 +5,7 @@ using Dapper.Contrib.Extensions;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using RalnoRa.Business.EventArguments.ServerBridge;
 using RalnoRa.Data;

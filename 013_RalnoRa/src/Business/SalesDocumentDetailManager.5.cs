@@ -11,7 +11,7 @@ using RalnoRa.Services.Administration.ItemTypes;
 using RalnoRa.Services.Sales;
 using RalnoRa.Services.UserManagement;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Settings;
 
 namespace RalnoRa.Business

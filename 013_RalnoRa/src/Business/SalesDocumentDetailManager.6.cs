@@ -6,7 +6,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

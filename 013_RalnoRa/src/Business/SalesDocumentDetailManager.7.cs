@@ -8,7 +8,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Utils.ConfigurationManager;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Exceptions;
 using RalnoRa.Framework;
 using WeighingScaleManager = RalnoRa.Business.WeighingScaleManager;

@@ -8,7 +8,7 @@ using RalnoRa.Exceptions;
 using RalnoRa.Framework;
 using RalnoRa.Scales;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

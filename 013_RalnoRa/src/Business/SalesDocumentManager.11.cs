@@ -8,7 +8,7 @@ namespace RalnoRa.Business
     using RalnoRa.Entities.Payments;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Entities.SAFT;
     using System.Linq;
     using System.Collections.ObjectModel;

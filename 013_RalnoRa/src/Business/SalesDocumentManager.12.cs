@@ -11,7 +11,7 @@ using RalnoRa.Data;
 using System.IO;
 using System.Threading.Tasks;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Loyalty_Processor;
 
 namespace RalnoRa.Business

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.EF.AppServer;

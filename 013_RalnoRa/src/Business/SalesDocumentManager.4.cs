@@ -5,7 +5,7 @@ namespace RalnoRa.Business
     using System.Linq;
     using RalnoRa.Entities;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Framework;
     using RalnoRa;
     using RalnoRa.Business.Enterprise;

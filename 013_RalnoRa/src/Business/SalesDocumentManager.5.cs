@@ -8,7 +8,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RestSharp;
 using RalnoRa.License;

@@ -6,7 +6,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using ECommerce_Integration_Models.Requests;
 using System.Threading.Tasks;
 using RalnoRa.Loyalty_Processor;

@@ -23,7 +23,7 @@ using RalnoRa.UBL.Trentino.Classes.Instances.Invoice.BundleVendor;
 using RalnoRa.UBL.Trentino.Classes.Instances.Invoice.Extensions;
 using RalnoRa.Utils;
 using RalnoRa.Utils.ATCUD;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

@@ -9,7 +9,7 @@ using RalnoRa.Data;
 using RalnoRa.Data.Exceptions;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Xml;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Language = RalnoRa.Utils.Localization.Language;
 
 namespace RalnoRa.Business

@@ -8,7 +8,7 @@ using RalnoRa.Entities.Logistics;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

@@ -8,7 +8,7 @@ using IcBoxClassLibrary.Classes.Printing.XDDatagridPrinting;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Windows;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils.SVSchema;

@@ -4,7 +4,7 @@ using System.Text;
 using RalnoRa.Entities;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.PosDevices.ScalesCheckout;
 using RalnoRa.PosDevices.ScalesLarge;
 

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using RalnoRa.Entities.TorleDor;
 using RalnoRa.Framework;
 using RalnoRa.PosDevices;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.License;

@@ -8,7 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.TaxFree;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Exceptions;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using RalnoRa.PosDevices;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Data;

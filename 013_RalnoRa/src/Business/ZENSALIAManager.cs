@@ -12,7 +12,7 @@ using RalnoRa.Utils;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.License;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business
 {

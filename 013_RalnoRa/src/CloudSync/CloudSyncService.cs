@@ -17,7 +17,7 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.CloudSync;
 using RalnoRa.Utils.CloudSync.Delegates;
 using RalnoRa.Utils.CloudSync.Model;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.CloudSync
 {

@@ -1,4 +1,3 @@
-using RalnoRa.UI;
 using RalnoRa.Utils;
 
 namespace RalnoRa.CloudSync

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Framework;

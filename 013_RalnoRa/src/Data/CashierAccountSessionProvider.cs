@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.Common;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.Entities.Enums;
 
 namespace RalnoRa.Data

@@ -6,7 +6,7 @@ using System.Linq;
 
 using RalnoRa.Data.Bridge;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Data

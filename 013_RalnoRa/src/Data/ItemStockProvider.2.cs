@@ -5,7 +5,7 @@ using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Exceptions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Data
 {

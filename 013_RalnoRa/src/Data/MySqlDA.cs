@@ -9,7 +9,7 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Exceptions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using MySqlConnector;
 using System.IO;

@@ -8,7 +8,7 @@ using RalnoRa.Framework.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Exceptions;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Data;
 using System.Data.Common;
 using RalnoRa.Data.Providers;

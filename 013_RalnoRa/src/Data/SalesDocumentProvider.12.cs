@@ -12,7 +12,7 @@ namespace RalnoRa.Data
     using RalnoRa.Entities;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     public partial class SalesDocumentProvider
     {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Dapper;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
 using RalnoRa.Data.Providers;
 

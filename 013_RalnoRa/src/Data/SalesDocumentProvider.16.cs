@@ -9,7 +9,7 @@ using RalnoRa.License;
 using RalnoRa.Business;
 using RalnoRa.Serial;
 using System.Data.Common;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Dapper;
 using Dapper.Contrib;
 using Dapper.Contrib.Extensions;

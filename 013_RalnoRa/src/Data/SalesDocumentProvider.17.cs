@@ -8,7 +8,7 @@ using RalnoRa.Internal;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
 using RalnoRa.License;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.PrintFormat;
 using Ionic.Zip;
 using MySqlConnector;

@@ -8,7 +8,7 @@ using RalnoRa.Shared.Multimedia;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using SGR;
 using RalnoRa.Entities.WebServices.Bidding;
 using Newtonsoft.Json;

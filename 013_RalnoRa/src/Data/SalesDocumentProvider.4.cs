@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 using System.Data.Common;
 using Newtonsoft.Json;

@@ -5,7 +5,7 @@ using System.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Sales.Contract.Interface;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Data;
 using System.Linq;

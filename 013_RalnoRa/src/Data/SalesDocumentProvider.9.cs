@@ -22,7 +22,7 @@ using RalnoRa.ItemExtraInfo;
 using RalnoRa.Plugins;
 using RalnoRa.UBL;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Data
 {

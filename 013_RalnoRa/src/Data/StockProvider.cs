@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using RalnoRa.Data.Providers;
 using System.Data.Common;

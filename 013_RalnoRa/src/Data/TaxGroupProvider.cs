@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XDTools;
 
 namespace RalnoRa.Data

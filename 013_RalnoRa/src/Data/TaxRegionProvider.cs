@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DbParameter = System.Data.Common.DbParameter;
 using IDbDataParameter = System.Data.IDbDataParameter;
 

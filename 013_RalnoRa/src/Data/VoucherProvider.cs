@@ -9,7 +9,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
-    public class VoucherProvider : IEntityProvider<Entities.Voucher>, IEntityProvider<Entities.Voucher, string>
+    public partial class VoucherProvider : IEntityProvider<Entities.Voucher>, IEntityProvider<Entities.Voucher, string>
     {
         private readonly DbUniversal _currentDb;
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using RalnoRa.Utils.BusinessLogic;
 
 namespace RalnoRa.Entities
 {

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using RalnoRa.Framework;
 using RalnoRa.Properties;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 
 namespace RalnoRa.Entities

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using RalnoRa.Framework;
 using RalnoRa.Properties;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Entities
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.Core;
-using RalnoRa.Entities.Interfaces;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Entities
 {

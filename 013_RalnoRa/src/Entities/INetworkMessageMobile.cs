@@ -1,4 +1,3 @@
-using systemIC;
 
 namespace RalnoRa.Entities
 {

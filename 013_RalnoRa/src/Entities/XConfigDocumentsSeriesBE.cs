@@ -2,7 +2,7 @@ using RalnoRa.Utils;
 using RalnoRa.DataSync.Syncers;
 using System;
 using System.ComponentModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Core;
 using System.Collections.Generic;
 

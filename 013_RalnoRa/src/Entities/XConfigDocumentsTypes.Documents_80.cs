@@ -1,5 +1,3 @@
-using systemIC;
-using IcBoxClassLibrary.Json;
 using System.Text.Json;
 using MessagePack;
 using RalnoRa.Utils;

@@ -3,7 +3,7 @@ namespace RalnoRa.Entities
     using Entities.EntityAttributes;
     using System.Linq;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Utils.Translatable;
 
     /// <summary>

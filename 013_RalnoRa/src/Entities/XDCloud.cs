@@ -4,7 +4,7 @@ using System;
 using System.Text;
 using RalnoRa.Utils;
 using Newtonsoft.Json;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.DataSync.Syncers;
 using RalnoRa.Utils.Translatable;
 

@@ -1,8 +1,5 @@
 using System;
-using IcBoxClassLibrary.Resources;
-using RalnoRa.CSharpScript;
 
-using systemIC;
 using RalnoRa.Data;
 
 namespace RalnoRa.Entities

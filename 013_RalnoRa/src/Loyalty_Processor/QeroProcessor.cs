@@ -7,7 +7,7 @@ using RalnoRa.Business;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace RalnoRa.Loyalty_Processor

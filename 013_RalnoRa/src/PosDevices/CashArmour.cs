@@ -12,7 +12,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Framework.DataTransfer;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Environment = System.Environment;
 
 #endregion

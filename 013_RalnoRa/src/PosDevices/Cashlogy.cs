@@ -15,7 +15,7 @@ namespace RalnoRa.PosDevices
     using Newtonsoft.Json;
     using NLog;
     using Utils;
-    using Utils.Localization;
+    using static Utils.Localization;
     using Business;
 
     public class Cashlogy : ICashMachine, ICashMachineBackOfficeOperation

@@ -4,7 +4,7 @@ using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Utils;
 using RalnoRa.Data.Providers;

@@ -9,7 +9,7 @@ using System.ComponentModel.Composition;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.PosDevices
 {

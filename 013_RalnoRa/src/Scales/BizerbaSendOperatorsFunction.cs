@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Scales
 {

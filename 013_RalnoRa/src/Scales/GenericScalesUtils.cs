@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using RalnoRa.Utils;
 

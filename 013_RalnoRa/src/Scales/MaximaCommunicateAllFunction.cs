@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Scales
 {

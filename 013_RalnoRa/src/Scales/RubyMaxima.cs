@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Globalization;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using RalnoRa.Business;
 using RalnoRa.Data;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Reflection;
-using RalnoRa.Collections;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Security.Cryptography;
-using static RalnoRa.BL.DataBaseManager;
-using static RalnoRa.Data.GenericData;
 
 namespace RalnoRa.Utils
 {

@@ -9,7 +9,7 @@ namespace RalnoRa.Business
     using Newtonsoft.Json;
     using System.Text.RegularExpressions;
     using Utils;
-    using Utils.Localization;
+    using static Utils.Localization;
 
     /// <summary>
     /// Business logic for fixed printers and the DOK print templates. A single instance is shared

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Framework;
 
@@ -164,241 +164,22 @@ namespace RalnoRa.Business
             return response;
         }
 
-        public void InsertStockableItems()
-        {
-            var details = new List<SalesDocumentDetail>();
-            var detailsDictionary = new Dictionary<string, SalesDocumentDetail>(StringComparer.InvariantCultureIgnoreCase);
-
-            int docDetailsCount = _document.Details.Count;
-
-            // The count leaves out the trailing empty entry row, so the question is asked only
-            // when real lines exist.
-            if (docDetailsCount >= 1 && (_document.Details[_document.Details.Count - 1].State == DetailStateType.New))
-                docDetailsCount--;
-
-
-            MessageOption selOption = null;
-
-            var options = new List<MessageOption>();
-            options.Add(new MessageOption("Images/32x32/table_rows-add.png", Language.Translate(37720), Language.Translate(37721), Language.Translate(37722)));
-            options.Add(new MessageOption("Images/32x32/table_rows-remove-add.png", Language.Translate(37723), Language.Translate(37724), Language.Translate(37725)));
-
-            if (docDetailsCount > 0)
-            {
-                var title = Language.Translate(33827);
-                var sub_title = Language.Translate(37556);
-                var description = Language.Translate(37557);
-
-
-                // The first option is preselected. A null result means the user cancelled, and the
-                // document is left unchanged.
-                selOption = MessageDispatcher.ShowOptionsMessage(true, title, sub_title, description, options, options[0]);
-
-
-                if (selOption == null)
-                    return;
-            }
-
-            var waitDialog = MessageDispatcher.ShowWaitingDialog(Language.Translate(39309));
-
-            try
-            {
-                ItemStockProvider stockProv = new ItemStockProvider(_context);
-
-                Dictionary<string, ItemStock> dictStock = null;
-                // Supply documents read stock at the document's tax point date; other types read
-                // current stock.
-                if (_document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Supply)
-                {
-                    dictStock = stockProv.GetAllForWarehouse(_defaultWarehouseId, this._defaultTaxPointDate);
-                }
-                else
-                {
-                    dictStock = stockProv.GetAllForWarehouse(_defaultWarehouseId);
-                }
-
-                
-
-                bool checkExistence = false;
-                // This compares references. Only the first option keeps existing lines and skips
-                // items already on them. Otherwise the working list starts empty, so the document
-                // lines are replaced with the full stock list. This also happens when there were
-                // no lines and no question was asked.
-                if ((object)selOption == (object)options[0])
-                {
-                    checkExistence = true;
-                    detailsDictionary = BuildDetailsDictionary(details);
-                }
-
-                for (int i = 0; i < GlobalVars.GlobalListItemBE.Count; i++)
-                {
-                    InsertItem(checkExistence, detailsDictionary, GlobalVars.GlobalListItemBE[i], details, dictStock);
-                }
-
-
-                // Any exception before this point is swallowed and the document keeps its previous
-                // lines. The wait dialog is always closed by the finally block.
-                _document.Details = new ObservableCollection<SalesDocumentDetail>(details);
-                this.Calculate();
-
-                this.OnRefreshDetails();
-            }
-            catch { }
-            finally { waitDialog.Cancel(); waitDialog.Dispose(); }
-        }
 
         /// <summary>
         /// Appends every saved, inventoriable document line to the caller's list. It returns them
         /// keyed case-insensitively by GetUniqueKey(false). When two lines share a key, the first
         /// one is kept in the dictionary.
         /// </summary>
-        private Dictionary<string, SalesDocumentDetail> BuildDetailsDictionary(List<SalesDocumentDetail> details)
-        {
-            var existentItems = new Dictionary<string, SalesDocumentDetail>(StringComparer.InvariantCultureIgnoreCase);
-            foreach (var d in _document.Details)
-            {
-                if (d.State != DetailStateType.New && d.Item.ItemType != ItemType.NonInventoriable)
-                {
-                    var key = d.GetUniqueKey(false);
-
-                    details.Add(d);
-                    if (!existentItems.ContainsKey(key))
-                        existentItems.Add(key, d);
-                }
-            }
-            return existentItems;
-        }
 
         /// <summary>
         /// Skips non-inventoriable, non-stock-controlled and discontinued items. For items with
         /// stock attributes, it inserts one line per combination of attribute values.
         /// </summary>
-        private void InsertItem(bool checkExistence, Dictionary<string, SalesDocumentDetail> existentItems, ItemBE item, List<SalesDocumentDetail> details, Dictionary<string, ItemStock> stock)
-        {
-            if (item.ItemType == ItemType.NonInventoriable || !item.StockControl || item.Discontinued)
-                return;
-
-            bool isValid = true;
-            if (item.AttributeInfo != null && item.AttributeInfo.HasAttributes)
-            {
-                var attributes = item.AttributeInfo.GetStockAttributes();
-                var auxDetails = new List<List<ItemAttributeElement>>();
-                foreach (var att in attributes)
-                {
-                    // Snapshot of the combinations built before this attribute. Every value after
-                    // the first extends a fresh copy of this snapshot. For example, Color {R,B}
-                    // then Size {S,M}: S is appended to [R],[B] in place; M is appended to copies,
-                    // giving [R,S],[B,S],[R,M],[B,M].
-                    var detailsCopy = auxDetails.Select(x => x.ToList()).ToList();
-                    for (int i = 0; i < att.Values.Count; i++)
-                    {
-                        if (detailsCopy.Count > 0)
-                        {
-                            if (i == 0)
-                            {
-                                foreach (var det in auxDetails)
-                                {
-                                    det.Add(new ItemAttributeElement(att.Id, att.Values[i].Id));
-                                }
-                            }
-                            else
-                            {
-                                var detCopy = detailsCopy.Select(x => x.ToList()).ToList();
-                                foreach (var det in detCopy)
-                                {
-                                    det.Add(new ItemAttributeElement(att.Id, att.Values[i].Id));
-                                }
-
-                                auxDetails.AddRange(detCopy);
-                            }
-                        }
-                        else
-                        {
-                            // The first attribute seeds one single-element combination per value.
-                            // An attribute with no values adds nothing and leaves the list as it
-                            // was.
-                            auxDetails.Add(new List<ItemAttributeElement>() { new ItemAttributeElement(att.Id, att.Values[i].Id) });
-                        }
-                    }
-                }
-
-                foreach (var d in auxDetails)
-                {
-                    var stockKey = ItemAttributeElement.GetKey(d);
-                    // The item key and the attribute key are concatenated, so the result can be
-                    // compared with the keys produced by GetUniqueKey(false) in the dictionary.
-                    var currentKey = item.KeyId + stockKey;
-                    
-                    if(checkExistence)
-                        isValid = !existentItems.ContainsKey(currentKey);
-
-                    if (isValid)
-                        InsertItem(item, stockKey, details, stock, existentItems);
-                }
-            }
-            else
-            {
-                // Without attributes, the plain KeyId is the lookup key.
-                if (checkExistence)
-                    isValid = !existentItems.ContainsKey(item.KeyId);
-
-                if (isValid)
-                    InsertItem(item, null, details, stock, existentItems);
-            }
-        }
 
         /// <summary>
         /// Builds one line for an item and optional attribute key, with its stock attached. Any
         /// failure is swallowed, so that item or combination is simply left out.
         /// </summary>
-        private void InsertItem(ItemBE item, string stockKey, List<SalesDocumentDetail> details, Dictionary<string, ItemStock> stock, Dictionary<string, SalesDocumentDetail> detailsDictionary)
-        {
-            try
-            {
-                ItemStock itemStock = new ItemStock() { ItemKeyId = item.KeyId, AttributeCode = stockKey };
-                List<ItemAttributeElement> attElements = ItemAttributeElement.FromKey(stockKey);
-
-                ItemDetailAdditionFlags flags = ItemDetailAdditionFlags.validateStock | ItemDetailAdditionFlags.resetChildDetails;
-
-                _detailManager.Init(false, true);
-                _detailManager.SetItem(item, attElements, flags);
-
-                string uniqueKey = itemStock.GetUniqueKey(false);
-
-                // When the warehouse has no stock entry, the line keeps an ItemStock carrying only
-                // the item and attribute keys.
-                if (stock.ContainsKey(uniqueKey))
-                    itemStock = stock[uniqueKey];
-
-                _detailManager.CurrentDetail.CurrentStock = itemStock;
-
-                // On orders, outgoing documents are prefilled with the available quantity, but
-                // only when it is positive. Supply orders start at zero. Every other case keeps
-                // the default quantity set by SetItem.
-                if (_document.TypeEntity.DocumentType == (int)RalnoRa.Entities.EDocumentType.Order)
-                {
-                    if (_document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Out)
-                    {
-                        if (itemStock.AvailableQuantity > 0)
-                            _detailManager.SetQuantity(itemStock.AvailableQuantity);
-                    }
-                    else if (_document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Supply)
-                    {
-                        _detailManager.SetQuantity(0);
-                    }
-                }
-
-                SalesDocumentDetail newDetail = _detailManager.CurrentDetail;
-                newDetail.State = DetailStateType.Edit;
-                details.Add(newDetail);
-
-                // The line is registered so later combinations of the same key are not added twice
-                // when existence is checked.
-                if (!detailsDictionary.ContainsKey(newDetail.GetUniqueKey(false)))
-                    detailsDictionary.Add(newDetail.GetUniqueKey(false), newDetail);
-            }
-            catch { }
-        }
 
         public void AppendDetailLines(ObservableCollection<RalnoRa.Entities.SalesDocumentDetail> DetailsToAppend, bool applyEntityPrices)
         {
@@ -590,54 +371,6 @@ namespace RalnoRa.Business
                 MessageDispatcher.ShowMessageList(Language.Translate(39310), Language.Translate(32275), errorMessages);
         }
 
-        public void AppendAdvancements(List<ItemTransactionDocument> advancements, ItemBE advancementItem)
-        {
-            if (advancements == null || advancements.Count == 0)
-                return;
-
-            if (advancementItem == null || advancementItem.ItemType != ItemType.Advancement)
-                return;
-
-            // Nothing is appended unless the advancement usage check succeeds. The same response
-            // then collects errors for each document.
-            var response = _detailManager.CheckAdvancementUsage();
-            if (response.Success)
-            {
-                if (this._document.Details.Count >= 1 && _document.Details[_document.Details.Count - 1].State == DetailStateType.New)
-                    _document.Details.RemoveAt(_document.Details.Count - 1);
-
-                for (int i = 0; i < advancements.Count; i++)
-                {
-                    _detailManager.Init(false);
-                    var fResponseAux = _detailManager.AppendAdvancement(advancementItem, advancements[i]);
-                    if (fResponseAux.Success)
-                    {
-                        // Each successful advancement is committed on its own. Earlier successes
-                        // stay on the document even when a later one fails, and Calculate then
-                        // does not run.
-                        _detailManager.Commit(false, true);
-                    }
-                    else
-                    {
-                        response.Success = false;
-                        response.ErrorList.Add(string.Format("Documento {0} : {1}", advancements[i].DocumentIdentifier, fResponseAux.GetErrorMessage()));
-                    }
-                }
-
-                if (!response.Success)
-                {
-                    response.ShowErrorMessage(true);
-                }
-                else
-                {
-                    Calculate();
-                }
-            }
-            else
-            {
-                response.ShowErrorMessage(true);
-            }
-        }
 
     }
 }

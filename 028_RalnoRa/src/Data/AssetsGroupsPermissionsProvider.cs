@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 
-using RalnoRa.Core;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 

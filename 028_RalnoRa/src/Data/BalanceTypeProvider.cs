@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Web;
 using RalnoRa.Core;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Data

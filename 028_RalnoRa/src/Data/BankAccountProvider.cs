@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Data;
 using RalnoRa.Utils;
-using RalnoRa.Core;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Data

@@ -6,7 +6,7 @@ using RalnoRa.Utils;
 using RalnoRa.Data.Providers;
 using System.Data;
 using RalnoRa.Application.DataProviders;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
 
 namespace RalnoRa.Data

@@ -6,7 +6,7 @@ using System.Data;
 using System.Data.Common;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 using RalnoRa.Core;
 using Newtonsoft.Json;

@@ -13,17 +13,6 @@ namespace RalnoRa.Data
         /// Picks the loading path from the configured database type: the reader for
         /// SQLiteWin_DbConn and the table for every other type.
         /// </summary>
-        public List<ItemBE> GetAll()
-        {
-            if (IniFile.DbType == (int)DatabaseTypes.SQLiteWin_DbConn)
-            {
-                return GetAllWithDataReader();
-            }
-            else
-            {
-                return GetAllWithDataTable();
-            }
-        }
 
         /// <summary>
         /// Lets the caller choose; omitting the flag selects the reader whatever the configured

@@ -16,7 +16,7 @@ namespace RalnoRa.Data
 	/// <summary>
 	/// Provides ItemBE entities from the current database connection held in _currentDb.
 	/// </summary>
-	public class ItemProvider : IEntityProvider<ItemBE>
+	public partial class ItemProvider : IEntityProvider<ItemBE>
 	{
 		#region Private Methods
 

@@ -19,7 +19,6 @@ namespace RalnoRa.Data
 {
     public partial class ItemProvider : IEntityProvider<ItemBE>
     {
-        private DbUniversal _currentDb;
 
 		#region Delete
         public bool Delete(ItemBE Entity)

@@ -13,7 +13,6 @@ namespace RalnoRa.Data
 {
 	public partial class ItemProvider : IEntityProvider<ItemBE>
 	{
-		private DbUniversal _currentDb = null;
 
 		#region IEntityProvider<ItemBE> Members
 

@@ -5,7 +5,6 @@ namespace RalnoRa.Data
 {
     public partial class ItemProvider : IEntityProvider<ItemBE>
     {
-        DbUniversal _currentDb;
 
         public ItemProvider()
         {

@@ -28,7 +28,6 @@ namespace RalnoRa.Data
 		/// menu updates below go through Db.CurrentDatabase instead, so the two must point at the
 		/// same database for those writes to land together.
 		/// </summary>
-		readonly DbUniversal _currentDb;
 
 		//Composition
 		public ItemCompositionBE SelectItemComposition(string itemKeyId, string itemCompositionKeyId)

@@ -10,7 +10,7 @@ using Npgsql;
 
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 
 namespace RalnoRa.Data

@@ -11,7 +11,7 @@ namespace RalnoRa.Data
     /// <summary>
     /// Data access to the store's MySQL database for document lines.
     /// </summary>
-    public class MySqlDA
+    public partial class MySqlDA
     {
     
         #region GetHeaderAndBodysFromTable

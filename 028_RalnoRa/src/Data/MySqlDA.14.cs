@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Localization.Resources;
 using MySql.Data.MySqlClient;
 using System.Data.SqlTypes;

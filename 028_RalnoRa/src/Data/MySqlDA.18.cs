@@ -9,7 +9,6 @@ namespace RalnoRa.Data
 {
     public partial class MySqlDA : ISqlDA
     {
-        public string Password { get; set; }
 
         /// <summary>
         /// Returns the Entities rows whose KeyId appears in CheckingAccountCustomers, ordered by

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using Newtonsoft.Json.Linq;
 using System.Linq;

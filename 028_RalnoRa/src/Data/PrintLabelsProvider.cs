@@ -4,7 +4,6 @@ using Npgsql;
 using System.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Data.DbObjects;
 using System.Data.Common;
 
 namespace RalnoRa.Data

@@ -11,10 +11,8 @@ using System.Linq;
 
 namespace RalnoRa.Data
 {
-	public class SalesDocumentProvider
+	public partial class SalesDocumentProvider
 	{
-		private ItemSerialNumberProvider _itemSerialNumberProvider;
-		private DbUniversal _currentDb;
 
 		private void GenerateLedger(ItemTransactionDocument transaction)
 		{
@@ -234,49 +232,10 @@ namespace RalnoRa.Data
 		/// <summary>
 		/// Retira o flag dos documentos de origem desta conversão, visto que estes já não estão totalmente convertidos
 		/// </summary>
-		private void ClearConversionFlag(Guid CurrentDocGuid)
-		{
-			// Every origin document linked to this destination through relation type 1 or 2 is
-			// reset to not fully converted, whatever quantities remain on it.
-			string sql = "Update DocumentsHeaders inner join DocumentsReferences on DocumentsHeaders.Guid = DocumentsReferences.OriginDocumentGuid set DocumentsHeaders.FullyConverted=0 where DocumentsReferences.DestinationDocumentGuid = @p_guid and DocumentsReferences.relationType in (1,2);";
-			DbParameter[] parameters = new DbParameter[1];
-			parameters[0] = _currentDb.CreateParameter("@p_guid", CurrentDocGuid);
-			_currentDb.ExecuteCommand(sql, parameters);
-		}
 
 		/// <summary>
 		/// Percorre as referências desta conversão e verifica se os documentos de origem continuam com linhas para conversão
 		/// </summary>
-		private void UpdateConversionFlag(Guid CurrentDocGuid, List<DocumentReferenceBE> references, DocumentRelationType relationType)
-		{
-			// Several references can share one origin document, so each origin is recalculated and
-			// updated only once per call. Only references whose relation type matches the
-			// requested one are considered.
-			HashSet<Guid> originDocuments = new HashSet<Guid>();
-			// Both parameters are created once and reused for every update; only their values
-			// change inside the loop.
-			DbParameter[] parameters = new DbParameter[2];
-			parameters[0] = _currentDb.CreateParameter("@p_value", false);
-			parameters[1] = _currentDb.CreateParameter("@p_guid", Guid.Empty);
-			string sql = "Update documentsHeaders set fullyConverted=@p_value where guid=@p_guid;";
-
-			foreach(DocumentReferenceBE docReference in references)
-			{
-				//verifica se já foi processado um documento de origem para esta lista de referências,
-				//assim, poderiamos ter várias referências provenientes de vários documentos origem
-				//o processamento só será repetido para cada um uma vez
-				if (!originDocuments.Contains(docReference.OriginDocumentGuid) && docReference.RelationType == relationType)
-				{
-					originDocuments.Add(docReference.OriginDocumentGuid);
-					// The stored flag is the inverse of the pending check: a document with no
-					// lines left to convert is marked fully converted, and one with any remaining
-					// quantity is marked not fully converted.
-					parameters[0].Value = !HasPendingConversions(docReference.OriginDocumentGuid, relationType);
-					parameters[1].Value = docReference.OriginDocumentGuid;
-					_currentDb.ExecuteCommand(sql, parameters);
-				}
-			}
-		}
 		
 		private bool HasPendingConversions(Guid documentGuid, DocumentRelationType relationType)
 		{
@@ -315,14 +274,6 @@ namespace RalnoRa.Data
 			return table != null && table.Rows.Count > 0;
 		}
 
-		public void SetDocumentClosedFlag(Guid DocumentGuid, bool flag)
-		{
-			DbParameter[] parameters = new DbParameter[2];
-			parameters[0] = _currentDb.CreateParameter("@p_closed", flag);
-			parameters[1] = _currentDb.CreateParameter("@p_guid", DocumentGuid);
-			string sql = @"UPDATE DocumentsHeaders SET Closed = @p_closed WHERE Guid = @p_guid;";
-			_currentDb.ExecuteCommand(sql, parameters);
-		}
 
 		public void SetDocumentClosedFlag(int DocumentId, bool flag)
 		{
@@ -346,133 +297,10 @@ namespace RalnoRa.Data
 		/// <summary>
 		/// Sets the given header columns of one document; a null or empty list does nothing.
 		/// </summary>
-		public void UpdateDocumentData(Guid DocumentGuid, List<KeyValuePair<string, object>> data)
-		{
 
-			if (data == null || data.Count == 0)
-				return;
-			List<DbParameter> parameters = new List<DbParameter>(data.Count + 1);
-			string sql = "Update documentsHeaders set ";
-			for (int i = 0; i < data.Count; i++)
-			{
-				string key = data[i].Key;
-				// Only keys made of ASCII letters, digits and underscores are used, because each
-				// key is placed directly into the SQL text as a column name. Other keys are
-				// skipped silently.
-				if (string.IsNullOrEmpty(key) || !key.All(c => (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '_'))
-					continue;
-				DbParameter parameter = _currentDb.CreateParameter("@p_" + key, data[i].Value);
-				// The first accepted key gets no leading comma; every later one does, so the list
-				// stays valid even when earlier keys were skipped.
-				if (parameters.Count == 0)
-					sql += string.Format("{0} = {1}", key, parameter.ParameterName);
-				else
-					sql += string.Format(",{0} = {1}", key, parameter.ParameterName);
-				parameters.Add(parameter);
-			}
-			// If every key was rejected, nothing is run, which avoids an UPDATE with an empty SET
-			// list.
-			if (parameters.Count == 0)
-				return;
-			// The guid parameter is added last, after all column parameters, and restricts the
-			// update to one header.
-			parameters.Add(_currentDb.CreateParameter("@p_guid", DocumentGuid));
-			sql += " where guid = @p_guid;";
-			_currentDb.ExecuteCommand(sql, parameters.ToArray());
-		}
-		public Guid GetDocumentGuid(int typeId, int seriesId, int number)
-		{
-			return GetDocumentGuid(new DocumentIdentifier(typeId, seriesId, number));
-		}
-		public Guid GetDocumentGuid(DocumentIdentifier docIdentifier)
-		{
-			string cmd = @"SELECT Guid
-							 FROM DocumentsHeaders
-							WHERE DocumentTypeId = @p_documentTypeId
-								  AND SerieId = @p_serieId
-								  AND Number = @p_number";
-			List<DbParameter> parameters = new List<DbParameter>();
-			parameters.Add(_currentDb.CreateParameter("@p_documentTypeId", docIdentifier.Type));
-			parameters.Add(_currentDb.CreateParameter("@p_serieId", docIdentifier.Series));
-			parameters.Add(_currentDb.CreateParameter("@p_number", docIdentifier.Number));
-			
-			DataRow row = _currentDb.GetDataRow(cmd, parameters.ToArray());
-			// Returns Guid.Empty when no header matches or its Guid column is null.
-			if (row != null && !row.IsNull("Guid"))
-				return new Guid(row["Guid"].ToString());
-			return Guid.Empty;
-		}
-
-		public int GetSuspendedDocumentsCount(int documentTypeId, int serieId, string entityKeyId)
-		{
-			string sql = "SELECT COUNT(*) FROM suspendeddocumentsheaders WHERE DocumentTypeId=@p_documentTypeId AND SerieId=@p_serieId AND EntityKeyId=@p_entityKeyId;";
-			DbParameter[] parameters = new DbParameter[3];
-			parameters[0] = _currentDb.CreateParameter("@p_documentTypeId", documentTypeId);
-			parameters[1] = _currentDb.CreateParameter("@p_serieId", serieId);
-			parameters[2] = _currentDb.CreateParameter("@p_entityKeyId", entityKeyId);
-			// Counts suspended documents for one document type, series and entity key.
-			return Convert.ToInt32(_currentDb.ExecuteScalarCommand(sql, parameters));
-		}
 		
-		public int GetAdvancementDocumentCount(string entityKeyId)
-		{
-			DbParameter[] parameters = new DbParameter[1];
-			parameters[0] = _currentDb.CreateParameter("@p_entityKeyId", entityKeyId);
-
-			// Counts the entity's advancement documents of type FT, FR or FS that have nothing
-			// deducted yet, or whose deducted net amount, summed over relation type 13, is still
-			// below the document's total net amount.
-			string sql = @"SELECT 
-	                        count(*)
-                        FROM
-	                        documentsHeaders AS dh
-		                        INNER JOIN
-	                        xconfigdocumentstypes AS doctypes ON dh.documentTypeId = doctypes.id
-		                        LEFT JOIN
-	                        (SELECT 
-                            dr.OriginDocumentGuid, SUM(db.NetPrice) as deducted
-                        FROM
-                            documentsbodys AS db
-                                INNER JOIN
-                            DocumentsReferences AS dr ON db.guid = dr.DestinationBodyGuid
-                        WHERE
-                            dr.RelationType = 13
-                        GROUP BY dr.OriginDocumentGuid) AS dr ON dh.Guid = dr.OriginDocumentguid
-                        WHERE
-	                        doctypes.documenttype = 0
-		                        AND doctypes.IsAdvancement = 1
-		                        AND docTypes.InvoiceType IN ('FT' , 'FR', 'FS')
-		                        AND (dr.OriginDocumentguid IS NULL OR dr.deducted<dh.TotalNetAmount)
-                                    AND dh.EntityKeyId = @p_entityKeyId;";
-			return Convert.ToInt32(_currentDb.ExecuteScalarCommand(sql, parameters));
-		}
 
 		#region Attributes
-		public List<ItemAttributeElement> GetDetailAttributes(DocumentDetail detail)
-		{
-			return GetDetailAttributes(detail.Guid);
-		}
-		public List<ItemAttributeElement> GetDetailAttributes(Guid guid)
-		{
-			List<ItemAttributeElement> details = new List<ItemAttributeElement>();
-			DbParameter[] parameters = new DbParameter[1];
-			parameters[0] = _currentDb.CreateParameter("@p_DetailGuid", guid);
-			string sql = @"Select AttributeId, AttributeValueId from detailitemattributesmapping where DetailGuid = @p_DetailGuid Order By AttributeId;";
-			DataTable table = _currentDb.GetDataTable(sql, parameters);
-			if (table != null && table.Rows.Count > 0)
-			{
-				for (int i = 0; i < table.Rows.Count; i++)
-				{
-					Int32 attributeId = Convert.ToInt32(table.Rows[i]["AttributeId"].ToString());
-					Int32 attributeValueId = Convert.ToInt32(table.Rows[i]["AttributeValueId"].ToString());
-					// Rows whose attribute or value id is zero or negative are left out of the
-					// result.
-					if (attributeId > 0 && attributeValueId > 0)
-						details.Add(new ItemAttributeElement(attributeId, attributeValueId));
-				}
-			}
-			return details;
-		}
 
 		private int InsertDetailAttributes(SalesDocumentDetail detail)
 		{
@@ -516,195 +344,19 @@ namespace RalnoRa.Data
 			}
 		}
 
-		private int UpdateDetailAttributesDocumentGuid(SalesDocumentDetail detail)
-		{
-			if (detail == null || detail.Item == null || detail.Item.AttributeInfo == null || !detail.Item.AttributeInfo.HasAttributes)
-				return 0;
-			if (detail.AttributesInfo == null || detail.AttributesInfo.Attributes == null || detail.AttributesInfo.Attributes.Count != detail.Item.AttributeInfo.Attributes.Count)
-			{
-				Exception ex = new Exception("Error validating detail attributes");
-				Log.Write(ex);
-				throw ex;
-			}
-
-			try
-			{
-				string sql = "";
-				string baseSql = @" Update detailitemattributesmapping Set ";
-				DbParameter[] parameters = new DbParameter[detail.AttributesInfo.Attributes.Count * 2];
-				int param = 0;
-				for (int i = 0; i < detail.AttributesInfo.Attributes.Count; i++)
-				{
-					// Each statement updates every mapping row of the line, so the same update is
-					// repeated once per attribute and the reported row count grows with it.
-					sql += baseSql + string.Format("DocumentGuid = @p_{0}DocumentGuid where DetailGuid = @p_{0}DetailGuid;", i);
-					parameters[param++] = _currentDb.CreateParameter("@p_" + i + "DocumentGuid", detail.DocumentGuid);
-					parameters[param++] = _currentDb.CreateParameter("@p_" + i + "DetailGuid", detail.Guid);
-				}
-				return _currentDb.ExecuteCommand(sql, parameters);
-			}
-			catch (Exception ex)
-			{
-				Log.Write(ex);
-				throw ex;
-			}
-		}
 
 		/// <summary>
 		/// Returns true when at least as many rows were affected as the line has attributes. An
 		/// item that is not passed in is looked up by key in the global item list.
 		/// </summary>
-		public bool SaveAttributes(DocumentBodyBE body, ItemBE item, bool isNew)
-		{
-			SalesDocumentDetail detail = new SalesDocumentDetail();
-			if(item == null)
-				detail.Item = RalnoRa.Utils.GlobalVars.GlobalListItemBE.FirstOrDefault(x => x.KeyId == body.ItemKeyId);
-			else
-				detail.Item = item;
-			detail.Guid = body.Guid;
-			detail.DocumentGuid = body.DocumentGuid;
-			detail.AttributesInfo = body.AttributesInfo;
-			int affectedRows = 0;
-			if (isNew)
-			{
-				affectedRows = InsertDetailAttributes(detail);
-			}
-			else
-			{
-				affectedRows = UpdateDetailAttributesDocumentGuid(detail);
-			}
-			// For an item without attributes nothing is written, and the result then depends only
-			// on the attribute list of the body, which must not be null here.
-			return affectedRows >= detail.AttributesInfo.Attributes.Count;
-		}
 
-		public void DeleteDetailAttributes(Guid detailGuid)
-		{
-			try
-			{
-				string sql = "delete from detailitemattributesmapping where DetailGuid = @p_DetailGuid;";
-				DbParameter[] parameters = new DbParameter[1];
-				parameters[0] = _currentDb.CreateParameter("@p_DetailGuid", detailGuid);
-				_currentDb.ExecuteCommand(sql, parameters);
-			}
-			catch (Exception ex)
-			{
-				Log.Write(ex);
-				throw ex;
-			}
-		}
 
-		private void DeleteDocumentDetailsAttributes(Guid documentGuid)
-		{
-			try
-			{
-				string sql = "delete from detailitemattributesmapping where DocumentGuid = @p_DocumentGuid;";
-				DbParameter[] parameters = new DbParameter[1];
-				parameters[0] = _currentDb.CreateParameter("@p_DocumentGuid", documentGuid);
-				_currentDb.ExecuteCommand(sql, parameters);
-			}
-			catch (Exception ex)
-			{
-				Log.Write(ex);
-				throw ex;
-			}
-		}
 		#endregion
 
 		#region Batches
-		public void GetDetailBatches(DocumentDetail detail)
-		{
-			try
-			{
-				// Batches are read only when the batch module is licensed; otherwise the line is
-				// left unchanged.
-				if (SolroMex.IsModuleActive(License.LicenseModules.Batches))
-				{
-					DbParameter[] parameters = new DbParameter[3];
-					parameters[0] = _currentDb.CreateParameter("@p_DetailGuid", detail.Guid);
-					parameters[1] = _currentDb.CreateParameter("@p_ItemKeyId", detail.ItemKeyId);
-					// Without attribute information the attribute code is matched against an empty
-					// string.
-					if (detail.AttributesInfo != null)
-						parameters[2] = _currentDb.CreateParameter("@p_AttributeCode", ItemAttributeElement.GetKey(detail.AttributesInfo.Attributes));
-					else
-						parameters[2] = _currentDb.CreateParameter("@p_AttributeCode", "");
-					string sql = @"SELECT ItemBatch.Guid, ItemBatch.KeyId, ItemBatch.ItemKeyId, ItemBatch.AttributeCode, ItemBatch.ExpirationDate, ItemBatch.ProductionDate, ItemBatch.BatchTypeId, ItemBatchDetail.Quantity FROM ItemBatchDetail INNER JOIN ItemBatch ON ItemBatch.KeyId = ItemBatchDetail.ItemBatchKeyId WHERE DetailGuid = @p_DetailGuid AND ItemBatch.ItemKeyId = @p_ItemKeyId AND ItemBatch.AttributeCode = @p_AttributeCode; ";
-					DataTable table = _currentDb.GetDataTable(sql, parameters);
-					if (table != null && table.Rows.Count > 0)
-					{
-						RalnoRa.Data.Providers.ExtendableObjectDataProvider<ItemBatch> batchExtendableProvider = new RalnoRa.Data.Providers.ExtendableObjectDataProvider<ItemBatch>();
-						for (int i = 0; i < table.Rows.Count; i++)
-						{
-							DataRow row = table.Rows[i];
-							ItemBatch batch = new ItemBatch();
-							Guid temp = Guid.Empty;
-							if (!row.IsNull("Guid"))
-							{
-								// A Guid that cannot be parsed becomes Guid.Empty instead of
-								// raising an error.
-								if (Guid.TryParse(row["Guid"].ToString(), out temp))
-									batch.Guid = temp;
-								else
-									batch.Guid = Guid.Empty;
-							}
-							if (!row.IsNull("KeyId"))
-								batch.KeyId = row["KeyId"].ToString();
-							if (!row.IsNull("ItemKeyId"))
-								batch.ItemKeyId = row["ItemKeyId"].ToString();
-							if (!row.IsNull("AttributeCode"))
-								batch.AttributeCode = row["AttributeCode"].ToString();
-							if (!row.IsNull("BatchTypeId"))
-								batch.BatchTypeId = Convert.ToInt32(row["BatchTypeId"].ToString());
-							if (!row.IsNull("Quantity"))
-								batch.Quantity = row["Quantity"].ToString().StringToDecimal();
-							if (!row.IsNull("ExpirationDate"))
-								batch.ExpirationDate = Convert.ToDateTime(row["ExpirationDate"].ToString());
-							if (!row.IsNull("ProductionDate"))
-								batch.ProductionDate = Convert.ToDateTime(row["ProductionDate"].ToString());
-							// The batch type is filled only when its id is found in the global
-							// batch type list.
-							if (GlobalVars.GlobalBatchTypes.ContainsKey(batch.BatchTypeId))
-								batch.BatchType = GlobalVars.GlobalBatchTypes[batch.BatchTypeId];
-							if (detail.Batches != null)
-								detail.Batches.Add(batch);
-							else
-								detail.Batches = new List<ItemBatch>(1) { batch };
-							// Extra extended fields are loaded only for this program edition on
-							// MySQL, after the batch has been added to the line.
-							if(RalnoRa.Utils.SolroMex.DefaultXDProg == License.XDProg.XD_Premium_Rest_Client && _currentDb.DbType == DatabaseProviderType.MySQL)
-								batchExtendableProvider.Fill(ref batch);
-						}
-					}
-				}
-			}
-			catch (Exception ex)
-			{
-				Log.Write(ex);
-			}
-		}
 		#endregion
 
 		#region SerialNumbers
-		public void GetDetailSerialNumbers(DocumentDetail detail)
-		{
-			try
-			{
-				// Serial numbers are read only when the serial number module is licensed.
-				if (SolroMex.IsModuleActive(License.LicenseModules.SerialNumbers))
-				{
-					List<ItemSerialNumber> serialNumberList = _itemSerialNumberProvider.GetAll(detail.Guid);
-					// An empty or null result leaves the line's existing serial number list
-					// untouched.
-					if (serialNumberList != null && serialNumberList.Count > 0)
-						detail.ListItemSerialNumber = serialNumberList;
-				}
-			}
-			catch (Exception ex)
-			{
-				Log.Write(ex);
-			}
-		}
 		#endregion
 	}
 }

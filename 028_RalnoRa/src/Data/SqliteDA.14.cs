@@ -12,7 +12,6 @@ using MySql.Data.MySqlClient;
 
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Classes;
 
 namespace RalnoRa.Data
 {

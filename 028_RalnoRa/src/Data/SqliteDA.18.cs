@@ -10,7 +10,7 @@ namespace RalnoRa.Data
     /// <summary>
     /// Classe responsável pelo acesso a dados SQLite
     /// </summary>
-    public class SqliteDA
+    public partial class SqliteDA
     {
         // Função que retorna os dados de um documento para ser mostrado no posto de trabalho
         public void GetHeaderAndBodysFromTable(int table, int documentTypeId, int serieId, ref DocumentHeaderBE docHeader, out List<DocumentBodyBE> docBodys, 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Saft;
 
 namespace RalnoRa.Data
 {

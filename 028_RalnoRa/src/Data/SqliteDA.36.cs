@@ -1,9 +1,7 @@
 using Mono.Data.Sqlite;
 using System;
 using System.Data;
-using RalnoRa.Data.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Utils;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data

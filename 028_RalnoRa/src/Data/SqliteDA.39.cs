@@ -13,7 +13,7 @@ namespace RalnoRa.Data {
 	/// Data access over the local SQLite database held by Db.CurrentDatabase. Each method builds
 	/// its SQL as a string and reads the result as DataTable or DataRow.
 	/// </summary>
-	public class SqliteDA {
+	public partial class SqliteDA {
 		/// <summary>
 		/// Maps every row of Items to an ItemBE, in id order. Any failure on any row is logged, and
 		/// the whole call returns null instead of a partial list. Callers must therefore handle

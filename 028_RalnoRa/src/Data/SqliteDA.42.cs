@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using Mono.Data.Sqlite;

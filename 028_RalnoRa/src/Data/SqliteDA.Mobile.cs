@@ -60,14 +60,6 @@ namespace RalnoRa.Data
         /// Wraps a name in double quotes and doubles any embedded quote, so a name like a"b becomes
         /// "a""b". Null or empty input is returned as given, unquoted.
         /// </summary>
-        private static string QuoteIdentifier(string name)
-        {
-            if (string.IsNullOrEmpty(name))
-            {
-                return name;
-            }
-            return "\"" + name.Replace("\"", "\"\"") + "\"";
-        }
 
         public void UpdateTableGuids(string headersTable, string bodysTable)
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Mono.Data.Sqlite;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 
@@ -11,7 +11,6 @@ namespace RalnoRa.Data
 {
     public partial class SqliteDA
     {
-        public string Password { get; set; }
 
         public int CustomerInsert(Entity customer)
         {

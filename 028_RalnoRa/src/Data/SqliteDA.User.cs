@@ -9,7 +9,6 @@ namespace RalnoRa.Data
 {
 	public partial class SqliteDA
 	{
-		public string Password { get; set; }
 
 		/// <summary>
 		/// Writes every column of the Users row whose Id equals user.Id from the values in user, so

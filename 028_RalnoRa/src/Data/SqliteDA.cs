@@ -10,7 +10,7 @@ using Mono.Data.Sqlite;
 
 namespace RalnoRa.Data
 {
-	public class SqliteDA
+	public partial class SqliteDA
 	{
 		public SqliteDA () {}
 

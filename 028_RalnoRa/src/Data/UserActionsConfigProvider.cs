@@ -1,5 +1,4 @@
 using RalnoRa.Entities;
-using RalnoRa.Framework.Entities;
 using RalnoRa.Utils;
 using System;
 using System.Collections.Generic;

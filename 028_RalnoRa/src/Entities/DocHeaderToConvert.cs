@@ -1,5 +1,5 @@
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 
@@ -8,17 +8,6 @@ namespace RalnoRa.Entities
 	/// <summary>
 	/// Class used to Convert Documents UI to Save
 	/// </summary>
-	public abstract class DocHeaderToConvert
-	{
-		public string Validate { get; set; }
-		public abstract System.Type DocType { get; }
-        public abstract bool? IsChecked { get;set; }
-        public abstract bool? SetIsChecked { set; }
-        public Guid InsuranceGroupGuid {get; set;}
-        public abstract ItemTransactionDocument Document { get; }
-		public bool ShowTagLink { get; set; }
-        
-	}
 
 	public class DocHeaderToConvert<T> : DocHeaderToConvert where T : ItemTransactionDocument
     {

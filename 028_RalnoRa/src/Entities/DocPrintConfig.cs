@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Entities
 {

@@ -11,64 +11,6 @@ using RalnoRa.Utils;
 namespace RalnoRa.Entities
 {
     #region TimedBlockingQueue
-    public class TimedBlockingQueue<T> : BlockingCollection<T>
-    {
-        public int Ttl
-        {
-            get
-            {
-                return _ttl;
-            }
-            set
-            {
-                _ttl = value;
-            }
-        }
-        private Timer ttlTimer;
-        private Dictionary<T, DateTime> objectEntry = new Dictionary<T, DateTime>();
-        private int _ttl = 10000;
-
-        public TimedBlockingQueue()
-        {
-            ttlTimer = new Timer(100);
-            ttlTimer.Elapsed += ttlTimer_Elapsed;
-        }
-
-        void ttlTimer_Elapsed(object sender, ElapsedEventArgs e)
-        {
-            if (Count > 0)
-            {
-                DateTime aTime = new DateTime();
-                T firstObject = this.First();
-                objectEntry.TryGetValue(firstObject, out aTime);
-                if (DateTime.Now > aTime.AddMilliseconds(Ttl))
-                {
-                    Take();
-                    objectEntry.Remove(firstObject);
-                }
-            }
-        }
-
-        public void Add(T item)
-        {
-            base.Add(item);
-            objectEntry.Add(item, DateTime.Now);
-        }
-        public new void Take()
-        {
-            base.Take();
-        }
-
-        public void Start()
-        {
-            ttlTimer.Start();
-        }
-
-        public void Stop()
-        {
-            ttlTimer.Stop();
-        }
-    }
     #endregion
 
     #region DeliverableMessage
@@ -118,56 +60,6 @@ namespace RalnoRa.Entities
     #endregion
 
     #region Identifier
-    public class ServerIdentifier
-    {
-        public ServerIdentifier()
-        {
-            DeviceType = "Desktop";
-            LicenseVAT = string.Empty;
-        }
-
-        [System.ComponentModel.Browsable(false)]
-        public string IP { get; set; }
-
-        [System.ComponentModel.Browsable(false)]
-        public int Pid { get; set; }
-
-        [System.ComponentModel.Browsable(false)]
-        public int Port { get { return RalnoRa.Utils.NetworkSyncUtils.Connection.PortToListen;} }
-
-        [PropertyGridDisplayNameLocalized(35562)]
-        [DisplayNameLocalized(35562)]
-        [CategoryLocalized(35561)]
-        [System.ComponentModel.ReadOnly(true)]
-        public int TerminalId { get; set; }
-
-        [System.ComponentModel.Browsable(false)]
-        public string LicenseIdentification { get; set; }
-
-        [DisplayNameLocalized(35563)]
-        [System.ComponentModel.ReadOnly(true)]
-        [CategoryLocalized(35561)]
-        [PropertyGridDisplayNameLocalized(35563)]
-        public string DatabaseName { get; set; }
-
-        [System.ComponentModel.Browsable(false)]
-        public string DatabaseServer { get; set; }
-
-        [System.ComponentModel.Browsable(false)]
-        public int UserId { get; set; }
-
-        [System.ComponentModel.Browsable(false)]
-        public string DeviceType { get; set; }
-
-        [CategoryLocalized(35561)]
-        [PropertyGridDisplayNameLocalized(35564)]
-        [DisplayNameLocalized(35564)]
-        [System.ComponentModel.ReadOnly(true)]
-        public string User { get; set; }
-
-        [System.ComponentModel.Browsable(false)]
-        public string LicenseVAT { get; set; }
-    }
     #endregion
 
     #region ShutdownMessage

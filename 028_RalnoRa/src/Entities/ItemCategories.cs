@@ -2,7 +2,7 @@ using System.ComponentModel;
 using RalnoRa.Entities;
 using RalnoRa.Localization;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Entities
 {

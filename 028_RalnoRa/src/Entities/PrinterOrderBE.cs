@@ -5,7 +5,7 @@ namespace RalnoRa.Entities {
     using System.Xml.Serialization;
 
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     #endregion
 
     /// <summary>

@@ -4,7 +4,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Entities
 {

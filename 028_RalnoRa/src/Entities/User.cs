@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using RalnoRa.Utils.FloatingWindowsTemplateClasses;

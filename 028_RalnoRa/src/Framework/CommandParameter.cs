@@ -41,27 +41,6 @@ namespace RalnoRa.Framework {
 	/// One selectable entry in a multi-choice list; Id identifies the entry independently of its
 	/// display text.
 	/// </summary>
-	public class MessageMultipleOption {
-		public MessageMultipleOption (int id, bool selected, string option)
-		{
-			this.Id = id;
-            this.Selected = selected;
-			this.Option = option;
-		}
-
-		public int Id {
-			get;
-			set;
-		}
-        public bool Selected {
-            get;
-            set;
-        }
-        public string Option {
-			get;
-			set;
-		}
-	}
 
 	public class CommandParameter {
 		#region Fields

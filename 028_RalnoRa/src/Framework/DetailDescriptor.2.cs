@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Linq.Expressions;
-using RalnoRa.DataAccess;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Attributes;
 
 namespace RalnoRa.Framework
 {

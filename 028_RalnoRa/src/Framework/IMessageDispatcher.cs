@@ -82,12 +82,6 @@ namespace RalnoRa.Framework
     /// <summary>
     /// Change kind passed from providers to subscribers. Values start at 1, so 0 matches no member.
     /// </summary>
-    public enum NotifyingAction{
-			Create = 1,
-			Update = 2,
-			Delete = 3,
-			Reload = 4
-		}
 
 	/// <summary>
 	/// The value 2 is unused, so the numbering has a gap between OKCancel and YesNoCancel.
@@ -126,10 +120,5 @@ namespace RalnoRa.Framework
 	}
 
 	
-	public enum SecondaryIdMode{
-		Type,
-		User,
-		Terminal
-	}
 
 }

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.DataAccess;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Cryptography;
 using System.Xml.Serialization;
-using RalnoRa.Utils.Attributes;
 
 namespace RalnoRa.Framework
 {    
@@ -660,51 +657,5 @@ namespace RalnoRa.Framework
         }
     }
 
-    public class SearchEntityMenuButton : MenuButton
-    {
-        private SearchBoxParameters _searchBoxParameters;
-        private double _editWidth = 150;
 
-        /// <summary>
-        /// The key doubles as the command id.
-        /// </summary>
-        public SearchEntityMenuButton(string key, string caption, double editWidth, SearchBoxParameters searchBoxParameters, string hint = null)
-            : base(key, caption, key)
-       {
-            _searchBoxParameters = searchBoxParameters;
-            if (editWidth > 0)
-            {
-                _editWidth = editWidth;
-            }
-
-            this.Hint = hint;
-       }
-
-        public SearchBoxParameters SearchBoxParameters
-        {
-            get { return _searchBoxParameters; }
-            set { _searchBoxParameters = value; }
-        }
-
-        public double EditWidth
-        {
-            get { return _editWidth; }
-            set { _editWidth = value; }
-        }
-    }
-
-    public class ImageMenu : MenuItem
-    {
-        private Uri _icon;
-
-        public ImageMenu(Uri icon)
-        {
-            _icon = icon;
-        }
-
-        public Uri Icon
-        {
-            get { return _icon; }
-        }
-    }
 }

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using RalnoRa.DataAccess;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 

@@ -128,10 +128,6 @@ namespace RalnoRa.Utils
 		private bool _canViewData = true;
 	}
 
-	public abstract class LinkCellTemplateAttribute : CellTemplateAttribute
-	{
-		public LinkCellTemplateAttribute() : base(true) { }
-	}
 
 	public abstract class ListCellTemplateAttribute : CellTemplateAttribute
 	{
@@ -275,16 +271,6 @@ namespace RalnoRa.Utils
 	/// Which fields are set depends on the constructor used: a target entity type or a
 	/// document-type field, and either a key id field or a series and number pair.
 	/// </summary>
-	public class EntityLinkParameters
-	{
-		public EntityLinkParameters() { }
-		public Type EntityLinkType { get; set; }
-		public string DocumentTypeField { get; set; }
-		public DocTypeField DocumentFieldType { get; set; }
-		public string SerieIdField { get; set; }
-		public string NumberField { get; set; }
-		public string KeyIdField {get;set;}
-	}
 
 	public class EntityLinkCellTemplateAttribute : LinkCellTemplateAttribute
 	{
@@ -703,90 +689,19 @@ namespace RalnoRa.Utils
 
 	#region PaymentType Cell Template
 
-	public class PaymentTypesCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<PaymentTypeBE>(GlobalVars.GlobalListPaymentType, "cell_paymentTypes");
-
-		public PaymentTypesCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 
 	#region PaymentModes
-	public class PaymentModesCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<PaymentModeBE>(GlobalVars.GlobalListPaymentMode, "cell_paymentModes");
-
-		public PaymentModesCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 
 	#region Region
-	public class RegionsCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<XConfigRegionBE>(GlobalVars.GlobalListRegions, "cell_regions");
-
-		public RegionsCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 
 	#region Salesmans
-	public class SalesmansCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		/// <summary>
-		/// Employees are shown by Name instead of the default Description.
-		/// </summary>
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<UserBE>(GlobalVars.GlobalListEmployee, "cell_salesmans")
-		{
-			Display = "Name"
-		};
-
-		public SalesmansCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 
 	#region DocumentSeries
 
-	public class DocumentSeriesCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<XConfigDocumentsSeriesBE>(GlobalVars.GlobalListXConfigDocumentsSeries, "cell_documentsSeries");
-
-		public DocumentSeriesCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 
 	#region DocumentTypes
@@ -846,51 +761,12 @@ namespace RalnoRa.Utils
 	#endregion
 
 	#region BarcodeType
-	public class BarcodeTypeCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<ItemBarcodeTypeBE>(GlobalVars.GlobalListItemBarcodeTypeBE, "cell_barcodeType");
-
-		public BarcodeTypeCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 	#region Family
-	public class FamilyCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<ItemGroupBE>(GlobalVars.GlobalListItemGroups, "cell_family");
-
-		public FamilyCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 
 	#endregion
 
 	#region Currency
-	public class CurrencyNameCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<DocumentCurrencyBE>(GlobalVars.GlobalCurrencyList, "cell_currencyName");
-
-		public CurrencyNameCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 
 	#region UnitOfSaleItem
@@ -910,41 +786,11 @@ namespace RalnoRa.Utils
 	#endregion
 
 	#region AccountType
-	public class AccountTypeCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<AccountTypeBE>(GlobalVars.GlobalListAccountType, "cell_accountType");
-
-		public AccountTypeCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	
 	#endregion
 
 	#region BalanceType
 
-	public class BalanceTypeCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		/// <summary>
-		/// Passes true to the base, so IsCellTemplate is true for this list, unlike the other list
-		/// attributes.
-		/// </summary>
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<BalanceType>(GlobalVars.GlobalListBalanceType, "cell_balanceType");
-
-		public BalanceTypeCellTemplateAttribute() : base(true) { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 
 	#endregion
 
@@ -1024,62 +870,14 @@ namespace RalnoRa.Utils
 	}
 	#endregion
 
-	public class FixedExpensesAndRevenuesCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = 
-			new ListCellTemplateAttributeParameters<FixedExpensesAndRevenues>(GlobalVars.GlobalListFixedExpensesAndRevenues, "cell_fixedExpensesAndRevenues")
-			{
-				Display = "Name"
-			}; 
-
-		public FixedExpensesAndRevenuesCellTemplateAttribute() { }
-
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 
 	#region BusinessAccount
 
-	public class BusinessAccountCellTemplateAttribute : ListCellTemplateAttribute 
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<BusinessAccount>(GlobalVars.GlobalListBusinessAccount, "cell_businessAccount")
-			{
-				Display = "Name"
-			};
-
-		public BusinessAccountCellTemplateAttribute() { }
-
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 
 	#endregion
 
 
 	#region Warehouse
-	public class WarehouseCellTemplateAttribute : ListCellTemplateAttribute
-	{
-		ListCellTemplateAttributeParameters _listCellTemplateAttributeParameters = new ListCellTemplateAttributeParameters<WarehouseBE>(GlobalVars.GlobalListWarehouses, "cell_warehouse");
-
-		public WarehouseCellTemplateAttribute() { }
-		public override object Parameters
-		{
-			get
-			{
-				return _listCellTemplateAttributeParameters;
-			}
-		}
-	}
 	#endregion
 	#region PriceTables
 	public class PriceTablesCellTemplateAttribute : ListCellTemplateAttribute
@@ -1313,24 +1111,6 @@ namespace RalnoRa.Utils
 		}
 	}
 
-	public class QuantityCellTemplateParameters
-	{
-		/// <summary>
-		/// Defaults to the decimal digits of the culture of the thread that creates the object;
-		/// negative values are ignored and keep the previous value.
-		/// </summary>
-		private int _decimalPlaces = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalDigits;
-		public int DecimalPlaces
-		{
-			get { return _decimalPlaces; }
-			set
-			{
-				if (value >= 0) _decimalPlaces = value;
-			}
-		}
-
-
-	}
 
 	#endregion
 

@@ -57,7 +57,6 @@ namespace RalnoRa.Utils
         /// This loads lazily on first access and is not locked. HasEquipments is false until
         /// something reads GlobalListEquipment.
         /// </summary>
-        private static ObservableCollection<Equipment> _globalListEquipment;
         public static bool HasEquipments { get { return _globalListEquipment != null; } }
         public static ObservableCollection<Equipment> GlobalListEquipment
         {
@@ -82,7 +81,6 @@ namespace RalnoRa.Utils
             }
         }
 
-        private static DocumentCurrencyBE _globalCurrency;
         /// <summary>
         /// The masks are only recomputed for a non-null currency. Setting null leaves the previous
         /// masks in place.
@@ -101,13 +99,11 @@ namespace RalnoRa.Utils
                 }
             }
         }
-        private static string _currencyMaskFormat;
         public static string CurrencyMaskFormat
         {
             get { return _currencyMaskFormat; }
         }
 
-        private static string _currencyPriceMaskFormat;
         public static string CurrencyPriceMaskFormat
         {
             get { return _currencyPriceMaskFormat; }
@@ -290,7 +286,6 @@ namespace RalnoRa.Utils
             BuildExtraTablesDictionary();
             BuildExtraFieldsDictionary();
         }
-        private static object counterLock = new object();
 
         /// <summary>
         /// This is read under the same lock that the background workers use to decrement the

@@ -96,7 +96,6 @@ namespace RalnoRa.Utils
 
 		public static event EventHandler<CustomerDirectDebitRequestEventArgs> CustomerDirectDebitRequestEvent;
 		
-		public static event EventHandler<KitchenWeightNotification> KitchenWeightNotificationEvent;
 
 		public static event EventHandler<SelectItemAttributeEventArgs> SelectItemAttributeEvent;
 

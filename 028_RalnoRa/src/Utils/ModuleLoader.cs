@@ -7,7 +7,7 @@ namespace RalnoRa.Utils
     /// Decides which feature modules the current licence unlocks. The class holds no state, and
     /// every call rebuilds the result from the values on SolroMex and GlobalVars at that moment.
     /// </summary>
-    public static class ModuleLoader
+    public static partial class ModuleLoader
     {
         /// <summary>
         /// Builds the list in four layers, in this order: a per-product list chosen by program

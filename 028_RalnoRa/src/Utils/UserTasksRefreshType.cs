@@ -1,4 +1,3 @@
-using RalnoRa.Server.Services.Tasks;
 
 namespace RalnoRa.Utils
 {

@@ -1,5 +1,4 @@
 using System;
-using RalnoRa.Entities.Models;
 
 namespace RalnoRa.Framework
 {

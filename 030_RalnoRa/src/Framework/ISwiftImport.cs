@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Models;
 
 namespace RalnoRa.Framework
 {

@@ -6,7 +6,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.SettingsProviders;
 
 namespace RalnoRa.Framework

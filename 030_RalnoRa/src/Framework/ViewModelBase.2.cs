@@ -1,12 +1,8 @@
 using System;
 using System.Data.Common;
-using RalnoRa.Draw;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Models;
-using RalnoRa.Resources.Properties;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Templates.Models;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Framework
 {

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.AddressSearch
 {

@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.Brazil
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RobotTranslateRentity = RalnoRa.Entities.RobotConfiguration;
 
 namespace RalnoRa.Business.Robots

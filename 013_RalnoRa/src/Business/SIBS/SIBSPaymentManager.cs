@@ -8,7 +8,7 @@ using RalnoRa.Entities.SIBS;
 using RalnoRa.Entities;
 using RalnoRa.SignalR;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.Entities.SIBS.HandheldTerminals.SMS;
 using RalnoRa.Entities.SIBS.HandheldTerminals;
 using System.Threading;

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Web;
 using RalnoRa.Entities.SMS;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.SMS {
   public class SmsManager {

@@ -1,7 +1,7 @@
 using System;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.CashierSession
 {

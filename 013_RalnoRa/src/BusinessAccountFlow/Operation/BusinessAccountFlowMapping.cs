@@ -2,7 +2,7 @@ using RalnoRa.BusinessAccountFlow.Utils;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.Operation {
     public static class BusinessAccountFlowMapping {

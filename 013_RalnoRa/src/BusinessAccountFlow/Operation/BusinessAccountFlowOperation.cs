@@ -1,6 +1,6 @@
 using System;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.Operation {
     public abstract class BusinessAccountFlowOperation {

@@ -1,7 +1,7 @@
 using System;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.Operation {
     public class CashierManualMovementOperation : BusinessAccountFlowOperation {

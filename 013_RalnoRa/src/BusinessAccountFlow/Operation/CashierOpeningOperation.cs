@@ -1,5 +1,5 @@
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.Operation
 {

@@ -1,7 +1,7 @@
 using RalnoRa.BusinessAccountFlow.Authorization;
 using RalnoRa.BusinessAccountFlow.Operation;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.Operator
 {

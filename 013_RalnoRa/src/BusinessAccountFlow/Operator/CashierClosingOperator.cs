@@ -5,7 +5,7 @@ using RalnoRa.BusinessAccountFlow.BlindClosing;
 using RalnoRa.BusinessAccountFlow.Operation;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.Operator
 {

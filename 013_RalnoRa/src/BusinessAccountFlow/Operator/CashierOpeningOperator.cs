@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using RalnoRa.BusinessAccountFlow.Operation;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.BusinessAccountFlow.Operator
 {

@@ -7,7 +7,7 @@ using RalnoRa.Framework;
 using RalnoRa.Misc.DataObjectExtensions;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Errors;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using View.Athena.Library.BEComands;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 
 namespace RalnoRa.BusinessAccountFlow.Utils {

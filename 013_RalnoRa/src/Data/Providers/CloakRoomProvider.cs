@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Data.Providers
 {

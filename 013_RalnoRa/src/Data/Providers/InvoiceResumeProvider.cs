@@ -5,7 +5,7 @@ using RalnoRa.Entities.Accounting;
 using RalnoRa.Entities.Configurations.Documents;
 using RalnoRa.Entities.Texts;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.Entities.Configurations.Documents.DocumentCustomType;
 
 namespace RalnoRa.Data.Providers

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlTypes;
 using RalnoRa.Entities;
-using RalnoRa.Utils.KeyGenerator;
 using System;
 using RalnoRa.Entities.Brazil.Pix;
 

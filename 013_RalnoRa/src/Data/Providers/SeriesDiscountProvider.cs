@@ -5,7 +5,7 @@ using System.Data.Common;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Data.Providers
 {

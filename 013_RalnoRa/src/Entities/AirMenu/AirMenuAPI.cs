@@ -20,7 +20,7 @@ using RalnoRa.Entities.AirMenu;
 using RalnoRa.Entities.AirMenu.Payment;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 #endregion Namespaces
 

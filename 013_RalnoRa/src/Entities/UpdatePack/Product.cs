@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RestSharp.Deserializers;
 
 namespace RalnoRa.Entities.UpdatePack
 {

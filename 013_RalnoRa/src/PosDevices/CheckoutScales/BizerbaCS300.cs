@@ -3,9 +3,7 @@ using System.IO.Ports;
 using System.Text;
 using System.Threading;
 using NLog;
-using RalnoRa.PosDevices.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
 
 namespace RalnoRa.PosDevices.CheckoutScales
 {

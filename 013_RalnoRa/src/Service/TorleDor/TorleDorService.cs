@@ -14,7 +14,7 @@ using RalnoRa.Entities.TorleDor;
 using RalnoRa.Entities.TorleDor.DataTypes;
 using RalnoRa.Entities.TorleDor.Request;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Service.TorleDor
 {

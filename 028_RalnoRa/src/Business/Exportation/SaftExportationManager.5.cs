@@ -5,7 +5,7 @@ using System.Xml;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Data.Document;
 using RalnoRa.Entities.SAFT;

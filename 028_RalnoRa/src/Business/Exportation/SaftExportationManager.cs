@@ -28,7 +28,7 @@ using System.Data.SqlClient;
 
 namespace RalnoRa.Business.Exportation
 {
-    public class SaftExportationManager
+    public partial class SaftExportationManager
     {
         XmlTextWriter XmlWriter;
         List<DocumentBodyBE> LineBEList;

@@ -11,9 +11,8 @@ namespace RalnoRa.Data.Document
     /// Checks a date range for fiscal documents before a tax-audit export, using the database
     /// connection held in _currentDb.
     /// </summary>
-    public class SaftDocumentProvider
+    public partial class SaftDocumentProvider
     {
-        private DbUniversal _currentDb;
 
         /// <summary>
         /// Reports which certified product lines have fiscal documents created between the two

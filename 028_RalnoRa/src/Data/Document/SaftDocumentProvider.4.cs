@@ -14,9 +14,8 @@ namespace RalnoRa.Data.Document
     /// Builds the document headers for the tax audit export from the MySQL document tables, using
     /// the database held in _currentDb.
     /// </summary>
-    public class SaftDocumentProvider
+    public partial class SaftDocumentProvider
     {
-        private DbUniversal _currentDb;
 
         /// <summary>
         /// Returns the goods-movement headers (types GR, GT, GA, GC, GD, GAF, GDF, NGT) whose

@@ -11,9 +11,8 @@ namespace RalnoRa.Data.Document
     /// Reads receipt documents from the joined receipt tables and shapes them into the object tree
     /// used for the audit export.
     /// </summary>
-    public class SaftDocumentProvider
+    public partial class SaftDocumentProvider
     {
-        private DbUniversal _currentDb;
 
         /// <summary>
         /// Builds one ReceiptHeaderBE per receipt, with its settled documents, payments, and tax

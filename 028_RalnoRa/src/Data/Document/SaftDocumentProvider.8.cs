@@ -15,7 +15,7 @@ namespace RalnoRa.Data.Document
 	/// This class builds the list of parties for the tax audit export from document headers,
 	/// receipts and series configuration. It picks the SQL dialect according to IniFile.DbType.
 	/// </summary>
-	public class SaftDocumentProvider
+	public partial class SaftDocumentProvider
 	{
 		#region Methods
 

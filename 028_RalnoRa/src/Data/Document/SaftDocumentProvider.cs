@@ -16,7 +16,6 @@ namespace RalnoRa.Data.Document
 		/// <summary>
 		/// The database against which queries will be performed by the provider
 		/// </summary>
-		private DbUniversal _currentDb;
 
 		static Dictionary<string, int> documentsWithoutClientInformation = null;
 		/// <summary>

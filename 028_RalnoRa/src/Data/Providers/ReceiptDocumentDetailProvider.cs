@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using System.Data;
 using RalnoRa.Utils.Convertions;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
 
 namespace RalnoRa.Data.Providers

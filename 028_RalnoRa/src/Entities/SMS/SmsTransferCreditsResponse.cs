@@ -1,7 +1,7 @@
 #region Usings
 using Newtonsoft.Json;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 #endregion
 
 

@@ -1,4 +1,3 @@
-using RalnoRa.Draw;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Framework.Charts

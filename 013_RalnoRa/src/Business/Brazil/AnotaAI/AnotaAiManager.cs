@@ -10,7 +10,7 @@ using RalnoRa.Entities.Brazil.IFood;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Connection;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.Brazil.AnotaAi
 {

@@ -12,7 +12,7 @@ using RalnoRa.Exceptions;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.Brazil.IFood
 {

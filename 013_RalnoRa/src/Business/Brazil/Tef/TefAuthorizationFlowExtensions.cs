@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.Brazil.Tef
 {

@@ -3,7 +3,7 @@ using System.Text;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.Brazil.Tef
 {

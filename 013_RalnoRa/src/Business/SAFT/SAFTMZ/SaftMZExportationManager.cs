@@ -9,7 +9,7 @@ using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Entities.SAFT.SAFTMZ;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Document;
 using ClosedXML.Excel;
 

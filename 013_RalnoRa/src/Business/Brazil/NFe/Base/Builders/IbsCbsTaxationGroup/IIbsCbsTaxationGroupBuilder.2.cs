@@ -3,10 +3,9 @@ using RalnoRa.Entities;
 
 namespace RalnoRa.Business.Brazil.NFe.Base.Builders.IbsCbsTaxationGroup;
 
-public interface IIbsCbsTaxationGroupBuilder
+public partial interface IIbsCbsTaxationGroupBuilder
 {
     /// <summary>
     /// Returns object so each layout can supply its own group type.
     /// </summary>
-    object BuildGroup(IbsCbsTaxCalculator.IbsCbsCalculationResult ibsCbsTaxes, ItemTaxesBrazil taxesBrazil);
 }

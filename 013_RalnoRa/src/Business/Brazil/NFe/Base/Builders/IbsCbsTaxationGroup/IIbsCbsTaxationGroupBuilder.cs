@@ -7,6 +7,6 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders.IbsCbsTaxationGroup;
 /// Builds the IBS/CBS element for one item. The schema type returned depends on the builder, so the
 /// result is typed as object.
 /// </summary>
-public interface IIbsCbsTaxationGroupBuilder {
+public partial interface IIbsCbsTaxationGroupBuilder {
     object BuildGroup(IbsCbsTaxCalculator.IbsCbsCalculationResult ibsCbsTaxes, ItemTaxesBrazil taxesBrazil);
 }
