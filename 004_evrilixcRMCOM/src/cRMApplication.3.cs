@@ -9,12 +9,6 @@ namespace evrilix.cRM.COM
 	public partial class cRMApplication:IDisposable
 	{
 
-		/// <summary>
-		/// Late-bound handle to the automation object; every method below reflects on its runtime
-		/// type, so it must be set before any call or GetType throws.
-		/// </summary>
-		private dynamic application = null;
-
 
 
 		public string Encrypt(string input, string key)

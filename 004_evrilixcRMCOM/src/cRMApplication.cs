@@ -10,6 +10,25 @@ namespace evrilix.cRM.COM {
         /// so a missing member fails only at run time.
         /// </summary>
         private object application;
+        private Finalizer finalizer;
+        
+        /// <summary>
+        /// Wraps the automation object that the host program hands to its plug-ins.
+        /// </summary>
+        public cRMApplication(object application)
+        {
+            this.application = application;
+            finalizer = new Finalizer(this.application);
+        }
+        
+        /// <summary>
+        /// Releases the views, forms and lists handed out, then the automation object itself.
+        /// </summary>
+        public void Dispose()
+        {
+            ObjectRefList.Instance.DisposeAll();
+            if (finalizer != null) finalizer.Dispose();
+        }
         
         public string DBServerName
         {

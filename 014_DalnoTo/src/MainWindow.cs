@@ -235,7 +235,7 @@ public class MainWindow : Gtk.Window {
     /// <summary>
     /// Shared edit callback for both grids; sender's text is taken as the new phrase value.
     /// </summary>
-    public void ModificationControl(Object sender, EventArgs e)
+    public void ModificationControl(object sender, EventArgs e)
     {
           string newValue = sender.ToString();
 

@@ -1,5 +1,3 @@
-using DPUruNet;
-
 namespace FingerPrintEngine
 {
     /// <summary>

@@ -10,7 +10,7 @@ namespace XDElgin2Bridge
         /// Relative to the current directory, not the executable's folder, so the log location
         /// depends on how the process is started.
         /// </summary>
-        private static string ConfigFilePath { get { return Directory.GetCurrentDirectory() + @"\"+Log.FILE_NAME; } }
+        private static string ConfigFilePath { get { return Path.Combine(Directory.GetCurrentDirectory(), Log.FILE_NAME); } }
         public static void Write(string message)
         {
             FileStream fs = null;

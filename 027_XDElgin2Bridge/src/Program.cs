@@ -16,6 +16,8 @@ namespace XDElgin2Bridge
         /// </summary>
         public static bool ShutDown { get; private set; }
         static NamedPipeServerStream pipeServer;
+        // Message mode exists only on Windows pipes; elsewhere the pipe carries the same one-line request as bytes.
+        static readonly PipeTransmissionMode PipeMode = Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte;
 
         #endregion     
 
@@ -35,7 +37,7 @@ namespace XDElgin2Bridge
                 // Message mode with one instance: only one client is served at a time, and a new
                 // server stream is created after each answered request.
                 pipeServer = new NamedPipeServerStream("ELGIN2PIPE",
-                PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                PipeDirection.InOut, 1, PipeMode, PipeOptions.Asynchronous);
                 // Wait for a connection
                 pipeServer.BeginWaitForConnection(WaitForConnectionCallBack, pipeServer);
 
@@ -110,7 +112,7 @@ namespace XDElgin2Bridge
             // Re-arms the listener so the next client can connect; an exception earlier in this
             // callback skips this and no further connections are accepted.
             pipeServer = new NamedPipeServerStream("ELGIN2PIPE",
-                PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                PipeDirection.InOut, 1, PipeMode, PipeOptions.Asynchronous);
             pipeServer.BeginWaitForConnection(WaitForConnectionCallBack, pipeServer);
         }
 

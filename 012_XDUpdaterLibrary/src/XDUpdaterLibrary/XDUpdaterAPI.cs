@@ -11,6 +11,7 @@ namespace XDUpdaterLibrary
     public static class XDUpdaterAPI
     {
         const string BASE_URL = "https://update-service.example/api";
+        static string BaseUrl => PassthroughArguments.BaseUrl ?? BASE_URL;
         static readonly HttpClient client = new HttpClient();
 
         public static async Task<List<UpdateOperation>> GetFileList(int app, int localVersion, int serverversion)
@@ -19,7 +20,7 @@ namespace XDUpdaterLibrary
                                                                           System.Net.SecurityProtocolType.Tls11 |
                                                                           System.Net.SecurityProtocolType.Tls12;
 
-            string url = $"{BASE_URL}/Update/?app={app}&installedVersion={localVersion}&upgradeVersion={serverversion}";
+            string url = $"{BaseUrl}/Update/?app={app}&installedVersion={localVersion}&upgradeVersion={serverversion}";
             List<UpdateOperation> downloadList = null;
 
             var response = await client.GetAsync(url);
@@ -44,7 +45,7 @@ namespace XDUpdaterLibrary
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls |
                                                                           System.Net.SecurityProtocolType.Tls11 |
                                                                           System.Net.SecurityProtocolType.Tls12;
-            string url = $"{BASE_URL}/Version/current/{app}";
+            string url = $"{BaseUrl}/Version/current/{app}";
             int serverVersion = 0;
             try
             {
@@ -72,7 +73,7 @@ namespace XDUpdaterLibrary
             var content = new ByteArrayContent(Encoding.UTF8.GetBytes(json));
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            var url = $"{BASE_URL}/Update";
+            var url = $"{BaseUrl}/Update";
 
             await client.PostAsync(url, content);
         }

@@ -28,5 +28,7 @@ namespace XDUpdaterLibrary
         public static string IniFile;
         public static string LicFile;
         public static int ServerVersion = 0;
+        // The update server's address, ending in /api; null keeps XDUpdaterAPI's own.
+        public static string BaseUrl;
     }
 }

@@ -10,7 +10,7 @@ namespace DalnoTo
 	/// <summary>
 	/// Signature for handlers told that a grid cell has received focus.
 	/// </summary>
-	public delegate void CellFocusReceivedHandler (Object sender, CellFocusReceivedArgs args);
+	public delegate void CellFocusReceivedHandler (object sender, CellFocusReceivedArgs args);
 	
 	/// <summary>
 	/// Kind of value a grid column holds; the data model behind the grid is exposed through

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Text;
 using Gdk;
 using Gtk;
+using Container = Gtk.Container;
 
 namespace DalnoTo
 {

@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
+using Xunit;
+
+namespace Enterprise.Tests.XDElgin2Bridge
+{
+    public class PipeBridgeTests
+    {
+        /// <summary>
+        /// The bridge as its callers use it: one SatInstruction over ELGIN2PIPE, run by the
+        /// device library (the dllsat stand-in), answered on the pipe.
+        /// </summary>
+        [Fact]
+        public void InstructionSentOverThePipeIsAnsweredByTheDeviceLibrary()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XDElgin2Bridge.exe");
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                WorkingDirectory = Path.GetTempPath()
+            };
+            using (var bridge = Process.Start(start))
+            {
+                try
+                {
+                    string answer;
+                    using (var pipe = new NamedPipeClientStream(".", "ELGIN2PIPE", PipeDirection.InOut))
+                    {
+                        pipe.Connect(20000);
+                        var writer = new StreamWriter(pipe);
+                        writer.WriteLine("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"]}");
+                        writer.Flush();
+                        answer = new StreamReader(pipe).ReadLine();
+                    }
+                    Assert.Equal("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"],\"Response\":\"42|08000|SAT em operacao\"}", answer);
+                    bridge.StandardInput.WriteLine("quit");
+                    Assert.True(bridge.WaitForExit(10000));
+                }
+                finally
+                {
+                    if (!bridge.HasExited) bridge.Kill();
+                }
+            }
+        }
+    }
+}
