@@ -34,7 +34,7 @@ namespace XDElgin2Bridge
             try
             {
 
-                // Message mode with one instance: only one client is served at a time, and a new
+                // One instance: only one client is served at a time, and a new
                 // server stream is created after each answered request.
                 pipeServer = new NamedPipeServerStream("ELGIN2PIPE",
                 PipeDirection.InOut, 1, PipeMode, PipeOptions.Asynchronous);
