@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using static RalnoRa.License.Enumerators;
 
 namespace RalnoRa.License
 {

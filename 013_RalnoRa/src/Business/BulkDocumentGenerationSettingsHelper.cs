@@ -7,9 +7,7 @@ using Newtonsoft.Json.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.TypeConverters;
 using RalnoRa.Utils;
-using RalnoRa.Visuals;
 
 namespace RalnoRa.Business
 {

@@ -1,10 +1,6 @@
-using IcBoxClassLibrary.Json;
-using IcBoxClassLibrary.Resources;
 using MessagePack;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
-using RalnoRa.ERP.PersistEngine.FastReader;
-using RalnoRa.CSharpScript;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using RestSharp;
@@ -13,7 +9,6 @@ using System.Data;
 using System.Data.Common;
 using RalnoRa.Data.UpdateScript;
 using System.Runtime.CompilerServices;
-using RalnoRa.ERP.PersistEngine.FastWriter;
 
 namespace RalnoRa.Data
 {

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using RalnoRa.Entities;
-using RalnoRa.Enums;
-using RalnoRa.Comm;
 using RalnoRa.Data;
 using RalnoRa.Exceptions;
-using RalnoRa.Flow;
 using RalnoRa.Utils;
 using System.IO;
-using RalnoRa.Data.DataFilters;
 using System.Data;
 
 namespace RalnoRa.Business

@@ -5,7 +5,6 @@ using System.Data.Common;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
-using RalnoRa.Utils.ExceptionErrors;
 using System.Text;
 using System.Linq;
 using MySql.Data.MySqlClient;

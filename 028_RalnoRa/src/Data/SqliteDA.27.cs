@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data;
 using Mono.Data.Sqlite ;
 using RalnoRa.Entities;
-using RalnoRa.Data.Queries;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data

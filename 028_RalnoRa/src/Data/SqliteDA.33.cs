@@ -4,15 +4,9 @@ using System.Data;
 using Mono.Data.Sqlite;
 using MySql.Data.MySqlClient;
 using RalnoRa.Entities;
-using RalnoRa.Reports;
-using RalnoRa.Reports.Labels;
 using RalnoRa.Utils;
-using RalnoRa.BusinessLogic;
 using Npgsql;
 using NpgsqlTypes;
-using RalnoRa.Camera;
-using RalnoRa.Clients;
-using MySqlBackup;
 
 namespace RalnoRa.Data
 {

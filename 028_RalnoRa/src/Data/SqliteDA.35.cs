@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 // added directives
 using RalnoRa.Utils;
-using RalnoRa.Utils.Extensions;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Data

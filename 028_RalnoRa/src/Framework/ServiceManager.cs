@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.UI;
-using RalnoRa.BL.Table;
-using RalnoRa.Entities.Def;
 using RalnoRa.Utils;
 using System.Linq;
 

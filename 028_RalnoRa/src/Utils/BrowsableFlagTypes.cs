@@ -2,8 +2,9 @@ namespace RalnoRa.Utils
 {
 	/// <summary>
 	/// Bit flags, without the Flags attribute. Combine them with |, e.g. InLists | InReports is 5.
+	/// Stored as a long: each flag below 2^63 has its own bit; names that mean the same place share one.
 	/// </summary>
-	public enum BrowsableFlagTypes
+	public enum BrowsableFlagTypes : long
 	{
 		
 		 IgnoreNotBrowsable= 0,
@@ -16,6 +17,92 @@ namespace RalnoRa.Utils
 		 
 		 InQuicksearchesNotDefault= 64,
 		 DefaultNotVisible= 128,
-		 DefaultNotVisibleInObject= 256
+		 DefaultNotVisibleInObject= 256,
+
+		 None = 0,
+		 GetChilds = 1L << 9,
+		 GetChildsNotMapped = 1L << 10,
+		 AlwaysHideChilds = 1L << 11,
+		 AlwaysHideChildsAndMap = 1L << 12,
+		 InGrids = 1L << 13,
+		 InDetail = 1L << 14,
+		 InEntityForm = 1L << 15,
+		 IgnoreInEdit = 1L << 16,
+		 IgnoreInFilter = 1L << 17,
+		 IgnoreInInfoPanel = 1L << 18,
+		 IgnoreInGrid = 1L << 19,
+		 IgnoreInForms = 1L << 20,
+		 VisibleInList = 1L << 21,
+		 DefaultNotVisibleInList = 1L << 22,
+		 DefaultVisibleInObject = 1L << 23,
+		 VisibleInFilter = 1L << 24,
+		 DefaultNotVisibleInFilter = 1L << 25,
+		 AllowGroupByInFilter = 1L << 26,
+		 Editable = 1L << 27,
+		 Searchable = 1L << 28,
+		 Browsable = 1L << 29,
+		 ForDatabase = 1L << 30,
+		 ForWeb = 1L << 31,
+		 BrowsableForInternalReports = 1L << 32,
+		 BrowsableForInternalSearch = 1L << 33,
+		 EditableInGrid = 1L << 34,
+		 EditableInTab = 1L << 35,
+		 AutogenerateInWindows = 1L << 36,
+		 AutogenerateInHtml = 1L << 37,
+		 Visible = 1L << 38,
+		 Required = 1L << 39,
+		 DesignList = 1L << 40,
+		 Master = 1L << 41,
+		 InListBox = 1L << 42,
+		 FormReadOnly = 1L << 43,
+		 FormFilter = 1L << 44,
+		 Table = 1L << 45,
+		 InLayoutDesigner = 1L << 46,
+		 Sortable = 1L << 47,
+		 Filterable = 1L << 48,
+		 InFieldchooser = 1L << 49,
+		 KeyField = 1L << 50,
+		 ItemAttributeValidValue = 1L << 51,
+		 ItemAttributeDefaultValue = 1L << 52,
+		 IsField = 1L << 53,
+		 IsColumn = 1L << 54,
+		 CrudGrid = 1L << 55,
+		 QueryResult = 1L << 56,
+		 AdvancedListFilter = 1L << 57,
+		 LazyLoad = 1L << 58,
+		 InSwiftImport = 1L << 59,
+		 CollectionTableHide = 1L << 60,
+		 AllowEnlarge = 1L << 61,
+		 GenericView = 1L << 62,
+
+		 // Other names for the same places.
+		 List = InLists,
+		 ShowInList = VisibleInList,
+		 ListVisible = VisibleInList,
+		 Search = InQuicksearches,
+		 Grid = InGrids,
+		 BrowsableInGrid = InGrids,
+		 ShowOnGridView = InGrids,
+		 InEdits = InEditViews,
+		 InForms = InEditViews,
+		 Form = InEditViews,
+		 ShowOnRecord = InEditViews,
+		 Modify = Editable,
+		 BrowsableInTab = EditableInTab,
+		 MandatoryField = Required,
+		 DefaultReadOnly = FormReadOnly,
+		 DefaultHideColumn = DefaultNotVisible,
+		 IgnoreInGrids = IgnoreInGrid,
+		 IgnoreInForm = IgnoreInForms,
+		 VisualizarTable = Table,
+		 TableAdvanced = AdvancedListFilter,
+
+		 // Combinations.
+		 InListsAndQuicksearchesThenFormsAndFilters = InLists | InQuicksearches | InEditViews | VisibleInFilter,
+		 InListsExportAndGuiOnlyForDetail = InLists | InReports | InDetail,
+		 EditInsertLists = InLists | InEditViews | Editable,
+		 InAll = InLists | InQuicksearches | InReports | InEditViews | InGrids | InDetail,
+		 BROWSABLE_ALL = InAll,
+		 Default = InLists | InQuicksearches
 	}
 }

@@ -19,6 +19,47 @@ namespace RalnoRa.Utils
         public const decimal ApplicationVersionNumber = 2.294m;
 
         /// <summary>
+        /// Portuguese invoices carry the QR code from this date and the ATCUD from the next; the
+        /// *_AP_DATE values are the active-protection dates a licence needs for each.
+        /// </summary>
+        public static readonly DateTime QRCODE_DATE = new DateTime(2022, 1, 1);
+        public static readonly DateTime QRCODE_AP_DATE = new DateTime(2022, 1, 1);
+        public static readonly DateTime ATCUD_DATE = new DateTime(2023, 1, 1);
+        public static readonly DateTime ATCUD_AP_DATE = new DateTime(2023, 1, 1);
+
+        /// <summary>
+        /// Client country codes (the licence's ClientCountryCode).
+        /// </summary>
+        public enum Country
+        {
+            Portugal = 351
+        }
+
+        /// <summary>
+        /// The ini file's DbType.
+        /// </summary>
+        public enum DbType
+        {
+            MySql = 1
+        }
+
+        /// <summary>
+        /// Printer drivers as stored in XConfigPrinters.DriverId; 0 is no driver.
+        /// </summary>
+        public enum DriversId
+        {
+            EPSONTM = 1,
+            OSPRINTER,
+            EPSONFB,
+            BEMATECHFB,
+            DARUMAFB,
+            ZEBRATLP,
+            SWEDAFB,
+            ELGINFB,
+            EPSONFIT
+        }
+
+        /// <summary>
         /// Plain static flag with no locking; it is read and written by other code.
         /// </summary>
         public static bool IsApplicationInitializing = false;

@@ -597,6 +597,30 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// The licence's product is one of the GC (Gestão Comercial) products.
+        /// </summary>
+        public static bool IsGC
+        {
+            get { return XDProduct.IsGC(); }
+        }
+
+        /// <summary>
+        /// Either subscription business model.
+        /// </summary>
+        public static bool IsSubscription
+        {
+            get { return BusinessModel == XDBusinessModels.Subscricao || BusinessModel == XDBusinessModels.Subscricao_MixedSoft; }
+        }
+
+        /// <summary>
+        /// True when the net sales of the current quarter plus this amount go over the startup limit.
+        /// </summary>
+        public static bool IsStartupSalesAboveLimit(decimal amount)
+        {
+            return new SalesDocumentProvider().GetCurrentStartupSales(DateTime.Now) + amount > SalesDocumentProvider.StartupLimit;
+        }
+
+        /// <summary>
         /// Valid Licence Version - Used for backwards compatibility
         /// </summary>
         public static bool ValidLicenseVersion

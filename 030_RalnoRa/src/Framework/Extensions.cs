@@ -14,7 +14,7 @@ using RalnoRa.Resources;
 
 namespace RalnoRa.Framework
 {
-    public static class Extensions
+    public static partial class Extensions
     {
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.AuditLog;
 
 namespace RalnoRa.Data.Providers
 {

@@ -6,10 +6,7 @@ using System.Data.Common;
 
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.BMCode.Providers;
-using RalnoRa.BMCode;
 
-using RalnoRa.Utils.EntityMap;
 
 namespace RalnoRa.Data.Providers
 {

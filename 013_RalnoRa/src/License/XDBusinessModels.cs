@@ -1,0 +1,15 @@
+namespace RalnoRa.License
+{
+    /// <summary>
+    /// How a licence is sold; the licence carries the number. 0, what SolroMex falls back to when a
+    /// licence cannot be read, is the perpetual licence.
+    /// </summary>
+    public enum XDBusinessModels
+    {
+        Perpetual = 0,
+        Subscricao,
+        Subscricao_MixedSoft,
+        PagueUse,
+        Offline
+    }
+}

@@ -1,0 +1,20 @@
+namespace RalnoRa.License
+{
+    /// <summary>
+    /// The line of a program (edition). XDExpired is the line SolroMex switches to when the
+    /// active protection has run out; it is 999999999, the number the module loader and the
+    /// sales checks test for.
+    /// </summary>
+    public enum XDProgLine
+    {
+        Null = 0,
+        Empresarial,
+        BasicSolution,
+        FreeVersion,
+        KIOSK_WITHOUT_PRODUCTION,
+        START,
+        Small,
+        StartShop,
+        XDExpired = 999999999
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Data;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.Core
+{
+    public class UtilsTests
+    {
+        [Theory]
+        [InlineData("12,50", 12.5)]
+        [InlineData("12.50", 12.5)]
+        [InlineData("1.234,56", 1234.56)]
+        [InlineData("-0,005", -0.005)]
+        [InlineData("", 0)]
+        public void StringToDecimalReadsEitherSeparator(string text, double expected)
+        {
+            Assert.Equal((decimal)expected, StringUtils.StringToDecimal(text));
+        }
+
+        [Fact]
+        public void StringToDecimalRefusesTextThatIsNoNumberUnlessErrorsAreIgnored()
+        {
+            Assert.Throws<FormatException>(() => StringUtils.StringToDecimal("abc"));
+            Assert.False(StringUtils.TryGetDecimal("abc", out _));
+            Assert.Equal(7m, "abc".StringToDecimalIgnoreErrors(7));
+            Assert.Equal(0, StringUtils.StringToIntIgnoreErrors("12,5", 0));
+        }
+
+        [Fact]
+        public void DatabaseVersionBecomesTheNumberOfTheInitSteps()
+        {
+            // The stored version 2.244 selects the steps from Version201735 (2244) on.
+            Assert.Equal(2244, StringUtils.DecimalToFullInteger(2.244m, "N3"));
+            Assert.Equal(2300, StringUtils.DecimalToFullInteger(2.3m, "N3"));
+        }
+
+        [Fact]
+        public void DiscountsCompareByTheirSteps()
+        {
+            Assert.True(StringUtils.CompareDiscountString("10+5", "10,00+5.0"));
+            Assert.True(StringUtils.CompareDiscountString("", "0"));
+            Assert.False(StringUtils.CompareDiscountString("10+5", "5+10"));
+        }
+
+        [Fact]
+        public void OptionalColumnsFallBackWhenAbsentOrNull()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Qty", typeof(string));
+            table.Columns.Add("Price", typeof(decimal));
+            table.Rows.Add("3", DBNull.Value);
+            DataRow row = table.Rows[0];
+
+            Assert.True(row.IsNullOrNotExists("Missing"));
+            Assert.True(row.IsNullOrNotExists("Price"));
+            Assert.Equal(3, row.GetValueOrFallback<int>("Qty"));
+            Assert.Equal(9.5m, row.GetValueOrFallback("Price", 9.5m));
+            using (var reader = table.CreateDataReader())
+            {
+                Assert.Equal(-1, reader.GetOrdinalIfExists("Missing"));
+                Assert.True(reader.Read());
+                Assert.Equal(4m, reader.GetValueOrFallback("Price", 4m));
+                Assert.Equal("3", reader.GetValueOrFallback<string>("qty"));
+            }
+        }
+    }
+}
