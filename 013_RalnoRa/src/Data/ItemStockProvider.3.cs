@@ -667,7 +667,7 @@ namespace RalnoRa.Data
         {
             // SQLite uses its own statements and returns here, so the in-memory item refresh below
             // runs only for the other database.
-            if (IniFile.DbType == DataBaseDriver.SQLite)
+            if (IniFile.DbType == DatabaseType.SQLite)
             {
                 UpdateItemStockFromStockOrdersSQLITE();
                 return;

@@ -146,7 +146,7 @@ namespace RalnoRa.Data {
                 // On MySQL, movements with no matching document header are kept. On the other
                 // database they are dropped by the "is not null" filter. The quantity cast there
                 // makes GetDecimal work on that engine.
-                using (dataReader = _currentDb.GetDataReader(_currentDb.DbType == EDbType.MySql ? @"
+                using (dataReader = _currentDb.GetDataReader(_currentDb.DbType == DatabaseType.MySql ? @"
 				select 
 					stock.TaxPointDate as CreationDate,
 					dh.DocumentKeyId as KeyId,

@@ -38,7 +38,7 @@ namespace RalnoRa.Data
             Int32 commandTimeOut = IniFile.DbCommandTimeout;
             // Opening and closing once makes a connection failure surface before any check or
             // schema work starts.
-            var dbUniversal = new DbUniversal(DBSettingsEngine.MySql, UserName, Password, Database, Server, Port, ExtraOptions);
+            var dbUniversal = new DbUniversal(DatabaseType.MySql, UserName, Password, Database, Server, Port, ExtraOptions);
             dbUniversal.Open();
             dbUniversal.Close();
             var configProvider = new XConfigProvider(dbUniversal);

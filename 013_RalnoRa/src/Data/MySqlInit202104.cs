@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Cloud;
 
 namespace RalnoRa.Data
 {

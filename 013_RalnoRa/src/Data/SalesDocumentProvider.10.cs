@@ -409,7 +409,7 @@ namespace RalnoRa.Data
 
                 _currentDb.ExecuteCommand(updtHdr, param);
 
-                if (SolroMex.DefaultXDProg == License.XDProg.ArtigosAvulsos && _currentDb.DbType == DbUniversal.TypeDatabase.Firebird)
+                if (SolroMex.DefaultXDProg == License.XDProg.ArtigosAvulsos && _currentDb.DbType == DatabaseType.Firebird)
                 {
                     // Exact type match only, so a subclass of these documents skips this block.
                     if (transaction.GetType() == typeof(SalesDocument))
@@ -496,7 +496,7 @@ namespace RalnoRa.Data
                         SalesDocumentDetail detail = transaction.Details[i];
                         detail.DocumentGuid = transaction.Guid;
 
-                        if (SolroMex.DefaultXDProg == License.XDProg.ArtigosAvulsos && _currentDb.DbType == DbUniversal.TypeDatabase.Firebird)
+                        if (SolroMex.DefaultXDProg == License.XDProg.ArtigosAvulsos && _currentDb.DbType == DatabaseType.Firebird)
                         {
                             ExtendableObjectDataProvider<SalesDocumentDetail> salesDetailProvider = new ExtendableObjectDataProvider<SalesDocumentDetail>(_currentDb);
                             salesDetailProvider.Save(detail, true);

@@ -72,7 +72,7 @@ namespace RalnoRa.Data
                     parameters[p++] = _currentDb.CreateParameter("@p_" + i.ToString() + "ValueOrder", i);
                 }
 
-                if (_currentDb.DbType == DataBaseTypes.MySql)
+                if (_currentDb.DbType == DatabaseType.MySql)
                 {
                     // Builds one summary row per detail. AttributeCode joins every
                     // "{AttributeId,AttributeValueId}" pair ordered by attribute id and separated
@@ -120,7 +120,7 @@ namespace RalnoRa.Data
                              GROUP BY attribs.DocumentGuid , attribs.DetailGuid ";
 
                 }
-                else if (_currentDb.DbType == DataBaseTypes.PosgreSQL)
+                else if (_currentDb.DbType == DatabaseType.PostgreSQL)
                 {
                     // This form calls GROUP_CONCAT(text, separator) and joins values with ||.
                     // GROUP_CONCAT is not built into PostgreSQL, so the function has to exist in
@@ -547,7 +547,7 @@ namespace RalnoRa.Data
 
 
             ////Validar se é sgestao deve ter extencao Entidades 
-            if (SolroMex.DefaultXDProg == XDProg.Gestao && _currentDb.DbType == DataBaseTypes.MySql)
+            if (SolroMex.DefaultXDProg == XDProg.Gestao && _currentDb.DbType == DatabaseType.MySql)
                 extObjProvider.Fill(ref itemBatch); //Povoar Campos extendidos Entidade
 
             return itemBatch;
@@ -615,7 +615,7 @@ namespace RalnoRa.Data
 
 
                     ////Validar se é sgestao deve ter extencao Entidades 
-                    if (SolroMex.DefaultXDProg == XDProg.Gestao && _currentDb.DbType == DataBaseTypes.MySql)
+                    if (SolroMex.DefaultXDProg == XDProg.Gestao && _currentDb.DbType == DatabaseType.MySql)
                         extObjProvider.Fill(ref itemBatch); //Povoar Campos extendidos Entidade
                 }
 

@@ -157,7 +157,7 @@ namespace RalnoRa.Data
 
                 // On Sqlite the extension data is deleted before the heading row. If that step
                 // fails, the heading row is left untouched.
-                if (_currentDb.DbType == EnumDataBaseType.LocalSqlite)
+                if (_currentDb.DbType == DatabaseType.SQLite)
                 {
                     //Para eliminar el/los dummyfields
                     ExtendableObjectDataProvider<AccountHeadingBE> EDP = new ExtendableObjectDataProvider<AccountHeadingBE>(_currentDb);
@@ -220,7 +220,7 @@ namespace RalnoRa.Data
                 dbParameters[4] = _currentDb.CreateParameter("@p_thumbId", accountHeading.ThumbId);
                 dbParameters[5] = _currentDb.CreateParameter("@p_defaultBalanceType", accountHeading.DefaultBalanceType);
 
-                if (_currentDb.DbType == EnumDataBaseType.LocalSqlite)
+                if (_currentDb.DbType == DatabaseType.SQLite)
                 {
                     ExtendableObjectDataProvider<AccountHeadingBE> EDP = new ExtendableObjectDataProvider<AccountHeadingBE>(_currentDb);
                     // Passes isNew: false even on insert, so ExtendableObjectDataProvider handles
@@ -260,7 +260,7 @@ namespace RalnoRa.Data
                 dbParameters[4] = _currentDb.CreateParameter("@p_thumbId", accountHeading.ThumbId);
                 dbParameters[5] = _currentDb.CreateParameter("@p_defaultBalanceType", accountHeading.DefaultBalanceType);
                 
-                if (_currentDb.DbType == EnumDataBaseType.LocalSqlite)
+                if (_currentDb.DbType == DatabaseType.SQLite)
                 {
                     ExtendableObjectDataProvider<AccountHeadingBE> EDP = new ExtendableObjectDataProvider<AccountHeadingBE>(_currentDb);
                     EDP.Save(accountHeading, isNew: false);

@@ -482,7 +482,7 @@ namespace RalnoRa.Data
                 switch (_dbType)
                 {
                     case 1:
-                        _mySql.InitializeDatabase(logic, skipWindows);
+                        _mySql.InitializeDatabase(logic, skipWindows, Utils.SolroMex.XDProgram, (Utils.CountryCode)Utils.SolroMex.ClientCountryCode, Utils.SolroMex.ClientVat);
                         break;
                     case 2:
                         _sqlite.InitializeDatabase(logic);

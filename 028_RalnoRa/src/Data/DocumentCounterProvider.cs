@@ -345,7 +345,7 @@ namespace RalnoRa.Data
                             }
 
                         if (!table.Rows[i].IsNull("HasTaxIncludedPrices"))
-                            entity.HasTaxIncludedPrices = DbUtil.GetBoolean((int)CommonEnums.TypeDatabase.MySql, table.Rows[i]["HasTaxIncludedPrices"]);
+                            entity.HasTaxIncludedPrices = DbUtil.GetBoolean((int)DatabaseType.MySql, table.Rows[i]["HasTaxIncludedPrices"]);
 
                         if (!table.Rows[i].IsNull("CheckSum"))
                             entity.CheckSum = table.Rows[i]["CheckSum"].ToString();
@@ -844,7 +844,7 @@ namespace RalnoRa.Data
             try
             {
                 // For MySql, the extendable-object data is deleted before the counter row itself.
-                if (this._currentDb.DbType == (int)CommonEnums.TypeDatabase.MySql)
+                if (this._currentDb.DbType == (int)DatabaseType.MySql)
                 {
                     var provider = new ExtendableObjectDataProvider<XConfigDocumentsCountersBE>(this._currentDb);
                     provider.Delete(xConfigDocumentsCounter);
@@ -908,7 +908,7 @@ namespace RalnoRa.Data
                 parms[9] = this._currentDb.CreateParameter("@p_hasTaxIncludedPrices", xConfigDocumentsCounter.HasTaxIncludedPrices);
                 parms[10] = this._currentDb.CreateParameter("@p_checkSum", xConfigDocumentsCounter.CheckSum);
 
-                if (this._currentDb.DbType == (int)CommonEnums.TypeDatabase.MySql)
+                if (this._currentDb.DbType == (int)DatabaseType.MySql)
                 {
                     var provider = new ExtendableObjectDataProvider<XConfigDocumentsCountersBE>(this._currentDb);
                     provider.Save(xConfigDocumentsCounter, false);
@@ -957,7 +957,7 @@ namespace RalnoRa.Data
 
                 // For MySql, the extendable fields are saved before the main row. An exception
                 // from either step goes to the caller.
-                if (this._currentDb.DbType == (int)CommonEnums.TypeDatabase.MySql)
+                if (this._currentDb.DbType == (int)DatabaseType.MySql)
                 {
                     var provider = new ExtendableObjectDataProvider<XConfigDocumentsCountersBE>(this._currentDb);
                     provider.Save(xConfigDocumentsCounter, false);

@@ -62,7 +62,7 @@ namespace RalnoRa.Data
 				// The scheduler, extended-field, picture and category deletes run only on MySQL,
 				// inside the same transaction, so they are committed or rolled back together with
 				// the batch.
-				if(_currentDb.DbType == DbUniversal.DbTypeEnum.MySQL)
+				if(_currentDb.DbType == DatabaseType.MySql)
 				{
 					var scheduleProvider = new SchedulerResourceProvider(_currentDb);
 					scheduleProvider.DeleteSchedulerResource(Entity.SchedulerResource, deleteAppointments);

@@ -283,7 +283,7 @@ namespace RalnoRa.Data
 					p[155] = this._currentDb.CreateParameter("@p_TaxInclude", item.TaxInclude);
 					// These steps run only on a SQLite store. They run before the Items INSERT,
 					// inside the same try, so a failure here means the Items row is never written.
-					if (this._currentDb.DbType == (int)LocalDbType.SQLite)
+					if (this._currentDb.DbType == (int)DatabaseType.SQLite)
 					{
 						// A scheduler resource is inserted only for items flagged as one. It uses
 						// the item's SchedulerResource, Description and ThumbId, so those must
@@ -572,7 +572,7 @@ namespace RalnoRa.Data
 					// flagged items. IsSchedulerResource and deleteAppointments are passed through
 					// so the callee can decide what to change. This is the only place
 					// deleteAppointments is used.
-					if(this._currentDb.DbType == (int)LocalDbType.SQLite)
+					if(this._currentDb.DbType == (int)DatabaseType.SQLite)
 					{
 						new SchedulerResourceProvider(this._currentDb).UpdateSchedulerResource(item.IsSchedulerResource, item.SchedulerResource, item.Description, item.ThumbId, typeof(ItemBE), deleteAppointments);
 

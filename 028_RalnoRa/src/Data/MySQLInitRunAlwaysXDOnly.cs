@@ -6,9 +6,6 @@ using System.Globalization;
 using System.Data.Sql;
 using RalnoRa.Utils;
 using MySql.Data.MySqlClient;
-using RalnoRa.POS.Entities;
-using RalnoRa.POS.Business;
-using XDParking;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Data

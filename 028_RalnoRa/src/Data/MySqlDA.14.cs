@@ -19,8 +19,8 @@ namespace RalnoRa.Data
 	{
 		public string Password
 		{
-			get;
-			set;
+			get { return _password; }
+			set { _password = value; }
 		}
 
 		/// <summary>

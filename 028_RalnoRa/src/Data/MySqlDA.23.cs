@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using RalnoRa.Entities;
-using RalnoRa.Globals;
 using RalnoRa.Utils;
 using MySql.Data.MySqlClient;
-using RalnoRa.Localization;
  
 
 

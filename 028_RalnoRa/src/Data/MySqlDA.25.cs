@@ -4,21 +4,9 @@ using System.Linq;
 using System.Security.Cryptography;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Main;
 using Npgsql;
-using RalnoRa.Customizations.Mobile;
-using RalnoRa.Customizations.Localmente;
 using System.Data.Common;
-using RalnoRa.TaxDocuments.ADRC;
 using RalnoRa.Utils;
-using RalnoRa.TaxDocuments;
-using RalnoRa.SAFT.Model;
-using RalnoRa.Customizations.ADRC;
-using RalnoRa.Customizations.ISABCEL;
-using RalnoRa.Customizations.Targus;
-using RalnoRa.Customizations.Kortymas;
-using RalnoRa.BankingAPI.MultiBanco;
-using RalnoRa.Forms;
 
 namespace RalnoRa.Data
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using RalnoRa.Data.Util;
 using MySql.Data.MySqlClient;
 using RalnoRa.Utils;
 using RalnoRa.Entities;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using System.IO;
@@ -34,7 +34,7 @@ namespace RalnoRa.Data
             // This connection is opened and closed at once, so a bad server or bad credentials
             // fail here, before any check or script runs. It is then handed to the config and
             // series providers and to the damaged-bodies check.
-            DbUniversal connection = new DbUniversal(ProviderType.MySql, _userName, _password, _database, _server, _port, _extraOptions, "");
+            DbUniversal connection = new DbUniversal(DatabaseType.MySql, _userName, _password, _database, _server, _port, _extraOptions, "");
             connection.Open();
             connection.Close();
             XConfigProvider provider = new XConfigProvider(connection);

@@ -3,7 +3,6 @@ using MySql.Data.MySqlClient;
 using MySql.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Entities.CustomEntities;
 
 namespace RalnoRa.Data
 {

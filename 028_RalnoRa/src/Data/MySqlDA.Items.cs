@@ -6,13 +6,7 @@ using MySql.Data.MySqlClient;
 
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Extended_Properties;
 using RalnoRa.Data.Providers;
-using RalnoRa.BLL;
-using RalnoRa.Entities.Outlets;
-using RalnoRa.Entities.Admin;
-using RalnoRa.Data.Links;
-using RalnoRa.Helpers;
 
 namespace RalnoRa.Data
 {

@@ -3,9 +3,6 @@ using System.Data.Common;
 using System.Data.Sql;
 using RalnoRa.Utils;
 using MySql.Data.MySqlClient;
-using RalnoRa.POS.Entities;
-using RalnoRa.POS.Business;
-using XDParking;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 

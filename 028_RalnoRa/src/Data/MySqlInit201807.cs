@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using Lucene.Net.Documents;
 
 namespace RalnoRa.Data
 {

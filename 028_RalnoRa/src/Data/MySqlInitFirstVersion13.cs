@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RalnoRa.Core.Commons.Licensing;
-using RalnoRa.Core.Commons;
 
 namespace RalnoRa.Data
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.Core.Commons.Licensing;
-using RalnoRa.Core.Commons;
 
 namespace RalnoRa.Data
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.Authorization;
-using RalnoRa.Data.Migration.Migrator.Providers;
 
 
 namespace RalnoRa.Data

@@ -103,7 +103,7 @@ namespace RalnoRa.Data
 
             try
             {
-                if (_currentDb.DbType == Db.DbTypeOption.NPGSQL)
+                if (_currentDb.DbType == DatabaseType.PostgreSQL)
                 {
                     //caso a db seja NPgSql, remove os campos extendidos
                     ExtendableObjectDataProvider<SalesZone> xprovider = new ExtendableObjectDataProvider<SalesZone>(_currentDb);
@@ -158,7 +158,7 @@ namespace RalnoRa.Data
 
                 // The extended fields are saved after the main row is written, always passing
                 // false as isNew.
-                if (_currentDb.DbType == Db.DbTypeOption.NPGSQL)
+                if (_currentDb.DbType == DatabaseType.PostgreSQL)
                 {
                     //caso a db seja NPgSql, adiciona os campos extendidos
                     ExtendableObjectDataProvider<SalesZone> xprovider = new ExtendableObjectDataProvider<SalesZone>(_currentDb);

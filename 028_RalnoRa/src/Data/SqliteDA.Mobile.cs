@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using RalnoRa.Core;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.DateUtil;
 using Exception = System.Exception;
 
 namespace RalnoRa.Data

@@ -148,7 +148,7 @@ namespace RalnoRa.Data
 				dbParams2[0]=_currentDb.CreateParameter("@p_Id",country.Id);
 
 				// Extension data is removed first on MySQL; if that throws, the country row stays.
-				if (_currentDb.DbType==XdDbType.MySql)
+				if (_currentDb.DbType==DatabaseType.MySql)
 				{
 					ExtendableObjectDataProvider<XConfigCountryBE> extProvider=new ExtendableObjectDataProvider<XConfigCountryBE>(_currentDb);
 					extProvider.Delete(country);
@@ -219,7 +219,7 @@ namespace RalnoRa.Data
 
 				// Extension data is saved before the row is inserted, the reverse of the region
 				// insert.
-				if(_currentDb.DbType==XdDbType.MySql)
+				if(_currentDb.DbType==DatabaseType.MySql)
 				{
 					ExtendableObjectDataProvider<XConfigCountryBE> extProvider=new ExtendableObjectDataProvider<XConfigCountryBE>(_currentDb);
 					extProvider.Save(country, false);
@@ -251,7 +251,7 @@ namespace RalnoRa.Data
 				dbParams[2]=_currentDb.CreateParameter("@p_ShortDescription",country.ShortDescription);
 				dbParams[3]=_currentDb.CreateParameter("@p_Description",country.Description);
 
-				if(_currentDb.DbType==XdDbType.MySql)
+				if(_currentDb.DbType==DatabaseType.MySql)
 				{
 					ExtendableObjectDataProvider<XConfigCountryBE> extProvider=new ExtendableObjectDataProvider<XConfigCountryBE>(_currentDb);
 					extProvider.Save(country, false);

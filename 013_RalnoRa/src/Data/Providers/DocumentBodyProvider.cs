@@ -62,7 +62,7 @@ namespace RalnoRa.Data.Providers
                 return null;
             }
 
-            if (_currentDb.DbType == (int)RalnoRaConnection.DatabaseType.MySql)
+            if (_currentDb.DbType == (int)DatabaseType.MySql)
             {
                 value = value.Replace("\\", "\\\\");
             }
@@ -982,7 +982,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
             // Both variants share the placeholders. The replacements below must all run before
             // execution, and <<SORTMODE>> must be substituted before <<TERMINAL>> because the sort
             // text itself contains <<TERMINAL>>.
-            string selectQuery = _currentDb.DbType == (int)RalnoRaConnection.DatabaseType.MySql ? queryMySql : query;
+            string selectQuery = _currentDb.DbType == (int)DatabaseType.MySql ? queryMySql : query;
             selectQuery = selectQuery.Replace("<<SORTMODE>>",
                 IniFile.TerminalConfiguration.DocumentSortMode == DocumentSortMenuButtonMode.SortKeyOrderEntryDate
                     ? @" Abs(TmpDocumentsBodys<<TERMINAL>>.SortLevel),
@@ -1192,7 +1192,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
             if (GlobalVars.GlobalDicItemAttribute != null && GlobalVars.GlobalDicItemAttribute.Count > 0)
             {
                 moveBodyQuery = moveBodyQuery.Replace("<<ATTRIBUTES>>", " and attributecode = ifnull((select " +
-                        (_currentDb.DbType == (int)RalnoRaConnection.DatabaseType.MySql
+                        (_currentDb.DbType == (int)DatabaseType.MySql
                             ? "group_concat('{', detailitemattributesmapping.Attributeid, ',', detailitemattributesmapping.attributevalueid, '}' order by detailitemattributesmapping.Attributeid separator ';')"
                             : "group_concat('{', detailitemattributesmapping.Attributeid, ',', detailitemattributesmapping.attributevalueid, '}' order by detailitemattributesmapping.Attributeid, ';')")
                         + @" as attributecode 
@@ -1272,7 +1272,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
             
             // SQLite has no UPDATE ... LIMIT here, so the statement wraps the filter in a subquery
             // that picks one id; the closing parenthesis is appended at the end.
-            if (IniFile.DbType == (int) RalnoRaConnection.DatabaseType.Sqlite)
+            if (IniFile.DbType == (int) DatabaseType.SQLite)
             {
                 queryTableName = @"WHERE id = (
     SELECT id
@@ -1307,7 +1307,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
     and ItemKeyId <> '9017'
     " + informativeEcoTaxCondition + @"
     LIMIT 1
-    " + (IniFile.DbType == (int) RalnoRaConnection.DatabaseType.Sqlite ? ")" : "") + ";";
+    " + (IniFile.DbType == (int) DatabaseType.SQLite ? ")" : "") + ";";
 
             foreach (TaxValue taxValue in taxValueList)
             {

@@ -287,7 +287,7 @@ namespace RalnoRa.Data.Providers
                 // returns false rather than throwing. Callers that need to change an existing row
                 // must use Update. Both SQL texts must keep the same column and parameter lists,
                 // because they share the array from GetParameters.
-                return _currentDb.ExecuteCommand(_currentDb.DbType == DbUniversal.DBType.MySQL
+                return _currentDb.ExecuteCommand(_currentDb.DbType == DatabaseType.MySql
                 ?
                 @"Insert ignore into XConfigSaleZonesAreaObjectsConfig(
                     Id,

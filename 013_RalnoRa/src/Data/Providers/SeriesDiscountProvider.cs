@@ -574,7 +574,7 @@ namespace RalnoRa.Data.Providers
                     // On MySQL every merged column is created as string, so values from both
                     // tables are stored in their text form whatever their source type. On other
                     // databases the type of the first column seen with that name is used.
-                    Type columnType = (_currentDb.DbType == DbDatabaseType.MySqlClient) ? typeof(string) : column.DataType;
+                    Type columnType = (_currentDb.DbType == DatabaseType.MySql) ? typeof(string) : column.DataType;
 
                     mergedTable.Columns.Add(column.ColumnName, columnType);
                 }

@@ -32,7 +32,7 @@ namespace RalnoRa.Data.UpdateScript
 				// The order matters. Candidate sessions are built first, then the next session
 				// start, then the close data from the ledger. The amount comes last because it
 				// reads CloseDate.
-				if (db.DatabaseType == DBType.MySql)
+				if (db.DatabaseType == DatabaseType.MySql)
 				{
 					db.ExecuteCommand(MySQLCommandCreateTmpTable);
 					db.ExecuteCommand(MySQLCommandFindNextSessionDate);
@@ -55,7 +55,7 @@ namespace RalnoRa.Data.UpdateScript
 
 				db.ExecuteCommand(SQLCommandInsertInLedger);
 
-				if (db.DatabaseType == DBType.MySql)
+				if (db.DatabaseType == DatabaseType.MySql)
 				{
 					db.ExecuteCommand(MySQLCommandCloseSession);
 				}

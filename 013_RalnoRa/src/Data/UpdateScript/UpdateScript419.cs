@@ -17,7 +17,7 @@ namespace RalnoRa.Data.UpdateScript {
                 
                 // The first statement copies the payment type flag. The second then forces the
                 // flag to 1 for any invoice that appears in a receipt, overriding the first.
-                var sql = context.DatabaseType == DBType.MySql ? MySQLCommand : SQLiteCommand;
+                var sql = context.DatabaseType == DatabaseType.MySql ? MySQLCommand : SQLiteCommand;
                 context.ExecuteCommand(sql);
 
                 context.CommitTransaction();

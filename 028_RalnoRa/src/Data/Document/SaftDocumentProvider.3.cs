@@ -566,7 +566,7 @@ namespace RalnoRa.Data.Document
         {
             // _currentDb must be set here. This call sits outside any try block, so a null field
             // throws to the caller.
-            if (_currentDb.DbType == DbUniversal.DatabaseType.MYSQL) {
+            if (_currentDb.DbType == DatabaseType.MySql) {
                 return GetMovementOfGoodsMySQL(StartDate, EndDate, certificationNumber);
             } else {
                 return GetMovementOfGoodsSQLite(StartDate, EndDate, certificationNumber);
