@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using RalnoRa.Utils.BusinessLogic;
 
 namespace RalnoRa.Entities
 {

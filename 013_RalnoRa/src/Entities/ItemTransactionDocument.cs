@@ -781,6 +781,40 @@ namespace RalnoRa.Entities {
 
         [Browsable (false)]
         public Tuple<DigitalArchiveDirectory, List<DigitalArchive>> DigitalArchive { get; set; }
+
+        /// <summary>
+        /// Sum of the payments left to the checking account (change lines excluded).
+        /// </summary>
+        [DBField (false)]
+        public decimal TotalDueValue {
+            get => PaymentDetails == null ? 0 : PaymentDetails.Where (x => x.IsCheckingAccount && !x.IsChange).Sum (x => x.Total);
+        }
+
+        /// <summary>
+        /// True when at least one line holds an item.
+        /// </summary>
+        public bool HasDetails () {
+            return Details != null && Details.Any (x => !string.IsNullOrEmpty (x.ItemKeyId));
+        }
+
+        public bool HasReferenceType (DocumentRelationType relationType) {
+            return DocumentReferences != null && DocumentReferences.Any (x => x.RelationType == relationType);
+        }
+
+        public bool HasTempTickets () {
+            return HasReferenceType (DocumentRelationType.TemporaryTicket);
+        }
+
+        /// <summary>
+        /// Drops the references of the document and of its lines, as a copy of a document needs.
+        /// </summary>
+        public void ClearDocumentReferences () {
+            DocumentReferences = new List<DocumentReferenceBE> ();
+            OriginReference = new DocumentIdentifier ();
+            foreach (var detail in Details) {
+                detail.DetailReferences.Clear ();
+            }
+        }
         #endregion Properties
     }
 }

@@ -1,7 +1,7 @@
 namespace RalnoRa.Business
 {
     using AccountingSoftware;
-    using CommonStructures;
+    using static RalnoRa.Entities.CommonStructures;
     using Data;
     using Entities;
     using Framework;
@@ -633,7 +633,7 @@ namespace RalnoRa.Business
                 {
                     // Lines already evaluated and automatic offer lines are left out. This keeps
                     // promotions from being applied twice when Validate runs again.
-                    if (!detail.DiscontWasEvaluated && detail.IsOffer != OfferMethod.Automatic)
+                    if (!detail.DiscountWasEvaluated && detail.IsOffer != OfferMethod.Automatic)
                     {
                         detailBody = new DocumentBodyBE();
                         detailBody.FillFromSalesDocumentDetail(detail, _document);
@@ -669,7 +669,7 @@ namespace RalnoRa.Business
                                             // up.
                                             var actualDetail = CurrentDocument.Details.FirstOrDefault(x => x.Guid == setting.AffectedObjectId);
                                             actualDetail.Quantity -= setting.Amount;
-                                            actualDetail.DiscontWasEvaluated = true;
+                                            actualDetail.DiscountWasEvaluated = true;
                                             var docRef = actualDetail.DetailReferences.FirstOrDefault(x => true);
                                             if (docRef != null)
                                             {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.ViewModel;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.BL.Table;
-using RalnoRa.Entities.Def;
 
 namespace RalnoRa.Entities
 {

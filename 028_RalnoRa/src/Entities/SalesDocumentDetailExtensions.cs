@@ -328,7 +328,7 @@ namespace RalnoRa.Entities
 			body.Measure1 = detail.ItemMeasure.Measure1;
 			body.Measure2 = detail.ItemMeasure.Measure2;
 			body.Measure3 = detail.ItemMeasure.Measure3;
-			body.DiscontWasEvaluated = detail.DiscontWasEvaluated;
+			body.DiscontWasEvaluated = detail.DiscountWasEvaluated;
 		}
 
 		/// <summary>

@@ -15,7 +15,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [ClassTranslation(30977)]
     [UniqueKeyId(new string[] {"KeyId"})]
-    public class XConfigDocumentsTypesBE
+    public partial class XConfigDocumentsTypesBE
     {
         // Defaults to true, so a new document type counts as valued until it is told otherwise.
         private bool _isValued = true;

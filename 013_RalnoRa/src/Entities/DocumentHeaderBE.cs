@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RalnoRa.Utils;
+using static RalnoRa.Entities.CommonStructures;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// A row of documentsheaders: the stored form of a document header, beside DocumentBodyBE for
+    /// its lines. FromItemTransaction fills it from a document; SalesDocumentProvider's
+    /// BuildFromOldEntities turns it back into one.
+    /// </summary>
+    public class DocumentHeaderBE
+    {
+        public DocumentHeaderBE()
+        {
+            Guid = Guid.NewGuid();
+            EntityKeyId = "0";
+            CurrencyId = 1;
+            CurrencyRate = 1;
+            InvoicePaymentDetailsList = new List<InvoicePaymentDetailsBE>();
+        }
+
+        public int Id { get; set; }
+        public Guid Guid { get; set; }
+        public int DocumentTypeId { get; set; }
+        public int SerieId { get; set; }
+        public int Number { get; set; }
+        public string DocumentKeyId { get; set; }
+        public string InvoiceType { get; set; }
+        public string DocumentTypeDescriptionHolder { get; set; }
+        public string DocumentSeriesId { get; set; }
+        public string ATCUD { get; set; }
+
+        public int Terminal { get; set; }
+        public int Session { get; set; }
+        public int Shift { get; set; }
+        public int NumDocCX { get; set; }
+        public int IdShop { get; set; }
+        public int SaleZoneAreaObjectId { get; set; }
+        public int NumberPersons { get; set; }
+        public int TotalCustomers { get; set; }
+        public int NumberCopies { get; set; }
+        public bool DocumentCopy { get; set; }
+
+        public DateTime CreationDate { get; set; }
+        public int CreationUserId { get; set; }
+        public DateTime CloseDate { get; set; }
+        public int CloseUserId { get; set; }
+        public bool Closed { get; set; }
+        public DateTime OsDate { get; set; }
+        public DateTime SyncStamp { get; set; }
+        public bool Deleted { get; set; }
+        public string StatusReason { get; set; }
+        public string EmissionReason { get; set; }
+
+        public string EntityKeyId { get; set; }
+        public string EntityDescription { get; set; }
+        public string EntityVat { get; set; }
+        public string EntityAddress { get; set; }
+        public string EntityPostalCode { get; set; }
+        public string EntityCity { get; set; }
+        public string EntityState { get; set; }
+        public string EntityCountry { get; set; }
+        public int EntityAddressId { get; set; }
+        public string ClientVat { get; set; }
+        public int PublicRelationsId { get; set; }
+        public string EACCode { get; set; }
+
+        public int CurrencyId { get; set; }
+        public decimal CurrencyRate { get; set; }
+        public DocumentCurrencyBE OriginalCurrency { get; set; }
+        public string OriginalCurrencyKeyId { get; set; }
+        public bool HasTaxIncludedPrices { get; set; }
+
+        /// <summary>
+        /// The header discount as text (its total percentage), and its three cascaded parts.
+        /// </summary>
+        public string Discount { get; set; }
+        public decimal DiscountValue { get; set; }
+        public decimal DiscountPercent1 { get; set; }
+        public decimal DiscountPercent2 { get; set; }
+        public decimal DiscountPercent3 { get; set; }
+        public decimal PaymentDivisionDiscount { get; set; }
+        public decimal LineDiscountAmount { get; set; }
+        public decimal TotalDiscounts { get; set; }
+        public decimal LoyaltyDiscountAmount { get; set; }
+
+        public decimal TotalIncome { get; set; }
+        public decimal TotalTaxes { get; set; }
+        public decimal TotalNetAmount { get; set; }
+        public decimal TotalTaxAmount { get; set; }
+        public decimal Total { get; set; }
+        public decimal TotalServiceTax { get; set; }
+        public decimal HoldingTaxValue { get; set; }
+        public decimal TotalHoldingTaxes { get; set; }
+        public decimal RoundValue { get; set; }
+        public decimal AdvancementAmount { get; set; }
+        public decimal Points { get; set; }
+
+        public int PaymentType { get; set; }
+        public int PaymentModeId { get; set; }
+        public decimal PaidAmount { get; set; }
+        public DateTime DueDate { get; set; }
+        public decimal DueValue { get; set; }
+        public List<InvoicePaymentDetailsBE> InvoicePaymentDetailsList { get; set; }
+        public MBReference MBReference { get; set; }
+
+        public int CashierFlow { get; set; }
+        public int CheckingAccountFlow { get; set; }
+        public int TaxRegionId { get; set; }
+        public int CashRegime { get; set; }
+
+        public string Obs { get; set; }
+        public string DocReference { get; set; }
+        public string ExtraDocReference { get; set; }
+        public string SubTotalReference { get; set; }
+        public string SourceBilling { get; set; }
+        public string InvoiceStatus { get; set; }
+        public string ATDocCodeId { get; set; }
+        public string CarrierDescription { get; set; }
+        public string LoadPlaceDescription { get; set; }
+        public DateTime LoadPlaceDate { get; set; }
+        public string UnloadPlaceDescription { get; set; }
+        public DateTime UnloadPlaceDate { get; set; }
+
+        public string SignatureHashPT { get; set; }
+        public string SignatureStampPT { get; set; }
+        public int SignatureVersionPT { get; set; }
+        public string CheckSum { get; set; }
+
+        public string SatAccessKeyHolder { get; set; }
+        public string SatQrcodeHolder { get; set; }
+        public string NFCeReceiptNumberHolder { get; set; }
+        public NFCeStatus NFCeStatusHolder { get; set; }
+
+        /// <summary>
+        /// External document key, stored in DocReference as its concatenated string.
+        /// </summary>
+        public ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey
+        {
+            get => new ExternalDocumentPrimaryKey { ConcatenatedString = DocReference };
+            set => DocReference = value.ConcatenatedString;
+        }
+
+        /// <summary>
+        /// "KEY series/number", e.g. "FT 1/25".
+        /// </summary>
+        public string DocumentIdentifier => Entities.DocumentIdentifier.GenerateIdentifier(DocumentKeyId, SerieId, Number);
+
+        /// <summary>
+        /// The entity of a purchase document is a supplier.
+        /// </summary>
+        public bool EntityIsSupplier()
+        {
+            var type = GlobalVars.GlobalListXConfigDocumentsTypes?.FirstOrDefault(x => x.Id == DocumentTypeId);
+            return type != null && type.DocumentType == (int)EDocumentType.Purchase;
+        }
+
+        /// <summary>
+        /// Fills the row from a document, the reverse of SalesDocumentProvider.BuildFromOldEntities.
+        /// </summary>
+        public void FromItemTransaction(ItemTransactionDocument document)
+        {
+            Guid = document.Guid;
+            DocumentTypeId = document.Type;
+            SerieId = document.Series;
+            Number = document.Number;
+            DocumentKeyId = document.DocumentKeyId;
+            InvoiceType = document.InvoiceType;
+            DocumentSeriesId = document.DocumentSeriesId;
+            Session = document.CashierAccountSessionId;
+            SaleZoneAreaObjectId = document.Table;
+            NumberCopies = document.NumbersCopies;
+
+            CreationDate = document.CreateDate;
+            CreationUserId = document.SalesManId;
+            CloseUserId = document.CloseUserId;
+            Closed = document.Closed;
+            OsDate = document.OsDate;
+            SyncStamp = document.LastChange;
+            Deleted = document.Deleted;
+            StatusReason = document.StatusReason;
+            EmissionReason = document.EmissionReason;
+
+            var account = document.Account;
+            EntityKeyId = account?.KeyId ?? "0";
+            EntityDescription = account?.Name;
+            EntityVat = document.Entity?.Vat;
+            EntityAddressId = document.EntityAddressId;
+            ClientVat = document.ClientVat;
+            if (document.Address != null) {
+                EntityAddress = document.Address.Line1;
+                EntityPostalCode = document.Address.PostalCode;
+                EntityCity = document.Address.City;
+                EntityState = document.Address.StateOrProvince;
+                EntityCountry = document.Address.Country;
+            } else if (document.Entity != null) {
+                EntityAddress = document.Entity.Address;
+                EntityPostalCode = document.Entity.PostalCode;
+                EntityCity = document.Entity.City;
+                EntityState = document.Entity.State;
+                EntityCountry = document.Entity.Country;
+            }
+
+            if (document.Currency != null) {
+                CurrencyId = document.Currency.Id;
+                CurrencyRate = document.Currency.EuroConvertionRate;
+                OriginalCurrency = document.Currency;
+                OriginalCurrencyKeyId = document.Currency.KeyId;
+            }
+            HasTaxIncludedPrices = document.HasTaxIncludedPrices;
+
+            var discount = document.HeaderDiscountPercentage;
+            DiscountPercent1 = discount.Percentage1;
+            DiscountPercent2 = discount.Percentage2;
+            DiscountPercent3 = discount.Percentage3;
+            DiscountValue = discount.TotalPercentage;
+            Discount = discount.TotalPercentage.ToString();
+            LineDiscountAmount = document.LineDiscountAmount;
+            TotalDiscounts = document.TotalDiscountAmount;
+            LoyaltyDiscountAmount = document.LoyaltyDiscountAmount;
+
+            TotalIncome = document.TotalIncome;
+            TotalTaxes = document.TotalTaxes;
+            TotalNetAmount = document.TotalNetAmount;
+            TotalTaxAmount = document.TotalTaxAmount;
+            Total = document.TotalAmount;
+            TotalServiceTax = document.TotalServiceTax;
+            HoldingTaxValue = document.HoldingTaxPercentage;
+            TotalHoldingTaxes = document.HoldingTaxAmount;
+            RoundValue = document.RoundValue;
+            AdvancementAmount = document.AdvancementAmount;
+            Points = document.Points;
+
+            PaymentType = document.PaymentType?.Id ?? 0;
+            PaymentModeId = document.PaymentMode?.Id ?? 0;
+            PaidAmount = document.PaidAmount;
+            DueDate = document.DueDate;
+            DueValue = document.DueValue;
+            InvoicePaymentDetailsList = document.PaymentDetails ?? new List<InvoicePaymentDetailsBE>();
+
+            CashierFlow = document.CashierFlow;
+            CheckingAccountFlow = document.CheckingAccountFlow;
+            TaxRegionId = document.TaxRegion?.Id ?? 0;
+            CashRegime = document.SeriesEntity?.CashRegime ?? 0;
+            SourceBilling = document.SeriesEntity?.SourceBilling.ToString();
+
+            Obs = document.Observation;
+            DocReference = document.ExternalDocumentPrimaryKey.ConcatenatedString;
+            ExtraDocReference = document.ExtraDocReference;
+            ATDocCodeId = document.ATDocCodeId;
+            CarrierDescription = document.CarrierDescription;
+            LoadPlaceDescription = document.LoadPlace == null ? string.Empty : FunctionValidation.SetAddress(document.LoadPlace);
+            LoadPlaceDate = document.LoadPlaceDate;
+            UnloadPlaceDescription = document.UnloadPlace == null ? string.Empty : FunctionValidation.SetAddress(document.UnloadPlace);
+            UnloadPlaceDate = document.UnloadPlaceDate;
+
+            SignatureHashPT = document.SignatureHashPT;
+            SignatureStampPT = document.SignatureStampPT;
+            SignatureVersionPT = document.SignatureVersionPT;
+            CheckSum = document.CheckSum;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// An item attribute (colour, size ...) with its values; on an item it also says whether the
+    /// attribute splits the stock and whether its price is asked for.
+    /// </summary>
+    public class ItemAttribute
+    {
+        public ItemAttribute()
+        {
+            Values = new List<ItemAttributeValue>();
+        }
+
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public int BarcodeDigits { get; set; }
+
+        public List<ItemAttributeValue> Values { get; set; }
+
+        public bool StockControl { get; set; }
+
+        public bool AskPrice { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        /// <summary>
+        /// A copy with its own list of (copied) values.
+        /// </summary>
+        public ItemAttribute Clone()
+        {
+            var clone = (ItemAttribute)MemberwiseClone();
+            clone.Values = Values.Select(x => x.Clone()).ToList();
+            return clone;
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// The attributes of an item and the prices of its variants.
+    /// </summary>
+    public class ItemAttributeInfo
+    {
+        public ItemAttributeInfo(ItemBE item)
+        {
+            Item = item;
+            Attributes = new List<ItemAttribute>();
+            AttributePriceInfo = new AttributePriceInfo(this);
+        }
+
+        public ItemBE Item { get; }
+
+        public List<ItemAttribute> Attributes { get; set; }
+
+        public ItemAttributePriceMode PriceMode { get; set; }
+
+        public AttributePriceInfo AttributePriceInfo { get; }
+
+        public bool HasAttributes => Attributes != null && Attributes.Count > 0;
+
+        /// <summary>
+        /// The attributes that split the stock of the item.
+        /// </summary>
+        public List<ItemAttribute> GetStockAttributes()
+        {
+            return Attributes.Where(x => x.StockControl).ToList();
+        }
+
+        /// <summary>
+        /// The attributes the variant prices depend on: all of them, as prices are kept per
+        /// variant.
+        /// </summary>
+        public List<ItemAttribute> GetPriceAttributes()
+        {
+            return Attributes.ToList();
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// Stock of an item (variant) in a warehouse: the available quantity, the quantities held by
+    /// customer and supplier orders and consignments, the cost prices and the last movements.
+    /// </summary>
+    public class ItemStock : ItemAttributesHolder
+    {
+        public string ItemKeyId { get; set; }
+
+        public int WarehouseId { get; set; }
+
+        public string WarehouseDescription { get; set; }
+
+        public string WarehouseLocation { get; set; }
+
+        public decimal AvailableQuantity { get; set; }
+
+        public decimal CustomerOrderQuantity { get; set; }
+
+        public decimal CustomerConsignmentQuantity { get; set; }
+
+        public decimal SupplierOrderQuantity { get; set; }
+
+        public decimal SupplierConsignmentQuantity { get; set; }
+
+        public decimal LastCostPrice { get; set; }
+
+        public decimal AverageCostPrice { get; set; }
+
+        public DateTime LastEntrance { get; set; }
+
+        public DateTime LastExit { get; set; }
+
+        /// <summary>
+        /// "item|attribute code", with "|warehouse" when asked: the key stock rows are matched by.
+        /// </summary>
+        public string GetUniqueKey(bool includeWarehouse = false)
+        {
+            var key = ItemKeyId + "|" + (AttributeCode ?? string.Empty);
+            return includeWarehouse ? key + "|" + WarehouseId : key;
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// What a document type is, read from its nature (InvoiceType), document type and flows:
+    /// invoices FT/FS/FR, rectifying NC/ND, shipments GR/GT/GA/GC/GD, and the Brazilian NF-e
+    /// (NFE), NFC-e (NFC) and NFS-e (NFS).
+    /// </summary>
+    public partial class XConfigDocumentsTypesBE
+    {
+        private static readonly string[] InvoiceNatures = { "FT", "FS", "FR" };
+        private static readonly string[] RectifyingNatures = { "NC", "ND" };
+        private static readonly string[] ShipmentNatures = { "GR", "GT", "GA", "GC", "GD" };
+
+        /// <summary>
+        /// Business account a document of this type goes to by default (0: none).
+        /// </summary>
+        public int DefaultAccountId { get; set; }
+
+        public DocumentsFlags DocumentsFlags { get; set; }
+
+        /// <summary>
+        /// Batches are asked line by line.
+        /// </summary>
+        public bool ForceAskBatches => BatchesRequest == ExtraInfoRequestType.Detail;
+
+        public bool HasStockMovement => StockFlow != (int)Entities.StockFlow.none;
+
+        public bool IsNFe => IsNature("NFE");
+
+        public bool IsNFCe => IsNature("NFC");
+
+        public bool IsNFSe => IsNature("NFS");
+
+        public bool IsInvoice()
+        {
+            return InvoiceNatures.Any(IsNature);
+        }
+
+        public bool IsRectifyingFiscalDocument()
+        {
+            return RectifyingNatures.Any(IsNature);
+        }
+
+        public bool IsShipmentDocument()
+        {
+            return ShipmentNatures.Any(IsNature);
+        }
+
+        /// <summary>
+        /// A sales invoice, or with includeRectifying also a credit or debit note.
+        /// </summary>
+        public bool IsFiscalSaleDocument(bool includeRectifying = true)
+        {
+            return DocumentType == (int)EDocumentType.Sales
+                && (IsInvoice() || (includeRectifying && IsRectifyingFiscalDocument()));
+        }
+
+        /// <summary>
+        /// Documents of certified types are signed.
+        /// </summary>
+        public bool IsSignedDocument()
+        {
+            return CertificationPT;
+        }
+
+        /// <summary>
+        /// Signed documents carry an ATCUD.
+        /// </summary>
+        public bool IsATCUDDocument()
+        {
+            return IsSignedDocument() && !string.IsNullOrEmpty(InvoiceType);
+        }
+
+        public bool HasLoadPlace()
+        {
+            return IsShipmentDocument();
+        }
+
+        public bool HasUnloadPlace()
+        {
+            return IsShipmentDocument();
+        }
+
+        /// <summary>
+        /// Purchases that bring stock in set the item cost price.
+        /// </summary>
+        public bool CanChangeCostPrice()
+        {
+            return DocumentType == (int)EDocumentType.Purchase && StockFlow == (int)Entities.StockFlow.ingoing;
+        }
+
+        private bool IsNature(string nature)
+        {
+            return string.Equals(InvoiceType, nature, StringComparison.InvariantCultureIgnoreCase);
+        }
+    }
+}
