@@ -5,6 +5,7 @@ using System.IO;
 using RalnoRa.Entities;
 using RalnoRa.Business.Maxima;
 using RalnoRa.Utils;
+using MaximaManager = RalnoRa.Scales.MaximaManager;
 
 namespace XGATMaxima
 {

@@ -7,7 +7,7 @@ using RalnoRa.Fiscal;
 using RalnoRa.Framework;
 using RalnoRa.Framework.Interfaces;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 using RalnoRa.Utils.LanguageManager;
 
 namespace RalnoRa.Business

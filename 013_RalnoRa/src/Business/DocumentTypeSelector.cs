@@ -1,7 +1,7 @@
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 
 namespace RalnoRa.Business
 {

@@ -8,7 +8,7 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Http;
-using static RalnoRa.Entities.IAInvoiceImporter;
+using RalnoRa.Entities.IAInvoiceImporter;
 
 namespace RalnoRa.Business
 {

@@ -5,8 +5,8 @@ using RalnoRa.Entities;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.PosDevices.ScalesCheckout;
-using RalnoRa.PosDevices.ScalesLarge;
+using static RalnoRa.PosDevices.ScalesCheckout;
+using static RalnoRa.PosDevices.ScalesLarge;
 
 namespace RalnoRa.Business
 {

@@ -10,7 +10,7 @@ using RalnoRa.PosDevices.CheckoutScales;
 using XD.SDK.Common;
 using RalnoRa.Exceptions;
 using System.IO.Ports;
-using RalnoRa.PosDevices.ScalesLarge;
+using static RalnoRa.PosDevices.ScalesLarge;
 using RalnoRa.Scales;
 using NLog;
 

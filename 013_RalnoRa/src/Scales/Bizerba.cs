@@ -161,7 +161,7 @@ namespace RalnoRa.Scales
         /// </summary>
         private static RequestItemValidator CreateRequestItemValidator(RequestItem<string> installationPath, RequestItem<string> ipAddress)
         {
-            return new RequestItemValidator(_ =>
+            return new RequestItemValidator(items =>
             {
                 var installationPathValue = installationPath.Value;
                 if (!string.IsNullOrEmpty(installationPathValue))

@@ -8,7 +8,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 using static RalnoRa.Utils.Localization;
 
 

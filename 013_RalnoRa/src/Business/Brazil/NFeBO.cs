@@ -21,7 +21,7 @@ using System.Threading;
 using System.Xml;
 using CTeDFe.Schemas;
 using static RalnoRa.Utils.GlobalVars;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 
 namespace RalnoRa.Business.Brazil
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using RalnoRa.Entities;
 
-namespace XGATMaxima
+namespace RalnoRa.Scales
 {
     /// <summary>
     /// Wraps each scale operation in its own session: every public call runs Init to register the
@@ -52,11 +52,11 @@ namespace XGATMaxima
                 // registered under the configured section so that _nDest addresses it.
                 if (_scaleConfig.Gateway == RalnoRa.Utils.Gateway.PC)
                 {
-                    returnValue = xGat.AddIPRelTableEntry(100, 100, 2, _scaleConfig.IP);
+                    returnValue = xGatDLL.AddIPRelTableEntry(100, 100, 2, _scaleConfig.IP);
                 }
                 else
                 {
-                    returnValue = xGat.AddIPRelTableEntry(1, _nDest, 1, _scaleConfig.IP);
+                    returnValue = xGatDLL.AddIPRelTableEntry(1, _nDest, 1, _scaleConfig.IP);
                 }
 
                 if (returnValue == 0)
@@ -64,8 +64,8 @@ namespace XGATMaxima
                     // The result of settimeouts is overwritten by opensocket, so only a failure to
                     // open the socket stops the caller; timeouts must still be set first because
                     // the socket uses them.
-                    returnValue = xGat.settimeouts(_scaleConfig.Timeout, 2, -1, 2);
-                    returnValue = xGat.opensocket(_scaleConfig.IP, 2003, 2003, 10);
+                    returnValue = xGatDLL.settimeouts(_scaleConfig.Timeout, 2, -1, 2);
+                    returnValue = xGatDLL.opensocket(_scaleConfig.IP, 2003, 2003, 10);
                 }
             }
 
@@ -88,7 +88,7 @@ namespace XGATMaxima
                 // Fixed 210-byte reply buffer; its unused tail decodes as NUL characters that the
                 // parser receives too.
                 byte[] buffEspera = new byte[210];
-                returnValue = xGat.car(_dest, _nDest, 0, 5, buffEspera);
+                returnValue = xGatDLL.car(_dest, _nDest, 0, 5, buffEspera);
 
                 if (returnValue == 0)
                 {
@@ -98,7 +98,7 @@ namespace XGATMaxima
                     }
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return header;
@@ -117,7 +117,7 @@ namespace XGATMaxima
             if (returnValue == 0)
             {
                 byte[] buffEspera = new byte[210];
-                returnValue = xGat.fimr(_dest, _nDest, 0, 3, buffEspera);
+                returnValue = xGatDLL.fimr(_dest, _nDest, 0, 3, buffEspera);
 
                 if (returnValue == 0)
                 {
@@ -127,7 +127,7 @@ namespace XGATMaxima
                     }
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return advertising;
@@ -140,9 +140,9 @@ namespace XGATMaxima
             returnValue = Init();
             if (returnValue == 0)
             {
-                returnValue = xGat.caw(_dest, _nDest, 0, 5, Encoding.ASCII.GetBytes(header.GetMessage()));
+                returnValue = xGatDLL.caw(_dest, _nDest, 0, 5, Encoding.ASCII.GetBytes(header.GetMessage()));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -155,9 +155,9 @@ namespace XGATMaxima
             returnValue = Init();
             if (returnValue == 0)
             {
-                returnValue = xGat.fimw(_dest, _nDest, 0, 3, Encoding.ASCII.GetBytes(advertising.GetMessage()));
+                returnValue = xGatDLL.fimw(_dest, _nDest, 0, 3, Encoding.ASCII.GetBytes(advertising.GetMessage()));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -197,9 +197,9 @@ namespace XGATMaxima
                     allMessages = allMessages + taxGroup.GetMessage() + Environment.NewLine;
                 }
 
-                returnValue = xGat.ivaw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
+                returnValue = xGatDLL.ivaw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -224,14 +224,14 @@ namespace XGATMaxima
 
             if (returnValue == 0)
             {
-                returnValue = xGat.ivar(_dest, _nDest, initialReg, finalReg, buffer);
+                returnValue = xGatDLL.ivar(_dest, _nDest, initialReg, finalReg, buffer);
 
                 if (returnValue == 0)
                 {
                     returnData = System.Text.Encoding.ASCII.GetString(buffer);
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnData;
@@ -265,9 +265,9 @@ namespace XGATMaxima
                     allMessages = allMessages + barcode.GetMessage() + Environment.NewLine;
                 }
 
-                returnValue = xGat.cbw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
+                returnValue = xGatDLL.cbw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -292,14 +292,14 @@ namespace XGATMaxima
 
             if (returnValue == 0)
             {
-                returnValue = xGat.cbr(_dest, _nDest, initialReg, finalReg, buffer);
+                returnValue = xGatDLL.cbr(_dest, _nDest, initialReg, finalReg, buffer);
 
                 if (returnValue == 0)
                 {
                     returnData = System.Text.Encoding.ASCII.GetString(buffer);
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnData;
@@ -333,9 +333,9 @@ namespace XGATMaxima
                     allMessages = allMessages + pluKey.GetMessage() + Environment.NewLine;
                 }
 
-                returnValue = xGat.pldw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
+                returnValue = xGatDLL.pldw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -354,14 +354,14 @@ namespace XGATMaxima
 
             if (returnValue == 0)
             {
-                returnValue = xGat.pldr(_dest, _nDest, 0, 64, buffer);
+                returnValue = xGatDLL.pldr(_dest, _nDest, 0, 64, buffer);
 
                 if (returnValue == 0)
                 {
                     returnData = System.Text.Encoding.ASCII.GetString(buffer);
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnData;
@@ -395,9 +395,9 @@ namespace XGATMaxima
                     allMessages = allMessages + plu.GetMaximaString() + Environment.NewLine;
                 }
 
-                returnValue = xGat.plw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
+                returnValue = xGatDLL.plw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -416,14 +416,14 @@ namespace XGATMaxima
 
             if (returnValue == 0)
             {
-                returnValue = xGat.plr(_dest, _nDest, initialReg, finalReg, buffer, 0);
+                returnValue = xGatDLL.plr(_dest, _nDest, initialReg, finalReg, buffer, 0);
 
                 if (returnValue == 0)
                 {
                     returnData = System.Text.Encoding.ASCII.GetString(buffer);
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnData;
@@ -454,9 +454,9 @@ namespace XGATMaxima
                     allMessages = allMessages + family.GetMessage() + Environment.NewLine;
                 }
 
-                returnValue = xGat.famw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
+                returnValue = xGatDLL.famw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -481,14 +481,14 @@ namespace XGATMaxima
 
             if (returnValue == 0)
             {
-                returnValue = xGat.famr(_dest, _nDest, initialReg, finalReg, buffer);
+                returnValue = xGatDLL.famr(_dest, _nDest, initialReg, finalReg, buffer);
 
                 if (returnValue == 0)
                 {
                     returnData = System.Text.Encoding.ASCII.GetString(buffer);
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnData;
@@ -519,9 +519,9 @@ namespace XGATMaxima
                     allMessages = allMessages + salesman.GetMessage() + Environment.NewLine;
                 }
 
-                returnValue = xGat.vnw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
+                returnValue = xGatDLL.vnw(_dest, _nDest, init, final, Encoding.ASCII.GetBytes(allMessages));
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
@@ -546,14 +546,14 @@ namespace XGATMaxima
 
             if (returnValue == 0)
             {
-                returnValue = xGat.vnr(_dest, _nDest, initialReg, finalReg, buffer);
+                returnValue = xGatDLL.vnr(_dest, _nDest, initialReg, finalReg, buffer);
 
                 if (returnValue == 0)
                 {
                     returnData = System.Text.Encoding.ASCII.GetString(buffer);
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnData;
@@ -578,10 +578,10 @@ namespace XGATMaxima
                     allMessages = allMessages + "S 00 " + plu.ToString().PadLeft(8, '0') + " " + Environment.NewLine;
                 }
 
-                returnValue = xGat.delplu(_dest, _nDest, initialPlu, finalPlu, Encoding.ASCII.GetBytes(allMessages));
+                returnValue = xGatDLL.delplu(_dest, _nDest, initialPlu, finalPlu, Encoding.ASCII.GetBytes(allMessages));
             }
 
-            xGat.closesockets();
+            xGatDLL.closesockets();
 
             return returnValue;
         }
@@ -608,7 +608,7 @@ namespace XGATMaxima
                     MaximaTicket ticket = new MaximaTicket();
                     // A header that fails to parse is skipped, and the loop moves on to the next
                     // operation number.
-                    returnValue = xGat.totik(_dest, _nDest, nOperationNumber, nOperationNumber, buffEspera, 0);
+                    returnValue = xGatDLL.totik(_dest, _nDest, nOperationNumber, nOperationNumber, buffEspera, 0);
                     if (ticket.Header.Parse(System.Text.Encoding.ASCII.GetString(buffEspera)) && returnValue == 0)
                     {
                         for (int j = 1; j <= ticket.Header.NumberOfOperations; j++)
@@ -618,7 +618,7 @@ namespace XGATMaxima
                             // Detail records must be read in order straight after their header, so
                             // the counter advances before each read.
                             nOperationNumber++;
-                            returnValue = xGat.totik(_dest, _nDest, nOperationNumber, nOperationNumber, buffEspera, 0);
+                            returnValue = xGatDLL.totik(_dest, _nDest, nOperationNumber, nOperationNumber, buffEspera, 0);
                             if (detail.Parse(System.Text.Encoding.ASCII.GetString(buffEspera)) && returnValue == 0)
                             {
                                 // Canceled lines still use up an operation number but are left out
@@ -644,10 +644,10 @@ namespace XGATMaxima
                     // tickets. Only then, and only when the configuration asks for it, is the
                     // final totik call made with its last argument set to 1 to act on the tickets
                     // read. Any other stopping code leaves the tickets untouched.
-                    returnValue = xGat.totik(_dest, _nDest, 0, 0, buffEspera, 1);
+                    returnValue = xGatDLL.totik(_dest, _nDest, 0, 0, buffEspera, 1);
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return tickets;
@@ -662,12 +662,20 @@ namespace XGATMaxima
             if (returnValue == 0)
             {
                 // Sends clrgt with the fixed argument 7; the gateway code is returned unchanged.
-                returnValue = xGat.clrgt(_dest, _nDest, 7);
+                returnValue = xGatDLL.clrgt(_dest, _nDest, 7);
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return returnValue;
+        }
+
+        /// <summary>
+        /// True when the gateway code of a call means success (0).
+        /// </summary>
+        public bool HandleResponse(int returnValue)
+        {
+            return returnValue == 0;
         }
 
         /// <summary>
@@ -684,7 +692,7 @@ namespace XGATMaxima
             {
                 // The display reply is read into a fixed 69-byte buffer.
                 byte[] buffEspera = new byte[69];
-                returnValue = xGat.Displayr(_dest, _nDest, buffEspera);
+                returnValue = xGatDLL.Displayr(_dest, _nDest, buffEspera);
 
                 if (returnValue == 0)
                 {
@@ -694,7 +702,7 @@ namespace XGATMaxima
                     }
                 }
 
-                xGat.closesockets();
+                xGatDLL.closesockets();
             }
 
             return display;

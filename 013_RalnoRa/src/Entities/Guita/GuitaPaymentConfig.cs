@@ -1,0 +1,51 @@
+using System;
+using Newtonsoft.Json;
+
+namespace RalnoRa.Entities.Guita
+{
+    /// <summary>
+    /// The wallet account of the installation: the token the calls are made with (kept encrypted).
+    /// </summary>
+    public class GuitaPaymentConfig : IConfig
+    {
+        public string Token { get; set; }
+
+        [JsonIgnore]
+        public string Id
+        {
+            get { return "GuitaPaymentConfig"; }
+        }
+
+        [JsonIgnore]
+        public string SecondaryId
+        {
+            get { return string.Empty; }
+        }
+
+        public string Serialize()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+        public bool Deserialize(string objectString)
+        {
+            GuitaPaymentConfig o;
+            try
+            {
+                o = JsonConvert.DeserializeObject<GuitaPaymentConfig>(objectString);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            if (o == null)
+            {
+                return false;
+            }
+
+            Token = o.Token;
+            return true;
+        }
+    }
+}

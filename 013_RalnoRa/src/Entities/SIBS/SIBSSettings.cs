@@ -1,0 +1,20 @@
+namespace RalnoRa.Entities.SIBS
+{
+    /// <summary>
+    /// The merchant's gateway credentials kept by the payment service.
+    /// </summary>
+    public class SIBSSettings
+    {
+        public string UserId { get; set; }
+
+        public string TerminalId { get; set; }
+
+        public string ClientId { get; set; }
+
+        public string SecretKey { get; set; }
+
+        public string Entity { get; set; }
+
+        public int MinimumExpirationDays { get; set; }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+
+namespace RalnoRa.Utils
+{
+    /// <summary>
+    /// One entry of a data request dialog: the screens (touch POS and back office) draw a control per
+    /// entry and write the answers back into it.
+    /// </summary>
+    public abstract class BaseRequestItem
+    {
+        protected BaseRequestItem(string caption)
+        {
+            Id = Guid.NewGuid();
+            Caption = caption;
+        }
+
+        public Guid Id { get; set; }
+
+        public string Caption { get; set; }
+
+        public string Tooltip { get; set; }
+
+        public DataRequestItemHeight ItemSize { get; set; }
+
+        public bool IsRequired { get; set; }
+
+        /// <summary>
+        /// The concrete type of the entry, which the screens switch on.
+        /// </summary>
+        public Type MainType
+        {
+            get { return GetType(); }
+        }
+    }
+}

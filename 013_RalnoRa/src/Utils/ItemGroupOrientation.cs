@@ -1,0 +1,8 @@
+namespace RalnoRa.Utils
+{
+    public enum ItemGroupOrientation
+    {
+        Vertical,
+        Horizontal
+    }
+}
