@@ -6,7 +6,7 @@ using MySql.Data.MySqlClient;
 using System.Data;
 using RalnoRa.Utils;
 using RalnoRa.Exceptions;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 using System.Data.Common;
 using RalnoRa.Entities;
 
