@@ -269,10 +269,14 @@ namespace RalnoRa.Data
 			string postCommands = string.Empty;
 
 			// Gives every item without extra fields a blank row; the left join and is null check
-			// make a rerun insert only items still missing. The select lists columns by position,
-			// so the order must match ItemsExtraFields, with SyncStamp last.
+			// make a rerun insert only items still missing. The column list keeps the insert valid
+			// after later steps add columns to ItemsExtraFields.
 			postCommands += @"
                         insert into ItemsExtraFields
+                            (ItemKeyId, PropertyName1, PropertyValue1, PropertyName2, PropertyValue2, PropertyName3, PropertyValue3,
+                             PropertyName4, PropertyValue4, PropertyName5, PropertyValue5, PropertyName6, PropertyValue6,
+                             PropertyName7, PropertyValue7, PropertyName8, PropertyValue8, PropertyName9, PropertyValue9,
+                             PropertyName10, PropertyValue10, SyncStamp)
                         select
                             Items.KeyId,
                             '' as PropertyName1,

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+
+namespace RalnoRa.Data
+{
+    /// <summary>
+    /// Upgrade step for version 201829. It changed only data that the program no longer reads, so it
+    /// adds no columns and runs no SQL; it keeps its place in the version chain.
+    /// </summary>
+    public class MySqlInit201829 : DatabaseInitializerBase
+    {
+        public MySqlInit201829(MySqlDA db) : base(db, DbScriptRunFromVersion.Version201829) { }
+
+        public override Dictionary<string, string> GetColumnCreationDictionary()
+        {
+            return ColumnCreationDictionary;
+        }
+
+        public override string GetExecuteCommands()
+        {
+            return string.Empty;
+        }
+
+        public override string GetPostExecuteCommands()
+        {
+            return string.Empty;
+        }
+    }
+}
