@@ -11,5 +11,10 @@ namespace RalnoRa.Data
         public const int SqlAzure = 3;
         public const int PostgreSQL = 4;
         public const int Odbc = 5;
+
+        /// <summary>
+        /// An engine DbUniversal does not open: no connection has this id.
+        /// </summary>
+        public const int Firebird = 6;
     }
 }

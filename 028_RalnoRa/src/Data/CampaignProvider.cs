@@ -253,7 +253,7 @@ Delete from Promo
                 // The Postgres extension data, the items and the campaign row are removed in one
                 // transaction, so a failure in any step rolls back all of them.
                 _currentDb.StartTransaction();
-                if (_currentDb.DbType == DatabaseType.Postgres3)
+                if (_currentDb.DbType == DatabaseType.PostgreSQL)
                 {
                     ExtendableObjectDataProvider<SalesPromoBE> providerExtendableObject = new ExtendableObjectDataProvider<SalesPromoBE>(_currentDb);
                     providerExtendableObject.Delete(promo);
@@ -368,7 +368,7 @@ values(
 
                 // On Postgres the extension data is saved before the campaign row, inside the
                 // caller's transaction.
-                if (_currentDb.DbType == DatabaseType.Postgres3)
+                if (_currentDb.DbType == DatabaseType.PostgreSQL)
                 {
                     ExtendableObjectDataProvider<SalesPromoBE> providerExtendableObject = new ExtendableObjectDataProvider<SalesPromoBE>(_currentDb);
                     providerExtendableObject.Save(promo, false);
@@ -411,7 +411,7 @@ values(
                 parameters[5] = _currentDb.CreateParameter("@p_terminalList", string.Join(";", promo.TerminalList));
                 parameters[6] = _currentDb.CreateParameter("@p_syncStamp", DateTime.Now);
  
-                if (_currentDb.DbType == DatabaseType.Postgres3)
+                if (_currentDb.DbType == DatabaseType.PostgreSQL)
                 {
                     ExtendableObjectDataProvider<SalesPromoBE> p = new ExtendableObjectDataProvider<SalesPromoBE>(_currentDb);
                     p.Save(promo, false);

@@ -276,7 +276,7 @@ namespace RalnoRa.Data
                 parameters[6] = new MySqlParameter("@p_messageType", inbox.MessageType);
                 parameters[7] = new MySqlParameter("@p_message", inbox.Message);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -317,7 +317,7 @@ namespace RalnoRa.Data
                 parameters[7] = new MySqlParameter("@p_messageType", inbox.MessageType);
                 parameters[8] = new MySqlParameter("@p_message", inbox.Message);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -343,7 +343,7 @@ namespace RalnoRa.Data
             {
                 parameters[0] = new MySqlParameter("@p_Id", inbox.Id);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -369,7 +369,7 @@ namespace RalnoRa.Data
             {
                 parameters[0] = new MySqlParameter("@p_Id", inboxId);
 
-                DataRow dr = base.GetDataRow(sqlString, parameters);
+                DataRow dr = this.GetDataRow(sqlString, parameters);
                 if (dr != null)
                 {
                     InboxBE inbox = new InboxBE();
@@ -445,7 +445,7 @@ namespace RalnoRa.Data
 
             try
             {
-                DataTable dt = base.GetDataTable(sqlString, parameters);
+                DataTable dt = this.GetDataTable(sqlString, parameters);
                 if (dt != null)
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -546,7 +546,7 @@ namespace RalnoRa.Data
                 parameters[12] = new MySqlParameter("@p_GroupIdForObservations", item.GroupIdForObservations);
                 parameters[13] = new MySqlParameter("@p_PvpForObservations", item.PvpForObservations);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -610,7 +610,7 @@ namespace RalnoRa.Data
                 parameters[13] = new MySqlParameter("@p_GroupIdForObservations", item.GroupIdForObservations);
                 parameters[14] = new MySqlParameter("@p_PvpForObservations", item.PvpForObservations);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -638,7 +638,7 @@ namespace RalnoRa.Data
             {
                 parameters[0] = new MySqlParameter("@p_Id", item.Id);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -669,7 +669,7 @@ namespace RalnoRa.Data
             {
                 parameters[0] = new MySqlParameter("@p_keyId", itemkeyId);
 
-                dr = base.GetDataRow(sqlString, parameters);
+                dr = this.GetDataRow(sqlString, parameters);
                 if (dr != null)
                 {
                     pizzaConfig = new PizzaConfigBE();
@@ -777,7 +777,7 @@ namespace RalnoRa.Data
                 parameters[4] = new MySqlParameter("@p_price", item.Price);
                 parameters[5] = new MySqlParameter("@p_type", item.Type);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -819,7 +819,7 @@ namespace RalnoRa.Data
                 parameters[5] = new MySqlParameter("@p_price", item.Price);
                 parameters[6] = new MySqlParameter("@p_type", item.Type);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -847,7 +847,7 @@ namespace RalnoRa.Data
             {
                 parameters[0] = new MySqlParameter("@p_id", item.Id);
 
-                result = base.ExecuteCommand(sqlString, parameters);
+                result = this.ExecuteCommand(sqlString, parameters);
             }
             catch (Exception err)
             {
@@ -878,7 +878,7 @@ namespace RalnoRa.Data
             {
                 parameters[0] = new MySqlParameter("@p_id", entityID);
 
-                dr = base.GetDataRow(sqlString, parameters);
+                dr = this.GetDataRow(sqlString, parameters);
                 if (dr != null)
                 {
                     item = new PizzaConfigItemBE();

@@ -1,0 +1,2204 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Data
+{
+    /// <summary>
+    /// The data operations whose dispatch was missing: each goes to the access object of the
+    /// current engine, like the others of this class.
+    /// </summary>
+    public partial class DbUniversal
+    {
+        public int BarPricesDelete(BarPricesBE barPrice)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BarPricesDelete(barPrice);
+                case 2:
+                    return _sqlite.BarPricesDelete(barPrice);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int BarPricesInsert(BarPricesBE barPrice)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BarPricesInsert(barPrice);
+                case 2:
+                    return _sqlite.BarPricesInsert(barPrice);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public BarPricesBE BarPricesSelect(int barPriceId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BarPricesSelect(barPriceId);
+                case 2:
+                    return _sqlite.BarPricesSelect(barPriceId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int BarPricesUpdate(BarPricesBE barPrice)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BarPricesUpdate(barPrice);
+                case 2:
+                    return _sqlite.BarPricesUpdate(barPrice);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int BoardZoneDelete(BoardZoneBE boardZone)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BoardZoneDelete(boardZone);
+                case 2:
+                    return _sqlite.BoardZoneDelete(boardZone);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int BoardZoneInsert(BoardZoneBE boardZone)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BoardZoneInsert(boardZone);
+                case 2:
+                    return _sqlite.BoardZoneInsert(boardZone);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public BoardZoneBE BoardZoneSelect(int boardZoneId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BoardZoneSelect(boardZoneId);
+                case 2:
+                    return _sqlite.BoardZoneSelect(boardZoneId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<BoardZoneBE> BoardZoneSelectAll()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BoardZoneSelectAll();
+                case 2:
+                    return _sqlite.BoardZoneSelectAll();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int BoardZoneUpdate(BoardZoneBE boardZone)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.BoardZoneUpdate(boardZone);
+                case 2:
+                    return _sqlite.BoardZoneUpdate(boardZone);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 CRM_HistoryDelete(CRM_HistoryBE cRM_Histor)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_HistoryDelete(cRM_Histor);
+                case 2:
+                    return _sqlite.CRM_HistoryDelete(cRM_Histor);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 CRM_HistoryInsert(CRM_HistoryBE cRM_Histor)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_HistoryInsert(cRM_Histor);
+                case 2:
+                    return _sqlite.CRM_HistoryInsert(cRM_Histor);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public CRM_HistoryBE CRM_HistorySelect(Int32 cRM_HistorId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_HistorySelect(cRM_HistorId);
+                case 2:
+                    return _sqlite.CRM_HistorySelect(cRM_HistorId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 CRM_HistoryUpdate(CRM_HistoryBE cRM_Histor)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_HistoryUpdate(cRM_Histor);
+                case 2:
+                    return _sqlite.CRM_HistoryUpdate(cRM_Histor);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 CRM_TaskDelete(CRM_TaskBE crm_Task)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_TaskDelete(crm_Task);
+                case 2:
+                    return _sqlite.CRM_TaskDelete(crm_Task);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 CRM_TaskInsert(CRM_TaskBE crm_Task)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_TaskInsert(crm_Task);
+                case 2:
+                    return _sqlite.CRM_TaskInsert(crm_Task);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public CRM_TaskBE CRM_TaskSelect(Int32 crm_TaskId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_TaskSelect(crm_TaskId);
+                case 2:
+                    return _sqlite.CRM_TaskSelect(crm_TaskId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 CRM_TaskUpdate(CRM_TaskBE crm_Task)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CRM_TaskUpdate(crm_Task);
+                case 2:
+                    return _sqlite.CRM_TaskUpdate(crm_Task);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CXLogDelete(CXLogBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CXLogDelete(item);
+                case 2:
+                    return _sqlite.CXLogDelete(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CXLogInsert(CXLogBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CXLogInsert(item);
+                case 2:
+                    return _sqlite.CXLogInsert(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public CXLogBE CXLogSelect(int ndoc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CXLogSelect(ndoc);
+                case 2:
+                    return _sqlite.CXLogSelect(ndoc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CXLogUpdate(CXLogBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CXLogUpdate(item);
+                case 2:
+                    return _sqlite.CXLogUpdate(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CacExtractInsert(CheckingAccountCustomersBE checkingAccountCustomer)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CacExtractInsert(checkingAccountCustomer);
+                case 2:
+                    return _sqlite.CacExtractInsert(checkingAccountCustomer);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public void CancelPayment(CancelObjectBE cancelObject, int destinationTable, string headerTable, string bodyTable, bool sendToTempTable)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    _mySql.CancelPayment(cancelObject, destinationTable, headerTable, bodyTable, sendToTempTable);
+                    break;
+                case 2:
+                    _sqlite.CancelPayment(cancelObject, destinationTable, sendToTempTable);
+                    break;
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CashRegAddDelete(CashRegAddBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CashRegAddDelete(item);
+                case 2:
+                    return _sqlite.CashRegAddDelete(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CashRegAddInsert(CashRegAddBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CashRegAddInsert(item);
+                case 2:
+                    return _sqlite.CashRegAddInsert(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public CashRegAddBE CashRegAddSelect(int ndoc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CashRegAddSelect(ndoc);
+                case 2:
+                    return _sqlite.CashRegAddSelect(ndoc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CashRegAddUpdate(CashRegAddBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CashRegAddUpdate(item);
+                case 2:
+                    return _sqlite.CashRegAddUpdate(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<RalnoRa.Entities.CheckingAccountCustomersBE> CheckingAccountCustomerSelectAll()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CheckingAccountCustomerSelectAll();
+                case 2:
+                    return _sqlite.CheckingAccountCustomerSelectAll();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CheckingAccountCustomersDelete(RalnoRa.Entities.CheckingAccountCustomersBE checkingAccountCustomer)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CheckingAccountCustomersDelete(checkingAccountCustomer);
+                case 2:
+                    return _sqlite.CheckingAccountCustomersDelete(checkingAccountCustomer);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CheckingAccountCustomersInsert(RalnoRa.Entities.CheckingAccountCustomersBE checkingAccountCustomer)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CheckingAccountCustomersInsert(checkingAccountCustomer);
+                case 2:
+                    return _sqlite.CheckingAccountCustomersInsert(checkingAccountCustomer);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public RalnoRa.Entities.CheckingAccountCustomersBE CheckingAccountCustomersSelect(int checkingAccountCustomerId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CheckingAccountCustomersSelect(checkingAccountCustomerId);
+                case 2:
+                    return _sqlite.CheckingAccountCustomersSelect(checkingAccountCustomerId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int CheckingAccountCustomersUpdate(RalnoRa.Entities.CheckingAccountCustomersBE checkingAccountCustomer)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CheckingAccountCustomersUpdate(checkingAccountCustomer);
+                case 2:
+                    return _sqlite.CheckingAccountCustomersUpdate(checkingAccountCustomer);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryBlackListDelete(DeliveryBlackListBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryBlackListDelete(entity);
+                case 2:
+                    return _sqlite.DeliveryBlackListDelete(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryBlackListInsert(DeliveryBlackListBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryBlackListInsert(entity);
+                case 2:
+                    return _sqlite.DeliveryBlackListInsert(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryBlackListUpdate(DeliveryBlackListBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryBlackListUpdate(entity);
+                case 2:
+                    return _sqlite.DeliveryBlackListUpdate(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryDelete(DeliveryBE delivery)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryDelete(delivery);
+                case 2:
+                    return _sqlite.DeliveryDelete(delivery);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryInsert(DeliveryBE delivery)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryInsert(delivery);
+                case 2:
+                    return _sqlite.DeliveryInsert(delivery);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryItemDelete(DeliveryItemBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryItemDelete(entity);
+                case 2:
+                    return _sqlite.DeliveryItemDelete(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryItemInsert(DeliveryItemBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryItemInsert(entity);
+                case 2:
+                    return _sqlite.DeliveryItemInsert(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public DeliveryItemBE DeliveryItemSelect(string entityId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryItemSelect(entityId);
+                case 2:
+                    return _sqlite.DeliveryItemSelect(entityId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<DeliveryItemBE> DeliveryItemSelectAll(string strSelect,string strWhere)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryItemSelectAll(strSelect, strWhere);
+                case 2:
+                    return _sqlite.DeliveryItemSelectAll(strSelect, strWhere);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryItemUpdate(DeliveryItemBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryItemUpdate(entity);
+                case 2:
+                    return _sqlite.DeliveryItemUpdate(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryRegionDelete(DeliveryRegionBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryRegionDelete(entity);
+                case 2:
+                    return _sqlite.DeliveryRegionDelete(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryRegionInsert(DeliveryRegionBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryRegionInsert(entity);
+                case 2:
+                    return _sqlite.DeliveryRegionInsert(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public DeliveryRegionBE DeliveryRegionSelect(int Id)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryRegionSelect(Id);
+                case 2:
+                    return _sqlite.DeliveryRegionSelect(Id);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<DeliveryRegionBE> DeliveryRegionSelectAll()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryRegionSelectAll();
+                case 2:
+                    return _sqlite.DeliveryRegionSelectAll();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryRegionUpdate(DeliveryRegionBE entity)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryRegionUpdate(entity);
+                case 2:
+                    return _sqlite.DeliveryRegionUpdate(entity);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public DeliveryBE DeliverySelect(int deliveryId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliverySelect(deliveryId);
+                case 2:
+                    return _sqlite.DeliverySelect(deliveryId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<DeliveryStatusBE> DeliveryStatusSelectAll(string strWhere, string strOrder)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryStatusSelectAll(strWhere, strOrder);
+                case 2:
+                    return _sqlite.DeliveryStatusSelectAll(strWhere, strOrder);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DeliveryUpdate(DeliveryBE delivery)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DeliveryUpdate(delivery);
+                case 2:
+                    return _sqlite.DeliveryUpdate(delivery);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DocumentReferenceDelete(DocumentReferenceBE doc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentReferenceDelete(doc);
+                case 2:
+                    return _sqlite.DocumentReferenceDelete(doc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DocumentReferenceInsert(DocumentReferenceBE doc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentReferenceInsert(doc);
+                case 2:
+                    return _sqlite.DocumentReferenceInsert(doc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<DocumentReferenceBE> DocumentReferenceSelect(Guid originDocumentGuid, DocumentRelationType relationType)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentReferenceSelect(originDocumentGuid, relationType);
+                case 2:
+                    return _sqlite.DocumentReferenceSelect(originDocumentGuid, relationType);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DocumentReferenceUpdate(DocumentReferenceBE doc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentReferenceUpdate(doc);
+                case 2:
+                    return _sqlite.DocumentReferenceUpdate(doc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DocumentsRelationsDelete(DocumentsRelationsBE documentsRelation)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentsRelationsDelete(documentsRelation);
+                case 2:
+                    return _sqlite.DocumentsRelationsDelete(documentsRelation);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DocumentsRelationsInsert(DocumentsRelationsBE documentsRelation)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentsRelationsInsert(documentsRelation);
+                case 2:
+                    return _sqlite.DocumentsRelationsInsert(documentsRelation);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public DocumentsRelationsBE DocumentsRelationsSelect(int documentsRelationId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentsRelationsSelect(documentsRelationId);
+                case 2:
+                    return _sqlite.DocumentsRelationsSelect(documentsRelationId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int DocumentsRelationsUpdate(DocumentsRelationsBE documentsRelation)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.DocumentsRelationsUpdate(documentsRelation);
+                case 2:
+                    return _sqlite.DocumentsRelationsUpdate(documentsRelation);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int EmployeeCheckingDelete(EmployeeCheckingBE employeeCheckin)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EmployeeCheckingDelete(employeeCheckin);
+                case 2:
+                    return _sqlite.EmployeeCheckingDelete(employeeCheckin);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int EmployeeCheckingInsert(EmployeeCheckingBE employeeCheckin)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EmployeeCheckingInsert(employeeCheckin);
+                case 2:
+                    return _sqlite.EmployeeCheckingInsert(employeeCheckin);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public EmployeeCheckingBE EmployeeCheckingSelect(int employeeCheckinId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EmployeeCheckingSelect(employeeCheckinId);
+                case 2:
+                    return _sqlite.EmployeeCheckingSelect(employeeCheckinId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int EmployeeCheckingUpdate(EmployeeCheckingBE employeeCheckin)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EmployeeCheckingUpdate(employeeCheckin);
+                case 2:
+                    return _sqlite.EmployeeCheckingUpdate(employeeCheckin);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 EntityContactsDelete(EntityContactsBE entityContact)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EntityContactsDelete(entityContact);
+                case 2:
+                    return _sqlite.EntityContactsDelete(entityContact);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int EntityContactsInsert(RalnoRa.Entities.EntityContactsBE entityContact)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EntityContactsInsert(entityContact);
+                case 2:
+                    return _sqlite.EntityContactsInsert(entityContact);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public EntityContactsBE EntityContactsSelect(int entityContactId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EntityContactsSelect(entityContactId);
+                case 2:
+                    return _sqlite.EntityContactsSelect(entityContactId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public Int32 EntityContactsUpdate(EntityContactsBE entityContact)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.EntityContactsUpdate(entityContact);
+                case 2:
+                    return _sqlite.EntityContactsUpdate(entityContact);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int FunctionPasswordsDelete(FunctionPasswordsBE functionPassword)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.FunctionPasswordsDelete(functionPassword);
+                case 2:
+                    return _sqlite.FunctionPasswordsDelete(functionPassword);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int FunctionPasswordsInsert(FunctionPasswordsBE functionPassword)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.FunctionPasswordsInsert(functionPassword);
+                case 2:
+                    return _sqlite.FunctionPasswordsInsert(functionPassword);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public FunctionPasswordsBE FunctionPasswordsSelect(string function)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.FunctionPasswordsSelect(function);
+                case 2:
+                    return _sqlite.FunctionPasswordsSelect(function);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int FunctionPasswordsUpdate(FunctionPasswordsBE functionPassword)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.FunctionPasswordsUpdate(functionPassword);
+                case 2:
+                    return _sqlite.FunctionPasswordsUpdate(functionPassword);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public System.Data.DataTable GetAllAccountingDocuments(DateTime StartDate, DateTime EndDate)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllAccountingDocuments(StartDate, EndDate);
+                case 2:
+                    return _sqlite.GetAllAccountingDocuments(StartDate, EndDate);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<BarPricesBE> GetAllBarPrices()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllBarPrices();
+                case 2:
+                    return _sqlite.GetAllBarPrices();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<Entity> GetAllCustomerWithCA()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllCustomerWithCA();
+                case 2:
+                    return _sqlite.GetAllCustomerWithCA();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<CheckingAccountCustomersBE> GetAllDetailedFromCustomer(String customerKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllDetailedFromCustomer(customerKeyId);
+                case 2:
+                    return _sqlite.GetAllDetailedFromCustomer(customerKeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<CheckingAccountCustomersBE> GetAllFromCusmore(string customerKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllFromCusmore(customerKeyId);
+                case 2:
+                    return _sqlite.GetAllFromCusmore(customerKeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public DataTable GetAllItemsExtraFields()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllItemsExtraFields();
+                case 2:
+                    return _sqlite.GetAllItemsExtraFields();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<DocumentsRelationsBE> GetAllRelationsOf(int documentTypeId, int serieId, int number)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllRelationsOf(documentTypeId, serieId, number);
+                case 2:
+                    return _sqlite.GetAllRelationsOf(documentTypeId, serieId, number);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<SeriesDiscountBE> GetAllSeriesDiscount()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllSeriesDiscount();
+                case 2:
+                    return _sqlite.GetAllSeriesDiscount();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public double GetCXMovements(int terminal, int ndoc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetCXMovements(terminal, ndoc);
+                case 2:
+                    return _sqlite.GetCXMovements(terminal, ndoc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<CancelObjectBE> GetCancelObjectsList(bool terminalOnly, bool userOnly, int table)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetCancelObjectsList(terminalOnly, userOnly, table);
+                case 2:
+                    return _sqlite.GetCancelObjectsList(terminalOnly, userOnly, table);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public System.Data.DataSet GetDataSetReportInfo(RalnoRa.Utils.ReportType reptype, DateTime InicialDate, DateTime FinalDate, System.Data.IDbDataParameter[] parameters)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetDataSetReportInfo(reptype, InicialDate, FinalDate, parameters);
+                case 2:
+                    return _sqlite.GetDataSetReportInfo(reptype, InicialDate, FinalDate, parameters);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public DateTime GetDateOfOpening(int terminal, int ndoc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetDateOfOpening(terminal, ndoc);
+                case 2:
+                    return _sqlite.GetDateOfOpening(terminal, ndoc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<DocumentsRelationsBE> GetDocumentsRelationBetween(DateTime initialDate, DateTime finalDate)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetDocumentsRelationBetween(initialDate, finalDate);
+                case 2:
+                    return _sqlite.GetDocumentsRelationBetween(initialDate, finalDate);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<DocumentsRelationsBE> GetHeaderDocumentRelationList(int number, int serieId, int documentTypeId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetHeaderDocumentRelationList(number, serieId, documentTypeId);
+                case 2:
+                    return _sqlite.GetHeaderDocumentRelationList(number, serieId, documentTypeId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public double GetOpening(int terminal, int ndoc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetOpening(terminal, ndoc);
+                case 2:
+                    return _sqlite.GetOpening(terminal, ndoc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public DataTable GetReportInfo(Utils.ReportType reptype,DateTime InicialDate,DateTime FinalDate,out string reportQuery,params string[] filterParameters)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetReportInfo(reptype, InicialDate, FinalDate, out reportQuery, filterParameters);
+                case 2:
+                    return _sqlite.GetReportInfo(reptype, InicialDate, FinalDate, out reportQuery, filterParameters);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<CashierPaymentRow> GetSalesByPaymentType(int terminal, int ndoc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetSalesByPaymentType(terminal, ndoc);
+                case 2:
+                    return _sqlite.GetSalesByPaymentType(terminal, ndoc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public double GetSalesSum(int terminal, int ndoc)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetSalesSum(terminal, ndoc);
+                case 2:
+                    return _sqlite.GetSalesSum(terminal, ndoc);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public InboxBE InboxSelect(int inboxId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.InboxSelect(inboxId);
+                case 2:
+                    return _sqlite.InboxSelect(inboxId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<InboxBE> InboxSelectMessages(String receiver, InboxBE.InboxMessageType messageType)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.InboxSelectMessages(receiver, messageType);
+                case 2:
+                    return _sqlite.InboxSelectMessages(receiver, messageType);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int InvoicePaymentDetailsDelete(InvoicePaymentDetailsBE invoicePaymentDetail)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.InvoicePaymentDetailsDelete(invoicePaymentDetail);
+                case 2:
+                    return _sqlite.InvoicePaymentDetailsDelete(invoicePaymentDetail);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int InvoicePaymentDetailsInsert(InvoicePaymentDetailsBE invoicePaymentDetail)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.InvoicePaymentDetailsInsert(invoicePaymentDetail);
+                case 2:
+                    return _sqlite.InvoicePaymentDetailsInsert(invoicePaymentDetail);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public InvoicePaymentDetailsBE InvoicePaymentDetailsSelect(int invoicePaymentDetailId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.InvoicePaymentDetailsSelect(invoicePaymentDetailId);
+                case 2:
+                    return _sqlite.InvoicePaymentDetailsSelect(invoicePaymentDetailId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int InvoicePaymentDetailsUpdate(InvoicePaymentDetailsBE invoicePaymentDetail)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.InvoicePaymentDetailsUpdate(invoicePaymentDetail);
+                case 2:
+                    return _sqlite.InvoicePaymentDetailsUpdate(invoicePaymentDetail);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemBarcodeDelete(ItemBarcodeBE itemBarcode)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemBarcodeDelete(itemBarcode);
+                case 2:
+                    return _sqlite.ItemBarcodeDelete(itemBarcode);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemBarcodeInsert(ItemBarcodeBE itemBarcode)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemBarcodeInsert(itemBarcode);
+                case 2:
+                    return _sqlite.ItemBarcodeInsert(itemBarcode);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public ItemBarcodeBE ItemBarcodeSelect(int itemBarcodeId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemBarcodeSelect(itemBarcodeId);
+                case 2:
+                    return _sqlite.ItemBarcodeSelect(itemBarcodeId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<ItemBarcodeBE> ItemBarcodeSelectAll(string itemKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemBarcodeSelectAll(itemKeyId);
+                case 2:
+                    return _sqlite.ItemBarcodeSelectAll(itemKeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemBarcodeUpdate(ItemBarcodeBE itemBarcode)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemBarcodeUpdate(itemBarcode);
+                case 2:
+                    return _sqlite.ItemBarcodeUpdate(itemBarcode);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemComplementDelete(ItemComplementBE itemComplement, RalnoRa.Utils.ComplementType complementType)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemComplementDelete(itemComplement, complementType);
+                case 2:
+                    return _sqlite.ItemComplementDelete(itemComplement, complementType);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemComplementDeleteAllItemKeyId(string itemKeyId, RalnoRa.Utils.ComplementType complementType)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemComplementDeleteAllItemKeyId(itemKeyId, complementType);
+                case 2:
+                    return _sqlite.ItemComplementDeleteAllItemKeyId(itemKeyId, complementType);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemComplementInsert(ItemComplementBE itemComplement)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemComplementInsert(itemComplement);
+                case 2:
+                    return _sqlite.ItemComplementInsert(itemComplement);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemsExtraFieldsDelete(ItemsExtraFieldsBE itemsExtraField)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemsExtraFieldsDelete(itemsExtraField);
+                case 2:
+                    return _sqlite.ItemsExtraFieldsDelete(itemsExtraField);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemsExtraFieldsInsert(ItemsExtraFieldsBE itemsExtraField)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemsExtraFieldsInsert(itemsExtraField);
+                case 2:
+                    return _sqlite.ItemsExtraFieldsInsert(itemsExtraField);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public ItemsExtraFieldsBE ItemsExtraFieldsSelect(string itemKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemsExtraFieldsSelect(itemKeyId);
+                case 2:
+                    return _sqlite.ItemsExtraFieldsSelect(itemKeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ItemsExtraFieldsUpdate(ItemsExtraFieldsBE itemsExtraField)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemsExtraFieldsUpdate(itemsExtraField);
+                case 2:
+                    return _sqlite.ItemsExtraFieldsUpdate(itemsExtraField);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LoadUnloadPlaceDelete(LoadUnloadPlaceBE loadUnloadPlace)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LoadUnloadPlaceDelete(loadUnloadPlace);
+                case 2:
+                    return _sqlite.LoadUnloadPlaceDelete(loadUnloadPlace);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LoadUnloadPlaceInsert(LoadUnloadPlaceBE loadUnloadPlace)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LoadUnloadPlaceInsert(loadUnloadPlace);
+                case 2:
+                    return _sqlite.LoadUnloadPlaceInsert(loadUnloadPlace);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public LoadUnloadPlaceBE LoadUnloadPlaceSelect(int loadUnloadPlaceId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LoadUnloadPlaceSelect(loadUnloadPlaceId);
+                case 2:
+                    return _sqlite.LoadUnloadPlaceSelect(loadUnloadPlaceId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<LoadUnloadPlaceBE> LoadUnloadPlaceSelectAll()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LoadUnloadPlaceSelectAll();
+                case 2:
+                    return _sqlite.LoadUnloadPlaceSelectAll();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LoadUnloadPlaceUpdate(LoadUnloadPlaceBE loadUnloadPlace)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LoadUnloadPlaceUpdate(loadUnloadPlace);
+                case 2:
+                    return _sqlite.LoadUnloadPlaceUpdate(loadUnloadPlace);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LockOpenCards()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LockOpenCards();
+                case 2:
+                    return _sqlite.LockOpenCards();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LockOpenCardsCustomers(string lockDescription)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LockOpenCardsCustomers(lockDescription);
+                case 2:
+                    return _sqlite.LockOpenCardsCustomers(lockDescription);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LockedCardsDelete(LockedCardsBE lockedCard)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LockedCardsDelete(lockedCard);
+                case 2:
+                    return _sqlite.LockedCardsDelete(lockedCard);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LockedCardsInsert(LockedCardsBE lockedCard)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LockedCardsInsert(lockedCard);
+                case 2:
+                    return _sqlite.LockedCardsInsert(lockedCard);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public LockedCardsBE LockedCardsSelect(int lockedCardId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LockedCardsSelect(lockedCardId);
+                case 2:
+                    return _sqlite.LockedCardsSelect(lockedCardId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int LockedCardsUpdate(LockedCardsBE lockedCard)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LockedCardsUpdate(lockedCard);
+                case 2:
+                    return _sqlite.LockedCardsUpdate(lockedCard);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public bool MenuCompositionCopy(string fromKeyId, string toKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.MenuCompositionCopy(fromKeyId, toKeyId);
+                case 2:
+                    return _sqlite.MenuCompositionCopy(fromKeyId, toKeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int MenuCompositionDelete(MenuCompositionBE menuComposition)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.MenuCompositionDelete(menuComposition);
+                case 2:
+                    return _sqlite.MenuCompositionDelete(menuComposition);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int MenuCompositionInsert(MenuCompositionBE menuComposition)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.MenuCompositionInsert(menuComposition);
+                case 2:
+                    return _sqlite.MenuCompositionInsert(menuComposition);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public MenuCompositionBE MenuCompositionSelect(MenuCompositionBE menuComposition)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.MenuCompositionSelect(menuComposition);
+                case 2:
+                    return _sqlite.MenuCompositionSelect(menuComposition);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int MenuCompositionUpdate(MenuCompositionBE menuComposition)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.MenuCompositionUpdate(menuComposition);
+                case 2:
+                    return _sqlite.MenuCompositionUpdate(menuComposition);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PaymentBankDetailDelete(int number, int serieId, int DocumentTypeId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PaymentBankDetailDelete(number, serieId, DocumentTypeId);
+                case 2:
+                    return _sqlite.PaymentBankDetailDelete(number, serieId, DocumentTypeId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PaymentBankDetailInsert(PaymentBankDetail bankDetail)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PaymentBankDetailInsert(bankDetail);
+                case 2:
+                    return _sqlite.PaymentBankDetailInsert(bankDetail);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public PaymentBankDetail PaymentBankDetailSelect(Guid guid)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PaymentBankDetailSelect(guid);
+                case 2:
+                    return _sqlite.PaymentBankDetailSelect(guid);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PaymentBankDetailUpdate(PaymentBankDetail bankDetail)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PaymentBankDetailUpdate(bankDetail);
+                case 2:
+                    return _sqlite.PaymentBankDetailUpdate(bankDetail);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PizzaConfigDelete(PizzaConfigBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigDelete(item);
+                case 2:
+                    return _sqlite.PizzaConfigDelete(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PizzaConfigInsert(PizzaConfigBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigInsert(item);
+                case 2:
+                    return _sqlite.PizzaConfigInsert(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PizzaConfigItemDelete(PizzaConfigItemBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigItemDelete(item);
+                case 2:
+                    return _sqlite.PizzaConfigItemDelete(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PizzaConfigItemInsert(PizzaConfigItemBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigItemInsert(item);
+                case 2:
+                    return _sqlite.PizzaConfigItemInsert(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public PizzaConfigItemBE PizzaConfigItemSelect(int entityID)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigItemSelect(entityID);
+                case 2:
+                    return _sqlite.PizzaConfigItemSelect(entityID);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<PizzaConfigItemBE> PizzaConfigItemSelectAll(int pizzaConfigId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigItemSelectAll(pizzaConfigId);
+                case 2:
+                    return _sqlite.PizzaConfigItemSelectAll(pizzaConfigId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PizzaConfigItemUpdate(PizzaConfigItemBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigItemUpdate(item);
+                case 2:
+                    return _sqlite.PizzaConfigItemUpdate(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public PizzaConfigBE PizzaConfigSelect(String itemkeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigSelect(itemkeyId);
+                case 2:
+                    return _sqlite.PizzaConfigSelect(itemkeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PizzaConfigUpdate(PizzaConfigBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigUpdate(item);
+                case 2:
+                    return _sqlite.PizzaConfigUpdate(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ReasonsCancellationDelete(ReasonsCancellationBE reasonsCancellation)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReasonsCancellationDelete(reasonsCancellation);
+                case 2:
+                    return _sqlite.ReasonsCancellationDelete(reasonsCancellation);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ReasonsCancellationInsert(ReasonsCancellationBE reasonsCancellation)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReasonsCancellationInsert(reasonsCancellation);
+                case 2:
+                    return _sqlite.ReasonsCancellationInsert(reasonsCancellation);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public ReasonsCancellationBE ReasonsCancellationSelect(int reasonsCancellationId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReasonsCancellationSelect(reasonsCancellationId);
+                case 2:
+                    return _sqlite.ReasonsCancellationSelect(reasonsCancellationId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<ReasonsCancellationBE> ReasonsCancellationSelectAll()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReasonsCancellationSelectAll();
+                case 2:
+                    return _sqlite.ReasonsCancellationSelectAll();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ReasonsCancellationUpdate(ReasonsCancellationBE reasonsCancellation)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReasonsCancellationUpdate(reasonsCancellation);
+                case 2:
+                    return _sqlite.ReasonsCancellationUpdate(reasonsCancellation);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ReportDelete(ReportBE report)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReportDelete(report);
+                case 2:
+                    return _sqlite.ReportDelete(report);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ReportInsert(ReportBE report)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReportInsert(report);
+                case 2:
+                    return _sqlite.ReportInsert(report);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public ReportBE ReportSelect(int reportId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReportSelect(reportId);
+                case 2:
+                    return _sqlite.ReportSelect(reportId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int ReportUpdate(ReportBE report)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ReportUpdate(report);
+                case 2:
+                    return _sqlite.ReportUpdate(report);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public void SaveSeriesDiscountHistory(DateTime sessionDate, int saleZoneAreaObjectId, SeriesDiscountBE serie, Guid documentGuid)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    _mySql.SaveSeriesDiscountHistory(sessionDate, saleZoneAreaObjectId, serie, documentGuid);
+                    break;
+                case 2:
+                    _sqlite.SaveSeriesDiscountHistory(sessionDate, saleZoneAreaObjectId, serie, documentGuid);
+                    break;
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<InvoicePaymentDetailsBE> SelectInvoicePaymentDetailsHeaderList(int invoiceNumber, int invoiceSerieId, int invoiceDocumentTypeId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.SelectInvoicePaymentDetailsHeaderList(invoiceNumber, invoiceSerieId, invoiceDocumentTypeId);
+                case 2:
+                    return _sqlite.SelectInvoicePaymentDetailsHeaderList(invoiceNumber, invoiceSerieId, invoiceDocumentTypeId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<TransactionHistoryBE> TansactionHistorySelectAll(DateTime initialDate, DateTime finalDate)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TansactionHistorySelectAll(initialDate, finalDate);
+                case 2:
+                    return _sqlite.TansactionHistorySelectAll(initialDate, finalDate);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int TerminalSyncDelete(TerminalSyncBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TerminalSyncDelete(item);
+                case 2:
+                    return _sqlite.TerminalSyncDelete(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int TerminalSyncInsert(TerminalSyncBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TerminalSyncInsert(item);
+                case 2:
+                    return _sqlite.TerminalSyncInsert(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public TerminalSyncBE TerminalSyncSelect(int terminal, string flag)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TerminalSyncSelect(terminal, flag);
+                case 2:
+                    return _sqlite.TerminalSyncSelect(terminal, flag);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int TerminalSyncUpdate(TerminalSyncBE item)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TerminalSyncUpdate(item);
+                case 2:
+                    return _sqlite.TerminalSyncUpdate(item);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int TransactionHistoryDelete(TransactionHistoryBE transactionHistor)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TransactionHistoryDelete(transactionHistor);
+                case 2:
+                    return _sqlite.TransactionHistoryDelete(transactionHistor);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int TransactionHistoryInsert(TransactionHistoryBE transactionHistor)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TransactionHistoryInsert(transactionHistor);
+                case 2:
+                    return _sqlite.TransactionHistoryInsert(transactionHistor);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public TransactionHistoryBE TransactionHistorySelect(int transactionHistorId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TransactionHistorySelect(transactionHistorId);
+                case 2:
+                    return _sqlite.TransactionHistorySelect(transactionHistorId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int TransactionHistoryUpdate(TransactionHistoryBE transactionHistor)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.TransactionHistoryUpdate(transactionHistor);
+                case 2:
+                    return _sqlite.TransactionHistoryUpdate(transactionHistor);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int X64ConectionDelete(X64ConectionBE x64Conection)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.X64ConectionDelete(x64Conection);
+                case 2:
+                    return _sqlite.X64ConectionDelete(x64Conection);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int X64ConectionInsert(X64ConectionBE x64Conection)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.X64ConectionInsert(x64Conection);
+                case 2:
+                    return _sqlite.X64ConectionInsert(x64Conection);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public X64ConectionBE X64ConectionSelect(int x64ConectionIDX64)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.X64ConectionSelect(x64ConectionIDX64);
+                case 2:
+                    return _sqlite.X64ConectionSelect(x64ConectionIDX64);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<X64ConectionBE> X64ConectionSelectAll()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.X64ConectionSelectAll();
+                case 2:
+                    return _sqlite.X64ConectionSelectAll();
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int X64ConectionUpdate(X64ConectionBE x64Conection)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.X64ConectionUpdate(x64Conection);
+                case 2:
+                    return _sqlite.X64ConectionUpdate(x64Conection);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int XConfigExtraPrintersDelete(XConfigExtraPrintersBE xConfigExtraPrinter)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigExtraPrintersDelete(xConfigExtraPrinter);
+                case 2:
+                    return _sqlite.XConfigExtraPrintersDelete(xConfigExtraPrinter);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int XConfigExtraPrintersInsert(XConfigExtraPrintersBE xConfigExtraPrinter)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigExtraPrintersInsert(xConfigExtraPrinter);
+                case 2:
+                    return _sqlite.XConfigExtraPrintersInsert(xConfigExtraPrinter);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public XConfigExtraPrintersBE XConfigExtraPrintersSelect(int xConfigExtraPrinterId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigExtraPrintersSelect(xConfigExtraPrinterId);
+                case 2:
+                    return _sqlite.XConfigExtraPrintersSelect(xConfigExtraPrinterId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int XConfigExtraPrintersUpdate(XConfigExtraPrintersBE xConfigExtraPrinter)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigExtraPrintersUpdate(xConfigExtraPrinter);
+                case 2:
+                    return _sqlite.XConfigExtraPrintersUpdate(xConfigExtraPrinter);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int XConfigOfferSystemDelete(XConfigOfferSystemBE xConfigOfferSystem)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigOfferSystemDelete(xConfigOfferSystem);
+                case 2:
+                    return _sqlite.XConfigOfferSystemDelete(xConfigOfferSystem);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int XConfigOfferSystemInsert(XConfigOfferSystemBE xConfigOfferSystem)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigOfferSystemInsert(xConfigOfferSystem);
+                case 2:
+                    return _sqlite.XConfigOfferSystemInsert(xConfigOfferSystem);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public XConfigOfferSystemBE XConfigOfferSystemSelect(int Id)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigOfferSystemSelect(Id);
+                case 2:
+                    return _sqlite.XConfigOfferSystemSelect(Id);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int XConfigOfferSystemUpdate(XConfigOfferSystemBE xConfigOfferSystem)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.XConfigOfferSystemUpdate(xConfigOfferSystem);
+                case 2:
+                    return _sqlite.XConfigOfferSystemUpdate(xConfigOfferSystem);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+    }
+}
