@@ -13,7 +13,7 @@ using RalnoRa.Data.Document;
 using RalnoRa.Data.Providers;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest {
 	/// <summary>

@@ -1,10 +1,10 @@
 using System.Linq;
 using Gdk;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
 namespace XRest
 {
 	public class AddressTypeConfigUI : Gtk.Dialog

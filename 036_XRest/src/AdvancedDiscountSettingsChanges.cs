@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Business;
-using XDPeople.Entities.From_XRest;
-using XDPeople.GC.Widgets;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.GC.Widgets;
 
 namespace XRest
 {

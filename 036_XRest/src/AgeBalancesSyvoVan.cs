@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using XDctrGridView;
-using XDctrGridViewColumn;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Framework.Components.Filters;
-using XDPeople.GC.Reports.Model;
-using XDPeople.GC.Reports.UI;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridView;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -205,7 +203,7 @@ namespace XRest
             // seconds dropped. For example, a register date of 2024-03-10 and a FinalDate hour of
             // 18:45 give 2024-03-10 18:45:00.
             FinalDate = new DateTime(_registerDate.Value.Year, _registerDate.Value.Month, _registerDate.Value.Day, FinalDate.Hour, FinalDate.Minute, 0);
-            DateTime sessionDateTime = XDPeople.Data.DbUtil.GetSessionDateTime();
+            DateTime sessionDateTime = RalnoRa.Data.DbUtil.GetSessionDateTime();
 
             // The date is clamped to the session's current day so the report never ages balances
             // against a future date. The hour and minute from FinalDate are kept. Only the date

@@ -8,10 +8,10 @@ namespace XRest
     using RalnoRa.Business;
     using RalnoRa.Entities;
     using RalnoRa.Entities.AirMenu;
-    using RalnoRa.Entities.AirMenu.AirMenuAPI;
+    using static RalnoRa.Entities.AirMenu.AirMenuAPI;
     using RalnoRa.Data;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using Color = Gdk.Color;
     using Label = Gtk.Label;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Entities.AirMenu;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Data;

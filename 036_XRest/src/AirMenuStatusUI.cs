@@ -3,7 +3,7 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Entities.AirMenu;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -4,7 +4,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.AirMenu;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 

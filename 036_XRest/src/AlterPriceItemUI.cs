@@ -2,18 +2,13 @@ using System;
 
 using Gtk;
 
-using RalnoRa.Const;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.WT.Utils;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.UI;
-using RalnoRa.Utils.Localization;
-using RalnoRa.XMLs;
+using static RalnoRa.Utils.Localization;
 
-using RalnoRaSync.Entities.Cloud.Data;
-using RalnoRa.Utils.ImageUtils;
 
 namespace XRest
 {

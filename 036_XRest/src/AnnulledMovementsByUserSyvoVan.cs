@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using XDctrGridView;
-using XDctrGridViewColumn;
-using XDPeople.Framework;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridView;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -4,7 +4,7 @@ using Gtk;
 using System.Threading;
 using System.Collections.Generic;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using System.Data;
 using RalnoRa.Entities;

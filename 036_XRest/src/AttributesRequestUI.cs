@@ -5,10 +5,9 @@ using RalnoRa.Business;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Gdk;
 using Gtk;
-using GtkPlus.WidgetsLib;
 using Constant = RalnoRa.Utils.Constant;
 
 namespace XRest

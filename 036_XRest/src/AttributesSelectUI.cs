@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Entities.CommonStructures;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest;
 
 namespace XRest
@@ -64,7 +63,7 @@ namespace XRest
 		PriceTableManager _priceTableManager;
 		bool _useNetPrice = false;
 
-        public AttributesSelectUI(Window parent, XDPeople.Entities.ItemBE item,List<XDPeople.Entities.ItemAttributeElement> attributeElements = null)
+        public AttributesSelectUI(Window parent, RalnoRa.Entities.ItemBE item,List<RalnoRa.Entities.ItemAttributeElement> attributeElements = null)
         {
             // Returning early leaves the dialog with no content and all fields null; the caller
             // must not rely on Price or on showing it in that case.
@@ -108,7 +107,7 @@ namespace XRest
 			MyBuild(attributeElements);
         }
 
-		private void MyBuild(List<XDPeople.Entities.ItemAttributeElement> attributeElements = null)
+		private void MyBuild(List<RalnoRa.Entities.ItemAttributeElement> attributeElements = null)
 		{
 			ScrolledWindow scrollContainer = new ScrolledWindow();
 			scrollContainer.Name = "ScroolBarLarge";
@@ -295,7 +294,7 @@ namespace XRest
 			var attributeElements = _itemAttributeValueSelectedDictionary.Select(x => new ItemAttributeElement(x.Key, x.Value.Id)).ToList();
 			var itemDocAttributeInfo = new ItemDocAttributeInfo();
 			itemDocAttributeInfo.Attributes = attributeElements;
-			var itemStockProvider = new XDPeople.Data.ItemStockProvider();
+			var itemStockProvider = new RalnoRa.Data.ItemStockProvider();
 			// Stock is read for the terminal's default warehouse and only the stock-relevant
 			// attributes of the current selection.
 			var itemStock = itemStockProvider.Get(_item.KeyId, IniFile.TerminalConfiguration.DefaultWarehouseId, itemDocAttributeInfo.GetElements(_item.AttributeInfo.GetStockAttributes()));
@@ -314,11 +313,11 @@ namespace XRest
 				return;
 			}
 			_itemDocAttributeInfo = new ItemDocAttributeInfo();
-			_itemDocAttributeInfo.Attributes = new List<XDPeople.Entities.ItemAttributeElement>();
-			XDPeople.Entities.ItemAttributeElement itemAttributeElement;
+			_itemDocAttributeInfo.Attributes = new List<RalnoRa.Entities.ItemAttributeElement>();
+			RalnoRa.Entities.ItemAttributeElement itemAttributeElement;
 			foreach (var item in _itemAttributeValueSelectedDictionary)
 			{
-				itemAttributeElement = new XDPeople.Entities.ItemAttributeElement();
+				itemAttributeElement = new RalnoRa.Entities.ItemAttributeElement();
 				itemAttributeElement.ItemAttributeId = item.Key;
 				itemAttributeElement.ItemAttributeValueId = item.Value.Id;
 				_itemDocAttributeInfo.Attributes.Add(itemAttributeElement);

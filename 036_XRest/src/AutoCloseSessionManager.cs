@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Data.Providers.TimeSimulation;
-using XDPeople.Entities;
-using XDPeople.License;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Data.Providers.TimeSimulation;
+using RalnoRa.Entities;
+using RalnoRa.License;
+using RalnoRa.Utils;
 using XRest.Util;
 
 namespace XRest

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.FinancialModule;
-using RalnoRa.Pos;
-using RalnoRa.Utils.Page;
+using static RalnoRa.Utils.Localization;
 using HollyLibrary;
 
 namespace XRest

@@ -3,8 +3,7 @@ using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.AutoUpdate;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace XRest

@@ -1,9 +1,9 @@
 using System;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Gtk;
-using XDPeople;
-using XDPeople.ViewModel;
+using RalnoRa;
+using RalnoRa.ViewModel;
 
 
 namespace XRest
@@ -110,7 +110,7 @@ namespace XRest
 			bt_open.Clicked += HandleBtOpen;
 			fx_main.Put (bt_open, ViewUtils.scale (80), ViewUtils.scaleHeight (195));
 
-			ev_exit = new XDctrButtonWT (XDPeople.Utils.ButtonType.Close);
+			ev_exit = new XDctrButtonWT (RalnoRa.Utils.ButtonType.Close);
 			ev_exit.WidthRequest = ViewUtils.scale (100);
 			ev_exit.HeightRequest = ViewUtils.scaleHeight (55);
 			ev_exit.CanFocus = true;
@@ -125,8 +125,8 @@ namespace XRest
 			// These handlers subscribe to static UpdateUtils events and are not removed when this
 			// window is destroyed.
 			ViewModel.PropertyChanged += PropertyChanged_Delegate;
-			XDPeople.Utils.UpdateUtils.SetProgressCounter += UpdateUtils_SetProgressCounter;
-			XDPeople.Utils.UpdateUtils.IncrementedProgress += UpdateUtils_IncrementedProgress;
+			RalnoRa.Utils.UpdateUtils.SetProgressCounter += UpdateUtils_SetProgressCounter;
+			RalnoRa.Utils.UpdateUtils.IncrementedProgress += UpdateUtils_IncrementedProgress;
 
 			// Inicia de forma automática a busca da atualização caso necessita
 			// Elimina a necessidades o utilizador tem de carregar no Enviar para iniciar a atualização

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using XDctrGridViewColumn;
-using RalnoRa.ClientServer.Enums;
+using static XRest.XDctrGridViewColumn;
 using RalnoRa.Entities;
-using RalnoRa.GC.Reports.Helpers;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

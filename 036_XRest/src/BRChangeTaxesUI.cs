@@ -5,7 +5,7 @@ using Pango;
 using RalnoRa.GC.Widgets.CustomControls;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Converter;
 
@@ -20,7 +20,6 @@ using RalnoRa.Types;
 
 using System.Linq;
 using RalnoRa.Utils.PrintSystem;
-using PrintSystem = RalnoRa.Utils.PrintSystem.XCPrintSystem;
 
 
 using RalnoRa.License.POS;

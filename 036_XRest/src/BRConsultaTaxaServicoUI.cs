@@ -5,7 +5,7 @@ using Pango;
 using RalnoRa.GC.Widgets.CustomControls;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Converter;
 using System.Collections.Generic;

@@ -3,13 +3,13 @@ using Autofac;
 using Gtk;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Business.Brazil.NFe.Base;
 using RalnoRa.License;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Utils.Extensions;
+using static RalnoRa.Utils.Extensions;
 using XRest.UI_Forms.Brazil;
 using XRest.ViewModel.Brazil;
 

@@ -3,7 +3,6 @@ using Gtk;
 using RalnoRa.Entities;
 using System.Linq;
 using XRest.Util;
-using XRest.Widgets;
 using RalnoRa.Business.Brazil;
 
 namespace XRest

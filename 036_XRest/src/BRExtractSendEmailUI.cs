@@ -2,17 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
-using XDPeople.Business.Common.Imaging;
-using XDPeople.Business.Brazil;
-using XDPeople.Entities.Kernel;
-using XDPeople.Utils.FileUtils;
-using XDPeople.Utils.FileUtils.Zip;
-using XDPeople.Business.Common.FormManagerEngine;
-using Excel = Microsoft.Office.Interop.Excel;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Business.Common.Imaging;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Entities.Kernel;
+using RalnoRa.Utils.FileUtils;
+using RalnoRa.Utils.FileUtils.Zip;
+using RalnoRa.Business.Common.FormManagerEngine;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -98,7 +97,7 @@ namespace XRest
             this._recipientEmailEntry = this.GetNewEntryText("", -1, 100, true);
             recipientEmailParagraph.PackStart(_recipientEmailEntry, true, true, 0);
 
-            this._recipientEmailAddButton = this.GetNewButton("", -1, XDPeople.Utils.ButtonType.New);
+            this._recipientEmailAddButton = this.GetNewButton("", -1, RalnoRa.Utils.ButtonType.New);
             this._recipientEmailAddButton.HeightRequest = 27;
             recipientEmailParagraph.PackStart(this._recipientEmailAddButton, false, false, 0);
             #endregion
@@ -249,7 +248,7 @@ namespace XRest
 
             // The field is overwritten by every row; each button finds its own row through its
             // Parent, not through this field.
-            this._emailEntriedRemoveButton = this.GetNewButton("", -1, XDPeople.Utils.ButtonType.Delete);
+            this._emailEntriedRemoveButton = this.GetNewButton("", -1, RalnoRa.Utils.ButtonType.Delete);
             this._emailEntriedRemoveButton.Clicked += OnButtonRemoveRecipientEmail;
             this._emailEntriedRemoveButton.HeightRequest = 27;
             recipientEmailWindow.PackStart(this._emailEntriedRemoveButton, false, false, 0);

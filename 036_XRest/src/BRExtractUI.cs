@@ -19,7 +19,7 @@ using RalnoRa.GC.Widgets;
 using RalnoRa.Interfaces;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.Util;
 using ViewMessageImage=RalnoRa.Framework.ViewMessageImage;
 
@@ -637,15 +637,15 @@ namespace XRest {
                                 string path;
                                 if (docType == BRDocumentType.NFCe)
                                 {
-                                    path = Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procNFe.xml"));
+                                    path = System.IO.Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procNFe.xml"));
                                 }
                                 else if (docType == BRDocumentType.NFSe)
                                 {
-                                    path = Path.Combine(SalesNFCeBE.NFSePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "NFSe.xml"));
+                                    path = System.IO.Path.Combine(SalesNFCeBE.NFSePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "NFSe.xml"));
                                 }
                                 else
                                 {
-                                    path = Path.Combine(SalesNFCeBE.NFePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procNFe.xml"));
+                                    path = System.IO.Path.Combine(SalesNFCeBE.NFePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procNFe.xml"));
                                 }
                                 if (File.Exists(path))
                                 {
@@ -655,15 +655,15 @@ namespace XRest {
                                 {
                                     if (docType == BRDocumentType.NFCe)
                                     {
-                                        path = Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "NFe.xml"));
+                                        path = System.IO.Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "NFe.xml"));
                                     }
                                     else if (docType == BRDocumentType.NFSe)
                                     {
-                                        path = Path.Combine(SalesNFCeBE.NFSePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "Consulta.xml"));
+                                        path = System.IO.Path.Combine(SalesNFCeBE.NFSePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "Consulta.xml"));
                                     }
                                     else
                                     {
-                                        path = Path.Combine(SalesNFCeBE.NFePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "NFe.xml"));
+                                        path = System.IO.Path.Combine(SalesNFCeBE.NFePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "NFe.xml"));
                                     }
                                     if (File.Exists(path))
                                     {
@@ -1297,7 +1297,7 @@ namespace XRest {
                                 foreach (var selectedNfce in selectedList)
                                 {
                                     // Sales
-                                    string path = Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procNFe.xml"));
+                                    string path = System.IO.Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procNFe.xml"));
                                     bool add = false;
                                     // Skips a path already collected, so the same file is not
                                     // zipped twice when two records resolve to one file name.
@@ -1312,7 +1312,7 @@ namespace XRest {
                                     }
 
                                     // Cancellation
-                                    path = Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procEventoNFe.xml"));
+                                    path = System.IO.Path.Combine(SalesNFCeBE.NFCePath, SalesNFCeBE.GetFileNameBaseFrom(selectedDocHeader, selectedNfce, "procEventoNFe.xml"));
                                     add = false;
                                     foreach (var xml in xmls)
                                     {
@@ -1332,16 +1332,16 @@ namespace XRest {
                         {
                             // The zip keeps a fixed name, so each run writes to the same Lote.zip
                             // in the folder.
-                            pathZip = Path.Combine(SalesNFCeBE.NFCePath, "Lote.zip");
+                            pathZip = System.IO.Path.Combine(SalesNFCeBE.NFCePath, "Lote.zip");
                         }
                         else
                         {
-                            pathZip = Path.Combine(SalesNFCeBE.NFePath, "Lote.zip");
+                            pathZip = System.IO.Path.Combine(SalesNFCeBE.NFePath, "Lote.zip");
                         }
                         // The folder is created if missing so that writing the zip does not fail
                         // on a fresh install.
-                        if (!Directory.Exists(Path.GetDirectoryName(pathZip)))
-                            Directory.CreateDirectory(Path.GetDirectoryName(pathZip));
+                        if (!Directory.Exists(System.IO.Path.GetDirectoryName(pathZip)))
+                            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(pathZip));
                         zp.ZipFiles(xmls.ToArray(), pathZip, ".");
 
                         MessageDG.ShowInfo(this, "", "Pacote gerado com sucesso.\n\nPoderá encontrá-lo em:\n" + pathZip);

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using Gtk;
 using HollyLibrary;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using Pango;
 
 namespace XRest

@@ -1,10 +1,8 @@
 using System;
 using System.IO.Ports;
 using Gtk;
-using MessagingToolkit.QRCode.Codec;
-using MessagingToolkit.QRCode.Codec.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -1,7 +1,6 @@
 using System;
 using Gtk;
-using HollyLibrary;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace XRest
 {

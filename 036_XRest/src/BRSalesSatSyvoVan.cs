@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using XDctrGridViewColumn;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {	
@@ -75,7 +75,7 @@ namespace XRest
 
         public override List<Settings> GridColumns { get { return _gridColumns; } }
 
-        public override XDPeople.GC.Reports.Model.ReportQuery GetQuery()
+        public override RalnoRa.GC.Reports.Model.ReportQuery GetQuery()
         {           
             string conc;
 
@@ -93,7 +93,7 @@ namespace XRest
             // The date() calls on both sides compare whole days, so both ends of the range are
             // inclusive for any time of day. The LEFT JOINs keep lines that have no item record or
             // no SAT record. The constant canceled column has no grid column.
-            return new XDPeople.GC.Reports.Model.ReportQuery()
+            return new RalnoRa.GC.Reports.Model.ReportQuery()
             {
                 Sql = @"   select
                             " + conc + $@" as document,

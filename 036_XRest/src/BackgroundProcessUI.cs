@@ -5,14 +5,10 @@ using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Reports.Contracts;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Message.Types;
-using RalnoRa.Utils.Message;
+using static RalnoRa.Utils.Localization;
 using System.Diagnostics;
-using RalnoRa.Utils.Message.Interface;
 
 namespace XRest
 {
@@ -48,7 +44,7 @@ namespace XRest
 		/// </summary>
 		/// <param name="process">Process to get the item for.</param>
 		/// <returns>A graphical item for a process.</returns>
-		private Widget GetItem(BackgroundProcess.BackgroundProcessItem process)
+		private Gtk.Widget GetItem(BackgroundProcess.BackgroundProcessItem process)
 		{
 			var itemMainVBox = new VBox(false, 10) { BorderWidth = 10, WidthRequest = 480 };
 

@@ -1,9 +1,9 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Backup.Utils;
-using XDPeople.Utils.BackupUtilCLR;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using RalnoRa.Backup.Utils;
+using RalnoRa.Utils.BackupUtilCLR;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,5 +1,5 @@
 using Gtk;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 
 namespace XRest

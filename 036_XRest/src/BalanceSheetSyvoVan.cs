@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using XDctrGridViewColumn;
-using RalnoRa.ClientServer.Enums;
+using static XRest.XDctrGridViewColumn;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,19 +1,17 @@
 using Gtk;
 using System;
 using System.Linq;
-using MonoReports.Model;
 using System.Drawing.Printing;
 using System.Collections.Generic;
 
 using RalnoRa.Business;
 using RalnoRa.Entities;
-using RalnoRa.PrintManager;
 using RalnoRa.Data.Providers;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
-using XRest.SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 
 namespace XRest
 {

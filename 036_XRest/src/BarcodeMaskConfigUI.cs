@@ -8,7 +8,7 @@ namespace XRest
 	using UI = Gtk.Builder.ObjectAttribute;
 	using RalnoRa.Entities;
 	using RalnoRa.Data;
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 	using RalnoRa.Utils;
 	using RalnoRa.License;
 	using RalnoRa.Gtk.Widgets.Compositions;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
@@ -185,13 +185,13 @@ namespace XRest
             try
             {
                 HBox lineMax = new HBox();
-                Content.PackStart((Widget)lineMax, true, true, 1);
+                Content.PackStart((Gtk.Widget)lineMax, true, true, 1);
 
                 VBox vboxPanelLeft = new VBox()
                 {
                     Spacing = 5,
                 };
-                lineMax.PackStart((Widget)vboxPanelLeft, false, false, 1);
+                lineMax.PackStart((Gtk.Widget)vboxPanelLeft, false, false, 1);
 
                 HBox lineId = new HBox();
                 lineId.PackStart(GetNewLabel("Id", 200), false, false, 1);

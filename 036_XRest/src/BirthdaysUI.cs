@@ -2,13 +2,13 @@ using System;
 using Gtk;
 using System.Collections.Generic;
 using System.Data ;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
 
-using GCP = XDPeople.Utils.ViewUtils;
+using GCP = RalnoRa.Utils.ViewUtils;
 
 namespace XRest
 {
@@ -197,7 +197,7 @@ namespace XRest
 			{
 				// Any failure during the query or row mapping leaves the grid as it was and shows
 				// a message. The exception is logged rather than rethrown.
-				MessageDG.ShowExclamation (this, XDPeople.Utils.Constant.ApplicationName, Language.Translate(43433));
+				MessageDG.ShowExclamation (this, RalnoRa.Utils.Constant.ApplicationName, Language.Translate(43433));
 				Log.Write(ex);
 			}	
         }    

@@ -4,7 +4,7 @@ using RalnoRa.Business;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 using RalnoRa.License;
 using System.Linq;

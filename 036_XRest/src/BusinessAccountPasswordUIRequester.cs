@@ -1,7 +1,7 @@
-using XDPeople;
-using XDPeople.BusinessAccountFlow.Authorization;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.BusinessAccountFlow.Authorization;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,4 +1,4 @@
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using Gdk;
 
 namespace XRest

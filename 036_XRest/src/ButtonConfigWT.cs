@@ -4,12 +4,10 @@ using System.IO;
 using System.Linq;
 using Gdk;
 using Gtk;
-using Pango;
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Image = Gtk.Image;
-using ListItem = Gtk.ListItem;
 using Window = Gtk.Window;
 
 namespace XRest
@@ -564,7 +562,7 @@ namespace XRest
         {
             ImageSelectorDG _imaselect = new ImageSelectorDG(_parentWindow);
             string pathname = _imaselect.GetImagePath();
-            string filename = Path.GetFileName(pathname);
+            string filename = System.IO.Path.GetFileName(pathname);
             // The target name is built before the empty-path check, and stripping the last four
             // characters assumes a three-letter extension; for example "logo.jpg" becomes
             // "logo.png".
@@ -619,7 +617,7 @@ namespace XRest
         {
             ImageSelectorDG _imaselect = new ImageSelectorDG(_parentWindow);
             string pathname = _imaselect.GetImagePath();
-            string filename = Path.GetFileName(pathname);
+            string filename = System.IO.Path.GetFileName(pathname);
             string nome = Constant.PathUserItems + StringUtils.GetClearString(filename);
             nome = nome.Substring(0, nome.Length - 4) + ".png";
 

@@ -1,7 +1,7 @@
 using Gdk;
 using Gtk;
 using Pango;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace  XRest
 {

@@ -6,8 +6,8 @@ using Pango;
 using Font=Pango.Font;
 using System.Drawing;
 using Gdk;
-using XDPeople;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Utils;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -43,7 +43,7 @@ namespace XRest
 		private Gtk.Box.BoxChild ImageBoxProp;
 
 		#region propriedades
-		public override XDPeople.Utils.BindingKey BindingKey {
+		public override RalnoRa.Utils.BindingKey BindingKey {
 			set {
 				base.BindingKey = value;
 				// The shortcut text is only prepended when it is not already in the label, with

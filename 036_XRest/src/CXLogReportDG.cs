@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using Gtk;
 using Gdk;
-using XLibrary;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XSystem.Resources;
-using XSystem.Resources.Icons;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 
 namespace XRest
@@ -16,7 +13,7 @@ namespace XRest
 	/// Full-screen modal window listing the cash register closing history in a filterable grid,
 	/// with a close button.
 	/// </summary>
-	public class CXLogReportDG : Window
+	public class CXLogReportDG : Gtk.Window
 	{
 
 		Fixed _mainFixed;
@@ -25,9 +22,9 @@ namespace XRest
 		XDctrListFilter<CXLogBE> LogGridList;
 
 		List<CXLogBE> DocList;
-		Window _parent;
+		Gtk.Window _parent;
 
-		public CXLogReportDG(Window parent) : base(WindowType.Toplevel)
+		public CXLogReportDG(Gtk.Window parent) : base(Gtk.WindowType.Toplevel)
 		{
 			this._parent = parent;
 
@@ -37,7 +34,7 @@ namespace XRest
 				// The whole closing history is loaded once, when the window is built; rows are not
 				// refreshed while it stays open.
 				DocList = 
-					new XDPeople.Data.Providers.CashierLogProvider()
+					new RalnoRa.Data.Providers.CashierLogProvider()
 					.GetAll();				
 
 				this.MyBuild();
@@ -48,7 +45,7 @@ namespace XRest
 				// A failure while loading or building is only written to the console and the log,
 				// so the window can still open empty or half built.
 				Console.WriteLine(ex);
-				XDPeople.Utils.Log.Write(ex);
+				RalnoRa.Utils.Log.Write(ex);
 			}
 
 
@@ -106,12 +103,12 @@ namespace XRest
 			};			
 
 			LogGridList = new XDctrListFilter<CXLogBE>(this, DocList, pHeader);
-			LogGridList.Width = XDPeople.Utils.ViewUtils.scale (954);
-			LogGridList.Height = XDPeople.Utils.ViewUtils.scaleHeight (668);
+			LogGridList.Width = RalnoRa.Utils.ViewUtils.scale (954);
+			LogGridList.Height = RalnoRa.Utils.ViewUtils.scaleHeight (668);
 			LogGridList.DataGridList.SetTextFont("Arial 18");
 			insideVBox.PackStart(LogGridList, true, true, 5);
 
-			this.exitButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Close);
+			this.exitButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Close);
 			exitButton.Clicked += delegate
 			{
 				// The window is destroyed before it is disposed.

@@ -15,7 +15,7 @@ namespace XRest
 	using RalnoRa.License;
 	using RalnoRa.Loyalty_Processor;
 	using RalnoRa.Utils;
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 	using XRest.LR_Business.Tef;
 	using XRest.Util;
 

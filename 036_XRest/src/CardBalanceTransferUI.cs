@@ -5,7 +5,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -32,7 +32,7 @@ namespace XRest
 		private SaleZoneAreaObjectBE     _currentDestinationCard;
 		private decimal                  _currentBalance;
 
-		public CardBalanceTransferUI (Gtk.Window parentWindow) : base (WindowType.Toplevel)
+		public CardBalanceTransferUI (Gtk.Window parentWindow) : base (Gtk.WindowType.Toplevel)
 		{
 			_parent              = parentWindow;
 			TransientFor         = _parent;

@@ -1,6 +1,5 @@
 using System;
 using Gtk;
-using RalnoRa.Devices;
 using Gdk;
 using RalnoRa.PosDevices;
 

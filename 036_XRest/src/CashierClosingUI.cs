@@ -9,7 +9,7 @@ using RalnoRa.Entities;
 using RalnoRa.BusinessAccountFlow;
 using RalnoRa.BusinessAccountFlow.Operation;
 using RalnoRa.BusinessAccountFlow.Operator;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using System.IO;
 using System.Text;

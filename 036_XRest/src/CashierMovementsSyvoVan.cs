@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using XDctrGridViewColumn;
-using XDPeople.Data;
-using XDPeople.GC.Reports.Data;
-using XDPeople.GC.Reports.Model;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Data;
+using RalnoRa.GC.Reports.Data;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {	
@@ -103,7 +103,7 @@ namespace XRest
 
 					// Merges the sales table into the movements table, sorted by SessionId
 					// ascending. If the first table is missing, the result is null.
-					salesTable = salesTable != null ? XDPeople.Utils.DataTableExtensions.SafeMerge(salesTable, suppliesTable, ("SessionId", "ASC")) : null;
+					salesTable = salesTable != null ? RalnoRa.Utils.DataTableExtensions.SafeMerge(salesTable, suppliesTable, ("SessionId", "ASC")) : null;
 				}
 
 				this.ValuesTable = salesTable;

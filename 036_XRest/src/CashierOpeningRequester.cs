@@ -2,7 +2,7 @@ using RalnoRa.BusinessAccountFlow.CashierSession;
 using RalnoRa.Entities;
 using XRest.UI_Dialog;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,9 +1,7 @@
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using Gtk;
-using RalnoRa.Services;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Services.Data;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Dialog;
 
 namespace XRest

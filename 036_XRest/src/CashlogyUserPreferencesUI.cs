@@ -1,7 +1,7 @@
 using System;
 using Gtk;
 using System.Collections.Generic;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 

@@ -4,7 +4,7 @@ using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 using RalnoRa.Data.Providers;

@@ -2,9 +2,9 @@ using System;
 using System.Globalization;
 using Gdk;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,8 +1,8 @@
 using System;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Data;
-using XDPeople.Framework;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using RalnoRa.Framework;
 using Gtk;
 
 namespace XRest
@@ -14,8 +14,8 @@ namespace XRest
 
         UserBE userBE;
 
-        int windowWidth = XDPeople.Utils.ViewUtils.scale(400);
-        int windowheight = XDPeople.Utils.ViewUtils.scaleHeight(276);
+        int windowWidth = RalnoRa.Utils.ViewUtils.scale(400);
+        int windowheight = RalnoRa.Utils.ViewUtils.scaleHeight(276);
 
         EntryXD entryCurrentPassword;
         EntryXD entryNewPassword;
@@ -61,7 +61,7 @@ namespace XRest
             this.Remove(this.VBox);
 
             this.Decorated = false;
-            this.Title = XDPeople.Utils.Localization.Language.Translate(5015);
+            this.Title = RalnoRa.Utils.Localization.Language.Translate(5015);
             this.WindowPosition = Gtk.WindowPosition.Center;
             this.SetSizeRequest(this.windowWidth, windowheight);
 
@@ -74,11 +74,11 @@ namespace XRest
             Gtk.VBox vbox_main = new Gtk.VBox(false, 10);
             vbox_main.WidthRequest = this.windowWidth;
             vbox_main.HeightRequest = this.windowheight;
-            vbox_main.BorderWidth = (uint)XDPeople.Utils.ViewUtils.scaleHeight(15);
+            vbox_main.BorderWidth = (uint)RalnoRa.Utils.ViewUtils.scaleHeight(15);
             fx_main.Put(vbox_main, 0, 0);
 
             // LABEL NAME USER
-            this.lbUserName = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(6006) + ": " + this.userBE.Name);
+            this.lbUserName = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(6006) + ": " + this.userBE.Name);
             this.lbUserName.Xalign = 0;
             SkinUtilsUI.Font.SetLabelFont(this.lbUserName);
             vbox_main.PackStart(this.lbUserName, false, false, 0);
@@ -88,15 +88,15 @@ namespace XRest
             vbox_main.PackStart(hBox_1, false, false, 0);
 
             // LABEL CURRENT PASSWORD
-            this.label1 = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(15042));
-            this.label1.WidthRequest = XDPeople.Utils.ViewUtils.scale(150);
+            this.label1 = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(15042));
+            this.label1.WidthRequest = RalnoRa.Utils.ViewUtils.scale(150);
             this.label1.Xalign = 0;
             SkinUtilsUI.Font.SetLabelFont(this.label1);
             hBox_1.PackStart(this.label1, false, false, 0);
 
             // ENTRY CURRENT PASSWORD
             this.entryCurrentPassword = new EntryXD();
-            this.entryCurrentPassword.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            this.entryCurrentPassword.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             this.entryCurrentPassword.Visibility = false;
             hBox_1.PackStart(this.entryCurrentPassword, true, true, 0);
 
@@ -105,15 +105,15 @@ namespace XRest
             vbox_main.PackStart(hBox_2, false, false, 0);
 
             // LABEL NEW PASSWORD
-            this.label2 = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(15043));
-            this.label2.WidthRequest = XDPeople.Utils.ViewUtils.scale(150);
+            this.label2 = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(15043));
+            this.label2.WidthRequest = RalnoRa.Utils.ViewUtils.scale(150);
             this.label2.Xalign = 0;
             SkinUtilsUI.Font.SetLabelFont(this.label2);
             hBox_2.PackStart(this.label2, false, false, 0);
 
             // ENTRY NEW PASSWORD
             this.entryNewPassword = new EntryXD();
-            this.entryNewPassword.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            this.entryNewPassword.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             this.entryNewPassword.Visibility = false;
             hBox_2.PackStart(this.entryNewPassword, true, true, 0);
 
@@ -122,15 +122,15 @@ namespace XRest
             vbox_main.PackStart(hBox_3, false, false, 0);
 
             // LABEL COPY NEW PASSWORD
-            this.label3 = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(15041));
-            this.label3.WidthRequest = XDPeople.Utils.ViewUtils.scale(150);
+            this.label3 = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(15041));
+            this.label3.WidthRequest = RalnoRa.Utils.ViewUtils.scale(150);
             this.label3.Xalign = 0;
             SkinUtilsUI.Font.SetLabelFont(this.label3);
             hBox_3.PackStart(this.label3, false, false, 0);
 
             // ENTRY COPY NEW PASSWORD
             this.entryNewPasswordCopy = new EntryXD();
-            this.entryNewPasswordCopy.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            this.entryNewPasswordCopy.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             this.entryNewPasswordCopy.Visibility = false;
             hBox_3.PackStart(this.entryNewPasswordCopy, true, true, 0);
 
@@ -139,21 +139,21 @@ namespace XRest
             vbox_main.PackEnd(hbox_footer, false, false, 0);
 
             // BUTTON OK
-            this.buttonOk = new XDctrButtonWT(XDPeople.Utils.ButtonType.Ok);
+            this.buttonOk = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Ok);
             this.buttonOk.Clicked += OnButtonOkClicked;
-            this.buttonOk.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            this.buttonOk.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             hbox_footer.PackEnd(this.buttonOk, false, false, 0);
 
             // BUTTON CANCEL
-            this.buttonCancel = new XDctrButtonWT(XDPeople.Utils.ButtonType.Cancel);
-            this.buttonCancel.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            this.buttonCancel = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
+            this.buttonCancel.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             this.buttonCancel.Clicked += OnButtonCancelClicked;
             hbox_footer.PackEnd(this.buttonCancel, false, false, 0);
 
 
             // BUTTON KEYBOARD
-            XDctrButtonWT buttonKeyBoard = new XDctrButtonWT(XDPeople.Utils.ButtonType.Keyboard);
-            buttonKeyBoard.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            XDctrButtonWT buttonKeyBoard = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
+            buttonKeyBoard.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             buttonKeyBoard.Clicked += OnKeyboardClicked;
             hbox_footer.PackStart(buttonKeyBoard, false, false, 0);
 
@@ -182,7 +182,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
             }
         }
 
@@ -195,31 +195,31 @@ namespace XRest
         {
             if (this.entryNewPassword.Text != this.entryNewPasswordCopy.Text)
             {
-                MessageDG.ShowError(this, "", XDPeople.Utils.Localization.Language.Translate(15036));
+                MessageDG.ShowError(this, "", RalnoRa.Utils.Localization.Language.Translate(15036));
                 return;
             }
 
-            if (!string.IsNullOrEmpty(this.userBE.Password) && Hash.GetHash(this.entryCurrentPassword.Text, XDPeople.Utils.Hash.HashType.SHA1) != this.userBE.Password)
+            if (!string.IsNullOrEmpty(this.userBE.Password) && Hash.GetHash(this.entryCurrentPassword.Text, RalnoRa.Utils.Hash.HashType.SHA1) != this.userBE.Password)
             {
-                MessageDG.ShowError(this, "", XDPeople.Utils.Localization.Language.Translate(15037));
+                MessageDG.ShowError(this, "", RalnoRa.Utils.Localization.Language.Translate(15037));
                 return;
             }
 
             if (this.entryCurrentPassword.Text == this.entryNewPassword.Text)
             {
-                MessageDG.ShowError(this, "", XDPeople.Utils.Localization.Language.Translate(15038));
+                MessageDG.ShowError(this, "", RalnoRa.Utils.Localization.Language.Translate(15038));
                 return;
             }
 
             if (string.IsNullOrEmpty(this.entryNewPassword.Text) || string.IsNullOrEmpty(this.entryNewPasswordCopy.Text))
             {
-                MessageDG.ShowError(this, "", XDPeople.Utils.Localization.Language.Translate(2451));
+                MessageDG.ShowError(this, "", RalnoRa.Utils.Localization.Language.Translate(2451));
                 return;
             }
 
-            MessageDG.ShowSuccess(this.parent, "", XDPeople.Utils.Localization.Language.Translate(15039));
+            MessageDG.ShowSuccess(this.parent, "", RalnoRa.Utils.Localization.Language.Translate(15039));
 
-            this.userBE.Password = Hash.GetHash(this.entryNewPassword.Text, XDPeople.Utils.Hash.HashType.SHA1);
+            this.userBE.Password = Hash.GetHash(this.entryNewPassword.Text, RalnoRa.Utils.Hash.HashType.SHA1);
             this.userBE.ChangePassword = 0;
 
             var provider = new UserProvider();

@@ -1,7 +1,7 @@
 using Gtk;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -1,6 +1,6 @@
 using System;
-using XDPeople;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Utils;
 using Gtk;
 using XRest;
 

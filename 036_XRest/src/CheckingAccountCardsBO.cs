@@ -17,7 +17,7 @@ using RalnoRa.Entities.TorleDor.DataTypes;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.PaymentFees;
 using XRest.LR_Business;
 using XRest.LR_Business.InvoiceGeneration;

@@ -3,13 +3,11 @@ using Gtk;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Entities;
-using RalnoRa.Enumerations;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.Library;
 using RalnoRa.License;
 
 

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest;
 
 namespace XRest

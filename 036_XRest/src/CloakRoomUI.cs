@@ -6,15 +6,10 @@ using Gdk;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using RalnoRa.Report;
 using RalnoRa.Data.Providers;
-using RalnoRa.Entities.CommonStructures;
-using RalnoRa.Utils.Color;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Utils.Exceptions;
-using RalnoRa.Utils.MenssageBox;
 
 
 

@@ -1,8 +1,8 @@
 using System;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -82,7 +82,7 @@ namespace XRest
                 catch (Exception ex)
                 {
                     Log.Write(ex);
-                    MessageDG.ShowInfo(this, XDPeople.Utils.Constant.ApplicationName, ex.Message);
+                    MessageDG.ShowInfo(this, RalnoRa.Utils.Constant.ApplicationName, ex.Message);
                 }
             };
 
@@ -93,7 +93,7 @@ namespace XRest
             this.Parent = parentWindow;
             this.TransientFor = parentWindow;
             this.SetSizeRequest(ViewUtils.scale(700), ViewUtils.scaleHeight(250));
-            this.Title = XDPeople.Utils.Constant.ApplicationName;
+            this.Title = RalnoRa.Utils.Constant.ApplicationName;
             this.ShowAll();
 
             this.keyboard = new KeyboardWT(this, ref this.entry, true);
@@ -119,7 +119,7 @@ namespace XRest
             catch (Exception ex)
             {
                 Log.Write(ex);
-                MessageDG.ShowInfo(this, XDPeople.Utils.Constant.ApplicationName, ex.Message);
+                MessageDG.ShowInfo(this, RalnoRa.Utils.Constant.ApplicationName, ex.Message);
 
                 //Add
                 try
@@ -158,8 +158,8 @@ namespace XRest
                     {
                         MessageDG.ShowUnexistentBarcode(
                             this,
-                            XDPeople.Utils.Constant.ApplicationName,
-                            XDPeople.Utils.Localization.Language.Translate(44528));
+                            RalnoRa.Utils.Constant.ApplicationName,
+                            RalnoRa.Utils.Localization.Language.Translate(44528));
 
                         MessageController.GetInstance().NotifyWithSound();
                     }
@@ -193,7 +193,7 @@ namespace XRest
                 catch (Exception ex)
                 {
                     Log.Write(ex);
-                    MessageDG.ShowInfo(this, XDPeople.Utils.Constant.ApplicationName, ex.Message);
+                    MessageDG.ShowInfo(this, RalnoRa.Utils.Constant.ApplicationName, ex.Message);
                 }
             }
         }

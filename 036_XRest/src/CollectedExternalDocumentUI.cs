@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -12,7 +12,7 @@ namespace XRest
         internal XConfigDocumentsSeriesBE _documentSeries;
         internal XConfigDocumentsTypesBE _documentType;
 
-        XDPeople.Entities.CommonStructures.ExternalDocumentPrimaryKey _externalDocumentPrimaryKey;
+        RalnoRa.Entities.CommonStructures.ExternalDocumentPrimaryKey _externalDocumentPrimaryKey;
 
 
         ComboBoxEntry cmbDocumentType;
@@ -21,7 +21,7 @@ namespace XRest
         XDctrDateCalendarWT calendar;
 
 
-        public XDPeople.Entities.CommonStructures.ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey
+        public RalnoRa.Entities.CommonStructures.ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey
         {
             get { return _externalDocumentPrimaryKey; }
         }
@@ -38,7 +38,7 @@ namespace XRest
             this._documentType = documentType;
             this._documentSeries = documentSeries;
 
-            _externalDocumentPrimaryKey = default(XDPeople.Entities.CommonStructures.ExternalDocumentPrimaryKey);
+            _externalDocumentPrimaryKey = default(RalnoRa.Entities.CommonStructures.ExternalDocumentPrimaryKey);
             _externalDocumentPrimaryKey.ConcatenatedString = GlobalVars.GlobalDocRef;
 
             if (!this.LoadCurrentSeries())
@@ -55,13 +55,13 @@ namespace XRest
             {
                 if (this._documentSeries == null || this._documentType == null)
                 {
-                    SaleZoneAreaObjectBE zone = XDPeople.Business.SaleZoneAreaObjectBO.GetInstance().DbSelect(GlobalVars.GlobalBoardNumber);
+                    SaleZoneAreaObjectBE zone = RalnoRa.Business.SaleZoneAreaObjectBO.GetInstance().DbSelect(GlobalVars.GlobalBoardNumber);
 
                     UserBE employee = GlobalVars.GlobalListEmployee.Single(l => l.Id == GlobalVars.GlobalEmployeeNumber);
 
 
-                    this._documentType = XDPeople.Business.DocumentTypeSelector.SelectEntity(employee, zone);
-                    this._documentSeries = XDPeople.Business.DocumentSeriesSelector.SelectEntity(_documentType.Id, employee, zone);
+                    this._documentType = RalnoRa.Business.DocumentTypeSelector.SelectEntity(employee, zone);
+                    this._documentSeries = RalnoRa.Business.DocumentSeriesSelector.SelectEntity(_documentType.Id, employee, zone);
 
                     return true;
                 }
@@ -209,12 +209,12 @@ namespace XRest
                     MessageDG.ShowExclamation(
                         this,
                         "",
-                        XDPeople.Utils.Localization.Language.Translate(42440));
+                        RalnoRa.Utils.Localization.Language.Translate(42440));
                    return;
                 }
 
 
-                _externalDocumentPrimaryKey = default(XDPeople.Entities.CommonStructures.ExternalDocumentPrimaryKey);
+                _externalDocumentPrimaryKey = default(RalnoRa.Entities.CommonStructures.ExternalDocumentPrimaryKey);
 
                 if (_documentSeries.SourceBilling == 3)
                 {
@@ -247,7 +247,7 @@ namespace XRest
                     MessageDG.ShowExclamation(
                         this,
                         "",
-                        XDPeople.Utils.Localization.Language.Translate(5029));
+                        RalnoRa.Utils.Localization.Language.Translate(5029));
                     return;
                 }
             }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Reflection;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace XRest
 {

@@ -5,9 +5,6 @@ using System.Data;
 using System.Linq;
 using Gdk;
 using Gtk;
-using Gtk.DataBindings;
-using MonoReports;
-using MonoReports.Model;
 using Newtonsoft.Json.Linq;
 using RalnoRa.Utils;
 using Timer = System.Timers.Timer;
@@ -411,7 +408,7 @@ namespace XRest
 				if (win_width < WidthRequest)
 					win_width = WidthRequest;
 
-				_calWin = new Gtk.Window(WindowType.Popup)
+				_calWin = new Gtk.Window(Gtk.WindowType.Popup)
 				{
 					TransientFor = this.GetParentWindow(),
 					WindowPosition = WindowPosition.CenterOnParent,

@@ -4,7 +4,7 @@ namespace XRest
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Timers;
-	using XDPeople.Utils;
+	using RalnoRa.Utils;
 	using Gdk;
 	using Gtk;
 	using Pango;
@@ -376,7 +376,7 @@ namespace XRest
 
 			widgvbox.PackStart(this._sw, true, true, 0);
 
-			var okButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Ok);
+			var okButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Ok);
 
 			okButton.Clicked += ctrbt =>
 				{

@@ -6,12 +6,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using static XDPeople.Utils.Localization;
-using XDPeople.Scales;
-using XDPeople.Extendable_Interfaces;
-using XDPeople.Framework;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Scales;
+using RalnoRa.Extendable_Interfaces;
+using RalnoRa.Framework;
 
 namespace XRest
 {
@@ -69,7 +69,7 @@ namespace XRest
 
             if (GlobalVars.GlobalListEmployee.Exists(e => !String.IsNullOrEmpty(e.SalesKeyId)))
             {
-               var empusr = GlobalVars.GlobalListEmployee.Find(e => e.SalesKeyId == XDPeople.Utils.Hash.GetHash(str, XDPeople.Utils.Hash.HashType.MD5));
+               var empusr = GlobalVars.GlobalListEmployee.Find(e => e.SalesKeyId == RalnoRa.Utils.Hash.GetHash(str, RalnoRa.Utils.Hash.HashType.MD5));
                if (empusr != null)
                {
                   value = 1;
@@ -145,7 +145,7 @@ namespace XRest
             if (str2 == "APAGA")
             {
                var currentEmployee = GlobalVars.GlobalListEmployee.Find(x => x.Id == GlobalVars.GlobalEmployeeNumber);
-               if (currentEmployee != null && !Function.ValidatePermission(currentEmployee, XDPeople.Utils.Permission.Admin) && !Function.ValidatePermission(currentEmployee, XDPeople.Utils.Permission.Manager))
+               if (currentEmployee != null && !Function.ValidatePermission(currentEmployee, RalnoRa.Utils.Permission.Admin) && !Function.ValidatePermission(currentEmployee, RalnoRa.Utils.Permission.Manager))
                {
                   MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(57));
                   return false;
@@ -202,7 +202,7 @@ namespace XRest
                   if (item.Value.GetFunctionProperties().CanExecute())
                      item.Value.ExecuteFunction(ItemsSelectionWT.GetInstance(), parameter);
                   else
-                     XDPeople.Framework.MessageDispatcher.ViewMessage(XDPeople.Framework.ViewMessageImage.INFO, "XD", item.Value.GetFunctionProperties().UnableToExecuteMessage);
+                     RalnoRa.Framework.MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.INFO, "XD", item.Value.GetFunctionProperties().UnableToExecuteMessage);
                   return true;
                }
             }
@@ -222,7 +222,7 @@ namespace XRest
                      if (extendable.Value.ExecuteCommand.CanExecute(new CommandParameter(parameter)))
                         extendable.Value.ExecuteCommand.Execute(new CommandParameter(parameter));
                      else
-                        XDPeople.Framework.MessageDispatcher.ViewMessage(XDPeople.Framework.ViewMessageImage.INFO, Constant.ApplicationName, "Unable to execute function");
+                        RalnoRa.Framework.MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.INFO, Constant.ApplicationName, "Unable to execute function");
                      return true;
                   }
                }
@@ -254,7 +254,7 @@ namespace XRest
          str = str.Replace("'", "_").Replace("´", "_").Replace("`", "_").Replace("?", "_");
          if (str.Contains("_"))
          {
-            String[] sptdCodeBarString = str.Split(new Char[] { '_' });
+            String[] sptdCodeBarString = str.Split(new char[] { '_' });
             if (sptdCodeBarString.Length > 1)
             {
                if (sptdCodeBarString[0].ToUpper().Equals("SCRIPT"))
@@ -302,7 +302,7 @@ namespace XRest
          {
             var returned = true;
 
-            var funcResult = new XDPeople.Scales.GenericScaleManager().ParseBarcode(str);
+            var funcResult = new RalnoRa.Scales.GenericScaleManager().ParseBarcode(str);
             if (funcResult.Success)
             {
                ScaleTicket ticket = funcResult.ResponseData;
@@ -1025,7 +1025,7 @@ namespace XRest
             return;
          }
 
-         XDPeople.Utils.Log.Write($"Barcode not found:{originalStringCode} Processed Barcode:{stringCode} ");
+         RalnoRa.Utils.Log.Write($"Barcode not found:{originalStringCode} Processed Barcode:{stringCode} ");
 
          Application.Invoke(delegate
          {

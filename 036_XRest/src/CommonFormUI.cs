@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -280,7 +280,7 @@ namespace XRest
         public Entry SetEntryKeyboard(Entry entry)
         {
             if (entry != null)
-                if (XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
+                if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
                 {
                     // On focus the keyboard for the focused widget opens. On focus loss the dialog
                     // focus is cleared, so a later keyboard click does not target a field that has
@@ -306,7 +306,7 @@ namespace XRest
         public EntryXD GetNewEntryInt(int currentValue = 0, Boolean allowNegative = false, int width = -1, Boolean hasFrame = true)
         {
             EntryXD entry = this._commondFormUtils.GetNewEntryInt(currentValue, allowNegative, width, hasFrame);
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
             {
                 entry.FocusInEvent += delegate (object a, Gtk.FocusInEventArgs b)
                 {
@@ -324,7 +324,7 @@ namespace XRest
         public EntryXD GetNewEntryDecimal(decimal currentValue = 0, Boolean allowNegative = false, int width = -1, Boolean hasFrame = true)
         {
             EntryXD entry = this._commondFormUtils.GetNewEntryDecimal(currentValue, allowNegative, width, hasFrame);
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
             {
                 entry.FocusInEvent += delegate (object a, Gtk.FocusInEventArgs b)
                 {
@@ -342,7 +342,7 @@ namespace XRest
         public EntryXD GetNewEntryText(String currentValue = "", int width = -1, int maxLength = 100, Boolean hasFrame = true)
         {
             EntryXD entry = this._commondFormUtils.GetNewEntryText(currentValue, width, maxLength, hasFrame);
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
             {
                 entry.FocusInEvent += delegate (object a, Gtk.FocusInEventArgs b)
                 {
@@ -360,7 +360,7 @@ namespace XRest
         public TextView GetNewEntryTextMultiLine(String currentValue = "", int width = -1, int height = -1, int maxLength = 500, Boolean hasFrame = true)
         {
             TextView entry = this._commondFormUtils.GetNewEntryTextMultiLine(currentValue, width, height, maxLength, hasFrame);
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
             {
                 entry.FocusInEvent += delegate (object a, Gtk.FocusInEventArgs b)
                 {
@@ -386,7 +386,7 @@ namespace XRest
         public ComboBoxEntry GetNewComboEntry(int width = -1, Boolean hasFrame = true)
         {
             ComboBoxEntry combo = this._commondFormUtils.GetNewComboEntry(width, hasFrame);
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
             {
                 combo.FocusInEvent += delegate (object a, Gtk.FocusInEventArgs b)
                 {

@@ -1,6 +1,6 @@
 using System;
 using Font = SkinUtilsUI.Font;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using Pango;
 using Gtk;
 

@@ -1,5 +1,5 @@
 using System;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using System.Collections.Generic;
 
 namespace XRest

@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Business;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
 
 namespace XRest
 {
@@ -449,15 +449,15 @@ namespace XRest
 		/// Order of choice: the entity's price line, then the item's active price table, then line
 		/// 1. A value of 0 or less at each step moves on to the next.
 		/// </summary>
-		private int GetPriceLine(XDPeople.Entities.DocumentBodyBE detail)
+		private int GetPriceLine(RalnoRa.Entities.DocumentBodyBE detail)
 		{
-			XDPeople.Business.PriceTableManager manager = new XDPeople.Business.PriceTableManager();
+			RalnoRa.Business.PriceTableManager manager = new RalnoRa.Business.PriceTableManager();
 			int priceLine = 0;
 
-			var item = XDPeople.Utils.GlobalVars.GlobalDictionaryItems[detail.ItemKeyId];
-			if (XDPeople.Utils.GlobalVars.GlobalDictionaryEntities.ContainsKey(detail.EntityKeyId))
+			var item = RalnoRa.Utils.GlobalVars.GlobalDictionaryItems[detail.ItemKeyId];
+			if (RalnoRa.Utils.GlobalVars.GlobalDictionaryEntities.ContainsKey(detail.EntityKeyId))
 			{
-				priceLine = XDPeople.Utils.GlobalVars.GlobalDictionaryEntities[detail.EntityKeyId].PriceLine;
+				priceLine = RalnoRa.Utils.GlobalVars.GlobalDictionaryEntities[detail.EntityKeyId].PriceLine;
 			}
 
 			if (priceLine <= 0)
@@ -475,7 +475,7 @@ namespace XRest
 
 		private void UpdateDetailStock(SalesDocumentDetailComponent detail)
 		{
-			var stockManager = new XDPeople.Data.ItemStockProvider();
+			var stockManager = new RalnoRa.Data.ItemStockProvider();
 			List<ItemAttributeElement> itemAttributes = null;
 
 			if (detail.Item != null && detail.Item.AttributeInfo != null && detail.AttributesInfo != null)
@@ -521,7 +521,7 @@ namespace XRest
 		{
 			try
 			{
-				List<ItemStock> stockData = new XDPeople.Data.ItemStockProvider().GetAll(itemKeyId, itemAttributes);
+				List<ItemStock> stockData = new RalnoRa.Data.ItemStockProvider().GetAll(itemKeyId, itemAttributes);
 
 				var general = new ItemStock
 				{

@@ -1,7 +1,7 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest {
 	/// <summary>
@@ -129,21 +129,21 @@ namespace XRest {
 				// The licence is loaded before the manager is created. A failure here or in the
 				// export falls into the catch below, so the user only ever sees the generic
 				// failure message.
-				XDPeople.Utils.SolroMex.Load(XDPeople.Utils.Constant.PathLicense + "xd.lic", XDPeople.Utils.SolroMex.XDProgram);
+				RalnoRa.Utils.SolroMex.Load(RalnoRa.Utils.Constant.PathLicense + "xd.lic", RalnoRa.Utils.SolroMex.XDProgram);
 				
-				XDPeople.Business.ContaPlusExportationManager clsContaPlusExportationManager = new XDPeople.Business.ContaPlusExportationManager();
+				RalnoRa.Business.ContaPlusExportationManager clsContaPlusExportationManager = new RalnoRa.Business.ContaPlusExportationManager();
 				// Both dates and the checkbox state are read at click time. The dialog stays open
 				// after either outcome, so another export can be run without reopening it.
 				clsContaPlusExportationManager.ExportAllDocumentsBetween(this._DCBInicialDate.Value, this._DCBFinalDate.Value, chkIgnorePreviousExports.Active);
 
-				MessageDG.ShowSuccess( this , XDPeople.Utils.Constant.ApplicationName, Language.Translate(13069));
+				MessageDG.ShowSuccess( this , RalnoRa.Utils.Constant.ApplicationName, Language.Translate(13069));
 			}
 			catch(Exception ex)
 			{
 				// The exception is logged before the message box opens, so the log entry exists
 				// even while the dialog is still waiting for the user.
 				Log.Write(ex);
-				MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, Language.Translate(13070));
+				MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, Language.Translate(13070));
 			}
 		}
 		

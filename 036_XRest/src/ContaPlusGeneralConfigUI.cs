@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using Gtk;
 
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -321,19 +321,19 @@ namespace XRest
 
 					// The success message is shown only after all seven saves have returned
 					// without an exception.
-					MessageDG.ShowSuccess( this , XDPeople.Utils.Constant.ApplicationName, Language.Translate(14311));
+					MessageDG.ShowSuccess( this , RalnoRa.Utils.Constant.ApplicationName, Language.Translate(14311));
 				}
 				catch(Exception ex)
 				{
 					// Here the message box opens before the exception is logged, which is the
 					// reverse of the order used in the export dialog.
-					MessageDG.ShowExclamation(this , XDPeople.Utils.Constant.ApplicationName, Language.Translate(14312));
+					MessageDG.ShowExclamation(this , RalnoRa.Utils.Constant.ApplicationName, Language.Translate(14312));
 					Log.Write(ex);
 				}
 			}
 			else
 			{
-				MessageDG.ShowExclamation(this , XDPeople.Utils.Constant.ApplicationName, Language.Translate(14050));
+				MessageDG.ShowExclamation(this , RalnoRa.Utils.Constant.ApplicationName, Language.Translate(14050));
 			}
 		}
 		

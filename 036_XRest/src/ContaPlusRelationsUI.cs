@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using Gdk;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Data;
-using XDPeople.Reports;
-using XDPeople.Utils.Localization;
-using XDPeople;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using static RalnoRa.Utils.Localization;
+using RalnoRa;
 
 namespace XRest
 {
@@ -65,7 +64,7 @@ namespace XRest
 			dicEntityTranslation.Add("Tipo de Pago", typeof(PaymentTypeBE).Name);
 			dicEntityTranslation.Add("Impuesto", typeof(XConfigTaxesBE).Name);
 			
-			XDPeople.Data.EntityExportationProvider entityExportationProvider = new XDPeople.Data.EntityExportationProvider();
+			RalnoRa.Data.EntityExportationProvider entityExportationProvider = new RalnoRa.Data.EntityExportationProvider();
 			entityList = entityExportationProvider.GetAll();
 			// Rows are loaded with the stored entity type name and rewritten to the display label,
 			// so the grid and the duplicate checks in AddClicked compare labels. A stored type
@@ -184,7 +183,7 @@ namespace XRest
 		{
 			try
 			{
-				XDPeople.Data.EntityExportationProvider entityExportationProvider = new XDPeople.Data.EntityExportationProvider();
+				RalnoRa.Data.EntityExportationProvider entityExportationProvider = new RalnoRa.Data.EntityExportationProvider();
 				// Deletes run before inserts, so a link removed and re-added in one session ends
 				// up stored rather than deleted.
 				if(removedList.Count > 0)

@@ -1,9 +1,7 @@
 using System;
 using Gtk;
 using System.Linq;
-using XDPeople.Enumeration;
-using XDPeople.Language;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using NLog;
 
 
@@ -35,7 +33,7 @@ namespace XRest
         /// it otherwise. With CompareValue false, invalid fields get the icon and valid ones lose
         /// it. Obj must not be null.
         /// </summary>
-        public static void ShowAllValidationIcon(Object Obj, bool CompareValue)
+        public static void ShowAllValidationIcon(object Obj, bool CompareValue)
         {
             Type t = Obj.GetType();
             // Any type whose name contains this text is treated as a leaf and never descended
@@ -115,7 +113,7 @@ namespace XRest
                 {
                     // Containers are matched by exact type, so subclasses of Fixed, HBox, VBox,
                     // Table, Frame or Notebook, and any other container kind, are not searched.
-                    foreach (Object toShow in ((Fixed)Obj))
+                    foreach (object toShow in ((Fixed)Obj))
                     {
                         NFixed++;
                         ShowAllValidationIcon(toShow, CompareValue);
@@ -123,7 +121,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.HBox)))
                 {
-                    foreach (Object toShow in ((HBox)Obj))
+                    foreach (object toShow in ((HBox)Obj))
                     {
                         NHbox++;
                         ShowAllValidationIcon(toShow, CompareValue);
@@ -131,7 +129,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.VBox)))
                 {
-                    foreach (Object toShow in ((VBox)Obj))
+                    foreach (object toShow in ((VBox)Obj))
                     {
                         NVbox++;
                         ShowAllValidationIcon(toShow, CompareValue);
@@ -139,7 +137,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Table)))
                 {
-                    foreach (Object toShow in ((Table)Obj))
+                    foreach (object toShow in ((Table)Obj))
                     {
                         NTabels++;
                         ShowAllValidationIcon(toShow, CompareValue);
@@ -147,7 +145,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Frame)))
                 {
-                    foreach (Object toShow in ((Frame)Obj))
+                    foreach (object toShow in ((Frame)Obj))
                     {
                         NFrame++;
                         ShowAllValidationIcon(toShow, CompareValue);
@@ -157,7 +155,7 @@ namespace XRest
                 {
                     // Enumerating a Notebook yields every page, including pages not currently
                     // shown.
-                    foreach (Object toShow in ((Notebook)Obj))
+                    foreach (object toShow in ((Notebook)Obj))
                     {
                         NNotebook++;
                         ShowAllValidationIcon(toShow, CompareValue);
@@ -170,7 +168,7 @@ namespace XRest
         /// Shows the icon on every input control regardless of its validity, using the same
         /// traversal rules as the overload above.
         /// </summary>
-        public static void ShowAllValidationIcon(Object Obj)
+        public static void ShowAllValidationIcon(object Obj)
         {
             Type t = Obj.GetType();
             if ((t.Name.Contains("XDctr")) && (!t.Name.Contains("XDctrDateCalendar")))
@@ -207,7 +205,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Fixed)))
                 {
-                    foreach (Object toShow in ((Fixed)Obj))
+                    foreach (object toShow in ((Fixed)Obj))
                     {
                         NFixed++;
                         ShowAllValidationIcon(toShow);
@@ -215,7 +213,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.HBox)))
                 {
-                    foreach (Object toShow in ((HBox)Obj))
+                    foreach (object toShow in ((HBox)Obj))
                     {
                         NHbox++;
                         ShowAllValidationIcon(toShow);
@@ -223,7 +221,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.VBox)))
                 {
-                    foreach (Object toShow in ((VBox)Obj))
+                    foreach (object toShow in ((VBox)Obj))
                     {
                         NVbox++;
                         ShowAllValidationIcon(toShow);
@@ -231,7 +229,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Table)))
                 {
-                    foreach (Object toShow in ((Table)Obj))
+                    foreach (object toShow in ((Table)Obj))
                     {
                         NTabels++;
                         ShowAllValidationIcon(toShow);
@@ -239,7 +237,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Frame)))
                 {
-                    foreach (Object toShow in ((Frame)Obj))
+                    foreach (object toShow in ((Frame)Obj))
                     {
                         NFrame++;
                         ShowAllValidationIcon(toShow);
@@ -247,7 +245,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Notebook)))
                 {
-                    foreach (Object toShow in ((Notebook)Obj))
+                    foreach (object toShow in ((Notebook)Obj))
                     {
                         NNotebook++;
                         ShowAllValidationIcon(toShow);
@@ -259,7 +257,7 @@ namespace XRest
         /// <summary>
         /// Hides the icon on every input control; the traversal rules match the show overloads.
         /// </summary>
-        public static void HideAllValidationIcon(Object Obj)
+        public static void HideAllValidationIcon(object Obj)
         {
             Type t = Obj.GetType();
             if ((t.Name.Contains("XDctr")) && (!t.Name.Contains("XDctrDateCalendar")))
@@ -296,7 +294,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Fixed)))
                 {
-                    foreach (Object toHide in ((Fixed)Obj))
+                    foreach (object toHide in ((Fixed)Obj))
                     {
                         NFixed++;
                         HideAllValidationIcon(toHide);
@@ -304,7 +302,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.HBox)))
                 {
-                    foreach (Object toHide in ((HBox)Obj))
+                    foreach (object toHide in ((HBox)Obj))
                     {
                         NHbox++;
                         HideAllValidationIcon(toHide);
@@ -312,7 +310,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.VBox)))
                 {
-                    foreach (Object toHide in ((VBox)Obj))
+                    foreach (object toHide in ((VBox)Obj))
                     {
                         NVbox++;
                         HideAllValidationIcon(toHide);
@@ -320,7 +318,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Table)))
                 {
-                    foreach (Object toHide in ((Table)Obj))
+                    foreach (object toHide in ((Table)Obj))
                     {
                         NTabels++;
                         HideAllValidationIcon(toHide);
@@ -328,7 +326,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Frame)))
                 {
-                    foreach (Object toHide in ((Frame)Obj))
+                    foreach (object toHide in ((Frame)Obj))
                     {
                         NFrame++;
                         HideAllValidationIcon(toHide);
@@ -336,7 +334,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Notebook)))
                 {
-                    foreach (Object toHide in ((Notebook)Obj))
+                    foreach (object toHide in ((Notebook)Obj))
                     {
                         NNotebook++;
                         HideAllValidationIcon(toHide);
@@ -349,7 +347,7 @@ namespace XRest
         /// Returns true if any reachable input control reports IsValid false; controls of other
         /// types never count as invalid.
         /// </summary>
-        public static bool ExistInvalidValues(Object Obj)
+        public static bool ExistInvalidValues(object Obj)
         {
             // The shared flag is reset on entry, including by every nested call, so after a nested
             // call returns it holds that call's result.
@@ -390,7 +388,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Fixed)))
                 {
-                    foreach (Object toShow in ((Fixed)Obj))
+                    foreach (object toShow in ((Fixed)Obj))
                     {
                         NFixed++;
                         // Stops at the first invalid field; later siblings are neither visited nor
@@ -404,7 +402,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.HBox)))
                 {
-                    foreach (Object toShow in ((HBox)Obj))
+                    foreach (object toShow in ((HBox)Obj))
                     {
                         NHbox++;
                         if (ExistInvalidValues(toShow))
@@ -416,7 +414,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.VBox)))
                 {
-                    foreach (Object toShow in ((VBox)Obj))
+                    foreach (object toShow in ((VBox)Obj))
                     {
                         NVbox++;
                         if (ExistInvalidValues(toShow))
@@ -428,7 +426,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Table)))
                 {
-                    foreach (Object toShow in ((Table)Obj))
+                    foreach (object toShow in ((Table)Obj))
                     {
                         NTabels++;
                         if (ExistInvalidValues(toShow))
@@ -440,7 +438,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Frame)))
                 {
-                    foreach (Object toShow in ((Frame)Obj))
+                    foreach (object toShow in ((Frame)Obj))
                     {
                         NFrame++;
                         if (ExistInvalidValues(toShow))
@@ -452,7 +450,7 @@ namespace XRest
                 }
                 else if (t.Equals(typeof(Gtk.Notebook)))
                 {
-                    foreach (Object toShow in ((Notebook)Obj))
+                    foreach (object toShow in ((Notebook)Obj))
                     {
                         NNotebook++;
                         if (ExistInvalidValues(toShow))

@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Gdk;
 using Gtk;
-using XDPeople;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Widgets.Utils;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Window = Gtk.Window;
 
 namespace XRest
@@ -36,10 +35,10 @@ namespace XRest
 		private SaleZoneAreaObjectBE board;
 		private DocumentHeaderBE _currentDocumentHeader;
 		private XDctrListView<DocumentBodyBE> InvoiceGridList;
-		private List<XDPeople.Entities.XConfigDocumentsSeriesBE> _listDocSeries;
+		private List<RalnoRa.Entities.XConfigDocumentsSeriesBE> _listDocSeries;
 		private readonly SaleZoneAreaObjectProvider _szaoProvider = new SaleZoneAreaObjectProvider();
 		
-		public CopyDocUI(Window parentWindow) : base(WindowType.Toplevel)
+		public CopyDocUI(Window parentWindow) : base(Gtk.WindowType.Toplevel)
 		{
 			Modal = false;
 			TransientFor = parentWindow;
@@ -68,7 +67,7 @@ namespace XRest
 			Gtk.VBox mainBox = new Gtk.VBox();
 			mainBox.BorderWidth = (uint)ViewUtils.scaleHeight(10);
 			mainBox.SetSizeRequest(ViewUtils.scale(800), ViewUtils.scaleHeight(600));
-			Label titleLabel = new Label(XDPeople.Utils.Localization.Language.Translate(14328));
+			Label titleLabel = new Label(RalnoRa.Utils.Localization.Language.Translate(14328));
 			SkinUtilsUI.Font.SetLabelFont(titleLabel, true, SkinUtilsUI.Font.FontSize.H1);
 			titleLabel.Justify = Gtk.Justification.Center;
 			
@@ -76,7 +75,7 @@ namespace XRest
 			
 			Gtk.HBox topBox = new Gtk.HBox();
 			
-			titleLabel = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(4235));
+			titleLabel = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(4235));
 			SkinUtilsUI.Font.SetLabelFont(titleLabel, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 			
 			titleLabel.WidthRequest = ViewUtils.scale(100);
@@ -121,7 +120,7 @@ namespace XRest
 			
 			topBox = new Gtk.HBox();
 			
-			titleLabel = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(4039));
+			titleLabel = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(4039));
 			SkinUtilsUI.Font.SetLabelFont(titleLabel, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 			
 			titleLabel.WidthRequest = ViewUtils.scale(100);
@@ -271,7 +270,7 @@ namespace XRest
 			topBox = new Gtk.HBox();
 			
 			_ckDocumentDiscount = new CheckButton();
-			_ckDocumentDiscount.Label = XDPeople.Utils.Localization.Language.Translate(43741);
+			_ckDocumentDiscount.Label = RalnoRa.Utils.Localization.Language.Translate(43741);
 			_ckDocumentDiscount.Active = true;
 			SkinUtilsUI.Font.SetLabelFont((_ckDocumentDiscount.Children[0] as Gtk.Label), false, SkinUtilsUI.Font.FontSize.Paragraph1);
 			
@@ -302,7 +301,7 @@ namespace XRest
 			
 			topBox = new Gtk.HBox();
 			
-			titleLabel = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(827));
+			titleLabel = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(827));
 			SkinUtilsUI.Font.SetLabelFont(titleLabel, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 			titleLabel.Xalign = 0;
 			mainBox.PackStart(titleLabel, false, false, 5);
@@ -408,7 +407,7 @@ namespace XRest
 				// Reached only when a lookup was attempted and nothing was found; the number is
 				// cleared so that the next focus-out does not search again.
 				_numEntry.Text = string.Empty;
-				MessageDG.ShowInfo(this, Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(43742));
+				MessageDG.ShowInfo(this, Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(43742));
 			}
 		}
 		void HandleKeyReleaseEvent(object o, KeyReleaseEventArgs args)
@@ -687,12 +686,12 @@ namespace XRest
 			                                               _currentEntity != null ? _currentEntity.KeyId : string.Empty);
 			
 			DataGridList<DocumentHeaderBE> dataGrid = new DataGridList<DocumentHeaderBE>(new List<DocumentHeaderBE>(), new string[] {
-				XDPeople.Utils.Localization.Language.Translate(10412) + ",DocumentKeyId" + ",left",
-				XDPeople.Utils.Localization.Language.Translate(8655) + ",Number" + ",right",
-				XDPeople.Utils.Localization.Language.Translate(1004) + ",SerieId" + ",right",
-				XDPeople.Utils.Localization.Language.Translate(10502) + ",CreationUserId" + ",right",
-				XDPeople.Utils.Localization.Language.Translate(8656) + ",CreationDate" + ",right",
-				XDPeople.Utils.Localization.Language.Translate(8657) + ",Total" + ",right"
+				RalnoRa.Utils.Localization.Language.Translate(10412) + ",DocumentKeyId" + ",left",
+				RalnoRa.Utils.Localization.Language.Translate(8655) + ",Number" + ",right",
+				RalnoRa.Utils.Localization.Language.Translate(1004) + ",SerieId" + ",right",
+				RalnoRa.Utils.Localization.Language.Translate(10502) + ",CreationUserId" + ",right",
+				RalnoRa.Utils.Localization.Language.Translate(8656) + ",CreationDate" + ",right",
+				RalnoRa.Utils.Localization.Language.Translate(8657) + ",Total" + ",right"
 			});
 			
 			dataGrid.WidthRequest = ViewUtils.scale(650);

@@ -1,5 +1,5 @@
 using Gtk;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -44,15 +44,15 @@ namespace XRest
                 };
                 SkinUtilsUI.Font.SetLabelFontColor(txtWarning, "#FFF");
 
-                XDctrButtonWT btOk = new XDctrButtonWT(XDPeople.Utils.ButtonType.OkSm);
+                XDctrButtonWT btOk = new XDctrButtonWT(RalnoRa.Utils.ButtonType.OkSm);
                 btOk.HeightRequest = 45;
                 btOk.Clicked += OnOkclickedHandler;
 
-                XDctrButtonWT btCancel = new XDctrButtonWT(XDPeople.Utils.ButtonType.CancelSm);
+                XDctrButtonWT btCancel = new XDctrButtonWT(RalnoRa.Utils.ButtonType.CancelSm);
                 btCancel.HeightRequest = 45;
                 btCancel.Clicked += OnCancelclickedHandler;
 
-                XDctrButtonWT btKeypad = new XDctrButtonWT(XDPeople.Utils.ButtonType.Keypad);
+                XDctrButtonWT btKeypad = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keypad);
                 btKeypad.HeightRequest = 45;
                 btKeypad.Clicked += delegate
                 {

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,12 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using XDPeople;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -45,8 +45,8 @@ namespace XRest
         {
             // Relative folders, so the PDFs land under the process working directory; file names
             // are keyed by customer id and are overwritten on each run.
-            CUSTOMER_EXTRACT_PATH = "tmpCustomerExtract" + Path.DirectorySeparatorChar.ToString();
-            CUSTOMER_LIQUIDATION_WHARNING_PATH = "tmpCustomerWarning" + Path.DirectorySeparatorChar.ToString();
+            CUSTOMER_EXTRACT_PATH = "tmpCustomerExtract" + System.IO.Path.DirectorySeparatorChar.ToString();
+            CUSTOMER_LIQUIDATION_WHARNING_PATH = "tmpCustomerWarning" + System.IO.Path.DirectorySeparatorChar.ToString();
             this.Decorated = false;
             WindowPosition = Gtk.WindowPosition.CenterAlways;
             Modal = true;

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using XDPeople.Data;
-using XDPeople.GC.Reports.Model;
-using XDPeople.GC.Widgets;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

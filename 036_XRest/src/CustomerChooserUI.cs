@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Timers;
 
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Must;
@@ -641,7 +641,7 @@ namespace XRest
 
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">E.</param>
-		protected void HandleElapsed(Object sender, ElapsedEventArgs e)
+		protected void HandleElapsed(object sender, ElapsedEventArgs e)
 		{
 
 			// Runs on a timer thread; the filter only fires once 0.5 s have passed since the last

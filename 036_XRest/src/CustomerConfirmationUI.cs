@@ -3,7 +3,7 @@ using Gdk;
 using Gtk;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.Business;

@@ -5,7 +5,7 @@ using RalnoRa.Framework;
 using RalnoRa.Business;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

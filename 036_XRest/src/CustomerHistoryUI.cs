@@ -3,16 +3,14 @@ using Gtk;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Business.Account;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Files;
-using XDPeople.Utils.Localization;
-using XDPeople.GC.Widgets;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
 
 namespace XRest
 {

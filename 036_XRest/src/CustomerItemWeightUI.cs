@@ -2,10 +2,9 @@ using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using CONSTANT = RalnoRa.Utils.Constant;
 using XRest.Util;
-using XRest.Reports;
 
 namespace XRest
 {

@@ -3,10 +3,9 @@ namespace XRest
     using System;
     using System.Runtime.InteropServices;
     using Gtk;
-    using Util;
     using RalnoRa.Entities;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using Constant = RalnoRa.Utils.Constant;
 
     /// <summary>

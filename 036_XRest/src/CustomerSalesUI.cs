@@ -7,11 +7,11 @@ using System.Threading;
 using System.Timers;
 using Gdk;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using Constant = XDPeople.Utils.Constant;
+using RalnoRa.Data;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using Constant = RalnoRa.Utils.Constant;
 using GridLines = Gtk.TreeViewGridLines;
 namespace XRest {
 

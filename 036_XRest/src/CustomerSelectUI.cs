@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Globalization;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using System.Text.RegularExpressions;
-using XDPeople.Framework;
+using RalnoRa.Framework;
 
 namespace XRest
 {

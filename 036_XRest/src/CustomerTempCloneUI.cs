@@ -4,10 +4,10 @@ using System.Drawing;
 using System.Linq;
 using Gdk;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 using Action = System.Action;
 using Math = System.Math;
 
@@ -123,7 +123,7 @@ namespace XRest
 
             this.label1 = new global::Gtk.Label();
             SkinUtilsUI.Font.SetLabelFont(this.label1, true, SkinUtilsUI.Font.FontSize.H2);
-            this.label1.LabelProp = global::XDPeople.Utils.Localization.Language.Translate(103);
+            this.label1.LabelProp = global::RalnoRa.Utils.Localization.Language.Translate(103);
             this.fxMain.Put(this.label1, ViewUtils.scale(25), ViewUtils.scaleHeight(25));
 
             this.entryName = new global::Gtk.Entry();
@@ -147,7 +147,7 @@ namespace XRest
 
 			this.labelVat = new global::Gtk.Label();
 			SkinUtilsUI.Font.SetLabelFont(this.labelVat, true, SkinUtilsUI.Font.FontSize.H2);
-			this.labelVat.LabelProp = global::XDPeople.Utils.Localization.Language.Translate(2513);
+			this.labelVat.LabelProp = global::RalnoRa.Utils.Localization.Language.Translate(2513);
 			this.fxMain.Put(this.labelVat, ViewUtils.scale(25), ViewUtils.scaleHeight(90));
 
 			this.entryVat = new global::Gtk.Entry();
@@ -239,7 +239,7 @@ namespace XRest
 			// referenced by the field.
 			this.label1 = new global::Gtk.Label();
             SkinUtilsUI.Font.SetLabelFont(this.label1, true, SkinUtilsUI.Font.FontSize.H2);
-            this.label1.LabelProp = global::XDPeople.Utils.Localization.Language.Translate(4302);
+            this.label1.LabelProp = global::RalnoRa.Utils.Localization.Language.Translate(4302);
             this.fxMain.Put(this.label1, ViewUtils.scale(25), ViewUtils.scaleHeight(160));
 			
 			this.entryAddress = new global::Gtk.Entry();
@@ -261,12 +261,12 @@ namespace XRest
 
             this.label1 = new global::Gtk.Label();
             SkinUtilsUI.Font.SetLabelFont(this.label1, true, SkinUtilsUI.Font.FontSize.H2);
-            this.label1.LabelProp = global::XDPeople.Utils.Localization.Language.Translate(104);
+            this.label1.LabelProp = global::RalnoRa.Utils.Localization.Language.Translate(104);
             this.fxMain.Put(this.label1, ViewUtils.scale(25), ViewUtils.scaleHeight(230));
 			
 			this.label1 = new global::Gtk.Label();
             SkinUtilsUI.Font.SetLabelFont(this.label1, true, SkinUtilsUI.Font.FontSize.H2);
-            this.label1.LabelProp = global::XDPeople.Utils.Localization.Language.Translate(4304);
+            this.label1.LabelProp = global::RalnoRa.Utils.Localization.Language.Translate(4304);
             this.fxMain.Put(this.label1, ViewUtils.scale(235), ViewUtils.scaleHeight(230));
 
 			this.entryPostalCode = new global::Gtk.Entry();
@@ -305,7 +305,7 @@ namespace XRest
 
             this.label1 = new global::Gtk.Label();
             SkinUtilsUI.Font.SetLabelFont(this.label1, true, SkinUtilsUI.Font.FontSize.H2);
-            this.label1.LabelProp = global::XDPeople.Utils.Localization.Language.Translate(4260);
+            this.label1.LabelProp = global::RalnoRa.Utils.Localization.Language.Translate(4260);
             this.fxMain.Put(this.label1, ViewUtils.scale(25), ViewUtils.scaleHeight(300));
 
             this.entryState = new global::Gtk.Entry();
@@ -329,7 +329,7 @@ namespace XRest
 
 			this.label1 = new global::Gtk.Label();
             SkinUtilsUI.Font.SetLabelFont(this.label1, true, SkinUtilsUI.Font.FontSize.H2);
-            this.label1.LabelProp = global::XDPeople.Utils.Localization.Language.Translate(4261);
+            this.label1.LabelProp = global::RalnoRa.Utils.Localization.Language.Translate(4261);
             this.fxMain.Put(this.label1, ViewUtils.scale(25), ViewUtils.scaleHeight(365));
 
 			// Display names are taken in the dictionary's enumeration order, and the Ok handler

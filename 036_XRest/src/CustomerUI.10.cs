@@ -1,18 +1,17 @@
 using Gdk;
 using Gtk;
-using MonoReports;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Reports;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -28,7 +27,7 @@ namespace XRest
 			string edp = "";
 
 			Type entityTipe = typeof(Entity);
-			XDPeople.Data.DigitalArchiveDirectoryProvider dad = new XDPeople.Data.DigitalArchiveDirectoryProvider();
+			RalnoRa.Data.DigitalArchiveDirectoryProvider dad = new RalnoRa.Data.DigitalArchiveDirectoryProvider();
 			List<DigitalArchiveDirectory> addrd = dad.GetEntityList(entityTipe, KeyId, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId);
 
 			// No folder exists for the entity type yet, so the parent "Entidades" system folder is
@@ -138,7 +137,7 @@ namespace XRest
 
 					// With the NET_GEST_ND module the user can print a blank form; without it only
 					// adding a file to the archive is offered.
-					if (XDPeople.Utils.SolroMex.IsModuleActive(LicenseModules.NET_GEST_ND))
+					if (RalnoRa.Utils.SolroMex.IsModuleActive(LicenseModules.NET_GEST_ND))
 					{
 						lbAddLogs = new Gtk.LinkButton("print", "clicar aqui para imprimir");
 						lbAddLogs.Clicked += Hyperlink_Clicked;
@@ -152,7 +151,7 @@ namespace XRest
 						_gdprVBox.PackStart(hbox, false, false, 0);
 
 						//mostar opção para PT para usar a assinatura digital
-						if (XDPeople.Utils.SolroMex.ClientCountryCode == 351)
+						if (RalnoRa.Utils.SolroMex.ClientCountryCode == 351)
 						{
 							hbox = new HBox();
 							hbox.PackStart(new Gtk.Label("Em alternativa poderá também, caso exista um leitor de Cartão de Cidadão, "), false, false, 0);
@@ -183,7 +182,7 @@ namespace XRest
 					hbox = new HBox();
 					hbox.PackStart(new Gtk.Label("Poderá "), false, false, 0);
 
-					if (XDPeople.Utils.SolroMex.IsModuleActive(LicenseModules.NET_GEST_ND))
+					if (RalnoRa.Utils.SolroMex.IsModuleActive(LicenseModules.NET_GEST_ND))
 					{
 						lbAddLogs = new Gtk.LinkButton("print", "clicar aqui para imprimir");
 						lbAddLogs.Clicked += Hyperlink_Clicked;
@@ -196,7 +195,7 @@ namespace XRest
 						_gdprVBox.PackStart(hbox, false, false, 0);
 
 						//mostar opção para PT para usar a assinatura digital
-						if (XDPeople.Utils.SolroMex.ClientCountryCode == 351)
+						if (RalnoRa.Utils.SolroMex.ClientCountryCode == 351)
 						{
 							hbox = new HBox();
 							hbox.PackStart(new Gtk.Label("Em alternativa poderá também, caso exista um leitor de Cartão de Cidadão, "), false, false, 0);
@@ -294,7 +293,7 @@ namespace XRest
 						dr["Question"] = q.Value;
 						// With NET_GEST_ND the answers are left blank for the customer to fill in
 						// by hand; otherwise every question is pre-marked "X".
-						if (XDPeople.Utils.SolroMex.IsModuleActive(LicenseModules.NET_GEST_ND))
+						if (RalnoRa.Utils.SolroMex.IsModuleActive(LicenseModules.NET_GEST_ND))
 						{
 							dr["Value"] = "";
 						}

@@ -1,28 +1,15 @@
 using System;
 using Gtk;
-using RalnoRa.UI.General.Widget;
-using RalnoRa.UI.General.Dialog;
-using RalnoRa.UI.General.Dg;
 using System.Collections.Generic;
-using RalnoRa.UI.General;
 using RalnoRa.Utils;
-using RalnoRa.UI.RalnoRaCore;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Widget = Gtk.Widget;
 using System.ComponentModel;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Utils.Validation;
-using RalnoRa.Restaurant.Utils;
-using RalnoRa.Utils.Zillus;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business.AddressSearch;
-using RalnoRa.Entities.Enums;
-using RalnoRa.Business.Application;
-using RalnoRa.Business.CountrySettings;
-using RalnoRa.Business.CountrySettings.Interface;
-using RalnoRa.Biz.Application;
 using Newtonsoft.Json;
 
 namespace XRest

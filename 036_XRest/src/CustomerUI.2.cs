@@ -317,7 +317,7 @@ public partial class CustomerUI : Gtk.Window {
 
     private void RaiseSensitiveDataConfig() {
         SensitiveData sensitiveData = SensitiveDataManager.GetData(typeof(Entity));
-        foreach (KeyValuePair<string, Tuple<SensitiveDataWT, List<Widget>>> entityDictionary in _sensitiveEntityDataDictionary) {
+        foreach (KeyValuePair<string, Tuple<SensitiveDataWT, List<Gtk.Widget>>> entityDictionary in _sensitiveEntityDataDictionary) {
             entityDictionary.Value.Item1.Visible = _sensitiveDataIsVisible;
             if (_sensitiveDataIsVisible && sensitiveData != null) {
                 entityDictionary.Value.Item1.LevelStatus = sensitiveData.GetSensitiveLevel(entityDictionary.Key);
@@ -326,11 +326,11 @@ public partial class CustomerUI : Gtk.Window {
     }
 
     private void RaiseCustomerSensitiveData() {
-        foreach (KeyValuePair<string, Tuple<SensitiveDataWT, List<Widget>>> entityDictionary in _sensitiveEntityDataDictionary) {
+        foreach (KeyValuePair<string, Tuple<SensitiveDataWT, List<Gtk.Widget>>> entityDictionary in _sensitiveEntityDataDictionary) {
             // A field is locked and hidden only while a customer is loaded and the property is
             // marked as sensitive; with no customer, every field stays editable.
             bool flag = customer != null && SensitiveDataManager.IsPropertySensitiveData(typeof(Entity), entityDictionary.Key);
-            foreach (Widget widget in entityDictionary.Value.Item2) {
+            foreach (Gtk.Widget widget in entityDictionary.Value.Item2) {
                 // The entity type widget keeps its sensitivity so the type can still be chosen,
                 // but its contents are still hidden.
                 if (entityDictionary.Key != "EntityType") {
@@ -415,15 +415,15 @@ public partial class CustomerUI : Gtk.Window {
             return;
         }
         try {
-            string text = Path.Combine(Constant.GlobalApplicationBinaryFolder, "Reports");
+            string text = System.IO.Path.Combine(Constant.GlobalApplicationBinaryFolder, "Reports");
             if (!Directory.Exists(text)) {
                 Directory.CreateDirectory(text);
             }
             // Names carry no period, so each new extraction for the same customer replaces the
             // previous files. Old copies, with and without the .pdf extension, are deleted first
             // so a failed run cannot leave a stale report to be emailed.
-            extractFileName = Path.Combine(text, "Extrato-Cliente-N-" + customer.KeyId);
-            liquidationWarningFileName = Path.Combine(text, "AVencimento-Cliente-N-" + customer.KeyId);
+            extractFileName = System.IO.Path.Combine(text, "Extrato-Cliente-N-" + customer.KeyId);
+            liquidationWarningFileName = System.IO.Path.Combine(text, "AVencimento-Cliente-N-" + customer.KeyId);
             if (File.Exists(liquidationWarningFileName + ".pdf")) {
                 File.Delete(liquidationWarningFileName + ".pdf");
             }

@@ -1,24 +1,18 @@
 using Gdk;
 using Gtk;
-using MonoReports;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Reports;
-using XDPeople.GC.Widgets;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.BarCode;
-using XDPeople.Utils.Localization;
-using XRest.Framework;
-using XRest.Framework.Utils;
-using Action = XDPeople.Framework.Action;
-using Utils = XDPeople.Utils.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports;
+using RalnoRa.GC.Widgets;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using Utils = RalnoRa.Utils.Utils;
 using Window = Gtk.Window;
-using XRest.Framework.Reporting;
 using Newtonsoft.Json;
 
 namespace XRest

@@ -9,19 +9,17 @@ using RalnoRa.Data;
 using HollyLibrary;
 using RalnoRa.BI;
 using RalnoRa.IO;
-using Excel = Microsoft.Office.Interop.Excel;
 using System.IO;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 
 namespace XRest
 {
 	public partial class CustomerUI : Gtk.Window
 	{		
-		HBox hb1;
 		
 		/// <summary>
 		/// Builds the whole customer window in code: the main notebook with the customer tab

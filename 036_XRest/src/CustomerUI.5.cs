@@ -1,16 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.License;
-using XDPeople.Utils;
-using static XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
-using XDPeople.GC.Widgets;
-using MonoReports;
+using RalnoRa.GC.Widgets;
 namespace XRest
 {
     public partial class CustomerUI : Gtk.Window
@@ -480,7 +479,7 @@ namespace XRest
             customer.Gender = cmbGender.Active == 0 ? false : true;
             if (customer.Country == "BR" && cbIdentificationNumberInd.Active != -1)
             {
-                customer.IdentificationNumberInd = XDPeople.Entities.Brazil.BrazilFiscalConfigBE.IdentificationNumberInd.ElementAtOrDefault(cbIdentificationNumberInd.Active).Item1;
+                customer.IdentificationNumberInd = RalnoRa.Entities.Brazil.BrazilFiscalConfigBE.IdentificationNumberInd.ElementAtOrDefault(cbIdentificationNumberInd.Active).Item1;
             }
             customer.MobilePhone1 = entryMobilePhone1.Text;
             customer.MobilePhone2 = entryMobilePhone2.Text;
@@ -565,7 +564,7 @@ namespace XRest
                 // when no state is selected.
                 if (cbState.Active != -1)
                 {
-                    KeyValuePair<Tuple<int, string>, List<Tuple<int, string>>> activeState = XDPeople.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active);
+                    KeyValuePair<Tuple<int, string>, List<Tuple<int, string>>> activeState = RalnoRa.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active);
                     if (activeState.Key != null)
                     {
                         customer.State = activeState.Key.Item2;
@@ -585,7 +584,7 @@ namespace XRest
                 // code is reset to 0.
                 if (cbMunicipalCode.Active != -1 && cbState.Active != -1)
                 {
-                    var cityInfo = XDPeople.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active).Value?.ElementAtOrDefault(cbMunicipalCode.Active);
+                    var cityInfo = RalnoRa.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active).Value?.ElementAtOrDefault(cbMunicipalCode.Active);
                     if (cityInfo != null)
                     {
                         customer.MunicipalCode = cityInfo.Item1;
@@ -605,7 +604,7 @@ namespace XRest
                 customer.PostalCode = entryPostalCode.Text;
                 if (cbState.Active != -1)
                 {
-                    KeyValuePair<Tuple<int, string>, List<Tuple<int, string>>> activeState = XDPeople.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active);
+                    KeyValuePair<Tuple<int, string>, List<Tuple<int, string>>> activeState = RalnoRa.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active);
                     if (activeState.Key != null)
                     {
                         customer.State = activeState.Key.Item2;
@@ -618,7 +617,7 @@ namespace XRest
 
                 if (cbMunicipalCode.Active != -1 && cbState.Active != -1)
                 {
-                    var cityInfo = XDPeople.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active).Value?.ElementAtOrDefault(cbMunicipalCode.Active);
+                    var cityInfo = RalnoRa.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbState.Active).Value?.ElementAtOrDefault(cbMunicipalCode.Active);
                     if (cityInfo != null)
                     {
                         customer.MunicipalCode = cityInfo.Item1;
@@ -641,7 +640,7 @@ namespace XRest
             }
             else if (customer.Country == "BR" && cbMunicipalCode.Active != -1 && cbState.Active != -1)
             {
-                customer.MunicipalCode = XDPeople.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAt(cbState.Active).Value.ElementAtOrDefault(cbMunicipalCode.Active).Item1;
+                customer.MunicipalCode = RalnoRa.Entities.Brazil.BrazilFiscalConfigBE.UFCodes.ElementAt(cbState.Active).Value.ElementAtOrDefault(cbMunicipalCode.Active).Item1;
             }
             customer.PortNumber = entryPortNumber.Text;
             // The index into _comboRegions is used directly, so that list must match the combo's

@@ -1,10 +1,9 @@
 using System;
-using MessagingToolkit.QRCode;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using System.Collections.Generic;
 using System.Linq;

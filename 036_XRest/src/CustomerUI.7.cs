@@ -6,8 +6,7 @@ using System.Text.RegularExpressions;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using XRest.SocialMediaProviders;
+using static RalnoRa.Utils.Localization;
 
 using EntityTypes = RalnoRa.Entities.EntityTypes;
 

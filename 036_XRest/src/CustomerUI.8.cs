@@ -6,7 +6,7 @@ namespace XRest {
 	using RalnoRa.Data;
 	using RalnoRa.Utils;
 	using RalnoRa.Framework;
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 	
 	
 	public partial class CustomerUI : Gtk.Window {
@@ -138,7 +138,7 @@ namespace XRest {
 				// Each mapped widget is greyed and its content hidden when the property counts as
 				// sensitive for this contact; the exact-type checks mean subclasses of these
 				// widget types are not matched.
-				foreach (KeyValuePair<string, Widget> pair in _sensitiveCustomerContactDataDictionary) {
+				foreach (KeyValuePair<string, Gtk.Widget> pair in _sensitiveCustomerContactDataDictionary) {
 					bool isSensitiveData = SensitiveDataManager.IsPropertySensitiveData(typeof(EntityContactsBE), pair.Key, CustomerContact, true);
 					pair.Value.Sensitive = !(isSensitiveData);
 					if (pair.Value.GetType().Equals(typeof(EntryXD))) {

@@ -17,7 +17,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Business;
 using RalnoRa.Utils;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Widgets;
 using RalnoRa.License;
 using RalnoRa.Utils.Entities;

@@ -4,21 +4,15 @@ using System.Collections.Generic;
 using System.Drawing;
 using Gdk;
 using Gtk;
-using HollyLibrary;
 using GtkSharp;
-using MonoReports;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Interfaces;
-using RalnoRa.Globals;
 using RalnoRa.Business;
 using MySqlConnector;
-using MonoReports.Setting;
-using Platform;
 using Gtk;
 using System.Xml.Serialization;
-using RalnoRa.Business.Models;
 
 namespace XRest
 {
@@ -476,10 +470,6 @@ namespace XRest
         #endregion
         #region Events
 
-        /// <summary>
-        /// Subscribers get the sender and an EntityChangedEventArgs describing the change.
-        /// </summary>
-        public delegate void FinishEventHandler(object sender, EntityChangedEventArgs e);
         /// <summary>
         /// Raised so other parts can react when an edit is done. It is null while nobody has
         /// subscribed, so raising it needs a null check.

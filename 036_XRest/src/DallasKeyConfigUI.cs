@@ -1,11 +1,11 @@
 using System;
 using System.IO.Ports;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -213,7 +213,7 @@ namespace XRest
         }
 
 
-        private void ButtonOk_ButtonClicked(Object sender, EventArgs args)
+        private void ButtonOk_ButtonClicked(object sender, EventArgs args)
         {
             // A port is only required when the reader is enabled. A disabled reader may be saved
             // with an empty port.
@@ -254,7 +254,7 @@ namespace XRest
             }
         }
 
-        private void ButtonCancel_ButtonClicked(Object sender, EventArgs args)
+        private void ButtonCancel_ButtonClicked(object sender, EventArgs args)
         {
             this.Destroy();
         }

@@ -7,7 +7,7 @@ using RalnoRa.Framework;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static XRest.MessageDG;
 
 namespace XRest
@@ -144,7 +144,7 @@ namespace XRest
             {
                 Log.Write(exc);
             }
-            Response = MessageResponse.Ok;
+            Response = MessageDG.MessageResponse.Ok;
             Destroy();
         }
 

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -25,7 +25,7 @@ namespace XRest
 		private int _tmpInt;
 		private bool validate;
 		private Dictionary<string, object> _valuesDictionary;
-		private Dictionary<string, XDPeople.Utils.BaseRequestItem> _data;
+		private Dictionary<string, RalnoRa.Utils.BaseRequestItem> _data;
 		private Dictionary<DataRequestItem, IWidgetXD> _itemToUI;
 
 		private Gtk.VBox mainVBox;
@@ -445,11 +445,11 @@ namespace XRest
 								XDctrButtonWT searchButton = new XDctrButtonWT(ButtonType.ImageFile) { HeightRequest = _controlDefaultHeight - 2, WidthRequest = _controlDefaultHeight - 2, };
 								searchButton.Clicked += (a) =>
 								{
-									SearchEntityWT<XDPeople.Entities.Entity> searchControl = new SearchEntityWT<XDPeople.Entities.Entity>(GlobalVars.GlobalListEntity);
+									SearchEntityWT<RalnoRa.Entities.Entity> searchControl = new SearchEntityWT<RalnoRa.Entities.Entity>(GlobalVars.GlobalListEntity);
 									// The search starts from the entity whose KeyId matches the
 									// current text. If the selection window is closed without OK,
 									// that match is kept.
-									XDPeople.Entities.Entity searchEntity = GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == ((EntryXD)currentItem).Text);
+									RalnoRa.Entities.Entity searchEntity = GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == ((EntryXD)currentItem).Text);
 									var window = new CommonFormUI(this, 800, 600, Language.Translate(10432), "") { Modal = true };
 									window.Initialize(CommonFormUI.FormType.OkCancelForm, true);
 									window.Content.PackStart(searchControl, true, true, 0);
@@ -491,7 +491,7 @@ namespace XRest
 
 											if (GlobalVars.GlobalDictionaryEntities.ContainsKey(tmpkeyId))
 											{
-												lbName.Text = ((XDPeople.Entities.Account)GlobalVars.GlobalDictionaryEntities[tmpkeyId]).Name;
+												lbName.Text = ((RalnoRa.Entities.Account)GlobalVars.GlobalDictionaryEntities[tmpkeyId]).Name;
 											}
 											else
 											{
@@ -512,7 +512,7 @@ namespace XRest
 
 										if (GlobalVars.GlobalDictionaryEntities.ContainsKey(tmpkeyId))
 										{
-											lbName.Text = ((XDPeople.Entities.Account)GlobalVars.GlobalDictionaryEntities[tmpkeyId]).Name;
+											lbName.Text = ((RalnoRa.Entities.Account)GlobalVars.GlobalDictionaryEntities[tmpkeyId]).Name;
 										}
 										else
 										{

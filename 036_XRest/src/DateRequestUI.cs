@@ -3,7 +3,7 @@ using Gtk;
 using io = RalnoRa.Utils;
 using util = RalnoRa.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace XRest

@@ -3,17 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Gtk;
-using XDPeople;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.License;
-using XDPeople.Algorithm;
-using XDPeople.GC.Widgets;
-using XDPeople.Exceptions;
+using RalnoRa;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.License;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Exceptions;
 using System.Data;
 using System.Globalization;
 using System.IO;
@@ -50,7 +49,7 @@ namespace XRest
 
 
         XDctrButtonWT btStart = new XDctrButtonWT();
-        XDctrButtonWT btExit = new XDctrButtonWT(XDPeople.Utils.ButtonType.Cancel);
+        XDctrButtonWT btExit = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
 
         string MysqlServer = "localhost";
         int MysqlPort = 3306;
@@ -90,51 +89,51 @@ namespace XRest
             fxMain = new Gtk.Fixed();
             fxMain.WidthRequest = ViewUtils.scale(500);
             fxMain.HeightRequest = ViewUtils.scaleHeight(350);
-            XDPeople.Utils.SkinUtilsUI.Background.SetFixedBackgroundColor(fxMain, ViewUtils.scale(500), ViewUtils.scaleHeight(350)); 
+            RalnoRa.Utils.SkinUtilsUI.Background.SetFixedBackgroundColor(fxMain, ViewUtils.scale(500), ViewUtils.scaleHeight(350)); 
             Add(fxMain);
 
             lbTitle.WidthRequest = ViewUtils.scale(440);
             lbTitle.HeightRequest = ViewUtils.scaleHeight(30);
             lbTitle.Xalign = 0.5f;
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFont(lbTitle);
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbTitle);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbTitle);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbTitle);
             fxMain.Put(lbTitle, ViewUtils.scale(20), ViewUtils.scaleHeight(20));
 
             lbServer.WidthRequest = ViewUtils.scale(225);
             lbServer.HeightRequest = ViewUtils.scaleHeight(30);
             lbServer.Xalign = 0f;
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFont(lbServer);
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbServer);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbServer);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbServer);
             fxMain.Put(lbServer, ViewUtils.scale(20), ViewUtils.scaleHeight(70));
 
 
             lbPort.WidthRequest = ViewUtils.scale(225);
             lbPort.HeightRequest = ViewUtils.scaleHeight(30);
             lbPort.Xalign = 0f;
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFont(lbPort);
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbPort);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbPort);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbPort);
             fxMain.Put(lbPort, ViewUtils.scale(20), ViewUtils.scaleHeight(110));
 
             lbUser.WidthRequest = ViewUtils.scale(225);
             lbUser.HeightRequest = ViewUtils.scaleHeight(30);
             lbUser.Xalign = 0f;
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFont(lbUser);
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbUser);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbUser);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbUser);
             fxMain.Put(lbUser, ViewUtils.scale(20), ViewUtils.scaleHeight(150));
 
 
             lbPass.WidthRequest = ViewUtils.scale(225);
             lbPass.HeightRequest = ViewUtils.scaleHeight(30);
             lbPass.Xalign = 0f;
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFont(lbPass);
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbPass);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbPass);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbPass);
             fxMain.Put(lbPass, ViewUtils.scale(20), ViewUtils.scaleHeight(190));
 
             lbDatabase.WidthRequest = ViewUtils.scale(225);
             lbDatabase.HeightRequest = ViewUtils.scaleHeight(30);
             lbDatabase.Xalign = 0f;
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFont(lbDatabase);
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbDatabase);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbDatabase);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbDatabase);
             fxMain.Put(lbDatabase, ViewUtils.scale(20), ViewUtils.scaleHeight(230));
 
             txServer.WidthRequest = ViewUtils.scale(225);
@@ -499,7 +498,7 @@ namespace XRest
                                         Log.Write(e);
                                     }
                                     
-                                    XDPeople.Framework.DataOperationsManager.Dispose();
+                                    RalnoRa.Framework.DataOperationsManager.Dispose();
                                     MobileOrdersServer.Stop();
                                     // Quit is queued on the GTK main loop rather than called
                                     // directly from this handler.
@@ -677,7 +676,7 @@ namespace XRest
                     }
                     // Counter, version and update exceptions from initialization are swallowed on
                     // purpose so the conversion goes on with whatever schema was created.
-                    XDPeople.Data.Db.InitializeDatabase(null, true, SolroMex.XDProgram, (CountryCode)SolroMex.ClientCountryCode, SolroMex.ClientVat);
+                    RalnoRa.Data.Db.InitializeDatabase(null, true, SolroMex.XDProgram, (CountryCode)SolroMex.ClientCountryCode, SolroMex.ClientVat);
 
                 }
                 catch (CountersNotSignedException)
@@ -961,8 +960,8 @@ namespace XRest
                 // this run.
                 foreach (var csvFile in Directory.GetFiles(".", "*.csv").Where(name => { 
                                                                                         return
-                                                                                            !Regex.IsMatch(Path.GetFileName(name),@"^NCM_?([a-zA-Z]+)?[0-9]{0,2}\.csv",RegexOptions.IgnoreCase) 
-                                                                                            && !Path.GetFileName(name).Equals("CEST.csv",StringComparison.CurrentCultureIgnoreCase);
+                                                                                            !Regex.IsMatch(System.IO.Path.GetFileName(name),@"^NCM_?([a-zA-Z]+)?[0-9]{0,2}\.csv",RegexOptions.IgnoreCase) 
+                                                                                            && !System.IO.Path.GetFileName(name).Equals("CEST.csv",StringComparison.CurrentCultureIgnoreCase);
                                                                                         }).ToArray())
                 {
 
@@ -1281,20 +1280,20 @@ namespace XRest
             dialog.TransientFor = this;
             dialog.TypeHint = Gdk.WindowTypeHint.Dialog;
 
-            dialog.SetSizeRequest( XDPeople.Utils.ViewUtils.scale(300), XDPeople.Utils.ViewUtils.scaleHeight(150));
+            dialog.SetSizeRequest( RalnoRa.Utils.ViewUtils.scale(300), RalnoRa.Utils.ViewUtils.scaleHeight(150));
 
             Gtk.Fixed fixed1 = new Gtk.Fixed();
             dialog.VBox.Add(fixed1);
-            XDPeople.Utils.SkinUtilsUI.Background.SetFixedBackgroundColor(fixed1, XDPeople.Utils.ViewUtils.scale(300), XDPeople.Utils.ViewUtils.scaleHeight(150));
+            RalnoRa.Utils.SkinUtilsUI.Background.SetFixedBackgroundColor(fixed1, RalnoRa.Utils.ViewUtils.scale(300), RalnoRa.Utils.ViewUtils.scaleHeight(150));
 
             Label lbSpinMessage = new Label();
-            lbSpinMessage.WidthRequest = XDPeople.Utils.ViewUtils.scale(260);
-            lbSpinMessage.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(30);
+            lbSpinMessage.WidthRequest = RalnoRa.Utils.ViewUtils.scale(260);
+            lbSpinMessage.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(30);
             lbSpinMessage.Text = functionStatus;
             lbSpinMessage.Xalign = 0.5f;
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFont(lbSpinMessage);
-            XDPeople.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbSpinMessage);
-            fixed1.Put(lbSpinMessage, XDPeople.Utils.ViewUtils.scale(20), XDPeople.Utils.ViewUtils.scaleHeight(60));
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbSpinMessage);
+            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbSpinMessage);
+            fixed1.Put(lbSpinMessage, RalnoRa.Utils.ViewUtils.scale(20), RalnoRa.Utils.ViewUtils.scaleHeight(60));
             
             dialog.ShowAll();
 

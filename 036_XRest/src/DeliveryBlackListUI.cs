@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using Pango;
-using RalnoRa.Common;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Exceptions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.XDctrGrid;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using XDctrGridViewColumn;
-using XDPeople.GC.Reports.Data;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.GC.Reports.Data;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 namespace XRest
 {
     /// <summary>
@@ -23,7 +23,7 @@ namespace XRest
         private List<Settings> _gridColumns = new List<Settings>( );
         private ReportParameter<int> _groupTax = new ReportParameter<int>( ) {
             ParamHolder = "@p_groupTaxId",
-            Value = XDPeople.Utils.GlobalVars.GlobalXConfigBE.DeliveryTaxesGroupId
+            Value = RalnoRa.Utils.GlobalVars.GlobalXConfigBE.DeliveryTaxesGroupId
         };
         #endregion //Private members
 
@@ -191,7 +191,7 @@ namespace XRest
         /// to the query has to be made in both.
         /// </summary>
         public override ReportQuery GetQuery ( ) {
-            if( IniFile.DbType == XDPeople.Core.Data.SupportedDataBases.SQLITE ) {
+            if( IniFile.DbType == RalnoRa.Core.Data.SupportedDataBases.SQLITE ) {
                 return new ReportQuery( ) { Sql = GetSqlLite( ) };
             }
 

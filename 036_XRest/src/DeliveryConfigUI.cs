@@ -1,14 +1,14 @@
 using System;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using System.Linq;
 using System.Collections.Generic;
 
-using XDPeople;
-using XDPeople.Entities;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Entities;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 using XRest.UI_Forms;
 

@@ -1,19 +1,16 @@
 using System;
 using Gtk;
-using XD_GTK.Util;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using System.Collections.Generic;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using System.Linq;
-using RalnoRa.Style;
 using RalnoRa;
 using Gdk;
 using RalnoRa.Framework;
-using SkinUtilsUI;
-using RalnoRa.Presentation.UI;
+using static XRest.SkinUtilsUI;
 using System.Text.RegularExpressions;
 
 namespace XRest

@@ -2,10 +2,9 @@ using System;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Collections.General;
 using static XRest.MessageDG;
 using System.Linq;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace XRest
@@ -53,7 +52,7 @@ namespace XRest
                 if (e.AutoAccept && printScontaInAutoAccept)
                     itemsSelectionWt.SCONTA(dbTransact, e.TableNumber, e.UserId, true, IniFile.Terminal, deliveryPrint , false, null, null, false);
                 else if (!e.AutoAccept && !printScontaInAutoAccept)
-                    if (ShowQuestionYesNo(null, Language.Translate(20227), Language.Translate(20232)) == MessageResponse.Yes)
+                    if (ShowQuestionYesNo(null, Language.Translate(20227), Language.Translate(20232)) == MessageDG.MessageResponse.Yes)
                         itemsSelectionWt.SCONTA(dbTransact, e.TableNumber, e.UserId, true, IniFile.Terminal, deliveryPrint, true , null, null, false);
             }
             catch (Exception ex)

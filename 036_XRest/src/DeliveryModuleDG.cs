@@ -5,14 +5,14 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Gtk;
-using Pango;
-using SkinUtilsUI;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.SkinUtilsUI;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using Button = Gtk.Button;
 
 
 
@@ -1673,7 +1673,7 @@ namespace XRest
         }
         
         private string _parameter;
-        public delegate void HandleCloseAccountForDelivery(XDPeople.Data.DbUniversal dbContext, int documentNumber, int documentTypeId, int serieId, decimal total);
+        public delegate void HandleCloseAccountForDelivery(RalnoRa.Data.DbUniversal dbContext, int documentNumber, int documentTypeId, int serieId, decimal total);
         public HandleCloseAccountForDelivery CloseAccountForDelivery;
         
     }

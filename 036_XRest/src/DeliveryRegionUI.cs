@@ -6,7 +6,7 @@ using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using System.Collections.Generic;
 using System.Linq;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -5,7 +5,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -360,7 +360,7 @@ namespace XRest
 		/// </summary>
 		private void Button_Clicked(ButtonXD button)
 		{
-			foreach (Widget widget in WidgetUtil.GetElementsByType(this, typeof(ButtonContainer)))
+			foreach (Gtk.Widget widget in WidgetUtil.GetElementsByType(this, typeof(ButtonContainer)))
 			{
 				widget.Sensitive = true;
 			}

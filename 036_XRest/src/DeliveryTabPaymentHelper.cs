@@ -7,7 +7,7 @@ using System.Data;
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business.EntityCreditLimit;
 
 namespace XRest

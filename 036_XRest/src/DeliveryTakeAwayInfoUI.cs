@@ -6,7 +6,7 @@ using RalnoRa.Data;
 using RalnoRa.GC.Widgets;
 using RalnoRa;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

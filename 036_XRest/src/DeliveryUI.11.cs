@@ -5,7 +5,7 @@ namespace XRest
 	using Gtk;
 	using Mono.Unix;
 	using Gdk;
-	using Pango;
+	using FontDescription = Pango.FontDescription;
 
 	using XDctrModels;
 	using RalnoRa.Model;
@@ -21,10 +21,9 @@ namespace XRest
 	using RalnoRa.Model.Order.Product;
 	using RalnoRa.Model.Coupon;
 
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 	using RalnoRa.Logging;
 
-	using Language = RalnoRa.Utils.Localization.Language;
 	using RalnoRa.Commons.Order;
 	using RalnoRa.Model.Order.Batch;
 	using RalnoRa.Model.Service;
@@ -34,7 +33,6 @@ namespace XRest
 	using RalnoRa.Commons;
 	using System.Net.NetworkInformation;
 	using XRest.BusinessLogic;
-	using HollyLibrary.Database;
 	using ICSharpCode.SharpZipLib.Core;
 	using RalnoRa.Model.Estimated;
 	using Newtonsoft.Json;
@@ -45,7 +43,6 @@ namespace XRest
 	using RalnoRa.Remote;
 	using RalnoRa.Invoicing;
 	using static RalnoRa.Invoicing.NFCFeFactory;
-	using return_code = RalnoRa.Invoicing.return_code;
 	using RalnoRa.Commons.Printing;
 	using RalnoRa.Model.Order.Invoice;
 	using RalnoRa.Commons.CompanySecondary;

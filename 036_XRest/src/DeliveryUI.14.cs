@@ -7,58 +7,40 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Threading;
-using XDPeople;
-using XDPeople.Business;
-using XDPeople.BusinessAccountFlow.Utils;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.PosDevices;
-using XDPeople.PosDevices.Sat;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Business;
+using RalnoRa.BusinessAccountFlow.Utils;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
+using Widget = Gtk.Widget;
 
 namespace XRest
 {
-	public class DeliveryUI : Dialog, IIcBoxListener, IDisposable
+	public partial class DeliveryUI : Dialog, IIcBoxListener, IDisposable
 	{
-		private NotebookXD tabMain;
 
-		private UserBE currentUser;
 
-		private List<DeliveryStatusBE> listDeliveryStatusMM;
 
-		private readonly DeliveryProvider _deliveryProvider;
 
-		private readonly TerminalProvider _terminalProvider;
 
-		private List<BusinessAccount> _onlineCashierAccounts;
 
-		private BusinessAccount _offlineDefaultAccount;
 
-		private bool uscOrdersMultiSelection;
 
-		private XDctrGridView<DeliveryStatusBE> uscOrders;
 
-		private XDctrButtonWT btnT4Send;
 
-		private XDctrButtonWT btnT4Finish;
 
-		private XDctrButtonWT btnT4Edit;
 
-		private XDctrButtonWT btnT4Cancel;
 
-		private XDctrButtonWT btnT4Print;
 
-		private XDctrButtonWT btnT4MarkAsReady;
 
-		private XDctrButtonWT btnT4MarkAsDelivered;
 
-		private readonly DbUniversal _currentDb;
 
-		public DateTime DateTimeDelivery { get; set; }
 
 		private bool CancelOrders(List<DeliveryStatusBE> orders)
 		{

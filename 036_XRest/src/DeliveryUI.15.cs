@@ -5,15 +5,11 @@ using System.Linq;
 
 using Newtonsoft.Json;
 
-using XDPeople.Entities;
-using XDPeople.PosDevices;
-using XDPeople.POS;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
-using XDctrCategories = XDPeople.Controls.Categories;
-using XDctrItems = XDPeople.Controls.Items;
-using XDctrOrder = XDPeople.Controls.Order;
 using Gtk;
 
 namespace XRest
@@ -327,7 +323,7 @@ namespace XRest
             buttonBack.Clicked += (XDctrButtonWT button) =>
             {
                 ClearFieldsT5();
-                ChangeTab(XDPeople.POS.PointOfSaleTabs.AltatiaTabs.Topic);
+                ChangeTab(RalnoRa.POS.PointOfSaleTabs.AltatiaTabs.Topic);
             };
             buttonBack.LabelBackground = new Gdk.Color(0xce, 0x62, 0x00);
             
@@ -435,7 +431,7 @@ namespace XRest
 
             try
             {
-                XDPeople.Utils.StringUtils.TryGetDecimal(labelT5TotalDiferences.LabelProp, out valorMin);
+                RalnoRa.Utils.StringUtils.TryGetDecimal(labelT5TotalDiferences.LabelProp, out valorMin);
                 if (valorMin < 0m)
                 {
                     valorMin = Math.Abs(valorMin);
@@ -461,7 +457,7 @@ namespace XRest
                 return;
             }
 
-            MacEmployeeKeyboardWT keyb = new MacEmployeeKeyboardWT(this, XDPeople.Utils.Localization.Language.Translate(20286), valorMin);
+            MacEmployeeKeyboardWT keyb = new MacEmployeeKeyboardWT(this, RalnoRa.Utils.Localization.Language.Translate(20286), valorMin);
 
             keyb.OnOKClickedEvent += (double Value) =>
             {

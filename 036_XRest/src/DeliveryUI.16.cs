@@ -1,4 +1,4 @@
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -390,7 +390,7 @@ namespace XRest
 		{
 			uint column = 0, line = 0;
 
-			foreach (Widget w in table.Children) {
+			foreach (Gtk.Widget w in table.Children) {
 				table.Remove(w);
 			}
 

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using Newtonsoft.Json;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.License;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.License;
+using RalnoRa.Utils;
 
 #endregion
 
@@ -47,115 +47,115 @@ namespace XRest
                     {
                         // Captions are localized text ids, so each caption follows the current
                         // language.
-                        Caption = XDPeople.Utils.Localization.Language.Translate(40592),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(40592),
                         MinWidth = ViewUtils.scale(70)
                     },
                     new XDctrGridViewColumn.Settings("IsDeliveryString")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(322),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(322),
                         MinWidth = ViewUtils.scale(70)
                     },
                     new XDctrGridViewColumn.Settings("DocOrderNumber")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20044),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20044),
                         MinWidth = ViewUtils.scale(70),
                         HorizontalAlignment = XDctrGridViewColumn.HAlignment.center
                     },
                     new XDctrGridViewColumn.Settings("ExternalOrderDisplayId", false, false)
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(40674),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(40674),
                         MinWidth = ViewUtils.scale(70),
                         HorizontalAlignment = XDctrGridViewColumn.HAlignment.center
                     },
                     new XDctrGridViewColumn.Settings("OrderId", false, false)
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(40673),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(40673),
                         MinWidth = ViewUtils.scale(70),
                         HorizontalAlignment = XDctrGridViewColumn.HAlignment.center
                     },
                     new XDctrGridViewColumn.Settings("TotalValue")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(14239),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(14239),
                         MinWidth = ViewUtils.scale(110),
-                        Format = XDPeople.Utils.GlobalVars.GlobalCurrency.MaskCurrency(isSummarize: false),
+                        Format = RalnoRa.Utils.GlobalVars.GlobalCurrency.MaskCurrency(isSummarize: false),
                         HorizontalAlignment = XDctrGridViewColumn.HAlignment.center
                     },
                      new XDctrGridViewColumn.Settings("BoardNumber", false, false)
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20039),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20039),
                         MinWidth = ViewUtils.scale(110)
                     },
                     new XDctrGridViewColumn.Settings("CustomerName")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(4235),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(4235),
                         MinWidth = ViewUtils.scale(220)
                     },
                     new XDctrGridViewColumn.Settings("CustomerAddress")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(4304),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(4304),
                         MinWidth = ViewUtils.scale(200)
                     },
                     new XDctrGridViewColumn.Settings("CustomerPhone")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(4310),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(4310),
                         MinWidth = ViewUtils.scale(120),
                         HorizontalAlignment = XDctrGridViewColumn.HAlignment.center
                     },
                     new XDctrGridViewColumn.Settings("OrderDate")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20217),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20217),
                         MinWidth = ViewUtils.scale(80),
                         Format = "HH:mm"
                     },
                     new XDctrGridViewColumn.Settings("OrderDateTime")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20217)+ "2",
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20217)+ "2",
                         MinWidth = ViewUtils.scale(80),
                         Format = "dd-MM-yyyy HH:mm"
                     },
                     new XDctrGridViewColumn.Settings("SessionDate", false)
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(42896),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(42896),
                         MinWidth = ViewUtils.scale(80),
                         Format = "HH:mm"
                     },
                     new XDctrGridViewColumn.Settings("SessionDateTime", false)
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(42900),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(42900),
                         MinWidth = ViewUtils.scale(80),
                         Format = "dd-MM-yyyy HH:mm"
                     },
                     new XDctrGridViewColumn.Settings("DeliveryStatusString", false)
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(14544),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(14544),
                         MinWidth = ViewUtils.scale(80),
                         Format = "dd-MM-yyyy HH:mm"
                     },
                     new XDctrGridViewColumn.Settings("DeliveryDate")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20278),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20278),
                         MinWidth = ViewUtils.scale(80),
                         Format = "HH:mm"
                     },
                     new XDctrGridViewColumn.Settings("DeliveryDateTime")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20278)+ "2",
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20278)+ "2",
                         MinWidth = ViewUtils.scale(80),
                         Format = "dd-MM-yyyy HH:mm"
                     },
                     new XDctrGridViewColumn.Settings("EmployeeName")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20040),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20040),
                         MinWidth = ViewUtils.scale(120)
                     },
                     new XDctrGridViewColumn.Settings("DeliveryEmployeeName")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(20221),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(20221),
                         MinWidth = ViewUtils.scale(120)
                     },
                     new XDctrGridViewColumn.Settings("PlatformExtraInfo")
                     {
-                        Caption = XDPeople.Utils.Localization.Language.Translate(46406),
+                        Caption = RalnoRa.Utils.Localization.Language.Translate(46406),
                         MinWidth = ViewUtils.scale(120)
                     },
 

@@ -1,10 +1,9 @@
 using Gtk;
-using HollyLibrary;
 using NLog;
 using System;
-using XDPeople.Entities;
-using XDPeople.GC.Widgets;
-using XDPeople.PosDevices;
+using RalnoRa.Entities;
+using RalnoRa.GC.Widgets;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {

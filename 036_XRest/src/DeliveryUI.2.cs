@@ -9,7 +9,7 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.ViewModel;
 
 namespace XRest

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Managers;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.PosDevices;
+using RalnoRa.Entities;
+using RalnoRa.Managers;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.PosDevices;
 using Action = System.Action;
-using XDPeople.Utils.Hub;
-using XDPeople.XModuleFramework;
+using RalnoRa.Utils.Hub;
+using RalnoRa.XModuleFramework;
 
 namespace XRest
 {
@@ -470,15 +470,15 @@ namespace XRest
                     // The type tag drives both the tile colour and, through the tile name, what a
                     // click does: [F] fractionated, [M] menu combo, [PZ] pizza, [P] plain product,
                     // [G] group.
-                    if (iteBE.ItemType == Convert.ToInt32(XDPeople.Utils.ItemType.Fractionated))
+                    if (iteBE.ItemType == Convert.ToInt32(RalnoRa.Utils.ItemType.Fractionated))
                     {
                         e.Type = "[F]";
                     }
-                    else if (iteBE.ItemType == Convert.ToInt32(XDPeople.Utils.ItemType.MenuCombo))
+                    else if (iteBE.ItemType == Convert.ToInt32(RalnoRa.Utils.ItemType.MenuCombo))
                     {
                         e.Type = "[M]";
                     }
-                    else if (iteBE.ItemType == Convert.ToInt32(XDPeople.Utils.ItemType.Pizza))
+                    else if (iteBE.ItemType == Convert.ToInt32(RalnoRa.Utils.ItemType.Pizza))
                     {
                         e.Type = "[PZ]";
                     }
@@ -508,7 +508,7 @@ namespace XRest
                     // 9, and 1920 gives 14 with integer division.
                     int fontHeigthProduct = (IniFile.ScaleWidth * 9) / 1200;
 
-                    XDPeople.Entities.DeliveryItemBE entityBanner = List[i];
+                    RalnoRa.Entities.DeliveryItemBE entityBanner = List[i];
 
                     EventBox eventBox = new EventBox();
                     Label label = new Label();
@@ -603,7 +603,7 @@ namespace XRest
                 // Any failure while filling is shown to the user and logged instead of being
                 // thrown, which can leave the grid partly filled.
                 MessageDG.ShowInfo(this, Language.Translate(65), Language.Translate(42532) + " " + ex.Message);
-                XDPeople.Utils.Log.Write(@"Delivery | FillTableProducts: " + ex);
+                RalnoRa.Utils.Log.Write(@"Delivery | FillTableProducts: " + ex);
             }
         }
     }

@@ -11,11 +11,10 @@ using RalnoRa.Entities;
 using RalnoRa.Logging;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Monitors;
 using Color = Gdk.Color;
 using Key = RalnoRa.Utils.Localization.Key;
-using Menu = RalnoRa.Entities.Menu;
 
 #endregion
 
@@ -219,7 +218,7 @@ namespace XRest
 
 
                 Function.StringWraper(_label,
-                    new Font("Arial", ViewUtils.scaleHeight(9), FontStyle.Regular, GraphicsUnit.Point));
+                    new System.Drawing.Font("Arial", ViewUtils.scaleHeight(9), FontStyle.Regular, GraphicsUnit.Point));
 
                 _label.Justify = Justification.Center;
                 _ev.Add(_label);

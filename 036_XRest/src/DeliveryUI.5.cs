@@ -6,7 +6,7 @@ using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

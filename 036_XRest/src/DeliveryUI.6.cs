@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
-using XDPeople.PosDevices;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
 using Gdk;
 
 namespace XRest
@@ -357,7 +357,7 @@ namespace XRest
 
 				// The "[P]" or "[C]" prefix tells InsertProduct whether the key is a pizza add-on
 				// or a plain complement.
-				if (_itemBEs[c].ComplementTypeHolder == XDPeople.Utils.ComplementType.TabPizza)
+				if (_itemBEs[c].ComplementTypeHolder == RalnoRa.Utils.ComplementType.TabPizza)
 				{
 					ev.Name = "[P]" + _itemBEs[c].KeyId;
 				}

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.PosDevices;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Exceptions;
+using RalnoRa.PosDevices;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Exceptions;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using static RalnoRa.Utils.Localization;
 using System.Text.RegularExpressions;
-using XDPeople.Data;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -146,7 +146,7 @@ namespace XRest
                 {
                     itemKeyId = itemKeyId.Remove(0, 3);
                     var itemBE = GlobalVars.GlobalListItemBE.Find(l => l.KeyId == itemKeyId);
-                    if (itemBE.ItemType == (int)XDPeople.Utils.ItemType.Menu)
+                    if (itemBE.ItemType == (int)RalnoRa.Utils.ItemType.Menu)
                     {
                         // A menu with no composition lines cannot be built, so it is refused
                         // before any state is changed.
@@ -250,7 +250,7 @@ namespace XRest
                     pizzaCountFlavors = GetCurrentPizzaFlavorCounter(pizzaFlavor, product.GroupNumber);
                     if (pizzaCountFlavors >= PizzaConfig.MaximumItems)
                     {
-                        XDPeople.Framework.MessageDispatcher.ViewMessage(XDPeople.Framework.ViewMessageImage.Warning, Language.Translate(63), Language.Translate(45703));
+                        RalnoRa.Framework.MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.Warning, Language.Translate(63), Language.Translate(45703));
                         BtnVoltarFamiliaPizzas();
                         return;
                     }
@@ -329,7 +329,7 @@ namespace XRest
             FillTableObservations(lastItemAdded, "");
         }
 
-        private void ApplyCampaign(DeliveryItemBE deliveryItem, XDPeople.Entities.ItemBE itemBE, ref List<DeliveryItemBE> listProducts)
+        private void ApplyCampaign(DeliveryItemBE deliveryItem, RalnoRa.Entities.ItemBE itemBE, ref List<DeliveryItemBE> listProducts)
         {
             if (itemBE == null)
                 return;

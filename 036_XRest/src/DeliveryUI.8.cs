@@ -11,17 +11,12 @@ using System.ComponentModel;
 using Gdk;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
-using RalnoRa.Widgets;
-using RalnoRa.Process;
 using RalnoRa.PosDevices;
-using RalnoRa.PosDevices.Printing.Text.Generation.Receipt;
 using RalnoRa.Data;
 using System.Windows.Forms;
-using RalnoRa.GC.Export.PDF;
-using PDFClown.Objects;
 
 namespace XRest
 {

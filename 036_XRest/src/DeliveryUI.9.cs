@@ -5,11 +5,9 @@ using Gtk;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;
-using RalnoRa.PluginsManager;
 using RalnoRa.PosDevices;
-using RalnoRa.UI.Widgets;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,14 +3,12 @@ using System.Linq;
 
 using Gtk;
 
-using XDPeople.GC.Widgets.Utils;
-using XDPeople.Entities;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.ConfigXml;
-using XDPeople.Utils.Localization;
-using XDPeople.Business;
-using XDPeople.PosDevices;
+using RalnoRa.Entities;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {
@@ -628,11 +626,11 @@ namespace XRest
             // Delivery orders start as CREATED, takeaway as WAITING.
             if (deliveryStatus.IsDelivery == 1)
             {
-                deliveryStatus.DeliveryStatus = Convert.ToInt32(XDPeople.Utils.DeliveryOrderStatus.CREATED);
+                deliveryStatus.DeliveryStatus = Convert.ToInt32(RalnoRa.Utils.DeliveryOrderStatus.CREATED);
             }
             else
             {
-                deliveryStatus.DeliveryStatus = Convert.ToInt32(XDPeople.Utils.DeliveryOrderStatus.WAITING);
+                deliveryStatus.DeliveryStatus = Convert.ToInt32(RalnoRa.Utils.DeliveryOrderStatus.WAITING);
             }
 
             return deliveryStatus;

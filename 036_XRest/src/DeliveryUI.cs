@@ -13,7 +13,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
 using XRest.UI_Forms;
 using XRest.ViewModel;
@@ -470,7 +470,7 @@ namespace XRest
 
 		private void AddNewOrderAnimation(string icon)
 		{
-			var imagePath = Path.Combine(Constant.PathImageControls, icon);
+			var imagePath = System.IO.Path.Combine(Constant.PathImageControls, icon);
 			// The empty-child check stops repeated notifications from stacking several images. A
 			// missing icon file shows nothing.
 			if (File.Exists(imagePath) && _eventBoxNotificationAnimation.Child == null)
@@ -548,7 +548,7 @@ namespace XRest
 		}
 		public void DeliveryUI_KeyReleaseEvent(object o, KeyReleaseEventArgs args)
 		{
-			if (args.Event.Key == Key.Tab && args.Event.State == ModifierType.ControlMask) // tab de navegação
+			if (args.Event.Key == Gdk.Key.Tab && args.Event.State == ModifierType.ControlMask) // tab de navegação
 			{
 				// Ctrl+Tab advances from any index 0 to 4 by one. Any other index, including -1,
 				// wraps to 0.
@@ -564,7 +564,7 @@ namespace XRest
 				args.RetVal = true;
 				return; // não deixa executar mais nada
 			}
-			else if (args.Event.Key == Key.ISO_Left_Tab && args.Event.State == ModifierType.ShiftMask) // tab de navegação
+			else if (args.Event.Key == Gdk.Key.ISO_Left_Tab && args.Event.State == ModifierType.ShiftMask) // tab de navegação
 			{
 				// Shift+Tab arrives from GDK as ISO_Left_Tab with Shift held. It stops at the
 				// first tab and does not wrap.

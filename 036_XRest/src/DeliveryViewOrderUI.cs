@@ -1,5 +1,5 @@
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using OpenDeliveryDiscountType = RalnoRa.Business.Brazil.OpenDelivery.OpenDeliveryDiscountType;
 
 namespace XRest

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using XDctrGridViewColumn;
-using XDPeople.Entities;
-using XDPeople.GC.Reports.Data;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 namespace XRest
 {
     /// <summary>
@@ -72,7 +71,7 @@ namespace XRest
         public override List<Settings> GridColumns { get { return _gridColumns; } }
 
         public override ReportQuery GetQuery ( ) {
-            if( IniFile.DbType == XDPeople.Core.Data.SupportedDataBases.SQLITE ) {
+            if( IniFile.DbType == RalnoRa.Core.Data.SupportedDataBases.SQLITE ) {
                 return new ReportQuery( ) { Sql = GetSqlLite( ) };
             }
 

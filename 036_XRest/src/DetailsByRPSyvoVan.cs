@@ -4,10 +4,8 @@ using System.Data;
 using System.Linq;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.Reports.Mar;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Widgets.XDGridView;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 namespace XRest

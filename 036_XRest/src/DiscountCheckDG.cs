@@ -1,11 +1,9 @@
 using System;
 using Gtk;
-using Pango;
 using Gdk;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using RalnoRa.Utils.XRest;
 
 namespace XRest {
 
@@ -44,7 +42,7 @@ namespace XRest {
         Entry tx_totpt;
 
         public DiscountCheckDG(string _title, int _boardNumber, int _employeeNumber, decimal _totalValue,
-            decimal _discountValue, decimal _totalTaxes, Window parentWindow, decimal _totalShippingCosts , decimal _totalServiceTaxes) : base(Gtk.WindowType.Popup) {
+            decimal _discountValue, decimal _totalTaxes, Gtk.Window parentWindow, decimal _totalShippingCosts , decimal _totalServiceTaxes) : base(Gtk.WindowType.Popup) {
 
             this.Decorated = false;
             this.SetDefaultSize(ViewUtils.scale(700), ViewUtils.scaleHeight(450));

@@ -1,11 +1,9 @@
 using System;
 using Gtk;
-using Pango;
 using Gdk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.XRest;
 
 namespace XRest {
     
@@ -27,7 +25,7 @@ namespace XRest {
         public int employeeNumber;
         public decimal totalValue;
         public decimal totalTaxes;
-        public Window parentWindow;
+        public Gtk.Window parentWindow;
         /// <summary>
         /// DiscountType.Board sends the choice to the board-level value and percent dialogs. Any
         /// other value goes to LineDiscountDG.
@@ -37,7 +35,7 @@ namespace XRest {
         public decimal totalServiceTaxes;
 
         public DiscountDG(string _title, int _boardNumber, int _employeeNumber, decimal _totalValue,
-            decimal _totalTaxes, Window pWindow, DiscountType discountType, decimal _totalShippingCosts, decimal _totalServiceTaxes) : base(Gtk.WindowType.Popup)
+            decimal _totalTaxes, Gtk.Window pWindow, DiscountType discountType, decimal _totalShippingCosts, decimal _totalServiceTaxes) : base(Gtk.WindowType.Popup)
         {
 
             this.Decorated = false;
@@ -128,13 +126,13 @@ namespace XRest {
         void OnKeyReleaseEvent(object o, KeyReleaseEventArgs args) {
 
             // Both cases are checked, so the shortcuts work with Caps Lock or Shift.
-            if(args.Event.Key == Key.v || args.Event.Key == Key.V) {
+            if(args.Event.Key == Gdk.Key.v || args.Event.Key == Gdk.Key.V) {
                 bt_value.Click();
             }
-            else if (args.Event.Key == Key.p || args.Event.Key == Key.P) {
+            else if (args.Event.Key == Gdk.Key.p || args.Event.Key == Gdk.Key.P) {
                 bt_porcentage.Click();
             }
-            else if (args.Event.Key == Key.Escape) {
+            else if (args.Event.Key == Gdk.Key.Escape) {
                 HandleEvExit(null, null);
             }
 

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 
 namespace XRest
@@ -45,7 +45,7 @@ namespace XRest
 				// products, 1 for product groups.
 				_template.Eligibility = (DiscountInDocumentLineTemplate.EligibleType)_cmbFor.Active;
 				_template.SelectedCalcType = ConvertChangeType(_cmbType.Active);
-				_template.Discount = XDPeople.Utils.StringUtils.StringToDecimal(_entryDiscount.Text);
+				_template.Discount = RalnoRa.Utils.StringUtils.StringToDecimal(_entryDiscount.Text);
 				if( _template.SelectedCalcType == AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE ||
 				   _template.SelectedCalcType == AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT)
 				{
@@ -206,7 +206,7 @@ namespace XRest
 				// discount.
 				var searchListA = new QuickListSearchUI<ItemBE>(
 					_parentWindow,
-					(from x in GlobalVars.GlobalListItemBE where !x.Discontinued && ((XDPeople.Utils.ItemType)x.ItemType).CanApplyDiscount() select x).ToList(),
+					(from x in GlobalVars.GlobalListItemBE where !x.Discontinued && ((RalnoRa.Utils.ItemType)x.ItemType).CanApplyDiscount() select x).ToList(),
 	                QuickSearchTypes.ItemsMultiSelect);
 				searchListA.Run();
 				if (searchListA.Canceled == false) 
@@ -266,14 +266,14 @@ namespace XRest
 			}
 		}
 		
-		private XDPeople.Entities.AdvancedDiscountSettings.ChangeType ConvertChangeType(int changeType)
+		private RalnoRa.Entities.AdvancedDiscountSettings.ChangeType ConvertChangeType(int changeType)
 		{
 			switch (changeType) {
-				case 0: return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
-				case 1: return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE;
-				case 2: return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE;
-				case 3: return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT;
-				default: return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
+				case 0: return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
+				case 1: return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE;
+				case 2: return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE;
+				case 3: return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT;
+				default: return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
 			}
 		}
 		

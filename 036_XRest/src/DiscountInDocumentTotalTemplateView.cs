@@ -1,8 +1,8 @@
 using System;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -39,8 +39,8 @@ namespace XRest
 				// through ConvertOfferTypeEnum(int).
 				_template.SelectedCalcType = _cmbTypes.Active;
 				_template.OfferType = ConvertOfferTypeEnum(_cmbTypes.Active);
-				_template.Amount = XDPeople.Utils.StringUtils.StringToDecimal(_entryValue.Text);
-				_template.Discount = XDPeople.Utils.StringUtils.StringToDecimal(_entryDiscount.Text);
+				_template.Amount = RalnoRa.Utils.StringUtils.StringToDecimal(_entryValue.Text);
+				_template.Discount = RalnoRa.Utils.StringUtils.StringToDecimal(_entryDiscount.Text);
 				if(_template.OfferType == AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE ||
 				  _template.OfferType == AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT)
 				{
@@ -224,39 +224,39 @@ namespace XRest
 		/// mode 1 the list is only [calculated discount, voucher value], so index 1 means
 		/// VOUCHER_VALUE there. Any unmatched case gives CALCULATED_DISCOUNT.
 		/// </summary>
-		private XDPeople.Entities.AdvancedDiscountSettings.ChangeType ConvertOfferTypeEnum(int active)
+		private RalnoRa.Entities.AdvancedDiscountSettings.ChangeType ConvertOfferTypeEnum(int active)
 		{
 			if(active == 0)
 			{
 				if(_cmbOfferType.Active == 0)
 				{
-					return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
+					return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
 				}
 				else if(_cmbOfferType.Active == 1)
 				{
-					return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE;
+					return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE;
 				}
 				else if(_cmbOfferType.Active == 2)
 				{
-					return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE;
+					return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE;
 				}
 				else if(_cmbOfferType.Active == 3)
 				{
-					return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT;
+					return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT;
 				}
 			}
 			else if(active == 1)
 			{
 				if(_cmbOfferType.Active == 0)
 				{
-					return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
+					return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
 				}
 				else if(_cmbOfferType.Active == 1)
 				{
-					return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE;
+					return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE;
 				}
 			}
-			return XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
+			return RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT;
 		}
 		
 		/// <summary>
@@ -264,18 +264,18 @@ namespace XRest
 		/// VOUCHER_PERCENT give -1 there. NONE, USE_DEFAULT and any mode other than 0 or 1 give -1
 		/// as well.
 		/// </summary>
-		private int ConvertOfferTypeEnum(XDPeople.Entities.AdvancedDiscountSettings.ChangeType offerType)
+		private int ConvertOfferTypeEnum(RalnoRa.Entities.AdvancedDiscountSettings.ChangeType offerType)
 		{
 			if(_cmbTypes.Active == 0)
 			{
 				switch(offerType)
 				{
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.NONE: return -1;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE: return 1;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT: return 0;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.USE_DEFAULT: return -1;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE: return 2;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT: return 3;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.NONE: return -1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE: return 1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT: return 0;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.USE_DEFAULT: return -1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE: return 2;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT: return 3;
 					default: return -1;
 						
 				}
@@ -284,12 +284,12 @@ namespace XRest
 			{
 				switch(offerType)
 				{
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.NONE: return -1;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE: return -1;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT: return 0;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.USE_DEFAULT: return -1;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE: return 1;
-					case XDPeople.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT: return -1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.NONE: return -1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_VALUE: return -1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.CALCULATED_DISCOUNT: return 0;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.USE_DEFAULT: return -1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE: return 1;
+					case RalnoRa.Entities.AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT: return -1;
 					default: return -1;
 						
 				}

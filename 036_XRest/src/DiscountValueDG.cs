@@ -1,9 +1,9 @@
 using System;
 using System.Data;
 using System.Text;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.License;
 using Gtk;
 
 namespace XRest

@@ -5,8 +5,6 @@ using System;
 using System.Web;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.BLL;
-using CSScriptLibrary;
 
 namespace XRest
 {

@@ -1,9 +1,6 @@
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.AppController.DivAccountController;
-using RalnoRa.BLL;
-using RalnoRa.BLL.Utils;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 namespace XRest

@@ -18,6 +18,7 @@ using RalnoRa.BusinessAccountFlow.CashierSession;
 using System.Globalization;
 using RalnoRa.BusinessAccountFlow.Utils;
 using static RalnoRa.Utils.Localization;
+using Widget = Gtk.Widget;
 
 namespace XRest
 {
@@ -1132,7 +1133,7 @@ namespace XRest
 		public bool ContainsLetter(string str){
 			for(int i = 0; i < str.Length; i++){
 				char ch = str[i];
-				if (Char.IsLetter(ch) || Char.IsWhiteSpace(ch))
+				if (char.IsLetter(ch) || char.IsWhiteSpace(ch))
 				{
 					return true;
 				}
@@ -1157,7 +1158,7 @@ namespace XRest
 					}
 				}
 				
-				if (!Char.IsNumber(ch) && (ch != Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator)))
+				if (!char.IsNumber(ch) && (ch != Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator)))
 				{
 					return false;
 				}

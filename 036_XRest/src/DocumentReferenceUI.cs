@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 /// <summary>
 /// Modal picker of global documents; after an Accept response ReferenceDocumentList holds only the

@@ -5,7 +5,7 @@ using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using Widget = Gtk.Widget;
 using Window = Gtk.Window;
@@ -38,7 +38,7 @@ namespace XRest
 		private SaleZoneAreaObjectBE currentSaleZoneAreaObject;
 		private int currentDocumentSerie = 0;
 
-		public DocumentSerieSelectorUI(Window parent, int employeeNumber, int boardNumber) : base(WindowType.Toplevel)
+		public DocumentSerieSelectorUI(Window parent, int employeeNumber, int boardNumber) : base(Gtk.WindowType.Toplevel)
 		{
 			_parentWindow = parent;
 			_docSerieControl = new DocumentSeriesProvider();

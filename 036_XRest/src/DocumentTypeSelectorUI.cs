@@ -5,10 +5,8 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Gtk;
-using GtkBuilderTest;
-using SkinUtils;
 
 namespace XRest
 {

@@ -3,21 +3,21 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Data.Providers.QuickFilter;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Business;
-using XDPeople.Utils;
-using EntryXD = XDPeople.GC.Widgets.EntryXD;
-using XDPeople.BusinessAccountFlow.Utils;
-using XDPeople.BusinessAccountFlow.Authorization;
-using XDPeople.BusinessAccountFlow.CashierSession;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities.Brazil.Tef;
-using XDPeople.Business.Brazil.Tef;
-using XDPeople.Framework.ParallelWaiting;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Data.Providers.QuickFilter;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using EntryXD = RalnoRa.GC.Widgets.EntryXD;
+using RalnoRa.BusinessAccountFlow.Utils;
+using RalnoRa.BusinessAccountFlow.Authorization;
+using RalnoRa.BusinessAccountFlow.CashierSession;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities.Brazil.Tef;
+using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.Framework.ParallelWaiting;
 using XRest.LR_Business.Tef;
 using System.IO;
 using System.Text;
@@ -1564,7 +1564,7 @@ namespace XRest
 					receiptHeader.Guid = Guid.NewGuid();
 					receiptHeader.DocumentTypeId = currentDocumentType.Id;
 					receiptHeader.SerieId = currentDocumentSerie.Id;
-					var xConfigurationProviderDAO = new XDPeople.Data.XConfigMemoryHelper();
+					var xConfigurationProviderDAO = new RalnoRa.Data.XConfigMemoryHelper();
 					var config = xConfigurationProviderDAO.Get(IniFile.ConfigID);
 					newCounter = providerCounter.GetDocumentCounter(currentDocumentType.Id, currentDocumentSerie.Id, config);
 					receiptHeader.Number = newCounter.Counter;
@@ -1584,7 +1584,7 @@ namespace XRest
 				var currentDocumentTypeClone = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == receiptHeader.DocumentTypeId);
 				var currentDocumentSerieClone = GlobalVars.GlobalListXConfigDocumentsSeries.FirstOrDefault(x => x.Id == receiptHeader.SerieId);
 
-				if (XDPeople.Utils.Utils.NeedATCUDValidation()
+				if (RalnoRa.Utils.Utils.NeedATCUDValidation()
 						&& currentDocumentTypeClone != null
 						&& "RE".Equals(currentDocumentTypeClone.InvoiceType, StringComparison.InvariantCultureIgnoreCase)
 						&& currentDocumentTypeClone.DocumentType == 2
@@ -1597,7 +1597,7 @@ namespace XRest
 					if (newCounter.ATSeriesState != SeriesCommunicationState.Ativa
 						|| string.IsNullOrEmpty(newCounter.DocumentSeriesId)) {
 
-						if (DateTime.Now > XDPeople.Utils.Constant.ATCUD_DATE) {
+						if (DateTime.Now > RalnoRa.Utils.Constant.ATCUD_DATE) {
 
 							// A counter at 1 with no series id was only just created by this
 							// attempt, so it is removed before failing. Otherwise the number would
@@ -1847,7 +1847,7 @@ namespace XRest
 
 						if(agtHistoryTransaction != null){
 							
-							if (agtHistoryTransaction.DocStatus == XDPeople.Entities.FiscalDocumentStatus.A || agtHistoryTransaction.DocStatus == XDPeople.Entities.FiscalDocumentStatus.H)
+							if (agtHistoryTransaction.DocStatus == RalnoRa.Entities.FiscalDocumentStatus.A || agtHistoryTransaction.DocStatus == RalnoRa.Entities.FiscalDocumentStatus.H)
 							{
 
 								string docIdentifier = new DocumentIdentifier(invoice.DocumentTypeId, invoice.SerieId, invoice.Number).ToString();
@@ -1965,12 +1965,12 @@ namespace XRest
 				HtmlMailingEngine engine = parameters[2] as HtmlMailingEngine;
 				if (engine == null) return;
 
-				string filepath = Path.Combine(Constant.GlobalApplicationBinaryFolder, "documents", filename + "-original.pdf");
+				string filepath = System.IO.Path.Combine(Constant.GlobalApplicationBinaryFolder, "documents", filename + "-original.pdf");
 
 				// Waits up to 20 × 500 ms, 10 seconds in all, for the PDF. If it is still not
 				// ready, nothing is sent and nothing is reported.
 				int retries = 0;
-				while (!XDPeople.Utils.Utils.IsFileReady(filepath) && retries < 20)
+				while (!RalnoRa.Utils.Utils.IsFileReady(filepath) && retries < 20)
 				{
 					System.Threading.Thread.Sleep(500);
 					retries++;
@@ -2502,7 +2502,7 @@ namespace XRest
 
 		private void SendReceiptDocumentAgt(ReceiptHeaderBE receiptHeader, AgtDocumentType agtDocumentStatus)
 		{
-			if (!XDPeople.Utils.GlobalVars.IsElectronicInvoiceAOConfigured)
+			if (!RalnoRa.Utils.GlobalVars.IsElectronicInvoiceAOConfigured)
 				return;
 
 			try {

@@ -1,12 +1,12 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Framework;
 using Gdk;
-using XDPeople.Data;
+using RalnoRa.Data;
 
 namespace XRest
 {

@@ -4,7 +4,7 @@ using RalnoRa.Entities;
 using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 using System.IO.Ports;
 using System.Drawing.Printing;

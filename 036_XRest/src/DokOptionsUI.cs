@@ -5,7 +5,7 @@ using RalnoRa.Gtk.Utils;
 using RalnoRa.GtkUI.Util;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Strings;
 using RalnoRa.Entities;
 

@@ -1,12 +1,12 @@
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using System;
 using System.Threading.Tasks;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

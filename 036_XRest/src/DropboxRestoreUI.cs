@@ -2,10 +2,10 @@ using System;
 using System.Threading.Tasks;
 using Gtk;
 using Process = System.Diagnostics.Process;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using RalnoRa.Utils;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
 namespace XRest
 {

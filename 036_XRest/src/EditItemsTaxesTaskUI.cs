@@ -4,7 +4,7 @@ using HollyLibrary;
 using RalnoRa.Entities;
 using RalnoRa.Exceptions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 
 namespace XRest

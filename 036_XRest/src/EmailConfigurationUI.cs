@@ -3,19 +3,14 @@ using System.Collections.Generic;
 using System.Threading;
 using Gdk;
 using Gtk;
-using MessagingToolkit.QRCode.Codec;
-using MessagingToolkit.QRCode.Codec.Data;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Licensing;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest;
-using XRest.Framework.XSTD.Constraints;
 using Button = Gtk.Button;
 using EmailConfiguration = RalnoRa.Entities.EmailConfiguration;
-using Language = RalnoRa.Utils.Localization.Language;
 using RadioButton = Gtk.RadioButton;
 using Rectangle = Gdk.Rectangle;
 
@@ -149,7 +144,7 @@ namespace XRest
 			ClearEmailServerConfig ();
 		}
 
-		private Widget GetRightWidget()
+		private Gtk.Widget GetRightWidget()
 		{
 			VBox innerVBox = new VBox(false, 0);
 
@@ -178,7 +173,7 @@ namespace XRest
 			return innerVBox;
 		}
 		
-		private Widget GetLeftWidget()
+		private Gtk.Widget GetLeftWidget()
 		{
 			Int32 widthLabel = 130;
 			VBox innerVBox = new VBox(false, 3);

@@ -3,13 +3,10 @@ using Gtk;
 using System.Linq;
 using System.Collections.Generic;
 using RalnoRa.Framework;
-using RalnoRa.Utils.PersonUtils;
-using RalnoRa.Utils.BPQueryUtils;
-using RalnoRa.Utils.SettingUtils;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

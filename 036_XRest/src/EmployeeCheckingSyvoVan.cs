@@ -2,10 +2,8 @@ using System;
 using System.Data;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.Reports.Mar;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Widgets.XDGridView;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 
 namespace XRest

@@ -1,12 +1,12 @@
 using System;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using System.Collections.Generic;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Gdk;
 
 namespace XRest

@@ -1,10 +1,10 @@
 using System;
 using Gtk;
 using System.Collections.Generic;
-using XDPeople.Utils;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -53,7 +53,7 @@ namespace XRest
 		{
 			try
 			{
-				_entityTypesList = new XDPeople.Data.EntityTypesProvider().GetAll();
+				_entityTypesList = new RalnoRa.Data.EntityTypesProvider().GetAll();
 			}
 			catch(Exception ex)
 			{

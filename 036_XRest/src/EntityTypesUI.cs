@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using Gtk;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 
 namespace XRest
 {

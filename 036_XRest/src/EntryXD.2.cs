@@ -35,7 +35,7 @@ namespace XRest
         public decimal GetDecimal()
         {
             decimal value;
-            XDPeople.Utils.StringUtils.TryGetDecimal(this.Text, out value);
+            RalnoRa.Utils.StringUtils.TryGetDecimal(this.Text, out value);
             return value;
         }
 

@@ -1,13 +1,12 @@
 using System;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
-using Updater.Classes;
 using RalnoRa.Utils;
 using System.Linq;
 using RalnoRa.Data;
 using System.IO;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using BackupUtilCLR = RalnoRa.Utils.BackupUtilCLR;
 using RalnoRa.Business.SAFT;
 
@@ -162,8 +161,8 @@ namespace XRest
                     // resolved to an absolute path. It is used only when the configured path is
                     // empty or does not exist, and it is then saved back to the terminal
                     // configuration.
-                    var backupPath = Path.GetFullPath(".." + Path.DirectorySeparatorChar +
-                        ".." + Path.DirectorySeparatorChar +
+                    var backupPath = System.IO.Path.GetFullPath(".." + System.IO.Path.DirectorySeparatorChar +
+                        ".." + System.IO.Path.DirectorySeparatorChar +
                         "backups");
                     if (!string.IsNullOrEmpty(IniFile.TerminalConfiguration.BackupPath) && Directory.Exists(IniFile.TerminalConfiguration.BackupPath))
                     {

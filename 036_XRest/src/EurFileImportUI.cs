@@ -7,7 +7,7 @@ using Gtk;
 using Gdk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using ICSharpCode.SharpZipLib.Core;

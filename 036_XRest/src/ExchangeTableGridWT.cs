@@ -6,12 +6,10 @@ using Cairo;
 using Gdk;
 using Gtk;
 using XRest;
-using XDPeople;
-using XDPeople.Entities;
-using XDPeople.Controllers;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using GemBox.Spreadsheet;
+using RalnoRa;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -5,7 +5,7 @@ using Gtk;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using System.Dynamic;

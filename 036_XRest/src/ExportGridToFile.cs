@@ -8,19 +8,12 @@ using System.Linq;
 
 using Newtonsoft.Json;
 
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.CupponPrinting;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using RalnoRa.CupponPrinting;
 
 using XLSExport;
 
-using PDFClown.Files;
-using PDFClown.Documents;
-using PDFClown.Documents.Contents;
-using PDFClown.Tools;
-using PDFClown.Documents.Contents.ColorSpaces;
-using PDFClown.Objects;
-using PDFClown.Documents.Contents.Fonts;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System.Drawing;

@@ -5,7 +5,7 @@ using System.Linq;
 using Gtk;
 using DalsaDexPopup;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,9 +3,9 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Data.Providers;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Data.Providers;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -47,7 +47,7 @@ namespace XRest
 
         Type entityType = typeof(Entity);
         string tableDescription = "";
-        Object currentFocusedObject;
+        object currentFocusedObject;
 
         #endregion
 
@@ -88,18 +88,18 @@ namespace XRest
             mainVBox.PackEnd(this.buttonHBox, false, false, 5);
 
             //painel de botões
-            keyboardButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Keyboard);
+            keyboardButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
             // Starts disabled until a text or numeric input gains focus and ActivateKeyboard
             // enables it.
             keyboardButton.Sensitive = false;
             keyboardButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OpenKeyboard);
             buttonHBox.PackStart(keyboardButton, false, false, 5);
 
-            saveButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Accept);
+            saveButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Accept);
             saveButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OnSaveButtonClicked);
             buttonHBox.PackEnd(this.saveButton, false, false, 5);
 
-            exitButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Cancel);
+            exitButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
             exitButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OnExitButtonClicked);
             buttonHBox.PackEnd(this.exitButton, false, false, 5);
 
@@ -120,7 +120,7 @@ namespace XRest
             {
                 // On any load failure the user sees a message naming the table, the exception is
                 // logged, and the window is destroyed.
-                MessageDG.ShowExclamation(this.TransientFor, Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(42612) + " '" + tableName + "'");
+                MessageDG.ShowExclamation(this.TransientFor, Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(42612) + " '" + tableName + "'");
                 Log.Write(ex);
 
                 this.Destroy();
@@ -287,7 +287,7 @@ namespace XRest
                 }
 
 
-                wdg.WidthRequest = Convert.ToInt32(XDPeople.Utils.ViewUtils.scale(300));
+                wdg.WidthRequest = Convert.ToInt32(RalnoRa.Utils.ViewUtils.scale(300));
 
 
                 WidgetDictionary.Add(key, wdg);

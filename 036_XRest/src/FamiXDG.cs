@@ -5,11 +5,11 @@ using System.Threading;
 using System.IO;
 using Gdk;
 using Gtk;
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
-using XDPeople.Business;
+using RalnoRa;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
 
 namespace XRest
 {
@@ -155,7 +155,7 @@ namespace XRest
             var vbox = new VBox();
             vbox.WidthRequest = ViewUtils.scale(70);
             vbox.PackStart(btnMoveRight);
-            var btnKeyboard = new XDctrButtonWT(XDPeople.Utils.ButtonType.BtnSkin);
+            var btnKeyboard = new XDctrButtonWT(RalnoRa.Utils.ButtonType.BtnSkin);
             btnKeyboard.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(HandleBtnKeyboardClicked);
             vbox.PackStart(btnMoveRight);
             vbox.PackStart(btnKeyboard);

@@ -5,8 +5,7 @@ using Gdk;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Validators;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Framework;
 

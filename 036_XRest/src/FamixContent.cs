@@ -8,7 +8,6 @@ using RalnoRa.Utils;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using Constant = RalnoRa.Utils.Constant;
-using RalnoRa.Entities.CommonStructures;
 using static XRest.Function;
 using ButtonContentAlignment = RalnoRa.Utils.ButtonContentAlignment;
 

@@ -8,7 +8,7 @@ using RalnoRa;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Color = Gdk.Color;
 
 namespace XRest;
@@ -858,10 +858,10 @@ public class FamixNavigationBar : BinContainer
         // style icons.
         if (displaySettings.ImagePath != "[ Select ]")
         {
-            var sImagePath = Path.Combine(Constant.PathUserItems, displaySettings.ImagePath + ".png");
+            var sImagePath = System.IO.Path.Combine(Constant.PathUserItems, displaySettings.ImagePath + ".png");
             if (!File.Exists(sImagePath))
             {
-                sImagePath = Path.Combine(Constant.PathStyleImageIcon, displaySettings.ImagePath + ".png");
+                sImagePath = System.IO.Path.Combine(Constant.PathStyleImageIcon, displaySettings.ImagePath + ".png");
             }
 
             itemImage = new CustomButtonCC.ItemImageBE(sImagePath, resizeWidth, resizeHeight, displaySettings.ImagePosition);

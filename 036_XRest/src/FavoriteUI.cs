@@ -6,7 +6,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 
 

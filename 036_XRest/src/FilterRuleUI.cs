@@ -4,9 +4,9 @@ using System.Linq;
 using System.Reflection;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using SkinUtilsUI;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.Localization;
+using static XRest.SkinUtilsUI;
+using static RalnoRa.Utils.IniFile;
 
 namespace XRest
 {

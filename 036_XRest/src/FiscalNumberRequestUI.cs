@@ -3,7 +3,7 @@ using System.Linq;
 using Gtk;
 using RalnoRa.Utils;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using RalnoRa.Business;
-using RalnoRa.Business.Common;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.WorkItem;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -2,9 +2,8 @@ using System;
 using System.IO;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
-using RalnoRa.XChart;
 using RalnoRa.Data;
 using RalnoRa.License;
 using Gtk;

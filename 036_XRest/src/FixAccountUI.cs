@@ -2,11 +2,9 @@ using System;
 using System.Data;
 using Gtk;
 using Gdk;
-using XDctr;
 using RalnoRa.Data;
-using RalnoRa.Persist;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

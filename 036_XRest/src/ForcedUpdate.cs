@@ -11,7 +11,7 @@ namespace XRest
             XDForceUpdate xdupdate = new XDForceUpdate();
             xdupdate.Run();
 
-            if (XDPeople.Utils.Platform.IsWindows && !xdupdate.JustQuitApplication)
+            if (RalnoRa.Utils.Platform.IsWindows && !xdupdate.JustQuitApplication)
             {
                 try
                 {
@@ -20,19 +20,19 @@ namespace XRest
                     startInfo.Arguments = "/AfterUpdate";
                     // Non-default ini and licence file names are passed on so the relaunched
                     // terminal opens with the same configuration.
-                    if (XDPeople.Utils.Constant.IniFile != "xd.ini")
+                    if (RalnoRa.Utils.Constant.IniFile != "xd.ini")
                     {
-                        startInfo.Arguments += " /IniFile=" + XDPeople.Utils.Constant.IniFile;
+                        startInfo.Arguments += " /IniFile=" + RalnoRa.Utils.Constant.IniFile;
                     }
-                    if (XDPeople.Utils.Constant.LicFile != "xd.lic")
+                    if (RalnoRa.Utils.Constant.LicFile != "xd.lic")
                     {
-                        startInfo.Arguments += " /LicFile=" + XDPeople.Utils.Constant.LicFile;
+                        startInfo.Arguments += " /LicFile=" + RalnoRa.Utils.Constant.LicFile;
                     }
                     System.Diagnostics.Process.Start(startInfo);
                 }
                 catch { }
             }
-            XDPeople.Utils.Shutdown.Now(false);                       
+            RalnoRa.Utils.Shutdown.Now(false);                       
         }
     }
 }

@@ -14,12 +14,12 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Reports;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace XRest
 {
-    public static class Function
+    public static partial class Function
     {
         public static bool IsTablet(PizzaConfigBE pizzaConfigBE, int terminal)
         {

@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using RalnoRa.Entities.SAFT;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Stock = RalnoRa.Entities.SAFT.Stock;
 
 namespace XRest

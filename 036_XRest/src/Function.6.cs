@@ -1,29 +1,20 @@
 using System;
-using XDPeople.GC.Features.Entities;
-using XDPeople.GC.Features.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Extensions;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Extensions;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Forms;
-using ICSharp.FiscalPrinter;
 using Gtk;
 using Cairo;
 using System.Linq;
 using System.Globalization;
-using XDPeople.Reports.Model;
-using XDPeople.Reports;
-using XDPeople.Data;
-using XDPeople.PosDevices.FiscalPrinters;
+using RalnoRa.Data;
 using XRest.UI;
-using XRest.UI.Dialogs;
-using MonoReports;
-using XRest.Devices;
-using XDPeople.PosDevices;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {
-	public static class Function
+	public static partial class Function
 	{
 		/// <summary>
 		/// Retorna a string de referencia da subtotalização.
@@ -110,7 +101,7 @@ namespace XRest
 					// A failure in the constructor or in StartListening is logged and the method
 					// returns false; the previous reader has already been closed and set to null
 					// by then.
-					MainWindow.DallasKeyService = new XDPeople.PosDevices.DallasKey(
+					MainWindow.DallasKeyService = new RalnoRa.PosDevices.DallasKey(
 						IniFile.TerminalConfiguration.TerminalMisc.DallasPort,
 						IniFile.TerminalConfiguration.TerminalMisc.DallasPreamble,
 						IniFile.TerminalConfiguration.TerminalMisc.DallasPostamble,

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 
 namespace XRest
@@ -121,7 +121,7 @@ namespace XRest
 			{
 				// Deletion uses the start date the user saw in the confirmation text; the list is
 				// then reloaded so removed rows disappear.
-				new XDPeople.Data.CommandExecutionLogProvider().DeleteAll(_initialDate.Value);
+				new RalnoRa.Data.CommandExecutionLogProvider().DeleteAll(_initialDate.Value);
 
 				this.Load();
 			}
@@ -164,7 +164,7 @@ namespace XRest
 
 			// The provider returns every logged entry and filtering happens in memory, so each
 			// reload reads the whole log.
-			List<CommandExecutionLog> basedata = new XDPeople.Data.CommandExecutionLogProvider().GetAll();
+			List<CommandExecutionLog> basedata = new RalnoRa.Data.CommandExecutionLogProvider().GetAll();
 			if (terminal > 0)
 			{
 				if (user > 0)

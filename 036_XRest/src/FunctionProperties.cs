@@ -1,4 +1,4 @@
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -5,7 +5,7 @@ using RalnoRa.Data;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business.DataProtectionService;
 using System.Collections.Generic;
 using XRest.Util;

@@ -18,7 +18,7 @@ namespace XRest
             }
         }
 
-        public GDPRConsentmentImport(Gtk.Window parentForm) : base(parentForm, 500, 400, XDPeople.Utils.Localization.Language.Translate(42119), XDPeople.Utils.Localization.Language.Translate(42119))
+        public GDPRConsentmentImport(Gtk.Window parentForm) : base(parentForm, 500, 400, RalnoRa.Utils.Localization.Language.Translate(42119), RalnoRa.Utils.Localization.Language.Translate(42119))
         {
             this.Initialize(CommonFormUI.FormType.OkCancelForm, false);
             this.Build();
@@ -28,9 +28,9 @@ namespace XRest
         {
             this._mainVBox = new Gtk.VBox();
 
-            if (XDPeople.Utils.GlobalVars.GDPR.Questions != null && XDPeople.Utils.GlobalVars.GDPR.Questions.Count > 0)
+            if (RalnoRa.Utils.GlobalVars.GDPR.Questions != null && RalnoRa.Utils.GlobalVars.GDPR.Questions.Count > 0)
             {
-                foreach (var question in XDPeople.Utils.GlobalVars.GDPR.Questions)
+                foreach (var question in RalnoRa.Utils.GlobalVars.GDPR.Questions)
                 {
                     var checkbox = this.GetNewCheckBox(question.Value, -1, true, false);
                     // The name carries the question key so the OK handler can find this checkbox
@@ -53,7 +53,7 @@ namespace XRest
 
             // Iterates the global questions again without the null check Build uses, so a null
             // list here throws.
-            foreach (var question in XDPeople.Utils.GlobalVars.GDPR.Questions)
+            foreach (var question in RalnoRa.Utils.GlobalVars.GDPR.Questions)
             {
                 var checkbox = (Gtk.CheckButton)XRest.WidgetUtil.GetElementByName(this._mainVBox, "CheckButton_" + question.Key);
 

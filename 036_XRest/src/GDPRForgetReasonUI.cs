@@ -18,7 +18,7 @@ namespace XRest
             }
         }
 
-        public GDPRForgetReasonUI(Gtk.Window parentForm) : base(parentForm, 600, 400, XDPeople.Utils.Localization.Language.Translate(39920), XDPeople.Utils.Localization.Language.Translate(39920))
+        public GDPRForgetReasonUI(Gtk.Window parentForm) : base(parentForm, 600, 400, RalnoRa.Utils.Localization.Language.Translate(39920), RalnoRa.Utils.Localization.Language.Translate(39920))
         {
             this.Initialize(CommonFormUI.FormType.OkCancelForm, true);
             this.Build();
@@ -27,7 +27,7 @@ namespace XRest
         private void Build()
         {
             var describe = this.GetNewLabel("", -1, 0, true, XRest.SkinUtilsUI.Font.FontSize.Paragraph1);
-            describe.LabelProp = XDPeople.Utils.Localization.Language.Translate(42067, "") + "\n" + XDPeople.Utils.Localization.Language.Translate(42068);
+            describe.LabelProp = RalnoRa.Utils.Localization.Language.Translate(42067, "") + "\n" + RalnoRa.Utils.Localization.Language.Translate(42068);
 
             this._txtReason = this.GetNewEntryTextMultiLine("", -1, -1, 500, true);
 

@@ -10,8 +10,8 @@ namespace XRest
     public class GDPRShowDataUI : CommonFormUI
     {
         private Gtk.TextView textView;        
-        private XDPeople.Framework.PersonalDataFile _personalDataFile;
-        public GDPRShowDataUI(Gtk.Window parent, XDPeople.Framework.PersonalDataFile personalDataFile) : base(parent, 800, 600, "XRest.GDPRShowDataUI", XDPeople.Utils.Localization.Language.Translate(42709))
+        private RalnoRa.Framework.PersonalDataFile _personalDataFile;
+        public GDPRShowDataUI(Gtk.Window parent, RalnoRa.Framework.PersonalDataFile personalDataFile) : base(parent, 800, 600, "XRest.GDPRShowDataUI", RalnoRa.Utils.Localization.Language.Translate(42709))
         {
             base.Initialize(CommonFormUI.FormType.ExitOnlyForm, false);
             this.Build();
@@ -32,46 +32,46 @@ namespace XRest
 
             this.Content.PackStart(textView, true, true, 6);
 
-            var btnCopy = this.GetNewButton(XDPeople.Utils.Localization.Language.Translate(14084), -1, XDPeople.Utils.ButtonType.Copy);
+            var btnCopy = this.GetNewButton(RalnoRa.Utils.Localization.Language.Translate(14084), -1, RalnoRa.Utils.ButtonType.Copy);
             btnCopy.Clicked += delegate(XDctrButtonWT a) 
             { 
                 if (this._personalDataFile != null)
                 {
                     XRest.Function.ClipboardSetText(this._personalDataFile.ToString());
-                    XRest.MessageDG.ShowSuccess(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(42711));
+                    XRest.MessageDG.ShowSuccess(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(42711));
                 }
             };
 
-            var btnPrint = this.GetNewButton(XDPeople.Utils.Localization.Language.Translate(30115), -1, XDPeople.Utils.ButtonType.Print);
+            var btnPrint = this.GetNewButton(RalnoRa.Utils.Localization.Language.Translate(30115), -1, RalnoRa.Utils.ButtonType.Print);
             btnPrint.Clicked += delegate(XDctrButtonWT a) 
             {
                 if (this._personalDataFile != null)
                 {
-                    var printerVar = new XDPeople.Entities.PrinterVars("GDPR_DATA", this._personalDataFile.ToString());
+                    var printerVar = new RalnoRa.Entities.PrinterVars("GDPR_DATA", this._personalDataFile.ToString());
 
-                    var printerVars = new List<XDPeople.Entities.PrinterVars>();
+                    var printerVars = new List<RalnoRa.Entities.PrinterVars>();
                     printerVars.Add(printerVar);
 
                     // The text is passed to the print layout as the variable GDPR_DATA, which the
                     // layout file is expected to reference.
-                    XCPrintSystem.PrintFunctionPRINTDOK(XDPeople.Utils.IniFile.Terminal, "gdpr_data.dok", null, printerVars, null);
+                    XCPrintSystem.PrintFunctionPRINTDOK(RalnoRa.Utils.IniFile.Terminal, "gdpr_data.dok", null, printerVars, null);
                 }
             };
 
-            var btnPdf = this.GetNewButton(XDPeople.Utils.Localization.Language.Translate(31164), -1, XDPeople.Utils.ButtonType.ExportPdf);
+            var btnPdf = this.GetNewButton(RalnoRa.Utils.Localization.Language.Translate(31164), -1, RalnoRa.Utils.ButtonType.ExportPdf);
             btnPdf.Clicked += delegate(XDctrButtonWT a) 
             {
                 if (this._personalDataFile != null)
                 {
-                    var fileChooser = new Gtk.FileChooserDialog(XDPeople.Utils.Localization.Language.Translate(31), this, Gtk.FileChooserAction.Save);
+                    var fileChooser = new Gtk.FileChooserDialog(RalnoRa.Utils.Localization.Language.Translate(31), this, Gtk.FileChooserAction.Save);
                     fileChooser.SetCurrentFolderUri(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
 
                     // Only the time of day goes into the default name, so exports on different
                     // days at the same second suggest the same name.
                     var name = "sensitivedata_" + DateTime.Now.ToString("HHmmss") + ".pdf";
                     fileChooser.CurrentName = name;
-                    fileChooser.AddButton(XDPeople.Utils.Localization.Language.Translate(31), Gtk.ResponseType.Ok);
-                    fileChooser.AddButton(XDPeople.Utils.Localization.Language.Translate(21), Gtk.ResponseType.Cancel);
+                    fileChooser.AddButton(RalnoRa.Utils.Localization.Language.Translate(31), Gtk.ResponseType.Ok);
+                    fileChooser.AddButton(RalnoRa.Utils.Localization.Language.Translate(21), Gtk.ResponseType.Cancel);
                     fileChooser.WindowPosition = Gtk.WindowPosition.CenterAlways;
 
                     var response = (Gtk.ResponseType)fileChooser.Run();
@@ -89,7 +89,7 @@ namespace XRest
 
                     try
                     {
-                        var pdfGenerate = new XRest.PDFGenerate(XDPeople.Utils.Localization.Language.Translate(42714), XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(42718), DateTime.Now, DateTime.Now.ToString("yyyy-MM-dd"));
+                        var pdfGenerate = new XRest.PDFGenerate(RalnoRa.Utils.Localization.Language.Translate(42714), RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(42718), DateTime.Now, DateTime.Now.ToString("yyyy-MM-dd"));
 
                         // The PDF lists each field as "name: value", one line per field, unlike
                         // the copy and print actions, which use ToString.
@@ -109,25 +109,25 @@ namespace XRest
                     }
                     catch (Exception e)
                     {
-                        XDPeople.Utils.Log.Write(e);
+                        RalnoRa.Utils.Log.Write(e);
 
-                        XRest.MessageDG.ShowError(this, XDPeople.Utils.Localization.Language.Translate(65), XDPeople.Utils.Localization.Language.Translate(42719));
+                        XRest.MessageDG.ShowError(this, RalnoRa.Utils.Localization.Language.Translate(65), RalnoRa.Utils.Localization.Language.Translate(42719));
                     }
                 }
             };
 
-            var btnExportTextFile = this.GetNewButton(XDPeople.Utils.Localization.Language.Translate(42722), -1, XDPeople.Utils.ButtonType.ExportPdf);
+            var btnExportTextFile = this.GetNewButton(RalnoRa.Utils.Localization.Language.Translate(42722), -1, RalnoRa.Utils.ButtonType.ExportPdf);
             btnExportTextFile.Clicked += delegate(XDctrButtonWT a) 
             {
                 if (this._personalDataFile != null)
                 {
-                    var fileChooser = new Gtk.FileChooserDialog(XDPeople.Utils.Localization.Language.Translate(31), this, Gtk.FileChooserAction.Save);
+                    var fileChooser = new Gtk.FileChooserDialog(RalnoRa.Utils.Localization.Language.Translate(31), this, Gtk.FileChooserAction.Save);
                     fileChooser.SetCurrentFolderUri(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
 
                     var name = "sensitivedata_" + DateTime.Now.ToString("HHmmss") + ".json";
                     fileChooser.CurrentName = name;
-                    fileChooser.AddButton(XDPeople.Utils.Localization.Language.Translate(31), Gtk.ResponseType.Ok);
-                    fileChooser.AddButton(XDPeople.Utils.Localization.Language.Translate(21), Gtk.ResponseType.Cancel);
+                    fileChooser.AddButton(RalnoRa.Utils.Localization.Language.Translate(31), Gtk.ResponseType.Ok);
+                    fileChooser.AddButton(RalnoRa.Utils.Localization.Language.Translate(21), Gtk.ResponseType.Cancel);
                     fileChooser.WindowPosition = Gtk.WindowPosition.CenterAlways;
 
                     var response = (Gtk.ResponseType)fileChooser.Run();
@@ -147,14 +147,14 @@ namespace XRest
                         // after its current contents rather than replacing them.
                         using (System.IO.StreamWriter file = new System.IO.StreamWriter(filename, true))
                         {
-                            file.WriteLine(XDPeople.Utils.Extensions.ToJson(this._personalDataFile));
+                            file.WriteLine(RalnoRa.Utils.Extensions.ToJson(this._personalDataFile));
                         }
                     }
                     catch (Exception e)
                     {
                         // Failures are only logged, with no message to the user, unlike the PDF
                         // export.
-                        XDPeople.Utils.Log.Write(e.Message);
+                        RalnoRa.Utils.Log.Write(e.Message);
                     }
                 }
             };

@@ -10,11 +10,11 @@ namespace XRest
     /// </summary>
     public class GDPRShowResponse : CommonFormUI
     {
-        private DataGridList<XDPeople.Entities.GDPREntityConsentmentResponse> _grid;
+        private DataGridList<RalnoRa.Entities.GDPREntityConsentmentResponse> _grid;
         private Gtk.VBox _rightVBox;
 
-        private List<XDPeople.Entities.GDPREntityConsentmentResponse> _answers;
-        public GDPRShowResponse(Gtk.Window parentForm, XDPeople.Entities.IPersonalDataHolder entity) : base(parentForm, 800, 400, string.Empty, XDPeople.Utils.Localization.Language.Translate(42727))
+        private List<RalnoRa.Entities.GDPREntityConsentmentResponse> _answers;
+        public GDPRShowResponse(Gtk.Window parentForm, RalnoRa.Entities.IPersonalDataHolder entity) : base(parentForm, 800, 400, string.Empty, RalnoRa.Utils.Localization.Language.Translate(42727))
         {
             this.Initialize(CommonFormUI.FormType.OkCancelForm, false);
             this.Build();
@@ -29,14 +29,14 @@ namespace XRest
 
             this._rightVBox = new Gtk.VBox();
 
-            this._grid = new DataGridList<XDPeople.Entities.GDPREntityConsentmentResponse>(new List<XDPeople.Entities.GDPREntityConsentmentResponse>(),
+            this._grid = new DataGridList<RalnoRa.Entities.GDPREntityConsentmentResponse>(new List<RalnoRa.Entities.GDPREntityConsentmentResponse>(),
                 new[]
                 {
-                    XDPeople.Utils.Localization.Language.Translate(42728) + ",TypeHolder,left",
-                    XDPeople.Utils.Localization.Language.Translate(10151) + ",ResponseDate,left"
+                    RalnoRa.Utils.Localization.Language.Translate(42728) + ",TypeHolder,left",
+                    RalnoRa.Utils.Localization.Language.Translate(10151) + ",ResponseDate,left"
                 });
             this._grid.TreeView.CursorChanged += this.TreeView_CursorChanged;
-            this._grid.WidthRequest = XDPeople.Utils.ViewUtils.scale(300);
+            this._grid.WidthRequest = RalnoRa.Utils.ViewUtils.scale(300);
 
 
             hmbMain.PackStart(this._grid, true, true, 5);
@@ -57,7 +57,7 @@ namespace XRest
 
         private void Load(string entityId)
         {
-            var provider = new XDPeople.Data.Providers.GDPREntityConsentmentResponseProvider();
+            var provider = new RalnoRa.Data.Providers.GDPREntityConsentmentResponseProvider();
             this._answers = provider.GetByEntity(entityId);
 
             this._grid.ModifyList(this._answers);
@@ -66,7 +66,7 @@ namespace XRest
             this._grid.SelectedRow = 0;
         }
 
-        private void ShowDetail(XDPeople.Entities.GDPREntityConsentmentResponse response)
+        private void ShowDetail(RalnoRa.Entities.GDPREntityConsentmentResponse response)
         {
             // Old checkboxes are removed first so that switching rows does not stack question
             // lists.
@@ -75,13 +75,13 @@ namespace XRest
                 this._rightVBox.Remove(widget);
             }
 
-            var batchProv = new XDPeople.Data.Providers.GDPREntityConsentmentBatchProvider();
+            var batchProv = new RalnoRa.Data.Providers.GDPREntityConsentmentBatchProvider();
             var batch = batchProv.Get(response.BatchId);
 
             // The answers come from the first loaded response with this batch id, not necessarily
             // the selected row, so if two responses share a batch both show the first one's
             // answers. Bitwise.GetValues splits the summed value, e.g. 5 gives keys 1 and 4.
-            var valuesSelected = XDPeople.Utils.Bitwise.GetValues(this._answers.FirstOrDefault(x => x.BatchId == batch.BatchId).Answers);
+            var valuesSelected = RalnoRa.Utils.Bitwise.GetValues(this._answers.FirstOrDefault(x => x.BatchId == batch.BatchId).Answers);
 
             foreach (var question in batch.Questions)
             {
@@ -89,7 +89,7 @@ namespace XRest
                 // The plain key is used as the name here, unlike the "CheckButton_" prefix in the
                 // import dialog.
                 checkbox.Name = question.Key.ToString();
-                checkbox.WidthRequest = XDPeople.Utils.ViewUtils.scale(300);
+                checkbox.WidthRequest = RalnoRa.Utils.ViewUtils.scale(300);
 
                 (checkbox.Child as Gtk.Label).Wrap = true;
 

@@ -5,11 +5,10 @@ using Cairo;
 using Gdk;
 using Gtk;
 using Pango;
-using LorlaRa;
-using SkinUtilsUI;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using static XRest.SkinUtilsUI;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -179,7 +178,7 @@ namespace XRest
         }
         public static void ShowMessageDialog(RVCMainWindowUI window, string message)
         {
-            MessageDialog md = new MessageDialog(window, DialogFlags.DestroyWithParent, MessageType.Info, ButtonsType.Ok, message);
+            MessageDialog md = new MessageDialog(window, DialogFlags.DestroyWithParent, Gtk.MessageType.Info, ButtonsType.Ok, message);
             // The dialog is destroyed on every response, including closing it without pressing OK.
             if (md.Run() == (int)ResponseType.Ok)
             {
@@ -243,8 +242,8 @@ namespace XRest
                 }
                 else if (wt.GetType().Equals(typeof(Gtk.Button)))
                 {
-                    (wt as Button).WidthRequest = ViewUtils.scale((wt as Button).Allocation.Width);
-                    (wt as Button).HeightRequest = ViewUtils.scaleHeight((wt as Button).Allocation.Height);
+                    (wt as Gtk.Button).WidthRequest = ViewUtils.scale((wt as Gtk.Button).Allocation.Width);
+                    (wt as Gtk.Button).HeightRequest = ViewUtils.scaleHeight((wt as Gtk.Button).Allocation.Height);
                 }
                 else if (wt.GetType().Equals(typeof(Gtk.Entry)))
                 {

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using Gdk;
 using Gtk;
 using HollyLibrary;
-using Pango;
+using FontDescription = Pango.FontDescription;
 
 using RalnoRa.Business;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
 
 namespace XRest

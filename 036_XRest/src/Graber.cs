@@ -3,25 +3,14 @@ using System;
 using System.Collections.Generic;
 using Cairo;
 using System.Reflection;
-using HollyLibrary.IskraFP;
-using IFM;
-using ICSharp.FiscalPrinter.FiscalData;
-using ICSharp.FiscalPrinter;
-using XDPeople.Utils.Localization;
-using XDPeople.GC.Features.Providers;
-using XDPeople.GC.Features.Widgets;
-using XDPeople.GC.Features.Entities;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Extensions;
-using XDPeople.Data;
-using XDPeople.GC.Reports;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Extensions;
+using RalnoRa.Data;
+using RalnoRa.GC.Reports;
 using XRest;
 using XRest.UI;
-using XRest.UI.Dialogs;
-using XRest.Utils;
-using XDPeople.IO;
-using XRest.UI.FP;
 
 namespace XRest
 {

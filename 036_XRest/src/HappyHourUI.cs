@@ -8,7 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
 using RalnoRa.Utils.UtilsUI;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.UtilsUI.Skin;
 using RalnoRa.Utils.UtilsUI.DataGrid;
 

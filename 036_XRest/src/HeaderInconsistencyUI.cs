@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using GLib;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using Pango;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using Window = Gtk.Window;
-using Language = RalnoRa.Utils.Localization.Language;
 
 namespace XRest
 {

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Timers;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities.Brazil.IFood;
 using RalnoRa.Business;
 using RalnoRa.Business.Brazil.IFood;

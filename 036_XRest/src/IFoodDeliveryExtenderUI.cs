@@ -2,17 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using XDctrGridViewColumn;
+using static XRest.XDctrGridViewColumn;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Business.Brazil.IFood;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil.IFood;
-using XDPeople.Entities.IFood;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil.IFood;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil.IFood;
+using RalnoRa.Entities.IFood;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using Settings = XRest.XDctrGridViewColumn.Settings;
 
 namespace XRest
 {

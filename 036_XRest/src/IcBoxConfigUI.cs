@@ -2,7 +2,7 @@ using Gtk;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.PosDevices;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,9 +1,9 @@
 using System;
 using Gtk;
 using Gdk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.License;
 
 namespace XRest
 {

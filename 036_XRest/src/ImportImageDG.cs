@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -61,10 +61,10 @@ namespace XRest
 
             try {
                 String sourceFile = this.filechooserbuttonImage.Filename;
-                String sourceName = Path.GetFileName(sourceFile);
+                String sourceName = System.IO.Path.GetFileName(sourceFile);
                 String destinationFile = String.Empty;
 
-                if (Function.ValidateImageExtension(Path.GetFileName(sourceFile))) {
+                if (Function.ValidateImageExtension(System.IO.Path.GetFileName(sourceFile))) {
                     if (typeUpload == UploadImage.StyleColor) {
                         // Colour images keep their original extension, and the cleaned name is
                         // used both for the copy and for the combo entry.

@@ -4,9 +4,8 @@ using System.IO;
 using System.Threading;
 using Gdk;
 using Gtk;
-using XD.SmartTouchControls;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -326,14 +325,14 @@ namespace XRest
 			w2.Position = 0;
 			this.hbox1 = new Gtk.HBox();
 			this.hbox1.Name = "hbox1";
-			this.buttonDelete = new XDctrButtonWT(XDPeople.Utils.ButtonType.Delete);
+			this.buttonDelete = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Delete);
 			this.buttonDelete.CanFocus = true;
 			this.buttonDelete.Name = "buttonDelete";
-			this.buttonCancel = new XDctrButtonWT(XDPeople.Utils.ButtonType.Cancel);
+			this.buttonCancel = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
 			this.buttonCancel.CanDefault = true;
 			this.buttonCancel.CanFocus = true;
 			this.buttonCancel.Name = "buttonCancel";
-			this.buttonOk = new XDctrButtonWT(XDPeople.Utils.ButtonType.Ok);
+			this.buttonOk = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Ok);
 			this.buttonOk.HeightRequest = 45;
 			this.buttonOk.CanDefault = true;
 			this.buttonOk.CanFocus = true;

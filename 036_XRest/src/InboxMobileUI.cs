@@ -1,11 +1,10 @@
 using System;
 using Gtk;
-using XD.SmartTouchControls;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using SkinUtilsUI;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using static XRest.SkinUtilsUI;
 
 namespace XRest
 {
@@ -50,10 +49,10 @@ namespace XRest
 			
 			this.VBox.Add (fixedBackground);
 		
-			Label labelSendTo = new Label(XDPeople.Utils.Localization.Language.Translate(8514));
+			Label labelSendTo = new Label(RalnoRa.Utils.Localization.Language.Translate(8514));
 			Font.SetLabelFont(labelSendTo, false, Font.FontSize.H2);
 
-			Label labelComment = new Label(XDPeople.Utils.Localization.Language.Translate(10325));
+			Label labelComment = new Label(RalnoRa.Utils.Localization.Language.Translate(10325));
 			Font.SetLabelFont(labelComment, false, Font.FontSize.H2);
 			
 			// The combo entries follow GlobalListEmployee order one to one, so cbUser.Active is

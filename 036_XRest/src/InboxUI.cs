@@ -1,11 +1,10 @@
 using System;
 using Gtk;
-using XD.SmartTouchControls;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using SkinUtilsUI;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using static XRest.SkinUtilsUI;
 
 namespace XRest
 {
@@ -51,23 +50,23 @@ namespace XRest
 			
 			this.VBox.Add (fixedBackground);
 		
-			Label labelSendTo = new Label(XDPeople.Utils.Localization.Language.Translate(8514));
+			Label labelSendTo = new Label(RalnoRa.Utils.Localization.Language.Translate(8514));
 			Font.SetLabelFont(labelSendTo, false, Font.FontSize.H2);
-			Label labelMsgType = new Label(XDPeople.Utils.Localization.Language.Translate(14414));
+			Label labelMsgType = new Label(RalnoRa.Utils.Localization.Language.Translate(14414));
 			Font.SetLabelFont(labelMsgType, false, Font.FontSize.H2);
-			Label labelComment = new Label(XDPeople.Utils.Localization.Language.Translate(1007));
+			Label labelComment = new Label(RalnoRa.Utils.Localization.Language.Translate(1007));
 			Font.SetLabelFont(labelComment, false, Font.FontSize.H2);
 			
 
 			// The order of these three entries must match the priority switch in
 			// OnSendClickedEvent: index 0 Low, 1 Normal, 2 High.
-			this.cbPriority = new ComboBox(new string[] {XDPeople.Utils.Localization.Language.Translate(37513),XDPeople.Utils.Localization.Language.Translate(63), XDPeople.Utils.Localization.Language.Translate(62)});
+			this.cbPriority = new ComboBox(new string[] {RalnoRa.Utils.Localization.Language.Translate(37513),RalnoRa.Utils.Localization.Language.Translate(63), RalnoRa.Utils.Localization.Language.Translate(62)});
 			this.cbPriority.Active = 0;
 			
 			// Index 0 is the "all terminals" entry, so terminal i sits at combo index i+1. With
 			// three terminals the array has four entries.
 			string[] lista = new string[GlobalVars.GlobalListTerminals.Count +1 ];
-			lista[0] = XDPeople.Utils.Localization.Language.Translate(14412);
+			lista[0] = RalnoRa.Utils.Localization.Language.Translate(14412);
 			for (int i = 0; i < GlobalVars.GlobalListTerminals.Count; i++)
 			{
 				lista[i+1] = GlobalVars.GlobalListTerminals[i].Description;

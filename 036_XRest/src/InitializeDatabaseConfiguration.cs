@@ -9,12 +9,11 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;
 
-using HollyLibrary.Widgets;
 
 using Window = Gtk.Window;
 
 
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 

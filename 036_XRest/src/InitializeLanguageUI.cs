@@ -96,7 +96,7 @@ namespace XRest
 
             // The flag is loaded for "EN" up front; if the package has no "EN" entry,
             // FirstOrDefault returns null and this line throws before any suggestion runs.
-            imageFlag = new Gtk.Image(new Pixbuf(Path.Combine(Constant.PathImage, "common", "flags") + Path.DirectorySeparatorChar + LanguageSetup.CurrentPackage.AvailableLanguages.Where(lang => lang.IniFileLanguageCode == "EN").FirstOrDefault().FlagFilename));
+            imageFlag = new Gtk.Image(new Pixbuf(System.IO.Path.Combine(Constant.PathImage, "common", "flags") + System.IO.Path.DirectorySeparatorChar + LanguageSetup.CurrentPackage.AvailableLanguages.Where(lang => lang.IniFileLanguageCode == "EN").FirstOrDefault().FlagFilename));
             _backgroudFixed.Put(imageFlag, 250, 70);
 
             buttonOk = new XDctrButtonWT();
@@ -178,7 +178,7 @@ namespace XRest
         }
 
 
-        void OnComboLanguageChanged(Object sender, EventArgs e)
+        void OnComboLanguageChanged(object sender, EventArgs e)
         {
             SetLanguage(comboLanguage.Active);
         }
@@ -195,7 +195,7 @@ namespace XRest
             if (language != null)
             {
                 labelTitle.Text = language.InitialSelectionText;
-                imageFlag.Pixbuf = new Pixbuf(Path.Combine(Constant.PathImage, "common", "flags") + Path.DirectorySeparatorChar + language.FlagFilename);
+                imageFlag.Pixbuf = new Pixbuf(System.IO.Path.Combine(Constant.PathImage, "common", "flags") + System.IO.Path.DirectorySeparatorChar + language.FlagFilename);
                 IniFile.Lang = language.IniFileLanguageCode;
                 // Setting Active to the value it already holds does not raise Changed again, which
                 // prevents endless recursion through OnComboLanguageChanged.
@@ -207,7 +207,7 @@ namespace XRest
                 // selected; it requires a "PT" entry in the package.
                 LanguageDescriptor lang = LanguageSetup.CurrentPackage.AvailableLanguages.FirstOrDefault(l => l.IniFileLanguageCode == "PT");
                 labelTitle.Text = lang.InitialSelectionText;
-                imageFlag.Pixbuf = new Pixbuf(Path.Combine(Constant.PathImage, "common", "flags") + Path.DirectorySeparatorChar + lang.FlagFilename);
+                imageFlag.Pixbuf = new Pixbuf(System.IO.Path.Combine(Constant.PathImage, "common", "flags") + System.IO.Path.DirectorySeparatorChar + lang.FlagFilename);
                 IniFile.Lang = lang.IniFileLanguageCode;
                 comboLanguage.Active = _comboIndexes[lang.IniFileLanguageCode];
             }

@@ -146,7 +146,7 @@ namespace XRest
             {
                 // Only on X11, where the desktop launcher may still point at the restaurant icon
                 // and is rewritten to match the chosen program.
-                String pathDesktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "XD.desktop");
+                String pathDesktop = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "XD.desktop");
                 if (File.Exists(pathDesktop))
                 {
                     StreamReader sr = new StreamReader(pathDesktop, true);

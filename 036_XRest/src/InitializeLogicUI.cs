@@ -5,7 +5,7 @@ using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Demo;
 using RalnoRa.GC.Widgets;
 

@@ -5,10 +5,8 @@ using System.Web.UI;
 using RalnoRa.Entities;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.Reports.Mar;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Widgets.XDGridView;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -7,7 +7,7 @@ using SkinUtilsUI = RalnoRa.Utils.Skins.SkinUtilsUI;
 using Mono.Data.Sqlite;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 using ViewUtils = RalnoRa.Utils.ViewUtils;
 using GlobalVars = RalnoRa.Utils.GlobalVars;
 using Newtonsoft.Json;

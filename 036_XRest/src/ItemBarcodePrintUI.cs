@@ -1,14 +1,13 @@
 using System;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 using Gdk;
 using System.Data;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using MonoReports;
 using RalnoRa.GC.Widgets;
 using HollyLibrary;
 
@@ -68,7 +67,7 @@ namespace XRest
         /// blocks it until closed. The Dialog type hint set here is overwritten by MyBuild, which
         /// sets Utility, so Utility is the one that stays in effect.
         /// </summary>
-        public ItemBarcodePrintUI(Window parent) : base(WindowType.Toplevel)
+        public ItemBarcodePrintUI(Gtk.Window parent) : base(Gtk.WindowType.Toplevel)
         {
             this.Modal = true;
             this.TransientFor = parent;

@@ -1,11 +1,10 @@
 using System;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using System.Threading;
-using XDPeople.Utils.Logger;
-using XDPeople.Utils.Localization;
-using XDPeople.Data.Providers;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data.Providers;
 using System.Collections.Generic;
 using System.Linq;
 using Gdk;
@@ -26,7 +25,7 @@ namespace XRest
         private ItemBE _currentItem = null;
         private ItemBarcodeBE _currentItemBarcode = null;
         private ItemBarcodeProvider _itemBarcodeControl;
-        private XDPeople.Data.TaxCodeProvider _taxCodeProvider;
+        private RalnoRa.Data.TaxCodeProvider _taxCodeProvider;
         private List<ItemBarcodeBE> _listItemBarcode;
         private DataGridList<ItemBarcodeBE> _gridItems;
 
@@ -95,7 +94,7 @@ namespace XRest
             // from.
             _currentItemBarcode = new ItemBarcodeBE();
             _itemBarcodeControl = new ItemBarcodeProvider();
-            _taxCodeProvider = new XDPeople.Data.TaxCodeProvider();
+            _taxCodeProvider = new RalnoRa.Data.TaxCodeProvider();
             // The grid is filled once here and refilled after every save or delete.
             _listItemBarcode = _itemBarcodeControl.GetAll(_currentItem.KeyId);
             _gridItems.ModifyList(_listItemBarcode);
@@ -356,11 +355,11 @@ namespace XRest
             vbox1.PackStart(notebook, false, false, 5);
 
             var hbox2 = new HBox();
-            buttonNew = new XDctrButtonWT(XDPeople.Utils.ButtonType.New);
+            buttonNew = new XDctrButtonWT(RalnoRa.Utils.ButtonType.New);
             buttonNew.Name = "buttonNew";
-            buttonDelete = new XDctrButtonWT(XDPeople.Utils.ButtonType.Delete);
+            buttonDelete = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Delete);
             buttonDelete.Name = "buttonDelete";
-            buttonSave = new XDctrButtonWT(XDPeople.Utils.ButtonType.Save);
+            buttonSave = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Save);
             buttonSave.Name = "buttonSave";
 
             hbox2.PackEnd(buttonNew, false, false, 5);
@@ -398,11 +397,11 @@ namespace XRest
 
 
 
-            keyboardButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.VirtualKeyboard);
+            keyboardButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.VirtualKeyboard);
             keyboardButton.Name = "keyboardButton";
 
 
-            buttonClose = new XDctrButtonWT(XDPeople.Utils.ButtonType.Close);
+            buttonClose = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Close);
             buttonClose.CanFocus = true;
             buttonClose.Name = "buttonClose";
 
@@ -631,7 +630,7 @@ namespace XRest
             //Verifica se o codigo foi digitado. Caso verdadeiro grava registros.( Editar )
             if (entryCodBar.Text.Trim() == "")
             {
-                MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, Language.Translate(5068));
+                MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, Language.Translate(5068));
                 return;
             }
 
@@ -646,7 +645,7 @@ namespace XRest
                 }
                 else
                 {
-                    MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, Language.Translate(5069) + "\n " + itemCurrent.KeyId + "  -  " + itemCurrent.Description);
+                    MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, Language.Translate(5069) + "\n " + itemCurrent.KeyId + "  -  " + itemCurrent.Description);
                     return;
                 }
             }

@@ -2,10 +2,9 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.Utils.Localization;
-using XDPeople.Model;
-using XDPeople.XDctr;
-using XDPeople.Business;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Model;
+using RalnoRa.Business;
 
 namespace XRest
 {

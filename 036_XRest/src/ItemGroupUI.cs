@@ -24,7 +24,7 @@ using RalnoRa.License;
 using RalnoRa.Model;
 using RalnoRa.Services;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using RalnoRa.Web.Api.Model;
 using RalnoRa.Web.Api.Utils;

@@ -3,7 +3,7 @@ using Gtk;
 using System.ComponentModel;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace XRest

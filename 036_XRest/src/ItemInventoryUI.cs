@@ -9,16 +9,16 @@ using System.ComponentModel;
 
 using Gtk;
 
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Entities.SAFT;
-using XDPeople.Data;
-using XDPeople.Business;
-using XDPeople.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Entities.SAFT;
+using RalnoRa.Data;
+using RalnoRa.Business;
+using RalnoRa.Framework;
 using XRest;
 using XRest.Util;
-using Stock = XDPeople.Entities.SAFT.Stock;
+using Stock = RalnoRa.Entities.SAFT.Stock;
 
 
 namespace XRest

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using XDPeople.Entities;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

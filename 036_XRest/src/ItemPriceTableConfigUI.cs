@@ -1,11 +1,11 @@
 using Gtk;
 using System;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -4,7 +4,7 @@ namespace XRest
     using RalnoRa.Business;
     using RalnoRa.Entities;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Dialog for ranking the in-use price table priorities; the edits change the manager's lists

@@ -5,7 +5,7 @@ namespace XRest
     using RalnoRa.Business;
     using RalnoRa.Entities;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Lists the price tables with Id above 5 and opens the config dialog to create, edit or delete

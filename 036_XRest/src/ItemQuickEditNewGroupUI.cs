@@ -8,7 +8,7 @@ namespace XRest
     using RalnoRa.Entities;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Quick dialog that creates a product group, optionally under a parent group, and exposes the

@@ -1,14 +1,11 @@
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.GUI;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Autofac;
 using RalnoRa;
-using RalnoRa.DB.DAO.Interfaces;
 using System.Linq;
 using RalnoRa.Entities;
 using XRest;
-using XRest.Client.GUI;
 
 namespace XRest
 {

@@ -10,8 +10,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Keyboard;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
 
 namespace XRest

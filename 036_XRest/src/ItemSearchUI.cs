@@ -9,9 +9,7 @@ using RalnoRa.Data;
 
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Widgets;
-using XRest.UtilsUI;
+using static RalnoRa.Utils.Localization;
 using Boolean = System.Boolean;
 using Exception = System.Exception;
 using Int32 = System.Int32;

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil;
-using XDPeople.Framework;
+using RalnoRa;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.Framework;
 using ZedGraph;
-using XDPeople.Data;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -76,11 +76,11 @@ namespace XRest
 			// Active-1 indexes the service tax list, so the combo must be filled in the same order
 			// as GetServiceTaxes().
 			_currentItem.TaxesBrazil.ISSCode = cmbISSCode.Active != 0
-				? XDPeople.Business.Brazil.NFSeManager.GetServiceTaxes()[cmbISSCode.Active - 1].Code
+				? RalnoRa.Business.Brazil.NFSeManager.GetServiceTaxes()[cmbISSCode.Active - 1].Code
 				: 0;
 
 			_currentItem.TaxesBrazil.ISSTax = cmbISSCode.Active != 0
-				? XDPeople.Business.Brazil.NFSeManager.GetServiceTaxes()[cmbISSCode.Active - 1].Value
+				? RalnoRa.Business.Brazil.NFSeManager.GetServiceTaxes()[cmbISSCode.Active - 1].Value
 				: decimal.Zero;
 
 			_currentItem.TaxesBrazil.HoldISS = holdISS.Active;
@@ -115,7 +115,7 @@ namespace XRest
 			// maps into the list for that code; if the code has no list, or the placeholder is
 			// selected, 0 is stored.
 			_currentItem.TaxesBrazil.IbsCbsClassificationCode = _cmbIbsCbsClassificationCode.Active > 0
-				&& XDPeople.Business.Brazil.FiscalTables.IbsCbsTaxClassificationManager.IbsCbsTaxClassificationDictionary.TryGetValue((int)_currentItem.TaxesBrazil.IbsCbsCstCode, out List<IbsCbsTaxClassification> items)
+				&& RalnoRa.Business.Brazil.FiscalTables.IbsCbsTaxClassificationManager.IbsCbsTaxClassificationDictionary.TryGetValue((int)_currentItem.TaxesBrazil.IbsCbsCstCode, out List<IbsCbsTaxClassification> items)
 				? items[(int)_cmbIbsCbsClassificationCode.Active-1].ClassificationCode
 				: 0;
 
@@ -504,7 +504,7 @@ namespace XRest
 				options.Add(new Tuple<EcoTaxCalculationType, string>(enumValue, enumValue.GetEnumDisplayName()));
 			}
 
-			RequestItem<decimal> requestQuantity = new RequestItem<decimal>(Language.Translate(4296), decimal.Zero) { CaptionPosition = XDPeople.Utils.LabelPosition.None };
+			RequestItem<decimal> requestQuantity = new RequestItem<decimal>(Language.Translate(4296), decimal.Zero) { CaptionPosition = RalnoRa.Utils.LabelPosition.None };
 			RequestItemOptions<Tuple<EcoTaxCalculationType, string>> requestCalculation = new RequestItemOptions<Tuple<EcoTaxCalculationType, string>>(
 				Language.Translate(43494), new Tuple<EcoTaxCalculationType, string>(EcoTaxCalculationType.BY_AMOUNT, EcoTaxCalculationType.BY_AMOUNT.GetEnumDisplayName()), options,
 				"Item2",
@@ -610,7 +610,7 @@ namespace XRest
 
 			itemComplementBusiness.Delete(itemComplement, ComplementType.DOSAGE);
 
-			_listItemDosages = itemComplementBusiness.GetAllComplements(_currentItem, false, XDPeople.Utils.ComplementType.DOSAGE);
+			_listItemDosages = itemComplementBusiness.GetAllComplements(_currentItem, false, RalnoRa.Utils.ComplementType.DOSAGE);
 			dataGridItemDosages.ModifyList(_listItemDosages);
 			// When the last dosage is removed, ShowComplements is turned off and the item is saved
 			// at once.
@@ -658,14 +658,14 @@ namespace XRest
 								var itemComplement = new ItemComplementBE();
 								itemComplement.ItemKeyId = _currentItem.KeyId;
 								itemComplement.ComplementKeyId = item.KeyId;
-								itemComplement.ComplementType = XDPeople.Utils.ComplementType.RATION;
+								itemComplement.ComplementType = RalnoRa.Utils.ComplementType.RATION;
 								try
 								{
 									itemComplementBusiness.Save(itemComplement);
 									// Any cached ration for the same pair is removed before
 									// adding, which keeps one cache entry per pair. This assumes
 									// the cache is loaded, since it is not null-checked here.
-									GlobalVars.GlobalListItemsComplements.RemoveAll(x => (x.ItemKeyId == itemComplement.ItemKeyId && x.ComplementKeyId == itemComplement.ComplementKeyId && x.ComplementType == XDPeople.Utils.ComplementType.RATION));
+									GlobalVars.GlobalListItemsComplements.RemoveAll(x => (x.ItemKeyId == itemComplement.ItemKeyId && x.ComplementKeyId == itemComplement.ComplementKeyId && x.ComplementType == RalnoRa.Utils.ComplementType.RATION));
 									GlobalVars.GlobalListItemsComplements.Add(itemComplement);
 								}
 								catch(Exception exception)

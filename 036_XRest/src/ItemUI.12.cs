@@ -10,14 +10,11 @@ using RalnoRa;
 using RalnoRa.License;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Barcode;
 using RalnoRa.Data;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Data.Providers;
-using MonoReports;
-using MonoReports.Model;
 
 namespace XRest
 {
@@ -760,7 +757,7 @@ namespace XRest
             {
                 // All existing attribute widgets are removed before rebuilding, so reloading never
                 // shows duplicates. If the module is not licensed, the panel is left as it is.
-                foreach (Widget wHboxAttribute in _hboxAttributes.AllChildren)
+                foreach (Gtk.Widget wHboxAttribute in _hboxAttributes.AllChildren)
                 {
                     _hboxAttributes.Remove(wHboxAttribute);
                 }

@@ -4,15 +4,12 @@ using System.Threading;
 using System.Collections.Generic;
 using Gtk;
 using System.Dynamic;
-using HollyLibrary.UI;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Extensions;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Reports;
+using static RalnoRa.Utils.Extensions;
+using static RalnoRa.Utils.Localization;
 using NLog;
-using MonoReports.Util.SettingsFile;
 using RalnoRa.License;
 
 namespace XRest
@@ -67,7 +64,7 @@ namespace XRest
                             // One dynamic row per price entry. The fixed price columns are shown
                             // tax included, and the key is stored so the row can be tied back to
                             // its combination.
-                            IDictionary<string, Object> row = new ExpandoObject();
+                            IDictionary<string, object> row = new ExpandoObject();
                             List<ItemAttributeElement> attributeElements = ItemAttributeElement.FromKey(prices.AttributesKey);
                             row.Add("Price1", prices.Price1.TaxIncludedPrice);
                             row.Add("Price2", prices.Price2.TaxIncludedPrice);

@@ -13,61 +13,16 @@ namespace XRest
 {
     public partial class ItemUI : Gtk.Window
     {
-        private Gtk.Entry txtKeyId;
-        private Gtk.Entry txtBarcode;
-        private Gtk.Entry txtDescription;
-        private Gtk.Entry txtShortName1;
-        private Gtk.TextView txtObs;
-        private XDctrNumbersWT txtPrintOrder;
-        private XDctrNumbersWT txtSaleComission;
-        private XDctrNumbersWT txtWarningStock;
-        private XDctrNumbersWT txtRepositionStock;
-        private Gtk.Entry txtStockLocation;
-        private Gtk.Entry txtReplacementItem;
-        private XDctrNumbersWT txtMaxComission;
-        private Gtk.Entry txtShortName2;
-        private Gtk.Entry txtShortName3;
-        private Gtk.Entry txtShortName4;
-        private Gtk.Entry txtShortName5;
-        private XDctrNumbersWT txtCalories;
-        private XDctrNumbersWT txtProteins;
-        private XDctrNumbersWT txtFats;
-        private XDctrNumbersWT txtCarbonHydrates;
-        private XDctrNumbersWT txtPreparationTime;
-        private XDctrNumbersWT txtKerbWeight;
-        private XDctrNumbersWT txtPLU;
-        private Gtk.Entry txtImage;
-        private Gtk.Entry txtVideo;
 
-        private EntryXD txtPrice1;
-        private EntryXD txtPrice2;
-        private EntryXD txtPrice3;
-        private EntryXD txtPrice4;
-        private EntryXD txtPrice5;
-        private EntryXD txtPurchasePrice;
-        private EntryXD txtPurchasePriceNoTax;
 
-        private EntryXD txtRetailPrice1;
-        private EntryXD txtRetailPrice2;
-        private EntryXD txtRetailPrice3;
-        private EntryXD txtRetailPrice4;
-        private EntryXD txtRetailPrice5;
 
         private TaxCodeProvider _taxCodeProvider = new TaxCodeProvider();
         private TaxProvider _taxProvider = new TaxProvider();
         private EntryXD txtMaxQuantityFractionated = new EntryXD();
         private string _duplicateSourceKeyId = "";
-        private Gtk.CheckButton chkServiceTax;
 
-        private XDctrButtonWT keyboardButton;
 
-        private Gtk.Window parentWindow;
-        private ItemBE _currentItem;
-        private XConfigBE _xconf;
         private XConfigMemoryHelper _XConfigMemoryHelper = new XConfigMemoryHelper();
-        private ItemProvider _itemControl;
-        private ItemGroupBO _itemGroupControl;
-        private ItemUnitProvider _unitControl;
         private ItemStockProvider _stockControl = new ItemStockProvider();
         readonly FiscalTaxesBrazilProvider _fiscalTaxesBrazilProvider = new FiscalTaxesBrazilProvider();
         private List<FiscalTaxesBrazilBE> _fiscalTaxesBrazilList = new List<FiscalTaxesBrazilBE>();
@@ -77,19 +32,7 @@ namespace XRest
         private List<FiscalTaxesBrazilBE> _pisEList = new List<FiscalTaxesBrazilBE>();
         private List<FiscalTaxesBrazilBE> _pisSList = new List<FiscalTaxesBrazilBE>();
         private List<FiscalTaxesBrazilBE> _ibsCbsCstCodeList = new List<FiscalTaxesBrazilBE>();
-        private bool reloadFlag;
-        private EntryXD entryCapacity;
-        private EntryXD txtPercentageMargin1;
-        private EntryXD txtPercentageMargin2;
-        private EntryXD txtPercentageMargin3;
-        private EntryXD txtPercentageMargin4;
-        private EntryXD txtPercentageMargin5;
-        private Gtk.Entry _entryCfopCode;
-        private XDctrButtonWT _buttonSearchCfop;
-        private Gtk.ComboBox _cmbIbsCbsCstCode;
-        private List<ItemBE> _localItemList;
         //Campo para informar a impressora de produção (Area de produção)
-        private XDctrNumbersWT txtProductionPrinter;
 
         public ItemUI(Gtk.Window parent) : base(Gtk.WindowType.Toplevel)
         {

@@ -3,16 +3,16 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using XDctrGridViewColumn;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil;
-using XDPeople.Framework;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.ViewModel;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.Framework;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.ViewModel;
 using XRest.UI_Forms;
 using XRest.UI_Forms.ColumnsSettings;
 using XDctrNumbersWTHandlers;
@@ -139,17 +139,17 @@ namespace XRest
                         }
                     }
 
-                    if (stockDictionary != null && stockDictionary.Count > 0 && stockDictionary.ContainsKey(XDPeople.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId))
+                    if (stockDictionary != null && stockDictionary.Count > 0 && stockDictionary.ContainsKey(RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId))
                     {
                         itemStock = new ItemStock();
-                        itemStock.AvailableQuantity = stockDictionary[XDPeople.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId].Sum(x => x.AvailableQuantity);
-                        itemStock.MinimumQuantity = stockDictionary[XDPeople.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId][0].MinimumQuantity;
-                        itemStock.RestockQuantity = stockDictionary[XDPeople.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId][0].RestockQuantity;
-                        itemStock.WarehouseLocation = stockDictionary[XDPeople.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId][0].WarehouseLocation;
+                        itemStock.AvailableQuantity = stockDictionary[RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId].Sum(x => x.AvailableQuantity);
+                        itemStock.MinimumQuantity = stockDictionary[RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId][0].MinimumQuantity;
+                        itemStock.RestockQuantity = stockDictionary[RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId][0].RestockQuantity;
+                        itemStock.WarehouseLocation = stockDictionary[RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId][0].WarehouseLocation;
                     }
                 }
                 else
-                    itemStock = _stockControl.Get(_currentItem.KeyId, XDPeople.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId);
+                    itemStock = _stockControl.Get(_currentItem.KeyId, RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultWarehouseId);
 
                 // A null result means no stock row exists in the default warehouse. Zeros are
                 // shown then, unlike the blanks used when stock control is off.
@@ -264,7 +264,7 @@ namespace XRest
             {
                 // Grid columns depend on the item's attributes, so attribute codes show up as
                 // columns when present.
-                List<Settings> getColumnsWithAttributes = ItemStockColumnsSettings.GetColumnsWithAttributes(_currentItem);
+                List<XRest.XDctrGridViewColumn.Settings> getColumnsWithAttributes = ItemStockColumnsSettings.GetColumnsWithAttributes(_currentItem);
                 QuickListSearchUI<ItemStock> quickListSearchUI = new QuickListSearchUI<ItemStock>(this, itemStockList, QuickSearchTypes.StockWarehouse, 800, 600, getColumnsWithAttributes, null);
                 quickListSearchUI.GetSelectedItem();
             }

@@ -4,13 +4,12 @@ using System.Linq;
 
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Business.Brazil;
 
 using Gdk;
 using Gtk;
-using RalnoRa.License.Classes;
 using RalnoRa.Utils;
 
 namespace XRest

@@ -7,13 +7,13 @@ namespace XRest
 	using Gtk;
 	using NLog;
 	using Utils;
-	using XDPeople;
-	using XDPeople.Business;
-	using XDPeople.Business.Brazil.FiscalTables;
-	using XDPeople.Entities;
-	using XDPeople.Entities.Brazil;
-	using XDPeople.Utils;
-	using XDPeople.Utils.Localization;
+	using RalnoRa;
+	using RalnoRa.Business;
+	using RalnoRa.Business.Brazil.FiscalTables;
+	using RalnoRa.Entities;
+	using RalnoRa.Entities.Brazil;
+	using RalnoRa.Utils;
+	using static RalnoRa.Utils.Localization;
 	using XRest.LR_Business;
 
 	public partial class ItemUI : Gtk.Window
@@ -369,7 +369,7 @@ namespace XRest
 					GlobalVars.GlobalDictionaryItems.Clear();
 					GlobalVars.GlobalListItemBarcodeBE.Clear();
 					GlobalVars.GlobalDictionaryItemBarcodes.Clear();
-					GC.Collect(0);
+					System.GC.Collect(0);
 					GlobalVars.LoadListItemBE();
 				}
 			};
@@ -521,8 +521,8 @@ namespace XRest
 			txtPLU.Text = "";
 			_addToFavoritesButton.Image = ResourceManagerUtil.GetPixbuf("16x16.favorite.png");
 			_itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings), null);
-			_serialNumberStockGridList.ModifyList(new List<XDPeople.Entities.ItemSerialNumberStock>());
-			_batchStockGridList.ModifyList(new List<XDPeople.Entities.ItemBatchStock>());
+			_serialNumberStockGridList.ModifyList(new List<RalnoRa.Entities.ItemSerialNumberStock>());
+			_batchStockGridList.ModifyList(new List<RalnoRa.Entities.ItemBatchStock>());
 			LoadItemAttributes();
 			LoadItemAttributesPrices();
 		}
@@ -609,7 +609,7 @@ namespace XRest
 		/// </summary>
 		public void LoadWarehouses()
 		{
-			var warehouseProvider = new XDPeople.Data.WarehouseProvider();
+			var warehouseProvider = new RalnoRa.Data.WarehouseProvider();
 			_warehouseList = warehouseProvider.GetList(true);
 			for (int i = 0; i < _warehouseList.Count; i++)
 			{

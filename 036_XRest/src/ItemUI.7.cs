@@ -5,14 +5,13 @@ using System.Collections.Concurrent;
 using System.Linq;
 using Gtk;
 using Gdk;
-using XDPeople.Utils;
-using XDPeople;
-using XDPeople.Entities;
-using XDPeople.Export;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
+using RalnoRa.Utils;
+using RalnoRa;
+using RalnoRa.Entities;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
 using Autofac;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -485,12 +484,12 @@ namespace XRest
                         }
                     }
 
-                    if (SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ItemBatchEnabled) || SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ItemSerialNumbersEnabled))
+                    if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ItemBatchEnabled) || SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ItemSerialNumbersEnabled))
                     {
                         LoadItemBatchAndSerialNumbers();
                     }
 
-                    if (XDPeople.Utils.SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ItemAttributesEnabled))
+                    if (RalnoRa.Utils.SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ItemAttributesEnabled))
                     {
                         LoadItemAttributes();
                         LoadItemAttributesPrices();
@@ -530,7 +529,7 @@ namespace XRest
                 }
                 else
                 {
-                    if ((XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc != null) && (IniFile.TerminalConfiguration.TerminalMisc.UseShortDescription))
+                    if ((RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc != null) && (IniFile.TerminalConfiguration.TerminalMisc.UseShortDescription))
                     {
                         _itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings), _currentItem.ShortName1);
                     }

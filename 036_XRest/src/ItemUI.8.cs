@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Gdk;
 using Gtk;
-using XDPeople;
-using XDPeople.Chipcard;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.FormHelper;
-using XDPeople.Utils.ServerHelper;
-using XDPeople.Widgets;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
+using RalnoRa;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
 
 
 namespace XRest
@@ -505,7 +501,7 @@ namespace XRest
 		/// Every tab switch reloads the batch or serial-number stock from the data provider, so the
 		/// grids show current stock.
 		/// </summary>
-		private void StockNoteBook_SwitchPage(Object o, int page)
+		private void StockNoteBook_SwitchPage(object o, int page)
 		{
 
 			LoadItemBatchAndSerialNumbers();

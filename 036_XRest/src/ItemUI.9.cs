@@ -3,21 +3,14 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using XDPeople;
-using XDPeople.Data;
-using XDPeople.Data.CreditNotes;
-using XDPeople.Entities;
-using XDPeople.UI;
-using XDPeople.UI.BoletoUI;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities.Bank;
-using XDPeople.Framework.Utils;
-using XDPeople.Cadastre;
-using XDPeople.Framework;
-using XDPeople.Data.Providers;
-using XDPeople.UI.Cadastre;
-using CaixaEletronica.Entities;
+using RalnoRa;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.UI;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Framework;
+using RalnoRa.Data.Providers;
 
 namespace XRest
 {
@@ -840,7 +833,7 @@ namespace XRest
                 else
                 {
                     // New BOM composite items cannot be saved from this form.
-                    if (_currentItem.ItemType == (int)XDPeople.Utils.ItemType.COMPOSTO_BOM)
+                    if (_currentItem.ItemType == (int)RalnoRa.Utils.ItemType.COMPOSTO_BOM)
                     {
                         MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(43491));
                         return;

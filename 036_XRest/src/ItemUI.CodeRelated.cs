@@ -1,16 +1,10 @@
 using System;
 using System.Linq;
-using MonoReports.Model;
-using RalnoRa.Classes;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.MobileRotation;
-using RalnoRa.Objects.Combo;
 using RalnoRa.Utils;
 using System.Windows.Forms;
-using Fixed = RalnoRa.Classes.Fixed;
 using Log = RalnoRa.Utils.Log;
-using Utilities = RalnoRa.Utils.Inject.Utilities;
 using RalnoRa.GC;
 
 namespace XRest

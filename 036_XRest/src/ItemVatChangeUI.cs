@@ -2,13 +2,11 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Gtk;
-using HollyLibrary.UI;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Settings;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Extensions;
+using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Extensions;
 using NLog;
 
 namespace XRest
@@ -370,7 +368,7 @@ namespace XRest
 
             // The picker shows tax codes by description. Codes are taken only from tax groups of
             // the configured region, and each code id appears once.
-            Dictionary<Object, String> dicTaxCode = new Dictionary<Object, String>();
+            Dictionary<object, String> dicTaxCode = new Dictionary<object, String>();
 
             foreach (XConfigTaxGroupBE taxGroupe in GlobalVars.GlobalListTaxesGroups.Where(tg => tg.RegionId == GlobalVars.GlobalXConfigBE.RegionId))
             {

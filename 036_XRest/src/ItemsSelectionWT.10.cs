@@ -16,20 +16,17 @@ using RalnoRa.License;
 using RalnoRa.Loyalty_Processor;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Extensions;
+using static RalnoRa.Utils.Extensions;
 using RalnoRa.Utils.GC.Widgets;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.InvoiceGeneration;
 using XRest.LR_Business.Reports;
 using XRest.Localization;
 using XRest.Process;
 using Action = System.Action;
 using DataRow = System.Data.DataRow;
-using MessageType = RalnoRa.Framework.MessageType;
 using Table = Gtk.Table;
 using TreeViewColumnSizing = Gtk.TreeViewColumnSizing;
-using Utilities = RalnoRa.Utils.Utilities;
-using WA = RalnoRa.Entities.Widgets.WA;
 
 namespace XRest
 {

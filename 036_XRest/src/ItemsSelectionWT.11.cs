@@ -1,11 +1,8 @@
 using Gdk;
 using Gtk;
-using MessagingToolkit.QRCode.Codec;
-using MonoReports;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json;
 
-using Resources;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,25 +10,12 @@ using System.Linq;
 using System.Security.Cryptography;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.DataCommunication;
-using RalnoRa.Date;
 using RalnoRa.Entities;
-using RalnoRa.Images;
 using RalnoRa.License;
-using RalnoRa.Printing;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Structures;
-using XRest.Interface.CommunicationObjects;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.InvoiceGeneration;
-using XRest.Utils;
-using XRest.Utils.PaymentMethods;
 using Timer = System.Timers.Timer;
-using RalnoRa.Data.SaftUniversal;
-using RalnoRa.Business.SaftUniversal;
-using RalnoRa.Data.Taxes;
-using RalnoRa.Business.SheetToSupplier;
-using RalnoRa.Business.SmartPos.ProfessionalServices;
 
 
 namespace XRest
@@ -288,14 +272,14 @@ namespace XRest
                     {
                         if (GlobalVars.GlobalListItemBE.Count > 0)
                         {
-                            Window win;
+                            Gtk.Window win;
                             if (GlobalVars.GlobalListItemBE != null)
                             {
                                 if (GlobalVars.GlobalListItemBE.Count > 0)
                                 {
                                     // The empty window is shown before parsing so the family
                                     // picker has a modal parent centered on the main window.
-                                    win = new Window("");
+                                    win = new Gtk.Window("");
                                     win.WindowPosition = WindowPosition.CenterOnParent;
                                     win.Decorated = false;
                                     win.Modal = true;

@@ -11,7 +11,7 @@ using Gtk;
 using RalnoRa.DataUtils;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.CommonSystem;
 using RalnoRa.Utils.BackupUtilCLR;
 using RalnoRa.License;
@@ -293,7 +293,7 @@ namespace XRest
 		/// <returns>The button.</returns>
 		/// <param name="sender">Sender.</param>
 		/// <param name="args">Arguments.</param>
-		public ButtonBE GetButton(Object sender, EventArgs args)
+		public ButtonBE GetButton(object sender, EventArgs args)
 		{
 			var ret = new ButtonBE();
 
@@ -597,7 +597,7 @@ namespace XRest
 			if(response == MessageDG.MessageResponse.Yes){
 				// The backup folder is resolved two levels above the current working directory and
 				// is created on first use.
-				String backupPath = Path.GetFullPath("..{0}..{0}backups".build(Path.DirectorySeparatorChar));
+				String backupPath = System.IO.Path.GetFullPath("..{0}..{0}backups".build(System.IO.Path.DirectorySeparatorChar));
 				if(!Directory.Exists(backupPath))
 				{
 					Directory.CreateDirectory(backupPath);
@@ -776,7 +776,7 @@ namespace XRest
 			Function.ShowActiveProtectionWarnings(mainWindow);
 
 			var execDir = Directory.GetCurrentDirectory();
-			var execPath = String.Format("{0}{1}shutdown.sh",execDir,Path.DirectorySeparatorChar);
+			var execPath = String.Format("{0}{1}shutdown.sh",execDir,System.IO.Path.DirectorySeparatorChar);
 			try
 			{
 				// A par of 2 passes 0 to DoExitWin; any other value passes 1. On non-Windows
@@ -815,7 +815,7 @@ namespace XRest
 		public void PRINTTESTLINUX()
 		{
 			var execDir = Directory.GetCurrentDirectory();
-			var execPath = String.Format("{0}{1}linuxpt",execDir,Path.DirectorySeparatorChar);
+			var execPath = String.Format("{0}{1}linuxpt",execDir,System.IO.Path.DirectorySeparatorChar);
 
 			try
 			{
@@ -937,11 +937,11 @@ namespace XRest
 				// The bundled support tool is started from a tools folder two levels above the
 				// working directory, choosing the build that matches the platform.
 				if (Platform.IsWindows)
-					Process.Start(Path.GetFullPath("..//..//tools//suportexd_win.exe"));
+					Process.Start(System.IO.Path.GetFullPath("..//..//tools//suportexd_win.exe"));
 				else if(Platform.IsMac)
-					Process.Start(Path.GetFullPath("..//..//tools//suportexd_mac.app//Contents//MacOS//TeamViewerQS"));
+					Process.Start(System.IO.Path.GetFullPath("..//..//tools//suportexd_mac.app//Contents//MacOS//TeamViewerQS"));
 				else if(Platform.IsX11)
-					Process.Start(Path.GetFullPath("..//..//tools//suportexd_linux//teamviewer7//teamviewer"));
+					Process.Start(System.IO.Path.GetFullPath("..//..//tools//suportexd_linux//teamviewer7//teamviewer"));
 			}
 			catch (Exception e)
 			{

@@ -15,25 +15,14 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
-using XRest.Models;
 
 using Gtk;
 
-using MessagingToolkit.QRCode;
-using MessagingToolkit.QRCode.Codec;
-using MessagingToolkit.QRCode.Codec.Data;
-using Language = RalnoRa.Utils.Localization.Language;
-using RalnoRa.Model.P2P.Client;
-using RalnoRa.Model.Local.Client;
-using RalnoRa.Utils.CiaTef;
 using Stream = System.IO.Stream;
 using RalnoRa.Model;
-using RalnoRa.Model.Enums;
 using System.Security.Permissions;
-using DanfeSharp.Elements;
-using RalnoRa.Utils.DTO;
 using System.Net.NetworkInformation;
 using NLog;
 using XRest.DivAccount;
@@ -341,7 +330,7 @@ namespace XRest
 						tmpTxt.AppendLine("Mesa " + tableGroup.SaleZoneAreaId + "\n");
 						// Header rows use null for QNT because that column is typed decimal and
 						// cannot take an empty string.
-						dtMABELTAS.Rows.Add(new Object[] { ("Mesa " + tableGroup.SaleZoneAreaId), "", "", null, "", "" });
+						dtMABELTAS.Rows.Add(new object[] { ("Mesa " + tableGroup.SaleZoneAreaId), "", "", null, "", "" });
 						string employee = "";
 						foreach (var user in (from userdoc in tableGroup.Document
 							group userdoc by userdoc.CreationUserId into UsersDocuments
@@ -361,7 +350,7 @@ namespace XRest
 									Log.Write(e);
 								}
 							}
-							dtMABELTAS.Rows.Add(new Object[] { "", ("Empr. " + employee), "", null, "", "" });
+							dtMABELTAS.Rows.Add(new object[] { "", ("Empr. " + employee), "", null, "", "" });
 							tmpTxt.AppendLine("Empregado: " + employee + "\n");
 							tmpTxt.AppendLine("Art.                     Preco" + "\n");
 							foreach (var document in user.Documents)
@@ -371,17 +360,17 @@ namespace XRest
 								if (document.ItemDescription.Length > 12)
 								{
 									tmpTxt.AppendLine(document.ItemDescription.Substring(0, 12) + "      " + string.Format("{0:0.00}", document.Total) + "€" + "\n");
-									dtMABELTAS.Rows.Add(new Object[] { "", "", document.ItemDescription.Substring(0, 12), document.Quantity, string.Format("{0:0.00}", document.RetailPrice), string.Format("{0:0.00}", document.Total) });
+									dtMABELTAS.Rows.Add(new object[] { "", "", document.ItemDescription.Substring(0, 12), document.Quantity, string.Format("{0:0.00}", document.RetailPrice), string.Format("{0:0.00}", document.Total) });
 								}
 								else
 								{
 									tmpTxt.AppendLine(document.ItemDescription + "      " + string.Format("{0:0.00}", document.Total) + "€" + "\n");
-									dtMABELTAS.Rows.Add(new Object[] { "", "", document.ItemDescription, document.Quantity, string.Format("{0:0.00}", document.RetailPrice), string.Format("{0:0.00}", document.Total) });
+									dtMABELTAS.Rows.Add(new object[] { "", "", document.ItemDescription, document.Quantity, string.Format("{0:0.00}", document.RetailPrice), string.Format("{0:0.00}", document.Total) });
 								}
 							}
 							tmpTxt.AppendLine("Total                     " + string.Format("{0:0.00}", user.Total) + "€" + "\n");
 						}
-						dtMABELTAS.Rows.Add(new Object[] { "", "", "", null, "", ("TOTAL " + string.Format("{0:0.00}", tableGroup.Total)) });
+						dtMABELTAS.Rows.Add(new object[] { "", "", "", null, "", ("TOTAL " + string.Format("{0:0.00}", tableGroup.Total)) });
 						total += Math.Round(tableGroup.Total, 2, MidpointRounding.AwayFromZero);
 					}
 
@@ -405,7 +394,7 @@ namespace XRest
 							{
 								if (!dtOpenTables.Rows[i].IsNull("MESA"))
 								{
-									dtMABELTAS.Rows.Add(new Object[] { "Mesa " + dtOpenTables.Rows[i]["MESA"].ToString(), "", "", null, "", "" });
+									dtMABELTAS.Rows.Add(new object[] { "Mesa " + dtOpenTables.Rows[i]["MESA"].ToString(), "", "", null, "", "" });
 								}
 							}
 						}

@@ -8,19 +8,12 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Drawing.Imaging;
 
-using XDPeople.Bridge;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.ENotas;
-using XDPeople.GC.NFCe;
-using XDPeople.GC.NFe;
-using XDPeople.GC.Regime;
-using XDPeople.GC.SAT;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.MonoHelper;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -56,7 +49,7 @@ namespace XRest
                         // recalculation takes priority; otherwise only taxes are recomputed.
                         if (IniFile.TerminalConfiguration.AutoRecalculateDocument || !documentController.SameRegion)
                         {
-                            if (SolroMex.XDProgram != XDPeople.License.XDProg.XDPrint)
+                            if (SolroMex.XDProgram != RalnoRa.License.XDProg.XDPrint)
                                 ENVIA(Db.CurrentDatabase.Clone(),
                                            GlobalVars.GlobalBoardNumber,
                                            GlobalVars.GlobalEmployeeNumber,
@@ -594,7 +587,7 @@ namespace XRest
             // lines are parked.
             int total = documentController.CountNew;
 
-            if (SolroMex.XDProgram == XDPeople.License.XDProg.XDPrint)
+            if (SolroMex.XDProgram == RalnoRa.License.XDProg.XDPrint)
                 total = documentController.Count;
 
             if (total <= 0)
@@ -653,7 +646,7 @@ namespace XRest
                 else
                 {
                     // A table must be selected first, except on the print-only program.
-                    if (GlobalVars.GlobalBoardNumber <= 0 && SolroMex.XDProgram != XDPeople.License.XDProg.XDPrint)
+                    if (GlobalVars.GlobalBoardNumber <= 0 && SolroMex.XDProgram != RalnoRa.License.XDProg.XDPrint)
                     {
                         MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(2003));
                         return;

@@ -6,11 +6,10 @@ using Autofac;
 using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.Data.SQLite;
 using RalnoRa.Entities;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using IniFile = RalnoRa.Utils.IniFile;
 
 namespace XRest

@@ -11,7 +11,7 @@ using RalnoRa.Data;
 using RalnoRa.Data.Repository;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using static XRest.SkinUtilsUI.Background;
 using static XRest.SkinUtilsUI.Font;

@@ -4,15 +4,14 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Data;
-using XDPeople.Framework;
-using XDPeople.Utils.Localization;
-using XRest.OS;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Localization;
 using XRest;
-using EntityProvider = XDPeople.Data.EntityProvider;
+using EntityProvider = RalnoRa.Data.EntityProvider;
 
 namespace XRest
 {

@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Framework;
-using XDPeople.Business;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Framework;
+using RalnoRa.Business;
+using RalnoRa.Entities;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Entities.CommonStructures;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -53,7 +52,7 @@ namespace XRest
 			var priceManager = new PriceTableManager(dbContext);
 			var saleZoneAreaObjectBe = (SaleZoneAreaObjectBE)null;
 
-			if (SolroMex.XDProgram == XDPeople.License.XDProg.XDRestaurant)
+			if (SolroMex.XDProgram == RalnoRa.License.XDProg.XDRestaurant)
 			{
 				LockedCardsBE lockedcard = Function.VerifyCardIsLocked(boardNumber.ToString(), dbContext);
 				if (lockedcard != null)
@@ -172,7 +171,7 @@ namespace XRest
 
 					if (itemBeInMemory.ItemType == (int)ItemType.Campaign)
 					{
-						if (!SolroMex.IsModuleActive(XDPeople.License.LicenseModules.IDTECH))
+						if (!SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.IDTECH))
 						{
 							rejectMessage = Language.Translate(40038);
 							itemBeInMemory = null;
@@ -276,7 +275,7 @@ namespace XRest
 				// Verificar campos fiscais
 				if (GlobalVars.GlobalIsBrazil)
 				{
-					if (!XDPeople.Business.Brazil.ItemFiscalBrazilValidator.ItemMeetsMinimumFiscalRequirements(plu))
+					if (!RalnoRa.Business.Brazil.ItemFiscalBrazilValidator.ItemMeetsMinimumFiscalRequirements(plu))
 					{
 						MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, "Dados fiscais do produto " + plu + " não estão preenchidos corretamente. Por favor verifique o cadastro.");
 					}
@@ -284,7 +283,7 @@ namespace XRest
 
 				ItemDocAttributeInfo attributeInfo = null;
 
-				if (SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ATRIBUTOS_PRODUTOS) && itemBeInMemory.AttributeInfo != null &&
+				if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ATRIBUTOS_PRODUTOS) && itemBeInMemory.AttributeInfo != null &&
 						itemBeInMemory.AttributeInfo.Attributes != null && itemBeInMemory.AttributeInfo.Attributes.Count > 0)
 				{
 					if (!string.IsNullOrEmpty(attributeKey))
@@ -353,7 +352,7 @@ namespace XRest
 				}
 
 				if (IniFile.TerminalConfiguration.RequestBarNumber && !GlobalVars.GlobalIsDelivery
-					&& SolroMex.XDProgram == XDPeople.License.XDProg.XDRestaurant)
+					&& SolroMex.XDProgram == RalnoRa.License.XDProg.XDRestaurant)
 				{
 					BAR_REQUESTED(mainWindow);
 					if (mainWindow.GetBar() == 0)
@@ -520,7 +519,7 @@ namespace XRest
 					&& itemBeInMemory.ItemType != (int)ItemType.BaseForComplement && !itemIsReserved
 					&& itemMenuBE == null && itemBeInMemory.AskingPrice && !GlobalVars.GlobalIsDelivery
 					|| (price == Decimal.Zero && itemBeInMemory.AskingPrice && itemBeInMemory.ItemType == (int)ItemType.BaseForOrder
-					&& itemBeInMemory.CompositeType == XDPeople.Utils.CompositeType.ItemList && itemBeInMemory.CompositePriceType == XDPeople.Utils.CompositePriceType.ItemSum))
+					&& itemBeInMemory.CompositeType == RalnoRa.Utils.CompositeType.ItemList && itemBeInMemory.CompositePriceType == RalnoRa.Utils.CompositePriceType.ItemSum))
 				{
 					/* CHANGE DESCRIPTION AND/OR PRICE */
 					KeyboardDG keyboard = new KeyboardDG(Language.Translate(71), "0", window, DialogFlags.Modal);
@@ -687,7 +686,7 @@ namespace XRest
 				}
 
 				// Card series consumption limits
-				if (SolroMex.XDProgram == XDPeople.License.XDProg.XDRestaurant)
+				if (SolroMex.XDProgram == RalnoRa.License.XDProg.XDRestaurant)
 				{
 					SeriesDiscountBE tableSeries = tableManager.GetSeriesDiscountForTable(boardNumber);
 					if (tableSeries != null)
@@ -1096,7 +1095,7 @@ namespace XRest
 				// Item "9002" does not update the customer display.
 				if (!itemBeInMemory.KeyId.Equals("9002"))
 				{
-					XDPeople.PosDevices.Display.SetMessage(documentBody.ItemDescription,
+					RalnoRa.PosDevices.Display.SetMessage(documentBody.ItemDescription,
 										 documentBody.Quantity.ToString(),
 										 string.Format("{0:" + GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", documentBody.RetailPrice),
 										 string.Format("{0:" + GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", documentController.VirtualTotal) + GlobalVars.GlobalActualCurrency.KeyId,
@@ -1275,7 +1274,7 @@ namespace XRest
 			catch (Exception ex)
 			{
 				MessageDG.ShowExclamation(mainWindow, Language.Translate(32275), Language.Translate(44450) + ":\n" + ex.Message);
-				XDPeople.Utils.Log.Write(ex);
+				RalnoRa.Utils.Log.Write(ex);
 			}
 		}
 	}

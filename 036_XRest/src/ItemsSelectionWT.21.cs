@@ -5,8 +5,6 @@ using System.Threading;
 using Gdk;
 using Gtk;
 using Pango;
-using RalnoRa.BO;
-using RalnoRa.Controller;
 using RalnoRa.Model;
 using RalnoRa.Utils;
 
@@ -15,13 +13,6 @@ namespace XRest
     [ToolboxItem(true)]
     public partial class ItemsSelectionWT : BinContainer
     {
-        public MainWindow mainWindow;
-        public Table tableButtons;
-        public ButtonMatrixBE matrixButtons;
-        public ButtonBE buttonActivo;
-        public int pageNumber;
-        public Thread t;
-        public static List<int> ListOfPages;
 
         /// <summary>
         /// Sizes a blank button to one grid cell and inserts it at the first free cell; returns

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using Gtk;
 using GtkColorPicker;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.BusinessAccountFlow.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Business;
@@ -14,7 +14,7 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.FiscalifyUtils.Config;
 using RalnoRa.Convenio.Database;
 using RalnoRa.Utils.GraphicUtils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Parameters;
 using RalnoRa.Utils.CashierParameters;
 

@@ -4,12 +4,10 @@ using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.ExceptionClasses;
 using RalnoRa.GC.Reports;
 using RalnoRa.Service;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Printer;
+using static RalnoRa.Utils.Localization;
 using Fixed = Gtk.Fixed;
 using Image = Gtk.Image;
 using Key = Gdk.Key;
@@ -21,31 +19,8 @@ namespace XRest
 	public partial class ItemsSelectionWT : BinContainer
 	{
 		//Atributes / Properties
-		public Label labelTime;
-		public Label labelMessage;
-		public Table tableMessage;
-		public Label labelA1;
-		public Label labelA2;
-		public Label labelA3;
-		public Label labelA4;
-		public Label labelA5;
-		public Label labelA6;
-		public Label labelA7;
-		public Label labelA8;
-		public Label labelA9;
-		public Label labelA10;
-		public MainWindow mainWindow;
 		public decimal totalPriceValue = 0m;
 		public int pageNumber = 0;
-		public DataGridList<DocumentBodyBE> dataGridListView;
-		Label lblProduct, lblQuantity, lblPrice, lblDiscount;
-		public Label labelPageNumber;
-		public Label labelTotalValue;
-		public Label labelSeries;
-		public Label labelWorkingDate;
-		public Fixed fixedTableConfigLines;
-		public Fixed fixedInformation;
-		public DocumentControllerBO documentController;
 
 		private void LoadController()
 		{

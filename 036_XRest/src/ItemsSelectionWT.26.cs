@@ -515,7 +515,7 @@ namespace XRest
         {
             foreach (Int32 key in MainWindow.GlobalPages.Keys)
             {
-                foreach (Object widget in MainWindow.GlobalPages[key].AllChildren)
+                foreach (object widget in MainWindow.GlobalPages[key].AllChildren)
                 {
                     // The exact type test skips subclasses of CustomButtonCC.
                     if (widget.GetType() == typeof(CustomButtonCC))

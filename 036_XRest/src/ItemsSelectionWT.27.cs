@@ -36,7 +36,7 @@ using Color = Gdk.Color;
 using Menu = Gtk.Menu;
 using Toolbar = Gtk.Toolbar;
 using Path = System.IO.Path;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.NET.Licence;
 using RalnoRa.Entities.Events;
 using RalnoRa.Common;

@@ -1,16 +1,17 @@
 using Gdk;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Reports.TSM01V1;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.TSM01V1;
+using RalnoRa.Utils;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
-using XDPeople.GC.Reports.ICoupon;
+using RalnoRa.GC.Reports.ICoupon;
+using Key = Gdk.Key;
 
 namespace XRest
 {
@@ -509,7 +510,7 @@ namespace XRest
             if (!Function.ValidatePermission(mainWindow.GetCurrentEmployeeNumber(), Permission.ConfigurationGeral) &&
                 !Function.ValidatePermission(mainWindow.GetCurrentEmployeeNumber(), Permission.AllMenus))
             {
-                MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(347));
+                MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(347));
                 return;
             }
 
@@ -563,7 +564,7 @@ namespace XRest
             if (!Function.ValidatePermission(mainWindow.GetCurrentEmployeeNumber(), Permission.ConfigurationGeral) &&
                  !Function.ValidatePermission(mainWindow.GetCurrentEmployeeNumber(), Permission.AllMenus))
             {
-                MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(347));
+                MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(347));
                 return;
             }
 

@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using NLog;
-using XDPeople;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Exceptions;
-using XDPeople.License;
-using XDPeople.Scales;
-using XDPeople.Utils;
-using Language = XDPeople.Utils.Localization.Language;
-using Log = XDPeople.Utils.Log;
-using StringUtils = XDPeople.Utils.StringUtils;
+using RalnoRa;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Exceptions;
+using RalnoRa.License;
+using RalnoRa.Scales;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using Log = RalnoRa.Utils.Log;
+using StringUtils = RalnoRa.Utils.StringUtils;
 
 namespace XRest
 {
@@ -171,7 +171,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex.ToString());
+                RalnoRa.Utils.Log.Write(ex.ToString());
             }
         }
 
@@ -190,7 +190,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex.ToString());
+                RalnoRa.Utils.Log.Write(ex.ToString());
             }
         }
 

@@ -5,7 +5,7 @@ namespace XRest
   using RalnoRa.Data;
   using RalnoRa.Entities;
   using RalnoRa.Utils;
-  using RalnoRa.Utils.Localization;
+  using static RalnoRa.Utils.Localization;
 
   public partial class ItemsSelectionWT : BinContainer
   {

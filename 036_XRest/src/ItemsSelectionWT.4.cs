@@ -12,35 +12,16 @@ using MySql.Data.MySqlClient;
 using RalnoRa.Data;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Drawing;
-using RalnoRa.Utils.Fiscal;
-using RalnoRa.WebService;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 using RalnoRa.Data.Providers;
-using RalnoRa.Data.Pagers;
-using RalnoRa.Reports;
-using RalnoRa.Business.Reports;
-using RalnoRa.Entities.Info;
-using RalnoRa.Converters;
 using RalnoRa.PosDevices;
-using RalnoRa.Business.WebMenu;
-using RalnoRa.Utils.Emails;
-using RalnoRa.GC.Reports.Templates;
 
-using ChargeBoardPages;
-using CheckoutPages;
-using OrderBoardPages;
-using PrintingTools;
-using TouchKitchen;
 
 using static ChargeBoardPages.ConsumptionEntries;
 
-using MonoReports.Model;
-using MonoReports.Generation;
-using MonoReports.PrintOut;
 using Mono.Unix;
 using Mono.Unix.Native;
 

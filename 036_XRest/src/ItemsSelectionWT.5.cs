@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Business.Brazil;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Loyalty_Processor;
-using XDPeople.Utils;
-using XDPeople.Utils.Exceptions;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Loyalty_Processor;
+using RalnoRa.Utils;
+using RalnoRa.Utils.Exceptions;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
 using XRest.LR_Business.InvoiceGeneration;
 using XRest.LR_Entity.InvoiceGeneration;
@@ -146,7 +146,7 @@ namespace XRest
                 // Card-terminal payments are refunded only when the gateway module is licensed and
                 // the engine has its invoice properties. The refund uses the engine's copy of the
                 // payment list and its DbContext, not the caller's properties.
-                if (engine != null && SolroMex.IsModuleActive(XDPeople.License.LicenseModules.GatewayTPA) && engine.ArePropertiesLoaded<XRestInvoiceProperties>()) {
+                if (engine != null && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.GatewayTPA) && engine.ArePropertiesLoaded<XRestInvoiceProperties>()) {
                     XRestInvoiceProperties defaultProperties = engine.GetProperties<XRestInvoiceProperties>();
                     if (defaultProperties.InvoicePaymentDetailsList != null)
                         TpaMachineTransactionHelpers.Refund(defaultProperties.InvoicePaymentDetailsList, true, defaultProperties.DbContext);
@@ -180,7 +180,7 @@ namespace XRest
             {
                 engine.DumpEngineTrace(ex);
 
-                if (engine != null && SolroMex.IsModuleActive(XDPeople.License.LicenseModules.GatewayTPA) && engine.ArePropertiesLoaded<XRestInvoiceProperties>())
+                if (engine != null && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.GatewayTPA) && engine.ArePropertiesLoaded<XRestInvoiceProperties>())
                 {
                     XRestInvoiceProperties defaultProperties = engine.GetProperties<XRestInvoiceProperties>();
                     if (defaultProperties.InvoicePaymentDetailsList != null)
@@ -292,7 +292,7 @@ namespace XRest
 
                 // Nothing happens without the ItemContracts module or without at least one entity
                 // contract. In that case both references stay unchanged.
-                if (SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ItemContracts) && contractManager != null &&
+                if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ItemContracts) && contractManager != null &&
                     contractManager.EntityContracts.Count > 0) {
                     var salesDocumentProvider = new SalesDocumentProvider(dbContext);
                     contractManager.UndoItemContractChanges(contractDocumentManager);

@@ -28,8 +28,8 @@ namespace XRest
         /// Document header and body items when the flow succeeds; otherwise <see langword="null"/> tuples when the
         /// operation is aborted or fails.
         /// </returns>
-        public (XDPeople.Entities.DocumentHeaderBE documentHeader, List<XDPeople.Entities.DocumentBodyBE> documentBodies) SCONTA(
-            XDPeople.Data.DbUniversal dbContext,
+        public (RalnoRa.Entities.DocumentHeaderBE documentHeader, List<RalnoRa.Entities.DocumentBodyBE> documentBodies) SCONTA(
+            RalnoRa.Data.DbUniversal dbContext,
             int boardNumber,
             int employeeNumber,
             bool fromExternalDevice,
@@ -56,9 +56,9 @@ namespace XRest
             // The auto-send timer is stopped before any early return. This method never restarts
             // it.
             MainWindow.StopAutoSendTimer();
-            if (XDPeople.Utils.GlobalVars.ConsultationMode)
+            if (RalnoRa.Utils.GlobalVars.ConsultationMode)
             {
-                MessageDG.ShowError(mainWindow, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.SolroMex.GetConsultationModeMessage());
+                MessageDG.ShowError(mainWindow, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.SolroMex.GetConsultationModeMessage());
                 return (null, null);
             }
 
@@ -66,21 +66,21 @@ namespace XRest
             // employee missing from the list is let through.
             if (!fromExternalDevice && employeeNumber > 0)
             {
-                var currentUserFunctionDisableActionSUBALL = XDPeople.Utils.GlobalVars.GlobalListEmployee.Find(o => o.Id == employeeNumber);
+                var currentUserFunctionDisableActionSUBALL = RalnoRa.Utils.GlobalVars.GlobalListEmployee.Find(o => o.Id == employeeNumber);
                 if (currentUserFunctionDisableActionSUBALL != null && !currentUserFunctionDisableActionSUBALL.CheckActionPermission("xdpos_operations_subtotal"))
                 {
-                    MessageDG.ShowExclamation(mainWindow, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(57));
+                    MessageDG.ShowExclamation(mainWindow, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(57));
                     return (null, null);
                 }
             }
 
-            XDPeople.Entities.DocumentHeaderBE headerController = null;
+            RalnoRa.Entities.DocumentHeaderBE headerController = null;
             // SCONTA_FLAG stays true while the bill is built, and every exit past this point
             // clears it.
             MainWindow.SCONTA_FLAG = true;
-            List<XDPeople.Entities.DocumentBodyBE> documentItemsList = null;
+            List<RalnoRa.Entities.DocumentBodyBE> documentItemsList = null;
             Logger.Debug("{Method}: tableID:{tableID}.", nameof(SCONTA), boardNumber);
-            var documentCounterProvider = new XDPeople.Data.DocumentCounterProvider(dbContext);
+            var documentCounterProvider = new RalnoRa.Data.DocumentCounterProvider(dbContext);
             
             try
             {
@@ -89,16 +89,16 @@ namespace XRest
                 {
                     Logger.Debug("{Method}: tableID:{tableID}. Inside main block.", nameof(SCONTA), boardNumber);
 
-                    var documentBodyController = new XDPeople.Business.DocumentBodyBO(dbContext);
+                    var documentBodyController = new RalnoRa.Business.DocumentBodyBO(dbContext);
                     // Registers still pending for this terminal and table are sent first, so they
                     // are part of the bill that is read next.
-                    if (documentBodyController.CountTableDocuments("TmpDocumentsBodys" + XDPeople.Utils.IniFile.Terminal, boardNumber) != 0)
+                    if (documentBodyController.CountTableDocuments("TmpDocumentsBodys" + RalnoRa.Utils.IniFile.Terminal, boardNumber) != 0)
                     {
                         //Send current board registers
                         ENVIA(dbContext, boardNumber, employeeNumber, true, fromExternalDevice, terminal, null);
                     }
 
-                    headerController = new XDPeople.Entities.DocumentHeaderBE();
+                    headerController = new RalnoRa.Entities.DocumentHeaderBE();
                     
                     // Reading the table fills the header and replaces documentItemsList, which was
                     // null until this call.
@@ -115,8 +115,8 @@ namespace XRest
                         documentItemsList.RemoveAll(body => body.ItemKeyId == extraParameters.PaymentFeeConfig.TorleDorFees.ProductSku);
 
                     // Set default currency of document
-                    headerController.CurrencyId = XDPeople.Utils.GlobalVars.GlobalActualCurrency.Id;
-                    headerController.CurrencyRate = XDPeople.Utils.GlobalVars.GlobalActualCurrency.EuroConvertionRate;
+                    headerController.CurrencyId = RalnoRa.Utils.GlobalVars.GlobalActualCurrency.Id;
+                    headerController.CurrencyRate = RalnoRa.Utils.GlobalVars.GlobalActualCurrency.EuroConvertionRate;
 
                     //Apply advanced discounts
                     var totalValue = ApplyAdvancedDiscounts(boardNumber, headerController, documentItemsList);
@@ -129,9 +129,9 @@ namespace XRest
                             x.ItemKeyId != "9017" && // SCAN document item
                             x.ItemKeyId != "9011" && // IMPORT document item
                             x.ItemKeyId != "9012" && // Consumption document item
-                            XDPeople.Utils.GlobalVars.GlobalDictionaryItems.ContainsKey(x.ItemKeyId) &&
-                            !XDPeople.Utils.GlobalVars.GlobalDictionaryItems[x.ItemKeyId].IsInformativeEcoTax() && // Not EcoTax
-                            !XDPeople.Utils.GlobalVars.GlobalDictionaryItems[x.ItemKeyId].IsUndeductableEcoTax())
+                            RalnoRa.Utils.GlobalVars.GlobalDictionaryItems.ContainsKey(x.ItemKeyId) &&
+                            !RalnoRa.Utils.GlobalVars.GlobalDictionaryItems[x.ItemKeyId].IsInformativeEcoTax() && // Not EcoTax
+                            !RalnoRa.Utils.GlobalVars.GlobalDictionaryItems[x.ItemKeyId].IsUndeductableEcoTax())
                         .ToList().Count == 0;
 
                     // This only runs for external devices, because the flag is forced off above
@@ -143,7 +143,7 @@ namespace XRest
                         LR_Business.XDOperations.InsertMinimumConsumptionAndEntryPriceForExternalDevice(dbContext, boardNumber, employeeNumber, documentItemsList);
                     }
                     
-                    var documentHeaderController = new XDPeople.Business.DocumentHeaderBO(dbContext);
+                    var documentHeaderController = new RalnoRa.Business.DocumentHeaderBO(dbContext);
                     var adjustFinalSalePriceDocumentBodies = documentHeaderController.CalculateHeader(headerController, documentItemsList, false);
 
                     Logger.Debug("{Method}: tableID:{tableID}. Document header created with Guid:{DocumentGuid}, Number:{DocumentNumber}, Serie:{DocumentSerie}, DocumentTypeId:{DocumentTypeId}, Total:{Total}, PaidAmount:{PaidAmount}, ItemsCount:{ItemsCount}.",
@@ -154,9 +154,9 @@ namespace XRest
                     if (emptyBodyValidation)
                     {
                         MainWindow.SCONTA_FLAG = false;
-                        if (XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.XDMovel ||
-                            XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.XDMovelPRO ||
-                            XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.XREST)
+                        if (RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.XDMovel ||
+                            RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.XDMovelPRO ||
+                            RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.XREST)
                         {
                             if (fromExternalDevice)
                             {
@@ -173,35 +173,35 @@ namespace XRest
                                 // External devices get a MobileException with code 810 and the
                                 // table number; the local path throws a plain exception after
                                 // resetting the selected serie and type.
-                                throw new XDPeople.Entities.MobileException(810, XDPeople.Utils.Localization.Language.Translate(2012), null, boardNumber);
+                                throw new RalnoRa.Entities.MobileException(810, RalnoRa.Utils.Localization.Language.Translate(2012), null, boardNumber);
                             }
 
-                            XDPeople.Utils.GlobalVars.GlobalSelectedSerieId = 0;
-                            XDPeople.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
-                            throw new Exception(XDPeople.Utils.Localization.Language.Translate(2012));
+                            RalnoRa.Utils.GlobalVars.GlobalSelectedSerieId = 0;
+                            RalnoRa.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
+                            throw new Exception(RalnoRa.Utils.Localization.Language.Translate(2012));
                         }
 
                         if (fromExternalDevice)
                         {
-                            throw new XDPeople.Entities.MobileException(810, XDPeople.Utils.Localization.Language.Translate(11000), null, boardNumber);
+                            throw new RalnoRa.Entities.MobileException(810, RalnoRa.Utils.Localization.Language.Translate(11000), null, boardNumber);
                         }
 
-                        XDPeople.Utils.GlobalVars.GlobalSelectedSerieId = 0;
-                        XDPeople.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
-                        throw new Exception(XDPeople.Utils.Localization.Language.Translate(11000));
+                        RalnoRa.Utils.GlobalVars.GlobalSelectedSerieId = 0;
+                        RalnoRa.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
+                        throw new Exception(RalnoRa.Utils.Localization.Language.Translate(11000));
                     }
 
                     //Checks if is to calculate ServiceTax
                     decimal serviceTaxValue = default;
 
-                    if (XDPeople.Utils.GlobalVars.GlobalCalculateServiceTax && XDPeople.Utils.GlobalVars.GlobalIsBrazil)
+                    if (RalnoRa.Utils.GlobalVars.GlobalCalculateServiceTax && RalnoRa.Utils.GlobalVars.GlobalIsBrazil)
                     {
                         serviceTaxValue = documentBodyController.CalculateServiceTax(documentItemsList, false, true, fromExternalDevice);
                     }
 
                     // Account object created to ease manipulation of the document ticket lines
                     // (the bill to client doesn't matter at this point)
-                    var entityAccount = new XDPeople.Entities.Entity
+                    var entityAccount = new RalnoRa.Entities.Entity
                     {
                         KeyId = "0",
                         Name = "Consumidor Final",
@@ -209,9 +209,9 @@ namespace XRest
                     };
 
                     //Check if Session is Auto and Close Session if neccessary
-                    XDPeople.Entities.XConfigBE xconfig = new XDPeople.Entities.XConfigBE();
-                    XDPeople.Data.XConfigMemoryHelper xConfigMemoryHelper = new XDPeople.Data.XConfigMemoryHelper(dbContext);
-                    xconfig = xConfigMemoryHelper.Get(XDPeople.Utils.IniFile.ConfigID);
+                    RalnoRa.Entities.XConfigBE xconfig = new RalnoRa.Entities.XConfigBE();
+                    RalnoRa.Data.XConfigMemoryHelper xConfigMemoryHelper = new RalnoRa.Data.XConfigMemoryHelper(dbContext);
+                    xconfig = xConfigMemoryHelper.Get(RalnoRa.Utils.IniFile.ConfigID);
                     
                     // The session may be closed automatically here, before the session and shift
                     // values are copied into the header.
@@ -221,23 +221,23 @@ namespace XRest
                     var documentSerieId = 0;
                     var documentTypeId = 0;
 
-                    XDPeople.Data.SaleZoneAreaObjectProvider saleZoneAreaObjectProvider = new(dbContext);
+                    RalnoRa.Data.SaleZoneAreaObjectProvider saleZoneAreaObjectProvider = new(dbContext);
                     var currentSaleZoneAreaObject = saleZoneAreaObjectProvider.Get(boardNumber);
 
                     // Single throws when the employee is not in the list, or appears more than
                     // once; that throw is handled by the catch block.
-                    var currentUser = XDPeople.Utils.GlobalVars.GlobalListEmployee.Single(l => l.Id == employeeNumber);
+                    var currentUser = RalnoRa.Utils.GlobalVars.GlobalListEmployee.Single(l => l.Id == employeeNumber);
 
                     //Get the correct DocumentsTypes info
-                    XDPeople.Entities.XConfigDocumentsTypesBE selectedDocumentType = null;
+                    RalnoRa.Entities.XConfigDocumentsTypesBE selectedDocumentType = null;
 
                     // The document type is chosen in this order: the one picked on screen, then
                     // the table's default, then the user's default, then the first configured "CM"
                     // type. Each choice is kept only if its invoice type is "CM", and a later step
                     // runs only while nothing has been chosen yet.
-                    if (XDPeople.Utils.GlobalVars.GlobalSelectedDocumentTypeId > 0)
+                    if (RalnoRa.Utils.GlobalVars.GlobalSelectedDocumentTypeId > 0)
                     {
-                        selectedDocumentType = XDPeople.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.Id == XDPeople.Utils.GlobalVars.GlobalSelectedDocumentTypeId);
+                        selectedDocumentType = RalnoRa.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.Id == RalnoRa.Utils.GlobalVars.GlobalSelectedDocumentTypeId);
 
                         if (selectedDocumentType != null && selectedDocumentType.InvoiceType.ToUpper() == "CM")
                         {
@@ -247,7 +247,7 @@ namespace XRest
 
                     if (currentSaleZoneAreaObject.DefaultDocumentTypeId > 0 && documentTypeId == 0)
                     {
-                        selectedDocumentType = XDPeople.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.Id == currentSaleZoneAreaObject.DefaultDocumentTypeId);
+                        selectedDocumentType = RalnoRa.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.Id == currentSaleZoneAreaObject.DefaultDocumentTypeId);
 
                         if (selectedDocumentType != null && selectedDocumentType.InvoiceType.ToUpper() == "CM")
                         {
@@ -257,7 +257,7 @@ namespace XRest
 
                     if (currentUser.DefaultDocumentTypeId > 0 && documentTypeId == 0)
                     {
-                        selectedDocumentType = XDPeople.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.Id == currentUser.DefaultDocumentTypeId);
+                        selectedDocumentType = RalnoRa.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.Id == currentUser.DefaultDocumentTypeId);
 
                         if (selectedDocumentType != null && selectedDocumentType.InvoiceType.ToUpper() == "CM")
                         {
@@ -269,7 +269,7 @@ namespace XRest
                     {
                         // This fallback compares "CM" case-sensitively, unlike the ToUpper checks
                         // above.
-                        selectedDocumentType = XDPeople.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.InvoiceType == "CM");
+                        selectedDocumentType = RalnoRa.Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Find(o => o.InvoiceType == "CM");
                         
                         if (selectedDocumentType != null)
                         {
@@ -281,7 +281,7 @@ namespace XRest
                     // is still true here and the selected serie and type are not reset.
                     if (documentTypeId == 0)
                     {
-                        MessageDG.ShowExclamation(mainWindow, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(14071));
+                        MessageDG.ShowExclamation(mainWindow, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(14071));
                         return (null, null);
                     }
                 
@@ -292,22 +292,22 @@ namespace XRest
                         // none has ItemType 12. An empty list also passes TrueForAll, but the
                         // empty-bill check above already threw for that case.
                         if (documentItemsList.TrueForAll(body => body.RetailPrice == 0 && body.ItemType != 12))
-                            throw new XDPeople.Business.DocumentValidationException(XDPeople.Utils.Localization.Language.Translate(34153));
+                            throw new RalnoRa.Business.DocumentValidationException(RalnoRa.Utils.Localization.Language.Translate(34153));
                     }
                     
                     //Get and test DocumentSerie
-                    documentSerieId = XDPeople.Business.DocumentSeriesSelector.Select(documentTypeId, currentUser,
+                    documentSerieId = RalnoRa.Business.DocumentSeriesSelector.Select(documentTypeId, currentUser,
                         currentSaleZoneAreaObject);
 
                     // A serie passed in through extraParameters replaces the one chosen by the
                     // selector.
                     var documentSerieObject = documentSerieSelected ?? Function.GetDocumentSeriesById(documentSerieId);
                     
-                    XDPeople.Data.DocumentSeriesProvider documentSeriesProvider = new(dbContext);
+                    RalnoRa.Data.DocumentSeriesProvider documentSeriesProvider = new(dbContext);
                     documentSeriesProvider.VerifySerieUse(selectedDocumentType, documentSerieObject, currentUser,
                         entityAccount);
 
-                    XDPeople.Entities.XConfigDocumentsCountersBE documentCounter =
+                    RalnoRa.Entities.XConfigDocumentsCountersBE documentCounter =
                         documentCounterProvider.GetDocumentCounter(documentTypeId, documentSerieObject.Id,
                             xconfig); // Locks the counter
 
@@ -322,17 +322,17 @@ namespace XRest
                         }
 
                         MainWindow.SCONTA_FLAG = false;
-                        throw new XDPeople.Data.LicenseMismatchException(XDPeople.Utils.Localization.Language.Translate(33791));
+                        throw new RalnoRa.Data.LicenseMismatchException(RalnoRa.Utils.Localization.Language.Translate(33791));
                     }
 
-                    headerController.Terminal = XDPeople.Utils.IniFile.Terminal;
+                    headerController.Terminal = RalnoRa.Utils.IniFile.Terminal;
                     headerController.ServiceTaxPercentageHolder = xconfig.ServiceTxtTax;
                     headerController.TotalWithoutServiceTaxHolder = headerController.Total - serviceTaxValue;
                     headerController.TotalServiceTax = serviceTaxValue;
                     headerController.Session = xconfig.Session;
                     headerController.Shift = xconfig.Shift;
                     headerController.SaleZoneAreaObjectId = boardNumber;
-                    headerController.IdShop = XDPeople.Utils.IniFile.TerminalConfiguration.IdShop;
+                    headerController.IdShop = RalnoRa.Utils.IniFile.TerminalConfiguration.IdShop;
                     headerController.DocumentTypeDescriptionHolder = documentCounter.DocumentDescriptionHolder;
                     headerController.DocumentKeyId = documentCounter.DocumentShortDescriptionHolder;
                     headerController.CashierFlow= selectedDocumentType.CashierFlow;
@@ -394,7 +394,7 @@ namespace XRest
                     // For this country code the hash takes the invoice type as the type key and
                     // the document key joined with the serie id as the serie key. Everywhere else
                     // it takes the document key and the bare serie id.
-                    if (XDPeople.Utils.SolroMex.ClientCountryCode == 244)
+                    if (RalnoRa.Utils.SolroMex.ClientCountryCode == 244)
                     {
                         documentTypeKeyId = headerController.InvoiceType;
                         serieDocTypeKey = headerController.DocumentKeyId + headerController.SerieId;
@@ -404,18 +404,18 @@ namespace XRest
                     // the counter must have been read under the lock and must be saved with this
                     // new hash only after the header insert succeeds. The total is divided by
                     // CurrencyRate, so a zero rate fails here and goes to the catch block.
-                    headerController.SignatureHashPT = XDPeople.Utils.XDCrypt.GetInstance()
+                    headerController.SignatureHashPT = RalnoRa.Utils.XDCrypt.GetInstance()
                         .GetSignatureHash(headerController.CreationDate, headerController.OsDate, headerController.Number,
                             headerController.Total / headerController.CurrencyRate,
                             documentCounter.SignatureHashPT,
                             documentTypeKeyId, serieDocTypeKey,
                             0.52931m);
 
-                    headerController.SignatureVersionPT = XDPeople.Utils.XDCrypt.GetInstance().GetKeyVersion();
+                    headerController.SignatureVersionPT = RalnoRa.Utils.XDCrypt.GetInstance().GetKeyVersion();
                     headerController.SignatureStampPT =
-                        XDPeople.Utils.XDCrypt.GetInstance().GetSignatureStamp(headerController.SignatureHashPT);
+                        RalnoRa.Utils.XDCrypt.GetInstance().GetSignatureStamp(headerController.SignatureHashPT);
 
-                    headerController.NumDocCX = XDPeople.Utils.IniFile.TerminalConfiguration.NumDocCX;
+                    headerController.NumDocCX = RalnoRa.Utils.IniFile.TerminalConfiguration.NumDocCX;
 
                     // The tax region comes from the entity when it has one above 0, otherwise from
                     // the configuration.
@@ -424,7 +424,7 @@ namespace XRest
                     //Ensure that the totals are the same (rounding problems)
                     if (headerController.TotalNetAmount + headerController.TotalTaxAmount != headerController.Total)
                     {
-                        throw new Exception(XDPeople.Utils.Localization.Language.Translate(14025));
+                        throw new Exception(RalnoRa.Utils.Localization.Language.Translate(14025));
                     }
 
                     Logger.Debug("{Method}: tableID:{tableID}. Before inserting document header created with Guid:{DocumentGuid}, Number:{DocumentNumber}, Serie:{DocumentSerie}, DocumentTypeId:{DocumentTypeId}, Total:{Total}, PaidAmount:{PaidAmount} ItemsCount:{ItemsCount}.",
@@ -432,16 +432,16 @@ namespace XRest
                         headerController.Guid, headerController.Number, headerController.SerieId, headerController.DocumentTypeId, headerController.Total, headerController.PaidAmount, documentItemsList.Count);
                     
                     //Insert Header and body into database  
-                    XDPeople.Data.Providers.DocumentBodyProvider documentBodyProvider = new(dbContext);
+                    RalnoRa.Data.Providers.DocumentBodyProvider documentBodyProvider = new(dbContext);
                     // Bodies are inserted before the header; a false result throws before anything
                     // else is written.
                     if (documentBodyProvider.DocumentBodySubInsert(headerController, documentItemsList))
                     {
-                        headerController.ClientVat = XDPeople.Utils.SolroMex.ClientVat;
+                        headerController.ClientVat = RalnoRa.Utils.SolroMex.ClientVat;
                         // The checksum hashes type id, number, serie id and client VAT joined with
                         // no separators, so 1, 23, 4 and 12, 3, 4 give the same input string.
-                        headerController.CheckSum = XDPeople.Utils.Hash.GetHash(headerController.DocumentTypeId.ToString() + headerController.Number + headerController.SerieId + XDPeople.Utils.SolroMex.ClientVat,
-                            XDPeople.Utils.Hash.HashType.SHA256, Encoding.UTF8);
+                        headerController.CheckSum = RalnoRa.Utils.Hash.GetHash(headerController.DocumentTypeId.ToString() + headerController.Number + headerController.SerieId + RalnoRa.Utils.SolroMex.ClientVat,
+                            RalnoRa.Utils.Hash.HashType.SHA256, Encoding.UTF8);
                         
                         if (documentHeaderController.DbInsert(headerController, "DocumentsHeadersSub") == 0)
                         {
@@ -464,26 +464,26 @@ namespace XRest
                             // header insert removes them to keep bodies from pointing at a header
                             // that does not exist.
                             documentBodyProvider.RollBackDocumentBodies("DocumentsBodysSub", headerController);
-                            throw new Exception(XDPeople.Utils.Localization.Language.Translate(14025));
+                            throw new Exception(RalnoRa.Utils.Localization.Language.Translate(14025));
                         }
                     }
                     else
                     {
-                        throw new Exception(XDPeople.Utils.Localization.Language.Translate(14025));
+                        throw new Exception(RalnoRa.Utils.Localization.Language.Translate(14025));
                     }
                 
                     var listAdditionalServices = documentItemsList.Where(o => o.ItemKeyId == "9017").ToList();
                     // For this country code a delivery print is built from the global customer
                     // when none was passed in.
-                    if (deliveryPrintBE == null && XDPeople.Utils.SolroMex.ClientCountryCode == 55)
+                    if (deliveryPrintBE == null && RalnoRa.Utils.SolroMex.ClientCountryCode == 55)
                     {
-                        deliveryPrintBE = new XDPeople.Entities.DeliveryPrintBE();
-                        deliveryPrintBE.CustomerName = XDPeople.Utils.GlobalVars.GlobalCustomer.Name;
-                        deliveryPrintBE.CustomerAddress = XDPeople.Utils.GlobalVars.GlobalCustomer.Address;
-                        deliveryPrintBE.CustomerAddressNumber = XDPeople.Utils.GlobalVars.GlobalCustomer.PortNumber;
-                        deliveryPrintBE.CustomerAddressNeighborhood = XDPeople.Utils.GlobalVars.GlobalCustomer.State;
-                        deliveryPrintBE.CustomerPhone = String.IsNullOrEmpty(XDPeople.Utils.GlobalVars.GlobalCustomer.Phone1) ? XDPeople.Utils.GlobalVars.GlobalCustomer.MobilePhone1 : XDPeople.Utils.GlobalVars.GlobalCustomer.Phone1;
-                        deliveryPrintBE.CustomerCity = XDPeople.Utils.GlobalVars.GlobalCustomer.City;
+                        deliveryPrintBE = new RalnoRa.Entities.DeliveryPrintBE();
+                        deliveryPrintBE.CustomerName = RalnoRa.Utils.GlobalVars.GlobalCustomer.Name;
+                        deliveryPrintBE.CustomerAddress = RalnoRa.Utils.GlobalVars.GlobalCustomer.Address;
+                        deliveryPrintBE.CustomerAddressNumber = RalnoRa.Utils.GlobalVars.GlobalCustomer.PortNumber;
+                        deliveryPrintBE.CustomerAddressNeighborhood = RalnoRa.Utils.GlobalVars.GlobalCustomer.State;
+                        deliveryPrintBE.CustomerPhone = String.IsNullOrEmpty(RalnoRa.Utils.GlobalVars.GlobalCustomer.Phone1) ? RalnoRa.Utils.GlobalVars.GlobalCustomer.MobilePhone1 : RalnoRa.Utils.GlobalVars.GlobalCustomer.Phone1;
+                        deliveryPrintBE.CustomerCity = RalnoRa.Utils.GlobalVars.GlobalCustomer.City;
                         deliveryPrintBE.Total = headerController.PaidAmount;
                         deliveryPrintBE.SubTotal = headerController.Total;
                         deliveryPrintBE.Tax = headerController.TotalServiceTax;
@@ -509,20 +509,20 @@ namespace XRest
                         // Each subtotal adds "type/serie/number;" to the reference, so repeated
                         // subtotals build up a list on the table.
                         currentSaleZoneAreaObject.SubTotalReference += $"{headerController.DocumentTypeId}/{headerController.SerieId}/{headerController.Number};"; 
-                        currentSaleZoneAreaObject.Status = Convert.ToInt32(XDPeople.Utils.BoardStatus.SubTotal);
+                        currentSaleZoneAreaObject.Status = Convert.ToInt32(RalnoRa.Utils.BoardStatus.SubTotal);
 
                         // Only tables numbered below the delivery board are freed after a
                         // subtotal.
-                        if (xconfig.LockAfterSCONTA && boardNumber < XDPeople.Utils.GlobalVars.GlobalDeliveryBoard)
+                        if (xconfig.LockAfterSCONTA && boardNumber < RalnoRa.Utils.GlobalVars.GlobalDeliveryBoard)
                         {
                             currentSaleZoneAreaObject.FreeTable = true;
                         }
 
-                        XDPeople.Framework.DataOperationsManager.Save(saleZoneAreaObjectProvider, currentSaleZoneAreaObject);
+                        RalnoRa.Framework.DataOperationsManager.Save(saleZoneAreaObjectProvider, currentSaleZoneAreaObject);
 
                         if (!fromExternalDevice)
                         {
-                            mainWindow.UpdateBoards(boardNumber, currentSaleZoneAreaObject.Total, XDPeople.Utils.BoardStatus.SubTotal);
+                            mainWindow.UpdateBoards(boardNumber, currentSaleZoneAreaObject.Total, RalnoRa.Utils.BoardStatus.SubTotal);
                         }
                     }
 
@@ -532,7 +532,7 @@ namespace XRest
                     if (!fromExternalDevice)
                     {
                         //Check if after subtotal is locked and lock if condition is true
-                        if (XDPeople.Utils.IniFile.TerminalConfiguration.SubtotalMaintainsBoard)
+                        if (RalnoRa.Utils.IniFile.TerminalConfiguration.SubtotalMaintainsBoard)
                         {
                             mainWindow.SetStartRequest(false);
                             MainWindow.SCONTA_FLAG = false;
@@ -541,26 +541,26 @@ namespace XRest
 
                         // Otherwise the screen goes back to the default table and page, and the
                         // default employee is set unless the employee is fixed.
-                        mainWindow.SetBoardNumber(XDPeople.Utils.IniFile.TerminalConfiguration.DefaultObjectId, false, true, dbContext);
+                        mainWindow.SetBoardNumber(RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultObjectId, false, true, dbContext);
                         ClearTableArrow();
 
                         if (!totalValue)
                             SetTotalValue(totalDocument);
 
-                        LoadPage(XDPeople.Utils.GlobalVars.GlobalInitialPageNumber, "");
+                        LoadPage(RalnoRa.Utils.GlobalVars.GlobalInitialPageNumber, "");
 
-                        if (!XDPeople.Utils.GlobalVars.GlobalFixedEmployee)
+                        if (!RalnoRa.Utils.GlobalVars.GlobalFixedEmployee)
                         {
-                            XDPeople.Entities.UserBE userSelected = XDPeople.Utils.GlobalVars.GlobalListEmployee.SingleOrDefault(x => x.Id == XDPeople.Utils.IniFile.TerminalConfiguration.DefaultUserId);
+                            RalnoRa.Entities.UserBE userSelected = RalnoRa.Utils.GlobalVars.GlobalListEmployee.SingleOrDefault(x => x.Id == RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultUserId);
                             mainWindow.SetEmployee(userSelected, true, false, false, false, true, false);
                         }
 
                         // check if we are in fixed table mode, if so, reload the requests of the table that was left
-                        if (XDPeople.Utils.IniFile.TerminalConfiguration.DefaultObjectId != 0)
+                        if (RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultObjectId != 0)
                         {
-                            GetBoardRequests(XDPeople.Utils.IniFile.TerminalConfiguration.DefaultObjectId, true, dbContext);
+                            GetBoardRequests(RalnoRa.Utils.IniFile.TerminalConfiguration.DefaultObjectId, true, dbContext);
                         }
-                        else if (XDPeople.Utils.IniFile.TerminalConfiguration.StartWithTables)
+                        else if (RalnoRa.Utils.IniFile.TerminalConfiguration.StartWithTables)
                         {
                             OpenTables();
                         }
@@ -577,8 +577,8 @@ namespace XRest
                 MainWindow.SCONTA_FLAG = false;
                 if (!fromExternalDevice)
                 {
-                    XDPeople.Utils.GlobalVars.GlobalSelectedSerieId = 0;
-                    XDPeople.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalSelectedSerieId = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
                 }
                 
                 return (headerController, documentItemsList);
@@ -594,13 +594,13 @@ namespace XRest
                 Logger.Error(ex, "{Method}: tableID:{tableID}.", nameof(SCONTA), boardNumber);
                 if (!fromExternalDevice)
                 {
-                    XDPeople.Utils.GlobalVars.GlobalSelectedSerieId = 0;
-                    XDPeople.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalSelectedSerieId = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
                     
-                    MessageDG.ShowExclamation(mainWindow, XDPeople.Utils.Constant.ApplicationName, ex.Message.ToString());
+                    MessageDG.ShowExclamation(mainWindow, RalnoRa.Utils.Constant.ApplicationName, ex.Message.ToString());
                 }
                 
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
                 
                 // Only external callers get the exception rethrown; everyone else gets (null,
                 // null).
@@ -621,19 +621,19 @@ namespace XRest
         /// Clears the current order and resets the screen. When showMessage is true the user must
         /// confirm first. Errors are logged and shown to the user, never thrown.
         /// </summary>
-        public void APAGAT(bool showMessage, bool logoffUser, XDPeople.Data.DbUniversal dbContext = null)
+        public void APAGAT(bool showMessage, bool logoffUser, RalnoRa.Data.DbUniversal dbContext = null)
         {
             var delete = true;
             
             // A null context falls back to the current database.
             if (dbContext == null)
-                dbContext = XDPeople.Data.Db.CurrentDatabase;
+                dbContext = RalnoRa.Data.Db.CurrentDatabase;
             
             try
             {
                 if (showMessage)
                 {
-                    delete = (MessageDG.ShowQuestionYesNo(mainWindow, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(2086)) == MessageDG.MessageResponse.Yes);
+                    delete = (MessageDG.ShowQuestionYesNo(mainWindow, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(2086)) == MessageDG.MessageResponse.Yes);
                 }
 
                 if (delete)
@@ -645,11 +645,11 @@ namespace XRest
                     mainWindow.SetQuantity(1);
 
                     // Reset GlobalVars
-                    XDPeople.Utils.GlobalVars.SetGlobalPrice(0, false);
+                    RalnoRa.Utils.GlobalVars.SetGlobalPrice(0, false);
 
                     // Reset Lists
-                    XDPeople.Business.DocumentBodyBO documentBodyBO = new XDPeople.Business.DocumentBodyBO(dbContext);
-                    documentBodyBO.DeleteAllDocuments("TmpDocumentsBodys" + XDPeople.Utils.IniFile.Terminal.ToString());
+                    RalnoRa.Business.DocumentBodyBO documentBodyBO = new RalnoRa.Business.DocumentBodyBO(dbContext);
+                    documentBodyBO.DeleteAllDocuments("TmpDocumentsBodys" + RalnoRa.Utils.IniFile.Terminal.ToString());
 
                     // When a document was being re-edited, its table rows and re-edit state are
                     // cleared too.
@@ -660,24 +660,24 @@ namespace XRest
                         MainWindow.GlobalReEditSaleZoneAreaObjectId = 0;
                         MainWindow.GlobalReEditDocumentTypeId = 0;
                         MainWindow.GlobalReEditCustomerKeyId = "";
-                        XDPeople.Utils.GlobalVars.GlobalCurrentDocumentDate = DateTime.MinValue;
+                        RalnoRa.Utils.GlobalVars.GlobalCurrentDocumentDate = DateTime.MinValue;
                     }
                     
                     // On XDPOS the temporary table rows are stored under the terminal number, so
                     // they are deleted by that number.
-                    if (XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.XDPOS)
+                    if (RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.XDPOS)
                     {
-                        documentBodyBO.DeleteAllTableDocuments("TmpDocumentsTables", XDPeople.Utils.IniFile.Terminal);
+                        documentBodyBO.DeleteAllTableDocuments("TmpDocumentsTables", RalnoRa.Utils.IniFile.Terminal);
                     }
 
                     ClearTableArrow();
 
                     totalPriceValue = 0.00m;
                     totalTaxesValue = 0.00m;
-                    XDPeople.Utils.GlobalVars.GlobalDiscountValue = 0;
-                    XDPeople.Utils.GlobalVars.GlobalDiscountPercentage = 0;
-                    XDPeople.Utils.GlobalVars.GlobalListDocRelations = null;
-                    XDPeople.Utils.GlobalVars.GlobalDictionaryDocumentReferences = null;
+                    RalnoRa.Utils.GlobalVars.GlobalDiscountValue = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalDiscountPercentage = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalListDocRelations = null;
+                    RalnoRa.Utils.GlobalVars.GlobalDictionaryDocumentReferences = null;
 
                     // Zero's subtotal, total and payment fields
                     SetTotalValue(totalPriceValue);
@@ -691,10 +691,10 @@ namespace XRest
                     mainWindow.SetStartRequest(false);
 
                     // Reset Bill type
-                    XDPeople.Utils.GlobalVars.GlobalSelectedSerieId = 0;
-                    XDPeople.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
-                    XDPeople.Utils.GlobalVars.GlobalPriceRangeFixed = false;
-                    XDPeople.Utils.GlobalVars.GlobalPriceRange = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalSelectedSerieId = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalSelectedDocumentTypeId = 0;
+                    RalnoRa.Utils.GlobalVars.GlobalPriceRangeFixed = false;
+                    RalnoRa.Utils.GlobalVars.GlobalPriceRange = 0;
 
                     // This runs last, so the defaults it restores are not overwritten by the
                     // resets above.
@@ -703,8 +703,8 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
-                MessageDG.ShowExclamation(mainWindow, XDPeople.Utils.Constant.ApplicationName, ex.Message);
+                RalnoRa.Utils.Log.Write(ex);
+                MessageDG.ShowExclamation(mainWindow, RalnoRa.Utils.Constant.ApplicationName, ex.Message);
             }
         }
     }

@@ -9,19 +9,19 @@ using MonoReports;
 using MonoReservations.Business;
 using MonoReservations.Entities;
 using MonoSpaScheduler.Entities;
-using XDPeople.Business;
-using XDPeople.Business.BoardEmployeeTime;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Interfaces;
-using XDPeople.License;
-using XDPeople.Ordering.Objects;
-using XDPeople.PosDevices;
-using XDPeople.Service.TorleDor;
-using XDPeople.Service.TorleDor.Interfaces;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Business.BoardEmployeeTime;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Interfaces;
+using RalnoRa.License;
+using RalnoRa.Ordering.Objects;
+using RalnoRa.PosDevices;
+using RalnoRa.Service.TorleDor;
+using RalnoRa.Service.TorleDor.Interfaces;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
 using XTms.Model.Parsers;
 
@@ -688,7 +688,7 @@ namespace XRest
 				if (!Platform.IsMac)
 				{
 					SerialPortMapper.Destroy();
-					XDPeople.PosDevices.Display.Stop();
+					RalnoRa.PosDevices.Display.Stop();
 				}
 				
 				DeliveryExtenderManager.StopService();

@@ -8,7 +8,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using XRest.Util;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 
 namespace XRest

@@ -4,16 +4,16 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.InvoiceGeneration;
-using PosDevices = XDPeople.PosDevices;
-using XDPeople.Data;
+using PosDevices = RalnoRa.PosDevices;
+using RalnoRa.Data;
 
 namespace XRest
 {

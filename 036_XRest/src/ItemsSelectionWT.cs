@@ -4,25 +4,16 @@ using System.Threading;
 using Gdk;
 using Gtk;
 using GtkSharp;
-using MonoReports;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Business;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Entities.CommonStructures;
-using XDPeople.Entities.Lists;
-using XDPeople.Framework;
-using XDPeople.GC.Widgets;
-using XDPeople.PosDevices;
-using XDPeople.Utils;
-using XDPeople.Utils.Devices;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.Logging;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Widgets;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
-using XRest.LR_Data;
-using XRest.POSDevices;
-using XRest.Utils;
 using Window = Gtk.Window;
 
 namespace XRest
@@ -51,9 +42,7 @@ namespace XRest
 		public ButtonBE buttonActivo;
 		public ButtonBE buttonStyle;
 		public ButtonBE buttonCopy;
-		public decimal totalPriceValue;
 		public decimal totalTaxesValue;
-		public int pageNumber;
 		public int pageNumberEmployee;
 		public bool flagConfiguration;
 		public bool flagEnvia;
@@ -81,9 +70,9 @@ namespace XRest
 
 		private static ItemsSelectionWT _instance;
 
-		private XDPeople.Entities.ItemBE inLoop;
+		private RalnoRa.Entities.ItemBE inLoop;
 
-		public XDPeople.Entities.ItemBE InLoop
+		public RalnoRa.Entities.ItemBE InLoop
 		{
 			get
 			{
@@ -269,7 +258,7 @@ namespace XRest
 		/// </summary>
 		private void SENDALLTOTABLE(int tableId)
 		{
-			var wrongLicence = (SolroMex.XDProgram == XDPeople.License.XDProg.XDeliveryPRO) && !IniFile.TerminalConfiguration.UnlimitedNumberTables && MainWindow.GetZoneByBoardNumber(tableId) == null;
+			var wrongLicence = (SolroMex.XDProgram == RalnoRa.License.XDProg.XDeliveryPRO) && !IniFile.TerminalConfiguration.UnlimitedNumberTables && MainWindow.GetZoneByBoardNumber(tableId) == null;
 
 			// XDeliveryPRO without unlimited tables only accepts tables that belong to a zone.
 			if ((tableId <= 0 || tableId > GlobalVars.GlobalMaxBoardNumber) || wrongLicence)
@@ -535,7 +524,7 @@ namespace XRest
 			catch (Exception ex)
 			{
 				MessageDG.ShowInfo(mainWindow, Constant.ApplicationName, ex.Message);
-				XDPeople.Utils.Log.Write(ex.Message);
+				RalnoRa.Utils.Log.Write(ex.Message);
 				return false;
 			}
 		}

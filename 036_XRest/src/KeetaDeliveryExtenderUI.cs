@@ -12,7 +12,7 @@ using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
 using RalnoRa.Exceptions;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Forms.Brazil.OpenDelivery;
 
 namespace XRest

@@ -5,7 +5,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Gdk;
 using Gtk;
-using XDPeople.Utils;
+using RalnoRa.Utils;
+using Key = Gdk.Key;
 
 namespace XRest
 {

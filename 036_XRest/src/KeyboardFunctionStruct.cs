@@ -1,5 +1,5 @@
 using Gtk;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 using NLog;
 

@@ -7,7 +7,7 @@ using System.Threading;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Key = Gdk.Key;
 
 namespace XRest

@@ -1,10 +1,8 @@
 using System;
 using Gdk;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using RalnoRa.GC.CustomObject;
-using RalnoRa.Utils.XDPluginInterface;
 using RalnoRa.License;
 using RalnoRa.Entities;
 using System.Data;
@@ -53,7 +51,7 @@ namespace XRest
         }
 
         public KeyboardProductDG(Gtk.Window ParentWin)
-            : base(WindowType.Toplevel)
+            : base(Gtk.WindowType.Toplevel)
         {
             _parent = ParentWin;
             _currentPage = 0;

@@ -4,12 +4,11 @@ using System.IO;
 using System.Linq;
 using Gtk;
 using Gdk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.IniFile;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Membership.UIWidgets.Messages;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.IniFile;
+using RalnoRa.Data;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -29,7 +28,7 @@ namespace XRest
         /// Construction order matters: MyBuild creates fxdMain, InitializeUI creates vBoxMain and
         /// the grid, and ConvertXmlToDb and AddCrudButtons both use them.
         /// </summary>
-        public KeyboardShortchutsDG(Gtk.Window mainWindow) : base(WindowType.Toplevel)
+        public KeyboardShortchutsDG(Gtk.Window mainWindow) : base(Gtk.WindowType.Toplevel)
         {
             TransientFor = mainWindow;
             TypeHint = WindowTypeHint.Utility;

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDctrGridViewOfTileForProGM;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Controls;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Data;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 
 namespace XRest

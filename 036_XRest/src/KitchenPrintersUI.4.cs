@@ -2,7 +2,6 @@ namespace XRest {
 	using System;
 	using Gdk;
 	using Gtk;
-	using ObraBex.Widget;
 	using RalnoRa.Data;
 	using RalnoRa.Utils;
 

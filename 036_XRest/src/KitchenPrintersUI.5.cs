@@ -5,7 +5,7 @@ using System.Drawing.Printing;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -230,7 +230,7 @@ namespace XRest
         /// Rebuilds the port list for one printer row from the selected driver. If either argument
         /// is not the expected combo type, the method does nothing.
         /// </summary>
-        public void FillDriversOnCombos(Object comboDrivers, Object comboPorts)
+        public void FillDriversOnCombos(object comboDrivers, object comboPorts)
         {
             ComboBox cbDriver = comboDrivers as ComboBox;
             ComboBoxEntry cbPort = comboPorts as ComboBoxEntry;

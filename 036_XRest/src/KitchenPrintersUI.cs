@@ -1,20 +1,8 @@
-using RalnoRa.Sessions;
-using RalnoRa.Database.DataRead;
-using RalnoRa.Database.DataCreation;
-using RalnoRa.Database.VO;
-using RalnoRa.Database.VO.Rest;
-using RalnoRa.General;
-using RalnoRa.Common;
-using RalnoRa.Database.DataRemoval;
-using RalnoRa.Database.DataRead.Rest;
-using RalnoRa.Database.VO.Tables;
 using XRest;
-using RalnoRa.Database.DataUpdate;
 using RalnoRa.Utils;
 using System.IO.Ports;
 using System;
 using Gtk;
-using Common;
 using Gdk;
 
 namespace XRest

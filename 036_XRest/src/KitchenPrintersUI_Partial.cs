@@ -1,10 +1,10 @@
 using System;
 using Gtk;
-using XDPeople.Data;
+using RalnoRa.Data;
 using System.Data;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.GC.Reports;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.GC.Reports;
 
 namespace XRest
 {
@@ -428,7 +428,7 @@ namespace XRest
 				"where  "+
 				"    XConfigPrinters.Id = 1; ";
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				// A null row means no saved settings for this printer, and the fields keep
 				// whatever they held, normally ClearAll's defaults.
 				if (row1 != null)
@@ -485,7 +485,7 @@ namespace XRest
                 "where  "+
                 "    XConfigPrinters.Id = 2; ";
 				
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr2.Text = row1["Description"].ToString();
@@ -531,7 +531,7 @@ namespace XRest
 				"where  "+
 				"    XConfigPrinters.Id = 3; ";
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr3.Text = row1["Description"].ToString();
@@ -577,7 +577,7 @@ namespace XRest
 				"    XConfigPrinters.Id = 4; ";
 
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr4.Text = row1["Description"].ToString();
@@ -622,7 +622,7 @@ namespace XRest
 				"    XConfigPrinters.Id = 5; ";
 
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr5.Text = row1["Description"].ToString();
@@ -667,7 +667,7 @@ namespace XRest
 				"    XConfigPrinters.Id = 6; ";
 
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr6.Text = row1["Description"].ToString();
@@ -712,7 +712,7 @@ namespace XRest
 				"    XConfigPrinters.Id = 7; ";
 
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr7.Text = row1["Description"].ToString();
@@ -757,7 +757,7 @@ namespace XRest
 				"    XConfigPrinters.Id = 8; ";
 
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr8.Text = row1["Description"].ToString();
@@ -802,7 +802,7 @@ namespace XRest
 				"    XConfigPrinters.Id = 9; ";
 
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr9.Text = row1["Description"].ToString();
@@ -848,7 +848,7 @@ namespace XRest
 				"    XConfigPrinters.Id = 10; ";
 
 
-				row1 = XDPeople.Data.Db.CurrentDatabase.GetDataRow(sql);
+				row1 = RalnoRa.Data.Db.CurrentDatabase.GetDataRow(sql);
 				if (row1 != null)
 				{
 					txtDescr10.Text = row1["Description"].ToString();

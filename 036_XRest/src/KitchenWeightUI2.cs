@@ -7,8 +7,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Skin;
+using static RalnoRa.Utils.Localization;
 using Color = Gdk.Color;
 
 namespace XRest

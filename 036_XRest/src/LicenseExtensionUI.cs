@@ -2,14 +2,14 @@ using System;
 using System.Diagnostics;
 using Gdk;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.Business;
 using RalnoRa.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -145,7 +145,7 @@ namespace XRest
 			}
 		}
 
-		private void HandleEvExit(Object sender)
+		private void HandleEvExit(object sender)
 		{
 			this.Destroy();
 			this.Dispose();

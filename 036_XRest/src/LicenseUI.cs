@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 
-using XDPeople.Utils;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
-using XDPeople.Business;
-using XDPeople.License;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.License;
 using XRest;
 
-using Language = XDPeople.Utils.Localization.Language;
 
 namespace XRest {
     public class LicenseUI : Gtk.Window {
@@ -248,7 +247,7 @@ namespace XRest {
             dal.Save(xconf,false);
             // The global copy is updated as well so the rest of the program uses the new header
             // without reloading the config.
-            XDPeople.Utils.GlobalVars.BusinessDataGlobal = txtConfig.Buffer.Text;
+            RalnoRa.Utils.GlobalVars.BusinessDataGlobal = txtConfig.Buffer.Text;
 
             // Index 0 is always the placeholder inserted by UpdateLicensesList, so only an index
             // above 0 names a stored licence; 0 or -1 (nothing selected) clears the terminal's
@@ -268,7 +267,7 @@ namespace XRest {
         public void UpdatePreview() {
             // Licence placeholders are filled in first so the preview shows the text as it will be
             // printed.
-            string header = XDPeople.Utils.SolroMex.ReplaceLicenseInfo(txtConfig.Buffer.Text);
+            string header = RalnoRa.Utils.SolroMex.ReplaceLicenseInfo(txtConfig.Buffer.Text);
             string[] lines = header.Split('\n');
             string preview = "";
             for(int i=0;i<lines.Length;i++) {
@@ -329,7 +328,7 @@ namespace XRest {
             filechooser.SelectMultiple = false;
 
             if (filechooser.Run() == (int)Gtk.ResponseType.Ok) {
-                LicenceData licenseData = XDPeople.Utils.SolroMex.LoadToPreview(filechooser.Filename);
+                LicenceData licenseData = RalnoRa.Utils.SolroMex.LoadToPreview(filechooser.Filename);
                 // A file that cannot be loaded, or one for the ProgramD program, is rejected with
                 // the same message as a failed import.
                 if (null != licenseData && licenseData.Program != XDProg.ProgramD) {

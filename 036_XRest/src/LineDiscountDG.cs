@@ -4,11 +4,12 @@ using System.Linq;
 using System.Text;
 using Gdk;
 using Gtk;
-using SkinUtilsUI;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.SkinUtilsUI;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using Font = XRest.SkinUtilsUI.Font;
 
 namespace XRest
 {
@@ -21,11 +22,11 @@ namespace XRest
 		Entry tx_totalValue;
 		decimal _totalValue;
 		decimal discountValue;
-		readonly XDPeople.Data.DbUniversal _dbContext;
+		readonly RalnoRa.Data.DbUniversal _dbContext;
 
 		public LineDiscountDG(Gtk.Window parent, bool percentageMode) : base(Gtk.WindowType.Toplevel)
 		{
-            _dbContext = XDPeople.Data.Db.CurrentDatabase;
+            _dbContext = RalnoRa.Data.Db.CurrentDatabase;
 			this.Modal = true;
 			this.TransientFor = parent;
 			this.TypeHint = Gdk.WindowTypeHint.Dialog;
@@ -355,7 +356,7 @@ namespace XRest
 				if (saleZoneAreaObject != null)
 				{
 					saleZoneAreaObject.Total = totalPrice;
-					XDPeople.Framework.DataOperationsManager.Save(new XDPeople.Data.SaleZoneAreaObjectProvider(_dbContext), saleZoneAreaObject);
+					RalnoRa.Framework.DataOperationsManager.Save(new RalnoRa.Data.SaleZoneAreaObjectProvider(_dbContext), saleZoneAreaObject);
 				}
 
 

@@ -6,15 +6,15 @@ using System.IO;
 using System.Threading;
 using Gdk;
 using Gtk;
-using Pango;
-using XDPeople.Data;
-using XDPeople.Entities;
+using FontDescription = Pango.FontDescription;
+using RalnoRa.Data;
+using RalnoRa.Entities;
 using XRest.Exceptions;
 using Application = Gtk.Application;
 using Color = Gdk.Color;
-using Utils = XDPeople.Utils.Utils;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using Utils = RalnoRa.Utils.Utils;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -57,7 +57,7 @@ namespace XRest
 
         #endregion controls
 
-        public LiquidationWarningDG(Gtk.Window parent, bool hidden = false) : base(WindowType.Toplevel)
+        public LiquidationWarningDG(Gtk.Window parent, bool hidden = false) : base(Gtk.WindowType.Toplevel)
         {
             #region Fixed Screen
 
@@ -691,7 +691,7 @@ namespace XRest
                 // document description and customer name added before the thread started.
                 msg.Layout.Subject = engine.DecorateMessage(msg.Layout.Subject, GlobalVars.GlobalDicUserVars);
                 msg.Layout.Content = engine.DecorateMessage(msg.Layout.Content, GlobalVars.GlobalDicUserVars);
-                msg.AddFileAttachment(Path.GetFullPath(filename));
+                msg.AddFileAttachment(System.IO.Path.GetFullPath(filename));
 
                 engine.Send(msg);
             }
@@ -761,8 +761,8 @@ namespace XRest
                     // Hidden runs use a name without a timestamp, so a later run for the same
                     // customer overwrites it. Interactive runs add a timestamp.
                     reportFilePath = hiddenProcess
-                        ? "Reports" + Path.DirectorySeparatorChar + "AVencimento-Cliente-N-" + customer.KeyId + ".pdf"
-                        : "Reports" + Path.DirectorySeparatorChar + "AVencimento-Cliente-N-" + customer.KeyId +
+                        ? "Reports" + System.IO.Path.DirectorySeparatorChar + "AVencimento-Cliente-N-" + customer.KeyId + ".pdf"
+                        : "Reports" + System.IO.Path.DirectorySeparatorChar + "AVencimento-Cliente-N-" + customer.KeyId +
                           "-" +
                           DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour +
                           DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond + ".pdf";
@@ -905,7 +905,7 @@ namespace XRest
                     
                     MessageDG.ShowInfo(this, Constant.ApplicationName, Language.Translate(46079));
                     // Opens the output folder so the batch's PDFs can be found.
-                    Process.Start(Path.GetFullPath("Reports"));
+                    Process.Start(System.IO.Path.GetFullPath("Reports"));
                 }
                 else
                 {
@@ -929,7 +929,7 @@ namespace XRest
             // The timestamp parts are joined without zero padding, for example hour 1 and minute
             // 23 give "123". The same path is passed to the print call and to the email, so both
             // refer to one file.
-            string sPathModFile = "Reports" + Path.DirectorySeparatorChar +
+            string sPathModFile = "Reports" + System.IO.Path.DirectorySeparatorChar +
             "AVencimento-Cliente-N-" + customer.KeyId + "-" +
             DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond + ".pdf";
 

@@ -3,7 +3,7 @@ using System.Linq;
 using Gdk;
 using Gtk;
 using RalnoRa.Utils;
-using XDctrGridView;
+using static XRest.XDctrGridView;
 
 namespace XRest
 {

@@ -3,15 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using Gdk;
-using RalnoRa.DAL;
-using RalnoRa.DAL.Common;
-using RalnoRa.DAL.SqlSever;
 using RalnoRa.Entities;
-using RalnoRa.Licensing;
-using RalnoRa.Pos;
 using RalnoRa.Utils;
-using XRest.Common;
-using XRest.Pos;
 
 namespace XRest
 {

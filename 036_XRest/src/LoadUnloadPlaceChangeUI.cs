@@ -4,11 +4,8 @@ using System.Linq;
 using System.Windows.Forms;
 using RalnoRa.Utils;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
-using RalnoRa.Core.Util;
-using RalnoRa.Core.CustomExceptions;
-using RalnoRa.Data.FromPajFac;
 
 namespace XRest
 {

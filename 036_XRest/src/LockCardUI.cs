@@ -1,10 +1,9 @@
 using System;
 using Gdk;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Data;
-using RalnoRa.Emuns;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 using RalnoRa.Data.Providers;
@@ -40,7 +39,7 @@ namespace XRest
         /// Last released key, kept so a Control_L release followed by J can be recognised as a
         /// pair.
         /// </summary>
-        private Key _lastKeyRelese = new Key();
+        private Gdk.Key _lastKeyRelese = new Gdk.Key();
         /// <summary>
         /// Characters gathered from key releases since the last clear; a scan or typed entry ends
         /// with Enter.

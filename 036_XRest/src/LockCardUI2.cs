@@ -1,9 +1,8 @@
 using Gdk;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Data;
-using RalnoRa.Emuns;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 

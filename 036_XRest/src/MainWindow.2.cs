@@ -13,15 +13,15 @@ using MonoReports.Primitives;
 using Thread = System.Threading.Thread;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Entities.Enums;
-using XDPeople.Entities.PosDevices;
-using XDPeople.Framework;
-using XDPeople.Interfaces;
-using XDPeople.License;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Enums;
+using RalnoRa.Entities.PosDevices;
+using RalnoRa.Framework;
+using RalnoRa.Interfaces;
+using RalnoRa.License;
+using RalnoRa.Utils;
 using Timer = System.Timers.Timer;
 using XRest.Model;
 using XRest.ViewModel;
@@ -29,43 +29,32 @@ using XRest.Model.Events;
 using XRest.Auxiliary;
 using DynamicReportBuilder;
 using XRest.Util;
-using XDPeople.IoC.Contracts;
+using RalnoRa.IoC.Contracts;
 using XRest.Controllers;
-using XDPeople.PosDevices.Brazil.Tef;
+using RalnoRa.PosDevices.Brazil.Tef;
 using XRest.Reports;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Linq.Expressions;
-using XDPeople.Business.Softcom;
+using RalnoRa.Business.Softcom;
 using System.Threading.Tasks;
-using XDPeople.Entities.Brazil.Pix;
+using RalnoRa.Entities.Brazil.Pix;
 using System.Security.Cryptography.X509Certificates;
-using XDPeople.Entities.Brazil.Mdfe;
-using XDPeople.Data.TefInfrastructure;
-using XDPeople.Business.Brazil.Tef;
-using XDPeople.Business.Brazil.Mdfe;
-using XDPeople.Business.Brazil.Certificate;
-using XDPeople.PosDevices.INTEX;
-using XDPeople.BusinessAccountFlow.Utils;
+using RalnoRa.Entities.Brazil.Mdfe;
+using RalnoRa.Data.TefInfrastructure;
+using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.Business.Brazil.Mdfe;
+using RalnoRa.Business.Brazil.Certificate;
+using RalnoRa.PosDevices.INTEX;
+using RalnoRa.BusinessAccountFlow.Utils;
 
 namespace XRest
 {
 	public partial class MainWindow: Gtk.Window
 	{
-		public static AppTaskManager AppTaskManager;
 
-        public static Timer timerEnvia;
-        public static Timer timerMessage;
         public ItemsSelectionWT itemsSelectionWT = null;
-        public CommandReceiver commandReceiver;
-        public KeyboardMapper keyboardMapper;
 
-        public static bool FCONTA_FLAG;
-        public static bool SCONTA_FLAG;
-        public static bool ENVIA_FLAG;
-        public static bool IsClockVisible;
 
-        public static int timerEnviaInterval;
-        public static bool timerEnviaCancel;
 
         #region Verifica certificado Brasil
         private void VerifyBrazilianConfigsCertificate()
@@ -167,7 +156,7 @@ namespace XRest
 
         }
 
-        private void OnTimerEnviaElapsed(Object sender, ElapsedEventArgs e)
+        private void OnTimerEnviaElapsed(object sender, ElapsedEventArgs e)
         {
             Console.WriteLine("AUTOSEND @ " + timerEnviaInterval);
             // While a send or an account operation is running, the tick is ignored without
@@ -246,7 +235,7 @@ namespace XRest
             }
         }
 
-        private void OnTimerMessageElapsed(Object sender, ElapsedEventArgs e)
+        private void OnTimerMessageElapsed(object sender, ElapsedEventArgs e)
         {
             string messageTitle;
 
@@ -535,7 +524,7 @@ namespace XRest
             var types = new List<Type>();
             types.AddRange(Assembly.GetExecutingAssembly().GetLoadableTypes());
             types.AddRange(typeof(Log).Assembly.GetLoadableTypes());
-            types.AddRange(typeof(XDPeople.GC.Reports.Model.ReportBase).Assembly.GetLoadableTypes());
+            types.AddRange(typeof(RalnoRa.GC.Reports.Model.ReportBase).Assembly.GetLoadableTypes());
 
             // Parallel.ForEach adds to the shared AggregateCatalog from several threads at once. A
             // type whose TypeCatalog has no parts is skipped, so the aggregate holds only types

@@ -8,7 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Exceptions;
 using RalnoRa.DataSync;
 using RalnoRa.Business;

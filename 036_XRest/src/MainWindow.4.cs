@@ -3,7 +3,6 @@ using System.IO;
 using Gtk;
 using Gdk;
 using RalnoRa.Utils;
-using Pango;
 using System.Timers;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
@@ -20,7 +19,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Data.DeviceAuth;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.View.UI;
 using RalnoRa.PosDevices;
 using Patterns.Disposable;
@@ -779,7 +778,7 @@ namespace XRest
 
         public void ShowHome()
         {
-             foreach (Widget item in this.vboxContent.Children){
+             foreach (Gtk.Widget item in this.vboxContent.Children){
                  this.vboxContent.Remove(item);
              }
 

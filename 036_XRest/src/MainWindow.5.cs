@@ -8,19 +8,19 @@ public partial class MainWindow : Gtk.Window
     {
         // Counts temporary body rows of this terminal for the current board; the picker is refused
         // while a start request has pending lines.
-        int count = XDPeople.Business.DocumentBodyBO.GetInstance().CountTableDocuments("TmpDocumentsBodys" + XDPeople.Utils.IniFile.Terminal.ToString(), XDPeople.Utils.GlobalVars.GlobalBoardNumber);
-        if (XDPeople.Utils.GlobalVars.GlobalStartRequest && count > 0)
+        int count = RalnoRa.Business.DocumentBodyBO.GetInstance().CountTableDocuments("TmpDocumentsBodys" + RalnoRa.Utils.IniFile.Terminal.ToString(), RalnoRa.Utils.GlobalVars.GlobalBoardNumber);
+        if (RalnoRa.Utils.GlobalVars.GlobalStartRequest && count > 0)
         {
-            MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(2007));
+            MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(2007));
             return;
         }
 
         // Board lists are reloaded each time the picker opens so it shows current open, free and
         // employee tables.
-        XDPeople.Utils.GlobalVars.GlobalListBoardsBD = XDPeople.Business.SaleZoneAreaObjectBO.GetInstance().GetAllSaleZoneAreaObjectFaster();
-        XDPeople.Utils.GlobalVars.GlobalListOpenBoards = TablesBO.GetInstance().LoadListOpenBoards(GetUserOnGlobalListEmployee(XDPeople.Utils.GlobalVars.GlobalEmployeeNumber));
-        XDPeople.Utils.GlobalVars.GlobalListFreeBoards = TablesBO.GetInstance().LoadListFreeBoards(GetUserOnGlobalListEmployee(XDPeople.Utils.GlobalVars.GlobalEmployeeNumber));
-        XDPeople.Utils.GlobalVars.GlobalListEmployeeBoards = TablesBO.GetInstance().LoadListEmployeeBoards();
+        RalnoRa.Utils.GlobalVars.GlobalListBoardsBD = RalnoRa.Business.SaleZoneAreaObjectBO.GetInstance().GetAllSaleZoneAreaObjectFaster();
+        RalnoRa.Utils.GlobalVars.GlobalListOpenBoards = TablesBO.GetInstance().LoadListOpenBoards(GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber));
+        RalnoRa.Utils.GlobalVars.GlobalListFreeBoards = TablesBO.GetInstance().LoadListFreeBoards(GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber));
+        RalnoRa.Utils.GlobalVars.GlobalListEmployeeBoards = TablesBO.GetInstance().LoadListEmployeeBoards();
         TablesDG.GetInstance(parameter, WidgetUtil.GetActiveWindow());
     }
 
@@ -35,15 +35,15 @@ public partial class MainWindow : Gtk.Window
             itemsSelectionWT = new ItemsSelectionWT(this, 6, 6, pageNumber);
         }
 
-        vboxContent.SetSizeRequest(XDPeople.Utils.ViewUtils.scale(774), XDPeople.Utils.ViewUtils.scaleHeight(768));
-        vboxController.SetSizeRequest(XDPeople.Utils.ViewUtils.scale(250), XDPeople.Utils.ViewUtils.scaleHeight(768));
+        vboxContent.SetSizeRequest(RalnoRa.Utils.ViewUtils.scale(774), RalnoRa.Utils.ViewUtils.scaleHeight(768));
+        vboxController.SetSizeRequest(RalnoRa.Utils.ViewUtils.scale(250), RalnoRa.Utils.ViewUtils.scaleHeight(768));
         Gtk.EventBox ev = new Gtk.EventBox();
         ev.Add(itemsSelectionWT);
         // Long press: a press starts a one-shot 1s timer and release clears the flag, so the
         // add-item editor only opens if the button is still held after 1s.
         ev.ButtonPressEvent += new Gtk.ButtonPressEventHandler((o, args) =>
         {
-            XDPeople.Utils.GlobalVars.LongPressing = true;
+            RalnoRa.Utils.GlobalVars.LongPressing = true;
 
             if (longPressTimer != null)
             {
@@ -57,9 +57,9 @@ public partial class MainWindow : Gtk.Window
             {
                 // The timer runs on a worker thread; settings and rights are checked there, and
                 // the UI work goes through Application.Invoke.
-                if (XDPeople.Utils.GlobalVars.LongPressing && XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.UseButtonLongPress && !XDPeople.Utils.GlobalVars.IsOffline)
+                if (RalnoRa.Utils.GlobalVars.LongPressing && RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.UseButtonLongPress && !RalnoRa.Utils.GlobalVars.IsOffline)
                 {
-                    var user = XDPeople.Utils.GlobalVars.GlobalListEmployee.FirstOrDefault(emp => emp.Id == XDPeople.Utils.GlobalVars.GlobalEmployeeNumber);
+                    var user = RalnoRa.Utils.GlobalVars.GlobalListEmployee.FirstOrDefault(emp => emp.Id == RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
                     if (user == null)
                     {
                         return;
@@ -72,10 +72,10 @@ public partial class MainWindow : Gtk.Window
                     }
                     Gtk.Application.Invoke(delegate
                     {
-                        XDPeople.Entities.ItemBE inb = XDPeople.Entities.ItemBE.NewItem();
+                        RalnoRa.Entities.ItemBE inb = RalnoRa.Entities.ItemBE.NewItem();
                         ItemQuickEditUI f = null;
                         // On the famix-plus page the new item is placed in the current group.
-                        if (XDPeople.Utils.GlobalVars.GlobalPageNumber == XDPeople.Utils.GlobalVars.FamixPlus_PageNumber)
+                        if (RalnoRa.Utils.GlobalVars.GlobalPageNumber == RalnoRa.Utils.GlobalVars.FamixPlus_PageNumber)
                         {
                             f = new ItemQuickEditUI(this, inb, null, ItemsSelectionWT.GetInstance().FamixContent.CurrentItemGroup, true, true);
                         }
@@ -94,7 +94,7 @@ public partial class MainWindow : Gtk.Window
 
         ev.ButtonReleaseEvent += new Gtk.ButtonReleaseEventHandler((o, args) =>
         {
-            XDPeople.Utils.GlobalVars.LongPressing = false;
+            RalnoRa.Utils.GlobalVars.LongPressing = false;
         });
 
         vboxContent.Add(ev);
@@ -104,15 +104,15 @@ public partial class MainWindow : Gtk.Window
     {
         // A board of 0 or less is replaced by the fixed board when one is set, and the global is
         // updated too.
-        if (XDPeople.Utils.GlobalVars.GlobalBoardNumber <= 0)
+        if (RalnoRa.Utils.GlobalVars.GlobalBoardNumber <= 0)
         {
-            if (XDPeople.Utils.GlobalVars.GlobalFixedBoardNumber > 0)
+            if (RalnoRa.Utils.GlobalVars.GlobalFixedBoardNumber > 0)
             {
-                XDPeople.Utils.GlobalVars.GlobalBoardNumber = XDPeople.Utils.GlobalVars.GlobalFixedBoardNumber;
+                RalnoRa.Utils.GlobalVars.GlobalBoardNumber = RalnoRa.Utils.GlobalVars.GlobalFixedBoardNumber;
             }
         }
 
-        return XDPeople.Utils.GlobalVars.GlobalBoardNumber;
+        return RalnoRa.Utils.GlobalVars.GlobalBoardNumber;
     }
 
 
@@ -122,11 +122,11 @@ public partial class MainWindow : Gtk.Window
     /// true without setting the board, so true does not prove the board changed. Board 0 means no
     /// board unless forceBoardZero is false and a fixed board exists, which is then used.
     /// </summary>
-    public bool SetBoardNumber(int boardNumber, bool forceBoardZero = false, bool releaseBoardsLockForTerminalBeforeSettingNewLock = true, XDPeople.Data.DbUniversal dbContext = null)
+    public bool SetBoardNumber(int boardNumber, bool forceBoardZero = false, bool releaseBoardsLockForTerminalBeforeSettingNewLock = true, RalnoRa.Data.DbUniversal dbContext = null)
     {
         if (dbContext == null)
         {
-            dbContext = XDPeople.Data.Db.CurrentDatabase;
+            dbContext = RalnoRa.Data.Db.CurrentDatabase;
         }
 
         if (forceBoardZero)
@@ -139,45 +139,45 @@ public partial class MainWindow : Gtk.Window
             {
                 // A fixed board stands in for 0; if the fixed board is itself 0 the no-board path
                 // below runs.
-                boardNumber = XDPeople.Utils.GlobalVars.GlobalFixedBoardNumber;
+                boardNumber = RalnoRa.Utils.GlobalVars.GlobalFixedBoardNumber;
             }
         }
 
-        XDPeople.Entities.SaleZoneAreaObjectBE szao = null;
+        RalnoRa.Entities.SaleZoneAreaObjectBE szao = null;
         // Scale tickets belong to the previous board and are cleared on every call, even when the
         // new board is refused.
         GlobalListScaleTickets.Clear();
 
-        XDPeople.Business.SaleZoneAreaObjectBO saleZoneAreaObjectBO = new XDPeople.Business.SaleZoneAreaObjectBO(dbContext);
-        XDPeople.Business.TableManager tableManager = new XDPeople.Business.TableManager(dbContext);
+        RalnoRa.Business.SaleZoneAreaObjectBO saleZoneAreaObjectBO = new RalnoRa.Business.SaleZoneAreaObjectBO(dbContext);
+        RalnoRa.Business.TableManager tableManager = new RalnoRa.Business.TableManager(dbContext);
 
         if (boardNumber != 0)
         {
-            XDPeople.Data.SaleZoneAreaObjectProvider sazoProvider = new XDPeople.Data.SaleZoneAreaObjectProvider(dbContext);
+            RalnoRa.Data.SaleZoneAreaObjectProvider sazoProvider = new RalnoRa.Data.SaleZoneAreaObjectProvider(dbContext);
             szao = saleZoneAreaObjectBO.DbSelect(boardNumber);
             if (szao == null)
             {
                 // An unknown board number gets a new record in area 1 with status 0, saved only
                 // when the manager allows the card to transact.
-                szao = new XDPeople.Entities.SaleZoneAreaObjectBE();
+                szao = new RalnoRa.Entities.SaleZoneAreaObjectBE();
                 szao.Id = boardNumber;
                 szao.SaleZoneAreaId = 1;
                 szao.Status = 0;
                 if (tableManager.CanTransactCard(szao))
                 {
-                    XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, true);
+                    RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, true);
                 }
             }
 
-            XDPeople.Entities.LockedCardsBE lockedCard;
-            if (XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.Delivery)
+            RalnoRa.Entities.LockedCardsBE lockedCard;
+            if (RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Delivery)
             {
                 // Delivery checks locked cards before anything else; a locked card shows its paid
                 // info and is refused.
                 lockedCard = Function.VerifyCardIsLocked(boardNumber.ToString(), dbContext);
                 if (lockedCard != null)
                 {
-                    MessageDG.ShowError(this, XDPeople.Utils.Localization.Language.Translate(6019), XDPeople.Utils.Localization.Language.Translate(6020) + "\n" + lockedCard.Description);
+                    MessageDG.ShowError(this, RalnoRa.Utils.Localization.Language.Translate(6019), RalnoRa.Utils.Localization.Language.Translate(6020) + "\n" + lockedCard.Description);
                     ShowPaidCardInfoDG okSaleDG = new ShowPaidCardInfoDG(this, szao, true);
                     return false;
                 }
@@ -185,31 +185,31 @@ public partial class MainWindow : Gtk.Window
 
             if (saleZoneAreaObjectBO.IsBoardInactive(boardNumber))
             {
-                MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(15034));
+                MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(15034));
                 return false;
             }
 
             int employeeNumberOnTable;
-            if (XDPeople.Utils.GlobalVars.GlobalXConfigBE.ExclusiveBoards)
+            if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE.ExclusiveBoards)
             {
                 employeeNumberOnTable = tableManager.VerifiyBoardExclusivity(boardNumber);
                 // Exclusivity is compared with this terminal's number; 0 or less means nobody
                 // holds the board.
-                if (employeeNumberOnTable != XDPeople.Utils.IniFile.Terminal && employeeNumberOnTable > 0)
+                if (employeeNumberOnTable != RalnoRa.Utils.IniFile.Terminal && employeeNumberOnTable > 0)
                 {
-                    MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(15033) + employeeNumberOnTable.ToString());
+                    MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(15033) + employeeNumberOnTable.ToString());
                     return false;
                 }
             }
 
-            XDPeople.Entities.UserBE employee = null;
-            employee = XDPeople.Utils.GlobalVars.GlobalListEmployee.FirstOrDefault(o => o.Id == XDPeople.Utils.GlobalVars.GlobalEmployeeNumber);
+            RalnoRa.Entities.UserBE employee = null;
+            employee = RalnoRa.Utils.GlobalVars.GlobalListEmployee.FirstOrDefault(o => o.Id == RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
 
             if (employee != null)
             {
                 // The board's zone is the first range holding its id, bounds inclusive; ids in no
                 // range have no zone rules.
-                var zone = XDPeople.Utils.GlobalVars.GlobalListBoardZone.FirstOrDefault(x => (szao.Id >= x.InitialValue && szao.Id <= x.FinalValue));
+                var zone = RalnoRa.Utils.GlobalVars.GlobalListBoardZone.FirstOrDefault(x => (szao.Id >= x.InitialValue && szao.Id <= x.FinalValue));
 
                 if (zone != null && zone.InitialUserOnly)
                 {
@@ -217,15 +217,15 @@ public partial class MainWindow : Gtk.Window
                     // In an initial-user-only zone, a board no other employee uses is claimed by
                     // this employee; supervisors and managers may take boards another employee
                     // holds.
-                    if (!new XDPeople.Data.Providers.BoardZoneProvider(dbContext).HasTablesInUseByAnotherEmployee(employee.Id, szao.Id, out openByEmployeeNumber))
+                    if (!new RalnoRa.Data.Providers.BoardZoneProvider(dbContext).HasTablesInUseByAnotherEmployee(employee.Id, szao.Id, out openByEmployeeNumber))
                     {
-                        saleZoneAreaObjectBO.MarkBoardUserExclusivity(szao.Id, XDPeople.Utils.GlobalVars.GlobalEmployeeNumber);
+                        saleZoneAreaObjectBO.MarkBoardUserExclusivity(szao.Id, RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
                     }
                     else
                     {
                         if ((employee.Supervisor == false && employee.Manager == false))
                         {
-                            MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(20339) + " " + openByEmployeeNumber.ToString());
+                            MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(20339) + " " + openByEmployeeNumber.ToString());
                             return false;
                         }
                     }
@@ -234,14 +234,14 @@ public partial class MainWindow : Gtk.Window
                 {
                     // Closed, Unavailable or Reserved boards, or any board for supervisors and
                     // managers, are claimed unless already this employee's or in PreOrder or Hold.
-                    if ((szao.Status == (int)XDPeople.Business.TableManager.Status.Closed ||
-                        szao.Status == (int)XDPeople.Business.TableManager.Status.Unavailable ||
-                        szao.Status == (int)XDPeople.Business.TableManager.Status.Reserved) ||
+                    if ((szao.Status == (int)RalnoRa.Business.TableManager.Status.Closed ||
+                        szao.Status == (int)RalnoRa.Business.TableManager.Status.Unavailable ||
+                        szao.Status == (int)RalnoRa.Business.TableManager.Status.Reserved) ||
                         (employee.Supervisor == true || employee.Manager == true))
                     {
-                        if (szao.InitialUser != employee.Id && szao.Status != (int)XDPeople.Business.TableManager.Status.PreOrder && szao.Status != (int)XDPeople.Business.TableManager.Status.Hold)
+                        if (szao.InitialUser != employee.Id && szao.Status != (int)RalnoRa.Business.TableManager.Status.PreOrder && szao.Status != (int)RalnoRa.Business.TableManager.Status.Hold)
                         {
-                            saleZoneAreaObjectBO.MarkBoardUserExclusivity(szao.Id, XDPeople.Utils.GlobalVars.GlobalEmployeeNumber);
+                            saleZoneAreaObjectBO.MarkBoardUserExclusivity(szao.Id, RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
                         }
                     }
                     else
@@ -252,7 +252,7 @@ public partial class MainWindow : Gtk.Window
                         {
                             if (szao.InitialUser != employee.Id && szao.InitialUserOnly == true)
                             {
-                                MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(20339) + " " + szao.InitialUser);
+                                MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(20339) + " " + szao.InitialUser);
                                 return false;
                             }
                         }
@@ -261,21 +261,21 @@ public partial class MainWindow : Gtk.Window
             }
 
             // Look for a serie discount
-            XDPeople.Entities.SeriesDiscountBE currentSeriesDiscountBE = tableManager.GetSeriesDiscountForTable(szao);
+            RalnoRa.Entities.SeriesDiscountBE currentSeriesDiscountBE = tableManager.GetSeriesDiscountForTable(szao);
 
             // With unlimited tables and series cards only, a card with no matching series is
             // refused, but true is returned so callers do not handle it as a lock failure, and the
             // board is never set.
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.UnlimitedNumberTables && XDPeople.Utils.GlobalVars.GlobalSerieCardsOnly && currentSeriesDiscountBE == null)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.UnlimitedNumberTables && RalnoRa.Utils.GlobalVars.GlobalSerieCardsOnly && currentSeriesDiscountBE == null)
             {
-                MessageDG.ShowInfo(null, XDPeople.Utils.Constant.ApplicationName,
-                    string.Format(XDPeople.Utils.Localization.Language.Translate(12284), boardNumber)); // Card has no valid serie
+                MessageDG.ShowInfo(null, RalnoRa.Utils.Constant.ApplicationName,
+                    string.Format(RalnoRa.Utils.Localization.Language.Translate(12284), boardNumber)); // Card has no valid serie
                 return true;
             }
 
             // A card of an open-once series that is already Unavailable has been used, so its paid
             // info is shown and the board is dropped instead of reopening it.
-            if (currentSeriesDiscountBE != null && currentSeriesDiscountBE.OpenTablesOnce && szao.Status == (int)XDPeople.Business.TableManager.Status.Unavailable)
+            if (currentSeriesDiscountBE != null && currentSeriesDiscountBE.OpenTablesOnce && szao.Status == (int)RalnoRa.Business.TableManager.Status.Unavailable)
             {
                 // Gambiarra para funcionar o MessageDialog centralizado
                 Gtk.Window fixBugWin = new Gtk.Window(Gtk.WindowType.Toplevel);
@@ -294,7 +294,7 @@ public partial class MainWindow : Gtk.Window
                 };
                 okSaleDG.ShowAll();
 
-                XDPeople.Utils.GlobalVars.GlobalFixedBoardNumber = 0;
+                RalnoRa.Utils.GlobalVars.GlobalFixedBoardNumber = 0;
                 // Recursing with board 0 clears the current board and releases this terminal's
                 // locks when the flag allows it; the fixed board is zeroed first so the zero is
                 // not replaced by it again.
@@ -304,47 +304,47 @@ public partial class MainWindow : Gtk.Window
 
             // An unactivated card with unlimited tables returns true without setting the board,
             // like the missing-series case.
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.UnlimitedNumberTables && !tableManager.VerifyCardActivated(boardNumber))
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.UnlimitedNumberTables && !tableManager.VerifyCardActivated(boardNumber))
             {
-                MessageDG.ShowInfo(null, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(12282)); // Card not activated
+                MessageDG.ShowInfo(null, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(12282)); // Card not activated
                 return true;
             }
 
             // We need this here to be able to restore the Xpress board after returning from a typed board
-            if (!tableManager.MarkBoardExclusivityIfLocksAreEnabled(boardNumber, XDPeople.Utils.IniFile.Terminal, releaseBoardsLockForTerminalBeforeSettingNewLock))
+            if (!tableManager.MarkBoardExclusivityIfLocksAreEnabled(boardNumber, RalnoRa.Utils.IniFile.Terminal, releaseBoardsLockForTerminalBeforeSettingNewLock))
             {
-                MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(15033) + tableManager.VerifiyBoardExclusivity(boardNumber));
+                MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(15033) + tableManager.VerifiyBoardExclusivity(boardNumber));
                 return false;
             }
 
             // Validate selected board of Employee
-            if (XDPeople.Utils.GlobalVars.GlobalEmployeeNumber > 0)
+            if (RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber > 0)
             {
-                if (!Function.ValidateZoneBoardTerminal(boardNumber) || !Function.ValidateZoneBoardEmployee(GetUserOnGlobalListEmployee(XDPeople.Utils.GlobalVars.GlobalEmployeeNumber), boardNumber))
+                if (!Function.ValidateZoneBoardTerminal(boardNumber) || !Function.ValidateZoneBoardEmployee(GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber), boardNumber))
                 {
                     if (ItemsSelectionWT.GetInstance().DeliveryModuleDG == null)
                     {
-                        MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(4234) + " " + boardNumber + ".");
+                        MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(4234) + " " + boardNumber + ".");
                         // We need this here to be able to restore the Xpress board after returning from a typed board
                         tableManager.MarkBoardExclusivityReleaseLockIfLocksAreEnabled(boardNumber, true);
                         // Falls back to the fixed board; if that is 0, no new lock is tried beyond
                         // the call below and the board is cleared further down.
-                        boardNumber = XDPeople.Utils.GlobalVars.GlobalFixedBoardNumber;
-                        if (!tableManager.MarkBoardExclusivityIfLocksAreEnabled(boardNumber, XDPeople.Utils.IniFile.Terminal, releaseBoardsLockForTerminalBeforeSettingNewLock))
+                        boardNumber = RalnoRa.Utils.GlobalVars.GlobalFixedBoardNumber;
+                        if (!tableManager.MarkBoardExclusivityIfLocksAreEnabled(boardNumber, RalnoRa.Utils.IniFile.Terminal, releaseBoardsLockForTerminalBeforeSettingNewLock))
                         {
-                            MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(15033) + tableManager.VerifiyBoardExclusivity(boardNumber));
+                            MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(15033) + tableManager.VerifiyBoardExclusivity(boardNumber));
                             return false;
                         }
                     }
                 }
 
-                if (XDPeople.Utils.GlobalVars.GlobalXConfigBE == null)
+                if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE == null)
                 {
-                    XDPeople.Data.XConfigMemoryHelper xConfigMemoryHelper = new XDPeople.Data.XConfigMemoryHelper(dbContext);
-                    XDPeople.Utils.GlobalVars.GlobalXConfigBE = xConfigMemoryHelper.Get(XDPeople.Utils.IniFile.ConfigID);
+                    RalnoRa.Data.XConfigMemoryHelper xConfigMemoryHelper = new RalnoRa.Data.XConfigMemoryHelper(dbContext);
+                    RalnoRa.Utils.GlobalVars.GlobalXConfigBE = xConfigMemoryHelper.Get(RalnoRa.Utils.IniFile.ConfigID);
                 }
 
-                if (XDPeople.Utils.IniFile.TerminalConfiguration.AskNumberPersons && itemsSelectionWT != null && itemsSelectionWT.DeliveryModuleDG == null)
+                if (RalnoRa.Utils.IniFile.TerminalConfiguration.AskNumberPersons && itemsSelectionWT != null && itemsSelectionWT.DeliveryModuleDG == null)
                 {
                     // Verifica se o nº de pessoas está carregado, se não está, então chama o teclado para o preenchimento manual...
                     bool isNP = false;
@@ -355,8 +355,8 @@ public partial class MainWindow : Gtk.Window
 
                     if (szao != null)
                     {
-                        if (szao.Status == (int)XDPeople.Business.TableManager.Status.Closed
-                            || szao.Status == (int)XDPeople.Business.TableManager.Status.Unavailable)
+                        if (szao.Status == (int)RalnoRa.Business.TableManager.Status.Closed
+                            || szao.Status == (int)RalnoRa.Business.TableManager.Status.Unavailable)
                         {
                             // A Closed or Unavailable table keeps a count from an earlier sale, so
                             // only a zero count counts as missing; other statuses always count as
@@ -377,16 +377,16 @@ public partial class MainWindow : Gtk.Window
                     }
                     else
                     {
-                        szao = new XDPeople.Entities.SaleZoneAreaObjectBE();
+                        szao = new RalnoRa.Entities.SaleZoneAreaObjectBE();
                         szao.Id = boardNumber;
                         szao.SaleZoneAreaId = 1;
-                        szao.Status = (int)XDPeople.Business.TableManager.Status.Closed;
-                        XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, true);
+                        szao.Status = (int)RalnoRa.Business.TableManager.Status.Closed;
+                        RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, true);
                     }
 
                     if (isNP == false)
                     {
-                        XDctrNumericKeyboardWT numerickey = new XDctrNumericKeyboardWT(this, XDPeople.Utils.Localization.Language.Translate(14078), false, "");
+                        XDctrNumericKeyboardWT numerickey = new XDctrNumericKeyboardWT(this, RalnoRa.Utils.Localization.Language.Translate(14078), false, "");
                         decimal returnValue = (decimal)numerickey.Run();
 
                         int numberPersons = 0;
@@ -396,7 +396,7 @@ public partial class MainWindow : Gtk.Window
 
                         szao.NumberPersons = numberPersons;
 
-                        XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, false);
+                        RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, false);
 
                         SetNumberPersonsLabel(numberPersons);
                     }
@@ -414,7 +414,7 @@ public partial class MainWindow : Gtk.Window
                 }
                 else
                 {
-                    if (szao != null && szao.Status != (int)XDPeople.Business.TableManager.Status.Closed)
+                    if (szao != null && szao.Status != (int)RalnoRa.Business.TableManager.Status.Closed)
                     {
                         SetNumberPersonsLabel(szao.NumberPersons);
                     }
@@ -426,22 +426,22 @@ public partial class MainWindow : Gtk.Window
 
                 // The alternative-table prompts skip the fixed board; the first phrase is asked
                 // when empty or when always-ask is on, and the second only after the first.
-                if (XDPeople.Utils.GlobalVars.GlobalFixedBoardNumber != boardNumber && szao != null && XDPeople.Utils.GlobalVars.GlobalTranslateConfigLangBE.FirstPhraseRequired)
+                if (RalnoRa.Utils.GlobalVars.GlobalFixedBoardNumber != boardNumber && szao != null && RalnoRa.Utils.GlobalVars.GlobalTranslateConfigLangBE.FirstPhraseRequired)
                 {
-                    bool alwaysAsk = XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.AlwaysAskAlternativeTable;
+                    bool alwaysAsk = RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AlwaysAskAlternativeTable;
                     bool fp_empty = szao.SaleZoneAreaObjectId1 == 0;
                     bool sp_empty = szao.SaleZoneAreaObjectId2 == 0;
 
                     if(alwaysAsk || fp_empty)
                     {
-                        szao.SaleZoneAreaObjectId1 = ForceKeyboardReturnValue(XDPeople.Utils.GlobalVars.GlobalTranslateConfigLangBE.FirstPhrase);
+                        szao.SaleZoneAreaObjectId1 = ForceKeyboardReturnValue(RalnoRa.Utils.GlobalVars.GlobalTranslateConfigLangBE.FirstPhrase);
 
-                        if (XDPeople.Utils.GlobalVars.GlobalTranslateConfigLangBE.SecoundPhraseRequired && (alwaysAsk || sp_empty))
+                        if (RalnoRa.Utils.GlobalVars.GlobalTranslateConfigLangBE.SecoundPhraseRequired && (alwaysAsk || sp_empty))
                         {
-                            szao.SaleZoneAreaObjectId2 = ForceKeyboardReturnValue(XDPeople.Utils.GlobalVars.GlobalTranslateConfigLangBE.SecoundPhrase);
+                            szao.SaleZoneAreaObjectId2 = ForceKeyboardReturnValue(RalnoRa.Utils.GlobalVars.GlobalTranslateConfigLangBE.SecoundPhrase);
                         }
 
-                        XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, false);
+                        RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.SaleZoneAreaObjectBE, int>(sazoProvider, szao, false);
                     }
                 }
             }
@@ -449,9 +449,9 @@ public partial class MainWindow : Gtk.Window
             {
                 // With no employee logged in the board is only kept as temporary and the
                 // employee's page is loaded; the global board number is not set.
-                XDPeople.Utils.GlobalVars.GlobalTemporaryBoardNumber = boardNumber;
+                RalnoRa.Utils.GlobalVars.GlobalTemporaryBoardNumber = boardNumber;
                 // Throws if the employee page number is not an integer.
-                ItemsSelectionWT.GetInstance().LoadPage(int.Parse(XDPeople.Utils.GlobalVars.GlobalEmployeePageNumber));
+                ItemsSelectionWT.GetInstance().LoadPage(int.Parse(RalnoRa.Utils.GlobalVars.GlobalEmployeePageNumber));
                 return true;
             }
         }
@@ -460,15 +460,15 @@ public partial class MainWindow : Gtk.Window
             if (releaseBoardsLockForTerminalBeforeSettingNewLock)
             {
                 // Clearing the board also drops this terminal's locks when requested.
-                tableManager.MarkBoardExclusivityClearLocksIfLocksAreEnabled(XDPeople.Utils.IniFile.Terminal);
+                tableManager.MarkBoardExclusivityClearLocksIfLocksAreEnabled(RalnoRa.Utils.IniFile.Terminal);
             }
         }
 
         if (boardNumber != 0)
         {
-            if (XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.Cafeteria
-               || XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.Delivery
-               || XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.Express)
+            if (RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Cafeteria
+               || RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Delivery
+               || RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Express)
             {
                 labelBoardNumber.LabelProp = boardNumber.ToString();
 
@@ -486,63 +486,63 @@ public partial class MainWindow : Gtk.Window
             Function.SetInformation("");
         }
 
-        XDPeople.Utils.GlobalVars.GlobalBoardNumber = boardNumber;
+        RalnoRa.Utils.GlobalVars.GlobalBoardNumber = boardNumber;
         // Forced service tax is reset to -1 on every board change, so an override never carries
         // over to the next board.
-        XDPeople.Utils.GlobalVars.ForcedServiceTax = -1;
-        XDPeople.Utils.GlobalVars.ForcedServiceTaxValue = -1;
+        RalnoRa.Utils.GlobalVars.ForcedServiceTax = -1;
+        RalnoRa.Utils.GlobalVars.ForcedServiceTaxValue = -1;
 
-        if (XDPeople.Utils.SolroMex.XDProgram == XDPeople.License.XDProg.Quiosck)
+        if (RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Quiosck)
         {
             // The kiosk always uses the terminal number as its board, whatever was chosen.
-            XDPeople.Utils.GlobalVars.GlobalBoardNumber = XDPeople.Utils.IniFile.Terminal;
+            RalnoRa.Utils.GlobalVars.GlobalBoardNumber = RalnoRa.Utils.IniFile.Terminal;
         }
 
-        if (XDPeople.Utils.GlobalVars.GlobalEmployeeNumber > 0 && XDPeople.Utils.GlobalVars.GlobalBoardNumber > 0)
+        if (RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber > 0 && RalnoRa.Utils.GlobalVars.GlobalBoardNumber > 0)
         {
-            XDPeople.Utils.GlobalVars.GlobalTemporaryBoardNumber = 0;
+            RalnoRa.Utils.GlobalVars.GlobalTemporaryBoardNumber = 0;
 
             // Board requests load only when both an employee and a board are set.
-            ItemsSelectionWT.GetInstance().GetBoardRequests(XDPeople.Utils.GlobalVars.GlobalBoardNumber, false, dbContext);
+            ItemsSelectionWT.GetInstance().GetBoardRequests(RalnoRa.Utils.GlobalVars.GlobalBoardNumber, false, dbContext);
         }
 
-        if (XDPeople.Utils.GlobalVars.GlobalXConfigBE == null)
+        if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE == null)
         {
-            XDPeople.Data.XConfigMemoryHelper xConfigMemoryHelper = new XDPeople.Data.XConfigMemoryHelper(dbContext);
-            XDPeople.Utils.GlobalVars.GlobalXConfigBE = xConfigMemoryHelper.Get(XDPeople.Utils.IniFile.ConfigID);
+            RalnoRa.Data.XConfigMemoryHelper xConfigMemoryHelper = new RalnoRa.Data.XConfigMemoryHelper(dbContext);
+            RalnoRa.Utils.GlobalVars.GlobalXConfigBE = xConfigMemoryHelper.Get(RalnoRa.Utils.IniFile.ConfigID);
         }
 
-        if (XDPeople.Utils.GlobalVars.GlobalXConfigBE != null)
+        if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE != null)
         {
-            XDPeople.Utils.GlobalVars.GlobalServiceTax = XDPeople.Utils.GlobalVars.GlobalXConfigBE.ServiceTxtTax;
+            RalnoRa.Utils.GlobalVars.GlobalServiceTax = RalnoRa.Utils.GlobalVars.GlobalXConfigBE.ServiceTxtTax;
         }
 
         if (szao != null)
         {
             ItemsSelectionWT.GetInstance().SetDisplayTypeSerie(
                 szao,
-                XDPeople.Utils.GlobalVars.GlobalEmployeeNumber);
+                RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
         }
         else
         {
-            ItemsSelectionWT.GetInstance().SetDisplayTypeSerie((XDPeople.Utils.GlobalVars.GlobalBoardNumber),
-                XDPeople.Utils.GlobalVars.GlobalEmployeeNumber);
+            ItemsSelectionWT.GetInstance().SetDisplayTypeSerie((RalnoRa.Utils.GlobalVars.GlobalBoardNumber),
+                RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
         }
 
         // 1003 is the page checked for the FAMI_X dialog, opened only once while an employee is
         // logged in.
-        if (XDPeople.Utils.GlobalVars.GlobalPageNumber == 1003 && // famix pg number
-            itemsSelectionWT != null && itemsSelectionWT.famiXDG == null && XDPeople.Utils.GlobalVars.GlobalEmployeeNumber > 0)
+        if (RalnoRa.Utils.GlobalVars.GlobalPageNumber == 1003 && // famix pg number
+            itemsSelectionWT != null && itemsSelectionWT.famiXDG == null && RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber > 0)
         {
             ItemsSelectionWT.GetInstance().FAMI_X();
         }
 
         // Button prices can depend on the board's series, so the famix page refreshes them after
         // the change.
-        if (XDPeople.Utils.GlobalVars.GlobalPageNumber == XDPeople.Utils.GlobalVars.FamixPlus_PageNumber)
+        if (RalnoRa.Utils.GlobalVars.GlobalPageNumber == RalnoRa.Utils.GlobalVars.FamixPlus_PageNumber)
         {
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.ShowPriceInItemsButtons
-                || XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.ShowCurrencyPriceInItemsButtons)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.ShowPriceInItemsButtons
+                || RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.ShowCurrencyPriceInItemsButtons)
             {
                 if (ItemsSelectionWT.GetInstance().FamixContent != null)
                 {
@@ -565,7 +565,7 @@ public partial class MainWindow : Gtk.Window
         }
         else
         {
-            labelCustomer.LabelProp = XDPeople.Utils.Localization.Language.Translate(14078) + " " + numberPersons.ToString();
+            labelCustomer.LabelProp = RalnoRa.Utils.Localization.Language.Translate(14078) + " " + numberPersons.ToString();
             labelCustomer.Wrap = true;
             labelCustomer.LineWrap = true;
         }
@@ -582,39 +582,39 @@ public partial class MainWindow : Gtk.Window
     /// Customer lookup: cached list first, then the database, then the cached account with key "0";
     /// the customer may still be null when handed on.
     /// </summary>
-    public static void SetCustomer(string customerKeyId, XDPeople.Data.DbUniversal dbContext = null)
+    public static void SetCustomer(string customerKeyId, RalnoRa.Data.DbUniversal dbContext = null)
     {
         if (dbContext == null)
         {
-            dbContext = XDPeople.Data.Db.CurrentDatabase;
+            dbContext = RalnoRa.Data.Db.CurrentDatabase;
         }
 
-        XDPeople.Entities.Entity customer = null;
+        RalnoRa.Entities.Entity customer = null;
 
-        if (XDPeople.Utils.GlobalVars.GlobalListEntity != null)
+        if (RalnoRa.Utils.GlobalVars.GlobalListEntity != null)
         {
             // The cast assumes every cached entity is an Account; any other type throws.
-            customer = XDPeople.Utils.GlobalVars.GlobalListEntity.Find(delegate (XDPeople.Entities.Entity e) { return ((XDPeople.Entities.Account)e).KeyId.Equals(customerKeyId); });
+            customer = RalnoRa.Utils.GlobalVars.GlobalListEntity.Find(delegate (RalnoRa.Entities.Entity e) { return ((RalnoRa.Entities.Account)e).KeyId.Equals(customerKeyId); });
         }
 
         if (customer == null)
         {
-            customer = new XDPeople.Data.EntityProvider(dbContext).Get(customerKeyId);
+            customer = new RalnoRa.Data.EntityProvider(dbContext).Get(customerKeyId);
         }
 
         if (customer == null)
         {
-            if (XDPeople.Utils.GlobalVars.GlobalListEntity != null)
+            if (RalnoRa.Utils.GlobalVars.GlobalListEntity != null)
             {
-                customer = XDPeople.Utils.GlobalVars.GlobalListEntity.Find(delegate (XDPeople.Entities.Entity e) { return ((XDPeople.Entities.Account)e).KeyId == "0"; });
+                customer = RalnoRa.Utils.GlobalVars.GlobalListEntity.Find(delegate (RalnoRa.Entities.Entity e) { return ((RalnoRa.Entities.Account)e).KeyId == "0"; });
             }
         }
         SetCustomer(customer, dbContext);
     }
 
-    public static void SetCustomer(XDPeople.Entities.Entity customer)
+    public static void SetCustomer(RalnoRa.Entities.Entity customer)
     {
-        SetCustomer(customer, XDPeople.Data.Db.CurrentDatabase);
+        SetCustomer(customer, RalnoRa.Data.Db.CurrentDatabase);
     }
 }
 }

@@ -15,7 +15,7 @@ namespace XRest
 	using RalnoRa.Framework;
 	using RalnoRa.License;
 	using RalnoRa.Utils;
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 	using XRest.LR_Business.InvoiceGeneration;
 	using RalnoRa.GC.Widgets;
 

@@ -19,7 +19,7 @@ using RalnoRa.License;
 using RalnoRa.PosDevices.TerminalExchange;
 using RalnoRa.PosDevices.TerminalExchange.Actions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.PosDevices;
 using RalnoRa.Framework;
 
@@ -50,7 +50,6 @@ using XDPOS.Framework.Net.ClientLog;
 using XDPOS.Forms.Finance;
 using System.Windows.Forms;
 
-using Document = RalnoRa.Entities.DocumentBE;
 using DocumentBody = RalnoRa.Entities.DocumentBodyBE;
 using RalnoRa.Utils.BackgroundProcess;
 using XRest.UI_Forms.Invoicing;

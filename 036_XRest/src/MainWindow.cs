@@ -25,7 +25,6 @@ using MessagingToolkit.QRCode.Codec;
 using RalnoRa.Excel;
 using RalnoRa.Business;
 using RalnoRa.GC.Reports.Extendable;
-using PDFClown.Documents.Contents.XObjects;
 using Utils = RalnoRa.Utils;
 using Data = RalnoRa.Data;
 
@@ -85,7 +84,6 @@ namespace XRest
         public Gtk.Label labelBoardNumber = new Gtk.Label();
 		public Gtk.Label labelEmployeeNumber = new Gtk.Label();
 		public TableSelectionWT tableSelectionWT;
-		public ItemsSelectionWT itemsSelectionWT;
 		public InitialContentWT initialContentWT;
 		public BackgroundProcessUI backgroundProcessUI;
 		public Gtk.Fixed fixedController;

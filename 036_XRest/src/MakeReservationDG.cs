@@ -1,12 +1,12 @@
 using System;
 using Gtk;
-using XDPeople.Data;
+using RalnoRa.Data;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Data.Providers;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Data.Providers;
 using System.Globalization;
 namespace XRest
 {
@@ -273,7 +273,7 @@ namespace XRest
 			this.TypeHint = Gdk.WindowTypeHint.Dialog;
 			InitializeGUI ();
 		}
-		Object currentFocusedObject;
+		object currentFocusedObject;
 		/// <summary>
 		/// The keyboard button is disabled first and re-enabled only when the sender is one of the
 		/// listed exact types and has focus. GetType equality means subclasses of these types do

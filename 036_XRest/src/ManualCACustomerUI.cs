@@ -5,11 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using MonoReports;
 
 namespace XRest
@@ -587,7 +587,7 @@ namespace XRest
             // The customer balance is set from the on-screen total converted back to base
             // currency. This must run after UpdateLabelsValues, which sets _Total.
             ClientInfo.Balance = GlobalVars.GlobalActualCurrency.FromTargetToBaseCurrency(_Total);
-            new XDPeople.Data.EntityProvider().UpdateEntityBalance(ClientInfo);
+            new RalnoRa.Data.EntityProvider().UpdateEntityBalance(ClientInfo);
             DataOperationsManager.OnUpdate(ClientInfo);
         }
 
@@ -807,7 +807,7 @@ namespace XRest
                 if (ClientCCList != null && ClientInfo != null && ClientCCList.Count > 0)
                 {
                     string sqlquery = GetCuponSqlQuery(InicialDate, FinalDate);
-                    DataTable tableCupon = XDPeople.Data.Db.CurrentDatabase.GetDataTable(sqlquery);
+                    DataTable tableCupon = RalnoRa.Data.Db.CurrentDatabase.GetDataTable(sqlquery);
 
                     foreach (var _client in ClientCCList)
                     {
@@ -830,7 +830,7 @@ namespace XRest
                             File.SetAttributes("Reports", FileAttributes.Directory);
                         }
 
-                        filename = "Reports" + Path.DirectorySeparatorChar + "Extrato-Cliente-N-" + ClientInfo.KeyId + "_" + DateTime.Now.ToString("yyyy-MM-dd") + ".pdf";
+                        filename = "Reports" + System.IO.Path.DirectorySeparatorChar + "Extrato-Cliente-N-" + ClientInfo.KeyId + "_" + DateTime.Now.ToString("yyyy-MM-dd") + ".pdf";
 
                         if (File.Exists(filename))
                         {
@@ -872,7 +872,7 @@ namespace XRest
                     TotalDebit = 0.00M;
                     Balance = 0.00M;
 
-                    DataTable sumTotalCredit = XDPeople.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull( sum( Round(Total,2) ),0.00)" +
+                    DataTable sumTotalCredit = RalnoRa.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull( sum( Round(Total,2) ),0.00)" +
                                                                                          "    FROM CheckingAccountCustomers " +
                                                                                          "   WHERE Type = 'C' " +
                                                                                          "         AND " +
@@ -882,7 +882,7 @@ namespace XRest
                                                                                          "         AND " +
                                                                                          "         DATE(RegisterDate) <= DATE('" + FinalDate.ToString("yyyy-MM-dd") + "')");
 
-                    DataTable sumTotalDebit = XDPeople.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull(sum( Round(Total,2) ),0.00) " +
+                    DataTable sumTotalDebit = RalnoRa.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull(sum( Round(Total,2) ),0.00) " +
                                                                                               "    FROM CheckingAccountCustomers " +
                                                                                               "   WHERE Type = 'D' " +
                                                                                               "         AND " +
@@ -1377,7 +1377,7 @@ namespace XRest
 
             // When Balance is sensitive data, the labels keep their length but show asterisks, and
             // the balance entry is hidden.
-            if (XDPeople.Framework.SensitiveDataManager.IsPropertySensitiveData(typeof(Entity), "Balance"))
+            if (RalnoRa.Framework.SensitiveDataManager.IsPropertySensitiveData(typeof(Entity), "Balance"))
             {
                 lbTotalCredit.Text = new string('*', lbTotalCredit.Text.Length);
                 lbTotalDebit.Text = new string('*', lbTotalDebit.Text.Length);
@@ -1506,7 +1506,7 @@ namespace XRest
                                                    "ORDER BY CheckingAccountCustomers.Id;";
             }
 
-            DataTable tableCupon = XDPeople.Data.Db.CurrentDatabase.GetDataTable(sqlquery);
+            DataTable tableCupon = RalnoRa.Data.Db.CurrentDatabase.GetDataTable(sqlquery);
 
             // configure license data
             foreach (var _client in ClientCCList)
@@ -1529,7 +1529,7 @@ namespace XRest
 
             if (string.IsNullOrEmpty(pdfFilePath))
             {
-                filename = "Reports" + Path.DirectorySeparatorChar + "Extrato-Cliente-N-" + customer.KeyId + "_" + DateTime.Now.ToString("yyyy-MM-dd") + ".pdf";
+                filename = "Reports" + System.IO.Path.DirectorySeparatorChar + "Extrato-Cliente-N-" + customer.KeyId + "_" + DateTime.Now.ToString("yyyy-MM-dd") + ".pdf";
             }
             else
             {
@@ -1559,7 +1559,7 @@ namespace XRest
             TotalDebit = 0.00M;
             Balance = 0.00M;
 
-            DataTable sumTotalCredit = XDPeople.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull( sum( Round(Total,2) ),0.00)" +
+            DataTable sumTotalCredit = RalnoRa.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull( sum( Round(Total,2) ),0.00)" +
                                                                                      "    FROM CheckingAccountCustomers " +
                                                                                      "   WHERE Type = 'C' " +
                                                                                      "         AND " +
@@ -1569,7 +1569,7 @@ namespace XRest
                                                                                      "         AND " +
                                                                                      "         DATE(RegisterDate) <= DATE('" + FinalDate.ToString("yyyy-MM-dd") + "')");
 
-            DataTable sumTotalDebit = XDPeople.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull(sum( Round(Total,2) ),0.00) " +
+            DataTable sumTotalDebit = RalnoRa.Data.Db.CurrentDatabase.GetDataTable(" SELECT ifnull(sum( Round(Total,2) ),0.00) " +
                                                                                       "    FROM CheckingAccountCustomers " +
                                                                                       "   WHERE Type = 'D' " +
                                                                                       "         AND " +

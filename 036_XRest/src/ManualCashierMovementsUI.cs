@@ -11,9 +11,9 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using static RalnoRa.Utils.DocumentCurrencyExtension;
 
 namespace XRest

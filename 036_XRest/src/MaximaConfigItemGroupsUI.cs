@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using RalnoRa.Entities;
 using HollyLibrary;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 using Gdk;
 using NLog;

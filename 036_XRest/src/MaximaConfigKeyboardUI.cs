@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 using RalnoRa.Utils;

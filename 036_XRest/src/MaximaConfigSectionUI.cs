@@ -2,7 +2,7 @@ using System;
 using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 using RalnoRa.Utils;
 

@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Scales;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -5,13 +5,13 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Framework;
-using XDPeople.Utils.Localization;
-using XDPeople.Scales;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Scales;
 using Newtonsoft.Json;
 
 namespace XRest

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using RalnoRa.Entities;
-using RalnoRa.Infra.Service.Interface;
-using RalnoRa.Reports.NF;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRaConstants = RalnoRa.Utils.Constant;
 
 namespace XRest

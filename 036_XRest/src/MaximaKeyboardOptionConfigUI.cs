@@ -1,10 +1,7 @@
 using Gtk;
-using XDctrCombo;
 using RalnoRa.Entities;
-using RalnoRa.Fiscal.NFe;
-using RalnoRa.Nfe;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRaConstants = RalnoRa.Utils.Constant;
 
 namespace XRest

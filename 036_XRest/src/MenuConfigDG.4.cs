@@ -5,7 +5,7 @@ using Gtk;
 using System.Linq;
 using System.Collections.Generic;
 using RalnoRa.Data.Providers;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

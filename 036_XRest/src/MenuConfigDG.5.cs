@@ -1,16 +1,9 @@
 using System;
 using Gtk;
-using XDctr.Widgets;
-using XDPeople.Classes;
-using XDPeople.Entities;
-using XDPeople.Enums;
-using XDPeople.GC.Reports;
-using XDPeople.License.Classes;
-using XDPeople.Persistence.PersistencePackages;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.Type;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports;
+using static RalnoRa.Utils.Localization;
 using Table = Gtk.Table;
-using XDPeople.Persistence.Interface;
 
 namespace XRest
 {

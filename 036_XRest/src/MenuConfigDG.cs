@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -379,7 +379,7 @@ namespace XRest
             // Only the XDRest and XDGestaoBares editions may use this dialog. Any other edition
             // gets the warning and the window is destroyed. The check comes after the window has
             // been built and shown, so the message box can take it as its parent.
-            if (SolroMex.XDProgram != XDPeople.License.XDProg.XDRest && SolroMex.XDProgram != XDPeople.License.XDProg.XDGestaoBares)
+            if (SolroMex.XDProgram != RalnoRa.License.XDProg.XDRest && SolroMex.XDProgram != RalnoRa.License.XDProg.XDGestaoBares)
 			{
                 MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(14124));                
 				this.Destroy();

@@ -4,9 +4,6 @@ using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.GC;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Responses;
-using RalnoRa.Utils.Responses.Options;
-using RalnoRa.Widgets;
 
 namespace XRest
 {

@@ -10,7 +10,7 @@ using XRest.UI_Widget;
 using RalnoRa.Framework;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities.CommonStructures;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -585,7 +585,7 @@ namespace XRest
                 else
                     SetImageBack(false);
 
-                foreach (Widget w in tableItens.Children)
+                foreach (Gtk.Widget w in tableItens.Children)
                 {
                     tableItens.Remove(w);
                 }
@@ -700,7 +700,7 @@ namespace XRest
         {
             List<ItemBE> listMenuBoundary = new List<ItemBE>();
 
-            foreach (Widget w in tableItens.Children)
+            foreach (Gtk.Widget w in tableItens.Children)
             {
                 tableItens.Remove(w);
             }

@@ -1,13 +1,11 @@
 using System;
 using Gtk;
 using Gdk;
-using Pango;
-using RalnoRa.Cache;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.Entities;
 using RalnoRa.Data;
-using RalnoRa.Automation;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -14,7 +14,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.SyncServer;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 
 namespace XRest
 {

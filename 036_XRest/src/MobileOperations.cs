@@ -8,7 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.DeviceAuth;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.Util;
 using XRest.Util.MobileOrders;
 using Log = RalnoRa.Utils.Log;

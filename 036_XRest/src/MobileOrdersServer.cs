@@ -7,12 +7,12 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data.Providers;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Business;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data.Providers;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Business;
 
 namespace XRest
 {
@@ -119,7 +119,7 @@ namespace XRest
         {
             try
             {
-                XDPeople.Data.DeviceAuth.DeviceAuthenticationProvider deviceAuthProvider = new XDPeople.Data.DeviceAuth.DeviceAuthenticationProvider(DbContexts.NetworkSync);
+                RalnoRa.Data.DeviceAuth.DeviceAuthenticationProvider deviceAuthProvider = new RalnoRa.Data.DeviceAuth.DeviceAuthenticationProvider(DbContexts.NetworkSync);
 
                 if(deviceAuthProvider.GetAllForApplicationAndTerminal(SmartConnectionType.XDOrders, IniFile.Terminal).Count == 0)
                 {
@@ -258,7 +258,7 @@ namespace XRest
                                             if (_lastSyncDate.Date < DateTime.Now.Date)
                                             {
                                                 // Mobile Orders
-                                                TorveVo.UpdateUsedModulesAsync(XDPeople.License.LicenseModules.OrdersMobileServer);
+                                                TorveVo.UpdateUsedModulesAsync(RalnoRa.License.LicenseModules.OrdersMobileServer);
                                                 TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.MobileOrders);
 
                                                 _lastSyncDate = DateTime.Now;
@@ -340,7 +340,7 @@ namespace XRest
 
                                     var pendingConfirmations = DeliveryExtenderManager.GetPendingConfirmations();
 
-                                    PostDataListMessage responsePostMessage = new PostDataListMessage(pendingConfirmations, typeof(XDPeople.Entities.OnlineOrderConfirmationInfo), IniFile.TerminalConfiguration.TerminalMisc.XDOrdersSyncVersion);
+                                    PostDataListMessage responsePostMessage = new PostDataListMessage(pendingConfirmations, typeof(RalnoRa.Entities.OnlineOrderConfirmationInfo), IniFile.TerminalConfiguration.TerminalMisc.XDOrdersSyncVersion);
 
                                     DeliverableMessage responseMessage = responsePostMessage.MakeDeliverable();
 
@@ -441,17 +441,17 @@ namespace XRest
                                 {
                                     try
                                     {
-                                        XDPeople.Entities.SyncServer.PostMobileFileMessage request = XDPeople.Entities.SyncServer.PostMobileFileMessage.Parse(sb.ToString());
+                                        RalnoRa.Entities.SyncServer.PostMobileFileMessage request = RalnoRa.Entities.SyncServer.PostMobileFileMessage.Parse(sb.ToString());
 
                                         MobileOperations.Token.Validate(request.Token);
 
-                                        XDPeople.Entities.SyncServer.MobileFilePostHandler.HandleMobileFilePost(request);
+                                        RalnoRa.Entities.SyncServer.MobileFilePostHandler.HandleMobileFilePost(request);
                                         
-                                        sendResponse(XDPeople.Entities.SyncServer.PostMobileFileMessage.GetPostSuccessMessage());
+                                        sendResponse(RalnoRa.Entities.SyncServer.PostMobileFileMessage.GetPostSuccessMessage());
                                     }
                                     catch (MobileException mobileEx)
                                     {
-                                        sendResponse(XDPeople.Entities.SyncServer.PostMobileFileMessage.GetPostFailureMessage(mobileEx));
+                                        sendResponse(RalnoRa.Entities.SyncServer.PostMobileFileMessage.GetPostFailureMessage(mobileEx));
                                     }
                                 }
                             }

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GLib;
 using Gtk;
-using RalnoRa.Customization;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Responses.Options;
-using RalnoRa.Widgets;
 
 namespace XRest
 {

@@ -4,7 +4,7 @@ using RalnoRa.Utils;
 using Gtk;
 using RalnoRa.Entities;
 using XDctrWidgets;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 using Screen = Gdk.Screen;
 using XDctrToolWidgets;
 using Gdk;
@@ -14,6 +14,7 @@ using RalnoRa.Business;
 using NLog;
 using RalnoRa.Framework;
 using System.Linq;
+using Key = Gdk.Key;
 
 namespace XRest
 {

@@ -1,6 +1,5 @@
 using System;
 using Gtk;
-using MonoReports;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;

@@ -12,7 +12,8 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using RalnoRa.Business.Brazil;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
+using Widget = Gtk.Widget;
 
 
 namespace XRest
@@ -1811,13 +1812,13 @@ namespace XRest
 			}
 		}
 
-		private void OnUnRelatedLines_FocusIn(Object o, Gtk.FocusInEventArgs args)
+		private void OnUnRelatedLines_FocusIn(object o, Gtk.FocusInEventArgs args)
 		{
 			RefreshHBoxMoveButtons((uint)GetHBoxFillMoveButtonsSize(), GetCurrentCFOPWidget(), arrowDown);
 			SetSensitiveReferencedItemsButtons(true);
 		}
 
-		private void OnRelatedLines_FocusIn(Object o, Gtk.FocusInEventArgs args)
+		private void OnRelatedLines_FocusIn(object o, Gtk.FocusInEventArgs args)
 		{
 			RefreshHBoxMoveButtons((uint)GetHBoxFillMoveButtonsSize(), GetCurrentCFOPWidget(), arrowUp);
 			SetSensitiveReferencedItemsButtons(true);

@@ -5,7 +5,7 @@ namespace XRest
 	using System.Linq;
 	using RalnoRa.Entities;
 	using RalnoRa.Utils;
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 
 	public class NFEIssueContractUI : Gtk.Dialog
 	{

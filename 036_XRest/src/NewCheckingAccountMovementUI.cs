@@ -5,7 +5,7 @@ using Gtk;
 using Gdk;
 using System.Collections.Generic;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.BusinessAccountFlow.Utils;

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Framework;
-using XRest.Utils;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Framework;
+using RalnoRa.Entities;
 
 namespace XRest
 {

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.ViewModel;
-using XDPeople.Framework;
+using RalnoRa.Entities;
+using RalnoRa.ViewModel;
+using RalnoRa.Framework;
 using Gdk;
 using System.Threading.Tasks;
-using XDPeople.Data;
+using RalnoRa.Data;
 using System.ComponentModel;
-using XDPeople.Utils;
-using XDPeople.Business;
+using RalnoRa.Utils;
+using RalnoRa.Business;
 using System.Threading;
 using System.Data;
 

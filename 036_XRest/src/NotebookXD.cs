@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Gdk;
 using Gtk;
-using RalnoRa.Widgets;
 
 namespace XRest
 {

@@ -1,11 +1,7 @@
 using Gtk;
-using XDPeople.License.Client.Utils;
-using XDPeople.Utils;
-using TecWare.DE.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople;
-using ReportApi;
-using XDPeople.Utils.INI;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa;
 
 namespace XRest
 {

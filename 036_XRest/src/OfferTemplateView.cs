@@ -4,7 +4,7 @@ using System.Linq;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Action = System.Action;
 
 namespace XRest

@@ -4,11 +4,11 @@ using System.Data;
 using System.Linq;
 using Gtk;
 using MySqlConnector;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Forms;
 using XRest.ViewModel;
 

@@ -3,7 +3,7 @@ using Gdk;
 using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

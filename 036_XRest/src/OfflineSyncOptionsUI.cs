@@ -6,7 +6,7 @@ namespace XRest
     using Gtk;
     using RalnoRa.Business;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using Action = System.Action;
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace XRest
     using RalnoRa.Entities.AirMenu;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Modal window listing incoming delivery orders as tiles, showing the selected order's
@@ -84,7 +84,7 @@ namespace XRest
             {   
                 // The frame holds at most one child, so removing Children[0] empties it before the
                 // new widget is added.
-                Widget _currentWidget = this._orderDetailsFrame.Children[0];
+                Gtk.Widget _currentWidget = this._orderDetailsFrame.Children[0];
                 this._orderDetailsFrame.Remove(_currentWidget);
                 _currentWidget.Destroy();
                 _currentWidget.Dispose();
@@ -104,7 +104,7 @@ namespace XRest
                 // Remove all childrens.
                 if (this._orderDetailsFrame.Children.Length != 0)
                 {
-                    Widget _currentWidget = this._orderDetailsFrame.Children[0];
+                    Gtk.Widget _currentWidget = this._orderDetailsFrame.Children[0];
                     this._orderDetailsFrame.Remove(_currentWidget);
                     _currentWidget.Destroy();
                     _currentWidget.Dispose();
@@ -383,13 +383,13 @@ namespace XRest
             uint rowMax = 1;
             foreach (IDeliveryOrder order in DeliveryExtenderManager.Orders)
             {
-                var orderSmallWidget = DeliveryExtenderManager.GetOrderWidget(order) as Widget;
+                var orderSmallWidget = DeliveryExtenderManager.GetOrderWidget(order) as Gtk.Widget;
                 // Orders for which the manager has no small widget are skipped and take no grid
                 // cell.
                 if (orderSmallWidget == null) continue;
                 
                 var phone = DeliveryExtenderManager.GetClientOrderPhone(order);
-                Widget _currentWidget;
+                Gtk.Widget _currentWidget;
                 if (string.IsNullOrEmpty(phone))
                     _currentWidget = orderSmallWidget;
                 else
@@ -443,7 +443,7 @@ namespace XRest
                     // Remove all childrens.
                     if (this._orderDetailsFrame.Children.Length != 0)
                     {
-                        Widget _currentWidget2 = this._orderDetailsFrame.Children[0];
+                        Gtk.Widget _currentWidget2 = this._orderDetailsFrame.Children[0];
                         this._orderDetailsFrame.Remove(_currentWidget2);
                         _currentWidget2.Destroy();
                         _currentWidget2.Dispose();

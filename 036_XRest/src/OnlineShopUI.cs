@@ -5,7 +5,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Widgets.Search.Entity;
 using RalnoRa.Messages.ViewModel.UpdateManager;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using XRest.UI_Widget.Bindable;
 

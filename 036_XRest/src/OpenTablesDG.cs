@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using XDPeople.Data;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using WTK = Gtk;
 
 namespace XRest

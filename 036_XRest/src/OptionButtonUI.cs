@@ -4,24 +4,17 @@ using System.IO;
 using System.Linq;
 using Gdk;
 using Gtk;
-using GemBox.Spreadsheet;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Extendable_Interfaces;
-using RalnoRa.GC.Common.Printer;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Errors;
-using RalnoRa.Utils.Serializer;
 using static RalnoRa.Utils.Localization;
 using Constant = RalnoRa.Utils.Constant;
-using KeyBoard = RalnoRa.GC.Common.Printer.KeyBoard;
 using Label = Gtk.Label;
 using Log = RalnoRa.Utils.Log;
 using XRest.InjectedFunctions;
 
 namespace XRest
 {
-    using XDctrEntryCombobox;
     using static CustomButtonCC;
 
     /// <summary>
@@ -2121,7 +2114,7 @@ namespace XRest
         {
             FileChooserDialog fileChooseDialog = new FileChooserDialog("Choose the file to open", this, FileChooserAction.Open, "Cancel", ResponseType.Cancel, "Open", ResponseType.Accept);
             // The chooser starts in the scripts folder two levels above the working directory.
-            fileChooseDialog.SetCurrentFolder(Path.GetFullPath("..//..//scripts"));
+            fileChooseDialog.SetCurrentFolder(System.IO.Path.GetFullPath("..//..//scripts"));
             fileChooseDialog.Modal = true;
             fileChooseDialog.TransientFor = this;
 
@@ -2135,7 +2128,7 @@ namespace XRest
         protected void OnButtonShowFilesDOK(XDctrButtonWT sender)
         {
             FileChooserDialog fileChooseDialog = new FileChooserDialog("Choose the file to open", this, FileChooserAction.Open, "Cancel", ResponseType.Cancel, "Open", ResponseType.Accept);
-            fileChooseDialog.SetCurrentFolder(Path.GetFullPath("..//..//doclayout"));
+            fileChooseDialog.SetCurrentFolder(System.IO.Path.GetFullPath("..//..//doclayout"));
             fileChooseDialog.Modal = true;
             fileChooseDialog.TransientFor = this;
 

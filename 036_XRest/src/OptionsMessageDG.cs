@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using WTK = Gtk;
 
 namespace XRest

@@ -5,8 +5,8 @@ using System.Linq;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.draw;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 using System.Data;
 
 namespace XRest

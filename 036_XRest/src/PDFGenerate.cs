@@ -4,7 +4,7 @@ using sharpPDF;
 using sharpPDF.Enumerators;
 using sharpPDF.Fonts;
 using sharpPDF.Tables;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 namespace XRest
 {
 	public class PDFGenerate
@@ -227,7 +227,7 @@ namespace XRest
 
 		public void GenerateFooter()
 		{
-			this._myFirstPage.addText("Criado por " + XDPeople.Utils.Constant.ApplicationName + " em " + DateTime.Now.ToString("dd/MM/yyyy"), 50, 50, this._myDoc.getFontReference(predefinedFont.csHelveticaBold), 7);
+			this._myFirstPage.addText("Criado por " + RalnoRa.Utils.Constant.ApplicationName + " em " + DateTime.Now.ToString("dd/MM/yyyy"), 50, 50, this._myDoc.getFontReference(predefinedFont.csHelveticaBold), 7);
 			this._myFirstPage.addText("MitaRo @ 2013", 460, 50, this._myDoc.getFontReference(predefinedFont.csHelveticaOblique), 7);
 		}
 		public void GenerateHeader (string docTitle)
@@ -236,7 +236,7 @@ namespace XRest
 			string str = this.sessionDate.ToString("dd/MM/yyyy ") + DateTime.Now.ToString("HH:mm");
 			pdfAbstractFont referenceNormal = this._myDoc.getFontReference(predefinedFont.csHelveticaOblique);
 			pdfAbstractFont referenceBold = this._myDoc.getFontReference(predefinedFont.csHelveticaBold);
-            sharpPDF.Elements.textElement textElement1 = new sharpPDF.Elements.textElement(XDPeople.Utils.SolroMex.ClientComercialName, 9, referenceNormal, 20, this._myFirstPage.height - 40);
+            sharpPDF.Elements.textElement textElement1 = new sharpPDF.Elements.textElement(RalnoRa.Utils.SolroMex.ClientComercialName, 9, referenceNormal, 20, this._myFirstPage.height - 40);
 			this._myFirstPage.addElement(textElement1);
 			sharpPDF.Elements.textElement textElement2 = new sharpPDF.Elements.textElement(docTitle, 13, referenceBold, 20, this._myFirstPage.height - 70);
 			this._myFirstPage.addElement(textElement2);

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using XDctrGridViewColumn;
+using static XRest.XDctrGridViewColumn;
 using RalnoRa.Entities;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,11 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using XDPeople;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.License;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.License;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -2,7 +2,7 @@ using System;
 using Gtk;
 using Gdk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -24,7 +24,7 @@ namespace XRest
 		
 		private PageGeneratorOptions.GeneratorType _funtionOption;
 		
-		private Object currentFocusedObject;
+		private object currentFocusedObject;
 
 		
 		public PageGeneratorOptionsWT (Gtk.Window parent, PageGeneratorOptions.GeneratorType funtionOption)

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using Gdk;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -301,12 +301,12 @@ namespace XRest
         protected void OnKeyReleaseEvent(object o, KeyReleaseEventArgs args)
         {
             // Return and keypad Enter both submit; Escape cancels.
-            if ((int) args.Event.Key == (int) Key.Return ||
-                (int) args.Event.Key == (int) Key.KP_Enter)
+            if ((int) args.Event.Key == (int) Gdk.Key.Return ||
+                (int) args.Event.Key == (int) Gdk.Key.KP_Enter)
             {
                 OnButtonOkClicked(null);
             }
-            else if ((int) args.Event.Key == (int) Key.Escape)
+            else if ((int) args.Event.Key == (int) Gdk.Key.Escape)
             {
                 OnButtonCancelClicked(null);
             }

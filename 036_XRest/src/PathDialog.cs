@@ -1,10 +1,10 @@
 using System;
 using WTK = Gtk;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.IO;
-using XDPeople.Utils;
-using XDPeople.Framework;
-using XDPeople.Utils.Extensions;
+using RalnoRa.Utils;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Extensions;
 
 namespace XRest
 {

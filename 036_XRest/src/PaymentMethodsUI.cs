@@ -5,12 +5,12 @@ using RalnoRa;
 using Gtk;
 using GLib;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.GC;
 using RalnoRa.Framework;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using RalnoRa.BusinessAccountFlow.Utils;
 
 using Enum = System.Enum;

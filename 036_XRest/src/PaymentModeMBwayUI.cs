@@ -5,10 +5,10 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using XDPeople.Business.SIBS;
-using XDPeople.Entities.SIBS;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business.SIBS;
+using RalnoRa.Entities.SIBS;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

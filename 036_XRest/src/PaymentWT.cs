@@ -11,7 +11,8 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
+using Widget = Gtk.Widget;
 
 namespace XRest
 {

@@ -8,24 +8,24 @@ using System.Collections.Generic;
 
 using Gtk;
 using Gdk;
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.GC.Widgets;
+using RalnoRa;
+using RalnoRa.Utils;
+using RalnoRa.GC.Widgets;
 using XRest.UI_Forms;
-using XDPeople.Utils.BackgroundProcess;
-using XDPeople.Utils.Localization;
-using XDPeople.Business;
-using XDPeople.Business.Brazil.PediZap;
+using RalnoRa.Utils.BackgroundProcess;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil.PediZap;
 
-using static XDPeople.Entities.Brazil.PediZap.PediZapPaymentMatchTranslation;
-using MessageDispatcher = XDPeople.Framework.MessageDispatcher;
-using MessageButton = XDPeople.Framework.MessageButton;
-using MessageImage = XDPeople.Framework.MessageImage;
+using static RalnoRa.Entities.Brazil.PediZap.PediZapPaymentMatchTranslation;
+using MessageDispatcher = RalnoRa.Framework.MessageDispatcher;
+using MessageButton = RalnoRa.Framework.MessageButton;
+using MessageImage = RalnoRa.Framework.MessageImage;
 using Window = Gtk.Window;
 using Image = Gtk.Image;
-using XDPeople.Entities.Brazil.PediZap;
-using XDPeople.Data;
-using XDPeople.Entities;
+using RalnoRa.Entities.Brazil.PediZap;
+using RalnoRa.Data;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -592,7 +592,7 @@ namespace XRest
                 string text = "O leitor de multimédia 'mplayer' não foi detectado no seu sistema. É necessário instalar o mplayer para configurar audio personalizado. Pode instalar o mesmo a partir da consola/terminal executando o comando 'sudo apt-get install mplayer'.";
                 if (Platform.IsWindows)
                 {
-                    text = "O leitor de multimédia 'mplayer' não foi detectado no seu sistema. O mesmo é normalmente distribuido com a instalação do software XD em " + string.Format("{0}{1}tools{2}mplayer.", Path.GetFullPath(Path.Combine("..", "..")), Path.DirectorySeparatorChar, Path.DirectorySeparatorChar) + " Deve assegurar que o mplayer está presente na pasta em questão antes de configurar audio personalizado.";
+                    text = "O leitor de multimédia 'mplayer' não foi detectado no seu sistema. O mesmo é normalmente distribuido com a instalação do software XD em " + string.Format("{0}{1}tools{2}mplayer.", System.IO.Path.GetFullPath(System.IO.Path.Combine("..", "..")), System.IO.Path.DirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar) + " Deve assegurar que o mplayer está presente na pasta em questão antes de configurar audio personalizado.";
                 }
 
                 MessageDispatcher.Show(text, Constant.ApplicationName, MessageButton.OK, MessageImage.Warning);

@@ -13,7 +13,7 @@ using RalnoRa.Exceptions;
 using RalnoRa.Extensions.GC;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using ViewUtils = RalnoRa.Utils.ViewUtils;
 
 namespace XRest

@@ -3,10 +3,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using XDPeople.Data;
-using XDPeople.Entities.Brazil.Pix;
-using XDPeople.Utils;
-using XDPeople.Widgets;
+using RalnoRa.Data;
+using RalnoRa.Entities.Brazil.Pix;
+using RalnoRa.Utils;
+using RalnoRa.Widgets;
 
 using Color = Gdk.Color;
 
@@ -15,8 +15,8 @@ namespace XRest
     public partial class PixConfigUI : Dialog
     {
         private readonly Window _parentWindow;
-        private int _width = XDPeople.Utils.ViewUtils.scale(860);
-        private int _height = XDPeople.Utils.ViewUtils.scaleHeight(400);
+        private int _width = RalnoRa.Utils.ViewUtils.scale(860);
+        private int _height = RalnoRa.Utils.ViewUtils.scaleHeight(400);
         private Frame headerFrame;
 
         private CheckButton ckPixActive;
@@ -211,7 +211,7 @@ namespace XRest
             this.ShowAll();
         }
 
-        protected void BtnCertificationPixFinder_Clicked(XDPeople.Widgets.XDctrButtonWT button)
+        protected void BtnCertificationPixFinder_Clicked(RalnoRa.Widgets.XDctrButtonWT button)
         {
 
             // The certificate password must be entered before import, because the bytes are stored
@@ -240,7 +240,7 @@ namespace XRest
                     // The cached certificate is cleared before the new bytes are stored, so the
                     // Certificate read below is built from the chosen file and not from a
                     // certificate held from an earlier load.
-                    XDPeople.Entities.Brazil.Pix.PixConfig.ResetCertificateCache();
+                    RalnoRa.Entities.Brazil.Pix.PixConfig.ResetCertificateCache();
                     _pixConfig.CertificateKey = txtCertificateKey.Text; //store certificate key 
                     _pixConfig.CertificateBase64 = Convert.ToBase64String(certificateBytes);
                     // The serial number is cleared because it belonged to the previous
@@ -255,12 +255,12 @@ namespace XRest
             }
             catch (System.Security.Cryptography.CryptographicException ex1)
             {
-                XDPeople.Utils.Log.Write(ex1);
+                RalnoRa.Utils.Log.Write(ex1);
                 MessageDG.ShowError(this, "Erro", "Verifique se a chave está correta.");
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
                 MessageDG.ShowError(this, "Erro", ex.Message);
             }
             finally
@@ -297,7 +297,7 @@ namespace XRest
             }
         }
 
-        protected void BtSave_Clicked(XDPeople.Widgets.XDctrButtonWT button)
+        protected void BtSave_Clicked(RalnoRa.Widgets.XDctrButtonWT button)
         {
             try
             {
@@ -349,7 +349,7 @@ namespace XRest
                     // The cache is cleared before the saved object is published to GlobalVars, so
                     // code that reads the global configuration rebuilds the certificate from the
                     // saved bytes and key.
-                    XDPeople.Entities.Brazil.Pix.PixConfig.ResetCertificateCache();
+                    RalnoRa.Entities.Brazil.Pix.PixConfig.ResetCertificateCache();
                     GlobalVars.GlobalPixConfig = _pixConfig;
                     MessageDG.ShowSuccess(this, "Sucesso", "Configurações salvas com sucesso");
                 }
@@ -361,7 +361,7 @@ namespace XRest
             }
         }
 
-        protected void BtExit_Clicked(XDPeople.Widgets.XDctrButtonWT button)
+        protected void BtExit_Clicked(RalnoRa.Widgets.XDctrButtonWT button)
         {
             Destroy();
         }

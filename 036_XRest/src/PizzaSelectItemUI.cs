@@ -6,10 +6,8 @@ using Gdk;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using GLib;
-using Entity = RalnoRa.Data.Entities;
-using Pango;
 
 namespace XRest
 {

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Gdk;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XRest.DAO;
-using XDPeople.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
 
 namespace XRest
 {
@@ -128,7 +127,7 @@ namespace XRest
 
 		ItemComplementProvider itemComplementProvider = new ItemComplementProvider();
 
-		public PizzaSelectionUI(Window parent, ItemBE itemBE, bool fromDelivery = false, DeliveryItemBE product = null, int boardNumber = 0, DbUniversal dataContext = null)
+		public PizzaSelectionUI(Gtk.Window parent, ItemBE itemBE, bool fromDelivery = false, DeliveryItemBE product = null, int boardNumber = 0, DbUniversal dataContext = null)
 		{
 
             _dataContext = dataContext ?? Db.CurrentDatabase.Clone();
@@ -337,9 +336,9 @@ namespace XRest
 			labelSubTotal = new Label();
 			labelTotal = new Label();
 			
-			buttonSend = new XDctrButtonWT(XDPeople.Utils.ButtonType.MtGreenSmall2);
+			buttonSend = new XDctrButtonWT(RalnoRa.Utils.ButtonType.MtGreenSmall2);
             buttonSend.Text = "Concluir"; 
-		    buttonCancel = new XDctrButtonWT(XDPeople.Utils.ButtonType.MtGreyDarkPredefined);
+		    buttonCancel = new XDctrButtonWT(RalnoRa.Utils.ButtonType.MtGreyDarkPredefined);
 		}
 
 

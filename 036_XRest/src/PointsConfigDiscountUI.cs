@@ -9,16 +9,8 @@ using Newtonsoft.Json;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Exceptions;
-using RalnoRa.Reports.Reporters;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Controllers;
-using RalnoRa.Utils.Image;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Model;
-using RalnoRa.Utils.Transport;
-using RalnoRa.Web.Security;
-using XRest.Reports.PrintTicket;
-using XRest.RestPedido.MessengerPrint;
+using static RalnoRa.Utils.Localization;
 using Action = Gtk.Action;
 
 namespace XRest

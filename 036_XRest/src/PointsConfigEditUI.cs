@@ -1,12 +1,11 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Data;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Data;
 using System.Collections.Generic;
-using XDPeople.Framework;
-using XDPeople.Entities.Validation;
-using XDPeople.Utils.Localization;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
 
 namespace XRest
@@ -1313,7 +1312,7 @@ namespace XRest
         /// Alphanumeric entries get the text keyboard, which edits the entry by reference. Every
         /// other format gets the numeric pad, whose result overwrites the entry text.
         /// </summary>
-        protected void OpenKeyboard(XDPeople.Utils.XDctrButtonWT sender)
+        protected void OpenKeyboard(RalnoRa.Utils.XDctrButtonWT sender)
         {
             if (currentFocusedObject != null)
             {

@@ -1,11 +1,9 @@
 using System;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.GC.Util;
-using XDPeople.GC.Widgets.Widgets;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -86,7 +84,7 @@ namespace XRest
 
             // The grid is bound to the list loaded in the constructor, so building the window
             // depends on the settings already being read.
-            dataGridList = new DataGridList<XDPeople.Entities.PointsConfig>(_pointsConfigSettings.ConfigList, colDef_Header);
+            dataGridList = new DataGridList<RalnoRa.Entities.PointsConfig>(_pointsConfigSettings.ConfigList, colDef_Header);
             mainVBox.PackStart(dataGridList, true, true, 6);
 
             HBox hBox14 = new HBox();
@@ -141,7 +139,7 @@ namespace XRest
 		/// The points value dialog does not refresh the grid, since it does not change the rules
 		/// list shown here.
 		/// </summary>
-		void OnButtonPointsValueClicked(Object sender, EventArgs args)
+		void OnButtonPointsValueClicked(object sender, EventArgs args)
 		{
 			PointsConfigDiscountUI pointsConfigDiscountUI = new PointsConfigDiscountUI(this);
 			pointsConfigDiscountUI.ShowAll();

@@ -8,6 +8,7 @@ using RalnoRa.Utils;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using Key = Gdk.Key;
 
 namespace XRest
 {

@@ -74,7 +74,7 @@ namespace XRest
         /// <summary>
         /// Shows the details of the booking held in ReservationBE.
         /// </summary>
-        private void FullBoxClicked(Object o, ButtonPressEventArgs args)
+        private void FullBoxClicked(object o, ButtonPressEventArgs args)
         {
             window.ShowInfoDlg(ReservationBE);
         }
@@ -83,7 +83,7 @@ namespace XRest
         /// Opens a new booking for this table on the date selected in the main calendar, at this
         /// cell's slot time.
         /// </summary>
-        private void EmptyBoxClicked(Object o, ButtonPressEventArgs args)
+        private void EmptyBoxClicked(object o, ButtonPressEventArgs args)
         {
             DateTime hour;
 

@@ -5,11 +5,9 @@ using Gdk;
 using Gtk;
 using NLog;
 using RalnoRa.Business;
-using RalnoRa.Data.Managers;
 using RalnoRa.Entities;
-using RalnoRa.GC.Printing.Service;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

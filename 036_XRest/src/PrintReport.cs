@@ -1,10 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using XDPeople;
-using XDPeople.Data.Providers;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Data.Providers;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -200,14 +200,14 @@ namespace XRest
         /// </summary>
         public static bool CanPrintCupponDebug(bool cupponValidated, string dokName)
         {
-            if (!string.IsNullOrEmpty(XDPeople.Utils.IniFile.DokDebug) &&
-                XDPeople.Utils.IniFile.DokDebug.ToUpper() == "ON")
+            if (!string.IsNullOrEmpty(RalnoRa.Utils.IniFile.DokDebug) &&
+                RalnoRa.Utils.IniFile.DokDebug.ToUpper() == "ON")
             {
-                XDPeople.Utils.GlobalVars.GlobalDictDok = new DocumentsPrintersProvider().GetDokDictionary();
+                RalnoRa.Utils.GlobalVars.GlobalDictDok = new DocumentsPrintersProvider().GetDokDictionary();
 
-                return XDPeople.Utils.GlobalVars.GlobalDictDok != null && XDPeople.Utils.GlobalVars.GlobalDictDok.ContainsKey("reports.dok") &&
-                       (XDPeople.Utils.GlobalVars.GlobalDictDok["reports.dok"].Contains(dokName.ToLower()) ||
-                        XDPeople.Utils.GlobalVars.GlobalDictDok["reports.dok"].Contains(dokName));
+                return RalnoRa.Utils.GlobalVars.GlobalDictDok != null && RalnoRa.Utils.GlobalVars.GlobalDictDok.ContainsKey("reports.dok") &&
+                       (RalnoRa.Utils.GlobalVars.GlobalDictDok["reports.dok"].Contains(dokName.ToLower()) ||
+                        RalnoRa.Utils.GlobalVars.GlobalDictDok["reports.dok"].Contains(dokName));
             }
             else
                 return cupponValidated;

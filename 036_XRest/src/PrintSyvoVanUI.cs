@@ -4,10 +4,10 @@ using System.Data;
 using System.IO;
 using System.Threading;
 using Gtk;
-using Pango;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using FontDescription = Pango.FontDescription;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -171,7 +171,7 @@ namespace XRest
 						Name = filePath,
 						Parameters = "SQL",
 						ReportURI = _reportPath,
-						TerminalId = XDPeople.Utils.IniFile.Terminal,
+						TerminalId = RalnoRa.Utils.IniFile.Terminal,
 						Visible = true,
 						DataTable = _report.DataTable
 					}, false, true, false, false, true);
@@ -214,7 +214,7 @@ namespace XRest
 						Name = "_tempdoc.pdf",
 						Parameters = "SQL",
 						ReportURI = _reportPath,
-						TerminalId = XDPeople.Utils.IniFile.Terminal,
+						TerminalId = RalnoRa.Utils.IniFile.Terminal,
 						Visible = true,
 						DataTable = _report.DataTable
 					}, true, false, false, false, true);
@@ -244,7 +244,7 @@ namespace XRest
 			string executeError = null;
 			new Thread (new ThreadStart (() => {
 				try {
-					XCPrintSystem.PrintFunctionREPORTS (XDPeople.Utils.IniFile.Terminal, _report.DokName, _report.DataTable, 
+					XCPrintSystem.PrintFunctionREPORTS (RalnoRa.Utils.IniFile.Terminal, _report.DokName, _report.DataTable, 
 						BuildSumDataTable (), _report.Name, _report.ActionDate, BuildLayoutVars (), (string)null);
 				} catch (Exception ex) {
 					executeError = ex.Message;
@@ -331,9 +331,9 @@ namespace XRest
 			}
 
 			if (_report.ParameterGroups != null && _report.ParameterGroups.Count > 0) {
-				foreach (XDPeople.GC.Reports.Model.ReportParameterGroup group in _report.ParameterGroups) {
+				foreach (RalnoRa.GC.Reports.Model.ReportParameterGroup group in _report.ParameterGroups) {
 					if (group.Parameters != null && group.Parameters.Count > 0) {
-						foreach (XDPeople.GC.Reports.Model.ReportParameter param in group.Parameters) {
+						foreach (RalnoRa.GC.Reports.Model.ReportParameter param in group.Parameters) {
 							// Parâmetros podem ser apenas para exibição (sem nome)
 							if (!string.IsNullOrEmpty (param.Name)) {
 								string paramName = param.Name.ToUpper ();

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

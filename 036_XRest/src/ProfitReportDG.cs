@@ -8,7 +8,7 @@ using Gtk;
 using Gdk;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -363,7 +363,7 @@ namespace XRest
                     
 				/*clouse all opened threads and clasees GTK Windows*/
 					Building.Abort();
-					GC.Collect(0);
+					System.GC.Collect(0);
 			        while (Gtk.Application.EventsPending())
 		            {
 		                Gtk.Application.RunIteration();

@@ -12,7 +12,7 @@ namespace XRest
     using RalnoRa.Entities;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using XRest.Functions;
     using Font = XRest.Skin.SkinUtilsUI.Font;
     using XRest.Util.GtkThreading;

@@ -1,8 +1,8 @@
 using Gtk;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities.SMS;
-using XDPeople.Utils;
-using XDPeople.Data;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities.SMS;
+using RalnoRa.Utils;
+using RalnoRa.Data;
 
 
 

@@ -4,19 +4,12 @@ using Gtk;
 using Gdk;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 using RalnoRa.Business;
-using RalnoRa.Utils.Unit;
 using RalnoRa.License;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
-using Excel = Microsoft.Office.Interop.Excel;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Reports;
-using RalnoRa.Utils.Desktop;
-using RalnoRa.AutomaticUpdate;
-using RalnoRa.Utils.Report;
-using RalnoRa.Utils.Xml;
-using RalnoRa.GC.Widgets.Buttons;
 
 namespace XRest
 {
@@ -38,7 +31,7 @@ namespace XRest
 
         private List<T> _listToSearch;
 
-        private Window _ParentWin;
+        private Gtk.Window _ParentWin;
         private int _windowHeight, _windowWidth;
 
         /// <summary>

@@ -12,13 +12,11 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.LocalizationUtils;
+using static RalnoRa.Utils.Localization;
 
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 
 using XRest.Util;
-using XRest.Widgets.ControlsGTK;
 
 namespace XRest{
     /// <summary>

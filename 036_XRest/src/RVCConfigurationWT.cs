@@ -5,8 +5,7 @@ using GLib;
 using Gtk;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using XRest.BE;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Gtk;
 using RalnoRa.Utils;
 using GLib;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 
 namespace XRest

@@ -1,6 +1,6 @@
 using System;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using System.ComponentModel;
 using System.IO;
@@ -66,7 +66,7 @@ namespace XRest
 			{
 				string imageFileName = "";
 				try {
-					imageFileName = Path.GetFileName (ObjectRoom.ImageUri);
+					imageFileName = System.IO.Path.GetFileName (ObjectRoom.ImageUri);
 				} catch (Exception ex) {
 					Log.Write (ex);
 					imageFileName = "";
@@ -74,7 +74,7 @@ namespace XRest
 				
 				if(imageFileName != "" && File.Exists(Constant.PathRVCImages + imageFileName))
 				{
-					imgObject.File = Constant.PathRVCImages + Path.GetFileName (ObjectRoom.ImageUri);
+					imgObject.File = Constant.PathRVCImages + System.IO.Path.GetFileName (ObjectRoom.ImageUri);
 					objectRoom.ImageUri = imgObject.File;
 				}
 				else

@@ -149,9 +149,9 @@ namespace XRest
 				if (!File.Exists (room.ImageUri))
 				{
 					Log.Write ("Image missing:" + room.ImageUri);
-					if (File.Exists (Constant.PathRVCImages + Path.GetFileName (room.ImageUri)))
+					if (File.Exists (Constant.PathRVCImages + System.IO.Path.GetFileName (room.ImageUri)))
 					{
-						room.ImageUri = Constant.PathRVCImages + Path.GetFileName (room.ImageUri);
+						room.ImageUri = Constant.PathRVCImages + System.IO.Path.GetFileName (room.ImageUri);
 					}
 					else
 					{

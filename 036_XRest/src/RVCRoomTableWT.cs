@@ -4,11 +4,10 @@ using System.Drawing;
 using System.Linq;
 using Gdk;
 using Gtk;
-using Pango;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using Language = XDPeople.Utils.Localization.Language;
+using FontDescription = Pango.FontDescription;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using Gtk;
-using Pango;
-using HollyLibrary.Utils;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using FontDescription = Pango.FontDescription;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

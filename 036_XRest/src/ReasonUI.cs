@@ -1,8 +1,8 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Business.Brazil;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business.Brazil;
 
 namespace XRest
 {

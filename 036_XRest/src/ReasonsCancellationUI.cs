@@ -1,11 +1,11 @@
 using System;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
 
 namespace XRest
 {
@@ -32,7 +32,7 @@ namespace XRest
 		Entry entryDescription;
 
 		List<ReasonsCancellationBE> ListReasonsCancellation;
-		DataGridList<XDPeople.Entities.ReasonsCancellationBE> DataGrid;
+		DataGridList<RalnoRa.Entities.ReasonsCancellationBE> DataGrid;
 
 		/// <summary>
 		/// True after a row was loaded into the entries by Edit or row activation; decides whether
@@ -217,12 +217,12 @@ namespace XRest
 
 			if (ShowButtons)
 			{
-				DataGrid = new DataGridList<XDPeople.Entities.ReasonsCancellationBE>(new List<XDPeople.Entities.ReasonsCancellationBE>(),
+				DataGrid = new DataGridList<RalnoRa.Entities.ReasonsCancellationBE>(new List<RalnoRa.Entities.ReasonsCancellationBE>(),
 					Language.Translate(12330) + ",Id,Left,80", Language.Translate(70) + ",Description,left,300");
 			}
 			else
 			{
-				DataGrid = new DataGridList<XDPeople.Entities.ReasonsCancellationBE>(new List<XDPeople.Entities.ReasonsCancellationBE>(),
+				DataGrid = new DataGridList<RalnoRa.Entities.ReasonsCancellationBE>(new List<RalnoRa.Entities.ReasonsCancellationBE>(),
 					Language.Translate(12330) + ",Id,Left,50", Language.Translate(70) + ",Description,left,450");
 			}
 

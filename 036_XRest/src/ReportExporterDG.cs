@@ -6,13 +6,10 @@ using System.Globalization;
 
 using Gtk;
 using Gdk;
-using GemBox.Spreadsheet;
-using Pango;
 
 using RalnoRa.Framework;
-using RalnoRa.Reports;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XLSExport;
 
 namespace XRest

@@ -3,11 +3,9 @@ using System;
 using System.IO;
 using System.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 using RalnoRa.Entities;
-using RalnoRa.Entities.BOs;
-using Pango;
 using Cairo;
 using Color = Gdk.Color;
 

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -48,9 +48,9 @@ namespace XRest
 			a4LayoutList.Columns.Add("Tipo");
 			a4LayoutList.Columns.Add("Nome");
 			
-			this.newLayoutA4Dir = Path.Combine (Constant.PathDocLayout, "SAMPLES_Layouts", "Reports") + Path.DirectorySeparatorChar;
+			this.newLayoutA4Dir = System.IO.Path.Combine (Constant.PathDocLayout, "SAMPLES_Layouts", "Reports") + System.IO.Path.DirectorySeparatorChar;
 			
-			string baseLayoutDir = Path.Combine (Constant.PathDocLayout, "SAMPLES_Layouts", "LAYOUT_IMPRESSORAS");
+			string baseLayoutDir = System.IO.Path.Combine (Constant.PathDocLayout, "SAMPLES_Layouts", "LAYOUT_IMPRESSORAS");
 			this.newLayoutDirs = new List<string> ();
 			if (Directory.Exists (baseLayoutDir))
 			{
@@ -60,7 +60,7 @@ namespace XRest
 					// Only subfolders whose last path segment, upper-cased, starts with LAYOUT_
 					// count as packs; the index into this list must match the combo order built
 					// from the same list.
-					if (!string.IsNullOrEmpty (dirlist [i]) && dirlist [i].ToUpper ().Substring (dirlist [i].LastIndexOf (Path.DirectorySeparatorChar) + 1).StartsWith ("LAYOUT_"))
+					if (!string.IsNullOrEmpty (dirlist [i]) && dirlist [i].ToUpper ().Substring (dirlist [i].LastIndexOf (System.IO.Path.DirectorySeparatorChar) + 1).StartsWith ("LAYOUT_"))
 					{
 						this.newLayoutDirs.Add (dirlist [i]);
 					}
@@ -73,7 +73,7 @@ namespace XRest
 			
 			// With no pack folders this stays empty, Directory.Exists fails in UpdateReportList,
 			// and the receipt list is left empty with a warning instead of throwing.
-			this.newLayoutCupoundDir = newLayoutDirs.Count > 0 ? newLayoutDirs [0] + Path.DirectorySeparatorChar : string.Empty;
+			this.newLayoutCupoundDir = newLayoutDirs.Count > 0 ? newLayoutDirs [0] + System.IO.Path.DirectorySeparatorChar : string.Empty;
 			UpdateReportList ();
 			
 			Fixed mainFixed = new Fixed ();
@@ -93,7 +93,7 @@ namespace XRest
 			comboHBox.PackStart (layoutLabel, false, false,  0);
 			// Combo entries are the upper-cased folder names in the same order as newLayoutDirs,
 			// so packsCombo.Active indexes newLayoutDirs directly.
-			packsCombo = new ComboBoxXD (newLayoutDirs.Select (x=> x.ToUpper ().Substring (x.LastIndexOf (Path.DirectorySeparatorChar) + 1)).ToArray ());
+			packsCombo = new ComboBoxXD (newLayoutDirs.Select (x=> x.ToUpper ().Substring (x.LastIndexOf (System.IO.Path.DirectorySeparatorChar) + 1)).ToArray ());
 			packsCombo.Active = 0;
 			packsCombo.HasEntry = false;
 			packsCombo.Changed += OnPacksComboActiveChanged;
@@ -130,7 +130,7 @@ namespace XRest
 			buttonHBox.PackStart (selectAllButton, false, false, 0);
 			buttonHBox.PackStart (new Fixed (), true, true, 0);
 			
-			updateButton = new XDctrButtonWT (XDPeople.Utils.ButtonType.Confirm);
+			updateButton = new XDctrButtonWT (RalnoRa.Utils.ButtonType.Confirm);
 			updateButton.Clicked += OnUpdateButtonClicked;
 			buttonHBox.PackStart (updateButton, false, false, 0);
 			// Update is disabled when neither tab has a layout to replace, which happens when no
@@ -140,7 +140,7 @@ namespace XRest
 			else
 				updateButton.Sensitive = true;
 			
-			exitButton = new XDctrButtonWT (XDPeople.Utils.ButtonType.Exit);
+			exitButton = new XDctrButtonWT (RalnoRa.Utils.ButtonType.Exit);
 			exitButton.Clicked += OnButtonExitClicked;
 			buttonHBox.PackStart (exitButton, false, false, 0);
 		}
@@ -220,7 +220,7 @@ UPDATE XConfigPrinters
 		{
 			// Relies on packsCombo.Active being a valid index; an empty newLayoutDirs or Active of
 			// -1 throws here.
-			this.newLayoutCupoundDir = newLayoutDirs [packsCombo.Active] + Path.DirectorySeparatorChar;
+			this.newLayoutCupoundDir = newLayoutDirs [packsCombo.Active] + System.IO.Path.DirectorySeparatorChar;
 			UpdateReportList ();
 			dokReportListView.ModifyDataTable (dokLayoutList);
 			a4ReportListView.ModifyDataTable (a4LayoutList);
@@ -352,9 +352,9 @@ UPDATE XConfigPrinters
 		{
 			if (withExtencion)
 			{
-				return path.Substring(path.LastIndexOf (Path.DirectorySeparatorChar) + 1);
+				return path.Substring(path.LastIndexOf (System.IO.Path.DirectorySeparatorChar) + 1);
 			}
-			return path.Substring(path.LastIndexOf (Path.DirectorySeparatorChar) + 1, path.LastIndexOf('.') - path.LastIndexOf (Path.DirectorySeparatorChar) - 1);
+			return path.Substring(path.LastIndexOf (System.IO.Path.DirectorySeparatorChar) + 1, path.LastIndexOf('.') - path.LastIndexOf (System.IO.Path.DirectorySeparatorChar) - 1);
 		}
 	}
 

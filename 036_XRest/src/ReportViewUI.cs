@@ -3,10 +3,10 @@ using System.Linq;
 using System.Data;
 using Gtk;
 using XLSExport;
-using XDPeople;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -31,8 +31,8 @@ namespace XRest
 			this.TransientFor = parent;
 			this.WindowPosition = WindowPosition.CenterOnParent;
 			
-			_width = XDPeople.Utils.ViewUtils.scale(width);
-			_height = XDPeople.Utils.ViewUtils.scaleHeight(height);
+			_width = RalnoRa.Utils.ViewUtils.scale(width);
+			_height = RalnoRa.Utils.ViewUtils.scaleHeight(height);
 			
 			_title = title;
 			_dataTable = dataTable;
@@ -116,7 +116,7 @@ namespace XRest
 			
 			HBox searchHbox = new HBox();
 			
-			XDctrButtonWT btSearch = new XDctrButtonWT(XDPeople.Utils.ButtonType.Search);
+			XDctrButtonWT btSearch = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Search);
 			btSearch.Clicked += BtSearch_Clicked;
 			
 			_cbPropertyFilter = Gtk.ComboBox.NewText ();
@@ -143,8 +143,8 @@ namespace XRest
 			Label _titleGridView = new Label(_title);
             _titleGridView.Xalign = 0.5f;
             SkinUtilsUI.Font.SetLabelFont (_titleGridView, true, SkinUtilsUI.Font.FontSize.H1);
-			var btKeyBoard = new XDctrButtonWT(XDPeople.Utils.ButtonType.Teclado);
-			var btClose = new XDctrButtonWT(XDPeople.Utils.ButtonType.Exit);
+			var btKeyBoard = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Teclado);
+			var btClose = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Exit);
 			
 			var btXLS = new XDctrButtonWT();
 			btXLS.WidthRequest = ViewUtils.scale(40);
@@ -255,11 +255,11 @@ namespace XRest
 			DataTable exportTable = _dataListDataTable.GetDataTable();
 			if(exportTable != null && exportTable.Rows.Count > 0)
 			{
-				FileChooserDialog fileChooser = new FileChooserDialog(XDPeople.Utils.Localization.Language.Translate(31), this, FileChooserAction.Save, FileChooserAction.Save);
+				FileChooserDialog fileChooser = new FileChooserDialog(RalnoRa.Utils.Localization.Language.Translate(31), this, FileChooserAction.Save, FileChooserAction.Save);
 				fileChooser.SetCurrentFolderUri(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop));
 				fileChooser.CurrentName = exportTable.TableName + ".xls";
-				fileChooser.AddButton(XDPeople.Utils.Localization.Language.Translate(31), ResponseType.Ok);
-				fileChooser.AddButton(XDPeople.Utils.Localization.Language.Translate(2112), ResponseType.Cancel);
+				fileChooser.AddButton(RalnoRa.Utils.Localization.Language.Translate(31), ResponseType.Ok);
+				fileChooser.AddButton(RalnoRa.Utils.Localization.Language.Translate(2112), ResponseType.Cancel);
 				fileChooser.WindowPosition = WindowPosition.CenterAlways;
 				ResponseType response = (ResponseType)fileChooser.Run();
 				string fileName = fileChooser.Filename;
@@ -280,15 +280,15 @@ namespace XRest
 					document.WriteDataTabel(exportTable, true);
 					document.WriteTreeTabel(exportTable, true, 0, 1);
 					document.Save(fileName, System.IO.FileMode.OpenOrCreate);
-					MessageDG.ShowSuccess(this, XDPeople.Utils.Localization.Language.Translate(14391), XDPeople.Utils.Localization.Language.Translate(14390));
+					MessageDG.ShowSuccess(this, RalnoRa.Utils.Localization.Language.Translate(14391), RalnoRa.Utils.Localization.Language.Translate(14390));
 				}catch (Exception ex)
 				{
-					MessageDG.ShowError(this, XDPeople.Utils.Localization.Language.Translate(14391), XDPeople.Utils.Localization.Language.Translate(14392));
+					MessageDG.ShowError(this, RalnoRa.Utils.Localization.Language.Translate(14391), RalnoRa.Utils.Localization.Language.Translate(14392));
 					Log.Write(ex);
 				}
 			}else
 			{
-				MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(14388));
+				MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(14388));
 			}
 		}
 		
@@ -393,7 +393,7 @@ namespace XRest
 				}
 			}catch(Exception ex)
 			{
-				XDPeople.Utils.Log.Write(ex);
+				RalnoRa.Utils.Log.Write(ex);
 			}
 		
 			return filteredTable;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

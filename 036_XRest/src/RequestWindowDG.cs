@@ -2,11 +2,9 @@ using System;
 using Gdk;
 using Gtk;
 using System.Collections.Generic;
-using XDPeople.Widgets;
-using XDPeople.Utils;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
 using System.Linq;
-using System.Customs.XDPeople.View.UI;
 
 namespace XRest
 {
@@ -29,7 +27,7 @@ namespace XRest
 			Normal = 1
 		}
 
-		private Window Win = null;
+		private Gtk.Window Win = null;
 		private Dialog Dlg = null;
 
 		Fixed MainFixed = null;
@@ -39,7 +37,7 @@ namespace XRest
 		EntryXD MainTextEntry = null;
 		TextEntryFormar _textEntryFormat;
 		WindowMode _windowMode;
-		private Window _ParentWin = null;
+		private Gtk.Window _ParentWin = null;
 		VBox mainVBox = null;
 
 		private String _Title = "";
@@ -75,7 +73,7 @@ namespace XRest
 
 		private Dictionary<string, RequestUIParameter> _parameters;
 
-		public RequestWindowDG(Window ParentWin, WindowMode windowMode, String Title,
+		public RequestWindowDG(Gtk.Window ParentWin, WindowMode windowMode, String Title,
 			Dictionary<string, RequestUIParameter> parameters)
 		{
 			_ParentWin = ParentWin;
@@ -182,21 +180,21 @@ namespace XRest
 					entryText.Text = entity.Name;
 					entryText.IsEditable = false;
 					topHbox.PackStart(entryText, true, true, 0);
-					var entityButton =  new XDctrButtonWT (XDPeople.Utils.ButtonType.Edit);
+					var entityButton =  new XDctrButtonWT (RalnoRa.Utils.ButtonType.Edit);
 					// Only active customers of type 0 are offered, excluding the entry whose KeyId
 					// is "0".
-					var tempEntityList = XDPeople.Utils.GlobalVars.GlobalListEntity.Where(x => 
+					var tempEntityList = RalnoRa.Utils.GlobalVars.GlobalListEntity.Where(x => 
                                                                 (!x.Inactive && x.EntityType == 0 && x.KeyId != "0")).ToList ();
 					// An extra first item with a null KeyId is put in front so the user can clear
 					// the choice.
 					tempEntityList.Insert(0, new Entity() {
-                        Name = XDPeople.Utils.Localization.Language.Translate(34),
+                        Name = RalnoRa.Utils.Localization.Language.Translate(34),
                         KeyId = null
                     });
 
 					entityButton.Clicked+=(sender) => {
-						var entityListSearchUI = new XDPeople.QuickListSearchUI<Entity>(_ParentWin, tempEntityList, 
-							XDPeople.Utils.QuickSearchTypes.Customers, 800, 600 ); 
+						var entityListSearchUI = new RalnoRa.QuickListSearchUI<Entity>(_ParentWin, tempEntityList, 
+							RalnoRa.Utils.QuickSearchTypes.Customers, 800, 600 ); 
 						var resetEntity = entityListSearchUI.GetSelectedItem();
 						if(resetEntity != null){
 							entryText.Text = resetEntity.Name;
@@ -223,12 +221,12 @@ namespace XRest
 			HBox hbox = new HBox(false, 6);
 			mainVBox.PackEnd(hbox, false, false, 0);
 
-			KBButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.KeyboardB);
+			KBButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.KeyboardB);
 			KBButton.Image = new Gdk.Pixbuf(Constant.PathImageControls + "keyboard.png", 50, 50, true);
 			KBButton.ButtonPressEvent += OnKBButtonClicked;
 			hbox.PackStart(KBButton, false, false, 0);
 
-			OkButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Sale);
+			OkButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Sale);
 			OkButton.Text = String.Empty;
 			OkButton.HeightRequest = ViewUtils.scaleHeight(50);
 			OkButton.ButtonPressEvent += OnButtonParameterOkClicked;
@@ -250,7 +248,7 @@ namespace XRest
 			}
 			else
 			{
-				Win = new Window(WindowType.Toplevel);
+				Win = new Gtk.Window(Gtk.WindowType.Toplevel);
 				Win.Modal = true;
 				Win.TransientFor = _ParentWin;
 				Win.TypeHint = WindowTypeHint.Dialog;
@@ -299,7 +297,7 @@ namespace XRest
 		/// <summary>
 		/// Single value mode: one entry, numeric when the format is not Text.
 		/// </summary>
-		public RequestWindowDG(Window ParentWin, WindowMode windowMode, TextEntryFormar textEntryFormat, String Title)
+		public RequestWindowDG(Gtk.Window ParentWin, WindowMode windowMode, TextEntryFormar textEntryFormat, String Title)
 		{
 			_ParentWin = ParentWin;
 			_textEntryFormat = textEntryFormat;
@@ -345,12 +343,12 @@ namespace XRest
 				MainTextEntry.KeyReleaseEvent += OnKeyRelease;
 			}
 
-			KBButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.KeyboardB);
+			KBButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.KeyboardB);
 			KBButton.Image = new Gdk.Pixbuf(Constant.PathImageControls + "keyboard.png", 50, 50, true);
 			KBButton.ButtonPressEvent += OnKBButtonClicked;
 			MainFixed.Put(KBButton, ViewUtils.scale(20), ViewUtils.scaleHeight(160));
 
-			OkButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Sale);
+			OkButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Sale);
 			OkButton.Text = String.Empty;
 			OkButton.HeightRequest = ViewUtils.scaleHeight(50);
 			OkButton.ButtonPressEvent += OnOkButtonClicked;
@@ -372,7 +370,7 @@ namespace XRest
 			}
 			else
 			{
-				Win = new Window(WindowType.Toplevel);
+				Win = new Gtk.Window(Gtk.WindowType.Toplevel);
 				Win.Modal = true;
 				Win.TransientFor = _ParentWin;
 				Win.TypeHint = WindowTypeHint.Dialog;
@@ -543,7 +541,7 @@ namespace XRest
 			// single text entry.
 			if (_textEntryFormat != TextEntryFormar.Text)
 			{
-				MacEmployeeKeyboardWT keyboard = new XDPeople.Widgets.MacEmployeeKeyboardWT(Win, _Title, 0);
+				MacEmployeeKeyboardWT keyboard = new RalnoRa.Widgets.MacEmployeeKeyboardWT(Win, _Title, 0);
 
 				keyboard.OnOKClickedEvent += delegate(double Value) {
 					int val = 0;
@@ -570,12 +568,12 @@ namespace XRest
 			{
 				if (_windowMode == WindowMode.Dialog)
 				{
-					KeyboardWT keyboard = new XDPeople.Widgets.KeyboardWT(Dlg, ref MainTextEntry, false);
+					KeyboardWT keyboard = new RalnoRa.Widgets.KeyboardWT(Dlg, ref MainTextEntry, false);
 					Dlg.ShowAll();
 				}
 				else
 				{
-					KeyboardWT keyboard = new XDPeople.Widgets.KeyboardWT(Win, ref MainTextEntry, false);
+					KeyboardWT keyboard = new RalnoRa.Widgets.KeyboardWT(Win, ref MainTextEntry, false);
 					Win.ShowAll();
 				}
 			}

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Gtk;
 using RalnoRa.Framework;
-using RalnoRa.Reports;
 using RalnoRa.Utils;
 using RalnoRa.ViewModel;
 
@@ -202,7 +201,7 @@ namespace XRest
                             // Children returns a copy, so removing during this loop is allowed.
                             // The step labels are kept alive by their fields and are packed again
                             // below.
-                            foreach (Widget child in _stepsVBox.Children)
+                            foreach (Gtk.Widget child in _stepsVBox.Children)
                             {
                                 _stepsVBox.Remove(child);
                             }
@@ -232,7 +231,7 @@ namespace XRest
                         }
                         else
                         {
-                            foreach (Widget child in _stepsVBox.Children)
+                            foreach (Gtk.Widget child in _stepsVBox.Children)
                             {
                                 _stepsVBox.Remove(child);
                             }

@@ -9,25 +9,24 @@ using System.ComponentModel;
 using System.Data;
 using System.Text;
 using Mono.Data.Sqlite;
-using Bdf = XDPeople.Utils.Bdf;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Entities.PaymentTypes;
-using XDPeople.Entities.UtilStockPrintingTemplate;
-using XDPeople.Business.PaymentMethods;
-using XDPeople.Business;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Business.SAFT;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Entities.PaymentTypes;
+using RalnoRa.Entities.UtilStockPrintingTemplate;
+using RalnoRa.Business.PaymentMethods;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business.SAFT;
 using Gtk;
 using NLog;
-using Utils = XDPeople.Utils;
-using XDPeople.Framework;
+using Utils = RalnoRa.Utils;
+using RalnoRa.Framework;
 using DanfeSharp;
-using XDPeople.Utils.ExportImport;
-using XDPeople.Business.SAFT.SAFTMZ;
+using RalnoRa.Utils.ExportImport;
+using RalnoRa.Business.SAFT.SAFTMZ;
 using XRest.Util;
-using XDPeople.Business.SAFT.SAFTAO;
+using RalnoRa.Business.SAFT.SAFTAO;
 using System.Text.RegularExpressions;
 
 namespace XRest
@@ -55,17 +54,17 @@ namespace XRest
             // are added. Each visible option row then adds 25 scaled pixels.
             if (_isStock)
             {
-                _height = XDPeople.Utils.ViewUtils.scaleHeight(475);
+                _height = RalnoRa.Utils.ViewUtils.scaleHeight(475);
             }
             // Height grows per visible checkbox row. IsUploadXDCloudVisible and
             // IsExportAccountancyMapVisible read _isStock and _isOnlyMovementOfGoods, so those
             // fields must be assigned before these lines.
-            _height += IsUploadXDCloudVisible() ? XDPeople.Utils.ViewUtils.scaleHeight(25) : 0;
-            _height += IsExportAccountancyMapVisible() ? XDPeople.Utils.ViewUtils.scaleHeight(25) : 0;
+            _height += IsUploadXDCloudVisible() ? RalnoRa.Utils.ViewUtils.scaleHeight(25) : 0;
+            _height += IsExportAccountancyMapVisible() ? RalnoRa.Utils.ViewUtils.scaleHeight(25) : 0;
             this.WidthRequest = _width;
             this.HeightRequest = _height;
-            XDPeople.Data.XConfigMemoryHelper mHelper = new XDPeople.Data.XConfigMemoryHelper();
-            _xconfig = mHelper.Get(XDPeople.Utils.IniFile.ConfigID);
+            RalnoRa.Data.XConfigMemoryHelper mHelper = new RalnoRa.Data.XConfigMemoryHelper();
+            _xconfig = mHelper.Get(RalnoRa.Utils.IniFile.ConfigID);
 
             MyBuild(initialDate, finalDate);
         }
@@ -85,12 +84,12 @@ namespace XRest
             // no database validation).
             _isStock = isAOInventory;
 
-            _height += IsUploadXDCloudVisible() ? XDPeople.Utils.ViewUtils.scaleHeight(25) : 0;
-            _height += IsExportAccountancyMapVisible() ? XDPeople.Utils.ViewUtils.scaleHeight(25) : 0;
+            _height += IsUploadXDCloudVisible() ? RalnoRa.Utils.ViewUtils.scaleHeight(25) : 0;
+            _height += IsExportAccountancyMapVisible() ? RalnoRa.Utils.ViewUtils.scaleHeight(25) : 0;
             this.WidthRequest = _width;
             this.HeightRequest = _height;
-            XDPeople.Data.XConfigMemoryHelper mHelper = new XDPeople.Data.XConfigMemoryHelper();
-            _xconfig = mHelper.Get(XDPeople.Utils.IniFile.ConfigID);
+            RalnoRa.Data.XConfigMemoryHelper mHelper = new RalnoRa.Data.XConfigMemoryHelper();
+            _xconfig = mHelper.Get(RalnoRa.Utils.IniFile.ConfigID);
 
             // The dates passed here are only placeholders; CreateStartDateControl and
             // CreateEndDateControl compute the Angola defaults themselves, and the invoicing path
@@ -108,9 +107,9 @@ namespace XRest
 
             Gtk.VBox v = new Gtk.VBox();
             v.SetSizeRequest(_width, _height);
-            v.BorderWidth = (uint)XDPeople.Utils.ViewUtils.scaleHeight(15);
+            v.BorderWidth = (uint)RalnoRa.Utils.ViewUtils.scaleHeight(15);
 
-            Gtk.Frame frameVersions = new Gtk.Frame(XDPeople.Utils.Localization.Language.Translate(30887));
+            Gtk.Frame frameVersions = new Gtk.Frame(RalnoRa.Utils.Localization.Language.Translate(30887));
             SkinUtilsUI.Font.SetLabelFont((frameVersions.Children[0] as Gtk.Label), false, SkinUtilsUI.Font.FontSize.Paragraph1);
 
             // Angola and Mozambique offer a single version, so index 0 is the only entry.
@@ -118,11 +117,11 @@ namespace XRest
             // _saftVersion default set in the constructor.
             Gtk.ComboBox cbSaftVersions = new Gtk.ComboBox(GetSaftVersions())
             {
-                Active = (XDPeople.Utils.SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz244 || XDPeople.Utils.SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz258) ? 0 : 1
+                Active = (RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz244 || RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz258) ? 0 : 1
             };
             cbSaftVersions.Changed += new EventHandler(CbSaftVersion_Changed);
-            cbSaftVersions.WidthRequest = XDPeople.Utils.ViewUtils.scale(200);
-            cbSaftVersions.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            cbSaftVersions.WidthRequest = RalnoRa.Utils.ViewUtils.scale(200);
+            cbSaftVersions.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
 
             Gtk.HBox hboxProgressSaft = new Gtk.HBox();
             hboxProgressSaft.PackStart(cbSaftVersions, true, false, 5);
@@ -141,16 +140,16 @@ namespace XRest
             BrowseButton = new XDctrButtonWT();
             Gdk.Pixbuf pixbuf = new Gdk.Pixbuf(Constant.PathImageControls + "internal_drive.png");
             BrowseButton.Image = pixbuf;
-            BrowseButton.WidthRequest = XDPeople.Utils.ViewUtils.scale(40);
+            BrowseButton.WidthRequest = RalnoRa.Utils.ViewUtils.scale(40);
             BrowseButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(HandleBrowsButtonClicked);
             _MainHBox.PackStart(BrowseButton, false, false, 5);
             v.PackStart(_MainHBox, false, false, 5);
 
             _MainHBox = new Gtk.HBox();
 
-            Gtk.Label l = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(30634));
+            Gtk.Label l = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(30634));
             l.Xalign = 0;
-            l.WidthRequest = XDPeople.Utils.ViewUtils.scale(150);
+            l.WidthRequest = RalnoRa.Utils.ViewUtils.scale(150);
             SkinUtilsUI.Font.SetLabelFont(l, false, SkinUtilsUI.Font.FontSize.Paragraph1);
             _MainHBox.PackStart(l, false, false, 5);
 
@@ -158,8 +157,8 @@ namespace XRest
             // CreateStartDateControl later appends "_year_month" to it for simplified exports, so
             // _EntryFileName must be created before CreateDateRangeInputs runs.
             _EntryFileName = new Gtk.Entry(GetSaftFileName(finalDate));
-            _EntryFileName.WidthRequest = XDPeople.Utils.ViewUtils.scale(250);
-            _EntryFileName.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            _EntryFileName.WidthRequest = RalnoRa.Utils.ViewUtils.scale(250);
+            _EntryFileName.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             _MainHBox.PackStart(_EntryFileName, true, true, 5);
 
             _keyboardButton = new XDctrButtonWT(ButtonType.Keyboard);
@@ -187,7 +186,7 @@ namespace XRest
             _cbYear = new Gtk.ComboBox();
 
             Gtk.CellRendererText TextRenderer = new Gtk.CellRendererText();
-            TextRenderer.FontDesc = Pango.FontDescription.FromString("Arial " + XDPeople.Utils.ViewUtils.scaleHeight(12));
+            TextRenderer.FontDesc = Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scaleHeight(12));
             TextRenderer.Alignment = Pango.Alignment.Center;
             TextRenderer.Xalign = 0.5f;
             _cbYear.PackStart(TextRenderer, true);
@@ -205,18 +204,18 @@ namespace XRest
             // its text in place of the date pickers.
             _cbYear.Active = 0;
 
-            _cbYear.WidthRequest = XDPeople.Utils.ViewUtils.scale(200);
-            _cbYear.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            _cbYear.WidthRequest = RalnoRa.Utils.ViewUtils.scale(200);
+            _cbYear.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
 
             // With expired protection only whole calendar years can be exported for full
             // invoicing, so the year picker replaces the date range; the date rows are hidden by
             // ShouldShowStartDate and ShouldShowEndDate.
-            if (XDPeople.Utils.SolroMex.IsActiveProtectionExpired && !_isSimplifiedSAFT && !_isOnlyMovementOfGoods && !_isStock)
+            if (RalnoRa.Utils.SolroMex.IsActiveProtectionExpired && !_isSimplifiedSAFT && !_isOnlyMovementOfGoods && !_isStock)
                 _MainHBox.PackStart(_cbYear, true, false, 5);
             v.PackStart(_MainHBox, false, false, 5);
 
             _MainHBox = new Gtk.HBox();
-            Gtk.Label lUploadXDCloud = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(47146));
+            Gtk.Label lUploadXDCloud = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(47146));
             SkinUtilsUI.Font.SetLabelFont(lUploadXDCloud, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 
             this._uploadXDCloud = new CheckBoxXD()
@@ -245,7 +244,7 @@ namespace XRest
             _MainHBox = new Gtk.HBox();
 
             progressBar = new Gtk.ProgressBar();
-            progressBar.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(25);
+            progressBar.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(25);
             _MainHBox.PackStart(progressBar, true, true, 5);
 
             v.PackStart(_MainHBox, false, false, 5);
@@ -254,8 +253,8 @@ namespace XRest
 
             DataBaseValidationButton = new XDctrButtonWT
             {
-                Text = XDPeople.Utils.Localization.Language.Translate(47057),
-                HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45)
+                Text = RalnoRa.Utils.Localization.Language.Translate(47057),
+                HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45)
             };
 
             DataBaseValidationButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(HandleSaftDataBaseValidationButtonClicked);
@@ -270,8 +269,8 @@ namespace XRest
 
             SubmitSaftButton = new XDctrButtonWT
             {
-                Text = XDPeople.Utils.Localization.Language.Translate(33929),
-                HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45),
+                Text = RalnoRa.Utils.Localization.Language.Translate(33929),
+                HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45),
                 Sensitive = false
 
             };
@@ -280,30 +279,30 @@ namespace XRest
             _MainHBox.PackStart(SubmitSaftButton, false, false, 5);
 
             SendEmailButton = new XDctrButtonWT();
-            SendEmailButton.Text = XDPeople.Utils.Localization.Language.Translate(44244);
-            SendEmailButton.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            SendEmailButton.Text = RalnoRa.Utils.Localization.Language.Translate(44244);
+            SendEmailButton.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             SendEmailButton.Sensitive = false;
             SendEmailButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(HandleSendEmailButtonClicked);
             _MainHBox.PackStart(SendEmailButton, false, false, 5);
 
             ExportButton = new XDctrButtonWT(ButtonType.Ok);
-            ExportButton.Text = XDPeople.Utils.Localization.Language.Translate(30313);
-            ExportButton.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            ExportButton.Text = RalnoRa.Utils.Localization.Language.Translate(30313);
+            ExportButton.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             ExportButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(HandleExportButtonClicked);
             _MainHBox.PackEnd(ExportButton, false, false, 5);
 
             CancelButton = new XDctrButtonWT(ButtonType.Cancel);
-            CancelButton.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            CancelButton.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             CancelButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(HandleCancelButtonClicked);
             _MainHBox.PackEnd(CancelButton, false, false, 5);
 
             // ValidateButton is always instantiated, even when it is not packed, because
             // InitWindow, ShowSpin and DisableUI set its sensitivity unconditionally.
             ValidateButton = new XDctrButtonWT(ButtonType.Normal);
-            if (XDPeople.Utils.SolroMex.ClientCountryCode != (int)XDPeople.Utils.CountryCode.tz258 && !_isAOInventory)
+            if (RalnoRa.Utils.SolroMex.ClientCountryCode != (int)RalnoRa.Utils.CountryCode.tz258 && !_isAOInventory)
             {
-                ValidateButton.Text = XDPeople.Utils.Localization.Language.Translate(4116);
-                ValidateButton.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+                ValidateButton.Text = RalnoRa.Utils.Localization.Language.Translate(4116);
+                ValidateButton.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
                 ValidateButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(HandleValidateButtonClicked);
                 _MainHBox.PackEnd(ValidateButton, false, false, 5);
             }
@@ -355,8 +354,8 @@ namespace XRest
 
         private string _accountancyMapFullPath;
 
-        readonly int _width = XDPeople.Utils.ViewUtils.scale(700);
-        int _height = XDPeople.Utils.ViewUtils.scaleHeight(505);
+        readonly int _width = RalnoRa.Utils.ViewUtils.scale(700);
+        int _height = RalnoRa.Utils.ViewUtils.scaleHeight(505);
 
         readonly XConfigBE _xconfig;
         private readonly bool _isSimplifiedSAFT;
@@ -364,7 +363,7 @@ namespace XRest
         /// The initializer defaults this from the licence country, but the second constructor
         /// overwrites it. With the first constructor this default is the value that stays.
         /// </summary>
-        private readonly bool _isAOSales = XDPeople.Utils.SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz244;
+        private readonly bool _isAOSales = RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz244;
         private SaftPTVersion _saftVersion;
         private readonly bool _isOnlyMovementOfGoods;
         private readonly List<DocumentHeaderBE> _partialMovementOfGoodsList = new List<DocumentHeaderBE>();
@@ -395,9 +394,9 @@ namespace XRest
         /// </summary>
         private void AddCompanyIdLabel(VBox mainVBox)
         {
-            if (XDPeople.Utils.SolroMex.ClientCountryCode != (int)XDPeople.Utils.CountryCode.tz258)
+            if (RalnoRa.Utils.SolroMex.ClientCountryCode != (int)RalnoRa.Utils.CountryCode.tz258)
             {
-                _companyIdLabel = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(!_isStock ? 47143 : 47144));
+                _companyIdLabel = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(!_isStock ? 47143 : 47144));
                 SkinUtilsUI.Font.SetLabelFont(_companyIdLabel, false, SkinUtilsUI.Font.FontSize.Paragraph1);
             }
             // The entry is always created, even for stock exports where it is never packed,
@@ -464,7 +463,7 @@ namespace XRest
 
             // Mozambique lists Excel first and Angola inventory lists it last. Elsewhere the Excel
             // radio exists in the group but is never shown, so it stays inactive.
-            if (XDPeople.Utils.SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz258)
+            if (RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz258)
             {
                 _MainHBox.PackStart(_excelRadio, true, true, 5);
             }
@@ -509,10 +508,10 @@ namespace XRest
         private void AddFilePathSelector(VBox mainVBox)
         {
             _MainHBox = new Gtk.HBox();
-            var lblFilePath = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(47145))
+            var lblFilePath = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(47145))
             {
                 Xalign = 0,
-                WidthRequest = XDPeople.Utils.ViewUtils.scale(150)
+                WidthRequest = RalnoRa.Utils.ViewUtils.scale(150)
             };
             SkinUtilsUI.Font.SetLabelFont(lblFilePath, false, SkinUtilsUI.Font.FontSize.Paragraph1);
             _MainHBox.PackStart(lblFilePath, false, false, 5);
@@ -525,7 +524,7 @@ namespace XRest
             // index 0.
             if (IniFile.TerminalConfiguration?.TerminalMisc?.ExportSAFTPath != null)
             {
-                _ComboFilePath.InsertText(0, XDPeople.Utils.IniFile.TerminalConfiguration.TerminalMisc.ExportSAFTPath);
+                _ComboFilePath.InsertText(0, RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.ExportSAFTPath);
                 _ComboFilePath.Active = 0;
             }
             else
@@ -533,8 +532,8 @@ namespace XRest
                 _ComboFilePath.Active = 1;
             }
 
-            _ComboFilePath.WidthRequest = XDPeople.Utils.ViewUtils.scale(250);
-            _ComboFilePath.HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45);
+            _ComboFilePath.WidthRequest = RalnoRa.Utils.ViewUtils.scale(250);
+            _ComboFilePath.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45);
             _MainHBox.PackStart(_ComboFilePath, true, true, 5);
             mainVBox.PackStart(_MainHBox, false, false, 5);
         }
@@ -647,7 +646,7 @@ namespace XRest
             return new XDctrDateCalendarWT
             {
                 Value = initialDateControl,
-                HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(45),
+                HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(45),
             };
         }
 
@@ -675,7 +674,7 @@ namespace XRest
             return new XDctrDateCalendarWT
             {
                 Value = finalDateControl,
-                HeightRequest = XDPeople.Utils.ViewUtils.scale(45)
+                HeightRequest = RalnoRa.Utils.ViewUtils.scale(45)
             };
         }
 
@@ -683,11 +682,11 @@ namespace XRest
 
         private string[] GetSaftVersions()
         {
-            if (XDPeople.Utils.SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz244)
+            if (RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz244)
             {
                 return new string[] { "SAFT(AO) 1.01" };
             }
-            if (SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz258)
+            if (SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz258)
             {
                 return new string[] { "SAFT(MZ) Beta" };
             }
@@ -711,11 +710,11 @@ namespace XRest
             string fileName = _isStock ? "IV_PT" + finalDate.Year : "SAFT_PT";
 
 
-            if (XDPeople.Utils.SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz244)
+            if (RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz244)
             {
                 fileName = _isAOInventory ? "SAFT_Inventario_AO_" + finalDate.Year : "SAFT_AO";
             }
-            else if (XDPeople.Utils.SolroMex.ClientCountryCode == (int)XDPeople.Utils.CountryCode.tz258)
+            else if (RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Utils.CountryCode.tz258)
             {
                 fileName = "SAFT_MZ";
             }
@@ -802,7 +801,7 @@ namespace XRest
                     return;
                 }
 
-                var emailEngine = new XDPeople.Utils.HtmlMailingEngine();
+                var emailEngine = new RalnoRa.Utils.HtmlMailingEngine();
                 // The e-mail is skipped when no mail account is configured or the exported file is
                 // missing. The window is re-enabled in either case.
                 if (emailEngine.IsEmailConfigured() && File.Exists(GetFilePath()))
@@ -817,7 +816,7 @@ namespace XRest
                         Gtk.Application.RunIteration();
                     }
 
-                    var zipUtil = new XDPeople.ZipUtils();
+                    var zipUtil = new RalnoRa.ZipUtils();
                     string zippedFile = zipUtil.ZipFile(GetFilePath());
                     var m = new MessageEntity(emailEngine.GetCurrentConfigUsage(null));
                     m.Layout.HtmlContent = true;
@@ -873,7 +872,7 @@ namespace XRest
 
         protected async void HandleExportButtonClicked(XDctrButtonWT button)
         {
-            var mHelper = new XDPeople.Data.XConfigMemoryHelper();
+            var mHelper = new RalnoRa.Data.XConfigMemoryHelper();
 
             try
             {
@@ -926,7 +925,7 @@ namespace XRest
                     extension = ".csv";
                 }
 
-                _fullPath = Path.Combine(outputFolder, _EntryFileName.Text + extension);
+                _fullPath = System.IO.Path.Combine(outputFolder, _EntryFileName.Text + extension);
                 // Cleared on each export so that e-mail and cloud upload never pick up a map from
                 // an earlier run.
                 _accountancyMapFullPath = String.Empty;
@@ -946,15 +945,15 @@ namespace XRest
                 }
 
                 // Run the export logic, including UI updates for validation results.
-                switch ((XDPeople.Utils.CountryCode)SolroMex.ClientCountryCode)
+                switch ((RalnoRa.Utils.CountryCode)SolroMex.ClientCountryCode)
                 {
-                    case XDPeople.Utils.CountryCode.tz244:
+                    case RalnoRa.Utils.CountryCode.tz244:
                         ExportSAFTAO();
                         break;
-                    case XDPeople.Utils.CountryCode.tz258:
+                    case RalnoRa.Utils.CountryCode.tz258:
                         ExportSAFTMZ();
                         break;
-                    case XDPeople.Utils.CountryCode.tz351:
+                    case RalnoRa.Utils.CountryCode.tz351:
                         ExportSAFTPT();
                         break;
                 }
@@ -963,7 +962,7 @@ namespace XRest
                 // its path may already be set when the completion handler uploads to the cloud.
                 if (_exportAccountancyMap.Value)
                 {
-                    _accountancyMapFullPath = Path.Combine(outputFolder, _EntryFileName.Text + "_MapaContabilidade.pdf");
+                    _accountancyMapFullPath = System.IO.Path.Combine(outputFolder, _EntryFileName.Text + "_MapaContabilidade.pdf");
                     GenerateAccountancyMapForSaft accountancyMapForSaft = new GenerateAccountancyMapForSaft(_accountancyMapFullPath, this.UserStartDate.Value, this.UserEndDate.Value);
                     accountancyMapForSaft.ExportAccountancyMap();
                 }
@@ -1033,16 +1032,16 @@ namespace XRest
         {
             try
             {
-                var cloudRequest = new XDPeople.Utils.CloudRequestManager();
+                var cloudRequest = new RalnoRa.Utils.CloudRequestManager();
                 var uploadSaftSuccess = await cloudRequest.UploadSaftFile(initialDate, finalDate, DateTime.UtcNow, saftFilePath);
                 
                 if (!uploadSaftSuccess)
                 {
-                    XDPeople.Framework.MessageDispatcher.Show(
+                    RalnoRa.Framework.MessageDispatcher.Show(
                         "Falha ao enviar SAFT",
                         "Falha ao enviar SAFT para XDCloud",
-                        XDPeople.Framework.MessageButton.OK,
-                        XDPeople.Framework.MessageImage.Error);
+                        RalnoRa.Framework.MessageButton.OK,
+                        RalnoRa.Framework.MessageImage.Error);
                     return;
                 }
 
@@ -1054,45 +1053,45 @@ namespace XRest
                         mapaUploadSuccess = await cloudRequest.UploadFile(initialDate, finalDate, DateTime.UtcNow, _accountancyMapFullPath);
                         if (!mapaUploadSuccess)
                         {
-                            XDPeople.Utils.Log.Write("Falha ao enviar Mapa de Impostos para XDCloud (endpoint pode não estar disponível)");
+                            RalnoRa.Utils.Log.Write("Falha ao enviar Mapa de Impostos para XDCloud (endpoint pode não estar disponível)");
                         }
                     }
                     catch (Exception ex)
                     {
-                        XDPeople.Utils.Log.Write($"Erro ao enviar Mapa de Impostos para XDCloud: {ex.Message}");
+                        RalnoRa.Utils.Log.Write($"Erro ao enviar Mapa de Impostos para XDCloud: {ex.Message}");
                         mapaUploadSuccess = false;
                     }
                 }
 
                 if (mapaUploadSuccess)
                 {
-                    XDPeople.Framework.MessageDispatcher.Show(
+                    RalnoRa.Framework.MessageDispatcher.Show(
                         "SAFT enviado com sucesso",
                         "SAFT e Mapa de Impostos enviados para XDCloud com sucesso",
-                        XDPeople.Framework.MessageButton.OK,
-                        XDPeople.Framework.MessageImage.Info);
+                        RalnoRa.Framework.MessageButton.OK,
+                        RalnoRa.Framework.MessageImage.Info);
                 }
                 else if (!string.IsNullOrEmpty(_accountancyMapFullPath) && File.Exists(_accountancyMapFullPath))
                 {
-                    XDPeople.Framework.MessageDispatcher.Show(
+                    RalnoRa.Framework.MessageDispatcher.Show(
                         "SAFT enviado com sucesso. O Mapa de Impostos não foi enviado (endpoint pode não estar disponível).",
                         "SAFT enviado com sucesso",
-                        XDPeople.Framework.MessageButton.OK,
-                        XDPeople.Framework.MessageImage.Warning);
+                        RalnoRa.Framework.MessageButton.OK,
+                        RalnoRa.Framework.MessageImage.Warning);
                 }
                 else
                 {
-                    XDPeople.Framework.MessageDispatcher.Show("SAFT enviado com sucesso", "SAFT enviado para XDCloud com sucesso");
+                    RalnoRa.Framework.MessageDispatcher.Show("SAFT enviado com sucesso", "SAFT enviado para XDCloud com sucesso");
                 }
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
-                XDPeople.Framework.MessageDispatcher.Show(
+                RalnoRa.Utils.Log.Write(ex);
+                RalnoRa.Framework.MessageDispatcher.Show(
                     "Falha ao enviar SAFT",
                     $"Erro ao enviar SAFT para XDCloud: {ex.Message}",
-                    XDPeople.Framework.MessageButton.OK,
-                    XDPeople.Framework.MessageImage.Error);
+                    RalnoRa.Framework.MessageButton.OK,
+                    RalnoRa.Framework.MessageImage.Error);
             }
         }
 
@@ -1110,13 +1109,13 @@ namespace XRest
                 {
                     if (args.Error != null && !string.IsNullOrEmpty(args.Error.Message))
                     {
-                        MessageDispatcher.Show(args.Error.Message, "", XDPeople.Framework.MessageButton.OK, XDPeople.Framework.MessageImage.Error);
+                        MessageDispatcher.Show(args.Error.Message, "", RalnoRa.Framework.MessageButton.OK, RalnoRa.Framework.MessageImage.Error);
                         // SaftException is an expected, already explained failure, so no offer to
                         // send a support report is made for it.
-                        if (args.Error.GetType() != typeof(XDPeople.Business.SAFT.SaftException))
+                        if (args.Error.GetType() != typeof(RalnoRa.Business.SAFT.SaftException))
                         {
-                            if (MessageDispatcher.Show(Language.Translate(47149), Language.Translate(65), XDPeople.Framework.MessageButton.YesNo,
-                                                       XDPeople.Framework.MessageImage.Question) == MessageResult.Yes)
+                            if (MessageDispatcher.Show(Language.Translate(47149), Language.Translate(65), RalnoRa.Framework.MessageButton.YesNo,
+                                                       RalnoRa.Framework.MessageImage.Question) == MessageResult.Yes)
                             {
                                 var helper = new SupportUtil(this, args.Error.Message, _fullPath);
                                 helper.StartT();
@@ -1765,7 +1764,7 @@ namespace XRest
             {
                 string folderPath = GetDirectoryPath(_ComboFilePath.ActiveText);
 
-                _fullPath = Path.Combine(folderPath, _EntryFileName.Text + extension);
+                _fullPath = System.IO.Path.Combine(folderPath, _EntryFileName.Text + extension);
             }
             catch
             {
@@ -1789,7 +1788,7 @@ namespace XRest
 
             if (GlobalVars.GlobalXConfigBE.EmailConfigs != null)
             {
-                var emailEngine = new XDPeople.Utils.HtmlMailingEngine();
+                var emailEngine = new RalnoRa.Utils.HtmlMailingEngine();
                 if (emailEngine.IsEmailConfigured())
                 {
                     this.SendEmailButton.Sensitive = activate;

@@ -4,8 +4,8 @@ using System.IO;
 using System.Data.Common;
 using System.Data;
 using System.Globalization;
-using XDPeople.Data;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -1,12 +1,8 @@
 using System;
 using Gtk;
 using System.Collections.Generic;
-using XDPeople.Utils;
-using XDPeople.GC.Widgets;
-using XRest.Classes.Model;
-using XDPeople.Archive.ExportROdBC.Classes;
-using XDPeople.Archive.ExportROdBC.Model;
-using XDPeople.GC.Components;
+using RalnoRa.Utils;
+using RalnoRa.GC.Widgets;
 
 namespace XRest
 {
@@ -105,7 +101,7 @@ namespace XRest
             try
             {
 
-                Gtk.FileChooserDialog fc = new Gtk.FileChooserDialog(XDPeople.Utils.Constant.ApplicationName, this, FileChooserAction.Save, new object[] { FileChooserAction.Save });
+                Gtk.FileChooserDialog fc = new Gtk.FileChooserDialog(RalnoRa.Utils.Constant.ApplicationName, this, FileChooserAction.Save, new object[] { FileChooserAction.Save });
                 fc.SetCurrentFolderUri(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
                 fc.CurrentName = "sage_export.txt";
                 fc.AddButton("Gravar", Gtk.ResponseType.Ok);

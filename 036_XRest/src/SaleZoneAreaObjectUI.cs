@@ -9,7 +9,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -533,7 +533,7 @@ namespace XRest
 		/// Position is set after Add, so the order in which children are packed decides where later
 		/// ones end up.
 		/// </summary>
-		static void PackInBox(Box box, Widget child, int position, bool expand, bool fill)
+		static void PackInBox(Box box, Gtk.Widget child, int position, bool expand, bool fill)
 		{
 			box.Add(child);
 			Box.BoxChild boxChild = (Box.BoxChild)box[child];
@@ -546,7 +546,7 @@ namespace XRest
 		/// Places the child in a single cell: top is the row, left is the column. Rows are always
 		/// Fill.
 		/// </summary>
-		static void AttachToTable(Table table, Widget child, uint top, uint left, AttachOptions xOptions)
+		static void AttachToTable(Table table, Gtk.Widget child, uint top, uint left, AttachOptions xOptions)
 		{
 			table.Add(child);
 			Table.TableChild tableChild = (Table.TableChild)table[child];

@@ -1,14 +1,14 @@
 using System;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using System.Collections.Generic;
-using XDctrGridViewColumn;
+using static XRest.XDctrGridViewColumn;
 using System.Data;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Data.Common;
 using System.Linq;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using System.Drawing;
-using XDPeople.GC.Reports.Model;
+using RalnoRa.GC.Reports.Model;
 
 namespace XRest
 {

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Framework;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -24,7 +24,7 @@ namespace XRest
         /// <summary>
         /// Vista dinámica generada según el tipo de objeto temparero que se esté configurando
         /// </summary>
-        private Widget _dinamicViewTemplate;
+        private Gtk.Widget _dinamicViewTemplate;
 
         /// <summary>
         /// Colección de fábricas asociadas con un tipo de plantilla de descuentos / promociones
@@ -662,12 +662,12 @@ namespace XRest
 			{
 				// The frame's child is a Viewport, not a VBox, so this type check never matches
 				// directly under the frame.
-				foreach (Widget unknownWidget in _frameDaysOfTheWeek.Children)
+				foreach (Gtk.Widget unknownWidget in _frameDaysOfTheWeek.Children)
 				{
 					if(unknownWidget.GetType().Equals(typeof(VBox)))
 					{
 						VBox vBox = unknownWidget as VBox;
-						foreach (Widget container in vBox.Children)
+						foreach (Gtk.Widget container in vBox.Children)
 						{
 							if(container.GetType().Equals(typeof(CheckButton)))
 							{
@@ -695,12 +695,12 @@ namespace XRest
             {
                 // The frame's child is a VBox that holds a ScrolledWindow, so the checkboxes are
                 // not direct children of the boxes this loop inspects.
-                foreach (Widget unknownWidget in this._frameTerminals.Children)
+                foreach (Gtk.Widget unknownWidget in this._frameTerminals.Children)
                 {
                     if (unknownWidget.GetType().Equals(typeof(VBox)))
                     {
                         VBox vBox = unknownWidget as VBox;
-                        foreach (Widget container in vBox.Children)
+                        foreach (Gtk.Widget container in vBox.Children)
                         {
                             if (container.GetType().Equals(typeof(CheckButton)))
                             {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -32,7 +32,7 @@ namespace XRest
         /// constructor sets it and the save handler writes to it.
         /// </summary>
         private static SalesPromoBE currentPromo;
-        private Object currentEntry;
+        private object currentEntry;
         private Gtk.ScrolledWindow _scroolBarTerminal;
 
         public SalesPromoTerminalUI(Gtk.Window parent, ref SalesPromoBE mCurrentPromo) : base(Gtk.WindowType.Toplevel) {
@@ -43,8 +43,8 @@ namespace XRest
                 currentPromo = mCurrentPromo;
 
                 Decorated = false;
-                WidthRequest = XDPeople.Utils.ViewUtils.scale(400);
-                HeightRequest = XDPeople.Utils.ViewUtils.scaleHeight(300);
+                WidthRequest = RalnoRa.Utils.ViewUtils.scale(400);
+                HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(300);
                 WindowPosition = WindowPosition.CenterAlways;
                 TypeHint = Gdk.WindowTypeHint.Dialog;
                 Modal = true;
@@ -58,7 +58,7 @@ namespace XRest
 
                 lbShop = new Label();
                 lbShop.WidthRequest = ViewUtils.scale(150);
-                lbShop.Text = XDPeople.Utils.Localization.Language.Translate(14256) + ": ";
+                lbShop.Text = RalnoRa.Utils.Localization.Language.Translate(14256) + ": ";
                 lbShop.Xalign = 0;
                 SkinUtilsUI.Font.SetLabelFont(lbShop);
                 SkinUtilsUI.Font.SetLabelFontColor(lbShop, "");

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -326,7 +326,7 @@ namespace XRest
 		/// the focus is recorded. The exact type is matched, so subclasses other than EntryXD are
 		/// not recognised.
 		/// </summary>
-		protected void ActivateKeyboard(Object sender, FocusInEventArgs args)
+		protected void ActivateKeyboard(object sender, FocusInEventArgs args)
 		{
 			btKeyboard.Sensitive = false;
 			

@@ -4,11 +4,11 @@ using System.Data;
 using System.Linq;
 using RalnoRa.Entities;
 using Gtk;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using RalnoRa;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CSScriptLibrary;
-using XDPeople;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Utils;
 
 namespace XRest
 {

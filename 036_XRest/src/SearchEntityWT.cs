@@ -8,9 +8,9 @@ using Gdk;
 using Gtk;
 using ZedGraph;
 
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.GC.Widgets;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.GC.Widgets;
 using Fixed = Gtk.Fixed;
 using Window = Gtk.Window;
 using Image = Gtk.Image;

@@ -11,7 +11,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Task = System.Threading.Tasks.Task;
 
 namespace XRest
@@ -656,7 +656,7 @@ namespace XRest
 
 										var eInvoicingTask = Task.Factory.StartNew(() =>
 										{
-											string filePath = Constant.GlobalApplicationBinaryFolder + Path.DirectorySeparatorChar + "documents" + Path.DirectorySeparatorChar + currentDocumentTypeObject.KeyId + "-" + _Doc.SerieId + "-" + _Doc.Number + "-original.pdf";
+											string filePath = Constant.GlobalApplicationBinaryFolder + System.IO.Path.DirectorySeparatorChar + "documents" + System.IO.Path.DirectorySeparatorChar + currentDocumentTypeObject.KeyId + "-" + _Doc.SerieId + "-" + _Doc.Number + "-original.pdf";
 											EInvoicingManager einvoicingManager = new EInvoicingManager();
 
 											if (eInvoicingNewUpload)

@@ -1,13 +1,11 @@
-using Common;
 using Gtk;
 using System;
 using System.Timers;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Events;
 
 namespace XRest
 {

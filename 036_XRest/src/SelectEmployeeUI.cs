@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.DAO.Impl;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
-using XDPeople;
-using XDctrButtonWidget = XDPeople.Utils.ctrButtonWidget;
+using RalnoRa;
 
 namespace XRest
 {
@@ -127,7 +125,7 @@ namespace XRest
 		void AddComponents(){
 			// Employee ids of drivers with a not-delivered order; these buttons get greyed out
 			// further down.
-			List<DeliveryStatusBE> deliveryMens = _deliveryProvicer.GetAll(XDPeople.Utils.DeliveryOrderStatus.NotDelivered);
+			List<DeliveryStatusBE> deliveryMens = _deliveryProvicer.GetAll(RalnoRa.Utils.DeliveryOrderStatus.NotDelivered);
 
             var deliveryMenIds = new List<int>();
 

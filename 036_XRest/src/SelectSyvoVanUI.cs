@@ -1,13 +1,12 @@
 using System;
 using Gtk;
 using System.Collections.Generic;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using System.Linq;
-using XDPeople;
-using XDctrButtonWidget = XDPeople.Utils.ctrButtonWidget;
+using RalnoRa;
 
 namespace XRest
 {
@@ -66,8 +65,8 @@ namespace XRest
 			vbox4.BorderWidth = ((global::System.UInt32)(10));
 			_fixed1.Put(vbox4, 0, 0);
 
-			reportsDataGridList = new DataGridList<XDPeople.Entities.ReportBE>(
-                new List<XDPeople.Entities.ReportBE>(),
+			reportsDataGridList = new DataGridList<RalnoRa.Entities.ReportBE>(
+                new List<RalnoRa.Entities.ReportBE>(),
                 new string[] { "Id,Id", Language.Translate(103) + ",Name" });
 
 			reportsDataGridList.SetTextMargin(40);

@@ -20,19 +20,17 @@ using System.Web.UI;
 
 using DataTable = System.Data.DataTable;
 
-using Excel = Microsoft.Office.Interop.Excel;
 
-using XDPeople.BusinessV2;
 
-using XDPeople.Business;
+using RalnoRa.Business;
 
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
-using XDPeople.Model;
+using RalnoRa.Model;
 
 
 
@@ -196,7 +194,7 @@ namespace XRest
           
           // The check is skipped when the logged employee is not found, so a missing employee is
           // let through.
-          MessageDG.ShowExclamation(this.TooltipWindow, Constant.ApplicationName, XDPeople.Utils.Localization.Language.Translate(57));
+          MessageDG.ShowExclamation(this.TooltipWindow, Constant.ApplicationName, RalnoRa.Utils.Localization.Language.Translate(57));
           
           return;
       

@@ -1,8 +1,8 @@
 using Gtk;
 
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.GC.Widgets;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.GC.Widgets;
 using Fixed = Gtk.Fixed;
 using Window = Gtk.Window;
 using Image = Gtk.Image;

@@ -7,8 +7,8 @@ using Atk;
 using Gtk;
 using Action = System.Action;
 
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using Fixed = Gtk.Fixed;
 using Window = Gtk.Window;
 using Image = Gtk.Image;
@@ -106,7 +106,7 @@ namespace XRest
                 // back, so it must stay numeric.
                 da.Name = i.ToString();
 
-                this.ModifyBg(StateType.Normal, new Gdk.Color(255, 255, 255));
+                this.ModifyBg(Gtk.StateType.Normal, new Gdk.Color(255, 255, 255));
 
                 _hBoxDrawingAreaContainer.PackStart(da, true, true, 5);
 

@@ -6,8 +6,8 @@ using Atk;
 using Gtk;
 using Action = System.Action;
 
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using Fixed = Gtk.Fixed;
 using Window = Gtk.Window;
 using Image = Gtk.Image;
@@ -60,7 +60,7 @@ namespace XRest
 
             this.SetSizeRequest(width, height);
             
-            this.ModifyBg(StateType.Normal, new Gdk.Color(255, 255, 255));
+            this.ModifyBg(Gtk.StateType.Normal, new Gdk.Color(255, 255, 255));
         }
 
         public SensitiveDataWT()

@@ -2,11 +2,10 @@ using Gtk;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Entities.Filtros;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -1,14 +1,14 @@
 using System;
 using Gtk;
 using System.Collections.Generic;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Data.Providers;
-using XDPeople.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Data.Providers;
+using RalnoRa.Utils;
 
-using GCP = XDPeople.Utils.ViewUtils;
+using GCP = RalnoRa.Utils.ViewUtils;
 using System.Linq;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

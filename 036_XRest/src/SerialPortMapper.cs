@@ -3,7 +3,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using System.Timers;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

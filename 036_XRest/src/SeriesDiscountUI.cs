@@ -3,26 +3,26 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
 	public class SeriesDiscountUI : CommonFormUI
 	{
-		private XDPeople.Widgets.EntryXD entryId;
-		private XDPeople.Widgets.EntryXD entryDescription;
+		private RalnoRa.Widgets.EntryXD entryId;
+		private RalnoRa.Widgets.EntryXD entryDescription;
 		private Gtk.CheckButton checkConfigIsActive;
-		private XDPeople.Widgets.ComboBoxXD comboSerieType;
-		private XDPeople.Widgets.EntryXD entryStartSerie;
-		private XDPeople.Widgets.EntryXD entryEndSerie;
+		private RalnoRa.Widgets.ComboBoxXD comboSerieType;
+		private RalnoRa.Widgets.EntryXD entryStartSerie;
+		private RalnoRa.Widgets.EntryXD entryEndSerie;
 
 		private Gtk.VBox vboxPriceLine;
-		private XDPeople.Widgets.ComboBoxXD comboPriceLine;
+		private RalnoRa.Widgets.ComboBoxXD comboPriceLine;
 
 		private Gtk.VBox vboxOpenTablesOnce;
 		private Gtk.CheckButton checkOpenTablesOnce;
@@ -35,17 +35,17 @@ namespace XRest
 
 		private Gtk.VBox vboxMinimumConsumption;
 		private Gtk.CheckButton checkMinimumConsumption;
-		private XDPeople.Widgets.EntryXD entryMinimumConsumption;
+		private RalnoRa.Widgets.EntryXD entryMinimumConsumption;
 
 		private Gtk.VBox vboxLimitConsumption;
 		private Gtk.CheckButton checkLimitConsumption;
-		private XDPeople.Widgets.EntryXD entryLimitConsumption;
+		private RalnoRa.Widgets.EntryXD entryLimitConsumption;
 
 		private Gtk.VBox vboxEntryPrice;
 		private Gtk.HBox hboxPriceForConsumption;
 		private Gtk.HBox hboxPriceForConsumption2;
 		private Gtk.CheckButton checkEntryPrice;
-		private XDPeople.Widgets.EntryXD entryEntryPrice;
+		private RalnoRa.Widgets.EntryXD entryEntryPrice;
 		private Gtk.CheckButton checkEntryPriceForConsumption;
 
 		private Gtk.VBox vboxObservations;
@@ -979,7 +979,7 @@ namespace XRest
 
 
 
-		private int GetPriceTableIdFromComboBox(XDPeople.Widgets.ComboBoxXD combo)
+		private int GetPriceTableIdFromComboBox(RalnoRa.Widgets.ComboBoxXD combo)
 		{
 			var res = 0;
 			// The price combo holds a leading "none" entry at index 0, so combo index i maps to

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using XDPeople.Entities;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDctrGridViewColumn;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using static XRest.XDctrGridViewColumn;
 using System.Data;
 
 namespace XRest

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using XDctrGridViewColumn;
-using XDPeople.Utils.Localization;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
+using static XRest.XDctrGridViewColumn;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -4,22 +4,16 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using Gdk;
-using Pango;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.UINotify;
-using XDPeople.Business;
-using XDPeople.Admin.Gui;
-using XDPeople.Entities;
-using XDPeople.Data.Providers;
-using XDPeople.Reports.Gui;
+using FontDescription = Pango.FontDescription;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Data.Providers;
 using System.Data;
-using static XDPeople.Reports.Gui.Utils;
-using XDPeople.Business.Interfaces;
+using static RalnoRa.Reports.Gui.Utils;
 using System.Windows;
-using XDPeople.Licensing;
-using XRest.Core.BO;
 
 namespace XRest
 {

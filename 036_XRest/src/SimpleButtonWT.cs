@@ -5,7 +5,7 @@ using System;
 using System.ComponentModel;
 using RalnoRa.Utils;
 using Constant = RalnoRa.Utils.Constant;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 #pragma warning disable 612

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

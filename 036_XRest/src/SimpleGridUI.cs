@@ -131,7 +131,7 @@ namespace XRest
             {
                 // In SelectFolder mode the chosen path is a folder, and the dated file name is
                 // added to it.
-                string saveName = Path.Combine(dialog.Filename, filename); 
+                string saveName = System.IO.Path.Combine(dialog.Filename, filename); 
 
                 if (manager.SaveToFile(_dataTable, saveName))
                 {

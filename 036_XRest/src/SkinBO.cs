@@ -1,5 +1,5 @@
 using System;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -2,9 +2,8 @@ using System;
 using Gtk;
 using Gdk;
 using Cairo;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using Pango;
-using SharePOINTConnections;
 using System.Drawing;
 namespace XRest
 {
@@ -433,7 +432,7 @@ namespace XRest
 				// that SetLabelsFont applies when scaling is on.
 				System.Drawing.Font tempFont = new System.Drawing.Font(fontDescription.Family, ViewUtils.scaleHeight(size), bold ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular);
 
-				using (Graphics g = Graphics.FromImage(new System.Drawing.Bitmap(1, 1)))
+				using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(new System.Drawing.Bitmap(1, 1)))
 				{
 					// The fractional width is truncated toward zero.
 					width = (int)(g.MeasureString(text, tempFont)).Width;
@@ -467,7 +466,7 @@ namespace XRest
 				return new XDctrButtonWT();
 			}
 
-			public static XDctrButtonWT GenerateSkinButton(XDPeople.Utils.ButtonType buttonType)
+			public static XDctrButtonWT GenerateSkinButton(RalnoRa.Utils.ButtonType buttonType)
 			{
 				return new XDctrButtonWT(buttonType);
 			}

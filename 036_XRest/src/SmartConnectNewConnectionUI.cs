@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Entities.DeviceAuth;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -3,7 +3,7 @@ using Gdk;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Container = Gtk.Container;
 
 namespace XRest

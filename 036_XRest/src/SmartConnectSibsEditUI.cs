@@ -6,7 +6,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.SIBS;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

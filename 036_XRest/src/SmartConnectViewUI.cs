@@ -11,12 +11,11 @@ namespace XRest
 	using Gtk;
 	using Gdk;
 
-	using XDPeople.Entities;
-	using XDPeople.Framework;
-	using XDPeople.Utils;
-	using XDPeople.Utils.Localization;
+	using RalnoRa.Entities;
+	using RalnoRa.Framework;
+	using RalnoRa.Utils;
+	using static RalnoRa.Utils.Localization;
 
-    using Excel = Microsoft.Office.Interop.Excel;
 
 	public class SmartConnectViewUI : Gtk.Dialog
 	{
@@ -37,20 +36,20 @@ namespace XRest
 		private XDctrButtonWT	m_btRefresh						= null;
 
 		private List<TorveVoCredentials> 				m_torveVoCredentials			= null;
-		private XDPeople.Data.TorveVoCredentialsProvider	m_torveVoCredentialsProvider	= null;
-		private XDPeople.Data.TorveVoMobileDevicePrintJobProvider m_torveVoMobileDevicePrintJobProvider = null;
+		private RalnoRa.Data.TorveVoCredentialsProvider	m_torveVoCredentialsProvider	= null;
+		private RalnoRa.Data.TorveVoMobileDevicePrintJobProvider m_torveVoMobileDevicePrintJobProvider = null;
 		private OfflineSmartConnectUI 	m_offlineConnect			= null;
-		private XDPeople.Data.DeviceAuth.DeviceAuthenticationProvider 	m_deviceAuthenticationProvider 	= null;
+		private RalnoRa.Data.DeviceAuth.DeviceAuthenticationProvider 	m_deviceAuthenticationProvider 	= null;
 		private bool				m_internetAvailable				= false;
 
 		// QUAMEVEL
-		private XDPeople.Entities.SMS.SmsConfig	m_smsConfig			= null;
-		private XDPeople.Business.SMS.SmsManager m_smsManager = null;
+		private RalnoRa.Entities.SMS.SmsConfig	m_smsConfig			= null;
+		private RalnoRa.Business.SMS.SmsManager m_smsManager = null;
 		private bool m_hasSmsAccount = false;
 		// End
 
 		// Billing
-		private XDPeople.Entities.BillingData m_bData = null;
+		private RalnoRa.Entities.BillingData m_bData = null;
 		// End
 
 		// XD Cloud
@@ -64,28 +63,28 @@ namespace XRest
 		// End
 
 		// Qero
-		private	XDPeople.Entities.QeroCompany m_qero				= null;
+		private	RalnoRa.Entities.QeroCompany m_qero				= null;
 		private bool 				m_hasQeroAccount				= false;
 		// End
 
 		// SIBS
-		private XDPeople.Entities.SIBSPayment m_sibs = null;
+		private RalnoRa.Entities.SIBSPayment m_sibs = null;
 		private string				m_sibsName						= SolroMex.Number;
-		private readonly XDPeople.Business.SIBS.SIBSPaymentManager m_sibsmanager = new XDPeople.Business.SIBS.SIBSPaymentManager();
+		private readonly RalnoRa.Business.SIBS.SIBSPaymentManager m_sibsmanager = new RalnoRa.Business.SIBS.SIBSPaymentManager();
 		private bool m_hasSibsAccount = false;
 		// End
 
 		// TorveVo
-		private XDPeople.Business.TorveVoServiceManager m_torveVoServiceManager = null;
+		private RalnoRa.Business.TorveVoServiceManager m_torveVoServiceManager = null;
 		private TorveVo m_torveVo = null;
 		// End
 
 		// TORLEDOR
 		private bool m_hasTorleDorAccount = false;
-		private XDPeople.Entities.TorleDorConfiguration m_torleDorConfiguration = null;
+		private RalnoRa.Entities.TorleDorConfiguration m_torleDorConfiguration = null;
 		// End
 		// Smart Connect
-		private XDPeople.Entities.ExternalAccessBE m_externalAccess = null;
+		private RalnoRa.Entities.ExternalAccessBE m_externalAccess = null;
 		private string m_externalAcessHash = string.Empty;
 		// End
 
@@ -190,7 +189,7 @@ namespace XRest
 
 			// The Qero widgets are always created, because RefreshExternalConnections writes to
 			// them, but they are only packed when this condition holds.
-			bool showQero = SolroMex.IsPT && SolroMex.IsModuleActive (XDPeople.License.LicenseModules.XDInvoice);
+			bool showQero = SolroMex.IsPT && SolroMex.IsModuleActive (RalnoRa.License.LicenseModules.XDInvoice);
 			// Timeline separation
 			if (showQero) {
 				mainVbox.PackStart (new HSeparator (), false, false, 5);
@@ -224,7 +223,7 @@ namespace XRest
 
 			// SIBS widgets exist only with the TORLEDOR module. Otherwise m_imgSibs and m_lbSibsLink
 			// stay null.
-			if (SolroMex.IsModuleActive(XDPeople.License.LicenseModules.TORLEDOR)) {
+			if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.TORLEDOR)) {
 				// Timeline separation
 				mainVbox.PackStart (new HSeparator (), false, false, 5);
 
@@ -362,7 +361,7 @@ namespace XRest
 		private void LoadVars(){
 			try {
 				// XDCLOUD
-				m_xdCloud = XDPeople.Framework.ConfigHelper.Load<XDCloud> (XDCloud.IConfigId);
+				m_xdCloud = RalnoRa.Framework.ConfigHelper.Load<XDCloud> (XDCloud.IConfigId);
 
 				if (m_xdCloud == null) {
 					m_xdCloud = new XDCloud {
@@ -376,32 +375,32 @@ namespace XRest
 				// End
 
 				// TORVEVO
-				m_torveVoCredentialsProvider = new XDPeople.Data.TorveVoCredentialsProvider (null);
-				m_torveVoMobileDevicePrintJobProvider = new XDPeople.Data.TorveVoMobileDevicePrintJobProvider (null);
+				m_torveVoCredentialsProvider = new RalnoRa.Data.TorveVoCredentialsProvider (null);
+				m_torveVoMobileDevicePrintJobProvider = new RalnoRa.Data.TorveVoMobileDevicePrintJobProvider (null);
 				// Only credentials whose server is WAITER_APP or MANAGER_APP are listed. The same
 				// filter is repeated after every new, edit, delete, refresh and offline
 				// connection, and all copies must stay identical or the table will change content
 				// after an action.
-				m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll ().Where (x => TorveVoCredentials.ServerOf (x.Type) == XDPeople.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf (x.Type) == XDPeople.Entities.SmartConnectionServer.MANAGER_APP).ToList ();
-				m_deviceAuthenticationProvider = new XDPeople.Data.DeviceAuth.DeviceAuthenticationProvider (null);
+				m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll ().Where (x => TorveVoCredentials.ServerOf (x.Type) == RalnoRa.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf (x.Type) == RalnoRa.Entities.SmartConnectionServer.MANAGER_APP).ToList ();
+				m_deviceAuthenticationProvider = new RalnoRa.Data.DeviceAuth.DeviceAuthenticationProvider (null);
 				// End
 
 				// QUAMEVEL
-				m_smsConfig = new XDPeople.Entities.SMS.SmsConfig ();
+				m_smsConfig = new RalnoRa.Entities.SMS.SmsConfig ();
 
 				// Offline, m_smsManager, m_torveVoServiceManager, m_torveVo and m_bData stay null. Later
 				// code checks for null before using the service manager, and the SMS account flag
 				// stays false.
 				if (m_internetAvailable) {
-					m_smsManager = new XDPeople.Business.SMS.SmsManager ();
-					m_torveVoServiceManager = XDPeople.Business.TorveVoServiceManager.CreateNew ();
+					m_smsManager = new RalnoRa.Business.SMS.SmsManager ();
+					m_torveVoServiceManager = RalnoRa.Business.TorveVoServiceManager.CreateNew ();
 
 					// A failure to create TorveVo or to fetch billing data is only logged, so the
 					// rest of the loading still runs.
 					try {
 						m_torveVo = new TorveVo ();
 					} catch (Exception ex) {
-						XDPeople.Utils.Log.Write (ex);
+						RalnoRa.Utils.Log.Write (ex);
 					}
 
 					try {
@@ -416,23 +415,23 @@ namespace XRest
 				// Smart Connect
 				LoadExternalAccess ();
 
-				XDPeople.Data.ConfigProvider configProvider = new XDPeople.Data.ConfigProvider ();
+				RalnoRa.Data.ConfigProvider configProvider = new RalnoRa.Data.ConfigProvider ();
 				configProvider.Get (m_smsConfig);
 
 				// The SMS account check needs the network manager, so it is skipped when offline.
 				if (m_smsManager != null)
 					m_hasSmsAccount = m_smsManager.CheckAccount ();
 
-				m_qero = new XDPeople.Entities.QeroCompany ();
+				m_qero = new RalnoRa.Entities.QeroCompany ();
 				// A stored Qero company counts as an account only if its Name is not empty.
 				m_hasQeroAccount = configProvider.Get (m_qero) && m_qero != null && !string.IsNullOrEmpty (m_qero.Name);
 
 				// TORLEDOR
-				m_torleDorConfiguration = new XDPeople.Entities.TorleDor.TorleDorConfigurationProvider ().Get ();
+				m_torleDorConfiguration = new RalnoRa.Entities.TorleDor.TorleDorConfigurationProvider ().Get ();
 				// When no TorleDor configuration exists, a fresh one is created for the edit dialog
 				// and the link offers setup instead of editing.
 				if (m_torleDorConfiguration == null) {
-					m_torleDorConfiguration = new XDPeople.Entities.TorleDorConfiguration (true);
+					m_torleDorConfiguration = new RalnoRa.Entities.TorleDorConfiguration (true);
 					m_hasTorleDorAccount = false;
 				}
 				else {
@@ -440,29 +439,29 @@ namespace XRest
 				}
 				// End
 				if (MainWindow.smartConnectManager == null) {
-					MainWindow.smartConnectManager = new XDPeople.Business.SmartConnectManager ();
+					MainWindow.smartConnectManager = new RalnoRa.Business.SmartConnectManager ();
 				}
 				// Unsubscribe first, then subscribe. LoadVars runs again after every sub-dialog
 				// that reports Processed, and without the removal the static event would collect
 				// one extra handler per reload.
-				XDPeople.Business.SmartConnectManager.DeviceAuthenticated -= OfflineConnect_OfflineConnectionReceived;
+				RalnoRa.Business.SmartConnectManager.DeviceAuthenticated -= OfflineConnect_OfflineConnectionReceived;
 				// DeviceAuthenticated is static, so this subscription keeps the dialog reachable
 				// until BtExit_Clicked removes it.
-				XDPeople.Business.SmartConnectManager.DeviceAuthenticated += OfflineConnect_OfflineConnectionReceived;
+				RalnoRa.Business.SmartConnectManager.DeviceAuthenticated += OfflineConnect_OfflineConnectionReceived;
 			} catch (Exception ex) {
-				XDPeople.Utils.Log.Write (ex);
+				RalnoRa.Utils.Log.Write (ex);
 				MessageDG.ShowExclamation (this, Language.Translate (63), ex.Message);
 			}
 		}
 
 		private void LoadExternalAccess()
 		{
-			XDPeople.Data.ConfigProvider configProvider = new XDPeople.Data.ConfigProvider ();
-			this.m_externalAccess = new XDPeople.Entities.ExternalAccessBE(){ Lic = SolroMex.Number, User = SolroMex.Number };
+			RalnoRa.Data.ConfigProvider configProvider = new RalnoRa.Data.ConfigProvider ();
+			this.m_externalAccess = new RalnoRa.Entities.ExternalAccessBE(){ Lic = SolroMex.Number, User = SolroMex.Number };
 			// When no access record is stored, one is built from the database connection settings
 			// in the ini file.
 			if (!configProvider.Get (m_externalAccess)) {
-                m_externalAccess = new XDPeople.Entities.ExternalAccessBE
+                m_externalAccess = new RalnoRa.Entities.ExternalAccessBE
                 {
                     DB = IniFile.DbName,
                     Port = IniFile.DbPort,
@@ -523,7 +522,7 @@ namespace XRest
 		public async void RefreshSIBS() {
 			// Without the TORLEDOR module the SIBS widgets are never built, so m_lbSibsLink is null
 			// and this early return is required.
-			if (!SolroMex.IsModuleActive(XDPeople.License.LicenseModules.TORLEDOR)) {
+			if (!SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.TORLEDOR)) {
 				return;
 			}
 
@@ -538,8 +537,8 @@ namespace XRest
 				// EvSibs_ButtonReleaseEvent relies on this meaning when it picks the create dialog
 				// over the edit dialog.
 				m_hasSibsAccount = true;
-				m_sibs = new XDPeople.Entities.SIBSPayment ();
-				if (new XDPeople.Data.ConfigProvider ().Get (m_sibs)) {
+				m_sibs = new RalnoRa.Entities.SIBSPayment ();
+				if (new RalnoRa.Data.ConfigProvider ().Get (m_sibs)) {
 					// RowKey is stored encrypted with the licence number as the key, and is
 					// decrypted only for this settings request.
 					var response = await m_sibsmanager.GetSettingsAsync (SimpleCrypt.Decrypt(m_sibs.RowKey, SolroMex.Number));
@@ -698,14 +697,14 @@ namespace XRest
 								// with the stored hash. The server password is changed only when
 								// they differ, and an unchanged password is not an error.
 								if(!Hash.GetHash(quamevelPassword, Hash.HashType.SHA256, new ASCIIEncoding()).Equals(m_smsConfig.PasswordHash)){
-									XDPeople.Entities.SMS.SmsChangePasswordResponse smsChangePasswordResponse = m_smsManager.ChangePassword(quamevelPassword);
+									RalnoRa.Entities.SMS.SmsChangePasswordResponse smsChangePasswordResponse = m_smsManager.ChangePassword(quamevelPassword);
 
 									if(!smsChangePasswordResponse.Success){
 										errormsg = smsChangePasswordResponse.GetErrorMessage();
 									}else{
 										m_smsConfig.Password = quamevelPassword;
 										m_smsConfig.PasswordHash = Hash.GetHash(quamevelPassword, Hash.HashType.SHA256, new ASCIIEncoding());
-										XDPeople.Data.ConfigProvider configProvider = new XDPeople.Data.ConfigProvider ();
+										RalnoRa.Data.ConfigProvider configProvider = new RalnoRa.Data.ConfigProvider ();
 										configProvider.Save (GlobalVars.GlobalSMSConfig);
 										m_hasSmsAccount = true;
 									}
@@ -713,11 +712,11 @@ namespace XRest
 							}else{
 								// With no account yet, one is created under the licence number. On
 								// success the plain password and its hash are both stored locally.
-								XDPeople.Entities.SMS.SmsCreateAccountResponse smsCreateAccountResponse = m_smsManager.CreateAccount(SolroMex.Number, quamevelPassword);
+								RalnoRa.Entities.SMS.SmsCreateAccountResponse smsCreateAccountResponse = m_smsManager.CreateAccount(SolroMex.Number, quamevelPassword);
 								if(smsCreateAccountResponse.Success){
 									m_smsConfig.Password = quamevelPassword;
 									m_smsConfig.PasswordHash = Hash.GetHash(quamevelPassword, Hash.HashType.SHA256, new ASCIIEncoding());
-									XDPeople.Data.ConfigProvider configProvider = new XDPeople.Data.ConfigProvider ();
+									RalnoRa.Data.ConfigProvider configProvider = new RalnoRa.Data.ConfigProvider ();
 									configProvider.Save (m_smsConfig);
 									m_hasSmsAccount = true;
 								}else{
@@ -927,7 +926,7 @@ namespace XRest
 									// other device types request it.
 									MainWindow.smartConnectManager.RequestUdpInitialization(credentials);
 								}
-								m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.MANAGER_APP).ToList();
+								m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.MANAGER_APP).ToList();
 								// Shows the kitchen-display notice when the last listed credential
 								// is a kitchen display and the sync type is 1. The same check runs
 								// for offline connections.
@@ -999,7 +998,7 @@ namespace XRest
                                 {
                                     MainWindow.smartConnectManager.RequestUdpInitialization(credentials);
                                 }
-                                m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.MANAGER_APP).ToList();
+                                m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.MANAGER_APP).ToList();
 
                                 RefreshConnections ();
 							} else {
@@ -1042,8 +1041,8 @@ namespace XRest
 					m_torveVoCredentialsProvider.Delete (m_selectedSmartConnectObject.Credential.CredentialId);
 					m_torveVoMobileDevicePrintJobProvider.Delete(m_selectedSmartConnectObject.Credential.CredentialId);
 
-					XDPeople.Business.DeviceAuth.DeviceAuthenticationHelper.CheckIfServerShouldStop();
-					m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.MANAGER_APP).ToList();
+					RalnoRa.Business.DeviceAuth.DeviceAuthenticationHelper.CheckIfServerShouldStop();
+					m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.MANAGER_APP).ToList();
 					RefreshConnections ();
 				} catch (Exception ex) {
 					Log.Write (ex);
@@ -1066,12 +1065,12 @@ namespace XRest
 				// Renewal extends expiration to one day from now and saves it locally only. No
 				// server call is made on this path.
 				m_selectedSmartConnectObject.Credential.ExpirationDate = default(DateTime).ToUnix (DateTime.Now.AddDays (1));
-				var result = new XDPeople.Data.TorveVoCredentialsProvider (null).Save (m_selectedSmartConnectObject.Credential, false);
+				var result = new RalnoRa.Data.TorveVoCredentialsProvider (null).Save (m_selectedSmartConnectObject.Credential, false);
 				if (result) {
 					// The print-job update runs only after the credential save succeeds.
 					m_torveVoMobileDevicePrintJobProvider.Update(m_selectedSmartConnectObject.Credential.CredentialId, false, m_selectedSmartConnectObject.Credential.Device, m_selectedSmartConnectObject.Credential.Type);	
 					MessageDG.ShowInfo (this, "", Language.Translate (37893) );
-					m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.MANAGER_APP).ToList();
+					m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.MANAGER_APP).ToList();
 					RefreshConnections ();
 				} else {
 					MessageDG.ShowExclamation (this, Language.Translate (37891), Language.Translate (37894));
@@ -1096,8 +1095,8 @@ namespace XRest
 
 		private void OfflineConnect_OfflineConnectionReceived()
 		{
-			m_torveVoCredentialsProvider = new XDPeople.Data.TorveVoCredentialsProvider(null);
-			this.m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == XDPeople.Entities.SmartConnectionServer.MANAGER_APP).ToList();
+			m_torveVoCredentialsProvider = new RalnoRa.Data.TorveVoCredentialsProvider(null);
+			this.m_torveVoCredentials = m_torveVoCredentialsProvider.GetAll().Where(x => TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.WAITER_APP || TorveVoCredentials.ServerOf(x.Type) == RalnoRa.Entities.SmartConnectionServer.MANAGER_APP).ToList();
 			// Checks whether the last credential in the filtered list is a kitchen display. That
 			// decides whether the sync-type notice is shown.
 			var kdConfigured = m_torveVoCredentials.Last().Type == SmartConnectionType.KitchenDisplay;
@@ -1130,7 +1129,7 @@ namespace XRest
 		protected void BtExit_Clicked (XDctrButtonWT button)
 		{
 			// Removes the static subscription added in LoadVars before closing.
-			XDPeople.Business.SmartConnectManager.DeviceAuthenticated -= OfflineConnect_OfflineConnectionReceived;
+			RalnoRa.Business.SmartConnectManager.DeviceAuthenticated -= OfflineConnect_OfflineConnectionReceived;
 			OnDeleteEvent (null, null);
 		}
 		/// <summary>

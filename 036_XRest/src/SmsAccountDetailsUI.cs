@@ -10,8 +10,6 @@ using RalnoRa.Business.SMS;
 using RalnoRa.Entities.SMS;
 using RalnoRa.Utils;
 
-using Toolkit.Controls.TouchWidgets;
-using RalnoRa.Controls;
 
 namespace XRest
 {

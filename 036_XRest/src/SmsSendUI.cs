@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 
 namespace XRest
@@ -13,21 +13,21 @@ namespace XRest
     /// </summary>
     public class SmsSendUI<T> : Gtk.Dialog
     {
-        private XDPeople.Entities.SMS.QuameVel _quameVel;
+        private RalnoRa.Entities.SMS.QuameVel _quameVel;
         private List<int> _ttlList = new List<int>();
         private string _numberList;
         private bool _pontualSms;
         private List<T> _objectList;
         private string _contentLayout;
-        private List<XDPeople.Utils.Printing.Layout> _layouts;
-        private XDPeople.Utils.Printing.Layout _layout;
+        private List<RalnoRa.Utils.Printing.Layout> _layouts;
+        private RalnoRa.Utils.Printing.Layout _layout;
         private Gtk.TextView tvDestinationList;
         private Gtk.TextView tvMessage;
         private Gtk.Label lbMessageLenghtCount;
         private Gtk.Label lbMessageCount;
         private Gtk.Entry txtAlfaSender;
-        private int _width = XDPeople.Utils.ViewUtils.scale(800);
-        private int _height = XDPeople.Utils.ViewUtils.scaleHeight(600);
+        private int _width = RalnoRa.Utils.ViewUtils.scale(800);
+        private int _height = RalnoRa.Utils.ViewUtils.scaleHeight(600);
 
         //Lista de caracteres que contam como dois caracteres.
         private char[] _doubleChar = { '\\', '|', '{', '}', '[', ']', '€' };
@@ -45,7 +45,7 @@ namespace XRest
                 _ttlList.Add(i);
             }
 
-            _quameVel = new XDPeople.Entities.SMS.QuameVel();
+            _quameVel = new RalnoRa.Entities.SMS.QuameVel();
             _quameVel.TTL = 48;
             _quameVel.PhoneNumbers = new List<string>();
 
@@ -53,16 +53,16 @@ namespace XRest
 
             // When the account check fails, the constructor shows a message and returns before any
             // widget is built, so the dialog is left empty and never shown.
-            if (!new XDPeople.Business.SMS.SmsManager().CheckAccount())
+            if (!new RalnoRa.Business.SMS.SmsManager().CheckAccount())
             {
-                if (XDPeople.Utils.SolroMex.IsDemo)
+                if (RalnoRa.Utils.SolroMex.IsDemo)
                 {
-                    MessageDG.ShowInfo(parent, XDPeople.Utils.Localization.Language.Translate(63), XDPeople.Utils.Localization.Language.Translate(37986)); //A sua conta não se encontra ativa. Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
+                    MessageDG.ShowInfo(parent, RalnoRa.Utils.Localization.Language.Translate(63), RalnoRa.Utils.Localization.Language.Translate(37986)); //A sua conta não se encontra ativa. Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
                     return;
                 }
                 else
                 {
-                    MessageDG.ShowInfo(parent, XDPeople.Utils.Localization.Language.Translate(63), XDPeople.Utils.Localization.Language.Translate(37987)); //Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
+                    MessageDG.ShowInfo(parent, RalnoRa.Utils.Localization.Language.Translate(63), RalnoRa.Utils.Localization.Language.Translate(37987)); //Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
                     return;
                 }
             }
@@ -82,8 +82,8 @@ namespace XRest
 
             try
             {
-                XDPeople.Data.LayoutProvider lp = new XDPeople.Data.LayoutProvider();
-                _layouts = lp.GetLayoutsForPath("Listings.Entity", XDPeople.Utils.Printing.LayoutTypes.Text, true, true, true, true);
+                RalnoRa.Data.LayoutProvider lp = new RalnoRa.Data.LayoutProvider();
+                _layouts = lp.GetLayoutsForPath("Listings.Entity", RalnoRa.Utils.Printing.LayoutTypes.Text, true, true, true, true);
 
                 // The first layout in the list is taken as a fallback, and any later layout
                 // flagged as default replaces it. With several defaults, the last one wins.
@@ -91,14 +91,14 @@ namespace XRest
                 {
                     if (string.IsNullOrEmpty(_contentLayout))
                     {
-                        XDPeople.Utils.TextLayout textLayout = new XDPeople.Utils.TextLayout();
+                        RalnoRa.Utils.TextLayout textLayout = new RalnoRa.Utils.TextLayout();
                         textLayout.FromStream(layout);
                         _contentLayout = textLayout.GetContentString();
                         _layout = layout;
                     }
                     else if (layout.IsDefault)
                     {
-                        XDPeople.Utils.TextLayout textLayout = new XDPeople.Utils.TextLayout();
+                        RalnoRa.Utils.TextLayout textLayout = new RalnoRa.Utils.TextLayout();
                         textLayout.FromStream(layout);
                         _contentLayout = textLayout.GetContentString();
                         _layout = layout;
@@ -122,9 +122,9 @@ namespace XRest
         /// </summary>
         private void SmsLayoutBuid()
         {
-            int width = XDPeople.Utils.ViewUtils.scale(550);
+            int width = RalnoRa.Utils.ViewUtils.scale(550);
 
-            int height = XDPeople.Utils.ViewUtils.scaleHeight(600);
+            int height = RalnoRa.Utils.ViewUtils.scaleHeight(600);
 
             this.SetSizeRequest(width, height);
 
@@ -198,19 +198,19 @@ namespace XRest
             // Each property of T that carries the PhoneNumber attribute becomes one check button.
             // The button's Name is the property name, and GetPhonesList and GetPhonesListCount
             // read the property back by that name.
-            System.Reflection.PropertyInfo[] propNames = typeof(T).GetProperties().Where(prop => Attribute.IsDefined(prop, typeof(XDPeople.Utils.PhoneNumber))).ToArray();
+            System.Reflection.PropertyInfo[] propNames = typeof(T).GetProperties().Where(prop => Attribute.IsDefined(prop, typeof(RalnoRa.Utils.PhoneNumber))).ToArray();
             if (propNames != null && propNames.Length > 0)
             {
                 for (int i = 0; i < propNames.Length; i++)
                 {
-                    var attributes = propNames[i].GetCustomAttributes(false).Where(x => x.GetType().Equals(typeof(XDPeople.Utils.DisplayNameLocalized)));
+                    var attributes = propNames[i].GetCustomAttributes(false).Where(x => x.GetType().Equals(typeof(RalnoRa.Utils.DisplayNameLocalized)));
                     string name = string.Empty;
 
                     // If several DisplayNameLocalized attributes are present, the last one gives
                     // the label. With none, the label stays empty.
                     foreach (var attribute in attributes)
                     {
-                        name = (attribute as XDPeople.Utils.DisplayNameLocalized).DisplayName;
+                        name = (attribute as RalnoRa.Utils.DisplayNameLocalized).DisplayName;
                     }
                     Gtk.CheckButton cb = new Gtk.CheckButton(name);
                     // All phone properties start selected, so every marked number is used unless
@@ -257,11 +257,11 @@ namespace XRest
 
             //Buttons
             Gtk.HBox hbox = new HBox();
-            XDctrButtonWT btKeyBoard = new XDctrButtonWT(XDPeople.Utils.ButtonType.Keyboard);
+            XDctrButtonWT btKeyBoard = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
             btKeyBoard.Clicked += BtKeyBoard_Clicked;
             XDctrButtonWT btSend = new XDctrButtonWT();
             btSend.Text = Language.Translate(37955);
-            XDctrButtonWT btExit = new XDctrButtonWT(XDPeople.Utils.ButtonType.Exit);
+            XDctrButtonWT btExit = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Exit);
 
             hbox.PackStart(btKeyBoard, false, false, 5);
             hbox.PackEnd(btSend, false, false, 5);
@@ -302,21 +302,21 @@ namespace XRest
                 _ttlList.Add(i);
             }
 
-            _quameVel = new XDPeople.Entities.SMS.QuameVel();
+            _quameVel = new RalnoRa.Entities.SMS.QuameVel();
             _quameVel.TTL = 48;
             _quameVel.PhoneNumbers = new List<string>();
             _numberList = numberList;
 
-            if (!new XDPeople.Business.SMS.SmsManager().CheckAccount())
+            if (!new RalnoRa.Business.SMS.SmsManager().CheckAccount())
             {
-                if (XDPeople.Utils.SolroMex.IsDemo)
+                if (RalnoRa.Utils.SolroMex.IsDemo)
                 {
-                    MessageDG.ShowInfo(parent, XDPeople.Utils.Localization.Language.Translate(63), XDPeople.Utils.Localization.Language.Translate(37986)); //A sua conta não se encontra ativa. Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
+                    MessageDG.ShowInfo(parent, RalnoRa.Utils.Localization.Language.Translate(63), RalnoRa.Utils.Localization.Language.Translate(37986)); //A sua conta não se encontra ativa. Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
                     return;
                 }
                 else
                 {
-                    MessageDG.ShowInfo(parent, XDPeople.Utils.Localization.Language.Translate(63), XDPeople.Utils.Localization.Language.Translate(37987)); //Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
+                    MessageDG.ShowInfo(parent, RalnoRa.Utils.Localization.Language.Translate(63), RalnoRa.Utils.Localization.Language.Translate(37987)); //Para poder enviar as mensagens deve ativar a sua conta SMS e efetuar a carga inicial.
                     return;
                 }
             }
@@ -434,10 +434,10 @@ namespace XRest
             Gtk.HBox hboxDestino = new HBox();
             Gtk.Label lbAlias = new Gtk.Label(Language.Translate(37951));
             lbAlias.Xalign = 0;
-            lbAlias.WidthRequest = XDPeople.Utils.ViewUtils.scale(100);
+            lbAlias.WidthRequest = RalnoRa.Utils.ViewUtils.scale(100);
             Gtk.Label lbTTL = new Gtk.Label(Language.Translate(37952));
             lbTTL.Xalign = 0;
-            lbTTL.WidthRequest = XDPeople.Utils.ViewUtils.scale(100);
+            lbTTL.WidthRequest = RalnoRa.Utils.ViewUtils.scale(100);
             SkinUtilsUI.Font.SetLabelsFont(new Label[] { lbAlias, lbTTL }, false, SkinUtilsUI.Font.FontSize.Paragraph1, false);
             hboxDestino.PackStart(lbAlias, false, false, 5);
             hboxDestino.PackStart(lbTTL, false, false, 5);
@@ -446,7 +446,7 @@ namespace XRest
             hboxDestino = new HBox();
             txtAlfaSender = new Gtk.Entry();
             txtAlfaSender.WidthChars = 11;
-            txtAlfaSender.WidthRequest = XDPeople.Utils.ViewUtils.scale(100);
+            txtAlfaSender.WidthRequest = RalnoRa.Utils.ViewUtils.scale(100);
             // _quameVel is always set by the constructor before Build runs, so this takes the
             // AlfaSender of a fresh QuameVel.
             txtAlfaSender.Text = (_quameVel != null ? _quameVel.AlfaSender : string.Empty);
@@ -454,18 +454,18 @@ namespace XRest
             // With TTL 48 this selects index 0. The combo's selection is never read back, so
             // _quameVel.TTL stays 48.
             ttlList.Active = _ttlList.IndexOf(_quameVel.TTL);
-            ttlList.WidthRequest = XDPeople.Utils.ViewUtils.scale(100);
+            ttlList.WidthRequest = RalnoRa.Utils.ViewUtils.scale(100);
             hboxDestino.PackStart(txtAlfaSender, false, false, 5);
             hboxDestino.PackStart(ttlList, false, false, 5);
             vboxLeft.PackStart(hboxDestino, false, false, 5);
 
             //Buttons
             Gtk.HBox hbox = new HBox();
-            XDctrButtonWT btKeyBoard = new XDctrButtonWT(XDPeople.Utils.ButtonType.Keyboard);
+            XDctrButtonWT btKeyBoard = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
             btKeyBoard.Clicked += BtKeyBoard_Clicked;
             XDctrButtonWT btSend = new XDctrButtonWT();
             btSend.Text = Language.Translate(37955);
-            XDctrButtonWT btExit = new XDctrButtonWT(XDPeople.Utils.ButtonType.Exit);
+            XDctrButtonWT btExit = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Exit);
 
             hbox.PackStart(btKeyBoard, false, false, 5);
             hbox.PackEnd(btSend, false, false, 5);
@@ -507,7 +507,7 @@ namespace XRest
             }
             catch (System.Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
                 MessageDG.ShowError(this, "", ex.Message);
             }
         }
@@ -604,7 +604,7 @@ namespace XRest
                     // Active is -1 when nothing is selected. The index error this causes is caught
                     // below, and the text is left unchanged.
                     _layout = _layouts[(sender as Gtk.ComboBox).Active];
-                    XDPeople.Utils.TextLayout textLayout = new XDPeople.Utils.TextLayout();
+                    RalnoRa.Utils.TextLayout textLayout = new RalnoRa.Utils.TextLayout();
                     textLayout.FromStream(_layouts[(sender as Gtk.ComboBox).Active]);
                     _contentLayout = textLayout.GetContentString();
                     tvMessage.Buffer.Text = _contentLayout;
@@ -622,7 +622,7 @@ namespace XRest
         /// </summary>
         private void EvMyAccount_ButtonReleaseEvent(object o, ButtonReleaseEventArgs args)
         {
-            var smsManager = new XDPeople.Business.SMS.SmsManager();
+            var smsManager = new RalnoRa.Business.SMS.SmsManager();
             if (smsManager.CheckAccount())
             {
                 System.Diagnostics.Process.Start(smsManager.GetAccountUrl());
@@ -655,8 +655,8 @@ namespace XRest
                 {
                     // Entries are keyed by the entity itself, which is why the key is cast back to
                     // T below.
-                    Dictionary<object, XDPeople.Utils.EngineLayout> dicContent = XDPeople.Utils.Engines.Engine.Process<List<T>>(_objectList, _contentLayout, "", null, XDPeople.Utils.Printing.LayoutTypes.Text);
-                    var sms = new XDPeople.Business.SMS.SmsManager();
+                    Dictionary<object, RalnoRa.Utils.EngineLayout> dicContent = RalnoRa.Utils.Engines.Engine.Process<List<T>>(_objectList, _contentLayout, "", null, RalnoRa.Utils.Printing.LayoutTypes.Text);
+                    var sms = new RalnoRa.Business.SMS.SmsManager();
                     sms.CheckAccount();
 
                     foreach (var item in dicContent)
@@ -697,7 +697,7 @@ namespace XRest
                                 }
                                 else
                                 {
-                                    if (MessageDG.ShowQuestionYesNo(this, XDPeople.Utils.Constant.ApplicationName, Language.Translate(39852)) == MessageDG.MessageResponse.Yes)
+                                    if (MessageDG.ShowQuestionYesNo(this, RalnoRa.Utils.Constant.ApplicationName, Language.Translate(39852)) == MessageDG.MessageResponse.Yes)
                                     {
                                         closeMsg = true;
                                     }
@@ -706,14 +706,14 @@ namespace XRest
                             else
                             {
                                 nrMsgErrors++;
-                                XDPeople.Utils.Log.Write("QUAMEVEL: " + resultSms.GetErrorMessage());
+                                RalnoRa.Utils.Log.Write("QUAMEVEL: " + resultSms.GetErrorMessage());
                             }
                         }
                         else if (!closeMsg)
                         {
                             MessageDG.ShowExclamation(this, Language.Translate(37983), error);
 
-                            if (MessageDG.ShowQuestionYesNo(this, XDPeople.Utils.Constant.ApplicationName, Language.Translate(39852)) == MessageDG.MessageResponse.Yes)
+                            if (MessageDG.ShowQuestionYesNo(this, RalnoRa.Utils.Constant.ApplicationName, Language.Translate(39852)) == MessageDG.MessageResponse.Yes)
                             {
                                 closeMsg = true;
                             }
@@ -725,7 +725,7 @@ namespace XRest
                         else
                         {
                             nrMsgErrors++;
-                            XDPeople.Utils.Log.Write("QUAMEVEL: " + error);
+                            RalnoRa.Utils.Log.Write("QUAMEVEL: " + error);
                         }
 
                         // The wait runs after every entity, including ones that were skipped or
@@ -738,7 +738,7 @@ namespace XRest
                 // saw in a prompt are not counted.
                 if (nrMsgErrors > 0)
                 {
-                    MessageDG.ShowExclamation(this, XDPeople.Utils.Constant.ApplicationName, string.Format(Language.Translate(39853), nrMsgErrors));
+                    MessageDG.ShowExclamation(this, RalnoRa.Utils.Constant.ApplicationName, string.Format(Language.Translate(39853), nrMsgErrors));
                 }
             }
         }
@@ -781,7 +781,7 @@ namespace XRest
                 //Tem a certeza que pretende enviar {0} mensagem(s)?
                 if (MessageDG.ShowQuestionYesNo(this, Language.Translate(37982), msg0) == MessageDG.MessageResponse.Yes)
                 {
-                    var sms = new XDPeople.Business.SMS.SmsManager();
+                    var sms = new RalnoRa.Business.SMS.SmsManager();
                     sms.CheckAccount();
                     var resultSms = sms.SendSms(_quameVel);
                     if (resultSms.Success)
@@ -814,7 +814,7 @@ namespace XRest
         {
             error = string.Empty;
 
-            if (!XDPeople.Utils.NetworkUtils.CheckForInternetConnection(true))
+            if (!RalnoRa.Utils.NetworkUtils.CheckForInternetConnection(true))
             {
                 error = Language.Translate(13061);
             }

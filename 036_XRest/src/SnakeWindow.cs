@@ -16,7 +16,7 @@ using Theme = System.Collections.Hashtable;
 using Window = Gtk.Window;
 using Math = System.Math;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using ICSharpCode.SharpZipLib.Zip;
 using Constant = RalnoRa.Utils.Constant;
 using RalnoRa.Entities;

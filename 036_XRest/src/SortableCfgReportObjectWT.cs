@@ -1,8 +1,6 @@
 using System;
 using Gtk;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Configurations.Controllers;
-using RalnoRa.Configurations;
+using static RalnoRa.Utils.Localization;
 
 #pragma warning disable 612
 

@@ -3,13 +3,13 @@ using Gdk;
 using Gtk;
 using Pango;
 
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
-using static XDPeople.Utils.IniFile;
+using static RalnoRa.Utils.IniFile;
 using System.IO;
-using XDPeople.Utils;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -17,7 +17,7 @@ namespace XRest
     /// Startup splash that also acts as the ILogicUI progress sink, so startup steps report status
     /// and progress to it.
     /// </summary>
-    public class SplashDG : Gtk.Window, XDPeople.Utils.ILogicUI
+    public class SplashDG : Gtk.Window, RalnoRa.Utils.ILogicUI
     {
         #region vars
 
@@ -110,7 +110,7 @@ namespace XRest
             var textColorGray = new Gdk.Color(139, 156, 170);
             var textColorWhite = new Gdk.Color(255, 255, 255);
             this.lblProductName = new Label();
-            lblProductName.LabelProp = XDPeople.License.Converter.ProductToName(SolroMex.XDProduct, Lang, false);
+            lblProductName.LabelProp = RalnoRa.License.Converter.ProductToName(SolroMex.XDProduct, Lang, false);
             lblProductName.Justify = Justification.Left;
             lblProductName.Xalign = 0.0f;
             lblProductName.ModifyFont(FontDescription.FromString("Segoe Bold 20"));
@@ -118,7 +118,7 @@ namespace XRest
             lblProductName.ShowAll();
             // The restaurant line has no room beside the logo, so the name drops below it. Other
             // lines place it to the logo's right.
-            if (SolroMex.XDProgramLine == XDPeople.License.XDProgLine.RestaurantLine)
+            if (SolroMex.XDProgramLine == RalnoRa.License.XDProgLine.RestaurantLine)
             {
                 this._backFix.Put(lblProductName, 10, 75);
             }

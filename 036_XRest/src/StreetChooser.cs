@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Business.AddressSearch;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Widgets.Forms;
-using XDPeople.Utils;
+using RalnoRa.Business.AddressSearch;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -197,13 +196,13 @@ namespace XRest
                 HBox boxButton = new HBox();
                 // PackEnd places items from the right, so Ok, packed first, ends up rightmost with
                 // Cancel to its left.
-                XDctrButtonWT buttonOk = new XDctrButtonWT(XDPeople.Utils.ButtonType.Ok);
+                XDctrButtonWT buttonOk = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Ok);
                 buttonOk.HeightRequest = 45;
                 buttonOk.CanFocus = true;
                 buttonOk.Name = "buttonOk";
                 buttonOk.Clicked += this.OnButtonOkClicked;
                 boxButton.PackEnd(buttonOk, false, true, 15);
-                XDctrButtonWT buttonCancel = new XDctrButtonWT(XDPeople.Utils.ButtonType.Cancelar);
+                XDctrButtonWT buttonCancel = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancelar);
                 buttonCancel.HeightRequest = 45;
                 buttonCancel.CanFocus = true;
                 buttonCancel.Name = "buttonCancel";

@@ -1,16 +1,14 @@
 using System;
 using Gtk;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Utils.Permissions;
-using XDPeople.Business;
-using Pango;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Business;
 
 namespace XRest
 {
 	using System.Collections.Generic;
-	using XDPeople.Data;
+	using RalnoRa.Data;
 
 	/// <summary>
 	/// Modal prompt for one short text value. Build the widgets and show the dialog through

@@ -1,11 +1,10 @@
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.PosDevices;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Utils.Permissions;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
 
 namespace XRest
 {

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.ConstrainedExecution;
 using Gtk;
-using XDPeople.GC.Reports.Model;
-using CornerRadiusPosition = XDPeople.GC.Widgets.XDctrHalfRoundedRectWT.CornerRadiusPosition;
-using XDPeople.Utils;
-using XDPeople.Framework;
-using XDPeople.Utils.Localization;
-using XDPeople.Widgets;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 using System.Reflection;
+using Widget = Gtk.Widget;
 
 namespace XRest
 {
@@ -32,7 +31,7 @@ namespace XRest
         /// <param name="width">Recebe a largura do controle</param>
         /// <param name="height">Recebe a altura do controle</param>
         /// <returns>Retorna o controle de acordo com o tipo de parametro</returns>
-        public static Widget GetControl(this XDPeople.GC.Reports.Model.ReportParameter param, Window parent, int width, int height)
+        public static Widget GetControl(this RalnoRa.GC.Reports.Model.ReportParameter param, Window parent, int width, int height)
         {
             // A null control is returned as is, with no size set, so callers must still check for
             // null.
@@ -52,14 +51,14 @@ namespace XRest
         /// <param name="param">Recebe o parametro</param>
         /// <param name="parent">Recebe a janela pai</param>
         /// <returns>Retorna o controle de acordo com o tipo de parametro</returns>
-        public static Widget GetControl(this XDPeople.GC.Reports.Model.ReportParameter param, Window parent)
+        public static Widget GetControl(this RalnoRa.GC.Reports.Model.ReportParameter param, Window parent)
         {
             Widget newControl;
             // ViewType decides the control first. The runtime type name is used only for None or
             // an unlisted view type.
             switch (param.ViewType)
             {
-                case XDPeople.GC.Reports.Model.ReportParameter.ParameterViewType.ComboBox:
+                case RalnoRa.GC.Reports.Model.ReportParameter.ParameterViewType.ComboBox:
                     // Both combo variants return null unless the parameter is a
                     // ReportParameterList<> with a non-empty ValueStore.
                     if (param.AllowMultipleSelection)
@@ -71,19 +70,19 @@ namespace XRest
                         newControl = param.GetComboBoxControl();
                     }
                     break;
-                case XDPeople.GC.Reports.Model.ReportParameter.ParameterViewType.ListBox:
+                case RalnoRa.GC.Reports.Model.ReportParameter.ParameterViewType.ListBox:
                     newControl = param.GetListBoxControl();
                     break;
-                case XDPeople.GC.Reports.Model.ReportParameter.ParameterViewType.Lookup:
+                case RalnoRa.GC.Reports.Model.ReportParameter.ParameterViewType.Lookup:
                     newControl = param.GetLookupControl(parent);
                     break;
-                case XDPeople.GC.Reports.Model.ReportParameter.ParameterViewType.Dynamic:
+                case RalnoRa.GC.Reports.Model.ReportParameter.ParameterViewType.Dynamic:
                     newControl = param.GetDynamicControl();
                     break;
-                case XDPeople.GC.Reports.Model.ReportParameter.ParameterViewType.Query:
+                case RalnoRa.GC.Reports.Model.ReportParameter.ParameterViewType.Query:
                     newControl = param.GetQueryControl();
                     break;
-                case XDPeople.GC.Reports.Model.ReportParameter.ParameterViewType.None:
+                case RalnoRa.GC.Reports.Model.ReportParameter.ParameterViewType.None:
                 default:
                     // The comparison uses the lowercased CLR type name, so "Int32" and "Int64"
                     // match here. Any type not listed, such as Double, falls to GetDefaultControl
@@ -110,7 +109,7 @@ namespace XRest
                             
                             break;
                         // The date entry in this switch is only reached when the type name is
-                        // "Date", which matches XDPeople.Framework.Date and not System.DateTime.
+                        // "Date", which matches RalnoRa.Framework.Date and not System.DateTime.
                         case "date":
                             newControl = param.GetDateControl();
                             
@@ -133,7 +132,7 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna um controle CheckBoxXD</returns>
-        private static Widget GetBooleanControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetBooleanControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             // The check state comes from comparing the stored string with true.ToString(), which
             // gives "True". Any other text, such as "true" or "1", starts the box unchecked.
@@ -161,7 +160,7 @@ namespace XRest
         /// <param name="acceptNegativeSignal">Recebe se aceita sinal negativo (- digitado por teclado)</param>
         /// <returns> Retorna um controle EntryXD</returns>
         private static Widget GetEntryControl(
-            this XDPeople.GC.Reports.Model.ReportParameter param,
+            this RalnoRa.GC.Reports.Model.ReportParameter param,
             Window parent,
             EntryXD.FormatType formatType,
             Boolean acceptNegativeSignal = false)
@@ -195,7 +194,7 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna um controle XDctrDateCalendarWT</returns>
-        private static Widget GetDateControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetDateControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             DateTime value;
             object defaultVaule = param.GetParameterValue();
@@ -206,9 +205,9 @@ namespace XRest
             {
                 value = (DateTime)defaultVaule;
             }
-            else if (defaultVaule != null && defaultVaule is XDPeople.Framework.Date)
+            else if (defaultVaule != null && defaultVaule is RalnoRa.Framework.Date)
             {
-                value = ((XDPeople.Framework.Date)defaultVaule).DateTimeValue;
+                value = ((RalnoRa.Framework.Date)defaultVaule).DateTimeValue;
             }
             else
             {
@@ -235,16 +234,16 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna um controle HourPickerXD</returns>
-        private static Widget GetTimeControl(this XDPeople.GC.Reports.Model.ReportParameter param) {
+        private static Widget GetTimeControl(this RalnoRa.GC.Reports.Model.ReportParameter param) {
             DateTime value;
             object defaultValue = param.GetParameterValue();
             if (defaultValue is DateTime)
             {
                 value = (DateTime)defaultValue;
             }
-            else if (defaultValue is XDPeople.Framework.Date)
+            else if (defaultValue is RalnoRa.Framework.Date)
             {
-                value = ((XDPeople.Framework.Date)defaultValue).DateTimeValue;
+                value = ((RalnoRa.Framework.Date)defaultValue).DateTimeValue;
             }
             else
             {
@@ -288,12 +287,12 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna um controle ComboBoxXD</returns>
-        private static Widget GetComboBoxControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetComboBoxControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             var paramType = param.GetType();
             // GetGenericTypeDefinition throws InvalidOperationException when the runtime type is
             // not generic. Only generic parameter types can reach this line safely.
-            if (paramType.GetGenericTypeDefinition() == typeof(XDPeople.GC.Reports.Model.ReportParameterList<>))
+            if (paramType.GetGenericTypeDefinition() == typeof(RalnoRa.GC.Reports.Model.ReportParameterList<>))
             {
                 //Verifica se a lista de classificadores de combo é nula
                 PropertyInfo prop = paramType.GetProperty("ValueStore");
@@ -355,10 +354,10 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna um controle ComboBoxMultiselectionXD</returns>
-        private static Widget GetComboBoxMultiSelectionControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetComboBoxMultiSelectionControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             var paramType = param.GetType();
-            if (paramType.GetGenericTypeDefinition() == typeof(XDPeople.GC.Reports.Model.ReportParameterList<>))
+            if (paramType.GetGenericTypeDefinition() == typeof(RalnoRa.GC.Reports.Model.ReportParameterList<>))
             {
                 //Verifica se a lista de classificadores de combo é nula
                 PropertyInfo prop = paramType.GetProperty("ValueStore");
@@ -419,10 +418,10 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna um controle ListItemSelectionBoxWT</returns>
-        private static Widget GetListBoxControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetListBoxControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             var paramType = param.GetType();
-            if (paramType.GetGenericTypeDefinition() == typeof(XDPeople.GC.Reports.Model.ReportParameterList<>))
+            if (paramType.GetGenericTypeDefinition() == typeof(RalnoRa.GC.Reports.Model.ReportParameterList<>))
             {
                 //Verifica se a lista de classificadores de ListBox é nula
                 PropertyInfo prop = paramType.GetProperty("ValueStore");
@@ -479,7 +478,7 @@ namespace XRest
         /// <param name="param">Recebe o parametro</param>
         /// <param name="parent">Recebe a janela pai</param>
         /// <returns>Retorna um container com os controles</returns>
-        private static Widget GetLookupControl(this XDPeople.GC.Reports.Model.ReportParameter param, Window parent)
+        private static Widget GetLookupControl(this RalnoRa.GC.Reports.Model.ReportParameter param, Window parent)
         {
             EntryXD.FormatType formatType;
             // Unlike GetControl, Int64 is not listed here, so a long lookup uses a text entry.
@@ -519,7 +518,7 @@ namespace XRest
             // the text in step, which in turn fires Changed and writes the same value back.
             param.SelectionChanged += delegate { entryBox.Text = param.ParamValue; };
 
-            XDctrButtonWT buttonFind = new XDctrButtonWT(XDPeople.Utils.ButtonType.PlusDrug, ViewUtils.scale(28), ViewUtils.scaleHeight(28));
+            XDctrButtonWT buttonFind = new XDctrButtonWT(RalnoRa.Utils.ButtonType.PlusDrug, ViewUtils.scale(28), ViewUtils.scaleHeight(28));
             buttonFind.Clicked += delegate {
                 if (find != null)
                     find.Invoke(param, new object[] { parent, true, entryBox.Text });
@@ -536,7 +535,7 @@ namespace XRest
             return hbox;
         }
 
-        private static Widget GetDynamicControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetDynamicControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             return null;
         }
@@ -546,10 +545,10 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna um controle ComboBoxXD</returns>
-        private static Widget GetQueryControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetQueryControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             var paramType = param.GetType();
-            if (paramType.GetGenericTypeDefinition() == typeof(XDPeople.GC.Reports.Model.ReportParameterQuery<>))
+            if (paramType.GetGenericTypeDefinition() == typeof(RalnoRa.GC.Reports.Model.ReportParameterQuery<>))
             {
                 //Verifica se a lista de classificadores de combo é nula
                 PropertyInfo prop = paramType.GetProperty("ValueStore");
@@ -613,7 +612,7 @@ namespace XRest
         /// </summary>
         /// <param name="param">Recebe o parametro</param>
         /// <returns>Retorna nulo</returns>
-        private static Widget GetDefaultControl(this XDPeople.GC.Reports.Model.ReportParameter param)
+        private static Widget GetDefaultControl(this RalnoRa.GC.Reports.Model.ReportParameter param)
         {
             return null;
         }

@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.GC.Reports.Model;
-using XDPeople.GC.Reports.ViewModel;
-using XDPeople.Framework;
-using XDPeople.Framework.Dependency;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Framework;
 
 using Gtk;
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Widgets;
-using XDPeople.GC.Widgets;
-using XDPeople.GC.RadioLibrary;
+using RalnoRa;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.GC.Widgets;
 
-using XDPeople.Services;
 
 namespace XRest
 {
@@ -66,7 +61,7 @@ namespace XRest
         /// <param name="paramGroup">Recebe a parametrização do dialogo no formato padrão para xml</param>
         /// <param name="control">Recebe o box com os valores</param>
         /// <param name="e">Recebe os dados do evento</param>
-        private void ReportParameterGroupPropertyChaged(ReportParameterGroup paramGroup, Widget control, System.ComponentModel.PropertyChangedEventArgs e)
+        private void ReportParameterGroupPropertyChaged(ReportParameterGroup paramGroup, Gtk.Widget control, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // Only visibility and enablement are mirrored on the group's widget. Other property
             // changes are ignored.
@@ -88,7 +83,7 @@ namespace XRest
         /// <param name="param">Recebe a parametrização do dialogo no formato padrão para xml</param>
         /// <param name="control">Recebe o box com os valores</param>
         /// <param name="e">Recebe os dados do evento</param>
-        private void ReportParameterPropertyChaged(ReportParameter param, Widget control, System.ComponentModel.PropertyChangedEventArgs e)
+        private void ReportParameterPropertyChaged(ReportParameter param, Gtk.Widget control, System.ComponentModel.PropertyChangedEventArgs e)
         {
             switch (e.PropertyName)
             {

@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using XDctrGridViewColumn;
-using XDPeople.Commands;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
 
 namespace XRest
 {

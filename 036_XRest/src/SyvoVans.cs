@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Reports.Data;
-using XDPeople.GC.Reports.Extendable;
-using XDPeople.GC.Reports.Model;
-using XDPeople.GC.Reports.Reports;
-using XDPeople.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Data;
+using RalnoRa.GC.Reports.Extendable;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.GC.Reports.Reports;
+using RalnoRa.Data;
 using Newtonsoft.Json;
 using XRest.Util.Presenters;
-using XDPeople.Utils;
-using XDPeople.License;
+using RalnoRa.Utils;
+using RalnoRa.License;
 using System.Diagnostics;
 
 namespace XRest

@@ -6,9 +6,7 @@ using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Printers.Model;
-using RalnoRa.Printers;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace XRest
@@ -235,8 +233,8 @@ namespace XRest
 			{
 				ReportBE reportBE = new ReportBE();
 				reportBE.Name = name;
-				reportBE.ReportURI = Constant.PathDocLayout + Path.DirectorySeparatorChar
-					+ "Reports" + Path.DirectorySeparatorChar + filename;
+				reportBE.ReportURI = Constant.PathDocLayout + System.IO.Path.DirectorySeparatorChar
+					+ "Reports" + System.IO.Path.DirectorySeparatorChar + filename;
 				reportBE.Visible = chkVisible.Active;
 				// Default reports are stored with the "SQL" type, the same single entry the combo
 				// offers.
@@ -258,7 +256,7 @@ namespace XRest
 			txtName.FocusInEvent += ActivateKeyboard;
 			
 			//Create Reports
-			fcbReportURI.SetCurrentFolderUri(Constant.PathDocLayout + Path.DirectorySeparatorChar + "Reports");
+			fcbReportURI.SetCurrentFolderUri(Constant.PathDocLayout + System.IO.Path.DirectorySeparatorChar + "Reports");
 			FileFilter fileFilter = new FileFilter();
 			fileFilter.AddPattern("*.xdr");
 			fcbReportURI.Filter = fileFilter;

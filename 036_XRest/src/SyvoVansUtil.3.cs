@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Net.Mail;
 using System.Web.UI;
-using XDPeople.Data;
-using XDPeople.Data.Collections;
-using XDPeople.Entities;
-using XDPeople.Entities.Collections;
-using XDPeople.Utils;
-using MonoReports.Model;
-using XDPeople.GC.Reports;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.GC.Reports;
 namespace XRest
 {
     public partial class SyvoVansUtil

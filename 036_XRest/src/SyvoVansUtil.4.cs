@@ -7,21 +7,21 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using System.Xml.Serialization;
-using XDPeople.Business;
-using XDPeople.Business.Brazil;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.CupponPrinting;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.CupponPrinting;
 using MonoReports;
 using MonoReports.Model;
 using MonoReports.Model.Controls;
 using XDRest.Entities;
-using XDPeople.GC.Reports;
-using XDPeople.Data;
-using XDPeople.Printing;
+using RalnoRa.GC.Reports;
+using RalnoRa.Data;
+using RalnoRa.Printing;
 namespace XRest
 {
 	public partial class SyvoVansUtil

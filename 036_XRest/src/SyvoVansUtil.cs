@@ -11,16 +11,16 @@ using MonoReports.Model;
 using MonoReports.Model.Data;
 using MonoReports.Model.Data.Providers;
 using MonoReports.Model.Exceptions;
-using XDPeople.Business.Brazil;
+using RalnoRa.Business.Brazil;
 
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil;
-using XDPeople.Entities.Enums;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.Entities.Enums;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

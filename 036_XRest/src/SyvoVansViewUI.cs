@@ -8,27 +8,24 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Timers;
-using Database;
 using Gdk;
 using Gtk;
-using MonoReports;
-using MonoReports.Model;
-using Pango;
-using XDPeople;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.GC.Reports;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Framework;
-using XDPeople.Framework.Controls;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
+using FontDescription = Pango.FontDescription;
+using RalnoRa;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
 using Action = System.Action;
 using Color = Gdk.Color;
 using Image = System.Drawing.Image;
 using Key = Gdk.Key;
 using Timer = System.Timers.Timer;
 using Window = Gtk.Window;
+using Widget = Gtk.Widget;
 
 namespace XRest
 {
@@ -48,7 +45,7 @@ namespace XRest
 
 		private readonly LongPress _longPress = new LongPress();
 
-		private readonly List<KeyValuePair<Object, String>> _favReportsList = new List<KeyValuePair<Object, String>>();
+		private readonly List<KeyValuePair<object, String>> _favReportsList = new List<KeyValuePair<object, String>>();
 		private readonly List<ButtonXD> _favReportsButtonsList = new List<ButtonXD>();
 
 		private Label _favoritePage;
@@ -74,7 +71,7 @@ namespace XRest
 
 
 
-		public SyvoVansViewUI(Window ParentWin) : base(WindowType.Toplevel)
+		public SyvoVansViewUI(Window ParentWin) : base(Gtk.WindowType.Toplevel)
 		{
 			WidthRequest = ParentWin.WidthRequest;
 			HeightRequest = ParentWin.HeightRequest;
@@ -219,9 +216,9 @@ namespace XRest
 
 
 			// Eventos do grid para atualização do valor dos totalizadores
-			_grid.RowDoubleClicked += delegate (Object sender, EventArgs e)
+			_grid.RowDoubleClicked += delegate (object sender, EventArgs e)
 			{
-				Object summaryValue = null;
+				object summaryValue = null;
 				String fieldName = null;
 				if (e != null && e is RowActivatedArgs)
 				{
@@ -312,7 +309,7 @@ namespace XRest
 		/// <summary>
 		/// Oculta os botões de expandir e de Collapsar
 		/// </summary>
-		private void HideMasterDetailButtons(Object sender, ExposeEventArgs args)
+		private void HideMasterDetailButtons(object sender, ExposeEventArgs args)
 		{
 			if (sender != null && sender is EventBox)
 			{
@@ -465,7 +462,7 @@ namespace XRest
 		/// <summary>
 		/// Unhooks itself so the favourites refresh runs only once.
 		/// </summary>
-		private void ExposeFavoritesTab(Object sender, EventArgs e)
+		private void ExposeFavoritesTab(object sender, EventArgs e)
 		{
 			_reportButtonsTabs.ExposeEvent -= ExposeFavoritesTab;
 
@@ -476,7 +473,7 @@ namespace XRest
 		/// _favReportsList is cleared and refilled rather than replaced, because the pager closures
 		/// captured this list instance.
 		/// </summary>
-		private void FillFavoritesList(List<KeyValuePair<Object, String>> list)
+		private void FillFavoritesList(List<KeyValuePair<object, String>> list)
 		{
 			_favReportsList.Clear();
 			_favReportsList.AddRange(list);
@@ -631,7 +628,7 @@ namespace XRest
 		private Container BuildParameterValue(ReportParameter param)
 		{
 			// Verifica o tipo de campo e troca os valores do parametro caso tenha um expecifico
-			Object paramText;
+			object paramText;
 			switch (param.ViewType)
 			{
 				case ReportParameter.ParameterViewType.Auto:
@@ -644,7 +641,7 @@ namespace XRest
 							paramText = param.ParamValue;
 							break;
 						case "date":
-							paramText = ((XDPeople.Framework.Date)param.GetParameterValue()).ToString(SyvoVanBase.DateFormat);
+							paramText = ((RalnoRa.Framework.Date)param.GetParameterValue()).ToString(SyvoVanBase.DateFormat);
 							break;
 						case "datetime":
 							paramText = ((DateTime)param.GetParameterValue()).ToString(SyvoVanBase.TimeFormat);
@@ -733,7 +730,7 @@ namespace XRest
 		/// expose while the sibling widths exceed the parent HBox. Each rebuild calls this again
 		/// through the expose hook.
 		/// </summary>
-		private void AdjustWidthAndHeight(Object o, ExposeEventArgs args)
+		private void AdjustWidthAndHeight(object o, ExposeEventArgs args)
 		{
 			_parametersCard.ExposeEvent -= AdjustWidthAndHeight;
 
@@ -774,7 +771,7 @@ namespace XRest
 		/// One-shot. This gives narrow value boxes a 50 px minimum width after the first
 		/// allocation.
 		/// </summary>
-		private void MinWidth(Object o, ExposeEventArgs args)
+		private void MinWidth(object o, ExposeEventArgs args)
 		{
 			if (o != null && o is Widget)
 			{
@@ -819,9 +816,9 @@ namespace XRest
 						buttons[i].Label = ((DynamicReportData) reports[index]).Name;
 						buttons[i].Data[typeof(DynamicReportData)] = reports[index];
 						hasReport = true;
-					}else if (reports[index] is KeyValuePair<Object,String>)
+					}else if (reports[index] is KeyValuePair<object,String>)
 					{
-						var currentFav = ((KeyValuePair<Object, String>) reports[index]);
+						var currentFav = ((KeyValuePair<object, String>) reports[index]);
 						if (currentFav.Key is Type)
 						{
 							buttons[i].Label = currentFav.Value;
@@ -899,7 +896,7 @@ namespace XRest
 
 			// A standard report is keyed by its Type and a dynamic report by its Guid. If the
 			// button holds neither (an empty slot), nothing changes.
-			Object guid = null;
+			object guid = null;
 			if (button.Data.ContainsKey(typeof(ReportBase)) && button.Data[typeof(ReportBase)] != null && button.Data[typeof(ReportBase)] is Type)
 			{
 				guid = button.Data[typeof(ReportBase)];
@@ -1059,7 +1056,7 @@ namespace XRest
 				Image img = report.Chart;
 				if (img != null)
 				{
-					grafWin = new Window(WindowType.Popup)
+					grafWin = new Window(Gtk.WindowType.Popup)
 					{
 						Modal = true,
 						Decorated = false,
@@ -1338,7 +1335,7 @@ namespace XRest
 			}
 		}
 
-		private void HideWaiting(Object sender, EventArgs e)
+		private void HideWaiting(object sender, EventArgs e)
 		{
 			HideWaiting();
 		}
@@ -1362,7 +1359,7 @@ namespace XRest
 			EnableReportButtons(true);
 		}
 
-		private void handleReportButtonPressed(Object sender, ButtonPressEventArgs e)
+		private void handleReportButtonPressed(object sender, ButtonPressEventArgs e)
 		{
 			// Only a left-button press starts tracking, and only if none is pending, so a second
 			// finger cannot replace the tracked button.
@@ -1373,7 +1370,7 @@ namespace XRest
 			}
 		}
 
-		private void handleReportButtonReleased(Object sender, ButtonReleaseEventArgs e)
+		private void handleReportButtonReleased(object sender, ButtonReleaseEventArgs e)
 		{
 			// The long-press timer thread also reads and clears _longPress.Button, so the check
 			// and the clear must stay inside this lock.
@@ -1429,7 +1426,7 @@ namespace XRest
 		/// release handler, so a press resolves to either a long press or a click, never both.
 		/// Whichever runs first clears Button, and the other then finds null and does nothing.
 		/// </summary>
-		private void handleReportButtonLongPress(Object sender, EventArgs e)
+		private void handleReportButtonLongPress(object sender, EventArgs e)
 		{
 			lock (_longPress)
 			{
@@ -1445,7 +1442,7 @@ namespace XRest
 			}
 		}
 
-		private void HandleChartButtonClicked(Object sender, EventArgs e)
+		private void HandleChartButtonClicked(object sender, EventArgs e)
 		{
 			EnableReportButtons(false);
 			if (_viewModel != null && _viewModel.Report != null && _viewModel.Report is SyvoVanBase)
@@ -1458,13 +1455,13 @@ namespace XRest
 			}
 		}
 
-		private void HandleRefreshButtonClicked(Object sender, EventArgs e)
+		private void HandleRefreshButtonClicked(object sender, EventArgs e)
 		{
 			EnableReportButtons(false);
 			ShowReportParameters();
 		}
 
-		private void HandleExportButtonClicked(Object sender, EventArgs e)
+		private void HandleExportButtonClicked(object sender, EventArgs e)
 		{
 			EnableReportButtons(false);
 			Application.Invoke((a, b) =>
@@ -1475,7 +1472,7 @@ namespace XRest
 			});
 		}
 
-		private void HandlePrintButtonClicked(Object sender, EventArgs e)
+		private void HandlePrintButtonClicked(object sender, EventArgs e)
 		{
 			EnableReportButtons(false);
 			Application.Invoke((a, b) =>
@@ -1487,7 +1484,7 @@ namespace XRest
 			});
 		}
 
-		private void HandleGridColumnsConfigButtonClicked(Object sender, EventArgs e)
+		private void HandleGridColumnsConfigButtonClicked(object sender, EventArgs e)
 		{
 			_grid.ShowColumnsConfig(_viewModel.GridDefaultViewColumns, _viewModel.GridDefaultPrintColumns, _viewModel.GridPrintColumns, (gridViewColumns, gridPrintColumns) =>
 			{
@@ -1526,7 +1523,7 @@ namespace XRest
 		/// <summary>
 		/// Handles the exit event.
 		/// </summary>
-		private void HandleExitEvent(Object sender, EventArgs e)
+		private void HandleExitEvent(object sender, EventArgs e)
 		{
 			// The parent window is shown again after this window is destroyed.
 			Destroy();

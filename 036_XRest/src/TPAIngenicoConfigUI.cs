@@ -4,7 +4,7 @@ using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities.Egypt;

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Framework;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
 using XRest.LR_Business.InvoiceGeneration;
 using System.ComponentModel;
 using Gtk;
-using XDPeople.PosDevices;
-using XDPeople.Utils;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
 using XRest.UI_Dialog;
-using XDPeople.Data;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -23,7 +23,7 @@ namespace XRest
 		{
 			// Returns true, meaning "nothing to do, carry on", when the module is off, when
 			// zeroIncrementDays is false, or when the document goes to a checking account.
-			if (!SolroMex.IsModuleActive(XDPeople.License.LicenseModules.TPAIngenico) || !zeroIncrementDays || sendToCheckingAccount)
+			if (!SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.TPAIngenico) || !zeroIncrementDays || sendToCheckingAccount)
 				return true;
 			if (IniFile.TerminalConfiguration == null || IniFile.TerminalConfiguration.TerminalMisc == null ||
 				IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig == null ||
@@ -272,7 +272,7 @@ namespace XRest
 		/// </summary>
 		public static void Refund(object paymentInfo, bool documentError = false, DbUniversal dbContext = null)
 		{
-			if (!SolroMex.IsModuleActive(XDPeople.License.LicenseModules.TPAIngenico) || IniFile.TerminalConfiguration == null ||
+			if (!SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.TPAIngenico) || IniFile.TerminalConfiguration == null ||
 				IniFile.TerminalConfiguration.TerminalMisc == null || IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig == null ||
 				!IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.UseTPAConfiguration || paymentInfo == null)
 				return;
@@ -507,7 +507,7 @@ namespace XRest
 		/// </summary>
 		public static void RefundError(IInvoicingEngine context)
 		{
-			if (SolroMex.IsModuleActive(XDPeople.License.LicenseModules.TPAIngenico) && context.ArePropertiesLoaded<XRestInvoiceProperties>())
+			if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.TPAIngenico) && context.ArePropertiesLoaded<XRestInvoiceProperties>())
 			{
 				XRestInvoiceProperties properties = context.GetProperties<XRestInvoiceProperties>();
 				if (properties.InvoicePaymentDetailsList != null)

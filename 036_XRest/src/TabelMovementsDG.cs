@@ -8,7 +8,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Key = Gdk.Key;
 using Window = Gtk.Window;
 using XRest;
@@ -43,7 +43,7 @@ namespace XRest
         private XDctrButtonWT buttonViewRegistered;
         private int _tabel;
 
-        public TabelMovementsDG(Window parent, int Tabel) : base(WindowType.Toplevel)
+        public TabelMovementsDG(Window parent, int Tabel) : base(Gtk.WindowType.Toplevel)
         {
             _salesDocumentProvider = new SalesDocumentProvider();
             _tabel = Tabel;

@@ -396,7 +396,7 @@ namespace XRest {
                 {
                     // Keys are property positions used as store column numbers. This relies on
                     // property order matching the source column order.
-                    Dictionary<int, Object> propertiesWithCollumn = new Dictionary<int, Object>();
+                    Dictionary<int, object> propertiesWithCollumn = new Dictionary<int, object>();
                     for (int i = 0; i < allObjectProperties.Length; i++)
                     {
                         if (gridColumns.Any(gridColumn => gridColumn.SourceColumnName == allObjectProperties[i].Name))
@@ -426,7 +426,7 @@ namespace XRest {
                         listStore.GetIter(out TreeIter iterStore, iterPath);
                         foreach (var child in browsableChildrenOneRow)
                         {
-                            var collumnValues = new Dictionary<int, Object>();
+                            var collumnValues = new Dictionary<int, object>();
 
                             foreach (var colunm in child.Columns)
                             {
@@ -620,7 +620,7 @@ namespace XRest {
 			return iter;
         }
 
-        private TreeIter AcresentaLinhaComColunasDefinidas(Dictionary<int, Object> indexedValues, TreeIter? parent = null)
+        private TreeIter AcresentaLinhaComColunasDefinidas(Dictionary<int, object> indexedValues, TreeIter? parent = null)
         {
             TreeIter iter;
             if (parent != null)
@@ -668,7 +668,7 @@ namespace XRest {
 			listStore.Remove(ref iter);
 		}
 
-        public Object ReceberLinhaBase(int gridRowIndex)
+        public object ReceberLinhaBase(int gridRowIndex)
         {
             TreePath index = Sort(new TreePath(gridRowIndex.ToString()));
             return index != null ? bManager.Rows[index.Indices[0]].Value : null;

@@ -6,8 +6,8 @@ using Gdk;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using Comparators;
+using static RalnoRa.Utils.Localization;
+using static XRest.Comparators;
 
 namespace XRest
 {    

@@ -2,15 +2,13 @@ using System;
 using System.Collections.Generic;
 using Gtk;
 using Gdk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Utils;
-using XDPeople.Utils.Logging;
-using XDPeople.Utils.Executable;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -95,7 +93,7 @@ namespace XRest
 				vbox.Add(buttonDown);
 
 				Pixbuf pixbufCancel=new Pixbuf(Constant.PathImage+"cross-icon.png",64,64);
-				Gtk.Button buttonCancelAddRequest=new Button(new Image(){Pixbuf=pixbufCancel});
+				Gtk.Button buttonCancelAddRequest=new Button(new Gtk.Image(){Pixbuf=pixbufCancel});
 				buttonCancelAddRequest.Clicked+=new EventHandler(OnButtonCloseClick);
 				vbox.Add(buttonCancelAddRequest);
 

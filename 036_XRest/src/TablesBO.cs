@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Business;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Business;
 
 namespace XRest
 {

@@ -9,7 +9,7 @@ using System.Timers;
 using System.Threading;
 using RalnoRa.Entities;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Timer = System.Timers.Timer;
 using Window = Gtk.Window;
 

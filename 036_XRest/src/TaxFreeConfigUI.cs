@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Events;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.Permissions;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Utils.Events;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils.Permissions;
 
 namespace XRest
 {

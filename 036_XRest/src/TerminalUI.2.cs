@@ -4,8 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using RalnoRa.Entities;
 using RalnoRa.Business;
-using RalnoRa.Business.Base;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Drawing.Printing;
 
 namespace XRest

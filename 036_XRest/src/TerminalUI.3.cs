@@ -2,9 +2,8 @@ using System;
 using System.IO.Ports;
 using RalnoRa.Entities;
 using RalnoRa.Data;
-using RalnoRa.Communication.Printers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 
 namespace XRest

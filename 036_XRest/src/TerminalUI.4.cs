@@ -6,7 +6,7 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.PosDevices;
 using System.Drawing.Printing;

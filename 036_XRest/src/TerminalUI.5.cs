@@ -2,9 +2,8 @@ using System;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using RalnoRa.Devices;
 using Gdk;
 
 namespace XRest

@@ -4,27 +4,26 @@ using System.Diagnostics;
 using System.Linq;
 using Gdk;
 using Gtk;
-using Pango;
-using XDPeople.Business;
-using XDPeople.Business.SAFT;
-using XDPeople.Components.FormsClasses;
-using XDPeople.Components.UI.Config;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Geral;
-using XDPeople.License;
-using XDPeople.Model;
-using XDPeople.Model.LocalProvider;
-using XDPeople.Model.OracleProvider;
-using XDPeople.Model.Provider;
-using XDPeople.UI;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using Constant = XDPeople.Utils.Constant;
-using Function = XDPeople.Utils.Function;
-using Language = XDPeople.Utils.Localization.Language;
-using XDPeople.Utils.EInvoice;
-using XDPeople.Business.GeneralAccounting;
+using FontDescription = Pango.FontDescription;
+using RalnoRa.Business;
+using RalnoRa.Business.SAFT;
+using RalnoRa.Components.FormsClasses;
+using RalnoRa.Components.UI.Config;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Geral;
+using RalnoRa.License;
+using RalnoRa.Model;
+using RalnoRa.Model.LocalProvider;
+using RalnoRa.Model.OracleProvider;
+using RalnoRa.Model.Provider;
+using RalnoRa.UI;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using Constant = RalnoRa.Utils.Constant;
+using Function = RalnoRa.Utils.Function;
+using RalnoRa.Utils.EInvoice;
+using RalnoRa.Business.GeneralAccounting;
 
 namespace XRest {
   public partial class TerminalUI : Gtk.Window {
@@ -1465,7 +1464,7 @@ namespace XRest {
       fixed10.HasWindow = false;
 
       // Container child fixed10.Gtk.Fixed+FixedChild
-      btDisplayAdd = new XDctrButtonWT((XDPeople.Utils.ButtonType)9);
+      btDisplayAdd = new XDctrButtonWT((RalnoRa.Utils.ButtonType)9);
       btDisplayAdd.Name = "btDisplayAdd";
       btDisplayAdd.HeightRequest = ViewUtils.scaleHeight(35);
       btDisplayAdd.Text = Language.Translate(4110);
@@ -1539,7 +1538,7 @@ namespace XRest {
       fixed15.HasWindow = false;
 
       // Container child fixed15.Gtk.Fixed+FixedChild
-      buttonExtraPrinters = new XDctrButtonWT((XDPeople.Utils.ButtonType)9);
+      buttonExtraPrinters = new XDctrButtonWT((RalnoRa.Utils.ButtonType)9);
       // The extra printers button starts disabled and is set disabled again after the widget tree
       // is shown.
       buttonExtraPrinters.HeightRequest = ViewUtils.scaleHeight(35);
@@ -2433,7 +2432,7 @@ namespace XRest {
       w283.Position = 1;
 
       // Container child hbox37.Gtk.Box+BoxChild
-      buttonExternalApplication = new XDctrButtonWT((XDPeople.Utils.ButtonType)11);
+      buttonExternalApplication = new XDctrButtonWT((RalnoRa.Utils.ButtonType)11);
       buttonExternalApplication.Name = "buttonExternalApplication";
       buttonExternalApplication.Text = "";
       hbox37.Add(buttonExternalApplication);
@@ -3049,14 +3048,14 @@ namespace XRest {
 
       // The keyboard button packs from the left. Save and Close pack from the right with PackEnd,
       // so Save ends up rightmost and Close to its left.
-      keyboardButton = new XDctrButtonWT((XDPeople.Utils.ButtonType)8);
+      keyboardButton = new XDctrButtonWT((RalnoRa.Utils.ButtonType)8);
       hbox38.PackStart(keyboardButton, false, false, 0);
 
-      buttonSave = new XDctrButtonWT((XDPeople.Utils.ButtonType)3);
+      buttonSave = new XDctrButtonWT((RalnoRa.Utils.ButtonType)3);
       buttonSave.Name = "buttonSave";
       hbox38.PackEnd(buttonSave, false, false, 0);
 
-      buttonClose = new XDctrButtonWT((XDPeople.Utils.ButtonType)6);
+      buttonClose = new XDctrButtonWT((RalnoRa.Utils.ButtonType)6);
       buttonClose.Name = "buttonClose";
       hbox38.PackEnd(buttonClose, false, false, 0);
       // The Save, Close and keyboard row is packed at the bottom of vbox2, outside the scrolled

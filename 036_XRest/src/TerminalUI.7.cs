@@ -3,14 +3,11 @@ using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.GC.Reports;
-using Excel;
-using RalnoRa.Print.PrintServer;
 using Autofac;
 using RalnoRa.ViewModel;
-using RalnoRa.FrameworkExtender.WPF.MVVM;
 using XRest.UI_Forms;
 using static RalnoRa.BusinessAccountFlow.BlindClosing.BlindCashierClosing;
 

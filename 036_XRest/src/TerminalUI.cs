@@ -8,12 +8,8 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;
-using RalnoRa.Remote;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Business.Reports;
-using Badge = RalnoRa.Entities.Badge;
-using XRest.Societies;
+using static RalnoRa.Utils.Localization;
 using NLog;
 using RalnoRa.PosDevices;
 

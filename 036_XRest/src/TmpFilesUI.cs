@@ -1,11 +1,11 @@
 using System;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using Gtk;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
-using XDPeople.Business;
+using RalnoRa.Business;
 using System.Linq;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using XDctrGridViewColumn;
-using XDPeople.Currency;
-using XDPeople.Entities;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Extensions;
-using XDPeople.Utils.Localization;
-using static XDPeople.Utils.Extensions.DecimalExtensions;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Currency;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Extensions;
+using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Extensions.DecimalExtensions;
 
 namespace XRest
 {

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using XDctrGridViewColumn;
-using XDPeople.Entities;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -133,7 +133,7 @@ namespace XRest
 		{
 			// SQLite is chosen only for that exact database type. Every other type uses the MySQL
 			// query.
-			if (IniFile.DbType == XDPeople.Utils.DbTypes.SQLITE)
+			if (IniFile.DbType == RalnoRa.Utils.DbTypes.SQLITE)
 			{
 				return new ReportQuery() { Sql = GetSqlLite() };
 			}

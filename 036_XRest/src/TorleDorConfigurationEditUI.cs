@@ -7,7 +7,7 @@ using Gdk;
 using Gtk;
 using RalnoRa;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Entities.TorleDor;
 using RalnoRa.Service.TorleDor;

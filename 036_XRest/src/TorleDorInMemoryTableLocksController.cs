@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -12,7 +12,7 @@ using RalnoRa.Entities.TorleDor.DataTypes;
 using RalnoRa.Entities.TorleDor.Request;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
 using XRest.Util.MobileKasa;
 using XRest.Util.MobileOrders;

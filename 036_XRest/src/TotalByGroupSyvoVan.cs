@@ -8,7 +8,7 @@ namespace XRest
     using RalnoRa.GC.Reports;
     using RalnoRa.GC.Reports.Model;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     [ClassTranslation(10350)]
     public class TotalByGroupSyvoVan : SyvoVanBase

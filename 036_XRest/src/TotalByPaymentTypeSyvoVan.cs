@@ -1,13 +1,12 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using XDctrGridViewColumn;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Data;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Configuration;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -107,7 +106,7 @@ namespace XRest
         public override ReportQuery GetQuery()
         {
 
-            if (IniFile.DbType == XDPeople.Entities.EDataProviderType.DbSQliteMegafort)
+            if (IniFile.DbType == RalnoRa.Entities.EDataProviderType.DbSQliteMegafort)
             {
                 return new ReportQuery() { Sql = GetSqlLite() };
             }

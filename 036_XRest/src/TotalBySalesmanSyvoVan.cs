@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Linq;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 namespace XRest

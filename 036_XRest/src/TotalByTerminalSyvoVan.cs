@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using XDctrGridViewColumn;
+using static XRest.XDctrGridViewColumn;
 using RalnoRa.Utils;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Entities;
-using RalnoRa.Reports;
 
 //new field added - xconfigdocumentsseries - CertificationNumber
 namespace XRest

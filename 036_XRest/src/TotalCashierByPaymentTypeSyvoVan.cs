@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using XDctrGridViewColumn;
+using static XRest.XDctrGridViewColumn;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Utils.DateTimeType;
 using RalnoRa.GC.Reports.Model;

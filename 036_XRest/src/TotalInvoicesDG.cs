@@ -3,19 +3,20 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.License;
-using XDPeople.Print;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.License;
+using RalnoRa.Print;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using static XRest.ExportGridToFileUI;
 using static XRest.ReportPrintUI;
 using static XRest.XDctrGridView;
 using static XRest.XDctrGridViewColumn;
+using Settings = XRest.XDctrGridViewColumn.Settings;
 
 namespace XRest
 {
@@ -50,7 +51,7 @@ namespace XRest
 		///
 		int windowHeight = ViewUtils.scaleHeight(768);
 		int windowWidth = ViewUtils.scale(1024);
-		XDPeople.Utils.ReportType reportType = XDPeople.Utils.ReportType.TOTALINVOICES;
+		RalnoRa.Utils.ReportType reportType = RalnoRa.Utils.ReportType.TOTALINVOICES;
 
 		public TotalInvoicesDG(Window parent,DateTime StartDate, DateTime EndDate) : base(WindowType.Toplevel)
 		{
@@ -609,7 +610,7 @@ namespace XRest
         /// <summary>
         /// transform ifcolumn
         /// </summary>
-        private static bool BoolActionTranslate(Object value, Object row)
+        private static bool BoolActionTranslate(object value, object row)
         {
             if (value == null)
                 return false;

@@ -5,10 +5,8 @@ using System.Data;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.GC.Widgets.ContainerWidgets;
-using RalnoRa.License.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

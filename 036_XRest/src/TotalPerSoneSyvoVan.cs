@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using XDPeople.Entities;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -43,7 +43,7 @@ namespace XRest
 
         public static bool CanShowReport
         {
-            get { return SolroMex.XDProgram != XDPeople.License.XDProg.POS || System.Diagnostics.Debugger.IsAttached; }
+            get { return SolroMex.XDProgram != RalnoRa.License.XDProg.POS || System.Diagnostics.Debugger.IsAttached; }
         }
         public override string Name 
         {
@@ -154,7 +154,7 @@ namespace XRest
 
         public override ReportQuery GetQuery()
         {
-            if (IniFile.DbType == (int)XDPeople.DB.DatabaseType.SQLITE)
+            if (IniFile.DbType == (int)RalnoRa.DB.DatabaseType.SQLITE)
                 return new ReportQuery() { Sql = this.GetSqlLite() };
 
             return new ReportQuery() { Sql = this.GetMySql() };

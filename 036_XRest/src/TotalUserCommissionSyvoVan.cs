@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using XDctrGridViewColumn;
-using XDPeople.GC.Reports.Model;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using ClassTranslation = XDPeople.Utils.ClassTranslationAttribute;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using ClassTranslation = RalnoRa.Utils.ClassTranslationAttribute;
 
 namespace XRest
 {
@@ -18,7 +18,7 @@ namespace XRest
         /// Never assigned here, so the query filters on the enum's default value unless it is set
         /// elsewhere.
         /// </summary>
-        private XDPeople.Entities.EDocumentType _documentType;
+        private RalnoRa.Entities.EDocumentType _documentType;
         private ReportParameterList<int> _comission;
 
         #endregion
@@ -73,7 +73,7 @@ namespace XRest
 
             // The engine is chosen from the configured database type; only Sqlite gets the SQLite
             // text, and every other value gets the MySQL text.
-            if (IniFile.DbType == (int)XDPeople.Utils.Enumerator.SgbdType.Sqlite)
+            if (IniFile.DbType == (int)RalnoRa.Utils.Enumerator.SgbdType.Sqlite)
                 return new ReportQuery() { Sql = GetSqlLite() };
             else
                 return new ReportQuery() { Sql = GetMySql() };

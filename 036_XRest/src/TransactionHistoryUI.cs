@@ -1,14 +1,14 @@
 using System;
 using Gtk;
 using System.Collections.Generic;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Data.Providers;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Data.Providers;
 using System.Linq;
 using Gdk;
-using XDPeople.License;
+using RalnoRa.License;
 
 namespace XRest
 {

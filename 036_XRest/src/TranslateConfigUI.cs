@@ -1,12 +1,11 @@
 using System;
 using Gtk;
-using XDPeople.GC.Widgets;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
 using Gdk;
-using XDPeople.Entities;
-using HollyLibrary;
+using RalnoRa.Entities;
 
 
 namespace XRest

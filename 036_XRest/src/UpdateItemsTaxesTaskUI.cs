@@ -1,12 +1,10 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Resources.TaxModelsBuilder;
-using XDPeople.Utils.CSUtils;
-using XDPeople.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
 using HollyLibrary;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace XRest
 {

@@ -1,12 +1,11 @@
 using System;
 using Gtk;
-using XDGCExtensions;
 using NLog;
-using XDPeople;
-using XDPeople.License;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
-using XDPeople.PosDevices;
+using RalnoRa;
+using RalnoRa.License;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
+using RalnoRa.PosDevices;
 using System.Threading;
 
 namespace XRest

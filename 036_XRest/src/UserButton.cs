@@ -1,7 +1,6 @@
 using System;
 using Gdk;
 using Gtk;
-using MonoReports;
 using Pango;
 
 namespace XRest

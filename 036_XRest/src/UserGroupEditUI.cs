@@ -1,10 +1,10 @@
 using System;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Resources;
-using XDPeople.Entities;
-using XDPeople.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Resources;
+using RalnoRa.Entities;
+using RalnoRa.Data;
 
 namespace XRest
 {

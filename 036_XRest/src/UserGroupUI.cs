@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 using HollyLibrary;
 
@@ -338,7 +338,7 @@ namespace XRest
 
             // Rows with the Scheduler prefix are cleared only when the running program is XRest,
             // so other programs keep their Scheduler rows across a save.
-            if (SolroMex.XDProgram == XDPeople.License.XDProg.XRest)
+            if (SolroMex.XDProgram == RalnoRa.License.XDProg.XRest)
             {
                 Db.CurrentDatabase.ExecuteCommand(string.Format("delete from usersactionsconfig where actionkey like 'Scheduler%' and groupid = {0}", _currentUserGroup.Id));
             }
@@ -414,7 +414,7 @@ namespace XRest
         {
             // The global employee list is reloaded on close so that other screens see the group
             // assignments saved here.
-            GlobalVars.GlobalListEmployee = new XDPeople.Data.UserProvider().GetAll();
+            GlobalVars.GlobalListEmployee = new RalnoRa.Data.UserProvider().GetAll();
 
             base.Destroy();
         }

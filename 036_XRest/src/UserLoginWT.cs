@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
 using Gtk;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
-using XDPeople.Data;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
+using RalnoRa.Data;
 using System.IO;
-using XDPeople.Entities;
-using XDPeople.Utils.TouchHelpers;
+using RalnoRa.Entities;
 
 namespace XRest
 {
@@ -275,8 +274,8 @@ namespace XRest
         /// </summary>
         private void ExecutePontoFunction(int employeeId)
         {
-            XDPeople.Data.Repository.EmployeeCheckingRepository repository = new XDPeople.Data.Repository.EmployeeCheckingRepository();
-            XDPeople.Entities.EmployeeCheckingBE employeeChecking = new XDPeople.Entities.EmployeeCheckingBE();
+            RalnoRa.Data.Repository.EmployeeCheckingRepository repository = new RalnoRa.Data.Repository.EmployeeCheckingRepository();
+            RalnoRa.Entities.EmployeeCheckingBE employeeChecking = new RalnoRa.Entities.EmployeeCheckingBE();
             employeeChecking.Date = DateTime.Now;
             employeeChecking.EmployeeId = employeeId;
             employeeChecking.MovementType = _employeeCheck;
@@ -669,12 +668,12 @@ namespace XRest
         private void CreatButtons()
         {
 
-            XDctrButtonWT btnAccept = new XDctrButtonWT(XDPeople.Utils.ButtonType.Ok);
+            XDctrButtonWT btnAccept = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Ok);
             btnAccept.HeightRequest = ViewUtils.scaleHeight(50);
             btnAccept.CanFocus = false;
             btnAccept.Clicked += OnbtOkClickedHandler;
 
-            XDctrButtonWT btnClose = new XDctrButtonWT(XDPeople.Utils.ButtonType.Close);
+            XDctrButtonWT btnClose = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Close);
             btnClose.HeightRequest = ViewUtils.scaleHeight(50);
             btnClose.CanFocus = false;
             btnClose.Clicked += OnbtCloseClickedHandler;

@@ -12,7 +12,7 @@ using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -2132,7 +2132,7 @@ namespace XRest
                         }
                         if (!string.IsNullOrEmpty(PhotoFilePath))
                         {
-                            string pathh = StringUtils.GetClearString(Path.GetFileName(PhotoFilePath));
+                            string pathh = StringUtils.GetClearString(System.IO.Path.GetFileName(PhotoFilePath));
                             user.ImagePath = pathh;
                         }
                         else
@@ -2354,7 +2354,7 @@ namespace XRest
                     }
                     if (!string.IsNullOrEmpty(PhotoFilePath))
                     {
-                        string pathh = StringUtils.GetClearString(Path.GetFileName(PhotoFilePath));
+                        string pathh = StringUtils.GetClearString(System.IO.Path.GetFileName(PhotoFilePath));
                         user.ImagePath = pathh;
                     }
                     else
@@ -2797,7 +2797,7 @@ namespace XRest
                     MessageDG.ShowInfo(this, Constant.ApplicationName, Language.Translate(10492));
                 }
                 string photoFilePath = PhotoFilePath;
-                string fileName = StringUtils.GetClearString(Path.GetFileName(photoFilePath));
+                string fileName = StringUtils.GetClearString(System.IO.Path.GetFileName(photoFilePath));
                 string newPath = Constant.PathImageUsers + fileName;
                 if (!Directory.Exists(Constant.PathImageUsers))
                 {

@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Forms;
-using XDPeople.Entities;
-using XDPeople.GC.Entity.DataProviders;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.GC.Entity.DataProviders;
+using RalnoRa.Utils;
 using XRest.XDPeopleGC;
 
 namespace XRest

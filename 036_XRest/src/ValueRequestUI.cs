@@ -1,7 +1,7 @@
 using System;
 using Gtk;
-using XDPeople;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Utils;
 using Pango;
 using Gdk;
 using System.IO;
@@ -42,7 +42,7 @@ namespace XRest
             TypeHint = Gdk.WindowTypeHint.Dialog;
             // The "/Repique" suffix is added only when ClientCountryCode is 55, and only in this
             // constructor; the title-only constructor never adds it.
-            _title = title + (XDPeople.Utils.SolroMex.ClientCountryCode == 55 ? "/Repique" : string.Empty);
+            _title = title + (RalnoRa.Utils.SolroMex.ClientCountryCode == 55 ? "/Repique" : string.Empty);
             MyBuild();
             // Must run after MyBuild, which creates _txtValue. Formats to two decimals, e.g. 12.5
             // becomes "12.50".
@@ -63,14 +63,14 @@ namespace XRest
                 _txtValue.HeightRequest = 50;
                 _txtValue.HasFrame = true;
                 _txtValue.Format = EntryXD.FormatType.Decimal;
-                _txtValue.ModifyFont(Pango.FontDescription.FromString("Arial " + XDPeople.Utils.ViewUtils.scaleHeight(40)));
+                _txtValue.ModifyFont(Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scaleHeight(40)));
                 _txtValue.AcceptsNegativeSignal = false;
 
-                XDctrButtonWT btnOk = new XDctrButtonWT(XDPeople.Utils.ButtonType.Apply);
+                XDctrButtonWT btnOk = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Apply);
                 btnOk.HeightRequest = 45;
                 btnOk.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OnOkclickedHandler);
 
-                XDctrButtonWT btnCancel = new XDctrButtonWT(XDPeople.Utils.ButtonType.Cancel);
+                XDctrButtonWT btnCancel = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
                 btnCancel.HeightRequest = 45;
                 btnCancel.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OnCancelclickedHandler);
 

@@ -1,6 +1,5 @@
 using System;
 using Gtk;
-using MonoReports;
 using System.Linq;
 
 namespace XRest
@@ -19,8 +18,8 @@ namespace XRest
         /// Inner box size; Build shrinks it to the outer size, so a 250x150 area gives a 250x150
         /// box instead of the scaled default.
         /// </summary>
-        private int _innerWidth = XDPeople.Utils.ViewUtils.scale(300);
-        private int _innerHeight = XDPeople.Utils.ViewUtils.scaleHeight(200);
+        private int _innerWidth = RalnoRa.Utils.ViewUtils.scale(300);
+        private int _innerHeight = RalnoRa.Utils.ViewUtils.scaleHeight(200);
         public EventHandler ClosedEvent = null;
 
         public WaitingWT(Fixed contentParent)
@@ -58,12 +57,12 @@ namespace XRest
                 _innerHeight = height;
 
             var image = new Gtk.Image();
-            image.PixbufAnimation = new Gdk.PixbufAnimation(XDPeople.Utils.Constant.PathImageControls + "spinner.gif"); ;
+            image.PixbufAnimation = new Gdk.PixbufAnimation(RalnoRa.Utils.Constant.PathImageControls + "spinner.gif"); ;
 
             var imageBox = new EventBox
             {
                 Child = image,
-                BorderWidth = (uint)XDPeople.Utils.ViewUtils.scale(7)
+                BorderWidth = (uint)RalnoRa.Utils.ViewUtils.scale(7)
             };
             imageBox.ModifyBg(StateType.Normal, new Gdk.Color(0, 147, 204));
             // A double click on the spinner box is one of the two triggers checked in ShowSnake.
@@ -81,7 +80,7 @@ namespace XRest
             {
                 Child = new Gtk.Image()
                 {
-                    Pixbuf = new Gdk.Pixbuf(XDPeople.Utils.Constant.PathImageCommonControls + "cross.png", XDPeople.Utils.ViewUtils.scale(25), XDPeople.Utils.ViewUtils.scaleHeight(25))
+                    Pixbuf = new Gdk.Pixbuf(RalnoRa.Utils.Constant.PathImageCommonControls + "cross.png", RalnoRa.Utils.ViewUtils.scale(25), RalnoRa.Utils.ViewUtils.scaleHeight(25))
                 }
             };
             _close.ModifyBg(StateType.Normal, new Gdk.Color(0, 147, 204));
@@ -182,7 +181,7 @@ namespace XRest
             if (ClosedEvent != null)
             {
                 if (!_content.Children.Contains(_close))
-                    _content.Put(_close, _innerWidth - XDPeople.Utils.ViewUtils.scale(34), XDPeople.Utils.ViewUtils.scale(9));
+                    _content.Put(_close, _innerWidth - RalnoRa.Utils.ViewUtils.scale(34), RalnoRa.Utils.ViewUtils.scale(9));
             }
             else if (_content.Children.Contains(_close))
                 _content.Remove(_close);

@@ -4,13 +4,13 @@ using System.Windows.Forms;
 using Gdk;
 using Gtk;
 
-using Pango;
+using FontDescription = Pango.FontDescription;
 
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest {
 	/// <summary>

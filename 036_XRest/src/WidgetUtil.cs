@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Gtk;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using XRest.UI_Forms;
 
 namespace XRest

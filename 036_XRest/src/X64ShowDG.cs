@@ -3,7 +3,7 @@ using Gtk;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest {
 	/// <summary>

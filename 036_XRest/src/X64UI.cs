@@ -2,22 +2,14 @@ using System;
 using Gtk;
 using Gdk;
 
-using RalnoRa.Utils.Binary;
-using PosPrinter;
 using System.Runtime.InteropServices;
 using RalnoRa.Utils;
-using RalnoRa.Restaurant.Tables;
-using Gtk.Helper.Validations;
 using NLog;
 using NLog.Targets;
-using RalnoRa.Rest.UI;
-using RalnoRa.Rest;
-using RalnoRa.Utils.Localization;
-using RalnoRa.GC.Reports.Common;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Data;
 
-using RalnoRa.AllocateQueuedOrders;
 
 namespace XRest
 { 
@@ -27,15 +19,15 @@ namespace XRest
 		NotebookXD notebook1;   
 		Gtk.VBox vbox3;
 		Fixed fixed1;
-		Image imageBack1;
-		Image TerminalImage;
+		Gtk.Image imageBack1;
+		Gtk.Image TerminalImage;
 		Label labelTitle1;
 		Label labelTab1;
 		VBox vbox2;
 		Fixed fixed2;
 		Entry licenceEntry;
 		Entry TCPIPEntry;
-		Image imageBack2;
+		Gtk.Image imageBack2;
 		Label LicenceLabel;
 		Label BaundRateLabel;
 		RadioButton radioComPort;
@@ -47,14 +39,14 @@ namespace XRest
 		Label labelTab2;
 		VBox vbox7;
 		Fixed fixed3;
-		Image imageBack3;
+		Gtk.Image imageBack3;
 		Label labelTitle3;
 		Label terminalLabel1;
 		Entry TerminalEntryPLU;
 		Label labelTab3;
 		VBox vbox8;
 		Fixed fixed4;
-		Image imageBack4;
+		Gtk.Image imageBack4;
 		Label labelTitle4;
 		Label terminalLabel2;
 		Entry terminalEntrySendMessage;

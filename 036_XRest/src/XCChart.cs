@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using ZedGraph;
 
 namespace XRest

@@ -1,4 +1,3 @@
-using XDCloudApi.Objects;
 using RalnoRa;
 using RalnoRa.Business;
 using RalnoRa.Entities;
@@ -8,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text.RegularExpressions;
-using MonoReports;
 using System.Linq;
 using RalnoRa.Data.Providers;
 

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.PosDevices;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.PosDevices;
 using System.ComponentModel.Composition;
 using System.Data;
-using XDPeople.Utils;
-using XDPeople.Business;
+using RalnoRa.Utils;
+using RalnoRa.Business;
 using System.Linq;
 
 namespace XRest

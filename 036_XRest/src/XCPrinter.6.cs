@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Excel;
-using XRest.Utils;
 using System.Data;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.PosDevices;
-using XDPeople.Enums;
-using XDPeople.Utils.Localization;
-using XDPeople.Data.Providers;
-using XDPeople.Data.Distributed;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.PosDevices;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data.Providers;
 
 namespace XRest
 {

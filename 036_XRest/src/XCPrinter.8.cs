@@ -8,8 +8,6 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.DeviceAuth;
-using RalnoRa.Entities.MSSQL;
-using RalnoRa.Entities.Responses;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 

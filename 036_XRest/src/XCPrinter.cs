@@ -11,7 +11,7 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.Cupom80mm;
 using RalnoRa.Messaging;
 using RalnoRa.Utils.eFatura;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Net;
 using RalnoRa.License;
 using RalnoRa.GC.Reports;

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Data;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data.Loaded;
-using XDPeople.Utils.Actalization;
-using XDPeople.Utils.Validations;
-using XRest.UI.Keyboard;
+using RalnoRa.Entities;
+using RalnoRa.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 
 namespace XRest
@@ -390,7 +386,7 @@ namespace XRest
 			}
 			catch (Exception ex)
 			{
-				XDPeople.Utils.Log.Write(ex);
+				RalnoRa.Utils.Log.Write(ex);
 			}
 		}
 		#endregion
@@ -418,7 +414,7 @@ namespace XRest
 					}
 					else
 					{
-						MessageDG.ShowInfo( this, XDPeople.Utils.Constant.ApplicationName,Language.Translate(44258));
+						MessageDG.ShowInfo( this, RalnoRa.Utils.Constant.ApplicationName,Language.Translate(44258));
 					}
 				}
 			} catch(Exception) {
@@ -435,13 +431,13 @@ namespace XRest
 			{
 				if (string.IsNullOrEmpty(entryCod.Text))
 				{
-					MessageDG.ShowInfo( this, XDPeople.Utils.Constant.ApplicationName,Language.Translate(14007));
+					MessageDG.ShowInfo( this, RalnoRa.Utils.Constant.ApplicationName,Language.Translate(14007));
 					return;
 				}
 				
 				if (string.IsNullOrEmpty(entryDescription.Text))
 				{
-					MessageDG.ShowInfo( this, XDPeople.Utils.Constant.ApplicationName,Language.Translate(14008));
+					MessageDG.ShowInfo( this, RalnoRa.Utils.Constant.ApplicationName,Language.Translate(14008));
 					return;
 				}
 				
@@ -449,10 +445,10 @@ namespace XRest
 				// The parse result is ignored; an empty or unparsable text, zero or a negative
 				// rate all end at the same message, since the failed parse is assumed to leave the
 				// value at or below zero.
-				XDPeople.Utils.StringUtils.TryGetDecimal(entryExchangeValor.Text, out exchangeValue);
+				RalnoRa.Utils.StringUtils.TryGetDecimal(entryExchangeValor.Text, out exchangeValue);
 				if (string.IsNullOrEmpty(entryExchangeValor.Text) || exchangeValue <= decimal.Zero)
 				{
-					MessageDG.ShowInfo( this, XDPeople.Utils.Constant.ApplicationName,Language.Translate(14009));
+					MessageDG.ShowInfo( this, RalnoRa.Utils.Constant.ApplicationName,Language.Translate(14009));
 					return;
 				}
 
@@ -470,7 +466,7 @@ namespace XRest
 					// entryDate is normally filled by the calendar as yyyy-MM-dd; text
 					// Convert.ToDateTime cannot read throws and the save is only logged.
 					currencyBERef.Date = Convert.ToDateTime(entryDate.Text);
-					currencyBERef.EuroConvertionRate = XDPeople.Utils.StringUtils.StringToDecimal(this.entryExchangeValor.Text);
+					currencyBERef.EuroConvertionRate = RalnoRa.Utils.StringUtils.StringToDecimal(this.entryExchangeValor.Text);
 					// When the client country code is 351 and the code is "EUR", decimal places
 					// are forced to 2 whatever was typed; other currencies take the entry value.
 					if((SolroMex.ClientCountryCode == 351) && currencyBERef.KeyId == "EUR")
@@ -517,7 +513,7 @@ namespace XRest
 					documentCurrency.Symbol = this.entrySymbol.Text;
 					documentCurrency.SymbolPosition = this.comboboxSymbolPosition.Active;
 					documentCurrency.Date = Convert.ToDateTime(entryDate.Text);
-					documentCurrency.EuroConvertionRate = XDPeople.Utils.StringUtils.StringToDecimal(this.entryExchangeValor.Text);
+					documentCurrency.EuroConvertionRate = RalnoRa.Utils.StringUtils.StringToDecimal(this.entryExchangeValor.Text);
 					documentCurrency.DecimalPlaces = entryDecimalPlaces.GetInteger();
 					documentCurrency.DecimalItemPlaces = entryDecimalItemPlaces.GetInteger();
 
@@ -527,7 +523,7 @@ namespace XRest
 					
 					// A new currency is added to the global list straight away, while edits change
 					// objects already held in the lists.
-					XDPeople.Utils.GlobalVars.GlobalCurrencyList.Add(documentCurrency);
+					RalnoRa.Utils.GlobalVars.GlobalCurrencyList.Add(documentCurrency);
 					
 					this.dataGrid.ReConnectData();
 				}
@@ -535,7 +531,7 @@ namespace XRest
 			}
 			catch (Exception ex)
 			{
-				XDPeople.Utils.Log.Write(ex);
+				RalnoRa.Utils.Log.Write(ex);
 			}
 		}
 

@@ -3,12 +3,10 @@ using System;
 using Gtk;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
-using GemBox.Spreadsheet;
 using RalnoRa.Entities;
 using System.Linq;
-using RalnoRa.ES.Data.Factories;
 using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;

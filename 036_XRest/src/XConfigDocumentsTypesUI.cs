@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Widgets.Forms;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -821,7 +820,7 @@ namespace XRest
 
       // Batch prompts are only shown when the Warehouse module is licensed; without it, the combo
       // keeps its reset value 0 and that is what gets saved.
-      if (SolroMex.IsModuleActive(XDPeople.License.LicenseModules.Warehouse))
+      if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.Warehouse))
       {
         this.vbox1.Add(hbox9A);
         Gtk.Box.BoxChild w53_1 = ((Gtk.Box.BoxChild)(this.vbox1[hbox9A]));
@@ -842,7 +841,7 @@ namespace XRest
       hBoxSerialNumber.PackStart(labelSerialNumber, false, false, 0);
       hBoxSerialNumber.PackStart(this.cmbSerialNumber, true, true, 0);
 
-      if (XDPeople.Utils.SolroMex.IsModuleActive(XDPeople.License.LicenseModules.SerialNumbering))
+      if (RalnoRa.Utils.SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.SerialNumbering))
       {
         this.vbox1.Add(hBoxSerialNumber);
         Gtk.Box.BoxChild w53_2 = ((Gtk.Box.BoxChild)(this.vbox1[hBoxSerialNumber]));
@@ -863,7 +862,7 @@ namespace XRest
       this.chkForceAskBatches.UseUnderline = true;
 
 
-      if (SolroMex.IsModuleActive(XDPeople.License.LicenseModules.Warehouse))
+      if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.Warehouse))
       {
         this.vbox1.Add(this.chkForceAskBatches);
         Gtk.Box.BoxChild w53_3 = ((Gtk.Box.BoxChild)(this.vbox1[this.chkForceAskBatches]));
@@ -1279,7 +1278,7 @@ namespace XRest
       // persist even if the form is then cleared.
       var repeatFlagsform = new UI_Forms.GenericFlagsUI();
 
-      XDPeople.Entities.DocumentsFlags documentFlags = this._doctype.DocumentsFlags;
+      RalnoRa.Entities.DocumentsFlags documentFlags = this._doctype.DocumentsFlags;
 
       if (repeatFlagsform.DisplayFlagsSettings<DocumentsFlags>(typeof(DocumentsFlags), ref documentFlags))
       {
@@ -1306,7 +1305,7 @@ namespace XRest
       }
     }
 
-    private void RemoveWidgets(Widget widget, Box box)
+    private void RemoveWidgets(Gtk.Widget widget, Box box)
     {
       if (WidgetIsInsideBox(widget, box))
       {
@@ -1314,9 +1313,9 @@ namespace XRest
       }
     }
 
-    private bool WidgetIsInsideBox(Widget widget, Box box)
+    private bool WidgetIsInsideBox(Gtk.Widget widget, Box box)
     {
-      return box.AllChildren.Cast<Widget>().Contains(widget);
+      return box.AllChildren.Cast<Gtk.Widget>().Contains(widget);
     }
 
     private void VerifyA4Data()

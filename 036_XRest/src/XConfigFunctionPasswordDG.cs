@@ -6,8 +6,7 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Data.Providers;
 using System.Windows;
-using RalnoRa.Utils.Posbilities;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -31,18 +30,18 @@ namespace XRest
         XDctrButtonWT ExitButton;
         XDctrButtonWT KeyboardButton;
         Fixed fixed1;
-        private Window _parentWin;
+        private Gtk.Window _parentWin;
         private List<string> ListFunctions;
         private bool IsUpdate;
         private int CurrentIndex = -1;
 
 
-        public XConfigFunctionPasswordDG(Window parentWin) : base(Gtk.WindowType.Toplevel)
+        public XConfigFunctionPasswordDG(Gtk.Window parentWin) : base(Gtk.WindowType.Toplevel)
         {
             this._parentWin = parentWin;
             ListFunctions = new List<string>();
             var posbilities = XmlComboBoxBO.GetInstance().LoadXml("POS_COMBO_BOX_FUNCTION_BUTTON.xml");
-            ListFunctions = posbilities.Select(a => Localization.TranslateFunction(a.Content)).ToList();
+            ListFunctions = posbilities.Select(a => RalnoRa.Utils.Localization.TranslateFunction(a.Content)).ToList();
 
             if (ItemsSelectionWT.GetInstance().mainWindow.InjectedFunctions != null)
             {

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Printers;
 using RalnoRa.Utils.Language;
 using RalnoRa.Entities;
-using XRest.DataProviders.MySql;
 using System.IO.Ports;
-using RalnoRa.Devices.Coinslots;
 using static RalnoRa.Utils.Localization;
 
 namespace XRest

@@ -8,7 +8,7 @@ using RalnoRa.Business;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace XRest

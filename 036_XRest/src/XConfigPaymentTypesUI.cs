@@ -8,7 +8,7 @@ using RalnoRa.Business.Brazil.NFe.Base.Enum;
 using RalnoRa.Data;
 using RalnoRa.Entities.SyncServer;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -9,11 +9,10 @@ using Cairo;
 
 using Autofac;
 
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Import.Exceptions;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 using XRest;
 
@@ -405,7 +404,7 @@ namespace XRest {
 			ui.Modal = true;
 			ui.Run();
 			// Tax edits also refresh the global tax cache before the combo is rebuilt.
-			XDPeople.Utils.GlobalVars.LoadTaxes();
+			RalnoRa.Utils.GlobalVars.LoadTaxes();
 			LoadComboTaxes();
 			LoadGrid();
 		}
@@ -526,7 +525,7 @@ namespace XRest {
 		/// </summary>
 		protected void OnDeleteEvent (object o, Gtk.DeleteEventArgs args)
 		{
-			XDPeople.Utils.GlobalVars.LoadTaxes();
+			RalnoRa.Utils.GlobalVars.LoadTaxes();
             TerminalProvider provider = new TerminalProvider();
             provider.NotifyTerminals_Configuration();
 			Destroy();

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities;
-using XDPeople.Data;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Data;
 
 namespace XRest
 {
@@ -16,7 +16,7 @@ namespace XRest
 	public class XConfigTaxTypeUI: Dialog
 	{
 		#region private vars		
-		Object currentFocusedObject;
+		object currentFocusedObject;
 		Window _parentWindow;
 		Fixed fix;
 		VBox mainVBox;

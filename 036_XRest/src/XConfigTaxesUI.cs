@@ -4,10 +4,10 @@ using Autofac;
 using Gdk;
 using Gtk;
 using Newtonsoft.Json.Linq;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 namespace XRest
 {
 	public class XConfigTaxesUI : Dialog
@@ -81,11 +81,11 @@ namespace XRest
 
 		private bool reloadFlag;
 
-		private DataGridList<XDPeople.Entities.XConfigTaxesBE> gridTaxes;
+		private DataGridList<RalnoRa.Entities.XConfigTaxesBE> gridTaxes;
 
 		private TaxProvider _taxProvider;
 
-		private List<XDPeople.Entities.XConfigTaxesBE> _listTaxes;
+		private List<RalnoRa.Entities.XConfigTaxesBE> _listTaxes;
 
 		private XConfigTaxesBE _tax;
 

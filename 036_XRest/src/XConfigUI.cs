@@ -4,22 +4,22 @@ using System.Linq;
 using Gdk;
 
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
 using XRest.UI_Forms;
-using XDPeople.Plugins;
+using RalnoRa.Plugins;
 
 namespace XRest{
 	public class XConfigUI : Gtk.Window{
-		private XDPeople.Entities.XConfigBE _xconfig;
+		private RalnoRa.Entities.XConfigBE _xconfig;
 		private GDPRSettings _GDPRSettings;
 		private List<PriceTable> _priceTableList;
-		private readonly List<IOnlineShopClient> OnlineShopClients = XDPeople.Entities.OnlineShop.AllShops?.Select(concrete => concrete.Value).ToList();
+		private readonly List<IOnlineShopClient> OnlineShopClients = RalnoRa.Entities.OnlineShop.AllShops?.Select(concrete => concrete.Value).ToList();
 		private Gtk.ComboBox cbOnlineShop;
-		private XDPeople.Data.XConfigMemoryHelper _XConfigMemoryHelper;
+		private RalnoRa.Data.XConfigMemoryHelper _XConfigMemoryHelper;
 
 		private object currentFocusedObject;
 		//Gets the user that is logged in to the system
@@ -53,7 +53,7 @@ namespace XRest{
 
 
 			try {
-				_XConfigMemoryHelper = new XDPeople.Data.XConfigMemoryHelper();
+				_XConfigMemoryHelper = new RalnoRa.Data.XConfigMemoryHelper();
 				_xconfig = _XConfigMemoryHelper.Get(IniFile.ConfigID);
 				_GDPRSettings = new GDPRSettings();
 				new ConfigProvider().Get(_GDPRSettings);
@@ -177,7 +177,7 @@ namespace XRest{
 					comboBoxAutoCloseTime2.Sensitive = false;
 					comboBoxAutoCloseTime2.Active = -1;
 				}
-				var taxesList = new XDPeople.Data.TaxProvider().GetAll();
+				var taxesList = new RalnoRa.Data.TaxProvider().GetAll();
 
 
 				if(taxesList != null) {
@@ -226,7 +226,7 @@ namespace XRest{
 					cmbTaxRegion.AppendText("[" + GlobalVars.GlobalListRegions[i].KeyId + "] " + GlobalVars.GlobalListRegions[i].Description + " (" + GlobalVars.GlobalListRegions[i].CountryDescriptionHolder + ")");
 				}
 
-				_priceTableList = new XDPeople.Business.PriceTableManager().GetAllPriceTableHeadersList(false);
+				_priceTableList = new RalnoRa.Business.PriceTableManager().GetAllPriceTableHeadersList(false);
 				if(_priceTableList != null) {
 					for(int i = 0; i < _priceTableList.Count; i++) {
 						comboICPriceLine.AppendText(_priceTableList[i].Description);
@@ -299,7 +299,7 @@ namespace XRest{
 					}
 				}
 				
-				if(!SolroMex.IsDemo && SolroMex.IsModuleActive(XDPeople.License.LicenseModules.OnlineShopIntegration) && OnlineShopClients != null && OnlineShopClients.Any()) {
+				if(!SolroMex.IsDemo && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.OnlineShopIntegration) && OnlineShopClients != null && OnlineShopClients.Any()) {
 					var service = OnlineShopClients.FirstOrDefault(x => x.ServiceId == _xconfig.OtherConfigurations.OnlineShopId);
 					if(service != null) {
 						// No offset is applied here, because this combo has no "none" entry.
@@ -650,7 +650,7 @@ namespace XRest{
 			this.labelTaxCountryRegion.WidthRequest = 140;
 			this.labelTaxCountryRegion.Name = "labelTaxCountryRegion";
 			this.labelTaxCountryRegion.Xalign = 0F;
-			this.labelTaxCountryRegion.LabelProp = string.Format(XDPeople.Utils.Localization.Language.Translate(12329));
+			this.labelTaxCountryRegion.LabelProp = string.Format(RalnoRa.Utils.Localization.Language.Translate(12329));
 			this.hbox21.PackStart(this.labelTaxCountryRegion, false, false, 0);
 
 			this.cmbTaxRegion = Gtk.ComboBox.NewText();
@@ -659,7 +659,7 @@ namespace XRest{
             cmbTaxRegion.Changed += CmbTaxRegion_Changed;
             this.hbox21.PackStart(this.cmbTaxRegion, false, false, 0);
 			vbox10.PackStart(this.hbox21, true, true, 0);
-			Gtk.Label label = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(40534));
+			Gtk.Label label = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(40534));
 			label.Xalign = 0F;
 			label.WidthRequest = 140;
 			this.cmbTaxCountryRegion = new Gtk.ComboBox(new string[] {
@@ -672,19 +672,19 @@ namespace XRest{
 
 			// The country region row is only shown for Portugal, but its value is still loaded and
 			// saved for every country.
-			if(XDPeople.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
+			if(RalnoRa.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
 				this.vbox10.PackStart(hbox, true, true, 0);
 			}
 
-			Gtk.Label lbAOTaxRegime = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(41988));
+			Gtk.Label lbAOTaxRegime = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(41988));
 			lbAOTaxRegime.WidthRequest = 140;
 			lbAOTaxRegime.Xalign = 0;
 			lbAOTaxRegime.Name = "lbAOTaxRegime";
 
 			cmbAOTaxRegime = Gtk.ComboBox.NewText();
 			cmbAOTaxRegime.WidthRequest = 104;
-			XDPeople.Utils.EnumTypeConverter enumConverter = new XDPeople.Utils.EnumTypeConverter(typeof(XDPeople.Utils.AOTaxRegime));
-			foreach (XDPeople.Utils.AOTaxRegime reg in Enum.GetValues(typeof(XDPeople.Utils.AOTaxRegime))) {
+			RalnoRa.Utils.EnumTypeConverter enumConverter = new RalnoRa.Utils.EnumTypeConverter(typeof(RalnoRa.Utils.AOTaxRegime));
+			foreach (RalnoRa.Utils.AOTaxRegime reg in Enum.GetValues(typeof(RalnoRa.Utils.AOTaxRegime))) {
 				this.cmbAOTaxRegime.AppendText(enumConverter.GetDisplayName(reg));
 			}
 			cmbAOTaxRegime.Changed += CmbAOTaxRegime_Changed;
@@ -698,15 +698,15 @@ namespace XRest{
 			regimeAndValue.PackStart(lbAOTaxRegime, false, false, 0);
 			regimeAndValue.PackStart(cmbAOTaxRegime, false, false, 0);
 			regimeAndValue.PackStart(txtDedutibleTax, false, false, 0);
-			chkAOIncludeYearInDocIdentifier = new CheckButton(XDPeople.Utils.Localization.Language.Translate(41989));
+			chkAOIncludeYearInDocIdentifier = new CheckButton(RalnoRa.Utils.Localization.Language.Translate(41989));
 
 			// The Angolan regime and year-in-identifier controls are created for every country but
 			// only shown for Angola. Their values are still saved.
-			if(XDPeople.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Angola) {
+			if(RalnoRa.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Angola) {
 				this.vbox10.PackStart (regimeAndValue, true, true,0);
 				this.vbox10.PackStart (chkAOIncludeYearInDocIdentifier, true, true, 0);
 			}
-			notebook1.AddNewTab(XDPeople.Utils.Localization.Language.Translate(4001), null, mainHBox1);
+			notebook1.AddNewTab(RalnoRa.Utils.Localization.Language.Translate(4001), null, mainHBox1);
 			this.vbox2.Add(notebook1);
 			Gtk.Box.BoxChild w499 = ((Gtk.Box.BoxChild)(this.vbox2[notebook1]));
 			w499.Position = 0;
@@ -763,24 +763,24 @@ namespace XRest{
 
 			hboxCashVatRegime.PackStart(this.lbCashVatRegime, false, false, 0);
 			hboxCashVatRegime.PackStart(this.cbCashVatRegime, false, false, 0);
-			if(XDPeople.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
+			if(RalnoRa.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
 				vbox10.PackStart(hboxCashVatRegime, true, true, 0);
 			}
 
-			if(XDPeople.Utils.SolroMex.IsModuleActive(XDPeople.License.LicenseModules.MBReferenceService)) {
+			if(RalnoRa.Utils.SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.MBReferenceService)) {
 				Gtk.HBox mbHBox = new Gtk.HBox();
 				mbHBox.Spacing = (6);
-				Gtk.Label lbMBReference = new Gtk.Label(XDPeople.Utils.Localization.Language.Translate(40077));
+				Gtk.Label lbMBReference = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(40077));
 				lbMBReference.WidthRequest = 140;
 				lbMBReference.Name = "labelMBReference";
 				lbMBReference.Xalign = 0F;
-				if(XDPeople.Utils.GlobalVars.GlobalListMBReferenceService != null && XDPeople.Utils.GlobalVars.GlobalListMBReferenceService.Count > 0) {
+				if(RalnoRa.Utils.GlobalVars.GlobalListMBReferenceService != null && RalnoRa.Utils.GlobalVars.GlobalListMBReferenceService.Count > 0) {
 					// Slot 0 holds "Nenhum", so service i goes into slot i + 1. Every later use
 					// subtracts one.
-					string[] serviceNames = new string[XDPeople.Utils.GlobalVars.GlobalListMBReferenceService.Count + 1];
+					string[] serviceNames = new string[RalnoRa.Utils.GlobalVars.GlobalListMBReferenceService.Count + 1];
 					serviceNames[0] = "Nenhum";
-					for(int i = 0; i < XDPeople.Utils.GlobalVars.GlobalListMBReferenceService.Count; i++) {
-						serviceNames[i + 1] = XDPeople.Utils.GlobalVars.GlobalListMBReferenceService[i].Description;
+					for(int i = 0; i < RalnoRa.Utils.GlobalVars.GlobalListMBReferenceService.Count; i++) {
+						serviceNames[i + 1] = RalnoRa.Utils.GlobalVars.GlobalListMBReferenceService[i].Description;
 					}
 					cbMBReference = new Gtk.ComboBox(serviceNames);
 				} else {
@@ -789,7 +789,7 @@ namespace XRest{
 				cbMBReference.WidthRequest = 150;
 				cbMBReference.HeightRequest = 25;
 				cbMBReference.Active = 0;
-				btMBReference = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora, (int)(23), (int)(23));
+				btMBReference = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora, (int)(23), (int)(23));
 				// Active was just set to 0, so at build time the first test always holds and the
 				// button starts disabled. The short circuit also keeps the list from being indexed
 				// when it is empty.
@@ -808,7 +808,7 @@ namespace XRest{
 			lbOnlineShop.WidthRequest = 140;
 			lbOnlineShop.Name = "lbOnlineShop";
 			lbOnlineShop.Xalign = 0F;
-			if(!SolroMex.IsDemo && SolroMex.IsModuleActive(XDPeople.License.LicenseModules.OnlineShopIntegration)
+			if(!SolroMex.IsDemo && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.OnlineShopIntegration)
 				&& OnlineShopClients != null && OnlineShopClients.Any()) {
 				// Moves the "Dummy" client to position 0, so the default Active = 0 selects it and
 				// saving with no change keeps OnlineShopId as "Dummy". This relies on a client
@@ -919,10 +919,10 @@ namespace XRest{
 			vbox8.Spacing = 6;
 
 			//chkRGPDActive
-			this.chkRGPDActive = new Gtk.CheckButton(XDPeople.Utils.Localization.Language.Translate(40560));
+			this.chkRGPDActive = new Gtk.CheckButton(RalnoRa.Utils.Localization.Language.Translate(40560));
 			// The GDPR box is only shown with the GDPR module licensed and the GDPRConfig
 			// permission, but its state is saved in every case.
-			if(SolroMex.IsModuleActive(XDPeople.License.LicenseModules.GDPR) && _currentUser.CheckActionPermission("GDPRConfig")){
+			if(SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.GDPR) && _currentUser.CheckActionPermission("GDPRConfig")){
 				this.vbox8.PackStart(this.chkRGPDActive, false, false, 0);
 			}
 
@@ -1079,13 +1079,13 @@ namespace XRest{
 			this.chkPrintByFiles.Label = Language.Translate(15068);
 			// The print-by-files and average-price-by-composition options are shown only for
 			// database type 1.
-			if(XDPeople.Utils.IniFile.DbType == 1) {
+			if(RalnoRa.Utils.IniFile.DbType == 1) {
 				this.vbox8.PackEnd(this.chkPrintByFiles, false, false, 0);
 			}
 
 			this.chkCalculateItemAveragePriceByComposition = new Gtk.CheckButton();
 			this.chkCalculateItemAveragePriceByComposition.Label = Language.Translate(38611);
-			if(XDPeople.Utils.IniFile.DbType == 1) {
+			if(RalnoRa.Utils.IniFile.DbType == 1) {
 				this.vbox8.PackEnd(this.chkCalculateItemAveragePriceByComposition, false, false, 0);
 			}
 
@@ -1115,7 +1115,7 @@ namespace XRest{
 			Gtk.Box.BoxChild w665 = ((Gtk.Box.BoxChild)(this.hbox11[this.vbox8]));
 			w665.Position = 0;
 
-			this.notebook4.AddNewTab(XDPeople.Utils.Localization.Language.Translate(4009), null, this.hbox11);
+			this.notebook4.AddNewTab(RalnoRa.Utils.Localization.Language.Translate(4009), null, this.hbox11);
 			this.vbox2.Add(this.notebook4);
 			Gtk.Box.BoxChild w554 = ((Gtk.Box.BoxChild)(this.vbox2[this.notebook4]));
 			w554.Position = 3;
@@ -1189,7 +1189,7 @@ namespace XRest{
 			notebookInternalConsumption.AddNewTab(Language.Translate(14430), null, vboxIC);
 
 
-			if(XDPeople.Utils.SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ContractsPlugin)) {
+			if(RalnoRa.Utils.SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ContractsPlugin)) {
 				VBox vboxContractConfig = new VBox();
 				HBox hboxDocumentsType = new HBox();
 
@@ -1306,7 +1306,7 @@ namespace XRest{
 			this.chkSendMail.UseUnderline = true;
 			this.hbox14.PackStart(this.chkSendMail, false, false, 0);
 			//buttonEmailServiceConfig
-			this.buttonEmailServiceConfig = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			this.buttonEmailServiceConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			this.buttonEmailServiceConfig.Text = Language.Translate(375);
 			this.buttonEmailServiceConfig.Image = null;
 			this.buttonEmailServiceConfig.HeightRequest = 25;
@@ -1326,7 +1326,7 @@ namespace XRest{
 			emailDayCloseScriptEntry = new Entry() { CanFocus = true, Name = "txtExternalApplication", IsEditable = true, InvisibleChar = '●' };
 			emailDayCloseHBox.PackStart(emailDayCloseScriptEntry, true, true, 0);
 			
-			emailDayCloseScriptButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Folder);
+			emailDayCloseScriptButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Folder);
 			emailDayCloseHBox.PackStart(emailDayCloseScriptButton, false, false, 0);
 			
 			vbox7.PackStart(emailDayCloseHBox, false, false, 0);
@@ -1692,8 +1692,8 @@ namespace XRest{
 			w6831.Fill = false;
 
 
-			this.notebook8.AddNewTab(XDPeople.Utils.Localization.Language.Translate(1075), null, this.vbox1);
-			if (SolroMex.XDProgram == XDPeople.License.XDProg.Restaurant) {
+			this.notebook8.AddNewTab(RalnoRa.Utils.Localization.Language.Translate(1075), null, this.vbox1);
+			if (SolroMex.XDProgram == RalnoRa.License.XDProg.Restaurant) {
 				this.vbox6.Add(this.notebook8);
 			}
 			Gtk.Box.BoxChild w684 = ((Gtk.Box.BoxChild)(this.vbox6[this.notebook8]));
@@ -1711,25 +1711,25 @@ namespace XRest{
 			notebookOtherconfigs = new NotebookXD();
 			
 			Gtk.HBox hboxServices = new Gtk.HBox(false, 6);
-			notebookOtherconfigs.AddNewTab(XDPeople.Utils.Localization.Language.Translate(1014), null, hboxServices);
+			notebookOtherconfigs.AddNewTab(RalnoRa.Utils.Localization.Language.Translate(1014), null, hboxServices);
 
 			Gtk.VBox vboxAssociates = new Gtk.VBox(false, 6);
 			hboxServices.PackStart(vboxAssociates, true, true, 0);
 
 			//buttonAirMenuConfig
-			buttonAirMenuConfig = new XDctrButtonWT(XDPeople.Utils.ButtonType.AirMenu);
+			buttonAirMenuConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.AirMenu);
 			buttonAirMenuConfig.Text = "AirMenu";
 			vboxAssociates.PackStart(buttonAirMenuConfig, false, false, 0);
 			// The && binds tighter than ||. The button is disabled either for a non-restaurant
 			// program on the Pro line, or whenever active protection has expired, whatever the
 			// program is.
-			if(SolroMex.XDProgram != XDPeople.License.XDProg.Restaurant && SolroMex.XDProgramLine == XDPeople.License.XDProgLine.Pro || SolroMex.IsActiveProtectionExpired) {
+			if(SolroMex.XDProgram != RalnoRa.License.XDProg.Restaurant && SolroMex.XDProgramLine == RalnoRa.License.XDProgLine.Pro || SolroMex.IsActiveProtectionExpired) {
 				buttonAirMenuConfig.Sensitive = false;
 			}
 
 			//button CodeBarMask
 
-			XDctrButtonWT buttonBarCodeMask = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			XDctrButtonWT buttonBarCodeMask = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonBarCodeMask.Text = Language.Translate(379);
 			buttonBarCodeMask.Sensitive = true;
 			buttonBarCodeMask.Clicked += (a) => {
@@ -1743,13 +1743,13 @@ namespace XRest{
 			};
 			vboxAssociates.PackStart (buttonBarCodeMask, false, false, 0);
 
-			if(SolroMex.IsModuleActive(XDPeople.License.LicenseModules.Maxima)) {
+			if(SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.Maxima)) {
 				// The event is static, so this removes any earlier subscription before adding one.
 				// Without that, each time the screen is opened another handler would be added, and
 				// the old windows would stay referenced and answer the request too.
 				GlobalVars.RequestRubyMaximaConfig -= Global_RequestRubyMaximaConfig;
 				GlobalVars.RequestRubyMaximaConfig += Global_RequestRubyMaximaConfig;
-				XDctrButtonWT btnMaximaConfig = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+				XDctrButtonWT btnMaximaConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 				btnMaximaConfig.Text = Language.Translate(45724);
 				btnMaximaConfig.Sensitive = !SolroMex.IsActiveProtectionExpired;
 				btnMaximaConfig.Clicked += (a) => {
@@ -1759,7 +1759,7 @@ namespace XRest{
 				vboxAssociates.PackStart(btnMaximaConfig, false, false, 0);
 			}
 
-			XDctrButtonWT buttonSMSConfigurations = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			XDctrButtonWT buttonSMSConfigurations = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonSMSConfigurations.Text = Language.Translate(40720);
 			// This is only packed for Portugal, so for any other country it is both hidden and
 			// disabled.
@@ -1772,65 +1772,65 @@ namespace XRest{
 				vboxAssociates.PackStart(buttonSMSConfigurations, false, false, 0);
 			}
 
-			XDctrButtonWT buttonAdvancedSettings = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			XDctrButtonWT buttonAdvancedSettings = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonAdvancedSettings.Text = Language.Translate(44586);
 			buttonAdvancedSettings.Clicked += AdvancedSettingsButton_Clicked;
 			vboxAssociates.PackStart(buttonAdvancedSettings, false, false, 0);
 
-			XDctrButtonWT buttonSAFE = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			XDctrButtonWT buttonSAFE = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonSAFE.Text = "SAFE";
 			buttonSAFE.Clicked += (s) => { new SafeConfigUi(this); };
-			if(SolroMex.ClientCountryCode == ClientCountryCodes.Portugal && SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ElectronicInvoicing)) {
+			if(SolroMex.ClientCountryCode == ClientCountryCodes.Portugal && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ElectronicInvoicing)) {
 				vboxAssociates.PackStart(buttonSAFE, false, false, 0);
 			}
 
 			Gtk.VBox vboxExternalLinks = new Gtk.VBox(false, 6);
 			hboxServices.PackStart(vboxExternalLinks, true, true, 0);
-			buttonDralanoConfig = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			buttonDralanoConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonDralanoConfig.Text = "Ambrósio";
 			buttonDralanoConfig.Sensitive = true;
 			vboxExternalLinks.PackStart(buttonDralanoConfig, false, false, 0);
 
-			buttonWebServicesAT = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			buttonWebServicesAT = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonWebServicesAT.Name = "buttonWebServicesAT";
-			buttonWebServicesAT.Text = XDPeople.Utils.Localization.Language.Translate(43175);
-			if(!XDPeople.Utils.FunctionValidation.ValidateFunctionActiveProtection()) {
+			buttonWebServicesAT.Text = RalnoRa.Utils.Localization.Language.Translate(43175);
+			if(!RalnoRa.Utils.FunctionValidation.ValidateFunctionActiveProtection()) {
 				buttonWebServicesAT.Sensitive = false;
 			}
 			if(SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
 				vboxExternalLinks.PackStart(buttonWebServicesAT, false, false, 0);
 			}
 
-			btAutoUpdateConfig = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			btAutoUpdateConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			btAutoUpdateConfig.Text = Language.Translate(14454);
 			vboxExternalLinks.PackStart(btAutoUpdateConfig, false, false, 0);
 
 			//button contaplus
-			btContaPlusConfig = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			btContaPlusConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			btContaPlusConfig.Text = "ContaPlus";
 			if(SolroMex.ClientCountryCode == ClientCountryCodes.Spain) {
 				vboxExternalLinks.PackStart(btContaPlusConfig, false, false, 0);
 			}
 
 			//ItemPriceTablePriority button
-			buttonItemPriceTablePriorities = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			buttonItemPriceTablePriorities = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonItemPriceTablePriorities.Text = Language.Translate(40327);
 			vboxExternalLinks.PackStart(buttonItemPriceTablePriorities, false, false, 0);
 			// Without active protection, every link in this column is disabled, not only the price
 			// table priorities.
-			if(!XDPeople.Utils.FunctionValidation.ValidateFunctionActiveProtection()) {
+			if(!RalnoRa.Utils.FunctionValidation.ValidateFunctionActiveProtection()) {
 				vboxExternalLinks.Sensitive = false;
 			}
 
-			buttonTaxFree = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			buttonTaxFree = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonTaxFree.Text = "Tax Free";
-			if(!SolroMex.IsModuleActive(XDPeople.License.LicenseModules.TaxFree)) {
+			if(!SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.TaxFree)) {
 				buttonTaxFree.Sensitive = false;
 			}
 
 			vboxExternalLinks.PackStart(buttonTaxFree, false, false, 0);
 
-			btnFeAgt = new XDctrButtonWT(XDPeople.Utils.ButtonType.ConfigurarImpressora);
+			btnFeAgt = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			btnFeAgt.Text = Language.Translate(40104);
 			if (SolroMex.ClientCountryCode == ClientCountryCodes.Angola) { vboxExternalLinks.PackStart(btnFeAgt, false, false, 0); }
 
@@ -1914,7 +1914,7 @@ namespace XRest{
 
 			notebookEInvoicing.AddNewTab(Language.Translate(40104), null, vboxEInvoicing);
 
-			if(SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ElectronicInvoicing)) {
+			if(SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ElectronicInvoicing)) {
 				vbox6.PackStart(notebookEInvoicing, false, false, 6);
 			}
 			var scroolbar = new ScrolledWindow();
@@ -1935,7 +1935,7 @@ namespace XRest{
 			this.hbox26.Spacing = 6;
 
 			//keyboardButton
-			this.keyboardButton = new XDctrButtonWT(XDPeople.Utils.ButtonType.Keyboard);
+			this.keyboardButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
 			this.keyboardButton.Name = "keyboardButton";
 			Gtk.Alignment w687 = new Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
 			Gtk.HBox w688 = new Gtk.HBox();
@@ -1960,7 +1960,7 @@ namespace XRest{
 			w693.Position = 1;
 
 			//buttonClose
-			this.buttonClose = new XDctrButtonWT(XDPeople.Utils.ButtonType.Close);
+			this.buttonClose = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Close);
 			this.buttonClose.Name = "buttonClose";
 			Gtk.Alignment w694 = new Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
 			Gtk.HBox w695 = new Gtk.HBox();
@@ -1979,7 +1979,7 @@ namespace XRest{
 			w699.Fill = false;
 
 			//buttonSave
-			this.buttonSave = new XDctrButtonWT(XDPeople.Utils.ButtonType.Save);
+			this.buttonSave = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Save);
 			this.buttonSave.Name = "buttonSave";
 			Gtk.Alignment w700 = new Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
 			Gtk.HBox w701 = new Gtk.HBox();
@@ -2021,7 +2021,7 @@ namespace XRest{
 			this.buttonSave.Clicked += this.OnButtonSaveClicked;
 		}
 
-		void Global_RequestRubyMaximaConfig(object sender, XDPeople.Scales.RubyMaximaConfigEventArgs e) {
+		void Global_RequestRubyMaximaConfig(object sender, RalnoRa.Scales.RubyMaximaConfigEventArgs e) {
 			var canaisView = new MaximaConfigUI(this, e.Settings, e.GenericScaleSettings);
 			canaisView.ShowAll();
 			// On any response other than confirm, the event gets an empty ScaleConfiguration and
@@ -2044,7 +2044,7 @@ namespace XRest{
 			var provider = new ConfigProvider();
 			if (flagView.DisplayFlagsSettings<AdvancedFlags>(typeof(AdvancedFlags), ref flags)) {
 				_xconfig.OtherConfigurations.AdvancedFlags = flags;
-				provider.Save(XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations, false);
+				provider.Save(RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations, false);
 			}
 		}
 
@@ -2054,7 +2054,7 @@ namespace XRest{
             // The combo entries follow GlobalListRegions order, so Active indexes the list. Key
             // "AC" selects Açores (2), "MA" selects Madeira (1), and every other key selects
             // Continente (0).
-            switch(XDPeople.Utils.GlobalVars.GlobalListRegions[(sender as ComboBox).Active].KeyId){
+            switch(RalnoRa.Utils.GlobalVars.GlobalListRegions[(sender as ComboBox).Active].KeyId){
 				case "AC":
 					cmbTaxCountryRegion.Active = 2;
 					break;
@@ -2100,7 +2100,7 @@ namespace XRest{
 		
 		private void HandleButton1709handleClicked(XDctrButtonWT sender)
 		{
-			var dg = new EmailConfigurationUsageUI(this, XDPeople.Utils.EmailEntityType.Define, "0");
+			var dg = new EmailConfigurationUsageUI(this, RalnoRa.Utils.EmailEntityType.Define, "0");
 			dg.Modal = true;
 			dg.ShowAll();
 		}
@@ -2222,7 +2222,7 @@ namespace XRest{
                 // still lost its exclusive terminal.
                 if (_xconfig.ExclusiveBoards == false)
                 {
-                    XDPeople.Data.Db.CurrentDatabase.ExecuteCommand("update XConfigSaleZonesAreaObjects set ExclusiveTerminal = 0;");
+                    RalnoRa.Data.Db.CurrentDatabase.ExecuteCommand("update XConfigSaleZonesAreaObjects set ExclusiveTerminal = 0;");
                 }
 
                 // Refreshes the items screen label with the new date before the remaining checks.
@@ -2262,7 +2262,7 @@ namespace XRest{
 				_xconfig.ServiceTxtTax = StringUtils.StringToDecimal(entryServiceTax.Text);
 				GlobalVars.GlobalServiceTax = _xconfig.ServiceTxtTax;
 				_xconfig.SalesManLine = chkSalesManLine.Active;
-				XDPeople.Utils.GlobalVars.SalesManLine = chkSalesManLine.Active;
+				RalnoRa.Utils.GlobalVars.SalesManLine = chkSalesManLine.Active;
 
 				_xconfig.TransactionHistory = chkTransactionHistory.Active;
 				_xconfig.CustomerLineDiscount = chkCustomerLineDiscount.Active;
@@ -2361,7 +2361,7 @@ namespace XRest{
 				// The combo position is cast straight to the regime enum, relying on the fill
 				// order in MyBuild.
 				if(cmbAOTaxRegime.Active >= 0) {
-					_xconfig.OtherConfigurations.AOTaxRegime = (XDPeople.Utils.AOTaxRegime)cmbAOTaxRegime.Active;
+					_xconfig.OtherConfigurations.AOTaxRegime = (RalnoRa.Utils.AOTaxRegime)cmbAOTaxRegime.Active;
 				}
 
                 // For Angola, the transitional regime is refused at save time, even though it can
@@ -2394,7 +2394,7 @@ namespace XRest{
 			
 				// With e-invoicing licensed, at least one delivery channel, e-mail or SMS, must be
 				// ticked before anything further is saved.
-				if(SolroMex.IsModuleActive(XDPeople.License.LicenseModules.ElectronicInvoicing) && !chkEInvoicingSendEmail.Active && !chkEInvoicingSendSMS.Active) {
+				if(SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ElectronicInvoicing) && !chkEInvoicingSendEmail.Active && !chkEInvoicingSendSMS.Active) {
 					MessageDG.ShowExclamation(this, Language.Translate(40104), Language.Translate(43181));
 					return;
 				}
@@ -2435,7 +2435,7 @@ namespace XRest{
 
 
 				bool selectedOnlineShop = false;
-				if(!SolroMex.IsDemo && SolroMex.IsModuleActive(XDPeople.License.LicenseModules.OnlineShopIntegration)
+				if(!SolroMex.IsDemo && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.OnlineShopIntegration)
 					&& OnlineShopClients != null && OnlineShopClients.Any()) {
 					// The combo positions match OnlineShopClients after the swap in MyBuild, so
 					// the index maps straight to a client.
@@ -2452,10 +2452,10 @@ namespace XRest{
 					_xconfig.OtherConfigurations.OnlineShopId = "Dummy";
 				}
 
-				if(XDPeople.Entities.OnlineShop.AllShops != null && _xconfig.OtherConfigurations.OnlineShopId != null && _xconfig.OtherConfigurations.OnlineShopId != "Dummy") {
-					XDPeople.Entities.OnlineShop.Current = XDPeople.Entities.OnlineShop.AllShops.FirstOrDefault(current => current.Value.ServiceId == _xconfig.OtherConfigurations.OnlineShopId)?.Value;
+				if(RalnoRa.Entities.OnlineShop.AllShops != null && _xconfig.OtherConfigurations.OnlineShopId != null && _xconfig.OtherConfigurations.OnlineShopId != "Dummy") {
+					RalnoRa.Entities.OnlineShop.Current = RalnoRa.Entities.OnlineShop.AllShops.FirstOrDefault(current => current.Value.ServiceId == _xconfig.OtherConfigurations.OnlineShopId)?.Value;
 				} else {
-					XDPeople.Entities.OnlineShop.Current = null;
+					RalnoRa.Entities.OnlineShop.Current = null;
 				}
 
 				// If there is no entry, an empty path is stored instead of null.

@@ -1,6 +1,6 @@
 using System;
 using Gtk;
-using XDPeople.GC.Widgets;
+using RalnoRa.GC.Widgets;
 
 namespace XRest
 {

@@ -3,7 +3,7 @@ using Gtk;
 using Pango;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.Utils.Constants;
 using static RalnoRa.Utils.Localization.Language;
 

@@ -1,13 +1,10 @@
 using Gtk;
 using System;
 using System.Linq;
-using XDPeople.Support;
-using XDPeople.GC.FormData;
-using XDPeople.GC.DataManager;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
-using XDPeople.GC.Reports.Model;
+using RalnoRa.GC.Reports.Model;
 
 namespace XRest
 {

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Interfaces;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.Utils.Localization.Language;
 
 namespace XRest

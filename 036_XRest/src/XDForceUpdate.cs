@@ -1,6 +1,6 @@
 using Gtk;
 using RalnoRa.Business;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using RalnoRa.Utils;
 

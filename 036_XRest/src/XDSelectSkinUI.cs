@@ -3,14 +3,13 @@ using System.ComponentModel;
 using System.IO;
 using Gdk;
 using Gtk;
-using HollyLibrary.Widgets;
 using ICSharpCode.SharpZipLib.Zip;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
-    public class XDSelectSkinUI : Window
+    public class XDSelectSkinUI : Gtk.Window
     {
         private VBox vbox2;
 
@@ -24,7 +23,7 @@ namespace XRest
 
         private Table table3;
 
-        private Image imgSkinPreview;
+        private Gtk.Image imgSkinPreview;
 
         private VBox vbox3;
 
@@ -46,7 +45,7 @@ namespace XRest
 
         public new XDSkinsUI ParentWindow;
 
-        public XDSelectSkinUI(XDSkinsUI parent) : base(WindowType.Toplevel)
+        public XDSelectSkinUI(XDSkinsUI parent) : base(Gtk.WindowType.Toplevel)
         {
             Decorated = false;
             WindowPosition = WindowPosition.CenterAlways;
@@ -116,7 +115,7 @@ namespace XRest
       table3.Name = "table3";
       table3.RowSpacing = 6u;
       table3.ColumnSpacing = 6u;
-      imgSkinPreview = new Image();
+      imgSkinPreview = new Gtk.Image();
       imgSkinPreview.WidthRequest = 200;
       imgSkinPreview.HeightRequest = 200;
       imgSkinPreview.Name = "imgSkinPreview";
@@ -285,7 +284,7 @@ namespace XRest
                 if (theEntry.Name != "")
                 {
                     string strNewFile = pathSkins + theEntry.Name;
-                    string[] array = theEntry.Name.Split(Path.DirectorySeparatorChar);
+                    string[] array = theEntry.Name.Split(System.IO.Path.DirectorySeparatorChar);
                     string fileName = (!array[array.Length - 1].Equals("")) ? array[array.Length - 1] : theEntry.Name;
                     Gtk.Application.Invoke(delegate
                     {
@@ -332,7 +331,7 @@ namespace XRest
             else if (theEntry.IsDirectory)
             {
                 string path = pathSkins + theEntry.Name;
-                string[] array2 = theEntry.Name.Split(Path.DirectorySeparatorChar);
+                string[] array2 = theEntry.Name.Split(System.IO.Path.DirectorySeparatorChar);
                 string fileName = (!array2[array2.Length - 1].Equals("")) ? array2[array2.Length - 1] : theEntry.Name;
                 Gtk.Application.Invoke(delegate
                 {
@@ -353,7 +352,7 @@ namespace XRest
             {
                 try
                 {
-                    Directory.Delete(Path.Combine(Constant.PathSkins, pathImportedSkinPath), recursive: true);
+                    Directory.Delete(System.IO.Path.Combine(Constant.PathSkins, pathImportedSkinPath), recursive: true);
                 }
                 catch (UnauthorizedAccessException exception)
                 {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -158,7 +158,7 @@ namespace XRest
 
 			foreach(var skinDir in skinsDirs)
 			{
-				var file = skinDir + Path.DirectorySeparatorChar + "skin.cfg";
+				var file = skinDir + System.IO.Path.DirectorySeparatorChar + "skin.cfg";
 
 				if(File.Exists(file))
 				{

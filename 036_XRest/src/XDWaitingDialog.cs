@@ -1,10 +1,9 @@
 using System;
 using Gdk;
 using Gtk;
-using MessageBox = RalnoRa.Entities.MessageBox;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {

@@ -2,10 +2,10 @@ using System;
 using Gtk;
 using XRest;
 using System.Collections.Generic;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
-using XDPeople.Utils.Extensions;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Extensions;
 using System.Linq;
 
 /// <summary>
@@ -253,7 +253,7 @@ public class XDctrBoardDetail : BinContainer
         _lblMinPrice.SetLabelFont();
 
         // The minimum consumption label and switch are shown only for the Digital program.
-        if (SolroMex.XDProgram == XDPeople.License.XDProg.Digital)
+        if (SolroMex.XDProgram == RalnoRa.License.XDProg.Digital)
             _colLabelCheckBox1.PackStart(_lblMinPrice, true, true, 0);
 
         MinPriceCtr = new XDctrCheckBox();
@@ -266,7 +266,7 @@ public class XDctrBoardDetail : BinContainer
                 XDChangePriceEvent.Invoke(NewValue, BoardNumber);
         };
 
-        if (SolroMex.XDProgram == XDPeople.License.XDProg.Digital)
+        if (SolroMex.XDProgram == RalnoRa.License.XDProg.Digital)
             _colLabelCheckBox1.PackStart(MinPriceCtr, true, true, 3);
 
         VBox _colLabelCheckBox2 = new VBox();
@@ -333,7 +333,7 @@ public class XDctrBoardDetail : BinContainer
             else
             {
 
-                if (SolroMex.XDProgram == XDPeople.License.XDProg.Digital)
+                if (SolroMex.XDProgram == RalnoRa.License.XDProg.Digital)
                     MinPriceCtr.Value = true;
                 else
                     MinPriceCtr.Value = false;
@@ -344,7 +344,7 @@ public class XDctrBoardDetail : BinContainer
 
             Label _lblMinPrice2 = new Label(Language.Translate(12257));
             _lblMinPrice2.SetLabelFont();
-            if (SolroMex.XDProgram == XDPeople.License.XDProg.Digital)
+            if (SolroMex.XDProgram == RalnoRa.License.XDProg.Digital)
             {
                 _colLabelCheckBox.PackStart(_lblMinPrice2, true, true, 0);
                 _colLabelCheckBox.PackStart(MinPriceCtr, true, true, 0);

@@ -2,12 +2,12 @@ using System;
 using System.ComponentModel;
 using Gdk;
 using Gtk;
-using Pango;
+using FontDescription = Pango.FontDescription;
 using RalnoRa.Utils;
 using Action = Gtk.Action;
 using Label = Gtk.Label;
 using Color = Gdk.Color;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 
 

@@ -2,8 +2,7 @@ using System;
 using System.ComponentModel;
 using Gdk;
 using Gtk;
-using XDPeople.Utils;
-using MyUI_Widgets;
+using RalnoRa.Utils;
 
 
 namespace XRest

@@ -2,9 +2,8 @@ using System;
 using Gdk;
 using Gtk;
 using System.ComponentModel;
-using MyUI_Widgets;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -143,7 +142,7 @@ namespace XRest
 			
 			this.iconImage.Pixbuf = _CalImage;
 			this._lbDate.ModifyFg(StateType.Normal,new Gdk.Color (0,0,0));
-			this._lbDate.ModifyFont(Pango.FontDescription.FromString("Arial " + XDPeople.Utils.ViewUtils.scaleHeight(_fontSize).ToString()));
+			this._lbDate.ModifyFont(Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scaleHeight(_fontSize).ToString()));
 			this.ShowAll();
 		}
 		
@@ -252,17 +251,17 @@ namespace XRest
 			{
 				case CalendarSizes.Small:
 				{
-					this._calendar.ModifyFont(Pango.FontDescription.FromString("Arial " + XDPeople.Utils.ViewUtils.scaleHeight(10).ToString()));
+					this._calendar.ModifyFont(Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scaleHeight(10).ToString()));
 					break;
 				}
 				case CalendarSizes.Normal:
 				{
-					this._calendar.ModifyFont(Pango.FontDescription.FromString("Arial " + XDPeople.Utils.ViewUtils.scaleHeight(16).ToString()));
+					this._calendar.ModifyFont(Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scaleHeight(16).ToString()));
 					break;
 				}
 				case CalendarSizes.Big:
 				{
-					this._calendar.ModifyFont(Pango.FontDescription.FromString("Arial " + XDPeople.Utils.ViewUtils.scaleHeight(25).ToString()));
+					this._calendar.ModifyFont(Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scaleHeight(25).ToString()));
 					break;
 				}
 				default:
@@ -299,7 +298,7 @@ namespace XRest
 			};
 			this._calVbox.PackStart(_btCurrentMonth, true, true, 0);
 			
-			this._lbYearAndMoth.ModifyFont(Pango.FontDescription.FromString("Arial " + XDPeople.Utils.ViewUtils.scaleHeight(16).ToString()));
+			this._lbYearAndMoth.ModifyFont(Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scaleHeight(16).ToString()));
 			
 			// The heading is set before the calendar date is assigned, and without month
 			// translation, so until the first navigation it shows the calendar's starting month as

@@ -2,7 +2,7 @@ using System;
 using Gtk;
 using Gdk;
 using System.ComponentModel;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -1,6 +1,6 @@
 using System;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 using System.Collections.Generic;
 using System.Threading;
@@ -104,7 +104,7 @@ namespace XRest
                 // Spinner shown over the dialog while saving.
                 var s = new EventBox { Child = new Gtk.Image()
                     {
-                    PixbufAnimation = new PixbufAnimation(XDPeople.Utils.Constant.PathImageControls + "spinner.gif")
+                    PixbufAnimation = new PixbufAnimation(RalnoRa.Utils.Constant.PathImageControls + "spinner.gif")
                 },
                          BorderWidth = (uint)ViewUtils.scale(7)};
                 s.ModifyBg(StateType.Normal, new Gdk.Color(0, 147, 204));
@@ -161,7 +161,7 @@ namespace XRest
                 hbox.Add(buttons);
 
                 buttons.PackStart(new Fixed(), true, true, 0);
-                var upButton = new XDctrButtonWT(new Pixbuf(XDPeople.Utils.Constant.PathImagePageConfig + "move_up.png", ViewUtils.scale(22), ViewUtils.scaleHeight(32)), Language.Translate(2026))
+                var upButton = new XDctrButtonWT(new Pixbuf(RalnoRa.Utils.Constant.PathImagePageConfig + "move_up.png", ViewUtils.scale(22), ViewUtils.scaleHeight(32)), Language.Translate(2026))
                 {
                     UseSecondBorderLineColor = true
                 };
@@ -170,7 +170,7 @@ namespace XRest
                 upButton.SetSizeRequest(ViewUtils.scale(165), ViewUtils.scaleHeight(45));
                 buttons.PackStart(upButton, false, false, 3);
 
-                var downButton = new XDctrButtonWT(new Pixbuf(XDPeople.Utils.Constant.PathImagePageConfig + "move_down.png", ViewUtils.scale(22), ViewUtils.scaleHeight(32)), Language.Translate(2027))
+                var downButton = new XDctrButtonWT(new Pixbuf(RalnoRa.Utils.Constant.PathImagePageConfig + "move_down.png", ViewUtils.scale(22), ViewUtils.scaleHeight(32)), Language.Translate(2027))
                 {
                     UseSecondBorderLineColor = true
                 };
@@ -180,7 +180,7 @@ namespace XRest
                 buttons.PackStart(downButton, false, false, 3);
 
 
-                var sourceRevertButton = new XDctrButtonWT(new Pixbuf(XDPeople.Utils.Constant.PathImageControls + "revert.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(44490))
+                var sourceRevertButton = new XDctrButtonWT(new Pixbuf(RalnoRa.Utils.Constant.PathImageControls + "revert.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(44490))
                 {
                     UseSecondBorderLineColor = true
                 };
@@ -190,7 +190,7 @@ namespace XRest
                 sourceRevertButton.SetSizeRequest(ViewUtils.scale(165), ViewUtils.scaleHeight(45));
                 buttons.PackStart(sourceRevertButton, false, false, 3);
 
-                var originalRevertButton = new XDctrButtonWT(new Pixbuf(XDPeople.Utils.Constant.PathImageControls + "revert.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(44491))
+                var originalRevertButton = new XDctrButtonWT(new Pixbuf(RalnoRa.Utils.Constant.PathImageControls + "revert.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(44491))
                 {
                     UseSecondBorderLineColor = true
                 };
@@ -203,7 +203,7 @@ namespace XRest
                 buttons.PackStart(new Fixed(), true, true, 0);
 
                 //save and exit
-                var saveButton = new XDctrButtonWT(new Pixbuf(XDPeople.Utils.Constant.PathImagePageConfig + "save.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(2022))
+                var saveButton = new XDctrButtonWT(new Pixbuf(RalnoRa.Utils.Constant.PathImagePageConfig + "save.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(2022))
                 {
                     UseSecondBorderLineColor = true
                 };
@@ -212,7 +212,7 @@ namespace XRest
                 saveButton.Clicked += SaveButtonClicked;
                 buttons.PackStart(saveButton, false, false, 3);
 
-                var exitButton = new XDctrButtonWT(new Pixbuf(XDPeople.Utils.Constant.PathImageControls + "exit.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(2023))
+                var exitButton = new XDctrButtonWT(new Pixbuf(RalnoRa.Utils.Constant.PathImageControls + "exit.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32)), Language.Translate(2023))
                 {
                     UseSecondBorderLineColor = true
                 };

@@ -11,9 +11,10 @@ using System.Threading;
 using Gtk;
 using Gdk;
 using Pango;
-using XDPeople.Utils;
-using XDPeople.Framework;
-using XDPeople.Business;
+using RalnoRa.Utils;
+using RalnoRa.Framework;
+using RalnoRa.Business;
+using Widget = Gtk.Widget;
 
 namespace XRest
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using Gtk;
 using System.Reflection;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 
 namespace XRest {

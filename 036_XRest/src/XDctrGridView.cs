@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using Gtk;
 using System.Linq;
 using Gdk;
 using System.Data;
 using System.ComponentModel;
 using Pango;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections;
 namespace XRest
 {
@@ -2402,7 +2402,7 @@ namespace XRest
         public static Gdk.Pixbuf GetIcon(string imageName, int width = 25, int height = 25, bool isStyle = false)
         {
             Gdk.Pixbuf im;
-            string path = (isStyle ? XDPeople.Utils.Constant.PathStyle : XDPeople.Utils.Constant.PathImageControls) + imageName + ".png";
+            string path = (isStyle ? RalnoRa.Utils.Constant.PathStyle : RalnoRa.Utils.Constant.PathImageControls) + imageName + ".png";
             if (System.IO.File.Exists(path))
             {
                 im = new Gdk.Pixbuf(path, width, height);

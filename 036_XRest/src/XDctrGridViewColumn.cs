@@ -3,10 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 using Gtk;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -34,7 +34,7 @@ namespace XRest
         };
 
         private int _columnId;
-        private Widget _parent;
+        private Gtk.Widget _parent;
         private Type _originalDataType;
 
         private bool _canEdit;
@@ -45,7 +45,7 @@ namespace XRest
         private int _savedFixedWidth;
         private string _format;
         private Func<System.Data.DataRow, Settings, string> _formatter;
-        private Widget _label;
+        private Gtk.Widget _label;
         private Dictionary<object, string> _sourceValues;
         private Dictionary<string, object> _viewValues;
         private Dictionary<Summary, Label> _summaries;
@@ -531,7 +531,7 @@ namespace XRest
         /// else plain text. Only spin, checkbox, plain text and editable combo renderers get a
         /// write-back handler attached.
         /// </summary>
-        private static CellRenderer RenderCell(Type originalType, Settings settings, XDctrGridView.settings gridSettings, Widget parent)
+        private static CellRenderer RenderCell(Type originalType, Settings settings, XDctrGridView.settings gridSettings, Gtk.Widget parent)
         {
             Type dataType = settings.DataType ?? originalType;
 
@@ -822,7 +822,7 @@ namespace XRest
                 }
             }
 
-            protected override void Render(Gdk.Drawable window, Widget widget, Gdk.Rectangle background_area, Gdk.Rectangle cell_area, Gdk.Rectangle expose_area, CellRendererState flags)
+            protected override void Render(Gdk.Drawable window, Gtk.Widget widget, Gdk.Rectangle background_area, Gdk.Rectangle cell_area, Gdk.Rectangle expose_area, CellRendererState flags)
             {
                 string resource;
                 bool isSelected = flags.HasFlag(CellRendererState.Selected);
@@ -868,7 +868,7 @@ namespace XRest
             {
                 _allowedValues = allowedValues;
             }
-            public override CellEditable StartEditing(Gdk.Event evnt, Widget widget, string path, Gdk.Rectangle background_area, Gdk.Rectangle cell_area, CellRendererState flags)
+            public override CellEditable StartEditing(Gdk.Event evnt, Gtk.Widget widget, string path, Gdk.Rectangle background_area, Gdk.Rectangle cell_area, CellRendererState flags)
             {
                 CellEditable cell = base.StartEditing(evnt, widget, path, background_area, cell_area, flags);
                 ((ComboBox)cell).Model = GetListStore(this._values != null ? this._values : this._allowedValues(this._column));
@@ -908,7 +908,7 @@ namespace XRest
             /// ints because of the (int) cast. Existing text is split on ';' to preselect the
             /// buttons whose captions match.
             /// </summary>
-            public override CellEditable StartEditing(Gdk.Event evnt, Widget widget, string path, Gdk.Rectangle background_area, Gdk.Rectangle cell_area, CellRendererState flags)
+            public override CellEditable StartEditing(Gdk.Event evnt, Gtk.Widget widget, string path, Gdk.Rectangle background_area, Gdk.Rectangle cell_area, CellRendererState flags)
             {
                 CellEditable cell = base.StartEditing(evnt, widget, path, background_area, cell_area, flags);
                 Entry entry = ((Entry)cell);

@@ -5,9 +5,8 @@ using System.Reflection;
 using System.Linq;
 using System.Timers;
 
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.GUI;
+using RalnoRa;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -217,7 +216,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
             }
 	    }
 
@@ -254,7 +253,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
             }
         }
 
@@ -287,7 +286,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
             }
         }
 
@@ -568,7 +567,7 @@ namespace XRest
             catch (Exception ex)
             {
                 // On any failure the grid is emptied rather than left showing stale rows.
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
                 Grid.ModifyList(new List<T>());
             }
         }

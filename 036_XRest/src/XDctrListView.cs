@@ -9,8 +9,8 @@ using GemBox.Spreadsheet;
 using Gtk;
 using NLog;
 using Pango;
-using XDPeople.Mensagens;
-using XDPeople.Utils;
+using RalnoRa.Mensagens;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -1,8 +1,7 @@
 using System;
 using Gtk;
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.GUI;
+using RalnoRa;
+using RalnoRa.Utils;
 
 namespace  XRest
 {

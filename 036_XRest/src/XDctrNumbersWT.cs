@@ -1,7 +1,7 @@
 using System;
 using Gtk;
-using XDPeople.GC.Widgets;
-using XDPeople.Utils;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Utils;
 using System.Text.RegularExpressions;
 using System.Globalization;
 

@@ -2,12 +2,12 @@ using System;
 using Pango;
 using Gdk;
 using Gtk;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using System.IO;
 using System.Collections.Generic;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Framework;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
 
 namespace XRest
 {
@@ -604,7 +604,7 @@ namespace XRest
             }
 		}
 
-		protected void onKeyboardClickEvent(Object button, EventArgs args)
+		protected void onKeyboardClickEvent(object button, EventArgs args)
 		{
 			string caracter = ((KeyBoardButton)button).Caracter;
 
@@ -754,7 +754,7 @@ namespace XRest
                 return;
 			}
 
-            if (Char.IsDigit(character))
+            if (char.IsDigit(character))
             {
                 DisplayValue = DisplayValue + character;
                 EntryVatChangedSecondScreen(DisplayValue);
@@ -764,7 +764,7 @@ namespace XRest
             {
                 // Letters are accepted from the physical keyboard only when both alphanumeric mode
                 // and the Brazil setting are on. Digits are always accepted.
-                if (_canBeAlphanumeric && Char.IsLetter(character))
+                if (_canBeAlphanumeric && char.IsLetter(character))
                 {
                     DisplayValue = DisplayValue + character;
                     EntryVatChangedSecondScreen(DisplayValue);

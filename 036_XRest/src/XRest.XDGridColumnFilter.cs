@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using Gtk;
 using RalnoRa.Framework;
@@ -170,9 +170,9 @@ namespace XRest
 		/// <summary>
 		/// Throws when the data type is null, because Name is read.
 		/// </summary>
-		public Widget GetFilterFieldWidget()
+		public Gtk.Widget GetFilterFieldWidget()
 		{
-			Widget retWidget;
+			Gtk.Widget retWidget;
 			switch(_dataType.Name)
 			{
 				case "int": case "Int16": case "Int32": case "Int64":

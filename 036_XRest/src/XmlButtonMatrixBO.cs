@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using Gtk;
 using System.Collections.Generic;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 namespace XRest

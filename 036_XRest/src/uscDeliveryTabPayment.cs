@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Data.Common;
 using Gtk;
 using Gdk;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using UI = Gtk.Builder.ObjectAttribute;
-using XDPeople.Busines.Base;
-using XDPeople.Busines;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using System.Timers;
-using XDPeople.UX;
 using NLog;
 using System.Linq;
-using XDPeople.Pos;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest
 {
@@ -22,7 +18,7 @@ namespace XRest
 	/// and update them; the helper holds the behaviour and this class mainly builds the layout.
 	/// </summary>
 	[System.ComponentModel.ToolboxItem(true)]
-	public class uscDeliveryTabPayment : XDPeople.UX.BinContainer
+	public class uscDeliveryTabPayment : RalnoRa.UX.BinContainer
 	{
 		public Gtk.Window parent;
 		public DeliveryUI deliveryUI;

@@ -27,9 +27,10 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Widgets.Global;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Collections;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Collections;
+using static RalnoRa.Utils.Localization;
 using XRest.Util;
+using Widget = Gtk.Widget;
 
 namespace XRest.DivAccount
 {
@@ -1400,7 +1401,7 @@ namespace XRest.DivAccount
                             return false;
                 }
 
-                if(!Char.IsNumber(str[i]) && str[i] != Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator))
+                if(!char.IsNumber(str[i]) && str[i] != Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator))
                     return false;
                 
             }

@@ -1,4 +1,3 @@
-using HollyLibrary;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -12,7 +11,7 @@ using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Framework.ParallelWaiting;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.Tef;
 using System;
 

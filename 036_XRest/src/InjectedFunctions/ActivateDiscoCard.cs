@@ -1,10 +1,7 @@
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.WidGets;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest;
-using XRest.UI_LightWidgets;
-using XRest.UI_LightWidgets.Keyboard;
 
 namespace XRest.InjectedFunctions
 {
@@ -93,7 +90,7 @@ namespace XRest.InjectedFunctions
 		/// </summary>
 		public override bool CanBeLoaded()
 		{
-			if (SolroMex.XDProduct != XDPeople.License.XDProducts.XDPOSDisco)
+			if (SolroMex.XDProduct != RalnoRa.License.XDProducts.XDPOSDisco)
 				return false;
 
 			return true;
@@ -101,7 +98,7 @@ namespace XRest.InjectedFunctions
 
 		public override bool CanExecute()
 		{
-			if (SolroMex.XDProduct != XDPeople.License.XDProducts.XDPOSDisco)
+			if (SolroMex.XDProduct != RalnoRa.License.XDProducts.XDPOSDisco)
 			{
 				_unableToExecuteMessage = Language.Translate(14101);
 				return false;

@@ -1,8 +1,6 @@
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.WidGets;
+using RalnoRa.Utils;
 using XRest.UI_Forms;
-using XRest.UI_LightWidgets;
 
 namespace XRest.InjectedFunctions
 {

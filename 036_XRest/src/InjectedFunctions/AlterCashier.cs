@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.BusinessAccountFlow.Authorization;
-using XDPeople.BusinessAccountFlow.Utils;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.BusinessAccountFlow.Authorization;
+using RalnoRa.BusinessAccountFlow.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace XRest.InjectedFunctions
 {

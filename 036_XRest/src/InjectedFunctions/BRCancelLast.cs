@@ -1,6 +1,6 @@
 using System.Linq;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

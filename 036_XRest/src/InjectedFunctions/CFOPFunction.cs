@@ -1,7 +1,6 @@
 using Gtk;
-using XDPeople.Business.Brazil.FiscalTables;
-using XDPeople.Utils;
-using XDPeople.Utils.WidGets;
+using RalnoRa.Business.Brazil.FiscalTables;
+using RalnoRa.Utils;
 
 namespace XRest.InjectedFunctions
 {
@@ -31,7 +30,7 @@ namespace XRest.InjectedFunctions
 			return;
 		 }
 		 // Sets a shared value used by later fiscal documents, not only the current sale.
-		 XDPeople.Business.Brazil.DFeIssueData.GeneralCfop = (int)value;
+		 RalnoRa.Business.Brazil.DFeIssueData.GeneralCfop = (int)value;
 	      };
         }
 

@@ -1,7 +1,6 @@
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.WidGets;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Dialog;
 
 namespace XRest.InjectedFunctions

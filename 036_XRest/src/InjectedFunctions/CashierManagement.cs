@@ -1,6 +1,6 @@
-using XDPeople.ViewModel;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.ViewModel;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Entities.CashMachineMultiTerminal;
-using XDPeople.Framework;
-using XDPeople.PosDevices;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
+using RalnoRa.Entities.CashMachineMultiTerminal;
+using RalnoRa.Framework;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
 
 namespace XRest.InjectedFunctions
 {

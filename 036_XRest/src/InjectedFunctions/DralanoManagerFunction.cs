@@ -1,8 +1,7 @@
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils.WidGets;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

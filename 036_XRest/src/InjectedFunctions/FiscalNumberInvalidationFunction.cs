@@ -1,5 +1,5 @@
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

@@ -12,7 +12,7 @@ namespace XRest.InjectedFunctions
 		{
 			// Translated when reflection reads the attribute, so the language current at that
 			// moment applies.
-			Description = XDPeople.Utils.Localization.Language.Translate( translationId ) ;
+			Description = RalnoRa.Utils.Localization.Language.Translate( translationId ) ;
 		}
 
 		public FunctionDescriptionAttribute( string description )

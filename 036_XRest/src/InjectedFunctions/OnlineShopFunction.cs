@@ -3,7 +3,7 @@ using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

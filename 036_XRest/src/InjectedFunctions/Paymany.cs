@@ -1,4 +1,4 @@
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

@@ -1,14 +1,13 @@
 using Gtk;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Framework.ParallelWaiting;
 
 using XRest.LR_Business.Tef;
 
 using RalnoRa.Business.Brazil.Tef;
-using RalnoRa.PosDevices.Brazil.Tef;
 
 namespace XRest.InjectedFunctions
 {

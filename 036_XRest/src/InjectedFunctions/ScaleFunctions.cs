@@ -4,7 +4,7 @@ using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Scales;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

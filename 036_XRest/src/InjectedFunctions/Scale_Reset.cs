@@ -3,7 +3,7 @@ using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Scales;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

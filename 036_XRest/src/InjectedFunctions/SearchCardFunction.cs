@@ -1,6 +1,6 @@
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Forms;
 
 namespace XRest.InjectedFunctions

@@ -1,10 +1,8 @@
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Framework;
-using RalnoRa.Peripherals.Printing;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

@@ -2,7 +2,7 @@ namespace XRest.InjectedFunctions
 {
     using RalnoRa.Entities;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// MESA: Table function

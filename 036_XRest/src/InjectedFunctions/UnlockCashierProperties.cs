@@ -1,7 +1,7 @@
 using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace XRest.InjectedFunctions

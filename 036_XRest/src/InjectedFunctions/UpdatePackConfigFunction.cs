@@ -7,7 +7,7 @@ using RalnoRa.License;
 using RalnoRa.Rest.PrintModel;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Context;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Xml;
 using XRest.Rest;
 using RalnoRa.Framework.Hardware.RestPrint;

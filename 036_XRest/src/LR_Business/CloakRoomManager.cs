@@ -1,12 +1,12 @@
 using System;
 using System.Data;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.LR_Business
 {

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.LR_Business
 {

@@ -1,5 +1,5 @@
 using System;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.License;

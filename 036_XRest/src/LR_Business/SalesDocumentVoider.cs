@@ -9,7 +9,7 @@ using RalnoRa.Entities.SIBS;
 using RalnoRa.Framework;
 using RalnoRa.Framework.ParallelWaiting;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.Util;
 
 namespace XRest.LR_Business

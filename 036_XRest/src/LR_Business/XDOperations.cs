@@ -4,12 +4,12 @@ namespace XRest.LR_Business
     using System.Collections.Generic;
     using System.Linq;
 
-    using XDPeople.Data;
-    using XDPeople.Framework;
-    using XDPeople.Business;
-    using XDPeople.Entities;
-    using XDPeople.Utils;
-    using XDPeople.Data.Providers;
+    using RalnoRa.Data;
+    using RalnoRa.Framework;
+    using RalnoRa.Business;
+    using RalnoRa.Entities;
+    using RalnoRa.Utils;
+    using RalnoRa.Data.Providers;
     using global::XRest.LR_Business.InvoiceGeneration;
     internal static class XDOperations
     {

@@ -1,11 +1,11 @@
 using Gtk;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
-using XDPeople.Entities.Guita;
-using XDPeople.Business.Guita;
-using XDPeople.Entities;
-using Framework = XDPeople.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
+using RalnoRa.Entities.Guita;
+using RalnoRa.Business.Guita;
+using RalnoRa.Entities;
+using Framework = RalnoRa.Framework;
 
 namespace XRest.UI_Dialog
 {

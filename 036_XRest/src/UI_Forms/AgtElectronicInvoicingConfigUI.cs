@@ -1,12 +1,12 @@
 using System;
 using System.Threading;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Data;
-using Log = XDPeople.Utils.Log;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Data;
+using Log = RalnoRa.Utils.Log;
 
 namespace XRest.UI_Forms
 {

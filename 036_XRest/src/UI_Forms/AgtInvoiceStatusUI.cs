@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Gtk;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Forms
 {
@@ -30,13 +30,13 @@ namespace XRest.UI_Forms
         private ComboBoxXD _cmbSeries;
         private ComboBoxXD _cmbDocumentType;
         private ComboBoxXD _cmbCategory;
-        private readonly List<XDPeople.Entities.XConfigDocumentsTypesBE> _docTypesFE = new List<XDPeople.Entities.XConfigDocumentsTypesBE>();
+        private readonly List<RalnoRa.Entities.XConfigDocumentsTypesBE> _docTypesFE = new List<RalnoRa.Entities.XConfigDocumentsTypesBE>();
         private List<InvoiceStatusData> _invoiceStatusList;
         private XDctrListView<InvoiceStatusData> _invoiceStatusGridList;
-        private List<XDPeople.Entities.XConfigDocumentsSeriesBE> _seriesFE;
+        private List<RalnoRa.Entities.XConfigDocumentsSeriesBE> _seriesFE;
         private XDctrButtonWT _btnClose;
         private CancellationTokenSource _watingDialogCancelationToken;
-        private readonly XDPeople.Business.AgtDocumentManager _agtInvoiceDocumentManager = new XDPeople.Business.AgtDocumentManager();
+        private readonly RalnoRa.Business.AgtDocumentManager _agtInvoiceDocumentManager = new RalnoRa.Business.AgtDocumentManager();
         private readonly MainWindow _mainWindow;
         private CheckButton _chkShowCanceled;
         private List<InvoiceStatusData> _statusInfoList = new List<InvoiceStatusData>();
@@ -57,11 +57,11 @@ namespace XRest.UI_Forms
         private void MyBuild()
         {
             Label pageTitleLabel = CreateWhiteLabel("Consultar Estado das Faturas", 0.5f, "#FFFFFF");
-            Label initialDateLabel = CreateWhiteLabel(XDPeople.Utils.Localization.Language.Translate(33568), 0, "#000000");
-            Label finalDateLabel = CreateWhiteLabel(XDPeople.Utils.Localization.Language.Translate(33569), 0, "#000000");
-            Label seriesLabel = CreateWhiteLabel(XDPeople.Utils.Localization.Language.Translate(33514), 0, "#000000");
-            Label documentTypeLabel = CreateWhiteLabel(XDPeople.Utils.Localization.Language.Translate(31021), 0, "#000000");
-            Label categoryLabel = CreateWhiteLabel(XDPeople.Utils.Localization.Language.Translate(39088), 0, "#000000");
+            Label initialDateLabel = CreateWhiteLabel(RalnoRa.Utils.Localization.Language.Translate(33568), 0, "#000000");
+            Label finalDateLabel = CreateWhiteLabel(RalnoRa.Utils.Localization.Language.Translate(33569), 0, "#000000");
+            Label seriesLabel = CreateWhiteLabel(RalnoRa.Utils.Localization.Language.Translate(33514), 0, "#000000");
+            Label documentTypeLabel = CreateWhiteLabel(RalnoRa.Utils.Localization.Language.Translate(31021), 0, "#000000");
+            Label categoryLabel = CreateWhiteLabel(RalnoRa.Utils.Localization.Language.Translate(39088), 0, "#000000");
             initialDateLabel.Xalign = 0.0f;
             finalDateLabel.Xalign = 0.0f;
             seriesLabel.Xalign = 0.0f;
@@ -125,7 +125,7 @@ namespace XRest.UI_Forms
             const int filterControlHeight = 30;
 
             // Series
-            _seriesFE = GlobalVars.GlobalListXConfigDocumentsSeries?.Where(s => s.ContingencyIndicator > 0).ToList() ?? new List<XDPeople.Entities.XConfigDocumentsSeriesBE>();
+            _seriesFE = GlobalVars.GlobalListXConfigDocumentsSeries?.Where(s => s.ContingencyIndicator > 0).ToList() ?? new List<RalnoRa.Entities.XConfigDocumentsSeriesBE>();
             if (_seriesFE.Count > 0)
             {
                 // One extra slot holds the "all" entry at index 0, and the series descriptions
@@ -258,7 +258,7 @@ namespace XRest.UI_Forms
             
             VBox.Add(fixedWindow);
         }
-        private VBox CreateFilterItem(Widget label, Widget control)
+        private VBox CreateFilterItem(Gtk.Widget label, Gtk.Widget control)
         {
             var vbox = new VBox(false, 4);
             if (label != null)
@@ -349,7 +349,7 @@ namespace XRest.UI_Forms
                 // Outside front office a table must already be chosen, since its number becomes
                 // the board the corrected lines are written to. Front office skips this check and
                 // uses the terminal number instead.
-                if (string.IsNullOrEmpty(_mainWindow.labelBoardNumber.Text) && SolroMex.XDProgram != XDPeople.License.XDProg.FRONNTOFFICE)
+                if (string.IsNullOrEmpty(_mainWindow.labelBoardNumber.Text) && SolroMex.XDProgram != RalnoRa.License.XDProg.FRONNTOFFICE)
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(63),
                         "Deve selecionar uma mesa para prosseguir com a retificação do documento");
@@ -365,7 +365,7 @@ namespace XRest.UI_Forms
                 
                 // In front office the terminal acts as the board. Otherwise the table label text
                 // is parsed, and a non-numeric label throws and is only logged by the catch below.
-                var boardNumber = SolroMex.XDProgram == XDPeople.License.XDProg.FRONNTOFFICE
+                var boardNumber = SolroMex.XDProgram == RalnoRa.License.XDProg.FRONNTOFFICE
                     ? IniFile.Terminal
                     : Int32.Parse(_mainWindow.labelBoardNumber.Text);
                 
@@ -453,7 +453,7 @@ namespace XRest.UI_Forms
             }
             catch (Exception exception)
             {
-                XDPeople.Utils.Log.Write(exception);
+                RalnoRa.Utils.Log.Write(exception);
             }
         }
 
@@ -485,7 +485,7 @@ namespace XRest.UI_Forms
             }
             catch (Exception ex)
             {
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
             }
             finally
             {
@@ -636,7 +636,7 @@ namespace XRest.UI_Forms
             }
             catch (Exception e)
             {
-                XDPeople.Utils.Log.Write(e);
+                RalnoRa.Utils.Log.Write(e);
             }
         }
 

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using RalnoRa.Entities;
 using RalnoRa.ETL_DEPLOY.Models;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using XRest.ETL;
 using XRest.Network;
@@ -320,28 +320,28 @@ namespace XRest.UI_Forms
             #region Line1
 
             var lineBankName = new HBox() { Spacing = 5 };
-            lineBankName.PackStart(CreateWidget(new LabelSettings(33372) { Width = labelSettingsWidth }), false, false);
+            lineBankName.PackStart(CreateWidget(new LabelSettings(33372) { Width = labelSettingsWidth }), false, false, 0);
             lineBankName.PackStart(
                 CreateWidget(new EntrySettings("Bank", EntryXD.FormatType.Text)),
-                true, true);
+                true, true, 0);
 
-            bankCustomFieldsContainer.PackStart(lineBankName, true, true);
+            bankCustomFieldsContainer.PackStart(lineBankName, true, true, 0);
             var bankSpacer = new BinContainer();
             // A 0x5 size request adds a fixed 5-pixel gap between the bank name line and the IBAN
             // line.
             bankSpacer.SetSizeRequest(0, 5);
-            bankCustomFieldsContainer.PackStart(bankSpacer, false, false);
+            bankCustomFieldsContainer.PackStart(bankSpacer, false, false, 0);
             #endregion
 
             #region Line2
 
             var lineIBAN = new HBox() { Spacing = 5 };
-            lineIBAN.PackStart(CreateWidget(new LabelSettings(33374) { Width = labelSettingsWidth }), false, false);
-            lineIBAN.PackStart(CreateWidget(new EntrySettings("Iban", EntryXD.FormatType.Text) { Width = labelSettingsWidth }), false, false);
-            lineIBAN.PackStart(CreateWidget(new LabelSettings(33373) { Width = ajustWidthLabel}), false, false);
-            lineIBAN.PackStart(CreateWidget(new EntrySettings("Swift", EntryXD.FormatType.Text)), true, true);
+            lineIBAN.PackStart(CreateWidget(new LabelSettings(33374) { Width = labelSettingsWidth }), false, false, 0);
+            lineIBAN.PackStart(CreateWidget(new EntrySettings("Iban", EntryXD.FormatType.Text) { Width = labelSettingsWidth }), false, false, 0);
+            lineIBAN.PackStart(CreateWidget(new LabelSettings(33373) { Width = ajustWidthLabel}), false, false, 0);
+            lineIBAN.PackStart(CreateWidget(new EntrySettings("Swift", EntryXD.FormatType.Text)), true, true, 0);
 
-            bankCustomFieldsContainer.PackStart(lineIBAN, true, true);
+            bankCustomFieldsContainer.PackStart(lineIBAN, true, true, 0);
 
             #endregion
 
@@ -357,26 +357,26 @@ namespace XRest.UI_Forms
             var cashAccountCustomFieldsContainer = new VBox();
             #region Line1
             var lineCashierControl = new HBox() { Spacing = 5 };
-            lineCashierControl.PackStart(CreateWidget(new LabelSettings(46110) { Width = 12 }), false, false);
+            lineCashierControl.PackStart(CreateWidget(new LabelSettings(46110) { Width = 12 }), false, false, 0);
             lineCashierControl.PackStart(
                  CreateWidget(new ComboBoxSettings("CashierControlOptions", "CashierControlSelected", "Value")),
-                true, true);
+                true, true, 0);
 
-            cashAccountCustomFieldsContainer.PackStart(lineCashierControl, true, true);
+            cashAccountCustomFieldsContainer.PackStart(lineCashierControl, true, true, 0);
             var cashierSpacer = new BinContainer();
             cashierSpacer.SetSizeRequest(0, 5);
-            cashAccountCustomFieldsContainer.PackStart(cashierSpacer, false, false);
+            cashAccountCustomFieldsContainer.PackStart(cashierSpacer, false, false, 0);
             #endregion
 
             #region Line2
 
             var lineCapitalOfGiro = new HBox() { Spacing = 5 };
-            lineCapitalOfGiro.PackStart(CreateWidget(new LabelSettings(46109) { Width = 12 }), false, false);
+            lineCapitalOfGiro.PackStart(CreateWidget(new LabelSettings(46109) { Width = 12 }), false, false, 0);
             lineCapitalOfGiro.PackStart(
                 CreateWidget(new EntrySettings("WorkingCapital", EntryXD.FormatType.Decimal) { Width = ajustWidthLabel }),
-                true, true);
+                true, true, 0);
 
-            cashAccountCustomFieldsContainer.PackStart(lineCapitalOfGiro, true, true);
+            cashAccountCustomFieldsContainer.PackStart(lineCapitalOfGiro, true, true, 0);
 
             #endregion
 
@@ -392,13 +392,13 @@ namespace XRest.UI_Forms
                             new BindableEvent("Toggled", "OfflineChanged"),
                         }
                     }),
-            true, true);
+            true, true, 0);
             #endregion
 
             #region Line4
             cashAccountCustomFieldsContainer.PackStart(
                 CreateWidget(new CheckBoxSettings("DailySession", 46111)),
-                true, true);
+                true, true, 0);
             #endregion
 
             #region Line5
@@ -406,14 +406,14 @@ namespace XRest.UI_Forms
             blindCloseLine.PackStart(CreateWidget(new ButtonSettings(ButtonType.PasswordSetup, "ConfigBlindCloseCommand", 47041, "")
             {
                 ExtraBindings = new BindableData[] { new BindableProperty("Sensitive", "CanConfigBlindClose") }
-            }), true, true);
+            }), true, true, 0);
 
             blindCloseLine.PackStart(CreateWidget(new ButtonSettings(ButtonType.PasswordSetup, "UnlockCashierCommand", 47073, "")
             {
                 ExtraBindings = new BindableData[] { new BindableProperty("Sensitive", "CanUnlockCashierAccount") }
-            }), true, true);
+            }), true, true, 0);
 
-            cashAccountCustomFieldsContainer.PackStart(blindCloseLine, true, true);
+            cashAccountCustomFieldsContainer.PackStart(blindCloseLine, true, true, 0);
             #endregion
 
 

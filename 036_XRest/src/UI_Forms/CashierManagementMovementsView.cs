@@ -5,23 +5,13 @@ using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.ViewModel;
-using XRest.ETL;
-using XRest.Network;
-using XRest.ServerData;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.Types;
 using XRest.UI_Widget.Bindable.WidgetSettings;
-using XRest.UI_Widget.Table_View;
-using RalnoRa.Utils.Localization;
-using XRest.UI_Widget.BusinessForms;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
-using XCUtils;
-using XRest.UI_Forms.Dialog;
 using Action = System.Action;
-using XRest.Printer;
-using RalnoRa.Print.Services.Base;
-using XRest.LR_Business.Printer;
 
 namespace XRest.UI_Forms
 {

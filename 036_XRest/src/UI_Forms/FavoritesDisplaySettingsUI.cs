@@ -5,7 +5,7 @@ using RalnoRa;
 using RalnoRa.Data;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Forms
 {
@@ -13,7 +13,7 @@ namespace XRest.UI_Forms
     /// Modal, undecorated dialog that edits the favourites menu display settings for categories and
     /// dishes and saves them under the key Int32.MaxValue.
     /// </summary>
-    public class FavoritesDisplaySettingsUI : Window
+    public class FavoritesDisplaySettingsUI : Gtk.Window
     {
         #region Vars
         private VBox mainVBox;
@@ -31,7 +31,7 @@ namespace XRest.UI_Forms
         #endregion Vars
 
 
-        public FavoritesDisplaySettingsUI(Gtk.Window parent) : base(WindowType.Toplevel)
+        public FavoritesDisplaySettingsUI(Gtk.Window parent) : base(Gtk.WindowType.Toplevel)
         {
             //Widgets
             this.WidthRequest = ViewUtils.scale(winWidth);

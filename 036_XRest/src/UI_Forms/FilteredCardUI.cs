@@ -6,9 +6,8 @@ using System.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Localization.Enums;
+using static RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget;
 
 namespace XRest.UI_Forms

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Forms
 {

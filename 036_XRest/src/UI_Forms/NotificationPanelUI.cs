@@ -1,8 +1,6 @@
 using RalnoRa.Utils;
-using RalnoRa.Utils.Autofac;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget;
-using XRest.UI_Widget.Printing;
 using XRest.ViewModel;
 
 namespace XRest.UI_Forms

@@ -1,6 +1,6 @@
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Threading;
 using System.Threading.Tasks;
 using RalnoRa.Business.Guita;

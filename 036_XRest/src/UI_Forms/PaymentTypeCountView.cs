@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;

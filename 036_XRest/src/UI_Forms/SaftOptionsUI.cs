@@ -1,16 +1,13 @@
 using Gtk;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using System;
 using System.ComponentModel.Composition;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Enums;
-using RalnoRa.Utils.IniFile;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Localization.Enums;
-using RalnoRa.Utils.Log;
+using static RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Log;
 using XRest.UI_Widget;
-using XRest.UI_Widget.Widgets;
 
 namespace XRest.UI_Forms
 {

@@ -1,28 +1,17 @@
 using Gtk;
 using System;
 using RalnoRa.ViewModel;
-using XRest.ETL;
-using XRest.Network;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.Types;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 using RalnoRa.Utils;
-using XRest.UI_Widget.Table_View;
-using XRest.UI_Widget.BusinessForms;
 using RalnoRa.Data;
 using Gdk;
 using static System.Net.Mime.MediaTypeNames;
 using XRest.ViewModel;
-using XRest.UI_Forms.Dialog;
 using RalnoRa.Entities;
-using XRest.Printer;
-using XRest.LR_Business.Printer;
-using XRest.LR_Business.QueryModel;
-using XRest.LA_Data;
-using XRest.Utils.Printer;
 using XRest.LR_Business.Tef;
-using XRest.Tef;
 
 namespace XRest.UI_Forms
 {

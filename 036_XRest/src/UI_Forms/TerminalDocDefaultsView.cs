@@ -1,4 +1,4 @@
-using XDPeople.ViewModel;
+using RalnoRa.ViewModel;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.WidgetSettings;
@@ -44,7 +44,7 @@ namespace XRest.UI_Forms
 
             // Displays window buttons - onSave, onCancel
             SetWindowButtons(true, "SaveCommand", new [] { 
-                new ButtonSettings(XDPeople.Utils.ButtonType.GreenButton, "SaveCommand", 31) });
+                new ButtonSettings(RalnoRa.Utils.ButtonType.GreenButton, "SaveCommand", 31) });
 
             // Show window;
             ShowAll();

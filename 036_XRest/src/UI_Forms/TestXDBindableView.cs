@@ -72,7 +72,7 @@ namespace XRest.UI_Forms
 
             // The button's Sensitive state follows NotebookButtonSensitive on the view model, in
             // addition to its command binding.
-            AppendWidget(new ButtonSettings(XDPeople.Utils.ButtonType.BlackButton, "ShowAllValues", 1000) 
+            AppendWidget(new ButtonSettings(RalnoRa.Utils.ButtonType.BlackButton, "ShowAllValues", 1000) 
             {
                 ExtraBindings = new BindableData[] { new BindableProperty("Sensitive", "NotebookButtonSensitive") }
             });
@@ -111,12 +111,12 @@ namespace XRest.UI_Forms
 
             // Displays window buttons - onSave, onCancel
             SetWindowButtons(true, "ShowAllValues", new[] {
-                new ButtonSettings(XDPeople.Utils.ButtonType.BackButton, "ChangeCheck1", 27),
-                new ButtonSettings(XDPeople.Utils.ButtonType.Bluebutton, "ShowSelected", 34001),
-                new ButtonSettings(XDPeople.Utils.ButtonType.CancelButton, "ResetCombo", 33930),
-                new ButtonSettings(XDPeople.Utils.ButtonType.OrangeButton, "FlipCollections", 399),
-                new ButtonSettings(XDPeople.Utils.ButtonType.Bluebutton, "ShowAllValues", 14208),
-                new ButtonSettings(XDPeople.Utils.ButtonType.RedButton, "SetCustomWidgetValues", 1)});
+                new ButtonSettings(RalnoRa.Utils.ButtonType.BackButton, "ChangeCheck1", 27),
+                new ButtonSettings(RalnoRa.Utils.ButtonType.Bluebutton, "ShowSelected", 34001),
+                new ButtonSettings(RalnoRa.Utils.ButtonType.CancelButton, "ResetCombo", 33930),
+                new ButtonSettings(RalnoRa.Utils.ButtonType.OrangeButton, "FlipCollections", 399),
+                new ButtonSettings(RalnoRa.Utils.ButtonType.Bluebutton, "ShowAllValues", 14208),
+                new ButtonSettings(RalnoRa.Utils.ButtonType.RedButton, "SetCustomWidgetValues", 1)});
 
             // Show window;
             ShowAll();

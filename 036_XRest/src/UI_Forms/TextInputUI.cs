@@ -1,10 +1,8 @@
 using System;
-using XDPeople.Utils;
-using MessagingToolkit.QRCode.BarcodeReader;
+using RalnoRa.Utils;
 using System.Drawing.Imaging;
-using XRest.Keyboard;
 using System.Runtime.CompilerServices;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Gtk;
 using Gdk;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Autofac;
-using XDPeople.ViewModel;
+using RalnoRa.ViewModel;
 using XRest.ViewModel;
 
 namespace XRest.UI_Forms
@@ -16,7 +16,7 @@ namespace XRest.UI_Forms
 
         /// <summary>
         /// Registers every View in XRest.UI_Forms and every ViewModel in XRest.ViewModel and
-        /// XDPeople.ViewModel, choosing them by namespace prefix and name suffix.
+        /// RalnoRa.ViewModel, choosing them by namespace prefix and name suffix.
         /// </summary>
         public static void Register()
         {
@@ -34,11 +34,11 @@ namespace XRest.UI_Forms
                    .Where(t => t.Namespace != null && t.Namespace.StartsWith("XRest.ViewModel") && t.Name.EndsWith("ViewModel"))
                    .ExternallyOwned();
 
-            // The XDPeople view models live in the assembly that holds Log.
-            assembly = typeof(XDPeople.Utils.Log).Assembly;
+            // The RalnoRa view models live in the assembly that holds Log.
+            assembly = typeof(RalnoRa.Utils.Log).Assembly;
 
             builder.RegisterAssemblyTypes(assembly)
-                   .Where(t => t.Namespace != null && t.Namespace.StartsWith("XDPeople.ViewModel") && t.Name.EndsWith("ViewModel"))
+                   .Where(t => t.Namespace != null && t.Namespace.StartsWith("RalnoRa.ViewModel") && t.Name.EndsWith("ViewModel"))
                    .ExternallyOwned();
 
 

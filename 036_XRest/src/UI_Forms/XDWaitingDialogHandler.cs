@@ -1,5 +1,5 @@
 using Gtk;
-using XDPeople.Framework;
+using RalnoRa.Framework;
 using System;
 
 namespace XRest.UI_Forms

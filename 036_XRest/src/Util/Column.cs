@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace XRest.Util
 {
@@ -18,7 +18,7 @@ namespace XRest.Util
         /// Returns a custom numeric format string for the column, or null when the column is null,
         /// has no usable template, or uses a template name not listed here.
         /// </summary>
-        public static string GetFormat(this XDPeople.Framework.Column column)
+        public static string GetFormat(this RalnoRa.Framework.Column column)
         {
             if (column == null)
             {
@@ -44,17 +44,17 @@ namespace XRest.Util
                 case "cell_amount_w_currencyField":
                     // This cast assumes CellTemplateParameters holds the attribute type. Any other
                     // type throws an InvalidCastException.
-                    var cellWithFieldTemplate = (XDPeople.Utils.AmountWithCurrencyFieldCellTemplateAttribute)column.CellTemplateParameters;
+                    var cellWithFieldTemplate = (RalnoRa.Utils.AmountWithCurrencyFieldCellTemplateAttribute)column.CellTemplateParameters;
                     column.HorizontalContentAlignment = cellWithFieldTemplate.HorizontalContentAlignment;
                     // This path builds a fixed-symbol format from the global currency only. The
                     // per-row currency field is honoured only by GetCellFormatter.
-                    return cell_amount(new XDPeople.Utils.AmountCellTemplateAttribute(cellWithFieldTemplate.IsPrice));
+                    return cell_amount(new RalnoRa.Utils.AmountCellTemplateAttribute(cellWithFieldTemplate.IsPrice));
                 case "cell_amount":
                     column.HorizontalContentAlignment = column.CellTemplateAttribute.HorizontalContentAlignment;
-                    return cell_amount((XDPeople.Utils.AmountCellTemplateAttribute)column.CellTemplateAttribute);
+                    return cell_amount((RalnoRa.Utils.AmountCellTemplateAttribute)column.CellTemplateAttribute);
                 case "cell_quantity":
                     column.HorizontalContentAlignment = column.CellTemplateAttribute.HorizontalContentAlignment;
-                    return cell_quantity((XDPeople.Utils.QuantityCellTemplateAttribute)column.CellTemplateAttribute);
+                    return cell_quantity((RalnoRa.Utils.QuantityCellTemplateAttribute)column.CellTemplateAttribute);
                 case "cell_decimalToInt":
                     column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.right;
                     return "#,###,###,###,##0";
@@ -77,10 +77,10 @@ namespace XRest.Util
         /// DecimalItemPlaces 3 and symbol position 0, the result is "\€ ###,...,##0.000" for a
         /// symbol €.
         /// </summary>
-        private static string cell_amount(XDPeople.Utils.AmountCellTemplateAttribute cellTemplate)
+        private static string cell_amount(RalnoRa.Utils.AmountCellTemplateAttribute cellTemplate)
         {
             string format;
-            XDPeople.Entities.DocumentCurrencyBE currency = XDPeople.Utils.GlobalVars.GlobalCurrency;
+            RalnoRa.Entities.DocumentCurrencyBE currency = RalnoRa.Utils.GlobalVars.GlobalCurrency;
             if (cellTemplate.IsPrice && currency.DecimalItemPlaces > -1)
             {
                 if (currency.DecimalItemPlaces == 0)
@@ -132,22 +132,22 @@ namespace XRest.Util
         /// positive, and otherwise falls back to the sales setting. In any other mode the
         /// template's DecimalPlaces applies. Values of 0 or below add no decimal part.
         /// </summary>
-        private static string cell_quantity(XDPeople.Utils.QuantityCellTemplateAttribute cellTemplate)
+        private static string cell_quantity(RalnoRa.Utils.QuantityCellTemplateAttribute cellTemplate)
         {
             string result = "###,###,###,###,###,##0";
-            if (XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityDecimalsType == 1)
+            if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityDecimalsType == 1)
             {
-                if (cellTemplate.DocumentType == XDPeople.Entities.EDocumentType.PurchaseInvoice && XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces > 0)
+                if (cellTemplate.DocumentType == RalnoRa.Entities.EDocumentType.PurchaseInvoice && RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces > 0)
                 {
-                    result += string.Format("." + new string('0', XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces));
+                    result += string.Format("." + new string('0', RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces));
                 }
-                else if (cellTemplate.DocumentType == XDPeople.Entities.EDocumentType.StockDocument && XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.StockQuantityDecimalsPlaces > 0)
+                else if (cellTemplate.DocumentType == RalnoRa.Entities.EDocumentType.StockDocument && RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.StockQuantityDecimalsPlaces > 0)
                 {
-                    result += string.Format("." + new string('0', XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.StockQuantityDecimalsPlaces));
+                    result += string.Format("." + new string('0', RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.StockQuantityDecimalsPlaces));
                 }
-                else if (XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.SalesQuantityDecimalsPlaces > 0)
+                else if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.SalesQuantityDecimalsPlaces > 0)
                 {
-                    result += string.Format("." + new string('0', XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.SalesQuantityDecimalsPlaces));
+                    result += string.Format("." + new string('0', RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.SalesQuantityDecimalsPlaces));
                 }
             }
             else if (cellTemplate.DecimalPlaces > 0)
@@ -160,7 +160,7 @@ namespace XRest.Util
         /// Returns a per-row formatter that produces the final cell text, or null when there is no
         /// field name or the template is not one of the two handled here.
         /// </summary>
-        public static Func<System.Data.DataRow, XDctrGridViewColumn.Settings, string> GetCellFormatter(this XDPeople.Framework.Column column)
+        public static Func<System.Data.DataRow, XDctrGridViewColumn.Settings, string> GetCellFormatter(this RalnoRa.Framework.Column column)
         {
             if (column == null || string.IsNullOrEmpty(column.FieldName))
             {
@@ -213,20 +213,20 @@ namespace XRest.Util
                 if (dr.Table.Columns.Contains(field) && dr[field] != null)
                 {
                     object value = dr[field];
-                    XDPeople.Entities.DocumentCurrencyBE currency = GlobalVars.GlobalCurrency;
+                    RalnoRa.Entities.DocumentCurrencyBE currency = GlobalVars.GlobalCurrency;
                     // The row's currency column may hold either a currency object or an integer
                     // id. An unknown id, or any other type, keeps the global currency.
                     if (!String.IsNullOrEmpty(amountParameters.CurrencyField) && dr.Table.Columns.Contains(amountParameters.CurrencyField) && dr[amountParameters.CurrencyField] != null)
                     {
                         object cur = dr[amountParameters.CurrencyField];
-                        if (cur is XDPeople.Entities.DocumentCurrencyBE)
+                        if (cur is RalnoRa.Entities.DocumentCurrencyBE)
                         {
-                            currency = (XDPeople.Entities.DocumentCurrencyBE)cur;
+                            currency = (RalnoRa.Entities.DocumentCurrencyBE)cur;
                         }
                         else if (cur is Int32)
                         {
                             int curId = (Int32)cur;
-                            foreach (XDPeople.Entities.DocumentCurrencyBE c in GlobalVars.GlobalCurrencyList)
+                            foreach (RalnoRa.Entities.DocumentCurrencyBE c in GlobalVars.GlobalCurrencyList)
                             {
                                 if (c.Id == curId)
                                 {
@@ -253,7 +253,7 @@ namespace XRest.Util
                     }
                     // The symbol is added unless the current user has opted out. Missing
                     // preferences count as not opted out.
-                    if (XDPeople.Framework.SystemSettings.CurrentUser.Preferences == null || !XDPeople.Framework.SystemSettings.CurrentUser.Preferences.DoNotFormatCurrencyValues)
+                    if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences == null || !RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DoNotFormatCurrencyValues)
                     {
                         if (currency.SymbolPosition == 0)
                         {
@@ -292,7 +292,7 @@ namespace XRest.Util
         /// Returns a value-to-text map for columns whose template attribute is not a cell template,
         /// or null otherwise.
         /// </summary>
-        public static Dictionary<object, string> GetComboFormat(this XDPeople.Framework.Column column)
+        public static Dictionary<object, string> GetComboFormat(this RalnoRa.Framework.Column column)
         {
             if (column == null)
             {
@@ -347,8 +347,8 @@ namespace XRest.Util
         private static Dictionary<object, string> cell_enum(EnumCellTemplateAttributeParameters parameters)
         {
             Dictionary<object, string> ret = new Dictionary<object, string>();
-            XDPeople.Utils.EnumTypeConverter EnumTypeConverter = new XDPeople.Utils.EnumTypeConverter(parameters.Enum);
-            if (parameters.Enum == typeof(XDPeople.Utils.Sex))
+            RalnoRa.Utils.EnumTypeConverter EnumTypeConverter = new RalnoRa.Utils.EnumTypeConverter(parameters.Enum);
+            if (parameters.Enum == typeof(RalnoRa.Utils.Sex))
             {
                 foreach (object item in parameters.Enum.GetEnumValues())
                 {
@@ -383,7 +383,7 @@ namespace XRest.Util
         private static Dictionary<object, string> cell_enumSomething(Type enum_type)
         {
             Dictionary<object, string> ret = new Dictionary<object, string>();
-            XDPeople.Utils.EnumTypeConverter EnumTypeConverter = new XDPeople.Utils.EnumTypeConverter(enum_type);
+            RalnoRa.Utils.EnumTypeConverter EnumTypeConverter = new RalnoRa.Utils.EnumTypeConverter(enum_type);
             foreach (object item in enum_type.GetEnumValues())
             {
                 ret.Add(item, EnumTypeConverter.GetDisplayName(item));
@@ -413,7 +413,7 @@ namespace XRest.Util
         /// True only for the bitwise enum data template. Such columns hold flag combinations rather
         /// than single values.
         /// </summary>
-        public static bool GetIsBitwise(this XDPeople.Framework.Column column)
+        public static bool GetIsBitwise(this RalnoRa.Framework.Column column)
         {
             return (column != null && column.CellTemplateAttribute != null && !column.CellTemplateAttribute.IsCellTemplate && column.CellTemplateAttribute.DataTemplate == "cell_enumBitwise");
         }

@@ -1,6 +1,5 @@
 using System;
-using XDPeople.Entities.Brazil;
-using XDPeople.DataAccess;
+using RalnoRa.Entities.Brazil;
 using System.IO;
 
 namespace XRest.Util
@@ -15,19 +14,19 @@ namespace XRest.Util
 		private DanfeSharp.Danfe _danfeDocument;
 		private string _nfeDirectoryPath;
 
-		public override XDPeople.Entities.Brazil.BRDocumentType DocumentType
+		public override RalnoRa.Entities.Brazil.BRDocumentType DocumentType
 		{
 			get
 			{
-				return XDPeople.Entities.Brazil.BRDocumentType.DANFE;
+				return RalnoRa.Entities.Brazil.BRDocumentType.DANFE;
 			}
 		}
 
-		public override XDPeople.Business.Brazil.BRExtractXMLPathFinderResponse Generate(BRExtractBE brExtract, String xmlPath, string destinationPath)
+		public override RalnoRa.Business.Brazil.BRExtractXMLPathFinderResponse Generate(BRExtractBE brExtract, String xmlPath, string destinationPath)
 		{
 			this._nfeDirectoryPath = destinationPath;
 			this._selectedDocument = brExtract;
-			XDPeople.Business.Brazil.BRExtractXMLPathFinderResponse response = new XDPeople.Business.Brazil.BRExtractXMLPathFinderResponse(true);
+			RalnoRa.Business.Brazil.BRExtractXMLPathFinderResponse response = new RalnoRa.Business.Brazil.BRExtractXMLPathFinderResponse(true);
 
 			// The DanfeSharp model is built straight from the XML file at xmlPath, and any parse
 			// or IO error propagates to the caller.

@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace XRest.ViewModel
 {
@@ -88,7 +88,7 @@ namespace XRest.ViewModel
                 "ShowAllValues",
                 parameter =>
                 {
-                    XDPeople.Framework.MessageDispatcher.Show
+                    RalnoRa.Framework.MessageDispatcher.Show
                     (
                         "Valores no view model:\n" + ViewTitle + "\n" +
                         Text1 + "\n" +

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using XDctrGridViewColumn;
-using XDPeople.Entities.TorleDor;
-using XDPeople.Framework;
-using XDPeople.Service.TorleDor;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using static XRest.XDctrGridViewColumn;
+using RalnoRa.Entities.TorleDor;
+using RalnoRa.Framework;
+using RalnoRa.Service.TorleDor;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.ViewModel
 {
@@ -63,7 +63,7 @@ namespace XRest.ViewModel
                 TimeSpan difference = DateTime.UtcNow - DateTime.Now;
 
                 var torleDorRequestService = new TorleDorDirectRequestService();
-                var loginRequest = new XDPeople.Entities.TorleDor.Request.TorleDorLoginRequest
+                var loginRequest = new RalnoRa.Entities.TorleDor.Request.TorleDorLoginRequest
                 {
                     Username = GlobalVars.GlobalTorleDorSettings.Username,
                     Password = GlobalVars.GlobalTorleDorSettings.Password

@@ -2,7 +2,7 @@ using System;
 using XRest.Interface.Brazil;
 using XRest.ViewModel.Brazil;
 using XRest.UI_Forms.Brazil;
-using XDPeople.Business.Brazil.NFe.Base.Enum;
+using RalnoRa.Business.Brazil.NFe.Base.Enum;
 
 namespace XRest.Factory.Brazil
 {

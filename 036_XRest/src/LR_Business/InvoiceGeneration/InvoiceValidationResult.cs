@@ -1,4 +1,4 @@
-using XDPeople.Framework;
+using RalnoRa.Framework;
 
 namespace XRest.LR_Business.InvoiceGeneration
 {

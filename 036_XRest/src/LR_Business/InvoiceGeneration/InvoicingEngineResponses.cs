@@ -1,4 +1,4 @@
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace XRest.LR_Business.InvoiceGeneration
 {

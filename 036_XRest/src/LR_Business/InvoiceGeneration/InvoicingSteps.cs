@@ -1,7 +1,7 @@
 using Autofac;
 using System.Reflection;
-using XDPeople.Utils;
-using XDPeople.Data;
+using RalnoRa.Utils;
+using RalnoRa.Data;
 
 namespace XRest.LR_Business.InvoiceGeneration
 {

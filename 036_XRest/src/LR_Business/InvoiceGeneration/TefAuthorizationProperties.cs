@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using XDPeople.Business.Brazil.Tef;
-using XDPeople.Entities.Brazil.Tef;
+using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.Entities.Brazil.Tef;
 
 namespace XRest.LR_Business.InvoiceGeneration {
 

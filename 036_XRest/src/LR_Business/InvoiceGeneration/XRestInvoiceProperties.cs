@@ -1,13 +1,12 @@
 using Gtk;
 using System.Collections.Generic;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.WT.Colors;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.License;
+using RalnoRa.Utils;
 using XRest.LR_Business;
-using static XDPeople.Utils.Constant;
+using static RalnoRa.Utils.Constant;
 
 namespace XRest.LR_Business.InvoiceGeneration
 {

@@ -8,22 +8,20 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.License;
-using XDPeople.Utils;
-using static XDPeople.Utils.Constant;
-using static XDPeople.Utils.GlobalVars;
-using Localization = XDPeople.Utils.Localization.Language;
-using static XDPeople.Utils.Localization.Language;
-using XDPeople.PrintShopFlow.Brazil;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Constant;
+using static RalnoRa.Utils.GlobalVars;
+using Localization = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization.Language;
 using XRest.LR_Business;
 using XRest.LR_Entity.InvoiceGeneration;
 using XRest.LR_Entity;
-using XRest.LR_Entity.Utils.Extensions;
 
 namespace XRest.LR_Business.InvoiceGeneration
 {

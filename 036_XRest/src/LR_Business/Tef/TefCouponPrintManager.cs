@@ -3,15 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using XDPeople.Business;
-using XDPeople.Business.Brazil.NFe.Base.Enum;
-using XDPeople.Config;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil.Tef;
-using XDPeople.Helpers;
-using XDPeople.PosDevices.Brazil.Tef;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil.NFe.Base.Enum;
+using RalnoRa.Config;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil.Tef;
+using RalnoRa.Helpers;
+using RalnoRa.PosDevices.Brazil.Tef;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.Tef
 {
@@ -131,7 +131,7 @@ namespace XRest.LR_Business.Tef
 
         private static bool AskUserConfirmation(String message)
         {
-            return MessageDG.ShowQuestionYesNo(WidgetUtil.GetActiveWindow(), XDPeople.Utils.Constant.ApplicationName, message) == MessageDG.MessageResponse.Yes;
+            return MessageDG.ShowQuestionYesNo(WidgetUtil.GetActiveWindow(), RalnoRa.Utils.Constant.ApplicationName, message) == MessageDG.MessageResponse.Yes;
         }
     }
 }

@@ -3,15 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using XDPeople.BusinessExceptions;
-using XDPeople.Business.Brazil.Tef;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.PosDevices.Brazil.Tef;
-using XDPeople.Entities.Brazil.Tef;
+using RalnoRa.BusinessExceptions;
+using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.PosDevices.Brazil.Tef;
+using RalnoRa.Entities.Brazil.Tef;
 using Autofac;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.Tef
 {
@@ -80,7 +80,7 @@ namespace XRest.LR_Business.Tef
                 }
                 else
                 {
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Erro, XDPeople.Utils.Constant.ApplicationName, "Não foi possível fazer o estorno da transação TEF");
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Erro, RalnoRa.Utils.Constant.ApplicationName, "Não foi possível fazer o estorno da transação TEF");
                 }
                 return refundResponse;
             }

@@ -1,4 +1,4 @@
-using XDPeople.Entities.Brazil;
+using RalnoRa.Entities.Brazil;
 using XRest.LR_Business.InvoiceGeneration;
 
 namespace XRest.LR_Entity.InvoiceGeneration

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using XRest.LR_Business.InvoiceGeneration;
 
 namespace XRest.LR_Entity.InvoiceGeneration

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using XDPeople.BusinessAccountFlow.Operation;
-using XDPeople.Entities;
+using RalnoRa.BusinessAccountFlow.Operation;
+using RalnoRa.Entities;
 using XRest.LR_Business.InvoiceGeneration;
 
 namespace XRest.LR_Entity.InvoiceGeneration

@@ -1,4 +1,4 @@
-using XDPeople.Business;
+using RalnoRa.Business;
 using XRest.LR_Business.InvoiceGeneration;
 
 namespace XRest.LR_Entity.InvoiceGeneration

@@ -1,4 +1,3 @@
-using RalnoRa.Entities.Brazil.NFe.Messages;
 using XRest.LR_Business.InvoiceGeneration;
 
 namespace XRest.LR_Entity.InvoiceGeneration

@@ -1,4 +1,4 @@
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using XRest.LR_Business.InvoiceGeneration;
 
 namespace XRest.LR_Entity.InvoiceGeneration

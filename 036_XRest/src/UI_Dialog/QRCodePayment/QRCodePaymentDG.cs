@@ -1,6 +1,6 @@
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest.UI_Dialog.QRCodePayment
 {

@@ -1,11 +1,11 @@
 using Gtk;
-using SkinUtilsUI;
-using SkinUtilsUI.Font;
+using static XRest.SkinUtilsUI;
+using static XRest.SkinUtilsUI.Font;
 using System;
-using XDPeople;
-using XDPeople.Entities.AirMenu;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Entities.AirMenu;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Forms.AirMenu
 {

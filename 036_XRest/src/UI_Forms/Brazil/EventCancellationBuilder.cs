@@ -1,5 +1,5 @@
 using Gtk;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,6 @@ using RalnoRa.Business.Brazil.NFe.Base.Enum;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using XRest.Interface.Brazil;
-using XRest.Utilities;
 
 namespace XRest.UI_Forms.Brazil
 {

@@ -4,7 +4,6 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using XRest.Factory.Brazil;
 using XRest.Interface.Brazil;
-using XRest.Utilities;
 using XRest.ViewModel.Brazil;
 
 namespace XRest.UI_Forms.Brazil

@@ -1,4 +1,3 @@
-using MonoReports.Model.Utils;
 using RalnoRa.Utils;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;

@@ -1,9 +1,8 @@
 using Gtk;
-using SkinUtilsUI;
+using static XRest.SkinUtilsUI;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using XRest.Interface.Brazil;
-using XRest.Utilities;
 
 namespace XRest.UI_Forms.Brazil
 {

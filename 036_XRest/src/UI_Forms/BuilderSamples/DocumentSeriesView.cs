@@ -1,5 +1,5 @@
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.Builder;

@@ -1,4 +1,4 @@
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget.Bindable.Types;
 using XRest.ViewModel.BuilderSamples;
 
@@ -6,9 +6,8 @@ using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 using XRest.UI_Widget.Bindable.Builder;
-using SkinUtilsUI.Font;
+using static XRest.SkinUtilsUI.Font;
 
-using RestImage = SkinUtilsUI.Images.Image;
 using RalnoRa.Utils;
 
 namespace XRest.UI_Forms.BuilderSamples

@@ -1,7 +1,7 @@
 using System.Threading;
-using XDPeople.Framework;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
+using RalnoRa.Framework;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
 using XRest.LR_Business.InvoiceGeneration;
 using XRest.Util;
 

@@ -1,11 +1,11 @@
 using System;
 using Gdk;
 using Gtk;
-using XDPeople.Business.Robots;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business.Robots;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Window = Gtk.Window;
 
 namespace XRest.UI_Forms.Robots

@@ -1,10 +1,10 @@
 using Gdk;
 using Gtk;
 using System;
-using XDPeople.Business.Robots;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business.Robots;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using Window = Gtk.Window;
 
 namespace XRest.UI_Forms.Robots

@@ -1,7 +1,7 @@
 using Gtk;
 using XRest.UI_Widget.Bindable;
 using XRest.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget.Bindable.Builder;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 using XRest.UI_Widget;

@@ -1,8 +1,8 @@
 using System;
 using Gtk;
-using XDPeople;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using System.Collections.Generic;
 
 namespace XRest.UI_Forms.UpdateWizards

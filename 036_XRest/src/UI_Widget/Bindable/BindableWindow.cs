@@ -8,9 +8,10 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Gtk;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 using XRest.UI_Widget.Bindable.Types;
+using Widget = Gtk.Widget;
 
 namespace XRest.UI_Widget.Bindable
 {
@@ -19,8 +20,8 @@ namespace XRest.UI_Widget.Bindable
     /// property through a conversion func, or a custom action. Each binding table keys on the data
     /// property name and has its own lock.
     /// </summary>
-    public abstract class BindableWindow<T> : Dialog, IBindingControl, XDPeople.Utils.ISimpleView
-        where T : XDPeople.Framework.BindableBase
+    public abstract class BindableWindow<T> : Dialog, IBindingControl, RalnoRa.Utils.ISimpleView
+        where T : RalnoRa.Framework.BindableBase
     {
         private T _dataContext;
         private readonly object _boundWidgetsLock = new object();
@@ -420,12 +421,12 @@ namespace XRest.UI_Widget.Bindable
                 base.HeightRequest = value;
             }
         }
-        void XDPeople.Utils.ISimpleView.Show()
+        void RalnoRa.Utils.ISimpleView.Show()
         {
             this.Show();
         }
 
-        void XDPeople.Utils.ISimpleView.Hide()
+        void RalnoRa.Utils.ISimpleView.Hide()
         {
             this.Hide();
         }

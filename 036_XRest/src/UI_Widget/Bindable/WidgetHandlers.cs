@@ -1,7 +1,7 @@
 using Gtk;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 namespace XRest.UI_Widget.Bindable
 {
     /// <summary>

@@ -51,7 +51,7 @@ using RalnoRa.Framework;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 using RalnoRa.Utils.FiscalPrinter;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Tax;
 
 using XRest.LR_Business.Grid;

@@ -6,7 +6,7 @@ using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.GC.Reports.Utils;
 

@@ -1,10 +1,10 @@
 using Gtk;
 using System;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.GC.Reports.Utils;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Utils;
+using RalnoRa.Utils;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -104,9 +104,9 @@ namespace XRest.Util.Presenters
                 searchControl.ExposeEvent += SelectSearchString;
             }
 
-            var window = new XDPeople.GC.Util.XDDocument.CommonFormUI(parent as Gtk.Window, 800, 600, Localization.Language.Translate(10432), "") { Modal = true };
+            var window = new RalnoRa.GC.Util.XDDocument.CommonFormUI(parent as Gtk.Window, 800, 600, Localization.Language.Translate(10432), "") { Modal = true };
 
-            window.Initialize(XDPeople.GC.Util.XDDocument.CommonFormUI.FormType.OkCancelForm, true);
+            window.Initialize(RalnoRa.GC.Util.XDDocument.CommonFormUI.FormType.OkCancelForm, true);
             window.Content.PackStart(searchControl, true, true, 0);
             // Only OK stores a selection; Cancel returns null with a null key and description.
             window.FormButtonOK.Clicked += a =>

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using XDPeople.Business;
-using XDPeople.Data.DAO;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Entities.XDSoba;
-using XDPeople.Entities.XDSoba.Dto;
-using XDPeople.Utils.Observer.Payment;
+using RalnoRa.Business;
+using RalnoRa.Data.DAO;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Entities.XDSoba;
+using RalnoRa.Entities.XDSoba.Dto;
+using RalnoRa.Utils.Observer.Payment;
 
 namespace XRest.Util.XDSoba
 {
@@ -56,7 +56,7 @@ namespace XRest.Util.XDSoba
         {
             // Works on a clone of the current database, unlike order requests, which use the
             // NetworkSync context.
-            var databaseUniversal = XDPeople.Data.Db.CurrentDatabase.Clone();
+            var databaseUniversal = RalnoRa.Data.Db.CurrentDatabase.Clone();
             var tableManager = new TableManager(databaseUniversal);
             var saleZoneBO = new SaleZoneAreaObjectBO(databaseUniversal);
 
@@ -228,7 +228,7 @@ namespace XRest.Util.XDSoba
                 {
                     // An item missing from the dictionary gets ItemType 0 rather than failing
                     // here.
-                    XDPeople.Utils.GlobalVars.GlobalDictionaryItems.TryGetValue(orderDto.KeyId, out ItemBE item);
+                    RalnoRa.Utils.GlobalVars.GlobalDictionaryItems.TryGetValue(orderDto.KeyId, out ItemBE item);
                     mobileOrder.ItemType = item?.ItemType ?? 0;
                 }
 
@@ -357,7 +357,7 @@ namespace XRest.Util.XDSoba
 
         private bool ProcessRequest(MobileAction action, int virtualTerminalId)
         {
-            if (SolroMex.XDProgram == XDPeople.License.XDProg.POSCHEC)
+            if (SolroMex.XDProgram == RalnoRa.License.XDProg.POSCHEC)
             {
                 // Under this licence only table 1 is accepted, and transfers are always refused.
                 if (action.Table != 1 || action.Action == MobileAction.ActionType.TransferAccount)
@@ -367,13 +367,13 @@ namespace XRest.Util.XDSoba
             }
 
             // Valid table numbers run from 1 to GlobalMaxBoardNumber inclusive.
-            if (action.Table <= 0 || action.Table > XDPeople.Utils.GlobalVars.GlobalMaxBoardNumber)
+            if (action.Table <= 0 || action.Table > RalnoRa.Utils.GlobalVars.GlobalMaxBoardNumber)
             {
                 throw new MobileException((int)MobileOrders.MobileOperationsCommon.RESULT_CODE.UNKNOWN_TABLE, string.Empty, action.Guid, action.Table);
             }
 
-            var tableManager = new TableManager(XDPeople.Data.DbContexts.NetworkSync);
-            var saleZoneBO = new SaleZoneAreaObjectBO(XDPeople.Data.DbContexts.NetworkSync);
+            var tableManager = new TableManager(RalnoRa.Data.DbContexts.NetworkSync);
+            var saleZoneBO = new SaleZoneAreaObjectBO(RalnoRa.Data.DbContexts.NetworkSync);
             // An in-range table with no sale-zone entry is touched instead of rejected. Bill
             // rejects such a table as UNKNOWN_TABLE.
             if (!saleZoneBO.Exists(action.Table))

@@ -1,5 +1,5 @@
-using XDPeople.License;
-using XDPeople.Utils;
+using RalnoRa.License;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Rules
 {

@@ -1,5 +1,5 @@
 using System;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Rules

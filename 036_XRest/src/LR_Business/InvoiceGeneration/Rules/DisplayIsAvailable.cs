@@ -1,4 +1,4 @@
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Rules
 {

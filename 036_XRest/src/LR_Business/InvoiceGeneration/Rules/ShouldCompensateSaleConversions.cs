@@ -1,6 +1,6 @@
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Rules
 {

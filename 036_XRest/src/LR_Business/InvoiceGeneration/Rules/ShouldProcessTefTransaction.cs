@@ -1,6 +1,6 @@
-using XDPeople;
-using XDPeople.Business.Brazil.Tef;
-using XDPeople.Utils;
+using RalnoRa;
+using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Rules

@@ -1,9 +1,9 @@
-using XDPeople;
-using XDPeople.Data;
+using RalnoRa;
+using RalnoRa.Data;
 using System.Linq;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Rules
 {

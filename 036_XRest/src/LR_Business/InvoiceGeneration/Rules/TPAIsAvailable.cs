@@ -1,5 +1,5 @@
-using XDPeople.Utils;
-using XDPeople.Business;
+using RalnoRa.Utils;
+using RalnoRa.Business;
 
 namespace XRest.LR_Business.InvoiceGeneration.Rules
 {
@@ -9,7 +9,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Rules
         {
             // Both the licence module and a configured terminal are required; either one missing
             // hides card-terminal payment.
-            return SolroMex.IsModuleActive(XDPeople.License.LicenseModules.POSTerminalSonae) && TpaMachine.HasConfiguredMachine;
+            return SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.POSTerminalSonae) && TpaMachine.HasConfiguredMachine;
         }
     }
 }

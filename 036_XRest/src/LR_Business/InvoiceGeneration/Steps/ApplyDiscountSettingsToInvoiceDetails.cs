@@ -1,6 +1,6 @@
-using XDPeople.Business;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
+using RalnoRa.Business;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,10 +1,10 @@
 using System;
-using XDPeople.BusinessAccountFlow.Authorization;
-using XDPeople.BusinessAccountFlow.CashierSession;
-using XDPeople.BusinessAccountFlow.Operation;
-using XDPeople.BusinessAccountFlow.Utils;
-using XDPeople.Entities;
-using static XDPeople.Utils.Localization;
+using RalnoRa.BusinessAccountFlow.Authorization;
+using RalnoRa.BusinessAccountFlow.CashierSession;
+using RalnoRa.BusinessAccountFlow.Operation;
+using RalnoRa.BusinessAccountFlow.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity;
 using XRest.LR_Entity.InvoiceGeneration;
 
@@ -60,8 +60,8 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 				{
 					return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
 					{
-						MessageSeverity = XDPeople.Framework.MessageImage.Warning,
-						MessageTitle = XDPeople.Utils.Constant.ApplicationName,
+						MessageSeverity = RalnoRa.Framework.MessageImage.Warning,
+						MessageTitle = RalnoRa.Utils.Constant.ApplicationName,
 						Message = result.GetErrorMessage()
 					});
 				}

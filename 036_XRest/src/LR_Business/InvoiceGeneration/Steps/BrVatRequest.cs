@@ -1,16 +1,14 @@
 using System.Linq;
 using System.Reflection;
-using XDPeople.Business;
-using XDPeople.Business.Brazil;
-using XDPeople.Data;
-using XDPeople.Data.Brazil;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using static XDPeople.Entities.Entity;
-using BrFiscalPrinterCommunicator = XDPeople.Utils.Brazil.FiscalPrinterCommunicator;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Entities.Entity;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Translations;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

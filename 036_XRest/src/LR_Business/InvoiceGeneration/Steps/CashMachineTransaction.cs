@@ -3,10 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using XDOrders.Background.Domain;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -67,7 +66,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             Logger.Debug("{Method}: Starting internal execution of cash machine transaction.", nameof(InternalExecute));
 
             // Handlers
-            EventHandler<XDPeople.Business.CashMachineResponse> HandleTransactionSuccess = (object sender, XDPeople.Business.CashMachineResponse response) =>
+            EventHandler<RalnoRa.Business.CashMachineResponse> HandleTransactionSuccess = (object sender, RalnoRa.Business.CashMachineResponse response) =>
             {
                 Logger.Debug("Handling TransactionSuccess. Received op id is {response}. Global op id is {global}", response.OperationId, GlobalVars.GlobalCashMachineSaleIdentification);
 
@@ -106,11 +105,11 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 }
             }
 
-            var transactionManager = new XDPeople.Business.CashMachineTransactionManager(_properties.DbContext);
+            var transactionManager = new RalnoRa.Business.CashMachineTransactionManager(_properties.DbContext);
 
             transactionManager.TransactionSuccess += HandleTransactionSuccess;
 
-            Logger.Debug($"Calling {nameof(XDPeople.Business.CashMachineTransactionManager)}.{nameof(XDPeople.Business.CashMachineTransactionManager.Transact)}");
+            Logger.Debug($"Calling {nameof(RalnoRa.Business.CashMachineTransactionManager)}.{nameof(RalnoRa.Business.CashMachineTransactionManager.Transact)}");
             transactionManager.Transact(_properties.DocumentType.CashierFlow, total);
 
             // A false result means the transaction was rejected, and CancelPayment makes the
@@ -121,7 +120,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 _properties.CancelPayment = true;
             }
 
-            Logger.Debug($"{nameof(XDPeople.Business.CashMachineTransactionManager)} completed. CancelPayment is {{cancel}}", _properties.CancelPayment);
+            Logger.Debug($"{nameof(RalnoRa.Business.CashMachineTransactionManager)} completed. CancelPayment is {{cancel}}", _properties.CancelPayment);
 
             // Unsubscribed so later transactions on the manager do not write into these
             // properties.

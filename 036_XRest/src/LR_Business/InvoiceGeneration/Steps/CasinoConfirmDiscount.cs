@@ -1,7 +1,7 @@
 using System;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

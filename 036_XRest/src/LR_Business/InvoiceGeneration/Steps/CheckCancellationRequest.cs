@@ -1,11 +1,10 @@
-using XDOrders.Background.Domain;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -61,7 +60,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 {
                     // Releases the loyalty movement that was held for this payment, so points are
                     // not kept for a cancelled sale.
-                    XDPeople.Loyalty_Processor.LoyaltyProcessor.Current.CancelHoldMovement();
+                    RalnoRa.Loyalty_Processor.LoyaltyProcessor.Current.CancelHoldMovement();
                 }
 
                 // Clean all previous messages that could be set into TmpDocuments if a previous invoice with criteria contains 9003

@@ -1,15 +1,14 @@
 using System;
 using System.Linq;
 using Gtk;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Utils;
-using XDPeople.Utils.Extensions;
-using XDPeople.Utils.Exceptions;
-using XDPeople.Utils.Localization;
-using XDPeople.Entities.CommonStructures; 
-using XDPeople.Framework;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Extensions;
+using RalnoRa.Utils.Exceptions;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Framework;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,9 +1,9 @@
 using System;
-using XDPeople.Business.BusinessAccountFlow;
-using XDPeople.Data;
+using RalnoRa.Business.BusinessAccountFlow;
+using RalnoRa.Data;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

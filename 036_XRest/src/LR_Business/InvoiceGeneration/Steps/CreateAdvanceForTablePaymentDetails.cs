@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using System.Linq;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

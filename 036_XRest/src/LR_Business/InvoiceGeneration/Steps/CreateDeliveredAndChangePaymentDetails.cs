@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Data;
+using RalnoRa.Data;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,7 +1,7 @@
 using System;
-using XDPeople.Data;
+using RalnoRa.Data;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

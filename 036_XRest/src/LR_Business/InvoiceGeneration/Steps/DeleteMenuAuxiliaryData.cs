@@ -1,8 +1,8 @@
 using System;
-using XDPeople.Data;
+using RalnoRa.Data;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,4 +1,4 @@
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

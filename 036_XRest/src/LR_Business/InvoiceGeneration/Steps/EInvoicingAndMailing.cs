@@ -15,7 +15,7 @@ using RalnoRa.Entities.Localization.Items;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Datatypes;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.UI;
 using XRest.LR_Business.Helpers;
 using XRest.LR_Entity.InvoiceGeneration;

@@ -2,10 +2,9 @@ using RalnoRa;
 using RalnoRa.Business.Brazil;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Localization.Items;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,20 +1,15 @@
-using XDPeople.Business;
-using XDPeople.Business.Brazil;
-using XDPeople.Business.Brazil.Tef;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil;
-using XDPeople.Entities.Brazil.Xml.PaymentTransaction;
-using XDPeople.Entities.PCAmount;
-using XDPeople.License.Licensing;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 using System.Linq;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Business.Brazil.FiscalPrinting;
-using XDPeople.License.Sharp.Config;
-using XDPeople.Utils.Extensions;
+using static RalnoRa.Utils.Extensions;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

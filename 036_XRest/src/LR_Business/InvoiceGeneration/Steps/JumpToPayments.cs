@@ -1,8 +1,8 @@
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Data.Providers;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Data.Providers;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,13 +1,12 @@
 using System.Collections.Generic;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Loyalty_Processor;
-using XDPeople.License;
-using XDPeople.GC.Forms.CustomersHandler;
-using XDPeople.Data.Providers;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Loyalty_Processor;
+using RalnoRa.License;
+using RalnoRa.Data.Providers;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

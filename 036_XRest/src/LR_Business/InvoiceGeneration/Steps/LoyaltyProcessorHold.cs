@@ -1,10 +1,10 @@
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.Data.Providers;
-using XDPeople.Loyalty_Processor;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Data.Providers;
+using RalnoRa.Loyalty_Processor;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.License;
+using RalnoRa.License;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -2,16 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using XDPeople.Business;
-using XDPeople.Business.Brazil;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Entities.Extensions;
-using XDPeople.Data.Connections;
-using XDPeople.Loyalty_Processor;
-using XDPeople.Utils;
-using XDPeople.Utils.Extensions;
-using XDPeople.License;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Loyalty_Processor;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Extensions;
+using RalnoRa.License;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,10 +1,8 @@
-using XDPeople.Business;
-using XDPeople.Business.PCAmount;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Entities.PCAmount;
-using XDPeople.License;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.License;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

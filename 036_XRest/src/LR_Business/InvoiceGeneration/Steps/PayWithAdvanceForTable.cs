@@ -1,9 +1,9 @@
-using XDPeople.Framework;
-using XDPeople.License;
-using XDPeople.Utils;
-using XDPeople.Data.Providers;
-using XDPeople.Business;
-using XDPeople.Entities;
+using RalnoRa.Framework;
+using RalnoRa.License;
+using RalnoRa.Utils;
+using RalnoRa.Data.Providers;
+using RalnoRa.Business;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -4,7 +4,7 @@ using System;
 
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using XRest.LR_Entity.InvoiceGeneration;
 using XRest.UI_Forms;

@@ -6,7 +6,7 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using XRest.LR_Entity.InvoiceGeneration;
 

@@ -1,17 +1,17 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using XDPeople.Business.SIBS;
-using XDPeople.Entities;
-using XDPeople.Entities.SIBS;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XDPeople.Widgets.GtkUtilies;
+using RalnoRa.Business.SIBS;
+using RalnoRa.Entities;
+using RalnoRa.Entities.SIBS;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Widgets.GtkUtilies;
 using XRest.LR_Entity.InvoiceGeneration;
 using XRest.UI_Dialog.QRCodePayment;
 using XRest.Util;
-using static XDPeople.Entities.SIBS.InvoiceHelperMbwayPaymentDetails;
+using static RalnoRa.Entities.SIBS.InvoiceHelperMbwayPaymentDetails;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,16 +1,13 @@
 using System;
-using XDPeople.Business.Brazil.Pix;
-using XDPeople.Business.Brazil.PIX;
-using XDPeople.BusinessAccountFlow.Operation;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil.Pix;
-using XDPeople.Framework;
-using XDPeople.Module.Printing;
-using XDPeople.Utils;
-using XDPeople.Widgets.GtkUtilies;
+using RalnoRa.Business.Brazil.Pix;
+using RalnoRa.Business.Brazil.PIX;
+using RalnoRa.BusinessAccountFlow.Operation;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil.Pix;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
-using XRest.LR_View.InvoiceSales;
 using XRest.UI_Dialog;
 using XRest.UI_Dialog.QRCodePayment;
 

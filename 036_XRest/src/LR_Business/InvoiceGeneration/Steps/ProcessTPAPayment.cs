@@ -1,7 +1,6 @@
 using System.Linq;
-using XDPeople.Entities.SIBS;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 using XRest.Util;
 
@@ -48,8 +47,8 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                         InvoiceNumber = _invoiceDetails.InvoiceHeader.Number,
                         SerieId = _invoiceDetails.InvoiceHeader.SerieId,
                         DocumentTypeId = _invoiceDetails.InvoiceHeader.DocumentTypeId,
-                        CurrencyId = XDPeople.Utils.GlobalVars.GlobalActualCurrency.Id,
-                        CurrencyRate = XDPeople.Utils.GlobalVars.GlobalActualCurrency.EuroConvertionRate,
+                        CurrencyId = RalnoRa.Utils.GlobalVars.GlobalActualCurrency.Id,
+                        CurrencyRate = RalnoRa.Utils.GlobalVars.GlobalActualCurrency.EuroConvertionRate,
                         PaymentTypeId = _properties.PaymentTypeBE.Id,
                         Total = _invoiceDetails.InvoiceHeader.PaidAmount + changeTotalAmount,
                         PaymentMechanism = _properties.PaymentTypeBE.PaymentMechanism,

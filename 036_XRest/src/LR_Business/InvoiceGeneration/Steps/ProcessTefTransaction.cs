@@ -1,9 +1,9 @@
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil.Tef;
-using XDPeople.Framework;
-using XDPeople.Framework.ParallelWaiting;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil.Tef;
+using RalnoRa.Framework;
+using RalnoRa.Framework.ParallelWaiting;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.Tef;
 using XRest.LR_Entity.InvoiceGeneration;
 

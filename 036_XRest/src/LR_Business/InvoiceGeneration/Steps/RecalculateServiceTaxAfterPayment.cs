@@ -1,5 +1,5 @@
-using XDPeople.Business;
-using XDPeople.Entities;
+using RalnoRa.Business;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,10 +1,10 @@
-using XDPeople.BusinessAccountFlow.Operation;
-using XDPeople.BusinessAccountFlow.Operator;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.BusinessAccountFlow.Operation;
+using RalnoRa.BusinessAccountFlow.Operator;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,16 +1,16 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Log = XDPeople.Utils.Log;
-using static XDPeople.Entities.Guita.InvoiceHelperGuitaPaymentDetails;
-using XDPeople.Business.Guita;
-using XDPeople.Data.Providers;
-using XDPeople.Entities.Guita;
-using XDPeople.Framework;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using Log = RalnoRa.Utils.Log;
+using static RalnoRa.Entities.Guita.InvoiceHelperGuitaPaymentDetails;
+using RalnoRa.Business.Guita;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities.Guita;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.Util;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {
@@ -20,7 +20,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
     public class RefundGuitaDetails : IInvoiceStep
     {
         private BoardInvoiceDetails _invoiceDetails;
-        private XDPeople.Entities.PaymentGuitaDetail _paymentGuitaDetail = new XDPeople.Entities.PaymentGuitaDetail();
+        private RalnoRa.Entities.PaymentGuitaDetail _paymentGuitaDetail = new RalnoRa.Entities.PaymentGuitaDetail();
         private CancellationTokenSource _processDialog;
         private XRestInvoiceProperties _properties;
         private TransactionDataResponse _transactionDataResponse;

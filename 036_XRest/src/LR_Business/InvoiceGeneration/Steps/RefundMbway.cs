@@ -6,7 +6,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.SIBS;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

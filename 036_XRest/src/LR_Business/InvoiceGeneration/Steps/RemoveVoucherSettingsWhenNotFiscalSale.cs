@@ -1,7 +1,5 @@
 using RalnoRa.Entities;
-using RalnoRa.Entities.Serial.Devices;
 using RalnoRa.Utils;
-using XRest.LR_Business.InvoiceGeneration.Components;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,7 +1,5 @@
-using XRest.LR_Business.InvoiceGeneration.Components;
 using XRest.LR_Entity.InvoiceGeneration;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Serial.Devices;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,17 +1,11 @@
 using RalnoRa.Business.BusinessAccountFlow;
 using RalnoRa.Business.Document;
 using RalnoRa.Data.Providers;
-using RalnoRa.Data.Providers.Interfaces;
 using RalnoRa.Entities;
-using RalnoRa.Entities.EDocument;
-using RalnoRa.LR.Payment.Method;
 using RalnoRa.Utils;
-using XRest.LR_Entity.Enums;
 using XRest.LR_Entity.InvoiceGeneration;
-using XRest.LR_Entity.Remote;
 using System;
 using System.Collections.Generic;
-using XRest.LR_Component.PaymentMethod.Components.Step;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,11 +1,8 @@
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Prepayment;
 using RalnoRa.Utils;
-using XRest.LR_Entity.Enums;
 using XRest.LR_Entity.InvoiceGeneration;
 using System;
-using RalnoRa.Entities.Serial.Devices;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

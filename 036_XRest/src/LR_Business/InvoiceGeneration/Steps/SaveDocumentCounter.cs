@@ -1,11 +1,8 @@
-using XRest.LR_Business.InvoiceGeneration.Handlers;
-using XRest.LR_Component.Process;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 using System;
-using RalnoRa.Entities.Serial.Devices;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

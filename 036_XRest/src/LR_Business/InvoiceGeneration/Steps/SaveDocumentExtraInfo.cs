@@ -2,10 +2,9 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 using System;
-using RalnoRa.Entities.Serial.Devices;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Entities.Business;
-using XDPeople.Utils;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,9 +1,7 @@
-using XDPeople.Business;
-using XDPeople.Entities.Business;
-using XDPeople.Utils;
-using XDPeople.Entities;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.DbContext;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -1,9 +1,7 @@
-using XDPeople.Business;
-using XDPeople.Entities.Business;
-using XDPeople.Utils;
-using LR_Money;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

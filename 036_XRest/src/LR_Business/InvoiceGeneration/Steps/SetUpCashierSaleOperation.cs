@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.BusinessAccountFlow.Operation;
-using XDPeople.BusinessAccountFlow.Utils;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Data;
+using RalnoRa.BusinessAccountFlow.Operation;
+using RalnoRa.BusinessAccountFlow.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Data;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Exceptions;
+using RalnoRa.Exceptions;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

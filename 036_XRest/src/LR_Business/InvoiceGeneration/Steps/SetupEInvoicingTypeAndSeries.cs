@@ -1,11 +1,8 @@
-using XDPeople.Business;
-using XDPeople.Entities.Business;
-using XDPeople.Utils;
-using LR_Money;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.DbContext;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {
@@ -41,7 +38,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                         // error.
                         return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
                         {
-                            MessageSeverity = XDPeople.Framework.MessageImage.Error,
+                            MessageSeverity = RalnoRa.Framework.MessageImage.Error,
                             MessageTitle = Language.Translate(40104),
                             Message = isValidDocumentConfigResult.GetErrorMessage()
                         });

@@ -1,10 +1,8 @@
 using System;
-using XDPeople.Entities;
-using XDPeople.GC.Widgets;
-using XDPeople.PosDevices.Common;
-using XDPeople.Supporter.A4;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -45,7 +43,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             var response = InvoicingEngineResponses.DefaultSuccess();
 
             //Verificar se o tipo de documento e a serie estão ativos.
-            new XDPeople.Business.DocumentHeaderBO(_properties.DbContext).ValidateDocumentSerieId(_counter.Counter, _invoiceDetails.InvoiceHeader, _properties.DocumentType, _properties.DocumentSeries);
+            new RalnoRa.Business.DocumentHeaderBO(_properties.DbContext).ValidateDocumentSerieId(_counter.Counter, _invoiceDetails.InvoiceHeader, _properties.DocumentType, _properties.DocumentSeries);
 
             _invoiceDetails.InvoiceHeader.DocumentSeriesId = _counter.Counter.DocumentSeriesId;
             _invoiceDetails.InvoiceHeader.Number = _counter.Counter.Counter;
@@ -75,7 +73,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             _invoiceDetails.InvoiceHeader.DocumentKeyId = _properties.DocumentType.KeyId;
             _invoiceDetails.InvoiceHeader.CashierFlow = _properties.DocumentType.CashierFlow;
             _invoiceDetails.InvoiceHeader.CheckingAccountFlow = _properties.DocumentType.CheckingAccountFlow;
-            _invoiceDetails.InvoiceHeader.Terminal = XDPeople.Utils.IniFile.Terminal;
+            _invoiceDetails.InvoiceHeader.Terminal = RalnoRa.Utils.IniFile.Terminal;
             _invoiceDetails.InvoiceHeader.Session = _xconfig.Object.Session;
             _invoiceDetails.InvoiceHeader.Shift = _xconfig.Object.Shift;
             _invoiceDetails.InvoiceHeader.SaleZoneAreaObjectId = _properties.Board.Id;

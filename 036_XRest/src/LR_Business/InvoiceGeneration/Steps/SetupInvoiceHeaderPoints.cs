@@ -1,11 +1,7 @@
-using XDPeople.BusinessEngine;
-using XDPeople.Entities;
-using XDPeople.GC.Widgets;
-using XDPeople.PosDevices.Common;
-using XDPeople.Supporter.A4;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
-using XRest.LR_Employees;
+using RalnoRa.Entities;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -45,7 +41,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             {
                 if (_properties.DocumentType.InvoiceType == "FS" || _properties.DocumentType.InvoiceType == "VD" || _properties.DocumentType.InvoiceType == "FT" || _properties.DocumentType.InvoiceType == "FR")
                 {
-                    var salesDoc = new XDPeople.Data.SalesDocumentProvider(_properties.DbContext).BuildFromOldEntities<SalesDocument>(_invoiceDetails.InvoiceHeader, _invoiceDetails.InvoiceDetails);
+                    var salesDoc = new RalnoRa.Data.SalesDocumentProvider(_properties.DbContext).BuildFromOldEntities<SalesDocument>(_invoiceDetails.InvoiceHeader, _invoiceDetails.InvoiceDetails);
                     if(salesDoc != null){
                         _invoiceDetails.InvoiceHeader.Points = InvoicingHelper.PointsManager.GetPoints(salesDoc);
                         salesDoc.Points = _invoiceDetails.InvoiceHeader.Points;  /* The built document keeps the same points as the header */

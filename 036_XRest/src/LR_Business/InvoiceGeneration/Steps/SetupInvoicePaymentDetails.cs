@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.BusinessEngine;
-using XDPeople.Entities;
-using XDPeople.PosDevices.Common;
-using XDPeople.Supporter.A4;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,6 +1,4 @@
-using XDPeople.PosDevices.Common;
-using XDPeople.Supporter.A4;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.GC.Widgets;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.GC.Widgets;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -32,7 +32,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
         {
             var response = InvoicingEngineResponses.DefaultSuccess();
 
-            if (new XDPeople.Business.AttributesRequestManager(_properties.DbContext).AttributesDocumentRequestRequired(_invoiceDetails.InvoiceDetails, _properties.Board.Id, _properties.User.Id, _properties.DocumentType))
+            if (new RalnoRa.Business.AttributesRequestManager(_properties.DbContext).AttributesDocumentRequestRequired(_invoiceDetails.InvoiceDetails, _properties.Board.Id, _properties.User.Id, _properties.DocumentType))
             {
                 // An external device has no operator to answer a dialog, so this throws instead.
                 // ExchangeTableWT is the one exception.

@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.GC.Widgets;
-using XDPeople.PosDevices;
-using XDPeople.PosDevices.Common;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.GC.Widgets;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.DivAccount;
 using XRest.LR_Entity.InvoiceGeneration;
 
@@ -83,7 +82,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             }
             if (!String.IsNullOrEmpty(IniFile.TerminalConfiguration.VideoPort))
             {
-                var overlay = new XDPeople.Business.VideoOverlayBO();
+                var overlay = new RalnoRa.Business.VideoOverlayBO();
                 overlay.ConfigurePort(IniFile.TerminalConfiguration.VideoPort);
                 overlay.EmulateDisplay("", "", "", string.Format("{0:" + GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _invoiceDetails.InvoiceHeader.Total), true, DisplayState.Total);
             }
@@ -106,7 +105,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 if (actualValueToPay < 0)
                 {
                     _properties.DeliveredValue = actualValueToPay;
-                    MessageDG.ShowInfo(WidgetUtil.GetActiveWindow(), Language.Translate(44499) + ": " + String.Format("{0:" + XDPeople.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, true) + "}", actualValueToPay), string.Empty);
+                    MessageDG.ShowInfo(WidgetUtil.GetActiveWindow(), Language.Translate(44499) + ": " + String.Format("{0:" + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, true) + "}", actualValueToPay), string.Empty);
                 }
                 else
                 {

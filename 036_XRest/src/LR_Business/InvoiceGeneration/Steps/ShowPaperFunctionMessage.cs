@@ -1,9 +1,7 @@
-using XDPeople.Entities;
-using XDPeople.GC.Widgets;
-using XDPeople.PosDevices.Common;
-using XDPeople.PosDevices.Printer.ThermalPrinters;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.GC.Widgets;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

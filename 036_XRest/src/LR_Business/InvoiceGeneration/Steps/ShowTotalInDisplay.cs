@@ -1,8 +1,7 @@
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.PosDevices;
-using XDPeople.PosDevices.Common;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.PosDevices;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,4 +1,4 @@
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -42,24 +42,24 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
             // The display line and the overlay are independent, so a terminal with both configured
             // gets both messages.
-            if (XDPeople.Utils.IniFile.TerminalConfiguration.DisplayDriver != XDPeople.PosDevices.MonoPosDevices.PosDeviceDriver.Invalid)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.DisplayDriver != RalnoRa.PosDevices.MonoPosDevices.PosDeviceDriver.Invalid)
             {
-                XDPeople.PosDevices.Display.SetMessage(
-                    XDPeople.Utils.Localization.Language.Translate(14238), "", string.Format("{0:" + XDPeople.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _properties.ExchangeValue) + XDPeople.Utils.GlobalVars.GlobalActualCurrency.KeyId,
-                    string.Format("{0:" + XDPeople.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _invoiceDetails.InvoiceHeader.Total) + XDPeople.Utils.GlobalVars.GlobalActualCurrency.KeyId,
-                    true, XDPeople.Utils.DisplayState.DebtBalanceDisplay);
+                RalnoRa.PosDevices.Display.SetMessage(
+                    RalnoRa.Utils.Localization.Language.Translate(14238), "", string.Format("{0:" + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _properties.ExchangeValue) + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.KeyId,
+                    string.Format("{0:" + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _invoiceDetails.InvoiceHeader.Total) + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.KeyId,
+                    true, RalnoRa.Utils.DisplayState.DebtBalanceDisplay);
             }
 
             // A new VideoOverlayBO is configured with the port on every run. No instance is kept
             // between invoices.
-            if (!string.IsNullOrEmpty(XDPeople.Utils.IniFile.TerminalConfiguration.VideoPort))
+            if (!string.IsNullOrEmpty(RalnoRa.Utils.IniFile.TerminalConfiguration.VideoPort))
             {
-                var videoOverlayBo = new XDPeople.Business.VideoOverlayBO();
-                videoOverlayBo.ConfigurePort(XDPeople.Utils.IniFile.TerminalConfiguration.VideoPort);
+                var videoOverlayBo = new RalnoRa.Business.VideoOverlayBO();
+                videoOverlayBo.ConfigurePort(RalnoRa.Utils.IniFile.TerminalConfiguration.VideoPort);
                 videoOverlayBo.EmulateDisplay(
-                    XDPeople.Utils.Localization.Language.Translate(4253), "", string.Format("{0:" + XDPeople.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _properties.ExchangeValue),
-                    string.Format("{0:" + XDPeople.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _invoiceDetails.InvoiceHeader.Total),
-                    true, XDPeople.Utils.DisplayState.DebtBalanceDisplay);
+                    RalnoRa.Utils.Localization.Language.Translate(4253), "", string.Format("{0:" + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _properties.ExchangeValue),
+                    string.Format("{0:" + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _invoiceDetails.InvoiceHeader.Total),
+                    true, RalnoRa.Utils.DisplayState.DebtBalanceDisplay);
             }
 
             return response;

@@ -1,7 +1,7 @@
 using System;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

@@ -1,7 +1,7 @@
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -49,7 +49,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 response.Success = false;
                 response.ResponseData.Result = new InvoiceValidationResult
                 {
-                    MessageSeverity = XDPeople.Framework.MessageImage.Error,
+                    MessageSeverity = RalnoRa.Framework.MessageImage.Error,
                     MessageTitle = Language.Translate(20162),
                     Message = Language.Translate(14016)
                 };

@@ -1,5 +1,5 @@
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

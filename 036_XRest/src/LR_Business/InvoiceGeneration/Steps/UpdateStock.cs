@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Exceptions;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Exceptions;
+using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -56,7 +56,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                         stockOrder.OperationDate = stockOrder.OriginalOperationDate;
                     }
 
-                    var unlockStocksNewFcbProc = XDPeople.Business.FlagSettingsManager.HasFlag(AdvancedFlags.UnlockStocksNewFCBProcedure);
+                    var unlockStocksNewFcbProc = RalnoRa.Business.FlagSettingsManager.HasFlag(AdvancedFlags.UnlockStocksNewFCBProcedure);
 
                     bo.ApplyStockOrders(stockOrders, false, unlockStocksNewFcbProc);
 
@@ -64,7 +64,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                     // general orders.
                     if (_properties.DbContext.DbType == DBProviders.XDStorage)
                     {
-                        new XDPeople.Data.ItemBatchStockOrdersProvider(_properties.DbContext).ApplyStockOrdersXD(_invoiceDetails.InvoiceDetails, _properties.DocumentType);
+                        new RalnoRa.Data.ItemBatchStockOrdersProvider(_properties.DbContext).ApplyStockOrdersXD(_invoiceDetails.InvoiceDetails, _properties.DocumentType);
                     }
                 }
             }
@@ -76,7 +76,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
                 return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
                 {
-                    MessageSeverity = XDPeople.Framework.MessageImage.Warning,
+                    MessageSeverity = RalnoRa.Framework.MessageImage.Warning,
                     MessageTitle = Constant.ApplicationName,
                     Message = nse.Message
                 });

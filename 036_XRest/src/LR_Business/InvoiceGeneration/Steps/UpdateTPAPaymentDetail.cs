@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps

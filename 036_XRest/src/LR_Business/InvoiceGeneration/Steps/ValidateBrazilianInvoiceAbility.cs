@@ -1,8 +1,8 @@
-using XDPeople.Business;
-using XDPeople.Business.Brazil;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Business.Brazil;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

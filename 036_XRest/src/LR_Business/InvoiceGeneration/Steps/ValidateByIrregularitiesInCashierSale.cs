@@ -1,8 +1,8 @@
 using System;
-using XDPeople.BusinessAccountFlow.Utils;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.BusinessAccountFlow.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -42,7 +42,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
                 return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
                 {
-                    MessageSeverity = XDPeople.Framework.MessageImage.Warning,
+                    MessageSeverity = RalnoRa.Framework.MessageImage.Warning,
                     MessageTitle = Constant.ApplicationName,
                     Message = Language.Translate(46360),
                 });

@@ -1,6 +1,6 @@
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -46,7 +46,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
                         return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
                         {
-                            MessageSeverity = XDPeople.Framework.MessageImage.Warning,
+                            MessageSeverity = RalnoRa.Framework.MessageImage.Warning,
                             MessageTitle = Constant.ApplicationName,
                             Message = Language.Translate(47475)
                         });
@@ -74,7 +74,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
                 return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
                 {
-                    MessageSeverity = XDPeople.Framework.MessageImage.Warning,
+                    MessageSeverity = RalnoRa.Framework.MessageImage.Warning,
                     MessageTitle = Constant.ApplicationName,
                     Message = Language.Translate(46422)
                 });

@@ -1,6 +1,6 @@
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.InvoiceGeneration;
 using XRest.LR_Entity.InvoiceGeneration;
 
@@ -66,7 +66,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
                 return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
                 {
-                    MessageSeverity = XDPeople.Framework.MessageImage.Information,
+                    MessageSeverity = RalnoRa.Framework.MessageImage.Information,
                     MessageTitle = Language.Translate(63),
                     Message = Language.Translate(40094),
                 });

@@ -1,7 +1,7 @@
 using Gtk;
-using XDPeople;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {
@@ -22,9 +22,9 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             _invoiceDetails = context.GetProperties<LR_Entity.InvoiceGeneration.BoardInvoiceDetails>();
         }
 
-        public XDPeople.Entities.FunctionResponse<InvoiceStepSummary> Execute()
+        public RalnoRa.Entities.FunctionResponse<InvoiceStepSummary> Execute()
         {
-            var validator = new XDPeople.Business.EntityCreditLimit.EntityCreditLimitValidator(_properties.DbContext);
+            var validator = new RalnoRa.Business.EntityCreditLimit.EntityCreditLimitValidator(_properties.DbContext);
 
             var entity = _properties.Customer;
             // The paid amount is converted from the current display currency to the base currency

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
@@ -53,7 +53,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             // Each offending line goes on its own indented bullet under the heading message.
             return InvoicingEngineResponses.StopWithResultResponse(new InvoiceValidationResult
             {
-                MessageSeverity = XDPeople.Framework.MessageImage.Warning,
+                MessageSeverity = RalnoRa.Framework.MessageImage.Warning,
                 MessageTitle = Language.Translate(45620),
                 Message = Language.Translate(45623) + "\n    - " + string.Join("\n    - ", message),
             });

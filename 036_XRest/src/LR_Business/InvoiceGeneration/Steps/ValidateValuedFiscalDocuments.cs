@@ -1,9 +1,9 @@
-using XDPeople.Business;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Entity.InvoiceGeneration;
-using XDPeople.Entities;
-using XDPeople.Framework;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {
     /// <summary>

@@ -1,6 +1,6 @@
-using XDPeople.Entities;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {
@@ -32,10 +32,10 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
         private FunctionResponse<InvoiceStepSummary> InternalExecute()
         {
             // The keyboard validates the typed number against customers before it closes.
-            var numKeyb = new XDctrNumericKeyboardWT(WidgetUtil.GetActiveWindow(), Language.Translate(4262), true) {DialogValidation = XDPeople.Business.EntityValidator.ValidateCustomerFromVat};
+            var numKeyb = new XDctrNumericKeyboardWT(WidgetUtil.GetActiveWindow(), Language.Translate(4262), true) {DialogValidation = RalnoRa.Business.EntityValidator.ValidateCustomerFromVat};
             var vat = numKeyb.RunString();
             // Cancelling the keyboard stops the run without an error.
-            if (numKeyb.DialogResult == XDPeople.Framework.MessageResult.Cancel)
+            if (numKeyb.DialogResult == RalnoRa.Framework.MessageResult.Cancel)
             {
                 return InvoicingEngineResponses.StopWithNoErrorResponse();
             }

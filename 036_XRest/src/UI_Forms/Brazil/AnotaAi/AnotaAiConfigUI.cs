@@ -11,7 +11,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.AnotaAi;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Forms.Brazil.AnotaAi
 {
@@ -243,7 +243,7 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
                     // working directory, so the path shown depends on where the application was
                     // started.
                     message = string.Format(msg, application) + " O mesmo é normalmente distribuido com a instalação do software XD em " +
-                              string.Format("{0}{1}tools{2}mplayer.", Path.GetFullPath(Path.Combine("..", "..")), Path.DirectorySeparatorChar, Path.DirectorySeparatorChar) +
+                              string.Format("{0}{1}tools{2}mplayer.", System.IO.Path.GetFullPath(System.IO.Path.Combine("..", "..")), System.IO.Path.DirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar) +
                               " Deve assegurar que o mplayer está presente na pasta em questão antes de configurar audio personalizado.";
                 }
                 MessageDispatcher.Show(message, Constant.ApplicationName,

@@ -13,8 +13,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Widgets;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using XRest.UI_Forms.Shared;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Forms.Brazil.AnotaAi
 {

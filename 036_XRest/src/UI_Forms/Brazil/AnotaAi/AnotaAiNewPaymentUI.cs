@@ -1,14 +1,13 @@
 using Autofac;
 using Gtk;
-using SharpUtils;
-using SkinUtilsUI.Font;
+using static XRest.SkinUtilsUI.Font;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil.AnotaAi;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil.AnotaAi;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Forms.Brazil.AnotaAi
 {

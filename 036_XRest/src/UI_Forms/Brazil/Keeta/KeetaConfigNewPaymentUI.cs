@@ -7,7 +7,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Keeta;
 using RalnoRa.Utils;
-using XRest.LR_UserInterface.Utils;
 
 namespace XRest.UI_Forms.Brazil.Keeta
 {

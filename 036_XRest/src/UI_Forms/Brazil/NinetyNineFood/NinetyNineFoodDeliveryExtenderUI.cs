@@ -10,7 +10,7 @@ using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
 using RalnoRa.Exceptions;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Box = Gtk.Box;
 using static XRest.UI_Forms.Brazil.OpenDelivery.OpenDeliveryUiHelper;
 

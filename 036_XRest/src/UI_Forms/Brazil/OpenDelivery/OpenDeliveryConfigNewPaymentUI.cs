@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDPeople.Entities;
-using XDPeople.Entities.Brazil.OpenDelivery;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil.OpenDelivery;
+using RalnoRa.Utils;
 
 namespace XRest.UI_Forms.Brazil.OpenDelivery
 {

@@ -7,17 +7,16 @@ using Gdk;
 
 using Gtk;
 
-using SkinUtilsUI.Background;
-using SkinUtilsUI.Font;
+using static XRest.SkinUtilsUI.Background;
+using static XRest.SkinUtilsUI.Font;
 
-using XDctrGridViewColumn;
+using static XRest.XDctrGridViewColumn;
 
 using RalnoRa.Business.Brazil.OpenDelivery;
 using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 
-using XRest.UI_Forms.Main;
 
 using static RalnoRa.Utils.EnumExtensions;
 
@@ -85,7 +84,7 @@ namespace XRest.UI_Forms.Brazil.OpenDelivery
 		/// <summary>
 		/// Constrói um cartão/card visual com dados resumidos do pedido.
 		/// </summary>
-		public static Widget BuildOrderCard(OpenDeliveryOrder order)
+		public static Gtk.Widget BuildOrderCard(OpenDeliveryOrder order)
 		{
 			// The card is named after the order Id, so a card can be traced back to its order.
 			EventBox cardEventBox = new EventBox

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using XDPeople.Framework;
+using RalnoRa.Framework;
 using XRest.UI_Widget.Bindable.Builder.Buttons;
 using XRest.UI_Widget.Bindable.Builder.Containers;
 using XRest.UI_Widget.Bindable.Builder.Window;

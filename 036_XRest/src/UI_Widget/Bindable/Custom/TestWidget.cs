@@ -1,6 +1,6 @@
 using Gtk;
 using XRest.UI_Widget.Bindable.Types;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace XRest.UI_Widget.Bindable.Custom
 {

@@ -1,5 +1,4 @@
 using Gtk;
-using XDctrButtonWTNG;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator

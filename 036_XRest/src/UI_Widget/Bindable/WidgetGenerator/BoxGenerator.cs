@@ -1,4 +1,3 @@
-using XDctrFrameWTNG;
 using Gtk;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 

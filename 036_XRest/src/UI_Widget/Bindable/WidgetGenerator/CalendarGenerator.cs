@@ -1,5 +1,4 @@
 using System;
-using XDctrCalendarWT;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator

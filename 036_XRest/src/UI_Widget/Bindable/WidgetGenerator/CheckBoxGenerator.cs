@@ -1,7 +1,7 @@
 using System;
 using Gtk;
-using SkinUtilsUI;
-using RalnoRa.Utils.Localization;
+using static XRest.SkinUtilsUI;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator

@@ -1,6 +1,5 @@
 using System;
 using Gtk;
-using RalnoRa.Gtk.Widgets;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator;

@@ -1,7 +1,7 @@
 using XRest.UI_Widget.Bindable.WidgetSettings;
 using System;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator;
 

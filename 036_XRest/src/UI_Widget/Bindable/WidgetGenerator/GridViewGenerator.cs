@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Reflection;
 using Gtk;
-using RalnoRa.Gtk.Widgets;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator;

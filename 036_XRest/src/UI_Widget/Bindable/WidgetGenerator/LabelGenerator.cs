@@ -1,6 +1,6 @@
 using System;
 using Gtk;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator;

@@ -1,6 +1,6 @@
 using Gtk;
 using System;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator

@@ -1,6 +1,6 @@
 using Gtk;
 using System;
-using XDPeople.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Widget.Bindable.WidgetGenerator

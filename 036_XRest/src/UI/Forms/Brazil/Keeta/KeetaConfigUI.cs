@@ -11,13 +11,11 @@ using RalnoRa.Entities.Brazil.Keeta;
 using RalnoRa.Entities.Brazil.OpenDelivery;
 using RalnoRa.Utils;
 using Gtk;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Multimedia;
+using static RalnoRa.Utils.Localization;
 using System.IO;
 using XRest.UI_Forms;
 using RalnoRa.Utils.BackgroundProcess;
 using System.Threading.Tasks;
-using RalnoRa.License.Rest;
 using System.Linq;
 using System.Threading;
 
@@ -278,7 +276,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
                 {
                     // On Windows the expected folder is two levels above the working directory,
                     // plus tools/mplayer.
-                    message = "O leitor de multimédia 'mplayer' não foi detectado no seu sistema. O mesmo é normalmente distribuido com a instalação do software XD em " + string.Format("{0}{1}tools{2}mplayer.", Path.GetFullPath(Path.Combine("..", "..")), Path.DirectorySeparatorChar, Path.DirectorySeparatorChar) + " Deve assegurar que o mplayer está presente na pasta em questão antes de configurar audio personalizado.";
+                    message = "O leitor de multimédia 'mplayer' não foi detectado no seu sistema. O mesmo é normalmente distribuido com a instalação do software XD em " + string.Format("{0}{1}tools{2}mplayer.", System.IO.Path.GetFullPath(System.IO.Path.Combine("..", "..")), System.IO.Path.DirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar) + " Deve assegurar que o mplayer está presente na pasta em questão antes de configurar audio personalizado.";
                 }
 
                 MessageDispatcher.Show(message, Constant.ApplicationName, MessageButton.Ok, MessageImage.Warning);
