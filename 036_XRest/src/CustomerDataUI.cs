@@ -5,7 +5,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.Guita;
 using RalnoRa.Entities.SIBS;
 using RalnoRa.Framework;

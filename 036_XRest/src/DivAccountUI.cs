@@ -10,7 +10,7 @@ using RalnoRa.Entities;
 using RalnoRa.Data;
 using System.Linq.Expressions;
 using RalnoRa.Business;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
 using RalnoRa.Data.Providers;
 using RalnoRa.BusinessAccountFlow.Authorization;

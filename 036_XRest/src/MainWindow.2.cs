@@ -16,7 +16,7 @@ using System.ComponentModel.Composition;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Enums;
+using static RalnoRa.Entities.Enums;
 using RalnoRa.Entities.PosDevices;
 using RalnoRa.Framework;
 using RalnoRa.Interfaces;

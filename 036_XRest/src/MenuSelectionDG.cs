@@ -9,7 +9,7 @@ using RalnoRa.Data;
 using XRest.UI_Widget;
 using RalnoRa.Framework;
 using RalnoRa.Data.Providers;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using static RalnoRa.Utils.Localization;
 
 namespace XRest

@@ -17,7 +17,7 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.Enums;
+using static RalnoRa.Entities.Enums;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

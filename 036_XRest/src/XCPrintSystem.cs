@@ -11,7 +11,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Pix;
 using RalnoRa.Entities.Brazil.Tef;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.DeviceAuth;
 using RalnoRa.Framework;
 using RalnoRa.Framework.ParallelWaiting;

@@ -43,7 +43,7 @@ using SyvoVans.Utils.RalnoRaReportsCommon;
 using RalnoRa.Configurations;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.SyncServer.MobileEntities;
 using RalnoRa.Entities.XDLRest;
 using RalnoRa.Exceptions;
