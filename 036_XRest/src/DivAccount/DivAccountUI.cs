@@ -22,14 +22,15 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
 using RalnoRa.GC.Widgets.Global;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Collections;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Collections;
+using static RalnoRa.Utils.Localization;
 using XRest.Util;
+using Widget = Gtk.Widget;
 
 namespace XRest.DivAccount
 {
@@ -1400,7 +1401,7 @@ namespace XRest.DivAccount
                             return false;
                 }
 
-                if(!Char.IsNumber(str[i]) && str[i] != Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator))
+                if(!char.IsNumber(str[i]) && str[i] != Convert.ToChar(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator))
                     return false;
                 
             }
