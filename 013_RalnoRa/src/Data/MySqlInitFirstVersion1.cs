@@ -689,6 +689,10 @@ namespace RalnoRa.Data
                     EntityType          INT(11) NULL,
                     StockFlow           INT(11) NULL
                 );";
+            commands += @"CREATE TABLE IF NOT EXISTS XConfigItemsTypes (
+                    Id          INT(11) NOT NULL PRIMARY KEY,
+                    Description VARCHAR(255) NULL
+                );";
             commands += @"CREATE TABLE IF NOT EXISTS XConfigItemsUnits (
                     Id          INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
                     Description VARCHAR(255) NULL,
