@@ -43,5 +43,13 @@ namespace RalnoRa.Data
         {
             return CommonDataAccess.WarehouseSelect(this, warehouseId);
         }
+
+        /// <summary>
+        /// The header held by a row of a header table select.
+        /// </summary>
+        private static DocumentHeaderBE DocumentHeaderBuild(System.Data.DataRow dr)
+        {
+            return GetFromDataRow(dr);
+        }
     }
 }

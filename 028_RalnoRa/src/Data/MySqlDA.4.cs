@@ -19,7 +19,7 @@ namespace RalnoRa.Data
         /// or unparsable value throws from Convert, and nothing here catches it, so the exception
         /// reaches the caller.
         /// </summary>
-        internal DocumentHeaderBE GetFromDataRow(DataRow dr)
+        internal static DocumentHeaderBE GetFromDataRow(DataRow dr)
         {
 
             DocumentHeaderBE bD = new DocumentHeaderBE();

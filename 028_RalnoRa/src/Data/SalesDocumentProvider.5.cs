@@ -393,7 +393,7 @@ namespace RalnoRa.Data
                             "ifnull(dh.EmissionReason,'') as EmissionReason, ifnull(dh.NumberCopies,0) as NumberCopies, ifnull(dh.PaymentModeId,0) as PaymentModeId, dh.PaymentDivisionDiscount as PaymentDivisionDiscount, dh.TotalServiceTax as TotalServiceTax,  " +
                             "dh.Guid as Guid, dh.HasTaxIncludedPrices as HasTaxIncludedPrices, dh.DiscountPercent1 as DiscountPercent1, dh.DiscountPercent2 as DiscountPercent2, dh.DiscountPercent3 as DiscountPercent3, dh.LineDiscountAmount as LineDiscountAmount, dh.PaidAmount as PaidAmount, " +
                             "dh.AdvancementAmount as AdvancementAmount, dh.TotalNetamount as TotalNetamount, dh.TotalTaxAmount as TotalTaxAmount, ifnull(dh.EntityAddressId,0) as EntityAddressId, dh.EntityCountry as EntityCountry,  dh.ExtraDocReference as ExtraDocReference, dh.CashierFlow as CashierFlow, " +
-                            "dh.InvoiceType as InvoiceType, dh.DocumentKeyId as DocumentKeyId, ifnull(dh.TaxRegionId,1) as TaxRegionId, dh.CheckingAccountFlow as CheckingAccountFlow, dh.Closed as Closed, dh.ClientVat as ClientVat, dh.CheckSum as CheckSum  " +
+                            "dh.InvoiceType as InvoiceType, dh.DocumentKeyId as DocumentKeyId, ifnull(dh.TaxRegionId,1) as TaxRegionId, dh.CheckingAccountFlow as CheckingAccountFlow, dh.PublicRelationsId as PublicRelationsId, dh.Points as Points, dh.Closed as Closed, dh.ClientVat as ClientVat, dh.CheckSum as CheckSum  " +
                             " FROM      (  " + GetHeaderSelectQuery("DocumentsHeaders") + where +
                             "     )  AS dh  WHERE dh.FullyConverted=0 And dh.Closed=0 order by dh.CreationDate;";
 

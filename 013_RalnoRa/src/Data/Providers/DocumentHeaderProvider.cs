@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using RalnoRa.Entities;
+
+namespace RalnoRa.Data.Providers
+{
+    /// <summary>
+    /// Reads the stored document headers (documentsheaders and the tables of the same layout:
+    /// DocumentsHeadersSub, DocHeadersCanceled, SuspendedDocumentsHeaders, ...).
+    /// </summary>
+    public class DocumentHeaderProvider
+    {
+        /// <summary>
+        /// The table of the issued documents.
+        /// </summary>
+        public const string DocumentsHeaders = "DocumentsHeaders";
+
+        private readonly DbUniversal _currentDb;
+
+        public DocumentHeaderProvider()
+        {
+            _currentDb = Db.CurrentDatabase;
+        }
+
+        public DocumentHeaderProvider(DbUniversal context)
+        {
+            _currentDb = context;
+        }
+
+        /// <summary>
+        /// The header with this guid in the table, or null.
+        /// </summary>
+        public DocumentHeaderBE Get(Guid documentGuid, string dataTable)
+        {
+            return _currentDb.DocumentHeaderSelect(documentGuid, dataTable);
+        }
+
+        /// <summary>
+        /// The header of the document of this type, series and number in the table, or null.
+        /// </summary>
+        public DocumentHeaderBE Get(int number, int serieId, int documentTypeId, string dataTable)
+        {
+            return _currentDb.DocumentHeaderSelect(number, serieId, documentTypeId, dataTable);
+        }
+
+        /// <summary>
+        /// The issued headers between the dates, filtered by type, series and entity when given.
+        /// </summary>
+        public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate, DateTime finalDate, int documentTypeId, int serieId, string entityKeyId)
+        {
+            return _currentDb.GetAllHeaders(initialDate, finalDate, documentTypeId, serieId, entityKeyId);
+        }
+
+        /// <summary>
+        /// The issued headers between the dates (filterDate false: all of them).
+        /// </summary>
+        public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate, DateTime finalDate, bool filterDate)
+        {
+            return _currentDb.GetAllHeaders(initialDate, finalDate, filterDate);
+        }
+
+        /// <summary>
+        /// Stores the number of printed copies of the document.
+        /// </summary>
+        public int UpdateNumberCopies(DocumentHeaderBE documentHeader, string dataTable)
+        {
+            return _currentDb.DocumentHeaderUpdateNumberCopies(documentHeader, dataTable);
+        }
+
+        /// <summary>
+        /// The header held by a row of a header table; with loadPaymentDetails the document's
+        /// payment lines are read too.
+        /// </summary>
+        public DocumentHeaderBE GetFromDataRow(DataRow row, bool loadPaymentDetails)
+        {
+            DocumentHeaderBE header = MySqlDA.GetFromDataRow(row);
+            if (loadPaymentDetails)
+            {
+                header.InvoicePaymentDetailsList = new InvoicePaymentDetailProvider(_currentDb).GetAllForDocument(header.Number, header.SerieId, header.DocumentTypeId);
+            }
+            return header;
+        }
+    }
+}
