@@ -314,6 +314,21 @@ namespace RalnoRa.Data
             }
         }
 
+        public void CancelPayment(CancelObjectBE cancelObject, int destinationTable, bool sendToTempTable)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    _mySql.CancelPayment(cancelObject, destinationTable, sendToTempTable);
+                    break;
+                case 2:
+                    _sqlite.CancelPayment(cancelObject, destinationTable, sendToTempTable);
+                    break;
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
         public int CashRegAddDelete(CashRegAddBE item)
         {
             switch (_dbType)
@@ -392,6 +407,19 @@ namespace RalnoRa.Data
             }
         }
 
+        public int CheckingAccountCustomersDelete(int number, int serieId, int documentTypeId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CheckingAccountCustomersDelete(number, serieId, documentTypeId);
+                case 2:
+                    return _sqlite.CheckingAccountCustomersDelete(number, serieId, documentTypeId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
         public int CheckingAccountCustomersInsert(RalnoRa.Entities.CheckingAccountCustomersBE checkingAccountCustomer)
         {
             switch (_dbType)
@@ -413,6 +441,19 @@ namespace RalnoRa.Data
                     return _mySql.CheckingAccountCustomersSelect(checkingAccountCustomerId);
                 case 2:
                     return _sqlite.CheckingAccountCustomersSelect(checkingAccountCustomerId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public RalnoRa.Entities.CheckingAccountCustomersBE CheckingAccountCustomersSelect(string CustomerKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.CheckingAccountCustomersSelect(CustomerKeyId);
+                case 2:
+                    return _sqlite.CheckingAccountCustomersSelect(CustomerKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
             }
@@ -1003,6 +1044,19 @@ namespace RalnoRa.Data
             }
         }
 
+        public DataTable GetAllItemsExtraFields(string[] itemsKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.GetAllItemsExtraFields(itemsKeyId);
+                case 2:
+                    return _sqlite.GetAllItemsExtraFields(itemsKeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
         public List<DocumentsRelationsBE> GetAllRelationsOf(int documentTypeId, int serieId, int number)
         {
             switch (_dbType)
@@ -1276,6 +1330,19 @@ namespace RalnoRa.Data
             }
         }
 
+        public ItemBarcodeBE ItemBarcodeSelect(string itemKeyId, string barcode)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.ItemBarcodeSelect(itemKeyId, barcode);
+                case 2:
+                    return _sqlite.ItemBarcodeSelect(itemKeyId, barcode);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
         public List<ItemBarcodeBE> ItemBarcodeSelectAll(string itemKeyId)
         {
             switch (_dbType)
@@ -1523,6 +1590,19 @@ namespace RalnoRa.Data
             }
         }
 
+        public LockedCardsBE LockedCardsSelect(string lockedCardKeyId)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.LockedCardsSelect(lockedCardKeyId);
+                case 2:
+                    return _sqlite.LockedCardsSelect(lockedCardKeyId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
         public int LockedCardsUpdate(LockedCardsBE lockedCard)
         {
             switch (_dbType)
@@ -1609,6 +1689,19 @@ namespace RalnoRa.Data
                     return _mySql.PaymentBankDetailDelete(number, serieId, DocumentTypeId);
                 case 2:
                     return _sqlite.PaymentBankDetailDelete(number, serieId, DocumentTypeId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public int PaymentBankDetailDelete(PaymentBankDetail bankDetail)
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PaymentBankDetailDelete(bankDetail);
+                case 2:
+                    return _sqlite.PaymentBankDetailDelete(bankDetail);
                 default:
                     throw new Exception("DbUniversal not Initialized");
             }
@@ -1726,6 +1819,19 @@ namespace RalnoRa.Data
                     return _mySql.PizzaConfigItemSelectAll(pizzaConfigId);
                 case 2:
                     return _sqlite.PizzaConfigItemSelectAll(pizzaConfigId);
+                default:
+                    throw new Exception("DbUniversal not Initialized");
+            }
+        }
+
+        public List<PizzaConfigItemBE> PizzaConfigItemSelectAll()
+        {
+            switch (_dbType)
+            {
+                case 1:
+                    return _mySql.PizzaConfigItemSelectAll();
+                case 2:
+                    return _sqlite.PizzaConfigItemSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
             }
