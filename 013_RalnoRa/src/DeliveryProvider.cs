@@ -474,7 +474,7 @@ namespace RalnoRa
         public void ClearInvalidDeliveryStatusRecords()
         {
             // On any database type other than MySql, this method does nothing.
-            if (IniFile.DbType == DbType.MySql)
+            if (IniFile.DbType == DbTypes.MySql)
             {
                 DbParameter[] parameters = new DbParameter[1];
                 // The first statement removes delivery board slots from TmpDocumentsTables, and

@@ -10,7 +10,6 @@ using RalnoRa.Data.Exceptions;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Xml;
 using static RalnoRa.Utils.Localization;
-using Language = RalnoRa.Utils.Localization.Language;
 
 namespace RalnoRa.Business
 {

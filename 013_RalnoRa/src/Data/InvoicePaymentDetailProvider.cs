@@ -128,7 +128,7 @@ namespace RalnoRa.Data
             // VoucherPaymentDetail delete, because it joins on those rows to find the amounts.
             // Example: a voucher with SpentValue 50 and a detail amount of 20 for this document
             // ends at 30.
-            if (_currentDb.DbType == DbType.MySql)
+            if (_currentDb.DbType == DbTypes.MySql)
             {
                 query = @"update voucher 
                         left join VoucherPaymentDetail on voucher.Guid = VoucherPaymentDetail.VoucherGuid

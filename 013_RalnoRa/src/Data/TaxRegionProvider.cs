@@ -150,7 +150,7 @@ namespace RalnoRa.Data
 				parameters[0] = _currentDb.CreateParameter("@p_id", region.Id);
 				// On MySQL, the ExtendableObjectDataProvider delete runs before the region row
 				// itself is deleted.
-				if (_currentDb.DbType == DbType.MySQL)
+				if (_currentDb.DbType == DbTypes.MySQL)
 					new RalnoRa.Data.Providers.ExtendableObjectDataProvider<XConfigRegionBE>(_currentDb).Delete(region);
 				_currentDb.ExecuteCommand(command, parameters);
 
@@ -215,7 +215,7 @@ namespace RalnoRa.Data
 				System.Data.DataRow result = _currentDb.GetDataRow(command, parameters);
 				if (result != null) region.Id = Convert.ToInt32(result[0]);
 				// On MySQL, this save runs only after region.Id has been set from the insert.
-				if (_currentDb.DbType == DbType.MySQL)
+				if (_currentDb.DbType == DbTypes.MySQL)
 					new RalnoRa.Data.Providers.ExtendableObjectDataProvider<XConfigRegionBE>(_currentDb).Save(
 						region, false);
 			}
@@ -246,7 +246,7 @@ namespace RalnoRa.Data
 				parameters[2] = _currentDb.CreateParameter("@p_countryId", region.CountryId);
 				parameters[3] = _currentDb.CreateParameter("@p_description", region.Description);
 				// On MySQL, the ExtendableObjectDataProvider save runs before the row update.
-				if (_currentDb.DbType == DbType.MySQL)
+				if (_currentDb.DbType == DbTypes.MySQL)
 					new RalnoRa.Data.Providers.ExtendableObjectDataProvider<XConfigRegionBE>(_currentDb).Save(
 						region, false);
 				_currentDb.ExecuteCommand(command, parameters);

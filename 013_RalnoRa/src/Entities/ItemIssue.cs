@@ -6,22 +6,22 @@ namespace RalnoRa.Entities {
     [ClassTranslation("Edições")]
     public class ItemIssue {
         [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InQuicksearches)]
-        [DisplayNameLocalizedAttribute(37403)]
+        [DisplayNameLocalized(37403)]
         public string ItemKeyId { get; set; }
         [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InQuicksearches)]
-        [DisplayNameLocalizedAttribute(46606)]
+        [DisplayNameLocalized(46606)]
         public string IssueId { get; set; }
         [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InQuicksearches)]
-        [DisplayNameLocalizedAttribute(46607)]
+        [DisplayNameLocalized(46607)]
         public int ReturnWeek { get; set; }
         [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InQuicksearches)]
-        [DisplayNameLocalizedAttribute(46608)]
+        [DisplayNameLocalized(46608)]
         public int ReturnYear { get; set; }
         [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InQuicksearches)]
-        [DisplayNameLocalizedAttribute(931)]
+        [DisplayNameLocalized(931)]
         public decimal RetailPrice { get; set; }
         [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InQuicksearches)]
-        [DisplayNameLocalizedAttribute(40009)]
+        [DisplayNameLocalized(40009)]
         public decimal Quantity { get; set; }
 
         [System.ComponentModel.Browsable(false)]

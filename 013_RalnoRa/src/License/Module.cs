@@ -17,6 +17,14 @@ namespace RalnoRa.License
 
         public string KeyId { get; set; }
 
+        /// <summary>
+        /// The module's number, KeyId under the name the module loader uses.
+        /// </summary>
+        public string Code
+        {
+            get { return KeyId; }
+        }
+
         public bool Active { get; set; }
     }
 }

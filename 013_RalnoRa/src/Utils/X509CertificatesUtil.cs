@@ -3,7 +3,7 @@ using System.IO;
 using System.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Utils
 {

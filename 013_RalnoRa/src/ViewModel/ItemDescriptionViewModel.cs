@@ -11,7 +11,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
 
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.ViewModel
 {

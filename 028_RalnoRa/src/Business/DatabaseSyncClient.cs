@@ -15,7 +15,7 @@ namespace RalnoRa.Business
     {
         public void SendMessage(DeliverableMessage delivMessage)
         {
-            if (IniFile.DbType == (int)DbType.Postgres)
+            if (IniFile.DbType == (int)DbTypes.Postgres)
             {
                 BackgroundWorker work = new BackgroundWorker();
                 // Runs on a background worker so the caller does not wait on one database save per
@@ -49,7 +49,7 @@ namespace RalnoRa.Business
         /// </summary>
         public void SendIndividualMessage(ServerIdentifier si, DeliverableMessage delivMessage)
         {
-            if (IniFile.DbType == (int)DbType.Postgres)
+            if (IniFile.DbType == (int)DbTypes.Postgres)
             {
                 TerminalSyncProvider tsp = new TerminalSyncProvider();
                 TerminalSyncBE tsbe = new TerminalSyncBE();
@@ -62,7 +62,7 @@ namespace RalnoRa.Business
 
         public void Broadcast()
         {
-            if (IniFile.DbType == (int)DbType.Postgres)
+            if (IniFile.DbType == (int)DbTypes.Postgres)
             {
                 BackgroundWorker work = new BackgroundWorker();
                 work.DoWork += DoBroadcast;

@@ -29,7 +29,7 @@ namespace RalnoRa.Business
 
         public void StartListening()
         {
-            if (IniFile.DbType == (int)DbType.Postgres)
+            if (IniFile.DbType == (int)DbTypes.Postgres)
             {
                 syncTimer = new Timer();
                 syncTimer.Interval = TIMER_INTERVAL;

@@ -121,7 +121,7 @@ namespace RalnoRa.Data
                 _currentDb.ExecuteCommand(q, par1);
                 // Extended fields exist only on MySql, so other databases delete just the main
                 // row.
-                if (_currentDb.DbType == DbType.MySql)
+                if (_currentDb.DbType == DbTypes.MySql)
                 {
                     ExtendableObjectDataProvider<AccountTypeBE> edp = new ExtendableObjectDataProvider<AccountTypeBE>(_currentDb);
                     edp.Delete(Entity);
@@ -167,7 +167,7 @@ namespace RalnoRa.Data
                 }
                 // On MySql the extended fields are saved with isNew false for both inserts and
                 // updates.
-                if (_currentDb.DbType == DbType.MySql)
+                if (_currentDb.DbType == DbTypes.MySql)
                 {
                     ExtendableObjectDataProvider<AccountTypeBE> edp = new ExtendableObjectDataProvider<AccountTypeBE>(_currentDb);
                     edp.Save(Entity, false);

@@ -332,7 +332,7 @@ namespace RalnoRa.Data
                 // On SQL CE the extendable-object data held for the account is removed first, then
                 // the row itself. This order removes the dependent data before the account it
                 // belongs to.
-                if (_currentDb.DbType == DbType.SqlCe)
+                if (_currentDb.DbType == DbTypes.SqlCe)
                 {
                     ExtendableObjectDataProvider<BusinessAccount> dataProvider = new ExtendableObjectDataProvider<BusinessAccount>(_currentDb);
                     dataProvider.Delete(account);
@@ -403,7 +403,7 @@ namespace RalnoRa.Data
 
                 // On SQL CE the extendable-object data is saved before the row is inserted. It
                 // always uses isNew = false, for inserts as well as updates.
-                if (_currentDb.DbType == DbType.SqlCe)
+                if (_currentDb.DbType == DbTypes.SqlCe)
                 {
                     ExtendableObjectDataProvider<BusinessAccount> dataProvider = new ExtendableObjectDataProvider<BusinessAccount>(_currentDb);
                     dataProvider.Save(account, false);
@@ -443,7 +443,7 @@ namespace RalnoRa.Data
                 localParameters[11] = _currentDb.CreateParameter("@p_workingCapital", account.WorkingCapital);
                 localParameters[12] = _currentDb.CreateParameter("@p_CashierControl", account.CashierControl);
 
-                if (_currentDb.DbType == DbType.SqlCe)
+                if (_currentDb.DbType == DbTypes.SqlCe)
                 {
                     ExtendableObjectDataProvider<BusinessAccount> dataProvider = new ExtendableObjectDataProvider<BusinessAccount>(_currentDb);
                     dataProvider.Save(account, false);

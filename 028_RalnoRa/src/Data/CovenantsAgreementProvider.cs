@@ -164,7 +164,7 @@ namespace RalnoRa.Data
                     // share a template each get their own list.
                     item.ItemList = GetAllCovenantsAgreementItems(item.Id);
                     // Extended properties are loaded only when the backend is SQL Server.
-                    if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
+                    if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
                     
                     list.Add(item);
                 }
@@ -243,7 +243,7 @@ namespace RalnoRa.Data
                     
 
                     item.ItemList = GetAllCovenantsAgreementItems(item.Id);
-                    if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
+                    if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
                     
                     list.Add(item);
                 }
@@ -406,7 +406,7 @@ namespace RalnoRa.Data
                 
 
                 item.ItemList = GetAllCovenantsAgreementItems(item.Id);
-                if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
+                if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
                 
                 return item;
             }
@@ -457,7 +457,7 @@ namespace RalnoRa.Data
                     if (!dr.IsNull("IgnoreCustomerDiscount")) item.IgnoreCustomerDiscount = Convert.ToBoolean(dr["IgnoreCustomerDiscount"]);
 
                     item.ItemList = GetAllCovenantsAgreementItems(item.Id);
-                    if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
+                    if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Fill(ref item);
                     
                     list.Add(item);
                 }
@@ -556,7 +556,7 @@ namespace RalnoRa.Data
                     if (fromEntity)
                     {
                         DeleteFromCustomerCovenant(Entity.CustomerCovenantAgreementId);
-                        if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Delete(Entity);
+                        if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Delete(Entity);
                         
                     }
                     else
@@ -580,7 +580,7 @@ namespace RalnoRa.Data
                         parameters2[0] = _currentDb.CreateParameter("@p_id", Entity.Id);
 
                         _currentDb.ExecuteCommand(sql2, parameters2);
-                        if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Delete(Entity);
+                        if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Delete(Entity);
                         
                     }
                 }
@@ -603,7 +603,7 @@ namespace RalnoRa.Data
                     parameters2[0] = _currentDb.CreateParameter("@p_id", Entity.Id);
 
                     _currentDb.ExecuteCommand(sql2, parameters2);
-                    if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Delete(Entity);
+                    if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Delete(Entity);
                     
                 }
                 return true;
@@ -677,7 +677,7 @@ namespace RalnoRa.Data
                         parameters[14] = _currentDb.CreateParameter("@p_extraReference2", Entity.ExtraReference2);
 
                         _currentDb.ExecuteCommand(sql, parameters);
-                        if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
+                        if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
                         
                     }
                     else
@@ -701,7 +701,7 @@ namespace RalnoRa.Data
                         parameters[12] = _currentDb.CreateParameter("@p_extraReference2", Entity.ExtraReference2);
 
                         _currentDb.ExecuteCommand(sql, parameters);
-                        if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
+                        if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
                         
                     }
                 }
@@ -750,7 +750,7 @@ namespace RalnoRa.Data
                     _currentDb.ExecuteCommand(sql, parameters);
                     // When the backend is SQL Server, extended properties are saved here and again
                     // after the assignment write below.
-                    if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
+                    if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
                     
                     // A global template gets no assignment here. Assignments for it are created
                     // through Save with useGlobal.
@@ -776,7 +776,7 @@ namespace RalnoRa.Data
                         parameters[14] = _currentDb.CreateParameter("@p_extraReference2", Entity.ExtraReference2);
 
                         _currentDb.ExecuteCommand(sql, parameters);
-                        if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
+                        if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
                         
                     }
 
@@ -822,7 +822,7 @@ namespace RalnoRa.Data
                     parameters[13] = _currentDb.CreateParameter("@p_ignoreCustomerDiscount", Entity.IgnoreCustomerDiscount);
 
                     _currentDb.ExecuteCommand(sql, parameters);
-                    if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
+                    if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
                     
                     if (!Entity.IsGlobal)
                     {
@@ -843,7 +843,7 @@ namespace RalnoRa.Data
                         parameters[12] = _currentDb.CreateParameter("@p_extraReference2", Entity.ExtraReference2);
 
                         _currentDb.ExecuteCommand(sql, parameters);
-                        if (_currentDb.DbType == DbType.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
+                        if (_currentDb.DbType == DbTypes.SQLServer) new ExtendableObjectDataProvider<CovenantsAgreement>(_currentDb).Save(Entity, false);
                         
                     }
 

@@ -202,7 +202,7 @@ namespace RalnoRa.Data
 
                // On MySQL the extension fields are removed before the currency row, so both are
                // gone once the delete succeeds.
-               if(_currentDb.DbType==DbType.MySQL)
+               if(_currentDb.DbType==DbTypes.MySQL)
 				{
 					ExtendableObjectDataProvider<DocumentCurrencyBE> dp=new ExtendableObjectDataProvider<DocumentCurrencyBE>(_currentDb);
 					dp.Delete(Entity);
@@ -297,7 +297,7 @@ Select Id from XConfigCurrency Where KeyID=@p_keyId;";
 
 				// The extension fields are saved only after the Id has been read back, so on MySQL
 				// they are stored under the final key.
-				if (_currentDb.DbType == DbType.MySQL)
+				if (_currentDb.DbType == DbTypes.MySQL)
 				{
 					ExtendableObjectDataProvider<DocumentCurrencyBE> dp=new ExtendableObjectDataProvider<DocumentCurrencyBE>(_currentDb);
 					dp.Save(documentCurrency,false);
@@ -340,7 +340,7 @@ Select Id from XConfigCurrency Where KeyID=@p_keyId;";
 
 				// Unlike Insert, the extension fields are saved before the main row is updated. If
 				// the update then fails, the extension data has already been written.
-				if (_currentDb.DbType == DbType.MySQL)
+				if (_currentDb.DbType == DbTypes.MySQL)
 				{
 					ExtendableObjectDataProvider<DocumentCurrencyBE> dp=new ExtendableObjectDataProvider<DocumentCurrencyBE>(_currentDb);
 					dp.Save(documentCurrency,false);

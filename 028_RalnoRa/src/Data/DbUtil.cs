@@ -124,7 +124,7 @@ namespace RalnoRa.Data
             return sqlStmt;
         }
 
-        public static bool GetBoolean(Object field)
+        public static bool GetBoolean(this Object field)
         {
             return DbUtil.GetBoolean(IniFile.DbType, field);
         }
@@ -132,7 +132,7 @@ namespace RalnoRa.Data
         /// Values "0" or "false" in any case read as false and anything else as true; the engines
         /// differ only in which parse is tried first.
         /// </summary>
-        public static bool GetBoolean(int dbType, Object field)
+        public static bool GetBoolean(this int dbType, Object field)
         {
             bool b = false;
             if (dbType == 1)

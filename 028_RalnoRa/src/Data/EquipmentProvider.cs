@@ -157,7 +157,7 @@ namespace RalnoRa.Data
             {
                 _currentDb.ExecuteCommand(stmt, parameters);
 
-                if (_currentDb.DbType == DbType.Server) new ExtendableObjectDataProvider<Equipment>(_currentDb).Delete(Entity);
+                if (_currentDb.DbType == DbTypes.Server) new ExtendableObjectDataProvider<Equipment>(_currentDb).Delete(Entity);
 
                 result = true;
             }
@@ -248,7 +248,7 @@ namespace RalnoRa.Data
 
                 // On a server the extendable data is saved before the row, inside the same
                 // transaction. A failure in either step rolls back both.
-                if (_currentDb.DbType == DbType.Server)
+                if (_currentDb.DbType == DbTypes.Server)
                     new ExtendableObjectDataProvider<Equipment>(_currentDb).Save(entity, false);
 
                 _currentDb.ExecuteCommand(stmt, parameters);
@@ -315,7 +315,7 @@ namespace RalnoRa.Data
                     _currentDb.CreateParameter("@p_Obs", entity.Obs)
                 };
 
-                if (_currentDb.DbType == DbType.Server)
+                if (_currentDb.DbType == DbTypes.Server)
                     new ExtendableObjectDataProvider<Equipment>(_currentDb).Save(entity, false);
 
                 _currentDb.ExecuteCommand(stmt, parameters);
@@ -489,7 +489,7 @@ namespace RalnoRa.Data
 
                     // On a server the extendable data is loaded into the same instance through
                     // ref.
-                    if (_currentDb.DbType == DbType.Server)
+                    if (_currentDb.DbType == DbTypes.Server)
                         new ExtendableObjectDataProvider<Equipment>(_currentDb).Fill(ref eq);
 
                     return eq;

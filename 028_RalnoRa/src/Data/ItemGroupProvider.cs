@@ -51,9 +51,9 @@ namespace RalnoRa.Data
 	                                    , Printer4, Printer5, Printer6, Printer7, Printer8, Printer9, Printer10, Printer11, Printer12, Printer13
 	                                    , Printer14, Printer15, Printer16, Printer17, Printer18, Printer19, Printer20, Remote1, Remote2, Remote3
 	                                    , Remote4, Remote5, StockControl, Calories, Proteins, Fats, CarbonHydrates, Image, Video, ExtraDescription, SyncStamp
-	                                    , " + Utils.DbUtil.CastToInt(_currentDb.DbType, "VisibleOnFAMIX", 1) + @" as VisibleOnFAMIX
-	                                    , " + Utils.DbUtil.CastToInt(_currentDb.DbType, "VisibleOnAUTOPLU", 1) + @" as VisibleOnAUTOPLU
-	                                    , " + Utils.DbUtil.CastToInt(_currentDb.DbType, "VisibleOnDELIVERY", 1) + @" as VisibleOnDELIVERY, Commission, VisibleOnMobile, Data 
+	                                    , " + DbUtil.CastToInt(_currentDb.DbType, "VisibleOnFAMIX", 1) + @" as VisibleOnFAMIX
+	                                    , " + DbUtil.CastToInt(_currentDb.DbType, "VisibleOnAUTOPLU", 1) + @" as VisibleOnAUTOPLU
+	                                    , " + DbUtil.CastToInt(_currentDb.DbType, "VisibleOnDELIVERY", 1) + @" as VisibleOnDELIVERY, Commission, VisibleOnMobile, Data 
                                     From ItemsGroups
                                     left join ExtraConfigData on itemsgroups.id = ExtraConfigData.id and ExtraConfigData.ObjectType = '"+typeof(ItemGroupBE).ToString()+@"' 
                                     Where 
@@ -177,7 +177,7 @@ namespace RalnoRa.Data
                         // Booleans go through DbUtil.GetBoolean with the database type, because
                         // the stored representation of a flag depends on the engine. Null flags
                         // read as false.
-                        itemGroup.ReplacementReportsIncluded = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["ReplacementReportsIncluded"]);
+                        itemGroup.ReplacementReportsIncluded = DbUtil.GetBoolean(_currentDb.DbType, reader["ReplacementReportsIncluded"]);
                     }
                     else
                     {
@@ -188,7 +188,7 @@ namespace RalnoRa.Data
                     // Each slot reads as false when the column is null.
                     if (!reader.IsNull("Printer1"))
                     {
-                        itemGroup.Printer1 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer1"]);
+                        itemGroup.Printer1 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer1"]);
                     }
                     else
                     {
@@ -197,7 +197,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer2"))
                     {
-                        itemGroup.Printer2 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer2"]);
+                        itemGroup.Printer2 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer2"]);
                     }
                     else
                     {
@@ -206,7 +206,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer3"))
                     {
-                        itemGroup.Printer3 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer3"]);
+                        itemGroup.Printer3 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer3"]);
                     }
                     else
                     {
@@ -215,7 +215,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer4"))
                     {
-                        itemGroup.Printer4 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer4"]);
+                        itemGroup.Printer4 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer4"]);
                     }
                     else
                     {
@@ -224,7 +224,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer5"))
                     {
-                        itemGroup.Printer5 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer5"]);
+                        itemGroup.Printer5 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer5"]);
                     }
                     else
                     {
@@ -233,7 +233,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer6"))
                     {
-                        itemGroup.Printer6 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer6"]);
+                        itemGroup.Printer6 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer6"]);
                     }
                     else
                     {
@@ -242,7 +242,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer7"))
                     {
-                        itemGroup.Printer7 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer7"]);
+                        itemGroup.Printer7 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer7"]);
                     }
                     else
                     {
@@ -251,7 +251,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer8"))
                     {
-                        itemGroup.Printer8 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer8"]);
+                        itemGroup.Printer8 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer8"]);
                     }
                     else
                     {
@@ -260,7 +260,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer9"))
                     {
-                        itemGroup.Printer9 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer9"]);
+                        itemGroup.Printer9 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer9"]);
                     }
                     else
                     {
@@ -269,7 +269,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer10"))
                     {
-                        itemGroup.Printer10 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer10"]);
+                        itemGroup.Printer10 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer10"]);
                     }
                     else
                     {
@@ -278,7 +278,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer11"))
                     {
-                        itemGroup.Printer11 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer11"]);
+                        itemGroup.Printer11 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer11"]);
                     }
                     else
                     {
@@ -287,7 +287,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer12"))
                     {
-                        itemGroup.Printer12 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer12"]);
+                        itemGroup.Printer12 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer12"]);
                     }
                     else
                     {
@@ -296,7 +296,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer13"))
                     {
-                        itemGroup.Printer13 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer13"]);
+                        itemGroup.Printer13 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer13"]);
                     }
                     else
                     {
@@ -305,7 +305,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer14"))
                     {
-                        itemGroup.Printer14 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer14"]);
+                        itemGroup.Printer14 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer14"]);
                     }
                     else
                     {
@@ -314,7 +314,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer15"))
                     {
-                        itemGroup.Printer15 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer15"]);
+                        itemGroup.Printer15 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer15"]);
                     }
                     else
                     {
@@ -323,7 +323,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer16"))
                     {
-                        itemGroup.Printer16 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer16"]);
+                        itemGroup.Printer16 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer16"]);
                     }
                     else
                     {
@@ -332,7 +332,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer17"))
                     {
-                        itemGroup.Printer17 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer17"]);
+                        itemGroup.Printer17 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer17"]);
                     }
                     else
                     {
@@ -341,7 +341,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer18"))
                     {
-                        itemGroup.Printer18 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer18"]);
+                        itemGroup.Printer18 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer18"]);
                     }
                     else
                     {
@@ -350,7 +350,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer19"))
                     {
-                        itemGroup.Printer19 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer19"]);
+                        itemGroup.Printer19 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer19"]);
                     }
                     else
                     {
@@ -359,7 +359,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("Printer20"))
                     {
-                        itemGroup.Printer20 = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["Printer20"]);
+                        itemGroup.Printer20 = DbUtil.GetBoolean(_currentDb.DbType, reader["Printer20"]);
                     }
                     else
                     {
@@ -414,7 +414,7 @@ namespace RalnoRa.Data
 
                     if (!reader.IsNull("StockControl"))
                     {
-                        itemGroup.StockControl = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["StockControl"]);
+                        itemGroup.StockControl = DbUtil.GetBoolean(_currentDb.DbType, reader["StockControl"]);
                     }
                     else
                     {
@@ -503,17 +503,17 @@ namespace RalnoRa.Data
                     // Unlike the printer flags, the visibility flags default to true when null. A
                     // group with no stored value stays visible on that channel.
                     if(!reader.IsNull("VisibleOnFAMIX"))
-                        itemGroup.VisibleOnFAMIX = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["VisibleOnFAMIX"]);
+                        itemGroup.VisibleOnFAMIX = DbUtil.GetBoolean(_currentDb.DbType, reader["VisibleOnFAMIX"]);
                     else
                         itemGroup.VisibleOnFAMIX = true;
 
                     if(!reader.IsNull("VisibleOnAUTOPLU"))
-                        itemGroup.VisibleOnAUTOPLU = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["VisibleOnAUTOPLU"]);
+                        itemGroup.VisibleOnAUTOPLU = DbUtil.GetBoolean(_currentDb.DbType, reader["VisibleOnAUTOPLU"]);
                     else
                         itemGroup.VisibleOnAUTOPLU = true;
 
                     if(!reader.IsNull("VisibleOnDELIVERY"))
-                        itemGroup.VisibleOnDELIVERY = Utils.DbUtil.GetBoolean(_currentDb.DbType, reader["VisibleOnDELIVERY"]);
+                        itemGroup.VisibleOnDELIVERY = DbUtil.GetBoolean(_currentDb.DbType, reader["VisibleOnDELIVERY"]);
                     else
                         itemGroup.VisibleOnDELIVERY = true;
 
@@ -525,7 +525,7 @@ namespace RalnoRa.Data
                     // VisibleOnMobile is read without a null check and through the GetBoolean
                     // overload that takes no database type. How a null is treated here therefore
                     // depends entirely on that helper.
-                    itemGroup.VisibleOnMobile = Utils.DbUtil.GetBoolean(reader["VisibleOnMobile"]);
+                    itemGroup.VisibleOnMobile = DbUtil.GetBoolean(reader["VisibleOnMobile"]);
 
                     // ExtraConfigData is created only when the joined row exists. Otherwise the
                     // property keeps the value ItemGroupBE gives it on construction. Delete,

@@ -166,7 +166,7 @@ namespace RalnoRa.Data
 
                 // MySQL and SQLite need different concatenation and cast syntax, so the same query
                 // is written twice.
-                if (this._currentDb.DbType == RalnoRa.Utils.DbType.MySql)
+                if (this._currentDb.DbType == RalnoRa.Utils.DbTypes.MySql)
                 {
                     commandText = @"
 					select 	concat(@p_prefix,ifnull(max(replace(keyid,@p_prefix,'')),0) + 1) as KeyId
@@ -443,7 +443,7 @@ namespace RalnoRa.Data
 
             // The default database type uses SQLite's "integer" cast; the other branch uses
             // MySQL's "signed".
-            if (IniFile.DbType == (int)RalnoRa.Utils.DbType.Default)
+            if (IniFile.DbType == (int)RalnoRa.Utils.DbTypes.Default)
             {
                 keyId = @"
                 	select 
@@ -481,7 +481,7 @@ namespace RalnoRa.Data
 
             string commandText = "";
 
-            if (IniFile.DbType == (int)RalnoRa.Utils.DbType.Default)
+            if (IniFile.DbType == (int)RalnoRa.Utils.DbTypes.Default)
             {
                 commandText = @"
 					select
@@ -776,7 +776,7 @@ namespace RalnoRa.Data
 
             // The default database type rebuilds the query without the join, so the composition
             // filter is ignored there and every eligible item is enabled.
-            if (IniFile.DbType == (int)RalnoRa.Utils.DbType.Default)
+            if (IniFile.DbType == (int)RalnoRa.Utils.DbTypes.Default)
             {
                 query = @"update items set stockcontrol = 1 where ifnull(itemtype,0) = 0;";
             }

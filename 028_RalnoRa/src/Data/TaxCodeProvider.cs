@@ -139,7 +139,7 @@ namespace RalnoRa.Data
         {
           // On MySQL the extendable-object rows are removed first, then the tax code row itself;
           // on other engines only the tax code row is deleted.
-          if (_currentDb.DbType == DbType.MySQL)
+          if (_currentDb.DbType == DbTypes.MySQL)
           {
             new ExtendableObjectDataProvider<XConfigTaxCodeBE>
               (_currentDb).Delete(taxCode);
@@ -207,7 +207,7 @@ namespace RalnoRa.Data
 
         // On MySQL the extendable-object data is saved before the base row is inserted, so a
         // failing insert can leave that data behind.
-        if (_currentDb.DbType == DbType.MySQL)
+        if (_currentDb.DbType == DbTypes.MySQL)
           {
             new ExtendableObjectDataProvider<XConfigTaxCodeBE>
               (_currentDb).Save(taxCode, false);
@@ -238,7 +238,7 @@ namespace RalnoRa.Data
           _params[1] = _currentDb.CreateParameter("@p_Description", taxCode.Description);
 
 
-          	if (_currentDb.DbType == DbType.MySQL)
+          	if (_currentDb.DbType == DbTypes.MySQL)
             {
               new ExtendableObjectDataProvider<XConfigTaxCodeBE>
                 (_currentDb).Save(taxCode, false);

@@ -163,7 +163,7 @@ namespace RalnoRa.Data
         {
 
           // On MySQL the extendable-object rows go first, then the tax row.
-          if (_currentDb.DbType == DbType.MySQL)
+          if (_currentDb.DbType == DbTypes.MySQL)
           {
             new ExtendableObjectDataProvider<XConfigTaxesBE>
               (_currentDb).Delete(xconfigTaxes);
@@ -258,7 +258,7 @@ values
                     xconfigTaxes.ExemptionKeyId);
 
 
-          if (_currentDb.DbType == DbType.MySQL)
+          if (_currentDb.DbType == DbTypes.MySQL)
           {
             new ExtendableObjectDataProvider<XConfigTaxesBE>
               (_currentDb).Save(xconfigTaxes, false);
@@ -312,7 +312,7 @@ values
                     xconfigTaxes.ExemptionKeyId);
 
 
-          if (_currentDb.DbType == DbType.MySQL)
+          if (_currentDb.DbType == DbTypes.MySQL)
           {
             new ExtendableObjectDataProvider<XConfigTaxesBE>
               (_currentDb).Save(xconfigTaxes, false);

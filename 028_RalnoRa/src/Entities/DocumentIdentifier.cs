@@ -61,11 +61,11 @@ namespace RalnoRa.Entities
 
         #region Properties
         [DisplayNameLocalized(32074)]
-        [BrowsableFlags(Utils.BrowsableFlagTypes.FormReadOnly | Utils.BrowsableFlagTypes.FormFilter | Utils.BrowsableFlagTypes.ListVisible)]
+        [BrowsableFlags(BrowsableFlagTypes.FormReadOnly | BrowsableFlagTypes.FormFilter | BrowsableFlagTypes.ListVisible)]
         public int Number { get; set; }
 
         [DisplayNameLocalized(32075)]
-        [BrowsableFlags(Utils.BrowsableFlagTypes.FormReadOnly | Utils.BrowsableFlagTypes.FormFilter | Utils.BrowsableFlagTypes.ListVisible)]
+        [BrowsableFlags(BrowsableFlagTypes.FormReadOnly | BrowsableFlagTypes.FormFilter | BrowsableFlagTypes.ListVisible)]
         public int Series
         {
             get
@@ -88,10 +88,10 @@ namespace RalnoRa.Entities
         }
 
         [DisplayNameLocalized(32074)]
-        [BrowsableFlags(Utils.BrowsableFlagTypes.FormReadOnly | Utils.BrowsableFlagTypes.FormFilter | Utils.BrowsableFlagTypes.ListVisible)]
+        [BrowsableFlags(BrowsableFlagTypes.FormReadOnly | BrowsableFlagTypes.FormFilter | BrowsableFlagTypes.ListVisible)]
         public DateTime CreationDate { get; set; }
 
-        [BrowsableFlags(Utils.BrowsableFlagTypes.IgnoreInList)]
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
         public XConfigDocumentsSeriesBE SeriesEntity
         {
             get
@@ -108,7 +108,7 @@ namespace RalnoRa.Entities
         /// Document Type
         /// </summary>
         [DisplayNameLocalized(32076)]
-        [BrowsableFlags(Utils.BrowsableFlagTypes.FormReadOnly | Utils.BrowsableFlagTypes.FormFilter | Utils.BrowsableFlagTypes.ListVisible)]
+        [BrowsableFlags(BrowsableFlagTypes.FormReadOnly | BrowsableFlagTypes.FormFilter | BrowsableFlagTypes.ListVisible)]
         public int Type
         {
             // An unset type reads as 0, which is never a configured type Id passed back through
@@ -137,7 +137,7 @@ namespace RalnoRa.Entities
         /// <summary>
         /// Document Type
         /// </summary>
-        [BrowsableFlags(Utils.BrowsableFlagTypes.IgnoreInList)]
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
         public XConfigDocumentsTypesBE TypeEntity
         {
             get
@@ -150,7 +150,7 @@ namespace RalnoRa.Entities
             }
         }
 
-        [BrowsableFlags(Utils.BrowsableFlagTypes.FormReadOnly | Utils.BrowsableFlagTypes.FormFilter | Utils.BrowsableFlagTypes.ListVisible)]
+        [BrowsableFlags(BrowsableFlagTypes.FormReadOnly | BrowsableFlagTypes.FormFilter | BrowsableFlagTypes.ListVisible)]
         [DisplayNameLocalized(32077)]
         public string StringIdentifier
         {

@@ -43,7 +43,7 @@ namespace RalnoRa.Entities
         }
 
 
-        [BrowsableFlagsAttribute(BrowsableFlagTypes.InLists)]
+        [BrowsableFlags(BrowsableFlagTypes.InLists)]
         [DisplayNameLocalized(31657, null)]
         public decimal Tax
         {
@@ -51,7 +51,7 @@ namespace RalnoRa.Entities
             set { _tax = value; }
         }
 
-        [BrowsableFlagsAttribute(BrowsableFlagTypes.InLists)]
+        [BrowsableFlags(BrowsableFlagTypes.InLists)]
         [DisplayNameLocalized(37284, null)]
         public string Formula
         {
@@ -59,7 +59,7 @@ namespace RalnoRa.Entities
             set { _formula = value; }
         }
 
-        [BrowsableFlagsAttribute(BrowsableFlagTypes.InLists)]
+        [BrowsableFlags(BrowsableFlagTypes.InLists)]
         [DisplayNameLocalized(31350, null)]
         [FamilyCellTemplate()]
         public int GroupId

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Utils
 {

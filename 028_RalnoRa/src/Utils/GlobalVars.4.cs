@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using RalnoRa.Entities.SMS;

@@ -287,6 +287,19 @@ namespace RalnoRa.Utils
         /// Returns the zero-based index of the licence country in the name-sorted table. The
         /// country is found by turning the licence's numeric dialling prefix into an alpha-2 code.
         /// </summary>
+        /// <summary>
+        /// Every language as its two-letter ISO 639-1 code and its English name, ordered by name.
+        /// </summary>
+        public static List<KeyValuePair<string, string>> GetAllLanguageCodes()
+        {
+            return CultureInfo.GetCultures(CultureTypes.NeutralCultures)
+                .Where(c => c.TwoLetterISOLanguageName.Length == 2 && c.TwoLetterISOLanguageName != "iv")
+                .GroupBy(c => c.TwoLetterISOLanguageName)
+                .Select(g => new KeyValuePair<string, string>(g.Key, g.First().EnglishName))
+                .OrderBy(x => x.Value)
+                .ToList();
+        }
+
         public static int GetCountryPosition()
         {
             var _CountryCode = GetCountryCode(SolroMex.ClientCountryCode);

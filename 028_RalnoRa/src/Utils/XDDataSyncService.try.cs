@@ -9,7 +9,7 @@ using System.Threading;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime;

@@ -7,7 +7,7 @@ using RalnoRa.Entities.UpdatePack;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Language;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.UpdatePack
 {

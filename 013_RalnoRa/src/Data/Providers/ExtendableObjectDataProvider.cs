@@ -235,7 +235,7 @@ namespace RalnoRa.Data.Providers
             {
                 // Bulk loading runs only on MySql. On any other database type, or when T has no
                 // extra tables or no table mapping, these methods leave the objects unchanged.
-                if ((_currentDb.DbType == DbType.MySql) &&
+                if ((_currentDb.DbType == DbTypes.MySql) &&
                     GlobalVars.GlobalDictionaryExtraTablesByType.ContainsKey(typeof(T).Name) &&
                     GlobalVars.TypeToTableNameMapping.ContainsKey(typeof(T)))
                 {
@@ -352,7 +352,7 @@ namespace RalnoRa.Data.Providers
         {
             try
             {
-                if ((_currentDb.DbType == DbType.MySql) &&
+                if ((_currentDb.DbType == DbTypes.MySql) &&
                     GlobalVars.GlobalDictionaryExtraTablesByType.ContainsKey(typeof(T).Name) &&
                     GlobalVars.TypeToTableNameMapping.ContainsKey(typeof(T)))
                 {
@@ -459,7 +459,7 @@ namespace RalnoRa.Data.Providers
         {
             try
             {
-                if ((_currentDb.DbType == DbType.MySql) &&
+                if ((_currentDb.DbType == DbTypes.MySql) &&
                     GlobalVars.GlobalDictionaryExtraTablesByType.ContainsKey(typeof (T).Name) &&
                     GlobalVars.TypeToTableNameMapping.ContainsKey(typeof(T)))
                 {
@@ -584,7 +584,7 @@ namespace RalnoRa.Data.Providers
         {
             try
             {
-                if ((_currentDb.DbType == DbType.MySql) &&
+                if ((_currentDb.DbType == DbTypes.MySql) &&
                     GlobalVars.GlobalDictionaryExtraTablesByType.ContainsKey(typeof(T).Name) &&
                     GlobalVars.TypeToTableNameMapping.ContainsKey(typeof(T)))
                 {
@@ -690,7 +690,7 @@ namespace RalnoRa.Data.Providers
         {
             try
             {
-                if ((_currentDb.DbType == DbType.MySql) &&
+                if ((_currentDb.DbType == DbTypes.MySql) &&
                     GlobalVars.GlobalDictionaryExtraTablesByType.ContainsKey(typeof(T).Name) &&
                     GlobalVars.TypeToTableNameMapping.ContainsKey(typeof(T)))
                 {

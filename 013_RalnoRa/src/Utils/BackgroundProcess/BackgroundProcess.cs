@@ -2,10 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using RalnoRa.Localization;
-using RalnoRa.Tools;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
-using System.Threading.Tasks.Schedulers;
 
 namespace RalnoRa.Utils.BackgroundProcess
 {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using RalnoRa.Framework;
 using RalnoRa.Framework.Dialogs;
 using RalnoRa.License;
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Utils.BackgroundProcess
 {

@@ -1,4 +1,4 @@
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Resources;
 using System;

@@ -1,0 +1,12 @@
+namespace RalnoRa.Utils
+{
+    /// <summary>
+    /// Where a request item's caption stands; the numbers are those of the layout control's label
+    /// position (left 0, top 1), which the data request panel casts them to.
+    /// </summary>
+    public enum LabelPosition
+    {
+        Left = 0,
+        Top = 1
+    }
+}
