@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.SAFT;
 using RalnoRa.Utils;
 
