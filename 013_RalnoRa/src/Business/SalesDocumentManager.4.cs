@@ -489,7 +489,7 @@ namespace RalnoRa.Business
 
             // Loyalty, advanced discounts and contracts run only when the series does not use
             // internal source billing. A contract step that returns false fails the validation.
-            if (_document.SeriesEntity.SourceBilling != (int)SourceBilling.Internal)
+            if (_document.SeriesEntity.SourceBilling != (int)SourceBilling.P)
             {
                 ProcessLoyaltySubscription();
                 ProcessAdvancedDiscounts();

@@ -206,7 +206,7 @@ namespace RalnoRa.Business
                         // The repeated-item event is raised only when the configured option is
                         // KeepBothItems, and the handler's choice then applies. Any other
                         // configured option is used without asking.
-                        if (_repeatedStockOption == OptionRepeatItemStock.KeepBothItems)
+                        if (_repeatedStockOption == OptionRepeatItemStock.None)
                         {
                             OnNotifyRepeatedItemStock(e);
                             repeatedItemOption = e.SelectedOption;

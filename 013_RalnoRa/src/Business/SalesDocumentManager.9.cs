@@ -161,7 +161,7 @@ namespace RalnoRa.Business
                 // Only PromptUser raises the event, and the handler's SelectedOption then decides.
                 // An option that matches none of the three branches below adds nothing and leaves
                 // ResponseData empty.
-                if (this._repeatedStockOption == OptionRepeatItemStock.PromptUser)
+                if (this._repeatedStockOption == OptionRepeatItemStock.AlwaysAsk)
                 {
                     this.OnNotifyRepeatedItemStock(args);
 

@@ -161,7 +161,7 @@ namespace RalnoRa.Data
                     // selects, so the -1 fallback stays only when Canceled is null.
                     if (!dt.Rows[i].IsNull("canceled"))
                     {
-                        be.Status = DbUtil.GetBoolean(dt.Rows[i]["canceled"]) ? NFCeStatus.Canceled : NFCeStatus.AuthorisedToUse;
+                        be.Status = DbUtil.GetBoolean(dt.Rows[i]["canceled"]) ? NFCeStatus.Canceled : NFCeStatus.Sent;
                     }
 
                     // The total adds PaidAmount for every row, cancelled ones included; no rows

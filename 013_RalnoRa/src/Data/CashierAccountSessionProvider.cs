@@ -709,7 +709,7 @@ namespace RalnoRa.Data
             string sqlStr = $@"
                 SELECT 
                    (CASE
-                       WHEN (bal.MovementType = {(int)CashierMovementType.Sales} OR (bal.MovementType = {(int)CashierMovementType.Opening} AND bal.BalanceType = 1)) THEN '{Language.Translate(20320)}'
+                       WHEN (bal.MovementType = {(int)CashierMovementType.sales} OR (bal.MovementType = {(int)CashierMovementType.Opening} AND bal.BalanceType = 1)) THEN '{Language.Translate(20320)}'
                        WHEN bal.MovementType = {(int)CashierMovementType.Opening} THEN '{CashierMovementType.Opening.GetEnumDisplayName()}'
                        WHEN bal.MovementType = {(int)CashierMovementType.Inlet} THEN '{CashierMovementType.Inlet.GetEnumDisplayName()}'
                        WHEN bal.MovementType = {(int)CashierMovementType.Outlet} THEN '{CashierMovementType.Outlet.GetEnumDisplayName()}'
@@ -785,7 +785,7 @@ namespace RalnoRa.Data
                 SELECT 
                    bal.MovementType AS movtypeid,
                    (CASE
-                       WHEN (bal.MovementType = {(int)CashierMovementType.Sales} OR (bal.MovementType = {(int)CashierMovementType.Opening} AND bal.BalanceType = 1)) THEN '{Language.Translate(20320)}'
+                       WHEN (bal.MovementType = {(int)CashierMovementType.sales} OR (bal.MovementType = {(int)CashierMovementType.Opening} AND bal.BalanceType = 1)) THEN '{Language.Translate(20320)}'
                        WHEN bal.MovementType = {(int)CashierMovementType.Opening} THEN '{CashierMovementType.Opening.GetEnumDisplayName()}'
                        WHEN bal.MovementType = {(int)CashierMovementType.Inlet} THEN '{CashierMovementType.Inlet.GetEnumDisplayName()}'
                        WHEN bal.MovementType = {(int)CashierMovementType.Outlet} THEN '{CashierMovementType.Outlet.GetEnumDisplayName()}'

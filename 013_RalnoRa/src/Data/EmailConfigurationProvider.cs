@@ -71,7 +71,7 @@ namespace RalnoRa.Data
 
                 // This method leaves the memory cache untouched, so deleted settings stay in it
                 // until the reload runs. The signal is sent even when no row matched.
-                GlobalVars.DataSyncService.OnReloadDataList(typeof(EmailConfiguration));
+                GlobalVars.GlobalSyncService.OnReloadDataList(typeof(EmailConfiguration));
                 return true;
             }
             catch (Exception e)
@@ -98,7 +98,7 @@ namespace RalnoRa.Data
                     }
                 }
 
-                GlobalVars.DataSyncService.OnReloadDataList(typeof(EmailConfiguration));
+                GlobalVars.GlobalSyncService.OnReloadDataList(typeof(EmailConfiguration));
                 return true;
             }
             catch (Exception e)

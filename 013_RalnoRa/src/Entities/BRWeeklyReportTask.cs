@@ -40,7 +40,7 @@ namespace RalnoRa.Entities
                         return Localization.Language.Translate(32859);
                     case AppTaskStatus.Executing:
                         return Localization.Language.Translate(32860);
-                    case AppTaskStatus.Successful:
+                    case AppTaskStatus.Executed:
                         return Localization.Language.Translate(32861);
                     default:
                         return Localization.Language.Translate(364);

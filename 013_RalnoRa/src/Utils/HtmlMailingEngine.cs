@@ -81,7 +81,7 @@ namespace RalnoRa.Utils
                 }
 
                 _emailConf = _emailConfigurationProvider.Get(_emailUsageConf.EmailConfigurationId);
-                if (_emailConf == null || _emailConf.ClientType == EmailClientType.NotSet)
+                if (_emailConf == null || _emailConf.ClientType == EmailClientType.NotConfigured)
                 {
                     return false;
                 }
@@ -329,7 +329,7 @@ namespace RalnoRa.Utils
             }
 
             EmailConfiguration conf = _emailConfigurationProvider.Get(usage.EmailConfigurationId);
-            if (conf == null || conf.ClientType == EmailClientType.NotSet)
+            if (conf == null || conf.ClientType == EmailClientType.NotConfigured)
             {
                 return false;
             }
@@ -662,7 +662,7 @@ namespace RalnoRa.Utils
         private bool ValidateEmailConfigInstance()
         {
             bool isValid = true;
-            if (_emailConf == null || _emailConf.ClientType == EmailClientType.NotSet)
+            if (_emailConf == null || _emailConf.ClientType == EmailClientType.NotConfigured)
             {
                 _emailUsageConf = _emailConfigurationUsageProvider.Get(_function);
                 if (_emailUsageConf == null)
@@ -670,7 +670,7 @@ namespace RalnoRa.Utils
                     return false;
                 }
                 _emailConf = _emailConfigurationProvider.Get(_emailUsageConf.EmailConfigurationId);
-                if (_emailConf == null || _emailConf.ClientType == EmailClientType.NotSet)
+                if (_emailConf == null || _emailConf.ClientType == EmailClientType.NotConfigured)
                 {
                     return false;
                 }

@@ -63,7 +63,7 @@ namespace RalnoRa.ViewModel
 
         private void SaveCommandMethod()
         {
-            if (_ptg == PaymentTypeGroup.Currency)
+            if (_ptg == PaymentTypeGroup.Cash)
             {
                 // Exactly one group is updated, matching the list that BuildLists filled; the
                 // other list is null and would throw.
@@ -143,7 +143,7 @@ namespace RalnoRa.ViewModel
         {
             get
             {
-                var result = _ptg == PaymentTypeGroup.Currency
+                var result = _ptg == PaymentTypeGroup.Cash
                     ? _listCurrencyPaymentType.Sum(x => x.Total)
                     : _listCardOtherPaymentType.Sum(x => x.Amount);
                 var currency = _currency ?? GlobalVars.GlobalCurrency;
@@ -153,7 +153,7 @@ namespace RalnoRa.ViewModel
 
         private void BuildLists()
         {
-            if (this._ptg == PaymentTypeGroup.Currency)
+            if (this._ptg == PaymentTypeGroup.Cash)
             {
                 // Here _currency is used directly, not the GlobalCurrency fallback, so the
                 // Currency group needs a currency in the event args.

@@ -33,7 +33,7 @@ namespace RalnoRa.Business
         /// or the terminal flag after that are not seen until the process restarts. Every public
         /// send or void returns false while this is unset.
         /// </summary>
-        static bool _isConfigurationSet = SolroMex.ClientCountryCode == 55 && GlobalVars.GlobalNfCeConfig != null && IniFile.TerminalConfiguration.TerminalMisc.NFCeActive;
+        static bool _isConfigurationSet = SolroMex.ClientCountryCode == 55 && GlobalVars.GlobalNfceConfig != null && IniFile.TerminalConfiguration.TerminalMisc.NFCeActive;
 
         // Public methods
 
@@ -90,7 +90,7 @@ namespace RalnoRa.Business
             SalesDocument document = new RalnoRa.Data.SalesDocumentProvider().BuildFromOldEntities<SalesDocument>(header, bodyList, true, false);
             try
             {
-                Send(document, GlobalVars.GlobalNfCeConfig);
+                Send(document, GlobalVars.GlobalNfceConfig);
 
                 // This name must match the file written by GenerateQRCodeImage: the document
                 // identifier with "/" replaced by "-", plus "-QRCode.png".
@@ -136,7 +136,7 @@ namespace RalnoRa.Business
                 }
             }
 
-            NFCeElementFactory factory = new NFCeElementFactory( GlobalVars.GlobalNfCeConfig);
+            NFCeElementFactory factory = new NFCeElementFactory( GlobalVars.GlobalNfceConfig);
             NFCeDelivery envioNFCe = factory.Create<TEnviNFe, NFCeDelivery>();
 
             envioNFCe.LotId = "1";
@@ -394,7 +394,7 @@ namespace RalnoRa.Business
             }
             if (documents.Count > 0 && salesNFCe.Count == documents.Count)
             {
-                Send(documents, GlobalVars.GlobalNfCeConfig, salesNFCe, true);
+                Send(documents, GlobalVars.GlobalNfceConfig, salesNFCe, true);
             }
         }
         public static string GenerateQRCodeImage(SalesDocument document, string qrcode)
@@ -508,7 +508,7 @@ namespace RalnoRa.Business
                 return true;
             }
             SalesDocument document = new RalnoRa.Data.SalesDocumentProvider().BuildFromOldEntities<SalesDocument>(header, bodyList, true, false);
-            VoidDocument(document, GlobalVars.GlobalNfCeConfig, salesNFCe, header.StatusReason);
+            VoidDocument(document, GlobalVars.GlobalNfceConfig, salesNFCe, header.StatusReason);
 
             return true;
         }

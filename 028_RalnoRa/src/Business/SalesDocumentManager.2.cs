@@ -216,10 +216,10 @@ namespace RalnoRa.Business
 
             // A series with its own billing source accepts only documents coming through external
             // integration. Other series reject them.
-            if (_document.SeriesEntity.SourceBilling == (int)SourceBilling.Own && !_forExternalDocsIntegration)
+            if (_document.SeriesEntity.SourceBilling == (int)SourceBilling.P && !_forExternalDocsIntegration)
                 throw new Exception(Language.Translate(34149));
 
-            if (_document.SeriesEntity.SourceBilling != (int)SourceBilling.Own && _forExternalDocsIntegration)
+            if (_document.SeriesEntity.SourceBilling != (int)SourceBilling.P && _forExternalDocsIntegration)
                 throw new Exception(Language.Translate(38076));
 
             if (_document.SeriesEntity.SourceBilling == (int)SourceBilling.SOPIntegration)
@@ -228,7 +228,7 @@ namespace RalnoRa.Business
                     throw new Exception(Language.Translate(34150));
             }
 
-            if (_document.SeriesEntity.SourceBilling == (int)SourceBilling.ExternalIntegration)
+            if (_document.SeriesEntity.SourceBilling == (int)SourceBilling.I)
             {
                 if (!_document.ExternalDocumentPrimaryKey.IsValid)
                     throw new Exception(Language.Translate(34151));
@@ -236,7 +236,7 @@ namespace RalnoRa.Business
 
             // The same external key must not already be on another document. The message includes
             // the number that was found.
-            if (_document.SeriesEntity.SourceBilling == (int)SourceBilling.ExternalIntegration || _document.SeriesEntity.SourceBilling == (int)SourceBilling.SOPIntegration)
+            if (_document.SeriesEntity.SourceBilling == (int)SourceBilling.I || _document.SeriesEntity.SourceBilling == (int)SourceBilling.SOPIntegration)
             {
                 if (_document.ExternalDocumentPrimaryKey.IsValid)
                 {

@@ -1537,7 +1537,7 @@ namespace RalnoRa.Data
 				// The type is always the fixed Complemento value, not
 				// itemComplement.ComplementType, so only rows of that type are deleted whatever
 				// the entity holds.
-				parameters[2] = this._currentDb.CreateParameter("@p_complementType", (int)ComplementType.Complemento);
+				parameters[2] = this._currentDb.CreateParameter("@p_complementType", (int)ComplementType.Normal);
 				this._currentDb.ExecuteCommand(sql, parameters);
 				return true;
 			}

@@ -50,7 +50,7 @@ namespace RalnoRa.Entities
             {
                 switch (_status)
                 {
-                    case AppTaskStatus.Waiting:
+                    case AppTaskStatus.NotExecuted:
                         return Language.Translate(32859);
                     case AppTaskStatus.Executing:
                         return Language.Translate(32860);

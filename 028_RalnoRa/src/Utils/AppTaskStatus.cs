@@ -14,5 +14,6 @@ namespace RalnoRa.Utils
         Executing = 2,
 		[EnumDisplayName(32861)]
         Executed = 3,
+		Error = 4
     }
 }

@@ -17,6 +17,9 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(10167)]
 		sales = 5,
 		[EnumDisplayName(10168)]
-		Closing = 6
+		Closing = 6,
+		Conference = 7,
+		SessionOpen = 8,
+		Receipt = 9
 	}
 }

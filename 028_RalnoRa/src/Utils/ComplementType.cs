@@ -12,5 +12,6 @@ namespace RalnoRa.Utils
 		Alternative,
 
 		EcoTax=4,
+		Direct = 5
 	}
 }

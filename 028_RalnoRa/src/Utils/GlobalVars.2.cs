@@ -428,7 +428,7 @@ namespace RalnoRa.Utils
         
         public static bool UsingMonoVersion4 = false;
 
-        public static NFCeConfigBE GlobalNfCeConfig = null;
+        public static Entities.Brazil.NFCeConfigBE GlobalNfceConfig = null;
 
         /// <summary>
         /// One printer list per document or report kind. Each stays null until loaded, so a null

@@ -166,12 +166,23 @@ namespace RalnoRa.Utils
             RalnoRa.Data.ConfigProvider provider = new RalnoRa.Data.ConfigProvider();
             provider.Get(GlobalSMSConfig);
 
-            // The NFC-e config is loaded only for country code 55, so GlobalNfCeConfig is not set
-            // here for any other country.
+            // The Brazilian fiscal configs are loaded only for country code 55, and the Angolan
+            // electronic invoicing settings only for 244; for other countries they stay unset.
             if (SolroMex.ClientCountryCode == 55)
             {
-                GlobalNfCeConfig = new NFCeConfigBE();
-                provider.Get(GlobalNfCeConfig);
+                GlobalNfceConfig = new Entities.Brazil.NFCeConfigBE();
+                provider.Get(GlobalNfceConfig);
+                GlobalNfeConfig = new Entities.Brazil.NFeConfigBE();
+                provider.Get(GlobalNfeConfig);
+                GlobalNfseConfig = new Entities.Brazil.NFSeConfigBE();
+                provider.Get(GlobalNfseConfig);
+                GlobalBrazilFiscalConfig = new Entities.Brazil.BrazilFiscalConfigBE();
+                provider.Get(GlobalBrazilFiscalConfig);
+            }
+            if (SolroMex.ClientCountryCode == 244)
+            {
+                GlobalAGTSettings = new AgtGeneralSettings();
+                provider.Get(GlobalAGTSettings);
             }
 
 

@@ -175,6 +175,27 @@ namespace RalnoRa.Utils {
 		public static bool NetworkDebug { get; set; }
 		public static bool AirmenuDebug { get; set; }
 		public static bool ConfirmTEFPrinting { get; set; }
+		public static string AirMenuCustomUrl { get; set; }
+		public static bool AirmenuForceHttp { get; set; }
+		public static int CloudSyncInterval { get; set; }
+		public static int CloudAccSyncInterval { get; set; }
+		public static int CashMachineOperationTimeout { get; set; }
+		public static int TransactionOperationQueueTimeout { get; set; }
+		public static int TransactionOperationClientTimeout { get; set; }
+		public static string CashlogyConnectorPath { get; set; }
+		public static string CashlogyConnectorIP { get; set; }
+		public static int CashlogyConnectorPort { get; set; }
+		public static int ListeningPort { get; set; }
+		public static int InitializationResponseDelayInSeconds { get; set; }
+		public static int MinimumLogLevel { get; set; }
+		public static string CurrencyMask { get; set; }
+		public static bool ShowMainWindow { get; set; }
+		public static bool ShowSecondScreen { get; set; }
+		public static int SecondScreenX { get; set; }
+		public static int SecondScreenY { get; set; }
+		public static string Culture { get; set; }
+		public static string InternetCheckAddress { get; set; }
+		public static string NetworkTimeServer { get; set; }
 		#endregion
 
 		#region Read/Write Config
@@ -306,6 +327,27 @@ namespace RalnoRa.Utils {
 			NetworkDebug = false;
 			AirmenuDebug = false;
 			ConfirmTEFPrinting = true;
+			AirMenuCustomUrl = string.Empty;
+			AirmenuForceHttp = false;
+			CloudSyncInterval = 5;
+			CloudAccSyncInterval = 5;
+			CashMachineOperationTimeout = 90;
+			TransactionOperationQueueTimeout = 30000;
+			TransactionOperationClientTimeout = 10000;
+			CashlogyConnectorPath = "C:\\Cashlogy\\CashlogyConnector\\CashlogyConnector.exe";
+			CashlogyConnectorIP = "127.0.0.1";
+			CashlogyConnectorPort = 8092;
+			ListeningPort = 8094;
+			InitializationResponseDelayInSeconds = 10;
+			MinimumLogLevel = 2;
+			CurrencyMask = "###,###,###,##0.00 €";
+			ShowMainWindow = false;
+			ShowSecondScreen = true;
+			SecondScreenX = 0;
+			SecondScreenY = 0;
+			Culture = "pt-PT";
+			InternetCheckAddress = "127.0.0.1:80";
+			NetworkTimeServer = "127.0.0.1";
 		}
 
 		/// <summary>

@@ -701,6 +701,18 @@ namespace RalnoRa.Utils {
             }
         }
 
+        /// <summary>
+        /// Asks the other terminals to reload their list of the type; send errors are only logged.
+        /// </summary>
+        public void OnReloadDataList(Type objectType) {
+            try {
+                this._client.SendMessage(new ReloadDataListMessage(objectType).MakeDeliverable());
+            }
+            catch (Exception e) {
+                Console.WriteLine("DataSyncError OnReloadDataList: " + e.Message);
+            }
+        }
+
         public void OnCreate(object entity) {
             OnCreate(entity, false);
         }

@@ -35,7 +35,8 @@ namespace RalnoRa.Utils
 	public enum FormulaBaseEnum
 	{
 		[EnumDisplayName(36933)] XTimes = 0x00,
-		[EnumDisplayName(36934)] XForY = 0x01
+		[EnumDisplayName(36934)] XForY = 0x01,
+		A = 0x02
 	}
 
 	/// <summary>
@@ -223,7 +224,9 @@ namespace RalnoRa.Utils
 	{
 		FAMIX,
 		AUTOPLU,
-		DELIVERY
+		DELIVERY,
+		DIGITAL_MENU,
+		ONLINE_PLATFORM
 	}
 
 	/// <summary>
@@ -387,7 +390,10 @@ namespace RalnoRa.Utils
 		Pending = 0,
 		Contingency = 1,
 		Sent = 2,
-		Canceled = 3
+		Canceled = 3,
+		Unknown = 4,
+		Archived = 5,
+		ArchivedError = 6
 	}
 
 	/// <summary>
@@ -415,7 +421,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(30258)] Null = 0,
 		[EnumDisplayName(30259)] Regist = 1,
-		[EnumDisplayName(30260)] Item = 2
+		[EnumDisplayName(30260)] Item = 2,
+		All = 3
 	}
 
 	/// <summary>
@@ -436,7 +443,8 @@ namespace RalnoRa.Utils
 		ReplaceOldItem=1,
 		AddQuantityToOldItem=2,
 		AddQuantityToNewItem=3,
-		UseMostRecent=4
+		UseMostRecent=4,
+		AlwaysAsk = 5
 	}
     public enum PDFSigningOption
     {
@@ -824,7 +832,10 @@ namespace RalnoRa.Utils
 		Elgin = 7,
 		Sweda = 8,
 		Daruma = 9,
-		ElginII = 10
+		ElginII = 10,
+		ControlId = 11,
+		EasySat = 12,
+		SatClient = 13
 	}
 
 	/// <summary>
@@ -927,7 +938,9 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30963)] I,
 		[EnumDisplayName(30964)] M,
 		[EnumDisplayName(30965)] D,
-        [EnumDisplayName(38869)] Z	
+        [EnumDisplayName(38869)] Z,
+		SOPIntegration = 6,
+		Order = 7
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

@@ -727,14 +727,14 @@ namespace RalnoRa.Business.Brazil
             {
                 // Only Complements and Ration types produce groups; complements of any other type
                 // are skipped here, although BuildItems still created menu items for them.
-                if (typeGroup.Key == ComplementType.Complements || typeGroup.Key == ComplementType.Ration)
+                if (typeGroup.Key == ComplementType.Normal || typeGroup.Key == ComplementType.Ration)
                 {
                     var optionGroup = new OpenDeliveryMenu.OpenDeliveryOptionGroup
                     {
                         Id = Guid.NewGuid().ToString(),
                         Index = groupIndex++,
-                        Name = typeGroup.Key == ComplementType.Complements ? "Complementos" : "Associados",
-                        Description = typeGroup.Key == ComplementType.Complements ? "Escolha os complementos (sem custo adicional)" : "Escolha os associados (com custo adicional)",
+                        Name = typeGroup.Key == ComplementType.Normal ? "Complementos" : "Associados",
+                        Description = typeGroup.Key == ComplementType.Normal ? "Escolha os complementos (sem custo adicional)" : "Escolha os associados (com custo adicional)",
                         ExternalCode = $"{item.KeyId}-{(int)typeGroup.Key}",
                         Status = OpenDeliveryEntityStatus.AVAILABLE,
                         MinPermitted = 0,
@@ -756,7 +756,7 @@ namespace RalnoRa.Business.Brazil
                             var complementItem = GlobalVars.GlobalDictionaryItems[complement.ComplementKeyId];
                             // Complements are free; Ration (shown as "Associados") is charged at
                             // the complement's own price on the chosen price line.
-                            var price = typeGroup.Key == ComplementType.Complements ? 0m : GetItemPrice(complementItem, priceLine);
+                            var price = typeGroup.Key == ComplementType.Normal ? 0m : GetItemPrice(complementItem, priceLine);
 
                             var option = new OpenDeliveryMenu.OpenDeliveryOption
                             {

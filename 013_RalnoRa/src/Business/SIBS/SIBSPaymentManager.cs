@@ -6,11 +6,8 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using RalnoRa.Entities.SIBS;
 using RalnoRa.Entities;
-using RalnoRa.SignalR;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using static RalnoRa.Entities.SIBS.HandheldTerminals.SMS;
-using RalnoRa.Entities.SIBS.HandheldTerminals;
 using System.Threading;
 
 namespace RalnoRa.Business.SIBS

@@ -843,14 +843,14 @@ namespace RalnoRa.Business.Brazil.Keeta
             foreach (var typeGroup in complementsByType)
             {
                 // NoExtra (Complement) ou Adicional (Ration)
-                if (typeGroup.Key == ComplementType.NoExtra || typeGroup.Key == ComplementType.Ration)
+                if (typeGroup.Key == ComplementType.Normal || typeGroup.Key == ComplementType.Ration)
                 {
                     var optionGroup = new OpenDeliveryOptionGroup
                     {
                         Id = Guid.NewGuid().ToString(),
                         Index = groupIndex++,
-                        Name = typeGroup.Key == ComplementType.NoExtra ? "Complementos" : "Associados",
-                        Description = typeGroup.Key == ComplementType.NoExtra ? "Escolha os complementos (sem custo adicional)" : "Escolha os associados (com custo adicional)",
+                        Name = typeGroup.Key == ComplementType.Normal ? "Complementos" : "Associados",
+                        Description = typeGroup.Key == ComplementType.Normal ? "Escolha os complementos (sem custo adicional)" : "Escolha os associados (com custo adicional)",
                         ExternalCode = $"{item.KeyId}-{(int)typeGroup.Key}",
                         Status = OpenDeliveryEntityStatus.AVAILABLE,
                         MinPermitted = 0,
@@ -870,7 +870,7 @@ namespace RalnoRa.Business.Brazil.Keeta
                         var complementItem = GlobalVars.GlobalDictionaryItems[complement.ComplementKeyId];
 
                         // Pega preço do complemento encontrado na linha de preço específica
-                        decimal price = (typeGroup.Key == ComplementType.NoExtra)
+                        decimal price = (typeGroup.Key == ComplementType.Normal)
                                        ? 0m
                                        : GetItemPrice(complementItem, _config.PriceLine);
 
