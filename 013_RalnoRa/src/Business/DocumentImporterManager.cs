@@ -555,8 +555,8 @@ namespace RalnoRa.Business
 
             foreach (PaymentModeBE paymentModeBE in GlobalVars.GlobalListPaymentMode)
             {
-                if (paymentModeBE.PaymentModeType == PaymentModeType.FixDay ||
-                    paymentModeBE.PaymentModeType == PaymentModeType.Days ||
+                if (paymentModeBE.PaymentModeType == PaymentModeType.DayOfTheMonthAfter ||
+                    paymentModeBE.PaymentModeType == PaymentModeType.DaysAfterDate ||
                     paymentModeBE.PaymentModeType == PaymentModeType.ImmediatePayment)
                 {
                     DateTime calculatedDueDate = paymentModeBE.CalculateDueDate(invoiceDataFile.Date);

@@ -315,7 +315,7 @@ namespace RalnoRa.Business
                 return;
 
             var result = MessageResult.Yes;
-            if (!e.MandatoryPrintMerchantReceipt && currentConfig.PrintMerchantReceiptOption == TPAPrintMerchantReceiptOption.AskForMerchantReceiptPrinting)
+            if (!e.MandatoryPrintMerchantReceipt && currentConfig.PrintMerchantReceiptOption == TPAPrintMerchantReceiptOption.AskToPrint)
                 result = MessageDispatcher.Show(Language.Translate(47380), Language.Translate(47381), MessageButton.YesNo, MessageImage.Question);
 
             if (result == MessageResult.Yes && !string.IsNullOrEmpty(tpaPaymentDetail.MerchantReceipt))

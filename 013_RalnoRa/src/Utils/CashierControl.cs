@@ -16,6 +16,7 @@ namespace RalnoRa.Utils
         [EnumDisplayName(46124)]
         AutomaticOpening = 2,
         [EnumDisplayName(14053)]
-        None = 3
+        None = 3,
+        SessionWithFirstSaleRefundAfterLastClosing = 4
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
@@ -10,10 +11,10 @@ using Newtonsoft.Json;
 namespace RalnoRa.Utils
 {
     /// <summary>
-    /// Extensions of framework types: Unix times, text replacing, JSON, hashes, images and the
-    /// fixed-width fields of device protocols.
+    /// Extensions of framework types: Unix times, text replacing, JSON, hashes, images, entity
+    /// keys and type hierarchy read from attributes, and the fixed-width fields of device protocols.
     /// </summary>
-    internal static partial class Extensions
+    public static partial class Extensions
     {
         private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
@@ -108,6 +109,49 @@ namespace RalnoRa.Utils
                 graphics.DrawImage(image, 0, 0, width, height);
             }
             return result;
+        }
+
+        /// <summary>
+        /// The key properties named by the type's UniqueKeyId (none without one). With prefix they
+        /// are named as the columns of the type's extra tables: "Entity_KeyId" for Entity.KeyId.
+        /// </summary>
+        public static List<string> GetKeys(this Type type, bool withPrefix = false)
+        {
+            UniqueKeyId uniqueKey = type.GetCustomAttributes(typeof(UniqueKeyId), true).FirstOrDefault() as UniqueKeyId;
+            if (uniqueKey == null) return new List<string>();
+            return uniqueKey.KeyProperties.Select(k => withPrefix ? type.Name + "_" + k : k).ToList();
+        }
+
+        /// <summary>
+        /// The entity's values of the keys of GetKeys, in the same order (null where the type has no
+        /// such property). The prefix only renames keys, so the values are the same either way.
+        /// </summary>
+        public static object[] GetKeysValues(this Type type, object entity, bool withPrefix = false)
+        {
+            return type.GetKeys(false).Select(k => entity == null ? null : type.GetProperty(k)?.GetValue(entity, null)).ToArray();
+        }
+
+        /// <summary>
+        /// True for a type derived from baseType or implementing it; not for baseType itself.
+        /// </summary>
+        public static bool InheritsFrom(this Type type, Type baseType)
+        {
+            return type != null && baseType != null && type != baseType && baseType.IsAssignableFrom(type);
+        }
+
+        /// <summary>
+        /// The base types from the nearest up, then the interfaces.
+        /// </summary>
+        public static IEnumerable<Type> GetParentTypes(this Type type)
+        {
+            if (type == null) yield break;
+            for (Type current = type.BaseType; current != null; current = current.BaseType) yield return current;
+            foreach (Type implemented in type.GetInterfaces()) yield return implemented;
+        }
+
+        public static IEnumerable<PropertyInfo> GetPropertiesWithAttribute<TAttribute>(this Type type) where TAttribute : Attribute
+        {
+            return type.GetProperties().Where(p => p.IsDefined(typeof(TAttribute), true));
         }
 
         /// <summary>

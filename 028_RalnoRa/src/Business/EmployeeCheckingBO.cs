@@ -89,7 +89,7 @@ namespace RalnoRa.Business
                     return true;
                 if (result.Rows.Count == 0)
                     return true;
-                if (Convert.ToInt32(result.Rows[0]["MovementType"]) == (int)(EmployeMovementType.InputMovement))
+                if (Convert.ToInt32(result.Rows[0]["MovementType"]) == (int)(EmployeMovementType.InMovement))
                 {
                     return false;
                 }

@@ -22,7 +22,7 @@ namespace RalnoRa.Business
         public bool Validate(bool suspending, bool validateProgram, bool checkNullPrice = true, bool canNotify = true, bool conversion = false, bool onlyEmptyBatchesHandle = false, bool onlyEmptySerialNumbersHandle = false)
         {
             // The permission checked depends on whether the document is new or being edited.
-            var action = _document.IsNew ? DocAction.Add : DocAction.Modify;
+            var action = _document.IsNew ? DocAction.New : DocAction.Edit;
             if (!SystemSettings.CurrentUser.CheckActionPermission(_document.TypeEntity, action))
             {
                 throw new Exception(Language.Translate(39165));
@@ -447,7 +447,7 @@ namespace RalnoRa.Business
                 }
             }
 
-            if (SolroMex.ClientCountryCode == (int)CountryCode.Spain)
+            if (SolroMex.ClientCountryCode == (int)CountryCode.Espanha)
             {
                 if (_document.InvoiceType == "FRT" && _document.DocumentReferences.Count == 0)
                 {

@@ -37,7 +37,7 @@ namespace RalnoRa.Business
         {
             try
             {
-                if (type == UpdateType.Auto)
+                if (type == UpdateType.AutoUpdate)
                 {
                     if (File.Exists("..//..//autopen.message.upd"))
                     {

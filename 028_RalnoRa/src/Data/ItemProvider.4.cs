@@ -1061,7 +1061,7 @@ namespace RalnoRa.Data
 						else
 						{
 							// A null ExpireTimeUnit means Days, and a null ExpireTime means 0.
-							item.ExpireTimeUnit = PeriodicityUnity.Days;
+							item.ExpireTimeUnit = PeriodicityUnity.Daily;
 						}
 
 						if (!currentRow.IsNull("ExpireTime"))

@@ -105,7 +105,7 @@ namespace RalnoRa.Entities
         public DateTime CalculateDueDate(DateTime date)
         {
             DateTime finalDate = date;
-            if (this._paymentModeType == PaymentModeType.NumberOfDays)
+            if (this._paymentModeType == PaymentModeType.DaysAfterDate)
             {
                 // NumberOfDays: for example, 10 Jan with IncrementDays 30 gives 9 Feb.
                 finalDate = date.AddDays(this._incrementDays); ;

@@ -7,6 +7,7 @@ namespace RalnoRa.Utils
 	{
 		Rejected,
 		Accepted,
-		Checking
+		Checking,
+		NoStartWithZeroValue
 	}
 }

@@ -10,7 +10,7 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (39751)]
 		ProductionComposite = 1,		
 		[EnumDisplayName (39752)]
-		ProductionDeComposite= 2
-		
+		ProductionDeComposite= 2,
+		None = 3
 	}
 }

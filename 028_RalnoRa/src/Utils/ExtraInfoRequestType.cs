@@ -14,6 +14,7 @@ namespace RalnoRa.Utils
 		Detail = 1,
 
 		[Browsable(false)]
-		None = -1
+		None = -1,
+		Mandatory = 2
 		}
 }

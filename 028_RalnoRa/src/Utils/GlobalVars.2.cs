@@ -479,7 +479,7 @@ namespace RalnoRa.Utils
         /// Combined flags: a user with no specific entry can be given write, read and use together.
         /// Test single rights with HasFlag or a bitwise AND, not with equality.
         /// </summary>
-        public static UserTaskPermission DefaultUserTaskPermission = UserTaskPermission.Write | UserTaskPermission.Read | UserTaskPermission.Use;
+        public static UserTaskPermission DefaultUserTaskPermission = UserTaskPermission.EditTasks | UserTaskPermission.View | UserTaskPermission.EditProjects;
 
         /// <summary>
         /// Keyed by int. A task without an entry has no stored permission, so callers decide

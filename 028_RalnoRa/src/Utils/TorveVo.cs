@@ -672,6 +672,14 @@ namespace RalnoRa.Utils
             }
         }
 
+        /// <summary>
+        /// UpdateUsedModules on a worker thread, for callers that must not wait on the service.
+        /// </summary>
+        public static System.Threading.Tasks.Task<bool> UpdateUsedModulesAsync(LicenseModules module)
+        {
+            return System.Threading.Tasks.Task.Run(() => new TorveVo().UpdateUsedModules(module));
+        }
+
         public bool UpdateUsedModules(LicenseModules module)
         {
 

@@ -15,7 +15,10 @@ namespace RalnoRa.Utils
 			ItemSerialNumbers,
 			XDRetail,
 			PowerOn,
-			XD360
+			XD360,
+			BRNFCe,
+			BRNFe,
+			BRSAT
 		}
 
 		/// <summary>

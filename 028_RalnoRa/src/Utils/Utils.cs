@@ -16,6 +16,35 @@ namespace RalnoRa.Utils
         /// <summary>
         /// Remove diacritics from string
         /// </summary>
+        /// <summary>
+        /// Documents need a validated ATCUD in Portugal, except under perpetual licences whose
+        /// active protection ended before the ATCUD date (they carry no ATCUD).
+        /// </summary>
+        public static bool NeedATCUDValidation()
+        {
+            return SolroMex.ClientCountryCode == (int)Constant.Country.Portugal
+                && !(SolroMex.BusinessModel == 0 && SolroMex.XDActiveProtectionDate < Constant.ATCUD_AP_DATE);
+        }
+
+        /// <summary>
+        /// True when the file exists and no other process still holds it open for writing.
+        /// </summary>
+        public static bool IsFileReady(string path)
+        {
+            try
+            {
+                if (!System.IO.File.Exists(path)) return false;
+                using (System.IO.FileStream stream = System.IO.File.Open(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None))
+                {
+                    return stream.Length > 0;
+                }
+            }
+            catch (System.IO.IOException)
+            {
+                return false;
+            }
+        }
+
         public static string RemoveDiacritics(string text)
         {
             var normalizedString = text.Normalize(NormalizationForm.FormD);

@@ -25,6 +25,7 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(4022)]
 		Saturday = 0x20,
 		[EnumDisplayName(4023)]
-		Sunday = 0x40
+		Sunday = 0x40,
+		None = 0
 	}
 }

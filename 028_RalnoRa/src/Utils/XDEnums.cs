@@ -74,14 +74,16 @@ namespace RalnoRa.Utils
 	public enum Gateway
 	{
 		Unicast,
-		Multicast
+		Multicast,
+		PC
 	}
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum HoldingTaxTypes
 	{
 		[EnumDisplayName(30492)] Unknown,
 		[EnumDisplayName(30493)] FinalConsumer,
-		[EnumDisplayName(30494)] TaxableIva
+		[EnumDisplayName(30494)] TaxableIva,
+		Public
 	}
 
 	public interface ICachedViewModel
@@ -483,7 +485,10 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30774)] DE = 12,
 		[EnumDisplayName(30775)] OU = 13,
 		[EnumDisplayName(32926)] RB = 14,
-        [EnumDisplayName(39248)] CI = 15
+        [EnumDisplayName(39248)] CI = 15,
+		MW = 16,
+		PX = 17,
+		TA = 18
 	}
 
 	/// <summary>
@@ -507,7 +512,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(39868)] DaysAfterDate = 0,
 		[EnumDisplayName(39869)] DayOfTheWeek = 1,
-		[EnumDisplayName(39870)] DayOfTheMonthAfter = 2
+		[EnumDisplayName(39870)] DayOfTheMonthAfter = 2,
+		ImmediatePayment = 3
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -575,7 +581,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(37079)] Immediate = 1,
 		[EnumDisplayName(37080)] Voucher = 2,
-		[EnumDisplayName(37107)] CheckingAccount = 3
+		[EnumDisplayName(37107)] CheckingAccount = 3,
+		LoyaltySystem = 4
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -647,7 +654,8 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(32009)] P,
 		[EnumDisplayName(32010)] A,
 		[EnumDisplayName(32011)] S,
-		[EnumDisplayName(32012)] T
+		[EnumDisplayName(32012)] T,
+		B
 	}
 
 	public enum ProductionState
@@ -1013,7 +1021,8 @@ namespace RalnoRa.Utils
 	public enum TreeDerivationMode{
 		Selfreference,
 		ChildNodesSelector,
-		HierarchicalDataTemplate
+		HierarchicalDataTemplate,
+		NODE_SCHEMA
 	}
 
 	public enum UpdateType{
@@ -1034,6 +1043,7 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(38797)] Both = 0,
 		[EnumDisplayName(38798)] User,
-		[EnumDisplayName(38799)] Seller
+		[EnumDisplayName(38799)] Seller,
+		None
 	}	
 }

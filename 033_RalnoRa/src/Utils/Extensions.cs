@@ -3,7 +3,7 @@ using System;
 using System.Text;
 
 namespace RalnoRa.Utils {
-    internal static partial class Extensions {
+    public static partial class Extensions {
         /// <summary>
         /// Function <c>ToBase64</c> converts string value to its base64 encoded string
         /// </summary>

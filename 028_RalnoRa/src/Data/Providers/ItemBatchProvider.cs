@@ -45,7 +45,7 @@ namespace RalnoRa.Data.Providers
 
         // Extended properties are kept only on MySql, so they are removed only there, after the
         // row delete has run.
-        if (_currentDb.DbType == DbTypes.MySql)
+        if (_currentDb.DbType == Utils.DbTypes.MySql)
         {
           ExtendableObjectDataProvider<ItemBatch> extendedPropertyProvider = new ExtendableObjectDataProvider<ItemBatch>();
 
@@ -343,7 +343,7 @@ namespace RalnoRa.Data.Providers
 
           // Extended properties are read only on MySql, and only once for each entry. Destination
           // copies take them through Clone.
-          if (_currentDb.DbType == DbTypes.MySql)
+          if (_currentDb.DbType == Utils.DbTypes.MySql)
           {
             ExtendableObjectDataProvider<ItemBatch> extendedPropertyProvider = new ExtendableObjectDataProvider<ItemBatch>();
 
@@ -498,7 +498,7 @@ namespace RalnoRa.Data.Providers
       // Execute query
       _currentDb.ExecuteCommand(sql, param);
 
-      if (_currentDb.DbType == DbTypes.MySql)
+      if (_currentDb.DbType == Utils.DbTypes.MySql)
       {
         ExtendableObjectDataProvider<ItemBatch> extendedPropertyProvider = new ExtendableObjectDataProvider<ItemBatch>();
 
@@ -525,7 +525,7 @@ namespace RalnoRa.Data.Providers
       // Execute query!
       _currentDb.ExecuteCommand(sql, param);
 
-      if (_currentDb.DbType == DbTypes.MySql)
+      if (_currentDb.DbType == Utils.DbTypes.MySql)
       {
         ExtendableObjectDataProvider<ItemBatch> extendedPropertyProvider = new ExtendableObjectDataProvider<ItemBatch>();
 
@@ -652,7 +652,7 @@ namespace RalnoRa.Data.Providers
 
       // Concatenation differs by engine: the || operator is used for SQLite and Concat for MySql.
       // The choice is read from the ini file, not from this provider's connection.
-      if (Utils.IniFile.DbType != DbTypes.MySql)
+      if (Utils.IniFile.DbType != Utils.DbTypes.MySql)
       {
         terminal = "xconfigdocumentstypes.KeyId || ' ' || documentsBodys.SerieId || '/' || documentsBodys.Number ";
       }
@@ -870,7 +870,7 @@ namespace RalnoRa.Data.Providers
               itemBatch.BatchType = Utils.GlobalVars.GlobalBatchTypes[itemBatch.BatchTypeId];
             }
 
-            if (_currentDb.DbType == DbTypes.MySql)
+            if (_currentDb.DbType == Utils.DbTypes.MySql)
             {
               extendedPropertyProvider.Fill(ref itemBatch);
             }
