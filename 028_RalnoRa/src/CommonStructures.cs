@@ -32,6 +32,10 @@ namespace RalnoRa.Entities
 					this._taxIncludedPrice = value;
 				}
 			}
+			public decimal GetPrice(bool taxIncluded)
+			{
+				return taxIncluded ? this._taxIncludedPrice : this._netPrice;
+			}
 		}
 		public struct PriceLines
 		{

@@ -160,7 +160,7 @@ namespace RalnoRa.Business
             entity.IsDelivery = 0;
             entity.IsDeliveryTax = 0;
             entity.IsCustomerVat = 0;
-            entity.IsDiscountValue = 0;
+            entity.IsDiscountValue = false;
             entity.DeliveryTaxId = 0;
             entity.EmployeeId = 0;
             entity.DeliveryEmployeeId = 0;

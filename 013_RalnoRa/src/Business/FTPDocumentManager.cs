@@ -67,7 +67,7 @@ namespace RalnoRa.Business
 		/// Runs the upload on a background thread. Errors are logged inside UploadDocumentSync, not
 		/// returned to the caller.
 		/// </summary>
-		public void UploadDocument(Document document, IDocumentPrinter printingEngine)
+		public void UploadDocument(Entities.Document document, IDocumentPrinter printingEngine)
         {
 			this.backgroundWorker = new BackgroundWorker();
 			this.backgroundWorker.DoWork += (sender, e) =>
@@ -77,7 +77,7 @@ namespace RalnoRa.Business
 			this.backgroundWorker.RunWorkerAsync();
 		}
 
-		public void UploadDocumentSync(Document document, IDocumentPrinter printingEngine)
+		public void UploadDocumentSync(Entities.Document document, IDocumentPrinter printingEngine)
         {
             if (Debugger.IsAttached)
                 return;

@@ -726,7 +726,7 @@ namespace RalnoRa.Data
                 DocumentsRelationsProvider documentsRelationsProvider = new DocumentsRelationsProvider(_currentDb);
                 // Relations are looked up by the number, series and type of the built document,
                 // not by the id used for the search.
-                var listaPaiFilho = documentsRelationsProvider.GetAllForDocument(((Document)document).Number, document.Series, document.Type);
+                var listaPaiFilho = documentsRelationsProvider.GetAllForDocument(((Entities.Document)document).Number, document.Series, document.Type);
 
                 if (listaPaiFilho.Count > 0)
                 {
@@ -835,7 +835,7 @@ namespace RalnoRa.Data
 
                 // Relations are again looked up by the built document's number, series and type.
                 DocumentsRelationsProvider documentsRelationsProvider = new DocumentsRelationsProvider(_currentDb);
-                var listaPaiFilho = documentsRelationsProvider.GetAllForDocument(((Document)document).Number, document.Series, document.Type);
+                var listaPaiFilho = documentsRelationsProvider.GetAllForDocument(((Entities.Document)document).Number, document.Series, document.Type);
 
                 if (listaPaiFilho.Count > 0)
                 {

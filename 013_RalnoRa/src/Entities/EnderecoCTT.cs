@@ -10,6 +10,11 @@ namespace RalnoRa.Entities
         public string Arruamento { get; set; }
 
         /// <summary>
+        /// All the streets an online postal code lookup returned.
+        /// </summary>
+        public string[] Arruamentos { get; set; }
+
+        /// <summary>
         /// Upper-cases with the current culture. Null or empty fields are left as they are.
         /// Arruamento keeps its case.
         /// </summary>

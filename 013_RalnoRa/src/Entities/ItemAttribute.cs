@@ -26,6 +26,11 @@ namespace RalnoRa.Entities
 
         public bool AskPrice { get; set; }
 
+        /// <summary>
+        /// The value picked for the attribute when a variant is chosen.
+        /// </summary>
+        public int SelectedValueId { get; set; }
+
         public override string ToString()
         {
             return Name;

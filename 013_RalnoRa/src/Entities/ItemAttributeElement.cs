@@ -54,6 +54,21 @@ namespace RalnoRa.Entities
             set => _attributeValue = value;
         }
 
+        /// <summary>
+        /// Name of the attribute, from the configured attributes.
+        /// </summary>
+        public string AttributeName
+        {
+            get
+            {
+                ItemAttribute attribute = null;
+                if (GlobalVars.GlobalDicItemAttribute != null) {
+                    GlobalVars.GlobalDicItemAttribute.TryGetValue(ItemAttributeId, out attribute);
+                }
+                return attribute?.Name;
+            }
+        }
+
         public override string ToString()
         {
             return ItemAttributeId.ToString() + ValueSeparator + ItemAttributeValueId;

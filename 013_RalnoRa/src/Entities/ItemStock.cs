@@ -26,6 +26,18 @@ namespace RalnoRa.Entities
 
         public decimal SupplierConsignmentQuantity { get; set; }
 
+        /// <summary>
+        /// Quantity on hand in the warehouse, the one sales take from.
+        /// </summary>
+        public decimal WarehouseExistentQuantity => AvailableQuantity;
+
+        /// <summary>
+        /// Below this quantity the item is to be restocked (by RestockQuantity).
+        /// </summary>
+        public decimal MinimumQuantity { get; set; }
+
+        public decimal RestockQuantity { get; set; }
+
         public decimal LastCostPrice { get; set; }
 
         public decimal AverageCostPrice { get; set; }

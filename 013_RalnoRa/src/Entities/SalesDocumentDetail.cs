@@ -336,7 +336,7 @@ namespace RalnoRa.Entities
         /// A copy of the line. deepCopy gives it its own item, tax, measures and components;
         /// keepReferences keeps (a copy of) the line references, else they are dropped.
         /// </summary>
-        public SalesDocumentDetail Clone(bool generateNewGuids, bool deepCopy, bool keepReferences)
+        public SalesDocumentDetail Clone(bool generateNewGuids, bool deepCopy = true, bool keepReferences = true)
         {
             var clone = (SalesDocumentDetail)MemberwiseClone();
             clone.PropertyChanged = null;

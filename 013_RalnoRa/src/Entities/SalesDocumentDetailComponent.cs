@@ -14,6 +14,11 @@ namespace RalnoRa.Entities
         /// </summary>
         public string ComponentBelongs { get; set; }
 
+        /// <summary>
+        /// Reference to the origin line the component was copied from.
+        /// </summary>
+        public DocumentReferenceBE Reference { get; set; }
+
         public new SalesDocumentDetailComponent Clone(bool generateNewGuid)
         {
             var clone = (SalesDocumentDetailComponent)base.Clone(generateNewGuid);

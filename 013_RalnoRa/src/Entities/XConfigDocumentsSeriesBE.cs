@@ -1136,6 +1136,12 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// Contingency indicator of the series communicated to the tax authority (0: none, 1:
+        /// normal series, other: contingency series).
+        /// </summary>
+        public int ContingencyIndicator { get; set; }
+
+        /// <summary>
         /// Carries no display attributes of its own. Lists show it through
         /// CertificationApplicationHolder.
         /// </summary>

@@ -138,7 +138,7 @@ namespace RalnoRa.Business
         /// Uses the document's own type entity when set, else looks it up by id; a null type here
         /// throws when the dates are computed.
         /// </summary>
-        public void Init(Document document)
+        public void Init(Entities.Document document)
         {
             XConfigDocumentsTypesBE type = null;
             if (document.TypeEntity != null)

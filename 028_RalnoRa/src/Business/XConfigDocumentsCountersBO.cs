@@ -179,7 +179,7 @@ namespace RalnoRa.Business
 		/// <param name="xconf">the xconfig object</param>
 		/// <param name="hasTaxIncludedPrices">whether prices include tax</param>
 		/// <returns>a object with the information</returns>
-		public XConfigDocumentsCountersBE GetDocumentCounter( Document doc, XConfigBE xconf, Boolean hasTaxIncludedPrices )
+		public XConfigDocumentsCountersBE GetDocumentCounter( Entities.Document doc, XConfigBE xconf, Boolean hasTaxIncludedPrices )
 		{
 			VerifyAndLockCounter( doc.Type, doc.Series );
 			XConfigDocumentsCountersBE x = DbSelect( doc.Type, doc.Series );

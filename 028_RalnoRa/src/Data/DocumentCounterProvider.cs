@@ -515,7 +515,7 @@ namespace RalnoRa.Data
             return counter;
         }
 
-        public XConfigDocumentsCountersBE GetDocumentCounter(Document doc, bool hasTaxIncludedPrices)
+        public XConfigDocumentsCountersBE GetDocumentCounter(Entities.Document doc, bool hasTaxIncludedPrices)
         {
             // Só este terminal pode ler o contador
             this.VerifyAndLockCounter(doc.Type, doc.Series);

@@ -117,7 +117,7 @@ namespace RalnoRa.Data
 
                             if (!dataRow.IsNull("IsDiscountValue"))
                             {
-                                item.IsDiscountValue = Convert.ToInt32(dataRow["IsDiscountValue"].ToString());
+                                item.IsDiscountValue = Convert.ToInt32(dataRow["IsDiscountValue"].ToString()) != 0;
                             }
 
                             if (!dataRow.IsNull("CustomerPhone"))

@@ -19,7 +19,7 @@ namespace RalnoRa.Entities
     [ClassTranslation(31910, 32019)]
     [DescriptionField("Name")]
     [HasSensitiveData()]
-    public class Entity : Account, IEntityGeoLocalize
+    public partial class Entity : Account, IEntityGeoLocalize
     {
         #region Constructor
 

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// An appointment of the scheduler: its time, the entity it is for, the resources it takes and,
+    /// for interventions, the intervention it belongs to.
+    /// </summary>
+    public class AppointmentBE
+    {
+        public AppointmentBE()
+        {
+            ResourceIds = new List<int>();
+        }
+
+        public int Id { get; set; }
+        public string Subject { get; set; }
+        public string Description { get; set; }
+        public string Location { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
+        public bool AllDay { get; set; }
+        public int Status { get; set; }
+        public int Label { get; set; }
+        public int EventType { get; set; }
+        public string RecurrenceInfo { get; set; }
+        public string ReminderInfo { get; set; }
+        public int ResourceId { get; set; }
+        public List<int> ResourceIds { get; set; }
+        public string EntityKeyId { get; set; }
+        public string EntityName { get; set; }
+        public string EntityType { get; set; }
+        public Guid InterventionGuid { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// A zone of boards (tables) of a sale area: boards InitialValue to FinalValue sell at price
+    /// line ItemPrice, for the given terminal and employees.
+    /// </summary>
+    public class BoardZoneBE
+    {
+        public int Id { get; set; }
+        public string Description { get; set; }
+        public int Terminal { get; set; }
+        public int InitialValue { get; set; }
+        public int FinalValue { get; set; }
+        public int ItemPrice { get; set; }
+        public bool UseAlternativeTax { get; set; }
+        public string AuthorizedEmployees { get; set; }
+        public string AuthorizedTerminals { get; set; }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// A movement of a business account: an amount into (debit) or out of (credit) the account,
+    /// from a document payment or entered by hand, with the document it comes from.
+    /// </summary>
+    public class BusinessAccountLedgerBE
+    {
+        public BusinessAccountLedgerBE()
+        {
+            CurrencyId = 1;
+            CurrencyRate = 1;
+        }
+
+        public int Id { get; set; }
+        public int BusinessAccountId { get; set; }
+        public decimal Amount { get; set; }
+        public BalanceTypes BalanceType { get; set; }
+        public CashierMovementType MovementType { get; set; }
+        public int AccountHeadingId { get; set; }
+        public int AccountCategoryId { get; set; }
+        public string Comments { get; set; }
+        public string DocReferences { get; set; }
+
+        public DateTime CreationDate { get; set; }
+        public int CreationUserId { get; set; }
+        public string CreatedBy { get; set; }
+        public DateTime PaymentDate { get; set; }
+        public DateTime ApplicationSessionDate { get; set; }
+        public int Terminal { get; set; }
+        public int Shift { get; set; }
+
+        public int CurrencyId { get; set; }
+        public decimal CurrencyRate { get; set; }
+        public int PaymentTypeId { get; set; }
+        public Guid PaymentDetailGuid { get; set; }
+
+        public Guid DocumentGuid { get; set; }
+        public int DocumentTypeId { get; set; }
+        public int DocumentSerieId { get; set; }
+        public int DocumentNumber { get; set; }
+        public bool DocumentIsDeposited { get; set; }
+        public string EntityKeyId { get; set; }
+        public int EntityType { get; set; }
+
+        public bool IsManual { get; set; }
+        public bool IsPending { get; set; }
+        public bool IsReconciled { get; set; }
+
+        /// <summary>
+        /// The movement this one transfers or reverses.
+        /// </summary>
+        public int OriginalTransferId { get; set; }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// A CRM task done or planned for a customer: who is in charge, its state, priority and dates.
+    /// </summary>
+    public class CRM_HistoryBE
+    {
+        public int Id { get; set; }
+        public string CustomerKeyId { get; set; }
+        public string CustomerName { get; set; }
+        public int Task_Id { get; set; }
+        public string TaskDescription { get; set; }
+        public int User { get; set; }
+        public string UserName { get; set; }
+        public int InChargeUserId { get; set; }
+        public string InChargeUserName { get; set; }
+        public int StateId { get; set; }
+        public string StateDescription { get; set; }
+        public int PriorityId { get; set; }
+        public string PriorityDescription { get; set; }
+        public string Obs { get; set; }
+        public DateTime Date { get; set; }
+        public DateTime Time { get; set; }
+        public DateTime EndDate { get; set; }
+        public DateTime EndTime { get; set; }
+    }
+}

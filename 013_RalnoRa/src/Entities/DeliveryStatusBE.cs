@@ -1,0 +1,69 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// The delivery state of an order (DeliveryStatus): the document, the customer and where to
+    /// deliver, who takes it, the amounts and the order, production and delivery times; online
+    /// platforms add their order ids.
+    /// </summary>
+    public class DeliveryStatusBE
+    {
+        public int Id { get; set; }
+        public int TerminalId { get; set; }
+        public Guid HeaderGuid { get; set; }
+        public int DocType { get; set; }
+        public int DocSerie { get; set; }
+        public int DocNumber { get; set; }
+        public int DocOrderNumber { get; set; }
+        public int BoardNumber { get; set; }
+        public DateTime SessionDate { get; set; }
+        public int CustomerId { get; set; }
+        public string CustomerKeyId { get; set; }
+        public string CustomerName { get; set; }
+        public string CustomerPhone { get; set; }
+        public string CustomerAddress { get; set; }
+        public int CustomerAddressId { get; set; }
+        public string CustomerObs { get; set; }
+        public string CustomerVat { get; set; }
+        public int IsCustomerVat { get; set; }
+        public int IsDelivery { get; set; }
+        public int IsDeliveryTax { get; set; }
+        public int DeliveryTaxId { get; set; }
+        public decimal DeliveryTaxValue { get; set; }
+        public int EmployeeId { get; set; }
+        public string EmployeeName { get; set; }
+        public int DeliveryEmployeeId { get; set; }
+        public string DeliveryEmployeeName { get; set; }
+        public string DeliveryEmployeePhone { get; set; }
+        public int DeliveryStatus { get; set; }
+        public string PaymentTypeId { get; set; }
+        public string PaymentTypeValue { get; set; }
+        public string PaymentObs { get; set; }
+        public decimal SubtotalValue { get; set; }
+        public bool IsDiscountValue { get; set; }
+        public decimal DiscountValue { get; set; }
+        public decimal LineDiscountsValue { get; set; }
+        public decimal TotalValue { get; set; }
+        public decimal ExchangeValue { get; set; }
+        public decimal DiferenceValue { get; set; }
+        public decimal AnnulmentValue { get; set; }
+        public decimal RepiqueValue { get; set; }
+        public DateTime OrderDate { get; set; }
+        public DateTime DeliveryDate { get; set; }
+        public DateTime CloseDate { get; set; }
+        public int ProductionTime { get; set; }
+        public int DeliveryTime { get; set; }
+        public bool IsSchedule { get; set; }
+        public string ReasonCancellation { get; set; }
+        public int Type { get; set; }
+        public int ExtenderType { get; set; }
+        public string ExternalOrderDisplayId { get; set; }
+        public string ExternalOrderCorrelationId { get; set; }
+        public string PlatformExtraInfo { get; set; }
+        public string OrderDateText { get; set; }
+        public string DeliveryDateText { get; set; }
+        public string TotalValueText { get; set; }
+        public bool IsSelectedDH { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// A report a terminal offers: its name, location and parameters.
+    /// </summary>
+    public class ReportBE
+    {
+        public int Id { get; set; }
+        public int TerminalId { get; set; }
+        public string Name { get; set; }
+        public string ReportURI { get; set; }
+        public string Parameters { get; set; }
+        public bool Visible { get; set; }
+    }
+}
