@@ -6,7 +6,6 @@ using System.Web;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using System.Data.Common;
-using RalnoRa.Utils.Data;
 using Mono.Data.Sqlite;
 
 namespace RalnoRa.Data

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.SAFT;
-using RalnoRa.Localization;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
