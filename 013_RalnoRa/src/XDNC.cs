@@ -731,7 +731,12 @@ namespace RalnoRa
             /// <summary>
             /// Used in the EDI, indicates that the current EDI detail has been already merged into the list.
             /// </summary>
-            Merged = 3
+            Merged = 3,
+
+            /// <summary>
+            /// A detail taken out of the list; it is skipped by totals, counts and stock checks.
+            /// </summary>
+            Removed = 4
         }
 
         /// <summary>

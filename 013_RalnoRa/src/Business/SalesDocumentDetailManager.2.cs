@@ -42,7 +42,7 @@ namespace RalnoRa.Business
                         // done, so this line only gets the "after" discount.
                         existOtrherDetail = _documentManager.CurrentDocument.Details.Any(x => x.Guid != currentDetail.Guid
                                                 && x.ItemKeyId == currentDetail.ItemKeyId
-                                                && x.State != DetailStateType.Delete && x.Quantity == (afterQuantity - 1)
+                                                && x.State != DetailStateType.Removed && x.Quantity == (afterQuantity - 1)
                                                 && x.DiscountPercent.TotalPercentage == 0);
                         // Splits only before commit and only for more than one unit. Example:
                         // quantity 5 with afterQuantity 3 leaves 2 units here and moves (5 - 3) +

@@ -193,7 +193,7 @@ namespace RalnoRa.Business
         {
             // Only the last line is changed, and only while it is still in the Inserted state.
             // Saved lines keep their discount.
-            if (_document.Details.Count > 0 && _document.Details[_document.Details.Count - 1].State == ObjectState.Inserted)
+            if (_document.Details.Count > 0 && _document.Details[_document.Details.Count - 1].State == DetailStateType.New)
             {
                 var lastDetail = _document.Details[_document.Details.Count - 1];
                 // The detail manager must be bound to the line before the discount is set on it.

@@ -810,7 +810,7 @@ namespace RalnoRa.Business
                         var salesDocumentDetail = detail;
 
                         // The undefined entry line and service items are skipped.
-                        if (salesDocumentDetail.State != DetailStateType.Undefined && salesDocumentDetail.Item.ItemType != (int)ItemTypeEnum.Service)
+                        if (salesDocumentDetail.State != DetailStateType.New && salesDocumentDetail.Item.ItemType != (int)ItemTypeEnum.Service)
                         {
                             // Recalculation of the documen, ignores LOT stock validations.
                             DetailManager.Init(salesDocumentDetail, false, true);
@@ -871,7 +871,7 @@ namespace RalnoRa.Business
                         // entry line is re-initialised when it is last; otherwise a fresh line is
                         // initialised.
                         SalesDocumentDetail detail = CurrentDocument.Details[CurrentDocument.Details.Count - 1];
-                        if (detail != null && detail.State == DetailStateType.Undefined)
+                        if (detail != null && detail.State == DetailStateType.New)
                         {
                             DetailManager.Init(detail, false, true);
                         }

@@ -186,7 +186,7 @@ namespace RalnoRa.Business
                         item.DestinationWarehouse = 0;
                 }
             }
-            if (_document.Details.Count >= 1 && _document.Details[_document.Details.Count - 1].State == ObjectStatus.New)
+            if (_document.Details.Count >= 1 && _document.Details[_document.Details.Count - 1].State == DetailStateType.New)
             {
                 _document.Details.RemoveAt(_document.Details.Count - 1);
             }
@@ -495,7 +495,7 @@ namespace RalnoRa.Business
 
         private ObservableCollection<SalesDocumentDetail> GetNewListForCommitedDetails(ObservableCollection<SalesDocumentDetail> details)
         {
-            if (details != null && details.Count >= 1 && details[details.Count - 1].State == ObjectStatus.New)
+            if (details != null && details.Count >= 1 && details[details.Count - 1].State == DetailStateType.New)
             {
                 // Removes from the collection passed in, then copies it. A null collection throws
                 // from the ObservableCollection constructor.

@@ -247,7 +247,7 @@ namespace RalnoRa.Business
                     {
                         eligibleProducts.Add(detail);
                     }
-                    else if (detail.State != DocumentStateCode.New)
+                    else if (detail.State != DetailStateType.New)
                     {
                         thereIsANonEligibleProduct = true;
                     }
@@ -584,7 +584,7 @@ namespace RalnoRa.Business
                                 // A last line still in the New state is removed before the surety
                                 // line is created.
                                 var lastDetail = allDetails.Last();
-                                if (lastDetail.State == DocumentStateCode.New)
+                                if (lastDetail.State == DetailStateType.New)
                                 {
                                     allDetails.Remove(lastDetail);
                                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
-using RalnoRa.Util;
 
 namespace RalnoRa.Data
 {

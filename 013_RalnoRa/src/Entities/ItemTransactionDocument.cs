@@ -543,7 +543,7 @@ namespace RalnoRa.Entities {
         internal int ItemLineCount (Guid currentDetailGuid) {
             // returns the number of detail lines, that are not the current one and are not given IcitemTypes and are not void.
             return Details.Count (x => x.Item != null && x.Item.ItemType != (int)ItemTypeEnum.Promotion && x.Item.ItemType != (int)ItemTypeEnum.BundleRelationship && x.Guid != currentDetailGuid
-                && x.State != DetailState.Void);
+                && x.State != DetailStateType.Removed);
         }
 
         [DBField (false)]
@@ -552,7 +552,7 @@ namespace RalnoRa.Entities {
             && (x.Item.ItemType != (int)ItemTypeEnum.Service || FlagSettingsManager.HasFlag (AdvancedFlags.IncludeServiceItemsInItemCount))
             && x.Item.ItemType != (int)ItemTypeEnum.OutCredit && x.Item.ItemType != (int)ItemTypeEnum.BundleRelationship && x.Item.ItemType != (int)ItemTypeEnum.BundleChildren && x.Item.ItemType != (int)ItemTypeEnum.InCredit
             && x.Item.ItemType != (int)ItemTypeEnum.ConsignmentContract
-            && x.Item.ItemType != (int)ItemTypeEnum.PaymentFee && x.State != DetailState.Void).Sum (x => (x.Item.ItemType == (int)ItemTypeEnum.SerialNumber) && (x.Quantity > 0) ? 1 : x.Quantity);
+            && x.Item.ItemType != (int)ItemTypeEnum.PaymentFee && x.State != DetailStateType.Removed).Sum (x => (x.Item.ItemType == (int)ItemTypeEnum.SerialNumber) && (x.Quantity > 0) ? 1 : x.Quantity);
         }
 
         SalesDocumentExtraInfo _extraInfo = new SalesDocumentExtraInfo ();

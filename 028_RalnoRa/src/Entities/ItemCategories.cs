@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using RalnoRa.Entities;
-using RalnoRa.Localization;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 

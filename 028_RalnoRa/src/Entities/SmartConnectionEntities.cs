@@ -9,7 +9,16 @@ namespace RalnoRa.Entities
         XDItems = 2,
         KitchenDisplay = 3,
         XDService = 4,
-        XDSAT = 5
+        XDSAT = 5,
+        XDCloud = 6,
+        XDSoba = 7,
+        IAInvoice = 8,
+        ZENSALIA = 9,
+        Scale = 10,
+        CardReader = 11,
+        CashDrawer = 12,
+        CashMoneySelfPayment = 13,
+        CashMoneyChangeSaloio = 14
     }
 
     public enum SmartConnectionServer

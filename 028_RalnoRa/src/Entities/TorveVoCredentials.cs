@@ -5,7 +5,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
 {
-	public class TorveVoCredentials
+	public class TorveVoCredentials : SmartConnection
 	{
 		string credentialId;
 		string username;
@@ -55,13 +55,13 @@ namespace RalnoRa.Entities
 			set { authorization = value; }
 		}
 
-		public bool Active
+		public override bool Active
 		{
 			get { return active; }
 			set { active = value; }
 		}
 
-		public bool IsExpired
+		public override bool IsExpired
 		{
 			get{
 				return (default(DateTime).ToUnix(DateTime.Now) >= expirationDate) && !Active;
@@ -74,7 +74,7 @@ namespace RalnoRa.Entities
 			set { expirationDate = value; }
 		}
 
-		public SmartConnectionType Type
+		public override SmartConnectionType Type
 		{
 			get { return _type; }
 			set { _type = value; }
@@ -112,9 +112,29 @@ namespace RalnoRa.Entities
 			set { _isChanged = value; }
 		}
 
-		public TorveVoCredentials Clone()
+		[JsonIgnore]
+		public override string CredentialDescription
+		{
+			get { return Username; }
+		}
+
+		[JsonIgnore]
+		public override string CredentialExtraDescription
+		{
+			get { return ExpirationDateHolder; }
+		}
+
+		public override SmartConnection Clone()
 		{
 			return (TorveVoCredentials)MemberwiseClone();
+		}
+
+		/// <summary>
+		/// The same credential: same CredentialId and type.
+		/// </summary>
+		public override bool IsEqual(object obj)
+		{
+			return obj is TorveVoCredentials other && other.CredentialId == CredentialId && other.Type == Type;
 		}
 
 		public static SmartConnectionServer ServerOf(int type)

@@ -2,7 +2,6 @@ namespace RalnoRa.Entities.SMS
 {
     using Newtonsoft.Json;
     using System;
-    using RalnoRa.Entities.Contacts;
     using RalnoRa.Utils;
 
     /// <summary>

@@ -8,7 +8,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
     /// The manager for the SAT fiscal device. Requests are accepted only on the terminal configured
     /// as the SAT server.
     /// </summary>
-    public class SatTransactionOperationManager : TransactionOperationManagerBase<Client.ITransactionalOperationClient, OperationMessage, OperationResponseMessage>
+    public class SatTransactionOperationManager : TransactionOperationManagerBase<ITransactionalOperationClient, OperationMessage, OperationResponseMessage>
     {
 
         public SatTransactionOperationManager(string identifier) : base(identifier)

@@ -1,0 +1,12 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// Marks the property that holds the latitude of the object's position.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
+    public class Latitude : Attribute
+    {
+    }
+}
