@@ -1,6 +1,6 @@
 using System;
 using RalnoRa.Utils;
-namespace RalnoRa
+namespace RalnoRa.Entities
 {
 	public static class CommonStructures
 	{

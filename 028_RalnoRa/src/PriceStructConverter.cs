@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using System.IO;
+using RalnoRa.Entities;
 
 namespace RalnoRa
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Data;
 
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 
 using RalnoRa.Utils.Exceptions;
 using static RalnoRa.Utils.Localization;

@@ -5,7 +5,7 @@ using System.Drawing.Imaging;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 

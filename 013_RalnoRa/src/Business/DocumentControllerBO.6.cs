@@ -7,7 +7,7 @@ using RalnoRa.Framework;
 using System.Xml.Serialization;
 using RalnoRa.Utils;
 using RalnoRa.Business.BoardZoneArea;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using System.Xml.Linq;
 using RalnoRa.BL.PrintServices;
 using RalnoRa.Utils.PrintServices;

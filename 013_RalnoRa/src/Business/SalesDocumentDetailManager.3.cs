@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

@@ -8,7 +8,7 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Utils.Constants;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 
 namespace RalnoRa.Business
 {

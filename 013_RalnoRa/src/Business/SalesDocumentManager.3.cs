@@ -7,7 +7,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.EF.AppServer;
 
 namespace RalnoRa.Business

@@ -12,7 +12,7 @@ using RalnoRa.Business.Exceptions;
 using RalnoRa.Business.SyncProvider;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.Items;
 using RalnoRa.Entities.Kits;
 using RalnoRa.Entities.Transactions.Financial;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Entities;
-using CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Localization;
 using System.Collections.ObjectModel;

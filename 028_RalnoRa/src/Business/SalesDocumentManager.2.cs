@@ -1,7 +1,7 @@
 namespace RalnoRa.Business
 {
     using AccountingSoftware;
-    using CommonStructures;
+    using static RalnoRa.Entities.CommonStructures;
     using Data;
     using Entities;
     using Framework;

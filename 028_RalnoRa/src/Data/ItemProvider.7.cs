@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using System.Data.Common;
 
 namespace RalnoRa.Data

@@ -212,7 +212,7 @@ namespace RalnoRa.Entities
         /// </summary>
         [DBField(false)]
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
-        public RalnoRa.CommonStructures.ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey { get; set; }
+        public RalnoRa.Entities.CommonStructures.ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey { get; set; }
 		#endregion
 	}
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using RalnoRa.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.SAFT;
 using RalnoRa.Localization;
 using RalnoRa.Utils;

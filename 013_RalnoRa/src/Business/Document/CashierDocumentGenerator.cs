@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 

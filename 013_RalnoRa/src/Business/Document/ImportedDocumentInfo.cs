@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 
 namespace RalnoRa.Business.Document
 {

@@ -6,7 +6,7 @@ using System.Xml;
 using System.Text.RegularExpressions;
 using RalnoRa.Utils;
 using System.Data;
-using CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Business.BankingFilesConversionHelper;
 using RalnoRa.jnsaft_syntec;
 

@@ -9,7 +9,7 @@ using System.Xml;
 using RalnoRa.Entities;
 using RalnoRa.Entities.SQL;
 using System.Data.SqlClient;
-using CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using System.Xml.Serialization;
 
 using System.Web;
