@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Extendable_Interfaces;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Data;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using MySql.Data.MySqlClient;
-using RalnoRa.Core.Process;
-using RalnoRa.Core;
 
 namespace RalnoRa.Data
 {

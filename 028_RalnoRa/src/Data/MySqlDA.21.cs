@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using RalnoRa.Utils;
 using MySql.Data.MySqlClient;
-using Database;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Data

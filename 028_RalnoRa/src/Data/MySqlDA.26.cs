@@ -8,11 +8,9 @@ using System.Data.SqlClient;
 using MySql.Data.MySqlClient;
 
 using Npgsql;
-using HigLabo.Mail;
 
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using CSScriptLibrary;
 
 namespace RalnoRa.Data
 {

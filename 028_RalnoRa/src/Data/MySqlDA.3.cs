@@ -4,9 +4,7 @@ using System.Data;
 using System.Collections.Generic;
 using System;
 using RalnoRa.Utils;
-using RalnoRa.Tax;
 using System.Linq;
-using RalnoRa.Model.Tax;
 
 namespace RalnoRa.Data
 {

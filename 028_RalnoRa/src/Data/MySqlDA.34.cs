@@ -4,9 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using RalnoRa.Entities;
-using RalnoRa.Localization;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Security;
 
 namespace RalnoRa.Data
 {

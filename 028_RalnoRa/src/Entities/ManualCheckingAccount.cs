@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using XDBusinessObjects;
-using RalnoRa.Config;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Entities;

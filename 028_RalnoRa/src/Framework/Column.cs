@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using Newtonsoft.Json;
 using RalnoRa.Utils;
-using RalnoRa.Utils.ColumnCustomSort;
+using static RalnoRa.Utils.ColumnCustomSort;
 
 namespace RalnoRa.Framework
 {

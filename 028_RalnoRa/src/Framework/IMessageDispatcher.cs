@@ -68,7 +68,19 @@ namespace RalnoRa.Framework
         /// <summary>
         /// Cancel the returned token source to close the waiting dialog.
         /// </summary>
-        CancellationTokenSource ShowWaitingDialog(string caption = null);
+        CancellationTokenSource ShowWaitingDialog(string caption = null, bool topmost = true);
+
+        /// <summary>
+        /// Shows a data request dialog with one control per item and writes the answers back into
+        /// the items when it is confirmed; true when confirmed. A width or height of 0 leaves the
+        /// dialog its own size.
+        /// </summary>
+        bool RequestData(string title, int width, int height, params Utils.BaseRequestItem[] values);
+
+        /// <summary>
+        /// Asks where to save a file; returns the chosen path, or null when cancelled.
+        /// </summary>
+        string ShowSaveFile(string folderPath, string fileName, string ext);
 	}
 
     public enum ViewMessageImage

@@ -181,6 +181,14 @@ namespace RalnoRa.Framework
             return null;
         }
 
+        /// <summary>
+        /// The same choice for a list of a MessageOption kind; the chosen option comes back as that kind.
+        /// </summary>
+        public static T ShowOptionsMessage<T>(bool allowCancel, string title, string caption, string message, List<T> options, T selected = null) where T : MessageOption
+        {
+            return ShowOptionsMessage(allowCancel, title, caption, message, options.ConvertAll(x => (MessageOption)x), selected) as T;
+        }
+
         public static List<MessageMultipleOption> ShowMultipleOptionsMessage(bool allowCancel, string title, string caption, List<MessageMultipleOption> options)
         {
             if (MessageDispatcher._dispatcher != null)
@@ -195,14 +203,66 @@ namespace RalnoRa.Framework
         /// Returns null when no dispatcher is set. Callers must check for null before cancelling or
         /// disposing the source.
         /// </summary>
-        public static CancellationTokenSource ShowWaitingDialog(string caption = null)
+        public static CancellationTokenSource ShowWaitingDialog(string caption = null, bool cancelAvailable = true)
         {
             if (MessageDispatcher._dispatcher != null)
             {
-                return _dispatcher.ShowWaitingDialog(caption);
+                return _dispatcher.ShowWaitingDialog(caption, cancelAvailable);
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// A waiting dialog with the given options, when the dispatcher offers one; null otherwise.
+        /// </summary>
+        public static CancellationTokenSource ShowWaitingWithOptions(WaitingDialogOptions options)
+        {
+            Interfaces.IExtendedWaitingDialog extended = _dispatcher as Interfaces.IExtendedWaitingDialog;
+            return extended == null ? null : extended.ShowWaitingWithOptions(options);
+        }
+
+        /// <summary>
+        /// Asks for the items' values (see IMessageDispatcher.RequestData); false when no dispatcher is
+        /// set.
+        /// </summary>
+        public static bool RequestData(string title, int width, int height, params Utils.BaseRequestItem[] values)
+        {
+            return _dispatcher != null && _dispatcher.RequestData(title, width, height, values);
+        }
+
+        public static bool RequestData(string title, params Utils.BaseRequestItem[] values)
+        {
+            return RequestData(title, 0, 0, values);
+        }
+
+        public static string ShowSaveFile(string folderPath, string fileName, string ext)
+        {
+            return _dispatcher == null ? null : _dispatcher.ShowSaveFile(folderPath, fileName, ext);
+        }
+
+        /// <summary>
+        /// Tells the user something without stopping the work: the notification is shown as a message
+        /// that does not wait for an answer.
+        /// </summary>
+        public static void Notify(string title, string message, MessageImage image, NotificationTarget target, int timeoutSeconds = 0)
+        {
+            ViewMessage(ToViewMessageImage(image), title, message);
+        }
+
+        private static ViewMessageImage ToViewMessageImage(MessageImage image)
+        {
+            switch (image)
+            {
+                case MessageImage.Error:
+                    return ViewMessageImage.Critical;
+                case MessageImage.Warning:
+                    return ViewMessageImage.Warning;
+                case MessageImage.Question:
+                    return ViewMessageImage.Question;
+                default:
+                    return ViewMessageImage.Information;
+            }
         }
     }
 }

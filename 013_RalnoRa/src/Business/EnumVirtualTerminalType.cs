@@ -1,0 +1,12 @@
+namespace RalnoRa.Business
+{
+    /// <summary>
+    /// The services that take a virtual terminal number.
+    /// </summary>
+    public enum EnumVirtualTerminalType
+    {
+        XDOrders,
+        TorleDor,
+        Airmenu
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using Newtonsoft.Json;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// A task set up to run on a schedule (a row of ScheduledTasks): when it runs, who is told, and
+    /// the settings of its kind (TaskSchedulerId names the ITaskScheduler that made it).
+    /// </summary>
+    public abstract class ScheduledTask
+    {
+        protected ScheduledTask() : this(null)
+        {
+        }
+
+        protected ScheduledTask(IConfig settings)
+        {
+            Settings = settings;
+            Id = Guid.NewGuid();
+            StartTime = DateTime.Now;
+            Active = true;
+        }
+
+        public Guid Id { get; set; }
+
+        public string Description { get; set; }
+
+        public abstract Guid TaskSchedulerId { get; }
+
+        [JsonIgnore]
+        public IConfig Settings { get; set; }
+
+        public Frequency Frequency { get; set; }
+
+        public DateTime StartTime { get; set; }
+
+        public DateTime? EndDate { get; set; }
+
+        public WeekDays DaysOfWeek { get; set; }
+
+        public int DaysOfMonth { get; set; }
+
+        public Months Months { get; set; }
+
+        public int MinutesInterval { get; set; }
+
+        public bool Active { get; set; }
+
+        /// <summary>
+        /// What to do with runs missed while the service was stopped.
+        /// </summary>
+        public int RecoveryOption { get; set; }
+
+        /// <summary>
+        /// When to notify: on success, on failure or always.
+        /// </summary>
+        public int NotifyOption { get; set; }
+
+        public int Status { get; set; }
+
+        public bool IsEnabledToNotifyByEmail { get; set; }
+
+        public string EmailToNotify { get; set; }
+
+        public Guid ConfiguredEmailId { get; set; }
+
+        public bool IsEnabledToNotifyBySMS { get; set; }
+
+        public string PhoneNumberToNotify { get; set; }
+
+        public abstract FunctionResponse Execute(DateTime executionContextDate);
+
+        public abstract ScheduledTask Clone();
+
+        /// <summary>
+        /// What is told to the other terminals when the task changes: the task with its settings as
+        /// stored.
+        /// </summary>
+        public ScheduledTask ToSynchronizableScheduledTask()
+        {
+            return this;
+        }
+    }
+}
