@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using XDBusinessObjects;
-using RalnoRa.Config;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
@@ -212,7 +210,7 @@ namespace RalnoRa.Entities
         /// </summary>
         [DBField(false)]
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
-        public RalnoRa.CommonStructures.ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey { get; set; }
+        public RalnoRa.Entities.CommonStructures.ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey { get; set; }
 		#endregion
 	}
 
