@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using RalnoRa.BL;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using RalnoRa.Forms;
@@ -428,7 +429,12 @@ namespace RalnoRa.Utils
         
         public static bool UsingMonoVersion4 = false;
 
-        public static NFCeConfigBE GlobalNfCeConfig = null;
+        public static NFCeConfigBE GlobalNfceConfig = null;
+        public static NFeConfigBE GlobalNfeConfig = null;
+        public static NFSeConfigBE GlobalNfseConfig = null;
+        public static BrazilFiscalConfigBE GlobalBrazilFiscalConfig = null;
+        public static RalnoRa.Entities.Brazil.Pix.PixConfig GlobalPixConfig = null;
+        public static RalnoRa.Entities.Brazil.PediZap.PediZapConfig GlobalPediZapConfig = null;
 
         /// <summary>
         /// One printer list per document or report kind. Each stays null until loaded, so a null

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
 using RalnoRa.Localization;
 using RalnoRa.License;
 using RalnoRa.Utils;
@@ -166,12 +167,18 @@ namespace RalnoRa.Utils
             RalnoRa.Data.ConfigProvider provider = new RalnoRa.Data.ConfigProvider();
             provider.Get(GlobalSMSConfig);
 
-            // The NFC-e config is loaded only for country code 55, so GlobalNfCeConfig is not set
-            // here for any other country.
+            // The Brazilian fiscal configs are loaded only for country code 55, so they are not
+            // set here for any other country.
             if (SolroMex.ClientCountryCode == 55)
             {
-                GlobalNfCeConfig = new NFCeConfigBE();
-                provider.Get(GlobalNfCeConfig);
+                GlobalNfceConfig = new NFCeConfigBE();
+                provider.Get(GlobalNfceConfig);
+                GlobalBrazilFiscalConfig = new BrazilFiscalConfigBE();
+                provider.Get(GlobalBrazilFiscalConfig);
+                GlobalNfeConfig = new NFeConfigBE();
+                provider.Get(GlobalNfeConfig);
+                GlobalNfseConfig = new NFSeConfigBE();
+                provider.Get(GlobalNfseConfig);
             }
 
 

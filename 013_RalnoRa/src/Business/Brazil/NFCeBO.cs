@@ -15,8 +15,7 @@ using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFCe.Elements;
 using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFCe.Messages;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils;
 namespace RalnoRa.Business.Brazil
 {

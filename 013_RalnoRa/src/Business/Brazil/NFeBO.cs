@@ -5,7 +5,7 @@ using System.Linq;
 using System.IO;
 using System.Xml.Serialization;
 using RalnoRa.Entities.Brazil.NFCe.Elements;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils;
 using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Entities.Brazil.NFe.Messages;
@@ -13,7 +13,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using System.Text;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
 using RalnoRa.Utils.Brazil.WebServices;
 using Core.Brazil.Utils;
 using Core.Brazil.Utils.Interface;
@@ -574,7 +573,7 @@ namespace RalnoRa.Business.Brazil
                     throw new Exception(message + "Erro de Comunicação. Verifique a sua ligação à Internet.");
 
                 var request = StringToClass<TInutNFe>(ignore.ToXMLString());
-                var inutilizacaoNFRetorno = StringToClass<RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4.TRetInutNFe>(response);
+                var inutilizacaoNFRetorno = StringToClass<RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TRetInutNFe>(response);
 
                 var procInut = new TProcInutNFe { inutNFe = request, retInutNFe = inutilizacaoNFRetorno };
 

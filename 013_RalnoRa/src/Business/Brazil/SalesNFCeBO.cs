@@ -8,7 +8,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Utils;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 
 namespace RalnoRa.Business.Brazil
 {

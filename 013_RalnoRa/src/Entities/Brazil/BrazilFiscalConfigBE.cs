@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities.Brazil
@@ -30,7 +30,7 @@ namespace RalnoRa.Entities.Brazil
         string _fone;
         string _IE;
         TNFeInfNFeEmitCRT _codigoRegimeTributario = TNFeInfNFeEmitCRT.Item1;
-        TechResponsibleConfig _techResponsible;
+        TechResponsible _techResponsible;
         
         #region IConfig
         public string Id => "BrazilFiscalConfig";
@@ -168,14 +168,14 @@ namespace RalnoRa.Entities.Brazil
             set => _codigoRegimeTributario = value;
         }
 
-        public TechResponsibleConfig TechResponsible
+        public TechResponsible TechResponsible
         {
             get
             {
                 // Lazily filled in, so this getter never returns null, and serializing an unset
                 // config writes this default contact.
                 if (_techResponsible == null)
-                    _techResponsible = new TechResponsibleConfig() { CNPJ = TalteTorCNPJ, ContactName = "Contato Suporte", Phone = "550000000000", Email = "suporte@supportdesk.example" };
+                    _techResponsible = new TechResponsible() { CNPJ = TalteTorCNPJ, ContactName = "Contato Suporte", Phone = "550000000000", Email = "suporte@supportdesk.example" };
                 return _techResponsible;
             }
             set

@@ -5,7 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using RalnoRa.Utils;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 
 namespace RalnoRa.Entities.Brazil
 {
@@ -39,6 +39,7 @@ namespace RalnoRa.Entities.Brazil
         private string _CSC;
         private string _cIdToken;
 
+        private bool _active;
         private bool _offlineEnabled;
         private bool _techRespEnabled;
         private bool _contingencyEnabled;
@@ -81,6 +82,7 @@ namespace RalnoRa.Entities.Brazil
             try { temp = JsonConvert.DeserializeObject<NFCeConfigBE>(objectString); } catch (Exception) { return false; }
             if (temp != null)
             {
+                _active = temp.Active;
                 _offlineEnabled = temp.OfflineEnabled;
                 _contingencyEnabled = temp.ContingencyEnabled;
 
@@ -117,6 +119,10 @@ namespace RalnoRa.Entities.Brazil
             }
             return false;
         }
+        /// <summary>
+        /// NFC-e issuing is switched on for this installation.
+        /// </summary>
+        public bool Active { get => _active; set => _active = value; }
         public bool OfflineEnabled { get => _offlineEnabled; set => _offlineEnabled = value; }
         public bool TechRespEnabled { get => _techRespEnabled; set => _techRespEnabled = value; }
         public bool ContingencyEnabled { get => _contingencyEnabled; set => _contingencyEnabled = value; }

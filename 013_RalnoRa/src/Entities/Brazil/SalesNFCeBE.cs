@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.ComponentModel.DataAnnotations;
 using System.Xml.Serialization;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities.Brazil
@@ -194,7 +194,7 @@ namespace RalnoRa.Entities.Brazil
         {
             DeliveryDate = Convert.ToDateTime("1900-01-01");
             DocumentType = 65;
-            IssueType = RalnoRa.Entities.Brazil.NFCe.SchemaClasses.TNFeInfNFeIdeTpEmis.Item1;
+            IssueType = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TNFeInfNFeIdeTpEmis.Item1;
         }
 
         public static String GetAccessKeyProperty(String accesskey, AccessKeyProperty property)

@@ -10,7 +10,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Entities.Brazil.NFCe.Messages;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements.v4;
+using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils;
 
@@ -132,7 +132,7 @@ public class NFCeDocument4Builder : NFeDocument4BaseBuilder
 
 	public string GetQRCodeURL()
 	{
-		if (_nfceConfig.QRCodeVersion != NFCeQRCodeVersion.v3)
+		if (_nfceConfig.QRCodeVersion != NFCeQRCodeVersion.Version3_00)
 		{
 			return GetQRCodeURLVersion2();
 		}

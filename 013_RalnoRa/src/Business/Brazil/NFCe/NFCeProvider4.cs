@@ -16,7 +16,7 @@ using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFCe.Messages;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.PosDevices.Brazil.TEF;
 
 using static RalnoRa.PosDevices.Brazil.TEF.TefUtils;
@@ -24,9 +24,9 @@ using static RalnoRa.Utils.Constant;
 using static RalnoRa.Utils.FunctionValidation;
 using static RalnoRa.Utils.GlobalVars;
 using static RalnoRa.Utils.StringUtils;
-using TAmb = RalnoRa.Entities.Brazil.NFCe.SchemaClasses.TAmb;
-using TCodUfIbge = RalnoRa.Entities.Brazil.NFCe.SchemaClasses.TCodUfIBGE;
-using TNFeInfNFeIdeTpEmis = RalnoRa.Entities.Brazil.NFCe.SchemaClasses.TNFeInfNFeIdeTpEmis;
+using TAmb = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TAmb;
+using TCodUfIbge = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TCodUfIBGE;
+using TNFeInfNFeIdeTpEmis = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TNFeInfNFeIdeTpEmis;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 
@@ -1014,7 +1014,7 @@ namespace RalnoRa.Business.Brazil.NFCe
                         payment.card.tpIntegra = TefUtils.AnyTefActive
                             ? TNFeInfNFePagDetPagCardTpIntegra.Item1
                             : TNFeInfNFePagDetPagCardTpIntegra.Item2;
-                        payment.card.tBand = (TNFeInfNFePagDetPagCardTBand)paymentType.BrPaymentTypeProviderId;
+                        payment.card.tBand = FiscalFormatHelper.ToXmlCardBrand(paymentType.BrPaymentTypeProviderId);
                         payment.card.tBandSpecified = true;
                     }
 
@@ -1129,7 +1129,7 @@ namespace RalnoRa.Business.Brazil.NFCe
         public string GetQRCodeURL()
         {
             // Any version other than v3 uses the version 2 format.
-            if (config.QRCodeVersion != NFCeQRCodeVersion.v3)
+            if (config.QRCodeVersion != NFCeQRCodeVersion.Version3_00)
             {
                 return GetQRCodeURLVersion2();
             }

@@ -1,7 +1,7 @@
 using System;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 
 namespace RalnoRa.Business.Brazil.NFCe
 {

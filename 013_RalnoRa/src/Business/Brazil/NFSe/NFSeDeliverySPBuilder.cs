@@ -6,7 +6,7 @@ using System.Text;
 
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements;
+using RalnoRa.Entities.Brazil.NFCe.Elements;
 using RalnoRa.Entities.Brazil.NFSe;
 using RalnoRa.Entities.Brazil.NFSe.Messages;
 using RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP;

@@ -5,7 +5,7 @@ using RalnoRa.Business.Brazil.FiscalTables;
 using RalnoRa.Business.Brazil.NFe.Base.Builders;
 using RalnoRa.Data;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements.v4;
+using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe.Messages;
 using RalnoRa.Services.Brazil;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses;
-using BrazilFiscalConfigBE;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
+using static RalnoRa.Entities.Brazil.BrazilFiscalConfigBE;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities.Brazil.NFCe

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using BrazilFiscalConfigBE;
+using static RalnoRa.Entities.Brazil.BrazilFiscalConfigBE;
 using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Utils;
-using SchemaCEstado = RalnoRa.Entities.Brazil.NFCe.SchemaClasses.TCodUfIBGE;
-using SchemaAmb = RalnoRa.Entities.Brazil.NFCe.SchemaClasses.TAmb;
+using SchemaCEstado = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TCodUfIBGE;
+using SchemaAmb = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TAmb;
  
 namespace RalnoRa.Entities.Brazil.NFe
 {

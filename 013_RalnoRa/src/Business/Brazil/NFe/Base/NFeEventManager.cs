@@ -4,7 +4,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFCe.Messages;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements;
+using RalnoRa.Entities.Brazil.NFCe.Elements;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe.Messages;
 using RalnoRa.Entities.Brazil.NFe.Messages.v4;
@@ -159,7 +159,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base
 			// Event details
 			// ----------------------------------
 
-			FiscalEventType eventType = string.IsNullOrEmpty(replacingNFCe) ? FiscalEventType.InvoiceCancellationWithoutRepresentation : FiscalEventType.InvoiceCancellationReplacement;
+			FiscalEventType eventType = string.IsNullOrEmpty(replacingNFCe) ? FiscalEventType.InvoiceCancellation : FiscalEventType.InvoiceCancellationBySubstitution;
 			int sequentialNumber = 1;
 
 			// ----------------------------------

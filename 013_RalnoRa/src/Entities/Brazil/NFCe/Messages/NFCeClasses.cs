@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using RalnoRa.Business.Brazil.NFCe;
 using RalnoRa.Data;
 using RalnoRa.Entities.Brazil.NFCe.Elements;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe;
+using RalnoRa.Entities.Brazil.NFe.Messages.v4.Base;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities.Brazil.NFCe.Messages
@@ -66,33 +67,10 @@ namespace RalnoRa.Entities.Brazil.NFCe.Messages
 		}
 	}
 
-	public class NFCeDocument4 : NFeElementContext<TNFe>
+	public class NFCeDocument4 : NFeDocument4Base
 	{
-		public Elements.v4.Info Info;
-		public SignatureType Signature;
 		public string QrCode;
 		public string KeyURL;
-
-		public NFCeDocument4()
-		{
-			Info = new Elements.v4.Info();
-		}
-
-		public void Sign()
-		{
-			if (Info.Id == null)
-			{
-				throw new Exception("Não é possível assinar um objeto evento sem sua respectiva Id!");
-			}
-
-			// The verification code is always the last character of the Id, so Id must be
-			// non-empty; an empty Id throws here rather than at signing.
-			Info.Description.VerificationCode = Info.Id.Substring(Info.Id.Length - 1, 1);
-
-			// Signing covers the Id, so any change to Info after this call is not reflected in the
-			// signature.
-			Signature = Sign(Info.Id);
-		}
 
 		/// <summary>
 		/// Preenche um objeto NfceDocument4 a partir dos dados de um objeto SalesDocument.
@@ -100,7 +78,7 @@ namespace RalnoRa.Entities.Brazil.NFCe.Messages
 		/// <param name="salesDoc">O documento fiscal dos quais os dados serão utilizados.</param>
 		/// <param name="context">Uma referência do contexto de geração.</param>
 		/// <returns>Instância do documento NFC-e que foi preenchido com dados plausíveis.</returns>
-		public static NFCeDocument4 FromSalesDocument<T>(SalesDocument salesDoc, NFeElementContext<T> context, bool triggeredByOffline, DbUniversal dbContext)
+		public static NFCeDocument4 FromSalesDocument<T>(DbUniversal dbContext, SalesDocument salesDoc, NFeElementContext<T> context, bool triggeredByOffline = false)
 		{
 			var factory = new NFeElementFactory(context.Certificate, context.AmbientType, context.UFCode, context.Version, context.Timeout);
 			var document = factory.Create<TNFe, NFCeDocument4>();
@@ -149,7 +127,7 @@ namespace RalnoRa.Entities.Brazil.NFCe.Messages
 		public static List<NFCeDocument4> FromSalesDocuments<T>(DbUniversal dbContext, SalesDocument l, NFeElementContext<T> context, bool triggeredByOffline)
 		{
 			// Wraps a single sale so callers can treat one or many documents alike.
-			return new List<NFCeDocument4>() { FromSalesDocument(l, context, triggeredByOffline, dbContext) };
+			return new List<NFCeDocument4>() { FromSalesDocument(dbContext, l, context, triggeredByOffline) };
 		}
 		public static List<NFCeDocument4> FromSalesDocuments<T>(DbUniversal dbContext, List<SalesDocument> l, NFeElementContext<T> context, bool triggeredByOffline)
 		{
@@ -159,7 +137,7 @@ namespace RalnoRa.Entities.Brazil.NFCe.Messages
 			// list.
 			foreach (var salesDoc in l)
 			{
-				list.Add(FromSalesDocument(salesDoc, context, triggeredByOffline, dbContext));
+				list.Add(FromSalesDocument(dbContext, salesDoc, context, triggeredByOffline));
 			}
 
 			return list;

@@ -8,7 +8,7 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements.v4;
+using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe.Messages.v4.Base;
 using RalnoRa.Utils;

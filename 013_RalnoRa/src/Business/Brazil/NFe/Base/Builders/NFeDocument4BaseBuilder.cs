@@ -5,11 +5,11 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements.v4;
+using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe.Messages.v4.Base;
 using RalnoRa.Utils;
-using Detail = RalnoRa.Entities.Brazil.NFe.Base.Elements.v4.Detail;
+using Detail = RalnoRa.Entities.Brazil.NFCe.Elements.v4.Detail;
 
 namespace RalnoRa.Business.Brazil.NFe.Base.Builders
 {

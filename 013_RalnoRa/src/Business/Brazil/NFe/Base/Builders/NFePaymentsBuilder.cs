@@ -6,7 +6,7 @@ using RalnoRa.Business.Brazil.NFe.Base.Enum;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements.v4;
+using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Entities.SyncServer.MobileEntities;

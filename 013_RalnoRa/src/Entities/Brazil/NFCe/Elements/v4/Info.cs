@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities.Brazil.NFCe.Elements.v4

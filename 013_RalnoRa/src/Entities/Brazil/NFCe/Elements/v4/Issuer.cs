@@ -1,4 +1,4 @@
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using System.Xml.Serialization;
 
 namespace RalnoRa.Entities.Brazil.NFCe.Elements.v4

@@ -8,7 +8,7 @@ namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
     public static class EnumHelper
     {
         // Convert raw XML value to matching enum
-        public static TEnum FromXmlValue<TEnum>(object rawValue) where TEnum : struct, Enum
+        public static TEnum FromXmlValue<TEnum>(this object rawValue) where TEnum : struct, Enum
         {
             // A null rawValue throws here, before the type check.
             Type valueType = rawValue.GetType();
@@ -48,7 +48,7 @@ namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
         }
 
         // Get XML value from enum, converted to the desired type (string or int)
-        public static TValue GetXmlValueAs<TValue>(Enum value)
+        public static TValue GetXmlValueAs<TValue>(this Enum value)
         {
             if (typeof(TValue) != typeof(string) && typeof(TValue) != typeof(int))
             {

@@ -1,0 +1,19 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class SignedInfoType
+    {
+        public SignedInfoTypeCanonicalizationMethod CanonicalizationMethod { get; set; }
+
+        public SignedInfoTypeSignatureMethod SignatureMethod { get; set; }
+
+        public ReferenceType Reference { get; set; }
+
+        [XmlAttribute(DataType = "ID")]
+        public string Id { get; set; }
+    }
+}

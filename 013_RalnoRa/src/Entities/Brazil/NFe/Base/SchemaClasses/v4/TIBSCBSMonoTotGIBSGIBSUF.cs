@@ -1,0 +1,16 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(AnonymousType = true, Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TIBSCBSMonoTotGIBSGIBSUF
+    {
+        public string vDif { get; set; }
+
+        public string vDevTrib { get; set; }
+
+        public string vIBSUF { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    [XmlRoot("NFe", Namespace = "http://www.portalfiscal.inf.br/nfe", IsNullable = false)]
+    public class TNFe
+    {
+        public TNFeInfNFe infNFe { get; set; }
+
+        public TNFeInfNFeSupl infNFeSupl { get; set; }
+
+        [XmlElement(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+        public SignatureType Signature { get; set; }
+    }
+}

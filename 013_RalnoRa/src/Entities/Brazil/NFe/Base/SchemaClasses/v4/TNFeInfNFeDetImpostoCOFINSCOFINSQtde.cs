@@ -1,0 +1,18 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(AnonymousType = true, Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TNFeInfNFeDetImpostoCOFINSCOFINSQtde
+    {
+        public TNFeInfNFeDetImpostoCOFINSCOFINSQtdeCST CST { get; set; }
+
+        public string qBCProd { get; set; }
+
+        public string vAliqProd { get; set; }
+
+        public string vCOFINS { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(AnonymousType = true, Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TNFeInfNFeDetImpostoICMSICMS00
+    {
+        public Torig orig { get; set; }
+
+        public TNFeInfNFeDetImpostoICMSICMS00CST CST { get; set; }
+
+        public TNFeInfNFeDetImpostoICMSICMS00ModBC modBC { get; set; }
+
+        public string vBC { get; set; }
+
+        public string pICMS { get; set; }
+
+        public string vICMS { get; set; }
+
+        public string pFCP { get; set; }
+
+        public string vFCP { get; set; }
+    }
+}

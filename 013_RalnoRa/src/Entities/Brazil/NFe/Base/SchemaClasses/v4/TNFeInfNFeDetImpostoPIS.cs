@@ -1,0 +1,16 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(AnonymousType = true, Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TNFeInfNFeDetImpostoPIS
+    {
+        [XmlElement("PISAliq", typeof(TNFeInfNFeDetImpostoPISPISAliq))]
+        [XmlElement("PISNT", typeof(TNFeInfNFeDetImpostoPISPISNT))]
+        [XmlElement("PISOutr", typeof(TNFeInfNFeDetImpostoPISPISOutr))]
+        [XmlElement("PISQtde", typeof(TNFeInfNFeDetImpostoPISPISQtde))]
+        public object Item { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(AnonymousType = true, Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TNFeInfNFeExporta
+    {
+
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public enum TProcEmi
+    {
+        [XmlEnum("0")]
+        Item0 = 0,
+        [XmlEnum("1")]
+        Item1 = 1,
+        [XmlEnum("2")]
+        Item2 = 2,
+        [XmlEnum("3")]
+        Item3 = 3
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
+{
+    [Serializable]
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public enum TVerConsSitNFe
+    {
+        [XmlEnum("4.00")]
+        Item400
+    }
+}

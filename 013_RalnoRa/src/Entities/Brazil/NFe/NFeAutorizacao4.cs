@@ -1,0 +1,60 @@
+using System.Xml;
+using System.Security.Cryptography.X509Certificates;
+using System.Web.Services;
+using System.Web.Services.Description;
+using System.Web.Services.Protocols;
+using System.Xml.Serialization;
+using RalnoRa.Business.Brazil.NFe.Base.Services;
+using RalnoRa.Entities.Brazil.NFCe.Services;
+
+namespace RalnoRa.Entities.Brazil.NFe
+{
+	/// <summary>
+	/// SOAP 1.2 client of the NF-e/NFC-e 4.00 web service NFeAutorizacao4. The certificate is presented during
+	/// the TLS handshake, so the endpoint can only be reached with the issuer's client certificate.
+	/// </summary>
+	[WebServiceBinding (Name = "NFeAutorizacao4Soap12", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeAutorizacao4")]
+	public class NFeAutorizacao4 : SoapHttpClientProtocol, INFeAuthorizationService, INFCeAuthorizationService
+	{
+		public NFeAutorizacao4 (string url, X509Certificate certificado, int timeOut)
+		{
+			SoapVersion = SoapProtocolVersion.Soap12;
+			this.Url = url;
+			this.Timeout = timeOut;
+			this.ClientCertificates.Add(certificado);
+		}
+
+		/// <summary>
+		/// Bare parameter style means nfeDadosMsg is the whole message body, and the single result
+		/// is the returned body element.
+		/// </summary>
+		[SoapDocumentMethod ("http://www.portalfiscal.inf.br/nfe/wsdl/NFeAutorizacao4/nfeAutorizacaoLote", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
+		[return: XmlElement ("nfeResultMsg", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeAutorizacao4")]
+		public XmlNode nfeAutorizacaoLote ([XmlElement (Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeAutorizacao4")] XmlNode nfeDadosMsg)
+		{
+			object[] results = this.Invoke ("nfeAutorizacaoLote", new object[]{nfeDadosMsg});
+			return (XmlNode)results [0];
+		}
+
+		public XmlNode Execute (XmlNode nfeDadosMsg)
+		{
+			return nfeAutorizacaoLote(nfeDadosMsg);
+		}
+
+		[SoapDocumentMethod ("http://www.portalfiscal.inf.br/nfe/wsdl/NFeAutorizacao4/nfeAutorizacaoLoteZip", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
+		[return: XmlElement ("nfeResultMsg", Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeAutorizacao4")]
+		public XmlNode nfeAutorizacaoLoteZip ([XmlElement (Namespace = "http://www.portalfiscal.inf.br/nfe/wsdl/NFeAutorizacao4")] string nfeDadosMsgZip)
+		{
+			object[] results = this.Invoke ("nfeAutorizacaoLoteZip", new object[]{nfeDadosMsgZip});
+			return (XmlNode)results [0];
+		}
+
+		/// <summary>
+		/// The batch gzipped and Base64 encoded.
+		/// </summary>
+		public XmlNode ExecuteZip (string nfeDadosMsgZip)
+		{
+			return nfeAutorizacaoLoteZip(nfeDadosMsgZip);
+		}
+	}
+}
