@@ -33,11 +33,6 @@ namespace RalnoRa
 		int AbreSerialSATMInt(int commPort, int baud, int nBits, int paridade, int nStops);
 		void CloseSerialCall();
 
-		string CompanyCnpj
-		{
-			get;
-		}
-
 		string DllFileName
 		{
 			get;
