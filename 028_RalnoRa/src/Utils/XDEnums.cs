@@ -824,7 +824,11 @@ namespace RalnoRa.Utils
 		Elgin = 7,
 		Sweda = 8,
 		Daruma = 9,
-		ElginII = 10
+		ElginII = 10,
+		ControlId = 11,
+		EasySat = 12,
+		SatClient = 13,
+		VirtualSAT = 14
 	}
 
 	/// <summary>
