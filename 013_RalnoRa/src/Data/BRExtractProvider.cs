@@ -88,8 +88,8 @@ namespace RalnoRa.Data
                 be.CpfCnpj = RalnoRa.Business.Brazil.FiscalTaxesBrazilManager.FormatVat(be.CpfCnpj);
             }
 
-            // A missing Status becomes -1 cast to NFCeStatus, which need not match a named member.
-            be.Status = (NFCeStatus)dr.GetValueOrFallback<int>("Status", -1);
+            // A missing Status becomes -1 cast to BRFiscalDocumentStatus, which need not match a named member.
+            be.Status = (BRFiscalDocumentStatus)dr.GetValueOrFallback<int>("Status", -1);
             be.Total = dr.GetValueOrFallback<decimal>("PaidAmount");
             be.Number = dr.GetValueOrFallback<int>("Number");
             be.SerieId = dr.GetValueOrFallback<int>("SerieId");
@@ -161,7 +161,7 @@ namespace RalnoRa.Data
                     // selects, so the -1 fallback stays only when Canceled is null.
                     if (!dt.Rows[i].IsNull("canceled"))
                     {
-                        be.Status = DbUtil.GetBoolean(dt.Rows[i]["canceled"]) ? NFCeStatus.Canceled : NFCeStatus.AuthorisedToUse;
+                        be.Status = DbUtil.GetBoolean(dt.Rows[i]["canceled"]) ? BRFiscalDocumentStatus.Canceled : BRFiscalDocumentStatus.Authorized;
                     }
 
                     // The total adds PaidAmount for every row, cancelled ones included; no rows

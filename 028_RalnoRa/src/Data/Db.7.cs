@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data

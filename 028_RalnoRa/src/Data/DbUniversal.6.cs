@@ -2,6 +2,7 @@ using System;
 using MySql.Data.MySqlClient;
 using System.Collections.Generic;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
 #pragma warning disable 618
 
 namespace RalnoRa.Data

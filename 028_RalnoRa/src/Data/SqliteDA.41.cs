@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using RalnoRa.Utils;
+using RalnoRa.Entities.Brazil;
 
 namespace RalnoRa.Data
 {

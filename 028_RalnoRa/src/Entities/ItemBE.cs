@@ -695,7 +695,7 @@ namespace RalnoRa.Entities
         /// Brazilian tax settings of the item (itemstaxesbrasil), loaded when first needed.
         /// </summary>
         [JsonIgnore]
-        public RalnoRa.Entities.Brazil.ItemTaxesBrazil TaxesBrazil { get; set; }
+        public ItemTaxesBrazil TaxesBrazil { get; set; }
         [DisplayNameLocalized(37227), BrowsableFlags(BrowsableFlagTypes.InLists)]
         public bool TaxOverProfit { get { return _taxOverProfit; } set { _taxOverProfit = value; } }
         public decimal Measure1 { get { return _measure1; } set { _measure1 = value; } }

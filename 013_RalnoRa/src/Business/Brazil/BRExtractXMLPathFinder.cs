@@ -19,7 +19,7 @@ namespace RalnoRa.Business.Brazil
         private ConfigProvider configProvider;
         private bool IsDocumentCancelled(BRExtractBE document)
         {
-            return document.Status == NFCeStatus.Canceled;
+            return document.Status == BRFiscalDocumentStatus.Canceled;
         }
 
         public FunctionResponseExtension<string> GetXMLExtractPath(BRExtractBE document, BRDocumentType documentType, bool allowCancelledDocument = true)

@@ -38,7 +38,7 @@ namespace RalnoRa.Business.Brazil
                 {
                     var sale = sales[0];
 
-                    if (sale.Status != NFCeStatus.Canceled)
+                    if (sale.Status != BRFiscalDocumentStatus.Canceled)
                     {
                         var documentType = (BRDocumentType)sale.DocumentType;
                         var success = documentType switch

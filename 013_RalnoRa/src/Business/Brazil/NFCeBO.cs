@@ -214,7 +214,7 @@ namespace RalnoRa.Business.Brazil
         {
             // Clears the singleton, so the next GetInstance creates a new instance.
             _instance = null;
-            GC.SuppressFinalize( this );
+            System.GC.SuppressFinalize( this );
         }
 
         #endregion
@@ -461,9 +461,9 @@ namespace RalnoRa.Business.Brazil
 				        AccessKey = document4.Documents[ 0 ].Info.Id.Replace( "NFe", "" ),
 				        QRCode = document4.Documents[ 0 ].QrCode,
 				        DocumentGuid = document.Guid.ToString(),
-				        Status = NFCeStatus.Unknown,
+				        Status = BRFiscalDocumentStatus.Unknown,
 				        ReceiptNumber = "",
-				        DocumentType = 65,
+				        DocumentType = BRDocumentType.NFCe,
 				        IssueType = TNFeInfNFeIdeTpEmis.Item1,
 				        TryCount = 1
 			        };
@@ -829,14 +829,14 @@ namespace RalnoRa.Business.Brazil
 	                                // Check past NFe
 	                                var salesNfce = salesNFCeProvider.Get( Guid.Parse( salesNFCeList[ 0 ].DocumentGuid ), TNFeInfNFeIdeTpEmis.Item1 );
 
-	                                if ( salesNfce != null && salesNfce.Status == NFCeStatus.Unknown )
+	                                if ( salesNfce != null && salesNfce.Status == BRFiscalDocumentStatus.Unknown )
 	                                {
 	                                    // Validation
 	                                    TRetConsSitNFe status = CheckDocumentStatus( NFCeConfig, salesNfce.AccessKey );
 
 	                                    if ( status.cStat.Equals( "217" ) || status.protNFe == null )
 	                                    {
-	                                        salesNfce.Status = NFCeStatus.None;
+	                                        salesNfce.Status = BRFiscalDocumentStatus.None;
 	                                        salesNFCeProvider.Save( salesNfce, false );
 	                                        // The normal attempt used a number one below this
 	                                        // contingency copy, because WasOffline raised Number
@@ -851,7 +851,7 @@ namespace RalnoRa.Business.Brazil
 	                                    {
 	                                        // Save to DB
 	                                        salesNfce.ReceiptNumber = status.protNFe.infProt.nProt;
-	                                        salesNfce.Status = NFCeStatus.Sent;
+	                                        salesNfce.Status = BRFiscalDocumentStatus.Sent;
 	                                        salesNFCeProvider.Save( salesNfce, false );
 
 	                                        // Save to XML
@@ -880,11 +880,11 @@ namespace RalnoRa.Business.Brazil
 	                    salesNFCeList[ 0 ].DeliveryDate = DateTime.Parse( protNFe.infProt.dhRecbto );
 	                    if ( wasAdded )
 	                    {
-	                        salesNFCeList[ 0 ].Status = NFCeStatus.Sent;
+	                        salesNFCeList[ 0 ].Status = BRFiscalDocumentStatus.Sent;
 	                    }
 	                    else
 	                    {
-	                        salesNFCeList[ 0 ].Status = NFCeStatus.Unknown;
+	                        salesNFCeList[ 0 ].Status = BRFiscalDocumentStatus.Unknown;
 	                    }
 
 	                    salesNFCeProvider.Save( salesNFCeList[ 0 ], false );
@@ -897,14 +897,14 @@ namespace RalnoRa.Business.Brazil
 	                        // Check past NFe
 	                        var salesNfce = salesNFCeProvider.Get( Guid.Parse( salesNFCeList[ 0 ].DocumentGuid ), TNFeInfNFeIdeTpEmis.Item1 );
 
-	                        if ( salesNfce != null && salesNfce.Status == NFCeStatus.Unknown )
+	                        if ( salesNfce != null && salesNfce.Status == BRFiscalDocumentStatus.Unknown )
 	                        {
 	                            // Validation
 	                            TRetConsSitNFe status = CheckDocumentStatus( NFCeConfig, salesNfce.AccessKey );
 
 	                            if ( status.cStat.Equals( "217" ) || status.protNFe == null )
 	                            {
-	                                salesNfce.Status = NFCeStatus.None;
+	                                salesNfce.Status = BRFiscalDocumentStatus.None;
 	                                salesNFCeProvider.Save( salesNfce, false );
 	                                IgnoreNumeration( NFCeConfig, documents[ 0 ].Number - 1, documents[ 0 ].Number - 1, documents[ 0 ].Series.ToString(), "Documento foi emitido em contingência", documents[ 0 ].CreateDate.Year );
 	                                SalesNFCeBE.DeleteUnusedDoc( documents[ 0 ], salesNfce, "NFe" );
@@ -913,7 +913,7 @@ namespace RalnoRa.Business.Brazil
 	                            {
 	                                // Save to DB
 	                                salesNfce.ReceiptNumber = status.protNFe.infProt.nProt;
-	                                salesNfce.Status = NFCeStatus.Sent;
+	                                salesNfce.Status = BRFiscalDocumentStatus.Sent;
 	                                salesNFCeProvider.Save( salesNfce, false );
 
 	                                // Save to XML
@@ -952,7 +952,7 @@ namespace RalnoRa.Business.Brazil
 	                    }
 	                    foreach ( SalesNFCeBE nfce in salesNFCeList )
 	                    {
-	                        nfce.Status = NFCeStatus.Unknown;
+	                        nfce.Status = BRFiscalDocumentStatus.Unknown;
 	                        nfce.DeliveryDate = DateTime.Parse( protNFe.infProt.dhRecbto );
 	                        nfce.ReceiptNumber = protNFe.infProt.nProt;
 	                        salesNFCeProvider.Save( nfce, false );
@@ -1057,7 +1057,7 @@ namespace RalnoRa.Business.Brazil
 	                for (int i = 0; i < salesNFCeList.Count; i++)
 	                {
 	                    // Disable old activations
-	                    salesNFCeList[i].Status = NFCeStatus.Unknown;
+	                    salesNFCeList[i].Status = BRFiscalDocumentStatus.Unknown;
 	                    // Each record is saved twice, in this order. First the existing row is
 	                    // updated to Unknown under its old key and issue type. Then the same
 	                    // object gets the new key, QR code and Item9, and is saved with true, as
@@ -1066,7 +1066,7 @@ namespace RalnoRa.Business.Brazil
 	                    SalesNFCeBO.GetInstance().Save(salesNFCeList[i], false);
 
 	                    // Save new one as Contingency 9
-	                    salesNFCeList[i].Status = NFCeStatus.Pending;
+	                    salesNFCeList[i].Status = BRFiscalDocumentStatus.Pending;
 	                    salesNFCeList[i].AccessKey = envioNFCe.Documents[i].Info.Id.Replace( "NFe", "" );
 	                    salesNFCeList[i].QRCode = envioNFCe.Documents[i].QrCode;
 	                    salesNFCeList[i].IssueType = TNFeInfNFeIdeTpEmis.Item9;
@@ -1153,7 +1153,7 @@ namespace RalnoRa.Business.Brazil
 				        }
 				        else
 				        {
-					        salesNFCe.Status = NFCeStatus.ArchivedError;
+					        salesNFCe.Status = BRFiscalDocumentStatus.ArchivedError;
 					        salesNFCeBo.Save( salesNFCe, false );
 						}
 					}
@@ -1362,7 +1362,7 @@ namespace RalnoRa.Business.Brazil
 					throw new Exception( retorno.retEvento[0].infEvento.xMotivo );
 				}
 
-				salesNFCe.Status = NFCeStatus.Canceled;
+				salesNFCe.Status = BRFiscalDocumentStatus.Canceled;
 				salesNFCe.CancelationDate = DateTime.Now;
 				salesNFCe.EventCount++;
 
@@ -1443,8 +1443,8 @@ namespace RalnoRa.Business.Brazil
 
 	            // Only Sent, Unknown, Canceled and Archived records are rebuilt; any other status
 	            // returns false.
-	            if ( sentSalesNFCe.Status != NFCeStatus.Sent && sentSalesNFCe.Status != NFCeStatus.Unknown &&
-	                 sentSalesNFCe.Status != NFCeStatus.Canceled && sentSalesNFCe.Status != NFCeStatus.Archived ) return false;
+	            if ( sentSalesNFCe.Status != BRFiscalDocumentStatus.Sent && sentSalesNFCe.Status != BRFiscalDocumentStatus.Unknown &&
+	                 sentSalesNFCe.Status != BRFiscalDocumentStatus.Canceled && sentSalesNFCe.Status != BRFiscalDocumentStatus.Archived ) return false;
 	            var document = provider.Get<SalesDocument>( Guid.Parse( sentSalesNFCe.DocumentGuid ) );
 
 	            // For the normal record of a document that also has a contingency record, the
@@ -1473,7 +1473,7 @@ namespace RalnoRa.Business.Brazil
 	            // If the record is not Sent and the rebuilt key has no protocol, the stored key is
 	            // tried instead. Otherwise the record adopts the rebuilt key and QR code,
 	            // including a Sent record whose query returned nothing.
-	            if (sentSalesNFCe.Status != NFCeStatus.Sent && (retCon == null || retCon.protNFe == null))
+	            if (sentSalesNFCe.Status != BRFiscalDocumentStatus.Sent && (retCon == null || retCon.protNFe == null))
 	            {
 	                retCon = CheckDocumentStatus(GlobalVars.GlobalNfceConfig, sentSalesNFCe.AccessKey);
 	            }
@@ -1503,8 +1503,8 @@ namespace RalnoRa.Business.Brazil
 	                // receive time.
 	                sentSalesNFCe.DeliveryDate = document.CreateDate;
 
-	                if ( sentSalesNFCe.Status == NFCeStatus.Unknown || sentSalesNFCe.Status == NFCeStatus.Archived )
-	                    sentSalesNFCe.Status = NFCeStatus.Sent;
+	                if ( sentSalesNFCe.Status == BRFiscalDocumentStatus.Unknown || sentSalesNFCe.Status == BRFiscalDocumentStatus.Archived )
+	                    sentSalesNFCe.Status = BRFiscalDocumentStatus.Sent;
 
 	                sentSalesNFCe.ReceiptNumber = retCon.protNFe.infProt.nProt;
 	                SalesNFCeBO.GetInstance().Save( sentSalesNFCe, false );
@@ -1520,7 +1520,7 @@ namespace RalnoRa.Business.Brazil
 
 	                    Backup.This( retCon.procEventoNFe, fileLocation, backupLocation );
 
-	                    sentSalesNFCe.Status = NFCeStatus.Canceled;
+	                    sentSalesNFCe.Status = BRFiscalDocumentStatus.Canceled;
 
 	                    SalesNFCeBO.GetInstance().Save( sentSalesNFCe, false );
 	                }
@@ -1530,7 +1530,7 @@ namespace RalnoRa.Business.Brazil
 	            // With no protocol under either key, the unsent XML is kept and the number is
 	            // invalidated under the current year. Success sets None; a failure is logged and
 	            // returns false.
-	            if (sentSalesNFCe.Status == NFCeStatus.None || sentSalesNFCe.Status == NFCeStatus.Unknown)
+	            if (sentSalesNFCe.Status == BRFiscalDocumentStatus.None || sentSalesNFCe.Status == BRFiscalDocumentStatus.Unknown)
 	            {
 	                // Save to XML
 	                deliveryNFe.ToXML(fileLocation);
@@ -1543,7 +1543,7 @@ namespace RalnoRa.Business.Brazil
 
 	                    if ( retIgnore != null && ( int.Parse( retIgnore.infInut.cStat ) < 200 || int.Parse( retIgnore.infInut.cStat ) == 563 ) )
 	                    {
-	                        sentSalesNFCe.Status = NFCeStatus.None;
+	                        sentSalesNFCe.Status = BRFiscalDocumentStatus.None;
 	                        SalesNFCeBO.GetInstance().Save( sentSalesNFCe, false );
 	                        result = true;
 	                    }
@@ -1621,7 +1621,7 @@ namespace RalnoRa.Business.Brazil
 		            }
 
 		            // Antigo
-		            if ( salesNfce.DocumentType == 65 )
+		            if ( salesNfce.DocumentType == BRDocumentType.NFCe )
 			            return Path.Combine( storageLocation, salesDocument.OsDate.Year.ToString(),
 				            salesDocument.OsDate.Month.ToString(), suffix,
 				            salesNfce.AccessKey + ( fileName == "procEventoNFe.xml" ? "_110111_01" : "" ) + "-" +

@@ -978,7 +978,7 @@ namespace RalnoRa.Business.Brazil
 
 				statusDocument.UFCode = EnumHelper.FromXmlValue<TCodUfIBGE>(_brazilFiscalConfig.UFCode);
 				statusDocument.AmbientType = EnumHelper.FromXmlValue<TAmb>(_nfceConfig.AmbientType);
-				statusDocument.ServerVersion = ServiceVersionEnum.TECNOS_2;
+				statusDocument.ServerVersion = (int)ServiceVersionEnum.TECNOS_2;
 				statusDocument.NFCeKey = accessKey;
 
 				return XMLStringSerializer.FromString<TRetConsSitNFe>(statusDocument.Send());

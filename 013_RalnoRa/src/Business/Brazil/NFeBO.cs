@@ -45,7 +45,7 @@ namespace RalnoRa.Business.Brazil
         public void Dispose()
         {
             _instance = null;
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -141,9 +141,9 @@ namespace RalnoRa.Business.Brazil
                     salesNFCe.AccessKey = envioNFCe.Documents[0].Info.Id.Replace("NFe", "");
                     salesNFCe.QRCode = envioNFCe.Documents[0].QrCode; ;
                     salesNFCe.DocumentGuid = document.Guid.ToString();
-                    salesNFCe.Status = NFCeStatus.Unknown;
+                    salesNFCe.Status = BRFiscalDocumentStatus.Unknown;
                     salesNFCe.ReceiptNumber = "";
-                    salesNFCe.DocumentType = 55;
+                    salesNFCe.DocumentType = BRDocumentType.NFe;
 
                     SalesNFCeBO.GetInstance().Save(salesNFCe, true);
                 }
@@ -462,11 +462,11 @@ namespace RalnoRa.Business.Brazil
 
                     if (sentCorrectStatus)
                     {
-                        salesNFCeList[0].Status = NFCeStatus.Sent;
+                        salesNFCeList[0].Status = BRFiscalDocumentStatus.Sent;
                     }
                     else
                     {
-                        salesNFCeList[0].Status = NFCeStatus.Unknown;
+                        salesNFCeList[0].Status = BRFiscalDocumentStatus.Unknown;
                     }
 
 
@@ -485,7 +485,7 @@ namespace RalnoRa.Business.Brazil
                     //offline
                     foreach (SalesNFCeBE nfce in salesNFCeList)
                     {
-                        nfce.Status = NFCeStatus.Unknown;
+                        nfce.Status = BRFiscalDocumentStatus.Unknown;
                         nfce.DeliveryDate = DateTime.Parse(protocol.infProt.dhRecbto); ;
                         nfce.ReceiptNumber = protocol.infProt.nProt;
                         SalesNFCeBO.GetInstance().Save(nfce, false);
@@ -518,7 +518,7 @@ namespace RalnoRa.Business.Brazil
                         if (File.Exists(fileName))
                             File.Delete(fileName);
 
-                        salesNFCeList[a].Status = NFCeStatus.Pending;
+                        salesNFCeList[a].Status = BRFiscalDocumentStatus.Pending;
                         salesNFCeList[a].AccessKey = envioNFCe.Documents[a].Info.Id.Replace("NFe", "");
                         salesNFCeList[a].QRCode = envioNFCe.Documents[a].QrCode;
 
@@ -638,7 +638,7 @@ namespace RalnoRa.Business.Brazil
                 if (!IsActive)
                     return false;
 
-                if (sentSalesNFCe.Status != NFCeStatus.Sent && sentSalesNFCe.Status != NFCeStatus.Unknown && sentSalesNFCe.Status != NFCeStatus.Canceled)
+                if (sentSalesNFCe.Status != BRFiscalDocumentStatus.Sent && sentSalesNFCe.Status != BRFiscalDocumentStatus.Unknown && sentSalesNFCe.Status != BRFiscalDocumentStatus.Canceled)
                     return false;
 
                 var docProvider = new SalesDocumentProvider();
@@ -689,9 +689,9 @@ namespace RalnoRa.Business.Brazil
                     Backup.This(nfeProc, fileName, backLocation);
 
                     sentSalesNFCe.DeliveryDate = document.CreateDate;
-                    if (sentSalesNFCe.Status == NFCeStatus.Unknown)
+                    if (sentSalesNFCe.Status == BRFiscalDocumentStatus.Unknown)
                     {
-                        sentSalesNFCe.Status = NFCeStatus.Sent;
+                        sentSalesNFCe.Status = BRFiscalDocumentStatus.Sent;
                     }
                     sentSalesNFCe.ReceiptNumber = deliveryStatus.protNFe.infProt.nProt;
                     SalesNFCeBO.GetInstance().Save(sentSalesNFCe, false);
@@ -783,7 +783,7 @@ namespace RalnoRa.Business.Brazil
                 // The record is marked Canceled before the proc file is written. ToXML and
                 // Backup.This report failures without throwing, so a write problem does not undo
                 // the cancellation.
-                salesNFCe.Status = NFCeStatus.Canceled;
+                salesNFCe.Status = BRFiscalDocumentStatus.Canceled;
                 salesNFCe.CancelationDate = DateTime.Now;
                 new SalesNFCeBO(dbContext).Save(salesNFCe, false);
 

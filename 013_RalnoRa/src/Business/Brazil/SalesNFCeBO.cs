@@ -63,9 +63,9 @@ namespace RalnoRa.Business.Brazil
             pList[4] = this._currentDb.CreateParameter("@p_deliveryDate", sale.DeliveryDate);
             pList[5] = this._currentDb.CreateParameter("@p_cancelationDate", sale.CancelationDate);
             // Status is stored as its integer value. The readers cast it back without a range
-            // check, so the NFCeStatus numbers must stay stable.
+            // check, so the BRFiscalDocumentStatus numbers must stay stable.
             pList[6] = this._currentDb.CreateParameter("@p_status", (int)sale.Status);
-            pList[7] = this._currentDb.CreateParameter("@p_documenttype", sale.DocumentType);
+            pList[7] = this._currentDb.CreateParameter("@p_documenttype", (int)sale.DocumentType);
             pList[8] = this._currentDb.CreateParameter("@p_issuetype", sale.IssueType);
             pList[9] = this._currentDb.CreateParameter("@p_trycount", sale.TryCount);
             pList[10] = this._currentDb.CreateParameter("@p_additionalinfo", sale.AdditionalInfo);
@@ -216,10 +216,10 @@ namespace RalnoRa.Business.Brazil
                         resultado.DeliveryDate = Convert.ToDateTime(row["deliverydate"].ToString());
                         resultado.CancelationDate = Convert.ToDateTime(row["cancelationdate"].ToString());
 
-                        // An integer outside NFCeStatus becomes an undefined enum value rather
+                        // An integer outside BRFiscalDocumentStatus becomes an undefined enum value rather
                         // than an error; the same holds for the issue type cast below.
-                        resultado.Status = ((NFCeStatus)Convert.ToInt32(row["status"].ToString()));
-                        resultado.DocumentType = Convert.ToInt32(row["documenttype"].ToString());
+                        resultado.Status = ((BRFiscalDocumentStatus)Convert.ToInt32(row["status"].ToString()));
+                        resultado.DocumentType = (BRDocumentType)Convert.ToInt32(row["documenttype"].ToString());
                         resultado.IssueType = (TNFeInfNFeIdeTpEmis)Convert.ToInt32(row["issuetype"].ToString());
                         resultado.TryCount = Convert.ToInt32(row["trycount"].ToString());
                         resultado.AdditionalInfo = row["additionalinfo"].ToString();
@@ -266,8 +266,8 @@ namespace RalnoRa.Business.Brazil
                 resultado.DeliveryDate = Convert.ToDateTime(row["deliverydate"].ToString());
                 resultado.CancelationDate = Convert.ToDateTime(row["cancelationdate"].ToString());
 
-                resultado.Status = ((NFCeStatus)Convert.ToInt32(row["status"].ToString()));
-                resultado.DocumentType = Convert.ToInt32(row["documenttype"].ToString());
+                resultado.Status = ((BRFiscalDocumentStatus)Convert.ToInt32(row["status"].ToString()));
+                resultado.DocumentType = (BRDocumentType)Convert.ToInt32(row["documenttype"].ToString());
                 resultado.IssueType = (TNFeInfNFeIdeTpEmis)Convert.ToInt32(row["issuetype"].ToString());
                 resultado.TryCount = Convert.ToInt32(row["trycount"].ToString());
                 resultado.AdditionalInfo = row["additionalinfo"].ToString();
@@ -312,8 +312,8 @@ namespace RalnoRa.Business.Brazil
                     resultado.DeliveryDate = Convert.ToDateTime(row["deliverydate"].ToString());
                     resultado.CancelationDate = Convert.ToDateTime(row["cancelationdate"].ToString());
 
-                    resultado.Status = ((NFCeStatus)Convert.ToInt32(row["status"].ToString()));
-                    resultado.DocumentType = Convert.ToInt32(row["documenttype"].ToString());
+                    resultado.Status = ((BRFiscalDocumentStatus)Convert.ToInt32(row["status"].ToString()));
+                    resultado.DocumentType = (BRDocumentType)Convert.ToInt32(row["documenttype"].ToString());
                     resultado.IssueType = (TNFeInfNFeIdeTpEmis)Convert.ToInt32(row["issuetype"].ToString());
                     resultado.TryCount = Convert.ToInt32(row["trycount"].ToString());
                     resultado.AdditionalInfo = row["additionalinfo"].ToString();
@@ -369,8 +369,8 @@ namespace RalnoRa.Business.Brazil
                         resultado.DeliveryDate = Convert.ToDateTime(row["deliverydate"].ToString());
                         resultado.CancelationDate = Convert.ToDateTime(row["cancelationdate"].ToString());
 
-                        resultado.Status = ((NFCeStatus)Convert.ToInt32(row["status"].ToString()));
-                        resultado.DocumentType = Convert.ToInt32(row["documenttype"].ToString());
+                        resultado.Status = ((BRFiscalDocumentStatus)Convert.ToInt32(row["status"].ToString()));
+                        resultado.DocumentType = (BRDocumentType)Convert.ToInt32(row["documenttype"].ToString());
                         resultado.IssueType = (TNFeInfNFeIdeTpEmis)Convert.ToInt32(row["issuetype"].ToString());
                         resultado.TryCount = Convert.ToInt32(row["trycount"].ToString());
                         resultado.AdditionalInfo = row["additionalinfo"].ToString();
@@ -416,8 +416,8 @@ namespace RalnoRa.Business.Brazil
                     resultado.DeliveryDate = Convert.ToDateTime(row["deliverydate"].ToString());
                     resultado.CancelationDate = Convert.ToDateTime(row["cancelationdate"].ToString());
 
-                    resultado.Status = ((NFCeStatus)Convert.ToInt32(row["status"].ToString()));
-                    resultado.DocumentType = Convert.ToInt32(row["documenttype"].ToString());
+                    resultado.Status = ((BRFiscalDocumentStatus)Convert.ToInt32(row["status"].ToString()));
+                    resultado.DocumentType = (BRDocumentType)Convert.ToInt32(row["documenttype"].ToString());
                     resultado.IssueType = (TNFeInfNFeIdeTpEmis)Convert.ToInt32(row["issuetype"].ToString());
                     resultado.TryCount = Convert.ToInt32(row["trycount"].ToString());
                     resultado.AdditionalInfo = row["additionalinfo"].ToString();
@@ -1173,7 +1173,7 @@ namespace RalnoRa.Business.Brazil
             int ret = 0;
 
             // The status numbers are written straight into the SQL. CountPending counts only 0,
-            // and this count adds 5. Both must match the integers Save stores from NFCeStatus.
+            // and this count adds 5. Both must match the integers Save stores from BRFiscalDocumentStatus.
             var sql = @"
                 select  
                     count(*) as amount

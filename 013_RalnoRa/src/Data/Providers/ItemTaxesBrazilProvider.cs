@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using RalnoRa.Entities.Brazil;
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data.Providers

@@ -6,6 +6,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Data.Providers
 {
+    using SalesSatBE = RalnoRa.Entities.Brazil.SAT.SalesSatBE;
     /// <summary>
     ///     Summary description for SalesSatProvider.
     /// </summary>
@@ -116,6 +117,38 @@ namespace RalnoRa.Data.Providers
                     from salessat
                     where
                     HeaderGuid = @p_headerGuid;
+            ", satParams);
+
+			if (dr == null) return null;
+
+			return GetFromDataRow(dr);
+		}
+
+		/// <summary>
+		/// The CF-e record of a sales document (by its header Guid), or null.
+		/// </summary>
+		public SalesSatBE GetByDocumentHeaderGuid(Guid headerGuid)
+		{
+			return Get(headerGuid);
+		}
+
+		/// <summary>
+		/// The CF-e record with this access key, or null.
+		/// </summary>
+		public SalesSatBE GetByAccessKey(string accessKey)
+		{
+			var satParams = new IDbDataParameter[]
+			{
+				_currentDb.CreateParameter("@p_accessKey", accessKey)
+			};
+
+			DataRow dr = _currentDb.GetDataRow(@"
+                select  
+                    Id, AccessKey, SaleDate,
+                    Canceled, CancellationData, Total, HeaderGuid, CpfCnpj
+                    from salessat
+                    where
+                    AccessKey = @p_accessKey;
             ", satParams);
 
 			if (dr == null) return null;
@@ -817,7 +850,7 @@ namespace RalnoRa.Data.Providers
 			if (!dr.IsNull("Canceled")) { entity.Canceled = Convert.ToBoolean(dr["Canceled"].ToString()); }
 			if (!dr.IsNull("CancellationData")) { entity.CancellationData = dr["CancellationData"].ToString(); }
 			if (!dr.IsNull("Total")) { entity.Total = Convert.ToDecimal(dr["Total"].ToString()); }
-			if (!dr.IsNull("HeaderGuid")) { entity.HeaderGuid = dr["HeaderGuid"].ToString(); }
+			if (!dr.IsNull("HeaderGuid")) { entity.DocumentGuid = dr["HeaderGuid"].ToString(); }
 			if (!dr.IsNull("CpfCnpj")) { entity.CpfCnpj = dr["CpfCnpj"].ToString(); }
 
 			return entity;
@@ -832,7 +865,7 @@ namespace RalnoRa.Data.Providers
 				_currentDb.CreateParameter("@p_canceled", entity.Canceled),
 				_currentDb.CreateParameter("@p_cancellationData", entity.CancellationData),
 				_currentDb.CreateParameter("@p_total", entity.Total),
-				_currentDb.CreateParameter("@p_headerGuid", entity.HeaderGuid),
+				_currentDb.CreateParameter("@p_headerGuid", entity.DocumentGuid),
 				_currentDb.CreateParameter("@p_cpfCnpj", entity.CpfCnpj),
 			};
 			return parameters;

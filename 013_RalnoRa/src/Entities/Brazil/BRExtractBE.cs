@@ -8,7 +8,7 @@ namespace RalnoRa.Entities.Brazil
 		public string DocumentId { get; set; }
 		public string AccessKey { get; set; }
 		public string CpfCnpj { get; set; }
-		public RalnoRa.Utils.NFCeStatus Status { get; set; }
+		public BRFiscalDocumentStatus Status { get; set; }
 		public decimal Total { get; set; }
 		public int DocumentTypeId { get; set; }
 		public int SerieId { get; set; }
@@ -25,19 +25,19 @@ namespace RalnoRa.Entities.Brazil
 			{
 				switch (Status)
 				{
-					case Utils.NFCeStatus.None:
+					case BRFiscalDocumentStatus.None:
 						return "Não gerada";
-					case Utils.NFCeStatus.Pending:
+					case BRFiscalDocumentStatus.Pending:
 						return "Pendente";
-					case Utils.NFCeStatus.Contingency:
+					case BRFiscalDocumentStatus.ProcessedInContingency:
 						return "Contingência";
-					case Utils.NFCeStatus.Sent:
+					case BRFiscalDocumentStatus.Sent:
 						return "Autorizado";
-					case Utils.NFCeStatus.Canceled:
+					case BRFiscalDocumentStatus.Canceled:
 						return "Anulado";
-					case Utils.NFCeStatus.Archived:
+					case BRFiscalDocumentStatus.Archived:
 						return "Arquivado";
-					case Utils.NFCeStatus.ArchivedError:
+					case BRFiscalDocumentStatus.ArchivedError:
 						return "Arquivado (Erro)";
 					default:
 						return "Desconhecido";

@@ -11,7 +11,7 @@ namespace RalnoRa.Entities.Brazil
     /// Invoice state for one sale, plus static helpers that build the storage paths of its XML
     /// files and split its access key.
     /// </summary>
-    public class SalesNFCeBE
+    public class SalesNFCeBE : BRFiscalDocumentInfo
     {
         /// <summary>
         /// Fields of the 44-character access key, in the order they appear.
@@ -36,6 +36,10 @@ namespace RalnoRa.Entities.Brazil
         public static string NFCePath = Path.Combine(Directory.GetCurrentDirectory(), "NFCe");
         public static string NFePath = Path.Combine(Directory.GetCurrentDirectory(), "NFe");
         public static string NFSePath = Path.Combine(Directory.GetCurrentDirectory(), "NFSe");
+        /// <summary>
+        /// The layout schemas (XSD) the NF-e and NFC-e messages are checked against before sending.
+        /// </summary>
+        public static string NFeSchemasPath = Path.Combine(NFePath, "Schemas");
         /// <summary>
         /// Tries three names in order: the dated path named after the document identifier, the
         /// older flat path, then the access-key name. Only the first two are checked on disk. The
@@ -62,7 +66,7 @@ namespace RalnoRa.Entities.Brazil
             if (salesDocument.OsDate.Ticks < 636869952000000000L) //ANTES DE 01/03/2019
             {
                 if (fileName == "procNFe.xml" || fileName == "NFe.xml") { tempFileName = "NFe.xml"; }
-                if(salesNfce.DocumentType == 65)
+                if(salesNfce.DocumentType == BRDocumentType.NFCe)
                 {
                     return System.IO.Path.Combine(NFCePath, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString(), salesNfce.AccessKey + (fileName == "procEventoNFe.xml" ? "_110111_01" : "") + "-" + tempFileName);
                 }
@@ -76,11 +80,11 @@ namespace RalnoRa.Entities.Brazil
                 // From the cutoff on, the requested file name is kept. Model 65 goes to NFCe,
                 // model 10 to NFSe and any other model to NFe. For example, model 65, March 2020
                 // and procNFe.xml give NFCe\2020\3\<key>-procNFe.xml.
-                if (salesNfce.DocumentType == 65)
+                if (salesNfce.DocumentType == BRDocumentType.NFCe)
                 {
                     return System.IO.Path.Combine(NFCePath, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString(), salesNfce.AccessKey + (fileName == "procEventoNFe.xml" ? "_110111_01" : "") + "-" + fileName);
                 }
-                else if(salesNfce.DocumentType == 10)
+                else if(salesNfce.DocumentType == BRDocumentType.NFSe)
                 {
                     return System.IO.Path.Combine(NFSePath, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString(), salesNfce.AccessKey + (fileName == "procEventoNFe.xml" ? "_110111_01" : "") + "-" + fileName);
                 }
@@ -113,7 +117,7 @@ namespace RalnoRa.Entities.Brazil
             if (docHeader.OsDate.Ticks < 636869952000000000L) //ANTES DE 01/03/2019
             {
                 if (fileName == "procNFe.xml" || fileName == "NFe.xml") { tempFileName = "NFe.xml"; }
-                if (salesNfce.DocumentType == 65)
+                if (salesNfce.DocumentType == BRDocumentType.NFCe)
                 {
                     return System.IO.Path.Combine(NFCePath, docHeader.OsDate.Year.ToString(), docHeader.OsDate.Month.ToString(), salesNfce.AccessKey + (fileName == "procEventoNFe.xml" ? "_110111_01" : "") + "-" + tempFileName);
                 }
@@ -124,11 +128,11 @@ namespace RalnoRa.Entities.Brazil
             }
             else
             {
-                if (salesNfce.DocumentType == 65)
+                if (salesNfce.DocumentType == BRDocumentType.NFCe)
                 {
                     return System.IO.Path.Combine(NFCePath, docHeader.OsDate.Year.ToString(), docHeader.OsDate.Month.ToString(), salesNfce.AccessKey + (fileName == "procEventoNFe.xml" ? "_110111_01" : "") + "-" + fileName);
                 }
-                else if (salesNfce.DocumentType == 10)
+                else if (salesNfce.DocumentType == BRDocumentType.NFSe)
                 {
                     return System.IO.Path.Combine(NFSePath, docHeader.OsDate.Year.ToString(), docHeader.OsDate.Month.ToString(), salesNfce.AccessKey + (fileName == "procEventoNFe.xml" ? "_110111_01" : "") + "-" + fileName);
                 }
@@ -137,6 +141,17 @@ namespace RalnoRa.Entities.Brazil
                     return System.IO.Path.Combine(NFePath, docHeader.OsDate.Year.ToString(), docHeader.OsDate.Month.ToString(), salesNfce.AccessKey + (fileName == "procEventoNFe.xml" ? "_110111_01" : "") + "-" + fileName);
                 }
             }
+        }
+        /// <summary>
+        /// A file of the NFC-e folder of that year and month, named as given.
+        /// </summary>
+        public static String GetFileNameFrom(int year, int month, String fileName)
+        {
+            return System.IO.Path.Combine(NFCePath, year.ToString(), month.ToString(), fileName);
+        }
+        public static String GetNFeFileNameFrom(int year, int month, String fileName)
+        {
+            return System.IO.Path.Combine(NFePath, year.ToString(), month.ToString(), fileName);
         }
         public static String GetFileNameFrom(int year, int month, String accesskey, String fileName)
         {
@@ -156,7 +171,7 @@ namespace RalnoRa.Entities.Brazil
         {
             string currentPath;
             DirectoryInfo sourceFolder;
-            if (salesNfce.DocumentType == 65)
+            if (salesNfce.DocumentType == BRDocumentType.NFCe)
             {
                 currentPath = System.IO.Path.Combine(NFCePath, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString());
                 sourceFolder = new DirectoryInfo(currentPath);
@@ -193,7 +208,7 @@ namespace RalnoRa.Entities.Brazil
         public SalesNFCeBE()
         {
             DeliveryDate = Convert.ToDateTime("1900-01-01");
-            DocumentType = 65;
+            DocumentType = BRDocumentType.NFCe;
             IssueType = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TNFeInfNFeIdeTpEmis.Item1;
         }
 
@@ -232,16 +247,11 @@ namespace RalnoRa.Entities.Brazil
             return "";
         }
 
-        public String DocumentGuid { get; set; }
-        public String AccessKey { get; set; }
         public String ReceiptNumber { get; set; }
         public String QRCode { get; set; }
         public DateTime DeliveryDate { get; set; }
         public DateTime CancelationDate { get; set; }
 
-        public NFCeStatus Status { get; set; }
-
-        public int DocumentType { get; set; }
         public TNFeInfNFeIdeTpEmis IssueType { get; set; }
 
         public int TryCount { get; set; }

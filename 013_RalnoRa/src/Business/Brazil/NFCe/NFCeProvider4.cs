@@ -150,7 +150,7 @@ namespace RalnoRa.Business.Brazil.NFCe
             // document.Info.Description.
             issuer.Address.cMun = document.Info.Description.MunicipalCode;
             issuer.Address.xMun = GetClearString(fiscalConfig.XMun.Trim());
-            issuer.Address.UF = BrazilFiscalConfigBE.GetUf(fiscalConfig.UFCode);
+            issuer.Address.UF = BrazilFiscalConfigBE.GetUfEmi(fiscalConfig.UFCode);
 
             issuer.Address.CEP = fiscalConfig.CEP.Trim();
             issuer.Address.cPais = TEnderEmiCPais.Item1058;

@@ -16,6 +16,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.NFCe
 {
+    using SalesSatBE = RalnoRa.Entities.Brazil.SAT.SalesSatBE;
     /// <summary>
     /// Builds one document: the instance keeps running tax totals between GetDetails and GetTotal,
     /// so use a new instance for each document.
@@ -179,7 +180,7 @@ namespace RalnoRa.Business.Brazil.NFCe
             // document before this runs.
             issuer.Address.cMun = document.Info.Description.MunicipalCode;
             issuer.Address.xMun = StringUtils.GetClearString(fiscalConfig.XMun.Trim());
-            issuer.Address.UF = BrazilFiscalConfigBE.GetUf(fiscalConfig.UFCode);
+            issuer.Address.UF = BrazilFiscalConfigBE.GetUfEmi(fiscalConfig.UFCode);
             issuer.Address.CEP = fiscalConfig.CEP.Trim().Replace(".", "").Replace("/", "").Replace("-", "");
             issuer.Address.cPais = TEnderEmiCPais.Item1058;
             issuer.Address.xPais = TEnderEmiXPais.Brasil;

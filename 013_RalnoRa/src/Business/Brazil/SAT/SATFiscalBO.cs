@@ -20,6 +20,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.SAT
 {
+    using SalesSatBE = RalnoRa.Entities.Brazil.SAT.SalesSatBE;
     /// <summary>
     /// The caller, config, singleton and sync date are static, so every instance, including ones
     /// built with the public constructors, shares one device caller.
@@ -281,7 +282,7 @@ namespace RalnoRa.Business.Brazil.SAT
             objSalesSat.Canceled = false;
             objSalesSat.CancellationData = "";
             objSalesSat.Total = totalPago;
-            objSalesSat.HeaderGuid = headerGuid.ToString();
+            objSalesSat.DocumentGuid = headerGuid.ToString();
             objSalesSat.CpfCnpj = entityVat;
 
             SalesSatProvider objSalesSatPrv = new SalesSatProvider(_currentDb);

@@ -1,4 +1,6 @@
-namespace RalnoRa.Entities
+using System;
+
+namespace RalnoRa.Entities.Brazil
 {
     /// <summary>
     /// NCM tax code record with national, imported, state and municipal tax rates.
@@ -68,6 +70,11 @@ namespace RalnoRa.Entities
             get { return _municipalTax; }
             set { _municipalTax = value; }
         }
+
+        /// <summary>
+        /// Last day on which the rates of the NCM table this record came from are valid.
+        /// </summary>
+        public DateTime ExpirationDate { get; set; }
 
         /// <summary>
         /// Shallow copy that also copies _initialHashCode from the source object.

@@ -1,6 +1,6 @@
 using System;
 
-namespace RalnoRa.Entities.Brazil
+namespace RalnoRa.Entities
 {
     /// <summary>
     /// Brazilian tax settings of one item (table itemstaxesbrasil): CFOP, NCM/CEST, the ICMS, PIS,
