@@ -691,6 +691,11 @@ namespace RalnoRa.Entities
         public int IpiCode { get { return _IpiCode; } set { _IpiCode = value; } }
         public decimal IpiTax { get { return _IpiTax; } set { _IpiTax = value; } }
         public int Cfop { get { return _Cfop; } set { _Cfop = value; } }
+        /// <summary>
+        /// Brazilian tax settings of the item (itemstaxesbrasil), loaded when first needed.
+        /// </summary>
+        [JsonIgnore]
+        public ItemTaxesBrazil TaxesBrazil { get; set; }
         [DisplayNameLocalized(37227), BrowsableFlags(BrowsableFlagTypes.InLists)]
         public bool TaxOverProfit { get { return _taxOverProfit; } set { _taxOverProfit = value; } }
         public decimal Measure1 { get { return _measure1; } set { _measure1 = value; } }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Utils;
+using Signature = RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.SignatureType;
 
 namespace RalnoRa.Entities.Brazil.SAT.XMLModels
 {
@@ -322,12 +323,12 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
                         }
                     };
 
-                    // VDesc is written only when Discount is non-empty and not "0". The value
+                    // vDesc is written only when Discount is non-empty and not "0". The value
                     // written comes from TotalDiscounts.
                     if (!string.IsNullOrEmpty(body.Discount) && body.Discount != "0")
                     {
                         decimal discount = Convert.ToDecimal(body.Discount);
-                        xml[j].prod.VDesc = body.TotalDiscounts.ToString("0.00").Replace(",",".");
+                        xml[j].prod.vDesc = body.TotalDiscounts.ToString("0.00").Replace(",",".");
                     }
 
                     item++;

@@ -1,0 +1,12 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.SAT.XMLModels
+{
+    [Serializable]
+    [XmlType(Namespace = "")]
+    public class envCFeCFeInfCFeDetImpostoCOFINSCOFINSSN
+    {
+        public string CST { get; set; }
+    }
+}
