@@ -21,6 +21,8 @@ namespace RalnoRa.Utils
         public static NFeConfigBE GlobalNfeConfig = null;
         public static NFSeConfigBE GlobalNfseConfig = null;
         public static AgtGeneralSettings GlobalAGTSettings = null;
+        public static RalnoRa.Entities.Brazil.Pix.PixConfig GlobalPixConfig = null;
+        public static RalnoRa.Entities.Brazil.PediZap.PediZapConfig GlobalPediZapConfig = null;
 
         /// <summary>
         /// Service tax forced for the current table: a percentage or an amount; -1 is none.

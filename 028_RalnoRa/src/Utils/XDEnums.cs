@@ -843,7 +843,8 @@ namespace RalnoRa.Utils
 		ElginII = 10,
 		ControlId = 11,
 		EasySat = 12,
-		SatClient = 13
+		SatClient = 13,
+		VirtualSAT = 14
 	}
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using RalnoRa.Utils;
-using RalnoRa.Utils.Brazil.Sat;
 
 namespace RalnoRa.Entities.Brazil.SAT.XMLModels
 {

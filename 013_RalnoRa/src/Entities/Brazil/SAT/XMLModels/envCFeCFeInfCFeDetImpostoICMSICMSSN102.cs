@@ -1,0 +1,14 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.SAT.XMLModels
+{
+    [Serializable]
+    [XmlType(Namespace = "")]
+    public class envCFeCFeInfCFeDetImpostoICMSICMSSN102
+    {
+        public string Orig { get; set; }
+
+        public string CSOSN { get; set; }
+    }
+}
