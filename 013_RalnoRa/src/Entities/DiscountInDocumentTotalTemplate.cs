@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using RalnoRa.Framework;
-using RalnoRa.Properties;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 

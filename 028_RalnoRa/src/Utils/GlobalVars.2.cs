@@ -428,7 +428,7 @@ namespace RalnoRa.Utils
         
         public static bool UsingMonoVersion4 = false;
 
-        public static NFCeConfigBE GlobalNfCeConfig = null;
+        public static Entities.Brazil.NFCeConfigBE GlobalNfceConfig = null;
 
         /// <summary>
         /// One printer list per document or report kind. Each stays null until loaded, so a null
@@ -479,7 +479,7 @@ namespace RalnoRa.Utils
         /// Combined flags: a user with no specific entry can be given write, read and use together.
         /// Test single rights with HasFlag or a bitwise AND, not with equality.
         /// </summary>
-        public static UserTaskPermission DefaultUserTaskPermission = UserTaskPermission.Write | UserTaskPermission.Read | UserTaskPermission.Use;
+        public static UserTaskPermission DefaultUserTaskPermission = UserTaskPermission.EditTasks | UserTaskPermission.View | UserTaskPermission.EditProjects;
 
         /// <summary>
         /// Keyed by int. A task without an entry has no stored permission, so callers decide

@@ -9,7 +9,7 @@ using System.Threading;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime;
@@ -698,6 +698,18 @@ namespace RalnoRa.Utils {
             }
             catch (Exception e) {
                 Console.WriteLine("DataSyncError OnCreate: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Asks the other terminals to reload their list of the type; send errors are only logged.
+        /// </summary>
+        public void OnReloadDataList(Type objectType) {
+            try {
+                this._client.SendMessage(new ReloadDataListMessage(objectType).MakeDeliverable());
+            }
+            catch (Exception e) {
+                Console.WriteLine("DataSyncError OnReloadDataList: " + e.Message);
             }
         }
 

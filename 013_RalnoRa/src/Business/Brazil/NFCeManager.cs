@@ -10,8 +10,8 @@ using RalnoRa.Utils;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFCe.Messages;
 using RalnoRa.Entities.Brazil.NFe;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements;
-using RalnoRa.Entities.Brazil.NFe.Base.Elements.v4;
+using RalnoRa.Entities.Brazil.NFCe.Elements;
+using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils.BackgroundProcess;
 using RalnoRa.Framework;
@@ -978,7 +978,7 @@ namespace RalnoRa.Business.Brazil
 
 				statusDocument.UFCode = EnumHelper.FromXmlValue<TCodUfIBGE>(_brazilFiscalConfig.UFCode);
 				statusDocument.AmbientType = EnumHelper.FromXmlValue<TAmb>(_nfceConfig.AmbientType);
-				statusDocument.ServerVersion = ServiceVersionEnum.TECNOS_2;
+				statusDocument.ServerVersion = (int)ServiceVersionEnum.TECNOS_2;
 				statusDocument.NFCeKey = accessKey;
 
 				return XMLStringSerializer.FromString<TRetConsSitNFe>(statusDocument.Send());

@@ -5,7 +5,7 @@ using System.Linq;
 using System.IO;
 using System.Xml.Serialization;
 using RalnoRa.Entities.Brazil.NFCe.Elements;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses;
+using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Utils;
 using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Entities.Brazil.NFe.Messages;
@@ -13,7 +13,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using System.Text;
-using RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4;
 using RalnoRa.Utils.Brazil.WebServices;
 using Core.Brazil.Utils;
 using Core.Brazil.Utils.Interface;
@@ -46,7 +45,7 @@ namespace RalnoRa.Business.Brazil
         public void Dispose()
         {
             _instance = null;
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -142,9 +141,9 @@ namespace RalnoRa.Business.Brazil
                     salesNFCe.AccessKey = envioNFCe.Documents[0].Info.Id.Replace("NFe", "");
                     salesNFCe.QRCode = envioNFCe.Documents[0].QrCode; ;
                     salesNFCe.DocumentGuid = document.Guid.ToString();
-                    salesNFCe.Status = NFCeStatus.Unknown;
+                    salesNFCe.Status = BRFiscalDocumentStatus.Unknown;
                     salesNFCe.ReceiptNumber = "";
-                    salesNFCe.DocumentType = 55;
+                    salesNFCe.DocumentType = BRDocumentType.NFe;
 
                     SalesNFCeBO.GetInstance().Save(salesNFCe, true);
                 }
@@ -463,11 +462,11 @@ namespace RalnoRa.Business.Brazil
 
                     if (sentCorrectStatus)
                     {
-                        salesNFCeList[0].Status = NFCeStatus.Sent;
+                        salesNFCeList[0].Status = BRFiscalDocumentStatus.Sent;
                     }
                     else
                     {
-                        salesNFCeList[0].Status = NFCeStatus.Unknown;
+                        salesNFCeList[0].Status = BRFiscalDocumentStatus.Unknown;
                     }
 
 
@@ -486,7 +485,7 @@ namespace RalnoRa.Business.Brazil
                     //offline
                     foreach (SalesNFCeBE nfce in salesNFCeList)
                     {
-                        nfce.Status = NFCeStatus.Unknown;
+                        nfce.Status = BRFiscalDocumentStatus.Unknown;
                         nfce.DeliveryDate = DateTime.Parse(protocol.infProt.dhRecbto); ;
                         nfce.ReceiptNumber = protocol.infProt.nProt;
                         SalesNFCeBO.GetInstance().Save(nfce, false);
@@ -519,7 +518,7 @@ namespace RalnoRa.Business.Brazil
                         if (File.Exists(fileName))
                             File.Delete(fileName);
 
-                        salesNFCeList[a].Status = NFCeStatus.Pending;
+                        salesNFCeList[a].Status = BRFiscalDocumentStatus.Pending;
                         salesNFCeList[a].AccessKey = envioNFCe.Documents[a].Info.Id.Replace("NFe", "");
                         salesNFCeList[a].QRCode = envioNFCe.Documents[a].QrCode;
 
@@ -574,7 +573,7 @@ namespace RalnoRa.Business.Brazil
                     throw new Exception(message + "Erro de Comunicação. Verifique a sua ligação à Internet.");
 
                 var request = StringToClass<TInutNFe>(ignore.ToXMLString());
-                var inutilizacaoNFRetorno = StringToClass<RalnoRa.Entities.Brazil.NFCe.SchemaClasses.v4.TRetInutNFe>(response);
+                var inutilizacaoNFRetorno = StringToClass<RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TRetInutNFe>(response);
 
                 var procInut = new TProcInutNFe { inutNFe = request, retInutNFe = inutilizacaoNFRetorno };
 
@@ -639,7 +638,7 @@ namespace RalnoRa.Business.Brazil
                 if (!IsActive)
                     return false;
 
-                if (sentSalesNFCe.Status != NFCeStatus.Sent && sentSalesNFCe.Status != NFCeStatus.Unknown && sentSalesNFCe.Status != NFCeStatus.Canceled)
+                if (sentSalesNFCe.Status != BRFiscalDocumentStatus.Sent && sentSalesNFCe.Status != BRFiscalDocumentStatus.Unknown && sentSalesNFCe.Status != BRFiscalDocumentStatus.Canceled)
                     return false;
 
                 var docProvider = new SalesDocumentProvider();
@@ -690,9 +689,9 @@ namespace RalnoRa.Business.Brazil
                     Backup.This(nfeProc, fileName, backLocation);
 
                     sentSalesNFCe.DeliveryDate = document.CreateDate;
-                    if (sentSalesNFCe.Status == NFCeStatus.Unknown)
+                    if (sentSalesNFCe.Status == BRFiscalDocumentStatus.Unknown)
                     {
-                        sentSalesNFCe.Status = NFCeStatus.Sent;
+                        sentSalesNFCe.Status = BRFiscalDocumentStatus.Sent;
                     }
                     sentSalesNFCe.ReceiptNumber = deliveryStatus.protNFe.infProt.nProt;
                     SalesNFCeBO.GetInstance().Save(sentSalesNFCe, false);
@@ -784,7 +783,7 @@ namespace RalnoRa.Business.Brazil
                 // The record is marked Canceled before the proc file is written. ToXML and
                 // Backup.This report failures without throwing, so a write problem does not undo
                 // the cancellation.
-                salesNFCe.Status = NFCeStatus.Canceled;
+                salesNFCe.Status = BRFiscalDocumentStatus.Canceled;
                 salesNFCe.CancelationDate = DateTime.Now;
                 new SalesNFCeBO(dbContext).Save(salesNFCe, false);
 
