@@ -8,7 +8,7 @@ namespace RalnoRa.Data
     /// Data operations whose SQL is the same on MySQL and SQLite; MySqlDA and SqliteDA both run
     /// them on their own connection.
     /// </summary>
-    internal static class CommonDataAccess
+    internal static partial class CommonDataAccess
     {
         #region ItemType
 

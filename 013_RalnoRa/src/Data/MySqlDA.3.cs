@@ -108,6 +108,9 @@ namespace RalnoRa.Data
             {
                 Log.Write(ex);
                 Log.Write("Failed to open connection with server: " + _server + ":" + _port);
+                // The start-up listens to this to stop trying (its handler throws
+                // ConnectionRetriesExceeded).
+                Db.OnConnectionRetriesExceeded(this, EventArgs.Empty);
                 throw;
             }
         }

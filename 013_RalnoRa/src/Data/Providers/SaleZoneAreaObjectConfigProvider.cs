@@ -346,6 +346,15 @@ namespace RalnoRa.Data.Providers
             }
         }
 
+        /// <summary>
+        /// Removes the printer settings of the object; false when it had none.
+        /// </summary>
+        public bool Delete(RalnoRa.Entities.SaleZoneAreaObjectConfigBE saleZoneAreaObjectConfig)
+        {
+            return _currentDb.ExecuteCommand("Delete from XConfigSaleZonesAreaObjectsConfig Where Id = @p_id;",
+                new IDbDataParameter[] { _currentDb.CreateParameter("@p_id", saleZoneAreaObjectConfig.Id) }) > 0;
+        }
+
         private IDbDataParameter[] GetParameters(RalnoRa.Entities.SaleZoneAreaObjectConfigBE saleZoneAreaObjectConfig)
         {
             return new IDbDataParameter[]
