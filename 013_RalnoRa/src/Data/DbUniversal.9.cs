@@ -172,6 +172,14 @@ namespace RalnoRa.Data
             return list;
         }
 
+        /// <summary>
+        /// The closing stock at endDate over every warehouse.
+        /// </summary>
+        public List<RalnoRa.Entities.SAFT.Stock> GetAllItemsStock(System.DateTime endDate)
+        {
+            return GetAllItemsStock(endDate, 0);
+        }
+
         public List<XConfigDocumentsCountersBE> GetDocumentsCountersList()
         {
             return new DocumentCounterProvider(this).GetAll();
@@ -193,6 +201,14 @@ namespace RalnoRa.Data
             var parameters = new List<IDbDataParameter>(DeliveryStatusParameters(entity, context));
             parameters.Add(context.CreateParameter("@p_Id", entity.Id));
             context.ExecuteCommand("update DeliveryStatus set TerminalId = @p_TerminalId, DocNumber = @p_DocNumber, DocSerie = @p_DocSerie, DocType = @p_DocType, DocOrderNumber = @p_DocOrderNumber, CustomerId = @p_CustomerId, CustomerAddressId = @p_CustomerAddressId, IsDelivery = @p_IsDelivery, DeliveryTaxId = @p_DeliveryTaxId, EmployeeId = @p_EmployeeId, DeliveryEmployeeId = @p_DeliveryEmployeeId, DeliveryStatus = @p_DeliveryStatus, CustomerPhone = @p_CustomerPhone, CustomerName = @p_CustomerName, CustomerAddress = @p_CustomerAddress, CustomerObs = @p_CustomerObs, PaymentTypeId = @p_PaymentTypeId, PaymentTypeValue = @p_PaymentTypeValue, CustomerVat = @p_CustomerVat, PaymentObs = @p_PaymentObs, EmployeeName = @p_EmployeeName, DeliveryEmployeeName = @p_DeliveryEmployeeName, DeliveryTaxValue = @p_DeliveryTaxValue, SubtotalValue = @p_SubtotalValue, DiscountValue = @p_DiscountValue, TotalValue = @p_TotalValue, ExchangeValue = @p_ExchangeValue, OrderDate = @p_OrderDate, DeliveryDate = @p_DeliveryDate, CloseDate = @p_CloseDate, ProductionTime = @p_ProductionTime, DeliveryTime = @p_DeliveryTime, DiferenceValue = @p_DiferenceValue, AnnulmentValue = @p_AnnulmentValue, BoardNumber = @p_BoardNumber, IsDeliveryTax = @p_IsDeliveryTax, IsCustomerVat = @p_IsCustomerVat, IsDiscountValue = @p_IsDiscountValue where Id = @p_Id;", parameters.ToArray());
+        }
+
+        /// <summary>
+        /// The delivery statuses on the given context (this database when null).
+        /// </summary>
+        public List<DeliveryStatusBE> DeliveryStatusSelectAll(string strWhere, string strOrder, DbUniversal context)
+        {
+            return (context ?? this).DeliveryStatusSelectAll(strWhere, strOrder);
         }
 
         public void DeliveryStatusDelete(DeliveryStatusBE entity)

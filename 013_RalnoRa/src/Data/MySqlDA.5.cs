@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using Npgsql;
 using RalnoRa.Business;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
 using RalnoRa.Utils;
 using System;
 using System.Collections.Generic;
@@ -1015,7 +1016,7 @@ values(
 
                             if (!dataRow.IsNull("IsDiscountValue"))
                             {
-                                item.IsDiscountValue = Convert.ToInt32(dataRow["IsDiscountValue"].ToString());
+                                item.IsDiscountValue = Convert.ToInt32(dataRow["IsDiscountValue"].ToString()) != 0;
                             }
 
                             if (!dataRow.IsNull("CustomerPhone"))
@@ -4085,6 +4086,94 @@ values(
 			catch (Exception ex) {
 				Log.Write(ex);
                 throw ex;
+			}
+		}
+
+		/// <summary>
+		/// Builds a checklist with one row per item. Quantity is the net stock movement up to the
+		/// end of endDate. Count starts at 0 for the user to fill in. It returns null on error.
+		/// </summary>
+		public DataTable GetInventoryCheckList(DateTime endDate, int WarehouseId) {
+
+			try {
+				string sql = @"
+					select
+						groupid,
+						productcategory,
+						itemkeyid,
+						description,
+						barcode,
+						unitofmeasure,
+						purchasenetprice,
+						sum(quantity) as quantity,
+						0 as Count,
+						discontinued,
+						datetime('" + endDate.ToString("yyyy-MM-dd") + @" 23:59:59') as CheckDate
+						from (
+								select
+									items.GroupId as GroupId,
+									items.StockType as ProductCategory,
+									items.KeyId as ItemKeyId,
+									items.Description as Description,
+									items.Barcode as Barcode,
+									units.ShortName as UnitOfMeasure,
+									items.PurchaseNetPrice as PurchaseNetPrice,
+									case when od.StockFlow = 2 then
+										-1 * od.Quantity
+									else
+										od.Quantity
+									end as Quantity,
+									ifnull(items.discontinued,0) as Discontinued
+									from itemstockorders od
+									left join items on
+										od.itemkeyid = items.keyid
+									left join xconfigitemsunits units on
+										items.unitofsale = units.id
+									where
+										od.TaxPointDate <= datetime('" + endDate.ToString("yyyy-MM-dd") + @" 23:59:59') ";
+
+				// A non-zero WarehouseId only switches the filter on. The value compared is the
+				// terminal's configured default warehouse, not the argument passed in.
+				if (WarehouseId != 0) {
+					sql += " and warehouseid = " + IniFile.TerminalConfiguration.DefaultWarehouseId.ToString();
+				}
+
+				// Stock items are limited to these ItemType values. Keys 9000 to 9099 are kept out
+				// of both halves, and that band also holds the generic keys suggested above.
+				sql += @" and items.ItemType in (0,1,2,11) and
+										not (cast(items.KeyId as INTEGER) >= 9000 and cast(items.keyid as INTEGER) <= 9099)
+							union all
+								select
+									items.GroupId as GroupId,
+									items.StockType as ProductCategory,
+									items.KeyId as ItemKeyId,
+									items.Description as Description,
+									items.Barcode as Barcode,
+									units.ShortName as UnitOfMeasure,
+									items.PurchaseNetPrice as PurchaseNetPrice,
+									0 Quantity,
+									ifnull(items.discontinued,0) as Discontinued
+									from items 
+									left join xconfigitemsunits units on
+										items.unitofsale = units.id
+									where
+										items.ItemType in (0,1,2,11) and
+										items.StockControl = 1 and
+										not (cast(items.KeyId as INTEGER) >= 9000 and cast(items.keyid as INTEGER) <= 9099)
+							)tabx	
+						group by
+							itemkeyid
+						order by
+							groupid,
+							ifnull(cast(ItemKeyId AS signed), 9999999999),itemKeyId;";
+
+				DataTable res = Db.CurrentDatabase.GetDataTable(sql);
+
+				return res;
+			}
+			catch (Exception ex) {
+				Log.Write(ex);
+				return null;
 			}
 		}
 

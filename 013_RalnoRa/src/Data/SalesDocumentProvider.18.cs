@@ -19,5 +19,13 @@ namespace RalnoRa.Data
             }
             return header;
         }
+
+        /// <summary>
+        /// The document line held by a row of a line table select.
+        /// </summary>
+        private static DocumentBodyBE GetDocumentBodyFromDataRow(DataRow dr)
+        {
+            return DataRowMapper.Fill<DocumentBodyBE>(dr);
+        }
     }
 }

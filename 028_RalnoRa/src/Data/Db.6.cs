@@ -5,10 +5,7 @@ using System.Data;
 using System.Data.Common;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.UI;
 using RalnoRa.Utils;
-using Retrofit.Net;
-using RalnoRa.Utils.HattUsageRequests;
 
 namespace RalnoRa.Data
 {

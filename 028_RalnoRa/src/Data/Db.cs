@@ -2,13 +2,10 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Threading;
-using RalnoRa.XDGlobals;
-using RalnoRa.NetWork;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Exceptions;
 using RalnoRa.Data;
-using RalnoRa.Core;
 
 
 namespace RalnoRa.Data

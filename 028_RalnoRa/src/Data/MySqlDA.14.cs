@@ -5,11 +5,9 @@ using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Localization.Resources;
 using MySql.Data.MySqlClient;
 using System.Data.SqlTypes;
 using NCalc;
-using MiroHelper;
 using System.Runtime.InteropServices;
 
 using System.Data.Common;

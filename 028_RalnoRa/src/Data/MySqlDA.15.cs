@@ -6,10 +6,7 @@ namespace RalnoRa.Data {
   using System.Linq;
   using RalnoRa.Utils;
   using RalnoRa.Entities;
-  using RalnoRa.Entities.Extensions;
   using RalnoRa.Data;
-  using RalnoRa.Data.Extensions;
-  using RalnoRa.BO;
   using RalnoRa.Data.Providers;
   using MySql.Data.MySqlClient;
   using System.Security.Cryptography;
@@ -128,7 +125,7 @@ namespace RalnoRa.Data {
 
         // The scheduler resource is updated before the Entities row and outside any transaction;
         // if the row update later fails or touches no rows, the scheduler change stays in place.
-        new SchedulerResourceProvider().UpdateSchedulerResource(customer.IsSchedulerResource, customer.SchedulerResource, customer.Name, customer.ThumbId, typeof(Entity));
+        new SchedulerResourceProvider().UpdateSchedulerResource(customer.IsSchedulerResource, customer.SchedulerResource, customer.Name, customer.ThumbId, typeof(Entity), false);
 
         int affectedRows = ExecuteCommand(sql, parameters); 
                 
@@ -217,7 +214,7 @@ namespace RalnoRa.Data {
         
         // Linked data is removed before the row itself; if the row delete matches nothing, the
         // linked data is still gone and the return value is 0.
-        new SchedulerResourceProvider().DeleteSchedulerResource(customer.SchedulerResource);
+        new SchedulerResourceProvider().DeleteSchedulerResource(customer.SchedulerResource, false);
 
         new ExtendableObjectDataProvider<Entity>().Delete(customer);
 

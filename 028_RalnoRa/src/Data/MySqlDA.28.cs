@@ -296,7 +296,7 @@ namespace RalnoRa.Data
 			
 				try
 				{
-                    parameters[0] = new MySqlParameter("@p_ItemKeyId",DbType.String);
+                    parameters[0] = new MySqlParameter("@p_ItemKeyId",System.Data.DbType.String);
                     parameters[0].Value = entity.ItemKeyId;
 
 					return ExecuteCommand(sqlString,parameters);
@@ -337,7 +337,7 @@ namespace RalnoRa.Data
 				try
 				{
 					
-					parameters[0] = new MySqlParameter("@p_ItemKeyId",DbType.String);
+					parameters[0] = new MySqlParameter("@p_ItemKeyId",System.Data.DbType.String);
 					parameters[0].Value = entityId;
 
 

@@ -383,7 +383,7 @@ namespace RalnoRa.Data
 				{
 					for (int i = 0; i < dataTable.Rows.Count; i++)
 					{
-						RalnoRa.Entities.DocumentHeaderBE fromDataRow = this.GetFromDataRow(dataTable.Rows[i]);
+						RalnoRa.Entities.DocumentHeaderBE fromDataRow = GetFromDataRow(dataTable.Rows[i]);
 						list.Add(fromDataRow);
 					}
 				}

@@ -7,7 +7,6 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using System.IO;
 using RalnoRa.Entities;
-using RalnoRa.ExpressionValidator;
 using RalnoRa.Interfaces;
 using RalnoRa.Business;
 using RalnoRa.Exceptions;

@@ -4,7 +4,6 @@ using RalnoRa;
 using System.Data;
 using RalnoRa.Entities;
 using Mono.Data.Sqlite;
-using RalnoRa.Types;
 using RalnoRa.Utils;
 
 
