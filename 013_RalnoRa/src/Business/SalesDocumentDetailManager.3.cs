@@ -35,8 +35,8 @@ namespace RalnoRa.Business
             }
             else if (quantity == 0)
             {
-                if (_documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.stockmaximums &&
-                    _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.stockminimums)
+                if (_documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.count &&
+                    _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.inventory)
                     return false;
             }
 
@@ -342,9 +342,9 @@ namespace RalnoRa.Business
             if (_documentManager.CurrentDocument.TypeEntity.StockBehaviour == 2 &&
                 _documentManager.IsSale)
             {
-                if(_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoingmovement)
+                if(_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing)
                     requestItemIssueInfoEventArgs.StockFlow = StockFlow.ingoing;
-                else if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoingmemo)
+                else if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing)
                     requestItemIssueInfoEventArgs.StockFlow = StockFlow.outgoing;
             }
 

@@ -50,7 +50,7 @@ namespace RalnoRa.Business
             if (registerItemIssueResponse.Success)
             {
                 // set document price last line tax included
-                if (_documentManager.DocType == EDocumentType.SalesReceipt)
+                if (_documentManager.DocType == EDocumentType.Sales)
                 {
                     var ItemIssue = detail.ItemIssues;
                     // The last issue's retail price becomes the tax-included price only when the
@@ -172,7 +172,7 @@ namespace RalnoRa.Business
         private static FunctionResponse ValidateDetailMaxDiscount(SalesDocumentDetail detail, EDocumentType docType)
         {
             var response = new FunctionResponse(true);
-            if (docType != EDocumentType.SalesReceipt)
+            if (docType != EDocumentType.Sales)
             {
                 return response;
             }
@@ -356,7 +356,7 @@ namespace RalnoRa.Business
 
         public void SetAdvancedDiscountLineSetting(SalesDocumentDetail detail, bool beforeCommiting)
         {
-            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.SalesReceipt)
+            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 // The campaign is applied once per line. Advanced discounts apply only to new
                 // documents with cashier flow 1 whose invoice type is not "VCH".
@@ -419,8 +419,8 @@ namespace RalnoRa.Business
         {
             // Negative quantities are accepted on entry-flow sales invoices, on item type 13 for
             // country code 351, and on item type 9 for country codes 351 and 244.
-            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.entrada
-                && _documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.SalesInvoice)
+            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing
+                && _documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 return true;
             }
@@ -518,8 +518,8 @@ namespace RalnoRa.Business
                 response.Success = false;
             }
 
-            if (quantity == 0 && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.ordemreparacao
-                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.resultadoordemreparacao)
+            if (quantity == 0 && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.count
+                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.inventory)
             {
                 response.Success = false;
             }
@@ -539,8 +539,8 @@ namespace RalnoRa.Business
             // Repair-order documents merge any other line with the same ItemKeyId, ignoring case,
             // and the same AttributesHolder, without the GroupOnOrders or New-state conditions
             // used below.
-            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ordemreparacao
-                || _documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.resultadoordemreparacao)
+            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.count
+                || _documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.inventory)
             {
                 mergeDetail = currentDetails.FirstOrDefault(x => x.Guid != detail.Guid && !string.IsNullOrEmpty(x.ItemKeyId) && x.ItemKeyId.Equals(detail.ItemKeyId, StringComparison.InvariantCultureIgnoreCase) && x.AttributesHolder == detail.AttributesHolder);
             }
@@ -824,13 +824,13 @@ namespace RalnoRa.Business
                 && detail.Quantity > 0
                 && detail.ListItemSerialNumber.Count != detail.Quantity
                 && _documentManager.CurrentDocument.TypeEntity.StockBehaviour != SerialNumberStockBehaviour.StockEntryOnReservations
-                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.nenhum)
+                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.none)
             {
                 // Entry-and-exit serial types are asked for in any stock flow, while entry-only
                 // and exit-only types are asked for only in the matching flow.
                 if (detail.Item.SerialNumberType.MovementType == ItemMovementType.EntryAndExit
-                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.entrada && detail.Item.SerialNumberType.MovementType == ItemMovementType.Entry)
-                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.saida && detail.Item.SerialNumberType.MovementType == ItemMovementType.Exit))
+                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing && detail.Item.SerialNumberType.MovementType == ItemMovementType.Entry)
+                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing && detail.Item.SerialNumberType.MovementType == ItemMovementType.Exit))
                 {
                     return true;
                 }

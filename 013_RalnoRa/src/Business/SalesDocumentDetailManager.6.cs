@@ -272,7 +272,7 @@ namespace RalnoRa.Business
             List<Tuple<SalesDocumentDetail, decimal, decimal>> itemCompositionList = new List<Tuple<SalesDocumentDetail, decimal, decimal>>();
 
             // Adjusting quantity values to perform validation
-            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == DocumentType.Return && stockFlow == StockFlow.ingoing && quantityToValidate < 0)
+            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales && stockFlow == StockFlow.ingoing && quantityToValidate < 0)
             {
                 returnValue = false;
                 stockFlow = StockFlow.outgoing;
@@ -626,7 +626,7 @@ namespace RalnoRa.Business
         /// </summary>
         private bool ValidateDetailStockOrder(SalesDocumentDetail detail, bool returnValue, WarehouseBE warehouse, decimal detailQuantity, decimal currentQuantity, StockValidationOptions stockValidationOpts)
         {
-            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == DocumentType.Sale)
+            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 // Validate Customer Orders
                 if (detailQuantity + currentQuantity > detail.CurrentStock.CustomerOrderQuantity)
@@ -655,7 +655,7 @@ namespace RalnoRa.Business
         }
         private bool ValidateDetailStockConsignment(SalesDocumentDetail detail, bool returnValue, WarehouseBE warehouse, decimal detailQuantity, decimal currentQuantity, StockValidationOptions stockValidationOpts)
         {
-            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == DocumentType.Sale)
+            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 // Validate with available stock
                 if (detailQuantity + currentQuantity > detail.CurrentStock.WarehouseExistentQuantity)
@@ -713,7 +713,7 @@ namespace RalnoRa.Business
             if (ShowItemStockWarning != null)
             {
                 // If is an sales alternative items should be suggestioned
-                if (handleAlternative && !isRestockWarning && _documentManager.CurrentDocument.TypeEntity.DocumentType == DocumentType.Sale)
+                if (handleAlternative && !isRestockWarning && _documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales)
                 {
                     // The quantity passed as minimumQuantity is the line's need, so alternatives
                     // are looked up for at least that amount in the same warehouse.

@@ -397,7 +397,7 @@ namespace RalnoRa.Business
 
 		internal void HandleAssociatedItems(SalesDocumentDetail detail)
 		{
-			if (_documentManager.DocType != DocumentType.SalesDocument)
+			if (_documentManager.DocType != EDocumentType.Sales)
 			{
 				return;
 			}
@@ -753,7 +753,7 @@ namespace RalnoRa.Business
 			// The price is locked only when all four conditions hold: a rectifying fiscal type, a
 			// sales document, a Portugal licence and at least one detail reference.
 			return (!_documentManager.CurrentDocument.TypeEntity.IsRectifyingFiscalDocument()
-					|| _documentManager.DocType != DocumentType.SalesDocument
+					|| _documentManager.DocType != EDocumentType.Sales
 					|| SolroMex.ClientCountryCode != (int)ClientLicenesCountry.Portugal
 					|| _detail.DetailReferences == null
 					|| _detail.DetailReferences.Count == 0);

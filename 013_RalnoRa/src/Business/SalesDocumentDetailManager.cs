@@ -692,7 +692,7 @@ namespace RalnoRa.Business
                 return item;
             }
 
-            if (_documentManager.CurrentDocument.TypeEntity.DocumentType != EDocumentType.Sale)
+            if (_documentManager.CurrentDocument.TypeEntity.DocumentType != (int)EDocumentType.Sales)
             {
                 // Just return current item if document is not sales
                 return item;

@@ -63,7 +63,7 @@ namespace RalnoRa.Business
 
                 // Serial-output documents read stock as of the tax point date. Other flows read
                 // the current warehouse stock.
-                if (_document.TypeEntity.StockFlow == (int)StockFlow.serialOutput)
+                if (_document.TypeEntity.StockFlow == (int)StockFlow.count)
                 {
                     stock = itemStockProvider.GetAllForWarehouse(_defaultWarehouseId, _defaultTaxPointDate);
                 }
@@ -268,7 +268,7 @@ namespace RalnoRa.Business
 
                 if (_document.TypeEntity.DocumentType == (int)EDocumentType.Sales)
                 {
-                    if (_document.TypeEntity.StockFlow == (int)StockFlow.warehouseOutput)
+                    if (_document.TypeEntity.StockFlow == (int)StockFlow.inventory)
                     {
                         // Warehouse-output sales take the whole available quantity, but only when
                         // it is positive. Serial-output sales start at zero. Other document types
@@ -278,7 +278,7 @@ namespace RalnoRa.Business
                             _detailManager.SetQuantity(itemStock.AvailableQuantity, false, true);
                         }
                     }
-                    else if (_document.TypeEntity.StockFlow == (int)StockFlow.serialOutput)
+                    else if (_document.TypeEntity.StockFlow == (int)StockFlow.count)
                     {
                         _detailManager.SetQuantity(0, false, true);
                     }
@@ -608,8 +608,8 @@ namespace RalnoRa.Business
 
         private bool MustCheckForDuplicates()
         {
-            return (_document.TypeEntity.StockFlow == (int)StockFlow.serialOutput
-                || _document.TypeEntity.StockFlow == (int)StockFlow.warehouseInput);
+            return (_document.TypeEntity.StockFlow == (int)StockFlow.count
+                || _document.TypeEntity.StockFlow == (int)StockFlow.inventory);
         }
 
 

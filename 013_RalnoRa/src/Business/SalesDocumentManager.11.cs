@@ -4,7 +4,6 @@ namespace RalnoRa.Business
     using System.Collections.Generic;
     using RalnoRa.Data;
     using RalnoRa.Entities;
-    using RalnoRa.Entities.DocumentTypes;
     using RalnoRa.Entities.Payments;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
@@ -404,8 +403,8 @@ namespace RalnoRa.Business
         public bool CanChangeDetailDate(SalesDocumentDetail detail, bool recalculateQuantity, bool referenceControlStock)
         {
             // First we check if the detail has a reference with a document anulation
-            if (detail.DetailReferences != null && detail.DetailReferences.Any(x => (x.RelationType == DocumentRelationType.DocumentAnulation
-                || x.RelationType == DocumentRelationType.ItemAnulation) && x.DestinationDocumentGuid == _document.Guid) && !IsPurchase)
+            if (detail.DetailReferences != null && detail.DetailReferences.Any(x => (x.RelationType == DocumentRelationType.ReferenceOrigin
+                || x.RelationType == DocumentRelationType.Conversion) && x.DestinationDocumentGuid == _document.Guid) && !IsPurchase)
             {
                 return false;
             }
@@ -615,7 +614,7 @@ namespace RalnoRa.Business
 
                 // For sale-behaviour sales documents only ingoing and outgoing flows are passed
                 // on; any other flow leaves StockFlow at its default.
-                if (_document.TypeEntity.StockBehaviour == (int)StockBehaviour.sale && IsSale)
+                if (_document.TypeEntity.StockBehaviour == (int)StockBehaviour.Consignment && IsSale)
                 {
                     if (_document.TypeEntity.StockFlow == (int)StockFlow.ingoing)
                     {
@@ -711,7 +710,7 @@ namespace RalnoRa.Business
                             {
                                 if (docRef.OriginDocIdentifier != null && docRef.OriginDocIdentifier.TypeEntity != null
                                     && docRef.OriginDocIdentifier.TypeEntity.StockFlow != (int)StockFlow.none
-                                    && docRef.OriginDocIdentifier.TypeEntity.StockBehaviour != (int)StockBehaviour.purchase
+                                    && docRef.OriginDocIdentifier.TypeEntity.StockBehaviour != (int)StockBehaviour.Order
                                     )
                                 {
                                     detailsFiltered.Add(detail);
@@ -766,7 +765,7 @@ namespace RalnoRa.Business
                             {
                                 if (docRef.OriginDocIdentifier != null && docRef.OriginDocIdentifier.TypeEntity != null
                                     && docRef.OriginDocIdentifier.TypeEntity.StockFlow != (int)StockFlow.none
-                                    && docRef.OriginDocIdentifier.TypeEntity.StockBehaviour != (int)StockBehaviour.purchase
+                                    && docRef.OriginDocIdentifier.TypeEntity.StockBehaviour != (int)StockBehaviour.Order
                                     )
                                 {
                                     detailsWithSerialNumbers.Add(detail);
@@ -796,7 +795,7 @@ namespace RalnoRa.Business
                 e.ValidateAll = validateAll;
                 e.CurrentDocument = CurrentDocument;
 
-                if (_document.TypeEntity.StockBehaviour == (int)StockBehaviour.sale && IsSale)
+                if (_document.TypeEntity.StockBehaviour == (int)StockBehaviour.Consignment && IsSale)
                 {
                     if (_document.TypeEntity.StockFlow == (int)StockFlow.ingoing)
                     {

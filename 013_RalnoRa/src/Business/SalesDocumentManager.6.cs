@@ -480,7 +480,7 @@ namespace  RalnoRa.Business
             counterIsLocked = false;
 
             // Averiguar se o documento é do tipo externo e interno
-            if (!_document.TypeEntity.IsSignedDocument() && _document.TypeEntity.DocumentType == DocumentType.InternalSaleDocument)
+            if (!_document.TypeEntity.IsSignedDocument() && _document.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 // The counter is locked even when the advanced flag allows out-of-sequence dates.
                 // The out parameter tells the caller that a lock is now held.
@@ -755,7 +755,7 @@ namespace  RalnoRa.Business
             }
             else if (_document.TypeEntity.IsSignedDocument() &&
                 FlagSettingsManager.HasFlag(AdvancedFlags.BlockSalesAfterSaftSubmission) &&
-                _document.TypeEntity.DocumentType == DocumentType.InternalSaleDocument)
+                _document.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 // Block document voiding if flag is activated and document type is signed internal sale document.
                 if (GlobalVars.GlobalXConfigBE.OtherConfigurations.LastSaftSubmissionDate.Date >= CurrentDocument.CreateDate.Date)

@@ -423,7 +423,7 @@ namespace RalnoRa.Business
             try
             {
                 //check if exists only applies to TypeEntity.StockFlow = (int)StockFlow.NoStock || TypeEntity.StockFlow = (int)StockFlow.OnlyBalanceStock
-                var checkIfExists = _document.TypeEntity.StockFlow == (int)StockFlow.NoStock || _document.TypeEntity.StockFlow == (int)StockFlow.OnlyBalanceStock;
+                var checkIfExists = _document.TypeEntity.StockFlow == (int)StockFlow.count || _document.TypeEntity.StockFlow == (int)StockFlow.inventory;
                 Dictionary<string, SalesDocumentDetail> currentItems = BuildDetailsDictionary(checkIfExists, _document.Details, out List<SalesDocumentDetail> newDetails);
 
                 ItemInsertionSettings itemInsertionSettings = new ItemInsertionSettings()

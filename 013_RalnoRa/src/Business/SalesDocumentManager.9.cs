@@ -676,7 +676,7 @@ namespace RalnoRa.Business
         {
             ItemComplementProvider icp = new ItemComplementProvider(this._context);
             List<ItemComplementBE> itemComplements;
-            if ((DocumentType)this._document.TypeEntity.DocumentType == DocumentType.Sale)
+            if (this._document.TypeEntity.DocumentType == (int)EDocumentType.Sales)
                 itemComplements = icp.GetAll(detail.ItemKeyId, ComplementType.Ration, ComplementType.EcoTax);
             else
                 itemComplements = icp.GetAll(detail.ItemKeyId, ComplementType.EcoTax);

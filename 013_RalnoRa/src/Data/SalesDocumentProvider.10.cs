@@ -27,7 +27,7 @@ namespace RalnoRa.Data
     {
         private void ValidateReferencesConversions(ItemTransactionDocument transaction)
         {
-            var bodyReferences = transaction?.DocumentReferences.FindAll(x => x.RelationType is DocumentRelationType.Conversion or DocumentRelationType.ReplacedByRectifying);
+            var bodyReferences = transaction?.DocumentReferences.FindAll(x => x.RelationType is DocumentRelationType.Conversion or DocumentRelationType.ReferenceOrigin);
             if (bodyReferences == null || bodyReferences.Count == 0) return; //O documento não contém referências 
 
             List<Guid> bodiesGuids = new List<Guid>();

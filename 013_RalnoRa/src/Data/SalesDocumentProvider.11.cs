@@ -399,7 +399,7 @@ namespace RalnoRa.Data
                     // child lines are attached to.
                     if (detail.Item.TaxOverProfit
                         && detail.TaxValues.Count > 0
-                        && transaction.TypeEntity.DocumentType == DocumentType.Sales)
+                        && transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales)
                     {
                         // Clearing the clone leaves the values computed from detail untouched on
                         // the original object.

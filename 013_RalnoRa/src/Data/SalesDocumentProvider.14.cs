@@ -78,9 +78,9 @@ namespace RalnoRa.Data
                 // Transfer and InExWr documents generate no orders here, so stocks and the batch
                 // and issue lists stay empty for them. Transfers are reversed inside the
                 // transaction from the orders stored under the document guid.
-                if (salesDocument.TypeEntity.StockFlow != StockFlow.TransferStock
+                if (salesDocument.TypeEntity.StockFlow != (int)StockFlow.transfer
                     &&
-                    salesDocument.TypeEntity.StockFlow != StockFlow.InExWr
+                    salesDocument.TypeEntity.StockFlow != (int)StockFlow.none
                 )
                 {
                     List<SalesDocumentDetail> stockDetailsTarget = new List<SalesDocumentDetail>();
@@ -153,7 +153,7 @@ namespace RalnoRa.Data
 
                     // This reads the stored orders for the guid, so it runs before
                     // DeleteStockOrders below removes them.
-                    if (salesDocument.TypeEntity.StockFlow == StockFlow.TransferStock)
+                    if (salesDocument.TypeEntity.StockFlow == (int)StockFlow.transfer)
                     {
                         itemStockProvider.UpdateItemStockFromDocument(salesDocument.Guid, true);
                         itemBatchStockOrdersProvider.UpdateItemBatchStockFromDocument(salesDocument.Guid, true);
@@ -233,7 +233,7 @@ namespace RalnoRa.Data
                 {
                     // Orders are applied only after all bodies have moved. The second argument is
                     // true only for transfers.
-                    itemStockProvider.ApplyStockOrders(stocks, salesDocument.TypeEntity.StockFlow == StockFlow.TransferStock, false);
+                    itemStockProvider.ApplyStockOrders(stocks, salesDocument.TypeEntity.StockFlow == (int)StockFlow.transfer, false);
                     itemBatchStockOrdersProvider.ApplyStockOrders(itemBatchStockOrders, false);
                     itemBatchStockOrdersProvider.RecalcItemBatchStockDates(itemBatchStockOrders);
                     itemIssueStockOrdersProvider.ApplyStockOrders(itemItemIssueOrders, false);
@@ -328,9 +328,9 @@ namespace RalnoRa.Data
                     // documents other than InExWr. Transfers never fill stocks, because order
                     // generation was skipped for them, so they need the explicit clause in the
                     // next condition.
-                    if ((salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Purchase && salesDocument.TypeEntity.StockFlow != StockFlow.None) || (salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Stock && salesDocument.TypeEntity.StockFlow != StockFlow.InExWr))
+                    if ((salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Purchase && salesDocument.TypeEntity.StockFlow != (int)StockFlow.none) || (salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Stock && salesDocument.TypeEntity.StockFlow != (int)StockFlow.none))
                     {
-                        if ((stocks.Count() > 0) || (salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Stock && salesDocument.TypeEntity.StockFlow == StockFlow.TransferStock))
+                        if ((stocks.Count() > 0) || (salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Stock && salesDocument.TypeEntity.StockFlow == (int)StockFlow.transfer))
                         {
                             if (FlagSettingsManager.HasFlag(AdvancedFlags.DoNotRebuildStockOnPurchasesAndStocks) == false)
                             {

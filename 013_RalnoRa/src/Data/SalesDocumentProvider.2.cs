@@ -453,7 +453,7 @@ namespace RalnoRa.Data
                                     detail.CurrentStock = stocks[key][detail.OriginWarehouse];
                                 }
                             }
-                            else if (detail.StockFlow != StockFlow.None)
+                            else if (detail.StockFlow != StockFlow.none)
                             {
                                 // When the item has no stock record at all and the line moves
                                 // stock, a blank ItemStock is used so CurrentStock is not null. A

@@ -124,7 +124,7 @@ namespace RalnoRa.Data
                             "                                    left join\r\n" +
                             "                                xconfigdocumentstypes ON DH.DocumentTypeId = xconfigdocumentstypes.id\r\n" +
                             "                            where\r\n" +
-                            "                                DR.OriginDocumentGuid is null and xconfigdocumentstypes.StockFlow = " + ((int)StockFlow.Inventory_Count).ToString() + " Order By dh.OsDate Desc;";
+                            "                                DR.OriginDocumentGuid is null and xconfigdocumentstypes.StockFlow = " + ((int)StockFlow.count).ToString() + " Order By dh.OsDate Desc;";
             List<DocumentHeaderBE> theList = new List<DocumentHeaderBE>();
             try
             {

@@ -394,7 +394,7 @@ namespace RalnoRa.Data
                         itemBatchStockProvider.ApplyStockOrders(itemBatchDetail, false);
                         itemIssueStockOrders = itemIssueStockProvider.GetStockOperations(transaction.Guid, true);
                     }
-                    else if (transaction.TypeEntity.StockFlow != (int)StockFlow.None)
+                    else if (transaction.TypeEntity.StockFlow != (int)StockFlow.none)
                     {
                         List<DocumentBodyBE> detailsNew = GetAllDocumentBodyFromDestination(transaction.Guid, true);
                         List<SalesDocumentDetail> detailsNewReformated = new List<SalesDocumentDetail>();
@@ -918,7 +918,7 @@ namespace RalnoRa.Data
                 // Manual cost changes of an edited purchase are read before being deleted. They
                 // are re-saved line by line in the loop below, so the deletion must stay ahead of
                 // that loop. This check uses transaction.IsNew, not the isNew argument.
-                if (!transaction.IsNew && transaction.TypeEntity.DocumentType == (int)DocumentTypes.PurchaseDocument) //purchase document
+                if (!transaction.IsNew && transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase) //purchase document
                 {
                     changedCostPrices = itemCostChangesProvider.GetCostPricesFromDocument(transaction.Guid.ToString());
                     itemCostChangesProvider.DeleteFromDocument(transaction.Guid.ToString());
@@ -966,7 +966,7 @@ namespace RalnoRa.Data
 
                     if (detail.StockFlow != 0 && detail.Item.ItemType == Entities.ItemType.INT_CTR)
                     {
-                        if (transaction.TypeEntity.DocumentType == (int)DocumentTypes.Sales || transaction.TypeEntity.DocumentType == (int)DocumentTypes.Purchases)
+                        if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales || transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase)
                         {
                             if (detail.DestinationWarehouse != 0 || transaction.Entity.WarehouseId != 0)
                             {
@@ -1137,7 +1137,7 @@ namespace RalnoRa.Data
                         itemIssueStockOrders.AddRange(itemIssueStockProvider.GenerateItemIssueOrder(detail, transaction.TypeEntity, false, false));
 
                         // Colocar os valores do Imposto (taxa,montante) e Preço Liquido a 0 nos itens que pagam imposto sobre o lucro
-                        if (detail.Item.TaxOverProfit && detail.TaxValues.Count > 0 && transaction.TypeEntity.DocumentType == (int)DocumentTypes.Sales)
+                        if (detail.Item.TaxOverProfit && detail.TaxValues.Count > 0 && transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales)
                         {
                             // The tax and amount fields are zeroed on a copy of the body. This
                             // applies to items taxed on profit in sales documents.
@@ -1168,7 +1168,7 @@ namespace RalnoRa.Data
 
                                 // For a profit-taxed parent, a child row with a tax value gets its
                                 // total net amount as its net price.
-                                if (detail.Item.TaxOverProfit && detail.TaxValues.Count > 0 && transaction.TypeEntity.DocumentType == (int)DocumentTypes.Sales && detaiFromChanged.TaxValue != 0)
+                                if (detail.Item.TaxOverProfit && detail.TaxValues.Count > 0 && transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales && detaiFromChanged.TaxValue != 0)
                                 {
                                     detaiFromChanged.NetPrice = detaiFromChanged.TotalNetAmount;
                                 }
@@ -1275,7 +1275,7 @@ namespace RalnoRa.Data
                     {
                         itemCostChangesProvider.Save(detail.DocumentGuid.ToString(), detail.Guid.ToString(), itemCostPrice, detail.NetPrice(false));
                     }
-                    else if (transaction.TypeEntity.DocumentType == (int)DocumentTypes.Manufacturing)
+                    else if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Stock)
                     {
                         if (transaction.TypeEntity.StockFlow == (int)StockFlow.ingoing || transaction.TypeEntity.StockFlow == (int)StockFlow.inventory)
                         {
@@ -1323,8 +1323,8 @@ namespace RalnoRa.Data
                     // with no stock behaviour and a non-zero stock flow. Editing a document never
                     // creates them again.
                     if (isNew
-                        && transaction.TypeEntity.DocumentType == (int)DocumentTypes.Sales
-                        && transaction.TypeEntity.StockBehaviour == (int)StockBehaviour.None
+                        && transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales
+                        && transaction.TypeEntity.StockBehaviour == (int)StockBehaviour.Available
                         && transaction.TypeEntity.StockFlow != 0)
                     {
                         //Contrato de Artigos
@@ -1467,7 +1467,7 @@ namespace RalnoRa.Data
                 // Because && binds tighter than ||, prices are updated for any inventory document,
                 // or for a manufacturing document with ingoing flow. An ingoing purchase gets no
                 // price update here.
-                bool updateItemPriceValues = transaction.TypeEntity.StockFlow == (int)StockFlow.inventory || transaction.TypeEntity.DocumentType == (int)DocumentTypes.Manufacturing && transaction.TypeEntity.StockFlow == (int)StockFlow.ingoing;//Processa Os preços apenas quando inventario.
+                bool updateItemPriceValues = transaction.TypeEntity.StockFlow == (int)StockFlow.inventory || transaction.TypeEntity.DocumentType == (int)EDocumentType.Stock && transaction.TypeEntity.StockFlow == (int)StockFlow.ingoing;//Processa Os preços apenas quando inventario.
 
                 // Stock, batch and issue orders gathered from the reversals and from every line
                 // are applied together here, after all lines are written. Validation applies only
@@ -1483,7 +1483,7 @@ namespace RalnoRa.Data
 
                 // Account entries are written only for purchase and sales document types, or for a
                 // DCP whose flow is credit.
-                if (transaction.TypeEntity.DocumentType == (int)DocumentTypes.Purchases || transaction.TypeEntity.DocumentType == (int)DocumentTypes.Sales
+                if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase || transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales
                         || (transaction.InvoiceType.Equals("DCP") && transaction.CheckingAccountFlow == (int)TypeMovementDocument.Credit))
                 {
                     // Entity id "0" is treated the same as no entity, so no account movement is
@@ -1550,13 +1550,13 @@ namespace RalnoRa.Data
                 _currentDb.CommitTransaction();
 
                 //rebuild Last e Average Cost Price
-                if (transaction.TypeEntity.DocumentType == (int)DocumentTypes.PurchaseDocument && transaction.TypeEntity.StockFlow != 0 ||
-                    transaction.TypeEntity.DocumentType == (int)DocumentTypes.StockManagementDocument && transaction.TypeEntity.StockFlow != (int)StockFlow.None)
+                if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase && transaction.TypeEntity.StockFlow != 0 ||
+                    transaction.TypeEntity.DocumentType == (int)EDocumentType.Stock && transaction.TypeEntity.StockFlow != (int)StockFlow.none)
                 {
                     // A stock management inventory document still triggers the rebuild when it
                     // produced no stock operations. Other qualifying documents need at least one
                     // operation.
-                    if (stockOperations.Count > 0 || (transaction.TypeEntity.DocumentType == (int)DocumentTypes.StockManagementDocument && transaction.TypeEntity.StockFlow == (int)StockFlow.inventory))
+                    if (stockOperations.Count > 0 || (transaction.TypeEntity.DocumentType == (int)EDocumentType.Stock && transaction.TypeEntity.StockFlow == (int)StockFlow.inventory))
                     {
                         if (!FlagSettingsManager.HasFlag(RalnoRa.Entities.AdvancedFlags.DoNotRebuildStockOnPurchasesAndStocks))
                         {

@@ -539,7 +539,6 @@ namespace RalnoRa.Entities {
             }
         }
 
-        [DBField (false)]
         internal int ItemLineCount (Guid currentDetailGuid) {
             // returns the number of detail lines, that are not the current one and are not given IcitemTypes and are not void.
             return Details.Count (x => x.Item != null && x.Item.ItemType != (int)ItemTypeEnum.Promotion && x.Item.ItemType != (int)ItemTypeEnum.BundleRelationship && x.Guid != currentDetailGuid
@@ -741,7 +740,7 @@ namespace RalnoRa.Entities {
             // Only sales-type documents can be fiscal sale documents; a document without a type is
             // not one.
             if (TypeEntity != null) {
-                if (TypeEntity.DocumentType != DocumentType.Sales)
+                if (TypeEntity.DocumentType != (int)EDocumentType.Sales)
                     return false;
                 else
                     return TypeEntity.IsFiscalSaleDocument(includeRetifying);

@@ -425,7 +425,7 @@ namespace RalnoRa.Utils
 
                 return "";
             }
-            else if (userVars.Type == UserVarType.Manual)
+            else if (userVars.Type == UserVarType.Variable)
             {
                 return "";
             }

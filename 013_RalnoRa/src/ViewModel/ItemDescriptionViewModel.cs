@@ -196,7 +196,7 @@ namespace RalnoRa.ViewModel
 				                                                          (x.RelationType == DocumentRelationType.ReferenceOrigin ||
 				                                                           x.RelationType == DocumentRelationType.Conversion));
 				if (refer != null && refer.OriginDocIdentifier.TypeEntity.StockBehaviour != (int) StockBehaviourTypesEnum.DoesntChangeStock &&
-				    refer.OriginDocIdentifier.TypeEntity.StockFlow != StockFlow.unknown)
+				    refer.OriginDocIdentifier.TypeEntity.StockFlow != (int)StockFlow.none)
 				{
 					this._originBodyGuid = refer.OriginBodyGuid;
 				}

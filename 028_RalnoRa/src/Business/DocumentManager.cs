@@ -123,15 +123,15 @@ namespace RalnoRa.Business
 
 			// StockFlow.None accepts any stock movement type; with no match, falls back to the
 			// sales-style default key.
-			if (stockFlow != StockFlow.None)
+			if (stockFlow != StockFlow.none)
 			{
 				documentType = 
-					GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.StockMovement && x.StockFlow == (int)stockFlow);
+					GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Stock && x.StockFlow == (int)stockFlow);
             }
 			else
 			{
 				documentType =
-					GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.StockMovement);
+					GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Stock);
             }
 			
 			if (documentType != null)

@@ -534,7 +534,7 @@ namespace RalnoRa.Business
                 }
             }
             else
-                if (userVars.Type == UserVarType.UserInput)
+                if (userVars.Type == UserVarType.Variable)
                 {
                     return String.Empty;
                 }

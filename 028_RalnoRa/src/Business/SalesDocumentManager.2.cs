@@ -533,7 +533,7 @@ namespace RalnoRa.Business
                 throw new Exception(Language.Translate(34171));
             }
 
-            if (_document.TypeEntity.StockFlow != 0 && _document.TypeEntity.StockBehaviour == (int)StockBehaviour.RealTime)
+            if (_document.TypeEntity.StockFlow != 0 && _document.TypeEntity.StockBehaviour == (int)StockBehaviour.Available)
             {
                 if (!ValidateTaxPointDate())
                 {
@@ -550,7 +550,7 @@ namespace RalnoRa.Business
             // and are sold on credit.
             if (_document.Entity != null && !suspending && DocType == EDocumentType.Sales && _document.IsNew && _document.TypeEntity.CheckingAccountFlow == (int)ECheckingAccountEntryType.Debit)
             {
-                if ((_document.PaymentType.SendToCheckingAccount || _document.PaymentMode.IncrementDays > 0) && _document.Entity.LimitCreditType != CreditLimitTypes.NotApplicable)
+                if ((_document.PaymentType.SendToCheckingAccount || _document.PaymentMode.IncrementDays > 0) && _document.Entity.LimitCreditType != CreditLimitTypes.none)
                 {
                     // Balance is negated, so a debtor's balance adds to the new total. Example: a
                     // balance of -300 with a total of 200 gives 500, which is compared with

@@ -34,7 +34,7 @@ namespace RalnoRa.Business
             // Repeated-item handling applies only to Supply and Inventory documents. For any other
             // stock flow, every imported line is appended even when the same item is already on
             // the document.
-            bool hasStockFlow = _document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Supply || _document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.Inventory;
+            bool hasStockFlow = _document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.count || _document.TypeEntity.StockFlow == (int)RalnoRa.Entities.StockFlow.inventory;
             if (hasStockFlow)
             {
                 // For stock-flow documents, the working list starts with only the saved,
@@ -198,7 +198,7 @@ namespace RalnoRa.Business
 
             Dictionary<string, SalesDocumentDetail> existentItems = new Dictionary<string, SalesDocumentDetail>(StringComparer.InvariantCultureIgnoreCase);
             List<SalesDocumentDetail> details;
-            bool hasStockFlow = _document.TypeEntity.StockFlow == (int)StockFlow.Supply || _document.TypeEntity.StockFlow == (int)StockFlow.Inventory;
+            bool hasStockFlow = _document.TypeEntity.StockFlow == (int)StockFlow.count || _document.TypeEntity.StockFlow == (int)StockFlow.inventory;
             if (hasStockFlow)
             {
                 details = new List<SalesDocumentDetail>();

@@ -279,7 +279,7 @@ namespace RalnoRa.Data
 
                         // Only tables of this type push their discounts down to the lines; other
                         // types keep each line's own discounts.
-                        if(priceTable.PriceTableType == Entities.PriceTableType.CLIENT_PERCENTAGE)
+                        if(priceTable.PriceTableType == Entities.PriceTableType.Relative)
                         {
                             itemLine.Value.Discount1 = priceTable.Discount1;
                             itemLine.Value.Discount2 = priceTable.Discount2;

@@ -19,6 +19,12 @@ namespace RalnoRa.Entities
         private int _padding;
         private int _sensitiveLevel;
 
+        /// <summary>Id of the customer type (entities that buy).</summary>
+        public const int CUSTOMER = 0;
+
+        /// <summary>Id of the supplier type (entities that sell to the company).</summary>
+        public const int SUPPLIER = 1;
+
         public EntityTypes()
         {
             // Stores this object's hash code at construction. HasChanges compares the current hash
@@ -93,6 +99,14 @@ namespace RalnoRa.Entities
         }
         #endregion
         #region Methods
+
+        /// <summary>
+        /// The customer type as a new entity carries it before it is saved.
+        /// </summary>
+        public static EntityTypes NewCustomerEntityType()
+        {
+            return new EntityTypes { Id = CUSTOMER, Description = Localization.Language.Translate(4235) };
+        }
 
         public EntityTypes Clone()
         {

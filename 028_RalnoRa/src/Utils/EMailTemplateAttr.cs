@@ -714,7 +714,7 @@ namespace RalnoRa.Utils
 				// Keeps owner document types whose InvoiceType is one of the convertible codes;
 				// the helper returns the code itself on a match and null otherwise, so a type with
 				// a null InvoiceType also passes, because null equals null.
-				var list = GlobalVars.GlobalListXConfigDocumentsTypes.FindAll(x => x.DocumentType == DocumentType.Owner && x.InvoiceType == IsInvoiceTypeAllowedToConvert(x.InvoiceType));
+				var list = GlobalVars.GlobalListXConfigDocumentsTypes.FindAll(x => x.DocumentType == (int)EDocumentType.Sales && x.InvoiceType == IsInvoiceTypeAllowedToConvert(x.InvoiceType));
 				// A first entry with Id 0 and a translated caption stands for "none" at the top of
 				// the list.
 				list.Insert(0, new XConfigDocumentsTypesBE() { Id = 0, Description = Localization.Language.Translate(32258) });

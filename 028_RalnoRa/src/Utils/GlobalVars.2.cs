@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using RalnoRa.BL;
 using RalnoRa.Entities;
+using RalnoRa.Entities.AirMenu;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using RalnoRa.Forms;

@@ -19,7 +19,7 @@ namespace RalnoRa.Business.EntityCreditLimit
 		{
 			var response = new EntityCreditLimitResponse();
 
-			if (entity.LimitCreditType == CreditLimitTypes.None)
+			if (entity.LimitCreditType == CreditLimitTypes.none)
 			{
 				return response;
 			}

@@ -1,4 +1,4 @@
-namespace RalnoRa.Entities.TorleDor.DataTypes
+namespace RalnoRa.Entities.TorleDor
 {
     /// <summary>
     /// Outcome carried by a TorleDor message.
