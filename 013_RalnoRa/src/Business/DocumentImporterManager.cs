@@ -651,7 +651,7 @@ namespace RalnoRa.Business
 
             Dispose(false);
 
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         private async ValueTask DisposeAsyncCore()
@@ -680,7 +680,7 @@ namespace RalnoRa.Business
         public void Dispose()
         {
             Dispose(true);
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
     }
 }

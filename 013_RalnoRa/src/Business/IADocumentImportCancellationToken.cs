@@ -42,7 +42,7 @@ namespace RalnoRa.Business
         public void Dispose()
         {
             Dispose(true);
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
     }
 }

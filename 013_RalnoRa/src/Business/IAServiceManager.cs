@@ -488,7 +488,7 @@ namespace RalnoRa.Business
         {
             // Não altere este código. Coloque o código de limpeza no método 'Dispose(bool disposing)'
             Dispose(disposing: true);
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
     }
 }

@@ -138,7 +138,7 @@ namespace RalnoRa.Business
         public void Dispose()
         {
             Dispose(true);
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace RalnoRa.Business
 
             Dispose(false);
 
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         private async ValueTask DisposeAsyncCore()

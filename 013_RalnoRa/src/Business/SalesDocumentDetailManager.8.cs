@@ -529,7 +529,7 @@ namespace RalnoRa.Business
         public void Dispose()
         {
             base.Dispose();
-            GC.SuppressFinalize((object)this);
+            System.GC.SuppressFinalize((object)this);
             this.ShowItemWarningMessage = (EventHandler<ItemWarningMessageEventArgs>)null;
             this.ShowItemStockWarning = (EventHandler<ItemStockWarningMessageEventArgs>)null;
             this.ShowAlternativeItemRequest = (EventHandler<AlternativeItemRequest>)null;

@@ -3,13 +3,12 @@ namespace RalnoRa.Cloudware
     using Newtonsoft.Json.Linq;
     using RestSharp;
     using RestSharp.Authenticators;
-    using RestSharp.Extensions.MonoHttp;
+    using System.Web;
     using System;
     using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Linq;
     using System.Net;
-    using RalnoRa.Globals;
     using RalnoRa.Utils;
 
     /// <summary>
@@ -67,7 +66,7 @@ namespace RalnoRa.Cloudware
             rr.AddQueryParameter("response_type", "code");
             rr.AddQueryParameter("scope", "commercial");
             rr.RequestFormat = DataFormat.Json;
-            IRestResponse response = rc.Get(rr);
+            RestResponse response = rc.ExecuteGet(rr);
             if (response.StatusCode == HttpStatusCode.Found)
             {
                 Parameter loc = response.Headers.FirstOrDefault(header => header.Name == "Location");
@@ -99,15 +98,14 @@ namespace RalnoRa.Cloudware
         /// </summary>
         internal static CloudwareToken GetToken(String authorizationCode)
         {
-            RestClient rc = new RestClient(OAUTH_URL);
-            rc.Authenticator = new HttpBasicAuthenticator(OAUTH_CLIENT_ID, OAUTH_CLIENT_SECRET);
+            RestClient rc = new RestClient(new RestClientOptions(OAUTH_URL) { Authenticator = new HttpBasicAuthenticator(OAUTH_CLIENT_ID, OAUTH_CLIENT_SECRET) });
             RestRequest rr = new RestRequest("token");
             rr.AddHeader("Content-Type", "application/x-www-form-urlencoded");
-            rr.AddParameter("grant_type", "authorization_code", "application/x-www-form-urlencoded", ParameterType.GetOrPost);
-            rr.AddParameter("code", authorizationCode, "application/x-www-form-urlencoded", ParameterType.GetOrPost);
-            rr.AddParameter("scope", "commercial", "application/x-www-form-urlencoded", ParameterType.GetOrPost);
+            rr.AddParameter("grant_type", "authorization_code", ParameterType.GetOrPost);
+            rr.AddParameter("code", authorizationCode, ParameterType.GetOrPost);
+            rr.AddParameter("scope", "commercial", ParameterType.GetOrPost);
             rr.RequestFormat = DataFormat.Json;
-            IRestResponse<CloudwareToken> response = rc.Post<CloudwareToken>(rr);
+            RestResponse<CloudwareToken> response = rc.ExecutePost<CloudwareToken>(rr);
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 return response.Data;
@@ -133,7 +131,7 @@ namespace RalnoRa.Cloudware
         {
             try
             {
-                IRestResponse response = Http(token, Method.GET, "taxes");
+                RestResponse response = Http(token, Method.Get, "taxes");
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     JObject jsonObj = JObject.Parse(response.Content);
@@ -176,7 +174,7 @@ namespace RalnoRa.Cloudware
             JObject jsonObj = new JObject(new JProperty("data",
                                 new JObject(new JProperty("type", "units_of_measure"),
                                     new JProperty("attributes", new JObject(new JProperty("unit_of_measure", key))))));
-            IRestResponse response = Http(token, Method.POST, null, jsonObj);
+            RestResponse response = Http(token, Method.Post, null, jsonObj);
             if (response.StatusCode == HttpStatusCode.OK)
                 return JObject.Parse(response.Content)["data"]["id"].ToString();
             return null;
@@ -193,7 +191,7 @@ namespace RalnoRa.Cloudware
         /// </summary>
         internal static Dictionary<String, String> GetDocumentSeriesList(CloudwareToken token)
         {
-            IRestResponse response = Http(token, Method.GET, "commercial_document_series");
+            RestResponse response = Http(token, Method.Get, "commercial_document_series");
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 JObject jsonObj = JObject.Parse(response.Content);
@@ -229,7 +227,7 @@ namespace RalnoRa.Cloudware
                                     )
                                 )
                             ));
-            IRestResponse response = Http(token, Method.POST, null, jsonObj);
+            RestResponse response = Http(token, Method.Post, null, jsonObj);
             if (response.StatusCode == HttpStatusCode.OK)
                 return JObject.Parse(response.Content)["data"]["id"].ToString();
             return null;
@@ -244,7 +242,7 @@ namespace RalnoRa.Cloudware
         /// </summary>
         internal static Dictionary<String, Tuple<String, String>> GetCustomersAndAddressesList(CloudwareToken token)
         {
-            IRestResponse response = Http(token, Method.GET, "customers");
+            RestResponse response = Http(token, Method.Get, "customers");
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 JObject jsonObj = JObject.Parse(response.Content);
@@ -272,7 +270,7 @@ namespace RalnoRa.Cloudware
             // main_address. An address that already has an id, or has no data, is not posted.
             // customer.Address must not be null, since its Id is read unconditionally.
             CreateAddress(token, customer.Address);
-            IRestResponse response = Http(token, Method.POST, null, GetCustomerJObject(customer));
+            RestResponse response = Http(token, Method.Post, null, GetCustomerJObject(customer));
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 JObject jsonObj = JObject.Parse(response.Content);
@@ -291,7 +289,7 @@ namespace RalnoRa.Cloudware
             // Posts the address when it has no id yet and patches it otherwise. The result is not
             // checked, so the customer is patched even if the address call failed.
             CreateOrUpdate(token, customer.Address);
-            IRestResponse response = Http(token, Method.PATCH, null, GetCustomerJObject(customer, id), id);
+            RestResponse response = Http(token, Method.Patch, null, GetCustomerJObject(customer, id), id);
             return response.StatusCode == HttpStatusCode.OK;
         }
 
@@ -331,7 +329,7 @@ namespace RalnoRa.Cloudware
         {
             if (address != null && address.HasData && String.IsNullOrEmpty(address.Id))
             {
-                IRestResponse response = Http(token, Method.POST, null, GetAddressJObject(address));
+                RestResponse response = Http(token, Method.Post, null, GetAddressJObject(address));
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     address.Id = JObject.Parse(response.Content)["data"]["id"].ToString();
@@ -345,7 +343,7 @@ namespace RalnoRa.Cloudware
         {
             if (address != null && !String.IsNullOrEmpty(address.Id))
             {
-                IRestResponse response = Http(token, Method.PATCH, null, GetAddressJObject(address), address.Id);
+                RestResponse response = Http(token, Method.Patch, null, GetAddressJObject(address), address.Id);
                 return response.StatusCode == HttpStatusCode.OK;
             }
             return false;
@@ -377,7 +375,7 @@ namespace RalnoRa.Cloudware
         /// </summary>
         internal static Dictionary<String, String> GetItemsList(CloudwareToken token)
         {
-            IRestResponse response = Http(token, Method.GET, "products");
+            RestResponse response = Http(token, Method.Get, "products");
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 JObject jsonObj = JObject.Parse(response.Content);
@@ -399,7 +397,7 @@ namespace RalnoRa.Cloudware
             // Null and NotValid items are rejected with null before any request.
             if (item == null || item.Type == CloudwareItemType.NotValid)
                 return null;
-            IRestResponse response = Http(token, Method.POST, null, GetItemJObject(item));
+            RestResponse response = Http(token, Method.Post, null, GetItemJObject(item));
             if (response.StatusCode == HttpStatusCode.OK)
                 return JObject.Parse(response.Content)["data"]["id"].ToString();
             return null;
@@ -410,7 +408,7 @@ namespace RalnoRa.Cloudware
             // An empty id, a null item or a NotValid item returns false without a request.
             if (String.IsNullOrEmpty(id) || item == null || item.Type == CloudwareItemType.NotValid)
                 return false;
-            IRestResponse response = Http(token, Method.PATCH, null, GetItemJObject(item, id), id);
+            RestResponse response = Http(token, Method.Patch, null, GetItemJObject(item, id), id);
             return response.StatusCode == HttpStatusCode.OK;
         }
 
@@ -496,7 +494,7 @@ namespace RalnoRa.Cloudware
                                         )
                                     )
                                 );
-            IRestResponse response = Http(token, Method.POST, null, jsonObj);
+            RestResponse response = Http(token, Method.Post, null, jsonObj);
             if (response.StatusCode == HttpStatusCode.OK)
                 return JObject.Parse(response.Content)["data"]["id"].ToString();
             return null;
@@ -531,7 +529,7 @@ namespace RalnoRa.Cloudware
                                         )
                                     )
                                 );
-            IRestResponse response = Http(token, Method.POST, null, jsonObj);
+            RestResponse response = Http(token, Method.Post, null, jsonObj);
             return response.StatusCode == HttpStatusCode.OK;
         }
 
@@ -552,7 +550,7 @@ namespace RalnoRa.Cloudware
                                         )
                                     )
                                 );
-            IRestResponse response = Http(token, Method.PATCH, null, jsonObj, documentId);
+            RestResponse response = Http(token, Method.Patch, null, jsonObj, documentId);
             return response.StatusCode == HttpStatusCode.OK;
         }
 
@@ -587,7 +585,7 @@ namespace RalnoRa.Cloudware
                                         )
                                     )
                               );
-            IRestResponse response = Http(token, Method.POST, null, jsonObj);
+            RestResponse response = Http(token, Method.Post, null, jsonObj);
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 rec.ReceiptId = JObject.Parse(response.Content)["data"]["id"].ToString();
@@ -606,7 +604,7 @@ namespace RalnoRa.Cloudware
                                                 )
                                             )
                                         );
-                    response = Http(token, Method.POST, null, jsonObj2);
+                    response = Http(token, Method.Post, null, jsonObj2);
                     if (response.StatusCode == HttpStatusCode.OK)
                         return rec.ReceiptId;
                 }
@@ -626,7 +624,7 @@ namespace RalnoRa.Cloudware
                                     )
                                 );
             // The id goes both in the path and in the body.
-            IRestResponse response = Http(token, Method.DELETE, null, jsonObj, receiptId);
+            RestResponse response = Http(token, Method.Delete, null, jsonObj, receiptId);
             return response.StatusCode == HttpStatusCode.OK;
         }
 
@@ -650,13 +648,13 @@ namespace RalnoRa.Cloudware
                                             )
                                         )
                                   );
-                IRestResponse response = Http(token, Method.PATCH, null, jsonObj, rec.ReceiptId);
+                RestResponse response = Http(token, Method.Patch, null, jsonObj, rec.ReceiptId);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     // The PATCH body is passed again only so Http derives the
                     // "commercial_sales_receipts/{id}" path from its type. It is also sent as the
                     // GET body.
-                    response = Http(token, Method.GET, null, jsonObj, rec.ReceiptId);
+                    response = Http(token, Method.Get, null, jsonObj, rec.ReceiptId);
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         // Only the first line is read, matching CreateReceipt, which creates
@@ -680,7 +678,7 @@ namespace RalnoRa.Cloudware
                                                         )
                                                     )
                                                 );
-                            IRestResponse response2 = Http(token, Method.PATCH, null, jsonObj2, id);
+                            RestResponse response2 = Http(token, Method.Patch, null, jsonObj2, id);
                             if (response2.StatusCode == HttpStatusCode.OK)
                                 return true;
                         }
@@ -705,7 +703,7 @@ namespace RalnoRa.Cloudware
         /// body the path must come from requestUrl. Returns null when no path results or the method
         /// is not one of the four handled.
         /// </summary>
-        private static IRestResponse Http(CloudwareToken token, Method requestType, String requestUrl = null, JObject jsonObj = null, String referId = null)
+        private static RestResponse Http(CloudwareToken token, Method requestType, String requestUrl = null, JObject jsonObj = null, String referId = null)
         {
             if (jsonObj != null)
             {
@@ -726,16 +724,17 @@ namespace RalnoRa.Cloudware
             // The body is attached for every method, including GET and DELETE, whenever jsonObj is
             // non-null.
             if (jsonObj != null)
-                rr.AddParameter("application/vnd.api+json", jsonObj.ToString(Newtonsoft.Json.Formatting.None), ParameterType.RequestBody);
+                rr.AddStringBody(jsonObj.ToString(Newtonsoft.Json.Formatting.None), "application/vnd.api+json");
             rr.RequestFormat = DataFormat.Json;
             switch (requestType)
             {
                 // A new client is built per request from the current API_URL, so a later Setup
                 // call takes effect on the next request.
-                case Method.POST: return new RestClient(API_URL).Post(rr);
-                case Method.GET: return new RestClient(API_URL).Get(rr);
-                case Method.PATCH: return new RestClient(API_URL).Patch(rr);
-                case Method.DELETE: return new RestClient(API_URL).Delete(rr);
+                case Method.Post:
+                case Method.Get:
+                case Method.Patch:
+                case Method.Delete:
+                    return new RestClient(API_URL).Execute(rr, requestType);
             }
             return null;
         }

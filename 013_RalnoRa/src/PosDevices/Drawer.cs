@@ -189,8 +189,8 @@ namespace RalnoRa.PosDevices {
                                     fsw.Write(EscCode);
                                     fsw.Close();
                                     Process.Start("sh", "-c \"cat _tmp001 > " + printerName + " \"");
-                                    GC.Collect();
-                                    GC.WaitForPendingFinalizers();
+                                    System.GC.Collect();
+                                    System.GC.WaitForPendingFinalizers();
                                 } catch (Exception) {
                                     throw new Exception(Localization.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
                                 }
@@ -225,8 +225,8 @@ namespace RalnoRa.PosDevices {
                                     string pa = "-c \"cat '_tmp001' | lp -d <<PORT>>\"";
                                     pa = pa.Replace("<<PORT>>", printerName);
                                     Process.Start("sh", pa);
-                                    GC.Collect();
-                                    GC.WaitForPendingFinalizers();
+                                    System.GC.Collect();
+                                    System.GC.WaitForPendingFinalizers();
                                 } catch (Exception) {
                                     throw new Exception(Localization.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
                                 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using RestSharp;
-using RestSharp.Deserializers;
 using RestSharp.Serializers;
 using System.IO;
 
@@ -8,9 +7,10 @@ namespace RalnoRa.Utils
 {
     /// <summary>
     /// Lets RestSharp write and read bodies through a Json.NET serializer supplied by the caller,
-    /// so that serializer's settings apply in both directions.
+    /// so that serializer's settings apply in both directions. It is also the whole serializer a
+    /// RestClient is configured with (IRestSerializer), which UseNewtonsoftJson installs.
     /// </summary>
-    public class NewtonsoftForRestSharpSerializer : ISerializer, IDeserializer
+    public class NewtonsoftForRestSharpSerializer : IRestSerializer, ISerializer, IDeserializer
     {
         private Newtonsoft.Json.JsonSerializer serializer;
 
@@ -22,14 +22,14 @@ namespace RalnoRa.Utils
         /// <summary>
         /// Always reports JSON, and any value assigned is discarded.
         /// </summary>
-        public string ContentType
+        public ContentType ContentType
         {
-            get { return "application/json"; }
+            get { return ContentType.Json; }
             set { }
         }
 
         /// <summary>
-        /// DateFormat, Namespace and RootElement are only stored to satisfy the interfaces; nothing
+        /// DateFormat, Namespace and RootElement are kept from the older RestSharp interfaces; nothing
         /// in this class reads them.
         /// </summary>
         public string DateFormat { get; set; }
@@ -50,7 +50,7 @@ namespace RalnoRa.Utils
             }
         }
 
-        public T Deserialize<T>(IRestResponse response)
+        public T Deserialize<T>(RestResponse response)
         {
             var content = response.Content;
             // Content must not be null, because StringReader throws on null.
@@ -61,6 +61,36 @@ namespace RalnoRa.Utils
                     return serializer.Deserialize<T>(jsonTextReader);
                 }
             }
+        }
+
+        public string Serialize(Parameter parameter)
+        {
+            return Serialize(parameter.Value);
+        }
+
+        public string[] AcceptedContentTypes
+        {
+            get { return ContentType.JsonAccept; }
+        }
+
+        public DataFormat DataFormat
+        {
+            get { return DataFormat.Json; }
+        }
+
+        public ISerializer Serializer
+        {
+            get { return this; }
+        }
+
+        public IDeserializer Deserializer
+        {
+            get { return this; }
+        }
+
+        public SupportsContentType SupportsContentType
+        {
+            get { return contentType => contentType.Value.EndsWith("json", System.StringComparison.OrdinalIgnoreCase) || contentType.Value.Contains("+json"); }
         }
 
         /// <summary>

@@ -237,7 +237,7 @@ namespace RalnoRa.Utils
                 {
                     ScriptExecute(scriptParams, scScript);
                     // Collects only generation 0.
-                    GC.Collect(0);
+                    System.GC.Collect(0);
                 }
             }
             #region TRATAMENTO_SCRIPT
@@ -348,7 +348,7 @@ namespace RalnoRa.Utils
                 CSScript.GlobalSettings.HideCompilerWarnings = true;
                 // Execute receives only the host, with no extra arguments.
                 new AsmHelper(CSScript.LoadCode(script)).Invoke("*.Execute", this);
-                GC.Collect(0);
+                System.GC.Collect(0);
             }
             catch (Exception ex)
             {

@@ -49,7 +49,7 @@ namespace RalnoRa.Business
         {
             // Clearing the shared instance makes the next GetInstance call create a new one.
             _instance = null;
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         public static void SendDemo()

@@ -15,7 +15,15 @@ namespace RalnoRa.Business
 			monoApi = new TorveVoMonoApi ();
 		}
 
-		public void AddCredentials(List<TorveVoCredentials> credentialsList)
+		/// <summary>
+		/// The account service client for this platform: the .NET one on Windows, this one elsewhere.
+		/// </summary>
+		public static TorveVoServiceManager CreateNew()
+		{
+			return Platform.IsWindows ? new TorveVoServiceManagerDotnet() : new TorveVoServiceManager();
+		}
+
+		public virtual void AddCredentials(List<TorveVoCredentials> credentialsList)
 		{
 			try 
 			{
@@ -30,7 +38,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public bool AddCredentials(TorveVoCredentials credentials)
+		public virtual bool AddCredentials(TorveVoCredentials credentials)
 		{
 			try 
 			{
@@ -45,7 +53,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public List<TorveVoCredentials> MatchCredentials (TorveVoLogin login)
+		public virtual List<TorveVoCredentials> MatchCredentials (TorveVoLogin login)
 		{
 			try 
 			{
@@ -58,7 +66,49 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public bool UpdateCredentials(TorveVoCredentials credentials)
+		/// <summary>
+		/// The active credentials that match the login, or null.
+		/// </summary>
+		public virtual TorveVoCredentials MatchActiveCredentials(TorveVoLogin login)
+		{
+			try
+			{
+				return monoApi.MatchActiveCredentials(login);
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return null;
+			}
+		}
+
+		public virtual bool UpdateHostDevice(string credentialsId, TorveVoMobileId deviceConfig, bool skipServerProcessing)
+		{
+			try
+			{
+				return monoApi.UpdateHostDevice(credentialsId, skipServerProcessing, deviceConfig) != null;
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return false;
+			}
+		}
+
+		public virtual TorveVoMobileId GetMobileIdentificationFromCredentials(string credentialsId)
+		{
+			try
+			{
+				return monoApi.GetMobileIdentificationFromCredentials(credentialsId);
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return null;
+			}
+		}
+
+		public virtual bool UpdateCredentials(TorveVoCredentials credentials)
 		{
 			try 
 			{
@@ -73,7 +123,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public bool AddOrUpdatePosIdentification(PosIdentification id)
+		public virtual bool AddOrUpdatePosIdentification(PosIdentification id)
 		{
 			try 
 			{
@@ -88,7 +138,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public bool UpdateCustomerActivityLog (CustomerActivityLog activityLog)
+		public virtual bool UpdateCustomerActivityLog (CustomerActivityLog activityLog)
 		{
 			try 
 			{
@@ -103,7 +153,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public bool RemoveCredentials(string credentialsId)
+		public virtual bool RemoveCredentials(string credentialsId)
 		{
 			try 
 			{
@@ -116,7 +166,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public TorveVoCredentials GetCredentialsWithUserAndAppType(string username, int apptype)
+		public virtual TorveVoCredentials GetCredentialsWithUserAndAppType(string username, int apptype)
 		{
 			try
 			{
@@ -130,7 +180,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public void SayHello()
+		public virtual void SayHello()
 		{
 			TorveVoCredentials result = monoApi.SayHello ();
 
@@ -140,7 +190,7 @@ namespace RalnoRa.Business
 				throw new Exception ("Unable to connect");
 		}
 
-		public BillingData GetBillingData(string licNumber)
+		public virtual BillingData GetBillingData(string licNumber)
 		{
 			try
 			{
@@ -152,7 +202,7 @@ namespace RalnoRa.Business
 			}
 		}
 
-		public bool AddOrUpdateBillingData(BillingData billing)
+		public virtual bool AddOrUpdateBillingData(BillingData billing)
 		{
 			try
 			{
@@ -171,11 +221,27 @@ namespace RalnoRa.Business
 			return monoApi.GetLicence (number);
 		}
 
-		public LicenseObject DownloadAvailableLicense(string number, Guid versionKey, int revision)
+		/// <summary>
+		/// The restrictions the licence service holds for the licence, or null when it did not answer.
+		/// </summary>
+		public virtual List<Blacklist> GetLicenseBlacklist(string number)
+		{
+			try
+			{
+				return monoApi.GetLicenseBlacklist(number);
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return null;
+			}
+		}
+
+		public virtual LicenseObject DownloadAvailableLicense(string number, Guid versionKey, int revision)
 		{
 			return monoApi.DownloadAvailableLicense (number, versionKey.ToString (), revision);
 		}
-		public UtilizationLog AddLogEntry (string licenseId, string moduleId, DateTime dateTime)
+		public virtual UtilizationLog AddLogEntry (string licenseId, string moduleId, DateTime dateTime)
 		{
 			UtilizationLog log = new UtilizationLog ();
 			log.LicenseId = licenseId;

@@ -215,7 +215,7 @@ namespace RalnoRa.Business.Brazil
         {
             // Clears the singleton, so the next GetInstance creates a new instance.
             _instance = null;
-            GC.SuppressFinalize( this );
+            System.GC.SuppressFinalize( this );
         }
 
         #endregion

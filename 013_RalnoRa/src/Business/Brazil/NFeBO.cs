@@ -46,7 +46,7 @@ namespace RalnoRa.Business.Brazil
         public void Dispose()
         {
             _instance = null;
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ using RalnoRa.Data.Repository;
 using Key = System.ComponentModel.DataAnnotations.KeyAttribute;
 using ExplicitKey = Dapper.Contrib.Extensions.ExplicitKeyAttribute;
 using KeyContrib = Dapper.Contrib.Extensions.KeyAttribute;
+using TableAttribute = System.ComponentModel.DataAnnotations.Schema.TableAttribute;
 
 namespace  RalnoRa.Data.Providers
 {

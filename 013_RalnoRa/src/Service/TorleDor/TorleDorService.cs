@@ -824,7 +824,7 @@ namespace RalnoRa.Service.TorleDor
         public void Dispose()
         {
             Dispose(true);
-            GC.SuppressFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         #endregion

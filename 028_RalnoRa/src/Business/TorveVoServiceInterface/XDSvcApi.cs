@@ -75,6 +75,12 @@ namespace RalnoRa.Business.TorveVoServiceInterface
 		[PutAttribute(XDSvcPath.TORVEVO_UPDATER_SVC_PATH + "/{credentialId}/")]
 		RestResponse<TorveVoMobileId> UpdateHostDevice([PathAttribute("credentialId")]string credentialId, [BodyAttribute]TorveVoMobileId deviceConfig);
 
+		[PutAttribute(XDSvcPath.TORVEVO_UPDATER_SVC_PATH + "/{credentialId}/")]
+		RestResponse<TorveVoMobileId> UpdateHostDevice([PathAttribute("credentialId")]string credentialId, [QueryAttribute("skipServerProcessing")] bool skipServerProcessing, [BodyAttribute]TorveVoMobileId deviceConfig);
+
+		[PostAttribute(XDSvcPath.MOBILE_CREDENTIALS_MATCH_PATH + "/active")]
+		RestResponse<TorveVoCredentials> MatchActiveCredentials([BodyAttribute] TorveVoLogin login);
+
 		[GetAttribute(XDSvcPath.MOBILE_CONFIGURATION_SVC_PATH + "/withCredentialId/{credentialId}/")]
 		RestResponse<TorveVoMobileId> GetMobileIdentificationFromCredentials([PathAttribute("credentialId")]string credentialId);
 
@@ -100,6 +106,9 @@ namespace RalnoRa.Business.TorveVoServiceInterface
 
 		[GetAttribute(XDSvcPath.LICENCE_SVC_PATH + "/{number}/")]
 		RestResponse<ApplicationInfo> GetLicence([PathAttribute("number")] string number);
+
+		[GetAttribute(XDSvcPath.LICENCE_SVC_PATH + "/{number}/blacklist/")]
+		RestResponse<System.Collections.Generic.List<Blacklist>> GetLicenseBlacklist([PathAttribute("number")] string number);
 		#endregion
 	}
 }

@@ -91,7 +91,7 @@ namespace RalnoRa.Business.Brazil.SAT
                 }
                 // If closing the port throws, SuppressFinalize is skipped and the error is only
                 // logged.
-                GC.SuppressFinalize(this);
+                System.GC.SuppressFinalize(this);
             }
             catch (Exception e)
             {
