@@ -35,7 +35,8 @@ namespace RalnoRa.Utils
 	public enum FormulaBaseEnum
 	{
 		[EnumDisplayName(36933)] XTimes = 0x00,
-		[EnumDisplayName(36934)] XForY = 0x01
+		[EnumDisplayName(36934)] XForY = 0x01,
+		A = 0x02
 	}
 
 	/// <summary>
@@ -73,14 +74,16 @@ namespace RalnoRa.Utils
 	public enum Gateway
 	{
 		Unicast,
-		Multicast
+		Multicast,
+		PC
 	}
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum HoldingTaxTypes
 	{
 		[EnumDisplayName(30492)] Unknown,
 		[EnumDisplayName(30493)] FinalConsumer,
-		[EnumDisplayName(30494)] TaxableIva
+		[EnumDisplayName(30494)] TaxableIva,
+		Public
 	}
 
 	public interface ICachedViewModel
@@ -223,7 +226,9 @@ namespace RalnoRa.Utils
 	{
 		FAMIX,
 		AUTOPLU,
-		DELIVERY
+		DELIVERY,
+		DIGITAL_MENU,
+		ONLINE_PLATFORM
 	}
 
 	/// <summary>
@@ -387,7 +392,10 @@ namespace RalnoRa.Utils
 		Pending = 0,
 		Contingency = 1,
 		Sent = 2,
-		Canceled = 3
+		Canceled = 3,
+		Unknown = 4,
+		Archived = 5,
+		ArchivedError = 6
 	}
 
 	/// <summary>
@@ -415,7 +423,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(30258)] Null = 0,
 		[EnumDisplayName(30259)] Regist = 1,
-		[EnumDisplayName(30260)] Item = 2
+		[EnumDisplayName(30260)] Item = 2,
+		All = 3
 	}
 
 	/// <summary>
@@ -436,7 +445,8 @@ namespace RalnoRa.Utils
 		ReplaceOldItem=1,
 		AddQuantityToOldItem=2,
 		AddQuantityToNewItem=3,
-		UseMostRecent=4
+		UseMostRecent=4,
+		AlwaysAsk = 5
 	}
     public enum PDFSigningOption
     {
@@ -475,7 +485,10 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30774)] DE = 12,
 		[EnumDisplayName(30775)] OU = 13,
 		[EnumDisplayName(32926)] RB = 14,
-        [EnumDisplayName(39248)] CI = 15
+        [EnumDisplayName(39248)] CI = 15,
+		MW = 16,
+		PX = 17,
+		TA = 18
 	}
 
 	/// <summary>
@@ -499,7 +512,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(39868)] DaysAfterDate = 0,
 		[EnumDisplayName(39869)] DayOfTheWeek = 1,
-		[EnumDisplayName(39870)] DayOfTheMonthAfter = 2
+		[EnumDisplayName(39870)] DayOfTheMonthAfter = 2,
+		ImmediatePayment = 3
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -567,7 +581,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(37079)] Immediate = 1,
 		[EnumDisplayName(37080)] Voucher = 2,
-		[EnumDisplayName(37107)] CheckingAccount = 3
+		[EnumDisplayName(37107)] CheckingAccount = 3,
+		LoyaltySystem = 4
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -639,7 +654,8 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(32009)] P,
 		[EnumDisplayName(32010)] A,
 		[EnumDisplayName(32011)] S,
-		[EnumDisplayName(32012)] T
+		[EnumDisplayName(32012)] T,
+		B
 	}
 
 	public enum ProductionState
@@ -824,7 +840,11 @@ namespace RalnoRa.Utils
 		Elgin = 7,
 		Sweda = 8,
 		Daruma = 9,
-		ElginII = 10
+		ElginII = 10,
+		ControlId = 11,
+		EasySat = 12,
+		SatClient = 13,
+		VirtualSAT = 14
 	}
 
 	/// <summary>
@@ -927,7 +947,9 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30963)] I,
 		[EnumDisplayName(30964)] M,
 		[EnumDisplayName(30965)] D,
-        [EnumDisplayName(38869)] Z	
+        [EnumDisplayName(38869)] Z,
+		SOPIntegration = 6,
+		Order = 7
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
@@ -1000,7 +1022,8 @@ namespace RalnoRa.Utils
 	public enum TreeDerivationMode{
 		Selfreference,
 		ChildNodesSelector,
-		HierarchicalDataTemplate
+		HierarchicalDataTemplate,
+		NODE_SCHEMA
 	}
 
 	public enum UpdateType{
@@ -1021,6 +1044,7 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(38797)] Both = 0,
 		[EnumDisplayName(38798)] User,
-		[EnumDisplayName(38799)] Seller
+		[EnumDisplayName(38799)] Seller,
+		None
 	}	
 }

@@ -43,7 +43,7 @@ using SyvoVans.Utils.RalnoRaReportsCommon;
 using RalnoRa.Configurations;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Entities.SyncServer.MobileEntities;
 using RalnoRa.Entities.XDLRest;
 using RalnoRa.Exceptions;
@@ -51,7 +51,7 @@ using RalnoRa.Framework;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 using RalnoRa.Utils.FiscalPrinter;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Tax;
 
 using XRest.LR_Business.Grid;

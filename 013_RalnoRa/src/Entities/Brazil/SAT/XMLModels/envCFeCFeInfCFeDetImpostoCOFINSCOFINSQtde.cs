@@ -1,0 +1,18 @@
+using System;
+using System.Xml.Serialization;
+
+namespace RalnoRa.Entities.Brazil.SAT.XMLModels
+{
+    [Serializable]
+    [XmlType(Namespace = "")]
+    public class envCFeCFeInfCFeDetImpostoCOFINSCOFINSQtde
+    {
+        public string CST { get; set; }
+
+        public string qBCProd { get; set; }
+
+        public string vAliqProd { get; set; }
+
+        public string vCOFINS { get; set; }
+    }
+}
