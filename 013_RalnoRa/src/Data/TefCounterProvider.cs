@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using RalnoRa.Entities.Brazil.TEF.TefGeneric;
+using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data
@@ -19,7 +19,7 @@ namespace RalnoRa.Data
             _currentDb = context;
         }
 
-        public int GetNextTefCounter(ClientType tefClientType)
+        public int GetNextTefCounter(TefClientType tefClientType)
         {
             try
             {
@@ -60,7 +60,7 @@ namespace RalnoRa.Data
             }
         }
 
-        private void CreateTefCounterIfNotExists(ClientType tefClientType)
+        private void CreateTefCounterIfNotExists(TefClientType tefClientType)
         {
             const string commandText = @"
                 SELECT EXISTS(

@@ -7,11 +7,11 @@ using Newtonsoft.Json;
 using System.IO;
 using RalnoRa.Utils;
 using RalnoRa.Entities.Brazil;
-using Transaction = RalnoRa.Entities.Brazil.TEFGeneric.Transaction;
-using TransactionStatus = RalnoRa.Entities.Brazil.TEFGeneric.TransactionStatus;
-using PendingTransactionData = RalnoRa.Entities.Brazil.TEFGeneric.PendingTransactionData;
-using ResponseArgs = RalnoRa.Entities.Brazil.TEFGeneric.ResponseArgs;
-using Operation = RalnoRa.Entities.Brazil.TEFGeneric.Operation;
+using Transaction = RalnoRa.Entities.Brazil.TEF.TefGeneric.Transaction;
+using TransactionStatus = RalnoRa.Entities.Brazil.TEF.TefGeneric.TransactionStatus;
+using PendingTransactionData = RalnoRa.Entities.Brazil.TEF.TefGeneric.PendingTransactionData;
+using ResponseArgs = RalnoRa.Entities.Brazil.TEF.TefGeneric.ResponseArgs;
+using Operation = RalnoRa.Entities.Brazil.TEF.TefGeneric.Operation;
 
 namespace RalnoRa.PosDevices
 {

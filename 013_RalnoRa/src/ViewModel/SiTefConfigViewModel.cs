@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Brazil.TEF;
+using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using RalnoRa.Data;
 using RalnoRa.Entities.Brazil.TEF.TefGeneric;
-using RalnoRa.PosDevices.Brazil.TEF;
+using RalnoRa.PosDevices.Brazil.Tef;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil

@@ -17,9 +17,9 @@ using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFCe.Messages;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
-using RalnoRa.PosDevices.Brazil.TEF;
+using RalnoRa.PosDevices.Brazil.Tef;
 
-using static RalnoRa.PosDevices.Brazil.TEF.TefUtils;
+using static RalnoRa.PosDevices.Brazil.Tef.TefUtils;
 using static RalnoRa.Utils.Constant;
 using static RalnoRa.Utils.FunctionValidation;
 using static RalnoRa.Utils.GlobalVars;

@@ -11,7 +11,7 @@ using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe.Messages;
-using RalnoRa.PosDevices.Brazil.TEF;
+using RalnoRa.PosDevices.Brazil.Tef;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.NFCe

@@ -126,6 +126,24 @@ namespace RalnoRa.Business.Brazil.Tef
         {
         }
 
+        public new TefFunctionResponse<T> AppendNewError(string newError)
+        {
+            base.AppendNewError(newError);
+            return this;
+        }
+
+        public new TefFunctionResponse<T> AppendNewLineError(string error)
+        {
+            base.AppendNewLineError(error);
+            return this;
+        }
+
+        public new TefFunctionResponse<T> Build()
+        {
+            base.Build();
+            return this;
+        }
+
         public TefFunctionResponse<T> Merge<T2>(TefFunctionResponse<T2> functionResponse)
         {
             // Assigning true here also forces Success to false before the base merge runs.

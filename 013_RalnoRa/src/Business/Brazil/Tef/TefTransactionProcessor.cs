@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities.Brazil.TEF.TefGeneric;
-using RalnoRa.PosDevices.Brazil.TEF;
+using RalnoRa.PosDevices.Brazil.Tef;
 
 namespace RalnoRa.Business.Brazil.Tef
 {

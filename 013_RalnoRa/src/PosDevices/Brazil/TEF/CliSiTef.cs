@@ -5,7 +5,7 @@ using System.Text;
 using RalnoRa.Business.Brazil.Tef;
 using RalnoRa.Data;
 
-namespace RalnoRa.PosDevices.Brazil.TEF
+namespace RalnoRa.PosDevices.Brazil.Tef
 {
     /// <summary>
     /// ITefClient implementation that drives the CliSiTef library through CliSiTefCaller: configure
@@ -18,12 +18,12 @@ namespace RalnoRa.PosDevices.Brazil.TEF
         /// Static so every instance shares it; InitClient skips reconfiguring when the loaded
         /// config equals the one last applied successfully.
         /// </summary>
-        private static Entities.Brazil.TEF.SiTefConfig _lastConfigUsed;
+        private static Entities.Brazil.Tef.SiTefConfig _lastConfigUsed;
         private readonly ITefCommandProcessor _tefCommandProcessor;
         private int? _quantityOfPendingTransactions;
         public event EventHandler<Entities.Brazil.TEF.TefGeneric.PrintingResponseEventArgs> PrintingRequestReceived;
         private readonly ConfigProvider _configProvider = new ConfigProvider();
-        private readonly Entities.Brazil.TEF.SiTefConfig _siTefConfig = new Entities.Brazil.TEF.SiTefConfig();
+        private readonly Entities.Brazil.Tef.SiTefConfig _siTefConfig = new Entities.Brazil.Tef.SiTefConfig();
         private readonly CliSiTefCaller _cliSiTefCaller = new CliSiTefCaller();
         
         /// <summary>
@@ -185,7 +185,7 @@ namespace RalnoRa.PosDevices.Brazil.TEF
         /// Runs the interactive loop until the resume call stops returning 10000. isValid is true
         /// only when the loop ended with 0.
         /// </summary>
-        public TefFunctionResponse<(Entities.Brazil.TEF.TefGeneric.Transaction transaction, bool isValid)> ResumeTransaction(
+        public TefFunctionResponse<(Entities.Brazil.TEF.TefGeneric.Transaction transaction, bool hasReceipt)> ResumeTransaction(
             Entities.Brazil.TEF.TefGeneric.Transaction transaction)
         {
             var response = new TefFunctionResponse<(Entities.Brazil.TEF.TefGeneric.Transaction transaction, bool isValid)>();
@@ -274,6 +274,25 @@ namespace RalnoRa.PosDevices.Brazil.TEF
         }
 
         /// <summary>
+        /// Finishes the authorized transaction at SiTef with confirmation, by its fiscal coupon
+        /// number and date.
+        /// </summary>
+        public TefFunctionResponse Confirm(Entities.Brazil.Tef.TefTransactionDetail transaction)
+        {
+            _cliSiTefCaller.FinishSiTefFunction(true, transaction.TefCounter, transaction.CreatedAt, "[]");
+            return new TefFunctionResponse(true);
+        }
+
+        /// <summary>
+        /// Finishes the authorized transaction at SiTef without confirmation, which undoes it.
+        /// </summary>
+        public TefFunctionResponse Reverse(Entities.Brazil.Tef.TefTransactionDetail transaction)
+        {
+            _cliSiTefCaller.FinishSiTefFunction(false, transaction.TefCounter, transaction.CreatedAt, "[]");
+            return new TefFunctionResponse(true).AppendSuccessMessage("Transação TEF desfeita.");
+        }
+
+        /// <summary>
         /// Queries the terminal's pending transactions and always undoes them. ResponseData is
         /// their count when the terminal reported field 210, otherwise 0.
         /// </summary>
@@ -297,7 +316,7 @@ namespace RalnoRa.PosDevices.Brazil.TEF
             // later, and the finish call is skipped.
             if (responseResumeTransaction is { Success: false } && !isValid)
             {
-                PendingTefTransactionManager.GetInstance().SetPendingTransactionToBeRefunded(transaction);
+                Entities.Brazil.TEF.TefGeneric.PendingTefTransactionManager.GetInstance().SetPendingTransactionToBeRefunded(transaction);
                 return response.Merge(responseResumeTransaction);
             }
 

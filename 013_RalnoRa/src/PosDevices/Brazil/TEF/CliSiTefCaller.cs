@@ -1,9 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using RalnoRa.Entities.Brazil.TEF;
+using RalnoRa.Entities.Brazil.Tef;
 
-namespace RalnoRa.PosDevices.Brazil.TEF
+namespace RalnoRa.PosDevices.Brazil.Tef
 {
     /// <summary>
     /// Wraps the card terminal client library. The 32-bit or 64-bit native DLL is chosen once to

@@ -1,4 +1,4 @@
-namespace RalnoRa.PosDevices.Brazil.TEF
+namespace RalnoRa.PosDevices.Brazil.Tef
 {
 	/// <summary>
 	/// ProcessCommand is generic but accepts only TefCommand and its subclasses.

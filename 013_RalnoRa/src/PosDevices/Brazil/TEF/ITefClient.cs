@@ -1,8 +1,10 @@
 using System;
 using RalnoRa.Entities;
+using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Entities.Brazil.TEF.TefGeneric;
 
-namespace RalnoRa.PosDevices.Brazil.TEF
+namespace RalnoRa.PosDevices.Brazil.Tef
 {
 	/// <summary>
 	/// Call InitClient first, then RefundPendingTransactions, as it is meant to run on
@@ -48,6 +50,16 @@ namespace RalnoRa.PosDevices.Brazil.TEF
 		/// The response of the endtrans request.
 		/// </returns>
 		TefFunctionResponse<int> RefundPendingTransactions();
+
+		/// <summary>
+		/// Confirms (commits) an authorized transaction at the TEF server.
+		/// </summary>
+		TefFunctionResponse Confirm(TefTransactionDetail transaction);
+
+		/// <summary>
+		/// Undoes an authorized transaction at the TEF server.
+		/// </summary>
+		TefFunctionResponse Reverse(TefTransactionDetail transaction);
 
 		#region Events
 

@@ -1,6 +1,6 @@
 using RalnoRa.Entities.Brazil.TEF.TefGeneric;
 
-namespace RalnoRa.PosDevices.Brazil.TEF
+namespace RalnoRa.PosDevices.Brazil.Tef
 {
     /// <summary>
     /// One interactive step from the resume call, handed to the command processor with the

@@ -1,0 +1,6 @@
+namespace RalnoRa.Entities.Brazil.TEF.TefGeneric
+{
+    public class TefCommand
+    {
+    }
+}
