@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using RalnoRa.BL;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Brazil;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using RalnoRa.Forms;
@@ -429,12 +428,7 @@ namespace RalnoRa.Utils
         
         public static bool UsingMonoVersion4 = false;
 
-        public static NFCeConfigBE GlobalNfceConfig = null;
-        public static NFeConfigBE GlobalNfeConfig = null;
-        public static NFSeConfigBE GlobalNfseConfig = null;
-        public static BrazilFiscalConfigBE GlobalBrazilFiscalConfig = null;
-        public static RalnoRa.Entities.Brazil.Pix.PixConfig GlobalPixConfig = null;
-        public static RalnoRa.Entities.Brazil.PediZap.PediZapConfig GlobalPediZapConfig = null;
+        public static Entities.Brazil.NFCeConfigBE GlobalNfceConfig = null;
 
         /// <summary>
         /// One printer list per document or report kind. Each stays null until loaded, so a null

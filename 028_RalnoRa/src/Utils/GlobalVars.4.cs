@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Brazil;
-using RalnoRa.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using RalnoRa.Entities.SMS;
@@ -167,18 +166,23 @@ namespace RalnoRa.Utils
             RalnoRa.Data.ConfigProvider provider = new RalnoRa.Data.ConfigProvider();
             provider.Get(GlobalSMSConfig);
 
-            // The Brazilian fiscal configs are loaded only for country code 55, so they are not
-            // set here for any other country.
+            // The Brazilian fiscal configs are loaded only for country code 55, and the Angolan
+            // electronic invoicing settings only for 244; for other countries they stay unset.
             if (SolroMex.ClientCountryCode == 55)
             {
-                GlobalNfceConfig = new NFCeConfigBE();
+                GlobalNfceConfig = new Entities.Brazil.NFCeConfigBE();
                 provider.Get(GlobalNfceConfig);
-                GlobalBrazilFiscalConfig = new BrazilFiscalConfigBE();
-                provider.Get(GlobalBrazilFiscalConfig);
-                GlobalNfeConfig = new NFeConfigBE();
+                GlobalNfeConfig = new Entities.Brazil.NFeConfigBE();
                 provider.Get(GlobalNfeConfig);
-                GlobalNfseConfig = new NFSeConfigBE();
+                GlobalNfseConfig = new Entities.Brazil.NFSeConfigBE();
                 provider.Get(GlobalNfseConfig);
+                GlobalBrazilFiscalConfig = new Entities.Brazil.BrazilFiscalConfigBE();
+                provider.Get(GlobalBrazilFiscalConfig);
+            }
+            if (SolroMex.ClientCountryCode == 244)
+            {
+                GlobalAGTSettings = new AgtGeneralSettings();
+                provider.Get(GlobalAGTSettings);
             }
 
 
