@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using RalnoRa.Entities.Brazil.SAT;
-using RalnoRa.Entities.FiscalPrinters.Control_Id;
 using RalnoRa.Entities.SyncServer.TransactionalOperations;
 using RalnoRa.Utils;
 

@@ -1,4 +1,3 @@
-using GetNetPrint;
 using RalnoRa.Entities.Brazil.SAT;
 using System;
 using System.Runtime.InteropServices;

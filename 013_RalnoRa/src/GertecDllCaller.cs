@@ -1,4 +1,3 @@
-using GetNetPrint;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-using CTeDFe.Schemas.v300;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,12 +12,8 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using System.Text;
-using RalnoRa.Utils.Brazil.WebServices;
-using Core.Brazil.Utils;
-using Core.Brazil.Utils.Interface;
 using System.Threading;
 using System.Xml;
-using CTeDFe.Schemas;
 using static RalnoRa.Utils.GlobalVars;
 using static RalnoRa.Utils.IniFile;
 

@@ -6,7 +6,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities.UpdatePack;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Language;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.UpdatePack

@@ -1,4 +1,3 @@
-using RalnoRa.Business.Brazil.NFCe.Base;
 using RalnoRa.Data;
 using RalnoRa.Entities.Brazil;
 using System;

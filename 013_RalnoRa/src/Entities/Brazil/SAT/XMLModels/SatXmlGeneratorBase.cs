@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Brazil.Sat;
 
 #pragma warning disable IDE1006 // Naming Styles
 
