@@ -1,0 +1,42 @@
+using System;
+using RalnoRa.Interfaces;
+
+namespace RalnoRa.Entities.Brazil.SAT.SatCommands
+{
+    /// <summary>
+    /// EnviarDadosVendaStr of the SAT library, sent to the terminal that holds the SAT device. The arguments
+    /// travel as properties (JSON); the server runs it on its DLL caller and the reply carries
+    /// Result back.
+    /// </summary>
+    public class EnviarDadosVendaStr : ICommandWithResult<string>
+    {
+        public event EventHandler CanExecuteChanged;
+
+        public int NSessao { get; set; }
+        public string CodigoDeAtivacao { get; set; }
+        public string DadosVenda { get; set; }
+
+        public string Result { get; set; }
+
+        public EnviarDadosVendaStr()
+        {
+        }
+
+        public EnviarDadosVendaStr(int nSessao, string codigoDeAtivacao, string dadosVenda)
+        {
+            this.NSessao = nSessao;
+            this.CodigoDeAtivacao = codigoDeAtivacao;
+            this.DadosVenda = dadosVenda;
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return parameter is ISatDllCall;
+        }
+
+        public void Execute(object parameter)
+        {
+            Result = ((ISatDllCall)parameter).EnviarDadosVendaStr(NSessao, CodigoDeAtivacao, DadosVenda);
+        }
+    }
+}
