@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using Npgsql;
 using RalnoRa.Business;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
 using RalnoRa.Utils;
 using System;
 using System.Collections.Generic;

@@ -178,6 +178,9 @@ namespace RalnoRa.Utils
                 provider.Get(GlobalNfseConfig);
                 GlobalBrazilFiscalConfig = new Entities.Brazil.BrazilFiscalConfigBE();
                 provider.Get(GlobalBrazilFiscalConfig);
+                // Stays null while no Pix configuration is stored.
+                var pixConfig = new Entities.Brazil.Pix.PixConfig();
+                GlobalPixConfig = provider.Get(pixConfig) ? pixConfig : null;
             }
             if (SolroMex.ClientCountryCode == 244)
             {

@@ -9,6 +9,7 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Pix;
+using Calendar = RalnoRa.Entities.Brazil.Pix.Calendar;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.PIX
