@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Data.SqlTypes;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Pix;
-using RalnoRa.Utils.KeyGenerator;
 
 namespace RalnoRa.Data.Providers
 {

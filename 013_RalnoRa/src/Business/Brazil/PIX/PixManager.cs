@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Timers;
-using MessagingToolkit.QRCode.Codec;
 using RalnoRa.Business.Brazil.Pix;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
