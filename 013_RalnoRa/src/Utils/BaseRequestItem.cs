@@ -20,6 +20,11 @@ namespace RalnoRa.Utils
 
         public string Tooltip { get; set; }
 
+        /// <summary>
+        /// Where the caption stands against the control.
+        /// </summary>
+        public LabelPosition CaptionPosition { get; set; }
+
         public DataRequestItemHeight ItemSize { get; set; }
 
         public bool IsRequired { get; set; }

@@ -7,6 +7,10 @@ namespace RalnoRa.Utils
     /// </summary>
     public class RequestItem<T> : DataRequestItem
     {
+        public RequestItem() : this(string.Empty, default(T))
+        {
+        }
+
         public RequestItem(string caption, T value) : base(caption, value)
         {
         }
