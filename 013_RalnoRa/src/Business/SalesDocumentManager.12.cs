@@ -164,7 +164,7 @@ namespace RalnoRa.Business
                 return response;
 
             decimal loylatyDiscount = 0;
-            var processResult = LoyaltyProcessor.Current.ProcessPoints(_document.TotalAmount, out loylatyDiscount);
+            var processResult = LoyaltyProcessor.Current.ProcessPoints(_document.TotalAmount, ref loylatyDiscount);
             if (!processResult.Success)
                 return response;
 
