@@ -6,7 +6,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using RalnoRa.Entities;
-using RalnoRa.Extendable_Interfaces;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

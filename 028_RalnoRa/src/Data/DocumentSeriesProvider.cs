@@ -5,7 +5,6 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Data.Providers;
 using System.Data;
-using RalnoRa.Application.DataProviders;
 using static RalnoRa.Utils.Localization;
 using System.Linq;
 
