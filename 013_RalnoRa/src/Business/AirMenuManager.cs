@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RalnoRa.Business.Data;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;

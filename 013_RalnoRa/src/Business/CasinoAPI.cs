@@ -14,7 +14,8 @@ namespace RalnoRa.Business
     /// </summary>
     public class CasinoAPI
     {
-        const string BASE_URL = "http://10.0.0.118:5558/EstCardsService.svc/";
+        /// <summary>The casino card service (a setting; by default this machine).</summary>
+        public static string BaseUrl { get; set; } = "http://localhost:5558/EstCardsService.svc/";
         RestClient client;
         /// <summary>
         /// Static, so turning it on enables debug logging for every CasinoAPI instance at once.
@@ -23,7 +24,7 @@ namespace RalnoRa.Business
 
         public CasinoAPI()
         {
-            client = new RestClient(BASE_URL);
+            client = new RestClient(BaseUrl);
         }
 
         public DiscountRequestResponse RequestDiscount(string establishmentCode, string cardNo, decimal value, string requestNo, decimal goldCardDiscount)

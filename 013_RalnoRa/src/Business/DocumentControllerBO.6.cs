@@ -6,17 +6,10 @@ using RalnoRa.Data;
 using RalnoRa.Framework;
 using System.Xml.Serialization;
 using RalnoRa.Utils;
-using RalnoRa.Business.BoardZoneArea;
 using static RalnoRa.Entities.CommonStructures;
 using System.Xml.Linq;
-using RalnoRa.BL.PrintServices;
 using RalnoRa.Utils.PrintServices;
-using RalnoRa.UBL.Tickets;
-using RalnoRa.UBL.Tickets.Models;
-using RalnoRa.Taxes;
 using NLog;
-using RalnoRa.UBL.Taxes;
-using RalnoRa.UBL.Taxes.Serie;
 
 namespace RalnoRa.Business
 {

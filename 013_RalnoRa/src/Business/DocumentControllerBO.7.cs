@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using RalnoRa.Business.Device.Moloni;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;

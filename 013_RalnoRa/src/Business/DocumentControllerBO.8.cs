@@ -7,14 +7,8 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.BOCalculator;
 using static RalnoRa.Data.DocumentBodyProvider;
 using RalnoRa.License;
-using RalnoRa.PreparationScreen;
-using RalnoRa.SmartCard;
 using RalnoRa.Utils.DocumentProcess;
-using RalnoRa.XCourse;
 using static RalnoRa.Utils.ComposedProductUsage;
-using RalnoRa.HappyHour;
-using RalnoRa.Hotel.Entities;
-using RalnoRa.SilentOrder;
 
 namespace RalnoRa.Business
 {

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Interfaces;
-using RalnoRa.Framework.Repositories;
 using Newtonsoft.Json;
 using System;
 

@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Business.Tasks;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 

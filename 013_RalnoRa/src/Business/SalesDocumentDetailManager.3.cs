@@ -7,7 +7,6 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
-using RalnoRa.Business.EventArguments.ServerBridge;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 

@@ -6,7 +6,6 @@ using RalnoRa.Data.Sales;
 using RalnoRa.Data.Stock;
 using RalnoRa.Entities;
 using RalnoRa.License;
-using RalnoRa.MVVM;
 using RalnoRa.Services.Administration.ItemTypes;
 using RalnoRa.Services.Sales;
 using RalnoRa.Services.UserManagement;

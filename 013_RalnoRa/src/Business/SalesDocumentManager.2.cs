@@ -2,17 +2,12 @@ using System;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Reporting;
-using RalnoRa.SAFTSAGTProcessors;
 using RalnoRa.Utils;
 using RalnoRa.License;
 using Dapper;
 using Dapper.Contrib.Extensions;
-using RalnoRa.WebService.Utilities;
-using RalnoRa.Businesses.ComputerVision;
 using RalnoRa.Utils.CodeGeneration;
 using RalnoRa.Utils.WPFResources;
-using RalnoRa.Industry;
 using RalnoRa.Loyalty_Processor;
 
 namespace RalnoRa.Business

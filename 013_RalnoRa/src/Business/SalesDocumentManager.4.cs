@@ -8,7 +8,6 @@ namespace RalnoRa.Business
     using static RalnoRa.Utils.Localization;
     using RalnoRa.Framework;
     using RalnoRa;
-    using RalnoRa.Business.Enterprise;
     
     public partial class SalesDocumentManager : DocumentManager, IDisposable
     {

@@ -7,16 +7,12 @@ using IcBoxClassLibrary.Classes.Printing.XDDatagridPrinting;
 
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Windows;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils.SVSchema;
-using RalnoRa.Controls;
 using RalnoRa.Utils.DiscountsPromotions;
 using RalnoRa.Utils.ProcessDocument;
-using RalnoRa.Uniplaces;
-using RalnoRa.LoyaltySys;
 using RalnoRa.Common.ExtensionMethods;
 using RalnoRa.Interfaces;
 using RalnoRa.Entities.Email;

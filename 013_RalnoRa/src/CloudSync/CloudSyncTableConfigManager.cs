@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RalnoRa.Data;
-using RalnoRa.Entities.Utils.CloudSync;
 
 namespace RalnoRa.CloudSync
 {

@@ -3,8 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Data.SQLClient;
-using RalnoRa.Framework.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Exceptions;
@@ -18,7 +16,6 @@ using RalnoRa.Utils.Contacts;
 using RalnoRa.Data.DataProviders;
 using RalnoRa.Data.Factories;
 using RalnoRa.Data.IcmsProviders;
-using RalnoRa.UBL;
 using RalnoRa.Entities.GiftCards;
 
 namespace RalnoRa.Data

@@ -7,7 +7,6 @@ namespace RalnoRa.Data
     using System.Linq;
 
     using RalnoRa.Business;
-    using RalnoRa.Components;
     using RalnoRa.Data.Providers;
     using RalnoRa.Entities;
     using RalnoRa.Framework;

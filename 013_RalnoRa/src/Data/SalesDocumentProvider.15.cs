@@ -6,11 +6,9 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using RalnoRa.Communication.QR;
-using RalnoRa.DataAccessLayer.BLL.Sales2;
 using RalnoRa.Entities;
 using RalnoRa.Entities.AutoDocuments;
 using RalnoRa.Framework.Base;
-using RalnoRa.Modules.AutomatictClasses;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data

@@ -7,13 +7,11 @@ using RalnoRa.Utils;
 using RalnoRa.Data.Providers;
 using RalnoRa.License;
 using RalnoRa.Business;
-using RalnoRa.Serial;
 using System.Data.Common;
 using static RalnoRa.Utils.Localization;
 using Dapper;
 using Dapper.Contrib;
 using Dapper.Contrib.Extensions;
-using RalnoRa.AccessControl.Model;
 
 namespace RalnoRa.Data
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RalnoRa.Entities;
-using RalnoRa.Internal;
 
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using System.Text;
-using RalnoRa.Shared.Multimedia;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -12,15 +11,10 @@ using static RalnoRa.Utils.Localization;
 using SGR;
 using RalnoRa.Entities.WebServices.Bidding;
 using Newtonsoft.Json;
-using RalnoRa.Business.Database;
 using RalnoRa.License;
 using RalnoRa.Business.Sales.Transactions;
-using RalnoRa.Warehouses.Entities.Internal;
-using RalnoRa.Shared.UI.UserControls.UCAreaSurfaceList;
 using RalnoRa.Entities.WebServices.TicketCertificationWS;
-using RalnoRa.Repositories.Voip;
 using RalnoRa.Utils.Validation;
-using RalnoRa.Warehouses.StorageSystem.ItemBatchSystem;
 
 namespace RalnoRa.Data
 {

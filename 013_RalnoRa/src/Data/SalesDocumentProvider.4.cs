@@ -11,7 +11,6 @@ using System.Data.Common;
 using Newtonsoft.Json;
 using RalnoRa.Utils.DataProtect;
 using System.Security.Cryptography;
-using RalnoRa.Data.Providers.Internal;
 using Newtonsoft.Json.Linq;
 
 namespace RalnoRa.Data

@@ -5,7 +5,6 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.DataSources;
 using System.Linq;
 using System.Data;
-using RalnoRa.Computations;
 using RalnoRa.Data.Providers;
 
 namespace RalnoRa.Data

@@ -9,7 +9,6 @@ using System.Data.Common;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Business.Exceptions;
-using RalnoRa.Business.SyncProvider;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using static RalnoRa.Entities.CommonStructures;
@@ -18,9 +17,7 @@ using RalnoRa.Entities.Kits;
 using RalnoRa.Entities.Transactions.Financial;
 using RalnoRa.Errors;
 using RalnoRa.Framework;
-using RalnoRa.ItemExtraInfo;
 using RalnoRa.Plugins;
-using RalnoRa.UBL;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 

@@ -1,5 +1,4 @@
 using RalnoRa.Data.Providers;
-using RalnoRa.Models;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data

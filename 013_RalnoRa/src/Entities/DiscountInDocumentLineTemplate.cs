@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using RalnoRa.Framework;
-using RalnoRa.Properties;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;

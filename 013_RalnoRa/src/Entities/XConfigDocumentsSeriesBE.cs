@@ -3,7 +3,6 @@ using RalnoRa.DataSync.Syncers;
 using System;
 using System.ComponentModel;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Core;
 using System.Collections.Generic;
 
 

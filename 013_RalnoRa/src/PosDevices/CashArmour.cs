@@ -10,7 +10,6 @@ using NLog;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.DataTransfer;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using Environment = System.Environment;

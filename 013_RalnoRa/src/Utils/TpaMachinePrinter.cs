@@ -4,8 +4,6 @@ using System.Linq;
 using RalnoRa.CupponPrinting;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Extensions;
-using RalnoRa.Localization;
 
 
 namespace RalnoRa.Utils

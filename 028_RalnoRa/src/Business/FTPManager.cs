@@ -379,6 +379,26 @@ namespace RalnoRa.Business
             
         }
 
+        /// <summary>
+        /// The entries of the current folder (files and sub-folders), read from the detailed
+        /// listing; null when the listing failed.
+        /// </summary>
+        public System.Collections.Generic.List<FTPObject> ListDir()
+        {
+            string[] lines = ListFiles();
+            if (lines == null)
+                return null;
+
+            var entries = new System.Collections.Generic.List<FTPObject>();
+            foreach (string line in lines)
+            {
+                FTPObject entry = FTPObject.FromListingLine(line);
+                if (entry != null)
+                    entries.Add(entry);
+            }
+            return entries;
+        }
+
         #endregion
     }
 }

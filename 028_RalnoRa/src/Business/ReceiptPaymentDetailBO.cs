@@ -2,7 +2,6 @@ using System;
 using System.Data.Common;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Enums;
 using RalnoRa.Language;
 using RalnoRa.Services;
 using RalnoRa.Utils;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Enums;
 using RalnoRa.Language;
 using RalnoRa.Services;
 

@@ -11,11 +11,9 @@ namespace RalnoRa.Business
     using System.Collections.Generic;
     using System.Linq;
     using static RalnoRa.Utils.Localization;
-    using RalnoRa.Framework.Controls;
     using System.Windows.Forms;
     using CoreServices.XDMessages;
     using Data.Providers;
-    using Data.Repositories;
 
     public partial class SalesDocumentManager : DocumentManager, IDisposable
     {

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using RalnoRa.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Fiscal_Printers;
 using RalnoRa.Entities.SAFT;
 using RalnoRa.Entities.Treasury_Models;
 using RalnoRa.Framework;
-using RalnoRa.Security;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Web;
-using RalnoRa.Core;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;

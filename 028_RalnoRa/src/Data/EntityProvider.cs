@@ -8,7 +8,6 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
-using RalnoRa.Core;
 using Newtonsoft.Json;
 
 namespace RalnoRa.Data

@@ -12,8 +12,6 @@ using RalnoRa.Utils.Sql;
 using Npgsql;
 using RalnoRa.Business;
 using RalnoRa.License;
-using RalnoRa.Business.DependentProviderManager;
-using RalnoRa.Data.Extensions;
 
 namespace RalnoRa.Data
 {

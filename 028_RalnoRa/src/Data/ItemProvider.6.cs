@@ -3,10 +3,7 @@ using System.Data.Common;
 
 using RalnoRa;
 using RalnoRa.Utils;
-using RalnoRa.Net;
-using RalnoRa.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Map;
 using RalnoRa.Data.Utils;
 using RalnoRa.License;
 using RalnoRa.Data.Providers;

@@ -7,15 +7,8 @@ using RalnoRa.Utils;
 using RalnoRa.Data.DbObjects;
 using System.Data.Common;
 using RalnoRa.Data.Autocomplete;
-using RalnoRa.Core;
-using RalnoRa.RestApi.PendingOperations;
 using System.Linq;
-using RalnoRa.Core.Warehouse;
-using RalnoRa.Core.StockLog;
-using RalnoRa.Core.StockMoves;
 using RalnoRa.License;
-using RalnoRa.Core.Update;
-using RalnoRa.CustomerEntity.PostPayment;
 using RalnoRa.Data;
 
 

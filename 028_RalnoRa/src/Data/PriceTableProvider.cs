@@ -5,7 +5,6 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using System.Data;
 using System.Data.Common;
-using RalnoRa.DataSets;
 
 namespace RalnoRa.Data
 {

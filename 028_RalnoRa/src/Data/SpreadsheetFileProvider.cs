@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using RalnoRa.Data.Extensions;
 
 namespace RalnoRa.Data
 {

@@ -3,7 +3,6 @@ using System.Text;
 using System.Linq;
 using System.Xml.Serialization;
 using RalnoRa.Entities;
-using RalnoRa.BusinessLayer;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities

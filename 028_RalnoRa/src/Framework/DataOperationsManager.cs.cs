@@ -5,7 +5,6 @@ using RalnoRa.Utils;
 using RalnoRa.UI;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Def;
-using RalnoRa.BL.Table;
 
 
 namespace RalnoRa.Framework

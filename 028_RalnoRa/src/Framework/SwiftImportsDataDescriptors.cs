@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using RalnoRa.DataAccess;
 using RalnoRa.Entities;
 using static RalnoRa.Utils.Localization;
 using System.Security.Cryptography;

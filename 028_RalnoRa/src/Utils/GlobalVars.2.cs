@@ -7,15 +7,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using RalnoRa.BL;
 using RalnoRa.Entities;
 using RalnoRa.Entities.AirMenu;
 using RalnoRa.Data;
 using RalnoRa.Business;
-using RalnoRa.Forms;
-using RalnoRa.Forms.BR;
-using RalnoRa.Infrastructure;
-using RalnoRa.Infrastructure.Cloud;
 using System.Collections.Concurrent;
 
 

@@ -7,7 +7,6 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.SMS;
-using RalnoRa.LicensingService;
 
 namespace RalnoRa.Utils
 {

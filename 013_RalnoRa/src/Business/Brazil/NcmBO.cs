@@ -6,9 +6,7 @@ using System.Text;
 using System.Diagnostics;
 using System.IO;
 
-using RalnoRa.Core.Host;
 using RalnoRa.Entities.ConfigurationTables;
-using RalnoRa.SettingsProvider;
 using RalnoRa.Utils;
 using RalnoRa.Entities.Brazil;
 

@@ -18,7 +18,8 @@ namespace RalnoRa.Business.EInvoicing
 	{
 		internal const string ClientName = "YOUR_CLIENT_NAME";
 		internal const string ClientPassword = "YOUR_CLIENT_PASSWORD";
-		internal const string BaseUrl = "https://safe.autenticacao.gov.pt/";
+		/// <summary>The SAFE signature service (a setting; by default this machine).</summary>
+		internal static string BaseUrl { get; set; } = "http://localhost:8443/safe/";
 		
 		private static readonly SignatureServiceApi SignatureServiceClient = new(BaseUrl);
 		private static readonly SafeAccountConfig Config = new();

@@ -19,7 +19,6 @@ using RalnoRa.Utils.BackgroundProcess;
 using System.Security.Cryptography;
 using RalnoRa.Plugins;
 using RalnoRa.License;
-using RalnoRa.Utils.Objects;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.WooCommerce

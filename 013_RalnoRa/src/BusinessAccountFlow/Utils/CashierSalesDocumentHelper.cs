@@ -4,7 +4,6 @@ using RalnoRa.BusinessAccountFlow.CashierSession;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Misc.DataObjectExtensions;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Errors;
 using static RalnoRa.Utils.Localization;

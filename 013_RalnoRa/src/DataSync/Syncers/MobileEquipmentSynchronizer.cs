@@ -6,11 +6,8 @@ using System.Linq;
 using NLog;
 
 using RalnoRa.Framework;
-using RalnoRa.Framework.Syncers;
-using RalnoRa.Framework.Network;
 using RalnoRa.Logging;
 using RalnoRa.Entities;
-using RalnoRa.MobileClientUtils.Utils;
 
 using RalnoRa.Data;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalnoRa.Core.Plugins;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Framework.Search

@@ -7,6 +7,8 @@ namespace RalnoRa.Service.FA
     public enum SafeAccountStatus
     {
         Undefined,
+        /// <summary>No account is set up (the same state as Undefined).</summary>
+        NoAccount = Undefined,
         Uninitialized,
         AccessTokenExpired,
         RefreshTokenExpired,

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Dialogs;
 using RalnoRa.License;
 using static RalnoRa.Utils.Localization;
 

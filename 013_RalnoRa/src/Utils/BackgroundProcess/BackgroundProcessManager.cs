@@ -8,7 +8,6 @@ using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
 using System.Collections.Concurrent;
-using RalnoRa.Framework.Dialogs;
 using System.Threading.Tasks.Schedulers;
 using System.Threading.Tasks;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using RalnoRa.Entities;
-using RalnoRa.BusinessTier;
 using RalnoRa.Business;
 using RalnoRa.Utils;
 

@@ -7,8 +7,6 @@ using System.Text.RegularExpressions;
 using RalnoRa.Utils;
 using System.Data;
 using static RalnoRa.Entities.CommonStructures;
-using RalnoRa.Business.BankingFilesConversionHelper;
-using RalnoRa.jnsaft_syntec;
 
 namespace RalnoRa.Business.Exportation
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using RalnoRa.Business.Connection;
 using RalnoRa.Business.Constants;
-using RalnoRa.Business.Globals;
 
 namespace RalnoRa.Business.Exportation
 {

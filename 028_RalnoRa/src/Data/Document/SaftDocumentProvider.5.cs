@@ -5,7 +5,6 @@ using System.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Entities.Service;
-using RalnoRa.Domain;
 using Npgsql;
 using RalnoRa.Data.Parameters;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using RalnoRa.Core.CloudService;
 using RalnoRa.Data;
 using RalnoRa.Data.TransactionsDB;
 using RalnoRa.Entities;

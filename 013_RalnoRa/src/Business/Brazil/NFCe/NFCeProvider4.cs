@@ -9,7 +9,6 @@ using System.Collections.Concurrent;
 
 using RalnoRa;
 using RalnoRa.Utils;
-using RalnoRa.Extensions;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Audit;
 using RalnoRa.Entities.Brazil;

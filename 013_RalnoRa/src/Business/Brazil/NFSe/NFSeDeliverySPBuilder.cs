@@ -10,13 +10,10 @@ using RalnoRa.Entities.Brazil.NFCe.Elements;
 using RalnoRa.Entities.Brazil.NFSe;
 using RalnoRa.Entities.Brazil.NFSe.Messages;
 using RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP;
-using RalnoRa.Models.Brazil.NFSe;
 using RalnoRa.Data.Providers;
 using RalnoRa.Data;
 using RalnoRa.Entities.CodeValueTuple;
 using RalnoRa.Entities.Common;
-using RalnoRa.Extensions;
-using RalnoRa.Models.DTO;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.NFSe

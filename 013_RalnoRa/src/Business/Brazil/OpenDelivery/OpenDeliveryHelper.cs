@@ -6,7 +6,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Keeta;
 using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
-using RalnoRa.Business.Dictionaries;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.OpenDelivery

@@ -20,7 +20,6 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
 using RalnoRa.Data;
-using RalnoRa.I18n;
 using System.Net.Http;
 using Microsoft.AspNetCore.Http;
 using System.Web;

@@ -8,7 +8,6 @@ using RalnoRa.Entities.Brazil.NFCe.Elements;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe.Messages;
 using RalnoRa.Entities.Brazil.NFe.Messages.v4;
-using RalnoRa.UBL;
 using RalnoRa.Utils;
 using Ionic.Zip;
 using System;

@@ -1,0 +1,16 @@
+using System;
+
+namespace RalnoRa.Data.UpdateScript
+{
+    /// <summary>An update script whose failure must stop the database update; names the script version.</summary>
+    public class CriticalUpdateScriptException : Exception
+    {
+        public int Version { get; }
+
+        public CriticalUpdateScriptException(int version, Exception inner)
+            : base("Critical update script " + version + " failed: " + inner?.Message, inner)
+        {
+            Version = version;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// The price a menu line had before the menu repriced it, kept per line (by the line's Guid and
+    /// the table it was ordered at) so the menu can be recalculated or undone later.
+    /// </summary>
+    public class MenuAuxiliaryData
+    {
+        /// <summary>Guid of the document line.</summary>
+        public Guid Guid { get; set; }
+
+        /// <summary>The line's original price (tax included is the one used).</summary>
+        public CommonStructures.Price Price { get; set; }
+
+        /// <summary>Sale-zone object (table) the line belongs to.</summary>
+        public int TableId { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace RalnoRa.PosDevices.MobilePrinter
+{
+    /// <summary>
+    /// How a print job is sent to a mobile device: as the formatted printer script, as plain
+    /// unformatted text, or rendered as an image. Numbered from zero in the order the settings
+    /// screen lists them.
+    /// </summary>
+    public enum MobilePrintingModule
+    {
+        Formatted = 0,
+        UnformattedPrinting = 1,
+        ImagePrinting = 2
+    }
+}
