@@ -537,7 +537,7 @@ namespace RalnoRa.Business
             // recalculated with it.
             if (body.ChildrenMenu != null)
             {
-                if (body.ItemType == (int)ItemType.GroupMenu || body.ItemType == (int)ItemType.Menu)
+                if (body.ItemType == (int)ItemType.Pizza || body.ItemType == (int)ItemType.Menu)
                 {
                     foreach (var documentBodyBe in body.ChildrenMenu)
                     {
@@ -552,7 +552,7 @@ namespace RalnoRa.Business
         {
             // Only top-level lines and menu headers are counted, so menu children do not add to
             // the quantity that reaches the threshold.
-            return bodyList.Where(line => (line.SortLevel == 1 || line.ItemType == (int)ItemType.Menu || line.ItemType == (int)ItemType.GroupMenu)
+            return bodyList.Where(line => (line.SortLevel == 1 || line.ItemType == (int)ItemType.Menu || line.ItemType == (int)ItemType.Pizza)
                                           && IsLinePartOfCampaign(campaign, item, line))
                 .Sum(body => body.Quantity);
         }
@@ -708,7 +708,7 @@ namespace RalnoRa.Business
                 InsertOrUpdateBody(tableName, body, salesDocumentProvider);
                 if (body.ChildrenMenu != null)
                 {
-                    if (body.ItemType == (int)ItemType.GroupMenu || body.ItemType == (int)ItemType.Menu)
+                    if (body.ItemType == (int)ItemType.Pizza || body.ItemType == (int)ItemType.Menu)
                     {
                         foreach (var documentBodyBE in body.ChildrenMenu)
                         {
@@ -747,7 +747,7 @@ namespace RalnoRa.Business
             foreach (var documentBodyBE in mergedTables)
             {
                 // Lines below the top level are skipped unless they are group menus.
-                if (documentBodyBE.SortLevel > 1 && documentBodyBE.ItemType != (int)ItemType.GroupMenu)
+                if (documentBodyBE.SortLevel > 1 && documentBodyBE.ItemType != (int)ItemType.Pizza)
                 {
                     continue;
                 }

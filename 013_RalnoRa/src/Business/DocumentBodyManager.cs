@@ -171,7 +171,7 @@ namespace RalnoRa.Business
             body.Quantity = newQuantity;
 
             // Calculate prices if document body type is composite (itemType = 4 or 6)
-            if (body.ItemType == (short)ItemType.Composite || body.ItemType == (short)ItemType.Kitchen)
+            if (body.ItemType == (short)ItemType.Composite || body.ItemType == (short)ItemType.Pizza)
             {
                 if (body.ChildrenMenu != null)
                 {
@@ -208,7 +208,7 @@ namespace RalnoRa.Business
             clone.SortKey = StringUtils.GetUniqueId(false);
 
             // Apply modifications according to type
-            if (clone.ItemType == (short)ItemType.Composite || clone.ItemType == (short)ItemType.Kitchen)
+            if (clone.ItemType == (short)ItemType.Composite || clone.ItemType == (short)ItemType.Pizza)
             {
                 // Alter unique sortlevel
                 clone.SortLevel = new SaleZoneAreaObjectProvider(documentBodyBO.CurrentDb).EnsureUniqueSortLevelInTempTables(false);

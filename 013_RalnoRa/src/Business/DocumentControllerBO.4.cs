@@ -532,7 +532,7 @@ namespace RalnoRa.Business
                     return GetMainItemBodyWithSortKey(body.ChildList, sortkeyToFind);
                 }
 
-                return list.LastOrDefault(o => o.SortKey == sortkeyToFind && o.ItemType != (int)ItemType.Composition && o.ItemType != (int)ItemType.ComplementMenu);
+                return list.LastOrDefault(o => o.SortKey == sortkeyToFind && o.ItemType != (int)ItemType.Complement && o.ItemType != (int)ItemType.ComplementScreen);
             }
             return null;
         }
@@ -662,7 +662,7 @@ namespace RalnoRa.Business
                 foreach (var item in list)
                 {
                     // Composition lines of a sent order are not shown at all.
-                    if (item.ItemType != (int)ItemType.Composition)
+                    if (item.ItemType != (int)ItemType.Complement)
                     {
                         if (item.SortLevel > 1 && item.ItemType != (int)ItemType.Menu)
                         {
@@ -703,9 +703,9 @@ namespace RalnoRa.Business
 
             // can be improve a lot, by precalculating this dates
             if (item != null && item.GroupOnOrders && item.KeyId != "9017" && !item.IsInformativeEcoTax() && !item.IsUndeductableEcoTax() &&
-                item.ItemType != (int)ItemType.Menu && item.ItemType != (int)ItemType.Line && item.AttributeInfo.HasAttributes == false)
+                item.ItemType != (int)ItemType.Menu && item.ItemType != (int)ItemType.Pizza && item.AttributeInfo.HasAttributes == false)
             {
-                if (item.ItemType == (int)ItemType.Composition || item.ItemType == (int)ItemType.ComplementMenu)
+                if (item.ItemType == (int)ItemType.Complement || item.ItemType == (int)ItemType.ComplementScreen)
                 {
                     // Composition and ComplementMenu lines merge only under the same SortKey,
                     // which keeps them with their own parent.
@@ -726,7 +726,7 @@ namespace RalnoRa.Business
                         //Check if it already exists in the front base array
                         for (int i = 0; i < checkList.Count; i++)
                         {
-                            if (_groupedList.LastOrDefault(o => o.SortKey == checkList[i].SortKey && (o.ItemType == (int)ItemType.Composition || o.ItemType == (int)ItemType.ComplementMenu)) == null)
+                            if (_groupedList.LastOrDefault(o => o.SortKey == checkList[i].SortKey && (o.ItemType == (int)ItemType.Complement || o.ItemType == (int)ItemType.ComplementScreen)) == null)
                             {
                                 srchBody = checkList[i];
                                 break;

@@ -393,7 +393,7 @@ namespace RalnoRa.Business
                 case ItemType.PizzaSubtitle:
                 case ItemType.ComplementScreen:
                 case ItemType.Fractionated:
-                case ItemType.Discount:
+                case (ItemType)ItemTypeEnum.Promotion:
                     error = item.KeyId.ToUpper() + Language.Translate(40901);
                     break;
                 case ItemType.EcoTax:
@@ -539,7 +539,7 @@ namespace RalnoRa.Business
             // item built in place.
             if (itemId == "=")
             {
-                item = new ItemBE { ItemType = (byte)ItemType.ConfigFiscalPrinter, KeyId = "=" };
+                item = new ItemBE { ItemType = (byte)ItemType.comment, KeyId = "=" };
             }
             else
             {
@@ -556,7 +556,7 @@ namespace RalnoRa.Business
 
             if (itemId == "=")
             {
-                item = new ItemBE { ItemType = (byte)ItemType.ConfigFiscalPrinter, KeyId = "=", StockControl = false };
+                item = new ItemBE { ItemType = (byte)ItemType.comment, KeyId = "=", StockControl = false };
             }
             else
             {

@@ -82,7 +82,7 @@ namespace RalnoRa.Business
 
                 if (checkWeightCalcMode)
                 {
-                    if (_detail.Item.ItemType == (int)ItemType.Item && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
+                    if (_detail.Item.ItemType == (int)ItemType.Normal && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
                     {
                         // With no subscriber the entered quantity stands as it is.
                         if (ItemTotalQuantityRequest != null)
@@ -183,7 +183,7 @@ namespace RalnoRa.Business
                 foreach (var child in _detail.ChildDetails)
                 {
                     //eco tax calculated by unit
-                    if (child.Item.ItemType == (int)ItemType.Ecotax &&
+                    if (child.Item.ItemType == (int)ItemType.EcoTax &&
                         child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByUnit)
                     {
                         child.Quantity = _detail.Quantity;
@@ -506,7 +506,7 @@ namespace RalnoRa.Business
 
                 if (checkWeightCalcMode)
                 {
-                    if (_detail.Item.ItemType == (int)ItemType.Item && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
+                    if (_detail.Item.ItemType == (int)ItemType.Normal && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
                     {
                         if (ItemTotalQuantityRequest != null)
                         {
@@ -549,7 +549,7 @@ namespace RalnoRa.Business
                     foreach (var child in _detail.ChildDetails)
                     {
                         //eco tax calculated by volumes
-                        if (child.Item.ItemType == (int)ItemType.Ecotax &&
+                        if (child.Item.ItemType == (int)ItemType.EcoTax &&
                             child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByVolumes)
                         {
                             child.Quantity = _detail.VolumeCount;

@@ -259,7 +259,7 @@ namespace RalnoRa.Business
                 headerDiscountPerc = _documentManager.CurrentDocument.HeaderDiscountPercentage.TotalPercentage;
 
             // Comment lines always carry a zero price, so their totals are zero.
-            if (detail.Item.ItemType == (int) ItemType.Comment)
+            if (detail.Item.ItemType == (int) ItemType.comment)
                 detail.Price = new Price {NetPrice = 0, TaxIncludedPrice = 0};
 
             if (_documentManager.CurrentDocument.HasTaxIncludedPrices)
@@ -586,7 +586,7 @@ namespace RalnoRa.Business
 
 
             // IMEI ou similares devem refletir o custo na sua compra
-            if (detail.Item.ItemType == (int)ItemType.Imei && detail.Quantity > 0)
+            if (detail.Item.ItemType == (int)ItemTypeEnum.SerialNumber && detail.Quantity > 0)
             {
                 detail.LastCostPrice = detail.TotalNetAmount / detail.Quantity;
                 detail.AverageCostPrice = detail.LastCostPrice;

@@ -157,7 +157,7 @@ namespace RalnoRa.Business
             var response = new FunctionResponse(true);
             // For country code 351, a non-message line needs at least 2 characters after trimming.
             // " A " trims to "A" and fails.
-            if (SolroMex.ClientCountryCode == 351 && detail.Item.ItemType != ItemType.Message)
+            if (SolroMex.ClientCountryCode == 351 && detail.Item.ItemType != (int)ItemType.comment)
             {
                 //'check if Description is null or Empty or White Space
                 if (string.IsNullOrWhiteSpace(detail.Description) || (detail.Description.Trim().Length < 2))
@@ -226,7 +226,7 @@ namespace RalnoRa.Business
             var response = new FunctionResponse(true);
             // Acrescentar update serialNumbers e batches stocks dos componentes dos items HAPPY OFFER / ITEM OFFER
             if (SolroMex.IsModuleActive(LicenseModules.PackType)
-             && detail.Item.ItemType == ItemType.Composite
+             && detail.Item.ItemType == (int)ItemType.Composite
              && detail.Item.CompositeType == CompositeType.Composite
              && detail.Components != null
              && detail.Components.Count > 0)
@@ -548,7 +548,7 @@ namespace RalnoRa.Business
             {
                 if ((_documentManager.IsSale || _documentManager.IsStock)
                     && detail.Item != null
-                    && detail.Item.ItemType != ItemType.Message
+                    && detail.Item.ItemType != (int)ItemType.comment
                     && detail.Item.GroupOnOrders
                     && detail.State == DetailStateType.New)
                 {
@@ -557,7 +557,7 @@ namespace RalnoRa.Business
                 //T48301 - Agrupar artigos na diferenciação de compras.
                 else if (_documentManager.IsPurchase
                          && detail.Item != null
-                         && detail.Item.ItemType != ItemType.Message
+                         && detail.Item.ItemType != (int)ItemType.comment
                          && detail.Item.GroupOnOrders
                          && detail.State == DetailStateType.New
                          && (_documentManager.CurrentDocument.TypeEntity.InvoiceType == "NGT"
@@ -659,7 +659,7 @@ namespace RalnoRa.Business
             // Recalculate ChildDetails totals if there are child details with quantity related to the parent detail quantity (Ex: Charges by quantity)
             if (mergeDetail.ChildDetails is { Count: > 0 })
             {
-                IEnumerable<SalesDocumentDetail> charges = mergeDetail.ChildDetails.Where(child => child.Item.ItemType == ItemType.Charge && child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByQuantity);
+                IEnumerable<SalesDocumentDetail> charges = mergeDetail.ChildDetails.Where(child => child.Item.ItemType == (int)ItemType.EcoTax && child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByQuantity);
                 foreach (SalesDocumentDetail charge in charges)
                 {
                     charge.Quantity = mergeDetail.Quantity;

@@ -169,7 +169,7 @@ namespace RalnoRa.Business
         public static FunctionResponse ValidadeAdvancementValue(SalesDocumentDetail detail, decimal value)
         {
             FunctionResponse response = new FunctionResponse(true);
-            if (detail.Item.ItemType == ItemType.Advancement)
+            if (detail.Item.ItemType == (int)ItemType.Advance)
             {
                 // A tax-inclusive value is converted to net before the comparison, because the
                 // limit is a net amount.
@@ -245,7 +245,7 @@ namespace RalnoRa.Business
         internal bool ValidateDetailStock(SalesDocumentDetail detail, bool showNotification, bool reloadStockData, List<SalesDocumentDetail> temporaryDetails)
         {
             // A missing item, a service or an expense always passes, and its stock is not touched.
-            if (detail.Item == null || detail.Item.ItemType == ItemType.Service || detail.Item.ItemType == ItemType.Expense)
+            if (detail.Item == null || detail.Item.ItemType == (int)ItemType.Service || detail.Item.ItemType == (int)ItemType.ShipmentCosts)
                 return true;
 
             StockFlow stockFlow = detail.StockFlow;

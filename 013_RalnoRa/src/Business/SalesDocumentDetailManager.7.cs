@@ -109,7 +109,7 @@ namespace RalnoRa.Business
 			campaignPrice = 0;
 
 			// Offer and discount/surcharge lines never take a campaign.
-			if (detail.Item != null && (detail.Item.ItemType == Item.ItemTypeValue.Offer || detail.Item.ItemType == Item.ItemTypeValue.DiscountOrSurcharge))
+			if (detail.Item != null && (detail.Item.ItemType == (int)ItemTypeEnum.Promotion || detail.Item.ItemType == (int)ItemTypeEnum.PaymentFee))
 			{
 				return false;
 			}
@@ -425,7 +425,7 @@ namespace RalnoRa.Business
 						ItemBE item = GlobalVars.GlobalDictionaryItems[c.ComplementKeyId];
 						// Free delivery complements always get quantity 1, whatever the parent
 						// quantity.
-						if (item.ItemType == Item.ItemTypeValue.FreeDeliveryProduct)
+						if (item.ItemType == (int)ItemType.ShipmentCosts)
 						{
 							quantity = 1;
 						}
@@ -679,7 +679,7 @@ namespace RalnoRa.Business
 				return false;
 			}
 
-			if (_documentManager.IsSale && (_detail.Item.ItemType == Item.ItemTypeValue.BookingTour || _detail.Item.ItemType == Item.ItemTypeValue.ExperiencePackage))
+			if (_documentManager.IsSale && (_detail.Item.ItemType == (int)ItemType.Menu || _detail.Item.ItemType == (int)ItemType.Pizza))
 			{
 				return false;
 			}
@@ -696,7 +696,7 @@ namespace RalnoRa.Business
 				return fieldName == "UnitPrice";
 			}
 
-			if (_detail.Item.ItemType == Item.ItemTypeValue.FreeDeliveryProduct)
+			if (_detail.Item.ItemType == (int)ItemType.ShipmentCosts)
 			{
 				return ((fieldName == "ItemKeyId") || (fieldName == "Description"));
 			}
@@ -717,7 +717,7 @@ namespace RalnoRa.Business
 					canEdit = true;
 					break;
 				case "DefaultTaxId":
-					canEdit = _detail.Item.ItemType != Item.ItemTypeValue.FinancialItem;
+					canEdit = _detail.Item.ItemType != (int)ItemType.Advance;
 					break;
 				case "Quantity":
 					canEdit = CanEditQuantity();
@@ -858,7 +858,7 @@ namespace RalnoRa.Business
 			{
 				response.Success = true;
 			}
-			else if (item.ItemType == Item.ItemTypeValue.FreeDeliveryProduct || item.ItemType == Item.ItemTypeValue.FinancialItem)
+			else if (item.ItemType == (int)ItemType.ShipmentCosts || item.ItemType == (int)ItemType.Advance)
 			{
 				response.Success = true;
 			}

@@ -298,7 +298,7 @@ namespace RalnoRa.Business
         {
             FunctionResponse functionResponse = new FunctionResponse(true);
             ItemBE itemBe = detail.Item;
-            if (itemBe != null && itemBe.ItemType == ItemType.ConsignmentGoods)
+            if (itemBe != null && itemBe.ItemType == (int)ItemType.Contract)
             {
                 if (!SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ConsignmentGoodsNew))
                 {

@@ -194,7 +194,7 @@ namespace RalnoRa.Business
                 switch ((ItemType)item.ItemType)
                 {
                     // Text lines carry no stock, price, cost, group, tax or discount.
-                    case ItemType.Text:
+                    case ItemType.comment:
                         _detail.StockFlow = StockFlow.none;
                         _detail.Price = new Price();
                         _detail.LastCostPrice = 0;
@@ -207,7 +207,7 @@ namespace RalnoRa.Business
 
                     // Both outcomes return here, so attributes, validation and child details are
                     // skipped, and the Error status is not reset on success.
-                    case ItemType.AdvancedPayment:
+                    case ItemType.Advance:
                         // In this instance we dont need to set the document detail for sales, 
                         // since we are intercepting the method and opening a different window on sales
                         if (!response.Merge(HandleAdvancementItem(item)).Success)
@@ -422,7 +422,7 @@ namespace RalnoRa.Business
                             response.AppendError(Language.Translate(40899));
                         }
                     }
-                    else if (item.ItemType == (int)ItemType.WarrantyContract && _documentManager.IsSale && !SolroMex.IsModuleActive(License.LicenseModules.ItemInformationsWarrantyContract))
+                    else if (item.ItemType == (int)ItemType.Contract && _documentManager.IsSale && !SolroMex.IsModuleActive(License.LicenseModules.ItemInformationsWarrantyContract))
                     {
                         response.AppendError(Language.Translate(40038));
                     }

@@ -88,7 +88,7 @@ namespace RalnoRa.Business
                 for (int i = 0; i < GlobalVars.GlobalListItemBE.Count; i++)
                 {
                     // Ecotax items are skipped because they are not listed as lines of their own.
-                    if (GlobalVars.GlobalListItemBE[i].ItemType == (int)(ItemType.Ecotax))
+                    if (GlobalVars.GlobalListItemBE[i].ItemType == (int)(ItemType.EcoTax))
                     {
                         continue;
                     }
@@ -342,7 +342,7 @@ namespace RalnoRa.Business
                 var hasEcotax = false;
                 foreach (SalesDocumentDetail currentDetail in DetailsToAppend)
                 {
-                    if (currentDetail.Item.ItemType == (int)ItemType.Ecotax)
+                    if (currentDetail.Item.ItemType == (int)ItemType.EcoTax)
                     {
                         hasEcotax = true;
                         continue;
@@ -622,7 +622,7 @@ namespace RalnoRa.Business
 
             // Only an item of the advance-value type can carry advancements. Anything else is
             // ignored.
-            if (advancementItem == null || advancementItem.ItemType != (int)ItemType.AdvanceValue)
+            if (advancementItem == null || advancementItem.ItemType != (int)ItemType.Advance)
             {
                 return;
             }

@@ -46,17 +46,17 @@ namespace RalnoRa.Business
                 // amounts go into deductions as their absolute value.
                 if (detail.IsReturn)
                     returnedGoods -= detail.TotalAmount;
-                else if (detail.Item.ItemType == (short)ItemType.MealAllowances)
+                else if (detail.Item.ItemType == (short)ItemType.ShipmentCosts)
                 {
                     shipmentCosts += detail.TotalAmount;
                     shipmentNetCosts += detail.TotalNetAmount;
                 }
-                else if (detail.Item.ItemType == (short)ItemType.Advancement)
+                else if (detail.Item.ItemType == (short)ItemType.Advance)
                 {
                     itemsConfigsBeTaxIncludedAdvacementAmount += detail.TotalAmount;
                     itemsConfigsBeAdvacementAmount += detail.TotalNetAmount;
                 }
-                else if (detail.Item.ItemType == (short)ItemType.ValuesAdditions ||
+                else if (detail.Item.ItemType == (short)ItemType.InsuranceDeductible ||
                    (detail.Item.IsUndeductableEcoTax() && !detail.Item.IsInformativeEcoTax()))
                 {
                     if (detail.TotalAmount > 0)
@@ -70,7 +70,7 @@ namespace RalnoRa.Business
 
                 // Value-addition lines are kept out of the document totals even when they are not
                 // excluded otherwise.
-                if (detail.Item.ItemType != (short)ItemType.ValuesAdditions && !excludedFromTotals)
+                if (detail.Item.ItemType != (short)ItemType.InsuranceDeductible && !excludedFromTotals)
                 {
                     income += detail.TotalIncome;
                     taxes += detail.TotalTaxes;
@@ -113,8 +113,8 @@ namespace RalnoRa.Business
                             // The header discount carries into the tax base only for lines other
                             // than advancements, meal allowances, production items and
                             // tax-over-profit items. Those keep 0, which is reset for each detail.
-                            if (detail.Item.ItemType != (int)ItemType.Advancement && detail.Item.ItemType != (int)ItemType.MealAllowances && 
-                                detail.Item.ItemType != (int)ItemType.ProductionItem && 
+                            if (detail.Item.ItemType != (int)ItemType.Advance && detail.Item.ItemType != (int)ItemType.ShipmentCosts && 
+                                detail.Item.ItemType != (int)ItemType.ReturnablePackage && 
                                 !detail.Item.TaxOverProfit)
                                 taxDiscountPercentage = _document.HeaderDiscountPercentage.TotalPercentage;
 

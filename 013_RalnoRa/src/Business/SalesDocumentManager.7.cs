@@ -523,7 +523,7 @@ namespace RalnoRa.Business
                             XConfigDocumentsTypesBE convertedRow = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == header.DocumentTypeId);
                             SalesDocument doc = documentProvider.GetUnconvertedDocument<SalesDocument>(header, selectionCriteria);
                             // Kit lines of the source document are not copied.
-                            List<SalesDocumentDetail> salesitems = doc.Details.Where(x => x.Item.ItemType != (int)ItemType.Kit_Item).ToList();
+                            List<SalesDocumentDetail> salesitems = doc.Details.Where(x => x.Item.ItemType != (int)ItemType.Composite).ToList();
 
                             // inserir nova linha com referencia ao documento de origem
                             DetailManager.Init(false, true);
@@ -814,7 +814,7 @@ namespace RalnoRa.Business
         private void SetItemComponentsToCurrentDetail()
         {
             // #VSTFSERVER 9145: Try to fill details with bom components 
-            if (DetailManager.CurrentDetail.Item.ItemType != (int)ItemType.Composite_Item)
+            if (DetailManager.CurrentDetail.Item.ItemType != (int)ItemType.Composite)
                 return;
 
             // Only closed composites can be expanded here, and an open composite stops the whole

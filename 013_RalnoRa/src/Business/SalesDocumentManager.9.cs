@@ -745,7 +745,7 @@ namespace RalnoRa.Business
                             decimal itemQuantity = detail.Quantity * ic.Quantity;
                             var itemToInsert = GlobalVars.GlobalDictionaryItems[ic.ComplementKeyId];
 
-                            if ((ItemType)itemToInsert.ItemType == ItemType.Package)
+                            if ((ItemType)itemToInsert.ItemType == ItemType.ShipmentCosts)
                                 itemQuantity = 1;
 
                             List<ItemAttributeElement> itemAttributeList = null;

@@ -572,7 +572,7 @@ namespace RalnoRa.Business
                 fileSb.Append(codigoItem.ToString("000000"));
 
                 //PLU(P) OU UN (U)
-                if (item.ItemType == (int)ItemType.PLU)
+                if (item.ItemType == (int)ItemType.Weight)
                     fileSb.Append("P");
                 else
                     fileSb.Append("U");

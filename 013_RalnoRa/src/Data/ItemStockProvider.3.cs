@@ -21,7 +21,7 @@ namespace RalnoRa.Data
 
             // Composition items get no operation of their own here, and neither compositions nor
             // components are expanded for them. A line with no item key returns an empty list.
-            if (!string.IsNullOrEmpty(detail.ItemKeyId) && detail.Item.ItemType != ItemType.Compositions)
+            if (!string.IsNullOrEmpty(detail.ItemKeyId) && detail.Item.ItemType != (int)ItemType.Menu)
             {
                 if (detail.StockFlow == StockFlow.outgoing || detail.StockFlow == StockFlow.ingoing || detail.StockFlow == StockFlow.transfer)
                 {
@@ -226,7 +226,7 @@ namespace RalnoRa.Data
                         {
                             // In sales and purchases, an available service item is booked as
                             // consignment at the destination.
-                            if (detail.Item.ItemType == ItemType.Service && (detail.StockBehavior == StockBehaviour.Available))
+                            if (detail.Item.ItemType == (int)ItemType.Service && (detail.StockBehavior == StockBehaviour.Available))
                                 so.StockBehaviour = StockBehaviour.Consignment;
                             else
                                 so.StockBehaviour = detail.StockBehavior;
@@ -593,7 +593,7 @@ namespace RalnoRa.Data
 
                         // Here only purchases turn an available service item into consignment at
                         // the destination.
-                        if (docType.DocumentType == DocType.Purchases && item.ItemType == ItemType.Service && (docType.StockBehaviour == (int)StockBehaviour.Available))
+                        if (docType.DocumentType == DocType.Purchases && item.ItemType == (int)ItemType.Service && (docType.StockBehaviour == (int)StockBehaviour.Available))
                             so.StockBehaviour = StockBehaviour.Consignment;
                         else
                             so.StockBehaviour = (StockBehaviour)docType.StockBehaviour;

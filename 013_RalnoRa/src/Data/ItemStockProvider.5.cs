@@ -571,7 +571,7 @@ namespace RalnoRa.Data
                     ItemBE itemBE = GlobalVars.GlobalDictionaryItems[lacpParams.ItemKeyId];
 
                     //Faz update ao custo original dos artigos em composição composto SÓ PARA : DocumentsBodys
-                    if (itemBE.ItemType == (int)ItemType.Article && (int)itemBE.CompositeType == (int)ItemCompositeType.Composed)
+                    if (itemBE.ItemType == (int)ItemType.Normal && (int)itemBE.CompositeType == (int)ItemCompositeType.Composed)
                     {
                         // Each composed line's cost is the sum of its child lines' costs per unit
                         // of the parent. For example, parent quantity 2, child A quantity 4 at 1.5

@@ -480,7 +480,7 @@ namespace RalnoRa.Data
                             {
                                 // Service component rows stay in ChildList but are never inserted
                                 // as body rows. Other child lines are inserted after their parent.
-                                if (childDetail.ItemType != (int)ItemType.ServiceComponent)
+                                if (childDetail.ItemType != (int)ItemTypeEnum.VirtualComponent)
                                 {
                                     DocumentBodyInsert(childDetail, "SuspendedDocumentsBodys");
                                 }

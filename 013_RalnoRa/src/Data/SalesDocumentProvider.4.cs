@@ -559,7 +559,7 @@ namespace RalnoRa.Data
                     }
 
                     // Se tem pai na remessa, é amarrado ao pai
-                    if (docBody.ParentGuid != Guid.Empty && docBody.ItemType != (int)ItemType.DVLCmp)
+                    if (docBody.ParentGuid != Guid.Empty && docBody.ItemType != (int)ItemTypeEnum.NormalComponent)
                     {
                         // Parents are searched only among top-level lines already in result. A
                         // line whose parent is itself a child, or whose parent comes later in Id
@@ -571,7 +571,7 @@ namespace RalnoRa.Data
                             // Children of a DVLPcl parent become components scaled by the parent
                             // quantity. They are not added to the parent totals and do not appear
                             // in ChildList.
-                            if (parent.ItemType == (int)ItemType.DVLPcl)
+                            if (parent.ItemType == (int)ItemType.Composite)
                             {
                                 var component = docBody.ToDetailComponent(parent.Quantity);
                                 if (parent.Components == null)
@@ -622,7 +622,7 @@ namespace RalnoRa.Data
                     var parent = result.FirstOrDefault(x => x.Guid == orphan.ParentGuid);
                     if (parent != null)
                     {
-                        if (parent.ItemType == (int)ItemType.DVLPcl)
+                        if (parent.ItemType == (int)ItemType.Composite)
                         {
                             var component = orphan.ToDetailComponent(parent.Quantity);
                             if (parent.Components == null)

@@ -964,7 +964,7 @@ namespace RalnoRa.Data
 
                     }
 
-                    if (detail.StockFlow != 0 && detail.Item.ItemType == Entities.ItemType.INT_CTR)
+                    if (detail.StockFlow != 0 && detail.Item.ItemType == (int)ItemType.Contract)
                     {
                         if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales || transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase)
                         {
@@ -1008,7 +1008,7 @@ namespace RalnoRa.Data
 
                     // Kit lines never carry converted details, so their references are not read
                     // here.
-                    if (detail.Item.ItemType != (int)ItemType.Kit && detail.DetailReferences != null //Kits não possuem converted details... (de Kits que EStão padrÃO)
+                    if (detail.Item.ItemType != (int)ItemType.Composite && detail.DetailReferences != null //Kits não possuem converted details... (de Kits que EStão padrÃO)
                                                                    && detail.DetailReferences.Count > 0)
                     {
                         try
@@ -1210,7 +1210,7 @@ namespace RalnoRa.Data
                             {
                                 // ProItem children are attached to the line but never written as
                                 // body rows.
-                                if(child.ItemType != (int)ItemType.ProItem)
+                                if(child.ItemType != (int)ItemTypeEnum.VirtualComponent)
                                 {
                                     DocumentBodyInsert(child, "DocumentsBodys");
                                 }
@@ -1328,7 +1328,7 @@ namespace RalnoRa.Data
                         && transaction.TypeEntity.StockFlow != 0)
                     {
                         //Contrato de Artigos
-                        if (SolroMex.IsModuleActive(License.LicenseModules.ItemContract) && detail.Item.ItemType == Entities.ItemType.CON)
+                        if (SolroMex.IsModuleActive(License.LicenseModules.ItemContract) && detail.Item.ItemType == (int)ItemType.Contract)
                         {
                             // An outgoing flow creates the contract record. Any other non-zero
                             // flow voids it.

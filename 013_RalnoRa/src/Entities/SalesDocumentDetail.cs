@@ -179,7 +179,7 @@ namespace RalnoRa.Entities
 
         public decimal DefaultTaxRate => TaxValue == null ? 0 : TaxValue.Tax;
 
-        public object EcoTaxCalculationType { get; set; }
+        public EcoTaxCalculationType EcoTaxCalculationType { get; set; }
 
         public int UserId { get; set; }
 

@@ -21,7 +21,7 @@ namespace RalnoRa.Utils
                 // line is at sort level 1.
                 if (itemBE != null && itemBE.GroupOnAccount && itemBE.KeyId != "9017"
                     && !itemBE.IsInformativeEcoTax() && !itemBE.IsUndeductableEcoTax()
-                    && itemBE.ItemType != ItemType.TYPE_FI && itemBE.ItemType != ItemType.TYPE_SA && body.SortLevel == 1
+                    && itemBE.ItemType != (int)ItemType.Menu && itemBE.ItemType != (int)ItemType.Pizza && body.SortLevel == 1
                     && itemBE.BatchTypeId == 0 && itemBE.SerialNumberTypeId == (int)SerialNumberListType.None)
                 {
                     return true;

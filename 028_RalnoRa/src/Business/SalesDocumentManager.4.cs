@@ -133,7 +133,7 @@ namespace RalnoRa.Business
                             // new gives 5.
                             newDetail.Quantity += eventArgs.CurrentDetail.Quantity;
                             _detailManager.Init(newDetail, false, true);
-                            if (newDetail.StockFlow != StockFlow.None)
+                            if (newDetail.StockFlow != StockFlow.none)
                                 _detailManager.UpdateDetailStock(newDetail);
 
                             details.Add(newDetail);
@@ -146,7 +146,7 @@ namespace RalnoRa.Business
                             if (i.Quantity != null)
                                 eventArgs.CurrentDetail.Quantity += i.Quantity.Value;
                             _detailManager.Init(eventArgs.CurrentDetail, false, true);
-                            if (eventArgs.CurrentDetail.StockFlow != StockFlow.None)
+                            if (eventArgs.CurrentDetail.StockFlow != StockFlow.none)
                                 _detailManager.UpdateDetailStock(eventArgs.CurrentDetail);
                         }
                     }
@@ -217,7 +217,7 @@ namespace RalnoRa.Business
                 {
                     // Associated lines from the source are dropped. They are regenerated below
                     // from their parent lines through HandleAssociatedItems.
-                    if (d.Item.ItemType == ItemType.Associated)
+                    if (d.Item.ItemType == (int)ItemType.EcoTax)
                     {
                         hasNonInventoriableItems = true;
                         continue;
@@ -264,12 +264,12 @@ namespace RalnoRa.Business
                             _document.DocumentReferences.RemoveAll(x => x.DestinationBodyGuid == eventArgs.CurrentDetail.Guid);
                             // Appended lines get a new Guid and this document's Guid, so they are
                             // distinct from the lines they were copied from.
-                            d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.None;
+                            d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.none;
                             d.Guid = Guid.NewGuid();
                             d.DocumentGuid = _document.Guid;
                             d.ItemKeyId = d.Item.KeyId;
                             _detailManager.Init(d, false, true);
-                            if (d.StockFlow != StockFlow.None)
+                            if (d.StockFlow != StockFlow.none)
                                 _detailManager.UpdateDetailStock(d);
                             details.Add(d);
                         }
@@ -278,7 +278,7 @@ namespace RalnoRa.Business
                             details.Remove(eventArgs.CurrentDetail);
                             _document.DocumentReferences.RemoveAll(x => x.DestinationBodyGuid == eventArgs.CurrentDetail.Guid);
 
-                            d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.None;
+                            d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.none;
                             d.Guid = Guid.NewGuid();
                             foreach (var reference in eventArgs.CurrentDetail.DetailReferences)
                             {
@@ -290,7 +290,7 @@ namespace RalnoRa.Business
                             d.ItemKeyId = d.Item.KeyId;
                             d.Quantity += eventArgs.CurrentDetail.Quantity;
                             _detailManager.Init(d, false, true);
-                            if (d.StockFlow != StockFlow.None)
+                            if (d.StockFlow != StockFlow.none)
                                 _detailManager.UpdateDetailStock(d);
                             details.Add(d);
                         }
@@ -300,19 +300,19 @@ namespace RalnoRa.Business
                             // stock are updated.
                             eventArgs.CurrentDetail.Quantity += d.Quantity;
                             _detailManager.Init(eventArgs.CurrentDetail, false, true);
-                            if (eventArgs.CurrentDetail.StockFlow != StockFlow.None)
+                            if (eventArgs.CurrentDetail.StockFlow != StockFlow.none)
                                 _detailManager.UpdateDetailStock(eventArgs.CurrentDetail);
                         }
                     }
                     else
                     {
-                        d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.None;
+                        d.StockFlow = d.Item.StockControl ? (StockFlow)_document.TypeEntity.StockFlow : StockFlow.none;
                         d.Guid = Guid.NewGuid();
                         d.DocumentGuid = _document.Guid;
                         d.ItemKeyId = d.Item.KeyId;
                         _detailManager.Init(d, false, true);
                         _detailManager.SetTaxCodeId(d.Item.Tax1);
-                        if (d.StockFlow != StockFlow.None)
+                        if (d.StockFlow != StockFlow.none)
                             _detailManager.UpdateDetailStock(d);
                         // The line is registered here so a later line with the same key in this
                         // same batch is treated as a repeat. The key was checked above, so Add

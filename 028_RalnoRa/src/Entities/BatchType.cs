@@ -7,7 +7,7 @@ namespace RalnoRa.Entities
 	/// and are shown as given. Every property is listed in both search and grid views.
 	/// </summary>
 	[ClassTranslation(39519)]
-	public class BatchType
+	public partial class BatchType
 	{
 		[BrowsableFlags(BrowsableFlagTypes.Search | BrowsableFlagTypes.Grid)]
 		[ColumnWidth(50), DisplayNameLocalized(39543, null)]

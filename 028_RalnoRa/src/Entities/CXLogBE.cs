@@ -6,7 +6,7 @@ namespace RalnoRa.Entities
   /// One cash closing record: sales, cash movements, declared amount and the difference. Unlike the
   /// other entities here, it has no change snapshot and no Clone.
   /// </summary>
-  public class CXLogBE
+  public partial class CXLogBE
   {
     private int _ndocx;
     private int _terminal;

@@ -11,7 +11,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [UniqueKeyId(new string[] { "CustomerCovenantAgreementId" })]
     [ClassTranslation(31835)]
-    public class CovenantsAgreement : ExtendableObject
+    public partial class CovenantsAgreement : ExtendableObject
     {
         private Guid _id;
         private string _name;

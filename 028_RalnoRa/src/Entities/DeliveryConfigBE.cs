@@ -4,7 +4,7 @@ namespace RalnoRa.Entities
     /// Holds the delivery settings. The string fields stay null until they are set, so callers must
     /// check them before use.
     /// </summary>
-    public class DeliveryConfigBE
+    public partial class DeliveryConfigBE
     {
         private int id;
         private string city;

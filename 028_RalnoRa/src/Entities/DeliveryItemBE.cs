@@ -3,7 +3,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
 {
-    public class DeliveryItemBE
+    public partial class DeliveryItemBE
     {
         private String itemKeyId;
         private String description;

@@ -3,7 +3,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// Result of a discount confirmation, as a result string and an error message.
     /// </summary>
-    public class DiscountConfirmation
+    public partial class DiscountConfirmation
     {
         public DiscountConfirmation()
         {

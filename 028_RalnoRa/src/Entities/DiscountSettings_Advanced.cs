@@ -9,7 +9,7 @@ namespace RalnoRa.Entities
 	/// One change a discount makes to a line or to the document; Amount means quantity, percentage,
 	/// money, points or voucher value depending on Changes.
 	/// </summary>
-	public class AdvancedDiscountSettings
+	public partial class AdvancedDiscountSettings
 	{
 
 		public enum AffectedType

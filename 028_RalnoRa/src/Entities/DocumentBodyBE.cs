@@ -11,7 +11,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// Detalhe de documento de venda de entidade
     /// </summary>
-    public class DocumentBodyBE
+    public partial class DocumentBodyBE
     {
         /// <summary>
         /// Snapshot used by HasChanges. MemberwiseClone copies it into clones unchanged.

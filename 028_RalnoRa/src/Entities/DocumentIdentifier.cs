@@ -5,7 +5,7 @@ namespace RalnoRa.Entities
 
     using RalnoRa.Utils;
 
-    public class DocumentIdentifier
+    public partial class DocumentIdentifier
     {
 
 		#region Constructors

@@ -2,7 +2,7 @@ using System;
 
 namespace RalnoRa.Entities
 {
-    public class DocumentNature 
+    public partial class DocumentNature
     {
         private int _initialHashCode;
         private string _keyId;

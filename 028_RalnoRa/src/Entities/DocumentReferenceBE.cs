@@ -6,7 +6,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// Links a line of a source sales document to the line it became in a derived document.
     /// </summary>
-    public class DocumentReferenceBE
+    public partial class DocumentReferenceBE
     {
         private Guid _originDocumentGuid;
         private Guid _originBodyGuid;

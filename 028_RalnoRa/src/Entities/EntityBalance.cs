@@ -4,7 +4,7 @@ using RalnoRa.Entities;
 
 namespace RalnoRa.Entities
 {
-    public class EntityBalance
+    public partial class EntityBalance
     {
         private string _keyId = null;
         public EntityBalance()

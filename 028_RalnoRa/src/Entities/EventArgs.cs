@@ -268,7 +268,7 @@ namespace RalnoRa.Entities
     #endregion
 
     #region DocumentSelectionCriteria
-    public class DocumentSelectionCriteria
+    public partial class DocumentSelectionCriteria
     {
         public int? TypeId { get; set; }
         public int? SeriesId { get; set; }

@@ -12,7 +12,7 @@ namespace RalnoRa.Entities
 	/// The provider attribute is inherited, so every subclass gets the custom properties.
 	/// </summary>
 	[TypeDescriptionProvider(typeof(ExtendableObjectTypeDescriptionProvider))]
-	public abstract class ExtendableObject
+	public abstract partial class ExtendableObject
 	{
 		public const string ATTRIBUTE_PREFIX = "AttributeId_";
 

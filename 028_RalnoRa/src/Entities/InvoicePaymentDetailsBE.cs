@@ -9,7 +9,7 @@ namespace RalnoRa.Entities
     /// One payment line of an invoice. Total is stored signed, and a change line may hold a
     /// negative amount that TotalHolder shows as positive.
     /// </summary>
-    public class InvoicePaymentDetailsBE
+    public partial class InvoicePaymentDetailsBE
     {
         private int _id;
         private int _invoiceNumber;

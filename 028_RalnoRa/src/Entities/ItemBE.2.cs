@@ -7,7 +7,7 @@ namespace RalnoRa.Entities
 	/// One imported item line; the attributes inherited from ItemAttributesHolder make lines with
 	/// the same KeyId distinct.
 	/// </summary>
-	public class ItemDetailImport : ItemAttributesHolder
+	public partial class ItemDetailImport : ItemAttributesHolder
 	{
 		string _keyId;
 		string _description;

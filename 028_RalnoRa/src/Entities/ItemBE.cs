@@ -11,7 +11,7 @@ using RalnoRa.Business;
 namespace RalnoRa.Entities
 {
     [ClassTranslation(900, 32021), DescriptionField("Description"), UniqueKeyId(new string[] { "KeyId" }, null)]
-    public class ItemBE : ExtendableObject
+    public partial class ItemBE : ExtendableObject
     {
         // Defaults for a new item: grouping on account, orders and kitchen, asking price, and
         // family visibility are on. Other visibility flags and the kerb weight start at 0. A

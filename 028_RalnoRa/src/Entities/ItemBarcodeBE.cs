@@ -10,7 +10,7 @@ namespace RalnoRa.Entities
     /// properties set the grid captions and column widths.
     /// </summary>
     [ClassTranslation(32904)]
-    public class ItemBarcodeBE
+    public partial class ItemBarcodeBE
     {
         private int _id;
         private string _itemKeyId;

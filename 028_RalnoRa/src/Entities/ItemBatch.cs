@@ -11,7 +11,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [ClassTranslation(39631)]
     [UniqueKeyId("Guid")]
-    public class ItemBatch : ExtendableObject
+    public partial class ItemBatch : ExtendableObject
     {
         private string _keyId;
         private string _itemKeyId;

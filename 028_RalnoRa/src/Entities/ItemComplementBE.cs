@@ -4,7 +4,7 @@ namespace RalnoRa.Entities {
     /// <summary>
     /// Links an item to an add-on or eco-tax, chosen by ComplementType, with a quantity.
     /// </summary>
-    public class ItemComplementBE {
+    public partial class ItemComplementBE {
 
         private int _initialHashCode;
 

@@ -6,7 +6,7 @@ namespace RalnoRa.Entities
 {
     [ClassTranslation(37326, 37323)]
     [UniqueKeyId(new string[] { "KeyId" }, null)]
-    public class ItemEcoTax
+    public partial class ItemEcoTax
     {
         int _id;
         string _keyId;

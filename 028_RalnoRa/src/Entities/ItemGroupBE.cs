@@ -20,7 +20,7 @@ namespace RalnoRa.Entities
     [ClassTranslation(1002)]
     [UniqueKeyId(new string[] { "Id" })]
     [DescriptionField("Description")]
-    public class ItemGroupBE : ExtendableObject
+    public partial class ItemGroupBE : ExtendableObject
     {
         private int _initialHashCode;
 

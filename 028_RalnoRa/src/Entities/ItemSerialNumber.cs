@@ -12,7 +12,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [UniqueKeyId("Guid")]
     [ClassTranslation(39833)]
-    public class ItemSerialNumber : ExtendableObject
+    public partial class ItemSerialNumber : ExtendableObject
     {
         private Guid _guid;
         private string _itemKeyId;

@@ -9,7 +9,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [Utils.UniqueKeyId(new string[] { "ItemId", "SupplierId", "SupplierItemId" }, null)]
     [Utils.ClassTranslation(32182, 32181)]
-    public class ItemSupplier
+    public partial class ItemSupplier
     {
         private string _itemId;
         private string _supplierId;

@@ -7,7 +7,7 @@ namespace RalnoRa.Entities {
     /// Up to ten free-form name/value pairs for one item, stored in fixed slots numbered 1 to 10.
     /// Nothing here requires a name to have a value or the slots to be filled in order.
     /// </summary>
-    public class ItemsExtraFieldsBE {
+    public partial class ItemsExtraFieldsBE {
 
         private int _initialHashCode;
 

@@ -5,7 +5,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// Menu Composition BE
     /// </summary>
-    public class MenuCompositionBE
+    public partial class MenuCompositionBE
     {
         #region Fields
 

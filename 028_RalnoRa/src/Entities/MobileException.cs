@@ -7,7 +7,7 @@ namespace RalnoRa.Entities
     /// Exception raised toward mobile ordering clients; the numeric code selects the user-facing
     /// text returned by Message.
     /// </summary>
-    public class MobileException : Exception
+    public partial class MobileException : Exception
     {
         public MobileException(int code, string description)
         {

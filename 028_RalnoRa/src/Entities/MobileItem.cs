@@ -7,7 +7,7 @@ namespace RalnoRa.Entities
     /// Product record for handheld devices. Json.NET fills it through the parameterless
     /// constructor, so fields missing from incoming JSON keep the defaults set there.
     /// </summary>
-    public class MobileItem
+    public partial class MobileItem
     {
         public MobileItem()
         {

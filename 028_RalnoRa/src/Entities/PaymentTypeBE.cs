@@ -10,7 +10,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [UniqueKeyId(new string[] { "Id" })]
     [ClassTranslation(31505)]
-    public class PaymentTypeBE : ExtendableObject
+    public partial class PaymentTypeBE : ExtendableObject
     {
         #region Fields
 

@@ -3,7 +3,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// Result of a plafond check, as a result string, a value and an error message.
     /// </summary>
-    public class PlafondVerification
+    public partial class PlafondVerification
     {
         public PlafondVerification()
         {

@@ -2,7 +2,7 @@ using System;
 
 namespace RalnoRa.Entities
 {
-    public class Preferences
+    public partial class Preferences
     {
         private bool _showWebHyperLink;
 

@@ -12,7 +12,7 @@ namespace RalnoRa.Entities
     /// One promotion entry. The entry is resolved against the item catalogue only when Type is
     /// Item.
     /// </summary>
-    public class PromoItemBE
+    public partial class PromoItemBE
     {
         #region Private fields
         private decimal _newPriceHolder;

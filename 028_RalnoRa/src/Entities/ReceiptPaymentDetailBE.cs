@@ -12,7 +12,7 @@ namespace RalnoRa.Entities {
     /// One payment line of a receipt, with its payment type, currency and rate, net amount, and
     /// optional bank or voucher detail.
     /// </summary>
-    public class ReceiptPaymentDetailBE {
+    public partial class ReceiptPaymentDetailBE {
 
         #region Private fields.
 

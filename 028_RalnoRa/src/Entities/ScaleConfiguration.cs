@@ -9,7 +9,7 @@ namespace RalnoRa.Entities
     /// Scale link settings, ticket header and footer text, advertising lines and sections, stored
     /// as one JSON text under the fixed Id below.
     /// </summary>
-    public class ScaleConfiguration : IConfig
+    public partial class ScaleConfiguration : IConfig
     {
         private Gateway                             _gateway;
         private String                              _ip;

@@ -15,7 +15,7 @@ namespace RalnoRa.Entities
     /// Per-type sensitivity settings: maps each field path of _type to a level from 1 to
     /// MaxSensitiveLevel; fields absent from the map have level 0.
     /// </summary>
-    public class SensitiveData : IConfig
+    public partial class SensitiveData : IConfig
     {
         private string[] _allProps = null;
         private Dictionary<string, string> _allPropsWithDescription = null;

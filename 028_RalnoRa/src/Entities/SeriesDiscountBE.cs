@@ -8,7 +8,7 @@ namespace RalnoRa.Entities
     /// A numbered range of cards or tables, from StartSerie to EndSerie, with consumption limits,
     /// prices and flags. SerieType picks the label shown for it.
     /// </summary>
-    public class SeriesDiscountBE
+    public partial class SeriesDiscountBE
     {
         private int _initialHashCode;
         private int _id;

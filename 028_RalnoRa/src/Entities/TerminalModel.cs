@@ -8,7 +8,7 @@ namespace RalnoRa.Entities
 {
     [UniqueKeyId(new string[]{ "Id"})]
     [ClassTranslation(35521, 35522)]///Posto:Ficha de posto de trabalho
-    public class TerminalBE : ExtendableObject
+    public partial class TerminalBE : ExtendableObject
     { 
         private int _initialHashCode;
         private int _id;

@@ -913,7 +913,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [ClassTranslation(31874)]
     [UniqueKeyId("Id")]
-    public class WarehouseBE : ExtendableObject
+    public partial class WarehouseBE : ExtendableObject
     {
         private int _initialHashCode;
 

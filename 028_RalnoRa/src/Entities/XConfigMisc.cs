@@ -10,7 +10,7 @@ namespace RalnoRa.Entities
     /// General program preferences, saved as one JSON string under the key XConfigMisc with an
     /// empty secondary id.
     /// </summary>
-    public class XConfigMisc : IConfig
+    public partial class XConfigMisc : IConfig
     {
         private EntitySaveBehavior _onEntitySaveBehavior;
         private bool _schedulerCrmLink;

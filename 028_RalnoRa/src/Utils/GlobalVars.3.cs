@@ -480,26 +480,7 @@ namespace RalnoRa.Utils
         public static void LoadListReservedItems()
         {
             // The list is rebuilt on every call, so reloading never duplicates keys.
-            GlobalListReservedItemsKeyId = new List<string>();
-            GlobalListReservedItemsKeyId.Add("9000"); //ADIANTAMENTO POR SERVIÇOS
-            GlobalListReservedItemsKeyId.Add("9001"); //CATCHALL
-            GlobalListReservedItemsKeyId.Add("9002"); //TABACOS MANUAIS 
-            GlobalListReservedItemsKeyId.Add("9003"); //RECARGAS TELEMOVEIS 
-            GlobalListReservedItemsKeyId.Add("9004"); //PACOTES PREPAGOS SAPO
-            GlobalListReservedItemsKeyId.Add("9005"); //NETSTICKS
-            GlobalListReservedItemsKeyId.Add("9006"); //SALDOS 
-            GlobalListReservedItemsKeyId.Add("9007"); //PACOTES PREPAGOS MEO
-            GlobalListReservedItemsKeyId.Add("9008"); //EMISSÃO DE TALÕES MULTIBANCO
-            GlobalListReservedItemsKeyId.Add("9009"); //RULOS
-            GlobalListReservedItemsKeyId.Add("9010"); //REDUÇÃO DE VALORES
-            GlobalListReservedItemsKeyId.Add("9011"); //CARREGAMENTOS PAYPAL SAPO
-            GlobalListReservedItemsKeyId.Add("9012"); //PACOTES PREPAGOS VODAFONE
-            GlobalListReservedItemsKeyId.Add("9013"); //PUBLINET
-            GlobalListReservedItemsKeyId.Add("9014"); //ASSOCIADOS SCORE
-            GlobalListReservedItemsKeyId.Add("9015"); //ASSCOCIADO SCORE CALL AND TAX
-            GlobalListReservedItemsKeyId.Add("9016"); //REDUÇÃO DE VALORES
-            GlobalListReservedItemsKeyId.Add("9017"); //CORRECÇÃO / RESTITUIÇÃO
-            GlobalListReservedItemsKeyId.Add("9018"); //REDUÇÃO DE VALORES CORRECÇÃO / RESTITUIÇÃO
+            GlobalListReservedItemsKeyId = new List<string>(ItemBE.Reserved.ReservedItems);
         }
 
         /// <summary>

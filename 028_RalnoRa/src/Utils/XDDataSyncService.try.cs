@@ -872,7 +872,7 @@ namespace RalnoRa.Utils {
 
 			}catch(Exception e){
 				Console.WriteLine("SchedulerSyncError:" + e.Message);
-				RalnoRa.Entities.Log.Write(e);
+				RalnoRa.Utils.Log.Write(e);
 			}
 
 		}

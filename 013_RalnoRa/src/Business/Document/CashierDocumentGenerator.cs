@@ -123,7 +123,7 @@ namespace RalnoRa.Business.Document
 
                 // Service items go to the flow 1 document and every other cashier item type goes
                 // to flow 2. A document left with no lines is dropped below.
-                var managerFlow = detail.ItemType == ItemType.ServiceItem ? salesDocumentManagerFlow1 : salesDocumentManagerFlow2;
+                var managerFlow = detail.ItemType == (int)ItemType.CashIn ? salesDocumentManagerFlow1 : salesDocumentManagerFlow2;
 
                 var manager = managerFlow.DetailManager;
                 manager.Init(false, true);

@@ -1170,7 +1170,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
         AND TmpDocumentsTables.ItemKeyId <> '9012'
         AND TmpDocumentsTables.ItemKeyId <> '9017'
         AND TmpDocumentsTables.ItemType <> " + (int)ItemType.Complement +
-    @"    AND TmpDocumentsTables.ItemType <> " + (int)ItemType.CashEntry +
+    @"    AND TmpDocumentsTables.ItemType <> " + (int)ItemType.CashIn +
     @"    AND TmpDocumentsTables.ItemType <> " + (int)ItemType.CashOut +
     @"    order by
         <<SORTMODE>>;

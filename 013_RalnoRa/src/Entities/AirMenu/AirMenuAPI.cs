@@ -302,7 +302,7 @@ namespace RalnoRa.Entities.AirMenu
                 case ItemType.CashIn:
                 case ItemType.CashOut:
                 case ItemType.TaxFreeSurety:
-                case ItemType.PaymentFee:
+                case (ItemType)ItemTypeEnum.PaymentFee:
                     return false;
                 default: return true;
             }

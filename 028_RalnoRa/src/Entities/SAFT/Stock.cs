@@ -10,7 +10,7 @@ namespace RalnoRa.Entities.SAFT
     /// elements; the rest hold working data and are kept out with XmlIgnore.
     /// </summary>
     [Serializable]
-    public class Stock
+    public partial class Stock
     {
         private string _productCode;
         private string _productDescription;

@@ -1,4 +1,4 @@
-namespace RalnoRa.Entities.AirMenu
+namespace RalnoRa.Entities
 {
     /// <summary>
     /// The enterprise (restaurant) registered on AirMenu; findLocation asks the server to resolve its

@@ -1,4 +1,4 @@
-namespace RalnoRa.Entities.AirMenu
+namespace RalnoRa.Entities
 {
     /// <summary>
     /// Credentials sent to the AirMenu API.

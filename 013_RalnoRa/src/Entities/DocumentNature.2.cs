@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace RalnoRa.Entities
+{
+    /// <summary>
+    /// The code of a nature at the Portuguese tax authority, and the nature sets the SAF-T,
+    /// ATCUD and Angolan e-invoicing rules work with.
+    /// </summary>
+    public partial class DocumentNature
+    {
+        private static readonly string[] SalesInvoiceNatures = { "FT", "FS", "FR", "ND", "NC" };
+
+        private static readonly string[] MovementOfGoodsNatures = { "GR", "GT", "GA", "GC", "GD" };
+
+        /// <summary>
+        /// Invoice types of the Angolan electronic invoicing (the FAC alias of FT and the receipt
+        /// types included).
+        /// </summary>
+        private static readonly HashSet<string> AngolaElectronicInvoiceTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "FT", "FAC", "FR", "NC", "ND", "RC", "REC", "RG", "RE"
+        };
+
+        /// <summary>
+        /// The nature's code at the tax authority; the KeyId when not set.
+        /// </summary>
+        public string ATKeyId
+        {
+            get { return string.IsNullOrEmpty(_atKeyId) ? KeyId : _atKeyId; }
+            set { _atKeyId = value; }
+        }
+
+        private string _atKeyId;
+
+        /// <summary>
+        /// Natures of the SalesInvoices section of the SAF-T.
+        /// </summary>
+        public static List<string> GetSalesInvoicesNatures()
+        {
+            return SalesInvoiceNatures.ToList();
+        }
+
+        /// <summary>
+        /// Natures of the MovementOfGoods section of the SAF-T.
+        /// </summary>
+        public static List<string> GetMovementOfGoodsNatures()
+        {
+            return MovementOfGoodsNatures.ToList();
+        }
+
+        /// <summary>
+        /// Natures whose series are communicated to the tax authority to get an ATCUD validation
+        /// code, with the code the authority knows each by (quotations and orders go by OR and
+        /// NE).
+        /// </summary>
+        public static List<DocumentNature> GetATCUDDocumentNatureList()
+        {
+            return new List<DocumentNature>
+            {
+                Nature("FT", "FT", "Fatura"),
+                Nature("FS", "FS", "Fatura simplificada"),
+                Nature("FR", "FR", "Fatura-recibo"),
+                Nature("ND", "ND", "Nota de débito"),
+                Nature("NC", "NC", "Nota de crédito"),
+                Nature("GR", "GR", "Guia de remessa"),
+                Nature("GT", "GT", "Guia de transporte"),
+                Nature("GA", "GA", "Guia de movimentação de ativos próprios"),
+                Nature("GC", "GC", "Guia de consignação"),
+                Nature("GD", "GD", "Guia ou nota de devolução"),
+                Nature("ORC", "OR", "Orçamento"),
+                Nature("NE", "NE", "Nota de encomenda"),
+                Nature("FC", "FC", "Fatura de consignação"),
+                Nature("RE", "RG", "Recibo")
+            };
+        }
+
+        /// <summary>
+        /// The invoice type is one of the Angolan electronic invoicing types.
+        /// </summary>
+        public static bool IsAngolaElectronicInvoice(string invoiceType)
+        {
+            return !string.IsNullOrEmpty(invoiceType) && AngolaElectronicInvoiceTypes.Contains(invoiceType);
+        }
+
+        private static DocumentNature Nature(string keyId, string atKeyId, string description)
+        {
+            return new DocumentNature { KeyId = keyId, ATKeyId = atKeyId, Description = description };
+        }
+    }
+}

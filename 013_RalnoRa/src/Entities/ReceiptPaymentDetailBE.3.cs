@@ -1,0 +1,10 @@
+namespace RalnoRa.Entities
+{
+    public partial class ReceiptPaymentDetailBE
+    {
+        /// <summary>
+        /// MB WAY request behind the payment, when it was paid by MB WAY.
+        /// </summary>
+        public PaymentMBWayDetail PaymentMBWayDetail { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalnoRa.Entities
+{
+    public partial class SeriesDiscountBE
+    {
+        /// <summary>
+        /// Cards may be reactivated at the discount terminal.
+        /// </summary>
+        public bool AllowCardReactivationOnDiscoP { get; set; }
+    }
+}
