@@ -3,12 +3,12 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Timers;
-using MessagingToolkit.QRCode.Codec;
 using RalnoRa.Business.Brazil.Pix;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Pix;
+using Calendar = RalnoRa.Entities.Brazil.Pix.Calendar;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.PIX
