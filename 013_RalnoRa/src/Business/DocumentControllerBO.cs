@@ -611,8 +611,8 @@ namespace RalnoRa.Business
                         list[i].PaymentType, // -> PaymentMethod
                         list[i].Total, // -> Amount
                         ptProvider.GetPaymentMechanism(list[i].PaymentType), // -> MoneyField
-                        paymentType != null ? paymentType.SendToCheckingAccount : false, // -> SendmentType
-                        false,
+                        false, // -> IsChange
+                        paymentType != null ? paymentType.SendToCheckingAccount : false, // -> IsCheckingAccount
                         0);
                     invoicePaymentDetailsList.Add(invoicePaymentDetail);
                 }

@@ -6,6 +6,30 @@ namespace RalnoRa.Entities
     public partial class InvoicePaymentDetailsBE
     {
         /// <summary>
+        /// A payment line of a document, telling whether it is change given back and whether it is
+        /// left on the checking account.
+        /// </summary>
+        public InvoicePaymentDetailsBE(int invoiceNumber, int serieId, int documentTypeId, int currencyId,
+            decimal currencyRate, int paymentTypeId, decimal total, string paymentMechanism, bool isChange,
+            bool isCheckingAccount, decimal tipValue)
+            : this(invoiceNumber, serieId, documentTypeId, currencyId, currencyRate, paymentTypeId, total, paymentMechanism, isChange, tipValue)
+        {
+            IsCheckingAccount = isCheckingAccount;
+            SendToCheckingAccountHolder = isCheckingAccount;
+        }
+
+        /// <summary>
+        /// A payment of the document with the given payment type, in the document's currency.
+        /// </summary>
+        public InvoicePaymentDetailsBE(ItemTransactionDocument document, PaymentTypeBE paymentType, decimal total)
+            : this(document.Number, document.Series, document.Type, document.Currency?.Id ?? 0,
+                  document.Currency?.EuroConvertionRate ?? 1, paymentType?.Id ?? 0, total, paymentType?.PaymentMechanism,
+                  false, paymentType?.SendToCheckingAccount ?? false, 0)
+        {
+            Description = paymentType?.Description;
+        }
+
+        /// <summary>
         /// The payment is left on the customer's checking account instead of being paid now.
         /// </summary>
         public bool IsCheckingAccount { get; set; }

@@ -659,7 +659,7 @@ namespace RalnoRa.Business
                                         {
                                             break;
                                         }
-                                    case AdvancedDiscountSettings.ChangeType.GiveQntyPercentage:
+                                    case AdvancedDiscountSettings.ChangeType.QuantityOffer:
                                         {
                                             // The offered quantity is moved out of the original
                                             // line and into a new cloned line at 100% discount.

@@ -133,5 +133,13 @@ namespace RalnoRa.Entities
 			/// </summary>
 			public const string SERVER_IDENTIFIER = "SERVERIDENTIFIER";
 		}
+
+		/// <summary>
+		/// The receiving side handles this message by its type, so the message itself has no
+		/// work to do.
+		/// </summary>
+		public void DoWork(object sender)
+		{
+		}
 	}
 }

@@ -116,5 +116,13 @@ namespace RalnoRa.Entities
 		{
 			return _messageString;
 		}
+
+		/// <summary>
+		/// The receiving side handles this message by its type, so the message itself has no
+		/// work to do.
+		/// </summary>
+		public void DoWork(object sender)
+		{
+		}
 	}
 }

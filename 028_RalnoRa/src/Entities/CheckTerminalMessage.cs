@@ -115,6 +115,14 @@ namespace RalnoRa.Entities
             return message;
 
         }
+
+        /// <summary>
+        /// The receiving side handles this message by its type, so the message itself has no
+        /// work to do.
+        /// </summary>
+        public void DoWork(object sender)
+        {
+        }
     }
 
 }

@@ -26,6 +26,14 @@ namespace RalnoRa.Entities
 			PointsAmount, 
 			VoucherAmount,
 			VoucherPercentage,
+			/// <summary>
+			/// The line's price is set to Amount.
+			/// </summary>
+			Price,
+			/// <summary>
+			/// Amount units of OfferedItemKeyId are offered on a new line.
+			/// </summary>
+			QuantityOfferNewItem,
 		}
 
 		public AdvancedDiscountSettings()

@@ -950,11 +950,11 @@ namespace RalnoRa.Entities
                 // only when ThumbId is Guid.Empty, and null is returned when both ids are empty.
                 if (!object.Equals(ThumbId, Guid.Empty))
                 {
-                    return PictureResourceManager.GetBitmap(ThumbId);
+                    return new PictureResourceManager().GetBitmap(ThumbId);
                 }
                 else if (!object.Equals(this._pictureId, Guid.Empty))
                 {
-                    return PictureResourceManager.GetBitmap(this._pictureId);
+                    return new PictureResourceManager().GetBitmap(this._pictureId);
                 }
                 return null;
             }

@@ -238,6 +238,14 @@ namespace RalnoRa.Entities
 		{
 			get { return _continueProcessing; }
 		}
+
+		/// <summary>
+		/// The receiving side handles this message by its type, so the message itself has no
+		/// work to do.
+		/// </summary>
+		public void DoWork(object sender)
+		{
+		}
 	}
 
 	/// <summary>

@@ -11,7 +11,7 @@ namespace RalnoRa.Entities
     /// </summary>
     [ClassTranslation(38015)]
     [UniqueKeyId(new string[] { "Id" })]
-    public class EntityContactsBE : ExtendableObject, IEntityGeoLocalize
+    public partial class EntityContactsBE : ExtendableObject, IEntityGeoLocalize
     {
         #region Attributes
         private int _id;
@@ -158,7 +158,7 @@ namespace RalnoRa.Entities
             get
             {
                 if (!ThumbId.Equals(Guid.Empty))
-                    return PictureResourceManager.GetBitmap(ThumbId);
+                    return new PictureResourceManager().GetBitmap(ThumbId);
                 return null;
             }
         }

@@ -230,7 +230,7 @@ namespace RalnoRa.Entities
 			{
 				if (_pictureId != Guid.Empty)
 				{
-					return PictureResourceManager.GetBitmap(_pictureId);
+					return new PictureResourceManager().GetBitmap(_pictureId);
 				}
 				return null;
 			}

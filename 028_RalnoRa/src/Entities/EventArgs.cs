@@ -19,6 +19,15 @@ namespace RalnoRa.Entities
         public DeliverableMessage()
         {
         }
+
+        /// <summary>
+        /// A message already written out in full (identifier, parameters and end mark), such as
+        /// a reply built with NetworkMessageBuilder.
+        /// </summary>
+        public DeliverableMessage(string preparedMessage)
+        {
+            _message = preparedMessage;
+        }
         
         public Type Type { get { return _type; } }
         public string PrepMessage { get { return _message;} }
@@ -98,6 +107,14 @@ namespace RalnoRa.Entities
         public static class Grammar
         {
             public const string SHUTDOWN_IDENTIFIER = "REMOVEME";
+        }
+
+        /// <summary>
+        /// The receiving side handles this message by its type, so the message itself has no
+        /// work to do.
+        /// </summary>
+        public void DoWork(object sender)
+        {
         }
     }
     #endregion
@@ -263,6 +280,14 @@ namespace RalnoRa.Entities
             }
 
             return sm;
+        }
+
+        /// <summary>
+        /// The receiving side handles this message by its type, so the message itself has no
+        /// work to do.
+        /// </summary>
+        public void DoWork(object sender)
+        {
         }
     }
     #endregion

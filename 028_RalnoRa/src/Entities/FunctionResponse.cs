@@ -8,7 +8,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// Class that can be used to return information about a function
     /// </summary>
-    public class FunctionResponse
+    public partial class FunctionResponse
     {
         /// <summary>
         /// Created lazily by the ErrorList getter, so it is never null when read through the
@@ -72,10 +72,10 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
-        /// Returns the joined errors only when the call did not succeed, and shows them when either
-        /// the instance flag or the argument allows it.
+        /// Returns the joined errors only when the call did not succeed, shows them when either
+        /// the instance flag or showMessage allows it, and writes them to the log when asked.
         /// </summary>
-        public string ShowErrorMessage(bool canShowErrorMessage = false)
+        public string ShowErrorMessage(bool showMessage = false, bool writeLog = false)
         {
             string message = string.Empty;
 
@@ -83,7 +83,12 @@ namespace RalnoRa.Entities
             {
                 message = GetErrorMessage();
 
-                if (_canShowErrorMessage || canShowErrorMessage)
+                if (writeLog && !string.IsNullOrEmpty(message))
+                {
+                    RalnoRa.Utils.Log.Write(message);
+                }
+
+                if (_canShowErrorMessage || showMessage)
                 {
                     // Up to three errors go in a single warning box; more than three are shown as
                     // a list.

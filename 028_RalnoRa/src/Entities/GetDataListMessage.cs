@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using RalnoRa.Entities.Def;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
@@ -165,7 +164,12 @@ namespace RalnoRa.Entities
             return "GETDATALISTFAILURE[EOM]";
         }
 
-
-
+        /// <summary>
+        /// The receiving side handles this message by its type, so the message itself has no
+        /// work to do.
+        /// </summary>
+        public void DoWork(object sender)
+        {
+        }
     }
 }

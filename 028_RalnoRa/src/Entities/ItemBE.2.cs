@@ -14,8 +14,8 @@ namespace RalnoRa.Entities
 		decimal? _quantity;
 		decimal? _netPrice;
 		decimal? _retailPrice;
-		ItemBatch _batch;
-		ItemSerialNumber _serialNumber;
+		string _batch;
+		string _serialNumber;
 		
 		public ItemDetailImport()
 			: base() { }
@@ -85,13 +85,19 @@ namespace RalnoRa.Entities
 			set { _retailPrice = value; }
 		}
 
-		public ItemBatch Batch
+		/// <summary>
+		/// Key of the batch given on the imported line.
+		/// </summary>
+		public string Batch
 		{
 			get { return _batch; }
 			set { _batch = value; }
 		}
 
-		public ItemSerialNumber SerialNumber
+		/// <summary>
+		/// Serial number given on the imported line.
+		/// </summary>
+		public string SerialNumber
 		{
 			get { return _serialNumber; }
 			set { _serialNumber = value; }

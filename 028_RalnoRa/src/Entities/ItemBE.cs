@@ -615,7 +615,7 @@ namespace RalnoRa.Entities
         [EntityModelIgnore, Browsable(false)]
         public System.Guid PictureId { get { return _pictureId; } set { _pictureId = value; } }
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
-        public System.Drawing.Bitmap Picture { get { if (!object.Equals(_pictureId, Guid.Empty)) return PictureResourceManager.GetBitmap(_pictureId); return null; } }
+        public System.Drawing.Bitmap Picture { get { if (!object.Equals(_pictureId, Guid.Empty)) return new PictureResourceManager().GetBitmap(_pictureId); return null; } }
         [EntityModelIgnore, Browsable(false)]
         public System.Guid ThumbId { get { return _thumbId; } set { _thumbId = value; } }
         public bool Discontinued { get { return _discontinued; } set { _discontinued = value; } }

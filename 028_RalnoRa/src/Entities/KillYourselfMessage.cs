@@ -126,5 +126,13 @@ namespace RalnoRa.Entities
             INetworkMessage result = new KillYourselfMessage();
             return (KillYourselfMessage) result.ParseMessage(networkMessage);
         }
+
+        /// <summary>
+        /// The receiving side handles this message by its type, so the message itself has no
+        /// work to do.
+        /// </summary>
+        public void DoWork(object sender)
+        {
+        }
     }
 }

@@ -3,7 +3,6 @@ using System.Text;
 using System.Linq;
 using System.Xml.Serialization;
 using RalnoRa.Entities;
-using RalnoRa.BusinessLayer;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
@@ -52,6 +51,14 @@ namespace RalnoRa.Entities
 		public static class Grammar
 		{
 			public const string LAUNCH_S_C_IDENTIFIER = "LAUNCHSMARTCONNECT";
+		}
+
+		/// <summary>
+		/// The receiving side handles this message by its type, so the message itself has no
+		/// work to do.
+		/// </summary>
+		public void DoWork(object sender)
+		{
 		}
 	}
 }

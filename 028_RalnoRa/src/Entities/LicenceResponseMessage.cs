@@ -118,5 +118,12 @@ namespace RalnoRa.Entities
             return (LicenceResponseMessage)invoker.ParseMessage(messageToParse);
         }
 
+        /// <summary>
+        /// The receiving side handles this message by its type, so the message itself has no
+        /// work to do.
+        /// </summary>
+        public void DoWork(object sender)
+        {
+        }
     }
 }

@@ -147,5 +147,12 @@ namespace RalnoRa.Entities
         return Grammar.DOCUMENT_SYNC_SUCCESS + "[EOM]";
     }
 
+    /// <summary>
+    /// The receiving side handles this message by its type, so the message itself has no
+    /// work to do.
+    /// </summary>
+    public void DoWork(object sender)
+    {
+    }
 }
 }

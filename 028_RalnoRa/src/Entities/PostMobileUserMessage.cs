@@ -135,5 +135,13 @@ namespace RalnoRa.Entities
         {
             return Grammar.MOBILEUSER_SYNC_FAILED + "[EOM]";
         }
+
+        /// <summary>
+        /// The receiving side handles this message by its type, so the message itself has no
+        /// work to do.
+        /// </summary>
+        public void DoWork(object sender)
+        {
+        }
     }
 }

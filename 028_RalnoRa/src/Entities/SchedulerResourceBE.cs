@@ -105,7 +105,7 @@ namespace RalnoRa.Entities
 		{
 			// Returns null without calling PictureResourceManager when no image is set. Otherwise
 			// it calls GetBitmap on every read.
-			get { return (!Guid.Equals(ImageId, Guid.Empty)) ? PictureResourceManager.GetBitmap(ImageId) : null; }
+			get { return (!Guid.Equals(ImageId, Guid.Empty)) ? new PictureResourceManager().GetBitmap(ImageId) : null; }
 		}
 
 		/// <summary>

@@ -64,5 +64,13 @@ namespace RalnoRa.Entities
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The receiving side handles this message by its type, so the message itself has no
+		/// work to do.
+		/// </summary>
+		public void DoWork(object sender)
+		{
+		}
 	}
 }

@@ -5,7 +5,6 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using RalnoRa.Utils.FloatingWindowsTemplateClasses;
 using System.Drawing;
 using RalnoRa.Business;
 
@@ -705,7 +704,7 @@ namespace RalnoRa.Entities
                 // set, even if PictureId is set.
                 if (ThumbId != Guid.Empty)
                 {
-                    return PictureResourceManager.GetBitmap(ThumbId);
+                    return new PictureResourceManager().GetBitmap(ThumbId);
                 }
                 return null;
             }

@@ -32,11 +32,11 @@ namespace RalnoRa.Entities.SyncServer
         }
 
         /// <summary>
-        /// Closes the message. The text form has no closing mark, so the parts written so far are
-        /// the whole message.
+        /// Closes the message with the end-of-message mark the receiving side splits messages on.
         /// </summary>
         public void EndMessage()
         {
+            _message.Append(NetworkLanguage.NEW_MESSAGE_END_OF_MESSAGE);
         }
 
         public override string ToString()

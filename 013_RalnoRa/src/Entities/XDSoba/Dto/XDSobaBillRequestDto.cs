@@ -16,9 +16,9 @@ public class XDSobaBillRequestDto : IXDSobaRequestDto
 
     public string CustomerVat { get; set; } = string.Empty;
 
-    [SensitiveField]
+    [@SensitiveField]
     public string CustomerEmail { get; set; } = string.Empty;
 
-    [SensitiveField]
+    [@SensitiveField]
     public string MobilePhone { get; set; } = string.Empty;
 }
