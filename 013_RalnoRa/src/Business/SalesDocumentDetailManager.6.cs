@@ -151,11 +151,11 @@ namespace RalnoRa.Business
                 {
                     decimal sumQuantity = detail.Batches.Sum(x => x.Quantity);
 
-                    if (sumQuantity != detail.Quantity && _documentManager.CurrentDocument.TypeEntity.StockBehaviour != StockBehaviour.Consignment && _documentManager.CurrentDocument.TypeEntity.StockFlow != StockFlow.none)
+                    if (sumQuantity != detail.Quantity && _documentManager.CurrentDocument.TypeEntity.StockBehaviour != (int)StockBehaviour.Consignment && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.none)
                     {
                         if (detail.Item.BatchType.MovementType == ItemMovementType.EntryAndExit ||
-                           (_documentManager.CurrentDocument.TypeEntity.StockFlow == StockFlow.ingoing && detail.Item.BatchType.MovementType == ItemMovementType.Entry) ||
-                           (_documentManager.CurrentDocument.TypeEntity.StockFlow == StockFlow.outgoing && detail.Item.BatchType.MovementType == ItemMovementType.Exit)) return true;
+                           (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing && detail.Item.BatchType.MovementType == ItemMovementType.Entry) ||
+                           (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing && detail.Item.BatchType.MovementType == ItemMovementType.Exit)) return true;
                     }
                 }
             }
@@ -308,7 +308,7 @@ namespace RalnoRa.Business
 
             // [PPA-188] Search on composition of the item in the detail (if exists)
             // Validate stock for each item composition of the item in the detail
-            if (_documentManager.CurrentDocument.TypeEntity.StockFlow != StockFlow.none && _documentManager.CurrentDocument.TypeEntity.StockFlow != StockFlow.ingoing && detail.Item != null && !string.IsNullOrEmpty(detail.Item.KeyId))
+            if (_documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.none && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.ingoing && detail.Item != null && !string.IsNullOrEmpty(detail.Item.KeyId))
             {
                 // [PPA-319] Search on item composition of the item in the detail (if exists)
                 // Validate stock for each item composition of the item in the detail
@@ -412,7 +412,7 @@ namespace RalnoRa.Business
                         {
                             if (reference.OriginDocIdentifier.TypeEntity.HasStockMovement)
                             {
-                                if (reference.OriginDocIdentifier.TypeEntity.StockFlow == StockFlow.ingoing)
+                                if (reference.OriginDocIdentifier.TypeEntity.StockFlow == (int)StockFlow.ingoing)
                                 {
                                     // An ingoing origin lowers the reference total and an outgoing
                                     // one raises it. Example: converting from an outgoing document
@@ -420,7 +420,7 @@ namespace RalnoRa.Business
                                     // with stock.
                                     referenceQuantity = referenceQuantity - reference.OriginalQuantity;
                                 }
-                                else if (reference.OriginDocIdentifier.TypeEntity.StockFlow == StockFlow.outgoing)
+                                else if (reference.OriginDocIdentifier.TypeEntity.StockFlow == (int)StockFlow.outgoing)
                                 {
                                     referenceQuantity = referenceQuantity + reference.OriginalQuantity;
                                 }
@@ -431,7 +431,7 @@ namespace RalnoRa.Business
                         if (reference.RelationType == DocumentRelationType.Conversion)
                         {
                             DocumentIdentifier orginDocIdentifier = reference.OriginDocIdentifier;
-                            if (orginDocIdentifier.TypeEntity.StockFlow == StockFlow.none ||
+                            if (orginDocIdentifier.TypeEntity.StockFlow == (int)StockFlow.none ||
                                 orginDocIdentifier.TypeEntity.StockFlow != _documentManager.CurrentDocument.TypeEntity.StockFlow ||
                                 orginDocIdentifier.TypeEntity.StockBehaviour != _documentManager.CurrentDocument.TypeEntity.StockBehaviour)
                             {

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 
 namespace RalnoRa.Entities
@@ -11,7 +11,7 @@ namespace RalnoRa.Entities
     {
         public ItemAttribute()
         {
-            Values = new List<ItemAttributeValue>();
+            Values = new ObservableCollection<ItemAttributeValue>();
         }
 
         public int Id { get; set; }
@@ -20,7 +20,7 @@ namespace RalnoRa.Entities
 
         public int BarcodeDigits { get; set; }
 
-        public List<ItemAttributeValue> Values { get; set; }
+        public ObservableCollection<ItemAttributeValue> Values { get; set; }
 
         public bool StockControl { get; set; }
 
@@ -42,7 +42,7 @@ namespace RalnoRa.Entities
         public ItemAttribute Clone()
         {
             var clone = (ItemAttribute)MemberwiseClone();
-            clone.Values = Values.Select(x => x.Clone()).ToList();
+            clone.Values = new ObservableCollection<ItemAttributeValue>(Values.Select(x => x.Clone()));
             return clone;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
 {

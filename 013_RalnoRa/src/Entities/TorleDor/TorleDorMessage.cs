@@ -31,7 +31,7 @@ namespace RalnoRa.Entities.TorleDor
         /// <summary>
         /// Chains to the two-argument constructor, which sets Kind to None, then overrides Kind.
         /// </summary>
-        public TorleDorMessage(TorleDorMessageKind kind, T data, Guid messageId) : this(data, messageId)
+        public TorleDorMessage(TorleDorMessageKind kind, T data = default, Guid messageId = default) : this(data, messageId)
         {
             Kind = kind;
         }
