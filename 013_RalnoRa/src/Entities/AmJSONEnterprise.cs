@@ -14,5 +14,10 @@ namespace RalnoRa.Entities
         public bool findLocation { get; set; }
         public string latitude { get; set; }
         public string longitude { get; set; }
+
+        /// <summary>
+        /// The point of sale AirMenu notifies about orders when an order names none.
+        /// </summary>
+        public string PosID { get; set; }
     }
 }

@@ -9,6 +9,19 @@ namespace RalnoRa.Entities
     /// </summary>
     public class DeliveryStatusBE
     {
+        public DeliveryStatusBE()
+        {
+        }
+
+        /// <summary>
+        /// An order of a delivery platform, by the extender that handles it and its type.
+        /// </summary>
+        public DeliveryStatusBE(string extenderType, string type)
+        {
+            ExtenderType = extenderType;
+            Type = type;
+        }
+
         public int Id { get; set; }
         public int TerminalId { get; set; }
         public Guid HeaderGuid { get; set; }
@@ -56,8 +69,16 @@ namespace RalnoRa.Entities
         public int DeliveryTime { get; set; }
         public bool IsSchedule { get; set; }
         public string ReasonCancellation { get; set; }
-        public int Type { get; set; }
-        public int ExtenderType { get; set; }
+        /// <summary>
+        /// Platform the order came from, as stored in the Type column (the key orders are looked
+        /// up by together with the external order id).
+        /// </summary>
+        public string Type { get; set; }
+
+        /// <summary>
+        /// Delivery extender (platform integration) that handles the order, such as "Keeta".
+        /// </summary>
+        public string ExtenderType { get; set; }
         public string ExternalOrderDisplayId { get; set; }
         public string ExternalOrderCorrelationId { get; set; }
         public string PlatformExtraInfo { get; set; }
