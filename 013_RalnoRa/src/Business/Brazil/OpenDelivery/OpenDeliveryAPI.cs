@@ -23,6 +23,11 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
         protected readonly string _clientId;
         protected readonly string _clientSecret;
         protected readonly string _merchantId;
+        /// <summary>
+        /// Token endpoint of the partner's OAuth, for the authenticators that need it; null when
+        /// the partner's authenticator knows its own.
+        /// </summary>
+        protected readonly string _tokenUrl;
 
         /// <summary>
         /// Cria o autenticador específico do parceiro
@@ -40,7 +45,14 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
         protected abstract void AddCustomHeaders(RestRequest request, Uri uri, string bodyJson = null);
 
         protected OpenDeliveryAPI(string baseUrl, string clientId, string clientSecret, string merchantId)
+            : this(null, baseUrl, clientId, clientSecret, merchantId)
         {
+        }
+
+        protected OpenDeliveryAPI(string tokenUrl, string baseUrl, string clientId, string clientSecret, string merchantId)
+        {
+            // Set before the client is built, because CreateAuthenticator runs inside it.
+            _tokenUrl = tokenUrl;
             _baseUrl = baseUrl ?? throw new ArgumentNullException(nameof(baseUrl));
             _clientId = clientId ?? throw new ArgumentNullException(nameof(clientId));
             _clientSecret = clientSecret ?? throw new ArgumentNullException(nameof(clientSecret));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using RalnoRa.Entities.Brazil.OpenDelivery;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities.Brazil.Keeta
@@ -9,10 +10,10 @@ namespace RalnoRa.Entities.Brazil.Keeta
     /// Marketplace link settings stored as JSON. The credential and URL properties are JsonIgnore,
     /// so they are never saved.
     /// </summary>
-    public class KeetaConfig : IConfig
+    public class KeetaConfig : OpenDeliveryConfig, IConfig
     {
         [JsonIgnore]
-        public string ClientId
+        public override string ClientId
         {
             get
             {
@@ -28,7 +29,7 @@ namespace RalnoRa.Entities.Brazil.Keeta
         }
 
         [JsonIgnore]
-        public string ClientSecret
+        public override string ClientSecret
         {
             get
             {
@@ -42,27 +43,26 @@ namespace RalnoRa.Entities.Brazil.Keeta
         }
 
         [JsonIgnore]
-        public string BaseUrl => "https://open.mykeeta.com/api/open/opendelivery/v1/";
-        public List<KeetaPaymentMatch> PaymentsMatch { get; set; } = new List<KeetaPaymentMatch>();
+        public override string BaseUrl => "https://open.mykeeta.com/api/open/opendelivery/v1/";
+
+        [JsonIgnore]
+        public override string TokenUrl => "https://open.mykeeta.com/api/open/opendelivery/oauth/token";
+
+        [JsonIgnore]
+        public override OpenDeliveryPlatform OpenDeliveryPlatform => OpenDeliveryPlatform.Keeta;
+
         /// <summary>
-        /// Defaults to 1 when a new config is created; a deserialized value overwrites it.
+        /// Keeta's own payment matches; Id, SecondaryId and Serialize below are Keeta's own as
+        /// well (the class implements IConfig again so that they answer for it).
         /// </summary>
-        public int PriceLine { get; set; } = 1;
-        public bool Active { get; set; }
-        public string MerchantId { get; set; }
-        public bool IsMerchantIdAlreadyAssociated { get; set; }
-        public bool BeepOnNewOrder { get; set; }
-        public bool AutoAccept { get; set; }
-        public bool PrintScontaInAutoAccept { get; set; }
-        public MediaProcessInfo CustomSoundInfo { get; set; }
-        public Guid UpdateObjectsId { get; set; }
-        public string Id => "KeetaConfig";
-        public string SecondaryId { get; set; }
+        new public List<KeetaPaymentMatch> PaymentsMatch { get; set; } = new List<KeetaPaymentMatch>();
+        new public string Id => "KeetaConfig";
+        new public string SecondaryId { get; set; }
 
         /// <summary>
         /// Any failure during serialization is swallowed and returns an empty string.
         /// </summary>
-        public string Serialize()
+        new public string Serialize()
         {
             try
             {
@@ -78,7 +78,7 @@ namespace RalnoRa.Entities.Brazil.Keeta
         /// Copies the stored values into this instance. Returns false when the JSON is invalid or
         /// deserializes to null; SecondaryId is not restored.
         /// </summary>
-        public bool Deserialize(string objectString)
+        public override bool Deserialize(string objectString)
         {
             KeetaConfig configKeeta;
 
