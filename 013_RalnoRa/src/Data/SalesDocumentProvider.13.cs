@@ -1,5 +1,4 @@
 using RalnoRa.Entities;
-using RalnoRa.EntityOperations;
 using RalnoRa.Utils;
 using System;
 using System.Collections.Generic;
