@@ -126,6 +126,11 @@ namespace RalnoRa.Entities.Brazil
             get { return _im; }
             set { _im = value; }
         }
+
+        /// <summary>
+        /// Address of the municipality's NFS-e web service (São Paulo: the lot service, lotenfe).
+        /// </summary>
+        public string ServiceUrl { get; set; }
         public bool SendMonthlyExtract
         {
             get { return sendMonthlyExtract; }

@@ -21,6 +21,9 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.NFSe
 {
+    // The SP schema's choice, not the global ItemChoiceType of the transport documents.
+    using ItemChoiceType = RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP.ItemChoiceType;
+
     /// <summary>
     /// Builds a São Paulo RPS batch request holding exactly one RPS for a sales document with a
     /// single service line.

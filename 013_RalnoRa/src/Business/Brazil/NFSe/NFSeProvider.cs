@@ -14,6 +14,9 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.NFSe
 {
+    // The SP schema's choice, not the global ItemChoiceType of the transport documents.
+    using ItemChoiceType = RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP.ItemChoiceType;
+
     public class NFSeProvider
     {
         NFSeDelivery document;
@@ -225,7 +228,7 @@ namespace RalnoRa.Business.Brazil.NFSe
                 }
 
                 // Takes the first two digits of the municipal code, so 3550308 gives 35.
-                Entities.Brazil.NFCe.SchemaClasses.v4.TUf uf = BrazilFiscalConfigBE.GetUf(int.Parse(salesDoc.Entity.MunicipalCode.ToString().Substring(0, 2)));
+                Entities.Brazil.NFe.Base.SchemaClasses.v4.TUf uf = BrazilFiscalConfigBE.GetUf(int.Parse(salesDoc.Entity.MunicipalCode.ToString().Substring(0, 2)));
 
                 tpRPS.EnderecoTomador = new tpEndereco();
                 tpRPS.EnderecoTomador.Logradouro = salesDoc.Entity.Address.Trim().Replace(System.Environment.NewLine, " ");
