@@ -7,8 +7,6 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFSe;
 using RalnoRa.Entities.Brazil.NFSe.Messages;
-using RalnoRa.Entities.Brazil.NFSe.MessagesPOA;
-using RalnoRa.Entities.Brazil.NFSe.MessagesV2;
 using RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP;
 using RalnoRa.Utils;
 
