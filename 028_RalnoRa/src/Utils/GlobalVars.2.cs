@@ -10,6 +10,7 @@ using System.Security.Cryptography.X509Certificates;
 using RalnoRa.BL;
 using RalnoRa.Entities;
 using RalnoRa.Entities.AirMenu;
+using RalnoRa.Entities.Brazil;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using RalnoRa.Forms;

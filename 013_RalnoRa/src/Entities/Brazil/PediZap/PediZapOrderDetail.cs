@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace RalnoRa.Entities.Brazil.PediZap
+{
+    /// <summary>
+    /// The details of a PediZap order: customer, delivery address and kind, items and totals. The JSON names follow the PediZap API's Portuguese camelCase (as in PediZapOrderResponse).
+    /// </summary>
+    public class PediZapOrderDetail
+    {
+        [JsonProperty("id")]
+        public string Id { get; set; }
+
+        [JsonProperty("cliente")]
+        public PediZapCustomer Customer { get; set; }
+
+        [JsonProperty("endereco")]
+        public string Address { get; set; }
+
+        [JsonProperty("enderecoNumero")]
+        public string AddressNumber { get; set; }
+
+        [JsonProperty("enderecoComplemento")]
+        public string AddressComplement { get; set; }
+
+        [JsonProperty("enderecoBairro")]
+        public string AddressNeighborhood { get; set; }
+
+        [JsonProperty("enderecoReferencia")]
+        public string AddressReference { get; set; }
+
+        [JsonProperty("enderecoCep")]
+        public string AddressCep { get; set; }
+
+        [JsonProperty("enderecoCidade")]
+        public string AddressCity { get; set; }
+
+        [JsonProperty("enderecoUf")]
+        public string AddressUf { get; set; }
+
+        [JsonProperty("enderecoPais")]
+        public string AddressCountry { get; set; }
+
+        [JsonProperty("tipoEntrega")]
+        public RalnoRa.Business.Brazil.PediZap.PediZapOrderDeliveryType DeliveryType { get; set; }
+
+        [JsonProperty("taxaEntrega")]
+        public decimal DeliveryFee { get; set; }
+
+        [JsonProperty("subtotal")]
+        public decimal Subtotal { get; set; }
+
+        [JsonProperty("desconto")]
+        public decimal Discount { get; set; }
+
+        [JsonProperty("total")]
+        public decimal Total { get; set; }
+
+        [JsonProperty("totalDescricao")]
+        public string TotalDescription { get; set; }
+
+        [JsonProperty("observacao")]
+        public string Observation { get; set; }
+
+        [JsonProperty("itens")]
+        public List<PediZapOrderItem> ItemsList { get; set; }
+    }
+}

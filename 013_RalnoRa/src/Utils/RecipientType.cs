@@ -1,0 +1,12 @@
+namespace RalnoRa.Utils
+{
+    /// <summary>
+    /// How a mail recipient receives the message: To, CC or BCC.
+    /// </summary>
+    public enum RecipientType
+    {
+        Recipients,
+        CC_Recipients,
+        BCC_Recipients
+    }
+}
