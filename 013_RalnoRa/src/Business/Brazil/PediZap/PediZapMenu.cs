@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.PediZap;
-using RalnoRa.Entities.Extension;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
