@@ -33,6 +33,17 @@ namespace RalnoRa.Business.Brazil.IFood
         /// </summary>
         public string CatalogVersion { get; set; }
 
+        /// <summary>
+        /// Address of the iFood merchant API; a setting, so that a run can point it elsewhere.
+        /// </summary>
+        public string ApiUrl { get; set; } = "https://merchant-api.ifood.com.br";
+
+        /// <summary>
+        /// The application's credentials at iFood (client credentials of the OAuth token).
+        /// </summary>
+        public string ClientId { get; set; }
+        public string ClientSecret { get; set; }
+
         public string Serialize()
         {
             return JsonConvert.SerializeObject(this);

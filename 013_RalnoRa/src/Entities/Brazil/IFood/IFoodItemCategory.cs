@@ -27,6 +27,12 @@ namespace RalnoRa.Entities.Brazil.IFood
         [JsonProperty("template")]
         public string Template { get; set; } = "DEFAULT";
 
+        /// <summary>
+        /// The catalog the category was read from or written to (not sent).
+        /// </summary>
+        [JsonIgnore]
+        public string CatalogId { get; set; }
+
         [JsonProperty("items")]
         public List<IFoodItem> Items { get; set; }
 
