@@ -33,7 +33,7 @@ namespace RalnoRa.Data
                 }
                 else if (type == typeof(bool))
                 {
-                    property.SetValue(entity, value is bool flag ? flag : Convert.ToInt64(value) != 0);
+                    property.SetValue(entity, value is bool flag ? flag : value is string text ? text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToInt64(value) != 0);
                 }
                 else if (type.IsPrimitive || type == typeof(decimal) || type == typeof(string) || type == typeof(DateTime))
                 {

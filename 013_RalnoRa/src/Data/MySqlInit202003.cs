@@ -39,9 +39,20 @@ namespace RalnoRa.Data
                     BenefCode     VARCHAR(8) NULL
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS MBReferences (
-                    Guid         VARCHAR(50) NULL,
-                    RelatedGuid  VARCHAR(50) NULL,
-                    RelationType INT(11) NULL
+                    Guid             VARCHAR(50) NULL,
+                    RelatedGuid      VARCHAR(50) NULL,
+                    RelationType     INT(11) NULL,
+                    Entity           INT(11) NULL,
+                    SubEntity        INT(11) NULL,
+                    Reference        INT(11) NULL,
+                    Amount           DECIMAL(18,6) NULL,
+                    ReceiptGuid      VARCHAR(50) NULL,
+                    CreateDate       DATETIME NULL,
+                    ExpirationDate   DATETIME NULL,
+                    PaymentDate      DATETIME NULL,
+                    ValidationError  VARCHAR(255) NULL,
+                    ValidationMotive VARCHAR(255) NULL,
+                    HashCode         VARCHAR(50) NULL
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS MobileInventoryItemBatches (
                     MobileInventoryGuid VARCHAR(50) NOT NULL,

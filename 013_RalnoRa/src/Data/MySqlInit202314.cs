@@ -30,9 +30,9 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbBool("DeliveryStatus", "IsSchedule", true, "0"));
             AddDatabaseColumn(new DbVarchar("DeliveryStatus", "PlatformExtraInfo", 255, true, null));
             AddDatabaseColumn(new DbInt("DeliveryConfig", "IdAddressType", true));
-            AddDatabaseColumn(new DbInt("Salesnfce", "documenttype", true));
-            AddDatabaseColumn(new DbInt("Salesnfce", "trycount", true));
-            AddDatabaseColumn(new DbInt("Salesnfce", "eventcount", true));
+            AddDatabaseColumn(new DbInt("SalesNFCe", "documenttype", true));
+            AddDatabaseColumn(new DbInt("SalesNFCe", "trycount", true));
+            AddDatabaseColumn(new DbInt("SalesNFCe", "eventcount", true));
             AddDatabaseColumn(new DbDecimal("DocumentsReferences", "deductedNet", 18, 6, true, null));
             AddDatabaseColumn(new DbDecimal("DocumentsReferences", "deductedGross", 18, 6, true, null));
             AddDatabaseColumn(new DbDecimal("DocumentsReferences", "deducted", 18, 6, true, null));
@@ -195,7 +195,15 @@ namespace RalnoRa.Data
                     UserId                INT(11) NULL
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS TerminalDocDefaultsConfig (
-                    SerieId INT(11) NULL
+                    SerieId       INT(11) NULL,
+                    Guid          VARCHAR(50) NULL,
+                    TerminalId    INT(11) NULL,
+                    DocId         INT(11) NULL,
+                    SalesmanId    INT(11) NULL,
+                    PaymentTypeId INT(11) NULL,
+                    PriceLine     INT(11) NULL,
+                    WarehouseId   INT(11) NULL,
+                    Observations  VARCHAR(255) NULL
                 );";
 
             return commands;

@@ -546,6 +546,18 @@ namespace RalnoRa.Data
                     DeletedDate          DATETIME,
                     Bar                  int NULL
                 );";
+            commands += @"CREATE TABLE IF NOT EXISTS TPAPaymentDetails (
+                    Guid                  VARCHAR(50) NOT NULL PRIMARY KEY,
+                    DocumentTypeId        INT(11) NULL,
+                    DocumentSerieId       INT(11) NULL,
+                    DocumentNumber        INT(11) NULL,
+                    PaymentTypeId         INT(11) NULL,
+                    DeferredDate          DATETIME NULL,
+                    Amount                DECIMAL(18,6) NULL,
+                    PaymentIdentification VARCHAR(255) NULL,
+                    MerchantReceipt       TEXT NULL,
+                    CustomerReceipt       TEXT NULL
+                );";
             commands += @"CREATE TABLE IF NOT EXISTS Users (
                     Id              INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
                     Address         VARCHAR(255) NULL,
@@ -760,8 +772,29 @@ namespace RalnoRa.Data
                     Tax                 VARCHAR(255) NULL
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS XConfigTerminals (
-                    Id          INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
-                    Description VARCHAR(255) NULL
+                    Id                       INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
+                    Description              VARCHAR(255) NULL,
+                    Shift                    INT(11) NULL,
+                    DefaultObjectId          INT(11) NULL,
+                    DefaultUserId            INT(11) NULL,
+                    CloseAccountEmail        INT(11) NULL,
+                    InitialPage              INT(11) NULL,
+                    HasX64Device             TINYINT(1) NULL,
+                    PrintSystemTimerTick     INT(11) NULL,
+                    DocumentSerie            INT(11) NULL,
+                    NumDocCX                 INT(11) NULL,
+                    DrawerPort               VARCHAR(255) NULL,
+                    DisplayPort              VARCHAR(255) NULL,
+                    DrawerDriver             INT(11) NULL,
+                    DisplayDriver            INT(11) NULL,
+                    TradeBalancePort         VARCHAR(255) NULL,
+                    TradeBalanceDriver       INT(11) NULL,
+                    BackupPath               VARCHAR(255) NULL,
+                    ExternalExe              VARCHAR(255) NULL,
+                    PrintOnline              TINYINT(1) NULL,
+                    HideBCInput              TINYINT(1) NULL,
+                    CloseAccountEmailSubject VARCHAR(255) NULL,
+                    CloseAccountEmailBody    TEXT NULL
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS XConfigWarehouses (
                     id          INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,

@@ -2207,7 +2207,7 @@ CREATE TABLE IF NOT EXISTS FixedExpensesAndRevenues (
     OnEach INT NOT NULL DEFAULT 0
 );
 
-CREATE TABLE IF NOT EXISTS Guitapaymentdetails (
+CREATE TABLE IF NOT EXISTS GuitaPaymentDetails (
     Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
     DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
     TransactionId VARCHAR(50) NOT NULL DEFAULT '\\N',
@@ -2996,6 +2996,17 @@ CREATE TABLE IF NOT EXISTS MBReferences (
     Guid VARCHAR(50),
     RelatedGuid VARCHAR(50),
     RelationType INT,
+    Entity INT,
+    SubEntity INT,
+    Reference INT,
+    Amount DECIMAL(18,6),
+    ReceiptGuid VARCHAR(50),
+    CreateDate DATETIME,
+    ExpirationDate DATETIME,
+    PaymentDate DATETIME,
+    ValidationError VARCHAR(255),
+    ValidationMotive VARCHAR(255),
+    HashCode VARCHAR(50),
     serie INT
 );
 
@@ -3484,7 +3495,7 @@ CREATE TABLE IF NOT EXISTS Salesmanaccumulatedtotal (
     PRIMARY KEY (SyncDate, SalesmanId)
 );
 
-CREATE TABLE IF NOT EXISTS Salesnfce (
+CREATE TABLE IF NOT EXISTS SalesNFCe (
     documentguid VARCHAR(36) NOT NULL DEFAULT '\\N',
     accesskey VARCHAR(44) NOT NULL DEFAULT '\\N',
     receiptnumber VARCHAR(15) NOT NULL DEFAULT '\\N',
@@ -3958,7 +3969,15 @@ CREATE TABLE IF NOT EXISTS Terminalaccumulatedtotal (
 );
 
 CREATE TABLE IF NOT EXISTS TerminalDocDefaultsConfig (
-    SerieId INT
+    SerieId INT,
+    Guid VARCHAR(50),
+    TerminalId INT,
+    DocId INT,
+    SalesmanId INT,
+    PaymentTypeId INT,
+    PriceLine INT,
+    WarehouseId INT,
+    Observations VARCHAR(255)
 );
 
 CREATE TABLE IF NOT EXISTS TerminalSync (
@@ -4124,6 +4143,20 @@ CREATE TABLE IF NOT EXISTS TmpDocumentsTables (
     Measure2 DECIMAL(18,6) DEFAULT 0.000000,
     Measure3 DECIMAL(18,6) DEFAULT 0.000000,
     CloudSyncStamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS TPAPaymentDetails (
+    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    DocumentTypeId INT,
+    DocumentSerieId INT,
+    DocumentNumber INT,
+    PaymentTypeId INT,
+    DeferredDate DATETIME,
+    Amount DECIMAL(18,6),
+    PaymentIdentification VARCHAR(255),
+    MerchantReceipt TEXT,
+    CustomerReceipt TEXT,
+    PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS TransactionHistory (
@@ -4607,6 +4640,12 @@ CREATE TABLE IF NOT EXISTS XConfigFunctionPasswords (
     PRIMARY KEY (Function)
 );
 
+CREATE TABLE IF NOT EXISTS XConfigItemsTypes (
+    Id INT NOT NULL DEFAULT '\\N',
+    Description VARCHAR(255),
+    PRIMARY KEY (Id)
+);
+
 CREATE TABLE IF NOT EXISTS XConfigItemsUnits (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Description VARCHAR(255),
@@ -4887,6 +4926,27 @@ CREATE TABLE IF NOT EXISTS XConfigTaxesTypes (
 CREATE TABLE IF NOT EXISTS XConfigTerminals (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     Description VARCHAR(255),
+    Shift INT,
+    DefaultObjectId INT,
+    DefaultUserId INT,
+    CloseAccountEmail INT,
+    InitialPage INT,
+    HasX64Device BOOLEAN,
+    PrintSystemTimerTick INT,
+    DocumentSerie INT,
+    NumDocCX INT,
+    DrawerPort VARCHAR(255),
+    DisplayPort VARCHAR(255),
+    DrawerDriver INT,
+    DisplayDriver INT,
+    TradeBalancePort VARCHAR(255),
+    TradeBalanceDriver INT,
+    BackupPath VARCHAR(255),
+    ExternalExe VARCHAR(255),
+    PrintOnline BOOLEAN,
+    HideBCInput BOOLEAN,
+    CloseAccountEmailSubject VARCHAR(255),
+    CloseAccountEmailBody TEXT,
     BoardType VARCHAR(255),
     KeyboardOnly VARCHAR(1),
     InitialDisplayMessage VARCHAR(255),

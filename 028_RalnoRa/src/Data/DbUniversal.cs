@@ -643,7 +643,7 @@ namespace RalnoRa.Data
         /// Like the overload without parameters, this supports only types 1 and 2. Other engines
         /// report "DbUniversal not Initialized".
         /// </summary>
-        public object ExecuteScalarCommand(string sqlCommandText, IDbDataParameter[] parameters)
+        public object ExecuteScalarCommand(string sqlCommandText, params IDbDataParameter[] parameters)
         {
             try
             {
@@ -667,7 +667,7 @@ namespace RalnoRa.Data
         /// Every engine 1 to 5 supports this overload. The parameters should come from
         /// CreateParameter() on this instance, which works only for types 1 and 2.
         /// </summary>
-        public int ExecuteCommand(string sqlCommandText, IDbDataParameter[] parameters)
+        public int ExecuteCommand(string sqlCommandText, params IDbDataParameter[] parameters)
         {
             try
             {
@@ -843,7 +843,7 @@ namespace RalnoRa.Data
         /// <summary>
         /// Parameterised form of GetDataTable, supported on all five engine types.
         /// </summary>
-        public DataTable GetDataTable(string sqlCommandText, IDbDataParameter[] parameters)
+        public DataTable GetDataTable(string sqlCommandText, params IDbDataParameter[] parameters)
         {
             try
             {
@@ -902,7 +902,7 @@ namespace RalnoRa.Data
         /// <summary>
         /// Parameterised form of GetDataRow, supported on all five engine types.
         /// </summary>
-        public DataRow GetDataRow(string sqlCommandText, IDbDataParameter[] parameters)
+        public DataRow GetDataRow(string sqlCommandText, params IDbDataParameter[] parameters)
         {
             try
             {
