@@ -35,8 +35,8 @@ namespace RalnoRa.Business
             }
             else if (quantity == 0)
             {
-                if (_documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.stockmaximums &&
-                    _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.stockminimums)
+                if (_documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.count &&
+                    _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.inventory)
                     return false;
             }
 
@@ -82,7 +82,7 @@ namespace RalnoRa.Business
 
                 if (checkWeightCalcMode)
                 {
-                    if (_detail.Item.ItemType == (int)ItemType.Item && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
+                    if (_detail.Item.ItemType == (int)ItemType.Normal && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
                     {
                         // With no subscriber the entered quantity stands as it is.
                         if (ItemTotalQuantityRequest != null)
@@ -183,7 +183,7 @@ namespace RalnoRa.Business
                 foreach (var child in _detail.ChildDetails)
                 {
                     //eco tax calculated by unit
-                    if (child.Item.ItemType == (int)ItemType.Ecotax &&
+                    if (child.Item.ItemType == (int)ItemType.EcoTax &&
                         child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByUnit)
                     {
                         child.Quantity = _detail.Quantity;
@@ -342,9 +342,9 @@ namespace RalnoRa.Business
             if (_documentManager.CurrentDocument.TypeEntity.StockBehaviour == 2 &&
                 _documentManager.IsSale)
             {
-                if(_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoingmovement)
+                if(_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing)
                     requestItemIssueInfoEventArgs.StockFlow = StockFlow.ingoing;
-                else if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoingmemo)
+                else if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing)
                     requestItemIssueInfoEventArgs.StockFlow = StockFlow.outgoing;
             }
 
@@ -506,7 +506,7 @@ namespace RalnoRa.Business
 
                 if (checkWeightCalcMode)
                 {
-                    if (_detail.Item.ItemType == (int)ItemType.Item && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
+                    if (_detail.Item.ItemType == (int)ItemType.Normal && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
                     {
                         if (ItemTotalQuantityRequest != null)
                         {
@@ -549,7 +549,7 @@ namespace RalnoRa.Business
                     foreach (var child in _detail.ChildDetails)
                     {
                         //eco tax calculated by volumes
-                        if (child.Item.ItemType == (int)ItemType.Ecotax &&
+                        if (child.Item.ItemType == (int)ItemType.EcoTax &&
                             child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByVolumes)
                         {
                             child.Quantity = _detail.VolumeCount;

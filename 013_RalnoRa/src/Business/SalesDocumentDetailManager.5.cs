@@ -50,7 +50,7 @@ namespace RalnoRa.Business
             if (registerItemIssueResponse.Success)
             {
                 // set document price last line tax included
-                if (_documentManager.DocType == EDocumentType.SalesReceipt)
+                if (_documentManager.DocType == EDocumentType.Sales)
                 {
                     var ItemIssue = detail.ItemIssues;
                     // The last issue's retail price becomes the tax-included price only when the
@@ -157,7 +157,7 @@ namespace RalnoRa.Business
             var response = new FunctionResponse(true);
             // For country code 351, a non-message line needs at least 2 characters after trimming.
             // " A " trims to "A" and fails.
-            if (SolroMex.ClientCountryCode == 351 && detail.Item.ItemType != ItemType.Message)
+            if (SolroMex.ClientCountryCode == 351 && detail.Item.ItemType != (int)ItemType.comment)
             {
                 //'check if Description is null or Empty or White Space
                 if (string.IsNullOrWhiteSpace(detail.Description) || (detail.Description.Trim().Length < 2))
@@ -172,7 +172,7 @@ namespace RalnoRa.Business
         private static FunctionResponse ValidateDetailMaxDiscount(SalesDocumentDetail detail, EDocumentType docType)
         {
             var response = new FunctionResponse(true);
-            if (docType != EDocumentType.SalesReceipt)
+            if (docType != EDocumentType.Sales)
             {
                 return response;
             }
@@ -226,7 +226,7 @@ namespace RalnoRa.Business
             var response = new FunctionResponse(true);
             // Acrescentar update serialNumbers e batches stocks dos componentes dos items HAPPY OFFER / ITEM OFFER
             if (SolroMex.IsModuleActive(LicenseModules.PackType)
-             && detail.Item.ItemType == ItemType.Composite
+             && detail.Item.ItemType == (int)ItemType.Composite
              && detail.Item.CompositeType == CompositeType.Composite
              && detail.Components != null
              && detail.Components.Count > 0)
@@ -356,7 +356,7 @@ namespace RalnoRa.Business
 
         public void SetAdvancedDiscountLineSetting(SalesDocumentDetail detail, bool beforeCommiting)
         {
-            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.SalesReceipt)
+            if (_documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 // The campaign is applied once per line. Advanced discounts apply only to new
                 // documents with cashier flow 1 whose invoice type is not "VCH".
@@ -419,8 +419,8 @@ namespace RalnoRa.Business
         {
             // Negative quantities are accepted on entry-flow sales invoices, on item type 13 for
             // country code 351, and on item type 9 for country codes 351 and 244.
-            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.entrada
-                && _documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.SalesInvoice)
+            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing
+                && _documentManager.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
                 return true;
             }
@@ -518,8 +518,8 @@ namespace RalnoRa.Business
                 response.Success = false;
             }
 
-            if (quantity == 0 && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.ordemreparacao
-                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.resultadoordemreparacao)
+            if (quantity == 0 && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.count
+                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.inventory)
             {
                 response.Success = false;
             }
@@ -539,8 +539,8 @@ namespace RalnoRa.Business
             // Repair-order documents merge any other line with the same ItemKeyId, ignoring case,
             // and the same AttributesHolder, without the GroupOnOrders or New-state conditions
             // used below.
-            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ordemreparacao
-                || _documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.resultadoordemreparacao)
+            if (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.count
+                || _documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.inventory)
             {
                 mergeDetail = currentDetails.FirstOrDefault(x => x.Guid != detail.Guid && !string.IsNullOrEmpty(x.ItemKeyId) && x.ItemKeyId.Equals(detail.ItemKeyId, StringComparison.InvariantCultureIgnoreCase) && x.AttributesHolder == detail.AttributesHolder);
             }
@@ -548,7 +548,7 @@ namespace RalnoRa.Business
             {
                 if ((_documentManager.IsSale || _documentManager.IsStock)
                     && detail.Item != null
-                    && detail.Item.ItemType != ItemType.Message
+                    && detail.Item.ItemType != (int)ItemType.comment
                     && detail.Item.GroupOnOrders
                     && detail.State == DetailStateType.New)
                 {
@@ -557,7 +557,7 @@ namespace RalnoRa.Business
                 //T48301 - Agrupar artigos na diferenciação de compras.
                 else if (_documentManager.IsPurchase
                          && detail.Item != null
-                         && detail.Item.ItemType != ItemType.Message
+                         && detail.Item.ItemType != (int)ItemType.comment
                          && detail.Item.GroupOnOrders
                          && detail.State == DetailStateType.New
                          && (_documentManager.CurrentDocument.TypeEntity.InvoiceType == "NGT"
@@ -659,7 +659,7 @@ namespace RalnoRa.Business
             // Recalculate ChildDetails totals if there are child details with quantity related to the parent detail quantity (Ex: Charges by quantity)
             if (mergeDetail.ChildDetails is { Count: > 0 })
             {
-                IEnumerable<SalesDocumentDetail> charges = mergeDetail.ChildDetails.Where(child => child.Item.ItemType == ItemType.Charge && child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByQuantity);
+                IEnumerable<SalesDocumentDetail> charges = mergeDetail.ChildDetails.Where(child => child.Item.ItemType == (int)ItemType.EcoTax && child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByQuantity);
                 foreach (SalesDocumentDetail charge in charges)
                 {
                     charge.Quantity = mergeDetail.Quantity;
@@ -824,13 +824,13 @@ namespace RalnoRa.Business
                 && detail.Quantity > 0
                 && detail.ListItemSerialNumber.Count != detail.Quantity
                 && _documentManager.CurrentDocument.TypeEntity.StockBehaviour != SerialNumberStockBehaviour.StockEntryOnReservations
-                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.nenhum)
+                && _documentManager.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.none)
             {
                 // Entry-and-exit serial types are asked for in any stock flow, while entry-only
                 // and exit-only types are asked for only in the matching flow.
                 if (detail.Item.SerialNumberType.MovementType == ItemMovementType.EntryAndExit
-                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.entrada && detail.Item.SerialNumberType.MovementType == ItemMovementType.Entry)
-                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.saida && detail.Item.SerialNumberType.MovementType == ItemMovementType.Exit))
+                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing && detail.Item.SerialNumberType.MovementType == ItemMovementType.Entry)
+                    || (_documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing && detail.Item.SerialNumberType.MovementType == ItemMovementType.Exit))
                 {
                     return true;
                 }

@@ -298,7 +298,7 @@ namespace RalnoRa.Business
         {
             FunctionResponse functionResponse = new FunctionResponse(true);
             ItemBE itemBe = detail.Item;
-            if (itemBe != null && itemBe.ItemType == ItemType.ConsignmentGoods)
+            if (itemBe != null && itemBe.ItemType == (int)ItemType.Contract)
             {
                 if (!SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ConsignmentGoodsNew))
                 {
@@ -529,7 +529,7 @@ namespace RalnoRa.Business
         public void Dispose()
         {
             base.Dispose();
-            GC.SuppressFinalize((object)this);
+            System.GC.SuppressFinalize((object)this);
             this.ShowItemWarningMessage = (EventHandler<ItemWarningMessageEventArgs>)null;
             this.ShowItemStockWarning = (EventHandler<ItemStockWarningMessageEventArgs>)null;
             this.ShowAlternativeItemRequest = (EventHandler<AlternativeItemRequest>)null;

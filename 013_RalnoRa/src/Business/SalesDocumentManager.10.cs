@@ -63,7 +63,7 @@ namespace RalnoRa.Business
 
                 // Serial-output documents read stock as of the tax point date. Other flows read
                 // the current warehouse stock.
-                if (_document.TypeEntity.StockFlow == (int)StockFlow.serialOutput)
+                if (_document.TypeEntity.StockFlow == (int)StockFlow.count)
                 {
                     stock = itemStockProvider.GetAllForWarehouse(_defaultWarehouseId, _defaultTaxPointDate);
                 }
@@ -88,7 +88,7 @@ namespace RalnoRa.Business
                 for (int i = 0; i < GlobalVars.GlobalListItemBE.Count; i++)
                 {
                     // Ecotax items are skipped because they are not listed as lines of their own.
-                    if (GlobalVars.GlobalListItemBE[i].ItemType == (int)(ItemType.Ecotax))
+                    if (GlobalVars.GlobalListItemBE[i].ItemType == (int)(ItemType.EcoTax))
                     {
                         continue;
                     }
@@ -268,7 +268,7 @@ namespace RalnoRa.Business
 
                 if (_document.TypeEntity.DocumentType == (int)EDocumentType.Sales)
                 {
-                    if (_document.TypeEntity.StockFlow == (int)StockFlow.warehouseOutput)
+                    if (_document.TypeEntity.StockFlow == (int)StockFlow.inventory)
                     {
                         // Warehouse-output sales take the whole available quantity, but only when
                         // it is positive. Serial-output sales start at zero. Other document types
@@ -278,7 +278,7 @@ namespace RalnoRa.Business
                             _detailManager.SetQuantity(itemStock.AvailableQuantity, false, true);
                         }
                     }
-                    else if (_document.TypeEntity.StockFlow == (int)StockFlow.serialOutput)
+                    else if (_document.TypeEntity.StockFlow == (int)StockFlow.count)
                     {
                         _detailManager.SetQuantity(0, false, true);
                     }
@@ -342,7 +342,7 @@ namespace RalnoRa.Business
                 var hasEcotax = false;
                 foreach (SalesDocumentDetail currentDetail in DetailsToAppend)
                 {
-                    if (currentDetail.Item.ItemType == (int)ItemType.Ecotax)
+                    if (currentDetail.Item.ItemType == (int)ItemType.EcoTax)
                     {
                         hasEcotax = true;
                         continue;
@@ -608,8 +608,8 @@ namespace RalnoRa.Business
 
         private bool MustCheckForDuplicates()
         {
-            return (_document.TypeEntity.StockFlow == (int)StockFlow.serialOutput
-                || _document.TypeEntity.StockFlow == (int)StockFlow.warehouseInput);
+            return (_document.TypeEntity.StockFlow == (int)StockFlow.count
+                || _document.TypeEntity.StockFlow == (int)StockFlow.inventory);
         }
 
 
@@ -622,7 +622,7 @@ namespace RalnoRa.Business
 
             // Only an item of the advance-value type can carry advancements. Anything else is
             // ignored.
-            if (advancementItem == null || advancementItem.ItemType != (int)ItemType.AdvanceValue)
+            if (advancementItem == null || advancementItem.ItemType != (int)ItemType.Advance)
             {
                 return;
             }

@@ -675,7 +675,7 @@ namespace RalnoRa.Business
         {
             ItemComplementProvider icp = new ItemComplementProvider(this._context);
             List<ItemComplementBE> itemComplements;
-            if ((DocumentType)this._document.TypeEntity.DocumentType == DocumentType.Sale)
+            if (this._document.TypeEntity.DocumentType == (int)EDocumentType.Sales)
                 itemComplements = icp.GetAll(detail.ItemKeyId, ComplementType.Ration, ComplementType.EcoTax);
             else
                 itemComplements = icp.GetAll(detail.ItemKeyId, ComplementType.EcoTax);
@@ -745,7 +745,7 @@ namespace RalnoRa.Business
                             decimal itemQuantity = detail.Quantity * ic.Quantity;
                             var itemToInsert = GlobalVars.GlobalDictionaryItems[ic.ComplementKeyId];
 
-                            if ((ItemType)itemToInsert.ItemType == ItemType.Package)
+                            if ((ItemType)itemToInsert.ItemType == ItemType.ShipmentCosts)
                                 itemQuantity = 1;
 
                             List<ItemAttributeElement> itemAttributeList = null;
