@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Sales.Contract.Interface;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Data;

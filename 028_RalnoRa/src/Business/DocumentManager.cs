@@ -3,7 +3,6 @@ using RalnoRa.Entities;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.Entities.Validation;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
 

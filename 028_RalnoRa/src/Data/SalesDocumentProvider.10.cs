@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 
 using RalnoRa.Entities;
-using RalnoRa.Entities.Report;
 using RalnoRa.Utils;
 
 using System.Linq;
