@@ -81,7 +81,7 @@ namespace RalnoRa.Business
 
                 if (checkWeightCalcMode)
                 {
-                    if (_detail.Item.ItemType == (int)ItemType.Item && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
+                    if (_detail.Item.ItemType == (int)ItemType.Normal && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
                     {
                         // With no subscriber the entered quantity stands as it is.
                         if (ItemTotalQuantityRequest != null)
@@ -182,7 +182,7 @@ namespace RalnoRa.Business
                 foreach (var child in _detail.ChildDetails)
                 {
                     //eco tax calculated by unit
-                    if (child.Item.ItemType == (int)ItemType.Ecotax &&
+                    if (child.Item.ItemType == (int)ItemType.EcoTax &&
                         child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByUnit)
                     {
                         child.Quantity = _detail.Quantity;
@@ -505,7 +505,7 @@ namespace RalnoRa.Business
 
                 if (checkWeightCalcMode)
                 {
-                    if (_detail.Item.ItemType == (int)ItemType.Item && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
+                    if (_detail.Item.ItemType == (int)ItemType.Normal && _detail.Item.QuantityCalcMode != QuantityCalcMode.Quantity)
                     {
                         if (ItemTotalQuantityRequest != null)
                         {
@@ -548,7 +548,7 @@ namespace RalnoRa.Business
                     foreach (var child in _detail.ChildDetails)
                     {
                         //eco tax calculated by volumes
-                        if (child.Item.ItemType == (int)ItemType.Ecotax &&
+                        if (child.Item.ItemType == (int)ItemType.EcoTax &&
                             child.EcoTaxCalculationType == EcoTaxCalculationType.CalculateByVolumes)
                         {
                             child.Quantity = _detail.VolumeCount;

@@ -11,7 +11,7 @@ using RalnoRa.Business;
 namespace RalnoRa.Entities
 {
     [ClassTranslation(900, 32021), DescriptionField("Description"), UniqueKeyId(new string[] { "KeyId" }, null)]
-    public class ItemBE : ExtendableObject
+    public partial class ItemBE : ExtendableObject
     {
         // Defaults for a new item: grouping on account, orders and kitchen, asking price, and
         // family visibility are on. Other visibility flags and the kerb weight start at 0. A
@@ -615,7 +615,7 @@ namespace RalnoRa.Entities
         [EntityModelIgnore, Browsable(false)]
         public System.Guid PictureId { get { return _pictureId; } set { _pictureId = value; } }
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
-        public System.Drawing.Bitmap Picture { get { if (!object.Equals(_pictureId, Guid.Empty)) return PictureResourceManager.GetBitmap(_pictureId); return null; } }
+        public System.Drawing.Bitmap Picture { get { if (!object.Equals(_pictureId, Guid.Empty)) return new PictureResourceManager().GetBitmap(_pictureId); return null; } }
         [EntityModelIgnore, Browsable(false)]
         public System.Guid ThumbId { get { return _thumbId; } set { _thumbId = value; } }
         public bool Discontinued { get { return _discontinued; } set { _discontinued = value; } }

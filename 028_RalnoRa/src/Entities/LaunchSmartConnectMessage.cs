@@ -52,5 +52,13 @@ namespace RalnoRa.Entities
 		{
 			public const string LAUNCH_S_C_IDENTIFIER = "LAUNCHSMARTCONNECT";
 		}
+
+		/// <summary>
+		/// The receiving side handles this message by its type, so the message itself has no
+		/// work to do.
+		/// </summary>
+		public void DoWork(object sender)
+		{
+		}
 	}
 }

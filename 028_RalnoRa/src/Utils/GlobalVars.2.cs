@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using RalnoRa.Entities;
 using RalnoRa.Entities.AirMenu;
+using RalnoRa.Entities.Brazil;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using System.Collections.Concurrent;

@@ -7,13 +7,14 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFSe;
 using RalnoRa.Entities.Brazil.NFSe.Messages;
-using RalnoRa.Entities.Brazil.NFSe.MessagesPOA;
-using RalnoRa.Entities.Brazil.NFSe.MessagesV2;
 using RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.NFSe
 {
+    // The SP schema's choice, not the global ItemChoiceType of the transport documents.
+    using ItemChoiceType = RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP.ItemChoiceType;
+
     public class NFSeProvider
     {
         NFSeDelivery document;
@@ -225,7 +226,7 @@ namespace RalnoRa.Business.Brazil.NFSe
                 }
 
                 // Takes the first two digits of the municipal code, so 3550308 gives 35.
-                Entities.Brazil.NFCe.SchemaClasses.v4.TUf uf = BrazilFiscalConfigBE.GetUf(int.Parse(salesDoc.Entity.MunicipalCode.ToString().Substring(0, 2)));
+                Entities.Brazil.NFe.Base.SchemaClasses.v4.TUf uf = BrazilFiscalConfigBE.GetUf(int.Parse(salesDoc.Entity.MunicipalCode.ToString().Substring(0, 2)));
 
                 tpRPS.EnderecoTomador = new tpEndereco();
                 tpRPS.EnderecoTomador.Logradouro = salesDoc.Entity.Address.Trim().Replace(System.Environment.NewLine, " ");

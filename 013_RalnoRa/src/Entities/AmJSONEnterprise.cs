@@ -1,4 +1,4 @@
-namespace RalnoRa.Entities.AirMenu
+namespace RalnoRa.Entities
 {
     /// <summary>
     /// The enterprise (restaurant) registered on AirMenu; findLocation asks the server to resolve its
@@ -14,5 +14,10 @@ namespace RalnoRa.Entities.AirMenu
         public bool findLocation { get; set; }
         public string latitude { get; set; }
         public string longitude { get; set; }
+
+        /// <summary>
+        /// The point of sale AirMenu notifies about orders when an order names none.
+        /// </summary>
+        public string PosID { get; set; }
     }
 }
