@@ -6,7 +6,6 @@ using System.Timers;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.StateMachines;
 
 namespace RalnoRa.Business
 {
