@@ -530,18 +530,18 @@ namespace RalnoRa.Business
         {
             base.Dispose();
             System.GC.SuppressFinalize((object)this);
-            this.ShowItemWarningMessage = (EventHandler<ItemWarningMessageEventArgs>)null;
-            this.ShowItemStockWarning = (EventHandler<ItemStockWarningMessageEventArgs>)null;
-            this.ShowAlternativeItemRequest = (EventHandler<AlternativeItemRequest>)null;
-            this.ItemTotalQuantityRequest = (EventHandler<ItemTotalQuantityEventArgs>)null;
-            this.UpdateCurrentDetail = (EventHandler<DetailUpdatedEventArgs>)null;
-            this.NewDetailInitialized = (EventHandler<NewDetailInitializedEventArgs>)null;
-            this.DetailMergeNotify = (EventHandler<DetailMergeNotificationEventArgs>)null;
-            this.RequestExtraTableRecord = (EventHandler<ExtraTableRecordRequestEventArgs>)null;
-            this.RequestAdvancementDocumentIdentifier = (EventHandler<AdvancementDocumentIdentifierEventArgs>)null;
-            this._documentManager = (SalesDocumentManager)null;
-            this.RequestItemCompositeInfo = (EventHandler<ItemCompositeInfoEventArgs>)null;
-            this.RequestItemIssueInfo = (EventHandler<RequestItemIssueInfoEventArgs>)null;
+            this.ShowItemWarningMessage = null;
+            this.ShowItemStockWarning = null;
+            this.ShowAlternativeItemRequest = null;
+            this.ItemTotalQuantityRequest = null;
+            this.UpdateCurrentDetail = null;
+            this.NewDetailInitialized = null;
+            this.DetailMergeNotify = null;
+            this.RequestExtraTableRecord = null;
+            this.RequestAdvancementDocumentIdentifier = null;
+            this._documentManager = null;
+            this.RequestItemCompositeInfo = null;
+            this.RequestItemIssueInfo = null;
         }
     }
 }

@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using IcBoxClassLibrary.EDoc.ANAFTypes;
 using RalnoRa.Business;
-using RalnoRa.CupponPrinting;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities {

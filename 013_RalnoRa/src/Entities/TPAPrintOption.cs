@@ -1,11 +1,13 @@
 namespace RalnoRa.Entities
 {
     /// <summary>
-    /// Where the card terminal receipt is printed: on the terminal itself or on the POS printer.
+    /// Where the card terminal receipt is printed: on the terminal itself, on the POS printer, or
+    /// not at all.
     /// </summary>
     public enum TPAPrintOption
     {
         TPA = 0,
-        XD = 1
+        XD = 1,
+        Disabled = 2
     }
 }

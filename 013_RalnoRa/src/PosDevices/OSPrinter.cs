@@ -8,7 +8,6 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Utils;
 using RalnoRa.Data.Providers;
-using RalnoRa.CupponPrinting;
  
 
 

@@ -12,12 +12,15 @@ namespace RalnoRa.Business.DataProtectionService
     /// </summary>
     public class DataProtectionServiceManager
     {
+        /// <summary>The data protection service (a setting; by default this machine).</summary>
+        public static string BaseUrl { get; set; } = "http://localhost:8445/api/";
+
         private readonly RestClient client;
 
         public DataProtectionServiceManager()
         {
             // Resource paths in the methods are relative and are appended to this base address.
-            client = new RestClient("https://dataprotection.example/api/");  
+            client = new RestClient(BaseUrl);  
         }
 
 

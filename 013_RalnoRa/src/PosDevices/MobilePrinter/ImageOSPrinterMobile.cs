@@ -6,7 +6,6 @@ namespace RalnoRa.PosDevices.MobilePrinter
     using System.Drawing.Printing;
     using System.IO;
     using System.Text;
-    using RalnoRa.CupponPrinting;
     using RalnoRa.DataSync;
     using RalnoRa.Entities;
     using RalnoRa.Utils;
