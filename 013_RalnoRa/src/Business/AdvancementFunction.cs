@@ -6,7 +6,6 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.IniFile;
-using RalnoRa.Utils.LanguageManager;
 
 namespace RalnoRa.Business
 {

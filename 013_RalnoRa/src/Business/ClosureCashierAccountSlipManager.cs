@@ -3,7 +3,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 // Utils
 using RalnoRa.Utils;
-using RalnoRa.Utils.Application;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business

@@ -2,7 +2,6 @@ using System;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Crypto;
 
 namespace RalnoRa.Business.SIBS
 {
