@@ -21,7 +21,8 @@ namespace RalnoRa.Business
         private static readonly string[] CoreFiles = new[] { "XDUpdaterClient.dll", "XDUpdaterLibrary.dll" };
         private static readonly string[] FrameworkFiles = new[] { "XDUpdaterClient.exe", "XDUpdaterLibrary.dll" };
 
-        private const string BaseUrl = "https://updates.example/api";
+        /// <summary>The update service (a setting; by default this machine).</summary>
+        public static string BaseUrl { get; set; } = "http://localhost:8446/api";
 
         private static XDProduct _currentProduct;
         private static OperatingSystemArch _currentOsArch;
