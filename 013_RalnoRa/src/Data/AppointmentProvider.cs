@@ -827,5 +827,10 @@ namespace RalnoRa.Data
             }
             return appointmentList;
         }
+
+        public void Fill(Entities.AppointmentBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

@@ -44,7 +44,7 @@ namespace RalnoRa.Data
         {
             // MySQL reads through a data reader; every other database type goes through a
             // DataTable.
-            if (IniFile.DbType == (int)ConnectingDBS.MySql)
+            if (IniFile.DbType == DatabaseType.MySql)
             {
                 return GetAllWithDataReader();
             }
@@ -60,6 +60,11 @@ namespace RalnoRa.Data
             }
 
             return GetAllWithDataReader();
+        }
+
+        public void Fill(ItemBE Entity)
+        {
+            throw new NotSupportedException();
         }
 
         public List<ItemBE> GetAllForGroupId(int groupId)

@@ -728,7 +728,7 @@ WHERE DocumentGuid = @p_documentGuid;";
         }
 
 
-        internal List<StockOperation> GenerateStockOrder(Guid CurrentTransactionGuid, DocumentDetail detail, bool delete, XConfigDocumentsTypesBE docType, bool isUndoOperation, HashSet<string> processedItems, int recursiveDepth)
+        internal List<StockOperation> GenerateStockOrder(Guid CurrentTransactionGuid, DocumentDetail detail, bool delete, XConfigDocumentsTypesBE docType, bool isUndoOperation, HashSet<string> processedItems, int recursiveDepth = 0)
         {
             return GenerateStockOrder(CurrentTransactionGuid, detail, delete, docType, isUndoOperation, processedItems, DateTime.MinValue, recursiveDepth);
         }

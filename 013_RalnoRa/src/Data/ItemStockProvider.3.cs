@@ -15,7 +15,7 @@ namespace RalnoRa.Data
         /// Builds the stock operations for one line: the origin movement, the destination leg of a
         /// transfer, then composition sub-items and sales components, recursively.
         /// </summary>
-        internal List<StockOperation> GenerateStockOrder(Guid CurrentTransactionGuid, DocumentDetail detail, bool delete, XConfigDocumentsTypesBE docType, bool isUndoOperation, HashSet<string> processedItems, DateTime originTaxPointDate, int recursiveDepth)
+        internal List<StockOperation> GenerateStockOrder(Guid CurrentTransactionGuid, DocumentDetail detail, bool delete, XConfigDocumentsTypesBE docType, bool isUndoOperation, HashSet<string> processedItems, DateTime originTaxPointDate, int recursiveDepth = 0)
         {
             List<StockOperation> orders = new List<StockOperation>();
 

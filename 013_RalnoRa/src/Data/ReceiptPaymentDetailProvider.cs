@@ -363,5 +363,21 @@ namespace RalnoRa.Data
             // it. Save runs only if Delete returned true, and Delete otherwise throws.
             return Delete(receiptPaymentDetail) && Save(receiptPaymentDetail, true);
         }
+
+        public ReceiptPaymentDetailBE Get(string id)
+        {
+            System.Guid guid;
+            return System.Guid.TryParse(id, out guid) ? Get(guid, true) : null;
+        }
+
+        public List<ReceiptPaymentDetailBE> GetAll()
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public void Fill(ReceiptPaymentDetailBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

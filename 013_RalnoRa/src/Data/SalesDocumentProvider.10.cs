@@ -531,10 +531,10 @@ namespace RalnoRa.Data
                         {
                             case 2:
                                 // A failed posting throws, so the whole save is rolled back.
-                                if (!SendToCheckingAccount(header, CheckingAccountType.Credit, transaction.TypeEntity.Description, transaction.Entity)) throw new Exception(Language.Translate(41184));
+                                if (!SendToCheckingAccount(header, CheckingAccountType.Credit, transaction.TypeEntity.Description, transaction.Entity, false)) throw new Exception(Language.Translate(41184));
                                 break;
                             case 1:
-                                if (!SendToCheckingAccount(header, CheckingAccountType.Debit, transaction.TypeEntity.Description, transaction.Entity)) throw new Exception(Language.Translate(41184));
+                                if (!SendToCheckingAccount(header, CheckingAccountType.Debit, transaction.TypeEntity.Description, transaction.Entity, false)) throw new Exception(Language.Translate(41184));
                                 break;
                             // Any flow other than 1 or 2 removes the document's checking-account
                             // entry.

@@ -367,7 +367,7 @@ namespace RalnoRa.Data
         {
             var contractProvider = new ItemContractRecordProvider(this._currentDb);
             // Only contract-type items produce a contract record.
-            if (detail.Item.ItemType == (int)EItemType.Contract)
+            if (detail.Item.ItemType == (int)ItemTypes.ItemContract)
             {
                 ItemContractRecord contract;
                 // A record already stored in the line's custom values under its guid is reused

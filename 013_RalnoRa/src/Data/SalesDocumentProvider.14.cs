@@ -328,9 +328,9 @@ namespace RalnoRa.Data
                     // documents other than InExWr. Transfers never fill stocks, because order
                     // generation was skipped for them, so they need the explicit clause in the
                     // next condition.
-                    if ((salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Purchase && salesDocument.TypeEntity.StockFlow != (int)StockFlow.none) || (salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Stock && salesDocument.TypeEntity.StockFlow != (int)StockFlow.none))
+                    if ((salesDocument.TypeEntity.DocumentType == (int)EDocumentType.Purchase && salesDocument.TypeEntity.StockFlow != (int)StockFlow.none) || (salesDocument.TypeEntity.DocumentType == (int)EDocumentType.Stock && salesDocument.TypeEntity.StockFlow != (int)StockFlow.none))
                     {
-                        if ((stocks.Count() > 0) || (salesDocument.TypeEntity.DocumentType == (int)DocumentsType.Stock && salesDocument.TypeEntity.StockFlow == (int)StockFlow.transfer))
+                        if ((stocks.Count() > 0) || (salesDocument.TypeEntity.DocumentType == (int)EDocumentType.Stock && salesDocument.TypeEntity.StockFlow == (int)StockFlow.transfer))
                         {
                             if (FlagSettingsManager.HasFlag(AdvancedFlags.DoNotRebuildStockOnPurchasesAndStocks) == false)
                             {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Data
@@ -26,6 +28,32 @@ namespace RalnoRa.Data
         private static DocumentBodyBE GetDocumentBodyFromDataRow(DataRow dr)
         {
             return DataRowMapper.Fill<DocumentBodyBE>(dr);
+        }
+        /// <summary>
+        /// The header with this number, series and type in the given header table, or null.
+        /// </summary>
+        private DocumentHeaderBE DocumentHeaderSelect(int number, int serieId, int documentTypeId, string dataTable)
+        {
+            return _currentDb.DocumentHeaderSelect(number, serieId, documentTypeId, dataTable);
+        }
+
+        /// <summary>
+        /// The inner select of a header query over the given header table; a where clause may
+        /// follow it.
+        /// </summary>
+        private static string GetHeaderSelectQuery(string dataTable)
+        {
+            return "SELECT * FROM " + dataTable + " ";
+        }
+
+        /// <summary>
+        /// As GetUnconvertedDocumentHeaders(where), leaving out with excludePaid the documents
+        /// paid in full.
+        /// </summary>
+        private List<DocumentHeaderBE> GetUnconvertedDocumentHeaders(string where, bool excludePaid)
+        {
+            List<DocumentHeaderBE> headers = GetUnconvertedDocumentHeaders(where);
+            return excludePaid && headers != null ? headers.Where(h => h.PaidAmount < h.Total).ToList() : headers;
         }
     }
 }

@@ -1484,7 +1484,7 @@ namespace RalnoRa.Data
                 // Account entries are written only for purchase and sales document types, or for a
                 // DCP whose flow is credit.
                 if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase || transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales
-                        || (transaction.InvoiceType.Equals("DCP") && transaction.CheckingAccountFlow == (int)TypeMovementDocument.Credit))
+                        || (transaction.InvoiceType.Equals("DCP") && transaction.CheckingAccountFlow == (int)BalanceTypes.credit))
                 {
                     // Entity id "0" is treated the same as no entity, so no account movement is
                     // written for it.
@@ -1508,13 +1508,13 @@ namespace RalnoRa.Data
                         }
 
                         //AD:: apply CheckingAccounts... (tem de ser feito depois do applyStockOrders, pois este último coloca informação no transaction a utilizar no duplicate)
-                        if (checkingAccountFlow == (int)TypeMovementDocument.Credit) //haver
+                        if (checkingAccountFlow == (int)BalanceTypes.credit) //haver
                         {
                             // A false result is turned into an exception so the outer handler
                             // rolls back the whole save.
                             if (!SendToCheckingAccount(headerTransaction, CheckingAccountType.Credit, transaction.TypeEntity.Description, transaction.Entity, isNew)) { throw new Exception(Language.Translate((int)CoreTranslationTable.DocumenAccountmovementSaveFail)); }
                         }
-                        else if (checkingAccountFlow == (int)TypeMovementDocument.Debit) //a favor
+                        else if (checkingAccountFlow == (int)BalanceTypes.debit) //a favor
                         {
                             if (!SendToCheckingAccount(headerTransaction, CheckingAccountType.Debit, transaction.TypeEntity.Description, transaction.Entity, isNew)) { throw new Exception(Language.Translate((int)CoreTranslationTable.DocumenAccountmovementSaveFail)); }
                         }

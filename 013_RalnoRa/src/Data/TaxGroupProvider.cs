@@ -377,5 +377,16 @@ namespace RalnoRa.Data
                 throw;
             }
         }
+
+        public XConfigTaxGroupBE Get(string id)
+        {
+            int number;
+            return int.TryParse(id, out number) ? Get(number) : null;
+        }
+
+        public void Fill(XConfigTaxGroupBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

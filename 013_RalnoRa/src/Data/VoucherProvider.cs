@@ -548,5 +548,25 @@ WHERE
 
             _currentDb.ExecuteCommand(query, parameters);
         }
+
+        public Entities.Voucher Get(string id)
+        {
+            System.Guid guid;
+            return System.Guid.TryParse(id, out guid) ? Get(guid) : null;
+        }
+
+        /// <summary>
+        /// A voucher is never removed: it is voided.
+        /// </summary>
+        public bool Delete(Entities.Voucher Entity)
+        {
+            SetVoid(Entity.Guid);
+            return true;
+        }
+
+        public void Fill(Entities.Voucher Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

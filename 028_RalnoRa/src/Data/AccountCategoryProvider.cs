@@ -469,5 +469,16 @@ namespace RalnoRa.Data
                 throw ex;
             }
         }
+
+        public AccountCategoriesBE Get(string id)
+        {
+            int number;
+            return int.TryParse(id, out number) ? Get(number) : null;
+        }
+
+        public void Fill(AccountCategoriesBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

@@ -333,5 +333,16 @@ namespace RalnoRa.Data
                 return false; 
             }
         }
+
+       public AccountHeadingBE Get(string id)
+       {
+           int number;
+           return int.TryParse(id, out number) ? Get(number) : null;
+       }
+
+       public void Fill(AccountHeadingBE Entity)
+       {
+           throw new System.NotSupportedException();
+       }
    }
 }

@@ -168,5 +168,15 @@ namespace RalnoRa.Data
                 throw exc;
             }
         }
+
+        public RalnoRa.Entities.AddressType Get(string id)
+        {
+            return GetAll().Find(a => a.Id.ToString() == id);
+        }
+
+        public void Fill(RalnoRa.Entities.AddressType Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

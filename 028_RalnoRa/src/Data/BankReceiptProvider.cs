@@ -472,6 +472,15 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// Saves the receipt with the message its history entry records for the status change.
+        /// </summary>
+        public bool Save(BankReceipt Entity, bool isNew, string newStatusMessage)
+        {
+            Entity.NewStatusMessage = newStatusMessage;
+            return Save(Entity, isNew);
+        }
+
+        /// <summary>
         /// Writes the receipt and its history entry in one transaction. If any step throws, nothing
         /// is kept. On insert, Status is the stored value. On update, NewStatus is written and
         /// Status still holds the previous value, because UpdateCheckingAccount needs both to
@@ -606,9 +615,9 @@ namespace RalnoRa.Data
                     ca.CurrencyId = receipt.Document.Currency.Id;
 
                     // The movement side follows the document type's checking-account flow. A type
-                    // that Saves writes "D" and any other flow writes "C". The reversal branch
+                    // whose flow is debit writes "D" and any other flow writes "C". The reversal branch
                     // below relies on this same mapping to find the rows it created.
-                    if (receipt.Document.TypeEntity.CheckingAccountFlow == (int)EDocumentTypeFlow.Saves)
+                    if (receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.debit)
                         ca.Type = "D";
                     else
                         ca.Type = "C";
@@ -618,17 +627,17 @@ namespace RalnoRa.Data
                 else if (flag1 == 2)
                 {
                     // Loads every movement for this document type, series and number. It deletes
-                    // only those whose side matches the type's flow: "D" for Saves and "C" for
-                    // Debts. Movements on the other side are left in place.
+                    // only those whose side matches the type's flow: "D" for a debit flow and "C" for
+                    // a credit flow. Movements on the other side are left in place.
                     List<CheckingAccountCustomersBE> elementsToDelete = cp.GetAll(receipt.Document.Type, receipt.Document.Series, receipt.Document.Number);
 
                     for (int i = 0; i < elementsToDelete.Count; ++i)
                     {
-                        if (elementsToDelete[i].Type == "D" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)EDocumentTypeFlow.Saves)
+                        if (elementsToDelete[i].Type == "D" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.debit)
                         {
                             cp.Delete(elementsToDelete[i]);
                         }
-                        else if (elementsToDelete[i].Type == "C" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)EDocumentTypeFlow.Debts)
+                        else if (elementsToDelete[i].Type == "C" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.credit)
                         {
                             cp.Delete(elementsToDelete[i]);
                         }

@@ -809,5 +809,10 @@ DbParameter[] parameters = new DbParameter[1];
             }
         }
         #endregion
+
+        public void Fill(SalesPromoBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

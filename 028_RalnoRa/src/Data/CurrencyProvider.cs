@@ -356,5 +356,16 @@ Select Id from XConfigCurrency Where KeyID=@p_keyId;";
 		}
 
 		#endregion
+
+		public DocumentCurrencyBE Get(string id)
+		{
+		    int number;
+		    return int.TryParse(id, out number) ? Get(number) : null;
+		}
+
+		public void Fill(DocumentCurrencyBE Entity)
+		{
+		    throw new System.NotSupportedException();
+		}
 	}
 }

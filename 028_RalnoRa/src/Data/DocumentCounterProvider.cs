@@ -1015,5 +1015,16 @@ namespace RalnoRa.Data
                 // Nothing to do
             }
         }
+
+        public XConfigDocumentsCountersBE Get(string id)
+        {
+            int number;
+            return int.TryParse(id, out number) ? Get(number) : null;
+        }
+
+        public void Fill(XConfigDocumentsCountersBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

@@ -191,32 +191,7 @@ namespace RalnoRa.Data
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
                     DataRow row = table.Rows[i];
-                    DocumentExtraFieldReference reference = new DocumentExtraFieldReference();
-                    if (!row.IsNull(_docGuid))
-                    {
-                        reference.DocGuid = row[_docGuid].ToString();
-                    }
-
-                    if (!row.IsNull(_detailGuid))
-                    {
-                        reference.DetailGuid = row[_detailGuid].ToString();
-                    }
-
-                    if (!row.IsNull(_extraTableName))
-                    {
-                        reference.ExtraTableName = row[_extraTableName].ToString();
-                    }
-
-                    if (!row.IsNull(_baseTypeName))
-                    {
-                        reference.BaseTypeName = row[_baseTypeName].ToString();
-                    }
-
-                    if (!row.IsNull(_extraFieldRegistryId))
-                    {
-                        reference.ExtraFieldRegistryId = Convert.ToInt32(row[_extraFieldRegistryId].ToString());
-                    }
-
+                    DocumentExtraFieldReference reference = FromRow(row);
                     lista.Add(reference);
                 }
 
@@ -227,6 +202,55 @@ namespace RalnoRa.Data
                 Log.Write(ex);
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// The links of a document's extra field reference rows, by document line guid (the last
+        /// row of a line wins).
+        /// </summary>
+        public Dictionary<string, DocumentExtraFieldReference> GetAll(DataTable referencesTable)
+        {
+            Dictionary<string, DocumentExtraFieldReference> references = new Dictionary<string, DocumentExtraFieldReference>();
+            if (referencesTable != null)
+            {
+                foreach (DataRow row in referencesTable.Rows)
+                {
+                    DocumentExtraFieldReference reference = FromRow(row);
+                    references[reference.DetailGuid ?? string.Empty] = reference;
+                }
+            }
+            return references;
+        }
+
+        private DocumentExtraFieldReference FromRow(DataRow row)
+        {
+            DocumentExtraFieldReference reference = new DocumentExtraFieldReference();
+            if (!row.IsNull(_docGuid))
+            {
+                reference.DocGuid = row[_docGuid].ToString();
+            }
+
+            if (!row.IsNull(_detailGuid))
+            {
+                reference.DetailGuid = row[_detailGuid].ToString();
+            }
+
+            if (!row.IsNull(_extraTableName))
+            {
+                reference.ExtraTableName = row[_extraTableName].ToString();
+            }
+
+            if (!row.IsNull(_baseTypeName))
+            {
+                reference.BaseTypeName = row[_baseTypeName].ToString();
+            }
+
+            if (!row.IsNull(_extraFieldRegistryId))
+            {
+                reference.ExtraFieldRegistryId = Convert.ToInt32(row[_extraFieldRegistryId].ToString());
+            }
+
+            return reference;
         }
 
         /// <summary>
@@ -289,6 +313,11 @@ namespace RalnoRa.Data
                 Log.Write(ex);
                 throw ex;
             }
+        }
+
+        public void Fill(DocumentExtraFieldReference Entity)
+        {
+            throw new System.NotSupportedException();
         }
     }
 }

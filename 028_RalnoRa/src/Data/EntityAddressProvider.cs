@@ -348,5 +348,16 @@ namespace RalnoRa.Data
                 throw ex;
             }
         }
+
+        public EntityAddress Get(string id)
+        {
+            int number;
+            return int.TryParse(id, out number) ? Get(number) : null;
+        }
+
+        public void Fill(EntityAddress Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

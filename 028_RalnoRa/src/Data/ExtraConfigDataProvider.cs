@@ -259,5 +259,18 @@ namespace RalnoRa.Data
         {
             Get(config);
         }
+
+        /// <summary>
+        /// Extra config data is read into a given object (Get(config)), not by id or as a list.
+        /// </summary>
+        public RalnoRa.Entities.IExtraConfigData Get(string id)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public List<RalnoRa.Entities.IExtraConfigData> GetAll()
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

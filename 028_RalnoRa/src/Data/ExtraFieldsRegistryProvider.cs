@@ -644,5 +644,10 @@ namespace RalnoRa.Data
             }
             return dt;
         }
+
+        public void Fill(ExtraFieldsRegistry Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

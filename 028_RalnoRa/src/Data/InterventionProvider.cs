@@ -1433,5 +1433,10 @@ namespace RalnoRa.Data
         }
 
         #endregion
+
+        public void Fill(Intervention Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

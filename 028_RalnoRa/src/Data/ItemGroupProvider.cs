@@ -1324,5 +1324,10 @@ namespace RalnoRa.Data
                 return 0;
             }
         }
+
+        public void Fill(ItemGroupBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

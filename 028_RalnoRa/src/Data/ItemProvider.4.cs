@@ -21,14 +21,11 @@ namespace RalnoRa.Data
 		#region Private Methods
 
 		/// <summary>
-		/// Builds one ItemBE per joined row, in items.id order. Any exception from the query or
-		/// from converting a single column is logged, and the method returns null instead of a
-		/// partial list. One bad value in any row therefore loses the whole catalogue, and callers
-		/// must handle null.
+		/// The select of every Items column with the ten extra-field pairs, then the given where and
+		/// order clauses (either may be null).
 		/// </summary>
-		private List<ItemBE> GetAllWithDataTable()
+		private string GetSelectQuery(string whereClause, string orderClause)
 		{
-			try {
 				// The select lists every Items column, then the ten name/value pairs from
 				// ItemsExtraFields. The left join keeps items that have no extra-field row; for
 				// those items all twenty property columns come back null. Each joined row becomes
@@ -44,28 +41,21 @@ namespace RalnoRa.Data
 			    }
 
 				sql.Append("from Items left join ItemsExtraFields as ief on ief.itemKeyId=items.keyid ");
-				// Sorting by id gives a stable list order, and the in-memory order follows it.
-				sql.Append("order by items.id;");
+				sql.Append(whereClause ?? string.Empty).Append(" ").Append(orderClause ?? string.Empty);
+				return sql.ToString();
+		}
 
-				List<ItemBE> items = new List<ItemBE>();
-				// The licence is checked once for the whole load, not once per row. A stored
-				// StockControl flag only takes effect when the Stocks module is active.
-				bool stocksEnabled = SolroMex.IsModuleActive(LicenseModules.Stocks);
-				ItemCategoriesProvider itemCategoriesProvider = new ItemCategoriesProvider(_currentDb);
-				// Categories for all items are fetched in a single call, keyed by item KeyId. Each
-				// row is then matched with a dictionary lookup instead of running its own query.
-				Dictionary<string, Dictionary<int, ItemCategories>> itemsCategories = itemCategoriesProvider.GetItemCategories();
-
-				// The using block disposes the DataTable once every row has been copied into
-				// ItemBE objects. Nothing returned keeps a reference to the table.
-				using (DataTable dt = _currentDb.GetDataTable(sql.ToString())) {
-					for (int i = 0; i < dt.Rows.Count; i++) {
-						DataRow currentRow = dt.Rows[i];
-
+		/// <summary>
+		/// Builds one ItemBE from a row of GetSelectQuery. A StockControl flag counts only with
+		/// stocksEnabled; composite and contract details are loaded unless skipDetails, extra fields
+		/// with loadExtendableFields. A bad value in a column throws.
+		/// </summary>
+		private ItemBE GetFromDataRow(DataRow currentRow, Dictionary<string, Dictionary<int, ItemCategories>> itemsCategories, bool stocksEnabled, bool skipDetails, bool loadExtendableFields)
+		{
 						ItemBE item = new ItemBE();
 						// Id is read without a null check. A null Id converts to an empty string,
 						// which Convert.ToInt32 rejects, so the load fails.
-						item.Id = Convert.ToInt32(dt.Rows[i]["Id"].ToString());
+						item.Id = Convert.ToInt32(currentRow["Id"].ToString());
                         if (!currentRow.IsNull("KeyId")) {
                             item.KeyId = currentRow["KeyId"].ToString();
 						} else {
@@ -1049,7 +1039,7 @@ namespace RalnoRa.Data
 						// why the check sits below the ItemType block. Every composite item
 						// triggers its own LoadItemCompositeDetails call, so load time grows with
 						// the number of composites.
-						if (item.ItemType == (int)Global.ItemTypes.Composite) {
+						if (!skipDetails && item.ItemType == (int)ItemTypes.CompositeItem) {
 							item.CompositeDetails = this.LoadItemCompositeDetails(item.KeyId);
 						}
 
@@ -1099,21 +1089,16 @@ namespace RalnoRa.Data
 
 						// As with composites, this relies on ItemType read earlier, and each
 						// contract item costs one LoadItemContractDetails call.
-						if (item.ItemType == (int)Global.ItemTypes.Contract) {
+						if (!skipDetails && item.ItemType == (int)ItemTypes.ItemContract) {
 							item.ItemContractDetails = this.LoadItemContractDetails(item.KeyId);
 						}
 
-						items.Add(item);
-					}
-				}
-				// An empty Items table returns an empty list, not null. Null is returned only from
-				// the catch block.
-				return items;
-			
-			} catch (Exception ex) {
-				Log.Write(ex);
-				return null;
-			}	
+						if (loadExtendableFields)
+						{
+							new ExtendableObjectDataProvider<ItemBE>(_currentDb).Fill(ref item);
+						}
+
+						return item;
 		}
 
 	#endregion Private Methods

@@ -130,6 +130,14 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// Stores the link whether or not it was stored before (delete, then insert).
+        /// </summary>
+        public bool Save(ItemSerialNumberDetail Entity)
+        {
+            return Save(Entity, false);
+        }
+
+        /// <summary>
         /// isNew chooses between a plain insert and delete-then-insert. Errors are logged and
         /// rethrown, so this never returns false.
         /// </summary>

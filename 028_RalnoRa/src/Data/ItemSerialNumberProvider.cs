@@ -169,6 +169,41 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// Inserts a serial number still marked new, updates one that was loaded; it counts as
+        /// stored afterwards.
+        /// </summary>
+        public bool Save(ItemSerialNumber Entity)
+        {
+            bool saved = Save(Entity, Entity.IsNew);
+            Entity.IsNew = false;
+            return saved;
+        }
+
+        /// <summary>
+        /// The serial numbers of the rows of a document's serial number select (DetailGuid and the
+        /// ItemSerialNumber columns), by document line.
+        /// </summary>
+        public Dictionary<Guid, List<ItemSerialNumber>> GetAll(System.Data.DataTable serialNumbersTable)
+        {
+            var results = new Dictionary<Guid, List<ItemSerialNumber>>();
+            foreach (System.Data.DataRow dr in serialNumbersTable.Rows)
+            {
+                ItemSerialNumber item = GetItemSerialNumber(dr);
+                Guid detailGuid;
+                if (item == null || !Guid.TryParse(dr["DetailGuid"].ToString(), out detailGuid))
+                {
+                    continue;
+                }
+                if (!results.ContainsKey(detailGuid))
+                {
+                    results[detailGuid] = new List<ItemSerialNumber>();
+                }
+                results[detailGuid].Add(item);
+            }
+            return results;
+        }
+
+        /// <summary>
         /// Returns true or rethrows. A false result is never produced.
         /// </summary>
         public bool Save(ItemSerialNumber Entity, bool isNew)

@@ -783,5 +783,21 @@ namespace RalnoRa.Data
             query += string.Format(" ORDER BY {0}.CreationDate DESC;", tableName);
             return query;
         }
+
+        public PointsDiscountDocument Get(string id)
+        {
+            int number;
+            return int.TryParse(id, out number) ? Get(number) : null;
+        }
+
+        public List<PointsDiscountDocument> GetAll()
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public void Fill(PointsDiscountDocument Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

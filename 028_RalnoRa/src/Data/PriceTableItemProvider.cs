@@ -305,5 +305,35 @@ namespace RalnoRa.Data
 			}
 			return true;
 		}
+
+        /// <summary>
+        /// A price table line has no single key: use Get(priceLineId, itemKeyId, itemType).
+        /// </summary>
+        public PriceTableItem Get(string id)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The lines of every price table.
+        /// </summary>
+        public System.Collections.Generic.List<PriceTableItem> GetAll()
+        {
+            System.Collections.Generic.List<PriceTableItem> list = new System.Collections.Generic.List<PriceTableItem>();
+            DataTable table = _currentDb.GetDataTable(_selectString);
+            if (table != null)
+            {
+                foreach (DataRow row in table.Rows)
+                {
+                    list.Add(GetFromDataRow(row));
+                }
+            }
+            return list;
+        }
+
+        public void Fill(PriceTableItem Entity)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

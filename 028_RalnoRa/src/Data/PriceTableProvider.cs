@@ -252,5 +252,16 @@ namespace RalnoRa.Data
 
             return id + 1;
         }
+
+        public PriceTable Get(string id)
+        {
+            int number;
+            return int.TryParse(id, out number) ? Get(number) : null;
+        }
+
+        public void Fill(PriceTable Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

@@ -455,5 +455,10 @@ namespace RalnoRa.Data
         }
         #endregion
 
+
+        public void Fill(SchedulerResourceBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

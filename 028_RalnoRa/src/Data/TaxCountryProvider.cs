@@ -267,5 +267,16 @@ namespace RalnoRa.Data
 		}
 		
 		#endregion
+
+		public XConfigCountryBE Get(string id)
+		{
+		    int number;
+		    return int.TryParse(id, out number) ? Get(number) : null;
+		}
+
+		public void Fill(XConfigCountryBE Entity)
+		{
+		    throw new System.NotSupportedException();
+		}
 	}
 }

@@ -299,5 +299,10 @@ namespace RalnoRa.Data
             }
         }
         #endregion
+
+        public void Fill(UserGroupBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

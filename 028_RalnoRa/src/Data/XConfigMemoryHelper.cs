@@ -6,8 +6,16 @@ namespace RalnoRa.Data
 {
     public class XConfigMemoryHelper : InMemoryOperationProvider
     {
+        private readonly DbUniversal _currentDb;
+
         public XConfigMemoryHelper()
         {
+            _currentDb = Db.CurrentDatabase;
+        }
+
+        public XConfigMemoryHelper(DbUniversal context)
+        {
+            _currentDb = context;
         }
 
         #region Implementation of IOperationProvider
@@ -30,13 +38,13 @@ namespace RalnoRa.Data
 
         public XConfigBE Get(int configId)
         {
-            var xConfigProvider = new XConfigProvider();
+            var xConfigProvider = new XConfigProvider(_currentDb);
             return xConfigProvider.Get(configId);
         }
 
         public void Save(object entity)
         {
-            var xConfigProvider = new XConfigProvider();
+            var xConfigProvider = new XConfigProvider(_currentDb);
             xConfigProvider.Save((XConfigBE)entity, true);
 
             // The global copy is set only after the provider save returns, so a failed save leaves
@@ -50,12 +58,30 @@ namespace RalnoRa.Data
 
         public void Update(object entity)
         {
-            var xConfigProvider = new XConfigProvider();
+            var xConfigProvider = new XConfigProvider(_currentDb);
             xConfigProvider.Save((XConfigBE)entity, false);
 
             GlobalVars.GlobalXConfigBE = (XConfigBE)entity;
 
             GlobalVars.GlobalSyncService.OnUpdate(entity);
+        }
+
+        /// <summary>
+        /// The configuration is never deleted.
+        /// </summary>
+        public void Delete(object entity)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public System.Collections.IEnumerable GetList()
+        {
+            return new[] { GlobalVars.GlobalXConfigBE };
+        }
+
+        public void ReloadList()
+        {
+            GlobalVars.GlobalXConfigBE = Get(IniFile.ConfigID);
         }
 
         #endregion

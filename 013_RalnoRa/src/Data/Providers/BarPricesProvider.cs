@@ -174,5 +174,10 @@ namespace RalnoRa.Data.Providers
 
       return ps;
     }
+
+      public void Fill(BarPricesBE Entity)
+      {
+          throw new System.NotSupportedException();
+      }
   }
 }

@@ -251,5 +251,23 @@ namespace RalnoRa.Data.Providers
             };
 		}
         
+
+		/// <summary>
+		/// Delivery items are kept by line guid, not by number.
+		/// </summary>
+		public DeliveryItemBE Get(int id)
+		{
+		    throw new NotSupportedException();
+		}
+
+		public List<DeliveryItemBE> GetAll()
+		{
+		    return GetAll(string.Empty, string.Empty);
+		}
+
+		public bool Delete(DeliveryItemBE entity)
+		{
+		    return _currentDb.ExecuteCommand("DELETE FROM DeliveryItem WHERE DetailGuid = @p_detailGuid;", _currentDb.CreateParameter("@p_detailGuid", entity.DetailGuid.ToString())) > 0;
+		}
 	}
 }

@@ -210,5 +210,13 @@ namespace RalnoRa.Data.Providers
 		}
 
       
+
+		/// <summary>
+		/// The region with this id, or null.
+		/// </summary>
+		public DeliveryRegionBE Get(int id)
+		{
+		    return GetAll()?.Find(r => r.Id == id);
+		}
 	}
 }

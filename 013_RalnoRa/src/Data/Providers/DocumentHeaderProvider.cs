@@ -45,6 +45,31 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// The header with this id in the table, or null.
+        /// </summary>
+        public DocumentHeaderBE Get(int documentHeaderId, string dataTable)
+        {
+            return _currentDb.DocumentHeaderSelect(documentHeaderId, dataTable);
+        }
+
+        /// <summary>
+        /// The issued and manual headers created between the two days.
+        /// </summary>
+        public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate, DateTime finalDate)
+        {
+            return new SalesDocumentProvider(_currentDb).GetAllHeaders(initialDate, finalDate, true);
+        }
+
+        /// <summary>
+        /// The issued and manual headers that meet the criteria, one page of them when a limit is
+        /// given.
+        /// </summary>
+        public List<DocumentHeaderBE> GetAllHeaders(DocumentSelectionCriteria criteria, LimitSelectionCriteria limitCriteria)
+        {
+            return new SalesDocumentProvider(_currentDb).GetAllHeaders(criteria, false, limitCriteria);
+        }
+
+        /// <summary>
         /// The issued headers between the dates, filtered by type, series and entity when given.
         /// </summary>
         public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate, DateTime finalDate, int documentTypeId, int serieId, string entityKeyId)

@@ -998,5 +998,10 @@ namespace RalnoRa.Data.Providers
         }
 
         #endregion
+
+        public void Fill(SeriesDiscountBE Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }

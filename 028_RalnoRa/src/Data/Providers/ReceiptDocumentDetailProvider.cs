@@ -673,5 +673,21 @@ namespace RalnoRa.Data.Providers
                 throw ex;
             }
         }
+
+        public ReceiptDocumentDetail Get(string id)
+        {
+            System.Guid guid;
+            return System.Guid.TryParse(id, out guid) ? Get(guid, true) : null;
+        }
+
+        public List<ReceiptDocumentDetail> GetAll()
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public void Fill(ReceiptDocumentDetail Entity)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }
