@@ -11,7 +11,6 @@ using System.Linq.Expressions;
 
 using Dapper;
 
-using RalnoRa.Data.Extensions;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.DataSources;
 using System.Linq;
 using System.Data;
-using RalnoRa.Computations;
 using RalnoRa.Data.Providers;
 
 namespace RalnoRa.Data

@@ -5,7 +5,6 @@ using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using XDTools;
 
 namespace RalnoRa.Data
 {

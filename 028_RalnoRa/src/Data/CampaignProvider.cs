@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using RalnoRa.Entities;
-using RalnoRa.Database;
 using System.Data.Common;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;

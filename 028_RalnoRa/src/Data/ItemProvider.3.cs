@@ -3,7 +3,6 @@ using RalnoRa.Entities;
 using System.Collections.Generic;
 using System.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Message;
 
 namespace RalnoRa.Data
 {

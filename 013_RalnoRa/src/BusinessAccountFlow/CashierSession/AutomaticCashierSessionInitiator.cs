@@ -1,8 +1,6 @@
-using View.Athena.Library.BEComands;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Misc.DataObjectExtensions;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using System;

@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using RalnoRa.Core.CloudService;
 using RalnoRa.Data;
-using RalnoRa.Data.TransactionsDB;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.AnotaAi;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Brazil;
 using System.Net.Http;
-using RalnoRa.Entities.Brazil.Ifood;
 using RalnoRa.Business.Brazil.AnotaAi;
 
 namespace RalnoRa.Business.Brazil.AnotaAI
