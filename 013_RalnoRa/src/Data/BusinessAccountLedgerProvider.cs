@@ -324,6 +324,23 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The movements of the cashier session other than sales (openings, transfers, manual
+        /// movements, closings).
+        /// </summary>
+        public List<BusinessAccountLedgerBE> GetAllMovementsForCashierSessionWithoutSales(Guid cashierAccountSessionGuid)
+        {
+            CashierAccountSession session = new CashierAccountSessionProvider(_currentDb).Get(cashierAccountSessionGuid);
+            if (session == null)
+            {
+                return new List<BusinessAccountLedgerBE>();
+            }
+
+            return List("WHERE BusinessAccountId = @p_accountId AND CreationDate >= @p_startDate AND CreationDate <= @p_endDate AND MovementType <> @p_sales ORDER BY CreationDate, Id",
+                P("@p_accountId", session.CashierAccountId), P("@p_startDate", session.StartDate), P("@p_endDate", session.EndDate ?? NoEnd),
+                P("@p_sales", (int)CashierMovementType.sales));
+        }
+
+        /// <summary>
         /// The session's movements summed per movement type, payment type and balance type, one
         /// row each; null when there is no such session.
         /// </summary>

@@ -141,5 +141,14 @@ namespace RalnoRa.Data
                     P(db, "@p_driverId", noDriver ? (object)null : printer.PrinterDriverId)
                 });
         }
+
+        /// <summary>
+        /// Brings ItemStock back in line with the stock orders (all items: a document, an item or a
+        /// day is covered by that).
+        /// </summary>
+        public static void ApplyStock(ISqlDA db)
+        {
+            new ItemStockProvider(new DbUniversal(db)).UpdateItemStockFromStockOrders();
+        }
     }
 }

@@ -732,5 +732,16 @@ WHERE DocumentGuid = @p_documentGuid;";
         {
             return GenerateStockOrder(CurrentTransactionGuid, detail, delete, docType, isUndoOperation, processedItems, DateTime.MinValue, recursiveDepth);
         }
+
+        /// <summary>
+        /// Applies each stock operation to ItemStock (and the items' stock and average cost).
+        /// </summary>
+        public void ApplyStockOrders(List<RalnoRa.Entities.StockOperation> stockOrders, bool isSpecialStockCalc, bool validateStock)
+        {
+            foreach (RalnoRa.Entities.StockOperation order in stockOrders)
+            {
+                ApplyStockOrder(order, isSpecialStockCalc, 0, validateStock);
+            }
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace RalnoRa.Data
                         so.AttributeCode = detail.AttributesInfo.GetStockKey(itemAttribs);
                     }
 
-                    if (docType.DocumentType == DocType.Sales)
+                    if (docType.DocumentType == (int)EDocumentType.Sales)
                     {
                         so.EntityType = 1; // cliente
                     }
@@ -78,7 +78,7 @@ namespace RalnoRa.Data
                         // For inventory-type documents whose flow is not inventory, an exit is
                         // costed at the current average cost when current stock is known. Entries,
                         // and exits with unknown stock, use the line's last cost.
-                        if (docType.DocumentType == DocType.Inventory && (docType.StockFlow != (int)StockFlow.inventory))
+                        if (docType.DocumentType == (int)EDocumentType.Stock && (docType.StockFlow != (int)StockFlow.inventory))
                         {
                             if (temporaryStockFlow == StockFlow.ingoing)
                             {
@@ -95,7 +95,7 @@ namespace RalnoRa.Data
                             
                             so.AverageCostPrice = detail.AverageCostPrice;
                         }
-                        else if (docType.DocumentType == DocType.Sales)
+                        else if (docType.DocumentType == (int)EDocumentType.Sales)
                         {
                             if (detail.Quantity != 0)
                             {
@@ -222,7 +222,7 @@ namespace RalnoRa.Data
                             so.StockFlow = StockFlow.ingoing;
                         }
 
-                        if (docType.DocumentType == DocType.Sales || docType.DocumentType == DocType.Purchases)
+                        if (docType.DocumentType == (int)EDocumentType.Sales || docType.DocumentType == (int)EDocumentType.Purchase)
                         {
                             // In sales and purchases, an available service item is booked as
                             // consignment at the destination.
@@ -353,7 +353,7 @@ namespace RalnoRa.Data
             HashSet<string> processedItems, int recursiveDepth, List<StockOperation> orders)
         {
             // Composição generica artigo , sub-artigo
-            if (docType.DocumentType == DocType.Purchases || docType.DocumentType == DocType.Sales)
+            if (docType.DocumentType == (int)EDocumentType.Purchase || docType.DocumentType == (int)EDocumentType.Sales)
                 if (!string.IsNullOrEmpty(detail.ItemKeyId) && GlobalVars.GlobalDictionaryItemCompositions.ContainsKey(detail.ItemKeyId))
                 {
                     for (int i = 0; i < GlobalVars.GlobalDictionaryItemCompositions[detail.ItemKeyId].Count; i++)
@@ -593,7 +593,7 @@ namespace RalnoRa.Data
 
                         // Here only purchases turn an available service item into consignment at
                         // the destination.
-                        if (docType.DocumentType == DocType.Purchases && item.ItemType == (int)ItemType.Service && (docType.StockBehaviour == (int)StockBehaviour.Available))
+                        if (docType.DocumentType == (int)EDocumentType.Purchase && item.ItemType == (int)ItemType.Service && (docType.StockBehaviour == (int)StockBehaviour.Available))
                             so.StockBehaviour = StockBehaviour.Consignment;
                         else
                             so.StockBehaviour = (StockBehaviour)docType.StockBehaviour;

@@ -334,13 +334,13 @@ namespace RalnoRa.Data
 								// as it is, and only none is skipped.
 								if(tmpStockOperation.StockFlow != StockFlow.none)
 								{
-									ApplyStockOrder(tmpStockOperation);
+									ApplyStockOrder(tmpStockOperation, false);
 									InsertItemStockOrder(tmpStockOperation);
 								}
 							}
 						}
 						
-						ApplyStockOrder(operation);
+						ApplyStockOrder(operation, false);
 						InsertItemStockOrder(operation);
 						// Read again after applying, so the average cost written to the body line
 						// includes this movement.
@@ -361,13 +361,13 @@ namespace RalnoRa.Data
 						// the body line.
 						tmpStockOperation.StockFlow = StockFlow.outgoing;
 						InsertItemStockOrder(tmpStockOperation);
-						ApplyStockOrder(tmpStockOperation);
+						ApplyStockOrder(tmpStockOperation, false);
 						
 						/* Existe entrada */
 						tmpStockOperation.StockFlow = StockFlow.ingoing;
 						tmpStockOperation.WarehouseId = DestinationWarehouse;
 						InsertItemStockOrder(tmpStockOperation);
-						ApplyStockOrder(tmpStockOperation);
+						ApplyStockOrder(tmpStockOperation, false);
 					}
 					else if(operation.StockFlow == StockFlow.inventory)
 					{
@@ -399,7 +399,7 @@ namespace RalnoRa.Data
         					tmpStockOperation.LastCostPrice = TotalNetAmount / tmpStockOperation.Quantity;
 							tmpStockOperation.AverageCostPrice = tmpStockOperation.LastCostPrice;
 							InsertItemStockOrder(tmpStockOperation);
-							ApplyStockOrder(tmpStockOperation, bIsInventory: true);
+							ApplyStockOrder(tmpStockOperation, true);
         				}
 					}
 				}

@@ -668,5 +668,20 @@ namespace RalnoRa.Data
 
             return resultado;
         }
+
+        /// <summary>
+        /// The stock held by a row of ItemStock (columns by name); the warehouse description and
+        /// location are taken from the row only with readWarehouse.
+        /// </summary>
+        private static ItemStock GetFromDataRow(DataRow row, bool readWarehouse)
+        {
+            ItemStock itemStock = DataRowMapper.Fill<ItemStock>(row);
+            if (!readWarehouse)
+            {
+                itemStock.WarehouseDescription = null;
+                itemStock.WarehouseLocation = null;
+            }
+            return itemStock;
+        }
     }
 }

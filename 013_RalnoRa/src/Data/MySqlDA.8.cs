@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
 
@@ -53,6 +54,21 @@ namespace RalnoRa.Data
         public List<RalnoRa.Entities.SAFT.Stock> GetAllItemsStock(System.DateTime endDate, int WarehouseId)
         {
             return CommonDataAccess.GetAllItemsStock(this, endDate, WarehouseId);
+        }
+
+        public void ApplyStock(int documentTypeId, int serieId, int number)
+        {
+            CommonDataAccess.ApplyStock(this);
+        }
+
+        public void ApplyStock(string itemKeyId, DateTime fromDate)
+        {
+            CommonDataAccess.ApplyStock(this);
+        }
+
+        public void ApplyStock(DateTime fromDate)
+        {
+            CommonDataAccess.ApplyStock(this);
         }
     }
 }

@@ -259,13 +259,13 @@ namespace RalnoRa.Data
                         else
                         {
                             needDeleteEmpty = true;
-                            mobileProvider.DeleteDetail(docRefBE.OriginBodyGuid);
+                            mobileProvider.DeleteItem(docRefBE.OriginBodyGuid);
                         }
                     }
 
                     if (needDeleteEmpty)
                     {
-                        mobileProvider.DeleteEmptyDocuments();
+                        mobileProvider.DeleteEmptyInventories();
                     }
                 }
 

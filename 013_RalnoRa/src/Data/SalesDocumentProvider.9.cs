@@ -785,7 +785,7 @@ namespace RalnoRa.Data
                         else if (reference.RelationType == DocumentRelationType.MobileItemReference || reference.RelationType == DocumentRelationType.TemporaryTicket)
                         {
                             deleteMobileDocuments = true;
-                            auxMobileProvider.DeleteDetail(reference.OriginBodyGuid);
+                            auxMobileProvider.DeleteItem(reference.OriginBodyGuid);
                         }
                         else
                         {
@@ -794,7 +794,7 @@ namespace RalnoRa.Data
                     }
                     if (deleteMobileDocuments)
                     {
-                        auxMobileProvider.DeleteEmptyDocuments();
+                        auxMobileProvider.DeleteEmptyInventories();
                     }
 
                     // =============== REFERENCE || CONVERSION===============

@@ -106,5 +106,15 @@ namespace RalnoRa.Data.Providers
             }
             return header;
         }
+
+        public int Insert(DocumentHeaderBE documentHeader, string dataTable)
+        {
+            return _currentDb.DocumentHeaderInsert(documentHeader, dataTable);
+        }
+
+        public int Update(DocumentHeaderBE documentHeader, string dataTable)
+        {
+            return _currentDb.DocumentHeaderUpdate(documentHeader, dataTable);
+        }
     }
 }
