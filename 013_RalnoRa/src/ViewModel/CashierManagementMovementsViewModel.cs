@@ -6,7 +6,6 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.NoModelValidateErrors;
 
 namespace RalnoRa.ViewModel
 {
