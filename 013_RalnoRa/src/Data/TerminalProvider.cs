@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 
@@ -67,13 +66,7 @@ namespace RalnoRa.Data
             _currentDb.StartTransaction();
             try
             {
-                List<Tuple<string, PropertyInfo>> columns = ColumnProperties();
-                List<IDbDataParameter> parameters = columns.Select(c => (IDbDataParameter)_currentDb.CreateParameter("@p_" + c.Item1, ToDb(c.Item2.GetValue(terminal)))).ToList();
-                string sql = isNew
-                    ? "INSERT INTO XConfigTerminals (" + string.Join(", ", columns.Select(c => c.Item1)) + ") VALUES (" + string.Join(", ", columns.Select(c => "@p_" + c.Item1)) + ");"
-                    : "UPDATE XConfigTerminals SET " + string.Join(", ", columns.Where(c => c.Item1 != "Id").Select(c => c.Item1 + " = @p_" + c.Item1)) + " WHERE Id = @p_Id;";
-
-                _currentDb.ExecuteCommand(sql, parameters.ToArray());
+                ColumnMapper.Save(_currentDb, "XConfigTerminals", terminal, "Id", isNew, column => column.Equals("DefaultBar", StringComparison.OrdinalIgnoreCase) ? "Bar" : column);
 
                 terminal.TerminalMisc.SetSecundaryId(terminal.Id.ToString());
                 terminal.ListDocPrintConfig.SetSecundaryId(terminal.Id.ToString());
@@ -184,46 +177,6 @@ namespace RalnoRa.Data
             terminal.EmailConfigs = _currentDb.EmailConfigurationSelectAllOfTerminal(terminal.Id);
 
             return terminal;
-        }
-
-        /// <summary>
-        /// The columns of XConfigTerminals with the TerminalBE property each one is written from.
-        /// </summary>
-        private List<Tuple<string, PropertyInfo>> ColumnProperties()
-        {
-            List<Tuple<string, PropertyInfo>> columns = new List<Tuple<string, PropertyInfo>>();
-            DataTable table = _currentDb.GetDataTable("SELECT * FROM XConfigTerminals WHERE 1 = 0;");
-
-            foreach (DataColumn column in table.Columns)
-            {
-                string propertyName = column.ColumnName.Equals("DefaultBar", StringComparison.OrdinalIgnoreCase) ? "Bar" : column.ColumnName;
-                PropertyInfo property = typeof(TerminalBE).GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-
-                if (property != null && property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0 && IsColumnType(property.PropertyType))
-                {
-                    columns.Add(Tuple.Create(column.ColumnName.Equals("id", StringComparison.OrdinalIgnoreCase) ? "Id" : column.ColumnName, property));
-                }
-            }
-            return columns;
-        }
-
-        private static bool IsColumnType(Type type)
-        {
-            type = Nullable.GetUnderlyingType(type) ?? type;
-            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime);
-        }
-
-        private static object ToDb(object value)
-        {
-            if (value is bool flag)
-            {
-                return flag ? 1 : 0;
-            }
-            if (value is Enum)
-            {
-                return Convert.ToInt32(value);
-            }
-            return value;
         }
     }
 }
