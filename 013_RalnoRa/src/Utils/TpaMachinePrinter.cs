@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RalnoRa.CupponPrinting;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Extensions;
-using RalnoRa.Localization;
 
 
 namespace RalnoRa.Utils
