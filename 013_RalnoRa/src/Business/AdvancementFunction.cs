@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Fiscal;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Interfaces;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.IniFile;
-using RalnoRa.Utils.LanguageManager;
 
 namespace RalnoRa.Business
 {
