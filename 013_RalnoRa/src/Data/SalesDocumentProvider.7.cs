@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.DataSources;
 using System.Linq;
 using System.Data;
 using RalnoRa.Data.Providers;

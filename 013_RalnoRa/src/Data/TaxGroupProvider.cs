@@ -5,7 +5,6 @@ using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using XDTools;
 
 namespace RalnoRa.Data
 {
@@ -376,6 +375,17 @@ namespace RalnoRa.Data
                 Log.Write(ex);
                 throw;
             }
+        }
+
+        public XConfigTaxGroupBE Get(string id)
+        {
+            int number;
+            return int.TryParse(id, out number) ? Get(number) : null;
+        }
+
+        public void Fill(XConfigTaxGroupBE Entity)
+        {
+            throw new System.NotSupportedException();
         }
     }
 }

@@ -45,6 +45,31 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// The header with this id in the table, or null.
+        /// </summary>
+        public DocumentHeaderBE Get(int documentHeaderId, string dataTable)
+        {
+            return _currentDb.DocumentHeaderSelect(documentHeaderId, dataTable);
+        }
+
+        /// <summary>
+        /// The issued and manual headers created between the two days.
+        /// </summary>
+        public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate, DateTime finalDate)
+        {
+            return new SalesDocumentProvider(_currentDb).GetAllHeaders(initialDate, finalDate, true);
+        }
+
+        /// <summary>
+        /// The issued and manual headers that meet the criteria, one page of them when a limit is
+        /// given.
+        /// </summary>
+        public List<DocumentHeaderBE> GetAllHeaders(DocumentSelectionCriteria criteria, LimitSelectionCriteria limitCriteria)
+        {
+            return new SalesDocumentProvider(_currentDb).GetAllHeaders(criteria, false, limitCriteria);
+        }
+
+        /// <summary>
         /// The issued headers between the dates, filtered by type, series and entity when given.
         /// </summary>
         public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate, DateTime finalDate, int documentTypeId, int serieId, string entityKeyId)
@@ -80,6 +105,16 @@ namespace RalnoRa.Data.Providers
                 header.InvoicePaymentDetailsList = new InvoicePaymentDetailProvider(_currentDb).GetAllForDocument(header.Number, header.SerieId, header.DocumentTypeId);
             }
             return header;
+        }
+
+        public int Insert(DocumentHeaderBE documentHeader, string dataTable)
+        {
+            return _currentDb.DocumentHeaderInsert(documentHeader, dataTable);
+        }
+
+        public int Update(DocumentHeaderBE documentHeader, string dataTable)
+        {
+            return _currentDb.DocumentHeaderUpdate(documentHeader, dataTable);
         }
     }
 }
