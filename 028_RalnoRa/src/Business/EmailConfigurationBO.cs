@@ -441,7 +441,7 @@ namespace RalnoRa.Business
 
             var att = new MimePart(mediaType, mediaSubtype)
             {
-                ContentObject = new ContentObject(File.OpenRead(filename), ContentEncoding.Default),
+                Content = new MimeContent(File.OpenRead(filename), ContentEncoding.Default),
                 ContentDisposition = new ContentDisposition(ContentDisposition.Attachment),
                 ContentTransferEncoding = ContentEncoding.Base64,
                 FileName = Path.GetFileName(filename)

@@ -27,6 +27,11 @@ namespace RalnoRa.Framework {
             get;
             set;
         }
+        /// <summary>Any value the caller attaches to tell the chosen option apart.</summary>
+        public object Tag {
+            get;
+            set;
+        }
         public string Description {
             get;
             set;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Utils;
-using RalnoRa.UI;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Def;
 
@@ -13,7 +12,7 @@ namespace RalnoRa.Framework
     /// Static hub that tells registered listeners about create, read, update and delete of
     /// entities, keyed by operation and then by exact entity type.
     /// </summary>
-    public static class DataOperationsManager
+    public static partial class DataOperationsManager
     {
         public class RefreshDataArgs : EventArgs
         {

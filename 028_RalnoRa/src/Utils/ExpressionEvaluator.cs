@@ -40,7 +40,7 @@ namespace RalnoRa.Utils
 					}
 				}
 			}
-			catch (EvaluationException ex)
+			catch (NCalc.Exceptions.NCalcException ex)
 			{
 				Console.WriteLine(ex);
 			}
