@@ -1,4 +1,3 @@
-using View.Athena.Library.BEComands;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;

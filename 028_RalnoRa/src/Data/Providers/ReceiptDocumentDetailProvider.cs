@@ -4,7 +4,6 @@ using System.Data.Common;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using System.Data;
-using RalnoRa.Utils.Convertions;
 using static RalnoRa.Utils.Localization;
 using System.Linq;
 
