@@ -1,0 +1,16 @@
+namespace RalnoRa.Entities.TorleDor.DataTypes
+{
+    /// <summary>
+    /// A total with the fees the payment adds: TorleDor's and the local one, in a currency.
+    /// </summary>
+    public class TotalWithFeesData
+    {
+        public decimal Total { get; set; }
+
+        public decimal TorleDorFeeAmount { get; set; }
+
+        public decimal LocalFeeAmount { get; set; }
+
+        public string CurrencyISO4217Code { get; set; }
+    }
+}
