@@ -223,6 +223,16 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// A waiting dialog the caller can update (message, title, cancel button) and close; when the
+        /// dispatcher shows none, a notifier that is not shown, so the caller's updates do nothing.
+        /// </summary>
+        public static WaitingNotifier ShowNotifiableWaitingDialog(WaitingDialogOptions options)
+        {
+            Interfaces.IExtendedWaitingDialog extended = _dispatcher as Interfaces.IExtendedWaitingDialog;
+            return extended?.ShowNotifiableWaitingDialog(options) ?? new WaitingNotifier();
+        }
+
+        /// <summary>
         /// Asks for the items' values (see IMessageDispatcher.RequestData); false when no dispatcher is
         /// set.
         /// </summary>
