@@ -5,8 +5,8 @@ namespace RalnoRa.Data
     /// <summary>
     /// Upgrade step for version 202314: creates AgtTransactionHistory, CloudwareIntegrationId,
     /// CloudwareIntegrationPayments, DocumentsBodysExtraInfo, EmailConfigurationUsage,
-    /// IcBoxEventLog, ItemAttributeDetails, ItemContractRecord, ManualItemPriceChanges,
-    /// PersonalDataExportLog, Pixpaymentdetails, Pixtransactions, Teftransactiondetails,
+    /// Fiscalnumberinvalidations, IcBoxEventLog, ItemAttributeDetails, ItemContractRecord, ManualItemPriceChanges,
+    /// Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions, Teftransactiondetails,
     /// TerminalDocDefaultsConfig, and adds the columns, that the program reads and writes and no
     /// other step makes.
     /// </summary>
@@ -152,6 +152,35 @@ namespace RalnoRa.Data
                     Terminal      INT(11) NULL,
                     UserId        INT(11) NULL,
                     ViewId        VARCHAR(255) NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS Fiscalnumberinvalidations (
+                    Id                INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
+                    AuthorizationDate DATETIME NULL,
+                    ProtocolNumber    VARCHAR(255) NULL,
+                    StartNumber       INT(11) NULL,
+                    EndNumber         INT(11) NULL,
+                    DocType           INT(11) NULL,
+                    SerieId           INT(11) NULL,
+                    Environment       INT(11) NULL,
+                    Justification     VARCHAR(255) NULL,
+                    Terminal          INT(11) NULL,
+                    UserId            INT(11) NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS Mobileexternalpaymentdetails (
+                    Guid                   VARCHAR(50) NULL,
+                    DocumentGuid           VARCHAR(50) NULL,
+                    TransactionId          VARCHAR(255) NULL,
+                    Total                  DECIMAL(18,6) NULL,
+                    PaymentTypeId          INT(11) NULL,
+                    CompletedAt            DATETIME NULL,
+                    AuthorizationCode      VARCHAR(255) NULL,
+                    CardBrandName          VARCHAR(255) NULL,
+                    MerchantDocumentNumber VARCHAR(255) NULL,
+                    AcquirerPaymentMethod  VARCHAR(255) NULL,
+                    AcquirerDocumentNumber VARCHAR(255) NULL,
+                    AcquirerName           VARCHAR(255) NULL,
+                    TerminalId             VARCHAR(255) NULL,
+                    Instalment             INT(11) NULL
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS Pixpaymentdetails (
                     Amount             DECIMAL(18,6) NULL,

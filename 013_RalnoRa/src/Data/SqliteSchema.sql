@@ -3128,6 +3128,37 @@ CREATE TABLE IF NOT EXISTS PersonalDataExportLog (
     ViewId VARCHAR(255)
 );
 
+CREATE TABLE IF NOT EXISTS Fiscalnumberinvalidations (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AuthorizationDate DATETIME,
+    ProtocolNumber VARCHAR(255),
+    StartNumber INT,
+    EndNumber INT,
+    DocType INT,
+    SerieId INT,
+    Environment INT,
+    Justification VARCHAR(255),
+    Terminal INT,
+    UserId INT
+);
+
+CREATE TABLE IF NOT EXISTS Mobileexternalpaymentdetails (
+    Guid VARCHAR(50),
+    DocumentGuid VARCHAR(50),
+    TransactionId VARCHAR(255),
+    Total DECIMAL(18,6),
+    PaymentTypeId INT,
+    CompletedAt DATETIME,
+    AuthorizationCode VARCHAR(255),
+    CardBrandName VARCHAR(255),
+    MerchantDocumentNumber VARCHAR(255),
+    AcquirerPaymentMethod VARCHAR(255),
+    AcquirerDocumentNumber VARCHAR(255),
+    AcquirerName VARCHAR(255),
+    TerminalId VARCHAR(255),
+    Instalment INT
+);
+
 CREATE TABLE IF NOT EXISTS Pixpaymentdetails (
     Amount DECIMAL(18,6),
     DocumentNumber INT,

@@ -40,7 +40,7 @@ namespace RalnoRa.Entities
         public decimal ISSTax { get; set; }
         public bool HoldISS { get; set; }
         public int IbsCbsCstCode { get; set; } = -1;
-        public string IbsCbsClassificationCode { get; set; }
+        public int IbsCbsClassificationCode { get; set; }
         public decimal IbsStateRate { get; set; }
         public decimal IbsMunicipalityRate { get; set; }
         public decimal CbsFederalRate { get; set; }

@@ -25,6 +25,11 @@ namespace RalnoRa.Utils
         public static RalnoRa.Entities.Brazil.PediZap.PediZapConfig GlobalPediZapConfig = null;
 
         /// <summary>
+        /// Test and beta switches of this run (the programs set them from their configuration).
+        /// </summary>
+        public static SpecialSettings SpecialSettings = new SpecialSettings();
+
+        /// <summary>
         /// Service tax forced for the current table: a percentage or an amount; -1 is none.
         /// </summary>
         public static decimal ForcedServiceTax = -1;

@@ -148,7 +148,7 @@ namespace RalnoRa.Utils
             return new string(value.Where(char.IsDigit).ToArray());
         }
 
-        public static string GetDigitsFromString(string value)
+        public static string GetDigitsFromString(this string value)
         {
             return GetDigits(value);
         }

@@ -10,7 +10,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
-    public class DocumentCounterProvider : IEntityProvider<XConfigDocumentsCountersBE>
+    public partial class DocumentCounterProvider : IEntityProvider<XConfigDocumentsCountersBE>
     {
         private DbUniversal _currentDb;
 

@@ -10,7 +10,6 @@ using Microsoft.IdentityModel.Tokens;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Objects;
 using RalnoRa.Utils.BackgroundProcess;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Data.Providers;

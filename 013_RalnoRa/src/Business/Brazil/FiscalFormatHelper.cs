@@ -13,9 +13,18 @@ namespace RalnoRa.Business.Brazil
         /// <summary>
         /// Two decimal places, e.g. 12.5 gives "12.50".
         /// </summary>
-        public static string ToXmlDecimal(decimal value)
+        public static string ToXmlDecimal(this decimal value)
         {
             return value.ToString("0.00", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// A rate with two to four decimal places, e.g. 18 gives "18.00" and 4.65 gives "4.65",
+        /// 1.8750 gives "1.875".
+        /// </summary>
+        public static string ToXmlPercentage(this decimal value)
+        {
+            return value.ToString("0.00##", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

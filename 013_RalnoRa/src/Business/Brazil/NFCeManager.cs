@@ -139,7 +139,7 @@ namespace RalnoRa.Business.Brazil
 				};
 			}
 
-			var salesDocument = new SalesDocumentProvider().BuildFromOldEntities<SalesDocument>(invoiceHeader);
+			var salesDocument = new SalesDocumentProvider().BuildFromOldEntities<SalesDocument>(invoiceHeader, null);
 
 			return new FunctionResponse(
 				_nFeEventManager.VoidNFCeDocument(salesDocument, sales.First(), invoiceHeader.StatusReason)

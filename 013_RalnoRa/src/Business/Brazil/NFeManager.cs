@@ -86,7 +86,7 @@ namespace RalnoRa.Business.Brazil
                 return new FunctionResponse { ErrorList = new List<string> { "Não foi possivel encontrar o documento fiscal" } };
             }
 
-            var salesDocument = new SalesDocumentProvider(_dbContext).BuildFromOldEntities<SalesDocument>(invoiceHeader);
+            var salesDocument = new SalesDocumentProvider(_dbContext).BuildFromOldEntities<SalesDocument>(invoiceHeader, null);
 
             return new FunctionResponse(_nFeEventManager.VoidNFeDocument(salesDocument, sales.First(), invoiceHeader.StatusReason));
         }

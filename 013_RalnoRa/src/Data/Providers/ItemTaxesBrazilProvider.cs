@@ -147,7 +147,7 @@ namespace RalnoRa.Data.Providers
             if (dr.Table.Columns.Contains("ISSTax") && !dr.IsNull("ISSTax")) taxes.ISSTax = Convert.ToDecimal(dr["ISSTax"]);
             if (dr.Table.Columns.Contains("HoldISS") && !dr.IsNull("HoldISS")) taxes.HoldISS = Convert.ToBoolean(dr["HoldISS"]);
             if (dr.Table.Columns.Contains("IbsCbsCstCode") && !dr.IsNull("IbsCbsCstCode")) taxes.IbsCbsCstCode = Convert.ToInt32(dr["IbsCbsCstCode"]);
-            if (dr.Table.Columns.Contains("IbsCbsClassificationCode") && !dr.IsNull("IbsCbsClassificationCode")) taxes.IbsCbsClassificationCode = dr["IbsCbsClassificationCode"].ToString();
+            if (dr.Table.Columns.Contains("IbsCbsClassificationCode") && !dr.IsNull("IbsCbsClassificationCode")) taxes.IbsCbsClassificationCode = Convert.ToInt32(dr["IbsCbsClassificationCode"]);
             if (dr.Table.Columns.Contains("IbsStateRate") && !dr.IsNull("IbsStateRate")) taxes.IbsStateRate = Convert.ToDecimal(dr["IbsStateRate"]);
             if (dr.Table.Columns.Contains("IbsMunicipalityRate") && !dr.IsNull("IbsMunicipalityRate")) taxes.IbsMunicipalityRate = Convert.ToDecimal(dr["IbsMunicipalityRate"]);
             if (dr.Table.Columns.Contains("CbsFederalRate") && !dr.IsNull("CbsFederalRate")) taxes.CbsFederalRate = Convert.ToDecimal(dr["CbsFederalRate"]);

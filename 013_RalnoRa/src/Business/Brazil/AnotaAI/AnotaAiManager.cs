@@ -9,7 +9,6 @@ using RalnoRa.Entities.Brazil.AnotaAi;
 using RalnoRa.Entities.Brazil.IFood;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Connection;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business.Brazil.AnotaAi
@@ -341,7 +340,7 @@ namespace RalnoRa.Business.Brazil.AnotaAi
                 }
 
                 List<RalnoRa.Entities.DocumentBodyBE> deliveryBody =
-                    AnotaAI.AnotaAiHelper.GetDeliveryBodys(db, order.Detail.Items, deliveryId);
+                    AnotaAI.AnotaAiHelper.GetDeliveryBodys(db, order.Detail.Items, deliveryId, false);
 
                 DeliveryStatusBE deliveryStatus =
                         AnotaAI.AnotaAiHelper.GetDeliveryStatus(order, _config, customer, newOrChangedAddress, emp, deliveryId, deliveryNumber);

@@ -77,7 +77,7 @@ public static class BrazilCertificateHelper
             {
                 return X509CertificatesUtil.GetFromStore(
                     serialNumber: config.CertificateSerialNumber,
-                    privateKeyPassword: config.CertificateKey
+                    password: config.CertificateKey
                 ) != null;
             }
 

@@ -220,7 +220,7 @@ namespace RalnoRa.Business.Brazil.Keeta
                         itemsFamilies.Add(itemGroupId, new Tuple<ItemGroupBE, List<string>>(itemGroup, new List<string>()));
 
                     // Verifica se é pizza
-                    if (item.ItemType == (int)ItemType.PizzaItem)
+                    if (item.ItemType == (int)ItemType.Pizza)
                     {
                         // A pizza without a PizzaConfig is dropped. It is neither added as a plain
                         // item nor added to its family.

@@ -10,7 +10,6 @@ using System.Collections.Concurrent;
 using RalnoRa;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Audit;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFCe;
 using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
@@ -148,7 +147,7 @@ namespace RalnoRa.Business.Brazil.NFCe
             // Read from the document, so GetDescription's result must already be in
             // document.Info.Description.
             issuer.Address.cMun = document.Info.Description.MunicipalCode;
-            issuer.Address.xMun = GetClearString(fiscalConfig.XMun.Trim());
+            issuer.Address.xMun = StringUtils.GetClearString(fiscalConfig.XMun.Trim());
             issuer.Address.UF = BrazilFiscalConfigBE.GetUfEmi(fiscalConfig.UFCode);
 
             issuer.Address.CEP = fiscalConfig.CEP.Trim();
@@ -1154,7 +1153,7 @@ namespace RalnoRa.Business.Brazil.NFCe
                 "|2|" + document.Info.Description.AmbientType.ToString().Replace("Item", "") +
                 "|" + document.Info.Description.EmissionDate.Day.ToString().PadLeft(2, '0') +
                 "|" + document.Info.Total.ICMSTot.vNF.Replace(',', '.') +
-                "|" + GetStringHex(document.Signature.SignedInfo.Reference.DigestValue) +
+                "|" + GetStringHex(Convert.ToBase64String(document.Signature.SignedInfo.Reference.DigestValue)) +
                 "|" + config.CIdToken.TrimStart('0');
                 var hash = GetHexSha1FromString(v1 + config.CSC).ToUpper();
                 var v2 = GetQRCodeBaseURL() + "?p=" + v1 + "|" + hash;

@@ -1261,7 +1261,7 @@ namespace RalnoRa.Business.Brazil.NFCe
 
                 p.card = GetPaymentCard();
 
-                p.card.tBand = (TNFeInfNFePagDetPagCardTBand)paymentType.BrPaymentTypeProviderId;
+                p.card.tBand = FiscalFormatHelper.ToXmlCardBrand(paymentType.BrPaymentTypeProviderId);
                 p.card.tBandSpecified = true;
             }
 

@@ -12,8 +12,6 @@ using RalnoRa.Entities.Brazil.NFSe.Messages;
 using RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP;
 using RalnoRa.Data.Providers;
 using RalnoRa.Data;
-using RalnoRa.Entities.CodeValueTuple;
-using RalnoRa.Entities.Common;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.NFSe

@@ -8,9 +8,7 @@ using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFe.Messages;
-using RalnoRa.Services.Brazil;
 using RalnoRa.Utils;
-using RalnoRa.Utils.ExceptionManagement;
 
 namespace RalnoRa.Business.Brazil.NFe
 {

@@ -98,7 +98,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
                 // sent. If a partner signs the payload, the signature must cover the same bytes
                 // that go out, so the serialization must not be repeated.
                 AddCustomHeaders(request, uri, bodyJson);
-                request.AddStringBody(bodyJson);
+                request.AddStringBody(bodyJson, DataFormat.Json);
 
                 var response = _client.Execute(request);
                 // Only 201 Created counts as success here; any other 2xx returns false. The other
@@ -158,7 +158,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
                 var request = new RestRequest(uri, Method.Post);
 
                 AddCustomHeaders(request, uri, bodyJson);
-                request.AddStringBody(bodyJson);
+                request.AddStringBody(bodyJson, DataFormat.Json);
 
                 var response = _client.Execute(request);
                 return response.IsSuccessful;
@@ -232,7 +232,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
                 var request = new RestRequest(uri, Method.Post);
 
                 AddCustomHeaders(request, uri, bodyJson);
-                request.AddStringBody(bodyJson);
+                request.AddStringBody(bodyJson, DataFormat.Json);
 
                 var response = _client.Execute(request);
                 return response.IsSuccessful;
@@ -399,7 +399,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
 
                 // The body is added after the headers so both use the same string.
                 if (bodyJson != null)
-                    request.AddStringBody(bodyJson);
+                    request.AddStringBody(bodyJson, DataFormat.Json);
 
                 var response = _client.Execute(request);
                 return response.IsSuccessful;

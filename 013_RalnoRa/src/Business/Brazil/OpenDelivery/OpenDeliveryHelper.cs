@@ -108,17 +108,17 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
                 // A missing OriginalPrice is priced as 0 rather than failing.
                 DocumentBodyBE body = dbKeeta.GetDocumentBody(tableNumber, itemBe, item.Quantity, item.OriginalPrice?.Value ?? 0, GlobalVars.GlobalEmployeeNumber);
 
-                // Only the Quantity and SizeAsChoice item types get a SortLevel. The true flag for
-                // SizeAsChoice is the only difference between them. Every other type gets
+                // Only the Menu and Pizza item types get a SortLevel. The true flag for
+                // Pizza is the only difference between them. Every other type gets
                 // PaymentType 1 and no SortLevel.
                 switch (itemBe.ItemType)
                 {
-                    case (int)ItemBE.ItemTypeEnum.Quantity:
+                    case (int)ItemType.Menu:
                         body.SortLevel = dbObjectProvider.EnsureUniqueSortLevelInTempTables(false);
                         break;
-                    case (int)ItemBE.ItemTypeEnum.SizeAsChoice:
+                    case (int)ItemType.Pizza:
                         body.SortLevel = dbObjectProvider.EnsureUniqueSortLevelInTempTables(true);
-                        body.ItemType = (int)ItemBE.ItemTypeEnum.SizeAsChoice;
+                        body.ItemType = (int)ItemType.Pizza;
                         break;
                     default:
                         body.PaymentType = 1;

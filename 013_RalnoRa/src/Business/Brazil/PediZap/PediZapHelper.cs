@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using RalnoRa.Business.Util;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.PediZap;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Brazil.PediZap;
 
 namespace RalnoRa.Business.Brazil.PediZap
 {
@@ -123,14 +121,14 @@ namespace RalnoRa.Business.Brazil.PediZap
                     pedizapItem.RetailPrice,
                     GlobalVars.GlobalEmployeeNumber
                 );
-                switch (item.ItemType)
+                switch ((ItemType)item.ItemType)
                 {
                     case ItemType.Service:
                         body.SortLevel = szaoProvider.EnsureUniqueSortLevelInTempTables(false);
                         break;
-                    case ItemType.ServiceManager:
+                    case ItemType.Pizza:
                         body.SortLevel = szaoProvider.EnsureUniqueSortLevelInTempTables(true);
-                        body.ItemType = ItemType.ServiceManager;
+                        body.ItemType = (int)ItemType.Pizza;
                         break;
                     default:
                         body.PaymentType = 1;
@@ -148,10 +146,10 @@ namespace RalnoRa.Business.Brazil.PediZap
                 body.Discount = GetItemDiscountPercentage(pedizapItem).ToString("N6");
                 body.Bar = IniFile.TerminalConfiguration.Bar;
 
-                if (item.ItemType == ItemType.ServiceManager)
+                if (item.ItemType == (int)ItemType.Pizza)
                 {
                     // Sub-item prices are zeroed before the sub-items become lines, so the add-ons
-                    // add nothing to a ServiceManager line, whose price is taken from Price rather
+                    // add nothing to a pizza line, whose price is taken from Price rather
                     // than RetailPrice.
                     if (pedizapItem.SubItems != null && pedizapItem.SubItems.Count > 0)
                     {

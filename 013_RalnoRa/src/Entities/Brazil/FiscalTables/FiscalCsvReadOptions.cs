@@ -1,3 +1,4 @@
+using CsvHelper;
 using CsvHelper.Configuration;
 using NLog;
 using System.Globalization;

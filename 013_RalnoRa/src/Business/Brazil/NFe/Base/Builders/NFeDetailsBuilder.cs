@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Business.Brazil.FiscalTables;
 using RalnoRa.Business.Brazil.NFe.Enum;
-using RalnoRa.Business.Brazil.NFe.Exception;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;

@@ -117,7 +117,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             Payment payment = new()
             {
                 vPag = GetFormatedVPag(invoicePaymentDetail),
-                tPag = fiscalPaymentMethod.ToCode()
+                tPag = fiscalPaymentMethod.ToCode().FromXmlValue<TNFeInfNFePagDetPagTPag>()
             };
 
             // For a return of goods, the amount and type are overwritten with zero and
@@ -125,7 +125,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             if (_salesDocument.IsReturnOfGoods)
             {
                 payment.vPag = FiscalFormatHelper.ToXmlDecimal(0);
-                payment.tPag = FiscalPaymentMethod.WithoutPayment.ToCode();
+                payment.tPag = FiscalPaymentMethod.WithoutPayment.ToCode().FromXmlValue<TNFeInfNFePagDetPagTPag>();
             }
 
             TNFeInfNFePagDetPagCard cardPayment = GetCardPayment(fiscalPaymentMethod, invoicePaymentDetail);
@@ -140,7 +140,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
 
             // Compared on the emitted code rather than the enum value, so it also applies when a
             // BrPaymentTypeId maps directly to Others.
-            if (payment.tPag == FiscalPaymentMethod.Others.ToCode())
+            if (payment.tPag == FiscalPaymentMethod.Others.ToCode().FromXmlValue<TNFeInfNFePagDetPagTPag>())
             {
                 payment.xPag = PaymentType.BrPaymentTypeDescription;
                 payment.xPagSpecified = true;
@@ -169,7 +169,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
 
             // Pix-like methods get a card group with tpIntegra Item2 even without a brand. In that
             // case tBand is left null and not specified.
-            bool isPixPayment = fiscalPaymentMethod == FiscalPaymentMethod.InstantPayment || fiscalPaymentMethod == FiscalPaymentMethod.PixStatic || fiscalPaymentMethod == FiscalPaymentMethod.PixDynamic;
+            bool isPixPayment = fiscalPaymentMethod == FiscalPaymentMethod.PixAutomatic || fiscalPaymentMethod == FiscalPaymentMethod.PixStatic || fiscalPaymentMethod == FiscalPaymentMethod.PixDynamic;
             bool hasPaymentTypeProviderSet = PaymentType.BrPaymentTypeProviderId != 0;
 
             if (!isPixPayment && !hasPaymentTypeProviderSet)
@@ -374,7 +374,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             return new Payment()
             {
                 vPag = FiscalFormatHelper.ToXmlDecimal(0),
-                tPag = ((FiscalPaymentMethod)_salesDocument.PaymentType.BrPaymentTypeId).ToCode()
+                tPag = ((FiscalPaymentMethod)_salesDocument.PaymentType.BrPaymentTypeId).ToCode().FromXmlValue<TNFeInfNFePagDetPagTPag>()
             };
         }
         

@@ -25,6 +25,8 @@ namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
         Item12 = 12,
         [XmlEnum("13")]
         Item13 = 13,
+        [XmlEnum("14")]
+        Item14 = 14,
         [XmlEnum("15")]
         Item15 = 15,
         [XmlEnum("16")]
@@ -37,6 +39,14 @@ namespace RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4
         Item19 = 19,
         [XmlEnum("20")]
         Item20 = 20,
+        [XmlEnum("21")]
+        Item21 = 21,
+        [XmlEnum("22")]
+        Item22 = 22,
+        [XmlEnum("23")]
+        Item23 = 23,
+        [XmlEnum("24")]
+        Item24 = 24,
         [XmlEnum("90")]
         Item90 = 90,
         [XmlEnum("99")]
