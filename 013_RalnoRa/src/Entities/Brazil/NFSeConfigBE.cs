@@ -75,6 +75,7 @@ namespace RalnoRa.Entities.Brazil
                 this._im = deserialized.IM;
                 this.sendMonthlyExtract = deserialized.SendMonthlyExtract;
                 this.sendWeeklyExtract = deserialized.SendWeeklyExtract;
+                this.ServiceUrl = deserialized.ServiceUrl;
                 return true;
             }
             return false;

@@ -14,7 +14,6 @@ using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryMerchant;
 using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
 using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryMenu;
 using RalnoRa.Entities.Brazil.Keeta;
-using RalnoRa.Entities.DataBaseView;
 using RalnoRa.Entities.AirMenu;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
@@ -23,8 +22,6 @@ using RalnoRa.Data;
 using System.Net.Http;
 using Microsoft.AspNetCore.Http;
 using System.Web;
-using RalnoRa.Entities.PizzaRules;
-using RalnoRa.Business.Brazil.Keeta.Classes.UploadMenu;
 using RalnoRa.Business.Brazil.OpenDelivery;
 
 namespace RalnoRa.Business.Brazil.OpenDelivery

@@ -2,6 +2,7 @@ using System.Security.Cryptography.Xml;
 using System.Xml;
 using System.Xml.Serialization;
 using RalnoRa.Entities.Brazil.NFCe.Elements;
+using RalnoRa.Entities.Brazil.NFCe.Services.ServiceBase;
 using RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4;
 using RalnoRa.Entities.Brazil.NFSe.SchemaClasses.SP;
 using RalnoRa.Utils;
@@ -22,6 +23,23 @@ namespace RalnoRa.Entities.Brazil.NFSe.Messages
         public override string DestinationAddress
         {
             get { return GlobalVars.GlobalNfseConfig?.ServiceUrl; }
+        }
+
+        /// <summary>
+        /// Sends the lot to the city's lot service (EnvioLoteRPS) and returns its answer
+        /// (RetornoEnvioLoteRPS), or null when none came.
+        /// </summary>
+        public override string Send()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(ToXMLString());
+            var reply = NFeServiceFactory.CreateNFSeService(DestinationAddress, Certificate, Timeout,
+                "http://www.prefeitura.sp.gov.br/nfe/ws/envioLoteRPS", "EnvioLoteRPSRequest", "RetornoXML").Execute(doc);
+            if (reply == null)
+            {
+                return null;
+            }
+            return reply.FirstChild is XmlElement ? reply.InnerXml : reply.InnerText;
         }
 
         public override PedidoEnvioLoteRPS ToBasic()
