@@ -1,8 +1,11 @@
+using System;
+
 namespace RalnoRa.Business
 {
     /// <summary>
-    /// Identifies the stock of one batch: the item, the batch key and the item attribute (size,
-    /// colour...). Compared with <see cref="BatchStockKeyComparer"/>.
+    /// Identifies the stock of one batch: the item, the batch key, the item attribute (size,
+    /// colour...), the warehouse and the origin line whose document moved it. Compared with
+    /// <see cref="BatchStockKeyComparer"/>.
     /// </summary>
     public class BatchStockKey
     {
@@ -13,6 +16,11 @@ namespace RalnoRa.Business
 
         /// <summary>Attribute code; null and empty are the same (no attribute).</summary>
         public string AttributeKey { get; set; }
+
+        public int Warehouse { get; set; }
+
+        /// <summary>The stock-moving origin line the batch was taken from; Guid.Empty when none.</summary>
+        public Guid OriginBodyGuid { get; set; }
 
         public BatchStockKey()
         {

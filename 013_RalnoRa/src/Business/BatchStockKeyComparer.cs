@@ -4,7 +4,8 @@ using System.Collections.Generic;
 namespace RalnoRa.Business
 {
     /// <summary>
-    /// Two batch keys are the same batch when item, batch key and attribute match; keys compare
+    /// Two batch keys are the same batch when item, batch key, attribute, warehouse and origin line
+    /// match; keys compare
     /// case-insensitively and trimmed (item codes are typed by users), and a null attribute equals
     /// an empty one.
     /// </summary>
@@ -23,7 +24,9 @@ namespace RalnoRa.Business
                 return false;
             return Normalize(x.ItemKeyId) == Normalize(y.ItemKeyId)
                 && Normalize(x.KeyId) == Normalize(y.KeyId)
-                && Normalize(x.AttributeKey) == Normalize(y.AttributeKey);
+                && Normalize(x.AttributeKey) == Normalize(y.AttributeKey)
+                && x.Warehouse == y.Warehouse
+                && x.OriginBodyGuid == y.OriginBodyGuid;
         }
 
         public int GetHashCode(BatchStockKey obj)
@@ -35,6 +38,8 @@ namespace RalnoRa.Business
                 int hash = StringComparer.Ordinal.GetHashCode(Normalize(obj.ItemKeyId));
                 hash = hash * 31 + StringComparer.Ordinal.GetHashCode(Normalize(obj.KeyId));
                 hash = hash * 31 + StringComparer.Ordinal.GetHashCode(Normalize(obj.AttributeKey));
+                hash = hash * 31 + obj.Warehouse;
+                hash = hash * 31 + obj.OriginBodyGuid.GetHashCode();
                 return hash;
             }
         }

@@ -252,6 +252,7 @@ namespace RalnoRa.Business
         {
             ValidatePermission();
             ValidateDocumentSetup();
+            ValidateProgramLine();
 
             if (!ValidatePayment())
                 return false;
@@ -277,6 +278,7 @@ namespace RalnoRa.Business
                 ValidateSpanishRectifyingInvoice();
 
             ValidateEntity();
+            ValidateTaxPointDate();
 
             return ValidateCredit();
         }
@@ -308,6 +310,38 @@ namespace RalnoRa.Business
 
             if (_document.TypeEntity.MandatoryExtraReference && string.IsNullOrWhiteSpace(_document.ExtraDocReference))
                 Refuse(Language.Translate(39420));
+        }
+
+        /// <summary>
+        /// A program whose licence has run out to the free version issues no sales, unless the
+        /// caller skips the program check.
+        /// </summary>
+        private void ValidateProgramLine()
+        {
+            if (_properties.ValidateProgram && IsSale && SolroMex.XDProgramLine == XDProgLine.XDExpired
+                && SolroMex.XDActualProgramLine == XDProgLine.FreeVersion)
+                Refuse(Language.Translate(34140));
+        }
+
+        /// <summary>
+        /// On documents that move available stock, the earliest ingoing line of normal behaviour
+        /// may not be dated on or before an inventory that is already counted.
+        /// </summary>
+        private void ValidateTaxPointDate()
+        {
+            var type = _document.TypeEntity;
+            if (type.StockFlow == (int)StockFlow.none || type.StockBehaviour != (int)StockBehaviour.Available)
+                return;
+
+            DateTime minTaxPointDate = DateTime.MaxValue;
+            foreach (var detail in _document.Details)
+            {
+                if (detail.StockFlow == StockFlow.ingoing && detail.StockBehavior == StockBehaviour.Available && detail.TaxPointDate < minTaxPointDate)
+                    minTaxPointDate = detail.TaxPointDate;
+            }
+
+            if (minTaxPointDate != DateTime.MaxValue && new ItemStockProvider(_context).HasPosteriorInventories(minTaxPointDate))
+                Refuse(Language.Translate(34172));
         }
 
         /// <summary>

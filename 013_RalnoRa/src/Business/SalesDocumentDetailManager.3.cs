@@ -163,7 +163,7 @@ namespace RalnoRa.Business
                 if (_documentManager.IsSale && _documentManager.CurrentDocument.TypeEntity.CashierFlow != (int)DocumentTypeCashierFlow.ForceClosure)
                 {
                     if (!fromScale && !_detail.DiscountSetByUser)
-                        ApplyCampaign(_detail.Item, _detail);
+                        ApplyCampaign(_detail.Item, _detail, true);
                 }
 
                 return true;
@@ -375,7 +375,7 @@ namespace RalnoRa.Business
             var created = true;
             var itemBatchProvider = new ItemBatchProvider(_currentDb);
             var attributeCode = ItemAttributeElement.GetKey(_detail.AttributesInfo?.Attributes);
-            var batch = itemBatchProvider.Get(value, _detail.ItemKeyId, attributeCode);
+            var batch = itemBatchProvider.Get(value, _detail.ItemKeyId, attributeCode, 0);
 
             _detail.Batches = _detail.Batches ?? new List<ItemBatch>();
 
@@ -441,7 +441,7 @@ namespace RalnoRa.Business
 
             var provider = new ItemSerialNumberProvider(_currentDb);
             var attributeCode = ItemAttributeElement.GetKey(_detail.AttributesInfo?.Attributes);
-            var serial = provider.Get(value, 1, _detail.ItemKeyId, attributeCode, Guid.Empty);
+            var serial = provider.Get(value, 1, _detail.ItemKeyId, attributeCode, Guid.Empty, 0);
 
             // An unknown serial number is created for this item, variant and origin warehouse; a
             // known one gets the origin warehouse.
@@ -832,7 +832,7 @@ namespace RalnoRa.Business
 
                 if (UpdateDiscountAmount(detail, discountAmount))
                 {
-                    UpdateDetailTotals(detail, recalcNetTotalAmount: true, recalcNetUnitPrice: false);
+                    UpdateDetailTotals(detail, true);
                 }
             }
 

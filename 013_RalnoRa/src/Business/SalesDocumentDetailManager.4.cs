@@ -13,6 +13,14 @@ namespace RalnoRa.Business
     public partial class SalesDocumentDetailManager : DocumentDetailManager, IDisposable
     {
         /// <summary>
+        /// The price is read as gross or net by the document's price mode.
+        /// </summary>
+        private FunctionResponse SetUnitPrice(SalesDocumentDetail detail, decimal unitPrice, bool forceUpdate, bool validate)
+        {
+            return SetUnitPrice(detail, unitPrice, forceUpdate, validate, _documentManager.CurrentDocument.HasTaxIncludedPrices);
+        }
+
+        /// <summary>
         ///     Recebe o preco a definir e verifica se é para atualizar as linhas do detalhe
         ///     e para validar se o preço é >= 0
         /// </summary>
@@ -181,7 +189,7 @@ namespace RalnoRa.Business
             // An existing percentage discount is reapplied so it follows the new price. Otherwise
             // the totals are recalculated directly.
             if (_detail.DiscountPercent.TotalPercentage > 0)
-                SetTotalDiscountPercentage(_detail, _detail.DiscountPercent.TotalPercentage, true);
+                SetTotalDiscountPercentage(_detail, _detail.DiscountPercent.TotalPercentage, true, false);
             else
                 UpdateTotals();
 
@@ -211,7 +219,7 @@ namespace RalnoRa.Business
                 AdvancedDiscountDetailSetup();
 
                 if (_detail.DiscountPercent.TotalPercentage > 0)
-                    SetTotalDiscountPercentage(_detail, _detail.DiscountPercent.TotalPercentage, true);
+                    SetTotalDiscountPercentage(_detail, _detail.DiscountPercent.TotalPercentage, true, false);
                 else
                     UpdateTotals();
             }

@@ -2,16 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using RalnoRa.Data.Sales;
-using RalnoRa.Data.Stock;
 using RalnoRa.Entities;
 using RalnoRa.License;
-using RalnoRa.Services.Administration.ItemTypes;
-using RalnoRa.Services.Sales;
-using RalnoRa.Services.UserManagement;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Settings;
 
 namespace RalnoRa.Business
 {
@@ -35,7 +29,7 @@ namespace RalnoRa.Business
             {
                 if (notify)
                 {
-                    response.ShowErrorMessage(showOnlyLastMsg: true);
+                    response.ShowErrorMessage(true);
                 }
                 return false;
             }
@@ -270,11 +264,11 @@ namespace RalnoRa.Business
                                 }
                             }
                         }
-                        batchResponse = _documentManager.HandleBatch(documentDetailItem: masterAndComponentsDetails, fromHappyOffer: false, issameType: false, useAutoFill: true, releaseStock: false);
+                        batchResponse = _documentManager.HandleBatch(masterAndComponentsDetails, autoFill: true);
                     }
                     else
                     {
-                        batchResponse = _documentManager.HandleBatch(documentDetailItem: new List<DocumentDetail>(detail.Components), fromHappyOffer: false, issameType: false, useAutoFill: false, releaseStock: false);
+                        batchResponse = _documentManager.HandleBatch(new List<DocumentDetail>(detail.Components));
                     }
 
                     FunctionResponse serialNumberResponse = new FunctionResponse(true);
@@ -282,7 +276,7 @@ namespace RalnoRa.Business
                     {
                         // Serial numbers are asked for only after the batches succeed. A failure
                         // in either resets a new line and fails validation.
-                        serialNumberResponse = _documentManager.HandleSerialNumber(new List<DocumentDetail>(detail.Components), fromHappyOffer: false, useAutoFill: true, releaseStock: false);
+                        serialNumberResponse = _documentManager.HandleSerialNumber(new List<DocumentDetail>(detail.Components));
                     }
 
                     if (!batchResponse.Success || !serialNumberResponse.Success)
@@ -300,7 +294,7 @@ namespace RalnoRa.Business
         {
             var response = new FunctionResponse(true);
             // Requere armazém destino nos documentos de Transferência de Existências
-            if (stockFlow == tblDocument.StockMove)
+            if (stockFlow == (int)StockFlow.transfer)
             {
                 // Both checks can append errors. With origin and destination both 0, both messages
                 // are added.
@@ -672,7 +666,7 @@ namespace RalnoRa.Business
             if (!_documentManager.IsSale || _documentManager.CurrentDocument.TypeEntity.CashierFlow == 2 || mergeDetail.DiscountSetByUser || !ApplyCampaign(mergeDetail.Item, mergeDetail, true))
             {
                 // Aplicar desconto existente (global ou de linha)
-                SetTotalDiscountPercentage(mergeDetail, mergeDetail.DiscountPercent.TotalPercentage, ignoreDiscountLimit: true);
+                SetTotalDiscountPercentage(mergeDetail, mergeDetail.DiscountPercent.TotalPercentage, true, false);
             }
 
             UpdateDetailTotals(mergeDetail, false, false);
@@ -783,11 +777,11 @@ namespace RalnoRa.Business
                 {
                     if (RequestBatchUseAutoFill(detail))
                     {
-                        response = _documentManager.HandleBatch(documentDetailItem: new List<DocumentDetail>(_documentManager.CurrentDocument.Details), fromHappyOffer: false, issameType: false, useAutoFill: true, releaseStock: false);
+                        response = _documentManager.HandleBatch(new List<DocumentDetail>(_documentManager.CurrentDocument.Details), autoFill: true);
                     }
                     else
                     {
-                        response = _documentManager.HandleBatch(documentDetailItem: new List<DocumentDetail> { detail }, fromHappyOffer: false, issameType: false, useAutoFill: false, releaseStock: false);
+                        response = _documentManager.HandleBatch(new List<DocumentDetail> { detail });
                     }
                 }
             }
@@ -808,7 +802,7 @@ namespace RalnoRa.Business
         {
             // Auto-fill applies only to stock-exit documents that do not force the batch prompt,
             // for entry-and-exit batch types set to auto-fill.
-            return _documentManager.CurrentDocument.TypeEntity.StockFlow == tblDocument.StockExitValue && // S
+            return _documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing && // S
                    _documentManager.CurrentDocument.TypeEntity.ForceAskBatches == false && //AskBatch
                    detail.Item.BatchType.UseAutoFill && // UtilizaAutoPreenchimento
                    detail.Item.BatchType.MovementType == ItemMovementType.EntryAndExit; // MovEnt

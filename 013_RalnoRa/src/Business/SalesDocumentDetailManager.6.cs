@@ -705,6 +705,14 @@ namespace RalnoRa.Business
             return ValidateDetailStock(detail, false, false, temporaryDetails);
         }
 
+        /// <summary>
+        /// Validates the item stock, telling the user about a shortage when notify is set
+        /// </summary>
+        public bool ValidateDetailStock(SalesDocumentDetail detail, bool notify, bool reloadStockData = false)
+        {
+            return ValidateDetailStock(detail, notify, reloadStockData, null);
+        }
+
         // Validation of stock carried out on a per item basis        
         private bool OnItemStockWarning(ItemBE item, WarehouseBE warehouse, ItemStock currentStock, bool isRestockWarning, decimal minimumQuantity, StockBehaviour stockBehaviour, bool handleAlternative)
         {

@@ -7,7 +7,6 @@ using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.ConfigurationManager;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Exceptions;
 using RalnoRa.Framework;
@@ -293,7 +292,7 @@ namespace RalnoRa.Business
 			{
 				// Init gives a fresh _detail for every attribute combination. The tax code is
 				// written onto the item before SetItem so the line is built with it.
-				this.Init(isImport: false, commit: false);
+				this.Init(AddToHeader: false);
 
 				ItemDetailAdditionFlags flags = ItemDetailAdditionFlags.validate |
 					ItemDetailAdditionFlags.validateStock |
@@ -303,7 +302,7 @@ namespace RalnoRa.Business
 					ItemDetailAdditionFlags.IsAttributeItem;
 				newDetail.Item.Tax1 = taxCodeId;
 				SetItem(newDetail.Item, newDetail.AttributesInfo.Attributes, flags);
-				SetQuantity(newDetail.Quantity, validateStock: true, stockUpdate: true);
+				SetQuantity(newDetail.Quantity, validateStock: true, force: true);
 				// Reset after SetQuantity, which validated stock for this single line.
 				_detail.StockWasValidated = false;
 				if (_detail.ObjectStatus != ObjectStatus.ItemOfferOrDiscount)
@@ -473,7 +472,7 @@ namespace RalnoRa.Business
 							// unless it is zero or negative.
 							if (!_detail.Item.QuantityFromBalance || _detail.Quantity <= 0)
 							{
-								SetQuantity(quantity, validateStock: false, stockUpdate: true);
+								SetQuantity(quantity, validateStock: false, force: true);
 							}
 
 							SalesDocumentDetail oldDetail;
@@ -573,7 +572,7 @@ namespace RalnoRa.Business
 								quantity = currentDetail.VolumeCount;
 							}
 
-							SetQuantity(quantity, validateStock: false, stockUpdate: true);
+							SetQuantity(quantity, validateStock: false, force: true);
 							// A formula that yields null prices the eco-tax line at 0.
 							SetNetPrice(result.GetValueOrDefault());
 							// The eco-tax line is tied to its parent by ParentGuid and the
@@ -660,7 +659,7 @@ namespace RalnoRa.Business
 						totalStock.LastEntrance = item.LastEntrance;
 						totalStock.LastCostPrice = item.LastCostPrice;
 					}
-					totalStock.LastExit = totalStock.LastExit.Max(item.LastExit);
+					totalStock.LastExit = totalStock.LastExit.MaxDate(item.LastExit);
 				}
 				warehousesStock.Insert(0, totalStock);
 				return warehousesStock;
@@ -732,7 +731,7 @@ namespace RalnoRa.Business
 					canEdit = CanEditTotalDiscountPercent();
 					break;
 				case "TaxPointDate":
-					canEdit = _documentManager.CanChangeDetailDate(_detail);
+					canEdit = _documentManager.CanChangeDetailDate(_detail, false, true);
 					break;
 				// Field names not listed are editable.
 				default:
@@ -895,7 +894,7 @@ namespace RalnoRa.Business
 				// Otherwise the quantity is asked for manually.
 				if (!string.IsNullOrEmpty(IniFile.TerminalConfiguration.TradeBalancePort) || IniFile.TerminalConfiguration.TradeBalanceDriver == (int)WeighingScaleManager.ScaleDriver.MercuryAPIScale)
 				{
-					StringUtils.TryGetDecimal(new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, stabilizingReadings: 3), out quantity);
+					StringUtils.TryGetDecimal(new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, 3), out quantity);
 					// The item's kerb weight is subtracted and the result clamped at 0, then
 					// rounded to the document's quantity decimals. Example: 1.2345 read, 0.0500
 					// kerb and 3 places give 1.185.

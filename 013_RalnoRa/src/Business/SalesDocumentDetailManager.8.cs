@@ -31,7 +31,7 @@ namespace RalnoRa.Business
             {
                 new MessageOption(option1),
                 new MessageOption(Language.Translate(38432))
-            }, (string)null);
+            }, null);
             if (option2 != null && option2.Option == option1)
                 value = this.GetScaleWeight(item);
             return value;

@@ -7,7 +7,6 @@ using RalnoRa.Data;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Constants;
 using static RalnoRa.Entities.CommonStructures;
 
 namespace RalnoRa.Business
@@ -498,7 +497,7 @@ namespace RalnoRa.Business
                         // Restaurantes e Bares devem escolher a taxa consoante zona mesa
                         if (SolroMex.XDProgram == License.XDProg.Restaurant || SolroMex.XDProgram == License.XDProg.Bar)
                         {
-                            var zone = BoardZoneBO.GetInstance().GetZoneEntity(_documentManager.CurrentDocument.Table, true);
+                            var zone = BoardZoneBO.GetInstance().GetZoneEntity(_documentManager.CurrentDocument.Table);
                             if (zone != null && zone.UseAlternativeTax)
                             {
                                 // The returned id is the tax group's TaxCodeId, not the
@@ -561,7 +560,7 @@ namespace RalnoRa.Business
                                 Item = itemClone,
                                 TaxIncluded = taxIncluded,
                                 PriceLine = GetPriceLine(_detail),
-                                DetailManager = _documentManager.GetNewDetailManager(),
+                                DetailManager = _documentManager.GetNewDetailManager(false),
                                 Manager = _documentManager,
                                 ItemSupplierData = _documentManager.ItemSupplierData
                             };

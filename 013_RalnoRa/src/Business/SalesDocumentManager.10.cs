@@ -7,9 +7,7 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Data;
-using Bukimedia.PrestaSharp;
 using NLog;
-using RalnoRa.Utils.OrderImport;
 using RalnoRa.Entities.Brazil.NFCe.Elements.v4;
 
 namespace RalnoRa.Business
@@ -540,7 +538,7 @@ namespace RalnoRa.Business
                     {
                         current = details[i];
                         current.ChildDetails.Clear();
-                        _detailManager.HandleEcotaxes(current);
+                        _detailManager.HandleEcotaxes(current, false);
                         for (var j = 0; j < current.ChildDetails.Count; j++)
                         {
                             current.ChildDetails[j].State = DetailStateType.Edit;

@@ -4,7 +4,6 @@ namespace RalnoRa.Business
     using System.Collections.Generic;
     using RalnoRa.Data;
     using RalnoRa.Entities;
-    using RalnoRa.Entities.Payments;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;

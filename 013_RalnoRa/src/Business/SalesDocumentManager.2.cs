@@ -96,7 +96,7 @@ namespace RalnoRa.Business
 
             if (_document.TypeEntity.DocumentType == (int)EDocumentType.Sales)
             {
-                _document.ExtraInfo.IsPublicEntity = tempCustomer.HoldingTaxType == HoldingTaxTypes.Public;
+                _document.ExtraInfo.IsPublicEntity = tempCustomer.HoldingTaxType == (int)HoldingTaxTypes.Public;
                 if (tempCustomer.RelatedEntity != null &&
                     _document.ExtraInfo != null && tempCustomer.RelatedEntity.IsCustomer)
                 {

@@ -8,7 +8,6 @@ using RalnoRa.Framework;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using static RalnoRa.Entities.CommonStructures;
-using RalnoRa.Entities.EF.AppServer;
 
 namespace RalnoRa.Business
 {

@@ -585,7 +585,7 @@ namespace RalnoRa.Business
         public FunctionResponse ValidateTaxFree()
         {
             var taxFreeManager = new TaxFreeManager(_context);
-            var response = taxFreeManager.ValidateTaxFree(_document, _taxFreeSettings, this);
+            var response = taxFreeManager.ValidateTaxFree((SalesDocument)_document, _taxFreeSettings, this);
 
             if (response.Success)
             {
@@ -600,7 +600,7 @@ namespace RalnoRa.Business
         private void GenerateTaxFree()
         {
             var taxFreeManager = new TaxFreeManager(_context);
-            taxFreeManager.GenerateTaxFree(_document, _taxFreeSettings, this);
+            taxFreeManager.GenerateTaxFree((SalesDocument)_document, _taxFreeSettings, this);
         }
 
         #endregion
@@ -615,7 +615,7 @@ namespace RalnoRa.Business
                 // 1-based row number, so later lines are not checked.
                 if (!_document.Details[i].StockWasValidated && !_detailManager.ValidateDetailStock(_document.Details[i], false, true, null))
                 {
-                    throw new DocumentValidationException(Language.Translate(PhraseId: 39173, ReplaceArgs: new[] { (i + 1).ToString(), _document.Details[i].ItemKeyId.ToUpper() }));
+                    throw new DocumentValidationException(Language.Translate(PhraseId: 39173, args: new[] { (i + 1).ToString(), _document.Details[i].ItemKeyId.ToUpper() }));
                 }
             }
             return true;
@@ -790,14 +790,14 @@ namespace RalnoRa.Business
                 throw new DocumentValidationException("O número do documento é diferente do número original. Recarregue o documento e volte a tentar.");
             }
 
-            var result = provider.Save(_document);
+            var result = provider.Save(_document, false);
             // Counters are touched only when the document was fiscalized. The lock is released
             // whether or not the counters needed saving.
             if (wasFiscalized && counters != null)
             {
                 if (counterToUpdate)
                 {
-                    counterProvider.Save(counters);
+                    counterProvider.Save(counters, false);
                 }
                 counterProvider.UnlockCounter(_document.Type, _document.Series);
             }

@@ -5,7 +5,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Exceptions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.ATCUD;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business

@@ -6,9 +6,7 @@ using System.Xml.Serialization;
 
 using RalnoRa.Entities;
 using RalnoRa.Data;
-using RalnoRa.Data.Exceptions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Xml;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Business

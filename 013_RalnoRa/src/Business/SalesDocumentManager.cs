@@ -233,6 +233,44 @@ namespace RalnoRa.Business
             }
         }
 
+        /// <summary>
+        /// The salesman the point of sale shows: the document's, or else the logged-in user, who
+        /// becomes the salesman when the document is validated.
+        /// </summary>
+        public int SalesmanIdPos
+        {
+            get
+            {
+                if (SalesmanId != 0 || RalnoRa.Framework.SystemSettings.CurrentUser == null)
+                {
+                    return SalesmanId;
+                }
+                return RalnoRa.Framework.SystemSettings.CurrentUser.Id;
+            }
+        }
+
+        public string SalesmanNamePos
+        {
+            get
+            {
+                if (_document != null && _document.SalesMan != null)
+                {
+                    return _document.SalesMan.Name;
+                }
+                return RalnoRa.Framework.SystemSettings.CurrentUser?.Name ?? string.Empty;
+            }
+        }
+
+        public System.Drawing.Bitmap SalesmanPhoto
+        {
+            get { return _document?.SalesMan?.Picture; }
+        }
+
+        public System.Drawing.Bitmap CustomerPhoto
+        {
+            get { return _document?.Entity?.Picture; }
+        }
+
         public int CloseUserId
         {
             get
@@ -523,6 +561,18 @@ namespace RalnoRa.Business
             get
             {
                 return DocType == RalnoRa.Entities.EDocumentType.Purchase;
+            }
+        }
+
+        /// <summary>
+        /// Unknown item codes on purchase documents become new items, built from the configured
+        /// entity model, when item auto-creation is switched on.
+        /// </summary>
+        public bool AllowItemAutoCreation
+        {
+            get
+            {
+                return IsPurchase && GlobalVars.GlobalXConfigBE.OtherConfigurations.ItemAutoCreationSettings.Active;
             }
         }
 

@@ -21,6 +21,15 @@ namespace RalnoRa.Business
     /// </summary>
     public class WeighingScaleManager
     {
+        /// <summary>
+        /// Checkout scale drivers by the number kept in the terminal's TradeBalanceDriver.
+        /// </summary>
+        public enum ScaleDriver
+        {
+            /// <summary>Read through the generic scale configuration; needs no serial port.</summary>
+            MercuryAPIScale = 30
+        }
+
         public string ReadWeight(int type,int attempts, decimal itemPrice = 0)
         {
             string weight;

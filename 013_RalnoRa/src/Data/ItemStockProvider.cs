@@ -460,6 +460,36 @@ namespace RalnoRa.Data
 
             return list;
         }
+        /// <summary>
+        /// The stock of an item variant in each warehouse that holds a row of it, with the
+        /// warehouse description.
+        /// </summary>
+        public List<ItemStock> GetAll(string itemKeyId, List<ItemAttributeElement> attributes)
+        {
+            string query = "SELECT s.*, w.Description AS WarehouseDescription FROM " + _tableName + " AS s" +
+                " LEFT JOIN XConfigWarehouses AS w ON w.id = s." + c_WarehouseId +
+                " WHERE s." + c_ItemKeyId + "=@p_itemKeyId AND s.AttributeCode=@p_attributeCode ORDER BY s." + c_WarehouseId + ";";
+            DbParameter[] param = new DbParameter[2];
+            param[0] = _currentDb.CreateParameter("@p_itemKeyId", itemKeyId);
+            param[1] = _currentDb.CreateParameter("@p_attributeCode", ItemAttributeElement.GetKey(attributes) ?? string.Empty);
+
+            return GetFromDataTable(query, true, param);
+        }
+
+        private List<ItemStock> GetFromDataTable(string query, bool readWarehouse, params DbParameter[] param)
+        {
+            List<ItemStock> list = new List<ItemStock>();
+            DataTable dt = _currentDb.GetDataTable(query, param);
+            if (dt != null)
+            {
+                foreach (DataRow row in dt.Rows)
+                {
+                    list.Add(GetFromDataRow(row, readWarehouse));
+                }
+            }
+            return list;
+        }
+
         public Dictionary<string, ItemStock> GetAllForWarehouse(int WarehouseId)
         {
             // Keys compare case-insensitively.

@@ -177,7 +177,7 @@ namespace RalnoRa.Data
                         // Package lines never enter the tax summary. A line with children
                         // contributes its children's taxes instead of its own, so no amount is
                         // counted twice.
-                        if (body.ItemType == (int)enumItemType.Package) continue;
+                        if (body.ItemType == (int)ItemType.ReturnablePackage) continue;
                         List<DocumentBodyBE> bodyDetails = new List<DocumentBodyBE>();
                         if (body.ChildList != null && body.ChildList.Count > 0) 
                             bodyDetails.AddRange(body.ChildList);
@@ -405,7 +405,7 @@ namespace RalnoRa.Data
                                 detail.ListItemSerialNumber = docSerialNumbers[detail.Guid];
                             if (docItemsIssue.ContainsKey(detail.Guid))
                                 detail.ItemIssues = docItemsIssue[detail.Guid];
-                            if (detail.Item.ItemType == (int)enumItemType.Kit && detail.HasComponents)
+                            if (detail.Item.ItemType == (int)ItemType.Composite && detail.HasComponents)
                             {
                                 foreach (SalesDocumentDetailComponent component in detail.Components)
                                 {
@@ -508,12 +508,12 @@ namespace RalnoRa.Data
                         }
                         details.Add(detail);
 
-                        if (detail.Item.ItemType == (int)enumItemType.FixedTransportCost)
+                        if (detail.Item.ItemType == (int)ItemType.ShipmentCosts)
                         {
                             document.ShipmentCosts += detail.TotalAmount;
                             document.ShipmentNetCosts += detail.TotalNetAmount;
                         }
-                        else if (detail.Item.ItemType == (int)enumItemType.NonFixedCostDeduction || detail.Item.IsUndeductableEcoTax()) //Taxa ECO não dedutível
+                        else if (detail.Item.ItemType == (int)ItemType.InsuranceDeductible || detail.Item.IsUndeductableEcoTax()) //Taxa ECO não dedutível
                         {
                             // Positive amounts count as additions. Negative ones are added to
                             // deductions as absolute values, so -4.50 adds 4.50 to
@@ -531,7 +531,7 @@ namespace RalnoRa.Data
                             document.GrossTotalNetAmount += Math.Round(detail.Price.NetPrice * detail.Quantity, 2, MidpointRounding.AwayFromZero);
                             document.GrossTotalAmount += Math.Round(detail.Price.TaxIncludedPrice * detail.Quantity, 2, MidpointRounding.AwayFromZero);
                         }
-                        if (detail.Item.ItemType == (int)enumItemType.Advancement)
+                        if (detail.Item.ItemType == (int)ItemType.Advance)
                         {
                             document.AdvancementNetAmount += body.TotalNetAmount;
                             document.AdvancementTaxIncludedAmount += body.Total;

@@ -7,7 +7,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using IcBoxClassLibrary.EDoc.ANAFTypes;
 using RalnoRa.Business;
 using RalnoRa.Utils;
 

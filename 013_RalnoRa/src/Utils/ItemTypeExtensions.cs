@@ -14,6 +14,14 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// Fees charged for the payment method (type 24).
+        /// </summary>
+        public static bool IsPaymentFee(this int itemType)
+        {
+            return itemType == (int)RalnoRa.Entities.ItemTypeEnum.PaymentFee;
+        }
+
+        /// <summary>
         /// Discounts apply to what is sold; not to text lines, headings of pizza and complement
         /// screens, advances, deposits, deductibles, eco taxes or cashier movements.
         /// </summary>

@@ -629,6 +629,19 @@ namespace RalnoRa.Utils {
 
             return Translate(PhraseId);
         }
+
+        /// <summary>
+        /// Phrases named by a text key "XD" followed by the phrase id. A key that names no id
+        /// returns e.g. "XD12:TRANSLATE", as an unknown id does.
+        /// </summary>
+        public string Translate(string phraseKey, params string[] args) {
+            if (phraseKey != null && phraseKey.StartsWith("XD", StringComparison.Ordinal)
+                && int.TryParse(phraseKey.Substring(2), out int phraseId) && this.translationTable.ContainsKey(phraseId)) {
+                return Translate(phraseId, args);
+            }
+
+            return phraseKey + ":TRANSLATE";
+        }
         #endregion
     }
 }

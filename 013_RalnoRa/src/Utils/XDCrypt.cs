@@ -45,8 +45,18 @@ namespace RalnoRa.Utils
         public string GetSignatureHash(DateTime createDate, DateTime systemEntryDate, int number, decimal grossTotal, string previousHash,
             string invoiceType, string series, decimal keyFactor)
         {
+            return GetSignatureHash(createDate, systemEntryDate, number, grossTotal, previousHash, invoiceType, series, keyFactor, SolroMex.DefaultXDProg);
+        }
+
+        /// <summary>
+        /// The same signature made with the key of the given program, e.g. to check a document
+        /// that an earlier version of the program signed.
+        /// </summary>
+        public string GetSignatureHash(DateTime createDate, DateTime systemEntryDate, int number, decimal grossTotal, string previousHash,
+            string invoiceType, string series, decimal keyFactor, XDProg program)
+        {
             string message = BuildMessage(createDate, systemEntryDate, $"{invoiceType} {series}/{number}", grossTotal, previousHash);
-            using (RSA key = ReadProgramKey(SolroMex.DefaultXDProg, true))
+            using (RSA key = ReadProgramKey(program, true))
             {
                 if (key == null)
                 {

@@ -99,44 +99,6 @@ namespace RalnoRa.Business
 
         #endregion
 
-        public FunctionResponse HandleBatch(List<DocumentDetail> details, bool forceShow = false, bool onlyEmpty = false)
-        {
-            List<DocumentDetail> newDetails = CheckBatchMovementType(details, forceShow, onlyEmpty);
-
-            // por defeito validação é success
-            FunctionResponse response = new FunctionResponse() { Success = true };
-            // Validation fails only when lines need batch data and a handler is subscribed.
-            // Without a handler the result stays successful.
-            if (newDetails.Count > 0 && RequestItemBatchInfo != null)
-            {
-                response.Success = false;
-                // Batch data stays editable on a new document or on one that is not a fiscal sale
-                // document.
-                bool allowEdit = _document.IsNew || !_document.IsFiscalSaleDocument(true); //para já é sempre a novo , quando o documento for fiscalizado nao permitir editar
-                // Batch suggestions are offered only on new outgoing documents.
-                bool allowSugestion = _document.TypeEntity.StockFlow == (int)StockFlowType.Outgoing && _document.IsNew; // caso seja saida sugere os dados do lote
-
-                ItemBatchInfoEventArgs args = new ItemBatchInfoEventArgs()
-                {
-                    Details = newDetails,
-                    StockFlow = (StockFlow)_document.TypeEntity.StockFlow,
-                    AllowEdit = allowEdit,
-                    AllowSugestion = allowSugestion
-                };
-
-                RequestItemBatchInfo(this, args);
-
-                // A cancelled dialog leaves the response as a failure.
-                if (!args.Cancel)
-                {
-                    response.Success = true;
-                }
-            }
-
-            return response;
-        }
-
-
         /// <summary>
         /// Ignored stock flow and passive stock behaviour never ask for batch or serial data,
         /// whatever the item's movement type.

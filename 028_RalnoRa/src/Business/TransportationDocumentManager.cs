@@ -24,6 +24,11 @@ namespace RalnoRa.Business
 		public TransportationDocumentManager()
 		{}
 
+		public TransportationDocumentManager(RalnoRa.Data.DbUniversal context)
+		{
+			_provider = new TransportationDocumentProvider(context);
+		}
+
 		public TransportationDocumentProvider Provider
 		{
 			get { return _provider; }

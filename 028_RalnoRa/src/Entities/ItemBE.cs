@@ -732,7 +732,7 @@ namespace RalnoRa.Entities
         [Browsable(false)]
         public BatchType BatchType { get; set; }
         [BrowsableFlags(BrowsableFlagTypes.DefaultNotVisible)]
-        int BatchTypeId { get { if (this.BatchType != null) return this.BatchType.Id; else return 0; } }
+        public int BatchTypeId { get { if (this.BatchType != null) return this.BatchType.Id; else return 0; } }
         [Browsable(false)]
         public SerialNumberType SerialNumberType { get { return _serialNumberType;} set { _serialNumberType = value; } }
         // The setter ignores ids not found in GlobalSerialNumberTypes and leaves the current type

@@ -9,7 +9,7 @@ namespace RalnoRa.Framework
 			return new Date (dt);
 		}
 
-		public static DateTime MinDate(DateTime date1, DateTime date2)
+		public static DateTime MinDate(this DateTime date1, DateTime date2)
 		{
 			// On equal dates the second argument is returned; the value is the same either way.
 			if (date1 < date2)
@@ -17,7 +17,7 @@ namespace RalnoRa.Framework
 			return date2;
 		}
 
-		public static DateTime MaxDate(DateTime date1, DateTime date2)
+		public static DateTime MaxDate(this DateTime date1, DateTime date2)
 		{
 			if (date1 > date2)
 				return date1;

@@ -65,6 +65,20 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// Gives a new item an EAN-13 barcode that starts with the country prefix. With
+        /// generateKeyId the item's key becomes the same code.
+        /// </summary>
+        public static void ProcessBarcodeGeneration(ItemBE item, bool generateKeyId = false)
+        {
+            string barcode = Generate(BarCodeFormat.EAN_13, CountryBarCodePrefix().ToString());
+            item.Barcode = barcode;
+            if (generateKeyId)
+            {
+                item.KeyId = barcode;
+            }
+        }
+
+        /// <summary>
         /// Generate a new barcode based on the specified barcode type and prefix
         /// </summary>
         /// <param name="barcodeType">The barcode type to be generated</param>

@@ -25,6 +25,15 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// The price without tax rounded to the given decimal places. For example, 10 at 23% with
+        /// 2 places gives 8.13.
+        /// </summary>
+        public static decimal CalculateNetPrice(decimal value, decimal tax, int decimalPlaces)
+        {
+            return Math.Round(value / (1 + (tax / 100)), decimalPlaces, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
         /// Função responsável pelo cálculo da margem a partir de dois valores
         /// </summary>
         /// <param name="value1">Custo sem IVA</param>

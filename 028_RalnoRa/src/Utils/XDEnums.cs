@@ -275,7 +275,11 @@ namespace RalnoRa.Utils
         /// <summary>
         /// Uses a literal display text instead of a numeric resource id like the other members.
         /// </summary>
-        [EnumDisplayName("Contrato")] Contract = 19
+        [EnumDisplayName("Contrato")] Contract = 19,
+        /// <summary>
+        /// The surety (deposit) charged on tax-free sales; it is added by the tax-free process only.
+        /// </summary>
+        [EnumDisplayName("Caução")] TaxFreeSurety = 20
     }
 
 	public enum ItemVisibility

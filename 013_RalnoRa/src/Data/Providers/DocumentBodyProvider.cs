@@ -461,7 +461,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
                 whereClause = string.Format("SaleZoneAreaObjectId = {0}", tableNumber);
             }
             string orderBy;
-            if (IniFile.TerminalConfiguration.DocumentSortMode == DocumentSortMenuButtonMode.SortKeyOrderEntryDate)
+            if (IniFile.TerminalConfiguration.DocumentSortMode == (int)DocumentSortMenuButtonMode.SortKeyOrderEntryDate)
             {
                 // In this mode lines are ordered by sort level magnitude, then by group print
                 // order when the level is 0 or 1 (levels outside that range and missing group
@@ -984,7 +984,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
             // text itself contains <<TERMINAL>>.
             string selectQuery = _currentDb.DbType == (int)DatabaseType.MySql ? queryMySql : query;
             selectQuery = selectQuery.Replace("<<SORTMODE>>",
-                IniFile.TerminalConfiguration.DocumentSortMode == DocumentSortMenuButtonMode.SortKeyOrderEntryDate
+                IniFile.TerminalConfiguration.DocumentSortMode == (int)DocumentSortMenuButtonMode.SortKeyOrderEntryDate
                     ? @" Abs(TmpDocumentsBodys<<TERMINAL>>.SortLevel),
     CASE WHEN (TmpDocumentsBodys<<TERMINAL>>.SortLevel > 1 OR TmpDocumentsBodys<<TERMINAL>>.SortLevel < 0) THEN
          CASE
@@ -1180,7 +1180,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
             // Insert order follows the print sort number, then either the description or the
             // original line id.
             moveBodyQuery = moveBodyQuery.Replace("<<SORTMODE>>",
-                IniFile.TerminalConfiguration.DocumentSortMode == DocumentSortMenuButtonMode.SortKeyOrderEntryDate
+                IniFile.TerminalConfiguration.DocumentSortMode == (int)DocumentSortMenuButtonMode.SortKeyOrderEntryDate
                     ? "TmpDocumentsTables.SortNumber, TmpDocumentsTables.ItemDescription"
                     : "TmpDocumentsTables.SortNumber, TmpDocumentsTables.Id ");
 

@@ -1,4 +1,3 @@
-using RalnoRa.Business.Brazil.NFCe.Base;
 using RalnoRa.Business.Brazil.NFe.Base.Enum;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
