@@ -91,6 +91,14 @@ namespace RalnoRa.Business
             return new ResourceProvider<byte[]>(_currentDb).Delete(id);
         }
 
+        /// <summary>
+        /// The same delete, in the form the callers write with the key's type.
+        /// </summary>
+        public bool Delete<T>(Guid id)
+        {
+            return Delete(id);
+        }
+
         /// <summary>Binary-formatter serialization of a content that is not a byte array; null gives null.</summary>
         public static byte[] ObjectToByteArray(object content)
         {

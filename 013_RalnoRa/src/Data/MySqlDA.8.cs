@@ -70,5 +70,40 @@ namespace RalnoRa.Data
         {
             CommonDataAccess.ApplyStock(this);
         }
+
+        public RalnoRa.Entities.Brazil.FiscalTaxesBrazilBE FiscalTaxesBrazilGet(int position, string whereCriteria)
+        {
+            return new Providers.FiscalTaxesBrazilProvider(new DbUniversal(this)).Get(position, whereCriteria);
+        }
+
+        /// <summary>
+        /// Looks the postal code up in the Correios address tables (log_logradouro with its
+        /// neighbourhood and locality; a locality with a single code has it in log_localidade).
+        /// Returns 1 and fills the parts found, or 0 when the code is in neither table.
+        /// </summary>
+        public int FindByCep(int CEP, ref string tipo, ref string logradouro, ref string bairro, ref string cidade)
+        {
+            var parameters = new System.Data.IDbDataParameter[] { new MySqlConnector.MySqlParameter("@p_cep", CEP.ToString("D8")) };
+            System.Data.DataRow row = GetDataRow(@"SELECT l.TLO_TX, l.LOG_NO, b.BAI_NO, c.LOC_NO FROM log_logradouro l
+                LEFT JOIN log_bairro b ON b.BAI_NU = l.BAI_NU_INI LEFT JOIN log_localidade c ON c.LOC_NU = l.LOC_NU
+                WHERE l.CEP = @p_cep LIMIT 1;", parameters);
+            if (row != null)
+            {
+                tipo = row["TLO_TX"].ToString();
+                logradouro = row["LOG_NO"].ToString();
+                bairro = row["BAI_NO"].ToString();
+                cidade = row["LOC_NO"].ToString();
+                return 1;
+            }
+
+            row = GetDataRow("SELECT LOC_NO FROM log_localidade WHERE CEP = @p_cep LIMIT 1;",
+                new System.Data.IDbDataParameter[] { new MySqlConnector.MySqlParameter("@p_cep", CEP.ToString("D8")) });
+            if (row == null)
+            {
+                return 0;
+            }
+            cidade = row["LOC_NO"].ToString();
+            return 1;
+        }
     }
 }

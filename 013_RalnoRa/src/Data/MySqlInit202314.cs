@@ -5,7 +5,7 @@ namespace RalnoRa.Data
     /// <summary>
     /// Upgrade step for version 202314: creates AgtTransactionHistory, CloudwareIntegrationId,
     /// CloudwareIntegrationPayments, DocumentsBodysExtraInfo, EmailConfigurationUsage,
-    /// IcBoxEventLog, ItemAttributeDetails, ItemContractRecord, ManualItemPriceChanges,
+    /// IcBoxEventLog, ItemAttributeDetails, ItemContractDetail, ItemContractRecord, ManualItemPriceChanges,
     /// PersonalDataExportLog, Pixpaymentdetails, Pixtransactions, Teftransactiondetails,
     /// TerminalDocDefaultsConfig, and adds the columns, that the program reads and writes and no
     /// other step makes.
@@ -16,6 +16,9 @@ namespace RalnoRa.Data
 
         public override Dictionary<string, string> GetColumnCreationDictionary()
         {
+            AddDatabaseColumn(new DbInt("XDfree01", "Id", true));
+            AddDatabaseColumn(new DbInt("XDfree02", "Id", true));
+            AddDatabaseColumn(new DbInt("XDfree03", "Id", true));
             AddDatabaseColumn(new DbInt("ItemBatchDetail", "BatchTypeId", true));
             AddDatabaseColumn(new DbVarchar("ItemBatchDetail", "DocumentGuid", 50, true, null));
             AddDatabaseColumn(new DbVarchar("XConfigDocumentsTypes", "DocumentOrder", 255, true, null));
@@ -137,6 +140,14 @@ namespace RalnoRa.Data
                     DetailGuid         VARCHAR(50) NULL,
                     DocumentGuid       VARCHAR(50) NULL,
                     StockAttributeCode VARCHAR(255) NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS ItemContractDetail (
+                    ItemKeyId      VARCHAR(25) NOT NULL,
+                    DetailType     INT(11) NOT NULL DEFAULT 0,
+                    ComponentKeyId VARCHAR(25) NOT NULL,
+                    MaxQuantity    DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    MaxValue       DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    INDEX ItemKeyIdX (ItemKeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS ItemContractRecord (
                     Guid       VARCHAR(50) NULL,

@@ -65,5 +65,10 @@ namespace RalnoRa.Data
         {
             CommonDataAccess.ApplyStock(this);
         }
+
+        public RalnoRa.Entities.Brazil.FiscalTaxesBrazilBE FiscalTaxesBrazilGet(int position, string whereCriteria)
+        {
+            return new Providers.FiscalTaxesBrazilProvider(new DbUniversal(this)).Get(position, whereCriteria);
+        }
     }
 }

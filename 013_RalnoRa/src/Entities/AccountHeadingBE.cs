@@ -5,7 +5,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// A heading (category of income or expense) of business account movements.
     /// </summary>
-    public class AccountHeadingBE
+    public class AccountHeadingBE : ExtendableObject
     {
         public int Id { get; set; }
         public string Name { get; set; }

@@ -5,7 +5,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// A type of business account.
     /// </summary>
-    public class AccountTypeBE
+    public class AccountTypeBE : ExtendableObject
     {
         public int Id { get; set; }
         public string Description { get; set; }

@@ -33,7 +33,7 @@ namespace RalnoRa.Entities
                 return null;
             }
             var wanted = ItemAttributeElement.GetKey(ItemAttributeElement.KeysOrderByAttributeId(elements));
-            return Prices.FirstOrDefault(x => ItemAttributeElement.GetKey(ItemAttributeElement.KeysOrderByAttributeId(ItemAttributeElement.FromKey(x.AttributeCode))) == wanted);
+            return Prices.FirstOrDefault(x => ItemAttributeElement.GetKey(ItemAttributeElement.KeysOrderByAttributeId(ItemAttributeElement.FromKey(x.AttributesKey))) == wanted);
         }
 
         /// <summary>

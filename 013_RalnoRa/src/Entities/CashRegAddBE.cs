@@ -15,7 +15,7 @@ namespace RalnoRa.Entities
         public int MovUser { get; set; }
         public int MovType { get; set; }
         public string MovObs { get; set; }
-        public decimal MovValue { get; set; }
+        public double MovValue { get; set; }
         public int PaymentId { get; set; }
         public int Shift { get; set; }
         public int CurrencyId { get; set; }

@@ -13,7 +13,7 @@ namespace RalnoRa.Business
     /// lines. Each block has its own try/catch, so one failing block is logged and the rest still
     /// run.
     /// </summary>
-    public class DemoDataBO
+    public partial class DemoDataBO
     {
         /// <summary>
         /// Returns an empty list if no script exists for the active database type or reading it

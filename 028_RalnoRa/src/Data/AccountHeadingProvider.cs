@@ -226,7 +226,7 @@ namespace RalnoRa.Data
                     // Passes isNew: false even on insert, so ExtendableObjectDataProvider handles
                     // the extension data as an existing entity. That provider's own handling
                     // decides what this means for a new heading.
-                    EDP.Save(accountHeading, isNew: false);
+                    EDP.Save(accountHeading, ForceInsert: false);
                 }
 
                 _currentDb.ExecuteCommand(sqlInsert, dbParameters);
@@ -263,7 +263,7 @@ namespace RalnoRa.Data
                 if (_currentDb.DbType == DatabaseType.SQLite)
                 {
                     ExtendableObjectDataProvider<AccountHeadingBE> EDP = new ExtendableObjectDataProvider<AccountHeadingBE>(_currentDb);
-                    EDP.Save(accountHeading, isNew: false);
+                    EDP.Save(accountHeading, ForceInsert: false);
                 }
 
                 _currentDb.ExecuteCommand(sqlUpdate, dbParameters);

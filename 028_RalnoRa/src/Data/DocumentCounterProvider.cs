@@ -755,7 +755,7 @@ namespace RalnoRa.Data
 
             // Checksums are enforced only for Portuguese licences. Every other country always
             // passes.
-            if (SolroMex.ClientCountryCode != (int)CommonEnums.CountryCode.Portugal)
+            if (SolroMex.ClientCountryCode != (int)CountryCode.Portugal)
                 return checksumValue;
 
             // A counter at 1 returns the whole-table result from CheckConsistency instead of

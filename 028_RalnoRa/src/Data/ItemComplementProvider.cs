@@ -110,7 +110,7 @@ namespace RalnoRa.Data
                     // to the enum. Other providers may return a different numeric type, so the
                     // value goes through a string and Convert.ToInt32 first; a direct unboxing
                     // cast of the wrong boxed type would throw InvalidCastException.
-                    if (IniFile.DbType == KmDb.POSTGRESQL)
+                    if (IniFile.DbType == DatabaseType.PostgreSQL)
                     {
                         itemComplement.ComplementType = (ComplementType)dataTable.Rows[i]["ComplementType"];
                     }

@@ -557,7 +557,7 @@ namespace RalnoRa.Data
                         _item.BarcodeAttributeMaskId = Convert.ToInt32(_r["BarcodeAttributeMaskId"].ToString());
                     }
                     // Load CompositeDetails, if any
-                    if (_item.ItemType == (int)RalnoRa.Utils.XDItemType.Composto)
+                    if (_item.ItemType == (int)RalnoRa.Utils.ItemType.Composite)
                         _item.CompositeDetails = LoadItemCompositeDetails(_item.KeyId);
                     if (!_r.IsNull("ExpireTimeUnit"))
                     {
@@ -580,7 +580,7 @@ namespace RalnoRa.Data
                         _item.TaxInclude = Convert.ToBoolean(_r["TaxInclude"].ToString());
 
                     // Load ContractDetails, if any
-                    if (_item.ItemType == (int)RalnoRa.Utils.XDItemType.Contrato)
+                    if (_item.ItemType == (int)RalnoRa.Utils.ItemType.Contract)
                         _item.ItemContractDetails = LoadItemContractDetails(_item.KeyId);                    
 
                     // The extendable-object fill runs after all columns have been mapped. It

@@ -4,10 +4,8 @@ using System.Data.Common;
 using RalnoRa;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Data.Utils;
 using RalnoRa.License;
 using RalnoRa.Data.Providers;
-using RalnoRa.Entities.MetadataAttributes;
 
 namespace RalnoRa.Data
 {

@@ -553,7 +553,7 @@ namespace RalnoRa.Data
 
                 if (SolroMex.XDProgram != License.XDProg.XDEnterprise && SolroMex.XDProgram != License.XDProg.XDEnterpriseSL)
                 {
-                    DocumentBodyBO.GetInstance().VerifyDamagedBodiesByCounter(connection);
+                    new DocumentBodyBO(connection).VerifyDamagedBodiesByCounter();
                 }
                 else
                 {

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Business
+{
+    /// <summary>
+    /// The data a new MySQL database is given after its tables: the rows every installation needs
+    /// (standard initialization), the choices of the business model, and the demo's last commands.
+    /// Rows that are already there are kept (INSERT IGNORE), so the lists can run again.
+    /// </summary>
+    public partial class DemoDataBO
+    {
+        private static DemoDataBO _instance;
+
+        public static DemoDataBO GetInstance()
+        {
+            if (_instance == null)
+            {
+                _instance = new DemoDataBO();
+            }
+            return _instance;
+        }
+
+        /// <summary>
+        /// The configuration of IniFile.ConfigID and the terminal IniFile.Terminal, the euro, cash
+        /// payment, series A with the sales documents (invoice FT, simplified invoice FS,
+        /// invoice-receipt FR, credit note NC) and their counters, the VAT rates of mainland
+        /// Portugal, the final consumer (KeyId 0) and the administrator (user 1 of group 1).
+        /// </summary>
+        public List<string> GetStandardInitialization()
+        {
+            string configId = IniFile.ConfigID.ToString(CultureInfo.InvariantCulture);
+            string terminal = IniFile.Terminal.ToString(CultureInfo.InvariantCulture);
+            string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+
+            var commands = new List<string>
+            {
+                "INSERT IGNORE INTO XConfig (Id, DefaultCurrency, DefaultPaymentType, DefaultSerie, InvoiceCounter, OrderCounter, SubTotalCounter, Session, SessionDate, OsDate) " +
+                "VALUES (" + configId + ", 1, 1, 1, 0, 0, 0, 1, '" + now + "', '" + now + "');",
+                "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1);",
+                "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition, KeyId) VALUES (1, 'Euro', 1, '€', 1, 'EUR');",
+                "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange) VALUES (1, 'Numerário', 1);",
+                "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying) VALUES (1, 'A', 0, 0, 0);",
+                "INSERT IGNORE INTO XConfigTaxes (Id, Description, DocumentDescription, Tax, TaxCode) VALUES " +
+                "(1, 'IVA Normal', 'IVA 23%', '23', 'NOR'), (2, 'IVA Intermédio', 'IVA 13%', '13', 'INT'), (3, 'IVA Reduzido', 'IVA 6%', '6', 'RED'), (4, 'Isento', 'Isento', '0', 'ISE');",
+                "INSERT IGNORE INTO UsersGroups (Id, Description) VALUES (1, 'Administradores');",
+                "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, Password) VALUES (1, 'Administrador', 1, 1, '');",
+                "INSERT IGNORE INTO Entities (KeyId, Name, Vat, EntityType, Inactive) VALUES ('0', 'Consumidor Final', '999999990', 0, 0);"
+            };
+
+            string[,] documentTypes =
+            {
+                { "1", "FT", "Fatura", "1", "2", "1" },
+                { "2", "FS", "Fatura Simplificada", "1", "2", "1" },
+                { "3", "FR", "Fatura-Recibo", "1", "2", "1" },
+                { "4", "NC", "Nota de Crédito", "2", "0", "2" }
+            };
+            for (int i = 0; i < documentTypes.GetLength(0); i++)
+            {
+                commands.Add("INSERT IGNORE INTO XConfigDocumentsTypes (Id, KeyId, InvoiceType, Description, DocumentType, CheckingAccountFlow, StockFlow, CashierFlow, EntityType) VALUES (" +
+                             documentTypes[i, 0] + ", '" + documentTypes[i, 1] + "', '" + documentTypes[i, 1] + "', '" + documentTypes[i, 2] + "', " + (int)EDocumentType.Sales + ", " +
+                             documentTypes[i, 3] + ", " + documentTypes[i, 4] + ", " + documentTypes[i, 5] + ", 0);");
+                commands.Add("INSERT INTO XConfigDocumentsCounters (DocumentId, SerieId, Counter) SELECT " + documentTypes[i, 0] + ", 1, 0 FROM DUAL " +
+                             "WHERE NOT EXISTS (SELECT 1 FROM XConfigDocumentsCounters WHERE DocumentId = " + documentTypes[i, 0] + " AND SerieId = 1);");
+            }
+            return commands;
+        }
+
+        /// <summary>
+        /// The 2018 name of GetStandardInitialization.
+        /// </summary>
+        public List<string> GetStandardInitializationMYSQL()
+        {
+            return GetStandardInitialization();
+        }
+
+        /// <summary>
+        /// Records the business model and tax region of the demo (or of the installation) in the
+        /// configuration.
+        /// </summary>
+        public List<string> GetBusinessInitializationMYSQL(DemoDataBE demoData)
+        {
+            return new List<string>
+            {
+                "UPDATE XConfig SET BusinessModel = " + ((int)demoData.BusinessModelDemo).ToString(CultureInfo.InvariantCulture) +
+                ", TaxCountryRegion = '" + EnumDisplayNameOf(demoData.TaxCountryRegion) + "' WHERE Id = " + IniFile.ConfigID.ToString(CultureInfo.InvariantCulture) + ";"
+            };
+        }
+
+        /// <summary>
+        /// The commands of the demo's final script (the "mysql.final" file of its folder), run
+        /// once the demo and the update scripts are in; none when the demo has no such file.
+        /// </summary>
+        public List<string> GetNewDatabaseFinalCommandsMYSQL(DemoDataBE demoData)
+        {
+            var result = new List<string>();
+            string path = System.IO.Path.Combine(Constant.PathDemos, StringUtils.GetClearString(demoData.DemoName ?? string.Empty), "mysql.final");
+            if (!System.IO.File.Exists(path))
+            {
+                return result;
+            }
+            foreach (string line in System.IO.File.ReadAllLines(path))
+            {
+                if (!string.IsNullOrWhiteSpace(line))
+                {
+                    result.Add(line);
+                }
+            }
+            return result;
+        }
+
+        private static string EnumDisplayNameOf(TaxCountryRegion region)
+        {
+            switch (region)
+            {
+                case TaxCountryRegion.PTAC:
+                    return "PT-AC";
+                case TaxCountryRegion.PTMA:
+                    return "PT-MA";
+                default:
+                    return "PT";
+            }
+        }
+    }
+}

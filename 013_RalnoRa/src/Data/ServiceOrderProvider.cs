@@ -1,0 +1,60 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.Data.Common;
+using RalnoRa.Entities;
+
+namespace RalnoRa.Data
+{
+    /// <summary>
+    /// Reads service orders (ServiceOrder) and their lines (ServiceOrderDetails), which
+    /// interventions share.
+    /// </summary>
+    public class ServiceOrderProvider
+    {
+        /// <summary>
+        /// The document type id under which service orders are referenced ("SO").
+        /// </summary>
+        public const int DocumentTypeId = -2;
+
+        private readonly DbUniversal _currentDb;
+
+        public ServiceOrderProvider() : this(Db.CurrentDatabase)
+        {
+        }
+
+        public ServiceOrderProvider(DbUniversal context)
+        {
+            _currentDb = context;
+        }
+
+        /// <summary>
+        /// The identifier (type "SO", series and number) of the service order, or null when there
+        /// is none with this Guid.
+        /// </summary>
+        public DocumentIdentifier GetDocIdentifier(Guid serviceOrderGuid)
+        {
+            DataRow dr = _currentDb.GetDataRow("SELECT Serie, Number, CreationDate FROM ServiceOrder WHERE Guid = @p_guid;",
+                new DbParameter[] { _currentDb.CreateParameter("@p_guid", serviceOrderGuid.ToString()) });
+            if (dr == null)
+            {
+                return null;
+            }
+            return new DocumentIdentifier
+            {
+                Type = DocumentTypeId,
+                Series = Convert.ToInt32(dr["Serie"]),
+                Number = Convert.ToInt32(dr["Number"]),
+                CreationDate = Convert.ToDateTime(dr["CreationDate"])
+            };
+        }
+
+        /// <summary>
+        /// The lines of the service order (or intervention) with this Guid.
+        /// </summary>
+        public ObservableCollection<ServiceOrderDetail> GetDocumentDetails(Guid serviceOrderGuid)
+        {
+            return new InterventionProvider(_currentDb).GetDocumentDetails(new Intervention { Guid = serviceOrderGuid });
+        }
+    }
+}
