@@ -13,7 +13,7 @@ namespace RalnoRa.Data
     /// SQL text helpers for both engines; DbType 1 selects the MySQL spelling and any other value
     /// the PostgreSQL one.
     /// </summary>
-    public static class DbUtil
+    public static partial class DbUtil
     {
         #region SQL manipulation methods
         /// <summary>

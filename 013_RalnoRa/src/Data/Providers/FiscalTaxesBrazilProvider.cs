@@ -77,7 +77,7 @@ namespace RalnoRa.Data.Providers
 
         public List<FiscalTaxesBrazilBE> GetAll()
         {
-            throw new NotImplementedException();
+            return GetAll(string.Empty);
         }
 		
 		public List<FiscalTaxesBrazilBE> GetAll(string strWhere)

@@ -1,12 +1,8 @@
 using System;
 using System.Data;
 using System.Linq;
-using RalnoRa.Entities.Accounting;
-using RalnoRa.Entities.Configurations.Documents;
-using RalnoRa.Entities.Texts;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using static RalnoRa.Entities.Configurations.Documents.DocumentCustomType;
 
 namespace RalnoRa.Data.Providers
 {
@@ -169,7 +165,7 @@ string query =
                     // so it adds the same value to either total.
                     newRow["TotalIncomeBody"] = roundValue;
                     newRow["TotalBody"] = roundValue;
-                    newRow["ItemType"] = ItemLineType.Service;
+                    newRow["ItemType"] = (int)ItemTypes.Service;
                     newRow["IsOffer"] = 0;
                     newRow["ItemSortLevel"] = 1;
                     newRow["GroupId"] = 0;

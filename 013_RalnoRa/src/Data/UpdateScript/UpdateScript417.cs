@@ -30,7 +30,7 @@ namespace RalnoRa.Data.UpdateScript
 
 				// Only rows with a positive limit and type 0 change. Zero or negative limits keep
 				// type 0.
-				string sql = $@"    UPDATE entities SET LimitCreditType = {(int)LimitCreditTypeEnum.Debt}
+				string sql = $@"    UPDATE entities SET LimitCreditType = {(int)Entities.CreditLimitTypes.Amount}
     WHERE LimitCredit > 0 AND LimitCreditType = 0;";
 
 				context.ExecuteCommand(sql);

@@ -37,7 +37,7 @@ namespace RalnoRa.Data.UpdateScript
                 // codes are read once, before any inserts.
                 _fiscalTaxesBrazilBEs = new FiscalTaxesBrazilProvider()
                     .GetAll()
-                    .Where(f => f != null && f.Type == FiscalTaxType.IbsCbs)
+                    .Where(f => f != null && f.Type == FiscalTaxType.IbsCbs.ToString().ToUpper())
                     .ToList();
 
                 ProcessTaxType(context, FiscalTaxType.IbsCbs);
@@ -62,7 +62,7 @@ namespace RalnoRa.Data.UpdateScript
             {
                 // Inserts only the codes not already present, so running it twice adds nothing
                 // new.
-                if (!_fiscalTaxesBrazilBEs.Any(f => f.Code == code && f.Type == taxType))
+                if (!_fiscalTaxesBrazilBEs.Any(f => f.Code == code && f.Type == taxType.ToString().ToUpper()))
                 {
                     // The code is padded to three digits, e.g. 10 gives "010 - Tributação com
                     // alíquotas uniformes".

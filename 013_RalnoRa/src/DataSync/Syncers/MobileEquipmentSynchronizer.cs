@@ -6,7 +6,6 @@ using System.Linq;
 using NLog;
 
 using RalnoRa.Framework;
-using RalnoRa.Logging;
 using RalnoRa.Entities;
 
 using RalnoRa.Data;

@@ -59,7 +59,7 @@ namespace RalnoRa.Entities.Brazil
         /// </summary>
         public static System.Security.Cryptography.X509Certificates.X509Certificate2 CertificateCache;
         public string Id => "NFCeConfig";
-        public string SecondaryId => "";
+        public string SecondaryId { get; set; } = "";
 
         /// <summary>
         /// Newtonsoft also writes public get-only properties, so CertificateType and CPFOrCNPJ end

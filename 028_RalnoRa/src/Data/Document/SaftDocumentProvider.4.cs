@@ -126,7 +126,7 @@ namespace RalnoRa.Data.Document
 					WHERE
 						(date(DB.CreationDate) >= '" + StartDate.ToString("yyyy-MM-dd") + @"')
 							and (date(DB.CreationDate) <= '" + EndDate.ToString("yyyy-MM-dd") + @"')
-		            and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBillingState.Communicate + @"
+		            and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + @"
 		           <<CERTIFICATIONNUMBER>>
 							and (invoiceType = 'GR' or invoicetype = 'GT'
 							or invoicetype = 'GA'
@@ -214,7 +214,7 @@ namespace RalnoRa.Data.Document
 					WHERE
 						(date(DBM.CreationDate) >= '" + StartDate.ToString("yyyy-MM-dd") + @"')
 							and (date(DBM.CreationDate) <= '" + EndDate.ToString("yyyy-MM-dd") + @"')
-		            and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBillingState.Communicate + @"
+		            and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + @"
 		           <<CERTIFICATIONNUMBER>>
 							and (invoiceType = 'GR' or invoicetype = 'GT'
 							or invoicetype = 'GA'
@@ -296,7 +296,7 @@ namespace RalnoRa.Data.Document
 					WHERE
 						(date(DB2.CreationDate) >= '" + StartDate.ToString("yyyy-MM-dd") + @"')
 							and (date(DB2.CreationDate) <= '" + EndDate.ToString("yyyy-MM-dd") + @"')
-		            and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBillingState.Communicate + @"
+		            and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + @"
 		           <<CERTIFICATIONNUMBER>>
 							and (invoiceType = 'GR' or invoicetype = 'GT'
 							or invoicetype = 'GA'
@@ -607,8 +607,8 @@ namespace RalnoRa.Data.Document
                             // "P". A null column also yields "P" (next branch). Adding a new
                             // SourceBillingState means deciding here which letter it maps to;
                             // otherwise it silently becomes "P".
-                            if (sourceb == (int)SourceBillingState.Desktop || sourceb == (int)SourceBillingState.Mobile) documentHeaderBE.SourceBilling = "M";
-                            else if (sourceb == (int)SourceBillingState.Api) documentHeaderBE.SourceBilling = "I";
+                            if (sourceb == (int)SourceBilling.M || sourceb == (int)SourceBilling.D) documentHeaderBE.SourceBilling = "M";
+                            else if (sourceb == (int)SourceBilling.I) documentHeaderBE.SourceBilling = "I";
                             else documentHeaderBE.SourceBilling = "P";
                         }
                         else documentHeaderBE.SourceBilling = documentHeaderBE.SourceBilling = "P";

@@ -4,9 +4,7 @@ using MySql.Data.MySqlClient;
 using System.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Entities.Service;
 using Npgsql;
-using RalnoRa.Data.Parameters;
 
 
 namespace RalnoRa.Data.Document
@@ -112,7 +110,7 @@ namespace RalnoRa.Data.Document
                        @"	WHERE " +
                        @"		(date(DB.CreationDate) >= '" + StartDate.ToString("yyyy-MM-dd") + "') " +
                        @"			and (date(DB.CreationDate) <= '" + EndDate.ToString("yyyy-MM-dd") + @"') " +
-                      @"       and xconfigdocumentsseries.sourcebilling <> " + (int)DocumentTypeEACCodeModel.InformativeDocs + @"
+                      @"       and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + @"
                       <<CERTIFICATIONNUMBER>> " +
                        @"			and (invoiceType = 'GR' or invoicetype = 'GT' " +
                        @"			or invoicetype = 'GA' " +
@@ -203,7 +201,7 @@ namespace RalnoRa.Data.Document
                        @"	WHERE " +
                        @"		(date(DBM.CreationDate) >= '" + StartDate.ToString("yyyy-MM-dd") + "') " +
                        @"			and (date(DBM.CreationDate) <= '" + EndDate.ToString("yyyy-MM-dd") + @"') " +
-                  @"       and xconfigdocumentsseries.sourcebilling <> " + (int)DocumentTypeEACCodeModel.InformativeDocs + @"
+                  @"       and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + @"
              <<CERTIFICATIONNUMBER>> " +
                        @"			and (invoiceType = 'GR' or invoicetype = 'GT' " +
                        @"			or invoicetype = 'GA' " +
@@ -288,7 +286,7 @@ namespace RalnoRa.Data.Document
                        @"	WHERE " +
                        @"		(date(DB2.CreationDate) >= '" + StartDate.ToString("yyyy-MM-dd") + "') " +
                        @"			and (date(DB2.CreationDate) <= '" + EndDate.ToString("yyyy-MM-dd") + @"') " +
-                    @"       and xconfigdocumentsseries.sourcebilling <> " + (int)DocumentTypeEACCodeModel.InformativeDocs + @"
+                    @"       and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + @"
              <<CERTIFICATIONNUMBER>> " +
                        @"			and (invoiceType = 'GR' or invoicetype = 'GT' " +
                        @"			or invoicetype = 'GA' " +
@@ -404,8 +402,8 @@ namespace RalnoRa.Data.Document
 						if (!row.IsNull("SourceBilling"))
 						{
 							int sourceBilling = Convert.ToInt32(row["SourceBilling"].ToString());
-							if (sourceBilling == (int)DocumentTypeSourceBillingModel.ManualPayments || sourceBilling == (int)DocumentTypeSourceBillingModel.ManualWorkingDocuments) docHeader.SourceBilling = "M";
-							else if (sourceBilling == (int)DocumentTypeSourceBillingModel.Accounting) docHeader.SourceBilling = "I";
+							if (sourceBilling == (int)SourceBilling.M || sourceBilling == (int)SourceBilling.D) docHeader.SourceBilling = "M";
+							else if (sourceBilling == (int)SourceBilling.I) docHeader.SourceBilling = "I";
 							else docHeader.SourceBilling = "P";
 						}
 						else docHeader.SourceBilling = docHeader.SourceBilling = "P";

@@ -179,7 +179,7 @@ namespace RalnoRa.Data.Document
 					" 	WHERE " +
 					"		(date(DB.CreationDate) >= " + "'" + StartDate.ToString("yyyy-MM-dd") + "')" +
 					"		and (date(DB.CreationDate) <= " + "'" + EndDate.ToString("yyyy-MM-dd") + "')" +
-                    "           and xconfigdocumentsseries.sourcebilling <> " + (int)CommonStructures.DocumentReferSource.SelfBilling + " " +
+                    "           and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + " " +
                     "           <<CERTIFICATIONNUMBER>> " +
 					"			and (invoiceType = 'FT' or invoicetype = 'VD' " +
 					"			or invoicetype = 'NC' " +
@@ -262,7 +262,7 @@ namespace RalnoRa.Data.Document
 					" 	WHERE " +
 					"		(date(DB2.CreationDate) >= " + "'" + StartDate.ToString("yyyy-MM-dd") + "')" +
 					"			and (date(DB2.CreationDate) <= " + "'" + EndDate.ToString("yyyy-MM-dd") + "')" +
-                    "           and xconfigdocumentsseries.sourcebilling <> " + (int)CommonStructures.DocumentReferSource.SelfBilling + " " +
+                    "           and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + " " +
                     "           <<CERTIFICATIONNUMBER>> " +
 					"			and (invoiceType = 'FT' or invoicetype = 'VD' " +
 					"			or invoicetype = 'NC' " +
@@ -345,7 +345,7 @@ namespace RalnoRa.Data.Document
 					" 	WHERE " +
 					"		(date(DB3.CreationDate) >= " + "'" + StartDate.ToString("yyyy-MM-dd") + "')" +
 					"			and (date(DB3.CreationDate) <= " + "'" + EndDate.ToString("yyyy-MM-dd") + "')" +
-                    "           and xconfigdocumentsseries.sourcebilling <> " + (int)CommonStructures.DocumentReferSource.SelfBilling + " " +
+                    "           and xconfigdocumentsseries.sourcebilling <> " + (int)SourceBilling.Z + " " +
                     "           <<CERTIFICATIONNUMBER>> " +
 					"			and (invoiceType = 'FT' or invoicetype = 'VD' " +
 					"			or invoicetype = 'NC' " +
@@ -577,10 +577,10 @@ namespace RalnoRa.Data.Document
                                     // and every other source maps to "P". A NULL SourceBilling
                                     // also gets "P", which happens when the left join finds no
                                     // series row.
-                                    if (sourceBilling == (int)CommonStructures.DocumentReferSource.Manual
-                                        || sourceBilling == (int)CommonStructures.DocumentReferSource.Integration)
+                                    if (sourceBilling == (int)SourceBilling.M
+                                        || sourceBilling == (int)SourceBilling.D)
                                         DocViewEntity.SourceBilling = "M";
-                                    else if (sourceBilling == (int)CommonStructures.DocumentReferSource.POS)
+                                    else if (sourceBilling == (int)SourceBilling.I)
                                         DocViewEntity.SourceBilling = "I";
                                     else
                                         DocViewEntity.SourceBilling = "P";

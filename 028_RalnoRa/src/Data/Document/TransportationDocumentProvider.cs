@@ -23,22 +23,22 @@ namespace RalnoRa.Data.Document
 
 		#region IEntityProvider<SalesDocument> interface implementation
 
-		SalesDocument IEntityProvider<SalesDocument>.Get(string KeyId)
+		SalesDocument IEntityProvider<SalesDocument, string>.Get(string KeyId)
 		{
 			throw new NotSupportedException();
 		}
 
-		List<SalesDocument> IEntityProvider<SalesDocument>.GetAll()
+		List<SalesDocument> IEntityProvider<SalesDocument, string>.GetAll()
 		{
 			throw new NotSupportedException();
 		}
 
-		bool IEntityProvider<SalesDocument>.Delete(SalesDocument Entity)
+		bool IEntityProvider<SalesDocument, string>.Delete(SalesDocument Entity)
 		{
 			throw new NotSupportedException();
 		}
 
-		bool IEntityProvider<SalesDocument>.Save(SalesDocument Entity, bool isNew)
+		bool IEntityProvider<SalesDocument, string>.Save(SalesDocument Entity, bool isNew)
 		{
 			throw new NotSupportedException();
 		}
