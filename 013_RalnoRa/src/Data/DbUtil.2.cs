@@ -17,5 +17,23 @@ namespace RalnoRa.Data
                 : db.ExecuteScalarCommand("SELECT AUTO_INCREMENT FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @p_table;", parameter);
             return next == null || next == DBNull.Value ? 1 : Convert.ToInt32(next);
         }
+
+        /// <summary>
+        /// The SQL that joins the given expressions as text on the engine of IniFile.DbType:
+        /// CONCAT(a, b) on MySQL, a || b on SQLite and the others.
+        /// </summary>
+        public static string GetConcatExpression(params string[] expressions)
+        {
+            return GetConcatExpression(IniFile.DbType, expressions);
+        }
+
+        public static string GetConcatExpression(int dbType, params string[] expressions)
+        {
+            if (dbType == DatabaseType.MySql)
+            {
+                return "CONCAT(" + string.Join(", ", expressions) + ")";
+            }
+            return "(" + string.Join(" || ", expressions) + ")";
+        }
     }
 }

@@ -5,8 +5,9 @@ namespace RalnoRa.Data
     /// <summary>
     /// Upgrade step for version 202314: creates AgtTransactionHistory, CloudwareIntegrationId,
     /// CloudwareIntegrationPayments, DocumentsBodysExtraInfo, EmailConfigurationUsage,
-    /// Fiscalnumberinvalidations, IcBoxEventLog, ItemAttributeDetails, ItemContractRecord, ManualItemPriceChanges,
-    /// Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions, Teftransactiondetails,
+    /// Fiscalnumberinvalidations, IcBoxEventLog, ItemAttributeDetails, ItemContractDetail, ItemContractRecord,
+    /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions,
+    /// Teftransactiondetails,
     /// TerminalDocDefaultsConfig, and adds the columns, that the program reads and writes and no
     /// other step makes.
     /// </summary>
@@ -16,6 +17,9 @@ namespace RalnoRa.Data
 
         public override Dictionary<string, string> GetColumnCreationDictionary()
         {
+            AddDatabaseColumn(new DbInt("XDfree01", "Id", true));
+            AddDatabaseColumn(new DbInt("XDfree02", "Id", true));
+            AddDatabaseColumn(new DbInt("XDfree03", "Id", true));
             AddDatabaseColumn(new DbInt("ItemBatchDetail", "BatchTypeId", true));
             AddDatabaseColumn(new DbVarchar("ItemBatchDetail", "DocumentGuid", 50, true, null));
             AddDatabaseColumn(new DbVarchar("XConfigDocumentsTypes", "DocumentOrder", 255, true, null));
@@ -137,6 +141,14 @@ namespace RalnoRa.Data
                     DetailGuid         VARCHAR(50) NULL,
                     DocumentGuid       VARCHAR(50) NULL,
                     StockAttributeCode VARCHAR(255) NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS ItemContractDetail (
+                    ItemKeyId      VARCHAR(25) NOT NULL,
+                    DetailType     INT(11) NOT NULL DEFAULT 0,
+                    ComponentKeyId VARCHAR(25) NOT NULL,
+                    MaxQuantity    DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    MaxValue       DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    INDEX ItemKeyIdX (ItemKeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS ItemContractRecord (
                     Guid       VARCHAR(50) NULL,
