@@ -26,7 +26,7 @@ namespace RalnoRa.Framework
             return _action != null && (_canExecute == null || _canExecute());
         }
 
-        public void Execute()
+        public void Execute(object parameter = null)
         {
             if (CanExecute())
             {

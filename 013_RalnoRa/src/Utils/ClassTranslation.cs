@@ -7,7 +7,7 @@ namespace RalnoRa.Utils
     /// fixed texts. One id or text serves for both. A negative singular id -n names the n-th of a
     /// numbered set: the plural text followed by n.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface, AllowMultiple = false, Inherited = true)]
     public class ClassTranslation : Attribute
     {
         private readonly int _singularTextId;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using Newtonsoft.Json;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
@@ -200,6 +202,266 @@ namespace RalnoRa.Utils
         public static void LoadUpdateItemTaxesTasks()
         {
             GlobalListItemTaxesTasks = new AppTaskProvider().GetUpdateItemsTaxesTasks();
+        }
+
+        /// <summary>
+        /// The names shown for the device drivers, indexed by the driver number stored in the
+        /// terminal (drawer, display, scale) or the printer (kitchen printers; 0 is no driver).
+        /// Displays and checkout scales are known only by number.
+        /// </summary>
+        public static void LoadListDrivers()
+        {
+            DrawerDriversList = Enum.GetNames(typeof(RalnoRa.PosDevices.DrawersDrivers));
+            KitchenPrintersDriversList = new[] { string.Empty }.Concat(Enum.GetNames(typeof(Constant.DriversId))).ToArray();
+            DisplayDriversList = Enumerable.Range(0, 42).Select(i => i == 0 ? string.Empty : i.ToString()).ToArray();
+            TradeBalanceDriversList = Enumerable.Range(0, 45).Select(i => i == 0 ? string.Empty : i.ToString()).ToArray();
+        }
+
+        public static void LoadPaymentConfig()
+        {
+            GlobalPaymentConfigBE = new PaymentConfigBE();
+            new ConfigProvider().Get(GlobalPaymentConfigBE);
+        }
+
+        public static void LoadInBoxConfig()
+        {
+            GlobalInboxConfigBE = new InboxConfigBE();
+            new ConfigProvider().Get(GlobalInboxConfigBE);
+        }
+
+        public static void LoadCashDroConfig()
+        {
+            GlobalCashDroConfig = new CashDroConfig();
+            new ConfigProvider().Get(GlobalCashDroConfig);
+        }
+
+        public static void LoadTaxes()
+        {
+            GlobalListTaxes = new TaxProvider().GetAll();
+            GlobalListTaxesTypes = new TaxTypeProvider().GetAll();
+            GlobalListTaxesCodes = new TaxCodeProvider().GetAll();
+            GlobalListTaxesGroups = new TaxGroupProvider().GetAll();
+        }
+
+        public static void LoadWarehouses()
+        {
+            GlobalListWarehouses = WarehouseBO.GetInstance().GetList(false);
+        }
+
+        public static void LoadListPaymentModes()
+        {
+            GlobalListPaymentMode = new PaymentModeProvider().GetAll();
+        }
+
+        /// <summary>
+        /// The item groups with their display settings, and the favourites group at the head when
+        /// there are favourite items.
+        /// </summary>
+        public static void LoadListItemGroups()
+        {
+            GlobalListItemGroups = new ItemGroupProvider().GetAll();
+            LoadItemGroupDisplaySettings();
+            LoadFavoriteItems();
+            RefreshFavoriteItemsGroup();
+        }
+
+        /// <summary>
+        /// The discount templates: every concrete type of this library that implements
+        /// IDiscountObjectTemplate.
+        /// </summary>
+        public static void LoadAdvancedDiscountTemplatesList()
+        {
+            GlobalListAdvancedDiscountTemplates = typeof(GlobalVars).Assembly.GetTypes()
+                .Where(t => typeof(IDiscountObjectTemplate).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface).ToList();
+        }
+
+        public static void LoadListHappyHour()
+        {
+            GlobalListHappyHour = HappyHourBO.GetInstance().GetAllHappyHours();
+        }
+
+        public static void LoadListOfferSystem()
+        {
+            GlobalListOfferBE = XConfigOfferSystemBO.GetInstance().GetAllOfferSystem();
+        }
+
+        /// <summary>
+        /// The lines of the day's open tables that go to the kitchen scale (item type 1), as the
+        /// kitchen-weight manager adds them when orders are sent.
+        /// </summary>
+        public static void LoadListKitchenWeight()
+        {
+            GlobalListKitchenWeight = Db.GetKitchenWeightDocumentBody(DateTime.Now, string.Empty)
+                .Where(line => line.ItemType == 1)
+                .Select(line => new KitchenWeightBE
+                {
+                    BoardNumber = line.SaleZoneAreaObjectId,
+                    BodyGuid = line.Guid,
+                    EmployeeId = line.CreationUserId,
+                    ItemDescription = line.ItemDescription,
+                    ItemGroupId = line.ItemGroupId,
+                    Quantity = line.Quantity
+                }).ToList();
+        }
+
+        public static void LoadListFixedExpensesAndRevenues()
+        {
+            GlobalListFixedExpensesAndRevenues = new List<FixedExpensesAndRevenues>();
+            foreach (DataRow row in Db.CurrentDatabase.GetDataTable("Select * From FixedExpensesAndRevenues Order By Id;").Rows)
+            {
+                GlobalListFixedExpensesAndRevenues.Add(DataRowMapper.Fill<FixedExpensesAndRevenues>(row));
+            }
+        }
+
+        public static void LoadListEmployees()
+        {
+            GlobalListEmployee = new UserProvider().GetAll();
+        }
+
+        public static void LoadListLoadUnloadPlace()
+        {
+            GlobalListLoadUnloadPlace = new LoadUnloadAddressProvider().GetAll();
+        }
+
+        public static void LoadListXConfigDocumentsTypes()
+        {
+            GlobalListXConfigDocumentsTypes = new DocumentTypeProvider().GetAll();
+        }
+
+        public static void LoadListTerminals()
+        {
+            GlobalListTerminals = new TerminalProvider().GetAll().Select(t => new TerminalIdentification(t.Id, t.Description, t.IdShop)).ToList();
+        }
+
+        public static void LoadListItemTypes()
+        {
+            GlobalListItemTypeBE = new List<ItemTypeBE>();
+            foreach (DataRow row in Db.CurrentDatabase.GetDataTable("Select Id, Description From XConfigItemsTypes Order By Id;").Rows)
+            {
+                GlobalListItemTypeBE.Add(new ItemTypeBE(Convert.ToInt32(row["Id"]), row["Description"].ToString()));
+            }
+        }
+
+        public static void LoadListItemBarcodeTypes()
+        {
+            GlobalListItemBarcodeTypeBE = Enum.GetValues(typeof(BarcodeTypeEnum)).Cast<BarcodeTypeEnum>()
+                .Select(type => new ItemBarcodeTypeBE((int)type, type.GetEnumDisplayName())).ToList();
+        }
+
+        /// <summary>
+        /// The contacts of every customer (table CustomersContacts, whose CustomerKeyId is the
+        /// contact's EntityKeyId).
+        /// </summary>
+        public static void LoadListCustomerContacts()
+        {
+            GlobalListAllEntityContacts = new List<EntityContactsBE>();
+            foreach (DataRow row in Db.CurrentDatabase.GetDataTable("Select *, CustomerKeyId As EntityKeyId From CustomersContacts Order By Id;").Rows)
+            {
+                GlobalListAllEntityContacts.Add(DataRowMapper.Fill<EntityContactsBE>(row));
+            }
+        }
+
+        /// <summary>
+        /// The barcodes by code, in the form the barcode reader looks them up: upper case, with
+        /// apostrophes, accents and underscores read as '-'. The first item wins a repeated code.
+        /// </summary>
+        public static void BuildItemBarcodesDictionary()
+        {
+            GlobalDictionaryItemBarcodes = new Dictionary<string, ItemBarcodeBE>();
+            foreach (ItemBarcodeBE barcode in GlobalListItemBarcodeBE ?? new List<ItemBarcodeBE>())
+            {
+                if (string.IsNullOrEmpty(barcode.Barcode)) continue;
+                string key = barcode.Barcode.ToUpper().Replace("'", "-").Replace("´", "-").Replace("`", "-").Replace("_", "-");
+                if (!GlobalDictionaryItemBarcodes.ContainsKey(key))
+                    GlobalDictionaryItemBarcodes.Add(key, barcode);
+            }
+        }
+
+        /// <summary>
+        /// The external database connections by their Guid.
+        /// </summary>
+        public static void BuildExtConnDictionary()
+        {
+            GlobalDictionaryExtConn = new Dictionary<string, ExternalConnectionConfig>();
+            foreach (ExternalConnectionConfig connection in new ConfigProvider().GetAll<ExternalConnectionConfig>())
+            {
+                if (connection.Guid != null && !GlobalDictionaryExtConn.ContainsKey(connection.Guid))
+                    GlobalDictionaryExtConn.Add(connection.Guid, connection);
+            }
+        }
+
+        /// <summary>
+        /// The extra-field tables defined for each entity type (settings of AssetsType ExtraTable),
+        /// by the name of the type and then by the table's name.
+        /// </summary>
+        public static void BuildExtraTablesDictionary()
+        {
+            GlobalDictionaryExtraTablesByType = new Dictionary<string, Dictionary<string, ExtraFieldsTable>>();
+            foreach (string data in ReadExtraSettings(AssetsType.ExtraTable))
+            {
+                ExtraFieldsTable table = JsonConvert.DeserializeObject<ExtraFieldsTable>(data);
+                if (table == null || table.TypeName == null || table.Name == null) continue;
+                if (!GlobalDictionaryExtraTablesByType.ContainsKey(table.TypeName))
+                    GlobalDictionaryExtraTablesByType.Add(table.TypeName, new Dictionary<string, ExtraFieldsTable>());
+                GlobalDictionaryExtraTablesByType[table.TypeName][table.Name] = table;
+            }
+        }
+
+        /// <summary>
+        /// The extra fields (settings of AssetsType ExtraField) by their table and then by name.
+        /// </summary>
+        public static void BuildExtraFieldsDictionary()
+        {
+            GlobalDictionaryExtraFieldsByTable = new Dictionary<string, Dictionary<string, EntityExtraField>>();
+            foreach (string data in ReadExtraSettings(AssetsType.ExtraField))
+            {
+                EntityExtraField field = JsonConvert.DeserializeObject<EntityExtraField>(data);
+                if (field == null || field.TableName == null || field.Name == null) continue;
+                if (!GlobalDictionaryExtraFieldsByTable.ContainsKey(field.TableName))
+                    GlobalDictionaryExtraFieldsByTable.Add(field.TableName, new Dictionary<string, EntityExtraField>());
+                GlobalDictionaryExtraFieldsByTable[field.TableName][field.Name] = field;
+            }
+        }
+
+        private static List<string> ReadExtraSettings(AssetsType type)
+        {
+            DataTable table = Db.CurrentDatabase.GetDataTable("Select Data From ExtraTablesAndFieldsSettings Where AssetsType = @p_type;",
+                new IDbDataParameter[] { Db.CurrentDatabase.CreateParameter("@p_type", (int)type) });
+            return table == null ? new List<string>() : table.Rows.Cast<DataRow>().Where(r => !r.IsNull("Data")).Select(r => r["Data"].ToString()).ToList();
+        }
+
+        /// <summary>
+        /// Pictures stored by the first resource manager hold a serialized Bitmap; each is stored
+        /// again as an encoded image, stamped with the current manager version.
+        /// </summary>
+        public static void ConvertBitmapsToJpgStreams()
+        {
+            DataTable table = Db.CurrentDatabase.GetDataTable("Select Id From Resources Where ManagerVersion < @p_version;",
+                new IDbDataParameter[] { Db.CurrentDatabase.CreateParameter("@p_version", GlobalResourceManagerConfiguration.ResourceManagerVersion) });
+            if (table == null) return;
+            PictureResourceManager manager = new PictureResourceManager();
+            ResourceProvider<byte[]> provider = new ResourceProvider<byte[]>();
+            foreach (DataRow row in table.Rows)
+            {
+                try
+                {
+                    Guid id = new Guid(row["Id"].ToString());
+                    if (DatabaseResourceManager.ByteArrayToObject(provider.Get(id)?.Content) is System.Drawing.Bitmap bitmap)
+                        manager.UpdatePicture(id, bitmap);
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Starts the service that exchanges changes with the other terminals.
+        /// </summary>
+        public static void LoadXDSync()
+        {
+            GlobalSyncService = new XDDataSyncService();
         }
 
         /// <summary>

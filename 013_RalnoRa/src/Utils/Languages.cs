@@ -614,6 +614,21 @@ namespace RalnoRa.Utils {
         }
 
         /// <summary>
+        /// A phrase given by its text rather than by id: the phrase table holds ids only, so a
+        /// numeric text is looked up as an id and any other text is shown as written, with args
+        /// filling its {0}, {1}... placeholders.
+        /// </summary>
+        public string Translate(string text, params string[] args) {
+            if (text == null) {
+                return string.Empty;
+            }
+            if (int.TryParse(text, out int id)) {
+                return args.Length > 0 ? Translate(id, args) : Translate(id);
+            }
+            return args.Length > 0 ? string.Format(text, args) : text;
+        }
+
+        /// <summary>
         /// Each extra id is translated first and used as a format argument. For example, phrase 7
         /// "{0} of {1}" with ids 10 and 11 yields the two phrases joined by " of ".
         /// </summary>

@@ -1,4 +1,5 @@
 using RalnoRa.Entities;
+using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.Utils
 {

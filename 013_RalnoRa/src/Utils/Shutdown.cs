@@ -34,7 +34,7 @@ namespace RalnoRa.Utils
             }
             try
             {
-                Utils.AlertSystem.StopAll();
+                AlertSystem.StopAll();
             }
             catch { }
             try

@@ -88,7 +88,9 @@ namespace RalnoRa.Framework
         Information,
         Warning,
         Critical,
-        Question
+        Question,
+        /// <summary>The same image as Critical.</summary>
+        Stop = Critical
     }
 
     /// <summary>

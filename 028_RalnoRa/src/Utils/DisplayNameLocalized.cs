@@ -12,17 +12,30 @@ namespace RalnoRa.Utils
     {
 		int _stringId;
 		string[] _parameters;
+		string _text;
 		
-		public DisplayNameLocalized(int stringId, string[] parameters = null)
+		public DisplayNameLocalized(int stringId, params string[] parameters)
         {
             _stringId = stringId;
-			_parameters = parameters;
+			_parameters = parameters != null && parameters.Length > 0 ? parameters : null;
         }
+
+		/// <summary>
+		/// A name given as text: it goes through Translate(string), which shows it as written.
+		/// </summary>
+		public DisplayNameLocalized(string text)
+		{
+			_text = text;
+		}
 
         public string DisplayName
         {
             get
             {
+				if (_text != null)
+				{
+					return Language.Translate(_text);
+				}
 				if (_parameters != null)
 				{
 					// Parameters fill the {0}, {1}... placeholders of the translated text, so the

@@ -499,7 +499,7 @@ namespace RalnoRa.Utils
 
 	public class ListCellTemplateAttributeParameters<T> : ListCellTemplateAttributeParameters
 	{
-		public ListCellTemplateAttributeParameters(List<T> list, string dataTemplate = null)
+		public ListCellTemplateAttributeParameters(List<T> list, string dataTemplate = null, string display = "Description")
 		{
 			// Boxes the items into a list of objects for the non-generic base; a null list gives
 			// an empty list rather than null, so lookups find nothing instead of throwing.
@@ -519,7 +519,7 @@ namespace RalnoRa.Utils
 
 			// Defaults: items are shown by their Description property and matched by Id; callers
 			// change Display in an object initializer, which runs after this constructor.
-			Display = "Description";
+			Display = display;
 			Value = "Id";
 			DataTemplate = dataTemplate;
 		}

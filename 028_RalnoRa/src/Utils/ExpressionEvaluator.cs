@@ -23,7 +23,7 @@ namespace RalnoRa.Utils
 										
 					if(_currentFormula.Contains("["))
 					{
-						exp.Parameters = new Dictionary<string, object>();
+						exp.Parameters.Clear();
 						
 						Regex ItemRegex = new Regex(@"\[(.*?)\]");
 						MatchCollection valueMatches = ItemRegex.Matches(_currentFormula);
@@ -55,14 +55,19 @@ namespace RalnoRa.Utils
 		{
 			get
 			{ 
-				return ((this.exp!=null) ? exp.Error : "No expression") ;
+				return ((this.exp!=null) ? exp.Error?.Message : "No expression") ;
 			}
 		}
 
-		public Dictionary<string, object> Parameters
+		public IDictionary<string, object> Parameters
 		{
 			get { return exp.Parameters; }
-			set	{ exp.Parameters = value; }
+			set
+			{
+				exp.Parameters.Clear();
+				foreach (KeyValuePair<string, object> parameter in value)
+					exp.Parameters[parameter.Key] = parameter.Value;
+			}
 		}
 
 		public decimal? GetValue()

@@ -700,7 +700,7 @@ namespace RalnoRa.Utils
             BuildEntitiesDictionary();
             LoadListCustomerContacts();
             LoadListCustomerAddresses();
-            LoadListCustomerAccounts();
+            LoadListBusinessAccount();
 
             if (SolroMex.XDProgram == XDProg.XDRETAIL_ADVANCED)
             {

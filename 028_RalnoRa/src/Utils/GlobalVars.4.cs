@@ -8,7 +8,6 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using RalnoRa.Entities.SMS;
-using RalnoRa.Entities.MD;
 using RalnoRa.Framework;
 
 namespace RalnoRa.Utils

@@ -419,6 +419,15 @@ namespace RalnoRa.Utils
         }
 
 		/// <summary>
+		/// The terminal names itself the same way whether it sends a request (client) or answers
+		/// one (server).
+		/// </summary>
+		public static ServerIdentifier MakeSelfIdentifier(bool isClient)
+		{
+			return MakeSelfIdentifier();
+		}
+
+		/// <summary>
 		/// Make serverIdentifier for the current server.
 		/// </summary>
 		/// <returns>The serverIdentifier for the current server.</returns>
@@ -449,7 +458,7 @@ namespace RalnoRa.Utils
 				}
 				else
 				{
-					si.DeviceType = Enum.GetName(typeof(RalnoRa.License.XDProg), (int)RalnoRa.License.SolroMex.XDProgram);
+					si.DeviceType = Enum.GetName(typeof(RalnoRa.License.XDProg), (int)SolroMex.XDProgram);
 				}
 				si.Pid = System.Diagnostics.Process.GetCurrentProcess().Id;
                 NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.CreatedSelfIdentifierForMessageUse, JsonConvert.SerializeObject(si));
@@ -497,7 +506,7 @@ namespace RalnoRa.Utils
 			}
 
 			if (si.IP != ipFromLan && si.DatabaseName.ToUpper() == IniFile.DbName.ToUpper () && 
-			    si.TerminalId != IniFile.Terminal && si.DeviceType != Enum.GetName(typeof(RalnoRa.License.XDProg), (int)RalnoRa.License.SolroMex.XDProgram) && si.Pid != System.Diagnostics.Process.GetCurrentProcess().Id)
+			    si.TerminalId != IniFile.Terminal && si.DeviceType != Enum.GetName(typeof(RalnoRa.License.XDProg), (int)SolroMex.XDProgram) && si.Pid != System.Diagnostics.Process.GetCurrentProcess().Id)
 			{
                 NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.ValidatedNewServerIdentifier, JsonConvert.SerializeObject(si));
 				return true;

@@ -725,7 +725,7 @@ namespace RalnoRa.Utils {
             Console.WriteLine("DataSync Ini: OnCreateKitchen");
             try {
                 DeliverableMessage response = message.MakeDeliverable();
-                List<ServerIdentifier> clientList =  NetworkSyncUtils.Connection.GetCopyOfAvailableServerList();
+                List<ServerIdentifier> clientList =  NetworkSyncUtils.Connection.GetCopyOfAvailableServerList().ToList();
 
                 foreach( ServerIdentifier client in clientList){
                     if(client.DeviceType == "Kitchen Display"){

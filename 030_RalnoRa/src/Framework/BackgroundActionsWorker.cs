@@ -20,6 +20,12 @@ namespace RalnoRa.Framework
 
         public event EventHandler<EventArgs> WorkCanceled;
 
+        /// <summary>
+        /// Set when the actions must run on a single-threaded apartment (COM or UI objects); the
+        /// background process manager then runs them on an STA scheduler.
+        /// </summary>
+        public bool IsSta { get; set; }
+
         public bool IsBusy
         {
             get { return _bg != null && _bg.IsBusy; }

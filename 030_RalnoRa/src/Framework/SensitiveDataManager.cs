@@ -204,7 +204,7 @@ namespace RalnoRa.Framework
                                 kdata.Value.IsSensitive = false;
                             }
                         }
-                        foreach (var prop in e.Props)
+                        foreach (var prop in e.Props.Keys)
                         {
                             if (!_bindingKick[data.Type].ContainsKey(prop))
                             {
@@ -219,7 +219,7 @@ namespace RalnoRa.Framework
                         // limit notifications.
                         foreach (var kdata in _bindingKick[data.Type])
                         {
-                            if (e.Props.Contains(kdata.Key))
+                            if (e.Props.ContainsKey(kdata.Key))
                             {
                                 if (!kdata.Value.IsSensitive)
                                 {
@@ -236,7 +236,7 @@ namespace RalnoRa.Framework
                         }
                         // Flags are added after the loop because the dictionary cannot be modified
                         // while it is enumerated.
-                        foreach (var prop in e.Props)
+                        foreach (var prop in e.Props.Keys)
                         {
                             if (!_bindingKick[data.Type].ContainsKey(prop))
                             {

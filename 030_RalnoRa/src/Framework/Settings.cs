@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.SettingsProviders;
 
 namespace RalnoRa.Framework
 {

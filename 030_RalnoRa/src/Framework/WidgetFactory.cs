@@ -81,7 +81,7 @@ namespace RalnoRa.Framework
             return new ReportWidgetConfig()
             {
                 Id = System.Guid.NewGuid(),
-                PermissionType = PermissionTypes.Write,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = 1800000,
                 Description = Enum.GetName(typeof(Widget.WidgetTypeId),Widget.WidgetTypeId.Report),
@@ -100,7 +100,7 @@ namespace RalnoRa.Framework
             return new ChartWidgetConfig()
             {
                 Id = System.Guid.NewGuid(),
-                PermissionType = PermissionTypes.Write,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = 1800000,
                 Description = Enum.GetName(typeof(Widget.WidgetTypeId), Widget.WidgetTypeId.Chart),

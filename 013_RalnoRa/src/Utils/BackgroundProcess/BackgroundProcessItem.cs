@@ -50,7 +50,7 @@ namespace RalnoRa.Utils.BackgroundProcess
         {
             var list = Process.DetailLogList;
             if (list != null && list.Count > 0)
-                MessageDispatcher.ShowMessageList(Process.Description, $"{Language.Translate(38091)} - {Process.Name}", Process.DetailLogList, Extensions.GetColumns(typeof(BackgroundProcess.DetailLog)), MessageButton.OK, ViewMessageImage.Information, true);
+                MessageDispatcher.ShowMessageList(Process.Description, $"{Language.Translate(38091)} - {Process.Name}", Process.DetailLogList, typeof(BackgroundProcess.DetailLog).GetColumns(), MessageButton.OK, ViewMessageImage.Information, true);
 
         }
     }

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Data.Providers
+{
+    /// <summary>
+    /// The alternative barcodes of the items (table ItemsBarcodes): each one may carry its own
+    /// description, pack quantity and prices.
+    /// </summary>
+    public class ItemBarcodeProvider
+    {
+        private readonly DbUniversal _currentDb;
+
+        private const string SelectColumns = "Select * From ItemsBarcodes";
+
+        public ItemBarcodeProvider() => _currentDb = Db.CurrentDatabase;
+
+        public ItemBarcodeProvider(DbUniversal context) => _currentDb = context;
+
+        /// <summary>
+        /// Every barcode of every item.
+        /// </summary>
+        public List<ItemBarcodeBE> GetAll()
+        {
+            return Read(_currentDb.GetDataTable(SelectColumns + " Order By ItemKeyId, Id;"));
+        }
+
+        /// <summary>
+        /// The barcodes loaded at start-up into the barcode dictionary.
+        /// </summary>
+        public List<ItemBarcodeBE> GetAllBarcodes()
+        {
+            return GetAll();
+        }
+
+        public List<ItemBarcodeBE> GetAll(string itemKeyId)
+        {
+            IDbDataParameter[] parameters = { _currentDb.CreateParameter("@p_itemKeyId", itemKeyId) };
+            return Read(_currentDb.GetDataTable(SelectColumns + " Where ItemKeyId = @p_itemKeyId Order By Id;", parameters));
+        }
+
+        public bool Save(ItemBarcodeBE barcode, bool isNew)
+        {
+            string sql = isNew
+                ? "Insert Into ItemsBarcodes (ItemKeyId, Barcode, BarcodeType, Description, Quantity, RetailPrice, NetPrice, UseItemPrice, SyncStamp) " +
+                  "Values (@p_itemKeyId, @p_barcode, @p_barcodeType, @p_description, @p_quantity, @p_retailPrice, @p_netPrice, @p_useItemPrice, @p_syncStamp);"
+                : "Update ItemsBarcodes Set ItemKeyId = @p_itemKeyId, Barcode = @p_barcode, BarcodeType = @p_barcodeType, Description = @p_description, " +
+                  "Quantity = @p_quantity, RetailPrice = @p_retailPrice, NetPrice = @p_netPrice, UseItemPrice = @p_useItemPrice, SyncStamp = @p_syncStamp " +
+                  "Where Id = @p_id;";
+            IDbDataParameter[] parameters =
+            {
+                _currentDb.CreateParameter("@p_id", barcode.id),
+                _currentDb.CreateParameter("@p_itemKeyId", barcode.ItemKeyId),
+                _currentDb.CreateParameter("@p_barcode", barcode.Barcode),
+                _currentDb.CreateParameter("@p_barcodeType", barcode.BarcodeType),
+                _currentDb.CreateParameter("@p_description", barcode.Description),
+                _currentDb.CreateParameter("@p_quantity", barcode.Quantity),
+                _currentDb.CreateParameter("@p_retailPrice", barcode.RetailPrice),
+                _currentDb.CreateParameter("@p_netPrice", barcode.NetPrice),
+                _currentDb.CreateParameter("@p_useItemPrice", barcode.UseItemPrice),
+                _currentDb.CreateParameter("@p_syncStamp", DateTime.Now)
+            };
+            try
+            {
+                return _currentDb.ExecuteCommand(sql, parameters) > 0;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+                throw;
+            }
+        }
+
+        public bool DeleteByItemKeyId(string itemKeyId)
+        {
+            IDbDataParameter[] parameters = { _currentDb.CreateParameter("@p_itemKeyId", itemKeyId) };
+            try
+            {
+                _currentDb.ExecuteCommand("Delete From ItemsBarcodes Where ItemKeyId = @p_itemKeyId;", parameters);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+                return false;
+            }
+        }
+
+        private static List<ItemBarcodeBE> Read(DataTable table)
+        {
+            List<ItemBarcodeBE> list = new List<ItemBarcodeBE>();
+            if (table == null)
+                return list;
+            foreach (DataRow row in table.Rows)
+            {
+                list.Add(new ItemBarcodeBE
+                {
+                    id = Convert.ToInt32(row["Id"]),
+                    ItemKeyId = row["ItemKeyId"].ToString(),
+                    Barcode = row["Barcode"].ToString(),
+                    BarcodeType = row.IsNull("BarcodeType") ? 0 : Convert.ToInt32(row["BarcodeType"]),
+                    Description = row["Description"].ToString(),
+                    Quantity = row.IsNull("Quantity") ? 0 : Convert.ToDecimal(row["Quantity"]),
+                    RetailPrice = row.IsNull("RetailPrice") ? 0 : Convert.ToDecimal(row["RetailPrice"]),
+                    NetPrice = row.IsNullOrNotExists("NetPrice") ? 0 : Convert.ToDecimal(row["NetPrice"]),
+                    UseItemPrice = !row.IsNullOrNotExists("UseItemPrice") && Convert.ToBoolean(row["UseItemPrice"])
+                });
+            }
+            return list;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace RalnoRa.Plugins
+{
+    /// <summary>
+    /// What every entity plugin exports through MEF, whatever its entity type; the manager hands
+    /// each one to the views of the type it is written for (IEntityExtensions&lt;T&gt;).
+    /// </summary>
+    public interface IEntityExtensions
+    {
+    }
+}
