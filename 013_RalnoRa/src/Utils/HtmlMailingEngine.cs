@@ -602,6 +602,21 @@ namespace RalnoRa.Utils
             }
         }
 
+        /// <summary>
+        /// Sends at startDate: at once when it is not in the future, otherwise in the background
+        /// when that time comes (true then means the message was scheduled).
+        /// </summary>
+        public bool Send(EngineLayout layout, string[] recipients, DateTime startDate, string[] fileAttachments = null, string[] ccRecipients = null, string[] bccRecipients = null)
+        {
+            TimeSpan wait = startDate - DateTime.Now;
+            if (wait <= TimeSpan.Zero)
+            {
+                return Send(layout, recipients, fileAttachments, ccRecipients, bccRecipients);
+            }
+            System.Threading.Tasks.Task.Delay(wait).ContinueWith(t => Send(layout, recipients, fileAttachments, ccRecipients, bccRecipients));
+            return true;
+        }
+
         public bool Send(EngineLayout layout, string[] recipients, string[] fileAttachments = null, string[] ccRecipients = null, string[] bccRecipients = null)
         {
             MessageEntity msg = new MessageEntity();

@@ -250,7 +250,7 @@ namespace RalnoRa.Utils
                 {
                     if (item.SyncStamp > Config.LastSync)
                     {
-                        if (item.ItemType != (int)ArticleTypes.Service && !sageDb.ItemExists(item.KeyId))
+                        if (item.ItemType != (int)ItemType.Service && !sageDb.ItemExists(item.KeyId))
                         {
                             sageDb.AddItem(item);
                         }
@@ -291,7 +291,7 @@ namespace RalnoRa.Utils
                     newItem.KeyId = row["ItemID"].ToString();
                     // Only the exact text "1" marks a scale item. Anything else, including "True",
                     // gives a normal item.
-                    newItem.ItemType = row["ReadQuantityFromScale"].ToString() == "1" ? (int) ArticleTypes.Scale : (int) ArticleTypes.Normal;
+                    newItem.ItemType = row["ReadQuantityFromScale"].ToString() == "1" ? (int) ItemType.Weight : (int) ItemType.Normal;
                     newItem.Barcode = row["BarCode"].ToString();
 
 
@@ -946,26 +946,26 @@ namespace RalnoRa.Utils
                     switch (sPeriodicity)
                     {
                         case 0://Daily days
-                            newCovenantsAgreement.PeriodicityType = (int) CovenantPeriodicityTypes.Days;
+                            newCovenantsAgreement.PeriodicityType = (int) PeriodicityType.Daily;
                             newCovenantsAgreement.PeriodicityValue = Convert.ToInt32(row["DAYS"].ToString());
                             break;
                         case 1://Weekly
-                            newCovenantsAgreement.PeriodicityType = (int) CovenantPeriodicityTypes.Weeks;
+                            newCovenantsAgreement.PeriodicityType = (int) PeriodicityType.Weekly;
                             break;
                         case 2://BiWeekly
-                            newCovenantsAgreement.PeriodicityType = (int) CovenantPeriodicityTypes.Weeks;
+                            newCovenantsAgreement.PeriodicityType = (int) PeriodicityType.Weekly;
                             newCovenantsAgreement.PeriodicityValue = 2;
                             break;
                         case 3://Monthly
-                            newCovenantsAgreement.PeriodicityType = (int) CovenantPeriodicityTypes.Weeks;
+                            newCovenantsAgreement.PeriodicityType = (int) PeriodicityType.Weekly;
                             newCovenantsAgreement.PeriodicityValue = 3;
                             break;
                         case 4://Semi Monthly
-                            newCovenantsAgreement.PeriodicityType = (int) CovenantPeriodicityTypes.Weeks;
+                            newCovenantsAgreement.PeriodicityType = (int) PeriodicityType.Weekly;
                             newCovenantsAgreement.PeriodicityValue = 6;
                             break;
                         case 5://Yearly
-                            newCovenantsAgreement.PeriodicityType = (int) CovenantPeriodicityTypes.Months;
+                            newCovenantsAgreement.PeriodicityType = (int) PeriodicityType.Monthly;
                             break;
                         case 6:
                             break;
@@ -974,7 +974,7 @@ namespace RalnoRa.Utils
                             newCovenantsAgreement.PeriodicityValue = 2;
                             break;
                         case 8://Bi semi
-                            newCovenantsAgreement.PeriodicityType = (int) CovenantPeriodicityTypes.Weeks;
+                            newCovenantsAgreement.PeriodicityType = (int) PeriodicityType.Weekly;
                             newCovenantsAgreement.PeriodicityValue = 4;
                             break;
                         default:

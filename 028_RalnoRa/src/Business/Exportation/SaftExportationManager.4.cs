@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using RalnoRa.Utils;
 using System.Xml;
 using RalnoRa.Entities;
-using RalnoRa.Entities.SQL;
 using System.Data.SqlClient;
 using static RalnoRa.Entities.CommonStructures;
 using System.Xml.Serialization;

@@ -2,8 +2,6 @@ using Ionic.Zip;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using RalnoRa.Business.Connection;
-using RalnoRa.Business.Constants;
 
 namespace RalnoRa.Business.Exportation
 {
