@@ -10,7 +10,6 @@ using RalnoRa.Utils.Exceptions;
 using static RalnoRa.Utils.Localization;
 
 using RalnoRa.Utils;
-using RalnoRa.Utils.ExtensionMethods;
 
 using RalnoRa.Data;
 

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using RalnoRa.Utils;
 using static RalnoRa.Entities.CommonStructures;
 using System.Xml.Linq;
-using RalnoRa.Utils.PrintServices;
 using NLog;
 
 namespace RalnoRa.Business
@@ -386,7 +385,7 @@ namespace RalnoRa.Business
                 {
                     // Menu headers and menu parts (SortLevel above 1) only get their taxes
                     // recalculated. Campaign and price rules do not apply to them.
-                    if (listBodys[i].ItemType == (int)ItemBE.ItemType.Menu || listBodys[i].SortLevel > 1)  //Se for Menu
+                    if (listBodys[i].ItemType == (int)ItemTypeEnum.Menu || listBodys[i].SortLevel > 1)  //Se for Menu
                     {
                         hasMenu = true;
                         this.RecalculateOpenDocumentListMenu(documentBodyBO, tableName, listBodys[i], rsVars.CurrentRegionId);
@@ -399,7 +398,7 @@ namespace RalnoRa.Business
                     // are skipped.
                     if (!GlobalVars.GlobalDictionaryItems.TryGetValue(listBodys[i].ItemKeyId, out item)) continue;
 
-                    if (listBodys[i].ItemType == (int)ItemBE.ItemType.Multiplier) continue;
+                    if (listBodys[i].ItemType == (int)ItemTypeEnum.Combo) continue;
                     if (listBodys[i].SortLevel < 0) continue;
                     if (listBodys[i].ItemKeyId == "9017") continue; //Não é arredondamento do documento (não se aplica nas regras de descontos)
                     if (item.IsInformativeEcoTax() || item.IsUndeductableEcoTax()) continue; //É informativa não deve aplicar descontos de campanha
@@ -543,7 +542,7 @@ namespace RalnoRa.Business
                         listBodys[i].TaxValue = primaryTax.Tax;
 
                         // No menus não alterar sempre o preço, para respeitar os preços que estavam antes
-                        if (listBodys[i].ItemType != (int)ItemBE.ItemType.Menu)
+                        if (listBodys[i].ItemType != (int)ItemTypeEnum.Menu)
                         {
                             listBodys[i].RetailPrice = newPrice;
                         }
@@ -563,7 +562,7 @@ namespace RalnoRa.Business
                 {
                     for (int i = 0; i < listBodys.Count; i++)
                     {
-                        if (listBodys[i].ItemType == (int)ItemBE.ItemType.Menu)
+                        if (listBodys[i].ItemType == (int)ItemTypeEnum.Menu)
                         {
                             // Menu headers are zeroed in RecalculateOpenDocumentListMenu, so each
                             // header total is rebuilt here from its non-header lines with the same
@@ -571,8 +570,8 @@ namespace RalnoRa.Business
                             // 5.50. This runs after the loop so part totals are already
                             // recalculated. The header is changed in memory only and is not
                             // written back.
-                            listBodys[i].Total = listBodys.Where(o => o.ItemType != (int)ItemBE.ItemType.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.Total);
-                            listBodys[i].TotalTaxes = listBodys.Where(o => o.ItemType != (int)ItemBE.ItemType.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.TotalTaxAmount);
+                            listBodys[i].Total = listBodys.Where(o => o.ItemType != (int)ItemTypeEnum.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.Total);
+                            listBodys[i].TotalTaxes = listBodys.Where(o => o.ItemType != (int)ItemTypeEnum.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.TotalTaxAmount);
                         }
                     }
                 }
@@ -587,7 +586,7 @@ namespace RalnoRa.Business
         private void RecalculateOpenDocumentListMenu(DocumentBodyBO documentBodyBO, string tableName, DocumentBodyBE body, int currentRegionId)
         {
 
-            if (body.ItemType == (int)ItemBE.ItemType.Menu)
+            if (body.ItemType == (int)ItemTypeEnum.Menu)
             {
                 /*Se for um menu, valor unitário = 0 (Total recalculado posteriormente)*/
                 if (!GlobalVars.GlobalIsBrazil)
@@ -713,14 +712,14 @@ namespace RalnoRa.Business
 
                     for (int i = 0; i < listBodys.Count; i++)
                     {
-                        if (listBodys[i].ItemType == (int)ItemBE.ItemType.Menu || listBodys[i].SortLevel > 1)  //Se for Menu
+                        if (listBodys[i].ItemType == (int)ItemTypeEnum.Menu || listBodys[i].SortLevel > 1)  //Se for Menu
                         {
                             hasMenu = true;
                             this.RecalculateOpenDocumentListMenu(documentBodyBO, tableName, listBodys[i], currentRegionId);
                             continue;
                         }
 
-                        if (listBodys[i].ItemType == (int)ItemBE.ItemType.Multiplier) continue;
+                        if (listBodys[i].ItemType == (int)ItemTypeEnum.Combo) continue;
                         if (listBodys[i].SortLevel < 0) continue;
                         if (listBodys[i].ItemKeyId == "9017") continue; //Não é arredondamento do documento
                         if (GlobalVars.GlobalDictionaryItems.ContainsKey(listBodys[i].ItemKeyId) && (
@@ -773,10 +772,10 @@ namespace RalnoRa.Business
                     {
                         for (int i = 0; i < listBodys.Count; i++)
                         {
-                            if (listBodys[i].ItemType == (int)ItemBE.ItemType.Menu)
+                            if (listBodys[i].ItemType == (int)ItemTypeEnum.Menu)
                             {
-                                listBodys[i].Total = listBodys.Where(o => o.ItemType != (int)ItemBE.ItemType.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.Total);
-                                listBodys[i].TotalTaxes = listBodys.Where(o => o.ItemType != (int)ItemBE.ItemType.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.TotalTaxAmount);
+                                listBodys[i].Total = listBodys.Where(o => o.ItemType != (int)ItemTypeEnum.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.Total);
+                                listBodys[i].TotalTaxes = listBodys.Where(o => o.ItemType != (int)ItemTypeEnum.Menu && o.SortLevel == listBodys[i].SortLevel).Sum(o => o.TotalTaxAmount);
                             }
                         }
                     }
@@ -863,7 +862,7 @@ namespace RalnoRa.Business
             {
                 // Cancelling a menu or multiplier line also cancels the sent menu items at its
                 // SortLevel on this terminal by the same negative quantity.
-                if (body.ItemType == (int)ItemBE.ItemType.Menu || body.ItemType == (int)ItemBE.ItemType.Multiplier)
+                if (body.ItemType == (int)ItemTypeEnum.Menu || body.ItemType == (int)ItemTypeEnum.Combo)
                 {
                     documentBodyBO.CancelSentMenuItemsByQuantity(body.SortLevel, IniFile.Terminal, body.Quantity);
                 }

@@ -347,7 +347,7 @@ namespace RalnoRa.Business
                             // A new component is first added at one line's worth of units and then
                             // immediately set to the full quantity by the update.
                             newComponent.Quantity = newComponent.ComponentUnits;
-                            AddComplement(documentBodyBO, body, newComponent, isvisible: false, guid: newComponent.Guid);
+                            AddComplement(documentBodyBO, body, newComponent, false, newComponent.Guid);
                         }
 
                         newComponent.Quantity = body.Quantity * newComponent.ComponentUnits;

@@ -4,11 +4,7 @@ using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.BOCalculator;
-using static RalnoRa.Data.DocumentBodyProvider;
 using RalnoRa.License;
-using RalnoRa.Utils.DocumentProcess;
-using static RalnoRa.Utils.ComposedProductUsage;
 
 namespace RalnoRa.Business
 {
@@ -297,7 +293,7 @@ namespace RalnoRa.Business
             currentDateTime = new DateTime(GlobalVars.GlobalXConfigBE.SessionDate.Year, GlobalVars.GlobalXConfigBE.SessionDate.Month, GlobalVars.GlobalXConfigBE.SessionDate.Day, 0, 0, 0);
           }
 
-          string currentWeekDay = Utils.Utils.GetWeekDayFromDate(currentDateTime);
+          var currentWeekDay = Utils.Utils.GetWeekDayFromDate(currentDateTime);
 
           if (hour.IsWeekDayActive(currentWeekDay))
           {
@@ -343,7 +339,7 @@ namespace RalnoRa.Business
                   // Price lines above the commercial line count only if the item is configured in
                   // them. Otherwise the result is 0 and the search stops, so later happy hours are
                   // not tried.
-                  if (hour.Price > Constants.CommercialPriceLine)
+                  if (hour.Price > PriceTableManager.ItemPriceLines)
                   {
                     if (!priceTableManager.IsItemConfiguredInPriceLine(hour.Price, product.KeyId))
                     {

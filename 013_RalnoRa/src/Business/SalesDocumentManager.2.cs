@@ -6,8 +6,6 @@ using RalnoRa.Utils;
 using RalnoRa.License;
 using Dapper;
 using Dapper.Contrib.Extensions;
-using RalnoRa.Utils.CodeGeneration;
-using RalnoRa.Utils.WPFResources;
 using RalnoRa.Loyalty_Processor;
 
 namespace RalnoRa.Business

@@ -3,19 +3,13 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Windows;
-using IcBoxClassLibrary.Classes.Printing.XDDatagridPrinting;
 
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
-using RalnoRa.Utils.SVSchema;
-using RalnoRa.Utils.DiscountsPromotions;
-using RalnoRa.Utils.ProcessDocument;
-using RalnoRa.Common.ExtensionMethods;
 using RalnoRa.Interfaces;
-using RalnoRa.Entities.Email;
 
 namespace RalnoRa.Business
 {

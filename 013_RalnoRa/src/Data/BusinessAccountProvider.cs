@@ -13,7 +13,6 @@ using Mono.Data.Sqlite;
 using Npgsql;
 using Org.BouncyCastle.Crypto.Digests;
 using RalnoRa.Data.Providers;
-using RalnoRa.Data.SQL;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 

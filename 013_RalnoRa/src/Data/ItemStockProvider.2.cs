@@ -111,7 +111,7 @@ namespace RalnoRa.Data
                                     _currentDb.CreateParameter("@p_attributeCode", op.AttributeCode??String.Empty),
 
                                 };
-            if (op.StockBehaviour == StockBehaviour.Order)
+            if (op.StockBehaviour == StockBehaviour.Available)
             {
                 string averageCost = "";
 
@@ -261,9 +261,8 @@ namespace RalnoRa.Data
             }
             else
             {
-                // Non-Order movements only shift the column chosen above (the consignment column,
-                // or AvailableQuantity for any other behaviour) and the last date, which here
-                // moves only to a strictly later date. Cost prices are untouched.
+                // Order and consignment movements only shift the column chosen above and the last
+                // date, which here moves only to a strictly later date. Cost prices are untouched.
                 var uq = String.Format(updateQueryOrder01, fieldQuantity, fieldLastDate);
                 var iq = String.Format(insertQueryOrder01, fieldQuantity, fieldLastDate);
                 if (_currentDb.ExecuteCommand(uq, parameters) == 0)
@@ -277,9 +276,9 @@ namespace RalnoRa.Data
 
 
         /// <summary>
-        /// Records one reservation row per operation. The quantity is unsigned; direction lives in
-        /// StockFlow. Exactly one of the four per-type columns carries the quantity, and Quantity
-        /// is filled only for Order behaviour; GetStockOperations relies on this to rebuild
+        /// Records one row per operation. The quantity is unsigned; direction lives in StockFlow.
+        /// Quantity carries the movements of available stock, and one of the four per-type
+        /// columns the order and consignment ones; GetStockOperations relies on this to rebuild
         /// behaviour and entity type.
         /// </summary>
         private void InsertItemStockOrder(RalnoRa.Entities.StockOperation op)
@@ -292,7 +291,7 @@ namespace RalnoRa.Data
             decimal soq = 0;
             decimal scq = 0;
 
-            if (op.StockBehaviour == StockBehaviour.Order)
+            if (op.StockBehaviour == StockBehaviour.Available)
             {
                 quantity = op.Quantity;
             }
@@ -734,13 +733,18 @@ WHERE DocumentGuid = @p_documentGuid;";
         }
 
         /// <summary>
-        /// Applies each stock operation to ItemStock (and the items' stock and average cost).
+        /// Applies each stock operation to ItemStock (and the items' stock and average cost) and
+        /// records it in ItemStockOrders; operations that undo stored ones are not recorded again.
         /// </summary>
         public void ApplyStockOrders(List<RalnoRa.Entities.StockOperation> stockOrders, bool isSpecialStockCalc, bool validateStock)
         {
             foreach (RalnoRa.Entities.StockOperation order in stockOrders)
             {
                 ApplyStockOrder(order, isSpecialStockCalc, 0, validateStock);
+                if (!order.IsUndoOperation)
+                {
+                    InsertItemStockOrder(order);
+                }
             }
         }
     }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Data.Common;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Stocks;
 using RalnoRa.Framework;
 using System.Windows.Forms;
 using RalnoRa.Entities.SAFT;

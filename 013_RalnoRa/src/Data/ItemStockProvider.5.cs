@@ -2,7 +2,6 @@ using RalnoRa.Entities;
 using RalnoRa.Exceptions;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Util;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -571,7 +570,7 @@ namespace RalnoRa.Data
                     ItemBE itemBE = GlobalVars.GlobalDictionaryItems[lacpParams.ItemKeyId];
 
                     //Faz update ao custo original dos artigos em composição composto SÓ PARA : DocumentsBodys
-                    if (itemBE.ItemType == (int)ItemType.Normal && (int)itemBE.CompositeType == (int)ItemCompositeType.Composed)
+                    if (itemBE.ItemType == (int)ItemType.Normal && itemBE.CompositeType == CompositeType.ProductionComposite)
                     {
                         // Each composed line's cost is the sum of its child lines' costs per unit
                         // of the parent. For example, parent quantity 2, child A quantity 4 at 1.5

@@ -400,7 +400,7 @@ namespace RalnoRa.Data
         private void RebuildLastAndAverageCostPriceByComposition(RebuildLastAndAverageCostPriceParams param)
         {
             // The indexer throws if the item has no entry in the composition dictionary.
-            Dictionary<ItemComposition, List<ItemComposition>> dict = GlobalVars.GlobalDictionaryItemCompositions[param.ItemKeyId];
+            var dict = GlobalVars.GlobalDictionaryItemCompositions[param.ItemKeyId];
 
             // Keys compare case-insensitively to match the case-insensitive item comparison below.
             Dictionary<string, Tuple<decimal, decimal>> dicTotalCompositions = new Dictionary<string, Tuple<decimal, decimal>>(StringComparer.InvariantCultureIgnoreCase);

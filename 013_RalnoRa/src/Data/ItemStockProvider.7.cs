@@ -404,7 +404,7 @@ namespace RalnoRa.Data
                                     bool changePurchasePrice = false;
                                     ItemStock current = Get(so.ItemKeyId, so.WarehouseId, ItemAttributeElement.FromKey(so.AttributeCode));
                                     decimal newCACP = current.AverageCostPrice;
-                                    newCACP = this.FixAverageCostPriceFromReference(parentDocumentGuid, dictTransferOut, current, ref changePurchasePrice);
+                                    newCACP = FixAverageCostPriceFromReference(parentDocumentGuid, dictTransferOut, current, ref changePurchasePrice);
                                     //Quando regressar a zero o documento de ENTRADA, o stock ia para negativo e custo médio não era actualizado.
                                     if (so.StockFlow == StockFlow.ingoing)
                                     {

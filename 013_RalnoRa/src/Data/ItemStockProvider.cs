@@ -461,6 +461,46 @@ namespace RalnoRa.Data
             return list;
         }
         /// <summary>
+        /// Reverses (revert) or applies again the stock movements stored for a document.
+        /// </summary>
+        public void UpdateItemStockFromDocument(Guid documentGuid, bool revert)
+        {
+            ApplyStockOrders(GetStockOperations(documentGuid, revert), false, false);
+        }
+
+        /// <summary>
+        /// Gives each line that moves available stock the item's costs when the document is
+        /// stored, from the stock before the document: outgoing and transfer lines take the average
+        /// cost; ingoing lines the weighted average of the stock on hand and the units they bring,
+        /// valued at their net amount (at their last cost on sales). Example: 10 units at 5 and a
+        /// purchase of 5 units for 40 give (50 + 40) / 15 = 6. No stock left gives 0.
+        /// </summary>
+        public void CalculatePCMToDocument(ItemTransactionDocument transaction)
+        {
+            bool isSale = transaction.TypeEntity != null && transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales;
+            foreach (SalesDocumentDetail detail in transaction.Details)
+            {
+                if (string.IsNullOrEmpty(detail.ItemKeyId) || detail.StockFlow == StockFlow.none || detail.StockBehavior != StockBehaviour.Available)
+                    continue;
+
+                ItemStock stock = Get(detail.ItemKeyId, detail.OriginWarehouse, detail.TaxPointDate, detail.ItemAttributes, transaction.Guid);
+                if (detail.StockFlow == StockFlow.outgoing || detail.StockFlow == StockFlow.transfer)
+                {
+                    detail.AverageCostPrice = stock.AverageCostPrice;
+                }
+                else if (detail.StockFlow == StockFlow.ingoing && detail.Quantity != 0)
+                {
+                    decimal quantity = stock.AvailableQuantity + detail.Quantity;
+                    if (!isSale)
+                        detail.LastCostPrice = detail.TotalNetAmount / detail.Quantity;
+
+                    decimal entering = isSale ? detail.LastCostPrice * detail.Quantity : detail.TotalNetAmount;
+                    detail.AverageCostPrice = quantity > 0 ? (stock.AverageCostPrice * stock.AvailableQuantity + entering) / quantity : 0;
+                }
+            }
+        }
+
+        /// <summary>
         /// The stock of an item variant in each warehouse that holds a row of it, with the
         /// warehouse description.
         /// </summary>

@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 namespace RalnoRa.Data
 {
     /// <summary>
-    /// Upgrade step for 202113: creates stock per batch and warehouse.
+    /// Upgrade step for 202113: creates stock per batch and warehouse, and the movements it sums.
     /// </summary>
     public class MySqlInit202113 : DatabaseInitializerBase
     {
@@ -29,6 +29,20 @@ namespace RalnoRa.Data
                             LastEntryDate       DATETIME,
                             LastExitDate        DATETIME,
                             PRIMARY KEY (Guid, WarehouseId)
+                        );";
+
+            commands += @"CREATE TABLE IF NOT EXISTS ItemBatchStockOrders
+                        (
+                            DocumentGuid        VARCHAR(50)     NOT NULL,
+                            DetailGuid          VARCHAR(50)     NOT NULL,
+                            BatchGuid           VARCHAR(50)     NOT NULL,
+                            WarehouseId         INT             NOT NULL,
+                            Quantity            DECIMAL(18, 6)  NOT NULL    DEFAULT 0,
+                            StockBehaviour      INT             NOT NULL    DEFAULT 0,
+                            StockFlow           INT             NOT NULL,
+                            TaxPointDate        DATETIME        NOT NULL    DEFAULT '1900-01-01',
+                            INDEX idx_documentGuid (DocumentGuid),
+                            INDEX idx_batchGuid (BatchGuid)
                         );";
 
             return commands;

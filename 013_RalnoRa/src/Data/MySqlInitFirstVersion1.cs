@@ -800,6 +800,20 @@ namespace RalnoRa.Data
                     id          INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
                     Description VARCHAR(255) NULL
                 );";
+            commands += @"CREATE TABLE IF NOT EXISTS AdvancedDiscountSettings (
+                    Id                 VARCHAR(50) NOT NULL PRIMARY KEY,
+                    AffectedObjectId   VARCHAR(50) NOT NULL,
+                    AffectedObjectType INT(11) NOT NULL DEFAULT 0,
+                    Changes            INT(11) NOT NULL DEFAULT 0,
+                    Amount             DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    Data               TEXT NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS MenuAuxiliaryData (
+                    Guid             VARCHAR(50) NOT NULL PRIMARY KEY,
+                    NetPrice         DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TaxIncludedPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TableId          INT(11) NOT NULL DEFAULT 0
+                );";
 
             return commands;
         }

@@ -11,12 +11,6 @@ using System.Data;
 using System.Data.Common;
 using RalnoRa.Data.Providers;
 using System.ComponentModel.Composition;
-using RalnoRa.Entities.SerialNumber;
-using RalnoRa.Utils.Contacts;
-using RalnoRa.Data.DataProviders;
-using RalnoRa.Data.Factories;
-using RalnoRa.Data.IcmsProviders;
-using RalnoRa.Entities.GiftCards;
 
 namespace RalnoRa.Data
 {

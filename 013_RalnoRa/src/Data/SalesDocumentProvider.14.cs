@@ -12,11 +12,6 @@ using RalnoRa.Framework;
 using RalnoRa.Data.Providers;
 using RalnoRa.Business;
 using System.ComponentModel;
-using RalnoRa.Entities.Points;
-using RalnoRa.Entities.Credit;
-using RalnoRa.Entities.Payment;
-using RalnoRa.Entities.Vouchers;
-using static RalnoRa.Entities.Vouchers.VoucherEntity;
 using System.Transactions;
 
 namespace RalnoRa.Data

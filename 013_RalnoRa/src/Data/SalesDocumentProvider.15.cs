@@ -5,10 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using RalnoRa.Communication.QR;
 using RalnoRa.Entities;
-using RalnoRa.Entities.AutoDocuments;
-using RalnoRa.Framework.Base;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data
@@ -150,7 +147,7 @@ namespace RalnoRa.Data
             DateTime date = initialDate;
 
             #region MySQL
-            if (IniFile.DbType == (int)IEntities.EnumDbTypes.MySql)
+            if (IniFile.DbType == DbTypes.MySql)
             {
                 #region normaliza Lines
 

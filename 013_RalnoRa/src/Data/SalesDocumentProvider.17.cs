@@ -8,7 +8,6 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
 using RalnoRa.License;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.PrintFormat;
 using Ionic.Zip;
 using MySqlConnector;
 using System.Data.Common;

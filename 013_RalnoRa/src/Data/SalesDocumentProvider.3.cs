@@ -8,13 +8,8 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using SGR;
-using RalnoRa.Entities.WebServices.Bidding;
 using Newtonsoft.Json;
 using RalnoRa.License;
-using RalnoRa.Business.Sales.Transactions;
-using RalnoRa.Entities.WebServices.TicketCertificationWS;
-using RalnoRa.Utils.Validation;
 
 namespace RalnoRa.Data
 {

@@ -9,7 +9,6 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 using System.Data.Common;
 using Newtonsoft.Json;
-using RalnoRa.Utils.DataProtect;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 

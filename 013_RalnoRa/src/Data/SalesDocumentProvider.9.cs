@@ -68,7 +68,7 @@ namespace RalnoRa.Data
                     // When ATCUD validation applies, a new ATCUD document needs a document series
                     // id unless the series is billed through the interface or the document is
                     // dated before the ATCUD date.
-                    if (Utils.Utils.NeedATCUDValidation() && transaction.TypeEntity.IsATCUDDocument() && transaction.SeriesEntity.SourceBilling != (int)DocumentSeriesSourceBilling.Interface && string.IsNullOrEmpty(transaction.DocumentSeriesId) && transaction.CreateDate >= Constant.ATCUD_DATE)//exceção da emissão de documentos na máquina ID
+                    if (Utils.Utils.NeedATCUDValidation() && transaction.TypeEntity.IsATCUDDocument() && transaction.SeriesEntity.SourceBilling != (int)SourceBilling.I && string.IsNullOrEmpty(transaction.DocumentSeriesId) && transaction.CreateDate >= Constant.ATCUD_DATE)//exceção da emissão de documentos na máquina ID
                     {
                         throw new DocumentValidationException(Language.Translate((int)CoreTranslationTable.DocumentSeriesNotDefinedForATCUD));
                     }

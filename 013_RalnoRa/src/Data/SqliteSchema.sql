@@ -60,6 +60,16 @@ CREATE TABLE IF NOT EXISTS AdvancedDiscount (
     PRIMARY KEY (Id)
 );
 
+CREATE TABLE IF NOT EXISTS AdvancedDiscountSettings (
+    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
+    AffectedObjectId VARCHAR(50) NOT NULL DEFAULT '\\N',
+    AffectedObjectType INT NOT NULL DEFAULT 0,
+    Changes INT NOT NULL DEFAULT 0,
+    Amount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
+    Data TEXT,
+    PRIMARY KEY (Id)
+);
+
 CREATE TABLE IF NOT EXISTS AgtTransactionHistory (
     Count INT,
     CreateDate BIGINT,
@@ -2431,6 +2441,17 @@ CREATE TABLE IF NOT EXISTS ItemBatchStock (
     PRIMARY KEY (Guid, WarehouseId)
 );
 
+CREATE TABLE IF NOT EXISTS ItemBatchStockOrders (
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    DetailGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    BatchGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    WarehouseId INT NOT NULL DEFAULT '\\N',
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
+    StockBehaviour INT NOT NULL DEFAULT 0,
+    StockFlow INT NOT NULL DEFAULT '\\N',
+    TaxPointDate DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00'
+);
+
 CREATE TABLE IF NOT EXISTS ItemCategories (
     Id INT NOT NULL DEFAULT '\\N',
     Description VARCHAR(255) NOT NULL DEFAULT '\\N',
@@ -3030,6 +3051,14 @@ CREATE TABLE IF NOT EXISTS MbwayPaymentDetails (
     Date DATETIME NOT NULL DEFAULT '\\N',
     Amount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     BusinessAccountId INT NOT NULL DEFAULT 0,
+    PRIMARY KEY (Guid)
+);
+
+CREATE TABLE IF NOT EXISTS MenuAuxiliaryData (
+    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    NetPrice DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
+    TaxIncludedPrice DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
+    TableId INT NOT NULL DEFAULT 0,
     PRIMARY KEY (Guid)
 );
 

@@ -4,7 +4,7 @@ namespace RalnoRa.Entities
     /// A business account: a cashier, a bank or another account money moves through, with its
     /// balance limits and, for cashiers, how sessions are controlled.
     /// </summary>
-    public class BusinessAccount
+    public class BusinessAccount : ExtendableObject
     {
         public int Id { get; set; }
         public string Description { get; set; }

@@ -54,5 +54,15 @@ namespace RalnoRa.Entities
         /// The movement this one transfers or reverses.
         /// </summary>
         public int OriginalTransferId { get; set; }
+
+        /// <summary>
+        /// The amount in the base currency, positive into the account (debit) and negative out of
+        /// it (credit), so that a movement and its compensation add up to zero.
+        /// </summary>
+        public decimal GetConvertedAmount()
+        {
+            decimal amount = CurrencyRate != 0 ? Amount / CurrencyRate : Amount;
+            return BalanceType == BalanceTypes.credit ? -amount : amount;
+        }
     }
 }

@@ -19,14 +19,14 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
-        /// A payment of the document with the given payment type, in the document's currency.
+        /// A payment of the document with the given payment type, in the document's currency; its
+        /// description is the payment type's.
         /// </summary>
         public InvoicePaymentDetailsBE(ItemTransactionDocument document, PaymentTypeBE paymentType, decimal total)
             : this(document.Number, document.Series, document.Type, document.Currency?.Id ?? 0,
                   document.Currency?.EuroConvertionRate ?? 1, paymentType?.Id ?? 0, total, paymentType?.PaymentMechanism,
                   false, paymentType?.SendToCheckingAccount ?? false, 0)
         {
-            Description = paymentType?.Description;
         }
 
         /// <summary>

@@ -11,8 +11,11 @@ namespace RalnoRa.Entities
         /// <summary>Guid of the document line.</summary>
         public Guid Guid { get; set; }
 
-        /// <summary>The line's original price (tax included is the one used).</summary>
-        public CommonStructures.Price Price { get; set; }
+        /// <summary>
+        /// The line's original price (tax included is the one used). A field, so that callers can
+        /// set a part of the price in place.
+        /// </summary>
+        public CommonStructures.Price Price;
 
         /// <summary>Sale-zone object (table) the line belongs to.</summary>
         public int TableId { get; set; }

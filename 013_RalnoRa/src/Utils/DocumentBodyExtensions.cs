@@ -22,7 +22,7 @@ namespace RalnoRa.Utils
                 if (itemBE != null && itemBE.GroupOnAccount && itemBE.KeyId != "9017"
                     && !itemBE.IsInformativeEcoTax() && !itemBE.IsUndeductableEcoTax()
                     && itemBE.ItemType != (int)ItemType.Menu && itemBE.ItemType != (int)ItemType.Pizza && body.SortLevel == 1
-                    && itemBE.BatchTypeId == 0 && itemBE.SerialNumberTypeId == (int)SerialNumberListType.None)
+                    && itemBE.BatchTypeId == 0 && itemBE.SerialNumberTypeId == 0)
                 {
                     return true;
                 }

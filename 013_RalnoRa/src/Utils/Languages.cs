@@ -615,14 +615,15 @@ namespace RalnoRa.Utils {
 
         /// <summary>
         /// A phrase given by its text rather than by id: the phrase table holds ids only, so a
-        /// numeric text is looked up as an id and any other text is shown as written, with args
-        /// filling its {0}, {1}... placeholders.
+        /// numeric text, or "XD" followed by the id of a phrase the table holds, is looked up as an
+        /// id and any other text is shown as written, with args filling its {0}, {1}... placeholders.
         /// </summary>
         public string Translate(string text, params string[] args) {
             if (text == null) {
                 return string.Empty;
             }
-            if (int.TryParse(text, out int id)) {
+            if (int.TryParse(text, out int id)
+                || (text.StartsWith("XD", StringComparison.Ordinal) && int.TryParse(text.Substring(2), out id) && this.translationTable.ContainsKey(id))) {
                 return args.Length > 0 ? Translate(id, args) : Translate(id);
             }
             return args.Length > 0 ? string.Format(text, args) : text;
@@ -645,18 +646,6 @@ namespace RalnoRa.Utils {
             return Translate(PhraseId);
         }
 
-        /// <summary>
-        /// Phrases named by a text key "XD" followed by the phrase id. A key that names no id
-        /// returns e.g. "XD12:TRANSLATE", as an unknown id does.
-        /// </summary>
-        public string Translate(string phraseKey, params string[] args) {
-            if (phraseKey != null && phraseKey.StartsWith("XD", StringComparison.Ordinal)
-                && int.TryParse(phraseKey.Substring(2), out int phraseId) && this.translationTable.ContainsKey(phraseId)) {
-                return Translate(phraseId, args);
-            }
-
-            return phraseKey + ":TRANSLATE";
-        }
         #endregion
     }
 }

@@ -223,7 +223,7 @@ namespace RalnoRa.Entities
         /// </summary>
         public string MaskCurrency
         {
-            get { return OriginalCurrency.MaskCurrency(toShow: false, usecurSign: true); }
+            get { return OriginalCurrency.MaskCurrency(false, true); }
         }
 
         public Guid ChildGuid

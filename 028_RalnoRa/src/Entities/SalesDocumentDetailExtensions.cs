@@ -14,9 +14,9 @@ namespace RalnoRa.Entities
         /// <summary>
         /// Rebuilds one in-memory line from a stored body. The document may be null: tax-included
         /// pricing, document taxes and references are then skipped and the tax is loaded from the
-        /// database.
+        /// database (the given one, else the current one).
         /// </summary>
-        public static void FillFromBody(this SalesDocumentDetail detail, ItemTransactionDocument document,  DocumentBodyBE body)
+        public static void FillFromBody(this SalesDocumentDetail detail, ItemTransactionDocument document,  DocumentBodyBE body, DbUniversal context = null)
 		{
 
             // Computed before any field is set so the reference loop at the end can run without
@@ -47,7 +47,7 @@ namespace RalnoRa.Entities
 				}
 				else
 				{
-					item = Db.CurrentDatabase.ItemSelect(body.ItemKeyId, false);
+					item = (context ?? Db.CurrentDatabase).ItemSelect(body.ItemKeyId, false);
 				}
 			}
 			catch (Exception ex)
@@ -149,7 +149,7 @@ namespace RalnoRa.Entities
 			if (t == null)
 			{
                 XConfigTaxesBE tax_be = new XConfigTaxesBE();
-                tax_be = Db.CurrentDatabase.XConfigTaxesSelect(body.TaxId);
+                tax_be = (context ?? Db.CurrentDatabase).XConfigTaxesSelect(body.TaxId);
 				t = new TaxValue();
 				if (tax_be!=null)
 				{
@@ -427,6 +427,19 @@ namespace RalnoRa.Entities
 		}
 
 		/// <summary>
+		/// With addingFirstTime the body is a new line and takes the component's quantity as it
+		/// is; otherwise the component's quantity multiplies the quantity the body holds.
+		/// </summary>
+		public static void FillFromBodyComponent(this RalnoRa.Entities.DocumentBodyBE body, RalnoRa.Entities.SalesDocumentDetailComponent component, RalnoRa.Entities.DocumentBodyBE parent, bool addingFirstTime)
+		{
+			body.FillFromBodyComponent(component, parent);
+			if (addingFirstTime)
+			{
+				body.Quantity = component.Quantity;
+			}
+		}
+
+		/// <summary>
 		/// Turns a stored component body back into a component. Both Quantity and VolumeCount
 		/// receive the body's stored quantity.
 		/// </summary>
@@ -447,6 +460,17 @@ namespace RalnoRa.Entities
 			component.VolumeCount = body.Quantity;
 			component.LastCostPrice = body.LastCostPrice;
 			component.AverageCostPrice = body.AverageCostPrice;
+			return component;
+		}
+
+		/// <summary>
+		/// The same, with the units per unit of the parent worked out from the parent's quantity:
+		/// 6 units under a parent of 2 are 3 per unit.
+		/// </summary>
+		public static SalesDocumentDetailComponent ToDetailComponent(this DocumentBodyBE body, decimal parentQuantity)
+		{
+			SalesDocumentDetailComponent component = body.ToDetailComponent();
+			component.ComponentUnits = parentQuantity != 0 ? body.Quantity / parentQuantity : body.Quantity;
 			return component;
 		}
 	}

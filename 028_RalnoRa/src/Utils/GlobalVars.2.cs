@@ -84,7 +84,7 @@ namespace RalnoRa.Utils
         /// depend on the machine's regional settings.
         /// </summary>
         public static decimal GlobalServiceTaxValue = Convert.ToDecimal("0");
-        public static bool GlobalServiceTax = false;
+        public static decimal GlobalServiceTax = 0;
         public static decimal GlobalServiceTaxPrice = Convert.ToDecimal("0");
         /// <summary>
         /// Defaults to 1, not 0, unlike the other decimal fields around it. It is typed decimal

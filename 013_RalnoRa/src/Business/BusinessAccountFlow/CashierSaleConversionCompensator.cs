@@ -127,7 +127,7 @@ namespace RalnoRa.Business.BusinessAccountFlow
                     CurrencyRate = GlobalVars.GlobalCurrency.EuroConvertionRate,
                     CreatedBy = Hash.GetHash(SystemSettings.CurrentUser.Name, Hash.HashType.SHA1),
                     EntityKeyId = transaction.Entity?.KeyId,
-                    EntityType = transaction.TypeEntity?.EntityType ?? EntityType.Unknown,
+                    EntityType = transaction.TypeEntity?.EntityType ?? (int)EDocumentType.NotDefined,
                     MovementType = CashierMovementType.sales,
                     Terminal = IniFile.Terminal,
                     DocumentGuid = transaction.Guid,
