@@ -25,10 +25,11 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// The configuration of IniFile.ConfigID and the terminal IniFile.Terminal, the euro, cash
-        /// payment, series A with the sales documents (invoice FT, simplified invoice FS,
-        /// invoice-receipt FR, credit note NC) and their counters, the VAT rates of mainland
-        /// Portugal, the final consumer (KeyId 0) and the administrator (user 1 of group 1).
+        /// The session date of the configuration IniFile.ConfigID (its row and currency come with
+        /// the tables), the terminal IniFile.Terminal, cash payment, series A with the sales
+        /// documents (invoice FT, simplified invoice FS, invoice-receipt FR, credit note NC) and
+        /// their counters, the VAT rates of mainland Portugal, the final consumer (KeyId 0) and the
+        /// administrator (user 1 of group 1).
         /// </summary>
         public List<string> GetStandardInitialization()
         {
@@ -38,10 +39,8 @@ namespace RalnoRa.Business
 
             var commands = new List<string>
             {
-                "INSERT IGNORE INTO XConfig (Id, DefaultCurrency, DefaultPaymentType, DefaultSerie, InvoiceCounter, OrderCounter, SubTotalCounter, Session, SessionDate, OsDate) " +
-                "VALUES (" + configId + ", 1, 1, 1, 0, 0, 0, 1, '" + now + "', '" + now + "');",
+                "UPDATE XConfig SET SessionDate = IFNULL(SessionDate, '" + now + "'), OsDate = IFNULL(OsDate, '" + now + "') WHERE Id = " + configId + ";",
                 "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1);",
-                "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition, KeyId) VALUES (1, 'Euro', 1, '€', 1, 'EUR');",
                 "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange) VALUES (1, 'Numerário', 1);",
                 "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying) VALUES (1, 'A', 0, 0, 0);",
                 "INSERT IGNORE INTO XConfigTaxes (Id, Description, DocumentDescription, Tax, TaxCode) VALUES " +

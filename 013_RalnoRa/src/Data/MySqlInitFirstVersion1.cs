@@ -804,9 +804,15 @@ namespace RalnoRa.Data
             return commands;
         }
 
+        /// <summary>
+        /// The configuration row of this installation (IniFile.ConfigID) and its currency, which
+        /// the later steps complete: both are created empty here, with the counters at zero.
+        /// </summary>
         public override string GetPostExecuteCommands()
         {
-            return string.Empty;
+            return "INSERT IGNORE INTO XConfig (Id, DefaultCurrency, DefaultPaymentType, DefaultSerie, InvoiceCounter, OrderCounter, SubTotalCounter, Session) VALUES (" +
+                   RalnoRa.Utils.IniFile.ConfigID.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", 1, 1, 1, 0, 0, 0, 1);" +
+                   "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition) VALUES (1, 'Euro', 1, '€', 1);";
         }
     }
 }

@@ -4,15 +4,15 @@
 -- number (each terminal has its own TmpDocumentsBodys table).
 
 CREATE TABLE IF NOT EXISTS Accessories (
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Description VARCHAR(255) NOT NULL,
     IsCommon BOOLEAN NOT NULL DEFAULT 0,
     PRIMARY KEY (Description)
 );
 
 CREATE TABLE IF NOT EXISTS AccountCategories (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(255) NOT NULL DEFAULT '',
+    Name VARCHAR(50) NOT NULL DEFAULT '',
     IdParent INT NOT NULL DEFAULT 0,
     PictureId VARCHAR(255),
     ThumbId VARCHAR(255),
@@ -20,9 +20,9 @@ CREATE TABLE IF NOT EXISTS AccountCategories (
 );
 
 CREATE TABLE IF NOT EXISTS AccountHeadings (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(255) NOT NULL DEFAULT '',
+    Name VARCHAR(50) NOT NULL DEFAULT '',
     PictureId VARCHAR(255),
     ThumbId VARCHAR(255),
     DefaultBalanceType INT NOT NULL DEFAULT 0,
@@ -30,19 +30,19 @@ CREATE TABLE IF NOT EXISTS AccountHeadings (
 );
 
 CREATE TABLE IF NOT EXISTS AccountType (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (Id)
 );
 
 CREATE TABLE IF NOT EXISTS AddressType (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(200) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(200) NOT NULL DEFAULT '',
     PRIMARY KEY (Id)
 );
 
 CREATE TABLE IF NOT EXISTS AdvancedDiscount (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL,
     Active BOOLEAN NOT NULL DEFAULT 0,
     Description VARCHAR(255),
     IncludedTerminals VARCHAR(45),
@@ -77,7 +77,7 @@ CREATE TABLE IF NOT EXISTS AgtTransactionHistory (
 );
 
 CREATE TABLE IF NOT EXISTS Appointment (
-    Id INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
     Label BIGINT,
     Status INT,
     AllDay BOOLEAN DEFAULT 0,
@@ -97,37 +97,37 @@ CREATE TABLE IF NOT EXISTS Appointment (
 );
 
 CREATE TABLE IF NOT EXISTS AppointmentResources (
-    AppointmentId INT NOT NULL DEFAULT '\\N',
-    ResourceId INT NOT NULL DEFAULT '\\N',
+    AppointmentId INT NOT NULL,
+    ResourceId INT NOT NULL,
     PRIMARY KEY (AppointmentId, ResourceId)
 );
 
 CREATE TABLE IF NOT EXISTS AppTasks (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     Description VARCHAR(100),
-    TaskType VARCHAR(100) NOT NULL DEFAULT '\\N',
-    ExecutionDate DATETIME NOT NULL DEFAULT '\\N',
+    TaskType VARCHAR(100) NOT NULL DEFAULT '',
+    ExecutionDate DATETIME,
     Data TEXT,
-    Status INT NOT NULL DEFAULT '\\N',
+    Status INT NOT NULL DEFAULT 0,
     Notify BOOLEAN NOT NULL DEFAULT 0,
     PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS AssetsGroupPermissions (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL DEFAULT '',
     GroupId INT
 );
 
 CREATE TABLE IF NOT EXISTS AssistanceTypes (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS BankAccounts (
-    Id INT NOT NULL DEFAULT '\\N',
-    BankAccountType INT NOT NULL DEFAULT '\\N',
-    EntityKeyId VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    BankAccountType INT NOT NULL DEFAULT 0,
+    EntityKeyId VARCHAR(255) NOT NULL DEFAULT '',
     Description VARCHAR(255),
     Country VARCHAR(20),
     CABank VARCHAR(20),
@@ -148,7 +148,7 @@ CREATE TABLE IF NOT EXISTS BankAccounts (
 );
 
 CREATE TABLE IF NOT EXISTS BankReceipt (
-    Document VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Document VARCHAR(50) NOT NULL,
     Remittance VARCHAR(50),
     Status INT,
     BankAccount INT,
@@ -159,7 +159,7 @@ CREATE TABLE IF NOT EXISTS BankReceipt (
 
 CREATE TABLE IF NOT EXISTS BankReceiptHistory (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL DEFAULT '',
     MovimentationDate DATETIME,
     MovimentationHour TEXT,
     Status INT,
@@ -171,7 +171,7 @@ CREATE TABLE IF NOT EXISTS BankReceiptHistory (
 );
 
 CREATE TABLE IF NOT EXISTS BankRemittance (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     Type INT,
     Serie INT,
     Number INT,
@@ -187,19 +187,19 @@ CREATE TABLE IF NOT EXISTS BankRemittance (
 );
 
 CREATE TABLE IF NOT EXISTS BankRemittanceBodys (
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ReceiptGuid VARCHAR(50) NOT NULL DEFAULT '\\N'
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    ReceiptGuid VARCHAR(50) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS BarPrices (
-    Id INT NOT NULL DEFAULT '\\N',
-    PriceId INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    PriceId INT NOT NULL DEFAULT 0,
     PRIMARY KEY (Id)
 );
 
 CREATE TABLE IF NOT EXISTS BatchType (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(200) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(200) NOT NULL DEFAULT '',
     HasExpirationDate BOOLEAN NOT NULL DEFAULT 0,
     HasProductionDate BOOLEAN NOT NULL DEFAULT 0,
     MinimumExpirationDays INT,
@@ -223,56 +223,56 @@ CREATE TABLE IF NOT EXISTS BoardZones (
 
 CREATE TABLE IF NOT EXISTS BusinessAccountBudget (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    BudgetId INT NOT NULL DEFAULT '\\N',
-    Year INT NOT NULL DEFAULT '\\N',
-    EntityId INT NOT NULL DEFAULT '\\N',
-    EntityDescription VARCHAR(255) NOT NULL DEFAULT '\\N',
-    M1 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M2 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M3 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M4 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M5 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M6 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M7 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M8 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M9 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M10 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M11 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    M12 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    T1 INT NOT NULL DEFAULT '\\N',
-    T2 INT NOT NULL DEFAULT '\\N',
-    T3 INT NOT NULL DEFAULT '\\N',
-    T4 INT NOT NULL DEFAULT '\\N',
-    T5 INT NOT NULL DEFAULT '\\N',
-    T6 INT NOT NULL DEFAULT '\\N',
-    T7 INT NOT NULL DEFAULT '\\N',
-    T8 INT NOT NULL DEFAULT '\\N',
-    T9 INT NOT NULL DEFAULT '\\N',
-    T10 INT NOT NULL DEFAULT '\\N',
-    T11 INT NOT NULL DEFAULT '\\N',
-    T12 INT NOT NULL DEFAULT '\\N',
+    BudgetId INT NOT NULL DEFAULT 0,
+    Year INT NOT NULL DEFAULT 0,
+    EntityId INT NOT NULL DEFAULT 0,
+    EntityDescription VARCHAR(255) NOT NULL DEFAULT '',
+    M1 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M2 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M3 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M4 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M5 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M6 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M7 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M8 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M9 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M10 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M11 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    M12 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    T1 INT NOT NULL DEFAULT 0,
+    T2 INT NOT NULL DEFAULT 0,
+    T3 INT NOT NULL DEFAULT 0,
+    T4 INT NOT NULL DEFAULT 0,
+    T5 INT NOT NULL DEFAULT 0,
+    T6 INT NOT NULL DEFAULT 0,
+    T7 INT NOT NULL DEFAULT 0,
+    T8 INT NOT NULL DEFAULT 0,
+    T9 INT NOT NULL DEFAULT 0,
+    T10 INT NOT NULL DEFAULT 0,
+    T11 INT NOT NULL DEFAULT 0,
+    T12 INT NOT NULL DEFAULT 0,
     SecundaryId VARCHAR(255)
 );
 
 CREATE TABLE IF NOT EXISTS BusinessAccountLedger (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    BusinessAccountId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    PaymentDate DATETIME NOT NULL DEFAULT '\\N',
-    EntityType INT NOT NULL DEFAULT '\\N',
-    EntityKeyId VARCHAR(255) NOT NULL DEFAULT '\\N',
-    AccountHeadingId INT NOT NULL DEFAULT '\\N',
-    AccountCategoryId INT NOT NULL DEFAULT '\\N',
-    BalanceType INT NOT NULL DEFAULT '\\N',
-    Amount DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    Comments VARCHAR(255) NOT NULL DEFAULT '\\N',
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    DocReferences VARCHAR(255) NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    DocumentSerieId INT NOT NULL DEFAULT '\\N',
-    DocumentNumber INT NOT NULL DEFAULT '\\N',
-    IsManual INT NOT NULL DEFAULT '\\N',
+    BusinessAccountId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    PaymentDate DATETIME,
+    EntityType INT NOT NULL DEFAULT 0,
+    EntityKeyId VARCHAR(255) NOT NULL DEFAULT '',
+    AccountHeadingId INT NOT NULL DEFAULT 0,
+    AccountCategoryId INT NOT NULL DEFAULT 0,
+    BalanceType INT NOT NULL DEFAULT 0,
+    Amount DECIMAL(18,6) NOT NULL DEFAULT 0,
+    Comments VARCHAR(255) NOT NULL DEFAULT '',
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
+    DocReferences VARCHAR(255) NOT NULL DEFAULT '',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    DocumentSerieId INT NOT NULL DEFAULT 0,
+    DocumentNumber INT NOT NULL DEFAULT 0,
+    IsManual INT NOT NULL DEFAULT 0,
     IsPending INT,
     FixedMovementId INT,
     OriginalTransferId INT,
@@ -290,10 +290,10 @@ CREATE TABLE IF NOT EXISTS BusinessAccountLedger (
 );
 
 CREATE TABLE IF NOT EXISTS BusinessAccounts (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Type INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(255) NOT NULL DEFAULT '',
+    Name VARCHAR(50) NOT NULL DEFAULT '',
+    Type INT NOT NULL DEFAULT 0,
     Balance DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     MaxBalance DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     WarningBalance DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -338,37 +338,37 @@ CREATE TABLE IF NOT EXISTS Cacextract (
 
 CREATE TABLE IF NOT EXISTS CashierAccountSession (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    StartDate DATETIME NOT NULL DEFAULT '\\N',
+    StartDate DATETIME,
     EndDate DATETIME,
-    SalesmanId INT NOT NULL DEFAULT '\\N',
+    SalesmanId INT NOT NULL DEFAULT 0,
     CashierAccountId INT,
-    IsSessionOwner BOOLEAN NOT NULL DEFAULT '\\N',
+    IsSessionOwner BOOLEAN NOT NULL DEFAULT 0,
     OpenSalesmanId INT,
     CloseSalesmanId INT,
-    Balance DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    Balance DECIMAL(18,6) NOT NULL DEFAULT 0,
     Guid VARCHAR(50)
 );
 
 CREATE TABLE IF NOT EXISTS CashierAccountSessionDeclarations (
-    CashierAccountSessionGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Amount DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    PaymentGroupId INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
-    CurrencyId INT NOT NULL DEFAULT '\\N',
+    CashierAccountSessionGuid VARCHAR(50) NOT NULL DEFAULT '',
+    Amount DECIMAL(18,6) NOT NULL DEFAULT 0,
+    PaymentGroupId INT NOT NULL DEFAULT 0,
+    Description VARCHAR(255) NOT NULL DEFAULT '',
+    CurrencyId INT NOT NULL DEFAULT 0,
     PaymentTypeId INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS CashierDeclarationsCorrection (
-    CashierAccountSessionGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    BusinessAccountId INT NOT NULL DEFAULT '\\N',
-    CorrectedUserId INT NOT NULL DEFAULT '\\N',
-    CorrectedDate DATETIME NOT NULL DEFAULT '\\N',
-    OriginalAmount DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    CorrectedAmount DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    PaymentGroupId INT NOT NULL DEFAULT '\\N',
-    PaymentTypeId INT NOT NULL DEFAULT '\\N',
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CorrectionReason VARCHAR(255) NOT NULL DEFAULT '\\N'
+    CashierAccountSessionGuid VARCHAR(50) NOT NULL DEFAULT '',
+    BusinessAccountId INT NOT NULL DEFAULT 0,
+    CorrectedUserId INT NOT NULL DEFAULT 0,
+    CorrectedDate DATETIME,
+    OriginalAmount DECIMAL(18,6) NOT NULL DEFAULT 0,
+    CorrectedAmount DECIMAL(18,6) NOT NULL DEFAULT 0,
+    PaymentGroupId INT NOT NULL DEFAULT 0,
+    PaymentTypeId INT NOT NULL DEFAULT 0,
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CorrectionReason VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS CheckingAccountCards (
@@ -384,12 +384,12 @@ CREATE TABLE IF NOT EXISTS CheckingAccountCards (
 
 CREATE TABLE IF NOT EXISTS CheckingAccountCustomers (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    CustomerKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    CustomerName VARCHAR(100) NOT NULL DEFAULT '\\N',
+    CustomerKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    CustomerName VARCHAR(100) NOT NULL DEFAULT '',
     RegisterDate DATE,
     ExpirationDate DATE,
     SerieId INT,
-    DocNumber INT NOT NULL DEFAULT '\\N',
+    DocNumber INT NOT NULL DEFAULT 0,
     InternalNumber INT,
     Description VARCHAR(255),
     Total DECIMAL(18,6),
@@ -402,15 +402,15 @@ CREATE TABLE IF NOT EXISTS CheckingAccountCustomers (
 );
 
 CREATE TABLE IF NOT EXISTS CloakRoom (
-    Id INT NOT NULL DEFAULT '\\N',
-    CardNumber INT NOT NULL DEFAULT '\\N',
-    EmployeeId INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    CardNumber INT NOT NULL DEFAULT 0,
+    EmployeeId INT NOT NULL DEFAULT 0,
     SyncStamp DATETIME,
     PRIMARY KEY (Id)
 );
 
 CREATE TABLE IF NOT EXISTS CloudAccSync (
-    SyncDate DATE NOT NULL DEFAULT '\\N',
+    SyncDate DATE NOT NULL,
     NeedSync INT NOT NULL DEFAULT 0,
     NeedUpdate INT NOT NULL DEFAULT 0,
     ExclusiveTerminal INT NOT NULL DEFAULT 0,
@@ -421,14 +421,14 @@ CREATE TABLE IF NOT EXISTS CloudAccSync (
 
 CREATE TABLE IF NOT EXISTS CloudEventLog (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    EventType VARCHAR(100) NOT NULL DEFAULT '\\N',
-    EventCategory VARCHAR(100) NOT NULL DEFAULT '\\N',
-    Date DATETIME NOT NULL DEFAULT '\\N',
-    Message VARCHAR(1000) NOT NULL DEFAULT '\\N'
+    EventType VARCHAR(100) NOT NULL DEFAULT '',
+    EventCategory VARCHAR(100) NOT NULL DEFAULT '',
+    Date DATETIME,
+    Message VARCHAR(1000) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS CloudSync (
-    SyncDate DATETIME NOT NULL DEFAULT '\\N',
+    SyncDate DATETIME,
     EntityType VARCHAR(50) NOT NULL DEFAULT '',
     ExclusiveTerminal INT NOT NULL DEFAULT 0,
     ExpiryDate DATETIME,
@@ -436,9 +436,9 @@ CREATE TABLE IF NOT EXISTS CloudSync (
 );
 
 CREATE TABLE IF NOT EXISTS Cloudsyncdeleted (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     EntityType VARCHAR(40) NOT NULL DEFAULT '',
-    Content TEXT NOT NULL DEFAULT '\\N',
+    Content TEXT NOT NULL DEFAULT '',
     ExclusiveTerminal INT NOT NULL DEFAULT 0,
     ExpiryDate DATETIME,
     PRIMARY KEY (Guid)
@@ -457,11 +457,11 @@ CREATE TABLE IF NOT EXISTS CloudwareIntegrationPayments (
 
 CREATE TABLE IF NOT EXISTS CommandExecutionLog (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    UserId INT NOT NULL DEFAULT '\\N',
-    CommandId VARCHAR(255) NOT NULL DEFAULT '\\N',
+    UserId INT NOT NULL DEFAULT 0,
+    CommandId VARCHAR(255) NOT NULL DEFAULT '',
     ViewId VARCHAR(255) NOT NULL DEFAULT '',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    OSDate DATETIME NOT NULL DEFAULT '\\N'
+    Terminal INT NOT NULL DEFAULT 0,
+    OSDate DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS CompositeDetail (
@@ -478,8 +478,8 @@ CREATE TABLE IF NOT EXISTS CompositeDetail (
 );
 
 CREATE TABLE IF NOT EXISTS Config (
-    Id VARCHAR(100) NOT NULL DEFAULT '\\N',
-    SecondaryId VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Id VARCHAR(100) NOT NULL,
+    SecondaryId VARCHAR(50) NOT NULL,
     Data TEXT,
     Description VARCHAR(255),
     UserId INT,
@@ -490,27 +490,27 @@ CREATE TABLE IF NOT EXISTS Config (
 );
 
 CREATE TABLE IF NOT EXISTS CovenantAgreementItems (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Reference VARCHAR(150) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(250) NOT NULL DEFAULT '\\N',
-    Quantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    UnitPrice DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL DEFAULT '',
+    Reference VARCHAR(150) NOT NULL DEFAULT '',
+    Description VARCHAR(250) NOT NULL DEFAULT '',
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    UnitPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
     Discount DECIMAL(18,6),
-    NetPrice DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    TaxIncludedPrice DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    NetPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    TaxIncludedPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
     ItemAttributeCode VARCHAR(100)
 );
 
 CREATE TABLE IF NOT EXISTS CovenantsAgreement (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(150) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(250) NOT NULL DEFAULT '\\N',
-    DocumentSerie INT NOT NULL DEFAULT '\\N',
-    DocumentType INT NOT NULL DEFAULT '\\N',
-    PeriodicityType INT NOT NULL DEFAULT '\\N',
-    PeriodicityValue INT NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL,
+    Name VARCHAR(150) NOT NULL DEFAULT '',
+    Description VARCHAR(250) NOT NULL DEFAULT '',
+    DocumentSerie INT NOT NULL DEFAULT 0,
+    DocumentType INT NOT NULL DEFAULT 0,
+    PeriodicityType INT NOT NULL DEFAULT 0,
+    PeriodicityValue INT NOT NULL DEFAULT 0,
     PaymentMode INT,
-    IsGlobal BOOLEAN NOT NULL DEFAULT '\\N',
+    IsGlobal BOOLEAN NOT NULL DEFAULT 0,
     PriceType INT DEFAULT 0,
     WithTax BOOLEAN DEFAULT 0,
     DescriptionInDocument BOOLEAN NOT NULL DEFAULT 0,
@@ -521,8 +521,8 @@ CREATE TABLE IF NOT EXISTS CovenantsAgreement (
 
 CREATE TABLE IF NOT EXISTS CrmQuery (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    UserId INT NOT NULL DEFAULT '\\N',
-    Type INT NOT NULL DEFAULT '\\N',
+    UserId INT NOT NULL DEFAULT 0,
+    Type INT NOT NULL DEFAULT 0,
     Query TEXT,
     Description VARCHAR(50) NOT NULL DEFAULT ''
 );
@@ -530,9 +530,9 @@ CREATE TABLE IF NOT EXISTS CrmQuery (
 CREATE TABLE IF NOT EXISTS CRM_History (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     CustomerKeyId VARCHAR(25),
-    Date DATE NOT NULL DEFAULT '\\N',
-    Task_Id INT NOT NULL DEFAULT '\\N',
-    User INT NOT NULL DEFAULT '\\N',
+    Date DATE,
+    Task_Id INT NOT NULL DEFAULT 0,
+    User INT NOT NULL DEFAULT 0,
     Obs VARCHAR(4000),
     state_id INT DEFAULT 0,
     incharge_user_id INT DEFAULT 0,
@@ -554,17 +554,17 @@ CREATE TABLE IF NOT EXISTS CRM_State (
 
 CREATE TABLE IF NOT EXISTS CRM_Task (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Name VARCHAR(4000) NOT NULL DEFAULT '\\N'
+    Name VARCHAR(4000) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS CustomerAddress (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    CustomerKeyId VARCHAR(100) NOT NULL DEFAULT '\\N',
-    Address VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    CustomerKeyId VARCHAR(100) NOT NULL DEFAULT '',
+    Address VARCHAR(255) NOT NULL DEFAULT '',
+    Number INT NOT NULL DEFAULT 0,
     Complement VARCHAR(150),
-    Neighborhood VARCHAR(150) NOT NULL DEFAULT '\\N',
-    City VARCHAR(150) NOT NULL DEFAULT '\\N',
+    Neighborhood VARCHAR(150) NOT NULL DEFAULT '',
+    City VARCHAR(150) NOT NULL DEFAULT '',
     ZipCode VARCHAR(50),
     Reference VARCHAR(255),
     DeliveryRegionId INT
@@ -577,10 +577,10 @@ CREATE TABLE IF NOT EXISTS Customerbardiscount (
 );
 
 CREATE TABLE IF NOT EXISTS CustomerCovenantAgreements (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
-    CovenantId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    AddressId INT NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL,
+    CovenantId VARCHAR(50) NOT NULL DEFAULT '',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    AddressId INT NOT NULL DEFAULT 0,
     InicialDate DATETIME,
     FinalDate DATETIME,
     NextDate DATETIME,
@@ -596,7 +596,7 @@ CREATE TABLE IF NOT EXISTS CustomerCovenantAgreements (
 );
 
 CREATE TABLE IF NOT EXISTS CustomerDirectDebit (
-    EndToEndId VARCHAR(35) NOT NULL DEFAULT '\\N',
+    EndToEndId VARCHAR(35) NOT NULL,
     Description VARCHAR(255),
     MandateId VARCHAR(35),
     ExtraReference VARCHAR(35),
@@ -619,8 +619,8 @@ CREATE TABLE IF NOT EXISTS CustomersBlackList (
 
 CREATE TABLE IF NOT EXISTS CustomersContacts (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    CustomerKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
+    CustomerKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    Name VARCHAR(50) NOT NULL DEFAULT '',
     Sex BOOLEAN,
     BirthDate DATE,
     Address VARCHAR(255),
@@ -651,14 +651,14 @@ CREATE TABLE IF NOT EXISTS CustomersContacts (
 
 CREATE TABLE IF NOT EXISTS CXLog (
     CXLogID INTEGER PRIMARY KEY AUTOINCREMENT,
-    CXMovNDOCCX INT NOT NULL DEFAULT '\\N',
-    CXMovTerminal INT NOT NULL DEFAULT '\\N',
-    CXMovDate DATE NOT NULL DEFAULT '\\N',
-    CXMovTime VARCHAR(10) NOT NULL DEFAULT '\\N',
-    CXMovUser INT NOT NULL DEFAULT '\\N',
-    Sales REAL NOT NULL DEFAULT '\\N',
-    Declared REAL NOT NULL DEFAULT '\\N',
-    Difference REAL NOT NULL DEFAULT '\\N',
+    CXMovNDOCCX INT NOT NULL DEFAULT 0,
+    CXMovTerminal INT NOT NULL DEFAULT 0,
+    CXMovDate DATE,
+    CXMovTime VARCHAR(10) NOT NULL DEFAULT '',
+    CXMovUser INT NOT NULL DEFAULT 0,
+    Sales REAL NOT NULL DEFAULT 0,
+    Declared REAL NOT NULL DEFAULT 0,
+    Difference REAL NOT NULL DEFAULT 0,
     CXMovs DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     CashierAccountSessionId INT NOT NULL DEFAULT 0
 );
@@ -680,13 +680,13 @@ CREATE TABLE IF NOT EXISTS CXMov (
 
 CREATE TABLE IF NOT EXISTS DataOperationLog (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    UserId INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    DataType VARCHAR(255) NOT NULL DEFAULT '\\N',
-    OperationFlags INT NOT NULL DEFAULT '\\N',
-    KeyId VARCHAR(255) NOT NULL DEFAULT '\\N',
-    OSDate DATETIME NOT NULL DEFAULT '\\N',
-    FullOperationLog BOOLEAN NOT NULL DEFAULT '\\N',
+    UserId INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    DataType VARCHAR(255) NOT NULL DEFAULT '',
+    OperationFlags INT NOT NULL DEFAULT 0,
+    KeyId VARCHAR(255) NOT NULL DEFAULT '',
+    OSDate DATETIME,
+    FullOperationLog BOOLEAN NOT NULL DEFAULT 0,
     ObjectState TEXT
 );
 
@@ -709,8 +709,8 @@ CREATE TABLE IF NOT EXISTS Delivery (
 
 CREATE TABLE IF NOT EXISTS DeliveryBlackList (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Phone VARCHAR(100) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N'
+    Phone VARCHAR(100) NOT NULL DEFAULT '',
+    Description VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS DeliveryConfig (
@@ -738,63 +738,63 @@ CREATE TABLE IF NOT EXISTS DeliveryConfig (
 
 CREATE TABLE IF NOT EXISTS DeliveryItem (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    ItemKeyId VARCHAR(100) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Quantity VARCHAR(20) NOT NULL DEFAULT '\\N',
-    Price VARCHAR(20) NOT NULL DEFAULT '\\N',
-    Type VARCHAR(20) NOT NULL DEFAULT '\\N',
-    Status VARCHAR(20) NOT NULL DEFAULT '\\N',
-    OrderNumber INT NOT NULL DEFAULT '\\N',
-    GroupNumber INT NOT NULL DEFAULT '\\N',
-    DeliveryStatusId INT NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(100) NOT NULL DEFAULT '',
+    Description VARCHAR(255) NOT NULL DEFAULT '',
+    Quantity VARCHAR(20) NOT NULL DEFAULT '',
+    Price VARCHAR(20) NOT NULL DEFAULT '',
+    Type VARCHAR(20) NOT NULL DEFAULT '',
+    Status VARCHAR(20) NOT NULL DEFAULT '',
+    OrderNumber INT NOT NULL DEFAULT 0,
+    GroupNumber INT NOT NULL DEFAULT 0,
+    DeliveryStatusId INT NOT NULL DEFAULT 0,
     ProductionOrder INT DEFAULT 0,
     DetailGuid VARCHAR(36)
 );
 
 CREATE TABLE IF NOT EXISTS DeliveryRegion (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Description VARCHAR(100) NOT NULL DEFAULT '\\N',
-    Value DECIMAL(12,6) NOT NULL DEFAULT '\\N',
-    Type INT NOT NULL DEFAULT '\\N'
+    Description VARCHAR(100) NOT NULL DEFAULT '',
+    Value DECIMAL(12,6) NOT NULL DEFAULT 0,
+    Type INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS DeliveryStatus (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    TerminalId INT NOT NULL DEFAULT '\\N',
-    BoardNumber INT NOT NULL DEFAULT '\\N',
-    DocNumber INT NOT NULL DEFAULT '\\N',
-    DocSerie INT NOT NULL DEFAULT '\\N',
-    DocType INT NOT NULL DEFAULT '\\N',
-    DocOrderNumber INT NOT NULL DEFAULT '\\N',
-    CustomerPhone VARCHAR(20) NOT NULL DEFAULT '\\N',
-    CustomerId INT NOT NULL DEFAULT '\\N',
+    TerminalId INT NOT NULL DEFAULT 0,
+    BoardNumber INT NOT NULL DEFAULT 0,
+    DocNumber INT NOT NULL DEFAULT 0,
+    DocSerie INT NOT NULL DEFAULT 0,
+    DocType INT NOT NULL DEFAULT 0,
+    DocOrderNumber INT NOT NULL DEFAULT 0,
+    CustomerPhone VARCHAR(20) NOT NULL DEFAULT '',
+    CustomerId INT NOT NULL DEFAULT 0,
     CustomerName VARCHAR(255),
-    CustomerAddressId INT NOT NULL DEFAULT '\\N',
+    CustomerAddressId INT NOT NULL DEFAULT 0,
     CustomerAddress VARCHAR(255),
     CustomerObs VARCHAR(255),
-    IsDelivery INT NOT NULL DEFAULT '\\N',
-    DeliveryTaxId INT NOT NULL DEFAULT '\\N',
-    DeliveryTaxValue DECIMAL(12,6) NOT NULL DEFAULT '\\N',
-    PaymentTypeId VARCHAR(100) NOT NULL DEFAULT '\\N',
-    PaymentTypeValue VARCHAR(100) NOT NULL DEFAULT '\\N',
+    IsDelivery INT NOT NULL DEFAULT 0,
+    DeliveryTaxId INT NOT NULL DEFAULT 0,
+    DeliveryTaxValue DECIMAL(12,6) NOT NULL DEFAULT 0,
+    PaymentTypeId VARCHAR(100) NOT NULL DEFAULT '',
+    PaymentTypeValue VARCHAR(100) NOT NULL DEFAULT '',
     CustomerVat VARCHAR(20),
-    SubtotalValue DECIMAL(12,6) NOT NULL DEFAULT '\\N',
-    DiscountValue DECIMAL(12,6) NOT NULL DEFAULT '\\N',
-    AnnulmentValue DECIMAL(12,6) NOT NULL DEFAULT '\\N',
-    TotalValue DECIMAL(12,6) NOT NULL DEFAULT '\\N',
-    ExchangeValue DECIMAL(12,6) NOT NULL DEFAULT '\\N',
+    SubtotalValue DECIMAL(12,6) NOT NULL DEFAULT 0,
+    DiscountValue DECIMAL(12,6) NOT NULL DEFAULT 0,
+    AnnulmentValue DECIMAL(12,6) NOT NULL DEFAULT 0,
+    TotalValue DECIMAL(12,6) NOT NULL DEFAULT 0,
+    ExchangeValue DECIMAL(12,6) NOT NULL DEFAULT 0,
     PaymentObs VARCHAR(255),
-    EmployeeId INT NOT NULL DEFAULT '\\N',
+    EmployeeId INT NOT NULL DEFAULT 0,
     EmployeeName VARCHAR(255),
     DeliveryEmployeeId INT,
     DeliveryEmployeeName VARCHAR(255),
-    DeliveryStatus INT NOT NULL DEFAULT '\\N',
+    DeliveryStatus INT NOT NULL DEFAULT 0,
     OrderDate DATETIME,
     DeliveryDate DATETIME,
     CloseDate DATETIME,
     ProductionTime INT,
     DeliveryTime INT,
-    DiferenceValue DECIMAL(12,6) NOT NULL DEFAULT '\\N',
+    DiferenceValue DECIMAL(12,6) NOT NULL DEFAULT 0,
     IsDeliveryTax INT DEFAULT 1,
     IsCustomerVat INT DEFAULT 0,
     IsDiscountValue INT DEFAULT 1,
@@ -812,19 +812,19 @@ CREATE TABLE IF NOT EXISTS DeliveryStatus (
 );
 
 CREATE TABLE IF NOT EXISTS DetailItemAttributesMapping (
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DetailGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    AttributeId INT NOT NULL DEFAULT '\\N',
-    AttributeValueId INT NOT NULL DEFAULT '\\N',
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    DetailGuid VARCHAR(50) NOT NULL,
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    AttributeId INT NOT NULL,
+    AttributeValueId INT NOT NULL DEFAULT 0,
     ValueOrder INT NOT NULL DEFAULT 0,
     PRIMARY KEY (DetailGuid, AttributeId)
 );
 
 CREATE TABLE IF NOT EXISTS DigitalArchive (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Extension VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    Name VARCHAR(255) NOT NULL DEFAULT '',
+    Extension VARCHAR(255) NOT NULL DEFAULT '',
     Description VARCHAR(255),
     Path VARCHAR(1500),
     CreationDate DATETIME,
@@ -839,10 +839,10 @@ CREATE TABLE IF NOT EXISTS DigitalArchive (
 
 CREATE TABLE IF NOT EXISTS DigitalArchiveDirectory (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    FolderIdentifier VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(255) NOT NULL DEFAULT '\\N',
-    IdParent INT NOT NULL DEFAULT '\\N',
-    Path VARCHAR(1500) NOT NULL DEFAULT '\\N',
+    FolderIdentifier VARCHAR(255) NOT NULL DEFAULT '',
+    Name VARCHAR(255) NOT NULL DEFAULT '',
+    IdParent INT NOT NULL DEFAULT 0,
+    Path VARCHAR(1500) NOT NULL DEFAULT '',
     Type VARCHAR(255),
     CreationUserId INT,
     PermissionType INT,
@@ -851,38 +851,38 @@ CREATE TABLE IF NOT EXISTS DigitalArchiveDirectory (
 
 CREATE TABLE IF NOT EXISTS DirectDebitResponseFileHistory (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Name VARCHAR(100) NOT NULL DEFAULT '\\N',
+    Name VARCHAR(100) NOT NULL DEFAULT '',
     Error VARCHAR(1000),
-    Date DATETIME NOT NULL DEFAULT '\\N',
-    UserId INT NOT NULL DEFAULT '\\N',
-    ResumeData VARCHAR(1000) NOT NULL DEFAULT '\\N'
+    Date DATETIME,
+    UserId INT NOT NULL DEFAULT 0,
+    ResumeData VARCHAR(1000) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS DocBodysCanceled (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -890,7 +890,7 @@ CREATE TABLE IF NOT EXISTS DocBodysCanceled (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -939,29 +939,29 @@ CREATE TABLE IF NOT EXISTS DocBodysCanceled (
 
 CREATE TABLE IF NOT EXISTS DocBodysManual (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -969,7 +969,7 @@ CREATE TABLE IF NOT EXISTS DocBodysManual (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -1017,31 +1017,31 @@ CREATE TABLE IF NOT EXISTS DocBodysManual (
 
 CREATE TABLE IF NOT EXISTS DocHeadersCanceled (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCx INT NOT NULL DEFAULT '\\N',
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCx INT NOT NULL DEFAULT 0,
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     SignatureHashPT VARCHAR(255),
     SignatureVersionPT INT,
     SignatureStampPT VARCHAR(4),
     TotalCustomers INT,
-    OsDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    OsDate DATETIME,
+    CreationDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     EntityDescription VARCHAR(100),
     EntityAddress VARCHAR(200),
     EntityPostalCode VARCHAR(20),
     EntityCity VARCHAR(50),
     EntityState VARCHAR(50),
     EntityVat VARCHAR(30),
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
     Discount VARCHAR(20),
     DiscountValue DECIMAL(6,3),
     RoundValue DECIMAL(18,6),
@@ -1049,12 +1049,12 @@ CREATE TABLE IF NOT EXISTS DocHeadersCanceled (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     DocumentCopy BOOLEAN,
     Deleted BOOLEAN,
     SubTotalReference VARCHAR(4000),
     DocReference VARCHAR(255),
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
     Obs VARCHAR(5000),
     IdShop INT DEFAULT 1,
     DueDate DATETIME,
@@ -1099,7 +1099,7 @@ CREATE TABLE IF NOT EXISTS DocHeadersCanceled (
     ClientVat VARCHAR(30),
     CheckSum VARCHAR(256),
     CloudSyncStamp DATETIME,
-    ATCUD VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ATCUD VARCHAR(50) NOT NULL DEFAULT '',
     QeroDiscountAmount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     UNIQUE (SerieId, Number, DocumentTypeId)
@@ -1107,31 +1107,31 @@ CREATE TABLE IF NOT EXISTS DocHeadersCanceled (
 
 CREATE TABLE IF NOT EXISTS DocHeadersManual (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCx INT NOT NULL DEFAULT '\\N',
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCx INT NOT NULL DEFAULT 0,
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     SignatureHashPT VARCHAR(255),
     SignatureVersionPT INT,
     SignatureStampPT VARCHAR(4),
     TotalCustomers INT,
-    OsDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    OsDate DATETIME,
+    CreationDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     EntityDescription VARCHAR(100),
     EntityAddress VARCHAR(200),
     EntityPostalCode VARCHAR(20),
     EntityCity VARCHAR(50),
     EntityState VARCHAR(50),
     EntityVat VARCHAR(30),
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
     Discount VARCHAR(20),
     DiscountValue DECIMAL(6,3),
     RoundValue DECIMAL(18,6),
@@ -1139,12 +1139,12 @@ CREATE TABLE IF NOT EXISTS DocHeadersManual (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     DocumentCopy BOOLEAN,
     Deleted BOOLEAN,
     SubTotalReference VARCHAR(4000),
     DocReference VARCHAR(255),
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
     Obs VARCHAR(5000),
     IdShop INT DEFAULT 1,
     DueDate DATETIME,
@@ -1188,22 +1188,22 @@ CREATE TABLE IF NOT EXISTS DocHeadersManual (
     Closed BOOLEAN NOT NULL DEFAULT 0,
     ClientVat VARCHAR(30),
     CheckSum VARCHAR(256),
-    ATCUD VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ATCUD VARCHAR(50) NOT NULL DEFAULT '',
     QeroDiscountAmount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     UNIQUE (SerieId, Number, DocumentTypeId)
 );
 
 CREATE TABLE IF NOT EXISTS DocumentExportation (
-    Number INT NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    SeriesId INT NOT NULL DEFAULT '\\N',
+    Number INT NOT NULL DEFAULT 0,
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    SeriesId INT NOT NULL DEFAULT 0,
     ExportationDate DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS DocumentExtraFieldReference (
-    DocGuid VARCHAR(36) NOT NULL DEFAULT '\\N',
-    DetailGuid VARCHAR(36) NOT NULL DEFAULT '\\N',
+    DocGuid VARCHAR(36) NOT NULL,
+    DetailGuid VARCHAR(36) NOT NULL,
     ExtraTableName VARCHAR(255),
     ExtraFieldRegistryId INT,
     BaseTypeName VARCHAR(255),
@@ -1212,29 +1212,29 @@ CREATE TABLE IF NOT EXISTS DocumentExtraFieldReference (
 
 CREATE TABLE IF NOT EXISTS DocumentsBodys (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -1242,7 +1242,7 @@ CREATE TABLE IF NOT EXISTS DocumentsBodys (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -1293,29 +1293,29 @@ CREATE TABLE IF NOT EXISTS DocumentsBodys (
 
 CREATE TABLE IF NOT EXISTS DocumentsBodysDeleted (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -1323,7 +1323,7 @@ CREATE TABLE IF NOT EXISTS DocumentsBodysDeleted (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -1377,29 +1377,29 @@ CREATE TABLE IF NOT EXISTS DocumentsBodysExtraInfo (
 
 CREATE TABLE IF NOT EXISTS DocumentsBodysOpen (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -1407,7 +1407,7 @@ CREATE TABLE IF NOT EXISTS DocumentsBodysOpen (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -1455,29 +1455,29 @@ CREATE TABLE IF NOT EXISTS DocumentsBodysOpen (
 
 CREATE TABLE IF NOT EXISTS DocumentsBodysSub (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -1485,7 +1485,7 @@ CREATE TABLE IF NOT EXISTS DocumentsBodysSub (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -1533,31 +1533,31 @@ CREATE TABLE IF NOT EXISTS DocumentsBodysSub (
 
 CREATE TABLE IF NOT EXISTS DocumentsHeaders (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCx INT NOT NULL DEFAULT '\\N',
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCx INT NOT NULL DEFAULT 0,
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     SignatureHashPT VARCHAR(255),
     SignatureVersionPT INT,
     SignatureStampPT VARCHAR(4),
     TotalCustomers INT,
-    OsDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    OsDate DATETIME,
+    CreationDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     EntityDescription VARCHAR(100),
     EntityAddress VARCHAR(200),
     EntityPostalCode VARCHAR(20),
     EntityCity VARCHAR(50),
     EntityState VARCHAR(50),
     EntityVat VARCHAR(30),
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
     Discount VARCHAR(20),
     DiscountValue DECIMAL(6,3),
     RoundValue DECIMAL(18,6),
@@ -1565,12 +1565,12 @@ CREATE TABLE IF NOT EXISTS DocumentsHeaders (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     DocumentCopy BOOLEAN,
     Deleted BOOLEAN,
     SubTotalReference VARCHAR(4000),
     DocReference VARCHAR(255),
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
     Obs VARCHAR(5000),
     IdShop INT DEFAULT 1,
     DueDate DATETIME,
@@ -1615,14 +1615,14 @@ CREATE TABLE IF NOT EXISTS DocumentsHeaders (
     ClientVat VARCHAR(30),
     CheckSum VARCHAR(256),
     CloudSyncStamp DATETIME,
-    ATCUD VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ATCUD VARCHAR(50) NOT NULL DEFAULT '',
     QeroDiscountAmount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE IF NOT EXISTS DocumentsHeadersExtraData (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    InvoiceEntity VARCHAR(25) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    InvoiceEntity VARCHAR(25) NOT NULL DEFAULT '',
     InsuranceDedutibleItem VARCHAR(25),
     InsuranceDeductibleTax INT NOT NULL DEFAULT 0,
     InsuranceDeductibleAmount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -1649,31 +1649,31 @@ CREATE TABLE IF NOT EXISTS DocumentsHeadersExtraData (
 
 CREATE TABLE IF NOT EXISTS DocumentsHeadersSub (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCx INT NOT NULL DEFAULT '\\N',
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCx INT NOT NULL DEFAULT 0,
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     SignatureHashPT VARCHAR(255),
     SignatureVersionPT INT,
     SignatureStampPT VARCHAR(4),
     TotalCustomers INT,
-    OsDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    OsDate DATETIME,
+    CreationDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     EntityDescription VARCHAR(100),
     EntityAddress VARCHAR(200),
     EntityPostalCode VARCHAR(20),
     EntityCity VARCHAR(50),
     EntityState VARCHAR(50),
     EntityVat VARCHAR(30),
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
     Discount VARCHAR(20),
     DiscountValue DECIMAL(6,3),
     RoundValue DECIMAL(18,6),
@@ -1681,12 +1681,12 @@ CREATE TABLE IF NOT EXISTS DocumentsHeadersSub (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     DocumentCopy BOOLEAN,
     Deleted BOOLEAN,
     SubTotalReference VARCHAR(4000),
     DocReference VARCHAR(255),
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
     Obs VARCHAR(5000),
     IdShop INT DEFAULT 1,
     DueDate DATETIME,
@@ -1730,18 +1730,18 @@ CREATE TABLE IF NOT EXISTS DocumentsHeadersSub (
     Closed BOOLEAN NOT NULL DEFAULT 0,
     ClientVat VARCHAR(30),
     CheckSum VARCHAR(256),
-    ATCUD VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ATCUD VARCHAR(50) NOT NULL DEFAULT '',
     QeroDiscountAmount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     UNIQUE (SerieId, Number, DocumentTypeId)
 );
 
 CREATE TABLE IF NOT EXISTS DocumentsReferences (
-    OriginDocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    OriginBodyGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Quantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    DestinationDocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DestinationBodyGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    OriginDocumentGuid VARCHAR(50) NOT NULL,
+    OriginBodyGuid VARCHAR(50) NOT NULL,
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    DestinationDocumentGuid VARCHAR(50) NOT NULL,
+    DestinationBodyGuid VARCHAR(50) NOT NULL,
     RelationType INT NOT NULL DEFAULT 1,
     Tag VARCHAR(255),
     deductedNet DECIMAL(18,6),
@@ -1752,24 +1752,24 @@ CREATE TABLE IF NOT EXISTS DocumentsReferences (
 
 CREATE TABLE IF NOT EXISTS DocumentsRelations (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
-    RelatedDocumentTypeId INT NOT NULL DEFAULT '\\N',
-    RelatedSerieId INT NOT NULL DEFAULT '\\N',
-    RelatedNumber INT NOT NULL DEFAULT '\\N'
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
+    RelatedDocumentTypeId INT NOT NULL DEFAULT 0,
+    RelatedSerieId INT NOT NULL DEFAULT 0,
+    RelatedNumber INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS DrawerControl (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    TerminalId INT NOT NULL DEFAULT '\\N',
-    UserId INT NOT NULL DEFAULT '\\N',
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    OsDate DATETIME NOT NULL DEFAULT '\\N'
+    TerminalId INT NOT NULL DEFAULT 0,
+    UserId INT NOT NULL DEFAULT 0,
+    SessionDate DATETIME,
+    OsDate DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS Dynamicdashboard (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     Name VARCHAR(25),
     Description VARCHAR(256),
     DashboardConfig TEXT,
@@ -1780,7 +1780,7 @@ CREATE TABLE IF NOT EXISTS Dynamicdashboard (
 );
 
 CREATE TABLE IF NOT EXISTS DynamicReport (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     Name VARCHAR(25),
     Description VARCHAR(256),
     ReportType INT,
@@ -1791,14 +1791,14 @@ CREATE TABLE IF NOT EXISTS DynamicReport (
 );
 
 CREATE TABLE IF NOT EXISTS DynamicReportReference (
-    DynamicReportGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ReferenceGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    DynamicReportGuid VARCHAR(50) NOT NULL,
+    ReferenceGuid VARCHAR(50) NOT NULL,
     ReportType INT NOT NULL DEFAULT 0,
     PRIMARY KEY (DynamicReportGuid, ReferenceGuid)
 );
 
 CREATE TABLE IF NOT EXISTS DynamicReportTypes (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL DEFAULT '',
     TypeName VARCHAR(25)
 );
 
@@ -1839,10 +1839,10 @@ CREATE TABLE IF NOT EXISTS EmailConfigurationUsage (
 
 CREATE TABLE IF NOT EXISTS EmployeeChecking (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Date DATETIME NOT NULL DEFAULT '\\N',
-    Hours DATETIME NOT NULL DEFAULT '\\N',
-    EmployeeId INT NOT NULL DEFAULT '\\N',
-    MovementType INT NOT NULL DEFAULT '\\N',
+    Date DATETIME,
+    Hours DATETIME,
+    EmployeeId INT NOT NULL DEFAULT 0,
+    MovementType INT NOT NULL DEFAULT 0,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     CloudSyncStamp DATETIME
 );
@@ -1934,7 +1934,7 @@ CREATE TABLE IF NOT EXISTS Entities (
     RelatedEntityKeyId VARCHAR(25),
     BusinessName VARCHAR(100),
     CreationDate DATE,
-    EntityGuid VARCHAR(40) NOT NULL DEFAULT '\\N',
+    EntityGuid VARCHAR(40) NOT NULL DEFAULT '',
     QeroSubscriber BOOLEAN NOT NULL DEFAULT 0,
     CloudSyncStamp DATETIME,
     IdentificationNumberInd INT NOT NULL DEFAULT 1,
@@ -1952,13 +1952,13 @@ CREATE TABLE IF NOT EXISTS EntitiesTypes (
 
 CREATE TABLE IF NOT EXISTS EntityAddresses (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    AddressType INT NOT NULL DEFAULT '\\N',
-    EntityType INT NOT NULL DEFAULT '\\N',
-    EntityKeyId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    AddressLine1 VARCHAR(300) NOT NULL DEFAULT '\\N',
+    AddressType INT NOT NULL DEFAULT 0,
+    EntityType INT NOT NULL DEFAULT 0,
+    EntityKeyId VARCHAR(50) NOT NULL DEFAULT '',
+    AddressLine1 VARCHAR(300) NOT NULL DEFAULT '',
     AddressLine2 VARCHAR(300),
-    City VARCHAR(200) NOT NULL DEFAULT '\\N',
-    PostalCode VARCHAR(200) NOT NULL DEFAULT '\\N',
+    City VARCHAR(200) NOT NULL DEFAULT '',
+    PostalCode VARCHAR(200) NOT NULL DEFAULT '',
     Country VARCHAR(200),
     Latitude VARCHAR(20),
     Longitude VARCHAR(20),
@@ -1966,21 +1966,21 @@ CREATE TABLE IF NOT EXISTS EntityAddresses (
 );
 
 CREATE TABLE IF NOT EXISTS EntityConsentments (
-    EntityGuid VARCHAR(40) NOT NULL DEFAULT '\\N',
+    EntityGuid VARCHAR(40) NOT NULL,
     Response INT NOT NULL DEFAULT 0,
     ConsentmentPath INT NOT NULL DEFAULT 0,
-    ResponseDate DATETIME NOT NULL DEFAULT '\\N',
+    ResponseDate DATETIME,
     PRIMARY KEY (EntityGuid)
 );
 
 CREATE TABLE IF NOT EXISTS EntityContract (
-    id INT NOT NULL DEFAULT '\\N',
-    entityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    contractGroupId INT NOT NULL DEFAULT '\\N',
-    contractTypeId INT NOT NULL DEFAULT '\\N',
+    id INT NOT NULL,
+    entityKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    contractGroupId INT NOT NULL DEFAULT 0,
+    contractTypeId INT NOT NULL DEFAULT 0,
     contractValue DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
-    startdate DATETIME NOT NULL DEFAULT '\\N',
-    enddate DATETIME NOT NULL DEFAULT '\\N',
+    startdate DATETIME,
+    enddate DATETIME,
     observation VARCHAR(4000),
     ContractValueRP DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     TotalHours DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -1993,14 +1993,14 @@ CREATE TABLE IF NOT EXISTS EntityContract (
 );
 
 CREATE TABLE IF NOT EXISTS EntityContractGroup (
-    id INT NOT NULL DEFAULT '\\N',
-    description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    id INT NOT NULL,
+    description VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (id)
 );
 
 CREATE TABLE IF NOT EXISTS EntityContractType (
-    id INT NOT NULL DEFAULT '\\N',
-    description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    id INT NOT NULL,
+    description VARCHAR(50) NOT NULL DEFAULT '',
     renewable BOOLEAN NOT NULL DEFAULT 0,
     periodicity INT NOT NULL DEFAULT 3,
     ContractType INT NOT NULL DEFAULT 1,
@@ -2008,15 +2008,15 @@ CREATE TABLE IF NOT EXISTS EntityContractType (
 );
 
 CREATE TABLE IF NOT EXISTS EntityExportation (
-    type VARCHAR(40) NOT NULL DEFAULT '\\N',
-    xdkey VARCHAR(40) NOT NULL DEFAULT '\\N',
-    exportkey VARCHAR(40) NOT NULL DEFAULT '\\N',
+    type VARCHAR(40) NOT NULL DEFAULT '',
+    xdkey VARCHAR(40) NOT NULL DEFAULT '',
+    exportkey VARCHAR(40) NOT NULL DEFAULT '',
     AccountType VARCHAR(50) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS EntityGroups (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Description VARCHAR(255) NOT NULL DEFAULT '',
     DefaultPaymentMode INT,
     DefaultPaymentType INT,
     PriceLine INT,
@@ -2028,12 +2028,12 @@ CREATE TABLE IF NOT EXISTS EntityGroups (
 );
 
 CREATE TABLE IF NOT EXISTS EntityLayouts (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(255) NOT NULL DEFAULT '\\N',
-    EntityType VARCHAR(999) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    Name VARCHAR(255) NOT NULL DEFAULT '',
+    EntityType VARCHAR(999) NOT NULL DEFAULT '',
     Path VARCHAR(255),
-    Content BLOB NOT NULL DEFAULT '\\N',
-    ContentType INT NOT NULL DEFAULT '\\N',
+    Content BLOB,
+    ContentType INT NOT NULL DEFAULT 0,
     CreationDate DATETIME,
     LastChange DATETIME,
     CreationUserId INT,
@@ -2051,7 +2051,7 @@ CREATE TABLE IF NOT EXISTS EntityLayouts (
 );
 
 CREATE TABLE IF NOT EXISTS EntityModels (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     Name VARCHAR(50),
     Description VARCHAR(200),
     EntityType VARCHAR(50),
@@ -2061,7 +2061,7 @@ CREATE TABLE IF NOT EXISTS EntityModels (
 );
 
 CREATE TABLE IF NOT EXISTS EntityPointsLedger (
-    DocGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    DocGuid VARCHAR(50) NOT NULL,
     Points DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     CheckingAccountFlow INT NOT NULL DEFAULT 0,
     EntityKeyId VARCHAR(25),
@@ -2080,27 +2080,27 @@ CREATE TABLE IF NOT EXISTS EntityTypes (
 );
 
 CREATE TABLE IF NOT EXISTS EquipmentBrands (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS EquipmentDefaultTasks (
-    ServiceOrderTaskKeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    EquipmentId INT NOT NULL DEFAULT '\\N',
+    ServiceOrderTaskKeyId VARCHAR(10) NOT NULL,
+    EquipmentId INT NOT NULL,
     PRIMARY KEY (ServiceOrderTaskKeyId, EquipmentId)
 );
 
 CREATE TABLE IF NOT EXISTS EquipmentModels (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     BrandKeyId VARCHAR(10),
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS Equipments (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     TypeKeyId VARCHAR(10),
     BrandKeyId VARCHAR(10),
     ModelKeyId VARCHAR(10),
@@ -2117,36 +2117,36 @@ CREATE TABLE IF NOT EXISTS Equipments (
 );
 
 CREATE TABLE IF NOT EXISTS EquipmentStates (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS EquipmentTypes (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     DefaultAccessories TEXT,
     DefaultTasks TEXT,
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS ExtraConfigData (
-    Id VARCHAR(100) NOT NULL DEFAULT '\\N',
-    ObjectType VARCHAR(100) NOT NULL DEFAULT '\\N',
+    Id VARCHAR(100) NOT NULL,
+    ObjectType VARCHAR(100) NOT NULL,
     Data TEXT,
     PRIMARY KEY (Id, ObjectType)
 );
 
 CREATE TABLE IF NOT EXISTS ExtraTableReportConfig (
-    ExtraTableGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DynamicReportGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ExtraTableGuid VARCHAR(50) NOT NULL,
+    DynamicReportGuid VARCHAR(50) NOT NULL,
     TypeName VARCHAR(50),
     ConfigData TEXT,
     PRIMARY KEY (ExtraTableGuid, DynamicReportGuid)
 );
 
 CREATE TABLE IF NOT EXISTS ExtraTablesAndFieldsSettings (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     Description VARCHAR(200),
     UserId INT,
     TypeName VARCHAR(50),
@@ -2158,7 +2158,7 @@ CREATE TABLE IF NOT EXISTS ExtraTablesAndFieldsSettings (
 );
 
 CREATE TABLE IF NOT EXISTS FilterAndViewSettings (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     Description VARCHAR(200),
     UserId INT,
     TypeName VARCHAR(50),
@@ -2170,32 +2170,32 @@ CREATE TABLE IF NOT EXISTS FilterAndViewSettings (
 
 CREATE TABLE IF NOT EXISTS FiscalTaxesBrazil (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Code INT NOT NULL DEFAULT '\\N',
-    Type VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ShortDescription VARCHAR(255) NOT NULL DEFAULT '\\N',
-    InOrOut VARCHAR(10) NOT NULL DEFAULT '\\N',
-    FullDescription VARCHAR(255) NOT NULL DEFAULT '\\N'
+    Code INT NOT NULL DEFAULT 0,
+    Type VARCHAR(50) NOT NULL DEFAULT '',
+    ShortDescription VARCHAR(255) NOT NULL DEFAULT '',
+    InOrOut VARCHAR(10) NOT NULL DEFAULT '',
+    FullDescription VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS FixedExpensesAndRevenues (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    BusinessAccountId INT NOT NULL DEFAULT '\\N',
-    Name VARCHAR(55) NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    PaymentDate DATETIME NOT NULL DEFAULT '\\N',
-    EntityType INT NOT NULL DEFAULT '\\N',
-    EntityKeyId VARCHAR(255) NOT NULL DEFAULT '\\N',
-    AccountHeadingId INT NOT NULL DEFAULT '\\N',
-    AccountCategoryId INT NOT NULL DEFAULT '\\N',
-    BalanceType INT NOT NULL DEFAULT '\\N',
-    Amount DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    DocReferences VARCHAR(255) NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    DocumentSerieId INT NOT NULL DEFAULT '\\N',
-    DocumentNumber INT NOT NULL DEFAULT '\\N',
-    IsPending INT NOT NULL DEFAULT '\\N',
+    BusinessAccountId INT NOT NULL DEFAULT 0,
+    Name VARCHAR(55) NOT NULL DEFAULT '',
+    CreationDate DATETIME,
+    PaymentDate DATETIME,
+    EntityType INT NOT NULL DEFAULT 0,
+    EntityKeyId VARCHAR(255) NOT NULL DEFAULT '',
+    AccountHeadingId INT NOT NULL DEFAULT 0,
+    AccountCategoryId INT NOT NULL DEFAULT 0,
+    BalanceType INT NOT NULL DEFAULT 0,
+    Amount DECIMAL(18,6) NOT NULL DEFAULT 0,
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
+    DocReferences VARCHAR(255) NOT NULL DEFAULT '',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    DocumentSerieId INT NOT NULL DEFAULT 0,
+    DocumentNumber INT NOT NULL DEFAULT 0,
+    IsPending INT NOT NULL DEFAULT 0,
     IsPaused INT NOT NULL DEFAULT 0,
     IsPeriodic INT NOT NULL DEFAULT 0,
     NextMovementDate DATETIME,
@@ -2208,12 +2208,12 @@ CREATE TABLE IF NOT EXISTS FixedExpensesAndRevenues (
 );
 
 CREATE TABLE IF NOT EXISTS GuitaPaymentDetails (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    TransactionId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DocumentNumber INT NOT NULL DEFAULT '\\N',
-    DocumentSerieId INT NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    TransactionId VARCHAR(50) NOT NULL DEFAULT '',
+    DocumentNumber INT NOT NULL DEFAULT 0,
+    DocumentSerieId INT NOT NULL DEFAULT 0,
+    DocumentTypeId INT NOT NULL DEFAULT 0,
     Amount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     PRIMARY KEY (Guid)
 );
@@ -2235,12 +2235,12 @@ CREATE TABLE IF NOT EXISTS HappyHour (
 );
 
 CREATE TABLE IF NOT EXISTS HistoryTaskScheduler (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
-    TaskId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    StartTime DATETIME NOT NULL DEFAULT '\\N',
-    StartDate DATETIME NOT NULL DEFAULT '\\N',
-    Occurrence VARCHAR(250) NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL,
+    TaskId VARCHAR(50) NOT NULL DEFAULT '',
+    StartTime DATETIME,
+    StartDate DATETIME,
+    Occurrence VARCHAR(250) NOT NULL DEFAULT '',
+    Terminal INT NOT NULL DEFAULT 0,
     PRIMARY KEY (Id)
 );
 
@@ -2257,27 +2257,27 @@ CREATE TABLE IF NOT EXISTS IcBoxEventLog (
 
 CREATE TABLE IF NOT EXISTS Inbox (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Sender INT NOT NULL DEFAULT '\\N',
+    Sender INT NOT NULL DEFAULT 0,
     UserId INT NOT NULL DEFAULT 0,
-    Receiver VARCHAR(25) NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    Priority INT NOT NULL DEFAULT '\\N',
+    Receiver VARCHAR(25) NOT NULL DEFAULT '',
+    CreationDate DATETIME,
+    Priority INT NOT NULL DEFAULT 0,
     MessageStatus INT NOT NULL DEFAULT 0,
     MessageType INT NOT NULL DEFAULT 0,
-    Message TEXT NOT NULL DEFAULT '\\N'
+    Message TEXT NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS Intervention (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Id INT NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    Id INT NOT NULL,
     ServiceOrderGuid VARCHAR(50),
     ServiceOrderNumber INT,
     ServiceOrderSerie INT,
-    Type VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Type VARCHAR(255) NOT NULL DEFAULT '',
     Description VARCHAR(255),
-    UserId INT NOT NULL DEFAULT '\\N',
-    EquipmentId INT NOT NULL DEFAULT '\\N',
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    UserId INT NOT NULL DEFAULT 0,
+    EquipmentId INT NOT NULL DEFAULT 0,
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     EstimatedConclusion DATETIME,
     OpeningTime DATETIME,
     ClosureTime DATETIME,
@@ -2309,7 +2309,7 @@ CREATE TABLE IF NOT EXISTS InterventionHoursLog (
 
 CREATE TABLE IF NOT EXISTS InterventionStatus (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Status VARCHAR(255) NOT NULL DEFAULT '\\N'
+    Status VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS InterventionType (
@@ -2319,13 +2319,13 @@ CREATE TABLE IF NOT EXISTS InterventionType (
 
 CREATE TABLE IF NOT EXISTS InvoicePaymentDetails (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    InvoiceNumber INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    PaymentTypeId INT NOT NULL DEFAULT '\\N',
-    Total DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    InvoiceNumber INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
+    PaymentTypeId INT NOT NULL DEFAULT 0,
+    Total DECIMAL(18,6) NOT NULL DEFAULT 0,
     PaymentMechanism VARCHAR(25),
     IsChange BOOLEAN DEFAULT 0,
     TipValue DECIMAL(18,6) DEFAULT 0.000000,
@@ -2334,7 +2334,7 @@ CREATE TABLE IF NOT EXISTS InvoicePaymentDetails (
 );
 
 CREATE TABLE IF NOT EXISTS Itemaccumulatedtotal (
-    SyncDate DATE NOT NULL DEFAULT '\\N',
+    SyncDate DATE NOT NULL,
     TotalNet DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Total DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Qnt DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -2349,8 +2349,8 @@ CREATE TABLE IF NOT EXISTS Itemaccumulatedtotal (
 );
 
 CREATE TABLE IF NOT EXISTS ItemAttribute (
-    Id INT NOT NULL DEFAULT '\\N',
-    Name VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Name VARCHAR(255) NOT NULL DEFAULT '',
     BarcodeDigits VARCHAR(255),
     ExternalReferences TEXT,
     PRIMARY KEY (Id)
@@ -2364,9 +2364,9 @@ CREATE TABLE IF NOT EXISTS ItemAttributeDetails (
 );
 
 CREATE TABLE IF NOT EXISTS ItemAttributeMapping (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    AttributeId INT NOT NULL DEFAULT '\\N',
-    AttributeValueId INT NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    AttributeId INT NOT NULL,
+    AttributeValueId INT NOT NULL,
     ValueOrder INT NOT NULL DEFAULT 0,
     StockControl BOOLEAN NOT NULL DEFAULT 0,
     AskPrice BOOLEAN,
@@ -2374,8 +2374,8 @@ CREATE TABLE IF NOT EXISTS ItemAttributeMapping (
 );
 
 CREATE TABLE IF NOT EXISTS ItemAttributePrices (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    ItemAttributeCode VARCHAR(100) NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    ItemAttributeCode VARCHAR(100) NOT NULL,
     NetPrice1 DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     NetPrice2 DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     NetPrice3 DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -2392,9 +2392,9 @@ CREATE TABLE IF NOT EXISTS ItemAttributePrices (
 );
 
 CREATE TABLE IF NOT EXISTS ItemAttributeValue (
-    Id INT NOT NULL DEFAULT '\\N',
-    ItemAttribute_Id INT NOT NULL DEFAULT '\\N',
-    Value VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    ItemAttribute_Id INT NOT NULL,
+    Value VARCHAR(255) NOT NULL DEFAULT '',
     AttributeOrder INT NOT NULL DEFAULT 0,
     Tag VARCHAR(255),
     ExternalReferences TEXT,
@@ -2422,8 +2422,8 @@ CREATE TABLE IF NOT EXISTS ItemBatchDetail (
 );
 
 CREATE TABLE IF NOT EXISTS ItemBatchStock (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    WarehouseId INT NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    WarehouseId INT NOT NULL,
     AvailableQuantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     FirstEntryDate DATETIME,
     LastEntryDate DATETIME,
@@ -2432,14 +2432,14 @@ CREATE TABLE IF NOT EXISTS ItemBatchStock (
 );
 
 CREATE TABLE IF NOT EXISTS ItemCategories (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(255) NOT NULL DEFAULT '',
     PRIMARY KEY (Id)
 );
 
 CREATE TABLE IF NOT EXISTS ItemCategoriesReference (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    ItemCategoriesId INT NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    ItemCategoriesId INT NOT NULL,
     PRIMARY KEY (ItemKeyId, ItemCategoriesId)
 );
 
@@ -2457,16 +2457,16 @@ CREATE TABLE IF NOT EXISTS ItemContractRecord (
 );
 
 CREATE TABLE IF NOT EXISTS ItemCostChanges (
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DetailGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    DocumentGuid VARCHAR(50) NOT NULL,
+    DetailGuid VARCHAR(50) NOT NULL,
     PreviousCostPrice DECIMAL(18,6),
     CurrentCostPrice DECIMAL(18,6),
     PRIMARY KEY (DocumentGuid, DetailGuid)
 );
 
 CREATE TABLE IF NOT EXISTS ItemDescription (
-    KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    IsoCode VARCHAR(2) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(25) NOT NULL,
+    IsoCode VARCHAR(2) NOT NULL,
     Title VARCHAR(200),
     Description TEXT,
     Type INT NOT NULL DEFAULT 0,
@@ -2474,7 +2474,7 @@ CREATE TABLE IF NOT EXISTS ItemDescription (
 );
 
 CREATE TABLE IF NOT EXISTS Itemgroupaccumulatedtotal (
-    SyncDate DATE NOT NULL DEFAULT '\\N',
+    SyncDate DATE NOT NULL,
     TotalNet DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Total DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Qnt DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -2489,39 +2489,39 @@ CREATE TABLE IF NOT EXISTS Itemgroupaccumulatedtotal (
 );
 
 CREATE TABLE IF NOT EXISTS ItemIssue (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    IssueId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    ReturnWeek INT NOT NULL DEFAULT '\\N',
-    ReturnYear INT NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL DEFAULT '',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    IssueId VARCHAR(10) NOT NULL,
+    ReturnWeek INT NOT NULL DEFAULT 0,
+    ReturnYear INT NOT NULL DEFAULT 0,
     RetailPrice DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     PRIMARY KEY (ItemKeyId, IssueId)
 );
 
 CREATE TABLE IF NOT EXISTS ItemIssueDetail (
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DetailGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ItemIssueGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    DetailGuid VARCHAR(50) NOT NULL,
+    ItemIssueGuid VARCHAR(50) NOT NULL,
     Quantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     PRIMARY KEY (DetailGuid, ItemIssueGuid)
 );
 
 CREATE TABLE IF NOT EXISTS ItemIssueStock (
-    ItemIssueGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    WarehouseId INT NOT NULL DEFAULT '\\N',
+    ItemIssueGuid VARCHAR(50) NOT NULL,
+    WarehouseId INT NOT NULL,
     AvailableQuantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     PRIMARY KEY (ItemIssueGuid, WarehouseId)
 );
 
 CREATE TABLE IF NOT EXISTS ItemIssueStockOrders (
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DetailGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ItemIssueGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    WarehouseId INT NOT NULL DEFAULT '\\N',
-    Quantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    CustomerConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    SupplierConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    StockFlow INT NOT NULL DEFAULT '\\N',
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    DetailGuid VARCHAR(50) NOT NULL DEFAULT '',
+    ItemIssueGuid VARCHAR(50) NOT NULL DEFAULT '',
+    WarehouseId INT NOT NULL DEFAULT 0,
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    CustomerConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    SupplierConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    StockFlow INT NOT NULL DEFAULT 0,
     TaxPointDate DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00'
 );
 
@@ -2698,8 +2698,8 @@ CREATE TABLE IF NOT EXISTS Items (
 
 CREATE TABLE IF NOT EXISTS ItemsBarcodes (
     id INTEGER PRIMARY KEY AUTOINCREMENT,
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Barcode VARCHAR(20) NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    Barcode VARCHAR(20) NOT NULL DEFAULT '',
     BarcodeType INT,
     Description VARCHAR(20),
     Quantity DECIMAL(12,6),
@@ -2712,16 +2712,16 @@ CREATE TABLE IF NOT EXISTS ItemsBarcodes (
 );
 
 CREATE TABLE IF NOT EXISTS ItemsComplements (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    ComplementKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    ComplementKeyId VARCHAR(25) NOT NULL,
     ComplementType INT NOT NULL DEFAULT 0,
     quantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     PRIMARY KEY (ItemKeyId, ComplementKeyId)
 );
 
 CREATE TABLE IF NOT EXISTS ItemsComposition (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    CompositionKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    CompositionKeyId VARCHAR(25) NOT NULL,
     Description VARCHAR(255),
     Quantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     SyncStamp DATETIME DEFAULT '1900-01-01 00:00:00',
@@ -2748,7 +2748,7 @@ CREATE TABLE IF NOT EXISTS ItemSerialNumberDetail (
 );
 
 CREATE TABLE IF NOT EXISTS ItemsExtraFields (
-    ItemKeyId VARCHAR(255) NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(255) NOT NULL,
     PropertyName1 VARCHAR(255),
     PropertyValue1 VARCHAR(255),
     PropertyName2 VARCHAR(255),
@@ -2833,8 +2833,8 @@ CREATE TABLE IF NOT EXISTS ItemsGroups (
 );
 
 CREATE TABLE IF NOT EXISTS ItemsGroupsComplements (
-    GroupId INT NOT NULL DEFAULT '\\N',
-    ComplementKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    GroupId INT NOT NULL,
+    ComplementKeyId VARCHAR(25) NOT NULL,
     PRIMARY KEY (GroupId, ComplementKeyId)
 );
 
@@ -2875,19 +2875,19 @@ CREATE TABLE IF NOT EXISTS Itemstaxesbrasil (
 );
 
 CREATE TABLE IF NOT EXISTS ItemStock (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    WarehouseId INT NOT NULL DEFAULT '\\N',
-    AvailableQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    CustomerOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    CustomerConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    SupplierOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    SupplierConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    LastEntrance DATETIME NOT NULL DEFAULT '\\N',
-    LastExit DATETIME NOT NULL DEFAULT '\\N',
-    LastCostPrice DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    MinimumQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    RestockQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    WarehouseLocation VARCHAR(250) NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    WarehouseId INT NOT NULL,
+    AvailableQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    CustomerOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    CustomerConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    SupplierOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    SupplierConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    LastEntrance DATETIME,
+    LastExit DATETIME,
+    LastCostPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    MinimumQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    RestockQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    WarehouseLocation VARCHAR(250) NOT NULL DEFAULT '',
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     AverageCostPrice DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     AttributeCode VARCHAR(255),
@@ -2895,23 +2895,23 @@ CREATE TABLE IF NOT EXISTS ItemStock (
 );
 
 CREATE TABLE IF NOT EXISTS ItemStockOrders (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    WarehouseId INT NOT NULL DEFAULT '\\N',
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DetailGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Quantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    CustomerOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    CustomerConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    SupplierOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    SupplierConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    StockFlow INT NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    WarehouseId INT NOT NULL DEFAULT 0,
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    DetailGuid VARCHAR(50) NOT NULL DEFAULT '',
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    CustomerOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    CustomerConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    SupplierOrderQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    SupplierConsignmentQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    StockFlow INT NOT NULL DEFAULT 0,
     TaxPointDate DATETIME DEFAULT '1900-01-01 00:00:00'
 );
 
 CREATE TABLE IF NOT EXISTS ItemSupplier (
-    ItemId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    SupplierId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    SupplierItemId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    ItemId VARCHAR(25) NOT NULL,
+    SupplierId VARCHAR(25) NOT NULL,
+    SupplierItemId VARCHAR(25) NOT NULL,
     NetPrice DECIMAL(18,6) DEFAULT 0.000000,
     RetailPrice DECIMAL(18,6) DEFAULT 0.000000,
     CostPriceDate DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00',
@@ -2931,17 +2931,17 @@ CREATE TABLE IF NOT EXISTS ItemSupplier (
 );
 
 CREATE TABLE IF NOT EXISTS ItemTempPrices (
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    NetPrice1 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    NetPrice2 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    NetPrice3 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    NetPrice4 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    NetPrice5 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    RetailPrice1 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    RetailPrice2 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    RetailPrice3 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    RetailPrice4 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    RetailPrice5 DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    ItemKeyId VARCHAR(25) NOT NULL,
+    NetPrice1 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    NetPrice2 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    NetPrice3 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    NetPrice4 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    NetPrice5 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    RetailPrice1 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    RetailPrice2 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    RetailPrice3 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    RetailPrice4 DECIMAL(18,6) NOT NULL DEFAULT 0,
+    RetailPrice5 DECIMAL(18,6) NOT NULL DEFAULT 0,
     ApplyPricesDate DATETIME,
     ApplyOnDate BOOLEAN NOT NULL DEFAULT 0,
     AppTaskGuid VARCHAR(50),
@@ -2957,28 +2957,28 @@ CREATE TABLE IF NOT EXISTS ItemTempPrices (
 );
 
 CREATE TABLE IF NOT EXISTS ItemTempTaxCodes (
-    AppTaskGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    IsTaxIncluded BOOLEAN NOT NULL DEFAULT '\\N',
-    NewTaxCode INT NOT NULL DEFAULT '\\N',
+    AppTaskGuid VARCHAR(50) NOT NULL,
+    ItemKeyId VARCHAR(25) NOT NULL,
+    IsTaxIncluded BOOLEAN NOT NULL DEFAULT 0,
+    NewTaxCode INT NOT NULL DEFAULT 0,
     PRIMARY KEY (AppTaskGuid, ItemKeyId)
 );
 
 CREATE TABLE IF NOT EXISTS Licencerepository (
-    licencenumber VARCHAR(45) NOT NULL DEFAULT '\\N',
-    data TEXT NOT NULL DEFAULT '\\N',
+    licencenumber VARCHAR(45) NOT NULL,
+    data TEXT NOT NULL DEFAULT '',
     PRIMARY KEY (licencenumber)
 );
 
 CREATE TABLE IF NOT EXISTS LicenceUsage (
-    terminal INT NOT NULL DEFAULT '\\N',
-    licencenumber VARCHAR(45) NOT NULL DEFAULT '\\N',
+    terminal INT NOT NULL,
+    licencenumber VARCHAR(45) NOT NULL DEFAULT '',
     PRIMARY KEY (terminal)
 );
 
 CREATE TABLE IF NOT EXISTS LoadUnloadPlace (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Description VARCHAR(255) NOT NULL DEFAULT '',
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     City VARCHAR(255),
     PostalCode VARCHAR(25),
@@ -2990,7 +2990,7 @@ CREATE TABLE IF NOT EXISTS LoadUnloadPlace (
 
 CREATE TABLE IF NOT EXISTS LockedCards (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    KeyId VARCHAR(30) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(30) NOT NULL DEFAULT '',
     Description VARCHAR(4000),
     LockedDate DATETIME,
     UNIQUE (KeyId)
@@ -3019,23 +3019,23 @@ CREATE TABLE IF NOT EXISTS MBReferences (
 );
 
 CREATE TABLE IF NOT EXISTS MbwayPaymentDetails (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    PaymenttypeId INT NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
-    PhoneNumber INT NOT NULL DEFAULT '\\N',
-    TransactionId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Date DATETIME NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    SerieId INT NOT NULL DEFAULT 0,
+    PaymenttypeId INT NOT NULL DEFAULT 0,
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
+    PhoneNumber INT NOT NULL DEFAULT 0,
+    TransactionId VARCHAR(50) NOT NULL DEFAULT '',
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    Date DATETIME,
     Amount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     BusinessAccountId INT NOT NULL DEFAULT 0,
     PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS MenuComposition (
-    MenuId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ItemId VARCHAR(50) NOT NULL DEFAULT '\\N',
+    MenuId VARCHAR(50) NOT NULL,
+    ItemId VARCHAR(50) NOT NULL,
     LineHeader VARCHAR(50),
     LineLevel INT NOT NULL DEFAULT 1,
     LinePosition INT NOT NULL DEFAULT 1,
@@ -3052,8 +3052,8 @@ CREATE TABLE IF NOT EXISTS MenuComposition (
 );
 
 CREATE TABLE IF NOT EXISTS MobileInventory (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Id INT NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    Id INT NOT NULL DEFAULT 0,
     Name VARCHAR(255),
     WarehouseId INT,
     CreateDate BIGINT,
@@ -3065,11 +3065,11 @@ CREATE TABLE IF NOT EXISTS MobileInventory (
 );
 
 CREATE TABLE IF NOT EXISTS MobileInventoryItem (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    InventoryGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    InventoryId INT NOT NULL DEFAULT '\\N',
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Quantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    InventoryGuid VARCHAR(50) NOT NULL DEFAULT '',
+    InventoryId INT NOT NULL DEFAULT 0,
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0,
     Price DECIMAL(18,6),
     LastChange BIGINT,
     AttributeCode VARCHAR(255),
@@ -3077,9 +3077,9 @@ CREATE TABLE IF NOT EXISTS MobileInventoryItem (
 );
 
 CREATE TABLE IF NOT EXISTS MobileInventoryItemBatches (
-    MobileInventoryGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    MobileInventoryGuid VARCHAR(50) NOT NULL,
+    KeyId VARCHAR(25) NOT NULL,
+    ItemKeyId VARCHAR(25) NOT NULL,
     AttributeCode VARCHAR(255) NOT NULL DEFAULT '',
     PRIMARY KEY (MobileInventoryGuid, KeyId, ItemKeyId, AttributeCode)
 );
@@ -3098,9 +3098,9 @@ CREATE TABLE IF NOT EXISTS MobileInventoryItemSerialNumbers (
 );
 
 CREATE TABLE IF NOT EXISTS OnlineOrdersLog (
-    OrderId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DeliveryExtenderId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    OrderDetails TEXT NOT NULL DEFAULT '\\N',
+    OrderId VARCHAR(50) NOT NULL,
+    DeliveryExtenderId VARCHAR(50) NOT NULL,
+    OrderDetails TEXT NOT NULL DEFAULT '',
     AcknowledgeData DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00',
     AcceptDate DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00',
     RejectDate DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00',
@@ -3109,12 +3109,12 @@ CREATE TABLE IF NOT EXISTS OnlineOrdersLog (
 );
 
 CREATE TABLE IF NOT EXISTS PaymentBankDetails (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    PaymentTypeId INT NOT NULL DEFAULT '\\N',
-    PaymentMechanism VARCHAR(25) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    Number INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    PaymentTypeId INT NOT NULL DEFAULT 0,
+    PaymentMechanism VARCHAR(25) NOT NULL DEFAULT '',
     DeferredDate DATETIME DEFAULT '1900-01-01 00:00:00',
     AccountNumber VARCHAR(255),
     CheckSequenceNumber VARCHAR(255),
@@ -3221,7 +3221,7 @@ CREATE TABLE IF NOT EXISTS PizzaConfigItem (
 );
 
 CREATE TABLE IF NOT EXISTS PointsDiscountsHeaders (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     DiscountType INT NOT NULL DEFAULT 0,
     PointsMovement DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     PointsBalance DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -3277,7 +3277,7 @@ CREATE TABLE IF NOT EXISTS PrinterQueue (
 );
 
 CREATE TABLE IF NOT EXISTS ProductionOrder (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     SerieId INT,
     Number INT,
     CompositeType INT,
@@ -3299,7 +3299,7 @@ CREATE TABLE IF NOT EXISTS ProductionOrder (
 );
 
 CREATE TABLE IF NOT EXISTS ProductionOrderDetail (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     ProductionOrderGuid VARCHAR(50),
     ItemKeyId VARCHAR(25),
     Quantity DECIMAL(18,6),
@@ -3316,18 +3316,18 @@ CREATE TABLE IF NOT EXISTS ProductionOrderDetail (
 
 CREATE TABLE IF NOT EXISTS Promo (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Description VARCHAR(255) NOT NULL DEFAULT '',
     InitialDate DATETIME DEFAULT '1900-01-01 00:00:00',
     EndDate DATETIME DEFAULT '1900-01-01 00:00:00',
-    ShopDescription VARCHAR(255) NOT NULL DEFAULT '\\N',
-    TerminalList VARCHAR(255) NOT NULL DEFAULT '\\N',
+    ShopDescription VARCHAR(255) NOT NULL DEFAULT '',
+    TerminalList VARCHAR(255) NOT NULL DEFAULT '',
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
 CREATE TABLE IF NOT EXISTS PromoObject (
-    IdPromo INT NOT NULL DEFAULT '\\N',
-    IdObject VARCHAR(255) NOT NULL DEFAULT '\\N',
-    ObjectType INT NOT NULL DEFAULT '\\N',
+    IdPromo INT NOT NULL,
+    IdObject VARCHAR(255) NOT NULL,
+    ObjectType INT NOT NULL,
     Percentage DECIMAL(12,6),
     Quantity DECIMAL(18,6) DEFAULT 0.000000,
     AfterQuantity BOOLEAN NOT NULL DEFAULT 0,
@@ -3335,15 +3335,15 @@ CREATE TABLE IF NOT EXISTS PromoObject (
 );
 
 CREATE TABLE IF NOT EXISTS QeroContingency (
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    DocumentGuid VARCHAR(50) NOT NULL,
     ContentRequest TEXT,
-    PhoneNumber VARCHAR(20) NOT NULL DEFAULT '\\N',
+    PhoneNumber VARCHAR(20) NOT NULL DEFAULT '',
     ExclusiveTerminal INT NOT NULL DEFAULT 0,
     ExpiryDate DATETIME,
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
+    CreationDate DATETIME,
     MovementType INT NOT NULL DEFAULT 0,
     ErrorSource INT NOT NULL DEFAULT 0,
-    ErrorDescription VARCHAR(500) NOT NULL DEFAULT '\\N',
+    ErrorDescription VARCHAR(500) NOT NULL DEFAULT '',
     Attempts INT NOT NULL DEFAULT 0,
     PRIMARY KEY (DocumentGuid)
 );
@@ -3352,9 +3352,9 @@ CREATE TABLE IF NOT EXISTS Queuecounters (
     CounterId INTEGER PRIMARY KEY AUTOINCREMENT,
     Description VARCHAR(45),
     Counter INT NOT NULL DEFAULT 0,
-    CounterStartTime DATETIME NOT NULL DEFAULT '\\N',
+    CounterStartTime DATETIME,
     LastWaitingTime INT NOT NULL DEFAULT 0,
-    LastAttended DATETIME NOT NULL DEFAULT '\\N',
+    LastAttended DATETIME,
     TotalTime INT NOT NULL DEFAULT 0
 );
 
@@ -3365,18 +3365,18 @@ CREATE TABLE IF NOT EXISTS ReasonsCancellation (
 
 CREATE TABLE IF NOT EXISTS ReceiptsBodys (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdHeader INT NOT NULL DEFAULT '\\N',
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    IdHeader INT NOT NULL DEFAULT 0,
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     DocumentTypeDescription VARCHAR(25),
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
+    CreationDate DATETIME,
     CurrencyId INT NOT NULL DEFAULT 1,
     CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 1.000000,
-    DueDate DATETIME NOT NULL DEFAULT '\\N',
-    Total DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    DueValue DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    NetAmount DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    DueDate DATETIME,
+    Total DECIMAL(18,6) NOT NULL DEFAULT 0,
+    DueValue DECIMAL(18,6) NOT NULL DEFAULT 0,
+    NetAmount DECIMAL(18,6) NOT NULL DEFAULT 0,
     TotalIncome DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     TotalTaxes DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     HoldingTaxValue DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -3387,19 +3387,19 @@ CREATE TABLE IF NOT EXISTS ReceiptsBodys (
 
 CREATE TABLE IF NOT EXISTS ReceiptsHeaders (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OsDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    EntityDescription VARCHAR(100) NOT NULL DEFAULT '\\N',
-    EntityAddress VARCHAR(200) NOT NULL DEFAULT '\\N',
-    EntityPostalCode VARCHAR(20) NOT NULL DEFAULT '\\N',
-    EntityCity VARCHAR(50) NOT NULL DEFAULT '\\N',
-    EntityState VARCHAR(50) NOT NULL DEFAULT '\\N',
-    EntityVat VARCHAR(30) NOT NULL DEFAULT '\\N',
+    CreationDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    EntityDescription VARCHAR(100) NOT NULL DEFAULT '',
+    EntityAddress VARCHAR(200) NOT NULL DEFAULT '',
+    EntityPostalCode VARCHAR(20) NOT NULL DEFAULT '',
+    EntityCity VARCHAR(50) NOT NULL DEFAULT '',
+    EntityState VARCHAR(50) NOT NULL DEFAULT '',
+    EntityVat VARCHAR(30) NOT NULL DEFAULT '',
     CurrencyId INT NOT NULL DEFAULT 1,
     CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 1.000000,
     DiscountPercentage DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -3420,7 +3420,7 @@ CREATE TABLE IF NOT EXISTS ReceiptsHeaders (
     Shift INT DEFAULT 1,
     EntityAddressId INT DEFAULT 0,
     DiscountOnNetAmount INT DEFAULT 0,
-    ATCUD VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ATCUD VARCHAR(50) NOT NULL DEFAULT '',
     SyncStamp DATETIME,
     CloudSyncStamp DATETIME,
     UNIQUE (DocumentTypeId, SerieId, Number)
@@ -3428,8 +3428,8 @@ CREATE TABLE IF NOT EXISTS ReceiptsHeaders (
 
 CREATE TABLE IF NOT EXISTS ReceiptsPaymentDetails (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdBody INT NOT NULL DEFAULT '\\N',
-    PaymentTypeId INT NOT NULL DEFAULT '\\N',
+    IdBody INT NOT NULL DEFAULT 0,
+    PaymentTypeId INT NOT NULL DEFAULT 0,
     CurrencyId INT NOT NULL DEFAULT 1,
     CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 1.000000,
     NetAmount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -3442,9 +3442,9 @@ CREATE TABLE IF NOT EXISTS ReceiptsPaymentDetails (
 
 CREATE TABLE IF NOT EXISTS ReceiptsTaxDetails (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IdBody INT NOT NULL DEFAULT '\\N',
-    TaxId INT NOT NULL DEFAULT '\\N',
-    TaxValue DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    IdBody INT NOT NULL DEFAULT 0,
+    TaxId INT NOT NULL DEFAULT 0,
+    TaxValue DECIMAL(18,6) NOT NULL DEFAULT 0,
     CurrencyId INT NOT NULL DEFAULT 1,
     CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 1.000000,
     TotalIncome DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -3481,26 +3481,26 @@ CREATE TABLE IF NOT EXISTS Reservations (
 );
 
 CREATE TABLE IF NOT EXISTS Resources (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Hash VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Content BLOB NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL,
+    Hash VARCHAR(255) NOT NULL DEFAULT '',
+    Content BLOB,
     ManagerVersion INT NOT NULL DEFAULT 1,
     PRIMARY KEY (Id)
 );
 
 CREATE TABLE IF NOT EXISTS ReturnReasons (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Reason VARCHAR(255) NOT NULL DEFAULT '\\N'
+    Reason VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS ReturnTypes (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Type VARCHAR(255) NOT NULL DEFAULT '\\N'
+    Type VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS Rma (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    RmaId VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    RmaId VARCHAR(255) NOT NULL DEFAULT '',
     RmaType INT NOT NULL DEFAULT 0,
     ComponentKeyId VARCHAR(50),
     Quantity INT DEFAULT 0,
@@ -3520,7 +3520,7 @@ CREATE TABLE IF NOT EXISTS Rma (
 );
 
 CREATE TABLE IF NOT EXISTS Salesmanaccumulatedtotal (
-    SyncDate DATE NOT NULL DEFAULT '\\N',
+    SyncDate DATE NOT NULL,
     TotalNet DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Total DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Qnt DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -3535,13 +3535,13 @@ CREATE TABLE IF NOT EXISTS Salesmanaccumulatedtotal (
 );
 
 CREATE TABLE IF NOT EXISTS SalesNFCe (
-    documentguid VARCHAR(36) NOT NULL DEFAULT '\\N',
-    accesskey VARCHAR(44) NOT NULL DEFAULT '\\N',
-    receiptnumber VARCHAR(15) NOT NULL DEFAULT '\\N',
+    documentguid VARCHAR(36) NOT NULL,
+    accesskey VARCHAR(44) NOT NULL DEFAULT '',
+    receiptnumber VARCHAR(15) NOT NULL DEFAULT '',
     qrcode VARCHAR(500),
-    deliverydate DATETIME NOT NULL DEFAULT '\\N',
-    cancelationdate DATETIME NOT NULL DEFAULT '\\N',
-    status INT NOT NULL DEFAULT '\\N',
+    deliverydate DATETIME,
+    cancelationdate DATETIME,
+    status INT NOT NULL DEFAULT 0,
     IssueType INT,
     additionalinfo TEXT,
     documenttype INT,
@@ -3552,92 +3552,92 @@ CREATE TABLE IF NOT EXISTS SalesNFCe (
 
 CREATE TABLE IF NOT EXISTS SalesSat (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    AccessKey VARCHAR(255) NOT NULL DEFAULT '\\N',
-    SaleDate DATETIME NOT NULL DEFAULT '\\N',
+    AccessKey VARCHAR(255) NOT NULL DEFAULT '',
+    SaleDate DATETIME,
     Canceled BOOLEAN NOT NULL DEFAULT 0,
-    CancellationData VARCHAR(255) NOT NULL DEFAULT '\\N',
+    CancellationData VARCHAR(255) NOT NULL DEFAULT '',
     Total DECIMAL(18,6) DEFAULT 0.000000,
     HeaderGuid VARCHAR(255),
     CpfCnpj VARCHAR(255)
 );
 
 CREATE TABLE IF NOT EXISTS SalesZone (
-    Id INT NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Name VARCHAR(50) NOT NULL DEFAULT '',
+    Description VARCHAR(255) NOT NULL DEFAULT '',
     DefaultSalesmanId INT NOT NULL DEFAULT 0,
     PRIMARY KEY (Id),
     UNIQUE (Id)
 );
 
 CREATE TABLE IF NOT EXISTS ScaleTicketDetail (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    HeaderGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    PLU INT NOT NULL DEFAULT '\\N',
-    Price DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    Weight DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    HeaderGuid VARCHAR(50) NOT NULL DEFAULT '',
+    PLU INT NOT NULL DEFAULT 0,
+    Price DECIMAL(18,6) NOT NULL DEFAULT 0,
+    Weight DECIMAL(18,6) NOT NULL DEFAULT 0,
     PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS ScaleTicketHeader (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Type VARCHAR(2) NOT NULL DEFAULT '\\N',
-    Section INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
-    Salesman INT NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    Type VARCHAR(2) NOT NULL DEFAULT '',
+    Section INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
+    Salesman INT NOT NULL DEFAULT 0,
     Processed BOOLEAN NOT NULL DEFAULT 0,
     PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS ScheduledTasks (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
-    TaskSchedulerId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    StartTime DATETIME NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
+    TaskSchedulerId VARCHAR(50) NOT NULL DEFAULT '',
+    StartTime DATETIME,
     EndDate DATETIME,
     IsEnabledToNotifyByEmail INT DEFAULT 0,
     EmailToNotify VARCHAR(50),
     IsEnabledToNotifyBySMS INT DEFAULT 0,
     PhoneNumberToNotify VARCHAR(50),
     ConfiguredEmailId VARCHAR(50),
-    Settings TEXT NOT NULL DEFAULT '\\N',
-    Frequency INT NOT NULL DEFAULT '\\N',
+    Settings TEXT NOT NULL DEFAULT '',
+    Frequency INT NOT NULL DEFAULT 0,
     DaysOfWeek INT NOT NULL DEFAULT 0,
     DaysOfMonth INT NOT NULL DEFAULT 0,
     Months INT NOT NULL DEFAULT 0,
     MinutesInterval INT NOT NULL DEFAULT 0,
-    Active INT NOT NULL DEFAULT '\\N',
-    Status INT NOT NULL DEFAULT '\\N',
+    Active INT NOT NULL DEFAULT 0,
+    Status INT NOT NULL DEFAULT 0,
     RecoveryOption INT NOT NULL DEFAULT 0,
     NotifyOption INT NOT NULL DEFAULT 0,
     PRIMARY KEY (Id)
 );
 
 CREATE TABLE IF NOT EXISTS Scheduler_crm_categories (
-    SchedulerId INT NOT NULL DEFAULT '\\N',
-    Color VARCHAR(10) NOT NULL DEFAULT '\\N',
-    DisplayName VARCHAR(120) NOT NULL DEFAULT '\\N',
-    CrmId INT NOT NULL DEFAULT '\\N',
+    SchedulerId INT NOT NULL,
+    Color VARCHAR(10) NOT NULL DEFAULT '',
+    DisplayName VARCHAR(120) NOT NULL DEFAULT '',
+    CrmId INT NOT NULL DEFAULT 0,
     PRIMARY KEY (SchedulerId)
 );
 
 CREATE TABLE IF NOT EXISTS Scheduler_crm_statuses (
-    SchedulerId INT NOT NULL DEFAULT '\\N',
-    Color VARCHAR(10) NOT NULL DEFAULT '\\N',
-    DisplayName VARCHAR(120) NOT NULL DEFAULT '\\N',
-    CrmId INT NOT NULL DEFAULT '\\N',
+    SchedulerId INT NOT NULL,
+    Color VARCHAR(10) NOT NULL DEFAULT '',
+    DisplayName VARCHAR(120) NOT NULL DEFAULT '',
+    CrmId INT NOT NULL DEFAULT 0,
     PRIMARY KEY (SchedulerId)
 );
 
 CREATE TABLE IF NOT EXISTS Scheduler_resources (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    KeyId VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(255) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(50) NOT NULL DEFAULT '',
+    Name VARCHAR(255) NOT NULL DEFAULT '',
     ImageId VARCHAR(50) NOT NULL DEFAULT '0',
     EntityType VARCHAR(999),
     HasWorkTime BOOLEAN NOT NULL DEFAULT 0,
-    WorkTimeStart DATETIME NOT NULL DEFAULT '\\N',
-    WorkTimeEnd DATETIME NOT NULL DEFAULT '\\N',
+    WorkTimeStart DATETIME,
+    WorkTimeEnd DATETIME,
     HasWorkDays BOOLEAN NOT NULL DEFAULT 0,
     WorkDays INT NOT NULL DEFAULT 0,
     GroupName VARCHAR(100),
@@ -3645,10 +3645,10 @@ CREATE TABLE IF NOT EXISTS Scheduler_resources (
 );
 
 CREATE TABLE IF NOT EXISTS SerialNumberType (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(200) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(200) NOT NULL DEFAULT '',
     MovementType INT,
-    Identifier1 VARCHAR(200) NOT NULL DEFAULT '\\N',
+    Identifier1 VARCHAR(200) NOT NULL DEFAULT '',
     Identifier1IsGlobal BOOLEAN NOT NULL DEFAULT 0,
     UseIdentifier2 BOOLEAN NOT NULL DEFAULT 0,
     Identifier2 VARCHAR(200),
@@ -3682,38 +3682,38 @@ CREATE TABLE IF NOT EXISTS SeriesDiscount (
 );
 
 CREATE TABLE IF NOT EXISTS Seriesdiscounthistory (
-    sessiondate DATETIME NOT NULL DEFAULT '\\N',
-    salezoneareaobjectid INT NOT NULL DEFAULT '\\N',
-    serieid INT NOT NULL DEFAULT '\\N',
-    name VARCHAR(50) NOT NULL DEFAULT '\\N',
-    minconsumption DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    maxconsumption DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    price INT NOT NULL DEFAULT '\\N',
-    reservedtotables BOOLEAN NOT NULL DEFAULT '\\N',
-    prepaidcards BOOLEAN NOT NULL DEFAULT '\\N',
-    entryprice DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    internalconsumption BOOLEAN NOT NULL DEFAULT '\\N',
-    entrypriceasconsumption BOOLEAN NOT NULL DEFAULT '\\N',
-    opentablesonce BOOLEAN NOT NULL DEFAULT '\\N',
-    initializedcardsonly BOOLEAN NOT NULL DEFAULT '\\N',
-    active BOOLEAN NOT NULL DEFAULT '\\N',
-    documentguid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    sessiondate DATETIME,
+    salezoneareaobjectid INT NOT NULL DEFAULT 0,
+    serieid INT NOT NULL DEFAULT 0,
+    name VARCHAR(50) NOT NULL DEFAULT '',
+    minconsumption DECIMAL(18,6) NOT NULL DEFAULT 0,
+    maxconsumption DECIMAL(18,6) NOT NULL DEFAULT 0,
+    price INT NOT NULL DEFAULT 0,
+    reservedtotables BOOLEAN NOT NULL DEFAULT 0,
+    prepaidcards BOOLEAN NOT NULL DEFAULT 0,
+    entryprice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    internalconsumption BOOLEAN NOT NULL DEFAULT 0,
+    entrypriceasconsumption BOOLEAN NOT NULL DEFAULT 0,
+    opentablesonce BOOLEAN NOT NULL DEFAULT 0,
+    initializedcardsonly BOOLEAN NOT NULL DEFAULT 0,
+    active BOOLEAN NOT NULL DEFAULT 0,
+    documentguid VARCHAR(50) NOT NULL DEFAULT '',
     serietype INT NOT NULL DEFAULT 0,
     closeondayclose BOOLEAN NOT NULL DEFAULT 0,
     AllowCardReactivationOnDiscoP BOOLEAN NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS ServiceOrder (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
-    Serie INT NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    Number INT NOT NULL DEFAULT 0,
+    Serie INT NOT NULL DEFAULT 0,
     Designation VARCHAR(255),
-    Status VARCHAR(50) NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    UserId INT NOT NULL DEFAULT '\\N',
-    EquipmentId INT NOT NULL DEFAULT '\\N',
-    EquipmentDescription VARCHAR(255) NOT NULL DEFAULT '\\N',
-    EquipmentType VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Status VARCHAR(50) NOT NULL DEFAULT '',
+    CreationDate DATETIME,
+    UserId INT NOT NULL DEFAULT 0,
+    EquipmentId INT NOT NULL DEFAULT 0,
+    EquipmentDescription VARCHAR(255) NOT NULL DEFAULT '',
+    EquipmentType VARCHAR(50) NOT NULL DEFAULT '',
     EquipmentModel VARCHAR(50),
     EquipmentBrand VARCHAR(50),
     EquipmentSerialNumber VARCHAR(255),
@@ -3722,7 +3722,7 @@ CREATE TABLE IF NOT EXISTS ServiceOrder (
     BackupEquipment BOOLEAN,
     ResponsibleUserId INT,
     EntityKeyId VARCHAR(25),
-    EntityDescription VARCHAR(255) NOT NULL DEFAULT '\\N',
+    EntityDescription VARCHAR(255) NOT NULL DEFAULT '',
     EntityAddress VARCHAR(255),
     EntityPostalCode VARCHAR(20),
     EntityCity VARCHAR(50),
@@ -3738,60 +3738,60 @@ CREATE TABLE IF NOT EXISTS ServiceOrder (
     AdditionalObservations VARCHAR(255),
     Deleted BOOLEAN,
     DeletedDate DATETIME,
-    AssistanceTypeKeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
+    AssistanceTypeKeyId VARCHAR(10) NOT NULL DEFAULT '',
     BreakdownResponsible INT NOT NULL DEFAULT 0,
     EquipmentPassword VARCHAR(255),
-    Closed BOOLEAN NOT NULL DEFAULT '\\N',
+    Closed BOOLEAN NOT NULL DEFAULT 0,
     EntityContractId INT NOT NULL DEFAULT 0,
     PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS ServiceOrderAccessories (
-    ServiceOrderGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(255) NOT NULL DEFAULT '\\N',
+    ServiceOrderGuid VARCHAR(50) NOT NULL DEFAULT '',
+    Name VARCHAR(255) NOT NULL DEFAULT '',
     SerialNumber VARCHAR(255) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS ServiceOrderDetails (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ServiceOrderGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    ServiceOrderGuid VARCHAR(50) NOT NULL DEFAULT '',
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemGroupId INT,
     ItemDescription VARCHAR(200),
     ItemType INT,
-    Quantity DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    RetailPrice DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    NetPrice DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    TaxId INT NOT NULL DEFAULT '\\N',
-    TaxValue DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    RetailPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    NetPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    TaxId INT NOT NULL DEFAULT 0,
+    TaxValue DECIMAL(18,6) NOT NULL DEFAULT 0,
     SerialNumber VARCHAR(255),
     IMEI VARCHAR(255),
     PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS ServiceOrderPriorities (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS ServiceOrderStateHistory (
-    ServiceOrderGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ServiceOrderGuid VARCHAR(50) NOT NULL DEFAULT '',
     ChangeDate DATETIME,
-    OriginalState VARCHAR(10) NOT NULL DEFAULT '\\N',
-    NewState VARCHAR(10) NOT NULL DEFAULT '\\N',
+    OriginalState VARCHAR(10) NOT NULL DEFAULT '',
+    NewState VARCHAR(10) NOT NULL DEFAULT '',
     StateChangeReason VARCHAR(255),
-    ChangedBy INT NOT NULL DEFAULT '\\N',
-    OperationType INT NOT NULL DEFAULT '\\N'
+    ChangedBy INT NOT NULL DEFAULT 0,
+    OperationType INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS ServiceOrderStates (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(50) NOT NULL DEFAULT '\\N',
-    RequestReason BOOLEAN NOT NULL DEFAULT '\\N',
-    CloseServiceOrder BOOLEAN NOT NULL DEFAULT '\\N',
-    SendSmsToCustomer BOOLEAN NOT NULL DEFAULT '\\N',
-    SendEmailToCustomer BOOLEAN NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(50) NOT NULL DEFAULT '',
+    RequestReason BOOLEAN NOT NULL DEFAULT 0,
+    CloseServiceOrder BOOLEAN NOT NULL DEFAULT 0,
+    SendSmsToCustomer BOOLEAN NOT NULL DEFAULT 0,
+    SendEmailToCustomer BOOLEAN NOT NULL DEFAULT 0,
     SMSText VARCHAR(255),
     EmailLayoutGuid VARCHAR(50),
     EmailLayoutHTMLGuid VARCHAR(50),
@@ -3800,8 +3800,8 @@ CREATE TABLE IF NOT EXISTS ServiceOrderStates (
 );
 
 CREATE TABLE IF NOT EXISTS ServiceOrderTasks (
-    KeyId VARCHAR(10) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(10) NOT NULL,
+    Description VARCHAR(255) NOT NULL DEFAULT '',
     DefaultDuration INT NOT NULL DEFAULT 0,
     DefaultDurationType INT NOT NULL DEFAULT 1,
     PRIMARY KEY (KeyId)
@@ -3809,29 +3809,29 @@ CREATE TABLE IF NOT EXISTS ServiceOrderTasks (
 
 CREATE TABLE IF NOT EXISTS SuspendedDocumentsBodys (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -3839,7 +3839,7 @@ CREATE TABLE IF NOT EXISTS SuspendedDocumentsBodys (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -3880,31 +3880,31 @@ CREATE TABLE IF NOT EXISTS SuspendedDocumentsBodys (
 
 CREATE TABLE IF NOT EXISTS SuspendedDocumentsHeaders (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCx INT NOT NULL DEFAULT '\\N',
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCx INT NOT NULL DEFAULT 0,
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     SignatureHashPT VARCHAR(255),
     SignatureVersionPT INT,
     SignatureStampPT VARCHAR(4),
     TotalCustomers INT,
-    OsDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
+    OsDate DATETIME,
+    CreationDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
     CloseUserId INT,
     CloseDate DATETIME,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     EntityDescription VARCHAR(100),
     EntityAddress VARCHAR(200),
     EntityPostalCode VARCHAR(20),
     entitycity VARCHAR(50),
     entitystate VARCHAR(50),
     EntityVat VARCHAR(30),
-    CurrencyId INT NOT NULL DEFAULT '\\N',
-    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT '\\N',
+    CurrencyId INT NOT NULL DEFAULT 0,
+    CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
     RoundValue DECIMAL(18,6),
@@ -3912,10 +3912,10 @@ CREATE TABLE IF NOT EXISTS SuspendedDocumentsHeaders (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     DocumentCopy BOOLEAN,
     Deleted BOOLEAN,
-    DocumentTypeId INT NOT NULL DEFAULT '\\N',
+    DocumentTypeId INT NOT NULL DEFAULT 0,
     SubTotalReference VARCHAR(4000),
     DocReference VARCHAR(255),
     Obs VARCHAR(5000),
@@ -3961,14 +3961,14 @@ CREATE TABLE IF NOT EXISTS SuspendedDocumentsHeaders (
     Closed BOOLEAN NOT NULL DEFAULT 0,
     ClientVat VARCHAR(30),
     CheckSum VARCHAR(256),
-    ATCUD VARCHAR(50) NOT NULL DEFAULT '\\N',
+    ATCUD VARCHAR(50) NOT NULL DEFAULT '',
     QeroDiscountAmount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     UNIQUE (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS TefCounter (
-    TefClient VARCHAR(100) NOT NULL DEFAULT '\\N',
+    TefClient VARCHAR(100) NOT NULL,
     Counter INT NOT NULL DEFAULT 0,
     PRIMARY KEY (TefClient)
 );
@@ -3993,7 +3993,7 @@ CREATE TABLE IF NOT EXISTS Teftransactiondetails (
 );
 
 CREATE TABLE IF NOT EXISTS Terminalaccumulatedtotal (
-    SyncDate DATE NOT NULL DEFAULT '\\N',
+    SyncDate DATE NOT NULL,
     TotalNet DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Total DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Qnt DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -4029,22 +4029,22 @@ CREATE TABLE IF NOT EXISTS TerminalSync (
 
 CREATE TABLE IF NOT EXISTS TmpDocumentsBodys<<TERMINAL>> (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
     ItemGroupId INT,
     ItemDescription VARCHAR(200),
@@ -4107,29 +4107,29 @@ CREATE TABLE IF NOT EXISTS TmpDocumentsBodys<<TERMINAL>> (
 
 CREATE TABLE IF NOT EXISTS TmpDocumentsTables (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Session INT NOT NULL DEFAULT '\\N',
-    Shift INT NOT NULL DEFAULT '\\N',
-    Terminal INT NOT NULL DEFAULT '\\N',
-    NumDocCX INT NOT NULL DEFAULT '\\N',
-    SaleZoneAreaObjectId INT NOT NULL DEFAULT '\\N',
-    SerieId INT NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
+    Session INT NOT NULL DEFAULT 0,
+    Shift INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    NumDocCX INT NOT NULL DEFAULT 0,
+    SaleZoneAreaObjectId INT NOT NULL DEFAULT 0,
+    SerieId INT NOT NULL DEFAULT 0,
+    Number INT NOT NULL DEFAULT 0,
     OrderNumber INT,
-    SessionDate DATETIME NOT NULL DEFAULT '\\N',
-    CreationUserId INT NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    CloseUserId INT NOT NULL DEFAULT '\\N',
+    SessionDate DATETIME,
+    CreationUserId INT NOT NULL DEFAULT 0,
+    CreationDate DATETIME,
+    CloseUserId INT NOT NULL DEFAULT 0,
     CloseDate DATETIME,
     SortNumber INT,
     SortLevel INT,
-    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
     ItemKeyId VARCHAR(25),
-    ItemGroupId INT NOT NULL DEFAULT '\\N',
+    ItemGroupId INT NOT NULL DEFAULT 0,
     ItemDescription VARCHAR(200),
     ItemType INT,
     Quantity DECIMAL(18,6),
     RetailPrice DECIMAL(18,6),
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxId INT NOT NULL DEFAULT 0,
     TaxValue DECIMAL(18,6),
     Discount VARCHAR(20),
     DiscountValue DECIMAL(18,6),
@@ -4137,7 +4137,7 @@ CREATE TABLE IF NOT EXISTS TmpDocumentsTables (
     TotalTaxes DECIMAL(18,6),
     TotalDiscounts DECIMAL(18,6),
     Total DECIMAL(18,6),
-    PaymentType INT NOT NULL DEFAULT '\\N',
+    PaymentType INT NOT NULL DEFAULT 0,
     Deleted BOOLEAN,
     DeletedDate DATETIME,
     Bar INT,
@@ -4185,7 +4185,7 @@ CREATE TABLE IF NOT EXISTS TmpDocumentsTables (
 );
 
 CREATE TABLE IF NOT EXISTS TPAPaymentDetails (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     DocumentTypeId INT,
     DocumentSerieId INT,
     DocumentNumber INT,
@@ -4200,12 +4200,12 @@ CREATE TABLE IF NOT EXISTS TPAPaymentDetails (
 
 CREATE TABLE IF NOT EXISTS TransactionHistory (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    InitialTable INT NOT NULL DEFAULT '\\N',
-    FinalTable INT NOT NULL DEFAULT '\\N',
-    Employee INT NOT NULL DEFAULT '\\N',
-    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
+    InitialTable INT NOT NULL DEFAULT 0,
+    FinalTable INT NOT NULL DEFAULT 0,
+    Employee INT NOT NULL DEFAULT 0,
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
     Date DATETIME,
-    Function VARCHAR(100) NOT NULL DEFAULT '\\N',
+    Function VARCHAR(100) NOT NULL DEFAULT '',
     Quantity DECIMAL(18,6),
     TransactionValue DECIMAL(18,6),
     EntityKeyId VARCHAR(25) DEFAULT '',
@@ -4214,10 +4214,10 @@ CREATE TABLE IF NOT EXISTS TransactionHistory (
 
 CREATE TABLE IF NOT EXISTS Updatefile (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    Filename VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Data BLOB NOT NULL DEFAULT '\\N',
-    Size INT NOT NULL DEFAULT '\\N',
-    Version INT NOT NULL DEFAULT '\\N'
+    Filename VARCHAR(255) NOT NULL DEFAULT '',
+    Data BLOB,
+    Size INT NOT NULL DEFAULT 0,
+    Version INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS Users (
@@ -4345,8 +4345,8 @@ CREATE TABLE IF NOT EXISTS UserTaskDependencies (
 );
 
 CREATE TABLE IF NOT EXISTS UserTaskPermission (
-    UserId INT NOT NULL DEFAULT '\\N',
-    TaskResourceId INT NOT NULL DEFAULT '\\N',
+    UserId INT NOT NULL,
+    TaskResourceId INT NOT NULL,
     Permission INT NOT NULL DEFAULT 0,
     PRIMARY KEY (UserId, TaskResourceId)
 );
@@ -4359,11 +4359,11 @@ CREATE TABLE IF NOT EXISTS UserTaskResources (
 );
 
 CREATE TABLE IF NOT EXISTS Voucher (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DocGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    CreationDate DATETIME NOT NULL DEFAULT '\\N',
-    UsageDate DATETIME NOT NULL DEFAULT '\\N',
-    ExpirationDate DATETIME NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    DocGuid VARCHAR(50) NOT NULL DEFAULT '',
+    CreationDate DATETIME,
+    UsageDate DATETIME,
+    ExpirationDate DATETIME,
     TotalValue DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     SpentValue DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     CurrencyId INT NOT NULL DEFAULT 1,
@@ -4376,19 +4376,19 @@ CREATE TABLE IF NOT EXISTS Voucher (
 );
 
 CREATE TABLE IF NOT EXISTS VoucherPaymentDetail (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DocTypeId INT NOT NULL DEFAULT '\\N',
-    DocSerieId INT NOT NULL DEFAULT '\\N',
-    DocNumber INT NOT NULL DEFAULT '\\N',
-    Amount DECIMAL(18,6) NOT NULL DEFAULT '\\N',
-    VoucherGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
+    DocTypeId INT NOT NULL DEFAULT 0,
+    DocSerieId INT NOT NULL DEFAULT 0,
+    DocNumber INT NOT NULL DEFAULT 0,
+    Amount DECIMAL(18,6) NOT NULL DEFAULT 0,
+    VoucherGuid VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS X64Conections (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    IDX64 INT NOT NULL DEFAULT '\\N',
-    IDSalesMan INT NOT NULL DEFAULT '\\N',
+    IDX64 INT NOT NULL DEFAULT 0,
+    IDSalesMan INT NOT NULL DEFAULT 0,
     IsLoged INT
 );
 
@@ -4459,7 +4459,7 @@ CREATE TABLE IF NOT EXISTS XConfig (
     SignatureHashManualPT VARCHAR(255),
     ManualInvoiceCounter VARCHAR(255) NOT NULL DEFAULT '0',
     LastSessionClose DATETIME,
-    AutoCloseSession BOOLEAN NOT NULL DEFAULT '\\N',
+    AutoCloseSession BOOLEAN NOT NULL DEFAULT 0,
     AutoCloseTime DATETIME,
     FamiXAlphaSort BOOLEAN,
     CustomerFields BOOLEAN DEFAULT 1,
@@ -4540,15 +4540,15 @@ CREATE TABLE IF NOT EXISTS XConfig (
     PrintByFiles BOOLEAN DEFAULT 0,
     SecoundDefaultCurrency INT DEFAULT 0,
     PrintFreePass BOOLEAN DEFAULT 0,
-    DatabaseIdentifier VARCHAR(40) NOT NULL DEFAULT '\\N',
+    DatabaseIdentifier VARCHAR(40) NOT NULL DEFAULT '',
     CloudSyncStamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS XConfigCountries (
-    Id INT NOT NULL DEFAULT '\\N',
-    KeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    ShortDescription VARCHAR(20) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(40) NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    KeyId VARCHAR(5) NOT NULL DEFAULT '',
+    ShortDescription VARCHAR(20) NOT NULL DEFAULT '',
+    Description VARCHAR(40) NOT NULL DEFAULT '',
     PRIMARY KEY (Id),
     UNIQUE (KeyId),
     UNIQUE (ShortDescription)
@@ -4580,7 +4580,7 @@ CREATE TABLE IF NOT EXISTS XConfigDocumentsCounters (
     ExclusiveTerminal INT,
     LastOsDate DATETIME,
     HasTaxIncludedPrices BOOLEAN DEFAULT 1,
-    ATCUD VARCHAR(50) NOT NULL DEFAULT '\\N'
+    ATCUD VARCHAR(50) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS XConfigDocumentsPrinters (
@@ -4648,7 +4648,7 @@ CREATE TABLE IF NOT EXISTS XConfigDocumentsTypes (
     PrintSortByItemgroup INT NOT NULL DEFAULT 0,
     HtmlLayout VARCHAR(45) DEFAULT 'Default',
     Inactive BOOLEAN NOT NULL DEFAULT 0,
-    IsAdvancement BOOLEAN NOT NULL DEFAULT '\\N',
+    IsAdvancement BOOLEAN NOT NULL DEFAULT 0,
     SerialNumbersRequest INT NOT NULL DEFAULT 0,
     BatchesRequest INT NOT NULL DEFAULT 0,
     MoveSetting INT DEFAULT 0,
@@ -4663,8 +4663,8 @@ CREATE TABLE IF NOT EXISTS XConfigDocumentsTypes (
 
 CREATE TABLE IF NOT EXISTS XConfigExtraPrinters (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    ConfigId INT NOT NULL DEFAULT '\\N',
-    TerminalId INT NOT NULL DEFAULT '\\N',
+    ConfigId INT NOT NULL DEFAULT 0,
+    TerminalId INT NOT NULL DEFAULT 0,
     Driver VARCHAR(255),
     Port VARCHAR(255),
     FunctionName VARCHAR(50),
@@ -4674,13 +4674,13 @@ CREATE TABLE IF NOT EXISTS XConfigExtraPrinters (
 );
 
 CREATE TABLE IF NOT EXISTS XConfigFunctionPasswords (
-    Function VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Password VARCHAR(512) NOT NULL DEFAULT '\\N',
+    Function VARCHAR(255) NOT NULL,
+    Password VARCHAR(512) NOT NULL DEFAULT '',
     PRIMARY KEY (Function)
 );
 
 CREATE TABLE IF NOT EXISTS XConfigItemsTypes (
-    Id INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
     Description VARCHAR(255),
     PRIMARY KEY (Id)
 );
@@ -4697,20 +4697,20 @@ CREATE TABLE IF NOT EXISTS XConfigItemsUnits (
 );
 
 CREATE TABLE IF NOT EXISTS XConfigOfferSystem (
-    Id INT NOT NULL DEFAULT '\\N',
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Type VARCHAR(255) NOT NULL DEFAULT '\\N',
-    Number INT NOT NULL DEFAULT '\\N',
-    GroupId TEXT NOT NULL DEFAULT '\\N',
-    ItemKeyId TEXT NOT NULL DEFAULT '\\N',
-    SerieId TEXT NOT NULL DEFAULT '\\N',
-    MinCard INT NOT NULL DEFAULT '\\N',
-    MaxCard INT NOT NULL DEFAULT '\\N',
-    Value DECIMAL(16,6) NOT NULL DEFAULT '\\N',
-    ExcludedBars TEXT NOT NULL DEFAULT '\\N',
-    ExcludedGroups TEXT NOT NULL DEFAULT '\\N',
-    ExcludedItems TEXT NOT NULL DEFAULT '\\N',
-    MaxQuantity INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
+    Description VARCHAR(255) NOT NULL DEFAULT '',
+    Type VARCHAR(255) NOT NULL DEFAULT '',
+    Number INT NOT NULL DEFAULT 0,
+    GroupId TEXT NOT NULL DEFAULT '',
+    ItemKeyId TEXT NOT NULL DEFAULT '',
+    SerieId TEXT NOT NULL DEFAULT '',
+    MinCard INT NOT NULL DEFAULT 0,
+    MaxCard INT NOT NULL DEFAULT 0,
+    Value DECIMAL(16,6) NOT NULL DEFAULT 0,
+    ExcludedBars TEXT NOT NULL DEFAULT '',
+    ExcludedGroups TEXT NOT NULL DEFAULT '',
+    ExcludedItems TEXT NOT NULL DEFAULT '',
+    MaxQuantity INT NOT NULL DEFAULT 0,
     Plafond DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     Active BOOLEAN DEFAULT 0,
     ExcessPlafond BOOLEAN DEFAULT 0,
@@ -4720,7 +4720,7 @@ CREATE TABLE IF NOT EXISTS XConfigOfferSystem (
 CREATE TABLE IF NOT EXISTS XConfigPaymentMode (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     PaymentKey INT,
-    Description VARCHAR(255) NOT NULL DEFAULT '\\N',
+    Description VARCHAR(255) NOT NULL DEFAULT '',
     IncrementDays INT,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP
 );
@@ -4750,7 +4750,7 @@ CREATE TABLE IF NOT EXISTS XConfigPaymentTypes (
 );
 
 CREATE TABLE IF NOT EXISTS XConfigPrinterBr (
-    Id INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
     InformCpfBeforeInvoice INT NOT NULL DEFAULT 1,
     IncludeTaxWaiter INT NOT NULL DEFAULT 1,
     TaxWaiterType INT NOT NULL DEFAULT 1,
@@ -4777,8 +4777,8 @@ CREATE TABLE IF NOT EXISTS XConfigPrinters (
 
 CREATE TABLE IF NOT EXISTS XConfigRegions (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
-    KeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    CountryId INT NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(5) NOT NULL DEFAULT '',
+    CountryId INT NOT NULL DEFAULT 0,
     Description VARCHAR(40),
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     CloudSyncStamp DATETIME,
@@ -4855,7 +4855,7 @@ CREATE TABLE IF NOT EXISTS XConfigSaleZonesAreaObjects (
 );
 
 CREATE TABLE IF NOT EXISTS XConfigSaleZonesAreaObjectsConfig (
-    id INT NOT NULL DEFAULT '\\N',
+    id INT NOT NULL,
     XPrinter1 BOOLEAN NOT NULL DEFAULT 0,
     XPrinter2 BOOLEAN NOT NULL DEFAULT 0,
     XPrinter3 BOOLEAN NOT NULL DEFAULT 0,
@@ -4902,7 +4902,7 @@ CREATE TABLE IF NOT EXISTS XConfigSaleZonesAreas (
 );
 
 CREATE TABLE IF NOT EXISTS XConfigTables (
-    Id INT NOT NULL DEFAULT '\\N',
+    Id INT NOT NULL,
     Description VARCHAR(200),
     PRIMARY KEY (Id)
 );
@@ -4920,27 +4920,27 @@ CREATE TABLE IF NOT EXISTS XConfigTaxes (
 );
 
 CREATE TABLE IF NOT EXISTS XConfigTaxesCodes (
-    KeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    TypeKeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(20) NOT NULL DEFAULT '\\N',
-    TaxCode VARCHAR(5) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(5) NOT NULL,
+    TypeKeyId VARCHAR(5) NOT NULL,
+    Description VARCHAR(20) NOT NULL DEFAULT '',
+    TaxCode VARCHAR(5) NOT NULL DEFAULT '',
     CloudSyncStamp DATETIME,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     PRIMARY KEY (KeyId, TypeKeyId)
 );
 
 CREATE TABLE IF NOT EXISTS XConfigTaxesExemptions (
-    KeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(60) NOT NULL DEFAULT '\\N',
-    DocumentDescription VARCHAR(200) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(5) NOT NULL,
+    Description VARCHAR(60) NOT NULL DEFAULT '',
+    DocumentDescription VARCHAR(200) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS XConfigTaxesGroups (
-    TaxCodeKeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    TaxTypeKeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    RegionId INT NOT NULL DEFAULT '\\N',
-    TaxId INT NOT NULL DEFAULT '\\N',
+    TaxCodeKeyId VARCHAR(5) NOT NULL,
+    TaxTypeKeyId VARCHAR(5) NOT NULL,
+    RegionId INT NOT NULL,
+    TaxId INT NOT NULL DEFAULT 0,
     TaxCodeId INT,
     Id INT,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
@@ -4955,8 +4955,8 @@ CREATE TABLE IF NOT EXISTS XConfigTaxesLinks (
 );
 
 CREATE TABLE IF NOT EXISTS XConfigTaxesTypes (
-    KeyId VARCHAR(5) NOT NULL DEFAULT '\\N',
-    Description VARCHAR(40) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(5) NOT NULL,
+    Description VARCHAR(40) NOT NULL DEFAULT '',
     SyncStamp DATETIME,
     CloudSyncStamp DATETIME,
     PRIMARY KEY (KeyId)
@@ -5069,8 +5069,8 @@ CREATE TABLE IF NOT EXISTS XConfigWarehouses (
 );
 
 CREATE TABLE IF NOT EXISTS Xdb2bauthorizations (
-    KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Vat VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(25) NOT NULL,
+    Vat VARCHAR(50) NOT NULL DEFAULT '',
     CreationDate DATETIME,
     PRIMARY KEY (KeyId),
     UNIQUE (Vat)
@@ -5081,17 +5081,17 @@ CREATE TABLE IF NOT EXISTS Xdb2bdocumentoperationshistory (
     documentGuid VARCHAR(50),
     externalDocumentGuid VARCHAR(50),
     externalDocumentIdentifier VARCHAR(20),
-    operationDate DATETIME NOT NULL DEFAULT '\\N',
-    operationId INT NOT NULL DEFAULT '\\N',
-    statusId INT NOT NULL DEFAULT '\\N',
-    userId INT NOT NULL DEFAULT '\\N',
-    terminalId INT NOT NULL DEFAULT '\\N',
-    entityKeyId VARCHAR(25) NOT NULL DEFAULT '\\N'
+    operationDate DATETIME,
+    operationId INT NOT NULL DEFAULT 0,
+    statusId INT NOT NULL DEFAULT 0,
+    userId INT NOT NULL DEFAULT 0,
+    terminalId INT NOT NULL DEFAULT 0,
+    entityKeyId VARCHAR(25) NOT NULL DEFAULT ''
 );
 
 CREATE TABLE IF NOT EXISTS Xdb2bsubscriptions (
-    KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Vat VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(25) NOT NULL,
+    Vat VARCHAR(50) NOT NULL DEFAULT '',
     CreationDate DATETIME,
     LastUpdateDate DATETIME,
     SubscriptionState INT,
@@ -5101,21 +5101,21 @@ CREATE TABLE IF NOT EXISTS Xdb2bsubscriptions (
 
 CREATE TABLE IF NOT EXISTS XDfree01 (
     Id INT,
-    KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(25) NOT NULL,
+    Name VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS XDfree02 (
     Id INT,
-    KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(25) NOT NULL,
+    Name VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS XDfree03 (
     Id INT,
-    KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
-    Name VARCHAR(50) NOT NULL DEFAULT '\\N',
+    KeyId VARCHAR(25) NOT NULL,
+    Name VARCHAR(50) NOT NULL DEFAULT '',
     PRIMARY KEY (KeyId)
 );

@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.TorleDor;
 using RalnoRa.Framework;
 
 namespace RalnoRa.Utils
 {
     /// <summary>
-    /// The settings of the cloud store and card payment services and the e-mail accounts, as the
-    /// start-up sequence and their synchronizers load them.
+    /// The settings of the cloud store and the e-mail accounts, and the points system settings
+    /// read through a given database, as the start-up sequence and their synchronizers load them.
     /// </summary>
     public static partial class GlobalVars
     {
@@ -34,19 +33,6 @@ namespace RalnoRa.Utils
         public static void LoadXDCloudSettings()
         {
             GlobalXDCloudSettings = ConfigHelper.Load<XDCloud>(XDCloud.IConfigId);
-        }
-
-        /// <summary>
-        /// The card payment service runs on the terminal its settings name.
-        /// </summary>
-        public static bool IsTorleDorActiveOnThisTerminal
-        {
-            get { return GlobalTorleDorSettings != null && GlobalTorleDorSettings.Terminal == IniFile.Terminal; }
-        }
-
-        public static void LoadTorleDorSettings()
-        {
-            GlobalTorleDorSettings = new TorleDorConfigurationProvider().Get();
         }
 
         /// <summary>
