@@ -1,7 +1,4 @@
-<<<<<<< HEAD
 using System;
-=======
->>>>>>> w3-data
 using RalnoRa.Utils;
 
 namespace RalnoRa.Data
@@ -9,7 +6,6 @@ namespace RalnoRa.Data
     public static partial class DbUtil
     {
         /// <summary>
-<<<<<<< HEAD
         /// The id the next row inserted into the table gets from its auto-increment counter; 1 for
         /// a table that never had a row.
         /// </summary>
@@ -20,7 +16,9 @@ namespace RalnoRa.Data
                 ? db.ExecuteScalarCommand("SELECT seq + 1 FROM sqlite_sequence WHERE name = @p_table;", parameter)
                 : db.ExecuteScalarCommand("SELECT AUTO_INCREMENT FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @p_table;", parameter);
             return next == null || next == DBNull.Value ? 1 : Convert.ToInt32(next);
-=======
+        }
+
+        /// <summary>
         /// The SQL that joins the given expressions as text on the engine of IniFile.DbType:
         /// CONCAT(a, b) on MySQL, a || b on SQLite and the others.
         /// </summary>
@@ -36,7 +34,6 @@ namespace RalnoRa.Data
                 return "CONCAT(" + string.Join(", ", expressions) + ")";
             }
             return "(" + string.Join(" || ", expressions) + ")";
->>>>>>> w3-data
         }
     }
 }

@@ -5,13 +5,9 @@ namespace RalnoRa.Data
     /// <summary>
     /// Upgrade step for version 202314: creates AgtTransactionHistory, CloudwareIntegrationId,
     /// CloudwareIntegrationPayments, DocumentsBodysExtraInfo, EmailConfigurationUsage,
-<<<<<<< HEAD
-    /// Fiscalnumberinvalidations, IcBoxEventLog, ItemAttributeDetails, ItemContractRecord, ManualItemPriceChanges,
-    /// Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions, Teftransactiondetails,
-=======
-    /// IcBoxEventLog, ItemAttributeDetails, ItemContractDetail, ItemContractRecord, ManualItemPriceChanges,
-    /// PersonalDataExportLog, Pixpaymentdetails, Pixtransactions, Teftransactiondetails,
->>>>>>> w3-data
+    /// Fiscalnumberinvalidations, IcBoxEventLog, ItemAttributeDetails, ItemContractDetail, ItemContractRecord,
+    /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails,
+    /// Pixtransactions, Teftransactiondetails,
     /// TerminalDocDefaultsConfig, and adds the columns, that the program reads and writes and no
     /// other step makes.
     /// </summary>

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Framework;
 
 namespace RalnoRa.Utils
 {
     /// <summary>
-    /// The settings of the cloud store and the e-mail accounts, and the points system settings
-    /// read through a given database, as the start-up sequence and their synchronizers load them.
+    /// The e-mail accounts and the points system settings read through a given database, as the
+    /// start-up sequence and their synchronizers load them.
     /// </summary>
     public static partial class GlobalVars
     {
@@ -16,24 +15,6 @@ namespace RalnoRa.Utils
         /// The e-mail accounts, by Id, as EmailConfigurationProvider caches them.
         /// </summary>
         public static Dictionary<Guid, EmailConfiguration> GlobalDictionaryEmailConfiguration = new Dictionary<Guid, EmailConfiguration>();
-
-        /// <summary>
-        /// The cloud store settings; null when none are stored.
-        /// </summary>
-        public static XDCloud GlobalXDCloudSettings = null;
-
-        /// <summary>
-        /// The cloud store is in use when its settings name an account.
-        /// </summary>
-        public static bool IsXDCloudActive
-        {
-            get { return GlobalXDCloudSettings != null && !string.IsNullOrEmpty(GlobalXDCloudSettings.Account); }
-        }
-
-        public static void LoadXDCloudSettings()
-        {
-            GlobalXDCloudSettings = ConfigHelper.Load<XDCloud>(XDCloud.IConfigId);
-        }
 
         /// <summary>
         /// The points system settings, read through the given database.
