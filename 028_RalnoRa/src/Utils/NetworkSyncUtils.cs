@@ -792,6 +792,22 @@ namespace RalnoRa.Utils
             }
 
             /// <summary>
+            /// A copy of the available servers registered under this licence identification.
+            /// </summary>
+            public static ObservableCollection<ServerIdentifier> GetCopyOfAvailableServerListForLicenseIdentification(string licenseIdentification)
+            {
+                var copyOfList = new ObservableCollection<ServerIdentifier>();
+                foreach (var server in GetCopyOfAvailableServerList())
+                {
+                    if (server.LicenseIdentification == licenseIdentification)
+                    {
+                        copyOfList.Add(server);
+                    }
+                }
+                return copyOfList;
+            }
+
+            /// <summary>
             /// Removes the listening server from the list.
             /// </summary>
             /// <param name="listeningServerIpString">Listening server ip string.</param>
