@@ -25,11 +25,11 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// The session date of the configuration IniFile.ConfigID (its row and currency come with
-        /// the tables), the terminal IniFile.Terminal, cash payment, series A with the sales
-        /// documents (invoice FT, simplified invoice FS, invoice-receipt FR, credit note NC) and
-        /// their counters, the VAT rates of mainland Portugal, the final consumer (KeyId 0) and the
-        /// administrator (user 1 of group 1).
+        /// The configuration IniFile.ConfigID (on MySQL its row and currency already come with the
+        /// tables) with its session date, the euro, the terminal IniFile.Terminal, cash payment,
+        /// series A with the sales documents (invoice FT, simplified invoice FS, invoice-receipt FR,
+        /// credit note NC) and their counters, the VAT rates of mainland Portugal, the final
+        /// consumer (KeyId 0) and the administrator (user 1 of group 1). MySQL syntax.
         /// </summary>
         public List<string> GetStandardInitialization()
         {
@@ -39,7 +39,9 @@ namespace RalnoRa.Business
 
             var commands = new List<string>
             {
+                "INSERT IGNORE INTO XConfig (Id, DefaultCurrency, DefaultPaymentType, DefaultSerie, InvoiceCounter, OrderCounter, SubTotalCounter, Session) VALUES (" + configId + ", 1, 1, 1, 0, 0, 0, 1);",
                 "UPDATE XConfig SET SessionDate = IFNULL(SessionDate, '" + now + "'), OsDate = IFNULL(OsDate, '" + now + "') WHERE Id = " + configId + ";",
+                "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition) VALUES (1, 'Euro', 1, '€', 1);",
                 "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1);",
                 "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange) VALUES (1, 'Numerário', 1);",
                 "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying) VALUES (1, 'A', 0, 0, 0);",

@@ -20,8 +20,9 @@ namespace RalnoRa.Data
         /// <summary>
         /// Brings the database file to the schema of the program (SqliteSchema.sql, the tables
         /// and columns the MySQL init steps create): a missing table is created, a table that
-        /// lacks columns gets them. Then the update scripts newer than the one recorded in XConfig
-        /// run and the newest is recorded.
+        /// lacks columns gets them. A database without the configuration row gets the standard
+        /// rows. Then the update scripts newer than the one recorded in XConfig run and the newest
+        /// is recorded.
         /// </summary>
         public void InitializeDatabase(ILogicUI logicUI, bool skipWindows, XDProg program, CountryCode countryCode, string clientVat)
         {
@@ -52,7 +53,23 @@ namespace RalnoRa.Data
             }
 
             Db.OnIncrementedSplash(this, splash);
+            if (GetDataRow("SELECT 1 FROM XConfig WHERE Id = " + IniFile.ConfigID + ";") == null)
+            {
+                InsertStandardData();
+            }
             RunUpdateScripts();
+        }
+
+        /// <summary>
+        /// The rows a new database starts with (DemoDataBO's standard initialization, in SQLite
+        /// syntax).
+        /// </summary>
+        private void InsertStandardData()
+        {
+            foreach (string command in new Business.DemoDataBO().GetStandardInitialization())
+            {
+                ExecuteCommand(command.Replace("INSERT IGNORE", "INSERT OR IGNORE").Replace(" FROM DUAL", string.Empty));
+            }
         }
 
         /// <summary>
