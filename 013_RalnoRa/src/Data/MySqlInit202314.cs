@@ -6,8 +6,8 @@ namespace RalnoRa.Data
     /// Upgrade step for version 202314: creates AgtTransactionHistory, CloudwareIntegrationId,
     /// CloudwareIntegrationPayments, DocumentsBodysExtraInfo, EmailConfigurationUsage,
     /// Fiscalnumberinvalidations, IcBoxEventLog, ItemAttributeDetails, ItemContractDetail, ItemContractRecord,
-    /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails,
-    /// Pixtransactions, Teftransactiondetails,
+    /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions,
+    /// Teftransactiondetails,
     /// TerminalDocDefaultsConfig, and adds the columns, that the program reads and writes and no
     /// other step makes.
     /// </summary>
