@@ -2443,6 +2443,14 @@ CREATE TABLE IF NOT EXISTS ItemCategoriesReference (
     PRIMARY KEY (ItemKeyId, ItemCategoriesId)
 );
 
+CREATE TABLE IF NOT EXISTS ItemContractDetail (
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    DetailType INT NOT NULL DEFAULT 0,
+    ComponentKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    MaxQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    MaxValue DECIMAL(18,6) NOT NULL DEFAULT 0
+);
+
 CREATE TABLE IF NOT EXISTS ItemContractRecord (
     Guid VARCHAR(50),
     RecordDate DATETIME
@@ -3126,6 +3134,37 @@ CREATE TABLE IF NOT EXISTS PersonalDataExportLog (
     Terminal INT,
     UserId INT,
     ViewId VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS Fiscalnumberinvalidations (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    AuthorizationDate DATETIME,
+    ProtocolNumber VARCHAR(255),
+    StartNumber INT,
+    EndNumber INT,
+    DocType INT,
+    SerieId INT,
+    Environment INT,
+    Justification VARCHAR(255),
+    Terminal INT,
+    UserId INT
+);
+
+CREATE TABLE IF NOT EXISTS Mobileexternalpaymentdetails (
+    Guid VARCHAR(50),
+    DocumentGuid VARCHAR(50),
+    TransactionId VARCHAR(255),
+    Total DECIMAL(18,6),
+    PaymentTypeId INT,
+    CompletedAt DATETIME,
+    AuthorizationCode VARCHAR(255),
+    CardBrandName VARCHAR(255),
+    MerchantDocumentNumber VARCHAR(255),
+    AcquirerPaymentMethod VARCHAR(255),
+    AcquirerDocumentNumber VARCHAR(255),
+    AcquirerName VARCHAR(255),
+    TerminalId VARCHAR(255),
+    Instalment INT
 );
 
 CREATE TABLE IF NOT EXISTS Pixpaymentdetails (
@@ -5061,18 +5100,21 @@ CREATE TABLE IF NOT EXISTS Xdb2bsubscriptions (
 );
 
 CREATE TABLE IF NOT EXISTS XDfree01 (
+    Id INT,
     KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
     Name VARCHAR(50) NOT NULL DEFAULT '\\N',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS XDfree02 (
+    Id INT,
     KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
     Name VARCHAR(50) NOT NULL DEFAULT '\\N',
     PRIMARY KEY (KeyId)
 );
 
 CREATE TABLE IF NOT EXISTS XDfree03 (
+    Id INT,
     KeyId VARCHAR(25) NOT NULL DEFAULT '\\N',
     Name VARCHAR(50) NOT NULL DEFAULT '\\N',
     PRIMARY KEY (KeyId)
