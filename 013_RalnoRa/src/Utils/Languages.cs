@@ -614,21 +614,6 @@ namespace RalnoRa.Utils {
         }
 
         /// <summary>
-        /// A phrase given by its text rather than by id: the phrase table holds ids only, so a
-        /// numeric text is looked up as an id and any other text is shown as written, with args
-        /// filling its {0}, {1}... placeholders.
-        /// </summary>
-        public string Translate(string text, params string[] args) {
-            if (text == null) {
-                return string.Empty;
-            }
-            if (int.TryParse(text, out int id)) {
-                return args.Length > 0 ? Translate(id, args) : Translate(id);
-            }
-            return args.Length > 0 ? string.Format(text, args) : text;
-        }
-
-        /// <summary>
         /// Each extra id is translated first and used as a format argument. For example, phrase 7
         /// "{0} of {1}" with ids 10 and 11 yields the two phrases joined by " of ".
         /// </summary>
@@ -647,15 +632,24 @@ namespace RalnoRa.Utils {
 
         /// <summary>
         /// Phrases named by a text key "XD" followed by the phrase id. A key that names no id
-        /// returns e.g. "XD12:TRANSLATE", as an unknown id does.
+        /// returns e.g. "XD12:TRANSLATE", as an unknown id does. Any other text is not in the
+        /// phrase table (it holds ids only): a number is looked up as an id, and a plain text is
+        /// shown as written, with args filling its {0}, {1}... placeholders.
         /// </summary>
         public string Translate(string phraseKey, params string[] args) {
-            if (phraseKey != null && phraseKey.StartsWith("XD", StringComparison.Ordinal)
-                && int.TryParse(phraseKey.Substring(2), out int phraseId) && this.translationTable.ContainsKey(phraseId)) {
-                return Translate(phraseId, args);
+            if (phraseKey == null) {
+                return string.Empty;
             }
-
-            return phraseKey + ":TRANSLATE";
+            if (phraseKey.StartsWith("XD", StringComparison.Ordinal) && int.TryParse(phraseKey.Substring(2), out int phraseId)) {
+                if (this.translationTable.ContainsKey(phraseId)) {
+                    return args.Length > 0 ? Translate(phraseId, args) : Translate(phraseId);
+                }
+                return phraseKey + ":TRANSLATE";
+            }
+            if (int.TryParse(phraseKey, out int id)) {
+                return args.Length > 0 ? Translate(id, args) : Translate(id);
+            }
+            return args.Length > 0 ? string.Format(phraseKey, args) : phraseKey;
         }
         #endregion
     }
