@@ -437,12 +437,15 @@ namespace RalnoRa.Utils
 
         /// <summary>
         /// Pictures stored by the first resource manager hold a serialized Bitmap; each is stored
-        /// again as an encoded image, stamped with the current manager version.
+        /// again as an encoded image, stamped with the current manager version. Older rows that
+        /// already hold an encoded image only get the current version, so each row is looked at
+        /// once.
         /// </summary>
         public static void ConvertBitmapsToJpgStreams()
         {
+            int version = GlobalResourceManagerConfiguration.ResourceManagerVersion;
             DataTable table = Db.CurrentDatabase.GetDataTable("Select Id From Resources Where ManagerVersion < @p_version;",
-                new IDbDataParameter[] { Db.CurrentDatabase.CreateParameter("@p_version", GlobalResourceManagerConfiguration.ResourceManagerVersion) });
+                new IDbDataParameter[] { Db.CurrentDatabase.CreateParameter("@p_version", version) });
             if (table == null) return;
             PictureResourceManager manager = new PictureResourceManager();
             ResourceProvider<byte[]> provider = new ResourceProvider<byte[]>();
@@ -451,8 +454,20 @@ namespace RalnoRa.Utils
                 try
                 {
                     Guid id = new Guid(row["Id"].ToString());
-                    if (DatabaseResourceManager.ByteArrayToObject(provider.Get(id)?.Content) is System.Drawing.Bitmap bitmap)
+                    System.Drawing.Bitmap bitmap = null;
+                    try
+                    {
+                        bitmap = DatabaseResourceManager.ByteArrayToObject(provider.Get(id)?.Content) as System.Drawing.Bitmap;
+                    }
+                    catch (System.Runtime.Serialization.SerializationException)
+                    {
+                        // An encoded image, not a serialized object.
+                    }
+                    if (bitmap != null)
                         manager.UpdatePicture(id, bitmap);
+                    else
+                        Db.CurrentDatabase.ExecuteCommand("Update Resources Set ManagerVersion = @p_version Where Id = @p_id;",
+                            Db.CurrentDatabase.CreateParameter("@p_version", version), Db.CurrentDatabase.CreateParameter("@p_id", row["Id"].ToString()));
                 }
                 catch (Exception e)
                 {
