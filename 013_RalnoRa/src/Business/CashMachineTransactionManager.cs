@@ -85,7 +85,7 @@ namespace RalnoRa.Business
             // Status resets per request; the wait loop runs only while it stays Checking.
             _status = CashMachineStatus.Checking;
 
-            void responseReceivedDelegate(object sender, ResponseArgs e)
+            void responseReceivedDelegate(object sender, PosDevices.ResponseArgs e)
             {
 
                 Logger.Debug("Received response from Cash Machine driver {@response}", e);

@@ -7,7 +7,6 @@ using RalnoRa.Utils;
 using RalnoRa.Data;
 using System.IO;
 using RalnoRa.PosDevices.CheckoutScales;
-using XD.SDK.Common;
 using RalnoRa.Exceptions;
 using System.IO.Ports;
 using static RalnoRa.PosDevices.ScalesLarge;
@@ -48,7 +47,7 @@ namespace RalnoRa.Business
                     // Type 8 reads through its own device on the trade balance port and ignores
                     // attempts and item price.
                     case 8:
-                        weight = new RubyDelta(IniFile.TerminalConfiguration.TradeBalancePort).GetWeight();
+                        weight = new ScalesLarge.RubyDelta(IniFile.TerminalConfiguration.TradeBalancePort).GetWeight();
                         break;
                     case 30:
                       

@@ -97,6 +97,45 @@ namespace RalnoRa.Data
             }
         }
 
+        /// <summary>
+        /// The items the generic scales are sent: all items (null), or those of the given item
+        /// groups; null on a read error.
+        /// </summary>
+        public List<ItemBE> GetAllForGenericScales(List<int> itemGroupsIds)
+        {
+            if (itemGroupsIds == null)
+            {
+                return GetAllWithDataTable();
+            }
+
+            try
+            {
+                var result = new List<ItemBE>();
+                if (itemGroupsIds.Count == 0)
+                {
+                    return result;
+                }
+
+                var parList = itemGroupsIds.Select((groupId, i) => _currentDb.CreateParameter("@p_groupId" + i, groupId)).ToArray();
+                var sqlCmd = GetSelectQuery("where groupid in (" + string.Join(", ", parList.Select(x => x.ParameterName)) + ")", "order by items.id;");
+                var categoriesDict = new ItemCategoriesProvider(_currentDb).GetItemCategories();
+                using (var dataTable = _currentDb.GetDataTable(sqlCmd, parList))
+                {
+                    for (var i = 0; i < dataTable.Rows.Count; i++)
+                    {
+                        result.Add(GetFromDataRow(dataTable.Rows[i], categoriesDict, SolroMex.IsModuleActive(License.LicenseModules.Documents), false, false));
+                    }
+                }
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+                return null;
+            }
+        }
+
         private List<ItemBE> GetAllWithDataTable(bool loadExtendableFields = false)
         {
             try

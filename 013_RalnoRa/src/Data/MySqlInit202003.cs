@@ -14,6 +14,12 @@ namespace RalnoRa.Data
         public override Dictionary<string, string> GetColumnCreationDictionary()
         {
             AddDatabaseColumn(new DbInt("salesnfce", "IssueType", true));
+            // The generic scales' tickets (ScaleTicketProvider): scale, shop, terminal, date and total.
+            AddDatabaseColumn(new DbVarchar("ScaleTicketHeader", "ScaleGuid", 50, true));
+            AddDatabaseColumn(new DbInt("ScaleTicketHeader", "IdShop", false, "0"));
+            AddDatabaseColumn(new DbInt("ScaleTicketHeader", "Terminal", false, "0"));
+            AddDatabaseColumn(new DbDateTime("ScaleTicketHeader", "IssueDate", true));
+            AddDatabaseColumn(new DbDecimal("ScaleTicketHeader", "Total", 18, 6, false, "0"));
 
             return ColumnCreationDictionary;
         }

@@ -3586,6 +3586,11 @@ CREATE TABLE IF NOT EXISTS ScaleTicketHeader (
     Number INT NOT NULL DEFAULT '\\N',
     Salesman INT NOT NULL DEFAULT '\\N',
     Processed BOOLEAN NOT NULL DEFAULT 0,
+    ScaleGuid VARCHAR(50),
+    IdShop INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    IssueDate DATETIME,
+    Total DECIMAL(18,6) NOT NULL DEFAULT 0,
     PRIMARY KEY (Guid)
 );
 

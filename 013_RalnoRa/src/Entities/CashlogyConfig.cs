@@ -6,7 +6,7 @@ namespace RalnoRa.Entities
     /// Settings of the Cashlogy cash machine: where its connector runs and listens, and where its
     /// second screen is shown.
     /// </summary>
-    public class CashlogyConfig
+    public partial class CashlogyConfig
     {
         public bool Active { get; set; }
         public bool ActivateCashlogyOnBackOffice { get; set; }

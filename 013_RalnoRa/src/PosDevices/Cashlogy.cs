@@ -8,7 +8,6 @@ namespace RalnoRa.PosDevices
     using System.Threading;
     using System.Windows.Forms;
     using BusinessAccountFlow.Operation;
-    using ComponentModel;
     using Data;
     using Entities;
     using Framework;

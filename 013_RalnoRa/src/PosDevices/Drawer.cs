@@ -4,7 +4,7 @@ using System.IO.Ports;
 using System.Diagnostics;
 using System.Drawing.Printing;
 using System.IO;
-using Localization = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 using Localization_Ids = RalnoRa.Utils.Localization.LocalizationIds;
 
 namespace RalnoRa.PosDevices {
@@ -29,7 +29,7 @@ namespace RalnoRa.PosDevices {
             string printerName = Utils.IniFile.TerminalConfiguration.TerminalMisc.DrawerPrinterName;
 
             if (string.IsNullOrEmpty(printerName)) {
-                throw new Exception(Localization.Translate((int)Localization_Ids.lidPrintNameInvalid));
+                throw new Exception(Language.Translate((int)Localization_Ids.lidPrintNameInvalid));
             }
 
             // Stays empty for drivers with no known code, and the final check reports such drivers
@@ -38,7 +38,7 @@ namespace RalnoRa.PosDevices {
 
             switch (drawerDriver) {
                 case (int)DrawersDrivers.PinPad:
-                    throw new Exception(Localization.Translate((int)Localization_Ids.lidDrawerDriverNotSupported));
+                    throw new Exception(Language.Translate((int)Localization_Ids.lidDrawerDriverNotSupported));
                 case (int)DrawersDrivers.Star_1:
                     EscCode = ((char)0x1B) + "p11";
                     break;
@@ -125,7 +125,7 @@ namespace RalnoRa.PosDevices {
             // Network route: the name contains the localized "network" word, compared
             // case-insensitively. On Windows this returns early, so the final spooler send below
             // is skipped.
-            if (!string.IsNullOrEmpty(EscCode) && Utils.StringUtils.Contains(printerName, Localization.Translate((int)Localization_Ids.lidNetwork), StringComparison.InvariantCultureIgnoreCase)) /* rede */{
+            if (!string.IsNullOrEmpty(EscCode) && Utils.StringUtils.Contains(printerName, Language.Translate((int)Localization_Ids.lidNetwork), StringComparison.InvariantCultureIgnoreCase)) /* rede */{
                 // rede
                 bool isWindows = (Environment.OSVersion.Platform == PlatformID.Win32NT) || (Environment.OSVersion.Platform == PlatformID.Win32S) || (Environment.OSVersion.Platform == PlatformID.Win32Windows) || (Environment.OSVersion.Platform == PlatformID.WinCE);
                 if (isWindows) {
@@ -168,7 +168,7 @@ namespace RalnoRa.PosDevices {
                                 // localized file-access fault, naming the port.
                                 Utils.RawPrinterHelper.OpenDrawerInLPT(printerName, EscCode);
                             } catch (Exception) {
-                                throw new Exception(Localization.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
+                                throw new Exception(Language.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
                             }
                         }
                     } else if (printerName.Length > 5) {
@@ -192,7 +192,7 @@ namespace RalnoRa.PosDevices {
                                     System.GC.Collect();
                                     System.GC.WaitForPendingFinalizers();
                                 } catch (Exception) {
-                                    throw new Exception(Localization.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
+                                    throw new Exception(Language.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
                                 }
                             }
                         } else {
@@ -228,7 +228,7 @@ namespace RalnoRa.PosDevices {
                                     System.GC.Collect();
                                     System.GC.WaitForPendingFinalizers();
                                 } catch (Exception) {
-                                    throw new Exception(Localization.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
+                                    throw new Exception(Language.Translate((int)Localization_Ids.lidFileAccessFault, new string[] { printerName }));
                                 }
                             }
                         }
@@ -245,7 +245,7 @@ namespace RalnoRa.PosDevices {
                     Utils.RawPrinterHelper.SendStringToPrinter(printerName, EscCode);
                 }
             } else {
-                throw new Exception(Localization.Translate((int)Localization_Ids.lidOperationNotSupported));
+                throw new Exception(Language.Translate((int)Localization_Ids.lidOperationNotSupported));
             }
         }
 

@@ -38,7 +38,18 @@ namespace RalnoRa.Business
         private List<string> listOthers;
         private List<string> listOthersReports;
 
+        /// <summary>
+        /// The context given to the constructor; without one, the current database of the moment.
+        /// </summary>
+        private readonly DbUniversal _currentDb;
+        private DbUniversal CurrentDb => _currentDb ?? Db.CurrentDatabase;
+
         #endregion
+        public PrinterFixedBO(DbUniversal dbContext) : this()
+        {
+            _currentDb = dbContext;
+        }
+
         public PrinterFixedBO()
         {
             #region Initialize Variables
@@ -135,7 +146,7 @@ namespace RalnoRa.Business
             // Counts how many sale-zone objects and users point at this printer id as their SCONTA
             // or FCONTA printer. Both placeholders get the same id.
             string countQuery = " select       count(id) as count  from      (select           id, scontaPrinterId, fcontaPrinterId      from          xconfigsalezonesareaobjects  \t\tunion all   \tselect           id, scontaPrinterId, fcontaPrinterId      from          users) as v  where      v.scontaPrinterId = <<SCONTAPRINTERID>>          or v.fcontaPrinterId = <<FCONTAPRINTERID>>; ".Replace("<<SCONTAPRINTERID>>", printer.Id.ToString()).Replace("<<FCONTAPRINTERID>>", printer.Id.ToString());
-            var countRow = Db.CurrentDatabase.GetDataRow(countQuery);
+            var countRow = CurrentDb.GetDataRow(countQuery);
 
             // The existing rows are deleted only when at most one reference points at this
             // printer, or when the count query returns no row. With two or more references the old
@@ -144,12 +155,12 @@ namespace RalnoRa.Business
             {
                 if (Convert.ToInt32(countRow["count"].ToString()) <= 1)
                 {
-                    Db.CurrentDatabase.ExecuteCommand(commandString);
+                    CurrentDb.ExecuteCommand(commandString);
                 }
             }
             else
             {
-                Db.CurrentDatabase.ExecuteCommand(commandString);
+                CurrentDb.ExecuteCommand(commandString);
             }
 
             int printerObjectID;
@@ -213,7 +224,7 @@ namespace RalnoRa.Business
                     insertValue = insertValue.Replace("<<NUMBERCOPIES>>", printer.NumberCopies.ToString());
                     if (!refresh)
                     {
-                        Db.CurrentDatabase.ExecuteCommand(insertValue);
+                        CurrentDb.ExecuteCommand(insertValue);
                         // One document row is written per copy, so NumberCopies = 2 gives two
                         // identical SCONTA rows. With NumberCopies 0 or less, no document row is
                         // written.
@@ -226,7 +237,7 @@ namespace RalnoRa.Business
                             insertValue = insertValue.Replace("<<REPORT>>", EscapeSql(printer.PrinterMap));
                             for (int j = 0; j < printer.NumberCopies; j++)
                             {
-                                Db.CurrentDatabase.ExecuteCommand(insertValue);
+                                CurrentDb.ExecuteCommand(insertValue);
                             }
                         }
                     }
@@ -252,7 +263,7 @@ namespace RalnoRa.Business
                     insertValue = insertValue.Replace("<<NUMBERCOPIES>>", printer.NumberCopies.ToString());
                     if (!refresh)
                     {
-                        Db.CurrentDatabase.ExecuteCommand(insertValue);
+                        CurrentDb.ExecuteCommand(insertValue);
                         // Same per-copy rule as case 1, for the FCONTA_N function.
                         for (int i = 0; i < listTotals.Count; i++)
                         {
@@ -263,7 +274,7 @@ namespace RalnoRa.Business
                             insertValue = insertValue.Replace("<<REPORT>>", EscapeSql(printer.PrinterMap));
                             for (int j = 0; j < printer.NumberCopies; j++)
                             {
-                                Db.CurrentDatabase.ExecuteCommand(insertValue);
+                                CurrentDb.ExecuteCommand(insertValue);
                             }
                         }
                     }
@@ -310,7 +321,7 @@ namespace RalnoRa.Business
                     insertValue = insertValue.Replace("<<NUMBERCOPIES>>", printer.NumberCopies.ToString());
                     // Unlike cases 1 and 2, case 3 always writes, even when a matching printer was
                     // found.
-                    Db.CurrentDatabase.ExecuteCommand(insertValue);
+                    CurrentDb.ExecuteCommand(insertValue);
                     // One row per function in listOthers, repeated NumberCopies times, each with
                     // its own report from the parallel list.
                     for (int i = 0; i < listOthers.Count; i++)
@@ -322,7 +333,7 @@ namespace RalnoRa.Business
                         insertValue = insertValue.Replace("<<REPORT>>", EscapeSql(listOthersReports[i]));
                         for (int j = 0; j < printer.NumberCopies; j++)
                         {
-                            Db.CurrentDatabase.ExecuteCommand(insertValue);
+                            CurrentDb.ExecuteCommand(insertValue);
                         }
                     }
                     break;
@@ -354,7 +365,7 @@ namespace RalnoRa.Business
             selectString = selectString.Replace("<<PRINTERID>>", printId.ToString());
             selectString = selectString.Replace("<<CONFIGID>>", IniFile.ConfigID.ToString());
 
-            var val = Db.CurrentDatabase.GetDataRow(selectString);
+            var val = CurrentDb.GetDataRow(selectString);
 
             if (val != null)
             {
@@ -381,7 +392,7 @@ namespace RalnoRa.Business
                 var commandString = "Select Id from XConfigPrinters where Id = <<PRINTERID>>";
                 commandString = commandString.Replace("<<PRINTERID>>", printerId.ToString());
 
-                var val = Db.CurrentDatabase.GetDataRow(commandString);
+                var val = CurrentDb.GetDataRow(commandString);
 
                 if (val != null)
                 {
@@ -747,7 +758,7 @@ namespace RalnoRa.Business
                 if (splitString.Length != 2)
                 {
                     regionBE.IsActive = true;
-                    regionBE.Description = Language.Translate((int)Language.StringCodes.NewRegion) + " " +
+                    regionBE.Description = Language.Translate((int)StringCodes.NewRegion) + " " +
                         totalRegionNumber; ;
                     regionList.Add(regionBE);
                     continue;
@@ -761,7 +772,7 @@ namespace RalnoRa.Business
 
                 if (((splitDescription.Length != 2)))
                 {
-                    description = Language.Translate((int)Language.StringCodes.NewRegion) + " " +
+                    description = Language.Translate((int)StringCodes.NewRegion) + " " +
                         totalRegionNumber; ;
                     activeString = "ON";
                 }
@@ -786,7 +797,7 @@ namespace RalnoRa.Business
                     }
                     else
                     {
-                        regionBE.Description = Language.Translate((int)Language.StringCodes.NewRegion) + " " +
+                        regionBE.Description = Language.Translate((int)StringCodes.NewRegion) + " " +
                             totalRegionNumber;
                     }
 

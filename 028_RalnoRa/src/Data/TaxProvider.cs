@@ -395,6 +395,46 @@ values
       }
       
       /// <summary>
+      /// The taxes the items of the given item groups carry in the terminal's region (each once,
+      /// by id): what a scale is sent as its tax table.
+      /// </summary>
+      public List<XConfigTaxesBE> GetAvailableForScale(List<int> itemGroupsIds){
+        List<XConfigTaxesBE> taxesColl = new List<XConfigTaxesBE>();
+        if (itemGroupsIds == null || itemGroupsIds.Count == 0)
+          return taxesColl;
+
+        var _params = new List<DbParameter> { _currentDb.CreateParameter("@p_regionId", GlobalVars.GlobalXConfigBE.RegionId) };
+        for (int i = 0; i < itemGroupsIds.Count; i++)
+          _params.Add(_currentDb.CreateParameter("@p_groupId" + i, itemGroupsIds[i]));
+
+        string query = @"
+				select distinct
+				    XConfigTaxes.Id as Id,
+				    XConfigTaxes.Description as Description,
+				    XConfigTaxes.Tax as Tax
+				    from XConfigTaxes
+				    inner join XConfigTaxesGroups on XConfigTaxesGroups.TaxId = XConfigTaxes.Id
+				    inner join Items on Items.Tax1 = XConfigTaxesGroups.TaxCodeId
+				    where
+				        XConfigTaxesGroups.RegionId = @p_regionId and
+				        Items.GroupId in (" + string.Join(", ", _params.Skip(1).Select(x => x.ParameterName)) + @")
+				    order by
+				        XConfigTaxes.Id;";
+
+        DataTable dtTaxes = _currentDb.GetDataTable(query, _params.ToArray());
+        foreach (DataRow row in dtTaxes.Rows)
+        {
+          taxesColl.Add(new XConfigTaxesBE
+          {
+            Id = Convert.ToInt32(row["Id"].ToString()),
+            Description = row["Description"].ToString(),
+            Tax = StringUtils.StringToDecimal(row["Tax"].ToString())
+          });
+        }
+        return taxesColl;
+      }
+
+      /// <summary>
       /// Gets the next sugested identifier.
       /// </summary>
       /// <returns>The next sugested identifier.</returns>

@@ -82,6 +82,11 @@ namespace RalnoRa.Entities {
             set { _userId = value; }
         }
 
+        /// <summary>
+        /// Kind of document printed, as the mobile printers' job queue names it
+        /// </summary>
+        public DeviceAuth.PrintJobDocumentType PrintJobDocumentType { get; set; }
+
         #endregion
 
         #region Public methods.

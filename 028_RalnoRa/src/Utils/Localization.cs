@@ -9,7 +9,7 @@ using RalnoRa.Entities;
 
 namespace RalnoRa.Utils
 {
-    public static class Localization
+    public static partial class Localization
     {
         /// <summary>
         /// Static and shared by all callers, so a change is seen application-wide.

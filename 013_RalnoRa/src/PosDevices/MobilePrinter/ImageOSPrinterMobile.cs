@@ -12,8 +12,8 @@ namespace RalnoRa.PosDevices.MobilePrinter
 
     public class ImageOSPrinterMobile : OSPrinterMobile
     {
-        private Bitmap _bitmap;
-        private const int _bitmapWidth = 380;
+        protected Bitmap _bitmap;
+        protected int _bitmapWidth = 380;
         private const int _bitmapHeight = 6000;
         private const float _dpi = 203;
         private Graphics _graphics;
@@ -32,12 +32,20 @@ namespace RalnoRa.PosDevices.MobilePrinter
             _printingText = text;
             _printingWidth = _bitmapWidth;
 
-            // The canvas is a fixed 380 x 6000 pixels. Anything drawn below 6000 pixels is lost.
+            // The canvas is _bitmapWidth (380 unless a subclass sets it) x 6000 pixels. Anything drawn below 6000 pixels is lost.
             SetupBitmap();
             _mobilePrintJobBuffer = new StringBuilder();
             // Drawing goes through _graphics, so the base-class page arguments are passed as null.
             PrintPage(null, null);
             TrimBitmapToContentHeight();
+            SaveOrSendImage();
+        }
+
+        /// <summary>
+        /// Sends the trimmed image to the mobile device's print job queue.
+        /// </summary>
+        protected virtual void SaveOrSendImage()
+        {
             ConvertBitmapToHexAndAppendToBuffer();
 
             MobilePrinterMessenger.OnCreate(_mobilePrintJobBuffer, MobileDeviceData, this._printerOrder.PrintJobDocumentType);

@@ -11,7 +11,7 @@ namespace RalnoRa.Data.Providers
 	/// Reads and writes ScaleTicketHeader and ScaleTicketDetail rows through one DbUniversal.
 	/// Detail rows belong to a header through HeaderGuid, which holds the header's Guid.
 	/// </summary>
-	public class ScaleTicketProvider
+	public partial class ScaleTicketProvider
 	{
 		#region Internals
 		DbUniversal _currentDb;
