@@ -18,6 +18,7 @@ using static RalnoRa.Utils.Localization;
 using static System.Net.Mime.MediaTypeNames;
 using Customer = RalnoRa.Entities.IAInvoiceImporter.Customer;
 using Invoice = RalnoRa.Entities.IAInvoiceImporter.Invoice;
+using MessageType = RalnoRa.Entities.IAInvoiceImporter.MessageType;
 
 namespace RalnoRa.Business
 {

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Http;
 using RalnoRa.Entities.IAInvoiceImporter;
+using IAInvoiceImporter = RalnoRa.Entities.IAInvoiceImporter;
 
 namespace RalnoRa.Business
 {

@@ -1,6 +1,4 @@
 using System;
-using Utilities.Sync;
-using RalnoRa.DataSync.DbHandling;
 using RalnoRa.DataSync.Syncers;
 
 namespace RalnoRa.Entities

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using RalnoRa.Data.Dao.Wrappers;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities

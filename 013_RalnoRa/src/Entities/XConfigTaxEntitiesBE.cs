@@ -1,10 +1,8 @@
 namespace RalnoRa.Entities
 {
-    using Entities.EntityAttributes;
     using System.Linq;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;
-    using RalnoRa.Utils.Translatable;
 
     /// <summary>
     /// A tax record extended with secondary tax data and calculated amounts. All of these stay zero

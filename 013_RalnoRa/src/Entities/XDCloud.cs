@@ -6,7 +6,6 @@ using RalnoRa.Utils;
 using Newtonsoft.Json;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.DataSync.Syncers;
-using RalnoRa.Utils.Translatable;
 
 #endregion Usings
 

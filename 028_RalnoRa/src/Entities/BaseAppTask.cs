@@ -35,6 +35,14 @@ namespace RalnoRa.Entities
         public abstract bool IsNotifying { get; set; }
 
         /// <summary>
+        /// Whether the task stays stored after it runs, to run again later.
+        /// </summary>
+        public virtual bool IsPersistent
+        {
+            get { return false; }
+        }
+
+        /// <summary>
         /// executed on background
         /// </summary>
         public abstract void Execute(BackgroundWorker bw);

@@ -18,7 +18,8 @@ namespace RalnoRa.Entities
         CardReader = 11,
         CashDrawer = 12,
         CashMoneySelfPayment = 13,
-        CashMoneyChangeSaloio = 14
+        CashMoneyChangeSaloio = 14,
+        SIBS = 15
     }
 
     public enum SmartConnectionServer

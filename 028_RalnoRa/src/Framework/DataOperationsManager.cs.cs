@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Def;
 
 
 namespace RalnoRa.Framework

@@ -23,5 +23,15 @@ namespace RalnoRa.Framework
 				return date1;
 			return date2;
 		}
+
+		public static DateTime FirstDayOfTheMonth(DateTime date)
+		{
+			return new DateTime(date.Year, date.Month, 1);
+		}
+
+		public static DateTime LastDayOfTheMonth(DateTime date)
+		{
+			return new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month));
+		}
 	}
 }

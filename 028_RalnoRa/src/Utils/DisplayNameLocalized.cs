@@ -12,6 +12,7 @@ namespace RalnoRa.Utils
     {
 		int _stringId;
 		string[] _parameters;
+		string _text;
 		
 		public DisplayNameLocalized(int stringId, string[] parameters = null)
         {
@@ -19,10 +20,18 @@ namespace RalnoRa.Utils
 			_parameters = parameters;
         }
 
+		/// <summary>A fixed name, shown as given.</summary>
+		public DisplayNameLocalized(string text)
+		{
+			_text = text;
+		}
+
         public string DisplayName
         {
             get
             {
+				if (_text != null)
+					return _text;
 				if (_parameters != null)
 				{
 					// Parameters fill the {0}, {1}... placeholders of the translated text, so the

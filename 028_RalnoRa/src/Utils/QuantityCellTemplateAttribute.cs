@@ -12,6 +12,11 @@ namespace RalnoRa.Utils
 		{
 		}
 
+		public QuantityCellTemplateAttribute(RalnoRa.Entities.EDocumentType documentType)
+		{
+			_parameters.DocumentType = documentType;
+		}
+
 		#endregion
 
 		#region Properties

@@ -6,7 +6,6 @@ using System.Text;
 using System.Diagnostics;
 using System.IO;
 
-using RalnoRa.Entities.ConfigurationTables;
 using RalnoRa.Utils;
 using RalnoRa.Entities.Brazil;
 

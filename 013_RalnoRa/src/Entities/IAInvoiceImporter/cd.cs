@@ -1,0 +1,16 @@
+namespace RalnoRa.Entities.IAInvoiceImporter
+{
+    /// <summary>
+    /// Body of the import service's connect call: the customer under the name "customer".
+    /// </summary>
+    public class cd<T>
+    {
+        public cd(T customer)
+        {
+            Customer = customer;
+        }
+
+        [Newtonsoft.Json.JsonProperty("customer")]
+        public T Customer { get; }
+    }
+}
