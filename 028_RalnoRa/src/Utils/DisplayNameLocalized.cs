@@ -14,13 +14,15 @@ namespace RalnoRa.Utils
 		string[] _parameters;
 		string _text;
 		
-		public DisplayNameLocalized(int stringId, string[] parameters = null)
+		public DisplayNameLocalized(int stringId, params string[] parameters)
         {
             _stringId = stringId;
-			_parameters = parameters;
+			_parameters = parameters != null && parameters.Length > 0 ? parameters : null;
         }
 
-		/// <summary>A fixed name, shown as given.</summary>
+		/// <summary>
+		/// A name given as text: it goes through Translate(string), which shows it as written.
+		/// </summary>
 		public DisplayNameLocalized(string text)
 		{
 			_text = text;
@@ -31,7 +33,9 @@ namespace RalnoRa.Utils
             get
             {
 				if (_text != null)
-					return _text;
+				{
+					return Language.Translate(_text);
+				}
 				if (_parameters != null)
 				{
 					// Parameters fill the {0}, {1}... placeholders of the translated text, so the
