@@ -349,7 +349,8 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             }
             catch (Exception ex)
             {
-                Log.Write($"Unexpected error while fetching card brand id from it's name. Received card brand name: '{cardBrandName}'.", ex);
+                Log.Write($"Unexpected error while fetching card brand id from it's name. Received card brand name: '{cardBrandName}'.");
+                Log.Write(ex);
 
                 return null;
             }
