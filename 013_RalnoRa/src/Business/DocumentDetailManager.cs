@@ -9,15 +9,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using Edit = RalnoRa.Visuals.Edit;
-using List = RalnoRa.Visuals.List;
-using EPR.Utils;
-using RalnoRa.Utils.Json;
-using RalnoRa.Utils.Communication;
-using Ecr;
 using RalnoRa.Interfaces;
-using RalnoRa.Utils.DataExchange;
-using RalnoRa.Utils.Logging;
 
 namespace RalnoRa.Business
 {

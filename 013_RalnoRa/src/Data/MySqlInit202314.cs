@@ -6,6 +6,7 @@ namespace RalnoRa.Data
     /// Upgrade step for version 202314: creates AgtTransactionHistory, CloudwareIntegrationId,
     /// CloudwareIntegrationPayments, DocumentsBodysExtraInfo, EmailConfigurationUsage,
     /// Fiscalnumberinvalidations, IcBoxEventLog, ItemAttributeDetails, ItemContractDetail, ItemContractRecord,
+    /// ItemContractDetailRecord,
     /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions,
     /// Teftransactiondetails,
     /// TerminalDocDefaultsConfig, and adds the columns, that the program reads and writes and no
@@ -151,8 +152,34 @@ namespace RalnoRa.Data
                     INDEX ItemKeyIdX (ItemKeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS ItemContractRecord (
-                    Guid       VARCHAR(50) NULL,
-                    RecordDate DATETIME NULL
+                    Guid             VARCHAR(50) NOT NULL PRIMARY KEY,
+                    DocumentGuid     VARCHAR(50) NOT NULL,
+                    DocumentBodyGuid VARCHAR(50) NOT NULL,
+                    ItemKeyId        VARCHAR(25) NOT NULL DEFAULT '',
+                    EntityKeyId      VARCHAR(25) NOT NULL DEFAULT '',
+                    RecordDate       DATETIME NULL,
+                    ExpirationDate   DATETIME NULL,
+                    Quantity         DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    MaxValue         DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TotalValue       DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TaxInclude       TINYINT(1) NOT NULL DEFAULT 0,
+                    CloseOnFirstUse  TINYINT(1) NOT NULL DEFAULT 0,
+                    FullyCharged     TINYINT(1) NOT NULL DEFAULT 0,
+                    Credited         TINYINT(1) NOT NULL DEFAULT 0,
+                    Active           TINYINT(1) NOT NULL DEFAULT 1,
+                    INDEX EntityKeyIdX (EntityKeyId)
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS ItemContractDetailRecord (
+                    Guid           VARCHAR(50) NOT NULL PRIMARY KEY,
+                    RecordGuid     VARCHAR(50) NOT NULL,
+                    ItemKeyId      VARCHAR(25) NOT NULL DEFAULT '',
+                    DetailType     INT(11) NOT NULL DEFAULT 0,
+                    ComponentKeyId VARCHAR(25) NOT NULL DEFAULT '',
+                    MaxQuantity    DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    MaxValue       DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TotalQuantity  DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TotalValue     DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    INDEX RecordGuidX (RecordGuid)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS ManualItemPriceChanges (
                     PurchaseNetPrice DECIMAL(18,6) NULL
