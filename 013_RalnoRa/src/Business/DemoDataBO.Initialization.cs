@@ -28,8 +28,9 @@ namespace RalnoRa.Business
         /// The configuration IniFile.ConfigID (on MySQL its row and currency already come with the
         /// tables) with its session date, the euro, the terminal IniFile.Terminal, cash payment,
         /// series A with the sales documents (invoice FT, simplified invoice FS, invoice-receipt FR,
-        /// credit note NC) and their counters, the VAT rates of mainland Portugal, the final
-        /// consumer (KeyId 0) and the administrator (user 1 of group 1). MySQL syntax.
+        /// credit note NC) and their counters, the VAT rates of mainland Portugal, the customer and
+        /// supplier entity types, the final consumer (KeyId 0, a customer) and the administrator
+        /// (user 1 of group 1). MySQL syntax.
         /// </summary>
         public List<string> GetStandardInitialization()
         {
@@ -44,12 +45,14 @@ namespace RalnoRa.Business
                 "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition) VALUES (1, 'Euro', 1, '€', 1);",
                 "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1);",
                 "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange) VALUES (1, 'Numerário', 1);",
-                "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying) VALUES (1, 'A', 0, 0, 0);",
+                "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying, EACCode, CashRegime, SourceBilling, CertificationNumber, Offline) VALUES (1, 'A', 0, 0, 0, '', 0, 0, 0, 0);",
                 "INSERT IGNORE INTO XConfigTaxes (Id, Description, DocumentDescription, Tax, TaxCode) VALUES " +
                 "(1, 'IVA Normal', 'IVA 23%', '23', 'NOR'), (2, 'IVA Intermédio', 'IVA 13%', '13', 'INT'), (3, 'IVA Reduzido', 'IVA 6%', '6', 'RED'), (4, 'Isento', 'Isento', '0', 'ISE');",
                 "INSERT IGNORE INTO UsersGroups (Id, Description) VALUES (1, 'Administradores');",
                 "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, Password) VALUES (1, 'Administrador', 1, 1, '');",
-                "INSERT IGNORE INTO Entities (KeyId, Name, Vat, EntityType, Inactive) VALUES ('0', 'Consumidor Final', '999999990', 0, 0);"
+                "INSERT IGNORE INTO EntityTypes (Id, Description, UseConfig, SensitiveLevel) VALUES (" + EntityTypes.CUSTOMER + ", 'Clientes', 0, 0), (" + EntityTypes.SUPPLIER + ", 'Fornecedores', 0, 0);",
+                "INSERT IGNORE INTO Entities (KeyId, Name, Vat, EntityType, Inactive) VALUES ('0', 'Consumidor Final', '999999990', 0, 0);",
+                "INSERT IGNORE INTO EntitiesTypes (EntityKeyId, EntityTypeId) SELECT '0', " + EntityTypes.CUSTOMER + " FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM EntitiesTypes WHERE EntityKeyId = '0');"
             };
 
             string[,] documentTypes =

@@ -176,13 +176,10 @@ namespace RalnoRa.Data
             }
             else if (_connection.State != ConnectionState.Open)
             {
-                // The schema may have been created since the connection was opened on the server.
-                string database = _connection.Database;
-                _connection.Open();
-                if (string.IsNullOrEmpty(database) && !string.IsNullOrEmpty(_database) && DatabaseExists(_database))
-                {
-                    _connection.ChangeDatabase(_database);
-                }
+                // A closed connection may also be disposed (the schema creation disposes its
+                // server connection), so a new one is made; it opens on the schema when that
+                // exists by now.
+                Open();
             }
         }
 

@@ -130,8 +130,10 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// Runs, in version order, the update scripts (IUpdateScript) newer than the last one
-        /// recorded. The first pass runs before the default and demo data are written; the final
-        /// pass runs them again over that data and records the newest version in XConfig.
+        /// recorded, and records the newest in XConfig and in dbversionDetail. The first pass runs
+        /// before the default and demo data are written, the final pass after them; a script runs
+        /// once (411, for one, rebuilds a table and cannot run twice), so the final pass runs only
+        /// what the first did not.
         /// </summary>
         public void RunUpdateScripts(ref int dbversionDetail, bool finalPass, XDProg program, CountryCode countryCode, string clientVat)
         {
@@ -139,12 +141,9 @@ namespace RalnoRa.Data
             foreach (IUpdateScript script in GetUpdateScripts().Where(s => s.Version > lastVersion))
             {
                 script.ExecuteMySQL(this);
-                if (finalPass)
-                {
-                    dbversionDetail = script.Version;
-                }
+                dbversionDetail = script.Version;
             }
-            if (finalPass && dbversionDetail > lastVersion)
+            if (dbversionDetail > lastVersion)
             {
                 new XConfigProvider(new DbUniversal(this)).UpdateVersionDetail(IniFile.ConfigID, dbversionDetail);
             }

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 namespace RalnoRa.Data
 {
     /// <summary>
-    /// Upgrade step for version 202118. It changed only data that the program no longer reads, so it
-    /// adds no columns and runs no SQL; it keeps its place in the version chain.
+    /// Upgrade step for version 202118: creates tefhistory, the card terminal (TEF) transactions of a
+    /// document, in the layout update script 411 later rebuilds (NSUCTF becomes NSUTEF, the coupon
+    /// texts go).
     /// </summary>
     public class MySqlInit202118 : DatabaseInitializerBase
     {
@@ -17,7 +18,15 @@ namespace RalnoRa.Data
 
         public override string GetExecuteCommands()
         {
-            return string.Empty;
+            return @"CREATE TABLE IF NOT EXISTS tefhistory (
+                    DocumentGuid    VARCHAR(50) NOT NULL,
+                    NSUCTF          VARCHAR(25) NOT NULL,
+                    `Data`          LONGTEXT NOT NULL,
+                    Cupom           TEXT,
+                    Cupom2Via       TEXT,
+                    TransactionDate DATETIME NOT NULL,
+                    PRIMARY KEY (DocumentGuid, NSUCTF)
+                );";
         }
 
         public override string GetPostExecuteCommands()

@@ -95,7 +95,6 @@ namespace RalnoRa.Data
                     DocId            INT(11) NULL,
                     DocNumber        INT(11) NULL,
                     DocStatus        VARCHAR(255) NULL,
-                    DocStatusMigrate DECIMAL(18,6) NULL,
                     DocType          INT(11) NULL,
                     DocumentGuid     VARCHAR(50) NULL,
                     ErrorDescription VARCHAR(500) NULL,
@@ -147,7 +146,7 @@ namespace RalnoRa.Data
                     DetailType     INT(11) NOT NULL DEFAULT 0,
                     ComponentKeyId VARCHAR(25) NOT NULL,
                     MaxQuantity    DECIMAL(18,6) NOT NULL DEFAULT 0,
-                    MaxValue       DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    `MaxValue`     DECIMAL(18,6) NOT NULL DEFAULT 0,
                     INDEX ItemKeyIdX (ItemKeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS ItemContractRecord (

@@ -287,7 +287,7 @@ namespace RalnoRa.Data
                     CONSTRAINT UK_Entities UNIQUE (KeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS EntityTypes (
-                    Id             INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
+                    Id             INT(11) NOT NULL PRIMARY KEY,
                     Description    VARCHAR(255) NULL,
                     SensitiveLevel INT(11) NULL
                 );";
@@ -345,7 +345,7 @@ namespace RalnoRa.Data
                     Max_Value                 DECIMAL(18,6) NULL,
                     MaxDiscount               DECIMAL(18,6) NULL,
                     OrdersPrintingOrder       INT(11) NULL,
-                    PictureId                 INT(11) NULL,
+                    PictureId                 VARCHAR(50) NULL,
                     Printer1                  TINYINT(1) NULL,
                     Printer10                 TINYINT(1) NULL,
                     Printer11                 TINYINT(1) NULL,
@@ -395,7 +395,7 @@ namespace RalnoRa.Data
                     Tax4                      INT(11) NULL,
                     Tax5                      INT(11) NULL,
                     TaxInclude                TINYINT(1) NULL,
-                    ThumbId                   INT(11) NULL,
+                    ThumbId                   VARCHAR(50) NULL,
                     UnitOfSale                INT(11) NULL,
                     Video                     VARCHAR(255) NULL,
                     WarningStock              DECIMAL(18,6) NULL,

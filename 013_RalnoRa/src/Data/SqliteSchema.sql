@@ -75,8 +75,7 @@ CREATE TABLE IF NOT EXISTS AgtTransactionHistory (
     CreateDate BIGINT,
     DocId INT,
     DocNumber INT,
-    DocStatus VARCHAR(255),
-    DocStatusMigrate DECIMAL(18,6),
+    DocStatus INT NOT NULL DEFAULT 0,
     DocType INT,
     DocumentGuid VARCHAR(50),
     ErrorDescription VARCHAR(500),
@@ -2469,7 +2468,7 @@ CREATE TABLE IF NOT EXISTS ItemContractDetail (
     DetailType INT NOT NULL DEFAULT 0,
     ComponentKeyId VARCHAR(25) NOT NULL DEFAULT '',
     MaxQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
-    MaxValue DECIMAL(18,6) NOT NULL DEFAULT 0
+    `MaxValue` DECIMAL(18,6) NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS ItemContractRecord (
@@ -2571,7 +2570,7 @@ CREATE TABLE IF NOT EXISTS Items (
     Max_Value DECIMAL(18,6),
     MaxDiscount DECIMAL(18,6),
     OrdersPrintingOrder INT,
-    PictureId INT,
+    PictureId VARCHAR(50),
     Printer1 BOOLEAN,
     Printer10 BOOLEAN,
     Printer11 BOOLEAN,
@@ -2621,7 +2620,7 @@ CREATE TABLE IF NOT EXISTS Items (
     Tax4 INT,
     Tax5 INT,
     TaxInclude BOOLEAN,
-    ThumbId INT,
+    ThumbId VARCHAR(50),
     UnitOfSale INT,
     Video VARCHAR(255),
     WarningStock DECIMAL(18,6),

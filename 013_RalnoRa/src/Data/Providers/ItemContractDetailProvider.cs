@@ -28,7 +28,7 @@ namespace RalnoRa.Data.Providers
         public List<ItemContractDetail> GetAll(string itemKeyId)
         {
             var list = new List<ItemContractDetail>();
-            DataTable dt = _currentDb.GetDataTable("SELECT ItemKeyId, DetailType, ComponentKeyId, MaxQuantity, MaxValue FROM ItemContractDetail WHERE ItemKeyId = @p_itemKeyId;",
+            DataTable dt = _currentDb.GetDataTable("SELECT ItemKeyId, DetailType, ComponentKeyId, MaxQuantity, `MaxValue` FROM ItemContractDetail WHERE ItemKeyId = @p_itemKeyId;",
                 _currentDb.CreateParameter("@p_itemKeyId", itemKeyId));
             foreach (DataRow dr in dt.Rows)
             {
@@ -70,8 +70,8 @@ namespace RalnoRa.Data.Providers
         public bool Save(ItemContractDetail detail, bool isNew)
         {
             string query = isNew
-                ? "INSERT INTO ItemContractDetail (ItemKeyId, DetailType, ComponentKeyId, MaxQuantity, MaxValue) VALUES (@p_itemKeyId, @p_detailType, @p_componentKeyId, @p_maxQuantity, @p_maxValue);"
-                : "UPDATE ItemContractDetail SET DetailType = @p_detailType, MaxQuantity = @p_maxQuantity, MaxValue = @p_maxValue WHERE ItemKeyId = @p_itemKeyId AND ComponentKeyId = @p_componentKeyId;";
+                ? "INSERT INTO ItemContractDetail (ItemKeyId, DetailType, ComponentKeyId, MaxQuantity, `MaxValue`) VALUES (@p_itemKeyId, @p_detailType, @p_componentKeyId, @p_maxQuantity, @p_maxValue);"
+                : "UPDATE ItemContractDetail SET DetailType = @p_detailType, MaxQuantity = @p_maxQuantity, `MaxValue` = @p_maxValue WHERE ItemKeyId = @p_itemKeyId AND ComponentKeyId = @p_componentKeyId;";
             _currentDb.ExecuteCommand(query, new DbParameter[]
             {
                 _currentDb.CreateParameter("@p_itemKeyId", detail.ItemKeyId),
