@@ -478,7 +478,9 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
-        /// Starts the service that exchanges changes with the other terminals.
+        /// Starts the service that exchanges changes with the other terminals. It is not registered
+        /// with DataOperationsManager: its own OnCreate/OnUpdate/OnDelete notify the local
+        /// listeners there before sending.
         /// </summary>
         public static void LoadXDSync()
         {

@@ -76,6 +76,21 @@ namespace RalnoRa.Utils {
         private void BuildProvidersList() {
         }
 
+        /// <summary>
+        /// The types whose changes are sent to the other terminals: the ones this service applies
+        /// when they come from them.
+        /// </summary>
+        public List<Type> GetTypesToListen() {
+            return new List<Type> {
+                typeof(XConfigBE), typeof(XConfigTaxesBE), typeof(ItemEcoTax), typeof(ItemBE), typeof(ItemGroupBE), typeof(ItemBarcodeBE),
+                typeof(ItemComplementBE), typeof(ItemCompositionBE), typeof(Entity), typeof(UserBE), typeof(LockedCardsBE), typeof(DocumentCurrencyBE),
+                typeof(PaymentTypeBE), typeof(HappyHourBE), typeof(ItemUnitBE), typeof(BarPricesBE), typeof(SeriesDiscountBE), typeof(XConfigOfferSystemBE),
+                typeof(BoardZoneBE), typeof(SaleZoneAreaObjectBE), typeof(ReasonsCancellationBE), typeof(ReportBE), typeof(BarcodeMaskBE),
+                typeof(XConfigDocumentsSeriesBE), typeof(XConfigDocumentsTypesBE), typeof(AppointmentBE), typeof(SalesPromoBE), typeof(WarehouseBE),
+                typeof(PointSystemSettings), typeof(UpdateItemsTaxesTask), typeof(AdvancedDiscount), typeof(KitchenWeightBE)
+            };
+        }
+
         private void _server_MessageReceived(Type type, string msg) {
             BackgroundWorker bw = null;
 
