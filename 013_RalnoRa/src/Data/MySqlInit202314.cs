@@ -57,6 +57,7 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbInt("XConfigTaxesGroups", "Id", true));
             AddDatabaseColumn(new DbBool("InvoicePaymentDetails", "IsCheckingAccount", true, "0"));
             AddDatabaseColumn(new DbBool("DigitalArchive", "SystemArchive", true, "0"));
+            AddDatabaseColumn(new DbMediumBlob("DigitalArchive", "Content", true, null));
             AddDatabaseColumn(new DbInt("Itemstaxesbrasil", "Cfop", true));
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IcmsTax", 18, 6, true, null));
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "PisOutTax", 18, 6, true, null));
@@ -245,6 +246,20 @@ namespace RalnoRa.Data
                     PriceLine     INT(11) NULL,
                     WarehouseId   INT(11) NULL,
                     Observations  VARCHAR(255) NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS FeCancelDetail (
+                    Id                   INT(11) PRIMARY KEY AUTO_INCREMENT,
+                    DocumentGuid         VARCHAR(50) NOT NULL,
+                    OriginalDocumentGuid VARCHAR(50) NOT NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS RecordAudit (
+                    Id               INT(11) PRIMARY KEY AUTO_INCREMENT,
+                    EntityType       VARCHAR(255) NULL,
+                    EntityIdentifier VARCHAR(255) NULL,
+                    Operation        INT(11) NULL,
+                    UserId           INT(11) NULL,
+                    Terminal         INT(11) NULL,
+                    OperationDate    DATETIME NULL
                 );";
 
             return commands;
