@@ -10,7 +10,7 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
-    public class EmailConfigurationProvider : BaseCacheBackedProvider<EmailConfiguration, Guid>
+    public partial class EmailConfigurationProvider : BaseCacheBackedProvider<EmailConfiguration, Guid>
     {
         public EmailConfigurationProvider(ISqlDA connection) : base(connection)
         {

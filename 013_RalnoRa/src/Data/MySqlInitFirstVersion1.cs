@@ -800,13 +800,33 @@ namespace RalnoRa.Data
                     id          INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,
                     Description VARCHAR(255) NULL
                 );";
+            commands += @"CREATE TABLE IF NOT EXISTS AdvancedDiscountSettings (
+                    Id                 VARCHAR(50) NOT NULL PRIMARY KEY,
+                    AffectedObjectId   VARCHAR(50) NOT NULL,
+                    AffectedObjectType INT(11) NOT NULL DEFAULT 0,
+                    Changes            INT(11) NOT NULL DEFAULT 0,
+                    Amount             DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    Data               TEXT NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS MenuAuxiliaryData (
+                    Guid             VARCHAR(50) NOT NULL PRIMARY KEY,
+                    NetPrice         DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TaxIncludedPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    TableId          INT(11) NOT NULL DEFAULT 0
+                );";
 
             return commands;
         }
 
+        /// <summary>
+        /// The configuration row of this installation (IniFile.ConfigID) and its currency, which
+        /// the later steps complete: both are created empty here, with the counters at zero.
+        /// </summary>
         public override string GetPostExecuteCommands()
         {
-            return string.Empty;
+            return "INSERT IGNORE INTO XConfig (Id, DefaultCurrency, DefaultPaymentType, DefaultSerie, InvoiceCounter, OrderCounter, SubTotalCounter, Session) VALUES (" +
+                   RalnoRa.Utils.IniFile.ConfigID.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", 1, 1, 1, 0, 0, 0, 1);" +
+                   "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition) VALUES (1, 'Euro', 1, '€', 1);";
         }
     }
 }
