@@ -7,10 +7,8 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using ECommerce_Integration_Models.Requests;
 using System.Threading.Tasks;
 using RalnoRa.Loyalty_Processor;
-using ECommerce_Integration_Models.Responses;
 
 namespace  RalnoRa.Business
 {

@@ -1,11 +1,9 @@
-using View.Athena.Library.BEComands;
 using RalnoRa.BusinessAccountFlow.Authorization;
 using RalnoRa.BusinessAccountFlow.CashierSession;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Errors;
 using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
