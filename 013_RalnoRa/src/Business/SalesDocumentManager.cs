@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Logistics;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;

@@ -38,7 +38,7 @@ namespace RalnoRa.Data
             return Read("SELECT " + Columns + " FROM ItemContractDetailRecord WHERE RecordGuid = @p_recordGuid;", "@p_recordGuid", recordGuid);
         }
 
-        public bool Save(ItemContractDetailRecord detail, bool isNew)
+        public bool Save(ItemContractDetailRecord detail, bool isNew = false)
         {
             string query = isNew
                 ? "INSERT INTO ItemContractDetailRecord (" + Columns + ") VALUES (@p_guid, @p_recordGuid, @p_itemKeyId, @p_detailType, @p_componentKeyId, @p_maxQuantity, @p_maxValue, @p_totalQuantity, @p_totalValue);"
