@@ -27,7 +27,7 @@ namespace RalnoRa.Business
 
         public PrestashopClient()
         {
-            _settings = ConfigHelper.Load<PrestashopSettings>(PrestashopSettings.IConfigId, PrestashopSettings.IConfigSecondaryId);
+            _settings = ConfigHelper.Load<PrestashopSettings>(PrestashopSettings.IConfigId, PrestashopSettings.IConfigSecondaryId, true);
 
             if (_settings == null && System.Diagnostics.Debugger.IsAttached)
             {
@@ -263,7 +263,7 @@ namespace RalnoRa.Business
                         {
                             _settings = tmp;
                             createManager();
-                            ConfigHelper.Save(_settings);
+                            ConfigHelper.Save(_settings.Id, _settings.SecondaryId, _settings, true);
                         }
                     }
                     else

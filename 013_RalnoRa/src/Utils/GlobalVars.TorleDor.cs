@@ -8,6 +8,17 @@ namespace RalnoRa.Utils
     public static partial class GlobalVars
     {
         /// <summary>
+        /// The card payment service settings of this database; null when it has none.
+        /// </summary>
+        public static TorleDorConfiguration GlobalTorleDorSettings { get; set; }
+
+        /// <summary>
+        /// Whether the card payment service reports this business as active (TorleDorService keeps
+        /// it up to date).
+        /// </summary>
+        public static bool IsTorleDorActive { get; set; }
+
+        /// <summary>
         /// The card payment service runs on the terminal its settings name.
         /// </summary>
         public static bool IsTorleDorActiveOnThisTerminal

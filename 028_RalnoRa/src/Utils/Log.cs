@@ -95,6 +95,31 @@ namespace RalnoRa.Utils
             catch { }
         }
 
+        /// <summary>
+        /// A message with the exception that caused it, in the default log file.
+        /// </summary>
+        public static void Write(string message, Exception ex)
+        {
+            Write(message, ex, Constant.PathLog + Constant.LogFile);
+        }
+
+        /// <summary>
+        /// A message with the exception that caused it, in the given file.
+        /// </summary>
+        public static void Write(string message, Exception ex, string path)
+        {
+            if (ex != null)
+            {
+                _lastError = ex;
+                message += "\t" + ex.Message;
+                if (IniFile.LogMode.Trim().ToUpper() == "FULL" && ex.StackTrace != null)
+                {
+                    message += Environment.NewLine + "\t" + ex.StackTrace;
+                }
+            }
+            Write(message, path);
+        }
+
         public static void WriteToFile(string message, string path)
         {
             try

@@ -11,10 +11,10 @@ namespace RalnoRa.Utils {
         public enum HashType { MD5, MD5UTF8, SHA1, SHA256, SHA512 }
         /// <summary>Returns a Hashcode from a string</summary>
         /// <param name="text">String. String that represents the text to be hashed </param>
-        /// <param name="hashType">HashType. HashType used to calculate the hash</param>
+        /// <param name="hashType">HashType. HashType used to calculate the hash; SHA1 when not given (the hash the account ledger stores its authors by)</param>
         /// <param name="enc">Encodign method, by deafault Unicode.</param>
         /// <returns>String. Hash Code.</returns>
-        public static string GetHash(string text, HashType hashType, Encoding enc = null) {
+        public static string GetHash(string text, HashType hashType = HashType.SHA1, Encoding enc = null) {
             // MD5, SHA1, SHA256 and SHA512 default to UTF-16 little-endian bytes when no encoding
             // is given, so "abc" hashes differently here than under MD5UTF8, which always uses
             // UTF-8.
