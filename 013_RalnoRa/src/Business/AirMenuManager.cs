@@ -8,7 +8,6 @@ using RalnoRa.Exceptions;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Invoicing;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -994,7 +993,7 @@ namespace RalnoRa.Business
             }
 
             DocumentBodyBE documentBody = context.DocumentBodyBOField.GetDocumentBody(destinationTable, itemBE,
-                item.Count, item.Price);
+                item.Count, item.Price, GlobalVars.GlobalEmployeeNumber);
 
             documentBody.SortKey = StringUtils.GetUniqueId(false);
             documentBody.SortLevel = context.SaleZoneAreaObjectProviderField.EnsureUniqueSortLevelInTempTables();
@@ -1039,7 +1038,7 @@ namespace RalnoRa.Business
             else
             {
                 DocumentBodyBE documentBody = context.DocumentBodyBOField.GetDocumentBody(destinationTable, itemBE,
-                    item.Count, item.Price);
+                    item.Count, item.Price, GlobalVars.GlobalEmployeeNumber);
                 documentBody.AmAuxPriceHolder = item.AuxPrice;
                 documentBody.SortKey = StringUtils.GetUniqueId(false);
                 documentBody.SortLevel = menuSortLevel;
@@ -1091,7 +1090,7 @@ namespace RalnoRa.Business
             }
 
             DocumentBodyBE documentBody = context.DocumentBodyBOField.GetDocumentBody(destinationTable, itemBE,
-                item.Count, item.Price);
+                item.Count, item.Price, GlobalVars.GlobalEmployeeNumber);
 
             documentBody.SortKey = lastItemSortKey;
             documentBody.SortLevel = menuSortLevel;

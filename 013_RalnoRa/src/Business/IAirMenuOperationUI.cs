@@ -14,6 +14,7 @@ namespace RalnoRa.Business
 
         bool ProcessOrder(Order order);
 
-        void IssueBillingDocument(Order order, Entity customer, PaymentTypeBE paymentType);
+        /// <summary>The header of the document issued, or null when none was.</summary>
+        DocumentHeaderBE IssueBillingDocument(Order order, Entity customer, PaymentTypeBE paymentType);
     }
 }

@@ -10,12 +10,9 @@ using System.Threading.Tasks;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Utils;
-using RalnoRa.Entities.Utils.Push;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Utils.CloudSync;
-using RalnoRa.Utils.CloudSync.Delegates;
 using RalnoRa.Utils.CloudSync.Model;
 using static RalnoRa.Utils.Localization;
 

@@ -164,6 +164,13 @@ namespace RalnoRa.Data
             _currentDb.ExecuteCommand("UPDATE XConfigSaleZonesAreaObjects SET ExclusiveTerminal = 0 WHERE Id = @p_id;", _currentDb.CreateParameter("@p_id", boardNumber));
         }
 
+        /// <summary>Releases the lock of each of the boards.</summary>
+        public void MarkBoardExclusivityReleaseLock(List<int> boardNumbers)
+        {
+            foreach (int boardNumber in boardNumbers)
+                MarkBoardExclusivityReleaseLock(boardNumber);
+        }
+
         /// <summary>
         /// Lets go of every table the terminal holds, except those in keepLocks.
         /// </summary>
