@@ -61,8 +61,8 @@ CREATE TABLE IF NOT EXISTS AdvancedDiscount (
 );
 
 CREATE TABLE IF NOT EXISTS AdvancedDiscountSettings (
-    Id VARCHAR(50) NOT NULL DEFAULT '\\N',
-    AffectedObjectId VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Id VARCHAR(50) NOT NULL,
+    AffectedObjectId VARCHAR(50) NOT NULL DEFAULT '',
     AffectedObjectType INT NOT NULL DEFAULT 0,
     Changes INT NOT NULL DEFAULT 0,
     Amount DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
@@ -75,8 +75,7 @@ CREATE TABLE IF NOT EXISTS AgtTransactionHistory (
     CreateDate BIGINT,
     DocId INT,
     DocNumber INT,
-    DocStatus VARCHAR(255),
-    DocStatusMigrate DECIMAL(18,6),
+    DocStatus INT NOT NULL DEFAULT 0,
     DocType INT,
     DocumentGuid VARCHAR(50),
     ErrorDescription VARCHAR(500),
@@ -2442,13 +2441,13 @@ CREATE TABLE IF NOT EXISTS ItemBatchStock (
 );
 
 CREATE TABLE IF NOT EXISTS ItemBatchStockOrders (
-    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    DetailGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    BatchGuid VARCHAR(50) NOT NULL DEFAULT '\\N',
-    WarehouseId INT NOT NULL DEFAULT '\\N',
+    DocumentGuid VARCHAR(50) NOT NULL DEFAULT '',
+    DetailGuid VARCHAR(50) NOT NULL DEFAULT '',
+    BatchGuid VARCHAR(50) NOT NULL DEFAULT '',
+    WarehouseId INT NOT NULL DEFAULT 0,
     Quantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     StockBehaviour INT NOT NULL DEFAULT 0,
-    StockFlow INT NOT NULL DEFAULT '\\N',
+    StockFlow INT NOT NULL DEFAULT 0,
     TaxPointDate DATETIME NOT NULL DEFAULT '1900-01-01 00:00:00'
 );
 
@@ -2469,12 +2468,37 @@ CREATE TABLE IF NOT EXISTS ItemContractDetail (
     DetailType INT NOT NULL DEFAULT 0,
     ComponentKeyId VARCHAR(25) NOT NULL DEFAULT '',
     MaxQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
-    MaxValue DECIMAL(18,6) NOT NULL DEFAULT 0
+    `MaxValue` DECIMAL(18,6) NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS ItemContractRecord (
-    Guid VARCHAR(50),
-    RecordDate DATETIME
+    Guid VARCHAR(50) NOT NULL PRIMARY KEY,
+    DocumentGuid VARCHAR(50) NOT NULL,
+    DocumentBodyGuid VARCHAR(50) NOT NULL,
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    EntityKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    RecordDate DATETIME,
+    ExpirationDate DATETIME,
+    Quantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    MaxValue DECIMAL(18,6) NOT NULL DEFAULT 0,
+    TotalValue DECIMAL(18,6) NOT NULL DEFAULT 0,
+    TaxInclude TINYINT NOT NULL DEFAULT 0,
+    CloseOnFirstUse TINYINT NOT NULL DEFAULT 0,
+    FullyCharged TINYINT NOT NULL DEFAULT 0,
+    Credited TINYINT NOT NULL DEFAULT 0,
+    Active TINYINT NOT NULL DEFAULT 1
+);
+
+CREATE TABLE IF NOT EXISTS ItemContractDetailRecord (
+    Guid VARCHAR(50) NOT NULL PRIMARY KEY,
+    RecordGuid VARCHAR(50) NOT NULL,
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    DetailType INT NOT NULL DEFAULT 0,
+    ComponentKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    MaxQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    MaxValue DECIMAL(18,6) NOT NULL DEFAULT 0,
+    TotalQuantity DECIMAL(18,6) NOT NULL DEFAULT 0,
+    TotalValue DECIMAL(18,6) NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS ItemCostChanges (
@@ -2571,7 +2595,7 @@ CREATE TABLE IF NOT EXISTS Items (
     Max_Value DECIMAL(18,6),
     MaxDiscount DECIMAL(18,6),
     OrdersPrintingOrder INT,
-    PictureId INT,
+    PictureId VARCHAR(50),
     Printer1 BOOLEAN,
     Printer10 BOOLEAN,
     Printer11 BOOLEAN,
@@ -2621,7 +2645,7 @@ CREATE TABLE IF NOT EXISTS Items (
     Tax4 INT,
     Tax5 INT,
     TaxInclude BOOLEAN,
-    ThumbId INT,
+    ThumbId VARCHAR(50),
     UnitOfSale INT,
     Video VARCHAR(255),
     WarningStock DECIMAL(18,6),
@@ -3055,7 +3079,7 @@ CREATE TABLE IF NOT EXISTS MbwayPaymentDetails (
 );
 
 CREATE TABLE IF NOT EXISTS MenuAuxiliaryData (
-    Guid VARCHAR(50) NOT NULL DEFAULT '\\N',
+    Guid VARCHAR(50) NOT NULL,
     NetPrice DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     TaxIncludedPrice DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     TableId INT NOT NULL DEFAULT 0,
