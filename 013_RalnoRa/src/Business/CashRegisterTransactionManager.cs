@@ -99,8 +99,8 @@ namespace RalnoRa.Business
             // A cashier-type account must have an open session unless its control mode opens one
             // with the first sale after the last closing; other account types skip this check.
             if (!new CashierAccountSessionProvider(_dbContext).IsOpenCashier(cashierAccount.Id)
-              && !(cashierAccount?.CashierControl == CashierControl.SessionWithFirstSaleRefundAfterLastClosing)
-              && (cashierAccount?.Type == BusinessAccountType.Cashier))
+              && !(cashierAccount?.CashierControl == (int)CashierControl.SessionWithFirstSaleRefundAfterLastClosing)
+              && (cashierAccount?.Type == (int)BusinessAccountType.Cashier))
             {
                 response.AppendError(Language.Translate(Messages.XD46356, cashierAccount.ToString()));
                 return response;

@@ -166,7 +166,7 @@ namespace RalnoRa.Business
 
                 if (counter != null)
                 {
-                    counter.CalculatePointsFor(document, config.AllowDecimalPoints, criteria.GetParams());
+                    counter.CalculatePointsFor(document, criteria.GetParams());
                     decimal points = counter.GetPoints();
                     if (config.AllowDecimalPoints == false)
                     {

@@ -25,6 +25,11 @@ namespace RalnoRa.Entities
         public ItemAutoCreationSettings ItemAutoCreationSettings { get; set; } = new ItemAutoCreationSettings();
 
         /// <summary>
+        /// The advanced options that are on (see FlagSettingsManager).
+        /// </summary>
+        public AdvancedFlags AdvancedFlags { get; set; }
+
+        /// <summary>
         /// Key of the document type that consumes item contracts.
         /// </summary>
         public string ItemContractDocumentType { get; set; }

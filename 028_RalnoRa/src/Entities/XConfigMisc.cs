@@ -310,6 +310,7 @@ namespace RalnoRa.Entities
                 // null for it.
                 PriceTablePrioritiesList = obj.PriceTablePrioritiesList;
                 DiscountOnNetAmount = obj.DiscountOnNetAmount;
+                AdvancedFlags = obj.AdvancedFlags;
                 return true;
             }
             else

@@ -137,7 +137,7 @@ namespace RalnoRa.Business.DeviceAuth
                                 if (manager.UpdateCredentials(credentials))
                                 {
                                     Data.TorveVoCredentialsProvider cp = new Data.TorveVoCredentialsProvider(Data.DbContexts.NetworkSync);
-                                    if (!cp.Save(credentials))
+                                    if (!cp.Save(credentials, false))
                                     {
                                         credentials.Active = false;
                                         credentials.Device = null;

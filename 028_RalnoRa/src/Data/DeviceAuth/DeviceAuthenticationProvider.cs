@@ -19,6 +19,16 @@ namespace RalnoRa.Data.DeviceAuth
 			if (!configProvider.Get (config))
 				configProvider.Save (config);
 		}
+
+		/// <summary>The devices kept in the configuration of the given database.</summary>
+		public DeviceAuthenticationProvider (DbUniversal context)
+		{
+			config = new DevicesConfig ();
+			configProvider = new ConfigProvider (context);
+
+			if (!configProvider.Get (config))
+				configProvider.Save (config);
+		}
         
 		public bool Delete(DeviceAuthentication Entity)
 		{

@@ -188,7 +188,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
                         var commit = new Commit();
                         var messageResponse = BuildResponseFromCommandResult(message, commit);
                         messageResponse.Status = true;
-                        DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
+                        Utils.DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
 
                 }
                 else
@@ -246,7 +246,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
                 var commit = new StartTransaction();
             var messageResponse = BuildResponseFromCommandResult(e.Message, commit);
             messageResponse.Status = true; 
-            DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
+            Utils.DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
 
         }
 
@@ -259,13 +259,13 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
             var commit = new StartTransaction();
             var messageResponse = BuildResponseFromCommandResult(e.Message, commit);
             messageResponse.Status = false;
-            DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
+            Utils.DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
         }
 
         internal void ErrorResponse(ITransactionalOperationMessage operationMessage, string message)
         {
             ITransactionalOperationMessageResponse messageResponse = BuildErrorResponse(operationMessage, message);
-            DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
+            Utils.DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
         }
 
         private void ExecuteAndSendResponse<R>(ITransactionalOperationMessage operationMessage)
@@ -273,7 +273,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
             var command = TransactionalOperationCommandFactory.GetCommand<R>(operationMessage);
             command.Execute(Receiver);
             var messageResponse = BuildResponseFromCommandResult(operationMessage, command);
-            DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
+            Utils.DataSync.DefaultClient.SendIndividualMessage(messageResponse.ServerIdentity, messageResponse.MakeDeliverable());
         }
 
         private bool IsServer;
@@ -317,7 +317,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
             }
             else
             {
-                DataSync.DefaultClient.SendIndividualMessage(si, operationMessage.MakeDeliverable());
+                Utils.DataSync.DefaultClient.SendIndividualMessage(si, operationMessage.MakeDeliverable());
             }
 
             
@@ -382,7 +382,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
             // The task itself keeps running after the timeout.
             var task = new Task(() =>
             {
-                DataSync.DefaultClient.SendIndividualMessage(si, operationMessage.MakeDeliverable(),true);
+                Utils.DataSync.DefaultClient.SendIndividualMessage(si, operationMessage.MakeDeliverable(),true);
             });
 
             task.Start();

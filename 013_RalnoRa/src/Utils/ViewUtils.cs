@@ -1,0 +1,60 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.IO;
+using RalnoRa.Entities;
+
+namespace RalnoRa.Utils
+{
+    /// <summary>
+    /// Screen-size scaling of the touch screens' measures, which are given for a 1024x768 screen
+    /// (the program sets the real screen size at start), and picture thumbnails.
+    /// </summary>
+    public static class ViewUtils
+    {
+        public const int BaseWidth = 1024;
+        public const int BaseHeight = 768;
+
+        /// <summary>Width of the screen in use, in pixels.</summary>
+        public static int ScreenWidth { get; set; } = BaseWidth;
+
+        public static int ScreenHeight { get; set; } = BaseHeight;
+
+        /// <summary>Largest side of a thumbnail, in pixels.</summary>
+        public const int ThumbnailSize = 128;
+
+        /// <summary>A horizontal measure for the screen in use.</summary>
+        public static int scale(int value)
+        {
+            return (int)Math.Round(value * (double)ScreenWidth / BaseWidth);
+        }
+
+        /// <summary>A vertical measure for the screen in use.</summary>
+        public static int scaleHeight(int value)
+        {
+            return (int)Math.Round(value * (double)ScreenHeight / BaseHeight);
+        }
+
+        /// <summary>
+        /// The picture shrunk (never enlarged) to fit <see cref="ThumbnailSize"/>, keeping its
+        /// proportions, as a PNG resource.
+        /// </summary>
+        public static Resource<byte[]> CreateThumbnailFromBitmap(Bitmap picture)
+        {
+            double ratio = Math.Min(1.0, (double)ThumbnailSize / Math.Max(picture.Width, picture.Height));
+            int width = Math.Max(1, (int)Math.Round(picture.Width * ratio));
+            int height = Math.Max(1, (int)Math.Round(picture.Height * ratio));
+
+            using (var thumbnail = new Bitmap(width, height))
+            using (var graphics = Graphics.FromImage(thumbnail))
+            using (var stream = new MemoryStream())
+            {
+                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                graphics.DrawImage(picture, 0, 0, width, height);
+                thumbnail.Save(stream, ImageFormat.Png);
+                return new Resource<byte[]> { Id = Guid.Empty, Content = stream.ToArray() };
+            }
+        }
+    }
+}
