@@ -211,7 +211,7 @@ namespace RalnoRa.Business
             try
             {
                 EmailConfigurationProvider emailConfigurationProvider = new EmailConfigurationProvider();
-                RalnoRa.Entities.EmailConfigurationBE email = emailConfigurationProvider.Get(RalnoRa.Utils.EmailConfigurationId.FDIA);
+                RalnoRa.Entities.EmailConfigurationBE email = emailConfigurationProvider.Get(IniFile.Terminal, (int)RalnoRa.Utils.EmailConfigurationId.FDIA);
                 return SendFdiaEmail(email,pdfAttachment,date);
             }
             catch(Exception ex)
@@ -382,13 +382,13 @@ namespace RalnoRa.Business
                 // Add From Addresses
                 for (int i = 0; i < fromEmails.Length; i++)
                 {
-                    email.From.Add(new MailboxAddress(fromEmails[i]));
+                    email.From.Add(MailboxAddress.Parse(fromEmails[i]));
                 }
 
                 // Add To Addresses
                 for (int i = 0; i < toEmails.Length; i++)
                 {
-                    email.To.Add(new MailboxAddress(toEmails[i]));
+                    email.To.Add(MailboxAddress.Parse(toEmails[i]));
                 }
 
                 email.Subject = subject;

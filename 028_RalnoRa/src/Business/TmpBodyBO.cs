@@ -71,7 +71,7 @@ namespace RalnoRa.Business
             {
                 if (_temporaryOrdersList != null && _temporaryOrdersList.Count > 0)
                 {
-                    Serialize.SerializeToXML(temporaryOrdersFileName, _temporaryOrdersList);
+                    Serialize.SerializeToXML<List<TmpBodyBE>>(temporaryOrdersFileName, _temporaryOrdersList);
                 }
             }
             catch (Exception e)

@@ -228,7 +228,7 @@ namespace RalnoRa.Business
 					if (document.Entity.HoldingTaxType != 1 &&
 					    SolroMex.ClientCountryCode == 351 &&
 					    GlobalVars.GlobalXConfigBE.UseTransportationWS &&
-					    Extensions.IsShipmentDocument(document.TypeEntity))
+					    document.TypeEntity.IsShipmentDocument())
 					{
 						if (string.IsNullOrEmpty(GlobalVars.GlobalXConfigBE.UsernameAT) || string.IsNullOrEmpty(GlobalVars.GlobalXConfigBE.PasswordAT))
 						{

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using RalnoRa.Utils;
-using IConfig = RalnoRa.Utils.IConfig;
+using IConfig = RalnoRa.Entities.IConfig;
 
 namespace RalnoRa.Entities
 {

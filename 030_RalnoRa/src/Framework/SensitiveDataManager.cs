@@ -140,6 +140,19 @@ namespace RalnoRa.Framework
             return ret.ToArray();
         }
 
+        /// <summary>
+        /// Tells every binding of the type's flags to read them again, changed or not (a flag only
+        /// notifies its own changes).
+        /// </summary>
+        public static void RefreshBruteForce(Type t)
+        {
+            if (_bindingKick.ContainsKey(t))
+            {
+                foreach (var kick in _bindingKick[t].Values)
+                    kick.RaisePropertyChanged("IsSensitive");
+            }
+        }
+
         public static SensitiveData GetData(Type t)
         {
             if (_dictionary.ContainsKey(t))

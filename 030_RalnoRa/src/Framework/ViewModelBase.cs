@@ -20,7 +20,7 @@ public abstract class ViewModelBase : BindableBase, IDisposable
     public EventHandler RefreshData;
     public EventHandler ForceCommitEditing;
     public EventHandler EntityModelDataChanged;
-    private EntityReportSettings _reportSettings;
+    private EntityReportSettingsUpdate _reportSettings;
     public abstract Type ModelType { get; }
     public abstract string Title { get; }
     public abstract MenuGroups Menu { get; }
@@ -341,7 +341,7 @@ public abstract class ViewModelBase : BindableBase, IDisposable
         BaseSetModel(JsonConvert.DeserializeObject(entityModel.EntityData));
     }
 
-    public EntityReportSettings ReportSettings
+    public EntityReportSettingsUpdate ReportSettings
     {
         get { return _reportSettings; }
         set { _reportSettings = value; }

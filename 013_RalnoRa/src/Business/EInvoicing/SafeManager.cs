@@ -123,7 +123,7 @@ namespace RalnoRa.Business.EInvoicing
 			}
 
 			var signer = new SafeSigner(_account);
-			signer.Sign(pdfPath, certs, CryptoStandard.CMS, "Faturação Eletrónica", SolroMex.ClientCity);
+			signer.Sign(pdfPath, certs, CryptoStandard.Cms, "Faturação Eletrónica", SolroMex.ClientCity);
 		}
 
 		private static IEnumerable<string> GetAccountCertificates()
