@@ -13,7 +13,7 @@ namespace RalnoRa.Data
     /// </summary>
     public class ItemContractDetailRecordProvider
     {
-        private const string Columns = "Guid, RecordGuid, ItemKeyId, DetailType, ComponentKeyId, MaxQuantity, MaxValue, TotalQuantity, TotalValue";
+        private const string Columns = "Guid, RecordGuid, ItemKeyId, DetailType, ComponentKeyId, MaxQuantity, `MaxValue`, TotalQuantity, TotalValue";
         private readonly DbUniversal _currentDb;
 
         public ItemContractDetailRecordProvider()
@@ -42,7 +42,7 @@ namespace RalnoRa.Data
         {
             string query = isNew
                 ? "INSERT INTO ItemContractDetailRecord (" + Columns + ") VALUES (@p_guid, @p_recordGuid, @p_itemKeyId, @p_detailType, @p_componentKeyId, @p_maxQuantity, @p_maxValue, @p_totalQuantity, @p_totalValue);"
-                : "UPDATE ItemContractDetailRecord SET RecordGuid = @p_recordGuid, ItemKeyId = @p_itemKeyId, DetailType = @p_detailType, ComponentKeyId = @p_componentKeyId, MaxQuantity = @p_maxQuantity, MaxValue = @p_maxValue, TotalQuantity = @p_totalQuantity, TotalValue = @p_totalValue WHERE Guid = @p_guid;";
+                : "UPDATE ItemContractDetailRecord SET RecordGuid = @p_recordGuid, ItemKeyId = @p_itemKeyId, DetailType = @p_detailType, ComponentKeyId = @p_componentKeyId, MaxQuantity = @p_maxQuantity, `MaxValue` = @p_maxValue, TotalQuantity = @p_totalQuantity, TotalValue = @p_totalValue WHERE Guid = @p_guid;";
             _currentDb.ExecuteCommand(query,
                 _currentDb.CreateParameter("@p_guid", detail.Guid.ToString()),
                 _currentDb.CreateParameter("@p_recordGuid", detail.RecordGuid.ToString()),

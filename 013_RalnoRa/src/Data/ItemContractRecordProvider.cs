@@ -12,7 +12,7 @@ namespace RalnoRa.Data
     /// </summary>
     public class ItemContractRecordProvider
     {
-        private const string Columns = "Guid, DocumentGuid, DocumentBodyGuid, ItemKeyId, EntityKeyId, RecordDate, ExpirationDate, Quantity, MaxValue, TotalValue, TaxInclude, CloseOnFirstUse, FullyCharged, Credited, Active";
+        private const string Columns = "Guid, DocumentGuid, DocumentBodyGuid, ItemKeyId, EntityKeyId, RecordDate, ExpirationDate, Quantity, `MaxValue`, TotalValue, TaxInclude, CloseOnFirstUse, FullyCharged, Credited, Active";
         private readonly DbUniversal _currentDb;
 
         public ItemContractRecordProvider()
@@ -42,7 +42,7 @@ namespace RalnoRa.Data
         {
             string query = isNew
                 ? "INSERT INTO ItemContractRecord (" + Columns + ") VALUES (@p_guid, @p_documentGuid, @p_documentBodyGuid, @p_itemKeyId, @p_entityKeyId, @p_recordDate, @p_expirationDate, @p_quantity, @p_maxValue, @p_totalValue, @p_taxInclude, @p_closeOnFirstUse, @p_fullyCharged, @p_credited, @p_active);"
-                : "UPDATE ItemContractRecord SET DocumentGuid = @p_documentGuid, DocumentBodyGuid = @p_documentBodyGuid, ItemKeyId = @p_itemKeyId, EntityKeyId = @p_entityKeyId, RecordDate = @p_recordDate, ExpirationDate = @p_expirationDate, Quantity = @p_quantity, MaxValue = @p_maxValue, TotalValue = @p_totalValue, TaxInclude = @p_taxInclude, CloseOnFirstUse = @p_closeOnFirstUse, FullyCharged = @p_fullyCharged, Credited = @p_credited, Active = @p_active WHERE Guid = @p_guid;";
+                : "UPDATE ItemContractRecord SET DocumentGuid = @p_documentGuid, DocumentBodyGuid = @p_documentBodyGuid, ItemKeyId = @p_itemKeyId, EntityKeyId = @p_entityKeyId, RecordDate = @p_recordDate, ExpirationDate = @p_expirationDate, Quantity = @p_quantity, `MaxValue` = @p_maxValue, TotalValue = @p_totalValue, TaxInclude = @p_taxInclude, CloseOnFirstUse = @p_closeOnFirstUse, FullyCharged = @p_fullyCharged, Credited = @p_credited, Active = @p_active WHERE Guid = @p_guid;";
             _currentDb.ExecuteCommand(query,
                 _currentDb.CreateParameter("@p_guid", record.Guid.ToString()),
                 _currentDb.CreateParameter("@p_documentGuid", record.DocumentGuid.ToString()),

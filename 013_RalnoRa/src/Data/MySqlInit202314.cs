@@ -160,7 +160,7 @@ namespace RalnoRa.Data
                     RecordDate       DATETIME NULL,
                     ExpirationDate   DATETIME NULL,
                     Quantity         DECIMAL(18,6) NOT NULL DEFAULT 0,
-                    MaxValue         DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    `MaxValue`       DECIMAL(18,6) NOT NULL DEFAULT 0,
                     TotalValue       DECIMAL(18,6) NOT NULL DEFAULT 0,
                     TaxInclude       TINYINT(1) NOT NULL DEFAULT 0,
                     CloseOnFirstUse  TINYINT(1) NOT NULL DEFAULT 0,
@@ -176,7 +176,7 @@ namespace RalnoRa.Data
                     DetailType     INT(11) NOT NULL DEFAULT 0,
                     ComponentKeyId VARCHAR(25) NOT NULL DEFAULT '',
                     MaxQuantity    DECIMAL(18,6) NOT NULL DEFAULT 0,
-                    MaxValue       DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    `MaxValue`     DECIMAL(18,6) NOT NULL DEFAULT 0,
                     TotalQuantity  DECIMAL(18,6) NOT NULL DEFAULT 0,
                     TotalValue     DECIMAL(18,6) NOT NULL DEFAULT 0,
                     INDEX RecordGuidX (RecordGuid)
