@@ -67,7 +67,7 @@ namespace RalnoRa.Business
                 {
                     errors.AddRange(SchemaErrors(fullPath, StockNamespace));
                     file = StockFile.Deserialize(fullPath);
-                    CheckStockHeader(file?.StockHeader, file?.Stock?.Count ?? 0, errors);
+                    CheckStockHeader(file?.StockHeader, errors);
                 }
             }
             catch (Exception ex)
@@ -105,7 +105,7 @@ namespace RalnoRa.Business
             return string.Join(Environment.NewLine, errors);
         }
 
-        private static void CheckStockHeader(StockHeader header, int count, List<string> errors)
+        private static void CheckStockHeader(StockHeader header, List<string> errors)
         {
             if (header == null)
             {
@@ -118,8 +118,6 @@ namespace RalnoRa.Business
                 errors.Add("StockHeader/TaxRegistrationNumber is not a 9-digit number.");
             if (header.FiscalYear != header.EndDate.Year)
                 errors.Add("StockHeader/FiscalYear is not the year of EndDate.");
-            if (header.NoStock && count > 0)
-                errors.Add("StockHeader/NoStock is true but the file has stock lines.");
         }
 
         private string ValidateAuditFile(string fullPath, string expectedNamespace, bool requireSales)
