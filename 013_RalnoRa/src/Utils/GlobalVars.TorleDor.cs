@@ -1,3 +1,4 @@
+using RalnoRa.Entities;
 using RalnoRa.Entities.TorleDor;
 
 namespace RalnoRa.Utils
