@@ -32,6 +32,10 @@ namespace RalnoRa.Framework
 		/// Variant without button or icon arguments.
 		/// </summary>
 		MessageResult ShowMessageList<T> (string messageBoxText, string caption, List<T> listDetails);
+		/// <summary>
+		/// Variant with the grid's columns (null lets the client build them) and the list shown expanded.
+		/// </summary>
+		MessageResult ShowMessageList<T> (string messageBoxText, string caption, List<T> listDetails, System.Collections.ObjectModel.ObservableCollection<Column> columns, MessageButton button, ViewMessageImage icon, bool isExpanded = false);
 
 		/// <summary>
 		/// Shows an non-modal message to the user. Allows the usage of a hyperlink and a delegate command passing a CommandParameter

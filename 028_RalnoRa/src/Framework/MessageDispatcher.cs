@@ -158,6 +158,15 @@ namespace RalnoRa.Framework
 
             return MessageResult.None;
         }
+        public static MessageResult ShowMessageList<T>(string messageBoxText, string caption, List<T> listDetails, System.Collections.ObjectModel.ObservableCollection<Column> columns, MessageButton button, ViewMessageImage icon, bool isExpanded = false)
+        {
+            if (MessageDispatcher._dispatcher != null)
+            {
+                return _dispatcher.ShowMessageList<T>(messageBoxText, caption, listDetails, columns, button, icon, isExpanded);
+            }
+
+            return MessageResult.None;
+        }
         public static MessageResult ShowMessageList<T>(string messageBoxText, string caption, List<T> listDetails)
         {
             if (MessageDispatcher._dispatcher != null)
