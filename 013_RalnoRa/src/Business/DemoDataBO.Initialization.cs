@@ -26,11 +26,12 @@ namespace RalnoRa.Business
 
         /// <summary>
         /// The configuration IniFile.ConfigID (on MySQL its row and currency already come with the
-        /// tables) with its session date, the euro, the terminal IniFile.Terminal, cash payment,
-        /// series A with the sales documents (invoice FT, simplified invoice FS, invoice-receipt FR,
-        /// credit note NC) and their counters, the VAT rates of mainland Portugal, the customer and
-        /// supplier entity types, the final consumer (KeyId 0, a customer) and the administrator
-        /// (user 1 of group 1). MySQL syntax.
+        /// tables) with its session date and database identifier, the euro, the terminal
+        /// IniFile.Terminal, cash payment, series A with the sales documents (invoice FT, simplified
+        /// invoice FS, invoice-receipt FR, credit note NC) and their counters, the VAT rates of
+        /// mainland Portugal with their tax codes and groups (region 1), the customer and supplier
+        /// entity types, the final consumer (KeyId 0, a customer) and the administrator (user 1 of
+        /// group 1). MySQL syntax.
         /// </summary>
         public List<string> GetStandardInitialization()
         {
@@ -42,12 +43,19 @@ namespace RalnoRa.Business
             {
                 "INSERT IGNORE INTO XConfig (Id, DefaultCurrency, DefaultPaymentType, DefaultSerie, InvoiceCounter, OrderCounter, SubTotalCounter, Session) VALUES (" + configId + ", 1, 1, 1, 0, 0, 0, 1);",
                 "UPDATE XConfig SET SessionDate = IFNULL(SessionDate, '" + now + "'), OsDate = IFNULL(OsDate, '" + now + "') WHERE Id = " + configId + ";",
+                "UPDATE XConfig SET DatabaseIdentifier = '" + Guid.NewGuid() + "' WHERE Id = " + configId + " AND (DatabaseIdentifier IS NULL OR DatabaseIdentifier = '');",
                 "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition) VALUES (1, 'Euro', 1, '€', 1);",
                 "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1);",
                 "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange) VALUES (1, 'Numerário', 1);",
                 "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying, EACCode, CashRegime, SourceBilling, CertificationNumber, Offline) VALUES (1, 'A', 0, 0, 0, '', 0, 0, 0, 0);",
                 "INSERT IGNORE INTO XConfigTaxes (Id, Description, DocumentDescription, Tax, TaxCode) VALUES " +
                 "(1, 'IVA Normal', 'IVA 23%', '23', 'NOR'), (2, 'IVA Intermédio', 'IVA 13%', '13', 'INT'), (3, 'IVA Reduzido', 'IVA 6%', '6', 'RED'), (4, 'Isento', 'Isento', '0', 'ISE');",
+                "INSERT IGNORE INTO XConfigTaxesTypes (KeyId, Description) VALUES ('IVA', 'Imposto sobre o Valor Acrescentado');",
+                "INSERT IGNORE INTO XConfigRegions (Id, KeyId, CountryId, Description) VALUES (1, 'PT', 351, 'Portugal Continental');",
+                "INSERT IGNORE INTO XConfigTaxesCodes (Id, KeyId, TypeKeyId, Description, TaxCode) VALUES " +
+                "(1, 'NOR', 'IVA', 'Normal', 'NOR'), (2, 'INT', 'IVA', 'Intermédio', 'INT'), (3, 'RED', 'IVA', 'Reduzido', 'RED'), (4, 'ISE', 'IVA', 'Isento', 'ISE');",
+                "INSERT INTO XConfigTaxesGroups (TaxCodeId, TaxCodeKeyId, TaxTypeKeyId, RegionId, TaxId) SELECT c.Id, c.KeyId, 'IVA', 1, c.Id FROM XConfigTaxesCodes c " +
+                "WHERE c.Id <= 4 AND NOT EXISTS (SELECT 1 FROM XConfigTaxesGroups g WHERE g.TaxCodeId = c.Id AND g.RegionId = 1);",
                 "INSERT IGNORE INTO UsersGroups (Id, Description) VALUES (1, 'Administradores');",
                 "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, Password) VALUES (1, 'Administrador', 1, 1, '');",
                 "INSERT IGNORE INTO EntityTypes (Id, Description, UseConfig, SensitiveLevel) VALUES (" + EntityTypes.CUSTOMER + ", 'Clientes', 0, 0), (" + EntityTypes.SUPPLIER + ", 'Fornecedores', 0, 0);",

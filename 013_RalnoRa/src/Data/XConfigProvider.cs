@@ -27,11 +27,20 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
-        /// The configuration with this id, or null when there is none.
+        /// The configuration with this id, or null when there is none, with its other settings
+        /// (XConfigMisc, kept in Config; their defaults when none are stored): the sale, stock and
+        /// synchronization code reads them from the loaded configuration.
         /// </summary>
         public XConfigBE Get(int id)
         {
-            return _currentDb.XConfigSelect(id);
+            XConfigBE config = _currentDb.XConfigSelect(id);
+            if (config != null)
+            {
+                var otherConfigurations = new XConfigMisc();
+                new ConfigProvider(_currentDb).Get(otherConfigurations);
+                config.OtherConfigurations = otherConfigurations;
+            }
+            return config;
         }
 
         public List<XConfigBE> GetAll()
