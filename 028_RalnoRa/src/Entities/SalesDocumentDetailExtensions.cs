@@ -30,6 +30,7 @@ namespace RalnoRa.Entities
             detail.DestinationWarehouse = body.DestinationWarehouse;
 			detail.DocumentGuid = body.DocumentGuid;
 			detail.Guid = body.Guid;
+			detail.ItemKeyId = body.ItemKeyId;
 
 
 

@@ -1,29 +1,33 @@
-using System;
 using RalnoRa;
+using RalnoRa.Utils;
 using Xunit;
 
 namespace Enterprise.Tests.Core
 {
     /// <summary>
-    /// The core's SAT device callers (the ones SatDllCallFactory hands out per configured vendor)
+    /// The core's SAT device callers, as SatDllCallFactory hands them out per configured vendor,
     /// reaching the SAT device library, here the stand-in of stubs/dllsat through RalnoRa.dll.config.
-    /// The callers are made directly: SatDllCallFactory itself waits in the pending list on the SAT
-    /// server caller (SatClientDllCaller and the transactional operation manager it uses).
     /// </summary>
     public class BrazilSatTests
     {
+        /// <summary>
+        /// A sale as SatFiscalBO sends it: inside the caller's transaction (a device of this
+        /// terminal needs none), a new session, the sale data, and the device's answer read back.
+        /// </summary>
         [Fact]
         public void SaleSentToTheSatDeviceIsAnsweredAndNeedsTheActivationCode()
         {
-            ISatDllCall sat = new ElginDllCaller();
+            ISatDllCall sat = SatDllCallFactory.GetInstance(SatDllEnum.Elgin);
             const string code = "a1b2c3d4";
 
             int session = sat.GeraNumeroSessaoInt();
             string activation = sat.AtivarSatStr(session, 1, code, "11222333000181", 35);
             Assert.StartsWith(session + "|04000|", activation);
 
+            Assert.True(sat.StartTransaction());
             session = sat.GeraNumeroSessaoInt();
             string sale = sat.EnviarDadosVendaStr(session, code, "<CFe><infCFe versaoDadosEnt=\"0.08\"/></CFe>");
+            Assert.True(sat.Commit());
             string[] fields = sale.Split('|');
             Assert.Equal(session.ToString(), fields[0]);
             Assert.Equal("06000", fields[1]);
@@ -36,24 +40,25 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
-        /// Every vendor's library path (each caller imports its own) is mapped to the device library.
+        /// Every vendor's library path (each caller imports its own) is mapped to the device library;
+        /// a vendor without a caller of its own gets the default one.
         /// </summary>
         [Theory]
-        [InlineData(typeof(BematechDllCaller))]
-        [InlineData(typeof(ControlIdDllCaller))]
-        [InlineData(typeof(DarumaDllCaller))]
-        [InlineData(typeof(DefaultSatDllCaller))]
-        [InlineData(typeof(DimepDllCaller))]
-        [InlineData(typeof(EasySatDllCaller))]
-        [InlineData(typeof(Elgin2DllCaller))]
-        [InlineData(typeof(EpsonDllCaller))]
-        [InlineData(typeof(GertecDllCaller))]
-        [InlineData(typeof(NitereDllCaller))]
-        [InlineData(typeof(SwedaDllCaller))]
-        [InlineData(typeof(TancaDllCaller))]
-        public void EveryVendorCallerReachesTheDeviceLibrary(Type caller)
+        [InlineData(SatDllEnum.Bematech)]
+        [InlineData(SatDllEnum.ControlId)]
+        [InlineData(SatDllEnum.Daruma)]
+        [InlineData(SatDllEnum.Outros)]
+        [InlineData(SatDllEnum.Dimep)]
+        [InlineData(SatDllEnum.EasySat)]
+        [InlineData(SatDllEnum.ElginII)]
+        [InlineData(SatDllEnum.Epson)]
+        [InlineData(SatDllEnum.Gertec)]
+        [InlineData(SatDllEnum.Nitere)]
+        [InlineData(SatDllEnum.Sweda)]
+        [InlineData(SatDllEnum.Tanca)]
+        public void EveryVendorCallerReachesTheDeviceLibrary(SatDllEnum vendor)
         {
-            var sat = (ISatDllCall)Activator.CreateInstance(caller);
+            ISatDllCall sat = SatDllCallFactory.GetInstance(vendor);
             int session = sat.GeraNumeroSessaoInt();
             Assert.Equal(session + "|08000|SAT em operacao", sat.ConsultarSatStr(session));
         }

@@ -26,7 +26,7 @@ namespace Enterprise.Tests.Core
         private const string User = "500000000/1";
 
         /// <summary>A self-signed test certificate with its key (PKCS#12, password "test") standing for the AT's.</summary>
-        private const string TestCertificate =
+        internal const string TestCertificate =
             "MIIJSQIBAzCCCQ8GCSqGSIb3DQEHAaCCCQAEggj8MIII+DCCA68GCSqGSIb3DQEHBqCCA6AwggOcAgEAMIIDlQYJKoZIhvcN" +
             "AQcBMBwGCiqGSIb3DQEMAQYwDgQIuSa5m+g1ZCwCAggAgIIDaOpN7aH8xq64PKmgSnvuW5CY+m8f/d6HrtxZ/FNJv9+o5RmE" +
             "simvDQ9woOUoeIZiFQ8XBzwcDtMo6IRbL7Az3Gmgo59uJ0ucWZYCrB2yi5i6D2Au5ID93R9nZJFJH+3/17Z9/IF7K8dKWy+E" +
