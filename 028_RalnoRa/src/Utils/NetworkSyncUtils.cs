@@ -125,7 +125,9 @@ namespace RalnoRa.Utils
                 {
                     socket.SendTimeout = 5000; // Set a five second timeout in milliseconds for sending data on the Socket.
                     socket.ReceiveTimeout = 5000; // Set a five second timeout in milliseconds for receiving data on the Socket.
-                    socket.Connect("88.8.88.8", 80);
+                    // The route to the probe host (IniFile.InternetCheckAddress, host:port) gives the LAN address.
+                    string[] probe = (IniFile.InternetCheckAddress ?? "127.0.0.1:80").Split(':');
+                    socket.Connect(probe[0], probe.Length > 1 ? int.Parse(probe[1]) : 80);
                     IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
                     localIP = endPoint.Address.ToString();
                     NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.UsingIpFromNetworkSearch, localIP);
