@@ -257,7 +257,7 @@ namespace RalnoRa.Data.UserTasksDataSetTableAdapters {
 
         private void InitConnection() {
             if ((this._connection == null)) {
-                this._connection = ((global::MySql.Data.MySqlClient.MySqlConnection)(Db.CurrentDatabase.CurrentConnection()));
+                this._connection = new global::MySql.Data.MySqlClient.MySqlConnection(Db.CurrentDatabase.CurrentConnection().ConnectionString);
             }
         }
 
@@ -278,7 +278,9 @@ namespace RalnoRa.Data.UserTasksDataSetTableAdapters {
         }
 
         private void CloseConnection() {
-            if ((this._connection != null)) {
+            // A connection that carries the TableAdapterManager's transaction stays open for the
+            // other adapters and the commit.
+            if ((this._connection != null) && (this._transaction == null)) {
                 if ((this._connection.State ==  global::System.Data.ConnectionState.Open)) {
                     this._connection.Close();
                 }
