@@ -9,7 +9,7 @@ namespace RalnoRa.Data
     /// ItemContractDetailRecord,
     /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions,
     /// Teftransactiondetails,
-    /// TerminalDocDefaultsConfig, and adds the columns, that the program reads and writes and no
+    /// TerminalDocDefaultsConfig, DokPrinters (the back office's coupon printers), and adds the columns, that the program reads and writes and no
     /// other step makes.
     /// </summary>
     public class MySqlInit202314 : DatabaseInitializerBase
@@ -286,6 +286,13 @@ namespace RalnoRa.Data
                     UserId           INT(11) NULL,
                     Terminal         INT(11) NULL,
                     OperationDate    DATETIME NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS DokPrinters (
+                    Id          INT(11) PRIMARY KEY AUTO_INCREMENT,
+                    TerminalId  INT(11) NULL,
+                    Description VARCHAR(255) NULL,
+                    DriverId    INT(11) NULL,
+                    Port        VARCHAR(255) NULL
                 );";
 
             return commands;

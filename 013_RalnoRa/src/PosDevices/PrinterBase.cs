@@ -14,17 +14,18 @@ namespace RalnoRa.PosDevices
     /// <summary>
     /// Runs a printing layout (a .dok script) through a printer driver. A layout is text, line by
     /// line; a line of the form <c>&lt;&lt;COMMAND=VALUE&gt;&gt;</c> (or <c>&lt;&lt;COMMAND VALUE&gt;&gt;</c>)
-    /// is a command, any other line is printed after its <c>[$NAME]</c> variables are filled in.
+    /// is a command, a line starting with <c>&lt;&lt;!</c> is a comment, any other line is printed
+    /// after its <c>[$NAME]</c> variables are filled in.
     /// <list type="bullet">
-    /// <item><c>IF</c> condition / <c>ELSE</c> / <c>ENDIF</c> (nestable) print their lines only when the
-    /// condition holds: <c>[$VAR]</c>, <c>[$VAR]=value</c>, <c>[$VAR]&lt;&gt;value</c> (or <c>!=</c>),
-    /// <c>&gt;</c>, <c>&lt;</c>, <c>&gt;=</c>, <c>&lt;=</c>; numbers compare as numbers, the rest as text
-    /// ignoring case; a lone value holds when it is not empty, "0" or "FALSE".</item>
+    /// <item><c>IF=[$VAR]|EQ|value</c> / <c>ELSE</c> / <c>ENDIF</c> (nestable) print their lines only
+    /// when the two sides are equal: numbers compare as numbers, the rest as text ignoring case.</item>
     /// <item><c>DBVAL=BEGIN</c> [index] ... <c>DBVAL=END</c> repeat their lines for each row of the next
     /// data table given (or of the table with that index); in them <c>[#COLUMN]</c>,
     /// <c>[#COLUMN,width]</c> or <c>[#COLUMN,width,L|R|C]</c> print a column of the row (a width of -3
     /// is left to the driver).</item>
-    /// <item><c>REGION</c>/<c>ENDREGION</c> only group lines; <c>SETVAR=NAME,value</c> sets a variable;
+    /// <item><c>REGION</c>/<c>ENDREGION</c> only group lines; <c>SET=[$NAME],value</c> (or
+    /// <c>SETVAR</c>) sets a variable; <c>TPAVAR=value</c> prints a card terminal text as the
+    /// <c>[$TPAVAR]</c> variable;
     /// <c>QRSIZE</c>, <c>BARCODEWIDTH</c>, <c>BARCODEHEIGHT</c>, <c>IMAGEWIDTH</c>, <c>IMAGEHEIGHT</c> size
     /// what follows; <c>CANCELPRINTING</c> stops the job.</item>
     /// <item>Formatting and device commands (<c>ADDX</c>, <c>ADDY</c>, <c>ALIGN</c>, <c>BARCODE</c>,
@@ -318,6 +319,8 @@ namespace RalnoRa.PosDevices
             string function;
             string value;
 
+            if (line.TrimStart().StartsWith("<<!"))
+                return true;
             if (!command.Success)
             {
                 PrintScriptCmdDefault(out function, out value, line);
@@ -326,6 +329,13 @@ namespace RalnoRa.PosDevices
 
             string name = command.Groups["name"].Value.ToUpperInvariant();
             string commandValue = CommandValue(command);
+            // The drivers get the command without its << >>.
+            string commandLine = line.Trim();
+            commandLine = commandLine.Substring(2, commandLine.Length - 4);
+            // Inside an IF that does not hold only IF, ELSE and ENDIF act: no command reaches the
+            // driver or the print queue.
+            if (!ConditionHolds() && name != "IF" && name != "ELSE" && name != "ENDIF")
+                return true;
 
             switch (name)
             {
@@ -349,10 +359,16 @@ namespace RalnoRa.PosDevices
                 case "ENDREGION":
                 case "DBVAL":
                     return true;
+                case "SET":
                 case "SETVAR":
                     if (ConditionHolds())
                         SetVariable(commandValue);
                     return true;
+                case "TPAVAR":
+                    if (ConditionHolds())
+                        SetVariable("TPAVAR," + commandValue);
+                    PrintScriptCmdDefault(out function, out value, "[$TPAVAR]");
+                    break;
                 case "QRSIZE":
                     if (ConditionHolds()) _qrSize = ParseInt(commandValue, _qrSize);
                     return true;
@@ -374,30 +390,27 @@ namespace RalnoRa.PosDevices
                     bool goOn = true;
                     PrintPageCmdCancelPrinting(ref goOn);
                     return goOn;
-                case "ADDX": PrintScriptCmdAddX(out function, out value, commandValue, line); break;
-                case "ADDY": PrintScriptCmdAddY(out function, out value, commandValue, line); break;
-                case "ALIGN": PrintScriptCmdAlign(out function, out value, commandValue, line); break;
-                case "BARCODE": PrintScriptCmdBarcode(out function, out value, commandValue, line); break;
-                case "ESCAPE": PrintScriptCmdEscape(out function, out value, commandValue, line); break;
-                case "FONTBOLD": PrintScriptCmdFontBold(out function, out value, commandValue, line); break;
-                case "FONTCOLOR": PrintScriptCmdFontColor(out function, out value, commandValue, line); break;
-                case "FONTNAME": PrintScriptCmdFontName(out function, out value, commandValue, line); break;
-                case "FONTSIZE": PrintScriptCmdFontSize(out function, out value, commandValue, line); break;
-                case "FONTUNDERLINE": PrintScriptCmdFontUnderline(out function, out value, commandValue, line); break;
-                case "IMAGE": PrintScriptCmdImage(out function, out value, commandValue, line); break;
-                case "MARW": PrintScriptCmdMarW(out function, out value, commandValue, line); break;
-                case "PAPERCUT": PrintScriptCmdPaperCut(out function, out value, commandValue, line); break;
-                case "PRINTRESET": PrintScriptCmdPrintReset(out function, out value, commandValue, line); break;
-                case "QRCODE": PrintScriptCmdQRCode(out function, out value, commandValue, line); break;
+                case "ADDX": PrintScriptCmdAddX(out function, out value, commandValue, commandLine); break;
+                case "ADDY": PrintScriptCmdAddY(out function, out value, commandValue, commandLine); break;
+                case "ALIGN": PrintScriptCmdAlign(out function, out value, commandValue, commandLine); break;
+                case "BARCODE": PrintScriptCmdBarcode(out function, out value, commandValue, commandLine); break;
+                case "ESCAPE": PrintScriptCmdEscape(out function, out value, commandValue, commandLine); break;
+                case "FONTBOLD": PrintScriptCmdFontBold(out function, out value, commandValue, commandLine); break;
+                case "FONTCOLOR": PrintScriptCmdFontColor(out function, out value, commandValue, commandLine); break;
+                case "FONTNAME": PrintScriptCmdFontName(out function, out value, commandValue, commandLine); break;
+                case "FONTSIZE": PrintScriptCmdFontSize(out function, out value, commandValue, commandLine); break;
+                case "FONTUNDERLINE": PrintScriptCmdFontUnderline(out function, out value, commandValue, commandLine); break;
+                case "IMAGE": PrintScriptCmdImage(out function, out value, commandValue, commandLine); break;
+                case "MARW": PrintScriptCmdMarW(out function, out value, commandValue, commandLine); break;
+                case "PAPERCUT": PrintScriptCmdPaperCut(out function, out value, commandValue, commandLine); break;
+                case "PRINTRESET": PrintScriptCmdPrintReset(out function, out value, commandValue, commandLine); break;
+                case "QRCODE": PrintScriptCmdQRCode(out function, out value, commandValue, commandLine); break;
                 default:
                     // An unknown command is printed as it stands, like any other text.
                     PrintScriptCmdDefault(out function, out value, line);
                     break;
             }
 
-            // Some drivers act on commands inside a false IF; the engine does not carry them out.
-            if (!ConditionHolds())
-                return true;
             return Execute(function, value, extraParameter);
         }
 
@@ -543,45 +556,20 @@ namespace RalnoRa.PosDevices
             return int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : fallback;
         }
 
-        private static readonly string[] Operators = { "<>", "!=", ">=", "<=", "=", ">", "<" };
-
-        /// <summary>Evaluates an IF condition whose variables are already filled in.</summary>
+        /// <summary>Evaluates an IF condition, <c>left|EQ|right</c>, whose variables are already filled in.</summary>
         public static bool EvaluateCondition(string condition)
         {
-            condition = (condition ?? string.Empty).Trim();
-            foreach (string op in Operators)
-            {
-                int at = condition.IndexOf(op, StringComparison.Ordinal);
-                if (at < 0)
-                    continue;
+            string[] parts = (condition ?? string.Empty).Split('|');
+            if (parts.Length != 3 || !parts[1].Trim().Equals("EQ", StringComparison.OrdinalIgnoreCase))
+                return false;
 
-                string left = condition.Substring(0, at).Trim();
-                string right = condition.Substring(at + op.Length).Trim().Trim('"', '\'');
-                left = left.Trim('"', '\'');
-
-                int comparison;
-                decimal l, r;
-                if (decimal.TryParse(left, NumberStyles.Number, CultureInfo.InvariantCulture, out l)
-                    && decimal.TryParse(right, NumberStyles.Number, CultureInfo.InvariantCulture, out r))
-                    comparison = l.CompareTo(r);
-                else
-                    comparison = string.Compare(left, right, StringComparison.OrdinalIgnoreCase);
-
-                switch (op)
-                {
-                    case "=": return comparison == 0;
-                    case "<>":
-                    case "!=": return comparison != 0;
-                    case ">": return comparison > 0;
-                    case "<": return comparison < 0;
-                    case ">=": return comparison >= 0;
-                    case "<=": return comparison <= 0;
-                }
-            }
-
-            string single = condition.Trim('"', '\'');
-            return single.Length > 0 && single != "0" && !single.Equals("FALSE", StringComparison.OrdinalIgnoreCase)
-                && !(single.StartsWith("[$") && single.EndsWith("]"));
+            string left = parts[0].Trim();
+            string right = parts[2].Trim();
+            decimal l, r;
+            if (decimal.TryParse(left, NumberStyles.Number, CultureInfo.InvariantCulture, out l)
+                && decimal.TryParse(right, NumberStyles.Number, CultureInfo.InvariantCulture, out r))
+                return l == r;
+            return string.Equals(left, right, StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RalnoRa.CupponPrinting;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 
