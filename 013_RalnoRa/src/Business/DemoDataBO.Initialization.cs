@@ -57,7 +57,7 @@ namespace RalnoRa.Business
                 "INSERT INTO XConfigTaxesGroups (TaxCodeId, TaxCodeKeyId, TaxTypeKeyId, RegionId, TaxId) SELECT c.Id, c.KeyId, 'IVA', 1, c.Id FROM XConfigTaxesCodes c " +
                 "WHERE c.Id <= 4 AND NOT EXISTS (SELECT 1 FROM XConfigTaxesGroups g WHERE g.TaxCodeId = c.Id AND g.RegionId = 1);",
                 "INSERT IGNORE INTO UsersGroups (Id, Description) VALUES (1, 'Administradores');",
-                "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, Password) VALUES (1, 'Administrador', 1, 1, '');",
+                "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, IsAdmin, Password) VALUES (1, 'Administrador', 1, 1, 1, '');",
                 "INSERT IGNORE INTO EntityTypes (Id, Description, UseConfig, SensitiveLevel) VALUES (" + EntityTypes.CUSTOMER + ", 'Clientes', 0, 0), (" + EntityTypes.SUPPLIER + ", 'Fornecedores', 0, 0);",
                 "INSERT IGNORE INTO Entities (KeyId, Name, Vat, EntityType, Inactive) VALUES ('0', 'Consumidor Final', '999999990', 0, 0);",
                 "INSERT IGNORE INTO EntitiesTypes (EntityKeyId, EntityTypeId) SELECT '0', " + EntityTypes.CUSTOMER + " FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM EntitiesTypes WHERE EntityKeyId = '0');"

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+
+namespace Enterprise.Tests.Core
+{
+    /// <summary>
+    /// A new SQLite database created as the programs create it (IniFile, Db.Configure, Db.Connect,
+    /// Db.InitializeDatabase without screens), with the configuration lists loaded as at start, a
+    /// customer "C1", the payment type 2 that sends the sale to the customer's account,
+    /// warehouse 1 and two items taxed at 23%: "A" at 10.00 and "B" at 5.00 (tax included).
+    /// </summary>
+    public sealed class SalesDatabase : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ralnora-sales-" + Guid.NewGuid().ToString("N"));
+        private readonly string[] _paths = { Constant.PathConfig, Constant.PathDatabase, Constant.PathLog };
+        private readonly UserBE _user = SystemSettings.CurrentUser;
+        private readonly string _keysPath = XDCrypt.KeysPath;
+
+        public SalesDatabase()
+        {
+            Directory.CreateDirectory(_folder);
+            Constant.PathConfig = Constant.PathDatabase = Constant.PathLog = _folder + Path.DirectorySeparatorChar;
+            IniFile.LoadDefaultValues();
+            IniFile.ConfigID = 1;
+            IniFile.Terminal = 1;
+            IniFile.CheckDatabase = IniFile.VerifyDatabase = IniFile.UsePreconfig = "OFF";
+            IniFile.DbType = DatabaseType.SQLite;
+            IniFile.DbName = Path.Combine(_folder, "xd.db");
+            Localization.Language = new Languages("EN");
+            // The installation's signing key of the program (none ships with the product).
+            XDCrypt.KeysPath = Directory.CreateDirectory(Path.Combine(_folder, "keys")).FullName;
+            using (var key = new System.Security.Cryptography.RSACryptoServiceProvider(1024))
+                File.WriteAllText(Path.Combine(XDCrypt.KeysPath, SolroMex.DefaultXDProg + ".key"), key.ToXmlString(true));
+            Db.Configure();
+            Db.Connect();
+            Db.InitializeDatabase(null, true);
+
+            new EntityProvider(Context).Save(new Entity { KeyId = "C1", Name = "Customer", Vat = "123456789", City = "Porto" }, true);
+            new ItemProvider(Context).Save(new ItemBE { KeyId = "A", Description = "Item A", RetailPrice1 = 10m, NetPrice1 = 8.13m, Tax1 = 1, GroupId = 1 }, true);
+            new ItemProvider(Context).Save(new ItemBE { KeyId = "B", Description = "Item B", RetailPrice1 = 5m, NetPrice1 = 4.07m, Tax1 = 1, GroupId = 1 }, true);
+            new PaymentTypeProvider(Context).Save(new PaymentTypeBE { Id = 2, Description = "On account", SendToCheckingAccount = true, PaymentMechanism = "OU" }, true);
+            RalnoRa.Business.WarehouseBO.GetInstance().DbInsert(new WarehouseBE { Id = 1, Description = "Main" });
+            GlobalVars.LoadInitialConfigurations();
+            // The administrator logs in, as at the POS.
+            GlobalVars.GlobalEmployeeNumber = 1;
+        }
+
+        public DbUniversal Context => Db.CurrentDatabase;
+
+        public void Dispose()
+        {
+            try
+            {
+                Db.CurrentDatabase?.Close();
+            }
+            finally
+            {
+                Db.CurrentDatabase = null;
+                SystemSettings.CurrentUser = _user;
+                XDCrypt.KeysPath = _keysPath;
+                Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
+                Directory.Delete(_folder, true);
+                Constant.PathConfig = _paths[0];
+                Constant.PathDatabase = _paths[1];
+                Constant.PathLog = _paths[2];
+            }
+        }
+    }
+}

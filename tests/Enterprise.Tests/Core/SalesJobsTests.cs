@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.Core
+{
+    /// <summary>
+    /// The sale jobs of the core, on a database the program creates: a sale built, validated and
+    /// saved through SalesDocumentManager and SalesDocumentDetailManager as the POS builds a
+    /// document from a table's lines (036 DivAccountUI, CashierDocumentGenerator).
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class SalesJobsTests : IDisposable
+    {
+        private readonly SalesDatabase _db = new SalesDatabase();
+
+        public void Dispose() => _db.Dispose();
+
+        private SalesDocumentManager NewSale(int type = 1)
+        {
+            var manager = new SalesDocumentManager(_db.Context, EDocumentType.Sales);
+            new SalesDocumentDetailManager(manager, true, _db.Context) { CanDisplayMessages = false, ValidateSalesBelowCostPrice = false };
+            manager.UsePosMode = true;
+            manager.Init(type, 1);
+            manager.DefaultWarehouseId = 1;
+            manager.SetEntity(new EntityProvider(_db.Context).Get("C1"), true);
+            return manager;
+        }
+
+        private static void AddLine(SalesDocumentManager manager, string item, decimal quantity, decimal discount)
+        {
+            SalesDocumentDetailManager lines = manager.DetailManager;
+            lines.Init(false, true);
+            lines.SetItem(GlobalVars.GlobalDictionaryItems[item], null, ItemDetailAdditionFlags.validate | ItemDetailAdditionFlags.validateStock | ItemDetailAdditionFlags.noValidateItemType);
+            lines.SetQuantity(quantity, true, true);
+            lines.CurrentDetail.DiscountPercent = new CommonStructures.DiscountPercentage { Percentage1 = discount };
+            lines.Commit(false, true, false);
+        }
+
+        /// <summary>
+        /// Two of A (10.00) with a 10% line discount and one of B (5.00), then a 5% discount on the
+        /// whole document, on the customer's account: each line carries its share of the header
+        /// discount, the net and the 23% tax of what is left, and the invoice stays open for its total.
+        /// </summary>
+        [Fact]
+        public void SaleGetsItsLinesTaxesDiscountsAndTotals()
+        {
+            SalesDocumentManager manager = NewSale();
+            AddLine(manager, "A", 2, 10m);
+            AddLine(manager, "B", 1, 0m);
+            manager.SetHeaderDiscountPercentage(5m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            Assert.True(manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(manager.Save());
+
+            var sale = new SalesDocumentProvider(_db.Context).Get<SalesDocument>(manager.CurrentDocument.Guid);
+            SalesDocumentDetail a = sale.Details.Single(x => x.ItemKeyId == "A");
+            Assert.Equal(new[] { 2m, 18m, 0.9m, 17.1m, 13.9m, 3.2m }, new[] { a.DiscountAmount, a.Total, a.HeaderDiscountAmount, a.TotalAmount, a.TotalNetAmount, a.TotalTaxAmount });
+            Assert.Equal(4.75m, sale.Details.Single(x => x.ItemKeyId == "B").TotalAmount);
+            Assert.Equal(new[] { 2m, 1.15m, 21.85m, 17.76m, 4.09m, 21.85m }, new[] { sale.LineDiscountAmount, sale.HeaderDiscountAmount, sale.TotalAmount, sale.TotalNetAmount, sale.TotalTaxAmount, sale.DueValue });
+        }
+
+        /// <summary>
+        /// An invoice-receipt (FR) is paid when issued: sending it to the customer's account is refused.
+        /// </summary>
+        [Fact]
+        public void InvoiceReceiptOnTheCustomersAccountIsRefused()
+        {
+            SalesDocumentManager manager = NewSale(type: 3);
+            AddLine(manager, "A", 1, 0m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            var refusal = Assert.Throws<DocumentValidationException>(() => manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.Equal(Localization.Language.Translate(34141), refusal.Message);
+        }
+    }
+}
