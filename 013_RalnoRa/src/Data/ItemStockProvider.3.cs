@@ -380,7 +380,7 @@ namespace RalnoRa.Data
         /// this call, and a null list gives an empty result.
         /// </summary>
         public List<StockOperation> GenerateStockOrders(Guid CurrentTransactionGuid, List<DocumentBodyBE> details, 
-            bool delete, XConfigDocumentsTypesBE docType, bool isUndoOperation)
+            bool delete, XConfigDocumentsTypesBE docType, bool isUndoOperation = false)
         {
             List<StockOperation> orders = new List<StockOperation>();
             HashSet<string> processedItems = new HashSet<string>();

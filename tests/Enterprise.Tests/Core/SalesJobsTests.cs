@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Data;
@@ -77,6 +78,30 @@ namespace Enterprise.Tests.Core
             manager.Calculate();
             var refusal = Assert.Throws<DocumentValidationException>(() => manager.Validate(false, false, true, false, false, false, false, true, false));
             Assert.Equal(Localization.Language.Translate(34141), refusal.Message);
+        }
+
+        /// <summary>
+        /// The POS moves the stock of a closed sale (036 UpdateStock): the lines of an invoice
+        /// (outgoing) become stock orders that ItemStockProvider applies; a line with a negative
+        /// quantity (a return) moves the other way. Selling 3 and taking 1 back leaves -2 in warehouse 1.
+        /// </summary>
+        [Fact]
+        public void SaleMovesTheStockOfItsItems()
+        {
+            // Stock control is a licensed module (the item list loads it off without a licence):
+            // the item is taken as the licensed program holds it.
+            GlobalVars.GlobalDictionaryItems["S"] = new ItemBE { KeyId = "S", Description = "Stocked", StockControl = true };
+            var invoice = GlobalVars.GlobalListXConfigDocumentsTypes.Find(x => x.KeyId == "FT");
+            var lines = new List<DocumentBodyBE>
+            {
+                new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "S", Quantity = 3, OriginWarehouse = 1, TaxPointDate = DateTime.Now },
+                new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "S", Quantity = -1, OriginWarehouse = 1, TaxPointDate = DateTime.Now }
+            };
+
+            var stock = new ItemStockProvider(_db.Context);
+            stock.ApplyStockOrders(stock.GenerateStockOrders(Guid.NewGuid(), lines, false, invoice), false, false);
+
+            Assert.Equal(-2m, new ItemStockProvider(_db.Context).Get("S", 1).AvailableQuantity);
         }
     }
 }
