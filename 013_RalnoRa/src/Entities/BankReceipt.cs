@@ -9,7 +9,7 @@ namespace RalnoRa.Entities
     /// </summary>
     public class BankReceipt
     {
-        public SalesDocument Document { get; set; }
+        public SalesDocument Document { get; set; } = new SalesDocument();
 
         public Guid Remittance { get; set; }
 

@@ -614,30 +614,30 @@ namespace RalnoRa.Data
                     ca.CurrencyRate = receipt.Document.Currency.EuroConvertionRate;
                     ca.CurrencyId = receipt.Document.Currency.Id;
 
-                    // The movement side follows the document type's checking-account flow. A type
-                    // whose flow is debit writes "D" and any other flow writes "C". The reversal branch
-                    // below relies on this same mapping to find the rows it created.
+                    // The payment takes the side opposite to the document's movement: a type whose
+                    // flow is debit (written "D" when issued) is paid with "C", any other flow with
+                    // "D". The reversal branch below relies on this same mapping to find the rows it created.
                     if (receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.debit)
-                        ca.Type = "D";
-                    else
                         ca.Type = "C";
+                    else
+                        ca.Type = "D";
 
                     cp.Save(ca, true);
                 }
                 else if (flag1 == 2)
                 {
                     // Loads every movement for this document type, series and number. It deletes
-                    // only those whose side matches the type's flow: "D" for a debit flow and "C" for
-                    // a credit flow. Movements on the other side are left in place.
+                    // only the payment side: "C" for a debit flow and "D" for a credit flow. The
+                    // document's own movements are left in place.
                     List<CheckingAccountCustomersBE> elementsToDelete = cp.GetAll(receipt.Document.Type, receipt.Document.Series, receipt.Document.Number);
 
                     for (int i = 0; i < elementsToDelete.Count; ++i)
                     {
-                        if (elementsToDelete[i].Type == "D" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.debit)
+                        if (elementsToDelete[i].Type == "C" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.debit)
                         {
                             cp.Delete(elementsToDelete[i]);
                         }
-                        else if (elementsToDelete[i].Type == "C" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.credit)
+                        else if (elementsToDelete[i].Type == "D" && receipt.Document.TypeEntity.CheckingAccountFlow == (int)BalanceTypes.credit)
                         {
                             cp.Delete(elementsToDelete[i]);
                         }

@@ -1049,7 +1049,7 @@ namespace RalnoRa.Data
 		/// </summary>
 		public decimal GetCustomerBalance(string customerKeyId)
 		{
-			return GetCustomerBalance(customerKeyId, DateTime.MaxValue);
+			return GetCustomerBalance(customerKeyId, DateTime.MaxValue.Date);
 		}
 
 		/// <summary>

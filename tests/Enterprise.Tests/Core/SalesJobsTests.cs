@@ -103,5 +103,40 @@ namespace Enterprise.Tests.Core
 
             Assert.Equal(-2m, new ItemStockProvider(_db.Context).Get("S", 1).AvailableQuantity);
         }
+
+        /// <summary>
+        /// A bank receipt settles an open invoice of the customer (BankReceiptProvider, as the back
+        /// office marks it): marked paid, the invoice owes nothing and the customer's account,
+        /// debited by the invoice, is back to nothing; taken back, both are open again.
+        /// </summary>
+        [Fact]
+        public void PaidBankReceiptSettlesTheOpenInvoice()
+        {
+            SalesDocumentManager manager = NewSale();
+            AddLine(manager, "A", 1, 0m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            Assert.True(manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(manager.Save());
+            Guid invoice = manager.CurrentDocument.Guid;
+            var sales = new SalesDocumentProvider(_db.Context);
+            var accounts = new CheckingAccountCustomerProvider(_db.Context);
+            Assert.Equal(-10m, accounts.GetCustomerBalance("C1"));
+
+            var receipts = new BankReceiptProvider(EDocumentType.Sales, _db.Context);
+            Assert.True(receipts.Save(new BankReceipt { Status = BankReceiptStatus.Issued, Document = sales.Get<SalesDocument>(invoice) }, true, ""));
+            BankReceipt receipt = receipts.Get(invoice);
+            receipt.NewStatus = BankReceiptStatus.Paid;
+            Assert.True(receipts.Save(receipt, false, ""));
+            Assert.Equal(BankReceiptStatus.Paid, receipts.Get(invoice).Status);
+            Assert.Equal(0m, sales.Get<SalesDocument>(invoice).DueValue);
+            Assert.Equal(0m, accounts.GetCustomerBalance("C1"));
+
+            receipt = receipts.Get(invoice);
+            receipt.NewStatus = BankReceiptStatus.Issued;
+            Assert.True(receipts.Save(receipt, false, ""));
+            Assert.Equal(10m, sales.Get<SalesDocument>(invoice).DueValue);
+            Assert.Equal(-10m, accounts.GetCustomerBalance("C1"));
+        }
     }
 }
