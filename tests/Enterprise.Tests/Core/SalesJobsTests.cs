@@ -12,7 +12,8 @@ namespace Enterprise.Tests.Core
     /// <summary>
     /// The sale jobs of the core, on a database the program creates: a sale built, validated and
     /// saved through SalesDocumentManager and SalesDocumentDetailManager as the POS builds a
-    /// document from a table's lines (036 DivAccountUI, CashierDocumentGenerator).
+    /// document from a table's lines (036 DivAccountUI, CashierDocumentGenerator), its stock
+    /// moved as the POS moves it, and an open invoice settled by a bank receipt.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class SalesJobsTests : IDisposable
