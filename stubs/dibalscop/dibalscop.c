@@ -16,6 +16,7 @@
  * Build: gcc -shared -fPIC -o libdibalscop.so dibalscop.c (dibalscop.targets does it for the
  * projects that import it). 013_RalnoRa/app.config maps DllImport("Dibalscop.dll") to it.
  */
+#include <errno.h>
 #include <stdio.h>
 #include <string.h>
 #include <unistd.h>
@@ -86,8 +87,10 @@ int ReadRegister(int *serverHandle, unsigned char *reg, const char *scaleIpAddre
 			return -2;
 		}
 	}
-	while (got < RECORD_SIZE && (n = recv(*serverHandle, reg + got, RECORD_SIZE - got, 0)) > 0)
-		got += n;
+	/* A signal of the runtime (its garbage collector's) may interrupt the wait: read on. */
+	while (got < RECORD_SIZE && ((n = recv(*serverHandle, reg + got, RECORD_SIZE - got, 0)) > 0 || (n < 0 && errno == EINTR)))
+		if (n > 0)
+			got += n;
 	if (got < RECORD_SIZE) {
 		CancelReadRegister(serverHandle, pathLogs);
 		return 0;
