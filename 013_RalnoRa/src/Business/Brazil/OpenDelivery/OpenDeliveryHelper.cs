@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Brazil.Keeta;
+using RalnoRa.Entities.Brazil.OpenDelivery;
 using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
 using RalnoRa.Utils;
 
@@ -209,13 +209,13 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
         }
 
         public static DeliveryStatusBE GetDeliveryStatus(OpenDeliveryOrder order, Entity customer, EntityAddress address, UserBE employee,
-            int tableNumber, int deliveryOrder, KeetaConfig keetaConfig)
+            int tableNumber, int deliveryOrder, OpenDeliveryConfig keetaConfig)
         {
             if (order == null) throw new ArgumentNullException("KeetaOrder cannot be null.");
             if (customer == null) throw new ArgumentNullException("Customer cannot be null.");
             if (address == null && order.Type == OpenDeliveryOrderType.DELIVERY) throw new ArgumentNullException("Address cannot be null.");
 
-            DeliveryStatusBE deliveryStatus = new DeliveryStatusBE("Keeta", "Keeta");
+            DeliveryStatusBE deliveryStatus = new DeliveryStatusBE(order.DeliveryExtenderId, order.DeliveryType);
             deliveryStatus.TerminalId = IniFile.Terminal;
 
             deliveryStatus.BoardNumber = tableNumber;
@@ -345,7 +345,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
             return order.CreatedAt.AddMinutes(30).ToLocalTime();
         }
 
-        private static void FillOrderPayment(DeliveryStatusBE deliveryStatus, List<OpenDeliveryPaymentMethod> keetaPayments, KeetaConfig keetaConfig)
+        private static void FillOrderPayment(DeliveryStatusBE deliveryStatus, List<OpenDeliveryPaymentMethod> keetaPayments, OpenDeliveryConfig keetaConfig)
         {
             if (deliveryStatus == null) throw new ArgumentNullException("deliveryStatus", "DeliveryStatusBE cannot be null.");
             if (keetaPayments == null || keetaPayments.Count == 0) throw new ArgumentNullException("keetaPayments", "KeetaPaymentMethods cannot be null or empty.");
@@ -413,7 +413,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
             deliveryStatus.PaymentObs = "\n" + string.Join("\n", paymentLabel);
         }
 
-        private static int GetPaymentId(OpenDeliveryPaymentMethod keetaPayment, KeetaConfig keetaConfig)
+        private static int GetPaymentId(OpenDeliveryPaymentMethod keetaPayment, OpenDeliveryConfig keetaConfig)
         {
             // Returning 1 here and at the end of the method means that when nothing matches,
             // payment type 1 is used.

@@ -188,8 +188,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
                     e,
                     CreateItemId,
                     GetItemImageUrl,
-                    out itemsData,
-                    includeOptionRules: true);
+                    out itemsData);
                 merchant.Items = itemsData;
 
                 if (e.CancellationPending) return;
@@ -204,8 +203,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
                     pizzaConfigs,
                     itemKeyIdToIdMap,
                     config.PriceLine,
-                    e,
-                    includeExtraTypeAndChannelIntegrationType: true);
+                    e);
 
                 if (e.CancellationPending) return;
 

@@ -52,10 +52,9 @@ namespace RalnoRa.Entities.Brazil.Keeta
         public override OpenDeliveryPlatform OpenDeliveryPlatform => OpenDeliveryPlatform.Keeta;
 
         /// <summary>
-        /// Keeta's own payment matches; Id, SecondaryId and Serialize below are Keeta's own as
-        /// well (the class implements IConfig again so that they answer for it).
+        /// Id, SecondaryId and Serialize below are Keeta's own (the class implements IConfig again
+        /// so that they answer for it); the payment matches are the Open Delivery ones.
         /// </summary>
-        new public List<KeetaPaymentMatch> PaymentsMatch { get; set; } = new List<KeetaPaymentMatch>();
         new public string Id => "KeetaConfig";
         new public string SecondaryId { get; set; }
 
@@ -108,7 +107,7 @@ namespace RalnoRa.Entities.Brazil.Keeta
                 // callers.
                 if (PaymentsMatch == null)
                 {
-                    PaymentsMatch = new List<KeetaPaymentMatch>();
+                    PaymentsMatch = new List<OpenDeliveryPaymentMatch>();
                 }
 
                 return true;

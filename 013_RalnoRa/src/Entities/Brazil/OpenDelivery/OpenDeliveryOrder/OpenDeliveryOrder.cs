@@ -11,11 +11,10 @@ namespace RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder
     public class OpenDeliveryOrder : RalnoRa.Business.IDeliveryOrder
     {
         /// <summary>
-        /// These are getter-only constants, so Json.NET cannot set them on read. Every instance
-        /// reports "Keeta" whatever the payload holds.
+        /// The platform the order came from ("Keeta" unless its manager sets another).
         /// </summary>
-        public String DeliveryType { get { return "Keeta"; } }
-        public String DeliveryExtenderId { get { return "Keeta"; } }
+        public String DeliveryType { get { return DeliveryExtenderId; } }
+        public String DeliveryExtenderId { get; set; } = "Keeta";
 
     // Root string fields
     [JsonProperty(PropertyName = "id")]
