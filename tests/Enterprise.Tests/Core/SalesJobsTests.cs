@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.Core
+{
+    /// <summary>
+    /// The sale jobs of the core, on a database the program creates: a sale built, validated and
+    /// saved through SalesDocumentManager and SalesDocumentDetailManager as the POS builds a
+    /// document from a table's lines (036 DivAccountUI, CashierDocumentGenerator), its stock
+    /// moved as the POS moves it, and an open invoice settled by a bank receipt.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class SalesJobsTests : IDisposable
+    {
+        private readonly SalesDatabase _db = new SalesDatabase();
+
+        public void Dispose() => _db.Dispose();
+
+        private SalesDocumentManager NewSale(int type = 1)
+        {
+            var manager = new SalesDocumentManager(_db.Context, EDocumentType.Sales);
+            new SalesDocumentDetailManager(manager, true, _db.Context) { CanDisplayMessages = false, ValidateSalesBelowCostPrice = false };
+            manager.UsePosMode = true;
+            manager.Init(type, 1);
+            manager.DefaultWarehouseId = 1;
+            manager.SetEntity(new EntityProvider(_db.Context).Get("C1"), true);
+            return manager;
+        }
+
+        private static void AddLine(SalesDocumentManager manager, string item, decimal quantity, decimal discount)
+        {
+            SalesDocumentDetailManager lines = manager.DetailManager;
+            lines.Init(false, true);
+            lines.SetItem(GlobalVars.GlobalDictionaryItems[item], null, ItemDetailAdditionFlags.validate | ItemDetailAdditionFlags.validateStock | ItemDetailAdditionFlags.noValidateItemType);
+            lines.SetQuantity(quantity, true, true);
+            lines.CurrentDetail.DiscountPercent = new CommonStructures.DiscountPercentage { Percentage1 = discount };
+            lines.Commit(false, true, false);
+        }
+
+        /// <summary>
+        /// Two of A (10.00) with a 10% line discount and one of B (5.00), then a 5% discount on the
+        /// whole document, on the customer's account: each line carries its share of the header
+        /// discount, the net and the 23% tax of what is left, and the invoice stays open for its total.
+        /// </summary>
+        [Fact]
+        public void SaleGetsItsLinesTaxesDiscountsAndTotals()
+        {
+            SalesDocumentManager manager = NewSale();
+            AddLine(manager, "A", 2, 10m);
+            AddLine(manager, "B", 1, 0m);
+            manager.SetHeaderDiscountPercentage(5m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            Assert.True(manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(manager.Save());
+
+            var sale = new SalesDocumentProvider(_db.Context).Get<SalesDocument>(manager.CurrentDocument.Guid);
+            SalesDocumentDetail a = sale.Details.Single(x => x.ItemKeyId == "A");
+            Assert.Equal(new[] { 2m, 18m, 0.9m, 17.1m, 13.9m, 3.2m }, new[] { a.DiscountAmount, a.Total, a.HeaderDiscountAmount, a.TotalAmount, a.TotalNetAmount, a.TotalTaxAmount });
+            Assert.Equal(4.75m, sale.Details.Single(x => x.ItemKeyId == "B").TotalAmount);
+            Assert.Equal(new[] { 2m, 1.15m, 21.85m, 17.76m, 4.09m, 21.85m }, new[] { sale.LineDiscountAmount, sale.HeaderDiscountAmount, sale.TotalAmount, sale.TotalNetAmount, sale.TotalTaxAmount, sale.DueValue });
+        }
+
+        /// <summary>
+        /// An invoice-receipt (FR) is paid when issued: sending it to the customer's account is refused.
+        /// </summary>
+        [Fact]
+        public void InvoiceReceiptOnTheCustomersAccountIsRefused()
+        {
+            SalesDocumentManager manager = NewSale(type: 3);
+            AddLine(manager, "A", 1, 0m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            var refusal = Assert.Throws<DocumentValidationException>(() => manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.Equal(Localization.Language.Translate(34141), refusal.Message);
+        }
+
+        /// <summary>
+        /// The POS moves the stock of a closed sale (036 UpdateStock): the lines of an invoice
+        /// (outgoing) become stock orders that ItemStockProvider applies; a line with a negative
+        /// quantity (a return) moves the other way. Selling 3 and taking 1 back leaves -2 in warehouse 1.
+        /// </summary>
+        [Fact]
+        public void SaleMovesTheStockOfItsItems()
+        {
+            // Stock control is a licensed module (the item list loads it off without a licence):
+            // the item is taken as the licensed program holds it.
+            GlobalVars.GlobalDictionaryItems["S"] = new ItemBE { KeyId = "S", Description = "Stocked", StockControl = true };
+            var invoice = GlobalVars.GlobalListXConfigDocumentsTypes.Find(x => x.KeyId == "FT");
+            var lines = new List<DocumentBodyBE>
+            {
+                new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "S", Quantity = 3, OriginWarehouse = 1, TaxPointDate = DateTime.Now },
+                new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "S", Quantity = -1, OriginWarehouse = 1, TaxPointDate = DateTime.Now }
+            };
+
+            var stock = new ItemStockProvider(_db.Context);
+            stock.ApplyStockOrders(stock.GenerateStockOrders(Guid.NewGuid(), lines, false, invoice), false, false);
+
+            Assert.Equal(-2m, new ItemStockProvider(_db.Context).Get("S", 1).AvailableQuantity);
+        }
+
+        /// <summary>
+        /// A bank receipt settles an open invoice of the customer (BankReceiptProvider, as the back
+        /// office marks it): marked paid, the invoice owes nothing and the customer's account,
+        /// debited by the invoice, is back to nothing; taken back, both are open again.
+        /// </summary>
+        [Fact]
+        public void PaidBankReceiptSettlesTheOpenInvoice()
+        {
+            SalesDocumentManager manager = NewSale();
+            AddLine(manager, "A", 1, 0m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            Assert.True(manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(manager.Save());
+            Guid invoice = manager.CurrentDocument.Guid;
+            var sales = new SalesDocumentProvider(_db.Context);
+            var accounts = new CheckingAccountCustomerProvider(_db.Context);
+            Assert.Equal(-10m, accounts.GetCustomerBalance("C1"));
+
+            var receipts = new BankReceiptProvider(EDocumentType.Sales, _db.Context);
+            Assert.True(receipts.Save(new BankReceipt { Status = BankReceiptStatus.Issued, Document = sales.Get<SalesDocument>(invoice) }, true, ""));
+            BankReceipt receipt = receipts.Get(invoice);
+            receipt.NewStatus = BankReceiptStatus.Paid;
+            Assert.True(receipts.Save(receipt, false, ""));
+            Assert.Equal(BankReceiptStatus.Paid, receipts.Get(invoice).Status);
+            Assert.Equal(0m, sales.Get<SalesDocument>(invoice).DueValue);
+            Assert.Equal(0m, accounts.GetCustomerBalance("C1"));
+
+            receipt = receipts.Get(invoice);
+            receipt.NewStatus = BankReceiptStatus.Issued;
+            Assert.True(receipts.Save(receipt, false, ""));
+            Assert.Equal(10m, sales.Get<SalesDocument>(invoice).DueValue);
+            Assert.Equal(-10m, accounts.GetCustomerBalance("C1"));
+        }
+    }
+}
