@@ -30,6 +30,7 @@ namespace RalnoRa.Business
                     Quantity = body.Quantity.ToString("0.###", CultureInfo.InvariantCulture),
                     PriceDecimal = body.Total,
                     Price = body.Total.ToString("0.00", CultureInfo.InvariantCulture),
+                    Type = GetDeliveryItemType(body),
                     Status = string.Empty,
                     OrderNumber = orderNumber++,
                     GroupNumber = deliveryNumber,
@@ -39,6 +40,26 @@ namespace RalnoRa.Business
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The row's type as the delivery screen writes it from a line ("[P]" for a plain item).
+        /// </summary>
+        private static string GetDeliveryItemType(DocumentBodyBE body)
+        {
+            switch ((RalnoRa.Utils.ItemType)body.ItemType)
+            {
+                case RalnoRa.Utils.ItemType.Complement:
+                    return "[C]";
+                case RalnoRa.Utils.ItemType.Menu:
+                    return "[M]";
+                case RalnoRa.Utils.ItemType.Pizza:
+                    return "[PZ]";
+                case RalnoRa.Utils.ItemType.Fractionated:
+                    return "[F]";
+                default:
+                    return "[P]";
+            }
         }
     }
 }

@@ -41,7 +41,9 @@ namespace Enterprise.Tests.Core
         {
             if (Localization.Language == null)
                 Localization.Language = new Languages();
+            IniFile.LoadDefaultValues();
             IniFile.Terminal = 1;
+            IniFile.DbType = DatabaseType.SQLite;
             _db = new DbUniversal(DbTypes.SQLITE) { Database = _dbFile };
             _db.Open();
             Db.CurrentDatabase = _db;
@@ -173,6 +175,76 @@ namespace Enterprise.Tests.Core
             Assert.Equal("99Food", manager.ManagerId);
             Assert.IsType<NinetyNineFoodConfig>(manager.GetConfig());
             Assert.IsType<RalnoRa.Business.Brazil.NinetyNineFood.NinetyNineFoodAPI>(OpenDeliveryPlatformFactory.CreateAPI(NewConfig()));
+        }
+        /// <summary>
+        /// The platform's screen as the POS registers it: only what the manager's polling needs.
+        /// </summary>
+        private class PlatformScreen : IDeliveryExtenderUI
+        {
+            public PlatformScreen(IDeliveryExtender extender) { Extender = extender; }
+            public string ExtenderId => "99Food";
+            public IDeliveryExtender Extender { get; }
+            public bool AllowDiscardOrders => true;
+            public string AnimationIcon(IDeliveryOrder order) => null;
+            public object GetWidget(IDeliveryOrder order) => null;
+            public object GetInfoWidget(IDeliveryOrder order) => null;
+            public bool CanBeLoaded() => true;
+            public bool CanAcceptOrder(IDeliveryOrder order, out string message) { message = null; return true; }
+            public bool OnAcceptOrder(IDeliveryOrder order, bool autoAccept) => Extender.Confirmation(order.Id, autoAccept);
+            public bool CanDiscardOrder(IDeliveryOrder order, out string message) { message = null; return false; }
+            public bool OnDiscardOrder(IDeliveryOrder order) => false;
+            public bool CanRejectOrder(IDeliveryOrder order, out string message) { message = null; return false; }
+            public bool OnRejectOrder(IDeliveryOrder order, bool fromExternalDevice) => false;
+            public string GetClientOrderPhone(IDeliveryOrder order) => null;
+            public Reason GetReasonCancellation(DeliveryStatusBE dstatus) => null;
+        }
+
+        [Fact]
+        public void PolledOrderArrivesAndOnAcceptBecomesADeliveryTicketConfirmedOnThePlatform()
+        {
+            const string order = "{\"id\":\"O1\",\"displayId\":\"1234\",\"type\":\"TAKEOUT\",\"createdAt\":\"2026-01-10T12:00:00Z\"," +
+                "\"customer\":{\"id\":\"c1\",\"name\":\"Ana\",\"phone\":{\"number\":\"11999990000\"}}," +
+                "\"items\":[{\"id\":\"i1\",\"externalCode\":\"P1\",\"name\":\"Margherita\",\"quantity\":2,\"originalPrice\":{\"value\":35},\"totalPrice\":{\"value\":70}}]," +
+                "\"total\":{\"itemsPrice\":{\"value\":70},\"orderAmount\":{\"value\":70}}," +
+                "\"payments\":{\"prepaid\":70,\"methods\":[{\"value\":70,\"type\":\"PREPAID\",\"method\":\"CREDIT\",\"brand\":\"VISA\"}]}}";
+            _answer = (request, body) =>
+                request.StartsWith("GET v1/events:polling") ? Tuple.Create(200, "[{\"eventId\":\"E1\",\"eventType\":\"CREATED\",\"orderId\":\"O1\",\"createdAt\":\"2026-01-10T12:00:01Z\"}]")
+                : request.StartsWith("GET v1/orders/O1") ? Tuple.Create(200, order)
+                : request.StartsWith("POST v1/orders/O1/confirm") || request.StartsWith("POST v1/events/acknowledgment") ? Tuple.Create(202, string.Empty)
+                : Tuple.Create(404, string.Empty);
+            GlobalVars.LoadXConfig();
+            GlobalVars.LoadTaxes();
+            GlobalVars.LoadCurrency();
+            GlobalVars.LoadListPaymentTypes();
+            GlobalVars.LoadListEmployees();
+            GlobalVars.GlobalEmployeeNumber = GlobalVars.GlobalListEmployee.First().Id;
+            IniFile.TerminalConfiguration = new TerminalBE();
+            var pizza = new ItemBE { KeyId = "P1", Description = "Margherita", GroupId = 1, RetailPrice1 = 30m, Tax1 = 1 };
+            Assert.True(new ItemProvider(_db).Save(pizza, true));
+            GlobalVars.LoadListItemBE();
+            NinetyNineFoodConfig config = NewConfig();
+            int paymentId = GlobalVars.GlobalListPaymentType.First().Id;
+            config.PaymentsMatch.Add(new OpenDeliveryPaymentMatch { PaymentId = paymentId, PaymentType = "PREPAID", PaymentMethod = "CREDIT", PaymentBrand = "VISA" });
+            Assert.True(new ConfigProvider().Save(config));
+
+            var screen = new PlatformScreen(OpenDeliveryPlatformFactory.CreateManager(OpenDeliveryPlatform.NinetyNineFood));
+            DeliveryExtenderManager.AddExtender(screen);
+            DeliveryExtenderManager.StartPooling();
+
+            var arrived = (RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder.OpenDeliveryOrder)DeliveryExtenderManager.GetOrder("99Food", "O1");
+            Assert.NotNull(arrived);
+            Assert.Equal(OpenDeliveryOrderEvents.CREATED, arrived.LastEvent);
+            Assert.Contains(_requests, x => x.StartsWith("POST v1/events/acknowledgment") && x.Contains("\"E1\""));
+
+            Assert.True(screen.Extender.Confirmation("O1"));
+            Assert.Contains(_requests, x => x.StartsWith("POST v1/orders/O1/confirm"));
+            Assert.Null(DeliveryExtenderManager.GetOrder("99Food", "O1"));
+            DeliveryStatusBE ticket = new RalnoRa.DeliveryProvider(_db).GetByExternalOrderId("O1");
+            Assert.Equal("99Food", ticket.ExtenderType);
+            Assert.Equal(70m, ticket.TotalValue);
+            Assert.Equal(paymentId.ToString(), ticket.PaymentTypeId);
+            Assert.Equal(2m, Convert.ToDecimal(_db.ExecuteScalarCommand("SELECT SUM(Quantity) FROM TmpDocumentsBodys1 WHERE ItemKeyId = 'P1';")));
+            Assert.DoesNotContain(_requests, x => x.Contains("(no token)"));
         }
     }
 }
