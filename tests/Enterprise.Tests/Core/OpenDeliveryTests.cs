@@ -246,5 +246,20 @@ namespace Enterprise.Tests.Core
             Assert.Equal(2m, Convert.ToDecimal(_db.ExecuteScalarCommand("SELECT SUM(Quantity) FROM TmpDocumentsBodys1 WHERE ItemKeyId = 'P1';")));
             Assert.DoesNotContain(_requests, x => x.Contains("(no token)"));
         }
+        [Fact]
+        public void EventsThePlatformDidNotTakeAsAcknowledgedAreNotTurnedIntoOrders()
+        {
+            _answer = (request, body) =>
+                request.StartsWith("GET v1/events:polling") ? Tuple.Create(200, "[{\"eventId\":\"E2\",\"eventType\":\"CREATED\",\"orderId\":\"O2\"}]")
+                : Tuple.Create(500, string.Empty);
+            Assert.True(new ConfigProvider().Save(NewConfig()));
+
+            DeliveryExtenderManager.AddExtender(new PlatformScreen(OpenDeliveryPlatformFactory.CreateManager(OpenDeliveryPlatform.NinetyNineFood)));
+            DeliveryExtenderManager.StartPooling();
+
+            Assert.Contains(_requests, x => x.StartsWith("POST v1/events/acknowledgment"));
+            Assert.DoesNotContain(_requests, x => x.StartsWith("GET v1/orders/O2"));
+            Assert.Null(DeliveryExtenderManager.GetOrder("99Food", "O2"));
+        }
     }
 }
