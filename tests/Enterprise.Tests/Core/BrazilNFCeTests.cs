@@ -35,6 +35,7 @@ namespace Enterprise.Tests.Core
         {
             if (Localization.Language == null)
                 Localization.Language = new Languages();
+            IniFile.DbType = DatabaseType.SQLite;
             _db = new DbUniversal(DbTypes.SQLITE) { Database = _dbFile };
             _db.Open();
             Db.CurrentDatabase = _db;
