@@ -1,129 +1,21 @@
 namespace RalnoRa.Data.UserTasksDataSetTableAdapters {
     using MySql.Data.MySqlClient;
-    using RalnoRa.Utils;
 
     /// <summary>
-    /// Reads and saves the task resources (table UserTaskResources) of UserTasksDataSet, in the form
-    /// of TasksTableAdapter. A new resource gets back the Id the database gave it.
+    /// Reads and saves the task resources (table UserTaskResources) of UserTasksDataSet.
     /// </summary>
-    public class ResourcesTableAdapter : global::System.ComponentModel.Component {
+    public class ResourcesTableAdapter : UserTasksTableAdapterBase {
 
-        private MySqlDataAdapter _adapter;
-        private MySqlConnection _connection;
-        private MySqlTransaction _transaction;
-        private MySqlCommand _selectCommand;
-
-        public MySqlDataAdapter Adapter {
-            get {
-                if ((this._adapter == null)) {
-                    this.InitAdapter();
-                }
-                return this._adapter;
-            }
-        }
-
-        public MySqlConnection Connection {
-            get {
-                this.InitConnection();
-                return this._connection;
-            }
-            set {
-                this._connection = value;
-                this.Adapter.InsertCommand.Connection = value;
-                this.Adapter.DeleteCommand.Connection = value;
-                this.Adapter.UpdateCommand.Connection = value;
-                this._selectCommand.Connection = value;
-            }
-        }
-
-        internal MySqlTransaction Transaction {
-            get {
-                return this._transaction;
-            }
-            set {
-                this._transaction = value;
-                this.Adapter.InsertCommand.Transaction = value;
-                this.Adapter.DeleteCommand.Transaction = value;
-                this.Adapter.UpdateCommand.Transaction = value;
-                this._selectCommand.Transaction = value;
-            }
-        }
-
-        private void InitAdapter() {
-            this._adapter = new MySqlDataAdapter();
-            this._selectCommand = new MySqlCommand("SELECT Id, ParentId, Description, DaysPlanned FROM UserTaskResources", this.Connection);
-            this._adapter.InsertCommand = new MySqlCommand(@"INSERT INTO UserTaskResources (ParentId, Description, DaysPlanned)
-                                                             VALUES (@p_ParentId, @p_Description, @p_DaysPlanned);
-                                                             SELECT Id, ParentId, Description, DaysPlanned FROM UserTaskResources WHERE Id = LAST_INSERT_ID();", this.Connection);
-            AddColumnParameters(this._adapter.InsertCommand);
-            this._adapter.UpdateCommand = new MySqlCommand(@"UPDATE UserTaskResources
-                                                                SET ParentId = @p_ParentId,
-                                                                    Description = @p_Description,
-                                                                    DaysPlanned = @p_DaysPlanned
-                                                              WHERE Id = @p_Original_Id", this.Connection);
-            AddColumnParameters(this._adapter.UpdateCommand);
-            this._adapter.UpdateCommand.Parameters.Add(new MySqlParameter("@p_Original_Id", MySqlDbType.Int32, 0, "Id") { SourceVersion = global::System.Data.DataRowVersion.Original });
-            this._adapter.DeleteCommand = new MySqlCommand("DELETE FROM UserTaskResources WHERE Id = @p_Original_Id", this.Connection);
-            this._adapter.DeleteCommand.Parameters.Add(new MySqlParameter("@p_Original_Id", MySqlDbType.Int32, 0, "Id") { SourceVersion = global::System.Data.DataRowVersion.Original });
-        }
-
-        private static void AddColumnParameters(MySqlCommand command) {
-            command.Parameters.Add(new MySqlParameter("@p_ParentId", MySqlDbType.Int32, 0, "ParentId"));
-            command.Parameters.Add(new MySqlParameter("@p_Description", MySqlDbType.String, 0, "Description"));
-            command.Parameters.Add(new MySqlParameter("@p_DaysPlanned", MySqlDbType.Int32, 0, "DaysPlanned"));
-        }
-
-        private void InitConnection() {
-            if ((this._connection == null)) {
-                this._connection = new MySqlConnection(Db.CurrentDatabase.CurrentConnection().ConnectionString);
-            }
-        }
-
-        private void OpenConnection() {
-            if ((this._connection != null)) {
-                if ((this._connection.State == global::System.Data.ConnectionState.Closed)) {
-                    this._connection.Open();
-                }
-                string database = GlobalVars.IsOffline ? IniFile.DbName + "_offline" : IniFile.DbName;
-                if (_connection.Database != database) {
-                    _connection.ChangeDatabase(database);
-                }
-            }
-        }
-
-        /// <summary>
-        /// A connection that carries the TableAdapterManager's transaction stays open for the
-        /// other adapters and the commit.
-        /// </summary>
-        private void CloseConnection() {
-            if ((this._connection != null) && (this._transaction == null)) {
-                if ((this._connection.State == global::System.Data.ConnectionState.Open)) {
-                    this._connection.Close();
-                }
-            }
+        public ResourcesTableAdapter()
+            : base("UserTaskResources", ("ParentId", MySqlDbType.Int32), ("Description", MySqlDbType.String), ("DaysPlanned", MySqlDbType.Int32)) {
         }
 
         public virtual int Fill(UserTasksDataSet.ResourcesDataTable dataTable) {
-            this.OpenConnection();
-            dataTable.Clear();
-            this.Adapter.SelectCommand = this._selectCommand;
-            int returnValue = this.Adapter.Fill(dataTable);
-            this.CloseConnection();
-            return returnValue;
+            return FillTable(dataTable);
         }
 
         public virtual int Update(UserTasksDataSet.ResourcesDataTable dataTable) {
-            this.OpenConnection();
-            int returnValue = this.Adapter.Update(dataTable);
-            this.CloseConnection();
-            return returnValue;
-        }
-
-        public virtual int Update(global::System.Data.DataRow[] dataRows) {
-            this.OpenConnection();
-            int returnValue = this.Adapter.Update(dataRows);
-            this.CloseConnection();
-            return returnValue;
+            return UpdateTable(dataTable);
         }
     }
 }
