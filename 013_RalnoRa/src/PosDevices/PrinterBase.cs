@@ -361,32 +361,28 @@ namespace RalnoRa.PosDevices
                     return true;
                 case "SET":
                 case "SETVAR":
-                    if (ConditionHolds())
-                        SetVariable(commandValue);
+                    SetVariable(commandValue);
                     return true;
                 case "TPAVAR":
-                    if (ConditionHolds())
-                        SetVariable("TPAVAR," + commandValue);
+                    SetVariable("TPAVAR," + commandValue);
                     PrintScriptCmdDefault(out function, out value, "[$TPAVAR]");
                     break;
                 case "QRSIZE":
-                    if (ConditionHolds()) _qrSize = ParseInt(commandValue, _qrSize);
+                    _qrSize = ParseInt(commandValue, _qrSize);
                     return true;
                 case "BARCODEWIDTH":
-                    if (ConditionHolds()) _barCodeWidth = ParseInt(commandValue, _barCodeWidth);
+                    _barCodeWidth = ParseInt(commandValue, _barCodeWidth);
                     return true;
                 case "BARCODEHEIGHT":
-                    if (ConditionHolds()) _barCodeHeight = ParseInt(commandValue, _barCodeHeight);
+                    _barCodeHeight = ParseInt(commandValue, _barCodeHeight);
                     return true;
                 case "IMAGEWIDTH":
-                    if (ConditionHolds()) _imageWidth = ParseInt(commandValue, _imageWidth);
+                    _imageWidth = ParseInt(commandValue, _imageWidth);
                     return true;
                 case "IMAGEHEIGHT":
-                    if (ConditionHolds()) _imageHeight = ParseInt(commandValue, _imageHeight);
+                    _imageHeight = ParseInt(commandValue, _imageHeight);
                     return true;
                 case "CANCELPRINTING":
-                    if (!ConditionHolds())
-                        return true;
                     bool goOn = true;
                     PrintPageCmdCancelPrinting(ref goOn);
                     return goOn;
