@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Data;
@@ -19,29 +18,7 @@ namespace Enterprise.Tests.Core
     [Collection(CoreSettingsCollection.Name)]
     public class TpaReceiptPrintingTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ralnora-tpa-" + Guid.NewGuid().ToString("N"));
-        private readonly string[] _paths = { Constant.PathConfig, Constant.PathDatabase, Constant.PathLog };
-
-        public TpaReceiptPrintingTests()
-        {
-            Directory.CreateDirectory(_folder);
-            Constant.PathConfig = _folder + Path.DirectorySeparatorChar;
-            Constant.PathDatabase = _folder + Path.DirectorySeparatorChar;
-            Constant.PathLog = _folder + Path.DirectorySeparatorChar;
-            IniFile.LoadDefaultValues();
-            IniFile.ConfigID = 1;
-            IniFile.Terminal = 1;
-            IniFile.CheckDatabase = "OFF";
-            IniFile.VerifyDatabase = "OFF";
-            IniFile.UsePreconfig = "OFF";
-            IniFile.DbType = DatabaseType.SQLite;
-            IniFile.DbName = Path.Combine(_folder, "xd.db");
-            Localization.Language = new Languages("EN");
-            Db.Configure();
-            Assert.Equal(0, Db.Connect());
-            Db.InitializeDatabase(null, true);
-            GlobalVars.LoadTerminalConfig();
-        }
+        private readonly SalesDatabase _database = new SalesDatabase();
 
         [Fact]
         public void ReceiptReachesTheDocumentTypePrintersAndOnlyDriverThreeCuts()
@@ -97,19 +74,7 @@ namespace Enterprise.Tests.Core
         public void Dispose()
         {
             GlobalVars.GlobalListPrintersFCONTA = null;
-            try
-            {
-                Db.CurrentDatabase?.Close();
-            }
-            finally
-            {
-                Db.CurrentDatabase = null;
-                Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
-                Directory.Delete(_folder, true);
-                Constant.PathConfig = _paths[0];
-                Constant.PathDatabase = _paths[1];
-                Constant.PathLog = _paths[2];
-            }
+            _database.Dispose();
         }
     }
 }
