@@ -295,7 +295,7 @@ namespace XRest
                 }
                 else
                 {
-                    RalnoRa.Utils.GlobalVars.UpdateCustomerInMemory(_customer);
+                    RalnoRa.Utils.GlobalVars.AddEntityToMemory(_customer);
                 }
             }
 

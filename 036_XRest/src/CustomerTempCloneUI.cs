@@ -488,7 +488,7 @@ namespace XRest
 					pd.Save(customer, false);
 					
 					DataOperationsManager.OnUpdate(customer);
-					GlobalVars.UpdateCustomerInMemory(customer);
+					GlobalVars.AddEntityToMemory(customer);
 				}
 				
 				MainWindow.SetCustomer(customer);

@@ -737,7 +737,7 @@ namespace XRest
                             if (_entityProvider.Save(_currentCustomer, false))
                             {
                                 RalnoRa.Framework.DataOperationsManager.OnUpdate(_currentCustomer);
-                                GlobalVars.UpdateCustomerInMemory(_currentCustomer);
+                                GlobalVars.AddEntityToMemory(_currentCustomer);
                                 terminalProvider.NotifyTerminals_Configuration();
                             }
                         }

@@ -553,7 +553,7 @@ public partial class CustomerUI : Gtk.Window {
                         try {
                             _entityProvider.UpdateQeroSubscriberEntity(customer);
                             DataOperationsManager.OnUpdate(customer);
-                            GlobalVars.UpdateCustomerInMemory(customer);
+                            GlobalVars.AddEntityToMemory(customer);
                         }
                         catch (Exception ex) {
                             Log.Write(ex.Message);

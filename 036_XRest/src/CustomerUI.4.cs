@@ -209,7 +209,7 @@ namespace XRest
 			hb1.PackStart(sensitiveDataEntityType, false, false, 0);
 			hb1.PackStart (entryEntityTypes,true,true,0);
 			hb1.PackStart(addEntityType, false, false, 0);
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Types), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataEntityType, new List<Widget>() { entryEntityTypes }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Types), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataEntityType, new List<Widget>() { entryEntityTypes }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -228,7 +228,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataName, false, true, 0);
 			hb1.PackStart (entryName,true,true,0);
 
-            // nameof(Name) resolves to the string "Name", the same key as CustomerBE.Name would
+            // nameof(Name) resolves to the string "Name", the same key as Entity.Name would
             // give. It is kept as written because it must match the lookup key.
             _sensitiveEntityDataDictionary.Add(nameof(Name), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataName, new List<Widget>() { entryName }));
 
@@ -253,7 +253,7 @@ namespace XRest
 			hb1.PackStart (labelBirthDate, false,false,0);
             hb1.PackStart(sensitiveDataBirthDate, false, false, 0);
 			hb1.PackStart (comboBirthDate,true,true,0);
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.DateOfBirth), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataBirthDate, new List<Widget>() { comboBirthDate }));
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.DateOfBirth), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataBirthDate, new List<Widget>() { comboBirthDate }));
             customersVBox.PackStart (hb1, false, false, 0);
 
 			hbNif = new HBox ();
@@ -293,7 +293,7 @@ namespace XRest
 			loadPortugalDataButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler (LoadPortugalData_Clicked);
 			hbNif.PackStart (loadPortugalDataButton, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Vat), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataVat, new List<Widget>() { entryNif }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Vat), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataVat, new List<Widget>() { entryNif }));
 			
 			customersVBox.PackStart (hbNif, false, false, 0);
 
@@ -309,7 +309,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataIdentificationNumber, false, false, 0);
             hb1.PackStart(entryIdentificationNumber, true, true, 0);
 
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.IdentificationNumber), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataIdentificationNumber, new List<Widget>() { entryIdentificationNumber }));
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.IdentificationNumber), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataIdentificationNumber, new List<Widget>() { entryIdentificationNumber }));
             customersVBox.PackStart(hb1, false, false, 0);
 
             HBox hboxGenderNIF = new HBox();
@@ -324,7 +324,7 @@ namespace XRest
             hboxGenderNIF.PackStart(sensitiveDataSex, false, false, 0);
             hboxGenderNIF.PackStart(cmbGender, true, true, 0);
 
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Gender), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSex, new List<Widget>() { cmbGender }));
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.Gender), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSex, new List<Widget>() { cmbGender }));
             customersVBox.PackStart(hboxGenderNIF, false, false, 0);
 			
 			
@@ -348,7 +348,7 @@ namespace XRest
             // so it is never shown.
             hbIdentificationNumberInd.PackStart(cbIdentificationNumberInd, true, true, 0);
 
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.IdentificationNumberInd), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataIdentificationNumberIndicator, new List<Widget>() { cbIdentificationNumberInd }));
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.IdentificationNumberInd), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataIdentificationNumberIndicator, new List<Widget>() { cbIdentificationNumberInd }));
             customersVBox.PackStart(hbIdentificationNumberInd, false, false, 0);
 
 			//TELEMOVEL 1
@@ -378,7 +378,7 @@ namespace XRest
 
 			// The send-phone button is registered with the entry, so hiding the field also hides
 			// the action that would expose the number.
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.MobilePhone1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataMobilePhone1, new List<Widget>() { entryMobilePhone1, ImgPhone }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.MobilePhone1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataMobilePhone1, new List<Widget>() { entryMobilePhone1, ImgPhone }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -405,7 +405,7 @@ namespace XRest
 			hb1.PackStart (entryMobilePhone2,true,true,0);
 			hb1.PackStart (ImgPhone, false, false, 1);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.MobilePhone2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataMobilePhone2, new List<Widget>() { entryMobilePhone2, ImgPhone }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.MobilePhone2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataMobilePhone2, new List<Widget>() { entryMobilePhone2, ImgPhone }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -425,7 +425,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataEmail1, false, false, 0);
 			hb1.PackStart (entryEmail1, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Email1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataEmail1, new List<Widget>() { entryEmail1 }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Email1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataEmail1, new List<Widget>() { entryEmail1 }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -445,7 +445,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataEmail2, false, false, 0);
 			hb1.PackStart (entryEmail2, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Email2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataEmail2, new List<Widget>() { entryEmail2 }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Email2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataEmail2, new List<Widget>() { entryEmail2 }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -467,7 +467,7 @@ namespace XRest
 			hb1.PackStart (entryPhone1, true, true, 0);
 			customersVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Phone1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPhone1, new List<Widget>() { entryPhone1 }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Phone1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPhone1, new List<Widget>() { entryPhone1 }));
 
 			//TELEFONE 2
 			hb1 = new HBox ();
@@ -487,7 +487,7 @@ namespace XRest
 			hb1.PackStart (entryPhone2, true, true, 0);
 			customersVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Phone2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPhone2, new List<Widget>() { entryPhone2 }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Phone2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPhone2, new List<Widget>() { entryPhone2 }));
 
 			//FAX 1
 			hb1 = new HBox ();
@@ -505,7 +505,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataFax1, false, false, 0);
 			hb1.PackStart (entryFax1,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Fax1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataFax1, new List<Widget>() { entryFax1 }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Fax1), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataFax1, new List<Widget>() { entryFax1 }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -524,7 +524,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataFax2, false, false, 0);
 			hb1.PackStart (entryFax2,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Fax2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataFax2, new List<Widget>() { entryFax2 }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Fax2), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataFax2, new List<Widget>() { entryFax2 }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -545,7 +545,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataCreationDate, false, false, 0);
 			hb1.PackStart (comboCreationDate,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CreationDate), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCreationDate, new List<Widget>() { comboCreationDate }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.CreationDate), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCreationDate, new List<Widget>() { comboCreationDate }));
 
 			customersVBox.PackStart (hb1, false, false, 0);
 
@@ -585,7 +585,7 @@ namespace XRest
 			hb1.PackStart (entryPostalCode,true,true,0);
 			hb1.PackStart (btnPostalCode, false, false, 5);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.PostalCode), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPostalCode, new List<Widget>() { entryPostalCode }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.PostalCode), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPostalCode, new List<Widget>() { entryPostalCode }));
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
@@ -606,7 +606,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataAddress, false, false, 0);
 			hb1.PackStart (entryAddress, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Address), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataAddress, new List<Widget>() { entryAddress }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Address), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataAddress, new List<Widget>() { entryAddress }));
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
@@ -641,7 +641,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataPortNumber, false, false, 0);
 			hb1.PackStart (entryPortNumber,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.PortNumber), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPortNumber, new List<Widget>() { entryPortNumber }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.PortNumber), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPortNumber, new List<Widget>() { entryPortNumber }));
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
@@ -661,7 +661,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataComplement, false, false, 0);
 			hb1.PackStart (entryComplement,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Complement), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataComplement, new List<Widget>() { entryComplement }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Complement), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataComplement, new List<Widget>() { entryComplement }));
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
@@ -684,7 +684,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataCountry, false, false, 0);
 			hb1.PackStart (cbCountry,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Country), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCountry, new List<Widget>() { cbCountry }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Country), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCountry, new List<Widget>() { cbCountry }));
 
 			addressVBox.PackStart (hb1, false, false, 0);
 			
@@ -720,7 +720,7 @@ namespace XRest
             cbState.Changed += HandlerStateChanged;
             hbState.PackStart(cbState, true, true, 0);
 
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.State), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataState, new List<Widget>() { entryState }));
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.State), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataState, new List<Widget>() { entryState }));
             addressVBox.PackStart (hbState, false, false, 0);
 
             //COD MUNICIPIO
@@ -747,8 +747,8 @@ namespace XRest
 			hbMunicipalCode.PackStart (entryCity,true,true,0);
             hbMunicipalCode.PackStart(cbMunicipalCode, true, true, 0);
 
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.MunicipalCode), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataMunicipalCode, new List<Widget>() { cbMunicipalCode }));
-            // nameof(entryCity) yields the literal key "entryCity", not a CustomerBE property
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.MunicipalCode), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataMunicipalCode, new List<Widget>() { cbMunicipalCode }));
+            // nameof(entryCity) yields the literal key "entryCity", not an Entity property
             // name.
             _sensitiveEntityDataDictionary.Add(nameof(entryCity), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCity, new List<Widget>() { entryCity }));
 
@@ -775,7 +775,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataNeighborhood, false, false, 0);
 			hb1.PackStart (entryNeighborhood, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Neighborhood), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataNeighborhood, new List<Widget>() { entryNeighborhood }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Neighborhood), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataNeighborhood, new List<Widget>() { entryNeighborhood }));
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
@@ -795,7 +795,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataReference, false, false, 0);
 			hb1.PackStart (entryReference, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Reference), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataReference, new List<Widget>() { entryReference }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Reference), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataReference, new List<Widget>() { entryReference }));
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
@@ -823,7 +823,7 @@ namespace XRest
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Latitude), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLatitude, new List<Widget>() { entryLatitude, coordinatesBt }));
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.Latitude), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLatitude, new List<Widget>() { entryLatitude, coordinatesBt }));
 
             hb1 = new HBox ();
 			labelLongitude = new Label ();
@@ -846,7 +846,7 @@ namespace XRest
 
 			addressVBox.PackStart (hb1, false, false, 0);
 
-            _sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Longitude), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLongitude, new List<Widget>() { entryLongitude, coordinatesBt }));
+            _sensitiveEntityDataDictionary.Add(nameof(Entity.Longitude), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLongitude, new List<Widget>() { entryLongitude, coordinatesBt }));
 
 			hb1 = new HBox ();
 			labelDeliveryTax = new Label ();
@@ -920,7 +920,7 @@ namespace XRest
             hbAlertCredit.PackStart(sensitiveDataLimitAlert, false, false, 0);
 			hbAlertCredit.PackStart(_entryLimitAlert, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.AlertCredit), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLimitAlert, new List<Widget>(1) { _entryLimitAlert }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.AlertCredit), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLimitAlert, new List<Widget>(1) { _entryLimitAlert }));
 			creditLimitOptionsVbox.Add(hbAlertCredit);
 			// cjw adds the row to the container at position pos and advances pos. The same ref
 			// counter keeps the rows in insertion order.
@@ -939,7 +939,7 @@ namespace XRest
             hbCreditLimitTpes.PackStart(sensitiveCrediLimitTypes, false, false, 0);
 			hbCreditLimitTpes.PackStart(_cbCreditLimitTypes, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CreditLimitTypes), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveCrediLimitTypes, new List<Widget>(1) { _cbCreditLimitTypes }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.LimitCreditType), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveCrediLimitTypes, new List<Widget>(1) { _cbCreditLimitTypes }));
 			creditLimitOptionsVbox.Add(hbCreditLimitTpes);
 			cjw(creditLimitOptionsVbox, hbCreditLimitTpes, ref pos);
 
@@ -955,7 +955,7 @@ namespace XRest
             hbLimitCredit.PackStart(sensitiveDataLimitCredit, false, false, 0);
 			hbLimitCredit.PackStart(_entryLimitCredit, false, false, 8);
 			
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.LimitCredit), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLimitCredit, new List<Widget>(1) { _entryLimitCredit }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.LimitCredit), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLimitCredit, new List<Widget>(1) { _entryLimitCredit }));
 
 			// Limite de crédito em dias
 			Label labelDaysLimit = new Label(Language.Translate(33741));
@@ -1007,7 +1007,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataNib, false, false, 0);
 			hb1.PackStart (entryNib, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.BankIBAN), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataNib, new List<Widget>() { entryNib }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.BankIBAN), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataNib, new List<Widget>() { entryNib }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1028,7 +1028,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataLastPurchase, false, false, 0);
 			hb1.PackStart (entryLastPurchase,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.LastPurchase), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLastPurchase, new List<Widget>() { entryLastPurchase }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.LastPurchase), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLastPurchase, new List<Widget>() { entryLastPurchase }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1048,7 +1048,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataBalance, false, false, 0);
 			hb1.PackStart (entryBalance,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Balance), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataBalance, new List<Widget>() { entryBalance }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Balance), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataBalance, new List<Widget>() { entryBalance }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1068,7 +1068,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataPoints, false, false, 0);
 			hb1.PackStart (entryPoints,true,true,0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Points), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPoints, new List<Widget>() { entryPoints }));
+			_sensitiveEntityDataDictionary.Add("Points", new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPoints, new List<Widget>() { entryPoints }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1088,7 +1088,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataDiscount, false, false, 0);
 			hb1.PackStart (entryDiscount, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Discount), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataDiscount, new List<Widget>() { entryDiscount }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Discount), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataDiscount, new List<Widget>() { entryDiscount }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1113,7 +1113,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataPassword, false, false, 0);
 			hb1.PackStart (entryPassword, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Password), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPassword, new List<Widget>() { entryPassword }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Password), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPassword, new List<Widget>() { entryPassword }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1141,7 +1141,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataObs, false, false, 0);
 			hb1.PackStart (GtkScrolledWindow1, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Obs), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataObs, new List<Widget>() { textViewObservations }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Obs), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataObs, new List<Widget>() { textViewObservations }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1161,7 +1161,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataContactName, false, false, 0);
 			hb1.PackStart (entryContactName, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.ContactName), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactName, new List<Widget>() { entryContactName }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.ContactName), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactName, new List<Widget>() { entryContactName }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1188,7 +1188,7 @@ namespace XRest
 			hb1.PackStart (entryContactPhone, true, true, 0);
 			hb1.PackStart (ImgPhone, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.ContactPhone), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactPhone, new List<Widget>() { entryContactPhone, ImgPhone }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.ContactPhone), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactPhone, new List<Widget>() { entryContactPhone, ImgPhone }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1212,7 +1212,7 @@ namespace XRest
 			hb1.PackStart (entryContactEmail, true, true, 0);
 			hb1.PackStart (contactEmailBt, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.ContactEmail), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactEmail, new List<Widget>() { entryContactEmail, contactEmailBt }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.ContactEmail), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactEmail, new List<Widget>() { entryContactEmail, contactEmailBt }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1239,7 +1239,7 @@ namespace XRest
 			hb1.PackStart (entryWebSite, true, true, 0);
 			hb1.PackStart (webSiteBt, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.WebSite), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataWebSite, new List<Widget>() { entryWebSite, webSiteBt }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.WebSite), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataWebSite, new List<Widget>() { entryWebSite, webSiteBt }));
 
 			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
@@ -1259,7 +1259,7 @@ namespace XRest
 			hbInsurance.PackStart(entryInsurance, true, true, 0);
 			otherInformationVBox.PackStart(hbInsurance, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Insurance), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataInsurance, new List<Widget>() { entryInsurance }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Insurance), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataInsurance, new List<Widget>() { entryInsurance }));
 
 			//Is Room Resource
 			HBox hbIsRoomResource = new HBox();
@@ -1271,7 +1271,7 @@ namespace XRest
 			hbIsRoomResource.PackStart(chkIsResource, false, false, 0);
 			otherInformationVBox.PackStart(hbIsRoomResource, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.IsSchedulerResource), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSchedulerResource, new List<Widget>() { chkIsResource }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.IsSchedulerResource), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSchedulerResource, new List<Widget>() { chkIsResource }));
 
 			// Is active/Inactive
 			HBox hbIsActive = new HBox();
@@ -1283,7 +1283,7 @@ namespace XRest
 			hbIsActive.PackStart(chkInactive, false, false, 0);
 			otherInformationVBox.PackStart(hbIsActive, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Inactive), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataInactive, new List<Widget>() { chkInactive }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Inactive), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataInactive, new List<Widget>() { chkInactive }));
 
 			//REDES SOCIAIS
 			//FACE BOOK
@@ -1313,7 +1313,7 @@ namespace XRest
 			hb1.PackStart (entryFaceBook, true, true, 0);
 			hb1.PackStart (facebookBt, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.FaceBook), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataFaceBook, new List<Widget>() { entryFaceBook, facebookBt }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.FaceBook), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataFaceBook, new List<Widget>() { entryFaceBook, facebookBt }));
 
 			// The social-media rows keep advancing otherInformationNotebookPos, the counter used
 			// for otherInformationVBox. Positions in webSocialMedia therefore start after the
@@ -1344,7 +1344,7 @@ namespace XRest
 			hb1.PackStart (entryLinkedIn, true, true, 0);
 			hb1.PackStart (linkedInBt, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.LinkedIn), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLinkedIn, new List<Widget>() { entryLinkedIn, linkedInBt }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.LinkedIn), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLinkedIn, new List<Widget>() { entryLinkedIn, linkedInBt }));
 
 			// This row is added with Add and then again through cjw. A widget can have only one
 			// parent, so the second add relies on cjw handling that.
@@ -1373,7 +1373,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataSkype, false, false, 0);
 			hb1.PackStart (entrySkype, true, true, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.Skype), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSkype, new List<Widget>() { entrySkype }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.Skype), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSkype, new List<Widget>() { entrySkype }));
 
 			cjw(webSocialMedia, hb1, ref otherInformationNotebookPos);
 			
@@ -1433,7 +1433,7 @@ namespace XRest
 
 			configurationsVBox.PackStart (hb2, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.RegionId), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataRegionId, new List<Widget>() { cbxRegionId }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.RegionId), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataRegionId, new List<Widget>() { cbxRegionId }));
 
 			hb3 = new HBox ();
 			labelPriceLine = new Label (Language.Translate(362));
@@ -1456,7 +1456,7 @@ namespace XRest
 
 			configurationsVBox.PackStart (hb3, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.PriceLine), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPriceline, new List<Widget>() { cbxPriceLine }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.PriceLine), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPriceline, new List<Widget>() { cbxPriceLine }));
 
 			//DEFAULT PAYMENT TYPE
 			hb1 = new HBox ();
@@ -1493,7 +1493,7 @@ namespace XRest
 
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.DefaultPaymentType), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPaymentType, new List<Widget>() { cbxPaymentType }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.DefaultPaymentType), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPaymentType, new List<Widget>() { cbxPaymentType }));
 
 			//VENDEDOR
 			hb1 = new HBox ();
@@ -1535,7 +1535,7 @@ namespace XRest
 			
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.SalesMan), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSalesman, new List<Widget>() { txSalesMan, cbSalesMan }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.SalesMan), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSalesman, new List<Widget>() { txSalesMan, cbSalesMan }));
 
 			//TIPOS DE TAXA
 			hb1 = new HBox ();
@@ -1552,7 +1552,7 @@ namespace XRest
 			
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.DeliveryTaxItemId), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataTaxType, new List<Widget>() { cmbTax }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.DeliveryTaxItemId), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataTaxType, new List<Widget>() { cmbTax }));
 
 			//CUSTOMER AWITHHOLDING TAX TYPE
 
@@ -1584,7 +1584,7 @@ namespace XRest
 			
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.HoldingTaxType), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataHoldingType, new List<Widget>() { cbxHoldingTaxType }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.HoldingTaxType), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataHoldingType, new List<Widget>() { cbxHoldingTaxType }));
 
 			if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.Feap))
 			{
@@ -1630,7 +1630,7 @@ namespace XRest
 				configurationsVBox.PackStart(hb1, false, false, 0);
 			}
 				
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CashRegime), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCashRegime, new List<Widget>() { cbxCashRegime }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.CashRegime), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCashRegime, new List<Widget>() { cbxCashRegime }));
 
 			hb1 = new HBox ();
             SensitiveDataWT sensitiveDataHolding = new SensitiveDataWT();
@@ -1648,7 +1648,7 @@ namespace XRest
 			
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.HoldingTaxAmount), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataHolding, new List<Widget>() { cbHoldingTax, entryHoldingTaxAmount }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.HoldingTaxAmount), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataHolding, new List<Widget>() { cbHoldingTax, entryHoldingTaxAmount }));
 
 			//CUSTOMER CARRIER DESCRIPTION
 			hb1 = new HBox ();
@@ -1667,7 +1667,7 @@ namespace XRest
 			
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CarrierDescription), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCarrierDesc, new List<Widget>() { entryCarrierDescription }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.CarrierDescription), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCarrierDesc, new List<Widget>() { entryCarrierDescription }));
 
 			// Change card number
 			hb1 = new HBox();
@@ -1709,7 +1709,7 @@ namespace XRest
 						
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CustomerCardNumber), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCardNumber, new List<Widget>() { entryCustomerCardNumber }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.CustomerCardNumber), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCardNumber, new List<Widget>() { entryCustomerCardNumber }));
 
 			//-------------------
 			hb1 = new HBox ();
@@ -1736,7 +1736,7 @@ namespace XRest
 			
 			configurationsVBox.PackStart (hb1, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CustomerCardExpirationDate), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCardExparitionDate, new List<Widget>() { entryCustomerCardExpirationDate, entryCardDaysLeft }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.CustomerCardExpirationDate), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCardExparitionDate, new List<Widget>() { entryCustomerCardExpirationDate, entryCardDaysLeft }));
 
 			//------------
 			hb1 = new HBox ();
@@ -1756,7 +1756,7 @@ namespace XRest
             hb1.PackStart(sensitiveDataCardBallance, false, false, 5);
             hb1.PackStart (entryCustomerCardBalance, false, true, 5);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CustomerCardBalance), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCardBallance, new List<Widget>() { entryCustomerCardBalance }));
+			_sensitiveEntityDataDictionary.Add("CustomerCardBalance", new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCardBallance, new List<Widget>() { entryCustomerCardBalance }));
 
 			notebookCard.AddNewTab (Language.Translate(14240), null, configurationsVBox);
 
@@ -1786,7 +1786,7 @@ namespace XRest
 			
 			vboxCustomerCard.PackStart (hboxCustomerCard, false, false, 0);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.CustomerCard), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCustomerCard, new List<Widget>() { entryCustomerCard }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.CustomerCard), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataCustomerCard, new List<Widget>() { entryCustomerCard }));
 
 			notebook3.AddNewTab (Language.Translate(14135), null, vboxCustomerCard);
 
@@ -1808,7 +1808,7 @@ namespace XRest
 			hb1.PackStart(sensitiveDataAlertMessage, false, false, 5);
             hb1.PackStart (cbAlertMessage, false, false, 5);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.AlertMessage), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataAlertMessage, new List<Widget>() { cbAlertMessage }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.AlertMessage), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataAlertMessage, new List<Widget>() { cbAlertMessage }));
 			configurationsVBox.PackStart (hb1, false, false, 0);
 			//----
 			SensitiveDataWT sensitiveforbidenDocuments = new SensitiveDataWT();
@@ -1818,7 +1818,7 @@ namespace XRest
 			hb1.PackStart(sensitiveforbidenDocuments, false, false,6);
             hb1.PackStart (cbForbiddenDocuments, false, false, 6);
 
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.ForbiddenDocuments), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveforbidenDocuments, new List<Widget>() { cbForbiddenDocuments }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.ForbiddenDocuments), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveforbidenDocuments, new List<Widget>() { cbForbiddenDocuments }));
 			configurationsVBox.PackStart (hb1, false, false, 0);
 			//---
 			SensitiveDataWT sensitiveEInvoicing = new SensitiveDataWT();
@@ -1832,7 +1832,7 @@ namespace XRest
 			if (SolroMex.IsModuleActive (RalnoRa.License.LicenseModules.EInvoicing)) {
 				configurationsVBox.PackStart (hb1, false, false, 0);
 			}
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.EInvoicing), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveEInvoicing, new List<Widget>() { cbEInvoicing }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.ElectronicInvoice), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveEInvoicing, new List<Widget>() { cbEInvoicing }));
 
 			//---
 			SensitiveDataWT sensitiveSendNFe = new SensitiveDataWT();
@@ -1845,7 +1845,7 @@ namespace XRest
 			{
 				configurationsVBox.PackStart(hbSendNFe, false, false, 0);
 			}
-			_sensitiveEntityDataDictionary.Add(nameof(CustomerBE.SendNFe), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveSendNFe, new List<Widget>() { cbSendNFe }));
+			_sensitiveEntityDataDictionary.Add(nameof(Entity.DocumentType), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveSendNFe, new List<Widget>() { cbSendNFe }));
 			//---
 
 			notebookDoc.AddNewTab(Language.Translate(14020), null, configurationsVBox);

@@ -1747,8 +1747,8 @@ namespace XRest{
 				// The event is static, so this removes any earlier subscription before adding one.
 				// Without that, each time the screen is opened another handler would be added, and
 				// the old windows would stay referenced and answer the request too.
-				GlobalVars.RequestRubyMaximaConfig -= Global_RequestRubyMaximaConfig;
-				GlobalVars.RequestRubyMaximaConfig += Global_RequestRubyMaximaConfig;
+				GlobalVars.RubyMaximaConfigRequest -= Global_RequestRubyMaximaConfig;
+				GlobalVars.RubyMaximaConfigRequest += Global_RequestRubyMaximaConfig;
 				XDctrButtonWT btnMaximaConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 				btnMaximaConfig.Text = Language.Translate(45724);
 				btnMaximaConfig.Sensitive = !SolroMex.IsActiveProtectionExpired;

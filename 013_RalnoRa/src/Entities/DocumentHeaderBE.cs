@@ -136,6 +136,95 @@ namespace RalnoRa.Entities
         public NFCeStatus NFCeStatusHolder { get; set; }
 
         /// <summary>
+        /// The documents this one refers to (credit note to invoice, receipt to invoices...), as the
+        /// printers and the second copy list them.
+        /// </summary>
+        public List<DocumentsRelationsBE> RelationDocumentsList { get; set; } = new List<DocumentsRelationsBE>();
+
+        /// <summary>
+        /// The payment type of PaymentType, when the caller has loaded it.
+        /// </summary>
+        public PaymentTypeBE PaymentTypeEntity { get; set; }
+
+        /// <summary>
+        /// The payment mode (due days) of PaymentModeId.
+        /// </summary>
+        public PaymentModeBE PaymentModeEntity => GlobalVars.GlobalListPaymentMode != null
+            ? GlobalVars.GlobalListPaymentMode.FirstOrDefault(x => x.Id == PaymentModeId)
+            : new Data.PaymentModeProvider().Get(PaymentModeId);
+
+        /// <summary>
+        /// The change given back: the change payment lines are stored negative.
+        /// </summary>
+        public decimal Change => Math.Abs(InvoicePaymentDetailsList?.Where(x => x.IsChange).Sum(x => x.Total) ?? 0m);
+
+        /// <summary>
+        /// The payment lines of the document.
+        /// </summary>
+        public List<InvoicePaymentDetailsBE> GetInvoicePaymentDetails => InvoicePaymentDetailsList;
+
+        /// <summary>
+        /// Ticked in a selection grid (the documents the user chose).
+        /// </summary>
+        public bool Signed { get; set; }
+
+        public string OriginalCurrencySymbol => OriginalCurrency?.Symbol ?? GlobalVars.GlobalCurrencyList?.FirstOrDefault(x => x.Id == CurrencyId)?.Symbol;
+
+        /// <summary>
+        /// The program's own currency, in which the totals are kept.
+        /// </summary>
+        public string ActualCurrencySymbol => GlobalVars.GlobalActualCurrency?.Symbol;
+
+        public string ActualCurrencyKeyId => GlobalVars.GlobalActualCurrency?.KeyId;
+
+        /// <summary>
+        /// The total in the program's currency as text, with that currency's decimal places.
+        /// </summary>
+        public string ActualCurrencyTotal => Math.Round(Total, GlobalVars.GlobalActualCurrency?.DecimalPlaces ?? 2, MidpointRounding.AwayFromZero).ToString();
+
+        public string DueValueString => DueValue.ToString("0.00");
+
+        /// <summary>
+        /// The customer's phone or card by which a loyalty programme knows the buyer.
+        /// </summary>
+        public string LoyaltyCustomerIdentifier { get; set; }
+
+        /// <summary>
+        /// The service charge percentage and the total without it, set where the service charge is added.
+        /// </summary>
+        public decimal ServiceTaxPercentageHolder { get; set; }
+        public decimal TotalWithoutServiceTaxHolder { get; set; }
+
+        /// <summary>
+        /// Brazil: the approximate taxes line (Law 12.741), the SAT device and CF-e numbers, and the
+        /// fiscal document (NFC-e or SAT) issued for this sale.
+        /// </summary>
+        public string Law12741Holder { get; set; }
+        public string SatNumberHolder { get; set; }
+        public string SatNCFeHolder { get; set; }
+        public Brazil.BRFiscalDocumentInfo BrFiscalDocumentInfo { get; set; }
+
+        public bool IsNFe => GlobalVars.GlobalListXConfigDocumentsTypes?.FirstOrDefault(x => x.Id == DocumentTypeId)?.IsNFe ?? false;
+
+        /// <summary>
+        /// A document that replaces one issued by hand (series source M) prints the legal expression
+        /// in place of the signature.
+        /// </summary>
+        public bool PrintLegalExpression()
+        {
+            return SourceBilling == ((int)Utils.SourceBilling.M).ToString() || SourceBilling == Utils.SourceBilling.M.ToString();
+        }
+
+        /// <summary>
+        /// The tip suggested on the bill: the configured percentage of the total.
+        /// </summary>
+        public decimal GetSuggestedTipValue()
+        {
+            decimal percent = GlobalVars.GlobalXConfigBE?.OtherConfigurations?.SuggestedTipPercent ?? 0m;
+            return Math.Round(Total * percent / 100m, GlobalVars.GlobalActualCurrency?.DecimalPlaces ?? 2, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
         /// External document key, stored in DocReference as its concatenated string.
         /// </summary>
         public ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey

@@ -37,6 +37,39 @@ namespace RalnoRa.Entities
         public DateTime QeroSubscriptionDate { get; set; }
 
         /// <summary>
+        /// The customer receives its documents electronically (no paper copy is printed).
+        /// </summary>
+        public bool ElectronicInvoice { get; set; }
+
+        /// <summary>
+        /// Brazil: 0 when the customer's sales are issued as NF-e, -1 otherwise.
+        /// </summary>
+        public int DocumentType { get; set; } = -1;
+
+        /// <summary>
+        /// Portugal: the broker through which documents of a public entity are submitted (FEAP; 0 or 1: none).
+        /// </summary>
+        public int FEAPBroker { get; set; }
+
+        /// <summary>
+        /// The country that issued the customer's identification document (ISO 3166-1 alpha-2).
+        /// </summary>
+        public string IdentificationIssuerCountry { get; set; }
+
+        /// <summary>
+        /// The tax number by which the entity's account is known: its VAT number.
+        /// </summary>
+        public string TaxAccount => Vat;
+
+        /// <summary>
+        /// Where the customer's consent to the keeping of personal data stands, and the reason it gave
+        /// when it asked to be forgotten.
+        /// </summary>
+        public Utils.EntityConsentmentState EntityConsentmentStatus { get; set; }
+
+        public string ForgetfulnessReason { get; set; }
+
+        /// <summary>
         /// The main address followed by the other addresses of the entity.
         /// </summary>
         public List<EntityAddress> AllAddressList

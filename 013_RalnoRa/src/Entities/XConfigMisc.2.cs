@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
 {
@@ -52,5 +53,48 @@ namespace RalnoRa.Entities
         public bool PrintQRCode { get; set; }
 
         public int DefaultXDOrdersPort { get; set; }
+
+        /// <summary>
+        /// Percentage of the total suggested as a tip on the bill, the change screen and the second
+        /// screen (0: no suggestion).
+        /// </summary>
+        public decimal SuggestedTipPercent { get; set; }
+
+        /// <summary>
+        /// The door terminal of a night club may activate cards again once they are paid.
+        /// </summary>
+        public bool AllowCardReactivationOnDiscoP { get; set; }
+
+        /// <summary>
+        /// Angola: the VAT regime of the business, the deductible VAT percentage, and whether the
+        /// year goes into the document identifiers.
+        /// </summary>
+        public AOTaxRegime AOTaxRegime { get; set; }
+
+        public decimal DeductibleTax { get; set; }
+
+        public bool AO_IncludeYearInDocIdentifiers { get; set; }
+
+        /// <summary>
+        /// The chosen Multibanco reference service (ServiceId of GlobalVars.GlobalListMBReferenceService).
+        /// </summary>
+        public string MBReferenceServiceId { get; set; }
+
+        /// <summary>
+        /// The chosen online shop client (its ServiceId).
+        /// </summary>
+        public string OnlineShopId { get; set; }
+
+        /// <summary>
+        /// Script run to build the day-close e-mail.
+        /// </summary>
+        public string EmailDayCloseScriptFilePath { get; set; }
+
+        /// <summary>
+        /// Portugal: the series identification code (ATCUD) is mandatory from SeriesIdentificationCodeDate.
+        /// </summary>
+        public bool MandatorySeriesIdentificationCode { get; set; }
+
+        public DateTime SeriesIdentificationCodeDate { get; set; }
     }
 }

@@ -190,6 +190,9 @@ namespace RalnoRa.Utils
 
             GlobalFTPRepositoryConfig = new FTPRepositoryConfig();
             provider.Get(GlobalFTPRepositoryConfig);
+
+            GlobalEInvoicingConfig = new EInvoicingConfig();
+            provider.Get(GlobalEInvoicingConfig);
         }
 
         public static void LoadItemGroupDisplaySettings()

@@ -1050,5 +1050,18 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(38798)] User,
 		[EnumDisplayName(38799)] Seller,
 		None
-	}	
+	}
+
+	/// <summary>
+	/// Angola: the VAT regime of the business. The settings screen lists the members in this order
+	/// and stores the position, so the values stay 0, 1, 2, 3.
+	/// </summary>
+	[TypeConverter(typeof(EnumTypeConverter))]
+	public enum AOTaxRegime
+	{
+		[EnumDisplayName("Regime Não Sujeito")] RegimeNaoSujeito = 0,
+		[EnumDisplayName("Regime Transitório")] RegimeTransitorio = 1,
+		[EnumDisplayName("Regime Geral")] RegimeGeral = 2,
+		[EnumDisplayName("Regime Simplificado")] RegimeSimplificado = 3
+	}
 }
