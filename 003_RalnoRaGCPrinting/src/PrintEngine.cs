@@ -31,7 +31,7 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
 using System.Data.Common;
 using RalnoRa.GC.Printing.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Globalization;
 using RalnoRa.Utils.DocAttributeInfo;
 using Layout = RalnoRa.Utils.Printing.Layout;

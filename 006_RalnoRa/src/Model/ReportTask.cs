@@ -11,7 +11,7 @@ using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Engines;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.Model

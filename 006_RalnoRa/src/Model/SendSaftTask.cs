@@ -5,12 +5,10 @@ namespace RalnoRa.Model
     using System.IO;
     using RalnoRa.Business;
     using RalnoRa.Business.SAFT;
-    using RalnoRa.Business.SAFT.SAFTAO;
     using RalnoRa.Entities;
     using RalnoRa.GC.Core.ViewModel;
-    using RalnoRa.Tools.IO.Pdf;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     
     using System.Threading.Tasks;
 

@@ -1,4 +1,3 @@
-using DirectShowLib;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -8,11 +7,10 @@ using System.Security.AccessControl;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.SMS;
-using RalnoRa.Extendable_Interfaces;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.Model

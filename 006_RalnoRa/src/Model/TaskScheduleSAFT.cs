@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Entities;
-using RalnoRa.Extendable_Interfaces;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Model
 {

@@ -8,7 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.ViewModel;

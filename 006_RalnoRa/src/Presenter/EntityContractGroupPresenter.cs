@@ -5,7 +5,7 @@ namespace RalnoRa.Presenter
     using Entities;
     using Framework;
     using Data.Providers;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// EntityContractGroupPresenter

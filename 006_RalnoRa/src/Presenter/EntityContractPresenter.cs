@@ -7,7 +7,7 @@ namespace RalnoRa.Presenter
     using Framework;
     using Data.Providers;
     using GC.Core.Presenter;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Utils;
 
     /// <summary>

@@ -2,12 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using RalnoRa.Core;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using System.ComponentModel.Composition;
 using RalnoRa.Utils;
-using RalnoRa.Core.Classes;
 using RalnoRa.Data;
 
 namespace RalnoRa.Presenter

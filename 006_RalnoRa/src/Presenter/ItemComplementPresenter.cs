@@ -3,8 +3,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Constants;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Presenter
 {

@@ -9,7 +9,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using MyObject = RalnoRa.Entities.ProductionOrder;
 
 namespace RalnoRa.Presenter

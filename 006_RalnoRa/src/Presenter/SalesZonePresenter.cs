@@ -10,7 +10,7 @@ namespace RalnoRa.Presenter
     using GC.Core.ViewModel;
     using Data;
     using RalnoRa.GC.Reports.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Utils;
 
     /// <summary>

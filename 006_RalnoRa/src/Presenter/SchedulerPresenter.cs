@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data;
-using RalnoRa.Gizmox.WebGUI.Forms;
-using RalnoRa.Licence;
 using System.ServiceModel;
 using RalnoRa.DataSync.Syncers;
-using RalnoRa.Threading;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.Presenter

@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.GC.Core.View;
 using System.Windows.Forms;
 using RalnoRa.Data.Providers;
 

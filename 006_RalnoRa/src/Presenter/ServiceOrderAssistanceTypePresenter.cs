@@ -6,7 +6,7 @@ namespace RalnoRa.Presenter
     using Entities;
     using Framework;
     using Data;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// ServiceOrderAssistanceTypePresenter

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 

@@ -6,8 +6,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.ViewModel;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Presenter.Operations;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Presenter
 {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using RalnoRa.Data.Providers;
-using RalnoRa.Extendable_Interfaces;
-using RalnoRa.Manager;
 using RalnoRa.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.TaskScheduling
 {

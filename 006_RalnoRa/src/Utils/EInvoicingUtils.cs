@@ -11,8 +11,6 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Printing;
 using RalnoRa.License;
-using RalnoRa.Localization;
-using RalnoRa.Service.CS;
 using RalnoRa.Service.FA;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Engines;

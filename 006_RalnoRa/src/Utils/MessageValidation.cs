@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using System.Windows;
 using RalnoRa.Framework;
-using Language = RalnoRa.Localization.Language;
+using static RalnoRa.Utils.Localization;
 using MessageBoxButton = RalnoRa.Framework.MessageButton;
 using MessageBoxImage = RalnoRa.Framework.MessageImage;
 using MessageBoxResult = RalnoRa.Framework.MessageResult;

@@ -1,4 +1,3 @@
-using Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;

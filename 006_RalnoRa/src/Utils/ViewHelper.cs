@@ -1,4 +1,3 @@
-using DevExpress.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,7 @@ using RalnoRa.Framework;
 using RalnoRa.Data;
 using System.Collections.Generic;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using System.ComponentModel;
 using System;

@@ -8,7 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.Guita;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.ViewModel
 {

@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using System.Collections.ObjectModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Presenter;
 
 namespace RalnoRa.ViewModel

@@ -9,7 +9,7 @@ using RalnoRa.Data;
 using RalnoRa.Utils;
 using RalnoRa.Presenter;
 
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.ViewModel
 {

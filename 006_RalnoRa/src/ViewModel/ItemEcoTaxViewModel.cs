@@ -7,9 +7,8 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Configuration;
 
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace RalnoRa.ViewModel

@@ -8,10 +8,9 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Widgets.VisualControls;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.ViewModel
 {

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Widgets.VisualControls;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.ViewModel
 {

@@ -9,7 +9,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities.SMS;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Business.SMS;
 using RalnoRa.Data.DeviceAuth;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.ViewModel
 {

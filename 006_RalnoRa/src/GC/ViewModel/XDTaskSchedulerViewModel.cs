@@ -11,11 +11,10 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.SMS;
-using RalnoRa.Extendable_Interfaces;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using BaseRequestItem = RalnoRa.Utils.BaseRequestItem;
 
 namespace RalnoRa.GC.ViewModel

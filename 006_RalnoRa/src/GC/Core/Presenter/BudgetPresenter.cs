@@ -6,7 +6,7 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 

@@ -11,7 +11,7 @@ namespace RalnoRa.GC.Core.Presenter
 	using RalnoRa.Framework;
 	using RalnoRa.Data;
 	using RalnoRa.Utils;
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 
 	/// <summary>
 	/// Presenter for ledger entries. Each call creates its own BusinessAccountLedgerProvider, and

@@ -9,7 +9,7 @@ namespace RalnoRa.GC.Core.Presenter
 	using RalnoRa.Framework;
 	using RalnoRa.Data;
 	using RalnoRa.Utils;
-	using RalnoRa.Utils.Localization;
+	using static RalnoRa.Utils.Localization;
 	using RalnoRa.GC.Core.ViewModel;
 
 

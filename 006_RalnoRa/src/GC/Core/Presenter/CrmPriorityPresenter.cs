@@ -6,7 +6,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
 using System.Collections;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.Presenter
 {

@@ -9,7 +9,7 @@ using RalnoRa.GC.Core;
 using RalnoRa.Entities;
 using System.IO;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.Presenter
 {

@@ -7,14 +7,13 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.View;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.HtmlEngine;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.GC.Widgets;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.Presenter
 {

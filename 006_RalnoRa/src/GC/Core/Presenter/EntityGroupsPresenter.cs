@@ -5,10 +5,9 @@ using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.View;
 using System.Windows.Forms;
 using System.ComponentModel.Design;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.GC.Core.ViewModel;
 

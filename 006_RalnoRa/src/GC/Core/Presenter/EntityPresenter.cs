@@ -14,7 +14,7 @@ using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace RalnoRa.GC.Core.Presenter

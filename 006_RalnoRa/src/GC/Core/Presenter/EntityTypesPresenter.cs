@@ -6,7 +6,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.ViewModel;
 
 namespace RalnoRa.GC.Core.Presenter

@@ -15,7 +15,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.Presenter
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.Presenter
 {

@@ -5,7 +5,7 @@ using System.Linq;
 
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 

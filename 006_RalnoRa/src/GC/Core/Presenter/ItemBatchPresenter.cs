@@ -6,13 +6,11 @@ using System.Collections;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Data.Providers;
-using RalnoRa.Utils.Reports;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.Send.IntegrationScript.API;
 using RalnoRa.Business;
 
 

@@ -4,9 +4,8 @@ using System.Collections;
 
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
-using RalnoRa.Utils.MVP;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Core.Presenter

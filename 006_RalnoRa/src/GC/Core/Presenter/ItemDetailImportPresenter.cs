@@ -5,7 +5,7 @@ using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Forms;
 using RalnoRa.GC.Core.ViewModel;
 using System.Collections.ObjectModel;

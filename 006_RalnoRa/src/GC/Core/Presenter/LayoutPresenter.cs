@@ -15,7 +15,7 @@ using RalnoRa.License;
 using RalnoRa.Resources;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Core.Presenter

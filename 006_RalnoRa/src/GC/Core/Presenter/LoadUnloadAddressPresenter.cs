@@ -4,13 +4,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.ServiceModel;
 using RalnoRa.Data;
-using RalnoRa.Business.Services;
-using RalnoRa.Logic;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.ManageQueries;
 using RalnoRa.GC.Core.ViewModel;
 
 namespace RalnoRa.GC.Core.Presenter

@@ -11,7 +11,7 @@ using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Forms;
 
 namespace RalnoRa.GC.Core.Presenter

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;

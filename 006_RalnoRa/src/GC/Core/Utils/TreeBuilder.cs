@@ -4,16 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
-using RalnoRa.GC.Core.Admin.TerminalIds;
-using RalnoRa.GC.Core.Campaign;
-using RalnoRa.GC.Core.Documents.TemplateEditor;
-using RalnoRa.GC.Core.Kits;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.Framework.Services.LocalizationService;
 
 namespace RalnoRa.GC.Core.Utils

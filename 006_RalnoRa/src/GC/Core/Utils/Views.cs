@@ -1,6 +1,6 @@
 using System;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.ViewModel;
 
 namespace RalnoRa.GC.Core.Utils

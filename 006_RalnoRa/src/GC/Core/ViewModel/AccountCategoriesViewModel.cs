@@ -20,7 +20,7 @@ namespace RalnoRa.GC.Core.ViewModel
     using RalnoRa.GC.Printing;
     using RalnoRa.Resources;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Utils.Printing;    
   
 

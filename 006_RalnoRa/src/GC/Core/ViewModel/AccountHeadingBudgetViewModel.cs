@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Data;
 

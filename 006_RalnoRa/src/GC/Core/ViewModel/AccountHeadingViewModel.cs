@@ -11,10 +11,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Reports;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Consts.ModulesIds;
-using RalnoRa.Utils.Consts.VariosIds;
-using RalnoRa.Utils.Globalization;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -1,12 +1,10 @@
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Interfaces;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.View.Actions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

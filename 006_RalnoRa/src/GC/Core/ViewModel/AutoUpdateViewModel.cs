@@ -1,6 +1,6 @@
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 using RalnoRa.Entities;
 using RalnoRa.Business;

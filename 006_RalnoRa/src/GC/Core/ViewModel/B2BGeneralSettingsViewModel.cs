@@ -4,7 +4,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.B2B;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

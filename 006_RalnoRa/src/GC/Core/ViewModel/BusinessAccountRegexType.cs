@@ -1,7 +1,6 @@
 using System;
 using RalnoRa.Framework;
-using System.Windows;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -6,13 +6,9 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Framework.Entities;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Security;
-using System.Windows;
-using RalnoRa.Query;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -7,7 +7,7 @@ using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils.Printing;

@@ -11,7 +11,7 @@ namespace RalnoRa.GC.Core.ViewModel
     using RalnoRa.Framework;
     using RalnoRa.GC.Core.Presenter;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     [RalnoRa.Utils.ClassTranslation(34606)]
     public class CrmHistoryViewModel : EntityViewModel<CRM_HistoryBE>, ICRMView, IDataOperationListener, IDisposable

@@ -10,7 +10,7 @@ using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Printing;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using Extensions = RalnoRa.GC.Core.Utils.Extensions;
 

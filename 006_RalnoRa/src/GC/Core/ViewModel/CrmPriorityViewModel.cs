@@ -4,7 +4,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Printing;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -5,7 +5,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Printing;
 using RalnoRa.Utils;
 using System;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

@@ -11,7 +11,7 @@ using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Printing;
 using RalnoRa.GC.Reports;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -4,7 +4,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using RalnoRa.BusinessObject;
-using RalnoRa.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
@@ -13,10 +11,8 @@ using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
-using RalnoRa.Utils.DataSorter;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Utils.Reports;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

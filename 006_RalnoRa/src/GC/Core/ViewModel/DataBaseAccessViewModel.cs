@@ -1,7 +1,7 @@
 using System;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using MySqlConnector;
 using RalnoRa.GC.Core.Model;
 

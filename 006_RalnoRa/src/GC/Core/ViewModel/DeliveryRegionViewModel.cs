@@ -4,7 +4,7 @@ using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 

@@ -9,12 +9,11 @@ using RalnoRa.Framework;
 using RalnoRa.BusinessAccountFlow.Utils;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.ViewModel.Blocks;
 using RalnoRa.GC.Printing;
 using RalnoRa.License;
 using RalnoRa.Plugins.Manager;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using Layout = RalnoRa.Utils.Printing.Layout;
 

@@ -3,19 +3,10 @@ using System.Threading.Tasks;
 using RalnoRa.Business;
 using RalnoRa.Entities.IAInvoiceImporter;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Publisher;
-using RalnoRa.GC.Core.Publisher.Import;
-using RalnoRa.GC.Core.Publisher.Import.DialogWindows;
-using RalnoRa.GC.Core.View.CostControlView;
-using RalnoRa.GC.Core.View.ImportView;
-using RalnoRa.GC.Core.ViewModel.Accounting;
-using RalnoRa.GC.Core.ViewModel.PrintFactory;
-using RalnoRa.GC.Core.ViewModel.Report;
 using RalnoRa.GC.Printing;
 using RalnoRa.GC.Widgets;
-using RalnoRa.GC.Widgets.DialogWindows;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -6,11 +6,11 @@ using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -3,28 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.Composition;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Presenter;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Model;
 using System.ComponentModel;
 using RalnoRa.GC.HtmlEngine;
-using RalnoRa.Components.XDWorkspace;
-using RalnoRa.GC.Components.XDScan;
-using RalnoRa.Components.XDScan.Exceptions;
-using RalnoRa.Components.XDScan;
-using System.Windows;
 using System.Collections.ObjectModel;
 using System.IO;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.GC.Widgets.ViewModels;
 using RalnoRa.Framework.Charts;
 using RalnoRa.GC.Reports;
-using RalnoRa.DynamicCode;
 
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Printing;
@@ -33,7 +26,6 @@ using RalnoRa.Data;
 using RalnoRa.Utils.Printing;
 using RalnoRa.GC.Reports.Utils;
 using Newtonsoft.Json;
-using RalnoRa.GC.Core.ViewModel.Configuration;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

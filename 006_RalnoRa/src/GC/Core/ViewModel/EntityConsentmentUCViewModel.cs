@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using RalnoRa.Core;
-using RalnoRa.Core.ViewModel;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
@@ -12,9 +10,8 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Printing;
 using RalnoRa.License;
-using RalnoRa.ModelPathFinder;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Core.ViewModel

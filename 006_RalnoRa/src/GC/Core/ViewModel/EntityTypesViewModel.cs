@@ -1,7 +1,7 @@
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Presenter;
 using Newtonsoft.Json;
 using CoreUtils = RalnoRa.GC.Core.Utils.Utils;

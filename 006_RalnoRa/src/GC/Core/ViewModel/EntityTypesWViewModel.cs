@@ -5,7 +5,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Newtonsoft.Json;
 using System.Linq;
 

@@ -7,9 +7,8 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using static RalnoRa.Entities.RalnoRaEnums;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -8,7 +8,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
@@ -18,7 +18,7 @@ using RalnoRa.License;
 using RalnoRa.Resources;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using static RalnoRa.Utils.BackgroundProcess.BackgroundProcess;
 

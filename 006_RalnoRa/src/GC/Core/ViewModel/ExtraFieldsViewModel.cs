@@ -8,7 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -6,7 +6,7 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core;
 using RalnoRa.GC.Core.Presenter;
 

@@ -13,7 +13,7 @@ using RalnoRa.GC.Printing;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Exceptions;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.Model;
 using Newtonsoft.Json;
 

@@ -7,17 +7,14 @@ using Newtonsoft.Json;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Presenter;
 using System.Collections.ObjectModel;
-using RalnoRa.Exception;
-using RalnoRa.GC.DocumentCore.Classes;
-using RalnoRa.GC.DocumentCore;
 
 namespace RalnoRa.GC.Core.ViewModel {
     /// <summary>

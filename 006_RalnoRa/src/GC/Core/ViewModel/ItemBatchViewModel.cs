@@ -8,7 +8,7 @@ using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using Newtonsoft.Json;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;

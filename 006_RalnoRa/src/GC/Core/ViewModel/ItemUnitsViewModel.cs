@@ -9,7 +9,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using RalnoRa.Business;
-using RalnoRa.Business.Ordering;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
@@ -15,8 +14,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Reports;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Constants;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

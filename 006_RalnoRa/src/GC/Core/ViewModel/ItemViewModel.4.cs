@@ -9,12 +9,8 @@ using System.Security.Cryptography;
 using System.Text;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Entities;
-using RalnoRa.GC.LogicLayer;
-using RalnoRa.GC.LogicLayer.ItemContract;
-using RalnoRa.GC.TemplateEngine;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 #region << PMO >> 
 namespace RalnoRa.GC.Core.ViewModel

@@ -11,13 +11,11 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.View;
 using RalnoRa.GC.Printing;
 using RalnoRa.GC.Reports.Objects;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.SLA;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.Entities.Entity;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -12,7 +12,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Reports;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

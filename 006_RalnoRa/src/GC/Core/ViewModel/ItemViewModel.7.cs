@@ -8,29 +8,17 @@ using System.Drawing.Imaging;
 using System.Linq;
 
 using RalnoRa.GC.Core.Presenter;
-using RalnoRa.GC.Core.View;
 using RalnoRa.License;
-using RalnoRa.SerialPort;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Framework.Util;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Business;
 using RalnoRa.Presenter;
-using RalnoRa.GC.Core.Business;
-using RalnoRa.Framework.ImageHelpers;
-using RalnoRa.GC.Core.Business.Document;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.ViewModel;
-using RalnoRa.GC.Scripting.Script;
-using RalnoRa.GC.Core.Entities;
 using System.Dynamic;
-using RalnoRa.Camera;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.Business.ItemCatalog;
-using RalnoRa.GC.Core.ViewModel.Turboflex;
-using RalnoRa.GC.Online.Source.Objects;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -5,13 +5,10 @@ using System.ComponentModel;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Interfaces;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.ViewInterface;
-using RalnoRa.GC.Presenter;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data.SqlTypes;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Reports;
 using RalnoRa.Resources;
 using RalnoRa.Utils;
 using Column = RalnoRa.Framework.Column;

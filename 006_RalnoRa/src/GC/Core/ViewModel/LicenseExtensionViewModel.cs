@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using RalnoRa.Entities;

@@ -1,6 +1,6 @@
 using System;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using RalnoRa.Entities;

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Business.Dynamics;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Reports.MapControl;
 using RalnoRa.Utils;
 using System.Drawing;
-using System.Windows.Threading;
 using RalnoRa.Business;
 using RalnoRa.GC.Core.Utils;
 

@@ -17,7 +17,7 @@ using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -1,7 +1,7 @@
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.MapControl;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.ObjectModel;
 

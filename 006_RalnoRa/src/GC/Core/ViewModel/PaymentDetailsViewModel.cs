@@ -8,7 +8,7 @@ using System;
 using System.Data;
 using RalnoRa.BusinessAccountFlow.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Presenter;
 using RalnoRa.GC.Core.Presenter;
 

@@ -2,15 +2,12 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
-using RalnoRa.Reports.ViewParameters;
 using Newtonsoft.Json;
-using RalnoRa.Log;
 using RalnoRa.Utils;
-using static RalnoRa.Entities.StoreBE;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

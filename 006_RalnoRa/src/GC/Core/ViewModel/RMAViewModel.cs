@@ -8,7 +8,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Utils;
 using RalnoRa.Data;
 using Newtonsoft.Json;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
-using RalnoRa.Framework.Entities;
-using System.Windows;
-using RalnoRa.Core.Gest;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -1,6 +1,4 @@
 using System;
-using System.Windows;
-using RalnoRa.Framework.Entities;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

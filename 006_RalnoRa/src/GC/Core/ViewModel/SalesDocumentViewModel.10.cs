@@ -19,7 +19,7 @@ using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Printing;
 using RalnoRa.GC.Reports;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using RalnoRa.ViewModel;
 using EDocumentType = RalnoRa.Entities.EDocumentType;

@@ -7,21 +7,12 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Interfaces;
-using RalnoRa.Utils.Localization;
-using RalnoRa.GC.Core.Services;
+using static RalnoRa.Utils.Localization;
 using System.ComponentModel;
 using RalnoRa.License;
-using DevExpress.Xpo.DB;
-using DevExpress.Xpo;
-using RalnoRa.GC.Core.Managers;
-using RalnoRa.GC.Core.Exceptions;
 using System.Collections.ObjectModel;
 using System.Data;
-using DevExpress.Mvvm.Native;
-using DevExpress.XtraReports.Parameters;
 using Newtonsoft.Json;
-using RalnoRa.Application.HubClient.BusinessContracts;
 using RalnoRa.Entities.B2B;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -8,7 +8,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

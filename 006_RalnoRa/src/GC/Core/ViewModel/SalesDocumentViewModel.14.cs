@@ -5,9 +5,8 @@ using System.ComponentModel;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.AuxiliaryCommands;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -6,26 +6,13 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Model;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Diagnostics;
 using RalnoRa.Presenter;
-using RalnoRa.Reports;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core;
-using RalnoRa.Licensing;
-using RalnoRa.GC.Core.Utils.Html;
-using RalnoRa.GC.Core.Utils.EntityMarketCore;
-using RalnoRa.Utils.Components;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Core.Presenter;
-using RalnoRa.Core.Printing;
-using RalnoRa.GC.Core.Interaction;
-using RalnoRa.Core.Authorization;
 using Newtonsoft.Json;
-using RalnoRa.Core.Reports.Format;
-using RalnoRa.GC.Core.Utils.Resources;
-using RalnoRa.Core.View;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

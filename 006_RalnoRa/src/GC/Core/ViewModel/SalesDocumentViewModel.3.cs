@@ -5,15 +5,13 @@ using System.ComponentModel;
 using System.Data.Common;
 using System.Linq;
 using RalnoRa.Data;
-using RalnoRa.DynamicForm;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.Views;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -8,27 +8,19 @@ using RalnoRa.Business;
 using RalnoRa.Business.Document;
 using RalnoRa.BusinessAccountFlow.Utils;
 using RalnoRa.Data;
-using RalnoRa.Data.Configuration;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Configuration;
-using RalnoRa.Entities.Configuration.Terminal.Misc.TPAIngenico;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Interfaces;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using RalnoRa.GC.Printing;
-using RalnoRa.HtmlEngine.Models;
-using RalnoRa.GC.Printing.Printers;
-using RalnoRa.GC.Widgets.Widgets;
-using RalnoRa.GC.Printing.PrinterInstruction;
-using RalnoRa.BusinessAccountFlow.Modal;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -8,18 +8,15 @@ using System.Windows.Forms;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.CollectionExtensions;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.HtmlEngine;
 using RalnoRa.GC.Printing;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.MVC;
+using static RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Utils.ValidationRules;
 using core = RalnoRa.Framework.CollectionExtensions;
 
 

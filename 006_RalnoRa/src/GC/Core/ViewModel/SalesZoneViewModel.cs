@@ -8,9 +8,8 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Presenter;
-using RalnoRa.Security.DataTransfer;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

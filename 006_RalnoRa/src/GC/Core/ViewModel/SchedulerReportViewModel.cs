@@ -8,10 +8,9 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using System.ComponentModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using System.Reflection;
-using static RalnoRa.Utils.EnumStatus;
 using RalnoRa.Entities;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -10,7 +10,7 @@ using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Entities;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -7,7 +7,7 @@ using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

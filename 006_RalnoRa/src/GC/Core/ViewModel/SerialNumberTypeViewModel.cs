@@ -3,10 +3,9 @@ using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Presenter;
 using RalnoRa.Framework;
-using RalnoRa.Services.PermissionEntities;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Newtonsoft.Json;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -7,7 +7,6 @@ using Key = RalnoRa.Entities.Key;
 using System.ComponentModel;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Business;
-using RalnoRa.Entities.Downstream;
 using RalnoRa.Framework;
 using System.Collections;
 

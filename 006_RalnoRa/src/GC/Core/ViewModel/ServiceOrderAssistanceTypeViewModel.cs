@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Config;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Newtonsoft.Json;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -5,7 +5,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using System;
 using System.Collections.Generic;

@@ -6,9 +6,8 @@ using System.Linq;
 using RalnoRa.Presenter;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Media;
 using RalnoRa.GC.Core.Utils;
 
 namespace RalnoRa.GC.Core.ViewModel

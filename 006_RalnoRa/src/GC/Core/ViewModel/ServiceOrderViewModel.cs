@@ -3,28 +3,18 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.Linq;
-using System.Windows.Input;
-using System.Windows;
 using System.ComponentModel;
 using System.Data;
 using System.Web.UI;
 using RalnoRa.Framework;
-using RalnoRa.Core;
 using RalnoRa.Data;
 using RalnoRa.GC.Core.Presenter;
-using RalnoRa.GC.Core.UserControlsFusion;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Entities.Custom;
-using RalnoRa.Entities.XEntityConfig;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Core.Services;
-using RalnoRa.GC.Core.Services;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.ViewModel.Base;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Presenter;
-using RalnoRa.Forms;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace RalnoRa.GC.Core.ViewModel

@@ -7,7 +7,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

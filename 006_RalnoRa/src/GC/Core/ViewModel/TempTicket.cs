@@ -2,10 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
-using RalnoRa.Entities.Portable;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

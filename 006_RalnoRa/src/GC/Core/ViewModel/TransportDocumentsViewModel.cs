@@ -1,34 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using System.Collections.ObjectModel;
 using System;
 using System.Globalization;
-using RalnoRa.Converters;
-using RalnoRa.GC.Core.View.TransportDocuments;
 using System.IO;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.Utils.ProgressIndicator;
 using System.Resources;
-using RalnoRa.GC.Core.View.Service;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.GC.Core.Presenter.Documents;
-using RalnoRa.Utils.Html;
-using RalnoRa.Export;
-using RalnoRa.Business.Popup;
-using RalnoRa.Reports;
-using RalnoRa.Utils.Mail;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Model;
-using RalnoRa.Utils.MediaControls;
-using RalnoRa.Data.Faturacao;
-using RalnoRa.Business.Documents;
-using RalnoRa.Data.Faturacao.DataAccess;
-using RalnoRa.Data.Documents.DataAccess.Implementation;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

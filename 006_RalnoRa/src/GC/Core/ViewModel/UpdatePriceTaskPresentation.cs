@@ -1,6 +1,6 @@
 using System;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 

@@ -13,13 +13,12 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Core.View;
 using RalnoRa.GC.Printing;
 using RalnoRa.GC.Reports.MapControl;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Exceptions;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.HtmlEngine;
 using RalnoRa.ViewModel;
 

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using RalnoRa.Utils;
 using RalnoRa.GC.Core.Utils;

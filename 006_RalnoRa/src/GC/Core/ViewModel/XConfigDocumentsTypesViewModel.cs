@@ -5,19 +5,13 @@ using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Localization;
-using RalnoRa.GC.Core.View;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Entities.UserPreferences;
-using RalnoRa.GC.Core.Reports;
 using System.ComponentModel.Composition;
 using Newtonsoft.Json;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Validation.DataContext;
-using RalnoRa.Utils.Validation.Engines;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

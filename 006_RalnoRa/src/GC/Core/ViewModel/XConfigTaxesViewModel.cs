@@ -6,7 +6,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Data;
 using Newtonsoft.Json;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 
 namespace RalnoRa.GC.Core.ViewModel

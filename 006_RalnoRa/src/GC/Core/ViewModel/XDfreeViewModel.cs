@@ -6,25 +6,17 @@ using System.Text;
 using HtmlAgilityPack;
 using RalnoRa.Business;
 using RalnoRa.Entities;
-using RalnoRa.Entities.RequestResponse;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
-using RalnoRa.GC.Core.Commands;
-using RalnoRa.GC.Core.CustomViewModel;
-using RalnoRa.GC.Core.DialogViewModel;
-using RalnoRa.GC.Core.FilterViewModel;
-using RalnoRa.GC.Core.GridViewModel;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Reports.Columns;
 using RalnoRa.GC.Reports.Exporting.Excel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.RowFilters;
 using RalnoRa.GC.Reports.Utils;
-using RalnoRa.License.License_Manager;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
