@@ -59,6 +59,17 @@ namespace RalnoRa.Entities
         /// The amount in the base currency, positive into the account (debit) and negative out of
         /// it (credit), so that a movement and its compensation add up to zero.
         /// </summary>
+        /// <summary>The payment type of the movement (PaymentTypeId in the loaded payment types).</summary>
+        public PaymentTypeBE Payment
+        {
+            get { return GlobalVars.GlobalListPaymentType?.Find(x => x.Id == PaymentTypeId) ?? new PaymentTypeBE(); }
+        }
+
+        public BusinessAccountLedgerBE Clone()
+        {
+            return (BusinessAccountLedgerBE)MemberwiseClone();
+        }
+
         public decimal GetConvertedAmount()
         {
             decimal amount = CurrencyRate != 0 ? Amount / CurrencyRate : Amount;

@@ -12,6 +12,8 @@ namespace Enterprise.Tests.Core
     /// Db.InitializeDatabase without screens), with the configuration lists loaded as at start, a
     /// customer "C1", the payment type 2 that sends the sale to the customer's account,
     /// warehouse 1 and two items taxed at 23%: "A" at 10.00 and "B" at 5.00 (tax included).
+    /// With DatabaseType.MySql the same database is made on the MariaDB server that
+    /// RALNORA_TEST_MYSQL_* name, under a name of its own, and dropped at the end.
     /// </summary>
     public sealed class SalesDatabase : IDisposable
     {
@@ -19,8 +21,25 @@ namespace Enterprise.Tests.Core
         private readonly string[] _paths = { Constant.PathConfig, Constant.PathDatabase, Constant.PathLog };
         private readonly UserBE _user = SystemSettings.CurrentUser;
         private readonly string _keysPath = XDCrypt.KeysPath;
+        private readonly string _mySqlDatabase;
 
-        public SalesDatabase()
+        /// <summary>
+        /// False when no MariaDB server is configured for the tests (and none is required), so a
+        /// test of a MariaDB-only job has nothing to run on.
+        /// </summary>
+        public static bool MySqlConfigured()
+        {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER")))
+                return true;
+            Xunit.Assert.True(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_REQUIRED")), "RALNORA_TEST_MYSQL_SERVER is not set");
+            return false;
+        }
+
+        public SalesDatabase() : this(DatabaseType.SQLite)
+        {
+        }
+
+        public SalesDatabase(int type)
         {
             Directory.CreateDirectory(_folder);
             Constant.PathConfig = Constant.PathDatabase = Constant.PathLog = _folder + Path.DirectorySeparatorChar;
@@ -28,8 +47,16 @@ namespace Enterprise.Tests.Core
             IniFile.ConfigID = 1;
             IniFile.Terminal = 1;
             IniFile.CheckDatabase = IniFile.VerifyDatabase = IniFile.UsePreconfig = "OFF";
-            IniFile.DbType = DatabaseType.SQLite;
+            IniFile.DbType = type;
             IniFile.DbName = Path.Combine(_folder, "xd.db");
+            if (type == DatabaseType.MySql)
+            {
+                IniFile.DbServer = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER");
+                IniFile.DbPort = Convert.ToInt32(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PORT") ?? "3306");
+                IniFile.DbUser = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_USER") ?? "root";
+                IniFile.DbPassword = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PASSWORD") ?? string.Empty;
+                IniFile.DbName = _mySqlDatabase = "ralnora_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            }
             Localization.Language = new Languages("EN");
             // The installation's signing key of the program (none ships with the product).
             XDCrypt.KeysPath = Directory.CreateDirectory(Path.Combine(_folder, "keys")).FullName;
@@ -37,7 +64,15 @@ namespace Enterprise.Tests.Core
                 File.WriteAllText(Path.Combine(XDCrypt.KeysPath, SolroMex.DefaultXDProg + ".key"), key.ToXmlString(true));
             Db.Configure();
             Db.Connect();
-            Db.InitializeDatabase(null, true);
+            try
+            {
+                Db.InitializeDatabase(null, true);
+            }
+            catch (RalnoRa.Exceptions.MySqlServerNotRecommendedVersion)
+            {
+                GlobalVars.GlobalShownMySqlVersionCheck = true;
+                Db.InitializeDatabase(null, true);
+            }
 
             new EntityProvider(Context).Save(new Entity { KeyId = "C1", Name = "Customer", Vat = "123456789", City = "Porto" }, true);
             new ItemProvider(Context).Save(new ItemBE { KeyId = "A", Description = "Item A", RetailPrice1 = 10m, NetPrice1 = 8.13m, Tax1 = 1, GroupId = 1 }, true);
@@ -55,6 +90,8 @@ namespace Enterprise.Tests.Core
         {
             try
             {
+                if (_mySqlDatabase != null)
+                    Db.CurrentDatabase?.ExecuteCommand("DROP DATABASE IF EXISTS `" + _mySqlDatabase + "`;");
                 Db.CurrentDatabase?.Close();
             }
             finally

@@ -65,6 +65,63 @@ namespace RalnoRa.GC.Core.Presenter
             set { _updatePendding = value; }
         }
 
+        /// <summary>The tasks, reminders, resources and dependencies the current user may view, in one data set.</summary>
+        public override List<Data.UserTasksDataSet> GetEntityList(bool LoadFullData = false)
+        {
+            var dataSet = new Data.UserTasksDataSet();
+            new Data.UserTasksDataSetTableAdapters.ResourcesTableAdapter().Fill(dataSet.Resources);
+            var tasks = new Data.UserTasksDataSetTableAdapters.TasksTableAdapter();
+            tasks.Fill(dataSet.Tasks);
+            tasks.FillReminders(dataSet.TasksReminders);
+            new Data.UserTasksDataSetTableAdapters.TaskDependenciesTableAdapter().Fill(dataSet.TaskDependencies);
+            return new List<Data.UserTasksDataSet> { dataSet };
+        }
+
+        public override IList GetAll(bool LoadFullData = false)
+        {
+            return GetEntityList(LoadFullData);
+        }
+
+        /// <summary>
+        /// Writes the rows added, changed and deleted in the data set (new task rows stamped with
+        /// the user) and tells the open task screens.
+        /// </summary>
+        public override bool Save(Data.UserTasksDataSet value, bool isNew)
+        {
+            foreach (DataRow row in value.Tasks.Rows)
+            {
+                if (row.RowState == DataRowState.Added || row.RowState == DataRowState.Modified)
+                {
+                    SetUserTaskProperties(row);
+                }
+            }
+            var manager = new Data.UserTasksDataSetTableAdapters.TableAdapterManager
+            {
+                ResourcesTableAdapter = new Data.UserTasksDataSetTableAdapters.ResourcesTableAdapter(),
+                TaskDependenciesTableAdapter = new Data.UserTasksDataSetTableAdapters.TaskDependenciesTableAdapter(),
+                TasksTableAdapter = new Data.UserTasksDataSetTableAdapters.TasksTableAdapter()
+            };
+            manager.UpdateAll(value);
+            UserTasksSynchronizer.OnUpdated(UserTasksRefreshType.AllTables);
+            return true;
+        }
+
+        public override bool Save(object value, bool isNew)
+        {
+            return Save((Data.UserTasksDataSet)value, isNew);
+        }
+
+        /// <summary>Writes the rows the caller deleted from the data set.</summary>
+        public override bool Delete(Data.UserTasksDataSet value)
+        {
+            return Save(value, false);
+        }
+
+        public override bool Delete(object value)
+        {
+            return Delete((Data.UserTasksDataSet)value);
+        }
+
         public void FillProviderResources()
         {
             _provider.FillProviderResources();

@@ -1,0 +1,66 @@
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.Presenter;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// The back office's user tasks, as its task screens run them through UserTasksPresenter on
+    /// MariaDB: a department and a project under it with two tasks, saved through the presenter's
+    /// data set, then listed for the user who may view the project (and for nobody else), with the
+    /// resource tree the Gantt view sums them by.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class UserTasksJobTests
+    {
+        [Fact]
+        public void TheTasksOfTheResourcesTheUserMayViewAreListed()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (new SalesDatabase(DatabaseType.MySql))
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1 };
+                var presenter = new UserTasksPresenter();
+                UserTasksDataSet tasks = presenter.GetEntityList().Single();
+
+                UserTasksDataSet.ResourcesRow department = tasks.Resources.NewResourcesRow();
+                department["Description"] = "Shop";
+                tasks.Resources.AddResourcesRow(department);
+                Assert.True(presenter.Save(tasks, true));
+                UserTasksDataSet.ResourcesRow project = tasks.Resources.NewResourcesRow();
+                project["Description"] = "Opening";
+                project.ParentId = department.Id;
+                tasks.Resources.AddResourcesRow(project);
+                presenter.Save(tasks, true);
+                new UserTaskPermissionConfigProvider().Save(new[]
+                {
+                    new UserTaskPermissionConfig { UserId = 1, TaskResourceId = project.Id, Permission = UserTaskPermission.View | UserTaskPermission.EditTasks }
+                });
+                foreach (string subject in new[] { "Paint", "Stock shelves" })
+                {
+                    var task = new UserTask { ResourceId = project.Id, Subject = subject, AssignTo = 1, StartTime = new System.DateTime(2026, 3, 2, 9, 0, 0), EndTime = new System.DateTime(2026, 3, 4, 18, 0, 0) };
+                    tasks.Tasks.AddTasksRow(task.Update(tasks.Tasks.NewTasksRow()));
+                }
+                presenter.Save(tasks, true);
+
+                presenter.FillProviderResources();
+                var listed = presenter.GetTasks();
+                Assert.Equal(new[] { "Paint", "Stock shelves" }, listed.Select(x => x.Subject).OrderBy(x => x));
+                Assert.All(listed, x => Assert.Equal(1, x.CreateUser));
+                Assert.Equal(new[] { department.Id, project.Id }, presenter.GetChildResourcesIds(department.Id));
+                Assert.Equal(department.Id, presenter.GetResourceDepartmentId(project.Id));
+                Assert.Equal(project.Id, presenter.GetResourceProjectId(project.Id));
+
+                SystemSettings.CurrentUser = new UserBE { Id = 2 };
+                Assert.Empty(presenter.GetTasks());
+            }
+        }
+    }
+}
