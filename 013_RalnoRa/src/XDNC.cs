@@ -840,6 +840,30 @@ namespace RalnoRa
             /// Relação derivada do uso de pagamento partilhado
             /// </summary>
             SharedPayment = 23,
+            Close = 24,
+            Consume = 25,
+            Conversion_Nota_Credito = 26,
+            CreateCounterpoint = 27,
+            CreditNoteClosure = 28,
+            Delivery = 29,
+            Document = 30,
+            Generate = 31,
+            INVOICING_REVERSING = 32,
+            LoyaltyCard = 33,
+            OrderToPurchaseInvoice = 34,
+            PointsUsed = 35,
+            REVERSING_INVOICING = 36,
+            Related = 37,
+            Retification = 38,
+            ReversalKeyOrImpactKey = 39,
+            SalesDocument = 40,
+            Single = 41,
+            Transfer = 42,
+            Voucher = 43,
+            Unspecified = Unknown,
+            Reference = ReferenceOrigin,
+            DocumentSharedPaymentToDocument = SharedPayment,
+            SalesDocumentToItemContract = ItemContract
         }
 
         /// <summary>

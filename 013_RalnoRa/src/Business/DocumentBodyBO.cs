@@ -319,6 +319,15 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
+        /// The open lines of a table (TmpDocumentsTables) and the header totals they make.
+        /// </summary>
+        public void GetHeaderAndBodysFromTable(int table, int documentTypeId, int serieId, ref DocumentHeaderBE docHeader, out List<DocumentBodyBE> docBodys,
+            List<DocumentBodyBE> listCashMovements = null, List<DocumentBodyBE> bodysToPrintInKitchen = null)
+        {
+            GetHeaderAndBodysFromTable(table, documentTypeId, serieId, ref docHeader, out docBodys, "TmpDocumentsTables", listCashMovements, bodysToPrintInKitchen);
+        }
+
+        /// <summary>
         /// Clears from the terminal's order the lines that already belong to a numbered document
         /// (left there when the program stopped while the document was being closed).
         /// </summary>

@@ -28,7 +28,11 @@ public enum AgtDocumentType
     /// Documento cancelado
     /// </summary>
     [EnumMember(Value = "A")]
-    Cancelled
+    Cancelled,
+    Invoice = Normal,
+    CreditNote = Normal,
+    Canceled = Cancelled,
+    CanceledDocuments = Cancelled
 }
 
 #endregion;

@@ -24,6 +24,10 @@ namespace RalnoRa.Entities
         NormalComponent = 28,
         Print = 29,
         Submit = 30,
-        OutCredit = 31
+        OutCredit = 31,
+        Pizza = 6,
+        SetMenu = Menu,
+        PartialMenu = MenuChild,
+        PartialPizzaMenu = 7
     }
 }

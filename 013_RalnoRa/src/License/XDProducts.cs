@@ -40,6 +40,23 @@ namespace RalnoRa.License
         XDHOTWEB,
         XDRESTS,
         XDRESTT,
-        XDSPA
+        XDSPA,
+        CarCenter,
+        Dining,
+        Imago,
+        Paribus,
+        PEOPLE,
+        POS,
+        RalnoRaRestaurant,
+        REST,
+        Restaurant,
+        Retail,
+        XDEmpty,
+        XDMobile,
+        XDPortal,
+        XDPOSDisco,
+        XDRest,
+        xdSportPortal,
+        XREST_TAXI
     }
 }

@@ -15,6 +15,17 @@ namespace RalnoRa.License
         START,
         Small,
         StartShop,
+        Basic,
+        CLOUD,
+        Enterprise,
+        LC,
+        Pro,
+        PRO_LIC,
+        RestaurantLine,
+        Restrauration_Profissionais,
+        Startup,
+        Vehicles,
+        XDStartupBasic,
         XDExpired = 999999999
     }
 }

@@ -114,6 +114,13 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(46937)]
 		CloseUser = 5,
 		[EnumDisplayName(46938)]
-		OpenSession = 6
+		OpenSession = 6,
+		All = 7,
+		Today = 8,
+		Yesterday = 9,
+		UserOnly = 10,
+		UserAndDate = 11,
+		AccountAndDate = 12,
+		BySessionId = 13
 	}
 }

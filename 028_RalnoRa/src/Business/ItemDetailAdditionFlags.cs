@@ -26,6 +26,14 @@ namespace RalnoRa.Business
         IsAttributeItem = 1024,
         /// <summary>A weighed item is not read from the scale.</summary>
         NotUseScales = 2048,
-        None = none
+        None = none,
+        AllowMerge = 4096,
+        AllowTimeUpdate = 8192,
+        AskUserToChooseCombo = 16384,
+        ExecuteCollections = 32768,
+        HasTaxIncludedPrices = 65536,
+        RecalculateTotalsOnItemAdded = 131072,
+        RefreshGuiOnCalculateSuccess = 262144,
+        UseNewAdditionRequestObserver = 524288
     }
 }

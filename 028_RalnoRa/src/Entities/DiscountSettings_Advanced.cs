@@ -34,6 +34,26 @@ namespace RalnoRa.Entities
 			/// Amount units of OfferedItemKeyId are offered on a new line.
 			/// </summary>
 			QuantityOfferNewItem,
+			NONE,
+			USE_DEFAULT,
+			SpecialOffers,
+			OfferVoucherWithLowerThreshold,
+			OfferVoucherWithHigherThreshold,
+			GeneratedClientReward,
+			GeneratedVolumeGift,
+			OfferTotalLine,
+			OfferPercentageLine,
+			CALCULATED_DISCOUNT = DiscountPercentage,
+			CALCULATED_VALUE = DiscountAmount,
+			VOUCHER_VALUE = VoucherAmount,
+			VOUCHER_PERCENT = VoucherPercentage,
+			Percentage = DiscountPercentage,
+			Percent = DiscountPercentage,
+			Amount = DiscountAmount,
+			Fixed = DiscountAmount,
+			Free = QuantityOffer,
+			OfferVoucherFixedAmount = VoucherAmount,
+			OfferVoucherPercentualPrice = VoucherPercentage
 		}
 
 		public AdvancedDiscountSettings()

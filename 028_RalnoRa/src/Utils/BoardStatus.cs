@@ -16,6 +16,27 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30147)]
 		SubTotal, 
 		[EnumDisplayName(30148)]
-		Activated
+		Activated,
+		Disabled,
+		StandBy,
+		Dirty,
+		InPreferences,
+		Finalized,
+		Free = NeverOpened,
+		FREE = NeverOpened,
+		Freetable = NeverOpened,
+		Available = NeverOpened,
+		None = NeverOpened,
+		Open = WithMovement,
+		OPEN = WithMovement,
+		Busy = WithMovement,
+		Occupied = WithMovement,
+		WithSales = WithMovement,
+		WithConsumption = WithMovement,
+		Paid = Closed,
+		Partial = SubTotal,
+		Subtotal = SubTotal,
+		Scont = SubTotal,
+		ACTION = Activated
 	}
 }

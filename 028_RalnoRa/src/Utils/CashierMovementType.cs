@@ -20,6 +20,22 @@ namespace RalnoRa.Utils
 		Closing = 6,
 		Conference = 7,
 		SessionOpen = 8,
-		Receipt = 9
+		Receipt = 9,
+		Declaracao = 10,
+		BusinessInAccount = 11,
+		Abertura = Opening,
+		Deposito = Inlet,
+		Deposit = Inlet,
+		ManualDeposit = Inlet,
+		Add = Inlet,
+		CashierMovementValueIn = Inlet,
+		CashierMovementSupply = Inlet,
+		Withdrawal = Outlet,
+		ManualWithdrawal = Outlet,
+		CashierMovementValueOut = Outlet,
+		CashierMovementWithdraw = Depletion,
+		CashierMovementPosSales = sales,
+		AccountClosing = Closing,
+		Reconferencia = Conference
 	}
 }

@@ -13,6 +13,13 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (30275)]
 		ALTERDOC = 1,
 		[EnumDisplayName (30276)]
-		ALTERDOCPAYMENT = 2
+		ALTERDOCPAYMENT = 2,
+		None = ANULADOC,
+		Delete = ANULADOC,
+		CancelDocument = ANULADOC,
+		EditInvoice = ALTERDOC,
+		ReEdit = ALTERDOC,
+		EditPayments = ALTERDOCPAYMENT,
+		ChangePaymentMethod = ALTERDOCPAYMENT
 	}
 }

@@ -10,6 +10,15 @@ namespace RalnoRa.Utils
 	{
 		NotMovement = 0,
 		InMovement = 1,
-		OutMovement = 2
+		OutMovement = 2,
+		EmployeeEntry = 3,
+		EmployeeExit = 4,
+		Login = 5,
+		Normal = NotMovement,
+		Enter = InMovement,
+		Apontar = InMovement,
+		CheckedIn = InMovement,
+		DesApontar = OutMovement,
+		CheckedOut = OutMovement
 	}
 }

@@ -13,7 +13,22 @@ namespace RalnoRa.Business.SIBS
         Declined,
         ErrorUnspecified,
         ErrorInvalidData,
-        CancelledByUs
+        CancelledByUs,
+        Partial,
+        ExpiredMomentForOperations,
+        MonetaryValueLessThanPermitted,
+        OK = Success,
+        Accepted = Success,
+        TimeOutError = Timeout,
+        TimedOut = Timeout,
+        MbWayRejected = Declined,
+        Canceled = CancelledByUs,
+        CanceledByUser = CancelledByUs,
+        Error = ErrorUnspecified,
+        Failure = ErrorUnspecified,
+        CommunicationError = ErrorUnspecified,
+        NullResponse = ErrorUnspecified,
+        InvalidPhoneNumber = ErrorInvalidData
     }
     public interface ISIBSPaymentManager
     {

@@ -17,8 +17,7 @@ using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Constant;
 using static RalnoRa.Utils.GlobalVars;
-using Localization = RalnoRa.Utils.Localization.Language;
-using static RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
 using XRest.LR_Entity.InvoiceGeneration;
 using XRest.LR_Entity;
@@ -149,7 +148,7 @@ namespace XRest.LR_Business.InvoiceGeneration
 			}
 
 			if (_invoiceProperties.PaymentTypeBE == null)
-				throw new Exception(Localization.Translate(2064));
+				throw new Exception(Language.Translate(2064));
 
 			var xdProgram = SolroMex.XDProgram;
 			switch (xdProgram)
@@ -166,7 +165,7 @@ namespace XRest.LR_Business.InvoiceGeneration
 						{
 							if (!_invoiceProperties.PrePaymentConsumption)
 							{
-								throw new Exception(Localization.Translate(6020)
+								throw new Exception(Language.Translate(6020)
 									+ "\n" + lockedCardsBe.Description);
 							}
 						}
@@ -174,8 +173,8 @@ namespace XRest.LR_Business.InvoiceGeneration
 						var res = new InvoiceValidationResult()
 						{
 							MessageSeverity = MessageImage.Stop,
-							MessageTitle = Localization.Translate(6019),
-							Message = Localization.Translate(6020)
+							MessageTitle = Language.Translate(6019),
+							Message = Language.Translate(6020)
 								+ "\n" + lockedCardsBe.Description,
 						};
 						ExitWithResult(res);
@@ -196,7 +195,7 @@ namespace XRest.LR_Business.InvoiceGeneration
 						{
 							MessageSeverity = MessageImage.Warning,
 							MessageTitle = ApplicationName,
-							Message = Translate(14139)
+							Message = Language.Translate(14139)
 						};
 						ExitWithResult(result);
 						return false;

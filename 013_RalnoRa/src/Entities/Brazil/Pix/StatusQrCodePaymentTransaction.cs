@@ -9,6 +9,9 @@ namespace RalnoRa.Entities.Brazil.Pix
         Paid = 1,
         Failed = 2,
         Expired = 3,
-        Canceled = 4
+        Canceled = 4,
+        TransactionPaid = Paid,
+        TransactionError = Failed,
+        Cancelled = Canceled
     }
 }
