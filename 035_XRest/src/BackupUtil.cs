@@ -3,7 +3,7 @@ using System.Security.Permissions;
 using System.Security.Principal;
 using System.IO;
 
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using Gtk;
 
 namespace XRest
@@ -14,17 +14,17 @@ namespace XRest
 	/// </summary>
 	public class BackupUtil : IDisposable
 	{
-		private static string dbPath =  XDPeople.Utils.Constant.PathServerDatabase;
+		private static string dbPath =  RalnoRa.Utils.Constant.PathServerDatabase;
 		private static string dbconfPath = Path.GetFullPath("..//..//dbconf");
 		private Window parentWindow;
 
-		public static event EventHandler<XDPeople.Utils.BackupUtilCLR.ReturnCodeArgs> BackupCompleted;	
+		public static event EventHandler<RalnoRa.Utils.BackupUtilCLR.ReturnCodeArgs> BackupCompleted;	
 
 		/// <summary>
 		/// Copying to a local first would avoid a race if the last handler unsubscribes between the
 		/// null check and the call.
 		/// </summary>
-		private static void OnSetBackupCompleted(object sender, XDPeople.Utils.BackupUtilCLR.ReturnCodeArgs args)
+		private static void OnSetBackupCompleted(object sender, RalnoRa.Utils.BackupUtilCLR.ReturnCodeArgs args)
         {
             if (BackupCompleted != null)
             {
@@ -38,7 +38,7 @@ namespace XRest
 		/// </summary>
 		public static int StartBackup(string path, Window parent, bool cenas = false)
 		{
-			XDPeople.Utils.BackupUtilCLR commandLineBackup = new XDPeople.Utils.BackupUtilCLR();
+			RalnoRa.Utils.BackupUtilCLR commandLineBackup = new RalnoRa.Utils.BackupUtilCLR();
 			commandLineBackup.StartBackupInForeground(path);
             return 0;
 		}

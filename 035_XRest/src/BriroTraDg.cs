@@ -52,8 +52,8 @@ namespace XRest
             // Paths are relative to the working directory, two levels up into the shared images
             // folder; icon images live under the folder named by _iconPath, and the tray icon file
             // under the one in _skinsPath.
-            _skinsPath = Path.GetFullPath(".." + Path.DirectorySeparatorChar + ".." + Path.DirectorySeparatorChar + "images" + Path.DirectorySeparatorChar + "common" + Path.DirectorySeparatorChar + "icon");
-            _iconPath = Path.GetFullPath(".." + Path.DirectorySeparatorChar + ".." + Path.DirectorySeparatorChar + "images" + Path.DirectorySeparatorChar + "skins" + Path.DirectorySeparatorChar + "Base" + Path.DirectorySeparatorChar + "system" + Path.DirectorySeparatorChar + "controls");
+            _skinsPath = System.IO.Path.GetFullPath(".." + System.IO.Path.DirectorySeparatorChar + ".." + System.IO.Path.DirectorySeparatorChar + "images" + System.IO.Path.DirectorySeparatorChar + "common" + System.IO.Path.DirectorySeparatorChar + "icon");
+            _iconPath = System.IO.Path.GetFullPath(".." + System.IO.Path.DirectorySeparatorChar + ".." + System.IO.Path.DirectorySeparatorChar + "images" + System.IO.Path.DirectorySeparatorChar + "skins" + System.IO.Path.DirectorySeparatorChar + "Base" + System.IO.Path.DirectorySeparatorChar + "system" + System.IO.Path.DirectorySeparatorChar + "controls");
             IniFile.Load(); // Load Ini File 
             // An empty server database path falls back to the local database path, which is the
             // first-run case.
@@ -80,12 +80,12 @@ namespace XRest
                     // to a general error text.
                     if (res >= 0)
                     {
-                        MessageDialog d = new MessageDialog(null, DialogFlags.Modal, MessageType.Error,
+                        MessageDialog d = new MessageDialog(null, DialogFlags.Modal, Gtk.MessageType.Error,
                             ButtonsType.Close, Localization.Language.Translate(res));
                     }
                     else
                     {
-                        MessageDialog d = new MessageDialog(null, DialogFlags.Modal, MessageType.Error,
+                        MessageDialog d = new MessageDialog(null, DialogFlags.Modal, Gtk.MessageType.Error,
                             ButtonsType.Close, Localization.Language.Translate(20197));
                     }                 
                     // Stops the main loop and returns before any widget is built, so the fields
@@ -267,7 +267,7 @@ namespace XRest
                               HeightRequest = ViewUtils.scaleHeight(40)
                           };            
             add.Clicked += HandleClicked1;
-            var img1 = new Image(new Pixbuf(_iconPath + Path.DirectorySeparatorChar + "add.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32), true));
+            var img1 = new Image(new Pixbuf(_iconPath + System.IO.Path.DirectorySeparatorChar + "add.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32), true));
             add.Add(img1);
             vfm.Put(add, ViewUtils.scale(20), ViewUtils.scaleHeight(350));
             // BOTÃO DELETE
@@ -276,7 +276,7 @@ namespace XRest
                               WidthRequest = ViewUtils.scale(40),
                               HeightRequest = ViewUtils.scaleHeight(40)
                           };            
-            var img2 = new Image(new Pixbuf(_iconPath + Path.DirectorySeparatorChar + "delete_r.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32), true));
+            var img2 = new Image(new Pixbuf(_iconPath + System.IO.Path.DirectorySeparatorChar + "delete_r.png", ViewUtils.scale(32), ViewUtils.scaleHeight(32), true));
             del.Add(img2);
             del.Clicked += HandleClicked2;
             vfm.Put(del, ViewUtils.scale(70), ViewUtils.scaleHeight(350));
@@ -315,7 +315,7 @@ namespace XRest
             _ckSun.Visible = false;
 
             // TRAYICON
-            _trayIcon = new StatusIcon(new Pixbuf(_skinsPath + Path.DirectorySeparatorChar + "xdrest.ico")) {Visible = true};
+            _trayIcon = new StatusIcon(new Pixbuf(_skinsPath + System.IO.Path.DirectorySeparatorChar + "xdrest.ico")) {Visible = true};
             _trayIcon.PopupMenu += OnTrayIconPopup;
             _trayIcon.Tooltip = "XDRest";
             // Loading comes last because it fills _list, which must already exist.
@@ -390,15 +390,15 @@ namespace XRest
                         switch (_cbInterval.Active)
                         {
                             case 0: // Segundos
-                                item = new TimedScriptBE(_txScript.Text, interval, TimedScriptBE.FrequencyType.Second);
+                                item = new TimedScriptBE(_txScript.Text, interval, TimedScriptBE.FrequencyType.Seconds);
                                 break;
                             case 1: // Minutos
-                                item = new TimedScriptBE(_txScript.Text, interval, TimedScriptBE.FrequencyType.Minute);
+                                item = new TimedScriptBE(_txScript.Text, interval, TimedScriptBE.FrequencyType.Minutes);
                                 break;
                             // Any index other than 0 or 1, including -1 when nothing is chosen, is
                             // treated as hours.
                             default: //Horas
-                                item = new TimedScriptBE(_txScript.Text, interval, TimedScriptBE.FrequencyType.Hour);
+                                item = new TimedScriptBE(_txScript.Text, interval, TimedScriptBE.FrequencyType.Hours);
                                 break;
                         }
                         _list.Add(item);
@@ -497,13 +497,13 @@ namespace XRest
                                 switch (unit)
                                 {
                                     case 0: // Segundos
-                                        item = new TimedScriptBE(path, interval, TimedScriptBE.FrequencyType.Second);
+                                        item = new TimedScriptBE(path, interval, TimedScriptBE.FrequencyType.Seconds);
                                         break;
                                     case 1: // Minutos
-                                        item = new TimedScriptBE(path, interval, TimedScriptBE.FrequencyType.Minute);
+                                        item = new TimedScriptBE(path, interval, TimedScriptBE.FrequencyType.Minutes);
                                         break;
                                     default: //Horas
-                                        item = new TimedScriptBE(path, interval, TimedScriptBE.FrequencyType.Hour);
+                                        item = new TimedScriptBE(path, interval, TimedScriptBE.FrequencyType.Hours);
                                         break;
                                 }
                                 _list.Add(item);
@@ -540,7 +540,7 @@ namespace XRest
                 // by character position, so this only round-trips where that format is two-digit
                 // hours, a separator, and two-digit minutes.
                 writer.WriteElementString("time", ts.RunAtTime.ToShortTimeString());
-                if (ts.Type == TimedScriptBE.RunType.RunOnDays)
+                if (ts.Type == TimedScriptBE.RunType.SpecificDays)
                 {
                     writer.WriteElementString("mon", ts.RunOnDay[0].ToString());
                     writer.WriteElementString("tue", ts.RunOnDay[1].ToString());
@@ -568,7 +568,7 @@ namespace XRest
                              TransientFor = this
                          };
             // The chooser opens in the scripts folder two levels above the working directory.
-            fd.SetCurrentFolder(Path.GetFullPath(".." + Path.DirectorySeparatorChar + ".." + Path.DirectorySeparatorChar + "scripts"));
+            fd.SetCurrentFolder(System.IO.Path.GetFullPath(".." + System.IO.Path.DirectorySeparatorChar + ".." + System.IO.Path.DirectorySeparatorChar + "scripts"));
             if (fd.Run() == (int) ResponseType.Accept) _txScript.Text = fd.Filename;
             fd.Destroy();
         }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
 
 
 using Gtk;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace XRest
 {

@@ -1,9 +1,9 @@
 using System;
 using Gtk;
 using System.IO;
-using XDPeople.Entities;
-using XDPeople.Utils.Localization;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Utils;
 
 namespace XRest
 {
@@ -64,7 +64,7 @@ namespace XRest
 			frequency=new Label();
 			// Keeps only the text after the last separator; with no separator, LastIndexOf gives
 			// -1 and the whole path is shown.
-			scriptName.Text=item.Path.Substring(item.Path.LastIndexOf(Path.DirectorySeparatorChar)+1);
+			scriptName.Text=item.Path.Substring(item.Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar)+1);
 			scriptName.WidthRequest=ViewUtils.scale(125);
 			scriptName.HeightRequest=ViewUtils.scaleHeight(60);
 			scriptName.Xalign=0;
@@ -72,7 +72,7 @@ namespace XRest
 			frequency.HeightRequest=ViewUtils.scaleHeight(60);
 			frequency.Xalign=0;
 
-			if (item.Type == TimedScriptBE.RunType.At) 
+			if (item.Type == TimedScriptBE.RunType.SpecificDays) 
 			{
 				// Minutes below 10 get a leading zero, so 9:05 shows as "9:05" rather than "9:5";
 				// hours are never padded.
@@ -92,19 +92,19 @@ namespace XRest
 
 			// Only hour, minute and second units set the text; any other unit leaves the frequency
 			// label empty.
-			if (item.Type == TimedScriptBE.RunType.Every)
+			if (item.Type == TimedScriptBE.RunType.TimeSpan)
 			{
 				switch (item.FrequencyUnits)
 				{
-				case TimedScriptBE.FrequencyUnit.Hour:
+				case TimedScriptBE.FrequencyType.Hours:
 					frequency.Text = Language.Translate(15057) + "\n" + item.Frequency.ToString() + " " + Language.Translate(15051);
 					break;
 					
-				case TimedScriptBE.FrequencyUnit.Minute:
+				case TimedScriptBE.FrequencyType.Minutes:
 					frequency.Text = Language.Translate(15057) + "\n" + item.Frequency.ToString() + " " + Language.Translate(15052);
 					break;
 					
-				case TimedScriptBE.FrequencyUnit.Second:
+				case TimedScriptBE.FrequencyType.Seconds:
 					frequency.Text = Language.Translate(15057) + "\n" + item.Frequency.ToString() + " " + Language.Translate(15053);
 					break;
 				}

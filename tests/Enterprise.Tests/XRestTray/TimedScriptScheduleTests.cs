@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Enterprise.Tests.Core;
+using Gtk;
+using RalnoRa.Utils;
+using XRest;
+using Xunit;
+
+namespace Enterprise.Tests.XRestTray
+{
+    [Collection(CoreSettingsCollection.Name)]
+    public class TimedScriptScheduleTests
+    {
+        /// <summary>
+        /// The tray tool's job on a database of its own: a script added in the Config window as
+        /// "repeatedly, every 60 seconds" is written to config.xml and run at once by the core
+        /// (TimedScriptBE through ScriptHost.StartForTray); deleting it leaves config.xml empty.
+        /// </summary>
+        [Fact]
+        public void ScriptAddedInConfigWindowIsSavedRunAndRemoved()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            string root = Path.Combine(Path.GetTempPath(), "xrest-tray-" + Guid.NewGuid().ToString("N"));
+            using (new SalesDatabase())
+            {
+                try
+                {
+                    IniFile.Save(); // the tool reads the test database from cfg/xd.ini
+                    string bin = Directory.CreateDirectory(Path.Combine(root, "bin", "debug")).FullName;
+                    Application.Init();
+                    foreach (string icon in new[] { "skins/Base/system/controls/add.png", "skins/Base/system/controls/delete_r.png", "common/icon/xdrest.ico" })
+                    {
+                        string file = Path.Combine(root, "images", icon);
+                        Directory.CreateDirectory(Path.GetDirectoryName(file));
+                        new Gdk.Pixbuf(Gdk.Colorspace.Rgb, true, 8, 32, 32).Save(file, "png");
+                    }
+                    string marker = Path.Combine(root, "ran.txt");
+                    string script = Path.Combine(Directory.CreateDirectory(Path.Combine(root, "scripts")).FullName, "mark.cs");
+                    File.WriteAllText(script, "public class Mark { public static void Execute(ScriptHost host) { System.IO.File.AppendAllText(@\""
+                        + marker + "\", Db.CurrentDatabase.GetDataTable(\"SELECT KeyId FROM Items WHERE KeyId = 'A'\").Rows[0][0] + \";\"); } }");
+                    Directory.SetCurrentDirectory(bin);
+
+                    var window = new BriroTraDg();
+                    var form = (Fixed)window.Child;
+                    var entries = form.Children.OfType<Entry>().ToArray();
+                    var combos = form.Children.OfType<ComboBox>().ToArray();
+                    var buttons = form.Children.OfType<Button>().Where(b => !(b is CheckButton)).ToArray();
+                    entries[0].Text = script;
+                    combos[0].Active = 2;  // repeatedly
+                    entries[2].Text = "60";
+                    combos[1].Active = 0;  // seconds
+                    buttons[1].Click();
+
+                    var saved = XElement.Load(Path.Combine(bin, "config.xml")).Elements("script").Single();
+                    Assert.Equal("2", saved.Element("type").Value);
+                    Assert.Equal(script, saved.Element("path").Value);
+                    Assert.Equal("0", saved.Element("frequencyunit").Value);
+                    Assert.Equal("60", saved.Element("frequency").Value);
+                    for (int i = 0; i < 600 && !File.Exists(marker); i++)
+                        Thread.Sleep(100);
+                    Assert.Equal("A;", File.ReadAllText(marker));
+
+                    buttons[2].Click();
+                    Assert.Empty(XElement.Load(Path.Combine(bin, "config.xml")).Elements("script"));
+                    window.Destroy();
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(root, true);
+                }
+            }
+        }
+    }
+}
