@@ -195,7 +195,7 @@ namespace XRest
         public static MacEmployeeKeyboardWT OpenNumericKeyboard(string keyboardText, Gtk.Window parent)
         {
             Gtk.Window winPai = parent;
-            MacEmployeeKeyboardWT numericKeyboard = new MacEmployeeKeyboardWT(winPai, keyboardText, parcial: false);
+            MacEmployeeKeyboardWT numericKeyboard = new MacEmployeeKeyboardWT(winPai, keyboardText);
             numericKeyboard.FocusOutEvent += delegate
             {
                 numericKeyboard.Destroy();

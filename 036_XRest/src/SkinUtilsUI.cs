@@ -480,4 +480,13 @@ namespace XRest
 
 		#endregion
 	}
+
+	/// <summary>The skin's label font as a call on the label: <c>label.SetLabelFont(true, FontSize.H2)</c>.</summary>
+	public static class LabelFontExtensions
+	{
+		public static void SetLabelFont(this Gtk.Label lbl, bool bold = false, SkinUtilsUI.Font.FontSize fontSize = SkinUtilsUI.Font.FontSize.Paragraph1)
+		{
+			SkinUtilsUI.Font.SetLabelFont(lbl, bold, fontSize);
+		}
+	}
 }

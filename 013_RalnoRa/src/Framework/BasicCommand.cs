@@ -4,9 +4,9 @@ namespace RalnoRa.Framework
 {
     /// <summary>
     /// A command without parameter: an operation a device offers to the screens (show its settings,
-    /// start, stop, cancel).
+    /// start, stop, cancel), also as the command of a POS screen's button.
     /// </summary>
-    public class BasicCommand
+    public class BasicCommand : System.Windows.Input.ICommand
     {
         private readonly Action _action;
         private readonly Func<bool> _canExecute;
@@ -32,6 +32,18 @@ namespace RalnoRa.Framework
             {
                 _action();
             }
+        }
+
+        bool System.Windows.Input.ICommand.CanExecute(object parameter)
+        {
+            return CanExecute();
+        }
+
+        /// <summary>Never raised: whether the command can run is asked each time.</summary>
+        event EventHandler System.Windows.Input.ICommand.CanExecuteChanged
+        {
+            add { }
+            remove { }
         }
     }
 }

@@ -24,16 +24,50 @@ namespace RalnoRa.Utils
         /// <summary>Largest side of a thumbnail, in pixels.</summary>
         public const int ThumbnailSize = 128;
 
-        /// <summary>A horizontal measure for the screen in use.</summary>
-        public static int scale(int value)
+        /// <summary>How much wider the screen in use is than the base one (0 when it is the base width).</summary>
+        public static double scaleSizeWidth
+        {
+            get { return (double)ScreenWidth / BaseWidth - 1; }
+        }
+
+        /// <summary>How much taller the screen in use is than the base one (0 when it is the base height).</summary>
+        public static double scaleSizeHeight
+        {
+            get { return (double)ScreenHeight / BaseHeight - 1; }
+        }
+
+        /// <summary>A horizontal measure for the screen in use (also as <c>value.scale()</c>).</summary>
+        public static int scale(this int value)
         {
             return (int)Math.Round(value * (double)ScreenWidth / BaseWidth);
         }
 
         /// <summary>A vertical measure for the screen in use.</summary>
-        public static int scaleHeight(int value)
+        public static int scaleHeight(this int value)
         {
             return (int)Math.Round(value * (double)ScreenHeight / BaseHeight);
+        }
+
+        public static int Scale(this int value)
+        {
+            return scale(value);
+        }
+
+        public static int ScaleHeight(this int value)
+        {
+            return scaleHeight(value);
+        }
+
+        /// <summary>A horizontal measure of the screen in use back in base (1024 wide) pixels.</summary>
+        public static int scaleBase(int value)
+        {
+            return (int)Math.Round(value * (double)BaseWidth / ScreenWidth);
+        }
+
+        /// <summary>A vertical measure of the screen in use back in base (768 high) pixels.</summary>
+        public static int scaleBaseHeight(int value)
+        {
+            return (int)Math.Round(value * (double)BaseHeight / ScreenHeight);
         }
 
         /// <summary>

@@ -31,6 +31,12 @@ namespace DalnoTo
 			
 		}
 		
+		// Constructor without a modification handler, the columns given one by one ("Header,Source[,align[,width]]")
+		public DataGridList(List<T> documentList, params String[] columns)
+			: this(documentList, columns, null)
+		{
+		}
+
 		// Get the Document List
 		public List<T> DocumentList
 		{
@@ -193,6 +199,34 @@ namespace DalnoTo
 		}
 		
 
+		public void SetColumnsResizable(bool resizable)
+		{
+			foreach (TableColumn dc in dataGridColumns)
+				dc.TVColumn.Resizable = resizable;
+		}
+
+		public void SetDataGridLines(TreeViewGridLines lines)
+		{
+			this.TreeView.EnableGridLines = lines;
+		}
+
+		// Every row as high as this many lines of the cells' font
+		public void SetTextFixedHeight(int lines)
+		{
+			foreach (TableColumn dc in dataGridColumns)
+				dc.CellRend.FixedHeightFromFont = lines;
+		}
+
+		// Long texts wrap at this width (in pixels)
+		public void SetTextWrapMeasures(int width, Pango.WrapMode mode)
+		{
+			foreach (TableColumn dc in dataGridColumns)
+			{
+				dc.CellRend.WrapWidth = width;
+				dc.CellRend.WrapMode = mode;
+			}
+		}
+
 		public void SetScrollBarPolicy(PolicyType horizontal, PolicyType vertical)
 		{
 			Sw.SetPolicy(horizontal, vertical);
@@ -307,6 +341,12 @@ namespace DalnoTo
 			return DocumentList[SelectedRow];
 		}
 		
+		// The document of a row, or the default when there is no such row
+		public T GetDocumentFromIndex(int index)
+		{
+			return index >= 0 && index < documentList.Count ? documentList[index] : default(T);
+		}
+
 		// Modify an document to the DataList
 		public void ModifySelectedDocument(T document)
 		{

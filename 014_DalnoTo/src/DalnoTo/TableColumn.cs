@@ -112,6 +112,16 @@ namespace DalnoTo
 			add { focusReceived += value; }
 			remove { focusReceived -= value; }
 		}
+
+		TreeCellDataFunc cellRendererFunc;
+
+		/// <summary>
+		/// Runs for each cell of the column as it is drawn (after its text is set), to change how it looks.
+		/// </summary>
+		public event TreeCellDataFunc OnCellRendererFunc {
+			add { cellRendererFunc += value; }
+			remove { cellRendererFunc -= value; }
+		}
 		
 		/// <summary>
 		/// Gets the control column.
@@ -337,6 +347,8 @@ namespace DalnoTo
 			tVColumn.PackStart(cellRend, true);
 			// The renderer's text comes from model column index, which is also the sort key.
 			tVColumn.AddAttribute(cellRend,"text",index); 
+			// Handlers of OnCellRendererFunc run after the text is set, for each cell drawn.
+			tVColumn.SetCellDataFunc(cellRend, (column, cell, model, iter) => cellRendererFunc?.Invoke(column, cell, model, iter));
 		
 			tVColumn.Reorderable = true;
 			tVColumn.SortIndicator = false;

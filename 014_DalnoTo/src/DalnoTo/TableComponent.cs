@@ -12,7 +12,7 @@ namespace DalnoTo
 {
 	public class TableComponent : VBox
 	{
-		TreeView treeView;				// Data view
+		TreeViewXD treeView;			// Data view
 		ScrolledWindow sw;				// Scrolled area to contain the data view
 		public EventHandler ModificationDoneEvent;
 		
@@ -79,7 +79,7 @@ namespace DalnoTo
 		public TableComponent()
 			:base(false, 4)
 		{
-			treeView = new TreeView();
+			treeView = new TreeViewXD();
 			treeView.SearchColumn = -1;
 			treeView.AddEvents((int)EventMask.AllEventsMask);
 			treeView.ModifyCursor(new Gdk.Color(0, 255, 0), new Gdk.Color(0, 0, 255));
@@ -99,7 +99,7 @@ namespace DalnoTo
 		/// <summary>
 		/// Gets the embedded treeview
 		/// </summary>
-		public TreeView TreeView
+		public TreeViewXD TreeView
 		{
 			get { return treeView; }
 		}
@@ -1196,6 +1196,42 @@ namespace DalnoTo
 				dt.Rows.Add(aux);
 			}
 			return dt;
+		}
+	
+		/// <summary>
+		/// The grid column of the cursor, or -1.
+		/// </summary>
+		public int SelectedColumn
+		{
+			get
+			{
+				TreeViewColumn c;
+				TreePath p;
+				treeView.GetCursor(out p, out c);
+				return ColunaIndex(c);
+			}
+		}
+
+		/// <summary>
+		/// Shows the expanders of rows that hold child rows.
+		/// </summary>
+		public bool BrowsableChilds
+		{
+			get { return treeView.ShowExpanders; }
+			set { treeView.ShowExpanders = value; }
+		}
+
+		public void ExpandCollapse()
+		{
+			if (treeView.GetRowExpanded(new TreePath(SelectedRow.ToString())))
+				treeView.CollapseRow(new TreePath(SelectedRow.ToString()));
+			else
+				treeView.ExpandRow(new TreePath(SelectedRow.ToString()), false);
+		}
+
+		public void Expand()
+		{
+			treeView.ExpandRow(new TreePath(SelectedRow.ToString()), false);
 		}
 	}
 

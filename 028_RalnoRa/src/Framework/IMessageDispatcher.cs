@@ -94,7 +94,20 @@ namespace RalnoRa.Framework
         Critical,
         Question,
         /// <summary>The same image as Critical.</summary>
-        Stop = Critical
+        Stop = Critical,
+        // The names the POS screens (036) use for the same four images.
+        Info = Information,
+        INFO = Information,
+        Success = Information,
+        Ok = Information,
+        Exclamation = Warning,
+        warning = Warning,
+        Alert = Warning,
+        InvalidInformation = Warning,
+        Error = Critical,
+        ERROR = Critical,
+        Erro = Critical,
+        Ask = Question
     }
 
     /// <summary>
@@ -106,6 +119,7 @@ namespace RalnoRa.Framework
 	/// </summary>
 	public enum MessageButton{
 		OK = 0,
+		Ok = OK,
 		OKCancel = 1,
 		YesNoCancel = 3,
 		YesNo = 4
@@ -130,6 +144,8 @@ namespace RalnoRa.Framework
 	/// Values 3 to 5 are unused, so Yes is 6 and No is 7.
 	/// </summary>
 	public enum MessageResult{
+		/// <summary>Not answered yet: the POS's message windows wait while the result is this.</summary>
+		NoResponse = -1,
 		None = 0,
 		OK = 1,
 		Cancel = 2,

@@ -1,6 +1,6 @@
 using Gtk;
 
-namespace XRest
+namespace DalnoTo
 {
 	public class TreeViewXD : TreeView
 	{
