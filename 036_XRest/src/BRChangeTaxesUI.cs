@@ -7,29 +7,21 @@ using RalnoRa.GC.Widgets.CustomControls;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
-using RalnoRa.Converter;
 
 using RalnoRa.Data;
 
 using RalnoRa.GC.Widgets.Dialogs;
-using RalnoRa.Utils.Controllers;
 using RalnoRa.Utils.Printing;
 using System.IO.Ports;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Types;
 
 using System.Linq;
-using RalnoRa.Utils.PrintSystem;
 
 
-using RalnoRa.License.POS;
 
-using MacKernel;
 
 using System.Collections.Concurrent;
 
-using RalnoRa.Data.Updater.Brazil;
-using Tools;
 using RalnoRa.License;
 
 

@@ -7,31 +7,23 @@ using RalnoRa.GC.Widgets.CustomControls;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
-using RalnoRa.Converter;
 using System.Collections.Generic;
 
 using RalnoRa.Data;
 
 using RalnoRa.GC.Widgets.Dialogs;
-using RalnoRa.Utils.Controllers;
 using RalnoRa.Utils.Printing;
 using System.IO;
 using System.IO.Ports;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Types;
 
-using RalnoRa.Utils.PrintSystem;
 using PrintSystem = RalnoRa.Utils.PrintSystem.XCPrintSystem;
 
 
 using System.Diagnostics;
-using RalnoRa.License.POS;
 
-using RalnoRa.Data.Updater.Brazil;
-using Tools;
 using RalnoRa.License;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Data.Brazil;
 
 namespace XRest
 {

@@ -5,12 +5,7 @@ using Gtk;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
-using RalnoRa.Business.Common.Imaging;
 using RalnoRa.Business.Brazil;
-using RalnoRa.Entities.Kernel;
-using RalnoRa.Utils.FileUtils;
-using RalnoRa.Utils.FileUtils.Zip;
-using RalnoRa.Business.Common.FormManagerEngine;
 using RalnoRa.Entities;
 
 namespace XRest

@@ -11,8 +11,6 @@ namespace XRest
 	using static RalnoRa.Utils.Localization;
 	using RalnoRa.Utils;
 	using RalnoRa.License;
-	using RalnoRa.Gtk.Widgets.Compositions;
-	using RalnoRa.Gtk.Widgets;
 
 	public class BarcodeMaskConfigUI : CommonFormUI
 	{

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using MonoReports.Model.Enums;
-using LR_Business.Data;
-using RalnoRa.BasicModules.UI;
 using RalnoRa.BusinessAccountFlow.Authorization;
 using RalnoRa.BusinessAccountFlow.CashierSession;
 using RalnoRa.BusinessAccountFlow.Operation;
@@ -18,7 +15,6 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.PaymentFees;
 using XRest.LR_Business;
 using XRest.LR_Business.InvoiceGeneration;
 

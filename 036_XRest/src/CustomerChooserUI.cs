@@ -9,8 +9,6 @@ using RalnoRa.Business;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Must;
-using RalnoRa.Firebird;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
 using RalnoRa.License;

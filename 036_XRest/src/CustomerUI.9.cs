@@ -9,7 +9,6 @@ using Gdk;
 using Gtk;
 
 using RalnoRa;
-using RalnoRa.UI;
 using RalnoRa.Framework;
 using RalnoRa.Data;
 using RalnoRa.Entities;
@@ -20,9 +19,6 @@ using RalnoRa.Entities.Brazil;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Widgets;
 using RalnoRa.License;
-using RalnoRa.Utils.Entities;
-using RalnoRa.Entities.Portugal;
-using RalnoRa.Data.Providers.Colombia;
 
 using SysEncoding = System.Text.Encoding;
 using Encoding = System.Text.Encoding;
@@ -30,7 +26,6 @@ using View = System.Collections.IList;
 
 
 using ReportStructure = System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.List<RalnoRa.Framework.BasicColumn>>;
-using RalnoRa.UI.EventAgregator;
 
 namespace XRest
 {

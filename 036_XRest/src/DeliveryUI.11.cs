@@ -7,45 +7,15 @@ namespace XRest
 	using Gdk;
 	using FontDescription = Pango.FontDescription;
 
-	using XDctrModels;
-	using RalnoRa.Model;
 	using RalnoRa.Utils;
-	using RalnoRa.Model.Address;
-	using RalnoRa.Model.Config;
-	using RalnoRa.Model.Customer;
-	using RalnoRa.Model.Commands;
-	using RalnoRa.Model.Document;
-	using RalnoRa.Model.Location;
-	using RalnoRa.Model.Order;
-	using RalnoRa.Model.Order.Const;
-	using RalnoRa.Model.Order.Product;
-	using RalnoRa.Model.Coupon;
 
 	using static RalnoRa.Utils.Localization;
-	using RalnoRa.Logging;
 
-	using RalnoRa.Commons.Order;
-	using RalnoRa.Model.Order.Batch;
-	using RalnoRa.Model.Service;
-	using RalnoRa.Commons.Timing;
 	using RalnoRa.PosDevices;
-	using RalnoRa.Invoking;
-	using RalnoRa.Commons;
 	using System.Net.NetworkInformation;
-	using XRest.BusinessLogic;
 	using ICSharpCode.SharpZipLib.Core;
-	using RalnoRa.Model.Estimated;
 	using Newtonsoft.Json;
-	using RalnoRa.Model.Order.Payment;
 	using MessagingToolkit.QRCode.Codec;
-	using RalnoRa.Model.Document.Nfe;
-	using RalnoRa.PosDevices.Util;
-	using RalnoRa.Remote;
-	using RalnoRa.Invoicing;
-	using static RalnoRa.Invoicing.NFCFeFactory;
-	using RalnoRa.Commons.Printing;
-	using RalnoRa.Model.Order.Invoice;
-	using RalnoRa.Commons.CompanySecondary;
 #endregion namespaces
 
 	public partial class DeliveryUI : Gtk.Dialog, IIcBoxListener

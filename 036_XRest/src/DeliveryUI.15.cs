@@ -319,11 +319,11 @@ namespace XRest
             buttonBack.Name = "TabFinalizationBtnT5Cancel";
             buttonBack.WidthRequest = ViewUtils.scale(buttonWidth);
             // Going back clears the screen and the current delivery status before returning to the
-            // topic tab, so nothing from this order stays behind for the next one.
+            // order list, so nothing from this order stays behind for the next one.
             buttonBack.Clicked += (XDctrButtonWT button) =>
             {
                 ClearFieldsT5();
-                ChangeTab(RalnoRa.POS.PointOfSaleTabs.AltatiaTabs.Topic);
+                ChangeTab(Tabs.LIST);
             };
             buttonBack.LabelBackground = new Gdk.Color(0xce, 0x62, 0x00);
             

@@ -286,7 +286,7 @@ namespace XRest
 					{
 						salesDocumentProvider.SendToCheckingAccount(
 							curHeader,
-							CheckingAccountType.Normal,
+							CheckingAccountType.Debit,
 							curHeader.DocumentTypeDescriptionHolder + " " + curHeader.SerieId + "/" + curHeader.Number,
 							senderEntity,
 							true);

@@ -11,27 +11,16 @@ using RalnoRa.BusinessAccountFlow.CashierSession;
 using RalnoRa.BusinessAccountFlow.Operation;
 using RalnoRa.BusinessAccountFlow.Operator;
 using RalnoRa.Business;
-using RalnoRa.Clients.ConsumerForce.DataObjects.Responses;
-using RalnoRa.Clients.IfoodSDKNet;
-using RalnoRa.Clients.IfoodSDKNet.Models;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.NFCe;
 using RalnoRa.PosDevices;
 using RalnoRa.Service;
-using RalnoRa.Tef.Api;
 using RalnoRa.Utils;
 using Function = RalnoRa.Utils.Function;
 using DocumentType = RalnoRa.Entities.DocumentType;
 using Label = Gtk.Label;
-using RalnoRa.Localization.IfoodSDKNet;
-using RalnoRa.Mediator.Core;
-using RalnoRa.Mediator.Contracts;
-using RalnoRa.DeliveryUI.Messages;
-using RalnoRa.DeliveryUI.Handlers;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.DeliveryUI.Services;
 
 namespace XRest
 {

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using RalnoRa.Entities;
-using RalnoRa.Managers;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.PosDevices;
 using Action = System.Action;
-using RalnoRa.Utils.Hub;
-using RalnoRa.XModuleFramework;
 
 namespace XRest
 {

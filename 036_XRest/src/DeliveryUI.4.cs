@@ -6,13 +6,10 @@ using System.Drawing;
 using System.Linq;
 using Gdk;
 using Gtk;
-using RalnoRa.Database;
 using RalnoRa.Entities;
-using RalnoRa.Logging;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Monitors;
 using Color = Gdk.Color;
 using Key = RalnoRa.Utils.Localization.Key;
 

@@ -456,7 +456,7 @@ namespace XRest
                     Description = body.ItemDescription,
                     QuantityDecimal = body.Quantity,
                     LineDiscount = Convert.ToDecimal(body.Discount),
-                    Type = GetDeliveryItemTypeFromBody(body),
+                    Type = DeliveryItemManager.GetDeliveryItemType(body),
                     Status = GetProductStatus(true),
                     StatusDh = GetProductStatusDh(true),
                     OrderNumber = body.SortNumber,
@@ -466,37 +466,6 @@ namespace XRest
                 });
             }
             return deliveryItemList;
-        }
-
-        private string GetDeliveryItemTypeFromBody(DocumentBodyBE body)
-        {
-            var itemType = (ItemType)body.ItemType;
-
-            // Types not listed, such as set-menu parts or pizza parts, come back as "[P]".
-            var deliveryItemType = "[P]";
-
-            switch (itemType)
-            {
-                case ItemType.Product:
-                    deliveryItemType = "[P]";
-                    break;
-                case ItemType.Complement:
-                    deliveryItemType = "[C]";
-                    break;
-                case ItemType.Menu:
-                    deliveryItemType = "[M]";
-                    break;
-                case ItemType.ProductFamilyPizza:
-                    deliveryItemType = "[PZ]";
-                    break;
-                case ItemType.TypedObservation:
-                    deliveryItemType = "[O]";
-                    break;
-                case ItemType.FractionatedDetail:
-                    deliveryItemType = "[F]";
-                    break;
-            }
-            return deliveryItemType;
         }
 
         private void GroupNegativeBodyQuantitiesList(ref List<DocumentBodyBE> newlistProducts)

@@ -22,6 +22,31 @@ namespace XRest
 {
 	public partial class DeliveryUI : Gtk.Dialog, IIcBoxListener
 	{
+		/// <summary>
+		/// The pages of tabMain: page 0 is an empty page kept before the client tab.
+		/// </summary>
+		private enum DeliveryUITabs
+		{
+			Hidden = 0,
+			Client = 1,
+			Order = 2,
+			Payment = 3,
+			Orderlist = 4,
+			Finalization = 5
+		}
+
+		/// <summary>
+		/// The tabs as ChangeTab counts them (from the client tab).
+		/// </summary>
+		private static class Tabs
+		{
+			public const int CLIENT = 0;
+			public const int ORDER = 1;
+			public const int PAYMENT = 2;
+			public const int LIST = 3;
+			public const int FINALIZATION = 4;
+		}
+
 		#region DeliveryNotifications
 
 		private Gtk.EventBox _eventBoxNotificationAnimation;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using RalnoRa.Gtk.Utils;
-using RalnoRa.GtkUI.Util;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Strings;
 using RalnoRa.Entities;
 
 namespace XRest

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Dynamic;
 using System.Linq;
-using DalsaDex;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using Gtk;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Model;
 using RalnoRa.Business;
 
 namespace XRest

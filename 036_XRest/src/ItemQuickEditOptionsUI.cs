@@ -8,10 +8,8 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Modules.I18N;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Provider;
 using XRest.UI_Forms.ColumnsSettings;
 
 namespace XRest

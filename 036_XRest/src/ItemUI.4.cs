@@ -15,8 +15,6 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using XRest.UI_Forms;
 using XRest.UI_Forms.ColumnsSettings;
-using XDctrNumbersWTHandlers;
-using XDutils.Forms;
 
 namespace XRest
 {

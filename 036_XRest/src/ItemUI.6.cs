@@ -6,7 +6,6 @@ namespace XRest
 	using Gdk;
 	using Gtk;
 	using NLog;
-	using Utils;
 	using RalnoRa;
 	using RalnoRa.Business;
 	using RalnoRa.Business.Brazil.FiscalTables;

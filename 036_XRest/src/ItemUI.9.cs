@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using RalnoRa;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.UI;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;

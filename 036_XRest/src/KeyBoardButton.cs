@@ -118,4 +118,13 @@ namespace XRest
 		}
 		
 	}
+
+	/// <summary>
+	/// Font sizes of the keyboard keys by kind (KeyBoardButton(int fontSize)): number keys are
+	/// drawn as large as the other number pads draw theirs.
+	/// </summary>
+	public enum KeyBoardButtonType
+	{
+		TYPE_NUMBER = 30
+	}
 }

@@ -1,7 +1,6 @@
 using XRest;
 using Gtk;
 using System.ComponentModel.Composition;
-using RalnoRa.Plugins.MBReferenceServiceCustomized;
 
 namespace XRest
 {

@@ -3,7 +3,6 @@ using Gdk;
 using Gtk;
 using RalnoRa.Framework;
 using RalnoRa.GC.Widgets.Search.Entity;
-using RalnoRa.Messages.ViewModel.UpdateManager;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;

@@ -10,7 +10,6 @@ using RalnoRa.Business.Brazil.PediZap;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.PediZap;
 using RalnoRa.Exceptions;
-using RalnoRa.Extensions.GC;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

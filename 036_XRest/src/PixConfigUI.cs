@@ -6,7 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using RalnoRa.Data;
 using RalnoRa.Entities.Brazil.Pix;
 using RalnoRa.Utils;
-using RalnoRa.Widgets;
 
 using Color = Gdk.Color;
 

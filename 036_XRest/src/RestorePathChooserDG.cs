@@ -1,8 +1,6 @@
 using System;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Backup.Utils;
-using RalnoRa.Utils.BackupUtilCLR;
 using static RalnoRa.Utils.Localization;
 
 namespace XRest

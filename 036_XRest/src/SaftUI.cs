@@ -11,9 +11,6 @@ using System.Text;
 using Mono.Data.Sqlite;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.PaymentTypes;
-using RalnoRa.Entities.UtilStockPrintingTemplate;
-using RalnoRa.Business.PaymentMethods;
 using RalnoRa.Business;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
@@ -22,11 +19,8 @@ using Gtk;
 using NLog;
 using Utils = RalnoRa.Utils;
 using RalnoRa.Framework;
-using DanfeSharp;
-using RalnoRa.Utils.ExportImport;
 using RalnoRa.Business.SAFT.SAFTMZ;
 using XRest.Util;
-using RalnoRa.Business.SAFT.SAFTAO;
 using System.Text.RegularExpressions;
 
 namespace XRest

@@ -4,7 +4,6 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using System.Linq;
-using RalnoRa.Utils.Interface;
 namespace XRest
 {
 	/// <summary>

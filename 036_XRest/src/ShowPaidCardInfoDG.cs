@@ -12,7 +12,6 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using System.Data;
-using static RalnoRa.Reports.Gui.Utils;
 using System.Windows;
 
 namespace XRest

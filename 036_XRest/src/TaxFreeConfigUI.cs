@@ -6,9 +6,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Events;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Permissions;
 
 namespace XRest
 {

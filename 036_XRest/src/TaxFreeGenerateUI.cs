@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using RalnoRa.Context;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.TaxFree;

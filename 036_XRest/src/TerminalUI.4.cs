@@ -12,7 +12,6 @@ using RalnoRa.PosDevices;
 using System.Drawing.Printing;
 using System.Windows.Forms;
 
-using RalnoRa.Utils.ControlDictionaryExtensionMethods;
 using RalnoRa.Data;
 using RalnoRa.License;
 

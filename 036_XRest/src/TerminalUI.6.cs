@@ -7,23 +7,13 @@ using Gtk;
 using FontDescription = Pango.FontDescription;
 using RalnoRa.Business;
 using RalnoRa.Business.SAFT;
-using RalnoRa.Components.FormsClasses;
-using RalnoRa.Components.UI.Config;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Geral;
 using RalnoRa.License;
-using RalnoRa.Model;
-using RalnoRa.Model.LocalProvider;
-using RalnoRa.Model.OracleProvider;
-using RalnoRa.Model.Provider;
-using RalnoRa.UI;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using Constant = RalnoRa.Utils.Constant;
 using Function = RalnoRa.Utils.Function;
-using RalnoRa.Utils.EInvoice;
-using RalnoRa.Business.GeneralAccounting;
 
 namespace XRest {
   public partial class TerminalUI : Gtk.Window {

@@ -9,7 +9,6 @@ using RalnoRa.GC.Reports;
 using Autofac;
 using RalnoRa.ViewModel;
 using XRest.UI_Forms;
-using static RalnoRa.BusinessAccountFlow.BlindClosing.BlindCashierClosing;
 
 namespace XRest
 {

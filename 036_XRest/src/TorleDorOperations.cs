@@ -1,4 +1,3 @@
-using MonoReports.Model.BEs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +13,6 @@ using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
-using XRest.Util.MobileKasa;
 using XRest.Util.MobileOrders;
 
 namespace XRest

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using RalnoRa.Entities;
 using RalnoRa.GC.Entity.DataProviders;
 using RalnoRa.Utils;
-using XRest.XDPeopleGC;
 
 namespace XRest
 {

@@ -6,7 +6,6 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.UserManagement;
 
 namespace XRest
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Language;
 using RalnoRa.Entities;
 using System.IO.Ports;
 using static RalnoRa.Utils.Localization;

@@ -4,7 +4,6 @@ using Pango;
 using RalnoRa.Data;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using static RalnoRa.Utils.Constants;
 using static RalnoRa.Utils.Localization.Language;
 
 namespace XRest

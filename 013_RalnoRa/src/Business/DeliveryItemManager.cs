@@ -45,7 +45,7 @@ namespace RalnoRa.Business
         /// <summary>
         /// The row's type as the delivery screen writes it from a line ("[P]" for a plain item).
         /// </summary>
-        private static string GetDeliveryItemType(DocumentBodyBE body)
+        public static string GetDeliveryItemType(DocumentBodyBE body)
         {
             switch ((RalnoRa.Utils.ItemType)body.ItemType)
             {

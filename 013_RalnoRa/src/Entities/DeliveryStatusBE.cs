@@ -86,5 +86,15 @@ namespace RalnoRa.Entities
         public string DeliveryDateText { get; set; }
         public string TotalValueText { get; set; }
         public bool IsSelectedDH { get; set; }
+
+        /// <summary>
+        /// The header discount as a percentage of the subtotal, while the order is edited.
+        /// </summary>
+        public decimal DiscountPercentageValue { get; set; }
+
+        /// <summary>
+        /// The number the order is known by: the platform's display id, or the terminal's order number.
+        /// </summary>
+        public string OrderId => string.IsNullOrEmpty(ExternalOrderDisplayId) ? DocOrderNumber.ToString() : ExternalOrderDisplayId;
     }
 }

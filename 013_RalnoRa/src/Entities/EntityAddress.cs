@@ -32,6 +32,7 @@ namespace RalnoRa.Entities
             DeliveryRegionId = entity.DeliveryRegionId;
             Latitude = entity.Latitude;
             Longitude = entity.Longitude;
+            PrimaryAddress = true;
         }
 
         public int Id { get; set; }
@@ -52,6 +53,11 @@ namespace RalnoRa.Entities
         public string Latitude { get; set; }
         public string Longitude { get; set; }
         public bool DefaultShipmentAddress { get; set; }
+
+        /// <summary>
+        /// The entity's main address (kept on the entity itself), as opposed to its other addresses.
+        /// </summary>
+        public bool PrimaryAddress { get; set; }
 
         /// <summary>
         /// The street, the same value as AddressLine1.

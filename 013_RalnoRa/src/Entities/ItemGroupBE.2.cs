@@ -24,6 +24,11 @@ namespace RalnoRa.Entities
         public bool Inactive { get; set; }
 
         /// <summary>
+        /// The group's key as menu lines name it (FAMI_KeyId): its Id as text.
+        /// </summary>
+        public string KeyId => Id.ToString();
+
+        /// <summary>
         /// Whether sales of the group's items may be refunded to tourists (tax free).
         /// </summary>
         public TaxFreeClassification TaxFreeClassification { get; set; }

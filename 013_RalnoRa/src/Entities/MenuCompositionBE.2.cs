@@ -8,5 +8,18 @@ namespace RalnoRa.Entities
         public bool IsGroupable { get; set; }
 
         public decimal OriginalRetailPrice { get; set; }
+
+        /// <summary>
+        /// The delivery screen's names of the line: its level (as a number and as text), whether
+        /// a choice is required, and the family of a family line ("G" and the family's Id for an
+        /// ItemId FAMI_Id, empty for an item line).
+        /// </summary>
+        public int ProductLineLevel => LineLevel;
+
+        public string ProductLineId => LineLevel.ToString();
+
+        public Utils.YesOrNoEnum IsMandatory => ItemRequired ? Utils.YesOrNoEnum.YES : Utils.YesOrNoEnum.NO;
+
+        public string ItemGroupId => ItemId != null && ItemId.StartsWith("FAMI_") ? "G" + ItemId.Substring(5) : string.Empty;
     }
 }

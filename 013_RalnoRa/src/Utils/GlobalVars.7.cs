@@ -350,7 +350,7 @@ namespace RalnoRa.Utils
 
         public static void LoadListItemBarcodeTypes()
         {
-            GlobalListItemBarcodeTypeBE = Enum.GetValues(typeof(BarcodeTypeEnum)).Cast<BarcodeTypeEnum>()
+            GlobalListItemBarcodeTypeBE = Enum.GetValues(typeof(BarcodeTypeEnum)).Cast<BarcodeTypeEnum>().Distinct()
                 .Select(type => new ItemBarcodeTypeBE((int)type, type.GetEnumDisplayName())).ToList();
         }
 

@@ -17,6 +17,21 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// Phrase ids of the tiles of the delivery screen's menu selection, the same phrases its pizza
+        /// and group selection show (see more, back, next, finish, select the products); the menu
+        /// line caption has a phrase of its own.
+        /// </summary>
+        public enum Key
+        {
+            LBL_PRODUCTS_DELIVERY = 20074,
+            DOWN = 20303,
+            BACK = 20304,
+            UP = 20305,
+            MENU_LINE_TABLE = 20313,
+            FINISH = 42539
+        }
+
+        /// <summary>
         /// Messages of the cash drawer (Drawer.Open). The phrase ids behind this enum and
         /// StringCodes are not known here, so their members take the values 0 up and translate to
         /// "n:TRANSLATE" until the language file holds them.

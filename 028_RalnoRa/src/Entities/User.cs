@@ -614,6 +614,16 @@ namespace RalnoRa.Entities
             return _isAdmin || (_actions != null && _actions.Contains(actionKey));
         }
 
+        /// <summary>
+        /// A delivery man without the delivery screen's operations: the screen shows him only the
+        /// orders to take out and deliver.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsDeliveryManOnly()
+        {
+            return DeliveryMan && !CheckActionPermission("xdpos_operations_delivery");
+        }
+
         [Browsable(false)]
         public bool CheckActionPermission(XConfigDocumentsTypesBE document, DocAction action)
         {

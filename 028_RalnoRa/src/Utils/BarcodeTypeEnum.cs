@@ -14,7 +14,14 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (14415)]
         Total=3,
 		[EnumDisplayName (4188)]
-        Attributes=4
+        Attributes=4,
+
+		// The delivery screen's names of the same kinds of barcode: a plain code, one with the
+		// price in it, one with the weight, one with the total.
+		BarcodeTypeUnitary = Normal,
+		BarcodeTypeUnitaryValued = Value,
+		BarcodeTypeWeight = Quantity,
+		BarcodeTypeWeightValued = Total
     }
    
 }

@@ -228,7 +228,14 @@ namespace RalnoRa.Utils
 		AUTOPLU,
 		DELIVERY,
 		DIGITAL_MENU,
-		ONLINE_PLATFORM
+		ONLINE_PLATFORM,
+
+		// The names the POS's screens use: the item navigation, the extra PLU pages, and the
+		// delivery screen's groups.
+		Default = FAMIX,
+		AdditionalPLU = AUTOPLU,
+		ShowOnFastFood = DELIVERY,
+		MENUBIG = DELIVERY
 	}
 
 	/// <summary>
@@ -378,6 +385,17 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(38303)] FamilyDefined,
 		[EnumDisplayName(38304)] Yes,
 		[EnumDisplayName(38305)] No
+	}
+
+	/// <summary>
+	/// Where an item is offered on the delivery screen (ItemBE.VisibleOnDelivery): on every order,
+	/// on delivery orders, or not at all.
+	/// </summary>
+	public enum ItemVisibilityDelivery
+	{
+		Ambos = 0,
+		Delivery = 1,
+		None = 2
 	}	
 
 	[TypeConverter(typeof(EnumTypeConverter))]

@@ -1,4 +1,3 @@
-using MonoReports.Model.Utils;
 using System;
 using RalnoRa.Utils;
 using XRest.ViewModel.Brazil;

@@ -9,7 +9,6 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
-using XRest.Backups;
 
 namespace XRest.UI_Forms.UpdateWizards
 {

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using RalnoRa.Business;
-using RalnoRa.Data.DAO;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Entities.XDSoba;
 using RalnoRa.Entities.XDSoba.Dto;
-using RalnoRa.Utils.Observer.Payment;
 
 namespace XRest.Util.XDSoba
 {

@@ -22,6 +22,13 @@ namespace RalnoRa.Business.Brazil.AnotaAi
 		[EnumDisplayName("Requisição de cancelamento")]
 		REQUESTTOCANCELORDER = 6,
 		[EnumDisplayName("Desconhecido")]
-		UNKNOWN = 7
+		UNKNOWN = 7,
+		[EnumDisplayName("Tempo esgotado")]
+		Timeout = 8,
+
+		// The delivery screen's names of the same states.
+		WaitingConfirmation = INANALYSIS,
+		Canceled = CANCELLED,
+		CancellationRequested = REQUESTTOCANCELORDER
 	}
 }

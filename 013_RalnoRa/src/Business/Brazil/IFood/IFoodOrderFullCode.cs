@@ -26,6 +26,13 @@ namespace RalnoRa.Business.Brazil.IFood
 		// Delivery returned to origin
 		DELIVERY_RETURNED_TO_ORIGIN,
 		// Pickup code received and is valid
-		DELIVERY_PICKUP_CODE_VALIDATION_SUCCESS
+		DELIVERY_PICKUP_CODE_VALIDATION_SUCCESS,
+		// The merchant accepted the customer's cancellation request
+		CANCELLATION_ACCEPTING,
+		// The merchant rejected the order
+		ORDER_REJECTED,
+		// The order is scheduled for later
+		ORDER_TO_BE_POSTPONED,
+		ORDER_DELIVERED = CONCLUDED
 	}
 }

@@ -3,7 +3,9 @@ using RalnoRa.Utils;
 namespace RalnoRa.Business.Brazil.OpenDelivery
 {
 	/// <summary>
-	/// Members have no explicit values, so their order fixes their numbers.
+	/// The events of the Open Delivery protocol, then the states the delivery screens add (timed out,
+	/// rejected...). Members have no explicit values, so their order fixes their numbers; the names
+	/// after Unknown are other names of earlier members.
 	/// </summary>
 	public enum OpenDeliveryOrderEvents
 	{
@@ -30,6 +32,23 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
 		[EnumDisplayName("Reembolsado")]
 		REFUNDED,
 		[EnumDisplayName("Falha no reembolso")]
-		REFUND_FAILED
+		REFUND_FAILED,
+		[EnumDisplayName("Tempo esgotado")]
+		TIMEDOUT,
+		[EnumDisplayName("Rejeitado")]
+		REJECTED,
+		[EnumDisplayName("Aceite")]
+		TAKEN,
+		[EnumDisplayName("Provável duplicado")]
+		PROBABLE_DUPLICATE,
+		[EnumDisplayName("Desconhecido")]
+		Unknown,
+
+		// The delivery screens name an order waiting for acceptance "placed".
+		PLACED = CREATED,
+		PLACED_NEW = CREATED,
+		Created = CREATED,
+		Confirmed = CONFIRMED,
+		Cancelled = CANCELLED
 	}
 }

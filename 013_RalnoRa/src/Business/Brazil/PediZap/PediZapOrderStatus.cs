@@ -29,5 +29,14 @@ namespace RalnoRa.Business.Brazil.PediZap
 		Finalizado = 6,
 		[EnumDisplayName("Carrinho")]
 		Carrinho = 7,
+		[EnumDisplayName("Rejeitado")]
+		Rejected = 8,
+
+		// The delivery screen's names of the same states: an open order waits for acceptance.
+		Wait = Aberto,
+		Accepted = Confirmado,
+		Cancel = Cancelado,
+		CancelFromError = Cancelamento,
+		Delivered = Finalizado
 	}
 }
