@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Model
 {
@@ -57,7 +57,7 @@ namespace RalnoRa.GC.Reports.Model
         {
             SetupParams();
 
-            _columns = Extensions.GetColumns(typeof(AverageConsumptionByHeadData));
+            _columns = typeof(AverageConsumptionByHeadData).GetColumns();
         }
 
         void SetupParams()

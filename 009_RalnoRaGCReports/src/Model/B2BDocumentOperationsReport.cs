@@ -8,8 +8,7 @@ using RalnoRa.Entities.B2B;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Providers;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Model
 {
@@ -188,7 +187,7 @@ namespace RalnoRa.GC.Reports.Model
         public B2BDocumentOperationsReport()
         {
             SetupParameters();
-            _columns = Extensions.GetColumns(typeof(B2BDocumentOperationsReportData));
+            _columns = typeof(B2BDocumentOperationsReportData).GetColumns();
         }
 
         private void SetupParameters()

@@ -3,9 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using RalnoRa.Entities;
+using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Model
 {
@@ -64,7 +65,7 @@ namespace RalnoRa.GC.Reports.Model
 
         public BarCodeListing()
         {
-            _columns = Extensions.GetColumns(typeof(BarCodeListingData));
+            _columns = typeof(BarCodeListingData).GetColumns();
         }
 
         public override string ColumnGenerator
@@ -128,7 +129,7 @@ namespace RalnoRa.GC.Reports.Model
             }
         }
 
-        public override RalnoRa.GC.Reports.Data.ReportQuery GetQuery()
+        public override ReportQuery GetQuery()
         {
             return null;
         }

@@ -1,12 +1,9 @@
 using System;
-using RalnoRa.Components.Controls.Templates;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Documents;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Data;
-using RalnoRa.Services.DataSources.Connection;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Model
 {

@@ -17,7 +17,7 @@ using RalnoRa.GC.Reports.Interfaces;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Reports
 {

@@ -6,7 +6,7 @@ using System.Data;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Reports
 {

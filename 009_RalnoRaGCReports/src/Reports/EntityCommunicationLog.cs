@@ -7,7 +7,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Reports
 {
@@ -159,7 +159,7 @@ namespace RalnoRa.GC.Reports.Reports
             }
 
             // The checks run in order and the first matching prefix wins.
-            if (communicationDescriptor.StartsWith(nameof(RalnoRa.Entities.CheckingAccountDocument)))
+            if (communicationDescriptor.StartsWith("CheckingAccountDocument"))
             {
                 return "Documento Conta Corrente";
             }
@@ -171,11 +171,11 @@ namespace RalnoRa.GC.Reports.Reports
             {
                 return "Resumo Mensal de Parceiro";
             }
-            else if (communicationDescriptor.StartsWith(nameof(RalnoRa.Entities.CommunityBlockWarningNotification)))
+            else if (communicationDescriptor.StartsWith("CommunityBlockWarningNotification"))
             {
                 return "Aviso de Pre-Bloqueio";
             }
-            else if (communicationDescriptor.StartsWith(nameof(RalnoRa.Entities.CommunityBlockNotification)))
+            else if (communicationDescriptor.StartsWith("CommunityBlockNotification"))
             {
                 return "Aviso de Bloqueio";
             }

@@ -8,7 +8,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Reports.Reports
 {
@@ -62,38 +62,38 @@ namespace RalnoRa.GC.Reports.Reports
         public string EntityPhone4 { get; set; }
 
         [DisplayNameLocalized((int)CoreTranslationTable.Common_CellPhone1)]
-        [PhoneNumberAttribute]
+        [PhoneNumber]
         [SensitiveDataCellTemplate(typeof(Entity), nameof(Entity.MobilePhone1), nameof(EntityKeyId))]
         public string EntityMobilePhone1 { get; set; }
 
         [DisplayNameLocalized((int)CoreTranslationTable.Common_CellPhone2)]
-        [PhoneNumberAttribute]
+        [PhoneNumber]
         [SensitiveDataCellTemplate(typeof(Entity), nameof(Entity.MobilePhone2), nameof(EntityKeyId))]
         public string EntityMobilePhone2 { get; set; }
 
         [DisplayNameLocalized((int)CoreTranslationTable.Common_CellPhone3)]
-        [PhoneNumberAttribute]
+        [PhoneNumber]
         [SensitiveDataCellTemplate(typeof(Entity), "MobilePhone3", nameof(EntityKeyId))]
         public string EntityMobilePhone3 { get; set; }
 
         [MailToCellTemplate]
         [DisplayNameLocalized((int)CoreTranslationTable.Common_ContactEmail)]
         [ColumnWidth(200.0d)]
-        [EmailAddressAttribute]
+        [EmailAddress]
         [SensitiveDataCellTemplate(typeof(Entity), nameof(Entity.ContactEmail), nameof(EntityKeyId))]
         public string EntityContactEmail { get; set; }
 
         [MailToCellTemplate]
         [DisplayNameLocalized((int)CoreTranslationTable.Common_Email1)]
         [ColumnWidth(200.0d)]
-        [EmailAddressAttribute]
+        [EmailAddress]
         [SensitiveDataCellTemplate(typeof(Entity), nameof(Entity.Email1), nameof(EntityKeyId))]
         public string EntityEmail1 { get; set; }
 
         [MailToCellTemplate]
         [DisplayNameLocalized((int)CoreTranslationTable.Common_Email2)]
         [ColumnWidth(200.0d)]
-        [EmailAddressAttribute]
+        [EmailAddress]
         [SensitiveDataCellTemplate(typeof(Entity), nameof(Entity.Email2), nameof(EntityKeyId))]
         public string EntityEmail2 { get; set; }
 

@@ -33,7 +33,7 @@ namespace RalnoRa.GC.Reports.Utils
         static List<Assembly> _probeAssemblies = new List<Assembly>()
         {
             Assembly.Load("RalnoRa.GC.Reports"),
-            Assembly.Load("RalnoRa.NET"),
+            Assembly.Load("RalnoRa"),
         };
 
         /// <summary>
@@ -132,9 +132,9 @@ namespace RalnoRa.GC.Reports.Utils
                 (_assembly, t) => new { _assembly, t })
             .SelectMany(a => a.t.GetProperties(),
                 (a, p) => new { a, p })
-            .SelectMany(a => a.p.GetCustomAttributes(typeof(EntityType), inherit).Cast<EntityType>(),
+            .SelectMany(a => a.p.GetCustomAttributes(typeof(EntityTypeAttribute), inherit).Cast<EntityTypeAttribute>(),
                 (a, x) => new { a, x })
-            .Where(a => a.x.Type.Equals(type))
+            .Where(a => a.x.EntityType.Equals(type))
             .Select(a => a.a.a.t);
         }
         /// <summary>
@@ -166,9 +166,9 @@ namespace RalnoRa.GC.Reports.Utils
                 (_assembly, t) => new { _assembly, t })
             .SelectMany(a => a.t.GetProperties(),
                 (a, p) => new { a, p })
-            .SelectMany(a => a.p.GetCustomAttributes(typeof(EntityType), inherit).Cast<EntityType>(),
+            .SelectMany(a => a.p.GetCustomAttributes(typeof(EntityTypeAttribute), inherit).Cast<EntityTypeAttribute>(),
                 (a, x) => new { a, x })
-            .Where(a => a.x.Field.Equals(field))
+            .Where(a => a.x.KeyProperty.Equals(field))
             .Select(a => a.a.a.t);
         }
 

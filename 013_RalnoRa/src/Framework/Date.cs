@@ -84,6 +84,11 @@ namespace RalnoRa.Framework
             return _value.ToString("d", CultureInfo.CurrentCulture);
         }
 
+        public string ToString(string format)
+        {
+            return ToString(format, CultureInfo.CurrentCulture);
+        }
+
         public string ToString(string format, IFormatProvider formatProvider)
         {
             return _value.ToString(string.IsNullOrEmpty(format) ? "d" : format, formatProvider);

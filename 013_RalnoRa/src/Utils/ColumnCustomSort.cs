@@ -12,7 +12,8 @@ namespace RalnoRa.Utils
         {
             Default,
             StringNumber,
-            StringToIntSort
+            StringToIntSort,
+            Natural
         }
 
         public ColumnCustomSort(ColumnCustomSortMode customSort)

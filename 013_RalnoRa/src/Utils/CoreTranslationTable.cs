@@ -57,4 +57,11 @@ namespace RalnoRa.Utils
         DocumentsExistingDocumentsRelationed = 90049,
         DocumentsExistingPayments = 90050
     }
+
+    /// <summary>Text ids of the eco-tax module (same as CoreTranslationTable: no phrases shipped under them yet).</summary>
+    public enum EcoTaxTranslationTable
+    {
+        ECOTAX = 90101,
+        MODULE_NAME_NAV = 90102
+    }
 }

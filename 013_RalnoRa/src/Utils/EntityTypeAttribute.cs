@@ -9,6 +9,10 @@ namespace RalnoRa.Utils
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
     public class EntityTypeAttribute : Attribute
     {
+        public EntityTypeAttribute(Type entityType, string keyProperty) : this(entityType, keyProperty, false)
+        {
+        }
+
         public EntityTypeAttribute(Type entityType, string keyProperty, bool showLink)
         {
             EntityType = entityType;

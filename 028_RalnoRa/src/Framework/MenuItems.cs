@@ -107,6 +107,25 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// Adds a button that runs command with commandParameter (when canExecute allows it), its command registered for
+        /// the view viewId as ViewModelBase.CreateMenuButton registers its own.
+        /// </summary>
+        public MenuButton AppendMenuButton(string viewId, string key, string caption, CommandParameter commandParameter, string smallIcon, string icon,
+            Action<CommandParameter> command, Func<CommandParameter, bool> canExecute = null)
+        {
+            commandParameter.CommandId = key;
+            CommandBroker.RegisterViewCommand(viewId, new DelegateCommand<CommandParameter>(key, command, canExecute));
+            MenuButton button = new MenuButton(key, caption, key, commandParameter)
+            {
+                SmallIcon = Resources.ResourceManager.GetImage(smallIcon),
+                Icon = Resources.ResourceManager.GetImage(icon),
+            };
+            _items.Add(button);
+            _lastItem = button;
+            return button;
+        }
+
+        /// <summary>
         /// Looks only at direct children and returns the first whose Key equals groupId. Nested
         /// groups are not searched.
         /// </summary>

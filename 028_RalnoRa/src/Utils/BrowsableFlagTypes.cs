@@ -96,6 +96,7 @@ namespace RalnoRa.Utils
 		 IgnoreInForm = IgnoreInForms,
 		 VisualizarTable = Table,
 		 TableAdvanced = AdvancedListFilter,
+		 BrowsableFlagInternal = BrowsableForInternalReports,
 
 		 // Combinations.
 		 InListsAndQuicksearchesThenFormsAndFilters = InLists | InQuicksearches | InEditViews | VisibleInFilter,

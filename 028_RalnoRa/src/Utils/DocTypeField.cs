@@ -13,6 +13,7 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (37029)]
 		Id = 2,
 		[EnumDisplayName (37563)]
-		Guid = 3
+		Guid = 3,
+		HeaderIdGuid = 4
 	}
 }

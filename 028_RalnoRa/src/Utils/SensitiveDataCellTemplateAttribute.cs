@@ -11,6 +11,14 @@ namespace RalnoRa.Utils
             base(new SensitiveDataParameters(dataType, property, ignoreAsSensitive)) {
 		}
 
+        /// <summary>keyProperty names the property of the row that holds the key of the dataType object.</summary>
+        public SensitiveDataCellTemplateAttribute(Type dataType, string property, string keyProperty) : this(dataType, property)
+        {
+            KeyProperty = keyProperty;
+        }
+
+        public string KeyProperty { get; }
+
 		#region Getters / Setters
 
 		/// <summary>

@@ -7,6 +7,9 @@ namespace RalnoRa.Entities.B2B
     {
         Pending,
         Success,
-        Failed
+        Failed,
+        Done,
+        Error,
+        Queued
     }
 }

@@ -7,6 +7,9 @@ namespace RalnoRa.Entities.B2B
     {
         Transmit,
         Integrate,
-        Ignore
+        Ignore,
+        Make,
+        Update,
+        Remove
     }
 }

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace RalnoRa.GC.Reports.Model
+{
+    /// <summary>The kinds of dynamic reports (the ReportType column of table DynamicReport).</summary>
+    public enum DynamicReportType
+    {
+        Undefined,
+        Sales
+    }
+
+    /// <summary>
+    /// A report that the users write themselves, kept in table DynamicReport (its Guid, name, type and owner in columns,
+    /// the rest as JSON in ReportData). Visibility follows PermissionType: 0 everyone, 1 the owner (UserId), 2 the
+    /// groups in AssetsGroupPermissions.
+    /// </summary>
+    public abstract class DynamicReportBase
+    {
+        public string Guid { get; set; } = System.Guid.NewGuid().ToString();
+
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public int ReportType { get; set; }
+
+        public int UserId { get; set; }
+
+        public int PermissionType { get; set; }
+    }
+
+    /// <summary>A dynamic report: its SQL, the columns it gives and the parameters the SQL names.</summary>
+    public class DynamicReportData : DynamicReportBase, ICloneable
+    {
+        public ReportQuery Query { get; set; } = new ReportQuery();
+
+        public List<DynamicReportField> Fields { get; set; } = new List<DynamicReportField>();
+
+        public List<DynamicReportParameter> Parameters { get; set; } = new List<DynamicReportParameter>();
+
+        /// <summary>The connection the query runs on; empty for the current database.</summary>
+        public string DataAccess { get; set; }
+
+        /// <summary>The POS lists the report among its own.</summary>
+        public bool ShowInPos { get; set; }
+
+        public object Clone()
+        {
+            var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+            return JsonConvert.DeserializeObject(JsonConvert.SerializeObject(this, settings), GetType(), settings);
+        }
+    }
+
+    /// <summary>A column of a dynamic report.</summary>
+    public class DynamicReportField
+    {
+        public string Name { get; set; }
+
+        public string Caption { get; set; }
+
+        /// <summary>The type of the column's values; null takes the type the query gives.</summary>
+        public Type FieldType { get; set; }
+
+        /// <summary>The entity whose key the column holds, if any.</summary>
+        public Type EntityType { get; set; }
+
+        /// <summary>The display format of the values.</summary>
+        public string Formatting { get; set; }
+    }
+
+    /// <summary>A parameter of a dynamic report's SQL (Name is its placeholder, e.g. "@p_from").</summary>
+    public class DynamicReportParameter
+    {
+        public string Name { get; set; }
+
+        public string Caption { get; set; }
+
+        public Type ParameterType { get; set; } = typeof(string);
+
+        /// <summary>The entity whose key the parameter takes, if any.</summary>
+        public Type EntityType { get; set; }
+
+        public ParamDefaultValue DefaultValueType { get; set; }
+
+        public object DefaultValue { get; set; }
+
+        /// <summary>The report parameter the user fills in for this one.</summary>
+        public ReportParameter GetReportParameter()
+        {
+            var parameter = (ReportParameter)Activator.CreateInstance(typeof(ReportParameter<>).MakeGenericType(ParameterType ?? typeof(string)));
+            parameter.Name = Name;
+            parameter.Caption = string.IsNullOrEmpty(Caption) ? Name : Caption;
+            parameter.ParamHolder = Name;
+            if (DefaultValue != null)
+                parameter.SetParameterValue(DefaultValue, false);
+            return parameter;
+        }
+    }
+}

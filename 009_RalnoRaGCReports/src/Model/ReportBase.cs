@@ -1,0 +1,104 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Data;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Data;
+using RalnoRa.Utils.Printing;
+
+namespace RalnoRa.GC.Reports.Model
+{
+    /// <summary>
+    /// A report: its parameters (ParameterGroups), its query (GetQuery, run with the parameters by
+    /// ReportDataProvider.ExecuteQuery on the current database), the rows it makes of the query's table (Values, of
+    /// ValuesType) and their columns. Refresh runs it and raises ReportRefreshed.
+    /// </summary>
+    public abstract class ReportBase : INotifyPropertyChanged
+    {
+        /// <summary>Raised by Refresh once the values are read.</summary>
+        public EventHandler ReportRefreshed;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public List<ReportParameterGroup> ParameterGroups { get; set; } = new List<ReportParameterGroup>();
+
+        public abstract string Name { get; }
+
+        public virtual string Title => Name;
+
+        public virtual string Description => null;
+
+        /// <summary>Identifies the report in saved settings; by default the report type's GUID.</summary>
+        public virtual string ReportGuid => GetType().GUID.ToString();
+
+        public abstract IList Values { get; }
+
+        public abstract Type ValuesType { get; }
+
+        /// <summary>The grid columns; by default those of ValuesType.</summary>
+        public virtual ObservableCollection<Column> Columns => ValuesType?.GetColumns();
+
+        /// <summary>The rows of the last run as a table (reports whose rows are tables fill it).</summary>
+        public DataTable ValuesTable { get; set; }
+
+        /// <summary>The columns are made from ValuesType when the grid is shown.</summary>
+        public bool AutoGenerate { get; set; }
+
+        public virtual string ColumnGenerator => null;
+
+        public virtual object SelectedItem { get; set; }
+
+        public virtual object ReportSummaryData => null;
+
+        public virtual string ReportSummaryDataURI => null;
+
+        public virtual string ReportSummaryDataTemplate => null;
+
+        /// <summary>Variables the layouts of the report can print beside its rows.</summary>
+        public virtual Dictionary<string, string> ExtraReportVars => null;
+
+        public virtual bool HasMenuOptions => false;
+
+        public virtual MenuGroup GetMenuOptions(string viewId)
+        {
+            return null;
+        }
+
+        /// <summary>Descriptors of the detail rows of each value, when the layout shows them under it.</summary>
+        public virtual ObservableCollection<DetailDescriptor> BindingDetailDescriptor => null;
+
+        public virtual bool HasGenericReport => false;
+
+        public virtual GenericReport GetGenericReport()
+        {
+            return null;
+        }
+
+        /// <summary>Orders Values by the column sort of Columns, as the grid shows them.</summary>
+        public virtual void SortValues()
+        {
+        }
+
+        /// <summary>Runs the query with the parameters on the current database and takes its rows as the values.</summary>
+        public virtual void Refresh()
+        {
+            DataTable data = ReportDataProvider.GetInstance().ExecuteQuery(GetQuery(), ParameterGroups);
+            if (data != null)
+                SetValues(GetValuesFromDataTable(data));
+            ReportRefreshed?.Invoke(this, EventArgs.Empty);
+        }
+
+        public abstract ReportQuery GetQuery();
+
+        public abstract IList GetValuesFromDataTable(DataTable data);
+
+        public abstract void SetValues(IList values);
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

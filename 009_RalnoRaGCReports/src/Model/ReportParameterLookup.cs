@@ -1,0 +1,42 @@
+using System;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Utils;
+
+namespace RalnoRa.GC.Reports.Model
+{
+    /// <summary>
+    /// A report parameter that holds the key of an entity, found through the lookup registered for TEntity in
+    /// Services.EntityLookupService (an IEntityLookup&lt;TEntity, TKey&gt;).
+    /// </summary>
+    public class ReportParameterLookup<TKey, TEntity> : ReportParameter<TKey>
+    {
+        public ReportParameterLookup()
+        {
+            ViewType = ParameterViewType.Lookup;
+        }
+
+        /// <summary>The description of the entity of the key, as its lookup gives it.</summary>
+        public string EntityDescription { get; private set; }
+
+        public override string ValueHolder => string.IsNullOrEmpty(EntityDescription) ? base.ValueHolder : EntityDescription;
+
+        /// <summary>
+        /// Lets the user find the entity from searchString (the lookup's search screen over parent) and takes its key;
+        /// with notify, SelectionChanged is raised. Returns the entity found, or null.
+        /// </summary>
+        public object FindEntity(object parent, bool notify, string searchString)
+        {
+            var lookup = Services.EntityLookupService.GetService(typeof(TEntity)) as IEntityLookup<TEntity, TKey>;
+            if (lookup == null)
+                return null;
+            TEntity entity = lookup.Find(parent, searchString, out TKey key, out string description);
+            if (entity == null)
+                return null;
+            EntityDescription = description;
+            SetParameterValue(key, true);
+            if (notify)
+                SelectionChanged?.Invoke(this, EventArgs.Empty);
+            return entity;
+        }
+    }
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.Reports
+{
+    /// <summary>
+    /// The back office's reports (009) on a MariaDB database the program creates, with documents of its own: the
+    /// report's parameters set as the parameter screens set them, Refresh runs its query with them as SQL parameters
+    /// and its rows come back. Needs RALNORA_TEST_MYSQL_* as DatabaseCreationTests does.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class GcReportsTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ralnora-reports-" + Guid.NewGuid().ToString("N"));
+        private readonly string[] _paths = { Constant.PathConfig, Constant.PathDatabase, Constant.PathLog };
+        private readonly UserBE _user = SystemSettings.CurrentUser;
+        private string _database;
+
+        public GcReportsTests()
+        {
+            Directory.CreateDirectory(_folder);
+            Constant.PathConfig = Constant.PathDatabase = Constant.PathLog = _folder + Path.DirectorySeparatorChar;
+            IniFile.LoadDefaultValues();
+            IniFile.ConfigID = 1;
+            IniFile.Terminal = 1;
+            IniFile.CheckDatabase = IniFile.VerifyDatabase = IniFile.UsePreconfig = "OFF";
+            Localization.Language = new Languages("EN");
+            // The administrator is logged in, as in the back office.
+            SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+        }
+
+        private bool CreateMySqlDatabase()
+        {
+            string server = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER");
+            if (string.IsNullOrEmpty(server))
+            {
+                Assert.True(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_REQUIRED")), "RALNORA_TEST_MYSQL_SERVER is not set");
+                return false;
+            }
+            _database = "ralnora_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            IniFile.DbType = DatabaseType.MySql;
+            IniFile.DbServer = server;
+            IniFile.DbPort = Convert.ToInt32(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PORT") ?? "3306");
+            IniFile.DbUser = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_USER") ?? "root";
+            IniFile.DbPassword = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PASSWORD") ?? string.Empty;
+            IniFile.DbName = _database;
+            Db.Configure();
+            Assert.Equal(0, Db.Connect());
+            try
+            {
+                Db.InitializeDatabase(null, true);
+            }
+            catch (RalnoRa.Exceptions.MySqlServerNotRecommendedVersion)
+            {
+                GlobalVars.GlobalShownMySqlVersionCheck = true;
+                Db.InitializeDatabase(null, true);
+            }
+            return true;
+        }
+
+        private static void AddDocument(int typeId, DateTime date, int people, decimal total, decimal net)
+        {
+            var db = Db.CurrentDatabase;
+            db.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, NumberPersons, Total, TotalNetAmount) " +
+                              "VALUES (@guid, @type, 1, @number, @date, @date, @people, @total, @net);",
+                new System.Data.IDbDataParameter[]
+                {
+                    db.CreateParameter("@guid", Guid.NewGuid().ToString()), db.CreateParameter("@type", typeId), db.CreateParameter("@number", (int)(date.Ticks % 100000)),
+                    db.CreateParameter("@date", date), db.CreateParameter("@people", people), db.CreateParameter("@total", total), db.CreateParameter("@net", net)
+                });
+        }
+
+        /// <summary>
+        /// Sales add their guests and totals to their month, returns take them off, a header without guests counts
+        /// one, cash-in documents (CAS) go to TotalCashier only, and the year chosen in the list decides the months.
+        /// </summary>
+        [Fact]
+        public void AverageConsumptionByHeadSumsGuestsAndTotalsPerMonthOfTheChosenYear()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Db.CurrentDatabase.ExecuteCommand(
+                "INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES " +
+                "(901, 'TS', 'Sale', 0, 1, 'FT'), (902, 'TR', 'Return', 0, 2, 'NC'), (903, 'TC', 'Cash in', 0, 1, 'CAS'), (904, 'TP', 'Purchase', 1, 1, 'FT');");
+            int year = DateTime.Now.Year - 1;
+            AddDocument(901, new DateTime(year, 3, 10, 12, 0, 0), 2, 30m, 24.39m);
+            AddDocument(901, new DateTime(year, 3, 20, 20, 0, 0), 0, 10m, 8.13m);
+            AddDocument(902, new DateTime(year, 3, 21, 13, 0, 0), 1, 5m, 4.07m);
+            AddDocument(903, new DateTime(year, 3, 22, 9, 0, 0), 1, 7m, 7m);
+            AddDocument(904, new DateTime(year, 3, 23, 9, 0, 0), 3, 99m, 99m);
+            AddDocument(901, new DateTime(year, 4, 1, 13, 0, 0), 4, 40m, 32.52m);
+            AddDocument(901, new DateTime(year + 1, 1, 5, 13, 0, 0), 2, 50m, 40.65m);
+
+            var report = new AverageConsumptionByHeadReport();
+            ReportParameter years = report.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "AnualTotals");
+            years.SetParameterValue(year, true);
+            var changed = new CommandParameter("SelectedChanged");
+            Assert.True(years.SelectedChanged.CanExecute(changed));
+            years.SelectedChanged.Execute(changed);
+            bool refreshed = false;
+            report.ReportRefreshed += (s, e) => refreshed = true;
+            report.Refresh();
+
+            Assert.True(refreshed);
+            var rows = report.Values.Cast<AverageConsumptionByHeadData>().OrderBy(r => r.Month).ToList();
+            Assert.Equal(new[] { 3, 4 }, rows.Select(r => r.Month));
+            Assert.All(rows, r => Assert.Equal(year, r.Year));
+            Assert.Equal(new[] { 3m, 4m }, rows.Select(r => r.People));
+            Assert.Equal(new[] { 35m, 40m }, rows.Select(r => r.Total));
+            Assert.Equal(new[] { 7m, 0m }, rows.Select(r => r.TotalCashier));
+            Assert.Equal(10m, rows[1].Average);
+
+            // Without tax: the net amounts.
+            report.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "TaxIncluded").SetParameterValue(0, true);
+            report.Refresh();
+            Assert.Equal(new[] { 28.45m, 32.52m }, report.Values.Cast<AverageConsumptionByHeadData>().OrderBy(r => r.Month).Select(r => r.Total));
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                if (_database != null && Db.CurrentDatabase != null)
+                    Db.CurrentDatabase.ExecuteCommand("DROP DATABASE IF EXISTS `" + _database + "`;");
+                Db.CurrentDatabase?.Close();
+            }
+            finally
+            {
+                Db.CurrentDatabase = null;
+                SystemSettings.CurrentUser = _user;
+                Directory.Delete(_folder, true);
+                Constant.PathConfig = _paths[0];
+                Constant.PathDatabase = _paths[1];
+                Constant.PathLog = _paths[2];
+            }
+        }
+    }
+}
