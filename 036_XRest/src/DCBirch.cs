@@ -1,7 +1,6 @@
 using System.Text;
 using RalnoRa.CupponPrinting;
 using RalnoRa.Entities;
-using RalnoRa.Utils.ExtensionMethods;
 
 
 namespace XRest

@@ -24,7 +24,7 @@ using GlobalVars = RalnoRa.Utils.GlobalVars;
 
 namespace XRest
 {
-    public static class XCPrintSystem
+    public static partial class XCPrintSystem
     {
         public static void AddDatatable(DataTable dataTable)
         {
@@ -922,7 +922,7 @@ namespace XRest
                                     }
                                     else if (printer.PrintToPrinter)
                                     {
-                                        printer.PrintFunctionFCONTA(document, bodys, printer.PrinterMap, dataTable, docDeleted, xconfigDocumentSerie, xconfigDocumentType, entity, user, deliveryUser, deliveryPrinter, Function.GetPrinterCopyDescription(configuredCopies, document.NumberCopies), directCashierProducts: directCashierProducts, FirstFcontaAfterPix: true);
+                                        printer.PrintFunctionFCONTA(document, bodys, printer.PrinterMap, dataTable, docDeleted, xconfigDocumentSerie, xconfigDocumentType, entity, user, deliveryUser, deliveryPrinter, Function.GetPrinterCopyDescription(configuredCopies, document.NumberCopies), directCashierProducts: directCashierProducts, forcePrintSpoolerTrue: true);
                                     }
                                     else
                                     {
@@ -937,7 +937,7 @@ namespace XRest
                                     Log.Write(exc);
                                     if (printer.PrintToPrinter)
                                     {
-                                        printer.PrintFunctionFCONTA(document, bodys, printer.PrinterMap, dataTable, docDeleted, xconfigDocumentSerie, xconfigDocumentType, entity, user, deliveryUser, deliveryPrinter, Function.GetPrinterCopyDescription(configuredCopies, document.NumberCopies), directCashierProducts: directCashierProducts, FirstFcontaAfterPix: true);
+                                        printer.PrintFunctionFCONTA(document, bodys, printer.PrinterMap, dataTable, docDeleted, xconfigDocumentSerie, xconfigDocumentType, entity, user, deliveryUser, deliveryPrinter, Function.GetPrinterCopyDescription(configuredCopies, document.NumberCopies), directCashierProducts: directCashierProducts, forcePrintSpoolerTrue: true);
                                     }
                                     else
                                     {

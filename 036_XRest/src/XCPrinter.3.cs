@@ -5,14 +5,11 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.Data.Printer;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Private;
 using RalnoRa.PosDevices;
 using RalnoRa.PosDevices.MobilePrinter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Print;
 
 namespace XRest
 {
@@ -24,7 +21,7 @@ namespace XRest
         /// the printer (or the printer terminal is 0) and spooling is off; otherwise it is stored
         /// as a pending printer order.
         /// </summary>
-        public void PrintFunctionSCONTA(int currentTerminalId, DocumentHeaderBE document, List<DocumentBodyBE> bodys, XConfigDocumentsSeriesBE xconfigDocumentSerie, XConfigDocumentsTypesBE xconfigDocumentType, string report, DeliveryPrintBE deliveryPrinter, List<DocumentBodyBE> listNonFiscalAdvanceItems, bool forcePrintSpoolerTrue)
+        public void PrintFunctionSCONTA(int currentTerminalId, DocumentHeaderBE document, List<DocumentBodyBE> bodys, XConfigDocumentsSeriesBE xconfigDocumentSerie, XConfigDocumentsTypesBE xconfigDocumentType, string report, DeliveryPrintBE deliveryPrinter, List<DocumentBodyBE> listNonFiscalAdvanceItems, bool forcePrintSpoolerTrue = false)
         {
             // A fresh printer order must exist before any driver receives it as PrinterOrder
             // further down.

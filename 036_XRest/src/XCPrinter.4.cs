@@ -153,7 +153,7 @@ namespace XRest
             int totalPersons,
             string title,
             decimal totalOpen,
-            bool forcePrintSpoolerTrue)
+            bool forcePrintSpoolerTrue = false)
         {
             // A fresh printer order must exist before any branch below assigns _printerOrder to a
             // device. Each branch then either updates or deletes that order.

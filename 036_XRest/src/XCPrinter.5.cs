@@ -16,7 +16,7 @@ namespace XRest
     {
         public void PrintFunctionRECEIPT(int terminal, ReceiptHeaderBE currentReceipt,
             List<ReceiptPaymentDetailBE> receiptPaymentDetailList, string report, XConfigDocumentsTypesBE currentDocumentType,
-            XConfigDocumentsSeriesBE currentDocumentSeries, Entity customer,bool forcePrintSpoolerTrue)
+            XConfigDocumentsSeriesBE currentDocumentSeries, Entity customer,bool forcePrintSpoolerTrue = false)
         {
 
             #region Create printer datatables

@@ -17,7 +17,7 @@ namespace XRest
         /// This prints the open tables slip with the given total. currentTerminalId is not read
         /// here; the destination comes from the printer's terminal and the spooler setting.
         /// </summary>
-        public void PrintFunctionMABERTAS(int currentTerminalId, string date, DataTable dtMesas, string report, decimal totalTables, bool forcePrintSpoolerTrue)
+        public void PrintFunctionMABERTAS(int currentTerminalId, string date, DataTable dtMesas, string report, decimal totalTables, bool forcePrintSpoolerTrue = false)
         {
             // A fresh order is created before the driver branch, because each printer object is
             // given this order and its record is later updated or deleted.
@@ -177,7 +177,7 @@ namespace XRest
         /// <summary>
         /// This prints one cash drawer movement: opening, declaration, recount or deposit.
         /// </summary>
-        public void PrintFunctionCAIXA(BusinessAccountLedgerBE cashierMovement, string report, bool forcePrintSpoolerTrue)
+        public void PrintFunctionCAIXA(BusinessAccountLedgerBE cashierMovement, string report, bool forcePrintSpoolerTrue = false)
 		{
 			// The user lookup reads cashierMovement before the null test on the following lines.
 			// An unknown creator leaves the name empty.
@@ -610,7 +610,7 @@ namespace XRest
 		/// This prints an item list from a single data table with no printing variables.
 		/// currentTerminalId is not read here; ownership comes from _printerTerminal.
 		/// </summary>
-		public void PrintFunctionITEMS(int currentTerminalId, DataTable dtItems, string report, bool forcePrintSpoolerTrue)
+		public void PrintFunctionITEMS(int currentTerminalId, DataTable dtItems, string report, bool forcePrintSpoolerTrue = false)
 		{
 			InitializeNewPrinterOrder();
 			

@@ -16,7 +16,7 @@ namespace XRest
         /// printer's terminal, or queued as a printer order when it belongs elsewhere or spooling
         /// is forced.
         /// </summary>
-        public void PrintFunction_ANALYTIC_EXTRACT(Entity entity, System.Data.DataTable movements, string report, bool forcePrintSpoolerTrue)
+        public void PrintFunction_ANALYTIC_EXTRACT(Entity entity, System.Data.DataTable movements, string report, bool forcePrintSpoolerTrue = false)
         {
             // Starts a fresh printer order first, because every branch below attaches
             // _printerOrder to the driver and then updates or deletes it.
@@ -185,7 +185,7 @@ namespace XRest
         /// Prints the series discount layout from the given table. No extra variables are added, so
         /// the layout reads only the table. The terminal used for routing is IniFile.Terminal.
         /// </summary>
-        public void PrintFunctionSERIESDISCOUNT(int currentTerminalId, System.Data.DataTable datatable, string report, bool forcePrintSpoolerTrue)
+        public void PrintFunctionSERIESDISCOUNT(int currentTerminalId, System.Data.DataTable datatable, string report, bool forcePrintSpoolerTrue = false)
         {
             // A new order is created before routing, because the order is attached to the driver
             // and then saved or deleted below.
@@ -308,7 +308,7 @@ namespace XRest
         /// Prints the profit layout from profitTable. The view mode is passed to the layout as
         /// VIEWMODE.
         /// </summary>
-        public void PrintFunctionPROFIT(int currentTerminalId, System.Data.DataTable profitTable, string ViewMode, string report, bool forcePrintSpoolerTrue)
+        public void PrintFunctionPROFIT(int currentTerminalId, System.Data.DataTable profitTable, string ViewMode, string report, bool forcePrintSpoolerTrue = false)
         {
             InitializeNewPrinterOrder();
             var customVar = new List<PrinterVars>();
@@ -439,7 +439,7 @@ namespace XRest
         /// Prints the service tax layout. The date is passed through as given, while both totals
         /// are formatted with two decimals.
         /// </summary>
-        public void PrintFunctionSERVTAX(int currentTerminalId, System.Data.DataTable profitTable, decimal TotalTax, decimal  Total, string ActionDate, string report, bool forcePrintSpoolerTrue)
+        public void PrintFunctionSERVTAX(int currentTerminalId, System.Data.DataTable profitTable, decimal TotalTax, decimal  Total, string ActionDate, string report, bool forcePrintSpoolerTrue = false)
         {
             InitializeNewPrinterOrder();
             var customVar = new List<PrinterVars>();
@@ -568,7 +568,7 @@ namespace XRest
         /// <summary>
         /// Prints the item barcode layout from the given table, with no extra variables.
         /// </summary>
-        public void PrintFunctionITEMSBARCODES(int currentTerminalId, System.Data.DataTable datatable, string report, bool forcePrintSpoolerTrue)
+        public void PrintFunctionITEMSBARCODES(int currentTerminalId, System.Data.DataTable datatable, string report, bool forcePrintSpoolerTrue = false)
         {
             // A new order is created, and each branch then attaches it to the driver before
             // rendering.

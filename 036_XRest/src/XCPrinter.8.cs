@@ -24,7 +24,7 @@ namespace XRest
 			public decimal NetAmount { get; set; }
 		}
 
-		public void PrintFunctionPRINTDOK(int currentTerminalId, string dokName, bool forcePrintSpoolerTrue)
+		public void PrintFunctionPRINTDOK(int currentTerminalId, string dokName, bool forcePrintSpoolerTrue = false)
 		{
 			InitializeNewPrinterOrder();
 			int currentEmployeeId = GlobalVars.GlobalEmployeeNumber;
@@ -155,7 +155,7 @@ namespace XRest
 			}
 		}
 
-		public void PrintFunctionUSERCHECK(int currentTerminalId, bool forcePrintSpoolerTrue)
+		public void PrintFunctionUSERCHECK(int currentTerminalId, bool forcePrintSpoolerTrue = false)
 		{
 			InitializeNewPrinterOrder();
 			bool printSpooler = IniFile.PrintSpooler;

@@ -2,20 +2,13 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Linq;
-using MonoReports;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Cupom80mm;
-using RalnoRa.Messaging;
-using RalnoRa.Utils.eFatura;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Net;
 using RalnoRa.License;
-using RalnoRa.GC.Reports;
-using RalnoRa.Utils.FiscalPrinter;
 using RalnoRa.Entities.DeviceAuth;
 
 namespace XRest
@@ -29,7 +22,7 @@ namespace XRest
 		/// setting. When bodys is null, the lines are reloaded by the document's table, type and
 		/// serie, and the reloaded list is what every later step uses.
 		/// </summary>
-		public void PrintFunctionFCONTA(DocumentHeaderBE document, List<DocumentBodyBE> bodys, string report, string dataTable, bool deleted, XConfigDocumentsSeriesBE xconfigDocumentSerie, XConfigDocumentsTypesBE xconfigDocumentType, Entity entity, UserBE user, UserBE deliveryUser, DeliveryPrintBE deliveryPrinter, string copyInformation, bool isOffer, List<BusinessAccountLedgerBE> directCashierProducts, bool forcePrintSpoolerTrue)
+		public void PrintFunctionFCONTA(DocumentHeaderBE document, List<DocumentBodyBE> bodys, string report, string dataTable, bool deleted, XConfigDocumentsSeriesBE xconfigDocumentSerie, XConfigDocumentsTypesBE xconfigDocumentType, Entity entity, UserBE user, UserBE deliveryUser, DeliveryPrintBE deliveryPrinter, string copyInformation, bool isOffer, List<BusinessAccountLedgerBE> directCashierProducts, bool forcePrintSpoolerTrue = false)
 		{ 
 			InitializeNewPrinterOrder();
 				SetPrinterOrderJobDocumentType (PrintJobDocumentType.Sales);

@@ -125,57 +125,11 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// Builds the printers for one terminal. Each row runs a separate query for its name. Any
-        /// error is logged, and the printers read up to that point are returned.
+        /// The printers of one terminal in the current database (see PrinterManagerProvider.GetAll).
         /// </summary>
         public List<PrinterManagerBE> GetTerminalPrinters(int terminalId, int configId)
         {
-            List<PrinterManagerBE> printerList = new List<PrinterManagerBE>();
-            
-            try
-            {
-                PrinterManagerBE printer;
-
-                DataTable printers = Db.PrinterManagerSelectTerminalPrinters(terminalId, configId);
-
-                for (int i = 0; i < printers.Rows.Count; i++)
-                {
-                    printer = new PrinterManagerBE();
-                    printer.ConfigId = configId;
-                    printer.Id = Convert.ToInt32(printers.Rows[i]["Id"].ToString());
-                    printer.Description = GetPrinterName(Convert.ToInt32(printers.Rows[i]["Id"].ToString()), configId);
-                    printer.Driver = printers.Rows[i]["Driver"].ToString();
-                    // Only the text "1" means inverted. Any other value, including DBNull, gives
-                    // false.
-                    printer.InvertPrinting = (printers.Rows[i]["InvertPrinting"].ToString() == "1" ? true : false);
-                    printer.Port = printers.Rows[i]["Port"].ToString();
-
-                    // A DBNull Redirected becomes 0 and a DBNull ReportConfiguration becomes an
-                    // empty string, so these fields are never left unset.
-                    if (printers.Rows[i]["Redirected"].GetType() != typeof(System.DBNull))
-                        printer.Redirected = Convert.ToInt32(printers.Rows[i]["Redirected"].ToString()); 
-                    else
-                        printer.Redirected = 0; 
-
-                    if (printers.Rows[i]["ReportConfiguration"].GetType() != typeof(System.DBNull))
-                        printer.ReportConfiguration = printers.Rows[i]["ReportConfiguration"].ToString();
-                    else
-                        printer.ReportConfiguration = "";
-
-                    printer.Terminal = terminalId;
-                    // Every entry returned by this method is marked in use.
-                    printer.UsePrinter = true;
-                    printer.DriverId = Convert.ToInt32(printers.Rows[i]["DriverId"].ToString());
-
-                    printerList.Add(printer);                    
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Write(ex);
-            }
-
-            return printerList;
+            return new RalnoRa.Data.Providers.PrinterManagerProvider().GetAll(terminalId, configId);
         }
 
         public string GetPrinterName(int printerId, int configId)

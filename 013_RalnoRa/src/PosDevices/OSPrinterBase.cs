@@ -17,8 +17,6 @@ namespace RalnoRa.PosDevices
     {
         protected PrintDocument _printDocument;
 
-        protected string _databaseBuffer;
-
         protected Font _printingFont;
         private string _printingFontName;
         protected float _printingFontSize;
@@ -250,71 +248,6 @@ namespace RalnoRa.PosDevices
             }
         }
 
-        public override void PrintFromFile(string fileName, bool requiresValidation, XConfigDocumentsSeriesBE xconfigDocumentSerie, DocumentHeaderBE document, Dictionary<string, string> preReplaceVariables = null)
-        {
-            string printingText = string.Empty;
-            PrintFromFileInjectionPoint();
-            if (_printToDb && (GlobalVars.PrintQueueToFiles))
-            {
-                // The queue file name is built from the server path, the terminal and the order
-                // id. The file is opened in append mode.
-                _printQueueFileName = Constant.PathServerDatabase + IniFile.Terminal.ToString() + _printerOrder.Id.ToString();
-                _printQueueFile = new StreamWriter(_printQueueFileName, true);
-            }
-            try
-            {
-                //DOKDEBUG
-                if (!IniFile.DokDebug.ToUpper().Equals("ON") && GlobalVars.GlobalDictDok != null && GlobalVars.GlobalDictDok.ContainsKey(fileName.Replace(Constant.PathDocLayout,"").ToLower()))
-                {
-                    printingText = GlobalVars.GlobalDictDok[fileName.Replace(Constant.PathDocLayout, "").ToLower()];
-                }
-                else
-                {
-                    StreamReader file = new StreamReader(fileName);
-                    printingText = file.ReadToEnd();
-                    file.Close();
-                }
-
-                if (requiresValidation)
-                {
-                    PrinterFixedBO.GetInstance().ValidateDOK(printingText);
-                }
-
-				// Translation runs before the business, fiscal and caller-supplied placeholders
-				// are filled in. Text inserted from those values is therefore not translated.
-				printingText = PrinterFixedBO.GetInstance().TranslateDOK(printingText);
-                printingText = printingText.Replace("[$BUSINESS_DATA_GLOBAL]", GlobalVars.BusinessDataGlobal);
-                printingText = printingText.Replace("[$FISCAL_DATA]", Constant.GetFiscalData(xconfigDocumentSerie, document));
-
-                if (preReplaceVariables != null)
-                {
-                    foreach (var preReplaceVariable in preReplaceVariables)
-                    {
-                        // Caller variables are matched as [$Key] with the key used as given,
-                        // without case conversion.
-                        printingText = printingText.Replace($"[${preReplaceVariable.Key}]", preReplaceVariable.Value);
-                    }
-                }
-
-                Print(printingText);
-                if (_printToDb && (GlobalVars.PrintQueueToFiles))
-                {
-                    // The queue file is closed and then renamed with the printer id as its
-                    // extension. This only happens after Print returns without throwing.
-                    _printQueueFile.Close();
-                    System.IO.File.Move(_printQueueFileName, _printQueueFileName + "." + _printerOrder.PrinterId.ToString());
-                }
-            }
-            catch (FileNotFoundException)
-            {
-                // A missing layout file is reported with a translated message. Other exceptions
-                // pass through unchanged.
-                throw (new Exception(Language.Translate(44324)));
-            }
-        }
-
-        protected virtual void PrintFromFileInjectionPoint() { }
-
         protected void PrintPage(object sender, PrintPageEventArgs ev)
         {
             base.PrintPage(true, ev);
@@ -364,48 +297,8 @@ namespace RalnoRa.PosDevices
 
         protected override void PrintPageCmdPrint(object extraParameter, ref string scriptValue)
         {
-            scriptValue = RalnoRa.Utils.SolroMex.ReplaceLicenseInfo(scriptValue);
-
-            // Date and time placeholders default to the current local time but can be overridden
-            // through GetVariableValue.
-            scriptValue = scriptValue.Replace("[$DAY]", GetVariableValue("[$DAY]", DateTime.Now.ToString("dd")));
-            scriptValue = scriptValue.Replace("[$MONTH]", GetVariableValue("[$MONTH]", DateTime.Now.ToString("MM")));
-            scriptValue = scriptValue.Replace("[$YEAR]", GetVariableValue("[$YEAR]", DateTime.Now.ToString("yyyy")));
-            scriptValue = scriptValue.Replace("[$HOUR]", GetVariableValue("[$HOUR]", DateTime.Now.ToString("HH")));
-            scriptValue = scriptValue.Replace("[$MINUTE]", GetVariableValue("[$MINUTE]", DateTime.Now.ToString("mm")));
-            scriptValue = scriptValue.Replace("[$SECOND]", GetVariableValue("[$SECOND]", DateTime.Now.ToString("ss")));
-            scriptValue = scriptValue.Replace("[$LANG]", GetVariableValue("[$LANG]", IniFile.Lang.ToString()));
-            scriptValue = scriptValue.Replace("[$TERMINAL]", GetVariableValue("[$TERMINAL]", IniFile.Terminal.ToString()));
-            scriptValue = scriptValue.Replace("[$DBTYPE]", GetVariableValue("[$DBTYPE]", IniFile.DbType.ToString()));
-            scriptValue = scriptValue.Replace("[$DBSERVER]", GetVariableValue("[$DBSERVER]", IniFile.DbServer.ToString()));
-            scriptValue = scriptValue.Replace("[$DBPORT]", GetVariableValue("[$DBPORT]", IniFile.DbPort.ToString()));
-            scriptValue = scriptValue.Replace("[$DBNAME]", GetVariableValue("[$DBNAME]", IniFile.DbName.ToString()));
-            scriptValue = scriptValue.Replace("[$DBUSERNAME]", GetVariableValue("[$DBUSERNAME]", IniFile.DbUser.ToString()));
-            scriptValue = scriptValue.Replace("[$DBPASSWORD]", GetVariableValue("[$DBPASSWORD]", IniFile.DbPassword.ToString()));
-            scriptValue = scriptValue.Replace("[$DBEXTRAOPTIONS]", GetVariableValue("[$DBEXTRAOPTIONS]", IniFile.DbExtraOptions.ToString()));
-            scriptValue = scriptValue.Replace("[$DBEXTRAOPTIONS]", IniFile.DbExtraOptions.ToString());
-            scriptValue = scriptValue.Replace("[$TERMINALNAME]", IniFile.TerminalConfiguration.Description);
-            scriptValue = scriptValue.Replace("[$TERMINALBAR]", IniFile.TerminalConfiguration.Bar.ToString());
-            scriptValue = scriptValue.Replace("[$COUNTRYCODE]", RalnoRa.Utils.SolroMex.ClientCountryCode.ToString());
-
-            // Fixed placeholders are replaced first, then the printing variables, all matched by
-            // upper-cased name in [$NAME] form.
-            if (_printingVars != null && _printingVars.Count > 0)
-            {
-                for (int nLoopVars = 0; nLoopVars < _printingVars.Count; nLoopVars++)
-                {
-                    if (_printingVars[nLoopVars].VarName == "TPAVAR")
-                    {
-                        string varValue = GetVariableValue("[$" + _printingVars[nLoopVars].VarName.Trim().ToUpper() + "]", _printingVars[nLoopVars].VarValue);
-                        if (!string.IsNullOrEmpty(varValue))
-                            varValue = varValue.Replace("\r\n", "\r\n\r\n");
-                        scriptValue = scriptValue.Replace("[$" + _printingVars[nLoopVars].VarName.Trim().ToUpper() + "]", varValue);
-                    }
-                    else
-                        scriptValue = scriptValue.Replace("[$" + _printingVars[nLoopVars].VarName.Trim().ToUpper() + "]", GetVariableValue("[$" + _printingVars[nLoopVars].VarName.Trim().ToUpper() + "]", _printingVars[nLoopVars].VarValue));
-                }
-            }
             // The command receives the fully substituted text.
+            scriptValue = FillPrintingValues(scriptValue);
             PrintPageCommandPrint((PrintPageEventArgs)extraParameter, ref scriptValue);
         }
 
@@ -654,53 +547,6 @@ namespace RalnoRa.PosDevices
         protected override void PrintScriptCmdPrintReset(out string scriptFunction, out string scriptValue, string commandValue, string textLine)
         {
             PrintScriptCmdDefault(out scriptFunction, out scriptValue, textLine);
-        }
-
-        protected override void PrintToDatabase(string lineToPrint)
-        {
-            // Queuing needs an order, because the order identifies the output.
-            if (_printerOrder == null)
-            {
-                throw (new Exception("No order specified"));
-            }
-            for (int nLoop = 0; nLoop < _printingVars.Count; nLoop++)
-            {
-                // QRCODE and BARCODE lines keep their placeholders unreplaced.
-                if (!lineToPrint.StartsWith("<<QRCODE") && !lineToPrint.StartsWith("<<BARCODE"))
-                {
-                    // In IF lines, carriage returns and line feeds are removed from the variable
-                    // value so the condition stays on one line.
-                    if (lineToPrint.StartsWith("<<IF") && !string.IsNullOrEmpty(_printingVars[nLoop].VarValue))
-                        lineToPrint = lineToPrint.Replace("[$" + _printingVars[nLoop].VarName + "]", _printingVars[nLoop].VarValue.Replace("\r", string.Empty).Replace("\n", string.Empty));
-                    else
-                        lineToPrint = lineToPrint.Replace("[$" + _printingVars[nLoop].VarName + "]", _printingVars[nLoop].VarValue);
-                }
-            }
-            if (GlobalVars.PrintQueueToFiles)
-            {
-                //SET THE PROPERTIES OF THE ORDER
-                try
-                {
-                    // Each queued line must be a single line of the file, so line breaks are
-                    // removed before WriteLine.
-                    lineToPrint = lineToPrint.Replace("\r", "");
-                    lineToPrint = lineToPrint.Replace("\n", "");
-                    _printQueueFile.WriteLine(lineToPrint);
-                }
-                catch (Exception e)
-                {
-                    Log.Write(e);
-                }
-            }
-            else
-            {
-                // Buffered lines are joined with newlines, with no newline before the first one.
-                if (!string.IsNullOrEmpty(_databaseBuffer))
-                {
-                    _databaseBuffer += "\n";
-                }
-                _databaseBuffer += lineToPrint;
-            }
         }
 
         public virtual void SetMobileDeviceData(object value)

@@ -6,17 +6,15 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Framework;
+using RalnoRa.CupponPrinting;
 
-namespace RalnoRa.CupponPrinting
+namespace XRest
 {
-    /// <summary>
-    /// Builds a coupon layout file from a DataTable and sends it to every report printer configured
-    /// in GlobalVars.
-    /// </summary>
-    public static class XCPrintSystem
+    public static partial class XCPrintSystem
     {
         /// <summary>
-        /// Null column lists and format maps are filled from the table's own columns. Every failure
+        /// Builds a coupon layout file from a DataTable and sends it to every report printer
+        /// configured in GlobalVars. Null column lists and format maps are filled from the table's own columns. Every failure
         /// is swallowed, so a caller gets no exception and no result.
         /// </summary>
         public static void GridToCuppon(DataTable dataTable, List<BasicColumn> columns = null, Dictionary<string, string> columnsFormats = null, DataTable dataTableSummary = null, List<BasicColumn> summaryColumns = null, Dictionary<string, string> summaryColumnsFormats = null)

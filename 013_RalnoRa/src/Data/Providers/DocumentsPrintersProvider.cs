@@ -4,25 +4,32 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using Newtonsoft.Json;
-using RalnoRa.Data;
+using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 
-namespace RalnoRa.Business
+namespace RalnoRa.Data.Providers
 {
     /// <summary>
-    /// Business object for document printer settings. It also builds the print layouts keyed by
-    /// report file name.
+    /// The printers each print function (and document type) uses on the terminals
+    /// (XConfigDocumentsPrinters). It also builds the print layouts keyed by report file name.
     /// </summary>
-    public class XConfigDocumentsPrintersBO
+    public class DocumentsPrintersProvider
     {
         private XConfigDocumentsPrintersBE _xConfigDocumentsPrinter;
 
-        public XConfigDocumentsPrintersBO()
+        DbUniversal _currentDb;
+
+        public DocumentsPrintersProvider() : this(Db.CurrentDatabase)
         {
         }
 
-        public XConfigDocumentsPrintersBO(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
+        public DocumentsPrintersProvider(DbUniversal currentDb)
+        {
+            _currentDb = currentDb;
+        }
+
+        public DocumentsPrintersProvider(XConfigDocumentsPrintersBE xConfigDocumentsPrinter) : this()
         {
             _xConfigDocumentsPrinter = xConfigDocumentsPrinter;
         }
@@ -35,22 +42,22 @@ namespace RalnoRa.Business
 
         public int DbInsert(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
         {
-            return Db.XConfigDocumentsPrintersInsert(xConfigDocumentsPrinter);
+            return _currentDb.XConfigDocumentsPrintersInsert(xConfigDocumentsPrinter);
         }
 
         public int DbUpdate(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
         {
-            return Db.XConfigDocumentsPrintersUpdate(xConfigDocumentsPrinter);
+            return _currentDb.XConfigDocumentsPrintersUpdate(xConfigDocumentsPrinter);
         }
 
         public int DbDelete(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
         {
-            return Db.XConfigDocumentsPrintersDelete(xConfigDocumentsPrinter);
+            return _currentDb.XConfigDocumentsPrintersDelete(xConfigDocumentsPrinter);
         }
 
         public XConfigDocumentsPrintersBE DbSelect(int xConfigDocumentsPrinterId)
         {
-            return Db.XConfigDocumentsPrintersSelect(xConfigDocumentsPrinterId);
+            return _currentDb.XConfigDocumentsPrintersSelect(xConfigDocumentsPrinterId);
         }
 
 
@@ -65,7 +72,7 @@ namespace RalnoRa.Business
             XConfigDocumentsPrintersBE printer = new XConfigDocumentsPrintersBE();
             try
             {
-                DataTable dt = Db.XConfigDocumentsPrintersGetFunctionConfig(functionName);
+                DataTable dt = _currentDb.XConfigDocumentsPrintersGetFunctionConfig(functionName);
 
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -99,7 +106,7 @@ namespace RalnoRa.Business
             XConfigDocumentsPrintersBE printer = new XConfigDocumentsPrintersBE();
             try
             {
-                DataTable dt = Db.XConfigDocumentsPrintersGetDocumentsPrinters(functionName, functionParameter,terminalId);
+                DataTable dt = _currentDb.XConfigDocumentsPrintersGetDocumentsPrinters(functionName, functionParameter,terminalId);
 
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -144,7 +151,7 @@ namespace RalnoRa.Business
 									        XConfigDocumentsPrinters.FunctionName = 'FCONTA_N' and
 											XConfigPrinters.Driver in ('BEMATECHFB','EPSONFB','DARUMAFB','SWEDAFB','ELGINFB');";
 
-            DataTable result = Db.CurrentDatabase.GetDataTable(sql);
+            DataTable result = _currentDb.GetDataTable(sql);
             if (result == null){
                 return 0;
             }
@@ -159,7 +166,7 @@ namespace RalnoRa.Business
         {
             String sql = "select distinct date(osdate) from DocumentsHeaders;";
 
-            DataTable result = Db.CurrentDatabase.GetDataTable(sql);
+            DataTable result = _currentDb.GetDataTable(sql);
             if (result == null)
             {
                 return 0;
@@ -177,7 +184,7 @@ namespace RalnoRa.Business
             Dictionary<String, String> dict = new Dictionary<String, String>();
             string sRead = "";
 
-            DataTable result = Db.CurrentDatabase.GetDataTable(@"select distinct Report,FunctionName
+            DataTable result = _currentDb.GetDataTable(@"select distinct Report,FunctionName
 								    from XConfigDocumentsPrinters;");
 
             if (result != null)
