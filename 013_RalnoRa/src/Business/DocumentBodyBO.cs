@@ -15,7 +15,7 @@ namespace RalnoRa.Business
     /// temporary tables (TmpDocumentsBodys + terminal for the order being taken, TmpDocumentsTables
     /// for what was sent to the tables).
     /// </summary>
-    public class DocumentBodyBO
+    public partial class DocumentBodyBO
     {
         private static DocumentBodyBO _instance;
 

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Xml.Linq;
+using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 
@@ -25,11 +27,19 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
+        /// For a document saved as header and lines (the POS's DocumentsHeaders/DocumentsBodys).
+        /// </summary>
+        public TransportationWebService(DocumentHeaderBE header, List<DocumentBodyBE> bodies)
+            : this(new SalesDocumentProvider().BuildFromOldEntities<SalesDocument>(header, bodies))
+        {
+        }
+
+        /// <summary>
         /// The AT's answer as [status, return code, message, document number, AT code]: status "OK"
         /// when accepted (code 0), "NOK" when refused, "TIMEOUT: ..." or "ERROR: ..." when the
         /// call failed; null when the service answered nothing.
         /// </summary>
-        public string[] ValidaEnvio()
+        public List<string> ValidaEnvio()
         {
             try
             {
@@ -40,17 +50,17 @@ namespace RalnoRa.Business
                     return null;
 
                 string code = Value(answer, "ReturnCode");
-                return new[] { code == "0" ? "OK" : "NOK", code, Value(answer, "ReturnMessage"), Value(answer, "DocumentNumber"), Value(answer, "ATDocCodeID") };
+                return new List<string> { code == "0" ? "OK" : "NOK", code, Value(answer, "ReturnMessage"), Value(answer, "DocumentNumber"), Value(answer, "ATDocCodeID") };
             }
             catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
             {
                 Log.Write(ex);
-                return new[] { "TIMEOUT: " + ex.Message, string.Empty, ex.Message, string.Empty, string.Empty };
+                return new List<string> { "TIMEOUT: " + ex.Message, string.Empty, ex.Message, string.Empty, string.Empty };
             }
             catch (Exception ex)
             {
                 Log.Write(ex);
-                return new[] { "ERROR: " + ex.Message, string.Empty, ex.Message, string.Empty, string.Empty };
+                return new List<string> { "ERROR: " + ex.Message, string.Empty, ex.Message, string.Empty, string.Empty };
             }
         }
 

@@ -126,6 +126,15 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The movements of the document with this type, series and number.
+        /// </summary>
+        public bool DeleteByDocumentIdentifiers(int documentTypeId, int documentSerieId, int documentNumber)
+        {
+            return _currentDb.ExecuteCommand("DELETE FROM BusinessAccountLedger WHERE DocumentTypeId = @p_type AND DocumentSerieId = @p_serie AND DocumentNumber = @p_number;",
+                P("@p_type", documentTypeId), P("@p_serie", documentSerieId), P("@p_number", documentNumber)) > 0;
+        }
+
+        /// <summary>
         /// The movements made in other documents to offset the payments of this one.
         /// </summary>
         public List<BusinessAccountLedgerBE> GetLedgerConvertionCompensations(Guid originDocumentGuid)

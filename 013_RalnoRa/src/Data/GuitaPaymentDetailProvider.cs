@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using RalnoRa.Entities;
 
-namespace RalnoRa.Data
+namespace RalnoRa.Data.Providers
 {
     /// <summary>
     /// Reads and writes the Guita wallet payments of documents (table GuitaPaymentDetails).

@@ -361,6 +361,21 @@ namespace RalnoRa.Data {
         }
 
         /// <summary>
+        /// The current table total after the line and header discounts (TotalAmount), with the same
+        /// lines left out and the same service tax as GetTableTotalWithoutDiscounts.
+        /// </summary>
+        public decimal GetTableTotalWithDiscounts(int tableNumber, bool fromExternalDevice = false, bool tableServiceTxCanceled = false) {
+            string sqlTableCommandText = $@"SELECT
+    SUM(ifnull(TotalAmount,0) + 0.000000) as Total, SUM(quantity) as Quantity
+FROM TmpDocumentsTables
+WHERE
+    SaleZoneAreaObjectId = {tableNumber}
+    and itemkeyid <> '9017' 
+    {GenerateInformativeTaxFilterSQL()};";
+            return GetTableTotal(sqlTableCommandText, tableNumber, out _, fromExternalDevice, tableServiceTxCanceled);
+        }
+
+        /// <summary>
         /// Gets the current table total without discount. Consider [+] sign before column "Total" from select in case that total is empty. Because without [+] in this case the result is "null".
         /// </summary>
         /// <returns></returns>

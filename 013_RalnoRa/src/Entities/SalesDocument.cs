@@ -32,12 +32,21 @@ namespace RalnoRa.Entities
         /// </summary>
         public void AddDocumentReferencesToDetails(Dictionary<Guid, DocumentReferenceBE> references)
         {
+            AddDocumentReferencesToDetails(references, null);
+        }
+
+        /// <summary>
+        /// As above, with only the references that pass the filter (e.g. those of one relation type).
+        /// </summary>
+        public void AddDocumentReferencesToDetails(Dictionary<Guid, DocumentReferenceBE> references, Func<KeyValuePair<Guid, DocumentReferenceBE>, bool> filter)
+        {
             if (references == null) {
                 return;
             }
             foreach (var detail in Details) {
                 DocumentReferenceBE reference;
-                if (!references.TryGetValue(detail.Guid, out reference)) {
+                if (!references.TryGetValue(detail.Guid, out reference)
+                    || (filter != null && !filter(new KeyValuePair<Guid, DocumentReferenceBE>(detail.Guid, reference)))) {
                     continue;
                 }
                 if (!detail.DetailReferences.Contains(reference)) {

@@ -23,6 +23,11 @@ namespace RalnoRa.Entities
         public DocumentsFlags DocumentsFlags { get; set; }
 
         /// <summary>
+        /// The type a sale of this type becomes when its net total passes LimitValue (0: none).
+        /// </summary>
+        public int ReplacementDocumentTypeId { get; set; }
+
+        /// <summary>
         /// Batches are asked line by line.
         /// </summary>
         public bool ForceAskBatches => BatchesRequest == ExtraInfoRequestType.Detail;

@@ -14,6 +14,30 @@ namespace RalnoRa.PosDevices {
     /// </summary>
     public class Drawer {
         /// <summary>
+        /// Opens the drawer for a payment or a cashier operation of this user, when the terminal has a
+        /// drawer (a drawer printer name set); a drawer that cannot be reached is logged and the
+        /// operation goes on.
+        /// </summary>
+        public Drawer(int employeeId) {
+            EmployeeId = employeeId;
+            if (string.IsNullOrEmpty(Utils.IniFile.TerminalConfiguration?.TerminalMisc?.DrawerPrinterName)) {
+                return;
+            }
+
+            try {
+                Open();
+            }
+            catch (Exception ex) {
+                Utils.Log.Write(ex);
+            }
+        }
+
+        /// <summary>
+        /// The user the drawer was opened for.
+        /// </summary>
+        public int EmployeeId { get; }
+
+        /// <summary>
         /// The printer name is pasted unquoted into sh or cmd command lines below. Names containing
         /// any of these characters are rejected first.
         /// </summary>

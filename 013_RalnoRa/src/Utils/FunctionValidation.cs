@@ -30,6 +30,16 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// True when the nature (InvoiceType) is that of a sales document type other than a shipment
+        /// (a document the POS may close a sale with).
+        /// </summary>
+        public static bool IsSaleDocument(string invoiceType)
+        {
+            return GlobalVars.GlobalListXConfigDocumentsTypes?.Any(t => t.InvoiceType == invoiceType
+                && t.DocumentType == (int)EDocumentType.Sales && !t.IsShipmentDocument()) ?? false;
+        }
+
+        /// <summary>
         /// Portuguese NIF: nine digits, a valid first digit (1, 2, 3, 5, 6, 8, 9) and the mod-11
         /// check digit.
         /// </summary>

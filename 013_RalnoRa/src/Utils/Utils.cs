@@ -47,7 +47,8 @@ namespace RalnoRa.Utils
 		/// </summary>
 		Add = 0,
 		Remove = 1,
-		Set = 2
+		Set = 2,
+		Additional = Add
 	}
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum LoyaltyManualPointMovementReason
@@ -55,7 +56,8 @@ namespace RalnoRa.Utils
 		User = 0,
 		Integration = 1,
 		Campaign = 2,
-		Voucher = 3
+		Voucher = 3,
+		XDPeopleResubmission = 4
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

@@ -17,6 +17,7 @@ namespace RalnoRa.Business
         #region Private Members
         private static DocumentHeaderBO _instance;
         private static DocumentHeaderBE _documentHeader;
+        private readonly DbUniversal _currentDb = Db.CurrentDatabase;
         #endregion
 
         #region Constructors
@@ -28,12 +29,11 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// Constructor
+        /// Works on the given database context (null: the current database).
         /// </summary>
-        /// <param name="documentHeader">Document Header Object</param>
-        public DocumentHeaderBO(DocumentHeaderBE documentHeader)
+        public DocumentHeaderBO(DbUniversal dbContext)
         {
-            _documentHeader = documentHeader;
+            _currentDb = dbContext ?? Db.CurrentDatabase;
         }
         #endregion
 
@@ -44,7 +44,7 @@ namespace RalnoRa.Business
         /// </summary>
         public static DocumentHeaderBO GetInstance()
         {
-            if (_instance == null)
+            if (_instance == null || _instance._currentDb != Db.CurrentDatabase)
             {
                 _instance = new DocumentHeaderBO();
             }
@@ -74,7 +74,7 @@ namespace RalnoRa.Business
         /// <returns>Returns Error Code (0 if all is fine)</returns>
         public int DbInsert(DocumentHeaderBE documentHeader, string dataTable)
         {
-	        return Db.DocumentHeaderInsert(documentHeader, dataTable);
+	        return Db.WriteStatus(() => _currentDb.DocumentHeaderInsert(documentHeader, dataTable));
         }
 
         /// <summary>
@@ -84,12 +84,12 @@ namespace RalnoRa.Business
         /// <returns>Returns Error Code (0 if all is fine)</returns>
         public int DbUpdate(DocumentHeaderBE documentHeader, string dataTable)
         {
-            return Db.DocumentHeaderUpdate(documentHeader, dataTable);
+            return Db.WriteStatus(() => _currentDb.DocumentHeaderUpdate(documentHeader, dataTable));
         }
 
         public int DbUpdateNumberCopies(DocumentHeaderBE documentHeader, string dataTable)
         {
-            return Db.DocumentHeaderUpdateNumberCopies(documentHeader, dataTable);
+            return Db.WriteStatus(() => _currentDb.DocumentHeaderUpdateNumberCopies(documentHeader, dataTable));
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace RalnoRa.Business
         /// <returns>Returns Error Code (0 if all is fine)</returns>
         public int DbDelete(DocumentHeaderBE documentHeader, string dataTable)
         {
-            return Db.DocumentHeaderDelete(documentHeader, dataTable);
+            return Db.WriteStatus(() => _currentDb.DocumentHeaderDelete(documentHeader, dataTable));
         }
         
 
@@ -110,7 +110,7 @@ namespace RalnoRa.Business
         /// <returns>Document Header Object</returns>
         public DocumentHeaderBE DbSelect(int documentHeaderId, string dataTable)
         {
-            return Db.DocumentHeaderSelect(documentHeaderId, dataTable);
+            return Db.ReadOrNull(() => _currentDb.DocumentHeaderSelect(documentHeaderId, dataTable));
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace RalnoRa.Business
         /// <returns>Document Header Object</returns>
         public DocumentHeaderBE DbSelect(Guid documentHeaderGuid, string dataTable)
         {
-            return Db.DocumentHeaderSelect(documentHeaderGuid, dataTable);
+            return Db.ReadOrNull(() => _currentDb.DocumentHeaderSelect(documentHeaderGuid, dataTable));
         }
         
 
@@ -130,12 +130,12 @@ namespace RalnoRa.Business
         /// <returns>List of DocumentHeader</returns>
         public List<DocumentHeaderBE> GetAllDocumentHeader(string dataTable)
         {
-            return Db.CurrentDatabase.GetAllDocumentHeader(dataTable);
+            return _currentDb.GetAllDocumentHeader(dataTable);
         }
 
         public List<DocumentHeaderBE> GetAllHeaders(DateTime initialDate,DateTime finalDate,bool filterDate)
         {
-            return Db.CurrentDatabase.GetAllHeaders(initialDate, finalDate, filterDate);
+            return _currentDb.GetAllHeaders(initialDate, finalDate, filterDate);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace RalnoRa.Business
         /// </summary>
         public int GetLastDocumentHeaderId()
         {
-            DataTable dataTable = Db.CurrentDatabase.GetDataTable("select id from DocumentsHeaders order by id;");
+            DataTable dataTable = _currentDb.GetDataTable("select id from DocumentsHeaders order by id;");
             if (dataTable != null)
             {
                 if (dataTable.Rows.Count > 0)
@@ -158,7 +158,7 @@ namespace RalnoRa.Business
         {
             try
             {
-                return Db.CurrentDatabase.GetDayDocumentHeader(tableName, xconf);
+                return _currentDb.GetDayDocumentHeader(tableName, xconf);
             }
             catch (Exception ex)
             {
@@ -171,13 +171,13 @@ namespace RalnoRa.Business
         {
             try
             {
-                DataTable dataTable = Db.CurrentDatabase.GetDataTable("SELECT * FROM DocumentsHeaders WHERE EntityKeyId='" + customerId.ToString().Replace("'", "''") +
+                DataTable dataTable = _currentDb.GetDataTable("SELECT * FROM DocumentsHeaders WHERE EntityKeyId='" + customerId.ToString().Replace("'", "''") +
                                                      "'ORDER BY CloseDate DESC LIMIT 5 OFFSET " + startingAt);
                 List<DocumentHeaderBE> list = new List<DocumentHeaderBE>();
                 for (int i = 0; i < dataTable.Rows.Count; i++)
                 {
                     DocumentHeaderBE documentHeaderBE = new DocumentHeaderBE();
-                    documentHeaderBE = Db.DocumentHeaderSelect(Convert.ToInt32(dataTable.Rows[i]["Id"].ToString()), "DocumentsHeaders");
+                    documentHeaderBE = Db.ReadOrNull(() => _currentDb.DocumentHeaderSelect(Convert.ToInt32(dataTable.Rows[i]["Id"].ToString()), "DocumentsHeaders"));
                     list.Add(documentHeaderBE);
                 }
                 return list;
@@ -203,12 +203,12 @@ namespace RalnoRa.Business
                 {
                     t = dataTable;
                 }
-                DataTable table = Db.CurrentDatabase.GetDataTable("SELECT * FROM " + t + " WHERE EntityKeyId='" + customerId.ToString().Replace("'", "''") + "' ORDER BY CloseDate DESC;");
+                DataTable table = _currentDb.GetDataTable("SELECT * FROM " + t + " WHERE EntityKeyId='" + customerId.ToString().Replace("'", "''") + "' ORDER BY CloseDate DESC;");
                 List<DocumentHeaderBE> list = new List<DocumentHeaderBE>();
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
                     DocumentHeaderBE documentHeaderBE = new DocumentHeaderBE();
-                    documentHeaderBE = Db.DocumentHeaderSelect(Convert.ToInt32(table.Rows[i]["Id"].ToString()), t);
+                    documentHeaderBE = Db.ReadOrNull(() => _currentDb.DocumentHeaderSelect(Convert.ToInt32(table.Rows[i]["Id"].ToString()), t));
                     list.Add(documentHeaderBE);
                 }
                 return list;
@@ -227,12 +227,12 @@ namespace RalnoRa.Business
 
         public List<DocumentHeaderBE> GetAllDayDocumentHeader(string tableName, int boardNumber)
         {
-           return Db.CurrentDatabase.GetAllDayDocumentHeader(tableName, boardNumber);
+           return _currentDb.GetAllDayDocumentHeader(tableName, boardNumber);
         }
 
         public DocumentHeaderBE DbSelect(int invoiceNumber, int serieId, int docTypeId, string tabelName)
         {
-            return Db.CurrentDatabase.DocumentHeaderSelect(invoiceNumber, serieId, docTypeId, tabelName);
+            return _currentDb.DocumentHeaderSelect(invoiceNumber, serieId, docTypeId, tabelName);
         }
 
         public int CountDocumentTypes(int documentTypeId)
@@ -263,7 +263,7 @@ namespace RalnoRa.Business
 							where DocumentTypeId = <<TYPE>>
 				    ) as TableX; ";
             query = query.Replace("<<TYPE>>", documentTypeId.ToString());
-            DataRow dr = Db.CurrentDatabase.GetDataRow(query);
+            DataRow dr = _currentDb.GetDataRow(query);
             if (dr != null)
             {
                 return Convert.ToInt32(dr[0].ToString());
@@ -272,7 +272,7 @@ namespace RalnoRa.Business
         }
         public List<InvoicePaymentDetailsBE> SelectInvoicePaymentDetailsHeaderList(int invoiceNumber, int invoiceSerieId, int invoiceDocumentTypeId)
         {
-            return Db.CurrentDatabase.SelectInvoicePaymentDetailsHeaderList(invoiceNumber, invoiceSerieId, invoiceDocumentTypeId);
+            return _currentDb.SelectInvoicePaymentDetailsHeaderList(invoiceNumber, invoiceSerieId, invoiceDocumentTypeId);
         }
 
         public List<DocumentHeaderBE> GetHeadersForCheckCertificationProgram(int documentTypeId, int serieId, int limit)
@@ -344,7 +344,7 @@ namespace RalnoRa.Business
             query = query.Replace("<<TYPE>>", documentTypeId.ToString());
             query = query.Replace("<<SERIE>>", serieId.ToString());
             query = query.Replace("<<LIMIT>>", limit.ToString());
-            DataTable dt = Db.CurrentDatabase.GetDataTable(query);
+            DataTable dt = _currentDb.GetDataTable(query);
             if (dt != null && dt.Rows.Count > 0)
             {
                 List<DocumentHeaderBE> list = new List<DocumentHeaderBE>(dt.Rows.Count);
@@ -367,7 +367,44 @@ namespace RalnoRa.Business
             }
             return new List<DocumentHeaderBE>();
         }
-        public List<TaxValue> CalculateHeader(DocumentHeaderBE header, List<DocumentBodyBE> bodyList)
+        /// <summary>
+        /// Checks, before a certified document takes its number, that the counter's series is
+        /// communicated to the tax authority as active with its validation code (ATCUD), for the
+        /// document types and series that need it (as SalesDocumentManager does for the documents it
+        /// saves). A first counter that never got its code is dropped, and the document is refused
+        /// with a DocumentValidationException. The type and series are looked up by the header's ids
+        /// when not given.
+        /// </summary>
+        public void ValidateDocumentSerieId(XConfigDocumentsCountersBE counter, DocumentHeaderBE header,
+            XConfigDocumentsTypesBE documentType = null, XConfigDocumentsSeriesBE documentSerie = null)
+        {
+            documentType = documentType ?? GlobalVars.GlobalListXConfigDocumentsTypes?.Find(t => t.Id == header.DocumentTypeId);
+            documentSerie = documentSerie ?? GlobalVars.GlobalListXConfigDocumentsSeries?.Find(s => s.Id == header.SerieId);
+
+            if (!Utils.Utils.NeedATCUDValidation() || documentType == null || !documentType.IsATCUDDocument()
+                || (documentSerie != null && documentSerie.SourceBilling == 4))
+            {
+                return;
+            }
+
+            if ((counter.ATSeriesState != SeriesCommunicationState.Active || string.IsNullOrEmpty(counter.DocumentSeriesId))
+                && header.CreationDate >= Constant.ATCUD_DATE)
+            {
+                if (counter.Counter == 1 && string.IsNullOrEmpty(counter.DocumentSeriesId))
+                {
+                    new DocumentCounterProvider(_currentDb).Delete(counter);
+                }
+
+                throw new DocumentValidationException("Para criar documentos, a série que está a usar tem de estar comunicada à AT, como ativa e código de validação atribuido.");
+            }
+        }
+
+        /// <summary>
+        /// Groups the lines' taxes, rounds the lines to them and rebuilds the header's totals from the
+        /// lines. calculateHeader is true when lines (a payment fee) were added to a header already
+        /// calculated; the totals are rebuilt from all the lines either way.
+        /// </summary>
+        public List<TaxValue> CalculateHeader(DocumentHeaderBE header, List<DocumentBodyBE> bodyList, bool calculateHeader = false)
         {
             List<TaxValue> taxValuesInHeader = CalculateGroupedTaxes(
                 header.HasTaxIncludedPrices,
@@ -574,7 +611,7 @@ namespace RalnoRa.Business
 
         public bool AdjustMatchDocumentBody(DocumentHeaderBE header, List<TaxValue> taxValueList, string tableName)
         {
-            return Db.CurrentDatabase.AdjustMatchDocumentBody(header, taxValueList, tableName);
+            return _currentDb.AdjustMatchDocumentBody(header, taxValueList, tableName);
         }
 
         public bool UpdateATDocCodeID(int number, int serieId, int documentTypeId, string ATDocCodeID)
@@ -603,7 +640,7 @@ namespace RalnoRa.Business
 										    WHERE
 										        number = " + number + " AND serieid = " + serieId + @"
 										            AND documenttypeid = " + documentTypeId + @") AS source";
-                DataRow dr = Db.CurrentDatabase.GetDataRow(query);
+                DataRow dr = _currentDb.GetDataRow(query);
                 if (dr != null)
                 {
                     if (!dr.IsNull("sourcebilling"))
@@ -612,13 +649,13 @@ namespace RalnoRa.Business
                         switch (dr["sourcebilling"].ToString())
                         {
                             case "p":
-                                Db.CurrentDatabase.ExecuteCommand("update documentsheaders set ATDocCodeID = " + atDocCodeValue + @" WHERE number = " + number + " AND serieid = " + serieId + " AND documenttypeid = " + documentTypeId + ";");
+                                _currentDb.ExecuteCommand("update documentsheaders set ATDocCodeID = " + atDocCodeValue + @" WHERE number = " + number + " AND serieid = " + serieId + " AND documenttypeid = " + documentTypeId + ";");
                                 break;
                             case "a":
-                                Db.CurrentDatabase.ExecuteCommand("update docheaderscanceled set ATDocCodeID = " + atDocCodeValue + @" WHERE number = " + number + " AND serieid = " + serieId + " AND documenttypeid = " + documentTypeId + ";");
+                                _currentDb.ExecuteCommand("update docheaderscanceled set ATDocCodeID = " + atDocCodeValue + @" WHERE number = " + number + " AND serieid = " + serieId + " AND documenttypeid = " + documentTypeId + ";");
                                 break;
                             case "m":
-                                Db.CurrentDatabase.ExecuteCommand("update docheadersmanual set ATDocCodeID = " + atDocCodeValue + @" WHERE number = " + number + " AND serieid = " + serieId + " AND documenttypeid = " + documentTypeId + ";");
+                                _currentDb.ExecuteCommand("update docheadersmanual set ATDocCodeID = " + atDocCodeValue + @" WHERE number = " + number + " AND serieid = " + serieId + " AND documenttypeid = " + documentTypeId + ";");
                                 break;
                         }
                     }
@@ -638,7 +675,7 @@ namespace RalnoRa.Business
             try
             {
                 string query = "SELECT Number, SerieId, DocumentTypeId from documentsheaders where SaleZoneAreaObjectId = " + boardNumber + " AND DATE(CreationDate) = DATE('" + currentDate.ToString("yyyy-MM-dd") + "');";
-                System.Data.DataRow dr = Db.CurrentDatabase.GetDataRow(query);
+                System.Data.DataRow dr = _currentDb.GetDataRow(query);
                 if (dr != null)
                 {
                     if (!dr.IsNull("Number"))
@@ -665,14 +702,14 @@ namespace RalnoRa.Business
         {
             try
             {
-                Db.CurrentDatabase.ExecuteCommand(string.Format(@"
+                _currentDb.ExecuteCommand(string.Format(@"
                     delete from invoicepaymentdetails 
                     where
                         documenttypeid = {0} and
                         serieid = {1} and
                         invoicenumber = {2};", document.DocumentTypeId, document.SerieId, document.Number));
 
-                Db.CurrentDatabase.ExecuteCommand(string.Format(@"
+                _currentDb.ExecuteCommand(string.Format(@"
                     update {0} set paymentType = {1} 
                     where
                         documenttypeid = {2} and
@@ -684,7 +721,7 @@ namespace RalnoRa.Business
                     item.DocumentTypeId = document.DocumentTypeId;
                     item.SerieId = document.SerieId;
                     item.InvoiceNumber = document.Number;
-                    Db.CurrentDatabase.InvoicePaymentDetailsInsert(item);
+                    _currentDb.InvoicePaymentDetailsInsert(item);
                 }
             }
             catch (Exception ex)

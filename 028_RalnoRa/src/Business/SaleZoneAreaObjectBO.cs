@@ -11,18 +11,25 @@ namespace RalnoRa.Business
 {
     /// <summary>
     /// Business layer for the sale-zone objects (tables) stored in XConfigSaleZonesAreaObjects.
-    /// Most methods send SQL straight to Db.CurrentDatabase. Several also keep the in-memory list
+    /// Most methods send SQL straight to the database context (the current database unless one is
+    /// given). Several also keep the in-memory list
     /// GlobalVars.GlobalListBoardsBD in step with the database.
     /// </summary>
     public class SaleZoneAreaObjectBO
     {
         private static SaleZoneAreaObjectBO _instance;
         SaleZoneAreaObjectBE _saleZoneAreaObject;
+        private readonly DbUniversal _currentDb = Db.CurrentDatabase;
 
         #region << Construtors >> 
 
         //Construtor vazio
         public SaleZoneAreaObjectBO() { }
+
+        public SaleZoneAreaObjectBO(DbUniversal dbContext)
+        {
+            _currentDb = dbContext;
+        }
 
         //Construtor passando o objecto entidade
         public SaleZoneAreaObjectBO(SaleZoneAreaObjectBE saleZoneAreaObject)
@@ -41,7 +48,7 @@ namespace RalnoRa.Business
         {
             // The shared instance is created on the first call and reused afterwards.
             // SetBoardDescription goes through it for its select and insert.
-            if (_instance == null)
+            if (_instance == null || _instance._currentDb != Db.CurrentDatabase)
             {
                 //Cria um novo objecto SaleZoneAreaObjectBO
                 _instance = new SaleZoneAreaObjectBO();
@@ -70,7 +77,7 @@ namespace RalnoRa.Business
         /// <returns></returns>
         public int DbInsert(SaleZoneAreaObjectBE saleZoneAreaObject)
         {
-            return Db.SaleZoneAreaObjectInsert(saleZoneAreaObject);
+            return Db.WriteStatus(() => _currentDb.SaleZoneAreaObjectInsert(saleZoneAreaObject));
         }
         #endregion
 
@@ -82,7 +89,7 @@ namespace RalnoRa.Business
         /// <returns></returns>
         public int DbUpdate(SaleZoneAreaObjectBE saleZoneAreaObject)
         {
-            return Db.SaleZoneAreaObjectUpdate(saleZoneAreaObject);
+            return Db.WriteStatus(() => _currentDb.SaleZoneAreaObjectUpdate(saleZoneAreaObject));
         }
         #endregion
 
@@ -94,7 +101,7 @@ namespace RalnoRa.Business
         /// <returns></returns>
         public int DbDelete(SaleZoneAreaObjectBE saleZoneAreaObject)
         {
-            return Db.SaleZoneAreaObjectDelete(saleZoneAreaObject);
+            return Db.WriteStatus(() => _currentDb.SaleZoneAreaObjectDelete(saleZoneAreaObject));
         }
         #endregion
 
@@ -106,7 +113,7 @@ namespace RalnoRa.Business
         /// <returns></returns>
         public SaleZoneAreaObjectBE DbSelect(int saleZoneAreaObjectId)
         {
-            return Db.SaleZoneAreaObjectSelect(saleZoneAreaObjectId);
+            return Db.ReadOrNull(() => _currentDb.SaleZoneAreaObjectSelect(saleZoneAreaObjectId));
         }
         #endregion
 
@@ -120,7 +127,7 @@ namespace RalnoRa.Business
                 // per row, so use GetAllSaleZoneAreaObjectFaster when all columns are needed in a
                 // single read.
                 String sql = "select id from XConfigSaleZonesAreaObjects order by id;";
-                DataTable dataGetAll = Db.CurrentDatabase.GetDataTable(sql);
+                DataTable dataGetAll = _currentDb.GetDataTable(sql);
                 List<SaleZoneAreaObjectBE> saleZoneAreaObjectList = new List<SaleZoneAreaObjectBE>();
                 SaleZoneAreaObjectBE saleZoneAreaObject;
 
@@ -130,7 +137,7 @@ namespace RalnoRa.Business
                     saleZoneAreaObject = new SaleZoneAreaObjectBE();
                     // The object created on the line above is replaced by whatever
                     // SaleZoneAreaObjectSelect returns, so that result is what goes into the list.
-                    saleZoneAreaObject = Db.SaleZoneAreaObjectSelect(Convert.ToInt32(dataGetAll.Rows[i]["Id"].ToString()));
+                    saleZoneAreaObject = Db.ReadOrNull(() => _currentDb.SaleZoneAreaObjectSelect(Convert.ToInt32(dataGetAll.Rows[i]["Id"].ToString())));
                     saleZoneAreaObjectList.Add(saleZoneAreaObject);
                 }
                 return saleZoneAreaObjectList;
@@ -177,7 +184,7 @@ namespace RalnoRa.Business
 
 
                 //Converte Datatable na lista
-                DataTable dataGetAll = Db.CurrentDatabase.GetDataTable(sql);
+                DataTable dataGetAll = _currentDb.GetDataTable(sql);
                 // If the query returns no table, the result is an empty list. An exception
                 // anywhere, including a parse failure on one row, makes the whole call return
                 // null.
@@ -264,7 +271,7 @@ namespace RalnoRa.Business
                                            + "\t\t\t\t\t\t\t   WHERE CreationUserId = " + employeeNumber + " order by SaleZoneAreaObjectId;";
                
                 //Converte Datatable na lista
-                DataTable dataGetAll = Db.CurrentDatabase.GetDataTable(sql);
+                DataTable dataGetAll = _currentDb.GetDataTable(sql);
                 if (dataGetAll != null)
                 {
                     for (int i = 0; i < dataGetAll.Rows.Count; i++)
@@ -310,7 +317,7 @@ namespace RalnoRa.Business
                 // NULL dates are replaced with '0001-01-01', which matches DateTime.MinValue. NULL
                 // totals become 0 and a NULL initialuser becomes 0.
                 sql = "select id,status, ifnull(description,'') as description, ifnull(total,'0') as total, ifnull(logindate,'0001-01-01') as logindate, ifnull(logoutdate,'0001-01-01') as logoutdate, ifnull(initialuser,0) as initialuser from XConfigSaleZonesAreaObjects order by id;";
-                DataTable dataGetAll = Db.CurrentDatabase.GetDataTable(sql);
+                DataTable dataGetAll = _currentDb.GetDataTable(sql);
 
                 return dataGetAll;
             }
@@ -336,10 +343,10 @@ namespace RalnoRa.Business
                 // Otherwise no row is deleted: every table is reset to free. The return value is
                 // what ExecuteCommand reports, or 0 after a logged error.
                 if( IniFile.TerminalConfiguration.UnlimitedNumberTables){
-                   return Db.SaleZoneAreaObjectDeleteOrClear();
+                   return Db.WriteStatus(() => _currentDb.SaleZoneAreaObjectDeleteOrClear());
                 }
                 else
-                    return Db.CurrentDatabase.ExecuteCommand("update XConfigSaleZonesAreaObjects " +
+                    return _currentDb.ExecuteCommand("update XConfigSaleZonesAreaObjects " +
                                                                        "    set " +
                                                                        "         Status = 0, " +
                                                                        "        Total = 0, " +
@@ -371,7 +378,7 @@ namespace RalnoRa.Business
             // Counts rows of TmpDocumentsTables, not distinct tables. A table with three pending
             // lines adds 3 to the count.
             String sql = "select ifnull(count(*),0) as Count from TmpDocumentsTables;";
-            DataRow row = Db.CurrentDatabase.GetDataRow(sql);
+            DataRow row = _currentDb.GetDataRow(sql);
             if (row != null)
                 return Convert.ToInt32(row[0].ToString());
             else
@@ -384,7 +391,7 @@ namespace RalnoRa.Business
         {
             // Resets every table but keeps Discount and CustomerKeyId, and also clears
             // ServiceTxSuspended. There is no try/catch, so database errors reach the caller.
-            Db.CurrentDatabase.ExecuteCommand("update XConfigSaleZonesAreaObjects " +
+            _currentDb.ExecuteCommand("update XConfigSaleZonesAreaObjects " +
                                                                "    set " +
                                                                "         Status = 0, " +
                                                                "        Total = 0, " +
@@ -409,7 +416,7 @@ namespace RalnoRa.Business
                                        "                                               where id = {1}", boardNumber, boardNumber);
 
 
-            Db.CurrentDatabase.ExecuteCommand(sql);
+            _currentDb.ExecuteCommand(sql);
         }
         #endregion
 
@@ -424,7 +431,7 @@ namespace RalnoRa.Business
                           + " SELECT xcard.Id, xcard.SaleZoneAreaId,xcard.Description,xcard.Status,xcard.Total, Xconfig.SessionDate, xcard.CustomerKeyId, xcard.LoginDate, xcard.LogoutDate, xcard.CardSerieId"
                           + " FROM xconfigsalezonesareaobjects as xcard " +
                           " LEFT JOIN xconfig ON xcard.Id IS NOT NULL";
-            Db.CurrentDatabase.ExecuteCommand(sql);
+            _currentDb.ExecuteCommand(sql);
         }
         #endregion
 
@@ -441,7 +448,7 @@ namespace RalnoRa.Business
                 return 0;
 
             String sql = "select ifnull(ExclusiveTerminal,0) from XConfigSaleZonesAreaObjects where Id = " + boardNumber.ToString() + ";";
-            DataRow row = Db.CurrentDatabase.GetDataRow(sql);
+            DataRow row = _currentDb.GetDataRow(sql);
             if (row == null)
                 return 0;
 
@@ -470,7 +477,7 @@ namespace RalnoRa.Business
                 sql += "update XConfigSaleZonesAreaObjects set ExclusiveTerminal = " + terminal.ToString() + " where Id =" + boardNumber.ToString() + ";";
 
             }
-            Db.CurrentDatabase.ExecuteCommand(sql);
+            _currentDb.ExecuteCommand(sql);
         }
         #endregion
 
@@ -480,7 +487,7 @@ namespace RalnoRa.Business
         {
             // Records the user a table belongs to. Unlocking through LockFreeTable(…, false)
             // resets InitialUser to 0.
-            Db.CurrentDatabase.ExecuteCommand("update XConfigSaleZonesAreaObjects set InitialUser = " + userId.ToString() + " where Id =" + boardNumber.ToString() + ";");
+            _currentDb.ExecuteCommand("update XConfigSaleZonesAreaObjects set InitialUser = " + userId.ToString() + " where Id =" + boardNumber.ToString() + ";");
         }
         #endregion
 
@@ -490,7 +497,7 @@ namespace RalnoRa.Business
             // Moves every table owned by originUserId to destinationUserId in one statement. For
             // example, if user 5 owns tables 3 and 8 and the destination is 7, both tables end up
             // with InitialUser 7.
-            Db.CurrentDatabase.ExecuteCommand("update XConfigSaleZonesAreaObjects set InitialUser = " + destinationUserId.ToString() + " where InitialUser = " + originUserId.ToString());
+            _currentDb.ExecuteCommand("update XConfigSaleZonesAreaObjects set InitialUser = " + destinationUserId.ToString() + " where InitialUser = " + originUserId.ToString());
         }
         #endregion
         #region << MarkFreeTable >>
@@ -512,7 +519,7 @@ namespace RalnoRa.Business
             {
                 sql = sql.Replace("<<VAL>>", "0, InitialUser = 0");
             }
-            Db.CurrentDatabase.ExecuteCommand(sql);
+            _currentDb.ExecuteCommand(sql);
 
         }
         #endregion
@@ -531,7 +538,7 @@ namespace RalnoRa.Business
             sql = sql.Replace("<<BOARDNUMBER>>", boardNumber.ToString());
             try
             {
-                DataRow data = Db.CurrentDatabase.GetDataRow(sql);
+                DataRow data = _currentDb.GetDataRow(sql);
                 int count;
                 // Returns 0 when the row is missing, the value is NULL or non-numeric, or the
                 // query throws. A table that does not exist and an empty table look the same to
@@ -651,7 +658,7 @@ namespace RalnoRa.Business
 
             try
             {
-                Db.CurrentDatabase.ExecuteCommand(sql);
+                _currentDb.ExecuteCommand(sql);
             }
             catch (Exception ex)
             {
@@ -685,7 +692,7 @@ namespace RalnoRa.Business
 
             try
             {
-                Db.CurrentDatabase.ExecuteCommand(sql);
+                _currentDb.ExecuteCommand(sql);
             }
             catch (Exception ex)
             {
@@ -737,12 +744,12 @@ namespace RalnoRa.Business
 					where
 						id = @p_tableId;";
 
-                parameters[0] = Db.CurrentDatabase.CreateParameter("@p_customerKeyId", customerKeyId);
-                parameters[1] = Db.CurrentDatabase.CreateParameter("@p_customerName", customerName);
-                parameters[2] = Db.CurrentDatabase.CreateParameter("@p_tableId", table);
+                parameters[0] = _currentDb.CreateParameter("@p_customerKeyId", customerKeyId);
+                parameters[1] = _currentDb.CreateParameter("@p_customerName", customerName);
+                parameters[2] = _currentDb.CreateParameter("@p_tableId", table);
                 try
                 {
-                    Db.CurrentDatabase.ExecuteCommand(sql, parameters);
+                    _currentDb.ExecuteCommand(sql, parameters);
 
                     // Only this branch updates the cache. A newly added cache entry carries only
                     // Id, CustomerKeyId and Description. An existing entry gets only the new
@@ -778,11 +785,11 @@ namespace RalnoRa.Business
 					where
 						id = @p_tableId;";
 
-                parameters[0] = Db.CurrentDatabase.CreateParameter("@p_customerKeyId", customerKeyId);
-                parameters[1] = Db.CurrentDatabase.CreateParameter("@p_tableId", table);
+                parameters[0] = _currentDb.CreateParameter("@p_customerKeyId", customerKeyId);
+                parameters[1] = _currentDb.CreateParameter("@p_tableId", table);
                 try
                 {
-                    Db.CurrentDatabase.ExecuteCommand(sql, parameters);
+                    _currentDb.ExecuteCommand(sql, parameters);
                 }
                 catch (Exception ex)
                 {

@@ -22,6 +22,11 @@ namespace RalnoRa.Business
         {
             _provider = new VoucherProvider();
         }
+
+        public VoucherManager(DbUniversal context)
+        {
+            _provider = new VoucherProvider(context);
+        }
         #endregion
 
         #region Properties

@@ -40,6 +40,48 @@ namespace RalnoRa.Data
 
         #endregion
 
+        /// <summary>
+        /// The status of a write on a given database context, as the write wrappers below report it:
+        /// 0 done, 9000 plus the provider error code for a DbException, 1 for any other failure.
+        /// </summary>
+        public static int WriteStatus(Action write)
+        {
+            try
+            {
+                write();
+                return 0;
+            }
+            catch (DbException dbException)
+            {
+                Log.Write(dbException);
+                return 9000 + Convert.ToInt32(dbException.ErrorCode);
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
+
+            return 1;
+        }
+
+        /// <summary>
+        /// The result of a read on a given database context, or null when it fails (the failure is
+        /// logged), as the select wrappers below give it.
+        /// </summary>
+        public static T ReadOrNull<T>(Func<T> read) where T : class
+        {
+            try
+            {
+                return read();
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
+
+            return null;
+        }
+
         #region SaleZoneAreaObject
 
         /// <summary>

@@ -124,7 +124,12 @@ namespace RalnoRa.Framework
 		Exclamation = 48, // 0x00000030
 		Warning = 48, // 0x00000030
 		Information = 64, // 0x00000040
-		Asterisk = 64, // 0x00000040
+		Asterisk = 64, // 0x00000040,
+		ERROR = Error,
+		WARNING = Warning,
+		Info = Information,
+		Alert = Exclamation,
+		Approved = Information
 	}
 	/// <summary>
 	/// Values 3 to 5 are unused, so Yes is 6 and No is 7.

@@ -1,3 +1,5 @@
+using RalnoRa.Business;
+using RalnoRa.Entities;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
@@ -16,8 +18,8 @@ namespace XRest.LR_Business.InvoiceGeneration.Rules
             
             return SolroMex.IsModuleActive(LicenseModules.PromotionalEngine) &&
                    InvoicingHelper.DiscountManager != null &&
-                   xRestContext.DocumentType.DocumentType == (int)DocumentDataBE.Type.Sale &&
-                   xRestContext.DocumentType.CashierFlow == (int)CashierOperationType.Consumption &&
+                   xRestContext.DocumentType.DocumentType == (int)EDocumentType.Sales &&
+                   xRestContext.DocumentType.CashierFlow == (int)DocumentTypeCashierFlow.Entry &&
                    xRestContext.DocumentType.InvoiceType != "VCH";
         }
     }

@@ -14,7 +14,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Rules
             return invoiceProperties.PaymentTypeBE.SendToCheckingAccount &&
                    invoiceDetails.InvoiceHeader.PaidAmount > 0 &&
                    invoiceProperties.DocumentType.CheckingAccountFlow == 1 &&
-                   invoiceProperties.Customer.LimitCreditType != RalnoRa.Entities.LimitCreditType.Unlimited;
+                   invoiceProperties.Customer.LimitCreditType != RalnoRa.Entities.CreditLimitTypes.none;
         }
     }
 }

@@ -1,4 +1,5 @@
 using RalnoRa.Business;
+using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;

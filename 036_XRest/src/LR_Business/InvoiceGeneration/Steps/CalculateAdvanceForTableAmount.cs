@@ -1,4 +1,5 @@
 using System.Linq;
+using RalnoRa.Entities;
 using XRest.LR_Entity;
 using XRest.LR_Entity.InvoiceGeneration;
 

@@ -30,7 +30,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
             _invoiceDetails.InvoiceDetails = _invoiceDetails.InvoiceDetails.Select(o =>
             {
-                if (o.ItemType == (int)Enumerators.SaleItemType.Product &&
+                if (o.ItemType == (int)ItemType.Normal &&
                     o.TotalNetAmount > GlobalVars.GlobalXConfigBE.OtherConfigurations.HoldingTaxLimit)
                 {
                     // Lines at or below the limit, and non-product lines, keep whatever holding

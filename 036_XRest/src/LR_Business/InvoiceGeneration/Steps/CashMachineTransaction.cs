@@ -97,7 +97,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 {
                     foreach (DocumentBodyBE currcashier in _invoiceDetails.CashierDetails)
                     {
-                        if (currcashier.ItemType == (int)Enumerators.SaleItemType.TableDelivery || currcashier.ItemType == (int)Enumerators.SaleItemType.ProductDelivery)
+                        if (currcashier.ItemType == (int)ItemType.CashIn || currcashier.ItemType == (int)ItemType.CashOut)
                         {
                             total += currcashier.TotalAmount;
                         }

@@ -115,7 +115,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 				// Reimbursements are sent as invoices carrying the origin document identifier from
 				// the first stored reference. An empty reference list throws here and is logged by
 				// the catch below.
-				if ( _properties.DocumentType.CashierFlow == (int)DocumentCashierFlow.Reimbursement )
+				if ( _properties.DocumentType.CashierFlow == (int)DocumentTypeCashierFlow.Exit )
 				{
 					var docGuid = _invoiceDetails.InvoiceHeader.Guid;
 					var originalHash = new DocumentReferenceProvider().GetAllForDocument( docGuid )[0].OriginDocIdentifier

@@ -1,5 +1,6 @@
 using System;
 using RalnoRa.Data;
+using RalnoRa.Business;
 using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 

@@ -2,6 +2,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;
+using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 using XRest.LR_Entity.InvoiceGeneration;
 

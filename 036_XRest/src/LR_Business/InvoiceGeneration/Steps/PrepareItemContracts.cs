@@ -56,7 +56,7 @@ public class PrepareItemContracts : IInvoiceStep
             {
                 // First throws if the document type is missing from the global list; Find returns
                 // null when the nature is not found.
-                DocumentType documentTypeBE = GlobalVars.GlobalListDocumentTypes2.First(x => x.Id == _properties.DocumentType.DocumentType);
+                DocumentType documentTypeBE = GlobalVars.GlobalListDocumentTypes2.First(x => (int)x.Id == _properties.DocumentType.DocumentType);
                 DocumentNature documentNatureBE = documentTypeBE.DocumentNatures.Find(x => x.KeyId == _properties.DocumentType.InvoiceType);
 
                 // The header is given the customer and document type only when it has no entity

@@ -4,6 +4,7 @@ using System;
 
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
 using XRest.LR_Entity.InvoiceGeneration;
@@ -28,7 +29,7 @@ public class ProcessGuitaTransaction : IInvoiceStep
         FunctionResponse<InvoiceStepSummary> response = InvoicingEngineResponses.DefaultSuccess();
 
         // Runs only for debit cash flow documents whose selected payment mechanism is "GA".
-        if (_properties.DocumentType.CashierFlow == (int)CashierFlowType.Debit && VerifyGetInvoicePaymentDetails())
+        if (_properties.DocumentType.CashierFlow == (int)CashierFlow.Debit && VerifyGetInvoicePaymentDetails())
         {
             PaymentModeGuitaUI beToBePaidGuita = new(
                 parentwin: null,

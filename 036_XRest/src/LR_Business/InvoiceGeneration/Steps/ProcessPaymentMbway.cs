@@ -1,3 +1,4 @@
+using RalnoRa.Business;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -7,7 +8,6 @@ using RalnoRa.Entities.SIBS;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Widgets.GtkUtilies;
 using XRest.LR_Entity.InvoiceGeneration;
 using XRest.UI_Dialog.QRCodePayment;
 using XRest.Util;
@@ -29,14 +29,14 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
         {
             var response = InvoicingEngineResponses.DefaultSuccess();
             // Receipt-payment documents are left to the refund step, so nothing is charged here.
-            if (_properties.DocumentType.CashierFlow == (int)Enumerators.EnumCashierDocumentFlow.ReceiptPayment)
+            if (_properties.DocumentType.CashierFlow == (int)DocumentTypeCashierFlow.Exit)
                 return response;
 
-            var mbWayPayment = _invoiceDetails.InvoiceHeader.InvoicePaymentDetailsList.Find(p => p.PaymentMechanism == PaymentMechanism.MW);
+            var mbWayPayment = _invoiceDetails.InvoiceHeader.InvoicePaymentDetailsList.Find(p => p.PaymentMechanism == PaymentMechanism.MW.ToString());
 
             // Only sales that are received in the cashier and carry a wallet payment line are
             // charged; every other document passes through unchanged.
-            if (_properties.DocumentType.CashierFlow != (int)Enumerators.EnumCashierDocumentFlow.ReceiveSale || mbWayPayment == null)
+            if (_properties.DocumentType.CashierFlow != (int)DocumentTypeCashierFlow.Entry || mbWayPayment == null)
                 return response;
 
             // The connection is checked only when the transaction has not run yet, so an already

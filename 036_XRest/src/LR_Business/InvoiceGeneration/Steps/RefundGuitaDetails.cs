@@ -1,3 +1,4 @@
+using RalnoRa.Business;
 using System.Threading;
 using System.Threading.Tasks;
 using Log = RalnoRa.Utils.Log;
@@ -32,7 +33,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             var response = InvoicingEngineResponses.DefaultSuccess();
             
             // Only receipt-payment credit notes whose payment mechanism is "GA" are refunded.
-            if (_properties.DocumentType.CashierFlow == (int)Enumerators.EnumCashierDocumentFlow.ReceiptPayment 
+            if (_properties.DocumentType.CashierFlow == (int)DocumentTypeCashierFlow.Exit 
                 && ShouldProcessInvoice())
             {
                 HandleInvoiceProcessing();
@@ -72,7 +73,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
                 // No stored Guita detail while the payment lines claim "GA" means the original
                 // payment cannot be matched, so the refund is refused.
-                if (_paymentGuitaDetail is null && _properties.DocumentType.CashierFlow == (int)Enumerators.EnumCashierDocumentFlow.ReceiptPayment)
+                if (_paymentGuitaDetail is null && _properties.DocumentType.CashierFlow == (int)DocumentTypeCashierFlow.Exit)
                 {
                     if (_properties.InvoicePaymentDetailsList.Exists(p => p.PaymentMechanism == "GA"))
                     {

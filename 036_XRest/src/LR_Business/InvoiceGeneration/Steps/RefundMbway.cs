@@ -1,3 +1,4 @@
+using RalnoRa.Business;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -38,7 +39,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             {
                 return response;
             }
-            if (_properties.DocumentType.CashierFlow == (int)RalnoRa.Entities.Enums.Flows.Cashier.Refunds)
+            if (_properties.DocumentType.CashierFlow == (int)DocumentTypeCashierFlow.Exit)
             {
                 // In the refunds cashier flow, a single non-MB WAY payment line stops the whole
                 // document, so mixed payments are never partly refunded here.

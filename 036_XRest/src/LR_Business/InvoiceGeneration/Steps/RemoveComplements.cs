@@ -30,7 +30,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             // for the later steps.
             documentBodyBO.DeleteAllComplementItemsOfTerminal("TmpDocumentsTables", _properties.Board.Id, _properties.Terminal);
 
-            _boardDetails.InvoiceDetails.RemoveAll(body => body.ItemType == (int)RalnoRa.Entities.Enums.ItemType.Complement);
+            _boardDetails.InvoiceDetails.RemoveAll(body => body.ItemType == (int)RalnoRa.Utils.ItemType.Complement);
             return response;
         }
     }

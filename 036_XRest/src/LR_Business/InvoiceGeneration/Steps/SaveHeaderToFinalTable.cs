@@ -43,7 +43,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 				// the same string.
 				var hashcode = _invoiceDetails.InvoiceHeader.DocumentTypeId.ToString() + _invoiceDetails.InvoiceHeader.Number +
 							   _invoiceDetails.InvoiceHeader.SerieId + SolroMex.ClientVat;
-				_invoiceDetails.InvoiceHeader.CheckSum = Hash.GetHash(hashcode, Hash.HashType.Sha1, Encoding.UTF8);
+				_invoiceDetails.InvoiceHeader.CheckSum = Hash.GetHash(hashcode, Hash.HashType.SHA1, Encoding.UTF8);
 
 				var documentBo = new DocumentHeaderBO(_properties.DbContext);
 				// DbInsert returns 0 on success, and anything else is treated as failure.

@@ -1,4 +1,5 @@
 using RalnoRa.Utils;
+using RalnoRa.Entities;
 using XRest.LR_Entity.InvoiceGeneration;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
