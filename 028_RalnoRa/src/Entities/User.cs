@@ -593,6 +593,35 @@ namespace RalnoRa.Entities
             }
         }
 
+        /// <summary>
+        /// The POS's (036) reading of the group's rows: for the actions of its own tree (posActions, the
+        /// "xdpos..." ids) a row means the group may NOT do it, so the user may do each action of the tree the
+        /// group does not list; the group's other keys are granted as in ReloadPermissions.
+        /// </summary>
+        public void ReloadPermissions(UserActionBE posActions)
+        {
+            UserGroupBE group = GlobalVars.GlobalListEmployeeGroup == null ? null : GlobalVars.GlobalListEmployeeGroup.FirstOrDefault(x => x.Id == _groupId);
+            if (posActions == null || group == null)
+            {
+                ReloadPermissions();
+                return;
+            }
+            HashSet<string> rows = new HashSet<string>(group.Permissions.Keys);
+            HashSet<string> tree = new HashSet<string>();
+            Stack<UserActionBE> pending = new Stack<UserActionBE>();
+            pending.Push(posActions);
+            while (pending.Count > 0)
+            {
+                UserActionBE action = pending.Pop();
+                tree.Add(action.Id);
+                if (action.ChildActions != null)
+                    foreach (UserActionBE child in action.ChildActions)
+                        pending.Push(child);
+            }
+            _actions = new HashSet<string>(rows.Where(key => !tree.Contains(key)));
+            _actions.UnionWith(tree.Where(key => !rows.Contains(key)));
+        }
+
         [Browsable(false)]
         public DateTime SyncStamp
         {

@@ -1,0 +1,133 @@
+using System;
+using System.Linq;
+
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+
+namespace XRest
+{
+    public static partial class Function
+    {
+        /// <summary>
+        /// Whether the employee may do the action. The POS's own actions (the "xdpos..." keys of
+        /// GlobalVars.GlobalXDPosActions) are allowed unless the employee's group has a row for them (UserGroupUI
+        /// stores the unticked ones); other keys are allowed when the group has them. An administrator may do all.
+        /// </summary>
+        public static bool ValidatePermission(UserBE user, string actionKey)
+        {
+            if (user == null || string.IsNullOrEmpty(actionKey))
+                return false;
+            if (user.IsAdmin)
+                return true;
+            if (actionKey.StartsWith("xdpos", StringComparison.Ordinal))
+            {
+                UserGroupBE group = GlobalVars.GlobalListEmployeeGroup?.FirstOrDefault(g => g.Id == user.GroupId);
+                return group == null || group.Permissions == null || !group.Permissions.ContainsKey(actionKey);
+            }
+            return user.CheckActionPermission(actionKey);
+        }
+
+        public static bool ValidatePermission(int employeeId, string actionKey)
+        {
+            return ValidatePermission(GetEmployee(employeeId), actionKey);
+        }
+
+        /// <summary>
+        /// The operations of the permission list are the actions "xdpos_operations_NAME" of the POS's tree
+        /// (Permission.RegisterCancel is "xdpos_operations_registercancel").
+        /// </summary>
+        public static bool ValidatePermission(UserBE user, Permission permission)
+        {
+            return ValidatePermission(user, PermissionActionKey(permission));
+        }
+
+        public static bool ValidatePermission(int employeeId, Permission permission)
+        {
+            return ValidatePermission(GetEmployee(employeeId), permission);
+        }
+
+        public static bool ValidatePermissionOpenReports(int employeeId)
+        {
+            return ValidatePermission(employeeId, "xdpos_reports");
+        }
+
+        public static bool ValidatePermissionConfigPage(int employeeId)
+        {
+            return ValidatePermission(employeeId, "xdpos_configpage");
+        }
+
+        public static bool ValidatePermissionOpenConfigurations(int employeeId)
+        {
+            return ValidatePermission(employeeId, "xdpos_config");
+        }
+
+        public static bool ValidatePermissionExternalExe(int employeeId)
+        {
+            return ValidatePermission(employeeId, "xdpos_externalexe");
+        }
+
+        public static bool ValidatePermissionEditPages(int employeeId)
+        {
+            return ValidatePermission(employeeId, "xdpos_editpages");
+        }
+
+        /// <summary>
+        /// Reads the groups again and gives each employee the actions its group allows (see ValidatePermission).
+        /// </summary>
+        public static void ReloadUserPermissions()
+        {
+            GlobalVars.LoadListEmployeeGroup();
+            if (GlobalVars.GlobalXDPosActions == null)
+                GlobalVars.LoadXDPosUserActions();
+            if (GlobalVars.GlobalListEmployee == null)
+                return;
+            foreach (UserBE user in GlobalVars.GlobalListEmployee)
+                user.ReloadPermissions(GlobalVars.GlobalXDPosActions);
+        }
+
+        /// <summary>
+        /// The session's day (XConfig's SessionDate) at the clock's time of day; the clock's date and time when
+        /// there is no configuration.
+        /// </summary>
+        public static DateTime GetSessionDateTime(XConfigBE xConfig = null)
+        {
+            if (xConfig == null)
+                xConfig = GlobalVars.GlobalXConfigBE;
+            DateTime now = DateTime.Now;
+            if (xConfig == null)
+                return now;
+            return xConfig.SessionDate.Date + now.TimeOfDay;
+        }
+
+        /// <summary>
+        /// The skin's font at the given size, scaled to the screen's height.
+        /// </summary>
+        public static Pango.FontDescription GetFont(int size)
+        {
+            return Pango.FontDescription.FromString(SkinBO.GetInstance().SkinBE.SkinFontName + " " + ViewUtils.scaleHeight(size));
+        }
+
+        private static UserBE GetEmployee(int employeeId)
+        {
+            return GlobalVars.GlobalListEmployee?.FirstOrDefault(u => u.Id == employeeId);
+        }
+
+        private static string PermissionActionKey(Permission permission)
+        {
+            switch (permission)
+            {
+                case Permission.RegisterChange: return "xdpos_operations_registerchange";
+                case Permission.RegisterCancel: return "xdpos_operations_registercancel";
+                case Permission.Transfers: return "xdpos_operations_transfers";
+                case Permission.Supervisor: return "xdpos_operations_supervisor";
+                case Permission.OpenDrawer: return "xdpos_operations_opendrawer";
+                case Permission.Discount: return "xdpos_operations_discount";
+                case Permission.CloseAccount: return "xdpos_operations_closeaccount";
+                case Permission.PartialPayments: return "xdpos_operations_partialpayments";
+                case Permission.Navigate: return "xdpos_operations_navigate";
+                case Permission.Manager: return "xdpos_operations_manager";
+                default: return "xdpos_operations_" + Enum.GetName(typeof(Permission), permission).ToLowerInvariant();
+            }
+        }
+    }
+}
