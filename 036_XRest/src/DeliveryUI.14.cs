@@ -197,7 +197,7 @@ namespace XRest
 			// states are skipped silently.
 			if (flag)
 			{
-				uscOrders.MultiSelectionSelectAllItems(selectAll: false);
+				uscOrders.MultiSelectionSelectAllItems(all: false);
 				LoadDeliveryStatusGrid();
 			}
 		}
@@ -251,7 +251,7 @@ namespace XRest
 				}
 				else
 				{
-					uscOrders.MultiSelectionSelectAllItems(selectAll: false);
+					uscOrders.MultiSelectionSelectAllItems(all: false);
 					LoadDeliveryStatusGrid();
 				}
 			}
@@ -456,7 +456,7 @@ namespace XRest
 			// Finishes every order with status 3 or 4 in the database, not only the ones loaded
 			// above, by setting them to status 5.
 			_currentDb.ExecuteCommand("UPDATE deliverystatus SET DeliveryStatus = " + 5 + " WHERE DeliveryStatus = " + 3 + " OR DeliveryStatus = " + 4 + ";");
-			uscOrders.MultiSelectionSelectAllItems(selectAll: false);
+			uscOrders.MultiSelectionSelectAllItems(all: false);
 			LoadDeliveryStatusGrid();
 		}
 
@@ -495,12 +495,12 @@ namespace XRest
 			{
 				foreach (DeliveryStatusBE selectedItem in uscOrders.SelectedItems)
 				{
-					PrintScontaOrder(selectedItem, null, bManter: false);
+					PrintScontaOrder(selectedItem, null, verify: false);
 				}
 			}
 			else
 			{
-				PrintScontaOrder(uscOrders.SelectedItem, null, bManter: false);
+				PrintScontaOrder(uscOrders.SelectedItem, null, verify: false);
 			}
 		}
 

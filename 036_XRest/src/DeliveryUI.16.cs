@@ -275,7 +275,7 @@ namespace XRest
 					var checkingAccountCustomerProvider = new CheckingAccountCustomerProvider(_currentDb);
 					checkingAccountCustomerProvider.Delete(documentNumber, documentSerieId, rasterType);
 
-					ipdList.ForEach(i => ipdProvider.Save(i));
+					ipdList.ForEach(i => ipdProvider.Save(i, true));
 
 					documentHeaderBo.UpdatePaymentType(curHeader.PaymentType, curHeader.DueValue, rasterType, documentSerieId, documentNumber);
 
@@ -316,7 +316,7 @@ namespace XRest
 				if (account != null && ((Account)account).KeyId != "0")
 				{
 					var curCustomerProvider = new EntityProvider(_currentDb);
-					curCustomerProvider.Save(DeliveryHelper.Get().CurrentCustomer);
+					curCustomerProvider.Save(DeliveryHelper.Get().CurrentCustomer, false);
 					DataOperationsManager.OnUpdate(DeliveryHelper.Get().CurrentCustomer);
 				}
 

@@ -224,7 +224,7 @@ namespace XRest
 			for (int i = 0; i < paidDeliveryStatusList.Count; i++)
 			{
 				var deliveryHeaderId = paidDeliveryStatusList[i].HeaderGuid;
-				var documentHeader = this._documentHeaderProvider.Get(deliveryHeaderId.ToString());
+				var documentHeader = this._documentHeaderProvider.Get(deliveryHeaderId, "DocumentsHeaders");
 				// A missing header stops the loop with a failure. Documents earlier in the list
 				// stay posted.
 				if (documentHeader == null) return new FunctionResponse(false);
@@ -624,7 +624,7 @@ namespace XRest
 					if (entryFocused.Name.ToString().Equals("XDctrNumbersEntry"))
 					{
 						XDctrNumericKeyboardWT keyboardNumeric = new XDctrNumericKeyboardWT(this, "", false, "");
-						Int32 returnApple = keyboardNumeric.Run();
+						Int32 returnApple = Convert.ToInt32(keyboardNumeric.Run());
 						entryFocused.Text = returnApple.ToString();
 					}
 					else

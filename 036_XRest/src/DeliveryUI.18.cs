@@ -77,7 +77,7 @@ namespace XRest
                     {
                         Caption = RalnoRa.Utils.Localization.Language.Translate(14239),
                         MinWidth = ViewUtils.scale(110),
-                        Format = RalnoRa.Utils.GlobalVars.GlobalCurrency.MaskCurrency(isSummarize: false),
+                        Format = RalnoRa.Utils.GlobalVars.GlobalCurrency.MaskCurrency(false),
                         HorizontalAlignment = XDctrGridViewColumn.HAlignment.center
                     },
                      new XDctrGridViewColumn.Settings("BoardNumber", false, false)

@@ -255,7 +255,7 @@ namespace XRest
 
 		private void BlackList()
 		{
-			Gtk.Dialog blackList = new DeliveryBlackListUI(uscClient.entryT1Phone.Text, this);
+			Gtk.Dialog blackList = new DeliveryBlackListUI(uscClient.entryT1Phone.Text, this, DialogFlags.DestroyWithParent);
 			blackList.Modal = true;
 			blackList.Show();
 		}
@@ -280,7 +280,7 @@ namespace XRest
 		{
 			dontShowQuestionNewOrder = true;
 			ResetMessager = false;
-			FillTableProducts(0);
+			FillTableProducts(0, "");
 			ChangeTab(0);
 			MessageDispatcher.Show(Language.Translate(20268), Language.Translate(63), MessageButton.OK, MessageImage.Warning);
 		}

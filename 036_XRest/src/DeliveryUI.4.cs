@@ -22,6 +22,48 @@ namespace XRest
 	public partial class DeliveryUI : Gtk.Dialog, RalnoRa.PosDevices.IIcBoxListener
 	{
         /// <summary>
+        /// Back on the menu lines: the previous line (not below the first), with the family, group
+        /// and search cleared, as the group selection does it.
+        /// </summary>
+        private void OnButtonProductBackPress(object o, ButtonReleaseEventArgs args)
+        {
+            if (menuComboLevel > 1)
+            {
+                menuComboFamiId = "";
+                countItensMenuCombo = 1;
+                lastMenuComboGroup = 0;
+                entryT2ProductName.Text = "";
+                menuComboLevel--;
+                FillTableProductsMenuCombo(menuComboKeyId, menuComboLevel, "");
+            }
+        }
+
+        /// <summary>
+        /// Down the menu lines: the next line, up to the menu's last one.
+        /// </summary>
+        private void OnButtonProductNextPress(object o, ButtonReleaseEventArgs args)
+        {
+            int maxLevel = GlobalVars.GlobalListMenuComposition.FindAll(l => l.MenuId == menuComboKeyId).Max(l => l.LineLevel);
+            if (menuComboLevel < maxLevel)
+            {
+                menuComboFamiId = "";
+                countItensMenuCombo = 1;
+                lastMenuComboGroup = 0;
+                entryT2ProductName.Text = "";
+                menuComboLevel++;
+                FillTableProductsMenuCombo(menuComboKeyId, menuComboLevel, "");
+            }
+        }
+
+        /// <summary>
+        /// Ends the menu: the order goes back to the item list, as the pizza's end does.
+        /// </summary>
+        private void FinishProductsMenuCombo(object o, ButtonReleaseEventArgs args)
+        {
+            btnT3ClearProductsClicked(null);
+        }
+
+        /// <summary>
         /// Fills tableT2Products with the groups and products of one menu line, then adds the Up,
         /// Back, Down, Finish and title tiles and sizes the table to the rows used. Only the first
         /// 18 entries are shown.

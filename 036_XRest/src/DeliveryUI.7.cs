@@ -29,7 +29,7 @@ namespace XRest
             {
             if (GlobalVars.GlobalDictionaryItems[itemKeyVerify].RequiresQuantity)
             {
-                var kb = new KeyboardDG(Language.Translate(10302), "0", this);
+                var kb = new KeyboardDG(Language.Translate(10302), "0", this, DialogFlags.DestroyWithParent);
                 kb.FocusOutEvent += (a, b) =>
                                     {
                                         kb.Destroy();

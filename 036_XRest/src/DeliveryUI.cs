@@ -420,12 +420,12 @@ namespace XRest
 					var items = new SalesDocumentProvider(db).GetAllDocumentBodyOf(
 										deliveryStatusBE.DocType,
 										deliveryStatusBE.DocSerie,
-										deliveryStatusBE.DocNumber
-										);
+										deliveryStatusBE.DocNumber,
+										"DocumentsBodys");
 					XCPrintSystem.PrintKitchenOrder(items, true, db);
 
 					var documentHeaderBE = new DocumentHeaderProvider(db)
-					.Get(deliveryStatusBE.HeaderGuid);
+					.Get(deliveryStatusBE.HeaderGuid, "DocumentsHeaders");
 
 					new SalesDocumentVoider(db).VoidDeliveryDocument(documentHeaderBE);
 				}

@@ -259,6 +259,15 @@ namespace RalnoRa.Business
             OrderChanged?.Invoke(null, new OrderReceivedEventArgs(order));
         }
 
+        /// <summary>
+        /// Tells the screens that an order they show was changed in place (an item linked to
+        /// another local item...).
+        /// </summary>
+        public static void OnOrderChanged()
+        {
+            OrderChanged?.Invoke(null, EventArgs.Empty);
+        }
+
         public static void RemoveOrder(IDeliveryOrder order)
         {
             if (order == null)

@@ -41,6 +41,24 @@ namespace RalnoRa.Entities
         /// </summary>
         public string CreditorSchemeId { get; set; }
 
+        /// <summary>
+        /// The kinds of account by the POS's names: a cashier, a bank (checking) account.
+        /// </summary>
+        public enum BusinessType
+        {
+            Cashier = BusinessAccountType.Cashier,
+            CheckingAccount = BusinessAccountType.Bank
+        }
+
+        /// <summary>
+        /// A cashier that works online (not only while the terminal is offline), so that sales can
+        /// be sent to it.
+        /// </summary>
+        public bool IsOnlineCashier()
+        {
+            return Type == (int)BusinessAccountType.Cashier && !Offline;
+        }
+
         public override string ToString()
         {
             return Name;

@@ -12,7 +12,7 @@ namespace RalnoRa.Entities
         /// <summary>
         /// The delivery screen's names of the line: its level (as a number and as text), whether
         /// a choice is required, and the family of a family line ("G" and the family's Id for an
-        /// ItemId FAMI_Id, empty for an item line).
+        /// ItemId ending in FAMI_Id, empty for an item line).
         /// </summary>
         public int ProductLineLevel => LineLevel;
 
@@ -20,6 +20,6 @@ namespace RalnoRa.Entities
 
         public Utils.YesOrNoEnum IsMandatory => ItemRequired ? Utils.YesOrNoEnum.YES : Utils.YesOrNoEnum.NO;
 
-        public string ItemGroupId => ItemId != null && ItemId.StartsWith("FAMI_") ? "G" + ItemId.Substring(5) : string.Empty;
+        public string ItemGroupId => ItemId != null && ItemId.Contains("FAMI_") ? "G" + ItemId.Substring(ItemId.IndexOf("FAMI_") + 5) : string.Empty;
     }
 }

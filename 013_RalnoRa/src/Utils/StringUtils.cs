@@ -88,6 +88,31 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// The text between the first start mark and the next end mark after it ("Pizza [Tuna]" gives
+        /// "Tuna"); empty when either mark is missing.
+        /// </summary>
+        public static string Between(this string value, string start, string end)
+        {
+            if (string.IsNullOrEmpty(value)) return string.Empty;
+            int from = value.IndexOf(start, StringComparison.Ordinal);
+            if (from < 0) return string.Empty;
+            from += start.Length;
+            int to = value.IndexOf(end, from, StringComparison.Ordinal);
+            return to < 0 ? string.Empty : value.Substring(from, to - from);
+        }
+
+        /// <summary>
+        /// A number held as any value (a decimal, a data row's cell...): null and DBNull give 0,
+        /// a text is read as StringToDouble reads it.
+        /// </summary>
+        public static double StringToDouble(this object value)
+        {
+            if (value == null || value is DBNull) return 0;
+            if (value is string text) return StringToDouble(text);
+            return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// Whole numbers only; "12,5" or "abc" give the default value.
         /// </summary>
         public static int StringToIntIgnoreErrors(this string value, int defaultValue = 0)

@@ -670,6 +670,45 @@ namespace RalnoRa.Business
             }
         }
 
+        /// <summary>
+        /// The number, series and type of the sale document with this guid; they stay as given when
+        /// there is none.
+        /// </summary>
+        public void GetDocumentFieldsFromHeader(Guid headerGuid, ref int invoice, ref int serie, ref int doctype)
+        {
+            try
+            {
+                System.Data.DataRow dr = _currentDb.GetDataRow("SELECT Number, SerieId, DocumentTypeId FROM DocumentsHeaders WHERE Guid = @p_guid;",
+                    new IDbDataParameter[] { _currentDb.CreateParameter("@p_guid", headerGuid.ToString()) });
+                if (dr != null)
+                {
+                    invoice = Convert.ToInt32(dr["Number"]);
+                    serie = Convert.ToInt32(dr["SerieId"]);
+                    doctype = Convert.ToInt32(dr["DocumentTypeId"]);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+            }
+        }
+
+        /// <summary>
+        /// Changes the payment type and the value left to pay of a stored sale document.
+        /// </summary>
+        public bool UpdatePaymentType(int paymentType, decimal dueValue, int documentTypeId, int serieId, int number)
+        {
+            return _currentDb.ExecuteCommand("UPDATE DocumentsHeaders SET PaymentType = @p_paymentType, DueValue = @p_dueValue WHERE DocumentTypeId = @p_documentTypeId AND SerieId = @p_serieId AND Number = @p_number;",
+                new IDbDataParameter[]
+                {
+                    _currentDb.CreateParameter("@p_paymentType", paymentType),
+                    _currentDb.CreateParameter("@p_dueValue", dueValue),
+                    _currentDb.CreateParameter("@p_documentTypeId", documentTypeId),
+                    _currentDb.CreateParameter("@p_serieId", serieId),
+                    _currentDb.CreateParameter("@p_number", number)
+                }) > 0;
+        }
+
         public void GetDocumentFieldsFromHeader(int boardNumber, DateTime currentDate, ref int invoice, ref int serie, ref int doctype)
         {
             try

@@ -198,6 +198,14 @@ namespace RalnoRa.Data
 			return lista;
 		}
 
+		/// <summary>
+		/// The complements of the item that are still sold (not discontinued).
+		/// </summary>
+		public List<ItemBE> GetAllActiveComplements(ItemBE itemBE, bool recursive, ComplementType complementType, bool showGroupComplements)
+		{
+			return GetAllComplements(itemBE, recursive, complementType, showGroupComplements)?.FindAll(x => !x.Discontinued);
+		}
+
 		public List<ItemBE> GetAllComplements(string itemKeyId, bool recursive, ComplementType complementType, bool showGroupComplements)
 		{
 			// Looks the item up in the in-memory global list, not the database. SingleOrDefault

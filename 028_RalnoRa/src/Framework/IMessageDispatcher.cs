@@ -143,7 +143,8 @@ namespace RalnoRa.Framework
 		WARNING = Warning,
 		Info = Information,
 		Alert = Exclamation,
-		Approved = Information
+		Approved = Information,
+		Notice = Information
 	}
 	/// <summary>
 	/// Values 3 to 5 are unused, so Yes is 6 and No is 7.

@@ -184,6 +184,20 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// Stores a line's new place in its order (the lines after an inserted observation move down);
+        /// the line is found by its document line guid.
+        /// </summary>
+        public bool UpdateOrderNumber(DeliveryItemBE entity)
+        {
+            IDbDataParameter[] parameters =
+            {
+                _currentDb.CreateParameter("@p_orderNumber", entity.OrderNumber),
+                _currentDb.CreateParameter("@p_detailGuid", entity.DetailGuid)
+            };
+            return _currentDb.ExecuteCommand("UPDATE DeliveryItem SET OrderNumber = @p_orderNumber WHERE DetailGuid = @p_detailGuid", parameters) > 0;
+        }
+
+        /// <summary>
         /// Atualiza o campo Status 
         /// </summary>
         /// <param name="newStatus">novo status do item</param>

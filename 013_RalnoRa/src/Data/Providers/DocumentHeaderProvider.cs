@@ -37,6 +37,14 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// Whether the header table holds a document with this guid.
+        /// </summary>
+        public bool Exists(Guid documentGuid, string dataTable)
+        {
+            return Get(documentGuid, dataTable) != null;
+        }
+
+        /// <summary>
         /// The header of the document of this type, series and number in the table, or null.
         /// </summary>
         public DocumentHeaderBE Get(int number, int serieId, int documentTypeId, string dataTable)

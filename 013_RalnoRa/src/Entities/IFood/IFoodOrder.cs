@@ -21,23 +21,20 @@ namespace RalnoRa.Entities.IFood
         [JsonProperty("orderId")]
         public string CorrelationId { get; set; }
 
-        [JsonIgnore]
-        public IFoodOrderCode Code { get; set; }
+        /// <summary>
+        /// The event's short code as the platform sends it (PLC, CAN...); the delivery screen marks
+        /// a cancellation it asked for with CRQ.
+        /// </summary>
+        [JsonProperty("code")]
+        public string Code { get; set; }
 
         [JsonIgnore]
         public IFoodOrderFullCode FullCode { get; set; }
 
         /// <summary>
-        /// Event codes this program does not know are read as INV / INVALID instead of failing the
-        /// whole poll.
+        /// Event codes this program does not know are read as INVALID instead of failing the whole
+        /// poll.
         /// </summary>
-        [JsonProperty("code")]
-        private string ApiCode
-        {
-            get => Code.ToString();
-            set => Code = Enum.TryParse(value, out IFoodOrderCode code) ? code : IFoodOrderCode.INV;
-        }
-
         [JsonProperty("fullCode")]
         private string ApiFullCode
         {

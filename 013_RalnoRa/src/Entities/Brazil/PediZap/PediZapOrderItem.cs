@@ -34,5 +34,12 @@ namespace RalnoRa.Entities.Brazil.PediZap
         /// </summary>
         [JsonIgnore]
         public decimal RetailPrice => Price;
+
+        /// <summary>
+        /// The item may be linked by hand to a local item (its code names none, or it was linked
+        /// by hand before).
+        /// </summary>
+        [JsonIgnore]
+        public bool CanBeFixed { get; set; }
     }
 }
