@@ -1,0 +1,182 @@
+// DevExpress WPF stand-in: DevExpress.Xpf.Docking (dock layout manager, layout groups and panels, document groups,
+// their events), plain WPF types with the members the back office's code and XAML use.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using DevExpress.Xpf.Docking.Base;
+
+namespace DevExpress.Xpf.Docking
+{
+    [ContentProperty(nameof(LayoutRoot))]
+    public class DockLayoutManager : Control
+    {
+        public LayoutGroup LayoutRoot { get; set; }
+        public ObservableCollection<AutoHideGroup> AutoHideGroups { get; } = new ObservableCollection<AutoHideGroup>();
+        public FloatingMode FloatingMode { get; set; }
+        public DockController DockController { get; }
+        public DockController LayoutController => DockController;
+        public System.Collections.ObjectModel.ObservableCollection<FloatGroup> FloatGroups { get; } = new System.Collections.ObjectModel.ObservableCollection<FloatGroup>();
+
+        public DockLayoutManager() { DockController = new DockController(this); }
+
+        public BaseLayoutItem GetItem(string name) => System.Linq.Enumerable.FirstOrDefault(GetItems(), i => i.Name == name);
+        public void SaveLayoutToStream(System.IO.Stream stream) { }
+        public void RestoreLayoutFromStream(System.IO.Stream stream) { }
+
+        /// <summary>Every item of the layout, groups and their items, depth first.</summary>
+        public BaseLayoutItem[] GetItems()
+        {
+            var items = new System.Collections.Generic.List<BaseLayoutItem>();
+            void Walk(BaseLayoutItem item)
+            {
+                if (item == null) return;
+                items.Add(item);
+                if (item is LayoutGroup group)
+                    foreach (var child in group.Items) Walk(child);
+            }
+            Walk(LayoutRoot);
+            return items.ToArray();
+        }
+
+        public event DockItemActivatedEventHandler DockItemActivated;
+        public event DockItemClosedEventHandler DockItemClosed;
+        public event DockItemDockingEventHandler DockItemDocking;
+        public event DockItemDockingEventHandler DockItemEndDocking;
+        public event ShowingDockHintsEventHandler ShowingDockHints;
+    }
+
+    public class DockController
+    {
+        readonly DockLayoutManager _manager;
+        public DockController(DockLayoutManager manager) { _manager = manager; }
+        public BaseLayoutItem ActiveItem { get; private set; }
+        public void Activate(BaseLayoutItem item) => ActiveItem = item;
+        public void Dock(BaseLayoutItem item) => _manager.LayoutRoot?.Items.Add(item);
+        public void Insert(LayoutGroup group, BaseLayoutItem item, int index) => group.Items.Insert(index, item);
+        public void RemovePanel(BaseLayoutItem item) => (item.Parent as LayoutGroup)?.Items.Remove(item);
+    }
+
+    public class FloatGroup : LayoutGroup
+    {
+        public bool IsOpen { get; set; }
+    }
+
+    public abstract class BaseLayoutItem : ContentControl
+    {
+        public static readonly DependencyProperty CaptionProperty = Dp.Of<BaseLayoutItem, object>(nameof(Caption));
+        public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
+        public string ActualCaption => Caption?.ToString();
+        public GridLength ItemWidth { get; set; }
+        public bool AllowClose { get; set; }
+        public bool AllowMaximize { get; set; }
+        public bool AllowMinimize { get; set; }
+        public bool AllowMove { get; set; }
+        public bool AllowDrag { get; set; }
+        public bool AllowDock { get; set; }
+        public bool AllowDockToCurrentItem { get; set; }
+        public bool AllowFloat { get; set; }
+        public bool AllowHide { get; set; }
+        public bool AllowSizing { get; set; }
+        public bool AllowContextMenu { get; set; }
+        public bool FloatOnDoubleClick { get; set; }
+        public bool ShowCaption { get; set; }
+        public bool ShowCloseButton { get; set; }
+        public bool ShowPinButton { get; set; }
+        public bool ShowMaximizeButton { get; set; }
+        public bool Closed { get; set; }
+        public bool IsClosed => Closed;
+        public bool IsActive { get; set; }
+        public bool IsSelectedItem { get; set; }
+        public DataTemplate CaptionTemplate { get; set; }
+        public System.Windows.Media.ImageSource CaptionImage { get; set; }
+        public ImageLocation CaptionImageLocation { get; set; }
+        public ClosingBehavior ClosingBehavior { get; set; }
+        public System.Windows.Input.ICommand CloseCommand { get; set; }
+        public System.Windows.Input.ICommand ActivateCommand { get; set; }
+    }
+
+    public class LayoutPanel : BaseLayoutItem
+    {
+        public bool ShowBorder { get; set; }
+        public object ControlBoxContent { get; set; }
+    }
+
+    public class DocumentPanel : LayoutPanel
+    {
+    }
+
+    [ContentProperty(nameof(Items))]
+    public class LayoutGroup : BaseLayoutItem
+    {
+        public ObservableCollection<BaseLayoutItem> Items { get; } = new ObservableCollection<BaseLayoutItem>();
+        public Orientation Orientation { get; set; }
+        public bool AllowSplitters { get; set; }
+        public BaseLayoutItem SelectedItem { get; set; }
+        public int SelectedTabIndex { get; set; }
+        public void Add(BaseLayoutItem item) => Items.Add(item);
+        public void Remove(BaseLayoutItem item) => Items.Remove(item);
+        public void Clear() => Items.Clear();
+
+        public event SelectedItemChangedEventHandler SelectedItemChanged;
+    }
+
+    public class TabbedGroup : LayoutGroup
+    {
+    }
+
+    public class DocumentGroup : TabbedGroup
+    {
+    }
+
+    public class AutoHideGroup : LayoutGroup
+    {
+        public Dock DockType { get; set; }
+    }
+
+    public enum FloatingMode { Window, Desktop }
+    public enum ImageLocation { Default, BeforeText, AfterText }
+    public enum ClosingBehavior { Default, HideToClosedPanelsCollection, ImmediatelyRemove }
+    public enum DockType { None, Left, Top, Right, Bottom, Fill }
+    public enum DockHint { AutoHideLeft, AutoHideTop, AutoHideRight, AutoHideBottom, TabBottom }
+}
+
+namespace DevExpress.Xpf.Docking.Base
+{
+    public delegate void DockItemActivatedEventHandler(object sender, DockItemActivatedEventArgs e);
+    public delegate void DockItemClosedEventHandler(object sender, DockItemClosedEventArgs e);
+    public delegate void DockItemDockingEventHandler(object sender, DockItemDockingEventArgs e);
+    public delegate void ShowingDockHintsEventHandler(object sender, ShowingDockHintsEventArgs e);
+    public delegate void SelectedItemChangedEventHandler(object sender, SelectedItemChangedEventArgs e);
+
+    public class DockItemActivatedEventArgs : RoutedEventArgs
+    {
+        public BaseLayoutItem Item { get; set; }
+        public BaseLayoutItem OldItem { get; set; }
+    }
+
+    public class DockItemClosedEventArgs : RoutedEventArgs
+    {
+        public BaseLayoutItem Item { get; set; }
+    }
+
+    public class DockItemDockingEventArgs : RoutedEventArgs
+    {
+        public BaseLayoutItem Item { get; set; }
+        public bool Cancel { get; set; }
+        public DockType DockType { get; set; }
+        public bool IsHiding { get; set; }
+    }
+
+    public class ShowingDockHintsEventArgs : RoutedEventArgs
+    {
+        public System.Collections.Generic.ISet<DockHint> DisabledHints { get; } = new System.Collections.Generic.HashSet<DockHint>();
+        public void Disable(DockHint hint) => DisabledHints.Add(hint);
+    }
+
+    public class SelectedItemChangedEventArgs : RoutedEventArgs
+    {
+        public BaseLayoutItem Item { get; set; }
+        public BaseLayoutItem OldItem { get; set; }
+    }
+}

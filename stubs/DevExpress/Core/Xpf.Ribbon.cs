@@ -1,0 +1,99 @@
+// DevExpress WPF stand-in: DevExpress.Xpf.Ribbon (ribbon control, page categories, pages, page groups, ribbon
+// window), plain WPF types with the members the back office's code and XAML use.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Media;
+using DevExpress.Xpf.Bars;
+
+namespace DevExpress.Xpf.Ribbon
+{
+    [ContentProperty(nameof(Categories))]
+    public class RibbonControl : Control
+    {
+        public ObservableCollection<RibbonPageCategoryBase> Categories { get; } = new ObservableCollection<RibbonPageCategoryBase>();
+        public ObservableCollection<RibbonPageCategoryBase> ActualCategories => Categories;
+        public RibbonPage SelectedPage { get; set; }
+        public bool AllowCustomization { get; set; }
+        public bool AllowKeyTips { get; set; }
+        public RibbonStyle RibbonStyle { get; set; }
+        public bool ShowApplicationButton { get; set; }
+        public RibbonQuickAccessToolbarShowMode ToolbarShowMode { get; set; }
+    }
+
+    /// <summary>What ribbon categories, pages and page groups share.</summary>
+    public abstract class RibbonElement : FrameworkContentElement
+    {
+        public static readonly DependencyProperty CaptionProperty = Dp.Of<RibbonElement, object>(nameof(Caption));
+        public static readonly DependencyProperty IsVisibleProperty = Dp.Of<RibbonElement, bool>(nameof(IsVisible));
+        public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
+        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
+        public bool AllowRemoveFromParentDuringCustomization { get; set; }
+    }
+
+    [ContentProperty(nameof(Pages))]
+    public abstract class RibbonPageCategoryBase : RibbonElement
+    {
+        public ObservableCollection<RibbonPage> Pages { get; } = new ObservableCollection<RibbonPage>();
+        public Color Color { get; set; }
+    }
+
+    public class RibbonDefaultPageCategory : RibbonPageCategoryBase
+    {
+    }
+
+    public class RibbonPageCategory : RibbonPageCategoryBase
+    {
+    }
+
+    [ContentProperty(nameof(Groups))]
+    public class RibbonPage : RibbonElement
+    {
+        public static readonly DependencyProperty IsSelectedProperty = Dp.Of<RibbonPage, bool>(nameof(IsSelected));
+        public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); set => SetValue(IsSelectedProperty, value); }
+        public ObservableCollection<RibbonPageGroup> Groups { get; } = new ObservableCollection<RibbonPageGroup>();
+    }
+
+    [ContentProperty(nameof(Items))]
+    public class RibbonPageGroup : RibbonElement
+    {
+        public bool AllowCollapse { get; set; }
+        public bool ShowCaptionButton { get; set; }
+        public bool IsCaptionButtonEnabled { get; set; }
+        public BarItemCollection Items { get; } = new BarItemCollection();
+        public BarItemCollection ItemLinks => Items;
+    }
+
+    [ContentProperty(nameof(Items))]
+    public class BarButtonGroup : BarItem
+    {
+        public BarItemCollection Items { get; } = new BarItemCollection();
+        public BarItemCollection ItemLinks => Items;
+    }
+
+    public class BarButtonGroupLink : BarItemLink
+    {
+    }
+
+    public class RibbonGalleryBarItem : BarItem
+    {
+        public Gallery Gallery { get; set; }
+    }
+
+    public class RibbonGalleryBarItemLink : BarItemLink
+    {
+    }
+
+    public class GalleryDropDownPopupMenu : PopupMenu
+    {
+        public Gallery Gallery { get; set; }
+    }
+
+    public class DXRibbonWindow : Window
+    {
+    }
+
+    public enum RibbonStyle { Office2007, Office2010, TabletOffice, OfficeSlim, Office2019 }
+    public enum RibbonQuickAccessToolbarShowMode { Default, ShowAbove, ShowBelow, Hide }
+}

@@ -1,0 +1,268 @@
+// DevExpress WPF stand-in: DevExpress.XtraScheduler, the scheduler's data (appointments, resources, labels, statuses,
+// time intervals, storage events) as plain objects with the members the back office's code uses. A storage holds its
+// appointments in memory; drawing, reminders timing and recurrence expansion are not done.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Media;
+
+namespace DevExpress.XtraScheduler
+{
+    public class TimeInterval
+    {
+        public TimeInterval() { }
+        public TimeInterval(DateTime start, DateTime end) { Start = start; End = end; }
+        public TimeInterval(DateTime start, TimeSpan duration) : this(start, start + duration) { }
+        public DateTime Start { get; set; }
+        public DateTime End { get; set; }
+        public TimeSpan Duration => End - Start;
+        public bool AllDay => Start.TimeOfDay == TimeSpan.Zero && End.TimeOfDay == TimeSpan.Zero && End > Start;
+        public bool Contains(DateTime date) => date >= Start && date < End;
+    }
+
+    public class TimeOfDayInterval
+    {
+        public TimeOfDayInterval() { }
+        public TimeOfDayInterval(TimeSpan start, TimeSpan end) { Start = start; End = end; }
+        public TimeSpan Start { get; set; }
+        public TimeSpan End { get; set; }
+        public TimeSpan Duration => End - Start;
+    }
+
+    public enum AppointmentType { Normal, Pattern, Occurrence, ChangedOccurrence, DeletedOccurrence }
+    public enum AppointmentStatusType { Free, Tentative, Busy, OutOfOffice, WorkingElsewhere, Custom }
+    public enum UsedAppointmentType { None, Recurring, NonRecurring, All }
+    public enum SchedulerViewType { Day, WorkWeek, Week, Month, Timeline, FullWeek, Gantt }
+    public enum SchedulerGroupType { None, Date, Resource }
+
+    [Flags]
+    public enum WeekDays { Sunday = 1, Monday = 2, Tuesday = 4, Wednesday = 8, Thursday = 16, Friday = 32, Saturday = 64 }
+
+    public abstract class WorkDay
+    {
+    }
+
+    public class WeekDaysWorkDay : WorkDay
+    {
+        public WeekDaysWorkDay(WeekDays weekDays) { WeekDays = weekDays; }
+        public WeekDays WeekDays { get; }
+    }
+
+    public class Holiday : WorkDay
+    {
+        public Holiday(DateTime date, string displayName) { Date = date; DisplayName = displayName; }
+        public DateTime Date { get; }
+        public string DisplayName { get; }
+    }
+
+    public class WorkDaysCollection : List<WorkDay>
+    {
+        public void Add(WeekDays weekDays) => Add(new WeekDaysWorkDay(weekDays));
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
+    }
+
+    public enum FirstDayOfWeek { System, Sunday, Monday, Tuesday, Wednesday, Thursday, Friday, Saturday }
+
+    /// <summary>The values of an appointment's or resource's custom fields, by field name.</summary>
+    public class CustomFieldCollection
+    {
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        public object this[string name] { get => _values.TryGetValue(name, out var v) ? v : null; set => _values[name] = value; }
+        public object this[int index] => _values.Values.ElementAtOrDefault(index);
+        public int Count => _values.Count;
+    }
+
+    public class RecurrenceInfo
+    {
+        public object Id { get; set; } = Guid.NewGuid();
+        public string Xml { get; private set; }
+        public void FromXml(string xml) => Xml = xml;
+        public int OccurrenceCount { get; set; }
+        public DateTime Start { get; set; }
+        public DateTime End { get; set; }
+    }
+
+    public class Reminder
+    {
+        public TimeSpan TimeBeforeStart { get; set; }
+        public Appointment Appointment { get; set; }
+        public void Dismiss() { if (Appointment != null) Appointment.HasReminder = false; }
+    }
+
+    public class Appointment
+    {
+        public Appointment() : this(AppointmentType.Normal) { }
+        public Appointment(AppointmentType type) { Type = type; }
+
+        public object Id { get; set; }
+        public AppointmentType Type { get; }
+        public DateTime Start { get; set; }
+        public DateTime End { get; set; }
+        public TimeSpan Duration { get => End - Start; set => End = Start + value; }
+        public bool AllDay { get; set; }
+        public string Subject { get; set; }
+        public string Description { get; set; }
+        public string Location { get; set; }
+        public object LabelKey { get; set; }
+        public object StatusKey { get; set; }
+        public object ResourceId { get; set; }
+        public ResourceIdCollection ResourceIds { get; } = new ResourceIdCollection();
+        public CustomFieldCollection CustomFields { get; } = new CustomFieldCollection();
+        public RecurrenceInfo RecurrenceInfo { get; set; }
+        public Reminder Reminder { get; set; }
+        public bool HasReminder { get; set; }
+        public bool IsRecurring => Type != AppointmentType.Normal;
+        public bool IsOccurrence => Type == AppointmentType.Occurrence || Type == AppointmentType.ChangedOccurrence;
+        public bool IsException => Type == AppointmentType.ChangedOccurrence || Type == AppointmentType.DeletedOccurrence;
+        public Appointment RecurrencePattern { get; set; }
+        public int RecurrenceIndex { get; set; }
+
+        public Appointment GetOccurrence(int index) => null;
+        public void Delete() => Deleted?.Invoke(this, EventArgs.Empty);
+        public void DeleteAppointment() => Delete();
+
+        internal event EventHandler Deleted;
+    }
+
+    public class ResourceIdCollection : Collection<object>
+    {
+    }
+
+    public class AppointmentBaseCollection : List<Appointment>
+    {
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
+    }
+
+    public class Resource
+    {
+        public object Id { get; set; }
+        public string Caption { get; set; }
+        public Color Color { get; set; }
+        public CustomFieldCollection CustomFields { get; } = new CustomFieldCollection();
+    }
+
+    public class ResourceBaseCollection : List<Resource>
+    {
+    }
+
+    public class AppointmentCustomFieldMapping
+    {
+        public AppointmentCustomFieldMapping(string name, string member) { Name = name; Member = member; }
+        public string Name { get; }
+        public string Member { get; }
+    }
+
+    public class ResourceCustomFieldMapping
+    {
+        public ResourceCustomFieldMapping(string name, string member) { Name = name; Member = member; }
+        public string Name { get; }
+        public string Member { get; }
+    }
+
+    public delegate void PersistentObjectsEventHandler(object sender, PersistentObjectsEventArgs e);
+    public delegate void PersistentObjectCancelEventHandler(object sender, PersistentObjectCancelEventArgs e);
+
+    public class PersistentObjectsEventArgs : EventArgs
+    {
+        public PersistentObjectsEventArgs(IList<object> objects) { Objects = objects; }
+        public IList<object> Objects { get; }
+    }
+
+    public class PersistentObjectCancelEventArgs : CancelEventArgs
+    {
+        public PersistentObjectCancelEventArgs(object obj) { Object = obj as Appointment; }
+        public Appointment Object { get; }
+    }
+
+    public class FetchAppointmentsEventArgs : EventArgs
+    {
+        public TimeInterval Interval { get; set; }
+        public bool ForceReloadAppointments { get; set; }
+    }
+
+    public class QueryWorkTimeEventArgs : EventArgs
+    {
+        public TimeInterval Interval { get; set; }
+        public Resource Resource { get; set; }
+        public TimeOfDayInterval WorkTime { get; set; }
+    }
+
+    public class ReminderAlertNotification
+    {
+        public Reminder Reminder { get; set; }
+        public Appointment ActualAppointment => Reminder?.Appointment;
+        public bool Handled { get; set; }
+        public bool Ignore { get; set; }
+    }
+
+    public class ReminderAlertNotificationCollection : List<ReminderAlertNotification>
+    {
+    }
+
+    public class ReminderEventArgs : EventArgs
+    {
+        public ReminderEventArgs() : this(new ReminderAlertNotificationCollection()) { }
+        public ReminderEventArgs(ReminderAlertNotificationCollection alertNotifications) { AlertNotifications = alertNotifications; }
+        public ReminderAlertNotificationCollection AlertNotifications { get; }
+    }
+
+    public class AppointmentFormController
+    {
+    }
+
+    public class RemindersFormDefaultActionEventArgs : ReminderEventArgs
+    {
+        public bool Handled { get; set; }
+    }
+
+    public enum SchedulerMenuItemId
+    {
+        DefaultMenu, AppointmentMenu, OpenAppointment, NewAllDayEvent, NewRecurringAppointment, NewRecurringEvent,
+        RestoreOccurrence, SwitchViewMenu, LabelSubMenu, StatusSubMenu
+    }
+}
+
+namespace DevExpress.XtraScheduler.Commands
+{
+    /// <summary>A scheduler command: what a menu item of the scheduler runs.</summary>
+    public abstract class SchedulerCommand
+    {
+        public abstract void Execute(object parameter);
+    }
+
+    /// <summary>Deletes the appointments given to it (an occurrence or the whole series is the user's choice).</summary>
+    public class DeleteAppointmentsQueryCommand : SchedulerCommand
+    {
+        public DeleteAppointmentsQueryCommand(object control) { }
+        public override void Execute(object parameter) => (parameter as Appointment)?.Delete();
+    }
+}
+
+namespace DevExpress.XtraScheduler.Native
+{
+    public static class MenuItemHelper
+    {
+        public static System.Windows.Input.ICommand WrapCommand(DevExpress.XtraScheduler.Commands.SchedulerCommand command) => new WrappedCommand(command);
+
+        sealed class WrappedCommand : System.Windows.Input.ICommand
+        {
+            readonly DevExpress.XtraScheduler.Commands.SchedulerCommand _command;
+            public WrappedCommand(DevExpress.XtraScheduler.Commands.SchedulerCommand command) { _command = command; }
+            public event EventHandler CanExecuteChanged { add { } remove { } }
+            public bool CanExecute(object parameter) => true;
+            public void Execute(object parameter) => _command.Execute(parameter);
+        }
+    }
+}
+
+namespace DevExpress.XtraScheduler.Reporting
+{
+    /// <summary>A scheduler report laid out from a template file; printing is not done here.</summary>
+    public class XtraSchedulerReport
+    {
+    }
+}
