@@ -15,7 +15,7 @@ namespace RalnoRa.Business
     /// temporary tables (TmpDocumentsBodys + terminal for the order being taken, TmpDocumentsTables
     /// for what was sent to the tables).
     /// </summary>
-    public class DocumentBodyBO
+    public partial class DocumentBodyBO
     {
         private static DocumentBodyBO _instance;
 
@@ -316,6 +316,15 @@ namespace RalnoRa.Business
             string documentsTable, List<DocumentBodyBE> listCashMovements, List<DocumentBodyBE> bodysToPrintInKitchen)
         {
             new DocumentBodyProvider(_currentDb).GetHeaderAndBodysFromTable(table, documentTypeId, serieId, ref docHeader, out docBodys, documentsTable, listCashMovements, bodysToPrintInKitchen);
+        }
+
+        /// <summary>
+        /// The open lines of a table (TmpDocumentsTables) and the header totals they make.
+        /// </summary>
+        public void GetHeaderAndBodysFromTable(int table, int documentTypeId, int serieId, ref DocumentHeaderBE docHeader, out List<DocumentBodyBE> docBodys,
+            List<DocumentBodyBE> listCashMovements = null, List<DocumentBodyBE> bodysToPrintInKitchen = null)
+        {
+            GetHeaderAndBodysFromTable(table, documentTypeId, serieId, ref docHeader, out docBodys, "TmpDocumentsTables", listCashMovements, bodysToPrintInKitchen);
         }
 
         /// <summary>
