@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using XRest.UI_Widget.Bindable.Builder;
 using XRest.UI_Widget.Bindable.Builder.Exceptions;
-using XRest.UI_Widget.Bindable.Converter;
 using XRest.UI_Widget.Bindable.Custom;
 using XRest.UI_Widget.Bindable.Types;
 using XRest.UI_Widget.Bindable.WidgetGenerator;
@@ -13,7 +12,6 @@ using Gtk;
 using RalnoRa.Framework;
 using RalnoRa.Service;
 using RalnoRa.Utils;
-using RalnoRa.Utils.KeyboardAndCalculator;
 using Box = Gtk.Box;
 using Label = Gtk.Label;
 using Widget = Gtk.Widget;
@@ -207,7 +205,7 @@ namespace XRest.UI_Widget.Bindable
             dynamic widget = _widgetGenerator.GetWidget(settings.GetType(), settings);
             ExtraBindings(widget, settings.ExtraBindings);
 
-            var box = _containerGenerator.GetContainer(ContainerType.Box, new BoxSettings(pairSettings.Orientation));
+            dynamic box = _containerGenerator.GetContainer(ContainerType.Box, new BoxSettings(pairSettings.Orientation));
 
             box.PackStart(label, labelSettings.UseAvailableSpace, labelSettings.UseAvailableSpace, 0);
 
@@ -265,7 +263,7 @@ namespace XRest.UI_Widget.Bindable
 
             // Spacers always expand, so they push the neighbouring widgets toward the opposite end
             // of the box.
-            if (spaceSettings.Location == SpacePosition.Before)
+            if (spaceSettings.Location == SpaceLocation.Start)
             {
                 _boxStack.Peek().PackStart(spacer, true, true, 0);
             }
@@ -367,7 +365,7 @@ namespace XRest.UI_Widget.Bindable
         {
             //Create Container
             var box = _containerGenerator.GetContainer(ContainerType.Box, new BoxSettings(settings.Orientation));
-            var frame = _containerGenerator.GetContainer(ContainerType.Frame, settings);
+            dynamic frame = _containerGenerator.GetContainer(ContainerType.Frame, settings);
 
             //Add box to frame
             frame.Add(box);
@@ -493,12 +491,12 @@ namespace XRest.UI_Widget.Bindable
                             new KeyboardWT(this, ref entry);
                             break;
                         case EntryXD.FormatType.Integer:
-                            XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this);
+                            XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this, "");
                             int integerValue = (int)numericKeyboard.Run();
                             entry.Text = integerValue.ToString(CultureInfo.InvariantCulture);
                             break;
                         case EntryXD.FormatType.Decimal:
-                            XDctrNumericKeyboardWT decimalKeyboard = new XDctrNumericKeyboardWT(this);
+                            XDctrNumericKeyboardWT decimalKeyboard = new XDctrNumericKeyboardWT(this, "");
                             decimal decimalValue = (decimal)decimalKeyboard.Run();
                             entry.Text = decimalValue.ToString(CultureInfo.InvariantCulture);
                             break;
@@ -521,7 +519,7 @@ namespace XRest.UI_Widget.Bindable
                     // widgets that are none of the earlier types.
                     if (Focus is SpinButton spinButton)
                     {
-                        XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this);
+                        XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this, "");
                         double doubleValue = numericKeyboard.Run();
                         spinButton.Value = doubleValue;
                     }
