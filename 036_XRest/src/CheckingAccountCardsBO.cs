@@ -23,6 +23,20 @@ namespace XRest
 
     public class CheckingAccountCardsBO
     {
+        /// <summary>
+        /// The payment type the card documents' lines take (Id 1, cash) and how the card document
+        /// types print (0: as text on the terminal's printer, not through a report).
+        /// </summary>
+        private static class PaymentType
+        {
+            public const int Cash = 1;
+        }
+
+        private static class PrintSystemType
+        {
+            public const int Test = 0;
+        }
+
         readonly DbUniversal _currentDb;
 
         static CheckingAccountCardsBO _instance;
@@ -244,7 +258,7 @@ namespace XRest
                 // rows. The global item list is then reloaded so others see the item.
                 provider.Delete("9015");
                 provider.Save(eiBe, true);
-                GlobalVars.LoadListItemBE(this._currentDb);
+                GlobalVars.LoadListItemBE();
             }
             return item;
         }
@@ -294,9 +308,9 @@ namespace XRest
                 xDocType.EntityType = (int)EntityType.VD;
                 xDocType.Description = Language.Translate(14463);
                 xDocType.CheckingAccountFlow = 2;
-                xDocType.DocumentType = (int)DocumentType.None;
+                xDocType.DocumentType = (int)EDocumentType.Sales;
                 xDocType.CashierFlow = (int)CashierFlow.Debit;
-                xDocType.StockFlow = (int)StockFlow.No;
+                xDocType.StockFlow = (int)StockFlow.none;
                 if (SolroMex.ClientCountryCode == 55)
                 {
                     xDocType.InvoiceType = "DI"; // Falta Não Tributado
@@ -335,8 +349,8 @@ namespace XRest
                 xDocType2.Description = Language.Translate(14464);
                 xDocType2.CheckingAccountFlow = 1;
                 xDocType2.CashierFlow = (int)CashierFlow.Debit;
-                xDocType2.StockFlow = (int)StockFlow.Return;
-                xDocType2.DocumentType = (int)DocumentType.None;
+                xDocType2.StockFlow = (int)StockFlow.ingoing;
+                xDocType2.DocumentType = (int)EDocumentType.Sales;
 
                 xDocType2.InvoiceType = "FT";
                 xDocType2.PrintSystemType = (int)PrintSystemType.Test;
@@ -366,8 +380,8 @@ namespace XRest
                 xDocType3.Description = Language.Translate(14465);
                 xDocType3.CheckingAccountFlow = 2;
                 xDocType3.CashierFlow = (int)CashierFlow.Credit;
-                xDocType3.StockFlow = (int)StockFlow.No;
-                xDocType3.DocumentType = (int)DocumentType.None;
+                xDocType3.StockFlow = (int)StockFlow.none;
+                xDocType3.DocumentType = (int)EDocumentType.Sales;
                 if (SolroMex.ClientCountryCode == 55)
                 {
                     xDocType3.InvoiceType = "DI"; // Falta Não Tributado
@@ -545,7 +559,7 @@ namespace XRest
             bodyBE.Bar = IniFile.TerminalConfiguration.Bar;  // Logged in user bar (premises)
             bodyBE.Observation = "";
             bodyBE.IsOffer = OfferMethod.None; // Means this sale has no offers
-            bodyBE.CurrencyId = (int)CurrencyType.Eur;
+            bodyBE.CurrencyId = (int)CurrencyType.Euro;
             bodyBE.CurrencyRate = 1;
 
             // Add body line on the temporary table
@@ -615,7 +629,7 @@ namespace XRest
                 tableProvider.TouchTable(prePaymentParams.CardNumber);
                 // After the FCR is issued the card goes back to cashier-table status. The card is
                 // touched before and after the bill.
-                tableProvider.UpdateStatus(prePaymentParams.CardNumber, (int)SalesZoneAreaObjectStatus.CashierTable);
+                tableProvider.UpdateStatus(prePaymentParams.CardNumber, (int)BoardStatus.Activated);
 
                 // No ledger entry is needed when there is no positive bonus and no positive fee
                 // line, so the FCR header is returned as it is. Any later path writes ledger rows
@@ -1307,7 +1321,7 @@ namespace XRest
                 docHeaderBE.DocumentSeriesId = counterBe.DocumentSeriesId;
                 string invoiceType = xDocType.KeyId;
                 string serieIdToso = serieId.ToString();
-                if (SolroMex.ClientCountryCode == ContryCodes.Angola)
+                if (SolroMex.ClientCountryCode == (int)CountryCode.Angola)
                 {
                     invoiceType = xDocType.InvoiceType;
                     serieIdToso = xDocType.KeyId + serieId.ToString();
@@ -1670,7 +1684,7 @@ namespace XRest
 
             string invoiceType = xDocType.KeyId;
             string serieIdToso = xDocSerie.Id.ToString();
-            if (SolroMex.ClientCountryCode == ContryCodes.Angola)
+            if (SolroMex.ClientCountryCode == (int)CountryCode.Angola)
             {
                 invoiceType = xDocType.InvoiceType;
                 serieIdToso = xDocType.KeyId + xDocSerie.Id.ToString();
@@ -1855,7 +1869,7 @@ namespace XRest
             documentHeader.Number = counterObj.Counter;
             string invoiceType = xDocType.KeyId;
             string serieIdToso = xDocSerie.Id.ToString();
-            if (SolroMex.ClientCountryCode == ContryCodes.Angola)
+            if (SolroMex.ClientCountryCode == (int)CountryCode.Angola)
             {
                 invoiceType = xDocType.InvoiceType;
                 serieIdToso = xDocType.KeyId + xDocSerie.Id.ToString();

@@ -117,7 +117,7 @@ namespace XRest
 			UserBE user = MainWindow.GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
 			// SMS sending is offered only for Portuguese licences with a known user, and it sends
 			// to the rows on the current page.
-			if (RalnoRa.Utils.SolroMex.ClientCountryCode == Country.Code.PT && user != null) {
+			if (RalnoRa.Utils.SolroMex.ClientCountryCode == (int)CountryCode.Portugal && user != null) {
 				_hButtonBox.PackStart(buttomSmsSend, false, false, 2);
 			}
 

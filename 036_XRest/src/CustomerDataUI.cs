@@ -1551,7 +1551,7 @@ namespace XRest
                     // For Portuguese licences, a credit or debit note needs either a related
                     // document, related lines, or a valid external reference; otherwise the save
                     // stops.
-                    if (SolroMex.ClientCountryCode == (int)Country.Portugal && listRelatedDocs.DocumentList.Count <= 0 &&
+                    if (SolroMex.ClientCountryCode == (int)CountryCode.Portugal && listRelatedDocs.DocumentList.Count <= 0 &&
                         (this.relatedLines.DocumentList.Count <= 0) && !_externalDocumentPrimaryKey.IsValid)
                     {
                         MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(43512));
@@ -1569,12 +1569,12 @@ namespace XRest
                 {
                     // Portuguese shipment documents must not start loading in the past, and
                     // unloading must not come before loading. Either case stops the save.
-                    if (GlobalVars.LoadPlaceDate < DateTime.Now && SolroMex.ClientCountryCode == (int)Country.Portugal)
+                    if (GlobalVars.LoadPlaceDate < DateTime.Now && SolroMex.ClientCountryCode == (int)CountryCode.Portugal)
                     {
                         MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(43513));
                         return;
                     }
-                    else if (GlobalVars.UnloadPlaceDate < GlobalVars.LoadPlaceDate && SolroMex.ClientCountryCode == (int)Country.Portugal)
+                    else if (GlobalVars.UnloadPlaceDate < GlobalVars.LoadPlaceDate && SolroMex.ClientCountryCode == (int)CountryCode.Portugal)
                     {
                         MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(43514));
                         return;
@@ -1604,7 +1604,7 @@ namespace XRest
                     // Only for Portuguese licences and customers whose VAT differs from the fixed
                     // value SetConsumerVatIfEmpty writes. A code already matching dddd-ddd is left
                     // as it is.
-                    if (SolroMex.ClientCountryCode == (int)Country.Portugal && currentDocumentCustomer.Vat != "999999990" &&
+                    if (SolroMex.ClientCountryCode == (int)CountryCode.Portugal && currentDocumentCustomer.Vat != "999999990" &&
                         !System.Text.RegularExpressions.Regex.IsMatch(this.txtLoadPlacePostalcode.Text.Trim(), @"\b\d{4}-\d{3}\b"))
                     {
                         var key = countryDic.FirstOrDefault(p => p.Value == this.cbxLoadcountry.ActiveText).Key;
@@ -1626,7 +1626,7 @@ namespace XRest
 
                     // Unlike the load check, an empty customer VAT also skips this unload postal
                     // code check.
-                    if (SolroMex.ClientCountryCode == (int)Country.Portugal && !string.IsNullOrEmpty(currentDocumentCustomer.Vat) &&
+                    if (SolroMex.ClientCountryCode == (int)CountryCode.Portugal && !string.IsNullOrEmpty(currentDocumentCustomer.Vat) &&
                         currentDocumentCustomer.Vat != "999999990" &&
                          !System.Text.RegularExpressions.Regex.IsMatch(this.txtUnLoadPlacePostalCode.Text.Trim(), @"\b\d{4}-\d{3}\b"))
                     {
@@ -1661,7 +1661,7 @@ namespace XRest
                 {
                     // For non-shipment documents the postal code is only checked when filled in.
                     // An empty load postal code passes.
-                    if (SolroMex.ClientCountryCode == (int)Country.Portugal && !string.IsNullOrEmpty(this.txtLoadPlacePostalcode.Text) &&
+                    if (SolroMex.ClientCountryCode == (int)CountryCode.Portugal && !string.IsNullOrEmpty(this.txtLoadPlacePostalcode.Text) &&
                         !System.Text.RegularExpressions.Regex.IsMatch(this.txtLoadPlacePostalcode.Text, @"\b\d{4}-\d{3}\b"))
                     {
                         var key = countryDic.FirstOrDefault(p => p.Value == this.cbxLoadcountry.ActiveText).Key;
@@ -1678,7 +1678,7 @@ namespace XRest
                         }
                     }
 
-                    if (SolroMex.ClientCountryCode == (int)Country.Portugal && !string.IsNullOrEmpty(this.txtUnLoadPlacePostalCode.Text) &&
+                    if (SolroMex.ClientCountryCode == (int)CountryCode.Portugal && !string.IsNullOrEmpty(this.txtUnLoadPlacePostalCode.Text) &&
                         !System.Text.RegularExpressions.Regex.IsMatch(this.txtUnLoadPlacePostalCode.Text, @"\b\d{4}-\d{3}\b"))
                     {
                         var key = countryDic.FirstOrDefault(p => p.Value == this.cbxUnLoadcountry.ActiveText).Key;
@@ -3044,8 +3044,8 @@ namespace XRest
             // An empty VAT becomes a fixed consumer value only for Portuguese and Angolan
             // licences.
             if (string.IsNullOrEmpty(txtCustomerVAT.Text) && 
-                ((SolroMex.ClientCountryCode == (int)Country.Portugal) 
-                || (SolroMex.ClientCountryCode == (int)Country.Angola)))
+                ((SolroMex.ClientCountryCode == (int)CountryCode.Portugal) 
+                || (SolroMex.ClientCountryCode == (int)CountryCode.Angola)))
             {
                 txtCustomerVAT.Text = "999999990";
             }

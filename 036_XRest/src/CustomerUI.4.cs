@@ -1934,7 +1934,7 @@ namespace XRest
 
 			// Contact field keys use the prefix "ContactList." followed by a property name. Gender
 			// and birth date use the literal suffixes "Sex" and "BirthDate".
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Title), entryCustomerContactTitle);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Title), entryCustomerContactTitle);
 			customerContactsVBox.PackStart(hbox15, false, false, 5);
 			
 			hbox15 = new HBox();
@@ -1953,7 +1953,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactName, false, false, 5);
 			hbox15.PackStart (entryCustomerContactName, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Name), entryCustomerContactName);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Name), entryCustomerContactName);
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
 			hbox15 = new HBox();
@@ -1973,7 +1973,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactPosition, false, false, 5);
 			hbox15.PackStart (entryCustomerContactPosition, false, false, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Position), entryCustomerContactPosition);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Position), entryCustomerContactPosition);
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
 			hbox15 = new HBox();
@@ -1998,7 +1998,7 @@ namespace XRest
 			hbox15.PackStart (entryCustomerContactMobilePhone1, false, false, 5);
 			hbox15.PackStart (ImgPhone, false, false, 1);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.MobilePhone1), entryCustomerContactMobilePhone1);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.MobilePhone1), entryCustomerContactMobilePhone1);
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
 			hbox15 = new HBox();
@@ -2024,7 +2024,7 @@ namespace XRest
 			hbox15.PackStart (entryCustomerContactMobilePhone2, false, false, 5);
 			hbox15.PackStart (ImgPhone, false, false, 1);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.MobilePhone2), entryCustomerContactMobilePhone2);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.MobilePhone2), entryCustomerContactMobilePhone2);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2050,7 +2050,7 @@ namespace XRest
 			hbox15.PackStart (entryCustomerContactMobilePhone3, false, false, 5);
 			hbox15.PackStart (ImgPhone, false, false, 1);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.MobilePhone3), entryCustomerContactMobilePhone3);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.MobilePhone3), entryCustomerContactMobilePhone3);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2070,7 +2070,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactEmail, false, false, 5);
 			hbox15.PackStart (entryCustomerContactEmail1, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Email1), entryCustomerContactEmail1);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Email1), entryCustomerContactEmail1);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2090,7 +2090,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactEmail, false, false, 5);
 			hbox15.PackStart (entryCustomerContactEmail2, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Email2), entryCustomerContactEmail2);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Email2), entryCustomerContactEmail2);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2110,7 +2110,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactEmail, false, false, 5);
 			hbox15.PackStart (entryCustomerContactEmail3, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Email3), entryCustomerContactEmail3);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Email3), entryCustomerContactEmail3);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2135,7 +2135,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactFacebook, false, false, 5);
 			hbox15.PackStart (entryCustomerContactFacebook, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Facebook), entryCustomerContactFacebook);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.FaceBook), entryCustomerContactFacebook);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2155,7 +2155,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactLinkedIn, false, false, 5);
 			hbox15.PackStart (entryContactContactLinkedIn, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.LinkedIn), entryContactContactLinkedIn);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.LinkedIn), entryContactContactLinkedIn);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2175,7 +2175,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactSkype, false, false, 5);
 			hbox15.PackStart (entryCustomerContactSkype, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Skype), entryCustomerContactSkype);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Skype), entryCustomerContactSkype);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2222,7 +2222,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactAddress, false, false, 5);
 			hbox15.PackStart (entryCustomerContactAddress, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Address), entryCustomerContactAddress);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Address), entryCustomerContactAddress);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2243,7 +2243,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactPostalCode, false, false, 5);
 			hbox15.PackStart (entryCustomerContactPostalCode, false, false, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.PostalCode), entryCustomerContactPostalCode);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.PostalCode), entryCustomerContactPostalCode);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2264,7 +2264,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactState, false, false, 5);
 			hbox15.PackStart (entryCustomerContactState, false, false, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.State), entryCustomerContactState);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.State), entryCustomerContactState);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			
@@ -2287,7 +2287,7 @@ namespace XRest
 			hbox15.PackStart (labelCustomerContactObs, false, false, 5);
 			hbox15.PackStart (GtkScrolledWindow2, true, true, 5);
 
-			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(CustomerContactsBE.Obs), textviewCustomerContactObs);
+			_sensitiveCustomerContactDataDictionary.Add("ContactList" + "." + nameof(EntityContactsBE.Obs), textviewCustomerContactObs);
 			
 			customerContactsVBox.PackStart (hbox15, false, false, 5);
 			

@@ -21,7 +21,7 @@ namespace XRest
     /// </summary>
     public class ItemQuickEditOptionsUI : CommonFormUI
     {
-        private const int BrazilFiscalDefaultPadding = 6;
+        private const int padding = 6;
         private const string BrazilFiscalDefaultComboBoxText = "-- Não Selecionado --";
         public ItemBE CurrentItem { get; set; }
         int labelSize = 110;

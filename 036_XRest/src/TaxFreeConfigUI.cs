@@ -5,6 +5,7 @@ using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
+using RalnoRa.Entities.TaxFree;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
@@ -132,7 +133,7 @@ namespace XRest
                 _taxFreeSettings = new TaxFreeSettings();
             }
             
-            foreach (var transactionType in Enum.GetValues(typeof(TaxFreeTransactionType)).Cast<TaxFreeTransactionType>().Select(x => x.GetEnumDisplayName()).ToArray())
+            foreach (var transactionType in Enum.GetValues(typeof(TaxFreeTransactionType)).Cast<TaxFreeTransactionType>().Distinct().Select(x => x.GetEnumDisplayName()).ToArray())
             {
                 _cmbTransationType.AppendText(transactionType);
             }

@@ -672,7 +672,7 @@ namespace XRest{
 
 			// The country region row is only shown for Portugal, but its value is still loaded and
 			// saved for every country.
-			if(RalnoRa.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
+			if(RalnoRa.Utils.SolroMex.ClientCountryCode == (int)CountryCode.Portugal) {
 				this.vbox10.PackStart(hbox, true, true, 0);
 			}
 
@@ -702,7 +702,7 @@ namespace XRest{
 
 			// The Angolan regime and year-in-identifier controls are created for every country but
 			// only shown for Angola. Their values are still saved.
-			if(RalnoRa.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Angola) {
+			if(RalnoRa.Utils.SolroMex.ClientCountryCode == (int)CountryCode.Angola) {
 				this.vbox10.PackStart (regimeAndValue, true, true,0);
 				this.vbox10.PackStart (chkAOIncludeYearInDocIdentifier, true, true, 0);
 			}
@@ -763,7 +763,7 @@ namespace XRest{
 
 			hboxCashVatRegime.PackStart(this.lbCashVatRegime, false, false, 0);
 			hboxCashVatRegime.PackStart(this.cbCashVatRegime, false, false, 0);
-			if(RalnoRa.Utils.SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
+			if(RalnoRa.Utils.SolroMex.ClientCountryCode == (int)CountryCode.Portugal) {
 				vbox10.PackStart(hboxCashVatRegime, true, true, 0);
 			}
 
@@ -1576,7 +1576,7 @@ namespace XRest{
 
 			// The service tax tab is filled only for Brazil. Its controls are still loaded and
 			// saved everywhere.
-			if(SolroMex.ClientCountryCode == ClientCountryCodes.Brazil) {
+			if(SolroMex.ClientCountryCode == (int)CountryCode.Brasil) {
 				this.notebook7.AddNewTab(Language.Translate(13500), null, this.hbox15);
 			}
 			this.vbox6.Add(this.notebook7);
@@ -1763,12 +1763,12 @@ namespace XRest{
 			buttonSMSConfigurations.Text = Language.Translate(40720);
 			// This is only packed for Portugal, so for any other country it is both hidden and
 			// disabled.
-			buttonSMSConfigurations.Sensitive = SolroMex.ClientCountryCode == ClientCountryCodes.Portugal;
+			buttonSMSConfigurations.Sensitive = SolroMex.ClientCountryCode == (int)CountryCode.Portugal;
 			buttonSMSConfigurations.Clicked += (a) => {
 				var view = new QuameVelConfigUI(this);
 				view.ShowAll();
 			};
-			if(SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
+			if(SolroMex.ClientCountryCode == (int)CountryCode.Portugal) {
 				vboxAssociates.PackStart(buttonSMSConfigurations, false, false, 0);
 			}
 
@@ -1780,7 +1780,7 @@ namespace XRest{
 			XDctrButtonWT buttonSAFE = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			buttonSAFE.Text = "SAFE";
 			buttonSAFE.Clicked += (s) => { new SafeConfigUi(this); };
-			if(SolroMex.ClientCountryCode == ClientCountryCodes.Portugal && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ElectronicInvoicing)) {
+			if(SolroMex.ClientCountryCode == (int)CountryCode.Portugal && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ElectronicInvoicing)) {
 				vboxAssociates.PackStart(buttonSAFE, false, false, 0);
 			}
 
@@ -1797,7 +1797,7 @@ namespace XRest{
 			if(!RalnoRa.Utils.FunctionValidation.ValidateFunctionActiveProtection()) {
 				buttonWebServicesAT.Sensitive = false;
 			}
-			if(SolroMex.ClientCountryCode == ClientCountryCodes.Portugal) {
+			if(SolroMex.ClientCountryCode == (int)CountryCode.Portugal) {
 				vboxExternalLinks.PackStart(buttonWebServicesAT, false, false, 0);
 			}
 
@@ -1808,7 +1808,7 @@ namespace XRest{
 			//button contaplus
 			btContaPlusConfig = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			btContaPlusConfig.Text = "ContaPlus";
-			if(SolroMex.ClientCountryCode == ClientCountryCodes.Spain) {
+			if(SolroMex.ClientCountryCode == (int)CountryCode.Espanha) {
 				vboxExternalLinks.PackStart(btContaPlusConfig, false, false, 0);
 			}
 
@@ -1832,7 +1832,7 @@ namespace XRest{
 
 			btnFeAgt = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfigurarImpressora);
 			btnFeAgt.Text = Language.Translate(40104);
-			if (SolroMex.ClientCountryCode == ClientCountryCodes.Angola) { vboxExternalLinks.PackStart(btnFeAgt, false, false, 0); }
+			if (SolroMex.ClientCountryCode == (int)CountryCode.Angola) { vboxExternalLinks.PackStart(btnFeAgt, false, false, 0); }
 
 			this.vbox6.Add(notebookOtherconfigs);
 			Gtk.Box.BoxChild w686 = ((Gtk.Box.BoxChild)(this.vbox6[this.notebookOtherconfigs]));
@@ -2366,7 +2366,7 @@ namespace XRest{
 
                 // For Angola, the transitional regime is refused at save time, even though it can
                 // still be picked in the combo.
-                if (SolroMex.ClientCountryCode == ClientCountryCodes.Angola && _xconfig.OtherConfigurations.AOTaxRegime == AOTaxRegime.RegimeTransitorio){
+                if (SolroMex.ClientCountryCode == (int)CountryCode.Angola && _xconfig.OtherConfigurations.AOTaxRegime == AOTaxRegime.RegimeTransitorio){
 					MessageDG.ShowExclamation(this, Constant.ApplicationName, "O regime transitório já não é válido de acordo com a legislação atual. Deve escolher o regime correto");
                     return;
                 }
