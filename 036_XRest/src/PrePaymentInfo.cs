@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Constants;
 using RalnoRa.Entities.TorleDor.DataTypes;
 
 namespace XRest

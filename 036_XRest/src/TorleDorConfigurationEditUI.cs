@@ -9,6 +9,7 @@ using RalnoRa;
 using RalnoRa.Framework;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Constants;
 using RalnoRa.Entities.TorleDor;
 using RalnoRa.Service.TorleDor;
 

@@ -6,6 +6,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Constants;
 using RalnoRa.Entities.TorleDor;
 using RalnoRa.Entities.TorleDor.DataTypes;
 using RalnoRa.Entities.TorleDor.Request;
@@ -180,7 +181,7 @@ namespace XRest
                     CardIsActive = tableManager.VerifyCardActivated(cardRequest.CardId),
                     CardIsLocked = new LockedCardsProvider(context).VerifyCardIsLocked(cardRequest.CardId.ToString()) != null,
                     CardStatus = zoneTable?.Status ?? -1,
-                    CardType = zoneSerie.SerieType,
+                    CardType = (int)zoneSerie.SerieType,
                     CardHasAlreadyBeenUsed = !MobileOperationsCommon.ValidateDiscoCardsCanReuseCard(null, zoneTable, zoneSerie, false),
                 };
                 torleDorCard.Card = card;

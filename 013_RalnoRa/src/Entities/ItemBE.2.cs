@@ -11,6 +11,33 @@ namespace RalnoRa.Entities
     public partial class ItemBE
     {
         /// <summary>
+        /// Item types (ItemType) by the names the item screen and the self-service orders use; the
+        /// numbers are those of RalnoRa.Utils.ItemType.
+        /// </summary>
+        public static class ItemTypes
+        {
+            public const int NormalProduction = (int)Utils.ItemType.Normal;
+            public const int NormalPurchaseProduction = (int)Utils.ItemType.Normal;
+            public const int Service = (int)Utils.ItemType.Service;
+            public const int SupplierService = (int)Utils.ItemType.Service;
+            public const int Family = (int)Utils.ItemType.Family;
+        }
+
+        public static class ItemTypeEnum
+        {
+            public const int Modi = (int)Utils.ItemType.Complement;
+            public const int Observation = (int)Utils.ItemType.Observation;
+        }
+
+        /// <summary>
+        /// The kind of item a fee is charged as: a service, neither stock nor a menu.
+        /// </summary>
+        public static class ItemClass
+        {
+            public const int OTHERS = (int)Utils.ItemType.Service;
+        }
+
+        /// <summary>
         /// Item keys the program keeps for its own lines (advances, value reductions, corrections,
         /// top-ups, ...); users cannot create items with them.
         /// </summary>

@@ -10,5 +10,7 @@ namespace RalnoRa.Service.TorleDor
         InvalidCredentials,
         CancellationRequested,
         Timeout,
+        /// <summary>The service's gateway could not be reached.</summary>
+        GatewayError,
     }
 }

@@ -46,6 +46,11 @@ namespace RalnoRa.Service.TorleDor
 
         private bool disposedValue;
 
+        /// <summary>
+        /// The card payment service's address (a run points it at this machine).
+        /// </summary>
+        public static string BaseUrl { get; set; } = "https://payhub.example";
+
         #region Constructors
         private TorleDorService()
         {
@@ -53,7 +58,7 @@ namespace RalnoRa.Service.TorleDor
             // created.
             if (!System.Diagnostics.Debugger.IsAttached)
             {
-                _baseUrl = "https://payhub.example";
+                _baseUrl = BaseUrl;
             }
             else
             {

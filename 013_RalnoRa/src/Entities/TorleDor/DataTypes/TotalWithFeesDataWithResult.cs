@@ -13,11 +13,16 @@ namespace RalnoRa.Entities.TorleDor.DataTypes
         }
 
         public TotalWithFeesDataWithResult(decimal total, decimal torleDorFeeAmount, decimal localFeeAmount, DocumentCurrencyBE currency, bool result)
+            : this(total, torleDorFeeAmount, localFeeAmount, currency?.KeyId, result)
+        {
+        }
+
+        public TotalWithFeesDataWithResult(decimal total, decimal torleDorFeeAmount, decimal localFeeAmount, string currencyISO4217Code, bool result)
         {
             Total = total;
             TorleDorFeeAmount = torleDorFeeAmount;
             LocalFeeAmount = localFeeAmount;
-            CurrencyISO4217Code = currency?.KeyId;
+            CurrencyISO4217Code = currencyISO4217Code;
             Result = result;
         }
     }
