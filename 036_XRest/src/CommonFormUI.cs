@@ -568,7 +568,7 @@ namespace XRest
         private XDctrNumericKeyboardWT CreateKeyboard(String title = "", Boolean canUseAlphanumeric = false)
         {
             if (String.IsNullOrEmpty(title))
-                title = Localization.Language.Translate(Str.Moeda);
+                title = Localization.Language.Translate(32031); // "Moeda" (currency)
 
             XDctrNumericKeyboardWT keyboard = new XDctrNumericKeyboardWT(this, title, canUseAlphanumeric);
 
@@ -656,7 +656,7 @@ namespace XRest
                 if (this.Focus.GetType() == typeof(EntryXD))
                 {
                     EntryXD entryXD = this.Focus as EntryXD;
-                    if (entryXD.Format == EntryType.Text)
+                    if (entryXD.Format == EntryXD.FormatType.Text)
                     {
                         EntryXD entryKeyb = this.Focus as EntryXD;
                         keyboard = new KeyboardWT(this, ref entryKeyb);
@@ -667,7 +667,7 @@ namespace XRest
                         // and take a value from the numeric keypad; the result is written back as
                         // text and the enter hook runs at once, since no keyboard object is left
                         // to raise it.
-                        XDctrNumericKeyboardWT numKeyboard = new XDctrNumericKeyboardWT(this);
+                        XDctrNumericKeyboardWT numKeyboard = new XDctrNumericKeyboardWT(this, "");
                         // The keypad returns a double, so the decimal shown is that double
                         // converted, e.g. 12.5 becomes "12.5" in the current culture's format.
                         decimal value = (decimal)numKeyboard.Run();
@@ -689,7 +689,7 @@ namespace XRest
                 else if (this.Focus.GetType() == typeof(SpinButton))
                 {
                     SpinButton spinButton = this.Focus as SpinButton;
-                    XDctrNumericKeyboardWT numKeyboard = new XDctrNumericKeyboardWT(this);
+                    XDctrNumericKeyboardWT numKeyboard = new XDctrNumericKeyboardWT(this, "");
                     double iSpinValue = numKeyboard.Run();
                     spinButton.Value = iSpinValue;
                 }

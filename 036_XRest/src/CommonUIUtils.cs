@@ -1,5 +1,5 @@
 using System;
-using Font = SkinUtilsUI.Font;
+using Font = XRest.SkinUtilsUI.Font;
 using RalnoRa.Utils;
 using Pango;
 using Gtk;

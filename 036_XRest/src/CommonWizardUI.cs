@@ -1,7 +1,7 @@
 using System;
 using Gtk;
 using System.Collections.Generic;
-using Font = SkinUtilsUI.Font;
+using Font = XRest.SkinUtilsUI.Font;
 using Gdk;
 
 namespace XRest

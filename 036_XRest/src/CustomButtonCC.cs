@@ -5,6 +5,9 @@ using System.Drawing;
 
 namespace XRest
 {
+    /// <summary>Raised when a CustomButtonCC is held down.</summary>
+    public delegate void LongPressEventHandler(CustomButtonCC button);
+
     /// <summary>
     /// Touch-screen item button drawn as layers on a Gtk.Fixed: background image, item image, price
     /// label, caption label and an optional selection overlay, all put at (0,0) and sized to

@@ -107,6 +107,58 @@ namespace XRest
             return Pango.FontDescription.FromString(SkinBO.GetInstance().SkinBE.SkinFontName + " " + ViewUtils.scaleHeight(size));
         }
 
+        /// <summary>
+        /// Breaks the label's text (markup kept) into lines that fit its width, measured in the given font.
+        /// </summary>
+        public static void StringWraper(Gtk.Label label, System.Drawing.Font font)
+        {
+            int width = label.WidthRequest > 0 ? label.WidthRequest : label.Allocation.Width;
+            if (width > 1)
+                label.LabelProp = StringWraper(label.LabelProp, width, font);
+        }
+
+        /// <summary>
+        /// The text broken into lines no wider than width pixels in the given font: at spaces, and inside a word
+        /// longer than a line. Line breaks already in the text stay; markup tags take no width.
+        /// </summary>
+        public static string StringWraper(string text, int width, System.Drawing.Font font)
+        {
+            if (string.IsNullOrEmpty(text) || width <= 0)
+                return text;
+            var lines = new System.Collections.Generic.List<string>();
+            using (var bitmap = new System.Drawing.Bitmap(1, 1))
+            using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                Func<string, float> measure = t => graphics.MeasureString(System.Text.RegularExpressions.Regex.Replace(t, "<[^>]*>", string.Empty), font).Width;
+                foreach (string paragraph in text.Replace("\r", string.Empty).Split('\n'))
+                {
+                    string line = string.Empty;
+                    foreach (string word in paragraph.Split(' '))
+                    {
+                        string candidate = line.Length == 0 ? word : line + " " + word;
+                        if (measure(candidate) <= width)
+                        {
+                            line = candidate;
+                            continue;
+                        }
+                        if (line.Length > 0)
+                            lines.Add(line);
+                        line = word;
+                        while (line.Length > 1 && measure(line) > width)
+                        {
+                            int fit = line.Length - 1;
+                            while (fit > 1 && measure(line.Substring(0, fit)) > width)
+                                fit--;
+                            lines.Add(line.Substring(0, fit));
+                            line = line.Substring(fit);
+                        }
+                    }
+                    lines.Add(line);
+                }
+            }
+            return string.Join("\n", lines);
+        }
+
         private static UserBE GetEmployee(int employeeId)
         {
             return GlobalVars.GlobalListEmployee?.FirstOrDefault(u => u.Id == employeeId);

@@ -253,13 +253,13 @@ namespace XRest {
         
 
         /// <summary>
-        /// Keyboard for an EntryXD. Any Format other than Undefined switches on digits-only input.
+        /// Keyboard for an EntryXD. Any Format other than Text switches on digits-only input.
         /// win may be null here, which is checked before it is used for positioning.
         /// </summary>
         public KeyboardWT(Gtk.Window win, ref EntryXD entry, bool haveNumericPad = false) : base(WindowType.Toplevel)
         
         {
-            if (entry.Format != EntryFormat.Undefined)
+            if (entry.Format != EntryXD.FormatType.Text)
                 onlyDigits = true;
             
             if (haveNumericPad)

@@ -2,6 +2,7 @@ using System;
 using System.Timers;
 using Gtk;
 using RalnoRa.Utils;
+using Action = System.Action;
 
 namespace XRest
 {

@@ -1,5 +1,8 @@
 namespace XRest
 {
+    partial class MobileOperations
+    {
+    /// <summary>The mobile handhelds' action codes (nested: a top-level XRest.Action would hide System.Action).</summary>
     public static class Action
     {
         public static readonly int Order = 1;
@@ -11,5 +14,6 @@ namespace XRest
         public static readonly int PartialPay = 6;
         public static readonly int Discount = 7;
         public static readonly int GetTableContent = 11;
+    }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Data;
 using Gtk;
+using RalnoRa;
 using RalnoRa.Utils;
 using RalnoRa.Business.SAFT;
 using System.IO;

@@ -454,6 +454,32 @@ namespace XRest
             }
         }
 
+        /// <summary>The window the widget is in (its top level), or null while it is in none.</summary>
+        public static Window GetParentWindow(this Widget widget)
+        {
+            return widget?.Toplevel as Window;
+        }
+
+        /// <summary>
+        /// Shows the window with its content on the skin's background, framed by a border of the skin's border
+        /// colour this many pixels wide.
+        /// </summary>
+        public static void ShowWithBackground(this Window window, int border = 5)
+        {
+            Widget content = window.Child;
+            if (content != null)
+                window.Remove(content);
+            var frame = new EventBox { BorderWidth = (uint)border };
+            frame.ModifyBg(StateType.Normal, SkinUtilsUI.LoadedSkin.SkinBox.BorderColor);
+            var inner = new EventBox();
+            inner.ModifyBg(StateType.Normal, SkinUtilsUI.LoadedSkin.SkinBox.BackgroundColor);
+            frame.Add(inner);
+            if (content != null)
+                inner.Add(content);
+            window.Add(frame);
+            window.ShowAll();
+        }
+
         #region Debug
         public static string GetStackLog()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Gdk;
 using Gtk;
 using FontDescription = Pango.FontDescription;

@@ -15,6 +15,7 @@ using RalnoRa.Utils;
 using RalnoRa.Framework;
 using RalnoRa.Business;
 using Widget = Gtk.Widget;
+using Action = System.Action;
 
 namespace XRest
 {
@@ -1077,7 +1078,7 @@ namespace XRest
 						column.FixedWidth = d2[columnKey].Width;
 						column.SavedFixedWidth = d2[columnKey].SavedFixedWidth;
 						// Xalign 1 maps to Right, 0.5 to Center, and anything else to Left.
-						column.HorizontalAlignment = d2[columnKey].Cell.Xalign == 1 ? XDctrGridViewColumn.HAlignment.Right : (d2[columnKey].Cell.Xalign == 0.5 ? XDctrGridViewColumn.HAlignment.Center : XDctrGridViewColumn.HAlignment.Left);
+						column.HorizontalAlignment = d2[columnKey].Cell.Xalign == 1 ? XDctrGridViewColumn.HAlignment.right : (d2[columnKey].Cell.Xalign == 0.5 ? XDctrGridViewColumn.HAlignment.center : XDctrGridViewColumn.HAlignment.left);
 					}
 
 					_columns.Add(column);
@@ -1276,6 +1277,12 @@ namespace XRest
             } else if (args.Event.Key == Gdk.Key.F3) {
                 ShowSearch(Gtk.WindowPosition.CenterOnParent, true);
             }
+        }
+
+        /// <summary>Asks the column's filter and applies it.</summary>
+        private void Filter_Clicked(XDctrGridViewColumn column)
+        {
+            column.Filter.ShowFilterDialog(this.GetParentWindow(), (condition, filter1, filter2) => SetFilterClicked(column, condition, filter1, filter2));
         }
 
         private void Sort_Clicked(XDctrGridViewColumn column) {

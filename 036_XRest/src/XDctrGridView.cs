@@ -9,6 +9,7 @@ using System.ComponentModel;
 using Pango;
 using static RalnoRa.Utils.Localization;
 using System.Collections;
+using Action = System.Action;
 namespace XRest
 {
     /// <summary>
@@ -2445,6 +2446,12 @@ namespace XRest
 
             if (FilterChanged != null)
                 FilterChanged(this, new EventArgs());
+        }
+
+        /// <summary>Asks the column's filter and applies it.</summary>
+        private void Filter_Clicked(XDctrGridViewColumn column)
+        {
+            column.Filter.ShowFilterDialog(this.GetParentWindow(), (condition, filter1, filter2) => SetFilterClicked(column, condition, filter1, filter2));
         }
 
         /// <summary>

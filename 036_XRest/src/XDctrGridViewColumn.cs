@@ -143,6 +143,49 @@ namespace XRest
             get { return _summaries; }
         }
 
+        /// <summary>
+        /// The grid's column number columnId (its value's place in the grid's store), built from the column's
+        /// settings and the grid's: the title widget (a check box that sets every row for a selection column),
+        /// the widths, the filter and sort parts, and the cell renderer for the data type. The grid sets how the
+        /// cells are drawn.
+        /// </summary>
+        public XDctrGridViewColumn(int columnId, Type originalType, Settings settings, XDctrGridView.settings gridSettings, Gtk.Widget parent)
+        {
+            _columnId = columnId;
+            _originalDataType = originalType;
+            _parent = parent;
+            _summaries = new Dictionary<Summary, Label>();
+            Title = settings.Field;
+            FieldAlias = settings.FieldAlias;
+            GridField = String.IsNullOrEmpty(settings.FieldAlias) ? settings.Field : settings.FieldAlias;
+            _canEdit = settings.CanEdit;
+            _savedFixedWidth = settings.SavedFixedWidth;
+            _sourceValues = settings.Values;
+            _viewValues = settings.Values?.GroupBy(x => x.Value).ToDictionary(x => x.Key, x => x.First().Key);
+            Visible = settings.Visible;
+
+            if (settings is SelectionColumn selection)
+            {
+                CheckBoxNullableXD check = new CheckBoxNullableXD();
+                check.ValueChanged += (sender, e) =>
+                {
+                    if (check.Value.HasValue)
+                        selection.HeaderChanged?.Invoke(check.Value.Value, _columnId);
+                };
+                _label = check;
+            }
+            else
+            {
+                _label = new Label();
+            }
+            Widget = _label;
+            _label.Show();
+
+            SetColumnSettings(settings, gridSettings);
+            PackStart(RenderCell(originalType, settings, gridSettings, parent), true);
+            SetStyleSettings(gridSettings);
+        }
+
         public class Settings
         {
             private string _caption;

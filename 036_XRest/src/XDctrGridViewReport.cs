@@ -659,14 +659,14 @@ namespace XRest
 
 					foreach (var column in columns)
 					{
-						if (column.Summaries != xdGridColumn.Summary.None)
+						if (column.Summaries != xdGridColumn.Summary.none)
 						{
 							var summary = new HashSet<xdGridColumn.Summary>();
 
 							// This splits the Summaries flags into single options; for example,
 							// Sum|Max gives {Sum, Max}.
 							foreach (xdGridColumn.Summary opt in Enum.GetValues(typeof(xdGridColumn.Summary)))
-								if (opt != xdGridColumn.Summary.None && (column.Summaries & opt) == opt)
+								if (opt != xdGridColumn.Summary.none && (column.Summaries & opt) == opt)
 									summary.Add(opt);
 
 							if (summary.Count > 0)

@@ -9,7 +9,6 @@ using GemBox.Spreadsheet;
 using Gtk;
 using NLog;
 using Pango;
-using RalnoRa.Mensagens;
 using RalnoRa.Utils;
 
 namespace XRest

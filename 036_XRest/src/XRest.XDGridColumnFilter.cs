@@ -202,6 +202,79 @@ namespace XRest
 		}
 
 		/// <summary>
+		/// Asks the condition and its values (two for Between and NotBetween) in a small window over parent, and
+		/// hands them to apply on OK; "Clear" hands None (no filter). Boolean columns ask yes or no.
+		/// </summary>
+		public void ShowFilterDialog(Gtk.Window parent, Action<FilterType, object, object> apply)
+		{
+			var dialog = new Gtk.Dialog { TransientFor = parent, Modal = true, Decorated = false, WindowPosition = Gtk.WindowPosition.Mouse };
+			var box = new Gtk.VBox(false, 5) { BorderWidth = 8 };
+			Gtk.Widget condition;
+			Gtk.Widget field1 = null, field2 = null;
+			if (_dataType == typeof(bool))
+			{
+				condition = new CheckButton { Active = !(_filter1 is bool) || (bool)_filter1 };
+				box.PackStart(condition, false, false, 0);
+			}
+			else
+			{
+				condition = GetFilterConditionWidget();
+				field1 = GetFilterFieldWidget();
+				field2 = GetFilterFieldWidget();
+				box.PackStart(condition, false, false, 0);
+				box.PackStart(field1, false, false, 0);
+				box.PackStart(field2, false, false, 0);
+				Action showSecond = () => field2.Visible = IsRange(SelectedCondition((ComboBoxXD)condition));
+				((ComboBoxXD)condition).Changed += (sender, e) => showSecond();
+				dialog.Shown += (sender, e) => showSecond();
+			}
+			dialog.VBox.PackStart(box, true, true, 0);
+			dialog.AddButton(Stock.Clear, ResponseType.Reject);
+			dialog.AddButton(Stock.Ok, ResponseType.Ok);
+			dialog.AddButton(Stock.Cancel, ResponseType.Cancel);
+			dialog.ShowAll();
+			var response = (ResponseType)dialog.Run();
+			if (response == ResponseType.Ok)
+			{
+				if (condition is CheckButton check)
+					apply(FilterType.Bool, check.Active, null);
+				else
+				{
+					FilterType type = SelectedCondition((ComboBoxXD)condition);
+					apply(type, FieldValue(field1), IsRange(type) ? FieldValue(field2) : null);
+				}
+			}
+			else if (response == ResponseType.Reject)
+				apply(FilterType.None, null, null);
+			dialog.Destroy();
+		}
+
+		private FilterType SelectedCondition(ComboBoxXD combo)
+		{
+			return combo.Active >= 0 && combo.Active < _filterConditions.Count ? _filterConditions[combo.Active].Key : FilterType.None;
+		}
+
+		private static bool IsRange(FilterType type)
+		{
+			return type == FilterType.Between || type == FilterType.NotBetween;
+		}
+
+		private static object FieldValue(Gtk.Widget field)
+		{
+			switch (field)
+			{
+				case IEditorWidgetXD editor:
+					return editor.EditValue;
+				case HourPickerXD hour:
+					return hour.Value;
+				case XDctrDateAndTimePickerWT dateTime:
+					return dateTime.Value;
+				default:
+					return null;
+			}
+		}
+
+		/// <summary>
 		/// Returns whether the filter is active. Any rejected input clears the condition, the
 		/// operands and the icon back to unfiltered.
 		/// </summary>

@@ -8,5 +8,14 @@ namespace RalnoRa.Entities
         public bool IsGroupable { get; set; }
 
         public decimal OriginalRetailPrice { get; set; }
+
+        /// <summary>
+        /// Whether the line is a remark typed on the menu screen: such remarks are saved as items whose key is
+        /// "_{terminal}_{unique id}".
+        /// </summary>
+        public bool IsItemObservation()
+        {
+            return !string.IsNullOrEmpty(ItemId) && ItemId.StartsWith("_");
+        }
     }
 }

@@ -154,6 +154,28 @@ namespace RalnoRa.Utils
             return type.GetProperties().Where(p => p.IsDefined(typeof(TAttribute), true));
         }
 
+        /// <summary>The value of the object's property of that name (null when it has none).</summary>
+        public static object GetPropertyValue(this object value, string propertyName)
+        {
+            PropertyInfo property = value?.GetType().GetProperty(propertyName);
+            return property == null ? null : property.GetValue(value, null);
+        }
+
+        /// <summary>
+        /// The assembly's types that can be loaded: when some fail (a missing dependency), the others.
+        /// </summary>
+        public static IEnumerable<Type> GetLoadableTypes(this Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
         /// <summary>
         /// The text of the object's property laid out as its StringPadding attribute says (the
         /// plain text without one).

@@ -39,6 +39,14 @@ namespace RalnoRa.Utils
             return decimal.TryParse(NormalizeNumber(value), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out result);
         }
 
+        /// <summary>The text as a double, read like TryGetDecimal (either separator).</summary>
+        public static bool TryGetDouble(this string value, out double result)
+        {
+            result = 0;
+            if (string.IsNullOrWhiteSpace(value)) return false;
+            return double.TryParse(NormalizeNumber(value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
+        }
+
         /// <summary>
         /// Empty text is 0; text that is no number throws FormatException (see StringToDecimalIgnoreErrors).
         /// </summary>

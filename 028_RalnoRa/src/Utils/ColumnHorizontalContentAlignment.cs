@@ -9,6 +9,10 @@ namespace RalnoRa.Utils
         Center,
         Right,
         Stretch,
-        Default
+        Default,
+        /// <summary>The start (left) side, as the grids of the POS (036) name it.</summary>
+        Near = Left,
+        /// <summary>The end (right) side.</summary>
+        Far = Right
     }
 }

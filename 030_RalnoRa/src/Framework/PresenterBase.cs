@@ -23,6 +23,15 @@ public abstract class PresenterBase : ITreeView
         return true;
     }
 
+    /// <summary>
+    /// The entity of that key, as TResult: a typed presenter answers through its GetEntity; the default when the
+    /// key is not found (or this presenter cannot look entities up).
+    /// </summary>
+    public virtual TResult GetEntityById<TResult>(object id)
+    {
+        return default(TResult);
+    }
+
     public virtual bool CanSave(object value)
     {
         return true;
@@ -56,6 +65,12 @@ public abstract class PresenterBase<T> : PresenterBase
     public virtual T GetEntity<K>(K id)
     {
         return default(T);
+    }
+
+    public override TResult GetEntityById<TResult>(object id)
+    {
+        object entity = GetEntity(id);
+        return entity is TResult result ? result : default(TResult);
     }
 
     public abstract bool Save(T value, bool isNew);
