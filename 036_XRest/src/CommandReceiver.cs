@@ -1,6 +1,5 @@
 using Gdk;
 using Gtk;
-using MonoReports.Model;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,7 +9,6 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Scales;
-using RalnoRa.Extendable_Interfaces;
 using RalnoRa.Framework;
 
 namespace XRest

@@ -8,7 +8,6 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Extensions;
 using RalnoRa.Data;
-using RalnoRa.GC.Reports;
 using XRest;
 using XRest.UI;
 

@@ -6,7 +6,6 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using XDctrGridViewOfTileForProGM;
 using RalnoRa.Framework;
 
 

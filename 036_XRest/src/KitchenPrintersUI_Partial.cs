@@ -4,7 +4,6 @@ using RalnoRa.Data;
 using System.Data;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.GC.Reports;
 
 namespace XRest
 {

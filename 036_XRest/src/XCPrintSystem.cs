@@ -616,7 +616,7 @@ namespace XRest
         {
             if (bodys != null)
             {
-                bodys = Extensions.ToCuponPrintBodyList(bodys, document);
+                bodys = RalnoRa.Utils.Extensions.ToCuponPrintBodyList(bodys, document);
             }
 
             decimal discoCheckingAccount = 0;
@@ -957,7 +957,7 @@ namespace XRest
                     }
                     // Runs after the loop, except when an XCOM port returned early from the task.
                     OSPrinterMobileJobsQueue.Remove(printJobId);
-                }, resp => queueResponse = resp).Task);
+                }, resp => queueResponse = resp));
 
             if (!functionResponse.Success)
                 throw new Exception(functionResponse.GetErrorMessage());
@@ -1149,7 +1149,7 @@ namespace XRest
 
                         deliveryFcontaPrinterFound = true;
                     }
-                    else if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.TableConfig)
+                    else if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.TableEmployeeTerminal)
                     {
                         if (printer.PrinterId == boardPrinterId)
                         {
@@ -1171,7 +1171,7 @@ namespace XRest
                             }
                         }
                     }
-                    else if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.EmployeeConfig)
+                    else if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.EmployeeTableTerminal)
                     {
                         if (printer.PrinterId == userPrinterId)
                         {
@@ -1290,7 +1290,7 @@ namespace XRest
 
             if (bodys != null)
             {
-                bodys = Extensions.ToCuponPrintBodyList(bodys, document);
+                bodys = RalnoRa.Utils.Extensions.ToCuponPrintBodyList(bodys, document);
             }
             // Called on the caller's board before its null check. A null szao here makes szao.Id
             // below throw.
@@ -1444,7 +1444,7 @@ namespace XRest
                         }
                     }
                     OSPrinterMobileJobsQueue.Remove(printJobId);
-                }, resp => queueResponse = resp).Task);
+                }, resp => queueResponse = resp));
 
             if (!functionResponse.Success)
                 throw new Exception(functionResponse.GetErrorMessage());
@@ -3266,7 +3266,7 @@ namespace XRest
 
                     xCPrinter.Dispose();
                 }
-            }, resp => queueResponse = resp).Task);
+            }, resp => queueResponse = resp));
 
             if (queueResponse != null && !queueResponse.Success)
             {
@@ -3327,7 +3327,7 @@ namespace XRest
 
                     XP.Dispose();
                 }
-            }, resp => queueResponse = resp).Task);
+            }, resp => queueResponse = resp));
 
             if (queueResponse != null && !queueResponse.Success)
             {
@@ -3348,7 +3348,7 @@ namespace XRest
 
             List<XConfigDocumentsPrintersBE> printerList = new List<XConfigDocumentsPrintersBE>();
 
-            if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.TableConfig)
+            if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.TableEmployeeTerminal)
             {
                 if (szao != null)
                 {
@@ -3365,7 +3365,7 @@ namespace XRest
                     return printerList;
             }
 
-            if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.EmployeeConfig)
+            if (GlobalVars.GlobalXConfigBE.OtherConfigurations.ConfigPriority == ConfigPriorities.EmployeeTableTerminal)
             {
                 if (szao != null)
                 {

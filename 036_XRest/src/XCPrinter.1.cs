@@ -29,6 +29,7 @@ namespace XRest
         private readonly int _printerTerminal;
         private readonly int _printerId;
         private readonly string _printerDriver;
+        private readonly int _printerDriverId;
         private readonly string _printerPort;
         /// <summary>The layout of the printer's configuration, printed when a function is given none.</summary>
         private readonly string _report;
@@ -51,13 +52,14 @@ namespace XRest
         {
         }
 
-        public XCPrinter(DbUniversal currentDb, int terminalId, int printerId, string printerDriver, int printerDriverId, string printerPort, string report, MobilePrintingModule mobilePrintingModule)
+        public XCPrinter(DbUniversal currentDb, int terminalId, int printerId, string printerDriver, int printerDriverId, string printerPort, string report, MobilePrintingModule mobilePrintingModule = MobilePrintingModule.None)
         {
             _currentDb = currentDb;
             _printerOrderControl = new PrinterOrderProvider(currentDb);
             _printerTerminal = terminalId;
             _printerId = printerId;
             _printerDriver = printerDriver ?? string.Empty;
+            _printerDriverId = printerDriverId;
             _printerPort = printerPort ?? string.Empty;
             _report = report;
             _printerOrder = new PrinterOrderBE { PrinterId = printerId, TerminalId = terminalId };
@@ -98,6 +100,11 @@ namespace XRest
         public string PrinterDriver
         {
             get { return _printerDriver; }
+        }
+
+        public int PrinterDriverId
+        {
+            get { return _printerDriverId; }
         }
 
         /// <summary>The printer's layout (the report of its configuration).</summary>

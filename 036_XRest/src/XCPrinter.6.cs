@@ -190,7 +190,7 @@ namespace XRest
 			// Debit movements print as negative and all others as positive; for example, a debit
 			// of 50 prints -50.00 and a credit of 50 prints 50.00. The stored Amount is not
 			// changed here.
-			var cashierAmount = cashierMovement != null && cashierMovement.BalanceType == BalanceTypes.Debit ? (-(cashierMovement.Amount)) : (cashierMovement.Amount);
+			var cashierAmount = cashierMovement != null && cashierMovement.BalanceType == BalanceTypes.debit ? (-(cashierMovement.Amount)) : (cashierMovement.Amount);
 
 			InitializeNewPrinterOrder();
 
@@ -401,7 +401,7 @@ namespace XRest
             // Credit entries are negated in place, so the caller's ledger object leaves this
             // method with its sign flipped and every later use of Amount here sees the flipped
             // value.
-            if (cashierMovement.BalanceType == BalanceTypes.Credit)
+            if (cashierMovement.BalanceType == BalanceTypes.credit)
 				cashierMovement.Amount *= (-1);
             
             // The session must be non-null, and its id drives all three report queries below.

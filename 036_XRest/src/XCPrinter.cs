@@ -22,7 +22,7 @@ namespace XRest
 		/// setting. When bodys is null, the lines are reloaded by the document's table, type and
 		/// serie, and the reloaded list is what every later step uses.
 		/// </summary>
-		public void PrintFunctionFCONTA(DocumentHeaderBE document, List<DocumentBodyBE> bodys, string report, string dataTable, bool deleted, XConfigDocumentsSeriesBE xconfigDocumentSerie, XConfigDocumentsTypesBE xconfigDocumentType, Entity entity, UserBE user, UserBE deliveryUser, DeliveryPrintBE deliveryPrinter, string copyInformation, bool isOffer, List<BusinessAccountLedgerBE> directCashierProducts, bool forcePrintSpoolerTrue = false)
+		public void PrintFunctionFCONTA(DocumentHeaderBE document, List<DocumentBodyBE> bodys, string report, string dataTable, bool deleted, XConfigDocumentsSeriesBE xconfigDocumentSerie, XConfigDocumentsTypesBE xconfigDocumentType, Entity entity, UserBE user, UserBE deliveryUser, DeliveryPrintBE deliveryPrinter, string copyInformation, bool isOffer = false, List<BusinessAccountLedgerBE> directCashierProducts = null, bool forcePrintSpoolerTrue = false)
 		{ 
 			InitializeNewPrinterOrder();
 				SetPrinterOrderJobDocumentType (PrintJobDocumentType.Sales);
@@ -736,7 +736,7 @@ namespace XRest
 				{
 					// Credit amounts are made negative on the caller's own ledger objects, so
 					// calling this twice with the same list flips them back.
-					directCashierProducts.FindAll(x => x.BalanceType == BalanceTypes.Credit).ForEach(x => x.Amount *= -1);
+					directCashierProducts.FindAll(x => x.BalanceType == BalanceTypes.credit).ForEach(x => x.Amount *= -1);
 					VariablesCollection.Add(new PrinterVars("CASHREGADD", "1"));
 					VariablesCollection.Add(new PrinterVars("TOTALCASHREGADD", string.Format("{0:" + document.OriginalCurrency.MaskCurrency(false, false) + "}",
                                                                                                      document.PaidAmount + directCashierProducts.Sum(o => o.Amount))));

@@ -11,5 +11,17 @@ namespace RalnoRa.Business
         {
             return start1 < end2 && start2 < end1;
         }
+
+        /// <summary>A date as the documents and slips print it, e.g. 2024-03-05.</summary>
+        public static string FormatDate(this DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd");
+        }
+
+        /// <summary>A date and time as the documents and slips print it, e.g. 2024-03-05 22:10.</summary>
+        public static string FormatDateTime(DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd HH:mm");
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -26,6 +27,23 @@ namespace RalnoRa.Data
         public ItemsExtraFieldsProvider(DbUniversal context)
         {
             _currentDb = context;
+        }
+
+        /// <summary>
+        /// The extra fields of the items, one row an item, for printing their lines.
+        /// </summary>
+        public DataTable GetAllItemsExtraFields(string[] itemKeyIds)
+        {
+            return _currentDb.GetAllItemsExtraFields(itemKeyIds);
+        }
+
+        /// <summary>
+        /// The extra fields of the printed items and of the other items the print needs (such as
+        /// the fuels whose tax lines are printed apart).
+        /// </summary>
+        public DataTable GetAllItemsExtraFields(string[] itemKeyIds, string[] otherItemKeyIds)
+        {
+            return GetAllItemsExtraFields(itemKeyIds.Union(otherItemKeyIds).ToArray());
         }
 
         /// <summary>

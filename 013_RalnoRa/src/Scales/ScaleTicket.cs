@@ -24,6 +24,11 @@ namespace RalnoRa.Scales
         public decimal Total { get; set; }
 
         /// <summary>
+        /// The name of the scale that issued it, as its printed list shows (not stored).
+        /// </summary>
+        public string ScaleName { get; set; }
+
+        /// <summary>
         /// True once the ticket has been brought into a document.
         /// </summary>
         public bool Processed { get; set; }

@@ -17,7 +17,7 @@ namespace RalnoRa.Utils
         /// <summary> 
         /// Convert a IList<T> to a DataTable 
         ///</summary> 
-        public static DataTable ToDataTable<T>(IList<T> data)
+        public static DataTable ToDataTable<T>(this IList<T> data)
         {
             return ToDataTable<T>(data, null);
         }

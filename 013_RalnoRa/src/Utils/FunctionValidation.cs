@@ -12,6 +12,14 @@ namespace RalnoRa.Utils
     /// </summary>
     public static class FunctionValidation
     {
+        /// <summary>The client countries by the calling code that SolroMex.ClientCountryCode holds.</summary>
+        public enum CountryCodes
+        {
+            Brazil = 55,
+            Angola = 244,
+            Portugal = 351
+        }
+
         /// <summary>
         /// A function under active protection runs only with a valid licence whose protection has
         /// not expired.

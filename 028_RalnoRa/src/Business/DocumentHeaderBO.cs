@@ -512,6 +512,37 @@ namespace RalnoRa.Business
             return taxValuesInHeader;
         }
 
+        /// <summary>
+        /// The fiscal QR code text of the document (null where the document type prints none),
+        /// from its lines' taxes.
+        /// </summary>
+        public string QRCode(DocumentHeaderBE document, List<DocumentBodyBE> bodyList)
+        {
+            return QrCodeGenerator.Generate(document, bodyList,
+                CalculateGroupedTaxes(document.HasTaxIncludedPrices, document.DiscountValue, document.OriginalCurrency, bodyList));
+        }
+
+        /// <summary>
+        /// The fiscal QR code text of the receipt, from the taxes of the documents it settles.
+        /// </summary>
+        public string QRCode(ReceiptHeaderBE receipt)
+        {
+            var taxes = new List<TaxValue>();
+            foreach (var taxDetails in (receipt.ReceiptBodyList ?? new List<ReceiptBodyBE>())
+                .Where(b => b.ReceiptTaxDetailList != null).SelectMany(b => b.ReceiptTaxDetailList).GroupBy(t => t.TaxId))
+            {
+                XConfigTaxesBE tax = GlobalVars.GlobalListTaxes?.FirstOrDefault(t => t.Id == taxDetails.Key);
+                if (tax == null)
+                    continue;
+                taxes.Add(new TaxValue(tax)
+                {
+                    TaxIncidenceAmount = taxDetails.Sum(t => t.NetAmount),
+                    TaxAmount = taxDetails.Sum(t => t.TotalTaxes)
+                });
+            }
+            return QrCodeGenerator.Generate(receipt, taxes);
+        }
+
         public List<TaxValue> CalculateGroupedTaxes(bool hasTaxIncludedPrices,
             decimal headerDiscountPercentage,
             DocumentCurrencyBE currency,

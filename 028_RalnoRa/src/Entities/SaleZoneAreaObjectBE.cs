@@ -297,6 +297,11 @@ namespace RalnoRa.Entities
             get { return _invoiceObs; }
         }
 
+        /// <summary>
+        /// Notes on the table's request, printed on its kitchen orders.
+        /// </summary>
+        public string RequestObs { get; set; }
+
         public DateTime SessionDate
         {
             set { _sessionDate = value; }
