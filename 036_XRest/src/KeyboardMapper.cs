@@ -12,6 +12,12 @@ using Key = Gdk.Key;
 
 namespace XRest
 {
+    /// <summary>A code read by a scanner (or typed), as it grows, completes or is cancelled.</summary>
+    public delegate void KeyboardMapperEventHandler(string barcode);
+
+    /// <summary>A keyboard shortcut recognised in the key presses.</summary>
+    public delegate void CommandFoundEventHandler(KeyboardShortcutBE command);
+
     /// <summary>
     /// Turns raw key presses on one widget into barcode strings and shortcut commands; the shortcut
     /// table and keyboard-only state are static, so every instance shares them.
@@ -453,7 +459,7 @@ namespace XRest
         public static bool IsNumber(Key key)
         {
             if (
-                ((int)key >= (int)Key.zero && (int)key <= (int)Key.nine)
+                ((int)key >= (int)Key.Key_0 && (int)key <= (int)Key.Key_9)
                 || ((int)key >= (int)Key.KP_0 && (int)key <= (int)Key.KP_9)
                 )
             {
@@ -512,7 +518,7 @@ namespace XRest
             if (
                 (keyValue >= (int)Key.a && keyValue <= (int)Key.z)
                 || (keyValue >= (int)Key.A && keyValue <= (int)Key.Z)
-                || (keyValue >= (int)Key.zero && keyValue <= (int)Key.nine)
+                || (keyValue >= (int)Key.Key_0 && keyValue <= (int)Key.Key_9)
                 )
             {
                 return Convert.ToChar(keyValue).ToString();

@@ -135,8 +135,8 @@ namespace XRest
             int final = comboKeyLevel.Active == 0 ? (_totalSectionButtons-1) : (_totalButtons - 1);
             int increment = 1;
 
-            if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.RightToLeftTopToBottom ||
-                Section.ScaleKeyboardKeyOrientation == KeyOrientation.RightToLeftBottomToTop)
+            if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.HorizontalBottomToTop ||
+                Section.ScaleKeyboardKeyOrientation == KeyOrientation.VerticalBottomToTop)
             {
                 // Right-to-left layouts walk the range backwards, so the highest key number lands
                 // in the first cell.
@@ -178,8 +178,8 @@ namespace XRest
                 
                 // These two orientations fill down a column before moving to the next column. The
                 // others fill across a row first.
-                if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.TopToBottomLeftToRight ||
-                        Section.ScaleKeyboardKeyOrientation == KeyOrientation.RightToLeftBottomToTop)
+                if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.Vertical ||
+                        Section.ScaleKeyboardKeyOrientation == KeyOrientation.VerticalBottomToTop)
                 {
                     row++;
                     if (row >= Section.ScaleKeyboardNumRows)

@@ -234,7 +234,7 @@ namespace XRest
 					GenericScaleManager genericScaleManager = new GenericScaleManager();
 					// The section number is the only argument passed to the script function, as
 					// text.
-					functionResponse = genericScaleManager.ExecuteExternaly(this._genericScaleSettings.IdDriver, this._genericScaleSettings.ScaleGuid, "MaximaCommunicateFunction", section.SectionNumber.ToString(), ExecutionType.AdvancedJS);
+					functionResponse = genericScaleManager.ExecuteExternaly(this._genericScaleSettings.IdDriver, this._genericScaleSettings.ScaleGuid, "MaximaCommunicateFunction", section.SectionNumber.ToString(), ExecutionType.Function);
 					if (cancellationTokenSource != null)
 					{
 						cancellationTokenSource.Cancel();

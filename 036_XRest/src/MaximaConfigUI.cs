@@ -149,7 +149,7 @@ namespace XRest
 			labelGateway.Xalign = 0f;
 			labelGateway.WidthRequest = 150;
 			comboGateway = ComboBox.NewText();
-			comboGateway.AppendText(Gateway.Ethernet.ToString("F"));
+			comboGateway.AppendText(Gateway.Unicast.ToString("F"));
 			comboGateway.AppendText(Gateway.Multicast.ToString("F"));
 			// Index 1 is Multicast and index 0 is Ethernet, following the order of the two
 			// AppendText calls above. RefreshCommConfig, AssignCommConfig and the defaults button
@@ -771,7 +771,7 @@ namespace XRest
 			}
 			else
 			{
-				_scalesConfiguration.Gateway = Gateway.Ethernet; //Ethernet
+				_scalesConfiguration.Gateway = Gateway.Unicast; //Ethernet
 			}
 			_scalesConfiguration.IP = entryIP.Text;
 			_scalesConfiguration.IPMask = entryIPMask.Text;
@@ -821,7 +821,7 @@ namespace XRest
 			{
 				var genericScaleManager = new GenericScaleManager();
 				response = genericScaleManager.ExecuteExternaly(_genericScaleSettings.IdDriver, _genericScaleSettings.ScaleGuid,
-				 "MaximaGetHeaderAndFooter", "", ExecutionType.AsyncBlocking);
+				 "MaximaGetHeaderAndFooter", "", ExecutionType.Function);
 			};
 			bw.RunWorkerCompleted += (a, b) =>
 			{
@@ -870,7 +870,7 @@ namespace XRest
 			{
 				var genericScaleManager = new GenericScaleManager();
 				response = genericScaleManager.ExecuteExternaly(_genericScaleSettings.IdDriver, _genericScaleSettings.ScaleGuid,
-				 "MaximaGetAdvertising", "", ExecutionType.AsyncBlocking);
+				 "MaximaGetAdvertising", "", ExecutionType.Function);
 			};
 			bw.RunWorkerCompleted += (a, b) =>
 			{

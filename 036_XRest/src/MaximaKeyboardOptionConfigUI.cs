@@ -168,7 +168,7 @@ namespace XRest
 			// Horizontal is the default orientation.
 			if (radioHorizontalInverted.Active) {
 				
-				Section.ScaleKeyboardKeyOrientation = KeyOrientation.HorizontalInverted;
+				Section.ScaleKeyboardKeyOrientation = KeyOrientation.HorizontalBottomToTop;
 				
 			} else if (radioVertical.Active) {
 				
@@ -176,7 +176,7 @@ namespace XRest
 				
 			} else if (radioVerticalInverted.Active) {
 		
-				Section.ScaleKeyboardKeyOrientation = KeyOrientation.VerticalInverted;
+				Section.ScaleKeyboardKeyOrientation = KeyOrientation.VerticalBottomToTop;
 				
 			} else {
 				
@@ -196,13 +196,13 @@ namespace XRest
 			
 			// The final else also covers any orientation value not named here, showing it as
 			// Horizontal.
-			if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.HorizontalInverted ) {
+			if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.HorizontalBottomToTop ) {
 				radioHorizontalInverted.Active = true;
 				
 			} else if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.Vertical) {
 				radioVertical.Active = true;
 				
-			} else if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.VerticalInverted) {
+			} else if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.VerticalBottomToTop) {
 				radioVerticalInverted.Active = true;
 				
 			} else {

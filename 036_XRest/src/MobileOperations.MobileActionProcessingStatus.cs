@@ -3,14 +3,17 @@ using RalnoRa.Entities;
 
 namespace XRest
 {
-    class MobileActionProcessingStatus
+    partial class MobileOperations
     {
-        public Tuple<string, string> Key { get; }
-        public int CodeId { get; set; }
-
-        public MobileActionProcessingStatus(string token, MobileAction action)
+        class MobileActionProcessingStatus
         {
-            Key = new Tuple<string, string>(token, string.IsNullOrEmpty(action.Guid) ? action.Id.ToString() : action.Guid);
+            public Tuple<string, string> Key { get; }
+            public int CodeId { get; set; }
+
+            public MobileActionProcessingStatus(string token, MobileAction action)
+            {
+                Key = new Tuple<string, string>(token, string.IsNullOrEmpty(action.Guid) ? action.Id.ToString() : action.Guid);
+            }
         }
     }
 }

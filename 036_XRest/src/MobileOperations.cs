@@ -15,7 +15,7 @@ using Log = RalnoRa.Utils.Log;
 
 namespace XRest
 {
-    class MobileOperations
+    partial class MobileOperations
     {
         private static Dictionary<Tuple<string, string>, MobileActionProcessingStatus> _processedOrdersList = new Dictionary<Tuple<string, string>, MobileActionProcessingStatus>();
         private static string _warningMessages;

@@ -131,14 +131,15 @@ namespace RalnoRa.Data
         public static int XConfigDocumentsPrintersInsert(ISqlDA db, XConfigDocumentsPrintersBE printer)
         {
             bool noDriver = string.IsNullOrEmpty(printer.PrinterDriver);
-            return db.ExecuteCommand(@"insert into XConfigDocumentsPrinters (FunctionName, PrinterId, TerminalId, Report, SyncStamp, FunctionParameter, Driver, Port, DriverId)
-                values (@p_functionName, @p_printerId, @p_terminalId, @p_report, @p_syncStamp, @p_functionParameter, @p_driver, @p_port, @p_driverId);",
+            return db.ExecuteCommand(@"insert into XConfigDocumentsPrinters (FunctionName, PrinterId, TerminalId, Report, SyncStamp, FunctionParameter, Driver, Port, DriverId, SaveDocuments)
+                values (@p_functionName, @p_printerId, @p_terminalId, @p_report, @p_syncStamp, @p_functionParameter, @p_driver, @p_port, @p_driverId, @p_saveDocuments);",
                 new[]
                 {
                     P(db, "@p_functionName", printer.FunctionName), P(db, "@p_printerId", printer.PrinterId), P(db, "@p_terminalId", printer.TerminalId),
                     P(db, "@p_report", printer.Report), P(db, "@p_syncStamp", DateTime.Now), P(db, "@p_functionParameter", printer.FunctionParameter),
                     P(db, "@p_driver", noDriver ? null : printer.PrinterDriver), P(db, "@p_port", noDriver ? null : printer.PrinterPort ?? string.Empty),
-                    P(db, "@p_driverId", noDriver ? (object)null : printer.PrinterDriverId)
+                    P(db, "@p_driverId", noDriver ? (object)null : printer.PrinterDriverId),
+                    P(db, "@p_saveDocuments", printer.SaveDocuments)
                 });
         }
 

@@ -33,6 +33,7 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbVarchar("DeliveryStatus", "CustomerKeyId", 100, true, null));
             AddDatabaseColumn(new DbDecimal("DeliveryStatus", "LineDiscountsValue", 18, 6, true, null));
             AddDatabaseColumn(new DbBool("DeliveryStatus", "IsSchedule", true, "0"));
+            AddDatabaseColumn(new DbBool("XConfigDocumentsPrinters", "SaveDocuments", true, "0"));
             AddDatabaseColumn(new DbVarchar("DeliveryStatus", "PlatformExtraInfo", 255, true, null));
             AddDatabaseColumn(new DbInt("DeliveryConfig", "IdAddressType", true));
             AddDatabaseColumn(new DbInt("SalesNFCe", "documenttype", true));

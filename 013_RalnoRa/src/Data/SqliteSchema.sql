@@ -4659,7 +4659,8 @@ CREATE TABLE IF NOT EXISTS XConfigDocumentsPrinters (
     FunctionParameter VARCHAR(10),
     Driver VARCHAR(255),
     Port VARCHAR(255),
-    DriverId INT
+    DriverId INT,
+    SaveDocuments BOOLEAN DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS XConfigDocumentsSeries (

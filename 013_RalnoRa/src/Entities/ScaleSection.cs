@@ -13,6 +13,7 @@ namespace RalnoRa.Entities
         public ScaleSection()
         {
             KeyboardKeys = new Dictionary<int, MaximaPLUKey>();
+            ItemGroups = new Dictionary<int, string>();
         }
 
         public int SectionNumber { get; set; }
@@ -65,6 +66,11 @@ namespace RalnoRa.Entities
         /// The keys set up on the section's keyboard, by key number.
         /// </summary>
         public Dictionary<int, MaximaPLUKey> KeyboardKeys { get; set; }
+
+        /// <summary>
+        /// The item groups (id and description) whose items the section's keys are chosen from.
+        /// </summary>
+        public Dictionary<int, string> ItemGroups { get; set; }
 
         /// <summary>
         /// What lists show for the section.

@@ -143,6 +143,12 @@ namespace RalnoRa.Entities
 
 
         /// <summary>
+        /// The printed documents are also saved as images (the export printer of the function).
+        /// </summary>
+        public bool SaveDocuments { get; set; }
+
+
+        /// <summary>
         /// HOLDER - NumberCopies for printers
         /// </summary>        
         public int NumberCopiesHolder

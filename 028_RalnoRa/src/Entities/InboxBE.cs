@@ -27,24 +27,45 @@ namespace RalnoRa.Entities
         private InboxMessageType _messageType;
         private string _message;
 
+        /// <summary>
+        /// A message is unread until its receiver reads it: a message just sent is unread
+        /// (Unread and InboxMessageStatus_Sent are the POS's names of UnReaded).
+        /// </summary>
         public enum InboxMessageStatus
         {
             UnReaded = 0,
-            Readed = 1
+            Readed = 1,
+            Unread = UnReaded,
+            InboxMessageStatus_Sent = UnReaded
         }
 
+        /// <summary>The POS names the three levels High, Default and Low (or InboxMessagePriority_High, _Normal, _Low).</summary>
         public enum InboxMessagePriority
         {
             Critical = 1,
             Warning = 2,
-            Info = 3
+            Info = 3,
+            High = Critical,
+            Default = Warning,
+            Low = Info,
+            InboxMessagePriority_High = Critical,
+            InboxMessagePriority_Normal = Warning,
+            InboxMessagePriority_Low = Info
         }
 
+        /// <summary>
+        /// Who a message goes to: a terminal (news), a user (a message), a customer; XDOrders
+        /// messages are for the waiters' handhelds, UpdateNeeded ones tell them an item changed.
+        /// </summary>
         public enum InboxMessageType
         {
             Terminal = 0,
             User = 1,
             Client = 2,
+            XDOrders = 3,
+            UpdateNeeded = 4,
+            InboxMessageType_News = Terminal,
+            InboxMessageType_Message = User
         }
 
         public InboxBE()

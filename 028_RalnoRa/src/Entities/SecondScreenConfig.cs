@@ -40,6 +40,9 @@ namespace RalnoRa.Entities
         public ushort[] BackgroundColor { get; set; }//{R.G.B} = {0,17990,21845}
         public bool UseTransparentLabel { get; set; }  //= false
         public ushort[] LabelBackgroundColor { get; set; } //{R.G.B} = {8224,32125,39835}
+        /// <summary>Seconds the second screen pauses on its slides (used while PauseActive).</summary>
+        public int PauseTime { get; set; }
+        public bool PauseActive { get; set; }
 
         public string Serialize()
         {
@@ -75,6 +78,8 @@ namespace RalnoRa.Entities
                 TotalFontSize = item.TotalFontSize;
                 HideDataGrid = item.HideDataGrid;
                 UseVideoPlayer = item.UseVideoPlayer;
+                PauseTime = item.PauseTime;
+                PauseActive = item.PauseActive;
 
                 // Arrays are assigned by reference, not copied.
                 FontColor = item.FontColor;

@@ -125,6 +125,7 @@ namespace RalnoRa.Data.Providers
                     // id throws, so only the rows before it are returned, after the error is
                     // logged.
                     printer.PrinterDriverDescriptionHolder = GlobalVars.KitchenPrintersDriversList[printer.PrinterDriverId];
+                    printer.SaveDocuments = GetSaveDocuments(printer);
 
                     list.Add(printer);
                 }
@@ -133,6 +134,48 @@ namespace RalnoRa.Data.Providers
                 Log.Write(ex);
             }
             return list;
+        }
+
+        /// <summary>
+        /// Whether the documents a printer entry prints are saved too (set on its rows).
+        /// </summary>
+        private bool GetSaveDocuments(XConfigDocumentsPrintersBE printer)
+        {
+            object saveDocuments = _currentDb.ExecuteScalarCommand(@"select max(SaveDocuments) from XConfigDocumentsPrinters
+                where FunctionName = @p_functionName and FunctionParameter = @p_functionParameter and PrinterId = @p_printerId and TerminalId = @p_terminalId and Report = @p_report;",
+                EntryParameters(printer));
+            return saveDocuments != null && saveDocuments != DBNull.Value && Convert.ToInt32(saveDocuments) != 0;
+        }
+
+        private System.Data.Common.DbParameter[] EntryParameters(XConfigDocumentsPrintersBE printer)
+        {
+            return new[]
+            {
+                _currentDb.CreateParameter("@p_functionName", printer.FunctionName), _currentDb.CreateParameter("@p_functionParameter", printer.FunctionParameter ?? string.Empty),
+                _currentDb.CreateParameter("@p_printerId", printer.PrinterId), _currentDb.CreateParameter("@p_terminalId", printer.TerminalId),
+                _currentDb.CreateParameter("@p_report", printer.Report)
+            };
+        }
+
+        /// <summary>One row of a printer entry (an entry printing n copies has n rows).</summary>
+        public int Insert(XConfigDocumentsPrintersBE xConfigDocumentsPrinter)
+        {
+            return DbInsert(xConfigDocumentsPrinter);
+        }
+
+        /// <summary>Removes a printer entry of a function and document type, all its copies.</summary>
+        public int DeletePrinterConfig(XConfigDocumentsPrintersBE printer)
+        {
+            return _currentDb.ExecuteCommand(@"delete from XConfigDocumentsPrinters
+                where FunctionName = @p_functionName and FunctionParameter = @p_functionParameter and PrinterId = @p_printerId and TerminalId = @p_terminalId and Report = @p_report;",
+                EntryParameters(printer));
+        }
+
+        /// <summary>Removes every printer entry of a function and document type on one printer code.</summary>
+        public int DeleteDocumentPrinterConfig(string functionName, int documentTypeId, int printerId)
+        {
+            return _currentDb.ExecuteCommand("delete from XConfigDocumentsPrinters where FunctionName = @p_functionName and FunctionParameter = @p_functionParameter and PrinterId = @p_printerId;",
+                new[] { _currentDb.CreateParameter("@p_functionName", functionName), _currentDb.CreateParameter("@p_functionParameter", documentTypeId.ToString()), _currentDb.CreateParameter("@p_printerId", printerId) });
         }
 
         /// <summary>
