@@ -8,7 +8,7 @@ using System.Windows;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Utils.Engines;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using Document = RalnoRa.Entities.Document;
 using FuelTaxDescriptor = RalnoRa.Entities.FuelTaxDescriptor;
@@ -200,7 +200,7 @@ namespace RalnoRa.GC.HtmlEngine
         private static object HandleDataView(DataView view)
         {
             Type type;
-            var paramList = view.Table.ToList(out type);
+            var paramList = Collections.ToList(view.Table, out type);
 
             if (paramList.Count <= 0)
             {

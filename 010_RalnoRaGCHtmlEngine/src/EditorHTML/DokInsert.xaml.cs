@@ -6,7 +6,7 @@ using System.Windows;
 using DevExpress.Xpf.Core;
 
 using static RalnoRa.Utils.Constant;
-using static RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.HtmlEngine.EditorHTML;
 
@@ -47,11 +47,11 @@ public partial class DokInsert : DXWindow, INotifyPropertyChanged
         switch (_insertType)
         {
             case InsertType.Image:
-                Title = Translate(45149);
-                uiValueLabel.Content = Translate(45157);
+                Title = Language.Translate(45149);
+                uiValueLabel.Content = Language.Translate(45157);
                 uiValue.IsTextEditable = false;
-                uiSizeLabel.Content = Translate(45158);
-                uiSizeWidthLabel.Content = Translate(4055) + ":";
+                uiSizeLabel.Content = Language.Translate(45158);
+                uiSizeWidthLabel.Content = Language.Translate(4055) + ":";
                 uiSizeWidthCombo.Visibility = Visibility.Hidden;
                 // Made absolute so the prefix test in SearchFile compares against the full path
                 // the file dialog returns.
@@ -64,19 +64,19 @@ public partial class DokInsert : DXWindow, INotifyPropertyChanged
                 RaisePropertyChanged(nameof(HeightSize));
                 break;
             case InsertType.Barcode:
-                Title = Translate(45159);
-                uiValueLabel.Content = Translate(10153);
+                Title = Language.Translate(45159);
+                uiValueLabel.Content = Language.Translate(10153);
                 uiValue.EditValueType = typeof(long);
                 uiSearchPathButton.Visibility = Visibility.Hidden;
-                uiSizeLabel.Content = Translate(45160);
-                uiSizeWidthLabel.Content = Translate(4055) + ":";
+                uiSizeLabel.Content = Language.Translate(45160);
+                uiSizeWidthLabel.Content = Language.Translate(4055) + ":";
                 uiSizeWidthSpin.Visibility = Visibility.Hidden;
                 _sizes = new List<string>();
                 // Entries are labelled 1 to 7 and bound by zero-based index, so WidthSize 3
                 // selects the entry labelled 4.
                 for (int i = 1; i <= 7; i++)
                 {
-                    _sizes.Add(Translate(2039) + " " + i);
+                    _sizes.Add(Language.Translate(2039) + " " + i);
                 }
                 RaisePropertyChanged(nameof(Sizes));
                 WidthSize = 3;
@@ -85,18 +85,18 @@ public partial class DokInsert : DXWindow, INotifyPropertyChanged
                 RaisePropertyChanged(nameof(HeightSize));
                 break;
             case InsertType.Qrcode:
-                Title = Translate(45169);
-                uiValueLabel.Content = Translate(10153);
+                Title = Language.Translate(45169);
+                uiValueLabel.Content = Language.Translate(10153);
                 uiSearchPathButton.Visibility = Visibility.Hidden;
-                uiSizeLabel.Content = Translate(45171);
-                uiSizeWidthLabel.Content = Translate(2039) + ":";
+                uiSizeLabel.Content = Language.Translate(45171);
+                uiSizeWidthLabel.Content = Language.Translate(2039) + ":";
                 uiSizeWidthSpin.Visibility = Visibility.Hidden;
                 uiSizeHeight.Visibility = Visibility.Hidden;
                 uiSizeHeightSpin.Visibility = Visibility.Hidden;
                 _sizes = new List<string>();
                 for (int i = 1; i <= 16; i++)
                 {
-                    _sizes.Add(Translate(2039) + " " + i);
+                    _sizes.Add(Language.Translate(2039) + " " + i);
                 }
                 RaisePropertyChanged(nameof(Sizes));
                 WidthSize = 5;
@@ -158,7 +158,7 @@ public partial class DokInsert : DXWindow, INotifyPropertyChanged
                 }
                 else
                 {
-                    MessageBox.Show(Translate(45178), Translate(32275), MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show(Language.Translate(45178), Language.Translate(32275), MessageBoxButton.OK, MessageBoxImage.Hand);
                     // Reopens the picker until the user chooses a file under _path or cancels.
                     SearchFile(null, null);
                 }

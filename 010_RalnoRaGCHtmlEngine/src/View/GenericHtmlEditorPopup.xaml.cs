@@ -7,7 +7,7 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Bars;
 using RalnoRa.Data;
 using System.Windows.Media.Imaging;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using Newtonsoft.Json;
 using RalnoRa.Framework;
@@ -102,7 +102,7 @@ namespace RalnoRa.GC.HtmlEngine.View
         /// before the toolbar is rebuilt, and the list must be loaded before SetLayout looks a
         /// passed template up in it.
         /// </summary>
-        public GenericHtmlEditorPopup(string title, object obj, DesingTypes desingType, HtmlLayout layout = null)
+        public GenericHtmlEditorPopup(string title, object obj, DesingTypes desingType = DesingTypes.Email, HtmlLayout layout = null)
         {
             _title = title;
             _layouts.ObjectType = obj.GetType();

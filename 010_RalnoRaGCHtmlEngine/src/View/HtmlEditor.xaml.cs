@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using DevExpress.Xpf.Ribbon;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using System.Windows;
 using RalnoRa.GC.HtmlEngine.EditorHTML;

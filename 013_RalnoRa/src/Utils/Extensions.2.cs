@@ -132,6 +132,14 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// A new instance made by the type's parameterless constructor.
+        /// </summary>
+        public static object NewInstance(this Type type)
+        {
+            return Activator.CreateInstance(type);
+        }
+
+        /// <summary>
         /// True for a type derived from baseType or implementing it; not for baseType itself.
         /// </summary>
         public static bool InheritsFrom(this Type type, Type baseType)

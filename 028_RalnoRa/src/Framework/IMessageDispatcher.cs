@@ -20,6 +20,11 @@ namespace RalnoRa.Framework
 		/// </summary>
 		MessageResult Show (string messageBoxText, string caption, MessageButton button, MessageImage icon, MessageResult defaultResult);
 		MessageResult ShowWin8Style(string messageBoxText, string caption, MessageButton button, MessageImage icon, MessageResult defaultResult);
+
+		/// <summary>
+		/// Lets the user pick one of the list's items in a search window (with the given columns); null when cancelled.
+		/// </summary>
+		T FindEntity<T>(List<T> list, List<Column> columns = null, string title = null) where T : class;
 		
 		/// <summary>
 		/// Shows a grid-control like a dialog with given information

@@ -149,6 +149,14 @@ namespace RalnoRa.Framework
             return "";
         }
 
+        /// <summary>
+        /// Null also when no dispatcher is set.
+        /// </summary>
+        public static T FindEntity<T>(List<T> list, List<Column> columns = null, string title = null) where T : class
+        {
+            return _dispatcher?.FindEntity(list, columns, title);
+        }
+
         public static MessageResult ShowMessageList<T>(string messageBoxText, string caption, List<T> listDetails, MessageButton button, ViewMessageImage icon)
         {
             if (MessageDispatcher._dispatcher != null)

@@ -8,6 +8,7 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(31869)]
 		KeepCurrent = 1,
 		[EnumDisplayName(31870)]
-		CreateNew = 2
+		CreateNew = 2,
+		Close = 3
 	}
 }

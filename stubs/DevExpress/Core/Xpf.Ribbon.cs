@@ -15,6 +15,7 @@ namespace DevExpress.Xpf.Ribbon
         public ObservableCollection<RibbonPageCategoryBase> Categories { get; } = new ObservableCollection<RibbonPageCategoryBase>();
         public ObservableCollection<RibbonPageCategoryBase> ActualCategories => Categories;
         public RibbonPage SelectedPage { get; set; }
+        public BarItemCollection ToolbarItemLinks { get; } = new BarItemCollection();
         public bool AllowCustomization { get; set; }
         public bool AllowKeyTips { get; set; }
         public RibbonStyle RibbonStyle { get; set; }
