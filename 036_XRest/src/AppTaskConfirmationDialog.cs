@@ -70,7 +70,7 @@ namespace XRest
 			var buttonBox = new Gtk.HBox();
 
 			// Executar
-			var executeButton = new DalsaDexButtonWT(ButtonType.Ok);
+			var executeButton = new XDctrButtonWT(ButtonType.Ok);
 			executeButton.Text = Language.Translate(38107);
 			executeButton.HeightRequest = 45;
 			executeButton.WidthRequest = 110;
@@ -93,7 +93,7 @@ namespace XRest
 			manageReScheduleBox.PackStart(reScheduleDatePicker, false, false, 5);
 
 			// ButtonReschedule
-			var reScheduleButton = new DalsaDexButtonWT(ButtonType.ButtonOk);
+			var reScheduleButton = new XDctrButtonWT(ButtonType.ButtonOk);
 			reScheduleButton.HeightRequest = 45;
             reScheduleButton.Text = Language.Translate(43364);
 			reScheduleButton.WidthRequest = 110;
@@ -101,14 +101,14 @@ namespace XRest
 			manageReScheduleBox.PackEnd(reScheduleButton, false, false, 5);
 
 			// Ignorar
-			var ignoreButton = new DalsaDexButtonWT(ButtonType.Exit);
+			var ignoreButton = new XDctrButtonWT(ButtonType.Exit);
 			ignoreButton.Text = Language.Translate(38505);
 			ignoreButton.HeightRequest = 45;
 			ignoreButton.Clicked += OnIgnoreButtonClicked;
 			buttonBox.PackEnd(ignoreButton, false, false, 5);
 
 			// Cancelar
-			var cancelButton = new DalsaDexButtonWT(ButtonType.Cancel);
+			var cancelButton = new XDctrButtonWT(ButtonType.Cancel);
 			cancelButton.HeightRequest = 45;
 			cancelButton.WidthRequest = 110;
 			cancelButton.Clicked += OnCancelButtonClicked;
@@ -126,7 +126,7 @@ namespace XRest
 		/// Reads the picker value at click time; any date the user chose is passed through
 		/// unchecked, even one in the past.
 		/// </summary>
-		private void OnReScheduleButtonClicked(DalsaDexButtonWT button)
+		private void OnReScheduleButtonClicked(XDctrButtonWT button)
 		{
 			AppTaskDialogResult = new AppTaskDialogResult()
 			{
@@ -141,7 +141,7 @@ namespace XRest
 			Dispose();
 		}
 
-		private void OnIgnoreButtonClicked(DalsaDexButtonWT button)
+		private void OnIgnoreButtonClicked(XDctrButtonWT button)
 		{
 			AppTaskDialogResult = null;
 			// Close instead of Accept, paired with the null result above, marks the ignore path.
@@ -150,7 +150,7 @@ namespace XRest
 			Dispose();
 		}
 
-		private void OnExecuteButtonClicked(DalsaDexButtonWT button)
+		private void OnExecuteButtonClicked(XDctrButtonWT button)
 		{
 			AppTaskDialogResult = new AppTaskDialogResult()
 			{
@@ -162,7 +162,7 @@ namespace XRest
 			Dispose();
 		}
 
-		private void OnCancelButtonClicked(DalsaDexButtonWT button)
+		private void OnCancelButtonClicked(XDctrButtonWT button)
 		{
 			AppTaskDialogResult = new AppTaskDialogResult()
 			{

@@ -23,11 +23,11 @@ namespace XRest
 		private Label labelTitle;
 		private DataGridList<UpdateItemsTaxesTask> dataGridList;
 		private CheckButton chkShowAllTasks;
-		private DalsaDexButtonWT buttonNew;
-		private DalsaDexButtonWT buttonEdit;
-		private DalsaDexButtonWT buttonDelete;
-		private DalsaDexButtonWT buttonOk;
-		private DalsaDexButtonWT buttonExit;
+		private XDctrButtonWT buttonNew;
+		private XDctrButtonWT buttonEdit;
+		private XDctrButtonWT buttonDelete;
+		private XDctrButtonWT buttonOk;
+		private XDctrButtonWT buttonExit;
 		private AppTaskProvider _appTaskProvider;
 
 		private int formWidth = ViewUtils.scale(600);
@@ -97,25 +97,25 @@ namespace XRest
 
 			HBox buttonsContainer = new HBox();
 
-			buttonNew = new DalsaDexButtonWT(ButtonType.New);
+			buttonNew = new XDctrButtonWT(ButtonType.New);
 			buttonNew.Clicked += OnButtonNewClicked;
 			buttonsContainer.PackStart(buttonNew, false, false, 6);
 
-			buttonEdit = new DalsaDexButtonWT(ButtonType.Edit);
+			buttonEdit = new XDctrButtonWT(ButtonType.Edit);
 			buttonEdit.Clicked += OnButtonEditClicked;
 			buttonsContainer.PackStart(buttonEdit, false, false, 6);
 
 			buttonsContainer.PackStart(new Fixed(), true, false, 6);
 
-			buttonDelete = new DalsaDexButtonWT(ButtonType.Delete);
+			buttonDelete = new XDctrButtonWT(ButtonType.Delete);
 			buttonDelete.Clicked += OnButtonDelete;
 			buttonsContainer.PackStart(buttonDelete, false, false, 6);
 
-			buttonExit = new DalsaDexButtonWT(ButtonType.Exit);
+			buttonExit = new XDctrButtonWT(ButtonType.Exit);
 			buttonExit.Clicked += OnButtonExitClicked;
 			buttonsContainer.PackStart(buttonExit, false, false, 6);
 
-			buttonOk = new DalsaDexButtonWT(ButtonType.Ok);
+			buttonOk = new XDctrButtonWT(ButtonType.Ok);
 			buttonOk.Clicked += OnButtonOkClicked;
 			buttonsContainer.PackStart(buttonOk, false, false, 6);
 
@@ -173,7 +173,7 @@ namespace XRest
 				}
 		}
 
-		private void OnButtonOkClicked(DalsaDexButtonWT button)
+		private void OnButtonOkClicked(XDctrButtonWT button)
 		{
 			LastTask = dataGridList.GetSelectedDocument();
 			// Only a Pending task can be returned; any other choice clears LastTask so the caller
@@ -189,14 +189,14 @@ namespace XRest
 			}
 		}
 
-		private void OnButtonExitClicked(DalsaDexButtonWT button)
+		private void OnButtonExitClicked(XDctrButtonWT button)
 		{
 			Canceled = true;
 			LastTask = null;
 			this.Destroy();
 		}
 
-		private void OnButtonDelete(DalsaDexButtonWT button)
+		private void OnButtonDelete(XDctrButtonWT button)
 		{
 			UpdateItemsTaxesTask selected = dataGridList.GetSelectedDocument();
             if (selected == null) { return; }
@@ -221,7 +221,7 @@ namespace XRest
 			LoadList(chkShowAllTasks.Active);
 		}
 
-		private void OnButtonNewClicked(DalsaDexButtonWT button)
+		private void OnButtonNewClicked(XDctrButtonWT button)
 		{
 			UpdateItemsTaxesTaskUI newTaskDlg = new UpdateItemsTaxesTaskUI(this);
 			newTaskDlg.Destroyed += (object sender, EventArgs e) =>
@@ -238,7 +238,7 @@ namespace XRest
 			newTaskDlg.ShowAll();
 		}
 
-		private void OnButtonEditClicked(DalsaDexButtonWT button)
+		private void OnButtonEditClicked(XDctrButtonWT button)
 		{
 			UpdateItemsTaxesTask task = dataGridList.GetSelectedDocument();
             if (task == null) { return; }

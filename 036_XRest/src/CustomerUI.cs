@@ -18,6 +18,38 @@ namespace XRest
 {
     public partial class CustomerUI : Gtk.Window
     {
+        /// <summary>
+        /// Puts a row at position pos of its box (packing it first when it is not in the box yet,
+        /// without expanding) and moves pos on, so rows keep the order they are built in.
+        /// </summary>
+        private static void cjw(Container container, Widget child, ref int pos)
+        {
+            if (child.Parent != container)
+            {
+                if (container is Box box)
+                {
+                    box.PackStart(child, false, false, 0);
+                }
+                else
+                {
+                    container.Add(child);
+                }
+            }
+            cjv(container, child, pos);
+            pos++;
+        }
+
+        /// <summary>
+        /// Moves a packed child to the given position of its box.
+        /// </summary>
+        private static void cjv(Container container, Widget child, int position)
+        {
+            if (container is Box box)
+            {
+                box.ReorderChild(child, position);
+            }
+        }
+
         #region Fields
         // Photo
         private Gtk.Image _photo;

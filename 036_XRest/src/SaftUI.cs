@@ -21,6 +21,7 @@ using Utils = RalnoRa.Utils;
 using RalnoRa.Framework;
 using RalnoRa.Business.SAFT.SAFTMZ;
 using XRest.Util;
+using RalnoRa.Business.SAFT.SAFTAO;
 using System.Text.RegularExpressions;
 
 namespace XRest

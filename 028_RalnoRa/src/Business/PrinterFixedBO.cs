@@ -517,6 +517,15 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
+        /// The delivery screen's printers of a terminal (subtotal 1, total 2), in a block of their
+        /// own above one million: terminal 1 code 2 is 1000022.
+        /// </summary>
+        public int GetDeliveryPrinterId(int terminalId, int printerCode)
+        {
+            return 1000000 + GetPrinterCode(terminalId, printerCode);
+        }
+
+        /// <summary>
         /// Ten ids per user from 10021 up. For example, user 1 with function 2 gives 10000 + 0 + 2
         /// + 20 = 10022.
         /// </summary>
