@@ -109,7 +109,7 @@ namespace XRest
                         try
                         {
 
-                            FunctionResponse<Entity> response = VatCheck.VatCheckExtension.GetEntityByVat(new VatCheck.VATCheck("PT", entryVat.Text));
+                            FunctionResponse<Entity> response = VatCheckExtension.GetEntityByVat(new VATCheck("PT", entryVat.Text));
                             // A null response passes this check and fails on ResponseData below.
                             // That exception is caught and logged.
                             if (response != null && !response.Success)

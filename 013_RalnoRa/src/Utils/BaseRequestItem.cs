@@ -21,6 +21,11 @@ namespace RalnoRa.Utils
         public string Tooltip { get; set; }
 
         /// <summary>
+        /// A value of the caller's own carried with the item (e.g. the flag it stands for).
+        /// </summary>
+        public object Tag { get; set; }
+
+        /// <summary>
         /// Where the caption stands against the control.
         /// </summary>
         public LabelPosition CaptionPosition { get; set; }

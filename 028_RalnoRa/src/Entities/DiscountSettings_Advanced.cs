@@ -15,7 +15,10 @@ namespace RalnoRa.Entities
 		public enum AffectedType
 		{
 			Line,
-			Document
+			Document,
+			// The POS's names: a rule on a document line, a rule on the whole sale.
+			StockDocumentLine = Line,
+			SalesDocument = Document
 		}
 
 		public enum ChangeType

@@ -95,4 +95,14 @@ namespace XRest.ViewModel
             ConfigUsersChanged?.Invoke(this, EventArgs.Empty);
         }
     }
+
+    /// <summary>
+    /// An employee as the business account's user list shows it: whether he may use the account.
+    /// </summary>
+    public class UserDetails
+    {
+        public int Id { get; set; }
+        public bool HasAccess { get; set; }
+        public string Name { get; set; }
+    }
 }

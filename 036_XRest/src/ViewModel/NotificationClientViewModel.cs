@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 
 namespace XRest.ViewModel
