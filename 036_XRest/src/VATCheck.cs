@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using RalnoRa.Entities;
-using RalnoRa.GC.Entity.DataProviders;
+using RalnoRa.Service.Vies;
 using RalnoRa.Utils;
 
 namespace XRest

@@ -3,7 +3,7 @@ using System.Web.Services.Description;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
-namespace RalnoRa.GC.Entity.DataProviders
+namespace RalnoRa.Service.Vies
 {
     /// <summary>
     /// SOAP client of the European Commission's VAT number check (VIES, operation checkVat): it
