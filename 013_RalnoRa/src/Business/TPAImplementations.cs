@@ -133,7 +133,7 @@ namespace RalnoRa.Business
         /// <param name="paymentDetail">Objecto à qual os detalhes do pagamento serão adicionados</param>
         /// <param name="tpaPaymentDetail">Detalhes do pagamento devolvidos pela máquina</param>
         /// <param name="saveTPADetail">Indica se os detalhes do pagamento devem ser gravados</param>
-        public static bool ExecutePurchaseTransaction(InvoicePaymentDetailsBE paymentDetail,
+        public static bool ExecutePurchaseTransaction(ITPAPayment paymentDetail,
             TPAPaymentDetail tpaPaymentDetail, bool saveTPADetail, DbUniversal dbContext)
         {
             var waitingNotifier = FeedbackDialogHandler.Show(Language.Translate(47394));
@@ -188,7 +188,7 @@ namespace RalnoRa.Business
         /// <summary>
         /// Executa uma operação de Estorno com a Máquina da TPA
         /// </summary>
-        public static bool ExecuteRefundTransaction(InvoicePaymentDetailsBE paymentDetail,
+        public static bool ExecuteRefundTransaction(ITPAPayment paymentDetail,
             TPAPaymentDetail tpaPaymentDetail, string tpaPaymentIdentification, bool saveTPADetail,
             DbUniversal dbContext)
         {

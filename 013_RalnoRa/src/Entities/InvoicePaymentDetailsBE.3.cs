@@ -1,6 +1,6 @@
 namespace RalnoRa.Entities
 {
-    public partial class InvoicePaymentDetailsBE
+    public partial class InvoicePaymentDetailsBE : ITPAPayment
     {
         /// <summary>
         /// MB WAY request behind the payment, when it was paid by MB WAY.

@@ -1,6 +1,6 @@
 namespace RalnoRa.Entities
 {
-    public partial class ReceiptPaymentDetailBE
+    public partial class ReceiptPaymentDetailBE : ITPAPayment
     {
         /// <summary>
         /// MB WAY request behind the payment, when it was paid by MB WAY.

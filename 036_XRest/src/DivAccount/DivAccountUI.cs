@@ -108,7 +108,7 @@ namespace XRest.DivAccount
         // Contrutor
         public DivAccountUI(Gtk.Window parent, int boardNumber, int employeeNumber, 
             List<DocumentBodyTotalByTaxWithTaxBE> totalsByTax, int nClientes, 
-            DivAccountOption option, List<DocumentBodyBE> nonFiscalAdvanceList) : base(Gtk.WindowType.Toplevel)
+            DivAccountOption option, List<DocumentBodyBE> nonFiscalAdvanceList = null) : base(Gtk.WindowType.Toplevel)
         {
             Modal = true;
             Parent = parent;

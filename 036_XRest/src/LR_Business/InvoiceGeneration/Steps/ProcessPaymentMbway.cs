@@ -101,7 +101,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             if (mbWayPayment.PaymentTransactionAlreadyExecuted)
             {
                 TransactionId = mbWayPayment.PaymentMBWayDetail?.TransactionId;
-                PhoneNumber = phoneNumber;
+                InvoiceHelperMbwayPaymentDetails.PhoneNumber = phoneNumber;
                 MbWay = false;
                 Amount = mbWayPayment.Total;
                 return EnumSIBSTransactionStatus.Success;
@@ -126,7 +126,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             }
 
             TransactionId = sibsManager.TransactionIdFromSIBS;
-            PhoneNumber = phoneNumber;
+            InvoiceHelperMbwayPaymentDetails.PhoneNumber = phoneNumber;
             MbWay = true;
             Amount = mbWayPayment.Total;
             return response;

@@ -69,7 +69,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                         sendToCheckingAccount: _invoiceDetails.InvoiceHeader.PaymentTypeEntity.SendToCheckingAccount,
                         invoicePaymentDetailsList: _properties.InvoicePaymentDetailsList,
                         _properties.FromExternalDevice && _properties.ContextWindow is not ExchangeTableWT,
-                        isMbway: false,
+                        saveTPADetail: false,
                         _properties.DbContext))
             {
                 return InvoicingEngineResponses.StopWithNoErrorResponse();
