@@ -595,6 +595,9 @@ namespace RalnoRa
             /// </summary>
             [RalnoRa.Utils.EnumDisplayName(34369)]
             debit = 1,
+            Sale = 3,
+            Credit = credit,
+            Debit = debit
         };
 
         /// <summary>
@@ -685,6 +688,9 @@ namespace RalnoRa
             /// Filtramos via data de criação, Tipicamente coluna de ClosedIn.
             /// </summary>
             CloseDate = 1,
+            documentSessionDate = 2,
+            Set_day = 3,
+            DateCreated = CreationDate
         }
 
         /// <summary>
@@ -911,7 +917,21 @@ namespace RalnoRa
             /// <summary>
             /// Manual Checking accounts
             /// </summary>
-            ManualCheckingAccount = 5
+            ManualCheckingAccount = 5,
+            Order = 6,
+            SaleOrder = 7,
+            BuyOrder = 8,
+            Delivery = 9,
+            BoardDocument = 10,
+            Invoice = Sales,
+            SalesInvoice = Sales,
+            SalesDocument = Sales,
+            documents = Sales,
+            Standart = Sales,
+            PurchaseInvoice = Purchase,
+            StockDocument = Stock,
+            InventoryIn = Stock,
+            None = NotDefined
         }
 
         /// <summary>

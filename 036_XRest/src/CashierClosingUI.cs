@@ -15,6 +15,7 @@ using System.IO;
 using System.Text;
 using RalnoRa.PosDevices.Brazil.Tef;
 using RalnoRa.Entities.Brazil.Tef;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {

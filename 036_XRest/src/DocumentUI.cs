@@ -22,6 +22,7 @@ using XRest.LR_Business.Tef;
 using System.IO;
 using System.Text;
 using XRest.Util;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {

@@ -43,6 +43,7 @@ using RalnoRa.Common;
 using XRest.UI_Forms.BeAccounting;
 using System.IO;
 using MessagingToolkit.QRCode.Codec;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {
@@ -2805,7 +2806,7 @@ namespace XRest
                     foreach (
                         XDFunction f in
                             mainWindow.InjectedFunctions.Select(x => x.Value)
-                                .Where(x => x.GetFunctionIdentifier == buttonBE.Function))
+                                .Where(x => x.GetFunctionName() == buttonBE.Function))
                     {
                         if (f.GetFunctionProperties().CanExecute())
                         {

@@ -10,6 +10,7 @@ using XRest.Util;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {

@@ -15,6 +15,7 @@ using static RalnoRa.Utils.Localization;
 using Gtk;
 using FontDescription = Pango.FontDescription;
 using static RalnoRa.Utils.DocumentCurrencyExtension;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {

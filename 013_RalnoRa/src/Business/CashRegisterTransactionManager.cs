@@ -47,7 +47,8 @@ namespace RalnoRa.Business
 
             Sale = 5,
 
-            Closure = 6
+            Closure = 6,
+            PAYMENT = Sale
         }
         
         public BusinessAccountFlowResponse Transact(CROperation operation, decimal amount, string comments, BusinessAccount cashierAccount = null, PaymentTypeBE paymentType = null)

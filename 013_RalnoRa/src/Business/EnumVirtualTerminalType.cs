@@ -7,6 +7,10 @@ namespace RalnoRa.Business
     {
         XDOrders,
         TorleDor,
-        Airmenu
+        Airmenu,
+        Embedded_Delivery,
+        Mobile,
+        WebService,
+        eCommerce
     }
 }

@@ -240,5 +240,20 @@ namespace RalnoRa.Entities
         [EnumValueDescription(47234)]
         [EnumGroup(45597)]
         IsCustomerEmailRequest = 1L << 39,
+        AllowVWithDeletedSeries = 1L << 40,
+        BlockCancelBeforeSaftSubmission = 1L << 41,
+        DigitalArchiveSaveEInvoicingDocuments = 1L << 42,
+        DisableSignDocumentWhenLastSAFTSubmissionDateExceeded = 1L << 43,
+        EnableDigitalArchive = 1L << 44,
+        ExtendedInvoiceEngineLogging = 1L << 45,
+        ForceSelectPaymentType = 1L << 46,
+        RequestCustomerEmailsForInvoiceCopy = 1L << 47,
+        ResetBoardStatusOnFullTableCancel = 1L << 48,
+        RestrictNonConformSaftAnnulment = 1L << 49,
+        SHOW_HOTEL_USERS = 1L << 50,
+        SHOW_SPECTRUM_BALANCE = 1L << 51,
+        StockControl = 1L << 52,
+        USERNAME_AS_BARCODE = 1L << 53,
+        UnlockStocksNewFCBProcedure = 1L << 54,
     }
 }

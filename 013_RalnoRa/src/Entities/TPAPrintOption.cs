@@ -8,6 +8,7 @@ namespace RalnoRa.Entities
     {
         TPA = 0,
         XD = 1,
-        Disabled = 2
+        Disabled = 2,
+        DontPrintReceipt = Disabled
     }
 }

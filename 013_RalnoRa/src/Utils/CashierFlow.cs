@@ -17,6 +17,9 @@ namespace RalnoRa.Utils
         /// <summary>
         /// A payment will be created
         /// </summary>
-        Debit
+        Debit,
+        NeverOpenCashier,
+        Normal,
+        PublishingBilling
     }
 }

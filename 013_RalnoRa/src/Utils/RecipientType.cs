@@ -7,6 +7,12 @@ namespace RalnoRa.Utils
     {
         Recipients,
         CC_Recipients,
-        BCC_Recipients
+        BCC_Recipients,
+        Email,
+        FromUserAccount,
+        Main = Recipients,
+        To = Recipients,
+        Primary = Recipients,
+        Recipient = Recipients
     }
 }

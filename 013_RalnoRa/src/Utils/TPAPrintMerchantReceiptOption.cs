@@ -11,5 +11,7 @@ namespace RalnoRa.Utils
         AlwaysPrint,
         [EnumDisplayNameAttribute("Nunca imprimir")]
         NeverPrint,
+        Ask = AskToPrint,
+        DontPrint = NeverPrint
     }
 }

@@ -64,7 +64,13 @@ namespace RalnoRa.Utils
 	public enum PermissionDiscountProducts
 	{
 		RegisterProduct = 1,
-		ChangePrice = 2
+		ChangePrice = 2,
+		AddNoPrice = 3,
+		ChangeQuantities = 4,
+		Discount = 5,
+		PlugUnplugDiscount = 6,
+		Select = 7,
+		ChangePrices = ChangePrice
 	}
 
 	/// <summary>
@@ -94,7 +100,12 @@ namespace RalnoRa.Utils
 		[EnumDisplayName("Anulado")]
 		Canceled = (int)'N',
 		[EnumDisplayName("Finalizado")]
-		Finished = (int)'F'
+		Finished = (int)'F',
+		Ativa = Active,
+		Communicated = Active,
+		Cancelled = Canceled,
+		Concluded = Finished,
+		NotCommunicated = Undefined
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

@@ -14,6 +14,12 @@ namespace RalnoRa.Entities
         [EnumDisplayName("Absoluta")]
         Absolute = 0,
         [EnumDisplayName("Relativa")]
-        Relative = 1
+        Relative = 1,
+        Price1 = 2,
+        Price2 = 3,
+        Price3 = 4,
+        Price4 = 5,
+        Price5 = 6,
+        ABS = Absolute
     }
 }

@@ -27,7 +27,14 @@ namespace RalnoRa.Entities
         /// Count and inventory are separate flows, each with its own value.
         /// </summary>
         [EnumDisplayName(20322)]
-        inventory = 5
+        inventory = 5,
+        NoStockFlow = none,
+        No = none,
+        DONT_CHANGE = none,
+        Input = ingoing,
+        Return = ingoing,
+        Output = outgoing,
+        LogisticExit = outgoing
     }
     #region Stock Behaviour
     /// <summary>

@@ -10,6 +10,9 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (39765)]
 		Ranged = 1,
 		[EnumDisplayName (39743)]
-		Unlimited = 2
+		Unlimited = 2,
+		Variable = 3,
+		TotalQuantity = 4,
+		Interval = Ranged
 	}
 }

@@ -10,7 +10,9 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (39398)]
 		ItemGroup = 1,		
 		[EnumDisplayName (39349)]
-		ItemCategory = 2
+		ItemCategory = 2,
+		Fixed = 3,
+		Variable = 4
 		
 	}
 }

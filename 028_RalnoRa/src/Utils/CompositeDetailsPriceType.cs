@@ -16,7 +16,8 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (39759)]
 		RetailPrice4 = 4,
 		[EnumDisplayName (39760)]
-		RetailPrice5 = 5
+		RetailPrice5 = 5,
+		UsePrice = 6
 		
 	}
 }

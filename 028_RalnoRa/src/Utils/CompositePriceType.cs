@@ -8,6 +8,9 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (39753)]
 		FixedFullPrice = 0,
 		[EnumDisplayName (39754)]
-		FixedDetailPrice = 1
+		FixedDetailPrice = 1,
+		Auto = 2,
+		FixedPrice = FixedFullPrice,
+		ItemSum = FixedDetailPrice
 	}
 }

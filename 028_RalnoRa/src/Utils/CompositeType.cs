@@ -11,6 +11,9 @@ namespace RalnoRa.Utils
 		ProductionComposite = 1,		
 		[EnumDisplayName (39752)]
 		ProductionDeComposite= 2,
-		None = 3
+		None = 3,
+		ItemList = 4,
+		BUNDLE = 5,
+		Vouchers = 6
 	}
 }

@@ -11,6 +11,9 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30249)]
         GlobalDiscount = 0,
 		[EnumDisplayName(30250)]
-        LineDiscount =1
+        LineDiscount =1,
+        Total = 2,
+        Board = 3,
+        Value = 4
     }
 }

@@ -17,6 +17,7 @@ namespace RalnoRa.Utils
 		[EnumDisplayName (30264)]
 		Change = 3,
 		[EnumDisplayName (30265)]
-		Message = 4
+		Message = 4,
+		DebtBalanceDisplay = 5
 	}
 }

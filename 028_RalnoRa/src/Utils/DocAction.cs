@@ -7,6 +7,7 @@ namespace RalnoRa.Utils
 	{
 		New = 0,
 		Edit = 1,
-		Delete = 2
+		Delete = 2,
+		Cancel = 3
 	}
 }

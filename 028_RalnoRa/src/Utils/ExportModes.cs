@@ -12,6 +12,7 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30267)]
 		Manual, 
 		[EnumDisplayName(30268)]
-		Automatic
+		Automatic,
+		None = Disabled
 	}
 }

@@ -15,6 +15,7 @@ namespace RalnoRa.Utils
 
 		[Browsable(false)]
 		None = -1,
-		Mandatory = 2
+		Mandatory = 2,
+		Inhibited = None
 		}
 }

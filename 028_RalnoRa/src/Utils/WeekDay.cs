@@ -26,6 +26,8 @@ namespace RalnoRa.Utils
 		Saturday = 0x20,
 		[EnumDisplayName(4023)]
 		Sunday = 0x40,
-		None = 0
+		None = 0,
+		All = 0x7F,
+		All_Days = 0x7F
 	}
 }

@@ -26,7 +26,16 @@ namespace RalnoRa.Utils
 		DayClose,
 		Mailing,
 		Saft,
-        ServiceOrder
+        ServiceOrder,
+		Accounting,
+		DocumentSending,
+		FiscalDocumentsToCustomers,
+		Invoice,
+		NewPublicDocumentValidation,
+		Notificacao_Documento,
+		SendResumeEmail,
+		SendResumeEmailShift,
+		StatementMailing
 	}
 
 	/// <summary>
@@ -36,7 +45,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(36933)] XTimes = 0x00,
 		[EnumDisplayName(36934)] XForY = 0x01,
-		A = 0x02
+		A = 0x02,
+		Attrib_Formula = 3
 	}
 
 	/// <summary>
@@ -239,7 +249,11 @@ namespace RalnoRa.Utils
 	public enum ItemMovementType{
 		[EnumDisplayName(39544)] Entry = 1,
 		[EnumDisplayName(39545)] Exit = 2,
-		[EnumDisplayName(39546)] EntryAndExit = 3
+		[EnumDisplayName(39546)] EntryAndExit = 3,
+		Other = 4,
+		Output = Exit,
+		SAIDA = Exit,
+		Both = EntryAndExit
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -430,7 +444,15 @@ namespace RalnoRa.Utils
 		Customer,
 		Suplier,
 		Function,
-		Attribute
+		Attribute,
+		Card,
+		GenericsCode,
+		Artigo = Item,
+		Mesa = Table,
+		Colaborador = User,
+		Entidade = Customer,
+		Funcao = Function,
+		None = NotSpecified
 	}
 
 	public enum MeasureDirection{
@@ -659,7 +681,10 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(30135)] Cash = 0,
 		[EnumDisplayName(30136)] Card = 1,
-		[EnumDisplayName(30137)] Other = 2
+		[EnumDisplayName(30137)] Other = 2,
+		Currency = 3,
+		Undefined = 4,
+		OtherCards = Card
 	}
 
     /// <summary>
@@ -759,7 +784,9 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(36923)] Header,
 		[EnumDisplayName(36924)] DefaultDetailsWithItemSearchCriteria,
-		[EnumDisplayName(36925)] DefaultDetailsWithFamilySearchCriteria
+		[EnumDisplayName(36925)] DefaultDetailsWithFamilySearchCriteria,
+		DetailItem = DefaultDetailsWithItemSearchCriteria,
+		DetailItemGroup = DefaultDetailsWithFamilySearchCriteria
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
@@ -768,7 +795,10 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(37079)] Immediate = 1,
 		[EnumDisplayName(37080)] Voucher = 2,
 		[EnumDisplayName(37107)] CheckingAccount = 3,
-		LoyaltySystem = 4
+		LoyaltySystem = 4,
+		Invoice = Immediate,
+		ByValue = Voucher,
+		Tax = CheckingAccount
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -959,7 +989,19 @@ namespace RalnoRa.Utils
 		TotalByRP,
 		DetailsByRP,
         BRSalesSat,
-        ItemList
+        ItemList,
+		ANNOPRINT,
+		Accounting,
+		AnnulledMovementsReport,
+		CanceledBillings,
+		GDPR,
+		MESAS_EN_USO,
+		REPORTS_CUSTOMERS_EXTRACT,
+		RecipeComposition,
+		SalesmanConsulting,
+		TOTALINVOICES,
+		TotalMovements,
+		X_DUE_WARNING
 
 	}
 
@@ -1088,7 +1130,9 @@ namespace RalnoRa.Utils
 	public enum SearchTypeEnum
 	{
 		[EnumDisplayName(36931)] List = 0,
-		[EnumDisplayName(36932)] Individual = 1
+		[EnumDisplayName(36932)] Individual = 1,
+		MultiSelect = List,
+		SingleSelect = Individual
 	}
 
 	/// <summary>
@@ -1164,7 +1208,13 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30965)] D,
         [EnumDisplayName(38869)] Z,
 		SOPIntegration = 6,
-		Order = 7
+		Order = 7,
+		BillingPOS = 8,
+		BillingWeb = 9,
+		Count = 10,
+		InventoryMoviments = 11,
+		ProcurementProcesses = 12,
+		Scale = 13
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
@@ -1252,7 +1302,9 @@ namespace RalnoRa.Utils
 	public enum TotalMovementType{
 		[EnumDisplayName(30185)] Online = 0,
 		[EnumDisplayName(30186)] Offline = 1,
-        [EnumDisplayName(30187)] Open = 3
+        [EnumDisplayName(30187)] Open = 3,
+		Entries = 4,
+		Outputs = 5
 	}
 
 	public enum TreeDerivationMode{
@@ -1281,7 +1333,12 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(38797)] Both = 0,
 		[EnumDisplayName(38798)] User,
 		[EnumDisplayName(38799)] Seller,
-		None
+		None,
+		ATDeveloper = 1,
+		Client = 2,
+		Nilvalue = 3,
+		Reseller = 4,
+		Supervisor = 5
 	}
 
 	/// <summary>

@@ -31,6 +31,7 @@ using static RalnoRa.Utils.Collections;
 using static RalnoRa.Utils.Localization;
 using XRest.Util;
 using Widget = Gtk.Widget;
+using RalnoRa.PosDevices;
 
 namespace XRest.DivAccount
 {

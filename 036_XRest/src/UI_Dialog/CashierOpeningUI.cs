@@ -18,6 +18,7 @@ using Drawer = RalnoRa.Drawer;
 using StringUtils = RalnoRa.Utils.StringUtils;
 using Window = Gtk.Window;
 using WrapMode = Gtk.WrapMode;
+using RalnoRa.PosDevices;
 
 namespace XRest.UI_Dialog
 {

@@ -1,0 +1,58 @@
+using System;
+using System.IO.Ports;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Business
+{
+    /// <summary>
+    /// Captions of the sale on the video surveillance (CCTV) picture: each line is written as text to
+    /// the video text inserter on the terminal's video port (TerminalModel.VideoPort, a serial port),
+    /// the way the customer display shows the lines. A port that cannot be opened is logged.
+    /// </summary>
+    public class VideoOverlayBO
+    {
+        private string _portName;
+
+        public void ConfigurePort(string portName)
+        {
+            _portName = portName;
+        }
+
+        /// <summary>
+        /// The sold line (description, quantity, price and the running total), or with isTotal the
+        /// total to pay alone.
+        /// </summary>
+        public void EmulateDisplay(string description, string quantity, string price, string total, bool isTotal)
+        {
+            if (isTotal || string.IsNullOrEmpty(description))
+                WriteToScreen("TOTAL " + total);
+            else
+                WriteToScreen($"{quantity} x {description} {price}", "TOTAL " + total);
+        }
+
+        /// <summary>
+        /// A function pressed at the till (its name and parameter), or any caption of one or two lines.
+        /// </summary>
+        public void WriteToScreen(string text, string secondLine = null)
+        {
+            if (string.IsNullOrEmpty(_portName))
+                return;
+
+            try
+            {
+                using (var port = new SerialPort(_portName, 9600, Parity.None, 8, StopBits.One))
+                {
+                    port.NewLine = "\r\n";
+                    port.Open();
+                    port.WriteLine(text ?? string.Empty);
+                    if (secondLine != null)
+                        port.WriteLine(secondLine);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+            }
+        }
+    }
+}
