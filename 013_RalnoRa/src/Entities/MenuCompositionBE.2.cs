@@ -10,6 +10,15 @@ namespace RalnoRa.Entities
         public decimal OriginalRetailPrice { get; set; }
 
         /// <summary>
+        /// Whether the line is a remark typed on the menu screen: such remarks are saved as items whose key is
+        /// "_{terminal}_{unique id}".
+        /// </summary>
+        public bool IsItemObservation()
+        {
+            return !string.IsNullOrEmpty(ItemId) && ItemId.StartsWith("_");
+        }
+
+        /// <summary>
         /// The delivery screen's names of the line: its level (as a number and as text), whether
         /// a choice is required, and the family of a family line ("G" and the family's Id for an
         /// ItemId ending in FAMI_Id, empty for an item line).
