@@ -9,7 +9,7 @@ using DevExpress.Xpf.Core.Native;
 using SysCtrl = System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.ColumnCustomSort;
 
 

@@ -12,7 +12,7 @@ using RalnoRa.GC.Core.Dialogs;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.UI.Utils
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Markup;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.UI.Utils
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using RalnoRa.Business.AddressSearch;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.UI.Views.CustomControls;
 
 namespace RalnoRa.UI.Views

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using RalnoRa.UI.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.UI.Views
 {

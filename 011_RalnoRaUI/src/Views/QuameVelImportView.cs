@@ -11,7 +11,7 @@ using RalnoRa.Entities.Communication;
 using RalnoRa.UI.Utils;
 using DevExpress.Xpf.Editors;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.Core;
 
 namespace RalnoRa.UI.Views

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.UI.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.UI.Views
 {

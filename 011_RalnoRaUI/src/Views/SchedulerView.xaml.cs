@@ -2,7 +2,6 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Scheduler;
-using DevExpress.Xpf.Scheduler.Menu;
 using DevExpress.Xpf.Scheduler.Reporting;
 using DevExpress.Xpf.Scheduler.UI;
 using DevExpress.Xpf.WindowsUI;
@@ -25,7 +24,7 @@ using RalnoRa.Framework;
 using RalnoRa.UI.Utils;
 using RalnoRa.UI.Utils.WaitingDialog;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using RalnoRa.ViewModel.SpaViewModel;
 

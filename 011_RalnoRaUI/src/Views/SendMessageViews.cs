@@ -1,16 +1,14 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.Events;
 using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.UI.Utils;
 using RalnoRa.Entities.Communication;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ERP.License;
 using RalnoRa.Entities.SMS;
 using RalnoRa.GC.Core;
-using DevExpress.Xpf.Grid.ModelMetadataCreation;
 using DataTable = System.Data.DataTable;
 using DxWaitDialog = RalnoRa.UI.Utils.WaitingDialog.WaitingDialog;
 using DxWaitDialogStyle = RalnoRa.UI.Utils.WaitingDialog.WaitingDialogStyle;

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.DocumentViewer;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
 using Microsoft.Win32;
@@ -12,8 +11,7 @@ using System.IO;
 using System.Windows;
 using RalnoRa.Framework;
 using RalnoRa.UI.Utils;
-using RalnoRa.Utils.Localization;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.UI.Views.CustomControls
 {
