@@ -6,7 +6,6 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.UI;
 using static RalnoRa.Utils.Localization;
 
 

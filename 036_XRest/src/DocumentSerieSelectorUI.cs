@@ -9,7 +9,6 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using Widget = Gtk.Widget;
 using Window = Gtk.Window;
-using RalnoRa.Data.Table.TableMappings;
 
 namespace XRest
 {

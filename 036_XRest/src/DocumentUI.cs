@@ -5,7 +5,6 @@ using System.Linq;
 using Gtk;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
-using RalnoRa.Data.Providers.QuickFilter;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Business;

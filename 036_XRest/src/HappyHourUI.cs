@@ -7,10 +7,7 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
-using RalnoRa.Utils.UtilsUI;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.UtilsUI.Skin;
-using RalnoRa.Utils.UtilsUI.DataGrid;
 
 namespace XRest
 {

@@ -5,24 +5,18 @@ using System.Linq;
 using System.Windows.Forms;
 using Gtk;
 using RalnoRa.Business;
-using RalnoRa.Business.Extensions;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Widgets;
-using RalnoRa.GC.Widgets.Document;
 using RalnoRa.License;
 using RalnoRa.Loyalty_Processor;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Extensions;
-using RalnoRa.Utils.GC.Widgets;
 using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.InvoiceGeneration;
-using XRest.LR_Business.Reports;
-using XRest.Localization;
-using XRest.Process;
 using Action = System.Action;
 using DataRow = System.Data.DataRow;
 using Table = Gtk.Table;
@@ -233,7 +227,7 @@ namespace XRest
 			List<DocumentBodyBE> listAllDocumentCashMovements = new List<DocumentBodyBE>();
 
 			if (SolroMex.IsModuleActive(LicenseModules.AdvancedDiscounts) && InvoicingHelper.DiscountManager != null &&
-			    currentDocumentTypeObject.DocumentType == (int)XGlobalConstants.DocumentType.SaleDocument
+			    currentDocumentTypeObject.DocumentType == (int)EDocumentType.Sales
 			    && currentDocumentTypeObject.CashierFlow == 1 && currentDocumentTypeObject.InvoiceType != "VCH")
 			{
 				DocumentBodyBO.GetInstance().GetHeaderAndBodysFromTable(mainWindow.GetCurrentBoardNumber(),
@@ -267,7 +261,7 @@ namespace XRest
 			documentController.LoadSentOrders(documentsBodyList, Db.CurrentDatabase);
 			dataGridListView.ModifyList(documentController.GetList());
 
-			if (IniFile.TerminalConfiguration.RequestVatOnAccount && SolroMex.ClientCountryCode != (int)XDCountryCode.Brazil)
+			if (IniFile.TerminalConfiguration.RequestVatOnAccount && SolroMex.ClientCountryCode != (int)ClientLicenesCountry.Brazil)
 			{
 				if (customerEntity.Vat == "999999990" || string.IsNullOrWhiteSpace(customerEntity.Vat))
 				{
@@ -364,9 +358,9 @@ namespace XRest
 					}
 					if (tmpPay.Exchange > 0 && tmpPay.ListInvoiceDetails != null)
 					{
-						bool hasCompanions = documentsBodyList.Exists(b => b.ItemType == (int)XGlobalConstants.ItemType.Companion);
+						bool hasCompanions = documentsBodyList.Exists(b => b.ItemType == (int)ItemType.Companion);
 						InvoicePaymentDetailsBE invoicePaymentDetailExchange = tmpPay.ListInvoiceDetails.Find(x => x.IsChange);
-						if (IniFile.TerminalConfiguration.DisplayDriver != XDTerminalDisplayDevice.None && invoicePaymentDetailExchange != null)
+						if (IniFile.TerminalConfiguration.DisplayDriver != (int)DisplayDrivers.None && invoicePaymentDetailExchange != null)
 						{
 							Display.SetMessage(Language.Translate(14238), "", $"{string.Format("{0:" + invoicePaymentDetailExchange.OriginalCurrency.MaskCurrency() + "}", Math.Abs(hasCompanions ? tmpPay.Exchange : invoicePaymentDetailExchange.Total))}{invoicePaymentDetailExchange.OriginalCurrencyKeyId}",
 								$"{string.Format("{0:" + GlobalVars.GlobalActualCurrency.MaskCurrency() + "}", virtualTotalToPay)}{GlobalVars.GlobalActualCurrency.KeyId}");

@@ -8,17 +8,10 @@ using System.Linq;
 
 using Gtk;
 
-using RalnoRa.DataUtils;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.CommonSystem;
-using RalnoRa.Utils.BackupUtilCLR;
 using RalnoRa.License;
-using RalnoRa.Printing;
-using RalnoRa.Collection;
-using RalnoRa.OperationSystem;
-using RalnoRa.DataAccessWrapper;
 using RalnoRa.Business;
 using RalnoRa.BusinessAccountFlow.Operation;
 using RalnoRa.ViewModel;
@@ -26,10 +19,6 @@ using RalnoRa.Data;
 using RalnoRa.PosDevices;
 
 using XRest.LR_Business;
-using XRest.Visibility;
-using XRest.BusinessFacade;
-using XRest.Resources.Localization.Human;
-using XRest.BaseWindow;
 
 namespace XRest
 {

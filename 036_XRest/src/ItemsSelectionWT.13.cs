@@ -21,7 +21,6 @@ using static RalnoRa.Utils.Localization;
 using Gtk;
 
 using Stream = System.IO.Stream;
-using RalnoRa.Model;
 using System.Security.Permissions;
 using System.Net.NetworkInformation;
 using NLog;

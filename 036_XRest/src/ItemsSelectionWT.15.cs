@@ -11,29 +11,17 @@ using Ionic.Zip;
 using Newtonsoft.Json;
 using Ionic.Zlib;
 
-using DanfeSharp.RendererPlatform;
-using DanfeSharp.Rendering.Facade;
-using DanfeSharp;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
 using XRest;
-using RalnoRa.Utils.Keyboard;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.NetworkSync;
-using RalnoRa.Utils.Serialization;
-using RalnoRa.Linq;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Business;
-using RalnoRa.CreditCard;
-using ClientDispatcher;
-using RalnoRa.CusiDirect.KeytecNet;
 using RalnoRa.Framework;
 using MySqlConnector;
 using System.Data;
-using RalnoRa.Interface;
-using ControlJob.EntityOper;
 namespace XRest
 {
 	public partial class ItemsSelectionWT : BinContainer

@@ -437,7 +437,7 @@ namespace XRest
 
 		/// <param name="boardNumber">Board number.</param>
 		/// <param name="employeeNumber">Employee number.</param>
-		public bool PCONSUMO(DbUniversal dbContext, int boardNumber, int employeeNumber, int paymentType, bool closeAccount, PConsumoAmounts valuesData,
+		public bool PCONSUMO(DbUniversal dbContext, int boardNumber, int employeeNumber, int paymentType, bool closeAccount = true, PConsumoAmounts valuesData = default,
 			PConsumoExtraParameters extraParameters = null)
 		{
 			if (extraParameters == null)

@@ -699,7 +699,7 @@ namespace XRest
 						   XConfigDocumentsSeriesBE xconfigDocumentSerie, 
 						   XConfigDocumentsTypesBE xconfigDocumentType,
 						   SaleZoneAreaObjectBE szao, UserBE user, Entity entity,
-						   DeliveryPrintBE deliveryPrinter, Voucher voucher = null,
+						   DeliveryPrintBE deliveryPrinter = null, Voucher voucher = null,
 						   List<BusinessAccountLedgerBE> directCashierProducts = null)
 		{
 			try

@@ -12,16 +12,11 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Exceptions;
 using RalnoRa.Entities;
-using RalnoRa.Reports;
-using RalnoRa.Settings;
-using RalnoRa.UI;
 using RalnoRa.Business;
 using RalnoRa.License;
 using RalnoRa.GC.Reports;
 using XRest.UI_Forms;
-using XRest.UI_Forms.Widgets.Orders;
 using XRest.LR_Business;
-using XRest.LR_Business.TouchDisplay;
 using XRest.LR_Business.InvoiceGeneration;
 
 namespace XRest

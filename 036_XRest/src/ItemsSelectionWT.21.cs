@@ -5,7 +5,6 @@ using System.Threading;
 using Gdk;
 using Gtk;
 using Pango;
-using RalnoRa.Model;
 using RalnoRa.Utils;
 
 namespace XRest

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using GtkColorPicker;
 using FontDescription = Pango.FontDescription;
 using RalnoRa.BusinessAccountFlow.Utils;
 using RalnoRa.Entities;
@@ -11,12 +10,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.FiscalifyUtils.Config;
-using RalnoRa.Convenio.Database;
-using RalnoRa.Utils.GraphicUtils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Parameters;
-using RalnoRa.Utils.CashierParameters;
 
 namespace XRest
 {
@@ -155,7 +149,7 @@ namespace XRest
             }
         }
 
-        public void SetTotalValue(string msg, int fontSize, DbUniversal dbContext = null)
+        public void SetTotalValue(string msg, int fontSize = 22, DbUniversal dbContext = null)
         {
             if (dbContext == null)
             {

@@ -4,13 +4,11 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Reports.TSM01V1;
 using RalnoRa.Utils;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
-using RalnoRa.GC.Reports.ICoupon;
 using Key = Gdk.Key;
 
 namespace XRest
@@ -93,7 +91,7 @@ namespace XRest
         /// Returns true only when both an employee and a board are known; every false path shows a
         /// page, dialog or message instead.
         /// </summary>
-        public Boolean ValidateBoardEmployeeRedirect(Int32 boardNumber, Int32 employeeNumber, String PLU)
+        public Boolean ValidateBoardEmployeeRedirect(Int32 boardNumber, Int32 employeeNumber, String PLU = "")
         {
             var cts = true;
 

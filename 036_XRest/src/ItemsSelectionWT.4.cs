@@ -20,7 +20,6 @@ using RalnoRa.Data.Providers;
 using RalnoRa.PosDevices;
 
 
-using static ChargeBoardPages.ConsumptionEntries;
 
 using Mono.Unix;
 using Mono.Unix.Native;

@@ -621,7 +621,7 @@ namespace XRest
         /// Clears the current order and resets the screen. When showMessage is true the user must
         /// confirm first. Errors are logged and shown to the user, never thrown.
         /// </summary>
-        public void APAGAT(bool showMessage, bool logoffUser, RalnoRa.Data.DbUniversal dbContext = null)
+        public void APAGAT(bool showMessage = false, bool logoffUser = false, RalnoRa.Data.DbUniversal dbContext = null)
         {
             var delete = true;
             

@@ -6,24 +6,17 @@ using System.Linq;
 using Gtk;
 using Microsoft.Win32;
 using MonoReports;
-using MonoReservations.Business;
-using MonoReservations.Entities;
-using MonoSpaScheduler.Entities;
 using RalnoRa.Business;
-using RalnoRa.Business.BoardEmployeeTime;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Interfaces;
 using RalnoRa.License;
-using RalnoRa.Ordering.Objects;
 using RalnoRa.PosDevices;
 using RalnoRa.Service.TorleDor;
-using RalnoRa.Service.TorleDor.Interfaces;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
-using XTms.Model.Parsers;
 
 namespace XRest
 {
@@ -322,7 +315,7 @@ namespace XRest
 			ClearBufferDigit();
 		}
 
-		public void EMPR_N(string parameter, bool _showPasswordWindow)
+		public void EMPR_N(string parameter, bool _showPasswordWindow = true)
 		{
 			if (mainWindow.GetStartRequest())
 			{

@@ -557,7 +557,7 @@ namespace XRest
 		}
 
 
-		public void ITEM_N(int boardNumber, int employeeNumber, string plu, Window window, string itemDescription, MenuCompositionBE itemMenuBE)
+		public void ITEM_N(int boardNumber, int employeeNumber, string plu, Window window, string itemDescription, MenuCompositionBE itemMenuBE = null)
 		{
 			ITEM_N(boardNumber, employeeNumber, plu, window, itemDescription, itemMenuBE, false, null);
 		}

@@ -9,7 +9,6 @@ using Gtk;
 using FontDescription = Pango.FontDescription;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using XRest.Exceptions;
 using Application = Gtk.Application;
 using Color = Gdk.Color;
 using Utils = RalnoRa.Utils.Utils;

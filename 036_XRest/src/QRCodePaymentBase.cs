@@ -1,7 +1,6 @@
 using Gdk;
 using System;
 using System.Collections.Generic;
-using XRest.Skin;
 
 namespace XRest
 {
@@ -13,9 +12,7 @@ namespace XRest
     using RalnoRa.Framework;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;
-    using XRest.Functions;
     using Font = XRest.Skin.SkinUtilsUI.Font;
-    using XRest.Util.GtkThreading;
 
     /// <summary>
     /// Base dialog for a QR-code payment: shows the amount, the QR image, an optional expiry

@@ -7,8 +7,6 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Data;
-using RalnoRa.Entities.Egypt;
-using RalnoRa.AutoCompleteWidgetTree;
 using System.Linq;
 using RalnoRa.GC.Reports;
 

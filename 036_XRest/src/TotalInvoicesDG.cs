@@ -9,7 +9,6 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.License;
-using RalnoRa.Print;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using static XRest.ExportGridToFileUI;

@@ -22,7 +22,7 @@ namespace RalnoRa.Business
         /// The sold line (description, quantity, price and the running total), or with isTotal the
         /// total to pay alone.
         /// </summary>
-        public void EmulateDisplay(string description, string quantity, string price, string total, bool isTotal)
+        public void EmulateDisplay(string description, string quantity, string price, string total, bool isTotal = false)
         {
             if (isTotal || string.IsNullOrEmpty(description))
                 WriteToScreen("TOTAL " + total);

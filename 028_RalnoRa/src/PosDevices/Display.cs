@@ -201,7 +201,7 @@ namespace RalnoRa.PosDevices
                 }
             }
         }
-        public static void SetMessage(string displayItem, string quantity, string retailPrice, string displayTotal, bool fromFconta, Utils.DisplayState displayState)
+        public static void SetMessage(string displayItem, string quantity, string retailPrice, string displayTotal, bool fromFconta = false, Utils.DisplayState displayState = Utils.DisplayState.Price)
         {
             _displayState = displayState;
             string itemTotal = retailPrice;

@@ -391,7 +391,8 @@ namespace RalnoRa.Utils
 		Product = Normal,
 		PRODUTO = Normal,
 		MENU = Menu,
-		Complements = Complement
+		Complements = Complement,
+		Companion = 107
     }
 
 	public enum ItemVisibility

@@ -1,6 +1,5 @@
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Context;
 using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions

@@ -1,6 +1,5 @@
 using Autofac;
 using System;
-using RalnoRa.BusinessExceptions;
 using RalnoRa.Data;
 using RalnoRa.Business.Brazil.Tef;
 using RalnoRa.PosDevices.Brazil.Tef;
@@ -10,9 +9,6 @@ using RalnoRa.PosDevices;
 using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Helpers;
-using RalnoRa.PosDevices.Brazil.SMTP;
-using MessagingToolkit.QRCode.Helper;
 using RalnoRa.Business.Brazil.NFe.Base.Enum;
 namespace XRest.LR_Business.Tef
 {

@@ -5,11 +5,9 @@ using System.Linq;
 using System.Text;
 using RalnoRa.Business;
 using RalnoRa.Business.Brazil.NFe.Base.Enum;
-using RalnoRa.Config;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Tef;
-using RalnoRa.Helpers;
 using RalnoRa.PosDevices.Brazil.Tef;
 using RalnoRa.Utils;
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using RalnoRa.BusinessExceptions;
 using RalnoRa.Business.Brazil.Tef;
 using RalnoRa.Data;
 using RalnoRa.Entities;

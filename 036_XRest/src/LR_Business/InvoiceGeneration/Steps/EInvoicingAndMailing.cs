@@ -10,14 +10,9 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.EInvoicing;
-using RalnoRa.Entities.ExternalServices.Submissions;
-using RalnoRa.Entities.Localization.Items;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Datatypes;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.UI;
-using XRest.LR_Business.Helpers;
 using XRest.LR_Entity.InvoiceGeneration;
 using XRest.UI_Forms;
 

@@ -7,7 +7,6 @@ using RalnoRa.Business.Brazil.SAT;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Entities.Brazil.Generic;
 using RalnoRa.Entities.Brazil.NFCe.Elements;
 using RalnoRa.Entities.Brazil.NFe.Messages;
 using RalnoRa.Entities.Brazil.NFSe.Messages;
