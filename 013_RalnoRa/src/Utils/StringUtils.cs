@@ -32,7 +32,7 @@ namespace RalnoRa.Utils
             return text.Substring(0, separator).Replace(",", "").Replace(".", "") + "." + text.Substring(separator + 1);
         }
 
-        public static bool TryGetDecimal(string value, out decimal result)
+        public static bool TryGetDecimal(this string value, out decimal result)
         {
             result = 0;
             if (string.IsNullOrWhiteSpace(value)) return false;

@@ -30,7 +30,7 @@ namespace RalnoRa.Utils
         /// Reads an object of type T from an XML file; when deleteFile is set the file is removed
         /// once read.
         /// </summary>
-        public static T FromXML<T>(string fileName, bool deleteFile = false)
+        public static T FromXML<T>(this string fileName, bool deleteFile = false)
         {
             T value;
             using (var reader = new StreamReader(fileName, Encoding.UTF8))
@@ -55,7 +55,7 @@ namespace RalnoRa.Utils
         /// <summary>
         /// Same as ToXML: serializes the object into the file.
         /// </summary>
-        public static void XmlSerializeToString(object value, string fileName)
+        public static void XmlSerializeToString(this object value, string fileName)
         {
             ToXML(value, fileName);
         }
