@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {

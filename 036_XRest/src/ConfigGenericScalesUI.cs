@@ -9,6 +9,7 @@ using RalnoRa.GC.Widgets;
 using RalnoRa.Scales;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Action = System.Action;
 
 namespace XRest
 {

@@ -121,7 +121,7 @@ namespace XRest
 			this.vbox2.WidthRequest = ViewUtils.scale(500);
 			this.vbox2.HeightRequest = ViewUtils.scaleHeight(300);
 			// Container child vbox2.Gtk.Box+BoxChild
-			nbDisplayMessages = new RalnoRa.Utils.NotebookXD();
+			nbDisplayMessages = new NotebookXD();
 			this.nbDisplayMessages.Name = "nbDisplayMessages";
 			// Container child nbDisplayMessages.Gtk.Notebook+NotebookChild
 			this.vbox3 = new Gtk.VBox();
@@ -162,7 +162,7 @@ namespace XRest
 			this.hbox8.Name = "hbox8";
 			this.hbox8.Spacing = 6;
 			// Container child hbox8.Gtk.Box+BoxChild
-			this.entryTimout = new RalnoRa.Utils.XDctrNumbersWT();
+			this.entryTimout = new XDctrNumbersWT();
 			this.entryTimout.WidthRequest = 75;
 			this.entryTimout.Events = Gdk.EventMask.ButtonPressMask;
 			this.entryTimout.Name = "entryTimout";
@@ -236,7 +236,7 @@ namespace XRest
 			this.hbox4.Name = "hbox4";
 			this.hbox4.Spacing = 6;
 			// Container child hbox4.Gtk.Box+BoxChild
-			this.keyboardButton = new RalnoRa.Utils.XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
+			this.keyboardButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
 			this.keyboardButton.Name = "keyboardButton";
 			this.keyboardButton.HeightRequest = ViewUtils.scaleHeight(40);
 			Gtk.Alignment w10 = new Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
@@ -260,7 +260,7 @@ namespace XRest
 			Gtk.Box.BoxChild w18 = ((Gtk.Box.BoxChild)(this.hbox4[this.fixed2]));
 			w18.Position = 1;
 			// Container child hbox4.Gtk.Box+BoxChild
-			this.btClose = new RalnoRa.Utils.XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
+			this.btClose = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
 			this.btClose.Name = "btClose";
 			this.btClose.HeightRequest = ViewUtils.scaleHeight(40);
 			Gtk.Alignment w19 = new Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
@@ -277,7 +277,7 @@ namespace XRest
 			w26.Expand = false;
 			w26.Fill = false;
 			// Container child hbox4.Gtk.Box+BoxChild
-			this.btOK = new RalnoRa.Utils.XDctrButtonWT(RalnoRa.Utils.ButtonType.OK);
+			this.btOK = new XDctrButtonWT(RalnoRa.Utils.ButtonType.OK);
 			this.btOK.Name = "btOK";
 			this.btOK.HeightRequest = ViewUtils.scaleHeight(40);
 			Gtk.Alignment w27 = new Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
@@ -367,7 +367,7 @@ namespace XRest
 				keyboardButton.Sensitive = true;
 			}
 
-			if (sender.GetType () == typeof(RalnoRa.Utils.FormatedEntryWT) && (sender as RalnoRa.Utils.FormatedEntryWT).IsFocus) {
+			if (sender.GetType () == typeof(FormatedEntryWT) && (sender as FormatedEntryWT).IsFocus) {
 				currentFocusedObject = sender;
 				keyboardButton.Sensitive = true;
 			}
@@ -386,7 +386,7 @@ namespace XRest
 					// whole number can come back with decimal digits.
 					if (objetoGtk.Name.ToString ().Equals ("XDctrNumbersEntry")) {
 
-						RalnoRa.Utils.XDctrNumericKeyboardWT _numericKeyboard = new RalnoRa.Utils.XDctrNumericKeyboardWT (this, "", false, "");
+						XDctrNumericKeyboardWT _numericKeyboard = new XDctrNumericKeyboardWT (this, "", false, "");
 						decimal resultadoDecimal = _numericKeyboard.Run ();
 						objetoGtk.Text = resultadoDecimal.ToString ();
 					} else {

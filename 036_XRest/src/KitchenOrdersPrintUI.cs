@@ -43,7 +43,7 @@ namespace XRest
             {
                 new XDctrGridViewColumn.Settings("SaleZoneAreaObjectId") { Caption = Language.Translate(4124), MinWidth = 90, HorizontalAlignment = XDctrGridViewColumn.HAlignment.right },
                 new XDctrGridViewColumn.Settings("OrderNumber") { Caption = Language.Translate(30278), MinWidth = 95, HorizontalAlignment = XDctrGridViewColumn.HAlignment.right },
-                new XDctrGridViewColumn.Settings("CreationTimeHolder") { Caption = Language.Translate(35310) },
+                new XDctrGridViewColumn.Settings("CreationDateHour") { Caption = Language.Translate(35310) },
                 new XDctrGridViewColumn.Settings("QuantityStringN3") { Caption = Language.Translate(36001), MinWidth = 120, HorizontalAlignment = XDctrGridViewColumn.HAlignment.right },
                 new XDctrGridViewColumn.Settings("ItemKeyId") { Caption = Language.Translate(36036) },
                 new XDctrGridViewColumn.Settings("ItemDescription") { Caption = Language.Translate(70) }
@@ -93,7 +93,7 @@ namespace XRest
             // Values must follow the column order defined above. ItemDescription is added without
             // ToString, so a null description is accepted, while a null in any other field would
             // throw.
-            _listBody.ForEach(item => tableData.Rows.Add(item.SaleZoneAreaObjectId.ToString(), item.OrderNumber.ToString(), item.CreationTimeHolder.ToString(), item.QuantityStringN3.ToString(), item.ItemKeyId.ToString(), item.ItemDescription));
+            _listBody.ForEach(item => tableData.Rows.Add(item.SaleZoneAreaObjectId.ToString(), item.OrderNumber.ToString(), item.CreationDateHour.ToString(), item.QuantityStringN3.ToString(), item.ItemKeyId.ToString(), item.ItemDescription));
             return tableData;
         }
     }

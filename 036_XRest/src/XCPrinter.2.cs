@@ -20,7 +20,7 @@ namespace XRest
 			}
 
 			var pos = new RalnoRa.Data.DocumentCounterProvider();
-			string documentType = relatedDoc.RelatedDocumentTypeId;
+			int documentType = relatedDoc.RelatedDocumentTypeId;
 
 			var counter = pos.Get(documentType, relatedDoc.SerieId);
 
@@ -43,7 +43,7 @@ namespace XRest
 					// Sorting descending on a bool puts SVC-AN contingency emissions first, so
 					// when the document has one it wins over the normal emission; otherwise the
 					// provider's order decides.
-					SalesNFCeBE emission = sales.OrderByDescending(s => s.IssueType == TNFeInfNFeIdeTpEmis._7_ContingênciaSVCSEFAZAutorizadoraSVCAN).FirstOrDefault();
+					SalesNFCeBE emission = sales.OrderByDescending(s => s.IssueType == TNFeInfNFeIdeTpEmis.Item7).FirstOrDefault();
 					if (emission != null)
 					{
 						// Slashes in the identifier are swapped for dashes so the identifier can
@@ -65,7 +65,7 @@ namespace XRest
 				{
 					new SatFiscalManager().LoadImagesForPrinting(salesSat);
 					RalnoRa.Entities.Brazil.SAT.XMLModels.CFe xml = Serialize.DeserializeFromXmlUtf8<RalnoRa.Entities.Brazil.SAT.XMLModels.CFe>(
-						new RalnoRa.Business.Brazil.BRExtractXMLPathFinder().GetXMLPath(new BRExtractBE {
+						new RalnoRa.Business.Brazil.BRExtractXMLPathFinder().GetXMLExtractPath(new BRExtractBE {
 							AccessKey = salesSat.AccessKey,
 							Guid = document.Guid
 						}, BRDocumentType.CFE_SAT, true).ResponseData);

@@ -1,7 +1,7 @@
 // Stand-in for the Epson Italian fiscal printer (driver EPSONFIT), which on the POS is driven
 // through its maker's own protocol. Here it is a plain printer that prints each document on its
 // tape file (Constant.PathECF, named after its port): a fiscal receipt with its lines, total and
-// the amount received; a credit note (reso) with its lines; or a non-fiscal copy.
+// the amount received; a credit note (reso) with its lines; a non-fiscal copy; the daily closing.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -35,6 +35,12 @@ namespace XRest
             Print("DOCUMENTO NON FISCALE", document, bodys, null);
         }
 
+        /// <summary>The daily closing (chiusura giornaliera, report Z).</summary>
+        public void PrintZ()
+        {
+            Tape("CHIUSURA GIORNALIERA " + System.DateTime.Now.ToString("dd/MM/yyyy HH:mm") + "\n");
+        }
+
         private void Print(string title, DocumentHeaderBE document, List<DocumentBodyBE> bodys, string payment)
         {
             var text = new StringBuilder(title).Append(' ').Append(document.DocumentIdentifier).Append('\n');
@@ -43,9 +49,14 @@ namespace XRest
             text.AppendFormat("TOTALE {0:0.00}\n", document.Total);
             if (payment != null)
                 text.Append(payment).Append('\n');
+            Tape(text.ToString());
+        }
+
+        private void Tape(string text)
+        {
             Directory.CreateDirectory(Constant.PathECF);
             string name = string.Concat(_port.Split(Path.GetInvalidFileNameChars()));
-            File.AppendAllText(Path.Combine(Constant.PathECF, "EPSONFIT_" + name + ".tape"), text.ToString());
+            File.AppendAllText(Path.Combine(Constant.PathECF, "EPSONFIT_" + name + ".tape"), text);
         }
     }
 }

@@ -273,9 +273,10 @@ namespace RalnoRa.Entities
 
 		/// <summary>
 		/// Worked example: 2 places, symbol "€" on the left gives "\€ ###,###,###,##0.00". The item
-		/// (price) places are used instead when UsePriceDecimalPlaces is true.
+		/// (price) places are used instead when UsePriceDecimalPlaces is true. Without Separator the
+		/// thousands are not grouped ("0.00").
 		/// </summary>
-		public string MaskCurrency(bool UsePriceDecimalPlaces = false, bool showSymbol = true)
+		public string MaskCurrency(bool UsePriceDecimalPlaces = false, bool showSymbol = true, bool Separator = true)
 		{
 			string mask;
 			int places = UsePriceDecimalPlaces ? _decimalItemPlaces : _decimalPlaces;
@@ -289,6 +290,11 @@ namespace RalnoRa.Entities
 			else
 			{
 				mask = string.Format("###,###,###,##0.{0}", new string('0', places));
+			}
+
+			if (!Separator)
+			{
+				mask = mask.Replace("###,###,###,##0", "0");
 			}
 
 			if (showSymbol)

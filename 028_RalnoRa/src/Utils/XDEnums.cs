@@ -1077,7 +1077,10 @@ namespace RalnoRa.Utils
 		Appointments = 1,
 		Users = 2,
 		Clients = 3,
-		Items = 4
+		Items = 4,
+		// The names the agenda's pipe messages carry (a clinic's clients are its patients).
+		Appointment = Appointments,
+		Patient = Clients
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
