@@ -657,7 +657,7 @@ namespace XRest
                         null));
 
                 bool calculateIsComplete = requestType == RequestType.TableContent
-                    && IniFile.DbType == (int)DbTypeEnum.MySql;
+                    && IniFile.DbType == DatabaseType.MySql;
 
                 SaleZoneAreaObjectBE entity = saleZoneProv.DbSelect(boardId);
 
@@ -893,7 +893,7 @@ namespace XRest
             }
 
             _mobileServerSettings.Add(new MobileServerSettings(
-                setting: "limitsettingsaccess",
+                key: "limitsettingsaccess",
                 value: limitSettings ? "1" : "0"));
 
             AddMobileDeviceColorSettings();

@@ -243,7 +243,7 @@ namespace XRest
             if (!string.IsNullOrEmpty(action.AdditionalInfo))
             {
                 var additionalInfo = action.AdditionalInfo.Split('|');
-                if (additionalInfo.Length > 0 && !StringUtils.StringToDecimalTryParse(additionalInfo[0], out discountPercent))
+                if (additionalInfo.Length > 0 && !StringUtils.TryGetDecimal(additionalInfo[0], out discountPercent))
                     throw new Exception(Language.Translate(14481));
 
                 if (bbo.GetCurrentTotal(action.Table) == 0)
@@ -255,7 +255,7 @@ namespace XRest
                 if (items != null)
                 for (int i = 0; i < items.Count; i++)
                 {
-                    if (items[i].ItemType.CanApplyDiscount())
+                    if (((ItemType)items[i].ItemType).CanApplyDiscount())
                     {
                         items[i].DiscountValue = discountPercent;
                         bbo.CalculateBody(items[i], true);
@@ -268,7 +268,7 @@ namespace XRest
                 if (items != null)
                 for (int i = 0; i < items.Count; i++)
                 {
-                    if (items[i].ItemType.CanApplyDiscount())
+                    if (((ItemType)items[i].ItemType).CanApplyDiscount())
                     {
                         items[i].DiscountValue = discountPercent;
                         bbo.CalculateBody(items[i], true);

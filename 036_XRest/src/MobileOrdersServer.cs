@@ -196,7 +196,7 @@ namespace XRest
 
                             try
                             {
-                                NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.ServerInbound, sb.ToString());
+                                NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.OrdersMessageReceived, sb.ToString());
 
                                 if (!Util.MobileOrders.MobileOrderLicensingManager.ValidateDevice(sb.ToString()))
                                 {
@@ -585,7 +585,7 @@ namespace XRest
 
         private static void sendResponse(string responseContent)
         {
-            NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.ServerOutbound, responseContent);
+            NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.OrdersResponseSent, responseContent);
 
             if (Stream.CanWrite)
             {

@@ -17,15 +17,15 @@ namespace RalnoRa.Data
             _currentDb = context;
         }
 
-        /// <summary>The lines of a menu, in level and position order.</summary>
-        public List<MenuCompositionBE> GetAll(string menuId)
+        /// <summary>The lines of a menu (of every menu when none is given), in level and position order.</summary>
+        public List<MenuCompositionBE> GetAll(string menuId = null)
         {
             var result = new List<MenuCompositionBE>();
             var rows = _currentDb.GetDataTable(
                 @"SELECT MenuId, ItemId, LineHeader, LineLevel, LinePosition, ItemPrice, ItemDescription, ItemRequired, ItemImage, MenuImage, ItemOrder, LineItems,
                          CAST(IFNULL(FamiNZeroPrice, 0) AS SIGNED) AS FamiNZeroPrice
-                  FROM MenuComposition WHERE MenuId = @p_menuId ORDER BY LineLevel, LinePosition;",
-                new IDbDataParameter[] { _currentDb.CreateParameter("@p_menuId", menuId) });
+                  FROM MenuComposition WHERE @p_menuId IS NULL OR MenuId = @p_menuId ORDER BY MenuId, LineLevel, LinePosition;",
+                new IDbDataParameter[] { _currentDb.CreateParameter("@p_menuId", (object)menuId ?? System.DBNull.Value) });
 
             foreach (DataRow row in rows.Rows)
             {

@@ -9,7 +9,7 @@ namespace RalnoRa.Data
     /// ItemContractDetailRecord,
     /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions,
     /// Teftransactiondetails,
-    /// TerminalDocDefaultsConfig, DokPrinters (the back office's coupon printers), and adds the columns, that the program reads and writes and no
+    /// TerminalDocDefaultsConfig, DokPrinters (the back office's coupon printers), OrderStatus (the kitchen status of order lines), and adds the columns, that the program reads and writes and no
     /// other step makes.
     /// </summary>
     public class MySqlInit202314 : DatabaseInitializerBase
@@ -287,6 +287,12 @@ namespace RalnoRa.Data
                     UserId           INT(11) NULL,
                     Terminal         INT(11) NULL,
                     OperationDate    DATETIME NULL
+                );";
+            commands += @"CREATE TABLE IF NOT EXISTS OrderStatus (
+                    Id          INT(11) NULL,
+                    DocBodyGuid VARCHAR(50) NULL,
+                    Time        DATETIME NULL,
+                    Status      INT(11) NULL DEFAULT 0
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS DokPrinters (
                     Id          INT(11) PRIMARY KEY AUTO_INCREMENT,

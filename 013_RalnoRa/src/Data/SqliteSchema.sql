@@ -1769,6 +1769,13 @@ CREATE TABLE IF NOT EXISTS DocumentsRelations (
     RelatedNumber INT NOT NULL DEFAULT 0
 );
 
+CREATE TABLE IF NOT EXISTS OrderStatus (
+    Id INT,
+    DocBodyGuid VARCHAR(50),
+    Time DATETIME,
+    Status INT DEFAULT 0
+);
+
 CREATE TABLE IF NOT EXISTS DokPrinters (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     TerminalId INT,

@@ -250,6 +250,8 @@ namespace RalnoRa.Entities
                 actionString = System.Text.Encoding.UTF8.GetString(data);
 
                 mepMsg.Action = JsonConvert.DeserializeObject<MobileAction>(actionString);
+                if (mepMsg.Action != null)
+                    mepMsg.Action.ProtocolVersion = mepMsg.ProtocolVersion;
             }
             catch (Exception)
             {   
@@ -468,7 +470,7 @@ namespace RalnoRa.Entities
             Limit = limit;
         }
 
-        public PostDataListMessage(object obj, Type objectType, int syncVersion, bool supportForCompression)
+        public PostDataListMessage(object obj, Type objectType, int syncVersion, bool supportForCompression = false)
         {
             Object = obj;
             ObjectType = objectType;

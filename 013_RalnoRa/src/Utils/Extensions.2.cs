@@ -95,7 +95,7 @@ namespace RalnoRa.Utils
         /// A copy of the image drawn at width x height pixels with the resolution given (dpi); a
         /// resolution of 0 keeps the image's own.
         /// </summary>
-        public static Image ResizeImage(this Image image, int width, int height, float horizontalResolution, float verticalResolution)
+        public static Image ResizeImage(this Image image, int width, int height, float horizontalResolution = 0, float verticalResolution = 0)
         {
             Bitmap result = new Bitmap(width, height);
             result.SetResolution(horizontalResolution > 0 ? horizontalResolution : image.HorizontalResolution,

@@ -30,6 +30,9 @@ namespace RalnoRa.Entities
         public Type ObjectType { get; set; }
         public string Token { get; set; }
 
+        /// <summary>The device reads compressed lists (SUPPORTFORCOMPRESSION=1 or True).</summary>
+        public bool SupportForCompression { get; set; }
+
         /// <summary>
         /// Returns the string cached by MakeDeliverable; before that call it is null, and it goes
         /// stale if ObjectType, UserId or Token change afterwards.
@@ -104,6 +107,9 @@ namespace RalnoRa.Entities
                         break;
                     case "TOKEN":
                         msg.Token = keyValue[1];
+                        break;
+                    case "SUPPORTFORCOMPRESSION":
+                        msg.SupportForCompression = keyValue[1] == "1" || keyValue[1].Equals("true", StringComparison.OrdinalIgnoreCase);
                         break;
                     default:
                         break;

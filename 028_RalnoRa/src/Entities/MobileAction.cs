@@ -28,6 +28,19 @@ namespace RalnoRa.Entities
 			Transfer = 5,
 			PartialPay = 6,
 			Discount = 7,
+			// The names the order server and the self-service terminals give the same actions.
+			Create = Order,
+			Update = Annul,
+			Delete = SubTotal,
+			Insert = Account,
+			Truncate = Transfer,
+			RawQuery = PartialPay,
+			Synchronization = Discount,
+			Bill = Account,
+			AddOrder = Order,
+			VoidOrder = Annul,
+			PayBill = Account,
+			TransferAccount = Transfer,
 		}
 
 		public enum StatusType
@@ -49,5 +62,11 @@ namespace RalnoRa.Entities
 		public string Guid {get;set;}
         public MobileCustomerData CustomerData { get; set; }
 		public int PersonsNumber {get;set;}
+		/// <summary>How the action was paid (the last line may be the change given back).</summary>
+		public List<MobilePaymentDetail> PaymentDetails { get; set; } = new List<MobilePaymentDetail>();
+		/// <summary>Payments taken on the device itself (by card), linked to the document they pay.</summary>
+		public List<RalnoRa.Entities.SyncServer.MobileEntities.MobileExternalPaymentDetail> ExternalPaymentDetails { get; set; }
+		/// <summary>The protocol of the message that carried the action (see PostActionMessage).</summary>
+		public int ProtocolVersion { get; set; }
 	}
 }

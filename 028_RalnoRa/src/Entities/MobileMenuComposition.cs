@@ -26,5 +26,8 @@ namespace RalnoRa.Entities
         public int LineItems { get; set; }
         public bool IsFamiN { get; set; }
         public bool IsFamiNZeroPrice { get; set; }
+
+        /// <summary>Equal lines of the menu item are grouped on the order.</summary>
+        public bool IsGroupable { get; set; }
     }
 }

@@ -9,5 +9,6 @@ namespace RalnoRa.Entities
         public string Name { get; set; }
         public string PaymentMechanism { get; set; }
         public bool SendToCheckingAccount { get; set; }
+        public bool RequiresExchange { get; set; }
     }
 }

@@ -30,5 +30,7 @@ namespace RalnoRa.Entities
         public bool CanMakePartialPayments { get; set; }
 
         public bool CanChangeSettings { get; set; }
+
+        public bool CanRenameTable { get; set; }
     }
 }

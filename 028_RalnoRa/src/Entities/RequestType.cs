@@ -7,6 +7,11 @@ namespace RalnoRa.Entities
         /// </summary>
         ONLY_CONTENT = 0,
         WITH_SUBTOTAL = 1,
-        SERIES_DISCOUNT_DETAILS = 2
+        SERIES_DISCOUNT_DETAILS = 2,
+        // The POS's names: the table's content (Table, TableContent), or with its totals for the
+        // order screen (Cooking).
+        TableContent = ONLY_CONTENT,
+        Table = ONLY_CONTENT,
+        Cooking = WITH_SUBTOTAL
     }
 }

@@ -18,7 +18,8 @@ namespace RalnoRa.Utils
 			XD360,
 			BRNFCe,
 			BRNFe,
-			BRSAT
+			BRSAT,
+			MobileOrders
 		}
 
 		/// <summary>

@@ -42,7 +42,7 @@ using RalnoRa.Entities.TorleDor.DataTypes;
 
 namespace XRest.Util.MobileOrders
 {
-    internal class MobileOperationsCommon
+    internal partial class MobileOperationsCommon
     {
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
         private MobileOperationsCommon() { }
@@ -140,7 +140,7 @@ namespace XRest.Util.MobileOrders
         /// Closes the whole table through the POS billing engine (PCONSUMO, then FECHA_CONTA_N). A
         /// print job queued up front is removed again if anything throws.
         /// </summary>
-        internal static DocumentHeaderBE CloseAccount(DbUniversal dbContext, MobileAction action, MobileDevicePrintJobConfiguration mobilePrintJob, bool antecipateMinimumConsumptionAndEntryPriceProcessing, bool sendDocumentByEmail = false, PaymentFeeConfigurations paymentFeeConfiguration = null, int waitForBillingEngineLockTimeout = 500)
+        internal static DocumentHeaderBE CloseAccount(DbUniversal dbContext, MobileAction action, MobileDevicePrintJobConfiguration mobilePrintJob = null, bool antecipateMinimumConsumptionAndEntryPriceProcessing = false, bool sendDocumentByEmail = false, PaymentFeeConfigurations paymentFeeConfiguration = null, int waitForBillingEngineLockTimeout = 500)
         {
             UserBE user = GlobalVars.GlobalListEmployee.Single(l => l.Id == action.EmployeeId);
 
@@ -392,7 +392,7 @@ namespace XRest.Util.MobileOrders
         /// Series choice order: the table's default, then the user's, then the terminal's, then
         /// series 1. The print job is only queued when printing is not suppressed.
         /// </summary>
-        internal static (DocumentHeaderBE DocHeader, List<DocumentBodyBE> DocumentsBodys) SubTotal(DbUniversal dbContext, MobileAction action, MobileDevicePrintJobConfiguration mobilePrintJob, bool handleMinimumConsumptionAndEntryPrice, bool ignorePrintRequest = false, PaymentFeeConfigurations paymentFeeConfiguration = null)
+        internal static (DocumentHeaderBE DocHeader, List<DocumentBodyBE> DocumentsBodys) SubTotal(DbUniversal dbContext, MobileAction action, MobileDevicePrintJobConfiguration mobilePrintJob, bool handleMinimumConsumptionAndEntryPrice = true, bool ignorePrintRequest = false, PaymentFeeConfigurations paymentFeeConfiguration = null)
         {
             UserBE user = GlobalVars.GlobalListEmployee.Single(l => l.Id == action.EmployeeId);
 
@@ -820,7 +820,7 @@ namespace XRest.Util.MobileOrders
             return true;
         }
 
-        internal static void VerifyTableStateAndPermissions(DbUniversal context, MobileAction action, SaleZoneAreaObjectBE currentSaleZoneAreaObject, bool verifyFreeTable)
+        internal static void VerifyTableStateAndPermissions(DbUniversal context, MobileAction action, SaleZoneAreaObjectBE currentSaleZoneAreaObject, bool verifyFreeTable = false)
         {
             // The order is inactive, then free-table (only when requested), then the initial-user
             // claim, which may also lock the table for this employee.
@@ -1175,7 +1175,7 @@ namespace XRest.Util.MobileOrders
         private static DocumentHeaderBE SwitchFromCloseAccountToPartialPay(MobileAction action, MobileDevicePrintJobConfiguration mobilePrintJob)
         {
             Logger.Debug("{Method}: tableID:{tableID}.", nameof(SwitchFromCloseAccountToPartialPay), action.Table);
-            var boardInfo = MobileEntitiesProvider.GetBoardInfo(action.Table, RequestType.Table, fromMobileTerminal: false, includeParentLinesInPosition: true);
+            var boardInfo = MobileEntitiesProvider.GetBoardInfo(action.Table, RequestType.Table);
             action.Orders = boardInfo.Content;
             return PartialPay(action, mobilePrintJob);
         }
