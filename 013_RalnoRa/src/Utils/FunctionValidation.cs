@@ -12,6 +12,12 @@ namespace RalnoRa.Utils
     /// </summary>
     public static class FunctionValidation
     {
+        /// <summary>The licence includes the waiters' handhelds (the orders mobile server module).</summary>
+        public static bool CanUseXDOrdersModule()
+        {
+            return SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.OrdersMobileServer);
+        }
+
         /// <summary>The client countries by the calling code that SolroMex.ClientCountryCode holds.</summary>
         public enum CountryCodes
         {

@@ -329,6 +329,24 @@ namespace RalnoRa.Business
 
         }
 
+
+        /// <summary>
+        /// The tables as the handhelds show their state: id, status, description, inactive and free
+        /// table (as True or False) and initial user.
+        /// </summary>
+        public DataTable GetAllSaleZoneAreaObjectDataTable_ForMobileBoardStatus()
+        {
+            try
+            {
+                return _currentDb.GetDataTable("select id, status, ifnull(description,'') as description, case when inactive = 1 then 'True' else 'False' end as inactive, case when freetable = 1 then 'True' else 'False' end as freetable, ifnull(initialuser,0) as initialuser from XConfigSaleZonesAreaObjects order by id;");
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+                return null;
+            }
+        }
+
         #endregion
         #region << DeleteAll >>
         /// <summary>
