@@ -6,43 +6,25 @@ using System.Threading;
 using System.Drawing;
 using Gtk;
 using RalnoRa.Data;
-using RalnoRa.Extension_Methods;
 using RalnoRa.Framework;
-using RalnoRa.GC.XDWidgets;
 using RalnoRa.License;
-using RalnoRa.NET.License;
-using RalnoRa.PaymentProvider;
-using RalnoRa.ReportingServices;
 using RalnoRa.Utils;
-using RalnoRa.XDMessage;
 using RalnoRa.Business;
 using RalnoRa.Business.SAFT;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.Services.ClientToWSTerminal;
-using RalnoRa.Utilities;
-using RalnoRa.XDAPI.Framework.Model;
-using RalnoRa.XDHardware.XDFiscalPrinter;
-using RalnoRa.XDHardware.XDPageGenerator;
-using RalnoRa.XDZedGraph;
 using XRest.UI_Forms;
 using XRest.UI_Forms.Invoicing;
-using XRest.UI_Forms.Precepit;
 using XRest.UI_Forms.UpdateWizards;
-using RalnoRa.Business.SAFT.ErrorCorrection;
-using RalnoRa.Entities.BE.WarehouseTransfer;
 using RalnoRa.GC.Reports;
 using Color = Gdk.Color;
 using Menu = Gtk.Menu;
 using Toolbar = Gtk.Toolbar;
 using Path = System.IO.Path;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.NET.Licence;
-using RalnoRa.Entities.Events;
-using RalnoRa.Common;
-using XRest.UI_Forms.BeAccounting;
 using System.IO;
 using MessagingToolkit.QRCode.Codec;
+using RalnoRa.PosDevices;
 
 namespace XRest
 {
@@ -2805,7 +2787,7 @@ namespace XRest
                     foreach (
                         XDFunction f in
                             mainWindow.InjectedFunctions.Select(x => x.Value)
-                                .Where(x => x.GetFunctionIdentifier == buttonBE.Function))
+                                .Where(x => x.GetFunctionName() == buttonBE.Function))
                     {
                         if (f.GetFunctionProperties().CanExecute())
                         {
