@@ -314,7 +314,7 @@ namespace XRest
             int originalBottom = Convert.ToInt32(buttonBE.Bottom);
             bool result = true;
 
-            if (direction == MoveDirection.LEFT)
+            if (direction == MoveDirection.Left)
             {
                 if ((originalLeft - 1) >= 0)
                 {
@@ -335,7 +335,7 @@ namespace XRest
                 }
             }
 
-            if (direction == MoveDirection.UP)
+            if (direction == MoveDirection.Up)
             {
                 if ((originalTop - 1) >= 0)
                 {
@@ -356,7 +356,7 @@ namespace XRest
                 }
             }
 
-            if (direction == MoveDirection.RIGHT)
+            if (direction == MoveDirection.Right)
             {
                 // For example, with 6 columns and Right 5 the button covers up to column 4. Column
                 // 5 is then checked. With Right 6 the result is false.
@@ -379,7 +379,7 @@ namespace XRest
                 }
             }
 
-            if (direction == MoveDirection.DOWN)
+            if (direction == MoveDirection.Down)
             {
                 if ((originalBottom + 1) <= matrixBE.Rows)
                 {
@@ -469,7 +469,7 @@ namespace XRest
             int originalTop = Convert.ToInt32(buttonBE.Top);
             int originalBottom = Convert.ToInt32(buttonBE.Bottom);
 
-            if (direction == MoveDirection.LEFT && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.LEFT))
+            if (direction == MoveDirection.Left && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.Left))
             {
                 buttonBE.Left = buttonBE.Left - 1;
                 buttonBE.Right = buttonBE.Right - 1;
@@ -499,7 +499,7 @@ namespace XRest
                 }
             }
 
-            if (direction == MoveDirection.RIGHT && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.RIGHT))
+            if (direction == MoveDirection.Right && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.Right))
             {
                 buttonBE.Left = buttonBE.Left + 1;
                 buttonBE.Right = buttonBE.Right + 1;
@@ -523,7 +523,7 @@ namespace XRest
                 }
             }
 
-            if (direction == MoveDirection.UP && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.UP))
+            if (direction == MoveDirection.Up && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.Up))
             {
                 buttonBE.Top = buttonBE.Top - 1;
                 buttonBE.Bottom = buttonBE.Bottom - 1;
@@ -547,7 +547,7 @@ namespace XRest
                 }
             }
 
-            if (direction == MoveDirection.DOWN && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.DOWN))
+            if (direction == MoveDirection.Down && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.Down))
             {
                 buttonBE.Top = buttonBE.Top + 1;
                 buttonBE.Bottom = buttonBE.Bottom + 1;
@@ -623,7 +623,7 @@ namespace XRest
             {
                 heightForRow = ViewUtils.scaleBaseHeight((ItemsSelectionWT.GetInstance().mainWindow.Allocation.Height) / matrixBE.Rows);
             }
-            if (resize == ResizeButton.RIGHT_INCR && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.RIGHT))
+            if (resize == ResizeButton.IncreaseWidth && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.Right))
             {
                 buttonBE.Right = buttonBE.Right + 1;
                 RemoveFromTable(buttonBE, ref tableButtons);
@@ -642,7 +642,7 @@ namespace XRest
                 buttonBE.Width = buttonBE.Width + widthForColumn;
             }
 
-            if (resize == ResizeButton.RIGHT_DECRE && GetWidthButton(buttonBE) > 1)
+            if (resize == ResizeButton.DecreaseWidth && GetWidthButton(buttonBE) > 1)
             {
                 buttonBE.Right = buttonBE.Right - 1;
                 RemoveFromTable(buttonBE, ref tableButtons);
@@ -661,7 +661,7 @@ namespace XRest
                 buttonBE.Width = buttonBE.Width - widthForColumn;
             }
 
-            if (resize == ResizeButton.BOTTON_INCR && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.DOWN))
+            if (resize == ResizeButton.IncreaseHeight && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.Down))
             {
                 buttonBE.Bottom = buttonBE.Bottom + 1;
                 RemoveFromTable(buttonBE, ref tableButtons);
@@ -678,7 +678,7 @@ namespace XRest
                 buttonBE.Height = buttonBE.Height + heightForRow;
             }
 
-            if (resize == ResizeButton.BOTTON_DECRE && GetHeightButton(buttonBE) > 1)
+            if (resize == ResizeButton.DecreaseHeight && GetHeightButton(buttonBE) > 1)
             {
                 buttonBE.Bottom = buttonBE.Bottom - 1;
                 RemoveFromTable(buttonBE, ref tableButtons);

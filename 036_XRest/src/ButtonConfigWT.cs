@@ -273,8 +273,8 @@ namespace XRest
             int buttonWidth = ViewUtils.scale(150);
             int buttonHeight = ViewUtils.scaleHeight(150);
             _buttonPreview = new CustomButtonCC(pathBackground, buttonWidth, buttonHeight, false);
-            CustomButtonCC.Position positionText = _displaySettings.FontPosition;
-            CustomButtonCC.Position positionImage = _displaySettings.ImagePosition;
+            CustomButtonCC.Position positionText = (CustomButtonCC.Position)_displaySettings.FontPosition;
+            CustomButtonCC.Position positionImage = (CustomButtonCC.Position)_displaySettings.ImagePosition;
 
             CustomButtonCC.ItemTextBE itemTextBE = new CustomButtonCC.ItemTextBE(_displaySettings.Text, positionText, false, _fontDescription, _backgroundColor);
             _buttonPreview.AddItemTextBE(itemTextBE);
@@ -328,10 +328,10 @@ namespace XRest
         /// </summary>
         private void LoadComboInFragments()
         {
-            List<String> _listImageNames = Function.ReadImageFiles(UploadImage.Item);
+            List<String> _listImageNames = Function.ReadImageFiles(UploadImage.Icon);
             // Reversing the lists changes the order in which the names appear after "[ Select ]".
             _listImageNames.Reverse();
-            List<String> _listBackgroundNames = Function.ReadImageFiles(UploadImage.Button);
+            List<String> _listBackgroundNames = Function.ReadImageFiles(UploadImage.Color);
             _listBackgroundNames.Reverse();
 
             Pixbuf pix = null;
@@ -507,23 +507,23 @@ namespace XRest
                 case 0:
                     return ButtonContentAlignment.TopLeft;
                 case 1:
-                    return ButtonContentAlignment.TopMiddle;
+                    return ButtonContentAlignment.TopCenter;
                 case 2:
                     return ButtonContentAlignment.TopRight;
                 case 3:
-                    return ButtonContentAlignment.MiddleLeft;
+                    return ButtonContentAlignment.CenterLeft;
                 case 4:
-                    return ButtonContentAlignment.MiddleMiddle;
+                    return ButtonContentAlignment.CenterCenter;
                 case 5:
-                    return ButtonContentAlignment.MiddleRight;
+                    return ButtonContentAlignment.CenterRight;
                 case 6:
                     return ButtonContentAlignment.BottomLeft;
                 case 7:
-                    return ButtonContentAlignment.BottomMiddle;
+                    return ButtonContentAlignment.BottomCenter;
                 case 8:
                     return ButtonContentAlignment.BottomRight;
                 default:
-                    return ButtonContentAlignment.MiddleMiddle;
+                    return ButtonContentAlignment.CenterCenter;
             }
         }
 
@@ -533,19 +533,19 @@ namespace XRest
             {
                 case ButtonContentAlignment.TopLeft:
                     return 0;
-                case ButtonContentAlignment.TopMiddle:
+                case ButtonContentAlignment.TopCenter:
                     return 1;
                 case ButtonContentAlignment.TopRight:
                     return 2;
-                case ButtonContentAlignment.MiddleLeft:
+                case ButtonContentAlignment.CenterLeft:
                     return 3;
-                case ButtonContentAlignment.MiddleMiddle:
+                case ButtonContentAlignment.CenterCenter:
                     return 4;
-                case ButtonContentAlignment.MiddleRight:
+                case ButtonContentAlignment.CenterRight:
                     return 5;
                 case ButtonContentAlignment.BottomLeft:
                     return 6;
-                case ButtonContentAlignment.BottomMiddle:
+                case ButtonContentAlignment.BottomCenter:
                     return 7;
                 case ButtonContentAlignment.BottomRight:
                     return 8;
@@ -706,8 +706,8 @@ namespace XRest
                                                     SkinUtilsUI.LoadedSkin.SkinFontColor.Green,
                                                     SkinUtilsUI.LoadedSkin.SkinFontColor.Blue);
             _displaySettings.Font = SkinUtilsUI.LoadedSkin.SkinFontName + " " + ViewUtils.scaleHeight(10).ToString();
-            _displaySettings.FontPosition = ButtonContentAlignment.MiddleRight;
-            _displaySettings.ImagePosition = ButtonContentAlignment.MiddleLeft;
+            _displaySettings.FontPosition = ButtonContentAlignment.CenterRight;
+            _displaySettings.ImagePosition = ButtonContentAlignment.CenterLeft;
 
             // Item settings default to background "2" and any other type to "4"; these are names
             // looked up in the image folders.

@@ -272,7 +272,7 @@ namespace XRest
 		private Gtk.Box GetLayoutItem(string key, BaseRequestItem baseItem, string groupId)
 		{
 			Gtk.Box layout;
-			if (baseItem.CaptionPosition == LabelPosition.Up)
+			if (baseItem.CaptionPosition == LabelPosition.Top)
 			{
 				if ((baseItem is DataRequestItem item && item.ValueType == typeof(bool)))
 				{
@@ -621,7 +621,7 @@ namespace XRest
 				// height.
 				editorWidget.HeightRequest = editorWidget.HeightRequest <= 5 ? _controlDefaultHeight : editorWidget.HeightRequest;
 				// Captions placed above a control add 10 px to the height estimate.
-				_allElementHBoxHeights += editorWidget.HeightRequest + ((baseItem.CaptionPosition == LabelPosition.Up) ? 10 : 0);
+				_allElementHBoxHeights += editorWidget.HeightRequest + ((baseItem.CaptionPosition == LabelPosition.Top) ? 10 : 0);
 				_tmpInt += editorWidget.HeightRequest;
 				if (tmpItem.IsRequired)
 				{

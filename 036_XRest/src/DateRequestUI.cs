@@ -320,12 +320,12 @@ namespace XRest
                     totalDG.ShowAll();
                     break;
 
-                case ReportType.TotalMovements:
+                case ReportType.TotalMoviments:
                     TotalMovementsDG movementDG = new TotalMovementsDG(_parent, _DCBInicialDate.Value, _DCBFinalDate.Value);
                     movementDG.ShowAll();
                     break;
 
-                case ReportType.AnnulledMovementsReport:
+                case ReportType.MovAnul:
                     // AnnulledMovementsDG takes a flag before the dates; it is always false here.
                     AnnulledMovementsDG anuladosDG = new AnnulledMovementsDG(_parent, false, _DCBInicialDate.Value, _DCBFinalDate.Value);
                     anuladosDG.ShowAll();

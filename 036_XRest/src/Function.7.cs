@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 using RalnoRa.Entities;
@@ -157,6 +159,64 @@ namespace XRest
                 }
             }
             return string.Join("\n", lines);
+        }
+
+        /// <summary>
+        /// The width (in the base 1024x768 units of the button) that a button's text keeps for itself beside its
+        /// image: a fifth of the button, a tenth when it has no text.
+        /// </summary>
+        public static int GetCropSizeWidth(int buttonWidth, string text)
+        {
+            return string.IsNullOrEmpty(text) ? buttonWidth / 10 : buttonWidth / 5;
+        }
+
+        /// <summary>
+        /// The height a button's text keeps for itself above or below its image: a fifth of the button per line of
+        /// text, at most half of it; a tenth when it has no text.
+        /// </summary>
+        public static int GetCropSizeHeight(int buttonHeight, string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return buttonHeight / 10;
+            int lines = text.Split('\n').Length;
+            return Math.Min(buttonHeight / 2, lines * buttonHeight / 5);
+        }
+
+        /// <summary>A name no other call gives: the prefix and a new unique number.</summary>
+        public static string GetUniqueName(string prefix)
+        {
+            return prefix + StringUtils.GetUniqueId();
+        }
+
+        /// <summary>
+        /// The names (without ".png") of the images a button can show: for Icon the item images (the user's and
+        /// the style's), for Color the button backgrounds; each name once, in order.
+        /// </summary>
+        public static List<string> ReadImageFiles(UploadImage type)
+        {
+            string[] folders = type == UploadImage.Icon
+                ? new[] { Constant.PathUserItems, Constant.PathStyleImageIcon }
+                : new[] { Constant.PathUserButtons, Constant.PathStyleImageColor };
+            return folders.Where(Directory.Exists)
+                .SelectMany(folder => Directory.GetFiles(folder, "*.png"))
+                .Select(Path.GetFileNameWithoutExtension)
+                .Distinct()
+                .OrderBy(name => name, StringComparer.OrdinalIgnoreCase)
+                .ToList();
+        }
+
+        /// <summary>Whether the file is a picture the screens can load (png, jpg, jpeg, gif, bmp).</summary>
+        public static bool ValidateImageExtension(string fileName)
+        {
+            string extension = Path.GetExtension(fileName ?? string.Empty).ToLowerInvariant();
+            return extension == ".png" || extension == ".jpg" || extension == ".jpeg" || extension == ".gif" || extension == ".bmp";
+        }
+
+        /// <summary>The discount of that percentage on the total, rounded to the currency's decimal places.</summary>
+        public static decimal CalculateDiscountValue(decimal total, decimal percentage)
+        {
+            int decimals = GlobalVars.GlobalActualCurrency?.DecimalPlaces ?? 2;
+            return Math.Round(total * percentage / 100, decimals, MidpointRounding.AwayFromZero);
         }
 
         private static UserBE GetEmployee(int employeeId)

@@ -43,7 +43,7 @@ namespace XRest
         /// becomes "red", which is then looked up as a 35x35 .png in the style folder.
         /// </summary>
         private void LoadComboBox(CustomComboBoxCC comboBox, UploadImage typeUpload, String fileName) {
-            String directory = (typeUpload == UploadImage.StyleColor) ? Constant.PathStyleImageColor : Constant.PathStyleImageIcon;
+            String directory = (typeUpload == UploadImage.Color) ? Constant.PathStyleImageColor : Constant.PathStyleImageIcon;
             fileName = fileName.Substring(0, fileName.Length - 4);
             Gdk.Pixbuf pixbuf = GTKViewUtils.GeneratePixbuf(directory + fileName + ".png", 35, 35);
             if (pixbuf != null)
@@ -65,7 +65,7 @@ namespace XRest
                 String destinationFile = String.Empty;
 
                 if (Function.ValidateImageExtension(System.IO.Path.GetFileName(sourceFile))) {
-                    if (typeUpload == UploadImage.StyleColor) {
+                    if (typeUpload == UploadImage.Color) {
                         // Colour images keep their original extension, and the cleaned name is
                         // used both for the copy and for the combo entry.
                         destinationFile = Constant.PathStyleImageColor + sourceName.GetClearString();
@@ -73,14 +73,14 @@ namespace XRest
                         // message instead.
                         if (!File.Exists(destinationFile)) {
                             File.Copy(sourceFile, destinationFile);
-                            this.LoadComboBox(this.comboBox, UploadImage.StyleColor, sourceName.GetClearString());
+                            this.LoadComboBox(this.comboBox, UploadImage.Color, sourceName.GetClearString());
                             this.IsOpen = false;
                             this.Destroy();
                         }
                         else msg = Language.Translate(2301);
                     }
 
-                    if (typeUpload == UploadImage.StyleIcon) {
+                    if (typeUpload == UploadImage.Icon) {
                         destinationFile = Constant.PathStyleImageIcon + sourceName.GetClearString();
                         // Icon files are always saved with a ".png" name whatever the source
                         // format, replacing the last four characters of the name.
@@ -88,7 +88,7 @@ namespace XRest
 
                         if (!File.Exists(destinationFile)) {
                             File.Copy(sourceFile, destinationFile);
-                            this.LoadComboBox(this.comboBox, UploadImage.StyleIcon, sourceName.GetClearString());
+                            this.LoadComboBox(this.comboBox, UploadImage.Icon, sourceName.GetClearString());
                             this.IsOpen = false;
                             this.Destroy();
                         }

@@ -5,7 +5,6 @@ using RalnoRa.Utils;
 using RalnoRa.GC.Widgets;
 using Gdk;
 using System.Collections.Generic;
-using RalnoRa.Utils.Language;
 using RalnoRa.Entities;
 using RalnoRa.License;
 using System.Linq;

@@ -640,20 +640,20 @@ namespace XRest
 				Pixbuf pixTemp = Function.GetPixbufFromDictionary(Constant.PathStyleImageColor + "transparent.png", ViewUtils.scale(40), ViewUtils.scaleHeight(40));
 				ComboButtonImage = new CustomComboBoxCC();
 				ComboButtonImage.OnComboClickEvent += new CustomComboBoxCC.ComboClickEvent(OnComboChanged);
-				List<String> lsListImageFile = Function.ReadImageFiles(UploadImage.Item);
+				List<String> lsListImageFile = Function.ReadImageFiles(UploadImage.Icon);
 				lsListImageFile.Reverse();
 				// Index 0 is always the "[ Select ]" placeholder, so real images start at index 1.
 				ComboButtonImage.AddItem(pixTemp, "[ Select ]", 0);
 				Int32 cont = 1;
-				LoadComboInFragments(lsListImageFile, cont, UploadImage.Item);
+				LoadComboInFragments(lsListImageFile, cont, UploadImage.Icon);
 				// inicializa el dictionario del background combobox
 				ComboButtonBackground = new CustomComboBoxCC();
 				ComboButtonBackground.OnComboClickEvent += new CustomComboBoxCC.ComboClickEvent(OnComboChanged);
-				List<String> lsListBackFile = Function.ReadImageFiles(UploadImage.Button);
+				List<String> lsListBackFile = Function.ReadImageFiles(UploadImage.Color);
 				lsListBackFile.Reverse();
 				ComboButtonBackground.AddItem(pixTemp, "[ Select ]", 0);
 				cont = 1;
-				LoadComboInFragments(lsListBackFile, cont, UploadImage.Button);
+				LoadComboInFragments(lsListBackFile, cont, UploadImage.Color);
 			}
 			catch (Exception ex)
 			{
@@ -670,7 +670,7 @@ namespace XRest
 				// combo entries are added in the original file-list order.
 				for (Int32 i = subList.Count - 1; i >= 0; i--)
 				{
-					if (typeToLoad == UploadImage.Item)
+					if (typeToLoad == UploadImage.Icon)
 					{
 						// An image counts only if the full-size file exists, but the thumbnail
 						// path is what gets loaded; an entry whose full-size file is in neither

@@ -7,12 +7,12 @@ namespace XRest
 	public class PercentValueDG : Gtk.Window
 	{
 		private Gtk.Fixed fx_main;
-		private Functions.XDctrButtonWT bt_confirm;
-		private Functions.XDctrButtonWT ev_exit;
+		private XDctrButtonWT bt_confirm;
+		private XDctrButtonWT ev_exit;
 		private Gtk.Label lb_value;
 		private Gtk.Entry focusout;
-		private Utils.EntryXD tx_value;
-		private Functions.XDctrButtonWT ev_value;
+		private EntryXD tx_value;
+		private XDctrButtonWT ev_value;
 		private MacEmployeeKeyboardWT keyboard;
 
 		public string title;
@@ -27,7 +27,7 @@ namespace XRest
 
 		public PercentValueDG(string _title, int _boardNumber, int _employeeNumber,
 							  decimal _totalValue, decimal _totalTaxes, Gtk.Window pWindow, decimal _totalShippingCosts,
-							  decimal _totalServiceTaxes)
+							  decimal _totalServiceTaxes) : base(Gtk.WindowType.Toplevel)
 		{
 			Decorated = false;
 			SetDefaultSize(RalnoRa.Utils.ViewUtils.scale(700), RalnoRa.Utils.ViewUtils.scaleHeight(350));
@@ -51,18 +51,18 @@ namespace XRest
 			this.fx_main.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(350);
 			Add(this.fx_main);
 
-			Skin.SkinUtilsUI.Background.SetFixedBackgroundColor(this.fx_main, RalnoRa.Utils.ViewUtils.scale(700), RalnoRa.Utils.ViewUtils.scaleHeight(350));
+			SkinUtilsUI.Background.SetFixedBackgroundColor(this.fx_main, RalnoRa.Utils.ViewUtils.scale(700), RalnoRa.Utils.ViewUtils.scaleHeight(350));
 
 			this.lb_value = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(10201));
-			Skin.SkinUtilsUI.Font.SetLabelFont(this.lb_value, true, Skin.SkinUtilsUI.Font.FontSize.H1);
+			SkinUtilsUI.Font.SetLabelFont(this.lb_value, true, SkinUtilsUI.Font.FontSize.H1);
 			this.lb_value.WidthRequest = RalnoRa.Utils.ViewUtils.scale(200);
 			this.lb_value.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(90);
 			this.lb_value.Justify = Gtk.Justification.Left;
 			this.lb_value.Xalign = 0;
 			this.fx_main.Put(this.lb_value, RalnoRa.Utils.ViewUtils.scale(25), RalnoRa.Utils.ViewUtils.scaleHeight(50));
 
-			this.tx_value = new Utils.EntryXD();
-			this.tx_value.Format = Utils.EntryXD.FormatType.Decimal;
+			this.tx_value = new EntryXD();
+			this.tx_value.Format = EntryXD.FormatType.Decimal;
 			this.tx_value.WidthRequest = RalnoRa.Utils.ViewUtils.scale(325);
 			this.tx_value.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(90);
 			this.tx_value.Xalign = 1;
@@ -70,7 +70,7 @@ namespace XRest
 			this.tx_value.ModifyFont(Pango.FontDescription.FromString("Arial " + RalnoRa.Utils.ViewUtils.scale(22)));
 			this.fx_main.Put(this.tx_value, RalnoRa.Utils.ViewUtils.scale(235), RalnoRa.Utils.ViewUtils.scaleHeight(50));
 
-			this.ev_value = new Functions.XDctrButtonWT();
+			this.ev_value = new XDctrButtonWT();
 			this.ev_value.Image = new Gdk.Pixbuf(RalnoRa.Utils.Constant.PathImageControls + "keyboard.png", 90, 90, false);
 			this.ev_value.Clicked += (a) =>
 			{
@@ -94,13 +94,13 @@ namespace XRest
 
 			this.fx_main.Put(this.ev_value, RalnoRa.Utils.ViewUtils.scale(570), RalnoRa.Utils.ViewUtils.scaleHeight(50));
 
-			this.bt_confirm = new Functions.XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfirmAndApply);
+			this.bt_confirm = new XDctrButtonWT(RalnoRa.Utils.ButtonType.ConfirmAndApply);
 			this.bt_confirm.SetSizeRequest(RalnoRa.Utils.ViewUtils.scale(130), RalnoRa.Utils.ViewUtils.scaleHeight(70));
 			this.bt_confirm.CanFocus = true;
 			this.bt_confirm.Clicked += this.HandleBtConfirm;
 			this.fx_main.Put(this.bt_confirm, RalnoRa.Utils.ViewUtils.scale(560), RalnoRa.Utils.ViewUtils.scaleHeight(245));
 
-			this.ev_exit = new Functions.XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
+			this.ev_exit = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Cancel);
 			this.ev_exit.SetSizeRequest(RalnoRa.Utils.ViewUtils.scale(130), RalnoRa.Utils.ViewUtils.scaleHeight(70));
 			this.ev_exit.Clicked += this.HandleEvExit;
 			this.fx_main.Put(this.ev_exit, RalnoRa.Utils.ViewUtils.scale(400), RalnoRa.Utils.ViewUtils.scaleHeight(245));
@@ -134,7 +134,7 @@ namespace XRest
 			}
 		}
 
-		private void HandleBtConfirm(Functions.XDctrButtonWT sender)
+		private void HandleBtConfirm(XDctrButtonWT sender)
 		{
 			decimal discountPercentage = 0;
 			// When the text does not parse, discountPercentage is left at 0 as initialised here,
@@ -170,7 +170,7 @@ namespace XRest
 			}
 		}
 
-		private void HandleEvExit(Functions.XDctrButtonWT sender)
+		private void HandleEvExit(XDctrButtonWT sender)
 		{
 			this.Destroy();
 			this.Dispose();

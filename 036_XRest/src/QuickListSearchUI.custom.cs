@@ -80,6 +80,23 @@ namespace XRest
             }
         }
 
+        /// <summary>
+        /// The picker over parentWin for the list, with the columns of its kind (or the given ones) in a window of
+        /// the given base size; hasMultiSelection, when given, overrides what the kind says.
+        /// </summary>
+        public QuickListSearchUI(Gtk.Window parentWin, List<T> listToSearch, QuickSearchTypes listType, int windowWidth = 800, int windowHeight = 600,
+            List<XDctrGridViewColumn.Settings> columns = null, bool? hasMultiSelection = null)
+        {
+            _ParentWin = parentWin;
+            _listToSearch = listToSearch;
+            _listType = listType;
+            _windowWidth = ViewUtils.scale(windowWidth);
+            _windowHeight = ViewUtils.scaleHeight(windowHeight);
+            _columns = columns;
+            _hasMultiSelection = hasMultiSelection;
+            MyBuild();
+        }
+
         private void MyBuild()
         {
             // A Gtk window is a Bin and holds only one child, so the dialog's built-in VBox has to

@@ -125,7 +125,7 @@ namespace XRest
 				Type tp = parameter.Value.Value.GetType();
 				if (tp == typeof (DateTime)) {
 					if (parameter.Value.ControlType ==
-					    RequestControlTypes.HourPicker ) 
+					    RequestControlTypes.TimePicker ) 
 					{
 						var tmrPick = new HourPickerXD ();
 						tmrPick.Name = parameter.Key;
@@ -193,8 +193,8 @@ namespace XRest
                     });
 
 					entityButton.Clicked+=(sender) => {
-						var entityListSearchUI = new RalnoRa.QuickListSearchUI<Entity>(_ParentWin, tempEntityList, 
-							RalnoRa.Utils.QuickSearchTypes.Customers, 800, 600 ); 
+						var entityListSearchUI = new QuickListSearchUI<Entity>(_ParentWin, tempEntityList, 
+							QuickSearchTypes.Customers, 800, 600 ); 
 						var resetEntity = entityListSearchUI.GetSelectedItem();
 						if(resetEntity != null){
 							entryText.Text = resetEntity.Name;
@@ -541,7 +541,7 @@ namespace XRest
 			// single text entry.
 			if (_textEntryFormat != TextEntryFormar.Text)
 			{
-				MacEmployeeKeyboardWT keyboard = new RalnoRa.Widgets.MacEmployeeKeyboardWT(Win, _Title, 0);
+				MacEmployeeKeyboardWT keyboard = new MacEmployeeKeyboardWT(Win, _Title, 0);
 
 				keyboard.OnOKClickedEvent += delegate(double Value) {
 					int val = 0;
@@ -568,12 +568,12 @@ namespace XRest
 			{
 				if (_windowMode == WindowMode.Dialog)
 				{
-					KeyboardWT keyboard = new RalnoRa.Widgets.KeyboardWT(Dlg, ref MainTextEntry, false);
+					KeyboardWT keyboard = new KeyboardWT(Dlg, ref MainTextEntry, false);
 					Dlg.ShowAll();
 				}
 				else
 				{
-					KeyboardWT keyboard = new RalnoRa.Widgets.KeyboardWT(Win, ref MainTextEntry, false);
+					KeyboardWT keyboard = new KeyboardWT(Win, ref MainTextEntry, false);
 					Win.ShowAll();
 				}
 			}

@@ -30,7 +30,6 @@ using RalnoRa.Utils;
 
 using static RalnoRa.Utils.Localization;
 
-using RalnoRa.Model;
 
 
 

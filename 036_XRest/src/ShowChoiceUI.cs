@@ -13,6 +13,7 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using File = System.IO.File;
 using Image = Gtk.Image;
+using Action = System.Action;
 
 namespace XRest
 {

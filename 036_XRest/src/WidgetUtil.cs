@@ -7,6 +7,7 @@ using System.Threading;
 using Gtk;
 using RalnoRa.Utils;
 using XRest.UI_Forms;
+using Action = System.Action;
 
 namespace XRest
 {

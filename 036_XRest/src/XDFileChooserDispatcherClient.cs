@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using RalnoRa.Interfaces;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using static RalnoRa.Utils.Localization.Language;
 
 namespace XRest
 {
@@ -45,20 +44,20 @@ namespace XRest
                 switch (action)
                 {
                     case FileChooserAction.Open:
-                        fileChooser.Title = Translate(10102);
-                        fileChooser.AddButton(Translate(35), ResponseType.Ok);
+                        fileChooser.Title = Language.Translate(10102);
+                        fileChooser.AddButton(Language.Translate(35), ResponseType.Ok);
                         break;
                     case FileChooserAction.Save:
                     case FileChooserAction.CreateFolder:
-                        fileChooser.Title = Translate(31);
-                        fileChooser.AddButton(Translate(31), ResponseType.Ok);
+                        fileChooser.Title = Language.Translate(31);
+                        fileChooser.AddButton(Language.Translate(31), ResponseType.Ok);
                         break;
                     case FileChooserAction.SelectFolder:
-                        fileChooser.Title = Translate(14502);
-                        fileChooser.AddButton(Translate(4355), ResponseType.Ok);
+                        fileChooser.Title = Language.Translate(14502);
+                        fileChooser.AddButton(Language.Translate(4355), ResponseType.Ok);
                         break;
                 }
-                fileChooser.AddButton(Translate(2112), ResponseType.Cancel);
+                fileChooser.AddButton(Language.Translate(2112), ResponseType.Cancel);
 
                 // Filter pairs are added in order, and each one without a trailing "*" becomes the
                 // selected filter, so the last specific pattern is the default. With no such
@@ -111,7 +110,7 @@ namespace XRest
             // suffix is appended later.
             if (string.IsNullOrWhiteSpace(extensionFilter))
             {
-                var fileFilter = new FileFilter { Name = Translate(40853) };
+                var fileFilter = new FileFilter { Name = Language.Translate(40853) };
                 fileFilter.AddPattern("*.*");
                 filters.Add(fileFilter, "");
             }
@@ -152,7 +151,7 @@ namespace XRest
                 }
                 // An existing target is kept only after the user answers Yes to the overwrite
                 // question; any other answer gives null.
-                if (System.IO.File.Exists(filePath) && MessageDG.ShowQuestionYesNo(WidgetUtil.GetActiveWindow(), Translate(31), Translate(40624)) != MessageDG.MessageResponse.Yes)
+                if (System.IO.File.Exists(filePath) && MessageDG.ShowQuestionYesNo(WidgetUtil.GetActiveWindow(), Language.Translate(31), Language.Translate(40624)) != MessageDG.MessageResponse.Yes)
                 {
                     filePath =null;
                 }

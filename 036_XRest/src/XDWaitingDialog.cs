@@ -4,6 +4,7 @@ using Gtk;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Action = System.Action;
 
 namespace XRest
 {

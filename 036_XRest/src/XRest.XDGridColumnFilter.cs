@@ -4,6 +4,7 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using Gtk;
 using RalnoRa.Framework;
+using Action = System.Action;
 
 namespace XRest
 {

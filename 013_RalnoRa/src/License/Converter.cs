@@ -28,6 +28,18 @@ namespace RalnoRa.License
             return Products.FirstOrDefault(x => x.Value.Key == program && x.Value.Value == programLine).Key;
         }
 
+        /// <summary>
+        /// The product's name as the screens show it: the brand's product prefix ("XD" without a brand) and the
+        /// program, with its line when withLine (e.g. "XD Rest Small"). The names are the same in every language.
+        /// </summary>
+        public static string ProductToName(XDProducts product, string language, bool withLine)
+        {
+            string prefix = RalnoRa.Utils.Branding.CurrentBrand?.ProductPrefix ?? "XD";
+            XDProg program = ProgramOf(product);
+            string name = prefix + " " + (program == XDProg.Null ? product.ToString() : program.ToString());
+            return withLine ? name + " " + ProgramLineOf(product) : name;
+        }
+
         internal static XDProg ProgramOf(XDProducts product)
         {
             return Products.FirstOrDefault(x => x.Key == product).Value.Key;

@@ -2,6 +2,12 @@ namespace RalnoRa.Utils
 {
     public static partial class Localization
     {
+        /// <summary>The phrase of a text key, as Language.Translate(string) reads it: <c>"XD20052".Translate()</c>.</summary>
+        public static string Translate(this string phraseKey, params string[] args)
+        {
+            return Language.Translate(phraseKey, args);
+        }
+
         /// <summary>
         /// Phrase ids of the language file under names: XDnnnnn is phrase nnnnn, for
         /// Language.Translate.

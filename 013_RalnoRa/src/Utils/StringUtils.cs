@@ -39,6 +39,18 @@ namespace RalnoRa.Utils
             return decimal.TryParse(NormalizeNumber(value), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out result);
         }
 
+        /// <summary>Whether the text is made of digits only (and is not empty).</summary>
+        public static bool ContainsDigitsOnly(string value)
+        {
+            return !string.IsNullOrEmpty(value) && value.All(char.IsDigit);
+        }
+
+        /// <summary>Whether the text holds a character other than ASCII letters, digits, '_' and '-'.</summary>
+        public static bool ContainsNonStandardChars(string value)
+        {
+            return !string.IsNullOrEmpty(value) && value.Any(c => !(c < 128 && (char.IsLetterOrDigit(c) || c == '_' || c == '-')));
+        }
+
         /// <summary>The text as a double, read like TryGetDecimal (either separator).</summary>
         public static bool TryGetDouble(this string value, out double result)
         {

@@ -15,7 +15,9 @@ namespace RalnoRa.Utils
 		PT_AO,
 		IT_IT,
 		PT_MZ,
-		FR_FR
+		FR_FR,
+		/// <summary>No business model chosen (a brand that binds none).</summary>
+		POCenterNotBound = -1
 	
 	}
 }

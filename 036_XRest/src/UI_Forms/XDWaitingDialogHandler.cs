@@ -1,6 +1,7 @@
 using Gtk;
 using RalnoRa.Framework;
 using System;
+using Action = System.Action;
 
 namespace XRest.UI_Forms
 {

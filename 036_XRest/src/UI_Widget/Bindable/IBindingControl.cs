@@ -21,7 +21,7 @@ namespace XRest.UI_Widget.Bindable
 
         BindableBase GetDataContext();
 
-        object GetPropertyValue(string propertyName);
+        dynamic GetPropertyValue(string propertyName);
 
         void BindWidgetProperty(Widget widget, string widgetBindProp, string dataBindProp);
 
