@@ -31,6 +31,7 @@ using static RalnoRa.Utils.Collections;
 using static RalnoRa.Utils.Localization;
 using XRest.Util;
 using Widget = Gtk.Widget;
+using RalnoRa.PosDevices;
 
 namespace XRest.DivAccount
 {
@@ -108,7 +109,7 @@ namespace XRest.DivAccount
         // Contrutor
         public DivAccountUI(Gtk.Window parent, int boardNumber, int employeeNumber, 
             List<DocumentBodyTotalByTaxWithTaxBE> totalsByTax, int nClientes, 
-            DivAccountOption option, List<DocumentBodyBE> nonFiscalAdvanceList) : base(Gtk.WindowType.Toplevel)
+            DivAccountOption option, List<DocumentBodyBE> nonFiscalAdvanceList = null) : base(Gtk.WindowType.Toplevel)
         {
             Modal = true;
             Parent = parent;
