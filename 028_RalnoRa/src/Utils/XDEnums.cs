@@ -391,7 +391,8 @@ namespace RalnoRa.Utils
 		Product = Normal,
 		PRODUTO = Normal,
 		MENU = Menu,
-		Complements = Complement
+		Complements = Complement,
+		Companion = 107
     }
 
 	public enum ItemVisibility
@@ -1119,7 +1120,10 @@ namespace RalnoRa.Utils
 		Appointments = 1,
 		Users = 2,
 		Clients = 3,
-		Items = 4
+		Items = 4,
+		// The names the agenda's pipe messages carry (a clinic's clients are its patients).
+		Appointment = Appointments,
+		Patient = Clients
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
