@@ -13,6 +13,7 @@ using RalnoRa.Utils;
 using RalnoRa.CupponPrinting;
 
 using XLSExport;
+using Cell = XLSExport.Cell;
 
 using iTextSharp.text;
 using iTextSharp.text.pdf;
