@@ -147,7 +147,7 @@ namespace XRest
 				for (int i = 0; i < orderedList.Count; i++)
 				{
 					// Only shows pending tasks or if present if the show all checkbox is active
-					if ((orderedList[i].ExecutionDate >= DateTime.Now && orderedList[i].Status == AppTaskStatus.Pending) || showAll)
+					if ((orderedList[i].ExecutionDate >= DateTime.Now && orderedList[i].Status == AppTaskStatus.NotExecuted) || showAll)
 						dataGridList.DocumentList.Add(orderedList[i]);
 				}
 				dataGridList.ReConnectData();
@@ -178,7 +178,7 @@ namespace XRest
 			LastTask = dataGridList.GetSelectedDocument();
 			// Only a Pending task can be returned; any other choice clears LastTask so the caller
 			// never receives it.
-			if (LastTask == null || LastTask.Status != AppTaskStatus.Pending)
+			if (LastTask == null || LastTask.Status != AppTaskStatus.NotExecuted)
 			{
 				LastTask = null;
 				MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(43380));
@@ -244,7 +244,7 @@ namespace XRest
             if (task == null) { return; }
 
 			// Editing is only allowed while the task is Pending; other tasks open read-only.
-			EditItemsTaxesTaskUI newTaskDlg = new EditItemsTaxesTaskUI(this, task, task.Status == AppTaskStatus.Pending);
+			EditItemsTaxesTaskUI newTaskDlg = new EditItemsTaxesTaskUI(this, task, task.Status == AppTaskStatus.NotExecuted);
 			newTaskDlg.Destroyed += (object a, EventArgs b) =>
 			{
 				// Reloads whenever the editor closes, as it reports no cancel state.

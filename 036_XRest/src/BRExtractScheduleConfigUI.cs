@@ -320,7 +320,7 @@ namespace XRest
                     // next month plus 14 days, which is the 15th at 10:00.
                     tk.ExecutionDate = RalnoRa.Framework.DateTimeExtensions.FirstDayOfTheMonth(DateTime.Now.AddMonths(1)).AddDays(day - 1) + executionTime;
                     tk.TaskData = foldder.ToString();
-                    tk.Status = RalnoRa.Utils.AppTaskStatus.Pending;
+                    tk.Status = RalnoRa.Utils.AppTaskStatus.NotExecuted;
                     tk.IsNotify = false;
 
                     try
@@ -452,7 +452,7 @@ namespace XRest
                     // week at 10:00.
                     weeklyTask.ExecutionDate = weeklyInitWeek.AddDays(day - 1) + executionTime;
                     weeklyTask.TaskData = foldder.ToString();
-                    weeklyTask.Status = RalnoRa.Utils.AppTaskStatus.Pending;
+                    weeklyTask.Status = RalnoRa.Utils.AppTaskStatus.NotExecuted;
                     weeklyTask.IsNotify = false;
 
                     try

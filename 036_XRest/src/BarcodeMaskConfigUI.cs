@@ -539,9 +539,9 @@ namespace XRest
 				// The existence check runs on a clone, so Get does not overwrite the edited values
 				// in currentMask. Whether it finds a record decides between update and insert.
 				if (_configProvider.Get(currentMask.Clone()))
-					_configProvider.Save(currentMask, eInsert: false);
+					_configProvider.Save(currentMask, isNew: false);
 				else
-					_configProvider.Save(currentMask, eInsert: true);
+					_configProvider.Save(currentMask, isNew: true);
 			}
 			catch (Exception e)
 			{

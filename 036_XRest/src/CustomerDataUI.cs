@@ -1779,7 +1779,7 @@ namespace XRest
                             details.Add(line);
                             // A set's children are copied after their parent, so each child also
                             // gets its own reference entry.
-                            if (line.ItemType == (int)ItemTypeExtensions.ItemTypeSet && line.ChildList.Count > 0)
+                            if (line.ItemType == (int)ItemType.Set && line.ChildList.Count > 0)
                             {
                                 foreach (var child in line.ChildList)
                                 {
@@ -2288,17 +2288,17 @@ namespace XRest
                 // Set items own the lines that share their SortLevel. Children are attached to
                 // their parent first and then taken out of the top-level list, so they only move
                 // together with the set.
-                if (details.Any(x => x.ItemType == (int) ItemTypeExtensions.ItemTypeSet))
+                if (details.Any(x => x.ItemType == (int) ItemType.Set))
                 {
-                    var itemDetailsAux = details.Where(x => x.ItemType == (int) ItemTypeExtensions.ItemTypeSet).ToList();
+                    var itemDetailsAux = details.Where(x => x.ItemType == (int) ItemType.Set).ToList();
 
                     foreach (var item in details)
                     {
-                        if (item.ItemType != (int) ItemTypeExtensions.ItemTypeSet)
+                        if (item.ItemType != (int) ItemType.Set)
                         {
                             // Matching is by SortLevel only. A non-set line whose SortLevel
                             // matches no set stays as an ordinary top-level line.
-                            var father = itemDetailsAux.FirstOrDefault(x => x.SortLevel == item.SortLevel && x.ItemType == (int)ItemTypeExtensions.ItemTypeSet);
+                            var father = itemDetailsAux.FirstOrDefault(x => x.SortLevel == item.SortLevel && x.ItemType == (int)ItemType.Set);
 
                             if (father != null)
                             {
@@ -2320,7 +2320,7 @@ namespace XRest
 
                 foreach (DocumentBodyBE detail in details)
                 {
-                    if (detail.ItemType == (int)ItemTypeExtensions.ItemTypeSet)
+                    if (detail.ItemType == (int)ItemType.Set)
                     {
                         // A set's own totals are replaced by the sum of its children before the
                         // unit price is derived from them.
@@ -3030,7 +3030,7 @@ namespace XRest
         /// </summary>
         private void SetMenuChildQuantity(DocumentBodyBE documentBody, decimal quantity)
         {
-            if (documentBody.ItemType != (int)ItemTypeExtensions.ItemTypeSet)
+            if (documentBody.ItemType != (int)ItemType.Set)
                 return;
 
             foreach (DocumentBodyBE child in documentBody.ChildList)

@@ -350,15 +350,15 @@ namespace XRest
 
 			if (rbViaXD.Active)
 			{
-				testeEmailConfig.ClientType = EmailClientType.RalnoRa;
+				testeEmailConfig.ClientType = EmailClientType.XD;
 			}
 			else if (rbPredefinedMailCliente.Active)
 			{
-				testeEmailConfig.ClientType = EmailClientType.OutlookPredefined;
+				testeEmailConfig.ClientType = EmailClientType.Outlook;
 			}
 			else
 			{
-				testeEmailConfig.ClientType = EmailClientType.Unset;
+				testeEmailConfig.ClientType = EmailClientType.NotConfigured;
 			}
 			string emailTestReciver = null;
 			var emailChange = new RequestItem<string>(Language.Translate(38281), emailTestReciver)
@@ -564,7 +564,7 @@ namespace XRest
 			}
 			_isNew = false;
 			// Any client type other than RalnoRa, including Unset, loads as the client option.
-			if (_model.ClientType == EmailClientType.RalnoRa)
+			if (_model.ClientType == EmailClientType.XD)
 			{
 				rbViaXD.Active = true;
 			}
@@ -591,23 +591,23 @@ namespace XRest
 
 		private bool CanSave()
 		{
-			EmailClientType currentEmailClientType = EmailClientType.Unset;
+			EmailClientType currentEmailClientType = EmailClientType.NotConfigured;
 
 			// definir o tipo de envio
 			if (rbViaXD.Active)
 			{
-				currentEmailClientType = EmailClientType.RalnoRa;
+				currentEmailClientType = EmailClientType.XD;
 			}
 			else if (rbPredefinedMailCliente.Active)
 			{
-				currentEmailClientType = EmailClientType.OutlookPredefined;
+				currentEmailClientType = EmailClientType.Outlook;
 			}
 
 			string msg = "";
 
 			// With two radio buttons in one group one is always active, so this branch is reached
 			// only if neither is set.
-			if (currentEmailClientType == EmailClientType.Unset)
+			if (currentEmailClientType == EmailClientType.NotConfigured)
 			{
 				msg = Language.Translate(45786, Language.Translate(45776));
 				MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(12217), msg);
@@ -616,7 +616,7 @@ namespace XRest
 
 			// Both send modes need a description. Only the direct SMTP mode also needs a user,
 			// password and server; the client mode skips those checks.
-			if ((currentEmailClientType == EmailClientType.OutlookPredefined) || (currentEmailClientType == EmailClientType.RalnoRa))
+			if ((currentEmailClientType == EmailClientType.Outlook) || (currentEmailClientType == EmailClientType.XD))
 			{
 				if (string.IsNullOrWhiteSpace(txtDescription.Text))
 				{
@@ -626,7 +626,7 @@ namespace XRest
 				}
 			}
 
-			if (currentEmailClientType == EmailClientType.RalnoRa)
+			if (currentEmailClientType == EmailClientType.XD)
 			{
 				if (string.IsNullOrWhiteSpace(txtUser.Text))
 				{
@@ -676,15 +676,15 @@ namespace XRest
 			_model.UseSSL = useSSL.Active;
 			if (rbViaXD.Active)
 			{
-				_model.ClientType = EmailClientType.RalnoRa;
+				_model.ClientType = EmailClientType.XD;
 			}
 			else if (rbPredefinedMailCliente.Active)
 			{
-				_model.ClientType = EmailClientType.OutlookPredefined;
+				_model.ClientType = EmailClientType.Outlook;
 			}
 			else
 			{
-				_model.ClientType = EmailClientType.Unset;
+				_model.ClientType = EmailClientType.NotConfigured;
 			}
 			try
 			{

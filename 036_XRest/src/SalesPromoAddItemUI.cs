@@ -77,11 +77,11 @@ namespace XRest
 			},
 			{
 				1,
-				CampaignsDiscountType.Price
+				CampaignsDiscountType.FixedPrice
 			},
 			{
 				2,
-				CampaignsDiscountType.Final_Price
+				CampaignsDiscountType.LineDiscount
 			}
 		};
 
@@ -93,7 +93,7 @@ namespace XRest
 			},
 			{
 				1,
-				CampaignsDiscountType.Final_Price
+				CampaignsDiscountType.LineDiscount
 			}
 		};
 
@@ -152,7 +152,7 @@ namespace XRest
 			chkAfterQuantity.Active = afterQuantity;
 			// Family promotions have no Price option, so they use the shorter two-entry map and
 			// combo.
-			if (promType == PromoType.ITEM)
+			if (promType == PromoType.Item)
 			{
 				// The combo index is found by looking up the discount kind in the map; a kind
 				// missing from the map gives the default key 0, which is percentage.
@@ -166,11 +166,11 @@ namespace XRest
 			// PriceLine1 to PriceLine6 in enum order starting at index 0.
 			comboPriceLine.Active = (int)priceLine;
 			// A fixed price is only shown for the Price kind, and only when it is above zero.
-			if (discountType == CampaignsDiscountType.Price && fixedPrice > 0m)
+			if (discountType == CampaignsDiscountType.FixedPrice && fixedPrice > 0m)
 			{
 				entryFinalRetailPrice.Text = fixedPrice.ToString("N2");
 			}
-			if (promType == PromoType.ITEM)
+			if (promType == PromoType.Item)
 			{
 				ItemBE itemBE2 = GlobalVars.GlobalListItemBE.SingleOrDefault((ItemBE x) => x.KeyId == entryKeyId.Text);
 				if (itemBE2 != null)
@@ -198,7 +198,7 @@ namespace XRest
 		private void MyBuild()
 		{
 			int width = 120;
-			if (_promType == PromoType.FAMILY)
+			if (_promType == PromoType.Family)
 			{
 				// Family promotions hide the retail price and final price rows, so the window is
 				// made 50 units shorter.
@@ -230,15 +230,15 @@ namespace XRest
 			string[] array = new string[3]
 			{
 				CampaignsDiscountType.Percentage.GetEnumDisplayName(),
-				CampaignsDiscountType.Price.GetEnumDisplayName(),
-				CampaignsDiscountType.Final_Price.GetEnumDisplayName()
+				CampaignsDiscountType.FixedPrice.GetEnumDisplayName(),
+				CampaignsDiscountType.LineDiscount.GetEnumDisplayName()
 			};
 			string[] texts = new string[2]
 			{
 				CampaignsDiscountType.Percentage.GetEnumDisplayName(),
-				CampaignsDiscountType.Final_Price.GetEnumDisplayName()
+				CampaignsDiscountType.LineDiscount.GetEnumDisplayName()
 			};
-			if (_promType == PromoType.ITEM)
+			if (_promType == PromoType.Item)
 			{
 				comboDiscountType = new ComboBox(array);
 			}
@@ -281,7 +281,7 @@ namespace XRest
 			hBox3.PackStart(lbItemDescription, expand: true, fill: true, 0u);
 			HBox hBox4 = new HBox(homogeneous: false, 6);
 			// The retail price row is still built for families but is only packed for items.
-			if (_promType == PromoType.ITEM)
+			if (_promType == PromoType.Item)
 			{
 				mainVBox.PackStart(hBox4, expand: false, fill: false, 0u);
 			}
@@ -358,7 +358,7 @@ namespace XRest
 				mainVBox.PackStart(hBox8, expand: false, fill: false, 0u);
 			}
 			HBox hBox9 = new HBox(homogeneous: false, 6);
-			if (_promType == PromoType.ITEM)
+			if (_promType == PromoType.Item)
 			{
 				mainVBox.PackStart(hBox9, expand: false, fill: false, 0u);
 			}
@@ -519,7 +519,7 @@ namespace XRest
 				MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(224));
 				return;
 			}
-			if (_promType == PromoType.FAMILY)
+			if (_promType == PromoType.Family)
 			{
 				ItemGroupBE itemGroupBE = GlobalVars.GlobalListItemGroups.SingleOrDefault((ItemGroupBE x) => x.Id == entryKeyId.GetInteger());
 				if (itemGroupBE != null)
@@ -530,7 +530,7 @@ namespace XRest
 			}
 			else
 			{
-				if (_promType != PromoType.ITEM)
+				if (_promType != PromoType.Item)
 				{
 					return;
 				}
@@ -598,7 +598,7 @@ namespace XRest
 
 		protected void OnButtonFindItemClicked(XDctrButtonWT button)
 		{
-			if (_promType == PromoType.FAMILY)
+			if (_promType == PromoType.Family)
 			{
 				QuickListSearchUI<ItemGroupBE> quickListSearchUI = new QuickListSearchUI<ItemGroupBE>(this, GlobalVars.GlobalListItemGroups, QuickSearchTypes.ItemGroups, 800, 600);
 				ItemGroupBE selectedItem = quickListSearchUI.GetSelectedItem();
@@ -613,7 +613,7 @@ namespace XRest
 			}
 			else
 			{
-				if (_promType != PromoType.ITEM)
+				if (_promType != PromoType.Item)
 				{
 					return;
 				}
@@ -666,11 +666,11 @@ namespace XRest
 			_promoItem.AfterQuantity = chkAfterQuantity.Active;
 			// The combo index is mapped back to the discount kind through the map that matches the
 			// promotion type.
-			_promoItem.DiscountType = ((_promType == PromoType.ITEM) ? _itemCampaignsDiscountTypes[comboDiscountType.Active] : _familyCampaignsDiscountTypes[comboDiscountType.Active]);
+			_promoItem.DiscountType = ((_promType == PromoType.Item) ? _itemCampaignsDiscountTypes[comboDiscountType.Active] : _familyCampaignsDiscountTypes[comboDiscountType.Active]);
 			_promoItem.PriceLine = (PriceLines)comboPriceLine.Active;
 			// FixedPrice is only stored for the Price kind; the other kinds leave it at its
 			// default.
-			if (_promoItem.DiscountType == CampaignsDiscountType.Price)
+			if (_promoItem.DiscountType == CampaignsDiscountType.FixedPrice)
 			{
 				_promoItem.FixedPrice = entryFinalRetailPrice.GetDecimal();
 			}

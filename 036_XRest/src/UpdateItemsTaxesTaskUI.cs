@@ -164,7 +164,7 @@ namespace XRest
                 task.Description = entryDescription.Text;
                 task.ExecutionDate = comboDate.CurrentDate;
                 // Deferred status means the task is only stored here, to run at ExecutionDate.
-                task.Status = AppTaskStatus.Deferred;
+                task.Status = AppTaskStatus.NotExecuted;
                 task.IsNotify = checkNotify.Active;
                 LastGuid = task.TaskGuid;
                 try

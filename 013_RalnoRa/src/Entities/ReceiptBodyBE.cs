@@ -50,5 +50,62 @@ namespace RalnoRa.Entities
         public decimal TotalHoldingTaxes { get; set; }
 
         public List<ReceiptTaxDetailBE> ReceiptTaxDetailList { get; set; }
+
+        /// <summary>
+        /// Ticked in the receipt screen: the document is paid by the receipt being made. Not
+        /// stored.
+        /// </summary>
+        public bool SignedToPayHolder { get; set; }
+
+        /// <summary>
+        /// The amount the receipt being made pays of the document (typed in the receipt screen, at
+        /// most DueValue). Not stored; saving copies it to NetAmount.
+        /// </summary>
+        public decimal ToPayValueHolder { get; set; }
+
+        /// <summary>
+        /// The withholding tax settled with this payment. Not stored.
+        /// </summary>
+        public decimal PaidHoldingTaxesAmount { get; set; }
+
+        /// <summary>
+        /// Key of the document's currency (for the pending documents' list).
+        /// </summary>
+        public string OriginalCurrencyKeyId
+        {
+            get
+            {
+                DocumentCurrencyBE currency = RalnoRa.Utils.GlobalVars.GlobalCurrencyList?.Find(x => x.Id == CurrencyId);
+                return currency != null ? currency.KeyId : string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Days since the document's due date (0 while it is not yet due), the age the pending
+        /// documents' list shows.
+        /// </summary>
+        public int AgeTradingHolder
+        {
+            get
+            {
+                DateTime reference = DueDate != DateTime.MinValue ? DueDate : CreationDate;
+                if (reference == DateTime.MinValue)
+                {
+                    return 0;
+                }
+                int days = (DateTime.Today - reference.Date).Days;
+                return days > 0 ? days : 0;
+            }
+        }
+
+        /// <summary>
+        /// A copy with its own tax details' list (the details themselves are shared).
+        /// </summary>
+        public ReceiptBodyBE Clone()
+        {
+            ReceiptBodyBE copy = (ReceiptBodyBE)MemberwiseClone();
+            copy.ReceiptTaxDetailList = ReceiptTaxDetailList != null ? new List<ReceiptTaxDetailBE>(ReceiptTaxDetailList) : new List<ReceiptTaxDetailBE>();
+            return copy;
+        }
     }
 }

@@ -70,9 +70,48 @@ namespace RalnoRa.Entities
         public List<ReceiptBodyBE> ReceiptBodyList { get; set; }
         public List<ReceiptPaymentDetailBE> ReceiptPaymentDetailList { get; set; }
 
+        private string _documentIdentifier;
+
         /// <summary>
-        /// "KEY series/number" of the receipt.
+        /// "KEY series/number" of the receipt. Built from the type's key while nothing set it; the
+        /// POS sets it when it numbers a receipt or lists receipts for a search.
         /// </summary>
-        public string DocumentIdentifier => Entities.DocumentIdentifier.GenerateIdentifier(DocumentTypeShortDescriptionHolder, SerieId, Number);
+        public string DocumentIdentifier
+        {
+            get
+            {
+                return !string.IsNullOrEmpty(_documentIdentifier)
+                    ? _documentIdentifier
+                    : Entities.DocumentIdentifier.GenerateIdentifier(DocumentTypeShortDescriptionHolder, SerieId, Number);
+            }
+            set { _documentIdentifier = value; }
+        }
+
+        /// <summary>
+        /// The series' code at the tax authority (ATCUD validation code) when the receipt was
+        /// numbered; not stored with the receipt.
+        /// </summary>
+        public string DocumentSeriesId { get; set; }
+
+        /// <summary>
+        /// The cashier account (business account) that took the payment; not stored with the
+        /// receipt (its cash movements carry it).
+        /// </summary>
+        public int BusinessAccountId { get; set; }
+
+        /// <summary>
+        /// Symbol of the receipt's currency: OriginalCurrency's, else the loaded currency with
+        /// CurrencyId, else the current one.
+        /// </summary>
+        public string OriginalCurrencySymbol
+        {
+            get
+            {
+                DocumentCurrencyBE currency = OriginalCurrency
+                    ?? RalnoRa.Utils.GlobalVars.GlobalCurrencyList?.Find(x => x.Id == CurrencyId)
+                    ?? RalnoRa.Utils.GlobalVars.GlobalActualCurrency;
+                return currency?.Symbol ?? string.Empty;
+            }
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
 {
@@ -42,5 +44,59 @@ namespace RalnoRa.Entities
         /// Issued by the document being saved (not yet stored with it).
         /// </summary>
         public bool IsNewForDocument { get; set; }
+
+        /// <summary>
+        /// What can still be spent: the value less what was spent (never below zero).
+        /// </summary>
+        public decimal RemainingValue
+        {
+            get { return Math.Max(0m, TotalValue - SpentValue); }
+        }
+
+        /// <summary>
+        /// The amount the payment being made takes from the voucher; set by the payment screen and
+        /// not stored.
+        /// </summary>
+        public decimal TotalToSpend { get; set; }
+
+        /// <summary>
+        /// The issuing document as type, series and number.
+        /// </summary>
+        public DocumentIdentifier DocumentIdentifier
+        {
+            get
+            {
+                return TypeEntity != null
+                    ? new DocumentIdentifier(TypeEntity, DocSerieId, DocNumber)
+                    : new DocumentIdentifier(DocTypeId, DocSerieId, DocNumber);
+            }
+        }
+
+        /// <summary>
+        /// The barcode printed on the voucher slip (the issuing document's, see
+        /// BarcodeGenerator.GenerateDocumentBarcode).
+        /// </summary>
+        public string Barcode
+        {
+            get { return BarcodeGenerator.GenerateDocumentBarcode(TypeEntity != null ? TypeEntity.Id : DocTypeId, DocSerieId, DocNumber); }
+        }
+
+        /// <summary>
+        /// The voucher's currency from the loaded currencies; the current one when CurrencyId is not
+        /// among them.
+        /// </summary>
+        public DocumentCurrencyBE Currency
+        {
+            get
+            {
+                DocumentCurrencyBE currency = GlobalVars.GlobalCurrencyList?.FirstOrDefault(x => x.Id == CurrencyId);
+                return currency ?? GlobalVars.GlobalActualCurrency;
+            }
+        }
+
+        public Voucher Clone()
+        {
+            return (Voucher)MemberwiseClone();
+        }
     }
 }

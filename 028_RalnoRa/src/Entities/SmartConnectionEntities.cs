@@ -19,7 +19,24 @@ namespace RalnoRa.Entities
         CashDrawer = 12,
         CashMoneySelfPayment = 13,
         CashMoneyChangeSaloio = 14,
-        SIBS = 15
+        SIBS = 15,
+        /// <summary>Waiter devices of the POS that take orders through the orders module (036's name).</summary>
+        XD_ORDERS = XDOrders,
+        MobileOrders = XDOrders,
+        /// <summary>Another POS terminal connected to this one.</summary>
+        POS_TERMINAL = 16,
+        /// <summary>A device connected without the orders module.</summary>
+        SMART_CONNECT = 17,
+        /// <summary>The manager app reading the POS remotely.</summary>
+        ManagerApp = 18,
+        REMOTE_MANAGER = ManagerApp,
+        Qero = 19,
+        RalnoRaCorporateConnection = 20,
+        /// <summary>Levels of a corporate (Qero) account the credentials belong to.</summary>
+        COMPANY = 21,
+        BRANCH = 22,
+        GROUP = 23,
+        USER = 24
     }
 
     public enum SmartConnectionServer
@@ -29,6 +46,10 @@ namespace RalnoRa.Entities
         /// </summary>
         None = 0,
         XDPOS = 1,
-        XDGC = 2
+        XDGC = 2,
+        /// <summary>The POS's own server for waiter devices (036's name).</summary>
+        WAITER_APP = XDPOS,
+        /// <summary>The server the manager app talks to.</summary>
+        MANAGER_APP = 3
     }
 }

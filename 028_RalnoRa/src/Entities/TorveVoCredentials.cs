@@ -144,8 +144,11 @@ namespace RalnoRa.Entities
 
 		public static SmartConnectionServer ServerOf(SmartConnectionType type)
 		{
-			if (type == SmartConnectionType.XDOrders || type == SmartConnectionType.KitchenDisplay)
+			if (type == SmartConnectionType.XDOrders || type == SmartConnectionType.KitchenDisplay
+				|| type == SmartConnectionType.POS_TERMINAL || type == SmartConnectionType.SMART_CONNECT)
 				return SmartConnectionServer.XDPOS;
+			else if (type == SmartConnectionType.ManagerApp)
+				return SmartConnectionServer.MANAGER_APP;
 			else if (type == SmartConnectionType.XDItems || type == SmartConnectionType.XDSAT)
 				return SmartConnectionServer.XDGC;
 

@@ -13,7 +13,7 @@ namespace RalnoRa.Utils
     /// EAN-13, a.k.a. International Article Number or European Article Numbering (EAN), is the European version 
     /// of the Uniform Product Code (UPC) developed by GS1 (Global Standards 1).
     /// </summary>
-    public static class BarcodeGenerator
+    public static partial class BarcodeGenerator
     {
         /////////////
         //The barcode values are unique for each country

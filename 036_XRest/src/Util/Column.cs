@@ -56,15 +56,15 @@ namespace XRest.Util
                     column.HorizontalContentAlignment = column.CellTemplateAttribute.HorizontalContentAlignment;
                     return cell_quantity((RalnoRa.Utils.QuantityCellTemplateAttribute)column.CellTemplateAttribute);
                 case "cell_decimalToInt":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.right;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Right;
                     return "#,###,###,###,##0";
                 case "cell_percentage":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.right;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Right;
                     // The backslash escapes the percent sign, so the value is shown as typed with
                     // a literal %. For example, 15 shows as "15%", not "1500%".
                     return "##0\\%";
                 case "cell_tax":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.right;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Right;
                     return "##0.00\\%";
                 default:
                     return null;
@@ -178,10 +178,10 @@ namespace XRest.Util
             switch (column.CellTemplate)
             {
                 case "cell_amount_w_currencyField":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.right;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Right;
                     return cell_amount_w_currencyField(column.FieldName, column.CellTemplateParameters);
                 case "cell_attributeCodeDescription":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.left;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Left;
                     return cell_attributeCodeDescription(column.FieldName);
                 default:
                     return null;
@@ -305,11 +305,11 @@ namespace XRest.Util
             switch (column.CellTemplateAttribute.DataTemplate)
             {
                 case "cell_enum":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.center;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Center;
                     return cell_enum((EnumCellTemplateAttributeParameters)column.CellTemplateAttribute.Parameters);
                 case "cell_enumObject":
                 case "cell_enumBitwise":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.center;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Center;
                     return cell_enumSomething((Type)column.CellTemplateAttribute.Parameters);
                 case "cell_list":
                 case "cell_barcodeType":
@@ -329,7 +329,7 @@ namespace XRest.Util
                 case "cell_accountHeading":
                 case "cell_family":
                 case "cell_fixedExpensesAndRevenues":
-                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.center;
+                    column.HorizontalContentAlignment = ColumnHorizontalContentAlignment.Center;
                     return cell_list((ListCellTemplateAttributeParameters)column.CellTemplateAttribute.Parameters);
                 case "cell_countries":
                 case "cell_dic":

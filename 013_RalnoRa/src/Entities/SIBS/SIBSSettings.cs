@@ -9,7 +9,12 @@ namespace RalnoRa.Entities.SIBS
 
         public string TerminalId { get; set; }
 
-        public string ClientId { get; set; }
+        public System.Guid ClientId { get; set; }
+
+        /// <summary>
+        /// The access token the gateway issued to the merchant.
+        /// </summary>
+        public string Token { get; set; }
 
         public string SecretKey { get; set; }
 

@@ -350,7 +350,7 @@ namespace XRest.UI_Forms.UpdateWizards
 					task.IsNotify = false;
 					task.Description = txtTaskName.Text.Trim();
 					task.ExecutionDate = comboTaskDate.CurrentDate;
-					task.Status = AppTaskStatus.New;
+					task.Status = AppTaskStatus.NotExecuted;
 					// The settings travel as JSON inside the task so a scheduled run can restore
 					// them later.
 					task.TaskData = JsonConvert.SerializeObject(settings);
