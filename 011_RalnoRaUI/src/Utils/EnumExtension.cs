@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Markup;
 using RalnoRa.GC.Core.Utils;
+using static RalnoRa.UI.Utils.Utils;
 
 namespace RalnoRa.UI.Utils
 {

@@ -10,7 +10,7 @@ using SysCtrl = System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.ColumnCustomSort;
+using static RalnoRa.Utils.ColumnCustomSort;
 
 
 namespace RalnoRa.UI.Utils
@@ -147,14 +147,14 @@ namespace RalnoRa.UI.Utils
                 if (e.Column.Tag != null && e.Column.Tag is CellTemplateAttribute)
                 {
                     ColumnCustomSortMode csm = ((CellTemplateAttribute)e.Column.Tag).ColumnSortMode;
-                    if(csm != ColumnCustomSortMode.Normal)
+                    if(csm != ColumnCustomSortMode.Default)
                     {
                         try
                         {
                             // Values are compared as numbers held in strings; the comparer decides
                             // whether the event is handled.
                             StringAsIntegerComparer sac = new RalnoRa.Utils.StringAsIntegerComparer(e.Value1, e.Value2);
-                            if(csm == ColumnCustomSortMode.AsIntegers)
+                            if(csm == ColumnCustomSortMode.StringToIntSort)
                             {
                                 // The result is set only for AsIntegers; other non-Normal modes
                                 // still take Handled from the comparer.

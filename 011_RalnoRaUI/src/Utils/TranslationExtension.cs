@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Markup;
 using static RalnoRa.Utils.Localization;
+using static RalnoRa.UI.Utils.Utils;
 
 namespace RalnoRa.UI.Utils
 {

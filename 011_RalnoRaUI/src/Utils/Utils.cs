@@ -8,9 +8,7 @@ using System.Windows.Threading;
 
 using DevExpress.Xpf.Docking;
 
-using RalnoRa.Core.Enums;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Attributes;
 using RalnoRa.GC.Core.ViewModel;
 
 namespace RalnoRa.UI.Utils
@@ -92,7 +90,7 @@ namespace RalnoRa.UI.Utils
              { System.Windows.Forms.DialogResult.Ignore, RalnoRa.GC.Core.ViewModel.DialogResult.Ignore },
              { System.Windows.Forms.DialogResult.No, RalnoRa.GC.Core.ViewModel.DialogResult.No },
              { System.Windows.Forms.DialogResult.None, RalnoRa.GC.Core.ViewModel.DialogResult.None },
-             { System.Windows.Forms.DialogResult.OK, RalnoRa.GC.Core.ViewModel.DialogResult.Ok },
+             { System.Windows.Forms.DialogResult.OK, RalnoRa.GC.Core.ViewModel.DialogResult.OK },
              { System.Windows.Forms.DialogResult.Retry, RalnoRa.GC.Core.ViewModel.DialogResult.Retry },
              { System.Windows.Forms.DialogResult.Yes, RalnoRa.GC.Core.ViewModel.DialogResult.Yes },
         };

@@ -2,6 +2,7 @@ using System.Windows.Markup;
 using System.Diagnostics;
 using System.Windows;
 using RalnoRa.Utils;
+using static RalnoRa.UI.Utils.Utils;
 
 namespace RalnoRa.UI.Utils
 {

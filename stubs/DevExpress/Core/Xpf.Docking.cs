@@ -134,6 +134,21 @@ namespace DevExpress.Xpf.Docking
         public Dock DockType { get; set; }
     }
 
+    /// <summary>Animates a GridLength (a column's or row's size) from From to To in pixels.</summary>
+    public class GridLengthAnimation : System.Windows.Media.Animation.AnimationTimeline
+    {
+        public GridLength From { get; set; }
+        public GridLength To { get; set; }
+        public override System.Type TargetPropertyType => typeof(GridLength);
+        protected override Freezable CreateInstanceCore() => new GridLengthAnimation();
+
+        public override object GetCurrentValue(object defaultOriginValue, object defaultDestinationValue, System.Windows.Media.Animation.AnimationClock animationClock)
+        {
+            double progress = animationClock.CurrentProgress ?? 1;
+            return new GridLength(From.Value + (To.Value - From.Value) * progress, GridUnitType.Pixel);
+        }
+    }
+
     public enum FloatingMode { Window, Desktop }
     public enum ImageLocation { Default, BeforeText, AfterText }
     public enum ClosingBehavior { Default, HideToClosedPanelsCollection, ImmediatelyRemove }

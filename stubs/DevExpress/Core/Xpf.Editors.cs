@@ -152,7 +152,7 @@ namespace DevExpress.Xpf.Editors
         public bool IsTextEditable { get => (bool)GetValue(IsTextEditableProperty); set => SetValue(IsTextEditableProperty, value); }
         public bool ShowEditorButtons { get => (bool)GetValue(ShowEditorButtonsProperty); set => SetValue(ShowEditorButtonsProperty, value); }
         public bool ShowText { get; set; }
-        public ButtonInfoCollection Buttons { get; } = new ButtonInfoCollection();
+        public ButtonInfoCollection Buttons { get; set; } = new ButtonInfoCollection();
         public event RoutedEventHandler DefaultButtonClick;
     }
 

@@ -502,6 +502,14 @@ namespace DevExpress.Xpf.Grid
         public object Row { get; set; }
     }
 
+    public class CustomColumnSortEventArgs : RoutedEventArgs
+    {
+        public GridColumn Column { get; set; }
+        public object Value1 { get; set; }
+        public object Value2 { get; set; }
+        public int Result { get; set; }
+    }
+
     public class CustomSummaryEventArgs : EventArgs
     {
         public object Item { get; set; }

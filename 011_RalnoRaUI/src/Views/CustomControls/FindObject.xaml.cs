@@ -31,7 +31,7 @@ namespace RalnoRa.UI.Views.CustomControls
             }
             else if (_list != null && _list.Count > 0)
             {
-                _columns = _list[0].GetType().GetColumns(BrowsableFlagTypes.Details);
+                _columns = _list[0].GetType().GetColumns(BrowsableFlagTypes.InDetail);
 
                 // Only columns built here are reset to their default visibility; a supplied
                 // collection is left as the caller set it.

@@ -29,11 +29,11 @@ namespace RalnoRa.UI.Views.CustomControls
             }
             else if (objType != null)
             {
-                _columns = objType.GetColumns(BrowsableFlagTypes.Details);
+                _columns = objType.GetColumns(BrowsableFlagTypes.InDetail);
             }
             else if (_list != null && _list.Count > 0)
             {
-                _columns = _list[0].GetType().GetColumns(BrowsableFlagTypes.Details);
+                _columns = _list[0].GetType().GetColumns(BrowsableFlagTypes.InDetail);
             }
         }
 
