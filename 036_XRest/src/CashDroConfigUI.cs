@@ -249,7 +249,7 @@ namespace XRest
 					else
 					{
 						// The numeric result replaces the entry text as a decimal string.
-						XDctrNumericKeyboardWT keyboard = new XDctrNumericKeyboardWT(this);
+						XDctrNumericKeyboardWT keyboard = new XDctrNumericKeyboardWT(this, "");
 						decimal value;
 						value = (decimal)keyboard.Run();
 						inputFocused.Text = value.ToString();

@@ -328,7 +328,7 @@ namespace XRest
 					}
 					else
 					{
-						XDctrNumericKeyboardWT keyboard = new XDctrNumericKeyboardWT(this);
+						XDctrNumericKeyboardWT keyboard = new XDctrNumericKeyboardWT(this, "");
 						decimal value;
 						value = (decimal)keyboard.Run();
 						inputFocused.Text = value.ToString();

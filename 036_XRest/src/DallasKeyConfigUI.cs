@@ -311,7 +311,7 @@ namespace XRest
                     }
 
                     XDctrNumericKeyboardWT keyboard = new XDctrNumericKeyboardWT(this, "", false, "");
-                    decimal returnValue = keyboard.Run();
+                    decimal returnValue = (decimal)keyboard.Run();
                     entry.Text = returnValue.ToString();
                 }
 

@@ -387,7 +387,7 @@ namespace XRest
 					if (objetoGtk.Name.ToString ().Equals ("XDctrNumbersEntry")) {
 
 						XDctrNumericKeyboardWT _numericKeyboard = new XDctrNumericKeyboardWT (this, "", false, "");
-						decimal resultadoDecimal = _numericKeyboard.Run ();
+						decimal resultadoDecimal = (decimal)_numericKeyboard.Run ();
 						objetoGtk.Text = resultadoDecimal.ToString ();
 					} else {
 						

@@ -17,6 +17,14 @@ namespace RalnoRa.Business
         {
         }
 
+        /// <summary>
+        /// Without the POS's open document (e.g. for a handheld's order): nothing is regrouped or
+        /// reloaded on screen.
+        /// </summary>
+        public CampaignManager(DbUniversal dbContext) : this(dbContext, null)
+        {
+        }
+
         public CampaignManager(DbUniversal dbContext, DocumentControllerBO documentControllerBO)
         {
             _currentDb = dbContext;

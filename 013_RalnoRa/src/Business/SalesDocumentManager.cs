@@ -388,6 +388,14 @@ namespace RalnoRa.Business
             : this(DataContext, docType, null, RalnoRa.Entities.StockFlow.none)
         {
         }
+
+        /// <summary>
+        /// A sales manager whose document type comes later from Init (type and series ids).
+        /// </summary>
+        public SalesDocumentManager(RalnoRa.Data.DbUniversal DataContext)
+            : this(DataContext, RalnoRa.Entities.EDocumentType.Sales)
+        {
+        }
         public SalesDocumentManager(RalnoRa.Data.DbUniversal DataContext, RalnoRa.Entities.EDocumentType docType, RalnoRa.Entities.DocumentNature SaleNature)
             : this(DataContext, docType, SaleNature, RalnoRa.Entities.StockFlow.none)
         {

@@ -25,7 +25,7 @@ namespace RalnoRa.Data
         public List<BoardZoneBE> GetAll()
         {
             var zones = new List<BoardZoneBE>();
-            DataTable table = _currentDb.GetDataTable("SELECT Id, Terminal, Description, InitialValue, FinalValue, ItemPrice, Employees, UseAlternativeTax, Terminals FROM BoardZones ORDER BY Id;");
+            DataTable table = _currentDb.GetDataTable("SELECT Id, Terminal, Description, InitialValue, FinalValue, ItemPrice, Employees, UseAlternativeTax, Terminals, InitialUserOnly FROM BoardZones ORDER BY Id;");
             foreach (DataRow row in table.Rows)
             {
                 zones.Add(new BoardZoneBE
@@ -38,10 +38,36 @@ namespace RalnoRa.Data
                     ItemPrice = row.GetValueOrFallback<int>("ItemPrice"),
                     AuthorizedEmployees = row.GetValueOrFallback<string>("Employees"),
                     UseAlternativeTax = row.GetValueOrFallback<int>("UseAlternativeTax") != 0,
-                    AuthorizedTerminals = row.GetValueOrFallback<string>("Terminals")
+                    AuthorizedTerminals = row.GetValueOrFallback<string>("Terminals"),
+                    InitialUserOnly = row.GetValueOrFallback<int>("InitialUserOnly") != 0
                 });
             }
             return zones;
+        }
+
+        /// <summary>
+        /// Whether another employee holds a table (InitialUser set and not userId) of the zone
+        /// whose range holds tableId; employeeId is that employee (the first one found, 0 when
+        /// none). False when no zone holds the table.
+        /// </summary>
+        public bool HasTablesInUseByAnotherEmployee(int userId, int tableId, out int employeeId)
+        {
+            employeeId = 0;
+            DataRow zone = _currentDb.GetDataRow("SELECT InitialValue, FinalValue FROM BoardZones WHERE @p_board BETWEEN InitialValue AND FinalValue ORDER BY Id LIMIT 1;",
+                _currentDb.CreateParameter("@p_board", tableId));
+            if (zone == null)
+                return false;
+
+            DataRow holder = _currentDb.GetDataRow("SELECT InitialUser FROM XConfigSaleZonesAreaObjects WHERE Id BETWEEN @p_first AND @p_last " +
+                "AND InitialUser > 0 AND InitialUser <> @p_user ORDER BY Id LIMIT 1;",
+                _currentDb.CreateParameter("@p_first", zone.GetValueOrFallback<int>("InitialValue")),
+                _currentDb.CreateParameter("@p_last", zone.GetValueOrFallback<int>("FinalValue")),
+                _currentDb.CreateParameter("@p_user", userId));
+            if (holder == null)
+                return false;
+
+            employeeId = holder.GetValueOrFallback<int>("InitialUser");
+            return true;
         }
 
         /// <summary>Whether a zone's range holds the board number.</summary>

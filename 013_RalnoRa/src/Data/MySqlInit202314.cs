@@ -81,6 +81,7 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IpiTax", 18, 6, true, null));
             AddDatabaseColumn(new DbInt("XConfigPrinters", "Redirected", true));
             AddDatabaseColumn(new DbBool("XConfigTerminals", "DirectBarcode", true, "0"));
+            AddDatabaseColumn(new DbBool("BoardZones", "InitialUserOnly", false, "0"));
 
             return ColumnCreationDictionary;
         }

@@ -16,6 +16,14 @@ namespace RalnoRa.Data
 {
     public partial class SalesDocumentProvider
     {
+        /// <summary>
+        /// The lines of the saved (closed) document with this guid (table DocumentsBodys).
+        /// </summary>
+        public List<DocumentBodyBE> GetAllDocumentBodyOf(Guid documentGuid)
+        {
+            return GetAllDocumentBodyOf(documentGuid, "DocumentsBodys");
+        }
+
         public List<DocumentBodyBE> GetAllDocumentBodyOf(Guid documentGuid, string dataTable)
         {
             try

@@ -46,15 +46,15 @@ namespace RalnoRa.Data
         public int BoardZoneInsert(BoardZoneBE boardZone)
         {
 
-            SqliteParameter[] parameters = new SqliteParameter[10];
+            SqliteParameter[] parameters = new SqliteParameter[11];
 
             // Id is not in the column list, so the database supplies it. The return value is
             // whatever ExecuteCommand gives, not the new Id.
             const string cmdTextInsert = /*sql*/@"
                 Insert into BoardZones
-                    (    Terminal, Description, InitialValue, FinalValue, ItemPrice, Employees, SyncStamp, UseAlternativeTax, Terminals )
+                    (    Terminal, Description, InitialValue, FinalValue, ItemPrice, Employees, SyncStamp, UseAlternativeTax, Terminals, InitialUserOnly )
                     values
-                    (    @p_terminal, @p_description, @p_initialValue, @p_finalValue, @p_itemPrice, @p_employees, @p_syncStamp, @p_useAlternativeTax, @p_terminals );";
+                    (    @p_terminal, @p_description, @p_initialValue, @p_finalValue, @p_itemPrice, @p_employees, @p_syncStamp, @p_useAlternativeTax, @p_terminals, @p_initialUserOnly );";
 
 
             try
@@ -71,6 +71,7 @@ namespace RalnoRa.Data
 				parameters[7] = new SqliteParameter("@p_syncStamp", DateTime.Now);
                 parameters[8] = new SqliteParameter("@p_useAlternativeTax", boardZone.UseAlternativeTax);
                 parameters[9] = new SqliteParameter("@p_terminals", boardZone.AuthorizedTerminals);
+                parameters[10] = new SqliteParameter("@p_initialUserOnly", boardZone.InitialUserOnly);
 
                 int result = ExecuteCommand(cmdTextInsert, parameters);
                 return result;
@@ -90,7 +91,7 @@ namespace RalnoRa.Data
             // with no staff or terminal list.
             const string cmdText = /*sql*/@"
                     Select         Id, Terminal, Description, InitialValue, FinalValue, ItemPrice, ifnull(Employees,'') Employees,
-                                   UseAlternativeTax, ifnull(Terminals,'') Terminals
+                                   UseAlternativeTax, ifnull(Terminals,'') Terminals, ifnull(InitialUserOnly,0) InitialUserOnly
                     From BoardZones
                     Where        id = @p_id;";
             try
@@ -140,6 +141,7 @@ namespace RalnoRa.Data
                     {
                         boardZone.AuthorizedTerminals = dr["Terminals"].ToString();	
                     }
+                    boardZone.InitialUserOnly = DbUtil.GetBoolean(dr["InitialUserOnly"]);
                     return boardZone;
                 }
                 else return null;
@@ -163,7 +165,7 @@ namespace RalnoRa.Data
             // AuthorizedTerminals are never null in the returned list.
             const string cmdText = /*sql*/@"
                     Select         Id, Terminal, Description, InitialValue, FinalValue, ItemPrice, ifnull(Employees,'') Employees,
-                                   UseAlternativeTax, ifnull(Terminals,'') Terminals
+                                   UseAlternativeTax, ifnull(Terminals,'') Terminals, ifnull(InitialUserOnly,0) InitialUserOnly
                     From BoardZones;";
             // GetDataTable runs before the try block, so an exception it raises is not logged by
             // this method's catch.
@@ -214,6 +216,7 @@ namespace RalnoRa.Data
                         {
                             boardZone.AuthorizedTerminals = dr["Terminals"].ToString();	
                         }
+                        boardZone.InitialUserOnly = DbUtil.GetBoolean(dr["InitialUserOnly"]);
                         boardZoneList.Add(boardZone); 
                     }
                     return boardZoneList;
@@ -230,7 +233,7 @@ namespace RalnoRa.Data
         public int BoardZoneUpdate(BoardZoneBE boardZone)
         {
 
-            SqliteParameter[] parameters = new SqliteParameter[10];
+            SqliteParameter[] parameters = new SqliteParameter[11];
 
             // Every column is overwritten from the object, so a partly filled BoardZoneBE clears
             // the fields it leaves empty. SyncStamp is always refreshed to now.
@@ -238,7 +241,7 @@ namespace RalnoRa.Data
                 Update BoardZones
                     Set         Terminal = @p_terminal, Description = @p_description, InitialValue = @p_initialValue, 
                     FinalValue = @p_finalValue, ItemPrice = @p_itemPrice, Employees = @p_employees, 
-                    SyncStamp = @p_syncStamp, UseAlternativeTax = @p_useAlternativeTax, Terminals = @p_terminals
+                    SyncStamp = @p_syncStamp, UseAlternativeTax = @p_useAlternativeTax, Terminals = @p_terminals, InitialUserOnly = @p_initialUserOnly
                     Where         Id = @p_id;";
 
             try
@@ -253,6 +256,7 @@ namespace RalnoRa.Data
 				parameters[7] = new SqliteParameter("@p_syncStamp", DateTime.Now);
                 parameters[8] = new SqliteParameter("@p_useAlternativeTax", boardZone.UseAlternativeTax);
                 parameters[9] = new SqliteParameter("@p_terminals", boardZone.AuthorizedTerminals);
+                parameters[10] = new SqliteParameter("@p_initialUserOnly", boardZone.InitialUserOnly);
 
                 int result = ExecuteCommand(cmdTextUpdate, parameters);
                 return result;

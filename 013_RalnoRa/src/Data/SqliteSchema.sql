@@ -227,7 +227,8 @@ CREATE TABLE IF NOT EXISTS BoardZones (
     Employees VARCHAR(255),
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     UseAlternativeTax BOOLEAN NOT NULL DEFAULT 0,
-    Terminals VARCHAR(255)
+    Terminals VARCHAR(255),
+    InitialUserOnly BOOLEAN NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS BusinessAccountBudget (

@@ -17,5 +17,12 @@ namespace RalnoRa.Entities
         public bool UseAlternativeTax { get; set; }
         public string AuthorizedEmployees { get; set; }
         public string AuthorizedTerminals { get; set; }
+
+        /// <summary>
+        /// The zone's tables belong to the first employee who opens one of them: while that
+        /// employee holds a table of the zone, others (but supervisors and managers) can't take
+        /// its tables.
+        /// </summary>
+        public bool InitialUserOnly { get; set; }
     }
 }

@@ -22,6 +22,19 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// The table's header discount (percentage) the lines carry: the DiscountValue of the last
+        /// line that is not a shipment cost (10) or type 23, as the header reading takes it; 0 when
+        /// there is none.
+        /// </summary>
+        public static decimal GetDiscountValue(this List<DocumentBodyBE> bodys)
+        {
+            if (bodys == null)
+                return 0;
+            DocumentBodyBE last = bodys.LastOrDefault(b => b != null && b.ItemType != 10 && b.ItemType != 23);
+            return last == null ? 0 : last.DiscountValue;
+        }
+
+        /// <summary>
         /// The origin lines, in their order, that still hold quantity of the destination line's
         /// item and attribute combination.
         /// </summary>

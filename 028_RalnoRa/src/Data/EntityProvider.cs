@@ -136,6 +136,17 @@ namespace RalnoRa.Data
         /// Several entities may share one VAT number, so a list is returned. It is empty when none
         /// match.
         /// </summary>
+        /// <summary>
+        /// The customer holding this card number (CustomerCardNumber), or null when no entity
+        /// holds it.
+        /// </summary>
+        public Entity GetCustomerByCardNumber(int cardNumber)
+        {
+            DataRow dr = _currentDb.GetDataRow("SELECT KeyId FROM Entities WHERE CustomerCardNumber = @p_card LIMIT 1;",
+                _currentDb.CreateParameter("@p_card", cardNumber));
+            return dr == null ? null : Get(dr["KeyId"].ToString());
+        }
+
         public List<Entity> GetByVat(string vat)
         {
             Entity customer;

@@ -282,15 +282,15 @@ namespace RalnoRa.Data
         public int BoardZoneInsert(BoardZoneBE boardZone)
         {
 
-            MySqlParameter[] parameters = new MySqlParameter[10];
+            MySqlParameter[] parameters = new MySqlParameter[11];
 
             // Id is not in the column list, so the database supplies it. The return value is
             // whatever ExecuteCommand gives, not the new Id.
             const string cmdTextInsert = /*sql*/@"
                 Insert into BoardZones
-                    (    Terminal, Description, InitialValue, FinalValue, ItemPrice, Employees, SyncStamp, UseAlternativeTax, Terminals )
+                    (    Terminal, Description, InitialValue, FinalValue, ItemPrice, Employees, SyncStamp, UseAlternativeTax, Terminals, InitialUserOnly )
                     values
-                    (    @p_terminal, @p_description, @p_initialValue, @p_finalValue, @p_itemPrice, @p_employees, @p_syncStamp, @p_useAlternativeTax, @p_terminals );";
+                    (    @p_terminal, @p_description, @p_initialValue, @p_finalValue, @p_itemPrice, @p_employees, @p_syncStamp, @p_useAlternativeTax, @p_terminals, @p_initialUserOnly );";
 
 
             try
@@ -307,6 +307,7 @@ namespace RalnoRa.Data
 				parameters[7] = new MySqlParameter("@p_syncStamp", DateTime.Now);
                 parameters[8] = new MySqlParameter("@p_useAlternativeTax", boardZone.UseAlternativeTax);
                 parameters[9] = new MySqlParameter("@p_terminals", boardZone.AuthorizedTerminals);
+                parameters[10] = new MySqlParameter("@p_initialUserOnly", boardZone.InitialUserOnly);
 
                 int result = ExecuteCommand(cmdTextInsert, parameters);
                 return result;
@@ -321,7 +322,7 @@ namespace RalnoRa.Data
         public int BoardZoneUpdate(BoardZoneBE boardZone)
         {
 
-            MySqlParameter[] parameters = new MySqlParameter[10];
+            MySqlParameter[] parameters = new MySqlParameter[11];
 
             // Every column is overwritten from the object, so a partly filled BoardZoneBE clears
             // the fields it leaves empty. SyncStamp is always refreshed to now.
@@ -329,7 +330,7 @@ namespace RalnoRa.Data
                 Update BoardZones
                     Set         Terminal = @p_terminal, Description = @p_description, InitialValue = @p_initialValue, 
                     FinalValue = @p_finalValue, ItemPrice = @p_itemPrice, Employees = @p_employees, 
-                    SyncStamp = @p_syncStamp, UseAlternativeTax = @p_useAlternativeTax, Terminals = @p_terminals
+                    SyncStamp = @p_syncStamp, UseAlternativeTax = @p_useAlternativeTax, Terminals = @p_terminals, InitialUserOnly = @p_initialUserOnly
                     Where         Id = @p_id;";
 
             try
@@ -344,6 +345,7 @@ namespace RalnoRa.Data
 				parameters[7] = new MySqlParameter("@p_syncStamp", DateTime.Now);
                 parameters[8] = new MySqlParameter("@p_useAlternativeTax", boardZone.UseAlternativeTax);
                 parameters[9] = new MySqlParameter("@p_terminals", boardZone.AuthorizedTerminals);
+                parameters[10] = new MySqlParameter("@p_initialUserOnly", boardZone.InitialUserOnly);
 
                 int result = ExecuteCommand(cmdTextUpdate, parameters);
                 return result;
@@ -385,7 +387,7 @@ namespace RalnoRa.Data
             // with no staff or terminal list.
             const string cmdText = /*sql*/@"
                     Select         Id, Terminal, Description, InitialValue, FinalValue, ItemPrice, ifnull(Employees,'') Employees,
-                                   UseAlternativeTax, ifnull(Terminals,'') Terminals
+                                   UseAlternativeTax, ifnull(Terminals,'') Terminals, ifnull(InitialUserOnly,0) InitialUserOnly
                     From BoardZones
                     Where        id = @p_id;";
             try
@@ -435,6 +437,7 @@ namespace RalnoRa.Data
                     {
                         boardZone.AuthorizedTerminals = dr["Terminals"].ToString();	
                     }
+                    boardZone.InitialUserOnly = DbUtil.GetBoolean(dr["InitialUserOnly"]);
                     return boardZone;
                 }
                 else return null;
@@ -457,7 +460,7 @@ namespace RalnoRa.Data
             // AuthorizedTerminals are never null in the returned list.
             const string cmdText = /*sql*/@"
                     Select         Id, Terminal, Description, InitialValue, FinalValue, ItemPrice, ifnull(Employees,'') Employees,
-                                   UseAlternativeTax, ifnull(Terminals,'') Terminals
+                                   UseAlternativeTax, ifnull(Terminals,'') Terminals, ifnull(InitialUserOnly,0) InitialUserOnly
                     From BoardZones;";
             // GetDataTable runs before the try block, so an exception it raises is not logged by
             // this method's catch.
@@ -508,6 +511,7 @@ namespace RalnoRa.Data
                         {
                             boardZone.AuthorizedTerminals = dr["Terminals"].ToString();	
                         }
+                        boardZone.InitialUserOnly = DbUtil.GetBoolean(dr["InitialUserOnly"]);
                         boardZoneList.Add(boardZone); 
                     }
                     return boardZoneList;

@@ -201,6 +201,24 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// The component's item by ComponentKeyId (trimmed), null when the key is unset or
+        /// unknown. Unlike Item, it does not wait for DetailItemKey to be filled.
+        /// </summary>
+        public ItemBE Component
+        {
+            get
+            {
+                string key = ComponentKeyId?.Trim();
+                if (!string.IsNullOrEmpty(key) && RalnoRa.Utils.GlobalVars.GlobalDictionaryItems != null
+                    && RalnoRa.Utils.GlobalVars.GlobalDictionaryItems.TryGetValue(key, out ItemBE item))
+                {
+                    return item;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Only fixed quantities are locked. Any other quantity type can be edited.
         /// </summary>
         public bool AllowEditQuantity

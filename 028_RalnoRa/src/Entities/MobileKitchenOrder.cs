@@ -37,6 +37,17 @@ namespace RalnoRa.Entities
         
         public decimal ApplicationVersion { get; set; }
 
+        /// <summary>
+        /// The source table when the message moves lines already sent to TableNumber; 0 for a
+        /// new order.
+        /// </summary>
+        public Int32 TransferredFromTable { get; set; }
+
+        /// <summary>
+        /// The delivery data of a delivery order, null otherwise.
+        /// </summary>
+        public DeliveryPrintBE Delivery { get; set; }
+
         public long TimeReceived { get; set; }
         public long TimeFinished { get; set; }
 
@@ -67,6 +78,17 @@ namespace RalnoRa.Entities
         /// Same 20-slot layout as the order-level Printers array.
         /// </summary>
         public Boolean[] Printers { get; set; }
+
+        /// <summary>
+        /// The document line's guid (Guid.Empty when the rows carry none).
+        /// </summary>
+        public Guid Guid { get; set; }
+
+        /// <summary>
+        /// The guid the line had when it was sent: differs from Guid for a line moved to another
+        /// table as a new line.
+        /// </summary>
+        public Guid OriginalGuid { get; set; }
 
     }
 }

@@ -37,6 +37,14 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// The saved (closed) document's header with this guid (table DocumentsHeaders), or null.
+        /// </summary>
+        public DocumentHeaderBE Get(Guid documentGuid)
+        {
+            return Get(documentGuid, "DocumentsHeaders");
+        }
+
+        /// <summary>
         /// Whether the header table holds a document with this guid.
         /// </summary>
         public bool Exists(Guid documentGuid, string dataTable)

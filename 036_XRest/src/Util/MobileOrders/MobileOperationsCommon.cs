@@ -28,7 +28,7 @@ using System.Data;
 using XRest.LR_Business;
 using RalnoRa.Data.Providers;
 using System.Runtime.InteropServices;
-using RalnoRa.Utils.Localization.LanguageExtensions;
+using RalnoRa.Entities.Constants;
 
 using XRest.LR_Business.InvoiceGeneration;
 using XRest.Util.MobileOrders;
@@ -268,7 +268,7 @@ namespace XRest.Util.MobileOrders
 
                 Logger.Debug("{Method}: tableID:{tableID}. calling FECHA_CONTA_N().", nameof(CloseAccount), action.Table);
                 if (!ItemsSelectionWT.GetInstance().FECHA_CONTA_N(properties))
-                    throw new MobileException((int)ErrorCode.OrderProcessingError, string.Empty, action.Guid);
+                    throw new MobileException((int)ErrorCode.OrderProcessingError, string.Empty, action.Guid, action.Table);
                 doc = properties.OutputBoardInvoiceDetails.InvoiceHeader;
                 // The stored external payment rows are linked to the new document only after
                 // billing has succeeded.
@@ -2471,7 +2471,7 @@ namespace XRest.Util.MobileOrders
                 return;
 
             var brDocMgmt = new RalnoRa.Business.Brazil.BRFiscalDocumentManager(dbContext);
-            ItemTransactionDocumentExtensions.AddDocumentReferencesToDetails(salesDocument, GlobalVars.GlobalDictionaryDocumentReferences);
+            salesDocument.AddDocumentReferencesToDetails(GlobalVars.GlobalDictionaryDocumentReferences);
 
             var issueResult = brDocMgmt.IssueDocument(salesDocument);
             if (!issueResult.Success)

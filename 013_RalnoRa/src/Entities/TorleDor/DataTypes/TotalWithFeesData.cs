@@ -12,5 +12,13 @@ namespace RalnoRa.Entities.TorleDor.DataTypes
         public decimal LocalFeeAmount { get; set; }
 
         public string CurrencyISO4217Code { get; set; }
+
+        /// <summary>
+        /// Both fees together (the service's and the local one), without the total.
+        /// </summary>
+        public decimal GetTotalFees()
+        {
+            return TorleDorFeeAmount + LocalFeeAmount;
+        }
     }
 }

@@ -6,7 +6,7 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 
-namespace RalnoRa
+namespace RalnoRa.PosDevices
 {
     /// <summary>
     /// Builds one kitchen order from a table's pending lines and sends it only if at least one
@@ -15,6 +15,15 @@ namespace RalnoRa
     public class KitchenDisplay
     {
         public static void SendOrders(DataTable dtOrders)
+        {
+            SendOrders(dtOrders, null);
+        }
+
+        /// <summary>
+        /// As SendOrders; a delivery order also carries its delivery data (customer, address,
+        /// platform...) for the display.
+        /// </summary>
+        public static void SendOrders(DataTable dtOrders, DeliveryPrintBE deliveryPrint)
         {
             // A null or empty table sends nothing.
             if (dtOrders == null || dtOrders.Rows.Count <= 0)
@@ -36,6 +45,7 @@ namespace RalnoRa
             mOrder.ApplicationVersion = new Decimal(2294, 0, 0, false, 3);
             mOrder.Content = new List<MobileKitchenOrderContent>();
             mOrder.Printers = new Boolean[20];
+            mOrder.Delivery = deliveryPrint;
 
             MobileKitchenOrderContent order = null;
             Int32 parentId = 0;
@@ -64,6 +74,8 @@ namespace RalnoRa
                 item.ItemDescription = dtOrders.Rows[i]["ItemDescription"].ToString();
                 item.Quantity = StringUtils.StringToDecimal(dtOrders.Rows[i]["Quantity"].ToString());
                 item.Printers = new Boolean[20];
+                item.Guid = RowGuid(dtOrders.Rows[i]);
+                item.OriginalGuid = item.Guid;
                 order = item;
 
                 // A line becomes a child of the line just before it when it shares that line's
@@ -129,5 +141,90 @@ namespace RalnoRa
                 GlobalVars.GlobalSyncService.OnCreateKitchen(mOrder);
             }
         }
-    }
+    
+        /// <summary>
+        /// Tells the kitchen displays that lines already sent moved to another table: the lines
+        /// as they are now (on the destination table, read from SaleZoneAreaObjectId), each with
+        /// the guid it had on the source table (from transferedBodies; a line moved whole keeps
+        /// its guid). Sent whatever the printers, since the displays hold the orders already.
+        /// </summary>
+        public static void SendOrdersToTransfer(DataTable dtOrders, int sourceTable, List<TransferedBody> transferedBodies)
+        {
+            MobileKitchenOrder order = BuildTransferOrder(dtOrders, sourceTable, transferedBodies);
+            if (order != null && GlobalVars.GlobalSyncService != null)
+            {
+                GlobalVars.GlobalSyncService.OnCreateKitchen(order);
+            }
+        }
+
+        /// <summary>
+        /// The transfer message SendOrdersToTransfer sends; null for no lines.
+        /// </summary>
+        public static MobileKitchenOrder BuildTransferOrder(DataTable dtOrders, int sourceTable, List<TransferedBody> transferedBodies)
+        {
+            if (dtOrders == null || dtOrders.Rows.Count <= 0)
+            {
+                return null;
+            }
+
+            DataRow first = dtOrders.Rows[0];
+            MobileKitchenOrder mOrder = new MobileKitchenOrder();
+            mOrder.OrderId = RowInt(first, "OrderNumber");
+            mOrder.TableNumber = RowInt(first, "SaleZoneAreaObjectId");
+            mOrder.TransferredFromTable = sourceTable;
+            mOrder.UserId = RowInt(first, "CreationUserId");
+            UserBE user = GlobalVars.GlobalListEmployee?.FirstOrDefault(x => x.Id == mOrder.UserId);
+            mOrder.UserName = user?.Name ?? string.Empty;
+            mOrder.TerminalId = RowInt(first, "Terminal");
+            mOrder.ApplicationVersion = new Decimal(2294, 0, 0, false, 3);
+            mOrder.Content = new List<MobileKitchenOrderContent>();
+            mOrder.Printers = new Boolean[20];
+
+            for (int i = 0; i < dtOrders.Rows.Count; i++)
+            {
+                DataRow row = dtOrders.Rows[i];
+                var item = new MobileKitchenOrderContent();
+                item.Id = i + 1;
+                item.ParentOrder = RowInt(row, "OrderNumber");
+                item.ItemKeyId = RowString(row, "ItemKeyId");
+                item.ItemDescription = RowString(row, "ItemDescription");
+                item.Quantity = StringUtils.StringToDecimal(RowString(row, "Quantity"));
+                item.Printers = new Boolean[20];
+                item.Guid = RowGuid(row);
+                TransferedBody moved = transferedBodies?.FirstOrDefault(t => t.Body != null && t.Body.Guid == item.Guid) ?? default(TransferedBody);
+                item.OriginalGuid = moved.Body != null ? moved.OriginalGuid : item.Guid;
+                for (int j = 0; j < 20; j++)
+                {
+                    if (StringUtils.StringToBool(RowString(row, "Printer" + (j + 1))))
+                    {
+                        item.Printers[j] = true;
+                        mOrder.Printers[j] = true;
+                    }
+                }
+                mOrder.Content.Add(item);
+            }
+            return mOrder;
+        }
+
+        private static string RowString(DataRow row, string column)
+        {
+            if (!row.Table.Columns.Contains(column) || row.IsNull(column))
+            {
+                return string.Empty;
+            }
+            return row[column].ToString();
+        }
+
+        private static int RowInt(DataRow row, string column)
+        {
+            int value;
+            return int.TryParse(RowString(row, column), out value) ? value : 0;
+        }
+
+        private static Guid RowGuid(DataRow row)
+        {
+            Guid value;
+            return Guid.TryParse(RowString(row, "Guid"), out value) ? value : Guid.Empty;
+        }
+}
 }
