@@ -227,7 +227,8 @@ CREATE TABLE IF NOT EXISTS BoardZones (
     Employees VARCHAR(255),
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
     UseAlternativeTax BOOLEAN NOT NULL DEFAULT 0,
-    Terminals VARCHAR(255)
+    Terminals VARCHAR(255),
+    InitialUserOnly BOOLEAN NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS BusinessAccountBudget (
@@ -1767,6 +1768,13 @@ CREATE TABLE IF NOT EXISTS DocumentsRelations (
     RelatedDocumentTypeId INT NOT NULL DEFAULT 0,
     RelatedSerieId INT NOT NULL DEFAULT 0,
     RelatedNumber INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS OrderStatus (
+    Id INT,
+    DocBodyGuid VARCHAR(50),
+    Time DATETIME,
+    Status INT DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS DokPrinters (
