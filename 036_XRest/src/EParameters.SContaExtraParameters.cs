@@ -1,6 +1,7 @@
 namespace XRest
 {
 	using RalnoRa.Entities;
+	using RalnoRa.Entities.Constants;
 
 	public class SContaExtraParameters
 	{

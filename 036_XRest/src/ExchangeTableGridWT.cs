@@ -47,7 +47,7 @@ namespace XRest
 
         DataGridList<DocumentBodyBE> dataGridList;
 
-        public ExchangeTableGridWT(List<DocumentBodyBE> list, int widthTable, int heighTable, int roundedSize)
+        public ExchangeTableGridWT(List<DocumentBodyBE> list, int widthTable, int heighTable, int roundedSize = 10)
         {
             this.roundedSize = roundedSize;
             // Each column spec is "caption,property,alignment,width"; the captions come from

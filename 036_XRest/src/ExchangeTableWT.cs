@@ -827,7 +827,7 @@ namespace XRest
 
             docCounters.SignatureHashPT = document.SignatureHashPT;
             docCounters.SignatureVersionPT = document.SignatureVersionPT;
-            GlobalVars.DocumentsCountersControl.Save(docCounters);
+            GlobalVars.DocumentsCountersControl.Save(docCounters, false);
 
             // Service is added to the bodies only for the insert and removed again after the
             // header insert. The bodies handed to printing are therefore back at their earlier
@@ -875,7 +875,7 @@ namespace XRest
                 // a group, or with an unknown group, sort last (999999). If ordering fails, the
                 // unsorted list is printed.
                 bodys = (from m in bodys
-                         join gr in itemGroups on (m.ItemGroupId ?? 0) equals gr.Id into joindata
+                         join gr in itemGroups on m.ItemGroupId equals gr.Id into joindata
                          from d in joindata.DefaultIfEmpty()
                          orderby d?.OrdersPrintingOrder ?? 999999
                          select m
@@ -1839,7 +1839,7 @@ namespace XRest
             XDctrButtonWT btnChangeCurrency = SkinUtilsUI.Button.GenerateSkinButton();
             btnChangeCurrency.Text = Language.Translate(38235).ToUpper();
             btnChangeCurrency.SetSizeRequest(ViewUtils.scale(100), ViewUtils.scaleHeight(75));
-            btnChangeCurrency.Clicked += (object a) =>
+            btnChangeCurrency.Clicked += (a) =>
             {
                 ItemsSelectionWT.GetInstance().DOCTYPE(string.Empty, parent);
             };
@@ -1877,7 +1877,7 @@ namespace XRest
             btnArrowExit.HeightRequest = ViewUtils.scaleHeight(75);
             btnArrowExit.WidthRequest = ViewUtils.scale(100);
 
-            btnArrowExit.Clicked += (object a) =>
+            btnArrowExit.Clicked += (a) =>
             {
                 // Exit discards the pending moves and reloads the table's requests.
                 Destroy();
@@ -1885,7 +1885,7 @@ namespace XRest
                 ListChanged?.Invoke(new List<DocumentBodyBE>(), totalRight);
             };
 
-            btnCloseAccount.Clicked += (object a) =>
+            btnCloseAccount.Clicked += (a) =>
             {
                 if (rightTable.CurrentList.Count > 0)
                 {
@@ -2042,7 +2042,7 @@ namespace XRest
                     Logger.Debug("{Method}: tableID:{tableID}. Calling LoadSentOrders().", "btnFConta_Clicked", firstTableId);
                     // Sent orders are reloaded from whatever the table holds after payment or
                     // cancel.
-                    DocumentControllerBO.GetInstance().LoadSentOrders(saleDocumentsProvider.GetAllTableDocuments("TmpDocumentsTables", firstTableId, includeMenuPizzaOrigin: false), databaseCloseAccount);
+                    DocumentControllerBO.GetInstance().LoadSentOrders(saleDocumentsProvider.GetAllTableDocuments("TmpDocumentsTables", firstTableId), databaseCloseAccount);
 
                     Logger.Debug("{Method}: tableID:{tableID}. Completed", "btnFConta_Clicked", firstTableId);
                 }
@@ -2054,7 +2054,7 @@ namespace XRest
                 ListChanged?.Invoke(new List<DocumentBodyBE>(), totalRight);
             };
 
-            btnTransfer.Clicked += (object a) =>
+            btnTransfer.Clicked += (a) =>
             {
                 if (rightTable.CurrentList.Count <= 0)
                 {
@@ -2134,13 +2134,13 @@ namespace XRest
                 ListChanged?.Invoke(new List<DocumentBodyBE>(), totalRight);
             };
 
-            btnArrowRevert.Clicked += (object a) =>
+            btnArrowRevert.Clicked += (a) =>
             {
                 revertOperations();
                 ListChanged?.Invoke(new List<DocumentBodyBE>(), totalRight);
             };
 
-            btnSubTotal.Clicked += (object a) =>
+            btnSubTotal.Clicked += (a) =>
             {
                 if (rightTable.CurrentList.Count > 0)
                 {
@@ -2161,7 +2161,7 @@ namespace XRest
                 }
             };
 
-            btnCustomer.Clicked += (object a) =>
+            btnCustomer.Clicked += (a) =>
             {
                 SaleZoneAreaObjectBE currentTable = SaleZoneAreaObjectBO.GetInstance().DbSelect(GlobalVars.GlobalBoardNumber);
                 if (Function.GetDocumentTypeById(DocumentTypeSelector.Select(_currentUser, currentTable)).InvoiceType == "FS")
@@ -2645,13 +2645,13 @@ namespace XRest
             btnConfirm.SetSizeRequest(ViewUtils.scale(100), ViewUtils.scaleHeight(75));
             btnConfirm.Clicked += OnButtonExchangeAllClicked;
 
-            btnLeft.Clicked += (object a) =>
+            btnLeft.Clicked += (a) =>
             {
                 leftToRightExchangeLine();
                 ListChanged?.Invoke(rightTable.CurrentList, totalRight);
             };
 
-            btnRight.Clicked += (object a) =>
+            btnRight.Clicked += (a) =>
             {
                 rightToLeftExchangeLine();
                 ListChanged?.Invoke(rightTable.CurrentList, totalRight);

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using RalnoRa.Data;
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business
@@ -134,6 +138,166 @@ namespace RalnoRa.Business
                 $"SELECT SUM(TotalAmount) FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @p_table AND {condition}",
                 Parameter("@p_table", tableNumber));
             return total == null || total == DBNull.Value ? 0 : Convert.ToDecimal(total);
+        }
+
+        /// <summary>
+        /// The last document of the table that charged its entry (a line of the entry price item
+        /// 9016), or null when the entry was not paid in a separate document.
+        /// </summary>
+        public DocumentHeaderBE GetPaidEntranceHeader(int tableNumber)
+        {
+            object id = _currentDb.ExecuteScalarCommand(
+                @"SELECT h.Id FROM DocumentsHeaders h WHERE h.SaleZoneAreaObjectId = @p_table
+                  AND EXISTS (SELECT 1 FROM DocumentsBodys b WHERE b.DocumentTypeId = h.DocumentTypeId AND b.SerieId = h.SerieId
+                              AND b.Number = h.Number AND b.ItemKeyId = @p_entry)
+                  ORDER BY h.Id DESC LIMIT 1",
+                Parameter("@p_table", tableNumber), Parameter("@p_entry", EntryPriceItemKeyId));
+            return id == null || id == DBNull.Value ? null : new DocumentHeaderBO(_currentDb).DbSelect(Convert.ToInt32(id), "DocumentsHeaders");
+        }
+
+        /// <summary>
+        /// The entry price line (item 9016) of the document.
+        /// </summary>
+        public DocumentBodyBE GetPaidEntranceBody(DocumentHeaderBE header)
+        {
+            return header == null ? null : GetAllDocumentBodyOf(header.DocumentTypeId, header.SerieId, header.Number, "DocumentsBodys")?
+                .FirstOrDefault(b => b.ItemKeyId == EntryPriceItemKeyId);
+        }
+
+        /// <summary>
+        /// The entry may be charged on the table while it has not been paid, neither in a document of
+        /// the table nor by an entry price line on it.
+        /// </summary>
+        public bool VerifyForEntrance(int tableNumber)
+        {
+            return GetPaidEntranceHeader(tableNumber) == null
+                && !GetAllTableDocuments("TmpDocumentsTables", tableNumber).Any(b => b.ItemKeyId == EntryPriceItemKeyId);
+        }
+
+        private const string EntryPriceItemKeyId = "9016";
+        private const string NonFiscalAdvanceItemKeyId = "9017";
+
+        /// <summary>
+        /// A payment taken on the table before its bill (a non-fiscal advance, item 9017): a line of
+        /// the value, of the payment type, that the bill's payment then counts (CalculateAdvanceForTableAmount)
+        /// and the table's totals leave out.
+        /// </summary>
+        public void ApplyNonFiscalAdvancedPayment(int tableNumber, decimal value, int paymentTypeId, int userId)
+        {
+            ItemBE item = GlobalVars.GlobalDictionaryItems != null && GlobalVars.GlobalDictionaryItems.ContainsKey(NonFiscalAdvanceItemKeyId)
+                ? GlobalVars.GlobalDictionaryItems[NonFiscalAdvanceItemKeyId]
+                : ItemProvider.CreateOrUpdateReservedItem(_currentDb, NonFiscalAdvanceItemKeyId, "Adiantamento", 0, new TaxProvider(_currentDb).GetDiscountTaxes());
+            DocumentBodyBE body = GetDocumentBody(tableNumber, item, 1, value, userId);
+            body.Total = value;
+            body.TotalAmount = value;
+            body.PaymentType = paymentTypeId;
+            DbInsert(body, "TmpDocumentsTables");
+        }
+
+        /// <summary>
+        /// Copies the lines of a table to another table (new lines of the destination).
+        /// </summary>
+        public void CopyToTemporaryTable(string tableName, int sourceTableNumber, int destinationTableNumber)
+        {
+            foreach (DocumentBodyBE body in GetAllTableDocuments(tableName, sourceTableNumber))
+            {
+                body.Id = 0;
+                body.Guid = Guid.NewGuid();
+                body.SaleZoneAreaObjectId = destinationTableNumber;
+                DbInsert(body, tableName);
+            }
+        }
+
+        public void DeleteFromTemporaryTable(string tableName, int tableNumber)
+        {
+            DeleteAllTableDocuments(tableName, tableNumber);
+        }
+
+        // The lines of a table as they were when its bill was started, by table (BackupTableOrders).
+        private static readonly Dictionary<int, List<DocumentBodyBE>> TableOrdersBackup = new Dictionary<int, List<DocumentBodyBE>>();
+
+        /// <summary>
+        /// Keeps the table's lines before a bill changes them, so RestoreTableOrders can put them back
+        /// if the payment is cancelled or fails.
+        /// </summary>
+        public void BackupTableOrders(int tableNumber)
+        {
+            lock (TableOrdersBackup)
+                TableOrdersBackup[tableNumber] = GetAllTableDocuments("TmpDocumentsTables", tableNumber);
+        }
+
+        /// <summary>
+        /// Puts back the lines the table had at BackupTableOrders (nothing when there is no backup).
+        /// </summary>
+        public void RestoreTableOrders(int tableNumber)
+        {
+            List<DocumentBodyBE> backup;
+            lock (TableOrdersBackup)
+                if (!TableOrdersBackup.TryGetValue(tableNumber, out backup))
+                    return;
+
+            DeleteAllTableDocuments("TmpDocumentsTables", tableNumber);
+            foreach (DocumentBodyBE body in backup)
+                DbInsert(body, "TmpDocumentsTables");
+        }
+
+        /// <summary>
+        /// Drops the table's backup once its bill is done.
+        /// </summary>
+        public void DeleteTemporaryTableOrders(int tableNumber)
+        {
+            lock (TableOrdersBackup)
+                TableOrdersBackup.Remove(tableNumber);
+        }
+
+        /// <summary>
+        /// Adds each line's service tax to its totals (for a document saved with the service in its
+        /// lines); DecreaseServiceAndTotal takes it off again.
+        /// </summary>
+        public void IncreaseServiceAndTotal(ref List<DocumentBodyBE> bodys)
+        {
+            ChangeServiceAndTotal(bodys, 1);
+        }
+
+        public void DecreaseServiceAndTotal(ref List<DocumentBodyBE> bodys)
+        {
+            ChangeServiceAndTotal(bodys, -1);
+        }
+
+        private static void ChangeServiceAndTotal(List<DocumentBodyBE> bodys, int sign)
+        {
+            if (bodys == null)
+                return;
+
+            foreach (DocumentBodyBE body in bodys)
+            {
+                body.Total += sign * body.ServiceTaxValue;
+                body.TotalAmount += sign * body.ServiceTaxValue;
+            }
+        }
+
+        /// <summary>
+        /// The lines that make up the menu (or pizza) at the sort level: those hanging under a parent.
+        /// </summary>
+        public List<DocumentBodyBE> GetDocumentBodyFromCombos(int sortLevel, string tableName)
+        {
+            return (_salesDocumentProvider.GetAllDocumentBody(tableName) ?? new List<DocumentBodyBE>())
+                .Where(b => b.SortLevel == sortLevel && b.ParentGuid != Guid.Empty).ToList();
+        }
+    }
+}
+
+namespace RalnoRa.Business
+{
+    public static class DocumentBodyListExtensions
+    {
+        /// <summary>
+        /// The header discount (percentage) the lines carry: that of the last line other than a
+        /// reference line (types 10 and 23), as the table's header is rebuilt from its lines; 0 when none.
+        /// </summary>
+        public static decimal GetDiscountValue(this System.Collections.Generic.List<Entities.DocumentBodyBE> bodys)
+        {
+            return bodys?.LastOrDefault(b => b.ItemType != 10 && b.ItemType != 23)?.DiscountValue ?? 0;
         }
     }
 }

@@ -19,5 +19,10 @@ namespace RalnoRa.Entities
 
         /// <summary>Sale-zone object (table) the line belongs to.</summary>
         public int TableId { get; set; }
+
+        public MenuAuxiliaryData Clone()
+        {
+            return (MenuAuxiliaryData)MemberwiseClone();
+        }
     }
 }

@@ -1011,6 +1011,30 @@ namespace RalnoRa.Entities
 		}
 
 		/// <summary>
+		/// As Clone(generateNewGuid); with cloneChildrenMenu the menu lines (ChildrenMenu and
+		/// ChildList) are cloned too and hang under the copy.
+		/// </summary>
+		public DocumentBodyBE Clone(bool generateNewGuid, bool cloneChildrenMenu)
+		{
+			DocumentBodyBE newClass = Clone(generateNewGuid);
+			if (!cloneChildrenMenu)
+				return newClass;
+
+			foreach (DocumentBodyBE child in ChildrenMenu ?? new List<DocumentBodyBE>())
+			{
+				DocumentBodyBE childClone = child.Clone(generateNewGuid, true);
+				childClone.Parent = newClass;
+				childClone.ParentGuid = newClass.Guid;
+				newClass.ChildrenMenu.Add(childClone);
+			}
+
+			foreach (DocumentBodyBE child in ChildList ?? new List<DocumentBodyBE>())
+				newClass.ChildList.Add(child.Clone(generateNewGuid, true));
+
+			return newClass;
+		}
+
+		/// <summary>
 		/// Clones each menu sub-item one level deep; each copy starts with empty child lists of its
 		/// own. Throws if ChildrenMenu was set to null.
 		/// </summary>

@@ -787,7 +787,9 @@ namespace RalnoRa.Utils
 		CanMakePartialPayments = PartialPayments,
 		OrdersPartialpay = PartialPayments,
 		CashManagement = OpenDrawer,
-		CashOut = OpenDrawer
+		CashOut = OpenDrawer,
+		Payment = CloseAccount,
+		Cancel = RegisterCancel
     }
 
 	[TypeConverter(typeof(EnumTypeConverter))]

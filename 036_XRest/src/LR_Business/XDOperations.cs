@@ -8,6 +8,7 @@ namespace XRest.LR_Business
     using RalnoRa.Framework;
     using RalnoRa.Business;
     using RalnoRa.Entities;
+    using RalnoRa.Entities.Constants;
     using RalnoRa.Utils;
     using RalnoRa.Data.Providers;
     using global::XRest.LR_Business.InvoiceGeneration;

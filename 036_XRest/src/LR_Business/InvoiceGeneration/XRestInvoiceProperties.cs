@@ -7,6 +7,7 @@ using RalnoRa.License;
 using RalnoRa.Utils;
 using XRest.LR_Business;
 using static RalnoRa.Utils.Constant;
+using RalnoRa.Entities.Constants;
 
 namespace XRest.LR_Business.InvoiceGeneration
 {
