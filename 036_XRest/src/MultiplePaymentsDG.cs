@@ -362,7 +362,7 @@ namespace XRest
             foreach (var item in listTmp)
             {
                 decimal value = 0.0m;
-                if (item != null && item.ItemType == (int)ResDefinitions.ItemType.Menu && item.ChildrenMenu != null && item.ChildrenMenu.Count > 0)
+                if (item != null && item.ItemType == (int)ItemType.Menu && item.ChildrenMenu != null && item.ChildrenMenu.Count > 0)
                     value = item.Total + item.ChildrenMenu.Sum(c => c.Total);
                 else value = item.Total;
                 item.RetailPrice = value;
@@ -435,7 +435,7 @@ namespace XRest
         decimal CalculateTotalValue(DocumentBodyBE item)
         {
             decimal totalValue = item.Total;
-            if (item != null && item.ItemType == (int)ResDefinitions.ItemType.Menu && item.ChildrenMenu != null && item.ChildrenMenu.Count > 0)
+            if (item != null && item.ItemType == (int)ItemType.Menu && item.ChildrenMenu != null && item.ChildrenMenu.Count > 0)
             {
                 totalValue += item.ChildrenMenu.Sum(o => o.Total);
             }
@@ -562,7 +562,7 @@ namespace XRest
                 return;
             }
 
-            if (SolroMex.ClientCountryCode == (int)ResDefinitions.CountriesCode.BRAZIL)
+            if (SolroMex.ClientCountryCode == (int)ClientLicenesCountry.Brazil)
             {
                 bool serviceActive = dicListItems.Values.First().FlagService;
                 bool flagServices = dicListItems.Any(x => x.Value.FlagService != serviceActive);
@@ -633,9 +633,9 @@ namespace XRest
         {
             // Service-tax through gross-gaming item types and minimum-consumption lines are left
             // out, so the averaged discount never lands on charges that are not sales.
-            var items = documentBodys.Where(b => !(b != null && ((b.ItemType >= (int)ResDefinitions.ItemType.ServiceTax &&
-                b.ItemType <= (int)ResDefinitions.ItemType.GrossGaming)
-                || b.ItemType == (int)ResDefinitions.ItemType.Minconsumo))).ToList();
+            var items = documentBodys.Where(b => !(b != null && ((b.ItemType >= (int)ItemType.ServiceTax &&
+                b.ItemType <= (int)ItemType.GrossGaming)
+                || b.ItemType == (int)ItemType.Minconsumo))).ToList();
             decimal totalAmount = items.Sum(x => x.TotalAmount);
             decimal totalValue = items.Sum(x => x.Total);
             // Returning on a zero gross total keeps the division below from throwing when only
@@ -695,7 +695,7 @@ namespace XRest
 
                 foreach (var item in PaymaniesStructList)
                 {
-                    if (SolroMex.ClientCountryCode == (int)ResDefinitions.CountriesCode.BRAZIL)
+                    if (SolroMex.ClientCountryCode == (int)ClientLicenesCountry.Brazil)
                     {
                         var board = GlobalVars.GlobalListBoardsBD.SingleOrDefault(o => o.Id == item.BoardNumber);
                         if (board != null)
@@ -734,7 +734,7 @@ namespace XRest
                     MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(57));
                     return;
                 }
-                if (SolroMex.ClientCountryCode == (int)ResDefinitions.CountriesCode.BRAZIL)
+                if (SolroMex.ClientCountryCode == (int)ClientLicenesCountry.Brazil)
                 {
                     var firstPaymany = dicListItems.Values.First();
                     bool serviceActive = firstPaymany.FlagService;
@@ -883,7 +883,7 @@ namespace XRest
 
                     string resultMessage = "";
                     documentTypeBE = Function.GetDocumentTypeById(documentTypeId);
-                    if (SolroMex.ClientCountryCode == (int)ResDefinitions.CountriesCode.PORTUGAL)
+                    if (SolroMex.ClientCountryCode == (int)ClientLicenesCountry.Portugal)
                     {
                         if (documentTypeBE.KeyId == "VB" || documentTypeBE.KeyId == "VD")
                         {
@@ -927,14 +927,14 @@ namespace XRest
                                 }
 
                                 if (RalnoRa.Business.EntityValidator.CustomerMeetsFullFiscalDataRequirements(GlobalVars.GlobalCustomer) == false
-                                && SolroMex.ClientCountryCode != (int)ResDefinitions.CountriesCode.BRAZIL)
+                                && SolroMex.ClientCountryCode != (int)ClientLicenesCountry.Brazil)
                                 {
                                     return;
                                 }
                             }
                             else
                             {
-                                if (SolroMex.ClientCountryCode != (int)ResDefinitions.CountriesCode.BRAZIL)
+                                if (SolroMex.ClientCountryCode != (int)ClientLicenesCountry.Brazil)
                                 {
                                     var customer = GlobalVars.GlobalCustomer;
 
@@ -1278,7 +1278,7 @@ namespace XRest
                     {
                         GlobalVars.DueDateInvoice = dateCopy;
 
-                        if (SolroMex.ClientCountryCode == (int)ResDefinitions.CountriesCode.BRAZIL)
+                        if (SolroMex.ClientCountryCode == (int)ClientLicenesCountry.Brazil)
                         {
                             var board = GlobalVars.GlobalListBoardsBD.SingleOrDefault(o => o.Id == t.BoardNumber);
                             if (board != null)

@@ -195,17 +195,28 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// Copies the lines of a table to another table (new lines of the destination).
+        /// Copies the lines of a table to another table (the tables paid together in one bill): the
+        /// copies keep the lines' Guids, so that once the bill is saved PaymanyBodyTablesKick takes
+        /// the paid lines off their own tables.
         /// </summary>
         public void CopyToTemporaryTable(string tableName, int sourceTableNumber, int destinationTableNumber)
         {
             foreach (DocumentBodyBE body in GetAllTableDocuments(tableName, sourceTableNumber))
             {
                 body.Id = 0;
-                body.Guid = Guid.NewGuid();
                 body.SaleZoneAreaObjectId = destinationTableNumber;
                 DbInsert(body, tableName);
             }
+        }
+
+        /// <summary>
+        /// Takes off the open tables the lines that the saved document paid (those with its lines'
+        /// Guids), after several tables were paid in one bill.
+        /// </summary>
+        public void PaymanyBodyTablesKick(Guid documentGuid)
+        {
+            _currentDb.ExecuteCommand("DELETE FROM TmpDocumentsTables WHERE Guid IN (SELECT Guid FROM DocumentsBodys WHERE DocumentGuid = @p_guid)",
+                Parameter("@p_guid", documentGuid.ToString()));
         }
 
         public void DeleteFromTemporaryTable(string tableName, int tableNumber)

@@ -11,7 +11,7 @@ namespace RalnoRa.Entities
         /// </summary>
         public InvoicePaymentDetailsBE(int invoiceNumber, int serieId, int documentTypeId, int currencyId,
             decimal currencyRate, int paymentTypeId, decimal total, string paymentMechanism, bool isChange,
-            bool isCheckingAccount, decimal tipValue)
+            bool isCheckingAccount, decimal tipValue = 0)
             : this(invoiceNumber, serieId, documentTypeId, currencyId, currencyRate, paymentTypeId, total, paymentMechanism, isChange, tipValue)
         {
             IsCheckingAccount = isCheckingAccount;

@@ -23,6 +23,26 @@ namespace RalnoRa.Utils
 		Angola=244,
 		Italia = 39,
 		France = 33,
-		CaboVerde = 238
+		CaboVerde = 238,
+		Luxemburgo = 352,
+		WestTimor = 670,
+		DominicanReplublic = 1809,
+		Brazil = Brasil,
+		BR = Brasil,
+		Spain = Espanha,
+		ES = Espanha,
+		UnitedKingdom = ReinoUnido,
+		GB = ReinoUnido,
+		Italy = Italia,
+		IT = Italia,
+		PT = Portugal,
+		tz351 = Portugal,
+		AngolaNew = Angola,
+		AO = Angola,
+		tz244 = Angola,
+		Mozambique = Mocambique,
+		MozambiqueNew = Mocambique,
+		MZ = Mocambique,
+		tz258 = Mocambique
     }
 }

@@ -392,7 +392,10 @@ namespace RalnoRa.Utils
 		PRODUTO = Normal,
 		MENU = Menu,
 		Complements = Complement,
-		Companion = 107
+		Companion = 107,
+		ServiceTax = 108,
+		GrossGaming = 109,
+		Minconsumo = 110
     }
 
 	public enum ItemVisibility
