@@ -297,18 +297,3 @@ namespace RalnoRa.Business
         }
     }
 }
-
-namespace RalnoRa.Business
-{
-    public static class DocumentBodyListExtensions
-    {
-        /// <summary>
-        /// The header discount (percentage) the lines carry: that of the last line other than a
-        /// reference line (types 10 and 23), as the table's header is rebuilt from its lines; 0 when none.
-        /// </summary>
-        public static decimal GetDiscountValue(this System.Collections.Generic.List<Entities.DocumentBodyBE> bodys)
-        {
-            return bodys?.LastOrDefault(b => b.ItemType != 10 && b.ItemType != 23)?.DiscountValue ?? 0;
-        }
-    }
-}
