@@ -26,14 +26,12 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.License;
 using RalnoRa.Plugins;
-using RalnoRa.Reports;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
 using System.Data.Common;
 using RalnoRa.GC.Printing.Utils;
 using static RalnoRa.Utils.Localization;
 using System.Globalization;
-using RalnoRa.Utils.DocAttributeInfo;
 using Layout = RalnoRa.Utils.Printing.Layout;
 using Region = evrilix.ListLabel25.Dom.Region;
 
@@ -191,9 +189,9 @@ namespace RalnoRa.GC.Printing
 
 		public static bool Print<T>(T printingObject, Layout layout, PrintingSetting settings, List<ReportPrintParameter> injectableData)
 		{
-			if (layout.LayoutType != LayoutFormatData.LayoutTypes.LL) throw new Exception("Invalid LayoutType");
+			if (layout.LayoutType != LayoutTypes.ListAndLabel) throw new Exception("Invalid LayoutType");
 
-			if (layout.ContentType == LayoutProjectType.DevExpress) return PrintDok(printingObject, layout, settings, injectableData);
+			if (layout.ContentType == LayoutProjectType.Document) return PrintDok(printingObject, layout, settings, injectableData);
 			else return PrintLL(printingObject, layout, settings, injectableData);
 		}
 
@@ -226,7 +224,7 @@ namespace RalnoRa.GC.Printing
 
 						break;
 
-					case PrintingMode.PrintOut:
+					case PrintingMode.Print:
 					default:
 						try
 						{
@@ -282,7 +280,7 @@ namespace RalnoRa.GC.Printing
 
 				LL.DataMember = rootMember;
 
-				LL.AutoDestination = settings.PrintMode;
+				LL.AutoDestination = (LlPrintMode)settings.PrintMode;
 
 				ItemTransactionDocument transactionDocument = printingObject as ItemTransactionDocument;
 
@@ -296,7 +294,7 @@ namespace RalnoRa.GC.Printing
 
 					if (!settings.AllowExport) LL.Core.LlViewerProhibitAction((int)LlViewerAction.ExportDialog);
 
-					bool printable = transactionDocument != null && (transactionDocument.IsCertified && transactionDocument.IsNew || transactionDocument.SeriesEntity.SourceBilling == (int)SourceBilling.Consultation);
+					bool printable = transactionDocument != null && (transactionDocument.IsCertified && transactionDocument.IsNew || transactionDocument.SeriesEntity.SourceBilling == (int)SourceBilling.Z);
 
 					if (!settings.AllowPrint || printable)
 					{
@@ -377,7 +375,7 @@ namespace RalnoRa.GC.Printing
 						{
 							settings.IssueNumber = settings.ChekedInstancesList[i];
 							InjectNumberOfIssues(ref LL, layoutDataType, settings);
-							LL.Print(layout.ContentType, layout.Content, printerSettingsContent);
+							LL.Print((LlProject)layout.ContentType, layout.Content, printerSettingsContent);
 
 							System.Threading.Thread.Sleep(1500);
 						}
@@ -391,14 +389,14 @@ namespace RalnoRa.GC.Printing
 						{
 							settings.IssueNumber = i + 1;
 							InjectNumberOfIssues(ref LL, layoutDataType, settings);
-							LL.Print(layout.ContentType, layout.Content, printerSettingsContent);
+							LL.Print((LlProject)layout.ContentType, layout.Content, printerSettingsContent);
 						}
 					}
 				}
 				else
 				{
 					InjectNumberOfIssues(ref LL, layoutDataType, settings);
-					LL.Print(layout.ContentType, layout.Content, printerSettingsContent);
+					LL.Print((LlProject)layout.ContentType, layout.Content, printerSettingsContent);
 				}
 			}
 			catch (LL_User_Aborted_Exception)
@@ -514,7 +512,7 @@ namespace RalnoRa.GC.Printing
 
 		public static bool Design(Layout layout, List<ReportPrintParameter> injectableData, object ExampleData = null)
 		{
-			if (layout.LayoutType != LayoutFormatData.LayoutTypes.LL) throw new Exception(Language.Translate(42876));
+			if (layout.LayoutType != LayoutTypes.ListAndLabel) throw new Exception(Language.Translate(42876));
 
 			_wasSaved = false;
 			_fileName = "";
@@ -590,16 +588,16 @@ namespace RalnoRa.GC.Printing
 						if (layout.Internal && !layout.LoadedFromDb)
 						{
 							LL.AutoProjectFile = layout.ResourceFilePath;
-							LL.Design(layout.ContentType);
+							LL.Design((LlProject)layout.ContentType);
 						}
 						else
 						{
-							LL.Design(layout.ContentType, layout.Content, layout.PrinterSetting.Content);
+							LL.Design((LlProject)layout.ContentType, layout.Content, layout.PrinterSetting.Content);
 						}
 					}
 					else
 					{
-						LL.Design(layout.ContentType, layout.Content, layout.PrinterSetting.Content);
+						LL.Design((LlProject)layout.ContentType, layout.Content, layout.PrinterSetting.Content);
 					}
 				}
 				else
@@ -609,7 +607,7 @@ namespace RalnoRa.GC.Printing
 					//whill return an exception if license lockes subreports
 					try
 					{
-						LL.Design(layout.ContentType, layout.Content, layout.PrinterSetting.Content);
+						LL.Design((LlProject)layout.ContentType, layout.Content, layout.PrinterSetting.Content);
 					}
 					catch (Exception ex)
 					{
@@ -656,7 +654,7 @@ namespace RalnoRa.GC.Printing
 						try
 						{
 							//Make Pagethumnails; 
-							LL.Core.LlCreateSketch(layout.ContentType, _localProjectFileName.Replace("<hash>", layout.HashCode));
+							LL.Core.LlCreateSketch((LlProject)layout.ContentType, _localProjectFileName.Replace("<hash>", layout.HashCode));
 							using (Image thumbnailImage = Image.FromFile(_localThumbnailFileName.Replace("<hash>", layout.HashCode)))
 							{
 								MemoryStream ms = new MemoryStream();
@@ -704,9 +702,9 @@ namespace RalnoRa.GC.Printing
 
 		public static bool Export<T>(T exportObject, Layout layout, PrintingSetting settings, List<ReportPrintParameter> injectableData)
 		{
-			if (layout.LayoutType != LayoutFormatData.LayoutTypes.LL) throw new Exception(Language.Translate(42876));
+			if (layout.LayoutType != LayoutTypes.ListAndLabel) throw new Exception(Language.Translate(42876));
 
-			if (layout != null && layout.ContentType == LayoutProjectType.DevExpress)
+			if (layout != null && layout.ContentType == LayoutProjectType.Document)
 			{
 				var printer = new CupponPrinter(exportObject);
 				printer.Add(injectableData);
@@ -739,7 +737,7 @@ namespace RalnoRa.GC.Printing
 
 				LL.DataMember = rootMember;
 
-				LL.AutoDestination = settings.PrintMode;
+				LL.AutoDestination = (LlPrintMode)settings.PrintMode;
 
 				if (settings.PrintMode == PrintingMode.Preview) LL.AutoShowPrintOptions = false;
 
@@ -750,12 +748,12 @@ namespace RalnoRa.GC.Printing
 				LlExportTarget exportTarget = LlExportTarget.Pdf;
 				string fileExtencion = ".pdf";
 
-				if (settings.ExportFormat == ExportFormats.Html)
+				if (settings.ExportFormat == ExportFormats.HTML)
 				{
 					exportTarget = LlExportTarget.Html;
 					fileExtencion = ".htm";
 				}
-				else if (settings.ExportFormat == ExportFormats.Rtf)
+				else if (settings.ExportFormat == ExportFormats.RTF)
 				{
 					exportTarget = LlExportTarget.Rtf;
 					fileExtencion = ".rtf";
@@ -821,7 +819,7 @@ namespace RalnoRa.GC.Printing
 
 				ExportConfiguration expConfig = new ExportConfiguration(exportTarget, fileName, layout.Content, layout.PrinterSetting.Content);
 				expConfig.ShowResult = false;
-				expConfig.ProjectType = layout.ContentType;
+				expConfig.ProjectType = (LlProject)layout.ContentType;
 				LL.Core.LlXSetParameter(LlExtensionType.Export, "PDF", "PDF.Title", "XD Software PDF");
 				LL.Export(expConfig);
 
@@ -990,11 +988,11 @@ namespace RalnoRa.GC.Printing
 
 			if (document != null)
 			{
-				if (signatureConfig.PDFSigningOption == PDFSigningOption.SignAll)
+				if (signatureConfig.PDFSigningOption == PDFSigningOption.All)
 				{
 					mag.Sign(Path.GetFullPath(expConfig.Path));
 				}
-				else if (signatureConfig.PDFSigningOption == PDFSigningOption.SignFiscalDocuments)
+				else if (signatureConfig.PDFSigningOption == PDFSigningOption.FiscalOnly)
 				{
 					if (document.TypeEntity.IsFiscalSaleDocument(true))
 					{
@@ -1294,7 +1292,7 @@ namespace RalnoRa.GC.Printing
 							}
 
 
-							if (FlagSettingsManager.HasFlag(AdvancedFlags.ConfirmationOrderPrintCumulativeValues))
+							if (FlagSettingsManager.HasFlag(AdvancedFlags.GroupSalesOnPrint))
 							{
 								saleDoc.Details = saleDoc.Details.GroupForPrinting();
 							}
@@ -1402,12 +1400,12 @@ namespace RalnoRa.GC.Printing
 			}
 
 			//Handle the list of deductions
-			if (saleDoc.DocumentReferences.Exists(x => x.DestinationDocumentGuid == saleDoc.Guid && x.RelationType == DocumentRelationType.Advances_Adiantamentos)
-				&& !saleDoc.DocumentReferences.Exists(x => x.DestinationDocumentGuid == saleDoc.Guid && x.RelationType == DocumentRelationType.AdvancesRegularization))
+			if (saleDoc.DocumentReferences.Exists(x => x.DestinationDocumentGuid == saleDoc.Guid && x.RelationType == DocumentRelationType.Advancement)
+				&& !saleDoc.DocumentReferences.Exists(x => x.DestinationDocumentGuid == saleDoc.Guid && x.RelationType == DocumentRelationType.AdvancementUsed))
 			{
 				Clone();
 
-				List<SalesDocumentDetail> details = saleDoc.Details.Where(x => x.Item.ItemType == (int)DocType.WithheldTax).ToList();
+				List<SalesDocumentDetail> details = saleDoc.Details.Where(x => x.Item.ItemType == (int)ItemType.Advance).ToList();
 				for (int i = 0; i < details.Count; i++)
 				{
 					saleDoc.Details.Remove(details[i]);
@@ -1425,10 +1423,10 @@ namespace RalnoRa.GC.Printing
 				}
 			}
 
-			if (saleDoc.Details.Any(x => (x.Item.ItemType == (int)DocType.DeductFromLis || x.Item.ItemType == (int)DocType.AddToLis) && x.TotalAmount<0))
+			if (saleDoc.Details.Any(x => (x.Item.ItemType == (int)ItemType.EcoTax || x.Item.ItemType == (int)ItemType.ReturnablePackage) && x.TotalAmount<0))
 			{
 				Clone();
-				List<SalesDocumentDetail> details = saleDoc.Details.Where(x => (x.Item.ItemType == (int)DocType.DeductFromLis || x.Item.ItemType == (int)DocType.AddToLis) && x.TotalAmount<0).ToList();
+				List<SalesDocumentDetail> details = saleDoc.Details.Where(x => (x.Item.ItemType == (int)ItemType.EcoTax || x.Item.ItemType == (int)ItemType.ReturnablePackage) && x.TotalAmount<0).ToList();
 				for (int i = 0; i < details.Count; i++)
 				{
 					saleDoc.Details.Remove(details[i]);
@@ -1445,10 +1443,10 @@ namespace RalnoRa.GC.Printing
 				}
 			}
 			
-			if (saleDoc.Details.Any(x => x.Item.ItemType == (int)DocType.AddToLis && x.TotalAmount>0))
+			if (saleDoc.Details.Any(x => x.Item.ItemType == (int)ItemType.ReturnablePackage && x.TotalAmount>0))
 			{
 				Clone();
-				List<SalesDocumentDetail> details = saleDoc.Details.Where(x => (x.Item.ItemType == (int)DocType.DeductFromLis || x.Item.ItemType == (int)DocType.AddToLis) && x.TotalAmount>0).ToList();
+				List<SalesDocumentDetail> details = saleDoc.Details.Where(x => (x.Item.ItemType == (int)ItemType.EcoTax || x.Item.ItemType == (int)ItemType.ReturnablePackage) && x.TotalAmount>0).ToList();
 				for (int i = 0; i < details.Count; i++)
 				{
 					saleDoc.Details.Remove(details[i]);
@@ -1477,7 +1475,7 @@ namespace RalnoRa.GC.Printing
 					NetAmount = Math.Abs(c.TotalNetAmount),
 					TaxAmount = Math.Abs(c.TotalTaxAmount)
 				}))
-				.Where(c => c.Item1 == (int)DocType.OperationsCashExcess)
+				.Where(c => c.Item1 == (int)ItemType.CashIn)
 				.Select(c => c.Item2));
 
 				saleDoc.InvoiceDeductions.AddRange(details.Select(c => (c.Item.ItemType, new InvoiceDeduction()
@@ -1487,7 +1485,7 @@ namespace RalnoRa.GC.Printing
 						NetAmount = Math.Abs(c.TotalNetAmount),
 						TaxAmount = Math.Abs(c.TotalTaxAmount)
 					}))
-					.Where(c => c.Item1 == (int)DocType.OperationsCashShortage)
+					.Where(c => c.Item1 == (int)ItemType.CashOut)
 					.Select(c => c.Item2));
 				
 				details.ForEach(c => saleDoc.Details.Remove(c));
@@ -1500,7 +1498,7 @@ namespace RalnoRa.GC.Printing
 		private static void AppendFuelTaxDescriptors(SalesDocument saleDoc, Func<SalesDocumentDetail, bool> isValidFuelTaxDetail)
 		{
 			//Handle the list of fuel taxes
-			if (SolroMex.IsModuleActive(LicenseModules.GestaoCombustiveis) && saleDoc.Details.Any(x => x.Item.IsInformativeEcoTax()))
+			if (SolroMex.IsModuleActive(LicenseModules.FuelTaxDescription) && saleDoc.Details.Any(x => x.Item.IsInformativeEcoTax()))
 			{
 				var fuelTaxDetails = saleDoc.Details.Where(isValidFuelTaxDetail).ToList();
 
@@ -1577,7 +1575,7 @@ namespace RalnoRa.GC.Printing
 						AppendFuelTaxDescriptors(saleDoc, s => s.Item.IsInformativeEcoTax());
 					}
 					
-					if (FlagSettingsManager.HasFlag(AdvancedFlags.ConfirmationOrderPrintCumulativeValues))
+					if (FlagSettingsManager.HasFlag(AdvancedFlags.GroupSalesOnPrint))
 					{
 						saleDoc.Details = saleDoc.Details.GroupForPrinting();
 					}
@@ -1806,7 +1804,7 @@ namespace RalnoRa.GC.Printing
 				{
 					SetWatermarkText(DRAFT_TEXT);
 				}
-				else if(receiptDocument.SeriesEntity.SourceBilling == (int)SourceBilling.Consultation)
+				else if(receiptDocument.SeriesEntity.SourceBilling == (int)SourceBilling.Z)
 				{
 					SetWatermarkText(CONSULTATION_TEXT);
 				}
@@ -1857,7 +1855,7 @@ namespace RalnoRa.GC.Printing
 					{
 						SetWatermarkText(DRAFT_TEXT);
 					}
-					else if (saleDoc.SeriesEntity.SourceBilling == (int)SourceBilling.Consultation)
+					else if (saleDoc.SeriesEntity.SourceBilling == (int)SourceBilling.Z)
 					{
 						SetWatermarkText(CONSULTATION_TEXT);
 					}
@@ -1869,7 +1867,7 @@ namespace RalnoRa.GC.Printing
 						if (SolroMex.ClientCountryCode == 244) fiscalData = saleDoc.SignatureStampPT + "-Processado por programa validado N." + RalnoRa.Utils.Constant.SoftwareCertificateNumber + "/AGT/2019 | XD Software";
 						else
 						{
-							if (SolroMex.XDProgram == XDProg.XDgestaoComercial) fiscalData = saleDoc.SignatureStampPT + "-Processado por programa certificado XD Gestão Comercial N." + saleDoc.SeriesEntity.CertificationNumber.ToString() + "/AT";
+							if (SolroMex.XDProgram == XDProg.Gestao) fiscalData = saleDoc.SignatureStampPT + "-Processado por programa certificado XD Gestão Comercial N." + saleDoc.SeriesEntity.CertificationNumber.ToString() + "/AT";
 							else fiscalData = saleDoc.SignatureStampPT + "-Processado por programa certificado N." + saleDoc.SeriesEntity.CertificationNumber.ToString() + "/AT";
 						}
 					}
@@ -1879,7 +1877,7 @@ namespace RalnoRa.GC.Printing
 						if (SolroMex.ClientCountryCode == 244) fiscalData = saleDoc.SignatureStampPT + "-Processado por programa validado N." + RalnoRa.Utils.Constant.SoftwareCertificateNumber + "/AGT/2019 | XD Software";
 						else
 						{
-							if (SolroMex.XDProgram == XDProg.XDgestaoComercial) fiscalData = saleDoc.SignatureStampPT + "-Processado por programa certificado XD Gestão Comercial N." + saleDoc.SeriesEntity.CertificationNumber.ToString() + "/AT";
+							if (SolroMex.XDProgram == XDProg.Gestao) fiscalData = saleDoc.SignatureStampPT + "-Processado por programa certificado XD Gestão Comercial N." + saleDoc.SeriesEntity.CertificationNumber.ToString() + "/AT";
 							else fiscalData = saleDoc.SignatureStampPT + "-Processado por programa certificado N." + saleDoc.SeriesEntity.CertificationNumber.ToString() + "/AT";
 						}
 					}
@@ -1974,7 +1972,7 @@ namespace RalnoRa.GC.Printing
 					if (SolroMex.ClientCountryCode == 244) LL.Variables.Add("PurchaseDocument.FiscalData", Language.Translate(42879) + Constant.SoftwareCertificateNumber + "/AGT/2019 | XD Software");
 					else
 					{
-						if (SolroMex.XDProgram == XDProg.XDgestaoComercial) LL.Variables.Add("PurchaseDocument.FiscalData", Language.Translate(42881) + purchaseDoc.SeriesEntity.CertificationNumber.ToString() + "/AT");
+						if (SolroMex.XDProgram == XDProg.Gestao) LL.Variables.Add("PurchaseDocument.FiscalData", Language.Translate(42881) + purchaseDoc.SeriesEntity.CertificationNumber.ToString() + "/AT");
 						else LL.Variables.Add("PurchaseDocument.FiscalData", Language.Translate(42880) + purchaseDoc.SeriesEntity.CertificationNumber.ToString() + "/AT");
 					}
 				}
@@ -2392,7 +2390,7 @@ namespace RalnoRa.GC.Printing
 			clearString.EvaluateFunction += clearString_EvaluateFunction;
 			DesignerFunctions.Add(clearString);
 
-			if (SolroMex.IsModuleActive(LicenseModules.Referencias_Multibanco))
+			if (SolroMex.IsModuleActive(LicenseModules.MBReferenceService))
 			{
 				generateMBReference = new DesignerFunction();
 				generateMBReference.FunctionName = "GenerateMBReference";

@@ -1,4 +1,5 @@
-using evrilix.ListLabel25.Dom;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils.Printing;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
@@ -77,7 +78,59 @@ namespace RalnoRa.GC.Printing.Utils
 			return content;
 		
 		}
+	
+		/// <summary>
+		/// The report's parameters as values a layout reads (Parameters.Caption, the caption without
+		/// colons): dates as DateTime, an empty value as null; a value that does not convert is left out.
+		/// </summary>
+		public static List<ReportPrintParameter> GetReportParameters(this ReportBase report)
+		{
+			List<ReportPrintParameter> reportParameters = new List<ReportPrintParameter>();
+
+			foreach (ReportParameterGroup group in report.ParameterGroups)
+			{
+				foreach (ReportParameter parameter in group.Parameters)
+				{
+					try
+					{
+						Type parameterType = (parameter.ParameterType == typeof(RalnoRa.Framework.Date)) ? typeof(DateTime) : parameter.ParameterType;
+						if (String.IsNullOrEmpty(parameter.ParamValue))
+						{
+							reportParameters.Add(new ReportPrintParameter(parameter.Caption.Replace(":", ""), null));
+						}
+						else
+						{
+							reportParameters.Add(new ReportPrintParameter(parameter.Caption.Replace(":", ""), Convert.ChangeType(parameter.ParamValue, parameterType)));
+						}
+					}
+					catch
+					{
+						continue;
+					}
+				}
+			}
+
+			return reportParameters;
+		}
+
+		/// <summary>Replaces the stream's content with the file's.</summary>
+		public static void FromFile(this Stream stream, string fileName)
+		{
+			byte[] content = File.ReadAllBytes(fileName);
+			stream.SetLength(0);
+			stream.Write(content, 0, content.Length);
+			stream.Position = 0;
+		}
+
+		/// <summary>Writes the whole stream to the file.</summary>
+		public static void ToFile(this Stream stream, string fileName)
+		{
+			stream.Position = 0;
+			using (FileStream file = File.Create(fileName))
+			{
+				stream.CopyTo(file);
+			}
+			stream.Position = 0;
+		}
 	}
-
-
 }

@@ -40,6 +40,9 @@ namespace RalnoRa.Entities
 
         public bool Deleted { get; set; }
 
+        /// <summary>Not saved yet: a receipt is numbered when it is saved.</summary>
+        public bool IsNew => Number == 0;
+
         /// <summary>The documents paid.</summary>
         public List<ReceiptDocumentDetail> Details { get; set; } = new List<ReceiptDocumentDetail>();
 

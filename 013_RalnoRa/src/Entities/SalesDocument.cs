@@ -16,6 +16,15 @@ namespace RalnoRa.Entities
         public MBReference MBReference { get; set; }
 
         /// <summary>
+        /// Amounts printed apart from the lines (filled for printing only).
+        /// </summary>
+        public List<InvoiceDeduction> InvoiceDeductions { get; set; }
+
+        public List<InvoiceDeduction> InvoiceAdditions { get; set; }
+
+        public List<FuelTaxDescriptor> FuelTaxes { get; set; }
+
+        /// <summary>
         /// NF-e emitted as a return of goods, a credit note or a debit note (Brazil).
         /// </summary>
         public bool IsReturnOfGoods { get; set; }

@@ -14,6 +14,7 @@ namespace RalnoRa.Entities
         private static readonly string[] InvoiceNatures = { "FT", "FS", "FR" };
         private static readonly string[] RectifyingNatures = { "NC", "ND" };
         private static readonly string[] ShipmentNatures = { "GR", "GT", "GA", "GC", "GD" };
+        private static readonly string[] WorkingNatures = { "CM", "CC", "FC", "FO", "NE", "OU", "OR", "PF", "DC", "RP", "RE", "CS", "LD", "RA" };
 
         /// <summary>
         /// Business account a document of this type goes to by default (0: none).
@@ -48,6 +49,14 @@ namespace RalnoRa.Entities
         public bool IsShipmentDocument()
         {
             return ShipmentNatures.Any(IsNature);
+        }
+
+        /// <summary>
+        /// A working document of the SAF-T (orders, quotes, pro formas, consignment invoices...).
+        /// </summary>
+        public bool IsWorkingDocument()
+        {
+            return WorkingNatures.Any(IsNature);
         }
 
         /// <summary>

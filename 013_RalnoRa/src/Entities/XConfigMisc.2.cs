@@ -71,6 +71,12 @@ namespace RalnoRa.Entities
         /// </summary>
         public AOTaxRegime AOTaxRegime { get; set; }
 
+        /// <summary>
+        /// Angola: the VAT regime as printed on the documents.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string TaxRegimePrintMessage => AOTaxRegime.GetEnumDisplayName();
+
         public decimal DeductibleTax { get; set; }
 
         public bool AO_IncludeYearInDocIdentifiers { get; set; }

@@ -73,6 +73,14 @@ namespace RalnoRa.Utils
             get { return GlobalListMBReferenceService.FirstOrDefault(x => x != null && x.IsValid); }
         }
 
+        /// <summary>
+        /// Multibanco references may be issued: the module is licensed and a valid service is chosen.
+        /// </summary>
+        public static bool IsMBReferenceReadyToUse
+        {
+            get { return MBReferenceService != null && SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.MBReferenceService); }
+        }
+
         public static void OnRubyMaximaConfigRequest(object sender, RubyMaximaConfigEventArgs e)
         {
             RubyMaximaConfigRequest?.Invoke(sender, e);

@@ -150,7 +150,7 @@ namespace RalnoRa.Entities
         private string _printer22;
         private string _printer23;
 
-        private CompanyInfo _companyInfo;
+        private CompanyInfo _companyInfo = new CompanyInfo();
         private DatabaseResourcesConfig _dbresources;
         private int _OrderCounterDelivery;
 
@@ -959,6 +959,15 @@ namespace RalnoRa.Entities
         {
             get { return _sortConfig; }
             set { _sortConfig = value; }
+        }
+
+        /// <summary>
+        /// Angola: the VAT regime line printed on the documents, on a line of its own.
+        /// </summary>
+        public string TaxRegimePrintMessage()
+        {
+            string message = OtherConfigurations?.TaxRegimePrintMessage;
+            return string.IsNullOrEmpty(message) ? string.Empty : "\n" + message;
         }
 
         public Entities.XConfigMisc OtherConfigurations

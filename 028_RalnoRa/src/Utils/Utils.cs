@@ -11,7 +11,7 @@ using RalnoRa.Entities;
 
 namespace RalnoRa.Utils
 {
-    public static class Utils
+    public static partial class Utils
     {
         /// <summary>
         /// Remove diacritics from string

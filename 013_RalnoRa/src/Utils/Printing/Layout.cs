@@ -23,6 +23,7 @@ namespace RalnoRa.Utils.Printing
         public List<LayoutMetaData> MetaData { get; set; }
         public Stream Thumbnail { get; set; }
         public string HashCode { get; set; }
+        public string HashTag { get; set; }
         public UserBE CreationUser { get; set; }
         public DateTime CreationDate { get; set; }
         public DateTime LastChange { get; set; }
@@ -33,6 +34,7 @@ namespace RalnoRa.Utils.Printing
         public bool MultipleJobPrinting { get; set; }
         public string ResourceFilePath { get; set; }
         public bool LoadedFromDb { get; set; }
+        public PrinterSetting PrinterSetting { get; set; } = new PrinterSetting();
 
         /// <summary>
         /// A layout shipped with the program (read from its resource file), with a new Guid.
@@ -51,12 +53,18 @@ namespace RalnoRa.Utils.Printing
             copy.Content = CopyStream(Content);
             copy.Thumbnail = CopyStream(Thumbnail);
             copy.MetaData = MetaData == null ? null : new List<LayoutMetaData>(MetaData);
+            copy.PrinterSetting = new PrinterSetting { Content = CopyStream(PrinterSetting?.Content), PrinterName = PrinterSetting?.PrinterName };
             return copy;
         }
 
+        /// <summary>
+        /// The layout's text (a text layout's content; the template of a .dok layout).
+        /// </summary>
         public override string ToString()
         {
-            return Name;
+            var text = new TextLayout();
+            text.FromStream(Content);
+            return text.GetContentString();
         }
 
         private static Stream CopyStream(Stream source)

@@ -18,5 +18,10 @@ namespace RalnoRa.Utils.Printing
         public string Caption { get; set; }
 
         public object Value { get; set; }
+
+        /// <summary>
+        /// The value is an object whose fields the layout reads (Parameters.Caption.Field).
+        /// </summary>
+        public bool IsObject { get; set; }
     }
 }

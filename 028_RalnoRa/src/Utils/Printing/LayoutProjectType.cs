@@ -19,6 +19,10 @@ namespace RalnoRa.Utils.Printing
 		/// Specifies to create a fannze card document in the Layout Editor.
 		/// </summary>
 		[EnumDisplayName(30727)]
-		Card = 3
+		Card = 3,
+		/// <summary>
+		/// Specifies a text document layout (.dok), printed by the coupon printers.
+		/// </summary>
+		Document = 4
 	};
 }
