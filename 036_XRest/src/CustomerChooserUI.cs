@@ -9,8 +9,6 @@ using RalnoRa.Business;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Must;
-using RalnoRa.Firebird;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
 using RalnoRa.License;
@@ -119,7 +117,7 @@ namespace XRest
 			UserBE user = MainWindow.GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber);
 			// SMS sending is offered only for Portuguese licences with a known user, and it sends
 			// to the rows on the current page.
-			if (RalnoRa.Utils.SolroMex.ClientCountryCode == Country.Code.PT && user != null) {
+			if (RalnoRa.Utils.SolroMex.ClientCountryCode == (int)CountryCode.Portugal && user != null) {
 				_hButtonBox.PackStart(buttomSmsSend, false, false, 2);
 			}
 

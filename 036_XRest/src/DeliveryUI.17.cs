@@ -11,27 +11,16 @@ using RalnoRa.BusinessAccountFlow.CashierSession;
 using RalnoRa.BusinessAccountFlow.Operation;
 using RalnoRa.BusinessAccountFlow.Operator;
 using RalnoRa.Business;
-using RalnoRa.Clients.ConsumerForce.DataObjects.Responses;
-using RalnoRa.Clients.IfoodSDKNet;
-using RalnoRa.Clients.IfoodSDKNet.Models;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
-using RalnoRa.NFCe;
 using RalnoRa.PosDevices;
 using RalnoRa.Service;
-using RalnoRa.Tef.Api;
 using RalnoRa.Utils;
 using Function = RalnoRa.Utils.Function;
 using DocumentType = RalnoRa.Entities.DocumentType;
 using Label = Gtk.Label;
-using RalnoRa.Localization.IfoodSDKNet;
-using RalnoRa.Mediator.Core;
-using RalnoRa.Mediator.Contracts;
-using RalnoRa.DeliveryUI.Messages;
-using RalnoRa.DeliveryUI.Handlers;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.DeliveryUI.Services;
 
 namespace XRest
 {
@@ -235,7 +224,7 @@ namespace XRest
 			for (int i = 0; i < paidDeliveryStatusList.Count; i++)
 			{
 				var deliveryHeaderId = paidDeliveryStatusList[i].HeaderGuid;
-				var documentHeader = this._documentHeaderProvider.Get(deliveryHeaderId.ToString());
+				var documentHeader = this._documentHeaderProvider.Get(deliveryHeaderId, "DocumentsHeaders");
 				// A missing header stops the loop with a failure. Documents earlier in the list
 				// stay posted.
 				if (documentHeader == null) return new FunctionResponse(false);
@@ -635,7 +624,7 @@ namespace XRest
 					if (entryFocused.Name.ToString().Equals("XDctrNumbersEntry"))
 					{
 						XDctrNumericKeyboardWT keyboardNumeric = new XDctrNumericKeyboardWT(this, "", false, "");
-						Int32 returnApple = keyboardNumeric.Run();
+						Int32 returnApple = Convert.ToInt32(keyboardNumeric.Run());
 						entryFocused.Text = returnApple.ToString();
 					}
 					else

@@ -8,10 +8,8 @@ using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
-using RalnoRa.Modules.I18N;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Provider;
 using XRest.UI_Forms.ColumnsSettings;
 
 namespace XRest
@@ -23,7 +21,7 @@ namespace XRest
     /// </summary>
     public class ItemQuickEditOptionsUI : CommonFormUI
     {
-        private const int BrazilFiscalDefaultPadding = 6;
+        private const int padding = 6;
         private const string BrazilFiscalDefaultComboBoxText = "-- Não Selecionado --";
         public ItemBE CurrentItem { get; set; }
         int labelSize = 110;

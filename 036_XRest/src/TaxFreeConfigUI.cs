@@ -5,10 +5,9 @@ using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
+using RalnoRa.Entities.TaxFree;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Events;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Permissions;
 
 namespace XRest
 {
@@ -134,7 +133,7 @@ namespace XRest
                 _taxFreeSettings = new TaxFreeSettings();
             }
             
-            foreach (var transactionType in Enum.GetValues(typeof(TaxFreeTransactionType)).Cast<TaxFreeTransactionType>().Select(x => x.GetEnumDisplayName()).ToArray())
+            foreach (var transactionType in Enum.GetValues(typeof(TaxFreeTransactionType)).Cast<TaxFreeTransactionType>().Distinct().Select(x => x.GetEnumDisplayName()).ToArray())
             {
                 _cmbTransationType.AppendText(transactionType);
             }

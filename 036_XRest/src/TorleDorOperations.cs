@@ -1,4 +1,3 @@
-using MonoReports.Model.BEs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,6 +6,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Constants;
 using RalnoRa.Entities.TorleDor;
 using RalnoRa.Entities.TorleDor.DataTypes;
 using RalnoRa.Entities.TorleDor.Request;
@@ -14,7 +14,6 @@ using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using XRest.LR_Business;
-using XRest.Util.MobileKasa;
 using XRest.Util.MobileOrders;
 
 namespace XRest
@@ -182,7 +181,7 @@ namespace XRest
                     CardIsActive = tableManager.VerifyCardActivated(cardRequest.CardId),
                     CardIsLocked = new LockedCardsProvider(context).VerifyCardIsLocked(cardRequest.CardId.ToString()) != null,
                     CardStatus = zoneTable?.Status ?? -1,
-                    CardType = zoneSerie.SerieType,
+                    CardType = (int)zoneSerie.SerieType,
                     CardHasAlreadyBeenUsed = !MobileOperationsCommon.ValidateDiscoCardsCanReuseCard(null, zoneTable, zoneSerie, false),
                 };
                 torleDorCard.Card = card;

@@ -132,6 +132,14 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// A new instance made by the type's parameterless constructor.
+        /// </summary>
+        public static object NewInstance(this Type type)
+        {
+            return Activator.CreateInstance(type);
+        }
+
+        /// <summary>
         /// True for a type derived from baseType or implementing it; not for baseType itself.
         /// </summary>
         public static bool InheritsFrom(this Type type, Type baseType)
@@ -152,6 +160,28 @@ namespace RalnoRa.Utils
         public static IEnumerable<PropertyInfo> GetPropertiesWithAttribute<TAttribute>(this Type type) where TAttribute : Attribute
         {
             return type.GetProperties().Where(p => p.IsDefined(typeof(TAttribute), true));
+        }
+
+        /// <summary>The value of the object's property of that name (null when it has none).</summary>
+        public static object GetPropertyValue(this object value, string propertyName)
+        {
+            PropertyInfo property = value?.GetType().GetProperty(propertyName);
+            return property == null ? null : property.GetValue(value, null);
+        }
+
+        /// <summary>
+        /// The assembly's types that can be loaded: when some fail (a missing dependency), the others.
+        /// </summary>
+        public static IEnumerable<Type> GetLoadableTypes(this Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         /// <summary>

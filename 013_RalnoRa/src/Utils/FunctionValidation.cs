@@ -12,6 +12,14 @@ namespace RalnoRa.Utils
     /// </summary>
     public static class FunctionValidation
     {
+        /// <summary>The client countries by the calling code that SolroMex.ClientCountryCode holds.</summary>
+        public enum CountryCodes
+        {
+            Brazil = 55,
+            Angola = 244,
+            Portugal = 351
+        }
+
         /// <summary>
         /// A function under active protection runs only with a valid licence whose protection has
         /// not expired.
@@ -27,6 +35,16 @@ namespace RalnoRa.Utils
         public static bool LicenseCanUseOption()
         {
             return SolroMex.ValidLicense && !SolroMex.IsDemo;
+        }
+
+        /// <summary>
+        /// True when the nature (InvoiceType) is that of a sales document type other than a shipment
+        /// (a document the POS may close a sale with).
+        /// </summary>
+        public static bool IsSaleDocument(string invoiceType)
+        {
+            return GlobalVars.GlobalListXConfigDocumentsTypes?.Any(t => t.InvoiceType == invoiceType
+                && t.DocumentType == (int)EDocumentType.Sales && !t.IsShipmentDocument()) ?? false;
         }
 
         /// <summary>

@@ -39,6 +39,14 @@ namespace RalnoRa.Utils
             return decimal.TryParse(NormalizeNumber(value), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out result);
         }
 
+        /// <summary>The text as a double, read like TryGetDecimal (either separator).</summary>
+        public static bool TryGetDouble(this string value, out double result)
+        {
+            result = 0;
+            if (string.IsNullOrWhiteSpace(value)) return false;
+            return double.TryParse(NormalizeNumber(value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
+        }
+
         /// <summary>
         /// Empty text is 0; text that is no number throws FormatException (see StringToDecimalIgnoreErrors).
         /// </summary>
@@ -85,6 +93,31 @@ namespace RalnoRa.Utils
         {
             if (string.IsNullOrWhiteSpace(value)) return 0;
             return double.Parse(NormalizeNumber(value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The text between the first start mark and the next end mark after it ("Pizza [Tuna]" gives
+        /// "Tuna"); empty when either mark is missing.
+        /// </summary>
+        public static string Between(this string value, string start, string end)
+        {
+            if (string.IsNullOrEmpty(value)) return string.Empty;
+            int from = value.IndexOf(start, StringComparison.Ordinal);
+            if (from < 0) return string.Empty;
+            from += start.Length;
+            int to = value.IndexOf(end, from, StringComparison.Ordinal);
+            return to < 0 ? string.Empty : value.Substring(from, to - from);
+        }
+
+        /// <summary>
+        /// A number held as any value (a decimal, a data row's cell...): null and DBNull give 0,
+        /// a text is read as StringToDouble reads it.
+        /// </summary>
+        public static double StringToDouble(this object value)
+        {
+            if (value == null || value is DBNull) return 0;
+            if (value is string text) return StringToDouble(text);
+            return Convert.ToDouble(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

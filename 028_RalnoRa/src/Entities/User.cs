@@ -593,6 +593,35 @@ namespace RalnoRa.Entities
             }
         }
 
+        /// <summary>
+        /// The POS's (036) reading of the group's rows: for the actions of its own tree (posActions, the
+        /// "xdpos..." ids) a row means the group may NOT do it, so the user may do each action of the tree the
+        /// group does not list; the group's other keys are granted as in ReloadPermissions.
+        /// </summary>
+        public void ReloadPermissions(UserActionBE posActions)
+        {
+            UserGroupBE group = GlobalVars.GlobalListEmployeeGroup == null ? null : GlobalVars.GlobalListEmployeeGroup.FirstOrDefault(x => x.Id == _groupId);
+            if (posActions == null || group == null)
+            {
+                ReloadPermissions();
+                return;
+            }
+            HashSet<string> rows = new HashSet<string>(group.Permissions.Keys);
+            HashSet<string> tree = new HashSet<string>();
+            Stack<UserActionBE> pending = new Stack<UserActionBE>();
+            pending.Push(posActions);
+            while (pending.Count > 0)
+            {
+                UserActionBE action = pending.Pop();
+                tree.Add(action.Id);
+                if (action.ChildActions != null)
+                    foreach (UserActionBE child in action.ChildActions)
+                        pending.Push(child);
+            }
+            _actions = new HashSet<string>(rows.Where(key => !tree.Contains(key)));
+            _actions.UnionWith(tree.Where(key => !rows.Contains(key)));
+        }
+
         [Browsable(false)]
         public DateTime SyncStamp
         {
@@ -612,6 +641,16 @@ namespace RalnoRa.Entities
             // IsAdmin grants every action even when _actions is null. Otherwise a null set
             // (ReloadPermissions never ran or found no group) denies everything.
             return _isAdmin || (_actions != null && _actions.Contains(actionKey));
+        }
+
+        /// <summary>
+        /// A delivery man without the delivery screen's operations: the screen shows him only the
+        /// orders to take out and deliver.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsDeliveryManOnly()
+        {
+            return DeliveryMan && !CheckActionPermission("xdpos_operations_delivery");
         }
 
         [Browsable(false)]

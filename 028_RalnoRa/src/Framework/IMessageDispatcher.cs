@@ -20,6 +20,11 @@ namespace RalnoRa.Framework
 		/// </summary>
 		MessageResult Show (string messageBoxText, string caption, MessageButton button, MessageImage icon, MessageResult defaultResult);
 		MessageResult ShowWin8Style(string messageBoxText, string caption, MessageButton button, MessageImage icon, MessageResult defaultResult);
+
+		/// <summary>
+		/// Lets the user pick one of the list's items in a search window (with the given columns); null when cancelled.
+		/// </summary>
+		T FindEntity<T>(List<T> list, List<Column> columns = null, string title = null) where T : class;
 		
 		/// <summary>
 		/// Shows a grid-control like a dialog with given information
@@ -138,7 +143,13 @@ namespace RalnoRa.Framework
 		Exclamation = 48, // 0x00000030
 		Warning = 48, // 0x00000030
 		Information = 64, // 0x00000040
-		Asterisk = 64, // 0x00000040
+		Asterisk = 64, // 0x00000040,
+		ERROR = Error,
+		WARNING = Warning,
+		Info = Information,
+		Alert = Exclamation,
+		Approved = Information,
+		Notice = Information
 	}
 	/// <summary>
 	/// Values 3 to 5 are unused, so Yes is 6 and No is 7.
