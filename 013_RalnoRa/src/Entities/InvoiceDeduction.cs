@@ -12,21 +12,4 @@ namespace RalnoRa.Entities
         public decimal NetAmount { get; set; }
         public decimal TaxAmount { get; set; }
     }
-
-    /// <summary>
-    /// The fuel tax of one fuel sold on a document, printed with the fuel's data (nomenclature,
-    /// energy mix, CO2) from the item's extra information.
-    /// </summary>
-    public class FuelTaxDescriptor
-    {
-        public string ItemKeyId { get; set; }
-        public decimal FuelTaxAmount { get; set; }
-        public string Nomenclature { get; set; }
-        public string Designation { get; set; }
-        public decimal FossilEnergyPercentage { get; set; }
-        public decimal RenewableEnergyPercentage { get; set; }
-        public decimal CO2Value { get; set; }
-        public string CO2Unit { get; set; }
-        public decimal BiofuelOvercharge { get; set; }
-    }
 }
