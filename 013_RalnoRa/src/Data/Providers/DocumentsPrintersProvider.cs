@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using Newtonsoft.Json;
@@ -141,10 +142,44 @@ namespace RalnoRa.Data.Providers
         /// </summary>
         private bool GetSaveDocuments(XConfigDocumentsPrintersBE printer)
         {
-            object saveDocuments = _currentDb.ExecuteScalarCommand(@"select max(SaveDocuments) from XConfigDocumentsPrinters
-                where FunctionName = @p_functionName and FunctionParameter = @p_functionParameter and PrinterId = @p_printerId and TerminalId = @p_terminalId and Report = @p_report;",
+            return EntryRows(printer).Any(row => DbUtil.GetBoolean(row["SaveDocuments"]));
+        }
+
+        /// <summary>
+        /// The rows (one per copy) of a printer entry: those of its function, document type,
+        /// printer code, terminal and layout whose driver, port and driver number, once a row
+        /// without a driver of its own takes its printer's (as GetDocumentsPrinters groups them),
+        /// are the entry's. An entry without a driver (not read by GetDocumentsPrinters) takes
+        /// every row of those keys.
+        /// </summary>
+        private List<DataRow> EntryRows(XConfigDocumentsPrintersBE printer)
+        {
+            DataTable rows = _currentDb.GetDataTable(@"select d.Id, ifnull(d.SaveDocuments, 0) as SaveDocuments,
+                    ifnull(d.Driver, '') as OwnDriver, ifnull(d.Port, '') as OwnPort, ifnull(d.DriverId, 0) as OwnDriverId,
+                    ifnull(p.Driver, '') as PrinterDriver, ifnull(p.Port, '') as PrinterPort, ifnull(p.DriverId, 0) as PrinterDriverId
+                from XConfigDocumentsPrinters d left join XConfigPrinters p on d.PrinterId = p.Id
+                where d.FunctionName = @p_functionName and ifnull(d.FunctionParameter, '') = @p_functionParameter and d.PrinterId = @p_printerId
+                    and d.TerminalId = @p_terminalId and d.Report = @p_report
+                order by d.Id;",
                 EntryParameters(printer));
-            return saveDocuments != null && saveDocuments != DBNull.Value && Convert.ToInt32(saveDocuments) != 0;
+            var result = new List<DataRow>();
+            var seen = new HashSet<int>();
+            foreach (DataRow row in rows.Rows)
+            {
+                if (!seen.Add(Convert.ToInt32(row["Id"])))
+                    continue;
+                if (!string.IsNullOrEmpty(printer.PrinterDriver))
+                {
+                    bool own = row["OwnDriver"].ToString() != string.Empty;
+                    string driver = row[own ? "OwnDriver" : "PrinterDriver"].ToString();
+                    string port = row[own ? "OwnPort" : "PrinterPort"].ToString();
+                    int driverId = Convert.ToInt32(row[own ? "OwnDriverId" : "PrinterDriverId"]);
+                    if (driver != printer.PrinterDriver || port != (printer.PrinterPort ?? string.Empty) || driverId != printer.PrinterDriverId)
+                        continue;
+                }
+                result.Add(row);
+            }
+            return result;
         }
 
         private System.Data.Common.DbParameter[] EntryParameters(XConfigDocumentsPrintersBE printer)
@@ -166,9 +201,13 @@ namespace RalnoRa.Data.Providers
         /// <summary>Removes a printer entry of a function and document type, all its copies.</summary>
         public int DeletePrinterConfig(XConfigDocumentsPrintersBE printer)
         {
-            return _currentDb.ExecuteCommand(@"delete from XConfigDocumentsPrinters
-                where FunctionName = @p_functionName and FunctionParameter = @p_functionParameter and PrinterId = @p_printerId and TerminalId = @p_terminalId and Report = @p_report;",
-                EntryParameters(printer));
+            int deleted = 0;
+            foreach (DataRow row in EntryRows(printer))
+            {
+                deleted += _currentDb.ExecuteCommand("delete from XConfigDocumentsPrinters where Id = @p_id;",
+                    new[] { _currentDb.CreateParameter("@p_id", Convert.ToInt32(row["Id"])) });
+            }
+            return deleted;
         }
 
         /// <summary>Removes every printer entry of a function and document type on one printer code.</summary>
