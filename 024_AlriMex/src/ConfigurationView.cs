@@ -192,7 +192,7 @@ namespace AlriMex
 			}
 
             // Appends to the current text, so calling this method twice would repeat the name.
-            lblLicenseReference.Text += XDPeople.Utils.SolroMex.ClientFiscalName;
+            lblLicenseReference.Text += RalnoRa.Utils.SolroMex.ClientFiscalName;
 
             entryTerminal.Text = controller.Configuration.TerminalId.ToString();
 

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using AlriMex;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace AlriMex
 {

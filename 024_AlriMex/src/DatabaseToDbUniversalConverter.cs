@@ -1,6 +1,6 @@
 using AlriMex.Controller;
 using AlriMex.Model;
-using XDPeople.Data;
+using RalnoRa.Data;
 
 namespace AlriMex
 {

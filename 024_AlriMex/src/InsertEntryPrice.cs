@@ -3,10 +3,10 @@ using MySqlConnector;
 using System;
 using System.Data;
 using AlriMex.Controller;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace AlriMex
 {
@@ -258,7 +258,7 @@ namespace AlriMex
 				bodyBE.DiscountValue = 0;
 				bodyBE.Total = rectailPrice * bodyBE.Quantity;
 				bodyBE.TotalIncome = bodyBE.Total - bodyBE.TotalTaxes;
-				bodyBE.IsOffer = XDPeople.Utils.OfferMethod.IndividualOffer;
+				bodyBE.IsOffer = RalnoRa.Utils.OfferMethod.IndividualOffer;
 				bodyBE.CurrencyId = 1;
 				bodyBE.CurrencyRate = 1;
 

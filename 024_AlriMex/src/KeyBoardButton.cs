@@ -88,7 +88,7 @@ namespace AlriMex
                 }
                 else
                 {
-                    XDPeople.Utils.Log.Write("File Not Found : "+imagePath1);
+                    RalnoRa.Utils.Log.Write("File Not Found : "+imagePath1);
                 }
                 fx = new Gtk.Fixed();
                 fx.Put(img, 0, 0);

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using XDPeople.Data;
+using RalnoRa.Data;
 using System.Text.RegularExpressions;
 using System.Resources;
 using Mono.Unix;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using AlriMex.Controller;
 using System.Diagnostics;
 using Gdk;
@@ -36,8 +36,8 @@ namespace AlriMex
         Enums.EmployeMovementType _employeeCheck;
         public List<UserBE> userList
         {
-            get { return XDPeople.Utils.GlobalVars.GlobalListEmployee; }
-            set { XDPeople.Utils.GlobalVars.GlobalListEmployee = value; }
+            get { return RalnoRa.Utils.GlobalVars.GlobalListEmployee; }
+            set { RalnoRa.Utils.GlobalVars.GlobalListEmployee = value; }
         }
         public UserLoginWT(Gtk.Window mainWindow,
                            Gtk.Window parent,

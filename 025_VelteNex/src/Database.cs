@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace VelteNex
 {

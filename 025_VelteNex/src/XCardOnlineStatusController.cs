@@ -3,7 +3,7 @@ using System.Data;
 using System;
 using System.Linq;
 
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 using Function = VelteNex.Common;
 
@@ -238,7 +238,7 @@ namespace VelteNex
             } catch (Exception ex) {
                 Console.WriteLine ("Error!" + ex.Message);
                 
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
             }
             finally {
                 try {dbHelper.CloseConnection ();} catch{}

@@ -1,7 +1,7 @@
 using System;
 using SytaRix.Functions;
 using SytaRix.UI;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace SytaRix
 {

@@ -4,7 +4,7 @@ namespace SytaRix
 	using System.Collections.Generic;
 	using System.Data;
 
-	using XDPeople.POS;
+	using RalnoRa.POS;
 
 	public class DocumentsBodysModelSQLite : DocumentsBodysModelSQL
 	{

@@ -4,16 +4,16 @@ using System.Data;
 using System.IO;
 using System.Threading;
 using Mono.Unix;
-using XDPeople.Utils;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Business;
+using RalnoRa.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Business;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities.Brazil;
-using XDPeople.Data.Providers;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.Data.Providers;
 using static Mono.Unix.Catalog;
-using XDPeople.Business.Brazil;
+using RalnoRa.Business.Brazil;
 
 namespace XLS2XD
 {
@@ -34,7 +34,7 @@ namespace XLS2XD
         public ItemGroupBE _itemGroup;
         public ItemGroupProvider _itemGroupControl;
 
-        public XDPeople.Entities.Entity _customer;
+        public RalnoRa.Entities.Entity _customer;
         public EntityProvider _customerControl;
 
         public XConfigBE _xconf;
@@ -253,7 +253,7 @@ namespace XLS2XD
 
             _itemControl = new ItemProvider ();
             _itemGroupControl = new ItemGroupProvider();
-            _customerControl = new XDPeople.Data.EntityProvider();
+            _customerControl = new RalnoRa.Data.EntityProvider();
             _fiscalTaxesBrazilProvider = new FiscalTaxesBrazilProvider();
 
             _customerCounter = 0;
@@ -369,7 +369,7 @@ namespace XLS2XD
 
                 if (lastValidationResult != "")
                 {
-                    excelErrors += "*** " + XDPeople.Utils.Localization.Language.Translate(100) + " *****************************" + "\r\n" + lastValidationResult;
+                    excelErrors += "*** " + RalnoRa.Utils.Localization.Language.Translate(100) + " *****************************" + "\r\n" + lastValidationResult;
                 }
                 #endregion
                 #region ItemsGroup
@@ -612,7 +612,7 @@ namespace XLS2XD
                             }
                             if (!_dtCustomers.Rows[i].IsNull(7) && _dtCustomers.Rows[i][7].ToString().Length > 100)
                             {
-                                _lastValidationResult += $"\r\nLinha {i + 1} : {XDPeople.Utils.Localization.Language.Translate(46932)}. {Localization.Language.Translate(20145).Replace("|CHARS|", "100")}";
+                                _lastValidationResult += $"\r\nLinha {i + 1} : {RalnoRa.Utils.Localization.Language.Translate(46932)}. {Localization.Language.Translate(20145).Replace("|CHARS|", "100")}";
                             }
                             if (_dtCustomers.Rows[i].IsNull(8) || _dtCustomers.Rows[i][8].ToString().Trim() == "")
                             {
@@ -1373,7 +1373,7 @@ namespace XLS2XD
                         if (_customer == null)
                         {
                             isInsert = true;
-                            _customer = new XDPeople.Entities.Entity();
+                            _customer = new RalnoRa.Entities.Entity();
                             _customer.Guid = System.Guid.NewGuid();
                             _customer.KeyId = _keyId;
                             _customer.Name = _name;
@@ -1442,7 +1442,7 @@ namespace XLS2XD
                         _customer.SalesMan = _salesMan;
                         _customer.DefaultPaymentMode = _defaultPaymentMode;
                         _customer.Balance = _balance;
-                        XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.Entity>(_customerControl, _customer, isInsert);
+                        RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.Entity>(_customerControl, _customer, isInsert);
 
                         // Opening balances are posted only for customers inserted in this run and
                         // only when the balance is nonzero. Re-importing an existing customer
@@ -1477,7 +1477,7 @@ namespace XLS2XD
         /// Balance. It returns false on any exception, after logging it. It saves only when the
         /// manager's Validate passes, and it still returns true when validation fails.
         /// </summary>
-        private bool SetInitialBalance(XDPeople.Entities.Entity entity)
+        private bool SetInitialBalance(RalnoRa.Entities.Entity entity)
         {
             try
             {
@@ -1641,7 +1641,7 @@ namespace XLS2XD
                             this._itemGroup.VisibleOnMobile = _visibleMobile == 1;
                             try
                             {
-                                XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.ItemGroupBE>(this._itemGroupControl, this._itemGroup, false);
+                                RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.ItemGroupBE>(this._itemGroupControl, this._itemGroup, false);
                             }
                             catch (Exception ex)
                             {
@@ -1651,7 +1651,7 @@ namespace XLS2XD
 
                             continue;
                         }
-                        this._itemGroup = new XDPeople.Entities.ItemGroupBE();
+                        this._itemGroup = new RalnoRa.Entities.ItemGroupBE();
                         this._itemGroup.IdParent = _parentInt;
                         this._itemGroup.Description = _description;
                         this._itemGroup.Id = _groupId;
@@ -1662,7 +1662,7 @@ namespace XLS2XD
 
                         try
                         {
-                            XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.ItemGroupBE>(
+                            RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.ItemGroupBE>(
                                 this._itemGroupControl, this._itemGroup, true);
                         }
                         catch (Exception ex)
@@ -2128,7 +2128,7 @@ namespace XLS2XD
                             #endregion
                             try
                             {
-                                XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.ItemBE>(this._itemControl, this._item, false);
+                                RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.ItemBE>(this._itemControl, this._item, false);
                             }
                             catch (Exception ex)
                             {
@@ -2209,7 +2209,7 @@ namespace XLS2XD
                         #endregion
                         try
                         {
-                            XDPeople.Framework.DataOperationsManager.Save<XDPeople.Entities.ItemBE>(this._itemControl, this._item, true);
+                            RalnoRa.Framework.DataOperationsManager.Save<RalnoRa.Entities.ItemBE>(this._itemControl, this._item, true);
                         }
                         catch (Exception ex)
                         {

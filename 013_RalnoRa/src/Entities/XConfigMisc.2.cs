@@ -52,5 +52,11 @@ namespace RalnoRa.Entities
         public bool PrintQRCode { get; set; }
 
         public int DefaultXDOrdersPort { get; set; }
+
+        /// <summary>
+        /// Closed cards of every series may be reopened at the card terminal (a series may allow
+        /// it on its own).
+        /// </summary>
+        public bool AllowCardReactivationOnDiscoP { get; set; }
     }
 }

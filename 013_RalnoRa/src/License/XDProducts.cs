@@ -57,6 +57,7 @@ namespace RalnoRa.License
         XDPOSDisco,
         XDRest,
         xdSportPortal,
-        XREST_TAXI
+        XREST_TAXI,
+        ZennoVex
     }
 }

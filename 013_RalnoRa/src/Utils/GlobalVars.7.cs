@@ -271,6 +271,13 @@ namespace RalnoRa.Utils
             RefreshFavoriteItemsGroup();
         }
 
+        /// <summary>The items and their groups, as a program loads them at start.</summary>
+        public static void LoadListItemsAndGroups()
+        {
+            LoadListItemGroups();
+            LoadListItemBE();
+        }
+
         /// <summary>
         /// The discount templates: every concrete type of this library that implements
         /// IDiscountObjectTemplate.

@@ -31,6 +31,11 @@ namespace DalnoTo
 			
 		}
 		
+		// Constructor for a grid nobody is told about when its rows change
+		public DataGridList(List<T> documentList, String[] columns) : this(documentList, columns, null)
+		{
+		}
+		
 		// Get the Document List
 		public List<T> DocumentList
 		{
@@ -267,6 +272,14 @@ namespace DalnoTo
 		{
 			this.TreeView.ModifyBase (StateType.Selected, color);
 			this.TreeView.ModifyBase (StateType.Active, color);
+		}
+
+		// The selected row's background and text colours
+		public void SetSelectedRowColor(Gdk.Color color, Gdk.Color textColor)
+		{
+			SetSelectedRowColor(color);
+			this.TreeView.ModifyText (StateType.Selected, textColor);
+			this.TreeView.ModifyText (StateType.Active, textColor);
 		}
 		
 		// Add an document to the DataList

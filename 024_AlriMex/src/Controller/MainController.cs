@@ -7,8 +7,8 @@ using AlriMex.Model;
 using AlriMex;
 using System.Collections.Generic;
 using FingerPrintEngine;
-using XDPeople.Data;
-using XDPeople.Entities;
+using RalnoRa.Data;
+using RalnoRa.Entities;
 using System.Timers;
 
 namespace AlriMex.Controller {
@@ -28,7 +28,7 @@ namespace AlriMex.Controller {
         public CaptureEngine captureEngine;
         public IdentificationEngine identificationEngine;
         public MyPerson customerPerson;
-        public XDPeople.Business.DatabaseResourceManager resourceManager;
+        public RalnoRa.Business.DatabaseResourceManager resourceManager;
 
         private static MainController instance;
         private Gtk.Window view;
@@ -122,7 +122,7 @@ namespace AlriMex.Controller {
                 LoadDatabase();
                 series = database.SeriesModel.GetAllSeries();
 
-                XConfigBE config = new XDPeople.Data.XConfigMemoryHelper().Get(XDPeople.Utils.IniFile.ConfigID);
+                XConfigBE config = new RalnoRa.Data.XConfigMemoryHelper().Get(RalnoRa.Utils.IniFile.ConfigID);
                 if (config == null)
                 {
                     // A missing config row is treated as a failure so the catch logs it and the
@@ -143,14 +143,14 @@ namespace AlriMex.Controller {
 
         public void InitializeBio()
 		{
-            XDPeople.Utils.IniFile.Load();
-            XDPeople.Data.Db.Configure();
+            RalnoRa.Utils.IniFile.Load();
+            RalnoRa.Data.Db.Configure();
 
             // Tries to connect at most twice; err stays non-zero if both attempts fail.
             int err = -1;
             for (int i = 0; i < 2; i++)
             {
-                err = XDPeople.Data.Db.Connect();
+                err = RalnoRa.Data.Db.Connect();
                 if (err == 0)
                     break;
             }
@@ -163,7 +163,7 @@ namespace AlriMex.Controller {
                 return;
             }
             try {
-                resourceManager = new XDPeople.Business.DatabaseResourceManager();
+                resourceManager = new RalnoRa.Business.DatabaseResourceManager();
             } catch (Exception e) {
                 Functions.Log(e);
             }

@@ -19,11 +19,11 @@ using Utils;
 using XCore;
 using FingerPrintEngine;
 using XDPeople;
-using XDPeople.Utils;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Data;
-using Functions = XDPeople.Utils.Functions;
+using RalnoRa.Utils;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Data;
+using Functions = RalnoRa.Utils.Functions;
 
 namespace AlriMex.View
 {
@@ -1251,13 +1251,13 @@ namespace AlriMex.View
         /// </summary>
         private void SetComboSeriesSensitive()
         {
-            XDPeople.Entities.UserBE loggedUser = AlriMex.Controller.MainController.GlobalUser;
+            RalnoRa.Entities.UserBE loggedUser = AlriMex.Controller.MainController.GlobalUser;
             bool canModify = false;
-            if (!XDPeople.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.PosUsesPermissionGroups)
+            if (!RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.PosUsesPermissionGroups)
             {
                 canModify = true;
             }
-            if (Functions.ValidatePermission(loggedUser, XDPeople.Utils.Permission.EnableEditCardSeries)
+            if (Functions.ValidatePermission(loggedUser, RalnoRa.Utils.Permission.EnableEditCardSeries)
                 || Functions.ValidatePermission(loggedUser, "xdpos_chekin_modifyseries")
                 || canModify)
             {
@@ -1794,7 +1794,7 @@ namespace AlriMex.View
                     // mobile phone starts with it, or identification number starts with it (each
                     // switched by configuration). Card number containing the text and Vat starting
                     // with it are always checked. Inactive customers are always excluded.
-                    List<SimpleEntity> tmpList = GlobalVars.GlobalListEntity.Where(obj => ((controller.Configuration.SearchByName ? XDPeople.Utils.StringUtils.Contains(obj.Name, currentSearchText, StringComparison.OrdinalIgnoreCase)
+                    List<SimpleEntity> tmpList = GlobalVars.GlobalListEntity.Where(obj => ((controller.Configuration.SearchByName ? RalnoRa.Utils.StringUtils.Contains(obj.Name, currentSearchText, StringComparison.OrdinalIgnoreCase)
                                                                                                     : false) ||
                                                                                                 (controller.Configuration.SearchByTelephone ? (obj.MobilePhone1 != null) && obj.MobilePhone1.StartsWith(currentSearchText, StringComparison.OrdinalIgnoreCase)
                                                                                                     : false) ||
@@ -2195,7 +2195,7 @@ namespace AlriMex.View
         /// </summary>
         protected void OnDeleteEvent(object sender, Gtk.DeleteEventArgs a)
         {
-            XDPeople.Utils.Shutdown.Now(false);
+            RalnoRa.Utils.Shutdown.Now(false);
             Gtk.Application.Quit();
             a.RetVal = true;
         }
@@ -2381,7 +2381,7 @@ namespace AlriMex.View
                         // A saved customer is added to the global list and announced, so searches
                         // find it without a reload.
                         GlobalVars.AddEntityToMemory(newCustomer);
-                        XDPeople.Framework.DataOperationsManager.OnCreate(newCustomer);
+                        RalnoRa.Framework.DataOperationsManager.OnCreate(newCustomer);
                         LoadCustomer(newCustomer);
                     }
                     else
@@ -2399,7 +2399,7 @@ namespace AlriMex.View
                 }
                 catch (Exception ex)
                 {
-                    XDPeople.Utils.Log.Write(ex);
+                    RalnoRa.Utils.Log.Write(ex);
                     UIUtils.ShowMessageDialog(this, Functions.Lang.Translate(14511) + "\n" + ex.Message);
                 }
             }

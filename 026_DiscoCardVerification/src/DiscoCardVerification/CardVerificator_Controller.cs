@@ -1,8 +1,6 @@
 #region Usings
 
 using Cairo;
-using DiscoCardVerification.BusinessObject;
-using DiscoCardVerification.Utils;
 using Gdk;
 using Gtk;
 using MySql.Data.MySqlClient;
@@ -12,16 +10,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Resources;
 using System.Timers;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.XDFunctions;
-using XDPeople.Controllers;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using ZennoVex;
 using Timer = System.Timers.Timer;
 using DataTable = System.Data.DataTable;
 using System.Data;
-using XDPeople.Dialogs;
-using XDPeople.ServersBridge;
 
 #endregion
 
@@ -289,7 +284,7 @@ namespace DiscoCardVerification
         /// message. Each message is deleted right after it is queued, without waiting for display,
         /// so it is shown only once.
         /// </summary>
-        private void OnTimerMessageElapsed(Object sender, ElapsedEventArgs e)
+        private void OnTimerMessageElapsed(object sender, ElapsedEventArgs e)
         {
             List<InboxBE> inboxMessageList;
             if (!InboxBO.GetInstance().CheckMessages(Preferences.TerminalId.ToString(), InboxBE.InboxMessageType.MessageText, out inboxMessageList))

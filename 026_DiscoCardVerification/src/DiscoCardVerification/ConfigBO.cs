@@ -1,9 +1,8 @@
 using DiscoCardVerification;
 using System;
-using XDPeople.Controllers;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 
 namespace DiscoCardVerification

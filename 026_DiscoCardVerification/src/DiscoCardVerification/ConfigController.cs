@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 using MySqlConnector;
 using Mono.Data.Sqlite;
-using XDPeople.Entities;
-using Enums;
+using RalnoRa.Entities;
+using static DiscoCardVerification.Enums;
 
 
 namespace DiscoCardVerification

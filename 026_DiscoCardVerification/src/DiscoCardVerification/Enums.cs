@@ -37,7 +37,9 @@ namespace DiscoCardVerification
         public enum TerminalType
         {
             CARD_VERIFICATION = 0,
-            CARD_CONSULTATION = 1
+            CARD_CONSULTATION = 1,
+            VERIFICATION = CARD_VERIFICATION,
+            CONSULTATION = CARD_CONSULTATION
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using DiscoCardVerification;
 using System.Data;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 
 namespace DiscoCardVerification
 {

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Forms;
-using XDPeople.Utils.Localization;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.Localization;
 using System.IO;
 using System.Data;
 

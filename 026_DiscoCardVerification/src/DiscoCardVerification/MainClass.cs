@@ -21,7 +21,7 @@ namespace DiscoCardVerification
 
       if (!File.Exists("../../cfg/xd.ini"))
       {
-        MessageDialog msg = new MessageDialog(null, DialogFlags.DestroyWithParent, MessageType.Info, ButtonsType.Ok, "XD.INI não encontrado.");
+        MessageDialog msg = new MessageDialog(null, DialogFlags.DestroyWithParent, Gtk.MessageType.Info, ButtonsType.Ok, "XD.INI não encontrado.");
         msg.Run();
         Application.Quit();
         // Throwing after Application.Quit ends Main here; Quit alone would let startup carry on

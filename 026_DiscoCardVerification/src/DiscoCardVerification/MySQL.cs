@@ -1,5 +1,5 @@
-using XDPeople.Data.Forms;
-using XDPeople.Forms;
+
+using RalnoRa.Utils;
 
 namespace DiscoCardVerification
 {

@@ -3,6 +3,7 @@ using System.Data;
 using Gtk;
 using RalnoRa;
 using RalnoRa.Utils;
+using ZennoVex;
 
 namespace DiscoCardVerification
 {

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Utils;
-using XDPeople.Entities;
+using RalnoRa.Utils;
+using RalnoRa.Entities;
 using System.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Forms;
+using RalnoRa.Data.Providers;
 
 namespace DiscoCardVerification
 {

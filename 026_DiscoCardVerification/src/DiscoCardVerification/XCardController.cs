@@ -1,13 +1,12 @@
 using System;
 using System.Data;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Data.Providers;
-using XDPeople.Entities;
-using XDPeople.Forms;
-using XDPeople.Utils;
-using XDPeople.Utils.Localization;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace DiscoCardVerification
 {
@@ -200,7 +199,7 @@ namespace DiscoCardVerification
                 // SetEntryPriceForConsumption.
                 item = GlobalVars.GlobalListItemBE.SingleOrDefault(o => o.KeyId == "9016");
 
-                DocumentBodyBE body = CreateDocumentBodyForEntryPrice(cardId);
+                RalnoRa.Entities.DocumentBodyBE body = CreateDocumentBodyForEntryPrice(cardId);
 
                 // The body is calculated before the null check below, so a null body fails inside
                 // CalculateBody, not with the translated message.
@@ -219,7 +218,7 @@ namespace DiscoCardVerification
                 }
 
                 SaleZoneAreaObjectProvider saleZoneAreaObjectProvider = new SaleZoneAreaObjectProvider();
-                XDPeople.Entities.SaleZoneAreaObjectBE saleZoneAreaObjectBE = saleZoneAreaObjectProvider.Get(cardId);
+                RalnoRa.Entities.SaleZoneAreaObjectBE saleZoneAreaObjectBE = saleZoneAreaObjectProvider.Get(cardId);
                 // Marks the card as having consumption and adds the fee to its running total.
                 saleZoneAreaObjectBE.Status = 1;
                 saleZoneAreaObjectBE.Total += item.RetailPrice1;
@@ -231,7 +230,7 @@ namespace DiscoCardVerification
             }
         }
 
-        private DocumentBodyBE CreateDocumentBodyForEntryPrice(int cardId)
+        private RalnoRa.Entities.DocumentBodyBE CreateDocumentBodyForEntryPrice(int cardId)
         {
             try
             {
@@ -239,7 +238,7 @@ namespace DiscoCardVerification
                 int terminalId = GetMinimumTerminalId();
                 decimal retailPrice = item.RetailPrice1;
                 decimal taxValue = GetTaxRateById(item.Tax1);
-                DocumentBodyBE body = new DocumentBodyBE
+                RalnoRa.Entities.DocumentBodyBE body = new RalnoRa.Entities.DocumentBodyBE
                 {
                     SaleZoneAreaObjectId = cardId,
                     IdShop = 1,

@@ -9,20 +9,25 @@ namespace ZennoVex
     using System.Threading;
     using System.Timers;
     using DiscoCardVerification;
-    using DiscoCardVerification.Enums;
-    using DiscoCardVerification.Functions;
+    using static DiscoCardVerification.Enums;
     using Gdk;
     using Gtk;
     using Mono.Unix;
     using Pango;
     using RalnoRa.Data;
     using RalnoRa.Entities;
-    using RalnoRa.Entities.InboxBE;
+    using static RalnoRa.Entities.InboxBE;
     using RalnoRa.Entities.TorleDor;
     using RalnoRa.Entities.TorleDor.DataTypes;
     using RalnoRa.Entities.TorleDor.Request;
     using RalnoRa.Service.TorleDor;
     using RalnoRa.Utils;
+    using DalnoTo;
+    using CairoHelper = Gdk.CairoHelper;
+    using WindowType = Gtk.WindowType;
+    using DocumentBodyBE = DiscoCardVerification.DocumentBodyBE;
+    using SaleZoneAreaObjectBE = DiscoCardVerification.SaleZoneAreaObjectBE;
+    using CloakRoomBE = DiscoCardVerification.CloakRoomBE;
     using Image = Gtk.Image;
     using Timer = System.Timers.Timer;
 

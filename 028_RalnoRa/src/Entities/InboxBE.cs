@@ -45,6 +45,7 @@ namespace RalnoRa.Entities
             Terminal = 0,
             User = 1,
             Client = 2,
+            MessageText = Terminal,
         }
 
         public InboxBE()

@@ -311,6 +311,7 @@ namespace RalnoRa.Entities
                 PriceTablePrioritiesList = obj.PriceTablePrioritiesList;
                 DiscountOnNetAmount = obj.DiscountOnNetAmount;
                 AdvancedFlags = obj.AdvancedFlags;
+                AllowCardReactivationOnDiscoP = obj.AllowCardReactivationOnDiscoP;
                 return true;
             }
             else

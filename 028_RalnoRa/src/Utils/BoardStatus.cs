@@ -37,6 +37,12 @@ namespace RalnoRa.Utils
 		Partial = SubTotal,
 		Subtotal = SubTotal,
 		Scont = SubTotal,
-		ACTION = Activated
+		ACTION = Activated,
+		ACTIVE = WithMovement,
+		INACTIVE = SubTotal,
+		UPDATING = Activated,
+		CLOSED = Closed,
+		UNRECOGNIZED = NeverOpened,
+		Close = NeverOpened
 	}
 }
