@@ -55,12 +55,6 @@ namespace RalnoRa.Entities
         public int DefaultXDOrdersPort { get; set; }
 
         /// <summary>
-<<<<<<< HEAD
-        /// Closed cards of every series may be reopened at the card terminal (a series may allow
-        /// it on its own).
-        /// </summary>
-        public bool AllowCardReactivationOnDiscoP { get; set; }
-=======
         /// Percentage of the total suggested as a tip on the bill, the change screen and the second
         /// screen (0: no suggestion).
         /// </summary>
@@ -102,6 +96,5 @@ namespace RalnoRa.Entities
         public bool MandatorySeriesIdentificationCode { get; set; }
 
         public DateTime SeriesIdentificationCodeDate { get; set; }
->>>>>>> main
     }
 }
