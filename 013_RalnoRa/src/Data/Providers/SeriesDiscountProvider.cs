@@ -190,16 +190,17 @@ namespace RalnoRa.Data.Providers
                 while (dr.Read())
                 {
                     // The typed getters throw on a database null, so every column must be non-null
-                    // for a row to load.
+                    // for a row to load. The series limits and the price are converted, as MySQL
+                    // keeps the limits as text and the price as a decimal.
                     var item = new SeriesDiscountBE
                     {
                         Id = dr.GetInt32(dr.GetOrdinal("Id")),
                         Name = dr.GetString(dr.GetOrdinal("Name")),
-                        StartSerie = dr.GetInt32(dr.GetOrdinal("StartSerie")),
-                        EndSerie = dr.GetInt32(dr.GetOrdinal("EndSerie")),
+                        StartSerie = Convert.ToInt32(dr.GetValue(dr.GetOrdinal("StartSerie"))),
+                        EndSerie = Convert.ToInt32(dr.GetValue(dr.GetOrdinal("EndSerie"))),
                         MinConsumption = dr.GetDecimal(dr.GetOrdinal("MinConsumption")),
                         MaxConsumption = dr.GetDecimal(dr.GetOrdinal("MaxConsumption")),
-                        Price = dr.GetInt32(dr.GetOrdinal("Price")),
+                        Price = Convert.ToInt32(dr.GetValue(dr.GetOrdinal("Price"))),
                         Observation = dr.GetString(dr.GetOrdinal("Observation")),
                         ReservedToTables = dr.GetBoolean(dr.GetOrdinal("ReservedToTables")),
                         PrepaidCards = dr.GetBoolean(dr.GetOrdinal("PrepaidCards")),

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using DalnoTo;
+using DiscoCardVerification;
+using Enterprise.Tests.Core;
+using Gtk;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using Xunit;
+using ZennoVex;
+using DocumentBodyBE = DiscoCardVerification.DocumentBodyBE;
+using Enums = DiscoCardVerification.Enums;
+
+namespace Enterprise.Tests.DiscoCardVerification
+{
+    [Collection(CoreSettingsCollection.Name)]
+    public class CardVerificationTests
+    {
+        [DllImport("libgtk-x11-2.0.so.0")]
+        private static extern bool gtk_test_widget_send_key(IntPtr widget, uint keyval, int modifiers);
+
+        /// <summary>
+        /// The consultation terminal, behind its licence check, on a MariaDB database of its own:
+        /// the card reader types card 101 (open, two lines of 15.00 in a series with a minimum
+        /// consumption of 20.00): the screen shows its state, the 20.00 it will pay and its lines.
+        /// Card 102 is closed: the screen says so and offers to reopen it (the series allows it),
+        /// and reopening makes it an activated card again.
+        /// </summary>
+        [Fact]
+        public void TypedCardShowsItsTotalAndLinesAndClosedCardIsReopened()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            string previous = Directory.GetCurrentDirectory();
+            string terminal = Path.Combine(Path.GetTempPath(), "zennovex-" + Guid.NewGuid().ToString("N"));
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            {
+                try
+                {
+                    IniFile.Save();
+                    Directory.SetCurrentDirectory(Directory.CreateDirectory(terminal).FullName);
+                    new SeriesDiscountProvider(db.Context).Save(new SeriesDiscountBE { Id = 1, Name = "Disco", Observation = "", StartSerie = 100, EndSerie = 199, MinConsumption = 20m, Active = true, InitializedCardsOnly = true, OpenTablesOnce = true, AllowCardReactivationOnDiscoP = true }, true);
+                    db.Context.ExecuteCommand("INSERT INTO XConfigSaleZonesAreaObjects (Id, SaleZoneAreaId, Description, Status, Total) VALUES (101, 1, '101', 1, 15), (102, 1, '102', 2, 0)");
+                    var documents = new SalesDocumentProvider(db.Context);
+                    foreach (var line in new[] { new { Key = "A", Price = 10m }, new { Key = "B", Price = 5m } })
+                        documents.DocumentBodyInsert(new RalnoRa.Entities.DocumentBodyBE { SaleZoneAreaObjectId = 101, ItemKeyId = line.Key, ItemDescription = "Item " + line.Key, Quantity = 1, RetailPrice = line.Price, Total = line.Price, TaxId = 1, Terminal = 1 }, "TmpDocumentsTables");
+                    GlobalVars.LoadListSeriesDiscounts();
+                    XMLStringSerializer.XmlSerializeToString(new PreferencesBE
+                    {
+                        DatabaseType = Enums.DatabaseType.MYSQL, MysqlHost = IniFile.DbServer, MysqlPort = IniFile.DbPort, MysqlUsername = IniFile.DbUser,
+                        MysqlPassword = IniFile.DbPassword, MysqlDatabaseName = IniFile.DbName, TerminalType = Enums.TerminalType.CARD_CONSULTATION
+                    }, "config.xml");
+
+                    Application.Init();
+                    ScaleUtil.scaleInit(1024, 768);
+                    CardVerificatorDG view = new CardVerificator_Controller().RetrieveNewView();
+                    Type(view, "101");
+                    Assert.Contains(Functions.Lang.Translate(14474), Texts(view));
+                    Assert.Contains("20.00", Texts(view));
+                    Assert.Equal(new[] { "Item A", "Item B" }, Widgets(view).OfType<DataGridList<DocumentBodyBE>>().Single().DocumentList.Select(line => line.ItemDescription));
+
+                    Type(view, "102");
+                    Assert.Contains(Functions.Lang.Translate(14478), Texts(view));
+                    EventBox reopen = Widgets(view).OfType<EventBox>().Single(box => box.Child is EventBox inner && (inner.Child as Label)?.Text == "Reabrir Cartão");
+                    Click(reopen);
+                    Assert.Equal(4, Convert.ToInt32(db.Context.GetDataTable("SELECT Status FROM XConfigSaleZonesAreaObjects WHERE Id = 102").Rows[0][0]));
+                    view.Destroy();
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(terminal, true);
+                }
+            }
+        }
+
+        /// <summary>The card reader: the number's keys, then Enter, on the terminal's window.</summary>
+        private static void Type(Window window, string card)
+        {
+            foreach (char digit in card)
+                gtk_test_widget_send_key(window.Handle, digit, 0);
+            gtk_test_widget_send_key(window.Handle, (uint)Gdk.Key.Return, 0);
+            RunEvents();
+        }
+
+        /// <summary>The button let go on the widget, as at the end of a click or touch.</summary>
+        private static void Click(Widget widget)
+        {
+            widget.ProcessEvent(Gdk.EventHelper.New(Gdk.EventType.ButtonRelease));
+            RunEvents();
+        }
+
+        private static void RunEvents()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                while (Application.EventsPending())
+                    Application.RunIteration();
+                Thread.Sleep(20);
+            }
+        }
+
+        private static List<string> Texts(Widget widget)
+        {
+            return Widgets(widget).OfType<Label>().Select(label => label.Text).ToList();
+        }
+
+        private static IEnumerable<Widget> Widgets(Widget widget)
+        {
+            var found = new List<Widget>();
+            var pending = new Stack<Widget>(new[] { widget });
+            while (pending.Count > 0)
+            {
+                Widget next = pending.Pop();
+                if (found.Contains(next))
+                    continue;
+                found.Add(next);
+                if (next is Container container)
+                    foreach (Widget child in container.AllChildren)
+                        pending.Push(child);
+            }
+            return found;
+        }
+    }
+}
