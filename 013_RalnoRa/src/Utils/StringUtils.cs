@@ -32,11 +32,23 @@ namespace RalnoRa.Utils
             return text.Substring(0, separator).Replace(",", "").Replace(".", "") + "." + text.Substring(separator + 1);
         }
 
-        public static bool TryGetDecimal(string value, out decimal result)
+        public static bool TryGetDecimal(this string value, out decimal result)
         {
             result = 0;
             if (string.IsNullOrWhiteSpace(value)) return false;
             return decimal.TryParse(NormalizeNumber(value), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out result);
+        }
+
+        /// <summary>Whether the text is made of digits only (and is not empty).</summary>
+        public static bool ContainsDigitsOnly(string value)
+        {
+            return !string.IsNullOrEmpty(value) && value.All(char.IsDigit);
+        }
+
+        /// <summary>Whether the text holds a character other than ASCII letters, digits, '_' and '-'.</summary>
+        public static bool ContainsNonStandardChars(string value)
+        {
+            return !string.IsNullOrEmpty(value) && value.Any(c => !(c < 128 && (char.IsLetterOrDigit(c) || c == '_' || c == '-')));
         }
 
         /// <summary>The text as a double, read like TryGetDecimal (either separator).</summary>

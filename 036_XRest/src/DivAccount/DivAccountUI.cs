@@ -8,12 +8,6 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using RalnoRa.App.Base;
-using RalnoRa.App.CashMachine;
-using RalnoRa.App.CashMachine.Helpers;
-using RalnoRa.App.CashMachine.Ingenico;
-using RalnoRa.App.CashMachine.micros;
-using RalnoRa.App.CashMachine.nixdorf;
 using RalnoRa.Business;
 using RalnoRa.BusinessAccountFlow.Authorization;
 using RalnoRa.BusinessAccountFlow.CashierSession;
@@ -24,13 +18,13 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Framework;
-using RalnoRa.GC.Widgets.Global;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Collections;
 using static RalnoRa.Utils.Localization;
 using XRest.Util;
 using Widget = Gtk.Widget;
+using RalnoRa.PosDevices;
 
 namespace XRest.DivAccount
 {
@@ -108,7 +102,7 @@ namespace XRest.DivAccount
         // Contrutor
         public DivAccountUI(Gtk.Window parent, int boardNumber, int employeeNumber, 
             List<DocumentBodyTotalByTaxWithTaxBE> totalsByTax, int nClientes, 
-            DivAccountOption option, List<DocumentBodyBE> nonFiscalAdvanceList) : base(Gtk.WindowType.Toplevel)
+            DivAccountOption option, List<DocumentBodyBE> nonFiscalAdvanceList = null) : base(Gtk.WindowType.Toplevel)
         {
             Modal = true;
             Parent = parent;

@@ -1,48 +1,66 @@
 using System;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
+using System.Collections.Generic;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RalnoRa.Entities.TorleDor;
 using RalnoRa.Entities.TorleDor.DataTypes;
 using RalnoRa.Entities.TorleDor.Request;
+using RestSharp;
 
 namespace RalnoRa.Service.TorleDor
 {
     /// <summary>
-    /// Plain requests to the payment hub's web API, beside the hub connection of TorleDorService:
-    /// a sign-in that gives a token, then queries made with it.
+    /// Plain requests to the card payment service (TorleDorService.BaseUrl) beside its live
+    /// connection: sign in for a token, and read a card's payments in a period or its present state.
     /// </summary>
     public class TorleDorDirectRequestService
     {
-        /// <summary>Address of the hub's web API.</summary>
-        public static string BaseUrl { get; set; } = "http://localhost:8452/torledor";
-
-        /// <summary>The token the hub gives for the credentials; a refused sign-in throws.</summary>
+        /// <summary>
+        /// Signs in with the business's credentials and returns the bearer token.
+        /// </summary>
         public async Task<string> AuthenticateGetToken(TorleDorLoginRequest loginRequest)
         {
-            using (var client = new HttpClient())
-            using (var content = new StringContent(JsonConvert.SerializeObject(loginRequest), Encoding.UTF8, "application/json"))
+            var request = new RestRequest("api/auth/login", Method.Post).AddJsonBody(loginRequest);
+            using (var client = new RestClient(TorleDorService.BaseUrl))
             {
-                HttpResponseMessage response = await client.PostAsync(BaseUrl + "/api/login", content).ConfigureAwait(false);
-                response.EnsureSuccessStatusCode();
-                string token = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                return token.StartsWith("\"") ? JsonConvert.DeserializeObject<string>(token) : token;
+                RestResponse response = await client.ExecuteAsync(request);
+                if (!response.IsSuccessful)
+                    throw new InvalidOperationException($"TorleDor login failed: {(int)response.StatusCode} {response.ErrorMessage}");
+                return JObject.Parse(response.Content).Value<string>("token");
             }
         }
 
         /// <summary>
-        /// The billing and payment state the hub holds for the business's card, waiting at most
-        /// timeoutSeconds for the answer.
+        /// The payments made with a card of the business between two times (UTC).
+        /// </summary>
+        public async Task<List<TorleDorPaymentsViewData>> RequestPaymentsFromTorleDor(string token, string businessId, int cardId, DateTime startDate, DateTime endDate)
+        {
+            var filter = new TorleDorGetPayments { BusinessRowKey = businessId, CardId = cardId, StartDate = startDate, EndDate = endDate };
+            var request = new RestRequest("api/payments", Method.Post).AddJsonBody(filter);
+            request.AddHeader("Authorization", "Bearer " + token);
+            using (var client = new RestClient(TorleDorService.BaseUrl))
+            {
+                RestResponse<List<TorleDorPaymentsViewData>> response = await client.ExecuteAsync<List<TorleDorPaymentsViewData>>(request);
+                if (!response.IsSuccessful)
+                    throw new InvalidOperationException($"TorleDor payments request failed: {(int)response.StatusCode} {response.ErrorMessage}");
+                return response.Data ?? new List<TorleDorPaymentsViewData>();
+            }
+        }
+
+        /// <summary>
+        /// The billing and payment state the service holds for the business's card, waiting at
+        /// most timeoutSeconds for the answer.
         /// </summary>
         public async Task<CardInMemoryState> GetCardInMemoryState(string token, string businessId, int cardId, int timeoutSeconds)
         {
-            using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(timeoutSeconds) })
+            var request = new RestRequest("api/business/" + businessId + "/cards/" + cardId + "/state") { Timeout = TimeSpan.FromSeconds(timeoutSeconds) };
+            request.AddHeader("Authorization", "Bearer " + token);
+            using (var client = new RestClient(TorleDorService.BaseUrl))
             {
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                HttpResponseMessage response = await client.GetAsync(BaseUrl + "/api/business/" + Uri.EscapeDataString(businessId ?? "") + "/cards/" + cardId + "/state").ConfigureAwait(false);
-                response.EnsureSuccessStatusCode();
-                return JsonConvert.DeserializeObject<CardInMemoryState>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+                RestResponse<CardInMemoryState> response = await client.ExecuteAsync<CardInMemoryState>(request);
+                if (!response.IsSuccessful)
+                    throw new InvalidOperationException($"TorleDor card state request failed: {(int)response.StatusCode} {response.ErrorMessage}");
+                return response.Data;
             }
         }
     }
