@@ -24,5 +24,10 @@ namespace RalnoRa.Entities
         /// its tables.
         /// </summary>
         public bool InitialUserOnly { get; set; }
+
+        /// <summary>
+        /// Not stored yet: saving inserts it.
+        /// </summary>
+        public bool IsNew { get; set; }
     }
 }

@@ -35,8 +35,8 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
-        /// Zone 1..10 keeps its tables for the first employee (the flag is saved and read back by
-        /// both readers), zone 11..20 does not: employee 7 holds table 3, so employee 8 finds
+        /// Zone 1..10 keeps its tables for the first employee (the flag is saved, changed and read
+        /// back by both readers), zone 11..20 does not: employee 7 holds table 3, so employee 8 finds
         /// table 5 of the same zone held by 7, employee 7 itself finds nothing held by another, and
         /// a table of no zone is never held.
         /// </summary>
@@ -50,9 +50,15 @@ namespace Enterprise.Tests.Core
             using (var database = new SalesDatabase(type))
             {
                 DbUniversal db = database.Context;
-                db.ExecuteCommand("DELETE FROM BoardZones;");
-                db.BoardZoneInsert(new BoardZoneBE { Terminal = 1, Description = "Terrace", InitialValue = 1, FinalValue = 10, ItemPrice = 1, AuthorizedEmployees = "", AuthorizedTerminals = "", InitialUserOnly = true });
-                db.BoardZoneInsert(new BoardZoneBE { Terminal = 1, Description = "Room", InitialValue = 11, FinalValue = 20, ItemPrice = 1, AuthorizedEmployees = "", AuthorizedTerminals = "" });
+                new BoardZoneProvider(db).SaveBoardsZones(new List<BoardZoneBE>
+                {
+                    new BoardZoneBE { Terminal = 1, Description = "Terrace", InitialValue = 1, FinalValue = 10, ItemPrice = 1, AuthorizedEmployees = "", AuthorizedTerminals = "", InitialUserOnly = true },
+                    new BoardZoneBE { Terminal = 1, Description = "Room", InitialValue = 11, FinalValue = 20, ItemPrice = 1, AuthorizedEmployees = "", AuthorizedTerminals = "", InitialUserOnly = true }
+                });
+                // The room is then opened to everyone, as the zones screen saves a change.
+                BoardZoneBE room = new BoardZoneProvider(db).GetAll().Single(z => z.Description == "Room");
+                room.InitialUserOnly = false;
+                new BoardZoneProvider(db).Update(room);
 
                 List<BoardZoneBE> zones = new BoardZoneProvider(db).GetAll();
                 Assert.Equal(new[] { true, false }, zones.Select(z => z.InitialUserOnly));

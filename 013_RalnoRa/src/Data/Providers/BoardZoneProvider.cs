@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Data;
+using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 
-namespace RalnoRa.Data
+namespace RalnoRa.Data.Providers
 {
     /// <summary>
     /// Board (table) zones (table BoardZones): the ranges of board numbers of the sale areas.
@@ -43,6 +44,38 @@ namespace RalnoRa.Data
                 });
             }
             return zones;
+        }
+
+        /// <summary>
+        /// A new zone is inserted (the database gives its id), a known one updated.
+        /// </summary>
+        public int Save(BoardZoneBE zone, bool isNew)
+        {
+            int result = isNew ? _currentDb.BoardZoneInsert(zone) : _currentDb.BoardZoneUpdate(zone);
+            zone.IsNew = false;
+            return result;
+        }
+
+        public int Update(BoardZoneBE zone)
+        {
+            return Save(zone, false);
+        }
+
+        public int Delete(BoardZoneBE zone)
+        {
+            return _currentDb.BoardZoneDelete(zone);
+        }
+
+        /// <summary>
+        /// The zones become exactly these: every stored zone is removed, then each is inserted.
+        /// </summary>
+        public void SaveBoardsZones(List<BoardZoneBE> zones)
+        {
+            _currentDb.ExecuteCommand("DELETE FROM BoardZones;");
+            foreach (BoardZoneBE zone in zones)
+            {
+                Save(zone, true);
+            }
         }
 
         /// <summary>
