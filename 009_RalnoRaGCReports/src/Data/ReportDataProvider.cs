@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.GC.Reports.Model;
@@ -28,10 +27,37 @@ namespace RalnoRa.GC.Reports.Data
             if (query == null || string.IsNullOrWhiteSpace(query.Sql))
                 return null;
 
-            string sql = query.Sql.Replace(ReportQuery.WHERE_CLAUSE, query.WhereClause ?? string.Empty);
+            string sql = query.FinalQuery;
+            DataTable data = Db.CurrentDatabase.GetDataTable(sql, Parameters(sql, parameterGroups, null));
+            if (data != null && !string.IsNullOrEmpty(query.DataTableName))
+                data.TableName = query.DataTableName;
+            return data;
+        }
+
+        /// <summary>Runs a query of several statements and gives each one's rows as a table of the set.</summary>
+        public DataSet ExecuteMultipleQuery(ReportQuery query, List<ReportParameterGroup> parameterGroups)
+        {
+            return ExecuteMultipleQuery(query, parameterGroups, null);
+        }
+
+        /// <summary>As ExecuteMultipleQuery, with parameters that are in no group as well.</summary>
+        public DataSet ExecuteMultipleQuery(ReportQuery query, List<ReportParameterGroup> parameterGroups, List<ReportParameter> extraParameters)
+        {
+            if (query == null || string.IsNullOrWhiteSpace(query.Sql))
+                return null;
+
+            string sql = query.FinalQuery;
+            return Db.CurrentDatabase.GetDataSet(sql, Parameters(sql, parameterGroups, extraParameters));
+        }
+
+        /// <summary>Each parameter whose ParamHolder the SQL names, once.</summary>
+        private static IDbDataParameter[] Parameters(string sql, List<ReportParameterGroup> parameterGroups, List<ReportParameter> extraParameters)
+        {
             var database = Db.CurrentDatabase;
-            var parameters = new List<DbParameter>();
-            foreach (ReportParameter parameter in (parameterGroups ?? new List<ReportParameterGroup>()).Where(g => g?.Parameters != null).SelectMany(g => g.Parameters))
+            var parameters = new List<IDbDataParameter>();
+            var all = (parameterGroups ?? new List<ReportParameterGroup>()).Where(g => g?.Parameters != null).SelectMany(g => g.Parameters)
+                .Concat(extraParameters ?? new List<ReportParameter>());
+            foreach (ReportParameter parameter in all)
             {
                 if (!string.IsNullOrEmpty(parameter?.ParamHolder) && sql.Contains(parameter.ParamHolder)
                     && !parameters.Any(p => p.ParameterName == parameter.ParamHolder))
@@ -39,11 +65,7 @@ namespace RalnoRa.GC.Reports.Data
                     parameters.Add(database.CreateParameter(parameter.ParamHolder, parameter.SqlValue));
                 }
             }
-
-            DataTable data = database.GetDataTable(sql, parameters.ToArray());
-            if (data != null && !string.IsNullOrEmpty(query.DataTableName))
-                data.TableName = query.DataTableName;
-            return data;
+            return parameters.ToArray();
         }
     }
 }

@@ -19,11 +19,18 @@ namespace RalnoRa.GC.Reports.Model
             Lookup,
             Dynamic,
             Query,
-            TabView
+            TabView,
+            Auto,
+            Combo,
+            List,
+            Text,
+            Numeric,
+            Date
         }
 
         private bool _isVisible = true;
         private bool _isEnabled = true;
+        private bool _isReadOnly;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -67,6 +74,12 @@ namespace RalnoRa.GC.Reports.Model
         {
             get { return _isEnabled; }
             set { _isEnabled = value; OnPropertyChanged(nameof(IsEnabled)); }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return _isReadOnly; }
+            set { _isReadOnly = value; OnPropertyChanged(nameof(IsReadOnly)); }
         }
 
         public ParameterViewType ViewType { get; set; }

@@ -1,10 +1,14 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 
 namespace RalnoRa.GC.Reports.Model
 {
     /// <summary>Report parameters shown together under a caption.</summary>
-    public class ReportParameterGroup
+    public class ReportParameterGroup : INotifyPropertyChanged
     {
+        private bool _isVisible = true;
+        private bool _isEnabled = true;
+
         public ReportParameterGroup()
         {
         }
@@ -14,8 +18,22 @@ namespace RalnoRa.GC.Reports.Model
             Caption = caption;
         }
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public string Caption { get; set; }
 
         public List<ReportParameter> Parameters { get; set; } = new List<ReportParameter>();
+
+        public bool IsVisible
+        {
+            get { return _isVisible; }
+            set { _isVisible = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsVisible))); }
+        }
+
+        public bool IsEnabled
+        {
+            get { return _isEnabled; }
+            set { _isEnabled = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled))); }
+        }
     }
 }
