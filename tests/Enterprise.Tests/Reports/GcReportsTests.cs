@@ -136,6 +136,7 @@ namespace Enterprise.Tests.Reports
             finally
             {
                 Db.CurrentDatabase = null;
+                MySqlConnector.MySqlConnection.ClearAllPools();
                 SystemSettings.CurrentUser = _user;
                 Directory.Delete(_folder, true);
                 Constant.PathConfig = _paths[0];
