@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using RalnoRa.Utils;
+using Function = VelteNex.Common;
 
 namespace VelteNex
 {

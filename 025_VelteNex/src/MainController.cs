@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DiscoCardVerification;
 using VelteNex;
 
 namespace VelteNex
@@ -8,6 +9,7 @@ namespace VelteNex
     using System.IO;
     using System.Windows.Forms;
     using Gtk;
+    using Function = VelteNex.Common;
 
     /// <summary>
     /// Main application controller.
@@ -197,7 +199,7 @@ namespace VelteNex
                 Preferences.DatabaseType = (Enums.DatabaseType)MainController.DbType;
                 // Receives DbName as well, which is also what the SQLite constructor gets when
                 // DbType is 2.
-                Preferences.UrlDatabase = MainController.DbName;
+                Preferences.DatabaseURI = MainController.DbName;
                 
                 // Load Database
                 LoadDatabase();

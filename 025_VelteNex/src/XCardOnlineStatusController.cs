@@ -3,6 +3,7 @@ using System.Data;
 using System;
 using System.Linq;
 
+using DiscoCardVerification;
 using RalnoRa.Utils;
 
 using Function = VelteNex.Common;

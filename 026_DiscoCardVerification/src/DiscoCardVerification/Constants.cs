@@ -14,5 +14,7 @@ namespace DiscoCardVerification
         public const string LogFile = "zennovex.log";
         public const int DefaultMySqlPort = 3308;
         public const string ConfigurationFileUri = "config.xml";
+        /// <summary>SQL the income monitor (025) runs on its database at start, before its views.</summary>
+        public const string QueryFile = PathConfig + "veltenex.sql";
     }
 }
