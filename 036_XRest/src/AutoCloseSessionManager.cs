@@ -69,7 +69,7 @@ namespace XRest
             {
                 Log.Write($"AutoCloseSession ============== Auto-closing session for date: {dataSessao}");
 
-                var saleZonesAreaObjComponent = new SaleZoneAreaObjectProvider(dbContext);
+                var saleZonesAreaObjComponent = new SaleZoneAreaObjectBO(dbContext);
 
                 // Prepaid cards are closed and charged before the day summary is built, so those
                 // charges fall in the session being closed.
@@ -212,7 +212,7 @@ namespace XRest
 
                 if (IniFile.TerminalConfiguration.UnlimitedNumberTables && SolroMex.XDProgram == XDProg.Restauration)
                 {
-                    saleZonesAreaObjComponent.DeleteOrClear();
+                    saleZonesAreaObjComponent.DeleteAll();
                     new CloakRoomProvider(dbContext).Clear();
                 }
                 else
@@ -232,7 +232,7 @@ namespace XRest
                         // for the new day.
                         if (GlobalVars.GlobalListSeriesDiscount.Any(o => o.OpenTablesOnce && o.Active))
                         {
-                            saleZonesAreaObjComponent.DeleteOrClear();
+                            saleZonesAreaObjComponent.DeleteAll();
                         }
                     }
                 }

@@ -415,7 +415,7 @@ namespace XRest
                                             // The cash machine is charged the full total only for
                                             // a cheque payment type, a positive total and a
                                             // configured machine.
-                                            if (DocHeader.PaymentTypeEntity.PaymentMechanism == PaymentMechanism.Cheque.ToString() && DocHeader.Total > decimal.Zero && RalnoRa.Business.CashMachine.HasConfiguredMachine)
+                                            if (DocHeader.PaymentTypeEntity.PaymentMechanism == PaymentMechanism.CH.ToString() && DocHeader.Total > decimal.Zero && RalnoRa.Business.CashMachine.HasConfiguredMachine)
                                             {
                                                 var transaction = new CashMachineTransactionManager(_currentDb);
                                                 transaction.Sale(DocHeader.Total);
@@ -432,7 +432,7 @@ namespace XRest
                                             {
                                                 // A linked voucher is kept if a restaurant cheque is
                                                 // still among the payments. Otherwise it is voided.
-                                                if (DocHeader.InvoicePaymentDetailsList.Any(x => x.PaymentMechanism == PaymentMechanism.RestaurantCheque.ToString()))
+                                                if (DocHeader.InvoicePaymentDetailsList.Any(x => x.PaymentMechanism == PaymentMechanism.TR.ToString()))
                                                 {
                                                     voucher.Deleted = false;
                                                     voucherProvider.UpdateFromDocGuid(voucher);

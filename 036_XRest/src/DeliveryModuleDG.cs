@@ -661,7 +661,7 @@ namespace XRest
                                 // other case records a single line for header.PaidAmount.
                                 if (CashMachine.HasConfiguredMachine) 
                                 {
-                                    if (paymentType.PaymentMechanism == PaymentMechanism.CASH.ToString()) 
+                                    if (paymentType.PaymentMechanism == PaymentMechanism.NU.ToString()) 
                                     {
                                         CashMachineOutput output = new CashMachineOutput();
 

@@ -1399,7 +1399,7 @@ namespace XRest
 				// The cash drawer opens only if at least one created document was paid with the
 				// first payment type that is cash or that requires change.
 				var paymentTypeThatReceivesDrawerOpening = paymentTypes
-					.Find(x => x.PaymentMechanism == PaymentMechanism.ByCash.ToString() || x.RequiresExchange);
+					.Find(x => x.PaymentMechanism == PaymentMechanism.NU.ToString() || x.RequiresExchange);
 				if (paymentTypeThatReceivesDrawerOpening != null && createdDocuments.Find(y => y.PaymentType != null && y.PaymentType.Id == paymentTypeThatReceivesDrawerOpening.Id) != null)
 				{
 					new Drawer(GlobalVars.GlobalEmployeeNumber);
@@ -1637,7 +1637,7 @@ namespace XRest
 				var payments = new List<InvoicePaymentDetailsBE>();
 				var currentPaymentTypeObject = paymentTypes[comboPaymentType.Active];
 				var currentAmountToPay = CalculateTotalAmount(accountData.Details) + accountData.RoundingValue;
-				if (currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.ByMBWayPhone.ToString() && ValidateConditionsToExecuteMBWayPayment(currentDocumentTypeObject))
+				if (currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.MW.ToString() && ValidateConditionsToExecuteMBWayPayment(currentDocumentTypeObject))
 				{
 					if (!PaymentModeMBwayUI.PaymentModeMBwayUIShow(tempCustomer.MobilePhone1, currentAmountToPay, GlobalVars.GlobalActualCurrency.KeyId, DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss")))
 					{
@@ -1652,7 +1652,7 @@ namespace XRest
 				{
 					// With a cash machine, the money received and the change returned are recorded
 					// as separate lines. A change line is stored as a negative amount.
-					if (CashMachine.HasConfiguredMachine && currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.ByCash.ToString())
+					if (CashMachine.HasConfiguredMachine && currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.NU.ToString())
 					{
 						decimal delivered = 0;
 						decimal exchange = 0;

@@ -566,7 +566,7 @@ namespace XRest
                     if (IniFile.TerminalConfiguration.DefaultUserId > 0)
                     {
                         UserBE defaultEmployee = GlobalVars.GlobalListEmployee.SingleOrDefault(x => x.Id == IniFile.TerminalConfiguration.DefaultUserId);
-                        mainWindow.SetEmployee(defaultEmployee);
+                        mainWindow.SetEmployee(defaultEmployee, true, false, false, false, true, false);
                     }
 
                     //Conta consulta não muda de mesa depois de efetuar o tranmesa
@@ -657,7 +657,7 @@ namespace XRest
             XConfigBE xConfig = new XConfigBE();
             xConfig = new XConfigMemoryHelper().Get(IniFile.ConfigID);
 
-            Function.AutoCloseSession(Db.CurrentDatabase, xConfig);
+            AutoCloseSessionManager.AutoCloseSession(Db.CurrentDatabase, xConfig, Function.DeleteKitchenMessages);
 
             int documentSeriesId = 0;
             int documentTypeId = 0;

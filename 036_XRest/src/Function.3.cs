@@ -427,10 +427,10 @@ namespace XRest
                     {
                         return GlobalVars.GlobalListPaymentType[i].PaymentMechanism;
                     }
-                    return RalnoRa.Utils.PaymentMechanism.TransferenciaBancaria.ToString();
+                    return RalnoRa.Utils.PaymentMechanism.TB.ToString();
                 }
             }
-            return RalnoRa.Utils.PaymentMechanism.Desconhecido.ToString();
+            return RalnoRa.Utils.PaymentMechanism.NA.ToString();
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace XRest
 								try {
 									Stopwatch fd = new Stopwatch ();
 									fd.Start ();
-									FDIA (Db.CurrentDatabase);
+									FDIA (Db.CurrentDatabase, TipoFecho.DayMovement, false, false);
 									fd.Stop ();
 									Console.WriteLine ("Fdia took: {0} ms", fd.ElapsedMilliseconds);
 								} catch (Exception exp) {
@@ -568,6 +568,7 @@ namespace XRest
 					+ SolroMex.ClientFiscalName
 					+ "\n\nDigite : " + SolroMex.ClientVat + " para continuar."
 					, SolroMex.ClientVat
+					, false
 				)
 				!= MessageDG.MessageResponse.Yes)
 					return;

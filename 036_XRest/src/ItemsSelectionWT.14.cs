@@ -86,7 +86,7 @@ namespace XRest
 
         public void MOVANUL()
         {
-            AnnulledMovementsDG annulledMovementsDG = new AnnulledMovementsDG(mainWindow);
+            AnnulledMovementsDG annulledMovementsDG = new AnnulledMovementsDG(mainWindow, true);
             annulledMovementsDG.ShowAll();
         }
 

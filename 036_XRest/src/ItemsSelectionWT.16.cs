@@ -506,8 +506,7 @@ namespace XRest
 								List<InvoicePaymentDetailsBE> ListInvoice = documentController.MountInvoicePaymentDetailsList(dbContext, salesDocumentDG.GetAllTableDocuments("tmpdocumentstables", boardNumber, false).Where(x => x.ItemKeyId == "9017").ToList());
 								FECHA_CONTA_N(boardNumber, employeeNumber, MainWindow.GeneratePaymentTypeBE(paymentType), externalFunction, IniFile.Terminal, 1,
 									ListInvoice, false, false, externalFunction, valuesData.ExchangeValue, valuesData.DeliveredValue, valuesData.TipValue,
-									customer ?? GlobalVars.GlobalCustomer, cashierAccount: cashierAccount,
-									printLastReciept: true, sendEmail: true);
+									customer ?? GlobalVars.GlobalCustomer, cashier: cashierAccount);
 								MainWindow.PCONSUMO_FLAG = false;
 								return true;
 							}
@@ -707,8 +706,8 @@ namespace XRest
 										{
 											var billingProperties = InvoicingHelper.GenerateBillingProperties(boardNumber, employeeNumber, MainWindow.GeneratePaymentTypeBE(Payment.ListInvoiceDetails[0].PaymentTypeId), false, IniFile.Terminal, 1,
 												Payment.ListInvoiceDetails, false, false, externalFunction, valuesData.ExchangeValue, valuesData.DeliveredValue, valuesData.TipValue,
-												customer ?? GlobalVars.GlobalCustomer, GetTotalValue(), paymentAccount: Payment.CashierAccount,
-												documentType: documentType, documentSeries: documentSeries, printLastReciept: true, sendEmail: true);
+												customer ?? GlobalVars.GlobalCustomer, GetTotalValue(), cashier: Payment.CashierAccount,
+												documentType: documentType, documentSerie: documentSeries);
 											billingProperties.ResetAllFlagsSetup.Copy(extraParameters.ResetAllFlagsSetup);
 											FECHA_CONTA_N(
 												billingProperties);
@@ -719,7 +718,7 @@ namespace XRest
 										List<InvoicePaymentDetailsBE> ListInvoice = documentController.MountInvoicePaymentDetailsList(dbContext, salesDocumentDG.GetAllTableDocuments("tmpdocumentstables", boardNumber, false).Where(x => x.ItemKeyId == "9017").ToList());
 										var billingProperties = InvoicingHelper.GenerateBillingProperties(boardNumber, employeeNumber, MainWindow.GeneratePaymentTypeBE(paymentType), externalFunction, IniFile.Terminal, 1,
 											ListInvoice, false, false, externalFunction, valuesData.ExchangeValue, valuesData.DeliveredValue, valuesData.TipValue,
-											customer ?? GlobalVars.GlobalCustomer, GetTotalValue(), documentType: documentType, documentSeries: documentSeries, printLastReciept: true, sendEmail: true);
+											customer ?? GlobalVars.GlobalCustomer, GetTotalValue(), documentType: documentType, documentSerie: documentSeries);
 										billingProperties.ResetAllFlagsSetup.Copy(extraParameters.ResetAllFlagsSetup);
 										FECHA_CONTA_N(billingProperties);
 										break;

@@ -445,7 +445,7 @@ namespace XRest
 
         public void FISCALVERIFY()
         {
-            new FiscalVerifyUI(mainWindow);
+            new FiscalVerifyUI(mainWindow, "Verificação Fiscal");
         }
 
         public void DELIVERY_NOVO(string parameter)

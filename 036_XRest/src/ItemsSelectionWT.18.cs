@@ -531,7 +531,7 @@ namespace XRest
 				// customer before a tax-free sale.
 				if (GlobalVars.GlobalCustomer.Vat == "999999990")
 				{
-					CustomerChooserUI chooseCustomer = new CustomerChooserUI(string.Empty, mainWindow, true);
+					CustomerChooserUI chooseCustomer = new CustomerChooserUI(string.Empty, mainWindow, true, DialogFlags.Modal);
 					chooseCustomer.Run();
 				}
 

@@ -206,7 +206,7 @@ namespace XRest
             // asked; cancelling leaves it at zero and nothing is applied.
             if (advanceValue <= 0)
             {
-                var kbView = new KeyboardDG(Language.Translate(14136), "0", mainWindow);
+                var kbView = new KeyboardDG(Language.Translate(14136), "0", mainWindow, DialogFlags.Modal);
 
                 if (kbView.Run() == (int)Gtk.ResponseType.Ok)
                 {

@@ -43,7 +43,7 @@ namespace XRest
 				dbContext = Db.CurrentDatabase.Clone();
 			}
 
-			Function.AutoCloseSession(dbContext, GlobalVars.GlobalXConfigBE);
+			AutoCloseSessionManager.AutoCloseSession(dbContext, GlobalVars.GlobalXConfigBE, Function.DeleteKitchenMessages);
 
 			GlobalVars.GlobalCardSystemIgnore = ignoreCardSystem;
 
@@ -631,7 +631,7 @@ namespace XRest
 				{
 					GlobalVars.GlobalDiscountPercentage = saleZoneAreaObjectBe.Discount;
 					saleZoneAreaObjectBe.Discount = 0;
-					DataOperationsManager.Save(saleZoneAreaObjectProvider, saleZoneAreaObjectBe, managedPropertyChange: false);
+					DataOperationsManager.Save<SaleZoneAreaObjectBE, int>(saleZoneAreaObjectProvider, saleZoneAreaObjectBe, false);
 				}
 
 				decimal lineQuantity = 0;

@@ -9,7 +9,6 @@ using RalnoRa.Utils;
 
 namespace XRest
 {
-    [ToolboxItem(true)]
     public partial class ItemsSelectionWT : BinContainer
     {
 

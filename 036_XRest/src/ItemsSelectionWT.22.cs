@@ -67,7 +67,7 @@ namespace XRest
                 mainWindow, Constant.ApplicationName,
                 string.Format(Language.Translate(2000), pageNumber),
                 Branding.CurrentBrand == null ? "xd" :
-                    Branding.CurrentBrand.DefaultPassword) == MessageDG.MessageResponse.Yes)
+                    Branding.CurrentBrand.DefaultPassword, false) == MessageDG.MessageResponse.Yes)
             {
                 // PageRemoved keeps the number so the page can be restored from disk if the user
                 // declines to save the deletion.

@@ -57,7 +57,7 @@ namespace XRest
 			lblPrice.UseMarkup = true;
 			SkinUtilsUI.Font.SetLabelFontColor(lblPrice);
 
-			SkinUtilsUI.Font.SetLabelsFont(new[] { lblProduct, lblQuantity, lblDiscount, lblPrice });
+			SkinUtilsUI.Font.SetLabelsFont(new[] { lblProduct, lblQuantity, lblDiscount, lblPrice }, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 
 			mainWindow.fixedController.Put(lblProduct, 0, ViewUtils.scaleHeight(113));
 			mainWindow.fixedController.Put(lblQuantity, ViewUtils.scale(125), ViewUtils.scaleHeight(113));
@@ -263,7 +263,7 @@ namespace XRest
 			labelPageNumber.SetAlignment(0.5f, 0.5f);
 			labelPageNumber.WidthRequest = ViewUtils.scale(33);
 			labelPageNumber.HeightRequest = ViewUtils.scaleHeight(37);
-			SkinUtilsUI.Font.SetLabelFont(labelPageNumber, newSubtitleSize: SkinUtilsUI.Font.FontSize.Paragraph2);
+			SkinUtilsUI.Font.SetLabelFont(labelPageNumber, false, SkinUtilsUI.Font.FontSize.Paragraph2);
 
 			fixedPageNumber.Put(labelPageNumber, 0, 0);
 			// At x 36 and 33 wide, the page number sits between the back arrow (0 to 31) and the
@@ -287,7 +287,7 @@ namespace XRest
 
 			SetDisplayTypeSerie(GlobalVars.GlobalBoardNumber, GlobalVars.GlobalEmployeeNumber, null);
 
-			SkinUtilsUI.Font.SetLabelsFont(new[] { labelWorkingDate }, newSubtitleSize: SkinUtilsUI.Font.FontSize.Paragraph1);
+			SkinUtilsUI.Font.SetLabelsFont(new[] { labelWorkingDate }, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 
 			mainWindow.fixedController.Put(labelWorkingDate, ViewUtils.scale(0),  ViewUtils.scaleHeight(88));
 		}

@@ -1822,7 +1822,7 @@ namespace XRest
 			else if(Localization.PTFunction(buttonBE.Function).Equals("DOCOBS"))
 			{
 				if (MessageDG.ShowQuestionYesNo (mainWindow, Constant.ApplicationName, Language.Translate (5008)) == MessageDG.MessageResponse.Yes) {
-					new CollectedExternalDocumentUI (mainWindow);
+					new CollectedExternalDocumentUI (mainWindow, null, null);
 				}
 			}
 			else if(Localization.PTFunction(buttonBE.Function).Equals("FTURNO"))

@@ -120,7 +120,7 @@ namespace XRest
                         cts = false;
 
                         if (IniFile.TerminalConfiguration.BoardType == "simple")
-                            MESA_PNL();
+                            MESA_PNL("");
                         else
                             mainWindow.ShowRVC();
                     }

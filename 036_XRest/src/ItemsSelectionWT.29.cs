@@ -358,7 +358,7 @@ namespace XRest
             // Buttons on the family page are edited in a different form mode, and saving refreshes
             // the family view instead of saving the page matrix.
             if (GlobalVars.GlobalPageNumber != GlobalVars.FamixPlus_PageNumber)
-                _itemForm = new ItemQuickEditUI(mainWindow, _item, _buttonBE);
+                _itemForm = new ItemQuickEditUI(mainWindow, _item, _buttonBE, null, true, true);
             else
                 _itemForm = new ItemQuickEditUI(mainWindow, _item, _buttonBE, null, false, true);
             _itemForm.ShowAll();
@@ -424,7 +424,7 @@ namespace XRest
                 return;
             
             // Edit Item Form
-            ItemQuickEditUI _itemForm = new ItemQuickEditUI(mainWindow, _item);
+            ItemQuickEditUI _itemForm = new ItemQuickEditUI(mainWindow, _item, null, null, false, true);
             _itemForm.ShowAll();
         }
 
@@ -458,7 +458,7 @@ namespace XRest
 
             if (SolroMex.IsModuleActive(LicenseModules.itemAttributes) && body.AttributesInfo != null && item.AttributeInfo.Attributes.Count > 0)
             {
-                documentProvider.SaveAttributes(body, item);
+                documentProvider.SaveAttributes(body, item, true);
             }
 
             var selectedDocumentList = new List<DocumentBodyBE> { body };

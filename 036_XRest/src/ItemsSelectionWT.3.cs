@@ -36,6 +36,15 @@ namespace XRest
         false, IniFile.Terminal, (DeliveryPrintBE)null);
     }
 
+    /// <summary>
+    /// Sends the lines an outside caller (a waiter handheld, a prepaid card top-up) left in this
+    /// terminal's pending table to the table: no screen is driven and errors are thrown back.
+    /// </summary>
+    public void ENVIA(DbUniversal dbContext, int boardNumber, int employeeNumber)
+    {
+      this.ENVIA(dbContext, boardNumber, employeeNumber, false, true, IniFile.Terminal, (XConfigBE)null, (DeliveryPrintBE)null);
+    }
+
     public void ENVIA(DbUniversal dbContext, int boardNumber, int employeeNumber, bool fromFCONTA,
       bool fromExternalDevice, int terminal,
       DeliveryPrintBE deliveryPrint = null)

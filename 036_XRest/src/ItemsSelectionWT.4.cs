@@ -95,7 +95,7 @@ namespace XRest
                 xconf = xConfigHelper.Get(IniFile.ConfigID);
             }
 
-            Function.AutoCloseSession(dbContext, xconf);
+            AutoCloseSessionManager.AutoCloseSession(dbContext, xconf, Function.DeleteKitchenMessages);
             // Raised before any writes. The try, catch and finally blocks all lower it again, so
             // it is cleared on every exit path after this point. The early returns above run
             // before it is set.
@@ -220,14 +220,14 @@ namespace XRest
                             // so an advance of 10 shows as -10.
                             SetTotalValue(totalPriceValue - documentController.TotalNonFiscalAdvance);
 
-                            mainWindow.SetBoardNumber(id: IniFile.TerminalConfiguration.DefaultObjectId, setFocus: false, fromHotkey: true, dbContext);
+                            mainWindow.SetBoardNumber(IniFile.TerminalConfiguration.DefaultObjectId, false, true, dbContext);
 
                             if (!GlobalVars.GlobalFixedEmployee) // Se nao tem funcionario fixo na configuracao do standpos, vai para o funcionario principal ao fechar a conta (standpos padrao)
                             {
                                 // SingleOrDefault throws if more than one employee shares
                                 // DefaultUserId. If no employee matches, null is passed on.
                                 var user = GlobalVars.GlobalListEmployee.SingleOrDefault(x => x.Id == IniFile.TerminalConfiguration.DefaultUserId);
-                                mainWindow.SetEmployee(user, setFocus: true, resetEmployee: false, fromHotKey: false, login: false, setDisplayData: true, fromExternalUi: false, null);
+                                mainWindow.SetEmployee(user, true, false, false, false, true, false, null);
                             }
 
                             if (IniFile.TerminalConfiguration.DefaultObjectId != 0)
@@ -726,7 +726,7 @@ namespace XRest
                             {
                                 status = BoardStatus.WithSales;
                             }
-                            else if (documentController.CountVirtualList(salesOnly: true) > 0)
+                            else if (documentController.CountVirtualList(excludeComplements: true) > 0)
                             {
                                 status = BoardStatus.WithSales;
                             }
@@ -909,7 +909,7 @@ namespace XRest
                             if (!GlobalVars.GlobalFixedEmployee) // Se nao tem funcionario fixo na configuracao do standpos, vai para o funcionario principal ao fechar a conta (standpos padrao)
                             {
                                 var user = GlobalVars.GlobalListEmployee.SingleOrDefault(x => x.Id == IniFile.TerminalConfiguration.DefaultUserId);
-                                mainWindow.SetEmployee(user, setFocus: true, resetEmployee: false, fromHotKey: false, login: false, setDisplayData: true, fromExternalUi: false, null);
+                                mainWindow.SetEmployee(user, true, false, false, false, true, false, null);
                             }
 
                             // Non touch : apenas modo avançado continua nas mesas

@@ -427,7 +427,7 @@ namespace XRest
 
             if (!fromExternalDevice)
             {
-                this.mainWindow.SetStartRequest();
+                this.mainWindow.SetStartRequest(false);
             }
 
             // Service tax is forced on when the board requires it, except in Paymany mode.
@@ -501,7 +501,7 @@ namespace XRest
                     // SingleOrDefault throws when more than one employee has the default user id,
                     // and passes null to SetEmployee when none does.
                     var employee = GlobalVars.GlobalListEmployee.SingleOrDefault(x => x.Id == IniFile.TerminalConfiguration.DefaultUserId);
-                    this.mainWindow.SetEmployee(employee);
+                    this.mainWindow.SetEmployee(employee, true, false, false, false, true, false, dbContext);
                 }
 
                 if (IniFile.TerminalConfiguration.StartWithTables)

@@ -215,7 +215,7 @@ namespace XRest
                     
                     // The session may be closed automatically here, before the session and shift
                     // values are copied into the header.
-                    Function.AutoCloseSession(dbContext, xconfig);
+                    AutoCloseSessionManager.AutoCloseSession(dbContext, xconfig, Function.DeleteKitchenMessages);
 
                     /* Update document counter and check if the document number is within the current session range */
                     var documentSerieId = 0;
@@ -374,7 +374,7 @@ namespace XRest
                     if (extraParameters.PaymentFeeConfig?.IsActive() ?? false)
                     {
                         LR_Business.XDOperations.InsertPaymentFee(dbContext: dbContext, boardNumber: boardNumber, employeeNumber: employeeNumber,
-                            documentItemsList: documentItemsList, headerController: headerController, config: extraParameters.PaymentFeeConfig, exportFunctionality: false);
+                            boardContent: documentItemsList, documentHeader: headerController, paymentFeeConfiguration: extraParameters.PaymentFeeConfig, insertInTable: false);
 
                         //Calculate header info with added payment fees lines
                         adjustFinalSalePriceDocumentBodies = 

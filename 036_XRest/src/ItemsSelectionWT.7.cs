@@ -303,7 +303,7 @@ namespace XRest
 					}
 					else
 					{
-						mainWindow.SetEmployee(tmpUser);
+						mainWindow.SetEmployee(tmpUser, true, false, false, false, true, false);
 					}
 				}
 				else
@@ -770,7 +770,7 @@ namespace XRest
 			// The first confirmation needs the brand's default password, falling back to "xd" when
 			// no brand is set.
 			if (MessageDG.ShowQuestionYesNoWithConfirmation(mainWindow, Constant.ApplicationName, 
-				    Language.Translate(2009), Branding.CurrentBrand == null ? "xd" : Branding.CurrentBrand.DefaultPassword) == MessageDG.MessageResponse.Yes) {
+				    Language.Translate(2009), Branding.CurrentBrand == null ? "xd" : Branding.CurrentBrand.DefaultPassword, false) == MessageDG.MessageResponse.Yes) {
 
 				// Both flags start false, so without a country-specific answer the reset clears
 				// counters and communicated series as well.
@@ -785,7 +785,7 @@ namespace XRest
 					s = s + "Se não tem a certeza, responda 'NÃO'.\n";
 					s = s + "Digite '" + (Branding.CurrentBrand == null? "xd" : Branding.CurrentBrand.DefaultPassword) + "' se for necessário manter os contadores.";
 
-					if (MessageDG.ShowQuestionYesNoWithConfirmation(mainWindow, "ATENÇÃO!", s, Branding.CurrentBrand == null ? "xd" : Branding.CurrentBrand.DefaultPassword) == MessageDG.MessageResponse.Yes) {
+					if (MessageDG.ShowQuestionYesNoWithConfirmation(mainWindow, "ATENÇÃO!", s, Branding.CurrentBrand == null ? "xd" : Branding.CurrentBrand.DefaultPassword, false) == MessageDG.MessageResponse.Yes) {
 						keepCounters = true;
 					}
 				} else if (SolroMex.ClientCountryCode == 351 || SolroMex.ClientCountryCode == 244) {

@@ -562,7 +562,7 @@ namespace XRest
 			ITEM_N(boardNumber, employeeNumber, plu, window, itemDescription, itemMenuBE, false, null);
 		}
 
-		public void ITEM_N(int boardNumber, int employeeNumber, string plu, Window window, string itemDescription, MenuCompositionBE itemMenuBE, bool ignoreRequiresQuantity, string attributeKey)
+		public void ITEM_N(int boardNumber, int employeeNumber, string plu, Window window, string itemDescription, MenuCompositionBE itemMenuBE, bool ignoreRequiresQuantity, string attributeKey = null)
 		{
 			ITEM_N(boardNumber, employeeNumber, plu, window, itemDescription, itemMenuBE, ignoreRequiresQuantity, false, attributeKey, null);
 		}

@@ -1459,7 +1459,7 @@ namespace XRest
                 comboboxFunction.Active = 0;
 
 				_functionObjectList = new List<FunctionData>();
-				_functionObjectList.Add(new FunctionData("[ Select ]", "[ Select ]", "[ Select ]"));
+				_functionObjectList.Add(new FunctionData("[ Select ]", "[ Select ]", "[ Select ]", ""));
 
                 // Counts combo rows as they are appended, so Active can be set to the row that
                 // matches the stored function.
@@ -1470,12 +1470,12 @@ namespace XRest
                     foreach (XmlComboBoxBE xmlBE in ListFunctionsAux)
                     {
                         ListFunctions.Add(xmlBE.Content);
-						_functionObjectList.Add(new FunctionData(xmlBE.Content, xmlBE.ContentEN, xmlBE.ContentES));
+						_functionObjectList.Add(new FunctionData(xmlBE.Content, xmlBE.ContentEN, xmlBE.ContentES, ""));
 						comboboxFunction.AppendText(xmlBE.Content);
 
 						// Both sides go through PTFunction, so a stored function name can match
 						// its entry in whichever language column is shown.
-						if (xmlBE.Content.PTFunction().Equals(buttonBEClone.Function.PTFunction()))
+						if (Localization.PTFunction(xmlBE.Content).Equals(Localization.PTFunction(buttonBEClone.Function)))
 					    	comboboxFunction.Active = i;
 
 					    i++;
@@ -1486,10 +1486,10 @@ namespace XRest
 					foreach (XmlComboBoxBE xmlBE in ListFunctionsAux)
 					{
 						ListFunctions.Add(xmlBE.ContentES);
-						_functionObjectList.Add(new FunctionData(xmlBE.Content, xmlBE.ContentEN, xmlBE.ContentES));
+						_functionObjectList.Add(new FunctionData(xmlBE.Content, xmlBE.ContentEN, xmlBE.ContentES, ""));
 						comboboxFunction.AppendText(xmlBE.ContentES);
 
-						if (xmlBE.ContentES.PTFunction().Equals(buttonBEClone.Function.PTFunction()))
+						if (Localization.PTFunction(xmlBE.ContentES).Equals(Localization.PTFunction(buttonBEClone.Function)))
 							comboboxFunction.Active = i;
 
 						i++;
@@ -1500,10 +1500,10 @@ namespace XRest
 					foreach (XmlComboBoxBE xmlBE in ListFunctionsAux)
 					{
 						ListFunctions.Add(xmlBE.ContentEN);
-						_functionObjectList.Add(new FunctionData(xmlBE.Content, xmlBE.ContentEN, xmlBE.ContentES));
+						_functionObjectList.Add(new FunctionData(xmlBE.Content, xmlBE.ContentEN, xmlBE.ContentES, ""));
 						comboboxFunction.AppendText(xmlBE.ContentEN);
 
-						if (xmlBE.ContentEN.PTFunction().Equals(buttonBEClone.Function.PTFunction()))
+						if (Localization.PTFunction(xmlBE.ContentEN).Equals(Localization.PTFunction(buttonBEClone.Function)))
 							comboboxFunction.Active = i;
 
 						i++;
@@ -1562,7 +1562,7 @@ namespace XRest
                             {
                                 String functionName = apiFunction.Value.CommandKey;
 
-                                _functionObjectList.Add(new FunctionData(functionName, functionName, functionName));
+                                _functionObjectList.Add(new FunctionData(functionName, functionName, functionName, ""));
                                 ListFunctions.Add(functionName);
                                 comboboxFunction.AppendText(functionName);
 

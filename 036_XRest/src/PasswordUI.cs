@@ -65,7 +65,7 @@ namespace XRest
 
             _labelPassword = new Label();
             _labelPassword.WidthRequest = ViewUtils.scale(390);
-            SkinUtilsUI.Font.SetLabelFont(_labelPassword, true);
+            SkinUtilsUI.Font.SetLabelFont(_labelPassword, true, SkinUtilsUI.Font.FontSize.Paragraph1);
             _labelPassword.Text = Language.Translate(2450);
 
 
@@ -147,7 +147,7 @@ namespace XRest
 
             _labelPassword = new Label();
             _labelPassword.WidthRequest = ViewUtils.scale(390);
-            SkinUtilsUI.Font.SetLabelFont(_labelPassword, true);
+            SkinUtilsUI.Font.SetLabelFont(_labelPassword, true, SkinUtilsUI.Font.FontSize.Paragraph1);
             _labelPassword.Text = Language.Translate(2450);
 
             if (!string.IsNullOrEmpty(_screenTitle))
@@ -231,7 +231,7 @@ namespace XRest
 
             _labelPassword = new Label();
             _labelPassword.WidthRequest = ViewUtils.scale(390);
-            SkinUtilsUI.Font.SetLabelFont(_labelPassword, true);
+            SkinUtilsUI.Font.SetLabelFont(_labelPassword, true, SkinUtilsUI.Font.FontSize.Paragraph1);
             _labelPassword.Text = Language.Translate(2450);
 
 
@@ -325,7 +325,7 @@ namespace XRest
         protected void OnButtonOkClicked(object sender)
         {
             // Hashed mode checks the typed text against the single stored hash.
-            if (_isHash && Hash.CheckHash(_entryPassword.Text, password)) //hash
+            if (_isHash && Hash.CheckHash(_entryPassword.Text, password, Hash.HashType.SHA512, null)) //hash
             {
                 this.Respond(ResponseType.Accept);
                 Destroy();
@@ -345,7 +345,7 @@ namespace XRest
                 {
                     // Each list entry is compared the same way as the single password, by hash or
                     // as plain text, depending on _isHash.
-                    if (_isHash && Hash.CheckHash(_entryPassword.Text, hPassword) || (!_isHash && _entryPassword.Text.Equals(hPassword)))
+                    if (_isHash && Hash.CheckHash(_entryPassword.Text, hPassword, Hash.HashType.SHA512, null) || (!_isHash && _entryPassword.Text.Equals(hPassword)))
                     {
                         this.Respond(ResponseType.Accept);
                         Destroy();

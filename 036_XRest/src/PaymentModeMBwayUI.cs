@@ -387,19 +387,19 @@ namespace XRest
 
             Gtk.Label label = new Gtk.Label(Language.Translate(10202).ToUpper() + ":" + documentTotal + " " + documentCurrency);
 
-            SkinUtilsUI.Font.SetLabelFont(label, enhance: true, SkinUtilsUI.Font.FontSize.H2);
+            SkinUtilsUI.Font.SetLabelFont(label, true, SkinUtilsUI.Font.FontSize.H2);
 
             label.SetSizeRequest(500, 30);
 
             Gtk.Label label2 = new Gtk.Label(Language.Translate(46069));
 
-            SkinUtilsUI.Font.SetLabelFont(label2, enhance: true, SkinUtilsUI.Font.FontSize.H2);
+            SkinUtilsUI.Font.SetLabelFont(label2, true, SkinUtilsUI.Font.FontSize.H2);
 
             label2.SetSizeRequest(500, 30);
 
             Gtk.Label label3 = new Gtk.Label(Language.Translate(45358) + ":");
 
-            SkinUtilsUI.Font.SetLabelFont(label3, enhance: true, SkinUtilsUI.Font.FontSize.H2);
+            SkinUtilsUI.Font.SetLabelFont(label3, true, SkinUtilsUI.Font.FontSize.H2);
 
             label3.SetSizeRequest(ViewUtils.scale(50), 45);
 
@@ -407,11 +407,11 @@ namespace XRest
 
             _lbTimeRemainder = new Gtk.Label(Language.Translate(38092));
 
-            SkinUtilsUI.Font.SetLabelFont(_lbTimeRemainder, enhance: true, SkinUtilsUI.Font.FontSize.H1);
+            SkinUtilsUI.Font.SetLabelFont(_lbTimeRemainder, true, SkinUtilsUI.Font.FontSize.H1);
 
             _lbTimerPayment = new Gtk.Label("00:00");
 
-            SkinUtilsUI.Font.SetLabelFont(_lbTimerPayment, enhance: true, SkinUtilsUI.Font.FontSize.H1);
+            SkinUtilsUI.Font.SetLabelFont(_lbTimerPayment, true, SkinUtilsUI.Font.FontSize.H1);
 
             _lbTimerPayment.SetSizeRequest(500, 50);
 
@@ -423,7 +423,7 @@ namespace XRest
 
             _lbProcessing = new Gtk.Label(Language.Translate(44282));
 
-            SkinUtilsUI.Font.SetLabelFont(_lbProcessing, enhance: true, SkinUtilsUI.Font.FontSize.H1);
+            SkinUtilsUI.Font.SetLabelFont(_lbProcessing, true, SkinUtilsUI.Font.FontSize.H1);
 
             _lbProcessing.SetSizeRequest(500, 30);
 

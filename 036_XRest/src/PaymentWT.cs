@@ -725,7 +725,7 @@ namespace XRest
 								// as none chosen. After picking one, the total is reloaded from
 								// the document controller.
 								if (GlobalVars.GlobalCustomer.KeyId.Equals ("0")) {
-									var customerChooser = new CustomerChooserUI ("", this, true);
+									var customerChooser = new CustomerChooserUI ("", this, true, DialogFlags.Modal);
 									customerChooser.Run ();
 									if (GlobalVars.GlobalCustomer.KeyId.Equals ("0")) {
 										return;

@@ -911,8 +911,8 @@ namespace XRest
             var supportedPaymentMechanisms = new List<PaymentMechanism>()
             {
                 PaymentMechanism.MobileOnlinePayment,
-                PaymentMechanism.DebitCardTEF,
-                PaymentMechanism.CreditCard,
+                PaymentMechanism.CD,
+                PaymentMechanism.CC,
             };
 
             return supportedPaymentMechanisms.Contains(GetSelectedPaymentMechanism());

@@ -117,6 +117,39 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
+        /// The amount the table's header (global) discount takes off its lines: the sum of their
+        /// HeaderDiscountAmount, 0 when none.
+        /// </summary>
+        public decimal GetTableHeaderDiscountAmount(int tableNumber)
+        {
+            object amount = _currentDb.ExecuteScalarCommand(
+                "SELECT SUM(HeaderDiscountAmount) FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @p_table",
+                Parameter("@p_table", tableNumber));
+            return amount == null || amount == DBNull.Value ? 0 : Convert.ToDecimal(amount);
+        }
+
+        /// <summary>
+        /// The service tax percentage the table pays (10 for 10%): 0 when the installation does not
+        /// charge service tax or the table's is cancelled or suspended; otherwise the one forced at
+        /// the till (GlobalVars.ForcedServiceTax, not for an external device) or the configured one.
+        /// </summary>
+        public decimal GetServiceTaxRatio(SaleZoneAreaObjectBE table, bool fromExternalDevice)
+        {
+            if (table == null || GlobalVars.GlobalXConfigBE == null || !GlobalVars.GlobalXConfigBE.UsingServiceTax
+                || table.ServiceTxCanceled || table.ServiceTxSuspended)
+            {
+                return 0;
+            }
+
+            if (!fromExternalDevice && GlobalVars.ForcedServiceTax != -1)
+            {
+                return GlobalVars.ForcedServiceTax;
+            }
+
+            return GlobalVars.GlobalServiceTax;
+        }
+
+        /// <summary>
         /// The delivery costs (ItemType.ShipmentCosts lines) on the table.
         /// </summary>
         public decimal GetShippingTotal(int tableNumber)

@@ -117,6 +117,21 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
+        /// As UpdateDiscounts(int), recording on each line the part of that percentage that a
+        /// split of the bill added (paymentDivisionDiscount; 0 clears it).
+        /// </summary>
+        public void UpdateDiscounts(int tableNumber, decimal paymentDivisionDiscount)
+        {
+            foreach (DocumentBodyBE body in GetAllTableDocuments("TmpDocumentsTables", tableNumber))
+            {
+                body.DiscountValue = GlobalVars.GlobalDiscountPercentage;
+                body.PaymentDivisionDiscount = paymentDivisionDiscount;
+                CalculateBody(body, true);
+                DbUpdate(body, "TmpDocumentsTables");
+            }
+        }
+
+        /// <summary>
         /// What the table owes now: the sum of its lines after discounts.
         /// </summary>
         public decimal GetCurrentTotal(int tableNumber)

@@ -20,11 +20,16 @@ namespace RalnoRa.Business
 
         /// <summary>
         /// The sold line (description, quantity, price and the running total), or with isTotal the
-        /// total to pay alone.
+        /// total to pay alone. displayState says what the customer display shows at the same time
+        /// (Display.SetMessage's state): for the change, the amount paid or a debt balance the
+        /// caption and its amount (description and price) stand on the first line over the total.
         /// </summary>
-        public void EmulateDisplay(string description, string quantity, string price, string total, bool isTotal = false)
+        public void EmulateDisplay(string description, string quantity, string price, string total, bool isTotal = false,
+            DisplayState displayState = DisplayState.Price)
         {
-            if (isTotal || string.IsNullOrEmpty(description))
+            if (displayState == DisplayState.Change || displayState == DisplayState.Paid || displayState == DisplayState.DebtBalanceDisplay)
+                WriteToScreen($"{description} {price}".Trim(), "TOTAL " + total);
+            else if (isTotal || string.IsNullOrEmpty(description))
                 WriteToScreen("TOTAL " + total);
             else
                 WriteToScreen($"{quantity} x {description} {price}", "TOTAL " + total);

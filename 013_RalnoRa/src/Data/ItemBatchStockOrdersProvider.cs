@@ -119,6 +119,52 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The batch movements of the POS's lines (DocumentBodyBE: one batch a line), applied and
+        /// recorded: each line with a batch moves its quantity in or out of its origin warehouse by the
+        /// line's stock flow (the document type's when the line has none), a negative quantity the
+        /// other way round; a transfer takes it out. Lines without a batch, a flow or a quantity move
+        /// nothing.
+        /// </summary>
+        public void ApplyStockOrdersXD(List<DocumentBodyBE> bodies, XConfigDocumentsTypesBE docType)
+        {
+            if (bodies == null)
+                return;
+
+            var orders = new List<ItemBatchStockOrders>();
+            foreach (DocumentBodyBE body in bodies)
+            {
+                if (body == null || body.ItemBatch == null || body.ItemBatch.Guid == Guid.Empty || body.Quantity == 0)
+                    continue;
+
+                StockFlow flow = body.StockFlow != (int)StockFlow.none ? (StockFlow)body.StockFlow : (StockFlow)(docType?.StockFlow ?? 0);
+                if (flow == StockFlow.transfer)
+                    flow = StockFlow.outgoing;
+                if (flow != StockFlow.ingoing && flow != StockFlow.outgoing)
+                    continue;
+                if (body.Quantity < 0)
+                    flow = Invert(flow);
+
+                orders.Add(new ItemBatchStockOrders
+                {
+                    BatchGuid = body.ItemBatch.Guid,
+                    BatchKeyId = body.ItemBatch.KeyId,
+                    ItemKeyId = body.ItemKeyId,
+                    AttributeCode = body.ItemBatch.AttributeCode,
+                    WarehouseId = body.OriginWarehouse,
+                    DocumentGuid = body.DocumentGuid,
+                    DetailGuid = body.Guid,
+                    Quantity = Math.Abs(body.Quantity),
+                    StockFlow = flow,
+                    StockBehaviour = (StockBehaviour)body.StockBehavior,
+                    TaxPointDate = body.TaxPointDate,
+                    IsUndoOperation = false
+                });
+            }
+
+            ApplyStockOrders(orders, false);
+        }
+
+        /// <summary>
         /// The recorded movements of a document; with revert, in the opposite direction, so that
         /// applying them undoes the document.
         /// </summary>

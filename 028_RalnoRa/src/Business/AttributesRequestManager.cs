@@ -14,8 +14,19 @@ namespace RalnoRa.Business
     /// </summary>
     public class AttributesRequestManager
     {
+        private readonly DbUniversal _context;
+
         public AttributesRequestManager()
         {
+        }
+
+        /// <summary>
+        /// Reads the serial numbers through the given database context (the sale's own, inside its
+        /// transaction) instead of the current database.
+        /// </summary>
+        public AttributesRequestManager(DbUniversal context)
+        {
+            _context = context;
         }
 
         /// <summary>
@@ -195,7 +206,7 @@ namespace RalnoRa.Business
                 return true;
             }
 
-            ItemSerialNumberProvider provider = new ItemSerialNumberProvider();
+            ItemSerialNumberProvider provider = _context == null ? new ItemSerialNumberProvider() : new ItemSerialNumberProvider(_context);
             for (int i = 0; i < bodys.Count; i++)
             {
                 ItemBE item = null;

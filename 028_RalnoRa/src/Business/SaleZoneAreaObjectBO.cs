@@ -117,6 +117,14 @@ namespace RalnoRa.Business
         }
         #endregion
 
+        /// <summary>
+        /// Whether the table (sale zone area object) has its row, i.e. DbSelect finds it.
+        /// </summary>
+        public bool Exists(int saleZoneAreaObjectId)
+        {
+            return DbSelect(saleZoneAreaObjectId) != null;
+        }
+
         #region << public List<SaleZoneAreaObjectBE> GetAllSaleZoneAreaObject() >>
         
         public List<SaleZoneAreaObjectBE> GetAllSaleZoneAreaObject()

@@ -815,6 +815,41 @@ namespace RalnoRa.Data
 
         }
 
+        /// <summary>
+        /// Refuses a document dated (by day) before the last number already issued in the series, the
+        /// rule DocumentCounterProvider.GetDocumentCounter applies when it hands out the number, checked
+        /// here before the sale goes any further: every counter of the series (one per document type)
+        /// is looked at, and only types that may not be back-dated (DocumentType 0, or a type not in the
+        /// global list) refuse. A global document date, when set, stands for the given date.
+        /// </summary>
+        public void VerifyDateOfSeries(XConfigDocumentsSeriesBE xconfigDocumentsSerie, DateTime documentDate)
+        {
+            if (xconfigDocumentsSerie == null)
+            {
+                throw new Exception("A série actual é inválida");
+            }
+
+            if (GlobalVars.GlobalCurrentDocumentDate != DateTime.MinValue)
+            {
+                documentDate = GlobalVars.GlobalCurrentDocumentDate;
+            }
+            DateTime documentDay = documentDate.Date;
+
+            foreach (XConfigDocumentsCountersBE counter in new DocumentCounterProvider(_currentDb).GetAll())
+            {
+                if (counter.SerieId != xconfigDocumentsSerie.Id || counter.LastIncrementDate.Date <= documentDay)
+                {
+                    continue;
+                }
+
+                var documentType = GlobalVars.GlobalListXConfigDocumentsTypes?.SingleOrDefault(o => o.Id == counter.DocumentId);
+                if (documentType == null || documentType.DocumentType == 0)
+                {
+                    throw new Exception(Language.Translate(4119) + "\n" + Language.Translate(4120));
+                }
+            }
+        }
+
         public bool CanChangeCertificationNumber(XConfigDocumentsSeriesBE serie,int newCertificationNumber)
         {
             //Caso a certificação seja alterada numa série com documentos não podemos permitir porque fica com dois certificados

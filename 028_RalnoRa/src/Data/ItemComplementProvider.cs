@@ -90,6 +90,15 @@ namespace RalnoRa.Data
 			return lista;
 		}
 
+		/// <summary>
+		/// The link of one complement to the item (its type and quantity), null when the item has no
+		/// such complement.
+		/// </summary>
+		public ItemComplementBE Get(string itemKeyId, string complementKeyId)
+		{
+			return Get(itemKeyId).FirstOrDefault(x => string.Equals(x.ComplementKeyId, complementKeyId, StringComparison.OrdinalIgnoreCase));
+		}
+
 		public List<ItemComplementBE> GetAll()
 		{
             // Unlike Get, this method has no try/catch, so database errors reach the caller
@@ -204,6 +213,15 @@ namespace RalnoRa.Data
 		public List<ItemBE> GetAllActiveComplements(ItemBE itemBE, bool recursive, ComplementType complementType, bool showGroupComplements)
 		{
 			return GetAllComplements(itemBE, recursive, complementType, showGroupComplements)?.FindAll(x => !x.Discontinued);
+		}
+
+		/// <summary>
+		/// The item's own complements proper (ComplementType.Normal, as the pizza's flavours are
+		/// linked), an empty list for an unknown item.
+		/// </summary>
+		public List<ItemBE> GetAllComplements(ItemBE itemBE)
+		{
+			return GetAllComplements(itemBE, false, ComplementType.Normal, false) ?? new List<ItemBE>();
 		}
 
 		public List<ItemBE> GetAllComplements(string itemKeyId, bool recursive, ComplementType complementType, bool showGroupComplements)

@@ -262,7 +262,7 @@ namespace XRest.DivAccount
             if (GlobalVars.GlobalListPaymentType != null)
             {
                 paymentTypes = GlobalVars.GlobalListPaymentType.Where(
-                    p => !p.Inactive && !p.PaymentMechanism.Equals(nameof(PaymentMechanism.None)))
+                    p => !p.Inactive && !p.PaymentMechanism.Equals(nameof(PaymentMechanism.NA)))
                     .OrderBy(p => p.SortOrder).ToList();
             }
             else
@@ -1742,8 +1742,8 @@ namespace XRest.DivAccount
             foreach (var detail in currentDocument.PaymentDetails)
             {
                 detail.BusinessAccountId = GetSelectedCashierAccount().Id;
-                if (detail.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.Credit.ToString() ||
-                    detail.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.Debit.ToString())
+                if (detail.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.CC.ToString() ||
+                    detail.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.CD.ToString())
                 {
                     detail.PaymentBankDetail = GetPaymentBankDetail(detail, currentDocument, context);
                 }
@@ -1844,7 +1844,7 @@ namespace XRest.DivAccount
         {
             // The drawer opens at most once, before printing, if any document used the first cash
             // or change-giving payment type.
-            var pTypeToDrawer = paymentTypes.Find(x => x.PaymentMechanism == PaymentMechanism.Cash.ToString() || x.RequiresExchange);
+            var pTypeToDrawer = paymentTypes.Find(x => x.PaymentMechanism == PaymentMechanism.NU.ToString() || x.RequiresExchange);
             if (pTypeToDrawer is not null)
             {
                 if (listToPrint.Find(y => y.PaymentType is not null && y.PaymentType.Id == pTypeToDrawer.Id) is not null)
@@ -2001,7 +2001,7 @@ namespace XRest.DivAccount
                 var totalAmount = CalculateTotalAmount(data.Details) + data.RoundingValue;
                 // MB WAY is offered only when the document type's cashier flow allows it.
                 // Otherwise it falls through to the generic branches.
-                if (currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.MBway.ToString() && ValidateConditionsToExecuteMBWayPayment(currentDocumentTypeObject))
+                if (currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.MW.ToString() && ValidateConditionsToExecuteMBWayPayment(currentDocumentTypeObject))
                 {
                     if (!PaymentModeMBwayUI.PaymentModeMBwayUIShow(entityForDoc.MobilePhone1, totalAmount, GlobalVars.GlobalActualCurrency.KeyId, DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss")))
                     {
@@ -2022,7 +2022,7 @@ namespace XRest.DivAccount
                 {
                     // With a cash machine, both money in and change out are recorded, with change
                     // stored as a negative detail.
-                    if (CashMachine.HasConfiguredMachine && currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.Cash.ToString())
+                    if (CashMachine.HasConfiguredMachine && currentPaymentTypeObject.PaymentMechanism == PaymentMechanism.NU.ToString())
                     {
                         decimal delivered = default;
                         decimal exchange = default;

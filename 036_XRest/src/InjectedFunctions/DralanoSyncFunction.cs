@@ -16,7 +16,7 @@ namespace XRest.InjectedFunctions
         }
         public void ExecuteFunction(ItemsSelectionWT functionPanel, string buttonParameter)
         {
-            new AirMenuSyncUI(functionPanel.mainWindow, null, GlobalVars.GlobalAirMenuConfig, DataSource.EconetAirMenuSync);
+            new AirMenuSyncUI(functionPanel.mainWindow, null, GlobalVars.GlobalAirMenuConfig);
         }
         class DralanoSyncProperties : FunctionProperties
         {

@@ -489,7 +489,7 @@ namespace XRest.LR_Business
             // This runs only for non-zero invoices paid in cash with a configured machine. It runs
             // after the document has been moved to the cancelled tables, so a machine failure
             // returns an error for a document that is already voided.
-            if (documentHeader.Total != 0 && docType != null && docType.IsInvoice() && paymentType != null && paymentType.PaymentMechanism == PaymentMechanism.C.ToString() && RalnoRa.Business.CashMachine.HasConfiguredMachine)
+            if (documentHeader.Total != 0 && docType != null && docType.IsInvoice() && paymentType != null && paymentType.PaymentMechanism == PaymentMechanism.NU.ToString() && RalnoRa.Business.CashMachine.HasConfiguredMachine)
             {
                 var transactionManager = new RalnoRa.Business.CashMachineTransactionManager(_currentDb);
                 // The document total is passed to the cash machine, and WaitForCompletion blocks

@@ -367,9 +367,9 @@ namespace XRest.LR_Business
             if (insertAndSend)
             {
                 new SalesDocumentProvider(dbContext).DocumentBodyInsert(documentBody, "TmpDocumentsBodys" + IniFile.Terminal);
-                // recalcBoard is false, so the board is not recalculated while these lines are
-                // being added.
-                ItemsSelectionWT.GetInstance().ENVIA(dbContext, boardNumber, employeeNumber, recalcBoard: false, emptySendArea: true, IniFile.Terminal);
+                // Sent as an outside caller: the screen's board is not redrawn while these lines
+                // are added, and the pending lines are emptied once they are on the table.
+                ItemsSelectionWT.GetInstance().ENVIA(dbContext, boardNumber, employeeNumber);
             }
             return documentBody;
         }

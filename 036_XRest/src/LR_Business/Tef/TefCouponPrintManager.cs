@@ -96,7 +96,7 @@ namespace XRest.LR_Business.Tef
             // cards, which use the payment type description.
             if(!String.IsNullOrEmpty(transaction.CardBrand) && int.TryParse(transaction.CardBrand, out int cardBrandCode))
             {
-                if(transaction.PaymentType.PaymentMechanism != PaymentMechanism.CREDIT_CARD.ToString())
+                if(transaction.PaymentType.PaymentMechanism != PaymentMechanism.CC.ToString())
                 {
                     var paymentMechanism = ((PaymentMechanism)Enum.Parse(typeof(PaymentMechanism), transaction.PaymentType.PaymentMechanism, true)).GetEnumDisplayName();
 

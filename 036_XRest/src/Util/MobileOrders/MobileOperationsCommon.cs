@@ -1012,7 +1012,7 @@ namespace XRest.Util.MobileOrders
                 }
 
                 paymentDetails.BusinessAccountId = cashier.Id;
-                if (paymentDetails.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.Transference.ToString() || paymentDetails.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.Check.ToString())
+                if (paymentDetails.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.TB.ToString() || paymentDetails.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.CH.ToString())
                 {
                     paymentDetails.PaymentBankDetail = new PaymentBankDetail
                     {
@@ -1039,7 +1039,7 @@ namespace XRest.Util.MobileOrders
 
                 if (documentManager.Validate(false, false, true, false, false, false, false, true, false))
                 {
-                    if (paymentDetails.PaymentMechanism.Equals(PaymentMechanism.MbWay.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                    if (paymentDetails.PaymentMechanism.Equals(PaymentMechanism.MW.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
                         // HandheldTerminalsPayUsingMbway is async, so .Result blocks this thread
                         // until the wallet request settles. Only the listed statuses abort the

@@ -174,7 +174,7 @@ namespace RalnoRa.GC.Core.Presenter
 
                 // Payment must be set. The mechanism is held as text, so it is compared with the
                 // enum name.
-                isPaymentApply = movement.Payment.PaymentMechanism == (PaymentMechanism.Check).ToString();
+                isPaymentApply = movement.Payment.PaymentMechanism == (PaymentMechanism.CH).ToString();
                 if (isPaymentApply)
                 {
                     // The original and its reversing copy keep the check marked deposited; the

@@ -1795,7 +1795,7 @@ namespace RalnoRa.GC.Core.ViewModel
 					// not post to the checking account. A cash type is the replacement. If no
 					// match exists, the first global entry is used.
 					var pModeFR = pMode.IncrementDays == 0 ? GlobalVars.GlobalListPaymentMode.FirstOrDefault(x => x.Id == pMode.Id) : GlobalVars.GlobalListPaymentMode.FirstOrDefault(x => x.IncrementDays == 0);
-					var pTypeFR = !pType.SendToCheckingAccount ? GlobalVars.GlobalListPaymentType.FirstOrDefault(x => x.Id == pType.Id) : GlobalVars.GlobalListPaymentType.FirstOrDefault(x => x.PaymentMechanism == PaymentMechanism.Cash.ToString() && !x.SendToCheckingAccount);
+					var pTypeFR = !pType.SendToCheckingAccount ? GlobalVars.GlobalListPaymentType.FirstOrDefault(x => x.Id == pType.Id) : GlobalVars.GlobalListPaymentType.FirstOrDefault(x => x.PaymentMechanism == PaymentMechanism.NU.ToString() && !x.SendToCheckingAccount);
 					manager.SetPaymentMode(pModeFR ?? GlobalVars.GlobalListPaymentMode.FirstOrDefault());
 					manager.SetPaymentType(pTypeFR ?? GlobalVars.GlobalListPaymentType.FirstOrDefault());
 					break;

@@ -16,8 +16,8 @@ namespace XRest.LR_Business.InvoiceGeneration.Rules
             XRestInvoiceProperties xRestInvoiceProperties = context.GetProperties<XRestInvoiceProperties>();
             if (CashMachine.HasConfiguredMachine)
             {
-                if (!(xRestInvoiceProperties.PaymentTypeBE.PaymentMechanism == PaymentMechanism.Cash.ToString()))
-                    return xRestInvoiceProperties.InvoicePaymentDetailsList?.Exists(o => o.PaymentMechanism == PaymentMechanism.Cash.ToString()) ?? false;
+                if (!(xRestInvoiceProperties.PaymentTypeBE.PaymentMechanism == PaymentMechanism.NU.ToString()))
+                    return xRestInvoiceProperties.InvoicePaymentDetailsList?.Exists(o => o.PaymentMechanism == PaymentMechanism.NU.ToString()) ?? false;
                 return true;
             }
             return false;

@@ -29,7 +29,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 		{
 			var response = InvoicingEngineResponses.DefaultSuccess();
 
-			Function.AutoCloseSession(_properties.DbContext, _xConfig);
+			AutoCloseSessionManager.AutoCloseSession(_properties.DbContext, _xConfig, Function.DeleteKitchenMessages);
 			GlobalVars.SessionDate = _xConfig.SessionDate;
 
 			return response;

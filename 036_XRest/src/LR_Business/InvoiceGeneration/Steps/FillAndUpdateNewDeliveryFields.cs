@@ -83,10 +83,10 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 				}
 
 				// The reserved item "9019" is created on first use after the user picks a tax
-				// code; cancelling or an error in the dialog aborts the invoice with an exception.
+				// rate; cancelling or an error in the dialog aborts the invoice with an exception.
 				if ( specialItem == null )
 				{
-					List<XConfigTaxCodeBE> taxList = new TaxCodeProvider(db).GetAll();
+					List<XConfigTaxesBE> taxList = new TaxProvider(db).GetAll();
 
 					var requestDict = new Dictionary<string, DataRequestItem>
 					{

@@ -31,7 +31,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             {
                 XDOperations.InsertPaymentFee(_properties.DbContext, _properties.Board.Id, _properties.User.Id, 
                     _invoiceDetails.InvoiceDetails, _invoiceDetails.InvoiceHeader, _properties.PaymentFeeConfig, 
-                    insertInHeaderTotals: true);
+                    insertInTable: true);
 
                 // The header must be recalculated after the fee line is added, or the totals would
                 // leave the fee out.

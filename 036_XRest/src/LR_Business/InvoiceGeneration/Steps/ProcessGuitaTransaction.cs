@@ -32,14 +32,14 @@ public class ProcessGuitaTransaction : IInvoiceStep
         if (_properties.DocumentType.CashierFlow == (int)CashierFlow.Debit && VerifyGetInvoicePaymentDetails())
         {
             PaymentModeGuitaUI beToBePaidGuita = new(
-                parentwin: null,
-                width: 800,
-                height: 600,
-                intercomReference: string.Empty,
-                paymentAddress: string.Empty,
-                invoicedTotalValue: decimal.Parse(_invoiceDetails.InvoiceHeader.ActualCurrencyTotal),
-                currencyId: _invoiceDetails.InvoiceHeader.OriginalCurrencyKeyId,
-                mobileNumberForPayment: _properties.Customer.MobilePhone1
+                parentForm: null,
+                formWidth: 800,
+                formHeight: 600,
+                formName: string.Empty,
+                formTitle: string.Empty,
+                total: decimal.Parse(_invoiceDetails.InvoiceHeader.ActualCurrencyTotal),
+                coin: _invoiceDetails.InvoiceHeader.OriginalCurrencyKeyId,
+                phoneNumber: _properties.Customer.MobilePhone1
             );
 
             // Only an unprocessed payment that also reports an error aborts the invoice; a payment

@@ -67,7 +67,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             // A false result from Purchase stops the pipeline without an error message.
             if (!TpaMachineTransactionHelpers.Purchase(checkIfDocumentHasPaymentPeriod: _invoiceDetails.InvoiceHeader.PaymentModeEntity.IncrementDays == 0,
                         sendToCheckingAccount: _invoiceDetails.InvoiceHeader.PaymentTypeEntity.SendToCheckingAccount,
-                        invoicePaymentDetailsList: _properties.InvoicePaymentDetailsList,
+                        paymentInfo: _properties.InvoicePaymentDetailsList,
                         _properties.FromExternalDevice && _properties.ContextWindow is not ExchangeTableWT,
                         saveTPADetail: false,
                         _properties.DbContext))

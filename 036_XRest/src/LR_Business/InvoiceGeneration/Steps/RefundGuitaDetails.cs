@@ -65,7 +65,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 var paymentGuitaDetailProvider = new GuitaPaymentDetailProvider(_properties.DbContext);
 
                 //To show ProcessDialog
-                _processDialog = MessageDispatcher.ShowWaitingDialog(Language.Translate(30511), showCancelButton: true);
+                _processDialog = MessageDispatcher.ShowWaitingDialog(Language.Translate(30511), cancelAvailable: true);
                 
                 // Fetch the guita details associated to the invoice.
                 _paymentGuitaDetail = paymentGuitaDetailProvider.GetByDocumentGuid(System.Guid.Parse(DocumentGuid.ToString()));
@@ -83,7 +83,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 }
                 
 
-                if (!NetworkUtils.CheckForInternetConnection(showMessageOnFail: true))
+                if (!NetworkUtils.CheckForInternetConnection(logFailure: true))
                 {
                     CancelProcessDialogAndThrowException("Não foi possível estabelecer ligação à Internet, Para Efectuar o reembolso");
                     return;

@@ -39,7 +39,8 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                     provider.SendToCheckingAccount(_invoiceDetails.InvoiceHeader,
                                                 CheckingAccountType.Debit,
                                                 _counterProperties.Counter.DocumentDescriptionHolder,
-                                                _properties.Customer);
+                                                _properties.Customer,
+                                                MainWindow.GlobalReEditSaleZoneAreaObjectId <= 0);
                     return response;
                 }
                 if (_properties.DocumentType.CheckingAccountFlow == (int)CheckingAccountFlow.Credit)
@@ -47,7 +48,8 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                     provider.SendToCheckingAccount(_invoiceDetails.InvoiceHeader,
                                                 CheckingAccountType.Credit,
                                                 _counterProperties.Counter.DocumentDescriptionHolder,
-                                                _properties.Customer);
+                                                _properties.Customer,
+                                                MainWindow.GlobalReEditSaleZoneAreaObjectId <= 0);
                 }
             }
             return response;

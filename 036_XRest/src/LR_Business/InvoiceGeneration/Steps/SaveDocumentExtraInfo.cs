@@ -32,7 +32,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             try
             {
                 // A null customer is treated as not a public entity.
-                bool isPublicEntity = (_properties.Customer != null) && (_properties.Customer.HoldingTaxType == (int)Holding.TaxTypes.PublicEntity);
+                bool isPublicEntity = (_properties.Customer != null) && (_properties.Customer.HoldingTaxType == (int)HoldingTaxTypes.Public);
                 if (!string.IsNullOrEmpty(_invoiceDetails.InvoiceHeader.LoyaltyCustomerIdentifier) || isPublicEntity)
                 {
                     SalesDocumentProvider salesProvider = new SalesDocumentProvider(_properties.DbContext);

@@ -148,7 +148,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 		private static void SaveBodyAttributes(SalesDocumentProvider salesDocumentProvider, DocumentBodyBE body)
 		{
 			if (body.AttributesInfo?.Attributes != null)
-				salesDocumentProvider.SaveAttributes(body);
+				salesDocumentProvider.SaveAttributes(body, null, false);
 		}
 	}
 }

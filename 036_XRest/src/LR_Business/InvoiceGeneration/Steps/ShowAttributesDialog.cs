@@ -36,7 +36,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             {
                 // An external device has no operator to answer a dialog, so this throws instead.
                 // ExchangeTableWT is the one exception.
-                if (_properties.FromExternalDevice && !(_properties.ContextWindow is XRest.LR_Hardware.POS.ExchangeTableWT))
+                if (_properties.FromExternalDevice && !(_properties.ContextWindow is XRest.ExchangeTableWT))
                 {
                     throw new Exception(Language.Translate(44468));
                 }

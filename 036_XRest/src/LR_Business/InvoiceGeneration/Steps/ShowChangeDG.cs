@@ -46,12 +46,12 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 return response;
             }
 
-            if (_properties.FromExternalDevice && !(_properties.ContextWindow is XRest.LR_Hardware.POS.ExchangeTableWT))
+            if (_properties.FromExternalDevice && !(_properties.ContextWindow is XRest.ExchangeTableWT))
             {
                 return response;
             }
 
-            if (_properties.ContextWindow is XRest.LR_Hardware.POS.PaymentWT)
+            if (_properties.ContextWindow is XRest.PaymentWT)
             {
                 return response;
             }
@@ -125,7 +125,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 MainWindow.FCONTA_FLAG = true;
             }
 
-            else if ((_properties.PaymentTypeBE.RequiresExchange || _tipsEnabled) && _properties.ContextWindow is XRest.LR_Hardware.POS.ExchangeTableWT)
+            else if ((_properties.PaymentTypeBE.RequiresExchange || _tipsEnabled) && _properties.ContextWindow is XRest.ExchangeTableWT)
             {
                 // On the exchange table, when there are no cashier movements the values are left
                 // as they are.

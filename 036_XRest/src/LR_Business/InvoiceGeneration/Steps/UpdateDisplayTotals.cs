@@ -42,7 +42,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
             // The display line and the overlay are independent, so a terminal with both configured
             // gets both messages.
-            if (RalnoRa.Utils.IniFile.TerminalConfiguration.DisplayDriver != RalnoRa.PosDevices.MonoPosDevices.PosDeviceDriver.Invalid)
+            if (RalnoRa.Utils.IniFile.TerminalConfiguration.DisplayDriver != (int)RalnoRa.PosDevices.DisplayDrivers.None)
             {
                 RalnoRa.PosDevices.Display.SetMessage(
                     RalnoRa.Utils.Localization.Language.Translate(14238), "", string.Format("{0:" + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", _properties.ExchangeValue) + RalnoRa.Utils.GlobalVars.GlobalActualCurrency.KeyId,

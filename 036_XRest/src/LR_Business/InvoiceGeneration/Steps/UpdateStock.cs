@@ -60,9 +60,9 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
                     bo.ApplyStockOrders(stockOrders, false, unlockStocksNewFcbProc);
 
-                    // XDStorage databases also need stock applied per batch, in addition to the
-                    // general orders.
-                    if (_properties.DbContext.DbType == DBProviders.XDStorage)
+                    // With batches sold at the till (the batch expedition module), the lines' batches
+                    // move their own stock too, in addition to the general orders.
+                    if (SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.ItemBatchExpedition))
                     {
                         new RalnoRa.Data.ItemBatchStockOrdersProvider(_properties.DbContext).ApplyStockOrdersXD(_invoiceDetails.InvoiceDetails, _properties.DocumentType);
                     }

@@ -38,7 +38,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
             //Quando o documento foi criado por XDOrders
             //Quando é cash document
-            if (_properties.FromXDOrders || _properties.DocumentType.CashierFlow == XConfigDocumentsType.VirtualCashierDocument)
+            if (_properties.FromXDOrders || _properties.DocumentType.CashierFlow == (int)RalnoRa.Business.DocumentTypeCashierFlow.None)
             {
                 return response;
             }

@@ -35,7 +35,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 if (_boardDetails.InvoiceDetails is { Count: > 0 })
                 {
                     //Não efetivar o documento, se for uma fatura virtual ou o documento não for definido como cashier.
-                    if (!_properties.DocumentType.IsCashierDocument() && _properties.DocumentType.CashierFlow == XConfigDocumentsType.VirtualCashierDocument)
+                    if (!_properties.DocumentType.IsCashierDocument() && _properties.DocumentType.CashierFlow == (int)RalnoRa.Business.DocumentTypeCashierFlow.None)
                     {
                         // External devices cannot show a warning dialog, so they receive an
                         // exception instead.

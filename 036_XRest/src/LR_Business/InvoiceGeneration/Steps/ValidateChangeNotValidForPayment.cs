@@ -3,6 +3,7 @@ using RalnoRa.Entities;
 using static RalnoRa.Utils.Localization;
 using XRest.LR_Business.InvoiceGeneration;
 using XRest.LR_Entity.InvoiceGeneration;
+using RalnoRa.Business;
 
 namespace XRest.LR_Business.InvoiceGeneration.Steps
 {

@@ -32,7 +32,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             // The check passes when the type is not automatic-account, or when the header payment
             // type and every payment detail all send to the checking account. Any single
             // non-sending payment triggers the warning.
-            if (_properties.DocumentType.MoveSetting != (int)moveSetting.AccountAutomatic ||
+            if (_properties.DocumentType.MoveSetting != (int)DocMoveSetting.CheckingAccount ||
                 (_invoiceDetails.InvoiceHeader.PaymentTypeEntity.SendToCheckingAccount &&
                  !_invoiceDetails.InvoiceHeader.InvoicePaymentDetailsList.Exists(pType => !pType.PaymentType().SendToCheckingAccount)))
             {

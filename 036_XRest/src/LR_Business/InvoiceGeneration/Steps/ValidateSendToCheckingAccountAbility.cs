@@ -33,7 +33,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             // The && binds before the ||.
             if (!_invoiceDetails.InvoiceHeader.PaymentTypeEntity.SendToCheckingAccount &&
                 !_invoiceDetails.InvoiceHeader.InvoicePaymentDetailsList.Exists(pType => pType.PaymentType().SendToCheckingAccount) ||
-                _properties.DocumentType.MoveSetting != (int) moveSetting.NoAccountAutomatic)
+                _properties.DocumentType.MoveSetting != (int)DocMoveSetting.Cashier)
             {
                 return determinationResponse;
             }

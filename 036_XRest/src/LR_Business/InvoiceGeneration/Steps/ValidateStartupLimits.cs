@@ -44,7 +44,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                     
             // Answering yes switches the application to consultation mode, and the current invoice
             // still continues.
-            GlobalVars.ActivateConsultationMode();
+            GlobalVars.ActivateConsultationMode(false);
             
             return determinationResponse;
         }

@@ -123,7 +123,7 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
 
             // Payment types whose mechanism is None are left out; each node shows "Id-Description"
             // and carries the Id used as PaymentId.
-            _cbPayment = new ComboBoxXD(GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.None.ToString()))
+            _cbPayment = new ComboBoxXD(GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.NA.ToString()))
                                                                          .Select(x => new Node(x.Id, 0, x.Id.ToString() + "-" + x.Description)).ToList())
             {
                 // Active is set from the smallest payment Id, which is treated as an index, so Id
