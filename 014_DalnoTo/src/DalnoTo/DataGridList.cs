@@ -302,6 +302,14 @@ namespace DalnoTo
 			this.TreeView.ModifyBase (StateType.Selected, color);
 			this.TreeView.ModifyBase (StateType.Active, color);
 		}
+
+		// The selected row's background and text colours
+		public void SetSelectedRowColor(Gdk.Color color, Gdk.Color textColor)
+		{
+			SetSelectedRowColor(color);
+			this.TreeView.ModifyText (StateType.Selected, textColor);
+			this.TreeView.ModifyText (StateType.Active, textColor);
+		}
 		
 		// Add an document to the DataList
 		public void AddDocument(T item)
