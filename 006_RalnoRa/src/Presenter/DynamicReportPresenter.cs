@@ -151,11 +151,11 @@ namespace RalnoRa.Presenter
 					// rolls back and sends no notification.
 					if (isNew)
 					{
-						Notify(typeof(DynamicReportData), value, NotifyingAction.New);
+						Notify(typeof(DynamicReportData), value, NotifyingAction.Create);
 					}
 					else
 					{
-						Notify(typeof(DynamicReportData), value, NotifyingAction.Save);
+						Notify(typeof(DynamicReportData), value, NotifyingAction.Update);
 					}
 				}
 				catch (Exception ex)

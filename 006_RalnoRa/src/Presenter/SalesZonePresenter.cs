@@ -125,7 +125,7 @@ namespace RalnoRa.Presenter
                     {
                         DataOperationsManager.OnCreate(value);
                         GlobalVars.GlobalListSalesZones.Add(value);
-                        this.Notify(typeof(SalesZone), value, NotifyingAction.Add);
+                        this.Notify(typeof(SalesZone), value, NotifyingAction.Create);
                         ret = true;
                     }
                     else

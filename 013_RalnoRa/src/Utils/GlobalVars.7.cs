@@ -74,6 +74,11 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// The online listing plug-in is running (set by the plug-in when it starts).
+        /// </summary>
+        public static bool ListingPluginOnline { get; set; }
+
+        /// <summary>
         /// Multibanco references may be issued: the module is licensed and a valid service is chosen.
         /// </summary>
         public static bool IsMBReferenceReadyToUse
@@ -104,6 +109,21 @@ namespace RalnoRa.Utils
             else GlobalListEntity.Add(entity);
             if (GlobalDictionaryEntities == null) GlobalDictionaryEntities = new Dictionary<string, Entity>();
             GlobalDictionaryEntities[entity.KeyId] = entity;
+        }
+
+        /// <summary>
+        /// Puts a customer whose code changed back in the in-memory lists: the one held under the
+        /// old code is replaced.
+        /// </summary>
+        public static void AddEntityToMemory(Entity entity, string oldKeyId)
+        {
+            if (entity == null) return;
+            if (!string.IsNullOrEmpty(oldKeyId) && oldKeyId != entity.KeyId)
+            {
+                GlobalListEntity?.RemoveAll(x => x.KeyId == oldKeyId);
+                GlobalDictionaryEntities?.Remove(oldKeyId);
+            }
+            AddEntityToMemory(entity);
         }
 
         public static void LoadCurrency()

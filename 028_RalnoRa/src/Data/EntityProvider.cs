@@ -16,7 +16,7 @@ namespace RalnoRa.Data
     /// Reads and writes rows of the Entities table together with their types, linked records and
     /// balance figures. Every call goes through the DbUniversal it was built with.
     /// </summary>
-    public class EntityProvider : IEntityProvider<Entity>
+    public partial class EntityProvider : IEntityProvider<Entity>
     {
         #region Constructors...
         public EntityProvider()

@@ -23,7 +23,7 @@ namespace RalnoRa.Framework
         /// <summary>
         /// Validation returns a response rather than throwing, with extra arguments passed through.
         /// </summary>
-        FunctionResponse Validate(object entity, params object[] args);
+        FunctionResponse Validate(object entity);
 
         List<ImportDataField> GetFields();
 

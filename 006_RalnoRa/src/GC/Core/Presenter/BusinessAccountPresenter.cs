@@ -65,7 +65,7 @@ namespace RalnoRa.GC.Core.Presenter
 						// The cache and the subscribers are updated only after the database save
 						// has succeeded.
 						GlobalVars.GlobalListBusinessAccount.Add(account);
-						Notify(typeof(BusinessAccount), account, NotifyingAction.Add);
+						Notify(typeof(BusinessAccount), account, NotifyingAction.Create);
 						return true;
 					}
 
@@ -83,7 +83,7 @@ namespace RalnoRa.GC.Core.Presenter
 						// database was already updated.
 						account = bAccountProvider.Get(account.Id);
 						GlobalVars.GlobalListBusinessAccount[index] = account;
-						Notify(typeof(BusinessAccount), account, NotifyingAction.Edit);
+						Notify(typeof(BusinessAccount), account, NotifyingAction.Update);
 						return true;
 					}
 

@@ -342,7 +342,7 @@ namespace RalnoRa.GC.Core.Presenter
 
         public void SendReloadDataListMessage()
         {
-            DataSyncUtils.SendReloadDataListMessage(typeof(EntityContactsBE));
+            NetworkSyncUtils.SendReloadDataListMessage(typeof(EntityContactsBE));
         }
 
         public EntityContactsBE Find(String searchString, out Int32 EntityKeyId, out String description)

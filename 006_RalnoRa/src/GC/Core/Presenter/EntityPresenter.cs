@@ -278,7 +278,7 @@ namespace RalnoRa.GC.Core.Presenter
                     entityProvider.Save(customer, false, deleteAppointments);
                     operations.Add(() => DataOperationsManager.OnUpdate(customer));
 
-                    GlobalVars.UpdateCustomerInMemory(customer);
+                    GlobalVars.AddEntityToMemory(customer);
 
                     // The scheduler resource data is refreshed when the old resource equals this
                     // record or when the record is a resource now.
@@ -333,7 +333,7 @@ namespace RalnoRa.GC.Core.Presenter
             foreach (var relatedEntity in relatedEntities)
             {
                 relatedEntity.RelatedEntityKeyId = newKeyId;
-                GlobalVars.UpdateCustomerInMemory(relatedEntity, relatedEntity.KeyId);
+                GlobalVars.AddEntityToMemory(relatedEntity, relatedEntity.KeyId);
             }
 
             // The clone carries the old key, so the rename is reported as a delete of the old code
@@ -343,7 +343,7 @@ namespace RalnoRa.GC.Core.Presenter
 
             // The old key is passed because the record is held in memory under it until this
             // update.
-            GlobalVars.UpdateCustomerInMemory(customer, oldKeyId);
+            GlobalVars.AddEntityToMemory(customer, oldKeyId);
 
             return new Action(() =>
             {
@@ -362,7 +362,7 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 _entityProvider.UpdateQeroSubscriberEntity(customer);
                 DataOperationsManager.OnUpdate(customer);
-                GlobalVars.UpdateCustomerInMemory(customer);
+                GlobalVars.AddEntityToMemory(customer);
             }
             catch (Exception ex)
             {
@@ -710,7 +710,7 @@ namespace RalnoRa.GC.Core.Presenter
 
                         if (PI != null)
                         {
-                            Column column = RalnoRa.Utils.Extensions.GetColumn(PI);
+                            Column column = RalnoRa.Framework.Extensions.GetColumn(PI);
                             if (column != null)
                             {
                                 column.VisibleIndex = newList.Count;
@@ -1046,7 +1046,7 @@ namespace RalnoRa.GC.Core.Presenter
 
         public void SendReloadDataListMessage()
         {
-            DataSyncUtils.SendReloadDataListMessage(typeof(Entity));
+            NetworkSyncUtils.SendReloadDataListMessage(typeof(Entity));
         }
     }
 }

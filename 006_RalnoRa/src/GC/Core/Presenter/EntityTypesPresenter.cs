@@ -117,7 +117,7 @@ namespace RalnoRa.GC.Core.Presenter
                 {
                     if (isNew)
                     {
-                        Notify(typeof(EntityTypes), value, NotifyingAction.Insert);
+                        Notify(typeof(EntityTypes), value, NotifyingAction.Create);
                     }
                     else
                     {

@@ -167,7 +167,7 @@ namespace RalnoRa.GC.Core.Presenter
                             GlobalVars.GlobalDictionaryItemBarcodes.Add(itmBarcode.Barcode, itmBarcode);
                         }
 
-                        SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Insert);
+                        SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Create);
 
                         return true;
                     }
@@ -273,7 +273,7 @@ namespace RalnoRa.GC.Core.Presenter
                             MainWindowViewModel.ChangeSchedulerResourceData();
                         }
 
-                        SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Insert);
+                        SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Create);
 
                         return true;
                     }
@@ -400,7 +400,7 @@ namespace RalnoRa.GC.Core.Presenter
                         MainWindowViewModel.ChangeSchedulerResourceData();
                     }
 
-                    SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Insert);
+                    SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Create);
 
                     return true;
                 }
@@ -649,7 +649,7 @@ namespace RalnoRa.GC.Core.Presenter
                 }
             }
 
-            DataSyncUtils.SendReloadDataListMessage(typeof(ItemComplementBE));
+            NetworkSyncUtils.SendReloadDataListMessage(typeof(ItemComplementBE));
         }
 
         public void SaveSimpleItemComplements(string itemKeyId, ObservableCollection<ItemComplementBE> associatedProducts, ComplementType complementType)
@@ -752,7 +752,7 @@ namespace RalnoRa.GC.Core.Presenter
             // Other clients are told to reload only when something was deleted or written.
             if (save)
             {
-                DataSyncUtils.SendReloadDataListMessage(typeof(ItemCompositionBE));
+                NetworkSyncUtils.SendReloadDataListMessage(typeof(ItemCompositionBE));
             }
         }
 
@@ -799,7 +799,7 @@ namespace RalnoRa.GC.Core.Presenter
             // Subscribers are notified only when every row was saved.
             if (result)
             {
-                SubscriberManager.Notify(typeof(ObservableCollection<ItemSupplier>), itemSupplierData, NotifyingAction.Insert);
+                SubscriberManager.Notify(typeof(ObservableCollection<ItemSupplier>), itemSupplierData, NotifyingAction.Create);
             }
 
 
@@ -837,8 +837,8 @@ namespace RalnoRa.GC.Core.Presenter
             finally
             {
                 ReloadList();
-                DataSyncUtils.SendReloadDataListMessage(typeof(ItemBE));
-                this.Notify(typeof(List<ItemBE>), null, NotifyingAction.Insert);
+                NetworkSyncUtils.SendReloadDataListMessage(typeof(ItemBE));
+                this.Notify(typeof(List<ItemBE>), null, NotifyingAction.Create);
             }
         }
 
@@ -856,7 +856,7 @@ namespace RalnoRa.GC.Core.Presenter
                 GlobalVars.GlobalListItemBE[itemIndex] = item;
                 GlobalVars.GlobalDictionaryItems[item.KeyId] = item;
 
-                SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Insert);
+                SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Create);
 
                 return true;
             } else
@@ -927,7 +927,7 @@ namespace RalnoRa.GC.Core.Presenter
             if(result)
             {
                 UpdateItemsInMemory(number, toMark);
-                DataSyncUtils.SendReloadDataListMessage(typeof(ItemBE));
+                NetworkSyncUtils.SendReloadDataListMessage(typeof(ItemBE));
             }
 
             return result;

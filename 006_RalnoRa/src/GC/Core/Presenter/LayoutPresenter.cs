@@ -139,12 +139,12 @@ namespace RalnoRa.GC.Core.Presenter
             if (isNew)
             {
                 _provider.Insert(value);
-                Notify(typeof(Layout), value, NotifyingAction.New);
+                Notify(typeof(Layout), value, NotifyingAction.Create);
             }
             else
             {
                 _provider.Update(value);
-                Notify(typeof(Layout), value, NotifyingAction.Edit);
+                Notify(typeof(Layout), value, NotifyingAction.Update);
             }
 
             // Layouts under this path prefix also feed the task printing group of the main window.
@@ -166,7 +166,7 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 value.LastChange = DateTime.UtcNow;
                 _provider.UpdateLayoutName(value);
-                Notify(typeof(Layout), value, NotifyingAction.Edit);
+                Notify(typeof(Layout), value, NotifyingAction.Update);
                 return true;
             }
             catch
@@ -188,13 +188,13 @@ namespace RalnoRa.GC.Core.Presenter
             try
             {
                 _provider.SetDefaultValue(layout);
-                Notify(typeof(Layout), layout, NotifyingAction.Edit);
+                Notify(typeof(Layout), layout, NotifyingAction.Update);
                 // Only non-internal layouts are cleared, so built-in defaults keep their flag.
                 // Those other layouts are each notified and saved individually.
                 foreach (var _layout in allLayouts.Where(x => (x.Guid != layout.Guid) && x.Path == layout.Path && x.LayoutType == layout.LayoutType && x.IsDefault == true && x.Internal == false))
                 {
                     if (_layout.IsDefault)
-                        Notify(typeof(Layout), _layout, NotifyingAction.Edit);
+                        Notify(typeof(Layout), _layout, NotifyingAction.Update);
 
                     _layout.IsDefault = false;
                     _provider.SetDefaultValue(_layout);
@@ -233,7 +233,7 @@ namespace RalnoRa.GC.Core.Presenter
             try
             {
                 _provider.SetInactive(layout);
-                Notify(typeof(Layout), layout, NotifyingAction.Edit);
+                Notify(typeof(Layout), layout, NotifyingAction.Update);
                 return true;
             }
             catch (Exception e)
@@ -248,7 +248,7 @@ namespace RalnoRa.GC.Core.Presenter
             try
             {
                 _provider.SetMultipleJobPrinting(layout);
-                Notify(typeof(Layout), layout, NotifyingAction.Edit);
+                Notify(typeof(Layout), layout, NotifyingAction.Update);
                 return true;
             }
             catch (Exception e)

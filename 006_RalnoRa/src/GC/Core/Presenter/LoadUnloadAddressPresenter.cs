@@ -169,7 +169,7 @@ public class LoadUnloadAddressPresenter : PresenterBase<LoadUnloadPlaceBE>, IGeo
 
 	public void SendReloadDataListMessage()
 	{
-		DataSyncUtils.SendReloadDataListMessage(typeof(LoadUnloadPlaceBE));
+		NetworkSyncUtils.SendReloadDataListMessage(typeof(LoadUnloadPlaceBE));
 	}
 
 	#endregion

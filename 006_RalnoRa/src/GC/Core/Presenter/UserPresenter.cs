@@ -561,7 +561,7 @@ namespace RalnoRa.GC.Core.Presenter
 
         public void SendReloadDataListMessage()
         {
-            DataSyncUtils.SendReloadDataListMessage(typeof(UserBE));
+            NetworkSyncUtils.SendReloadDataListMessage(typeof(UserBE));
         }
         #endregion
 

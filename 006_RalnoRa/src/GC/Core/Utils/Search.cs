@@ -316,7 +316,7 @@ namespace RalnoRa.GC.Core.Utils
             // Callers reach this only after a ContainsKey miss on the same cache, since
             // Dictionary.Add throws on a duplicate key.
             CachedViews.Add(presenter.BaseType, new Tuple<IView, IDataOperationListener>(searchView, listener));
-            DataOperationsManager.Register(listener, DataOperations.CREATE | DataOperations.UPDATE | DataOperations.DELETE, null);
+            DataOperationsManager.Register(listener, DataOperations.Create | DataOperations.Update | DataOperations.Delete, null);
 
             return search;
         }

@@ -707,7 +707,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _currentEntity.AddressList = newPresenter.GetEntityList(true);
 
                                 // Update customer in memory
-                                GlobalVars.UpdateCustomerInMemory(_currentEntity);
+                                GlobalVars.AddEntityToMemory(_currentEntity);
 
                                 _isnew = false;
                                 base.RaiseRefreshData();
@@ -843,7 +843,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         _currentEntity.AddressList = _presenter.GetEntityList(true);
 
                         // Update customer in memory
-                        GlobalVars.UpdateCustomerInMemory(_currentEntity);
+                        GlobalVars.AddEntityToMemory(_currentEntity);
 
                         // After a delete, the last remaining address is shown, or a blank new one
                         // when none are left.

@@ -2926,7 +2926,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     switch(action)
                     {
-                        case NotifyingAction.Save:
+                        case NotifyingAction.Update:
                             _layouts.Add(entity as Layout);
                             break;
                         case NotifyingAction.Update:

@@ -476,7 +476,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     switch (action)
                     {
-                        case NotifyingAction.New:
+                        case NotifyingAction.Create:
                             _extraTables.Add((ExtraTablesAndFieldsSettings)entity);
                             break;
                         case NotifyingAction.Update:
@@ -489,7 +489,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             else
                                 _extraTables.Add((ExtraTablesAndFieldsSettings)entity);
                             break;
-                        case NotifyingAction.Remove:
+                        case NotifyingAction.Delete:
                             var removeIndex = _extraTables.ToList().FindIndex(x => x.Guid == config.Guid);
                             if (removeIndex >= 0)
                                 _extraTables.RemoveAt(removeIndex);
@@ -518,7 +518,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     switch (action)
                     {
-                        case NotifyingAction.New:
+                        case NotifyingAction.Create:
                             _alternativeTaxes.Add(tax);
                             break;
                         case NotifyingAction.Update:
@@ -536,7 +536,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             else
                                 _alternativeTaxes.Add(tax);
                             break;
-                        case NotifyingAction.Remove:
+                        case NotifyingAction.Delete:
                             var removeItem = _alternativeTaxes.FirstOrDefault(x => x.Id == tax.Id);
                             if (removeItem != null)
                             {

@@ -707,20 +707,20 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     switch (action)
                     {
-                        case NotifyingAction.Created:
+                        case NotifyingAction.Create:
                             _layouts.Add((Layout)entity);
                             break;
-                        case NotifyingAction.Modified:
+                        case NotifyingAction.Update:
                             int idx = _layouts.FindIndex(x => x.Guid == layout.Guid);
                             if (idx >= 0)
                             {
                                 _layouts[idx] = layout;
                             }
                             break;
-                        case NotifyingAction.Deleted:
+                        case NotifyingAction.Delete:
                             _layouts.RemoveAll(x => x.Guid.Equals(layout.Guid));
                             break;
-                        case NotifyingAction.InfoLoaded:
+                        case NotifyingAction.Reload:
                             _layouts = GetDefinedLayouts();
                             break;
                         default:
@@ -747,7 +747,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     switch (action)
                     {
-                        case NotifyingAction.Created:
+                        case NotifyingAction.Create:
                             // Item settings feed the detail tables. Entity settings feed the
                             // header tables.
                             if (settings.TypeName == typeof(ItemBE).Name)
@@ -760,7 +760,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             }
                             break;
 
-                        case NotifyingAction.Modified:
+                        case NotifyingAction.Update:
                             if (settings.TypeName == typeof(ItemBE).Name)
                             {
                                 // For Modified, a settings entry not yet present is added, unlike
@@ -785,7 +785,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             }
                             break;
 
-                        case NotifyingAction.Deleted:
+                        case NotifyingAction.Delete:
                             if (settings.TypeName == typeof(ItemBE).Name)
                             {
                                 int idx = _extraDetailTablesSettings.ToList().FindIndex(x => x.Guid == settings.Guid);
@@ -827,7 +827,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 ObservableCollection<ItemSupplier> suppliers = (ObservableCollection<ItemSupplier>)entity;
                 // Supplier data is reloaded only for purchase documents whose account appears
                 // among the loaded suppliers, matched case-insensitively.
-                if (action == NotifyingAction.InfoLoaded
+                if (action == NotifyingAction.Reload
                     && _presenter.CurrentDocument != null
                     && _presenter.DocumentType == EDocumentType.Purchase)
                 {

@@ -222,7 +222,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     _settings.ProviderSettings = null;
 
                 _provider.Save(_settings);
-                SubscriberManager.Notify(typeof(TaxFreeSettings),_settings, NotifyingAction.Modified);
+                SubscriberManager.Notify(typeof(TaxFreeSettings),_settings, NotifyingAction.Update);
             }
 
             return error;
@@ -249,7 +249,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     provider.Save(config);
                     _settings.ProviderSettings = null;
                     //notificar os subscribers que a configuração mudou
-                    SubscriberManager.Notify(typeof(TaxFreeSettings), _settings, NotifyingAction.Modified);
+                    SubscriberManager.Notify(typeof(TaxFreeSettings), _settings, NotifyingAction.Update);
                 }
             }          
         }

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.Presenter;
+using RalnoRa.Utils;
+using RalnoRa.Utils.Printing;
+using RalnoRa.ViewModel;
+
+namespace RalnoRa.GC.Core.ViewModel
+{
+    /// <summary>
+    /// The main window's view model: the ribbon (CreateMainMenu) and the requests the back
+    /// office's view models make of the main window, which the program (022) answers by
+    /// subscribing: dialogs (files, folders, print options, e-mail addresses), panels and ribbon
+    /// groups of the views. A handler that is not there leaves a request unanswered (not Handled).
+    /// </summary>
+    public partial class MainWindowViewModel
+    {
+        public delegate void ClosureSlipRequestEventArgs(object sender, EventArgs e);
+
+        public delegate FileChooserDialogResult FileChooserDialogWithResultHandler(object sender, FileChooserEventArgs e);
+
+        public delegate FolderBrowserDialogResult FolderBrowserDialogHandler(object sender, FolderBrowserEventArgs e);
+
+        #region Requests to the main window
+
+        public static event EventHandler<MenuChangedEventArgs> MenuChanged;
+        public static event EventHandler<PrintLayoutOptsRequestEventArgs> PrintLayoutOptsRequest;
+        public static event EventHandler<RequestMailSelectionEventArgs> RequestMailSelection;
+        public static event EventHandler<FileChooserEventArgs> ShowFileChooserDialogRequest;
+        public static event FileChooserDialogWithResultHandler ShowFileChooserDialogWithResultRequest;
+        public static event FolderBrowserDialogHandler ShowFolderBrowserDialogRequest;
+        public static event EventHandler<PanelConfigEventArgs> ShowPanelConfigRequest;
+        public static event EventHandler<ExtraFieldsConfigEventArgs> ShowExtraFieldsConfigRequest;
+        public static event EventHandler<ExtraFieldsConfigEventArgs> ShowExtraReportsConfigRequest;
+        public static event EventHandler<ExtraFieldsPanelEventArgs> CreateSingleExtraTablePanelsRequest;
+        public static event EventHandler<ExtraFieldsPanelEventArgs> CreateMultipleExtraTablePanelsRequest;
+        public static event EventHandler<SwiftImportRequestEventArgs> ShowSwiftImportRequest;
+        public static event EventHandler<ItemBatchInfoEventArgs> RequestItemBatchInfoEvent;
+        public static event EventHandler<ItemSerialNumberInfoEventArgs> RequestItemSerialNumberInfoEvent;
+        public static event EventHandler<ItemCompositeInfoEventArgs> RequestItemCompositeInfoEvent;
+        public static event EventHandler<RequestAttributeSearchEventArgs> RequestAttributeSearchEvent;
+        public static event EventHandler<RequestItemIssueInfoEventArgs> RequestItemIssueInfoEvent;
+        public static event EventHandler<ItemContractDetailsSelectionEventArgs> RequestItemContractDetailsSelectionEvent;
+        public static event EventHandler<TextInfoRequestEventArgs> TextInfoRequest;
+        public static event EventHandler<CheckEntityEditionArgs> CheckItemEdition;
+        public static event EventHandler<InterventionEditEventArgs> InterventionEditDialog;
+
+        public static EventHandler SetViewContainerPanelsRequest;
+        public static EventHandler UpdateLockViewPanelsInLoadedViewsRequest;
+        public static EventHandler ShowDocumentsOrderConfigRequest;
+        public static EventHandler ShowDocumentsOrderConfig;
+        public static EventHandler ShowConfigDocStatusView;
+        public static EventHandler ShowItemPriceChangesSetupView;
+        public static EventHandler ShowItemAttributesBarcodesConfigRequest;
+        public static EventHandler ShowPointsConfigDiscountViewRequest;
+        public static EventHandler ShowSeriesCommunicationWizzardRequest;
+        public static EventHandler<SeriesCommunicationEventArgs> ShowNewSeriesCommunicationRequest;
+        public static EventHandler ShowPdfSigningManagerViewRequest;
+        public static EventHandler ShowPosWindow;
+        public static EventHandler CloseViewsRequest;
+        public static EventHandler UpdateEntityViewMenu;
+        public static Action<IViewConfig, IEntityExtraFieldData> ClearDeletedExtraTablePanelsRequest;
+        public static Action<IViewConfig, IEntityExtraFieldData> ClearSingleExtraTablePanelsRequest;
+        public static Action<IViewConfig, IEntityExtraFieldData> ClearMultipleExtraTablePanelsRequest;
+        public static Func<string, IView> GetIView;
+        public static Func<int?, bool, bool> OpenCashierRequest;
+        public static Func<bool> CloseCashierRequest;
+
+        /// <summary>A ribbon group of a view (or of the main window) changed: the window shows it again.</summary>
+        public static void OnMenuChanged(object sender, string groupName, MenuGroup changedMenu = null, string viewId = null)
+        {
+            MenuChanged?.Invoke(sender, new MenuChangedEventArgs(groupName, changedMenu, viewId));
+        }
+
+        /// <summary>Asks which of the entity's e-mail addresses to send to (those checked to begin with when asked).</summary>
+        public static RequestMailSelectionEventArgs OnRequestMailSelection(object sender, IPersonalDataHolder entity, bool isChecked)
+        {
+            var args = new RequestMailSelectionEventArgs(entity) { IsChecked = isChecked };
+            RequestMailSelection?.Invoke(sender, args);
+            return args;
+        }
+
+        public static void ShowFileChooserDialog(object sender, FileChooserEventArgs args)
+        {
+            ShowFileChooserDialogRequest?.Invoke(sender, args);
+        }
+
+        public static FileChooserDialogResult ShowFileChooserDialogWithResult(object sender, FileChooserEventArgs args)
+        {
+            return ShowFileChooserDialogWithResultRequest?.Invoke(sender, args) ?? new FileChooserDialogResult();
+        }
+
+        public static FolderBrowserDialogResult ShowFolderBrowserDialog(object sender, FolderBrowserEventArgs args)
+        {
+            return ShowFolderBrowserDialogRequest?.Invoke(sender, args) ?? new FolderBrowserDialogResult();
+        }
+
+        /// <summary>Opens the panels configuration of the view named by viewId.</summary>
+        public static void ShowPanelConfiguration(object sender, object viewId)
+        {
+            ShowPanelConfigRequest?.Invoke(sender, new PanelConfigEventArgs { ViewId = viewId as string, DataContext = sender });
+        }
+
+        /// <summary>Opens the extra fields configuration of a view model's extra fields.</summary>
+        public static void ShowExtraFieldsConfiguration(object sender, object data)
+        {
+            ShowExtraFieldsConfigRequest?.Invoke(sender, new ExtraFieldsConfigEventArgs { Data = data });
+        }
+
+        /// <summary>Lays the extra fields of one table in the panel of a view.</summary>
+        public static void CreateSingleExtraTablePanels(object sender, string viewId, IEntityExtraFieldData dataContext, string panelName)
+        {
+            CreateSingleExtraTablePanelsRequest?.Invoke(sender, new ExtraFieldsPanelEventArgs { ViewId = viewId, DataContext = dataContext, PanelName = panelName });
+        }
+
+        public static void OnShowSwiftImportRequest(object sender, SwiftImportRequestEventArgs args)
+        {
+            ShowSwiftImportRequest?.Invoke(sender, args);
+        }
+
+        public static void RequestItemBatchInfo(object sender, ItemBatchInfoEventArgs args)
+        {
+            RequestItemBatchInfoEvent?.Invoke(sender, args);
+        }
+
+        public static void RequestItemSerialNumberInfo(object sender, ItemSerialNumberInfoEventArgs args)
+        {
+            RequestItemSerialNumberInfoEvent?.Invoke(sender, args);
+        }
+
+        public static void RequestItemCompositeInfo(object sender, ItemCompositeInfoEventArgs args)
+        {
+            RequestItemCompositeInfoEvent?.Invoke(sender, args);
+        }
+
+        /// <summary>The scheduler's resources (customers, users, items) changed: the scheduler reads them again.</summary>
+        public static event EventHandler SchedulerResourceDataChanged;
+
+        /// <summary>The users' tasks changed: the task views read them again.</summary>
+        public static event EventHandler UserTasksDataChanged;
+
+        /// <summary>The task layouts changed: the tasks' printing group of the ribbon is built again.</summary>
+        public static event EventHandler TasksUserPrintingGroupRefreshRequest;
+
+        public static void ChangeSchedulerResourceData()
+        {
+            SchedulerResourceDataChanged?.Invoke(null, EventArgs.Empty);
+        }
+
+        public static void ChangeUserTasksData()
+        {
+            UserTasksDataChanged?.Invoke(null, EventArgs.Empty);
+        }
+
+        public static void RefreshTasksUserPrintingGroup()
+        {
+            TasksUserPrintingGroupRefreshRequest?.Invoke(null, EventArgs.Empty);
+        }
+
+        public static void OnTextInfoRequest(object sender, TextInfoRequestEventArgs args)
+        {
+            TextInfoRequest?.Invoke(sender, args);
+        }
+
+        #endregion
+    }
+
+    public class MenuChangedEventArgs : EventArgs
+    {
+        public MenuChangedEventArgs(string groupName, MenuGroup changedMenu, string viewId)
+        {
+            GroupName = groupName;
+            ChangedMenu = changedMenu;
+            ViewId = viewId;
+        }
+
+        public string GroupName { get; }
+        public MenuGroup ChangedMenu { get; }
+        public string ViewId { get; }
+    }
+
+    public class FileChooserDialogResult
+    {
+        public System.Windows.Forms.DialogResult DialogResult { get; set; } = System.Windows.Forms.DialogResult.None;
+        public string FileName { get; set; }
+    }
+
+    public class FolderBrowserDialogResult
+    {
+        public System.Windows.Forms.DialogResult DialogResult { get; set; } = System.Windows.Forms.DialogResult.None;
+        public string SelectedPath { get; set; }
+    }
+
+    public class PanelConfigEventArgs : EventArgs
+    {
+        public string ViewId { get; set; }
+        public string PanelName { get; set; }
+        public object DataContext { get; set; }
+    }
+
+    public class ExtraFieldsConfigEventArgs : EventArgs
+    {
+        public object Data { get; set; }
+    }
+
+    public class ExtraFieldsPanelEventArgs : EventArgs
+    {
+        public string ViewId { get; set; }
+        public string PanelName { get; set; }
+        public IEntityExtraFieldData DataContext { get; set; }
+        public object Data { get; set; }
+    }
+}
