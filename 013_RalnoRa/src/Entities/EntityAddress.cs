@@ -37,6 +37,9 @@ namespace RalnoRa.Entities
 
         public int Id { get; set; }
         public string EntityKeyId { get; set; }
+
+        /// <summary>The sensitive-data levels the address is marked with.</summary>
+        public RalnoRa.Utils.Bitwise SensitiveDataLevel { get; set; }
         public AddressEntityType EntityType { get; set; }
         public int AddressType { get; set; }
         public string AddressLine1 { get; set; }

@@ -6,5 +6,8 @@ namespace RalnoRa.Entities
         /// City of the contact's address.
         /// </summary>
         public string City { get; set; }
+
+        /// <summary>The sensitive-data levels the contact is marked with.</summary>
+        public RalnoRa.Utils.Bitwise SensitiveDataLevel { get; set; }
     }
 }

@@ -243,7 +243,7 @@ namespace RalnoRa.Data
                     sqlParam[3] = _currentDb.CreateParameter("@p_prefix", Entity.Prefix);
                     sqlParam[4] = _currentDb.CreateParameter("@p_startingNumber", Entity.StartingNumber);
                     sqlParam[5] = _currentDb.CreateParameter("@p_padding", Entity.Padding);
-                    sqlParam[6] = _currentDb.CreateParameter("@p_sensitiveLevel", Entity.SensitiveLevel);
+                    sqlParam[6] = _currentDb.CreateParameter("@p_sensitiveLevel", (int)Entity.SensitiveLevel);
 
                     _currentDb.ExecuteCommand(sql, sqlParam);
                 }
@@ -258,7 +258,7 @@ namespace RalnoRa.Data
                     sqlParam[3] = _currentDb.CreateParameter("@p_prefix", Entity.Prefix);
                     sqlParam[4] = _currentDb.CreateParameter("@p_startingNumber", Entity.StartingNumber);
                     sqlParam[5] = _currentDb.CreateParameter("@p_padding", Entity.Padding);
-                    sqlParam[6] = _currentDb.CreateParameter("@p_sensitiveLevel", Entity.SensitiveLevel);
+                    sqlParam[6] = _currentDb.CreateParameter("@p_sensitiveLevel", (int)Entity.SensitiveLevel);
 
                     // An update that matches no row still returns true.
                     _currentDb.ExecuteCommand(sql, sqlParam);

@@ -91,7 +91,7 @@ namespace RalnoRa.Entities
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInEdit | BrowsableFlagTypes.IgnoreInFilter)]
         [DisplayNameLocalized(39910)]
         [ColumnWidth(50)]
-        public int SensitiveLevel
+        public Bitwise SensitiveLevel
         {
             get { return _sensitiveLevel; }
             set { _sensitiveLevel = value; }

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using RalnoRa.Framework;
+
+namespace RalnoRa.GC.Core.Model
+{
+    /// <summary>
+    /// A view saved for a grid (stored as JSON in a FilterAndViewSettings of its screen): the
+    /// grid's layout, the columns shown in its details, who made it and who may use it. The view
+    /// with ViewID "0" is the screen's default view.
+    /// </summary>
+    public class LayoutView
+    {
+        public const string DefaultViewId = "0";
+
+        public string ViewID { get; set; }
+        public string Description { get; set; }
+
+        /// <summary>The grid's layout as the grid saves it.</summary>
+        public string LayoutSettings { get; set; }
+
+        /// <summary>The settings of the detail grids, by the detail rows' type.</summary>
+        public Dictionary<string, GridDetailDescriptorSettings> Details { get; set; }
+
+        public bool AutoGenerateReport { get; set; }
+        public int PermissionType { get; set; }
+        public int UserCreation { get; set; }
+
+        public static LayoutView CreateDefault()
+        {
+            return new LayoutView { ViewID = DefaultViewId, Description = RalnoRa.Utils.Localization.Language.Translate(33098) };
+        }
+    }
+}
