@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RalnoRa.Data;
+using RalnoRa.Entities;
 using RalnoRa.GC.Reports.Model;
 
 namespace RalnoRa.GC.Reports.Data
@@ -32,6 +33,32 @@ namespace RalnoRa.GC.Reports.Data
             if (data != null && !string.IsNullOrEmpty(query.DataTableName))
                 data.TableName = query.DataTableName;
             return data;
+        }
+
+        /// <summary>Runs the query on an external connection (a dynamic report's DataAccess), its parameters as there.</summary>
+        public DataTable ExecuteExternalQuery(ReportQuery query, List<ReportParameterGroup> parameterGroups, ExternalConnectionConfig connection)
+        {
+            if (query == null || string.IsNullOrWhiteSpace(query.Sql))
+                return null;
+
+            string sql = query.FinalQuery;
+            using (var dbConnection = connection.CreateConnection())
+            using (var command = dbConnection.CreateCommand())
+            {
+                dbConnection.Open();
+                command.CommandText = sql;
+                foreach (IDbDataParameter source in Parameters(sql, parameterGroups, null))
+                {
+                    var parameter = command.CreateParameter();
+                    parameter.ParameterName = source.ParameterName;
+                    parameter.Value = source.Value;
+                    command.Parameters.Add(parameter);
+                }
+                var data = new DataTable(query.DataTableName ?? string.Empty);
+                using (var reader = command.ExecuteReader())
+                    data.Load(reader);
+                return data;
+            }
         }
 
         /// <summary>Runs a query of several statements and gives each one's rows as a table of the set.</summary>

@@ -70,9 +70,39 @@ namespace RalnoRa.GC.Reports.Model
         public string Formatting { get; set; }
     }
 
-    /// <summary>A parameter of a dynamic report's SQL (Name is its placeholder, e.g. "@p_from").</summary>
-    public class DynamicReportParameter
+    /// <summary>Where the values a dynamic report parameter may take come from.</summary>
+    public enum ParamAvailableValue
     {
+        None,
+        Values,
+        ListOfValues,
+        Query
+    }
+
+    /// <summary>One of the values a dynamic report parameter may take.</summary>
+    public class ParamListValue
+    {
+        public object Value { get; set; }
+
+        public string Description { get; set; }
+    }
+
+    /// <summary>A parameter of a dynamic report's SQL (Name is its placeholder, e.g. "@p_from").</summary>
+    public class DynamicReportParameter : ICloneable
+    {
+        public ParamAvailableValue AvailableValueType { get; set; }
+
+        public System.Collections.ObjectModel.ObservableCollection<ParamListValue> AvailableValuesList { get; set; } = new System.Collections.ObjectModel.ObservableCollection<ParamListValue>();
+
+        /// <summary>The SQL whose rows are the values (key, description) when AvailableValueType is Query.</summary>
+        public string Query { get; set; }
+
+        public object Clone()
+        {
+            var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+            return JsonConvert.DeserializeObject<DynamicReportParameter>(JsonConvert.SerializeObject(this, settings), settings);
+        }
+
         public string Name { get; set; }
 
         public string Caption { get; set; }
@@ -89,7 +119,24 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The report parameter the user fills in for this one.</summary>
         public ReportParameter GetReportParameter()
         {
-            var parameter = (ReportParameter)Activator.CreateInstance(typeof(ReportParameter<>).MakeGenericType(ParameterType ?? typeof(string)));
+            Type type = ParameterType ?? typeof(string);
+            ReportParameter parameter;
+            if (AvailableValueType == ParamAvailableValue.Query && !string.IsNullOrEmpty(Query))
+            {
+                parameter = (ReportParameter)Activator.CreateInstance(typeof(ReportParameterQuery<>).MakeGenericType(type));
+                parameter.GetType().GetProperty("Query").SetValue(parameter, new ReportQuery { Sql = Query });
+            }
+            else if (AvailableValueType != ParamAvailableValue.None && AvailableValuesList != null && AvailableValuesList.Count > 0)
+            {
+                parameter = (ReportParameter)Activator.CreateInstance(typeof(ReportParameterList<>).MakeGenericType(type));
+                var listType = typeof(List<>).MakeGenericType(typeof(KeyValuePair<,>).MakeGenericType(type, typeof(string)));
+                var list = (System.Collections.IList)Activator.CreateInstance(listType);
+                foreach (ParamListValue item in AvailableValuesList)
+                    list.Add(Activator.CreateInstance(typeof(KeyValuePair<,>).MakeGenericType(type, typeof(string)), ReportParameter.ConvertValue(item.Value, type), item.Description ?? Convert.ToString(item.Value)));
+                parameter.GetType().GetProperty("ValueList").SetValue(parameter, list);
+            }
+            else
+                parameter = (ReportParameter)Activator.CreateInstance(typeof(ReportParameter<>).MakeGenericType(type));
             parameter.Name = Name;
             parameter.Caption = string.IsNullOrEmpty(Caption) ? Name : Caption;
             parameter.ParamHolder = Name;

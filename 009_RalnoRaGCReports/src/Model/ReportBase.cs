@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Data;
 using RalnoRa.Utils.Printing;
@@ -21,6 +22,31 @@ namespace RalnoRa.GC.Reports.Model
         public EventHandler ReportRefreshed;
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Raised when what the report's view shows (besides its rows) changed.</summary>
+        public event EventHandler ViewModelPropertyChanged;
+
+        /// <summary>Raised when the report asks its view to run it again.</summary>
+        public event EventHandler RefreshDataRequest;
+
+        /// <summary>The object whose data the report shows (the screen it is opened from).</summary>
+        public virtual object BindingObject { get; set; }
+
+        /// <summary>The report has parameters the user can see.</summary>
+        public bool HasParameters()
+        {
+            return ParameterGroups.Any(g => g?.Parameters != null && g.IsVisible && g.Parameters.Any(p => p.IsVisible));
+        }
+
+        protected void OnViewModelPropertyChanged()
+        {
+            ViewModelPropertyChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void OnRefreshDataRequest()
+        {
+            RefreshDataRequest?.Invoke(this, EventArgs.Empty);
+        }
 
         public List<ReportParameterGroup> ParameterGroups { get; set; } = new List<ReportParameterGroup>();
 

@@ -86,6 +86,9 @@ namespace RalnoRa.GC.Reports.Model
 
         public bool AllowMultipleSelection { get; set; }
 
+        /// <summary>The input mask of the value's editor.</summary>
+        public string Mask { get; set; }
+
         /// <summary>Text a screen keeps with the parameter (the chosen items of a multiple selection).</summary>
         public string Tag { get; set; }
 
