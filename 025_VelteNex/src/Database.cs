@@ -1,7 +1,8 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using XDPeople.Utils;
+using RalnoRa.Utils;
+using Function = VelteNex.Common;
 
 namespace VelteNex
 {

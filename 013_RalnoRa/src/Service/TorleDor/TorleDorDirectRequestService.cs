@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using RalnoRa.Entities.TorleDor;
+using RalnoRa.Entities.TorleDor.DataTypes;
 using RalnoRa.Entities.TorleDor.Request;
 using RestSharp;
 
@@ -10,7 +11,7 @@ namespace RalnoRa.Service.TorleDor
 {
     /// <summary>
     /// Plain requests to the card payment service (TorleDorService.BaseUrl) beside its live
-    /// connection: sign in for a token, and read a card's payments in a period.
+    /// connection: sign in for a token, and read a card's payments in a period or its present state.
     /// </summary>
     public class TorleDorDirectRequestService
     {
@@ -43,6 +44,23 @@ namespace RalnoRa.Service.TorleDor
                 if (!response.IsSuccessful)
                     throw new InvalidOperationException($"TorleDor payments request failed: {(int)response.StatusCode} {response.ErrorMessage}");
                 return response.Data ?? new List<TorleDorPaymentsViewData>();
+            }
+        }
+
+        /// <summary>
+        /// The billing and payment state the service holds for the business's card, waiting at
+        /// most timeoutSeconds for the answer.
+        /// </summary>
+        public async Task<CardInMemoryState> GetCardInMemoryState(string token, string businessId, int cardId, int timeoutSeconds)
+        {
+            var request = new RestRequest("api/business/" + businessId + "/cards/" + cardId + "/state") { Timeout = TimeSpan.FromSeconds(timeoutSeconds) };
+            request.AddHeader("Authorization", "Bearer " + token);
+            using (var client = new RestClient(TorleDorService.BaseUrl))
+            {
+                RestResponse<CardInMemoryState> response = await client.ExecuteAsync<CardInMemoryState>(request);
+                if (!response.IsSuccessful)
+                    throw new InvalidOperationException($"TorleDor card state request failed: {(int)response.StatusCode} {response.ErrorMessage}");
+                return response.Data;
             }
         }
     }
