@@ -193,7 +193,7 @@ namespace XRest
 					EntryXD currentEntry = currentFocusedObject as EntryXD;
 					// Text-format EntryXD is handed to KeyboardWT as a Gtk.Entry; any other format
 					// uses the numeric keyboard.
-					if (currentEntry.Format == EntryXD.FormatType.TEXT)
+					if (currentEntry.Format == EntryXD.FormatType.Text)
 					{
 						Gtk.Entry entryWithKey = (currentFocusedObject as Gtk.Entry);
 						KeyboardWT k = new KeyboardWT(this, ref entryWithKey, false, true);

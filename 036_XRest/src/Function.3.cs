@@ -24,9 +24,7 @@ using System.Security.Principal;
 using System.Security.AccessControl;
 using GemBox.Spreadsheet;
 using RalnoRa.License;
-using RalnoRa.Entities.Fiscal;
 
-using XRest.ScreensPedidos;
 using System.Drawing.Imaging;
 
 namespace XRest
@@ -43,7 +41,7 @@ namespace XRest
         {
             DateTime curDate = initialDate;
 
-            if (IniFile.DbType == DbServer.MYSQL)
+            if (IniFile.DbType == DatabaseType.MySQL)
             {
                 try
                 {
@@ -440,7 +438,7 @@ namespace XRest
         /// </summary>
         public static void DeleteKitchenMessages(DbUniversal dbContext)
         {
-            if (IniFile.DbType == DbServer.POSTGRES)
+            if (IniFile.DbType == DatabaseType.PostgreSQL)
                 dbContext.ExecuteCommand("delete from Items where ItemType = 8 and KeyId like '\\_%' escape '\\';");
             else
                 dbContext.ExecuteCommand("delete from Items where ItemType = 8 and KeyId like '\\_%';");
@@ -520,6 +518,12 @@ namespace XRest
             }
 
             return RalnoRa.License.Converter.ProductToName(SolroMex.XDProduct, IniFile.Lang, true) + " " + Constant.ApplicationVersion;
+        }
+
+        /// <summary>An order's number in an order file name: three digits at least ("007").</summary>
+        private static string GetFormatedNumber(int number)
+        {
+            return number.ToString("000");
         }
 
         public static string GetXmlOrderName(int terminal, int docNumber, int boardNumber, int employeeNumber)

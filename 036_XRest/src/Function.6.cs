@@ -222,7 +222,8 @@ namespace XRest
 			item.NcmRegion = 0;
 			item.IcmsCode = 5;
 			item.IcmsTax = 0;
-			item.FcpTax = 0;
+			if (item.TaxesBrazil != null)
+				item.TaxesBrazil.FcpTax = 0;
 			item.PisInCode = 5;
 			item.PisInTax = 0;
 			item.PisOutCode = 10;

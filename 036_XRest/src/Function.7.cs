@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 
@@ -218,6 +219,34 @@ namespace XRest
             int decimals = GlobalVars.GlobalActualCurrency?.DecimalPlaces ?? 2;
             return Math.Round(total * percentage / 100, decimals, MidpointRounding.AwayFromZero);
         }
+
+        /// <summary>
+        /// The price the item sells at for a price of its own (a happy hour's, a price line's): with addTax, the
+        /// price plus the item's main tax in the configured region; rounded to the currency's decimal places.
+        /// </summary>
+        public static decimal GetRetailPrice(ItemBE item, decimal price, bool addTax, DbUniversal context = null)
+        {
+            decimal retail = price;
+            if (addTax && item != null)
+            {
+                decimal tax = new TaxCodeProvider(context ?? Db.CurrentDatabase).GetPrimaryTaxValue(item.Tax1, GlobalVars.GlobalXConfigBE?.RegionId ?? 0);
+                retail = price * (1 + tax / 100);
+            }
+            int decimals = GlobalVars.GlobalActualCurrency?.DecimalPlaces ?? 2;
+            return Math.Round(retail, decimals, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
+        /// A picture's size made to fit inside the box, keeping its proportions (never enlarged).
+        /// </summary>
+        public static Gdk.Size PictureResize(Gdk.Size size, Gdk.Size box)
+        {
+            double ratio = Math.Min(1.0, Math.Min((double)box.Width / size.Width, (double)box.Height / size.Height));
+            return new Gdk.Size(Math.Max(1, (int)(size.Width * ratio)), Math.Max(1, (int)(size.Height * ratio)));
+        }
+
+        /// <summary>When the profiler's current timing block started (Profile with resetTimer).</summary>
+        public static DateTime ProfilerTime;
 
         private static UserBE GetEmployee(int employeeId)
         {

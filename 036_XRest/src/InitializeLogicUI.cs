@@ -6,7 +6,6 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Demo;
 using RalnoRa.GC.Widgets;
 
 namespace XRest
@@ -58,38 +57,38 @@ namespace XRest
 				this.Icon = ResourceManagerUtil.GetPixbuf("icon.xdpos.ico");
 				// The title is the brand prefix, or "XD" when there is no brand, plus a suffix
 				// chosen by program and country code.
-				this.Title = (RalnoRa.Entities.Branding.CurrentBrand == null ? "XD" :
-					RalnoRa.Entities.Branding.CurrentBrand.ProductPrefix) + "Comercio";
+				this.Title = (Branding.CurrentBrand == null ? "XD" :
+					Branding.CurrentBrand.ProductPrefix) + "Comercio";
 			}
 			else if(RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Pos && RalnoRa.Utils.SolroMex.ClientCountryCode == 55)
 			{
 				this.Icon = ResourceManagerUtil.GetPixbuf("icon.xdpos.ico");
-				this.Title = (RalnoRa.Entities.Branding.CurrentBrand == null ? "XD" :
-					RalnoRa.Entities.Branding.CurrentBrand.ProductPrefix) + "Pdv";
+				this.Title = (Branding.CurrentBrand == null ? "XD" :
+					Branding.CurrentBrand.ProductPrefix) + "Pdv";
 			}
 			else if(RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Pos)
 			{
 				this.Icon = ResourceManagerUtil.GetPixbuf("icon.xdpos.ico");
-				this.Title = (RalnoRa.Entities.Branding.CurrentBrand == null ? "XD" :
-					RalnoRa.Entities.Branding.CurrentBrand.ProductPrefix) + "Pos";
+				this.Title = (Branding.CurrentBrand == null ? "XD" :
+					Branding.CurrentBrand.ProductPrefix) + "Pos";
 			}
 			else if(RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Disco)
 			{
 				this.Icon = ResourceManagerUtil.GetPixbuf("icon.nordemex.ico");
-				this.Title = (RalnoRa.Entities.Branding.CurrentBrand == null ? "XD" :
-					RalnoRa.Entities.Branding.CurrentBrand.ProductPrefix) + "Disco";
+				this.Title = (Branding.CurrentBrand == null ? "XD" :
+					Branding.CurrentBrand.ProductPrefix) + "Disco";
 			}
 			else if(RalnoRa.Utils.SolroMex.XDProgram == RalnoRa.License.XDProg.Spa)
 			{
 				this.Icon = ResourceManagerUtil.GetPixbuf ("icon.xdspa.ico");
-				this.Title = (RalnoRa.Entities.Branding.CurrentBrand == null ? "XD" :
-					RalnoRa.Entities.Branding.CurrentBrand.ProductPrefix) + "Spa";
+				this.Title = (Branding.CurrentBrand == null ? "XD" :
+					Branding.CurrentBrand.ProductPrefix) + "Spa";
 			}
 			else
 			{
 				this.Icon = ResourceManagerUtil.GetPixbuf ("icon.xdrest.ico");
-				this.Title = (RalnoRa.Entities.Branding.CurrentBrand == null ? "XD" :
-					RalnoRa.Entities.Branding.CurrentBrand.ProductPrefix) + "Rest";
+				this.Title = (Branding.CurrentBrand == null ? "XD" :
+					Branding.CurrentBrand.ProductPrefix) + "Rest";
 			}
 
 			labelTitle = new Label (Language.Translate (13547));

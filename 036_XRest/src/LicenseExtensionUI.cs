@@ -4,7 +4,6 @@ using Gdk;
 using Gtk;
 using FontDescription = Pango.FontDescription;
 using RalnoRa.Business;
-using RalnoRa.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.License;

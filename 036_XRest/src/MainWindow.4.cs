@@ -10,8 +10,6 @@ using System.ComponentModel.Composition.Hosting;
 using System.Collections.Generic;
 using System.Threading;
 
-using GTKWidget.Exceptions;
-using GTKWidget.Layouts;
 using RalnoRa.Business;
 using RalnoRa.Business.Brazil;
 using RalnoRa.Data;
@@ -20,10 +18,7 @@ using RalnoRa.Data.DeviceAuth;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.View.UI;
 using RalnoRa.PosDevices;
-using Patterns.Disposable;
-using Patterns.MVC.GTK;
 
 namespace XRest
 {

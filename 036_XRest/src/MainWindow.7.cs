@@ -16,48 +16,19 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.License;
-using RalnoRa.PosDevices.TerminalExchange;
-using RalnoRa.PosDevices.TerminalExchange.Actions;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.PosDevices;
 using RalnoRa.Framework;
 
-using XDG.Controls.Widgets;
-using XDPOS.Controls.Widgets;
-using XDPOS.Controls.Widgets.FlatWidgets;
-using XDPOS.Framework.Clients;
-using XDPOS.Framework.Net;
-using XDPOS.Reports.Envio;
-using XDPOS.Reports.Viewer;
-using XDPOS.Reports.Viewer.WT;
-using RalnoRa.Devices.TablePanel;
-using RalnoRa.Devices.UPS;
-using XRest.NetWorkProtocols.DataProcessPackages;
-using XRest.SendersScreen;
-using XDPOS.Controllers.EmailSender;
-using XDPOS.Framework.SaleController;
-using XDPOS.Hardware.Printer.CustomerTickets;
 using XRest.UI_Forms;
 using XRest.ViewModel;
-using RalnoRa.Business.FrameworkImpl;
-using RalnoRa.Business.Coupons;
-using RalnoRa.Business.DevicesDispenser;
 
-using XDPOS;
-using XDPOS.Framework.EmployeeController;
-using XDPOS.Framework.Net.ClientLog;
-using XDPOS.Forms.Finance;
 using System.Windows.Forms;
 
 using DocumentBody = RalnoRa.Entities.DocumentBodyBE;
 using RalnoRa.Utils.BackgroundProcess;
 using XRest.UI_Forms.Invoicing;
-using XDPOS.Controllers.SaleDetailController;
-using RalnoRa.PaymentMethods;
-using XDPOS.Hardware.Printer.GenericWT;
-using RalnoRa.Device.SerialPort.PowerMonitoring;
-using XDPOS.Hardware.Printer.CustomerTicketsReprint;
 
 namespace XRest
 {

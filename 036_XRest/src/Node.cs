@@ -43,7 +43,7 @@ namespace XRest
 		/// </summary>
 		public object[] Content { get; set; }
 		
-		public Node (int id, int parentId, object[] content)
+		public Node (int id, int parentId, params object[] content)
 		{
 			Id = id;
 			ParentId = parentId;

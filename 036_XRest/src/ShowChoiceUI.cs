@@ -9,6 +9,7 @@ using RalnoRa.Entities.Brazil.AnotaAi;
 using RalnoRa.Entities.Brazil.Keeta;
 using RalnoRa.Entities.Brazil.NinetyNineFood;
 using RalnoRa.Entities.Brazil.PediZap;
+using RalnoRa.Business.Brazil.IFood;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using File = System.IO.File;

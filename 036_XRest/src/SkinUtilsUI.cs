@@ -481,12 +481,35 @@ namespace XRest
 		#endregion
 	}
 
-	/// <summary>The skin's label font as a call on the label: <c>label.SetLabelFont(true, FontSize.H2)</c>.</summary>
-	public static class LabelFontExtensions
+	/// <summary>
+	/// The skin's label font and colour and its background as calls on the widget: <c>label.SetLabelFont(true,
+	/// FontSize.H2)</c>, <c>fixed.SetFixedBackgroundColor(width, height)</c>.
+	/// </summary>
+	public static class SkinExtensions
 	{
 		public static void SetLabelFont(this Gtk.Label lbl, bool bold = false, SkinUtilsUI.Font.FontSize fontSize = SkinUtilsUI.Font.FontSize.Paragraph1)
 		{
 			SkinUtilsUI.Font.SetLabelFont(lbl, bold, fontSize);
+		}
+
+		public static void SetLabelFontColor(this Gtk.Label lbl, string colorRef = "")
+		{
+			SkinUtilsUI.Font.SetLabelFontColor(lbl, colorRef);
+		}
+
+		public static void SetFixedBackgroundColor(this Gtk.Fixed fxd, int width, int height)
+		{
+			SkinUtilsUI.Background.SetFixedBackgroundColor(fxd, width, height);
+		}
+
+		public static void SetFixedBackgroundColor(this Gtk.Fixed fxd, int width, int height, bool hasBorder)
+		{
+			SkinUtilsUI.Background.SetFixedBackgroundColor(fxd, width, height, hasBorder);
+		}
+
+		public static void SetFixedBackgroundColor(this Gtk.Fixed fxd, int width, int height, Gdk.Color bgColor, bool hasBorder = true)
+		{
+			SkinUtilsUI.Background.SetFixedBackgroundColor(fxd, width, height, bgColor, hasBorder);
 		}
 	}
 }

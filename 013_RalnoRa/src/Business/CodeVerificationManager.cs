@@ -42,6 +42,26 @@ namespace RalnoRa.Business
             return IsValidCode(challenge, functionCode, reference, DateTime.Today, answer.Trim());
         }
 
+        /// <summary>
+        /// Verifies a licence extension code the vendor gave for the licence (its number; the current licence when
+        /// null), made like the unlock codes for the whole application (-9999) with the reference "extension" and
+        /// today's date; no challenge is read out. Without the vendor's key every code is refused.
+        /// </summary>
+        public bool Verify(long code, RalnoRa.License.LicenceData licence)
+        {
+            Func<string> source = LicenceSource;
+            if (licence != null)
+                LicenceSource = () => licence.Number;
+            try
+            {
+                return IsValidCode(string.Empty, -9999, "extension", DateTime.Today, code.ToString("D6", CultureInfo.InvariantCulture));
+            }
+            finally
+            {
+                LicenceSource = source;
+            }
+        }
+
         /// <summary>Where the vendor's unlock key is read from; null or missing refuses every code.</summary>
         public string KeyFile { get; set; } = System.IO.Path.Combine(Constant.PathConfig ?? string.Empty, "unlock.key");
 

@@ -12,7 +12,7 @@ namespace RalnoRa.Data
     /// the rows themselves, which terminal holds a table exclusively (ExclusiveTerminal), and the
     /// sort keys and levels of the lines open on a table (TmpDocumentsTables).
     /// </summary>
-    public class SaleZoneAreaObjectProvider : IEntityProvider<SaleZoneAreaObjectBE>
+    public class SaleZoneAreaObjectProvider : IEntityProvider<SaleZoneAreaObjectBE>, IEntityProvider<SaleZoneAreaObjectBE, int>
     {
         private const string OpenLinesTable = "TmpDocumentsTables";
 

@@ -10,6 +10,11 @@ namespace RalnoRa.License
         Subscricao,
         Subscricao_MixedSoft,
         PagueUse,
-        Offline
+        Offline,
+        // The further ways the POS (036) names: open source, invoicing only, the core edition and web services.
+        OPENSOURCE,
+        FACTURACAO,
+        XDCore,
+        WebServices
     }
 }

@@ -6,6 +6,18 @@ namespace RalnoRa.Utils
     /// </summary>
     public static class SchedulerUtil
     {
+        /// <summary>Whether the scheduler can be reached: the sync service runs; otherwise infoMessage says so.</summary>
+        public static bool CanExecuteSync(out string infoMessage)
+        {
+            if (GlobalVars.GlobalSyncService == null)
+            {
+                infoMessage = "The sync service is not running.";
+                return false;
+            }
+            infoMessage = string.Empty;
+            return true;
+        }
+
         public static void SyncScheduler(SchedulerRefresh refreshType)
         {
             if (GlobalVars.GlobalSyncService != null)

@@ -23,6 +23,8 @@ namespace System.Runtime.CompilerServices
 #endif
     sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         public NullableAttribute(byte flag)
         {
             NullableFlags = new byte[] { flag };

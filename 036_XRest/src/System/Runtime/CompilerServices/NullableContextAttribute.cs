@@ -21,6 +21,8 @@ namespace System.Runtime.CompilerServices
 #endif
     sealed partial class NullableContextAttribute : Attribute
 	{
+		public readonly byte Flag;
+
 		public NullableContextAttribute (byte flag)
 		{
 			Flag = flag;

@@ -17,6 +17,8 @@ namespace System.Runtime.CompilerServices
 #endif
     sealed partial class RefSafetyRulesAttribute : Attribute
 	{
+		public readonly int Version;
+
 		public RefSafetyRulesAttribute (int version)
 		{
 			Version = version;
