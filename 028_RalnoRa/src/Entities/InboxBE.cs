@@ -62,6 +62,7 @@ namespace RalnoRa.Entities
             Terminal = 0,
             User = 1,
             Client = 2,
+            MessageText = Terminal,
             XDOrders = 3,
             UpdateNeeded = 4,
             InboxMessageType_News = Terminal,
