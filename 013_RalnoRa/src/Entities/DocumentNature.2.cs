@@ -84,6 +84,12 @@ namespace RalnoRa.Entities
             return !string.IsNullOrEmpty(invoiceType) && AngolaElectronicInvoiceTypes.Contains(invoiceType);
         }
 
+        /// <summary>The natures of the Angolan electronic invoicing (AGT).</summary>
+        public static List<DocumentNature> GetAGTDocumentNatureList()
+        {
+            return AngolaElectronicInvoiceTypes.Select(type => Nature(type, type, type)).ToList();
+        }
+
         private static DocumentNature Nature(string keyId, string atKeyId, string description)
         {
             return new DocumentNature { KeyId = keyId, ATKeyId = atKeyId, Description = description };
