@@ -16,6 +16,7 @@ using System.Text;
 using RalnoRa.PosDevices.Brazil.Tef;
 using RalnoRa.Entities.Brazil.Tef;
 using RalnoRa.PosDevices;
+using RalnoRa.BusinessAccountFlow.BlindClosing;
 
 namespace XRest
 {
@@ -618,6 +619,41 @@ namespace XRest
                     }
                 }
             };
+        }
+
+        /// <summary>
+        /// Counts the card or other payments of the closing per payment type: the count window
+        /// opens with the breakdown entered so far (or, when the declarations of a closed session
+        /// are being corrected and none was entered yet, the one saved with it); on OK the group's
+        /// entry takes the counted total and the breakdown is kept to be saved per payment type.
+        /// </summary>
+        private void OnCardOrOthersPaymentCountButtonClicked(PaymentTypeGroup paymentGroup)
+        {
+            var declaredValues = paymentGroup == PaymentTypeGroup.Card ? _declaredCardValues : _declaredOtherValues;
+            var entry = paymentGroup == PaymentTypeGroup.Card ? _declaredCardValuesEntryXD : _declaredOtherValuesEntryXD;
+
+            List<(int, decimal)> preloaded = declaredValues.Select(v => (v.Key, v.Value)).ToList();
+            if (preloaded.Count == 0 && !_isNew && _sessionToEditDeclarations != null)
+            {
+                preloaded = GetTotalDeclaredByPaymentType()
+                    .Where(d => _paymentTypeProvider.Get(d.paymentTypeId)?.Group == (int)paymentGroup)
+                    .Select(d => (d.paymentTypeId, d.value)).ToList();
+            }
+
+            var args = new ShowPaymentTypeCountEventArgs(paymentGroup, GlobalVars.GlobalActualCurrency, preloaded.Count > 0 ? preloaded : null);
+            var paymentTypeCountView = new XRest.UI_Forms.PaymentTypeCountView(new RalnoRa.ViewModel.PaymentTypeCountViewModel(args));
+
+            if (paymentTypeCountView.Run() != (int)ResponseType.Ok)
+            {
+                return;
+            }
+
+            declaredValues.Clear();
+            if (args.ListPaymentType != null)
+            {
+                declaredValues.AddRange(args.ListPaymentType.Select(p => new KeyValuePair<int, decimal>(p.Key.Id, p.Value)));
+            }
+            entry.Text = args.Amount.ToString("0.00");
         }
 
         private List<CashierAccountSessionDeclaration> GetDeclarations(List<KeyValuePair<int, decimal>> declaredValues, decimal totalDeclaredValue, PaymentTypeGroup paymentGroup)

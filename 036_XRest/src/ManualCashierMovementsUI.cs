@@ -16,6 +16,7 @@ using Gtk;
 using FontDescription = Pango.FontDescription;
 using static RalnoRa.Utils.DocumentCurrencyExtension;
 using RalnoRa.PosDevices;
+using RalnoRa.Business;
 
 namespace XRest
 {

@@ -59,6 +59,17 @@ namespace RalnoRa.Entities
             return Type == (int)BusinessAccountType.Cashier && !Offline;
         }
 
+        /// <summary>
+        /// A copy of the account that the screens may edit without touching the loaded one; its
+        /// custom values are copied into a dictionary of its own.
+        /// </summary>
+        public BusinessAccount Clone()
+        {
+            var copy = (BusinessAccount)MemberwiseClone();
+            copy.CustomValues = new System.Collections.Generic.Dictionary<string, object>(CustomValues, System.StringComparer.InvariantCultureIgnoreCase);
+            return copy;
+        }
+
         public override string ToString()
         {
             return Name;

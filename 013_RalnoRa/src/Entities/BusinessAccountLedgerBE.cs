@@ -30,6 +30,15 @@ namespace RalnoRa.Entities
         public string CreatedBy { get; set; }
         public DateTime PaymentDate { get; set; }
         public DateTime ApplicationSessionDate { get; set; }
+
+        /// <summary>
+        /// The session day of the movement at the time of day it was made (ApplicationSessionDate
+        /// holds the day only), as the sale's session date and time are put together.
+        /// </summary>
+        public DateTime CompleteApplicationSessionDate
+        {
+            get { return ApplicationSessionDate.Date + CreationDate.TimeOfDay; }
+        }
         public int Terminal { get; set; }
         public int Shift { get; set; }
 

@@ -684,9 +684,12 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30135)] Cash = 0,
 		[EnumDisplayName(30136)] Card = 1,
 		[EnumDisplayName(30137)] Other = 2,
-		Currency = 3,
-		Undefined = 4,
-		OtherCards = Card
+		// The names the POS's count screens use: the banknotes and coins of a currency are the
+		// cash count (also the opening fund's, which belongs to no payment group of its own), and
+		// the "others" of a cashier closing are the Other group beside the cards.
+		Currency = Cash,
+		Undefined = Cash,
+		OtherCards = Other
 	}
 
     /// <summary>
