@@ -96,6 +96,23 @@ namespace MonoReports.Model
     }
 }
 
+namespace MonoReports.Model
+{
+    /// <summary>The report's loading and export as static calls.</summary>
+    public static class ReportExtensions
+    {
+        public static void Load(Report report, string path)
+        {
+            report.Load(path);
+        }
+
+        public static void ExportToPdf(Report report, string path, IDictionary<string, object> parameters)
+        {
+            report.ExportToPdf(path, parameters);
+        }
+    }
+}
+
 namespace MonoReports.Model.Data
 {
     /// <summary>Where a text block takes its value from.</summary>
@@ -120,6 +137,7 @@ namespace MonoReports.Model.Data
     public class ObjectDataSource<T> : IDataSource
     {
         private readonly IEnumerable<T> _rows;
+        private readonly Dictionary<string, Func<T, object>> _fields = new Dictionary<string, Func<T, object>>();
 
         public ObjectDataSource(IEnumerable<T> rows)
         {
@@ -131,8 +149,16 @@ namespace MonoReports.Model.Data
             return _rows.Cast<object>();
         }
 
+        /// <summary>A field named by the template whose value the getter gives for each row.</summary>
+        public void AddField<TField>(string name, Func<T, TField> getter)
+        {
+            _fields[name] = row => getter(row);
+        }
+
         public object GetValue(object row, string field)
         {
+            if (_fields.TryGetValue(field, out Func<T, object> getter))
+                return getter((T)row);
             object value = row;
             foreach (string part in field.Split('.'))
             {

@@ -13,5 +13,8 @@ namespace RalnoRa.Entities
         public string ReportURI { get; set; }
         public string Parameters { get; set; }
         public bool Visible { get; set; }
+
+        /// <summary>The file name of the template.</summary>
+        public string ReportURIFileName => System.IO.Path.GetFileName(ReportURI ?? string.Empty);
     }
 }

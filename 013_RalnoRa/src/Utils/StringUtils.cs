@@ -62,6 +62,12 @@ namespace RalnoRa.Utils
         /// <summary>
         /// Empty text is 0; text that is no number throws FormatException (see StringToDecimalIgnoreErrors).
         /// </summary>
+        /// <summary>The number of lines of the text (its line breaks plus one); 0 for none.</summary>
+        public static int CountStringNewLines(this string value)
+        {
+            return string.IsNullOrEmpty(value) ? 0 : value.Count(c => c == '\n') + 1;
+        }
+
         public static decimal StringToDecimal(this string value)
         {
             if (string.IsNullOrWhiteSpace(value)) return 0;

@@ -154,6 +154,9 @@ namespace RalnoRa.Utils {
 		public static int DbCommandTimeout { get; set; }
 		public static int StartOnScreen { get; set; }
 		public static bool UseAcrobatA4Print { get; set; }
+
+		/// <summary>A4 documents are printed on the thread that makes them rather than on one of their own.</summary>
+		public static bool MonoSafePrint { get; set; }
 		public static bool IgnoreMySQLVersionCheck { get; set; }
 		public static int OfflineDbPort { get; set; }
 		public static string OfflineDbUser { get; set; }
@@ -306,6 +309,7 @@ namespace RalnoRa.Utils {
 			// those lines would still leave it true.
 			_defaultValuesLoaded = true;
 			UseAcrobatA4Print = false;
+			MonoSafePrint = false;
 			IgnoreMySQLVersionCheck = false;
 			IsOffline = false;
 			OfflineSystemActive = false;

@@ -17,7 +17,15 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30271)] DUPLICADO = 1,
 		[EnumDisplayName(30272)] SEGUNDAVIA = 2,
 		[EnumDisplayName(30273)] CANCELED = 3,
-		[EnumDisplayName(10550)] COPY = 4
+		[EnumDisplayName(10550)] COPY = 4,
+		// The names the POS's A4 printing gives the same copies: a document printed the first time, again, on a
+		// second-way series and cancelled.
+		NORMAL = ORIGINAL,
+		FINANCIAL_DOCUMENT = DUPLICADO,
+		SEGVIA = SEGUNDAVIA,
+		ORIGINAL_SEGUNDA_VIA = SEGUNDAVIA,
+		CANCELADA = CANCELED,
+		CANCELED_FACTURE = CANCELED
 	}
 
 	public enum FunctionsMailling
