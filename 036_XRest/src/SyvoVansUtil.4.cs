@@ -18,10 +18,8 @@ using RalnoRa.CupponPrinting;
 using MonoReports;
 using MonoReports.Model;
 using MonoReports.Model.Controls;
-using XDRest.Entities;
 using RalnoRa.GC.Reports;
 using RalnoRa.Data;
-using RalnoRa.Printing;
 namespace XRest
 {
 	public partial class SyvoVansUtil

@@ -17,13 +17,7 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using av = System.Collections.Generic.KeyValuePair<int, decimal>;
-using Common;
-using Common.Extensions;
-using Document;
-using RalnoRa.GC.Utils;
-using RalnoRa.GC.Posprint;
 
-using RalnoRa.Gtk.MessageDialogs;
 using Mono.Data.Sqlite;
 using MonoReports.Model;
 using MonoReports.Model.Controls;
@@ -33,16 +27,11 @@ namespace XRest
 {
 	using Dynamics;
 	using static GTKViewUtils;
-	using MessagingToolkit.QRCode.Codec.Data;
 	using System.ComponentModel;
 	using System.Drawing.Imaging;
 	using System.Drawing.Printing;
 	using System.Security.Cryptography;
 	using static Utils;
-	using RalnoRa.GC.Utils.Security;
-	using RalnoRa.Utils.Culture;
-	using RalnoRa.Movements.Utils.FE;
-	using RalnoRa.GC.Document;
 
 	public partial class SyvoVansUtil
 	{

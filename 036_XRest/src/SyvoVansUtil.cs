@@ -9,8 +9,6 @@ using Gtk;
 using MonoReports;
 using MonoReports.Model;
 using MonoReports.Model.Data;
-using MonoReports.Model.Data.Providers;
-using MonoReports.Model.Exceptions;
 using RalnoRa.Business.Brazil;
 
 using RalnoRa.Data;

@@ -14,6 +14,9 @@ namespace RalnoRa.Entities
         public string Parameters { get; set; }
         public bool Visible { get; set; }
 
+        /// <summary>The rows an SQL report printed with the template got (not stored).</summary>
+        public System.Data.DataTable DataTable { get; set; }
+
         /// <summary>The file name of the template.</summary>
         public string ReportURIFileName => System.IO.Path.GetFileName(ReportURI ?? string.Empty);
     }

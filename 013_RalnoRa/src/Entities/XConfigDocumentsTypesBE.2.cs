@@ -14,6 +14,7 @@ namespace RalnoRa.Entities
         private static readonly string[] InvoiceNatures = { "FT", "FS", "FR" };
         private static readonly string[] RectifyingNatures = { "NC", "ND" };
         private static readonly string[] ShipmentNatures = { "GR", "GT", "GA", "GC", "GD" };
+        private static readonly string[] SettlementNatures = { "RC", "RG", "REC" };
         private static readonly string[] WorkingNatures = { "CM", "CC", "FC", "FO", "NE", "OU", "OR", "PF", "DC", "RP", "RE", "CS", "LD", "RA" };
 
         /// <summary>
@@ -65,12 +66,13 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
-        /// A sales invoice, or with includeRectifying also a credit or debit note.
+        /// A sales invoice, or with includeRectifying also a credit or debit note, and with allowSettlement also a
+        /// receipt that settles invoices.
         /// </summary>
-        public bool IsFiscalSaleDocument(bool includeRectifying = true)
+        public bool IsFiscalSaleDocument(bool includeRectifying = true, bool allowSettlement = false)
         {
             return DocumentType == (int)EDocumentType.Sales
-                && (IsInvoice() || (includeRectifying && IsRectifyingFiscalDocument()));
+                && (IsInvoice() || (includeRectifying && IsRectifyingFiscalDocument()) || (allowSettlement && SettlementNatures.Any(IsNature)));
         }
 
         /// <summary>
