@@ -2,6 +2,9 @@ using System;
 
 namespace SytaRix
 {
+	/// <summary>A cell of the board's own table columns took the focus.</summary>
+	public delegate void CellFocusReceivedHandler(object sender, CellFocusReceivedArgs args);
+
 	public class CellFocusReceivedArgs : EventArgs
 	{
 		private Gtk.Widget[] treeviewChildren;

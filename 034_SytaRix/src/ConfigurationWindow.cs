@@ -1,6 +1,6 @@
 using System;
 using SytaRix.Functions;
-using SytaRix.UI;
+using DiscoCardVerification;
 using RalnoRa.Utils;
 
 namespace SytaRix

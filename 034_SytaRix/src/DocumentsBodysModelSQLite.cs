@@ -4,7 +4,7 @@ namespace SytaRix
 	using System.Collections.Generic;
 	using System.Data;
 
-	using RalnoRa.POS;
+	using RalnoRa.Entities;
 
 	public class DocumentsBodysModelSQLite : DocumentsBodysModelSQL
 	{

@@ -4,6 +4,8 @@ using Cairo;
 using Gdk;
 using Gtk;
 using Pango;
+using DalnoTo;
+using RalnoRa.Entities;
 
 namespace SytaRix
 {

@@ -4,6 +4,9 @@ using System.Linq;
 using Gtk;
 using Gdk;
 using Cairo;
+using DalnoTo;
+using RalnoRa.Entities;
+using UIUtils = DiscoCardVerification.UIUtils;
 
 namespace SytaRix
 {

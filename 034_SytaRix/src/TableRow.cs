@@ -1,4 +1,5 @@
 using System;
+using DalnoTo;
 
 namespace SytaRix
 {

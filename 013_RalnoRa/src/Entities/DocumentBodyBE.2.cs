@@ -18,6 +18,13 @@ namespace RalnoRa.Entities
         public decimal OriginalRetailPrice { get; set; }
 
         /// <summary>
+        /// Marked prepared on the kitchen's board of the open tables (kept by the board, not
+        /// stored with the line).
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public bool IsPrepared { get; set; }
+
+        /// <summary>
         /// The item description followed by the attributes of the line, when it has any.
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using DalnoTo;
+using Enterprise.Tests.Core;
+using Gtk;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using SytaRix;
+using Xunit;
+using MainController = SytaRix.MainController;
+
+namespace Enterprise.Tests.SytaRix
+{
+    [Collection(CoreSettingsCollection.Name)]
+    public class TablesBoardTests
+    {
+        /// <summary>
+        /// The kitchen board on a POS database of its own with two open tables (5: A and B, 7: A):
+        /// each table's board lists its items, none prepared. Table 5 chosen and its detail shown,
+        /// the kitchen marks A prepared; then it closes the table: all its items are prepared, the
+        /// table is finished, and its two lines are written as kitchen requests for the POS.
+        /// </summary>
+        [Fact]
+        public void BoardShowsTablesMarksPreparedAndClosesTable()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            string board = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sytarix-" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var db = new SalesDatabase())
+            {
+                try
+                {
+                    var lines = new SalesDocumentProvider(db.Context);
+                    foreach (var line in new[] { (Table: 5, Key: "A"), (Table: 5, Key: "B"), (Table: 7, Key: "A") })
+                        lines.DocumentBodyInsert(new DocumentBodyBE { SaleZoneAreaObjectId = line.Table, ItemKeyId = line.Key, ItemDescription = "Item " + line.Key, Quantity = 1, TaxId = 1, Terminal = 1 }, "TmpDocumentsTables");
+                    Directory.SetCurrentDirectory(board);
+                    XmlSerializable.SerializeToXML(Constants.ConfigurationFileUri, new ConfigurationModel { DatabaseURI = IniFile.DbName, NotifyXD = true });
+
+                    Application.Init();
+                    MainController controller = MainController.Singleton;
+                    controller.Start();
+                    var window = controller.View;
+                    var grids = Widgets(window).OfType<DataGridList<DocumentBodyBE>>().ToList();
+                    DataGridList<DocumentBodyBE> table5 = grids.Single(grid => grid.DocumentList.Any(line => line.SaleZoneAreaObjectId == 5));
+                    Assert.Equal(new[] { "Item A", "Item B" }, table5.DocumentList.Select(line => line.ItemDescription));
+                    Assert.Contains(grids, grid => grid.DocumentList.Select(line => line.SaleZoneAreaObjectId).SequenceEqual(new[] { 7 }));
+                    Assert.DoesNotContain(controller.Database.DocumentsBodysModel.Map.Values.SelectMany(table => table.Items), line => line.IsPrepared);
+
+                    Press(((Fixed)table5.Parent).Children.OfType<EventBox>().Last());
+                    Press(Widgets(window).OfType<EventBox>().Single(box => box.Child is Image image && image.WidthRequest == 30));
+                    VBox detail = Widgets(window).OfType<VBox>().Single(box => box.Children.Length == 50);
+                    Press(detail.Children[0]);
+                    Assert.Equal(new[] { true, false }, controller.Database.DocumentsBodysModel.Map[5].Items.Select(line => line.IsPrepared));
+
+                    Widgets(window).OfType<Button>().Single(button => button.Label == global::SytaRix.Functions.Lang.Translate(20124)).Click();
+                    DocumentsBodysModelSQL.TableInformation closed = controller.Database.DocumentsBodysModel.Map[5];
+                    Assert.True(closed.IsFinished);
+                    Assert.All(closed.Items, line => Assert.True(line.IsPrepared));
+                    Assert.Equal(new[] { "A", "B" }, db.Context.GetDataTable("SELECT ItemKeyId FROM KitchenRequests WHERE XconfigSaleZoneAreaObjectId = 5 ORDER BY ItemKeyId").Rows.Cast<System.Data.DataRow>().Select(row => row[0].ToString()));
+                    window.timer.Dispose();
+                    controller.ExitApplication();
+                    window.Destroy();
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(board, true);
+                }
+            }
+        }
+
+        /// <summary>A finger on the widget (the button pressed on its window).</summary>
+        private static void Press(Widget widget)
+        {
+            Gdk.Event press = Gdk.EventHelper.New(Gdk.EventType.ButtonPress);
+            Marshal.WriteIntPtr(press.Handle, IntPtr.Size, widget.GdkWindow.Handle); // GdkEventAny.window
+            widget.ProcessEvent(press);
+            while (Application.EventsPending())
+                Application.RunIteration();
+        }
+
+        private static List<Widget> Widgets(Widget widget)
+        {
+            var found = new List<Widget>();
+            var pending = new Stack<Widget>(new[] { widget });
+            while (pending.Count > 0)
+            {
+                Widget next = pending.Pop();
+                if (found.Contains(next))
+                    continue;
+                found.Add(next);
+                if (next is Container container)
+                    foreach (Widget child in container.AllChildren)
+                        pending.Push(child);
+            }
+            return found;
+        }
+    }
+}
