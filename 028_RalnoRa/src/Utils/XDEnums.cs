@@ -17,7 +17,15 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30271)] DUPLICADO = 1,
 		[EnumDisplayName(30272)] SEGUNDAVIA = 2,
 		[EnumDisplayName(30273)] CANCELED = 3,
-		[EnumDisplayName(10550)] COPY = 4
+		[EnumDisplayName(10550)] COPY = 4,
+		// The names the POS's A4 printing gives the same copies: a document printed the first time, again, on a
+		// second-way series and cancelled.
+		NORMAL = ORIGINAL,
+		FINANCIAL_DOCUMENT = DUPLICADO,
+		SEGVIA = SEGUNDAVIA,
+		ORIGINAL_SEGUNDA_VIA = SEGUNDAVIA,
+		CANCELADA = CANCELED,
+		CANCELED_FACTURE = CANCELED
 	}
 
 	public enum FunctionsMailling
@@ -684,9 +692,12 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30135)] Cash = 0,
 		[EnumDisplayName(30136)] Card = 1,
 		[EnumDisplayName(30137)] Other = 2,
-		Currency = 3,
-		Undefined = 4,
-		OtherCards = Card
+		// The names the POS's count screens use: the banknotes and coins of a currency are the
+		// cash count (also the opening fund's, which belongs to no payment group of its own), and
+		// the "others" of a cashier closing are the Other group beside the cards.
+		Currency = Cash,
+		Undefined = Cash,
+		OtherCards = Other
 	}
 
     /// <summary>
