@@ -46,7 +46,7 @@ namespace XRest
 
         #region Contructor
 
-        public ItemQuickEditOptionsUI(Gtk.Window parent, ItemBE item) : base(parent, 800, 500, "ItemQuickEditOptionsUI", Language.Translate(20509, null))
+        public ItemQuickEditOptionsUI(Gtk.Window parent, ItemBE item) : base(parent, 800, 500, "ItemQuickEditOptionsUI", Language.Translate(20509))
         {
             CurrentItem = item;
 

@@ -160,7 +160,7 @@ namespace XRest
 				List<ItemBE> chk = itemSeach.GetSelectedList();
 				// Choosing through the dialog also fixes the eligibility type, even if the combo
 				// is later changed back.
-				_template.Eligibility = OffersTemplate.EligibleType.EveryItem;
+				_template.Eligibility = OffersTemplate.EligibleType.Item;
 				// A null selection is treated as empty, so cancelling the dialog clears the
 				// eligibility list.
 				if (chk == null)
@@ -179,7 +179,7 @@ namespace XRest
 				{
 					chk = new List<ItemGroupBE>();
 				}
-				_template.Eligibility = OffersTemplate.EligibleType.Group;
+				_template.Eligibility = OffersTemplate.EligibleType.Family;
 				// Group ids are stored as strings so items and groups share the same Id column.
 				_template.EligibilityItemList = chk.Select(item => new OffersTemplate.EligibleItem { Id = item.Id.ToString(), Description = item.Description }).ToList();
 				_entryInList.Text = string.Format("{0} " + Language.Translate(35113) + "(s)", _template.EligibilityItemList.Count);
@@ -196,7 +196,7 @@ namespace XRest
 			_cmbFor.Active = (int)_template.Eligibility;
 			// Count label uses the group text only for Group eligibility and the item text for
 			// every other value.
-			_entryInList.Text = string.Format("{0} " + Language.Translate(_template.Eligibility == OffersTemplate.EligibleType.Group ? 35113 : 37102) + "(s)", _template.EligibilityItemList.Count);
+			_entryInList.Text = string.Format("{0} " + Language.Translate(_template.Eligibility == OffersTemplate.EligibleType.Family ? 35113 : 37102) + "(s)", _template.EligibilityItemList.Count);
 			// Amounts are shown with two decimals, so 3 appears as "3.00" even though the entries
 			// are integer-formatted.
 			_entryForEach.Text = _template.TriggerAmount.ToString("0.00");

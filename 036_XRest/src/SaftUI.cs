@@ -35,7 +35,7 @@ namespace XRest
             this.TransientFor = parent;
             this.Modal = true;
             this.WindowPosition = WindowPosition.CenterAlways;
-            _saftVersion = SaftPTVersion.SaftPT1_04;
+            _saftVersion = SaftPTVersion.Version_1_04;
             _isSimplifiedSAFT = simplifiedSAFT;
             _isOnlyMovementOfGoods = onlyMovementsOfGoods;
             _partialMovementOfGoodsList = partialMovementOfGoodsList;
@@ -71,7 +71,7 @@ namespace XRest
             this.TransientFor = parent;
             this.Modal = true;
             this.WindowPosition = WindowPosition.CenterAlways;
-            _saftVersion = SaftPTVersion.SaftPT1_04;
+            _saftVersion = SaftPTVersion.Version_1_04;
             _isSimplifiedSAFT = simplifiedSAFT;
             _isAOSales = isAOSales;
             _isAOInventory = isAOInventory;
@@ -761,12 +761,12 @@ namespace XRest
 
             if (index == 0)
             {
-                _saftVersion = SaftPTVersion.SaftPT1_03;
+                _saftVersion = SaftPTVersion.Version_1_03;
                 _stockVersion = ExportStockFileVersion.PT102;
             }
             else
             {
-                _saftVersion = SaftPTVersion.SaftPT1_04;
+                _saftVersion = SaftPTVersion.Version_1_04;
                 _stockVersion = ExportStockFileVersion.PT201;
             }
         }

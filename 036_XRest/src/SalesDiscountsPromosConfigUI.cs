@@ -417,7 +417,7 @@ namespace XRest
                 PreCompiledObjectType = typeof(OffersTemplate).ToString(),
                 HasPreCompiledObject = true,
                 Order = AdvancedDiscountManager.Discounts.Count > 0 ? AdvancedDiscountManager.Discounts.OrderByDescending(item => item.Order).First().Order + 1 : 1,
-                AppliedTo = AdvancedDiscount.AppliesTo.Total,
+                AppliedTo = AdvancedDiscount.AppliesTo.Document,
                 IncludedTerminals = _terminalList.Select(x => x.Id).ToArray()
             };
 
@@ -443,7 +443,7 @@ namespace XRest
             }
             else
             {
-                _model.AppliedTo = AdvancedDiscount.AppliesTo.Total;
+                _model.AppliedTo = AdvancedDiscount.AppliesTo.Document;
             }
             
             RaiseProperties();
@@ -483,18 +483,18 @@ namespace XRest
 				this._cmbApplyTo.Model = modeStore;
 
 				// When both modes are offered, the store order is Line then Total. The
-				// index-to-enum cast on save assumes AppliesTo.Line is 0 and AppliesTo.Total is 1.
+				// index-to-enum cast on save assumes AppliesTo.Line is 0 and AppliesTo.Document is 1.
 				if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.ProductsAndTotals)
 				{
 					modeStore.AppendValues(AdvancedDiscount.AppliesTo.Line.GetEnumDisplayName());
-					modeStore.AppendValues(AdvancedDiscount.AppliesTo.Total.GetEnumDisplayName());
-					_cmbApplyTo.Active = _model.AppliedTo == AdvancedDiscount.AppliesTo.Total ? 1 : 0;
+					modeStore.AppendValues(AdvancedDiscount.AppliesTo.Document.GetEnumDisplayName());
+					_cmbApplyTo.Active = _model.AppliedTo == AdvancedDiscount.AppliesTo.Document ? 1 : 0;
 				}
 				else
 				{
 					if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Totals)
 					{
-						modeStore.AppendValues(AdvancedDiscount.AppliesTo.Total.GetEnumDisplayName());
+						modeStore.AppendValues(AdvancedDiscount.AppliesTo.Document.GetEnumDisplayName());
 					}
 					
 					if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Products)
@@ -803,7 +803,7 @@ namespace XRest
                 else
                 {
                     this._model.AppliedTo = this._model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Totals 
-						? AdvancedDiscount.AppliesTo.Total 
+						? AdvancedDiscount.AppliesTo.Document 
 						: AdvancedDiscount.AppliesTo.Line;
                 }
 

@@ -151,7 +151,7 @@ namespace XRest
 				ContentButtons.PackStart(btATCommunicationCancel, false, false, 5);
 				ContentButtons.PackStart(btATCommunicationFinish, false, false, 5);
 			}
-			if (SolroMex.ClientCountryCode == CountryCodes.Brasil)
+			if (SolroMex.ClientCountryCode == (int)CountryCode.Brasil)
 			{
 				XDctrButtonWT btAlterNumber = GetNewButton("Alterar Contador", -1, ButtonType.AttHigh);
 				btAlterNumber.Clicked += delegate (XDctrButtonWT a)

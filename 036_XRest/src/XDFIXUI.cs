@@ -41,14 +41,14 @@ public class XDFIXUI : Dialog
 
         HBox hBox = new HBox();
 
-        Label lblMsgone = new Label(Language.Translate(37308));
+        Label lblMsgone = new Label(Localization.Language.Translate(37308));
         SkinUtilsUI.Font.SetLabelFont(lblMsgone, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 
         hBox.PackStart(lblMsgone, false, false, 5);
         vbox.PackStart(hBox, false, false, 5);
         hBox = new HBox();
 
-        Label lblCmdId = new Label(Language.Translate(37309));
+        Label lblCmdId = new Label(Localization.Language.Translate(37309));
         lblCmdId.WidthRequest = 120;
         lblCmdId.Xalign = 0;
         SkinUtilsUI.Font.SetLabelFont(lblCmdId, false, SkinUtilsUI.Font.FontSize.Paragraph1);
@@ -61,7 +61,7 @@ public class XDFIXUI : Dialog
 
         hBox = new HBox();
 
-        Label lblPassword = new Label(Language.Translate(66));
+        Label lblPassword = new Label(Localization.Language.Translate(66));
         lblPassword.WidthRequest = 120;
         lblPassword.Xalign = 0;
         SkinUtilsUI.Font.SetLabelFont(lblPassword, false, SkinUtilsUI.Font.FontSize.Paragraph1);
@@ -75,7 +75,7 @@ public class XDFIXUI : Dialog
         hBox = new HBox();
 
         var buttonExecute = new XDctrButtonWT();
-        buttonExecute.Text = Language.Translate(10368);
+        buttonExecute.Text = Localization.Language.Translate(10368);
         buttonExecute.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(BtExecute_Clicked);
         var buttonCancel = new XDctrButtonWT(ButtonType.Cancel);
         buttonCancel.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(BtCancel_Clicked);
@@ -124,11 +124,11 @@ public class XDFIXUI : Dialog
 
             if (string.IsNullOrEmpty(txtCmdId.Text))
             {
-                MessageDG.ShowExclamation(this, "", Language.Translate(37310));
+                MessageDG.ShowExclamation(this, "", Localization.Language.Translate(37310));
             }
             else if (string.IsNullOrEmpty(senha))
             {
-                MessageDG.ShowExclamation(this, "", Language.Translate(37312));
+                MessageDG.ShowExclamation(this, "", Localization.Language.Translate(37312));
             }
             else
             {
@@ -145,19 +145,19 @@ public class XDFIXUI : Dialog
                 switch (executionResult)
                 {
                     case XDFixProvider.XDFixExecutionResult.NotAuthorized:
-                        MessageDG.ShowExclamation(this, Language.Translate(37314), Language.Translate(37313));
+                        MessageDG.ShowExclamation(this, Localization.Language.Translate(37314), Localization.Language.Translate(37313));
                         break;
                     case XDFixProvider.XDFixExecutionResult.Error:
-                        MessageDG.ShowExclamation(this, Language.Translate(30299), Language.Translate(37315));
+                        MessageDG.ShowExclamation(this, Localization.Language.Translate(30299), Localization.Language.Translate(37315));
                         break;
                     case XDFixProvider.XDFixExecutionResult.InvalidId:
-                        MessageDG.ShowExclamation(this, Language.Translate(37309), Language.Translate(37316));
+                        MessageDG.ShowExclamation(this, Localization.Language.Translate(37309), Localization.Language.Translate(37316));
                         break;
                     case XDFixProvider.XDFixExecutionResult.InvalidPassword:
-                        MessageDG.ShowExclamation(this, Language.Translate(31581), Language.Translate(37317));
+                        MessageDG.ShowExclamation(this, Localization.Language.Translate(31581), Localization.Language.Translate(37317));
                         break;
                     case XDFixProvider.XDFixExecutionResult.Successful:
-                        MessageDG.ShowInfo(this, Language.Translate(37319), Language.Translate(37318));
+                        MessageDG.ShowInfo(this, Localization.Language.Translate(37319), Localization.Language.Translate(37318));
                         break;
                 }
             }

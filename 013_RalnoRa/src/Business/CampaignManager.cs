@@ -482,7 +482,7 @@ namespace RalnoRa.Business
             // threshold.
             var fixedPrice = priceTableManager.GetPriceAndDiscounts(body.ItemKeyId).Prices.TaxIncludedPrice;
             body.RetailPrice = IsApplyingCampaignAtQuantity(campaign, accumulatedQuantity, totalQuantity)
-                ? campaign.NewPriceHolder
+                ? campaign.CampaignFixedPrice
                 : fixedPrice;
         }
 

@@ -443,7 +443,7 @@ namespace RalnoRa.Business
                         }
                         else if (campaign.DiscountType == CampaignsDiscountType.FixedPrice)
                         {
-                            isCampaignByProductAndPrice = (campaign.NewPriceHolder == listBodys[i].RetailPrice);
+                            isCampaignByProductAndPrice = (campaign.CampaignFixedPrice == listBodys[i].RetailPrice);
                         }
                     }
 

@@ -141,10 +141,10 @@ namespace RalnoRa.Business
 							}
 							if (promoItem.DiscountType == CampaignsDiscountType.FixedPrice)
 							{
-								campaignPrice = promoItem.NewPriceHolder;
+								campaignPrice = promoItem.CampaignFixedPrice;
 								if (detail.Quantity >= promoItem.Quantity)
 								{
-									price = promoItem.NewPriceHolder;
+									price = promoItem.CampaignFixedPrice;
 								}
 								return true;
 							}

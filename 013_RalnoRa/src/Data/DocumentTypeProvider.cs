@@ -53,6 +53,14 @@ namespace RalnoRa.Data
             return types;
         }
 
+        /// <summary>
+        /// The document types the POS issues: sales types that are not inactive, in the types' order.
+        /// </summary>
+        public List<XConfigDocumentsTypesBE> GetXDOnlyTypes()
+        {
+            return GetAll().FindAll(x => x.DocumentType == (int)EDocumentType.Sales && !x.Inactive);
+        }
+
         public void Fill(XConfigDocumentsTypesBE Entity)
         {
             throw new NotSupportedException();

@@ -516,6 +516,21 @@ namespace RalnoRa.Data
             return GetFromDataTable(query, true, param);
         }
 
+        /// <summary>
+        /// Every stock row of an item: each warehouse and each attribute variant (AttributeCode),
+        /// with the warehouse description, by warehouse.
+        /// </summary>
+        public List<ItemStock> GetAllForWareHouseAndAttributes(string itemKeyId)
+        {
+            string query = "SELECT s.*, w.Description AS WarehouseDescription FROM " + _tableName + " AS s" +
+                " LEFT JOIN XConfigWarehouses AS w ON w.id = s." + c_WarehouseId +
+                " WHERE s." + c_ItemKeyId + "=@p_itemKeyId ORDER BY s." + c_WarehouseId + ", s.AttributeCode;";
+            DbParameter[] param = new DbParameter[1];
+            param[0] = _currentDb.CreateParameter("@p_itemKeyId", itemKeyId);
+
+            return GetFromDataTable(query, true, param);
+        }
+
         private List<ItemStock> GetFromDataTable(string query, bool readWarehouse, params DbParameter[] param)
         {
             List<ItemStock> list = new List<ItemStock>();

@@ -78,6 +78,10 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IbsStateRate", 18, 6, true, null));
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IbsMunicipalityRate", 18, 6, true, null));
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "CbsFederalRate", 18, 6, true, null));
+            AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IsFederalRate", 18, 6, true, null));
+            AddDatabaseColumn(new DbInt("PromoObject", "DiscountType", false, "0"));
+            AddDatabaseColumn(new DbInt("PromoObject", "PriceLine", false, "0"));
+            AddDatabaseColumn(new DbDecimal("PromoObject", "FixedPrice", 18, 6, false, "0"));
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IpiTax", 18, 6, true, null));
             AddDatabaseColumn(new DbInt("XConfigPrinters", "Redirected", true));
             AddDatabaseColumn(new DbBool("XConfigTerminals", "DirectBarcode", true, "0"));

@@ -2932,7 +2932,8 @@ CREATE TABLE IF NOT EXISTS Itemstaxesbrasil (
     IbsStateRate DECIMAL(18,6),
     IbsMunicipalityRate DECIMAL(18,6),
     CbsFederalRate DECIMAL(18,6),
-    IpiTax DECIMAL(18,6)
+    IpiTax DECIMAL(18,6),
+    IsFederalRate DECIMAL(18,6)
 );
 
 CREATE TABLE IF NOT EXISTS ItemStock (
@@ -3400,6 +3401,9 @@ CREATE TABLE IF NOT EXISTS PromoObject (
     Percentage DECIMAL(12,6),
     Quantity DECIMAL(18,6) DEFAULT 0.000000,
     AfterQuantity BOOLEAN NOT NULL DEFAULT 0,
+    DiscountType INT NOT NULL DEFAULT 0,
+    PriceLine INT NOT NULL DEFAULT 0,
+    FixedPrice DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
     PRIMARY KEY (IdPromo, IdObject, ObjectType)
 );
 

@@ -90,6 +90,37 @@ namespace RalnoRa.Entities
             return AngolaElectronicInvoiceTypes.Select(type => Nature(type, type, type)).ToList();
         }
 
+        private static readonly HashSet<string> InvoiceNatures = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "FT", "FS", "FR", "FG", "VD", "TV", "TD", "AA", "DA", "FAC" };
+
+        private static readonly HashSet<string> RectifyingNatures = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "NC", "ND" };
+
+        private static readonly HashSet<string> ReceiptNatures = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "RC", "RG", "RE", "REC" };
+
+        /// <summary>
+        /// Whether a document of nature "source" may be referenced by (or converted into) one of
+        /// nature "target", as the tax rules allow: credit and debit notes refer to invoices (a
+        /// credit note also to a debit note); invoices are made from working and movement-of-goods
+        /// documents, not from other invoices, notes or receipts; receipts reference nothing here;
+        /// movement of goods and working documents come from anything but notes and receipts. An
+        /// unknown or empty nature on either side is allowed.
+        /// </summary>
+        public static bool IsInAllowedReferenceOrConversionNatures(string target, string source)
+        {
+            if (string.IsNullOrEmpty(target) || string.IsNullOrEmpty(source))
+                return true;
+
+            if (RectifyingNatures.Contains(target))
+                return InvoiceNatures.Contains(source) || (string.Equals(target, "NC", StringComparison.OrdinalIgnoreCase) && string.Equals(source, "ND", StringComparison.OrdinalIgnoreCase));
+
+            if (ReceiptNatures.Contains(target))
+                return false;
+
+            if (InvoiceNatures.Contains(target))
+                return !InvoiceNatures.Contains(source) && !RectifyingNatures.Contains(source) && !ReceiptNatures.Contains(source);
+
+            return !RectifyingNatures.Contains(source) && !ReceiptNatures.Contains(source);
+        }
+
         private static DocumentNature Nature(string keyId, string atKeyId, string description)
         {
             return new DocumentNature { KeyId = keyId, ATKeyId = atKeyId, Description = description };

@@ -53,6 +53,11 @@ namespace RalnoRa.Entities
         public string Complement { get; set; }
         public string Reference { get; set; }
         public int DeliveryRegionId { get; set; }
+
+        /// <summary>
+        /// The city's code in Brazil's municipal table (IBGE), 0 when none was chosen.
+        /// </summary>
+        public int MunicipalCode { get; set; }
         public string Latitude { get; set; }
         public string Longitude { get; set; }
         public bool DefaultShipmentAddress { get; set; }

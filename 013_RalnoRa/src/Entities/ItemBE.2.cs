@@ -142,6 +142,34 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// Makes the item unavailable until further notice (UnavailableUntil at DateTime.MaxValue),
+        /// or lifts that (a temporary unavailability is kept). The document type is the one the
+        /// screen names; unavailability applies to every sale.
+        /// </summary>
+        public void SetUnavailabilityTo(EDocumentType documentType, bool unavailable)
+        {
+            if (unavailable)
+            {
+                UnavailableUntil = DateTime.MaxValue;
+            }
+            else if (UnavailableUntil.Date == DateTime.MaxValue.Date)
+            {
+                UnavailableUntil = DateTime.MinValue;
+            }
+        }
+
+        /// <summary>
+        /// Lifts a temporary unavailability when false (the caller sets the new end when true).
+        /// </summary>
+        public void SetTemporarySaleUnavailability(bool temporary)
+        {
+            if (!temporary && IsTemporaryUnavailable())
+            {
+                UnavailableUntil = DateTime.MinValue;
+            }
+        }
+
+        /// <summary>
         /// A new item with its own identifier, ready to be filled from a model.
         /// </summary>
         public static ItemBE NewItem()

@@ -46,6 +46,11 @@ namespace RalnoRa.Entities
         public decimal CbsFederalRate { get; set; }
 
         /// <summary>
+        /// Rate of the selective tax (IS, Imposto Seletivo) of the tax reform, federal.
+        /// </summary>
+        public decimal IsFederalRate { get; set; }
+
+        /// <summary>
         /// Tax settings read from the item itself, for an item that has no itemstaxesbrasil row.
         /// </summary>
         public static ItemTaxesBrazil FromItem(ItemBE item)

@@ -10,6 +10,17 @@ namespace RalnoRa.Entities
         public decimal OriginalRetailPrice { get; set; }
 
         /// <summary>
+        /// A copy with its own complements' list (the items in it are shared), so the copy's list
+        /// can be changed without touching this line's.
+        /// </summary>
+        public MenuCompositionBE DeepClone()
+        {
+            MenuCompositionBE copy = Clone();
+            copy.ComplementsList = ComplementsList != null ? new System.Collections.Generic.List<ItemBE>(ComplementsList) : new System.Collections.Generic.List<ItemBE>();
+            return copy;
+        }
+
+        /// <summary>
         /// Whether the line is a remark typed on the menu screen: such remarks are saved as items whose key is
         /// "_{terminal}_{unique id}".
         /// </summary>

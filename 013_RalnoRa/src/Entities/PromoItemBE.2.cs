@@ -10,6 +10,20 @@ namespace RalnoRa.Entities
         /// <summary>
         /// Price line the campaign sells at.
         /// </summary>
-        public int PriceLine { get; set; }
+        public RalnoRa.Utils.PriceLines PriceLine { get; set; }
+
+        /// <summary>
+        /// The price (tax included) a FixedPrice campaign sells its lines at; when zero, the price
+        /// set through NewPriceHolder (the retail price less Percentage) is used.
+        /// </summary>
+        public decimal FixedPrice { get; set; }
+
+        /// <summary>
+        /// The price a FixedPrice campaign's lines get.
+        /// </summary>
+        public decimal CampaignFixedPrice
+        {
+            get { return FixedPrice > 0m ? FixedPrice : NewPriceHolder; }
+        }
     }
 }

@@ -69,6 +69,12 @@ namespace RalnoRa.Entities
         public decimal PaidHoldingTaxesAmount { get; set; }
 
         /// <summary>
+        /// The tax detail a report's line of this body shows (the receipt reports print one line per
+        /// tax under the body's own line). Not stored.
+        /// </summary>
+        public ReceiptTaxDetailBE TaxDetailHolder { get; set; }
+
+        /// <summary>
         /// Key of the document's currency (for the pending documents' list).
         /// </summary>
         public string OriginalCurrencyKeyId

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 
 namespace RalnoRa.Entities
@@ -19,6 +20,28 @@ namespace RalnoRa.Entities
         /// Business account used while the terminal works offline.
         /// </summary>
         public int? OfflineDefaultAccountId { get; set; }
+
+        /// <summary>
+        /// The terminal has series to sell with while it works offline.
+        /// </summary>
+        public bool HasOfflineSeries
+        {
+            get { return TerminalMisc != null && TerminalMisc.ListOfflineSeries != null && TerminalMisc.ListOfflineSeries.Count > 0; }
+        }
+
+        /// <summary>
+        /// The offline series' names, for the terminals' list ("A, B").
+        /// </summary>
+        public string HolderOfflineSeries
+        {
+            get
+            {
+                if (!HasOfflineSeries)
+                    return string.Empty;
+                return string.Join(", ", TerminalMisc.ListOfflineSeries.Select(id =>
+                    Utils.GlobalVars.GlobalListXConfigDocumentsSeries?.FirstOrDefault(x => x.Id == id)?.Description ?? id.ToString()));
+            }
+        }
 
         /// <summary>
         /// The defaults of a document type, or null when the terminal has none for it.

@@ -10,6 +10,8 @@ namespace RalnoRa.Utils
         public const int MYSQL = 1;
         public const int MySQL = MYSQL;
         public const int MySql = MYSQL;
+        /// <summary>The MySQL server on this machine (the backup dumps it locally).</summary>
+        public const int LOCAL = MYSQL;
         public const int SQLITE = 2;
         public const int Sqlite = SQLITE;
         public const int Default = SQLITE;

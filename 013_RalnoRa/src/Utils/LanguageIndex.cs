@@ -59,5 +59,18 @@ namespace RalnoRa.Utils
         public const string UPDATE_CONFIG = "Update configuration pack";
         public const string TestSoFunction = "Operating system test";
         public const string UPGRADE_TO_NET48_NECESSARY = "An upgrade to .NET Framework 4.8 is necessary";
+
+        // Captions of the view-model screens (notifications, item descriptions, password change).
+        public const string Notifications = "Notifications";
+        public const string Title = "Title";
+        public const string DESCRIPTION = "Description";
+        public const string TIME = "Time";
+        public const string DONE = "Done";
+        public const string OK = "OK";
+        public const string PASSWORD = "Password";
+        public const string OLD_PASSWORD = "Current password";
+        public const string CONFIRM_PASSWORD = "Confirm password";
+        public const string NO_TRANSLATION_SELECTED = "No translation is selected";
+        public const string TRANSLATION_ALREADY_ADDED = "That translation was already added";
     }
 }

@@ -152,7 +152,10 @@ namespace RalnoRa.Data
                             po.ObjectType, 
                             po.Percentage, 
                             po.Quantity, 
-                            po.AfterQuantity From 
+                            po.AfterQuantity,
+                            po.DiscountType,
+                            po.PriceLine,
+                            po.FixedPrice From 
                         PromoObject as po 
                         {1}
                         {0}
@@ -456,7 +459,7 @@ values(
 
         private void InsertPromoItem(PromoItemBE promoItem)
         {
-            DbParameter[] parameters = new DbParameter[6];
+            DbParameter[] parameters = new DbParameter[9];
  
             var sqlCommand =
 @"Insert into PromoObject(
@@ -465,14 +468,20 @@ values(
     ObjectType,
     Percentage,
     Quantity,
-    AfterQuantity
+    AfterQuantity,
+    DiscountType,
+    PriceLine,
+    FixedPrice
     )values(
     @p_idPromo,
     @p_idObject,
     @p_objectType,
     @p_percentage,
     @p_quantity,
-    @p_afterQuantity
+    @p_afterQuantity,
+    @p_discountType,
+    @p_priceLine,
+    @p_fixedPrice
     );";
 
         	try
@@ -483,6 +492,9 @@ values(
                 parameters[3] = _currentDb.CreateParameter("@p_Percentage", promoItem.Percentage);
                 parameters[4] = _currentDb.CreateParameter("@p_quantity", promoItem.Quantity);
                 parameters[5] = _currentDb.CreateParameter("@p_afterQuantity", promoItem.AfterQuantity);
+                parameters[6] = _currentDb.CreateParameter("@p_discountType", (int)promoItem.DiscountType);
+                parameters[7] = _currentDb.CreateParameter("@p_priceLine", (int)promoItem.PriceLine);
+                parameters[8] = _currentDb.CreateParameter("@p_fixedPrice", promoItem.FixedPrice);
                 _currentDb.ExecuteCommand(sqlCommand, parameters);
                 
             }
@@ -495,14 +507,17 @@ values(
 
         private void UpdatePromoItem(PromoItemBE promoItem)
         {
-            DbParameter[] parameters = new DbParameter[6];
+            DbParameter[] parameters = new DbParameter[9];
 
             var sqlCommand =
 @"Update PromoObject
     Set
         Percentage = @p_percentage,
         Quantity = @p_quantity,
-        AfterQuantity = @p_afterQuantity
+        AfterQuantity = @p_afterQuantity,
+        DiscountType = @p_discountType,
+        PriceLine = @p_priceLine,
+        FixedPrice = @p_fixedPrice
     Where
         IdPromo = @p_idPromo and IdObject = @p_idObject and ObjectType = @p_objecttype;";
 
@@ -514,6 +529,9 @@ values(
                 parameters[3] = _currentDb.CreateParameter("@p_Percentage", promoItem.Percentage);
                 parameters[4] = _currentDb.CreateParameter("@p_quantity", promoItem.Quantity);
                 parameters[5] = _currentDb.CreateParameter("@p_afterQuantity", promoItem.AfterQuantity);
+                parameters[6] = _currentDb.CreateParameter("@p_discountType", (int)promoItem.DiscountType);
+                parameters[7] = _currentDb.CreateParameter("@p_priceLine", (int)promoItem.PriceLine);
+                parameters[8] = _currentDb.CreateParameter("@p_fixedPrice", promoItem.FixedPrice);
 
                 _currentDb.ExecuteCommand(sqlCommand, parameters);
             }
@@ -579,7 +597,10 @@ values(
     ObjectType,
     Percentage,
     Quantity,
-    AfterQuantity
+    AfterQuantity,
+    DiscountType,
+    PriceLine,
+    FixedPrice
 From
     PromoObject
 Where
@@ -642,6 +663,12 @@ Order By ObjectType;";
             // AfterQuantity is read through DbUtil because each database type stores booleans
             // differently.
             promoItem.AfterQuantity = DbUtil.GetBoolean(_currentDb.DbType,row["AfterQuantity"]);
+            if (row.Table.Columns.Contains("DiscountType") && !row.IsNull("DiscountType"))
+                promoItem.DiscountType = (CampaignsDiscountType)Convert.ToInt32(row["DiscountType"]);
+            if (row.Table.Columns.Contains("PriceLine") && !row.IsNull("PriceLine"))
+                promoItem.PriceLine = (PriceLines)Convert.ToInt32(row["PriceLine"]);
+            if (row.Table.Columns.Contains("FixedPrice") && !row.IsNull("FixedPrice"))
+                promoItem.FixedPrice = Convert.ToDecimal(row["FixedPrice"]);
 
 
             return promoItem;

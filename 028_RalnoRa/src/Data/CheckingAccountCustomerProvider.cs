@@ -482,6 +482,60 @@ namespace RalnoRa.Data
 		}
 
 		/// <summary>
+		/// The customer's account movements with each document broken into its lines (the
+		/// "detailed" extract): a movement of a stored document becomes one row per line of it
+		/// (item, description, quantity, price, terminal and user of the line, the line's total
+		/// with the movement's debit or credit); a movement with no lines (a receipt, a manual
+		/// entry, a document's counter-movement for what was paid) stays as it is. Ordered as
+		/// GetAllFromCustomer.
+		/// </summary>
+		public List<CheckingAccountCustomersBE> GetAllDetailedFromCustomer(string customerKeyId)
+		{
+			List<CheckingAccountCustomersBE> movements = GetAllFromCustomer(customerKeyId) ?? new List<CheckingAccountCustomersBE>();
+			var detailed = new List<CheckingAccountCustomersBE>();
+			var documentsDone = new HashSet<string>();
+
+			foreach (CheckingAccountCustomersBE movement in movements)
+			{
+				string key = movement.DocumentTypeId + "/" + movement.SerieId + "/" + movement.DocNumber;
+				DataTable lines = null;
+				if (movement.DocumentTypeId > 0 && !documentsDone.Contains(key))
+				{
+					DbParameter[] parameters = new DbParameter[3];
+					parameters[0] = _currentDb.CreateParameter("@p_documentTypeId", movement.DocumentTypeId);
+					parameters[1] = _currentDb.CreateParameter("@p_serieId", movement.SerieId);
+					parameters[2] = _currentDb.CreateParameter("@p_number", movement.DocNumber);
+					lines = _currentDb.GetDataTable(
+						@"SELECT DB.ItemKeyId, DB.ItemDescription, DB.Quantity, DB.RetailPrice, DB.TotalAmount, DB.Terminal, DB.CreationUserId
+						  FROM DocumentsBodys AS DB
+						  WHERE DB.DocumentTypeId = @p_documentTypeId AND DB.SerieId = @p_serieId AND DB.Number = @p_number
+						  ORDER BY DB.Id;", parameters);
+				}
+
+				if (lines == null || lines.Rows.Count == 0)
+				{
+					detailed.Add(movement);
+					continue;
+				}
+
+				documentsDone.Add(key);
+				foreach (DataRow line in lines.Rows)
+				{
+					CheckingAccountCustomersBE row = movement.Clone();
+					row.ItemKeyId = line.IsNull("ItemKeyId") ? string.Empty : line["ItemKeyId"].ToString();
+					row.Description = line.IsNull("ItemDescription") ? string.Empty : line["ItemDescription"].ToString();
+					row.Quantity = line.IsNull("Quantity") ? 0m : Convert.ToDecimal(line["Quantity"]);
+					row.RetailPrice = line.IsNull("RetailPrice") ? 0m : Convert.ToDecimal(line["RetailPrice"]);
+					row.Total = line.IsNull("TotalAmount") ? 0m : Math.Abs(Convert.ToDecimal(line["TotalAmount"]));
+					row.TerminalId = line.IsNull("Terminal") ? 0 : Convert.ToInt32(line["Terminal"]);
+					row.UserId = line.IsNull("CreationUserId") ? 0 : Convert.ToInt32(line["CreationUserId"]);
+					detailed.Add(row);
+				}
+			}
+			return detailed;
+		}
+
+		/// <summary>
 		/// Método que procura documentos por cliente
 		/// Rebuild do extrato do cliente
 		/// </summary>

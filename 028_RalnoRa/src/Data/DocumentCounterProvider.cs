@@ -43,7 +43,8 @@ namespace RalnoRa.Data
                    "ifnull(counters.LastOsDate,'1900-01-01') as LastOsDate, " +
                    "ifnull(counters.ExclusiveTerminal,0) as ExclusiveTerminal, " +
                    "HasTaxIncludedPrices, " +
-                   "CheckSum " +
+                   "CheckSum, " +
+                   "ifnull(counters.ATCUD,'') as ATCUD " +
                    "From XConfigDocumentsCounters counters " +
                    "left join XConfigDocumentsTypes dtypes on " +
                    "counters.DocumentId = dtypes.id " +
@@ -113,6 +114,11 @@ namespace RalnoRa.Data
                     if (!row.IsNull("CheckSum"))
                         entity.CheckSum = row["CheckSum"].ToString();
 
+
+                    if (row.Table.Columns.Contains("ATCUD") && !row.IsNull("ATCUD"))
+
+                        entity.DocumentSeriesId = row["ATCUD"].ToString();
+
                     return entity;
                 }
 
@@ -144,7 +150,8 @@ namespace RalnoRa.Data
                    "ifnull(counters.LastOsDate,'1900-01-01') as LastOsDate, " +
                    "ifnull(counters.ExclusiveTerminal,0) as ExclusiveTerminal, " +
                    "HasTaxIncludedPrices, " +
-                   "CheckSum " +
+                   "CheckSum, " +
+                   "ifnull(counters.ATCUD,'') as ATCUD " +
                    "From XConfigDocumentsCounters counters " +
                    "left join XConfigDocumentsTypes dtypes on " +
                    "counters.DocumentId = dtypes.id " +
@@ -233,6 +240,11 @@ namespace RalnoRa.Data
                     if (!row.IsNull("CheckSum"))
                         entity.CheckSum = row["CheckSum"].ToString();
 
+
+                    if (row.Table.Columns.Contains("ATCUD") && !row.IsNull("ATCUD"))
+
+                        entity.DocumentSeriesId = row["ATCUD"].ToString();
+
                     return entity;
                 }
                 return null;
@@ -263,7 +275,8 @@ namespace RalnoRa.Data
                    "ifnull(counters.LastOsDate,'1900-01-01') as LastOsDate, " +
                    "ifnull(counters.ExclusiveTerminal,0) as ExclusiveTerminal, " +
                    "HasTaxIncludedPrices, " +
-                   "CheckSum " +
+                   "CheckSum, " +
+                   "ifnull(counters.ATCUD,'') as ATCUD " +
                    "From XConfigDocumentsCounters counters " +
                    "left join XConfigDocumentsTypes dtypes on " +
                    "counters.DocumentId = dtypes.id " +
@@ -350,6 +363,11 @@ namespace RalnoRa.Data
                         if (!table.Rows[i].IsNull("CheckSum"))
                             entity.CheckSum = table.Rows[i]["CheckSum"].ToString();
 
+
+                        if (table.Rows[i].Table.Columns.Contains("ATCUD") && !table.Rows[i].IsNull("ATCUD"))
+
+                            entity.DocumentSeriesId = table.Rows[i]["ATCUD"].ToString();
+
                         list.Add(entity);
                     }
 
@@ -382,7 +400,8 @@ namespace RalnoRa.Data
                 "ifnull(XConfigDocumentsCounters.LastOsDate,'1900-01-01') as LastOsDate, " +
                 "ifnull(XConfigDocumentsCounters.HasTaxIncludedPrices, 0) as HasTaxIncludedPrices, " +
                 "XConfigDocumentsCounters.ExclusiveTerminal as ExclusiveTerminal, " +
-                "CheckSum " +
+                "CheckSum, " +
+                "ifnull(XConfigDocumentsCounters.ATCUD,'') as ATCUD " +
                 "from " +
                 "( " +
                 "select " +
@@ -437,6 +456,8 @@ namespace RalnoRa.Data
                         entity.ExclusiveTerminal = Convert.ToInt32(table.Rows[i]["ExclusiveTerminal"]);
 
                     entity.CheckSum = table.Rows[i]["CheckSum"].ToString();
+                    if (table.Columns.Contains("ATCUD") && !table.Rows[i].IsNull("ATCUD"))
+                        entity.DocumentSeriesId = table.Rows[i]["ATCUD"].ToString();
                     collection.Add(entity);
                 }
             }
@@ -859,6 +880,24 @@ namespace RalnoRa.Data
                 Log.Write(ex);
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// Stores the counter's series code at the tax authority (its ATCUD validation code,
+        /// DocumentSeriesId). True when the counter's row was found.
+        /// </summary>
+        public bool UpdateDocumentSeriesId(XConfigDocumentsCountersBE counter)
+        {
+            if (counter == null)
+                return false;
+
+            var parameters = new DbParameter[]
+            {
+                _currentDb.CreateParameter("@p_atcud", counter.DocumentSeriesId ?? string.Empty),
+                _currentDb.CreateParameter("@p_documentId", counter.DocumentId),
+                _currentDb.CreateParameter("@p_serieId", counter.SerieId)
+            };
+            return _currentDb.ExecuteCommand("UPDATE XConfigDocumentsCounters SET ATCUD = @p_atcud WHERE DocumentId = @p_documentId AND SerieId = @p_serieId;", parameters) > 0;
         }
 
         public bool Save(XConfigDocumentsCountersBE Entity, bool isNew)

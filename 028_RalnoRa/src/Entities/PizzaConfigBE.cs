@@ -61,6 +61,12 @@ namespace RalnoRa.Entities
         public int PvpForObservations { get { return _pvpForObservations; } set { _pvpForObservations = value; } }
 
         /// <summary>
+        /// The line's description is made from the chosen flavours (a pizza's); off for items sold
+        /// in fractions that keep their own description. Not stored: true for every stored pizza.
+        /// </summary>
+        public bool ChangeDescription { get; set; } = true;
+
+        /// <summary>
         /// Not created by the constructor, so this stays null until it is assigned.
         /// </summary>
         public List<PizzaConfigItemBE> ListConfigItems { get { return _listConfigItems; } set { _listConfigItems = value; } }

@@ -12,6 +12,12 @@ namespace RalnoRa.Utils
     {
         //XD-INFO
         public const string ApplicationCopyrightInfo = "Copyright © 2012/2018 XD People, Ltd.";
+
+        /// <summary>
+        /// Key of the batch a batch-controlled item's line takes when its batch is not known at the
+        /// sale (one such batch per item and attribute).
+        /// </summary>
+        public const string UnknownBatchKeyId = "UNKNOWN";
         /// <summary>
         /// A decimal, so printing it under a culture that uses a comma separator gives "2,294".
         /// InternalVersionToAppVersion accepts that form.

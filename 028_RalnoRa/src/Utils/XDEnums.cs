@@ -579,7 +579,12 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30258)] Null = 0,
 		[EnumDisplayName(30259)] Regist = 1,
 		[EnumDisplayName(30260)] Item = 2,
-		All = 3
+		All = 3,
+		// The night club's offers (036 XConfigOfferSystemUI), stored by name like the others: by
+		// days of the week, by the customer's nationality, and the ladies' night.
+		Days_Of_The_Week = 4,
+		Nationality = 5,
+		Ladies_Night = 6
 	}
 
 	/// <summary>

@@ -104,14 +104,14 @@ namespace XRest.UI_Forms
             box1.PackEnd(cbgCountry, false, false, 0);
             boxVer.PackStart(box1, false, false, 5);
             var box2 = new HBox();
-            var lblDescriptionTitle = new Label(Language.Translate(Language.Title)) {Xalign = 0};
+            var lblDescriptionTitle = new Label(Language.Translate(LanguageIndex.Title)) {Xalign = 0};
             SkinUtilsUI.Font.SetLabelFont(lblDescriptionTitle);
             box2.PackStart(lblDescriptionTitle, false, false, 0);
             var txTitle = new EntryXD {WidthRequest = ViewUtils.scale(200)};
             box2.PackEnd(txTitle, false, false, 0);
             boxVer.PackStart(box2, false, false, 5);
             var boxD = new VBox();
-            var lblDescription = new Label(Language.Translate(Language.DESCRIPTION)) {Xalign = 0};
+            var lblDescription = new Label(Language.Translate(LanguageIndex.DESCRIPTION)) {Xalign = 0};
             SkinUtilsUI.Font.SetLabelFont(lblDescription);
             boxD.PackStart(lblDescription, false, false, 0);
             var tvDescription = new TextView();
@@ -144,7 +144,7 @@ namespace XRest.UI_Forms
                 }
                 else
                 {
-                    MessageDispatcher.Show(Language.Translate(Language.NO_TRANSLATION_SELECTED), Constant.ApplicationName, MessageButton.OK,
+                    MessageDispatcher.Show(Language.Translate(LanguageIndex.NO_TRANSLATION_SELECTED), Constant.ApplicationName, MessageButton.OK,
                         MessageImage.STOP);
                 }
             };
@@ -166,7 +166,7 @@ namespace XRest.UI_Forms
                 // not KeyId, because the list belongs to a single item.
                 if (DataContext.Translations.Any(item => (item.IsoCode == tmpItemDescription.IsoCode)))
                 {
-                    MessageDispatcher.Show(String.Format(Language.Translate(Language.TRANSLATION_ALREADY_ADDED), tmpItemDescription.IsoCode), Constant.ApplicationName, MessageButton.OK,
+                    MessageDispatcher.Show(String.Format(Language.Translate(LanguageIndex.TRANSLATION_ALREADY_ADDED), tmpItemDescription.IsoCode), Constant.ApplicationName, MessageButton.OK,
                         MessageImage.STOP);
                     return;
                 }
@@ -184,7 +184,7 @@ namespace XRest.UI_Forms
             });
             columnsGrid.Add(new XDctrGridViewColumn.Settings("Title", typeof(string), true, false)
             {
-                Caption = Language.Translate(Language.Title),
+                Caption = Language.Translate(LanguageIndex.Title),
             });
             // The grid is created after the Add and Remove handlers but before they can run, so
             // their captured gridView field is assigned by the time a click happens.

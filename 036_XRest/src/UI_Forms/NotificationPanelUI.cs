@@ -13,7 +13,7 @@ namespace XRest.UI_Forms
         private readonly XDctrGridView<BaseNotification> _notificationGrid;
 
         public NotificationPanelUI(Gtk.Window parentForm, NotificationClientViewModel viewModel)
-            : base(parentForm, 1024, 768, "NotificationPanelUI", Language.Translate(Language.Notifications))
+            : base(parentForm, 1024, 768, "NotificationPanelUI", Language.Translate(LanguageIndex.Notifications))
         {
             Initialize(FormType.ExitOnlyForm, true);
 
@@ -22,16 +22,16 @@ namespace XRest.UI_Forms
                 {
                     new XDctrGridViewColumn.Settings("Title", null, null)
                     {
-                        Caption = Language.Translate(Language.Title),
+                        Caption = Language.Translate(LanguageIndex.Title),
                         MaxWidth = 180,
                     },
                     new XDctrGridViewColumn.Settings("Description", null, null)
                     {
-                        Caption = Language.Translate(Language.DESCRIPTION), FixedWidth = 700,
+                        Caption = Language.Translate(LanguageIndex.DESCRIPTION), FixedWidth = 700,
                     },
                     new XDctrGridViewColumn.Settings("TimeSinceString", null, null)
                     {
-                        Caption = Language.Translate(Language.TIME), FixedWidth = 100,
+                        Caption = Language.Translate(LanguageIndex.TIME), FixedWidth = 100,
                         HorizontalAlignment = XDctrGridViewColumn.HAlignment.right
                     },
                 };
@@ -41,7 +41,7 @@ namespace XRest.UI_Forms
 
             Content.PackStart(_notificationGrid);
 
-            var dismissNotificationButton = GetNewButton(Language.Translate(Language.DONE), width: 120);
+            var dismissNotificationButton = GetNewButton(Language.Translate(LanguageIndex.DONE), width: 120);
             dismissNotificationButton.ButtonClicked += OnDismissNotificationButtonClicked;
 
             FormHBoxButtons.PackStart(dismissNotificationButton, false, false, 10);

@@ -52,12 +52,12 @@ namespace XRest.UI_Forms
             // The command name is given both to the window and to the OK button, so submitting and
             // pressing OK run the same command.
             SetWindowButtons( true, "SubmitPasswordCommand",
-                new WidgetSettings.ButtonSettings(ButtonType.OK, "SubmitPasswordCommand", Language.OK)  );
+                new WidgetSettings.ButtonSettings(ButtonType.OK, "SubmitPasswordCommand", LanguageIndex.OK)  );
         }
 
         private void InitializePasswordOldLine()
         {
-            WidgetSettings.LabelSettings lblPasswordOld = new WidgetSettings.LabelSettings( Language.OLD_PASSWORD );
+            WidgetSettings.LabelSettings lblPasswordOld = new WidgetSettings.LabelSettings( LanguageIndex.OLD_PASSWORD );
             WidgetSettings.EntrySettings entPasswordOld = new WidgetSettings.EntrySettings( "PasswordOld",
                                                                                             EntryXD.FormatType.Password )
                 { ExtraBindings = new BindableData[]
@@ -72,7 +72,7 @@ namespace XRest.UI_Forms
 
         private void InitializePasswordLine()
         {
-            WidgetSettings.LabelSettings lblPassword = new WidgetSettings.LabelSettings( Language.PASSWORD );
+            WidgetSettings.LabelSettings lblPassword = new WidgetSettings.LabelSettings( LanguageIndex.PASSWORD );
             WidgetSettings.EntrySettings entPassword = new WidgetSettings.EntrySettings( "Password",
                                                                                          EntryXD.FormatType.Password );
 
@@ -82,7 +82,7 @@ namespace XRest.UI_Forms
 
         private void InitializePasswordConfirmationLine()
         {
-            WidgetSettings.LabelSettings lblPasswordConf = new WidgetSettings.LabelSettings( Language.CONFIRM_PASSWORD );
+            WidgetSettings.LabelSettings lblPasswordConf = new WidgetSettings.LabelSettings( LanguageIndex.CONFIRM_PASSWORD );
             WidgetSettings.EntrySettings entPasswordConf = new WidgetSettings.EntrySettings( "PasswordConfirmation",
                                                                                              EntryXD.FormatType.Password );
 

@@ -80,6 +80,16 @@ namespace RalnoRa.Data.Providers
             return GetAll(string.Empty);
         }
 		
+        /// <summary>
+        /// The codes for an operation: those of its kind (E or S) and those for both (A).
+        /// </summary>
+        public List<FiscalTaxesBrazilBE> GetAll(FiscalOperationType operation)
+        {
+            if (operation == null)
+                return GetAll();
+            return GetAll("WHERE InOrOut IN ('" + operation.Code + "', 'A')");
+        }
+
 		public List<FiscalTaxesBrazilBE> GetAll(string strWhere)
         {
             string query = @"SELECT

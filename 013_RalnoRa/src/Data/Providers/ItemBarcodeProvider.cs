@@ -42,6 +42,27 @@ namespace RalnoRa.Data.Providers
             return Read(_currentDb.GetDataTable(SelectColumns + " Where ItemKeyId = @p_itemKeyId Order By Id;", parameters));
         }
 
+        /// <summary>
+        /// The item a barcode belongs to: the item's own barcode or one of its alternative barcodes
+        /// (compared trimmed, ignoring case); null when none has it.
+        /// </summary>
+        public ItemBE GetItemWithBarcode(string barcode)
+        {
+            if (string.IsNullOrWhiteSpace(barcode))
+                return null;
+
+            IDbDataParameter[] parameters = { _currentDb.CreateParameter("@p_barcode", barcode.Trim().ToUpperInvariant()) };
+            DataRow row = _currentDb.GetDataRow("Select KeyId From Items Where UPPER(TRIM(Barcode)) = @p_barcode;", parameters)
+                          ?? _currentDb.GetDataRow("Select ItemKeyId As KeyId From ItemsBarcodes Where UPPER(TRIM(Barcode)) = @p_barcode Order By Id;", parameters);
+            if (row == null || row.IsNull("KeyId"))
+                return null;
+
+            string keyId = row["KeyId"].ToString();
+            if (GlobalVars.GlobalDictionaryItems != null && GlobalVars.GlobalDictionaryItems.TryGetValue(keyId, out ItemBE loaded) && loaded != null)
+                return loaded;
+            return new ItemProvider(_currentDb).Get(keyId);
+        }
+
         public bool Save(ItemBarcodeBE barcode, bool isNew)
         {
             string sql = isNew

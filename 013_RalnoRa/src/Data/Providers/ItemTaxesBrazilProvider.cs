@@ -12,7 +12,7 @@ namespace RalnoRa.Data.Providers
     /// </summary>
     public class ItemTaxesBrazilProvider
     {
-        private const string Columns = "ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisInTax, PisOutCode, PisOutTax, CofinsInCode, CofinsInTax, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ShippingMod, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate";
+        private const string Columns = "ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisInTax, PisOutCode, PisOutTax, CofinsInCode, CofinsInTax, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ShippingMod, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IsFederalRate";
 
         private readonly DbUniversal _currentDb;
 
@@ -100,16 +100,17 @@ namespace RalnoRa.Data.Providers
                 _currentDb.CreateParameter("@p_IbsCbsClassificationCode", taxes.IbsCbsClassificationCode),
                 _currentDb.CreateParameter("@p_IbsStateRate", taxes.IbsStateRate),
                 _currentDb.CreateParameter("@p_IbsMunicipalityRate", taxes.IbsMunicipalityRate),
-                _currentDb.CreateParameter("@p_CbsFederalRate", taxes.CbsFederalRate)
+                _currentDb.CreateParameter("@p_CbsFederalRate", taxes.CbsFederalRate),
+                _currentDb.CreateParameter("@p_IsFederalRate", taxes.IsFederalRate)
             };
             DataRow existing = _currentDb.GetDataRow("SELECT ItemKeyId FROM itemstaxesbrasil WHERE ItemKeyId = @p_ItemKeyId", pars);
             if (existing != null)
             {
-                _currentDb.ExecuteCommand("UPDATE itemstaxesbrasil SET Cfop = @p_Cfop, NcmCode = @p_NcmCode, NcmRegion = @p_NcmRegion, CestCode = @p_CestCode, IcmsCode = @p_IcmsCode, IcmsTax = @p_IcmsTax, IpiCode = @p_IpiCode, PisInCode = @p_PisInCode, PisInTax = @p_PisInTax, PisOutCode = @p_PisOutCode, PisOutTax = @p_PisOutTax, CofinsInCode = @p_CofinsInCode, CofinsInTax = @p_CofinsInTax, CofinsOutCode = @p_CofinsOutCode, CofinsOutTax = @p_CofinsOutTax, FcpTax = @p_FcpTax, FcpSTTax = @p_FcpSTTax, RedBCTax = @p_RedBCTax, MVASTTax = @p_MVASTTax, RedBCSTTax = @p_RedBCSTTax, ICMSSTTax = @p_ICMSSTTax, DifTax = @p_DifTax, CredSNTax = @p_CredSNTax, STTax = @p_STTax, BenefCode = @p_BenefCode, ShippingMod = @p_ShippingMod, ISSCode = @p_ISSCode, ISSTax = @p_ISSTax, HoldISS = @p_HoldISS, IbsCbsCstCode = @p_IbsCbsCstCode, IbsCbsClassificationCode = @p_IbsCbsClassificationCode, IbsStateRate = @p_IbsStateRate, IbsMunicipalityRate = @p_IbsMunicipalityRate, CbsFederalRate = @p_CbsFederalRate WHERE ItemKeyId = @p_ItemKeyId", pars);
+                _currentDb.ExecuteCommand("UPDATE itemstaxesbrasil SET Cfop = @p_Cfop, NcmCode = @p_NcmCode, NcmRegion = @p_NcmRegion, CestCode = @p_CestCode, IcmsCode = @p_IcmsCode, IcmsTax = @p_IcmsTax, IpiCode = @p_IpiCode, PisInCode = @p_PisInCode, PisInTax = @p_PisInTax, PisOutCode = @p_PisOutCode, PisOutTax = @p_PisOutTax, CofinsInCode = @p_CofinsInCode, CofinsInTax = @p_CofinsInTax, CofinsOutCode = @p_CofinsOutCode, CofinsOutTax = @p_CofinsOutTax, FcpTax = @p_FcpTax, FcpSTTax = @p_FcpSTTax, RedBCTax = @p_RedBCTax, MVASTTax = @p_MVASTTax, RedBCSTTax = @p_RedBCSTTax, ICMSSTTax = @p_ICMSSTTax, DifTax = @p_DifTax, CredSNTax = @p_CredSNTax, STTax = @p_STTax, BenefCode = @p_BenefCode, ShippingMod = @p_ShippingMod, ISSCode = @p_ISSCode, ISSTax = @p_ISSTax, HoldISS = @p_HoldISS, IbsCbsCstCode = @p_IbsCbsCstCode, IbsCbsClassificationCode = @p_IbsCbsClassificationCode, IbsStateRate = @p_IbsStateRate, IbsMunicipalityRate = @p_IbsMunicipalityRate, CbsFederalRate = @p_CbsFederalRate, IsFederalRate = @p_IsFederalRate WHERE ItemKeyId = @p_ItemKeyId", pars);
             }
             else
             {
-                _currentDb.ExecuteCommand("INSERT INTO itemstaxesbrasil (ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisInTax, PisOutCode, PisOutTax, CofinsInCode, CofinsInTax, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ShippingMod, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate) VALUES (@p_ItemKeyId, @p_Cfop, @p_NcmCode, @p_NcmRegion, @p_CestCode, @p_IcmsCode, @p_IcmsTax, @p_IpiCode, @p_PisInCode, @p_PisInTax, @p_PisOutCode, @p_PisOutTax, @p_CofinsInCode, @p_CofinsInTax, @p_CofinsOutCode, @p_CofinsOutTax, @p_FcpTax, @p_FcpSTTax, @p_RedBCTax, @p_MVASTTax, @p_RedBCSTTax, @p_ICMSSTTax, @p_DifTax, @p_CredSNTax, @p_STTax, @p_BenefCode, @p_ShippingMod, @p_ISSCode, @p_ISSTax, @p_HoldISS, @p_IbsCbsCstCode, @p_IbsCbsClassificationCode, @p_IbsStateRate, @p_IbsMunicipalityRate, @p_CbsFederalRate)", pars);
+                _currentDb.ExecuteCommand("INSERT INTO itemstaxesbrasil (ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisInTax, PisOutCode, PisOutTax, CofinsInCode, CofinsInTax, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ShippingMod, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IsFederalRate) VALUES (@p_ItemKeyId, @p_Cfop, @p_NcmCode, @p_NcmRegion, @p_CestCode, @p_IcmsCode, @p_IcmsTax, @p_IpiCode, @p_PisInCode, @p_PisInTax, @p_PisOutCode, @p_PisOutTax, @p_CofinsInCode, @p_CofinsInTax, @p_CofinsOutCode, @p_CofinsOutTax, @p_FcpTax, @p_FcpSTTax, @p_RedBCTax, @p_MVASTTax, @p_RedBCSTTax, @p_ICMSSTTax, @p_DifTax, @p_CredSNTax, @p_STTax, @p_BenefCode, @p_ShippingMod, @p_ISSCode, @p_ISSTax, @p_HoldISS, @p_IbsCbsCstCode, @p_IbsCbsClassificationCode, @p_IbsStateRate, @p_IbsMunicipalityRate, @p_CbsFederalRate, @p_IsFederalRate)", pars);
             }
         }
 
@@ -151,6 +152,7 @@ namespace RalnoRa.Data.Providers
             if (dr.Table.Columns.Contains("IbsStateRate") && !dr.IsNull("IbsStateRate")) taxes.IbsStateRate = Convert.ToDecimal(dr["IbsStateRate"]);
             if (dr.Table.Columns.Contains("IbsMunicipalityRate") && !dr.IsNull("IbsMunicipalityRate")) taxes.IbsMunicipalityRate = Convert.ToDecimal(dr["IbsMunicipalityRate"]);
             if (dr.Table.Columns.Contains("CbsFederalRate") && !dr.IsNull("CbsFederalRate")) taxes.CbsFederalRate = Convert.ToDecimal(dr["CbsFederalRate"]);
+            if (dr.Table.Columns.Contains("IsFederalRate") && !dr.IsNull("IsFederalRate")) taxes.IsFederalRate = Convert.ToDecimal(dr["IsFederalRate"]);
             return taxes;
         }
     }

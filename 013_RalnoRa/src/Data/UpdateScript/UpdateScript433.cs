@@ -56,7 +56,7 @@ namespace RalnoRa.Data.UpdateScript
             }
         }
 
-        private void ProcessTaxType(ISqlDA context, FiscalTaxType taxType)
+        private void ProcessTaxType(ISqlDA context, string taxType)
         {
             foreach (var (code, shortDescription) in CstCodes)
             {

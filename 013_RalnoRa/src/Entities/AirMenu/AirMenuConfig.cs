@@ -43,6 +43,12 @@ namespace RalnoRa.Entities.AirMenu
         public bool UseObservationAsDescription { get; set; }
         public bool SendFavoritesAsDayMenu { get; set; }
         public int DefaultTax { get; set; }
+
+        /// <summary>
+        /// The board zone whose panel opens when several AirMenu table orders are confirmed at once
+        /// (0: none).
+        /// </summary>
+        public int ZoneId { get; set; }
         public int AlternativeTaxId { get; set; }
         public bool CreateItem { get; set; }
         public bool Confirmation { get; set; }

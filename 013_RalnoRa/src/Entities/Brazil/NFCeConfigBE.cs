@@ -113,6 +113,7 @@ namespace RalnoRa.Entities.Brazil
                 _techRespEnabled = temp._techRespEnabled;
                 sendMonthlyExtract = temp.SendMonthlyExtract;
                 sendWeeklyExtract = temp.SendWeeklyExtract;
+                Responsible = temp.Responsible;
                 ServiceUrls = temp.ServiceUrls;
                 QRCodeVersion = temp.QRCodeVersion;
                 return true;
@@ -145,6 +146,11 @@ namespace RalnoRa.Entities.Brazil
         public int Timeout { get => _timeout; set => _timeout = value; }
         public bool SendMonthlyExtract { get => sendMonthlyExtract; set => sendMonthlyExtract = value; }
         public bool SendWeeklyExtract { get => sendWeeklyExtract; set => sendWeeklyExtract = value; }
+
+        /// <summary>
+        /// Who answers for the NFC-e issue (name of the responsible person or office).
+        /// </summary>
+        public string Responsible { get; set; }
 
         public NFCeVersion ServerVersion { get => _serverVersion; set => _serverVersion = value; }
 

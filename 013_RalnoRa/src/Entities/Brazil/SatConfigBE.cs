@@ -73,6 +73,16 @@ namespace RalnoRa.Entities.Brazil
         public int Version { get; set; }
         public string XmlPath { get; set; }
         public bool DisableImages { get; set; }
+
+        /// <summary>
+        /// The SAT documents' extract is e-mailed to the accountant every month (monthly report task).
+        /// </summary>
+        public bool SendMonthlyExtract { get; set; }
+
+        /// <summary>
+        /// The SAT documents' extract is e-mailed to the accountant every week (weekly report task).
+        /// </summary>
+        public bool SendWeeklyExtract { get; set; }
         /// <summary>
         /// The service charge goes as an item line instead of an increase on the subtotal.
         /// </summary>

@@ -10,6 +10,12 @@ namespace RalnoRa.Entities.Guita
     {
         public string Token { get; set; }
 
+        /// <summary>The client id of the wallet's API (kept encrypted).</summary>
+        public string ClientId { get; set; }
+
+        /// <summary>The secret key of the wallet's API (kept encrypted).</summary>
+        public string SecretKey { get; set; }
+
         [JsonIgnore]
         public string Id
         {
@@ -45,6 +51,8 @@ namespace RalnoRa.Entities.Guita
             }
 
             Token = o.Token;
+            ClientId = o.ClientId;
+            SecretKey = o.SecretKey;
             return true;
         }
     }

@@ -70,6 +70,11 @@ namespace RalnoRa.Entities.Brazil.Pix
         public int ChargeLifetime { get; set; } = 3600;
 
         /// <summary>
+        /// Seconds the "paid" screen stays up after a charge is paid.
+        /// </summary>
+        public int SuccessScreenLifetime { get; set; } = 5;
+
+        /// <summary>
         /// The API client certificate (pfx) in base64 and its password.
         /// </summary>
         public string CertificateBase64 { get; set; }

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.Core
+{
+    /// <summary>
+    /// Master data and settings the POS's screens keep through the core: payment modes
+    /// (PaymentModeConfigUI), a series' code at the tax authority (XConfigDocumentsCountersUI),
+    /// campaigns with their price rules (SalesPromoUI), items found by barcode (ItemBarcodeUI),
+    /// the customer's detailed account (ManualCACustomerUI), voucher and document barcodes
+    /// (VoucherUI), countries (TaxFreeGenerateUI, CustomerUI) and reference rules (CustomerDataUI).
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class SettingsDataTests : IDisposable
+    {
+        private readonly SalesDatabase _db = new SalesDatabase();
+
+        public void Dispose() => _db.Dispose();
+
+        [Fact]
+        public void PaymentModesAreSavedChangedAndDeleted()
+        {
+            var modes = new PaymentModeProvider(_db.Context);
+            var thirty = new PaymentModeBE { Description = "30 days", IncrementDays = 30 };
+            Assert.True(modes.Save(thirty, true));
+            Assert.True(thirty.Id > 0);
+
+            thirty.IncrementDays = 60;
+            thirty.Description = "60 days";
+            Assert.True(modes.Save(thirty, false));
+            PaymentModeBE stored = modes.Get(thirty.Id);
+            Assert.Equal("60 days", stored.Description);
+            Assert.Equal(60, stored.IncrementDays);
+
+            Assert.True(modes.Delete(stored));
+            Assert.Null(modes.Get(thirty.Id));
+            Assert.False(modes.Delete(stored));
+        }
+
+        [Fact]
+        public void CounterKeepsItsSeriesCodeAtTheTaxAuthority()
+        {
+            var counters = new DocumentCounterProvider(_db.Context);
+            XConfigDocumentsCountersBE counter = counters.Get(1, 1);
+            Assert.True(string.IsNullOrEmpty(counter.DocumentSeriesId));
+
+            counter.DocumentSeriesId = "AB12CD34";
+            Assert.True(counters.UpdateDocumentSeriesId(counter));
+            Assert.Equal("AB12CD34", counters.Get(1, 1).DocumentSeriesId);
+            Assert.Equal("AB12CD34", counters.GetAll().First(x => x.DocumentId == 1 && x.SerieId == 1).DocumentSeriesId);
+            Assert.False(counters.UpdateDocumentSeriesId(new XConfigDocumentsCountersBE { DocumentId = 99, SerieId = 1 }));
+        }
+
+        /// <summary>
+        /// A campaign's lines keep how they change the price: A at a fixed 7.50 from two units, the
+        /// family 1 at price line 2; a fixed-price line without its own price sells at the retail
+        /// price less its percentage.
+        /// </summary>
+        [Fact]
+        public void CampaignKeepsItsPriceRules()
+        {
+            var campaigns = new CampaignProvider(_db.Context);
+            var promo = new SalesPromoBE
+            {
+                Id = campaigns.GetNextFreePromoId(),
+                Description = "Summer",
+                InitialDate = DateTime.Today,
+                EndDate = DateTime.Today.AddDays(10),
+                ShopDescription = string.Empty,
+                TerminalList = new string[0],
+                PromoItems = new List<PromoItemBE>
+                {
+                    new PromoItemBE { Type = PromoType.Item, Id = "A", Quantity = 2, AfterQuantity = true, DiscountType = CampaignsDiscountType.FixedPrice, FixedPrice = 7.5m },
+                    new PromoItemBE { Type = PromoType.Family, Id = "1", DiscountType = CampaignsDiscountType.LineDiscount, PriceLine = PriceLines.Line2 }
+                }
+            };
+            promo.PromoItems.ForEach(x => x.PromoId = promo.Id);
+            Assert.True(campaigns.Save(promo, true, true));
+
+            List<PromoItemBE> stored = campaigns.GetAllForPromo(promo.Id);
+            PromoItemBE a = stored.Single(x => x.Type == PromoType.Item);
+            Assert.Equal(CampaignsDiscountType.FixedPrice, a.DiscountType);
+            Assert.Equal(7.5m, a.FixedPrice);
+            Assert.Equal(7.5m, a.CampaignFixedPrice);
+            PromoItemBE family = stored.Single(x => x.Type == PromoType.Family);
+            Assert.Equal(CampaignsDiscountType.LineDiscount, family.DiscountType);
+            Assert.Equal(PriceLines.Line2, family.PriceLine);
+
+            var byPercentage = new PromoItemBE { Type = PromoType.Item, Id = "A", Percentage = 20m, DiscountType = CampaignsDiscountType.FixedPrice };
+            Assert.Equal(byPercentage.NewPriceHolder, byPercentage.CampaignFixedPrice);
+        }
+
+        [Fact]
+        public void ItemIsFoundByItsOwnAndItsOtherBarcodes()
+        {
+            _db.Context.ExecuteCommand("UPDATE Items SET Barcode = '5601234567890' WHERE KeyId = 'A';");
+            Assert.True(new ItemBarcodeProvider(_db.Context).Save(new ItemBarcodeBE { ItemKeyId = "B", Barcode = "ABC-1", Quantity = 6 }, true));
+
+            var barcodes = new ItemBarcodeProvider(_db.Context);
+            Assert.Equal("A", barcodes.GetItemWithBarcode(" 5601234567890 ").KeyId);
+            Assert.Equal("B", barcodes.GetItemWithBarcode("abc-1").KeyId);
+            Assert.Null(barcodes.GetItemWithBarcode("999"));
+            Assert.Null(barcodes.GetItemWithBarcode(""));
+        }
+
+        /// <summary>
+        /// The detailed extract shows the invoice on the account as its lines (two of A at 10.00,
+        /// one of B at 5.00) with the invoice's debit; the summary shows the one movement.
+        /// </summary>
+        [Fact]
+        public void DetailedAccountShowsTheDocumentsLines()
+        {
+            var manager = new SalesDocumentManager(_db.Context, EDocumentType.Sales);
+            new SalesDocumentDetailManager(manager, true, _db.Context) { CanDisplayMessages = false, ValidateSalesBelowCostPrice = false };
+            manager.UsePosMode = true;
+            manager.Init(1, 1);
+            manager.DefaultWarehouseId = 1;
+            manager.SetEntity(new EntityProvider(_db.Context).Get("C1"), true);
+            foreach (var line in new[] { Tuple.Create("A", 2m), Tuple.Create("B", 1m) })
+            {
+                SalesDocumentDetailManager lines = manager.DetailManager;
+                lines.Init(false, true);
+                lines.SetItem(GlobalVars.GlobalDictionaryItems[line.Item1], null, ItemDetailAdditionFlags.validate | ItemDetailAdditionFlags.validateStock | ItemDetailAdditionFlags.noValidateItemType);
+                lines.SetQuantity(line.Item2, true, true);
+                lines.Commit(false, true, false);
+            }
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            Assert.True(manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(manager.Save());
+
+            var accounts = new CheckingAccountCustomerProvider(_db.Context);
+            CheckingAccountCustomersBE movement = Assert.Single(accounts.GetAllFromCustomer("C1"));
+            Assert.Equal(25m, movement.Total);
+
+            List<CheckingAccountCustomersBE> detailed = accounts.GetAllDetailedFromCustomer("C1");
+            Assert.Equal(new[] { "A", "B" }, detailed.Select(x => x.ItemKeyId).ToArray());
+            Assert.Equal(new[] { 2m, 1m }, detailed.Select(x => x.Quantity).ToArray());
+            Assert.Equal(new[] { 20m, 5m }, detailed.Select(x => x.Total).ToArray());
+            Assert.All(detailed, x => Assert.Equal("D", x.Type));
+            Assert.Empty(accounts.GetAllDetailedFromCustomer("nobody"));
+        }
+
+        [Fact]
+        public void VoucherSlipBarcodeNamesItsDocument()
+        {
+            string barcode = BarcodeGenerator.GenerateDocumentBarcode(1, 1, 345);
+            Assert.Equal(13, barcode.Length);
+            Assert.StartsWith("101001000345", barcode);
+
+            Assert.True(BarcodeGenerator.ParseDocumentBarcode(barcode, out DocumentIdentifier document));
+            Assert.Equal(new[] { 1, 1, 345 }, new[] { document.Type, document.Series, document.Number });
+
+            string wrongDigit = barcode.Substring(0, 12) + ((barcode[12] - '0' + 1) % 10);
+            Assert.False(BarcodeGenerator.ParseDocumentBarcode(wrongDigit, out document));
+            Assert.Null(document);
+            Assert.False(BarcodeGenerator.ParseDocumentBarcode(BarcodeGenerator.GenerateDocumentBarcode(77, 1, 1), out document));
+            Assert.Null(BarcodeGenerator.GenerateDocumentBarcode(1, 1, 1000000));
+
+            var voucher = new Voucher { DocTypeId = 1, DocSerieId = 1, DocNumber = 345, TotalValue = 20m, SpentValue = 12.5m };
+            Assert.Equal(barcode, voucher.Barcode);
+            Assert.Equal(7.5m, voucher.RemainingValue);
+            voucher.SpentValue = 25m;
+            Assert.Equal(0m, voucher.RemainingValue);
+        }
+
+        [Fact]
+        public void CountriesAndTaxFreeCountries()
+        {
+            CountryCodes portugal = Localization.CountryCodes.Single(x => x.ISO_3166_1_ALPHA_2 == "PT");
+            Assert.Equal("351", portugal.PhonePrefix);
+            Assert.Equal("PRT", portugal.ISO_3166_1_ALPHA_3);
+            Assert.Equal("55", Localization.CountryCodes.Single(x => x.ISO_3166_1_ALPHA_2 == "BR").PhonePrefix);
+
+            Assert.DoesNotContain(Localization.FreeTaxCountryCodes, x => x.ISO_3166_1_ALPHA_2 == "ES" || x.ISO_3166_1_ALPHA_2 == "PT");
+            Assert.Contains(Localization.FreeTaxCountryCodes, x => x.ISO_3166_1_ALPHA_2 == "BR");
+
+            Assert.Equal("BR", Localization.GetCountryISOAcronymFromInternationalCountryName("brazil"));
+            Assert.Null(Localization.GetCountryISOAcronymFromInternationalCountryName("Atlantis"));
+            Assert.Equal("AO", Localization.GetCountryISOAcronymFromClientCountryCode(244));
+            Assert.Null(Localization.GetAddressFromPostalCode("1000-001", null, "XX"));
+        }
+
+        [Fact]
+        public void ReferencesFollowTheDocumentsNatures()
+        {
+            Assert.True(DocumentNature.IsInAllowedReferenceOrConversionNatures("NC", "FT"));
+            Assert.True(DocumentNature.IsInAllowedReferenceOrConversionNatures("NC", "ND"));
+            Assert.False(DocumentNature.IsInAllowedReferenceOrConversionNatures("NC", "OR"));
+            Assert.True(DocumentNature.IsInAllowedReferenceOrConversionNatures("FT", "OR"));
+            Assert.True(DocumentNature.IsInAllowedReferenceOrConversionNatures("FT", "GR"));
+            Assert.False(DocumentNature.IsInAllowedReferenceOrConversionNatures("FT", "FS"));
+            Assert.False(DocumentNature.IsInAllowedReferenceOrConversionNatures("GT", "NC"));
+            Assert.True(DocumentNature.IsInAllowedReferenceOrConversionNatures("", "NC"));
+        }
+
+        [Fact]
+        public void PosDocumentTypesAndBrazilianTaxCodes()
+        {
+            List<XConfigDocumentsTypesBE> types = new DocumentTypeProvider(_db.Context).GetXDOnlyTypes();
+            Assert.Equal(new[] { "FT", "FS", "FR", "NC" }, types.Select(x => x.KeyId).ToArray());
+
+            _db.Context.ExecuteCommand("INSERT INTO FiscalTaxesBrazil (Code, Type, ShortDescription, InOrOut, FullDescription) VALUES " +
+                                       "(1, 'PIS', 'p1', 'S', 'out'), (50, 'PIS', 'p50', 'E', 'in'), (99, 'PIS', 'p99', 'A', 'both');");
+            List<FiscalTaxesBrazilBE> sales = new FiscalTaxesBrazilProvider(_db.Context).GetAll(FiscalOperationType.Sales);
+            Assert.Equal(new[] { 1, 99 }, sales.Where(x => x.Type == FiscalTaxType.PIS).Select(x => x.Code).ToArray());
+            Assert.Contains(sales, x => x.InOrOut != FiscalOperationType.TYPE_IN);
+        }
+    }
+}
