@@ -89,51 +89,51 @@ namespace XRest
             fxMain = new Gtk.Fixed();
             fxMain.WidthRequest = ViewUtils.scale(500);
             fxMain.HeightRequest = ViewUtils.scaleHeight(350);
-            RalnoRa.Utils.SkinUtilsUI.Background.SetFixedBackgroundColor(fxMain, ViewUtils.scale(500), ViewUtils.scaleHeight(350)); 
+            SkinUtilsUI.Background.SetFixedBackgroundColor(fxMain, ViewUtils.scale(500), ViewUtils.scaleHeight(350)); 
             Add(fxMain);
 
             lbTitle.WidthRequest = ViewUtils.scale(440);
             lbTitle.HeightRequest = ViewUtils.scaleHeight(30);
             lbTitle.Xalign = 0.5f;
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbTitle);
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbTitle);
+            SkinUtilsUI.Font.SetLabelFont(lbTitle);
+            SkinUtilsUI.Font.SetLabelFontColor(lbTitle);
             fxMain.Put(lbTitle, ViewUtils.scale(20), ViewUtils.scaleHeight(20));
 
             lbServer.WidthRequest = ViewUtils.scale(225);
             lbServer.HeightRequest = ViewUtils.scaleHeight(30);
             lbServer.Xalign = 0f;
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbServer);
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbServer);
+            SkinUtilsUI.Font.SetLabelFont(lbServer);
+            SkinUtilsUI.Font.SetLabelFontColor(lbServer);
             fxMain.Put(lbServer, ViewUtils.scale(20), ViewUtils.scaleHeight(70));
 
 
             lbPort.WidthRequest = ViewUtils.scale(225);
             lbPort.HeightRequest = ViewUtils.scaleHeight(30);
             lbPort.Xalign = 0f;
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbPort);
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbPort);
+            SkinUtilsUI.Font.SetLabelFont(lbPort);
+            SkinUtilsUI.Font.SetLabelFontColor(lbPort);
             fxMain.Put(lbPort, ViewUtils.scale(20), ViewUtils.scaleHeight(110));
 
             lbUser.WidthRequest = ViewUtils.scale(225);
             lbUser.HeightRequest = ViewUtils.scaleHeight(30);
             lbUser.Xalign = 0f;
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbUser);
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbUser);
+            SkinUtilsUI.Font.SetLabelFont(lbUser);
+            SkinUtilsUI.Font.SetLabelFontColor(lbUser);
             fxMain.Put(lbUser, ViewUtils.scale(20), ViewUtils.scaleHeight(150));
 
 
             lbPass.WidthRequest = ViewUtils.scale(225);
             lbPass.HeightRequest = ViewUtils.scaleHeight(30);
             lbPass.Xalign = 0f;
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbPass);
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbPass);
+            SkinUtilsUI.Font.SetLabelFont(lbPass);
+            SkinUtilsUI.Font.SetLabelFontColor(lbPass);
             fxMain.Put(lbPass, ViewUtils.scale(20), ViewUtils.scaleHeight(190));
 
             lbDatabase.WidthRequest = ViewUtils.scale(225);
             lbDatabase.HeightRequest = ViewUtils.scaleHeight(30);
             lbDatabase.Xalign = 0f;
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbDatabase);
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbDatabase);
+            SkinUtilsUI.Font.SetLabelFont(lbDatabase);
+            SkinUtilsUI.Font.SetLabelFontColor(lbDatabase);
             fxMain.Put(lbDatabase, ViewUtils.scale(20), ViewUtils.scaleHeight(230));
 
             txServer.WidthRequest = ViewUtils.scale(225);
@@ -231,35 +231,35 @@ namespace XRest
 
                 if (SolroMex.ClientCountryCode == (uint)CountryCode.PT)
                 {
-                    xConfigEntity.BizModel = BusinessModel.Restaurant;
+                    xConfigEntity.BizModel = BusinessModel.PT_AT;
                 }
                 else if (SolroMex.ClientCountryCode == (uint)CountryCode.BR)
                 {
-                    xConfigEntity.BizModel = BusinessModel.Retail;
+                    xConfigEntity.BizModel = BusinessModel.BR_SPAULO;
                 }
                 else if (SolroMex.ClientCountryCode == (uint)CountryCode.ES)
                 {
-                    xConfigEntity.BizModel = BusinessModel.Alimentar;
+                    xConfigEntity.BizModel = BusinessModel.ES_ES;
                 }
                 else if (SolroMex.ClientCountryCode == (uint)CountryCode.AO)
                 {
-                    xConfigEntity.BizModel = BusinessModel.Informal;
+                    xConfigEntity.BizModel = BusinessModel.PT_AO;
                 }
                 else if (SolroMex.ClientCountryCode == (uint)CountryCode.IT)
                 {
-                    xConfigEntity.BizModel = BusinessModel.Madeira;
+                    xConfigEntity.BizModel = BusinessModel.IT_IT;
                 }
                 else if (SolroMex.ClientCountryCode == (uint)CountryCode.GB)
                 {
-                    xConfigEntity.BizModel = BusinessModel.Retail;
+                    xConfigEntity.BizModel = BusinessModel.EN_UK;
                 }
                 else if (SolroMex.ClientCountryCode == (uint)CountryCode.MZ)
                 {
-                    xConfigEntity.BizModel = BusinessModel.Mercado;
+                    xConfigEntity.BizModel = BusinessModel.PT_MZ;
                 }
                 else
                 {
-                    xConfigEntity.BizModel = BusinessModel.Retail;
+                    xConfigEntity.BizModel = BusinessModel.EN_UK;
                 }
 
 
@@ -676,7 +676,7 @@ namespace XRest
                     }
                     // Counter, version and update exceptions from initialization are swallowed on
                     // purpose so the conversion goes on with whatever schema was created.
-                    RalnoRa.Data.Db.InitializeDatabase(null, true, SolroMex.XDProgram, (CountryCode)SolroMex.ClientCountryCode, SolroMex.ClientVat);
+                    RalnoRa.Data.Db.InitializeDatabase(null, true);
 
                 }
                 catch (CountersNotSignedException)
@@ -1284,15 +1284,15 @@ namespace XRest
 
             Gtk.Fixed fixed1 = new Gtk.Fixed();
             dialog.VBox.Add(fixed1);
-            RalnoRa.Utils.SkinUtilsUI.Background.SetFixedBackgroundColor(fixed1, RalnoRa.Utils.ViewUtils.scale(300), RalnoRa.Utils.ViewUtils.scaleHeight(150));
+            SkinUtilsUI.Background.SetFixedBackgroundColor(fixed1, RalnoRa.Utils.ViewUtils.scale(300), RalnoRa.Utils.ViewUtils.scaleHeight(150));
 
             Label lbSpinMessage = new Label();
             lbSpinMessage.WidthRequest = RalnoRa.Utils.ViewUtils.scale(260);
             lbSpinMessage.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(30);
             lbSpinMessage.Text = functionStatus;
             lbSpinMessage.Xalign = 0.5f;
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbSpinMessage);
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFontColor(lbSpinMessage);
+            SkinUtilsUI.Font.SetLabelFont(lbSpinMessage);
+            SkinUtilsUI.Font.SetLabelFontColor(lbSpinMessage);
             fixed1.Put(lbSpinMessage, RalnoRa.Utils.ViewUtils.scale(20), RalnoRa.Utils.ViewUtils.scaleHeight(60));
             
             dialog.ShowAll();

@@ -18,6 +18,16 @@ namespace XRest
 {
     public static partial class Function 
     {
+        /// <summary>The happy-hour price of the item of that key now, 0 when none applies.</summary>
+        public static decimal VerifyPriceHappyHour(string itemKeyId, DbUniversal context = null)
+        {
+            ItemBE item = GlobalVars.GlobalListItemBE?.FirstOrDefault(x => x.KeyId == itemKeyId);
+            if (item == null)
+                return 0;
+            FunctionResponse<decimal> response = VerifyPriceHappyHour(item, context);
+            return response.Success ? response.ResponseData : 0;
+        }
+
         /// <summary>
         /// Looks up a happy-hour price for the item, taking into account date, weekday, hour window
         /// and terminal number.
