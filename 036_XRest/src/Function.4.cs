@@ -557,3 +557,140 @@ namespace XRest
         }
     }
 }
+
+namespace XRest
+{
+    using RalnoRa.Entities;
+
+    public static partial class Function
+    {
+        /// <summary>
+        /// Shows a message in the sale screen's information area (the label under the order), hiding the
+        /// amounts table. An empty message clears the whole area and gives the place back to the clock.
+        /// </summary>
+        public static void SetInformation(string message)
+        {
+            ItemsSelectionWT screen = ItemsSelectionWT.GetInstance();
+            if (screen == null || screen.labelMessage == null)
+                return;
+
+            ClearInformationTable(screen);
+            screen.labelMessage.Text = message ?? string.Empty;
+            RestoreClock(screen, string.IsNullOrEmpty(message));
+        }
+
+        /// <summary>
+        /// Shows one caption and its value in the first row of the information area (the value is
+        /// right-aligned), e.g. the change to give back after a payment.
+        /// </summary>
+        public static void SetInformation(string caption, string value)
+        {
+            ItemsSelectionWT screen = ItemsSelectionWT.GetInstance();
+            if (screen == null || screen.labelA1 == null)
+                return;
+
+            screen.labelMessage.Text = string.Empty;
+            ClearInformationTable(screen);
+            screen.labelA1.Text = caption ?? string.Empty;
+            screen.labelA2.Text = value ?? string.Empty;
+            RestoreClock(screen, string.IsNullOrEmpty(caption) && string.IsNullOrEmpty(value));
+        }
+
+        /// <summary>
+        /// Shows the order's amounts in the information area, one caption and amount per row: subtotal,
+        /// taxes, discount (with its percentage), service tax (with its rate) and, on the last row, the
+        /// item count and what is missing to reach the table's minimum consumption. Rows whose amount is
+        /// zero (discount, service tax, minimum consumption) stay empty.
+        /// </summary>
+        public static void SetInformation(decimal subtotal, decimal taxes, decimal discount, decimal discountPercentage,
+            decimal missingToMinConsumption, decimal minConsumption, decimal serviceTaxRate, decimal serviceTaxValue,
+            decimal itemCount)
+        {
+            ItemsSelectionWT screen = ItemsSelectionWT.GetInstance();
+            if (screen == null || screen.labelA1 == null)
+                return;
+
+            screen.labelMessage.Text = string.Empty;
+            ClearInformationTable(screen);
+
+            screen.labelA1.Text = Language.Translate(8657); // Subtotal
+            screen.labelA2.Text = FormatInformationAmount(subtotal);
+            screen.labelA3.Text = Language.Translate(1053); // Taxes
+            screen.labelA4.Text = FormatInformationAmount(taxes);
+            if (discount != 0 || discountPercentage > 0)
+            {
+                screen.labelA5.Text = Language.Translate(4287) + " [" + discountPercentage.ToString("0.00") + "%]";
+                screen.labelA6.Text = FormatInformationAmount(discount);
+            }
+            if (serviceTaxValue != 0 || serviceTaxRate > 0)
+            {
+                screen.labelA7.Text = Language.Translate(12256) + " [" + serviceTaxRate.ToString("0.00") + "%]";
+                screen.labelA8.Text = FormatInformationAmount(serviceTaxValue);
+            }
+            screen.labelA9.Text = Language.Translate(60) + ": " + itemCount.ToString("0.###");
+            if (minConsumption > 0)
+            {
+                // Minimum consumption: what is still missing of it.
+                screen.labelA10.Text = Language.Translate(10377) + " " + FormatInformationAmount(missingToMinConsumption)
+                    + " / " + FormatInformationAmount(minConsumption);
+            }
+            RestoreClock(screen, false);
+        }
+
+        /// <summary>
+        /// Shows the amounts of an order that was changed outside the sale screen (a copied document, a
+        /// menu) for a table: its minimum consumption and service tax come from the table. When the
+        /// table's series has a minimum consumption that the order does not reach, the total is raised to
+        /// it (the lines exempt from the minimum do not count towards it).
+        /// </summary>
+        public static void SetExtraInformation(List<DocumentBodyBE> list, int boardNumber, ref decimal total, ref decimal totalTaxes)
+        {
+            list = list ?? new List<DocumentBodyBE>();
+
+            SeriesDiscountBE serie = new SeriesDiscountBE();
+            VerifyMinimumPrice(boardNumber, ref serie);
+            decimal counted = total - GetTotalNotMinimum(list);
+            decimal missing = serie.MinConsumption > counted ? serie.MinConsumption - counted : 0;
+
+            decimal serviceTaxRate = 0;
+            SaleZoneAreaObjectBE board = GlobalVars.GlobalListBoardsBD?.FirstOrDefault(o => o.Id == boardNumber);
+            if (GlobalVars.GlobalCalculateServiceTax && (board == null || !(board.ServiceTxCanceled || board.ServiceTxSuspended)))
+                serviceTaxRate = GlobalVars.ForcedServiceTax != -1 ? GlobalVars.ForcedServiceTax : GlobalVars.GlobalServiceTax;
+            decimal serviceTaxValue = list.Where(x => x.ItemKeyId == "9017").Sum(x => x.Total);
+
+            decimal itemCount = list.Where(x => x.SortLevel == 1 && x.ItemKeyId != "9017").Sum(x => x.Quantity);
+            decimal discount = list.Sum(x => x.Total * x.DiscountValue / 100);
+
+            SetInformation(total - totalTaxes, totalTaxes, discount, GlobalVars.GlobalDiscountPercentage,
+                missing, serie.MinConsumption, serviceTaxRate, serviceTaxValue, itemCount);
+
+            if (missing > 0)
+                total += missing;
+        }
+
+        private static void ClearInformationTable(ItemsSelectionWT screen)
+        {
+            foreach (Label label in new[] { screen.labelA1, screen.labelA2, screen.labelA3, screen.labelA4, screen.labelA5,
+                                            screen.labelA6, screen.labelA7, screen.labelA8, screen.labelA9, screen.labelA10 })
+            {
+                if (label != null)
+                    label.Text = string.Empty;
+            }
+        }
+
+        // The clock shares the information area: it shows only while the area is empty (the clock timer
+        // also refreshes it only while labelA2 is empty).
+        private static void RestoreClock(ItemsSelectionWT screen, bool areaEmpty)
+        {
+            if (screen.labelTime == null)
+                return;
+            screen.labelTime.Text = areaEmpty && MainWindow.IsClockVisible ? DateTime.Now.ToString("HH:mm") : string.Empty;
+        }
+
+        private static string FormatInformationAmount(decimal value)
+        {
+            string mask = GlobalVars.GlobalActualCurrency?.MaskCurrency(false, true);
+            return string.IsNullOrEmpty(mask) ? value.ToString("N2") : string.Format("{0:" + mask + "}", value);
+        }
+    }
+}

@@ -272,5 +272,42 @@ namespace XRest
             Tuple<int, string> entry = ButtonAlignments.FirstOrDefault(x => Language.Translate(x.Item1) == comboText);
             return entry?.Item2 ?? "CenterCenter";
         }
+
+        /// <summary>
+        /// Whether a button's function parameter is usable: an empty parameter only when it is not
+        /// mandatory; otherwise a whole number, or any text when text is allowed (the DIGIT keys take
+        /// "DEL", "SPC", "ENT", ...). The callers convert the number with Convert.ToInt32 or as a
+        /// percentage.
+        /// </summary>
+        public static bool ValidadeFunctionParameter(string parameter, bool mandatory, bool allowText)
+        {
+            if (string.IsNullOrWhiteSpace(parameter))
+                return !mandatory;
+            if (allowText)
+                return true;
+            return StringUtils.ContainsDigitsOnly(parameter.Trim())
+                && int.TryParse(parameter.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out _);
+        }
+
+        private static DateTime _lastConfigurationStamp = DateTime.MinValue;
+
+        /// <summary>
+        /// Run by the main window's configuration timer: when the data sync has brought a configuration
+        /// stamp newer than the last one seen (another terminal or the back office changed the
+        /// configuration), the general and the terminal configuration are read again.
+        /// </summary>
+        public static bool VerifyConfigurationChanges()
+        {
+            DateTime newest = new RalnoRa.DataSync.Syncers.ConfigKeyStampSynchronizer().GetList()
+                .Cast<ConfigKeyStamp>().Select(x => x.SyncStamp).DefaultIfEmpty(DateTime.MinValue).Max();
+            if (newest <= _lastConfigurationStamp)
+                return false;
+
+            _lastConfigurationStamp = newest;
+
+            GlobalVars.LoadXConfig();
+            GlobalVars.LoadTerminalConfig();
+            return true;
+        }
     }
 }

@@ -47,18 +47,18 @@ namespace XRest
             // The dictionary is rebuilt from scratch on every call, so earlier entries are
             // discarded rather than merged.
             GlobalVars.GlobalDicUserVars = new Dictionary<string, UserVarsBE>();
-            GlobalVars.GlobalDicUserVars.Add("LICENSENUMBER", new UserVarsBE() { Name = "LicenseNumber", Value = SolroMex.Number, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSECOMERCIALNAME", new UserVarsBE() { Name = "LicenseComercialName", Value = SolroMex.ClientComercialName, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSEFISCALNAME", new UserVarsBE() { Name = "LicenseFiscalName", Value = SolroMex.ClientFiscalName, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSEADDRESS", new UserVarsBE() { Name = "LicenseAddress", Value = SolroMex.ClientAddress, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSEPOSTALCODE", new UserVarsBE() { Name = "LicensePostalCode", Value = SolroMex.ClientPostalCode, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSECITY", new UserVarsBE() { Name = "LicenseCity", Value = SolroMex.ClientCity, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSESTATE", new UserVarsBE() { Name = "LicenseState", Value = SolroMex.ClientState, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSECOUNTRY", new UserVarsBE() { Name = "LicenseCountry", Value = SolroMex.ClientCountry, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSECOUNTRYCODE", new UserVarsBE() { Name = "LicenseCountryCode", Value = SolroMex.ClientCountryCode.ToString(), Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSEVAT", new UserVarsBE() { Name = "LicenseVat", Value = SolroMex.ClientVat, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSEPHONENUMBER", new UserVarsBE() { Name = "LicensePhoneNumber", Value = SolroMex.ClientPhoneNumber, Type = UserVarType.Global });
-            GlobalVars.GlobalDicUserVars.Add("LICENSEEAMIL", new UserVarsBE() { Name = "LicenseEamil", Value = SolroMex.ClientEmail, Type = UserVarType.Global });
+            GlobalVars.GlobalDicUserVars.Add("LICENSENUMBER", new UserVarsBE() { Name = "LicenseNumber", Value = SolroMex.Number, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSECOMERCIALNAME", new UserVarsBE() { Name = "LicenseComercialName", Value = SolroMex.ClientComercialName, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSEFISCALNAME", new UserVarsBE() { Name = "LicenseFiscalName", Value = SolroMex.ClientFiscalName, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSEADDRESS", new UserVarsBE() { Name = "LicenseAddress", Value = SolroMex.ClientAddress, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSEPOSTALCODE", new UserVarsBE() { Name = "LicensePostalCode", Value = SolroMex.ClientPostalCode, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSECITY", new UserVarsBE() { Name = "LicenseCity", Value = SolroMex.ClientCity, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSESTATE", new UserVarsBE() { Name = "LicenseState", Value = SolroMex.ClientState, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSECOUNTRY", new UserVarsBE() { Name = "LicenseCountry", Value = SolroMex.ClientCountry, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSECOUNTRYCODE", new UserVarsBE() { Name = "LicenseCountryCode", Value = SolroMex.ClientCountryCode.ToString(), Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSEVAT", new UserVarsBE() { Name = "LicenseVat", Value = SolroMex.ClientVat, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSEPHONENUMBER", new UserVarsBE() { Name = "LicensePhoneNumber", Value = SolroMex.ClientPhoneNumber, Type = UserVarType.License });
+            GlobalVars.GlobalDicUserVars.Add("LICENSEEAMIL", new UserVarsBE() { Name = "LicenseEamil", Value = SolroMex.ClientEmail, Type = UserVarType.License });
 
             List<UserVarsBE> listUserVars = new ConfigProvider().GetAll<UserVarsBE>();
             for (int i = 0; i < listUserVars.Count; i++)
@@ -587,17 +587,16 @@ namespace XRest
 
             if (GlobalVars.PrintQueueToFiles)
             {
-                List<PrinterManagerBE> tempList = new List<PrinterManagerBE> { new PrinterManagerBE { Printer = new PrinterBE(null, "PDF_GENERIC", "PDF_GENERIC") } };
-
-                // Prevents a second PDF batch from being queued while one is still running; the
-                // flag is set before enqueueing so the next timer tick sees it.
+                // Prevents a second file batch from being queued while one is still running; the
+                // flag is set before enqueueing so the next timer tick sees it. With the queue in
+                // files, each installed printer's job files are printed.
                 if (UsingPrintSystem) return;
 
                 UsingPrintSystem = true;
 
                 PrintJobQueueService.Instance.EnqueueTask(() =>
                 {
-                    PrinterManagerBO.ProcessRequests(tempList);
+                    MainWindow.AppWindow.TimerPrintSystem_Processor();
                 },
                 (x) => MainWindow.AppWindow.OnPrintSystemTaskFinished(x));
             }
@@ -613,10 +612,46 @@ namespace XRest
 
                 PrintJobQueueService.Instance.EnqueueTask(() =>
                  {
-                     PrinterManagerBO.ProcessRequestsTest(tempList, errorPrinters);
+                     MainWindow.AppWindow.TimerPrintSystem_Error(errorPrinters, tempList);
                  },
                  (x) => MainWindow.AppWindow.OnPrintSystemTaskFinished(x));
             }
+        }
+
+        private static int _printSystemTick;
+
+        /// <summary>
+        /// The visual indicators at the top right: the print system's tick turns at each timer tick
+        /// (a star while a batch prints), the X64 mark shows while an X64 report runs.
+        /// </summary>
+        public void UpdateSyncIndicators()
+        {
+            if (!IniFile.VisualIndicators)
+            {
+                labelPrintSystemTick.LabelProp = "";
+                labelX64Tick.LabelProp = "";
+                return;
+            }
+            const string ticks = "|/-\\";
+            labelPrintSystemTick.LabelProp = UsingPrintSystem ? "*" : ticks[_printSystemTick++ % ticks.Length].ToString();
+            labelX64Tick.LabelProp = X64_FLAG ? "X" : "";
+        }
+
+        /// <summary>
+        /// A print batch that threw: the print system is freed and the timer turned back on, and the
+        /// error is shown with the retry or cancel question.
+        /// </summary>
+        public void OnPrintSystemTaskFinished(FunctionResponse response)
+        {
+            UsingPrintSystem = false;
+            if (response == null || response.Success)
+            {
+                return;
+            }
+            Gtk.Application.Invoke(delegate
+            {
+                SetPrinterStateToError(Language.Translate(4237) + "\n" + response.GetErrorMessage());
+            });
         }
 
         private AppTaskDialogResult AppTaskManager_ShowAppTaskDialogRequest(object sender, AppTaskDialogEventArgs e)

@@ -209,6 +209,31 @@ namespace XRest
         #endregion
         #region Print System
 
+        private static Dictionary<string, string> _brPrinterEpsonMessageReturn;
+
+        /// <summary>The Brazilian Epson fiscal printer's return codes and their messages, built once.</summary>
+        public static Dictionary<string, string> BRPrinterEpsonMessageReturn
+        {
+            get
+            {
+                if (_brPrinterEpsonMessageReturn == null)
+                    _brPrinterEpsonMessageReturn = BRPrinterEpson.LoadMessageReturnDictionay();
+                return _brPrinterEpsonMessageReturn;
+            }
+        }
+
+        /// <summary>
+        /// The unit of sale of the item of that key, as a fiscal printer writes it: its short name
+        /// ("UN", "KG"), or its description when asked; "UN" when the item or its unit is unknown.
+        /// </summary>
+        public static string GetUnitOfSaleFromItem(string itemKeyId, bool useDescription)
+        {
+            ItemBE item = GlobalVars.GlobalListItemBE?.FirstOrDefault(x => x.KeyId == itemKeyId);
+            ItemUnitBE unit = item?.ItemUnit ?? GlobalVars.GlobalListItemUnit?.FirstOrDefault(x => item != null && x.Id == item.UnitOfSale);
+            string text = unit == null ? null : (useDescription ? unit.Description : unit.ShortName);
+            return string.IsNullOrWhiteSpace(text) ? "UN" : text.Trim();
+        }
+
         /// <summary>
         /// The timer is disabled while the modal retry or cancel question is open so no new jobs
         /// fail behind it; Cancel empties every queue, Retry just re-enables the timer.

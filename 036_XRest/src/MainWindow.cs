@@ -28,6 +28,9 @@ namespace XRest
 	/// </summary>
 	public partial class MainWindow : Window
 	{
+		/// <summary>The application's main window (the last one created), for the static timer handlers.</summary>
+		public static MainWindow AppWindow { get; private set; }
+
 		public static List<PrinterManagerBE> InstalledPrinters;
 		public static bool UsingPrintSystem;
 		public static bool LPTPrinterTester;
@@ -121,6 +124,7 @@ namespace XRest
 		/// </summary>
 		public MainWindow( SplashDG splash) : base(Gtk.WindowType.Toplevel)
 		{
+			AppWindow = this;
 			splashWindow = splash;
 
 			this.Move(3000, 3000);
