@@ -60,11 +60,11 @@ namespace RalnoRa.GC.HtmlEngine
             {
                 desingTypes = DesingTypes.Html;
             }
-            else if (layout.LayoutType == LayoutTypes.Sms)
+            else if (layout.LayoutType == LayoutTypes.SMS)
             {
                 desingTypes = DesingTypes.Sms;
             }
-            else if (layout.LayoutType == LayoutTypes.Report && layout.ContentType == LayoutProjectType.Html)
+            else if (layout.LayoutType == LayoutTypes.ListAndLabel && layout.ContentType == LayoutProjectType.Document)
             {
                 desingTypes = DesingTypes.Dok;
             }
@@ -566,11 +566,11 @@ namespace RalnoRa.GC.HtmlEngine
             {
                 desingTypes = DesingTypes.Html;
             }
-            else if (layout.LayoutType == LayoutTypes.Sms)
+            else if (layout.LayoutType == LayoutTypes.SMS)
             {
                 desingTypes = DesingTypes.Sms;
             }
-            else if (layout.LayoutType == LayoutTypes.Report && layout.ContentType == LayoutProjectType.Html)
+            else if (layout.LayoutType == LayoutTypes.ListAndLabel && layout.ContentType == LayoutProjectType.Document)
             {
                 desingTypes = DesingTypes.Dok;
             }

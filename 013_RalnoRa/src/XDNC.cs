@@ -866,6 +866,10 @@ namespace RalnoRa
             Single = 41,
             Transfer = 42,
             Voucher = 43,
+            /// <summary>
+            /// Relação de uma guia de transporte com o documento de venda que a referencia
+            /// </summary>
+            Transport = 44,
             Unspecified = Unknown,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,

@@ -202,6 +202,10 @@ namespace RalnoRa.License
         Water,
         XDInvoice,
         XDLog,
-        XDPeopleWorkdeskRD
+        XDPeopleWorkdeskRD,
+        /// <summary>
+        /// Fuel retail: the informative eco tax of fuel items is shown apart on the documents.
+        /// </summary>
+        GCEnergia
     }
 }
