@@ -18,7 +18,7 @@ namespace RalnoRa.Utils.Printing
         {
             RepCustomer = 1,
             CustomerContact = 2,
-            CustomerContact2 = 3
+            CustomerContact2 = 4
         }
 
         public PrintLayoutOpt(int instances, Layout layout = null, string printer = null, bool printToPrinter = true, bool sendToMail = false, bool printToPdf = false, Layout htmlLayout = null, bool savePrinterSettingChanges = true)

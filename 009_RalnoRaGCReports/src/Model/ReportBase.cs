@@ -93,7 +93,7 @@ namespace RalnoRa.GC.Reports.Model
         }
 
         /// <summary>Descriptors of the detail rows of each value, when the layout shows them under it.</summary>
-        public virtual ObservableCollection<DetailDescriptor> BindingDetailDescriptor => null;
+        public virtual ObservableCollection<DetailDescriptor> BindingDetailDescriptor { get; set; }
 
         public virtual bool HasGenericReport => false;
 

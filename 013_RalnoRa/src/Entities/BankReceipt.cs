@@ -37,6 +37,9 @@ namespace RalnoRa.Entities
 
         public DateTime CreateDateHolder { get; set; }
 
+        /// <summary>The identifier of the document the receipt collects ("FT A/15").</summary>
+        public string DocumentIdentifierHolder => Document?.DocumentIdentifier ?? string.Empty;
+
         public DateTime DueDateHolder { get; set; }
 
         public bool IsChecked { get; set; }

@@ -25,5 +25,11 @@ namespace RalnoRa.Entities
         public DateTime Time { get; set; }
         public DateTime EndDate { get; set; }
         public DateTime EndTime { get; set; }
+
+        /// <summary>
+        /// The task is done and checked (an entry the program logs itself, such as a document
+        /// mailed to the customer); not a column of CRM_History.
+        /// </summary>
+        public bool Verified { get; set; }
     }
 }

@@ -9,7 +9,8 @@ namespace RalnoRa.Entities
     /// </summary>
     public class GDPREntityConsentmentResponse
     {
-        public Guid? BatchId { get; set; }
+        /// <summary>The consent batch answered (GDPRSettings.GenerateBatchId: database id and month).</summary>
+        public string BatchId { get; set; }
 
         /// <summary>Guid (or key) of the entity that answered.</summary>
         public string EntityId { get; set; }

@@ -42,5 +42,24 @@ namespace RalnoRa.Entities
         /// Issued by the document being saved (not yet stored with it).
         /// </summary>
         public bool IsNewForDocument { get; set; }
+
+        /// <summary>
+        /// The issuing document's identifier ("VL A/3"), by which the voucher is named; empty
+        /// while the document type is unknown.
+        /// </summary>
+        public string DocumentIdentifier => TypeEntity == null ? string.Empty : Entities.DocumentIdentifier.GenerateIdentifier(TypeEntity.KeyId, DocSerieId, DocNumber);
+
+        /// <summary>What can still be spent of the voucher.</summary>
+        public decimal RemainingValue => TotalValue - SpentValue;
+
+        /// <summary>
+        /// What the payment being made takes from the voucher (at most RemainingValue); not stored.
+        /// </summary>
+        public decimal TotalToSpend { get; set; }
+
+        public Voucher Clone()
+        {
+            return (Voucher)MemberwiseClone();
+        }
     }
 }

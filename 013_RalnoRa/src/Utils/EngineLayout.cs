@@ -21,5 +21,11 @@ namespace RalnoRa.Utils
         public string Content { get; set; }
 
         public bool HtmlContent { get; set; }
+
+        /// <summary>A copy to fill in for one recipient, leaving the configured layout as it is.</summary>
+        public EngineLayout Clone()
+        {
+            return (EngineLayout)MemberwiseClone();
+        }
     }
 }

@@ -20,6 +20,12 @@ namespace RalnoRa.Utils
 
         [EnumDisplayName(47199)]   //Mensagem de texto
         TextMessage,
+
+        /// <summary>A document (invoice, receipt, order...) mailed to the entity.</summary>
+        DocumentationEmail,
+
+        /// <summary>A message between users of the program about the entity.</summary>
+        InternalCommunication,
     }
 
     /// <summary>

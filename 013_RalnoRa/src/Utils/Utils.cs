@@ -84,6 +84,8 @@ namespace RalnoRa.Utils
 		ContactEmail = 1 << 0,
 		Email1 = 1 << 1,
 		Email2 = 1 << 2,
+		/// <summary>Every contact: the representative's address and both of the entity's.</summary>
+		All = ContactEmail | Email1 | Email2,
 	}
 
 

@@ -25,7 +25,7 @@ namespace RalnoRa.GC.Core.Utils
     /// Extension helpers for demo data, layout lookup, list swaps, and PDF export and e-mail of
     /// documents and lists.
     /// </summary>
-    public static class Extensions
+    public static partial class Extensions
     {
         /// <summary>
         /// Altera o documento itd com dados de demonstração do sistema
@@ -105,7 +105,7 @@ namespace RalnoRa.GC.Core.Utils
             {
                 // The default must be an entity layout or a cash-payment layout; a default layout
                 // of any other kind is passed over.
-                layout = layouts.FirstOrDefault(x => x.IsDefault && !x.Inactive && (x.LayoutType == LayoutTypes.Entity || x.ContentType == LayoutProjectType.CashPayment));
+                layout = layouts.FirstOrDefault(x => x.IsDefault && !x.Inactive && (x.LayoutType == LayoutTypes.ListAndLabel || x.ContentType == LayoutProjectType.Document));
             }
 
             if (layout == null)
@@ -159,7 +159,7 @@ namespace RalnoRa.GC.Core.Utils
                 // "ServiceOrders.Intervention".
                 return t.GetServiceOrderLayoutPath();
             }
-            else if (t == typeof(List<GC.Reports.ServiceOrderData>) || t == typeof(List<GC.Reports.EquipmentData>) || t == typeof(List<GC.Reports.EntityContractData>))
+            else if (t == typeof(List<GC.Reports.ServiceOrdersReportData>) || t == typeof(List<GC.Reports.EquipmentData>) || t == typeof(List<GC.Reports.EntityContractData>))
             {
                 // These lists end up as "ServiceOrders.Reports.<element>". For example,
                 // List<EquipmentData> gives "ServiceOrders.Reports.EquipmentData".
@@ -222,7 +222,7 @@ namespace RalnoRa.GC.Core.Utils
         /// "Listings.Voucher". Other generic types keep their own Name, including the arity suffix
         /// such as "`2".
         /// </summary>
-        public static String GetListingsLayoutPath(this Type t, bool getWithDisplayName)
+        public static String GetListingsLayoutPath(this Type t, bool getWithDisplayName = false)
         {
             String name = "Listings.";
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
@@ -240,7 +240,7 @@ namespace RalnoRa.GC.Core.Utils
         /// getWithDisplayName switches the last segment between the class display name and the
         /// plain type name. Service-order report data replaces the "Reports." prefix entirely.
         /// </summary>
-        public static String GetReportsLayoutPath(this Type t, bool getWithDisplayName)
+        public static String GetReportsLayoutPath(this Type t, bool getWithDisplayName = false)
         {
             String name = "Reports.";
             // Only direct subclasses of GenericReport take this branch. A deeper subclass falls
@@ -264,7 +264,7 @@ namespace RalnoRa.GC.Core.Utils
             }
             else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
-                if(t.GetGenericArguments()[0] == typeof(GC.Reports.ServiceOrderData) || t.GetGenericArguments()[0] == typeof(GC.Reports.EquipmentData) || t.GetGenericArguments()[0] == typeof(GC.Reports.EntityContractData))
+                if(t.GetGenericArguments()[0] == typeof(GC.Reports.ServiceOrdersReportData) || t.GetGenericArguments()[0] == typeof(GC.Reports.EquipmentData) || t.GetGenericArguments()[0] == typeof(GC.Reports.EntityContractData))
                 {
                     // This is an assignment, not an append, so "Reports." is dropped:
                     // "ServiceOrders.Reports.ServiceOrderData".
@@ -275,7 +275,7 @@ namespace RalnoRa.GC.Core.Utils
                     name += getWithDisplayName ? t.GetGenericArguments()[0].GetClassDisplayName(false) : t.GetGenericArguments()[0].Name;
                 }
             }
-            else if (t == typeof(GC.Reports.ServiceOrderData) || t == typeof(GC.Reports.EquipmentData) || t == typeof(GC.Reports.EntityContractData))
+            else if (t == typeof(GC.Reports.ServiceOrdersReportData) || t == typeof(GC.Reports.EquipmentData) || t == typeof(GC.Reports.EntityContractData))
             {
                 name = t.GetServiceOrderReportLayoutPath();
             }
@@ -587,9 +587,9 @@ namespace RalnoRa.GC.Core.Utils
                 {
                     // An entity counts as missing only when every chosen contact is empty for it.
                     // The Account cast runs only when Representative is chosen.
-                    if ((!contacts.HasFlag(SendEmailContacts.Representative) || string.IsNullOrEmpty(((Account)cst).ContactEmail)) && 
-                        (!contacts.HasFlag(SendEmailContacts.CustomerContact) || string.IsNullOrEmpty(cst.Email1)) && 
-                        (!contacts.HasFlag(SendEmailContacts.CustomerContact2) || string.IsNullOrEmpty(cst.Email2)))
+                    if ((!contacts.HasFlag(SendEmailContacts.ContactEmail) || string.IsNullOrEmpty(((Account)cst).ContactEmail)) && 
+                        (!contacts.HasFlag(SendEmailContacts.Email1) || string.IsNullOrEmpty(cst.Email1)) && 
+                        (!contacts.HasFlag(SendEmailContacts.Email2) || string.IsNullOrEmpty(cst.Email2)))
                     {
                         entitiesMissingEmailInformation.Add(cst);
                     }
@@ -641,7 +641,7 @@ namespace RalnoRa.GC.Core.Utils
             var sendEmail = option.SendToMail;
             if (sendEmail)
             {
-                htmlEngine = new HtmlMailingEngine(FunctionsMailling.DocumentsInvoicing);
+                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Documents);
                 if (!htmlEngine.IsEmailConfigured())
                 {
                     sendEmail = false;
@@ -658,12 +658,12 @@ namespace RalnoRa.GC.Core.Utils
             // document type defaultFilePath stays empty, so the caller has to pass filePath.
             switch (doc.TypeEntity.DocumentType)
             {
-                case (int)EDocumentType.Invoices:
-                case (int)EDocumentType.DeliveryNotes:
-                case (int)EDocumentType.InvoicesOrDeliveryNotes:
+                case (int)EDocumentType.Sales:
+                case (int)EDocumentType.Purchase:
+                case (int)EDocumentType.Stock:
                     defaultFilePath = "tmpInvoices";
                     break;
-                case (int)EDocumentType.Receipts:
+                case (int)EDocumentType.CheckingAccount:
                     defaultFilePath = "tmpReceipts";
                     break;
             }
@@ -684,7 +684,7 @@ namespace RalnoRa.GC.Core.Utils
             {
                 Layout layout = option.Layout;
                 // From here on, settings.LayoutName is the target PDF path.
-                PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
+                PrintingSetting settings = option.ToSettings(PrintingMode.Export, fileName);
 
                 // A multiple-job layout writes one PDF per checked instance instead of one file
                 // with several copies. The same settings object is reused, so LayoutName,
@@ -1123,7 +1123,7 @@ namespace RalnoRa.GC.Core.Utils
 
             if (sendEmail)
             {
-                htmlEngine = new HtmlMailingEngine(FunctionsMailling.DocumentsInvoicing);
+                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Documents);
                 if (!htmlEngine.IsEmailConfigured())
                 {
                     sendEmail = false;
@@ -1147,7 +1147,7 @@ namespace RalnoRa.GC.Core.Utils
             try
             {
                 Layout layout = option.Layout;
-                PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
+                PrintingSetting settings = option.ToSettings(PrintingMode.Export, fileName);
                 String[] fileNames;
 
                 // Every per-instance path goes into fileNames whether or not Export reports
@@ -1388,7 +1388,7 @@ namespace RalnoRa.GC.Core.Utils
             HtmlMailingEngine htmlEngine = null;
             if (option.SendToMail)
             {
-                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Services);
+                htmlEngine = new HtmlMailingEngine(FunctionsMailling.ServiceOrder);
                 if (!htmlEngine.IsEmailConfigured())
                 {
                     MessageDispatcher.Show(Language.Translate(36265), Language.Translate(36266), MessageButton.OK, MessageImage.Error, MessageResult.OK);
@@ -1411,7 +1411,7 @@ namespace RalnoRa.GC.Core.Utils
                 if (option.Layout != null)
                 {
                     Layout layout = option.Layout;
-                    PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
+                    PrintingSetting settings = option.ToSettings(PrintingMode.Export, fileName);
 
                     PrintEngine.Export<ServiceOrder>(doc, layout, settings);
                 }
@@ -1570,7 +1570,7 @@ namespace RalnoRa.GC.Core.Utils
             HtmlMailingEngine htmlEngine = null;
             if (option.SendToMail)
             {
-                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Services);
+                htmlEngine = new HtmlMailingEngine(FunctionsMailling.ServiceOrder);
                 if (!htmlEngine.IsEmailConfigured())
                 {
                     MessageDispatcher.Show(Language.Translate(36265), Language.Translate(36266), MessageButton.OK, MessageImage.Error, MessageResult.OK);
@@ -1590,7 +1590,7 @@ namespace RalnoRa.GC.Core.Utils
                 if (option.Layout != null)
                 {
                     Layout layout = option.Layout;
-                    PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
+                    PrintingSetting settings = option.ToSettings(PrintingMode.Export, fileName);
 
                     PrintEngine.Export<Intervention>(doc, layout, settings);
                 }
@@ -1746,7 +1746,7 @@ namespace RalnoRa.GC.Core.Utils
             var sendEmail = option.SendToMail;
             if (sendEmail)
             {
-                htmlEngine = new HtmlMailingEngine(FunctionsMailling.DocumentsInvoicing);
+                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Documents);
                 if (!htmlEngine.IsEmailConfigured())
                 {
                     sendEmail = false;
@@ -1773,7 +1773,7 @@ namespace RalnoRa.GC.Core.Utils
             try
             {
                 Layout layout = option.Layout;
-                PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
+                PrintingSetting settings = option.ToSettings(PrintingMode.Export, fileName);
 
                 if (layout.MultipleJobPrinting && settings.ChekedInstancesList != null && settings.ChekedInstancesList.Count > 0)
                 {
@@ -2020,7 +2020,7 @@ namespace RalnoRa.GC.Core.Utils
                 // IsEmailConfigured is not consulted.
                 try
                 {
-                    htmlEngine = new HtmlMailingEngine(FunctionsMailling.DocumentsInvoicing);
+                    htmlEngine = new HtmlMailingEngine(FunctionsMailling.Documents);
                 }
                 catch (Exception ex)
                 {
@@ -2046,7 +2046,7 @@ namespace RalnoRa.GC.Core.Utils
             try
             {
                 Layout layout = option.Layout;
-                PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
+                PrintingSetting settings = option.ToSettings(PrintingMode.Export, fileName);
 
                 if (layout.MultipleJobPrinting && settings.ChekedInstancesList != null && settings.ChekedInstancesList.Count > 0)
                 {
@@ -2324,175 +2324,6 @@ namespace RalnoRa.GC.Core.Utils
         }
 
         /// <summary>
-        /// Exports the visible rows of an entity list to a PDF named after the layout and e-mails
-        /// it with the Lists mail function.
-        /// </summary>
-        public static void EmailOrExportList(this EntityListViewModel viewModel, PrintLayoutOpt option, List<string> listEmailsToSend)
-        {
-            String defaultFilePath = "tmpEntityLists";
-            String _send_message_error = Language.Translate(30394);
-
-            HtmlMailingEngine htmlEngine = null;
-            if (option.SendToMail)
-            {
-                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Lists);
-                if (!htmlEngine.IsEmailConfigured())
-                {
-                    MessageDispatcher.Show(Language.Translate(36265), Language.Translate(36266), MessageButton.OK, MessageImage.Error, MessageResult.OK);
-
-                    if (!option.PrintToPdf) return;
-                }
-            }
-
-            if (!SystemIO.Directory.Exists(defaultFilePath))
-                SystemIO.Directory.CreateDirectory(defaultFilePath);
-            // The layout name is used unchanged as the file name. The ReportViewModel overload
-            // strips invalid characters first.
-            String fileName = SystemIO.Path.Combine(defaultFilePath, option.Layout.Name + ".pdf");
-
-            try
-            {
-                if (option.Layout != null)
-                {
-                    Layout layout = option.Layout;
-                    PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
-                    // LabelOffset is not part of ToSettings, so it is copied separately.
-                    settings.LabelOffset = option.LabelOffset;
-
-                    // Only the rows currently visible in the view model are exported.
-                    PrintEngine.Export<System.Collections.IEnumerable>(viewModel.VisibleData, layout, settings);
-                }
-
-                bool localWasSent = false;
-                int localTries = 0;
-                String localDocId = Language.Translate(30395);
-
-                // Only an empty list skips the e-mail step.
-                if ((listEmailsToSend != null && listEmailsToSend.Count > 0) || listEmailsToSend == null)
-                {
-                    if (option.SendToMail)
-                    {
-                        if (!SolroMex.IsActiveProtectionExpired)
-                        {
-                            System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
-                            worker.WorkerSupportsCancellation = true;
-
-                            worker.DoWork += (object a, SystemComponentModel.DoWorkEventArgs b) =>
-                            {
-                                try
-                                {
-                                    LayoutPresenter localPresenter = new LayoutPresenter();
-
-                                    int tries = 1;
-                                    bool wasSent = false;
-                                    while ((!wasSent) && (tries < 3))
-                                    {
-                                        EngineLayout layoutCustom = null;
-
-                                        EmailConfigurationUsage config = htmlEngine.GetCurrentConfigUsage();
-                                        if (option.HtmlLayout != null && option.HtmlLayout.Guid != Guid.Empty)
-                                        {
-                                            if (option.HtmlLayout.Content == null)
-                                            {
-                                                Layout layoutAux = option.HtmlLayout;
-                                                localPresenter.FillContent(ref layoutAux);
-                                            }
-                                            var layouts = Engine.Process<EntityListViewModel>(viewModel, option.HtmlLayout);
-                                            if (layouts != null && layouts.Count > 0)
-                                                layoutCustom = layouts[viewModel];
-                                        }
-                                        else
-                                        {
-                                            layoutCustom = config.Layout.Clone();
-                                        }
-
-                                        var to_bcc = new List<string>();
-                                        if (config.Recipients != null)
-                                        {
-                                            foreach (var item in config.Recipients)
-                                            {
-                                                if (!string.IsNullOrEmpty(item))
-                                                    to_bcc.AddRange(item.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
-                                            }
-                                        }
-
-                                        if (option.Layout != null)
-                                        {
-                                            wasSent = htmlEngine.Send(layoutCustom, listEmailsToSend.ToArray(), new string[] { fileName }, to_bcc.ToArray());
-                                        }
-                                        else
-                                        {
-                                            wasSent = htmlEngine.Send(layoutCustom, listEmailsToSend.ToArray(), new string[0], to_bcc.ToArray());
-                                        }
-
-                                        tries += 1;
-                                    }
-
-                                    localWasSent = wasSent;
-                                    localTries = tries;
-                                }
-                                catch (Exception ex)
-                                {
-                                    worker.CancelAsync();
-                                    MessageDispatcher.Show(Language.Translate(30397) + ": " + ex, _send_message_error, MessageButton.OK, MessageImage.Error, MessageResult.OK);
-                                }
-                            };
-
-                            worker.RunWorkerAsync();
-                            worker.RunWorkerCompleted += (object a, SystemComponentModel.RunWorkerCompletedEventArgs b) =>
-                            {
-                                if (localTries == 3 && !localWasSent)
-                                {
-                                    // localDocId is never reassigned in this overload, so the
-                                    // message always carries the default text.
-                                    MessageDispatcher.Show(Language.Translate(36267, localDocId), Language.Translate(36268), MessageButton.OK, MessageImage.Error, MessageResult.OK);
-                                }
-                                else
-                                {
-                                    MessageDispatcher.ViewMessage(Language.Translate(36269), Language.Translate(36270));
-                                }
-                            };
-                        }
-                        else
-                        {
-                            MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(38339), SolroMex.GetActiveProtectionRestrictionMessage(null));
-                        }
-                    }
-                    if (option.PrintToPdf)
-                    {
-                        FileChooserEventArgs e = new FileChooserEventArgs(FileChooserEventArgs.FileChooserAction.Save);
-                        e.Filter = String.Format("{0} (.pdf)|" + "*.pdf|" + "All Files (*.*)|" + "*.*", Language.Translate(31817));
-                        e.Filename = SystemIO.Path.GetFileName(fileName);
-                        e.Title = Language.Translate(31818);
-                        MainWindowViewModel.ShowFileChooserDialog(null, e);
-                        if (e.Handled)
-                        {
-                            //tenta sobrepor ficheiro caso exista 
-                            try
-                            {
-                                SystemIO.File.Copy(fileName, e.Filename, true);
-                            }
-                            catch (Exception ex)
-                            {
-                                MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(36271), Language.Translate(36272) + ex.Message);
-                            }
-                        }
-
-                        try
-                        {
-                            SystemIO.File.Delete(fileName);
-                        }
-                        catch { }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                MessageDispatcher.Show(_send_message_error + ": " + ex.Message, _send_message_error, MessageButton.OK, MessageImage.Error, MessageResult.OK);
-            }
-        }
-
-        /// <summary>
         /// Exports a report built from exampleData and parameters, then e-mails or saves it like
         /// the entity-list overload.
         /// </summary>
@@ -2507,7 +2338,7 @@ namespace RalnoRa.GC.Core.Utils
             if (option.SendToMail)
             {
                 _send_message_error = Language.Translate(30394);
-                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Lists);
+                htmlEngine = new HtmlMailingEngine(FunctionsMailling.Mailing);
                 if (!htmlEngine.IsEmailConfigured())
                 {
                     MessageDispatcher.Show(Language.Translate(36265), Language.Translate(36266), MessageButton.OK, MessageImage.Error, MessageResult.OK);
@@ -2520,7 +2351,7 @@ namespace RalnoRa.GC.Core.Utils
                 SystemIO.Directory.CreateDirectory(defaultFilePath);
             // Layout names may contain characters not allowed in paths. They are stripped so
             // Path.Combine and the exporter get a valid file name.
-            String name = StringUtils.RemoveInvalidFileNameAndPathChars(option.Layout.Name);
+            String name = option.Layout.Name.RemoveInvalidFileNameAndPathChars();
             String fileName = SystemIO.Path.Combine(defaultFilePath, name + ".pdf");
 
             try
@@ -2528,7 +2359,7 @@ namespace RalnoRa.GC.Core.Utils
                 if (option.Layout != null)
                 {
                     Layout layout = option.Layout;
-                    PrintingSetting settings = option.ToSettings(PrintingMode.EmailOrExport, fileName);
+                    PrintingSetting settings = option.ToSettings(PrintingMode.Export, fileName);
                     settings.LabelOffset = option.LabelOffset;
 
                     // The report content comes from exampleData and parameters, not from the view
@@ -2720,35 +2551,33 @@ namespace RalnoRa.GC.Core.Utils
         {
             switch (seriesType)
             {
-                case RalnoRa.Framework.Charts.SeriesType.PointType_PieChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_ModernPie:
+                case RalnoRa.Framework.Charts.SeriesType.Pie:
+                case RalnoRa.Framework.Charts.SeriesType.Donut:
                     return "charts/Pie.png";
-                case RalnoRa.Framework.Charts.SeriesType.PointType_AreaChart:
+                case RalnoRa.Framework.Charts.SeriesType.Area:
+                case RalnoRa.Framework.Charts.SeriesType.StepArea:
                     return "charts/Area.png";
-                case RalnoRa.Framework.Charts.SeriesType.PointType_StackedAreaChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_100StackedAreaChart:
+                case RalnoRa.Framework.Charts.SeriesType.StackedArea:
+                case RalnoRa.Framework.Charts.SeriesType.FullStackedArea:
                     return "charts/StackedArea.png";
-                case RalnoRa.Framework.Charts.SeriesType.PointType_BubbleChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_Bubble:
+                case RalnoRa.Framework.Charts.SeriesType.Bubble:
+                case RalnoRa.Framework.Charts.SeriesType.Point:
                     return "charts/Bubble.png";
-                case RalnoRa.Framework.Charts.SeriesType.PointType_RangeArea:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_StockChart:
+                case RalnoRa.Framework.Charts.SeriesType.RangeArea:
+                case RalnoRa.Framework.Charts.SeriesType.Stock:
+                case RalnoRa.Framework.Charts.SeriesType.CandleStick:
                     return "charts/RangeArea.png";
-                case RalnoRa.Framework.Charts.SeriesType.PointType_StackedBarChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_100StackedBarChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_FullStackedBar:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_Rentabilidade:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_RateiodeCustos:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_RspCustos:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_RspFs:
+                case RalnoRa.Framework.Charts.SeriesType.StackedBar:
+                case RalnoRa.Framework.Charts.SeriesType.FullStackedBar:
+                case RalnoRa.Framework.Charts.SeriesType.SideBySideStackedBar:
+                case RalnoRa.Framework.Charts.SeriesType.SideBySideFullStackedBar:
                     return "charts/StackedBar.png";
-                case RalnoRa.Framework.Charts.SeriesType.PointType_LineChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_StackedLineChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_100StackedLineChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_SplineChart:
-                case RalnoRa.Framework.Charts.SeriesType.PointType_ModernLine:
+                case RalnoRa.Framework.Charts.SeriesType.Line:
+                case RalnoRa.Framework.Charts.SeriesType.StackedLine:
+                case RalnoRa.Framework.Charts.SeriesType.FullStackedLine:
+                case RalnoRa.Framework.Charts.SeriesType.StepLine:
+                case RalnoRa.Framework.Charts.SeriesType.ScatterLine:
                     return "charts/Line.png";
-                case RalnoRa.Framework.Charts.SeriesType.PointType_OverlappedBar:
                 default:
                     return "charts/Bar.png";
             }
