@@ -1768,7 +1768,7 @@ namespace RalnoRa.GC.Core.Utils
             if (!SystemIO.Directory.Exists(filePath))
                 SystemIO.Directory.CreateDirectory(filePath);
 
-            String fileName = SystemIO.Path.Combine(filePath, pdfPrefix + doc.DocumentIdentifier.Replace('/', '-').Replace(' ', '_') + ".pdf");
+            String fileName = SystemIO.Path.Combine(filePath, pdfPrefix + doc.DocumentIdentifier.StringIdentifier.Replace('/', '-').Replace(' ', '_') + ".pdf");
 
             try
             {
@@ -1780,7 +1780,7 @@ namespace RalnoRa.GC.Core.Utils
                     fileNames = new String[settings.ChekedInstancesList.Count];
                     for (int i = 0; i < settings.ChekedInstancesList.Count; i++)
                     {
-                        settings.LayoutName = SystemIO.Path.Combine(filePath, pdfPrefix + doc.DocumentIdentifier.Replace('/', '-').Replace(' ', '_') + "_" + settings.ChekedInstancesList[i] + ".pdf");
+                        settings.LayoutName = SystemIO.Path.Combine(filePath, pdfPrefix + doc.DocumentIdentifier.StringIdentifier.Replace('/', '-').Replace(' ', '_') + "_" + settings.ChekedInstancesList[i] + ".pdf");
                         settings.CopyNumber = 1;
                         settings.IssueNumber = settings.ChekedInstancesList[i];
 
@@ -1811,7 +1811,7 @@ namespace RalnoRa.GC.Core.Utils
 
                             worker.DoWork += (object a, SystemComponentModel.DoWorkEventArgs b) =>
                             {
-                                String docId = String.Copy(doc.DocumentIdentifier);
+                                String docId = String.Copy(doc.DocumentIdentifier.StringIdentifier);
 
                                 try
                                 {
