@@ -1905,7 +1905,7 @@ namespace XRest
 			entityTypeLabel.WidthRequest = 110;
 			entityTypeLabel.Xalign = 0;
 
-			_customerContactsSentitiveDataMultiSelection = new SensitiveDataMultiSelection((int)SensitiveEntityFieldEnum.CustomerContactsTypes);
+			_customerContactsSentitiveDataMultiSelection = new SensitiveDataMultiSelection(25);
 
 			hbox15.PackStart(entityTypeLabel, false, false, 5);
 			hbox15.PackStart(_customerContactsSentitiveDataMultiSelection, false, true, 5);

@@ -387,15 +387,15 @@ namespace XRest
                     // This condition groups differently from the other branches: an email contact
                     // is needed only for NotResponse, so NotSend contacts of every type are
                     // included.
-                    list.AddRange(GlobalVars.GlobalListAllEntityContacts.Where(x => (x.EntityType == EntityContactType.Email && x.EntityConsentmentStatus == EntityConsentmentState.NotResponse) || x.EntityConsentmentStatus == EntityConsentmentState.NotSend));
+                    list.AddRange(GlobalVars.GlobalListAllEntityContacts.Where(x => (!string.IsNullOrEmpty(x.ContactEmail) && x.EntityConsentmentStatus == EntityConsentmentState.NotResponse) || x.EntityConsentmentStatus == EntityConsentmentState.NotSend));
                 }
                 else if (_onlyNotRespondRadioButton != null && _onlyNotRespondRadioButton.Active)
                 {
-                    list.AddRange(GlobalVars.GlobalListAllEntityContacts.Where(x => x.EntityType == EntityContactType.Email && x.EntityConsentmentStatus == EntityConsentmentState.NotResponse));
+                    list.AddRange(GlobalVars.GlobalListAllEntityContacts.Where(x => !string.IsNullOrEmpty(x.ContactEmail) && x.EntityConsentmentStatus == EntityConsentmentState.NotResponse));
                 }
                 else if (_onlyNotSendRadioButton != null && _onlyNotSendRadioButton.Active)
                 {
-                    list.AddRange(GlobalVars.GlobalListAllEntityContacts.Where(x => x.EntityType == EntityContactType.Email && x.EntityConsentmentStatus == EntityConsentmentState.NotSend));
+                    list.AddRange(GlobalVars.GlobalListAllEntityContacts.Where(x => !string.IsNullOrEmpty(x.ContactEmail) && x.EntityConsentmentStatus == EntityConsentmentState.NotSend));
                 }
             }
 

@@ -43,6 +43,15 @@ namespace RalnoRa.Utils
             return values;
         }
 
+        /// <summary>
+        /// Whether bit number n (the value 2^n) is set: sensitive data level n is bit n, so level 1
+        /// is 2.
+        /// </summary>
+        public bool HasIntFlag(int n)
+        {
+            return n >= 0 && n < 31 && (_value & (1 << n)) != 0;
+        }
+
         public override string ToString()
         {
             return _value.ToString();

@@ -27,6 +27,29 @@ namespace RalnoRa.Entities
         /// </summary>
         private static List<int> _sensitiveLevels;
         public static int MaxSensitiveLevel = 5;
+
+        /// <summary>
+        /// The bit of a level in a user's (or entity type's) levels mask: level i is 2^i, so level 1
+        /// alone is 2 and bit 0 is never used (as the POS's level selector sets them).
+        /// </summary>
+        public static int LevelBit(int level)
+        {
+            return level > 0 && level < 31 ? 1 << level : 0;
+        }
+
+        /// <summary>
+        /// The mask of a user who sees every level (all level bits set: 62 with five levels).
+        /// </summary>
+        public static int MaxUserSensitiveLevel
+        {
+            get
+            {
+                int mask = 0;
+                for (int level = 1; level <= MaxSensitiveLevel; level++)
+                    mask |= LevelBit(level);
+                return mask;
+            }
+        }
         public static List<int> SensitiveLevels
         {
             get
@@ -43,7 +66,11 @@ namespace RalnoRa.Entities
             }
         }
 
-        private ConfigProvider _provider = new ConfigProvider();
+        /// <summary>
+        /// The settings are read from and written to the current database at the time (a new
+        /// provider each time, so a database opened later is the one used).
+        /// </summary>
+        private ConfigProvider _provider => new ConfigProvider();
 
         private Type _type;
 
@@ -107,7 +134,7 @@ namespace RalnoRa.Entities
             _allPropsWithDescription =
                 _type
                 .GetColumns(BrowsableFlagTypes.InLists)
-                .Where(x => !x.CellTemplateAttribute.SensitiveDataParameters.IgnoreAsSensitive)
+                .Where(x => x.CellTemplateAttribute?.SensitiveDataParameters == null || !x.CellTemplateAttribute.SensitiveDataParameters.IgnoreAsSensitive)
                 .ToDictionary(x => x.FieldName, y => string.IsNullOrEmpty(y.FieldCaption) ? y.FieldName : y.FieldCaption);
 
             var fieldNames = _allPropsWithDescription.Keys.ToList();
@@ -167,7 +194,7 @@ namespace RalnoRa.Entities
             props.AddRange(
                  type
                  .GetColumns(BrowsableFlagTypes.InLists)
-                 .Where(x => !x.CellTemplateAttribute.SensitiveDataParameters.IgnoreAsSensitive)
+                 .Where(x => x.CellTemplateAttribute?.SensitiveDataParameters == null || !x.CellTemplateAttribute.SensitiveDataParameters.IgnoreAsSensitive)
                  .Select(x => propPrefix + "." + x.FieldName));
             foreach (var prop in type.GetProperties())
             {

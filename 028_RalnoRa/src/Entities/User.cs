@@ -635,6 +635,34 @@ namespace RalnoRa.Entities
             }
         }
 
+        /// <summary>
+        /// The sensitive data levels this user may see, as a mask of SensitiveData.LevelBit: an
+        /// administrator sees every level; otherwise the group's "SensitiveData_Show_N" permissions
+        /// give the mask N (a plain "SensitiveData_Show" gives every level); none gives 0.
+        /// </summary>
+        [Browsable(false)]
+        public int SensitiveDataLevel
+        {
+            get
+            {
+                if (_isAdmin)
+                    return SensitiveData.MaxUserSensitiveLevel;
+                if (_actions == null)
+                    return 0;
+
+                int mask = 0;
+                foreach (string action in _actions)
+                {
+                    if (action == "SensitiveData_Show")
+                        return SensitiveData.MaxUserSensitiveLevel;
+                    if (action.StartsWith("SensitiveData_Show_", StringComparison.Ordinal) &&
+                        int.TryParse(action.Substring("SensitiveData_Show_".Length), out int levels))
+                        mask |= levels;
+                }
+                return mask & SensitiveData.MaxUserSensitiveLevel;
+            }
+        }
+
         [Browsable(false)]
         public bool CheckActionPermission(string actionKey)
         {

@@ -86,8 +86,9 @@ namespace RalnoRa.Utils
 		SMS = 1,
 		OnDemandSite = 2,
 		DigitalSignature = 3,
-		DigitalArchiveDocument = 4
-
+		DigitalArchiveDocument = 4,
+		/// <summary>A signed paper form scanned into the digital archive (the POS's name).</summary>
+		ManualScanned = DigitalArchiveDocument
 	}
 	public enum Gateway
 	{

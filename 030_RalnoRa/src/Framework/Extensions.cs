@@ -223,14 +223,14 @@ namespace RalnoRa.Framework
                                     // Clearing returnAttr makes the column render as plain text
                                     // when the user has turned off web links. The same applies to
                                     // mail links below.
-                                    if (!SystemSettings.CurrentUser.Preferences.ShowWebHyperLink)
+                                    if (SystemSettings.CurrentUser?.Preferences != null && !SystemSettings.CurrentUser.Preferences.ShowWebHyperLink)
                                     {
                                         if (attr.DataTemplate == "cell_url" || attr.DataTemplate == "cell_facebook" || attr.DataTemplate == "cell_linkedin")
                                         {
                                             returnAttr = null;
                                         }
                                     }
-                                    if (!SystemSettings.CurrentUser.Preferences.ShowMailToLink)
+                                    if (SystemSettings.CurrentUser?.Preferences != null && !SystemSettings.CurrentUser.Preferences.ShowMailToLink)
                                     {
                                         if (attr.DataTemplate == "cell_mailTo")
                                         {
@@ -242,7 +242,7 @@ namespace RalnoRa.Framework
                                     // edit or create through the linked entity's service, checked
                                     // as "<ServiceTypeName>.edit" or "<ServiceTypeName>.new". If
                                     // no service is found, the link is kept.
-                                    if (!SystemSettings.CurrentUser.IsAdmin && attr.DataTemplate == "cell_entityLink")
+                                    if (SystemSettings.CurrentUser != null && !SystemSettings.CurrentUser.IsAdmin && attr.DataTemplate == "cell_entityLink")
                                     {
                                         if (attr.Parameters != null && attr.Parameters is EntityLinkParameters)
                                         {
@@ -523,14 +523,14 @@ namespace RalnoRa.Framework
                             CellTemplateAttribute returnAttr = attr;
                             if (attr != null && attr.DataTemplate != null)
                             {
-                                if (!SystemSettings.CurrentUser.Preferences.ShowWebHyperLink)
+                                if (SystemSettings.CurrentUser?.Preferences != null && !SystemSettings.CurrentUser.Preferences.ShowWebHyperLink)
                                 {
                                     if (attr.DataTemplate == "cell_url" || attr.DataTemplate == "cell_facebook" || attr.DataTemplate == "cell_linkedin")
                                     {
                                         returnAttr = null;
                                     }
                                 }
-                                if (!SystemSettings.CurrentUser.Preferences.ShowMailToLink)
+                                if (SystemSettings.CurrentUser?.Preferences != null && !SystemSettings.CurrentUser.Preferences.ShowMailToLink)
                                 {
                                     if (attr.DataTemplate == "cell_mailTo")
                                     {
@@ -627,14 +627,14 @@ namespace RalnoRa.Framework
                     {
                         // The link templates are suppressed under the same preference rules as in
                         // GetColumns.
-                        if (!SystemSettings.CurrentUser.Preferences.ShowWebHyperLink)
+                        if (SystemSettings.CurrentUser?.Preferences != null && !SystemSettings.CurrentUser.Preferences.ShowWebHyperLink)
                         {
                             if (attr.DataTemplate == "cell_url" || attr.DataTemplate == "cell_facebook" || attr.DataTemplate == "cell_linkedin")
                             {
                                 returnAttr = null;
                             }
                         }
-                        if (!SystemSettings.CurrentUser.Preferences.ShowMailToLink)
+                        if (SystemSettings.CurrentUser?.Preferences != null && !SystemSettings.CurrentUser.Preferences.ShowMailToLink)
                         {
                             if (attr.DataTemplate == "cell_mailTo")
                             {

@@ -12,7 +12,7 @@ namespace RalnoRa.Framework
     /// Tracks which properties of types marked HasSensitiveData are masked for the current user,
     /// through one bindable flag per type and property.
     /// </summary>
-    public static class SensitiveDataManager
+    public static partial class SensitiveDataManager
     {
         /// <summary>
         /// A per-property flag that UI bindings observe. It only notifies on a real change, to
@@ -52,7 +52,7 @@ namespace RalnoRa.Framework
         /// The static initializers run in textual order. The assembly list must be set before
         /// _sensitiveDataTypes scans it, or the scan would see null.
         /// </summary>
-        private static List<Assembly> _probeAssemblies = new List<Assembly>{ Assembly.Load("RalnoRa.NET") };
+        private static List<Assembly> _probeAssemblies = new List<Assembly>{ typeof(SensitiveData).Assembly };
         private static readonly Type[] _sensitiveDataTypes = FindSensitiveDataTypes().ToArray();
 
         private static IEnumerable<Type> FindSensitiveDataTypes()
@@ -84,14 +84,23 @@ namespace RalnoRa.Framework
 
                 foreach (var type in _sensitiveDataTypes)
                 {
-                    Dictionary<string, string> propsWithDescription;
-                    var props = GetAllPropsThatCanBeSensitive(type, out propsWithDescription);
-                    var ok = new SensitiveData(type, props, propsWithDescription);
-                    _dictionary.Add(type, ok);
-                    _bindingKick.Add(type, new Dictionary<string, BindingKick>());
-                    ok.PropertiesChanged += PropertiesChanged;
-                    // Raising right after subscribing sets the initial flag values for this type.
-                    ok.RaisePropertiesChanged();
+                    // A type whose columns cannot be listed is left out (and logged), so the other
+                    // types still load.
+                    try
+                    {
+                        Dictionary<string, string> propsWithDescription;
+                        var props = GetAllPropsThatCanBeSensitive(type, out propsWithDescription);
+                        var ok = new SensitiveData(type, props, propsWithDescription);
+                        _dictionary.Add(type, ok);
+                        _bindingKick.Add(type, new Dictionary<string, BindingKick>());
+                        ok.PropertiesChanged += PropertiesChanged;
+                        // Raising right after subscribing sets the initial flag values for this type.
+                        ok.RaisePropertiesChanged();
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Write(e);
+                    }
                 }
             }
             else
@@ -113,7 +122,7 @@ namespace RalnoRa.Framework
                 // makes ToDictionary throw.
                 propsWithDescription =
                     (from x in Extensions.GetColumns(t)
-                    where !x.CellTemplateAttribute.SensitiveDataParameters.IgnoreAsSensitive
+                    where x.CellTemplateAttribute?.SensitiveDataParameters == null || !x.CellTemplateAttribute.SensitiveDataParameters.IgnoreAsSensitive
                     select x).ToDictionary(x => x.FieldName,
                                            y => 
                                            string.IsNullOrEmpty(y.FieldCaption) ? y.FieldName : y.FieldCaption
@@ -155,6 +164,8 @@ namespace RalnoRa.Framework
 
         public static SensitiveData GetData(Type t)
         {
+            if (!_isLoaded)
+                Load();
             if (_dictionary.ContainsKey(t))
             {
                 return _dictionary[t];
@@ -167,13 +178,6 @@ namespace RalnoRa.Framework
             return _sensitiveDataTypes.Contains(t);
         }
 
-        /// <summary>
-        /// The value argument is not used; only the type and property name decide.
-        /// </summary>
-        public static bool IsPropertySensitiveData(Type t, string prop, object value)
-        {
-            return _dictionary.ContainsKey(t) && _dictionary[t].IsSensitiveData(prop);
-        }
 
         /// <summary>
         /// Creates flags lazily for any property name asked for, so the UI can bind before the
@@ -205,7 +209,8 @@ namespace RalnoRa.Framework
                 {
                     SensitiveData data = (SensitiveData) sender;
                     // CurrentUser must be set when the event fires, or this throws.
-                    var allowed = SystemSettings.CurrentUser.CheckActionPermission("SensitiveData_Show");
+                    var allowed = SystemSettings.CurrentUser == null || SystemSettings.CurrentUser.CheckActionPermission("SensitiveData_Show")
+                                  || SystemSettings.CurrentUser.SensitiveDataLevel == SensitiveData.MaxUserSensitiveLevel;
                     if (allowed)
                     {
                         // A permitted user unmasks everything, and every listed property gets an
