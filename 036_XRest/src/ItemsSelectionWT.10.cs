@@ -362,7 +362,7 @@ namespace XRest
 						InvoicePaymentDetailsBE invoicePaymentDetailExchange = tmpPay.ListInvoiceDetails.Find(x => x.IsChange);
 						if (IniFile.TerminalConfiguration.DisplayDriver != (int)DisplayDrivers.None && invoicePaymentDetailExchange != null)
 						{
-							Display.SetMessage(Language.Translate(14238), "", $"{string.Format("{0:" + invoicePaymentDetailExchange.OriginalCurrency.MaskCurrency() + "}", Math.Abs(hasCompanions ? tmpPay.Exchange : invoicePaymentDetailExchange.Total))}{invoicePaymentDetailExchange.OriginalCurrencyKeyId}",
+							RalnoRa.PosDevices.Display.SetMessage(Language.Translate(14238), "", $"{string.Format("{0:" + invoicePaymentDetailExchange.OriginalCurrency.MaskCurrency() + "}", Math.Abs(hasCompanions ? tmpPay.Exchange : invoicePaymentDetailExchange.Total))}{invoicePaymentDetailExchange.OriginalCurrencyKeyId}",
 								$"{string.Format("{0:" + GlobalVars.GlobalActualCurrency.MaskCurrency() + "}", virtualTotalToPay)}{GlobalVars.GlobalActualCurrency.KeyId}");
 						}
 						if (invoicePaymentDetailExchange != null)

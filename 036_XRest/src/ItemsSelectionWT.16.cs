@@ -233,7 +233,7 @@ namespace XRest
 						decimal diff = value - documentBody.Quantity;
 						if (diff != 0)
 						{
-							DbUniversal dbUniversal = Data.Db.CurrentDatabase.Clone();
+							DbUniversal dbUniversal = RalnoRa.Data.Db.CurrentDatabase.Clone();
 
 							// A higher quantity deletes the line and adds it again at the new
 							// quantity, carrying the menu options read before the delete and the
@@ -255,7 +255,7 @@ namespace XRest
 								// The clone is taken with quantity 0 so the re-add uses the
 								// quantity set on the main window.
 								documentBody.Quantity = 0;
-								ADICIONA(boardNumber, employeeNumber, documentBody.Clone(true), deletedItems, menuOptions);
+								ADICIONA(boardNumber, employeeNumber, documentBody.Clone(true), deletedItems, menuOptions.GroupBy(o => o.Guid).ToDictionary(g => g.Key, g => g.Last()));
 							}
 							else
 							{
@@ -360,7 +360,7 @@ namespace XRest
 				return;
 			
 			if (dbContext == null)
-				dbContext = Data.Db.CurrentDatabase;
+				dbContext = RalnoRa.Data.Db.CurrentDatabase;
 
 			// A menu is not opened while campaigns or pending deletions exist for it.
 			if(new MenuManager(dbContext).CampaignsAndPendingDeletionsArePresentForMenu(itemKeyId))

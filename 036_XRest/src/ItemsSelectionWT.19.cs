@@ -553,7 +553,7 @@ namespace XRest
         public void COPYDOC()
         {
             // Copying needs an open table, except on the QSR program.
-            if (GlobalVars.GlobalBoardNumber <= 0 && SolroMex.XDProgram != License.XDProg.QSR)
+            if (GlobalVars.GlobalBoardNumber <= 0 && SolroMex.XDProgram != RalnoRa.License.XDProg.QSR)
             {
                 MessageDG.ShowExclamation(null, Constant.ApplicationName, Language.Translate(2003));
                 return;
@@ -562,7 +562,7 @@ namespace XRest
         }
         public void ENTRADA()
         {
-            if (SolroMex.XDProgram != License.XDProg.FBAR)
+            if (SolroMex.XDProgram != RalnoRa.License.XDProg.FBAR)
             {
                 MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(14124));
                 return;
@@ -713,7 +713,7 @@ namespace XRest
 
         public void HISTORICO_CLIENTE()
         {
-            if (SolroMex.XDProduct != License.XDProducts.SPA && !FunctionValidation.ValidateFunctionActiveProtection())
+            if (SolroMex.XDProduct != RalnoRa.License.XDProducts.SPA && !FunctionValidation.ValidateFunctionActiveProtection())
             {
                 MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, SolroMex.GetActiveProtectionRestrictionMessage(Language.Translate(10433)));
                 return;

@@ -131,5 +131,24 @@ namespace XRest
             }
 
         }
+
+        /// <summary>
+        /// The Famix Plus page (GlobalVars.FamixPlus_PageNumber), added once like page 1003, with the
+        /// 8 by 8 buttons FamixContent lays out when the page has no size of its own.
+        /// </summary>
+        public void AddPage1008()
+        {
+            int famixPage = GlobalVars.FamixPlus_PageNumber;
+            if (!ListOfPages.Contains(famixPage))
+            {
+                Inicialize(8, 8, famixPage);
+                MainWindow.listMatrixBE.Add(matrixButtons);
+                MainWindow.GlobalPages.Add(famixPage, tableButtons);
+                ListOfPages.Add(famixPage);
+                ListOfPages.Sort((X, Y) => X.CompareTo(Y));
+                PageBO.GetInstance().SaveAll(MainWindow.listMatrixBE);
+                LoadPage(GlobalVars.GlobalInitialPageNumber, "");
+            }
+        }
     }
 }

@@ -137,7 +137,7 @@ namespace XRest
             labelSeries.Text = string.Empty;
             // In the sales-by-account product, a total from zero up to the table's minimum spend
             // shows the minimum instead, while the price label keeps the real total.
-            if (SolroMex.XDProduct == License.XDProducts.SalesByAccount &&
+            if (SolroMex.XDProduct == RalnoRa.License.XDProducts.SalesByAccount &&
                 minConsumptionValue > decimal.Zero && total >= decimal.Zero &&
                 total <= minConsumptionValue)
             {
@@ -249,7 +249,7 @@ namespace XRest
                 keyboard.Destroy();
             };
 
-            if (keyboard.Run() == (int)DialogType.Accept)
+            if (keyboard.Run() == (int)ResponseType.Ok)
             {
                 // The tare is subtracted before the check, so a reading equal to or below the tare
                 // counts as no quantity: 0.300 with a 0.300 tare returns false.

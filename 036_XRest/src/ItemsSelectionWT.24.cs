@@ -15,7 +15,6 @@ using Window = Gtk.Window;
 
 namespace XRest
 {
-	[System.ComponentModel.ToolboxItem(true)]
 	public partial class ItemsSelectionWT : BinContainer
 	{
 		//Atributes / Properties

@@ -53,8 +53,8 @@ namespace XRest
 			// log, so only authorised presses are recorded.
 			if(!this.CheckButtonOrFunctionPassword(buttonBE))
 			     return;
-			this.WriteVideoOverlay(buttonBE);
-			this.WriteGdprFunctionLog(buttonBE);
+			WriteVideoOverlay(buttonBE);
+			WriteGdprFunctionLog(buttonBE);
 
 			int numpage;
 
@@ -68,19 +68,18 @@ namespace XRest
 				{
 					if (string.IsNullOrEmpty(buttonBE_New.Parameter) && GlobalVars.GlobalDigit == "")
 					{
-						// With this flag, a plain keyboard collects the code and the current
-						// employee is used. Without it, the employee keyboard returns both the
-						// code and the employee number, and that employee is the one passed on.
+						// With this flag a plain keyboard collects the code, without it the
+						// numeric keypad does; the item goes on for the employee at the till.
 						if(FlagSettingsManager.HasFlag(AdvancedFlags.USERNAME_AS_BARCODE))
                         {
 							KeyboardWT keyboard = new KeyboardWT (mainWindow, true, false,"ITEM");
                             // The item is added only when the operator confirms the keyboard.
                             // Closing it adds nothing.
-                            keyboard.OnEnterKeyPress += delegate (string code) 
+                            keyboard.OnEnterKeyPress += delegate
                             {
                                 ITEM_N(mainWindow.GetCurrentBoardNumber(),
                                        mainWindow.GetCurrentEmployeeNumber(),
-                                       code,
+                                       keyboard.ModifyEntry?.Text ?? string.Empty,
                                        mainWindow);
                             };
                         }
@@ -88,9 +87,12 @@ namespace XRest
                         {
                             EmployeeKeyboardWT keyboard2 = new EmployeeKeyboardWT ("ITEM", mainWindow);
                             var result = 0;
-                            keyboard2.OnOKClickedEvent += delegate (string codeBar, int EmployeeNumber, int Invoice) 
+                            // The keypad gives the code typed (DisplayValue keeps a barcode's
+                            // leading zeros); the employee is the one at the till.
+                            keyboard2.OnOKClickedEvent += delegate (double value)
                             {
-                                ITEM_N(mainWindow.GetCurrentBoardNumber(), EmployeeNumber, codeBar, mainWindow);
+                                string codeBar = string.IsNullOrEmpty(keyboard2.DisplayValue) ? ((long)value).ToString() : keyboard2.DisplayValue;
+                                ITEM_N(mainWindow.GetCurrentBoardNumber(), mainWindow.GetCurrentEmployeeNumber(), codeBar, mainWindow);
                             };
                         }
 						
@@ -214,7 +216,7 @@ namespace XRest
 					// other case the multi-payment screen opens instead.
 					if(Function.ValidatePermission(GlobalVars.GlobalEmployeeNumber, Permission.FECHAR_CONTA))
 					{
-						PaymentType paymentType = MainWindow.GeneratePaymentTypeBE(1);
+						PaymentTypeBE paymentType = MainWindow.GeneratePaymentTypeBE(1);
 						// With no payment type 1, the currency is null, the comparison fails and
 						// the multi-payment screen is used.
 						var currencyResultPaymentType = paymentType?.CurrencyId;
@@ -269,7 +271,7 @@ namespace XRest
 								// blocks it, because the two kinds are not mixed in one close.
 								if (!paymentTypeBE.SendToCheckingAccount && !IniFile.TerminalConfiguration.ShowCustomerBoard)
 								{
-									if (documentController.InvoicePaymentDetailsList.Any(x => x.SendToCheckingAccount))
+									if (documentController.InvoicePaymentDetailsList.Any(x => x.SendToCheckingAccountHolder))
 									{
 										MessageDG.ShowExclamation(mainWindow, Language.Translate(63), Language.Translate(47488));
 										return;
@@ -390,7 +392,7 @@ namespace XRest
 									// any type when the customer board is shown. Earlier lines
 									// that do not post to a checking account block it, which is
 									// the reverse of the rule above.
-									if(documentController.InvoicePaymentDetailsList.Any(x => !x.SendToCheckingAccount))
+									if(documentController.InvoicePaymentDetailsList.Any(x => !x.SendToCheckingAccountHolder))
 									{
 										MessageDG.ShowExclamation(mainWindow, Language.Translate(63), Language.Translate(47488));
 										return;

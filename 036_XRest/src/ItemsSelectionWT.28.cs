@@ -48,7 +48,7 @@ namespace XRest
 
             if (!string.IsNullOrEmpty(button.Password))
             {
-                var pwd = new PasswordUI(button.Password, Localization.Language.Translate(2450), mainWindow);
+                var pwd = new PasswordUI(button.Password, Localization.Language.Translate(2450), mainWindow, Gtk.DialogFlags.Modal);
 
                 // A refused dialog is destroyed here; on acceptance the dialog is left as is.
                 if (pwd.Run() != (int)Gtk.ResponseType.Accept)

@@ -31,6 +31,15 @@ namespace XRest
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
+        /// One reading of the scale: the price of the item weighed (the scale shows it) and whether
+        /// the operator asked to read again.
+        /// </summary>
+        struct ScaleWeightReading {
+            public decimal itemPrice;
+            public bool shouldReadWeightAgain;
+        }
+
+        /// <summary>
         /// Returns the weight as a string, or "0" when no scale is configured or reading fails. The
         /// caller learns through shouldReadWeightAgain whether the user chose Retry, so the caller
         /// owns the retry loop.

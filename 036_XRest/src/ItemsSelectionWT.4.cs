@@ -30,6 +30,16 @@ namespace XRest
 {
     public partial class ItemsSelectionWT : BinContainer
     {
+        /// <summary>
+        /// The reserved page numbers (1000 to 1100) the order screen checks: the page the sale starts
+        /// on (1001, reloaded to reset the screen) and the family charge page (1003).
+        /// </summary>
+        private enum Pages
+        {
+            ItemSelectionWT = 1001,
+            FamixChargePage = 1003
+        }
+
         #region Methods
 
         /// <summary>
@@ -57,13 +67,13 @@ namespace XRest
                 return;
             }
 
-            // Checks the stored document counter against its SHA512 checksum before anything is
-            // written. A counter with no checksum is let through.
+            // Checks the stored document counter against its checksum (SHA1, as the counters are
+            // written) before anything is written. A counter with no checksum is let through.
             XConfigDocumentsCountersBE xCounter = new DocumentCounterProvider(dbContext).GetForLicenseValidation();
 
             if (xCounter is not null && !string.IsNullOrEmpty(xCounter.CheckSum))
             {
-                if (!Hash.CheckHash(xCounter.DocumentId.ToString() + xCounter.Counter.ToString() + xCounter.SerieId.ToString() + SolroMex.ClientVat, xCounter.CheckSum, Hash.HashType.SHA512, System.Text.Encoding.UTF8))
+                if (!Hash.CheckHash(xCounter.DocumentId.ToString() + xCounter.Counter.ToString() + xCounter.SerieId.ToString() + SolroMex.ClientVat, xCounter.CheckSum, Hash.HashType.SHA1, System.Text.Encoding.UTF8))
                 {
                     // A screen caller gets a dialog and the method returns. An external device
                     // gets an exception instead, because it has no dialog to show.

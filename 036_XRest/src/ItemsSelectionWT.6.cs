@@ -322,7 +322,7 @@ namespace XRest
                         }
 
                         MainWindow.SCONTA_FLAG = false;
-                        throw new RalnoRa.Data.LicenseMismatchException(RalnoRa.Utils.Localization.Language.Translate(33791));
+                        throw new RalnoRa.Business.LicenseMismatchException(RalnoRa.Utils.Localization.Language.Translate(33791));
                     }
 
                     headerController.Terminal = RalnoRa.Utils.IniFile.Terminal;

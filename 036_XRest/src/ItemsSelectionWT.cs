@@ -94,12 +94,13 @@ namespace XRest
 		/// </summary>
 		public bool BALANCA(decimal kerbWeight, decimal itemPrice = decimal.Zero)
 		{
-			bool shouldReadWeightAgain = false;
 			double weight;
-			string weightStr = ReadWeight(itemPrice);
-			while (shouldReadWeightAgain)
+			var reading = new ScaleWeightReading { itemPrice = itemPrice };
+			string weightStr = ReadScaleWeight(ref reading);
+			while (reading.shouldReadWeightAgain)
 			{
-				weightStr = ReadWeight(itemPrice);
+				reading.shouldReadWeightAgain = false;
+				weightStr = ReadScaleWeight(ref reading);
 			}
 
 			if (!StringUtils.TryGetDouble(weightStr, out weight))

@@ -325,7 +325,7 @@ namespace XRest
         protected void OnButtonOkClicked(object sender)
         {
             // Hashed mode checks the typed text against the single stored hash.
-            if (_isHash && Hash.CheckHash(_entryPassword.Text, password, Hash.HashType.SHA512, null)) //hash
+            if (_isHash && Hash.CheckHash(_entryPassword.Text, password, Hash.HashType.SHA1, null)) //hash
             {
                 this.Respond(ResponseType.Accept);
                 Destroy();
@@ -345,7 +345,7 @@ namespace XRest
                 {
                     // Each list entry is compared the same way as the single password, by hash or
                     // as plain text, depending on _isHash.
-                    if (_isHash && Hash.CheckHash(_entryPassword.Text, hPassword, Hash.HashType.SHA512, null) || (!_isHash && _entryPassword.Text.Equals(hPassword)))
+                    if (_isHash && Hash.CheckHash(_entryPassword.Text, hPassword, Hash.HashType.SHA1, null) || (!_isHash && _entryPassword.Text.Equals(hPassword)))
                     {
                         this.Respond(ResponseType.Accept);
                         Destroy();

@@ -150,6 +150,15 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
+        /// Stores again a line of the cancelled lines' record (DocumentsBodysDeleted), found by its
+        /// Guid: a line cancelled again grows the quantity recorded for it.
+        /// </summary>
+        public int UpdateDocumentsBodysDeleted(DocumentBodyBE body)
+        {
+            return DbUpdateByGuid(body, "DocumentsBodysDeleted");
+        }
+
+        /// <summary>
         /// The delivery costs (ItemType.ShipmentCosts lines) on the table.
         /// </summary>
         public decimal GetShippingTotal(int tableNumber)

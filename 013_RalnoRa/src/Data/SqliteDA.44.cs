@@ -5765,11 +5765,11 @@ values(
 
 		public int SaleZoneAreaObjectInsert (SaleZoneAreaObjectBE saleZoneAreaObject)
 		{
-			// The array size must equal the number of parameters assigned below (51, indexes 0 to
-			// 50). A new column needs a larger size here, otherwise assigning its slot throws
+			// The array size must equal the number of parameters assigned below (52, indexes 0 to
+			// 51). A new column needs a larger size here, otherwise assigning its slot throws
 			// IndexOutOfRangeException. Slot order does not follow the column order in the SQL,
 			// because parameters bind by name.
-			SqliteParameter[] p = new SqliteParameter[(51)];
+			SqliteParameter[] p = new SqliteParameter[(52)];
 			// The caller supplies Id; nothing is generated here. A duplicate Id makes the
 			// statement fail, and the exception is logged and rethrown to the caller.
 			string sql = "Insert into XConfigSaleZonesAreaObjects(" +
@@ -5778,7 +5778,7 @@ values(
 				"    XPrinter11, XPrinter12, XPrinter13, XPrinter14, XPrinter15, XPrinter16, XPrinter17, XPrinter18, XPrinter19, XPrinter20, " +
 				"    SContaPrinterId, FContaPrinterId, ServiceTxCanceled, Terminal, Discount, InvoiceObs, NumberPersons, CustomerKeyId, LoginDate, " +
 				"    LogoutDate, SyncStamp, FreeTable, CardSerieId, SaleZoneAreaObjectId1, SaleZoneAreaObjectId2, Inactive, BlockTransferTo, BlockTransferFrom, InitialUserOnly, InitialUser, PublicRelationsId, " +
-							"	 SchedulerResource, ServiceTxSuspended " +			
+							"	 SchedulerResource, ServiceTxSuspended, PrintOrderOnCloseAccount " +			
 				")" +
 				
 				"values(" +
@@ -5787,7 +5787,7 @@ values(
 				"    @p_xPrinter11, @p_xPrinter12, @p_xPrinter13, @p_xPrinter14, @p_xPrinter15, @p_xPrinter16, @p_xPrinter17, @p_xPrinter18, @p_xPrinter19, @p_xPrinter20, " +
 				"    @p_sContaPrinterId, @p_fContaPrinterId, @p_serviceTxCanceled, @p_terminal, @p_discount, @p_invoiceObs, @p_numberPersons, @p_customerKeyId, @p_loginDate, " +
 				"    @p_logoutDate, @p_syncStamp, @p_freeTable, @p_cardSerieId, @p_saleZoneAreaObjectId1, @p_saleZoneAreaObjectId2, @p_inactive, " +
-				"    @p_blockTransferTo, @p_blockTransferFrom, @p_initialUserOnly, @p_initialUser, @p_publicRelationsId, @p_schedulerResource, @p_serviceTxSuspended "+			
+				"    @p_blockTransferTo, @p_blockTransferFrom, @p_initialUserOnly, @p_initialUser, @p_publicRelationsId, @p_schedulerResource, @p_serviceTxSuspended, @p_printOrderOnCloseAccount "+			
 
 				");";
 			
@@ -5859,6 +5859,7 @@ values(
                 p[48] = new SqliteParameter("@p_publicRelationsId", saleZoneAreaObject.PublicRelationsId);
                 p[49] = new SqliteParameter("@p_schedulerResource", saleZoneAreaObject.SchedulerResource);
 				p[50] = new SqliteParameter("@p_serviceTxSuspended", saleZoneAreaObject.ServiceTxSuspended);
+				p[51] = new SqliteParameter("@p_printOrderOnCloseAccount", saleZoneAreaObject.PrintOrderOnCloseAccount);
 				
 				return this.ExecuteCommand (sql, p);
 			}
@@ -5875,9 +5876,9 @@ values(
 
 		public int SaleZoneAreaObjectUpdate (SaleZoneAreaObjectBE saleZoneAreaObject)
 		{
-			// Same rule as in the insert: the size must stay equal to the 51 parameters assigned
+			// Same rule as in the insert: the size must stay equal to the 52 parameters assigned
 			// below. Slot order is independent of the SET list, since binding is by name.
-			SqliteParameter[] p = new SqliteParameter[(51)];
+			SqliteParameter[] p = new SqliteParameter[(52)];
 			string sql = "Update XConfigSaleZonesAreaObjects " +
 			             "  Set " +
 			             "        SaleZoneAreaId = @p_saleZoneAreaId, DefaultSerieId = @p_defaultSerieId, DefaultDocumentTypeId = @p_defaultDocumentTypeId, Description = @p_description, Status = @p_status, Total = @p_total, SubTotalReference = @p_subTotalReference, " +
@@ -5897,7 +5898,7 @@ values(
 			             "        SaleZoneAreaObjectId2 = @p_saleZoneAreaObjectId2, " +
 			             "        Inactive = @p_inactive, " +
 			             "        BlockTransferTo = @p_blockTransferTo, BlockTransferFrom = @p_blockTransferFrom,InitialUserOnly = @p_initialUserOnly , InitialUser = @p_initialUser, " +
-			             "        PublicRelationsId = @p_publicRelationsId, SchedulerResource = @p_schedulerResource, ServiceTxSuspended = @p_serviceTxSuspended "+
+			             "        PublicRelationsId = @p_publicRelationsId, SchedulerResource = @p_schedulerResource, ServiceTxSuspended = @p_serviceTxSuspended, PrintOrderOnCloseAccount = @p_printOrderOnCloseAccount "+
 			             "    Where " +
 			             "        Id = @p_id;";
 			
@@ -5966,6 +5967,7 @@ values(
                 p[48] = new SqliteParameter("@p_publicRelationsId", saleZoneAreaObject.PublicRelationsId);
                 p[49] = new SqliteParameter("@p_schedulerResource", saleZoneAreaObject.SchedulerResource);
 				p[50] = new SqliteParameter("@p_serviceTxSuspended", saleZoneAreaObject.ServiceTxSuspended);
+				p[51] = new SqliteParameter("@p_printOrderOnCloseAccount", saleZoneAreaObject.PrintOrderOnCloseAccount);
 				
 				return this.ExecuteCommand (sql, p);
 			}

@@ -4926,7 +4926,8 @@ CREATE TABLE IF NOT EXISTS XConfigSaleZonesAreaObjects (
     PublicRelationsId INT NOT NULL DEFAULT 0,
     SchedulerResource VARCHAR(255),
     CloudSyncStamp DATETIME,
-    RequestObs VARCHAR(2000)
+    RequestObs VARCHAR(2000),
+    PrintOrderOnCloseAccount BOOLEAN NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS XConfigSaleZonesAreaObjectsConfig (

@@ -1237,6 +1237,24 @@ namespace RalnoRa.Entities
             set => this._newSerieId = value;
         }
 
+        /// <summary>
+        /// The series in use today: not inactive, and today within its validity dates (an unset
+        /// InitialDate or FinalDate leaves that end open). A series past its FinalDate gives way to
+        /// NewSerieId.
+        /// </summary>
+        [Browsable(false)]
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsCurrentDocumentSerie
+        {
+            get
+            {
+                DateTime today = DateTime.Today;
+                return !Inactive
+                       && (InitialDate == DateTime.MinValue || InitialDate.Date <= today)
+                       && (FinalDate == DateTime.MinValue || FinalDate.Date >= today);
+            }
+        }
+
         #endregion
 
 

@@ -58,6 +58,8 @@ namespace RalnoRa.License
         XDRest,
         xdSportPortal,
         XREST_TAXI,
-        ZennoVex
+        ZennoVex,
+        SalesByAccount,
+        SPA = XDSPA
     }
 }

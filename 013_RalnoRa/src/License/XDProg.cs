@@ -156,6 +156,8 @@ namespace RalnoRa.License
         XPosLite,
         XREST,
         XRest,
-        XTouch
+        XTouch,
+        QSR,
+        FBAR
     }
 }

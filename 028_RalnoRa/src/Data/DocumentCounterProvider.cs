@@ -362,6 +362,49 @@ namespace RalnoRa.Data
             }
         }
 
+        /// <summary>
+        /// The counter that numbered the last document (the latest LastOsDate), as it is stored, to
+        /// check its checksum against the licence before anything is written (its checksum hashes
+        /// the document type, the stored number, the series and the licence's VAT number); null
+        /// when no document was numbered yet.
+        /// </summary>
+        public XConfigDocumentsCountersBE GetForLicenseValidation()
+        {
+            DataRow row = _currentDb.GetDataRow(
+                "SELECT DocumentId, SerieId FROM XConfigDocumentsCounters WHERE Counter > 0 ORDER BY LastOsDate DESC, Id DESC LIMIT 1;");
+            if (row == null || row.IsNull("DocumentId") || row.IsNull("SerieId"))
+            {
+                return null;
+            }
+
+            return Get(Convert.ToInt32(row["DocumentId"]), Convert.ToInt32(row["SerieId"]));
+        }
+
+        /// <summary>
+        /// The counters whose series were communicated to the tax authority: those with the series'
+        /// validation code (ATCUD), which DocumentSeriesId carries.
+        /// </summary>
+        public List<XConfigDocumentsCountersBE> GetAllSerieCommunicated()
+        {
+            var counters = new List<XConfigDocumentsCountersBE>();
+            DataTable table = _currentDb.GetDataTable(
+                "SELECT DocumentId, SerieId, ATCUD FROM XConfigDocumentsCounters WHERE ATCUD IS NOT NULL AND ATCUD <> '' ORDER BY DocumentId, SerieId;");
+            if (table == null)
+            {
+                return counters;
+            }
+
+            foreach (DataRow row in table.Rows)
+            {
+                XConfigDocumentsCountersBE counter = Get(Convert.ToInt32(row["DocumentId"]), Convert.ToInt32(row["SerieId"]))
+                    ?? new XConfigDocumentsCountersBE { DocumentId = Convert.ToInt32(row["DocumentId"]), SerieId = Convert.ToInt32(row["SerieId"]) };
+                counter.DocumentSeriesId = row["ATCUD"].ToString();
+                counters.Add(counter);
+            }
+
+            return counters;
+        }
+
         public List<XConfigDocumentsCountersBE> GetAll()
         {
             var collection = new List<XConfigDocumentsCountersBE>();

@@ -302,6 +302,12 @@ namespace RalnoRa.Entities
         /// </summary>
         public string RequestObs { get; set; }
 
+        /// <summary>
+        /// The table's orders are printed (sent to the kitchen) when its account is closed, as the
+        /// terminal's TerminalMisc.PrintOrderOnCloseAccount does for every table.
+        /// </summary>
+        public bool PrintOrderOnCloseAccount { get; set; }
+
         public DateTime SessionDate
         {
             set { _sessionDate = value; }

@@ -1354,11 +1354,11 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(38798)] User,
 		[EnumDisplayName(38799)] Seller,
 		None,
-		ATDeveloper = 1,
-		Client = 2,
-		Nilvalue = 3,
-		Reseller = 4,
-		Supervisor = 5
+		ATDeveloper,
+		Client,
+		Nilvalue,
+		Reseller,
+		Supervisor
 	}
 
 	/// <summary>

@@ -19,6 +19,7 @@ namespace RalnoRa.Data.MySqlInitialization
             // set.
             AddDatabaseColumn(new DbInt("XConfigDocumentsTypes", "DocumentsFlags", false, "1"));
             AddDatabaseColumn(new DbBool("XConfigPaymentTypes", "VisibleOnXDOrders"));
+            AddDatabaseColumn(new DbBool("XConfigSaleZonesAreaObjects", "PrintOrderOnCloseAccount", false, "0"));
 
             return ColumnCreationDictionary;
         }

@@ -70,6 +70,54 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// Locks every card (table) that still has open lines, as a day close that carries them to
+        /// the next day leaves them: a card already locked keeps its lock. Returns how many were
+        /// locked.
+        /// </summary>
+        public int LockOpenCards()
+        {
+            int locked = 0;
+            string description = "Cartão em aberto no fecho do dia " + DateTime.Now.ToString("dd/MM/yyyy");
+            foreach (DataRow row in Rows("SELECT DISTINCT SaleZoneAreaObjectId FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId > 0;"))
+            {
+                if (Lock(row[0].ToString(), description))
+                    locked++;
+            }
+            return locked;
+        }
+
+        /// <summary>
+        /// Locks the customers of the cards that still have open lines (the customer set on the
+        /// card, the consumer "0" left out) with the given description. Returns how many were
+        /// locked.
+        /// </summary>
+        public int LockOpenCardsCustomers(string description)
+        {
+            int locked = 0;
+            foreach (DataRow row in Rows(@"SELECT DISTINCT o.CustomerKeyId FROM XConfigSaleZonesAreaObjects o
+                WHERE o.CustomerKeyId IS NOT NULL AND o.CustomerKeyId <> '' AND o.CustomerKeyId <> '0'
+                  AND EXISTS (SELECT 1 FROM TmpDocumentsTables t WHERE t.SaleZoneAreaObjectId = o.Id);"))
+            {
+                if (Lock(row[0].ToString(), description))
+                    locked++;
+            }
+            return locked;
+        }
+
+        private bool Lock(string keyId, string description)
+        {
+            if (string.IsNullOrEmpty(keyId) || Get(keyId) != null)
+                return false;
+            return Insert(new LockedCardsBE { KeyId = keyId, Description = description, LockedDate = DateTime.Now });
+        }
+
+        private IEnumerable<DataRow> Rows(string sql)
+        {
+            DataTable table = _currentDb.GetDataTable(sql);
+            return table == null ? new DataRow[0] : (IEnumerable<DataRow>)System.Linq.Enumerable.Cast<DataRow>(table.Rows);
+        }
+
+        /// <summary>
         /// Unlocks a card; true when the lock was removed.
         /// </summary>
         public bool Delete(LockedCardsBE lockedCard)

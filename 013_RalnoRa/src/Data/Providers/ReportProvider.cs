@@ -29,6 +29,13 @@ namespace RalnoRa.Data.Providers
             return Read("SELECT " + Columns + " FROM Reports WHERE TerminalId = @p_terminalId ORDER BY Id;", _currentDb.CreateParameter("@p_terminalId", terminalId));
         }
 
+        /// <summary>The report with this Id, or null.</summary>
+        public ReportBE Get(int id)
+        {
+            List<ReportBE> reports = Read("SELECT " + Columns + " FROM Reports WHERE Id = @p_id;", _currentDb.CreateParameter("@p_id", id));
+            return reports.Count > 0 ? reports[0] : null;
+        }
+
         /// <summary>Every report by "Name,TerminalId" (the last of a name on a terminal wins).</summary>
         public Dictionary<string, ReportBE> GetDicAllReports()
         {
