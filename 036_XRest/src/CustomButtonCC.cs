@@ -198,10 +198,7 @@ namespace XRest
         /// </summary>
         private void OnButtonKeyPress(object o, Gtk.KeyPressEventArgs args)
         {
-            if (ItemsSelectionWT.GetInstance().dataGridListView.CanFocus)
-            {
-                ItemsSelectionWT.GetInstance().dataGridListView.GrabFocus();
-            }
+            WidgetUtil.FocusSaleOrderList();
         }
 
         public CustomButtonCC(bool homogeneous)

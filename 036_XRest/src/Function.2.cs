@@ -194,20 +194,6 @@ namespace XRest
             return _lineToTranlate;
         }
 
-        public static decimal MeasureStringWidth(string str, string font, int fontSize)
-        {
-            int size = 0;
-            Font fnt = new Font(font, fontSize);
-            var bitmap = new Bitmap(1, 1);
-
-            using (Graphics gfx = Graphics.FromImage(bitmap))
-            {
-                // The width is cut to whole units, and the Font and Bitmap are never disposed.
-                size = (int)gfx.MeasureString(str, fnt).Width;
-            }
-            return size;
-        }
-
 		public static string GetPrinterDriver()
 		{
 			var printerDriver = "";

@@ -176,7 +176,7 @@ namespace XRest
             // Null on any failure, because image is only assigned after scaling succeeds.
             return image;
         }
-        public static void ShowMessageDialog(RVCMainWindowUI window, string message)
+        public static void ShowMessageDialog(Gtk.Window window, string message)
         {
             MessageDialog md = new MessageDialog(window, DialogFlags.DestroyWithParent, Gtk.MessageType.Info, ButtonsType.Ok, message);
             // The dialog is destroyed on every response, including closing it without pressing OK.

@@ -9,7 +9,6 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Extensions;
 using RalnoRa.Data;
 using XRest;
-using XRest.UI;
 
 namespace XRest
 {

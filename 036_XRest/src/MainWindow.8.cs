@@ -51,9 +51,9 @@ namespace XRest
 
         public static bool GlobalSkipConfigUI = false;
 
-        public static Dictionary<string, Gdk.Pixbuf> PixbufDictionary = new Dictionary<string, Gdk.Pixbuf>();
+        public static Dictionary<string, Gdk.Pixbuf> PixbufDictionary = Function.PixbufCache;
 
-        public static Dictionary<string, Gdk.Pixbuf> ThumbDictionary = new Dictionary<string, Gdk.Pixbuf>();
+        public static Dictionary<string, Gdk.Pixbuf> ThumbDictionary = Function.ThumbCache;
 
         public static Dictionary<BoardStatus, Gdk.Pixbuf> PixbufBoardsDictionary = new Dictionary<BoardStatus, Gdk.Pixbuf>();
 
@@ -652,6 +652,47 @@ namespace XRest
                     }
                 }
             };
+        }
+    }
+
+    /// <summary>
+    /// The main window's part of WidgetUtil: the application's own windows that the active-window
+    /// bookkeeping treats apart.
+    /// </summary>
+    public static partial class WidgetUtil
+    {
+        static partial void FindPriorityWindow(ref Gtk.Window window)
+        {
+            if (TablesDG.Instance != null && TablesDG.Instance.Dialog != null && TablesDG.Instance.Dialog.Visible)
+            {
+                window = TablesDG.Instance.Dialog;
+            }
+            else if (ItemsSelectionWT.GetInstance().famiXDG != null && ItemsSelectionWT.GetInstance().famiXDG.Visible)
+            {
+                window = ItemsSelectionWT.GetInstance().famiXDG;
+            }
+            else if (RVCControllerBO.FrontWindowInstance != null && RVCControllerBO.FrontWindowInstance.Visible)
+            {
+                window = RVCControllerBO.FrontWindowInstance;
+            }
+        }
+
+        static partial void FindMainWindow(ref Gtk.Window window)
+        {
+            window = ItemsSelectionWT.GetInstance() == null ? null : ItemsSelectionWT.GetInstance().mainWindow;
+        }
+
+        static partial void IsUnstackedWindow(Gtk.Window window, ref bool unstacked)
+        {
+            unstacked = window is RVCMainWindowUI;
+        }
+
+        static partial void FocusOrderList()
+        {
+            if (ItemsSelectionWT.GetInstance().dataGridListView.CanFocus)
+            {
+                ItemsSelectionWT.GetInstance().dataGridListView.GrabFocus();
+            }
         }
     }
 }

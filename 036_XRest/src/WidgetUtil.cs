@@ -16,7 +16,7 @@ namespace XRest
     /// por exemplo, se quando a tela do XDWaitingDialog ele já não consegue mais de nenhum lugar
     /// pegar a janela ativa. Tem que ver o que aparece para sobrescrever para a janela de waiting dialog
     /// </summary>
-    public static class WidgetUtil
+    public static partial class WidgetUtil
     {
         /// <summary>
         /// This holds the windows opened on top of each other, with the active one on top. The
@@ -53,19 +53,13 @@ namespace XRest
                     //janela principal o TablesDG que fecha junto com o layout editor, mesmo que
                     //na realidade a janela correta era a do FamiXDG.
                     //Issue: #158230: Ir para desktop com editor WYS aberto
-                    if (TablesDG.Instance!=null && TablesDG.Instance.Dialog != null && TablesDG.Instance.Dialog.Visible)
+                    // The tables dialog, the FamiXDG dialog and the RVC front window, in that order
+                    // (the main window's part of this class knows them).
+                    Window priorityWindow = null;
+                    FindPriorityWindow(ref priorityWindow);
+                    if (priorityWindow != null)
                     {
-                        return TablesDG.Instance.Dialog;
-                    }
-
-                    if (ItemsSelectionWT.GetInstance().famiXDG != null && ItemsSelectionWT.GetInstance().famiXDG.Visible)
-                    {
-                        return ItemsSelectionWT.GetInstance().famiXDG;
-                    }
-
-                    if (RVCControllerBO.FrontWindowInstance != null && RVCControllerBO.FrontWindowInstance.Visible)
-                    {
-                        return RVCControllerBO.FrontWindowInstance;
+                        return priorityWindow;
                     }
 
                     if (XDWaitingDialogHandler.Dialog != null && XDWaitingDialogHandler.Dialog.Visible)
@@ -83,21 +77,43 @@ namespace XRest
                 // ItemsSelectionWT has no instance.
                 if (WindowStack == null || WindowStack.Count == 0)
                 {
-                    object mainWin = ItemsSelectionWT.GetInstance() == null ? null : ItemsSelectionWT.GetInstance().mainWindow;
-                    return (Window)mainWin;
+                    return GetMainWindow();
                 }
 
                 // Closed or hidden windows are dropped from the top first, so the peek below
                 // returns a visible window or falls back to the main window.
                 PopInvisible();
 
-                return WindowStack.TryPeek(out Window activeWindow) ? activeWindow : ItemsSelectionWT.GetInstance().mainWindow;
+                return WindowStack.TryPeek(out Window activeWindow) ? activeWindow : GetMainWindow();
             }
             catch (AccessViolationException)
             {
-                object mainWin = ItemsSelectionWT.GetInstance() == null ? null : ItemsSelectionWT.GetInstance().mainWindow;
-                return (Window)mainWin;
+                return GetMainWindow();
             }
+        }
+
+        // The application's main window: the sale screen's (ItemsSelectionWT) main window, null while
+        // there is none.
+        private static Window GetMainWindow()
+        {
+            Window mainWindow = null;
+            FindMainWindow(ref mainWindow);
+            return mainWindow;
+        }
+
+        // The application's own windows are known to the main window's part of this class
+        // (MainWindow.8.cs): the dialogs that take priority over the window stack, the main window,
+        // the windows that are never stacked, and the order list that takes the keys typed on the
+        // sale screen's buttons.
+        static partial void FindPriorityWindow(ref Window window);
+        static partial void FindMainWindow(ref Window window);
+        static partial void IsUnstackedWindow(Window window, ref bool unstacked);
+        static partial void FocusOrderList();
+
+        /// <summary>Gives the focus to the sale screen's order list, so the keys typed reach it.</summary>
+        public static void FocusSaleOrderList()
+        {
+            FocusOrderList();
         }
 
         private static void PopInvisible()
@@ -132,9 +148,11 @@ namespace XRest
             //Problema: com o TabletDisplay e o cartao MaxxiPago ele empilhava
             //TablesDGDialog na Stack e dava problema na hora de fechar e no codigo que pedem para ser aquela Window(NotifyActiveWindow), para 
             //resolver o problema o tablesDG será ignorado na Stack por ora
+            bool unstacked = false;
+            IsUnstackedWindow(activeWindow, ref unstacked); // the RVC main window
             if (activeWindow.Name == "TablesDGDialog" 
                 || activeWindow.Name== "ExchangeTable.FamiXDG"
-                || activeWindow is RVCMainWindowUI 
+                || unstacked
                 || (XDWaitingDialogHandler.Dialog != null && activeWindow == XDWaitingDialogHandler.Dialog))
                 return;
 

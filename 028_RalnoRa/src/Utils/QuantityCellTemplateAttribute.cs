@@ -53,6 +53,22 @@ namespace RalnoRa.Utils
 		}
 
 		/// <summary>
+		/// The document type whose quantity decimals the cell follows (purchase and stock documents
+		/// have their own setting); written through to the parameters object.
+		/// </summary>
+		public RalnoRa.Entities.EDocumentType DocumentType
+		{
+			get
+			{
+				return _parameters.DocumentType;
+			}
+			set
+			{
+				_parameters.DocumentType = value;
+			}
+		}
+
+		/// <summary>
 		/// Writes through to the parameters object, so the grid sees whatever value is set here.
 		/// </summary>
 		public int DecimalPlaces
