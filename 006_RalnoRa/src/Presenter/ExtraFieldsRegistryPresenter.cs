@@ -24,7 +24,7 @@ namespace RalnoRa.Presenter
         /// Key columns come from ExtraFieldsRegistry's own keys, not from entityType.
         /// </summary>
         public ExtraFieldsRegistryPresenter(string tableName, object entity, Type entityType)
-            : this(tableName, Extensions.GetKeys(typeof(ExtraFieldsRegistry), true))
+            : this(tableName, RalnoRa.Utils.Extensions.GetKeys(typeof(ExtraFieldsRegistry), true))
         {
             _entity = entity;
             _entityType = entityType;
@@ -60,7 +60,7 @@ namespace RalnoRa.Presenter
         {
             var columns = new List<Column>();
             var fieldNames = new List<string>(_provider.Describe(_tableName));
-            var entityKeys = Extensions.GetKeys(entityType, true);
+            var entityKeys = RalnoRa.Utils.Extensions.GetKeys(entityType, true);
             
             foreach (var field in fieldNames)
             {
@@ -72,7 +72,7 @@ namespace RalnoRa.Presenter
                 }
 
                 // The initializer overrides the constructor's width of 0 with 50.
-                var column = new Column(field, field, false, null, width: 0, isReadOnly: true, allowEdit: true)
+                var column = new Column(field, field, true, null, width: 0, isEditable: true)
                 {
                     Visible = isVisible, Width = 50
                 };
@@ -91,6 +91,31 @@ namespace RalnoRa.Presenter
             entity = _entity;
             entityType = _entityType;
             return entityType != null;
+        }
+
+        public override bool Save(ExtraFieldsRegistry value, bool isNew)
+        {
+            return _provider.Save(value, isNew);
+        }
+
+        public override bool Delete(ExtraFieldsRegistry value)
+        {
+            return _provider.Delete(value);
+        }
+
+        public override bool Save(object value, bool isNew)
+        {
+            return Save((ExtraFieldsRegistry)value, isNew);
+        }
+
+        public override bool Delete(object value)
+        {
+            return Delete((ExtraFieldsRegistry)value);
+        }
+
+        public int GetNextFreeId()
+        {
+            return _provider.GetNextFreeId();
         }
 
         /// <summary>

@@ -1296,6 +1296,13 @@ namespace RalnoRa.Data
         /// empty table gives 1 through the null guard. Gaps are never reused. The number is not
         /// reserved, so two callers can receive the same suggestion before either inserts.
         /// </summary>
+        /// <summary>Moves the family under another parent (0: no parent); true when a row changed.</summary>
+        public bool UpdateIdParent(int itemGroupId, int parentId)
+        {
+            return _currentDb.ExecuteCommand("UPDATE ItemsGroups SET IdParent = @p_idParent WHERE Id = @p_id;",
+                _currentDb.CreateParameter("@p_idParent", parentId), _currentDb.CreateParameter("@p_id", itemGroupId)) > 0;
+        }
+
         public int GetNextSugestedId()
         {
             const string sql = @"Select ifnull(max(Id),0) + 1 from ItemsGroups;";

@@ -53,6 +53,8 @@ namespace RalnoRa.Framework
     {
         Any,
         Single,
-        Multiple
+        Multiple,
+        /// <summary>Tables of documents and their lines, chosen by the document type.</summary>
+        Document
     }
 }

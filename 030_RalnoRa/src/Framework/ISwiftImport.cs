@@ -27,6 +27,9 @@ namespace RalnoRa.Framework
 
         List<ImportDataField> GetFields();
 
+        /// <summary>Whether the import screen reports what was applied and what failed when it ends.</summary>
+        bool ShowMessages { get; }
+
         System.Collections.ObjectModel.ObservableCollection<Column> GetColumns();
 
         object Parse(DataRow tableRow, out bool isNew);

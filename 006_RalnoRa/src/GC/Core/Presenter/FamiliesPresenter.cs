@@ -94,7 +94,7 @@ namespace RalnoRa.GC.Core.Presenter
             MessageResult result = MessageResult.Yes;
             if (SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
-                result = MessageDispatcher.Show(Language.Translate(Strings.Configurations_cm_ConfirmDelete), Language.Translate(Strings.Configurations_cm_SelectedFamily), MessageButton.YesNo, MessageImage.Question);
+                result = MessageDispatcher.Show(Language.Translate("Configurations_cm_ConfirmDelete"), Language.Translate("Configurations_cm_SelectedFamily"), MessageButton.YesNo, MessageImage.Question);
             }
             if (result == MessageResult.Yes || !SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
@@ -108,10 +108,10 @@ namespace RalnoRa.GC.Core.Presenter
                         DataOperationsManager.OnDelete(value);
                         int index = GlobalVars.GlobalListItemGroups.FindIndex(x => x.Id == value.Id);
                         GlobalVars.GlobalListItemGroups.RemoveAt(index);
-                        MessageDispatcher.ViewMessage(Language.Translate(Strings.Common_cm_ApplicationNameFull), Language.Translate(Strings.LastPhoto_Configurations_cm_PovoacaoSuccessDelete) + " \"" + value.Description + "\" " + Language.Translate(Strings.NationalitiesPresenter_Deleted));
+                        MessageDispatcher.ViewMessage(Language.Translate("Common_cm_ApplicationNameFull"), Language.Translate("LastPhoto_Configurations_cm_PovoacaoSuccessDelete") + " \"" + value.Description + "\" " + Language.Translate("NationalitiesPresenter_Deleted"));
                         return true;
                     }
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(Strings.Common_cm_ApplicationNameFull), Language.Translate(Strings.LastPhoto_Configurations_cm_PovoacaoNotDeleted));
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate("Common_cm_ApplicationNameFull"), Language.Translate("LastPhoto_Configurations_cm_PovoacaoNotDeleted"));
                     return false;
                 }
                 catch (Exception)
@@ -219,7 +219,7 @@ namespace RalnoRa.GC.Core.Presenter
 
         public List<ImportDataField> GetFields()
         {
-            return new List<ImportDataField>(Extensions.GetSwiftImportFields(typeof(ItemGroupBE), true, true));
+            return new List<ImportDataField>(RalnoRa.Utils.Extensions.GetSwiftImportFields(typeof(ItemGroupBE), true, true));
         }
 
         /// <summary>

@@ -272,7 +272,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
         }
 
-        public void CloseView(CommandParameter param)
+        public void CloseView(CommandParameter param = null)
         {
             RaiseViewClosureRequest();
         }

@@ -286,7 +286,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // NotAssigned offers every configured document type. Any other value offers only the
             // types whose DocumentType equals the enum's integer value.
-            if (_docType == EDocumentType.NotAssigned)
+            if (_docType == EDocumentType.NotDefined)
             {
                 return new List<object>(GlobalVars.GlobalListXConfigDocumentsTypes);
             }
@@ -439,7 +439,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // CreateOrUpdate and CreateOrUpdateRange are handled alike, per entity. A
                         // field with a known Guid replaces the stored one, and an unknown Guid is
                         // appended.
-                        case NotifyingAction.CreateOrUpdate:
+                        case NotifyingAction.Update:
                             int index = _extraFields.FindIndex(x => x.Guid == extraField.Guid);
                             if (index >= 0)
                             {
@@ -450,7 +450,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraFields.Add(extraField);
                             }
                             break;
-                        case NotifyingAction.CreateOrUpdateRange:
+                        case NotifyingAction.Create:
                             int index2 = _extraFields.FindIndex(x => x.Guid == extraField.Guid);
                             if (index2 >= 0)
                             {
@@ -461,7 +461,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraFields.Add(extraField);
                             }
                             break;
-                        case NotifyingAction.DeleteObject:
+                        case NotifyingAction.Delete:
                             int index3 = _extraFields.FindIndex(x => x.Guid == extraField.Guid);
                             if (index3 >= 0)
                             {
@@ -491,7 +491,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     Boolean changes = true;
                     switch (action)
                     {
-                        case NotifyingAction.CreateOrUpdate:
+                        case NotifyingAction.Update:
                             int index = _extraTables.FindIndex(x => x.Guid == extraTable.Guid);
                             if (index >= 0)
                             {
@@ -502,7 +502,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraTables.Add(extraTable);
                             }
                             break;
-                        case NotifyingAction.CreateOrUpdateRange:
+                        case NotifyingAction.Create:
                             int index2 = _extraTables.FindIndex(x => x.Guid == extraTable.Guid);
                             if (index2 >= 0)
                             {
@@ -513,7 +513,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraTables.Add(extraTable);
                             }
                             break;
-                        case NotifyingAction.DeleteObject:
+                        case NotifyingAction.Delete:
                             int index3 = _extraTables.FindIndex(x => x.Guid == extraTable.Guid);
                             if (index3 >= 0)
                             {
@@ -612,7 +612,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return typeof(SalesDocument);
                 }
-                else if (_docType == EDocumentType.Purchases)
+                else if (_docType == EDocumentType.Purchase)
                 {
                     return typeof(PurchaseDocument);
                 }
@@ -864,7 +864,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     Boolean changes = true;
                     switch (action)
                     {
-                        case NotifyingAction.CreateOrUpdate:
+                        case NotifyingAction.Update:
                             int index = _extraFields.FindIndex(x => x.Guid == extraField.Guid);
                             if (index >= 0)
                             {
@@ -875,7 +875,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraFields.Add(extraField);
                             }
                             break;
-                        case NotifyingAction.CreateOrUpdateRange:
+                        case NotifyingAction.Create:
                             int index2 = _extraFields.FindIndex(x => x.Guid == extraField.Guid);
                             if (index2 >= 0)
                             {
@@ -886,7 +886,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraFields.Add(extraField);
                             }
                             break;
-                        case NotifyingAction.DeleteObject:
+                        case NotifyingAction.Delete:
                             int index3 = _extraFields.FindIndex(x => x.Guid == extraField.Guid);
                             if (index3 >= 0)
                             {
@@ -914,7 +914,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     Boolean changes = true;
                     switch (action)
                     {
-                        case NotifyingAction.CreateOrUpdate:
+                        case NotifyingAction.Update:
                             int index = _extraTables.FindIndex(x => x.Guid == extraTable.Guid);
                             if (index >= 0)
                             {
@@ -925,7 +925,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraTables.Add(extraTable);
                             }
                             break;
-                        case NotifyingAction.CreateOrUpdateRange:
+                        case NotifyingAction.Create:
                             int index2 = _extraTables.FindIndex(x => x.Guid == extraTable.Guid);
                             if (index2 >= 0)
                             {
@@ -936,7 +936,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 _extraTables.Add(extraTable);
                             }
                             break;
-                        case NotifyingAction.DeleteObject:
+                        case NotifyingAction.Delete:
                             int index3 = _extraTables.FindIndex(x => x.Guid == extraTable.Guid);
                             if (index3 >= 0)
                             {

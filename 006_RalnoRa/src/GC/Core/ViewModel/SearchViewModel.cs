@@ -64,7 +64,7 @@ namespace RalnoRa.GC.Core.ViewModel
             _baseType = baseType;
 
 
-            _allTableViewColumns = _baseType.GetColumns(BrowsableFlagTypes.HideFromSearch);
+            _allTableViewColumns = _baseType.GetColumns(BrowsableFlagTypes.InQuicksearches);
             Column.UpdateDefaultVisility(_allTableViewColumns, _allTableViewColumns.ToList());
 
             _selectedEntities.CollectionChanged += _selectedEntities_CollectionChanged;
@@ -96,7 +96,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     _iTreeView = values_[0] as RalnoRa.Utils.ITreeView;
             }
 
-            _allTableViewColumns = _baseType.GetColumns(BrowsableFlagTypes.HideFromSearch);
+            _allTableViewColumns = _baseType.GetColumns(BrowsableFlagTypes.InQuicksearches);
             Column.UpdateDefaultVisility(_allTableViewColumns, _allTableViewColumns.ToList());
 
             _selectedEntities.CollectionChanged += _selectedEntities_CollectionChanged;
@@ -492,7 +492,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // The filter key is SaveId followed by the model type name, for example "SearchTable"
             // + "Customer" gives "SearchTableCustomer".
-            var filterList = _filterAndViewsPresenter.GetAll(this.SaveId + ModelType.Name);
+            var filterList = _filterAndViewsPresenter.GetAll(this.SaveId + ModelType.Name, AssetsType.Filter);
 
             var filterModelList = new ObservableCollection<Filter>();
             Filter newFilter;
@@ -635,7 +635,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     return _presenter.DerivationMode;
                 if (_iTreeView != null)
                     return _iTreeView.DerivationMode;
-                return TreeDerivationMode.Default;
+                return TreeDerivationMode.Selfreference;
             }
         }
         #endregion

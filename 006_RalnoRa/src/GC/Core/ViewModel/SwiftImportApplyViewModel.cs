@@ -636,7 +636,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         }
                         else
                         {
-                            var column = new Column(addItem: true)
+                            var column = new Column()
                             {
                                 FieldName = configFields[i].FieldName,
                                 FieldCaption = property.Name,
