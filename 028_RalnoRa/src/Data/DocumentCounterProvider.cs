@@ -43,7 +43,8 @@ namespace RalnoRa.Data
                    "ifnull(counters.LastOsDate,'1900-01-01') as LastOsDate, " +
                    "ifnull(counters.ExclusiveTerminal,0) as ExclusiveTerminal, " +
                    "HasTaxIncludedPrices, " +
-                   "CheckSum " +
+                   "CheckSum, " +
+                   "ifnull(counters.ATCUD,'') as ATCUD " +
                    "From XConfigDocumentsCounters counters " +
                    "left join XConfigDocumentsTypes dtypes on " +
                    "counters.DocumentId = dtypes.id " +
@@ -113,6 +114,11 @@ namespace RalnoRa.Data
                     if (!row.IsNull("CheckSum"))
                         entity.CheckSum = row["CheckSum"].ToString();
 
+
+                    if (row.Table.Columns.Contains("ATCUD") && !row.IsNull("ATCUD"))
+
+                        entity.DocumentSeriesId = row["ATCUD"].ToString();
+
                     return entity;
                 }
 
@@ -144,7 +150,8 @@ namespace RalnoRa.Data
                    "ifnull(counters.LastOsDate,'1900-01-01') as LastOsDate, " +
                    "ifnull(counters.ExclusiveTerminal,0) as ExclusiveTerminal, " +
                    "HasTaxIncludedPrices, " +
-                   "CheckSum " +
+                   "CheckSum, " +
+                   "ifnull(counters.ATCUD,'') as ATCUD " +
                    "From XConfigDocumentsCounters counters " +
                    "left join XConfigDocumentsTypes dtypes on " +
                    "counters.DocumentId = dtypes.id " +
@@ -233,6 +240,11 @@ namespace RalnoRa.Data
                     if (!row.IsNull("CheckSum"))
                         entity.CheckSum = row["CheckSum"].ToString();
 
+
+                    if (row.Table.Columns.Contains("ATCUD") && !row.IsNull("ATCUD"))
+
+                        entity.DocumentSeriesId = row["ATCUD"].ToString();
+
                     return entity;
                 }
                 return null;
@@ -263,7 +275,8 @@ namespace RalnoRa.Data
                    "ifnull(counters.LastOsDate,'1900-01-01') as LastOsDate, " +
                    "ifnull(counters.ExclusiveTerminal,0) as ExclusiveTerminal, " +
                    "HasTaxIncludedPrices, " +
-                   "CheckSum " +
+                   "CheckSum, " +
+                   "ifnull(counters.ATCUD,'') as ATCUD " +
                    "From XConfigDocumentsCounters counters " +
                    "left join XConfigDocumentsTypes dtypes on " +
                    "counters.DocumentId = dtypes.id " +
@@ -350,6 +363,11 @@ namespace RalnoRa.Data
                         if (!table.Rows[i].IsNull("CheckSum"))
                             entity.CheckSum = table.Rows[i]["CheckSum"].ToString();
 
+
+                        if (table.Rows[i].Table.Columns.Contains("ATCUD") && !table.Rows[i].IsNull("ATCUD"))
+
+                            entity.DocumentSeriesId = table.Rows[i]["ATCUD"].ToString();
+
                         list.Add(entity);
                     }
 
@@ -360,6 +378,49 @@ namespace RalnoRa.Data
             {
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// The counter that numbered the last document (the latest LastOsDate), as it is stored, to
+        /// check its checksum against the licence before anything is written (its checksum hashes
+        /// the document type, the stored number, the series and the licence's VAT number); null
+        /// when no document was numbered yet.
+        /// </summary>
+        public XConfigDocumentsCountersBE GetForLicenseValidation()
+        {
+            DataRow row = _currentDb.GetDataRow(
+                "SELECT DocumentId, SerieId FROM XConfigDocumentsCounters WHERE Counter > 0 ORDER BY LastOsDate DESC, Id DESC LIMIT 1;");
+            if (row == null || row.IsNull("DocumentId") || row.IsNull("SerieId"))
+            {
+                return null;
+            }
+
+            return Get(Convert.ToInt32(row["DocumentId"]), Convert.ToInt32(row["SerieId"]));
+        }
+
+        /// <summary>
+        /// The counters whose series were communicated to the tax authority: those with the series'
+        /// validation code (ATCUD), which DocumentSeriesId carries.
+        /// </summary>
+        public List<XConfigDocumentsCountersBE> GetAllSerieCommunicated()
+        {
+            var counters = new List<XConfigDocumentsCountersBE>();
+            DataTable table = _currentDb.GetDataTable(
+                "SELECT DocumentId, SerieId, ATCUD FROM XConfigDocumentsCounters WHERE ATCUD IS NOT NULL AND ATCUD <> '' ORDER BY DocumentId, SerieId;");
+            if (table == null)
+            {
+                return counters;
+            }
+
+            foreach (DataRow row in table.Rows)
+            {
+                XConfigDocumentsCountersBE counter = Get(Convert.ToInt32(row["DocumentId"]), Convert.ToInt32(row["SerieId"]))
+                    ?? new XConfigDocumentsCountersBE { DocumentId = Convert.ToInt32(row["DocumentId"]), SerieId = Convert.ToInt32(row["SerieId"]) };
+                counter.DocumentSeriesId = row["ATCUD"].ToString();
+                counters.Add(counter);
+            }
+
+            return counters;
         }
 
         public List<XConfigDocumentsCountersBE> GetAll()
@@ -382,7 +443,8 @@ namespace RalnoRa.Data
                 "ifnull(XConfigDocumentsCounters.LastOsDate,'1900-01-01') as LastOsDate, " +
                 "ifnull(XConfigDocumentsCounters.HasTaxIncludedPrices, 0) as HasTaxIncludedPrices, " +
                 "XConfigDocumentsCounters.ExclusiveTerminal as ExclusiveTerminal, " +
-                "CheckSum " +
+                "CheckSum, " +
+                "ifnull(XConfigDocumentsCounters.ATCUD,'') as ATCUD " +
                 "from " +
                 "( " +
                 "select " +
@@ -437,6 +499,8 @@ namespace RalnoRa.Data
                         entity.ExclusiveTerminal = Convert.ToInt32(table.Rows[i]["ExclusiveTerminal"]);
 
                     entity.CheckSum = table.Rows[i]["CheckSum"].ToString();
+                    if (table.Columns.Contains("ATCUD") && !table.Rows[i].IsNull("ATCUD"))
+                        entity.DocumentSeriesId = table.Rows[i]["ATCUD"].ToString();
                     collection.Add(entity);
                 }
             }
@@ -859,6 +923,24 @@ namespace RalnoRa.Data
                 Log.Write(ex);
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// Stores the counter's series code at the tax authority (its ATCUD validation code,
+        /// DocumentSeriesId). True when the counter's row was found.
+        /// </summary>
+        public bool UpdateDocumentSeriesId(XConfigDocumentsCountersBE counter)
+        {
+            if (counter == null)
+                return false;
+
+            var parameters = new DbParameter[]
+            {
+                _currentDb.CreateParameter("@p_atcud", counter.DocumentSeriesId ?? string.Empty),
+                _currentDb.CreateParameter("@p_documentId", counter.DocumentId),
+                _currentDb.CreateParameter("@p_serieId", counter.SerieId)
+            };
+            return _currentDb.ExecuteCommand("UPDATE XConfigDocumentsCounters SET ATCUD = @p_atcud WHERE DocumentId = @p_documentId AND SerieId = @p_serieId;", parameters) > 0;
         }
 
         public bool Save(XConfigDocumentsCountersBE Entity, bool isNew)
