@@ -82,6 +82,18 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbInt("PromoObject", "DiscountType", false, "0"));
             AddDatabaseColumn(new DbInt("PromoObject", "PriceLine", false, "0"));
             AddDatabaseColumn(new DbDecimal("PromoObject", "FixedPrice", 18, 6, false, "0"));
+            AddDatabaseColumn(new DbVarchar("Entities", "AddressLine2", 300, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "PortNumber", 20, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "Neighborhood", 100, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "Complement", 255, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "Reference", 255, true, null));
+            AddDatabaseColumn(new DbInt("Entities", "DeliveryRegionId", false, "0"));
+            AddDatabaseColumn(new DbInt("Entities", "MunicipalCode", false, "0"));
+            AddDatabaseColumn(new DbBool("Entities", "ElectronicInvoice", false, "0"));
+            AddDatabaseColumn(new DbInt("Entities", "DocumentType", false, "-1"));
+            AddDatabaseColumn(new DbInt("Entities", "FEAPBroker", false, "0"));
+            AddDatabaseColumn(new DbVarchar("Entities", "IdentificationIssuerCountry", 2, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "ForgetfulnessReason", 500, true, null));
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IpiTax", 18, 6, true, null));
             AddDatabaseColumn(new DbInt("XConfigPrinters", "Redirected", true));
             AddDatabaseColumn(new DbBool("XConfigTerminals", "DirectBarcode", true, "0"));

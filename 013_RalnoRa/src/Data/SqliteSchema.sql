@@ -1966,6 +1966,18 @@ CREATE TABLE IF NOT EXISTS Entities (
     QeroSubscriptionDate DATETIME,
     SyncGuid VARCHAR(50),
     IsExcludedFromDueNoticesMail INT DEFAULT 0,
+    AddressLine2 VARCHAR(300),
+    PortNumber VARCHAR(20),
+    Neighborhood VARCHAR(100),
+    Complement VARCHAR(255),
+    Reference VARCHAR(255),
+    DeliveryRegionId INT NOT NULL DEFAULT 0,
+    MunicipalCode INT NOT NULL DEFAULT 0,
+    ElectronicInvoice BOOLEAN NOT NULL DEFAULT 0,
+    DocumentType INT NOT NULL DEFAULT -1,
+    FEAPBroker INT NOT NULL DEFAULT 0,
+    IdentificationIssuerCountry VARCHAR(2),
+    ForgetfulnessReason VARCHAR(500),
     UNIQUE (EntityGuid),
     UNIQUE (KeyId)
 );

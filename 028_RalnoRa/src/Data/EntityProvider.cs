@@ -64,7 +64,7 @@ namespace RalnoRa.Data
                         , AlertMessage, ForbiddenDocuments, DefaultPaymentMode, SalesMan, Gender, CustomerCardNumber, ifnull(CustomerCardExpirationDate, '1900-01-01') as CustomerCardExpirationDate
                         , CustomerCardDays, CarrierDescription, WebSite, FaceBook, LinkedIn, Skype, CashRegime, CustomerCard, RegionId, PriceLine, IdentificationNumber, SyncStamp, Inactive, Grouping, PictureId, ThumbId, SchedulerResource 
                         , DeliveryOccurrence, BioGuid, SalesZoneId, EntityType, BankAccount, DateOfSignature, WarningMessage, LimitDays, EntityGroupId, LimitCreditType, WarehouseId, ApplyEcoTaxOnSale, Insurance, WebPassword, RelatedEntityKeyId 
-                        , CreationDate, EntityCommission, EntityGuid 
+                        , CreationDate, EntityCommission, EntityGuid, QeroSubscriber, QeroSubscriptionDate, IdentificationNumberInd, AddressLine2, PortNumber, Neighborhood, Complement, Reference, DeliveryRegionId, MunicipalCode, ElectronicInvoice, DocumentType, FEAPBroker, IdentificationIssuerCountry, ForgetfulnessReason 
                         from Entities
                         Where
                         KeyId = @p_KeyId;";
@@ -163,7 +163,7 @@ namespace RalnoRa.Data
                     , AlertMessage, ForbiddenDocuments, DefaultPaymentMode, SalesMan, Gender, CustomerCardNumber, ifnull(CustomerCardExpirationDate, '1900-01-01') as CustomerCardExpirationDate
                     , CustomerCardDays, CarrierDescription, WebSite, FaceBook, LinkedIn, Skype, CashRegime, CustomerCard, RegionId, PriceLine, IdentificationNumber, SyncStamp, Inactive, Grouping, PictureId, ThumbId, SchedulerResource 
                     , DeliveryOccurrence, BioGuid, SalesZoneId, EntityType, BankAccount, DateOfSignature, WarningMessage, LimitDays, EntityGroupId, LimitCreditType, WarehouseId, ApplyEcoTaxOnSale, Insurance, WebPassword, RelatedEntityKeyId 
-                    , CreationDate, EntityCommission, EntityGuid 
+                    , CreationDate, EntityCommission, EntityGuid, QeroSubscriber, QeroSubscriptionDate, IdentificationNumberInd, AddressLine2, PortNumber, Neighborhood, Complement, Reference, DeliveryRegionId, MunicipalCode, ElectronicInvoice, DocumentType, FEAPBroker, IdentificationIssuerCountry, ForgetfulnessReason 
                     from Entities 
                     WHERE Vat = @p_entityVat";
             try
@@ -219,7 +219,7 @@ namespace RalnoRa.Data
                     , AlertMessage, ForbiddenDocuments, DefaultPaymentMode, SalesMan, Gender, CustomerCardNumber, ifnull(CustomerCardExpirationDate, '1900-01-01') as CustomerCardExpirationDate
                     , CustomerCardDays, CarrierDescription, WebSite, FaceBook, LinkedIn, Skype, CashRegime, CustomerCard, RegionId, PriceLine, IdentificationNumber, SyncStamp, Inactive, Grouping, PictureId, ThumbId, SchedulerResource 
                     , DeliveryOccurrence, BioGuid, SalesZoneId, EntityType, BankAccount, DateOfSignature, WarningMessage, LimitDays, EntityGroupId, LimitCreditType, WarehouseId, ApplyEcoTaxOnSale, Insurance, WebPassword, RelatedEntityKeyId 
-                    , CreationDate, EntityCommission, EntityGuid 
+                    , CreationDate, EntityCommission, EntityGuid, QeroSubscriber, QeroSubscriptionDate, IdentificationNumberInd, AddressLine2, PortNumber, Neighborhood, Complement, Reference, DeliveryRegionId, MunicipalCode, ElectronicInvoice, DocumentType, FEAPBroker, IdentificationIssuerCountry, ForgetfulnessReason 
                     from Entities";
             try
             {
@@ -274,7 +274,7 @@ namespace RalnoRa.Data
                     , AlertMessage, ForbiddenDocuments, DefaultPaymentMode, SalesMan, Gender, CustomerCardNumber, ifnull(CustomerCardExpirationDate, '1900-01-01') as CustomerCardExpirationDate
                     , CustomerCardDays, CarrierDescription, WebSite, FaceBook, LinkedIn, Skype, CashRegime, CustomerCard, RegionId, PriceLine, IdentificationNumber, SyncStamp, Inactive, Grouping, PictureId, ThumbId, SchedulerResource 
                     , DeliveryOccurrence, BioGuid, SalesZoneId, EntityType, BankAccount, DateOfSignature, WarningMessage, LimitDays, EntityGroupId, LimitCreditType, WarehouseId, ApplyEcoTaxOnSale, Insurance, WebPassword, RelatedEntityKeyId 
-                    , CreationDate, EntityCommission, EntityGuid 
+                    , CreationDate, EntityCommission, EntityGuid, QeroSubscriber, QeroSubscriptionDate, IdentificationNumberInd, AddressLine2, PortNumber, Neighborhood, Complement, Reference, DeliveryRegionId, MunicipalCode, ElectronicInvoice, DocumentType, FEAPBroker, IdentificationIssuerCountry, ForgetfulnessReason 
                     from Entities ";
             try
             {
@@ -976,6 +976,7 @@ namespace RalnoRa.Data
                 dr = _currentDb.GetDataRow(sql, dbParameters);
                 customer.IsNew = false;
                 customer.Id = Convert.ToInt32(dr[0].ToString());
+                SaveCustomerFields(customer);
 
 
                 // Every entity is stored with at least one type. An empty set defaults to type 0
@@ -1129,6 +1130,8 @@ namespace RalnoRa.Data
 
 
                 int result = _currentDb.ExecuteCommand(sql, dbParameters);
+                if (result == 1)
+                    SaveCustomerFields(customer);
 
                 // Types are rewritten only when exactly one row matched the Id. When no row
                 // matched, the stored types are left as they are.
@@ -1202,9 +1205,98 @@ namespace RalnoRa.Data
             }
         }
                 
+        /// <summary>
+        /// Writes the customer fields the POS keeps besides the base row: the delivery address
+        /// details, the municipal code, the electronic invoice and document type choices, the
+        /// public entity broker, the identification country, the Qero subscription and the reason
+        /// given to be forgotten.
+        /// </summary>
+        private void SaveCustomerFields(Entity customer)
+        {
+            var parameters = new DbParameter[]
+            {
+                _currentDb.CreateParameter("@p_keyId", customer.KeyId),
+                _currentDb.CreateParameter("@p_qeroSubscriber", customer.QeroSubscriber),
+                _currentDb.CreateParameter("@p_qeroSubscriptionDate", customer.QeroSubscriptionDate == DateTime.MinValue ? (object)DBNull.Value : customer.QeroSubscriptionDate),
+                _currentDb.CreateParameter("@p_identificationNumberInd", customer.IdentificationNumberInd),
+                _currentDb.CreateParameter("@p_addressLine2", customer.AddressLine2 ?? string.Empty),
+                _currentDb.CreateParameter("@p_portNumber", customer.PortNumber ?? string.Empty),
+                _currentDb.CreateParameter("@p_neighborhood", customer.Neighborhood ?? string.Empty),
+                _currentDb.CreateParameter("@p_complement", customer.Complement ?? string.Empty),
+                _currentDb.CreateParameter("@p_reference", customer.Reference ?? string.Empty),
+                _currentDb.CreateParameter("@p_deliveryRegionId", customer.DeliveryRegionId),
+                _currentDb.CreateParameter("@p_municipalCode", customer.MunicipalCode),
+                _currentDb.CreateParameter("@p_electronicInvoice", customer.ElectronicInvoice),
+                _currentDb.CreateParameter("@p_documentType", customer.DocumentType),
+                _currentDb.CreateParameter("@p_feapBroker", customer.FEAPBroker),
+                _currentDb.CreateParameter("@p_identificationIssuerCountry", customer.IdentificationIssuerCountry ?? string.Empty),
+                _currentDb.CreateParameter("@p_forgetfulnessReason", customer.ForgetfulnessReason ?? string.Empty)
+            };
+            _currentDb.ExecuteCommand(@"Update Entities Set QeroSubscriber = @p_qeroSubscriber, QeroSubscriptionDate = @p_qeroSubscriptionDate,
+                        IdentificationNumberInd = @p_identificationNumberInd, AddressLine2 = @p_addressLine2, PortNumber = @p_portNumber,
+                        Neighborhood = @p_neighborhood, Complement = @p_complement, Reference = @p_reference, DeliveryRegionId = @p_deliveryRegionId,
+                        MunicipalCode = @p_municipalCode, ElectronicInvoice = @p_electronicInvoice, DocumentType = @p_documentType,
+                        FEAPBroker = @p_feapBroker, IdentificationIssuerCountry = @p_identificationIssuerCountry, ForgetfulnessReason = @p_forgetfulnessReason
+                        Where KeyId = @p_keyId;", parameters);
+        }
+
+        private static void FillCustomerFields(Entity entity, DataRow dr)
+        {
+            if (!dr.IsNullOrNotExists("QeroSubscriber"))
+                entity.QeroSubscriber = Convert.ToBoolean(dr["QeroSubscriber"]);
+            if (!dr.IsNullOrNotExists("QeroSubscriptionDate"))
+                entity.QeroSubscriptionDate = Convert.ToDateTime(dr["QeroSubscriptionDate"]);
+            if (!dr.IsNullOrNotExists("IdentificationNumberInd"))
+                entity.IdentificationNumberInd = Convert.ToInt32(dr["IdentificationNumberInd"]);
+            if (!dr.IsNullOrNotExists("AddressLine2"))
+                entity.AddressLine2 = dr["AddressLine2"].ToString();
+            if (!dr.IsNullOrNotExists("PortNumber"))
+                entity.PortNumber = dr["PortNumber"].ToString();
+            if (!dr.IsNullOrNotExists("Neighborhood"))
+                entity.Neighborhood = dr["Neighborhood"].ToString();
+            if (!dr.IsNullOrNotExists("Complement"))
+                entity.Complement = dr["Complement"].ToString();
+            if (!dr.IsNullOrNotExists("Reference"))
+                entity.Reference = dr["Reference"].ToString();
+            if (!dr.IsNullOrNotExists("DeliveryRegionId"))
+                entity.DeliveryRegionId = Convert.ToInt32(dr["DeliveryRegionId"]);
+            if (!dr.IsNullOrNotExists("MunicipalCode"))
+                entity.MunicipalCode = Convert.ToInt32(dr["MunicipalCode"]);
+            if (!dr.IsNullOrNotExists("ElectronicInvoice"))
+                entity.ElectronicInvoice = Convert.ToBoolean(dr["ElectronicInvoice"]);
+            if (!dr.IsNullOrNotExists("DocumentType"))
+                entity.DocumentType = Convert.ToInt32(dr["DocumentType"]);
+            if (!dr.IsNullOrNotExists("FEAPBroker"))
+                entity.FEAPBroker = Convert.ToInt32(dr["FEAPBroker"]);
+            if (!dr.IsNullOrNotExists("IdentificationIssuerCountry"))
+                entity.IdentificationIssuerCountry = dr["IdentificationIssuerCountry"].ToString();
+            if (!dr.IsNullOrNotExists("ForgetfulnessReason"))
+                entity.ForgetfulnessReason = dr["ForgetfulnessReason"].ToString();
+        }
+
+        private static void FillCustomerFields(Entity entity, DbDataReader dr)
+        {
+            entity.QeroSubscriber = dr.GetValueOrFallback("QeroSubscriber", entity.QeroSubscriber);
+            entity.QeroSubscriptionDate = dr.GetValueOrFallback("QeroSubscriptionDate", entity.QeroSubscriptionDate);
+            entity.IdentificationNumberInd = dr.GetValueOrFallback("IdentificationNumberInd", entity.IdentificationNumberInd);
+            entity.AddressLine2 = dr.GetValueOrFallback("AddressLine2", entity.AddressLine2);
+            entity.PortNumber = dr.GetValueOrFallback("PortNumber", entity.PortNumber);
+            entity.Neighborhood = dr.GetValueOrFallback("Neighborhood", entity.Neighborhood);
+            entity.Complement = dr.GetValueOrFallback("Complement", entity.Complement);
+            entity.Reference = dr.GetValueOrFallback("Reference", entity.Reference);
+            entity.DeliveryRegionId = dr.GetValueOrFallback("DeliveryRegionId", entity.DeliveryRegionId);
+            entity.MunicipalCode = dr.GetValueOrFallback("MunicipalCode", entity.MunicipalCode);
+            entity.ElectronicInvoice = dr.GetValueOrFallback("ElectronicInvoice", entity.ElectronicInvoice);
+            entity.DocumentType = dr.GetValueOrFallback("DocumentType", entity.DocumentType);
+            entity.FEAPBroker = dr.GetValueOrFallback("FEAPBroker", entity.FEAPBroker);
+            entity.IdentificationIssuerCountry = dr.GetValueOrFallback("IdentificationIssuerCountry", entity.IdentificationIssuerCountry);
+            entity.ForgetfulnessReason = dr.GetValueOrFallback("ForgetfulnessReason", entity.ForgetfulnessReason);
+        }
+
         private Entity GetFromDataRow(DataRow dr, Dictionary<string, Dictionary<int, EntityTypes>> dicEntityListTypes)
         {
             var entity = new Entity();
+            FillCustomerFields(entity, dr);
 
             if (!dr.IsNull("Id"))
                 entity.Id = Convert.ToInt32(dr["Id"].ToString());
@@ -1495,299 +1587,300 @@ namespace RalnoRa.Data
         private Entity GetFromDataReader(DbDataReader dr, Dictionary<string, Dictionary<int, EntityTypes>> dicEntityListTypes)
         {
             var entity = new Entity();
+            FillCustomerFields(entity, dr);
 
             int iId = dr.GetOrdinalIfExists("Id");
-            if (iId > 0 && !dr.IsDBNull(iId))
+            if (iId >= 0 && !dr.IsDBNull(iId))
                 entity.Id = dr.GetInt32(iId);
 
             int iKeyId = dr.GetOrdinalIfExists("KeyId");
-            if (iKeyId > 0 && !dr.IsDBNull(iKeyId))
+            if (iKeyId >= 0 && !dr.IsDBNull(iKeyId))
                 entity.KeyId = dr.GetString(iKeyId);
 
             int iName = dr.GetOrdinalIfExists("Name");
-            if (iName > 0 && !dr.IsDBNull(iName))
+            if (iName >= 0 && !dr.IsDBNull(iName))
                 entity.Name = dr.GetString(iName);
 
             int iBusinessName = dr.GetOrdinalIfExists("BusinessName");
-            if (iBusinessName > 0 && !dr.IsDBNull(iBusinessName))
+            if (iBusinessName >= 0 && !dr.IsDBNull(iBusinessName))
                 entity.BusinessName = dr.GetString(iBusinessName);
 
             int iAddress = dr.GetOrdinalIfExists("Address");
-            if (iAddress > 0 && !dr.IsDBNull(iAddress))
+            if (iAddress >= 0 && !dr.IsDBNull(iAddress))
                 entity.Address = dr.GetString(iAddress);
 
             int iPostalCode = dr.GetOrdinalIfExists("PostalCode");
-            if (iPostalCode > 0 && !dr.IsDBNull(iPostalCode))
+            if (iPostalCode >= 0 && !dr.IsDBNull(iPostalCode))
                 entity.PostalCode = dr.GetString(iPostalCode);
 
             int iCity = dr.GetOrdinalIfExists("City");
-            if (iCity > 0 && !dr.IsDBNull(iCity))
+            if (iCity >= 0 && !dr.IsDBNull(iCity))
                 entity.City = dr.GetString(iCity);
 
             int iState = dr.GetOrdinalIfExists("State");
-            if (iState > 0 && !dr.IsDBNull(iState))
+            if (iState >= 0 && !dr.IsDBNull(iState))
                 entity.State = dr.GetString(iState);
 
             int iCountry = dr.GetOrdinalIfExists("Country");
-            if (iCountry > 0 && !dr.IsDBNull(iCountry))
+            if (iCountry >= 0 && !dr.IsDBNull(iCountry))
                 entity.Country = dr.GetString(iCountry);
 
             int iVat = dr.GetOrdinalIfExists("Vat");
-            if (iVat > 0 && !dr.IsDBNull(iVat))
+            if (iVat >= 0 && !dr.IsDBNull(iVat))
                 entity.Vat = dr.GetString(iVat);
 
             int iBankName = dr.GetOrdinalIfExists("BankName");
-            if (iBankName > 0 && !dr.IsDBNull(iBankName))
+            if (iBankName >= 0 && !dr.IsDBNull(iBankName))
                 entity.BankName = dr.GetString(iBankName);
 
             int iBankIdentifierCode = dr.GetOrdinalIfExists("BankIdentifierCode");
-            if (iBankIdentifierCode > 0 && !dr.IsDBNull(iBankIdentifierCode))
+            if (iBankIdentifierCode >= 0 && !dr.IsDBNull(iBankIdentifierCode))
                 entity.BankIdentifierCode = dr.GetString(iBankIdentifierCode);
 
             int iBankIBAN = dr.GetOrdinalIfExists("BankIBAN");
-            if (iBankIBAN > 0 && !dr.IsDBNull(iBankIBAN))
+            if (iBankIBAN >= 0 && !dr.IsDBNull(iBankIBAN))
                 entity.BankIBAN = dr.GetString(iBankIBAN);
 
             int iBankCardNumber = dr.GetOrdinalIfExists("BankCardNumber");
-            if (iBankCardNumber > 0 && !dr.IsDBNull(iBankCardNumber))
+            if (iBankCardNumber >= 0 && !dr.IsDBNull(iBankCardNumber))
                 entity.BankCardNumber = dr.GetString(iBankCardNumber);
 
             int iPhone1 = dr.GetOrdinalIfExists("Phone1");
-            if (iPhone1 > 0 && !dr.IsDBNull(iPhone1))
+            if (iPhone1 >= 0 && !dr.IsDBNull(iPhone1))
                 entity.Phone1 = dr.GetString(iPhone1);
 
             int iPhone2 = dr.GetOrdinalIfExists("Phone2");
-            if (iPhone2 > 0 && !dr.IsDBNull(iPhone2))
+            if (iPhone2 >= 0 && !dr.IsDBNull(iPhone2))
                 entity.Phone2 = dr.GetString(iPhone2);
 
             int iPhone3 = dr.GetOrdinalIfExists("Phone3");
-            if (iPhone3 > 0 && !dr.IsDBNull(iPhone3))
+            if (iPhone3 >= 0 && !dr.IsDBNull(iPhone3))
                 entity.Phone3 = dr.GetString(iPhone3);
 
             int iPhone4 = dr.GetOrdinalIfExists("Phone4");
-            if (iPhone4 > 0 && !dr.IsDBNull(iPhone4))
+            if (iPhone4 >= 0 && !dr.IsDBNull(iPhone4))
                 entity.Phone4 = dr.GetString(iPhone4);
 
             int iMobilePhone1 = dr.GetOrdinalIfExists("MobilePhone1");
-            if (iMobilePhone1 > 0 && !dr.IsDBNull(iMobilePhone1))
+            if (iMobilePhone1 >= 0 && !dr.IsDBNull(iMobilePhone1))
                 entity.MobilePhone1 = dr.GetString(iMobilePhone1);
 
             int iMobilePhone2 = dr.GetOrdinalIfExists("MobilePhone2");
-            if (iMobilePhone2 > 0 && !dr.IsDBNull(iMobilePhone2))
+            if (iMobilePhone2 >= 0 && !dr.IsDBNull(iMobilePhone2))
                 entity.MobilePhone2 = dr.GetString(iMobilePhone2);
 
             int iFax1 = dr.GetOrdinalIfExists("Fax1");
-            if (iFax1 > 0 && !dr.IsDBNull(iFax1))
+            if (iFax1 >= 0 && !dr.IsDBNull(iFax1))
                 entity.Fax1 = dr.GetString(iFax1);
 
             int iFax2 = dr.GetOrdinalIfExists("Fax2");
-            if (iFax2 > 0 && !dr.IsDBNull(iFax2))
+            if (iFax2 >= 0 && !dr.IsDBNull(iFax2))
                 entity.Fax2 = dr.GetString(iFax2);
 
             int iEmail1 = dr.GetOrdinalIfExists("Email1");
-            if (iEmail1 > 0 && !dr.IsDBNull(iEmail1))
+            if (iEmail1 >= 0 && !dr.IsDBNull(iEmail1))
                 entity.Email1 = dr.GetString(iEmail1);
 
             int iEmail2 = dr.GetOrdinalIfExists("Email2");
-            if (iEmail2 > 0 && !dr.IsDBNull(iEmail2))
+            if (iEmail2 >= 0 && !dr.IsDBNull(iEmail2))
                 entity.Email2 = dr.GetString(iEmail2);
 
             int iContactName = dr.GetOrdinalIfExists("ContactName");
-            if (iContactName > 0 && !dr.IsDBNull(iContactName))
+            if (iContactName >= 0 && !dr.IsDBNull(iContactName))
                 entity.ContactName = dr.GetString(iContactName);
 
             int iContactPhone = dr.GetOrdinalIfExists("ContactPhone");
-            if (iContactPhone > 0 && !dr.IsDBNull(iContactPhone))
+            if (iContactPhone >= 0 && !dr.IsDBNull(iContactPhone))
                 entity.ContactPhone = dr.GetString(iContactPhone);
 
             int iContactEmail = dr.GetOrdinalIfExists("ContactEmail");
-            if (iContactEmail > 0 && !dr.IsDBNull(iContactEmail))
+            if (iContactEmail >= 0 && !dr.IsDBNull(iContactEmail))
                 entity.ContactEmail = dr.GetString(iContactEmail);
 
             int iObs = dr.GetOrdinalIfExists("Obs");
-            if (iObs > 0 && !dr.IsDBNull(iObs))
+            if (iObs >= 0 && !dr.IsDBNull(iObs))
                 entity.Obs = dr.GetString(iObs);
 
             int iDefaultRetailPrice = dr.GetOrdinalIfExists("DefaultRetailPrice");
-            if (iDefaultRetailPrice > 0 && !dr.IsDBNull(iDefaultRetailPrice))
+            if (iDefaultRetailPrice >= 0 && !dr.IsDBNull(iDefaultRetailPrice))
                 entity.DefaultRetailPrice = dr.GetInt32(iDefaultRetailPrice);
 
             int iDefaultPaymentType = dr.GetOrdinalIfExists("DefaultPaymentType");
-            if (iDefaultPaymentType > 0 && !dr.IsDBNull(iDefaultPaymentType))
+            if (iDefaultPaymentType >= 0 && !dr.IsDBNull(iDefaultPaymentType))
                 entity.DefaultPaymentType = dr.GetInt32(iDefaultPaymentType);
 
             int iLimitCredit = dr.GetOrdinalIfExists("LimitCredit");
-            if (iLimitCredit > 0 && !dr.IsDBNull(iLimitCredit))
+            if (iLimitCredit >= 0 && !dr.IsDBNull(iLimitCredit))
                 entity.LimitCredit = dr.GetDecimal(iLimitCredit);
 
             int iLastPurchase = dr.GetOrdinalIfExists("LastPurchase");
-            if (iLastPurchase > 0 && !dr.IsDBNull(iLastPurchase))
+            if (iLastPurchase >= 0 && !dr.IsDBNull(iLastPurchase))
                 entity.LastPurchase = dr.GetDateTime(iLastPurchase);
 
             int iBalance = dr.GetOrdinalIfExists("Balance");
-            if (iBalance > 0 && !dr.IsDBNull(iBalance))
+            if (iBalance >= 0 && !dr.IsDBNull(iBalance))
                 entity.Balance = dr.GetDecimal(iBalance);
 
             int iDiscount = dr.GetOrdinalIfExists("Discount");
-            if (iDiscount > 0 && !dr.IsDBNull(iDiscount))
+            if (iDiscount >= 0 && !dr.IsDBNull(iDiscount))
                 entity.Discount = dr.GetDecimal(iDiscount);
 
             int iDateOfBirth = dr.GetOrdinalIfExists("DateOfBirth");
-            if (iDateOfBirth > 0 && !dr.IsDBNull(iDateOfBirth))
+            if (iDateOfBirth >= 0 && !dr.IsDBNull(iDateOfBirth))
                 entity.DateOfBirth = dr.GetDateTime(iDateOfBirth);
 
             int iPassword = dr.GetOrdinalIfExists("Password");
-            if (iPassword > 0 && !dr.IsDBNull(iPassword))
+            if (iPassword >= 0 && !dr.IsDBNull(iPassword))
                 entity.Password = dr.GetString(iPassword);
 
             int iLatitude = dr.GetOrdinalIfExists("Latitude");
-            if (iLatitude > 0 && !dr.IsDBNull(iLatitude))
+            if (iLatitude >= 0 && !dr.IsDBNull(iLatitude))
                 entity.Latitude = dr.GetString(iLatitude);
 
             int iLongitude = dr.GetOrdinalIfExists("Longitude");
-            if (iLongitude > 0 && !dr.IsDBNull(iLongitude))
+            if (iLongitude >= 0 && !dr.IsDBNull(iLongitude))
                 entity.Longitude = dr.GetString(iLongitude);
 
             int iAlertCredit = dr.GetOrdinalIfExists("AlertCredit");
-            if (iAlertCredit > 0 && !dr.IsDBNull(iAlertCredit))
+            if (iAlertCredit >= 0 && !dr.IsDBNull(iAlertCredit))
                 entity.AlertCredit = dr.GetDecimal(iAlertCredit);
 
             int iDeliveryTaxItemId = dr.GetOrdinalIfExists("DeliveryTaxItemId");
-            if (iDeliveryTaxItemId > 0 && !dr.IsDBNull(iDeliveryTaxItemId))
+            if (iDeliveryTaxItemId >= 0 && !dr.IsDBNull(iDeliveryTaxItemId))
                 entity.DeliveryTaxItemId = dr.GetInt32(iDeliveryTaxItemId);
 
             int iHoldingTax = dr.GetOrdinalIfExists("HoldingTax");
-            if (iHoldingTax > 0 && !dr.IsDBNull(iHoldingTax))
+            if (iHoldingTax >= 0 && !dr.IsDBNull(iHoldingTax))
                 entity.HoldingTax = dr.GetBoolean(iHoldingTax);
 
             int iHoldingTaxAmount = dr.GetOrdinalIfExists("HoldingTaxAmount");
-            if (iHoldingTaxAmount > 0 && !dr.IsDBNull(iHoldingTaxAmount))
+            if (iHoldingTaxAmount >= 0 && !dr.IsDBNull(iHoldingTaxAmount))
                 entity.HoldingTaxAmount = dr.GetDecimal(iHoldingTaxAmount);
 
             int iHoldingTaxType = dr.GetOrdinalIfExists("HoldingTaxType");
-            if (iHoldingTaxType > 0 && !dr.IsDBNull(iHoldingTaxType))
+            if (iHoldingTaxType >= 0 && !dr.IsDBNull(iHoldingTaxType))
                 entity.HoldingTaxType = dr.GetInt32(iHoldingTaxType);
 
             int iPicturePath = dr.GetOrdinalIfExists("PicturePath");
-            if (iPicturePath > 0 && !dr.IsDBNull(iPicturePath))
+            if (iPicturePath >= 0 && !dr.IsDBNull(iPicturePath))
                 entity.PicturePath = dr.GetString(iPicturePath);
 
             int iAlertMessage = dr.GetOrdinalIfExists("AlertMessage");
-            if (iAlertMessage > 0 && !dr.IsDBNull(iAlertMessage))
+            if (iAlertMessage >= 0 && !dr.IsDBNull(iAlertMessage))
                 entity.AlertMessage = dr.GetBoolean(iAlertMessage);
 
             int iForbiddenDocuments = dr.GetOrdinalIfExists("ForbiddenDocuments");
-            if (iForbiddenDocuments > 0 && !dr.IsDBNull(iForbiddenDocuments))
+            if (iForbiddenDocuments >= 0 && !dr.IsDBNull(iForbiddenDocuments))
                 entity.ForbiddenDocuments = dr.GetBoolean(iForbiddenDocuments);
 
             int iDefaultPaymentMode = dr.GetOrdinalIfExists("DefaultPaymentMode");
-            if (iDefaultPaymentMode > 0 && !dr.IsDBNull(iDefaultPaymentMode))
+            if (iDefaultPaymentMode >= 0 && !dr.IsDBNull(iDefaultPaymentMode))
                 entity.DefaultPaymentMode = dr.GetInt32(iDefaultPaymentMode);
 
             int iSalesMan = dr.GetOrdinalIfExists("SalesMan");
-            if (iSalesMan > 0 && !dr.IsDBNull(iSalesMan))
+            if (iSalesMan >= 0 && !dr.IsDBNull(iSalesMan))
                 entity.SalesMan = dr.GetInt32(iSalesMan);
 
             int iGender = dr.GetOrdinalIfExists("Gender");
-            if (iGender > 0 && !dr.IsDBNull(iGender))
+            if (iGender >= 0 && !dr.IsDBNull(iGender))
             {
                 entity.Gender = dr.GetInt32(iGender) == 0 ? false : true;
             }
 
             int iCustomerCardNumber = dr.GetOrdinalIfExists("CustomerCardNumber");
-            if (iCustomerCardNumber > 0 && !dr.IsDBNull(iCustomerCardNumber))
+            if (iCustomerCardNumber >= 0 && !dr.IsDBNull(iCustomerCardNumber))
                 entity.CustomerCardNumber = dr.GetInt32(iCustomerCardNumber);
 
             int iCustomerCardExpirationDate = dr.GetOrdinalIfExists("CustomerCardExpirationDate");
-            if (iCustomerCardExpirationDate > 0 && !dr.IsDBNull(iCustomerCardExpirationDate))
+            if (iCustomerCardExpirationDate >= 0 && !dr.IsDBNull(iCustomerCardExpirationDate))
                 entity.CustomerCardExpirationDate = dr.GetDateTime(iCustomerCardExpirationDate);
 
             int iCustomerCardDays = dr.GetOrdinalIfExists("CustomerCardDays");
-            if (iCustomerCardDays > 0 && !dr.IsDBNull(iCustomerCardDays))
+            if (iCustomerCardDays >= 0 && !dr.IsDBNull(iCustomerCardDays))
                 entity.CustomerCardDays = dr.GetInt32(iCustomerCardDays);
 
             int iCarrierDescription = dr.GetOrdinalIfExists("CarrierDescription");
-            if (iCarrierDescription > 0 && !dr.IsDBNull(iCarrierDescription))
+            if (iCarrierDescription >= 0 && !dr.IsDBNull(iCarrierDescription))
                 entity.CarrierDescription = dr.GetString(iCarrierDescription);
 
             int iWebSite = dr.GetOrdinalIfExists("WebSite");
-            if (iWebSite > 0 && !dr.IsDBNull(iWebSite))
+            if (iWebSite >= 0 && !dr.IsDBNull(iWebSite))
                 entity.WebSite = dr.GetString(iWebSite);
 
             int iFaceBook = dr.GetOrdinalIfExists("FaceBook");
-            if (iFaceBook > 0 && !dr.IsDBNull(iFaceBook))
+            if (iFaceBook >= 0 && !dr.IsDBNull(iFaceBook))
                 entity.FaceBook = dr.GetString(iFaceBook);
 
             int iLinkedIn = dr.GetOrdinalIfExists("LinkedIn");
-            if (iLinkedIn > 0 && !dr.IsDBNull(iLinkedIn))
+            if (iLinkedIn >= 0 && !dr.IsDBNull(iLinkedIn))
                 entity.LinkedIn = dr.GetString(iLinkedIn);
 
             int iSkype = dr.GetOrdinalIfExists("Skype");
-            if (iSkype > 0 && !dr.IsDBNull(iSkype))
+            if (iSkype >= 0 && !dr.IsDBNull(iSkype))
                 entity.Skype = dr.GetString(iSkype);
 
             int iCashRegime = dr.GetOrdinalIfExists("CashRegime");
-            if (iCashRegime > 0 && !dr.IsDBNull(iCashRegime))
+            if (iCashRegime >= 0 && !dr.IsDBNull(iCashRegime))
                 entity.CashRegime = dr.GetInt32(iCashRegime);
 
             int iCustomerCard = dr.GetOrdinalIfExists("CustomerCard");
-            if (iCustomerCard > 0 && !dr.IsDBNull(iCustomerCard))
+            if (iCustomerCard >= 0 && !dr.IsDBNull(iCustomerCard))
                 entity.CustomerCard = dr.GetString(iCustomerCard);
 
             int iRegionId = dr.GetOrdinalIfExists("RegionId");
-            if (iRegionId > 0 && !dr.IsDBNull(iRegionId) && entity.KeyId != "0")
+            if (iRegionId >= 0 && !dr.IsDBNull(iRegionId) && entity.KeyId != "0")
                 entity.RegionId = dr.GetInt32(iRegionId);
             else
                 entity.RegionId = 0;
 
             int iPriceLine = dr.GetOrdinalIfExists("PriceLine");
-            if (iPriceLine > 0 && !dr.IsDBNull(iPriceLine) && entity.KeyId != "0")
+            if (iPriceLine >= 0 && !dr.IsDBNull(iPriceLine) && entity.KeyId != "0")
                 entity.PriceLine = dr.GetInt32(iPriceLine);
             else
                 entity.PriceLine = 0;
 
             int iIdentificationNumber = dr.GetOrdinalIfExists("IdentificationNumber");
-            if (iIdentificationNumber > 0 && !dr.IsDBNull(iIdentificationNumber))
+            if (iIdentificationNumber >= 0 && !dr.IsDBNull(iIdentificationNumber))
                 entity.IdentificationNumber = dr.GetString(iIdentificationNumber);
 
             int iSyncStamp = dr.GetOrdinalIfExists("SyncStamp");
-            if (iSyncStamp > 0 && !dr.IsDBNull(iSyncStamp))
+            if (iSyncStamp >= 0 && !dr.IsDBNull(iSyncStamp))
                 entity.SyncStamp = dr.GetDateTime(iSyncStamp);
 
             int iInactive = dr.GetOrdinalIfExists("Inactive");
-            if (iInactive > 0 && !dr.IsDBNull(iInactive))
+            if (iInactive >= 0 && !dr.IsDBNull(iInactive))
                 entity.Inactive = dr.GetBoolean(iInactive);
 
             int iGrouping = dr.GetOrdinalIfExists("Grouping");
-            if (iGrouping > 0 && !dr.IsDBNull(iGrouping))
+            if (iGrouping >= 0 && !dr.IsDBNull(iGrouping))
                 entity.Grouping = dr.GetString(iGrouping);
 
             int iPictureId = dr.GetOrdinalIfExists("PictureId");
-            if (iPictureId > 0 && !dr.IsDBNull(iPictureId) && !string.IsNullOrEmpty(dr.GetString(iPictureId)))
+            if (iPictureId >= 0 && !dr.IsDBNull(iPictureId) && !string.IsNullOrEmpty(dr.GetString(iPictureId)))
                 entity.PictureId = new Guid(dr.GetString(iPictureId));
 
             int iThumbId = dr.GetOrdinalIfExists("ThumbId");
-            if (iThumbId > 0 && !dr.IsDBNull(iThumbId) && !string.IsNullOrEmpty(dr.GetString(iThumbId)))
+            if (iThumbId >= 0 && !dr.IsDBNull(iThumbId) && !string.IsNullOrEmpty(dr.GetString(iThumbId)))
                 entity.ThumbId = new Guid(dr.GetString(iThumbId));
 
             int iSchedulerResource = dr.GetOrdinalIfExists("SchedulerResource");
-            if (iSchedulerResource > 0 && !dr.IsDBNull(iSchedulerResource) && !string.IsNullOrEmpty(dr.GetString(iSchedulerResource)))
+            if (iSchedulerResource >= 0 && !dr.IsDBNull(iSchedulerResource) && !string.IsNullOrEmpty(dr.GetString(iSchedulerResource)))
                 entity.SchedulerResource = new Guid(dr.GetString(iSchedulerResource));
 
             int iDeliveryOccurrence = dr.GetOrdinalIfExists("DeliveryOccurrence");
-            if (iDeliveryOccurrence > 0 && !dr.IsDBNull(iDeliveryOccurrence))
+            if (iDeliveryOccurrence >= 0 && !dr.IsDBNull(iDeliveryOccurrence))
                 entity.DeliveryOccurrence = dr.GetString(iDeliveryOccurrence);
 
             int iBioGuid = dr.GetOrdinalIfExists("BioGuid");
-            if (iBioGuid > 0 && !dr.IsDBNull(iBioGuid))
+            if (iBioGuid >= 0 && !dr.IsDBNull(iBioGuid))
                 entity.BioGuid = dr.GetString(iBioGuid);
 
             int iSalesZoneId = dr.GetOrdinalIfExists("SalesZoneId");
-            if (iSalesZoneId > 0 && !dr.IsDBNull(iSalesZoneId))
+            if (iSalesZoneId >= 0 && !dr.IsDBNull(iSalesZoneId))
                 entity.SalesZoneId = dr.GetInt32(iSalesZoneId);
 
             int iEntityType = dr.GetOrdinalIfExists("EntityType");
-            if (iEntityType > 0 && !dr.IsDBNull(iEntityType))
+            if (iEntityType >= 0 && !dr.IsDBNull(iEntityType))
                 entity.EntityType = dr.GetInt32(iEntityType);
 
             int iBankAccount = dr.GetOrdinalIfExists("BankAccount");
@@ -1795,55 +1888,55 @@ namespace RalnoRa.Data
                 entity.BankAccount = dr.GetInt32(iBankAccount);
 
             int iDateOfSignature = dr.GetOrdinalIfExists("DateOfSignature");
-            if (iDateOfSignature > 0 && !dr.IsDBNull(iDateOfSignature))
+            if (iDateOfSignature >= 0 && !dr.IsDBNull(iDateOfSignature))
                 entity.DateOfSignature = dr.GetDateTime(iDateOfSignature);
 
             int iWarningMessage = dr.GetOrdinalIfExists("WarningMessage");
-            if (iWarningMessage > 0 && !dr.IsDBNull(iWarningMessage))
+            if (iWarningMessage >= 0 && !dr.IsDBNull(iWarningMessage))
                 entity.WarningMessage = dr.GetString(iWarningMessage);
 
             int iLimitDays = dr.GetOrdinalIfExists("LimitDays");
-            if (iLimitDays > 0 && !dr.IsDBNull(iLimitDays))
+            if (iLimitDays >= 0 && !dr.IsDBNull(iLimitDays))
                 entity.LimitDays = dr.GetInt32(iLimitDays);
 
             int iEntityGroupId = dr.GetOrdinalIfExists("EntityGroupId");
-            if (iEntityGroupId > 0 && !dr.IsDBNull(iEntityGroupId))
+            if (iEntityGroupId >= 0 && !dr.IsDBNull(iEntityGroupId))
                 entity.EntityGroupId = dr.GetInt32(iEntityGroupId);
 
             int iLimitCreditType = dr.GetOrdinalIfExists("LimitCreditType");
-            if (iLimitCreditType > 0 && !dr.IsDBNull(iLimitCreditType))
+            if (iLimitCreditType >= 0 && !dr.IsDBNull(iLimitCreditType))
                 entity.LimitCreditType = (CreditLimitTypes)dr.GetInt32(iLimitCreditType);
 
             int iWarehouseId = dr.GetOrdinalIfExists("WarehouseId");
-            if (iWarehouseId > 0 && !dr.IsDBNull(iWarehouseId))
+            if (iWarehouseId >= 0 && !dr.IsDBNull(iWarehouseId))
                 entity.WarehouseId = dr.GetInt32(iWarehouseId);
 
             int iApplyEcoTaxOnSale = dr.GetOrdinalIfExists("ApplyEcoTaxOnSale");
-            if (iApplyEcoTaxOnSale > 0 && !dr.IsDBNull(iApplyEcoTaxOnSale))
+            if (iApplyEcoTaxOnSale >= 0 && !dr.IsDBNull(iApplyEcoTaxOnSale))
                 entity.ApplyEcoTaxOnSale = dr.GetBoolean(iApplyEcoTaxOnSale);
 
             int iInsurance = dr.GetOrdinalIfExists("Insurance");
-            if (iInsurance > 0 && !dr.IsDBNull(iInsurance))
+            if (iInsurance >= 0 && !dr.IsDBNull(iInsurance))
                 entity.Insurance = dr.GetString(iInsurance);
 
             int iWebPassword = dr.GetOrdinalIfExists("WebPassword");
-            if (iWebPassword > 0 && !dr.IsDBNull(iWebPassword))
+            if (iWebPassword >= 0 && !dr.IsDBNull(iWebPassword))
                 entity.WebPassword = dr.GetString(iWebPassword);
             
             int iRelatedEntityKeyId = dr.GetOrdinalIfExists("RelatedEntityKeyId");
-            if (iRelatedEntityKeyId > 0 && !dr.IsDBNull(iRelatedEntityKeyId))
+            if (iRelatedEntityKeyId >= 0 && !dr.IsDBNull(iRelatedEntityKeyId))
                 entity.RelatedEntityKeyId = dr.GetString(iRelatedEntityKeyId);
 
             int iCreationDate = dr.GetOrdinalIfExists("CreationDate");
-            if (iCreationDate > 0 && !dr.IsDBNull(iCreationDate))
+            if (iCreationDate >= 0 && !dr.IsDBNull(iCreationDate))
                 entity.CreationDate = dr.GetDateTime(iCreationDate);
 
             int iEntityCommission = dr.GetOrdinalIfExists("EntityCommission");
-            if (iEntityCommission > 0 && !dr.IsDBNull(iEntityCommission))
+            if (iEntityCommission >= 0 && !dr.IsDBNull(iEntityCommission))
                 entity.Commission = dr.GetDecimal(iEntityCommission);
 
             int iEntityGuid = dr.GetOrdinalIfExists("EntityGuid");
-            if (iEntityGuid > 0 && !dr.IsDBNull(iEntityGuid) && !string.IsNullOrEmpty(dr.GetString(iEntityGuid)))
+            if (iEntityGuid >= 0 && !dr.IsDBNull(iEntityGuid) && !string.IsNullOrEmpty(dr.GetString(iEntityGuid)))
                 entity.Guid = new Guid(dr.GetString(iEntityGuid));
 
             //Coerce multiple Entity Types
