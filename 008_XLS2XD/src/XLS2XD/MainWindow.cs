@@ -14,6 +14,7 @@ using RalnoRa.Entities.Brazil;
 using RalnoRa.Data.Providers;
 using static Mono.Unix.Catalog;
 using RalnoRa.Business.Brazil;
+using MessageType = Gtk.MessageType;
 
 namespace XLS2XD
 {

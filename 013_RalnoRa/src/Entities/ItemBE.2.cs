@@ -148,5 +148,8 @@ namespace RalnoRa.Entities
         {
             return new ItemBE { Guid = Guid.NewGuid() };
         }
+
+        /// <summary>Brazil: the FCP (poverty fund) rate of the item's ICMS.</summary>
+        public decimal FcpTax { get; set; }
     }
 }

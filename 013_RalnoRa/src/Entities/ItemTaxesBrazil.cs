@@ -9,6 +9,16 @@ namespace RalnoRa.Entities
     /// </summary>
     public class ItemTaxesBrazil
     {
+        public ItemTaxesBrazil()
+        {
+        }
+
+        /// <summary>The settings of the item with that key (as an importer starts them).</summary>
+        public ItemTaxesBrazil(string itemKeyId)
+        {
+            ItemKeyId = itemKeyId;
+        }
+
         public string ItemKeyId { get; set; }
         public int Cfop { get; set; }
         public int NcmCode { get; set; }
@@ -17,6 +27,7 @@ namespace RalnoRa.Entities
         public int IcmsCode { get; set; }
         public decimal IcmsTax { get; set; }
         public int IpiCode { get; set; }
+        public decimal IpiTax { get; set; }
         public int PisInCode { get; set; }
         public decimal PisInTax { get; set; }
         public int PisOutCode { get; set; }

@@ -26,6 +26,13 @@ namespace RalnoRa.Utils
             return ConvertValue(row[columnName], fallback);
         }
 
+        /// <summary>The value of the row's column at that position, or the fallback when it is NULL or missing.</summary>
+        public static T GetValueOrFallback<T>(this DataRow row, int columnIndex, T fallback = default(T))
+        {
+            if (row == null || columnIndex >= row.Table.Columns.Count || row.IsNull(columnIndex)) return fallback;
+            return ConvertValue(row[columnIndex], fallback);
+        }
+
         public static Guid GetGuidOrFallback(this DataRow row, string columnName, Guid fallback = default(Guid))
         {
             return row.GetValueOrFallback(columnName, fallback);

@@ -8,11 +8,13 @@ namespace RalnoRa.Data.Providers
 {
     /// <summary>
     /// Reads and writes the Brazilian tax settings of the items (table itemstaxesbrasil, one row
-    /// per item key).
+    /// per item key). The table holds the PIS and COFINS codes but not their input rates, nor a
+    /// shipping mode: PisInTax, CofinsInTax and ShippingMod of the entity are neither written nor
+    /// read here.
     /// </summary>
     public class ItemTaxesBrazilProvider
     {
-        private const string Columns = "ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisInTax, PisOutCode, PisOutTax, CofinsInCode, CofinsInTax, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ShippingMod, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate";
+        private const string Columns = "ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisOutCode, PisOutTax, CofinsInCode, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IpiTax";
 
         private readonly DbUniversal _currentDb;
 
@@ -75,11 +77,9 @@ namespace RalnoRa.Data.Providers
                 _currentDb.CreateParameter("@p_IcmsTax", taxes.IcmsTax),
                 _currentDb.CreateParameter("@p_IpiCode", taxes.IpiCode),
                 _currentDb.CreateParameter("@p_PisInCode", taxes.PisInCode),
-                _currentDb.CreateParameter("@p_PisInTax", taxes.PisInTax),
                 _currentDb.CreateParameter("@p_PisOutCode", taxes.PisOutCode),
                 _currentDb.CreateParameter("@p_PisOutTax", taxes.PisOutTax),
                 _currentDb.CreateParameter("@p_CofinsInCode", taxes.CofinsInCode),
-                _currentDb.CreateParameter("@p_CofinsInTax", taxes.CofinsInTax),
                 _currentDb.CreateParameter("@p_CofinsOutCode", taxes.CofinsOutCode),
                 _currentDb.CreateParameter("@p_CofinsOutTax", taxes.CofinsOutTax),
                 _currentDb.CreateParameter("@p_FcpTax", taxes.FcpTax),
@@ -92,7 +92,6 @@ namespace RalnoRa.Data.Providers
                 _currentDb.CreateParameter("@p_CredSNTax", taxes.CredSNTax),
                 _currentDb.CreateParameter("@p_STTax", taxes.STTax),
                 _currentDb.CreateParameter("@p_BenefCode", taxes.BenefCode),
-                _currentDb.CreateParameter("@p_ShippingMod", taxes.ShippingMod),
                 _currentDb.CreateParameter("@p_ISSCode", taxes.ISSCode),
                 _currentDb.CreateParameter("@p_ISSTax", taxes.ISSTax),
                 _currentDb.CreateParameter("@p_HoldISS", taxes.HoldISS),
@@ -100,16 +99,17 @@ namespace RalnoRa.Data.Providers
                 _currentDb.CreateParameter("@p_IbsCbsClassificationCode", taxes.IbsCbsClassificationCode),
                 _currentDb.CreateParameter("@p_IbsStateRate", taxes.IbsStateRate),
                 _currentDb.CreateParameter("@p_IbsMunicipalityRate", taxes.IbsMunicipalityRate),
-                _currentDb.CreateParameter("@p_CbsFederalRate", taxes.CbsFederalRate)
+                _currentDb.CreateParameter("@p_CbsFederalRate", taxes.CbsFederalRate),
+                _currentDb.CreateParameter("@p_IpiTax", taxes.IpiTax)
             };
             DataRow existing = _currentDb.GetDataRow("SELECT ItemKeyId FROM itemstaxesbrasil WHERE ItemKeyId = @p_ItemKeyId", pars);
             if (existing != null)
             {
-                _currentDb.ExecuteCommand("UPDATE itemstaxesbrasil SET Cfop = @p_Cfop, NcmCode = @p_NcmCode, NcmRegion = @p_NcmRegion, CestCode = @p_CestCode, IcmsCode = @p_IcmsCode, IcmsTax = @p_IcmsTax, IpiCode = @p_IpiCode, PisInCode = @p_PisInCode, PisInTax = @p_PisInTax, PisOutCode = @p_PisOutCode, PisOutTax = @p_PisOutTax, CofinsInCode = @p_CofinsInCode, CofinsInTax = @p_CofinsInTax, CofinsOutCode = @p_CofinsOutCode, CofinsOutTax = @p_CofinsOutTax, FcpTax = @p_FcpTax, FcpSTTax = @p_FcpSTTax, RedBCTax = @p_RedBCTax, MVASTTax = @p_MVASTTax, RedBCSTTax = @p_RedBCSTTax, ICMSSTTax = @p_ICMSSTTax, DifTax = @p_DifTax, CredSNTax = @p_CredSNTax, STTax = @p_STTax, BenefCode = @p_BenefCode, ShippingMod = @p_ShippingMod, ISSCode = @p_ISSCode, ISSTax = @p_ISSTax, HoldISS = @p_HoldISS, IbsCbsCstCode = @p_IbsCbsCstCode, IbsCbsClassificationCode = @p_IbsCbsClassificationCode, IbsStateRate = @p_IbsStateRate, IbsMunicipalityRate = @p_IbsMunicipalityRate, CbsFederalRate = @p_CbsFederalRate WHERE ItemKeyId = @p_ItemKeyId", pars);
+                _currentDb.ExecuteCommand("UPDATE itemstaxesbrasil SET Cfop = @p_Cfop, NcmCode = @p_NcmCode, NcmRegion = @p_NcmRegion, CestCode = @p_CestCode, IcmsCode = @p_IcmsCode, IcmsTax = @p_IcmsTax, IpiCode = @p_IpiCode, PisInCode = @p_PisInCode, PisOutCode = @p_PisOutCode, PisOutTax = @p_PisOutTax, CofinsInCode = @p_CofinsInCode, CofinsOutCode = @p_CofinsOutCode, CofinsOutTax = @p_CofinsOutTax, FcpTax = @p_FcpTax, FcpSTTax = @p_FcpSTTax, RedBCTax = @p_RedBCTax, MVASTTax = @p_MVASTTax, RedBCSTTax = @p_RedBCSTTax, ICMSSTTax = @p_ICMSSTTax, DifTax = @p_DifTax, CredSNTax = @p_CredSNTax, STTax = @p_STTax, BenefCode = @p_BenefCode, ISSCode = @p_ISSCode, ISSTax = @p_ISSTax, HoldISS = @p_HoldISS, IbsCbsCstCode = @p_IbsCbsCstCode, IbsCbsClassificationCode = @p_IbsCbsClassificationCode, IbsStateRate = @p_IbsStateRate, IbsMunicipalityRate = @p_IbsMunicipalityRate, CbsFederalRate = @p_CbsFederalRate, IpiTax = @p_IpiTax WHERE ItemKeyId = @p_ItemKeyId", pars);
             }
             else
             {
-                _currentDb.ExecuteCommand("INSERT INTO itemstaxesbrasil (ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisInTax, PisOutCode, PisOutTax, CofinsInCode, CofinsInTax, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ShippingMod, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate) VALUES (@p_ItemKeyId, @p_Cfop, @p_NcmCode, @p_NcmRegion, @p_CestCode, @p_IcmsCode, @p_IcmsTax, @p_IpiCode, @p_PisInCode, @p_PisInTax, @p_PisOutCode, @p_PisOutTax, @p_CofinsInCode, @p_CofinsInTax, @p_CofinsOutCode, @p_CofinsOutTax, @p_FcpTax, @p_FcpSTTax, @p_RedBCTax, @p_MVASTTax, @p_RedBCSTTax, @p_ICMSSTTax, @p_DifTax, @p_CredSNTax, @p_STTax, @p_BenefCode, @p_ShippingMod, @p_ISSCode, @p_ISSTax, @p_HoldISS, @p_IbsCbsCstCode, @p_IbsCbsClassificationCode, @p_IbsStateRate, @p_IbsMunicipalityRate, @p_CbsFederalRate)", pars);
+                _currentDb.ExecuteCommand("INSERT INTO itemstaxesbrasil (ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisOutCode, PisOutTax, CofinsInCode, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IpiTax) VALUES (@p_ItemKeyId, @p_Cfop, @p_NcmCode, @p_NcmRegion, @p_CestCode, @p_IcmsCode, @p_IcmsTax, @p_IpiCode, @p_PisInCode, @p_PisOutCode, @p_PisOutTax, @p_CofinsInCode, @p_CofinsOutCode, @p_CofinsOutTax, @p_FcpTax, @p_FcpSTTax, @p_RedBCTax, @p_MVASTTax, @p_RedBCSTTax, @p_ICMSSTTax, @p_DifTax, @p_CredSNTax, @p_STTax, @p_BenefCode, @p_ISSCode, @p_ISSTax, @p_HoldISS, @p_IbsCbsCstCode, @p_IbsCbsClassificationCode, @p_IbsStateRate, @p_IbsMunicipalityRate, @p_CbsFederalRate, @p_IpiTax)", pars);
             }
         }
 
@@ -148,6 +148,7 @@ namespace RalnoRa.Data.Providers
             if (dr.Table.Columns.Contains("HoldISS") && !dr.IsNull("HoldISS")) taxes.HoldISS = Convert.ToBoolean(dr["HoldISS"]);
             if (dr.Table.Columns.Contains("IbsCbsCstCode") && !dr.IsNull("IbsCbsCstCode")) taxes.IbsCbsCstCode = Convert.ToInt32(dr["IbsCbsCstCode"]);
             if (dr.Table.Columns.Contains("IbsCbsClassificationCode") && !dr.IsNull("IbsCbsClassificationCode")) taxes.IbsCbsClassificationCode = Convert.ToInt32(dr["IbsCbsClassificationCode"]);
+            if (dr.Table.Columns.Contains("IpiTax") && !dr.IsNull("IpiTax")) taxes.IpiTax = Convert.ToDecimal(dr["IpiTax"]);
             if (dr.Table.Columns.Contains("IbsStateRate") && !dr.IsNull("IbsStateRate")) taxes.IbsStateRate = Convert.ToDecimal(dr["IbsStateRate"]);
             if (dr.Table.Columns.Contains("IbsMunicipalityRate") && !dr.IsNull("IbsMunicipalityRate")) taxes.IbsMunicipalityRate = Convert.ToDecimal(dr["IbsMunicipalityRate"]);
             if (dr.Table.Columns.Contains("CbsFederalRate") && !dr.IsNull("CbsFederalRate")) taxes.CbsFederalRate = Convert.ToDecimal(dr["CbsFederalRate"]);

@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+
+namespace RalnoRa.Business
+{
+    /// <summary>
+    /// A manual checking-account document: an amount a customer owes or is owed without a sale
+    /// (an opening balance, for one). It takes the next number of its type and series, is stored
+    /// as a document header, and moves the customer's account the way its type says (its
+    /// checking-account flow).
+    /// </summary>
+    public class ManualCheckingAccountManager : DocumentManager
+    {
+        private readonly DbUniversal _context;
+
+        public ManualCheckingAccountManager() : this(Db.CurrentDatabase)
+        {
+        }
+
+        public ManualCheckingAccountManager(DbUniversal context) : base(EDocumentType.ManualCheckingAccount)
+        {
+            _context = context;
+        }
+
+        public ManualCheckingAccount CurrentDocument { get; private set; }
+
+        public override bool Init()
+        {
+            return Init(true, 0);
+        }
+
+        /// <summary>A new document for the entities of the given type (0 customers, 1 suppliers), dated now.</summary>
+        public bool Init(bool isNew, int entityType)
+        {
+            CurrentDocument = new ManualCheckingAccount { Guid = Guid.NewGuid(), IsNew = isNew, CreateDate = DateTime.Now, DueDate = DateTime.Now };
+            return true;
+        }
+
+        public override bool SetType(int type)
+        {
+            XConfigDocumentsTypesBE typeEntity = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == type);
+            if (typeEntity == null)
+                return false;
+            CurrentDocument.Type = type;
+            CurrentDocument.CheckingAccountFlow = typeEntity.CheckingAccountFlow;
+            return true;
+        }
+
+        public override bool SetSeries(int series)
+        {
+            if (!GlobalVars.GlobalListXConfigDocumentsSeries.Any(x => x.Id == series))
+                return false;
+            CurrentDocument.Series = series;
+            return true;
+        }
+
+        public override bool SetNumber(int number)
+        {
+            CurrentDocument.Number = number;
+            return true;
+        }
+
+        public override bool SetAccount(Account account)
+        {
+            CurrentDocument.Account = account;
+            return true;
+        }
+
+        public bool SetCustomer(Entity customer)
+        {
+            CurrentDocument.Entity = customer;
+            return true;
+        }
+
+        public bool SetTotalAmount(decimal amount)
+        {
+            CurrentDocument.TotalAmount = amount;
+            Calculate();
+            return true;
+        }
+
+        public bool SetDueDate(DateTime dueDate)
+        {
+            CurrentDocument.DueDate = dueDate;
+            return true;
+        }
+
+        public bool SetCreateDate(DateTime createDate)
+        {
+            CurrentDocument.CreateDate = createDate;
+            return true;
+        }
+
+        /// <summary>The whole amount is due.</summary>
+        public override void Calculate()
+        {
+            CurrentDocument.DueValue = CurrentDocument.TotalAmount;
+        }
+
+        /// <summary>A customer, a type that moves the account, a series and an amount.</summary>
+        public override bool Validate()
+        {
+            return CurrentDocument.Entity != null && CurrentDocument.CheckingAccountFlow != 0 && CurrentDocument.Series > 0 && CurrentDocument.TotalAmount > 0;
+        }
+
+        public override int GetNextNumber(int type, int series, out DateTime createDate)
+        {
+            return new SalesDocumentProvider(_context).GetNextNumber(series, type, out createDate);
+        }
+
+        /// <summary>
+        /// Reserves the next number of the type and series, writes the header and the account
+        /// movement; the number is given back when the document could not be written.
+        /// </summary>
+        public override bool Save()
+        {
+            XConfigDocumentsTypesBE type = GlobalVars.GlobalListXConfigDocumentsTypes.First(x => x.Id == CurrentDocument.Type);
+            var counters = new DocumentCounterProvider(_context);
+            counters.VerifyAndLockCounter(CurrentDocument.Type, CurrentDocument.Series);
+            XConfigDocumentsCountersBE counter = counters.GetDocumentCounter(CurrentDocument, false);
+            if (!counters.VerifyLockedIncrementedCounter(counter))
+            {
+                counters.UnlockCounter(CurrentDocument.Type, CurrentDocument.Series);
+                throw new LicenseMismatchException("CheckSum failed.");
+            }
+            CurrentDocument.Number = counter.Counter;
+
+            Entity customer = CurrentDocument.Entity;
+            var header = new DocumentHeaderBE
+            {
+                Guid = CurrentDocument.Guid, DocumentTypeId = type.Id, DocumentKeyId = type.KeyId, InvoiceType = type.InvoiceType ?? "", SerieId = CurrentDocument.Series,
+                Number = CurrentDocument.Number, EntityKeyId = customer.KeyId, EntityDescription = customer.Name, EntityVat = customer.Vat, Total = CurrentDocument.TotalAmount,
+                DueValue = CurrentDocument.DueValue, CreationDate = CurrentDocument.CreateDate, CloseDate = CurrentDocument.CreateDate, DueDate = CurrentDocument.DueDate,
+                OsDate = DateTime.Now, CheckingAccountFlow = CurrentDocument.CheckingAccountFlow, Terminal = IniFile.Terminal, CreationUserId = GlobalVars.GlobalEmployeeNumber,
+                CloseUserId = GlobalVars.GlobalEmployeeNumber, CurrencyId = 1, CurrencyRate = 1, ATCUD = "0"
+            };
+            var documents = new SalesDocumentProvider(_context);
+            bool saved = documents.DocumentHeaderInsert(header, "DocumentsHeaders") > 0
+                && documents.SendToCheckingAccount(header, CurrentDocument.CheckingAccountFlow == (int)BalanceTypes.credit ? CheckingAccountType.Credit : CheckingAccountType.Debit, type.Description, customer, true);
+            if (saved)
+                counters.Save(counter, false);
+            else if (counter.Counter == 1 && string.IsNullOrEmpty(counter.DocumentSeriesId))
+                counters.Delete(counter);
+            counters.UnlockCounter(CurrentDocument.Type, CurrentDocument.Series);
+            return saved;
+        }
+    }
+}
