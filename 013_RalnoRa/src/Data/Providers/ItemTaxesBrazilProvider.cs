@@ -14,7 +14,7 @@ namespace RalnoRa.Data.Providers
     /// </summary>
     public class ItemTaxesBrazilProvider
     {
-        private const string Columns = "ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisOutCode, PisOutTax, CofinsInCode, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IpiTax";
+        private const string Columns = "ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisOutCode, PisOutTax, CofinsInCode, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IsFederalRate";
 
         private readonly DbUniversal _currentDb;
 
@@ -100,16 +100,16 @@ namespace RalnoRa.Data.Providers
                 _currentDb.CreateParameter("@p_IbsStateRate", taxes.IbsStateRate),
                 _currentDb.CreateParameter("@p_IbsMunicipalityRate", taxes.IbsMunicipalityRate),
                 _currentDb.CreateParameter("@p_CbsFederalRate", taxes.CbsFederalRate),
-                _currentDb.CreateParameter("@p_IpiTax", taxes.IpiTax)
+                _currentDb.CreateParameter("@p_IsFederalRate", taxes.IsFederalRate)
             };
             DataRow existing = _currentDb.GetDataRow("SELECT ItemKeyId FROM itemstaxesbrasil WHERE ItemKeyId = @p_ItemKeyId", pars);
             if (existing != null)
             {
-                _currentDb.ExecuteCommand("UPDATE itemstaxesbrasil SET Cfop = @p_Cfop, NcmCode = @p_NcmCode, NcmRegion = @p_NcmRegion, CestCode = @p_CestCode, IcmsCode = @p_IcmsCode, IcmsTax = @p_IcmsTax, IpiCode = @p_IpiCode, PisInCode = @p_PisInCode, PisOutCode = @p_PisOutCode, PisOutTax = @p_PisOutTax, CofinsInCode = @p_CofinsInCode, CofinsOutCode = @p_CofinsOutCode, CofinsOutTax = @p_CofinsOutTax, FcpTax = @p_FcpTax, FcpSTTax = @p_FcpSTTax, RedBCTax = @p_RedBCTax, MVASTTax = @p_MVASTTax, RedBCSTTax = @p_RedBCSTTax, ICMSSTTax = @p_ICMSSTTax, DifTax = @p_DifTax, CredSNTax = @p_CredSNTax, STTax = @p_STTax, BenefCode = @p_BenefCode, ISSCode = @p_ISSCode, ISSTax = @p_ISSTax, HoldISS = @p_HoldISS, IbsCbsCstCode = @p_IbsCbsCstCode, IbsCbsClassificationCode = @p_IbsCbsClassificationCode, IbsStateRate = @p_IbsStateRate, IbsMunicipalityRate = @p_IbsMunicipalityRate, CbsFederalRate = @p_CbsFederalRate, IpiTax = @p_IpiTax WHERE ItemKeyId = @p_ItemKeyId", pars);
+                _currentDb.ExecuteCommand("UPDATE itemstaxesbrasil SET Cfop = @p_Cfop, NcmCode = @p_NcmCode, NcmRegion = @p_NcmRegion, CestCode = @p_CestCode, IcmsCode = @p_IcmsCode, IcmsTax = @p_IcmsTax, IpiCode = @p_IpiCode, PisInCode = @p_PisInCode, PisOutCode = @p_PisOutCode, PisOutTax = @p_PisOutTax, CofinsInCode = @p_CofinsInCode, CofinsOutCode = @p_CofinsOutCode, CofinsOutTax = @p_CofinsOutTax, FcpTax = @p_FcpTax, FcpSTTax = @p_FcpSTTax, RedBCTax = @p_RedBCTax, MVASTTax = @p_MVASTTax, RedBCSTTax = @p_RedBCSTTax, ICMSSTTax = @p_ICMSSTTax, DifTax = @p_DifTax, CredSNTax = @p_CredSNTax, STTax = @p_STTax, BenefCode = @p_BenefCode, ISSCode = @p_ISSCode, ISSTax = @p_ISSTax, HoldISS = @p_HoldISS, IbsCbsCstCode = @p_IbsCbsCstCode, IbsCbsClassificationCode = @p_IbsCbsClassificationCode, IbsStateRate = @p_IbsStateRate, IbsMunicipalityRate = @p_IbsMunicipalityRate, CbsFederalRate = @p_CbsFederalRate, IsFederalRate = @p_IsFederalRate WHERE ItemKeyId = @p_ItemKeyId", pars);
             }
             else
             {
-                _currentDb.ExecuteCommand("INSERT INTO itemstaxesbrasil (ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisOutCode, PisOutTax, CofinsInCode, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IpiTax) VALUES (@p_ItemKeyId, @p_Cfop, @p_NcmCode, @p_NcmRegion, @p_CestCode, @p_IcmsCode, @p_IcmsTax, @p_IpiCode, @p_PisInCode, @p_PisOutCode, @p_PisOutTax, @p_CofinsInCode, @p_CofinsOutCode, @p_CofinsOutTax, @p_FcpTax, @p_FcpSTTax, @p_RedBCTax, @p_MVASTTax, @p_RedBCSTTax, @p_ICMSSTTax, @p_DifTax, @p_CredSNTax, @p_STTax, @p_BenefCode, @p_ISSCode, @p_ISSTax, @p_HoldISS, @p_IbsCbsCstCode, @p_IbsCbsClassificationCode, @p_IbsStateRate, @p_IbsMunicipalityRate, @p_CbsFederalRate, @p_IpiTax)", pars);
+                _currentDb.ExecuteCommand("INSERT INTO itemstaxesbrasil (ItemKeyId, Cfop, NcmCode, NcmRegion, CestCode, IcmsCode, IcmsTax, IpiCode, PisInCode, PisOutCode, PisOutTax, CofinsInCode, CofinsOutCode, CofinsOutTax, FcpTax, FcpSTTax, RedBCTax, MVASTTax, RedBCSTTax, ICMSSTTax, DifTax, CredSNTax, STTax, BenefCode, ISSCode, ISSTax, HoldISS, IbsCbsCstCode, IbsCbsClassificationCode, IbsStateRate, IbsMunicipalityRate, CbsFederalRate, IsFederalRate) VALUES (@p_ItemKeyId, @p_Cfop, @p_NcmCode, @p_NcmRegion, @p_CestCode, @p_IcmsCode, @p_IcmsTax, @p_IpiCode, @p_PisInCode, @p_PisOutCode, @p_PisOutTax, @p_CofinsInCode, @p_CofinsOutCode, @p_CofinsOutTax, @p_FcpTax, @p_FcpSTTax, @p_RedBCTax, @p_MVASTTax, @p_RedBCSTTax, @p_ICMSSTTax, @p_DifTax, @p_CredSNTax, @p_STTax, @p_BenefCode, @p_ISSCode, @p_ISSTax, @p_HoldISS, @p_IbsCbsCstCode, @p_IbsCbsClassificationCode, @p_IbsStateRate, @p_IbsMunicipalityRate, @p_CbsFederalRate, @p_IsFederalRate)", pars);
             }
         }
 
@@ -148,10 +148,10 @@ namespace RalnoRa.Data.Providers
             if (dr.Table.Columns.Contains("HoldISS") && !dr.IsNull("HoldISS")) taxes.HoldISS = Convert.ToBoolean(dr["HoldISS"]);
             if (dr.Table.Columns.Contains("IbsCbsCstCode") && !dr.IsNull("IbsCbsCstCode")) taxes.IbsCbsCstCode = Convert.ToInt32(dr["IbsCbsCstCode"]);
             if (dr.Table.Columns.Contains("IbsCbsClassificationCode") && !dr.IsNull("IbsCbsClassificationCode")) taxes.IbsCbsClassificationCode = Convert.ToInt32(dr["IbsCbsClassificationCode"]);
-            if (dr.Table.Columns.Contains("IpiTax") && !dr.IsNull("IpiTax")) taxes.IpiTax = Convert.ToDecimal(dr["IpiTax"]);
             if (dr.Table.Columns.Contains("IbsStateRate") && !dr.IsNull("IbsStateRate")) taxes.IbsStateRate = Convert.ToDecimal(dr["IbsStateRate"]);
             if (dr.Table.Columns.Contains("IbsMunicipalityRate") && !dr.IsNull("IbsMunicipalityRate")) taxes.IbsMunicipalityRate = Convert.ToDecimal(dr["IbsMunicipalityRate"]);
             if (dr.Table.Columns.Contains("CbsFederalRate") && !dr.IsNull("CbsFederalRate")) taxes.CbsFederalRate = Convert.ToDecimal(dr["CbsFederalRate"]);
+            if (dr.Table.Columns.Contains("IsFederalRate") && !dr.IsNull("IsFederalRate")) taxes.IsFederalRate = Convert.ToDecimal(dr["IsFederalRate"]);
             return taxes;
         }
     }
