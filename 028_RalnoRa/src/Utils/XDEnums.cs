@@ -466,18 +466,23 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(31904)] StrongMargin = 1
 	}
 
+	/// <summary>
+	/// What a barcode mask reads. The values follow the POS's mask screen list (036
+	/// BarcodeMaskConfigUI maps its combo index straight to them): none, item, table, user,
+	/// customer, function, card, generic code (an item with attributes); supplier last.
+	/// </summary>
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum MaskTypes{
-		NotSpecified,
-		Item,
-		Table,
-		User,
-		Customer,
-		Suplier,
-		Function,
-		Attribute,
-		Card,
-		GenericsCode,
+		NotSpecified = 0,
+		Item = 1,
+		Table = 2,
+		User = 3,
+		Customer = 4,
+		Function = 5,
+		Card = 6,
+		GenericsCode = 7,
+		Suplier = 8,
+		Attribute = GenericsCode,
 		Artigo = Item,
 		Mesa = Table,
 		Colaborador = User,

@@ -45,6 +45,38 @@ namespace Enterprise.Tests.Core
             Assert.False(modes.Delete(stored));
         }
 
+        /// <summary>
+        /// Barcode masks as BarcodeMaskConfigUI keeps them (one configuration record each; the
+        /// record's existence decides insert or update), loaded in mask order as the POS loads them
+        /// (MainWindow.LoadGlobalBarcodeMasksList), changed and deleted.
+        /// </summary>
+        [Fact]
+        public void BarcodeMasksAreKeptAsConfigurationRecords()
+        {
+            var config = new ConfigProvider(_db.Context);
+            var weight = new BarcodeMaskBE { MaskId = 1, MaskOrder = 2, MaskName = "Weight", Mask = "21#####*", MaskType = MaskTypes.Item };
+            var card = new BarcodeMaskBE { MaskId = 2, MaskOrder = 1, MaskName = "Card", Mask = "CARD*", MaskType = MaskTypes.Card, Prefix = "C", VariableLength = 6, UseCheckDigit = true };
+            foreach (BarcodeMaskBE mask in new[] { weight, card })
+                Assert.True(config.Save(mask, !config.Get(mask.Clone())));
+
+            List<BarcodeMaskBE> masks = config.GetAll<BarcodeMaskBE>().OrderBy(x => x.MaskOrder).ToList();
+            Assert.Equal(new[] { "Card", "Weight" }, masks.Select(x => x.MaskName).ToArray());
+            Assert.Equal(MaskTypes.Card, masks[0].MaskType);
+            Assert.Equal(new object[] { "C", 6, true }, new object[] { masks[0].Prefix, masks[0].VariableLength, masks[0].UseCheckDigit });
+            Assert.True(masks[0].Active);
+
+            weight.Active = false;
+            weight.MaskOrder = 0;
+            Assert.True(config.Save(weight, !config.Get(weight.Clone())));
+            masks = config.GetAll<BarcodeMaskBE>();
+            Assert.Equal(2, masks.Count);
+            Assert.False(masks.Single(x => x.MaskId == 1).Active);
+
+            Assert.True(config.Delete(card));
+            Assert.Equal(1, Assert.Single(config.GetAll<BarcodeMaskBE>()).MaskId);
+            Assert.Equal(MaskTypes.GenericsCode, (MaskTypes)7);
+        }
+
         [Fact]
         public void CounterKeepsItsSeriesCodeAtTheTaxAuthority()
         {
