@@ -7,5 +7,8 @@ namespace RalnoRa.ViewModel
     public class InterventionEditEventArgs : EventArgs
     {
         public Intervention Intervention { get; set; }
+
+        /// <summary>True when the screen changed the intervention (the appointment then takes its values).</summary>
+        public bool HasChanges { get; set; }
     }
 }

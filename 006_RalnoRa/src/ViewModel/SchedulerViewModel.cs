@@ -1094,12 +1094,12 @@ namespace RalnoRa.ViewModel
         }
 
         /// <summary>
-        /// Global settings are stored with SecondaryIdMode.None, unlike the per-user ones. Outside
+        /// Global settings are stored with SecondaryIdMode.Type, unlike the per-user ones. Outside
         /// Spa mode the group menu is rebuilt here; in Spa mode a handler does it.
         /// </summary>
         public void SaveSchedulerSettings()
         {
-            ConfigHelper.Save(_schedulerSettings, SecondaryIdMode.None);
+            ConfigHelper.Save(_schedulerSettings, SecondaryIdMode.Type);
 
             ConfigProvider provider = new ConfigProvider();
             provider.Save(GlobalVars.GlobalXConfigBE.OtherConfigurations);
@@ -1378,7 +1378,7 @@ namespace RalnoRa.ViewModel
 
         public bool SchedulerViewTypeMonth => _schedulerUserSettings.ViewType == SchedulerViewType.Month;
 
-        public bool SchedulerViewTypeTimeLine => _schedulerUserSettings.ViewType == SchedulerViewType.TimeLine;
+        public bool SchedulerViewTypeTimeLine => _schedulerUserSettings.ViewType == SchedulerViewType.Timeline;
 
         public void UpdateSelectGroupRibbonButtons()
         {
@@ -1507,7 +1507,7 @@ namespace RalnoRa.ViewModel
 
         private void LoadSchedulerSettings()
         {
-            _schedulerSettings = ConfigHelper.Load<SchedulerSettings>(SecondaryIdMode.None);
+            _schedulerSettings = ConfigHelper.Load<SchedulerSettings>(SecondaryIdMode.Type);
             if (_schedulerSettings == null)
             {
                 _schedulerSettings = new SchedulerSettings();

@@ -19,11 +19,11 @@ using RalnoRa.UI.Utils;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Diagnostics;
-using static RalnoRa.Framework.EnumHelper;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
-using RalnoRa.UI.Views.Printing;
 using DevExpress.Xpf.WindowsUI;
+using RalnoRa.UI.Views.CustomControls;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.UI.Views
 {
@@ -561,6 +561,23 @@ namespace RalnoRa.UI.Views
 
             }
         }
+        /// <summary>
+        /// Adds a resource to the appointment, chosen from the scheduler's resources in the search window (the
+        /// resources' dropdown stays closed).
+        /// </summary>
+        private void FindResources(object sender, RoutedEventArgs e)
+        {
+            FindObjectEventArgs args = new FindObjectEventArgs(ViewModel.ResourceData.ToList(), GlobalVars.XDSpa);
+            var findResourceDialog = new ToolWindow { Title = RalnoRa.Utils.Localization.Language.Translate(33391) };
+            findResourceDialog.SetIcon("appointments");
+            findResourceDialog.SetContent(new FindObject(findResourceDialog, args));
+            if (findResourceDialog.ShowDialog() == true && args.Obj is SchedulerResourceBE resource && !AppointmentManager.AppointmentResourceIds.Contains(resource.Id))
+            {
+                AppointmentManager.AppointmentResourceIds.Add(resource.Id);
+                RaisePropertyChanged("ResourceIds");
+            }
+        }
+
         private void NewEntity(object sender, RoutedEventArgs e)
         {
             var toolWindow = new ToolWindow

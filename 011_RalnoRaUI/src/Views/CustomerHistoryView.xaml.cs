@@ -26,6 +26,8 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using RalnoRa.Data;
+using RalnoRa.UI.Views.CustomControls;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.UI.Views
 {
@@ -401,7 +403,7 @@ namespace RalnoRa.UI.Views
 			// Using the same key for the initial and final entity limits the query to this one
 			// customer. Dates are matched against the document final date.
 			SelectionCriteria.FinalEntity = _customerVM.Customer.KeyId;
-			SelectionCriteria.DateFilterCriteria = DateFilterCriteria.DocumentFinalDate;
+			SelectionCriteria.DateFilterCriteria = DateFilterCriteria.CloseDate;
 
 			SalesDocumentProvider SalesDocumentProvider = new SalesDocumentProvider();
 			foreach (DocumentBodyBE Item in SalesDocumentProvider.GetAllDayDocumentBody("DocumentsBodys", SelectionCriteria))

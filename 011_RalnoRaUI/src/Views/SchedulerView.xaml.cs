@@ -26,7 +26,10 @@ using RalnoRa.UI.Utils.WaitingDialog;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
-using RalnoRa.ViewModel.SpaViewModel;
+using RalnoRa.UI.Views.CustomControls;
+using SchedulerViewType = DevExpress.XtraScheduler.SchedulerViewType;
+using SchedulerGroupType = DevExpress.XtraScheduler.SchedulerGroupType;
+using WeekDays = DevExpress.XtraScheduler.WeekDays;
 
 namespace RalnoRa.UI.Views;
 
@@ -937,7 +940,7 @@ public partial class SchedulerView : UserControl
                         {
                             MessageDispatcher.ViewMessage(ViewMessageImage.Information, Language.Translate(41905),
                                                           Language.Translate(43033));
-                            _viewModel.LoadAppointments(load: true);
+                            _viewModel.LoadAppointments(fromDB: true);
                             uiScheduler.Storage.RefreshData();
                         }), Array.Empty<object>());
                     }
@@ -1723,7 +1726,7 @@ public partial class SchedulerView : UserControl
     {
         uiScheduler.WorkDays.BeginUpdate();
         uiScheduler.WorkDays.Clear();
-        uiScheduler.WorkDays.Add(_viewModel.SchedulerSettings.WorkDays);
+        uiScheduler.WorkDays.Add((WeekDays)_viewModel.SchedulerSettings.WorkDays);
         uiScheduler.WorkDays.EndUpdate();
 
         // _navigatorInterval is reset only by FetchAppointments. Before the first qualifying fetch
@@ -1747,7 +1750,7 @@ public partial class SchedulerView : UserControl
     {
         uiScheduler.WorkDays.BeginUpdate();
         uiScheduler.WorkDays.Clear();
-        uiScheduler.WorkDays.Add(_viewModel.SchedulerSettings.WorkDays);
+        uiScheduler.WorkDays.Add((WeekDays)_viewModel.SchedulerSettings.WorkDays);
         uiScheduler.WorkDays.AddRange(Holidays.GetAll(year1));
         if (year2 != 0)
             uiScheduler.WorkDays.AddRange(Holidays.GetAll(year2));
@@ -2002,14 +2005,14 @@ public partial class SchedulerView : UserControl
             case SchedulerRefresh.Appointments:
             case SchedulerRefresh.All:
 
-                _viewModel.RefreshData();
+                SchedulerViewModel.RefreshData(true);
 
                 break;
             // A user refresh reloads the current user from the provider and replaces the global
             // user. If the user is not found, the old one is kept.
-            case SchedulerRefresh.User:
+            case SchedulerRefresh.Users:
 
-                _viewModel.RefreshData();
+                SchedulerViewModel.RefreshData(true);
 
                 UserBE user = new UserProvider().Get(SystemSettings.CurrentUser.Id);
                 if (user != null)
@@ -2021,11 +2024,11 @@ public partial class SchedulerView : UserControl
                 }
 
                 break;
-            case SchedulerRefresh.Customers:
+            case SchedulerRefresh.Clients:
 
                 _viewModel.LoadCustomers(true);
 
-                _viewModel.RefreshData();
+                SchedulerViewModel.RefreshData(true);
 
                 break;
         }

@@ -181,11 +181,11 @@ namespace RalnoRa.UI.Views
             {
                 var result = new List<KeyValuePair<SchedulerGroupType, string>>
                 {
-                    new KeyValuePair<SchedulerGroupType, string>(SchedulerGroupType.ResourceGroup, Language.Translate(45163)),
+                    new KeyValuePair<SchedulerGroupType, string>(SchedulerGroupType.Resource, Language.Translate(45163)),
                     new KeyValuePair<SchedulerGroupType, string>(SchedulerGroupType.EntityGroup, Language.Translate(45164))
                 };
                 if (!GlobalVars.XDSpa)
-                    result.Insert(0, new KeyValuePair<SchedulerGroupType, string>(SchedulerGroupType.NoGroup, Language.Translate(45165)));
+                    result.Insert(0, new KeyValuePair<SchedulerGroupType, string>(SchedulerGroupType.None, Language.Translate(45165)));
 
                 return result;
             }
@@ -241,7 +241,7 @@ namespace RalnoRa.UI.Views
         {
             get
             {
-                if (_schedulerUserSettings.GroupType != SchedulerGroupType.EntityGroup || _schedulerUserSettings.ResourceType != ResourcesTypes.AllResources)
+                if (_schedulerUserSettings.GroupType != SchedulerGroupType.EntityGroup || _schedulerUserSettings.ResourceType != ResourcesTypes.All)
                     return Visibility.Collapsed;
                 return Visibility.Visible;
             }

@@ -5,9 +5,11 @@ namespace RalnoRa.Entities
 {
     /// <summary>
     /// An appointment of the scheduler: its time, the entity it is for, the resources it takes and,
-    /// for interventions, the intervention it belongs to.
+    /// for interventions, the intervention it belongs to. Changes received from other terminals
+    /// reach the shared list through SchedulerSynchronizer.
     /// </summary>
-    public class AppointmentBE
+    [DataSyncProvider(typeof(RalnoRa.DataSync.Syncers.SchedulerSynchronizer))]
+    public class AppointmentBE : ICloneable
     {
         public AppointmentBE()
         {
@@ -32,5 +34,16 @@ namespace RalnoRa.Entities
         public string EntityName { get; set; }
         public string EntityType { get; set; }
         public Guid InterventionGuid { get; set; }
+
+        /// <summary>
+        /// A copy with its own list of resource ids, so that the shared appointment list and the
+        /// calendar's copies can change apart.
+        /// </summary>
+        public object Clone()
+        {
+            var copy = (AppointmentBE)MemberwiseClone();
+            copy.ResourceIds = ResourceIds == null ? null : new List<int>(ResourceIds);
+            return copy;
+        }
     }
 }

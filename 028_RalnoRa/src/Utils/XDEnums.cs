@@ -1119,6 +1119,8 @@ namespace RalnoRa.Utils
 	}
 
 	public enum SchedulerRefresh{
+		// Everything the scheduler shows (its appointments and resources).
+		All = 0,
 		Appointments = 1,
 		Users = 2,
 		Clients = 3,

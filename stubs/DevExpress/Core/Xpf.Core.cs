@@ -172,5 +172,8 @@ namespace DevExpress.Xpf.WindowsUI
         public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button,
             MessageBoxImage icon, MessageBoxResult defaultResult) =>
             MessageBox.Show(owner, messageBoxText, caption, button, icon, defaultResult);
+        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button,
+            MessageBoxImage icon) =>
+            MessageBox.Show(owner, messageBoxText, caption, button, icon);
     }
 }

@@ -17,6 +17,8 @@ namespace DevExpress.Xpf.Docking
         public DockController DockController { get; }
         public DockController LayoutController => DockController;
         public System.Collections.ObjectModel.ObservableCollection<FloatGroup> FloatGroups { get; } = new System.Collections.ObjectModel.ObservableCollection<FloatGroup>();
+        /// <summary>The panels the user closed (they can be docked again).</summary>
+        public ObservableCollection<LayoutPanel> ClosedPanels { get; } = new ObservableCollection<LayoutPanel>();
 
         public DockLayoutManager() { DockController = new DockController(this); }
 

@@ -41,6 +41,9 @@ namespace DevExpress.Xpf.Scheduler
         public SchedulerOptionsCustomization OptionsCustomization { get; } = new SchedulerOptionsCustomization();
 
         public void ShowEditAppointmentForm(Appointment appointment) { }
+        /// <summary>Opens the recurrence form of the appointment that parentForm edits (RecurrenceFormShowing first).</summary>
+        public void ShowRecurrenceForm(FrameworkElement parentForm, bool readOnly) =>
+            RecurrenceFormShowing?.Invoke(this, new RecurrenceFormEventArgs { ParentForm = parentForm });
 
         public event AppointmentViewInfoCustomizingEventHandler AppointmentViewInfoCustomizing;
         public event EditAppointmentFormEventHandler EditAppointmentFormShowing;
@@ -186,7 +189,8 @@ namespace DevExpress.Xpf.Scheduler
     {
         public AppointmentFormController Controller { get; set; }
         public Appointment Appointment { get; set; }
-        public Window ParentForm { get; set; }
+        /// <summary>The form the recurrence form is opened from (an appointment form).</summary>
+        public FrameworkElement ParentForm { get; set; }
         public bool Handled { get; set; }
     }
 
@@ -213,7 +217,8 @@ namespace DevExpress.Xpf.Scheduler.Reporting
 {
     using DevExpress.XtraScheduler;
 
-    public class DXSchedulerControlPrintAdapter : DependencyObject
+    /// <summary>What the scheduler's printed report takes from a scheduler control (placed beside it, invisible).</summary>
+    public class DXSchedulerControlPrintAdapter : FrameworkElement
     {
         public static readonly DependencyProperty SchedulerControlProperty = Dp.Of<DXSchedulerControlPrintAdapter, SchedulerControl>(nameof(SchedulerControl));
         public SchedulerControl SchedulerControl { get => (SchedulerControl)GetValue(SchedulerControlProperty); set => SetValue(SchedulerControlProperty, value); }

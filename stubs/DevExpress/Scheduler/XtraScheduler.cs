@@ -69,9 +69,22 @@ namespace DevExpress.XtraScheduler
     /// <summary>The values of an appointment's or resource's custom fields, by field name.</summary>
     public class CustomFieldCollection
     {
-        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-        public object this[string name] { get => _values.TryGetValue(name, out var v) ? v : null; set => _values[name] = value; }
-        public object this[int index] => _values.Values.ElementAtOrDefault(index);
+        readonly List<KeyValuePair<string, object>> _values = new List<KeyValuePair<string, object>>();
+        public object this[string name]
+        {
+            get => _values.FirstOrDefault(v => v.Key == name).Value;
+            set
+            {
+                int i = _values.FindIndex(v => v.Key == name);
+                if (i < 0) _values.Add(new KeyValuePair<string, object>(name, value));
+                else _values[i] = new KeyValuePair<string, object>(name, value);
+            }
+        }
+        public object this[int index]
+        {
+            get => index < _values.Count ? _values[index].Value : null;
+            set => _values[index] = new KeyValuePair<string, object>(_values[index].Key, value);
+        }
         public int Count => _values.Count;
     }
 
@@ -210,8 +223,61 @@ namespace DevExpress.XtraScheduler
         public ReminderAlertNotificationCollection AlertNotifications { get; }
     }
 
+    /// <summary>
+    /// What an appointment form edits: a copy of the appointment's values, written back to it by ApplyChanges.
+    /// </summary>
     public class AppointmentFormController
     {
+        public AppointmentFormController(DevExpress.Xpf.Scheduler.SchedulerControl control, Appointment apt)
+        {
+            Control = control;
+            SourceAppointment = apt;
+            Subject = apt.Subject;
+            Location = apt.Location;
+            Description = apt.Description;
+            Start = apt.Start;
+            End = apt.End;
+            AllDay = apt.AllDay;
+            Label = control?.Storage.AppointmentStorage.Labels.GetById(apt.LabelKey);
+            Status = control?.Storage.AppointmentStorage.Statuses.GetById(apt.StatusKey);
+            AppointmentResourceIds = new List<object>(apt.ResourceIds);
+        }
+
+        public DevExpress.Xpf.Scheduler.SchedulerControl Control { get; }
+        public Appointment SourceAppointment { get; }
+        /// <summary>True when the appointment is not in the storage yet.</summary>
+        public bool IsNewAppointment => Control == null || !Control.Storage.AppointmentStorage.Items.Contains(SourceAppointment);
+        public string Subject { get; set; }
+        public string Location { get; set; }
+        public string Description { get; set; }
+        public DateTime Start { get; set; }
+        public DateTime End { get; set; }
+        public bool AllDay { get; set; }
+        public DevExpress.Xpf.Scheduler.AppointmentLabel Label { get; set; }
+        public DevExpress.Xpf.Scheduler.AppointmentStatus Status { get; set; }
+        public System.Collections.IList AppointmentResourceIds { get; set; }
+        /// <summary>The reminder times offered (their texts).</summary>
+        public System.Collections.IList ReminderSpans { get; } = new List<string>();
+        public string ReminderSpan { get; set; }
+
+        /// <summary>Writes the edited values to the appointment, and adds it to the storage when it is new.</summary>
+        public virtual void ApplyChanges()
+        {
+            Appointment apt = SourceAppointment;
+            apt.Subject = Subject;
+            apt.Location = Location;
+            apt.Description = Description;
+            apt.Start = Start;
+            apt.End = End;
+            apt.AllDay = AllDay;
+            apt.LabelKey = Label?.Id;
+            apt.StatusKey = Status?.Id;
+            apt.ResourceIds.Clear();
+            foreach (object id in AppointmentResourceIds ?? new List<object>())
+                apt.ResourceIds.Add(id);
+            if (IsNewAppointment && Control != null)
+                Control.Storage.AppointmentStorage.Items.Add(apt);
+        }
     }
 
     public class RemindersFormDefaultActionEventArgs : ReminderEventArgs

@@ -78,6 +78,18 @@ namespace RalnoRa.UI.Views.CustomControls
         private DXWindow _window;
         private FindObjectEventArgs _evt;
 
+        /// <summary>
+        /// The search of evt's list shown in window: the row chosen (OK or a double-click) goes back in evt.Obj and
+        /// the window closes with true; Cancel closes it with false.
+        /// </summary>
+        public FindObject(DXWindow window, FindObjectEventArgs evt)
+        {
+            _window = window;
+            _evt = evt;
+            DataContext = this;
+            InitializeComponent();
+        }
+
         public IList List
         {
             get { return _evt.List; }

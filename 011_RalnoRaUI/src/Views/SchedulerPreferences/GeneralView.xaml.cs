@@ -70,13 +70,13 @@ namespace RalnoRa.UI.Views.SchedulerPreferences
         private void LoadData()
         {
             #region Work days
-            _sunday = (_settings.WorkDays & WeekDays.ESunday) == WeekDays.ESunday;
-            _monday = (_settings.WorkDays & WeekDays.EMonday) == WeekDays.EMonday;
-            _tuesday = (_settings.WorkDays & WeekDays.ETuesday) == WeekDays.ETuesday;
-            _wednesday = (_settings.WorkDays & WeekDays.EWednesday) == WeekDays.EWednesday;
-            _thursday = (_settings.WorkDays & WeekDays.EThursday) == WeekDays.EThursday;
-            _friday = (_settings.WorkDays & WeekDays.EFriday) == WeekDays.EFriday;
-            _saturday = (_settings.WorkDays & WeekDays.ESaturday) == WeekDays.ESaturday;
+            _sunday = (_settings.WorkDays & WeekDays.Sunday) == WeekDays.Sunday;
+            _monday = (_settings.WorkDays & WeekDays.Monday) == WeekDays.Monday;
+            _tuesday = (_settings.WorkDays & WeekDays.Tuesday) == WeekDays.Tuesday;
+            _wednesday = (_settings.WorkDays & WeekDays.Wednesday) == WeekDays.Wednesday;
+            _thursday = (_settings.WorkDays & WeekDays.Thursday) == WeekDays.Thursday;
+            _friday = (_settings.WorkDays & WeekDays.Friday) == WeekDays.Friday;
+            _saturday = (_settings.WorkDays & WeekDays.Saturday) == WeekDays.Saturday;
             #endregion
         }
 
@@ -284,16 +284,16 @@ namespace RalnoRa.UI.Views.SchedulerPreferences
         private void CalcWorkDays()
         {
             // Rebuilds the whole flag set from the seven fields on every change, so the order in
-            // which days are ticked does not matter. Monday and Friday give EMonday | EFriday, and
-            // no ticked day gives ENone.
-            _settings.WorkDays = (_sunday ? WeekDays.ESunday : WeekDays.ENone) |
-                                 (_monday ? WeekDays.EMonday : WeekDays.ENone) |
-                                 (_tuesday ? WeekDays.ETuesday : WeekDays.ENone) |
-                                 (_wednesday ? WeekDays.EWednesday : WeekDays.ENone) |
-                                 (_thursday ? WeekDays.EThursday : WeekDays.ENone) |
-                                 (_friday ? WeekDays.EFriday : WeekDays.ENone) |
-                                 (_saturday ? WeekDays.ESaturday : WeekDays.ENone) |
-                                 (_monday ? WeekDays.EMonday : WeekDays.ENone);
+            // which days are ticked does not matter. Monday and Friday give Monday | Friday, and
+            // no ticked day gives None.
+            _settings.WorkDays = (_sunday ? WeekDays.Sunday : WeekDays.None) |
+                                 (_monday ? WeekDays.Monday : WeekDays.None) |
+                                 (_tuesday ? WeekDays.Tuesday : WeekDays.None) |
+                                 (_wednesday ? WeekDays.Wednesday : WeekDays.None) |
+                                 (_thursday ? WeekDays.Thursday : WeekDays.None) |
+                                 (_friday ? WeekDays.Friday : WeekDays.None) |
+                                 (_saturday ? WeekDays.Saturday : WeekDays.None) |
+                                 (_monday ? WeekDays.Monday : WeekDays.None);
         }
         #endregion
 
@@ -634,14 +634,14 @@ namespace RalnoRa.UI.Views.SchedulerPreferences
             System.IO.MemoryStream Stream = new System.IO.MemoryStream();
             FormLayoutManager.SaveLayoutToStream(Stream);
             // Stored as Base64 text under a fixed key, one entry per user.
-            ConfigHelper.Save("SchedulerPreferencesXdGcView", Convert.ToBase64String(Stream.ToArray()), SecondaryIdMode.UserOnly);
+            ConfigHelper.Save("SchedulerPreferencesXdGcView", Convert.ToBase64String(Stream.ToArray()), SecondaryIdMode.User);
         }
 
         public void RestoreLayout()
         {
             System.IO.MemoryStream Stream = null;
 
-            string xs = ConfigHelper.Load<string>("SchedulerPreferencesXdGcView", SecondaryIdMode.UserOnly);
+            string xs = ConfigHelper.Load<string>("SchedulerPreferencesXdGcView", SecondaryIdMode.User);
             // With no stored value, the current layout is kept. A stored value that is not valid
             // Base64 makes FromBase64String throw FormatException.
             if (!String.IsNullOrEmpty(xs))

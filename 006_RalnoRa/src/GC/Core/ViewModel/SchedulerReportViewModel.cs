@@ -265,7 +265,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 new BindingOperation(this, "SchedulerViewTypeMonth", ModeOfBinding.OneWay)));
             // TimeLine view
             this._viewsGroup.Items.Add(CreateCheckMenuButton("SchedulerReport_timeLine", Language.Translate(31460),
-                new CommandParameter(((int)SchedulerViewType.TimeLine).ToString("D"), "ViewGroup"), "16x16/time_line_view.png", "32x32/time_line_view.png", SelectViewType,
+                new CommandParameter(((int)SchedulerViewType.Timeline).ToString("D"), "ViewGroup"), "16x16/time_line_view.png", "32x32/time_line_view.png", SelectViewType,
                 new BindingOperation(this, "SchedulerViewTypeTimeLine", ModeOfBinding.OneWay)));
         }
 
@@ -580,7 +580,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public bool SchedulerViewTypeTimeLine
         {
-            get => this._schedulerUserSettings.ViewType == SchedulerViewType.TimeLine;
+            get => this._schedulerUserSettings.ViewType == SchedulerViewType.Timeline;
         }
 
         private void LoadSchedulerUserSettings()
