@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Enterprise.Tests.Core;
+using Gtk;
+using RalnoRa.Utils;
+using XRest;
+using XRest.UI_Forms.TorleDor;
+using XRest.ViewModel;
+using Xunit;
+
+namespace Enterprise.Tests.XRest
+{
+    /// <summary>
+    /// The POS's bindable windows (XDWindowBuilder over XDBindableWindow), with TorleDorPaymentsView,
+    /// the card payments query dialog: the builder lays out the card entry, the two dates, the grid
+    /// of payments and the Exit / Query / Clear buttons, and binds them to the view model by name.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class WidgetWindowTests
+    {
+        /// <summary>
+        /// The dialog opens with the view model's card (1) in its integer entry and the six payment
+        /// columns in its grid. A card set on the view model reaches the entry, a card typed in the
+        /// entry reaches the view model, and the Clear button runs ResetCommand, which puts card 1
+        /// back on both sides.
+        /// </summary>
+        [Fact]
+        public void BuilderWindowBindsEntryGridAndCommandsToItsViewModel()
+        {
+            if (Localization.Language == null)
+                Localization.Language = new Languages("EN");
+            Application.Init();
+            string previousImages = Constant.PathImage;
+            string images = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            try
+            {
+                Constant.PathImage = images;
+                // The skin's button images (the program's images/skins/Base folder), blank here.
+                WriteBlankImages(Constant.PathImageControls, "edit", "airmenu", "ok", "find", "keyboard", "cancel", "wt_question",
+                    "white_remove", "white_add", "save", "print", "new", "exit", "delete", "configbutton", "calendar");
+                WriteBlankImages(Constant.PathImageCommonControls, "calculator", "button_ok");
+                WriteBlankImages(Constant.PathImageTables, "arrow_up", "arrow_down");
+                OpenPaymentsQuery();
+            }
+            finally
+            {
+                Constant.PathImage = previousImages;
+                if (Directory.Exists(images))
+                    Directory.Delete(images, true);
+            }
+        }
+
+        /// <summary>
+        /// The active window the POS's dialogs open over: the last window activated that is still
+        /// shown. A window hidden on top gives the place back to the one under it; the tables dialog
+        /// is never stacked; a destroyed window on top leaves the stack.
+        /// </summary>
+        [Fact]
+        public void ActiveWindowIsTheLastShownOfTheStack()
+        {
+            Application.Init();
+            WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);
+            var first = new Window("first");
+            var second = new Window("second");
+            var tables = new Window("tables") { Name = "TablesDGDialog" };
+            try
+            {
+                first.Show();
+                second.Show();
+                tables.Show();
+                WidgetUtil.SetActiveWindow(first);
+                WidgetUtil.SetActiveWindow(second);
+                WidgetUtil.SetActiveWindow(second);
+                WidgetUtil.SetActiveWindow(tables);
+                Assert.Same(second, WidgetUtil.GetActiveWindow());
+
+                second.Hide();
+                Assert.Same(first, WidgetUtil.GetActiveWindow());
+
+                // Below them, the main window (none here).
+                WidgetUtil.PopWindowStack(first);
+                Window below = WidgetUtil.GetActiveWindow();
+                Assert.NotSame(first, below);
+                Assert.NotSame(second, below);
+                Assert.NotSame(tables, below);
+            }
+            finally
+            {
+                first.Destroy();
+                second.Destroy();
+                tables.Destroy();
+            }
+        }
+
+        private static void WriteBlankImages(string folder, params string[] names)
+        {
+            Directory.CreateDirectory(folder);
+            using (var blank = new Gdk.Pixbuf(Gdk.Colorspace.Rgb, true, 8, 4, 4))
+            {
+                blank.Fill(0);
+                foreach (string name in names)
+                    blank.Save(Path.Combine(folder, name + ".png"), "png");
+            }
+        }
+
+        private static void OpenPaymentsQuery()
+        {
+            // The POS loads its skin (skin.cfg) when it starts; the window takes the default one.
+            if (SkinUtilsUI.LoadedSkin == null)
+                SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE = new SkinBE();
+            // As the POS's start does, the Gtk thread is made known, so the bindings update the
+            // widgets at once on it.
+            WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);
+            var viewModel = new TorleDorPaymentsViewModel();
+
+            string openedWith = null, afterModelChange = null, afterReset = null;
+            int modelAfterTyping = 0, modelAfterReset = 0;
+            string[] columns = null;
+            string[] buttons = null;
+            Exception failure = null;
+
+            // The builder's Dialog() runs the dialog modally, so it is looked at from the main loop.
+            GLib.Timeout.Add(100, () =>
+            {
+                TorleDorPaymentsView view = Window.ListToplevels().OfType<TorleDorPaymentsView>().SingleOrDefault();
+                if (view == null || !view.Visible)
+                    return true;
+                try
+                {
+                    EntryXD<int> card = Widgets(view).OfType<EntryXD<int>>().Single();
+                    openedWith = card.Text;
+
+                    viewModel.CardId = 42;
+                    viewModel.RaisePropertyChanged("CardId");
+                    Flush();
+                    afterModelChange = card.Text;
+
+                    card.Text = "7";
+                    Flush();
+                    modelAfterTyping = viewModel.CardId;
+
+                    columns = Widgets(view).OfType<XDctrGridView>().Single().Columns.Select(column => column.Field).ToArray();
+                    List<XDctrButtonWT> all = Widgets(view).OfType<XDctrButtonWT>().ToList();
+                    buttons = all.Select(button => button.ButtonType.ToString()).ToArray();
+                    all.Single(button => button.ButtonType == ButtonType.ClearForm).Click();
+                    Flush();
+                    modelAfterReset = viewModel.CardId;
+                    afterReset = card.Text;
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+                view.Respond(ResponseType.Close);
+                return false;
+            });
+
+            TorleDorPaymentsView shown = new TorleDorPaymentsView(viewModel);
+            shown.Destroy();
+
+            Assert.Null(failure);
+            Assert.Equal("1", openedWith);
+            Assert.Equal("42", afterModelChange);
+            Assert.Equal(7, modelAfterTyping);
+            Assert.Equal(1, modelAfterReset);
+            Assert.Equal("1", afterReset);
+            Assert.Equal(new[] { "UpdateDate", "CardId", "PaymentStatus", "Value", "PaymentMethod", "TorleDorTransactionId" }, columns);
+            Assert.Contains(ButtonType.Query.ToString(), buttons);
+        }
+
+        private static void Flush()
+        {
+            while (Application.EventsPending())
+                Application.RunIteration();
+        }
+
+        private static List<Widget> Widgets(Widget widget)
+        {
+            var found = new List<Widget>();
+            var pending = new Stack<Widget>(new[] { widget });
+            while (pending.Count > 0)
+            {
+                Widget next = pending.Pop();
+                if (found.Contains(next))
+                    continue;
+                found.Add(next);
+                if (next is Container container)
+                    foreach (Widget child in container.AllChildren)
+                        pending.Push(child);
+            }
+            return found;
+        }
+    }
+}
