@@ -19,7 +19,7 @@ namespace RalnoRa.PosDevices
 		/// </summary>
 		public void TurnOffServer()
 		{
-			if (Process.GetProcessesByName(ProcessName).Length == 0)
+			if (Platform.GetProcessesByName(ProcessName).Length == 0)
 				return;
 
 			Task.Run(async () =>

@@ -934,7 +934,7 @@ namespace RalnoRa.Scales
             // The helper is found by process name, so any process named RalnoRa.GenericScales
             // counts as already running. The executable is expected in the current working
             // directory.
-            if (System.Diagnostics.Process.GetProcessesByName("RalnoRa.GenericScales").Length == 0)
+            if (Platform.GetProcessesByName("RalnoRa.GenericScales").Length == 0)
             {
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
                 p.StartInfo = new System.Diagnostics.ProcessStartInfo()

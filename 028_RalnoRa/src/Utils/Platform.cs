@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace RalnoRa.Utils
@@ -37,6 +39,31 @@ namespace RalnoRa.Utils
         {
             get;
             private set;
+        }
+
+        /// <summary>
+        /// The running processes of that name. Under Mono a program's process is named after the
+        /// runtime, so there a process whose command line runs name.exe counts too.
+        /// </summary>
+        public static Process[] GetProcessesByName(string name)
+        {
+            Process[] processes = Process.GetProcessesByName(name);
+            if (processes.Length > 0 || IsWindows || !Directory.Exists("/proc"))
+                return processes;
+            return Process.GetProcesses().Where(p => RunsProgram(p.Id, name)).ToArray();
+        }
+
+        static bool RunsProgram(int processId, string name)
+        {
+            try
+            {
+                return File.ReadAllText("/proc/" + processId + "/cmdline").Split('\0').Take(3)
+                    .Any(arg => arg.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && Path.GetFileNameWithoutExtension(arg) == name);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace RalnoRa.GenericScales
 
                         break;
 
-                    case ExecutionType.ReadAllTickets:
+                    case ExecutionType.ReadTickets:
                         List<ScaleTicket> tickets = driver.ReadAllTickets(scaleExternalSettings.ScaleGuid);
 
                         ScaleResponse allTicketsResponse = new ScaleResponse()
