@@ -19,11 +19,18 @@ namespace RalnoRa.GC.Reports.Model
             Lookup,
             Dynamic,
             Query,
-            TabView
+            TabView,
+            Auto,
+            Combo,
+            List,
+            Text,
+            Numeric,
+            Date
         }
 
         private bool _isVisible = true;
         private bool _isEnabled = true;
+        private bool _isReadOnly;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -69,9 +76,18 @@ namespace RalnoRa.GC.Reports.Model
             set { _isEnabled = value; OnPropertyChanged(nameof(IsEnabled)); }
         }
 
+        public bool IsReadOnly
+        {
+            get { return _isReadOnly; }
+            set { _isReadOnly = value; OnPropertyChanged(nameof(IsReadOnly)); }
+        }
+
         public ParameterViewType ViewType { get; set; }
 
         public bool AllowMultipleSelection { get; set; }
+
+        /// <summary>The input mask of the value's editor.</summary>
+        public string Mask { get; set; }
 
         /// <summary>Text a screen keeps with the parameter (the chosen items of a multiple selection).</summary>
         public string Tag { get; set; }
