@@ -318,7 +318,7 @@ namespace RalnoRa.ViewModel
                         var item = GlobalVars.GlobalDictionaryItems[itemKey];
 
                         // Assembly-type items are rejected, so a kit cannot contain another kit.
-                        if (item.ItemType == (int)ProductType.Item && item.CompositeType == CompositeType.Assembly)
+                        if (item.ItemType == (int)ProductType.Item && item.CompositeType == CompositeType.ProductionComposite)
                         {
                             ErrorContent = Language.Translate(45082); //Este no puede ser un kit
                             return false;

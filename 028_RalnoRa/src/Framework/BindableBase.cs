@@ -100,6 +100,19 @@ namespace RalnoRa.Framework
             }
         }
 
+        /// <summary>
+        /// Notifies a change of the property the expression names: RaisePropertyChanged(() => Total).
+        /// </summary>
+        public void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property)
+        {
+            var body = property?.Body;
+            if (body is System.Linq.Expressions.UnaryExpression unary)
+                body = unary.Operand;
+            var member = body as System.Linq.Expressions.MemberExpression;
+            if (member != null)
+                RaisePropertyChanged(member.Member.Name);
+        }
+
         #endregion
 
 

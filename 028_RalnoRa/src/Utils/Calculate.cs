@@ -40,7 +40,7 @@ namespace RalnoRa.Utils
         /// <param name="value2">Preço sem IVA</param>
         /// <param name="allowNegative">Margem com valores negativos?</param>
         /// <returns>Margem à percentagem</returns>
-        public static decimal CalculateMargin(decimal value1, decimal value2, bool allowNegative)
+        public static decimal CalculateMargin(decimal value1, decimal value2, bool allowNegative = false)
         {
             decimal margin = 0;
 
@@ -92,7 +92,7 @@ namespace RalnoRa.Utils
         /// <param name="price">Preço atual</param>
         /// <param name="AllowNegative"></param>
         /// <returns>Novo Preço</returns>
-        public static decimal CalculatePriceByPercentage(decimal margin, decimal price, bool AllowNegative)
+        public static decimal CalculatePriceByPercentage(decimal margin, decimal price, bool AllowNegative = false)
         {
             decimal result = 0;
 

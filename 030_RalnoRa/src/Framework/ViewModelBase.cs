@@ -168,6 +168,22 @@ public abstract class ViewModelBase : BindableBase, IDisposable
         return menu;
     }
 
+    /// <summary>
+    /// A ribbon search box: its text is bound through editValue (editWidth wide, 150 when 0) and the
+    /// command runs the search with the action.
+    /// </summary>
+    protected virtual SearchMenuButton CreateSearchMenuButton(string key, string caption, string action, string smallIcon, string icon, double editWidth, BindingOperation editValue, Action<CommandParameter> command, string hint = null)
+    {
+        DelegateCommand<CommandParameter> menuCommand = new DelegateCommand<CommandParameter>(key, command, CanExecute);
+        CommandParameter commandParameter = new CommandParameter(action) { CommandId = key };
+        CommandBroker.RegisterViewCommand(ViewId, menuCommand);
+        return new SearchMenuButton(key, caption, key, commandParameter, editWidth, editValue, hint)
+        {
+            SmallIcon = ResourceManager.GetImage(smallIcon),
+            Icon = ResourceManager.GetImage(icon),
+        };
+    }
+
     protected virtual SplitMenuButton CreateSplitMenuButton(string key, string caption, string smallIcon, string icon, List<MenuButton> buttons)
     {
         // Without a command there is no main button. A command is still registered, built with a

@@ -93,10 +93,10 @@ namespace RalnoRa.GC.Core.Presenter
 
             if (SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
-                answer = MessageDispatcher.Show(Language.Translate(36198), Language.Translate(36199), MessageButton.YESNO, MessageImage.CONFIRMATION);
+                answer = MessageDispatcher.Show(Language.Translate(36198), Language.Translate(36199), MessageButton.YesNo, MessageImage.CONFIRMATION);
             }
 
-            if (answer == MessageResult.YES || !SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
+            if (answer == MessageResult.Yes || !SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
                 Entities.FixedExpensesAndRevenues fixedExpensesAndRevenues = value;
                 

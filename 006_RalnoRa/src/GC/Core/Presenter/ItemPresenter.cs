@@ -89,7 +89,7 @@ namespace RalnoRa.GC.Core.Presenter
             
 
             if (HideCompositeItems)
-                result.RemoveAll(x => x.ItemType == (int)ItemType.CompositeItem && x.CompositeType == CompositeType.Simple);
+                result.RemoveAll(x => x.ItemType == (int)ItemType.CompositeItem && x.CompositeType == CompositeType.Composite);
 
 
 
@@ -307,7 +307,7 @@ namespace RalnoRa.GC.Core.Presenter
                 return false;
             }
 
-            MessageResult result = MessageResult.NotSet;
+            MessageResult result = MessageResult.None;
             if (SystemSettings.CurrentUser.Preferences.AskDeleteConfirmation)
             {
                 if (item.ItemType == (int)ItemType.EcoTax)
@@ -624,7 +624,7 @@ namespace RalnoRa.GC.Core.Presenter
             // Best sellers are kept in one direction only. Rows where this item is the complement
             // are cleared too, because GetAllAlternativeProducts shows them as this item's own
             // rows.
-            if (complementType == ComplementType.BestSellers)
+            if (complementType == ComplementType.Alternative)
             {
                 itemComplementProvider.DeleteAllWhereComplement(itemKeyId, complementType);
                 toRemove = GlobalVars.GlobalListItemsComplements.FindAll(x => (x.ItemKeyId.Equals(itemKeyId, StringComparison.InvariantCultureIgnoreCase) 
@@ -673,17 +673,17 @@ namespace RalnoRa.GC.Core.Presenter
             // complements are saved.
             ObservableCollection<ItemComplementBE> alternatives = new ObservableCollection<ItemComplementBE>(
                             from x in GlobalVars.GlobalListItemsComplements.FindAll(x => x.ItemKeyId.Equals(KeyId, StringComparison.InvariantCultureIgnoreCase)
-                               && x.ComplementType == ComplementType.BestSellers)
+                               && x.ComplementType == ComplementType.Alternative)
                             select x.Clone());
 
             // Reverse rows are mirrored. A cached row with item A and complement B shows up for B
             // as item B with complement A, with the same quantity.
             foreach (ItemComplementBE item in GlobalVars.GlobalListItemsComplements.FindAll(x => x.ComplementKeyId.Equals(KeyId, StringComparison.InvariantCultureIgnoreCase)
-                              && x.ComplementType == ComplementType.BestSellers).Select(x => new ItemComplementBE()
+                              && x.ComplementType == ComplementType.Alternative).Select(x => new ItemComplementBE()
                               {
                                   ItemKeyId = KeyId,
                                   ComplementKeyId = x.ItemKeyId,
-                                  ComplementType = ComplementType.BestSellers,
+                                  ComplementType = ComplementType.Alternative,
                                   Quantity = x.Quantity
                               }))
             {
@@ -697,7 +697,7 @@ namespace RalnoRa.GC.Core.Presenter
         {
             return new ObservableCollection<ItemComplementBE>(
                             from x in GlobalVars.GlobalListItemsComplements.FindAll(x => x.ItemKeyId.Equals(KeyId, StringComparison.InvariantCultureIgnoreCase) 
-                               && x.ComplementType == ComplementType.AssociatedProducts)
+                               && x.ComplementType == ComplementType.Associates)
                             select x.Clone());
         }
 

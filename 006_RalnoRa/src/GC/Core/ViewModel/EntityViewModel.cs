@@ -235,6 +235,46 @@ namespace RalnoRa.GC.Core.ViewModel
             return menu;
         }
 
+        /// <summary>
+        /// The "new" button of the ribbon: a plain button, or (with models) a split button whose
+        /// list offers the saved entity models of the screen's type.
+        /// </summary>
+        protected MenuItem BuildNewEntityMenu(CommandParameter parameter, string icon)
+        {
+            string image = string.IsNullOrEmpty(icon) ? "application-add.png" : icon;
+            return CreateMenuButton("new", Language.Translate(30426), parameter ?? new CommandParameter("new"), "16x16/" + image, "32x32/" + image, NewEntity);
+        }
+
+        /// <summary>
+        /// Puts the screen's reports in a "reports" group of the ribbon (first: ahead of the other
+        /// groups, else last before closing).
+        /// </summary>
+        protected void AddToReportsMenu(List<MenuButton> reports, bool first)
+        {
+            if (reports == null || reports.Count == 0)
+            {
+                return;
+            }
+            MenuGroup reportsGroup = new MenuGroup("ReportsGroup", Language.Translate(32687));
+            foreach (MenuButton report in reports)
+            {
+                reportsGroup.Items.Add(report);
+            }
+            MenuGroup entityGroup = Menu.Items.Count > 0 ? Menu.Items[0] as MenuGroup : null;
+            if (entityGroup == null)
+            {
+                Menu.Items.Add(reportsGroup);
+            }
+            else if (first)
+            {
+                entityGroup.Items.Insert(Math.Min(1, entityGroup.Items.Count), reportsGroup);
+            }
+            else
+            {
+                entityGroup.Items.Add(reportsGroup);
+            }
+        }
+
         protected virtual MenuItem GetNewEntityMenu()
         {
             return CreateMenuButton("new", Language.Translate(30426), "new", "16x16/application-add.png", "32x32/application-add.png", NewEntity);
@@ -334,6 +374,21 @@ namespace RalnoRa.GC.Core.ViewModel
             foreach (IEntityScript script in EntityScripts)
             {
                 script.Initialize(this);
+            }
+        }
+
+        /// <summary>Gives the attached scripts the screen (the screen passes itself).</summary>
+        protected void Initialize(object viewModel)
+        {
+            Initialize();
+        }
+
+        /// <summary>Lets the attached scripts release the screen (on close or when it is collected).</summary>
+        protected void Finalize(object viewModel)
+        {
+            foreach (IEntityScript script in EntityScripts)
+            {
+                script.Finalize(this);
             }
         }
 
@@ -475,6 +530,45 @@ namespace RalnoRa.GC.Core.ViewModel
         public void SetExtraTables(List<ExtraFieldsTable> extraTables)
         {
             ExtraFieldsTables = extraTables;
+        }
+
+        /// <summary>
+        /// Reads the extra tables defined for the screen's entity type and their fields (the
+        /// settings loaded in GlobalVars).
+        /// </summary>
+        protected void LoadExtraTableList()
+        {
+            var tables = new List<ExtraFieldsTable>();
+            var fields = new List<EntityExtraField>();
+            Dictionary<string, ExtraFieldsTable> byName;
+            if (ModelType != null && GlobalVars.GlobalDictionaryExtraTablesByType != null
+                && GlobalVars.GlobalDictionaryExtraTablesByType.TryGetValue(ModelType.Name, out byName))
+            {
+                foreach (ExtraFieldsTable table in byName.Values)
+                {
+                    tables.Add(table);
+                    Dictionary<string, EntityExtraField> tableFields;
+                    if (GlobalVars.GlobalDictionaryExtraFieldsByTable != null && GlobalVars.GlobalDictionaryExtraFieldsByTable.TryGetValue(table.Name, out tableFields))
+                    {
+                        fields.AddRange(tableFields.Values);
+                    }
+                }
+            }
+            _extraFields = fields;
+            ExtraFieldsTables = tables;
+            RaisePropertyChanged("ExtraFields");
+        }
+
+        /// <summary>
+        /// The base handling of a notification the screen subscribed to: a change of the extra
+        /// tables or fields of its type reloads them.
+        /// </summary>
+        protected void SubscriberUpdate(Type notifyingType, object entity, NotifyingAction action)
+        {
+            if (notifyingType == typeof(ExtraFieldsTable) || notifyingType == typeof(EntityExtraField))
+            {
+                LoadExtraTableList();
+            }
         }
 
         public virtual bool AllowPropertyFilter

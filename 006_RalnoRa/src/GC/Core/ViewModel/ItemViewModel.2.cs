@@ -29,7 +29,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // answer and stops the save.
             if (ItemBE.Reserved.ReservedItems.Contains(this._item.KeyId))
             {
-                if (MessageDispatcher.Show(Language.Translate(14214) + "\n" + Language.Translate(38234), Language.Translate(37797), MessageButton.YESNO, MessageImage.Question, MessageResult.NO) == MessageResult.NO)
+                if (MessageDispatcher.Show(Language.Translate(14214) + "\n" + Language.Translate(38234), Language.Translate(37797), MessageButton.YesNo, MessageImage.Question, MessageResult.No) == MessageResult.No)
                 {
                     return;
                 }
@@ -59,7 +59,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 // An existing item, other than types 3 and 8, that another item lists as a
                 // Complement cannot be saved.
-                if (GlobalVars.GlobalListItemsComplements.Exists(p => p.ComplementKeyId == this._item.KeyId && p.ComplementType == ComplementType.Complement))
+                if (GlobalVars.GlobalListItemsComplements.Exists(p => p.ComplementKeyId == this._item.KeyId && p.ComplementType == ComplementType.Normal))
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(46336), Language.Translate(46336));
                     return;
@@ -81,7 +81,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 return;
             }
 
-            if (this._item.ItemType == 18 && this._item.CompositeType == CompositeType.Internal && this._item.StockControl == true)
+            if (this._item.ItemType == 18 && this._item.CompositeType == CompositeType.Composite && this._item.StockControl == true)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32275), Language.Translate(42256));
                 return;
@@ -89,7 +89,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // An outbound batch or serial number type requires stock control; a null batch or
             // serial type skips this check.
-            if ((this._item.BatchType != null &&  this._item.BatchType.MovementType == ItemMovementType.OutBound) || ( this._item.SerialNumberType != null && this._item.SerialNumberType.MovementType == ItemMovementType.OutBound))
+            if ((this._item.BatchType != null &&  this._item.BatchType.MovementType == ItemMovementType.Exit) || ( this._item.SerialNumberType != null && this._item.SerialNumberType.MovementType == ItemMovementType.Exit))
             {
                 if (this._item.StockControl == false)
                 {
@@ -146,7 +146,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             try
             {
-                MessageResult ask = MessageResult.NONE;
+                MessageResult ask = MessageResult.None;
                 string csSave = string.Empty;
                 // O processo de save em contexto de fecho de ficha não devia levar para gerar um WARNING;
                 // Acontecia na descrição e retiros de vasilhame temos que remover este warning ao fazer save
@@ -164,19 +164,19 @@ namespace RalnoRa.GC.Core.ViewModel
 
                 if (!this._isnew && SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation && csSave != "onClose")
                 {
-                    ask = MessageDispatcher.Show(Language.Translate(32324), Language.Translate(32325), MessageButton.YESNO, MessageImage.Question);
+                    ask = MessageDispatcher.Show(Language.Translate(32324), Language.Translate(32325), MessageButton.YesNo, MessageImage.Question);
                 }
 
                 // A save raised while closing the record never shows the confirmation prompt; it
                 // is treated as a YES.
                 if(csSave == "onClose")
                 {
-                    ask = MessageResult.YES;
+                    ask = MessageResult.Yes;
                 } 
 
                 // New items always go ahead. Existing items go ahead when the confirmation
                 // preference is off, or when the answer is YES, which "onClose" forces.
-                if (this._isnew || ask == MessageResult.YES || !SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
+                if (this._isnew || ask == MessageResult.Yes || !SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
                 {
                     if (!this._isnew)
                     {
@@ -290,12 +290,12 @@ namespace RalnoRa.GC.Core.ViewModel
 
                                 if (this._alternativeProducts != null)
                                 {
-                                    this._presenter.SaveItemComplements(_item.KeyId, AlternativeProducts, ComplementType.AlternativeProduct);
+                                    this._presenter.SaveItemComplements(_item.KeyId, AlternativeProducts, ComplementType.Alternative);
                                 }
 
                                 if (this._associatedProducts != null)
                                 {
-                                    this._presenter.SaveItemComplements(_item.KeyId, AssociatedProducts, ComplementType.AssociatedProduct);
+                                    this._presenter.SaveItemComplements(_item.KeyId, AssociatedProducts, ComplementType.Associates);
                                 }
 
                                 if (this._factsheet != null)
@@ -402,11 +402,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 // attribute pricing and has prices.
                 if (this._item.AttributeInfo != null && _item.AttributeInfo.HasAttributes &&
                     this._item.AttributeInfo.AttributePriceInfo != null && this._item.AttributeInfo.AttributePriceInfo.HasPrices &&
-                    this._item.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.IndividualPricing)
+                    this._item.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.PriceMatrix)
                 {
                     var originalItemHasAttributesIndividualPricing = originalItem.AttributeInfo != null && originalItem.AttributeInfo.HasAttributes &&
                         originalItem.AttributeInfo.AttributePriceInfo != null &&
-                        originalItem.AttributeInfo.AttributePriceInfo.HasPrices && originalItem.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.IndividualPricing;
+                        originalItem.AttributeInfo.AttributePriceInfo.HasPrices && originalItem.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.PriceMatrix;
 
                     // O item atual tem preços de atributos
                     foreach (var iap in _item.AttributeInfo.AttributePriceInfo.Prices)
@@ -532,7 +532,7 @@ namespace RalnoRa.GC.Core.ViewModel
             this._itemSupplierData = new ObservableCollection<ItemSupplier>();
             this._isDuplicate = false;
             this._item.CompositeDetails = new List<CompositeDetail>();
-            this._item.CompositeType = CompositeType.Internal;
+            this._item.CompositeType = CompositeType.Composite;
             this._margin1 = this._margin2 = this._margin3 = this._margin4 = this._margin5 = decimal.Zero;
             this.WhithoutDocuments = true;
             this.GroupItem = 0;

@@ -39,7 +39,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     // Free tables store only the type name. Others store "TypeName.Description",
                     // for example "T.D".
-                    if (_selectedExtraTable.AssetsType == AssetsType.Free)
+                    if (_selectedExtraTable.AssetsType == AssetsType.FreeTables)
                         _item.ExtraTableType = _selectedExtraTable.TypeName;
                     else
                         _item.ExtraTableType = _selectedExtraTable.TypeName + "." + _selectedExtraTable.Description;
@@ -58,7 +58,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             if (GlobalVars.GlobalDictionaryExtraTablesByType.ContainsKey(typeName))
             {
-                List<ExtraTablesAndFieldsSettings> tempList = new ExtraTablesAndFieldsSettingsProvider().GetAll(typeName, AssetsType.Grupo, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId, true);
+                List<ExtraTablesAndFieldsSettings> tempList = new ExtraTablesAndFieldsSettingsProvider().GetAll(typeName, AssetsType.ExtraTable, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId, true);
 
                 for (int i = 0; i < tempList.Count; i++)
                 {
@@ -81,11 +81,11 @@ namespace RalnoRa.GC.Core.ViewModel
             // Each free table appears only when it is configured visible, and it uses its
             // configured name as the description.
             if (GlobalVars.GlobalXConfigBE.OtherConfigurations.VisibleTable1)
-                extraTables.Add(new ExtraTablesAndFieldsSettings { Guid = "XDfree01", TypeName = typeof(XDfree01).Name, AssetsType = AssetsType.Free, Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable1 });
+                extraTables.Add(new ExtraTablesAndFieldsSettings { Guid = "XDfree01", TypeName = typeof(XDfree01).Name, AssetsType = AssetsType.FreeTables, Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable1 });
             if (GlobalVars.GlobalXConfigBE.OtherConfigurations.VisibleTable2)
-                extraTables.Add(new ExtraTablesAndFieldsSettings { Guid = "XDfree02", TypeName = typeof(XDfree02).Name, AssetsType = AssetsType.Free, Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable2 });
+                extraTables.Add(new ExtraTablesAndFieldsSettings { Guid = "XDfree02", TypeName = typeof(XDfree02).Name, AssetsType = AssetsType.FreeTables, Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable2 });
             if (GlobalVars.GlobalXConfigBE.OtherConfigurations.VisibleTable3)
-                extraTables.Add(new ExtraTablesAndFieldsSettings { Guid = "XDfree03", TypeName = typeof(XDfree03).Name, AssetsType = AssetsType.Free, Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable3 });
+                extraTables.Add(new ExtraTablesAndFieldsSettings { Guid = "XDfree03", TypeName = typeof(XDfree03).Name, AssetsType = AssetsType.FreeTables, Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable3 });
 
             return extraTables;
         }
@@ -384,7 +384,7 @@ namespace RalnoRa.GC.Core.ViewModel
             MenuButton btnItemIssuedReport = CreateMenuButton(
                 "IssuedSalesDetails",
                 Language.Translate(30045),
-                new CommandParameter(typeof(DetailSalesReport)) { ExtraData = EDocumentType.Unspecified },
+                new CommandParameter(typeof(DetailSalesReport)) { ExtraData = EDocumentType.NotDefined },
                  "16x16/report_open.png", "32x32/report_open.png", ShowReportView);
             reports.Add(btnItemIssuedReport);
 
@@ -692,9 +692,9 @@ namespace RalnoRa.GC.Core.ViewModel
                 // notification.
                 if (!value) //if it is false reset the values...we shouldn't move this to the get/set encapsulation as it was being triggered before the databinding creation
                 {
-                    MainItemStockType = ProductCategory.Simple;
-                    ItemMinimumStockWarning = MinimumStockWarningFlag.None;
-                    ItemNegativeStockPermission = NegativeStockPermissionFlag.None;
+                    MainItemStockType = ProductCategory.M;
+                    ItemMinimumStockWarning = MinimumStockWarningFlag.UseWarehouseSettings;
+                    ItemNegativeStockPermission = NegativeStockPermissionFlag.UseWarehouseSettings;
                 }
             }
         }
@@ -706,7 +706,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return (ProductCategory)_item.StockType;
                 }
-                return ProductCategory.Simple;
+                return ProductCategory.M;
             }
             set 
             { 
@@ -726,7 +726,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return (MinimumStockWarningFlag)_item.MinimumStockWarning;
                 }
-                return MinimumStockWarningFlag.None;
+                return MinimumStockWarningFlag.UseWarehouseSettings;
             }
             set
             {
@@ -746,7 +746,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return (NegativeStockPermissionFlag)_item.NegativeStockPermission;
                 }
-                return NegativeStockPermissionFlag.None;
+                return NegativeStockPermissionFlag.UseWarehouseSettings;
             }
             set
             {

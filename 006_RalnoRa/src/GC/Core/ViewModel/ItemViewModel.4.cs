@@ -956,7 +956,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 _selectedAssociatedProducts.ItemKeyId = Item.KeyId;
                 _selectedAssociatedProducts.ComplementKeyId = associatedKeyId;
-                _selectedAssociatedProducts.ComplementType = ComplementType.Association;
+                _selectedAssociatedProducts.ComplementType = ComplementType.Associates;
                 _selectedAssociatedProducts.Quantity = 1;
 
                 return true;

@@ -320,8 +320,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public bool UnavailableToPurchases
         {
-            get { return _item.IsUnavailableTo(EDocumentType.Purchases); }
-            set { _item.SetUnavailabilityTo(EDocumentType.Purchases, value); }
+            get { return _item.IsUnavailableTo(EDocumentType.Purchase); }
+            set { _item.SetUnavailabilityTo(EDocumentType.Purchase, value); }
         }
 
         public bool UnavailableToStocks
@@ -472,7 +472,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // settings are stock settings allowed in documents with a listed type name. A
                 // notification that fails any of these checks is ignored for every action, Remove
                 // and Reload included.
-                if (_extraTables != null && config != null && _extraTableTypes.Contains(config.TypeName) && config.AssetsType == AssetsType.Stock && config.AllowInDocuments)
+                if (_extraTables != null && config != null && _extraTableTypes.Contains(config.TypeName) && config.AssetsType == AssetsType.ExtraTable && config.AllowInDocuments)
                 {
                     switch (action)
                     {
@@ -589,7 +589,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // Price rules apply in PriceRules mode, and also in None mode when prices exist.
             // CheckAttributePrices uses the same condition.
-            get { return _item != null && _item.AttributeInfo != null && (_item.AttributeInfo.PriceMode == ItemAttributePriceMode.PriceRules || (HasPrices && _item.AttributeInfo.PriceMode == ItemAttributePriceMode.None)); }
+            get { return _item != null && _item.AttributeInfo != null && (_item.AttributeInfo.PriceMode == ItemAttributePriceMode.PriceRules || (HasPrices && _item.AttributeInfo.PriceMode == ItemAttributePriceMode.Undefined)); }
         }
 
         public bool HasAttributes
@@ -712,7 +712,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public void ClearMatrixPrices()
         {
             _item.AttributeInfo.AttributePriceInfo.Prices.Clear();
-            _item.AttributeInfo.PriceMode = ItemAttributePriceMode.None;
+            _item.AttributeInfo.PriceMode = ItemAttributePriceMode.Undefined;
             RaiseAttributesPropertiesChanged();
         }
 
@@ -720,12 +720,12 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // Recomputes rule prices only when price rules apply. If no prices remain afterwards,
             // the mode falls back to None, so IsPriceRules turns false.
-            if (_item.AttributeInfo.PriceMode == ItemAttributePriceMode.PriceRules || (HasPrices && _item.AttributeInfo.PriceMode == ItemAttributePriceMode.None))
+            if (_item.AttributeInfo.PriceMode == ItemAttributePriceMode.PriceRules || (HasPrices && _item.AttributeInfo.PriceMode == ItemAttributePriceMode.Undefined))
             {
                 SetPriceRulesPrices();
 
                 if (!HasPrices)
-                    _item.AttributeInfo.PriceMode = ItemAttributePriceMode.None;
+                    _item.AttributeInfo.PriceMode = ItemAttributePriceMode.Undefined;
             }
 
             // Always raised, even when no rule prices were recomputed, so every

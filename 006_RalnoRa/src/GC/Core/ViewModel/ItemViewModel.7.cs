@@ -100,7 +100,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // Only OnlyRules mode is rebuilt here. In other modes the current rows are left as
             // they are.
-            if (_item.AttributeInfo.PriceMode == ItemAttributePriceMode.OnlyRules)
+            if (_item.AttributeInfo.PriceMode == ItemAttributePriceMode.PriceRules)
             {
                 SetPriceRulesPrices();
             }
@@ -108,7 +108,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public void SetInitialPriceMatrix()
         {
-            _item.AttributeInfo.PriceMode = ItemAttributePriceMode.AskPrices;
+            _item.AttributeInfo.PriceMode = ItemAttributePriceMode.PriceMatrix;
             RaiseAttributesPropertiesChanged();
         }
 
@@ -396,7 +396,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // Needs the batch license and either IsComposite false or a non-Simple composite type.
             // The CompositeType setter clears BatchType when Simple is chosen.
-            get { return SolroMex.IsModuleActive(LicenseModules.ItemBatch) && (!IsComposite || _item.CompositeType != CompositeType.Simple); }
+            get { return SolroMex.IsModuleActive(LicenseModules.ItemBatch) && (!IsComposite || _item.CompositeType != CompositeType.Composite); }
         }
 
         public bool AllowSerialNumbers
@@ -406,7 +406,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public bool SerialNumbersEnabled
         {
-            get { return SolroMex.IsModuleActive(LicenseModules.ItemSerialNumber) && (!IsComposite || _item.CompositeType != CompositeType.Simple); }
+            get { return SolroMex.IsModuleActive(LicenseModules.ItemSerialNumber) && (!IsComposite || _item.CompositeType != CompositeType.Composite); }
         }
         #endregion
 
@@ -521,7 +521,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     ListItemSerialNumber = new List<ItemSerialNumber>() { serialNumberItem }
                 } };
 
-            var evtArgs = new ItemSerialNumberInfoEventArgs { Details = items, StockFlow = StockFlow.Exit, AllowEdit = true, ShowSearchSerialNumber = false, CanEditExtraFields = true };
+            var evtArgs = new ItemSerialNumberInfoEventArgs { Details = items, StockFlow = StockFlow.outgoing, AllowEdit = true, ShowSearchSerialNumber = false, CanEditExtraFields = true };
 
             MainWindowViewModel.RequestItemSerialNumberInfo(this, evtArgs);
 
@@ -637,7 +637,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
                 else
                 {
-                    return CompositeType.Simple;
+                    return CompositeType.Composite;
                 }
             }
             // Simple clears batch and serial number types, matching BatchEnabled and
@@ -646,15 +646,15 @@ namespace RalnoRa.GC.Core.ViewModel
             set
             {
                 _item.CompositeType = value;
-                if (value == CompositeType.Simple)
+                if (value == CompositeType.Composite)
                 {
                     _item.BatchType = null;
                     _item.SerialNumberType = null;
                 }
                 else
                 {
-                    _item.CompositePriceType = RalnoRa.GC.Core.Entities.CompositePriceType.CalculatedByComponents;
-                    _item.CompositeDetailsPriceType = CompositeDetailsPriceType.CalculatedByComponents;
+                    _item.CompositePriceType = CompositePriceType.FixedDetailPrice;
+                    _item.CompositeDetailsPriceType = CompositeDetailsPriceType.None;
 
                     _item.ClosedComposite = false;
                     _item.ExcludeDetailOnDocs = false;
@@ -676,7 +676,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public bool CompositePricesHide
         {
             // True for every composite type except Simple.
-            get { return (CompositeType != CompositeType.Simple); }
+            get { return (CompositeType != CompositeType.Composite); }
         }
 
         /// <summary>
@@ -689,7 +689,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 bool cpt = false;
                 if (_item != null)
                 {
-                    cpt = (_item.CompositePriceType == RalnoRa.GC.Core.Entities.CompositePriceType.CalculatedByComponents);
+                    cpt = (_item.CompositePriceType == CompositePriceType.FixedDetailPrice);
                 }
 
                 return cpt;
@@ -698,11 +698,11 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (value)
                 {
-                    _item.CompositePriceType = RalnoRa.GC.Core.Entities.CompositePriceType.CalculatedByComponents;
+                    _item.CompositePriceType = CompositePriceType.FixedDetailPrice;
                 }
                 else
                 {
-                    _item.CompositePriceType = RalnoRa.GC.Core.Entities.CompositePriceType.ManualItemCost;
+                    _item.CompositePriceType = CompositePriceType.FixedFullPrice;
                 }
 
                 RaisePropertyChanged("CompositeDetailsPriceType");
@@ -767,7 +767,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
                 else
                 {
-                    return CompositeDetailsPriceType.CalculatedByComponents;
+                    return CompositeDetailsPriceType.None;
                 }
             }
             set

@@ -57,7 +57,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 else
                 {
                     //We don't allow to add any new id
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Warn, Language.Translate(41452), Language.Translate(45527));
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(41452), Language.Translate(45527));
 
                 }
 
@@ -140,7 +140,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                return _item.CompositeType == CompositeType.Bill;
+                return _item.CompositeType == CompositeType.ProductionComposite;
             }
         }
 
@@ -251,7 +251,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
 
                 var detailItem = _currentCompositeDetail.Item;
-                if (detailItem != null && detailItem.ItemType == (int)ItemType.Composite && detailItem.CompositeType == CompositeType.Bill)
+                if (detailItem != null && detailItem.ItemType == (int)ItemType.Composite && detailItem.CompositeType == CompositeType.ProductionComposite)
                 {
                     return false;
                 }
@@ -811,7 +811,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return ItemCategoriesPresenter;
                 }
-                else if (_newItemContractDetail.DetailType == ItemContractDetailType.ItemFamily)
+                else if (_newItemContractDetail.DetailType == ItemContractDetailType.ItemGroup)
                 {
                     return FamiliesPresenter;
                 }
@@ -987,7 +987,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (_item.KeyId == _newItemContractDetail.ComponentKeyId && _newItemContractDetail.DetailType == ItemContractDetailType.Item)
             {
                 _newItemContractDetail.ComponentKeyId = string.Empty;
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warn, Language.Translate(42267), Language.Translate(42268));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(42267), Language.Translate(42268));
                 RaisePropertyChanged(() => ItemContractDetailKeyId);
                 return;
             }
@@ -995,7 +995,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (_item.ItemContractDetails.Any(x => x.ComponentKeyId == _newItemContractDetail.ComponentKeyId && _newItemContractDetail.DetailType == x.DetailType))
             {
                 _newItemContractDetail.ComponentKeyId = string.Empty;
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warn, Language.Translate(42267), Language.Translate(42269));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(42267), Language.Translate(42269));
                 RaisePropertyChanged(() => ItemContractDetailKeyId);
                 return;
             }

@@ -287,7 +287,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // limits, and its own GUID.
             _newItemContractDetail = new ItemContractDetail()
             {
-                DetailType = ItemContractDetailType.Unit,
+                DetailType = ItemContractDetailType.Item,
                 Guid = Guid.NewGuid(),
                 MaxQuantity = 0,
                 MaxValue = 0,

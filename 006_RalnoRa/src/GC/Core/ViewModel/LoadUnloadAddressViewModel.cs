@@ -277,7 +277,7 @@ namespace RalnoRa.GC.Core.ViewModel {
 
                 if (!_isnew && SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation && operation != "onClose")
                 {
-                    resultDialog = MessageDispatcher.Show(Language.Translate(32648), Language.Translate(32649), MessageButton.YESNO, MessageImage.Question);
+                    resultDialog = MessageDispatcher.Show(Language.Translate(32648), Language.Translate(32649), MessageButton.YesNo, MessageImage.Question);
                 }
 
                 /// Verify if this description already exists in database, only a warning displayed
@@ -288,7 +288,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                     if (unloadPlace.Id != _loadUnloadPlace.Id && unloadPlace.WarehouseId == _loadUnloadPlace.WarehouseId)
                     {
                         if (MessageDispatcher.Show(Language.Translate(32650) + "\n" + Language.Translate(32651),
-                            Language.Translate(32649), MessageButton.YESNO, MessageImage.Question) != MessageResult.No)
+                            Language.Translate(32649), MessageButton.YesNo, MessageImage.Question) != MessageResult.No)
                             break;
                         
                         return;
