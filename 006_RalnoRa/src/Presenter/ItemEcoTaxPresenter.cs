@@ -81,7 +81,7 @@ namespace RalnoRa.Presenter
 
                 if (isNew)
                 {
-                    if (provider.Save(value, true))
+                    if (provider.Save(value.ToItem(), true))
                     {
                         DataOperationsManager.OnCreate(value);
 
@@ -99,7 +99,7 @@ namespace RalnoRa.Presenter
                     return false;
                 }
 
-                if (provider.Save(value, false))
+                if (provider.Save(value.ToItem(), false))
                 {
                     // On update the cache entry is replaced only when the key is in both the list
                     // and the dictionary. A missing entry is not added. If the list holds the key

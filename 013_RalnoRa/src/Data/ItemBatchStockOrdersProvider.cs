@@ -15,7 +15,7 @@ namespace RalnoRa.Data
     /// warehouse (table ItemBatchStockOrders) and their sum with the first and last entry and the
     /// last exit (table ItemBatchStock), kept as ItemStockProvider keeps the item stock.
     /// </summary>
-    public class ItemBatchStockOrdersProvider
+    public partial class ItemBatchStockOrdersProvider
     {
         private readonly DbUniversal _currentDb;
 

@@ -14,7 +14,7 @@ namespace RalnoRa.Data
     /// on each issue and warehouse (table ItemIssueStockOrders; consignments in the customer or
     /// supplier column) and the available quantity they add up to (table ItemIssueStock).
     /// </summary>
-    public class ItemIssueStockOrdersProvider
+    public partial class ItemIssueStockOrdersProvider
     {
         private readonly DbUniversal _currentDb;
 

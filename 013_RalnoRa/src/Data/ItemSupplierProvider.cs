@@ -11,7 +11,7 @@ namespace RalnoRa.Data
     /// The items each supplier sells (table ItemSupplier): the supplier's code for the item, and
     /// the price, discounts and document of the last purchase.
     /// </summary>
-    public class ItemSupplierProvider
+    public partial class ItemSupplierProvider
     {
         private readonly DbUniversal _currentDb;
 

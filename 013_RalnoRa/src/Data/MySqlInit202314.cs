@@ -188,7 +188,17 @@ namespace RalnoRa.Data
                     INDEX RecordGuidX (RecordGuid)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS ManualItemPriceChanges (
-                    PurchaseNetPrice DECIMAL(18,6) NULL
+                    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+                    AttributeCode VARCHAR(255) NOT NULL DEFAULT '',
+                    OldPurchaseNetPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    OldPurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    PurchaseNetPrice DECIMAL(18,6) NULL,
+                    PurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    PriceLine INT NOT NULL DEFAULT 0,
+                    UserId INT NOT NULL DEFAULT 0,
+                    Terminal INT NOT NULL DEFAULT 0,
+                    ChangeDate DATETIME NULL,
+                    INDEX ItemKeyIdX (ItemKeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS PersonalDataExportLog (
                     Id            INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,

@@ -3059,7 +3059,16 @@ CREATE TABLE IF NOT EXISTS LockedCards (
 );
 
 CREATE TABLE IF NOT EXISTS ManualItemPriceChanges (
-    PurchaseNetPrice DECIMAL(18,6)
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    AttributeCode VARCHAR(255) NOT NULL DEFAULT '',
+    OldPurchaseNetPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    OldPurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    PurchaseNetPrice DECIMAL(18,6),
+    PurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    PriceLine INT NOT NULL DEFAULT 0,
+    UserId INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    ChangeDate DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS MBReferences (

@@ -22,6 +22,13 @@ namespace RalnoRa.Entities
 
         public bool HasPrices => Prices != null && Prices.Count > 0;
 
+        /// <summary>How the variants are priced: the item's attribute price mode.</summary>
+        public ItemAttributePriceMode PriceMode
+        {
+            get { return _owner?.PriceMode ?? ItemAttributePriceMode.Undefined; }
+            set { if (_owner != null) _owner.PriceMode = value; }
+        }
+
         public bool HasPriceMode => _owner != null && _owner.PriceMode != ItemAttributePriceMode.Undefined;
 
         /// <summary>

@@ -25,6 +25,14 @@ namespace RalnoRa.Entities
 
         public bool HasAttributes => Attributes != null && Attributes.Count > 0;
 
+        /// <summary>The item has exactly these attributes (by id, in any order).</summary>
+        public bool AttributesAreTheSame(List<ItemAttribute> attributes)
+        {
+            var mine = (Attributes ?? new List<ItemAttribute>()).Select(a => a.Id).OrderBy(x => x).ToList();
+            var theirs = (attributes ?? new List<ItemAttribute>()).Select(a => a.Id).OrderBy(x => x).ToList();
+            return mine.SequenceEqual(theirs);
+        }
+
         /// <summary>
         /// The attributes that split the stock of the item.
         /// </summary>

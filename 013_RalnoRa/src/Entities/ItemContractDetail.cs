@@ -13,6 +13,9 @@ namespace RalnoRa.Entities
         public string ItemKeyId { get; set; }
         public ItemContractDetailType DetailType { get; set; }
         public string ComponentKeyId { get; set; }
+
+        /// <summary>The variant (attribute values) of the component item, when it has attributes.</summary>
+        public string AttributeCode { get; set; }
         public decimal MaxQuantity { get; set; }
         public decimal MaxValue { get; set; }
 

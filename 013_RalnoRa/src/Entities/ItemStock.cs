@@ -10,6 +10,12 @@ namespace RalnoRa.Entities
     {
         public string ItemKeyId { get; set; }
 
+        /// <summary>The row is not stored yet (its warehouse settings are inserted on save).</summary>
+        public bool IsNew { get; set; }
+
+        /// <summary>The value of the stock on hand (quantity times average cost), summed over warehouses.</summary>
+        public decimal PcmValueExisting { get; set; }
+
         public int WarehouseId { get; set; }
 
         public string WarehouseDescription { get; set; }

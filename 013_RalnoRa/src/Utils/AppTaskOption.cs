@@ -7,6 +7,9 @@ namespace RalnoRa.Utils
     {
         ExecuteNow = 0,
         Cancel = 1,
-        Reschedule = 2
+        Reschedule = 2,
+        // The names the task confirmation dialogs give them.
+        Execute = ExecuteNow,
+        ReSchedule = Reschedule
     }
 }

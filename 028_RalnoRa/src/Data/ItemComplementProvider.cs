@@ -1578,6 +1578,13 @@ namespace RalnoRa.Data
 		/// Returns the count from ExecuteCommand, the rows affected, so 0 means nothing of that
 		/// type was linked to the item.
 		/// </summary>
+		public int DeleteAllWhereComplement(string complementKeyId, ComplementType complementType)
+		{
+			// The links where the item is the complement (the other side of a two-way link).
+			return this._currentDb.ExecuteCommand("delete from itemscomplements Where ComplementKeyId = @p_keyId and ComplementType = @p_complementType;",
+				new DbParameter[] { this._currentDb.CreateParameter("@p_keyId", complementKeyId), this._currentDb.CreateParameter("@p_complementType", (int)complementType) });
+		}
+
 		public int DeleteAll(string ItemKeyId, ComplementType complementType)
 		{
 			DbParameter[] parameters = new DbParameter[2];

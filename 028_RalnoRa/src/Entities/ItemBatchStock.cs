@@ -41,6 +41,9 @@ namespace RalnoRa.Entities
 
         [DisplayNameLocalized(39597)]
         [BrowsableFlags(BrowsableFlagTypes.InLists)]
+        /// <summary>The batch (ItemBatch.Guid).</summary>
+        public Guid BatchGuid { get; set; }
+
         public string BatchKeyId
         {
             get { return _batchKeyId; }

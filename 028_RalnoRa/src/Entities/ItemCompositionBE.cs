@@ -52,6 +52,9 @@ namespace RalnoRa.Entities {
             set { _description = value; }
         }
 
+        /// <summary>The component's cost for the quantity (purchase price times quantity; not stored).</summary>
+        public decimal CostPrice { get; set; }
+
         public decimal Quantity {
             get { return _quantity; }
             set { _quantity = value; }

@@ -11,11 +11,11 @@ namespace RalnoRa.Framework
         void AppendView(ViewModelBase ViewModel, IView view);
         void RegisterView(IView view);
         Boolean ViewExists(string ViewId);
-        void ShowView(string ViewId, Object EntityObject);
+        void ShowView(string ViewId, Object EntityObject = null);
         IView GetView(string ViewId);
         void ShowNewView(Object EntityObject, IView view);
         void PreloadView(ViewModelBase ViewModel, IView view);
-        void ShowCachedView(string ViewId, Object EntityObject);
+        void ShowCachedView(string ViewId, Object EntityObject = null);
         void ReplaceViewId(string oldViewId, string newViewId);
         List<IView> GetLoadedViewes();
 

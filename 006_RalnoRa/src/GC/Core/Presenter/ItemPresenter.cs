@@ -89,7 +89,7 @@ namespace RalnoRa.GC.Core.Presenter
             
 
             if (HideCompositeItems)
-                result.RemoveAll(x => x.ItemType == (int)ItemType.CompositeItem && x.CompositeType == CompositeType.Composite);
+                result.RemoveAll(x => x.ItemType == (int)ItemType.Composite && x.CompositeType == CompositeType.Composite);
 
 
 
@@ -821,7 +821,7 @@ namespace RalnoRa.GC.Core.Presenter
         /// <summary>
         /// Updates article BD in memory when an article needs to be updated
         /// </summary>
-        public void UpdateItemsPrices(List<ItemCostChangeFinal> listItemCostChangeFinal, BackgroundWorker bw, bool delete = false, bool reportPercent = false)
+        public void UpdateItemsPrices(List<ItemBE> listItemCostChangeFinal, BackgroundWorker bw, bool delete = false, bool reportPercent = false)
         {
             ItemManager itemManager = new ItemManager();
             try
@@ -844,25 +844,21 @@ namespace RalnoRa.GC.Core.Presenter
 
         public bool UpdateItemsPrices(ItemBE item)
         {
-            if (itemProvider.UpdateItemsPrices(item))
-            {
-                DataOperationsManager.OnUpdate(item);
+            // The provider writes the prices or throws; the memory copies follow once it is done.
+            itemProvider.UpdateItemsPrices(new List<ItemBE> { item });
+            DataOperationsManager.OnUpdate(item);
 
-                var itemIndex = GlobalVars.GlobalListItemBE.FindIndex(x =>
-                    x.KeyId.Equals(item.KeyId, StringComparison.InvariantCultureIgnoreCase));
+            var itemIndex = GlobalVars.GlobalListItemBE.FindIndex(x =>
+                x.KeyId.Equals(item.KeyId, StringComparison.InvariantCultureIgnoreCase));
 
-                // Precondition: the item is already in GlobalListItemBE; FindIndex returning -1
-                // makes the indexer throw.
-                GlobalVars.GlobalListItemBE[itemIndex] = item;
-                GlobalVars.GlobalDictionaryItems[item.KeyId] = item;
+            // Precondition: the item is already in GlobalListItemBE; FindIndex returning -1
+            // makes the indexer throw.
+            GlobalVars.GlobalListItemBE[itemIndex] = item;
+            GlobalVars.GlobalDictionaryItems[item.KeyId] = item;
 
-                SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Create);
+            SubscriberManager.Notify(typeof(List<ItemBE>), (Object)item, NotifyingAction.Create);
 
-                return true;
-            } else
-            {
-                return false;
-            }
+            return true;
         }
 
         public void FillCostPrice(ObservableCollection<ItemCompositionBE> factSheet, decimal quantity = 0, ItemCompositionBE item = null)
@@ -1011,7 +1007,7 @@ namespace RalnoRa.GC.Core.Presenter
         {
             try
             {
-                return itemProvider.GetLatestItemInfoForEntity(docType, detail, entityKeyId, MaxRecords);
+                return itemProvider.GetLatestItemInfoForEntity(docType, detail?.ItemKeyId, entityKeyId, MaxRecords);
 
             }catch(Exception ex)
             {
@@ -1061,7 +1057,7 @@ namespace RalnoRa.GC.Core.Presenter
 
                 // Components and composite items must have no primary tax code, and every other
                 // type must have one.
-                if (item.ItemType == (int)ItemType.Component || item.ItemType == (int)ItemType.CompositeItem)
+                if (item.ItemType == (int)ItemType.Composite)
                 {
                     if (item.Tax1 != 0)
                         response.AppendError(Language.Translate(41667));

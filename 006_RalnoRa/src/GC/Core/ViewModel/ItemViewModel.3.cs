@@ -376,42 +376,8 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        private void CreateReportsMenu()
-        {
-            var reports = new List<MenuButton>();
-
-            //Create tab with All Item related reports
-            MenuButton btnItemIssuedReport = CreateMenuButton(
-                "IssuedSalesDetails",
-                Language.Translate(30045),
-                new CommandParameter(typeof(DetailSalesReport)) { ExtraData = EDocumentType.NotDefined },
-                 "16x16/report_open.png", "32x32/report_open.png", ShowReportView);
-            reports.Add(btnItemIssuedReport);
-
-            MenuButton btnItemMovementReport = CreateMenuButton(
-                nameof(ItemMovementReport),
-                Language.Translate(32183),
-                new CommandParameter(typeof(ItemMovementReport)),
-                 "16x16/report_open.png", "32x32/report_open.png", ShowReportView);
-            reports.Add(btnItemMovementReport);
-            // The stock map report is offered only when the GC_Retail module is licensed. Its
-            // ExtraData is a factory, so the report is built when it is opened.
-            if (SolroMex.IsModuleActive(License.LicenseModules.GC_Retail))
-            {
-                MenuButton btnItemIssuedStockMapReportNew = CreateMenuButton(
-                nameof(ItemIssueStockMapReportNew),
-                Language.Translate(46622),
-                new CommandParameter(typeof(ItemIssueStockMapReportNew)) { ExtraData = new Func<ReportBase>(NewItemIssueStockMapReport) },
-                 "16x16/report_open.png", "32x32/report_open.png", ShowReportView);
-                reports.Add(btnItemIssuedStockMapReportNew);
-            }
-            AddToReportsMenu(reports, true);
-        }
-
-        private ReportBase NewItemIssueStockMapReport()
-        {
-            return MainWindowViewModel.NewItemIssueStockMapReport();
-        }
+        /// <summary>The item's reports in the ribbon (ItemViewModel.Reports.cs, with the report classes).</summary>
+        partial void CreateReportsMenu();
 
         public void ShowBatchEditor(ItemBatchStock itemBatchstock)
         {

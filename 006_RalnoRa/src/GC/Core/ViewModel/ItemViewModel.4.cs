@@ -156,7 +156,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     stock1.LastCostPrice = stock2.LastCostPrice;
                 }
 
-                stock1.LastExit = stock1.LastExit.Max(stock2.LastExit);
+                stock1.LastExit = stock1.LastExit > stock2.LastExit ? stock1.LastExit : stock2.LastExit;
 
                 // Only rows with positive stock add value, but every row's quantity counts in the
                 // divisor. Example: 10 at 5 gives value 50 and average 5; adding 30 at 7 gives 260
@@ -739,8 +739,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             ObservableCollection<Column> columns = new ObservableCollection<Column>()
             {
-                new Column("ComplementKeyId", Language.Translate(32358)/*TRAN:Complement Code*/, true, startSanitiseEdit: true, endSanitiseEdit: true),
-                new Column("DescriptionHolder", Language.Translate(32359)/*TRAN:Complement Description*/, false, startSanitiseEdit: true, endSanitiseEdit: true),
+                new Column("ComplementKeyId", Language.Translate(32358)/*TRAN:Complement Code*/, true),
+                new Column("DescriptionHolder", Language.Translate(32359)/*TRAN:Complement Description*/, false),
             };
 
             return columns;
@@ -887,9 +887,9 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             ObservableCollection<Column> columns = new ObservableCollection<Column>()
             {
-                new Column("ComplementKeyId", Language.Translate(32360)/*TRAN:Associated Code*/, true, startSanitiseEdit: true, endSanitiseEdit: true),
+                new Column("ComplementKeyId", Language.Translate(32360)/*TRAN:Associated Code*/, true),
                 new Column("DescriptionHolder", Language.Translate(32361)/*TRAN:Associated Description*/, false, width: 100),
-                new Column("Quantity", Language.Translate(32362)/*TRAN:Quantity*/, true, new QuantityCellTemplateAttribute(), startSanitiseEdit: true, endSanitiseEdit: true),
+                new Column("Quantity", Language.Translate(32362)/*TRAN:Quantity*/, true, new QuantityCellTemplateAttribute()),
             };
 
             return columns;
@@ -1013,10 +1013,10 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             ObservableCollection<Column> columns = new ObservableCollection<Column>()
             {
-                new Column("CompositionKeyId", Language.Translate(32360)/*TRAN:Associated Code*/, true, startSanitiseEdit: true, endSanitiseEdit: true),
+                new Column("CompositionKeyId", Language.Translate(32360)/*TRAN:Associated Code*/, true),
                 new Column("DescriptionHolder", Language.Translate(32361)/*TRAN:Associated Description*/, false, width: 100),
-                new Column("Quantity", Language.Translate(32362)/*TRAN:Quantity*/, true, new QuantityCellTemplateAttribute(), startSanitiseEdit: true, endSanitiseEdit: true),
-                new Column("CostPrice", Language.Translate(39732)/*TRAN:Cost Price*/, false, new AmountCellTemplateAttribute(allowNegativeNumber: true), width: 100),
+                new Column("Quantity", Language.Translate(32362)/*TRAN:Quantity*/, true, new QuantityCellTemplateAttribute()),
+                new Column("CostPrice", Language.Translate(39732)/*TRAN:Cost Price*/, false, new AmountCellTemplateAttribute(), width: 100),
             };
 
             return columns;

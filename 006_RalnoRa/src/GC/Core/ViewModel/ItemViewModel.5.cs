@@ -12,7 +12,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Printing;
-using RalnoRa.GC.Reports.Objects;
+
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
@@ -201,7 +201,7 @@ namespace RalnoRa.GC.Core.ViewModel
 		#region Suppliers
 		private void GetItemSupplierColumns()
 		{
-			_itemSupplierColumns = Extensions.GetColumns(typeof(ItemSupplier), BrowsableFlagTypes.ItemSuppliers);
+			_itemSupplierColumns = typeof(ItemSupplier).GetColumns(BrowsableFlagTypes.InLists);
 			foreach (var item in _itemSupplierColumns)
 			{
 				switch (item.FieldName)
@@ -789,7 +789,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				{
 					// The edit command is looked up under "ItemBE.EntityList". If no command is
 					// registered there, nothing opens.
-					string id = typeof(ItemBE).Name + "." + nameof(RalnoRa.GC.Core.Utils.ListTypes.EntityList);
+					string id = typeof(ItemBE).Name + "." + "EntityList";
 					var dc = RalnoRa.Framework.CommandBroker.Command("edit", id);
 					if (dc != null)
 						dc.Execute(new CommandParameter("edit") { ExtraData = item });

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Dynamic;
 using System.Linq;
 
+using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;

@@ -16,7 +16,7 @@ using RalnoRa.Business;
 using RalnoRa.Presenter;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.GC.Reports.ViewModel;
+
 using System.Dynamic;
 using RalnoRa.GC.Core.Utils;
 
@@ -126,7 +126,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // Only attributes with AskPrice get a column. Rows still carry keys for the
                     // other attributes.
                     if (attribute.AskPrice)
-                        _attributePricesColumns.Add(new Column(attribute.Name, attribute.Name, false) { CellTemplateAttribute = new CustomCellTemplateAttribute { NullText = Language.Translate(39723) } });
+                        _attributePricesColumns.Add(new Column(attribute.Name, attribute.Name, false) { CellTemplateAttribute = new CustomCellTemplateAttribute(null) });
                 }
             }
 
@@ -481,27 +481,6 @@ namespace RalnoRa.GC.Core.ViewModel
 
         #region ISyvoVanViewVisualizer
 
-        public void ShowItemTraceability()
-        {
-            // Traceability reports need a saved item, so nothing is shown for a new one.
-            if (!_isnew)
-            {
-                var cp = new CommandParameter(typeof(ItemTraceabilityReport));
-
-                ShowReportView(cp);
-            }
-        }
-
-        public void ShowItemSerialNumberTraceability()
-        {
-            if (!_isnew)
-            {
-                var cp = new CommandParameter(typeof(ItemSerialNumberTraceabilityReport));
-
-                ShowReportView(cp);
-            }
-        }
-
         #endregion
 
         #region ItemSerialNumber
@@ -653,7 +632,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
                 else
                 {
-                    _item.CompositePriceType = CompositePriceType.FixedDetailPrice;
+                    _item.CompositePriceType = RalnoRa.Utils.CompositePriceType.FixedDetailPrice;
                     _item.CompositeDetailsPriceType = CompositeDetailsPriceType.None;
 
                     _item.ClosedComposite = false;
@@ -689,7 +668,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 bool cpt = false;
                 if (_item != null)
                 {
-                    cpt = (_item.CompositePriceType == CompositePriceType.FixedDetailPrice);
+                    cpt = (_item.CompositePriceType == RalnoRa.Utils.CompositePriceType.FixedDetailPrice);
                 }
 
                 return cpt;
@@ -698,11 +677,11 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (value)
                 {
-                    _item.CompositePriceType = CompositePriceType.FixedDetailPrice;
+                    _item.CompositePriceType = RalnoRa.Utils.CompositePriceType.FixedDetailPrice;
                 }
                 else
                 {
-                    _item.CompositePriceType = CompositePriceType.FixedFullPrice;
+                    _item.CompositePriceType = RalnoRa.Utils.CompositePriceType.FixedFullPrice;
                 }
 
                 RaisePropertyChanged("CompositeDetailsPriceType");

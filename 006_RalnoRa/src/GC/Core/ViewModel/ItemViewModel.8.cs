@@ -116,7 +116,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                bool result = _item.ItemType == (int)ItemType.Composite;
+                bool result = _item.ItemType == (int)RalnoRa.Utils.ItemType.Composite;
                 if (result)
                 {
                     RaisePropertyChanged(() => CompositePriceType);
@@ -251,12 +251,12 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
 
                 var detailItem = _currentCompositeDetail.Item;
-                if (detailItem != null && detailItem.ItemType == (int)ItemType.Composite && detailItem.CompositeType == CompositeType.ProductionComposite)
+                if (detailItem != null && detailItem.ItemType == (int)RalnoRa.Utils.ItemType.Composite && detailItem.CompositeType == CompositeType.ProductionComposite)
                 {
                     return false;
                 }
 
-                if (detailItem != null && detailItem.ItemType == (int)ItemType.Kit)
+                if (detailItem != null && detailItem.ItemType == (int)RalnoRa.Utils.ItemType.Set)
                     return false;
 
                 return true;
@@ -728,7 +728,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                return Item.ItemType == (Int32)ItemType.ItemContract;
+                return Item.ItemType == (Int32)RalnoRa.Utils.ItemType.Contract;
             }
         }
 

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading;
 using System.Xml.XPath;
 using Entities = RalnoRa.Entities;
+using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
@@ -242,7 +243,7 @@ namespace RalnoRa.GC.Core.ViewModel
             _item = new ItemBE();
             _presenter = new ItemPresenter();
             _familiesPresenter = new FamiliesPresenter();
-            _entityPresenter = new EntityPresenter((int)EntityType.Supplier);
+            _entityPresenter = new EntityPresenter(EntityTypes.SUPPLIER);
             // Starts as true, which keeps ValidateDescriptionChange from prompting until this flag
             // is cleared.
             _whithoutDocuments = true;
@@ -485,43 +486,27 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             _itemTypes = new Dictionary<int, string>();
 
+            // The back office's item types are the first ones of the list (normal up to the
+            // tax-free surety); the rest are the POS's own kinds of line.
             foreach (ItemType value in Enum.GetValues(typeof(ItemType)))
             {
-                if (value == RalnoRa.Utils.ItemType.Document)
+                int id = (int)value;
+                if (id > (int)RalnoRa.Utils.ItemType.TaxFreeSurety || _itemTypes.ContainsKey(id))
                 {
                     continue;
                 }
-
-                // In GC-only mode the invoice, invoice-receipt, credit note, debit note and
-                // FaturaB types are left out of the list. Document is skipped in every mode.
-                if (_licenceOnlyGC)
-                {
-                    if (value != RalnoRa.Utils.ItemType.InvoiceReceipt && value != RalnoRa.Utils.ItemType.Invoice && value != RalnoRa.Utils.ItemType.CreditNote && value != RalnoRa.Utils.ItemType.DebitNote && value != RalnoRa.Utils.ItemType.FaturaB)
-                    {
-                        _itemTypes.Add((int)value, value.GetEnumTranslation());
-                    }
-                }
-                else
-                {
-                    _itemTypes.Add((int)value, value.GetEnumTranslation());
-                }
+                _itemTypes.Add(id, value.GetEnumTranslation());
             }
 
-            // Licence-gated types are removed after the list is built. Remove is a no-op when the
-            // key was never added, so the GC-only filter and these checks can overlap.
-            if (!SolroMex.IsModuleActive(LicenseModules.EditAndRecord))
+            // Licence-gated types are removed after the list is built.
+            if (!SolroMex.IsModuleActive(LicenseModules.XDGC_ContractItemsModule))
             {
-                _itemTypes.Remove((int)RalnoRa.Utils.ItemType.Item);
+                _itemTypes.Remove((int)RalnoRa.Utils.ItemType.Contract);
             }
 
-            if (!SolroMex.IsModuleActive(LicenseModules.SchoolLabels))
+            if (!SolroMex.IsModuleActive(LicenseModules.XDGC_Production) && !SolroMex.IsModuleActive(LicenseModules.GC_COMPOSITE_ITEMS))
             {
-                _itemTypes.Remove((int)RalnoRa.Utils.ItemType.School);
-            }
-
-            if (!SolroMex.IsModuleActive(LicenseModules.Milk))
-            {
-                _itemTypes.Remove((int)RalnoRa.Utils.ItemType.Milk);
+                _itemTypes.Remove((int)RalnoRa.Utils.ItemType.Composite);
             }
         }
 
@@ -600,7 +585,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     // The prompt only appears once _whithoutDocuments has been cleared, since it
                     // starts as true. Generic items never prompt.
-                    if (!_whithoutDocuments && _item.ItemType != (int)RalnoRa.Utils.ItemType.Generic)
+                    if (!_whithoutDocuments && !ItemBE.Reserved.ReservedItems.Contains(_item.KeyId))
                     {
                         if (ItemDescriptionsAreDifferent(_item, itemBeforeEdit))
                         {

@@ -73,6 +73,37 @@ namespace RalnoRa.GC.Core.ViewModel
         public static Func<bool> CloseCashierRequest;
 
         /// <summary>A ribbon group of a view (or of the main window) changed: the window shows it again.</summary>
+        /// <summary>The program's scheduled tasks (price updates, tax changes...), started with the main window.</summary>
+        public static RalnoRa.Utils.AppTaskManager AppTaskManager { get; set; } = new RalnoRa.Utils.AppTaskManager();
+
+        /// <summary>
+        /// Opens the report of the command (Parameter1: its type; ExtraData: the kind of documents
+        /// or a factory of the report) bound to the screen that asked: the screen's property
+        /// (the item, the customer...) is the report's binding object and follows the screen.
+        /// </summary>
+        public static ReportViewModel ShowReportLinkToView(CommandParameter param, ViewModelBase source, string sourceProperty)
+        {
+            if (param == null || param.Parameter1 == null)
+                return null;
+            ReportViewModel report;
+            if (param.ExtraData is Func<RalnoRa.GC.Reports.Model.ReportBase> factory)
+                report = new ReportViewModel(factory());
+            else if (param.ExtraData is EDocumentType documentType)
+                report = new ReportViewModel(param.Parameter1, documentType);
+            else
+                report = new ReportViewModel(param.Parameter1);
+            if (source != null && !string.IsNullOrEmpty(sourceProperty))
+            {
+                var property = source.GetType().GetProperty(sourceProperty);
+                if (property != null)
+                    report.BindingObject = property.GetValue(source);
+                source.LinkTo(report, sourceProperty, "BindingObject", false);
+            }
+            ViewFactory factoryOfViews = Services.ViewFactoryService.GetService<ReportViewModel>();
+            factoryOfViews?.CreateOrAppendView(report)?.Show();
+            return report;
+        }
+
         public static void OnMenuChanged(object sender, string groupName, MenuGroup changedMenu = null, string viewId = null)
         {
             MenuChanged?.Invoke(sender, new MenuChangedEventArgs(groupName, changedMenu, viewId));

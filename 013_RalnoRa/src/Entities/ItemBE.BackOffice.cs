@@ -1,0 +1,57 @@
+namespace RalnoRa.Entities
+{
+    public partial class ItemBE
+    {
+        /// <summary>The time it takes to produce one unit of a production composite, in minutes.</summary>
+        public int CompositeProductionDuration { get; set; }
+
+        /// <summary>The supplier the item is usually bought from (its key).</summary>
+        public string DefaultSupplierKeyId { get; set; }
+
+        /// <summary>
+        /// The eco tax an item of type EcoTax stands for: its code, description, amount (net price)
+        /// and tax; null for any other item.
+        /// </summary>
+        public ItemEcoTax ToEcoTax()
+        {
+            if (ItemType != (int)Utils.ItemType.EcoTax)
+                return null;
+            return new ItemEcoTax
+            {
+                KeyId = KeyId,
+                Description = Description,
+                Tax = NetPrice1,
+                GroupId = GroupId,
+                TaxId = Tax1
+            };
+        }
+    }
+
+    public partial class ItemEcoTax
+    {
+        /// <summary>The item of type EcoTax that carries the eco tax on documents.</summary>
+        public ItemBE ToItem()
+        {
+            return new ItemBE
+            {
+                KeyId = KeyId,
+                Description = Description,
+                ShortName1 = Description != null && Description.Length > 20 ? Description.Substring(0, 20) : Description,
+                ItemType = (int)Utils.ItemType.EcoTax,
+                NetPrice1 = Tax,
+                RetailPrice1 = Tax,
+                GroupId = GroupId,
+                Tax1 = TaxId
+            };
+        }
+    }
+
+    public partial class Preferences
+    {
+        /// <summary>Discontinued items are left out of the item lists.</summary>
+        public bool HideDiscontinuedItems { get; set; }
+
+        /// <summary>The lists keep the text of their quick filter when they are opened again.</summary>
+        public bool KeepFilterTextOnLists { get; set; }
+    }
+}
