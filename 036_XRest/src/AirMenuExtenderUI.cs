@@ -144,7 +144,7 @@ namespace XRest
             {
                 // The input order matters: children are recognised only when they come after their
                 // menu item.
-                if (item.ItemType == (int)ItemTypes.ITEM_MENU)
+                if (item.ItemType == (int)ItemType.Menu)
                 {
                     parent = item;
                     level = item.SortLevel;
@@ -777,7 +777,7 @@ namespace XRest
 
                 // The menu grouping runs only when a menu item is present, which leaves plain
                 // orders unchanged.
-                if (docBodies.Any(x => x.ItemType == (int)ItemTypes.ITEM_MENU))
+                if (docBodies.Any(x => x.ItemType == (int)ItemType.Menu))
                 {
                     HandleMenuComposition(docBodies);
                 }
@@ -788,8 +788,8 @@ namespace XRest
             // Lines with key "9019" go only into the second total, unless they are composition
             // lines. Composition lines go into both totals. The amount to pay sums every line, so
             // for lines of 10 and a "9019" line of 2.30 it shows 10, 2.30 and 12.30.
-            total.Text = docBodies.Where(x => (x.ItemKeyId != "9019" || x.ItemType == (int)ItemTypes.ITEM_COMPOSICAO)).Sum(x => x.TotalAmount).ToString(GlobalVars.GlobalCurrency.MaskCurrency(false, true));
-            totalIVA.Text = docBodies.Where(x => x.ItemKeyId == "9019" || x.ItemType == (int)ItemTypes.ITEM_COMPOSICAO).Sum(x => x.TotalAmount).ToString(GlobalVars.GlobalCurrency.MaskCurrency(false, true));
+            total.Text = docBodies.Where(x => (x.ItemKeyId != "9019" || x.ItemType == (int)ItemType.Composite)).Sum(x => x.TotalAmount).ToString(GlobalVars.GlobalCurrency.MaskCurrency(false, true));
+            totalIVA.Text = docBodies.Where(x => x.ItemKeyId == "9019" || x.ItemType == (int)ItemType.Composite).Sum(x => x.TotalAmount).ToString(GlobalVars.GlobalCurrency.MaskCurrency(false, true));
             totalPagar.Text = docBodies.Sum(x => x.TotalAmount).ToString(GlobalVars.GlobalCurrency.MaskCurrency(false, true));
 
             vbox.PackEnd(new HSeparator(), false, false, 0);

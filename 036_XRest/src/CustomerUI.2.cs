@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using Gtk;
 using HollyLibrary;
+using RalnoRa.Loyalty_Processor;
 using RalnoRa;
 using RalnoRa.Business;
 using RalnoRa.Data;

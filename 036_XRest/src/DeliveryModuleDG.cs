@@ -1015,13 +1015,13 @@ namespace XRest
 						document.SaleZoneAreaObjectId = DeliveryBoardNumber;
 						ItemsSelectionWT.GetInstance().documentController.AddDocumentBody(document, null);
 						
-						if (returnList[k].ItemType == (int)ItemTypes.Menu && returnList[k].ChildrenMenu.Count > 0) {
+						if (returnList[k].ItemType == (int)ItemType.Menu && returnList[k].ChildrenMenu.Count > 0) {
 							
 							foreach (DocumentBodyBE newBody in returnList[k].ChildrenMenu)
                             {
 								DocumentBodyBE menuDocument = newBody.Clone(true);
 								
-								if (menuDocument.ItemType == (int)ItemTypes.Menu)
+								if (menuDocument.ItemType == (int)ItemType.Menu)
                                 {
 									menuDocument.ChildrenMenu = newBody.CloneChildrenMenu();
 								}
@@ -1645,7 +1645,7 @@ namespace XRest
             deliveryDeliverysDGL.SetScrollBarPolicy(PolicyType.Automatic,PolicyType.Automatic);
 
             // Fee items are the items of the configured fees group, except WINE-type items.
-            List<ItemBE> taxItems           = GlobalVars.GlobalListItemBE.Where(o => o.GroupId == DeliveryTaxesGroupId && o.ItemType != (int)ItemTypes.WINE).ToList();
+            List<ItemBE> taxItems           = GlobalVars.GlobalListItemBE.Where(o => o.GroupId == DeliveryTaxesGroupId && o.ItemType != (int)ItemType.Wine).ToList();
             handlingItemsDGL                = new DataGridList<ItemBE>(taxItems, "Nome,Description", "Taxa,RetailPrice1Holder");
 
             List<UserBE> employees          = GlobalVars.GlobalListEmployee.Where(o => o.DeliveryMan).ToList();

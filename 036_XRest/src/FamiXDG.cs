@@ -828,8 +828,8 @@ namespace XRest
                 items = GlobalVars.GlobalListItemBE.Where(item => (item.GroupId == itemGroupId) && !item.Discontinued
                                                         && ((item.VisibleOnFamiX == (int)ItemVisibility.NotSet && currentGroup.VisibleOnFAMIX)
                                                             || (item.VisibleOnFamiX == (int)ItemVisibility.SetToVisible))
-                                                        && item.ItemType != (int)ItemTypes.Messages
-                                                        && (item.ItemType != (int)ItemTypes.CompositionXPrice || !item.KeyId.StartsWith("_"))).ToList();
+                                                        && item.ItemType != (int)ItemType.comment
+                                                        && (item.ItemType != (int)ItemType.ComplementScreen || !item.KeyId.StartsWith("_"))).ToList();
             }
 
             // Sorting applies only to the group's own items. Child-group items appended below are

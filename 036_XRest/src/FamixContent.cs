@@ -228,11 +228,11 @@ namespace XRest
 					{ 
 						item = GlobalVars.GlobalListItemBE[i];
 
-                        if (!item.Discontinued && item.GroupId == family.Id && item.ItemType != (int)ItemTypes.Comment)
+                        if (!item.Discontinued && item.GroupId == family.Id && item.ItemType != (int)ItemType.comment)
 						{
 							// Combos whose KeyId starts with an underscore are never shown as
 							// buttons.
-							if ((item.ItemType == (int)ItemTypes.Combo && item.KeyId.StartsWith("_")))
+							if ((item.ItemType == (int)ItemType.Combo && item.KeyId.StartsWith("_")))
 								continue;
 
 							// VisibleOnFamiX 0 defers to the group's visibility flag, and 1 shows
@@ -311,9 +311,9 @@ namespace XRest
 					for (int i = 0; i < GlobalVars.GlobalListItemBE.Count; i++)
 					{
 						item = GlobalVars.GlobalListItemBE[i];
-						if (!item.Discontinued && item.GroupId == childFamily.Id && item.ItemType != (int)ItemTypes.Comment)
+						if (!item.Discontinued && item.GroupId == childFamily.Id && item.ItemType != (int)ItemType.comment)
 						{
-							if ((item.ItemType == (int)ItemTypes.Combo && item.KeyId.StartsWith("_")))
+							if ((item.ItemType == (int)ItemType.Combo && item.KeyId.StartsWith("_")))
 								continue;
 
 							if (((item.VisibleOnFamiX == 0 && childFamily.VisibleOnFAMIX) || item.VisibleOnFamiX == 1))

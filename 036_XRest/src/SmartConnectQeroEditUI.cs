@@ -2,6 +2,7 @@ using Gtk;
 using Newtonsoft.Json.Linq;
 using System;
 
+using RalnoRa.Loyalty_Processor;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;

@@ -4,6 +4,7 @@ using System.Linq;
 using Gdk;
 using Gtk;
 using Newtonsoft.Json.Linq;
+using RalnoRa.Loyalty_Processor;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;

@@ -94,5 +94,45 @@ namespace RalnoRa.Utils
         {
             return SalesDocumentManager.CalculateLoadAndUnloadDates(creationDate, GlobalXConfigBE?.OtherConfigurations?.LoadDateAdditionMinutes ?? 0, loadPlaceDate).CurrentFinalDate;
         }
+    
+        private static QeroCompany _globalQeroSettings;
+
+        /// <summary>
+        /// The Qero loyalty account of the installation (read from the configuration the first time;
+        /// set when the account is made or changed).
+        /// </summary>
+        public static QeroCompany GlobalQeroSettings
+        {
+            get
+            {
+                if (_globalQeroSettings == null && Data.Db.CurrentDatabase != null)
+                {
+                    var settings = new QeroCompany();
+                    try
+                    {
+                        new Data.ConfigProvider(Data.Db.CurrentDatabase).Get(settings);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Write(e);
+                    }
+                    _globalQeroSettings = settings;
+                }
+                return _globalQeroSettings;
+            }
+            set { _globalQeroSettings = value; }
+        }
+
+        /// <summary>
+        /// The Qero loyalty is in use: the account is stored, active and has its service key.
+        /// </summary>
+        public static bool IsQeroActive
+        {
+            get
+            {
+                QeroCompany qero = GlobalQeroSettings;
+                return qero != null && !qero.IsNew && qero.Active && !string.IsNullOrEmpty(qero.QeroApiKey);
+            }
+        }
     }
 }

@@ -77,6 +77,53 @@ namespace Enterprise.Tests.Core
             Assert.Equal(MaskTypes.GenericsCode, (MaskTypes)7);
         }
 
+        /// <summary>
+        /// The Qero account as the smart connection screens save it, read back as the POS's Qero
+        /// settings: active only once stored, active and keyed.
+        /// </summary>
+        [Fact]
+        public void QeroAccountIsKeptAndActiveOnlyWithItsKey()
+        {
+            GlobalVars.GlobalQeroSettings = null;
+            Assert.False(GlobalVars.IsQeroActive);
+            var qero = new QeroCompany { StoreName = "Loja 1", Active = true, QeroApiKey = "K1", ExternalApiKey = "E1", IntegrateLocalPoints = true, MainConnect = true };
+            qero.Fill(new BillingData { Email = "loja@x.pt", PhoneNumber = "910000000", Address = "Rua 1" });
+            Assert.True(new ConfigProvider(_db.Context).Save(qero));
+
+            GlobalVars.GlobalQeroSettings = null;
+            QeroCompany stored = GlobalVars.GlobalQeroSettings;
+            Assert.False(stored.IsNew);
+            Assert.Equal(new[] { "Loja 1", "K1", "loja@x.pt", "910000000" }, new[] { stored.StoreName, stored.QeroApiKey, stored.Email, stored.Mobile });
+            Assert.True(stored.IntegrateLocalPoints);
+            Assert.False(stored.MainConnect);
+            Assert.Equal(SmartConnectionType.Qero, stored.Type);
+            Assert.True(GlobalVars.IsQeroActive);
+
+            stored.QeroApiKey = null;
+            Assert.False(GlobalVars.IsQeroActive);
+            GlobalVars.GlobalQeroSettings = null;
+        }
+
+        /// <summary>
+        /// Deliveries of the old delivery module (036 DeliveryModuleDG): a new one is open; closed,
+        /// it moves to the closed list.
+        /// </summary>
+        [Fact]
+        public void OldDeliveriesAreOpenUntilClosed()
+        {
+            var deliveries = new OldDeliveryProvider(_db.Context);
+            Assert.Equal(1, deliveries.Insert(new DeliveryBE { TerminalId = 1, CustomerId = "C1", EmployeeId = 1, DocumentNumber = 7, Total = 12.5m, CreationDate = DateTime.Now, Status = (int)DeliveryStates.NEW }));
+            DeliveryBE open = Assert.Single(deliveries.GetAllOpenDeliverys());
+            Assert.Equal(12.5m, open.Total);
+            Assert.Empty(deliveries.GetAllClosedDeliverys());
+
+            open.Status = (int)DeliveryStates.CLOSED;
+            open.CloseDate = DateTime.Now;
+            Assert.Equal(1, deliveries.Update(open));
+            Assert.Empty(deliveries.GetAllOpenDeliverys());
+            Assert.Equal(7, Assert.Single(deliveries.GetAllClosedDeliverys()).DocumentNumber);
+        }
+
         [Fact]
         public void CounterKeepsItsSeriesCodeAtTheTaxAuthority()
         {
