@@ -331,7 +331,7 @@ namespace RalnoRa.Presenter
 
         public List<ImportDataField> GetFields()
         {
-            return new List<ImportDataField>(Extensions.GetSwiftImportFields(typeof(PointsDiscountImport), true, true));
+            return new List<ImportDataField>(RalnoRa.Utils.Extensions.GetSwiftImportFields(typeof(PointsDiscountImport), true, true));
         }
 
         public System.Collections.ObjectModel.ObservableCollection<Column> GetColumns()

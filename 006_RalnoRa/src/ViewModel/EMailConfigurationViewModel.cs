@@ -114,7 +114,7 @@ namespace RalnoRa.ViewModel
         {
             _provider = new Data.EmailConfigurationProvider();
             EmailConfigurationList = new ObservableCollection<EmailConfiguration>(_provider.GetAll());
-            _columns = Extensions.GetColumns(typeof(EmailConfiguration));
+            _columns = RalnoRa.Framework.Extensions.GetColumns(typeof(EmailConfiguration));
             _isNew = true;
             //Email clients
             EmailClients = new Dictionary<EmailClientType, string>();

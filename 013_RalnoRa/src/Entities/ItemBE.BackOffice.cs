@@ -55,3 +55,17 @@ namespace RalnoRa.Entities
         public bool KeepFilterTextOnLists { get; set; }
     }
 }
+
+namespace RalnoRa.Entities
+{
+    public partial class ItemTempPrices
+    {
+        /// <summary>The variant of the item the new prices are for (none: the item itself).</summary>
+        public ItemDocAttributeInfo AttributesInfo { get; set; }
+
+        public bool HasAttributes()
+        {
+            return AttributesInfo != null && AttributesInfo.Attributes != null && AttributesInfo.Attributes.Count > 0;
+        }
+    }
+}

@@ -9,7 +9,7 @@ namespace RalnoRa.Entities
     /// net and a retail value by number, and IgnorePrice1 to IgnorePrice5 follow the same
     /// numbering.
     /// </summary>
-    public class ItemTempPrices
+    public partial class ItemTempPrices
     {
         public ItemTempPrices()
         {

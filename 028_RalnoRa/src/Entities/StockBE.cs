@@ -34,7 +34,31 @@ namespace RalnoRa.Entities
         Input = ingoing,
         Return = ingoing,
         Output = outgoing,
-        LogisticExit = outgoing
+        LogisticExit = outgoing,
+        // The names the back office (RalnoRa.GC.Core) gives the same flows.
+        None = none,
+        NoMove = none,
+        NoStock = none,
+        Neutral = none,
+        NoEfect = none,
+        In = ingoing,
+        INPUT = ingoing,
+        EntryStock = ingoing,
+        StockInflow = ingoing,
+        Out = outgoing,
+        Exit = outgoing,
+        ExitStock = outgoing,
+        StockOutflow = outgoing,
+        LogicalOut = outgoing,
+        Loss = outgoing,
+        ProductionOutput = outgoing,
+        Transfer = transfer,
+        StockTransfer = transfer,
+        WAREHOUSE_TO_WAREHOUSE = transfer,
+        INPUT_WAREHOUSE = transfer,
+        Internal = transfer,
+        Record = count,
+        Inventory = inventory
     }
     #region Stock Behaviour
     /// <summary>

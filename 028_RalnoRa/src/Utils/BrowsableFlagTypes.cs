@@ -97,6 +97,17 @@ namespace RalnoRa.Utils
 		 VisualizarTable = Table,
 		 TableAdvanced = AdvancedListFilter,
 		 BrowsableFlagInternal = BrowsableForInternalReports,
+		 // The names the back office (RalnoRa.GC.Core) gives them.
+		 VisibleInColumnOption = InLists,
+		 VisibleInItemOption = InEditViews,
+		 AlwaysHide = IgnoreInList,
+		 BrowsableWhenNotEmpty = InLists,
+		 AllowedInList = InLists,
+		 CanView = InLists,
+		 Data = ForDatabase,
+		 LongGrid = InGrids,
+		 ShortGrid = InQuicksearches,
+		 TableVisible = Table,
 
 		 // Combinations.
 		 InListsAndQuicksearchesThenFormsAndFilters = InLists | InQuicksearches | InEditViews | VisibleInFilter,

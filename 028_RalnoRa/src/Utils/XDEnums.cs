@@ -269,7 +269,14 @@ namespace RalnoRa.Utils
 		Other = 4,
 		Output = Exit,
 		SAIDA = Exit,
-		Both = EntryAndExit
+		Both = EntryAndExit,
+		// The names the back office (RalnoRa.GC.Core) gives them.
+		Incoming = Entry,
+		Outgoing = Exit,
+		OUTPUT = Exit,
+		OutBound = Exit,
+		Output_Sale = Exit,
+		Batch = EntryAndExit
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]

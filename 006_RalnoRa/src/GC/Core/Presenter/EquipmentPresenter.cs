@@ -250,7 +250,7 @@ namespace RalnoRa.GC.Core.Presenter
 		/// </summary>
 		public List<ImportDataField> GetFields()
 		{
-			return new List<ImportDataField>(Extensions.GetSwiftImportFields(typeof(Equipment), true, true))
+			return new List<ImportDataField>(RalnoRa.Utils.Extensions.GetSwiftImportFields(typeof(Equipment), true, true))
 			{
 				new ImportDataField
 				{

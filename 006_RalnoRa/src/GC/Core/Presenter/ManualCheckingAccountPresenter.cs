@@ -379,7 +379,7 @@ public class ManualCheckingAccountPresenter : PresenterBase<ManualCheckingAccoun
 
 	public List<ImportDataField> GetFields()
 	{
-		return new List<ImportDataField>(Extensions.GetSwiftImportFields(typeof(ManualCheckingAccount), false, true));
+		return new List<ImportDataField>(RalnoRa.Utils.Extensions.GetSwiftImportFields(typeof(ManualCheckingAccount), false, true));
 	}
 
 	public object Parse(DataRow tableRow, out bool isNew)
@@ -462,7 +462,7 @@ public class ManualCheckingAccountPresenter : PresenterBase<ManualCheckingAccoun
 	{
 		// Listed fields are hidden at index 8. EntityId through DueDate take indexes 1–5 and
 		// Observation takes 7. Every other column stays visible at 8.
-		ObservableCollection<Column> columns = Extensions.GetColumns(typeof(ManualCheckingAccount));
+		ObservableCollection<Column> columns = RalnoRa.Framework.Extensions.GetColumns(typeof(ManualCheckingAccount));
 		foreach (Column column in columns)
 		{
 			string fieldName = column.FieldName;

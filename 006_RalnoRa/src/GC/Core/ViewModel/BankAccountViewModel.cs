@@ -81,7 +81,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             CreateMenu();
 
-            _directDebitColumns = Extensions.GetColumns(typeof(CustomerDirectDebit));
+            _directDebitColumns = RalnoRa.Framework.Extensions.GetColumns(typeof(CustomerDirectDebit));
 
             _directDebitPresenter = new CustomerDirectDebitPresenter();
             _directDebits = new List<CustomerDirectDebit>();

@@ -545,7 +545,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // listed use the general setting.
                     return string.Format("###,###,###,###,###,##0.{0}",new string('0', GlobalVars.GlobalXConfigBE.OtherConfigurations.SalesQuantityDecimalsPlaces));
                 }
-                else if(_documentType == EDocumentType.Purchases)
+                else if(_documentType == EDocumentType.Purchase)
                 {
                     return string.Format("###,###,###,###,###,##0.{0}", new string('0', GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces));
                 }

@@ -317,7 +317,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // In both grids only the IsSelected column can be edited, and every other column is
             // read-only.
-            _itemTempPricesPresColumns = Extensions.GetColumns(typeof(ItemTempPricesPresentation));
+            _itemTempPricesPresColumns = RalnoRa.Framework.Extensions.GetColumns(typeof(ItemTempPricesPresentation));
 
             foreach (Column item in _itemTempPricesPresColumns)
             {
@@ -363,7 +363,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// </summary>
         private void SetUpdatePricesTaskColumns()
         {
-            _updatePricesTaskColumns = Extensions.GetColumns(typeof(UpdatePriceTaskPresentation));
+            _updatePricesTaskColumns = RalnoRa.Framework.Extensions.GetColumns(typeof(UpdatePriceTaskPresentation));
 
             foreach (Column item in _updatePricesTaskColumns)
             {

@@ -25,7 +25,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public ItemTaxChangeScheduleViewModel()
         {
-            _columns = Extensions.GetColumns(typeof(ItemTempTaxCode));
+            _columns = RalnoRa.Framework.Extensions.GetColumns(typeof(ItemTempTaxCode));
             _tempTaxes = new Dictionary<Guid,List<ItemTempTaxCode>>();
             // Snapshot of the task manager at construction time. It is rebuilt only after a
             // delete.
@@ -138,7 +138,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (_selectedAppTask != null)
             {
                 // No is the default button. Deletion runs only on an explicit Yes.
-                if (MessageDispatcher.Show(RalnoRa.Utils.Localization.Language.Translate(38375), RalnoRa.Utils.Localization.Language.Translate(35764), MessageButton.YesNo, MessageImage.QuestionMark, MessageResult.No) == MessageResult.Yes)
+                if (MessageDispatcher.Show(RalnoRa.Utils.Localization.Language.Translate(38375), RalnoRa.Utils.Localization.Language.Translate(35764), MessageButton.YesNo, MessageImage.Question, MessageResult.No) == MessageResult.Yes)
                 {
                     try
                     {
@@ -157,14 +157,14 @@ namespace RalnoRa.GC.Core.ViewModel
                     catch (Exception ex)
                     {
                         Log.Write(ex);
-                        MessageDispatcher.ViewMessage(ViewMessageImage.ErrorMessage, RalnoRa.Utils.Localization.Language.Translate(35764), ex.Message);
+                        MessageDispatcher.ViewMessage(ViewMessageImage.Error, RalnoRa.Utils.Localization.Language.Translate(35764), ex.Message);
                     }
                 }
             }
             else
             {
                 // With no task selected, nothing is deleted and only an error message is shown.
-                MessageDispatcher.ViewMessage(ViewMessageImage.ErrorMessage, RalnoRa.Utils.Localization.Language.Translate(35764), RalnoRa.Utils.Localization.Language.Translate(35783));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Error, RalnoRa.Utils.Localization.Language.Translate(35764), RalnoRa.Utils.Localization.Language.Translate(35783));
             }
         }
 

@@ -56,7 +56,7 @@ namespace RalnoRa.GC.Core.ViewModel
             TaxCodeProvider tp = new TaxCodeProvider();
             // Only tax codes for the current region are offered for selection.
             _taxesList = new List<XConfigTaxCodeBE>(tp.GetListByRegion(GlobalVars.GlobalXConfigBE.RegionId));
-            _itemColumns = Extensions.GetColumns(typeof(ItemBE));
+            _itemColumns = RalnoRa.Framework.Extensions.GetColumns(typeof(ItemBE));
             // In the grid, only KeyId, Description and Tax1 are visible, and the first two are
             // read-only.
             foreach (RalnoRa.Framework.Column column in _itemColumns)
@@ -154,7 +154,7 @@ namespace RalnoRa.GC.Core.ViewModel
         }
         public void AddItem(CommandParameter param)
         {
-            IList items = Search.FindMultiple<ItemBE>(new ItemPresenter());
+            IList items = Search.FindMultiple<ItemBE>(new ItemPresenter(), string.Empty);
             this.FillItemData(items);
         }
         /// <summary>
