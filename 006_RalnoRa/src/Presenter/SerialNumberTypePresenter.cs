@@ -108,7 +108,7 @@ namespace RalnoRa.Presenter
 
                 if (SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
                 {
-                    result = MessageDispatcher.Show(Language.Translate(39587), Language.Translate(39586), MessageButton.YesNo, MessageImage.QuestionWhite);
+                    result = MessageDispatcher.Show(Language.Translate(39587), Language.Translate(39586), MessageButton.YesNo, MessageImage.Question);
                 }
                 if ((result == MessageResult.Yes) || !SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
                 {

@@ -255,5 +255,17 @@ namespace RalnoRa.Entities
         StockControl = 1L << 52,
         USERNAME_AS_BARCODE = 1L << 53,
         UnlockStocksNewFCBProcedure = 1L << 54,
+        // The flags the back office (RalnoRa.GC.Core) checks, on the free bits.
+        AddToDigitArchiveAfterSend = 1L << 11,
+        DeliverySheetFinalNote = 1L << 15,
+        DisableGPDRValidation = 1L << 55,
+        DisableOfflineSafetyChecks = 1L << 56,
+        DontValidadeNewSerialNumberExistStock = 1L << 57,
+        GenerateAdvancements = 1L << 58,
+        NotValidateStockWhenSaving = 1L << 59,
+        Purchases_UseCurrentItemPricesWhenUpdatingSalesPrice = 1L << 60,
+        ShowMovementsAsDocumentType = 1L << 61,
+        XDGC_Report_Grid_Audit = 1L << 62,
+        BlockSaleDiscontinuedProducts = PreventDiscontinuedItemsUsage,
     }
 }

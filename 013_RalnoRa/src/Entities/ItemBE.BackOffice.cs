@@ -69,3 +69,20 @@ namespace RalnoRa.Entities
         }
     }
 }
+
+namespace RalnoRa.Entities
+{
+    /// <summary>What happens when an expired batch is moved out.</summary>
+    public enum BatchExpirationOption
+    {
+        Permit = 0,
+        Warn = 1,
+        NotPermit = 2
+    }
+
+    public partial class BatchType
+    {
+        /// <summary>What happens when an expired batch of this type is moved out (a warning by default).</summary>
+        public BatchExpirationOption ExpirationOption { get; set; } = BatchExpirationOption.Warn;
+    }
+}

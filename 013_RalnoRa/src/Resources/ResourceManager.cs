@@ -13,14 +13,27 @@ namespace RalnoRa.Resources
         private static Assembly _resources;
         #endregion
 
+        /// <summary>
+        /// The pack scheme is known once WPF is loaded; a program without WPF (a service, a test)
+        /// gets it registered here so that resource addresses can still be made.
+        /// </summary>
+        static ResourceManager()
+        {
+            if (!UriParser.IsKnownScheme("pack"))
+                UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+        }
+
         #region Methods
         /// <summary>
         /// Builds a WPF pack URI into the resources assembly.
         /// </summary>
         public static Uri GetUri(string relativepath)
         {
+            // Without the resources assembly next to the program (a service, a test) the address
+            // still names it: the image is looked up only when a screen shows it.
             Assembly info = GetResourcesAssembly();
-            return new Uri("pack://application:,,,/" + info.GetName() + ";component/" + relativepath, UriKind.RelativeOrAbsolute);
+            string assemblyName = info != null ? info.GetName().ToString() : "RalnoRa.Resources";
+            return new Uri("pack://application:,,,/" + assemblyName + ";component/" + relativepath, UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>

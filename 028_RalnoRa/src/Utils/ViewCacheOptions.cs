@@ -20,6 +20,15 @@ namespace RalnoRa.Utils
 		/// <summary>
 		/// Specifies that user listing and view pages are able to cache themselves and their UI.
 		/// </summary>
-		AllowPreload	= 0x04
+		AllowPreload	= 0x04,
+		/// <summary>
+		/// The view is opened once and kept (one instance of the screen for the whole session).
+		/// </summary>
+		AllowSingleInstance = 0x08,
+		// The names the back office (RalnoRa.GC.Core) gives them.
+		None = AllowNone,
+		AllowEntityBrowser = AllowList,
+		Preload = AllowPreload,
+		Single = AllowSingleInstance
 	}
 }

@@ -26,6 +26,9 @@ public abstract class ViewModelBase : BindableBase, IDisposable
     public abstract MenuGroups Menu { get; }
     protected abstract bool CanExecute(CommandParameter param);
     public ViewClosureRequestEventHandler ViewClosureRequest;
+
+    /// <summary>The screen was opened locked on its entity (read only, no navigation to others).</summary>
+    public bool LockView { get; set; }
     private bool _linked;
     private bool _isBeingEdited;
     private object _extraData;

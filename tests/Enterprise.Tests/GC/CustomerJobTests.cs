@@ -28,7 +28,7 @@ namespace Enterprise.Tests.GC
             {
                 using (new SalesDatabase())
                 {
-                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true };
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true, AskUpdateConfirmation = true } };
                     var screen = new CustomerViewModel();
                     screen.NewEntity(null);
                     Assert.True(screen.IsNew);

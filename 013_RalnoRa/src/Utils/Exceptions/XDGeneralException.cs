@@ -7,5 +7,8 @@ namespace RalnoRa.Utils.Exceptions
     {
         public XDGeneralException(string message) : base(message) { }
         public XDGeneralException(string message, Exception inner) : base(message, inner) { }
+
+        /// <summary>What the link of the error message (HelpLink) does when clicked.</summary>
+        public RalnoRa.Framework.DelegateCommand<RalnoRa.Framework.CommandParameter> ActionCommand { get; set; }
     }
 }

@@ -71,7 +71,7 @@ namespace RalnoRa.GC.Core.Presenter
             // overload below uses it for any flow.
             if (_originBodyGuid != Guid.Empty && _stockFlow == StockFlow.WAREHOUSE_TO_WAREHOUSE)
             {
-                var reference = _provider.GetReference(keyid, itemKeyId, warehouse, _originBodyGuid);
+                var reference = GetReference(keyid, itemKeyId, warehouse, _originBodyGuid);
                 FillOriginalQuantity(reference, keyid);
                 return reference;
             }
@@ -80,7 +80,7 @@ namespace RalnoRa.GC.Core.Presenter
             // ignore the warehouse. Quantities are not adjusted here.
             if (GlobalVars.IsOffline)
             {
-                var list = _provider.GetAll(_itemKeyId, _attributeCode);
+                var list = GetAllOfItem(_itemKeyId, _attributeCode);
                 if (list != null && list.Count > 0)
                 {
                     return list.FirstOrDefault(x => x.KeyId == keyid);
@@ -115,12 +115,12 @@ namespace RalnoRa.GC.Core.Presenter
         {
             if (_originBodyGuid != Guid.Empty)
             {
-                var reference = _provider.GetReference(batch.KeyId, batch.ItemKeyId, batch.WarehouseId, _originBodyGuid);
+                var reference = GetReference(batch.KeyId, batch.ItemKeyId, batch.WarehouseId, _originBodyGuid);
                 FillOriginalQuantity(reference, batch.KeyId);
                 return reference;
             }
             
-            var itemBatch =  _provider.Get(batch);
+            var itemBatch = _provider.Get(batch.KeyId, batch.ItemKeyId, batch.AttributeCode, batch.WarehouseId);
             if (itemBatch != null)
             {
                 FillOriginalQuantity(itemBatch, batch.KeyId);
@@ -149,7 +149,7 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 // A provider error is logged and yields an empty list, so the caller still gets
                 // something it can bind.
-                List<ItemBatch> batches = _provider.GetList(itemKeyId, attributeCode, warehouse, false);
+                List<ItemBatch> batches = _provider.GetList(itemKeyId, attributeCode, warehouse);
                 foreach (ItemBatch batch in batches)
                 {
                     FillOriginalQuantity(batch, batch.KeyId);
@@ -222,7 +222,7 @@ namespace RalnoRa.GC.Core.Presenter
             // and original 5 becomes 5 and is kept.
             if (_originBodyGuid != Guid.Empty)
             {
-                List<ItemBatch> batches = _provider.GetListReferences(_itemKeyId, _attributeCode, _warehouse, _originBodyGuid, false);
+                List<ItemBatch> batches = GetListReferences(_itemKeyId, _attributeCode, _warehouse, _originBodyGuid, false);
                 foreach(ItemBatch batch in batches)
                 {
                     FillOriginalQuantity(batch, batch.KeyId);
@@ -231,7 +231,7 @@ namespace RalnoRa.GC.Core.Presenter
             }
             else if (GlobalVars.IsOffline)
             {
-                return _provider.GetAll(_itemKeyId, _attributeCode);
+                return GetAllOfItem(_itemKeyId, _attributeCode);
             }
             else
             {
@@ -243,7 +243,7 @@ namespace RalnoRa.GC.Core.Presenter
                     {
                         if (_itemMovementType == ItemMovementType.OUTPUT)
                         {
-                            List<ItemBatch> batches = _provider.GetList(_itemKeyId, _attributeCode, _warehouse, false);
+                            List<ItemBatch> batches = _provider.GetList(_itemKeyId, _attributeCode, _warehouse);
                             foreach (ItemBatch batch in batches)
                             {
                                 FillOriginalQuantity(batch, batch.KeyId);
@@ -259,7 +259,7 @@ namespace RalnoRa.GC.Core.Presenter
                 // With no item key, batches come from GetAll instead of the per-warehouse list.
                 if (!String.IsNullOrEmpty(_itemKeyId))
                 {
-                    List<ItemBatch> batches = _provider.GetList(_itemKeyId, _attributeCode, _warehouse, false);
+                    List<ItemBatch> batches = _provider.GetList(_itemKeyId, _attributeCode, _warehouse);
                     foreach (ItemBatch batch in batches)
                     {
                         FillOriginalQuantity(batch, batch.KeyId);
@@ -268,7 +268,7 @@ namespace RalnoRa.GC.Core.Presenter
                 }
                 else
                 {
-                    List<ItemBatch> batches = _provider.GetAll(_itemKeyId, _attributeCode);
+                    List<ItemBatch> batches = GetAllOfItem(_itemKeyId, _attributeCode);
                     foreach (ItemBatch batch in batches)
                     {
                         FillOriginalQuantity(batch, batch.KeyId);
@@ -366,5 +366,33 @@ namespace RalnoRa.GC.Core.Presenter
                 }
             }
         }
+    
+        #region Batches of the origin line
+
+        /// <summary>The item's batches (any warehouse), of the variant when one is given.</summary>
+        private List<ItemBatch> GetAllOfItem(string itemKeyId, string attributeCode)
+        {
+            return _provider.GetAll().Where(x => (string.IsNullOrEmpty(itemKeyId) || string.Equals(x.ItemKeyId, itemKeyId, StringComparison.OrdinalIgnoreCase))
+                && (string.IsNullOrEmpty(attributeCode) || x.AttributeCode == attributeCode)).ToList();
+        }
+
+        /// <summary>
+        /// A batch as the line the document was made from moved it (its quantity is the one of that
+        /// line): conversions take the origin line's batches.
+        /// </summary>
+        private ItemBatch GetReference(string keyId, string itemKeyId, int warehouse, Guid originBodyGuid)
+        {
+            return _provider.GetDetailBatches(originBodyGuid.ToString())
+                .FirstOrDefault(x => x.KeyId == keyId && string.Equals(x.ItemKeyId, itemKeyId, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private List<ItemBatch> GetListReferences(string itemKeyId, string attributeCode, int warehouse, Guid originBodyGuid, bool includeUnknownBatch)
+        {
+            return _provider.GetDetailBatches(originBodyGuid.ToString())
+                .Where(x => string.Equals(x.ItemKeyId, itemKeyId, StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(attributeCode) || x.AttributeCode == attributeCode))
+                .ToList();
+        }
+
+        #endregion
     }
 }

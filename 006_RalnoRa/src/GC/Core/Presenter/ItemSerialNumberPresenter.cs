@@ -53,7 +53,8 @@ namespace RalnoRa.GC.Core.Presenter
 
         public Guid OriginBodyGuid { get; }
 
-        public EDocumentType DocumentType { get; set; }
+        /// <summary>The type of the document the line belongs to.</summary>
+        public XConfigDocumentsTypesBE DocumentType { get; set; }
 
         public ItemSerialNumber Get(string value, int identifier, string itemKeyId, string attributeCode, Guid batchGuid, int warehouse)
         {

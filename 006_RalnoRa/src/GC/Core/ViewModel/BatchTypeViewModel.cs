@@ -103,7 +103,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				// Warn and block suggestions need an expiry date, and CanSave rejects them without
 				// one. Setting the flag here keeps the two consistent. Raising "BatchType"
 				// refreshes bindings that read HasExpirationDate.
-				if ((BatchMovementSuggestion)_batchType.MovementSuggestion == BatchMovementSuggestion.WarnIfExpired || (BatchMovementSuggestion)_batchType.MovementSuggestion == BatchMovementSuggestion.BlockIfExpired)
+				if ((BatchMovementSuggestion)_batchType.MovementSuggestion == BatchMovementSuggestion.FEFO || (BatchMovementSuggestion)_batchType.MovementSuggestion == BatchMovementSuggestion.LEFO)
 				{
 					_batchType.HasExpirationDate = true;
 					RaisePropertyChanged("BatchType");
@@ -166,7 +166,7 @@ namespace RalnoRa.GC.Core.ViewModel
 			{
 				if (string.IsNullOrEmpty(this._batchType.Description))
 					error = Language.Translate(39526);
-				else if ((this._batchType.MovementSuggestion == BatchMovementSuggestion.WarnIfExpired || this._batchType.MovementSuggestion == BatchMovementSuggestion.BlockIfExpired) && !this._batchType.HasExpirationDate)
+				else if ((this._batchType.MovementSuggestion == BatchMovementSuggestion.FEFO || this._batchType.MovementSuggestion == BatchMovementSuggestion.LEFO) && !this._batchType.HasExpirationDate)
 					error = Language.Translate(39666);
 			}
 			else
@@ -374,7 +374,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 		public override void SaveEntity(CommandParameter param)
 		{
-			TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.Items);
+			TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.ItemBatches);
 			// Runs before the permission and validation checks, so a movement kind change on a
 			// batch type that already has stock movements is refused even for users allowed to
 			// edit.

@@ -12,7 +12,6 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 namespace RalnoRa.GC.Core.ViewModel
 {
-    public delegate bool FindItemBatchDelegate(BatchInfoKey key, string batchKey);
 
     public class ItemBatchViewModel : EntityViewModel<ItemBatch>, IDataErrorInfo
     {
@@ -112,7 +111,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     if (sddetail.DetailReferences != null && sddetail.DetailReferences.Count > 0)
                     {
                         //aqui só pode existir um documento
-                        var dr = sddetail.DetailReferences.FirstOrDefault(x => x.DestinationBodyGuid == sddetail.Guid && (x.RelationType == DocumentRelationType.All || x.RelationType == DocumentRelationType.Origin));
+                        var dr = sddetail.DetailReferences.FirstOrDefault(x => x.DestinationBodyGuid == sddetail.Guid && (x.RelationType == DocumentRelationType.Conversion || x.RelationType == DocumentRelationType.ReferenceOrigin));
 
                         if (dr != null)
                         {
@@ -780,7 +779,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public override ExtraFieldRegistryType ExtraFieldRegistryType
         {
-            get { return ExtraFieldRegistryType.Local; }
+            get { return ExtraFieldRegistryType.Single; }
         }
 
         #endregion

@@ -639,7 +639,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // Type 15 items cannot open the digital archive; the same type also disables
             // duplicate, alternative barcode and extra description below.
-            if (this._item != null && this._item.ItemType == 15 && param.Parameter1 == typeof(DigitalArchiveViewModel))
+            if (this._item != null && this._item.ItemType == 15 && param.Parameter1?.Name == "DigitalArchiveViewModel")
                 return false;
 
             switch (param.Action)

@@ -635,20 +635,16 @@ namespace RalnoRa.GC.Core.ViewModel
 		#endregion Item Features (EntityModelBC)
 
 		#region DelegateCommands
+		/// <summary>The price scheduling screen's button and check (ItemViewModel.Scheduling.cs, with that screen).</summary>
+		partial void AddPricesSchedulingMenu(SplitMenuButton itemSchedules);
+
+		partial void CheckPricesScheduling(CommandParameter param, ref bool openView);
+
 		public void ShowView(CommandParameter param)
 		{
 			bool openView = true;
-			if (param.Parameter1.Equals(typeof(ItemPricesSchedulingViewModel)))
-			{
-
-				// Price scheduling opens only when at least one UpdatePricesTask is registered.
-				if (MainWindowViewModel.AppTaskManager.GetCount(typeof(UpdatePricesTask)) == 0)
-				{
-					MessageDispatcher.ViewMessage(ViewMessageImage.Warning, "", Language.Translate(36822));
-					openView = false;
-				}
-			}
-			else if (param.Parameter1.Equals(typeof(PrintLabelsViewModel)))
+			CheckPricesScheduling(param, ref openView);
+			if (param.Parameter1.Equals(typeof(PrintLabelsViewModel)))
 			{
 				ViewFactory vf = RalnoRa.Framework.Services.ViewFactoryService.GetService(param.Parameter1);
 				if (vf != null)
@@ -744,7 +740,7 @@ namespace RalnoRa.GC.Core.ViewModel
 					// The split button's own command is registered with no handler. Only its child
 					// buttons carry actions.
 					CommandBroker.RegisterViewCommand(this.ViewId, new DelegateCommand<CommandParameter>("ItemSchedules", null));
-					ItemSchedules.Items.Add(this.CreateMenuButton("ItemPricesScheduling", Language.Translate(39727), new CommandParameter(typeof(ItemPricesSchedulingViewModel)), "16x16/money.png", "32x32/calendar.png  ", ShowView));
+					AddPricesSchedulingMenu(ItemSchedules);
 					ItemSchedules.Items.Add(this.CreateMenuButton("ItemTaxChangeSchedule", Language.Translate(39728), new CommandParameter(typeof(ItemTaxChangeScheduleViewModel)), "16x16/taxes.png", "32x32/calendar.png  ", ShowView));
 
 					OthersMenuGroup.Items.Add(ItemSchedules);

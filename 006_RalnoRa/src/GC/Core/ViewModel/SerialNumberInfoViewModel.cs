@@ -758,6 +758,12 @@ namespace RalnoRa.GC.Core.ViewModel
 
     public class SerialNumberInfoKey
     {
+        /// <summary>Which value of a serial number a search or check is about (the code or one of its identifiers).</summary>
+        public const int Code = 0;
+        public const int Identifier1 = 1;
+        public const int Identifier2 = 2;
+        public const int Identifier3 = 3;
+
         private String _componentBelongs;
         public String ComponentBelongs
         {

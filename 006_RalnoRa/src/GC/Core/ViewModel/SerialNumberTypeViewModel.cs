@@ -238,7 +238,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 		public override void SaveEntity(CommandParameter param)
 		{
-			TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.User);
+			TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.ItemSerialNumbers);
 
 			bool canSave = true;
 			if (_isNew) {

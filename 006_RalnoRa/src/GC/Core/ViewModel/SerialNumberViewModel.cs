@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using Key = RalnoRa.Entities.Key;
 using System.ComponentModel;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Business;
@@ -91,9 +90,9 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     if (sddetail.DetailReferences != null && sddetail.DetailReferences.Count > 0)
                     {
-                        var reference = sddetail.DetailReferences.FirstOrDefault(x => x.DestinationBodyGuid == sddetail.Guid && (x.RelationType == RalnoRa.Entities.DocumentRelationType.STT || x.RelationType == RalnoRa.Entities.DocumentRelationType.EncomendaCliente));
+                        var reference = sddetail.DetailReferences.FirstOrDefault(x => x.DestinationBodyGuid == sddetail.Guid && (x.RelationType == RalnoRa.Entities.DocumentRelationType.Conversion || x.RelationType == RalnoRa.Entities.DocumentRelationType.ReferenceOrigin));
 
-                        if (reference != null && reference.OriginDocIdentifier.TypeEntity.StockBehaviour != StockBehaviour.None && reference.OriginDocIdentifier.TypeEntity.StockFlow != StockFlow.NoEfect)
+                        if (reference != null && reference.OriginDocIdentifier.TypeEntity.HasStockMovement)
                         {
                             _originBodyGuid = reference.OriginBodyGuid;
                         }
@@ -198,11 +197,11 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     if (sddetail.DetailReferences != null && sddetail.DetailReferences.Count > 0)
                     {
-                        var reference = sddetail.DetailReferences.FirstOrDefault(x => x.DestinationBodyGuid == sddetail.Guid && (x.RelationType == RalnoRa.Entities.DocumentRelationType.STT || x.RelationType == RalnoRa.Entities.DocumentRelationType.EncomendaCliente));
+                        var reference = sddetail.DetailReferences.FirstOrDefault(x => x.DestinationBodyGuid == sddetail.Guid && (x.RelationType == RalnoRa.Entities.DocumentRelationType.Conversion || x.RelationType == RalnoRa.Entities.DocumentRelationType.ReferenceOrigin));
 
                         // This overload checks only StockBehaviour on the origin document type
                         // before using the origin line.
-                        if (reference != null && reference.OriginDocIdentifier.TypeEntity.StockBehaviour != StockBehaviour.None)
+                        if (reference != null && reference.OriginDocIdentifier.TypeEntity.HasStockMovement)
                         {
                             _originBodyGuid = reference.OriginBodyGuid;
                         }
@@ -252,7 +251,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                return ExtraFieldRegistryType.SerialNumber;
+                return ExtraFieldRegistryType.Single;
             }
         }
         public override string[] BindingEntityKeysValues
@@ -627,7 +626,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     if (_item.SerialNumberType.MovementType != ItemMovementType.Incoming)
                     {
-                        if (!_allowNegativeStock || this._documentType.DocumentType != Utils.DocumentType.Admin)
+                        if (!_allowNegativeStock || this._documentType.DocumentType != (int)EDocumentType.Stock)
                         {
                             RalnoRa.Framework.MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.Exclamation, RalnoRa.Utils.Localization.Language.Translate(39590), RalnoRa.Utils.Localization.Language.Translate(39679));
                             return false;

@@ -137,7 +137,7 @@ namespace RalnoRa.GC.Core.ViewModel
         [ColumnWidth(150)]
         public String ItemDescriptionHolder
         {
-            get { return _itemTempPrices.ItemDescriptionHolder; }
+            get { return _itemTempPrices.DescriptionHolder; }
         }
 
 
