@@ -43,31 +43,31 @@ namespace XGATMaxima
                             case RalnoRa.Utils.ScaleFunctionId.TestConnection:
                                 TestConnection();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.ReadHeaders:
+                            case RalnoRa.Utils.ScaleFunctionId.LoadHeaders:
                                 LoadHeaders();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.ReadAdvertising:
+                            case RalnoRa.Utils.ScaleFunctionId.LoadAdvertising:
                                 LoadAdvertising();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.SaveHeader:
+                            case RalnoRa.Utils.ScaleFunctionId.SaveHeaders:
                                 SaveHeaders();
                                 break;
                             case RalnoRa.Utils.ScaleFunctionId.SaveAdvertising:
                                 SaveAdvertising();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.SavePLUS:
+                            case RalnoRa.Utils.ScaleFunctionId.SavePLU:
                                 SavePLU();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.SaveProductFamilies:
+                            case RalnoRa.Utils.ScaleFunctionId.SaveFamilies:
                                 SaveFamilies();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.SavePLUKeys:
+                            case RalnoRa.Utils.ScaleFunctionId.SavePLUKey:
                                 SavePLUKeys();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.SaveTaxGroups:
+                            case RalnoRa.Utils.ScaleFunctionId.SaveTaxGroup:
                                 SaveTaxGroups();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.SaveBarcodes:
+                            case RalnoRa.Utils.ScaleFunctionId.SaveBarcode:
                                 SaveBarcodes();
                                 break;
                             case RalnoRa.Utils.ScaleFunctionId.SaveSalesman:
@@ -79,7 +79,7 @@ namespace XGATMaxima
                             case RalnoRa.Utils.ScaleFunctionId.Reset:
                                 Reset();
                                 break;
-                            case RalnoRa.Utils.ScaleFunctionId.ReadDisplay:
+                            case RalnoRa.Utils.ScaleFunctionId.ReadFromDisplay:
                                 ReadFromDisplay();
                                 break;
                         }

@@ -199,7 +199,7 @@ namespace RalnoRa.Utils
                 {
                     var tax = taxCodeProvider.GetPrimaryTax(item.Tax1, GlobalVars.GlobalXConfigBE.RegionId);
                     Boolean isPercentageValue;
-                    var offerPrice = VerifyItemPromo(item, out isPercentageValue);
+                    var offerPrice = Scales.GenericScalesUtils.VerifyItemPromo(Db.CurrentDatabase, item, out isPercentageValue);
                     // useOfferPrice reports whether any item had a promo, and it is true only when
                     // the upload succeeds.
                     if (offerPrice > 0)

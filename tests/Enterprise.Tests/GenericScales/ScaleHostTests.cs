@@ -31,18 +31,16 @@ namespace Enterprise.Tests.GenericScales
         {
             if (!SalesDatabase.MySqlConfigured())
                 return;
-            string previous = Directory.GetCurrentDirectory();
-            string root = Path.Combine(Path.GetTempPath(), "generic-scales-" + Guid.NewGuid().ToString("N"));
+            using (new MachineLock("generic-scales"))
             using (var db = new SalesDatabase(DatabaseType.MySql))
+            using (var installation = new Installation())
             {
                 try
                 {
-                    // An installation: the programs in bin/debug, cfg/xd.ini naming the test database.
-                    string bin = Directory.CreateDirectory(Path.Combine(root, "bin", "debug")).FullName;
-                    foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
-                        new Mono.Unix.UnixFileInfo(file).CreateSymbolicLink(Path.Combine(bin, Path.GetFileName(file)));
+                    // A host left running by an earlier run would serve another database.
+                    new XDGenericScalesPipe().TurnOffServer();
                     IniFile.Save();
-                    File.Copy(Constant.PathConfig + Constant.IniFile, Path.Combine(Directory.CreateDirectory(Path.Combine(root, "cfg")).FullName, Constant.IniFile));
+                    File.Copy(Constant.PathConfig + Constant.IniFile, Path.Combine(installation.Root, "cfg", Constant.IniFile));
 
                     new ItemProvider(db.Context).Save(new ItemBE { KeyId = "P", Description = "Pears", RetailPrice1 = 2.5m, NetPrice1 = 2.03m, Tax1 = 1, GroupId = 1, PLU = 17 }, true);
                     var scale = new ScaleDriverConfig { IdDriver = "Dibal", ScaleGuid = Guid.NewGuid(), ScaleName = "Counter" };
@@ -74,7 +72,6 @@ namespace Enterprise.Tests.GenericScales
                     GenericScaleManager.LoadedDrivers = null;
                     var manager = new GenericScaleManager(db.Context);
                     manager.SetScales(new List<ScaleDriverConfig> { scale });
-                    Directory.SetCurrentDirectory(bin);
 
                     FunctionResponse<ScaleTicket> read = manager.ParseBarcode("2500042012501");
                     Assert.True(read.Success);
@@ -93,8 +90,6 @@ namespace Enterprise.Tests.GenericScales
                     new XDGenericScalesPipe().TurnOffServer();
                     foreach (var host in Platform.GetProcessesByName("RalnoRa.GenericScales"))
                         host.WaitForExit(10000);
-                    Directory.SetCurrentDirectory(previous);
-                    Directory.Delete(root, true);
                 }
             }
         }
