@@ -97,7 +97,7 @@ namespace XRest
             LoadComplementsAndObservations(w, children, menu.Guid);
 
 
-            list.AddNewItem(w, manageMenuDictionaryAtr: false);
+            list.AddNewItem(w, false);
             AddComplementsAndObservationsToMenuItemList(w);
             _editableMenuAndSubItems.Add(w, menu);
 
@@ -118,7 +118,7 @@ namespace XRest
 
                 SetSubItemProperties(menuCompositionBE, subItemMenu, w, body, children);
 
-                list.AddNewItem(menuCompositionBE, manageMenuDictionaryAtr: true);
+                list.AddNewItem(menuCompositionBE, true);
                 AddComplementsAndObservationsToMenuItemList(menuCompositionBE);
                 _editableMenuAndSubItems.Add(menuCompositionBE, body);
             }
@@ -215,7 +215,7 @@ namespace XRest
         protected void Build()
         {
             this.Name = "XRest.MenuSelectionDG";
-            this.Title = "MenuSelectionDG".Translated();
+            this.Title = Language.Translate("MenuSelectionDG");
             this.TypeHint = Gdk.WindowTypeHint.Dialog;
             this.WindowPosition = Gtk.WindowPosition.CenterOnParent;
             this.Modal = true;
@@ -484,7 +484,7 @@ namespace XRest
         {
             try
             {
-                listMenuCompositionBE = new MenuCompositionProvider().GetAll(ItemKeyId);
+                listMenuCompositionBE = new MenuCompositionProvider(_dataContext ?? Db.CurrentDatabase).GetAll(ItemKeyId);
 
                 if (listMenuCompositionBE == null)
                     return;
@@ -524,7 +524,7 @@ namespace XRest
 
                 if (!string.IsNullOrWhiteSpace(ItemKeyId))
                 {
-                    this.list.Add(itemMC, active: false);
+                    this.list.Add(itemMC, false);
                     this.list.Refresh();
 
                     CurrentListLevel = LoadLevels(ItemKeyId);
@@ -618,7 +618,7 @@ namespace XRest
                         ItemGroupBE ibe = GlobalVars.GlobalListItemGroups.Find(x => x.Id == Convert.ToInt32(itemGroupId));
                         if (ibe == null)
                         {
-                            throw new ArgumentNullException("Item Group".Translated(), "The item group with the number {0} does not exist or could not be loaded.".Translated(itemGroupId));
+                            throw new ArgumentNullException(Language.Translate("Item Group"), string.Format(Language.Translate("The item group with the number {0} does not exist or could not be loaded."), itemGroupId));
                         }
 
                         item.ItemImage = Constant.PathImageCommonControls + "tableicon.png";
@@ -900,7 +900,7 @@ namespace XRest
                             newMenuItemComposition.ComplementsList ??= new List<ItemBE>();
                             selectedItem.ItemOrder = OrderNumber;
                             selectedItem.MenuQuantity = GetQuantityOfMenu(OrderNumber);
-                            list.Add(selectedItem.Clone(), active: true);
+                            list.Add(selectedItem.Clone(), true);
                             ProcessComplementsFromItemAdded(selectedItem);
                             list.Refresh();
                         }
@@ -1142,7 +1142,7 @@ namespace XRest
 
                 itemSelected.MenuQuantity = Convert.ToInt32(GlobalVars.GlobalQuantity);
 
-                list.Add(itemSelected, active: false);
+                list.Add(itemSelected, false);
                 list.Refresh();
 
                 QntItemsLine = 0;
@@ -1344,7 +1344,7 @@ namespace XRest
                             if (item_.MenuQuantity <= 0)
                                 item_.MenuQuantity = 1;
 
-                            list.Add(item_, active: true);
+                            list.Add(item_, true);
                             list.Refresh();
 
                             // After LineItems picks on this level, the counter resets and
@@ -1401,7 +1401,7 @@ namespace XRest
                         subitem.ItemOrder = OrderNumber;
                         subitem.MenuQuantity = GetQuantityOfMenu(OrderNumber);
 
-                        list.Add(subitem.Clone(), active: true);
+                        list.Add(subitem.Clone(), true);
 
                         if (QntItemsLine < subitem.LineItems - 1)
                         {
@@ -1716,7 +1716,7 @@ namespace XRest
         {
             GlobalVars.GlobalQuantity = quantity;
             GlobalVars.GlobalItemOffer = manualOffer;
-            ItemsSelectionWT.GetInstance().ITEM_N(BoardNumber, EmployeeNumber, itemMenu.ItemId, ItemsSelectionWT.GetInstance().mainWindow, "", itemMenu, estacao: true);
+            ItemsSelectionWT.GetInstance().ITEM_N(BoardNumber, EmployeeNumber, itemMenu.ItemId, ItemsSelectionWT.GetInstance().mainWindow, "", itemMenu, ignoreRequiresQuantity: true);
             // Complements attach to the body just added, with the same sort level.
             AddItemObservation(itemMenu.ComplementsList, _documentController.LastGroupedBody.Guid, itemMenu.ItemOrder);
         }
@@ -1728,7 +1728,7 @@ namespace XRest
 
             foreach (var itemBE in complementList)
             {
-                var bodyH = _documentBodyBO.GetDocumentBody(BoardNumber, itemBE, quantity: 1, customerId: 0, employeeId: EmployeeNumber);
+                var bodyH = _documentBodyBO.GetDocumentBody(BoardNumber, itemBE, quantity: 1, price: itemBE.RetailPrice1, employeeId: EmployeeNumber);
                 bodyH.SortLevel = sortLevel;
                 bodyH.ParentGuid = parentGuid;
                 _documentController.AddDocumentBody(bodyH, itemBE);
@@ -1783,7 +1783,7 @@ namespace XRest
                         var itemBE = GlobalVars.GlobalListItemBE.FirstOrDefault(x => x.KeyId == subItemMenu.ItemId);
                         if (itemBE != null)
                         {
-                            MenuCompositionBE menuCompositionBE = new MenuCompositionProvider().GetAll(subItemMenu.MenuId).FirstOrDefault(x => x.ItemId == subItemMenu.ItemId && x.LineLevel == subItemMenu.LineLevel);
+                            MenuCompositionBE menuCompositionBE = new MenuCompositionProvider(_dataContext ?? Db.CurrentDatabase).GetAll(subItemMenu.MenuId).FirstOrDefault(x => x.ItemId == subItemMenu.ItemId && x.LineLevel == subItemMenu.LineLevel);
 
                             body = _editableMenu.Clone(true);
                             body.ItemKeyId = itemBE.KeyId;
@@ -1903,9 +1903,9 @@ namespace XRest
                 var itemComposition = copyItems[i];
 
                 if (string.IsNullOrEmpty(itemComposition.ItemId) || itemComposition.ItemId == itemComposition.MenuId)
-                    list.Add(itemComposition, active: false);
+                    list.Add(itemComposition, false);
                 else
-                    list.Add(itemComposition, active: true);
+                    list.Add(itemComposition, true);
             }
 
             if (copyItems.Count > 0)
@@ -2001,10 +2001,10 @@ namespace XRest
                     else if (list.Selected == null)
                     {
                         // nothing selected: select the last one
-                        list.Selected = list.Adapter.List[^1];
+                        list.Selected = list.Adapter.List[list.Adapter.List.Count - 1];
                         list.SetSelected(list.Adapter.Data.Count - 1);
-                        OrderNumber = list.Adapter.List[^1].Item.ItemOrder;
-                        CurrentLevel = list.Adapter.List[^1].Item.LineLevel - 1;
+                        OrderNumber = list.Adapter.List[list.Adapter.List.Count - 1].Item.ItemOrder;
+                        CurrentLevel = list.Adapter.List[list.Adapter.List.Count - 1].Item.LineLevel - 1;
                     }
                 }
                 else
@@ -2082,14 +2082,14 @@ namespace XRest
 
             foreach (MenuListItemWT menuListItemWT in menuItemsBeforeNewItem)
             {
-                list.Add(menuListItemWT.Item, active: !menuListItemWT.Item.IsMenuHeader);
+                list.Add(menuListItemWT.Item, !menuListItemWT.Item.IsMenuHeader);
             }
 
-            list.Add(itemObservation, active: true);
+            list.Add(itemObservation, true);
 
             foreach (MenuListItemWT menuListItemWT in menuItemsAfterNewItem)
             {
-                list.Add(menuListItemWT.Item, active: !menuListItemWT.Item.IsMenuHeader);
+                list.Add(menuListItemWT.Item, !menuListItemWT.Item.IsMenuHeader);
             }
             list.SetSelected(itemIndex);
             list.Refresh();
@@ -2291,7 +2291,7 @@ namespace XRest
 
             foreach (MenuCompositionBE complement in _addedComplements)
             {
-                list.Add(complement, active: true);
+                list.Add(complement, true);
             }
         }
 
@@ -2321,7 +2321,7 @@ namespace XRest
 
             foreach (var itemBE in menuItem.ComplementsList)
             {
-                list.Add(BuildMenuCompositionFromItem(itemBE, menuItem), active: true);
+                list.Add(BuildMenuCompositionFromItem(itemBE, menuItem), true);
             }
         }
 
@@ -2374,7 +2374,7 @@ namespace XRest
 
             var currentListSnapshot = list.Adapter.List.ToList();
             list.Clear();
-            currentListSnapshot.ForEach(item => list.Add(item.Item, active: !item.Item.IsMenuHeader));
+            currentListSnapshot.ForEach(item => list.Add(item.Item, !item.Item.IsMenuHeader));
             list.SetSelected(currentListSnapshot.Count - 1);
             list.Refresh();
         }
@@ -2462,7 +2462,7 @@ namespace XRest
                 itemToAdd.ItemRequired = false;
                 itemToAdd.MenuQuantity = parentItem.MenuQuantity;
 
-                list.Add(itemToAdd, active: true);
+                list.Add(itemToAdd, true);
             }
         }
 
