@@ -222,7 +222,7 @@ namespace XRest
 		}
 
 		#region events
-		public override void FormButtonExit_Clicked(RalnoRa.Utils.XDctrButtonWT button)
+		public override void FormButtonExit_Clicked(XDctrButtonWT button)
 		{
 			Respond(Gtk.ResponseType.Cancel);
 			Destroy();

@@ -281,7 +281,7 @@ namespace XRest
 			result.PackStart (principalHBox, false, false, 0);
 
 			//ITEM DESCRIPTION AND QUANTITY
-			Label label = GetNewLabel (body.ItemDescription, 100,labelSize:SkinUtilsUI.Font.FontSize.H3);
+			Label label = GetNewLabel (body.ItemDescription, 100, fontSize: SkinUtilsUI.Font.FontSize.H3);
 			label.Wrap = true;
 			label.Yalign = 0.5f;
 			principalHBox.PackStart (label, false, false, 0);
@@ -292,7 +292,7 @@ namespace XRest
 				label.Text += "\n" + attributesDescription;
 			}
 
-			Label quantityLabel = GetNewLabel ("x " + string.Format ("{0}:", body.QuantityStringN3), 30,labelSize:SkinUtilsUI.Font.FontSize.H3);
+			Label quantityLabel = GetNewLabel ("x " + string.Format ("{0}:", body.QuantityStringN3), 30, fontSize: SkinUtilsUI.Font.FontSize.H3);
 			quantityLabel.Yalign = 0.5f;
 			quantityLabel.Xalign = 0.0f;
 			principalHBox.PackStart (quantityLabel, false, false, 0);
@@ -327,7 +327,7 @@ namespace XRest
 				}
 
 				if (body.ItemBatch != null && body.ItemBatch.BatchType != null) {
-					itemBatchObjectUI = new ItemBatchObjectUI (parentForm:this, itemBatch:body, documentType:_documentType);
+					itemBatchObjectUI = new ItemBatchObjectUI (this, body, _documentType);
 
 					if (itemBatchObjectUI != null) {
 						if (serialNumberType != null) {
@@ -364,7 +364,7 @@ namespace XRest
 					}
 					// The widget key is "lineGuid.index". The clear and mark-error code rebuilds
 					// names from this same pattern.
-					var serialNumberObject = new SerialNumberObjectUI (parentForm:this, documentItemGuide:body.Guid.ToString() + "." + i.ToString(), listItemSerialNumber:body.ListItemSerialNumber[i], documentType:_documentType);
+					var serialNumberObject = new SerialNumberObjectUI (this, body.Guid.ToString() + "." + i.ToString(), body.ListItemSerialNumber[i], _documentType);
 					if (itemBatchObjectUI != null) {
 						// Serial widgets follow changes of the line's batch selection.
 						itemBatchObjectUI.BatchChanged += serialNumberObject.OnBatchChangedHandler;

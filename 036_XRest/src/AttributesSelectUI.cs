@@ -143,7 +143,7 @@ namespace XRest
 			mainVBox.PackEnd(_itemAttributeValueSelectedHbox,false,true,5);
 			// The stock label starts at zero and is updated once a value is picked; it is added to
 			// the window only for items with stock control.
-			_lblStock = new Label(string.Format(Language.Translate(4179) + " {0:" + GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityMask(EDocumentType.None) + "}", 0.0m));
+			_lblStock = new Label(string.Format(Language.Translate(4179) + " {0:" + GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityMask() + "}", 0.0m));
 			SkinUtilsUI.Font.SetLabelFont(_lblStock, false, SkinUtilsUI.Font.FontSize.H3);
 			if (_item.StockControl)
 			{
@@ -274,9 +274,10 @@ namespace XRest
 			var priceWithAttributes = attributeInfo.GetElements(_item.AttributeInfo.GetPriceAttributes());
 			// A price set for the exact combination of price-relevant attributes wins; otherwise
 			// the item's price on the active price line is used.
-			Price price = _item.AttributeInfo.AttributePriceInfo.GetPrice(pricelineId, priceWithAttributes, out bool found);
+			bool found = _item.AttributeInfo.AttributePriceInfo.GetItemAttributePrice(priceWithAttributes) != null;
 			if(found) 
 			{
+				CommonStructures.Price price = _item.AttributeInfo.AttributePriceInfo.GetPrice(pricelineId, priceWithAttributes);
 				// GetPrice receives true when tax is included, so UseNetPrice true gives the net
 				// price.
 				_price = price.GetPrice(!_useNetPrice);
@@ -299,7 +300,7 @@ namespace XRest
 			// attributes of the current selection.
 			var itemStock = itemStockProvider.Get(_item.KeyId, IniFile.TerminalConfiguration.DefaultWarehouseId, itemDocAttributeInfo.GetElements(_item.AttributeInfo.GetStockAttributes()));
 
-			_lblStock.Text = string.Format(Language.Translate(4179) + " {0:" + GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityMask(EDocumentType.None) + "}", itemStock.WarehouseExistentQuantity);
+			_lblStock.Text = string.Format(Language.Translate(4179) + " {0:" + GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityMask() + "}", itemStock.WarehouseExistentQuantity);
 			_lblStock.Show();
 		}
 

@@ -455,7 +455,7 @@ namespace XRest
 					//Si es un XDctrNumbersEntry, hacerlo flotarme para Numericos
 					if (currentEntry.Name.ToString ().Equals ("XDctrNumbersEntry")) {
 						XDctrNumericKeyboardWT tmpNumericKeyboard = new XDctrNumericKeyboardWT (this, "", false, "");
-						decimal temp = tmpNumericKeyboard.Run ();
+						decimal temp = tmpNumericKeyboard.RunDecimal ();
 						currentEntry.Text = temp.ToString ();
 					}
 				else {

@@ -124,7 +124,7 @@ namespace XRest
             labelUseAlternativeTax.WidthRequest = ViewUtils.scale(120);
             // The alternative tax column is hidden for these two countries. AddNewZone applies the
             // same test to the checkbox so the columns stay aligned with the header.
-            if (SolroMex.ClientCountryCode != (int)CountryCodeEnum.Brasil && SolroMex.ClientCountryCode != (int)CountryCodeEnum.Espanha)
+            if (SolroMex.ClientCountryCode != (int)CountryCode.Brasil && SolroMex.ClientCountryCode != (int)CountryCode.Espanha)
             {
                 headBox.PackStart(labelUseAlternativeTax, false, false, 5);
             }
@@ -602,7 +602,7 @@ namespace XRest
             chkUseAlternativeTax.WidthRequest = ViewUtils.scale(95);
             chkUseAlternativeTax.CanFocus = true;
             chkUseAlternativeTax.Name = "chkUseAlternativeTax" + zoneNumber.ToString();
-            if (SolroMex.ClientCountryCode != (int)CountryCodeEnum.Brasil && SolroMex.ClientCountryCode != (int)CountryCodeEnum.Espanha)
+            if (SolroMex.ClientCountryCode != (int)CountryCode.Brasil && SolroMex.ClientCountryCode != (int)CountryCode.Espanha)
             {
                 zone.PackStart(chkUseAlternativeTax, true, false, 5);
             }

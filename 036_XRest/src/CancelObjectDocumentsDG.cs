@@ -49,7 +49,7 @@ namespace XRest
 
 		private CancelObjectBE _cancelObject;
 
-		private CancelObjectProvider _cancelObjectProvider;
+		private CancelObjectBO _cancelObjectProvider;
 
 		private XDctrButtonWT keyboardButton;
 
@@ -69,10 +69,10 @@ namespace XRest
 			this.AllowGrow = false;
 			this.WindowPosition = WindowPosition.CenterAlways;
 			this._cancelObject = new CancelObjectBE();
-			this._cancelObjectProvider = new CancelObjectProvider();
+			this._cancelObjectProvider = new CancelObjectBO();
 			// The initial list is loaded unfiltered, even though both filter checkboxes start
 			// ticked. The first reload applies the filters.
-			this.list = this._cancelObjectProvider.GetAllFor(
+			this.list = this._cancelObjectProvider.GetList(
 					false,
 					false,
 					0);
@@ -660,7 +660,7 @@ namespace XRest
 											extraInfo.LoyaltyCustomerIdentifier))
 							{
 								entity2.QeroSubscriber = true;
-								entity2.QeroSubscriptionDate = new DateTime?(DateTime.MinValue);
+								entity2.QeroSubscriptionDate = DateTime.MinValue;
 								entity2.MobilePhone1 = extraInfo.LoyaltyCustomerIdentifier;
 							}
 						}
@@ -769,7 +769,7 @@ namespace XRest
 					return;
 				}
 			}
-			this.list = this._cancelObjectProvider.GetAllFor(
+			this.list = this._cancelObjectProvider.GetList(
 					this.chkTerminalOnly.Value,
 					this.chkUserOnly.Value,
 					cardNumber);

@@ -322,7 +322,7 @@ namespace XRest
 					// A component without stock control switches the whole sale line to no stock
 					// flow, not only that component.
 					if (component.Item.StockControl) UpdateDetailStock(component);
-					else _detail.StockFlow = StockFlow.NoStockFlow;
+					else _detail.StockFlow = (int)StockFlow.NoStockFlow;
 
                     if (_item.CompositePriceType == CompositePriceType.FixedPrice)
                     {
@@ -540,7 +540,7 @@ namespace XRest
 						general.LastCostPrice = stock.LastCostPrice;
 					}
 
-					general.LastExit = general.LastExit.Max(stock.LastExit);
+					if (stock.LastExit > general.LastExit) general.LastExit = stock.LastExit;
 				}
 
 				stockData.Insert(0, general);

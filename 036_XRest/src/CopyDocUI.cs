@@ -502,13 +502,13 @@ namespace XRest
 				if (_currentDocumentType != null && _currentDocumentSerie != null && int.TryParse(_numEntry.Text, out number))
 				{
 					
-					_currentDocumentHeader = new DocumentHeaderProvider().Get(number, _currentDocumentSerie.Id, _currentDocumentType.Id);
+					_currentDocumentHeader = new DocumentHeaderProvider().Get(number, _currentDocumentSerie.Id, _currentDocumentType.Id, "DocumentsHeaders");
 					if (_currentDocumentHeader != null)
 					{
 						
 						// The body is looked up again with the number from the text field;
 						// TryParse above has already confirmed that the text parses.
-						List<DocumentBodyBE> documentItemsList = new SalesDocumentProvider().GetAllDocumentBodyOf(_currentDocumentType.Id, _currentDocumentSerie.Id, Convert.ToInt32(_numEntry.Text));
+						List<DocumentBodyBE> documentItemsList = new SalesDocumentProvider().GetAllDocumentBodyOf(_currentDocumentType.Id, _currentDocumentSerie.Id, Convert.ToInt32(_numEntry.Text), "DocumentsBodys");
 						
 						if (documentItemsList != null)
 						{

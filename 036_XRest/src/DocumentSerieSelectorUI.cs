@@ -43,10 +43,10 @@ namespace XRest
 			_docSerieControl = new DocumentSeriesProvider();
 
 			// Only active series matching the terminal's online or offline mode qualify; offline,
-			// a series must also be in the terminal's offline list, and retail commercial invoices
-			// and customer orders are always excluded.
+			// a series must also be in the terminal's offline list, and series kept for documents
+			// of another program (integrated or by web service) are always excluded.
 			_list = GlobalVars.GlobalListXConfigDocumentsSeries
-				.Where(s => !s.Inactive && s.Offline == GlobalVars.IsOffline && ((GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true) && s.SourceBilling != DocumentSourceBilling.CommercialInvoiceRetail && s.SourceBilling != DocumentSourceBilling.CustomerOrder))
+				.Where(s => !s.Inactive && s.Offline == GlobalVars.IsOffline && ((GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true) && s.SourceBilling != (int)Enums.DocumentSourceBilling.ExternalProgram && s.SourceBilling != (int)Enums.DocumentSourceBilling.ExternalWsProgram))
 				.ToList();
 
 			currentSaleZoneAreaObject = SaleZoneAreaObjectBO.GetInstance().DbSelect(boardNumber);

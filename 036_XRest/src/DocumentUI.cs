@@ -9,7 +9,6 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Business;
 using RalnoRa.Utils;
-using EntryXD = RalnoRa.GC.Widgets.EntryXD;
 using RalnoRa.BusinessAccountFlow.Utils;
 using RalnoRa.BusinessAccountFlow.Authorization;
 using RalnoRa.BusinessAccountFlow.CashierSession;
@@ -1386,7 +1385,7 @@ namespace XRest
 			ClearCustomer(true);
 			// Customers come from the Types map when it has entries, otherwise from EntityType.
 			// Inactive entities are excluded.
-			List<Entity> entityList = GlobalVars.GlobalListEntity.Where(x => ((x.Types != null && x.Types.Count != 0) ? x.Types.ContainsKey(CustomerMisc.CustomerTypes.CUSTOMER) : x.EntityType == CustomerMisc.CustomerTypes.CUSTOMER) && !x.Inactive).ToList();
+			List<Entity> entityList = GlobalVars.GlobalListEntity.Where(x => ((x.Types != null && x.Types.Count != 0) ? x.Types.ContainsKey(EntityTypes.CUSTOMER) : x.EntityType == EntityTypes.CUSTOMER) && !x.Inactive).ToList();
 
             QuickListSearchUI<Entity> entitySearch = new QuickListSearchUI<Entity>(
 				this, entityList ?? new List<Entity>(), QuickSearchTypes.Customers,
@@ -1511,7 +1510,7 @@ namespace XRest
 			}
 			// Series-use rules are checked before licensing and cash-regime checks.
 			new DocumentSeriesProvider().VerifySerieUse(currentDocumentType, currentDocumentSerie, currentUser, currentCustomer);
-			if (!FunctionValidation.ValidateFunctionEasyActiveProtection()) {
+			if (!FunctionValidation.ValidateFunctionActiveProtection()) {
 				throw new Exception(SolroMex.GetActiveProtectionRestrictionMessage());
 			}
 			if (!Function.VerifyReceiptCashRegime(currentDocumentType, currentDocumentSerie, InvoiceGridList.ObjectList.Where(v => v.SignedToPayHolder).ToList(), currentCustomer)) {
@@ -1741,7 +1740,7 @@ namespace XRest
                 }
                 var tefResponse = ProcessTefTransaction(receiptHeader);
 				if (tefResponse != null && !tefResponse.Success) {
-                    tefResponse.ShowErrorMessage(allowCancel: true);
+                    tefResponse.ShowErrorMessage(true);
 					return false;
 				}
 
@@ -1794,7 +1793,7 @@ namespace XRest
                 if (GlobalVars.GlobalCustomer.KeyId == currentCustomer.KeyId)
 					GlobalVars.GlobalCustomer.Balance = currentCustomer.Balance;
 
-				GlobalVars.UpdateCustomerInMemory(currentCustomer);
+				GlobalVars.AddEntityToMemory(currentCustomer);
 				
 				currentReceipt = receiptHeader;
 				// This is sent only after the receipt is stored. Errors here are logged inside the
@@ -1977,11 +1976,11 @@ namespace XRest
 				}
 				if (retries == 20) return;
 
-				MessageEntity message = new MessageEntity(engine.GetCurrentConfigUsage(null));
+				MessageEntity message = new MessageEntity(engine.GetCurrentConfigUsage(null), RecipientType.Recipients);
 				message.Layout.Subject = engine.DecorateMessage(message.Layout.Subject, GlobalVars.GlobalDicUserVars);
 				message.Layout.Content = engine.DecorateMessage(message.Layout.Content, GlobalVars.GlobalDicUserVars);
 				message.AddFileAttachment(filepath);
-				message.AddRecipient(customerEmail);
+				message.AddRecipient(customerEmail, RecipientType.Recipients);
 				engine.Send(message);
 			}
 			catch (Exception ex)
@@ -2489,7 +2488,7 @@ namespace XRest
                 if (GlobalVars.GlobalCustomer.KeyId == currentCustomer.KeyId)
 					GlobalVars.GlobalCustomer.Balance = currentCustomer.Balance;
 
-				GlobalVars.UpdateCustomerInMemory(currentCustomer);
+				GlobalVars.AddEntityToMemory(currentCustomer);
 
 				ClearCustomer(true);
 			}
@@ -2515,7 +2514,7 @@ namespace XRest
                         listSource.Add(new SourceDocument(lineNumber++, 0, inodeBody.TotalIncome, new DocumentIdentifier(inodeBody.DocumentTypeId, inodeBody.SerieId, inodeBody.Number).ToString(), inodeBody.CreationDate.ToString("yyyy-MM-dd")));
 					}
 				}
-				new AgtDocumentManager().SendReceiptDocument(receiptHeader, listSource, agtDocumentStatus, interactive: true);
+				new AgtDocumentManager().SendReceiptDocument(receiptHeader, listSource, agtDocumentStatus);
 
 			} catch (Exception e) {
 				Log.Write(string.Format("Erro ao enviar recibo para facturação eletrónica AGT: {0}", e));

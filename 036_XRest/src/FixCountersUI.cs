@@ -270,7 +270,7 @@ namespace XRest
                     // String-format entries get the full text keyboard, which edits the entry in
                     // place through ref. Every other format gets the numeric pad, whose result is
                     // cast to decimal and written back as text.
-                    if ((currentFocusedObject as EntryXD).Format == EntryXD.FormatType.String)
+                    if ((currentFocusedObject as EntryXD).Format == EntryXD.FormatType.Text)
                     {
                         EntryXD e = currentFocusedObject as EntryXD;
                         KeyboardWT kb = new KeyboardWT(this, ref e, false);

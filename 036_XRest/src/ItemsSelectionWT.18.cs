@@ -182,7 +182,7 @@ namespace XRest
 		#region RECEIPT
 		private void RECEIPTS()
 		{
-			if (!FunctionValidation.ValidateFunctionEasyActiveProtection())
+			if (!FunctionValidation.ValidateFunctionActiveProtection())
 			{
 				MessageDG.ShowExclamation(mainWindow, Language.Translate(4078), SolroMex.GetActiveProtectionRestrictionMessage());
 				return;

@@ -52,6 +52,15 @@ namespace XRest
         private int NColumns = 6;
         private int NRows = 6;
 
+        /// <summary>
+        /// The button's place for a text or an image set in the display settings (both enums number
+        /// the nine places alike, top left 1 to bottom right 9).
+        /// </summary>
+        private static CustomButtonCC.Position ToPosition(ButtonContentAlignment alignment)
+        {
+            return (CustomButtonCC.Position)(int)alignment;
+        }
+
         public PageGeneratorBO()
         {
         }
@@ -932,7 +941,7 @@ namespace XRest
                                 imageTest = Path.Combine(Constant.PathStyleImageIcon, displaySettings.ImagePath + ".png");
                             }
 
-                            itemImageBE = new CustomButtonCC.ItemImageBE(imageTest, WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                            itemImageBE = new CustomButtonCC.ItemImageBE(imageTest, WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                         }
                         // The style colour folder is tried first, then the user buttons folder.
                         // The second path is used without checking that it exists.
@@ -946,7 +955,7 @@ namespace XRest
                 }
                 else if (buttonId == "EMPREGADO")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "employee.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "employee.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "employee";
                     isOperatorButton = true;
@@ -954,7 +963,7 @@ namespace XRest
                 }
                 else if (buttonId == "MESA")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "tables.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "tables.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "tables";
                     isOperatorButton = true;
@@ -962,7 +971,7 @@ namespace XRest
                 }
                 else if (buttonId == "CODIGO_BARRAS")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "barcode.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "barcode.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "barcode";
                     isOperatorButton = true;
@@ -970,7 +979,7 @@ namespace XRest
                 }
                 else if (buttonId == "CLIENTE")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "customers.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "customers.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "customers";
                     isOperatorButton = true;
@@ -978,7 +987,7 @@ namespace XRest
                 }
                 else if (buttonId == "ANULAR")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "clear.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "clear.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "clear";
                     isOperatorButton = true;
@@ -986,7 +995,7 @@ namespace XRest
                 }
                 else if (buttonId == "CONSULTA")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "subtotal.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "subtotal.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "subtotal";
                     isOperatorButton = true;
@@ -994,7 +1003,7 @@ namespace XRest
                 }
                 else if (buttonId == "REGISTRAR_PEDIDO")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "order.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "order.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "order";
                     isOperatorButton = true;
@@ -1002,7 +1011,7 @@ namespace XRest
                 }
                 else if (buttonId == "PAGAMENTO")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "total.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "total.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "total";
                     isOperatorButton = true;
@@ -1010,7 +1019,7 @@ namespace XRest
                 }
                 else if (buttonId == "QUANTIDADE")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "quantity.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "quantity.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "quantity";
                     isOperatorButton = true;
@@ -1018,7 +1027,7 @@ namespace XRest
                 }
                 else if (buttonId == "ALTERA_PRECO")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "price.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "price.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "price";
                     isOperatorButton = true;
@@ -1026,7 +1035,7 @@ namespace XRest
                 }
                 else if (buttonId == "TRANSFERENCIA")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "transfers.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "transfers.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "transfers";
                     isOperatorButton = true;
@@ -1034,7 +1043,7 @@ namespace XRest
                 }
                 else if (buttonId == "TAKE_AWAY" || buttonId == "DELIVERY_NOVO")
                 {
-                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "takeaway.png", WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                    itemImageBE = new CustomButtonCC.ItemImageBE(Constant.PathStyleImageIcon + "takeaway.png", WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     button.Style = "3";
                     button.Image = "takeaway";
                     isOperatorButton = true;
@@ -1059,7 +1068,7 @@ namespace XRest
                             imageTest = Path.Combine(Constant.PathStyleImageIcon, displaySettings.ImagePath + ".png");
                         }
 
-                        itemImageBE = new CustomButtonCC.ItemImageBE(imageTest, WSizeImage, HSizeImage, displaySettings.ImagePosition);
+                        itemImageBE = new CustomButtonCC.ItemImageBE(imageTest, WSizeImage, HSizeImage, ToPosition(displaySettings.ImagePosition));
                     }
                     // The style colour folder is tried first, then the user buttons folder.
                     imageBack = Constant.PathStyleImageColor + displaySettings.BackgroudImagePath + ".png";
@@ -1095,7 +1104,7 @@ namespace XRest
                 button.Align = displaySettings.FontPosition.ToString();
                 button.AlignImage = displaySettings.ImagePosition.ToString();
 
-                CustomButtonCC.ItemTextBE itemTextBE = new CustomButtonCC.ItemTextBE(button.Text, displaySettings.FontPosition, isOperatorButton, fontD, fontColor);
+                CustomButtonCC.ItemTextBE itemTextBE = new CustomButtonCC.ItemTextBE(button.Text, ToPosition(displaySettings.FontPosition), isOperatorButton, fontD, fontColor);
 
                 if (itemImageBE != null)
                 {

@@ -407,7 +407,7 @@ namespace XRest
 				{
 					Gtk.Entry entry = currentFocusedObject as Gtk.Entry;
 					XDctrNumericKeyboardWT keyboard = new XDctrNumericKeyboardWT(this,Language.Translate(1042),false, "");
-				    int  res = keyboard.Run();
+				    int res = keyboard.RunInt();
 					// The keyboard result is an int, and the decimal cast still writes a whole
 					// number with no decimal point.
 					entry.Text = ((decimal)res).ToString();

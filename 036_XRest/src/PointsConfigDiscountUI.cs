@@ -326,7 +326,7 @@ namespace XRest
 
 					// Free-text entries get the full keyboard; Integer and Decimal entries, like
 					// the two on this form, get the numeric pad.
-					if(entryXD.Format == EntryXD.FormatType.Free)
+					if(entryXD.Format == EntryXD.FormatType.Text)
 					{
 						EntryXD entryXD1 = currentFocusedObject as EntryXD;
 

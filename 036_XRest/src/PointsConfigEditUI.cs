@@ -1312,7 +1312,7 @@ namespace XRest
         /// Alphanumeric entries get the text keyboard, which edits the entry by reference. Every
         /// other format gets the numeric pad, whose result overwrites the entry text.
         /// </summary>
-        protected void OpenKeyboard(RalnoRa.Utils.XDctrButtonWT sender)
+        protected void OpenKeyboard(XDctrButtonWT sender)
         {
             if (currentFocusedObject != null)
             {
@@ -1320,7 +1320,7 @@ namespace XRest
                 {
                     EntryXD entryToFocus = currentFocusedObject as EntryXD;
 
-                    if (entryToFocus.Format == EntryXD.FormatType.Alphanumeric)
+                    if (entryToFocus.Format == EntryXD.FormatType.Text)
                     {
                         EntryXD eXD = currentFocusedObject as EntryXD;
                         KeyboardWT nKD = new KeyboardWT(this, ref eXD, false);

@@ -247,6 +247,17 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The last cash movement of the cashier account (an opening, an entry, an exit or a
+        /// withdrawal made at the cashier, the movements its cash slip is printed for), or null.
+        /// </summary>
+        public BusinessAccountLedgerBE GetLastCxMovement(int cashierAccountId)
+        {
+            return List("WHERE BusinessAccountId = @p_accountId AND MovementType IN (@p_opening, @p_inlet, @p_outlet, @p_depletion) ORDER BY CreationDate DESC, Id DESC LIMIT 1",
+                P("@p_accountId", cashierAccountId), P("@p_opening", (int)CashierMovementType.Opening), P("@p_inlet", (int)CashierMovementType.Inlet),
+                P("@p_outlet", (int)CashierMovementType.Outlet), P("@p_depletion", (int)CashierMovementType.Depletion)).FirstOrDefault();
+        }
+
+        /// <summary>
         /// The row the last opening of the cashier took its money from, in the other cashier.
         /// </summary>
         public BusinessAccountLedgerBE GetOriginCashierMovement(int cashierAccountId)

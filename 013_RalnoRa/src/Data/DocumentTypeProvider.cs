@@ -61,6 +61,24 @@ namespace RalnoRa.Data
             return GetAll().FindAll(x => x.DocumentType == (int)EDocumentType.Sales && !x.Inactive);
         }
 
+        /// <summary>
+        /// Every sales document type (inactive ones included), in the types' order.
+        /// </summary>
+        public List<XConfigDocumentsTypesBE> GetAllSalesDocuments()
+        {
+            return GetAll().FindAll(x => x.DocumentType == (int)EDocumentType.Sales);
+        }
+
+        /// <summary>
+        /// The Id of the document type the POS closes a table's entry charge with (the type whose key is
+        /// "ADE"), or 0 when there is none, so that the usual type is taken.
+        /// </summary>
+        public int GetADEId()
+        {
+            XConfigDocumentsTypesBE type = Get("ADE");
+            return type != null && !type.Inactive ? type.Id : 0;
+        }
+
         public void Fill(XConfigDocumentsTypesBE Entity)
         {
             throw new NotSupportedException();

@@ -21,5 +21,15 @@ namespace RalnoRa.Entities
         public string TerminalDescription { get; set; }
         public int CloseUserId { get; set; }
         public string UserName { get; set; }
+
+        /// <summary>
+        /// The total as the list shows it: two decimals with the culture's grouping.
+        /// </summary>
+        public string DocumentTotalHolder => DocumentTotal.ToString("N2");
+
+        /// <summary>
+        /// The closing time as the list shows it, 24-hour (e.g. 14:05).
+        /// </summary>
+        public string DocumentCloseTimeHolder => DocumentCloseDateTime.ToString("HH:mm");
     }
 }

@@ -88,7 +88,7 @@ namespace XRest.DivAccount
         // definir lista de pagamento
         private string[] paymentMethodList;
         private List<PaymentTypeBE> paymentTypes;
-        private RalnoRa.Utils.DivAccountOption _option;
+        private DivAccountOption _option;
         private List<BusinessAccount> _onlineCashierAccounts;
         private BusinessAccount _offlineDefaultAccount;
         private readonly TerminalProvider _terminalProvider = new TerminalProvider();
@@ -919,7 +919,7 @@ namespace XRest.DivAccount
                     dummyItem = GlobalVars.GlobalListItemBE.Find(l => l.KeyId == "9000");
                     dummyItem.ItemType = 0;
                     dummyItem.ServiceTxAuto = true;
-                    itemProvider.Save(dummyItem);
+                    itemProvider.Save(dummyItem, false);
                 }
 
                 foreach (var totalByTax in listTotalsByTax)
@@ -1859,7 +1859,7 @@ namespace XRest.DivAccount
             if (currentSaleZoneAreaObject.PrintOrderOnCloseAccount ||
                 IniFile.TerminalConfiguration.TerminalMisc.PrintOrderOnCloseAccount)
             {
-                XCPrintSystem.PrintKitchenOrder(bodies.OrderBy(x => x.SortKey).ThenBy(x => x.Id).ToList());
+                XCPrintSystem.PrintKitchenOrder(bodies.OrderBy(x => x.SortKey).ThenBy(x => x.Id).ToList(), false);
             }
         }
 
@@ -2236,7 +2236,7 @@ namespace XRest.DivAccount
             var messageResponse = MessageDG.ShowQuestionYesNo(WidgetUtil.GetActiveWindow(),
                 Constant.ApplicationName, Language.Translate(14459));
             return messageResponse != MessageDG.MessageResponse.No &&
-                   messageResponse != MessageDG.MessageResponse.None;
+                   messageResponse != MessageDG.MessageResponse.NoResponse;
         }
         
         private void RemoveMissingEntries(List<int> listIndex)
@@ -2306,7 +2306,7 @@ namespace XRest.DivAccount
                     StringUtils.TryGetDecimal((w as Entry).Text, out decimal valueInLabel);
                     var tempCustomer = GetOrCreateCustomer(w.Name);
 
-                    if (SolroMex.ClientCountryCode == (int) FiscalSystem.Countries.PT)
+                    if (SolroMex.ClientCountryCode == (int) CountryCode.Portugal)
                     {
                         // In Portugal a share above the type's limit is checked against the
                         // replacement document type, if one is set.
@@ -2495,7 +2495,7 @@ namespace XRest.DivAccount
                     sdm.CurrentDocument.CreateDate = tempDate;
                 }
 
-                ConfigurePaymentDetails(sdm.CurrentDocument, context);
+                ConfigurePaymentDetails((SalesDocument)sdm.CurrentDocument, context);
 
                 return sdm;
             }
@@ -2536,9 +2536,8 @@ namespace XRest.DivAccount
 
         private bool ValidateConditionsToExecuteMBWayPayment(XConfigDocumentsTypesBE currentDocumentType)
         {
-            // The first check is covered by the second. Only TakeAndGiveBack allows MB WAY.
-            if (currentDocumentType.CashierFlow == (int) CashMachineFlow.TakeOnly) return false;
-            if (currentDocumentType.CashierFlow != (int) CashMachineFlow.TakeAndGiveBack) return false;
+            // MB WAY is asked for only where the document takes money in (cashier flow Entry).
+            if (currentDocumentType.CashierFlow != (int) RalnoRa.Business.DocumentTypeCashierFlow.Entry) return false;
 
             return true;
         }
@@ -2546,7 +2545,7 @@ namespace XRest.DivAccount
         private bool ShouldRequestVatForCustomer(Entity customer)
         {
             return IniFile.TerminalConfiguration.RequestVatOnAccount
-                   && SolroMex.ClientCountryCode != (int) FiscalSystem.Countries.BR
+                   && SolroMex.ClientCountryCode != (int) CountryCode.Brasil
                    && (customer == null || customer.Vat == "999999990" || string.IsNullOrWhiteSpace(customer.Vat));
         }
 

@@ -33,9 +33,9 @@ namespace XRest.InjectedFunctions
                     MessageDG.ShowError(functionPanel.mainWindow, Language.Translate(65), Language.Translate(42226));
                     return;
                 }
-                RequestItemOptions cashierSelection = new RequestItemOptions(translatedCaption: Language.Translate(10169), value: 1, options: allCaixas, optionIdMember: "Name", optionValueMember: "Id") { CaptionPosition = LabelPosition.Left };
+                RequestItemOptions cashierSelection = new RequestItemOptions(Language.Translate(10169), 1, allCaixas, "Name", "Id") { CaptionPosition = LabelPosition.Left };
                 // Cancelling the dialog ends the function without printing.
-                if (MessageDispatcher.RequestData(translatedTitle: Language.Translate(46324), minimumDialogWidth: 500, dialogFlag: 0, requestItems: cashierSelection))
+                if (MessageDispatcher.RequestData(Language.Translate(46324), 500, 0, cashierSelection))
                 {
                     // The selected id is turned back into a string so both paths go through the
                     // same parse below.

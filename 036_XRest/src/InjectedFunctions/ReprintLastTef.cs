@@ -8,6 +8,7 @@ using RalnoRa.Framework.ParallelWaiting;
 using XRest.LR_Business.Tef;
 
 using RalnoRa.Business.Brazil.Tef;
+using RalnoRa.PosDevices.Brazil.Tef;
 
 namespace XRest.InjectedFunctions
 {

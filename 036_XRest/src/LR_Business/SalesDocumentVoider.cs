@@ -133,9 +133,9 @@ namespace XRest.LR_Business
             var fiscalDocType = GlobalVars.GlobalListXConfigDocumentsTypes.Find(x => x.Id == documentHeader.DocumentTypeId);
             var fiscalDocSerie = GlobalVars.GlobalListXConfigDocumentsSeries.Find(x => x.Id == documentHeader.SerieId);
 
-            // Documents from this automatic billing source are always refused, before any other
-            // check is made.
-            if (fiscalDocSerie != null && fiscalDocSerie.SourceBilling == (int)AutomaticBillingType.icshop)
+            // Documents of a series filled by automatic billing (source 5) are always refused, before
+            // any other check is made.
+            if (fiscalDocSerie != null && fiscalDocSerie.SourceBilling == 5)
             {
                 fr.AppendError(Language.Translate(40144));
                 return fr;
@@ -418,7 +418,7 @@ namespace XRest.LR_Business
 
             // For a Brazilian fiscal document, the reason is asked only when one is actually
             // stored for this sale.
-            if (SolroMex.ClientCountryCode == 351 || SolroMex.ClientCountryCode == 244 || (RalnoRa.Business.Brazil.BRFiscalDocumentManager.HasActiveDocumentGenerator && new RalnoRa.Data.Providers.SalesNFCeProvider().Get(documentHeader.Guid).Count != 0))
+            if (SolroMex.ClientCountryCode == 351 || SolroMex.ClientCountryCode == 244 || (RalnoRa.Business.Brazil.BRFiscalDocumentManager.HasActiveDocumentGenerator && new RalnoRa.Business.Brazil.SalesNFCeProvider().Get(documentHeader.Guid).Count != 0))
             {
                 if (SolroMex.ClientCountryCode == 351)
                 {
@@ -755,7 +755,7 @@ namespace XRest.LR_Business
 
         private void InactivateItemContracts(DocumentHeaderBE header, List<DocumentBodyBE> docBodies)
         {
-            var itemContractBodies = docBodies.Where(x => x.ItemType == ItemType.ItemContract).ToList();
+            var itemContractBodies = docBodies.Where(x => x.ItemType == (int)ItemType.ItemContract).ToList();
             if (!itemContractBodies.Any())
                 return;
 

@@ -16,6 +16,11 @@ namespace RalnoRa.Data.Providers
         /// </summary>
         public const string DocumentsHeaders = "DocumentsHeaders";
 
+        /// <summary>
+        /// The table of the issued documents' lines.
+        /// </summary>
+        public const string DocumentsBodys = "DocumentsBodys";
+
         private readonly DbUniversal _currentDb;
 
         public DocumentHeaderProvider()
@@ -80,7 +85,7 @@ namespace RalnoRa.Data.Providers
         /// The issued and manual headers that meet the criteria, one page of them when a limit is
         /// given.
         /// </summary>
-        public List<DocumentHeaderBE> GetAllHeaders(DocumentSelectionCriteria criteria, LimitSelectionCriteria limitCriteria)
+        public List<DocumentHeaderBE> GetAllHeaders(DocumentSelectionCriteria criteria, LimitSelectionCriteria limitCriteria = null)
         {
             return new SalesDocumentProvider(_currentDb).GetAllHeaders(criteria, false, limitCriteria);
         }

@@ -291,6 +291,52 @@ namespace RalnoRa.Data.Providers
     }
 
     /// <summary>
+    /// As GetList(itemKeyId, attributeCode, warehouse); with includeUnknownBatch the item's batch
+    /// kept for stock of no known batch (Constant.UnknownBatchKeyId) is added at the end when it
+    /// exists and the documents gave it no quantity.
+    /// </summary>
+    public List<ItemBatch> GetList(string itemKeyId, string attributeCode, int warehouse, bool includeUnknownBatch)
+    {
+      List<ItemBatch> batches = GetList(itemKeyId, attributeCode, warehouse);
+      if (includeUnknownBatch && !batches.Any(x => x.KeyId == Utils.Constant.UnknownBatchKeyId))
+      {
+        ItemBatch unknownBatch = GetUnknownBatch(itemKeyId, attributeCode, Utils.Constant.UnknownBatchKeyId);
+        if (unknownBatch != null)
+        {
+          batches.Add(unknownBatch);
+        }
+      }
+
+      return batches;
+    }
+
+    /// <summary>
+    /// The item's batch stored under unknownBatchKeyId (the batch that takes stock of no known
+    /// batch) for the attributes given (none for a null code), without quantities; null when the
+    /// item has none.
+    /// </summary>
+    public ItemBatch GetUnknownBatch(string itemKeyId, string attributeCode, string unknownBatchKeyId)
+    {
+      try
+      {
+        DataTable table = _currentDb.GetDataTable(GetSelect() + " WHERE KeyId = @p_keyId AND ItemKeyId = @p_itemKeyId AND ifnull(AttributeCode,'') = @p_attributeCode",
+          new DbParameter[]
+          {
+            _currentDb.CreateParameter("@p_keyId", unknownBatchKeyId),
+            _currentDb.CreateParameter("@p_itemKeyId", itemKeyId),
+            _currentDb.CreateParameter("@p_attributeCode", attributeCode ?? "")
+          });
+
+        return table != null && table.Rows.Count > 0 ? GetBatch(table.Rows[0]) : null;
+      }
+      catch (Exception ex)
+      {
+        Utils.Log.Write(ex);
+        return null;
+      }
+    }
+
+    /// <summary>
     /// Gets the item batches for an ItemKeyId and warehouse.
     /// </summary>
     /// <param name="dt">The collection of item batches</param>

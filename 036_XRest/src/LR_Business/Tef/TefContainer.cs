@@ -7,6 +7,7 @@ using RalnoRa.Business;
 using RalnoRa.Framework;
 using RalnoRa.PosDevices;
 using RalnoRa.Entities.Brazil.Tef;
+using RalnoRa.Entities.Brazil.TEF.TefGeneric;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Business.Brazil.NFe.Base.Enum;

@@ -143,7 +143,7 @@ namespace XRest.LR_Business.Tef
                     TResult response = await task;
                     // Only reached on success of the await; an exception skips the message but
                     // still ends the dialog.
-                    response.ShowSuccessMessage(progress: false);
+                    response.ShowSuccessMessage();
                     return response;
                 }
             }

@@ -11,10 +11,10 @@ namespace RalnoRa.Business.Brazil.Tef
     /// Runs one or several TEF transactions in this order: refund of pending transactions, init,
     /// resume, end, history, then receipt printing. The first step that fails returns its response.
     /// </summary>
-    public class TefTransactionProcessor
+    public class TefTransactionProcessor : ITefTransactionProcessor
     {
         private readonly ITefClient _tefClient;
-        private readonly PendingTefTransactionManager _pendingTefTransactionManager;
+        private readonly IPendingTefTransactionManager _pendingTefTransactionManager;
         private readonly TefHistoryProvider _tefHistoryProvider = new TefHistoryProvider();
         private PrintingStatus _printingStatus;
 
@@ -27,6 +27,17 @@ namespace RalnoRa.Business.Brazil.Tef
             // The pending-transaction manager is shared through GetInstance and is rebound to this
             // client. Any other processor built later rebinds it again.
             _pendingTefTransactionManager = PendingTefTransactionManager.GetInstance().SetTefClient(tefClient);
+        }
+
+        /// <summary>
+        /// As TefTransactionProcessor(tefClient), refunding what was left pending through the
+        /// pending-transaction manager given (bound to this client).
+        /// </summary>
+        public TefTransactionProcessor(ITefClient tefClient, IPendingTefTransactionManager pendingTefTransactionManager)
+        {
+            _tefClient = tefClient;
+            _tefClient.PrintingRequestReceived += OnPrintingRequestReceived;
+            _pendingTefTransactionManager = (pendingTefTransactionManager ?? PendingTefTransactionManager.GetInstance()).SetTefClient(tefClient);
         }
         
         public TefFunctionResponse<Transaction> ProcessTransaction(Transaction transaction)

@@ -7,15 +7,17 @@ namespace RalnoRa.Entities.Brazil.TEF.TefGeneric
     /// <summary>
     /// Remembers that a TEF transaction was left unfinished (server down, interrupted flow), so
     /// that the pending transactions are refunded at the TEF server before the next one starts.
-    /// One instance per process.
+    /// What is pending is kept for the whole process: every instance (GetInstance's, or one made
+    /// for a TEF scope) sees the same pending transaction; each refunds through its own client.
     /// </summary>
-    public class PendingTefTransactionManager
+    public class PendingTefTransactionManager : IPendingTefTransactionManager
     {
         private static PendingTefTransactionManager _instance;
 
+        private static Transaction _pendingTransaction;
+        private static int _lastRefundedCount;
+
         private ITefClient _tefClient;
-        private Transaction _pendingTransaction;
-        private int _lastRefundedCount;
 
         public static PendingTefTransactionManager GetInstance()
         {
@@ -27,6 +29,16 @@ namespace RalnoRa.Entities.Brazil.TEF.TefGeneric
             _tefClient = tefClient;
             return this;
         }
+
+        IPendingTefTransactionManager IPendingTefTransactionManager.SetTefClient(ITefClient tefClient)
+        {
+            return SetTefClient(tefClient);
+        }
+
+        /// <summary>
+        /// A transaction is waiting to be refunded.
+        /// </summary>
+        public bool HasPendingTransaction => _pendingTransaction != null;
 
         public void SetPendingTransactionToBeRefunded(Transaction transaction)
         {
