@@ -351,9 +351,9 @@ namespace XRest
 			// left to right.
 			this.hbox1.PackEnd(this.buttonDelete, false, false, 5);
 			vbox1.PackEnd(this.hbox1, false, true, 5);
-			buttonCancel.Clicked += new RENRELOR.SmartTouchControls.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonCancelClicked);
-			buttonOk.Clicked += new RENRELOR.SmartTouchControls.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonOkClicked);
-			buttonDelete.Clicked += new RENRELOR.SmartTouchControls.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonDeleteClicked);
+			buttonCancel.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonCancelClicked);
+			buttonOk.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonOkClicked);
+			buttonDelete.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonDeleteClicked);
 			
 			Gtk.Fixed fix = new Gtk.Fixed();
 			fix.WidthRequest = 450;

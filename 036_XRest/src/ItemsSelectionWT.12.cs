@@ -557,7 +557,7 @@ namespace XRest
 			// Portuguese licences must retype the current VAT number before restoring. This guards
 			// against restoring a database issued under another licence, which could block new
 			// documents.
-			if(SolroMex.ClientCountryCode == (int)Countries.Portugal)
+			if(SolroMex.ClientCountryCode == (int)CountryCode.Portugal)
 			{
 				if(MessageDG.ShowQuestionYesNoWithConfirmation(
 					mainWindow,
@@ -587,7 +587,7 @@ namespace XRest
 			if(response == MessageDG.MessageResponse.Yes){
 				// The backup folder is resolved two levels above the current working directory and
 				// is created on first use.
-				String backupPath = System.IO.Path.GetFullPath("..{0}..{0}backups".build(System.IO.Path.DirectorySeparatorChar));
+				String backupPath = System.IO.Path.GetFullPath(string.Format("..{0}..{0}backups", System.IO.Path.DirectorySeparatorChar));
 				if(!Directory.Exists(backupPath))
 				{
 					Directory.CreateDirectory(backupPath);
@@ -597,7 +597,7 @@ namespace XRest
 				BackupUtil.StartEventBackup(backupPath, mainWindow, true);
 				BackupUtil.BackupCompleted += (sender, e) =>
 				{
-					if(e.Code == BackupCompletedStatus.Success)
+					if((int)e.Code == (int)RalnoRa.Utils.BackupUtilCLR.BackupCompletedStatus.SUCCESS)
 					{
 						Application.Invoke(delegate
 						{
@@ -953,7 +953,7 @@ namespace XRest
 
 			try
 			{
-				new AutoUpdateDG(mainWindow,AutoUpdateViewModel.UpdateMode.NormalStart, null);
+				new AutoUpdateDG(mainWindow);
 			}
 			catch (Exception e)
 			{

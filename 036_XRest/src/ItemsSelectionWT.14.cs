@@ -544,7 +544,7 @@ namespace XRest
                     else
                     {
                         table.Discount = 0;
-                        table.Status = (int)SaleZoneAreaObjectBE.eStatus.Closed;
+                        table.Status = (int)BoardStatus.Closed;
 						// Desassociando os IDs de SaleZoneAreaObjectId1 e SaleZoneAreaObjectId2 dessa mesa.
 						table.SaleZoneAreaObjectId1 = 0;
 						table.SaleZoneAreaObjectId2 = 0;

@@ -304,9 +304,9 @@ namespace XRest
 				dlg.Modal = true;
 				dlg.Run();
 				// The card sum is reset after the dialog closes, whatever it returned, and the
-				// label shows zero with the symbol on the side the currency uses.
+				// label shows zero with the symbol on the side the currency uses (1: after the number).
 				GlobalVars.GlobalSumCards = 0.00m;
-				if (GlobalVars.GlobalCurrency.SymbolPosition == (int)CurrencyPosition.Right)
+				if (GlobalVars.GlobalCurrency.SymbolPosition == 1)
 				{
 					SetTotalValue(Language.Translate(10753) + "=0.00" + GlobalVars.GlobalActualCurrency.Symbol, 20);
 				}

@@ -7,6 +7,7 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Business;
 using RalnoRa.Entities;
+using static RalnoRa.Entities.CommonStructures;
 using Gtk;
 using RalnoRa.Data;
 

@@ -166,7 +166,7 @@ namespace XRest
 			// page number with no entry in GlobalPages is skipped.
 			if (MainWindow.GlobalPages.ContainsKey(this.pageNumber))
 			{
-				foreach (var item in ((Gtk.Fixed)MainWindow.GlobalPages[pageNumber]).AllChildren)
+				foreach (var item in MainWindow.GlobalPages[pageNumber].AllChildren)
 				{
 					// Only CustomButtonCC children are changed; other widgets on the page keep
 					// their focus setting.

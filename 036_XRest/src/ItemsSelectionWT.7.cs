@@ -194,7 +194,7 @@ namespace XRest
 					var boardNumber = numberOfBoard;
 					// With GlobalSerieCardsOnly set, a card outside the series is refused before
 					// any board is chosen.
-					if (SolroMex.XDProgram == XDProg.TMSV5 && GlobalVars.GlobalSerieCardsOnly && SeriesDiscountBO.GetInstance().VerifyCardInSerie(boardNumber) == false)
+					if (SolroMex.XDProgram == XDProg.TMSV5 && GlobalVars.GlobalSerieCardsOnly && TableManager.GetInstance().GetSeriesDiscountForTable(boardNumber) == null)
 					{
 						 MessageDG.ShowExclamation(null, Constant.ApplicationName, Language.Translate(44521));
 						 return;

@@ -46,7 +46,7 @@ namespace XRest
 			// A menu package adds the undiscounted totals of its child items to the base. The
 			// children are cloned first, so clearing their discounts leaves the real menu
 			// untouched.
-			if(_documentLineFake.ItemType == (int)DocumentBodyBE.ItemTypes.MenuPackage)
+			if(_documentLineFake.ItemType == (int)ItemTypeEnum.Menu)
 			{
 				_documentLineFake.ChildrenMenu = _documentLine.CloneChildrenMenu();
 				foreach(DocumentBodyBE childItem in _documentLineFake.ChildrenMenu)

@@ -14,6 +14,7 @@ using Color = Gdk.Color;
 using Utils = RalnoRa.Utils.Utils;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using XRest.Exceptions;
 
 namespace XRest
 {
@@ -712,7 +713,7 @@ namespace XRest
             try
             {
                 // get rows
-                DataTable dT = new EntityProvider().
+                DataTable dT = Db.CurrentDatabase.
                     GetCustomerOverDueDocuments(customer.KeyId, inicialDate.ToString("yyyy-MM-dd"), finalDate.ToString("yyyy-MM-dd"), notOverDueDocuments);
 
                 if (dT == null)

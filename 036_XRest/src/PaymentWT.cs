@@ -613,7 +613,7 @@ namespace XRest
 				// This reaches into the combobox's internal widget tree to set the font. The
 				// failure is swallowed because that tree shape isn't guaranteed.
 				try {
-					((Label)((Container)(((HBox)((EventBox)cbCurrency.Children [0]).Child).Children [0]))).ModifyFont (Pango.FontDescription.FromString ("sans " + ViewUtils.scale (12).ToString ()));
+					((Label)(((HBox)((EventBox)cbCurrency.Children [0]).Child).Children [0])).ModifyFont (Pango.FontDescription.FromString ("sans " + ViewUtils.scale (12).ToString ()));
 				} catch {
 				}
 

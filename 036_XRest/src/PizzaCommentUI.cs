@@ -185,7 +185,7 @@ namespace XRest
         /// </summary>
         private void OpenObsKeyboard(XDctrButtonWT button)
         {
-            KeyboardWT keyboard = new KeyboardWT(this, ref entryComment, passwordLength: false, acceptWithEnter: true);
+            KeyboardWT keyboard = new KeyboardWT(this, ref entryComment, false);
 
             keyboard.Modal = true;
 

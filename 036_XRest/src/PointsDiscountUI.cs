@@ -67,8 +67,8 @@ namespace XRest
                                                                                 !s.Inactive &&
                                                                                 s.Offline == GlobalVars.IsOffline &&
                                                                                 (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true) &&
-                                                                                s.SourceBilling != SourceBilling.BillingPOS &&
-                                                                                s.SourceBilling != SourceBilling.BillingWeb).ToList();
+                                                                                s.SourceBilling != (int)SourceBilling.BillingPOS &&
+                                                                                s.SourceBilling != (int)SourceBilling.BillingWeb).ToList();
 
             // The widgets are built before the first document. The change handlers are wired after
             // each combo's Active is set, because pointsDiscountManager is still null at that

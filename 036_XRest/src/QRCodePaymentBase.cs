@@ -9,10 +9,12 @@ namespace XRest
     using MessagingToolkit.QRCode.Codec;
     using System.Timers;
     using RalnoRa.Entities;
+    using RalnoRa.Entities.Brazil.Pix;
+    using XRest.Util.GtkThreading;
     using RalnoRa.Framework;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;
-    using Font = XRest.Skin.SkinUtilsUI.Font;
+    using Font = XRest.SkinUtilsUI.Font;
 
     /// <summary>
     /// Base dialog for a QR-code payment: shows the amount, the QR image, an optional expiry
@@ -26,6 +28,15 @@ namespace XRest
         private QrCodePaymentNotifier _qrCodePaymentNotifier;
         private bool _destroyed;
         private string _logo;
+
+        /// <summary>
+        /// A dialog for the transaction, over parent (none: a window of its own, as on the
+        /// customer's screen).
+        /// </summary>
+        protected QRCodePaymentBase(Gtk.Window parent, QrCodePaymentTransactionBE transaction) : base(string.Empty, parent, DialogFlags.Modal)
+        {
+            _transaction = transaction ?? throw new ArgumentNullException(nameof(transaction));
+        }
 
         public string Logo
         {
@@ -45,7 +56,7 @@ namespace XRest
         public VBox MainVbox { get; private set; }
         public HBox Header { get; private set; }
         public VBox Content { get; private set; }
-        public Action CancelAction { get; set; }
+        public System.Action CancelAction { get; set; }
 
         /// <summary>
         /// Area, FullScreen, ActionButtons and Logo must be set before this runs, because they are

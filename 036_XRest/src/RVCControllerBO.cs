@@ -326,7 +326,7 @@ namespace XRest
                     // the room currently shown.
                     if (index > 0 && index <= _rooms.Count)
                     {
-                        this._frontWindow.ShowRoom(index - 1);
+                        _frontWindow.ShowRoom(index - 1);
                     }
                 }
             }

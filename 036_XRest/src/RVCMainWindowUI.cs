@@ -422,7 +422,7 @@ namespace XRest
 		private void RefreshTablesInfoHandler (object sender, ButtonPressEventArgs args)
 		{
 			if (!roomsPanels [selectedRoom].EditionEnabled) {
-				if (TableVisibleInfo == RVCRoomBE.TableVisibleInfo.None)
+				if (TableVisibleInfo == RVCRoomBE.TableVisibleInfo.Description)
 					TableVisibleInfo = RVCRoomBE.TableVisibleInfo.Total;
 				else if (TableVisibleInfo == RVCRoomBE.TableVisibleInfo.Total && IniFile.TerminalConfiguration.ShowTableTime == 1)
 					TableVisibleInfo = RVCRoomBE.TableVisibleInfo.TimeElapsed;

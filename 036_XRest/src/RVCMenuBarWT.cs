@@ -169,7 +169,7 @@ namespace XRest
 					MessageDG.ShowExclamation(windowContext, Constant.ApplicationName, String.Format(Language.Translate(69), (GlobalVars.GlobalConfigurationPageNumber)));
 				}
 				else
-					windowContext.ShowConfigurationMode(ConfigurationMode.RoomConfig);
+					windowContext.ShowConfigurationMode(1);
 				// Marks the press as handled so it does not propagate past this button.
 				args.RetVal = true;
 			};

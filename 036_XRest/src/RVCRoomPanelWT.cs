@@ -384,7 +384,7 @@ namespace XRest
             // the list.
             if (logUser != null)
             {
-                if (!logUser.ValidatePermission("xdpos_operations_tableselection") && !logUser.ValidatePermission(Permission.AppGeneralPermission))
+                if (!Function.ValidatePermission(logUser, "xdpos_operations_tableselection") && !Function.ValidatePermission(logUser, Permission.AppGeneralPermission))
                 {
                     MessageDG.ShowExclamation(window, Constant.ApplicationName, Localization.Language.Translate(57));
                     return;

@@ -392,7 +392,7 @@ namespace XRest
         public void SetAvailable(RVCRoomBE.Table.AvailabilityEnum availability)
         {
 
-            if(availability == RVCRoomBE.Table.AvailabilityEnum.AVAILABLE)
+            if(availability == RVCRoomBE.Table.AvailabilityEnum.OPEN)
             {
                 availableImage.Pixbuf = MainWindow.RvcGreenImage;
                 availableImage.Show();
@@ -480,8 +480,8 @@ namespace XRest
                     str = String.Empty;
                 }
             }
-            else if (visibleInfo == RVCRoomBE.TableVisibleInfo.Number) {
-                // In Number mode a purely numeric description is hidden, since it would only
+            else if (visibleInfo == RVCRoomBE.TableVisibleInfo.Description) {
+                // In Description mode a purely numeric description is hidden, since it would only
                 // repeat the number.
                 if (Int32.TryParse(tableRoom.Description, out var temp)) {
                     str = "";

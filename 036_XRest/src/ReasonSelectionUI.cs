@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Gtk;
 using FontDescription = Pango.FontDescription;
+using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

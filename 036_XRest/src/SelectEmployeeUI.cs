@@ -42,7 +42,7 @@ namespace XRest
             {
                 // ToDictionary throws if two binding keys share a Name, so names in the shortcut
                 // config must be unique.
-                this.SetElementBindingKeys((parent as DeliveryUI).DeliveryShortcutConfig.BindingKeys.ToDictionary(x => x.Name, x => x));
+                WidgetUtil.SetElementBindingKeys(this, (parent as DeliveryUI).DeliveryShortcutConfig.BindingKeys.ToDictionary(x => x.Name, x => x));
                 KeyReleaseEvent += SelectEmployeeUI_KeyReleaseEvent;
             }
         }
@@ -51,7 +51,7 @@ namespace XRest
         {
             // The first button whose key and modifier both match exactly wins and ends the search;
             // a key held with an extra modifier matches nothing.
-            foreach (var obj in this.GetElementsByType(new Type[] { typeof(ButtonContainer) }))
+            foreach (var obj in WidgetUtil.GetElementsByType(this, new Type[] { typeof(ButtonContainer) }))
             {
                 if ((obj as ButtonContainer).BindingKey != null)
                 {

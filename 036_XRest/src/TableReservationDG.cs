@@ -4,6 +4,7 @@ using System.Linq;
 using Gtk;
 using Gdk;
 using RalnoRa.Entities;
+using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

@@ -355,7 +355,7 @@ namespace XRest
                         // Voucher invoices also reprint their voucher after the invoice.
                         if (_Doc.InvoiceType.Equals("VCH"))
                         {
-                            VoucherBE voucherBE = new VoucherProvider().Get(_Doc.DocumentTypeId, _Doc.SerieId, _Doc.Number);
+                            Voucher voucherBE = new VoucherProvider().Get(_Doc.DocumentTypeId, _Doc.SerieId, _Doc.Number);
                             XCPrintSystem.PrintVoucher(voucherBE, mesa, _userTable);
                         }
                     }
@@ -551,8 +551,9 @@ namespace XRest
 		
 		private void HandleExportButtonClicked(XDctrButtonWT button)
         {
-			// Export uses the visible print columns, not the view columns.
-			new ExportGridToFileUI(_grid, this,_gridPrintColumns.Where(x=>x.Visible==true ).ToList());
+			// Export uses the visible print columns, not the view columns: the grid's visible rows,
+			// formatted as those columns show them.
+			new ExportGridToFileUI(this, _grid.GetVisibleRowsDataFormattedFromColumns(_gridPrintColumns.Where(x => x.Visible == true).ToList()));
         }
 
         #region IConfig

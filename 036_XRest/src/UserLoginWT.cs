@@ -255,7 +255,7 @@ namespace XRest
                 // employee or the table owner may have changed.
                 if (XRest.TablesDG.Instance?.Dialog?.Visible == true)
                 {
-                    WidgetUtil.Invoke(this, new Action(XRest.TablesDG.Instance.UpdateTables));
+                    WidgetUtil.Invoke(this, new System.Action(XRest.TablesDG.Instance.UpdateTables));
                 }
             }
             catch (Exception ex)
@@ -729,7 +729,7 @@ namespace XRest
                 _mainWindow.SetEmployeeNumber(0, false, null);
                 if (XRest.TablesDG.Instance?.Dialog?.Visible == true)
                 {
-                    WidgetUtil.Invoke(this, new Action(XRest.TablesDG.Instance.UpdateTables));
+                    WidgetUtil.Invoke(this, new System.Action(XRest.TablesDG.Instance.UpdateTables));
                 }
             }
             Respond(ResponseType.Cancel);
@@ -822,7 +822,7 @@ namespace XRest
                 {
                     if (XRest.TablesDG.Instance?.Dialog?.Visible == true)
                     {
-                        WidgetUtil.Invoke(this, new Action(XRest.TablesDG.Instance.UpdateTables));
+                        WidgetUtil.Invoke(this, new System.Action(XRest.TablesDG.Instance.UpdateTables));
                     }
                     Respond(ResponseType.Ok);
                     this.Destroy();

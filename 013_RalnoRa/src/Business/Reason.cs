@@ -17,6 +17,17 @@ namespace RalnoRa.Business
         /// </summary>
         public bool MandatoryDescription { get; set; }
 
+        private bool _canHaveDescription;
+
+        /// <summary>
+        /// A description may be written with this reason (always so when the platform wants one).
+        /// </summary>
+        public bool CanHaveDescription
+        {
+            get { return _canHaveDescription || MandatoryDescription; }
+            set { _canHaveDescription = value; }
+        }
+
         public override string ToString()
         {
             return Motive;

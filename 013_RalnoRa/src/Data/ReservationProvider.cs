@@ -19,13 +19,38 @@ namespace RalnoRa.Data
             _currentDb = context;
         }
 
+        public ReservationProvider() : this(Db.CurrentDatabase)
+        {
+        }
+
         /// <summary>The reservations of a day.</summary>
         public List<ReservationBE> GetAll(DateTime date)
         {
-            return _currentDb.GetDataTable(
+            return Read(_currentDb.GetDataTable(
                     "SELECT Id, Date, StartHour, EndHour, TableId, NumberOfPersons, Obs, CustomerId FROM Reservations WHERE Date >= @p_day AND Date < @p_nextDay ORDER BY StartHour;",
-                    _currentDb.CreateParameter("@p_day", date.Date), _currentDb.CreateParameter("@p_nextDay", date.Date.AddDays(1)))
-                .Rows.Cast<DataRow>().Select(r => new ReservationBE
+                    _currentDb.CreateParameter("@p_day", date.Date), _currentDb.CreateParameter("@p_nextDay", date.Date.AddDays(1))));
+        }
+
+        /// <summary>Every reservation, by day and start.</summary>
+        public List<ReservationBE> GetAll()
+        {
+            return Read(_currentDb.GetDataTable(
+                "SELECT Id, Date, StartHour, EndHour, TableId, NumberOfPersons, Obs, CustomerId FROM Reservations ORDER BY Date, StartHour;"));
+        }
+
+        public bool Delete(ReservationBE reservation)
+        {
+            return reservation != null && _currentDb.ReservationDelete(reservation) >= 0;
+        }
+
+        private static List<ReservationBE> Read(DataTable table)
+        {
+            if (table == null)
+            {
+                return new List<ReservationBE>();
+            }
+
+            return table.Rows.Cast<DataRow>().Select(r => new ReservationBE
                 {
                     Id = r.GetValueOrFallback<int>("Id"),
                     Date = r.GetValueOrFallback<DateTime>("Date"),

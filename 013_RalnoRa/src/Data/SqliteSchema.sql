@@ -844,6 +844,7 @@ CREATE TABLE IF NOT EXISTS DigitalArchive (
     CreationUserId INT,
     ExternalReferences TEXT,
     SystemArchive BOOLEAN DEFAULT 0,
+    Content BLOB,
     PRIMARY KEY (Guid)
 );
 

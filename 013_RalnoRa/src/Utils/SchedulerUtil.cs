@@ -18,6 +18,27 @@ namespace RalnoRa.Utils
             return true;
         }
 
+        /// <summary>
+        /// Whether the employee can open the scheduler: the sync service it is started through runs
+        /// and the employee is one of the program's; otherwise infoMessage says why not.
+        /// </summary>
+        public static bool CanExecuteOpen(int employeeId, out string infoMessage)
+        {
+            if (!CanExecuteSync(out infoMessage))
+            {
+                return false;
+            }
+
+            if (GlobalVars.GlobalListEmployee == null || !GlobalVars.GlobalListEmployee.Exists(x => x.Id == employeeId))
+            {
+                infoMessage = "The employee " + employeeId + " is not known.";
+                return false;
+            }
+
+            infoMessage = string.Empty;
+            return true;
+        }
+
         public static void SyncScheduler(SchedulerRefresh refreshType)
         {
             if (GlobalVars.GlobalSyncService != null)

@@ -6,6 +6,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace XRest.InjectedFunctions
 {

@@ -33,7 +33,7 @@ namespace XRest.InjectedFunctions
         }
 
         public void ExecuteFunction(ItemsSelectionWT functionPanel, string buttonParameter)
-            => new UI_Forms.Brazil.FiscalNumberInvalidationView(new ViewModel.Brazil.FiscalNumberInvalidationViewModel());
+            => new UI_Forms.Brazil.FiscalNumberInvalidationView(new ViewModel.Brazil.FiscalNumberInvalidationViewModel(null));
 
         public string GetFunctionName() => "FISCAL_INUTILIZATION_MANAGER";
 

@@ -40,7 +40,7 @@ namespace XRest.InjectedFunctions
                         GenericScaleSettings configScale = new GenericScaleSettings();
                         configScale.IdDriver = "RubyMaxima";
                         configScale.ScaleGuid = confConfig.ScaleGuid;
-                        MaximaConfigSendUI configSendUI = new MaximaConfigSendUI(functionPanel.mainWindow, config, configScale);
+                        MaximaConfigSendUI configSendUI = new MaximaConfigSendUI(functionPanel.mainWindow, config, configScale, -1);
                         configSendUI.ShowAll();
                     }
                     else

@@ -23,7 +23,7 @@ namespace XRest.InjectedFunctions
         {
             // Null entries are skipped; only cashier accounts that are blocked are listed.
             List<BusinessAccount> blockedCashiers = GlobalVars.GlobalListBusinessAccount.FindAll(x =>
-                x != null && x.Type == (int)Constant.AccountType.Cashier && x.IsCashierBlocked);
+                x != null && x.Type == (int)BusinessAccountType.Cashier && x.IsCashierBlocked);
             // With no blocked cashier the user is told and no dialog opens.
             if (blockedCashiers == null || blockedCashiers.Count <= 0)
             {

@@ -36,7 +36,7 @@ namespace XRest.InjectedFunctions
             }
 
             // Requires the unlock cashier permission of the current user.
-            if (!SystemSettings.CurrentUser.CheckActionPermission(Constant.UserPermissionAction.XdposOperationsUnlockCashierAccount))
+            if (!SystemSettings.CurrentUser.CheckActionPermission("xdpos_operations_unlockcashieraccount"))
             {
                 _unableToExecuteMessage = Language.Translate(LanguageIndex.YouCantDoThis);
                 return false;

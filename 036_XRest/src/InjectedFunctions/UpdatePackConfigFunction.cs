@@ -32,7 +32,7 @@ namespace XRest.InjectedFunctions
         public void ExecuteFunction(ItemsSelectionWT functionPanel, string buttonParameter)
         {
             // Run configuration download
-            UpdatePack.DownloadPackConfiguration.Execute();
+            RalnoRa.Business.UpdatePack.DownloadPackConfiguration.Execute();
         }
     }
 }

@@ -45,9 +45,9 @@ namespace XRest.LR_Business
 
             var safeClient = new SafeManager();
 
-            // An invalid account ends the engine with a warning, but the method still goes on to
-            // open the preview.
-            if (safeClient.ValidateAccount() == SafeAccountStatus.None)
+            // An account that is not set up (no token) ends the engine with a warning, but the
+            // method still goes on to open the preview.
+            if (safeClient.ValidateAccount() == SafeAccountStatus.NoAccount)
             {
                 var result = new InvoiceValidationResult
                 {

@@ -11,7 +11,7 @@ namespace RalnoRa.Business
     /// and document guid, at {BaseUrl}/documents/{database}/{document}: it is uploaded once
     /// (PUT) and its address is what the customer receives.
     /// </summary>
-    public class EInvoicingManager
+    public partial class EInvoicingManager
     {
         /// <summary>Address of the cloud document store.</summary>
         public static string BaseUrl { get; set; } = "http://localhost:8448/einvoicing";

@@ -28,6 +28,32 @@ namespace RalnoRa.Entities.Guita
             get { return string.Empty; }
         }
 
+        /// <summary>
+        /// The account can be used: the token, the client id and the secret key are all filled in;
+        /// otherwise message names what is missing.
+        /// </summary>
+        public bool Validate(out string message)
+        {
+            var missing = new System.Collections.Generic.List<string>();
+            if (string.IsNullOrWhiteSpace(Token))
+            {
+                missing.Add("Token");
+            }
+
+            if (string.IsNullOrWhiteSpace(ClientId))
+            {
+                missing.Add("Client Id");
+            }
+
+            if (string.IsNullOrWhiteSpace(SecretKey))
+            {
+                missing.Add("Secret Key");
+            }
+
+            message = missing.Count == 0 ? string.Empty : "Dados da conta em falta: " + string.Join(", ", missing);
+            return missing.Count == 0;
+        }
+
         public string Serialize()
         {
             return JsonConvert.SerializeObject(this);

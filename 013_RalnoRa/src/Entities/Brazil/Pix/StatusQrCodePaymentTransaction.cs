@@ -10,6 +10,8 @@ namespace RalnoRa.Entities.Brazil.Pix
         Failed = 2,
         Expired = 3,
         Canceled = 4,
+        Waiting = Created,
+        Cancel = Canceled,
         TransactionPaid = Paid,
         TransactionError = Failed,
         Cancelled = Canceled

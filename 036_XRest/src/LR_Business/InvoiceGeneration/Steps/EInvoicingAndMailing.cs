@@ -211,7 +211,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 			try
 			{
 				// First, wait for file be available to prevent cloud sendings failures.
-				while ( !Utils.Utils.IsFileReady( GetDocumentPath() ) )
+				while ( !RalnoRa.Utils.Utils.IsFileReady( GetDocumentPath() ) )
 				{
 					Thread.Sleep( 100 );
 				}
@@ -459,7 +459,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 				foreach ( var ext in extensions )
 				{
 					string path = basePath + ext;
-					if ( Utils.Utils.IsFileReady( path ) )
+					if ( RalnoRa.Utils.Utils.IsFileReady( path ) )
 					{
 						return path;
 					}

@@ -174,7 +174,7 @@ public class PrintInvoice : IInvoiceStep
 
     /// <summary>
     /// Configures image export for the ticket: a printer configuration with saving enabled wins;
-    /// otherwise the document type's own saving flag uses the default invoice report.
+    /// otherwise the document type's own saving flag (KeepPDF) uses the default invoice report.
     /// </summary>
     private void ShouldExportImg(string documentTypeId, string documentKeyId, int seriesId, int number)
     {
@@ -199,9 +199,9 @@ public class PrintInvoice : IInvoiceStep
                 return;
             }
 
-            DocumentType documentType = new DocumentTypeProvider(_properties.DbContext).Get(documentKeyId);
+            XConfigDocumentsTypesBE documentType = new DocumentTypeProvider(_properties.DbContext).Get(documentKeyId);
 
-            if (documentType?.SaveDocuments == true)
+            if (documentType?.KeepPDF == true)
             {
                 PrintExportHelper.EnableExport(
                     documentKeyId,

@@ -170,7 +170,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                     using (var satService = new SatFiscalBO(_properties.DbContext))
                     {
                         if (satService.SellingOnSat(_invoiceDetails.InvoiceHeader,
-                                _invoiceDetails.InvoiceDetails, ref qrcode, ref cfe, ref sat_nCFE))
+                                _invoiceDetails.InvoiceDetails, out qrcode, out cfe, out sat_nCFE))
                         {
                             var noHelpGenBarcode = new SatConfigBE();
                             new ConfigProvider(_properties.DbContext).Get(noHelpGenBarcode);
@@ -254,10 +254,15 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                     Code = text
                 };
 
-                var bm = new System.Drawing.Bitmap(barCode128.CreateDrawingImage(System.Drawing.Color.Black, System.Drawing.Color.White));
+                using (SkiaSharp.SKBitmap bm = barCode128.CreateDrawingImage(System.Drawing.Color.Black, System.Drawing.Color.White))
                 // Halving uses integer division, e.g. a 301×51 image becomes 150×25.
-                var bm_scaled = new System.Drawing.Bitmap(bm, new System.Drawing.Size(bm.Width / 2, bm.Height / 2));
-                bm_scaled.Save(Constant.PathImage + "SatBarCode.png", ImageFormat.Png);
+                using (SkiaSharp.SKBitmap bm_scaled = bm.Resize(new SkiaSharp.SKImageInfo(bm.Width / 2, bm.Height / 2), new SkiaSharp.SKSamplingOptions(SkiaSharp.SKFilterMode.Linear)))
+                using (SkiaSharp.SKImage image = SkiaSharp.SKImage.FromBitmap(bm_scaled))
+                using (SkiaSharp.SKData png = image.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+                using (var file = System.IO.File.Create(Constant.PathImage + "SatBarCode.png"))
+                {
+                    png.SaveTo(file);
+                }
             }
             catch (Exception ex)
             {

@@ -132,7 +132,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                 DocumentNumber = pixPayment.InvoiceNumber,
                 DocumentTypeId = pixPayment.DocumentTypeId,
                 Amount = pixTransaction.Amount,
-                PixTransactionGuid = pixTransaction.Id.Value,
+                PixTransactionGuid = pixTransaction.Id,
                 PixTransaction = pixTransaction
             };
 
