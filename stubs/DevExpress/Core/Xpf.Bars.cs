@@ -16,8 +16,41 @@ namespace DevExpress.Xpf.Bars
     {
     }
 
-    public class BarItemCollection : ObservableCollection<IBarItem>
+    /// <summary>The links of a bar, menu or group (here: the items and links it holds).</summary>
+    public class BarItemLinkCollection : ObservableCollection<IBarItem>
     {
+    }
+
+    public class BarItemCollection : BarItemLinkCollection
+    {
+    }
+
+    /// <summary>A change made to a bar or menu before it shows (e.g. removing one of its items).</summary>
+    public interface IBarManagerControllerAction
+    {
+    }
+
+    public class BarManagerActionCollection : ObservableCollection<IBarManagerControllerAction>
+    {
+    }
+
+    /// <summary>Removes the item or link named ElementName.</summary>
+    public class RemoveAction : DependencyObject, IBarManagerControllerAction
+    {
+        public string ElementName { get; set; }
+    }
+
+    public delegate void DropDownGalleryEventHandler(object sender, DropDownGalleryEventArgs e);
+
+    /// <summary>A drop-down gallery is being made (its gallery can be set up).</summary>
+    public class DropDownGalleryEventArgs : RoutedEventArgs
+    {
+        public GalleryDropDownPopupMenu DropDownGallery { get; set; }
+    }
+
+    public class GalleryDropDownPopupMenu : PopupMenu
+    {
+        public Gallery Gallery { get; set; }
     }
 
     public class BarManager : ContentControl

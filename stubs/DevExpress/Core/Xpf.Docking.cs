@@ -55,6 +55,16 @@ namespace DevExpress.Xpf.Docking
         public BaseLayoutItem ActiveItem { get; private set; }
         public void Activate(BaseLayoutItem item) => ActiveItem = item;
         public void Dock(BaseLayoutItem item) => _manager.LayoutRoot?.Items.Add(item);
+        /// <summary>Docks item beside target (into it when target is a group).</summary>
+        public void Dock(BaseLayoutItem item, BaseLayoutItem target, DevExpress.Xpf.Layout.Core.DockType type)
+        {
+            if (target is LayoutGroup group)
+                group.Items.Add(item);
+            else if (target?.Parent is LayoutGroup parent)
+                parent.Items.Insert(parent.Items.IndexOf(target) + 1, item);
+            else
+                Dock(item);
+        }
         public void Insert(LayoutGroup group, BaseLayoutItem item, int index) => group.Items.Insert(index, item);
         public void RemovePanel(BaseLayoutItem item) => (item.Parent as LayoutGroup)?.Items.Remove(item);
     }
@@ -154,8 +164,37 @@ namespace DevExpress.Xpf.Docking
     public enum FloatingMode { Window, Desktop }
     public enum ImageLocation { Default, BeforeText, AfterText }
     public enum ClosingBehavior { Default, HideToClosedPanelsCollection, ImmediatelyRemove }
-    public enum DockType { None, Left, Top, Right, Bottom, Fill }
     public enum DockHint { AutoHideLeft, AutoHideTop, AutoHideRight, AutoHideBottom, TabBottom }
+}
+
+namespace DevExpress.Xpf.Docking
+{
+    /// <summary>Finding a dock layout's items.</summary>
+    public static class DockLayoutManagerExtension
+    {
+        public static BaseLayoutItem GetItem(DockLayoutManager manager, string name) => manager.GetItem(name);
+        public static BaseLayoutItem[] GetItems(DockLayoutManager manager) => manager.GetItems();
+    }
+
+    /// <summary>The items of a layout group.</summary>
+    public static class LayoutItemsHelper
+    {
+        /// <summary>Every item of the group (not the group itself), groups and their items, depth first.</summary>
+        public static BaseLayoutItem[] GetItems(LayoutGroup group)
+        {
+            var items = new System.Collections.Generic.List<BaseLayoutItem>();
+            void Walk(LayoutGroup g)
+            {
+                foreach (var child in g.Items)
+                {
+                    items.Add(child);
+                    if (child is LayoutGroup inner) Walk(inner);
+                }
+            }
+            if (group != null) Walk(group);
+            return items.ToArray();
+        }
+    }
 }
 
 namespace DevExpress.Xpf.Docking.Base
@@ -181,7 +220,7 @@ namespace DevExpress.Xpf.Docking.Base
     {
         public BaseLayoutItem Item { get; set; }
         public bool Cancel { get; set; }
-        public DockType DockType { get; set; }
+        public DevExpress.Xpf.Layout.Core.DockType DockType { get; set; }
         public bool IsHiding { get; set; }
     }
 
@@ -196,4 +235,10 @@ namespace DevExpress.Xpf.Docking.Base
         public BaseLayoutItem Item { get; set; }
         public BaseLayoutItem OldItem { get; set; }
     }
+}
+
+namespace DevExpress.Xpf.Layout.Core
+{
+    /// <summary>Where an item docks beside another.</summary>
+    public enum DockType { None, Left, Top, Right, Bottom, Fill }
 }

@@ -330,8 +330,95 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
+    /// <summary>
+    /// A calculator. Its buttons are pressed through ButtonClickCommand (digits, decimal separator, the four
+    /// operations, equal); Value is the number shown.
+    /// </summary>
     public class Calculator : Control
     {
+        decimal _accumulator;
+        CalculatorStandardView.ButtonType? _pending;
+        string _entry = "";
+        decimal _value;
+
+        public Calculator()
+        {
+            ButtonClickCommand = new DelegateCommand(p => Press((CalculatorStandardView.ButtonType)p));
+        }
+
+        public decimal Value => _value;
+
+        public System.Windows.Input.ICommand ButtonClickCommand { get; }
+
+        /// <summary>Clears the number shown and the pending operation.</summary>
+        public void ClearHistory()
+        {
+            _accumulator = 0;
+            _pending = null;
+            _entry = "";
+            _value = 0;
+        }
+
+        void Press(CalculatorStandardView.ButtonType button)
+        {
+            switch (button)
+            {
+                case CalculatorStandardView.ButtonType.DecimalSeparator:
+                    if (!_entry.Contains(".")) _entry = (_entry.Length == 0 ? "0" : _entry) + ".";
+                    break;
+                case CalculatorStandardView.ButtonType.Add:
+                case CalculatorStandardView.ButtonType.Sub:
+                case CalculatorStandardView.ButtonType.Mul:
+                case CalculatorStandardView.ButtonType.Div:
+                    Apply();
+                    _pending = button;
+                    return;
+                case CalculatorStandardView.ButtonType.Equal:
+                    Apply();
+                    _pending = null;
+                    return;
+                default:
+                    _entry += ((int)button - (int)CalculatorStandardView.ButtonType.Digit0).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+            }
+            _value = decimal.Parse(_entry.EndsWith(".") ? _entry + "0" : _entry, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        void Apply()
+        {
+            if (_entry.Length > 0 || _pending == null)
+            {
+                decimal operand = _value;
+                switch (_pending)
+                {
+                    case CalculatorStandardView.ButtonType.Add: _value = _accumulator + operand; break;
+                    case CalculatorStandardView.ButtonType.Sub: _value = _accumulator - operand; break;
+                    case CalculatorStandardView.ButtonType.Mul: _value = _accumulator * operand; break;
+                    case CalculatorStandardView.ButtonType.Div: _value = operand == 0 ? 0 : _accumulator / operand; break;
+                }
+            }
+            _accumulator = _value;
+            _entry = "";
+        }
+
+        sealed class DelegateCommand : System.Windows.Input.ICommand
+        {
+            readonly Action<object> _execute;
+            public DelegateCommand(Action<object> execute) { _execute = execute; }
+            public event EventHandler CanExecuteChanged { add { } remove { } }
+            public bool CanExecute(object parameter) => true;
+            public void Execute(object parameter) => _execute(parameter);
+        }
+    }
+
+    public class CalculatorStandardView
+    {
+        /// <summary>The calculator's buttons (the digits in order).</summary>
+        public enum ButtonType
+        {
+            Digit0, Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9,
+            DecimalSeparator, Add, Sub, Mul, Div, Equal
+        }
     }
 
     public class ColorChooser : Control
@@ -355,15 +442,6 @@ namespace DevExpress.Xpf.Editors
     {
         public UIElement PlacementTarget { get; set; }
         public bool IsOpen { get; set; }
-    }
-
-    public class FilterControl : Control
-    {
-        public static readonly DependencyProperty FilterCriteriaProperty = Dp.Of<FilterControl, DevExpress.Data.Filtering.CriteriaOperator>(nameof(FilterCriteria));
-        public DevExpress.Data.Filtering.CriteriaOperator FilterCriteria { get => (DevExpress.Data.Filtering.CriteriaOperator)GetValue(FilterCriteriaProperty); set => SetValue(FilterCriteriaProperty, value); }
-        public DevExpress.Data.Filtering.CriteriaOperator ActualFilterCriteria { get; set; }
-        public System.Collections.Generic.IEnumerable<DevExpress.Xpf.Editors.Filtering.FilterColumn> FilterColumns { get; set; }
-        public void ApplyFilter() => FilterCriteria = ActualFilterCriteria;
     }
 
     /// <summary>A button of a ButtonEdit.</summary>
@@ -399,14 +477,6 @@ namespace DevExpress.Xpf.Editors
 
     public class ButtonInfoCollection : ObservableCollection<ButtonInfoBase>
     {
-    }
-
-    public static class BaseEditHelper
-    {
-        public static void SetValidationError(DependencyObject edit, BaseValidationError error) =>
-            edit.SetValue(BaseEdit.ValidationErrorProperty, error);
-        public static BaseValidationError GetValidationError(DependencyObject edit) =>
-            (BaseValidationError)edit.GetValue(BaseEdit.ValidationErrorProperty);
     }
 
     /// <summary>The values of an enumeration as items of a list editor.</summary>
@@ -514,8 +584,20 @@ namespace DevExpress.Xpf.Editors.Popups.Calendar
 
 namespace DevExpress.Xpf.Editors.Filtering
 {
+    /// <summary>A filter editor: the criteria being edited (ActualFilterCriteria) and the applied ones.</summary>
+    public class FilterControl : Control
+    {
+        public static readonly DependencyProperty FilterCriteriaProperty = Dp.Of<FilterControl, DevExpress.Data.Filtering.CriteriaOperator>(nameof(FilterCriteria));
+        public DevExpress.Data.Filtering.CriteriaOperator FilterCriteria { get => (DevExpress.Data.Filtering.CriteriaOperator)GetValue(FilterCriteriaProperty); set => SetValue(FilterCriteriaProperty, value); }
+        public DevExpress.Data.Filtering.CriteriaOperator ActualFilterCriteria { get; set; }
+        public System.Collections.Generic.IEnumerable<FilterColumn> FilterColumns { get; set; }
+        public void ApplyFilter() => FilterCriteria = ActualFilterCriteria;
+    }
+
     public class FilterColumn
     {
+        /// <summary>Whether the filter editor offers the clause for this column (all by default).</summary>
+        public virtual bool IsValidClause(DevExpress.Data.Filtering.Helpers.ClauseType clause) => true;
         public string FieldName { get; set; }
         public object ColumnCaption { get; set; }
         public Type ColumnType { get; set; }
@@ -536,6 +618,14 @@ namespace DevExpress.Xpf.Editors.Internal
 
 namespace DevExpress.Xpf.Editors.Helpers
 {
+    public static class BaseEditHelper
+    {
+        public static void SetValidationError(DependencyObject edit, DevExpress.Xpf.Editors.Validation.BaseValidationError error) =>
+            edit.SetValue(BaseEdit.ValidationErrorProperty, error);
+        public static DevExpress.Xpf.Editors.Validation.BaseValidationError GetValidationError(DependencyObject edit) =>
+            (DevExpress.Xpf.Editors.Validation.BaseValidationError)edit.GetValue(BaseEdit.ValidationErrorProperty);
+    }
+
     public interface IItemsProvider2
     {
     }
@@ -552,4 +642,40 @@ namespace DevExpress.Xpf.Editors.Helpers
 namespace DevExpress.Xpf.Editors.Popups
 {
     public enum SelectionEventMode { MouseDown, MouseUp }
+}
+
+namespace DevExpress.Xpf.Core
+{
+    /// <summary>Called when a dialog closes, with its result.</summary>
+    public delegate void DialogClosedDelegate(bool? dialogResult);
+}
+
+namespace DevExpress.Xpf.Editors.ExpressionEditor
+{
+    /// <summary>The expression editor of a column's unbound expression: Expression starts as the column's.</summary>
+    public class ExpressionEditorControl : Control
+    {
+        public ExpressionEditorControl(DevExpress.Xpf.Grid.ColumnBase column)
+        {
+            Column = column;
+            Expression = column?.UnboundExpression;
+        }
+
+        public DevExpress.Xpf.Grid.ColumnBase Column { get; }
+        public string Expression { get; set; }
+    }
+}
+
+namespace DevExpress.Xpf.Editors.ExpressionEditor.Native
+{
+    public static class ExpressionEditorHelper
+    {
+        /// <summary>Shows the editor in a window owned by owner's; closed gets the window's result.</summary>
+        public static void ShowExpressionEditor(ExpressionEditorControl editor, FrameworkElement owner, DevExpress.Xpf.Core.DialogClosedDelegate closed)
+        {
+            var window = new Window { Content = editor, Owner = owner == null ? null : Window.GetWindow(owner), SizeToContent = SizeToContent.WidthAndHeight };
+            window.Closed += (sender, e) => closed?.Invoke(window.DialogResult);
+            window.Show();
+        }
+    }
 }

@@ -24,6 +24,7 @@ namespace DevExpress.Xpf.Grid
 {
     public abstract class DataControlBase : Control
     {
+        public event PastingFromClipboardEventHandler PastingFromClipboard;
         public const int InvalidRowHandle = int.MinValue;
         public const int NewItemRowHandle = -2147483647;
 
@@ -144,6 +145,8 @@ namespace DevExpress.Xpf.Grid
     public abstract class DataViewBase : Control, DevExpress.Xpf.Printing.IPrintableControl
     {
         public static bool DisableOptimizedModeVerification { get; set; }
+        public event GridMenuEventHandler ShowGridMenu;
+        public FormatConditionCollection FormatConditions { get; } = new FormatConditionCollection();
 
         public static readonly DependencyProperty SearchStringProperty = Dp.Of<DataViewBase, string>(nameof(SearchString));
         public string SearchString { get => (string)GetValue(SearchStringProperty); set => SetValue(SearchStringProperty, value); }
@@ -326,12 +329,21 @@ namespace DevExpress.Xpf.Grid
         public int RowHandle { get; set; }
     }
 
-    public abstract class ColumnBase : FrameworkContentElement
+    /// <summary>What every column has: its header, width and visibility.</summary>
+    public abstract class BaseColumn : FrameworkContentElement
+    {
+        public static readonly DependencyProperty HeaderProperty = Dp.Of<BaseColumn, object>("Header");
+        public static readonly DependencyProperty WidthProperty = Dp.Of<BaseColumn, double>("Width");
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(BaseColumn), new PropertyMetadata(true));
+        static readonly DependencyPropertyKey ActualHeaderWidthPropertyKey = DependencyProperty.RegisterReadOnly("ActualHeaderWidth", typeof(double), typeof(BaseColumn), new PropertyMetadata(0d));
+        /// <summary>The width the column's header is drawn with (read-only).</summary>
+        public static readonly DependencyProperty ActualHeaderWidthProperty = ActualHeaderWidthPropertyKey.DependencyProperty;
+        public double ActualHeaderWidth => (double)GetValue(ActualHeaderWidthProperty);
+    }
+
+    public abstract class ColumnBase : BaseColumn
     {
         public static readonly DependencyProperty FieldNameProperty = Dp.Of<ColumnBase, string>(nameof(FieldName));
-        public static readonly DependencyProperty HeaderProperty = Dp.Of<ColumnBase, object>(nameof(Header));
-        public static readonly DependencyProperty WidthProperty = Dp.Of<ColumnBase, double>(nameof(Width));
-        public static readonly DependencyProperty VisibleProperty = Dp.Of<ColumnBase, bool>(nameof(Visible));
         public static readonly DependencyProperty AllowEditingProperty = Dp.Of<ColumnBase, DefaultBoolean>(nameof(AllowEditing));
         public static readonly DependencyProperty EditSettingsProperty = Dp.Of<ColumnBase, BaseEditSettings>(nameof(EditSettings));
 
@@ -434,6 +446,9 @@ namespace DevExpress.Xpf.Grid
     }
 
     public enum AutoGenerateColumnsMode { None, AddNew, KeepOld, RemoveOld }
+
+    /// <summary>What a row's indicator shows.</summary>
+    public enum IndicatorState { None, Focused, Changed, NewItemRow, Editing, Error, FocusedError, AutoFilterRow }
     public enum MultiSelectMode { None, Row, Cell, MultipleRow }
     public enum GridViewNavigationStyle { None, Row, Cell }
     public enum ShowSearchPanelMode { Default, Always, Never }
@@ -681,7 +696,12 @@ namespace DevExpress.Xpf.Grid.DragDrop
         public TreeListDragDropManager Manager { get; set; }
     }
 
-    public class TreeListDropEventArgs : RoutedEventArgs
+    /// <summary>Rows were dropped; Handled stops the default drop.</summary>
+    public class DropEventArgs : RoutedEventArgs
+    {
+    }
+
+    public class TreeListDropEventArgs : DropEventArgs
     {
         public IList DraggedRows { get; set; }
         public DropTargetType DropTargetType { get; set; }
@@ -720,4 +740,81 @@ namespace DevExpress.Data.Summary
     }
 
     public enum SummaryEditorType { Regular, Group }
+}
+
+namespace DevExpress.Xpf.Grid.Themes
+{
+    /// <summary>The row indicator's templates in a theme.</summary>
+    public enum RowIndicatorThemeKeys
+    {
+        FocusedRowIndicatorContentTemplate, ChangedRowIndicatorContentTemplate, NewItemRowIndicatorContentTemplate,
+        EditingRowIndicatorContentTemplate, ErrorIconRowIndicatorContentTemplate, FocusedErrorIconRowIndicatorContentTemplate,
+        AutoFilterRowIndicatorContentTemplate
+    }
+
+    public class RowIndicatorThemeKeyExtension : DevExpress.Xpf.Utils.Themes.ThemeKeyExtensionBase<RowIndicatorThemeKeys>
+    {
+    }
+
+    /// <summary>The grid row's resources in a theme.</summary>
+    public enum GridRowThemeKeys
+    {
+        RowStyle
+    }
+
+    public class GridRowThemeKeyExtension : DevExpress.Xpf.Utils.Themes.ThemeKeyExtensionBase<GridRowThemeKeys>
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Utils.Themes
+{
+    /// <summary>The key of a theme resource: which resource (ResourceKey) of which theme (ThemeName).</summary>
+    public abstract class ThemeKeyExtensionBase<T> : System.Windows.ResourceKey
+    {
+        public T ResourceKey { get; set; }
+        public string ThemeName { get; set; }
+        public bool IsThemeIndependent { get; set; }
+        public override System.Reflection.Assembly Assembly => typeof(ThemeKeyExtensionBase<T>).Assembly;
+        public override object ProvideValue(System.IServiceProvider serviceProvider) => this;
+        public override bool Equals(object obj) => obj is ThemeKeyExtensionBase<T> other && other.GetType() == GetType() && Equals(other.ResourceKey, ResourceKey) && other.ThemeName == ThemeName;
+        public override int GetHashCode() => (ResourceKey?.GetHashCode() ?? 0) ^ (ThemeName?.GetHashCode() ?? 0);
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Themes
+{
+    /// <summary>The calculator's button styles in a theme.</summary>
+    public enum CalculatorThemeKeys
+    {
+        ButtonOperationStyle, ButtonDigitStyle, ButtonCEStyle
+    }
+
+    public class CalculatorThemeKeyExtension : DevExpress.Xpf.Utils.Themes.ThemeKeyExtensionBase<CalculatorThemeKeys>
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Core
+{
+    /// <summary>The grids' data controller settings.</summary>
+    public static class DXGridDataController
+    {
+        /// <summary>Turns off the check that the grid's data is changed on its own thread.</summary>
+        public static bool DisableThreadingProblemsDetection { get; set; }
+    }
+}
+
+namespace DevExpress.Data
+{
+    /// <summary>Runs an action once an element has waited a delay (on its dispatcher).</summary>
+    public static class DelayedExecutionExtension
+    {
+        public static void DelayedExecute(System.Windows.DependencyObject owner, int delayMilliseconds, System.Action action)
+        {
+            var timer = new System.Windows.Threading.DispatcherTimer(System.TimeSpan.FromMilliseconds(delayMilliseconds), System.Windows.Threading.DispatcherPriority.Normal, null, owner.Dispatcher);
+            timer.Tick += (sender, e) => { timer.Stop(); action(); };
+            timer.Start();
+        }
+    }
 }

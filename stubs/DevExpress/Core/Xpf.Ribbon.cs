@@ -21,6 +21,36 @@ namespace DevExpress.Xpf.Ribbon
         public RibbonStyle RibbonStyle { get; set; }
         public bool ShowApplicationButton { get; set; }
         public RibbonQuickAccessToolbarShowMode ToolbarShowMode { get; set; }
+        public event RibbonPropertyChangedEventHandler SelectedPageChanged;
+        public event RibbonPopupMenuShowingEventHandler RibbonPopupMenuShowing;
+    }
+
+    public delegate void RibbonPropertyChangedEventHandler(object sender, RibbonPropertyChangedEventArgs e);
+    public delegate void RibbonPopupMenuShowingEventHandler(object sender, RibbonPopupMenuShowingEventArgs e);
+
+    /// <summary>A ribbon property changed (e.g. the selected page): its old and new values.</summary>
+    public class RibbonPropertyChangedEventArgs : RoutedEventArgs
+    {
+        public object OldValue { get; set; }
+        public object NewValue { get; set; }
+    }
+
+    /// <summary>The ribbon's popup menu is about to show (over BarItem when an item was right-clicked).</summary>
+    public class RibbonPopupMenuShowingEventArgs : System.ComponentModel.CancelEventArgs
+    {
+        public DevExpress.Xpf.Bars.PopupMenu Menu { get; set; }
+        public DevExpress.Xpf.Bars.BarItem BarItem { get; set; }
+    }
+
+    public class RibbonPageGroupCollection : ObservableCollection<RibbonPageGroup>
+    {
+    }
+
+    /// <summary>The ribbon window's status bar, with items on its left and right.</summary>
+    public class RibbonStatusBarControl : Control
+    {
+        public BarItemCollection LeftItems { get; } = new BarItemCollection();
+        public BarItemCollection RightItems { get; } = new BarItemCollection();
     }
 
     /// <summary>What ribbon categories, pages and page groups share.</summary>
@@ -53,7 +83,7 @@ namespace DevExpress.Xpf.Ribbon
     {
         public static readonly DependencyProperty IsSelectedProperty = Dp.Of<RibbonPage, bool>(nameof(IsSelected));
         public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); set => SetValue(IsSelectedProperty, value); }
-        public ObservableCollection<RibbonPageGroup> Groups { get; } = new ObservableCollection<RibbonPageGroup>();
+        public RibbonPageGroupCollection Groups { get; } = new RibbonPageGroupCollection();
     }
 
     [ContentProperty(nameof(Items))]

@@ -88,6 +88,13 @@ namespace DevExpress.XtraScheduler
         public int Count => _values.Count;
     }
 
+    /// <summary>Settings kept for compatibility with older scheduler versions.</summary>
+    public static class SchedulerCompatibility
+    {
+        /// <summary>Whether objects in the scheduler's XML (recurrence, reminders) are written as Base64.</summary>
+        public static bool Base64XmlObjectSerialization { get; set; } = true;
+    }
+
     public class RecurrenceInfo
     {
         public object Id { get; set; } = Guid.NewGuid();
@@ -330,5 +337,14 @@ namespace DevExpress.XtraScheduler.Reporting
     /// <summary>A scheduler report laid out from a template file; printing is not done here.</summary>
     public class XtraSchedulerReport
     {
+    }
+}
+
+namespace DevExpress.XtraScheduler.Compatibility
+{
+    /// <summary>Makes appointments outside a storage.</summary>
+    public static class StaticAppointmentFactory
+    {
+        public static Appointment CreateAppointment(AppointmentType type) => new Appointment(type) { RecurrenceInfo = new RecurrenceInfo() };
     }
 }
