@@ -695,4 +695,18 @@ namespace XRest
             }
         }
     }
+
+    /// <summary>The main window's part of MessageController: its auto-send timer.</summary>
+    public partial class MessageController
+    {
+        static partial void StopAutoSendTimer()
+        {
+            MainWindow.StopAutoSendTimer();
+        }
+
+        static partial void ResetAutoSendTimer()
+        {
+            MainWindow.ResetAutoSendTimer();
+        }
+    }
 }

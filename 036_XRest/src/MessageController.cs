@@ -10,8 +10,13 @@ namespace XRest
 	/// Builds and runs the terminal's modal message dialogs. Each Show method adds a dialog to the
 	/// shared stack and, unless non-blocking, waits for the answer and returns it.
 	/// </summary>
-	public class MessageController
+	public partial class MessageController
 	{
+		// The main window's auto-send timer is stopped while a message is shown and started again
+		// after it (implemented in the main window's part of this class, MainWindow.8.cs).
+		static partial void StopAutoSendTimer();
+		static partial void ResetAutoSendTimer();
+
 		/// <summary>
 		/// Creates an instance only if none exists yet. The constructor also registers itself, so
 		/// the instance built most recently is the one returned.
@@ -90,7 +95,7 @@ namespace XRest
 		/// </summary>
 		public MessageController.MessageResponse ShowPasswordInput(Window parentWindow, string title, string message) 
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.PasswordInput;
 			// When another message is already open, the caller's parent is replaced by that
@@ -294,7 +299,7 @@ namespace XRest
 			// restarts it under the same condition.
 			if(SolroMex.ValidLicense || SolroMex.ValidLicenseVersion)
 			{
-				MainWindow.StopAutoSendTimer();
+				StopAutoSendTimer();
 			}
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = dgType;
@@ -421,7 +426,7 @@ namespace XRest
 		
 		public MessageController.MessageResponse ShowQuestionYesNo(Window parentWindow, string title, string message) 
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.QuestionYesNo;
 			if(dialogStack.Count > 0)
@@ -532,7 +537,7 @@ namespace XRest
 		
 		public MessageController.MessageResponse ShowQuestionYesNoCancel(Window parentWindow, string title, string message) 
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.QuestionYesNoCancel;
 			if(dialogStack.Count > 0)
@@ -642,7 +647,7 @@ namespace XRest
 		/// </summary>
 		public MessageController.MessageResponse ShowQuestionYesNoWithConfirmation(Window parentWindow, string title, string message, string confirmationString, bool showExtraOptions) 
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.QuestionYesNo;
 			this._confirmationString = confirmationString;
@@ -804,7 +809,7 @@ namespace XRest
 		/// </summary>
 		public MessageController.MessageResponse ShowFDIAMessage(Window parentWindow, string title, string message) 
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.FDIAMessage;
 			if(dialogStack.Count > 0)
@@ -909,7 +914,7 @@ namespace XRest
 
 		public MessageController.MessageResponse ShowQuestionRetryCancel(Window parentWindow, string title, string message)
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.QuestionRetryCancel;
 			// This guard is shared by both retry dialogs. While one is inside Run, a further retry
@@ -1026,7 +1031,7 @@ namespace XRest
 
 		public MessageController.MessageResponse ShowQuestionRetryOk(Window parentWindow, string title, string message)
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.QuestionRetryOk;
 			if (!this._onRetry) 
@@ -1143,7 +1148,7 @@ namespace XRest
 		/// </summary>
 		public MessageController.MessageResponse ShowDetailedMessage(Window parentWindow, string title, string message)
 		{
-			MainWindow.StopAutoSendTimer();
+			StopAutoSendTimer();
 			_returnValue = MessageController.MessageResponse.NoResponse;
 			DGType = MessageController.MessageDGType.Exclamation;
 			if(dialogStack.Count > 0)
@@ -1321,7 +1326,7 @@ namespace XRest
 		{
 			if(SolroMex.ValidLicense || SolroMex.ValidLicenseVersion)
 			{
-				MainWindow.ResetAutoSendTimer();
+				ResetAutoSendTimer();
 			}	
 			// The answer is stored before the dialog is hidden and destroyed, so it is already in
 			// place when Run returns and the Show method reads it.
@@ -1340,7 +1345,7 @@ namespace XRest
 		
 		private void ButtonYes_Click(object obj)
 		{
-			MainWindow.ResetAutoSendTimer();
+			ResetAutoSendTimer();
 			this._returnValue = MessageController.MessageResponse.Yes;
 			((Widget)obj).Toplevel.HideAll();
 			((Widget)obj).Toplevel.Destroy();
@@ -1353,7 +1358,7 @@ namespace XRest
 		
 		private void ButtonNo_Click(object obj)
 		{
-			MainWindow.ResetAutoSendTimer();
+			ResetAutoSendTimer();
 			this._returnValue = MessageController.MessageResponse.No;
 			((Widget)obj).Toplevel.HideAll();
 			((Widget)obj).Toplevel.Destroy();
@@ -1366,7 +1371,7 @@ namespace XRest
 		
 		private void ButtonRetry_Click(object obj)
 		{
-			MainWindow.ResetAutoSendTimer();
+			ResetAutoSendTimer();
 			this._returnValue = MessageController.MessageResponse.Retry;
 			((Widget)obj).Toplevel.HideAll();
 			((Widget)obj).Toplevel.Destroy();
@@ -1379,7 +1384,7 @@ namespace XRest
 
 		private void ButtonCancel_Click(object obj)
 		{
-			MainWindow.ResetAutoSendTimer();
+			ResetAutoSendTimer();
 			this._returnValue = MessageController.MessageResponse.Cancel;
 			((Widget)obj).Toplevel.HideAll();
 			((Widget)obj).Toplevel.Destroy();
