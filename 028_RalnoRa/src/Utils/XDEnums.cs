@@ -86,8 +86,9 @@ namespace RalnoRa.Utils
 		SMS = 1,
 		OnDemandSite = 2,
 		DigitalSignature = 3,
-		DigitalArchiveDocument = 4
-
+		DigitalArchiveDocument = 4,
+		/// <summary>A signed paper form scanned into the digital archive (the POS's name).</summary>
+		ManualScanned = DigitalArchiveDocument
 	}
 	public enum Gateway
 	{
@@ -465,18 +466,23 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(31904)] StrongMargin = 1
 	}
 
+	/// <summary>
+	/// What a barcode mask reads. The values follow the POS's mask screen list (036
+	/// BarcodeMaskConfigUI maps its combo index straight to them): none, item, table, user,
+	/// customer, function, card, generic code (an item with attributes); supplier last.
+	/// </summary>
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum MaskTypes{
-		NotSpecified,
-		Item,
-		Table,
-		User,
-		Customer,
-		Suplier,
-		Function,
-		Attribute,
-		Card,
-		GenericsCode,
+		NotSpecified = 0,
+		Item = 1,
+		Table = 2,
+		User = 3,
+		Customer = 4,
+		Function = 5,
+		Card = 6,
+		GenericsCode = 7,
+		Suplier = 8,
+		Attribute = GenericsCode,
 		Artigo = Item,
 		Mesa = Table,
 		Colaborador = User,
@@ -1119,6 +1125,8 @@ namespace RalnoRa.Utils
 	}
 
 	public enum SchedulerRefresh{
+		// Everything the scheduler shows (its appointments and resources).
+		All = 0,
 		Appointments = 1,
 		Users = 2,
 		Clients = 3,
