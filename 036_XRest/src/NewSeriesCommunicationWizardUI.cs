@@ -267,7 +267,7 @@ namespace XRest
 
             var repositeryCounter = new DocumentCounterProvider();
             // The item stays at its previous status if saving fails.
-            if (repositeryCounter.Save(counter))
+            if (repositeryCounter.Save(counter, false))
             {
                 item.StatusId = DocCommunicationConfigStatus.Communicated;
                 item.Message = _message;
@@ -289,7 +289,7 @@ namespace XRest
 
             // On a failed insert the series id is updated and null is returned, so the caller
             // marks the item as an error.
-            if (!counterProvider.Save(newDocCounter, isInsert: true))
+            if (!counterProvider.Save(newDocCounter, true))
             {
                 counterProvider.UpdateDocumentSeriesId(newDocCounter);
                 return null;

@@ -250,4 +250,15 @@ namespace RalnoRa.ViewModel
 
         #endregion
     }
+
+    /// <summary>
+    /// Where the communication of a document type's series stands in the series communication
+    /// wizard: not tried yet, communicated, or failed.
+    /// </summary>
+    public enum DocCommunicationConfigStatus
+    {
+        Unknown = 0,
+        Communicated = 1,
+        Error = 2
+    }
 }

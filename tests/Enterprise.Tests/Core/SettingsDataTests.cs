@@ -124,6 +124,57 @@ namespace Enterprise.Tests.Core
             Assert.Equal(7, Assert.Single(deliveries.GetAllClosedDeliverys()).DocumentNumber);
         }
 
+        /// <summary>
+        /// The customer remark templates as EntityObsConfigUI keeps them (three slots) and as the
+        /// customer history screen fills them: the variables replaced, questions left for the screen.
+        /// </summary>
+        [Fact]
+        public void RemarkTemplatesAreKeptAndFilled()
+        {
+            var templates = new EntityObsTemplateManager(_db.Context);
+            Assert.All(templates.GetAll(), Assert.Null);
+
+            templates.SaveAll(new EntityObsTemplate { UseTemplate = true, ButtonDescription = "Visit", TemplateString = "[date] visit at terminal [TERMINAL]: [?Result]" },
+                              null,
+                              new EntityObsTemplate { UseTemplate = false, ButtonDescription = "3", TemplateString = "Call" });
+            EntityObsTemplate[] stored = templates.GetAll();
+            Assert.Equal("Visit", stored[0].ButtonDescription);
+            Assert.True(stored[0].UseTemplate);
+            Assert.Null(stored[1]);
+            Assert.Equal(3, stored[2].Number);
+            Assert.False(stored[2].UseTemplate);
+
+            Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd") + " visit at terminal 1: [?Result]", templates.GetStringFromTemplate(stored[0].TemplateString));
+            Assert.Equal(string.Empty, templates.GetStringFromTemplate(null));
+            Assert.Contains("[USER]", templates.VarsDictionary.Keys);
+        }
+
+        /// <summary>
+        /// The delivery screen's keyboard shortcuts as DeliveryShortcutConfigUI keeps them: none
+        /// stored gives the defaults; a changed key and the active flag are kept per terminal.
+        /// </summary>
+        [Fact]
+        public void DeliveryShortcutsAreKeptPerTerminal()
+        {
+            var config = new ConfigProvider(_db.Context);
+            var shortcuts = new DeliveryShortcutConfig();
+            Assert.False(config.Get(shortcuts));
+            List<BindingKey> defaults = DeliveryShortcutConfig.GetDefault();
+            Assert.Equal(Gdk.Key.F2, defaults.First(x => x.Name == "TabClientBtnT1FindByPhone").Key);
+
+            defaults.First(x => x.Name == "TabClientBtnT1FindByPhone").Key = Gdk.Key.F9;
+            defaults.First(x => x.Name == "TabClientBtnT1FindByPhone").KeyModifier = Gdk.ModifierType.ControlMask;
+            Assert.True(config.Save(new DeliveryShortcutConfig { IsActive = true, BindingKeys = defaults }));
+
+            var stored = new DeliveryShortcutConfig();
+            Assert.True(config.Get(stored));
+            Assert.True(stored.IsActive);
+            BindingKey phone = stored.BindingKeys.Single(x => x.Name == "TabClientBtnT1FindByPhone");
+            Assert.Equal(Gdk.Key.F9, phone.Key);
+            Assert.Equal(Gdk.ModifierType.ControlMask, phone.KeyModifier);
+            Assert.Equal(defaults.Count, stored.BindingKeys.Count);
+        }
+
         [Fact]
         public void CounterKeepsItsSeriesCodeAtTheTaxAuthority()
         {
