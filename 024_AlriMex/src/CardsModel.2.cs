@@ -1,23 +1,15 @@
 using System;
+using RalnoRa.Entities;
 using System.Collections.Generic;
 using AlriMex;
 
 namespace AlriMex {
     /// <summary>
-    /// Card storage: cached and per-session card lists, customer card lookup and card activation.
+    /// Card storage: cached and per-session card lists, customer card lookup and card activation
+    /// (the rest of the interface is in CardsModel.cs).
     /// </summary>
-    public interface CardsModel
+    public partial interface CardsModel
     {
         List<SaleZoneAreaObjectBE> GetCache();
-        /// <summary>
-        /// The cache flag selects whether the cached list is returned.
-        /// </summary>
-        List<SaleZoneAreaObjectBE> GetPresentSessionCards(Boolean cache);
-        List<SaleZoneAreaObjectBE> GetPastSessionCards();
-        int[] GetCustomerCardNumber(string customerKeyId);
-        /// <summary>
-        /// Links a card number to a customer key and a card series.
-        /// </summary>
-        void ActivateCard(int cardNumber, string customerKeyId, int cardSerieId);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using RalnoRa.Entities;
 using System.Collections.Generic;
 using AlriMex;
 
@@ -7,7 +8,7 @@ namespace AlriMex
 	/// <summary>
 	/// Storage operations for consumption cards of the current and past sessions.
 	/// </summary>
-	public interface CardsModel
+	public partial interface CardsModel
 	{	
 		List<SaleZoneAreaObjectBE> GetPresentSessionCards(bool cache);
 		

@@ -1,8 +1,10 @@
 using System;
+using RalnoRa.Entities;
 using System.Linq;
 using System.Collections.Generic;
 using System.Data;
 using AlriMex;
+using Functions = RalnoRa.Utils.Functions;
 
 namespace AlriMex
 {

@@ -1,4 +1,5 @@
 using System;
+using RalnoRa.Entities;
 using System.Linq;
 using System.Collections.Generic;
 using System.Data;

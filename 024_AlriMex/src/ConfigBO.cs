@@ -42,7 +42,7 @@ namespace AlriMex
             set { _config = value; }
         }
 
-        public bool DbSelect(IConfig config)
+        public bool DbSelect(RalnoRa.Entities.IConfig config)
         {
             try
             {

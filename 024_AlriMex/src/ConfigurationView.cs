@@ -1,4 +1,7 @@
 using System;
+using Enums = DiscoCardVerification.Enums;
+using UIUtils = DiscoCardVerification.UIUtils;
+using Functions = RalnoRa.Utils.Functions;
 
 namespace AlriMex
 {
@@ -338,7 +341,7 @@ namespace AlriMex
                 // The file is written before the controller's configuration is replaced. If
                 // serialization throws, the outer catch shows the error and the running
                 // configuration stays unchanged.
-                AlriMex.XmlSerializable.SerializeToXML(Constants.ConfigurationFileUri, _cm);
+                AlriMex.XmlSerializable.SerializeToXML<AlriMex.Model.ConfigurationModel>(Constants.ConfigurationFileUri, _cm);
                 controller.Configuration = _cm;
                 // The settings window is hidden before the main view is rebuilt, so the new view
                 // is not covered by this modal window.

@@ -1,4 +1,5 @@
 using Gtk;
+using DalnoTo;
 
 namespace AlriMex {
 	/// <summary>

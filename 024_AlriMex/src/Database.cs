@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Common;
 using AlriMex;
 using RalnoRa.Entities;
+using Functions = RalnoRa.Utils.Functions;
 
 namespace AlriMex
 {

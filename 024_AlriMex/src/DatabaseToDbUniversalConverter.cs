@@ -1,6 +1,7 @@
 using AlriMex.Controller;
 using AlriMex.Model;
 using RalnoRa.Data;
+using Enums = DiscoCardVerification.Enums;
 
 namespace AlriMex
 {

@@ -1,7 +1,8 @@
 using System;
 using Gtk; 
-using RalnoRa.Language;
+using RalnoRa.Utils;
 using AlriMex.Controller;
+using BinContainer = XRest.BinContainer;
 
 namespace AlriMex
 {

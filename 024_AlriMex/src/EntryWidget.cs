@@ -1,4 +1,5 @@
 using System;
+using BinContainer = XRest.BinContainer;
 
 namespace AlriMex
 {

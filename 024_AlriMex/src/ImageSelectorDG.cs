@@ -4,6 +4,7 @@ using Gdk;
 
 using AlriMex;
 using AlriMex;
+using UIUtils = DiscoCardVerification.UIUtils;
 
 namespace AlriMex
 {

@@ -1,4 +1,5 @@
 using System;
+using RalnoRa.Entities;
 using System.Data;
 using System.Collections.Generic;
 

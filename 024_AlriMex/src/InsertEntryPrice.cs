@@ -7,6 +7,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
+using Enums = DiscoCardVerification.Enums;
 
 namespace AlriMex
 {

@@ -1,9 +1,10 @@
+using RalnoRa.Entities;
 namespace AlriMex {
 	/// <summary>
-	/// Looks up whether a card number is locked and returns the matching LockedCardBE.
+	/// Looks up whether a card number is locked and returns the matching LockedCardsBE.
 	/// </summary>
 	public interface LockedCardModel
 	{
-		LockedCardBE IsCardLocked(int cardNumber);
+		LockedCardsBE IsCardLocked(int cardNumber);
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Mono.Data.Sqlite;
+using RalnoRa.Entities;
 
 namespace AlriMex
 {
@@ -11,7 +12,7 @@ namespace AlriMex
 	/// </summary>
 	public abstract class LockedCardModelSQL : LockedCardModel
 	{
-		public abstract LockedCardBE IsCardLocked(int cardNumber);
+		public abstract LockedCardsBE IsCardLocked(int cardNumber);
 
 
 		public LockedCardModelSQL()
@@ -21,14 +22,14 @@ namespace AlriMex
 		/// <summary>
 		/// Null or empty input gives an empty list. A bad Id or LockedDate value throws.
 		/// </summary>
-		public List<LockedCardBE> DataTableToList(DataTable queryResultDT)
+		public List<LockedCardsBE> DataTableToList(DataTable queryResultDT)
 		{
-			var list = new List<LockedCardBE>();
+			var list = new List<LockedCardsBE>();
 			if (queryResultDT != null && queryResultDT.Rows.Count > 0)
 			{
 				for (int i = 0; i < queryResultDT.Rows.Count; i++)
 				{
-					var item = new LockedCardBE();
+					var item = new LockedCardsBE();
 					item.Id = Convert.ToInt32(queryResultDT.Rows[i]["Id"].ToString());
 					item.Description = queryResultDT.Rows[i]["Description"].ToString();
 					item.KeyId = queryResultDT.Rows[i]["KeyId"].ToString();

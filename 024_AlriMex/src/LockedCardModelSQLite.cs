@@ -2,6 +2,7 @@ using System;
 using System.Data.Common;
 using System.Collections.Generic;
 using Mono.Data.Sqlite;
+using RalnoRa.Entities;
 
 namespace AlriMex
 {
@@ -18,10 +19,10 @@ namespace AlriMex
 		/// Returns the first lock row for the card, or null if none. A failed query also gives
 		/// null, so the card is reported as not locked.
 		/// </summary>
-		public override LockedCardBE IsCardLocked(int cardNumber)
+		public override LockedCardsBE IsCardLocked(int cardNumber)
 		{
-			LockedCardBE card = null;
-			List<LockedCardBE> locked = new List<LockedCardBE>();
+			LockedCardsBE card = null;
+			List<LockedCardsBE> locked = new List<LockedCardsBE>();
 			database.OpenConnection();
 			// The key is compared as text, so it must be stored exactly as the plain number.
 			// Description is read as empty text when NULL.

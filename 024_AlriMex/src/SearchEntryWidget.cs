@@ -1,3 +1,4 @@
+using BinContainer = XRest.BinContainer;
 namespace AlriMex
 {
 	/// <summary>

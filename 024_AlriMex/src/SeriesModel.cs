@@ -1,3 +1,4 @@
+using RalnoRa.Entities;
 using System.Collections.Generic;
 using AlriMex;
 

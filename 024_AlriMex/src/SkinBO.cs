@@ -1,5 +1,6 @@
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
+using SkinBE = XRest.SkinBE;
 
 namespace AlriMex
 {

@@ -12,6 +12,7 @@ using RalnoRa.Utils;
 using AlriMex.Controller;
 using System.Diagnostics;
 using Gdk;
+using UIUtils = DiscoCardVerification.UIUtils;
 
 namespace AlriMex
 {
@@ -33,7 +34,7 @@ namespace AlriMex
         private string receiveString;
         private Gdk.Key lastKey;
         public bool _checkTmpDocumentsBodys;
-        Enums.EmployeMovementType _employeeCheck;
+        EmployeMovementType _employeeCheck;
         public List<UserBE> userList
         {
             get { return RalnoRa.Utils.GlobalVars.GlobalListEmployee; }
@@ -42,7 +43,7 @@ namespace AlriMex
         public UserLoginWT(Gtk.Window mainWindow,
                            Gtk.Window parent,
                            int employeeNumber,
-                           Enums.EmployeMovementType employeeCheck = Enums.EmployeMovementType.NotMovement)
+                           EmployeMovementType employeeCheck = EmployeMovementType.NotMovement)
 			: base(Gtk.WindowType.Toplevel)
         {
             try
@@ -412,11 +413,11 @@ namespace AlriMex
 
         private void CreatButtons()
         {
-            XDctrButtonWT _buttonLogin = new XDctrButtonWT(Enums.ButtonType.Ok);
+            XDctrButtonWT _buttonLogin = new XDctrButtonWT(ButtonType.Ok);
             _buttonLogin.HeightRequest = 50;
             _buttonLogin.CanFocus = false;
             _buttonLogin.Clicked += OnbtOkClickedHandler;
-            XDctrButtonWT _buttonExit = new XDctrButtonWT(Enums.ButtonType.Exit);
+            XDctrButtonWT _buttonExit = new XDctrButtonWT(ButtonType.Exit);
             _buttonExit.HeightRequest = 50;
             _buttonExit.CanFocus = false;
             _buttonExit.Clicked += delegate {

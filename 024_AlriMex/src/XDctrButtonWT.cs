@@ -4,7 +4,8 @@ using Gdk;
 using System.Linq;
 using Gtk;
 using Pango;
-using RalnoRa;
+using BinContainer = XRest.BinContainer;
+using RalnoRa.Utils;
 
 namespace AlriMex
 {
@@ -232,7 +233,7 @@ namespace AlriMex
         /// relative to the working directory, and a missing file makes the Pixbuf constructor
         /// throw. Only AirMenu checks for its file first.
         /// </summary>
-        public XDctrButtonWT(Enums.ButtonType type)
+        public XDctrButtonWT(ButtonType type)
         {
             InicializeColorVars();
             MyBuild();
@@ -241,43 +242,43 @@ namespace AlriMex
 
             switch (type)
             {
-                case Enums.ButtonType.Ok:
+                case ButtonType.Ok:
                     str = "Ok";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/ok.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Cancel:
+                case ButtonType.Cancel:
                     str = "Cancelar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/cancel.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Save:
+                case ButtonType.Save:
                     str = "Gravar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/save.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Delete:
+                case ButtonType.Delete:
                     str = "Eliminar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/delete.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.New:
+                case ButtonType.New:
                     str = "Novo";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/new.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Edit:
+                case ButtonType.Edit:
                     str = "Editar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/edit.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Print:
+                case ButtonType.Print:
                     str = "Imprimir";
                     // Loaded at 32 by 32, keeping the aspect ratio. The other sized icons below
                     // use 35 by 35.
@@ -287,63 +288,63 @@ namespace AlriMex
                     break;
                 // Keyboard and Find are icon-only. The caption stays empty and the label box is
                 // never added.
-                case Enums.ButtonType.Keyboard:
+                case ButtonType.Keyboard:
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/keyboard.png", 35, 35, true);
                     hbox1.Add(ebImage);
                     break;
-                case Enums.ButtonType.Exit:
+                case ButtonType.Exit:
                     str = "Sair";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/exit.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Add:
+                case ButtonType.Add:
                     str = "Adicionar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/white_add.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Remove:
+                case ButtonType.Remove:
                     str = "Remover";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/white_remove.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Find:
+                case ButtonType.Find:
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/find.png");
                     hbox1.Add(ebImage);
                     break;
-                case Enums.ButtonType.FindWithText:
+                case ButtonType.FindWithText:
                     str = "Procurar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/find.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.KeyboardWithText:
+                case ButtonType.KeyboardWithText:
                     str = "Teclado";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/keyboard.png", 35, 35, true);
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Copy:
+                case ButtonType.Copy:
                     str = "Copiar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/edit.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Yes:
+                case ButtonType.Yes:
                     str = "Sim";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/ok.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.No:
+                case ButtonType.No:
                     str = "Não";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/controls/cancel.png");
                     hbox1.Add(ebImage);
                     hbox1.Add(ebLabel);
                     break;
-                case Enums.ButtonType.Update:
+                case ButtonType.Update:
                     str = "Atualizar";
                     pixbuf = new Gdk.Pixbuf("../../images/skins/Base/system/functions/transfers.png", 35, 35, true);
                     hbox1.Add(ebImage);
@@ -351,7 +352,7 @@ namespace AlriMex
                     break;
                 // If the icon file is missing, the button shows only the caption and btImage gets
                 // a null pixbuf.
-                case Enums.ButtonType.AirMenu:
+                case ButtonType.AirMenu:
                     pixbuf = null;
                     if (System.IO.File.Exists("../../images/skins/Base/system/controls/airmenu.png"))
                     {

@@ -26,6 +26,16 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// Sets up the access object of the engine from the values given, so providers can run on
+        /// this instance: the step the 2018 callers (024) name before the first query, which is
+        /// Open.
+        /// </summary>
+        public void InitConnectionString()
+        {
+            Open();
+        }
+
+        /// <summary>
         /// The open access object of the current engine (MySQL or SQLite).
         /// </summary>
         public ISqlDA Connection()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
@@ -21,6 +22,20 @@ namespace RalnoRa.Data
         public UserProvider(DbUniversal context)
         {
             _currentDb = context;
+        }
+
+        /// <summary>
+        /// True when the password typed is the user's, as the POS's login checks it: a stored
+        /// password is the SHA-512 hash of the typed one; a user without one passes only with an
+        /// empty entry.
+        /// </summary>
+        public bool ValidateUserCredentials(UserBE user, string password)
+        {
+            if (user == null)
+                return false;
+            if (string.IsNullOrEmpty(user.Password))
+                return string.IsNullOrEmpty(password);
+            return Hash.CheckHash(password ?? string.Empty, user.Password, Hash.HashType.SHA512, null);
         }
 
         /// <summary>

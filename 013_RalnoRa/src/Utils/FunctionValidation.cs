@@ -87,6 +87,25 @@ namespace RalnoRa.Utils
             return CheckDigit(digits, first) == digits[9] - '0' && CheckDigit(digits, second) == digits[10] - '0';
         }
 
+        /// <summary>
+        /// A Brazilian identity card number (RG) with the check of São Paulo's: eight digits and a
+        /// check digit, or X (weights 2 to 9 over the digits; 11 minus the remainder of 11, where
+        /// 10 is X and 11 is 0). Dots, dashes and blanks are ignored. Numbers of states without
+        /// this check fail here.
+        /// </summary>
+        public static bool ValidateRG(string rg)
+        {
+            string text = new string((rg ?? string.Empty).Where(c => char.IsLetterOrDigit(c)).ToArray()).ToUpperInvariant();
+            if (text.Length != 9 || !text.Take(8).All(char.IsDigit) || !(char.IsDigit(text[8]) || text[8] == 'X'))
+                return false;
+            int sum = 0;
+            for (int i = 0; i < 8; i++)
+                sum += (text[i] - '0') * (i + 2);
+            int check = 11 - sum % 11;
+            char expected = check == 10 ? 'X' : check == 11 ? '0' : (char)('0' + check);
+            return text[8] == expected;
+        }
+
         private static int CheckDigit(string digits, int[] weights)
         {
             int sum = 0;

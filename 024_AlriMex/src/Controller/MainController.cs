@@ -10,6 +10,9 @@ using FingerPrintEngine;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using System.Timers;
+using Enums = DiscoCardVerification.Enums;
+using UIUtils = DiscoCardVerification.UIUtils;
+using Functions = RalnoRa.Utils.Functions;
 
 namespace AlriMex.Controller {
 
@@ -164,6 +167,14 @@ namespace AlriMex.Controller {
             }
             try {
                 resourceManager = new RalnoRa.Business.DatabaseResourceManager();
+            } catch (Exception e) {
+                Functions.Log(e);
+            }
+            // The fingerprint reader: without one the engines stay null and the terminal works
+            // without fingerprints.
+            try {
+                captureEngine = new CaptureEngine();
+                identificationEngine = new IdentificationEngine();
             } catch (Exception e) {
                 Functions.Log(e);
             }

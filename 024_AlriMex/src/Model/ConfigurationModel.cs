@@ -1,4 +1,5 @@
 using Gdk;
+using Enums = DiscoCardVerification.Enums;
 
 namespace AlriMex.Model {
 	/// <summary>

@@ -10,20 +10,15 @@ using Gdk;
 using Gtk;
 using Pango;
 using Mono.Unix.Native;
-using MenuUtils;
-using NotificationUtils;
-using SkinUtilsUI;
-using SkinUtils;
-using UIUtils;
-using Utils;
-using XCore;
 using FingerPrintEngine;
-using XDPeople;
 using RalnoRa.Utils;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using Functions = RalnoRa.Utils.Functions;
+using DalnoTo;
+using UIUtils = DiscoCardVerification.UIUtils;
+using SkinUtilsUI = XRest.SkinUtilsUI;
 
 namespace AlriMex.View
 {
@@ -1232,7 +1227,7 @@ namespace AlriMex.View
         /// </summary>
         private void ShowUserLogin()
         {
-            UserLoginWT login = new UserLoginWT(this, this, 0, Enums.EmployeMovementType.NotMovement);
+            UserLoginWT login = new UserLoginWT(this, this, 0, EmployeMovementType.NotMovement);
             login.Destroyed += (object sender, EventArgs e) =>
             {
                 this.SetComboSeriesSensitive();
@@ -1336,9 +1331,15 @@ namespace AlriMex.View
             }
         }
 
+        /// <summary>
+        /// The customer a fingerprint identified: the person's ID is the customer's number
+        /// (Entity.Id); null when there is no person or no such customer.
+        /// </summary>
         public Entity LoadCustomerFromMyPerson(MyPerson person)
         {
-            return null;
+            if (person == null || GlobalVars.GlobalListEntity == null)
+                return null;
+            return GlobalVars.GlobalListEntity.LastOrDefault(customer => customer.Id == person.ID);
         }
 
         public void Translate()
@@ -2488,7 +2489,7 @@ namespace AlriMex.View
             int card = 0;
             if (Int32.TryParse(txtCard.Value, out card))
             {
-                LockedCardBE lockedCard = controller.Database.LockedCardModel.IsCardLocked(card);
+                LockedCardsBE lockedCard = controller.Database.LockedCardModel.IsCardLocked(card);
                 if (lockedCard != null)
                 {
                     UIUtils.ShowMessageDialog(this, Functions.Lang.Translate(14534).Replace("|NUMBER|", card.ToString()) + "\n" + lockedCard.Description);
@@ -2777,7 +2778,7 @@ namespace AlriMex.View
             {
                 // A locked card shows its lock reason and empties the field, but the rest still
                 // runs, so the owner and the locked status are still shown.
-                LockedCardBE lockedCard = controller.Database.LockedCardModel.IsCardLocked(cardNumber);
+                LockedCardsBE lockedCard = controller.Database.LockedCardModel.IsCardLocked(cardNumber);
                 if (lockedCard != null)
                 {
                     UIUtils.ShowMessageDialog(this, Functions.Lang.Translate(14541).Replace("|NUMBER|", cardNumber.ToString()) + "\n" + lockedCard.Description);

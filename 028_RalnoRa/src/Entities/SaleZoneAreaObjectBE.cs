@@ -6,7 +6,7 @@ namespace RalnoRa.Entities
     /// A table in a sale zone area, holding its printer flags, running total, default series and
     /// document type, and the state of its current session.
     /// </summary>
-    public class SaleZoneAreaObjectBE
+    public partial class SaleZoneAreaObjectBE
     {
         private int _initialHashCode;
         private int _id;

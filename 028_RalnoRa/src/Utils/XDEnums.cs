@@ -571,7 +571,9 @@ namespace RalnoRa.Utils
 		NoOffer = None,
 		WITHOUT_DISCOUNT = None,
 		OfferSystem = Automatic,
-		Regalo = Manual
+		Regalo = Manual,
+		// The entrance's entry-fee line (024 AlriMex), charged in full: no offer.
+		IndividualOffer = None
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
