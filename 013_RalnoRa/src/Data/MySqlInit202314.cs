@@ -82,6 +82,18 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbInt("PromoObject", "DiscountType", false, "0"));
             AddDatabaseColumn(new DbInt("PromoObject", "PriceLine", false, "0"));
             AddDatabaseColumn(new DbDecimal("PromoObject", "FixedPrice", 18, 6, false, "0"));
+            AddDatabaseColumn(new DbVarchar("Entities", "AddressLine2", 300, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "PortNumber", 20, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "Neighborhood", 100, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "Complement", 255, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "Reference", 255, true, null));
+            AddDatabaseColumn(new DbInt("Entities", "DeliveryRegionId", false, "0"));
+            AddDatabaseColumn(new DbInt("Entities", "MunicipalCode", false, "0"));
+            AddDatabaseColumn(new DbBool("Entities", "ElectronicInvoice", false, "0"));
+            AddDatabaseColumn(new DbInt("Entities", "DocumentType", false, "-1"));
+            AddDatabaseColumn(new DbInt("Entities", "FEAPBroker", false, "0"));
+            AddDatabaseColumn(new DbVarchar("Entities", "IdentificationIssuerCountry", 2, true, null));
+            AddDatabaseColumn(new DbVarchar("Entities", "ForgetfulnessReason", 500, true, null));
             AddDatabaseColumn(new DbDecimal("Itemstaxesbrasil", "IpiTax", 18, 6, true, null));
             AddDatabaseColumn(new DbInt("XConfigPrinters", "Redirected", true));
             AddDatabaseColumn(new DbBool("XConfigTerminals", "DirectBarcode", true, "0"));
@@ -188,7 +200,17 @@ namespace RalnoRa.Data
                     INDEX RecordGuidX (RecordGuid)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS ManualItemPriceChanges (
-                    PurchaseNetPrice DECIMAL(18,6) NULL
+                    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+                    AttributeCode VARCHAR(255) NOT NULL DEFAULT '',
+                    OldPurchaseNetPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    OldPurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    PurchaseNetPrice DECIMAL(18,6) NULL,
+                    PurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+                    PriceLine INT NOT NULL DEFAULT 0,
+                    UserId INT NOT NULL DEFAULT 0,
+                    Terminal INT NOT NULL DEFAULT 0,
+                    ChangeDate DATETIME NULL,
+                    INDEX ItemKeyIdX (ItemKeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS PersonalDataExportLog (
                     Id            INT(11) NOT NULL AUTO_INCREMENT PRIMARY KEY,

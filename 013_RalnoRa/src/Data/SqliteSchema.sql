@@ -1966,6 +1966,18 @@ CREATE TABLE IF NOT EXISTS Entities (
     QeroSubscriptionDate DATETIME,
     SyncGuid VARCHAR(50),
     IsExcludedFromDueNoticesMail INT DEFAULT 0,
+    AddressLine2 VARCHAR(300),
+    PortNumber VARCHAR(20),
+    Neighborhood VARCHAR(100),
+    Complement VARCHAR(255),
+    Reference VARCHAR(255),
+    DeliveryRegionId INT NOT NULL DEFAULT 0,
+    MunicipalCode INT NOT NULL DEFAULT 0,
+    ElectronicInvoice BOOLEAN NOT NULL DEFAULT 0,
+    DocumentType INT NOT NULL DEFAULT -1,
+    FEAPBroker INT NOT NULL DEFAULT 0,
+    IdentificationIssuerCountry VARCHAR(2),
+    ForgetfulnessReason VARCHAR(500),
     UNIQUE (EntityGuid),
     UNIQUE (KeyId)
 );
@@ -3059,7 +3071,16 @@ CREATE TABLE IF NOT EXISTS LockedCards (
 );
 
 CREATE TABLE IF NOT EXISTS ManualItemPriceChanges (
-    PurchaseNetPrice DECIMAL(18,6)
+    ItemKeyId VARCHAR(25) NOT NULL DEFAULT '',
+    AttributeCode VARCHAR(255) NOT NULL DEFAULT '',
+    OldPurchaseNetPrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    OldPurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    PurchaseNetPrice DECIMAL(18,6),
+    PurchasePrice DECIMAL(18,6) NOT NULL DEFAULT 0,
+    PriceLine INT NOT NULL DEFAULT 0,
+    UserId INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    ChangeDate DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS MBReferences (
