@@ -45,6 +45,7 @@ namespace Enterprise.Tests.AlriMex
             string previous = Directory.GetCurrentDirectory();
             string root = Path.Combine(Path.GetTempPath(), "alrimex-" + Guid.NewGuid().ToString("N"));
             var messages = new List<string>();
+            uint watcher = 0;
             using (var db = new SalesDatabase(DatabaseType.MySql))
             {
                 try
@@ -67,7 +68,8 @@ namespace Enterprise.Tests.AlriMex
                         DatabaseType = Enums.DatabaseType.MYSQL, MysqlHost = IniFile.DbServer, MysqlPort = IniFile.DbPort, MysqlUsername = IniFile.DbUser,
                         MysqlPassword = IniFile.DbPassword, MysqlDatabaseName = IniFile.DbName, SearchByName = true, ScreenWidth = 1024, ScreenHeight = 768
                     });
-                    GLib.Timeout.Add(100, () =>
+                    // Any message box is noted and closed (none is expected).
+                    watcher = GLib.Timeout.Add(100, () =>
                     {
                         foreach (Gtk.Window shown in Gtk.Window.ListToplevels())
                             if (shown is MessageDialog dialog && dialog.Visible)
@@ -152,6 +154,8 @@ namespace Enterprise.Tests.AlriMex
                 }
                 finally
                 {
+                    if (watcher != 0)
+                        GLib.Source.Remove(watcher);
                     Directory.SetCurrentDirectory(previous);
                     Directory.Delete(root, true);
                 }

@@ -71,18 +71,19 @@ namespace Enterprise.Tests.XLS2XD
                     // The empty file: the importer says so in its error dialog (closed here) and refuses it.
                     importer.CheckArgs(new[] { "/FilePath=" + Path.Combine(folder, "empty.xls") });
                     string refusal = null;
-                    GLib.Timeout.Add(100, () =>
+                    uint watcher = GLib.Timeout.Add(100, () =>
                     {
                         foreach (Gtk.Window shown in Gtk.Window.ListToplevels())
                             if (shown is Gtk.MessageDialog dialog && dialog.Visible)
                             {
                                 refusal = dialog.Text;
                                 dialog.Respond(Gtk.ResponseType.Close);
-                                return false;
                             }
                         return true;
                     });
-                    Assert.False(importer.OpenExcelFile());
+                    bool opened = importer.OpenExcelFile();
+                    GLib.Source.Remove(watcher);
+                    Assert.False(opened);
                     Assert.NotNull(refusal);
                     importer.Destroy();
                 }
