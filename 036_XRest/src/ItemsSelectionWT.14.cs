@@ -689,6 +689,25 @@ namespace XRest
             }
         }
 
+        /// <summary>
+        /// Closes the shift (the shift button): the shift's report, printed even when it had no
+        /// documents, and the terminal's shift counter moved on (FDIA with TipoFecho.Shift). A silent
+        /// close asks for no logged-in employee and prints no empty report.
+        /// </summary>
+        public void TURNO(bool silent)
+        {
+            FDIA(Db.CurrentDatabase.Clone(), TipoFecho.Shift, !silent, !silent);
+        }
+
+        /// <summary>
+        /// The partial report of a shift (the shift report button): the shift given, or the current
+        /// one for 0, without closing it.
+        /// </summary>
+        public void CTURNO_CARTAO(int shift)
+        {
+            CDIA(Db.CurrentDatabase.Clone(), TipoFecho.Fecho_Parcial_Turno, shift);
+        }
+
         public void FTURNO(DbUniversal dbContext)
         {
             XConfigMemoryHelper xconfigProvider = new XConfigMemoryHelper(dbContext);

@@ -13,6 +13,7 @@ using RalnoRa.Business;
 using RalnoRa.Business.SAFT;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using XRest.InjectedFunctions;
 using XRest.UI_Forms;
 using XRest.UI_Forms.Invoicing;
 using XRest.UI_Forms.UpdateWizards;
@@ -866,7 +867,7 @@ namespace XRest
 				{
 					try
 					{
-						scripter.Start(buttonBE_New.Parameter);
+						sh.Start(buttonBE_New.Parameter);
 					}
 					catch (Exception ex)
 					{
@@ -1395,7 +1396,7 @@ namespace XRest
 				FunctionResponse functionResponse = new FunctionResponse();
 				try
 				{
-					CitizenCard cc = CCReader.ReadCard(out functionResponse);
+					CitizenCardInfo cc = CCReader.ReadCard(out functionResponse);
 					if(cc != null && !string.IsNullOrEmpty(cc.Vat))
 					{
 
@@ -2406,7 +2407,7 @@ namespace XRest
 					{
 						if(result.Count > 0)
 						{
-							new ErrorReportWindowUI(mainWindow, result);
+							new ErrorReportWindowUI(mainWindow, result, true);
 						}
 						else
 						{
@@ -2478,7 +2479,7 @@ namespace XRest
 			{
 				if (ValidateBoardEmployeeMessage(GlobalVars.GlobalBoardNumber, GlobalVars.GlobalEmployeeNumber))
 				{
-					List<UserBE> lst = GlobalVars.GlobalListEmployee.Where(x => x.Active).ToList();
+					List<UserBE> lst = GlobalVars.GlobalListEmployee.Where(x => !x.Inactive).ToList();
 					if(lst != null && lst.Count > 0)
 					{
 						QuickListSearchUI<UserBE> searchUI = new QuickListSearchUI<UserBE>(mainWindow, lst, QuickSearchTypes.Users, 800, 600);

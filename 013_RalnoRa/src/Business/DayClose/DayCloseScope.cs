@@ -68,8 +68,6 @@ namespace RalnoRa.Business
                     return "Bar";
                 case TipoFecho.CDIAEMPR:
                     return "CloseUserId";
-                case TipoFecho.Cartao:
-                    return "SaleZoneAreaObjectId";
                 default:
                     return null;
             }
