@@ -10,6 +10,9 @@ using RalnoRa.Utils;
 
 namespace RalnoRa.GenericCashMachines
 {
+    // The cash machines' response (the 2018 one of the same name is RalnoRa.ResponseArgs).
+    using ResponseArgs = RalnoRa.PosDevices.ResponseArgs;
+
     [Export(typeof(ICashMachineOperations))]
     [ExportMetadata("DriverId", "CashKeeper")]
     [ExportMetadata("DriverName", "CashKeeper")]
@@ -28,8 +31,10 @@ namespace RalnoRa.GenericCashMachines
 
         public CashKeeper()
         {
-            _cashKeeperInstance = (CKEasyV2.EasyCashKeeper)Activator.CreateInstance(
-                Marshal.GetTypeFromCLSID(new Guid("84A5426E-49F2-4CD8-85EF-AA5AF032F240")));
+            // Mono has no COM: there the machine's object is created directly.
+            _cashKeeperInstance = Platform.IsWindows ? (CKEasyV2.EasyCashKeeper)Activator.CreateInstance(
+                Marshal.GetTypeFromCLSID(new Guid("84A5426E-49F2-4CD8-85EF-AA5AF032F240")))
+                : new CKEasyV2.EasyCashKeeper();
 
             _config = new Entities.CashKeeperConfig();
         }
@@ -193,7 +198,7 @@ namespace RalnoRa.GenericCashMachines
                     response = RequestPaymentWithValue(command.Amount, command.OperationIdentifier);
                     break;
                 }
-                case GenericCashMachineCommandEnum.RequestPayment:
+                case GenericCashMachineCommandEnum.Sale:
                 {
                     response = RequestSaleWithValue(command.Amount, command.OperationIdentifier);
                     break;
@@ -276,7 +281,7 @@ namespace RalnoRa.GenericCashMachines
                 return response;
             }
 
-            if (command.Action == GenericCashMachineCommandEnum.SetConfiguration)
+            if (command.Action == GenericCashMachineCommandEnum.ConfigurationData)
             {
                 response.Success = SetConfig(command.Configuration.ToString());
                 return response;

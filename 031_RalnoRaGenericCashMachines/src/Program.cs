@@ -70,7 +70,7 @@ namespace RalnoRa.GenericCashMachines
                                 switch (command.Action)
                                 {
                                     case GenericCashMachineCommandEnum.Pay:
-                                    case GenericCashMachineCommandEnum.RequestPayment:
+                                    case GenericCashMachineCommandEnum.Sale:
                                     {
                                         var tmp = JsonConvert.DeserializeObject<GenericCashMachineCommand>(command.Payload);
 
@@ -78,7 +78,7 @@ namespace RalnoRa.GenericCashMachines
                                         break;
                                     }
 
-                                    case GenericCashMachineCommandEnum.SetConfiguration:
+                                    case GenericCashMachineCommandEnum.ConfigurationData:
                                     {
                                         var tmp =
                                             JsonConvert.DeserializeObject<GenericCashMachineCommandConfigurationData>(

@@ -25,7 +25,7 @@ namespace RalnoRa.Utils
         public static AgtGeneralSettings GlobalAGTSettings = null;
         public static RalnoRa.Entities.Brazil.Pix.PixConfig GlobalPixConfig = null;
         public static RalnoRa.Entities.Brazil.PediZap.PediZapConfig GlobalPediZapConfig = null;
-        public static PosDevices.CashKeeperConfig GlobalCashKeeperConfig = null;
+        public static Entities.CashKeeperConfig GlobalCashKeeperConfig = null;
 
         /// <summary>
         /// Test and beta switches of this run (the programs set them from their configuration).

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 
-namespace RalnoRa.PosDevices
+namespace RalnoRa.Entities
 {
     /// <summary>
     /// How this terminal reaches its CashKeeper machine (through the generic cash machine pipe). Stored per terminal.
