@@ -9,8 +9,12 @@ using Font = Pango.FontDescription;
 
 namespace XRest
 {
-    public class ButtonBO
+    public partial class ButtonBO
     {
+        // A new page button answers the sale screen's touches (ItemsSelectionWT.GetActiveButton); the
+        // main window's part of this class (MainWindow.8.cs) attaches it.
+        static partial void AttachToSaleScreen(CustomButtonCC button);
+
         private static ButtonBO _instance;
 
         /// <summary>
@@ -609,19 +613,19 @@ namespace XRest
             // even when no branch below applies.
             if (ViewUtils.scaleSizeWidth == 0)
             {
-                widthForColumn = (ItemsSelectionWT.GetInstance().mainWindow.Allocation.Width - 250) / matrixBE.Columns;
+                widthForColumn = (WidgetUtil.MainWindow.Allocation.Width - 250) / matrixBE.Columns;
             }
             else
             {
-                widthForColumn = ViewUtils.scaleBase((ItemsSelectionWT.GetInstance().mainWindow.Allocation.Width - ViewUtils.scale(250)) / matrixBE.Columns);
+                widthForColumn = ViewUtils.scaleBase((WidgetUtil.MainWindow.Allocation.Width - ViewUtils.scale(250)) / matrixBE.Columns);
             }
             if (ViewUtils.scaleSizeHeight == 0)
             {
-                heightForRow = (ItemsSelectionWT.GetInstance().mainWindow.Allocation.Height) / matrixBE.Rows;
+                heightForRow = (WidgetUtil.MainWindow.Allocation.Height) / matrixBE.Rows;
             }
             else
             {
-                heightForRow = ViewUtils.scaleBaseHeight((ItemsSelectionWT.GetInstance().mainWindow.Allocation.Height) / matrixBE.Rows);
+                heightForRow = ViewUtils.scaleBaseHeight((WidgetUtil.MainWindow.Allocation.Height) / matrixBE.Rows);
             }
             if (resize == ResizeButton.IncreaseWidth && VerifyEmpytLocal(buttonBE, matrixBE, MoveDirection.Right))
             {
@@ -884,7 +888,7 @@ namespace XRest
                 customButton.HeightRequest = ViewUtils.scale(10);
                 button.Id = Function.GetUniqueName("Id");
                 customButton.Id = button.Id;
-                customButton.Clicked += ItemsSelectionWT.GetInstance().GetActiveButton;
+                AttachToSaleScreen(customButton);
                 // Every field is copied onto the found cell's ButtonBE, because that object
                 // carries the grid position that Insert uses.
                 empytButtonBE.Button = customButton;

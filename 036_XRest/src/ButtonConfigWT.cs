@@ -18,6 +18,13 @@ namespace XRest
     /// </summary>
     public class ButtonConfigWT : BinContainer
     {
+        /// <summary>
+        /// The combos of the buttons' images and backgrounds, built once by the main window and shared
+        /// by the button editors (ComboButtonImage and ComboButtonBackground are these).
+        /// </summary>
+        public static CustomComboBoxCC ComboButtonImage;
+        public static CustomComboBoxCC ComboButtonBackground;
+
         private Window _parentWindow;
         private HBox _previewHBox;
         private CustomButtonCC _buttonPreview;
@@ -585,7 +592,7 @@ namespace XRest
 
                     if (pix != null)
                     {
-                        MainWindow.ComboButtonBackground.AddItem(pix, filename, MainWindow.ComboButtonBackground.Count());
+                        ComboButtonBackground.AddItem(pix, filename, ComboButtonBackground.Count());
                         _comboButtonBackground.AddItem(pix, filename, _comboButtonBackground.Count());
                     }
                     else
@@ -634,7 +641,7 @@ namespace XRest
 
                     if (pix != null)
                     {
-                        MainWindow.ComboButtonImage.AddItem(pix, filename, MainWindow.ComboButtonImage.Count());
+                        ComboButtonImage.AddItem(pix, filename, ComboButtonImage.Count());
                         _comboButtonImage.AddItem(pix, filename, _comboButtonImage.Count());
                     }
                     else

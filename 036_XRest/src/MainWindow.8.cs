@@ -21,7 +21,12 @@ namespace XRest
         public static List<RalnoRa.Entities.AirMenu.Order> GlobalAmOrderList = new List<RalnoRa.Entities.AirMenu.Order>();
 
         public static List<ButtonBoardWT> GlobalListBoardButtons = null;
-        public static Pixbuf[] GlobalBoardPixbufs = null;
+        /// <summary>The tables' state pictures (ButtonBoardWT.StatusPixbufs), loaded by LoadBoardsPixbufDictionary.</summary>
+        public static Pixbuf[] GlobalBoardPixbufs
+        {
+            get { return ButtonBoardWT.StatusPixbufs; }
+            set { ButtonBoardWT.StatusPixbufs = value; }
+        }
         public static List<Guid> GlobalListScaleTickets = new List<Guid>();
 
         public static Dictionary<int, Table> GlobalPages = null;
@@ -31,8 +36,17 @@ namespace XRest
         public static bool ComboButtonControllImage = true;
         public static bool ComboButtonControllBackground = true;
 
-        public static CustomComboBoxCC ComboButtonImage = null;
-        public static CustomComboBoxCC ComboButtonBackground = null;
+        public static CustomComboBoxCC ComboButtonImage
+        {
+            get { return ButtonConfigWT.ComboButtonImage; }
+            set { ButtonConfigWT.ComboButtonImage = value; }
+        }
+
+        public static CustomComboBoxCC ComboButtonBackground
+        {
+            get { return ButtonConfigWT.ComboButtonBackground; }
+            set { ButtonConfigWT.ComboButtonBackground = value; }
+        }
 
         public static bool FCONTA_FLAG = false;
         public static bool SCONTA_FLAG = false;
@@ -707,6 +721,15 @@ namespace XRest
         static partial void ResetAutoSendTimer()
         {
             MainWindow.ResetAutoSendTimer();
+        }
+    }
+
+    /// <summary>The main window's part of ButtonBO: a new page button answers the sale screen.</summary>
+    public partial class ButtonBO
+    {
+        static partial void AttachToSaleScreen(CustomButtonCC button)
+        {
+            button.Clicked += ItemsSelectionWT.GetInstance().GetActiveButton;
         }
     }
 }

@@ -92,6 +92,12 @@ namespace XRest
             }
         }
 
+        /// <summary>The application's main window (the sale screen's), null while there is none.</summary>
+        public static Window MainWindow
+        {
+            get { return GetMainWindow(); }
+        }
+
         // The application's main window: the sale screen's (ItemsSelectionWT) main window, null while
         // there is none.
         private static Window GetMainWindow()
