@@ -55,3 +55,34 @@ namespace RalnoRa.Entities
         public bool KeepFilterTextOnLists { get; set; }
     }
 }
+
+namespace RalnoRa.Entities
+{
+    public partial class ItemTempPrices
+    {
+        /// <summary>The variant of the item the new prices are for (none: the item itself).</summary>
+        public ItemDocAttributeInfo AttributesInfo { get; set; }
+
+        public bool HasAttributes()
+        {
+            return AttributesInfo != null && AttributesInfo.Attributes != null && AttributesInfo.Attributes.Count > 0;
+        }
+    }
+}
+
+namespace RalnoRa.Entities
+{
+    /// <summary>What happens when an expired batch is moved out.</summary>
+    public enum BatchExpirationOption
+    {
+        Permit = 0,
+        Warn = 1,
+        NotPermit = 2
+    }
+
+    public partial class BatchType
+    {
+        /// <summary>What happens when an expired batch of this type is moved out (a warning by default).</summary>
+        public BatchExpirationOption ExpirationOption { get; set; } = BatchExpirationOption.Warn;
+    }
+}
