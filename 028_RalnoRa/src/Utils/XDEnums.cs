@@ -583,7 +583,9 @@ namespace RalnoRa.Utils
 		NoOffer = None,
 		WITHOUT_DISCOUNT = None,
 		OfferSystem = Automatic,
-		Regalo = Manual
+		Regalo = Manual,
+		// The entrance's entry-fee line (024 AlriMex), charged in full: no offer.
+		IndividualOffer = None
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -1313,7 +1315,6 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(38401)] CDIATERMINAL = 8,
 		[EnumDisplayName(38924)] CSHOP = 9,
 		Bill = 10,
-		Cartao = 11,
 		Invoice = 12,
 		InvoiceReceipt = 13,
 		Mensal = 14,
@@ -1326,9 +1327,10 @@ namespace RalnoRa.Utils
 		DayMovement = FDIA,
 		Shift = FTURNO,
 		Fecho_Turno = FTURNO,
-		Diario = CDIA,
+		Diario = FDIA,
 		Fecho_Parcial_POS = CDIA,
-		Turno = CTURNO,
+		Turno = CDIAEMPR,
+		Cartao = CDIABAR,
 		Fecho_Parcial_Turno = CTURNO,
 		Fecho_Parcial_Bar = CDIABAR,
 		Facho_Parcial_Colaborador = CDIAEMPR,
