@@ -169,7 +169,7 @@ namespace XRest
 
             entryReferenceDiscount = GetNewEntryDecimal(0, false, boxSize, false);
             entryReferenceDiscount.Text = "0.00";
-            comboReferenceDiscountSign = GetNewComboXD(80, Language.Translate(42170), Language.Translate(42169));
+            comboReferenceDiscountSign = GetNewComboXD(80, new[] { Language.Translate(42170), Language.Translate(42169) });
 
             typeBox.PackStart(labelType, false, false, 6);
             typeBox.PackStart(comboType, false, false, 6);

@@ -79,7 +79,7 @@ namespace XRest
 				Gtk.EventBox ev_Border = new Gtk.EventBox();
 				ev_Border.Add(_evContent);
 				this.Add(ev_Border);
-				string _devType = robotConfiguration.DeviceType;
+				string _devType = robotConfiguration.DeviceType.ToString();
 				
 				l_Text.LabelProp = Language.Translate(46913);
 

@@ -162,9 +162,9 @@ namespace XRest
 			{
 				comboDiscountType.Active = _familyCampaignsDiscountTypes.FirstOrDefault((KeyValuePair<int, CampaignsDiscountType> v) => v.Value.Equals(discountType)).Key;
 			}
-			// The price line is set by its enum value, which relies on the combo listing
-			// PriceLine1 to PriceLine6 in enum order starting at index 0.
-			comboPriceLine.Active = (int)priceLine;
+
+
+			comboPriceLine.Active = priceLine > PriceLines.Undefined ? (int)priceLine - 1 : 0;
 			// A fixed price is only shown for the Price kind, and only when it is above zero.
 			if (discountType == CampaignsDiscountType.FixedPrice && fixedPrice > 0m)
 			{
@@ -304,14 +304,14 @@ namespace XRest
 			hBox4.PackStart(lbItemRetailPrice, expand: true, fill: true, 0u);
 			HBox hBox5 = new HBox(homogeneous: false, 6);
 			mainVBox.PackStart(hBox5, expand: false, fill: false, 0u);
-			string[] array2 = new string[6]
+			// The combo lists price lines 1 to 5 in order, so index i is PriceLines (i + 1).
+			string[] array2 = new string[5]
 			{
-				PriceLines.PriceLine1.GetEnumDisplayName(),
-				PriceLines.PriceLine2.GetEnumDisplayName(),
-				PriceLines.PriceLine3.GetEnumDisplayName(),
-				PriceLines.PriceLine4.GetEnumDisplayName(),
-				PriceLines.PriceLine5.GetEnumDisplayName(),
-				PriceLines.PriceLine6.GetEnumDisplayName()
+				PriceLines.Line1.GetEnumDisplayName(),
+				PriceLines.Line2.GetEnumDisplayName(),
+				PriceLines.Line3.GetEnumDisplayName(),
+				PriceLines.Line4.GetEnumDisplayName(),
+				PriceLines.Line5.GetEnumDisplayName()
 			};
 			comboPriceLine = new ComboBox(array2);
 			comboPriceLine.Active = 0;
@@ -667,7 +667,7 @@ namespace XRest
 			// The combo index is mapped back to the discount kind through the map that matches the
 			// promotion type.
 			_promoItem.DiscountType = ((_promType == PromoType.Item) ? _itemCampaignsDiscountTypes[comboDiscountType.Active] : _familyCampaignsDiscountTypes[comboDiscountType.Active]);
-			_promoItem.PriceLine = (PriceLines)comboPriceLine.Active;
+			_promoItem.PriceLine = (PriceLines)(comboPriceLine.Active + 1);
 			// FixedPrice is only stored for the Price kind; the other kinds leave it at its
 			// default.
 			if (_promoItem.DiscountType == CampaignsDiscountType.FixedPrice)
@@ -690,7 +690,7 @@ namespace XRest
 					// entries use the full keyboard, and ShowAll is called again after it closes.
 					if (entryXD.Format == EntryXD.FormatType.Integer)
 					{
-						int num = (int)new XDctrNumericKeyboardWT(this, "", isInt: false).Run();
+						int num = (int)new XDctrNumericKeyboardWT(this, "", false).Run();
 						entryXD.Text = num.ToString();
 					}
 					else
@@ -703,7 +703,7 @@ namespace XRest
 				else if (currentEntry.GetType() == typeof(TextView))
 				{
 					TextView view2 = currentEntry as TextView;
-					new KeyboardWT(this, ref view2, forMultiple: true)
+					new KeyboardWT(this, ref view2)
 					{
 						Modal = true
 					};

@@ -388,6 +388,51 @@ namespace RalnoRa.Business
             priceTable.Items[key] = line;
         }
 
+        /// <summary>
+        /// Adds (or replaces) a line for each item: the given three discounts, the item's price on
+        /// the given price line (1 to 5; 0 the item's first), tax included.
+        /// </summary>
+        public void AddItemToPriceTable(PriceTable priceTable, IEnumerable<ItemBE> items, decimal discount1, decimal discount2, decimal discount3, int priceLine)
+        {
+            if (priceTable == null || items == null)
+                return;
+            int line = priceLine >= 1 && priceLine <= ItemPriceLines ? priceLine : 1;
+            foreach (ItemBE item in items.Where(x => x != null && !string.IsNullOrEmpty(x.KeyId)))
+            {
+                AddItemPriceToPriceTable(priceTable, new PriceTableItem
+                {
+                    ItemKeyId = item.KeyId,
+                    ItemType = PriceTableItemType.Item,
+                    ItemPriceLineId = line,
+                    IsTaxIncludedPrice = true,
+                    Discounts = new CommonStructures.DiscountPercentage { Percentage1 = discount1, Percentage2 = discount2, Percentage3 = discount3 },
+                    Prices = new CommonStructures.Price { TaxIncludedPrice = item.RetailPrice(line), NetPrice = item.NetPrice(line) }
+                });
+            }
+        }
+
+        /// <summary>
+        /// Adds (or replaces) a line for each item group with the given discounts; the group's items
+        /// keep their own prices of the given price line.
+        /// </summary>
+        public void AddItemGroupToPriceTable(PriceTable priceTable, IEnumerable<ItemGroupBE> groups, decimal discount1, decimal discount2, decimal discount3, int priceLine)
+        {
+            if (priceTable == null || groups == null)
+                return;
+            int line = priceLine >= 1 && priceLine <= ItemPriceLines ? priceLine : 1;
+            foreach (ItemGroupBE group in groups.Where(x => x != null))
+            {
+                AddItemPriceToPriceTable(priceTable, new PriceTableItem
+                {
+                    ItemKeyId = group.Id.ToString(),
+                    ItemType = PriceTableItemType.ItemGroup,
+                    ItemPriceLineId = line,
+                    IsTaxIncludedPrice = true,
+                    Discounts = new CommonStructures.DiscountPercentage { Percentage1 = discount1, Percentage2 = discount2, Percentage3 = discount3 }
+                });
+            }
+        }
+
         public void RemoveItemsFromPriceTable(PriceTable priceTable, IEnumerable<PriceTableItem> lines)
         {
             if (priceTable?.Items == null || lines == null)

@@ -7,6 +7,8 @@ namespace RalnoRa.Business.EntityCreditLimit
 	public enum ErrorLimitCreditResponseType
 	{
 		Question = 0,
-		Error = 1
+		Error = 1,
+		/// <summary>Neither asked nor refused by the limit itself (a message the caller adds).</summary>
+		None = 2
 	}
 }

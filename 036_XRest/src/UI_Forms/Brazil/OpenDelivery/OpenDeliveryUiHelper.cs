@@ -12,6 +12,7 @@ using static XRest.SkinUtilsUI.Font;
 
 using static XRest.XDctrGridViewColumn;
 
+using RalnoRa.Business;
 using RalnoRa.Business.Brazil.OpenDelivery;
 using RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryOrder;
 using RalnoRa.Framework;
@@ -209,7 +210,7 @@ namespace XRest.UI_Forms.Brazil.OpenDelivery
 				AddRow(frameVBox, "Pagamento: ", paymethod);
 			}
 
-			AddRow(frameVBox, "Entrega pela: ", order.Delivery.DeliveredBy.GetEnumDisplayName());
+			AddRow(frameVBox, "Entrega pela: ", order.Delivery.DeliveredBy);
 		}
 
 		/// <summary>
