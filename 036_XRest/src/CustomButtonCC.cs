@@ -132,6 +132,12 @@ namespace XRest
                 Font = font;
                 Color = color;
             }
+
+            /// <summary>A text placed as the display settings say (ButtonContentAlignment has Position's values).</summary>
+            public ItemTextBE(string text, RalnoRa.Utils.ButtonContentAlignment position, bool bold, Pango.FontDescription font, Gdk.Color color)
+                : this(text, (Position)position, bold, font, color)
+            {
+            }
         }
 
         public class ItemImageBE
@@ -165,6 +171,12 @@ namespace XRest
                 // size".
                 Width = RalnoRa.Utils.ViewUtils.scale(width);
                 Height = RalnoRa.Utils.ViewUtils.scaleHeight(height);
+            }
+
+            /// <summary>An image placed as the display settings say (ButtonContentAlignment has Position's values).</summary>
+            public ItemImageBE(string file, int width, int height, RalnoRa.Utils.ButtonContentAlignment position)
+                : this(file, width, height, (Position)position)
+            {
             }
         }
 

@@ -277,7 +277,7 @@ namespace XRest
                 paymentTypeList = ptProvider.GetAll();
                 currencyEntity = currencyProvider.Get(1);
 
-                reportList = reportObject.GetAll();
+                reportList = reportObject.GetDicAllReports().Values.ToList();
                 taxesList = xConfigTaxesObject.GetAll();
 
                 // A rate of 0 or NULL is replaced with 1 so amounts converted through the rate

@@ -110,7 +110,7 @@ namespace XRest
                             else
                             {
                                 GlobalVars.GlobalEmployeeNumber = GlobalVars.GlobalCustomer.SalesMan;
-                                ItemsSelectionWT.GetInstance().mainWindow.SetEmployeeNumber(GlobalVars.GlobalCustomer.SalesMan);
+                                ItemsSelectionWT.GetInstance().mainWindow.SetEmployeeNumber(GlobalVars.GlobalCustomer.SalesMan, false);
                             }
                         }
                     }

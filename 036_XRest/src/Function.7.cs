@@ -110,6 +110,15 @@ namespace XRest
             return Pango.FontDescription.FromString(SkinBO.GetInstance().SkinBE.SkinFontName + " " + ViewUtils.scaleHeight(size));
         }
 
+        /// <summary>The skin's font at the given size, in bold when asked.</summary>
+        public static Pango.FontDescription GetFont(int size, bool bold)
+        {
+            Pango.FontDescription font = GetFont(size);
+            if (bold)
+                font.Weight = Pango.Weight.Bold;
+            return font;
+        }
+
         /// <summary>
         /// Breaks the label's text (markup kept) into lines that fit its width, measured in the given font.
         /// </summary>

@@ -534,7 +534,7 @@ public partial class MainWindow : Gtk.Window
         if (RalnoRa.Utils.GlobalVars.GlobalPageNumber == 1003 && // famix pg number
             itemsSelectionWT != null && itemsSelectionWT.famiXDG == null && RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber > 0)
         {
-            ItemsSelectionWT.GetInstance().FAMI_X();
+            ItemsSelectionWT.GetInstance().FAMI_X(string.Empty);
         }
 
         // Button prices can depend on the board's series, so the famix page refreshes them after

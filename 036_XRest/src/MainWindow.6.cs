@@ -307,7 +307,7 @@ namespace XRest
 
 			if (SystemSettings.CurrentUser.Preferences == null)
 			{
-				var preferences = ConfigHelper.Load<Preferences>(SecondaryIdMode.PK, dbContext);
+				var preferences = ConfigHelper.Load<Preferences>(SecondaryIdMode.User);
 				if (preferences == null)
 				{
 					preferences = new Preferences();

@@ -153,7 +153,7 @@ namespace XRest
                     , Language.Translate(2007));
                 return;
             }
-            this.ResetAutoSendTimer();
+            ResetAutoSendTimer();
             if (itemsSelectionWT.famiXDG != null)
             {
                 itemsSelectionWT.famiXDG.Destroy();
@@ -517,14 +517,15 @@ namespace XRest
             }
             
             Console.WriteLine("Dallas read: " + e.SerialNumber);
-            // Keys are matched by the Murmur128 hash of the serial number, so SalesKeyId holds
-            // that hash, not the raw serial.
-            UserBE user = GlobalVars.GlobalListEmployee.FirstOrDefault(o => o.SalesKeyId == Hash.GetHash(e.SerialNumber, Hash.HashType.Murmur128, null));
+            // Keys are matched by the MD5 hash of the serial number, as the employee's form stores
+            // the key (SalesKeyId holds that hash, not the raw serial).
+            UserBE user = GlobalVars.GlobalListEmployee.FirstOrDefault(o => o.SalesKeyId == Hash.GetHash(e.SerialNumber, Hash.HashType.MD5, null));
             if (user != null)
             {
                 Gtk.Application.Invoke(delegate
                 {
-                    ItemsSelectionWT.GetInstance().mainWindow.SetEmployee(user, true, user.FixedUser);
+                    // The key stands for the password, so none is asked.
+                    ItemsSelectionWT.GetInstance().mainWindow.SetEmployee(user, true, user.FixedUser, false, false, false);
                 });
                 
             }
@@ -544,8 +545,11 @@ namespace XRest
 
         protected void QuickEditComandButtonClicked (object sender, EventArgs e)
         {
-            ItemQuickEditUI IQuickEditDG = new ItemQuickEditUI(Constant.LoggedUser, this);
-            IQuickEditDG.Response += (aa, bb) =>
+            // A new item, edited and saved in the quick editor; when it closes with OK the item gets a
+            // button on the current page.
+            ItemQuickEditUI IQuickEditDG = new ItemQuickEditUI(this, ItemBE.NewItem(), null, null, true, true);
+            IQuickEditDG.ShowAll();
+            IQuickEditDG.Destroyed += (aa, bb) =>
             {
                 if (IQuickEditDG.Response != MessageDG.MessageResponse.Ok)
                 {
@@ -625,7 +629,7 @@ namespace XRest
                         // layer is added.
                         if (itemBeSettings.ImagePath != "[ Select ]")
                         {
-                            itemImageBE = new CustomButtonCC.ItemImageBE(Path.Combine(Constant.PathUserItems, itemBeSettings.ImagePath + ".png"), width, height, itemBeSettings.ImagePosition);
+                            itemImageBE = new CustomButtonCC.ItemImageBE(System.IO.Path.Combine(Constant.PathUserItems, itemBeSettings.ImagePath + ".png"), width, height, itemBeSettings.ImagePosition);
                         }
 
                         backgroundImage = Constant.PathStyleImageColor + itemBeSettings.BackgroudImagePath + ".png";

@@ -177,7 +177,7 @@ namespace XRest
                     {
                         // On Retry the flags are cleared after Connect, so a failure during
                         // reconnecting can raise the event again and show the question anew.
-                        Data.Db.Connect();
+                        RalnoRa.Data.Db.Connect();
                         Utils.GlobalVars.ShowingOfflineMessage = false;
 
                         FCONTA_FLAG = false;

@@ -61,7 +61,8 @@ namespace RalnoRa.Business
 
         public static event EventHandler ClearUpInfoWidget;
 
-        public static event EventHandler ShowDeliveryUI;
+        /// <summary>The delivery screen is asked for, on one of its tabs (ShowDeliveryUIEventArgs.DeliveryTabId).</summary>
+        public static event EventHandler<ShowDeliveryUIEventArgs> ShowDeliveryUI;
 
         public static event EventHandler<ShowNotificationEventArgs> ShowNotification;
 
@@ -86,9 +87,10 @@ namespace RalnoRa.Business
             ClearUpInfoWidget?.Invoke(null, EventArgs.Empty);
         }
 
-        public static void OnShowDeliveryUI()
+        /// <summary>Asks for the delivery screen on the given tab (3, the orders' tab, when not given).</summary>
+        public static void OnShowDeliveryUI(int deliveryTabId = 3)
         {
-            ShowDeliveryUI?.Invoke(null, EventArgs.Empty);
+            ShowDeliveryUI?.Invoke(null, new ShowDeliveryUIEventArgs(deliveryTabId));
         }
 
         public static void OnShowNotification(bool show, string iconPath = null)

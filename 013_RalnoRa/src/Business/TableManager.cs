@@ -19,6 +19,24 @@ namespace RalnoRa.Business
     {
         private readonly DbUniversal _currentDb;
         private enum EnumLockType { NoLock, LockPermanent, LockTemporary }
+
+        /// <summary>
+        /// A table's state as the opening of a table reads it, in the values of BoardStatus (the
+        /// table's stored Status): Closed is a table not in use (a new table is written Closed),
+        /// Unavailable one that may not be opened (a used card of a series that opens once),
+        /// Reserved one kept for a reservation, PreOrder one where an order is being taken, Hold
+        /// one whose account is held for payment.
+        /// </summary>
+        public enum Status
+        {
+            Available = BoardStatus.NeverOpened,
+            Occupied = BoardStatus.WithMovement,
+            Closed = BoardStatus.Closed,
+            Hold = BoardStatus.SubTotal,
+            PreOrder = BoardStatus.Activated,
+            Unavailable = BoardStatus.Disabled,
+            Reserved = BoardStatus.StandBy
+        }
         private static TableManager _instance;
         /// <summary>
         /// Static, so long-duration locks are shared by every TableManager in the process,

@@ -212,6 +212,13 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// The PDF extract generators of the fiscal documents, given by the POS at start; with them the
+        /// mail carries the documents' files and their extracts (BRReportTaskMail).
+        /// </summary>
+        [Browsable(false)]
+        public System.Collections.Generic.List<RalnoRa.Interfaces.IBRExtractPDFGenerator> ExtractPDFGenerators { get; set; }
+
+        /// <summary>
         /// When the worker is already busy, the work runs synchronously on the calling thread
         /// instead of queueing a second async run.
         /// </summary>
@@ -244,18 +251,11 @@ namespace RalnoRa.Entities
             // TaskData must hold an integer bit mask; Parse throws on null, empty or non-numeric
             // text.
             int typeTask = Int32.Parse(TaskData);
-            // Each TypeFilterTask flag switches on one report filter independently; a mask of 0
-            // turns all four off.
-            bool shopFilter = (typeTask & (int)TypeFilterTask.Shops) != 0;
-            bool itemsFilter = (typeTask & (int)TypeFilterTask.Items) != 0;
-            bool infoFilter = (typeTask & (int)TypeFilterTask.Info) != 0;
-            bool channelFilter = (typeTask & (int)TypeFilterTask.Channels) != 0;
 
             // The range always covers the whole previous month relative to now, not to
             // ExecutionDate; run in March, it covers February 1 to the last day of February.
-            NFCeBO.Backup.SendEmail(shopFilter, itemsFilter, infoFilter, channelFilter,
-                DateTimeExtensions.FirstDayOfTheMonth(DateTime.Now.AddMonths(-1)),
-                DateTimeExtensions.LastDayOfTheMonth(DateTime.Now.AddMonths(-1)));
+            BRReportTaskMail.Send(typeTask, DateTimeExtensions.FirstDayOfTheMonth(DateTime.Now.AddMonths(-1)),
+                DateTimeExtensions.LastDayOfTheMonth(DateTime.Now.AddMonths(-1)), ExtractPDFGenerators);
             e.Result = Description;
             // Advances from the stored date, not from now, so a late run keeps the original day;
             // AddMonths clamps, so January 31 becomes February 28 or 29.

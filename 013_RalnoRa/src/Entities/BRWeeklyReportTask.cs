@@ -213,6 +213,13 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// The PDF extract generators of the fiscal documents, given by the POS at start; with them the
+        /// mail carries the documents' files and their extracts (BRReportTaskMail).
+        /// </summary>
+        [Browsable(false)]
+        public System.Collections.Generic.List<RalnoRa.Interfaces.IBRExtractPDFGenerator> ExtractPDFGenerators { get; set; }
+
+        /// <summary>
         /// When the worker is already busy, the work runs synchronously on the calling thread
         /// instead of queueing a second async run.
         /// </summary>
@@ -245,17 +252,10 @@ namespace RalnoRa.Entities
             // TaskData must hold an integer bit mask; Parse throws on null, empty or non-numeric
             // text.
             int typeTask = Int32.Parse(TaskData);
-            // Each TypeFilterTask flag switches on one report filter independently; a mask of 0
-            // turns all four off.
-            bool shopFilter = (typeTask & (int)TypeFilterTask.Shops) != 0;
-            bool itemsFilter = (typeTask & (int)TypeFilterTask.Items) != 0;
-            bool infoFilter = (typeTask & (int)TypeFilterTask.Info) != 0;
-            bool channelFilter = (typeTask & (int)TypeFilterTask.Channels) != 0;
 
             // The range runs from the Monday of the week seven days back to the day before this
             // week's Monday; run on Wednesday the 10th, it covers the 1st to the 7th.
-            NFCeBO.Backup.SendEmail(shopFilter, itemsFilter, infoFilter, channelFilter, 
-                DateTime.Now.AddDays(-7).FirstDayOfWeek(DayOfWeek.Monday), DateTime.Now.FirstDayOfWeek(DayOfWeek.Monday).AddDays(-1));
+            BRReportTaskMail.Send(typeTask, DateTime.Now.AddDays(-7).FirstDayOfWeek(DayOfWeek.Monday), DateTime.Now.FirstDayOfWeek(DayOfWeek.Monday).AddDays(-1), ExtractPDFGenerators);
             e.Result = Description;
             // Advances from the stored date, not from now, so the weekday and time of the schedule
             // are kept.
