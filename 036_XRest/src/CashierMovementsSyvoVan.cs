@@ -103,7 +103,7 @@ namespace XRest
 
 					// Merges the sales table into the movements table, sorted by SessionId
 					// ascending. If the first table is missing, the result is null.
-					salesTable = salesTable != null ? RalnoRa.Utils.DataTableExtensions.SafeMerge(salesTable, suppliesTable, ("SessionId", "ASC")) : null;
+					salesTable = salesTable != null ? RalnoRa.Utils.SystemDataExtensions.SafeMerge(salesTable, suppliesTable, ("SessionId", "ASC")) : null;
 				}
 
 				this.ValuesTable = salesTable;

@@ -191,7 +191,7 @@ namespace XRest
         /// to the query has to be made in both.
         /// </summary>
         public override ReportQuery GetQuery ( ) {
-            if( IniFile.DbType == RalnoRa.Core.Data.SupportedDataBases.SQLITE ) {
+            if( IniFile.DbType == DbTypes.SQLITE ) {
                 return new ReportQuery( ) { Sql = GetSqlLite( ) };
             }
 

@@ -73,7 +73,7 @@ namespace XRest
 
         public override ReportQuery GetQuery( )
         {
-            if( IniFile.DbType == RalnoRa.Core.Data.SupportedDataBases.SQLITE )
+            if( IniFile.DbType == DbTypes.SQLITE )
             {
                 return new ReportQuery( ) { Sql = GetSqlLite( ) };
             }

@@ -71,7 +71,7 @@ namespace XRest
         public override List<Settings> GridColumns { get { return _gridColumns; } }
 
         public override ReportQuery GetQuery ( ) {
-            if( IniFile.DbType == RalnoRa.Core.Data.SupportedDataBases.SQLITE ) {
+            if( IniFile.DbType == DbTypes.SQLITE ) {
                 return new ReportQuery( ) { Sql = GetSqlLite( ) };
             }
 

@@ -123,7 +123,7 @@ namespace XRest
 			string concat;
 			// SQLite has no concat function, so the document label is built with the || operator.
 			// Either form gives e.g. "FT A/12" from KeyId "FT", SerieId "A" and Number 12.
-			if (IniFile.DbType == (int)RalnoRa.License.XDDataBaseType.SQLite)
+			if (IniFile.DbType == DbTypes.SQLITE)
             {
 				concat = "(t.KeyId || ' ' || h.SerieId || '/' || h.Number)";
 			}

@@ -65,7 +65,7 @@ namespace XRest
 		{
 			// The two engines differ in how they split a datetime into date and time. MySQL uses
 			// DATE()/TIME(), while SQLite uses strftime, which returns text in fixed formats.
-			if (IniFile.DbType == (int)XDDataBaseType.SQLite)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
                 return new ReportQuery() {Sql = GetSqlLite()};
 			}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using DalsaDexPopup;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
@@ -15,7 +14,7 @@ namespace XRest
 		/// <summary>
 		/// Only the grid's visible rows are exported, so rows hidden by filtering are left out.
 		/// </summary>
-		public ExportGridToFileUI(DalsaDexGridView<T> grid, List<DalsaDexGridViewColumn.Settings> cupponColumns = null) : this(grid.GetParentWindow(), (IList<T>)grid.VisibleRows, grid.Columns, grid.Settings, cupponColumns)
+		public ExportGridToFileUI(XDctrGridView<T> grid, List<XDctrGridViewColumn.Settings> cupponColumns = null) : this(grid.GetParentWindow(), (IList<T>)grid.VisibleRows, grid.Columns, grid.Settings, cupponColumns)
 		{
 		}
 
@@ -23,7 +22,7 @@ namespace XRest
 		/// The list is turned into a DataTable holding only the fields of the given columns, so the
 		/// export matches the columns shown.
 		/// </summary>
-		public ExportGridToFileUI(Gtk.Widget element, IList<T> list, List<DalsaDexGridViewColumn> columns, DalsaDexGridView.settings gridSettings = null, List<DalsaDexGridViewColumn.Settings> cupponColumns = null) : base(element, Collections.ToDataTable<T>(list, columns.Select(x => x.Field).ToArray()), columns, gridSettings, cupponColumns)
+		public ExportGridToFileUI(Gtk.Widget element, IList<T> list, List<XDctrGridViewColumn> columns, XDctrGridView.settings gridSettings = null, List<XDctrGridViewColumn.Settings> cupponColumns = null) : base(element, Collections.ToDataTable<T>(list, columns.Select(x => x.Field).ToArray()), columns, gridSettings, cupponColumns)
 		{
 		}
 	}
@@ -32,14 +31,14 @@ namespace XRest
 	{
 		private Gtk.Window _parent;
 
-		private DalsaDexGridView _grid;
+		private XDctrGridView _grid;
 		private DataTable _dataTable;
-		private DalsaDexGridView.settings _gridSettings;
-		private List<DalsaDexGridViewColumn> _gridColumns;
-		private List<DalsaDexGridViewColumn.Settings> _cupponColumns;
+		private XDctrGridView.settings _gridSettings;
+		private List<XDctrGridViewColumn> _gridColumns;
+		private List<XDctrGridViewColumn.Settings> _cupponColumns;
 		private FileFormatToExport _exportFormat;
 
-		public ExportGridToFileUI(DalsaDexGridView grid, Gtk.Window parent, List<DalsaDexGridViewColumn.Settings> cupponColumns = null)
+		public ExportGridToFileUI(XDctrGridView grid, Gtk.Window parent, List<XDctrGridViewColumn.Settings> cupponColumns = null)
 		{
 			_grid = grid;
 			_cupponColumns = cupponColumns;
@@ -59,11 +58,11 @@ namespace XRest
 			}
 		}
 
-		public ExportGridToFileUI(Gtk.Widget element, DataTable dataTable, List<DalsaDexGridViewColumn> columns = null, DalsaDexGridView.settings gridSettings = null, List<DalsaDexGridViewColumn.Settings> cupponColumns = null) : this(element.GetParentWindow(), dataTable, columns, gridSettings, cupponColumns)
+		public ExportGridToFileUI(Gtk.Widget element, DataTable dataTable, List<XDctrGridViewColumn> columns = null, XDctrGridView.settings gridSettings = null, List<XDctrGridViewColumn.Settings> cupponColumns = null) : this(element.GetParentWindow(), dataTable, columns, gridSettings, cupponColumns)
 		{
 		}
 
-		public ExportGridToFileUI(Gtk.Window parent, DataTable dataTable, List<DalsaDexGridViewColumn> columns = null, DalsaDexGridView.settings gridSettings = null, List<DalsaDexGridViewColumn.Settings> cupponColumns = null)
+		public ExportGridToFileUI(Gtk.Window parent, DataTable dataTable, List<XDctrGridViewColumn> columns = null, XDctrGridView.settings gridSettings = null, List<XDctrGridViewColumn.Settings> cupponColumns = null)
 		{
 			_parent = parent;
 			_dataTable = dataTable;
@@ -126,8 +125,8 @@ namespace XRest
 				dialog.Destroy();
 			});
 
-			DalsaDexButtonWT btnCancel = new DalsaDexButtonWT(ButtonType.Cancel);
-			btnCancel.Clicked += delegate (DalsaDexButtonWT a)
+			XDctrButtonWT btnCancel = new XDctrButtonWT(ButtonType.Cancel);
+			btnCancel.Clicked += delegate (XDctrButtonWT a)
 			{
 				_exportFormat = FileFormatToExport.None;
 				dialog.Destroy();
@@ -246,7 +245,7 @@ namespace XRest
 			}
 		}
 
-		private void Exporting(Action export)
+		private void Exporting(System.Action export)
 		{
 			WaitingWT w;
 

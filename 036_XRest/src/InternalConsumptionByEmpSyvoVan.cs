@@ -69,7 +69,7 @@ namespace XRest
 
 		public override ReportQuery GetQuery()
 		{
-			if(IniFile.DbType == (int)RalnoRa.License.XDDataBaseType.SQLite)
+			if(IniFile.DbType == DbTypes.SQLITE)
 				return new ReportQuery() { Sql = GetSqlLite()};
 			else
 				return new ReportQuery() { Sql = GetMySql()};

@@ -104,7 +104,7 @@ namespace XRest
                         WHERE
                             (CAST(keyid AS SIGNED) < 9000
                                 OR CAST(keyid AS SIGNED) > 9100)
-                            AND items.ItemType <> {(int)EItemType.VendingMachine} AND items.ItemType <> {(int)EItemType.VendingMachineItem} and items.ItemType <> { (int)EItemType.ColoredProduct}
+                            AND items.ItemType <> {(int)ItemType.VendingMachine} AND items.ItemType <> {(int)ItemType.VendingMachineItem} and items.ItemType <> { (int)ItemType.ColoredProduct}
                         ORDER BY CASE
                             WHEN CAST(keyid AS SIGNED) > 0 THEN CAST(keyid AS SIGNED)
                             ELSE 999999999
@@ -141,7 +141,7 @@ namespace XRest
                         WHERE
                             (CAST(keyid AS Integer) < 9000
                                 OR CAST(keyid AS Integer) > 9100)
-                            AND items.ItemType <> {(int)EItemType.VendingMachine} AND items.ItemType <> {(int)EItemType.VendingMachineItem} and items.ItemType <> { (int)EItemType.ColoredProduct}
+                            AND items.ItemType <> {(int)ItemType.VendingMachine} AND items.ItemType <> {(int)ItemType.VendingMachineItem} and items.ItemType <> { (int)ItemType.ColoredProduct}
                         ORDER BY CASE
                             WHEN CAST(keyid AS Integer) > 0 THEN CAST(keyid AS Integer)
                             ELSE 999999999

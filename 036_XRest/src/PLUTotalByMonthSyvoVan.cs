@@ -82,7 +82,7 @@ namespace XRest
             // keeping day 31 while choosing April gives April 30. This must run before the SQL is
             // chosen so the table step sees the chosen year and month.
             InitialDate = new DateTime(_year.Value, _month.Value, Math.Min(InitialDate.Day, DateTime.DaysInMonth(_year.Value, _month.Value)), InitialDate.Hour, InitialDate.Minute, 0);
-            if (IniFile.DbType == (int)EDBType.SQLite)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new ReportQuery
                 {

@@ -75,7 +75,7 @@ namespace XRest
             // Only the year changes. The day is clamped so 29 February stays valid when moving to
             // a non-leap year, becoming the 28th.
             InitialDate = new DateTime(_year.Value, InitialDate.Month, Math.Min(InitialDate.Day, DateTime.DaysInMonth(_year.Value, InitialDate.Month)), InitialDate.Hour, InitialDate.Minute, 0);
-            if (IniFile.DbType == (int)EDBType.SQLite)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new ReportQuery
                 {

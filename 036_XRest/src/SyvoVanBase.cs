@@ -44,7 +44,7 @@ namespace XRest
         private readonly ReportParameter<DateTime> _initialSecondTime;
         private readonly ReportParameter<DateTime> _finalSecondTime;
         private readonly ReportParameterGroup _periodGroup;
-        private DataTable _layoutValuesTable;
+        protected DataTable _layoutValuesTable;
 
         protected SyvoVanBase()
         {
@@ -103,6 +103,9 @@ namespace XRest
         protected static string TaxSymbolFormat => "0.00'%'";
 
         protected static string QuantityFormat => Formats.QuantityFormat;
+
+        /// <summary>The format of a column that holds a date and its hour.</summary>
+        protected static string DateTimeFormat => DateFormat + " " + TimeFormat;
 
         /// <summary>The rows as the print layouts take them.</summary>
         public DataTable LayoutValuesTable => _layoutValuesTable ?? (_layoutValuesTable = ValuesTable == null ? null : GetLayoutValuesFromDataTable(ValuesTable));

@@ -132,7 +132,7 @@ namespace XRest
 
 			HBox reportButtonsTabsContainer = new HBox(false, 0);
 			reportButtonsTabsContainer.PackStart(_reportButtonsTabs, true, true, 0);
-			reportButtonsTabsContainer.PackStart(new Dummie(), false, false, ViewUtils.scale(6));
+			reportButtonsTabsContainer.PackStart(new Dummie(), false, false, (uint)ViewUtils.scale(6));
 
 
 			_gridLabel = new Label { Text = Language.Translate(348), Xalign = 0 };
@@ -153,13 +153,13 @@ namespace XRest
 			// Container do grid (Incluindo o label)
 			HBox containerLabelAndExpandCollapse = new HBox(false, 0);
 			containerLabelAndExpandCollapse.ModifyBg(StateType.Normal, new Gdk.Color(System.Byte.MaxValue, 0, 0));
-			containerLabelAndExpandCollapse.PackStart(new Dummie(),false,false, ViewUtils.scale(2));
+			containerLabelAndExpandCollapse.PackStart(new Dummie(),false,false, (uint)ViewUtils.scale(2));
 			containerLabelAndExpandCollapse.PackStart(_gridLabel, true, true, 0);
-			containerLabelAndExpandCollapse.PackStart(_btExpandAll, false, false, ViewUtils.scale(2));
-			containerLabelAndExpandCollapse.PackStart(_btCollapseAll, false, false, ViewUtils.scale(2));
-			containerLabelAndExpandCollapse.PackStart(_btSearchGrid, false, false, ViewUtils.scale(2));
-			containerLabelAndExpandCollapse.PackStart(_btFilterGrid, false, false, ViewUtils.scale(2));
-			containerLabelAndExpandCollapse.PackStart(btHideMasterDetail, false, false, ViewUtils.scale(2));
+			containerLabelAndExpandCollapse.PackStart(_btExpandAll, false, false, (uint)ViewUtils.scale(2));
+			containerLabelAndExpandCollapse.PackStart(_btCollapseAll, false, false, (uint)ViewUtils.scale(2));
+			containerLabelAndExpandCollapse.PackStart(_btSearchGrid, false, false, (uint)ViewUtils.scale(2));
+			containerLabelAndExpandCollapse.PackStart(_btFilterGrid, false, false, (uint)ViewUtils.scale(2));
+			containerLabelAndExpandCollapse.PackStart(btHideMasterDetail, false, false, (uint)ViewUtils.scale(2));
 
 			var containerLabelAndExpandCollapseWithBackground = new EventBox { Child = containerLabelAndExpandCollapse };
 			containerLabelAndExpandCollapseWithBackground.ModifyBg(StateType.Normal, SkinUtilsUI.LoadedSkin.SkinButton.ImageBackgroundColorMouseOut);
@@ -209,7 +209,7 @@ namespace XRest
 
 			// Montagem do componente final na tela
 			var gridContainerFull = new VBox(false, 0);
-			gridContainerFull.PackStart(containerLabelAndExpandCollapseWithBackground, false, false, ViewUtils.scaleHeight(2));
+			gridContainerFull.PackStart(containerLabelAndExpandCollapseWithBackground, false, false, (uint)ViewUtils.scaleHeight(2));
 			gridContainerFull.PackStart(_gridContainer, true, true, 0);
 			gridContainerFull.PackStart(containerLabelAndExpandCollapseGridTotalWithBackground, false, false, 0);
 
@@ -291,7 +291,7 @@ namespace XRest
 			// Container Vertical que abriga os containers dos relatórios, grids, parametros e botoes
 			VBox fullContainerOfReports = new VBox(false, 0) { WidthRequest = ViewUtils.scale(1012), HeightRequest = ViewUtils.scaleHeight(760) };
 			fullContainerOfReports.PackStart(container2Grids, true, true, 0);
-			fullContainerOfReports.PackEnd(parametersAndButtons, false, true, ViewUtils.scale(6));
+			fullContainerOfReports.PackEnd(parametersAndButtons, false, true, (uint)ViewUtils.scale(6));
 
 
 			// montagem final da tela
@@ -368,7 +368,7 @@ namespace XRest
 						paginationContainer.PackStart(leftArrow);
 						paginationContainer.PackStart(lbPage);
 						paginationContainer.PackStart(rightArrow);
-						buttonsConteinerHBox.PackStart(paginationContainer, true, true, ViewUtils.scale(3));
+						buttonsConteinerHBox.PackStart(paginationContainer, true, true, (uint)ViewUtils.scale(3));
 						// eventos para os botoes de paginação
 						leftArrow.ButtonReleaseEvent += delegate
 						{
@@ -413,20 +413,20 @@ namespace XRest
 						btReportOption.WidthRequest = ViewUtils.scale(120);
 						btReportOption.ButtonPressEvent += handleReportButtonPressed;
 						btReportOption.ButtonReleaseEvent += handleReportButtonReleased;
-						buttonsConteinerHBox.PackStart(btReportOption, true, true, ViewUtils.scale(3));
+						buttonsConteinerHBox.PackStart(btReportOption, true, true, (uint)ViewUtils.scale(3));
 						// Adiciona ao componente da lista, ao clicar leva ao relatorio ligado a ele
 						buttons.Add(btReportOption);
 					}
 				}
 				// Container Horizontal que guarda os buttons da linha corrente
 				var buttonsConteinerFullLine = new HBox(false, 0);
-				buttonsConteinerFullLine.PackStart(buttonsConteinerHBox, true, true, ViewUtils.scale(3));
+				buttonsConteinerFullLine.PackStart(buttonsConteinerHBox, true, true, (uint)ViewUtils.scale(3));
 				// Container Vertical que guarda os container das linhas
-				buttonsConteinerVBox.PackStart(buttonsConteinerFullLine, true, true, ViewUtils.scaleHeight(3));
+				buttonsConteinerVBox.PackStart(buttonsConteinerFullLine, true, true, (uint)ViewUtils.scaleHeight(3));
 			}
 
 
-			container.PackStart(buttonsConteinerVBox, true, true, ViewUtils.scale(3));
+			container.PackStart(buttonsConteinerVBox, true, true, (uint)ViewUtils.scale(3));
 			
 		}
 

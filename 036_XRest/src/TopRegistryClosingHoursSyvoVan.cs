@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using static XRest.XDctrGridViewColumn;
-using RalnoRa.Currency;
 using RalnoRa.Entities;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Extensions;
 using static RalnoRa.Utils.Localization;
-using static RalnoRa.Utils.Extensions.DecimalExtensions;
 
 namespace XRest
 {
@@ -137,7 +135,7 @@ namespace XRest
 			// Each database gets its own SQL because the date and time functions differ. SQLite
 			// uses strftime, and MySQL uses HOUR and MINUTE. Both queries must return HoursRange,
 			// MinutsRange, Total and TotalCashier columns.
-			if (IniFile.DbType == DbTypeEnum.SQLite)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return new ReportQuery
 				{

@@ -106,7 +106,7 @@ namespace XRest
         public override ReportQuery GetQuery()
         {
 
-            if (IniFile.DbType == RalnoRa.Entities.EDataProviderType.DbSQliteMegafort)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new ReportQuery() { Sql = GetSqlLite() };
             }

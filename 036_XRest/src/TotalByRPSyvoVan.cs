@@ -85,7 +85,7 @@ namespace XRest
 
             string concat;
             // SQLite has no concat(), so the document id is built with the || operator there.
-            if (RalnoRa.Utils.IniFile.DbType == (int)RalnoRa.Utils.DbType.SQLLite)
+            if (RalnoRa.Utils.IniFile.DbType == RalnoRa.Utils.DbTypes.SQLITE)
             {
                 concat = "(t.KeyId || ' ' || h.SerieId || '/' || h.Number)";
             }

@@ -114,7 +114,7 @@ namespace XRest
         {
             // The two SQL variants return the same value columns. Only SQLite adds the id, number
             // and series columns and forces real arithmetic.
-            if (IniFile.DbType == (int)RalnoRa.Utils.DbType.SQLLite)
+            if (IniFile.DbType == RalnoRa.Utils.DbTypes.SQLITE)
                 return new ReportQuery()
                 {
                     Sql = GetSqlLite()

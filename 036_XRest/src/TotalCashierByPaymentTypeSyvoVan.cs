@@ -5,7 +5,6 @@ using static XRest.XDctrGridViewColumn;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
-using RalnoRa.Utils.DateTimeType;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Entities;
 
@@ -202,8 +201,8 @@ namespace XRest
             DbUtil.CastToDecimal("bal.Amount * -1"), DbUtil.CastToDecimal("bal.Amount"), 
             DbUtil.CastToDecimal("cd.Amount"), DbUtil.CastToDecimal("cd.Amount"), 
             DbUtil.CastToDecimal("bal.Amount * -1"), DbUtil.CastToDecimal("bal.Amount"),
-            (int) BusinessAccountType.CashRegister, (int) BusinessAccountBalanceMovementType.DTotalPayments,
-            hideOpeningCash ? $"AND bal.MovementType != {((int) BusinessAccountBalanceMovementType.DOpeningPayment)}" : "",
+            (int) BusinessAccountType.Cashier, (int) CashierMovementType.Conference,
+            hideOpeningCash ? $"AND bal.MovementType != {((int) CashierMovementType.Opening)}" : "",
             DbUtil.CastToDecimal("c.Amount"), DbUtil.CastToDecimal("c.Amount"),
             string.Format(baseLedgerQuery, "b.Terminal")
         );

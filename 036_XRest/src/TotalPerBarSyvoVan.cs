@@ -30,21 +30,21 @@ namespace XRest
         public TotalPerBarSyvoVan()
         {
 
-            _gridColumns.Add(new Settings("BarId", typeof(string), canBeHidden: true)
+            _gridColumns.Add(new Settings("BarId", typeof(string))
             {
                 Caption = Language.Translate(2071),
                 HorizontalAlignment = HAlignment.right
             });
-            _gridColumns.Add(new Settings("Description", typeof(string), canBeHidden: true)
+            _gridColumns.Add(new Settings("Description", typeof(string))
             {
                 Caption = Language.Translate(4028),
             });
-            _gridColumns.Add(new Settings("Total", typeof(decimal), canBeHidden: true)
+            _gridColumns.Add(new Settings("Total", typeof(decimal))
             {
                 Caption = Language.Translate(10202),
                 Format = TotalFormat
             });
-            _gridColumns.Add(new Settings("TotalCashier", typeof(decimal), canBeHidden: true)
+            _gridColumns.Add(new Settings("TotalCashier", typeof(decimal))
             {
                 Caption = Language.Translate(38825),
                 Format = TotalFormat

@@ -154,7 +154,7 @@ namespace XRest
 
         public override ReportQuery GetQuery()
         {
-            if (IniFile.DbType == (int)RalnoRa.DB.DatabaseType.SQLITE)
+            if (IniFile.DbType == DbTypes.SQLITE)
                 return new ReportQuery() { Sql = this.GetSqlLite() };
 
             return new ReportQuery() { Sql = this.GetMySql() };

@@ -3,7 +3,6 @@ using static XRest.XDctrGridViewColumn;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using ClassTranslation = RalnoRa.Utils.ClassTranslationAttribute;
 
 namespace XRest
 {
@@ -73,7 +72,7 @@ namespace XRest
 
             // The engine is chosen from the configured database type; only Sqlite gets the SQLite
             // text, and every other value gets the MySQL text.
-            if (IniFile.DbType == (int)RalnoRa.Utils.Enumerator.SgbdType.Sqlite)
+            if (IniFile.DbType == DbTypes.SQLITE)
                 return new ReportQuery() { Sql = GetSqlLite() };
             else
                 return new ReportQuery() { Sql = GetMySql() };

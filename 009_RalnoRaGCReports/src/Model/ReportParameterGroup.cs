@@ -18,7 +18,17 @@ namespace RalnoRa.GC.Reports.Model
             Caption = caption;
         }
 
+        /// <summary>How a group's parameters are laid out: one under the other (the default), side by side, or not at all.</summary>
+        public enum ItemOrientation
+        {
+            Vertical,
+            Horizontal,
+            None
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
+
+        public ItemOrientation Orientation { get; set; }
 
         public string Caption { get; set; }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Utils;
 
@@ -18,6 +19,9 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The description of the entity of the key, as its lookup gives it.</summary>
         public string EntityDescription { get; private set; }
 
+        /// <summary>The entities to choose from, when the report offers only these (else the lookup searches all).</summary>
+        public List<TEntity> ValueList { get; set; }
+
         public override string ValueHolder => string.IsNullOrEmpty(EntityDescription) ? base.ValueHolder : EntityDescription;
 
         /// <summary>
@@ -29,7 +33,11 @@ namespace RalnoRa.GC.Reports.Model
             var lookup = Services.EntityLookupService.GetService(typeof(TEntity)) as IEntityLookup<TEntity, TKey>;
             if (lookup == null)
                 return null;
-            TEntity entity = lookup.Find(parent, searchString, out TKey key, out string description);
+            TKey key;
+            string description;
+            TEntity entity = ValueList != null
+                ? lookup.Find(parent, ValueList, searchString, out key, out description)
+                : lookup.Find(parent, searchString, out key, out description);
             if (entity == null)
                 return null;
             EntityDescription = description;

@@ -100,7 +100,7 @@ namespace RalnoRa.Data
             return sqlStmt;
         }
 
-        public static string CastToDecimal(string columnName, int wholeDigits, int decimalDigits, decimal defaultValue = 0.0M)
+        public static string CastToDecimal(string columnName, int wholeDigits = 12, int decimalDigits = 6, decimal defaultValue = 0.0M)
         {
             return DbUtil.CastToDecimal(IniFile.DbType, columnName, wholeDigits, decimalDigits, defaultValue);
         }

@@ -404,7 +404,10 @@ namespace RalnoRa.Utils
 		Companion = 107,
 		ServiceTax = 108,
 		GrossGaming = 109,
-		Minconsumo = 110
+		Minconsumo = 110,
+		VendingMachine = 111,
+		VendingMachineItem = 112,
+		ColoredProduct = 113
     }
 
 	public enum ItemVisibility
