@@ -768,7 +768,7 @@ namespace XRest
             public string DokFileName { get; set; }
             public object GenericObj { get; set; }
         }
-        public ReportPrintUI(Window ParentWind, DinamicReport dinamicReport, bool isA4Printable, bool isCouponPrintable, bool isPDFExportable) :
+        public ReportPrintUI(Window ParentWind, DinamicReport dinamicReport, bool isA4Printable = true, bool isCouponPrintable = true, bool isPDFExportable = true) :
         base(WindowType.Toplevel)
         {
             // This field is static, so every instance and SavePDFAs share it. The name chosen here
@@ -860,13 +860,13 @@ namespace XRest
                                                                                 this, FileChooserAction.Save,
                                                                                 FileChooserAction.Save);
                     fileChooserDialog1.SetCurrentFolderUri(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
-                    fileChooserDialog1.CurrentName = (Extensions.RemoveDiacritics(Language.Translate(ReportInfoBO.GetTranslateId(_dinamicReport.DokName))) + ".pdf");
+                    fileChooserDialog1.CurrentName = (RalnoRa.Utils.Utils.RemoveDiacritics(Language.Translate(ReportInfoBO.GetTranslateId(_dinamicReport.DokName))) + ".pdf");
                     Console.WriteLine(Language.Translate(ReportInfoBO.GetTranslateId(_dinamicReport.DokName)));
 
                     // A translation result that starts with "ERR" means no translation was found,
                     // so the raw DokName is used for the suggested file name instead.
                     if(Language.Translate(ReportInfoBO.GetTranslateId(_dinamicReport.DokName)).ToUpper().StartsWith("ERR"))
-                        fileChooserDialog1.CurrentName = Extensions.RemoveDiacritics(_dinamicReport.DokName) + ".pdf";
+                        fileChooserDialog1.CurrentName = RalnoRa.Utils.Utils.RemoveDiacritics(_dinamicReport.DokName) + ".pdf";
 
                     fileChooserDialog1.AddButton(Language.Translate(31), ResponseType.Ok);
                     fileChooserDialog1.AddButton(Language.Translate(21), ResponseType.Cancel);

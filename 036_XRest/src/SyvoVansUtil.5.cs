@@ -64,7 +64,7 @@ namespace XRest
 		/// <param name="printRep">Whether the report is to be printed or not.</param>
 		/// <param name="openFile">Whether the file is to be opened or not.</param>
 		/// <param name="createFinishFileFlag">Whether the  file is to be created or not.</param>
-		public static void PrintREPORT(ReportBE report, bool printRep, bool openFile, bool createFinishFileFlag = false, bool isInThread = true, bool isInThisTread = false)
+		public static void PrintREPORT(ReportBE report, bool printRep, bool openFile = false, bool createFinishFileFlag = false, bool isInThread = true, bool isInThisTread = false)
 		{
 			if (!System.IO.File.Exists(report.ReportURI)) {
 				MessageDG.ShowError(Constant.ApplicationName, Language.Translate("mg_relatFich_nexist"));

@@ -53,6 +53,21 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The extract of the kind with only the documents in the given status (All keeps every one); the total is
+        /// theirs.
+        /// </summary>
+        public List<BRExtractBE> GetExtractByStatus(DateTime initialDate, DateTime finalDate, out decimal total, BRDocumentType docType, BRExtractDocumentStatus status)
+        {
+            List<BRExtractBE> extracts = GetExtract(initialDate, finalDate, out total, docType);
+            if (status == BRExtractDocumentStatus.All)
+                return extracts;
+            var fiscalStatus = (BRFiscalDocumentStatus)Enum.Parse(typeof(BRFiscalDocumentStatus), status.ToString());
+            extracts = extracts.Where(x => x.Status == fiscalStatus).ToList();
+            total = extracts.Sum(x => x.Total);
+            return extracts;
+        }
+
+        /// <summary>
         /// Maps a row that may come from any of the extract queries. Columns are read by name with
         /// fallback defaults, so a column a query does not select gives its default instead of
         /// failing. A null row gives null.

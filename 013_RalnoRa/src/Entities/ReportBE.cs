@@ -19,5 +19,10 @@ namespace RalnoRa.Entities
 
         /// <summary>The file name of the template.</summary>
         public string ReportURIFileName => System.IO.Path.GetFileName(ReportURI ?? string.Empty);
+
+        public ReportBE Clone()
+        {
+            return (ReportBE)MemberwiseClone();
+        }
     }
 }

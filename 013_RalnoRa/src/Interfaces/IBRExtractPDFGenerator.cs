@@ -1,4 +1,5 @@
 using System;
+using RalnoRa.Business.Brazil;
 using RalnoRa.Entities.Brazil;
 
 namespace RalnoRa.Interfaces
@@ -16,5 +17,8 @@ namespace RalnoRa.Interfaces
         /// returns its path, or null/empty when there is nothing to export.
         /// </summary>
         string ExportToPDF(DateTime initialDate, DateTime finalDate, string destinationPath, BRExtractDocumentStatus bRExtractDocumentStatus);
+
+        /// <summary>Writes the PDF of one document from its XML under destinationPath; the answer holds its path.</summary>
+        BRExtractXMLPathFinderResponse Generate(BRExtractBE brExtract, string xmlPath, string destinationPath);
     }
 }

@@ -13,7 +13,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
 using RalnoRa.Entities.Brazil.SAT.XMLModels;
 using RalnoRa.Framework;
-using RalnoRa.Popup.Brazil.Helpers;
+using RalnoRa.Business;
 using RalnoRa.Utils;
 
 namespace XRest.Util
@@ -98,7 +98,7 @@ namespace XRest.Util
                 // A row of the Item type counts as one product whatever its quantity. Every other
                 // row adds its own quantity. For example, two items plus a 1.5 weighed row give
                 // 3.50.
-                productsQnt += body.ItemType == (int)GlobalVars.ItemType.Item ? 1 : body.Quantity;
+                productsQnt += body.ItemType == (int)ItemType.Normal ? 1 : body.Quantity;
             });
 
             this._pdfGenerate.AddString("Entregue: " + _documentHeader.ActualCurrencySymbol + " " + totalDelivered.ToString("n2", CultureInfo.CurrentCulture) + " Troco: " + _documentHeader.ActualCurrencySymbol + " " + (_documentHeader.Change.ToString("n2", CultureInfo.CurrentCulture) ?? "0.00"), ColumnHorizontalContentAlignment.Left, 10, false, 0, 0);

@@ -29,6 +29,12 @@ namespace RalnoRa.Data.Providers
             return Read("SELECT " + Columns + " FROM Reports WHERE TerminalId = @p_terminalId ORDER BY Id;", _currentDb.CreateParameter("@p_terminalId", terminalId));
         }
 
+        /// <summary>The reports of every terminal, in the order they were added.</summary>
+        public List<ReportBE> GetAll()
+        {
+            return Read("SELECT " + Columns + " FROM Reports ORDER BY Id;");
+        }
+
         /// <summary>The report with this Id, or null.</summary>
         public ReportBE Get(int id)
         {
@@ -60,6 +66,21 @@ namespace RalnoRa.Data.Providers
             if (inserted)
                 report.Id = Convert.ToInt32(_currentDb.ExecuteScalarCommand("SELECT MAX(Id) FROM Reports;"));
             return inserted;
+        }
+
+        /// <summary>Stores the report's name, template, parameters, visibility and terminal under its Id.</summary>
+        public bool Update(ReportBE report)
+        {
+            return _currentDb.ExecuteCommand("UPDATE Reports SET Name = @p_name, ReportURI = @p_reportURI, Parameters = @p_parameters, Visible = @p_visible, TerminalId = @p_terminalId WHERE Id = @p_id;",
+                new IDbDataParameter[]
+                {
+                    _currentDb.CreateParameter("@p_name", report.Name),
+                    _currentDb.CreateParameter("@p_reportURI", report.ReportURI),
+                    _currentDb.CreateParameter("@p_parameters", report.Parameters),
+                    _currentDb.CreateParameter("@p_visible", report.Visible),
+                    _currentDb.CreateParameter("@p_terminalId", report.TerminalId),
+                    _currentDb.CreateParameter("@p_id", report.Id)
+                }) == 1;
         }
 
         public bool Delete(ReportBE report)
