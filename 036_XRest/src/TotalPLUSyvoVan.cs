@@ -198,8 +198,8 @@ namespace XRest
         ELSE 0.000
     END )  AS TotalIncome,
     ( CASE 
-        WHEN DocType.CashierFlow = 1 then  ({2}) - round({3} / (1 + (DocBody.taxvalue / 100)),{4})
-        WHEN DocType.CashierFlow = 2 then -({5}) + round({6} / (1 + (DocBody.taxvalue / 100)),{7})
+        WHEN DocType.CashierFlow = 1 then  ({2}) - round({3} / (1 + (DocBody.taxvalue / 100.0)),{4})
+        WHEN DocType.CashierFlow = 2 then -({5}) + round({6} / (1 + (DocBody.taxvalue / 100.0)),{7})
         ELSE 0.000
     END )  AS TotalTaxes,
     ( CASE 

@@ -22,18 +22,19 @@ namespace Enterprise.Tests.Core
 
         public void Dispose() => _db.Dispose();
 
-        private SalesDocumentManager NewSale(int type = 1)
+        /// <summary>A sale of the given document type to customer C1 as the POS makes it (also used by the report tests).</summary>
+        internal static SalesDocumentManager NewSale(DbUniversal context, int type = 1)
         {
-            var manager = new SalesDocumentManager(_db.Context, EDocumentType.Sales);
-            new SalesDocumentDetailManager(manager, true, _db.Context) { CanDisplayMessages = false, ValidateSalesBelowCostPrice = false };
+            var manager = new SalesDocumentManager(context, EDocumentType.Sales);
+            new SalesDocumentDetailManager(manager, true, context) { CanDisplayMessages = false, ValidateSalesBelowCostPrice = false };
             manager.UsePosMode = true;
             manager.Init(type, 1);
             manager.DefaultWarehouseId = 1;
-            manager.SetEntity(new EntityProvider(_db.Context).Get("C1"), true);
+            manager.SetEntity(new EntityProvider(context).Get("C1"), true);
             return manager;
         }
 
-        private static void AddLine(SalesDocumentManager manager, string item, decimal quantity, decimal discount)
+        internal static void AddLine(SalesDocumentManager manager, string item, decimal quantity, decimal discount)
         {
             SalesDocumentDetailManager lines = manager.DetailManager;
             lines.Init(false, true);
@@ -51,7 +52,7 @@ namespace Enterprise.Tests.Core
         [Fact]
         public void SaleGetsItsLinesTaxesDiscountsAndTotals()
         {
-            SalesDocumentManager manager = NewSale();
+            SalesDocumentManager manager = NewSale(_db.Context);
             AddLine(manager, "A", 2, 10m);
             AddLine(manager, "B", 1, 0m);
             manager.SetHeaderDiscountPercentage(5m);
@@ -73,7 +74,7 @@ namespace Enterprise.Tests.Core
         [Fact]
         public void InvoiceReceiptOnTheCustomersAccountIsRefused()
         {
-            SalesDocumentManager manager = NewSale(type: 3);
+            SalesDocumentManager manager = NewSale(_db.Context, type: 3);
             AddLine(manager, "A", 1, 0m);
             manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
             manager.Calculate();
@@ -113,7 +114,7 @@ namespace Enterprise.Tests.Core
         [Fact]
         public void PaidBankReceiptSettlesTheOpenInvoice()
         {
-            SalesDocumentManager manager = NewSale();
+            SalesDocumentManager manager = NewSale(_db.Context);
             AddLine(manager, "A", 1, 0m);
             manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
             manager.Calculate();

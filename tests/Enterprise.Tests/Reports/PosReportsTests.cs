@@ -12,8 +12,9 @@ using Xunit;
 namespace Enterprise.Tests.Reports
 {
     /// <summary>
-    /// The POS's reports (036 SyvoVanBase) on a SQLite sales database: a sale saved as the POS saves it, then the
-    /// report run with its period parameters as the report screen runs it.
+    /// The POS's reports (036 SyvoVanBase, and the back office's reports its report screen lists) on a SQLite sales
+    /// database: sales saved as the POS saves them, then the report run with its period parameters as the report
+    /// screen runs it.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class PosReportsTests : IDisposable
@@ -60,6 +61,85 @@ namespace Enterprise.Tests.Reports
                 parameter.SetParameterValue(DateTime.Today.AddDays(-2), true);
             report.Refresh();
             Assert.Empty(report.ValuesTable.Rows);
+        }
+
+        /// <summary>
+        /// Sales saved as the POS saves them (SalesDocumentManager in POS mode): each item's quantity and total of the
+        /// period add up over the sales, after the line and document discounts, with the net and the tax of its rate.
+        /// </summary>
+        [Fact]
+        public void TotalsPerItemAddUpTheSavedSalesLines()
+        {
+            foreach (var lines in new[] { new[] { ("A", 2m, 10m), ("B", 1m, 0m) }, new[] { ("A", 1m, 0m) } })
+            {
+                SalesDocumentManager sale = Core.SalesJobsTests.NewSale(_db.Context);
+                foreach (var (item, quantity, discount) in lines)
+                    Core.SalesJobsTests.AddLine(sale, item, quantity, discount);
+                sale.SetHeaderDiscountPercentage(lines.Length > 1 ? 5m : 0m);
+                sale.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+                sale.Calculate();
+                Assert.True(sale.Save());
+            }
+
+            var report = new TotalPLUSyvoVan();
+            foreach (var day in report.ParameterGroups.SelectMany(g => g.Parameters).Where(p => p.ParamHolder == "@initialDate" || p.ParamHolder == "@finalDate"))
+                day.SetParameterValue(DateTime.Today, true);
+            report.VerifyParameters();
+            report.Refresh();
+
+            var rows = report.ValuesTable.Rows.Cast<DataRow>().ToDictionary(r => r["ItemKeyId"].ToString());
+            Assert.Equal(new[] { "A", "B" }, rows.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { 3m, 27.1m, 0.23m }, new[] { (decimal)rows["A"]["Qnt"], (decimal)rows["A"]["Total"], (decimal)rows["A"]["TaxValue"] });
+            Assert.Equal(new[] { 1m, 4.75m }, new[] { (decimal)rows["B"]["Qnt"], (decimal)rows["B"]["Total"] });
+            Assert.Equal(27.1m, (decimal)rows["A"]["TotalIncome"] + (decimal)rows["A"]["TotalTaxes"]);
+        }
+    
+        /// <summary>
+        /// The online platforms' reports (shown by the POS too): the documents of the orders kept in DeliveryStatus
+        /// with their platform count by platform and by hour of the day; an order without a platform (a phone
+        /// delivery) and a document outside the period are left out.
+        /// </summary>
+        [Fact]
+        public void OnlinePlatformReportsCountThePlatformsOrdersByPlatformAndHour()
+        {
+            var orders = new RalnoRa.DeliveryProvider(_db.Context);
+            void Order(string platform, int number, DateTime made, decimal total)
+            {
+                var guid = Guid.NewGuid();
+                Assert.Equal(0, new DocumentHeaderBO(_db.Context).DbInsert(new DocumentHeaderBE
+                {
+                    Guid = guid, DocumentTypeId = 2, InvoiceType = "FS", DocumentKeyId = "FS", CashierFlow = 1, SerieId = 1, Number = number, Terminal = 1,
+                    CreationDate = made, CloseDate = made, EntityKeyId = "0", PaymentType = 1, CurrencyId = 1, CurrencyRate = 1, Total = total, PaidAmount = total
+                }, "DocumentsHeaders"));
+                orders.Insert(new DeliveryStatusBE(platform, platform)
+                {
+                    HeaderGuid = guid, ExternalOrderDisplayId = "EXT" + number, OrderDate = made, SessionDate = made.Date, CustomerPhone = "", PaymentTypeId = "", PaymentTypeValue = ""
+                });
+            }
+            Order("IFood", 1, DateTime.Today.AddHours(12.5), 20m);
+            Order("IFood", 2, DateTime.Today.AddHours(13.25), 10m);
+            Order("Keeta", 3, DateTime.Today.AddHours(12.75), 15m);
+            Order(null, 4, DateTime.Today.AddHours(12), 50m);
+            Order("IFood", 5, DateTime.Today.AddDays(-1).AddHours(12), 40m);
+
+            void Today(RalnoRa.GC.Reports.Model.ReportBase report)
+            {
+                foreach (var day in report.ParameterGroups.SelectMany(g => g.Parameters).Where(p => p.ParamHolder == "@initialDate" || p.ParamHolder == "@finalDate"))
+                    day.SetParameterValue(DateTime.Today, true);
+                report.Refresh();
+            }
+
+            var totals = new RalnoRa.GC.Reports.Reports.TotalPerOnlinePlatformReport();
+            Today(totals);
+            var byPlatform = totals.Values.Cast<RalnoRa.GC.Reports.Model.OnlinePlatformTotalData>().ToList();
+            Assert.Equal(new[] { "IFood", "Keeta" }, byPlatform.Select(x => x.Platform));
+            Assert.Equal(new[] { 2, 1 }, byPlatform.Select(x => x.Documents));
+            Assert.Equal(new[] { 30m, 15m }, byPlatform.Select(x => x.Total));
+
+            var byHour = new RalnoRa.GC.Reports.Model.OnlinePlatformSalesByTimeReport();
+            Today(byHour);
+            Assert.Equal(new[] { "IFood 12 20", "IFood 13 10", "Keeta 12 15" },
+                byHour.Values.Cast<RalnoRa.GC.Reports.Model.OnlinePlatformSalesByTimeData>().Select(x => $"{x.Platform} {x.Hour} {x.Total:0.##}"));
         }
     }
 }
