@@ -544,7 +544,7 @@ namespace XRest
                     else
                     {
                         table.Discount = 0;
-                        table.Status = (int)SaleZoneAreaObjectBE.eStatus.Closed;
+                        table.Status = (int)BoardStatus.Closed;
 						// Desassociando os IDs de SaleZoneAreaObjectId1 e SaleZoneAreaObjectId2 dessa mesa.
 						table.SaleZoneAreaObjectId1 = 0;
 						table.SaleZoneAreaObjectId2 = 0;
@@ -687,6 +687,25 @@ namespace XRest
                 SetTotalValue(Language.Translate(8653), 25);
                 Log.Write(ex);
             }
+        }
+
+        /// <summary>
+        /// Closes the shift (the shift button): the shift's report, printed even when it had no
+        /// documents, and the terminal's shift counter moved on (FDIA with TipoFecho.Shift). A silent
+        /// close asks for no logged-in employee and prints no empty report.
+        /// </summary>
+        public void TURNO(bool silent)
+        {
+            FDIA(Db.CurrentDatabase.Clone(), TipoFecho.Shift, !silent, !silent);
+        }
+
+        /// <summary>
+        /// The partial report of a shift (the shift report button): the shift given, or the current
+        /// one for 0, without closing it.
+        /// </summary>
+        public void CTURNO_CARTAO(int shift)
+        {
+            CDIA(Db.CurrentDatabase.Clone(), TipoFecho.Fecho_Parcial_Turno, shift);
         }
 
         public void FTURNO(DbUniversal dbContext)
