@@ -248,12 +248,26 @@ namespace DevExpress.XtraScheduler
         public void Dismiss() { if (Appointment != null) Appointment.HasReminder = false; }
     }
 
-    public class Appointment
+    /// <summary>What a storage keeps (appointments, resources, dependencies): an id and custom field values.</summary>
+    public abstract class PersistentObject
+    {
+        public object Id { get; set; }
+        public CustomFieldCollection CustomFields { get; } = new CustomFieldCollection();
+        /// <summary>The data source row the object was read from (none when it was made in code).</summary>
+        public object SourceObject { get; set; }
+        public object GetSourceObject(ISchedulerStorageBase storage) => SourceObject;
+    }
+
+    /// <summary>A scheduler storage (of either scheduler control).</summary>
+    public interface ISchedulerStorageBase
+    {
+    }
+
+    public class Appointment : PersistentObject
     {
         public Appointment() : this(AppointmentType.Normal) { }
         public Appointment(AppointmentType type) { Type = type; }
 
-        public object Id { get; set; }
         public AppointmentType Type { get; }
         public DateTime Start { get; set; }
         public DateTime End { get; set; }
@@ -266,7 +280,6 @@ namespace DevExpress.XtraScheduler
         public object StatusKey { get; set; }
         public object ResourceId { get; set; }
         public ResourceIdCollection ResourceIds { get; } = new ResourceIdCollection();
-        public CustomFieldCollection CustomFields { get; } = new CustomFieldCollection();
         public RecurrenceInfo RecurrenceInfo { get; set; }
         public Reminder Reminder { get; set; }
         public bool HasReminder { get; set; }
@@ -275,6 +288,14 @@ namespace DevExpress.XtraScheduler
         public bool IsException => Type == AppointmentType.ChangedOccurrence || Type == AppointmentType.DeletedOccurrence;
         public Appointment RecurrencePattern { get; set; }
         public int RecurrenceIndex { get; set; }
+
+        /// <summary>How much of the task is done, in percent (Gantt view).</summary>
+        public int PercentComplete { get; set; }
+        /// <summary>The appointment's label (its index among the storage's labels).</summary>
+        public object LabelId { get => LabelKey; set => LabelKey = value; }
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
+        public void CancelUpdate() { }
 
         public Appointment GetOccurrence(int index) => null;
         public void Delete() => Deleted?.Invoke(this, EventArgs.Empty);
@@ -293,12 +314,10 @@ namespace DevExpress.XtraScheduler
         public void EndUpdate() { }
     }
 
-    public class Resource
+    public class Resource : PersistentObject
     {
-        public object Id { get; set; }
         public string Caption { get; set; }
         public Color Color { get; set; }
-        public CustomFieldCollection CustomFields { get; } = new CustomFieldCollection();
     }
 
     public class ResourceBaseCollection : List<Resource>
@@ -330,8 +349,8 @@ namespace DevExpress.XtraScheduler
 
     public class PersistentObjectCancelEventArgs : CancelEventArgs
     {
-        public PersistentObjectCancelEventArgs(object obj) { Object = obj as Appointment; }
-        public Appointment Object { get; }
+        public PersistentObjectCancelEventArgs(object obj) { Object = obj as PersistentObject; }
+        public PersistentObject Object { get; }
     }
 
     public class FetchAppointmentsEventArgs : EventArgs
@@ -358,6 +377,8 @@ namespace DevExpress.XtraScheduler
     public class ReminderAlertNotificationCollection : List<ReminderAlertNotification>
     {
     }
+
+    public delegate void ReminderEventHandler(object sender, ReminderEventArgs e);
 
     public class ReminderEventArgs : EventArgs
     {
