@@ -335,7 +335,7 @@ namespace XRest
             // Casting the loop index assumes the enum members are numbered 0, 1, 2... with no
             // gaps; a gap would show a raw number and misalign the index mapping used when loading
             // and saving.
-            for (int i = 0; i < Enum.GetNames(typeof(MobilePrintingModule)).Length; i++)
+            for (int i = 0; Enum.IsDefined(typeof(MobilePrintingModule), i); i++)
             {
                 printingModuleDisplayNames.Add(RalnoRa.Utils.EnumExtensions.GetEnumDisplayName((MobilePrintingModule)i));
             }

@@ -47,9 +47,9 @@ namespace RalnoRa.Service.TorleDor
         private bool disposedValue;
 
         /// <summary>
-        /// The card payment service's address (a run points it at this machine).
+        /// The card payment service's address, this machine unless set.
         /// </summary>
-        public static string BaseUrl { get; set; } = "https://payhub.example";
+        public static string BaseUrl { get; set; } = "http://localhost:8452/payhub";
 
         #region Constructors
         private TorleDorService()
