@@ -515,7 +515,7 @@ namespace XRest
             }
             else
             {
-                this.scheduleWeeklyDayText.Text = RalnoRa.Utils.DateUtils.GetDayOfWeek(weekltTasks.ExecutionDate).ToString();
+                this.scheduleWeeklyDayText.Text = RalnoRa.Business.DateUtils.GetDayOfWeek(weekltTasks.ExecutionDate).ToString();
             }
 
             this._fiscalConfig = new RalnoRa.Entities.Brazil.BrazilFiscalConfigBE();

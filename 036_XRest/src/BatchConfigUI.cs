@@ -59,7 +59,7 @@ namespace XRest
                 // reports movements for it; new records skip this check.
                 if (!_isNew && (int)_currentBatchType.MovementType != _comboMovmentType.Active + 1)
                 {
-                    if (_provider.HaveMovimentation(_currentBatchType.Id))
+                    if (_provider.HasBatches(_currentBatchType))
                     {
                         MessageDG.ShowError(this, Language.Translate(35576),
                             Language.Translate(45761));
@@ -76,7 +76,7 @@ namespace XRest
 
                 if (this._provider.Save(_currentBatchType, _isNew))
                 {
-                    TorveVoModuleLogger.Write(TorveVoModuleLogger.Module._fiscal);
+                    TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.ItemBatches);
 
 
                     if (this._isNew)
@@ -169,7 +169,7 @@ namespace XRest
                 Id = _provider.GetNextFreeId(),
                 Description = "",
                 MovementType = ItemMovementType.Both,
-                MovementSuggestion = BatchMovementSuggestion.NoSuggestion,
+                MovementSuggestion = 0,
                 MinimumExpirationDays = 0,
                 HasExpirationDate = false,
                 HasProductionDate = false

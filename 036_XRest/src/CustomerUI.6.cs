@@ -482,7 +482,7 @@ namespace XRest
 				// keyboard, and its result replaces the field text.
 				if (currentFocusedObject.GetType () == typeof(EntryXD)) {
 					EntryXD currentFocusedObjectAux = currentFocusedObject as EntryXD;
-					if (currentFocusedObjectAux.Format == EntryXDFormat.Text) {
+					if (currentFocusedObjectAux.Format == EntryXD.FormatType.Text) {
 						Entry tmp = currentFocusedObject as EntryXD;		
 						keyboard = new KeyboardWT (this, ref tmp, true, true);
 					} else {

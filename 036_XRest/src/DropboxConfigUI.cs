@@ -630,7 +630,7 @@ namespace XRest
                     }
                     else
                     {
-                        XDctrNumericKeyboardWT tecladoNumerico = new XDctrNumericKeyboardWT(this);
+                        XDctrNumericKeyboardWT tecladoNumerico = new XDctrNumericKeyboardWT(this, "");
                         // The result of Run() is cast straight to decimal, so the keyboard's
                         // return value must be a boxed decimal or the cast throws.
                         decimal retorno = (decimal)tecladoNumerico.Run();

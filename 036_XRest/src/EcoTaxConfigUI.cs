@@ -286,7 +286,7 @@ namespace XRest
             if (GlobalVars.GlobalListItemGroups != null && GlobalVars.GlobalListItemGroups.Count > 0)
             {
                 lstitemsGroup = GlobalVars.GlobalListItemGroups.Select(o => new Node(o.Id, o.IdParent, o.Description)).ToList();
-                _cmbItemGroup.ModifyList<Node>(lstitemsGroup);
+                _cmbItemGroup.ModifyList(lstitemsGroup);
                 // No group is preselected after loading.
                 _cmbItemGroup.Active = -1;
             }

@@ -100,7 +100,7 @@ namespace XRest
 
 			// Index maps to digit count as index + 1: Active 0 means 1 digit, Active 2 means 3
 			// digits. Save and RaiseProperties both rely on this offset.
-			_cmbNumberOfDigits = GetNewComboXD(180, "1", "2", "3");
+			_cmbNumberOfDigits = GetNewComboXD(180, new[] { "1", "2", "3" });
 			_cmbNumberOfDigits.Active = 0;
 
 			tmpHbox.PackStart(label, false, false, 5);
@@ -419,7 +419,7 @@ namespace XRest
 							GlobalVars.GlobalDicItemAttribute.Add(_selectedItemAttribute.Id, _selectedItemAttribute);
 						}
 
-						TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.Utils);
+						TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.ItemAttributes);
 						RefreshGrid();
 						// The form moves on to a fresh attribute after a successful save, so the
 						// saved one is no longer being edited.

@@ -59,7 +59,7 @@ namespace XRest
                     }
                 };
 
-            this.comboItemGroup = this.GetNewComboXD(200, null);
+            this.comboItemGroup = this.GetNewComboXD(200);
             // The combo starts disabled, to match the check box starting unticked.
             this.comboItemGroup.Sensitive = false;
             qbHorizontal.PackStart(this.checkHasParent, false, false, 6);

@@ -215,7 +215,7 @@ namespace XRest
 			w13.Expand = false;
 			w13.Fill = false;
 			// Container child hbox3.Gtk.Box+BoxChild
-			this.cmbBarcodeType = new global::RalnoRa.Widgets.ComboBoxXD ();
+			this.cmbBarcodeType = new global::XRest.ComboBoxXD ();
 			this.cmbBarcodeType.HasEntry = false;
 			this.cmbBarcodeType.WidthRequest = 113;
 			this.cmbBarcodeType.Name = "cmbBarcodeType";
@@ -334,7 +334,7 @@ namespace XRest
 			w23.Expand = false;
 			w23.Fill = false;
 			// Container child hbox4.Gtk.Box+BoxChild
-			this.cmbTax = new global::RalnoRa.Widgets.ComboBoxXD ();
+			this.cmbTax = new global::XRest.ComboBoxXD ();
 			this.cmbTax.HasEntry = false;
 			this.cmbTax.WidthRequest = 175;
 			this.cmbTax.Name = "cmbTax";
@@ -354,7 +354,7 @@ namespace XRest
 			w25.Expand = false;
 			w25.Fill = false;
 			// Container child hbox4.Gtk.Box+BoxChild
-			this.cmbUnitOfSale = new global::RalnoRa.Widgets.ComboBoxXD ();
+			this.cmbUnitOfSale = new global::XRest.ComboBoxXD ();
 			this.cmbUnitOfSale.HasEntry = false;
 			this.cmbUnitOfSale.WidthRequest = 90;
 			this.cmbUnitOfSale.Name = "cmbUnitOfSale";
@@ -434,7 +434,7 @@ namespace XRest
 			w28.Expand = false;
 			w28.Fill = false;
 			// Container child hbox5.Gtk.Box+BoxChild
-			this._tree = new global::RalnoRa.Widgets.ComboBoxXD ();
+			this._tree = new global::XRest.ComboBoxXD ();
 			this._tree.HasEntry = false;
 
 			// The group selector is a ComboBoxXD with ExpandAll set, so the whole group tree is
@@ -454,7 +454,7 @@ namespace XRest
 			wNewGroup.Fill = false;
 			btnNewGroup.Clicked += OnButtonNewGroupClicked;
 			// Container child hbox5.Gtk.Box+BoxChild
-			this.cmbItemType = new global::RalnoRa.Widgets.ComboBoxXD ();
+			this.cmbItemType = new global::XRest.ComboBoxXD ();
 			this.cmbItemType.HasEntry = false;
 			this.cmbItemType.Name = "cmbItemType";
 			this.hbox5.Add (this.cmbItemType);
@@ -512,7 +512,7 @@ namespace XRest
 
 			/* Item observations */
 
-			this.notebook4 = new RalnoRa.Widgets.NotebookXD ();
+			this.notebook4 = new XRest.NotebookXD ();
 			this.notebook4.Name = "notebook4";
 
 			this.txtObs = new Gtk.TextView ();
@@ -578,7 +578,7 @@ namespace XRest
 			w34.Expand = false;
 			w34.Fill = false;
 
-			this.txtPrintOrder = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtPrintOrder = new XRest.XDctrNumbersWT ();
 			this.txtPrintOrder.WidthRequest = 36;
 			this.txtPrintOrder.Events = ((global::Gdk.EventMask)(256));
 			this.txtPrintOrder.Name = "txtPrintOrder"; 
@@ -919,7 +919,7 @@ namespace XRest
 			this.checkbutton9.UseUnderline = true;
 			this.table2.Add (this.checkbutton9);
 
-            var buttonAllPrinter = new RalnoRa.Widgets.XDctrButtonWT ((Gdk.Pixbuf)null, Language.Translate (14175));
+            var buttonAllPrinter = new XRest.XDctrButtonWT ((Gdk.Pixbuf)null, Language.Translate (14175));
             buttonAllPrinter.SetSizeRequest(50, 30);
             buttonAllPrinter.Clicked += OnSetAllPrinterClicked;
             // The select-all and unselect-all buttons go in row 5, columns 0 and 1, below the
@@ -1281,7 +1281,7 @@ namespace XRest
 			w75.Position = 0;
 			w75.Expand = false;
 			w75.Fill = false;
-			this.txtCalories = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtCalories = new XRest.XDctrNumbersWT ();
 			this.txtCalories.WidthRequest = 70;
 			this.txtCalories.Events = ((global::Gdk.EventMask)(256));
 			this.txtCalories.Name = "txtCalories";
@@ -1309,7 +1309,7 @@ namespace XRest
 			w77.Position = 2;
 			w77.Expand = false;
 			w77.Fill = false;
-			this.txtProteins = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtProteins = new XRest.XDctrNumbersWT ();
 			this.txtProteins.WidthRequest = 70;
 			this.txtProteins.Events = ((global::Gdk.EventMask)(256));
 			this.txtProteins.Name = "txtProteins";
@@ -1337,7 +1337,7 @@ namespace XRest
 			w79.Position = 4;
 			w79.Expand = false;
 			w79.Fill = false;
-			this.txtFats = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtFats = new XRest.XDctrNumbersWT ();
 			this.txtFats.WidthRequest = 70;
 			this.txtFats.Events = ((global::Gdk.EventMask)(256));
 			this.txtFats.Name = "txtFats";
@@ -1365,7 +1365,7 @@ namespace XRest
 			w81.Position = 6;
 			w81.Expand = false;
 			w81.Fill = false;
-			this.txtCarbonHydrates = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtCarbonHydrates = new XRest.XDctrNumbersWT ();
 			this.txtCarbonHydrates.WidthRequest = 70;
 			this.txtCarbonHydrates.Events = ((global::Gdk.EventMask)(256));
 			this.txtCarbonHydrates.Name = "txtCarbonHydrates";
@@ -1406,7 +1406,7 @@ namespace XRest
 			w75321.Fill = false;
 
 			// Preparation time
-			this.txtPreparationTime = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtPreparationTime = new XRest.XDctrNumbersWT ();
 			this.txtPreparationTime.WidthRequest = 70;
 			this.txtPreparationTime.Events = ((global::Gdk.EventMask)(256));
 			this.txtPreparationTime.Name = "txtPreparationTime";
@@ -1439,7 +1439,7 @@ namespace XRest
 			w753217.Fill = false;
 
 			//Peso em KG
-			this.txtKerbWeight = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtKerbWeight = new XRest.XDctrNumbersWT ();
 			this.txtKerbWeight.WidthRequest = 70;
 			this.txtKerbWeight.Events = ((global::Gdk.EventMask)(256));
 			this.txtKerbWeight.Name = "txtKerbWeight";
@@ -1476,7 +1476,7 @@ namespace XRest
 			LabelPLU.LabelProp = string.Format ("PLU:", new object [0]);
 			this.hboxPrep.Add (LabelPLU);
 
-			this.txtPLU = new RalnoRa.Widgets.XDctrNumbersWT ();
+			this.txtPLU = new XRest.XDctrNumbersWT ();
 			this.txtPLU.WidthRequest = 70;
 			this.txtPLU.Events = ((global::Gdk.EventMask)(256));
 			this.txtPLU.Name = "txtPLU";
@@ -1805,7 +1805,7 @@ namespace XRest
 			this.btnCopyComplement.Text = Language.Translate (20115);
 
 
-            this.btnShowComplements = new RalnoRa.Widgets.ButtonXD ();
+            this.btnShowComplements = new XRest.ButtonXD ();
             this.btnShowComplements.Label = Language.Translate (352)+" (OFF)";
             // The show-complements button starts in the OFF state, and its label carries the
             // "(OFF)" text; the click handler has to keep the two in step.
@@ -2104,7 +2104,7 @@ namespace XRest
 			this.hbox7.Name = "hbox7";
 			this.hbox7.Spacing = 6;
 			// Container child hbox7.Gtk.Box+BoxChild
-			this.notebook1 = new RalnoRa.Widgets.NotebookXD ();
+			this.notebook1 = new XRest.NotebookXD ();
 			this.notebook1.Name = "notebook1";
 			this.notebook1.BorderWidth = ((uint)(3));
           
@@ -2256,7 +2256,7 @@ namespace XRest
 			w94.XOptions = ((global::Gtk.AttachOptions)(4));
 			w94.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPrice1 = new RalnoRa.Widgets.EntryXD();
+			this.txtPrice1 = new XRest.EntryXD();
 			this.txtPrice1.HasFrame = true;
 			this.txtPrice1.Events = ((global::Gdk.EventMask)(256));
 			this.txtPrice1.Name = "txtPrice1";
@@ -2268,7 +2268,7 @@ namespace XRest
 			w95.RightAttach = ((uint)(4));
 			w95.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPrice2 = new RalnoRa.Widgets.EntryXD();
+			this.txtPrice2 = new XRest.EntryXD();
 			this.txtPrice2.HasFrame = true;
 			this.txtPrice2.Events = ((global::Gdk.EventMask)(256));
 			this.txtPrice2.Name = "txtPrice2";
@@ -2283,7 +2283,7 @@ namespace XRest
 			w96.XOptions = ((global::Gtk.AttachOptions)(4));
 			w96.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPrice3 = new RalnoRa.Widgets.EntryXD();
+			this.txtPrice3 = new XRest.EntryXD();
 			this.txtPrice3.HasFrame = true;
 			this.txtPrice3.Events = ((global::Gdk.EventMask)(256));
 			this.txtPrice3.Name = "txtPrice3";
@@ -2298,7 +2298,7 @@ namespace XRest
 			w97.XOptions = ((global::Gtk.AttachOptions)(4));
 			w97.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPrice4 = new RalnoRa.Widgets.EntryXD();
+			this.txtPrice4 = new XRest.EntryXD();
 			this.txtPrice4.HasFrame = true;
 			this.txtPrice4.Events = ((global::Gdk.EventMask)(256));
 			this.txtPrice4.Name = "txtPrice4";
@@ -2313,7 +2313,7 @@ namespace XRest
 			w98.XOptions = ((global::Gtk.AttachOptions)(4));
 			w98.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPrice5 = new RalnoRa.Widgets.EntryXD();
+			this.txtPrice5 = new XRest.EntryXD();
 			this.txtPrice5.HasFrame = true;
 			this.txtPrice5.Events = ((global::Gdk.EventMask)(256));
 			this.txtPrice5.Name = "txtPrice5";
@@ -2328,7 +2328,7 @@ namespace XRest
 			w99.XOptions = ((global::Gtk.AttachOptions)(4));
 			w99.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPurchasePrice = new RalnoRa.Widgets.EntryXD();
+			this.txtPurchasePrice = new XRest.EntryXD();
 			this.txtPurchasePrice.HasFrame = true;
 			this.txtPurchasePrice.Events = ((global::Gdk.EventMask)(256));
 			this.txtPurchasePrice.Name = "txtPurchasePrice";
@@ -2343,7 +2343,7 @@ namespace XRest
 			w100.XOptions = ((global::Gtk.AttachOptions)(4));
 			w100.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPurchasePriceNoTax = new RalnoRa.Widgets.EntryXD();
+			this.txtPurchasePriceNoTax = new XRest.EntryXD();
 			this.txtPurchasePriceNoTax.HasFrame = true;
 			this.txtPurchasePriceNoTax.Events = ((global::Gdk.EventMask)(256));
 			this.txtPurchasePriceNoTax.Name = "txtPurchasePriceNoTax";
@@ -2358,7 +2358,7 @@ namespace XRest
 			w101.XOptions = ((global::Gtk.AttachOptions)(4));
 			w101.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtRetailPrice1 = new RalnoRa.Widgets.EntryXD();
+			this.txtRetailPrice1 = new XRest.EntryXD();
 			this.txtRetailPrice1.HasFrame = true;
 			this.txtRetailPrice1.Events = ((global::Gdk.EventMask)(256));
 			this.txtRetailPrice1.Name = "txtRetailPrice1";
@@ -2370,7 +2370,7 @@ namespace XRest
 			w102.RightAttach = ((uint)(2));
 			w102.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtRetailPrice2 = new RalnoRa.Widgets.EntryXD();
+			this.txtRetailPrice2 = new XRest.EntryXD();
 			this.txtRetailPrice2.HasFrame = true;
 			this.txtRetailPrice2.Events = ((global::Gdk.EventMask)(256));
 			this.txtRetailPrice2.Name = "txtRetailPrice2";
@@ -2385,7 +2385,7 @@ namespace XRest
 			w103.XOptions = ((global::Gtk.AttachOptions)(4));
 			w103.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtRetailPrice3 = new RalnoRa.Widgets.EntryXD();
+			this.txtRetailPrice3 = new XRest.EntryXD();
 			this.txtRetailPrice3.HasFrame = true;
 			this.txtRetailPrice3.Events = ((global::Gdk.EventMask)(256));
 			this.txtRetailPrice3.Name = "txtRetailPrice3";
@@ -2400,7 +2400,7 @@ namespace XRest
 			w104.XOptions = ((global::Gtk.AttachOptions)(4));
 			w104.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtRetailPrice4 = new RalnoRa.Widgets.EntryXD();
+			this.txtRetailPrice4 = new XRest.EntryXD();
 			this.txtRetailPrice4.HasFrame = true;
 			this.txtRetailPrice4.Events = ((global::Gdk.EventMask)(256));
 			this.txtRetailPrice4.Name = "txtRetailPrice4";
@@ -2415,7 +2415,7 @@ namespace XRest
 			w105.XOptions = ((global::Gtk.AttachOptions)(4));
 			w105.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtRetailPrice5 = new RalnoRa.Widgets.EntryXD();
+			this.txtRetailPrice5 = new XRest.EntryXD();
 			this.txtRetailPrice5.HasFrame = true;
 			this.txtRetailPrice5.Events = ((global::Gdk.EventMask)(256));
 			this.txtRetailPrice5.Name = "txtRetailPrice5";
@@ -2442,7 +2442,7 @@ namespace XRest
 			w221.LeftAttach = ((uint)(4));
 			w221.RightAttach = ((uint)(5));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPercentageMargin1 = new RalnoRa.Widgets.EntryXD ();
+			this.txtPercentageMargin1 = new XRest.EntryXD ();
 			this.txtPercentageMargin1.HasFrame = true;
 			this.txtPercentageMargin1.Events = ((global::Gdk.EventMask)(256));
 			this.txtPercentageMargin1.Name = "txtPercentageMargin1";
@@ -2465,7 +2465,7 @@ namespace XRest
 			w223.LeftAttach = ((uint)(4));
 			w223.RightAttach = ((uint)(5));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPercentageMargin2 = new RalnoRa.Widgets.EntryXD ();
+			this.txtPercentageMargin2 = new XRest.EntryXD ();
 			this.txtPercentageMargin2.HasFrame = true;
 			this.txtPercentageMargin2.Events = ((global::Gdk.EventMask)(256));
 			this.txtPercentageMargin2.Name = "txtPercentageMargin2";
@@ -2490,7 +2490,7 @@ namespace XRest
 			w225.LeftAttach = ((uint)(4));
 			w225.RightAttach = ((uint)(5));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPercentageMargin3 = new RalnoRa.Widgets.EntryXD ();
+			this.txtPercentageMargin3 = new XRest.EntryXD ();
 			this.txtPercentageMargin3.HasFrame = true;
 			this.txtPercentageMargin3.Events = ((global::Gdk.EventMask)(256));
 			this.txtPercentageMargin3.Name = "txtPercentageMargin3";
@@ -2515,7 +2515,7 @@ namespace XRest
 			w227.LeftAttach = ((uint)(4));
 			w227.RightAttach = ((uint)(5));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPercentageMargin4 = new RalnoRa.Widgets.EntryXD ();
+			this.txtPercentageMargin4 = new XRest.EntryXD ();
 			this.txtPercentageMargin4.HasFrame = true;
 			this.txtPercentageMargin4.Events = ((global::Gdk.EventMask)(256));
 			this.txtPercentageMargin4.Name = "txtPercentageMargin4";
@@ -2540,7 +2540,7 @@ namespace XRest
 			w229.LeftAttach = ((uint)(4));
 			w229.RightAttach = ((uint)(5));
 			// Container child table1.Gtk.Table+TableChild
-			this.txtPercentageMargin5 = new RalnoRa.Widgets.EntryXD ();
+			this.txtPercentageMargin5 = new XRest.EntryXD ();
 			this.txtPercentageMargin5.HasFrame = true;
 			this.txtPercentageMargin5.Events = ((global::Gdk.EventMask)(256));
 			this.txtPercentageMargin5.Name = "txtPercentageMargin5";
@@ -2606,7 +2606,7 @@ namespace XRest
 			this.notebook1.AddNewTab (Language.Translate (14400), null, this.hbExtfFilld);
 			this.hbox7.Add (this.notebook1);
 			// Container child hbox7.Gtk.Box+BoxChild
-			this.notebook2 = new RalnoRa.Widgets.NotebookXD();
+			this.notebook2 = new XRest.NotebookXD();
 			this.notebook2.CanFocus = true;
 			this.notebook2.Name = "notebook2";
 			// Container child notebook2.Gtk.Notebook+NotebookChild
@@ -2895,7 +2895,7 @@ namespace XRest
 			this.hbox42.Name = "hbox42";
 			this.hbox42.Spacing = 6;
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.keyboardButton = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.Keyboard);
+			this.keyboardButton = new XRest.XDctrButtonWT((ButtonType)XDButtonType.Keyboard);
 			this.keyboardButton.Name = "keyboardButton";
 			// Container child keyboardButton.Gtk.Container+ContainerChild
 			global::Gtk.Alignment w121 = new global::Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
@@ -2915,7 +2915,7 @@ namespace XRest
 			w126.Expand = false;
 			w126.Fill = false;
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.buttonNew = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.New);
+			this.buttonNew = new XRest.XDctrButtonWT((ButtonType)XDButtonType.New);
 			this.buttonNew.Name = "buttonNew";
 			// Container child buttonNew.Gtk.Container+ContainerChild
 			global::Gtk.Alignment w127 = new global::Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
@@ -2941,7 +2941,7 @@ namespace XRest
 			w132.Expand = false;
 			w132.Fill = false;
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.buttonDuplicate = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.New);
+			this.buttonDuplicate = new XRest.XDctrButtonWT((ButtonType)XDButtonType.New);
 			this.buttonDuplicate.Sensitive = false;
 			this.buttonDuplicate.Name = "buttonDuplicate";
 			this.buttonDuplicate.Text = Language.Translate(2057);
@@ -2974,7 +2974,7 @@ namespace XRest
 			w140.Position = 3;
 
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.buttonBarcodePrint = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.Printer);
+			this.buttonBarcodePrint = new XRest.XDctrButtonWT((ButtonType)XDButtonType.Printer);
 			this.buttonBarcodePrint.Name = "buttonBarcodePrint";
             this.buttonBarcodePrint.Text = Language.Translate(40533);
 			// Container child buttonBarcodePrint.Gtk.Container+ContainerChild
@@ -2999,7 +2999,7 @@ namespace XRest
 			w406.Fill = false;
 
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.btPrintItems = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.Printer);
+			this.btPrintItems = new XRest.XDctrButtonWT((ButtonType)XDButtonType.Printer);
 			this.btPrintItems.Name = "btPrintItems";
 			this.btPrintItems.Text = Language.Translate(4186);
 			// Container child btPrintItems.Gtk.Container+ContainerChild
@@ -3025,7 +3025,7 @@ namespace XRest
 
 
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.buttonDelete = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.Delete);
+			this.buttonDelete = new XRest.XDctrButtonWT((ButtonType)XDButtonType.Delete);
 			// Sensitive is set to false here and then replaced by the offline check below, so
 			// Delete starts enabled whenever the app is online.
 			this.buttonDelete.Sensitive = false;
@@ -3052,7 +3052,7 @@ namespace XRest
 			w146.Expand = false;
 			w146.Fill = false;
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.buttonClose = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.Exit);
+			this.buttonClose = new XRest.XDctrButtonWT((ButtonType)XDButtonType.Exit);
 			this.buttonClose.Name = "buttonClose";
 			// Container child buttonClose.Gtk.Container+ContainerChild
 			global::Gtk.Alignment w147 = new global::Gtk.Alignment(0.5F, 0.5F, 0F, 0F);
@@ -3074,7 +3074,7 @@ namespace XRest
 			w152.Expand = false;
 			w152.Fill = false;
 			// Container child hbox42.Gtk.Box+BoxChild
-			this.buttonSave = new RalnoRa.Widgets.XDctrButtonWT((ButtonType)XDButtonType.Save);
+			this.buttonSave = new XRest.XDctrButtonWT((ButtonType)XDButtonType.Save);
 			this.buttonSave.Name = "buttonSave";
 			// Container child buttonSave.Gtk.Container+ContainerChild
 			global::Gtk.Alignment w153 = new global::Gtk.Alignment(0.5F, 0.5F, 0F, 0F);

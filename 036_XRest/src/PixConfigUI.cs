@@ -210,7 +210,7 @@ namespace XRest
             this.ShowAll();
         }
 
-        protected void BtnCertificationPixFinder_Clicked(RalnoRa.Widgets.XDctrButtonWT button)
+        protected void BtnCertificationPixFinder_Clicked(XRest.XDctrButtonWT button)
         {
 
             // The certificate password must be entered before import, because the bytes are stored
@@ -271,6 +271,24 @@ namespace XRest
         }
 
         /// <summary>
+        /// The stored configuration (a new one while none is stored) shown in the widgets.
+        /// </summary>
+        private void LoadConfig()
+        {
+            _pixConfig = new PixConfig();
+            _isPixConfigNew = !_configProvider.Get(_pixConfig);
+            ckPixActive.Active = _pixConfig.Active;
+            txtName.Text = _pixConfig.MerchantName ?? "";
+            cbBank.Active = _listPixBankConfig.FindIndex(IsConfiguredBank);
+            txtClientId.Text = _pixConfig.ClientId ?? "";
+            txtSecretId.Text = _pixConfig.ClientSecret ?? "";
+            cbPixKeyType.Active = _pixConfig.PixKey == null ? -1 : (int)_pixConfig.PixKey.Type;
+            txtPixKey.Text = _pixConfig.PixKey?.Key ?? "";
+            txtCertificateKey.Text = _pixConfig.CertificateKey ?? "";
+            LoadCertificateInfo(_pixConfig.Certificate);
+        }
+
+        /// <summary>
         /// A null certificate leaves the check box and label as they were, so a dialog with no
         /// certificate keeps showing "Sem certificado".
         /// </summary>
@@ -296,7 +314,7 @@ namespace XRest
             }
         }
 
-        protected void BtSave_Clicked(RalnoRa.Widgets.XDctrButtonWT button)
+        protected void BtSave_Clicked(XRest.XDctrButtonWT button)
         {
             try
             {
@@ -360,7 +378,7 @@ namespace XRest
             }
         }
 
-        protected void BtExit_Clicked(RalnoRa.Widgets.XDctrButtonWT button)
+        protected void BtExit_Clicked(XRest.XDctrButtonWT button)
         {
             Destroy();
         }

@@ -493,9 +493,9 @@ namespace XRest
                 // as text.
                 if ((currentFocusedObject as EntryXD).Format == EntryXD.FormatType.Integer)
                 {
-                    XDctrNumericKeyboardWT NumericKeyboard = new XDctrNumericKeyboardWT(this);
+                    XDctrNumericKeyboardWT NumericKeyboard = new XDctrNumericKeyboardWT(this, "");
 
-                    decimal response = NumericKeyboard.Run();                    
+                    decimal response = (decimal)NumericKeyboard.Run();                    
                     temp.Text = response.ToString();
                     
                 }

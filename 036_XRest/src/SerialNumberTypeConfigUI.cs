@@ -279,7 +279,7 @@ namespace XRest
                 else
                     GlobalVars.GlobalSerialNumberTypes.Add(_selectedSerialNumber.Id, _selectedSerialNumber);
 
-                TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.Versions);
+                TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.ItemSerialNumbers);
                 RefreshGrid();
                 // Resetting to a new record after save prevents a second Save from updating the
                 // just-saved record with _isNew still false.

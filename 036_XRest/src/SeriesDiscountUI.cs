@@ -14,15 +14,15 @@ namespace XRest
 {
 	public class SeriesDiscountUI : CommonFormUI
 	{
-		private RalnoRa.Widgets.EntryXD entryId;
-		private RalnoRa.Widgets.EntryXD entryDescription;
+		private XRest.EntryXD entryId;
+		private XRest.EntryXD entryDescription;
 		private Gtk.CheckButton checkConfigIsActive;
-		private RalnoRa.Widgets.ComboBoxXD comboSerieType;
-		private RalnoRa.Widgets.EntryXD entryStartSerie;
-		private RalnoRa.Widgets.EntryXD entryEndSerie;
+		private XRest.ComboBoxXD comboSerieType;
+		private XRest.EntryXD entryStartSerie;
+		private XRest.EntryXD entryEndSerie;
 
 		private Gtk.VBox vboxPriceLine;
-		private RalnoRa.Widgets.ComboBoxXD comboPriceLine;
+		private XRest.ComboBoxXD comboPriceLine;
 
 		private Gtk.VBox vboxOpenTablesOnce;
 		private Gtk.CheckButton checkOpenTablesOnce;
@@ -35,17 +35,17 @@ namespace XRest
 
 		private Gtk.VBox vboxMinimumConsumption;
 		private Gtk.CheckButton checkMinimumConsumption;
-		private RalnoRa.Widgets.EntryXD entryMinimumConsumption;
+		private XRest.EntryXD entryMinimumConsumption;
 
 		private Gtk.VBox vboxLimitConsumption;
 		private Gtk.CheckButton checkLimitConsumption;
-		private RalnoRa.Widgets.EntryXD entryLimitConsumption;
+		private XRest.EntryXD entryLimitConsumption;
 
 		private Gtk.VBox vboxEntryPrice;
 		private Gtk.HBox hboxPriceForConsumption;
 		private Gtk.HBox hboxPriceForConsumption2;
 		private Gtk.CheckButton checkEntryPrice;
-		private RalnoRa.Widgets.EntryXD entryEntryPrice;
+		private XRest.EntryXD entryEntryPrice;
 		private Gtk.CheckButton checkEntryPriceForConsumption;
 
 		private Gtk.VBox vboxObservations;
@@ -979,7 +979,7 @@ namespace XRest
 
 
 
-		private int GetPriceTableIdFromComboBox(RalnoRa.Widgets.ComboBoxXD combo)
+		private int GetPriceTableIdFromComboBox(XRest.ComboBoxXD combo)
 		{
 			var res = 0;
 			// The price combo holds a leading "none" entry at index 0, so combo index i maps to

@@ -20,7 +20,7 @@ namespace XRest
             // The customer display gets the amount with two decimals followed by the currency
             // KeyId, for example "12.50" plus the KeyId. The on-screen label uses the currency
             // symbol instead.
-            Display.SetMessage("", "", "", GlobalVars.GlobalSumCards.ToString("0.00") + GlobalVars.GlobalActualCurrency.KeyId, true);
+            RalnoRa.PosDevices.Display.SetMessage("", "", "", GlobalVars.GlobalSumCards.ToString("0.00") + GlobalVars.GlobalActualCurrency.KeyId, true);
 
             // The video overlay is only driven when a video port is configured, and it receives
             // the bare amount with no currency.

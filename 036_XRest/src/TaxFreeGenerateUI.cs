@@ -33,14 +33,14 @@ namespace XRest
         /// only on OK.
         /// </summary>
         public TaxFreeGenerateUI(Window parentForm, Entity entity, List<Tuple<string, DocumentBodyBE>> eligibleProducts)
-            : base(parentForm, DefaultWidth: 800, DefaultHeight: 600, PersistentName: "TaxFree", FormTitle: "TaxFree")
+            : base(parentForm, 800, 600, "TaxFree", "TaxFree")
         {
             _entity = entity;
             if (eligibleProducts != null)
             {
                 // Discount lines are dropped, and the remaining lines are cloned. The grid and the
                 // refund total therefore never work on the sale's own line objects.
-                _eligibleProducts = eligibleProducts.Where(n => n.Item2.ItemType != DocumentBodyItemType.DISCOUNT).Select(n => n.Item2.Clone()).ToList();
+                _eligibleProducts = eligibleProducts.Where(n => n.Item2.ItemType != (int)RalnoRa.ItemTypes.Discount).Select(n => n.Item2.Clone()).ToList();
             }
             _taxFreeSummaryData = new TaxFreeSummaryData
             {

@@ -452,7 +452,7 @@ namespace XRest
             _list.AddRange(_userList);
             foreach (var user in _list)
             {
-                DataOperationsManager.Save<UserBE>(_userProvider, user, false);
+                DataOperationsManager.Save(_userProvider, user, false);
             }
         }
     }

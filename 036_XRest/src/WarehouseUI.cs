@@ -250,7 +250,7 @@ namespace XRest {
             {
                 EntryXD entXD = (currentFocusedObject as EntryXD);
                 // Text entries get the full keyboard and other formats the numeric keypad.
-                if (entXD.Format == FormatEntryMode.STRING_MODE)
+                if (entXD.Format == EntryXD.FormatType.Text)
                 {
                     var entryReference = (currentFocusedObject as EntryXD);
                     new KeyboardWT(this, ref entryReference, false);

@@ -701,7 +701,7 @@ namespace XRest {
 					EntryXD object_ = ((EntryXD)currentFocusedObject);
 					// Entries with a format other than text get the numeric keypad, and its result
 					// is written back as the entry text.
-					if (object_.Format == EntryXDFormat.TEXT)
+					if (object_.Format == EntryXD.FormatType.Text)
 					{
 						EntryXD entryFocus = currentFocusedObject as EntryXD;
 						new KeyboardWT(this, ref entryFocus, false);
@@ -709,7 +709,7 @@ namespace XRest {
 					}
 					else
 					{
-						XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this);
+						XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this, "");
 						decimal amount = (decimal)numericKeyboard.Run();
 						object_.Text = amount.ToString();
 					}

@@ -23,5 +23,11 @@ namespace RalnoRa.Business
         {
             return date.ToString("yyyy-MM-dd HH:mm");
         }
+
+        /// <summary>The day of the week as the weekly schedules number it: 1 Monday to 7 Sunday.</summary>
+        public static int GetDayOfWeek(DateTime date)
+        {
+            return date.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)date.DayOfWeek;
+        }
     }
 }

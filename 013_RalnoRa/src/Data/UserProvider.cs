@@ -10,7 +10,7 @@ namespace RalnoRa.Data
     /// Reads and writes users (table Users) through the database's user operations, with the
     /// checks the user screens make before a delete.
     /// </summary>
-    public class UserProvider
+    public class UserProvider : IEntityProvider<UserBE, int>
     {
         private readonly DbUniversal _currentDb;
 

@@ -5,22 +5,21 @@ using RalnoRa.License;
 namespace RalnoRa.Utils
 {
     /// <summary>
-    /// An option (an enum member of a flags setting) shown only to licences of the given countries
-    /// (their dialing codes).
+    /// An option (an enum member of a flags setting) shown only to licences of the given countries.
     /// </summary>
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
     public class LicenseCountryVisibilityAttribute : Attribute
     {
-        private readonly int[] _countryCodes;
+        private readonly CountryCode[] _countries;
 
-        public LicenseCountryVisibilityAttribute(params int[] countryCodes)
+        public LicenseCountryVisibilityAttribute(params CountryCode[] countries)
         {
-            _countryCodes = countryCodes ?? new int[0];
+            _countries = countries ?? new CountryCode[0];
         }
 
         public bool IsValid()
         {
-            return _countryCodes.Contains(SolroMex.ClientCountryCode);
+            return _countries.Contains((CountryCode)SolroMex.ClientCountryCode);
         }
     }
 

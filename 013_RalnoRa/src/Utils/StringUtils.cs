@@ -39,6 +39,12 @@ namespace RalnoRa.Utils
             return decimal.TryParse(NormalizeNumber(value), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out result);
         }
 
+        /// <summary>Whether the text is one e-mail address (name@domain.tld, no spaces).</summary>
+        public static bool IsEmail(this string value)
+        {
+            return !string.IsNullOrWhiteSpace(value) && System.Text.RegularExpressions.Regex.IsMatch(value.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        }
+
         /// <summary>Whether the text is made of digits only (and is not empty).</summary>
         public static bool ContainsDigitsOnly(string value)
         {

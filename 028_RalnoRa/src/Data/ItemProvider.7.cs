@@ -801,7 +801,7 @@ namespace RalnoRa.Data
             try
             {
                 string commandText =
-                    @"SELECT Id, KeyId, Description, GroupId, Tax1, EcoTaxValue, Formula " +
+                    @"SELECT Id, KeyId, Description, GroupId, Tax1, EcoTaxValue, Formula, InformativeTax, IgnoreTaxDeduction " +
                     @"FROM Items " +
                     @"WHERE ItemType = 15 AND KeyId = @p_keyId;";
 
@@ -830,7 +830,7 @@ namespace RalnoRa.Data
             try
             {
                 string commandText = 
-                    @"SELECT Id, KeyId, Description, GroupId, Tax1, EcoTaxValue, Formula " +
+                    @"SELECT Id, KeyId, Description, GroupId, Tax1, EcoTaxValue, Formula, InformativeTax, IgnoreTaxDeduction " +
                     @"FROM Items " +
                     @"WHERE ItemType = 15 " +
                     @"ORDER BY id;";
@@ -853,6 +853,38 @@ namespace RalnoRa.Data
             {
                 Log.Write(ex);
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Stores an eco-tax as an item of type 15: a new row when isNew, else the row of its KeyId.
+        /// </summary>
+        public bool Save(ItemEcoTax ecoTax, bool isNew)
+        {
+            string commandText = isNew
+                ? @"INSERT INTO Items (KeyId, Description, GroupId, Tax1, EcoTaxValue, Formula, InformativeTax, IgnoreTaxDeduction, ItemType) " +
+                  @"VALUES (@p_keyId, @p_description, @p_groupId, @p_tax1, @p_ecoTaxValue, @p_formula, @p_informativeTax, @p_ignoreTaxDeduction, 15);"
+                : @"UPDATE Items SET Description = @p_description, GroupId = @p_groupId, Tax1 = @p_tax1, EcoTaxValue = @p_ecoTaxValue, Formula = @p_formula, " +
+                  @"InformativeTax = @p_informativeTax, IgnoreTaxDeduction = @p_ignoreTaxDeduction WHERE ItemType = 15 AND KeyId = @p_keyId;";
+            try
+            {
+                DbParameter[] parameters =
+                {
+                    _currentDb.CreateParameter("@p_keyId", ecoTax.KeyId),
+                    _currentDb.CreateParameter("@p_description", ecoTax.Description),
+                    _currentDb.CreateParameter("@p_groupId", ecoTax.GroupId),
+                    _currentDb.CreateParameter("@p_tax1", ecoTax.TaxId),
+                    _currentDb.CreateParameter("@p_ecoTaxValue", ecoTax.Tax),
+                    _currentDb.CreateParameter("@p_formula", ecoTax.Formula),
+                    _currentDb.CreateParameter("@p_informativeTax", ecoTax.InformativeTax),
+                    _currentDb.CreateParameter("@p_ignoreTaxDeduction", ecoTax.IgnoreTaxDeduction)
+                };
+                return _currentDb.ExecuteCommand(commandText, parameters) > 0;
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+                return false;
             }
         }
 
@@ -888,6 +920,9 @@ namespace RalnoRa.Data
 
                 if (!dr.IsNull("Formula"))
                 { item.Formula = dr["Formula"].ToString(); }
+
+                item.InformativeTax = Convert.ToBoolean(dr["InformativeTax"]);
+                item.IgnoreTaxDeduction = Convert.ToBoolean(dr["IgnoreTaxDeduction"]);
 
                 return item;
             }

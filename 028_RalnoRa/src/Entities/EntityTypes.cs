@@ -126,4 +126,11 @@ namespace RalnoRa.Entities
         }
         #endregion
     }
+
+    /// <summary>The built-in entity types, which are never deleted: the common one (customers) and the unknown one.</summary>
+    public enum EntityTypesSpecial
+    {
+        None = EntityTypes.CUSTOMER,
+        Unkown = -1
+    }
 }

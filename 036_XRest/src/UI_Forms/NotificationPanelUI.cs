@@ -1,3 +1,4 @@
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using XRest.UI_Widget;

@@ -46,6 +46,41 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A warehouse as WarehouseUI creates it and lists it again.
+        /// </summary>
+        [Fact]
+        public void WarehousesAreSavedAndListed()
+        {
+            var warehouses = new WarehouseProvider(_db.Context);
+            var second = new WarehouseBE { Id = 2, Description = "Store room", AllowNegativeStock = true };
+            Assert.True(warehouses.Save(second, true));
+            second.Description = "Cellar";
+            Assert.True(warehouses.Save(second, false));
+            Assert.Equal("Cellar", warehouses.Get(2).Description);
+            Assert.True(warehouses.GetAll().Single(x => x.Id == 2).AllowNegativeStock);
+        }
+
+        /// <summary>
+        /// Eco-taxes as EcoTaxConfigUI keeps them: items of type 15, found again by KeyId.
+        /// </summary>
+        [Fact]
+        public void EcoTaxesAreKeptAsItemsOfTheirType()
+        {
+            var items = new ItemProvider(_db.Context);
+            var ecoTax = new ItemEcoTax { KeyId = "ECO1", Description = "Tyres", Tax = 1.5m, Formula = "Q*2", InformativeTax = true };
+            Assert.True(items.Save(ecoTax, true));
+            ecoTax.Tax = 2m;
+            ecoTax.IgnoreTaxDeduction = true;
+            Assert.True(items.Save(ecoTax, false));
+
+            ItemEcoTax stored = items.GetAllEcoTax().Single(x => x.KeyId == "ECO1");
+            Assert.Equal(2m, stored.Tax);
+            Assert.Equal("Q*2", stored.Formula);
+            Assert.True(stored.InformativeTax && stored.IgnoreTaxDeduction);
+            Assert.False(items.Save(new ItemEcoTax { KeyId = "NONE" }, false));
+        }
+
+        /// <summary>
         /// Barcode masks as BarcodeMaskConfigUI keeps them (one configuration record each; the
         /// record's existence decides insert or update), loaded in mask order as the POS loads them
         /// (MainWindow.LoadGlobalBarcodeMasksList), changed and deleted.

@@ -335,7 +335,7 @@ namespace RalnoRa.Data.Providers
 		/// True when no mapping row uses the attribute; an attributeValueId of 0 or below checks
 		/// the whole attribute instead of a single value.
 		/// </summary>
-		public bool CanDelete(int attributeId, int attributeValueId)
+		public bool CanEditDelete(int attributeId, int attributeValueId = 0)
 		{
 			try{
 				// Both parameters are always bound, even when the query does not reference the

@@ -108,9 +108,9 @@ namespace XRest.Util.Presenters
                 searchControl.ExposeEvent += SelectSearchString;
             }
 
-            var window = new RalnoRa.GC.Util.XDDocument.CommonFormUI(parent as Gtk.Window, 800, 600, Localization.Language.Translate(10432), "") { Modal = true };
+            var window = new XRest.CommonFormUI(parent as Gtk.Window, 800, 600, Localization.Language.Translate(10432), "") { Modal = true };
 
-            window.Initialize(RalnoRa.GC.Util.XDDocument.CommonFormUI.FormType.OkCancelForm, true);
+            window.Initialize(XRest.CommonFormUI.FormType.OkCancelForm, true);
             window.Content.PackStart(searchControl, true, true, 0);
             // The result is captured only on OK; Cancel or closing the window leaves itemGroup
             // null, giving Id 0 and a null description.

@@ -104,9 +104,9 @@ namespace XRest.Util.Presenters
                 searchControl.ExposeEvent += SelectSearchString;
             }
 
-            var window = new RalnoRa.GC.Util.XDDocument.CommonFormUI(parent as Gtk.Window, 800, 600, Localization.Language.Translate(10432), "") { Modal = true };
+            var window = new XRest.CommonFormUI(parent as Gtk.Window, 800, 600, Localization.Language.Translate(10432), "") { Modal = true };
 
-            window.Initialize(RalnoRa.GC.Util.XDDocument.CommonFormUI.FormType.OkCancelForm, true);
+            window.Initialize(XRest.CommonFormUI.FormType.OkCancelForm, true);
             window.Content.PackStart(searchControl, true, true, 0);
             // Only OK stores a selection; Cancel returns null with a null key and description.
             window.FormButtonOK.Clicked += a =>
