@@ -8,7 +8,7 @@ using RalnoRa.ViewModel;
 
 namespace XRest
 {
-	public class AutoUpdateDG : Window
+	public class AutoUpdateDG : Window, ISimpleView
 	{
 		Fixed fx_main;
 		XDctrButtonWT bt_open;
@@ -301,6 +301,12 @@ namespace XRest
 		#endregion
 
 		#region Close Window Methods
+		/// <summary>The view model closes the window when the update is over or given up.</summary>
+		public void Close ()
+		{
+			this.Destroy ();
+		}
+
 		// Eventos disparados ao fechar a janela
 		private void AU_Delete (object sender, DeleteEventArgs args)
 		{

@@ -291,7 +291,7 @@ namespace XRest
         {
             if (TefUtils.AnyTefActive)
             {
-                PendingTefTransactionManager.ShowLastRefundedPendingTransactionMessage();
+                RalnoRa.Entities.Brazil.TEF.TefGeneric.PendingTefTransactionManager.GetInstance().ShowLastRefundedPendingTransactionMessage();
             }
         }
         #endregion

@@ -184,7 +184,7 @@ public partial class MainWindow: Gtk.Window
 					return;
 				}
 			} catch (ApplicationIsAlreadyUpdatingException aaue) {
-				MessageDG.ShowInfo (null, Constant.ApplicationName, string.Format (Language.Translate (39234), aaue.TerminalNumber));
+				MessageDG.ShowInfo (null, Constant.ApplicationName, string.Format (Language.Translate (39234), aaue.TerminalUpdating));
 				Process.GetCurrentProcess ().Kill ();
 				return;
             } catch (CountersNotSignedException) {
@@ -248,7 +248,7 @@ public partial class MainWindow: Gtk.Window
                 MessageDG.ShowExclamation(null, Constant.ApplicationName,
                     msuwe.Message);
                 continue;
-            } catch (CriticalUpdateScriptException cuse) {
+            } catch (RalnoRa.Data.UpdateScript.CriticalUpdateScriptException cuse) {
                 MessageDispatcher.Show(Language.Translate(46063, cuse.ScriptIdentification.ToString()), Constant.ApplicationName, MessageButton.Ok, MessageImage.Error);
                 // This handler has no return, so execution reaches the break and the checks below
                 // run with whatever result held before the exception.
@@ -506,7 +506,7 @@ public partial class MainWindow: Gtk.Window
                 SolroMex.LoadOnlineLicense(true);
                 new RalnoRa.Utils.TorveVo().SelectLicence(true);
             } 
-            catch (RalnoRa.Exceptions.Boot001_0WarningException) 
+            catch (TorveVo.Boot001_0WarningException) 
             {
                 Gtk.Application.Invoke(delegate
                 {
@@ -521,7 +521,7 @@ public partial class MainWindow: Gtk.Window
                     }
                 });
             } 
-            catch (Boot001_1WarningException) 
+            catch (TorveVo.Boot001_1WarningException) 
             { 
                 XDUpdateManager updateManager = new XDUpdateManager();
                 if (updateManager.IsUpdateAvailable())
@@ -529,7 +529,7 @@ public partial class MainWindow: Gtk.Window
                     updateManager.LaunchXDUpdate();
                 }
             } 
-            catch (Boot002WarningException boot002exception) 
+            catch (TorveVo.Boot002WarningException boot002exception) 
             {
 				// Com LC - MUST RESTART APPLICATION
                 Gtk.Application.Invoke(delegate
@@ -537,7 +537,7 @@ public partial class MainWindow: Gtk.Window
                     MessageDG.ShowQuestionYesNo(this, Constant.ApplicationName, boot002exception.Message);
                 });
             } 
-            catch (Boot003WarningException) 
+            catch (TorveVo.Boot003WarningException) 
             {
                 // LC em falta - MUST RESTART
                 Gtk.Application.Invoke(delegate
@@ -545,7 +545,7 @@ public partial class MainWindow: Gtk.Window
                     Shutdown.Now(false);
                 });
             } 
-            catch (Boot004WarningException) 
+            catch (TorveVo.Boot004WarningException) 
             {
                 GlobalVars.ActivateConsultationMode(false);
                 Gtk.Application.Invoke(delegate 
@@ -554,7 +554,7 @@ public partial class MainWindow: Gtk.Window
                     MessageDG.ShowError(null, Constant.ApplicationName, SolroMex.GetLicCanceledMessage());
                 });
             } 
-            catch (LicPartnerBlockWarningException dte) 
+            catch (TorveVo.LicPartnerBlockWarningException dte) 
             {
                 // GET WARNING MESSAGE; HAS A LICENSE; CANNOT SYNC, NOT OFFLINE
                 Gtk.Application.Invoke(delegate 
@@ -563,7 +563,7 @@ public partial class MainWindow: Gtk.Window
                 });
 
             } 
-            catch (LicPartnerBlockErrorException dte) 
+            catch (TorveVo.LicPartnerBlockErrorException dte) 
             {
                 // GET ERROR MESSAGE; HAS A LICENSE; CANNOT SYNC, NOT OFFLINE
                 GlobalVars.ActivateConsultationMode(false);
@@ -573,7 +573,7 @@ public partial class MainWindow: Gtk.Window
                 });
 
             } 
-            catch (DateWorkWarningException dte) 
+            catch (TorveVo.DateWorkWarningException dte) 
             {
                 Console.WriteLine(dte.XDDateWork);
 
@@ -584,7 +584,7 @@ public partial class MainWindow: Gtk.Window
                 });
 
             } 
-            catch (DateWorkErrorException dte) 
+            catch (TorveVo.DateWorkErrorException dte) 
             {
                 GlobalVars.ActivateConsultationMode(false);
                 Console.WriteLine("Data de Trabalho Actual: " + dte.XDDateWork.ToString());

@@ -467,7 +467,7 @@ namespace XRest
 
         public void AddAirMenuAnimation()
         {
-            AirMenuConfig airMenuConfig = new AirMenuConfig();
+            RalnoRa.Entities.AirMenu.AirMenuConfig airMenuConfig = new RalnoRa.Entities.AirMenu.AirMenuConfig();
 
             try
             {

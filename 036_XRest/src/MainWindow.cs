@@ -39,14 +39,14 @@ namespace XRest
 		public static SalesDocumentExtraInfo GlobalDocumentExtraInfo;
 		private NotificationClientViewModel _notificationClientViewModel;
 
-		[ImportMany(typeof (IXDEntryPoint), AllowRecomposition = true)]
-		private IEnumerable<Lazy<IXDEntryPoint>> entryPoints;
+		[ImportMany(typeof (RalnoRa.Plugins.IXDEntryPoint), AllowRecomposition = true)]
+		private IEnumerable<Lazy<RalnoRa.Plugins.IXDEntryPoint>> entryPoints;
 
 		[ImportMany(typeof (XDFunction), AllowRecomposition = true)]
 		public IEnumerable<Lazy<XDFunction>> InjectedFunctions;
 
-		[ImportMany(typeof(IXDApiExecutable),AllowRecomposition = true)]
-		public IEnumerable<Lazy<IXDApiExecutable>> InjectedAPIFunctions;
+		[ImportMany(typeof(RalnoRa.Plugins.IXDApiExecutable),AllowRecomposition = true)]
+		public IEnumerable<Lazy<RalnoRa.Plugins.IXDApiExecutable>> InjectedAPIFunctions;
 		
 		[ImportMany(typeof (RalnoRa.Plugins.IOnlineShopClient), AllowRecomposition = true)]
 		private IEnumerable<Lazy<RalnoRa.Plugins.IOnlineShopClient>> OnlineShops;
@@ -66,8 +66,8 @@ namespace XRest
 		[ImportMany(typeof (RalnoRa.GC.Reports.Extendable.IReportPlugin), AllowRecomposition = true)]
 		private IEnumerable<Lazy<RalnoRa.GC.Reports.Extendable.IReportPlugin>> _reportPlugins;
 
-		[ImportMany(typeof(RalnoRa.PosDevices.ICashMachine), AllowRecomposition = true)]
-		private IEnumerable<Lazy<RalnoRa.PosDevices.ICashMachine>> _cashMachines;
+		[ImportMany(typeof(RalnoRa.ICashMachine), AllowRecomposition = true)]
+		private IEnumerable<Lazy<RalnoRa.ICashMachine>> _cashMachines;
 
         [ImportMany(typeof(RalnoRa.Loyalty_Processor.ILoyaltyProcessor), AllowRecomposition = true)]
         private IEnumerable<Lazy<RalnoRa.Loyalty_Processor.ILoyaltyProcessor>> _loyaltyProcessor;

@@ -1356,9 +1356,15 @@ namespace RalnoRa.Utils
 		NODE_SCHEMA
 	}
 
+	/// <summary>
+	/// Which update message is read: AutoPen (UpdSetupOnly) the newest message of the update
+	/// server, AutoUpdate (UpdFilesOnly) the one an unpacked package left beside its update files.
+	/// </summary>
 	public enum UpdateType{
 		AutoPen,
-		AutoUpdate
+		AutoUpdate,
+		UpdSetupOnly = AutoPen,
+		UpdFilesOnly = AutoUpdate
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

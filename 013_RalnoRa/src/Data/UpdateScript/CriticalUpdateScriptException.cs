@@ -7,6 +7,9 @@ namespace RalnoRa.Data.UpdateScript
     {
         public int Version { get; }
 
+        /// <summary>The failed script, as the startup screens name it (its version).</summary>
+        public int ScriptIdentification => Version;
+
         public CriticalUpdateScriptException(int version, Exception inner)
             : base("Critical update script " + version + " failed: " + inner?.Message, inner)
         {
