@@ -23,11 +23,11 @@ namespace XRest
 		private XDctrButtonWT _btUploadImage;
 		private RalnoRa.Utils.XDProgressBar _progressBar;
 		private AirMenuAPI _airMenuAPI;
-		private RalnoRa.Entities.AirMenuConfig _config;
+		private RalnoRa.Entities.AirMenu.AirMenuConfig _config;
         private int maxItems;
         #endregion
 
-        public AirMenuSyncUI(Gtk.Window parent, RalnoRa.Entities.AirMenu.AirMenuAPI airmenuAPI, RalnoRa.Entities.AirMenuConfig config, int param = 0)
+        public AirMenuSyncUI(Gtk.Window parent, RalnoRa.Entities.AirMenu.AirMenuAPI airmenuAPI, RalnoRa.Entities.AirMenu.AirMenuConfig config, int param = 0)
 			: base(parent, 400, 350, Language.Translate(13055), Language.Translate(13055))
 		{
 			_airMenuAPI = airmenuAPI;

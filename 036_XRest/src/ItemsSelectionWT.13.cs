@@ -198,7 +198,7 @@ namespace XRest
 
 		public void MOVDIA()
 		{
-			TotalMovementsDG TotalMovementsDG = new TotalMovementsDG(mainWindow, TotalMovementType.Entries);
+			TotalMovementsDG TotalMovementsDG = new TotalMovementsDG(mainWindow, TotalMovementType.Online);
 			TotalMovementsDG.ShowAll();
 		}
 
@@ -212,7 +212,7 @@ namespace XRest
 
 		public void MOVDIAAB()
 		{
-			TotalMovementsDG TotalMovementsDG = new TotalMovementsDG(mainWindow, TotalMovementType.Outputs);
+			TotalMovementsDG TotalMovementsDG = new TotalMovementsDG(mainWindow, TotalMovementType.Open);
 			TotalMovementsDG.ShowAll();
 		}
 		/// <summary>

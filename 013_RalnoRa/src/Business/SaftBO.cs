@@ -19,7 +19,7 @@ namespace RalnoRa.Business
     /// invoices and working documents). Each check returns the problems found, one per line, or
     /// an empty text when the file passes.
     /// </summary>
-    public class SaftBO
+    public partial class SaftBO
     {
         public const string PortugalNamespace = "urn:OECD:StandardAuditFile-Tax:PT_1.04_01";
         public const string AngolaNamespace = "urn:OECD:StandardAuditFile-Tax:AO_1.01_01";

@@ -3781,6 +3781,15 @@ CREATE TABLE IF NOT EXISTS SeriesDiscount (
     AllowCardReactivationOnDiscoP BOOLEAN NOT NULL DEFAULT 0
 );
 
+CREATE TABLE IF NOT EXISTS SaftExportations (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    ExportDate DATETIME,
+    UserId INT NOT NULL DEFAULT 0,
+    Terminal INT NOT NULL DEFAULT 0,
+    SaftVersion INT NOT NULL DEFAULT 0,
+    SaftType INT NOT NULL DEFAULT 0
+);
+
 CREATE TABLE IF NOT EXISTS Seriesdiscounthistory (
     sessiondate DATETIME,
     salezoneareaobjectid INT NOT NULL DEFAULT 0,

@@ -1342,9 +1342,7 @@ namespace RalnoRa.Utils
 	public enum TotalMovementType{
 		[EnumDisplayName(30185)] Online = 0,
 		[EnumDisplayName(30186)] Offline = 1,
-        [EnumDisplayName(30187)] Open = 3,
-		Entries = 4,
-		Outputs = 5
+        [EnumDisplayName(30187)] Open = 3
 	}
 
 	public enum TreeDerivationMode{

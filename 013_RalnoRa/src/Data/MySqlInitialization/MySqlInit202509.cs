@@ -59,6 +59,17 @@ namespace RalnoRa.Data.MySqlInitialization
         INDEX idx_status (statusId)
     );";
             }
+            // The record of the SAF-T files exported (SaftExportationProvider).
+            td202509SqlCommands += @"CREATE TABLE IF NOT EXISTS SaftExportations
+    (
+        Id int(11) NOT NULL AUTO_INCREMENT,
+        ExportDate datetime DEFAULT NULL,
+        UserId int(11) NOT NULL DEFAULT 0,
+        Terminal int(11) NOT NULL DEFAULT 0,
+        SaftVersion int(11) NOT NULL DEFAULT 0,
+        SaftType int(11) NOT NULL DEFAULT 0,
+        PRIMARY KEY (Id)
+    );";
             return td202509SqlCommands;
         }
 
