@@ -457,7 +457,7 @@ namespace XRest
 		}
 		#endregion
 		#region Events
-		void ing_RequestFinalCommunication (object sender, TAPIngenicoFinalCommunicationEventArgs e)
+		void ing_RequestFinalCommunication (object sender, TpaMachineFinalCommunicationEventArgs e)
 		{
 			// A null event argument leaves _connectionOk and the message unchanged.
 			if (null != e) {

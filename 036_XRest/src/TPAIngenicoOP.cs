@@ -10,6 +10,7 @@ using RalnoRa.PosDevices;
 using RalnoRa.Utils;
 using XRest.UI_Dialog;
 using RalnoRa.Data;
+using LogTPAOperation = RalnoRa.Business.LogTPAOperation;
 
 namespace XRest
 {
@@ -71,11 +72,11 @@ namespace XRest
 			purchaseThread.DoWork += delegate
 			{
 				TPAIngenico tpaIngenico = new TPAIngenico();
-				tpaIngenico.RequestIntermediateCommunication += delegate (object _, TAPIngenicoIntermediateCommunicationEventArgs e)
+				tpaIngenico.RequestIntermediateCommunication += delegate (object _, TpaMachineIntermediateCommunicationEventArgs e)
 				{
 					waitingNotifier.ChangeWaitingMessage(e.Message);
 				};
-				tpaIngenico.RequestReceiptCommunication += delegate (object _, TAPIngenicoReceiptCommunicationEventArgs e)
+				tpaIngenico.RequestReceiptCommunication += delegate (object _, TpaMachineReceiptCommunicationEventArgs e)
 				{
 					if (e == null)
 						return;
@@ -89,7 +90,7 @@ namespace XRest
 						tpaPaymentDetail.CustomerReceipt = e.Receipt;
 					}
 				};
-				tpaIngenico.RequestFinalCommunication += delegate (object _, TAPIngenicoFinalCommunicationEventArgs e)
+				tpaIngenico.RequestFinalCommunication += delegate (object _, TpaMachineFinalCommunicationEventArgs e)
 				{
 					if (e == null)
 						return;
@@ -182,7 +183,7 @@ namespace XRest
 		/// terminal marks the slip as mandatory. Otherwise a mandatory slip bypasses both the
 		/// DontPrint and Ask options, and nothing prints when no merchant slip was received.
 		/// </summary>
-		private static void PrintMerchantReceipt(TAPIngenicoFinalCommunicationEventArgs e, TPAPaymentDetail tpaPaymentDetail)
+		private static void PrintMerchantReceipt(TpaMachineFinalCommunicationEventArgs e, TPAPaymentDetail tpaPaymentDetail)
 		{
 			if (
 				(IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.PrintMode == TPAPrintOption.DontPrintReceipt) || // Não imprime
@@ -201,7 +202,7 @@ namespace XRest
 			if (type == MessageResult.Yes && //Imprime
 				!String.IsNullOrEmpty(tpaPaymentDetail.MerchantReceipt))
 			{
-				TPAIngenicoPrinter.PrintCuppon(IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.DokPrinterId, 
+				TpaMachinePrinter.PrintCuppon(IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.DokPrinterId, 
 															tpaPaymentDetail.MerchantReceipt, tpaPaymentDetail.DocumentTypeId);
 			}
 		}
@@ -351,11 +352,11 @@ namespace XRest
 							// starts.
 							tpaPaymentDetail.DeferredDate = System.DateTime.Now;
 
-							tpaIngenico.RequestIntermediateCommunication += delegate (object s, TAPIngenicoIntermediateCommunicationEventArgs e)
+							tpaIngenico.RequestIntermediateCommunication += delegate (object s, TpaMachineIntermediateCommunicationEventArgs e)
 							{
 								waitingNotifier.ChangeWaitingMessage(e.Message);
 							};
-							tpaIngenico.RequestReceiptCommunication += delegate (object s, TAPIngenicoReceiptCommunicationEventArgs e)
+							tpaIngenico.RequestReceiptCommunication += delegate (object s, TpaMachineReceiptCommunicationEventArgs e)
 							{
 								if (e != null)
 									{
@@ -369,7 +370,7 @@ namespace XRest
 									}
 								}
 							};
-							tpaIngenico.RequestFinalCommunication += delegate (object s, TAPIngenicoFinalCommunicationEventArgs e)
+							tpaIngenico.RequestFinalCommunication += delegate (object s, TpaMachineFinalCommunicationEventArgs e)
 							{
 								if (e != null)
 								{

@@ -1,0 +1,103 @@
+using System;
+using System.Data;
+using Enterprise.Tests.Core;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.XRest
+{
+    /// <summary>
+    /// What the POS's SAF-T export and its database reset rest on, on a SQLite sales database: the
+    /// documents checked before the file is made, the record of the exports made, and the fiscal
+    /// records kept in history tables before the reset clears them.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class SaftAndResetTests : IDisposable
+    {
+        private readonly SalesDatabase _db = new SalesDatabase();
+
+        public void Dispose() => _db.Dispose();
+
+        private void AddHeader(int number, DateTime close, string customer = "")
+        {
+            DbUniversal db = _db.Context;
+            db.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, EntityKeyId, Total) VALUES (@g, 1, 1, @n, @d, @d, @c, 10);",
+                new IDbDataParameter[] { db.CreateParameter("@g", Guid.NewGuid().ToString()), db.CreateParameter("@n", number), db.CreateParameter("@d", close), db.CreateParameter("@c", customer) });
+        }
+
+        private void AddLine(int number, DateTime close, string description, decimal quantity = 1)
+        {
+            DbUniversal db = _db.Context;
+            db.ExecuteCommand("INSERT INTO DocumentsBodys (Guid, DocumentTypeId, SerieId, Number, CloseDate, ItemDescription, Quantity, RetailPrice, Deleted) VALUES (@g, 1, 1, @n, @d, @t, @q, 10, 0);",
+                new IDbDataParameter[] { db.CreateParameter("@g", Guid.NewGuid().ToString()), db.CreateParameter("@n", number), db.CreateParameter("@d", close), db.CreateParameter("@t", description), db.CreateParameter("@q", quantity) });
+        }
+
+        private long Count(string table) => Convert.ToInt64(_db.Context.ExecuteScalarCommand($"SELECT COUNT(*) FROM {table};"));
+
+        [Fact]
+        public void DocumentChecksNameEachDocumentTheFileCannotTake()
+        {
+            var day = new DateTime(2025, 3, 1, 12, 0, 0);
+            AddHeader(1, day);
+            AddLine(1, day, "Bife");
+            AddHeader(2, day);
+            AddHeader(3, day);
+            AddLine(3, day.AddDays(1), "Sopa");
+            AddHeader(4, day, "C999");
+            AddLine(4, day, "Vinho");
+            AddHeader(5, day);
+            AddLine(5, day, "Caf\u0001e");
+            AddHeader(6, day);
+            AddLine(6, day, "Agua", -1);
+
+            Assert.True(SaftBO.IntegrityCheck());
+            var errors = SaftBO.CheckAllDataBaseDocumentErrors();
+
+            Assert.Equal(5, errors.Count);
+            Assert.Contains(errors, e => e.Contains("sem linhas"));
+            Assert.Contains(errors, e => e.Contains("outra data de fecho"));
+            Assert.Contains(errors, e => e.Contains("C999"));
+            Assert.Contains(errors, e => e.Contains("caracteres inválidos"));
+            Assert.Contains(errors, e => e.Contains("linhas negativas"));
+        }
+
+        [Fact]
+        public void OnlyAnInvoicingExportCountsAsTheDocumentsExported()
+        {
+            var provider = new SaftExportationProvider(_db.Context);
+            Assert.False(provider.AlreadyExported());
+
+            Assert.True(provider.Save(new SaftExportation(1, 1, default(SaftPTVersion), SaftExportation.SaftType.Inventory), true));
+            Assert.False(provider.AlreadyExported());
+
+            Assert.True(provider.Save(new SaftExportation(1, 1, default(SaftPTVersion), SaftExportation.SaftType.SimplifiedInvoicing), true));
+            Assert.True(provider.AlreadyExported());
+            Assert.Equal(2, provider.GetAll().Count);
+        }
+
+        [Fact]
+        public void ResetKeepsEveryFiscalRecordInHistoryTablesAcrossResets()
+        {
+            var day = new DateTime(2025, 3, 1, 12, 0, 0);
+            AddHeader(1, day);
+            AddLine(1, day, "Bife");
+            var history = new ClearAllDataHistoryProvider(_db.Context);
+
+            Assert.True(history.MoveToHistoryTable());
+            Assert.Equal(1, Count("DocumentsHeadersHistory"));
+            Assert.Equal(1, Count("DocumentsBodysHistory"));
+
+            // After the reset clears the documents, the next ones join the earlier ones in history.
+            _db.Context.ExecuteCommand("DELETE FROM DocumentsHeaders;");
+            _db.Context.ExecuteCommand("DELETE FROM DocumentsBodys;");
+            AddHeader(1, day.AddDays(1));
+            AddHeader(2, day.AddDays(1));
+            Assert.True(history.MoveToHistoryTable());
+            Assert.Equal(3, Count("DocumentsHeadersHistory"));
+            Assert.Equal(1, Count("DocumentsBodysHistory"));
+        }
+    }
+}
