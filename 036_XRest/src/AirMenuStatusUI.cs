@@ -86,7 +86,7 @@ namespace XRest
 		}
 
 		#region events
-		public override void FormButtonExit_Clicked(RalnoRa.Utils.XDctrButtonWT button)
+		public override void FormButtonExit_Clicked(XDctrButtonWT button)
 		{
 			base.FormButtonExit_Clicked(button);
 		}

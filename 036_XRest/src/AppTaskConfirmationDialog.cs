@@ -16,7 +16,7 @@ namespace XRest
 		private readonly int dialogWidth;
 		private readonly int dialogHeight;
 		private BaseAppTask _currentTask;
-		private DalsaDexDateAndTimePickerWT reScheduleDatePicker;
+		private XDctrDateAndTimePickerWT reScheduleDatePicker;
 
 		/// <summary>
 		/// Stays null when the user ignores the task, so callers must treat null as "do nothing"
@@ -86,7 +86,7 @@ namespace XRest
 			manageReScheduleBox.PackStart(lblReschedule, false, false, 5);
 
 			// DateAndTimePicker
-			reScheduleDatePicker = new DalsaDexDateAndTimePickerWT();
+			reScheduleDatePicker = new XDctrDateAndTimePickerWT();
 			// Defaults the new date to one day after the missed execution time; a new DateTime is
 			// built from the ticks, so the picker never edits the task's own date.
 			reScheduleDatePicker.Value = new DateTime(_currentTask.ExecutionDate.Ticks).AddDays(1);

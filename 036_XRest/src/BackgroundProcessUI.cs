@@ -22,7 +22,7 @@ namespace XRest
 		/// </summary>
 		/// <param name="parentForm">The parent window.</param>
 		/// <param name="processes">The process list.</param>
-		public BackgroundProcessUI(Gtk.Window parentForm, ConcurrentBag<BackgroundProcess.BackgroundProcessItem> processes)
+		public BackgroundProcessUI(Gtk.Window parentForm, ConcurrentBag<BackgroundProcessItem> processes)
 			: base(parentForm, 600, 300, "BackgroundProcessUI", Language.Translate(41022))
 		{
 			// Starts at 150 for the form itself and adds 150 per process before scaling; for
@@ -44,7 +44,7 @@ namespace XRest
 		/// </summary>
 		/// <param name="process">Process to get the item for.</param>
 		/// <returns>A graphical item for a process.</returns>
-		private Gtk.Widget GetItem(BackgroundProcess.BackgroundProcessItem process)
+		private Gtk.Widget GetItem(BackgroundProcessItem process)
 		{
 			var itemMainVBox = new VBox(false, 10) { BorderWidth = 10, WidthRequest = 480 };
 
@@ -110,7 +110,7 @@ namespace XRest
 
 			// A process that has already finished gets its final view straight away, because no
 			// further Status change will arrive to trigger it.
-			if (process.Process.Status == ProcessStatus.Error || process.Process.Status == ProcessStatus.Success)
+			if (process.Process.Status == ProcessStatus.Canceled || process.Process.Status == ProcessStatus.Finish)
 			{
 				dismissButton.Sensitive = true;
 				if (logButton != null)
@@ -163,7 +163,7 @@ namespace XRest
 					}
 					if (e.PropertyName == nameof(backgroundProcess.Status))
 					{
-						if (backgroundProcess.Status == ProcessStatus.Error || backgroundProcess.Status == ProcessStatus.Success)
+						if (backgroundProcess.Status == ProcessStatus.Canceled || backgroundProcess.Status == ProcessStatus.Finish)
 						{
 							dismissButton.Sensitive = true;
 							if (logButton != null)

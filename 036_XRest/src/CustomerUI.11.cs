@@ -350,7 +350,7 @@ namespace XRest
             }
             BindAddressWidgets(entityAddress, entryEntityAddressPostalCode, entryEntityAddress1, entryEntityAddressNeighborhood, cbEntityAddressCity, cbEntityAddressState, entryEntityAddressState, entryEntityAddressCity);
         }
-        private RalnoRa.UI.RalnoRaCore.XDctrButtonWT GeneratePostalCodeButton(Action bindAddressAction, Entry postalCode)
+        private XDctrButtonWT GeneratePostalCodeButton(System.Action bindAddressAction, Entry postalCode)
         {
             XDctrButtonWT btn = new XDctrButtonWT(ButtonType.SEARCH)
             {

@@ -581,7 +581,7 @@ public partial class CustomerUI : Gtk.Window {
                                     // two calendar years from today, for example 731 when a 29
                                     // February falls inside the range.
                                     int validity = date.AddYears(2).Subtract(date).Days;
-                                    qeroManager.SetPointsManually(customer.MobilePhone1, points, LoyaltyPointMovementType.Increment, LoyaltyManualPointMovementReason.InitialBalance, validity);
+                                    qeroManager.SetPointsManually(customer.MobilePhone1, points, LoyaltyPointMovementType.Add, LoyaltyManualPointMovementReason.Integration, validity);
                                 }
                             }
                             catch (Exception ex) {

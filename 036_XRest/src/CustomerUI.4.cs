@@ -260,7 +260,7 @@ namespace XRest
 			labelNif.Xalign = 0;
 			// Brazilian licences label the tax number as CPF. Every other country uses the
 			// translated VAT label.
-			if(SolroMex.ClientCountryCode != (int)CountryCodeEnum.Brasil)
+			if(SolroMex.ClientCountryCode != (int)CountryCode.Brasil)
 			{
 				labelNif.LabelProp = string.Format (Language.Translate(4308) + ":");
 			}
@@ -1622,7 +1622,7 @@ namespace XRest
 
 			// The cash-regime row is shown only for Portugal, but it is always registered, so the
 			// sensitivity lookups still find its widgets.
-			if(SolroMex.ClientCountryCode == (int)CountryCodeEnum.Portugal)
+			if(SolroMex.ClientCountryCode == (int)CountryCode.Portugal)
 			{
 				configurationsVBox.PackStart(hb1, false, false, 0);
 			}
@@ -1838,7 +1838,7 @@ namespace XRest
 			cbSendNFe.Label = "Enviar por NFe";
 			hbSendNFe.PackStart(sensitiveSendNFe, false, false, 6);
             hbSendNFe.PackStart(cbSendNFe, false, false, 6);
-			if (SolroMex.ClientCountryCode == (int)CountryCodeEnum.Brasil)
+			if (SolroMex.ClientCountryCode == (int)CountryCode.Brasil)
 			{
 				configurationsVBox.PackStart(hbSendNFe, false, false, 0);
 			}

@@ -711,9 +711,9 @@ namespace XRest
 			(_entryDaysLimit.Sensitive, _entryLimitCredit.Sensitive)
 				= tempCreditLimitType switch
 			{
-				CreditLimitTypes.DaysOnly => (true, false),
-				CreditLimitTypes.MoneyOnly => (false, true),
-				CreditLimitTypes.DaysAndMoney or CreditLimitTypes.CombinedDaysAndMoney => (true, true),
+				CreditLimitTypes.DueDays => (true, false),
+				CreditLimitTypes.Amount => (false, true),
+				CreditLimitTypes.AmountAndDueDays or CreditLimitTypes.AmountOrDueDays => (true, true),
 				_ => (false, false)
 			};
 
@@ -741,7 +741,7 @@ namespace XRest
 		{
 			// This casts the enum value to a combo index, so it assumes None sits at the matching
 			// position in _creditLimitTypes.
-			_cbCreditLimitTypes.Active = (int)CreditLimitTypes.None;
+			_cbCreditLimitTypes.Active = (int)CreditLimitTypes.none;
 			_entryDaysLimit.Sensitive = false;
 			_entryLimitCredit.Sensitive = false;
 		}

@@ -17,7 +17,7 @@ using RalnoRa.Entities;
 using RalnoRa.PosDevices;
 using RalnoRa.Service;
 using RalnoRa.Utils;
-using Function = RalnoRa.Utils.Function;
+using Function = XRest.Function;
 using DocumentType = RalnoRa.Entities.DocumentType;
 using Label = Gtk.Label;
 using static RalnoRa.Utils.Localization;

@@ -822,12 +822,12 @@ namespace XRest
             else
             {
                 // An item shows when it is in this group and not discontinued, and its own
-                // visibility is either SetToVisible, or NotSet while the group is visible. Message
+                // visibility is either Yes, or FamilyDefined while the group is visible. Message
                 // items are excluded, and so are CompositionXPrice items whose key starts with
                 // "_".
                 items = GlobalVars.GlobalListItemBE.Where(item => (item.GroupId == itemGroupId) && !item.Discontinued
-                                                        && ((item.VisibleOnFamiX == (int)ItemVisibility.NotSet && currentGroup.VisibleOnFAMIX)
-                                                            || (item.VisibleOnFamiX == (int)ItemVisibility.SetToVisible))
+                                                        && ((item.VisibleOnFamiX == (int)ItemVisibility.FamilyDefined && currentGroup.VisibleOnFAMIX)
+                                                            || (item.VisibleOnFamiX == (int)ItemVisibility.Yes))
                                                         && item.ItemType != (int)ItemType.comment
                                                         && (item.ItemType != (int)ItemType.ComplementScreen || !item.KeyId.StartsWith("_"))).ToList();
             }

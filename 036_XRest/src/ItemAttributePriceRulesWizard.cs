@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Gtk;
-using SkinUtilsUI = RalnoRa.Utils.Skins.SkinUtilsUI;
+using SkinUtilsUI = XRest.SkinUtilsUI;
 using Mono.Data.Sqlite;
 using RalnoRa.Data;
 using RalnoRa.Entities;

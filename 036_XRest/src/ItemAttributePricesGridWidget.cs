@@ -19,7 +19,7 @@ namespace XRest
     bool _taxIncludedPrices = true;
 
     DataTable _dt;
-    DalsaDexListView _grid;
+    XDctrListView _grid;
     List<ItemAttribute> _itemAttributes;
     List<ExpandoObject> _priceConfigs;
 
@@ -77,7 +77,7 @@ namespace XRest
       var col6 = new DataColumn("PurchasePrice", typeof(decimal));
       _dt.Columns.Add(col6);
 
-      _grid = new DalsaDexListView(_dt);
+      _grid = new XDctrListView(_dt);
 
       _grid.SetActiveRowColor(SkinUtilsUI.LoadedSkin.SkinButton.LabelBackgroundColorMouseOut, SkinUtilsUI.LoadedSkin.SkinButton.LabelFontColor);
       _grid.ShowLineColor = true;

@@ -81,14 +81,13 @@ namespace XRest
 
             HBox HboxP = new HBox();
             labelPriceLine = GetNewLabel(Language.Translate(10761), labelWidth, 0, true, SkinUtilsUI.Font.FontSize.Paragraph1);
-            // Combo positions map one to one onto price lines, so index 0 is the first price line
-            // and PriceLine is that zero-based index, not an enum value.
-            string[] comboPriceLineElements = { PriceLines.Preco1.GetEnumDisplayName(),
-                                                    PriceLines.Preco2.GetEnumDisplayName(),
-                                                    PriceLines.Preco3.GetEnumDisplayName(),
-                                                    PriceLines.Preco4.GetEnumDisplayName(),
-                                                    PriceLines.Preco5.GetEnumDisplayName(),
-                                                    PriceLines.Preco6.GetEnumDisplayName()};
+            // Combo positions are the PriceLines values, so PriceLine is the line's number (0 undefined).
+            string[] comboPriceLineElements = { PriceLines.Undefined.GetEnumDisplayName(),
+                                                    PriceLines.Line1.GetEnumDisplayName(),
+                                                    PriceLines.Line2.GetEnumDisplayName(),
+                                                    PriceLines.Line3.GetEnumDisplayName(),
+                                                    PriceLines.Line4.GetEnumDisplayName(),
+                                                    PriceLines.Line5.GetEnumDisplayName()};
             comboPriceLine = GetNewComboXD(100, comboPriceLineElements);
             // Setting Active here makes the combo open on the caller's price line; callers adding
             // new entries pass 0, so the first line is preselected.

@@ -84,7 +84,7 @@ namespace XRest
             this.grid = new DataGridList<PriceTablePriorities>(this._manager.InUsePrioritiesList,
             new string[]
             {
-                Language.Translate(12321) + ",PriceLineId,right,80",
+                Language.Translate(12321) + ",PriceTableId,right,80",
                 Language.Translate(30545) + ",DescriptionHolder,left,200",
                 Language.Translate(31842) + ",StartDateHolder,left,120",
                 Language.Translate(31843) + ",EndDateHolder,left,120"

@@ -1,5 +1,6 @@
 using XRest;
 using Gtk;
+using RalnoRa.Plugins;
 using System.ComponentModel.Composition;
 
 namespace XRest

@@ -144,19 +144,19 @@ public class XDFIXUI : Dialog
 
                 switch (executionResult)
                 {
-                    case XDFixProvider.XDFixExecutionResult.NotAuthorized:
+                    case XDFixProvider.XDFixExecutionResult.AlreadyExecuted:
                         MessageDG.ShowExclamation(this, Localization.Language.Translate(37314), Localization.Language.Translate(37313));
                         break;
-                    case XDFixProvider.XDFixExecutionResult.Error:
+                    case XDFixProvider.XDFixExecutionResult.ConnectionError:
                         MessageDG.ShowExclamation(this, Localization.Language.Translate(30299), Localization.Language.Translate(37315));
                         break;
-                    case XDFixProvider.XDFixExecutionResult.InvalidId:
+                    case XDFixProvider.XDFixExecutionResult.QueryNotFound:
                         MessageDG.ShowExclamation(this, Localization.Language.Translate(37309), Localization.Language.Translate(37316));
                         break;
-                    case XDFixProvider.XDFixExecutionResult.InvalidPassword:
+                    case XDFixProvider.XDFixExecutionResult.PasswordError:
                         MessageDG.ShowExclamation(this, Localization.Language.Translate(31581), Localization.Language.Translate(37317));
                         break;
-                    case XDFixProvider.XDFixExecutionResult.Successful:
+                    case XDFixProvider.XDFixExecutionResult.Sucess:
                         MessageDG.ShowInfo(this, Localization.Language.Translate(37319), Localization.Language.Translate(37318));
                         break;
                 }

@@ -163,7 +163,7 @@ namespace RalnoRa.Business
             return line;
         }
 
-        private static bool IsValidOn(PriceTable table, DateTime date)
+        internal static bool IsValidOn(PriceTable table, DateTime date)
         {
             DateTime day = date.Date;
             bool started = table.StartDate == DateTime.MinValue || table.StartDate.Date <= day;

@@ -20,10 +20,13 @@ namespace RalnoRa.Data
         private DbUniversal _context;
         private MySqlDA _externalDatabase = new MySqlDA();
 
+        /// <summary>The fixes database's server, this machine unless set.</summary>
+        public static string Server { get; set; } = "127.0.0.1";
+
         public XDFixProvider(DbUniversal context)
         {
             this._context              = context;
-            this._externalDatabase.Server     = "203.0.113.10";
+            this._externalDatabase.Server     = Server;
             this._externalDatabase.Port       = 3306;
             this._externalDatabase.Database   = "remotefix";
             this._externalDatabase.UserName   = "remotefix";

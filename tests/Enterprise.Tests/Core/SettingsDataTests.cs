@@ -46,6 +46,27 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A terminal's price table priorities as ItemPriceTablePriorityUI edits them: the item's
+        /// lines and the tables valid on the session date can be added, and the list is reordered.
+        /// </summary>
+        [Fact]
+        public void PriceTablePrioritiesOfferTheValidTablesAndMove()
+        {
+            var tables = new PriceTableProvider(_db.Context);
+            Assert.True(tables.Save(new PriceTable { Id = 6, Description = "Summer", StartDate = new DateTime(2026, 6, 1), EndDate = new DateTime(2026, 9, 1) }, true));
+            Assert.True(tables.Save(new PriceTable { Id = 7, Description = "Old", StartDate = new DateTime(2020, 1, 1), EndDate = new DateTime(2020, 2, 1) }, true));
+            var first = new PriceTablePriorities { PriceTableId = 6 };
+            var second = new PriceTablePriorities { PriceTableId = 1 };
+            var manager = new PriceTablePrioritiesManager(new List<PriceTablePriorities> { first, second }, new DateTime(2026, 7, 1));
+
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, manager.AvailablePrioritiesList.Select(x => x.PriceTableId));
+            Assert.Equal("Summer", first.DescriptionHolder);
+            manager.MoveUp(second);
+            manager.MoveUp(second);
+            Assert.Equal(new[] { second, first }, manager.InUsePrioritiesList);
+        }
+
+        /// <summary>
         /// A warehouse as WarehouseUI creates it and lists it again.
         /// </summary>
         [Fact]
