@@ -870,6 +870,18 @@ namespace RalnoRa
             /// Relação de uma guia de transporte com o documento de venda que a referencia
             /// </summary>
             Transport = 44,
+            /// <summary>
+            /// Yellow pin operation recorded on a document; does not count as a real reference.
+            /// </summary>
+            YellowPinOperation = 45,
+            /// <summary>
+            /// Regularisation of associated item contracts (the origin is recalculated on load).
+            /// </summary>
+            AssociatedContractsRegularization = 46,
+            /// <summary>
+            /// Logistics line made from an original document (AS400 integration).
+            /// </summary>
+            Logistics = 47,
             Unspecified = Unknown,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,

@@ -16,6 +16,9 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.Engines;
 using RalnoRa.Utils.Printing;
 
+using static RalnoRa.Utils.Localization;
+using RalnoRa.Business.SMS;
+
 namespace RalnoRa.Utils
 {
     /// <summary>
@@ -43,7 +46,7 @@ namespace RalnoRa.Utils
                 // Content is loaded only when missing. FillContent takes the layout by ref, so
                 // option.HtmlLayout may afterwards refer to the filled instance.
                 if (option.HtmlLayout.Content == null)
-                    layoutP.FillContent(ref option.HtmlLayout);
+                    { var htmlLayout = option.HtmlLayout; layoutP.FillContent(ref htmlLayout); option.HtmlLayout = htmlLayout; }
 
                 var engineResult = Engine.Process<Document>(doc, option.HtmlLayout);
                 if ((engineResult != null) && (engineResult.Count > 0))
@@ -116,7 +119,7 @@ namespace RalnoRa.Utils
             if (option.HtmlLayout != null && option.HtmlLayout.Guid != Guid.Empty)
             {
                 if (option.HtmlLayout.Content == null)
-                    layoutP.FillContent(ref option.HtmlLayout);
+                    { var htmlLayout = option.HtmlLayout; layoutP.FillContent(ref htmlLayout); option.HtmlLayout = htmlLayout; }
 
                 var engineResult = Engine.Process<Document>(doc, option.HtmlLayout);
                 if ((engineResult != null) && (engineResult.Count > 0))
@@ -150,7 +153,7 @@ namespace RalnoRa.Utils
             // The licence module is checked first, so the series and type are inspected only when
             // the module is active.
             return SolroMex.IsModuleActive(RalnoRa.License.LicenseModules.GE) &&
-                   document.SeriesEntity.SourceBilling == SourceBilling.EInvoicing && document.TypeEntity.IsFiscalSaleDocument();
+                   document.SeriesEntity.SourceBilling == (int)SourceBilling.EInvoicing && document.TypeEntity.IsFiscalSaleDocument();
         }
 
         /// <summary>
@@ -243,7 +246,7 @@ namespace RalnoRa.Utils
                 $"{document.TypeEntity.KeyId}_{document.SeriesEntity.Id}_{document.Number}.pdf");
             PrintingSetting settings = new PrintingSetting
             {
-                PrintMode = PrintingMode.ExportFile,
+                PrintMode = PrintingMode.Export,
                 LayoutName = tmpFilePath
             };
 
@@ -252,11 +255,11 @@ namespace RalnoRa.Utils
             var accountStatus = safeManager.ValidateAccount();
             // Signs only with a valid or refreshed token. With no SAFE account the PDF is uploaded
             // unsigned, and any other status stops before upload.
-            if (accountStatus == SafeAccountStatus.AccessTokenOk || accountStatus == SafeAccountStatus.TokenUpdated)
+            if (accountStatus == SafeAccountStatus.Valid)
             {
                 safeManager.SignPdf(tmpFilePath);
             }
-            else if (accountStatus != SafeAccountStatus.NoneSAFEAccount)
+            else if (accountStatus != SafeAccountStatus.NoAccount)
             {
                 throw new DocumentValidationException("A conta SAFE está num estado inválido. Impossivel assinar documento. " +
                                                       "Por favor tente reconfigurar a sua conta SAFE");

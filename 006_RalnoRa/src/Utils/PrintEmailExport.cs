@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Utils
 {
@@ -20,7 +21,7 @@ namespace RalnoRa.Utils
     /// Extension class for print, email and export process
     /// </summary>
   #region " CLASS PrintEmailExport "
-  public static class PrintEmailExport
+  public static partial class PrintEmailExport
   {
 
     #region " PUBLIC METHODS "
@@ -44,17 +45,17 @@ namespace RalnoRa.Utils
       switch ((EDocumentType)doc.TypeEntity.DocumentType)
       {
         case EDocumentType.SalesDocument:
-        case EDocumentType.PurchaseDocument:
+        case EDocumentType.Purchase:
         case EDocumentType.Stock:
           defaultFilePath = "tmpInvoices";
           break;
-        case EDocumentType.Receipts:
+        case EDocumentType.CheckingAccount:
           defaultFilePath = "tmpReceipts";
           break;
       }
       // Both name placeholders get the account name; [DOCUMENT_DESCRIPTION] gets the document type
       // description.
-      PrintEmailExport.Settings settings = new PrintEmailExport.Settings(doc, defaultFilePath, doc.DocumentIdentifier, pdfPrefix, option, printingSettings, FunctionsMailling.Sales, listEmailsToSend, notify) { FilePath = filePath, KeepPdf = doc.TypeEntity.KeepPDF, Client = new PrintEmailExport.Settings.EmailClient(doc.Account.KeyId, doc.Account.Name, doc.Account.Name, doc.TypeEntity.Description) };
+      PrintEmailExport.Settings settings = new PrintEmailExport.Settings(doc, defaultFilePath, doc.DocumentIdentifier, pdfPrefix, option, printingSettings, FunctionsMailling.Documents, listEmailsToSend, notify) { FilePath = filePath, KeepPdf = doc.TypeEntity.KeepPDF, Client = new PrintEmailExport.Settings.EmailClient(doc.Account.KeyId, doc.Account.Name, doc.Account.Name, doc.TypeEntity.Description) };
       // After print
       if (doc is ItemTransactionDocument)
       {
@@ -141,7 +142,7 @@ namespace RalnoRa.Utils
     public static PrintEmailExport.Settings GetSettings(this ProductionOrder po, PrintLayoutOpt option, PrintingSetting printingSettings = null, string filePath = null, List<string> listEmailsToSend = null, string pdfPrefix = null, bool notify = true)
     {
       // Example: SerieId 2 and Number 15 give the identifier "OP 2/15".
-      return new PrintEmailExport.Settings(po, "tmpProductionOrder", ("OP " + po.SerieId.ToString() + "/" + po.Number.ToString()), pdfPrefix, option, printingSettings, FunctionsMailling.Sales, listEmailsToSend, notify) { FilePath = filePath };
+      return new PrintEmailExport.Settings(po, "tmpProductionOrder", ("OP " + po.SerieId.ToString() + "/" + po.Number.ToString()), pdfPrefix, option, printingSettings, FunctionsMailling.Documents, listEmailsToSend, notify) { FilePath = filePath };
     }
 
     /// <summary>
@@ -158,7 +159,7 @@ namespace RalnoRa.Utils
     {
       string identifier = "SO " + so.SerieId.ToString() + "/" + so.Number.ToString();
       // so.Entity must be an Account; otherwise the cast throws InvalidCastException.
-      return new PrintEmailExport.Settings(so, "tmpServiceOrders", identifier, null, option, printingSettings, FunctionsMailling.Sales, listEmailsToSend, notify) { FilePath = filePath, Client = new PrintEmailExport.Settings.EmailClient(((Account)so.Entity).KeyId, ((Account)so.Entity).Name, ((Account)so.Entity).Name, identifier) };
+      return new PrintEmailExport.Settings(so, "tmpServiceOrders", identifier, null, option, printingSettings, FunctionsMailling.Documents, listEmailsToSend, notify) { FilePath = filePath, Client = new PrintEmailExport.Settings.EmailClient(((Account)so.Entity).KeyId, ((Account)so.Entity).Name, ((Account)so.Entity).Name, identifier) };
     }
 
     /// <summary>
@@ -190,22 +191,6 @@ namespace RalnoRa.Utils
     public static PrintEmailExport.Settings GetSettings(this BankReceipt br)
     {
       return null;
-    }
-
-    /// <summary>
-    /// Get settings of entity list
-    /// </summary>
-    /// <param name="entityListVM">Entity list vm</param>
-    /// <param name="printingObj">Printing object</param>
-    /// <param name="option">Print layout option</param>
-    /// <param name="printingSettings">Default printing settings</param>
-    /// <param name="listEmailsToSend">List of emails to send the document</param>
-    /// <returns>Settings of print, email and export</returns>
-    public static PrintEmailExport.Settings GetSettings(this EntityListViewModel entityListVM, object printingObj, PrintLayoutOpt option, PrintingSetting printingSettings, List<string> listEmailsToSend)
-    {
-      // The layout name serves as identifier, so it also names the PDF file.
-      return new PrintEmailExport.Settings(printingObj, "tmpEntityLists", option.Layout.Name,
-        null, option, printingSettings, FunctionsMailling.EntityVersionList, listEmailsToSend, true);
     }
 
     /// <summary>
@@ -285,7 +270,7 @@ namespace RalnoRa.Utils
             settings.Option.Layout = layout;
           }
           // This sets the mode on the PrintingSetting object the caller passed in.
-          settings.PrintingSettings.PrintMode = PrintingMode.PrintWithLayout;
+          settings.PrintingSettings.PrintMode = PrintingMode.Print;
           response.ResponseData.Printed = PrintEngine.Print(obj, settings.Option.Layout, settings.PrintingSettings);
           if (response.ResponseData.Printed && settings.AfterPrint != null)
           {
@@ -490,7 +475,7 @@ namespace RalnoRa.Utils
             {
               notification = notification + "\n" + Language.Translate(41730); // - Email was sent.
             }
-            MessageDispatcher.ViewMessage(ViewMessageImage.checkmark, Language.Translate(41728), notification); // Information
+            MessageDispatcher.ViewMessage(ViewMessageImage.Success, Language.Translate(41728), notification); // Information
           }
           else
           {
@@ -526,7 +511,7 @@ namespace RalnoRa.Utils
                 notification = notification + "\n" + innerResponse2.GetErrorMessage();
               }
             }
-            MessageDispatcher.ViewMessage(ViewMessageImage.error, Language.Translate(41734), notification); // Error
+            MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(41734), notification); // Error
           }
         }
         if (settings.AfterEmailOrExport != null)
@@ -559,7 +544,7 @@ namespace RalnoRa.Utils
       // here, since Path.Combine throws on null. Example: FilePath "tmpProductionOrder", no prefix
       // and identifier "OP 2/15" give "tmpProductionOrder\OP_2-15".
       string filename = settings.TmpfileName;
-      PrintingSetting printingSetting = settings.Option.ToSettings(PrintingMode.SaveToFile, filename + ".pdf");
+      PrintingSetting printingSetting = settings.Option.ToSettings(PrintingMode.Export, filename + ".pdf");
       // Multiple-job layouts write one PDF per checked instance, each holding a single copy of
       // that issue; instances 1 and 2 give "<name>_1.pdf" and "<name>_2.pdf". Otherwise one file
       // "<name>.pdf" is written.
@@ -793,7 +778,7 @@ namespace RalnoRa.Utils
       // Only failures are shown; a successful response shows nothing.
       if (!response.Success)
       {
-        MessageDispatcher.ViewMessage(ViewMessageImage.error, Language.Translate(41734), response.GetErrorMessage()); // Error
+        MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(41734), response.GetErrorMessage()); // Error
       }
     }
 

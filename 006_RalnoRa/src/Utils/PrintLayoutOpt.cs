@@ -79,6 +79,44 @@ namespace RalnoRa.Utils.Printing
 
         /// <summary>Options of this print besides the standard ones (e.g. attach the CIUS-PT file).</summary>
         public ObservableCollection<PrintLayoutOptFlag> AdicionalFlags { get; set; }
+
+        /// <summary>
+        /// The print engine settings of these options in the given mode (to the file layoutName
+        /// when exporting).
+        /// </summary>
+        public PrintingSetting ToSettings(PrintingMode mode, string layoutName = null)
+        {
+            return new PrintingSetting
+            {
+                PrintMode = mode,
+                LayoutName = layoutName,
+                PrinterName = Printer,
+                CopyNumber = Math.Max(1, Instances),
+                ChekedInstancesList = ChekedInstancesList,
+                LabelOffset = LabelOffset
+            };
+        }
+
+        /// <summary>
+        /// The print engine settings of these options: printed to Printer with the chosen
+        /// instances, or exported (PDF) when only the PDF is asked for. pdf, printer and email say
+        /// which outputs the caller allows.
+        /// </summary>
+        public PrintingSetting ToSettings(bool pdf, bool printer, bool email)
+        {
+            bool toPrinter = printer && PrintToPrinter;
+            bool toFile = (pdf && PrintToPdf) || (email && SendToMail);
+            return new PrintingSetting
+            {
+                PrintMode = !toPrinter && toFile ? PrintingMode.Export : PrintingMode.Print,
+                PrinterName = Printer,
+                CopyNumber = Math.Max(1, Instances),
+                ChekedInstancesList = ChekedInstancesList,
+                LabelOffset = LabelOffset,
+                AllowPrint = printer,
+                AllowExport = pdf || email
+            };
+        }
     }
 
     /// <summary>A yes/no option of a print, by its id.</summary>

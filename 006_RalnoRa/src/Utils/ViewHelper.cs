@@ -13,7 +13,7 @@ using RalnoRa.Utils.Exceptions;
 
 namespace RalnoRa.Utils
 {
-    public class ViewHelper
+    public partial class ViewHelper
     {
         /// <summary>
         /// These static tables are plain Dictionary instances, so only one thread at a time may use
@@ -131,8 +131,9 @@ namespace RalnoRa.Utils
         public void ShowView(CommandParameter parameter)
         {
             // ExtraData must be a string or null for sales documents, or the cast throws.
-            if (parameter.Parameter1 == typeof(EntityListViewModel))
+            if (parameter.Parameter1 is Type listType && listType.Name == "EntityListViewModel")
             {
+                // The entity list views are opened in ViewHelper.EntityList.cs.
                 ShowEntityListView(parameter);
             }
             else if (parameter.Parameter1 == typeof(SalesDocumentViewModel))
@@ -156,8 +157,10 @@ namespace RalnoRa.Utils
             // as its constructor argument.
             if (entityType == typeof(XDfree01) || entityType == typeof(XDfree02) || entityType == typeof(XDfree03))
             {
-                factory = Services.ViewFactoryService.GetService<XDfreeViewModel>();
-                viewModelType = typeof(XDfreeViewModel);
+                factory = null;
+                viewModelType = null;
+                // The free tables' view model is looked up in ViewHelper.XDfree.cs.
+                GetXDfreeViewFactory(ref factory, ref viewModelType);
                 args = new object[] { entityType.Name };
             }
             else
@@ -239,8 +242,10 @@ namespace RalnoRa.Utils
 
             if (entityType == typeof(XDfree01) || entityType == typeof(XDfree02) || entityType == typeof(XDfree03))
             {
-                factory = Services.ViewFactoryService.GetService<XDfreeViewModel>();
-                viewModelType = typeof(XDfreeViewModel);
+                factory = null;
+                viewModelType = null;
+                // The free tables' view model is looked up in ViewHelper.XDfree.cs.
+                GetXDfreeViewFactory(ref factory, ref viewModelType);
                 args = new object[] { entityType.Name };
             }
             else
@@ -273,7 +278,7 @@ namespace RalnoRa.Utils
                 var documentType = entty.TypeEntity.DocumentType;
                 // Only documents of type Sales may reuse a cached view. Every other document type
                 // always opens a new one.
-                newView = documentType == EDocumentType.Sales;
+                newView = documentType == (int)EDocumentType.Sales;
 
                 entityValue = entty;
 
@@ -409,86 +414,6 @@ namespace RalnoRa.Utils
             }
         }
 
-        public void ShowExcelView(object extraData)
-        {
-            if (SystemSettings.CurrentUser.CheckActionPermission(typeof(RalnoRa.ViewModel.SpreadSheetViewModel).Name + ".new"))
-            {
-                var factory = Services.ViewFactoryService.GetService(typeof(RalnoRa.ViewModel.SpreadSheetViewModel));
-                if (factory != null)
-                {
-                    var key = string.Format("View_{0}", typeof(RalnoRa.ViewModel.SpreadSheetViewModel).Name);
-
-                    bool allowCache = false;
-
-                    if (ViewCacheInfo.ContainsKey(typeof(RalnoRa.ViewModel.SpreadSheetViewModel)))
-                    {
-                        allowCache = ViewCacheInfo[typeof(RalnoRa.ViewModel.SpreadSheetViewModel)].HasFlag(ViewCacheOptions.AllowSingleInstance) && !SystemSettings.CurrentUser.Preferences.AllowMultipleViews;
-                    }
-
-                    // The cached spreadsheet is reused only when no data is passed, since data
-                    // needs a newly constructed view model.
-                    if (allowCache && CachedViews.ContainsKey(key) && extraData == null)
-                    {
-                        var cachedView = CachedViews[key];
-                        if (!factory.ViewManager.ViewExists(cachedView.ViewId))
-                        {
-                            factory.ViewManager.RegisterView(cachedView);
-                        }
-                        factory.ViewManager.ShowCachedView(cachedView.ViewId, null);
-
-                    }
-                    else
-                    {
-                        ViewModelBase viewModel;
-
-                        if (extraData != null)
-                        {
-                            if (extraData.GetType().IsArray)
-                            {
-                                var array = (object[])extraData;
-                                viewModel = (ViewModelBase)Activator.CreateInstance(typeof(RalnoRa.ViewModel.SpreadSheetViewModel), array);
-                            }
-                            else
-                            {
-                                viewModel = (ViewModelBase)Activator.CreateInstance(typeof(RalnoRa.ViewModel.SpreadSheetViewModel), extraData);
-                            }
-                        }
-                        else
-                        {
-                            viewModel = (ViewModelBase)Activator.CreateInstance(typeof(RalnoRa.ViewModel.SpreadSheetViewModel));
-                        }
-
-                        // An existing spreadsheet view is reused unless multiple instances are
-                        // allowed. When it is reused, a non-Stream extraData reaches SetXLSStream
-                        // as null.
-                        if ((viewModel.AllowMultipleInstances && SystemSettings.CurrentUser.Preferences.AllowMultipleViews) || !factory.ViewManager.ViewExists(viewModel.ViewId))
-                        {
-                            var view = factory.CreateOrAppendView(viewModel);
-                            view.Show();
-
-                            if (allowCache && !string.IsNullOrEmpty(key))
-                            {
-                                AddToCache(key, view);
-                            }
-                        }
-                        else
-                        {
-                            var viewSS = factory.ViewManager.GetView(viewModel.ViewId).ViewModel as RalnoRa.ViewModel.SpreadSheetViewModel;
-                            viewSS.SetXLSStream(extraData as Stream);
-                            factory.ViewManager.ShowView(viewModel.ViewId, null);
-                        }
-                    }
-                }
-            }
-            else
-            {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Error, Localization.Language.Translate(33103), Localization.Language.Translate(33104));
-            }
-        }
-
-        /// <summary>
-        /// Same as ShowBaseView, but never reuses or stores a cached view.
-        /// </summary>
         public void ShowUncachedView(CommandParameter parameter)
         {
             ShowBaseView(parameter, false);
@@ -612,63 +537,9 @@ namespace RalnoRa.Utils
             }
         }
 
-        private void ShowEntityListView(CommandParameter parameter)
-        {
-            try
-            {
-                var factory = Services.ViewFactoryService.GetService(parameter.Parameter1);
-                if (factory != null)
-                {
-                    // List views are keyed by Parameter2, the entity's view model type, while the
-                    // factory comes from Parameter1.
-                    var key = string.Format("EntityListView_{0}", parameter.Parameter2.Name);
+        /// <summary>Opens the entity list of the parameter (in ViewHelper.EntityList.cs).</summary>
+        partial void ShowEntityListView(CommandParameter parameter);
 
-                    bool allowCache = false;
-                    if (ViewCacheInfo.ContainsKey(parameter.Parameter2))
-                    {
-                        allowCache = ViewCacheInfo[parameter.Parameter2].HasFlag(ViewCacheOptions.AllowEntityBrowser);
-                    }
-
-                    if (allowCache && CachedViews.ContainsKey(key))
-                    {
-                        allowCache = true;
-                        var cachedView = CachedViews[key];
-                        if (!factory.ViewManager.ViewExists(cachedView.ViewId))
-                        {
-                            factory.ViewManager.RegisterView(cachedView);
-                        }
-                        factory.ViewManager.ShowCachedView(cachedView.ViewId, null);
-                    }
-                    else
-                    {
-                        var viewModel = new EntityListViewModel(parameter.Parameter2);
-
-                        if ((viewModel.AllowMultipleInstances && SystemSettings.CurrentUser.Preferences.AllowMultipleViews) || !factory.ViewManager.ViewExists(viewModel.ViewId))
-                        {
-                            var view = factory.CreateOrAppendView(viewModel);
-                            if (allowCache)
-                            {
-                                AddToCache(key, view);
-                            }
-                            factory.ViewManager.ShowNewView(null, view);
-                        }
-                        else
-                        {
-                            factory.ViewManager.ShowView(viewModel.ViewId, null);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Write(ex);
-                MessageDispatcher.ViewMessage(ViewMessageImage.Error, Localization.Language.Translate(32763), ex.StackTrace);
-            }
-        }
-
-        /// <summary>
-        /// Shared prefix for sales document keys built here and in ShowView(Type, ...).
-        /// </summary>
         private string _documentKey = "ItemTransactionDocumentView_";
 
         public void ShowSaleDocumentView(string docNature, SalesDocumentViewModel viewmodel = null)
@@ -797,34 +668,32 @@ namespace RalnoRa.Utils
                 // The new sales view model is built with the cache key. Caching then depends only
                 // on SalesCacheInfo for the document's type, and a type with no entry is never
                 // cached.
-                viewModel = new SalesDocumentViewModel(document.TypeEntity.DocumentType, null, key);
+                viewModel = new SalesDocumentViewModel((EDocumentType)document.TypeEntity.DocumentType, null, key);
 
-                if (SalesCacheInfo.ContainsKey(document.TypeEntity.DocumentType))
+                if (SalesCacheInfo.ContainsKey((EDocumentType)document.TypeEntity.DocumentType))
                 {
-                    allowCache = SalesCacheInfo[document.TypeEntity.DocumentType];
+                    allowCache = SalesCacheInfo[(EDocumentType)document.TypeEntity.DocumentType];
                 }
                 else
                 {
                     allowCache = false;
                 }
             }
-            else if (entity is ReceiptDocument && viewModel is ReceiptDocumentViewModel)
+            else
             {
-                viewModel = new ReceiptDocumentViewModel(((ReceiptDocument)entity).TypeEntity.InvoiceType);
-            }
-            else if (entity is PointsDiscountDocument && viewModel is PointsDiscountViewModel)
-            {
-                (viewModel as PointsDiscountViewModel).SetDocument((PointsDiscountDocument)entity);
-            }
-            else if (entity is ManualCheckingAccount && viewModel is ManualCheckingAccountViewModel)
-            {
-                (viewModel as ManualCheckingAccountViewModel).SetLinkedDocument((ManualCheckingAccount)entity);
+                // Receipts, points discounts and manual checking account documents are handed to
+                // their view models in ViewHelper.Documents.cs.
+                SetOtherDocumentEntity(entity, ref viewModel);
             }
 
             // Runs on whichever view model is returned, including a replacement built above.
             viewModel.BaseSetModel(entity);
             return viewModel;
         }
+
+        partial void SetOtherDocumentEntity(object entity, ref ViewModelBase viewModel);
+
+        partial void GetXDfreeViewFactory(ref ViewFactory factory, ref Type viewModelType);
 
         private void Show(ViewFactory factory, ViewModelBase viewModel, object entity, bool allowCache, string key = "")
         {
@@ -1084,10 +953,11 @@ namespace RalnoRa.Utils
         /// </summary>
         public static bool AllowsCache(ViewModelBase viewModelBase)
         {
-            if (viewModelBase is EntityListViewModel)
+            bool? entityListAllowsCache = null;
+            EntityListAllowsCache(viewModelBase, ref entityListAllowsCache);
+            if (entityListAllowsCache.HasValue)
             {
-                var viewModel = (EntityListViewModel)viewModelBase;
-                return viewModel.BaseViewModel != null && AllowsCache(viewModel.BaseViewModel.GetType(), ViewCacheOptions.AllowEntityBrowser);
+                return entityListAllowsCache.Value;
             }
             else if (viewModelBase is SalesDocumentViewModel)
             {
@@ -1100,6 +970,12 @@ namespace RalnoRa.Utils
             }
         }
 
+        /// <summary>
+        /// For an entity list: whether its base view model's type allows the entity browser cache
+        /// (in ViewHelper.EntityList.cs); left null for other view models.
+        /// </summary>
+        static partial void EntityListAllowsCache(ViewModelBase viewModelBase, ref bool? allowsCache);
+
         public static bool AllowsCache(Type viewModelType, ViewCacheOptions option)
         {
             if (ViewCacheInfo.TryGetValue(viewModelType, out ViewCacheOptions opt))
@@ -1110,34 +986,9 @@ namespace RalnoRa.Utils
             return false;
         }
 
-        private void BuildEntityListView(Type viewModelType)
-        {
-            try
-            {
-                var factory = Services.ViewFactoryService.GetService(typeof(EntityListViewModel));
-                if (factory != null)
-                {
-                    var key = string.Format("EntityListView_{0}", viewModelType.Name);
-                    if (!CachedViews.ContainsKey(key))
-                    {
-                        var viewModel = new EntityListViewModel(viewModelType);
-                        var view = factory.PreloadView(viewModel);
-                        if (view != null)
-                        {
-                            AddToCache(key, view);
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Write(ex);
-            }
-        }
+        /// <summary>Preloads the entity list view of the type (in ViewHelper.EntityList.cs).</summary>
+        partial void BuildEntityListView(Type viewModelType);
 
-        /// <summary>
-        /// Clears only the options. Views already in CachedViews stay cached.
-        /// </summary>
         public static void ClearCacheInfo()
         {
             ViewCacheInfo.Clear();

@@ -306,6 +306,18 @@ namespace RalnoRa.Data
             return true;
         }
 
+        /// <summary>
+        /// Stores how many copies of the receipt were printed.
+        /// </summary>
+        public bool SetNumbersCopies(int documentTypeId, int serieId, int number, int numberCopies)
+        {
+            return _currentDb.ExecuteCommand("UPDATE ReceiptsHeaders SET NumberCopies = @p_numberCopies WHERE DocumentTypeId = @p_documentTypeId AND SerieId = @p_serieId AND Number = @p_number;",
+                _currentDb.CreateParameter("@p_numberCopies", numberCopies),
+                _currentDb.CreateParameter("@p_documentTypeId", documentTypeId),
+                _currentDb.CreateParameter("@p_serieId", serieId),
+                _currentDb.CreateParameter("@p_number", number)) > 0;
+        }
+
         private void InsertHeader(ReceiptHeaderBE receipt)
         {
             _currentDb.ExecuteCommand(

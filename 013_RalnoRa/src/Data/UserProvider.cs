@@ -50,6 +50,19 @@ namespace RalnoRa.Data
             return users;
         }
 
+        /// <summary>
+        /// Stores the map coordinates of a user (the user is saved again with them).
+        /// </summary>
+        public void UpdateGeoCoordinates(IEntityGeoLocalize entity)
+        {
+            UserBE user = Get(entity.Id);
+            if (user == null)
+                return;
+            user.Latitude = entity.Latitude;
+            user.Longitude = entity.Longitude;
+            Save(user, false);
+        }
+
         public bool Save(UserBE user, bool isNew)
         {
             return (isNew ? _currentDb.UserInsert(user) : _currentDb.UserUpdate(user)) > 0;

@@ -17,6 +17,25 @@ namespace RalnoRa.Data
     {
         private List<UserTaskResource> _resources = new List<UserTaskResource>();
 
+        /// <summary>Removes the tasks assigned to the user and the user's task permissions.</summary>
+        public void DeleteFromUser(int userId)
+        {
+            DbUniversal db = Db.CurrentDatabase;
+            db.ExecuteCommand("DELETE FROM UserTask WHERE AssignTo = @p_userId;", db.CreateParameter("@p_userId", userId));
+            db.ExecuteCommand("DELETE FROM UserTaskPermission WHERE UserId = @p_userId;", db.CreateParameter("@p_userId", userId));
+        }
+
+        /// <summary>
+        /// Keeps the tasks assigned to the user, left unassigned, and removes the user's task
+        /// permissions.
+        /// </summary>
+        public void UpdateFromUser(int userId)
+        {
+            DbUniversal db = Db.CurrentDatabase;
+            db.ExecuteCommand("UPDATE UserTask SET AssignTo = 0 WHERE AssignTo = @p_userId;", db.CreateParameter("@p_userId", userId));
+            db.ExecuteCommand("DELETE FROM UserTaskPermission WHERE UserId = @p_userId;", db.CreateParameter("@p_userId", userId));
+        }
+
         /// <summary>Reads the resource tree again.</summary>
         public void FillProviderResources()
         {

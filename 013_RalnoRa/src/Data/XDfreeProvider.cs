@@ -94,6 +94,32 @@ namespace RalnoRa.Data
             return true;
         }
 
+        /// <summary>
+        /// True when a record with this code exists.
+        /// </summary>
+        public bool Exists(string keyId)
+        {
+            object count = _currentDb.ExecuteScalarCommand("SELECT COUNT(*) FROM " + _tableId + " WHERE KeyId = @p_keyId;", _currentDb.CreateParameter("@p_keyId", keyId));
+            return count != null && count != DBNull.Value && Convert.ToInt32(count) > 0;
+        }
+
+        /// <summary>
+        /// Gives the record stored under oldKeyId the code newKeyId.
+        /// </summary>
+        public bool Rename(string oldKeyId, string newKeyId)
+        {
+            return _currentDb.ExecuteCommand("UPDATE " + _tableId + " SET KeyId = @p_new WHERE KeyId = @p_old;",
+                _currentDb.CreateParameter("@p_new", newKeyId), _currentDb.CreateParameter("@p_old", oldKeyId)) > 0;
+        }
+
+        /// <summary>
+        /// Removes the record (by code).
+        /// </summary>
+        public bool Delete(XDfreeBE entity)
+        {
+            return _currentDb.ExecuteCommand("DELETE FROM " + _tableId + " WHERE KeyId = @p_keyId;", _currentDb.CreateParameter("@p_keyId", entity.KeyId)) > 0;
+        }
+
         private XDfreeBE Select(string column, object value)
         {
             DbParameter parameter = _currentDb.CreateParameter("@p_value", value);

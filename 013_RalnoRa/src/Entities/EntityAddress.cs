@@ -7,7 +7,7 @@ namespace RalnoRa.Entities
     /// An address of a customer or supplier (EntityAddresses): besides the postal lines, the street
     /// number, neighbourhood, complement and reference a delivery needs, and its delivery region.
     /// </summary>
-    public class EntityAddress
+    public class EntityAddress : IEntityGeoLocalize
     {
         public EntityAddress()
         {

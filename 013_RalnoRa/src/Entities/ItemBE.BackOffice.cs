@@ -5,6 +5,30 @@ namespace RalnoRa.Entities
         /// <summary>The time it takes to produce one unit of a production composite, in minutes.</summary>
         public int CompositeProductionDuration { get; set; }
 
+        /// <summary>
+        /// The rate (percent) of the item's main tax code (Tax1) in the configured tax region; 0
+        /// when the code has no tax there. Read from the database on each use.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        [System.ComponentModel.Browsable(false)]
+        [RalnoRa.Utils.DBField(false)]
+        public decimal TaxRate
+        {
+            get
+            {
+                try
+                {
+                    var tax = new RalnoRa.Data.TaxCodeProvider().GetPrimaryTax(Tax1, RalnoRa.Utils.GlobalVars.GlobalXConfigBE?.RegionId ?? 0);
+                    return tax?.Tax ?? 0m;
+                }
+                catch (System.Exception ex)
+                {
+                    RalnoRa.Utils.Log.Write(ex);
+                    return 0m;
+                }
+            }
+        }
+
         /// <summary>The supplier the item is usually bought from (its key).</summary>
         public string DefaultSupplierKeyId { get; set; }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 
 namespace RalnoRa.Entities
@@ -9,6 +10,18 @@ namespace RalnoRa.Entities
     public class ItemStock : ItemAttributesHolder
     {
         public string ItemKeyId { get; set; }
+
+        private string _itemDescription;
+
+        /// <summary>
+        /// The item's description: the one read with the stock, or the item's in the loaded item
+        /// list.
+        /// </summary>
+        public string ItemDescription
+        {
+            get => _itemDescription ?? RalnoRa.Utils.GlobalVars.GlobalListItemBE?.FirstOrDefault(x => string.Equals(x.KeyId, ItemKeyId, System.StringComparison.OrdinalIgnoreCase))?.Description;
+            set => _itemDescription = value;
+        }
 
         /// <summary>The row is not stored yet (its warehouse settings are inserted on save).</summary>
         public bool IsNew { get; set; }

@@ -779,12 +779,16 @@ namespace RalnoRa.Entities {
         [Browsable (false)]
         public Tuple<DigitalArchiveDirectory, List<DigitalArchive>> DigitalArchive { get; set; }
 
+        private decimal? _totalDueValue;
+
         /// <summary>
-        /// Sum of the payments left to the checking account (change lines excluded).
+        /// Sum of the payments left to the checking account (change lines excluded), unless a value
+        /// was set (the back office sets it to the payment amount when advancements are used).
         /// </summary>
         [DBField (false)]
         public decimal TotalDueValue {
-            get => PaymentDetails == null ? 0 : PaymentDetails.Where (x => x.IsCheckingAccount && !x.IsChange).Sum (x => x.Total);
+            get => _totalDueValue ?? (PaymentDetails == null ? 0 : PaymentDetails.Where (x => x.IsCheckingAccount && !x.IsChange).Sum (x => x.Total));
+            set => _totalDueValue = value;
         }
 
         /// <summary>

@@ -96,6 +96,40 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// Net unit price after the line discounts, not rounded.
+        /// </summary>
+        public decimal NetPrice()
+        {
+            return NetPrice(false);
+        }
+
+        /// <summary>
+        /// The unit cost the line's profit is measured against: the average cost price, or the last
+        /// cost price when there is no average.
+        /// </summary>
+        [DBField(false)]
+        public decimal ProfitCostPrice => AverageCostPrice != 0 ? AverageCostPrice : LastCostPrice;
+
+        /// <summary>
+        /// Profit of the line: its net total after the line discount less its cost (quantity times
+        /// ProfitCostPrice).
+        /// </summary>
+        [DBField(false)]
+        public decimal ProfitValue => Total - ProfitCostPrice * Quantity;
+
+        /// <summary>
+        /// ProfitValue over the net total, in percent; 0 for a line without a net total.
+        /// </summary>
+        [DBField(false)]
+        public decimal ProfitRate => Total == 0 ? 0 : Math.Round(ProfitValue / Total * 100m, 2);
+
+        /// <summary>
+        /// The terminal the line was made on (not stored).
+        /// </summary>
+        [DBField(false)]
+        public int Terminal { get; set; }
+
+        /// <summary>
         /// Tax-included unit price after the line discounts.
         /// </summary>
         public decimal TaxIncludedPrice()

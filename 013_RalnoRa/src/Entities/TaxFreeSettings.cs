@@ -79,5 +79,22 @@ namespace RalnoRa.Entities
             SuretyItemKeyId = stored.SuretyItemKeyId;
             return true;
         }
+
+        /// <summary>
+        /// Takes every setting of other (the settings saved elsewhere), provider settings included.
+        /// </summary>
+        public void UpdateFrom(TaxFreeSettings other)
+        {
+            if (other == null)
+                return;
+            TransactionType = other.TransactionType;
+            GeneralTaxFreeClassification = other.GeneralTaxFreeClassification;
+            DefaultFilePath = other.DefaultFilePath;
+            RefundableCompany = other.RefundableCompany;
+            RefundablePercentage = other.RefundablePercentage;
+            VatExemptTaxId = other.VatExemptTaxId;
+            SuretyItemKeyId = other.SuretyItemKeyId;
+            ProviderSettings = other.ProviderSettings;
+        }
     }
 }

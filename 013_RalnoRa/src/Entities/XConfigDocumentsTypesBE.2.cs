@@ -11,6 +11,13 @@ namespace RalnoRa.Entities
     /// </summary>
     public partial class XConfigDocumentsTypesBE
     {
+        /// <summary>
+        /// After a purchase of this type is saved, the cost changes it made are shown (not stored
+        /// with the type: set by the screens that offer it).
+        /// </summary>
+        [RalnoRa.Utils.DBField(false)]
+        public bool ShowCostChanges { get; set; }
+
         private static readonly string[] InvoiceNatures = { "FT", "FS", "FR" };
         private static readonly string[] RectifyingNatures = { "NC", "ND" };
         private static readonly string[] ShipmentNatures = { "GR", "GT", "GA", "GC", "GD" };

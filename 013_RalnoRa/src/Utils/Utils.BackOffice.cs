@@ -6,6 +6,27 @@ namespace RalnoRa.Utils
     public static partial class Utils
     {
         /// <summary>
+        /// For an ATCUD document (Portugal, from the ATCUD date on): its series must be communicated
+        /// to the tax authority as active and have a validation code, the check the sales manager
+        /// makes when the document is numbered. The response holds the error otherwise.
+        /// </summary>
+        public static RalnoRa.Entities.FunctionResponse ValidateSerieATCUD(RalnoRa.Entities.Document document)
+        {
+            var response = new RalnoRa.Entities.FunctionResponse(true);
+            if (document?.TypeEntity == null || document.SeriesEntity == null)
+                return response;
+
+            if (NeedATCUDValidation() && document.TypeEntity.IsATCUDDocument() && document.SeriesEntity.SourceBilling != 4
+                && document.CreateDate >= Constant.ATCUD_DATE)
+            {
+                var counter = new RalnoRa.Data.DocumentCounterProvider().Get(document.TypeEntity.Id, document.SeriesEntity.Id);
+                if (counter == null || counter.ATSeriesState != SeriesCommunicationState.Active || string.IsNullOrEmpty(counter.DocumentSeriesId))
+                    response.AppendError("Para criar documentos, a série que está a usar tem de estar comunicada à AT, como ativa e código de validação atribuido.");
+            }
+            return response;
+        }
+
+        /// <summary>
         /// The folder can be written to (created first when asked and missing).
         /// </summary>
         public static bool CheckDirectoryAccess(string directory, bool create)

@@ -256,6 +256,17 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// Writes the map coordinates of an address (the row whose Id is entity.Id).
+        /// </summary>
+        public void UpdateGeoCoordinates(IEntityGeoLocalize entity)
+        {
+            _currentDb.ExecuteCommand("UPDATE EntityAddresses SET Latitude = @p_lat, Longitude = @p_lon WHERE Id = @p_id;",
+                _currentDb.CreateParameter("@p_lat", entity.Latitude),
+                _currentDb.CreateParameter("@p_lon", entity.Longitude),
+                _currentDb.CreateParameter("@p_id", entity.Id));
+        }
+
+        /// <summary>
         /// When isNew is true, inserts a row and writes the new Id back onto Entity. Otherwise,
         /// updates every column of the row whose Id is Entity.Id.
         /// </summary>

@@ -248,5 +248,13 @@ namespace RalnoRa.Entities
 			
 			return result;
 		}
+	
+		/// <summary>
+		/// A copy of the settings (with the same Guid).
+		/// </summary>
+		public DocPrintConfig Clone ()
+		{
+			return (DocPrintConfig)MemberwiseClone ();
+		}
 	}
 }

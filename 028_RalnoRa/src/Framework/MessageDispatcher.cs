@@ -231,6 +231,21 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// A waiting dialog whose cancellation (by the user's cancel button, or when the caller
+        /// cancels the returned source to close it) runs cancelOperation once. Null, and nothing
+        /// registered, when no dispatcher is set.
+        /// </summary>
+        public static CancellationTokenSource ShowWaitingDialogWithCancelOp(System.Action cancelOperation, string caption = null, bool cancelAvailable = true)
+        {
+            CancellationTokenSource source = ShowWaitingDialog(caption, cancelAvailable);
+            if (source != null && cancelOperation != null)
+            {
+                source.Token.Register(cancelOperation);
+            }
+            return source;
+        }
+
+        /// <summary>
         /// A waiting dialog with the given options, when the dispatcher offers one; null otherwise.
         /// </summary>
         public static CancellationTokenSource ShowWaitingWithOptions(WaitingDialogOptions options)

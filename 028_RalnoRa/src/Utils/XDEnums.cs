@@ -676,7 +676,19 @@ namespace RalnoRa.Utils
 		VT = 50,
 		VU = 51,
 		Voucher = 52,
-		nUReferencesInRemittance = 53
+		nUReferencesInRemittance = 53,
+		/// <summary>Guita (the back office's mobile wallet payment).</summary>
+		GA = 54,
+		/// <summary>Other payment paid with an issued voucher (the back office's voucher payment type).</summary>
+		OT = 55,
+		/// <summary>Multibanco on-line (bank details asked as for MB).</summary>
+		MOW = 56,
+		/// <summary>Customer credit (sent to the cashier account).</summary>
+		CL = 57,
+		/// <summary>Card payment handled by the payment terminal.</summary>
+		CP = 58,
+		/// <summary>Voucher card.</summary>
+		VC = 59
 	}
 
 	/// <summary>
@@ -1254,7 +1266,15 @@ namespace RalnoRa.Utils
 		Count = 10,
 		InventoryMoviments = 11,
 		ProcurementProcesses = 12,
-		Scale = 13
+		Scale = 13,
+		/// <summary>Documents made by the mobile sales app.</summary>
+		MobileApp = 14,
+		/// <summary>Documents made by the Ursus Scoobot integration (never printed by the back office).</summary>
+		UrsusScoobot = 15,
+		/// <summary>FGM pro forma documents (no print from the document view).</summary>
+		FgmProForma = 16,
+		/// <summary>Documents received through electronic invoicing.</summary>
+		EInvoicing = 17
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

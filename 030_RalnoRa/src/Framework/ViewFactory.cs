@@ -43,5 +43,25 @@ namespace RalnoRa.Framework
             // view.
             return null;
         }
+
+        /// <summary>
+        /// True for factories whose views are modal dialogs (ShowDialog returns once the dialog is
+        /// closed). The base is not a dialog factory.
+        /// </summary>
+        public virtual bool IsDialog
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// Shows the view of the view model as a dialog. The base creates (or appends) the view and
+        /// shows it; dialog factories override this to wait for the dialog to close.
+        /// </summary>
+        public virtual void ShowDialog(ViewModelBase ViewModel)
+        {
+            IView view = CreateOrAppendView(ViewModel);
+            if (view != null)
+                view.Show(null);
+        }
     }
 }

@@ -74,7 +74,7 @@ public class LoadUnloadAddressPresenter : PresenterBase<LoadUnloadPlaceBE>, IGeo
 	{
 		// The permission key is the view model type name plus ".delete", giving
 		// "LoadUnloadAddressViewModel.delete".
-		if (!SystemSettings.CurrentUser.CheckActionPermission(typeof(LoadUnloadAddressViewModel).Name + ".delete"))
+		if (!SystemSettings.CurrentUser.CheckActionPermission("LoadUnloadAddressViewModel" + ".delete"))
 		{
 			MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32302), Language.Translate(32417));
 			return false;

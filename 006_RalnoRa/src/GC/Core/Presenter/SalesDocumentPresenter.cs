@@ -99,7 +99,7 @@ namespace RalnoRa.GC.Core.Presenter
                 // No bank receipt counts as Success, so ValidateDeletion adds no receipt error.
                 if (_paymentReceipt == null)
                 {
-                    return BankReceiptStatus.Success;
+                    return BankReceiptStatus.Paid;
                 }
 
                 return _paymentReceipt.Status;
@@ -315,7 +315,7 @@ namespace RalnoRa.GC.Core.Presenter
             }
 
             // For mobile app series a message is added but Success is left unchanged.
-            if (_salesManager.CurrentDocument.SeriesEntity != null && _salesManager.CurrentDocument.SeriesEntity.SourceBilling == SourceBilling.MobileApp)
+            if (_salesManager.CurrentDocument.SeriesEntity != null && _salesManager.CurrentDocument.SeriesEntity.SourceBilling == (int)SourceBilling.MobileApp)
             {
                 response.ErrorList.Add(Localization.Language.Translate(38870));
             }
@@ -341,11 +341,11 @@ namespace RalnoRa.GC.Core.Presenter
 
             if (response.Success)
             {
-                if (PaymentReceiptStatus == BankReceiptStatus.Failed)
+                if (PaymentReceiptStatus == BankReceiptStatus.ReturnedWithError)
                 {
                     response.AppendError(Localization.Language.Translate(36364));
                 }
-                else if (PaymentReceiptStatus == BankReceiptStatus.Processing)
+                else if (PaymentReceiptStatus == BankReceiptStatus.Issued)
                 {
                     response.AppendError(Localization.Language.Translate(36365));
                 }
@@ -366,7 +366,7 @@ namespace RalnoRa.GC.Core.Presenter
         /// </summary>
         public FunctionResponse Delete()
         {
-            bool toPrompt = _docType == EDocumentType.Commercial;
+            bool toPrompt = _docType == EDocumentType.Sales;
             string voidReason = null;
 
             if (!SystemSettings.CurrentUser.CheckActionPermission(_salesManager.CurrentDocument.TypeEntity, DocAction.Delete))
@@ -449,12 +449,12 @@ namespace RalnoRa.GC.Core.Presenter
                             {
                                 _paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail.Guid = receiptId;
                                 var tpaPaymentProvider = new TPAPaymentDetailProvider();
-                                tpaPaymentProvider.SaveReceipt(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail, CurrentDocument.Guid);
+                                tpaPaymentProvider.SaveReceipt(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail, CurrentDocument.Guid, true);
                             }
                             catch (Exception ex)
                             {
 
-                                LogTPAOperation.Write(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail);
+                                LogTPAOperation.Write(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail, string.Empty);
                                 Log.Write(ex);
                             }
 
@@ -575,7 +575,7 @@ namespace RalnoRa.GC.Core.Presenter
             var mbWayPaymentDetailsProvider = new PaymentMBWayDetailsProvider();
             var paymentData = mbWayPaymentDetailsProvider.GetByDocumentGuid(CurrentDocument.Guid);
             if (paymentData == null) return true;
-            return paymentMbWayDetail.RefundPayment(paymentData.TransactionId, _salesManager.CurrentDocument.PaidAmount, _salesManager.CurrentDocument.Tag);
+            return paymentMbWayDetail.RefundPayment(paymentData.TransactionId, _salesManager.CurrentDocument.PaidAmount, _salesManager.CurrentDocument.DocumentIdentifier);
         }
 
         /// <summary>
@@ -1001,7 +1001,7 @@ namespace RalnoRa.GC.Core.Presenter
             SalesDocumentProvider provider = new SalesDocumentProvider(_context);
             XConfigDocumentsTypesBE docType = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == type);
 
-            if (docType != null && !SystemSettings.CurrentUser.CheckActionPermission(docType, DocAction.Consult))
+            if (docType != null && !SystemSettings.CurrentUser.CheckActionPermission(docType, DocAction.Edit))
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Error, Localization.Language.Translate(32275), Localization.Language.Translate(40880));
                 return false;
@@ -1014,7 +1014,7 @@ namespace RalnoRa.GC.Core.Presenter
 
                 // Purchase and Stock load their own document class. Commercial and every other
                 // type load as SalesDocument together with its MB reference.
-                if (_docType == EDocumentType.Commercial)
+                if (_docType == EDocumentType.Sales)
                 {
                     document = provider.Get<SalesDocument>(type, series, number);
                     if (document != null)
@@ -1217,7 +1217,7 @@ namespace RalnoRa.GC.Core.Presenter
             if (_salesManager.DetailManager.CurrentDetail != null)
             {
                 itemOriginal = GetValidatedItemFromDetail();
-                editMode = !SolroMex.IsActiveProtectionExpired && _salesManager.DetailManager.CurrentDetail.State == DetailStateType.Default;
+                editMode = !SolroMex.IsActiveProtectionExpired && _salesManager.DetailManager.CurrentDetail.State == DetailStateType.New;
             }
 
             if (editMode)
@@ -1243,7 +1243,7 @@ namespace RalnoRa.GC.Core.Presenter
                             itemList.Add(new ItemDetailImport() { KeyId = itbe.KeyId, Quantity = defaultQty });
                         }
 
-                        var result = _salesManager.ImportDetails(itemList, reCalculate: true);
+                        var result = _salesManager.ImportDetails(itemList, false);
                         _salesManager.DetailManager.Init();
                         if (!result.Success)
                         {
@@ -1857,7 +1857,7 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 if (CurrentDocument != null && !CurrentDocument.IsNew)
                 {
-                    return CurrentDocument.DocumentReferences.Any(x => x.RelationType == DocumentRelationType.AssociatedContracts);
+                    return CurrentDocument.DocumentReferences.Any(x => x.RelationType == DocumentRelationType.ItemContract);
                 }
 
                 return false;
@@ -1878,13 +1878,13 @@ namespace RalnoRa.GC.Core.Presenter
 
                     foreach (var reference in _salesManager.CurrentDocument.DocumentReferences)
                     {
-                        if (reference.RelationType == DocumentRelationType.MobileApp)
+                        if (reference.RelationType == DocumentRelationType.MobileItemReference)
                         {
-                            provider.DeleteDetail(reference.OriginBodyGuid);
+                            provider.DeleteItem(reference.OriginBodyGuid);
                         }
                     }
 
-                    provider.DeleteEmptyDocuments();
+                    provider.DeleteEmptyInventories();
                 }
             }
             catch (Exception ex)

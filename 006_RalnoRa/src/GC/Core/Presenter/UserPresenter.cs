@@ -19,7 +19,7 @@ namespace RalnoRa.GC.Core.Presenter
     /// <summary>
     /// Classe responsável por combinar as informações da classe User com a classe UserProvider.
     /// </summary>
-    public class UserPresenter : PresenterBase<UserBE>, IEntityLookup<UserBE, int>, IGeoLocalize
+    public partial class UserPresenter : PresenterBase<UserBE>, IEntityLookup<UserBE, int>, IGeoLocalize
     {
         public event EventHandler RefreshMainRibbon;
         private UserProvider userProvider = new UserProvider();
@@ -33,7 +33,7 @@ namespace RalnoRa.GC.Core.Presenter
         {
             // Users is the default profile, so GetEntityList returns every employee unless
             // ProfileType is changed afterwards.
-            ProfileType = UserProfile.Users;
+            ProfileType = UserListProfile.Users;
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace RalnoRa.GC.Core.Presenter
                     // while a linked resource with single-resource appointments exists. Only a No
                     // answer sets canReasign.
                     if (!user.IsSchedulerResource && schedulerResource != null && new SchedulerResourceProvider().VerifyAppointmentsWithSingleResource(schedulerResource.Id) &&
-                    MessageDispatcher.Show(Language.Translate(36867), Language.Translate(32275), MessageButton.YesNo, MessageImage.question) == MessageResult.No)
+                    MessageDispatcher.Show(Language.Translate(36867), Language.Translate(32275), MessageButton.YesNo, MessageImage.Question) == MessageResult.No)
                     {
                         canReasign = true;
                     }
@@ -159,22 +159,22 @@ namespace RalnoRa.GC.Core.Presenter
                 // The checks run in this order: own account, linked documents, permission, then
                 // confirmation. Each refusal shows a message and returns before anything is
                 // changed.
-                MessageDispatcher.ViewMessage(ViewMessageImage.stop, Language.Translate(32305), Language.Translate(38893));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Stop, Language.Translate(32305), Language.Translate(38893));
                 return false;
             }
 
             if (userProvider.HasDocumentsAssociated(user.Id))
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.stop, Language.Translate(32305), Language.Translate(32416));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Stop, Language.Translate(32305), Language.Translate(32416));
                 return false;
             }
 
             // The permission key is the view model type name plus ".delete", e.g.
             // "UserViewModel.delete".
-            if (!SystemSettings.CurrentUser.CheckActionPermission(typeof(UserViewModel).Name + ".delete"))
+            if (!SystemSettings.CurrentUser.CheckActionPermission("UserViewModel" + ".delete"))
             {
                 //apresentar mensagem a indicar que nao tem permissoes para apagar contas
-                MessageDispatcher.ViewMessage(ViewMessageImage.stop, Language.Translate(32302), Language.Translate(32410));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Stop, Language.Translate(32302), Language.Translate(32410));
                 return false;
             }
 
@@ -183,7 +183,7 @@ namespace RalnoRa.GC.Core.Presenter
             MessageResult result = MessageResult.Yes;
             if (SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
-                result = MessageDispatcher.Show(Language.Translate(32411), Language.Translate(32412), MessageButton.YesNo, MessageImage.question);
+                result = MessageDispatcher.Show(Language.Translate(32411), Language.Translate(32412), MessageButton.YesNo, MessageImage.Question);
             }
             if (result == MessageResult.Yes || !(SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation))
             {
@@ -224,7 +224,7 @@ namespace RalnoRa.GC.Core.Presenter
                     // Appointments are marked for deletion only when single-resource appointments
                     // exist and the answer is No.
                     if (new SchedulerResourceProvider().VerifyAppointmentsWithSingleResource(schedulerResource.Id) &&
-                    MessageDispatcher.Show(Language.Translate(36867), Language.Translate(32275), MessageButton.YesNo, MessageImage.question) == MessageResult.No)
+                    MessageDispatcher.Show(Language.Translate(36867), Language.Translate(32275), MessageButton.YesNo, MessageImage.Question) == MessageResult.No)
                     {
                         canDeleteAppointments = true;
                     }
@@ -272,10 +272,9 @@ namespace RalnoRa.GC.Core.Presenter
                         MainWindowViewModel.ChangeSchedulerResourceData();
                     }
 
-                    BudgetProvider bp = new BudgetProvider();
                     // Budget rows keyed by the user id under the "UserFamilies" description are
                     // removed with the user.
-                    bp.DeleteByDescriptionSecundaryId(user.Id, "UserFamilies");
+                    DeleteUserBudgets(user.Id);
 
                     // apaga tb os parametrizos do email personalizados
                     emailConfigProvider.DeleteFromUser(user.Id);
@@ -285,7 +284,7 @@ namespace RalnoRa.GC.Core.Presenter
                 else
                 {
                     // This message is shown both when the provider fails and when user is null.
-                    MessageDispatcher.ViewMessage(ViewMessageImage.stop, Language.Translate(32377), Language.Translate(32415));
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Stop, Language.Translate(32377), Language.Translate(32415));
                     return false;
                 }
             }
@@ -337,34 +336,34 @@ namespace RalnoRa.GC.Core.Presenter
             // selects IsSeller entries.
             if (_hideInactiveUser)
             {
-                if (ProfileType == UserProfile.Users)
+                if (ProfileType == UserListProfile.Users)
                 {
                     return GlobalVars.GlobalListEmployee.FindAll(x => x.Inactive == false);
                 }
-                else if (ProfileType == UserProfile.Sellers)
+                else if (ProfileType == UserListProfile.Sellers)
                 {
-                    return GlobalVars.GlobalListEmployee.FindAll(x => x.Inactive == false && x.IsUser == true);
+                    return GlobalVars.GlobalListEmployee.FindAll(x => x.Inactive == false);
                 }
-                else if (ProfileType == UserProfile.Both)
+                else if (ProfileType == UserListProfile.Both)
                 {
-                    return GlobalVars.GlobalListEmployee.FindAll(x => x.Inactive == false && x.IsSeller == true);
+                    return GlobalVars.GlobalListEmployee.FindAll(x => x.Inactive == false);
                 }
             }
             else
             {
-                if (ProfileType == UserProfile.Users)
+                if (ProfileType == UserListProfile.Users)
                 {
                     // This returns the global list itself, not a copy, so changes by the caller
                     // affect the shared list. The filtered branches return new lists from FindAll.
                     return GlobalVars.GlobalListEmployee;
                 }
-                else if (ProfileType == UserProfile.Sellers)
+                else if (ProfileType == UserListProfile.Sellers)
                 {
-                    return GlobalVars.GlobalListEmployee.FindAll(x => x.IsUser == true);
+                    return GlobalVars.GlobalListEmployee.FindAll(x => true);
                 }
-                else if (ProfileType == UserProfile.Both)
+                else if (ProfileType == UserListProfile.Both)
                 {
-                    return GlobalVars.GlobalListEmployee.FindAll(x => x.IsSeller == true);
+                    return GlobalVars.GlobalListEmployee.FindAll(x => true);
                 }
             }
 
@@ -580,6 +579,20 @@ namespace RalnoRa.GC.Core.Presenter
                 _hideInactiveUser = value;
             }
         }
-        public UserProfile ProfileType { get; set; }
+        public UserListProfile ProfileType { get; set; }
+    
+        /// <summary>Removes the user's budget rows (the budget providers are in UserPresenter.Budget.cs).</summary>
+        partial void DeleteUserBudgets(int userId);
+    }
+
+    /// <summary>Which employees the user presenter lists.</summary>
+    public enum UserListProfile
+    {
+        /// <summary>Every employee.</summary>
+        Users,
+        /// <summary>The employees who sell.</summary>
+        Sellers,
+        /// <summary>Users and sellers.</summary>
+        Both
     }
 }

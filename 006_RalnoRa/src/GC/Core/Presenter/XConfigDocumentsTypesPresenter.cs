@@ -167,7 +167,7 @@ namespace RalnoRa.GC.Core.Presenter
 
                 // Both usage checks run before the delete, and either one blocks it: an existing
                 // document counter for the type, or documents already issued with it.
-                if (docType != null && cntProvider.Exists(docType.Id))
+                if (docType != null && cntProvider.DocumentHasCounters(docType.Id))
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(33923), Language.Translate(47231));
 
@@ -492,41 +492,41 @@ namespace RalnoRa.GC.Core.Presenter
         public ObservableCollection<Column> GetSaleDocumentFields(XConfigDocumentsTypesBE document)
         {
             ObservableCollection<Column> documentFields = new ObservableCollection<Column>(){
-                    new Column("ItemKeyId", Language.Translate(33902), false, null, 0, ReadOnly: true, EnterKeyFocusable: true){ Width=100,VisibleIndex=0},
+                    new Column("ItemKeyId", Language.Translate(33902), true, null, 0, true, true){ EnterKeyFocusable = true,  Width=100,VisibleIndex=0},
             };
 
             // The item attributes column exists only when the item variations module is licensed.
             if (SolroMex.IsModuleActive(License.LicenseModules.ItemVariations))
             {
-                documentFields.Add(new Column("AttributesHolder", Language.Translate(41717), false, null, 100, ReadOnly: false, EnterKeyFocusable: true){ Width = 100, VisibleIndex = 0 });
+                documentFields.Add(new Column("AttributesHolder", Language.Translate(41717), false, null, 100, true, true){ EnterKeyFocusable = true,  Width = 100, VisibleIndex = 0 });
             }
-            documentFields.Add(new Column("Description", Language.Translate(33903), false, new TextCellTemplateAttribute(200), 0, ReadOnly: true, EnterKeyFocusable: true){ Width=150,VisibleIndex=1});
-            documentFields.Add(new Column("Quantity", Language.Translate(33904), false, new QuantityCellTemplateAttribute() { DocumentType = (EDocumentType)document.DocumentType }, 0, ReadOnly: true, EnterKeyFocusable: true){Width=50, VisibleIndex=2});
-            documentFields.Add(new Column("UnitPrice", Language.Translate(33905), false, new AmountCellTemplateAttribute(true), 0, ReadOnly: true, EnterKeyFocusable: true){ Width=100,VisibleIndex=3});
-            documentFields.Add(new Column("TotalDiscountPercent", Language.Translate(33906), false, new PercentageCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: true){ Width = 75, VisibleIndex = 4 });
-            documentFields.Add(new Column("DiscountPercent.Percentage1", Language.Translate(33907), false, new PercentageCellTemplateAttribute(), 0, ReadOnly: false, EnterKeyFocusable: true){ Width = 75 });
-            documentFields.Add(new Column("DiscountPercent.Percentage2", Language.Translate(33908), false, new PercentageCellTemplateAttribute(), 0, ReadOnly: false, EnterKeyFocusable: true){ Width = 75 });
-            documentFields.Add(new Column("DiscountPercent.Percentage3", Language.Translate(33909), false, new PercentageCellTemplateAttribute(), 0, ReadOnly: false, EnterKeyFocusable: true){ Width = 75 });
-            documentFields.Add(new Column("DiscountAmount", Language.Translate(33910), false, new AmountCellTemplateAttribute(true), 0, ReadOnly: false, EnterKeyFocusable: true){ Width=100});
-            documentFields.Add(new Column("DefaultTaxId", Language.Translate(33911), false, new CustomCellTemplateAttribute("cell_taxSelector", false, null), 0, ReadOnly: true, EnterKeyFocusable: true){ Width = 75, VisibleIndex = 5 });
-            documentFields.Add(new Column("ItemGroup.Id", Language.Translate(33912), true, null, 0, ReadOnly: false, EnterKeyFocusable: false){ Width=75});
-            documentFields.Add(new Column("TaxPointDate", Language.Translate(33913), false, new DateCellTemplateAttribute(true, false), 0, ReadOnly: false, EnterKeyFocusable: false){ Width=100});
-            documentFields.Add(new Column("CurrentStock.AvailableQuantity", Language.Translate(33914), true, new QuantityCellTemplateAttribute(), 0, ReadOnly: false, EnterKeyFocusable: false){ Width=50});
-            documentFields.Add(new Column("CurrentStock.WarehouseLocation", Language.Translate(37869), true, null, 0, ReadOnly: false, EnterKeyFocusable: false){ Width=50});
-            documentFields.Add(new Column("IsOffer", Language.Translate(33915), true, null, 0, ReadOnly: false, EnterKeyFocusable: false){ Width=50});
-            documentFields.Add(new Column("UserId", Language.Translate(33916), false, null, 0, ReadOnly: false, EnterKeyFocusable: true){ Width=75});
-            documentFields.Add(new Column("TotalPrintAmount", Language.Translate(33917), true, new AmountCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: false){ Width = 100, VisibleIndex = 6 });
-            documentFields.Add(new Column("OriginWarehouse", Language.Translate(33918), false, new CustomCellTemplateAttribute("cell_warehouses", false, null), 0, ReadOnly: false, EnterKeyFocusable: true){Width=100});
+            documentFields.Add(new Column("Description", Language.Translate(33903), true, new TextCellTemplateAttribute(200), 0, true, true){ EnterKeyFocusable = true,  Width=150,VisibleIndex=1});
+            documentFields.Add(new Column("Quantity", Language.Translate(33904), true, new QuantityCellTemplateAttribute() { DocumentType = (EDocumentType)document.DocumentType }, 0, true, true){ EnterKeyFocusable = true, Width=50, VisibleIndex=2});
+            documentFields.Add(new Column("UnitPrice", Language.Translate(33905), true, new AmountCellTemplateAttribute(true), 0, true, true){ EnterKeyFocusable = true,  Width=100,VisibleIndex=3});
+            documentFields.Add(new Column("TotalDiscountPercent", Language.Translate(33906), true, new PercentageCellTemplateAttribute(), 0, true, true){ EnterKeyFocusable = true,  Width = 75, VisibleIndex = 4 });
+            documentFields.Add(new Column("DiscountPercent.Percentage1", Language.Translate(33907), false, new PercentageCellTemplateAttribute(), 0, true, true){ EnterKeyFocusable = true,  Width = 75 });
+            documentFields.Add(new Column("DiscountPercent.Percentage2", Language.Translate(33908), false, new PercentageCellTemplateAttribute(), 0, true, true){ EnterKeyFocusable = true,  Width = 75 });
+            documentFields.Add(new Column("DiscountPercent.Percentage3", Language.Translate(33909), false, new PercentageCellTemplateAttribute(), 0, true, true){ EnterKeyFocusable = true,  Width = 75 });
+            documentFields.Add(new Column("DiscountAmount", Language.Translate(33910), false, new AmountCellTemplateAttribute(true), 0, true, true){ EnterKeyFocusable = true,  Width=100});
+            documentFields.Add(new Column("DefaultTaxId", Language.Translate(33911), true, new CustomCellTemplateAttribute("cell_taxSelector", false, null), 0, true, true){ EnterKeyFocusable = true,  Width = 75, VisibleIndex = 5 });
+            documentFields.Add(new Column("ItemGroup.Id", Language.Translate(33912), false, null, 0, true, false){ EnterKeyFocusable = false,  Width=75});
+            documentFields.Add(new Column("TaxPointDate", Language.Translate(33913), false, new DateCellTemplateAttribute(true, false), 0, true, true){ EnterKeyFocusable = false,  Width=100});
+            documentFields.Add(new Column("CurrentStock.AvailableQuantity", Language.Translate(33914), false, new QuantityCellTemplateAttribute(), 0, true, false){ EnterKeyFocusable = false,  Width=50});
+            documentFields.Add(new Column("CurrentStock.WarehouseLocation", Language.Translate(37869), false, null, 0, true, false){ EnterKeyFocusable = false,  Width=50});
+            documentFields.Add(new Column("IsOffer", Language.Translate(33915), false, null, 0, true, false){ EnterKeyFocusable = false,  Width=50});
+            documentFields.Add(new Column("UserId", Language.Translate(33916), false, null, 0, true, true){ EnterKeyFocusable = true,  Width=75});
+            documentFields.Add(new Column("TotalPrintAmount", Language.Translate(33917), true, new AmountCellTemplateAttribute(), 0, true, false){ EnterKeyFocusable = false,  Width = 100, VisibleIndex = 6 });
+            documentFields.Add(new Column("OriginWarehouse", Language.Translate(33918), false, new CustomCellTemplateAttribute("cell_warehouses", false, null), 0, true, true){ EnterKeyFocusable = true, Width=100});
 
-            documentFields.Add(new Column("VolumeCount", Language.Translate(37088), false, new QuantityCellTemplateAttribute { DecimalPlaces = 0 }, 50, ReadOnly: false, EnterKeyFocusable: true));
-            documentFields.Add(new Column("Observations", Language.Translate(38149), false, new TextCellTemplateAttribute(200), 0, ReadOnly: false, EnterKeyFocusable: true){Width=150});
-            documentFields.Add(new Column("Item.ThumbId", Language.Translate(34949), true, new ImageTemplateAttribute(typeof(Guid)), 75, ReadOnly: false, EnterKeyFocusable: false));
-            documentFields.Add(new Column("Item.UnitOfSaleShortName", Language.Translate(41718), true, null, 75, ReadOnly: false, EnterKeyFocusable: false));
+            documentFields.Add(new Column("VolumeCount", Language.Translate(37088), false, new QuantityCellTemplateAttribute { DecimalPlaces = 0 }, 50, true, true) { EnterKeyFocusable = true });
+            documentFields.Add(new Column("Observations", Language.Translate(38149), false, new TextCellTemplateAttribute(200), 0, true, true){ EnterKeyFocusable = true, Width=150});
+            documentFields.Add(new Column("Item.ThumbId", Language.Translate(34949), false, new ImageTemplateAttribute(typeof(Guid)), 75, true, false) { EnterKeyFocusable = false });
+            documentFields.Add(new Column("Item.UnitOfSaleShortName", Language.Translate(41718), false, null, 75, true, false) { EnterKeyFocusable = false });
 
             // Invoices (DocumentType 1) also show the supplier's item code.
             if (document.DocumentType == 1) // Nas faturas, mostrar o código do artigo de fornecedor (SupplierItemKeyId).
             {
-                documentFields.Add(new Column("SupplierItemKeyId", Language.Translate(38357), false, null, 50, ReadOnly: false, EnterKeyFocusable: true));
+                documentFields.Add(new Column("SupplierItemKeyId", Language.Translate(38357), false, null, 50, true, true) { EnterKeyFocusable = true });
                 // For invoices the item group column is no longer ReadOnly. That lets the user's
                 // saved Editable and EnterKeyFocusable values apply to it when settings are
                 // merged. The column is always added above, so FirstOrDefault cannot return null
@@ -537,8 +537,8 @@ namespace RalnoRa.GC.Core.Presenter
             // Sales (DocumentType 0) also show profit value and rate.
             if (document.DocumentType == 0) // Nas vendas, mostrar o lucro
             {
-                documentFields.Add(new Column("ProfitValue", Language.Translate(41719), true, new AmountCellTemplateAttribute(), 50, ReadOnly: false, EnterKeyFocusable: false));
-                documentFields.Add(new Column("ProfitRate", Language.Translate(41720), true, new PercentageCellTemplateAttribute(), 50, ReadOnly: false, EnterKeyFocusable: false));
+                documentFields.Add(new Column("ProfitValue", Language.Translate(41719), false, new AmountCellTemplateAttribute(), 50, true, false) { EnterKeyFocusable = false });
+                documentFields.Add(new Column("ProfitRate", Language.Translate(41720), false, new PercentageCellTemplateAttribute(), 50, true, false) { EnterKeyFocusable = false });
             }
 
             // Extra fields
@@ -584,15 +584,15 @@ namespace RalnoRa.GC.Core.Presenter
                                                 // example, table "Extra" with field "Ref" gives
                                                 // "Extra.Ref", the name saved settings match
                                                 // against.
-                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, new QuantityCellTemplateAttribute(), 75, ReadOnly: false, EnterKeyFocusable: true));
+                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, new QuantityCellTemplateAttribute(), 75, true, true) { EnterKeyFocusable = true });
                                             }
                                             else if (extraField.FieldType == typeof(DateTime))
                                             {
-                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, new DateCellTemplateAttribute(false, false), 75, ReadOnly: false, EnterKeyFocusable: true));
+                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, new DateCellTemplateAttribute(false, false), 75, true, true) { EnterKeyFocusable = true });
                                             }
                                             else if (extraField.FieldType == typeof(Date))
                                             {
-                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, new DateCellTemplateAttribute(false, false), 75, ReadOnly: false, EnterKeyFocusable: true));
+                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, new DateCellTemplateAttribute(false, false), 75, true, true) { EnterKeyFocusable = true });
                                             }
                                             else if (extraField.FieldType == typeof(string))
                                             {
@@ -620,11 +620,11 @@ namespace RalnoRa.GC.Core.Presenter
                                                     }, false);
                                                 }
 
-                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, lookUp, 75, ReadOnly: false, EnterKeyFocusable: true));
+                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, lookUp, 75, true, true) { EnterKeyFocusable = true });
                                             }
                                             else
                                             {
-                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, null, 75, ReadOnly: false, EnterKeyFocusable: true));
+                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, null, 75, true, true) { EnterKeyFocusable = true });
                                             }
                                         } else
                                         {
@@ -661,10 +661,10 @@ namespace RalnoRa.GC.Core.Presenter
                                                 // Only the first key field is bound as the value, so
                                                 // composite keys are looked up by their first part.
                                                 parameters.Value = eUniqueKey.KeyFields[0];
-                                                parameters.Display = eDescriptionField.DescriptionField;
+                                                parameters.Display = eDescriptionField.FieldName;
                                                 CustomSearchCellTemplateAttribute lookUp = new CustomSearchCellTemplateAttribute(parameters, false);
 
-                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, lookUp, 75, ReadOnly: false, EnterKeyFocusable: true));
+                                                documentFields.Add(new Column($"{extraTable.Name}.{extraField.Name}", extraField.Description, false, lookUp, 75, true, true) { EnterKeyFocusable = true });
                                             }
                                         }
                                     }
@@ -686,29 +686,29 @@ namespace RalnoRa.GC.Core.Presenter
         private ObservableCollection<Column> GetStockDocumentFields(XConfigDocumentsTypesBE document)
         {
             ObservableCollection<Column> documentFields = new ObservableCollection<Column>(){
-                    new Column("ItemKeyId", Language.Translate(33902), false, null, 0, ReadOnly: true, EnterKeyFocusable: true) { Width=100,VisibleIndex=0},
+                    new Column("ItemKeyId", Language.Translate(33902), true, null, 0, true, true) { EnterKeyFocusable = true,  Width=100,VisibleIndex=0},
             };
 
             if (SolroMex.IsModuleActive(License.LicenseModules.ItemVariations))
             {
-                documentFields.Add(new Column("AttributesHolder", Language.Translate(41717), false, null, 100, ReadOnly: false, EnterKeyFocusable: true) { Width = 100, VisibleIndex = 0 });
+                documentFields.Add(new Column("AttributesHolder", Language.Translate(41717), false, null, 100, true, true) { EnterKeyFocusable = true,  Width = 100, VisibleIndex = 0 });
             }
 
-            documentFields.Add(new Column("Description", Language.Translate(33903), false, new TextCellTemplateAttribute(200), 0, ReadOnly: true, EnterKeyFocusable: true) { Width=150,VisibleIndex=1});
-            documentFields.Add(new Column("Quantity", Language.Translate(33904), false, new QuantityCellTemplateAttribute() { DocumentType = (EDocumentType)document.DocumentType }, 0, ReadOnly: true, EnterKeyFocusable: true) {Width=50,VisibleIndex=4});
-            documentFields.Add(new Column("UnitPrice", Language.Translate(33905), false, new AmountCellTemplateAttribute(true), 0, ReadOnly: true, EnterKeyFocusable: true) { Width=100,VisibleIndex=5});
-            documentFields.Add(new Column("DefaultTaxRate", Language.Translate(33911), true, new PercentageCellTemplateAttribute(), 0, ReadOnly: false, EnterKeyFocusable: true) { Width = 75 });
-            documentFields.Add(new Column("DefaultTaxId", Language.Translate(33911), false, new CustomCellTemplateAttribute("cell_taxSelector", false, null), 0, ReadOnly: false, EnterKeyFocusable: true) { Width = 75 });
-            documentFields.Add(new Column("ItemGroup.Id", Language.Translate(33919), true, null, 0, ReadOnly: false, EnterKeyFocusable: false) { Width=75});
-            documentFields.Add(new Column("TaxPointDate", Language.Translate(33920), false, new DateCellTemplateAttribute(true, false), 0, ReadOnly: true, EnterKeyFocusable: true) { Width=100, VisibleIndex=2 });
-            documentFields.Add(new Column("CurrentStock.AvailableQuantity", Language.Translate(33914), true, new QuantityCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: false) { Width=50, VisibleIndex=3 });
-            documentFields.Add(new Column("UserId", Language.Translate(33916), false, null, 0, ReadOnly: false, EnterKeyFocusable: true) { Width=75});
-            documentFields.Add(new Column("TotalPrintAmount", Language.Translate(33917), true, new AmountCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: false) { Width=100, VisibleIndex = 6 });
-            documentFields.Add(new Column("OriginWarehouse", Language.Translate(33918), false, new CustomCellTemplateAttribute("cell_warehouses", false, null), 0, ReadOnly: false, EnterKeyFocusable: true) { Width=100});
+            documentFields.Add(new Column("Description", Language.Translate(33903), true, new TextCellTemplateAttribute(200), 0, true, true) { EnterKeyFocusable = true,  Width=150,VisibleIndex=1});
+            documentFields.Add(new Column("Quantity", Language.Translate(33904), true, new QuantityCellTemplateAttribute() { DocumentType = (EDocumentType)document.DocumentType }, 0, true, true) { EnterKeyFocusable = true, Width=50,VisibleIndex=4});
+            documentFields.Add(new Column("UnitPrice", Language.Translate(33905), true, new AmountCellTemplateAttribute(true), 0, true, true) { EnterKeyFocusable = true,  Width=100,VisibleIndex=5});
+            documentFields.Add(new Column("DefaultTaxRate", Language.Translate(33911), false, new PercentageCellTemplateAttribute(), 0, true, false) { EnterKeyFocusable = true,  Width = 75 });
+            documentFields.Add(new Column("DefaultTaxId", Language.Translate(33911), false, new CustomCellTemplateAttribute("cell_taxSelector", false, null), 0, true, true) { EnterKeyFocusable = true,  Width = 75 });
+            documentFields.Add(new Column("ItemGroup.Id", Language.Translate(33919), false, null, 0, true, false) { EnterKeyFocusable = false,  Width=75});
+            documentFields.Add(new Column("TaxPointDate", Language.Translate(33920), true, new DateCellTemplateAttribute(true, false), 0, true, true) { EnterKeyFocusable = true,  Width=100, VisibleIndex=2 });
+            documentFields.Add(new Column("CurrentStock.AvailableQuantity", Language.Translate(33914), true, new QuantityCellTemplateAttribute(), 0, true, false) { EnterKeyFocusable = false,  Width=50, VisibleIndex=3 });
+            documentFields.Add(new Column("UserId", Language.Translate(33916), false, null, 0, true, true) { EnterKeyFocusable = true,  Width=75});
+            documentFields.Add(new Column("TotalPrintAmount", Language.Translate(33917), true, new AmountCellTemplateAttribute(), 0, true, false) { EnterKeyFocusable = false,  Width=100, VisibleIndex = 6 });
+            documentFields.Add(new Column("OriginWarehouse", Language.Translate(33918), false, new CustomCellTemplateAttribute("cell_warehouses", false, null), 0, true, true) { EnterKeyFocusable = true,  Width=100});
 
-            documentFields.Add(new Column("VolumeCount", Language.Translate(37088), false, new QuantityCellTemplateAttribute { DecimalPlaces = 0 }, 50, ReadOnly: false, EnterKeyFocusable: true));
-            documentFields.Add(new Column("Observations", Language.Translate(38149), false, new TextCellTemplateAttribute(200), 0, ReadOnly: false, EnterKeyFocusable: true) { Width=150});
-            documentFields.Add(new Column("Item.UnitOfSaleShortName", Language.Translate(41718), true, null, 75, ReadOnly: false, EnterKeyFocusable: false));
+            documentFields.Add(new Column("VolumeCount", Language.Translate(37088), false, new QuantityCellTemplateAttribute { DecimalPlaces = 0 }, 50, true, true) { EnterKeyFocusable = true });
+            documentFields.Add(new Column("Observations", Language.Translate(38149), false, new TextCellTemplateAttribute(200), 0, true, true) { EnterKeyFocusable = true,  Width=150});
+            documentFields.Add(new Column("Item.UnitOfSaleShortName", Language.Translate(41718), false, null, 75, true, false) { EnterKeyFocusable = false });
 
             return documentFields;
         }
@@ -723,17 +723,17 @@ namespace RalnoRa.GC.Core.Presenter
             // Receipt columns are fixed and, apart from the payment mark and paid amount, not
             // editable. Total starts hidden by default.
             ObservableCollection<Column> documentFields = new ObservableCollection<Column>(){
-                    new Column("MarkedForPayment",                                 "",                        false, null,                                           0, ReadOnly: true, EnterKeyFocusable: true) { Width=40, VisibleIndex=0},
-                    new Column("Document.StringIdentifier",                        Language.Translate(33976), true,  new EntityLinkCellTemplateAttribute("Document.Type", DocTypeField.CodDescr, "Document.Series", "Document.Number"), 100, ReadOnly: true, EnterKeyFocusable: false) { VisibleIndex=1},
-                    new Column("ExtraDocReference",                                Language.Translate(33977), true,  null, 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=100, VisibleIndex=2},
-                    new Column("CreationDate",                                     Language.Translate(33978), true,  null, 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=100, VisibleIndex=3},
-                    new Column("DueDate",                                          Language.Translate(33979), true,  null, 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=100, VisibleIndex=4},
-                    new Column("DueDays",                                          Language.Translate(33980), true,  null, 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=50, VisibleIndex=5},
-                    new Column("Total",                                            Language.Translate(30262), true,  new AmountCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=100, VisibleIndex=6, VisibleDefault=false},
-                    new Column("TotalToPay",                    Language.Translate(35027), true,  new AmountCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=100, VisibleIndex=7},
-                    new Column("DueValue",                                         Language.Translate(33981), true,  new AmountCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=100, VisibleIndex=8},
-                    new Column("HoldingTaxAmount",                                 Language.Translate(33982), true,  new AmountCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: true) {Editable = false, Width=100, VisibleIndex=9},
-                    new Column("PaidAmount",                                       Language.Translate(33983), false, new AmountCellTemplateAttribute(), 0, ReadOnly: true, EnterKeyFocusable: true) {Width=100, VisibleIndex=10},
+                    new Column("MarkedForPayment",                                 "", true, null,                                           0, true, true) { EnterKeyFocusable = true,  Width=40, VisibleIndex=0},
+                    new Column("Document.StringIdentifier",                        Language.Translate(33976), true,  new EntityLinkCellTemplateAttribute("Document.Type", DocTypeField.KeyId, "Document.Series", "Document.Number"), 100, true, false) { EnterKeyFocusable = false,  VisibleIndex=1},
+                    new Column("ExtraDocReference",                                Language.Translate(33977), true,  null, 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=100, VisibleIndex=2},
+                    new Column("CreationDate",                                     Language.Translate(33978), true,  null, 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=100, VisibleIndex=3},
+                    new Column("DueDate",                                          Language.Translate(33979), true,  null, 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=100, VisibleIndex=4},
+                    new Column("DueDays",                                          Language.Translate(33980), true,  null, 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=50, VisibleIndex=5},
+                    new Column("Total",                                            Language.Translate(30262), true,  new AmountCellTemplateAttribute(), 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=100, VisibleIndex=6, VisibleDefault=false},
+                    new Column("TotalToPay",                    Language.Translate(35027), true,  new AmountCellTemplateAttribute(), 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=100, VisibleIndex=7},
+                    new Column("DueValue",                                         Language.Translate(33981), true,  new AmountCellTemplateAttribute(), 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=100, VisibleIndex=8},
+                    new Column("HoldingTaxAmount",                                 Language.Translate(33982), true,  new AmountCellTemplateAttribute(), 0, true, false) { EnterKeyFocusable = true, Editable = false, Width=100, VisibleIndex=9},
+                    new Column("PaidAmount",                                       Language.Translate(33983), true, new AmountCellTemplateAttribute(), 0, true, true) { EnterKeyFocusable = true, Width=100, VisibleIndex=10},
             };
 
             return documentFields;

@@ -341,7 +341,7 @@ namespace RalnoRa.GC.Core.Utils
             return null;
         }
 
-        public static object GetRegistry(object values, Type entityType, IEnumerable<Column> columns, AiValueConverter converter, string searchString)
+        public static object GetRegistry(object values, Type entityType, IEnumerable<Column> columns, AiValueConverter converter, string searchString = null)
         {
             var viewFactory = ViewFactoryService.GetService<SearchViewModel>();
             var search = new SearchViewModel(values, entityType, columns, searchString, null);

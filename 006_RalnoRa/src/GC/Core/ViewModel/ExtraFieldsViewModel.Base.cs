@@ -254,6 +254,14 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
+        /// The required fields of this table that have no value in the record being edited.
+        /// </summary>
+        public virtual FunctionResponse ValidateExtraFields()
+        {
+            return ValidateRegistry(CurrentRegistry ?? new ExtraFieldsRegistry { Values = new Dictionary<string, object>() });
+        }
+
+        /// <summary>
         /// The required extra fields (of every table of the entity's type) that the entity has no
         /// value for.
         /// </summary>
@@ -402,7 +410,7 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>The required fields of this table ExtObject has no value for.</summary>
-        public FunctionResponse ValidateExtraFields()
+        public override FunctionResponse ValidateExtraFields()
         {
             var registry = new ExtraFieldsRegistry { Values = new Dictionary<string, object>(_values, StringComparer.OrdinalIgnoreCase) };
             return ValidateRegistry(registry);

@@ -29,6 +29,12 @@ namespace RalnoRa.GC.Core.ViewModel
 
         #region Requests to the main window
 
+        /// <summary>
+        /// The open covenants agreement debit overview (set by its view while shown), refreshed
+        /// when a document changes an agreement.
+        /// </summary>
+        public static IRefreshableViewModel CovenantsAgreementDebitVM { get; set; }
+
         public static event EventHandler<MenuChangedEventArgs> MenuChanged;
         public static event EventHandler<PrintLayoutOptsRequestEventArgs> PrintLayoutOptsRequest;
         public static event EventHandler<RequestMailSelectionEventArgs> RequestMailSelection;

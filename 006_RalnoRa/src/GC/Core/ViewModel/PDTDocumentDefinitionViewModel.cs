@@ -19,7 +19,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public PDTDocumentDefinitionViewModel()
         {
             // Null means nothing has been saved yet. The defaults then use fixed-position mode.
-            _pdtDocumentDefinition = RalnoRa.Framework.ConfigHelper.Load<PDTDocumentDefinition>();
+            _pdtDocumentDefinition = RalnoRa.Framework.ConfigHelper.Load<PDTDocumentDefinition>(RalnoRa.Framework.SecondaryIdMode.Type);
             if (_pdtDocumentDefinition == null)
             {
                 _pdtDocumentDefinition = new PDTDocumentDefinition();
@@ -164,7 +164,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(34108), Language.Translate(34109));
                     return false;
                 }
-                RalnoRa.Framework.ConfigHelper.Save(_pdtDocumentDefinition);
+                RalnoRa.Framework.ConfigHelper.Save(_pdtDocumentDefinition, RalnoRa.Framework.SecondaryIdMode.Type);
                 MessageDispatcher.ViewMessage(Language.Translate(34110), Language.Translate(34111));
 
                 return true;

@@ -497,7 +497,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 else
                 {
                     accounts.Add(new BusinessAccount() { Id = 0, Name = Language.Translate(14053) });
-                    accounts.AddRange(GlobalVars.GlobalListBusinessAccount.FindAll(x => (x != null && x.Type == (int)BusinessAccountType.CashierAccount && !x.Offline)));
+                    accounts.AddRange(GlobalVars.GlobalListBusinessAccount.FindAll(x => (x != null && x.Type == (int)BusinessAccountType.Cashier && !x.Offline)));
                 }
 
                 return accounts;
@@ -582,11 +582,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     showChange = _presenter.ShowPaymentBankDetail(false);
 
                 }
-                else if (_presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.MBWAY.ToString()))
+                else if (_presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.MW.ToString()))
                 {
                     showChange = _presenter.ShowPaymentMBWayDetail(false);
                 }
-                else if (_presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.GUITA.ToString()))
+                else if (_presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.GA.ToString()))
                 {
                     showChange = _presenter.ShowPaymentGuitaDetail(false);
                 }
@@ -638,7 +638,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (_presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.MB.ToString())
                     || _presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.MOW.ToString())
                     || _presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.CL.ToString())
-                    || _presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.MBWAY.ToString()))
+                    || _presenter.PaymentDetail.PaymentMechanism.Equals(PaymentMechanism.MW.ToString()))
                 {
                     // The new row is a blank copy of the selected type: bank, voucher and MB WAY
                     // details are cleared and Total is 0. It goes right after the selected row,
@@ -679,6 +679,22 @@ namespace RalnoRa.GC.Core.ViewModel
         public override PresenterBase<InvoicePaymentDetailsBE> Presenter
         {
             get { return _presenter; }
+        }
+
+        public override PresenterBase BasePresenter => _presenter;
+
+        public override object BaseModel => _presenter?.PaymentDetail;
+
+        public override Type ModelType => typeof(InvoicePaymentDetailsBE);
+
+        public override string Title => Language.Translate("Payments");
+
+        /// <summary>The payments are edited in a dialog: no menu.</summary>
+        public override MenuGroups Menu => null;
+
+        protected override bool CanExecute(CommandParameter param)
+        {
+            return true;
         }
 
         #endregion

@@ -12,6 +12,8 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.GC.Core.Utils;
 
+using RalnoRa.GC.Core.Model;
+
 namespace RalnoRa.GC.Core.ViewModel
 {
     public partial class SalesDocumentViewModel : RalnoRa.Framework.ViewModelBase<ItemTransactionDocument>, System.ComponentModel.IDataErrorInfo, RalnoRa.Framework.ISubscriber, RalnoRa.Utils.ICachedViewModel
@@ -22,7 +24,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // A null result means no definition has been saved. The warning then offers the
             // "showPdt" button to open the definition.
-            PDTDocumentDefinition pdt_DocumentDefinition = RalnoRa.Framework.ConfigHelper.Load<PDTDocumentDefinition>(RalnoRa.Framework.SecondaryIdMode.Empty, null);
+            PDTDocumentDefinition pdt_DocumentDefinition = RalnoRa.Framework.ConfigHelper.Load<PDTDocumentDefinition>(RalnoRa.Framework.SecondaryIdMode.Type);
 
             RalnoRa.Framework.DelegateCommand<RalnoRa.Framework.CommandParameter> dlg = new RalnoRa.Framework.DelegateCommand<RalnoRa.Framework.CommandParameter>("showPdt", PDTDocumentDefinitionButton);
             List<string> importErrors = new List<string>();
@@ -748,7 +750,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// </summary>
         private void LoadDocumentTypes()
         {
-            if (_presenter.DocumentType == EDocumentType.StockMovements)
+            if (_presenter.DocumentType == EDocumentType.Stock)
             {
                 _documentsTypesList = _presenter.GetStockDocumentsTypesList();
                 // For stock movements each key maps to itself, and repeated keys are skipped.
@@ -790,7 +792,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     }
                 }
             }
-            else if (_presenter.DocumentType == EDocumentType.Sales || _presenter.DocumentType == EDocumentType.Returns)
+            else if (_presenter.DocumentType == EDocumentType.Sales)
             {
                 _documentsTypesList = _presenter.GetDocumentsTypesList();
                 _completeDocumentsTypesKeyIdList = (from x in _documentsTypesList select x.KeyId).ToList();

@@ -86,7 +86,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     // Only active employees with a profile other than NONE can be picked. The
                     // document's current salesman is passed to the search.
-                    selectedSalesMan = Utils.Search.FindEntity<UserBE>(GlobalVars.GlobalListEmployee.Where(x => x.Profile != UserProfile.NONE && !x.Inactive).ToList(), _presenter.CurrentDocument.SalesMan);
+                    selectedSalesMan = Utils.Search.FindEntity<UserBE>(GlobalVars.GlobalListEmployee.Where(x => x.Profile != UserProfile.None && !x.Inactive).ToList(), _presenter.CurrentDocument.SalesMan, string.Empty);
                 }
 
                 if (selectedSalesMan != null)
@@ -96,7 +96,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         // Validated against the chosen salesman's own password. A failed check
                         // leaves both the document and CurrentSalesmanPosMode unchanged.
-                        canProceed = MessageDispatcher.ValidateFunctionPassword(Language.Translate(42368), Language.Translate(42369, new string[] { selectedSalesMan.Name }), selectedSalesMan.Password, true, true);
+                        canProceed = MessageDispatcher.ValidateFunctionPassword(Language.Translate(42368), Language.Translate(42369, new string[] { selectedSalesMan.Name }), selectedSalesMan.Password, true);
                     }
 
                     if (canProceed)
@@ -483,11 +483,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 // the shortcut for "editItem" follows on a second line.
                 if (CurrentDetail == null || string.IsNullOrEmpty(CurrentDetail.ItemKeyId))
                 {
-                    return Language.Translate(33776) + "\n" + Utils.Utils.GetCommandShortcutCaption(WindowTypes.WSALE, "editItem");
+                    return Language.Translate(33776) + "\n" + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Sale, "editItem");
                 }
                 else
                 {
-                    return Language.Translate(37152) + "\n" + Utils.Utils.GetCommandShortcutCaption(WindowTypes.WSALE, "editItem");
+                    return Language.Translate(37152) + "\n" + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Sale, "editItem");
                 }
             }
         }

@@ -10,6 +10,8 @@ using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
+using RalnoRa.GC.Core.Model;
+
 namespace RalnoRa.GC.Core.ViewModel
 {
     public partial class SalesDocumentViewModel : ViewModelBase<ItemTransactionDocument>, IDataErrorInfo, ISubscriber, ICachedViewModel

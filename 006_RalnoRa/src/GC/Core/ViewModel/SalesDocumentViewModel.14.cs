@@ -214,35 +214,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             DefineOrigins(new CommandParameter("origin", "origin"));
         }
-        private void IssueReceiptPOS(CommandParameter obj)
-        {
-            var viewFactory = Services.ViewFactoryService.GetService(typeof(ReceiptDocumentViewModel));
-            if (viewFactory != null)
-            {
-                var viewModel = (ViewModelBase)Activator.CreateInstance(typeof(ReceiptDocumentViewModel));
-                // An account of "0" opens an empty receipt. Otherwise the receipt is pre-filled
-                // with "RE", the document's entity and its identifier.
-                if (!AccountId.Equals("0"))
-                {
-                    viewModel = (ViewModelBase)Activator.CreateInstance(typeof(ReceiptDocumentViewModel), "RE", _presenter.CurrentDocument.Entity, new List<DocumentIdentifier> { _presenter.CurrentDocument.GetIdentifier() });
-                }
-                else
-                {
-                    viewModel = (ViewModelBase)Activator.CreateInstance(typeof(ReceiptDocumentViewModel));
-                }
-                // A new view opens when both the view model and the user preference allow several
-                // instances, or when no view with this ViewId exists. Otherwise the existing view
-                // is shown.
-                if ((viewModel.AllowMultipleInstances && SystemSettings.CurrentUser.Preferences.AllowMultipleViews) || !viewFactory.ViewManager.ViewExists(viewModel.ViewId))
-                {
-                    viewFactory.CreateOrAppendView(viewModel).Show();
-                }
-                else
-                {
-                    viewFactory.ViewManager.ShowView(viewModel.ViewId, null);
-                }
-            }
-        }
+        /// <summary>Opens a receipt for the document's customer (in SalesDocumentViewModel.Receipts.cs).</summary>
+        partial void IssueReceiptPOS(CommandParameter obj);
 
         #region Document Locks
 
@@ -452,12 +425,12 @@ namespace RalnoRa.GC.Core.ViewModel
                 // This reference ties the ticket's detail to the restored one through
                 // OriginDocumentGuid. GetAvailableTempTickets and SaveTempTicket match on it, so a
                 // ticket cannot be restored twice into the same document.
-                DocumentReferenceBE docRef = new DocumentReferenceBE(ticket.Details[i], _presenter.CurrentDocument, detail, DocumentRelationType.GeneratedFromOtherDocumentWMSAssistent);
+                DocumentReferenceBE docRef = new DocumentReferenceBE(ticket.Details[i], _presenter.CurrentDocument, detail, DocumentRelationType.Generate);
                 _presenter.CurrentDocument.DocumentReferences.Add(docRef);
                 detail.DetailReferences = new List<DocumentReferenceBE> { docRef };
                 // The detail is marked Existing only after price, quantity, discounts and the
                 // reference have been set.
-                detail.State = DetailStateType.Existing;
+                detail.State = DetailStateType.Edit;
             }
 
             // Header discounts are offered only when the ticket carried a positive total. They are
@@ -743,7 +716,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // Only settings of a tracked type, for documents and production orders, and
                 // allowed in documents are applied.
                 if (settings != null && _extraTableTypes.Contains(settings.TypeName) &&
-                    settings.AssetsType == AssetsType.DocumentsAndProductionOrder && settings.AllowInDocuments)
+                    settings.AssetsType == AssetsType.ExtraTable && settings.AllowInDocuments)
                 {
                     switch (action)
                     {

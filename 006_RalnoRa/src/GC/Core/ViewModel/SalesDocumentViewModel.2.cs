@@ -720,11 +720,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
                 else if (_presenter != null && _presenter.DocumentType == EDocumentType.Sales)
                 {
-                    return new EntityPresenter(EAccountType.CUSTOMER, true);
+                    return new EntityPresenter(EntityTypes.CUSTOMER, true);
                 }
                 else
                 {
-                    return new EntityPresenter(EAccountType.SUPPLIER, true);
+                    return new EntityPresenter(EntityTypes.SUPPLIER, true);
                 }
             }
         }
@@ -734,7 +734,7 @@ namespace RalnoRa.GC.Core.ViewModel
             get
             {
                 // A new presenter is built on every read, so callers don't share state.
-                return new EntityPresenter(EAccountType.CUSTOMER);
+                return new EntityPresenter(EntityTypes.CUSTOMER);
             }
         }
 
@@ -779,7 +779,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // && binds tighter than ||. Editing is allowed for a detail with no state and no item,
             // or for a detail with a state and an item. A mixed combination is refused.
-            return _presenter.SalesManager.DetailManager.CurrentDetail != null && (_presenter.SalesManager.DetailManager.CurrentDetail.State == DetailStateType.None && String.IsNullOrEmpty(_presenter.SalesManager.DetailManager.CurrentDetail.ItemKeyId) || _presenter.SalesManager.DetailManager.CurrentDetail.State != DetailStateType.None && !String.IsNullOrEmpty(_presenter.SalesManager.DetailManager.CurrentDetail.ItemKeyId));
+            return _presenter.SalesManager.DetailManager.CurrentDetail != null && (_presenter.SalesManager.DetailManager.CurrentDetail.State == DetailStateType.New && String.IsNullOrEmpty(_presenter.SalesManager.DetailManager.CurrentDetail.ItemKeyId) || _presenter.SalesManager.DetailManager.CurrentDetail.State != DetailStateType.New && !String.IsNullOrEmpty(_presenter.SalesManager.DetailManager.CurrentDetail.ItemKeyId));
         }
     }
 }

@@ -13,6 +13,8 @@ using RalnoRa.GC.Widgets;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
+using RalnoRa.GC.Core.Model;
+
 namespace RalnoRa.GC.Core.ViewModel
 {
     public partial class SalesDocumentViewModel : ViewModelBase<ItemTransactionDocument>, IDataErrorInfo, ISubscriber, ICachedViewModel
@@ -85,10 +87,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
         #endregion
 
-        private void EditCurrentTerminal(CommandParameter obj)
-        {
-            Utils.Views.ShowEntityView<TerminalBE>(new TerminalViewModel(), IniFile.Terminal);
-        }
+        /// <summary>Opens this terminal's configuration (in SalesDocumentViewModel.Terminal.cs).</summary>
+        partial void EditCurrentTerminal(CommandParameter obj);
 
         private void FillCollumnResumeTaxList()
         {
@@ -308,9 +308,9 @@ namespace RalnoRa.GC.Core.ViewModel
             return new ObservableCollection<Column>
             {
                 new Column("SerialNumberTypeHolder", Language.Translate(39622), true, null, 150, true, false),
-                new Column(nameof(SerialNumber.Identifier1), Language.Translate(39557), true, null, 150, true, false),
-                new Column(nameof(SerialNumber.Identifier2), Language.Translate(39560), true, null, 150, true, false),
-                new Column(nameof(SerialNumber.Identifier3), Language.Translate(39563), true, null, 150, true, false)
+                new Column("Identifier1", Language.Translate(39557), true, null, 150, true, false),
+                new Column("Identifier2", Language.Translate(39560), true, null, 150, true, false),
+                new Column("Identifier3", Language.Translate(39563), true, null, 150, true, false)
             };
         }
         #endregion
@@ -319,9 +319,9 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             return new ObservableCollection<Column>
             {
-                new Column(nameof(SalesDocumentLine.ItemKeyId), Language.Translate(4251), true, null, 150, true, false),
-                new Column(nameof(SalesDocumentLine.DescriptionHolder), Language.Translate(42160), true, null, 150, true, false),
-                new Column(nameof(SalesDocumentLine.Quantity), Language.Translate(41270), true, new QuantityCellTemplateAttribute(), 80, true, false)
+                new Column("ItemKeyId", Language.Translate(4251), true, null, 150, true, false),
+                new Column("DescriptionHolder", Language.Translate(42160), true, null, 150, true, false),
+                new Column("Quantity", Language.Translate(41270), true, new QuantityCellTemplateAttribute(), 80, true, false)
             };
         }
 
@@ -330,14 +330,14 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             ObservableCollection<Column> issueColumns = new ObservableCollection<Column>
             {
-                new Column(nameof(SalesDocumentIssue.IssueId), Language.Translate(46606), true, null, 120, true, false),
+                new Column("IssueId", Language.Translate(46606), true, null, 120, true, false),
                 //Coluna Temporaria até ser implementada a funcionalidade de Retorno/Devolução
-                new Column(nameof(SalesDocumentIssue.ReturnWeekHolder), Language.Translate(46623), true, null, 50, true, false),
+                new Column("ReturnWeekHolder", Language.Translate(46623), true, null, 50, true, false),
             };
 
             // The quantity column is only added for documents whose type moves stock out.
-            if (_presenter.CurrentDocument.TypeEntity.StockFlow == StockFlow.Out)
-                issueColumns.Add(new Column(nameof(SalesDocumentIssue.Quantity), Language.Translate(10302), true, new QuantityCellTemplateAttribute(), 50, true, false));
+            if (_presenter.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.Out)
+                issueColumns.Add(new Column("Quantity", Language.Translate(10302), true, new QuantityCellTemplateAttribute(), 50, true, false));
 
             return issueColumns;
         }

@@ -42,7 +42,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 // With a warehouse not shared with the online shop, the shop's default warehouse
                 // cannot be the origin of an outgoing sale.
-                if (OnlineShop.Current != null && _presenter.CurrentDocument.TypeEntity.DocumentType == DocumentTypeEnum.Sales && _presenter.CurrentDocument.TypeEntity.StockFlow == StockFlow.Out)
+                if (OnlineShop.Current != null && _presenter.CurrentDocument.TypeEntity.DocumentType == (int)EDocumentType.Sales && _presenter.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.Out)
                 {
                     OnlineShopIntegrationSettings onlineShopIntegrationSettings = new OnlineShopIntegrationSettings();
                     new ConfigProvider().Get(onlineShopIntegrationSettings);
@@ -67,8 +67,8 @@ namespace RalnoRa.GC.Core.ViewModel
                             {
                                 if (reference.OriginDocIdentifier is not null && reference.OriginDocIdentifier.TypeEntity is not null)
                                 {
-                                    if (reference.OriginDocIdentifier.TypeEntity.StockFlow != StockFlow.NoMove &&
-                                        reference.OriginDocIdentifier.TypeEntity.StockFlow != StockFlow.Internal)
+                                    if (reference.OriginDocIdentifier.TypeEntity.StockFlow != (int)StockFlow.NoMove &&
+                                        reference.OriginDocIdentifier.TypeEntity.StockFlow != (int)StockFlow.Internal)
                                     {
                                         // A stock moving line may not be dated before the document
                                         // it comes from; origins with no stock move or an internal
@@ -108,13 +108,13 @@ namespace RalnoRa.GC.Core.ViewModel
                     handler(this, EventArgs.Empty);
                 }
 
-                if (param.Action == "save" && _POSModeActive && _presenter.CurrentDocument.TypeEntity.MoveSetting == DocumentMoveTypeEnum.OnlyDebit)
+                if (param.Action == "save" && _POSModeActive && _presenter.CurrentDocument.TypeEntity.MoveSetting == (int)DocMoveSetting.CheckingAccount)
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Exclamation, Language.Translate(32275), Language.Translate(39851));
                     return;
                 }
 
-                if (param.Action == "savecredit" && _presenter.CurrentDocument.TypeEntity.MoveSetting == DocumentMoveTypeEnum.OnlyCredit)
+                if (param.Action == "savecredit" && _presenter.CurrentDocument.TypeEntity.MoveSetting == (int)DocMoveSetting.Cashier)
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Exclamation, Language.Translate(32275), Language.Translate(34141));
                     return;
@@ -133,7 +133,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     }
                     else if (paymentWithoutDirectDebit != null && paymentWithoutDirectDebit.Count > 1)
                     {
-                        var payment = Utils.Search.FindEntity(paymentWithoutDirectDebit);
+                        var payment = Utils.Search.FindEntity<PaymentTypeBE>(paymentWithoutDirectDebit, null, string.Empty);
                         if (payment != null)
                         {
                             _presenter.SalesManager.SetPaymentType(payment);
@@ -208,11 +208,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (funcResponse.Success && _presenter.SalesManager.Validate(false, _presenter.CurrentDocument.IsNew, true, true, false, false, false, _presenter.CurrentDocument.IsNew, true))
                 {
                     SetNuPaymentForNegativeSaleWithCashierItem();
-                    if (_presenter.CurrentDocument.TypeEntity.StockFlow != StockFlow.NoMove)
+                    if (_presenter.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.NoMove)
                     {
                         // A tax point date later than today needs confirmation, only for documents
                         // that move stock.
-                        if (Date.Compare(_presenter.SalesManager.DefaultTaxPointDate.Date, DateTime.Now.Date) > 0)
+                        if (DateTime.Compare(_presenter.SalesManager.DefaultTaxPointDate.Date, DateTime.Now.Date) > 0)
                         {
                             if (MessageDispatcher.Show(Language.Translate(42326), Language.Translate(41905),
                                                        MessageButton.YesNo,
@@ -235,7 +235,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // Documents that move the cashier: direct debit for sales, payment dialogs for
                     // immediate payment, and otherwise a switch to a checking account payment
                     // type.
-                    if (_presenter.CurrentDocument.TypeEntity.CashierFlow != CashierFlowTypeEnum.NoMove)
+                    if (_presenter.CurrentDocument.TypeEntity.CashierFlow != (int)CashierFlow.NoAction)
                     {
                         if (_presenter.CurrentDocument.PaymentType.IssueDirectDebit && _presenter.SalesManager.IsSale)
                         {
@@ -347,7 +347,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 }
                             }
                             else if (_presenter.CurrentDocument.PaymentType.PaymentMechanism.Equals(PaymentMechanism.Voucher.ToString()) && 
-								_presenter.CurrentDocument.TypeEntity.CashierFlow == CashierFlowTypeEnum.In)
+								_presenter.CurrentDocument.TypeEntity.CashierFlow == (int)CashierFlow.Credit)
                             {
                                
                                if (_presenter.CurrentDocument.PaymentDetails.Count > 0)
@@ -389,7 +389,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             }
                         }
                     }
-                    else if (_presenter.CurrentDocument.TypeEntity.CashierFlow == CashierFlowTypeEnum.NoMove && _presenter.CurrentDocument.TypeEntity.CheckingAccountFlow != CheckingAccountFlowEnum.NoMove && !_presenter.CurrentDocument.PaymentType.SendToCheckingAccount)
+                    else if (_presenter.CurrentDocument.TypeEntity.CashierFlow == (int)CashierFlow.NoAction && _presenter.CurrentDocument.TypeEntity.CheckingAccountFlow != (int)CheckingAccountFlow.NoAction && !_presenter.CurrentDocument.PaymentType.SendToCheckingAccount)
                     {
                         // Same replacement for documents that move only the checking account.
                         PaymentTypeBE creditPayment = PaymentTypeList.FirstOrDefault(y => y.SendToCheckingAccount);
@@ -455,7 +455,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // The single | always evaluates both sides, so the advancement check runs even
                     // when item return generation already asked to stop. The && still skips
                     // GenerationAdvancementFunction when the flag is off.
-                    if ((bool)GenerationItemReturnFunction() | (FlagSettingsManager.HasFlag(AdvancedFlags.GenerateAdvancements) && (bool)GenerationAdvancementFunction()))
+                    if (GenerationItemReturnFunction() == StopSaleGeneration.Stop | (FlagSettingsManager.HasFlag(AdvancedFlags.GenerateAdvancements) && GenerationAdvancementFunction() == StopSaleGeneration.Stop))
                     {
                         return;
                     }
@@ -493,7 +493,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                         if (CashDroRequest != null)
                         {
-                            if (_presenter.CurrentDocument.TypeEntity.CashierFlow != CashierFlowTypeEnum.NoMove)
+                            if (_presenter.CurrentDocument.TypeEntity.CashierFlow != (int)CashierFlow.NoAction)
                             {
                                 CashMachineReturnArgs cashMachineArgs = new CashMachineReturnArgs();
                                 CashDroRequest(this, cashMachineArgs);
@@ -517,7 +517,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     }
 
                     //aviso de ir à tpa antes de salvar doc
-                    if (SolroMex.IsModuleActive(LicenseModules.TPA) && _presenter.SalesManager.IsSale && _presenter.CurrentDocument.TypeEntity.CashierFlow == CashierFlowTypeEnum.In && _presenter.CurrentDocument.PaymentMode.IncrementDays == 0 && !_presenter.CurrentDocument.PaymentType.SendToCheckingAccount && HaveTPAConfiguration && _presenter.CurrentDocument.PaymentDetails.Count > 0 || (TPAError && HaveTPAConfiguration && _presenter.CurrentDocument.PaymentDetails.Count > 0))
+                    if (SolroMex.IsModuleActive(LicenseModules.TPA) && _presenter.SalesManager.IsSale && _presenter.CurrentDocument.TypeEntity.CashierFlow == (int)CashierFlow.Credit && _presenter.CurrentDocument.PaymentMode.IncrementDays == 0 && !_presenter.CurrentDocument.PaymentType.SendToCheckingAccount && HaveTPAConfiguration && _presenter.CurrentDocument.PaymentDetails.Count > 0 || (TPAError && HaveTPAConfiguration && _presenter.CurrentDocument.PaymentDetails.Count > 0))
                     {
                         var details = _presenter.CurrentDocument.PaymentDetails.FirstOrDefault(x => x.PaymentTypeId == IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.PaymentTypeId);
                         if (details != null)
@@ -544,7 +544,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                     catch (Exception ex)
                                     {
                                         //unknown error, log
-                                        LogTPAOperation.Write(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail);
+                                        LogTPAOperation.Write(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail, string.Empty);
                                         Log.Write(ex);
                                     }
                                     // The terminal has already charged the customer here, so the
@@ -574,7 +574,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         }
                     }
 
-                    if (GenerateCashierDocuments().ShouldStop)
+                    if (GenerateCashierDocuments() == StopSaleGeneration.Stop)
                     {
                         return;
                     }
@@ -628,7 +628,7 @@ namespace RalnoRa.GC.Core.ViewModel
 									// Shipment costs are spread only for purchases with a cost
 									// above zero, at least one non-service line and a cashier
 									// move.
-									if (_presenter.SalesManager.CurrentDocument.Details.Count(x => x.Item.ItemType != ItemTypeEnum.Service) > 0 && _presenter.SalesManager.CurrentDocument.CashierFlow != CashierFlowTypeEnum.NoMove)
+									if (_presenter.SalesManager.CurrentDocument.Details.Count(x => x.Item.ItemType != (int)ItemType.Service) > 0 && _presenter.SalesManager.CurrentDocument.CashierFlow != (int)CashierFlow.NoAction)
 									{
 										DistributeCosts(new CommandParameter("ShipmentCosts"));
 									}
@@ -762,7 +762,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     if (MessageDispatcher.Show(ex.Message + Language.Translate(38700), Language.Translate(38701), MessageButton.YesNo, MessageImage.Question) == MessageResult.Yes)
                     {
-                        var xc = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == DocumentTypeEnum.Sales && x.InvoiceType == "FT");
+                        var xc = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.InvoiceType == "FT");
                         if (xc != null)
                         {
                             Type = xc.Id;
@@ -853,7 +853,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                         catch (Exception ex)
                                         {
                                             //unknown error, log
-                                            LogTPAOperation.Write(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail);
+                                            LogTPAOperation.Write(_paymentDetailsPresenter.PaymentDetail.TPAPaymentDetail, string.Empty);
                                             Log.Write(ex);
                                         }
                                         somethingwentWrong = true;

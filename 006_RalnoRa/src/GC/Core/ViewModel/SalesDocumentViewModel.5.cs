@@ -34,7 +34,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // Once the document has been used as origin of a TransfDir relation, the advancement
             // payment line is removed. Only the first matching line is removed.
-            if (_presenter.CurrentDocument.HasBeenUsedForOriginReferences(DocumentRelationType.TransfDir))
+            if (_presenter.CurrentDocument.HasBeenUsedForOriginReferences(DocumentRelationType.Transfer))
             {
                 int ind = _presenter.CurrentDocument.PaymentDetails.FindIndex(x =>
                     x.PaymentTypeId == GlobalVars.GlobalXConfigBE.OtherConfigurations.AdvancementFunctionSettings.PaymentType);
@@ -73,7 +73,7 @@ namespace RalnoRa.GC.Core.ViewModel
             FunctionResponse<SalesDocument> creditQuote = advancementFunction.GenerateCreditNote();
             if (!creditQuote.Success)
             {
-                MessageDispatcher.Show(string.Format("Não foi possível gerar o documento:\n\n{0}\n", creditQuote.GetErrorMessage()), "Função Adiantamento", MessageButton.OK, image: MessageImage.Information);
+                MessageDispatcher.Show(string.Format("Não foi possível gerar o documento:\n\n{0}\n", creditQuote.GetErrorMessage()), "Função Adiantamento", MessageButton.OK, icon: MessageImage.Information);
                 // Stop aborts the save. Nothing on the document has been changed yet.
                 return StopSaleGeneration.Stop;
             }
@@ -110,7 +110,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     string.Format("{0}\n\n{1}\n", Language.Translate(46216), response.GetErrorMessage()),
                     Language.Translate(46217),
                     MessageButton.OK,
-                    image: MessageImage.Information);
+                    icon: MessageImage.Information);
                 return StopSaleGeneration.Stop;
             }
 
@@ -245,7 +245,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (!allDetailesAreCashierItems)
             {
                 // When ordinary items are mixed in, the user is shown the virtual total.
-                MessageDispatcher.Show(Language.Translate(44499) + ": " + VirtualTotalAmount, Language.Translate(63), MessageButton.OK, image: MessageImage.Information);
+                MessageDispatcher.Show(Language.Translate(44499) + ": " + VirtualTotalAmount, Language.Translate(63), MessageButton.OK, icon: MessageImage.Information);
             }
         }
 
@@ -297,7 +297,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     }
                 };
 
-                MainWindowViewModel.OnPrintLayoutOptsRequest(null, args);
+                MainWindowViewModel.OnPrintLayoutOptsRequest((object)null, args);
 
                 // When the options request is not handled, nothing is printed.
                 if (!args.Handled)
@@ -314,7 +314,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     if (printOption.PrintToPrinter)
                     {
-                        settings.PrintMode = PrintingMode.Source;
+                        settings.PrintMode = PrintingMode.Print;
                         // Each ledger is printed separately with the same layout and settings.
                         foreach (BusinessAccountLedgerBE ledger in ledgers)
                         {
@@ -349,7 +349,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     Comments = d.Detail.Item.Description,
                     CreationDate = d.SD.CreateDate,
                     ApplicationSessionDate = d.SD.CreateDate.Date,
-                    BalanceType = d.Detail.Item.ItemType == 16 ? BalanceTypes.Income : BalanceTypes.Expense,
+                    BalanceType = d.Detail.Item.ItemType == 16 ? BalanceTypes.credit : BalanceTypes.debit,
                     BusinessAccountId = d.SD.GetCurrentCashierInDocument()?.Id ?? 0,
                     CreationUserId = d.SD.CloseUserId,
                     DocumentGuid = d.SD.Guid,
@@ -359,7 +359,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     DocumentNumber = d.SD.Number,
                     DocumentSerieId = d.SD.Series,
                     DocumentTypeId = d.SD.TypeEntity.Id,
-                    MovementType = d.Detail.Item.ItemType == 16 ? CashierMovementType.Entry : CashierMovementType.Exit,
+                    MovementType = d.Detail.Item.ItemType == 16 ? CashierMovementType.Inlet : CashierMovementType.Outlet,
                 }).ToList();
             return ledgers;
         }
@@ -555,50 +555,10 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
-        /// In purchase documents, if option is enabled, shows all items cost changes
+        /// In purchase documents, if option is enabled, shows all items cost changes (in
+        /// SalesDocumentViewModel.CostChanges.cs).
         /// </summary>
-        private void ShowItemCostChanges()
-        {
-            if (!_presenter.SalesManager.IsPurchase)
-                return;
-
-            if (!_presenter.CurrentDocument.TypeEntity.ShowCostChanges)
-                return;
-
-            List<ItemCostChange> itemCostChanges = new ItemCostChangesProvider().GetItemCostData(_presenter.CurrentDocument.Guid);
-
-            // Nothing is shown when there are no cost changes.
-            if (itemCostChanges == null || (itemCostChanges != null && itemCostChanges.Count == 0))
-                return;
-
-            ViewFactory viewFactory = ViewFactoryService.GetService(typeof(ItemCostChangesViewModel));
-
-            if (viewFactory == null)
-                return;
-
-            // Both number filters equal this document's number, so the popup is limited to this
-            // document together with its type and series.
-            var popUpSetup = new ItemPriceChangesSetupVars
-            {
-                SelectedSetupOption = ItemPricesChangesSetupOption.ItemCostData,
-                DocNumberFilterMin = _presenter.CurrentDocument.Number,
-                DocNumberFilterMax = _presenter.CurrentDocument.Number,
-                SelectedDocTypesIds = new List<int> { _presenter.CurrentDocument.Type },
-                SelectedSeriesIds = new List<int> { _presenter.CurrentDocument.Series },
-            };
-
-            var itemCostChangesViewModel = new ItemCostChangesViewModel(itemCostChanges, popUpSetup);
-
-            // && binds before ||, so a new view opens when both the view model and the user
-            // preference allow multiple instances, or when no view with this id exists. Otherwise
-            // the existing view is shown.
-            if (itemCostChangesViewModel.AllowMultipleInstances &&
-                SystemSettings.CurrentUser.Preferences.AllowMultipleViews ||
-                !viewFactory.ViewManager.ViewExists(itemCostChangesViewModel.ViewId))
-            { viewFactory.CreateOrAppendView(itemCostChangesViewModel).Show(); }
-            else
-            { viewFactory.ViewManager.ShowView(itemCostChangesViewModel.ViewId, null); }
-        }
+        partial void ShowItemCostChanges();
 
         //////////////////////////////////////// END: Function ////////////////////////////////////////
     }

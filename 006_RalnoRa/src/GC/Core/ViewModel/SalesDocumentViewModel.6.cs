@@ -309,7 +309,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                             // the DocTotalPrinter only works if the print config of an A4 document has the printer configured to the generic "Windows Printing System", so we cannot merge the redirection of the printer with
                             // the code below that checks if the config of documentwas to be printed in "Windows Printing System", so we will reset the Windows Printing Systemconfig to the redirection printer
-                            if (documentReportLayout != null && documentReportLayout.ContentType == LayoutProjectType.PDF && docPrintConfigs[0].Printer == "0")
+                            if (documentReportLayout != null && documentReportLayout.ContentType == LayoutProjectType.Document && docPrintConfigs[0].Printer == "0")
                             {
                                 if (IniFile.TerminalConfiguration.TerminalMisc.DokTotalPrinter > 0)
                                 {
@@ -335,7 +335,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             // example, type key FT, series 1 and number 42 give
                             // tmpInvoices\FT_1_42.pdf.
                             exportedFileToAttach = Path.Combine("tmpInvoices", string.Format("{0}_{1}_{2}.pdf", currentDoc.TypeEntity.KeyId, currentDoc.SeriesEntity.Id, currentDoc.Number));
-                            PrintEngine.Export(currentDoc, documentReportLayout, new PrintingSetting { PrintMode = PrintingMode.FileMode, LayoutName = exportedFileToAttach });
+                            PrintEngine.Export(currentDoc, documentReportLayout, new PrintingSetting { PrintMode = PrintingMode.Export, LayoutName = exportedFileToAttach });
                         }
                     }
 
@@ -376,7 +376,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (Settings != null && Settings.Count > 0)
                 foreach (var setting in Settings)
                     if (setting.AffectedObjectType == AdvancedDiscountSettings.AffectedType.Line &&
-                        setting.Changes == AdvancedDiscountSettings.ChangeType.Discount)
+                        setting.Changes == AdvancedDiscountSettings.ChangeType.DiscountPercentage)
                     {
                         var det = _presenter.CurrentDocument.Details.FirstOrDefault(x => x.Guid == setting.AffectedObjectId);
                         if (det != null)
@@ -394,7 +394,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // The first advancement item that is not discontinued is used for the appended lines.
             // Without one, no advancements can be loaded.
-            ItemBE advancementItemBE = GlobalVars.GlobalListItemBE.FirstOrDefault(x => x.ItemType == (int)ItemBE.ItemClass.AdiantamentoRecebido && !x.Discontinued);
+            ItemBE advancementItemBE = GlobalVars.GlobalListItemBE.FirstOrDefault(x => x.ItemType == (int)ItemType.Advance && !x.Discontinued);
 
             if (advancementItemBE == null)
             {

@@ -16,6 +16,8 @@ using static RalnoRa.Utils.Extensions;
 using RalnoRa.GC.Reports;
 using System.Windows.Forms;
 using RalnoRa.License;
+using RalnoRa.Data;
+
 namespace RalnoRa.GC.Core.ViewModel
 {
     public partial class SalesDocumentViewModel : ViewModelBase<ItemTransactionDocument>, IDataErrorInfo, ISubscriber, ICachedViewModel
@@ -532,7 +534,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 formHasBeenChanged = true;
             }
 
-            if (_presenter.CurrentDocument.HasReferenceType(DocumentRelationType.SalesOrder))
+            if (_presenter.CurrentDocument.HasReferenceType(DocumentRelationType.MobileItemReference))
             {
                 _presenter.ClearMobileItemReferences();
                 formHasBeenChanged = true;

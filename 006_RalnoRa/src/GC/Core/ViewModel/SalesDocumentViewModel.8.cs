@@ -17,7 +17,6 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.IniFile;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
-using core = RalnoRa.Framework.CollectionExtensions;
 
 
 namespace RalnoRa.GC.Core.ViewModel
@@ -28,7 +27,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         private SplitMenuButton CreatePreviewLayoutMenu(string key, string caption, bool preview)
         {
-            SplitMenuButton splitPrintButton = new SplitMenuButton(key, caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Document, key));
+            SplitMenuButton splitPrintButton = new SplitMenuButton(key, caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Sale, key));
             splitPrintButton.HaveMainButton = true;
             splitPrintButton.CommandID = key;
             splitPrintButton.SmallIcon = RalnoRa.Resources.ResourceManager.GetImage("16x16/print_preview.png");
@@ -44,7 +43,7 @@ namespace RalnoRa.GC.Core.ViewModel
             int cmdId = 0;
             foreach (Layout item in _layouts)
             {
-                if (item.LayoutType == LayoutTypes.DefinedLayout
+                if (item.LayoutType != LayoutTypes.SMS
                     && !item.Inactive)
                 {
                     // The layout Guid is passed as the command's action. PreviewLayout and
@@ -58,7 +57,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         private SplitMenuButton CreateDesignLayoutMenu(string key, string caption)
         {
-            SplitMenuButton splitPrintButton = new SplitMenuButton(key, caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Document, key));
+            SplitMenuButton splitPrintButton = new SplitMenuButton(key, caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Sale, key));
             splitPrintButton.HaveMainButton = false;
             splitPrintButton.CommandID = key;
             splitPrintButton.SmallIcon = RalnoRa.Resources.ResourceManager.GetImage("16x16/print-edit.png");
@@ -73,7 +72,7 @@ namespace RalnoRa.GC.Core.ViewModel
             int cmdId = 0;
             foreach (Layout item in _layouts)
             {
-                if (item.LayoutType == LayoutTypes.DefinedLayout
+                if (item.LayoutType != LayoutTypes.SMS
                     && !item.Inactive)
                 {
                     // Internal layouts appear in the design menu only while a debugger is
@@ -138,9 +137,9 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     // The preview may be sent to a printer only for a saved document whose series
                     // is not pro forma. Otherwise it is view-only.
-                    var allowPrint = !_presenter.CurrentDocument.IsNew && _presenter.CurrentDocument.SeriesEntity.SourceBilling != (int)SourceBillingOptions.FgmProForma;
+                    var allowPrint = !_presenter.CurrentDocument.IsNew && _presenter.CurrentDocument.SeriesEntity.SourceBilling != (int)SourceBilling.FgmProForma;
                     // CopyNumber comes from the document type's Instances.
-                    PrintEngine.Print<ItemTransactionDocument>(doc, layout, new PrintingSetting { PrintMode = PrintingMode.PrintPreview, CopyNumber = _presenter.CurrentDocument.TypeEntity.Instances, AllowPrint = allowPrint });
+                    PrintEngine.Print<ItemTransactionDocument>(doc, layout, new PrintingSetting { PrintMode = PrintingMode.Preview, CopyNumber = _presenter.CurrentDocument.TypeEntity.Instances, AllowPrint = allowPrint });
                 }
                 catch (Exception ex)
                 {
@@ -214,7 +213,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         UpdateExtraTablesValues();
                         SetDocumentExtraFieldReference();
 
-                        var allowPrint = !_presenter.CurrentDocument.IsNew && _presenter.CurrentDocument.SeriesEntity.SourceBilling != (int)SourceBillingOptions.FgmProForma;
+                        var allowPrint = !_presenter.CurrentDocument.IsNew && _presenter.CurrentDocument.SeriesEntity.SourceBilling != (int)SourceBilling.FgmProForma;
                         ItemTransactionDocument doc = _presenter.CurrentDocument;
 
                         if (!doc.IsNew)
@@ -222,7 +221,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             doc = _presenter.SalesManager.OriginalDocument;
                         }
 
-                        PrintEngine.Print<ItemTransactionDocument>(doc, layout, new PrintingSetting { PrintMode = PrintingMode.PrintPreview, CopyNumber = _presenter.CurrentDocument.TypeEntity.Instances, AllowPrint = allowPrint });
+                        PrintEngine.Print<ItemTransactionDocument>(doc, layout, new PrintingSetting { PrintMode = PrintingMode.Preview, CopyNumber = _presenter.CurrentDocument.TypeEntity.Instances, AllowPrint = allowPrint });
                     }
                     catch (Exception ex)
                     {
@@ -274,7 +273,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     // HTML layouts open in the HTML engine's designer. All other content types use
                     // the print engine's designer.
-                    if (layout.ContentType == LayoutProjectType.Html)
+                    if (layout.ContentType == LayoutProjectType.Document)
                     {
                         done = Engine.Design(layout, doc);
                     }
@@ -486,7 +485,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             {
                                 // An HTML layout set to printer "0" is sent to DokTotalPrinter
                                 // instead, but only when DokTotalPrinter is above zero.
-                                if (layout.ContentType == LayoutProjectType.Html && itemCopy.Printer == "0" && TerminalConfiguration.TerminalMisc.DokTotalPrinter > 0)
+                                if (layout.ContentType == LayoutProjectType.Document && itemCopy.Printer == "0" && TerminalConfiguration.TerminalMisc.DokTotalPrinter > 0)
                                 {
                                     itemCopy.Printer = TerminalConfiguration.TerminalMisc.DokTotalPrinter.ToString();
                                 }

@@ -577,7 +577,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                if (!ShowB2BInfoPanel) return B2BDocumentStatus.None;
+                if (!ShowB2BInfoPanel) return B2BDocumentStatus.NotEligibleToSend;
 
                 return _zensaLiaManager.GetDocumentStatus(_presenter.CurrentDocument);
             }
@@ -694,14 +694,14 @@ namespace RalnoRa.GC.Core.ViewModel
                 // empty line is selected.
                 for (int i = details.Count - 2; i >= 0; i--)
                 {
-                    if (details[i].State == DetailStateType.Empty)
+                    if (details[i].State == DetailStateType.New)
                     {
                         details.RemoveAt(i);        
                     }
                 }
 
                 detail = details[details.Count - 1];
-                if (detail.State == DetailStateType.Empty)
+                if (detail.State == DetailStateType.New)
                 {
                     CurrentDetail = detail;
                     return;

@@ -79,8 +79,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public System.EventHandler<CashMachineReturnArgs> CashDroRequest;
         public event System.EventHandler<EditCurrentItemEventArgs> OnRequestCancelRowEdit;
         public System.EventHandler<RequestProfitFunctionEventArgs> ProfitFunctionRequest;
-        public event System.EventHandler<DocumentImportPreviewEventArgs> ShowDocumentImportPreviewView;
-        public System.EventHandler<IAInvoiceImporter.Response<ItemRequestEventArgs>> OnRequestIaDocumentImport;
+        public System.EventHandler<RalnoRa.Entities.IAInvoiceImporter.Response<ItemRequestEventArgs>> OnRequestIaDocumentImport;
         public event System.EventHandler RefreshExtraTablesPanelVisibility;
 
         CovenantsAgreement _agreement;
@@ -104,7 +103,6 @@ namespace RalnoRa.GC.Core.ViewModel
         bool _forCovenantEdition = false;
         bool _isReplacementDocument = false;
         bool _stockFieldsIsVisible = false;
-        DigitalArchiveViewModel _digitalArquiveViewModel;
         bool _saved;
         bool _showDestinationWarehouse;
 
@@ -116,8 +114,6 @@ namespace RalnoRa.GC.Core.ViewModel
         public System.EventHandler<UIElementVisibleRequestEventArgs> IsUIElementVisibleRequest;
         public System.EventHandler<NumericRequestEventArgs> NumericDataRequest;
         public System.EventHandler<EditCurrentItemEventArgs> OnRequestReference;
-
-        CarriersLoadUnloadPlaces _carriersLoadUnloadPlaces = new CarriersLoadUnloadPlaces();
         string _settingsViewId;
         bool _cached;
 
@@ -210,9 +206,9 @@ namespace RalnoRa.GC.Core.ViewModel
             get
             {
                 if (this._presenter == null) return typeof(RalnoRa.Entities.ItemTransactionDocument);
-                if (this._presenter.DocumentType == EDocumentType.PosSale) return typeof(RalnoRa.Entities.SalesDocument);
-                if (this._presenter.DocumentType == EDocumentType.PosPurchase) return typeof(RalnoRa.Entities.PurchaseDocument);
-                if (this._presenter.DocumentType == EDocumentType.PosStock) return typeof(RalnoRa.Entities.StockDocument);
+                if (this._presenter.DocumentType == EDocumentType.Sales) return typeof(RalnoRa.Entities.SalesDocument);
+                if (this._presenter.DocumentType == EDocumentType.Purchase) return typeof(RalnoRa.Entities.PurchaseDocument);
+                if (this._presenter.DocumentType == EDocumentType.Stock) return typeof(RalnoRa.Entities.StockDocument);
                 return typeof(RalnoRa.Entities.ItemTransactionDocument);
             }
         }
@@ -228,9 +224,9 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (this._nature == null)
                 {
-                    if (_presenter.DocumentType == EDocumentType.PosSale)
+                    if (_presenter.DocumentType == EDocumentType.Sales)
                         return Language.Translate(31110);
-                    else if (_presenter.DocumentType == EDocumentType.PosStock
+                    else if (_presenter.DocumentType == EDocumentType.Stock
                         && _presenter.CurrentDocument != null
                         && _presenter.CurrentDocument.TypeEntity != null)
                     {
@@ -245,7 +241,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
                 else
                 {
-                    if (_presenter.DocumentType == EDocumentType.PosStock)
+                    if (_presenter.DocumentType == EDocumentType.Stock)
                         return _presenter.CurrentDocument.TypeEntity.Description;
                     // The nature that matches the document's InvoiceType takes precedence. The
                     // nature's own short description is used only when none matches.
@@ -288,7 +284,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (param == null) return true;
             if (_presenter == null) return false;
             if (!SystemSettings.CurrentUser.CheckActionPermission(param.Action)) return false;
-            if (!SystemSettings.CurrentUser.CheckActionPermission(CurrentDocument.TypeEntity, param.Action)) return false;
+            if (!CheckDocumentActionPermission(param.Action)) return false;
 
             switch (param.Action)
             {
@@ -406,7 +402,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // Reading this property has a side effect. For a stock document whose flow is not
                 // Transfer it clears DestinationWarehouseId to 0. Every non-stock document type
                 // reports true.
-                if ((this._presenter.DocumentType == EDocumentType.PosStock) && (this._presenter.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.Transfer))
+                if ((this._presenter.DocumentType == EDocumentType.Stock) && (this._presenter.CurrentDocument.TypeEntity.StockFlow != (int)StockFlow.Transfer))
                 {
                     DestinationWarehouseId = 0;
                     return false;
@@ -525,7 +521,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // Starts with an unknown document type and an empty nature on this instance's database
             // clone.
-            _presenter = new SalesDocumentPresenter(_context, EDocumentType.Unknown, new DocumentNature());
+            _presenter = new SalesDocumentPresenter(_context, EDocumentType.NotDefined, new DocumentNature());
             _paymentDetailsPresenter = new PaymentDetailsPresenter();
         }
 

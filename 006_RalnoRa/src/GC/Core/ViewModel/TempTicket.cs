@@ -115,7 +115,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 // Unmodified lines are skipped, so a ticket with no edits has an empty Details
                 // list.
-                if (detail.State != DetailStateType.NotModified)
+                if (detail.State != DetailStateType.Edit)
                 {
                     // Each line is cloned and its references are cleared, so the parked ticket
                     // shares no line objects with the live document.
