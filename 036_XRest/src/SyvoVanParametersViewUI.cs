@@ -56,6 +56,49 @@ namespace XRest
         }
 
         /// <summary>
+        /// Fills the form with the groups: each group's caption over its parameters, one row per parameter with its
+        /// caption and control, scrolled when they do not fit. The values the parameters have now are kept to be put
+        /// back on cancel; rows and groups show and enable as their parameters and groups say, now and when those change.
+        /// </summary>
+        private void MyBuild(List<ReportParameterGroup> paramGroup)
+        {
+            VBox groups = new VBox(false, ViewUtils.scaleHeight(10)) { BorderWidth = 6 };
+            foreach (ReportParameterGroup group in paramGroup)
+            {
+                VBox groupBox = new VBox(false, ViewUtils.scaleHeight(4));
+                groupBox.PackStart(GetNewLabel(group.Caption, -1, 0f, true, SkinUtilsUI.Font.FontSize.H3), false, false, 0);
+                foreach (ReportParameter param in group.Parameters)
+                {
+                    Gtk.Widget control = param.GetControl(this);
+                    if (control == null)
+                        continue;
+                    paramOriginalValues[param] = param.GetParameterValue();
+                    HBox row = new HBox(false, ViewUtils.scale(10));
+                    row.PackStart(GetNewLabel(param.Caption, ViewUtils.scale(250)), false, false, 0);
+                    row.PackStart(control, false, false, 0);
+                    groupBox.PackStart(row, false, false, 0);
+                    Follow(row, param.IsVisible, param.IsEnabled && !param.IsReadOnly);
+                    param.PropertyChanged += (sender, e) => ReportParameterPropertyChaged(param, row, e);
+                }
+                groups.PackStart(groupBox, false, false, 0);
+                Follow(groupBox, group.IsVisible, group.IsEnabled);
+                group.PropertyChanged += (sender, e) => ReportParameterGroupPropertyChaged(group, groupBox, e);
+            }
+            ScrolledWindow scroll = new ScrolledWindow { HscrollbarPolicy = PolicyType.Never, VscrollbarPolicy = PolicyType.Automatic };
+            scroll.AddWithViewport(groups);
+            Content.PackStart(scroll, true, true, 0);
+        }
+
+        /// <summary>Shows the box's children, and the box only when visible, whatever ShowAll does later.</summary>
+        private static void Follow(Gtk.Widget box, bool visible, bool sensitive)
+        {
+            box.ShowAll();
+            box.NoShowAll = true;
+            box.Visible = visible;
+            box.Sensitive = sensitive;
+        }
+
+        /// <summary>
         /// Controla o estado de adição do box de parametros ao container de parametros.
         /// </summary>
         /// <param name="paramGroup">Recebe a parametrização do dialogo no formato padrão para xml</param>

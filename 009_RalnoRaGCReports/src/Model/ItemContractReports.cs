@@ -106,7 +106,7 @@ namespace RalnoRa.GC.Reports.Model
     [ClassTranslation(40020)]
     public class ItemContractDetailSalesData : ItemContractSalesData
     {
-        public int DetailType { get; set; }
+        public ItemContractDetailType DetailType { get; set; }
 
         public string ComponentKeyId { get; set; }
 

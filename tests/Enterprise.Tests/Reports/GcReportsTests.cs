@@ -125,6 +125,50 @@ namespace Enterprise.Tests.Reports
             Assert.Equal(new[] { 28.45m, 32.52m }, report.Values.Cast<AverageConsumptionByHeadData>().OrderBy(r => r.Month).Select(r => r.Total));
         }
 
+        /// <summary>
+        /// The contract items sold in the period to the chosen customer, with the value used of each, and their lines
+        /// with the quantity used of each component; a contract of another customer or of another month is left out.
+        /// </summary>
+        [Fact]
+        public void ItemContractReportsGiveTheCustomersContractsAndTheirLines()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C1", Name = "Customer one" }, true);
+            var records = new ItemContractRecordProvider(Db.CurrentDatabase);
+            ItemContractRecord Contract(string customer, DateTime date, decimal used, params (string component, decimal max, decimal taken)[] lines)
+            {
+                var record = new ItemContractRecord
+                {
+                    Guid = Guid.NewGuid(), DocumentGuid = Guid.NewGuid(), DocumentBodyGuid = Guid.NewGuid(), ItemKeyId = "K1", EntityKeyId = customer,
+                    RecordDate = date, Quantity = 1, MaxValue = 100m, TotalValue = used
+                };
+                foreach (var line in lines)
+                    record.Details.Add(new ItemContractDetailRecord { Guid = Guid.NewGuid(), ItemKeyId = "K1", ComponentKeyId = line.component, MaxQuantity = line.max, TotalQuantity = line.taken });
+                Assert.True(records.Save(record));
+                return record;
+            }
+            DateTime today = DateTime.Today;
+            Contract("C1", today, 30m, ("A", 10m, 3m), ("B", 5m, 1m));
+            Contract("C1", today.AddMonths(-2), 60m, ("A", 10m, 9m));
+            Contract("C2", today, 10m, ("A", 10m, 1m));
+
+            var sales = new ItemContractSalesReport();
+            ReportParameter[] parameters = sales.ParameterGroups.SelectMany(g => g.Parameters).ToArray();
+            parameters.Single(p => p.Name == "Customer").SetParameterValue("C1", true);
+            parameters.Single(p => p.Name == "InitialDate").SetParameterValue(today.AddDays(-7), true);
+            sales.Refresh();
+            ItemContractSalesData sold = Assert.Single(sales.Values.Cast<ItemContractSalesData>());
+            Assert.Equal(new object[] { "C1", "Customer one", 30m, 100m }, new object[] { sold.EntityKeyId, sold.EntityName, sold.TotalValue, sold.MaxValue });
+
+            var details = new ItemContractDetailSalesReport();
+            parameters = details.ParameterGroups.SelectMany(g => g.Parameters).ToArray();
+            parameters.Single(p => p.Name == "Customer").SetParameterValue("C1", true);
+            parameters.Single(p => p.Name == "InitialDate").SetParameterValue(today.AddDays(-7), true);
+            details.Refresh();
+            Assert.Equal(new[] { "A 3/10", "B 1/5" }, details.Values.Cast<ItemContractDetailSalesData>().Select(x => $"{x.ComponentKeyId} {x.TotalQuantity:0}/{x.MaxQuantity:0}"));
+        }
+
         public void Dispose()
         {
             try
