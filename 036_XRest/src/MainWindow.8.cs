@@ -21,7 +21,12 @@ namespace XRest
         public static List<RalnoRa.Entities.AirMenu.Order> GlobalAmOrderList = new List<RalnoRa.Entities.AirMenu.Order>();
 
         public static List<ButtonBoardWT> GlobalListBoardButtons = null;
-        public static Pixbuf[] GlobalBoardPixbufs = null;
+        /// <summary>The tables' state pictures (ButtonBoardWT.StatusPixbufs), loaded by LoadBoardsPixbufDictionary.</summary>
+        public static Pixbuf[] GlobalBoardPixbufs
+        {
+            get { return ButtonBoardWT.StatusPixbufs; }
+            set { ButtonBoardWT.StatusPixbufs = value; }
+        }
         public static List<Guid> GlobalListScaleTickets = new List<Guid>();
 
         public static Dictionary<int, Table> GlobalPages = null;
@@ -31,8 +36,17 @@ namespace XRest
         public static bool ComboButtonControllImage = true;
         public static bool ComboButtonControllBackground = true;
 
-        public static CustomComboBoxCC ComboButtonImage = null;
-        public static CustomComboBoxCC ComboButtonBackground = null;
+        public static CustomComboBoxCC ComboButtonImage
+        {
+            get { return ButtonConfigWT.ComboButtonImage; }
+            set { ButtonConfigWT.ComboButtonImage = value; }
+        }
+
+        public static CustomComboBoxCC ComboButtonBackground
+        {
+            get { return ButtonConfigWT.ComboButtonBackground; }
+            set { ButtonConfigWT.ComboButtonBackground = value; }
+        }
 
         public static bool FCONTA_FLAG = false;
         public static bool SCONTA_FLAG = false;
@@ -139,7 +153,7 @@ namespace XRest
                     , Language.Translate(2007));
                 return;
             }
-            this.ResetAutoSendTimer();
+            ResetAutoSendTimer();
             if (itemsSelectionWT.famiXDG != null)
             {
                 itemsSelectionWT.famiXDG.Destroy();
@@ -503,14 +517,15 @@ namespace XRest
             }
             
             Console.WriteLine("Dallas read: " + e.SerialNumber);
-            // Keys are matched by the Murmur128 hash of the serial number, so SalesKeyId holds
-            // that hash, not the raw serial.
-            UserBE user = GlobalVars.GlobalListEmployee.FirstOrDefault(o => o.SalesKeyId == Hash.GetHash(e.SerialNumber, Hash.HashType.Murmur128, null));
+            // Keys are matched by the MD5 hash of the serial number, as the employee's form stores
+            // the key (SalesKeyId holds that hash, not the raw serial).
+            UserBE user = GlobalVars.GlobalListEmployee.FirstOrDefault(o => o.SalesKeyId == Hash.GetHash(e.SerialNumber, Hash.HashType.MD5, null));
             if (user != null)
             {
                 Gtk.Application.Invoke(delegate
                 {
-                    ItemsSelectionWT.GetInstance().mainWindow.SetEmployee(user, true, user.FixedUser);
+                    // The key stands for the password, so none is asked.
+                    ItemsSelectionWT.GetInstance().mainWindow.SetEmployee(user, true, user.FixedUser, false, false, false);
                 });
                 
             }
@@ -530,8 +545,11 @@ namespace XRest
 
         protected void QuickEditComandButtonClicked (object sender, EventArgs e)
         {
-            ItemQuickEditUI IQuickEditDG = new ItemQuickEditUI(Constant.LoggedUser, this);
-            IQuickEditDG.Response += (aa, bb) =>
+            // A new item, edited and saved in the quick editor; when it closes with OK the item gets a
+            // button on the current page.
+            ItemQuickEditUI IQuickEditDG = new ItemQuickEditUI(this, ItemBE.NewItem(), null, null, true, true);
+            IQuickEditDG.ShowAll();
+            IQuickEditDG.Destroyed += (aa, bb) =>
             {
                 if (IQuickEditDG.Response != MessageDG.MessageResponse.Ok)
                 {
@@ -611,7 +629,7 @@ namespace XRest
                         // layer is added.
                         if (itemBeSettings.ImagePath != "[ Select ]")
                         {
-                            itemImageBE = new CustomButtonCC.ItemImageBE(Path.Combine(Constant.PathUserItems, itemBeSettings.ImagePath + ".png"), width, height, itemBeSettings.ImagePosition);
+                            itemImageBE = new CustomButtonCC.ItemImageBE(System.IO.Path.Combine(Constant.PathUserItems, itemBeSettings.ImagePath + ".png"), width, height, itemBeSettings.ImagePosition);
                         }
 
                         backgroundImage = Constant.PathStyleImageColor + itemBeSettings.BackgroudImagePath + ".png";
@@ -707,6 +725,15 @@ namespace XRest
         static partial void ResetAutoSendTimer()
         {
             MainWindow.ResetAutoSendTimer();
+        }
+    }
+
+    /// <summary>The main window's part of ButtonBO: a new page button answers the sale screen.</summary>
+    public partial class ButtonBO
+    {
+        static partial void AttachToSaleScreen(CustomButtonCC button)
+        {
+            button.Clicked += ItemsSelectionWT.GetInstance().GetActiveButton;
         }
     }
 }

@@ -411,7 +411,10 @@ namespace RalnoRa.Utils
 		Companion = 107,
 		ServiceTax = 108,
 		GrossGaming = 109,
-		Minconsumo = 110
+		Minconsumo = 110,
+		VendingMachine = 111,
+		VendingMachineItem = 112,
+		ColoredProduct = 113
     }
 
 	public enum ItemVisibility
@@ -583,7 +586,9 @@ namespace RalnoRa.Utils
 		NoOffer = None,
 		WITHOUT_DISCOUNT = None,
 		OfferSystem = Automatic,
-		Regalo = Manual
+		Regalo = Manual,
+		// The entrance's entry-fee line (024 AlriMex), charged in full: no offer.
+		IndividualOffer = None
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -1333,7 +1338,6 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(38401)] CDIATERMINAL = 8,
 		[EnumDisplayName(38924)] CSHOP = 9,
 		Bill = 10,
-		Cartao = 11,
 		Invoice = 12,
 		InvoiceReceipt = 13,
 		Mensal = 14,
@@ -1346,9 +1350,10 @@ namespace RalnoRa.Utils
 		DayMovement = FDIA,
 		Shift = FTURNO,
 		Fecho_Turno = FTURNO,
-		Diario = CDIA,
+		Diario = FDIA,
 		Fecho_Parcial_POS = CDIA,
-		Turno = CTURNO,
+		Turno = CDIAEMPR,
+		Cartao = CDIABAR,
 		Fecho_Parcial_Turno = CTURNO,
 		Fecho_Parcial_Bar = CDIABAR,
 		Facho_Parcial_Colaborador = CDIAEMPR,
@@ -1362,9 +1367,7 @@ namespace RalnoRa.Utils
 	public enum TotalMovementType{
 		[EnumDisplayName(30185)] Online = 0,
 		[EnumDisplayName(30186)] Offline = 1,
-        [EnumDisplayName(30187)] Open = 3,
-		Entries = 4,
-		Outputs = 5
+        [EnumDisplayName(30187)] Open = 3
 	}
 
 	public enum TreeDerivationMode{
@@ -1374,9 +1377,15 @@ namespace RalnoRa.Utils
 		NODE_SCHEMA
 	}
 
+	/// <summary>
+	/// Which update message is read: AutoPen (UpdSetupOnly) the newest message of the update
+	/// server, AutoUpdate (UpdFilesOnly) the one an unpacked package left beside its update files.
+	/// </summary>
 	public enum UpdateType{
 		AutoPen,
-		AutoUpdate
+		AutoUpdate,
+		UpdSetupOnly = AutoPen,
+		UpdFilesOnly = AutoUpdate
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
