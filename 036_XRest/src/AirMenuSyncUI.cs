@@ -21,7 +21,7 @@ namespace XRest
 		private XDctrButtonWT _btUpLoad;
 		private XDctrButtonWT _btDownLoad;
 		private XDctrButtonWT _btUploadImage;
-		private RalnoRa.Utils.XDProgressBar _progressBar;
+		private XDProgressBar _progressBar;
 		private AirMenuAPI _airMenuAPI;
 		private RalnoRa.Entities.AirMenu.AirMenuConfig _config;
         private int maxItems;
@@ -90,7 +90,7 @@ namespace XRest
 				_airMenuAPI.EnterpriseId = _config.EnterpriseId;
 			}
 			// The progress maximum is the count of exportable items plus one.
-			_progressBar = new RalnoRa.Utils.XDProgressBar(_airMenuAPI.LoadItemsToExport() + 1, this);
+			_progressBar = new XDProgressBar(_airMenuAPI.LoadItemsToExport() + 1, this);
 			_progressBar.ShowAll();
 			_airMenuAPI.OnExportUpdate += UpdateExport;
 			new Thread(new ParameterizedThreadStart((o) =>
@@ -140,7 +140,7 @@ namespace XRest
 				// falls back to the first division.
 				if (divisions != null && divisions.Count > 1)//Choose Branch
 				{
-					QuickListSearchUI<KeyValuePair<String, String>> choiceDivision = new QuickListSearchUI<KeyValuePair<String, String>>(this, divisions, RalnoRa.UI.QuickSearchTypes.AmEnterprises, 800, 600);
+					QuickListSearchUI<KeyValuePair<String, String>> choiceDivision = new QuickListSearchUI<KeyValuePair<String, String>>(this, divisions, QuickSearchTypes.AmEnterprises, 800, 600);
 					KeyValuePair<String, String> currentDivision = choiceDivision.GetSelectedItem();
 					string divisionId = currentDivision.Key ?? divisions[0].Key;
 					// The progress bar has three steps: download, saving, complete.
@@ -249,7 +249,7 @@ namespace XRest
 			// The maximum is stored in a field so SetStatus can notice when the service reports a
 			// different total.
 			maxItems = _airMenuAPI.LoadItemsToExport() + 1;
-			_progressBar = new RalnoRa.Utils.XDProgressBar(maxItems, this);
+			_progressBar = new XDProgressBar(maxItems, this);
 			// The bar is kept open until the worker's completion callback destroys it.
 			_progressBar.AutoClose = false;
 			_progressBar.ShowAll();

@@ -369,7 +369,7 @@ namespace XRest
                     MessageDG.MessageResponse response = MessageDG.ShowQuestionYesNo(this, Constant.ApplicationName, Language.Translate(14133));
                     if (response == MessageDG.MessageResponse.No)
                         return false;
-                    var verifyCustomerCardNumber = _entityProvider.VerifyAssociateCard(customer, entryCustomerCardNumber.GetInteger());
+                    var verifyCustomerCardNumber = RalnoRa.Business.CustomerBO.GetInstance().VerifyAssociateCard(customer, entryCustomerCardNumber.GetInteger());
                     if (verifyCustomerCardNumber)
                     {
                         throw new Exception(Language.Translate(14141));

@@ -19,7 +19,7 @@ namespace XRest
 				// A -1 from GetInteger is stored and checked as 0. The same conversion is repeated
 				// when assigning, so the value checked and the value saved always match. If the
 				// card already belongs to another customer, an exception stops the save.
-				if (_entityProvider.VerifyAssociateCard (customer, entryCustomerCardNumber.GetInteger () == -1 ? 0 : entryCustomerCardNumber.GetInteger ())) {
+				if (CustomerBO.GetInstance().VerifyAssociateCard (customer, entryCustomerCardNumber.GetInteger () == -1 ? 0 : entryCustomerCardNumber.GetInteger ())) {
 					throw new Exception (Language.Translate(14141));
 				}
 				customer.CustomerCardNumber = entryCustomerCardNumber.GetInteger () == -1 ? 0 : entryCustomerCardNumber.GetInteger ();
@@ -41,7 +41,7 @@ namespace XRest
 				strCustomerCard = StringUtils.GetDigitsFromString (entryCustomerCard.Text);
 			}
 			if (strCustomerCard.Trim () != "") {
-				var customerAux = _entityProvider.LoadByCustomerCard (strCustomerCard);
+				var customerAux = CustomerBO.GetInstance().LoadByCustomerCard (strCustomerCard);
 				// Keys are compared ignoring case and surrounding spaces, so a customer re-saving
 				// their own card is not reported as a conflict. The message names the customer who
 				// already holds the card.

@@ -615,9 +615,9 @@ namespace XRest
         {
             try
             {
-                if (RalnoRa.Data.Db.CurrentDatabase.TableExists("log_localidade"))
+                if (RalnoRa.Business.DeliveryBO.GetInstance().TableExists("log_localidade"))
                 {
-                    var prov = new RalnoRa.Data.EntityProvider();
+                    var prov = new RalnoRa.Business.CustomerAddressBO();
                     string tipoRua = "";
                     string rua = "";
                     string bairro = "";

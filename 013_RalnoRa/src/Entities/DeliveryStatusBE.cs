@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace RalnoRa.Entities
 {
@@ -96,5 +97,23 @@ namespace RalnoRa.Entities
         /// The number the order is known by: the platform's display id, or the terminal's order number.
         /// </summary>
         public string OrderId => string.IsNullOrEmpty(ExternalOrderDisplayId) ? DocOrderNumber.ToString() : ExternalOrderDisplayId;
+
+        /// <summary>The order's state as the delivery screens show it.</summary>
+        public string DeliveryStatusString => RalnoRa.Utils.EnumExtensions.GetEnumDisplayName((RalnoRa.Utils.DeliveryOrderStatus)DeliveryStatus);
+
+        /// <summary>
+        /// The order's payments as the order view lists them: "description: value" for each of the
+        /// parallel ';' lists of ids and values, separated by '|'.
+        /// </summary>
+        public string PaymentType
+        {
+            get
+            {
+                string[] ids = (PaymentTypeId ?? string.Empty).Split(';');
+                string[] values = (PaymentTypeValue ?? string.Empty).Split(';');
+                return string.Join("|", ids.Select((id, i) => (RalnoRa.Utils.GlobalVars.GlobalListPaymentType?.FirstOrDefault(p => p.Id.ToString() == id)?.Description ?? id)
+                    + ": " + (i < values.Length ? values[i] : string.Empty)));
+            }
+        }
     }
 }

@@ -112,5 +112,10 @@ namespace RalnoRa.Entities
         {
             return string.Equals((a ?? string.Empty).Trim(), (b ?? string.Empty).Trim(), StringComparison.InvariantCultureIgnoreCase);
         }
+
+        public EntityAddress Clone()
+        {
+            return (EntityAddress)MemberwiseClone();
+        }
     }
 }

@@ -295,6 +295,9 @@ namespace Enterprise.Tests.Core
             Assert.Equal("B", barcodes.GetItemWithBarcode("abc-1").KeyId);
             Assert.Null(barcodes.GetItemWithBarcode("999"));
             Assert.Null(barcodes.GetItemWithBarcode(""));
+
+            Assert.True(barcodes.Delete(barcodes.Get("B", " abc-1")));
+            Assert.Null(barcodes.GetItemWithBarcode("abc-1"));
         }
 
         /// <summary>

@@ -95,6 +95,18 @@ namespace RalnoRa.Data.Providers
             }
         }
 
+        /// <summary>The item's barcode with this code (compared trimmed, ignoring case); null when it has none.</summary>
+        public ItemBarcodeBE Get(string itemKeyId, string barcode)
+        {
+            return GetAll(itemKeyId).Find(x => string.Equals(x.Barcode?.Trim(), barcode?.Trim(), StringComparison.OrdinalIgnoreCase));
+        }
+
+        public bool Delete(ItemBarcodeBE barcode)
+        {
+            IDbDataParameter[] parameters = { _currentDb.CreateParameter("@p_id", barcode.id) };
+            return _currentDb.ExecuteCommand("Delete From ItemsBarcodes Where Id = @p_id;", parameters) > 0;
+        }
+
         public bool DeleteByItemKeyId(string itemKeyId)
         {
             IDbDataParameter[] parameters = { _currentDb.CreateParameter("@p_itemKeyId", itemKeyId) };

@@ -172,6 +172,12 @@ namespace RalnoRa.Data.Providers
       return null;
     }
 
+    /// <summary>The item's batches of an attribute code (none for an empty code), as GetAll reads them.</summary>
+    public List<ItemBatch> GetAll(string itemKeyId, string attributeCode)
+    {
+      return GetAll().Where(x => x != null && x.ItemKeyId == itemKeyId && (x.AttributeCode ?? string.Empty) == (attributeCode ?? string.Empty)).ToList();
+    }
+
     /// <summary>
     /// Returns only the ItemBatch rows, with no quantity or warehouse. Null rows from GetBatch are
     /// added as they are.
