@@ -11,6 +11,7 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Exceptions;
 using RalnoRa.DataSync;
+using DataSync = RalnoRa.Utils.DataSync;
 using RalnoRa.Business;
 
 namespace XRest
@@ -300,9 +301,9 @@ public partial class MainWindow: Gtk.Window
         Function.ReloadUserPermissions();
 
 		//Want to receive?
-		DataOperationsManager.Register (new SchedulerSyncService (), DataOperations.Insert | DataOperations.Update, null);
+		DataOperationsManager.Register (new SchedulerSyncService (), DataOperations.Create | DataOperations.Update, null);
 
-        DataSyncService.ShutdownRequest += XDDataSyncService_ShutdownRequest;
+        XDDataSyncService.ShutdownRequest += XDDataSyncService_ShutdownRequest;
 
         // request shut down
         Shutdown.ShutDownRequest += Shutdown_ShutDownRequest;

@@ -62,5 +62,26 @@ namespace RalnoRa.Utils
             ulong milliseconds = seconds * 1000 + fraction * 1000 / 0x100000000UL;
             return new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds).ToLocalTime();
         }
+
+        /// <summary>The time server's time in UTC; throws when the server does not answer.</summary>
+        public static DateTime GetUtcNetworkTime()
+        {
+            return GetNetworkTime().ToUniversalTime();
+        }
+
+        /// <summary>
+        /// The hardware address of the first working network interface that is not a loopback;
+        /// PhysicalAddress.None when there is none.
+        /// </summary>
+        public static PhysicalAddress GetMACAddress()
+        {
+            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (nic.NetworkInterfaceType == NetworkInterfaceType.Loopback || nic.OperationalStatus != OperationalStatus.Up) continue;
+                PhysicalAddress address = nic.GetPhysicalAddress();
+                if (address != null && address.GetAddressBytes().Length > 0) return address;
+            }
+            return PhysicalAddress.None;
+        }
     }
 }

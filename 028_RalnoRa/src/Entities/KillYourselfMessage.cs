@@ -32,6 +32,11 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// The message the terminal that shuts down shows instead of the default one; empty for the default.
+        /// </summary>
+        public String OverrideMessage { get; set; }
+
+        /// <summary>
         /// Empty until MakeDeliverable has run; parsed instances never set it.
         /// </summary>
         public String ToMessageString()
@@ -62,6 +67,11 @@ namespace RalnoRa.Entities
             stringBuilder.Append("SERVERIDENTIFIER");
             stringBuilder.Append("[EQ]");
             stringBuilder.Append(identifierString);
+            if (!String.IsNullOrEmpty(this.OverrideMessage))
+            {
+                stringBuilder.Append("[NP]OVERRIDEMESSAGE[EQ]");
+                stringBuilder.Append(Convert.ToBase64String(Encoding.UTF8.GetBytes(this.OverrideMessage)));
+            }
 
             this._messageString = stringBuilder.ToString();
 
@@ -97,6 +107,11 @@ namespace RalnoRa.Entities
                     case "SERVERIDENTIFIER":
                         {
                             rawIdentifier = keyValuePair[1];
+                            break;
+                        }
+                    case "OVERRIDEMESSAGE":
+                        {
+                            result.OverrideMessage = Encoding.UTF8.GetString(Convert.FromBase64String(keyValuePair[1]));
                             break;
                         }
                     default:

@@ -632,6 +632,9 @@ namespace RalnoRa.Utils {
                         GlobalVars.KitchenWeightNotify(this, aux);
                     }
                 }
+                else {
+                    RalnoRa.DataSync.SyncMessageInjectors.Inject(message);
+                }
             }
             else if (type == typeof(AddMeMessage)) {
                 var message = AddMeMessage.Parse(msg);
@@ -644,7 +647,8 @@ namespace RalnoRa.Utils {
 
             }
             else if (type == typeof(KillYourselfMessage)) {
-                RalnoRa.Utils.XDDataSyncService.OnShutdownRequest(this, new ShutdownRequestEventArgs(Language.Translate(32850)));
+                string overrideMessage = KillYourselfMessage.Parse(msg).OverrideMessage;
+                RalnoRa.Utils.XDDataSyncService.OnShutdownRequest(this, new ShutdownRequestEventArgs(string.IsNullOrEmpty(overrideMessage) ? Language.Translate(32850) : overrideMessage));
             }
             else if (type == typeof(EntityCheckResponseMessage)) {
                 EntityCheckResponseMessage response = EntityCheckResponseMessage.Parse(msg);
