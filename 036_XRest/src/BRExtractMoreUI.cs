@@ -6,6 +6,7 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities.Brazil;
+using RalnoRa.Business.Brazil;
 using RalnoRa.Business.Brazil.NFe.Base;
 using RalnoRa.License;
 using RalnoRa.GC.Widgets;
@@ -107,7 +108,7 @@ namespace XRest
                 // while exceptions below mean the query itself failed and are shown as an error.
                 if (!result.Success)
                 {
-                    MessageDispatcher.Show(result.GetErrorMessage(), "Status do Serviço", MessageButton.OK, MessageImage.Message);
+                    MessageDispatcher.Show(result.GetErrorMessage(), "Status do Serviço", MessageButton.OK, MessageImage.Information);
                     return;
                 }
 
@@ -142,7 +143,7 @@ namespace XRest
                 int numNotes = _salesNFCeProvider.CountPending();
                 if (numNotes == 0)
                 {
-                    MessageDispatcher.Show("Todas as notas pendentes estão arquivadas (por excesso de erros). Por favor desarquive-as individualmente.", "Erro", MessageButton.OK, MessageImage.Message);
+                    MessageDispatcher.Show("Todas as notas pendentes estão arquivadas (por excesso de erros). Por favor desarquive-as individualmente.", "Erro", MessageButton.OK, MessageImage.Information);
                     return;
                 }
 

@@ -45,7 +45,7 @@ namespace XRest
         }
 
         string _entityObs = string.Empty;
-        public CustomerTempUI(Window parent, bool isCustomerTemp, Entity currentCustomer, string vatSugestion = "", bool forceCustomerDataValidation = false) : base(parent, 700, 600, "XRest.CustomerTempUI")
+        public CustomerTempUI(Window parent, bool isCustomerTemp, Entity currentCustomer, string vatSugestion = "", bool forceCustomerDataValidation = false) : base(parent, 700, 600, "XRest.CustomerTempUI", string.Empty)
         {
             parentWindow = parent;
             _isCustomerTemp = isCustomerTemp;

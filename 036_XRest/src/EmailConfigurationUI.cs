@@ -363,7 +363,7 @@ namespace XRest
 			string emailTestReciver = null;
 			var emailChange = new RequestItem<string>(Language.Translate(38281), emailTestReciver)
 				{
-					CaptionPosition = LabelPosition.At_left,
+					CaptionPosition = LabelPosition.Left,
 					Validate = ValidateTesteEmail,
 					IsRequired = true
 				};
@@ -406,7 +406,7 @@ namespace XRest
 						if (htmlMailingEngine.SetEmailConfiguration(testeEmailConfig))
 						{
 							var messageEntity = new MessageEntity();
-                            messageEntity.Layout = new EngineLayout((Branding.CurrentBrand == null ? "XD" : Branding.CurrentBrand.ProductPrefix) + " Software - Email Teste", "Email de teste enviado pela aplicação " + Constant.ApplicationName);
+                            messageEntity.Layout = new EngineLayout((Branding.CurrentBrand == null ? "XD" : Branding.CurrentBrand.ProductPrefix) + " Software - Email Teste", "Email de teste enviado pela aplicação " + Constant.ApplicationName, false);
 							messageEntity.AddRecipient(emailTestReciver, RecipientType.To);
 							success = htmlMailingEngine.Send(messageEntity);
 						}

@@ -485,7 +485,7 @@ namespace XRest
 
 			// On MySQL, the item's existing extra-field record is deleted before the new set is
 			// attached to the item.
-			if (IniFile.DbType == (int)D.DBType.MYSQL)
+			if (IniFile.DbType == DbTypes.MYSQL)
 			{
 
 				new ItemsExtraFieldsProvider().Delete(_currentItem.KeyId);

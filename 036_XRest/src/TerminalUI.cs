@@ -288,7 +288,7 @@ namespace XRest
         private Entry txtEstablishmentFE = new Entry();
         private Gtk.ComboBox cbCashMachine;
         private XDctrButtonWT btCashMachine;
-        private RalnoRa.PosDevices.ICashMachine _currentCashMachine;
+        private RalnoRa.ICashMachine _currentCashMachine;
 
         //TPA Machine
         private Gtk.ComboBox cbTpaMachine;

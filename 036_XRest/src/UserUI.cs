@@ -3162,7 +3162,7 @@ namespace XRest
                     if (currentFocusedObject.GetType() == typeof(EntryXD))
                     {
                         EntryXD entryXD = currentFocusedObject as EntryXD;
-                        if (entryXD.Format == EntryXD.FormatType.Any)
+                        if (entryXD.Format == EntryXD.FormatType.Text)
                         {
                             var dialogEntry = currentFocusedObject as Gtk.Entry;
                             new KeyboardWT(this, ref dialogEntry);

@@ -81,6 +81,14 @@ namespace RalnoRa.Data
                                              "Values (@p_type, @p_id, @p_function, @p_configuration, @p_layout, @p_recipients);", parameters) > 0;
         }
 
+        public bool Delete(EmailConfigurationUsage usage)
+        {
+            return _currentDb.ExecuteCommand("Delete From EmailConfigurationUsage Where EntityTypeId = @p_type And EntityId = @p_id And FunctionId = @p_function;",
+                _currentDb.CreateParameter("@p_type", (int)usage.EntityType),
+                _currentDb.CreateParameter("@p_id", usage.EntityId ?? string.Empty),
+                _currentDb.CreateParameter("@p_function", (int)usage.Function)) > 0;
+        }
+
         public bool Save(List<EmailConfigurationUsage> usages)
         {
             return usages.All(usage => Save(usage, false));

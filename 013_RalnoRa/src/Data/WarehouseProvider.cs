@@ -32,7 +32,13 @@ namespace RalnoRa.Data
 
         public List<WarehouseBE> GetAll()
         {
-            return WarehouseBO.GetInstance().GetList(false);
+            return GetList(false);
+        }
+
+        /// <summary>The warehouses, with a first "(Nenhum)" entry of Id 0 when addEmpty.</summary>
+        public List<WarehouseBE> GetList(bool addEmpty)
+        {
+            return WarehouseBO.GetInstance().GetList(addEmpty);
         }
     }
 }

@@ -515,6 +515,20 @@ values
       
       
       /// <summary>
+      /// The tax exemption reasons as the taxes screen lists them, "KeyId Description" by KeyId,
+      /// after an empty entry when addEmpty.
+      /// </summary>
+      public List<string> GetTaxExemptions(bool addEmpty){
+        var list = new List<string>();
+        if (addEmpty)
+          list.Add(string.Empty);
+        DataTable table = _currentDb.GetDataTable("select KeyId, Description from XConfigTaxesExemptions order by KeyId;");
+        if (table != null)
+          list.AddRange(table.Rows.Cast<DataRow>().Select(row => row["KeyId"] + " " + row["Description"]));
+        return list;
+      }
+
+      /// <summary>
       /// Gets the discount taxes from the global list,
       /// assuming that discount is the 1st element.
       /// </summary>

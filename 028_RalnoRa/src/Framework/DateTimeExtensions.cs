@@ -24,12 +24,12 @@ namespace RalnoRa.Framework
 			return date2;
 		}
 
-		public static DateTime FirstDayOfTheMonth(DateTime date)
+		public static DateTime FirstDayOfTheMonth(this DateTime date)
 		{
 			return new DateTime(date.Year, date.Month, 1);
 		}
 
-		public static DateTime LastDayOfTheMonth(DateTime date)
+		public static DateTime LastDayOfTheMonth(this DateTime date)
 		{
 			return new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month));
 		}

@@ -67,6 +67,16 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// The exemption reasons XConfigTaxesUI offers: an empty choice, then "KeyId Description".
+        /// </summary>
+        [Fact]
+        public void TaxExemptionReasonsAreListedByKey()
+        {
+            _db.Context.ExecuteCommand("INSERT INTO XConfigTaxesExemptions (KeyId, Description) VALUES ('M07', 'Isento artigo 9'), ('M01', 'Artigo 16');");
+            Assert.Equal(new[] { "", "M01 Artigo 16", "M07 Isento artigo 9" }, new TaxProvider(_db.Context).GetTaxExemptions(true));
+        }
+
+        /// <summary>
         /// A warehouse as WarehouseUI creates it and lists it again.
         /// </summary>
         [Fact]

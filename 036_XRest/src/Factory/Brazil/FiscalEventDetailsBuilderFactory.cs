@@ -10,15 +10,15 @@ namespace XRest.Factory.Brazil
     {
         /// <summary>
         /// Returns a new handler on each call, handing it the caller's view model; only
-        /// Cancelamento and AceiteDebitoCbsIbs map to handlers.
+        /// EventCancellation and IbsCbsDebitAcceptance map to handlers.
         /// </summary>
         public static IFiscalEventDetailsHandler Create(FiscalEventType eventType, FiscalEventsManagementViewModel viewModel)
         {
             switch (eventType)
             {
-                case FiscalEventType.Cancelamento:
+                case FiscalEventType.EventCancellation:
                     return new EventCancellationBuilder(viewModel);
-                case FiscalEventType.AceiteDebitoCbsIbs:
+                case FiscalEventType.IbsCbsDebitAcceptance:
                     return new IbsCbsDebitAcceptanceBuilder(viewModel);
                 // Any other event type, including new enum values, throws NotSupportedException
                 // instead of returning null.

@@ -93,12 +93,12 @@ namespace XRest.UI_Forms.Brazil
             // Each combo node's Id is the enum's integer value, and IssueEvent casts it straight
             // back to FiscalEventType. The text shows both the number and the display name, for
             // example "<value> - <name>".
-            _eventToCancelComboBox = new ComboBoxXD(fiscalEventTypes.Select(e => new Node(e.ToInt(), 0, $"{e.ToInt()} - {e.GetEnumDisplayName()}")).ToList())
+            _eventToCancelComboBox = new ComboBoxXD(fiscalEventTypes.Select(e => new Node((int)e, 0, $"{(int)e} - {e.GetEnumDisplayName()}")).ToList())
             {
                 // Without an entry, the user can only pick from the listed event types and cannot
                 // type free text.
                 HasEntry = false,
-                Active = fiscalEventTypes.Min(e => e.ToInt()),
+                Active = fiscalEventTypes.Min(e => (int)e),
                 WidthRequest = ViewUtils.scale(400),
                 HeightRequest = ViewUtils.scale(30)
             };
@@ -157,7 +157,7 @@ namespace XRest.UI_Forms.Brazil
 
                 // Skipped types never reach the combo, so the user cannot select them as the event
                 // to cancel.
-                if (currentType == FiscalEventType.EventCancellation || currentType == FiscalEventType.CorrectionLetter || currentType == FiscalEventType.Cancellation || currentType == FiscalEventType.CancellationBySubstitution)
+                if (currentType == FiscalEventType.EventCancellation || currentType == FiscalEventType.CorrectionLetter || currentType == FiscalEventType.InvoiceCancellation || currentType == FiscalEventType.InvoiceCancellationBySubstitution)
                 {
                     continue;
                 }

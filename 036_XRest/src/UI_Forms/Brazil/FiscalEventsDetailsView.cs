@@ -44,7 +44,7 @@ namespace XRest.UI_Forms.Brazil
 
             // -1 means no event type is selected. The area stays empty and _currentBuilder is
             // cleared, so IssueEvent fails with no message.
-            if (eventType.ToInt() == -1)
+            if ((int)eventType == -1)
             {
                 _currentBuilder = null;
                 return;

@@ -15,7 +15,7 @@ namespace XRest.UI_Forms.UpdateWizards
 	{
 		private List<XConfigDocumentsTypesBE> _documentTypesList;
 		private XDctrListView<XConfigDocumentsTypesBE> _documentsTypesGrid;
-		private UpdateSaftUtils _saftUtilsManager;
+		private RalnoRa.UpdateSaftUtils _saftUtilsManager;
 
 		private CheckButton _cb;
 
@@ -34,7 +34,7 @@ namespace XRest.UI_Forms.UpdateWizards
 
 		private void InitializeVariables()
 		{
-			_saftUtilsManager = new UpdateSaftUtils();
+			_saftUtilsManager = new RalnoRa.UpdateSaftUtils();
 
 			_documentTypesList = _saftUtilsManager.GetWorkingDocumentsToChange();
 		}
@@ -79,7 +79,7 @@ namespace XRest.UI_Forms.UpdateWizards
 				try
 				{
 					// This is a fresh UpdateSaftUtils instance, not _saftUtilsManager.
-					new UpdateSaftUtils().SaveNotificationAsNotified();
+					new RalnoRa.UpdateSaftUtils().SaveNotificationAsNotified();
 				}
 				catch(Exception ex)
 				{

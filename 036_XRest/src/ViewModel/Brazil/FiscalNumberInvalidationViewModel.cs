@@ -245,12 +245,12 @@ namespace XRest.ViewModel.Brazil
         private void CreateSerieCollection()
         {
             SeriesCollection = new List<KeyValuePair<int, string>>();
-            // Inactive series and Facilitador_PAF series are left out; when offline, only series
+            // Inactive series and PAF facilitator series (Z) are left out; when offline, only series
             // listed in the terminal's ListOfflineSeries are kept.
             var documentSeriesCollection = _documentSeriesProvider.GetAll()
                 .Where(s => !s.Inactive
                             && (!GlobalVars.IsOffline || IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id))
-                            && s.SourceBilling != (int)EBillingSource.Facilitador_PAF).ToList();
+                            && s.SourceBilling != (int)SourceBilling.Z).ToList();
 
             SeriesCollection = documentSeriesCollection.Select(s => new KeyValuePair<int, string>(s.Id, s.Description)).ToList();
             // With no matching series this is the default pair, key 0 with a null description, and
