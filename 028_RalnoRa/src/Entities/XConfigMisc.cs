@@ -312,6 +312,26 @@ namespace RalnoRa.Entities
                 DiscountOnNetAmount = obj.DiscountOnNetAmount;
                 AdvancedFlags = obj.AdvancedFlags;
                 AllowCardReactivationOnDiscoP = obj.AllowCardReactivationOnDiscoP;
+                SalesQuantityDecimalsPlaces = obj.SalesQuantityDecimalsPlaces;
+                PurchaseQuantityDecimalsPlaces = obj.PurchaseQuantityDecimalsPlaces;
+                StockQuantityDecimalsPlaces = obj.StockQuantityDecimalsPlaces;
+                AdvancementFunctionSettings = obj.AdvancementFunctionSettings;
+                ItemAutoCreationSettings = obj.ItemAutoCreationSettings;
+                ItemContractDocumentType = obj.ItemContractDocumentType;
+                HoldingTaxLimit = obj.HoldingTaxLimit;
+                LastSaftSubmissionDate = obj.LastSaftSubmissionDate;
+                LoadDateAdditionMinutes = obj.LoadDateAdditionMinutes;
+                PrintQRCode = obj.PrintQRCode;
+                DefaultXDOrdersPort = obj.DefaultXDOrdersPort;
+                SuggestedTipPercent = obj.SuggestedTipPercent;
+                AOTaxRegime = obj.AOTaxRegime;
+                DeductibleTax = obj.DeductibleTax;
+                AO_IncludeYearInDocIdentifiers = obj.AO_IncludeYearInDocIdentifiers;
+                MBReferenceServiceId = obj.MBReferenceServiceId;
+                OnlineShopId = obj.OnlineShopId;
+                EmailDayCloseScriptFilePath = obj.EmailDayCloseScriptFilePath;
+                MandatorySeriesIdentificationCode = obj.MandatorySeriesIdentificationCode;
+                SeriesIdentificationCodeDate = obj.SeriesIdentificationCodeDate;
                 return true;
             }
             else
