@@ -197,6 +197,15 @@ namespace RalnoRa.Cloud.Connector
             }
 
 
+            StartConnector();
+        }
+
+        /// <summary>
+        ///     Method <c>StartConnector</c> runs, once the licence and the settings are checked, the
+        ///     connector's local web server and shows its web app.
+        /// </summary>
+        private void StartConnector()
+        {
             // Any ConnectorTool process still running, including one left from an earlier run, is
             // killed before a new one is started on the same address.
             KillRunningConnectorTools();
@@ -250,7 +259,7 @@ namespace RalnoRa.Cloud.Connector
         /// </summary>
         private void KillRunningConnectorTools()
         {
-            foreach (Process p in Process.GetProcessesByName("ConnectorTool"))
+            foreach (Process p in Platform.GetProcessesByName("ConnectorTool"))
             {
                 try
                 {

@@ -158,6 +158,7 @@ namespace RalnoRa.License
         XRest,
         XTouch,
         QSR,
-        FBAR
+        FBAR,
+        Connector
     }
 }

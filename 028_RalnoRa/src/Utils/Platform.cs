@@ -43,7 +43,8 @@ namespace RalnoRa.Utils
 
         /// <summary>
         /// The running processes of that name. Under Mono a program's process is named after the
-        /// runtime, so there a process whose command line runs name.exe counts too.
+        /// runtime, so there a process whose command line runs name.exe (in a folder written with '/'
+        /// or '\') counts too.
         /// </summary>
         public static Process[] GetProcessesByName(string name)
         {
@@ -58,7 +59,7 @@ namespace RalnoRa.Utils
             try
             {
                 return File.ReadAllText("/proc/" + processId + "/cmdline").Split('\0').Take(3)
-                    .Any(arg => arg.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && Path.GetFileNameWithoutExtension(arg) == name);
+                    .Any(arg => arg.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && Path.GetFileNameWithoutExtension(arg.Replace('\\', '/')) == name);
             }
             catch (Exception)
             {
