@@ -70,6 +70,11 @@ namespace XDTaskScheduler
             return MessageResult.None;
         }
 
+        public MessageResult ShowMessageList<T>(string messageBoxText, string caption, List<T> listDetails, MessageButton button, ViewMessageImage icon)
+        {
+            return MessageResult.None;
+        }
+
         /// <summary>
         /// Returns a new empty list rather than null, so callers can enumerate the result without a
         /// null check.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using RalnoRa.Business;
-using RalnoRa.Business.Logging;
 using RalnoRa.Business.SMS;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
@@ -13,7 +12,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.SMS;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace XDTaskScheduler
 {
@@ -316,11 +315,11 @@ namespace XDTaskScheduler
                     // Tarea inactiva. No contemplo ningún día para su ejecución
                     return DateTime.MaxValue;
                 }
-                if (task.Frequency == Frequency.Minutes)
+                if (task.Frequency == Frequency.Recurrent)
                 {
                     nextExecution = CalculateNextExecutionDateMinutes(task, actualExecutionDate, scheduledExecutionDate);
                 }
-                if (task.Frequency == Frequency.WeekDays)
+                if (task.Frequency == Frequency.Weekly)
                 {
                     nextExecution = CalculateNextExecutionDateWeekDays(task, actualExecutionDate);
                 }
@@ -637,13 +636,13 @@ namespace XDTaskScheduler
                     // Tarea inactiva. No contemplo ningún día para su ejecución
                     return DateTime.MaxValue;
                 }
-                if (task.Frequency == Frequency.Minutes)
+                if (task.Frequency == Frequency.Recurrent)
                 {
                     // MaxValue as the scheduled date means the future-slot check against it always
                     // passes, so the result is always moved one more interval back.
                     return CalculatePreviousExecutionDateMinutes(task, actualExecutionDate, DateTime.MaxValue);
                 }
-                if (task.Frequency == Frequency.WeekDays)
+                if (task.Frequency == Frequency.Weekly)
                 {
                     return CalculatePreviousExecutionDateWeekDays(task, actualExecutionDate);
                 }

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
 using RalnoRa.Model;
+using RalnoRa.Plugins;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 

@@ -52,6 +52,16 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// A use of the e-mail account itself (a scheduled task's notices): no layout or fixed
+        /// recipients; null when the account does not exist.
+        /// </summary>
+        public EmailConfigurationUsage Get(Guid emailConfigurationId)
+        {
+            return new EmailConfigurationProvider(_currentDb.Connection()).Get(emailConfigurationId) == null ? null
+                : new EmailConfigurationUsage { EmailConfigurationId = emailConfigurationId };
+        }
+
+        /// <summary>
         /// Every use set for the company, a terminal or a user.
         /// </summary>
         public List<EmailConfigurationUsage> GetAll(EmailEntityType entityType, string entityId)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
@@ -9,6 +10,7 @@ namespace RalnoRa.Entities
     /// request items its settings are asked with, turns the answers into its settings and makes the
     /// task that runs with them. Found through MEF (see ScheduledTaskProvider).
     /// </summary>
+    [InheritedExport(typeof(ITaskScheduler))]
     public interface ITaskScheduler
     {
         Guid Id { get; }

@@ -47,12 +47,12 @@ namespace RalnoRa.Entities
         public bool Active { get; set; }
 
         /// <summary>
-        /// What to do with runs missed while the service was stopped.
+        /// What to do with runs missed while the service was stopped (RecoveryOptions).
         /// </summary>
         public int RecoveryOption { get; set; }
 
         /// <summary>
-        /// When to notify: on success, on failure or always.
+        /// When to notify: on success, on failure or always (NotifyOptions).
         /// </summary>
         public int NotifyOption { get; set; }
 
@@ -80,5 +80,24 @@ namespace RalnoRa.Entities
         {
             return this;
         }
+    }
+
+    /// <summary>
+    /// The values of ScheduledTask.RecoveryOption, in the order the task screen lists them.
+    /// </summary>
+    public static class RecoveryOptions
+    {
+        public const int ResumeAfterStart = 0;
+        public const int ExecuteImmediately = 1;
+    }
+
+    /// <summary>
+    /// The values of ScheduledTask.NotifyOption, in the order the task screen lists them.
+    /// </summary>
+    public static class NotifyOptions
+    {
+        public const int OnError = 0;
+        public const int OnWarning = 1;
+        public const int Always = 2;
     }
 }

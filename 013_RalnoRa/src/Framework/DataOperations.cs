@@ -11,6 +11,8 @@ namespace RalnoRa.Framework
         Read = 2,
         Update = 4,
         Delete = 8,
+        /// <summary>The whole list was read again.</summary>
+        List = 16,
         All = Create | Read | Update | Delete
     }
 }

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Enterprise.Tests.Core;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.TaskScheduling;
+using RalnoRa.Utils;
+using XDTaskScheduler;
+using Xunit;
+
+namespace Enterprise.Tests.TaskScheduler
+{
+    [Collection(CoreSettingsCollection.Name)]
+    public class TaskSchedulerServiceTests
+    {
+        /// <summary>
+        /// The service on a MariaDB database, with a backup saved as the back office saves it and a
+        /// missed run to catch up: its timer (made short) runs it once, the dump is written and the
+        /// run's history row too. A backup without a folder then fails, and its history says so.
+        /// </summary>
+        [Fact]
+        public void DueTaskRunsOnceAndRecordsItsResult()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var database = new SalesDatabase(DatabaseType.MySql))
+            {
+                // Without the TaskScheduling module the loader finds no task kinds.
+                ScheduledTaskProvider.SetTaskSchedulers(Enumerable.Empty<Lazy<ITaskScheduler>>());
+                new TaskSchedulerLoader().InitializeComposition();
+                Assert.Empty(new ScheduledTaskProvider().AllTaskSchedulers);
+                // Behind the licence: the kinds of the core, as the loader composes them.
+                ScheduledTaskProvider.SetTaskSchedulers(new CompositionContainer(new AssemblyCatalog(typeof(Log).Assembly)).GetExports<ITaskScheduler>());
+
+                string folder = Path.Combine(Constant.PathConfig, "backups");
+                var manager = new TaskSchedulerManager();
+                var backup = new AutomaticBackup(new BackupTaskSettings { Path = folder }) { Description = "Backup" };
+                var failing = new AutomaticBackup(new BackupTaskSettings()) { Description = "No folder" };
+                foreach (var task in new[] { backup, failing })
+                {
+                    task.StartTime = DateTime.Now.AddMinutes(-10);
+                    task.Frequency = Frequency.Recurrent;
+                    task.MinutesInterval = 4;
+                    task.RecoveryOption = RecoveryOptions.ExecuteImmediately;
+                    Assert.True(manager.Save(task, true));
+                    Assert.Equal(database.Context.GetDataTable("Select Occurrence From HistoryTaskScheduler").Rows.Count + 1, RunService());
+                    if (task == backup)
+                        Assert.True(manager.Delete(task));
+                }
+
+                DataTable history = database.Context.GetDataTable("Select TaskId, Occurrence From HistoryTaskScheduler");
+                string Occurrence(ScheduledTask task) => history.Rows.Cast<DataRow>().Single(r => r["TaskId"].ToString() == task.Id.ToString())["Occurrence"].ToString();
+                Assert.StartsWith("Backup " + Localization.Language.Translate(46177), Occurrence(backup));
+                Assert.StartsWith("No folder " + Localization.Language.Translate(46178), Occurrence(failing));
+                Assert.Contains("CREATE TABLE", File.ReadAllText(Directory.GetFiles(folder, "*.sql").Single()));
+
+                int RunService()
+                {
+                    var service = new TaskSchedulerService();
+                    var timer = (System.Timers.Timer)typeof(TaskSchedulerService).GetField("_timer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service);
+                    timer.Interval = 200;
+                    service.StartExecution();
+                    // The run is over when no task runs and each one's next run is ahead.
+                    var executioners = (List<TaskExecutioner>)typeof(TaskSchedulerService).GetField("_executingTasks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service);
+                    for (int i = 0; i < 100 && !executioners.All(x => !x.Executing && x.NextExecutionDate > DateTime.Now); i++)
+                        Thread.Sleep(100);
+                    Thread.Sleep(500);
+                    timer.Stop();
+                    return database.Context.GetDataTable("Select Occurrence From HistoryTaskScheduler").Rows.Count;
+                }
+            }
+        }
+    }
+}
