@@ -17,7 +17,7 @@ using System.IO;
 using System.IO.Ports;
 using RalnoRa.GC.Widgets;
 
-using PrintSystem = RalnoRa.Utils.PrintSystem.XCPrintSystem;
+using PrintSystem = XRest.XCPrintSystem;
 
 
 using System.Diagnostics;

@@ -743,7 +743,7 @@ namespace XRest
                 {
                     EntryXD entry = currentFocusedObject as EntryXD;
 
-                    if (entry.Format == EntryXD.FormatType.AlphaNumeric)
+                    if (entry.Format == EntryXD.FormatType.Text)
                     {
                         EntryXD currentTextEntry = currentFocusedObject as EntryXD;
                         KeyboardWT keyBoard = new KeyboardWT(this, ref currentTextEntry, false);

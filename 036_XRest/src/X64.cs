@@ -46,7 +46,7 @@ namespace XRest
         }
 
         /// <summary>Stores the base's licence and connection (the payment option is kept).</summary>
-        public static void ChangeBaseSettings(int licence, int comPort, string tcpip, bool useCom, int baudrate)
+        public static void SaveConfigBase(int licence, int comPort, string tcpip, bool useCom, int baudrate)
         {
             string fileName = Constant.PathXml + "baseconf.xml";
             var conf = new X64BaseConf(licence, comPort, tcpip, useCom, baudrate) { UsePayment = GetConfigBase(fileName).UsePayment };

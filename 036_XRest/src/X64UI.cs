@@ -364,7 +364,7 @@ namespace XRest
                 // Convert.ToInt32 throws on a non-numeric or empty licence. The exception reaches
                 // the catch, so nothing is saved and the status label stays empty. ActiveText is
                 // "19200" or "38400", and the spin value is an integer from 1 to 100.
-                X64.ChangeBaseSettings(Convert.ToInt32(licenceEntry.Text), Convert.ToInt32(spinbutton1.Value), TCPIPEntry.Text, useCom, Convert.ToInt32(comboBaundRate.ActiveText));
+                X64.SaveConfigBase(Convert.ToInt32(licenceEntry.Text), Convert.ToInt32(spinbutton1.Value), TCPIPEntry.Text, useCom, Convert.ToInt32(comboBaundRate.ActiveText));
 
                 this.labelBaseSaveStatus.Text = Language.Translate(8517); // Save OK!
             }

@@ -6,6 +6,7 @@ using RalnoRa.CupponPrinting;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using RalnoRa.Entities.DeviceAuth;
 using RalnoRa.PosDevices;
 using RalnoRa.PosDevices.MobilePrinter;
 using RalnoRa.Utils;

@@ -510,9 +510,9 @@ namespace XRest
 				VariablesCollection.Add(new PrinterVars("PAYMENTTYPE", document.PaymentType.ToString()));
 				VariablesCollection.Add(new PrinterVars("PAYMENTDESCRIPTION", document.PaymentTypeEntity != null ? document.PaymentTypeEntity.Description : Language.Translate(34139)));
 
-				// PIXENDTOENDID is added only when there is a QrPix payment. Templates must handle
+				// PIXENDTOENDID is added only when there is a Pix (PX) payment. Templates must handle
 				// this value being absent.
-				var invoicePaymentDetail = document.GetInvoicePaymentDetails?.Find(x => x.PaymentMechanism.Equals(PaymentMechanism.QrPix.ToString()));
+				var invoicePaymentDetail = document.GetInvoicePaymentDetails?.Find(x => x.PaymentMechanism.Equals(PaymentMechanism.PX.ToString()));
 				if (invoicePaymentDetail != null)
 				{
 					var pixEndToEndId = invoicePaymentDetail?.PixPaymentDetail?.PixTransaction?.EndToEndId;

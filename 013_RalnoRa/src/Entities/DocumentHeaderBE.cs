@@ -159,6 +159,11 @@ namespace RalnoRa.Entities
         public decimal Change => Math.Abs(InvoicePaymentDetailsList?.Where(x => x.IsChange).Sum(x => x.Total) ?? 0m);
 
         /// <summary>
+        /// The tip left with the payment, carried on the payment lines.
+        /// </summary>
+        public decimal TipValue => InvoicePaymentDetailsList?.Sum(x => x.TipValue) ?? 0m;
+
+        /// <summary>
         /// The payment lines of the document.
         /// </summary>
         public List<InvoicePaymentDetailsBE> GetInvoicePaymentDetails => InvoicePaymentDetailsList;

@@ -41,6 +41,9 @@ namespace RalnoRa.Entities
 			VoidOrder = Annul,
 			PayBill = Account,
 			TransferAccount = Transfer,
+			// The card payment service's names: it reads a table's bill, then closes it.
+			Read = GetTableContent,
+			CloseOrder = Account,
 		}
 
 		public enum StatusType

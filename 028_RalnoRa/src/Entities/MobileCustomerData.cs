@@ -11,6 +11,8 @@ namespace RalnoRa.Entities
         public string Address { get; set; }
         public string ZipCode { get; set; }
         public string City { get; set; }
+        public string Email { get; set; }
+        public string MobilePhone { get; set; }
 
     }
 }

@@ -224,7 +224,7 @@ namespace XRest.Util.MobileOrders
             DocumentHeaderBE doc = null;
             try
             {
-                ItemsSelectionWT.GetInstance().PCONSUMO(dbContext, action.Table, action.EmployeeId, paymentTypeBE.Id, sendPOSTicketToKitchen: false, pConsumoAmounts, new PConsumoExtraParameters()
+                ItemsSelectionWT.GetInstance().PCONSUMO(dbContext, action.Table, action.EmployeeId, paymentTypeBE.Id, closeAccount: false, pConsumoAmounts, new PConsumoExtraParameters()
                 {
                     ExternalFunction = true,
                     Customer = customer,
@@ -242,27 +242,11 @@ namespace XRest.Util.MobileOrders
                 }
 
                 var invoicePaymentDetailsBE = action.PaymentDetails.ToInvoicePaymentDetails();
-                var properties = InvoicingHelper.GenerateBillingProperties(tableId: action.Table,
-                    employeeId: action.EmployeeId,
-                    paymentType: paymentTypeBE,
-                    ignorePrintRequest: true,
-                    terminalId: IniFile.Terminal,
-                    priceTableId: 1,
-                    paymentDetailsList: invoicePaymentDetailsBE,
-                    handleMinimumConsumptionAndEntryPrice: false,
-                    ignoreTableClosure: false,
-                    promptNif: true,
-                    exchangeValue: pConsumoAmounts.ExchangeValue,
-                    deliveredValue: pConsumoAmounts.DeliveredValue,
-                    tipValue: pConsumoAmounts.TipValue,
-                    customer: customer ?? GlobalVars.GlobalCustomer,
-                    totalWithTax: ItemsSelectionWT.GetInstance().GetTotalValue(),
-                    deliveryPrintBE: null,
-                    deliveryInfo: null,
-                    documentType: currentDocumentType,
-                    documentSeries: xconfigDocumentSerie,
-                    isExternalFunction: true
-                    );
+                var properties = InvoicingHelper.GenerateBillingProperties(action.Table, action.EmployeeId, paymentTypeBE,
+                    true, IniFile.Terminal, 1, invoicePaymentDetailsBE, false, false, true,
+                    pConsumoAmounts.ExchangeValue, pConsumoAmounts.DeliveredValue, pConsumoAmounts.TipValue,
+                    customer ?? GlobalVars.GlobalCustomer, ItemsSelectionWT.GetInstance().GetTotalValue(),
+                    documentType: currentDocumentType, documentSerie: xconfigDocumentSerie);
                 properties.PaymentFeeConfig = paymentFeeConfiguration;
                 properties.WaitForBillingEngineLockTimeout = waitForBillingEngineLockTimeout;
 

@@ -1,4 +1,4 @@
-namespace RalnoRa.PosDevices.MobilePrinter
+namespace RalnoRa.Entities.DeviceAuth
 {
     /// <summary>
     /// How a print job is sent to a mobile device: as the formatted printer script, as plain
