@@ -15,7 +15,8 @@ namespace XRest
 	{
 		/// <summary>
 		/// The values an A4 sale document's template fills in besides its lines: every field of the header as
-		/// "DocumentsHeaders.Name" (amounts with two decimals, dates as yyyy-MM-dd), the copy's caption
+		/// "DocumentsHeaders.Name" (amounts with two decimals, dates as yyyy-MM-dd; not the ATCUD, which the document
+		/// adds itself), the copy's caption
 		/// ("DocumentType"), the document's id, the gross total before discounts and the discounts, the customer's
 		/// fields as "Customers.Name" and the licence's.
 		/// </summary>
@@ -36,7 +37,7 @@ namespace XRest
 				AddParameter(parameters, "XConfigDocumentsSeries.Description", documentSerie.Description);
 			}
 
-			foreach (var property in typeof(DocumentHeaderBE).GetProperties().Where(p => p.GetIndexParameters().Length == 0))
+			foreach (var property in typeof(DocumentHeaderBE).GetProperties().Where(p => p.GetIndexParameters().Length == 0 && p.Name != nameof(DocumentHeaderBE.ATCUD)))
 			{
 				try
 				{

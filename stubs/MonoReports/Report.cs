@@ -196,7 +196,7 @@ namespace MonoReports.Model.Controls
             Control control = (string)token["Type"] == "Image" ? new Image { ImageKey = (string)token["ImageKey"] } : (Control)new TextBlock
             {
                 Text = (string)token["Text"],
-                FieldName = (string)token["FieldName"],
+                FieldName = (string)token["FieldName"] ?? string.Empty,
                 FieldTextFormat = (string)token["FieldTextFormat"],
                 FieldKind = token["FieldKind"] == null ? FieldKind.None : (FieldKind)Enum.Parse(typeof(FieldKind), (string)token["FieldKind"]),
                 FontSize = (double?)token["FontSize"] ?? 9,
@@ -231,6 +231,7 @@ namespace MonoReports.Model.Controls
     {
         public string Text { get; set; }
 
+        /// <summary>Empty on a block that shows its own text (the POS reads the name of every block).</summary>
         public string FieldName { get; set; }
 
         /// <summary>A .NET format of the value ("0.00"), or a composite one ("Total: {0:0.00}").</summary>

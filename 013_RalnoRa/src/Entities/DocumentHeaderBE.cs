@@ -70,7 +70,14 @@ namespace RalnoRa.Entities
 
         public int CurrencyId { get; set; }
         public decimal CurrencyRate { get; set; }
-        public DocumentCurrencyBE OriginalCurrency { get; set; }
+        private DocumentCurrencyBE _originalCurrency;
+
+        /// <summary>The document's currency: the one it was made in, else (a header read back) the program's currency of CurrencyId, as its lines find it.</summary>
+        public DocumentCurrencyBE OriginalCurrency
+        {
+            get { return _originalCurrency ?? GlobalVars.GlobalCurrencyList?.FirstOrDefault(x => x.Id == CurrencyId); }
+            set { _originalCurrency = value; }
+        }
         public string OriginalCurrencyKeyId { get; set; }
         public bool HasTaxIncludedPrices { get; set; }
 
