@@ -41,7 +41,9 @@ namespace XRest
 
         public enum FormatType
         {
-            Text, Integer, Decimal, Password
+            Text, Integer, Decimal, Password,
+            /// <summary>The text format, under the name the keyboard screens use.</summary>
+            AlphaNumeric = Text
         }
 
         Gdk.Color _entryColor = new Gdk.Color(255, 255, 255);

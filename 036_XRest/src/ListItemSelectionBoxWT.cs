@@ -548,6 +548,13 @@ namespace XRest
 
 		public int MaxStringWidth { get { return _maxStringWidth; } }
 
+		/// <summary>Whether the list shows its vertical scroll bar when needed (the default) or never.</summary>
+		public bool ShowVerticalScrollBar
+		{
+			get { return _listViewContainer.VscrollbarPolicy != PolicyType.Never; }
+			set { _listViewContainer.VscrollbarPolicy = value ? PolicyType.Automatic : PolicyType.Never; }
+		}
+
 		#endregion
 
 		#region public methods

@@ -536,6 +536,7 @@ namespace XRest
             // Imports declared on this window are satisfied from the internal catalog before
             // plugins are added.
             container.ComposeParts(this);
+            CustomerVatFunction.Imports = () => CustomerVatFunctions;
 
             return container;
         }

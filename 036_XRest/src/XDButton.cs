@@ -45,6 +45,12 @@ namespace XRest
             ShowAll();
         }
 
+        /// <summary>A button that shows only its image.</summary>
+        public XDButton(string imagePath, int width, int height, bool keepImageProportions)
+            : this(imagePath, width, height, Position.Top, keepImageProportions)
+        {
+        }
+
         public Label LabelText { get; }
 
         public Label LabelValue { get; }
