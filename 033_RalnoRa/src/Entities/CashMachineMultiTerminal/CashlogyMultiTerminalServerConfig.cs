@@ -115,7 +115,7 @@ namespace RalnoRa.Entities.CashMachineMultiTerminal
 		}
 
 		// Separated from Copy method because these properties can be changed at runtime by the user
-		internal void CopyRealTimeProperties(CashlogyMultiTerminalServerConfig config)
+		public void CopyRealTimeProperties(CashlogyMultiTerminalServerConfig config)
 		{
 			CurrencyMask = config.CurrencyMask;
 			SecondScreenX = config.SecondScreenX;
@@ -128,7 +128,7 @@ namespace RalnoRa.Entities.CashMachineMultiTerminal
 		/// Writes back only the runtime-editable display values plus Culture; connector, port and
 		/// logging settings are never written back here.
 		/// </summary>
-		internal void UpdateIniFromConfig()
+		public void UpdateIniFromConfig()
 		{
 			IniFile.SecondScreenX = SecondScreenX;
 			IniFile.SecondScreenY = SecondScreenY;
@@ -138,7 +138,7 @@ namespace RalnoRa.Entities.CashMachineMultiTerminal
 			IniFile.Culture = Culture;
 		}
 
-		internal static CashlogyMultiTerminalServerConfig CreateFromIni()
+		public static CashlogyMultiTerminalServerConfig CreateFromIni()
 		{
 			XDLogLevel logLevel = XDLogLevel.Info;
 			// Out-of-range INI values, such as 9 or -1, fall back to Info instead of being cast to

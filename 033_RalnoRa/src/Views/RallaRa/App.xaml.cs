@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using RalnoRa.Entities;
 using NLog;
 using RalnoRa.Entities.CashMachineMultiTerminal;
 using RalnoRa.PosDevices.CashlogyMultiTerminal;
@@ -69,7 +70,7 @@ namespace RalnoRa.Views.RallaRa
 					LocalizationManager.SetLanguage(config.Culture);
 				}
 
-				Log.LogSize = config.LogSizeInKBytes;
+				IniFile.LogSize = config.LogSizeInKBytes;
 
 				SetupLogMinimumLevel(config.MinimumLogLevel);
 

@@ -1,3 +1,4 @@
+using RalnoRa.Utils;
 namespace RalnoRa.PosDevices.CashlogyMultiTerminal.Commands
 {
     internal class CashlogyChargeCommand : CashlogyTransactionCommandBase
