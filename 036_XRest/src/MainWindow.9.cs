@@ -1,0 +1,83 @@
+using Gtk;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+
+namespace XRest
+{
+	public partial class MainWindow : Gtk.Window
+	{
+		/// <summary>Lays out the home controller panel once both panes of the window exist.</summary>
+		private readonly WindowController windowController = new WindowController();
+
+		private class WindowController
+		{
+			public void SetMainWindow(MainWindow window)
+			{
+				window.ShowHome();
+			}
+		}
+
+		/// <summary>
+		/// The start sequence after the splash: the panes, the database and configuration, the
+		/// licence, the devices, the print system, the tasks and timers, then the home content.
+		/// Without a valid licence it stops at the licence screen, and closing that ends the program.
+		/// </summary>
+		public void Start()
+		{
+			Build();
+			LoadStyles();
+			LoadInitialConfigurations();
+
+			if (!SolroMex.ValidLicense)
+			{
+				splashWindow.Destroy();
+				var licenseUI = new LicenseUI(this, IniFile.TerminalConfiguration);
+				licenseUI.Destroyed += (o, e) => Application.Quit();
+				licenseUI.ShowAll();
+				return;
+			}
+
+			LoadTranslateLangConfig();
+			LoadGlobalDicEmailVars();
+			SetLicenseBrazil();
+			LoadServiceTaxValue();
+			LoadDeliveryData();
+			LoadFunctions();
+			LoadEntityObsTemplates();
+			InitializePrintSystem();
+			InitializeDisplay();
+			InitializeSecondScreen();
+			InicializeRadioBase();
+			InitializeNetworkConfigCheck();
+			ListenForMobileOrdersAuthenticationRequests();
+			LoadAppTasks();
+			LoadTorveVo();
+			setUpCommands();
+			InitializeDeliveryExtender();
+
+			// The auto-send countdown ticks each second once ResetAutoSendTimer arms it.
+			timerEnvia = new System.Timers.Timer(1000);
+			timerEnvia.Elapsed += OnTimerEnviaElapsed;
+
+			// The terminal's inbox is polled when the inbox is active, as the card terminal polls it.
+			var inboxConfig = new InboxConfigBE(false);
+			if (!new ConfigProvider().Get(inboxConfig))
+				inboxConfig = new InboxConfigBE(false);
+			timerMessage = new System.Timers.Timer(IniFile.DbType == 1 ? 3000 : 7000);
+			timerMessage.Elapsed += OnTimerMessageElapsed;
+			timerMessage.Enabled = inboxConfig.ActivateInbox;
+
+			if (SolroMex.ClientCountryCode == 55)
+			{
+				VerifyBrazilianConfigsCertificate();
+				DeleteQRCodeImages();
+			}
+
+			LoadInitialContent();
+			splashWindow.Destroy();
+			this.Sensitive = true;
+			this.ShowAll();
+		}
+	}
+}
