@@ -1347,9 +1347,7 @@ namespace RalnoRa.Utils
 	public enum TotalMovementType{
 		[EnumDisplayName(30185)] Online = 0,
 		[EnumDisplayName(30186)] Offline = 1,
-        [EnumDisplayName(30187)] Open = 3,
-		Entries = 4,
-		Outputs = 5
+        [EnumDisplayName(30187)] Open = 3
 	}
 
 	public enum TreeDerivationMode{
@@ -1359,9 +1357,15 @@ namespace RalnoRa.Utils
 		NODE_SCHEMA
 	}
 
+	/// <summary>
+	/// Which update message is read: AutoPen (UpdSetupOnly) the newest message of the update
+	/// server, AutoUpdate (UpdFilesOnly) the one an unpacked package left beside its update files.
+	/// </summary>
 	public enum UpdateType{
 		AutoPen,
-		AutoUpdate
+		AutoUpdate,
+		UpdSetupOnly = AutoPen,
+		UpdFilesOnly = AutoUpdate
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
