@@ -743,7 +743,7 @@ namespace XRest
                 {
                     EntryXD entry = currentFocusedObject as EntryXD;
 
-                    if (entry.Format == EntryXD.FormatType.Text)
+                    if (entry.Format == EntryXD.FormatType.AlphaNumeric)
                     {
                         EntryXD currentTextEntry = currentFocusedObject as EntryXD;
                         KeyboardWT keyBoard = new KeyboardWT(this, ref currentTextEntry, false);
