@@ -116,7 +116,7 @@ namespace XRest
 			// calls do not pile up old labels and links.
 			_gdrpNotebook.Remove(_gdprVBox);
 
-			foreach (var child in _gdprVBox.AllChildren)
+			foreach (Gtk.Widget child in _gdprVBox.AllChildren)
 			{
 				_gdprVBox.Remove(child);
 				child.Destroy();
@@ -354,7 +354,7 @@ namespace XRest
 
 				// Each column spec is "header,property,alignment,width"; the rows are supplied
 				// afterwards through ModifyList.
-				dataGridEntityAddress = new XRest.DataGridList<EntityAddress>(new List<EntityAddress>(), new string[]
+				dataGridEntityAddress = new DataGridList<EntityAddress>(new List<EntityAddress>(), new string[]
 				{
 					Language.Translate(104) + ",PostalCode,left,120",
 					Language.Translate(33265) + ",AddressLine1,left,200",

@@ -116,11 +116,11 @@ namespace XRest
                 // The cast makes the export sort by numeric key, so "10" follows "9" rather than
                 // "1". Each connection type uses its own cast keyword, and only these two types
                 // replace the <<ORDER>> marker.
-                if (IniFile.DbType == (int)ConnectionType.MySQL)
+                if (IniFile.DbType == DbTypes.SQLITE)
                 {
                     sql = sql.Replace("<<ORDER>>", "ORDER BY cast(KeyId as integer)");
                 }
-                else if (IniFile.DbType == (int)ConnectionType.MYSQLCONNECTOR)
+                else if (IniFile.DbType == DbTypes.MYSQL)
                 {
                     sql = sql.Replace("<<ORDER>>", "ORDER BY cast(KeyId as signed)");
                 }			    
@@ -612,7 +612,7 @@ namespace XRest
 						// The archive is written only on the MySQL connector. On other connection
 						// types savedArchive stays true, so the consent response is still
 						// recorded.
-						if (IniFile.DbType == (int)ConnectionType.MYSQLCONNECTOR)
+						if (IniFile.DbType == DbTypes.MYSQL)
 						{
 							savedArchive = daprovider.Save(digitalArchive, true);
 						}

@@ -381,7 +381,7 @@ public partial class ItemUI : Gtk.Window
 
                 // Alphanumeric EntryXD fields get the full keyboard. Every other format gets the
                 // numeric keypad.
-                if (temp3.Format == EntryFormat.ALPHA_NUM)
+                if (temp3.Format == EntryXD.FormatType.Text)
                 {
                     temp = currentFocusedObject as Gtk.Entry;
 

@@ -29,7 +29,7 @@ namespace XRest
 
             // Any earlier grid is removed first, so that reloading the item never leaves two grids
             // side by side.
-            foreach (var c in _hboxAttributesPrices)
+            foreach (Gtk.Widget c in _hboxAttributesPrices)
             {
                 _hboxAttributesPrices.Remove(c);
             }

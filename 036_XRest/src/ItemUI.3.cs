@@ -87,7 +87,7 @@ namespace XRest
 			w6.Expand = false;
 			w6.Fill = false;
 			// Container child hbox3.Gtk.Box+BoxChild
-			this.leftSwitch = new Widgets.XDctrButtonWT();
+			this.leftSwitch = new XDctrButtonWT();
 			// The arrow images are optional. When the file is missing, the button stays blank
 			// instead of throwing on Pixbuf load.
 			if (System.IO.File.Exists (Constant.PathImageReports + "leftarrow.png")) {
@@ -118,7 +118,7 @@ namespace XRest
 			w8.Expand = false;
 			w8.Fill = false;
 			// Container child hbox3.Gtk.Box+BoxChild
-			this.rightSwitch = new Widgets.XDctrButtonWT ();
+			this.rightSwitch = new XDctrButtonWT ();
 			if (System.IO.File.Exists (Constant.PathImageReports + "rightarrow.png")) {
 				this.rightSwitch.Image = new Gdk.Pixbuf (Constant.PathImageReports + "rightarrow.png", 25, 25,false);
 			}
@@ -130,7 +130,7 @@ namespace XRest
 			w9.Expand = false;
 			w9.Fill = false;
 			// Container child hbox3.Gtk.Box+BoxChild
-			this.button322 = new Widgets.XDctrButtonWT ((ButtonType)XDButtonType.Search);
+			this.button322 = new XDctrButtonWT ((ButtonType)XDButtonType.Search);
 			this.button322.Name = "button322";
 			this.button322.Text = "";
 			this.button322.HeightRequest = 30;
@@ -154,14 +154,14 @@ namespace XRest
 			w10.Expand = false;
 			w10.Fill = false;
 			// Container child hbox3.Gtk.Box+BoxChild
-			this.buttonSearchByBarCode = new Widgets.XDctrButtonWT();
+			this.buttonSearchByBarCode = new XDctrButtonWT();
 			this.buttonSearchByBarCode.Name = "buttonSearchByBarCode";
 			this.buttonSearchByBarCode.Text = "";
 			this.buttonSearchByBarCode.SetSizeRequest(30,30);
 			if (System.IO.File.Exists (Constant.PathStyle + "barcodewithmagnifier.png")) {
 				this.buttonSearchByBarCode.Image = new Gdk.Pixbuf (Constant.PathStyle + "barcodewithmagnifier.png", 25, 25,false);
 			}
-			this.buttonSearchByBarCode.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler (this.OnButtonSearchByBarCodeClicked);
+			this.buttonSearchByBarCode.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler (this.OnButtonSearchByBarCodeClicked);
 
 			// Container child buttonSearchByBarCode.Gtk.Container+ContainerChild
 			this.hbox3.Add (this.buttonSearchByBarCode);
@@ -188,7 +188,7 @@ namespace XRest
 
 			_addToFavoritesButton.TooltipText = Language.Translate (38066);
 			// Container child hbox3.Gtk.Box+BoxChild
-			this.buttonGenEAN13 = new Widgets.XDctrButtonWT ();
+			this.buttonGenEAN13 = new XDctrButtonWT ();
 			this.buttonGenEAN13.Text = Language.Translate(14393);
 			this.hbox3.PackEnd (this.buttonGenEAN13);
 			global::Gtk.Box.BoxChild w12 = ((global::Gtk.Box.BoxChild)(this.hbox3 [this.buttonGenEAN13]));
@@ -197,12 +197,12 @@ namespace XRest
 			w12.Expand = false;
 			w12.Fill = false;
 			// Container child hbox3.Gtk.Box+BoxChild
-			this.buttonCodBarAlter = new Widgets.XDctrButtonWT ();
+			this.buttonCodBarAlter = new XDctrButtonWT ();
 			this.buttonCodBarAlter.Name = "buttonCodBarAlter";
 			this.buttonCodBarAlter.Text = Language.Translate(4152);
             // The alternative-barcode button is packed only outside the professional restaurant
             // line, or for the Depositos program.
-            if (Utils.SolroMex.XDProgramLine != XDProgLine.Restrauration_Profissionais || Utils.SolroMex.XDProgram == XDProg.Depositos)
+            if (SolroMex.XDProgramLine != XDProgLine.Restrauration_Profissionais || SolroMex.XDProgram == XDProg.Depositos)
             {
                 this.hbox3.PackEnd(this.buttonCodBarAlter);
             }
@@ -303,7 +303,7 @@ namespace XRest
 			w21.Expand = false;
 			w21.Fill = false;
 
-			this.btTranslations = new Widgets.XDctrButtonWT (ButtonType.Language, 25, 25);
+			this.btTranslations = new XDctrButtonWT (ButtonType.Language, 25, 25);
 			this.btTranslations.Text = "";
 			this.btTranslations.Clicked += this.BtTranslations_Clicked;
 			this.hbox6.PackEnd (this.btTranslations, false, false, 0);
@@ -445,7 +445,7 @@ namespace XRest
 			global::Gtk.Box.BoxChild w29 = ((global::Gtk.Box.BoxChild)(this.hbox5 [this._tree]));
 			w29.Position = 1;
 			// Container child hbox5.Gtk.Box+BoxChild
-			var btnNewGroup = new Widgets.XDctrButtonWT ((ButtonType)XDButtonType.New);
+			var btnNewGroup = new XDctrButtonWT ((ButtonType)XDButtonType.New);
 			btnNewGroup.Text = Language.Translate (4142);
 			this.hbox5.Add (btnNewGroup);
 			global::Gtk.Box.BoxChild wNewGroup = ((global::Gtk.Box.BoxChild)(this.hbox5 [btnNewGroup]));
@@ -505,7 +505,7 @@ namespace XRest
 
             // The batch and serial-number row is built in every case but is added only when either
             // license module is active. The two combos still exist for code that reads them.
-            if (Utils.SolroMex.IsModuleActive(LicenseModules.BatchAndExpirationDate) || Utils.SolroMex.IsModuleActive(LicenseModules.ProductionNumber))
+            if (SolroMex.IsModuleActive(LicenseModules.BatchAndExpirationDate) || SolroMex.IsModuleActive(LicenseModules.ProductionNumber))
             {
                 this.vbox3.PackStart(batchSerialHBox, false, false, 5);
             }
@@ -543,7 +543,7 @@ namespace XRest
 			wItemChild0.Expand = false;
 			wItemChild0.Fill = false;
 
-			this.txtProductionPrinter = new Widgets.XDctrNumbersWT ();
+			this.txtProductionPrinter = new XDctrNumbersWT ();
 			this.txtProductionPrinter.WidthRequest = 36;
 			// Event mask 256 is copied onto every numeric and price field in this form.
 			this.txtProductionPrinter.Events = ((global::Gdk.EventMask)(256));
@@ -992,11 +992,11 @@ namespace XRest
 			this.labelExistantStock.WidthRequest = 120;
 			this.labelExistantStock.Xalign = 0f;
 			CurrentBoxATV37.PackStart (this.labelExistantStock, false, false, 0);
-			this.txtStock = new Widgets.XDctrNumbersWT ();
+			this.txtStock = new XDctrNumbersWT ();
 			this.txtStock.WidthRequest = 100;
 			this.txtStock.CanFocus = false;
 			this.txtStock.Name = "txtStock";
-			this.txtStock.FormatationType = Widgets.XDctrNumbersWT.FormatType.Decimal;
+			this.txtStock.FormatationType = XDctrNumbersWT.FormatType.Decimal;
 			this.txtStock.AceptNegativeSignal = true;			
 
             // For country code 351, existing stock is read-only on this screen.
@@ -1040,11 +1040,11 @@ namespace XRest
 			this.labelWarningStock.Name = "labelWarningStock";
 			this.labelWarningStock.Xalign = 0f;
 			CurrentBoxATV40.PackStart (this.labelWarningStock, false, false, 0);
-			this.txtWarningStock = new Widgets.XDctrNumbersWT ();
+			this.txtWarningStock = new XDctrNumbersWT ();
 			this.txtWarningStock.WidthRequest = 100;
 			this.txtWarningStock.CanFocus = true;
 			this.txtWarningStock.Name = "txtWarningStock";
-			this.txtWarningStock.FormatationType = Widgets.XDctrNumbersWT.FormatType.Decimal;
+			this.txtWarningStock.FormatationType = XDctrNumbersWT.FormatType.Decimal;
 			this.txtWarningStock.AceptNegativeSignal = true;			
 			CurrentBoxATV40.PackStart (this.txtWarningStock, false, false, 0);
 			this.vboxStock1.PackStart (CurrentBoxATV40, false, false, 0);
@@ -1055,12 +1055,12 @@ namespace XRest
 			this.labelRepositionStock.Xalign = 0f;
 			CurrentBoxGetStockReposition.PackStart (this.labelRepositionStock, false, false, 0);
 
-			this.txtRepositionStock = new Widgets.XDctrNumbersWT ();
+			this.txtRepositionStock = new XDctrNumbersWT ();
 			this.txtRepositionStock.WidthRequest = 100;
 			this.txtRepositionStock.CanFocus = true;
 			// This field shares the name "txtWarningStock" with the warning-stock field above.
 			this.txtRepositionStock.Name = "txtWarningStock";
-			this.txtRepositionStock.FormatationType = Widgets.XDctrNumbersWT.FormatType.Decimal;
+			this.txtRepositionStock.FormatationType = XDctrNumbersWT.FormatType.Decimal;
 			this.txtRepositionStock.AceptNegativeSignal = true;	
 			CurrentBoxGetStockReposition.PackStart (this.txtRepositionStock, false, false, 0);
             this.vboxStock1.PackStart(CurrentBoxGetStockReposition, false, false, 0);
@@ -1100,7 +1100,7 @@ namespace XRest
 			this.labelStockMovements.WidthRequest = 120;
 			this.labelStockMovements.Xalign = 0f;
 			CurrentBoxATV42.PackStart (this.labelStockMovements, false, false, 0);
-			this.buttonStockMovements = new Widgets.XDctrButtonWT(ButtonType.See);
+			this.buttonStockMovements = new XDctrButtonWT(ButtonType.See);
 			this.buttonStockMovements.Text = Language.Translate(13507);
 			this.buttonStockMovements.WidthRequest = 200;
 			this.buttonStockMovements.ButtonClicked += OnButtonStockMovementsClicked;
@@ -1111,7 +1111,7 @@ namespace XRest
 			this.labelStockByWarehouse.WidthRequest = 120;
 			this.labelStockByWarehouse.Xalign = 0f; 
 			CurrentBoxATV43.PackStart (this.labelStockByWarehouse, false, false, 0);
-			this.buttonStockByWarehouse = new Widgets.XDctrButtonWT(ButtonType.See);
+			this.buttonStockByWarehouse = new XDctrButtonWT(ButtonType.See);
 			this.buttonStockByWarehouse.Text =Language.Translate(13507);
 			this.buttonStockByWarehouse.WidthRequest = 200;
 			this.buttonStockByWarehouse.ButtonClicked += OnButtonStockByWarehouseClicked;
@@ -1124,7 +1124,7 @@ namespace XRest
             labelRecalculateItemStock.WidthRequest = 120;
             labelRecalculateItemStock.Xalign = 0f; 
             CurrentBoxRecalculateItemStock.PackStart (labelRecalculateItemStock, false, false, 0);
-            buttonRecalculateItemStock = new Widgets.XDctrButtonWT(ButtonType.Update);
+            buttonRecalculateItemStock = new XDctrButtonWT(ButtonType.Update);
             buttonRecalculateItemStock.Text = Language.Translate(34083);
             buttonRecalculateItemStock.WidthRequest = 200;
             buttonRecalculateItemStock.ButtonClicked += OnButtonRecalculateStockClicked;
@@ -1160,7 +1160,7 @@ namespace XRest
 			this.labelSaleComission.Name = "labelSaleComission";
 			this.labelSaleComission.Xalign = 0f;
 			CurrentBoxATV46.PackStart (this.labelSaleComission, false, false, 0);
-			this.txtSaleComission = new Widgets.XDctrNumbersWT ();
+			this.txtSaleComission = new XDctrNumbersWT ();
 			this.txtSaleComission.WidthRequest = 100;
 			this.txtSaleComission.CanFocus = true;
 			this.txtSaleComission.Name = "txtSaleComission";
@@ -1172,7 +1172,7 @@ namespace XRest
 			this.labelMaxComission.Name = "labelMaxComission";
 			this.labelMaxComission.Xalign = 0f;
 			CurrentBoxATV47.PackStart (this.labelMaxComission, false, false, 0);
-			this.txtMaxComission = new Widgets.XDctrNumbersWT ();
+			this.txtMaxComission = new XDctrNumbersWT ();
 			this.txtMaxComission.WidthRequest = 100;
 			this.txtMaxComission.CanFocus = true;
 			this.txtMaxComission.Name = "txtMaxComission";
@@ -1258,7 +1258,7 @@ namespace XRest
 
             // The Brazil fiscal tab is added between the stock tab and the DAD tab, so the tab
             // order depends on the country.
-            if (Utils.GlobalVars.GlobalIsBrazil)
+            if (GlobalVars.GlobalIsBrazil)
             {
                 InitializeFiscalBrazilTab();
             }
@@ -1415,7 +1415,7 @@ namespace XRest
 			this.txtPreparationTime.FontSize = 0;
 			this.txtPreparationTime.Desabled = false;
 			this.txtPreparationTime.AceptNull = false;
-			this.txtPreparationTime.FormatationType = Widgets.XDctrNumbersWT.FormatType.Decimal;
+			this.txtPreparationTime.FormatationType = XDctrNumbersWT.FormatType.Decimal;
 			this.txtPreparationTime.AceptNegativeSignal = false;
 			this.txtPreparationTime.Height = 0;
 			this.txtPreparationTime.Width = 0;
@@ -1448,7 +1448,7 @@ namespace XRest
 			this.txtKerbWeight.FontSize = 0;
 			this.txtKerbWeight.Desabled = false;
 			this.txtKerbWeight.AceptNull = false;
-			this.txtKerbWeight.FormatationType = Widgets.XDctrNumbersWT.FormatType.Decimal;
+			this.txtKerbWeight.FormatationType = XDctrNumbersWT.FormatType.Decimal;
 			this.txtKerbWeight.AceptNegativeSignal = false;
 			this.txtKerbWeight.Height = 0;
 			this.txtKerbWeight.Width = 0;
@@ -1485,7 +1485,7 @@ namespace XRest
 			this.txtPLU.FontSize = 0;
 			this.txtPLU.Desabled = false;
 			this.txtPLU.AceptNull = false;
-			this.txtPLU.FormatationType = Widgets.XDctrNumbersWT.FormatType.Decimal;
+			this.txtPLU.FormatationType = XDctrNumbersWT.FormatType.Decimal;
 			this.txtPLU.AceptNegativeSignal = false;
 			this.txtPLU.Height = 0;
 			this.txtPLU.Width = 0;
@@ -1525,7 +1525,7 @@ namespace XRest
 			this.hbox40.Add (this.txtImage);
 			global::Gtk.Box.BoxChild w764 = ((global::Gtk.Box.BoxChild)(this.hbox40 [this.txtImage]));
 			w764.Position = 1;
-			this.buttonSearchImage = new Widgets.XDctrButtonWT ((ButtonType)XDButtonType.Search);
+			this.buttonSearchImage = new XDctrButtonWT ((ButtonType)XDButtonType.Search);
 			this.buttonSearchImage.Name = "buttonSearchImage";
 			this.buttonSearchImage.Text = "";
 
@@ -1572,7 +1572,7 @@ namespace XRest
 			this.hbox41.Add (this.txtVideo);
 			global::Gtk.Box.BoxChild w767 = ((global::Gtk.Box.BoxChild)(this.hbox41 [this.txtVideo]));
 			w767.Position = 1;
-			this.buttonSearchVideo = new Widgets.XDctrButtonWT ((ButtonType)XDButtonType.Search);
+			this.buttonSearchVideo = new XDctrButtonWT ((ButtonType)XDButtonType.Search);
 			this.buttonSearchVideo.Name = "buttonSearchVideo";
 			this.buttonSearchVideo.Text = "";
 
@@ -2007,7 +2007,7 @@ namespace XRest
 			btnSearchComposition.SetSizeRequest(40, 40);
 			btnSearchComposition.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler (OnButtonSearchCompositionClicked);
 
-			this.btnOpenFTecnicaFacilitador = new XDctrButtonWT((ButtonType)Widgets.ButtonType.EuroIngredientsFtecnica);
+			this.btnOpenFTecnicaFacilitador = new XDctrButtonWT(ButtonType.EuroIngredientsFtecnica);
 			this.btnOpenFTecnicaFacilitador.SetSizeRequest(40, 40);
 			this.btnOpenFTecnicaFacilitador.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OnBtnOpenFTecnicaFacilitadorClicked);
 
@@ -2120,22 +2120,22 @@ namespace XRest
 			this.labelPrice1.Name = "labelPrice1";
 			this.labelPrice1.LabelProp = string.Format (Language.Translate (30685), new object [0]);
 			this.table1.Add (this.labelPrice1);
-			global::Gtk.Table.TableChild w83 = ((global::Gtk.Table.TableChild)(this.table1 [this.labelPrice1]));
-			w83.LeftAttach = ((uint)(2));
-			w83.RightAttach = ((uint)(3));
-			w83.YOptions = ((global::Gtk.AttachOptions)(4));
+			global::Gtk.Table.TableChild w83b = ((global::Gtk.Table.TableChild)(this.table1 [this.labelPrice1]));
+			w83b.LeftAttach = ((uint)(2));
+			w83b.RightAttach = ((uint)(3));
+			w83b.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
 			this.labelPrice2 = new global::Gtk.Label();
 			this.labelPrice2.Name = "labelPrice2";
 			this.labelPrice2.LabelProp = string.Format (Language.Translate (30686), new object [0]);
 			this.table1.Add (this.labelPrice2);
-			global::Gtk.Table.TableChild w84 = ((global::Gtk.Table.TableChild)(this.table1 [this.labelPrice2]));
-			w84.TopAttach = ((uint)(1));
-			w84.BottomAttach = ((uint)(2));
-			w84.LeftAttach = ((uint)(2));
-			w84.RightAttach = ((uint)(3));
-			w84.XOptions = ((global::Gtk.AttachOptions)(4));
-			w84.YOptions = ((global::Gtk.AttachOptions)(4));
+			global::Gtk.Table.TableChild w84b = ((global::Gtk.Table.TableChild)(this.table1 [this.labelPrice2]));
+			w84b.TopAttach = ((uint)(1));
+			w84b.BottomAttach = ((uint)(2));
+			w84b.LeftAttach = ((uint)(2));
+			w84b.RightAttach = ((uint)(3));
+			w84b.XOptions = ((global::Gtk.AttachOptions)(4));
+			w84b.YOptions = ((global::Gtk.AttachOptions)(4));
 			// Container child table1.Gtk.Table+TableChild
 			this.labelPrice3 = new global::Gtk.Label();
 			this.labelPrice3.Name = "labelPrice3";
@@ -2934,7 +2934,7 @@ namespace XRest
 			w127.Add(w128);
 			// New, Delete and Save start disabled when offline; the later Sensitive settings set
 			// below this one decide the final state.
-			this.buttonNew.Sensitive = !Utils.GlobalVars.IsOffline;
+			this.buttonNew.Sensitive = !GlobalVars.IsOffline;
 			this.hbox42.Add(this.buttonNew);
 			global::Gtk.Box.BoxChild w132 = ((global::Gtk.Box.BoxChild)(this.hbox42[this.buttonNew]));
 			w132.Position = 1;
@@ -3045,7 +3045,7 @@ namespace XRest
 			w145.UseUnderline = true;
 			w142.Add(w145);
 			w141.Add(w142);
-			this.buttonDelete.Sensitive = !Utils.GlobalVars.IsOffline;
+			this.buttonDelete.Sensitive = !GlobalVars.IsOffline;
 			this.hbox42.Add(this.buttonDelete);
 			global::Gtk.Box.BoxChild w146 = ((global::Gtk.Box.BoxChild)(this.hbox42[this.buttonDelete]));
 			w146.Position = 6;
@@ -3091,7 +3091,7 @@ namespace XRest
 			w157.UseUnderline = true;
 			w154.Add(w157);
 			w153.Add(w154);
-			this.buttonSave.Sensitive = !Utils.GlobalVars.IsOffline;
+			this.buttonSave.Sensitive = !GlobalVars.IsOffline;
 			this.hbox42.Add(this.buttonSave);
 			global::Gtk.Box.BoxChild w158 = ((global::Gtk.Box.BoxChild)(this.hbox42[this.buttonSave]));
 			w158.Position = 8;
@@ -3117,18 +3117,18 @@ namespace XRest
 			this.txtKeyId.Changed += new System.EventHandler(this.OnTxtKeyIdChanged);
 			this.txtKeyId.FocusOutEvent += new FocusOutEventHandler(this.OnTxtKeyIdFocusOutEvent);
 			this.txtKeyId.KeyReleaseEvent += new KeyReleaseEventHandler(this.OnTxtKeyIdKeyReleaseEvent);
-			this.button322.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButton322Clicked);
-			this.buttonCodBarAlter.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonCodBarAlterClicked);
-			this.buttonGenEAN13.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonGenEAN13Clicked);
+			this.button322.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButton322Clicked);
+			this.buttonCodBarAlter.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonCodBarAlterClicked);
+			this.buttonGenEAN13.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonGenEAN13Clicked);
 			this.cmbTax.Changed += new System.EventHandler(this.OnCmbTaxChanged);
-			this.buttonSearchImage.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonSearchImageClicked);
-			this.buttonSearchVideo.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonSearchVideoClicked);
-			this.buttonNew.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonNewClicked);
-			this.buttonDuplicate.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonDuplicateClicked);
-			this.buttonBarcodePrint.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonBarcodePrintClicked);
-			this.buttonDelete.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonDeleteClicked);
-			this.buttonClose.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonCloseClicked);
-			this.buttonSave.Clicked += new Widgets.XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonSaveClicked);
+			this.buttonSearchImage.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonSearchImageClicked);
+			this.buttonSearchVideo.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonSearchVideoClicked);
+			this.buttonNew.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonNewClicked);
+			this.buttonDuplicate.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonDuplicateClicked);
+			this.buttonBarcodePrint.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonBarcodePrintClicked);
+			this.buttonDelete.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonDeleteClicked);
+			this.buttonClose.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonCloseClicked);
+			this.buttonSave.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(this.OnButtonSaveClicked);
 			// All five margin fields share one focus-out handler and one key-release handler,
 			// which must work out from the sender which margin changed.
 			this.txtPercentageMargin1.FocusOutEvent += new FocusOutEventHandler (this.HandlerPercentageFocusOutEvent);

@@ -8,6 +8,7 @@ namespace XRest
 	using NLog;
 	using RalnoRa;
 	using RalnoRa.Business;
+	using RalnoRa.Business.Brazil;
 	using RalnoRa.Business.Brazil.FiscalTables;
 	using RalnoRa.Entities;
 	using RalnoRa.Entities.Brazil;

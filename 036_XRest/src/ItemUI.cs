@@ -445,6 +445,8 @@ namespace XRest
 
         private DataGridList<ItemSerialNumberStock> _serialNumberStockGridList;
         private DataGridList<ItemBatchStock> _batchStockGridList;
+        private XDctrButtonWT _batchStockBtTraceability;
+        private XDctrButtonWT _serialNumberStockBtTraceability;
         private List<RalnoRa.Entities.Brazil.CestBE> _currentCestList;
 
         /// <summary>

@@ -187,7 +187,7 @@ namespace XRest
                             case SafeConfigViewModel.ButtonStatus.Cancel:
                                 SetInterruptYellowButton(_xdButton);
                                 break;
-                            case SafeConfigViewModel.ButtonStatus.CancelSafeRequest:
+                            case SafeConfigViewModel.ButtonStatus.Authorizing:
                                 SetCancelRedButton(_xdButton);
                                 break;
                         }
@@ -315,10 +315,10 @@ namespace XRest
             {
                 default:
                     break;
-                case SafeConfigViewModel.StepStatus.Active:
+                case SafeConfigViewModel.StepStatus.Running:
                     WidgetUtil.SetForegroundColor(label, new Gdk.Color(252, 185, 0));
                     break;
-                case SafeConfigViewModel.StepStatus.Failed:
+                case SafeConfigViewModel.StepStatus.Error:
                     WidgetUtil.SetForegroundColor(label, new Gdk.Color(184, 0, 32));
                     break;
                 case SafeConfigViewModel.StepStatus.Success:
@@ -402,7 +402,7 @@ namespace XRest
                     {
                         // Free-text entries get the full keyboard. Every other format gets the
                         // numeric pad, and its result overwrites the text.
-                        if (entryXD.Format == EntryXD.FormatType.Free)
+                        if (entryXD.Format == EntryXD.FormatType.Text)
                         {
                             EntryXD entry2 = Focus as EntryXD;
                             new KeyboardWT(this, ref entry2, true);

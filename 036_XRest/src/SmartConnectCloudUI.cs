@@ -44,7 +44,7 @@ namespace XRest
         /// rebuilt after the type choice changes, and let the page's Sensitive flag double as the
         /// "validation in progress" marker.
         /// </summary>
-        private Action RefreshPage3;
+        private System.Action RefreshPage3;
         private Action<bool> LockPage3;
         private Func<bool> IsPage3Locked;
 
@@ -347,11 +347,11 @@ namespace XRest
                 connect2.PackStart(new Dummie(), false, false, (uint)ViewUtils.scaleHeight(2));
                 connect2.PackStart(new HSeparator(), true, true, 0);
 
-                HBox connect3 = new HBox();
-                connect3.PackStart(new Dummie(), true, true, 0);
-                connect3.PackStart(connect2, false, false, 0);
-                connect3.PackStart(new Dummie(), true, true, 0);
-                contentVBox.PackStart(connect3, false, false, 0);
+                HBox connect3Row = new HBox();
+                connect3Row.PackStart(new Dummie(), true, true, 0);
+                connect3Row.PackStart(connect2, false, false, 0);
+                connect3Row.PackStart(new Dummie(), true, true, 0);
+                contentVBox.PackStart(connect3Row, false, false, 0);
 
                 #endregion
             }

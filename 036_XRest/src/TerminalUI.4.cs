@@ -805,11 +805,11 @@ namespace XRest
                 // starts the display, otherwise it stops.
                 if (_terminal.DisplayDriver > 0)
                 {
-                    Display.Initialize();
+                    RalnoRa.PosDevices.Display.Initialize();
                 }
                 else
                 {
-                    Display.Stop();
+                    RalnoRa.PosDevices.Display.Stop();
                 }
             }
             catch (Exception ex) // erro na inserção/alteração do terminal

@@ -13,7 +13,7 @@ using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using Constant = RalnoRa.Utils.Constant;
-using Function = RalnoRa.Utils.Function;
+using Function = XRest.Function;
 
 namespace XRest {
   public partial class TerminalUI : Gtk.Window {
@@ -696,7 +696,7 @@ namespace XRest {
 
       // Each tuple holds the button caption, whether it is enabled, and the action to run on
       // click.
-      var onlineIntegrations = new List<Tuple<string, bool, Action>>();
+      var onlineIntegrations = new List<Tuple<string, bool, System.Action>>();
 
       // Under a demo licence, the flag is true only while a debugger is attached. Under any other
       // licence it is always true. It gates every integration button except the first one in the
@@ -706,12 +706,12 @@ namespace XRest {
       if (SolroMex.ClientCountryCode == 55) {
         // The first entry is always enabled. The other five take the demo flag computed above, so
         // in a demo run without a debugger they appear in the choice list but cannot be used.
-        onlineIntegrations.Add(new Tuple<string, bool, Action>("IcBox\n(Bina)", true, OnBtnIcBoxConfigClicked));
-        onlineIntegrations.Add(new Tuple<string, bool, Action>("IFOOD", iFoodIntegration, OnBtnIFoodConfigClicked));
-        onlineIntegrations.Add(new Tuple<string, bool, Action>("PediZap", iFoodIntegration, OnBtnPediZapConfigClicked));
-        onlineIntegrations.Add(new Tuple<string, bool, Action>("AnotaAi", iFoodIntegration, OnBtnAnotaAiConfigClicked));
-        onlineIntegrations.Add(new Tuple<string, bool, Action>("Keeta", iFoodIntegration, OnBtnKeetaConfigClicked));
-        onlineIntegrations.Add(new Tuple<string, bool, Action>("99Food", iFoodIntegration, OnBtnNinetyNineFoodConfigClicked));
+        onlineIntegrations.Add(new Tuple<string, bool, System.Action>("IcBox\n(Bina)", true, OnBtnIcBoxConfigClicked));
+        onlineIntegrations.Add(new Tuple<string, bool, System.Action>("IFOOD", iFoodIntegration, OnBtnIFoodConfigClicked));
+        onlineIntegrations.Add(new Tuple<string, bool, System.Action>("PediZap", iFoodIntegration, OnBtnPediZapConfigClicked));
+        onlineIntegrations.Add(new Tuple<string, bool, System.Action>("AnotaAi", iFoodIntegration, OnBtnAnotaAiConfigClicked));
+        onlineIntegrations.Add(new Tuple<string, bool, System.Action>("Keeta", iFoodIntegration, OnBtnKeetaConfigClicked));
+        onlineIntegrations.Add(new Tuple<string, bool, System.Action>("99Food", iFoodIntegration, OnBtnNinetyNineFoodConfigClicked));
       }
 
       // With the entries added above the list holds either none (country code other than 55) or

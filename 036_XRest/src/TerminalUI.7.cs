@@ -380,7 +380,7 @@ namespace XRest
         {
             if (_terminal != null && _terminal.Id > 0)
             {
-                var ui = new XRest.UI_Forms.Brazil.OpenDelivery.OpenDeliveryConfigUI(this, RalnoRa.Business.Brazil.OpenDelivery.OpenDeliveryPlatform.NinetyNineFood, "99FoodConfigUI", "99Food");
+                var ui = new XRest.UI_Forms.Brazil.OpenDelivery.OpenDeliveryConfigUI(this, RalnoRa.Entities.Brazil.OpenDelivery.OpenDeliveryPlatform.NinetyNineFood, "99FoodConfigUI", "99Food");
             }
             else
             {
