@@ -25,6 +25,7 @@ namespace RalnoRa.Entities
             TaxValues = new List<TaxValue>();
             ItemMeasure = new ItemMeasures();
             ItemGroup = new ItemGroupBE();
+            TaxValue = new TaxValue();
         }
 
         public DetailStateType State { get; set; }
@@ -375,19 +376,19 @@ namespace RalnoRa.Entities
             var clone = (SalesDocumentDetail)MemberwiseClone();
             clone.PropertyChanged = null;
             CopyListsTo(clone);
-            clone.DetailReferences = keepReferences ? DetailReferences.ToList() : new List<DocumentReferenceBE>();
-            clone.ChildDetails = ChildDetails.ToList();
-            clone.TaxValues = TaxValues.ToList();
-            clone.Components = Components.ToList();
+            clone.DetailReferences = keepReferences ? DetailReferences?.ToList() : new List<DocumentReferenceBE>();
+            clone.ChildDetails = ChildDetails?.ToList();
+            clone.TaxValues = TaxValues?.ToList();
+            clone.Components = Components?.ToList();
             if (deepCopy) {
                 clone.Item = Item?.Clone();
                 clone.TaxValue = TaxValue?.Clone();
                 clone.ItemMeasure = ItemMeasure?.Clone();
-                clone.Components = Components.Select(x => x.Clone(generateNewGuids)).ToList();
+                clone.Components = Components?.Select(x => x.Clone(generateNewGuids)).ToList();
             }
             if (generateNewGuids) {
                 clone.Guid = Guid.NewGuid();
-                foreach (var component in clone.Components) {
+                foreach (var component in clone.Components ?? new List<SalesDocumentDetailComponent>()) {
                     component.ParentGuid = clone.Guid;
                 }
             }

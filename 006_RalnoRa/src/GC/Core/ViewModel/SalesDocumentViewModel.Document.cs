@@ -71,7 +71,6 @@ namespace RalnoRa.GC.Core.ViewModel
 
             _layouts = GetDefinedLayouts();
             LoadVars();
-            FillCollumnResumeTaxList();
 
             if (initialize)
                 InitializeNewDocument(true, true);
