@@ -176,7 +176,7 @@ namespace RalnoRa.Model
             try
             {
                 // Generate PDF file path
-                string fileName = StringUtils.RemoveInvalidFileNameAndPathChars(layout?.Name ?? "Report");
+                string fileName = (layout?.Name ?? "Report").RemoveInvalidFileNameAndPathChars();
                 // The path depends only on the layout name, so runs using the same layout write to
                 // the same file.
                 string exportPath = Path.Combine(TaskSchedulerManager.GetServiceTempPath(), fileName + ".pdf");

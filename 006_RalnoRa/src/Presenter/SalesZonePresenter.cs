@@ -146,7 +146,7 @@ namespace RalnoRa.Presenter
 
             if (ret)
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.OK, Language.Translate(32296), Language.Translate(32459));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Ok, Language.Translate(32296), Language.Translate(32459));
             }
             else
             {

@@ -48,7 +48,7 @@ namespace RalnoRa.Presenter
 
             if (SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
-                result = MessageDispatcher.Show(Language.Translate(37445), Language.Translate(37446), MessageButton.YesNo, MessageImage.QuestionWhite);
+                result = MessageDispatcher.Show(Language.Translate(37445), Language.Translate(37446), MessageButton.YesNo, MessageImage.Question);
             }
             // With confirmation turned off, result stays None and the second test alone lets the
             // delete go ahead without a prompt.

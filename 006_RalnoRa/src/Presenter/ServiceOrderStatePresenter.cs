@@ -46,7 +46,7 @@ namespace RalnoRa.Presenter
 
             if (SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
-                result = MessageDispatcher.Show(Language.Translate(37447),Language.Translate(37448), MessageButton.YesNo, MessageImage.QuestionWhite);
+                result = MessageDispatcher.Show(Language.Translate(37447),Language.Translate(37448), MessageButton.YesNo, MessageImage.Question);
             }
             // When the preference is off, no dialog is shown and result remains None, so deletion
             // proceeds on the second condition.

@@ -178,7 +178,7 @@ namespace RalnoRa.ViewModel
             DownloadProgress = "";
 
             FTPDocumentManager ftpDocumentManager = new FTPDocumentManager();
-            string[] filesList = ftpDocumentManager.GetDocumentList();
+            List<string> filesList = ftpDocumentManager.GetDocumentList();
 
             foreach (string file in filesList)
             {

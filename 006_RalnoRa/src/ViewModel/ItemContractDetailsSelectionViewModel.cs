@@ -98,8 +98,8 @@ namespace RalnoRa.ViewModel
             // Columns bind by property name, so each name must match the holder's member exactly.
             // Decimal places are read from the global configuration when the columns are first
             // built.
-            _itemContractDetailsTableViewColumns.Add(new Column("DetailQuantiy", Language.Translate(10302), columnTemplate: new QuantityCellTemplateAttribute() { DecimalPlaces = GlobalVars.GlobalXConfigBE.OtherConfigurations.SalesQuantityDecimalsPlaces }) { Editable = false });
-            _itemContractDetailsTableViewColumns.Add(new Column("DetailTotalAmount", Language.Translate(33581), columnTemplate: new AmountCellTemplateAttribute()) { Editable = false });
+            _itemContractDetailsTableViewColumns.Add(new Column("DetailQuantiy", Language.Translate(10302), cellTemplateAttribute: new QuantityCellTemplateAttribute() { DecimalPlaces = GlobalVars.GlobalXConfigBE.OtherConfigurations.SalesQuantityDecimalsPlaces }) { Editable = false });
+            _itemContractDetailsTableViewColumns.Add(new Column("DetailTotalAmount", Language.Translate(33581), cellTemplateAttribute: new AmountCellTemplateAttribute()) { Editable = false });
         }
 
         /// <summary>

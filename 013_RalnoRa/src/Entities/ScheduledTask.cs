@@ -72,6 +72,14 @@ namespace RalnoRa.Entities
 
         public abstract ScheduledTask Clone();
 
+        /// <summary>Takes every value of another task but its settings (a clone keeps its own copy of them).</summary>
+        public void CopyFrom(ScheduledTask other)
+        {
+            foreach (var property in typeof(ScheduledTask).GetProperties())
+                if (property.CanWrite && property.Name != nameof(Settings))
+                    property.SetValue(this, property.GetValue(other));
+        }
+
         /// <summary>
         /// What is told to the other terminals when the task changes: the task with its settings as
         /// stored.

@@ -101,8 +101,13 @@ namespace RalnoRa.Entities
     [DescriptionField("Description")]
     [UniqueKeyId(new string[] { "KeyId" })]
     [ClassTranslation(38750)]
-    public class ServiceOrderState
+    public class ServiceOrderState : SimpleObjectRow
     {
+        protected override string TableName => "ServiceOrderStates";
+
+        protected override string[] FieldList => new[] { "KeyId", "Description", "RequestReason", "CloseServiceOrder", "SendSmsToCustomer", "SendEmailToCustomer",
+            "SMSText", "EmailLayoutGuid", "EmailLayoutHTMLGuid", "ClosePendingQuotes" };
+
         [DisplayNameLocalized(37415), ColumnWidth(75)]
         [BrowsableFlags(BrowsableFlagTypes.InListsAndQuicksearchesThenFormsAndFilters)]
         public string KeyId { get; set; }
@@ -141,8 +146,12 @@ namespace RalnoRa.Entities
     [DescriptionField("Description")]
     [UniqueKeyId(new string[] { "KeyId" })]
     [ClassTranslation(38751)]
-    public class ServiceOrderPriority
+    public class ServiceOrderPriority : SimpleObjectRow
     {
+        protected override string TableName => "ServiceOrderPriorities";
+
+        protected override string[] FieldList => new[] { "KeyId", "Description" };
+
         [DisplayNameLocalized(37415), ColumnWidth(75)]
         [BrowsableFlags(BrowsableFlagTypes.InListsAndQuicksearchesThenFormsAndFilters)]
         public string KeyId { get; set; }
@@ -181,5 +190,41 @@ namespace RalnoRa.Entities
         public string Equipment => ServiceOrder?.Equipment?.Description;
 
         public DateTime CreationDate => ServiceOrder?.CreationDate ?? DateTime.MinValue;
+    }
+
+    /// <summary>
+    /// A row of a simple table keyed by KeyId (SimpleObjectProvider): its fields are the
+    /// properties of the same names.
+    /// </summary>
+    public abstract class SimpleObjectRow : ISimpleObject
+    {
+        protected abstract string TableName { get; }
+
+        protected abstract string[] FieldList { get; }
+
+        string ISimpleObject.TableName => TableName;
+
+        string[] ISimpleObject.FieldList => FieldList;
+
+        string[] ISimpleObject.PrimaryKeys => new[] { "KeyId" };
+
+        void ISimpleObject.Fill(System.Data.DataRow dr)
+        {
+            foreach (string field in FieldList)
+            {
+                if (dr == null || dr.IsNull(field))
+                    continue;
+                var property = GetType().GetProperty(field);
+                object value = dr[field];
+                property.SetValue(this, property.PropertyType == typeof(Guid) ? (Guid.TryParse(value.ToString(), out Guid guid) ? guid : Guid.Empty)
+                    : Convert.ChangeType(value, property.PropertyType));
+            }
+        }
+
+        object ISimpleObject.GetValue(string field)
+        {
+            object value = GetType().GetProperty(field)?.GetValue(this);
+            return value is Guid ? value.ToString() : value;
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace RalnoRa.License
         /// The product's name as the screens show it: the brand's product prefix ("XD" without a brand) and the
         /// program, with its line when withLine (e.g. "XD Rest Small"). The names are the same in every language.
         /// </summary>
-        public static string ProductToName(XDProducts product, string language, bool withLine)
+        public static string ProductToName(XDProducts product, string language, bool withLine = true)
         {
             string prefix = RalnoRa.Utils.Branding.CurrentBrand?.ProductPrefix ?? "XD";
             XDProg program = ProgramOf(product);

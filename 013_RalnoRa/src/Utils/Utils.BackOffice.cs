@@ -49,5 +49,48 @@ namespace RalnoRa.Utils
                 return false;
             }
         }
+
+        /// <summary>A random code of the given length (letters and digits) the user types back to confirm an operation.</summary>
+        public static string CreatePassword(int length)
+        {
+            const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+            var random = new Random();
+            var code = new char[length];
+            for (int i = 0; i < length; i++)
+                code[i] = chars[random.Next(chars.Length)];
+            return new string(code);
+        }
+
+        /// <summary>
+        /// The series validation code (ATCUD) of a counter may change only while the counter has
+        /// numbered no document; the response holds the error otherwise.
+        /// </summary>
+        public static RalnoRa.Entities.FunctionResponse ValidateDocumentSerieIdUpdate(RalnoRa.Entities.XConfigDocumentsCountersBE counter)
+        {
+            var response = new RalnoRa.Entities.FunctionResponse(true);
+            if (counter != null && counter.Counter > 0)
+                response.AppendError("O código de validação da série não pode ser alterado: já foram emitidos documentos com este contador.");
+            return response;
+        }
+
+        /// <summary>The file can be opened for writing (it is not locked by another program); a missing file can be.</summary>
+        public static bool CheckFileAccess(string fileName)
+        {
+            if (!File.Exists(fileName))
+                return true;
+            try
+            {
+                using (File.Open(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -55,6 +55,8 @@ namespace RalnoRa.Framework
         Single,
         Multiple,
         /// <summary>Tables of documents and their lines, chosen by the document type.</summary>
-        Document
+        Document,
+        Company,
+        MasterEntity
     }
 }

@@ -7,6 +7,7 @@ namespace RalnoRa.Entities.IAInvoiceImporter
     {
         XDGC,
         WebClient,
-        API
+        API,
+        Server
     }
 }

@@ -37,9 +37,6 @@ namespace RalnoRa.GC.Core.Presenter
         public T Document { get; }
     }
 
-    /// <summary>Handler of DocumentInitialized: a document was started (new) or loaded.</summary>
-    public delegate void DocumentInitializeEventHandler<T>(object sender, DocumentInitializeEventArgs<T> e);
-
     /// <summary>Asks the screen for the payments of the document (through the payments view model).</summary>
     public class DocumentPaymentDetailsRequestEventArgs : EventArgs
     {

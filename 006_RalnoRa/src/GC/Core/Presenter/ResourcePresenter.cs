@@ -67,7 +67,7 @@ namespace RalnoRa.GC.Core.Presenter
                     isNew = true;
                 }
 
-                if (_provider.Save(value, isNew) == DatabaseResourceManager.ResultCode.Ok)
+                if (_provider.Save(value, isNew) == DatabaseResourceManager.ResultCode.OK)
                 {
                     result = true;
                 }

@@ -34,7 +34,7 @@ namespace RalnoRa.GC.Core.Utils
 
         public override DetailDescriptorTypes DetailDescriptorType
         {
-            get { return DetailDescriptorTypes.EXTRA_FIELDS; }
+            get { return DetailDescriptorTypes.Extrafields; }
         }
 
         #endregion

@@ -139,7 +139,7 @@ namespace RalnoRa.GC.Core.ViewModel
             _newTask = (BaseAppTask)Activator.CreateInstance(_iAppTask.TaskType);
             _newTask.IsNew = true;
             _newTask.TaskGuid = Guid.NewGuid();
-            _newTask.Status = AppTaskStatus.NotStarted;
+            _newTask.Status = AppTaskStatus.NotExecuted;
             _newTask.ExecutionDate = dateTime; 
             RaisePropertyChanged("NewTaskDescription");
             RaisePropertyChanged("NewTaskDate");

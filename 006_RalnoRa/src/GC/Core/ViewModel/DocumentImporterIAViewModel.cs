@@ -7,6 +7,7 @@ using RalnoRa.GC.Printing;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using MessageType = RalnoRa.Entities.IAInvoiceImporter.MessageType;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
@@ -168,7 +169,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 return;
 
             // Messages from other channels, failed messages and non-join types are ignored.
-            if (messageResponse.Success && messageResponse.Type == MessageType.Join && channelId == _channelCommunicationId)
+            if (messageResponse.Success && messageResponse.Type == MessageType.Connected && channelId == _channelCommunicationId)
             {
                 ConnectedToChannel = true;
                 RequestCloseQRCodeView?.Invoke(null, EventArgs.Empty);

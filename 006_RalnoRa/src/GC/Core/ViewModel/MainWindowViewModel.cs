@@ -5,6 +5,8 @@ using RalnoRa.Framework;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
+    using Utils = RalnoRa.Utils;
+
     partial class MainWindowViewModel
     {
         /// <summary>

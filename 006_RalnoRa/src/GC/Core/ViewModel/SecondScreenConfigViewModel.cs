@@ -76,7 +76,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             catch (Exception exc)
             {
-                Utils.Log.Write(exc);
+                RalnoRa.Utils.Log.Write(exc);
                 return false;
             }
         }
@@ -97,7 +97,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             catch (Exception exc)
             {
-                Utils.Log.Write(exc);
+                RalnoRa.Utils.Log.Write(exc);
             }
         }
         #endregion

@@ -409,7 +409,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (itemsToFill.Count > 0)
             {
                 if (showMessage)
-                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32349), Language.Translate(32339), itemsToFill);
+                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32349), Language.Translate(32339), itemsToFill, ViewMessageImage.Warning);
                 return false;
             }
             return true;
@@ -429,7 +429,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (itemsToFill.Count > 0)
             {
                 if (showMessage)
-                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32338), Language.Translate(32339), itemsToFill);
+                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32338), Language.Translate(32339), itemsToFill, ViewMessageImage.Warning);
                 return false;
             }
             return true;
