@@ -78,7 +78,7 @@ namespace RalnoRa.Presenter
                 Guid = extraTable.Guid,
                 TypeName = typeName,
                 Description = extraTable.Name,
-                AssetsType = AssetsType.ExtraFieldsTable,
+                AssetsType = AssetsType.ExtraTable,
                 UserId = SystemSettings.CurrentUser.Id,
                 PermissionType = extraTable.PermissionType,
                 AllowInDocuments = extraTable.AllowInDocuments,
@@ -109,7 +109,7 @@ namespace RalnoRa.Presenter
                 TypeName = typeName,
                 PermissionType = permission,
                 Description = extraField.Name,
-                AssetsType = AssetsType.ExtraFieldStringType,
+                AssetsType = AssetsType.ExtraField,
                 UserId = SystemSettings.CurrentUser.Id,
                 Data = JsonConvert.SerializeObject(extraField)
             };

@@ -83,5 +83,14 @@ namespace RalnoRa.Data
             return _currentDb.ExecuteCommand("DELETE FROM XConfigPaymentMode WHERE Id = @p_id;",
                 new IDbDataParameter[] { _currentDb.CreateParameter("@p_id", paymentMode.Id) }) > 0;
         }
+
+        /// <summary>
+        /// True when documents were issued with this payment mode.
+        /// </summary>
+        public bool HasDocumentsAssociated(int id)
+        {
+            object count = _currentDb.ExecuteScalarCommand("SELECT COUNT(*) FROM DocumentsHeaders WHERE PaymentModeId = @p_id;", _currentDb.CreateParameter("@p_id", id));
+            return count != null && count != System.DBNull.Value && System.Convert.ToInt64(count) > 0;
+        }
     }
 }

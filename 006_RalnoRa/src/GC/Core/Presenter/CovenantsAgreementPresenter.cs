@@ -68,9 +68,9 @@ namespace RalnoRa.GC.Core.Presenter
                 return _covenantsAgreementList.Where(x => x.ExtraReference == extraReference).ToList();
             }
 
-            _covenantsAgreementList = _provider.GetCustomerCovenantAgreements(_customerKeyId, extraReference);
+            _covenantsAgreementList = _provider.GetCustomerCovenantAgreements(_customerKeyId);
 
-            return _covenantsAgreementList;
+            return _covenantsAgreementList?.Where(x => x.ExtraReference == extraReference).ToList();
         }
 
         public bool ReloadAgreementListOnCurrentCustomerKeyIdChanged
@@ -349,7 +349,7 @@ namespace RalnoRa.GC.Core.Presenter
 
         public List<XConfigDocumentsTypesBE> GetDocumentsTypesList()
         {
-            return new DocumentTypeProvider().GetAll().Where(doc => doc.DocumentType == DocumentTypeEnum.Sales).ToList();
+            return new DocumentTypeProvider().GetAll().Where(doc => doc.DocumentType == (int)EDocumentType.Sales).ToList();
         }
 
         public List<CovenantsAgreement> GetCovenantsAgreementFiltered(DateTime processDate)

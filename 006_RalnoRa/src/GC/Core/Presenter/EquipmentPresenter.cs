@@ -308,8 +308,9 @@ namespace RalnoRa.GC.Core.Presenter
 					}
 					else
 					{
-						Column column2 = new Column(isEditable: true)
+						Column column2 = new Column
 						{
+							Editable = true,
 							FieldName = propertyDescriptor.Name,
 							FieldCaption = propertyDescriptor.Name,
 							PropertyType = propertyDescriptor.PropertyType,

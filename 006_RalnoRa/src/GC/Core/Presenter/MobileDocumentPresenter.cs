@@ -67,6 +67,22 @@ namespace RalnoRa.GC.Core.Presenter
 			return GetAll();
 		}
 
+		public override List<MobileDocument> GetEntityList(bool LoadFullData = false)
+		{
+			return GetAll();
+		}
+
+		public override bool Save(MobileDocument value, bool isNew)
+		{
+			Save(value);
+			return true;
+		}
+
+		public override bool Save(object value, bool isNew)
+		{
+			return Save((MobileDocument)value, isNew);
+		}
+
 
 		public override bool Delete(object value)
 		{

@@ -79,5 +79,22 @@ namespace RalnoRa.GC.Core.Presenter
                     && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(x.Id) : true)).ToList();
         }
         #endregion methods
+
+        // The voucher is paid and saved through the voucher manager; the list operations of the
+        // presenter base are not used.
+        public override System.Collections.IList GetAll(bool LoadFullData = false)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override bool Save(object value, bool isNew)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override bool Delete(object value)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

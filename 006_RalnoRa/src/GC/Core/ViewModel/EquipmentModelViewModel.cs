@@ -503,7 +503,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (validations.Count > 0)
             {
                 if (showMessage)
-                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32349), Language.Translate(32339), validations);
+                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32349), Language.Translate(32339), validations, ViewMessageImage.Warning);
 
                 return false;
             }
@@ -523,7 +523,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (validations.Count > 0)
             {
                 if (showMessage)
-                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32338), Language.Translate(32339), validations);
+                    MessageValidation.ShowMessage(Language.Translate(32290), Language.Translate(32338), Language.Translate(32339), validations, ViewMessageImage.Warning);
 
                 return false;
             }

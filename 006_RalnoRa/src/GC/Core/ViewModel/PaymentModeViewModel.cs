@@ -207,7 +207,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     // PaymentDay only has meaning for the monthly payment day type, so every other
                     // type stores 0.
-                    if (_paymentMode.PaymentModeType != RalnoRa.Utils.PaymentModeType.MonthlyPaymentDay)
+                    if (_paymentMode.PaymentModeType != RalnoRa.Utils.PaymentModeType.DayOfTheMonthAfter)
                     {
                         _paymentMode.PaymentDay = 0;
                     }
