@@ -1,8 +1,7 @@
 // DevExpress WPF stand-in: DevExpress.Data.Filtering, the filter criteria object model that the grids' filters are
-// read and built with: operators with their operands and operator types, written as text as in a filter string.
+// built with: operators with their operands and operator types.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace DevExpress.Data.Filtering
@@ -11,16 +10,10 @@ namespace DevExpress.Data.Filtering
     {
         public static CriteriaOperator And(params CriteriaOperator[] operands) => GroupOperator.Combine(GroupOperatorType.And, operands);
 
-        /// <summary>The criteria that a filter text states; each ? takes the next of the parameters.</summary>
+        /// <summary>A filter text is not read by the stand-in: Parse fails, TryParse gives no criteria.</summary>
         public static CriteriaOperator Parse(string criteria, params object[] parameters) =>
-            string.IsNullOrWhiteSpace(criteria) ? null : new CriteriaParser(criteria, parameters).ParseAll();
-
-        /// <summary>As Parse, but null for a text that is not a filter.</summary>
-        public static CriteriaOperator TryParse(string criteria, params object[] parameters)
-        {
-            try { return Parse(criteria, parameters); }
-            catch (FormatException) { return null; }
-        }
+            throw new NotSupportedException("Filter texts are not read by the DevExpress stand-in.");
+        public static CriteriaOperator TryParse(string criteria, params object[] parameters) => null;
 
         public static implicit operator CriteriaOperator(string value) => new OperandValue(value);
         public static implicit operator CriteriaOperator(int value) => new OperandValue(value);
@@ -34,7 +27,6 @@ namespace DevExpress.Data.Filtering
         public OperandProperty() { }
         public OperandProperty(string propertyName) { PropertyName = propertyName; }
         public string PropertyName { get; set; }
-        public override string ToString() => "[" + PropertyName + "]";
     }
 
     public class OperandValue : CriteriaOperator
@@ -42,15 +34,6 @@ namespace DevExpress.Data.Filtering
         public OperandValue() { }
         public OperandValue(object value) { Value = value; }
         public object Value { get; set; }
-
-        public override string ToString() => Value switch
-        {
-            null => "null",
-            string s => "'" + s.Replace("'", "''") + "'",
-            DateTime d => "#" + d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "#",
-            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-            _ => Value.ToString()
-        };
     }
 
     public class CriteriaOperatorCollection : List<CriteriaOperator>
@@ -82,9 +65,6 @@ namespace DevExpress.Data.Filtering
         public CriteriaOperator LeftOperand { get; set; }
         public CriteriaOperator RightOperand { get; set; }
         public BinaryOperatorType OperatorType { get; set; }
-
-        static readonly string[] Signs = { "=", "<>", ">", "<", "<=", ">=", "Like" };
-        public override string ToString() => LeftOperand + " " + Signs[(int)OperatorType] + " " + RightOperand;
     }
 
     public enum GroupOperatorType { And, Or }
@@ -109,9 +89,6 @@ namespace DevExpress.Data.Filtering
             var present = operands.Where(o => !ReferenceEquals(o, null)).ToArray();
             return present.Length switch { 0 => null, 1 => present[0], _ => new GroupOperator(type, present) };
         }
-
-        public override string ToString() =>
-            string.Join(" " + OperatorType + " ", Operands.Select(o => o is GroupOperator ? "(" + o + ")" : o.ToString()));
     }
 
     public enum UnaryOperatorType { Not, IsNull, BitwiseNot }
@@ -122,13 +99,6 @@ namespace DevExpress.Data.Filtering
         public UnaryOperator(UnaryOperatorType type, CriteriaOperator operand) { OperatorType = type; Operand = operand; }
         public UnaryOperatorType OperatorType { get; set; }
         public CriteriaOperator Operand { get; set; }
-
-        public override string ToString() => OperatorType switch
-        {
-            UnaryOperatorType.IsNull => Operand + " Is Null",
-            UnaryOperatorType.BitwiseNot => "~(" + Operand + ")",
-            _ => Operand is GroupOperator ? "Not (" + Operand + ")" : "Not " + Operand
-        };
     }
 
     public enum FunctionOperatorType
@@ -154,10 +124,6 @@ namespace DevExpress.Data.Filtering
 
         public FunctionOperatorType OperatorType { get; set; }
         public CriteriaOperatorCollection Operands { get; } = new CriteriaOperatorCollection();
-
-        public override string ToString() => OperatorType == FunctionOperatorType.Custom
-            ? ((OperandValue)Operands[0]).Value + "(" + string.Join(", ", Operands.Skip(1)) + ")"
-            : OperatorType + "(" + string.Join(", ", Operands) + ")";
     }
 
     public class InOperator : CriteriaOperator
@@ -173,7 +139,6 @@ namespace DevExpress.Data.Filtering
 
         public CriteriaOperator LeftOperand { get; set; }
         public CriteriaOperatorCollection Operands { get; } = new CriteriaOperatorCollection();
-        public override string ToString() => LeftOperand + " In (" + string.Join(", ", Operands) + ")";
     }
 
     public class BetweenOperator : CriteriaOperator
@@ -191,124 +156,5 @@ namespace DevExpress.Data.Filtering
         public CriteriaOperator TestExpression { get; set; }
         public CriteriaOperator BeginExpression { get; set; }
         public CriteriaOperator EndExpression { get; set; }
-        public override string ToString() => TestExpression + " Between(" + BeginExpression + ", " + EndExpression + ")";
-    }
-}
-
-namespace DevExpress.Data.Filtering
-{
-    /// <summary>
-    /// Reads a filter text as the operators write it: [Property], 'text', numbers, #date#, True/False/null, ?, f(args),
-    /// comparisons (=, &lt;&gt;, &lt;, &gt;, &lt;=, &gt;=, Like), Is [Not] Null, Between(a, b), In (a, b), Not, And, Or, brackets.
-    /// </summary>
-    internal class CriteriaParser
-    {
-        static readonly System.Text.RegularExpressions.Regex Token = new System.Text.RegularExpressions.Regex(
-            @"\s*(\[[^\]]*\]|'(?:[^']|'')*'|#[^#]*#|<>|<=|>=|!=|[=<>(),?]|[\d.]+|\w+)");
-
-        readonly List<string> _tokens = new List<string>();
-        readonly object[] _parameters;
-        int _position, _parameter;
-
-        public CriteriaParser(string text, object[] parameters)
-        {
-            _parameters = parameters ?? new object[0];
-            int index = 0;
-            for (var m = Token.Match(text); m.Success && m.Index == index; m = m.NextMatch())
-            {
-                _tokens.Add(m.Groups[1].Value);
-                index = m.Index + m.Length;
-            }
-            if (text.Substring(index).Trim().Length > 0)
-                throw new FormatException("Not a filter: " + text);
-        }
-
-        public CriteriaOperator ParseAll()
-        {
-            var result = Or();
-            if (_position < _tokens.Count)
-                throw new FormatException("Unexpected " + _tokens[_position]);
-            return result;
-        }
-
-        string Peek => _position < _tokens.Count ? _tokens[_position] : null;
-        bool Accept(string token) { if (!string.Equals(Peek, token, StringComparison.OrdinalIgnoreCase)) return false; _position++; return true; }
-        void Expect(string token) { if (!Accept(token)) throw new FormatException("Expected " + token); }
-
-        CriteriaOperator Or()
-        {
-            var left = And();
-            while (Accept("Or")) left = GroupOperator.Combine(GroupOperatorType.Or, left, And());
-            return left;
-        }
-
-        CriteriaOperator And()
-        {
-            var left = Not();
-            while (Accept("And")) left = GroupOperator.Combine(GroupOperatorType.And, left, Not());
-            return left;
-        }
-
-        CriteriaOperator Not() => Accept("Not") ? new UnaryOperator(UnaryOperatorType.Not, Not()) : Comparison();
-
-        CriteriaOperator Comparison()
-        {
-            var left = Primary();
-            string[] signs = { "=", "<>", ">", "<", "<=", ">=", "Like" };
-            int sign = Array.FindIndex(signs, x => string.Equals(x, Peek, StringComparison.OrdinalIgnoreCase));
-            if (Peek == "!=") sign = 1;
-            if (sign >= 0) { _position++; return new BinaryOperator(left, Primary(), (BinaryOperatorType)sign); }
-            if (Accept("Is"))
-            {
-                bool not = Accept("Not");
-                Expect("Null");
-                var isNull = new UnaryOperator(UnaryOperatorType.IsNull, left);
-                return not ? new UnaryOperator(UnaryOperatorType.Not, isNull) : isNull;
-            }
-            if (Accept("Between"))
-            {
-                Expect("(");
-                var begin = Or();
-                Expect(",");
-                var end = Or();
-                Expect(")");
-                return new BetweenOperator(left, begin, end);
-            }
-            if (Accept("In")) return new InOperator(left, Arguments());
-            return left;
-        }
-
-        List<CriteriaOperator> Arguments()
-        {
-            var arguments = new List<CriteriaOperator>();
-            Expect("(");
-            if (!Accept(")"))
-            {
-                do arguments.Add(Or()); while (Accept(","));
-                Expect(")");
-            }
-            return arguments;
-        }
-
-        CriteriaOperator Primary()
-        {
-            string token = Peek ?? throw new FormatException("Unexpected end");
-            _position++;
-            if (token == "(") { var inner = Or(); Expect(")"); return inner; }
-            if (token == "?") return new OperandValue(_parameter < _parameters.Length ? _parameters[_parameter++] : null);
-            if (token.StartsWith("[")) return new OperandProperty(token.Substring(1, token.Length - 2));
-            if (token.StartsWith("'")) return new OperandValue(token.Substring(1, token.Length - 2).Replace("''", "'"));
-            if (token.StartsWith("#")) return new OperandValue(DateTime.Parse(token.Trim('#'), CultureInfo.InvariantCulture));
-            if (char.IsDigit(token[0]))
-                return new OperandValue(token.Contains(".") ? (object)decimal.Parse(token, CultureInfo.InvariantCulture) : int.Parse(token, CultureInfo.InvariantCulture));
-            if (string.Equals(token, "True", StringComparison.OrdinalIgnoreCase)) return new OperandValue(true);
-            if (string.Equals(token, "False", StringComparison.OrdinalIgnoreCase)) return new OperandValue(false);
-            if (string.Equals(token, "null", StringComparison.OrdinalIgnoreCase)) return new OperandValue(null);
-            if (Peek == "(")
-                return Enum.TryParse(token, true, out FunctionOperatorType type) && type != FunctionOperatorType.Custom
-                    ? new FunctionOperator(type, Arguments())
-                    : new FunctionOperator(token, Arguments().ToArray());
-            throw new FormatException("Unexpected " + token);
-        }
     }
 }

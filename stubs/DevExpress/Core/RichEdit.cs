@@ -79,15 +79,8 @@ namespace DevExpress.XtraRichEdit.API.Native
         public void InsertText(DocumentPosition position, string text) => Text = Text.Insert(Math.Min(position.ToInt(), Text.Length), text);
         public IList<SyntaxHighlightToken> SyntaxHighlightTokens { get; private set; } = new List<SyntaxHighlightToken>();
 
-        /// <summary>Every place where <paramref name="text"/> stands in the document, in order.</summary>
-        public DocumentRange[] FindAll(string text, SearchOptions options)
-        {
-            var comparison = options.HasFlag(SearchOptions.CaseSensitive) ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-            var found = new List<DocumentRange>();
-            for (int i = Text.IndexOf(text, comparison); text.Length > 0 && i >= 0; i = Text.IndexOf(text, i + text.Length, comparison))
-                found.Add(new DocumentRange(i, text.Length));
-            return found.ToArray();
-        }
+        public DocumentRange[] FindAll(string text, SearchOptions options) =>
+            throw new NotSupportedException("Texts are not searched by the DevExpress stand-in.");
 
         public void ApplySyntaxHighlight(List<SyntaxHighlightToken> tokens) => SyntaxHighlightTokens = tokens.ToList();
     }

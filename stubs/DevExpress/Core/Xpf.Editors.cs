@@ -330,94 +330,19 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
-    /// <summary>
-    /// A calculator. Its buttons are pressed through ButtonClickCommand (digits, decimal separator, the four
-    /// operations, equal); Value is the number shown.
-    /// </summary>
+    /// <summary>A calculator; it does not calculate in the stand-in.</summary>
     public class Calculator : Control
     {
-        decimal _accumulator;
-        CalculatorStandardView.ButtonType? _pending;
-        string _entry = "";
-        decimal _value;
-
-        public Calculator()
-        {
-            ButtonClickCommand = new DelegateCommand(p => Press((CalculatorStandardView.ButtonType)p));
-        }
-
-        public decimal Value => _value;
-
+        public decimal Value { get; }
         public System.Windows.Input.ICommand ButtonClickCommand { get; }
-
-        /// <summary>Clears the number shown and the pending operation.</summary>
-        public void ClearHistory()
-        {
-            _accumulator = 0;
-            _pending = null;
-            _entry = "";
-            _value = 0;
-        }
-
-        void Press(CalculatorStandardView.ButtonType button)
-        {
-            switch (button)
-            {
-                case CalculatorStandardView.ButtonType.DecimalSeparator:
-                    if (!_entry.Contains(".")) _entry = (_entry.Length == 0 ? "0" : _entry) + ".";
-                    break;
-                case CalculatorStandardView.ButtonType.Add:
-                case CalculatorStandardView.ButtonType.Sub:
-                case CalculatorStandardView.ButtonType.Mul:
-                case CalculatorStandardView.ButtonType.Div:
-                    Apply();
-                    _pending = button;
-                    return;
-                case CalculatorStandardView.ButtonType.Equal:
-                    Apply();
-                    _pending = null;
-                    return;
-                default:
-                    _entry += ((int)button - (int)CalculatorStandardView.ButtonType.Digit0).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    break;
-            }
-            _value = decimal.Parse(_entry.EndsWith(".") ? _entry + "0" : _entry, System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        void Apply()
-        {
-            if (_entry.Length > 0 || _pending == null)
-            {
-                decimal operand = _value;
-                switch (_pending)
-                {
-                    case CalculatorStandardView.ButtonType.Add: _value = _accumulator + operand; break;
-                    case CalculatorStandardView.ButtonType.Sub: _value = _accumulator - operand; break;
-                    case CalculatorStandardView.ButtonType.Mul: _value = _accumulator * operand; break;
-                    case CalculatorStandardView.ButtonType.Div: _value = operand == 0 ? 0 : _accumulator / operand; break;
-                }
-            }
-            _accumulator = _value;
-            _entry = "";
-        }
-
-        sealed class DelegateCommand : System.Windows.Input.ICommand
-        {
-            readonly Action<object> _execute;
-            public DelegateCommand(Action<object> execute) { _execute = execute; }
-            public event EventHandler CanExecuteChanged { add { } remove { } }
-            public bool CanExecute(object parameter) => true;
-            public void Execute(object parameter) => _execute(parameter);
-        }
+        public void ClearHistory() { }
     }
 
     public class CalculatorStandardView
     {
-        /// <summary>The calculator's buttons (the digits in order).</summary>
         public enum ButtonType
         {
-            Digit0, Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9,
-            DecimalSeparator, Add, Sub, Mul, Div, Equal
+            Digit0, Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, DecimalSeparator, Add, Sub, Equal
         }
     }
 

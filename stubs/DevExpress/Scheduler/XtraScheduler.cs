@@ -1,6 +1,6 @@
 // DevExpress WPF stand-in: DevExpress.XtraScheduler, the scheduler's data (appointments, resources, labels, statuses,
 // time intervals, storage events) as plain objects with the members the back office's code uses. A storage holds its
-// appointments in memory; drawing, reminders timing and recurrence expansion are not done.
+// appointments in memory; drawing, reminders timing and recurrence are not done.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -95,150 +95,20 @@ namespace DevExpress.XtraScheduler
         public static bool Base64XmlObjectSerialization { get; set; } = true;
     }
 
-    public enum RecurrenceType { Daily = 0, Weekly = 1, Monthly = 2, Yearly = 3, Minutely = 4, Hourly = 5 }
-    public enum RecurrenceRange { NoEndDate = 0, OccurrenceCount = 1, EndByDate = 2 }
-    public enum WeekOfMonth { None = 0, First = 1, Second = 2, Third = 3, Fourth = 4, Last = 5 }
-
-    /// <summary>
-    /// How an appointment repeats, as the scheduler writes it in XML (&lt;RecurrenceInfo Type=.. Range=.. Periodicity=..
-    /// WeekDays=.. DayNumber=.. WeekOfMonth=.. Month=.. OccurrenceCount=.. Start=.. End=.. Id=.. /&gt;, dates as
-    /// MM/dd/yyyy HH:mm:ss).
-    /// </summary>
+    /// <summary>How an appointment repeats (the scheduler's XML); the stand-in does not read it.</summary>
     public class RecurrenceInfo
     {
         public object Id { get; set; } = Guid.NewGuid();
-        public string Xml { get; private set; }
-        public RecurrenceType Type { get; set; }
-        public RecurrenceRange Range { get; set; }
-        public int Periodicity { get; set; } = 1;
-        public WeekDays WeekDays { get; set; } = WeekDays.Monday;
-        public int DayNumber { get; set; } = 1;
-        public WeekOfMonth WeekOfMonth { get; set; }
-        public int Month { get; set; } = 1;
         public int OccurrenceCount { get; set; } = 1;
-        public DateTime Start { get; set; }
-        public DateTime End { get; set; }
-
-        public void FromXml(string xml)
-        {
-            Xml = xml;
-            if (string.IsNullOrEmpty(xml))
-                return;
-            var e = System.Xml.Linq.XElement.Parse(xml);
-            string A(string name) => (string)e.Attribute(name);
-            int I(string name, int fallback) => int.TryParse(A(name), out int v) ? v : fallback;
-            DateTime D(string name, DateTime fallback) =>
-                DateTime.TryParseExact(A(name), "MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime v) ? v : fallback;
-            if (Guid.TryParse(A("Id"), out Guid id)) Id = id;
-            Type = (RecurrenceType)I("Type", (int)Type);
-            Range = (RecurrenceRange)I("Range", (int)Range);
-            Periodicity = Math.Max(1, I("Periodicity", Periodicity));
-            WeekDays = (WeekDays)I("WeekDays", (int)WeekDays);
-            DayNumber = I("DayNumber", DayNumber);
-            WeekOfMonth = (WeekOfMonth)I("WeekOfMonth", (int)WeekOfMonth);
-            Month = I("Month", Month);
-            OccurrenceCount = I("OccurrenceCount", OccurrenceCount);
-            Start = D("Start", Start);
-            End = D("End", End);
-        }
+        public void FromXml(string xml) { }
     }
 
-    /// <summary>
-    /// The occurrences of a recurring appointment (its pattern) that fall in an interval, by the pattern's
-    /// RecurrenceInfo: each occurrence starts at the pattern's start time on a day of the recurrence and lasts as long
-    /// as the pattern.
-    /// </summary>
+    /// <summary>The occurrences of a recurring appointment: not expanded by the stand-in.</summary>
     public class OccurrenceCalculator
     {
-        readonly RecurrenceInfo _info;
-
-        OccurrenceCalculator(RecurrenceInfo info) { _info = info; }
-
-        public static OccurrenceCalculator CreateInstance(RecurrenceInfo info) => new OccurrenceCalculator(info);
-
-        public AppointmentBaseCollection CalcOccurrences(TimeInterval interval, Appointment pattern)
-        {
-            var result = new AppointmentBaseCollection();
-            TimeSpan duration = pattern.End - pattern.Start;
-            int index = 0;
-            foreach (DateTime start in Starts(pattern.Start))
-            {
-                if (_info.Range == RecurrenceRange.OccurrenceCount && index >= _info.OccurrenceCount) break;
-                if (_info.Range == RecurrenceRange.EndByDate && start.Date > _info.End.Date) break;
-                if (start >= interval.End) break;
-                if (start + duration > interval.Start || (duration == TimeSpan.Zero && start >= interval.Start))
-                    result.Add(new Appointment(AppointmentType.Occurrence) { Start = start, End = start + duration, Subject = pattern.Subject, RecurrencePattern = pattern, RecurrenceIndex = index });
-                index++;
-            }
-            return result;
-        }
-
-        static bool HasDay(WeekDays days, DayOfWeek day) => (days & (WeekDays)(1 << (int)day)) != 0;
-
-        IEnumerable<DateTime> Starts(DateTime first)
-        {
-            TimeSpan time = first.TimeOfDay;
-            DateTime day = first.Date;
-            // Enough periods for any interval a report asks for; the caller stops at the interval's end.
-            const int limit = 100000;
-            switch (_info.Type)
-            {
-                case RecurrenceType.Minutely:
-                case RecurrenceType.Hourly:
-                    TimeSpan step = _info.Type == RecurrenceType.Minutely ? TimeSpan.FromMinutes(_info.Periodicity) : TimeSpan.FromHours(_info.Periodicity);
-                    for (int i = 0; i < limit; i++) yield return first + TimeSpan.FromTicks(step.Ticks * i);
-                    yield break;
-                case RecurrenceType.Daily:
-                    for (int i = 0; i < limit; i++)
-                    {
-                        DateTime d = day.AddDays(i);
-                        // Every working day, or every Periodicity-th day.
-                        if (_info.WeekDays == WorkDays ? HasDay(WorkDays, d.DayOfWeek) : i % _info.Periodicity == 0)
-                            yield return d + time;
-                    }
-                    yield break;
-                case RecurrenceType.Weekly:
-                    DateTime weekStart = day.AddDays(-(int)day.DayOfWeek);
-                    for (int w = 0; w < limit; w += _info.Periodicity)
-                        for (int i = 0; i < 7; i++)
-                        {
-                            DateTime d = weekStart.AddDays(w * 7 + i);
-                            if (d >= day && HasDay(_info.WeekDays, d.DayOfWeek)) yield return d + time;
-                        }
-                    yield break;
-                case RecurrenceType.Monthly:
-                    for (int m = 0; m < limit; m += _info.Periodicity)
-                    {
-                        DateTime month = new DateTime(day.Year, day.Month, 1).AddMonths(m);
-                        DateTime? d = DayInMonth(month);
-                        if (d.HasValue && d.Value >= day) yield return d.Value + time;
-                    }
-                    yield break;
-                default:
-                    for (int y = 0; y < limit / 12; y += _info.Periodicity)
-                    {
-                        DateTime month = new DateTime(day.Year + y, Math.Min(Math.Max(_info.Month, 1), 12), 1);
-                        DateTime? d = DayInMonth(month);
-                        if (d.HasValue && d.Value >= day) yield return d.Value + time;
-                    }
-                    yield break;
-            }
-        }
-
-        const WeekDays WorkDays = WeekDays.Monday | WeekDays.Tuesday | WeekDays.Wednesday | WeekDays.Thursday | WeekDays.Friday;
-
-        /// <summary>The day of the month the recurrence falls on: a day number (the last day when the month is shorter) or the n-th (or last) of its week days.</summary>
-        DateTime? DayInMonth(DateTime month)
-        {
-            int days = DateTime.DaysInMonth(month.Year, month.Month);
-            if (_info.WeekOfMonth == WeekOfMonth.None)
-                return month.AddDays(Math.Min(Math.Max(_info.DayNumber, 1), days) - 1);
-            var matching = Enumerable.Range(0, days).Select(i => month.AddDays(i)).Where(d => HasDay(_info.WeekDays, d.DayOfWeek)).ToList();
-            if (matching.Count == 0) return null;
-            if (_info.WeekOfMonth == WeekOfMonth.Last) return matching[matching.Count - 1];
-            int n = (int)_info.WeekOfMonth - 1;
-            return n < matching.Count ? matching[n] : (DateTime?)null;
-        }
+        public static OccurrenceCalculator CreateInstance(RecurrenceInfo info) => new OccurrenceCalculator();
+        public AppointmentBaseCollection CalcOccurrences(TimeInterval interval, Appointment pattern) =>
+            throw new NotSupportedException("Recurrences are not expanded by the DevExpress stand-in.");
     }
 
     public class Reminder

@@ -27,7 +27,6 @@ namespace DevExpress.Spreadsheet
         public static implicit operator CellValue(double value) => new CellValue(value);
         public static implicit operator CellValue(bool value) => new CellValue(value);
         public static implicit operator CellValue(DateTime value) => new CellValue(value);
-        public static CellValue FromObject(object value) => value == null || value is DBNull ? null : new CellValue(value);
     }
 
     public class Cell
@@ -64,23 +63,8 @@ namespace DevExpress.Spreadsheet
         public ColumnCollection Columns { get; }
         public WorksheetView ActiveView { get; } = new WorksheetView();
 
-        /// <summary>Writes the table's rows into the sheet from the given cell on, its column names first when asked.</summary>
-        public void Import(DataTable table, bool addHeader, int firstRow, int firstColumn)
-        {
-            int row = firstRow;
-            if (addHeader)
-            {
-                for (int c = 0; c < table.Columns.Count; c++)
-                    Cells[row, firstColumn + c].Value = table.Columns[c].ColumnName;
-                row++;
-            }
-            foreach (DataRow dataRow in table.Rows)
-            {
-                for (int c = 0; c < table.Columns.Count; c++)
-                    Cells[row, firstColumn + c].Value = CellValue.FromObject(dataRow[c]);
-                row++;
-            }
-        }
+        public void Import(DataTable table, bool addHeader, int firstRow, int firstColumn) =>
+            throw new NotSupportedException("Tables are not imported by the DevExpress stand-in.");
     }
 
     public class WorksheetCollection : IEnumerable<Worksheet>
