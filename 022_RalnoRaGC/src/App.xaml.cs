@@ -16,7 +16,6 @@ using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.POS;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Language;
 
 namespace RalnoRa.GC
 {

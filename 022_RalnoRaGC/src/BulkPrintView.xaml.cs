@@ -10,7 +10,7 @@ using RalnoRa.GC.Views;
 using RalnoRa.Entities;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 

@@ -19,7 +19,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Constant = RalnoRa.Utils.Constant;
 using SystemSettings = RalnoRa.Framework.SystemSettings;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;

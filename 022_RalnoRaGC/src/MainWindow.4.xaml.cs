@@ -8,7 +8,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC
 {

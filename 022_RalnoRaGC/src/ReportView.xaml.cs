@@ -8,7 +8,7 @@ using RalnoRa.GC.Utils.ProgressDialog;
 using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using System;
 using System.Collections;

@@ -2,8 +2,7 @@ using System;
 using System.Threading;
 using System.Windows;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Properties;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC
 {

@@ -9,13 +9,11 @@ using RalnoRa.GC.Views;
 using System.Resources;
 using System.Reflection;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Membership.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.GC.Core.Model;
 using DevExpress.Xpf.Charts;
 using System.Windows.Media.TextFormatting;
-using RalnoRa.NET;
 
 namespace RalnoRa.GC.Factories
 {

@@ -7,13 +7,11 @@ using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Views;
 using System.Resources;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Membership.ViewModel;
 using RalnoRa.GC.Views.Widgets;
 using RalnoRa.Presenter;
 using System.Windows;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Model;
-using RalnoRa.GC.Core.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 

@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views;
 

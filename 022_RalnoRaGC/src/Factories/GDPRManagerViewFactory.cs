@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using RalnoRa.Core;
 using RalnoRa.Framework;
 using RalnoRa.GC.Views;
 using RalnoRa.ViewModel;

@@ -3,7 +3,7 @@ using System.Windows;
 using RalnoRa.Framework;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Factories
 {

@@ -1,6 +1,5 @@
 using System;
 using RalnoRa.Framework;
-using RalnoRa.GC.Background;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views;
 

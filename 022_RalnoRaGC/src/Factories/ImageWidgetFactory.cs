@@ -3,7 +3,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Views.Widgets;
 using System.Windows;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 

@@ -1,5 +1,4 @@
 using System;
-using RalnoRa.Core;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views;

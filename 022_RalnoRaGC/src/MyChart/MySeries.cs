@@ -4,7 +4,7 @@ using DevExpress.Charts.Native;
 using DevExpress.Xpf.Charts;
 using RalnoRa.Framework;
 using RalnoRa.Framework.Charts;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace MyChart
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using DevExpress.Xpf.Charts;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace MyChart
 {

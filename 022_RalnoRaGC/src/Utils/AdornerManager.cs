@@ -16,7 +16,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils.Adorners;
 using RalnoRa.UI;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Utils
 {

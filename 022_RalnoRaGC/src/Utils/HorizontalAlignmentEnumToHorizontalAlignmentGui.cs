@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Data;
-using RalnoRa.GC.Enums;
-using RalnoRa.GC.Core.Enums;
 
 namespace RalnoRa.GC.Utils
 {

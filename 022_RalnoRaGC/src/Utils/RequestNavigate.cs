@@ -8,7 +8,7 @@ using System.Diagnostics;
 using System.Net.Mail;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Data;

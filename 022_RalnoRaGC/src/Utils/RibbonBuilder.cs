@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Utils.Themes;
 using System.Windows.Threading;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 
 namespace RalnoRa.GC.Utils
 {

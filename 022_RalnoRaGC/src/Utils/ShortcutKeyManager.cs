@@ -9,7 +9,6 @@ using System.Windows.Controls;
 
 using RalnoRa.Framework;
 using RalnoRa.Entities;
-using RalnoRa.Framework.Security;
 using RalnoRa.Utils;
 
 using Newtonsoft.Json;

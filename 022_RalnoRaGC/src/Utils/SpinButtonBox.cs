@@ -6,7 +6,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Utils
 {

@@ -9,7 +9,7 @@ using RalnoRa;
 using System.Windows.Media.Animation;
 using RalnoRa.Entities;
 using RalnoRa.Data;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Newtonsoft.Json;
 
 namespace RalnoRa.GC.Utils

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Markup;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Utils;
 
 namespace RalnoRa.GC.Utils

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Utils
 {

@@ -5,30 +5,16 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Repository.Repositories;
-using RalnoRa.GC.Repository.Repositories.Interfaces;
 using RalnoRa.Framework;
 using System.ComponentModel.DataAnnotations;
-using RalnoRa.Core.Utils.Search;
-using RalnoRa.Core.Utils.Version;
-using RalnoRa.CoreServices.Services;
-using RalnoRa.Core.Utils;
 using System.IO;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Utils.Settings;
-using RalnoRa.Core.Utils.Atributes;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Utils;
-using RalnoRa.Core.Utils.Const;
 using DevExpress.Xpf.Docking;
-using RalnoRa.Utils.Language;
-using RalnoRa.GC.Reports.Services;
-using RalnoRa.Utils.License;
-using RalnoRa.Services.Services;
 using Microsoft.Win32;
-using RalnoRa.GC.Views.PluginsViews;
 
 namespace RalnoRa.GC.Views
 {

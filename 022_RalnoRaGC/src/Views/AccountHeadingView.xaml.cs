@@ -5,17 +5,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Xpf.Docking;
-using RalnoRa.Core.Utils;
-using RalnoRa.Core.Utils.Const;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Reports.Services;
 using RalnoRa.GC.Utils;
-using RalnoRa.Services.Services;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Language;
-using RalnoRa.Utils.License;
 
 namespace RalnoRa.GC.Views
 {

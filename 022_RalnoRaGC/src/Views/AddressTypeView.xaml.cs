@@ -1,11 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using System;
-using RalnoRa.Performance;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Utils;

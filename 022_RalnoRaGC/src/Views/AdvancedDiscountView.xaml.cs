@@ -10,7 +10,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Views.AdvancedDiscountTemplatesViews;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using RalnoRa.Entities;

@@ -6,9 +6,8 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Performance;
 using RalnoRa.UI;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using RalnoRa.DAL;
-using RalnoRa.DAL.Query;
 using RalnoRa.ViewModel;
 using RalnoRa.Entities;
 

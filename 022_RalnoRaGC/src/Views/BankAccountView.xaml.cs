@@ -10,7 +10,7 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Utils;
 using System.IO;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -11,12 +11,9 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Utils;
-using RalnoRa.Reports;
 using RalnoRa.UI;
-using RalnoRa.UI.FilterService;
-using RalnoRa.UI.Reports;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -37,14 +37,11 @@ using CustomerPaymentStatusReport = FenbeRo.ImplementationCPSR.CustomerPaymentSt
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Data;
 using RalnoRa.GC.Views.CustomControls;
-using RalnoRa.UI.ValidateControls;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
-using RalnoRa.GC.Utils.ValidateControls;
 using Newtonsoft.Json;
-using RalnoRa.GC.Core.BusinessLogic;
 using RalnoRa.Presenter;
 
 namespace RalnoRa.GC.Views

@@ -8,7 +8,6 @@ using RalnoRa.Framework;
 using System.IO;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
-using RalnoRa.NET;
 
 namespace RalnoRa.GC.Views
 {

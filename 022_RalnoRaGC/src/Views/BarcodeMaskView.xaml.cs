@@ -7,7 +7,6 @@ using System.Windows.Input;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Reports;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;

@@ -4,7 +4,7 @@ using System.Windows;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Business;
-using RalnoRa.Business.Components;
 using RalnoRa.Entities;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Views.UserControls;

@@ -6,12 +6,9 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Business;
-using RalnoRa.Core.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Models;
-using RalnoRa.GC.Navigation;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 

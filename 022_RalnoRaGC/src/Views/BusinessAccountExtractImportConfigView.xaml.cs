@@ -3,12 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Config;
-using RalnoRa.GC.Core.Office;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -2,7 +2,6 @@ using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using RalnoRa.Common;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Views

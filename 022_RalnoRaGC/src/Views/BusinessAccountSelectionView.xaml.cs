@@ -10,7 +10,7 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

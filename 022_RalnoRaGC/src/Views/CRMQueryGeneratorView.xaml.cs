@@ -8,7 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 

@@ -5,7 +5,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.Grid;
 using RalnoRa.Entities;
 using DevExpress.Xpf.Docking;

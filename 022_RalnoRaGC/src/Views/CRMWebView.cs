@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Model;
-using RalnoRa.GC.Core.Commands;
 using DevExpress.Xpf.Docking;
 using RalnoRa.Entities;
 using RalnoRa.GC.Views.Widgets;

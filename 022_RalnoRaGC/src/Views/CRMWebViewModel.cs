@@ -5,7 +5,6 @@ using RalnoRa.GC.Views.Widgets;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using RalnoRa.Business;
-using RalnoRa.Widget.OperationsHistory;
 using RalnoRa.GC.Core.Model;
 
 namespace RalnoRa.GC.Views

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using RalnoRa.Business.AddressSearch;
 using RalnoRa.Entities;
 using RalnoRa.GC.Utils;
-using RalnoRa.GC.Views.Widget;
-using RalnoRa.GC.Widgets.Search;
 
 namespace RalnoRa.GC.Views
 {

@@ -22,9 +22,8 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils.NotifyMessage;
 using RalnoRa.GC.Utils;
-using RalnoRa.Reporting;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.Core;
 using RalnoRa.GC.Core.Utils;
 

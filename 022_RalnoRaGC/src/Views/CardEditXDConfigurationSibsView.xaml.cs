@@ -5,7 +5,7 @@ using System.Windows.Controls.Primitives;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Editors.Validation;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -12,7 +12,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using RalnoRa.GC.Printing;
 using RalnoRa.Entities;

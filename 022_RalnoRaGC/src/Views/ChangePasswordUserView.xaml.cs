@@ -12,7 +12,7 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -8,11 +8,9 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
 using DevExpress.Xpf.Editors;
 using System;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
-using RalnoRa.Framework.XDSBase;
-using RalnoRa.Framework.Extensions;
-using RalnoRa.Core.Entities;
+using static RalnoRa.Framework.Extensions;
 using System.Windows.Media.Effects;
 
 namespace RalnoRa.GC.Views

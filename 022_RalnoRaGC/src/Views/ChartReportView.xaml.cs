@@ -12,10 +12,9 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Utils;
-using RalnoRa.GC.Utils.Reports;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 #endregion
 

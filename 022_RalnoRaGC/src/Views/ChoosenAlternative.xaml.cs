@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using RalnoRa.Framework;
 using RalnoRa.Utils;

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views.CustomControls;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Utils;
 
 namespace RalnoRa.GC.Views

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

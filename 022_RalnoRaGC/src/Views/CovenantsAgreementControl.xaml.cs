@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Rules.Restrictions;
 using RalnoRa.GC.Core.Model;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Validation;
@@ -14,7 +13,6 @@ using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Printing;
-using RalnoRa.GC.Core.Model.Logistics;
 using DevExpress.Xpf.LayoutControl;
 
 namespace RalnoRa.GC.Views

@@ -11,11 +11,9 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.GC.Widgets.Printing;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.Editors;
-using RalnoRa.Utils.Workers;
 
 namespace RalnoRa.GC.Views
 {

@@ -8,7 +8,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 namespace RalnoRa.GC.Views
 {
     /// <summary>

@@ -10,10 +10,8 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.ApplicationContext;
-using RalnoRa.Core;
 using DevExpress.Xpf.Editors;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 #endregion
 namespace RalnoRa.GC.Views
 {

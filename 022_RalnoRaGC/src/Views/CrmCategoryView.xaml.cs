@@ -8,11 +8,9 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Composition;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.ApplicationContext;
 
 namespace RalnoRa.GC.Views
 {

@@ -2,7 +2,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.GC.Core.BusinessLogic;
 using RalnoRa.GC.Views.CRM;
 using RalnoRa.Framework;
 using DevExpress.Xpf.Editors;

@@ -2,11 +2,9 @@ using System;
 using System.Windows;
 using DevExpress.Xpf.Core;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Framework.Actions;
 using RalnoRa.Framework;
 using System.Windows.Controls;
 using RalnoRa.Entities;
-using RalnoRa.RightsControl;
 
 namespace RalnoRa.GC.Views
 {

@@ -19,7 +19,7 @@ using DevExpress.Xpf.Map;
 using DevExpress.Xpf.Ribbon;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Utils;

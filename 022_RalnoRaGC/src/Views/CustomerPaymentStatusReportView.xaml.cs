@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Utils;
 using FenbeRo.DirectDebit;
 using FenbeRo.ImplementationCPSR;

@@ -7,7 +7,7 @@ using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;

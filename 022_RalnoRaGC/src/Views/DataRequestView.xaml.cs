@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -2,10 +2,9 @@ using System;
 using DevExpress.Xpf.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views.Charts;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.GC.Views.DocumentTable;
 
 namespace RalnoRa.GC.Views
 {

@@ -10,7 +10,7 @@ using System.Windows.Input;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DataFormats = System.Windows.DataFormats;
 using DragEventArgs = System.Windows.DragEventArgs;
 using System.Collections.Generic;

@@ -10,12 +10,8 @@ namespace RalnoRa.GC.Views
     using DevExpress.Xpf.Editors;
     using DevExpress.Xpf.Grid;
     using RalnoRa.Entities;
-    using RalnoRa.GC.Entities.FactoryObjectContainers;
     using RalnoRa.GC.Utils;
-    using RalnoRa.GC.Utils.Search;
-    using RalnoRa.Utils.Localization;
-    using RalnoRa.Utils.Search;
-    using RalnoRa.GC.Entities.Offline;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.GC.Views.Wizard;
     /// <summary>
     /// Interaction logic for DistributeCostsDetails.xaml

@@ -11,9 +11,8 @@ namespace RalnoRa.GC.Views
     using DevExpress.Xpf.Grid;
     using RalnoRa.Entities;
     using RalnoRa.Framework;
-    using RalnoRa.GC.Entities.FactoryObjectContainers;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.UI;
     using RalnoRa.GC.Views.Wizard;
 

@@ -8,7 +8,7 @@ namespace RalnoRa.GC.Views {
     using DevExpress.Xpf.Grid;
     using RalnoRa.GC.Views.Wizard;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Slide for the distribute costs wizard.

@@ -13,8 +13,8 @@ namespace RalnoRa.GC.Views {
     using RalnoRa.GC.Core.Utils;
     using RalnoRa.GC.Views.Wizard;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.ColumnCustomSort;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.ColumnCustomSort;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Wizard object for the document selection step. It holds the search filters and the list of

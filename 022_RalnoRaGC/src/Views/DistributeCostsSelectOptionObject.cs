@@ -3,7 +3,7 @@ namespace RalnoRa.GC.Views {
     using RalnoRa.Framework;
     using RalnoRa.GC.Views.Wizard;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Object for the select option slide.

@@ -4,17 +4,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using RalnoRa.GC.Core;
 using RalnoRa.GC.Core.Model;
-using RalnoRa.GC.Core.Reports;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Resources.Properties;
 using RalnoRa.GC.Utils;
-using RalnoRa.GC.Core.Control;
 using System.Windows.Media.Animation;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using RalnoRa.UI;
-using RalnoRa.Core.Model.Devices;
-using RalnoRa.Core.CMWrapper;
 using static RalnoRa.GC.Core.ViewModel.CardsPageViewModel;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
@@ -24,10 +19,8 @@ using Newtonsoft.Json;
 using DevExpress.XtraPrinting;
 using DevExpress.Xpf.Printing;
 using System.Drawing.Printing;
-using RalnoRa.GC.Core.Enums;
 using System.Windows.Ink;
 using DevExpress.Xpf.Core;
-using RalnoRa.Core.Model;
 using System.Diagnostics.Eventing.Reader;
 
 namespace RalnoRa.GC.Views

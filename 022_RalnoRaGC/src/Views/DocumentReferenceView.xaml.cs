@@ -9,7 +9,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Core.ViewModel;
     using RalnoRa.GC.Utils;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using Language = RalnoRa.Utils.Localization.Language;
 
     public partial class DocumentReferenceView : DevExpress.Xpf.Core.DXWindow, IView<DocumentReferenceViewModel>

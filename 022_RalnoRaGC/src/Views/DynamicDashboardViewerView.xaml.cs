@@ -11,20 +11,18 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Widgets;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using LayoutPanel = DevExpress.Xpf.Docking.LayoutPanel;
-using RalnoRa.GC.Core.Source;
 using DevExpress.Xpf.Charts;
 using RalnoRa.Entities;
 using RalnoRa.Presenter;
 using RalnoRa.ViewModel;
-using RalnoRa.GC.Core.Services;
 using RalnoRa.GC.Utils;
 
 namespace RalnoRa.GC.Views

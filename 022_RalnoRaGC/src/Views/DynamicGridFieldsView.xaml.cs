@@ -16,7 +16,7 @@ using System.Windows.Threading;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

@@ -14,7 +14,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Core.ViewModel;
 using DevExpress.Xpf.Core;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.Grid;
 
 namespace RalnoRa.GC.Views

@@ -8,12 +8,10 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.Forms;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Utils;
-using RalnoRa.onda;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -13,8 +13,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.License;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.NET.WebRequest;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

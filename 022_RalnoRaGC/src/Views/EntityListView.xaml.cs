@@ -22,7 +22,7 @@ using RalnoRa.GC.Views.CustomControls;
 using System.Windows.Data;
 using RalnoRa.GC.Core.Presenter;
 using DevExpress.Xpf.Printing;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.License;
 using RalnoRa.GC.Utils.ProgressDialog;
 using DevExpress.XtraPrinting;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Core;
 using System.Configuration;
 using System.Reflection;
 using System.IO;

@@ -6,12 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using RalnoRa.Core;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Security;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

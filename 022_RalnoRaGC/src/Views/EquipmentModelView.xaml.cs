@@ -4,11 +4,9 @@ using System.Windows.Controls;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Framework;
 using DevExpress.Xpf.Grid;
-using RalnoRa.DataLayer;
 using RalnoRa.Entities;
 using DevExpress.XtraPrinting;
 using RalnoRa.Utils;
-using RalnoRa.DialogUtils;
 
 namespace RalnoRa.GC.Views
 {

@@ -7,31 +7,19 @@ using DevExpress.Xpf.Printing;
 using System.Diagnostics;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Entities;
-using RalnoRa.GC.Utils.Localization;
 using System.IO;
 using RalnoRa.Framework;
-using RalnoRa.GC.Views.Admin;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.GC.Utils;
-using RalnoRa.GC.Views.Reports;
 using RalnoRa.GC.Core;
 using RalnoRa.Utils;
-using RalnoRa.GC.Widgets.Properties;
-using RalnoRa.GC.Views.Maps.Types;
 using DevExpress.XtraRichEdit.Model;
 
-using RalnoRa.Core;
-using RalnoRa.GC.Views.PrintCenter;
 
-using RalnoRa.GC.Views.Messages;
 using RalnoRa.GC.Views.Widgets;
 using MahApps.Metro.Controls;
 
-using RalnoRa.GC.Widgets.Administration;
-using RalnoRa.GC.Views.SpecialForms;
 using DevExpress.Xpf.Grid;
-using RalnoRa.GC.Views.SAT;
-using RalnoRa.GC.Views.Logistics;
 using DevExpress.Xpf.Docking;
 
 namespace RalnoRa.GC.Views

@@ -1,11 +1,10 @@
 using System;
 using System.Windows;
 using System.ComponentModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Threading;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Framework;
-using RalnoRa.Routines;
 using System.Windows.Controls;
 using RalnoRa.GC.Utils;
 

@@ -10,13 +10,11 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Widgets;
 using RalnoRa.License;
-using RalnoRa.Settings;
 using System.IO;
 using System.Configuration;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
-using RalnoRa.GC.ViewModel.Settings;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Views

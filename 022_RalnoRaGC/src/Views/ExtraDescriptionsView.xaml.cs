@@ -11,30 +11,19 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RalnoRa.Applications;
 using RalnoRa.Exceptions;
 using RalnoRa.GC.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Widgets;
 using RalnoRa.License;
-using RalnoRa.Localize;
-using RalnoRa.ListData;
-using RalnoRa.Settings;
-using RalnoRa.UI.ListPreview;
 using System.Windows.Documents.Serialization;
 using DevExpress.Xpf.Core.Native;
-using RalnoRa.UI.NewListSelector;
-using RalnoRa.Utils.Localization;
-using RalnoRa.UI.FormLayout;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.UI;
 using System.Net.NetworkInformation;
 using DevExpress.XtraPrinting.Native;
-using RalnoRa.UI.PopupControlSelector;
-using RalnoRa.UI.PopupControlSelector.Models;
 using RalnoRa.Utils;
-using RalnoRa.Framework.Security;
-using RalnoRa.UI.FiscalForm;
 
 namespace RalnoRa.GC.Views
 {

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

@@ -8,7 +8,7 @@ using System.Windows.Input;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

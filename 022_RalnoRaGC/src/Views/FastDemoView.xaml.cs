@@ -3,13 +3,12 @@ using System;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.Core;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Utils.ProgressDialog;
 using RalnoRa.UI;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

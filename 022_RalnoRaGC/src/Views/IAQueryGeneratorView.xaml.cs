@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Data;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 /// <summary>
 /// IAQueryGeneratorView extended class

@@ -7,7 +7,7 @@ using System.Windows;
 using RalnoRa.Business;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

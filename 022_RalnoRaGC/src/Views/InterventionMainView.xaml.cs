@@ -15,8 +15,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Framework.Communication;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -5,7 +5,7 @@ using System;
 using RalnoRa.Entities;
 using System.Linq;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows;
 using RalnoRa.GC.Core.Presenter;
 using DevExpress.Xpf.Core;

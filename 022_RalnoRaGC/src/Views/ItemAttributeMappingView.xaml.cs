@@ -10,7 +10,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 using RalnoRa.UI.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -8,7 +8,6 @@ using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Reports.ReportObjects;
 using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 

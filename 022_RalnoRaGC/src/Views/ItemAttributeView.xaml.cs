@@ -13,7 +13,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using CommandParameter = RalnoRa.Framework.CommandParameter;
 using DataObject = System.Windows.DataObject;
 using DataFormats = System.Windows.DataFormats;

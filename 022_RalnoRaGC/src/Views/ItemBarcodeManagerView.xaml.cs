@@ -13,7 +13,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Utils;
     using RalnoRa.Utils;
     using RalnoRa.Framework;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Entities;
     using RalnoRa.ViewModel;
 

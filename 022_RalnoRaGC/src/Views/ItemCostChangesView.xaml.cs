@@ -13,18 +13,14 @@ using System.Windows.Threading;
 using System.Threading.Tasks;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.GC.Core.Data;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using RalnoRa.Entities;
 using System.IO;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Models;
-using RalnoRa.GC.Core.ViewModel.FilterControl;
 using System.Threading.Tasks.Schedulers;
-using RalnoRa.GC.Dialogs;
 
 namespace RalnoRa.GC.Views
 {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Threading;
 
 namespace RalnoRa.GC.Views

@@ -11,26 +11,19 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Device;
 using RalnoRa.Entities;
 using Newtonsoft.Json;
-using RalnoRa.Entities.EntityMonitor;
 using RalnoRa.GC.Views.CustomControls;
 using System.Windows.Controls;
 using DevExpress.Xpf.Docking;
-using RalnoRa.GC.Commands;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 using System.Data;
 using System.Resources;
 
-using RalnoRa.Printers;
 using RalnoRa.GC.Reports;
-using RalnoRa.GC.Reports.Models;
 using RalnoRa.Business;
 using System.Windows.Input;
-using RalnoRa.GC.Core.Command;
-using RalnoRa.Utils.Colors;
 using RalnoRa.Presenter;
 
 namespace RalnoRa.GC.Views

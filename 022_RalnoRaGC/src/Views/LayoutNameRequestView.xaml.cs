@@ -9,7 +9,7 @@ using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.Editors.Validation;
 
 namespace RalnoRa.GC.Views

@@ -15,7 +15,7 @@ using RalnoRa.Presenter;
 using DataFormats = System.Windows.DataFormats;
 using Extensions = RalnoRa.Framework.Extensions;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 using System;

@@ -11,7 +11,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.HtmlEngine;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Views

@@ -3,7 +3,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.UI.Utils;
 using System;
 using System.Collections.Generic;

@@ -7,11 +7,10 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports;
-using RalnoRa.GC.Reports.MapControl;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace RalnoRa.GC.Views

@@ -12,14 +12,9 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Reports.MapControl;
-using RalnoRa.GC.Utils.Export;
-using RalnoRa.GC.Utils.Messages;
 using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Threading;
-using RalnoRa.Utils.Windows;
+using static RalnoRa.Utils.Localization;
 using wf = System.Windows.Forms;
 
 namespace RalnoRa.GC.Views

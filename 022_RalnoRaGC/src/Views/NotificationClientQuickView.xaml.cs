@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using RalnoRa.GC.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Language;
 
 namespace RalnoRa.GC.Views
 {

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using RalnoRa.Entities;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -9,7 +9,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Views.CustomControls;
 
 namespace RalnoRa.GC.Views

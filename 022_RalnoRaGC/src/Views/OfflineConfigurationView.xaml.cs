@@ -9,7 +9,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

@@ -3,7 +3,7 @@ using System.Windows;
 using DevExpress.Xpf.Core;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

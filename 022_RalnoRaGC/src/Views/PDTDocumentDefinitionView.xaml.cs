@@ -8,9 +8,8 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.License;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using WinForms = System.Windows.Forms;
-using RalnoRa.Windows.Authentication;
 
 namespace RalnoRa.GC.Views
 {

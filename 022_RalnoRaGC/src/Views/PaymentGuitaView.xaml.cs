@@ -1,13 +1,9 @@
 using DevExpress.XtraReports.UI;
 using System.Windows;
 using RalnoRa.Framework;
-using RalnoRa.GC.Utils.Localization;
 using RalnoRa.GC.Utils;
-using RalnoRa.License.Utils;
 using RalnoRa.UI;
-using RalnoRa.UI.Providers;
-using RalnoRa.UX.Globalization;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using DevExpress.Xpf.Core;
 

@@ -6,10 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using RalnoRa.Farturas.Core;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.EntityPropertyChangedArgs;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

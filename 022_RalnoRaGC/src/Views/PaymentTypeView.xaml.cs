@@ -14,7 +14,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Core.ViewModel;
     using RalnoRa.GC.Properties;
     using RalnoRa.GC.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Interaction logic for PaymentTypeView.xaml

@@ -18,7 +18,7 @@ using RalnoRa.GC.Reports.Model;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Utils.ProgressDialog;

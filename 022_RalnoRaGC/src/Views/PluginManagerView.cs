@@ -1,12 +1,11 @@
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.IO;
 using System.Windows;
 using Microsoft.Win32;
 using RalnoRa.ViewModel;
-using RalnoRa.WPF.Base;
 using DevExpress.Xpf.Editors;
 
 namespace RalnoRa.GC.Views

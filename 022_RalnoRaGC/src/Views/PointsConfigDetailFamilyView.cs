@@ -1,7 +1,7 @@
 using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Controls;
 using System.Windows.Input;
 

@@ -7,7 +7,7 @@ namespace RalnoRa.GC.Views
     using System.Windows.Input;
     using RalnoRa.GC.Core.ViewModel;
     using RalnoRa.GC.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Lógica de interacción para PointsConfigDiscountView.xaml

@@ -12,7 +12,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Core.ViewModel;
     using RalnoRa.GC.Utils;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
 
     /// <summary>
     /// Lógica de interacción para PointsDiscountView.xaml

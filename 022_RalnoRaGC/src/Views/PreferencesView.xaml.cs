@@ -1,5 +1,5 @@
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

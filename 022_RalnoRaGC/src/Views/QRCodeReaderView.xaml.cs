@@ -7,7 +7,7 @@ using System.Windows;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 /// <summary>
 /// QRCodeReaderView.xaml extended class

@@ -6,15 +6,12 @@ using System.IO;
 using System.Windows.Controls.Primitives;
 
 using RalnoRa.Data;
-using RalnoRa.Data.BusinessLogic;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
 using RalnoRa.UI;
-using RalnoRa.UI.Controls;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
-using RalnoRa.UI.Enums;
+using static RalnoRa.Utils.Localization;
 using DevExpress.Xpf.LayoutControl;
 
 using RalnoRa.GC.Views;

@@ -14,7 +14,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using RalnoRa.License;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 
 #endregion

@@ -12,29 +12,20 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using DevExpress.Xpf.Core;
-using RalnoRa.Configuration;
-using RalnoRa.ErrorHandler;
 using RalnoRa.Framework;
-using RalnoRa.GC.Core.CommunicationObjects;
 using RalnoRa.GC.Core.Presenter;
-using RalnoRa.GC.Core.Reporting;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Library.Utils.PosTransactions;
 using RalnoRa.ViewModel;
 using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.PosDevices;
 using RalnoRa.UI;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Presenter;
-using RalnoRa.ViewModel.PosTransactions;
-using RalnoRa.GC.Core.Managers;
-using RalnoRa.GC.Core.Communication;
 using System.ComponentModel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Utils;
-using RalnoRa.Entities.PosTransactions;
 
 namespace RalnoRa.GC.Views
 {

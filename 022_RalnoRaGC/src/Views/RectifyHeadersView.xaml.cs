@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Collections.Generic;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;

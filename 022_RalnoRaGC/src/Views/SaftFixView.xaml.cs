@@ -7,7 +7,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Utils.ProgressDialog;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

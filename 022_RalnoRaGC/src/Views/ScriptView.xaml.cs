@@ -13,7 +13,6 @@ using RalnoRa.GC.Reports;
 using RalnoRa.GC.Utils;
 using RalnoRa.UI;
 using RalnoRa.Utils;
-using RalnoRa.Framework.Report;
 using DevExpress.Xpf.Docking;
 
 using RalnoRa.GC.Core;

@@ -21,7 +21,7 @@ using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using FilterCondition = DevExpress.Data.Filtering.FilterCondition;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 
 namespace RalnoRa.GC.Views

@@ -7,7 +7,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC;
 using RalnoRa.Utils;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using RalnoRa.Managers;
 
 namespace RalnoRa.GC.Views
 {

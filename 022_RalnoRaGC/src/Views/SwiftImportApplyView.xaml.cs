@@ -14,7 +14,7 @@ using System.Threading;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.Utils;
 using System.Windows.Threading;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -20,7 +20,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.PosDevices;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Extensions = RalnoRa.GC.Utils.Extensions;
 
 namespace RalnoRa.GC.Views

@@ -7,7 +7,6 @@ using RalnoRa.GC.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Printing;
 using RalnoRa.Plugins;
-using RalnoRa.GC.Views.Wizard.MB;
 using System.Linq;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -10,14 +10,12 @@ namespace RalnoRa.GC.Views {
     using DevExpress.Xpf.Editors;
     using RalnoRa.Framework;
     using RalnoRa.GC.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using System.ComponentModel;
     using RalnoRa.Entities;
     using DevExpress.Xpf.LayoutControl;
     using RalnoRa.Business;
-    using RalnoRa.GC.Core.Remote;
     using RalnoRa.GC.Core.Utils;
-    using RalnoRa.GC.Core.Game;
     using RalnoRa.Utils;
     using DevExpress.Xpf.Core;
     using DevExpress.Mvvm;

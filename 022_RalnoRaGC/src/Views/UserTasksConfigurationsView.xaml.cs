@@ -10,7 +10,7 @@ using DevExpress.Xpf.Grid;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 using RalnoRa.ViewModel;
 

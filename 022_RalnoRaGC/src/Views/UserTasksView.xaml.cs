@@ -29,7 +29,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Properties;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using RalnoRa.ViewModel;
 using static RalnoRa.ViewModel.UserTasksViewModel;

@@ -1,5 +1,5 @@
 using DevExpress.Xpf.Grid;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Text;

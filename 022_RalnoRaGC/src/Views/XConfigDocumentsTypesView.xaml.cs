@@ -12,8 +12,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Utils.Resources;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

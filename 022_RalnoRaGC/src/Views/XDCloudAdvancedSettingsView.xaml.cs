@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace Views
 {

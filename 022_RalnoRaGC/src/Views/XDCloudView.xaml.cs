@@ -10,7 +10,7 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views
 {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Windows;
 using RalnoRa.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using DevExpress.Xpf.Core;
 

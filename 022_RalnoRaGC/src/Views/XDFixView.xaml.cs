@@ -6,7 +6,7 @@ using RalnoRa.Data;
 using RalnoRa.Utils;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Utils;
 
 using DevExpress.Xpf.NavBar;

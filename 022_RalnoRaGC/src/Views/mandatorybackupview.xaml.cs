@@ -1,7 +1,7 @@
 using RalnoRa.GC.Core.Model;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.IO;
 using System.Linq;

@@ -5,7 +5,7 @@ using System.Linq;
 using DevExpress.Spreadsheet.Functions;
 using RalnoRa.Data;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Utils.SpreadSheet
 {

@@ -13,7 +13,7 @@ using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.GC.Views.Wizard;
 using RalnoRa.UI;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.BulkPayment
 {

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using DevExpress.Xpf.Core;

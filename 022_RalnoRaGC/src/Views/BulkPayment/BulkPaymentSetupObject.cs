@@ -8,9 +8,8 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Utils;
-using RalnoRa.Utils.IniFile;
-using RalnoRa.Utils.Localization;
-using RalnoRa.Framework.Listeners;
+using static RalnoRa.Utils.IniFile;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 
 namespace RalnoRa.GC.Views.BulkPayment

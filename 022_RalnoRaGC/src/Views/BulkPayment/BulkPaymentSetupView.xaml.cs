@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Controls;
 
-using RalnoRa.GC.Controllers;
 using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Listeners;
 
 namespace RalnoRa.GC.Views.BulkPayment
 {

@@ -14,7 +14,7 @@ namespace RalnoRa.GC.Views.BulkPayment
     using RalnoRa.GC.Properties;
     using RalnoRa.GC.Views.Wizard;
     using RalnoRa.Utils;
-    using RalnoRa.Utils.Localization;
+    using static RalnoRa.Utils.Localization;
     using RalnoRa.Utils.Printing;
 
     /// <summary>

@@ -5,9 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core;
-using RalnoRa.GC.Core.Widgets.ViewModel;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Views.Charts

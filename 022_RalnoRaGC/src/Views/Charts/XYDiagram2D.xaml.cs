@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Charts
 {

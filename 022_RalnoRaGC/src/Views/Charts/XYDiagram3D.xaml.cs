@@ -3,13 +3,10 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.Business.Report;
-using RalnoRa.Entities.Report;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Core.Widgets.ViewModel;
 using RalnoRa.GC.Utils.WaitingDialog;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Charts
 {

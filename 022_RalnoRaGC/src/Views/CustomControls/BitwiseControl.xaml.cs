@@ -15,7 +15,7 @@ using DevExpress.Xpf.Editors.Internal;
 using DevExpress.Xpf.Editors.Settings;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.CustomControls
 {

@@ -11,7 +11,6 @@ using DevExpress.Xpf.RichEdit;
 using DevExpress.XtraSpreadsheet;
 using DevExpress.XtraSpreadsheet.Commands;
 using DevExpress.XtraRichEdit.API.Native;
-using RalnoRa.GC.ViewsReports;
 using DevExpress.Xpf.Spreadsheet.Commands;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
@@ -20,8 +19,6 @@ using System.Diagnostics.Eventing.Reader;
 using DevExpress.XtraRichEdit.Localization;
 using static RalnoRa.GC.Core.ViewModel.WelcomePageViewModel;
 using System.Windows.Controls;
-using RalnoRa.GC.Views.Administration;
-using RalnoRa.DBConn;
 using RalnoRa.GC.Core.Model;
 
 namespace RalnoRa.GC.Views.CustomControls

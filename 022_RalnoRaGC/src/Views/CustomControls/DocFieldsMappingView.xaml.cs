@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.CustomControls
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using RalnoRa.Plugins.MBReferenceServiceCustomized;
 
 namespace RalnoRa.GC.Views.CustomControls
 {

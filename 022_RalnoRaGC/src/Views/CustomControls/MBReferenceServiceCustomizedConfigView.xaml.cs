@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.GC.Utils;
-using RalnoRa.Plugins.MBReferenceServiceCustomized;
 
 namespace RalnoRa.GC.Views.CustomControls
 {

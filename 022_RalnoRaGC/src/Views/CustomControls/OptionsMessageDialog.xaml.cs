@@ -8,7 +8,7 @@ using System.Windows.Media;
 using RalnoRa.Framework;
 
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using XD = DevExpress.Xpf.Core.Native.LayoutHelper;
 
 namespace RalnoRa.GC.Views.CustomControls

@@ -5,7 +5,7 @@ using RalnoRa.Framework;
 using System;
 using System.ComponentModel;
 using RalnoRa.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.CustomControls
 {

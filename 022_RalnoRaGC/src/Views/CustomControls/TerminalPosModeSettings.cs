@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 
 
 namespace RalnoRa.GC.Views.CustomControls

@@ -4,11 +4,9 @@ using System.Windows.Input;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Framework.Services;
+using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.GC.Reports.RestServiceClasses;
 using RalnoRa.GC.Reports.Utils;
-using RalnoRa.GC.Reports.ViewModels;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Views;
 

@@ -4,17 +4,14 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using RalnoRa.GC.Utils.Printing.Print;
-using RalnoRa.GC.Views.Core;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.GC.App;
-using RalnoRa.GC.Exceptions;
+using static RalnoRa.GC.App;
 
 namespace RalnoRa.GC.Views.POS
 {

@@ -1,6 +1,6 @@
 using RalnoRa.Framework;
 using RalnoRa.GC.Views.POS;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System;
 using System.Windows.Input;
 

@@ -15,7 +15,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.POS
 {

@@ -5,7 +5,7 @@ using DevExpress.Xpf.Editors;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.POS
 {

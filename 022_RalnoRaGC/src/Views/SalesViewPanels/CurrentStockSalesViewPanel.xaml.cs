@@ -1,14 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Controls;
-using RalnoRa.GC.Core.DAL;
-using RalnoRa.GC.Core.DataBase;
-using RalnoRa.GC.Core.Framework;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Db.Localization;
-using RalnoRa.GC.Db.Managers;
-using RalnoRa.GC.Enums;
-using RalnoRa.GC.Reports.Forms.ReportFormWindows;
 using RalnoRa.GC.Views.Spreadsheet;
 using RalnoRa.Utils;
 

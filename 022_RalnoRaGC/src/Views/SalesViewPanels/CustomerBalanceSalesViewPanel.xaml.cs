@@ -1,16 +1,7 @@
 using System;
 using System.Windows.Controls;
-using RalnoRa.GC.Core.DAL;
-using RalnoRa.GC.Core.DataBase;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Db.Localization;
-using RalnoRa.GC.Db.Managers;
-using RalnoRa.GC.Enums;
-using RalnoRa.GC.Reports.Forms;
-using RalnoRa.GC.Reports.Forms.ReportFormWindows;
-using RalnoRa.GC.Views.Windows.InvoiceCreatePaymentWindows;
 using RalnoRa.Utils;
-using RalnoRa.Widgets.WPF;
 
 namespace RalnoRa.GC.Views.SalesViewPanels
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.GC.Views.SalesViewPanels.SalesDocumentViewActions.Grids;
 
 namespace RalnoRa.GC.Views.SalesViewPanels
 {

@@ -19,7 +19,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Utils.SpreadSheet;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views.Spreadsheet;

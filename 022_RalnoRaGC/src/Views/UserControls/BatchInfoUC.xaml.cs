@@ -13,7 +13,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using DevExpress.Xpf.Editors;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.UserControls
 {

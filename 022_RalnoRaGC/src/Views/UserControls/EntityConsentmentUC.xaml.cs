@@ -9,7 +9,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using Localization = RalnoRa.Utils.Localization.Language;
 
 namespace RalnoRa.GC.Views.UserControls

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using RalnoRa.Business;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.UserControls
 {

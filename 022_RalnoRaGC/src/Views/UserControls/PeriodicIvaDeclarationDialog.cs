@@ -1,6 +1,6 @@
 using System;
 using RalnoRa.GC.Views.CustomControls;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.UserControls
 {

@@ -6,7 +6,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Widgets;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Widgets
 {

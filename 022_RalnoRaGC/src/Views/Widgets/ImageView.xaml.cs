@@ -4,7 +4,7 @@ using System.IO;
 using System.ComponentModel;
 using RalnoRa.Business;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows.Controls;
 using System.Windows;
 

@@ -12,7 +12,7 @@ using System;
 using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using MenuItem = RalnoRa.Framework.MenuItem;
 
 namespace RalnoRa.GC.Views.Widgets

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using RalnoRa.GC.Core.Interfaces;
 using RalnoRa.GC.Core.ViewModel;
 
 namespace RalnoRa.GC.Views.Widgets

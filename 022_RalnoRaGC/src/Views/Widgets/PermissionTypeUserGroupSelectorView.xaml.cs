@@ -6,7 +6,7 @@ using DevExpress.Xpf.Core;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace Views.Widgets
 {

@@ -6,13 +6,12 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using RalnoRa.Entities;
-using RalnoRa.Entities.Extended;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Widgets
 {

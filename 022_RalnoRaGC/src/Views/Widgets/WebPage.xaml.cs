@@ -3,7 +3,7 @@ using Microsoft.Web.WebView2.Core;
 using System.Windows.Controls;
 using RalnoRa.Entities;
 using System;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using System.Windows;
 using System.ComponentModel;
 using RalnoRa.GC.Views.CustomControls;

@@ -23,7 +23,7 @@ using RalnoRa.UI.Views.CustomControls;
 using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
 using RalnoRa.Utils.Engines;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Views.Wizard

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static RalnoRa.GC.Views.Wizard.DetailsBySupplierChooserWizardSlide;
 
 namespace RalnoRa.GC.Views.Wizard

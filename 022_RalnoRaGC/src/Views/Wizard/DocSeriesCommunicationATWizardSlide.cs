@@ -12,7 +12,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.UI;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views.Wizard

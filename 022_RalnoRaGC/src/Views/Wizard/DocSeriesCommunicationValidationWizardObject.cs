@@ -2,11 +2,10 @@ using DevExpress.Xpf.Grid;
 using System;
 using System.Windows.Controls;
 using RalnoRa.GC.Core;
-using RalnoRa.GC.HtmlEngine.AT;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views.Wizard

@@ -9,8 +9,7 @@ using DevExpress.Data.Filtering;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
-using RalnoRa.UI.Dialog;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

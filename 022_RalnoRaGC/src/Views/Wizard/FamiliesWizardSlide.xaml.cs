@@ -6,9 +6,7 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
-using RalnoRa.Logic;
-using RalnoRa.UI.Base;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

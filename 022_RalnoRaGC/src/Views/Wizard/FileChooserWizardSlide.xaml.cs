@@ -6,8 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.UI.Base;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

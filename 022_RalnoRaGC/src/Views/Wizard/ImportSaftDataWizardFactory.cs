@@ -5,9 +5,8 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Entities;
-using RalnoRa.Framework.Services;
-using RalnoRa.Entities.SAFT.SAFTPT103_01;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Framework.Services;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

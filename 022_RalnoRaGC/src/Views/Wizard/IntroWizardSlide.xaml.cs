@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.UI.Base;
 
 namespace RalnoRa.GC.Views.Wizard
 {

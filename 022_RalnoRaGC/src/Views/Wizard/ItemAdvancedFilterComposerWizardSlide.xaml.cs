@@ -17,7 +17,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using static DevExpress.Data.Filtering.CriteriaOperator;
 
 namespace RalnoRa.GC.Views.Wizard

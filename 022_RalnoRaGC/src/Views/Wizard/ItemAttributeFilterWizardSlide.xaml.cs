@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using RalnoRa.Entities;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

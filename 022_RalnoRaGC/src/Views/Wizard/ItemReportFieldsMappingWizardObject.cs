@@ -6,7 +6,7 @@ using System.Linq;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Reports.Model;
 using DevExpress.Xpf.Grid;
 using System.Reflection;

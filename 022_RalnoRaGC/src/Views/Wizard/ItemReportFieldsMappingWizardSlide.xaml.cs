@@ -4,12 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using RalnoRa.Entities;
-using RalnoRa.GC.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Widgets;
-using RalnoRa.GC.Widgets.Popups;
-using RalnoRa.GC.Widgets.PopupViews;
-using RalnoRa.GC.Widgets.Utils;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Views.Wizard

@@ -8,10 +8,9 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using RalnoRa.Entities;
-using RalnoRa.GC.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

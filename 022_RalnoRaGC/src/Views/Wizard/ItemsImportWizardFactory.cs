@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

@@ -15,10 +15,9 @@ using System.Windows.Controls.Primitives;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.GC.MainAppControls;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

@@ -7,19 +7,12 @@ using RalnoRa.Framework;
 using RalnoRa.Data;
 using RalnoRa.GC.Utils;
 using System;
-using RalnoRa.GUIDesktop.Views;
 using RalnoRa.ViewModel;
 using BarManager = DevExpress.Xpf.Bars.BarManager;
-using RalnoRa.Core.Utils;
-using RalnoRa.GC.Reports.Sales.SalesDocumentsATPrint;
 using DevExpress.Data.Filtering;
 using RalnoRa.License;
 using System.Windows.Documents;
-using RalnoRa.Framework.Interfaces;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Reports.Sales;
-using RalnoRa.XDApplication;
-using RalnoRa.Communication.Class;
 
 namespace RalnoRa.GC.Views.Wizard
 {

@@ -3,12 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using RalnoRa.DAL.ORM;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.GC.Reports.Production;
-using RalnoRa.GUIDesktop.Views;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views.Wizard

@@ -7,7 +7,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
 using RalnoRa.Business;
-using RalnoRa.Core.Data;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
@@ -16,7 +15,7 @@ using RalnoRa.GC.Printing;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Views.Wizard;

@@ -7,9 +7,8 @@ using DevExpress.Xpf.Editors.Validation;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Entities;
 using RalnoRa.UI;
-using RalnoRa.UI.Windows;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

@@ -19,7 +19,7 @@ using RalnoRa.Business;
 using RalnoRa.GC.Printing;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

@@ -10,13 +10,10 @@ using DevExpress.Xpf.NavBar;
 
 using RalnoRa.Framework;
 using RalnoRa.ViewModel;
-using RalnoRa.Controls;
 using RalnoRa.Utils;
 using RalnoRa.GC.Utils;
 using DevExpress.Xpf.Grid;
-using RalnoRa.Native.Data;
 using DevExpress.Xpf.Editors;
-using RalnoRa.Native.EDPS;
 
 namespace RalnoRa.GC.Views.Wizard
 {

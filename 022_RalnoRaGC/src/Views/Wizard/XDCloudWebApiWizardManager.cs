@@ -5,9 +5,7 @@ using System.IO;
 using System.Windows;
 using RalnoRa.Business;
 using RalnoRa.Framework;
-using RalnoRa.Navigation;
-using RalnoRa.Utils.Cloud;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

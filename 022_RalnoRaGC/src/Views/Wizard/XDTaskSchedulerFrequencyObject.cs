@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using RalnoRa.GC.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard
 {

@@ -14,7 +14,7 @@ using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.GC.Views.Wizard.Slides;
 using RalnoRa.ViewModel;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard.Managers
 {

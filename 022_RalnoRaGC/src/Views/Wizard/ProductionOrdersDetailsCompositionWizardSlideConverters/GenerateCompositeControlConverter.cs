@@ -9,7 +9,7 @@ using RalnoRa.License;
 using RalnoRa.UI;
 using RalnoRa.Utils;
 using RalnoRa.GC.Core.ViewModel;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard.ProductionOrdersDetailsCompositionWizardSlideConverters
 {

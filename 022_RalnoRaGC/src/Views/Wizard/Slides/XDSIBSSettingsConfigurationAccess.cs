@@ -10,7 +10,7 @@ using RalnoRa.Business.SIBS;
 using RalnoRa.Entities;
 using RalnoRa.Entities.SIBS;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.Wizard.Slides
 {
