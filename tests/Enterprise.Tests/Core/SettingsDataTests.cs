@@ -46,6 +46,72 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A terminal's price table priorities as ItemPriceTablePriorityUI edits them: the item's
+        /// lines and the tables valid on the session date can be added, and the list is reordered.
+        /// </summary>
+        [Fact]
+        public void PriceTablePrioritiesOfferTheValidTablesAndMove()
+        {
+            var tables = new PriceTableProvider(_db.Context);
+            Assert.True(tables.Save(new PriceTable { Id = 6, Description = "Summer", StartDate = new DateTime(2026, 6, 1), EndDate = new DateTime(2026, 9, 1) }, true));
+            Assert.True(tables.Save(new PriceTable { Id = 7, Description = "Old", StartDate = new DateTime(2020, 1, 1), EndDate = new DateTime(2020, 2, 1) }, true));
+            var first = new PriceTablePriorities { PriceTableId = 6 };
+            var second = new PriceTablePriorities { PriceTableId = 1 };
+            var manager = new PriceTablePrioritiesManager(new List<PriceTablePriorities> { first, second }, new DateTime(2026, 7, 1));
+
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, manager.AvailablePrioritiesList.Select(x => x.PriceTableId));
+            Assert.Equal("Summer", first.DescriptionHolder);
+            manager.MoveUp(second);
+            manager.MoveUp(second);
+            Assert.Equal(new[] { second, first }, manager.InUsePrioritiesList);
+        }
+
+        /// <summary>
+        /// The exemption reasons XConfigTaxesUI offers: an empty choice, then "KeyId Description".
+        /// </summary>
+        [Fact]
+        public void TaxExemptionReasonsAreListedByKey()
+        {
+            _db.Context.ExecuteCommand("INSERT INTO XConfigTaxesExemptions (KeyId, Description) VALUES ('M07', 'Isento artigo 9'), ('M01', 'Artigo 16');");
+            Assert.Equal(new[] { "", "M01 Artigo 16", "M07 Isento artigo 9" }, new TaxProvider(_db.Context).GetTaxExemptions(true));
+        }
+
+        /// <summary>
+        /// A warehouse as WarehouseUI creates it and lists it again.
+        /// </summary>
+        [Fact]
+        public void WarehousesAreSavedAndListed()
+        {
+            var warehouses = new WarehouseProvider(_db.Context);
+            var second = new WarehouseBE { Id = 2, Description = "Store room", AllowNegativeStock = true };
+            Assert.True(warehouses.Save(second, true));
+            second.Description = "Cellar";
+            Assert.True(warehouses.Save(second, false));
+            Assert.Equal("Cellar", warehouses.Get(2).Description);
+            Assert.True(warehouses.GetAll().Single(x => x.Id == 2).AllowNegativeStock);
+        }
+
+        /// <summary>
+        /// Eco-taxes as EcoTaxConfigUI keeps them: items of type 15, found again by KeyId.
+        /// </summary>
+        [Fact]
+        public void EcoTaxesAreKeptAsItemsOfTheirType()
+        {
+            var items = new ItemProvider(_db.Context);
+            var ecoTax = new ItemEcoTax { KeyId = "ECO1", Description = "Tyres", Tax = 1.5m, Formula = "Q*2", InformativeTax = true };
+            Assert.True(items.Save(ecoTax, true));
+            ecoTax.Tax = 2m;
+            ecoTax.IgnoreTaxDeduction = true;
+            Assert.True(items.Save(ecoTax, false));
+
+            ItemEcoTax stored = items.GetAllEcoTax().Single(x => x.KeyId == "ECO1");
+            Assert.Equal(2m, stored.Tax);
+            Assert.Equal("Q*2", stored.Formula);
+            Assert.True(stored.InformativeTax && stored.IgnoreTaxDeduction);
+            Assert.False(items.Save(new ItemEcoTax { KeyId = "NONE" }, false));
+        }
+
+        /// <summary>
         /// Barcode masks as BarcodeMaskConfigUI keeps them (one configuration record each; the
         /// record's existence decides insert or update), loaded in mask order as the POS loads them
         /// (MainWindow.LoadGlobalBarcodeMasksList), changed and deleted.
@@ -239,6 +305,9 @@ namespace Enterprise.Tests.Core
             Assert.Equal("B", barcodes.GetItemWithBarcode("abc-1").KeyId);
             Assert.Null(barcodes.GetItemWithBarcode("999"));
             Assert.Null(barcodes.GetItemWithBarcode(""));
+
+            Assert.True(barcodes.Delete(barcodes.Get("B", " abc-1")));
+            Assert.Null(barcodes.GetItemWithBarcode("abc-1"));
         }
 
         /// <summary>
