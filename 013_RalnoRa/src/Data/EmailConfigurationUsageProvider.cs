@@ -52,6 +52,16 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// A use of the e-mail account itself (a scheduled task's notices): no layout or fixed
+        /// recipients; null when the account does not exist.
+        /// </summary>
+        public EmailConfigurationUsage Get(Guid emailConfigurationId)
+        {
+            return new EmailConfigurationProvider(_currentDb.Connection()).Get(emailConfigurationId) == null ? null
+                : new EmailConfigurationUsage { EmailConfigurationId = emailConfigurationId };
+        }
+
+        /// <summary>
         /// Every use set for the company, a terminal or a user.
         /// </summary>
         public List<EmailConfigurationUsage> GetAll(EmailEntityType entityType, string entityId)
@@ -79,6 +89,14 @@ namespace RalnoRa.Data
             _currentDb.ExecuteCommand("Delete From EmailConfigurationUsage Where EntityTypeId = @p_type And EntityId = @p_id And FunctionId = @p_function;", parameters);
             return _currentDb.ExecuteCommand("Insert Into EmailConfigurationUsage (EntityTypeId, EntityId, FunctionId, EmailConfigurationId, Layout, Recipients) " +
                                              "Values (@p_type, @p_id, @p_function, @p_configuration, @p_layout, @p_recipients);", parameters) > 0;
+        }
+
+        public bool Delete(EmailConfigurationUsage usage)
+        {
+            return _currentDb.ExecuteCommand("Delete From EmailConfigurationUsage Where EntityTypeId = @p_type And EntityId = @p_id And FunctionId = @p_function;",
+                _currentDb.CreateParameter("@p_type", (int)usage.EntityType),
+                _currentDb.CreateParameter("@p_id", usage.EntityId ?? string.Empty),
+                _currentDb.CreateParameter("@p_function", (int)usage.Function)) > 0;
         }
 
         public bool Save(List<EmailConfigurationUsage> usages)

@@ -70,7 +70,14 @@ namespace RalnoRa.Entities
 
         public int CurrencyId { get; set; }
         public decimal CurrencyRate { get; set; }
-        public DocumentCurrencyBE OriginalCurrency { get; set; }
+        private DocumentCurrencyBE _originalCurrency;
+
+        /// <summary>The document's currency: the one it was made in, else (a header read back) the program's currency of CurrencyId, as its lines find it.</summary>
+        public DocumentCurrencyBE OriginalCurrency
+        {
+            get { return _originalCurrency ?? GlobalVars.GlobalCurrencyList?.FirstOrDefault(x => x.Id == CurrencyId); }
+            set { _originalCurrency = value; }
+        }
         public string OriginalCurrencyKeyId { get; set; }
         public bool HasTaxIncludedPrices { get; set; }
 
@@ -157,6 +164,11 @@ namespace RalnoRa.Entities
         /// The change given back: the change payment lines are stored negative.
         /// </summary>
         public decimal Change => Math.Abs(InvoicePaymentDetailsList?.Where(x => x.IsChange).Sum(x => x.Total) ?? 0m);
+
+        /// <summary>
+        /// The tip left with the payment, carried on the payment lines.
+        /// </summary>
+        public decimal TipValue => InvoicePaymentDetailsList?.Sum(x => x.TipValue) ?? 0m;
 
         /// <summary>
         /// The payment lines of the document.
