@@ -27,6 +27,7 @@ using RalnoRa.GC.Views.POS;
 using RalnoRa.Model;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Framework;
 using static RalnoRa.Framework.Services;
 using DevExpress.Xpf.Scheduler;

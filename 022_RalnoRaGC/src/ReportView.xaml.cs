@@ -9,6 +9,7 @@ using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Utils.Printing;
 using System;
 using System.Collections;

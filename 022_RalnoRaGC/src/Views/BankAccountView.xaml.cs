@@ -11,6 +11,7 @@ using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Utils;
 using System.IO;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

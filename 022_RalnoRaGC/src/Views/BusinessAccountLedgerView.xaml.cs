@@ -10,6 +10,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Utils.Printing;
 
 namespace RalnoRa.GC.Views

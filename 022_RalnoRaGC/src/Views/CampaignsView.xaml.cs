@@ -24,6 +24,7 @@ using RalnoRa.GC.Utils.NotifyMessage;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using DevExpress.Xpf.Core;
 using RalnoRa.GC.Core.Utils;
 

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

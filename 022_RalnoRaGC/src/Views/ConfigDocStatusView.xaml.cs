@@ -8,6 +8,7 @@ using System.Windows.Input;
 using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

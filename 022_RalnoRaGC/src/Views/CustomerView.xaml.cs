@@ -19,6 +19,7 @@ using System.Windows.Data;
 using System.Windows;
 using DevExpress.Xpf.Printing;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using DevExpress.Mvvm.Native;
 using RalnoRa.Exceptions;
 using RalnoRa.Business.AddressSearch;

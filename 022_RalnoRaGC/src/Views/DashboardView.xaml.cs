@@ -26,6 +26,7 @@ using RalnoRa.GC.Widgets;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Docking.Base;

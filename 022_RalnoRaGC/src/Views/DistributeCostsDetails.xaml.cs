@@ -12,6 +12,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.Entities;
     using RalnoRa.GC.Utils;
     using static RalnoRa.Utils.Localization;
+    using Key = System.Windows.Input.Key;
     using RalnoRa.GC.Views.Wizard;
     /// <summary>
     /// Interaction logic for DistributeCostsDetails.xaml

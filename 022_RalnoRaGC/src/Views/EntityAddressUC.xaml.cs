@@ -14,6 +14,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

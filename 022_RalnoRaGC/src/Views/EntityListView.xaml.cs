@@ -23,6 +23,7 @@ using System.Windows.Data;
 using RalnoRa.GC.Core.Presenter;
 using DevExpress.Xpf.Printing;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.License;
 using RalnoRa.GC.Utils.ProgressDialog;
 using DevExpress.XtraPrinting;

@@ -20,6 +20,7 @@ using RalnoRa.License;
 using System.Windows.Documents.Serialization;
 using DevExpress.Xpf.Core.Native;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.UI;
 using System.Net.NetworkInformation;
 using DevExpress.XtraPrinting.Native;

@@ -6,6 +6,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.HtmlEngine;
 using RalnoRa.GC.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using System.Reflection;
 using System.IO;
 using System.Windows;

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views

@@ -11,6 +11,7 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

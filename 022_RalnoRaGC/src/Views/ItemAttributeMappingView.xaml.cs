@@ -11,6 +11,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 using RalnoRa.UI.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

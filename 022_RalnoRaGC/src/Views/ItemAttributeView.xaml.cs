@@ -14,6 +14,7 @@ using RalnoRa.ViewModel;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using CommandParameter = RalnoRa.Framework.CommandParameter;
 using DataObject = System.Windows.DataObject;
 using DataFormats = System.Windows.DataFormats;

@@ -14,6 +14,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.Utils;
     using RalnoRa.Framework;
     using static RalnoRa.Utils.Localization;
+    using Key = System.Windows.Input.Key;
     using RalnoRa.Entities;
     using RalnoRa.ViewModel;
 

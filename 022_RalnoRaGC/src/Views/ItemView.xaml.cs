@@ -17,6 +17,7 @@ using RalnoRa.GC.Views.CustomControls;
 using System.Windows.Controls;
 using DevExpress.Xpf.Docking;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 using System.Data;
 using System.Resources;

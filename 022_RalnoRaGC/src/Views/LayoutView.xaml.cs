@@ -16,6 +16,7 @@ using DataFormats = System.Windows.DataFormats;
 using Extensions = RalnoRa.Framework.Extensions;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Utils.Printing;
 
 using System;

@@ -4,6 +4,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.UI.Utils;
 using System;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ using RalnoRa.GC.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.GC.Views.CustomControls;
 
 namespace RalnoRa.GC.Views

@@ -9,6 +9,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.UI;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using System.Windows.Controls;
 using DevExpress.Xpf.Docking;
 using RalnoRa.Entities;

@@ -15,6 +15,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Properties;
     using RalnoRa.GC.Utils;
     using static RalnoRa.Utils.Localization;
+    using Key = System.Windows.Input.Key;
 
     /// <summary>
     /// Interaction logic for PaymentTypeView.xaml

@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using RalnoRa.Business;
 using RalnoRa.Framework;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

@@ -2,6 +2,7 @@ using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using System.Windows.Controls;
 using System.Windows.Input;
 

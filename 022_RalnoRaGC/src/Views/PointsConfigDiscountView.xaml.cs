@@ -8,6 +8,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Core.ViewModel;
     using RalnoRa.GC.Utils;
     using static RalnoRa.Utils.Localization;
+    using Key = System.Windows.Input.Key;
 
     /// <summary>
     /// Lógica de interacción para PointsConfigDiscountView.xaml

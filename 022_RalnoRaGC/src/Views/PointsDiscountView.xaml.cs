@@ -13,6 +13,7 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Utils;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;
+    using Key = System.Windows.Input.Key;
 
     /// <summary>
     /// Lógica de interacción para PointsDiscountView.xaml

@@ -1,5 +1,6 @@
 using RalnoRa.Framework;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -22,6 +22,7 @@ using RalnoRa.Entities;
 using RalnoRa.PosDevices;
 using RalnoRa.UI;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Presenter;
 using System.ComponentModel;
 using RalnoRa.GC.Reports.Model;

@@ -22,6 +22,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using FilterCondition = DevExpress.Data.Filtering.FilterCondition;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

@@ -11,6 +11,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Entities;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Utils;
 using System.Configuration;
 using System.Reflection;

@@ -15,6 +15,7 @@ using RalnoRa.GC.Core.Model;
 using RalnoRa.Utils;
 using System.Windows.Threading;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

@@ -30,6 +30,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Properties;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Utils.Printing;
 using RalnoRa.ViewModel;
 using static RalnoRa.ViewModel.UserTasksViewModel;

@@ -9,6 +9,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using ViewModelBase = RalnoRa.Framework.ViewModelBase;
 using System.IO;
 using DevExpress.Xpf.Core;

@@ -13,6 +13,7 @@ using RalnoRa.UI;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using DevExpress.Xpf.LayoutControl;
 
 using RalnoRa.GC.Views;

@@ -16,6 +16,7 @@ using DevExpress.Xpf.Editors.Settings;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views.CustomControls
 {

@@ -9,6 +9,7 @@ using RalnoRa.Framework;
 
 using RalnoRa.GC.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using XD = DevExpress.Xpf.Core.Native.LayoutHelper;
 
 namespace RalnoRa.GC.Views.CustomControls

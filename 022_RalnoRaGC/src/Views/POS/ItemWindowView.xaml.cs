@@ -13,6 +13,7 @@ using RalnoRa.GC.Utils;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Framework;
 using DevExpress.Data;

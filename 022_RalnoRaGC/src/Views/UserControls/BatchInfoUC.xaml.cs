@@ -14,6 +14,7 @@ using RalnoRa.Business;
 using RalnoRa.Entities;
 using DevExpress.Xpf.Editors;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views.UserControls
 {

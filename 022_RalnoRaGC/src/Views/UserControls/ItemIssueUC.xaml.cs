@@ -8,6 +8,7 @@ using RalnoRa.Business;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views.UserControls
 {

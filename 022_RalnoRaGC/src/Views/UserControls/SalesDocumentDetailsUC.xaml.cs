@@ -39,6 +39,7 @@ using RalnoRa.License;
 using RalnoRa.Plugins.Manager;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using Color = System.Windows.Media.Color;
 using Column = RalnoRa.Framework.Column;
 #endregion

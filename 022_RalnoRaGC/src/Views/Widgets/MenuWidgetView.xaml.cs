@@ -13,6 +13,7 @@ using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 using MenuItem = RalnoRa.Framework.MenuItem;
 
 namespace RalnoRa.GC.Views.Widgets

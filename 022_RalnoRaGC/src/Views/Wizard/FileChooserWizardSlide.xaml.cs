@@ -7,6 +7,7 @@ using System.Windows.Input;
 using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Core.ViewModel;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views.Wizard
 {

@@ -12,6 +12,7 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using RalnoRa.GC.Utils;
 using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 #endregion
 
