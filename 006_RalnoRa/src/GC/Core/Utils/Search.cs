@@ -248,7 +248,7 @@ namespace RalnoRa.GC.Core.Utils
             return !search.Success ? null : search.ReturnEntities;
         }
 
-        public static IList FindMultiple<T>(IEnumerable<T> list, string initialSearchString, bool newEntityButtonVisible = false, string title = null)
+        public static IList FindMultiple<T>(this IEnumerable<T> list, string initialSearchString = "", bool newEntityButtonVisible = false, string title = null)
         {
             // A null or empty list returns null without opening a dialog.
             if (list == null || list.Count() <= 0)

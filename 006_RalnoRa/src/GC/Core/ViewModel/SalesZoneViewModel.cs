@@ -381,7 +381,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     // Users with the Employee profile are never offered. Every read builds a new
                     // list.
-                    list.AddRange(RalnoRa.Utils.GlobalVars.GlobalListEmployee.Where(x => x.Profile != UserProfile.Employee));
+                    list.AddRange(RalnoRa.Utils.GlobalVars.GlobalListEmployee.Where(x => x.Profile != UserProfile.User));
                     
                     return list;
                 }
@@ -393,7 +393,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     try
                     {
-                        list.AddRange(userProvider.GetAll().Where(x => x.Profile != UserProfile.Employee));
+                        list.AddRange(userProvider.GetAll().Where(x => x.Profile != UserProfile.User));
                         return list;
                     }
                     catch
@@ -415,7 +415,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // The name resolves only from the global list, and only for an active user
                         // who is not an Employee. If the global list is null the name is always
                         // empty.
-                        UserBE userBE = RalnoRa.Utils.GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Id == _model.DefaultSalesmanId && x.Profile != UserProfile.Employee && !x.Inactive);
+                        UserBE userBE = RalnoRa.Utils.GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Id == _model.DefaultSalesmanId && x.Profile != UserProfile.User && !x.Inactive);
 
                         if (userBE != null)
                             return userBE.Name;
