@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
+using RalnoRa.Business;
 using RalnoRa.Plugins;
 
 namespace RalnoRa.IfThenPay {

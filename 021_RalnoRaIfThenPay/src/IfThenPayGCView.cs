@@ -177,7 +177,7 @@ namespace RalnoRa.IfThenPay {
             if (result == true) {
                 // Saved here, before returning, so the caller only has to replace its in-memory
                 // copy.
-                ConfigHelper.Save<IfThenPaySettings>(settings.Id, settings.SecondaryId, settings);
+                ConfigHelper.Save<IfThenPaySettings>(settings.Id, settings.SecondaryId, settings, false);
                 return settings;
             }
             return null;

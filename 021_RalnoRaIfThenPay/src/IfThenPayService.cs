@@ -15,7 +15,7 @@ namespace RalnoRa.IfThenPay {
         public IfThenPayService() {
             // Field initializers run before this body, so _settings is already a default instance
             // whose Id and SecondaryId can supply the storage keys.
-            this._settings = ConfigHelper.Load<IfThenPaySettings>(this._settings.Id, this._settings.SecondaryId);
+            this._settings = ConfigHelper.Load<IfThenPaySettings>(this._settings.Id, this._settings.SecondaryId, false);
             // With nothing loaded, fall back to empty settings, which ConfigValidation then
             // rejects.
             if (this._settings == null) this._settings = new IfThenPaySettings();
@@ -35,7 +35,7 @@ namespace RalnoRa.IfThenPay {
         public void ShowConfiguration(object parent) {
             IfThenPaySettings newSettings;
             // The Comercial line and above use the WPF view; the other lines use the Gtk view.
-            if (SolroMex.XDProgramLine >= RalnoRa.License.XDLine.Comercial) {
+            if (SolroMex.XDProgramLine >= RalnoRa.License.XDProgLine.Comercial) {
                 newSettings = new IfThenPayGCView().Show(this._settings.Clone(), parent);
             }
             else {

@@ -57,13 +57,13 @@ namespace RalnoRa.IfThenPay {
 
             // One entry per four-digit group of the key, packed side by side with hyphen labels
             // between them.
-            XRest.EntryXD uiChavebackofficeControl1 = window.GetNewEntryInt(chave1, sizeRequestWidth: 45);
+            XRest.EntryXD uiChavebackofficeControl1 = window.GetNewEntryInt(chave1, width: 45);
             uiChavebackofficeControl1.MaxLength = 4;
-            XRest.EntryXD uiChavebackofficeControl2 = window.GetNewEntryInt(chave2, sizeRequestWidth: 45);
+            XRest.EntryXD uiChavebackofficeControl2 = window.GetNewEntryInt(chave2, width: 45);
             uiChavebackofficeControl2.MaxLength = 4;
-            XRest.EntryXD uiChavebackofficeControl3 = window.GetNewEntryInt(chave3, sizeRequestWidth: 45);
+            XRest.EntryXD uiChavebackofficeControl3 = window.GetNewEntryInt(chave3, width: 45);
             uiChavebackofficeControl3.MaxLength = 4;
-            XRest.EntryXD uiChavebackofficeControl4 = window.GetNewEntryInt(chave4, sizeRequestWidth: 45);
+            XRest.EntryXD uiChavebackofficeControl4 = window.GetNewEntryInt(chave4, width: 45);
             uiChavebackofficeControl4.MaxLength = 4;
 
             this._uiEntidadeValue = uiEntidadeControl;
@@ -99,7 +99,7 @@ namespace RalnoRa.IfThenPay {
 
 
             window.FormButtonOK.Clicked += this.btOk_Click;
-            window.Initialize(CommonFormUI.FormType.YesNo, true);
+            window.Initialize(CommonFormUI.FormType.OkCancelForm, true);
 
             window.ShowAll();
             window.Run();
@@ -173,7 +173,7 @@ namespace RalnoRa.IfThenPay {
                     this._settings.Chavebackoffice = uiChavebackofficeControl1.Text + "-" + uiChavebackofficeControl2.Text + "-" + uiChavebackofficeControl3.Text + "-" + uiChavebackofficeControl4.Text;
                     // Saved before closing, so the service, which only replaces its in-memory
                     // copy, sees persisted values.
-                    ConfigHelper.Save<IfThenPaySettings>(this._settings.Id, this._settings.SecondaryId, this._settings);
+                    ConfigHelper.Save<IfThenPaySettings>(this._settings.Id, this._settings.SecondaryId, this._settings, false);
                     ((CommonFormUI) this._window).FormButtonExit.Click();
                 }
             }

@@ -21,6 +21,8 @@ namespace RalnoRa.Framework
         /// <summary>The view model the command opens, if any.</summary>
         public virtual Type ViewModelType { get; set; }
 
+        public virtual bool UseMenuGroup { get; set; }
+
         public virtual DelegateCommand<CommandParameter> ExecuteCommand { get; set; }
 
         public abstract void RegisterViews(IViewManager manager);

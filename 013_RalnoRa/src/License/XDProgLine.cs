@@ -26,6 +26,7 @@ namespace RalnoRa.License
         Startup,
         Vehicles,
         XDStartupBasic,
+        Comercial,
         XDExpired = 999999999
     }
 }
