@@ -115,6 +115,15 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// Stores how many people the saved document (table DocumentsHeaders) served.
+        /// </summary>
+        public int UpdateNumberOfPeopleForDocGuid(Guid documentGuid, int numberPersons)
+        {
+            return _currentDb.ExecuteCommand("UPDATE DocumentsHeaders SET NumberPersons = @p_numberPersons WHERE Guid = @p_guid;",
+                new IDbDataParameter[] { _currentDb.CreateParameter("@p_numberPersons", numberPersons), _currentDb.CreateParameter("@p_guid", documentGuid.ToString()) });
+        }
+
+        /// <summary>
         /// The header held by a row of a header table; with loadPaymentDetails the document's
         /// payment lines are read too.
         /// </summary>
