@@ -118,6 +118,14 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// Tells the other terminals to reload the locked cards.
+        /// </summary>
+        public void NotifyTerminals_LockedCards()
+        {
+            NetworkSyncUtils.SendReloadDataListMessage(typeof(LockedCardsBE));
+        }
+
+        /// <summary>
         /// The terminal's defaults per document type, by type id.
         /// </summary>
         public Dictionary<int, DocDefaultsConfig> GetAllDocDefaultsConfig(int terminalId)

@@ -60,6 +60,8 @@ namespace RalnoRa.License
         XREST_TAXI,
         ZennoVex,
         SalesByAccount,
+        COFFEESHOP,
+        MOOKI_JUNIOR,
         SPA = XDSPA
     }
 }

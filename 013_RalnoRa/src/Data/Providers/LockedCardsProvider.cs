@@ -70,6 +70,16 @@ namespace RalnoRa.Data.Providers
         }
 
         /// <summary>
+        /// Writes the stored lock (by its Id) again, with the card, reason and date it now holds; true when it was found.
+        /// </summary>
+        public bool Update(LockedCardsBE lockedCard)
+        {
+            return _currentDb.ExecuteCommand("UPDATE LockedCards SET KeyId = @p_keyId, Description = @p_description, LockedDate = @p_lockedDate WHERE Id = @p_id;",
+                _currentDb.CreateParameter("@p_keyId", lockedCard.KeyId), _currentDb.CreateParameter("@p_description", lockedCard.Description),
+                _currentDb.CreateParameter("@p_lockedDate", lockedCard.LockedDate), _currentDb.CreateParameter("@p_id", lockedCard.Id)) > 0;
+        }
+
+        /// <summary>
         /// Locks every card (table) that still has open lines, as a day close that carries them to
         /// the next day leaves them: a card already locked keeps its lock. Returns how many were
         /// locked.

@@ -25,5 +25,16 @@ namespace RalnoRa.Entities.Guita
         public static bool IsVerificationSuccessful { get; set; }
 
         public static int Counter { get; set; }
+
+        /// <summary>
+        /// Forgets the held payment (a new sale or customer starts with none).
+        /// </summary>
+        public static void ResetValues()
+        {
+            TransactionId = DocumentGuid = Guid.Empty;
+            Amount = 0;
+            IsGuitaPayment = IsVerificationSuccessful = false;
+            Counter = 0;
+        }
     }
 }
