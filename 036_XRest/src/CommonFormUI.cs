@@ -94,7 +94,7 @@ namespace XRest
             Right
         }
 
-        public CommonFormUI(Window parentForm, int formWidth, int formHeight, String formName, String formTitle)
+        public CommonFormUI(Window parentForm, int formWidth, int formHeight, String formName, String formTitle = "")
         {
             this._commondFormUtils = new CommonUIUtils(this);
             this._parent = parentForm;
@@ -401,7 +401,7 @@ namespace XRest
             return combo;
         }
 
-        public ComboBoxXD GetNewComboXD(int width = -1, String[] content = null)
+        public ComboBoxXD GetNewComboXD(int width = -1, params String[] content)
         {
             return this._commondFormUtils.GetNewComboXD(width, content);
         }
@@ -409,6 +409,12 @@ namespace XRest
         public ComboBoxXD GetNewComboXD(int width, List<Node> content)
         {
             return this._commondFormUtils.GetNewComboXD(width, content);
+        }
+
+        /// <summary>A row for a paragraph of the form: a box laid out left to right.</summary>
+        public HBox GetNewHBox()
+        {
+            return new HBox(false, MainVBoxSpacing);
         }
 
         public CheckButton GetNewCheckBox(String text = "", int width = -1, Boolean hasSkin = true, Boolean isActive = false)

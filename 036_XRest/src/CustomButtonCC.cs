@@ -71,6 +71,8 @@ namespace XRest
 
         private string _imageBackground;
 
+        private bool _keepFirstImageAspect;
+
         private ItemImageBE _itemImage;
 
         /// <summary>
@@ -315,6 +317,27 @@ namespace XRest
         public CustomButtonCC(string imageBackground, int width, int height)
             : this(imageBackground, width, height, false)
         {
+        }
+
+        /// <summary>
+        /// When set, the background image keeps its own proportions within the button's size
+        /// instead of filling it.
+        /// </summary>
+        public bool KeepFirstImageAspect
+        {
+            get { return _keepFirstImageAspect; }
+            set
+            {
+                _keepFirstImageAspect = value;
+                foreach (Gtk.Widget child in this.fixedBackground.Children)
+                {
+                    var backgroundImage = child as Gtk.Image;
+                    if (backgroundImage == null) continue;
+                    Gtk.Image kept = value ? GTKViewUtils.GenerateImageNotStretch(_imageBackground, this.ButtonWidth, this.ButtonHeight) : null;
+                    backgroundImage.Pixbuf = kept != null ? kept.Pixbuf : Function.GetPixbufFromDictionary(_imageBackground, this.ButtonWidth, this.ButtonHeight);
+                    break;
+                }
+            }
         }
 
         public void SetPrice(string price)

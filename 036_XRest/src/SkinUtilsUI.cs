@@ -264,12 +264,17 @@ namespace XRest
 			{
 				SetLabelsFont(new Label[]{lbl}, false, FontSize.Paragraph1);
 			}
+			public static void SetLabelFont(Label lbl, FontSize fontSize)
+			{
+				SetLabelFont(lbl, false, fontSize);
+			}
+
 			public static void SetLabelFont(Label lbl, bool bold, FontSize fontSize)
 			{
 				SetLabelsFont(new Label[]{lbl} , bold, fontSize);
 			}
 
-			public static void SetLabelsFont(Label[] lbls, bool bold, FontSize fontSize, bool ignoreScale = false)
+			public static void SetLabelsFont(Label[] lbls, bool bold, FontSize fontSize = FontSize.Paragraph1, bool ignoreScale = false)
 			{
 				if(lbls == null)
 				{

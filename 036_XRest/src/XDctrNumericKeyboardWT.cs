@@ -58,7 +58,7 @@ namespace XRest
 			}
 		}
 
-		public XDctrNumericKeyboardWT(Gtk.Window parentWindow, string title, bool canBeAlphanumeric = false, string preDisplayValue = "")
+		public XDctrNumericKeyboardWT(Gtk.Window parentWindow, string title = "", bool canBeAlphanumeric = false, string preDisplayValue = "")
 		{
             _canBeAlphanumeric = canBeAlphanumeric;
             _parentWindow = parentWindow;

@@ -165,7 +165,7 @@ namespace XRest.UI_Widget.Bindable
         /// Called when the user clicks any button and Destroys the Bindable Window.
         /// </summary>
         /// <param name="button"></param>
-        public void ExitWindow(XDctrButtonWT button)
+        public void ExitWindow(XDctrButtonWT button = null)
         {
             _widgetGenerator.Dispose();
             _widgetGenerator = null;

@@ -8,6 +8,11 @@ namespace XRest.UI_Widget.Bindable.WidgetSettings
         public ContentOrientation Orientation { get; set;}
         public override bool UseAvailableSpace { get; set; }
 
+        /// <summary>A horizontal line.</summary>
+        public RuleSettings() : this(ContentOrientation.Horizontal)
+        {
+        }
+
         public RuleSettings(ContentOrientation orientation)
         {
             Orientation = orientation;
