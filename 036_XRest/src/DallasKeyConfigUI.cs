@@ -302,7 +302,7 @@ namespace XRest
                     // Alphanumeric entries get the full keyboard, which edits the entry by
                     // reference. Every other format gets the numeric pad, whose decimal result
                     // replaces the entry text.
-                    if (entry.Format == EntryXD.FormatType.Text)
+                    if (entry.Format == EntryXD.FormatType.AlphaNumeric)
                     {
                         EntryXD entryXD = currentFocusedObject as EntryXD;
                         new KeyboardWT(this, ref entryXD, false);
