@@ -288,6 +288,11 @@ namespace RalnoRa.License
         XDGC_XDFree,
         XDGC_XDSpreadSheet,
         XDGC_xdTaskSchedule,
-        XDStockSecureCloud
+        XDStockSecureCloud,
+        Fidelity,
+        Guita,
+        ItemPriceTable,
+        Lote,
+        PromotionSystem
     }
 }

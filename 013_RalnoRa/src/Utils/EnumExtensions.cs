@@ -9,19 +9,28 @@ namespace RalnoRa.Utils
 {
     public static class EnumExtensions
     {
+        /// <summary>
+        /// The attribute on the value's member. A value can stand under several names (the names its callers
+        /// give it), and ToString gives any one of them, so the member is the one of that value that carries it.
+        /// </summary>
+        internal static T GetMemberAttribute<T>(Type enumType, object value) where T : Attribute
+        {
+            return enumType.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => Equals(f.GetValue(null), value))
+                .Select(f => f.GetCustomAttributes(typeof(T), false).FirstOrDefault() as T).FirstOrDefault(a => a != null);
+        }
+
         public static string GetEnumDisplayName(this Enum value)
         {
-            // The value must be a single named member; combined flags or undefined numbers have no
-            // matching field, so GetField yields null. Without the attribute, the member name is
-            // returned.
-            if (!(value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(EnumDisplayNameAttribute), false).FirstOrDefault() is EnumDisplayNameAttribute attribute))
+            // Combined flags and undefined numbers have no member; for them, as for a member without
+            // the attribute, the name (ToString) is returned.
+            if (!(GetMemberAttribute<EnumDisplayNameAttribute>(value.GetType(), value) is EnumDisplayNameAttribute attribute))
                 return value.ToString();
             return attribute.DisplayName;
         }
 
         public static string GetEnumValueDescription(this Enum value)
         {
-            if (!(value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(EnumValueDescriptionAttribute), false).FirstOrDefault() is EnumValueDescriptionAttribute attribute))
+            if (!(GetMemberAttribute<EnumValueDescriptionAttribute>(value.GetType(), value) is EnumValueDescriptionAttribute attribute))
                 return value.ToString();
             return attribute.Description;
         }

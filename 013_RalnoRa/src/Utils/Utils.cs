@@ -47,8 +47,7 @@ namespace RalnoRa.Utils
 		/// </summary>
 		Add = 0,
 		Remove = 1,
-		Set = 2,
-		Additional = Add
+		Set = 2
 	}
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum LoyaltyManualPointMovementReason

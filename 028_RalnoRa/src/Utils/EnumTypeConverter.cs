@@ -52,7 +52,7 @@ namespace RalnoRa.Utils
 		{
 			try
 			{
-				EnumDisplayNameAttribute attribute = EnumType.GetField(enumValue.ToString()).GetCustomAttributes(typeof(EnumDisplayNameAttribute), false).FirstOrDefault() as EnumDisplayNameAttribute;
+				EnumDisplayNameAttribute attribute = EnumExtensions.GetMemberAttribute<EnumDisplayNameAttribute>(EnumType, enumValue);
 				if (attribute != null)
 				{
 					return attribute.DisplayName;

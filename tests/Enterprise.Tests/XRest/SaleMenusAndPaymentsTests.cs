@@ -285,5 +285,13 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(TefCommandStatus.NotSupported, processor.ProcessCommand(new SiTefCommand(new Transaction()) { Command = "999" }).Status);
             Assert.Equal(TefCommandStatus.Processed, processor.ProcessCommand(new SiTefCommand(new Transaction()) { Command = "1", SiTefBuffer = "Insira o cartão" }).Status);
         }
+
+        [Fact]
+        public void PaymentGroupShowsItsOwnNameWhateverOtherNamesItsValueHas()
+        {
+            string cash = ((EnumDisplayNameAttribute)Attribute.GetCustomAttribute(typeof(PaymentTypeGroup).GetField("Cash"), typeof(EnumDisplayNameAttribute))).DisplayName;
+            Assert.Equal(cash, PaymentTypeGroup.Undefined.GetEnumDisplayName());
+            Assert.Equal(cash, new EnumTypeConverter(typeof(PaymentTypeGroup)).GetDisplayName(PaymentTypeGroup.Currency));
+        }
     }
 }

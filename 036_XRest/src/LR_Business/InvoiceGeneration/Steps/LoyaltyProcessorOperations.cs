@@ -55,7 +55,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                                 LoyaltyProcessor.Current.SetPointsManually(
                                     _properties.Customer,
                                     pointsInteger,
-                                    LoyaltyPointMovementType.Additional,
+                                    LoyaltyPointMovementType.Add,
                                     LoyaltyManualPointMovementReason.XDPeopleResubmission,
                                     _invoiceDetails.InvoiceHeader.DocumentIdentifier);
                             }
