@@ -2,7 +2,6 @@ using System;
 using Gtk;
 using Gdk;
 using Pango;
-using RalnoRa.GC.Widgets.CustomControls;
 
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
@@ -11,7 +10,6 @@ using System.Collections.Generic;
 
 using RalnoRa.Data;
 
-using RalnoRa.GC.Widgets.Dialogs;
 using RalnoRa.Utils.Printing;
 using System.IO;
 using System.IO.Ports;
@@ -31,7 +29,7 @@ namespace XRest
 	/// Report of service charge lines for one employee over a date range, with a summed total,
 	/// printing and PDF export.
 	/// </summary>
-	public class BRConsultaTaxaServicoUI : RalnoRa.GC.Widgets.CommonFormUI
+	public class BRConsultaTaxaServicoUI : CommonFormUI
 	{	
 		private BRConsultaTaxaServicoProvider _provider = null;
         private List<BRConsultaTaxaServicoBE> _currentList = null;

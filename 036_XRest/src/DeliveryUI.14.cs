@@ -426,7 +426,7 @@ namespace XRest
 				where p.BoardNumber > 0
 				select p.BoardNumber)
 			{
-				List<DocumentBodyBE> allTableDocuments = salesDocumentProvider.GetAllTableDocuments("tmpdocumentstables", item, getAllGridProperties: false);
+				List<DocumentBodyBE> allTableDocuments = salesDocumentProvider.GetAllTableDocuments("tmpdocumentstables", item);
 				if (allTableDocuments == null)
 				{
 					continue;
@@ -569,7 +569,7 @@ namespace XRest
 				{
 					// Every open table line gets the same percentage, and its totals are
 					// recalculated before saving.
-					List<DocumentBodyBE> allTableDocuments = salesDocumentProvider.GetAllTableDocuments("tmpdocumentstables", deliveryEntity.BoardNumber, getAllGridProperties: false);
+					List<DocumentBodyBE> allTableDocuments = salesDocumentProvider.GetAllTableDocuments("tmpdocumentstables", deliveryEntity.BoardNumber);
 					for (int i = 0; i < allTableDocuments.Count; i++)
 					{
 						allTableDocuments[i].DiscountValue = num;
@@ -592,7 +592,7 @@ namespace XRest
 			// Only the lines flagged P_CANCELAR by the caller are processed. Each one is marked
 			// P_CANCELADO even if it has no matching table line.
 			List<DeliveryItemBE> list = listItemsBE.FindAll((DeliveryItemBE l) => l.Status == "P_CANCELAR");
-			List<DocumentBodyBE> allTableDocuments = salesDocumentProvider.GetAllTableDocuments("TmpDocumentsTables", statusBE.BoardNumber, getAllGridProperties: false);
+			List<DocumentBodyBE> allTableDocuments = salesDocumentProvider.GetAllTableDocuments("TmpDocumentsTables", statusBE.BoardNumber);
 			foreach (DeliveryItemBE item in list)
 			{
 				item.Status = "P_CANCELADO";

@@ -18,7 +18,7 @@ namespace XRest
 	/// and update them; the helper holds the behaviour and this class mainly builds the layout.
 	/// </summary>
 	[System.ComponentModel.ToolboxItem(true)]
-	public class uscDeliveryTabPayment : RalnoRa.UX.BinContainer
+	public class uscDeliveryTabPayment : BinContainer
 	{
 		public Gtk.Window parent;
 		public DeliveryUI deliveryUI;

@@ -77,6 +77,21 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// The service charge report (BRConsultaTaxaServicoUI): an employee's charged lines of the
+        /// period and their total; other employees' lines and other days stay out.
+        /// </summary>
+        [Fact]
+        public void ServiceChargesAreListedForTheEmployeeAndPeriod()
+        {
+            _db.Context.ExecuteCommand("INSERT INTO DocumentsBodys (ItemKeyId, ItemDescription, Quantity, ServiceTaxValue, ServiceTaxUserId, CreationDate) VALUES " +
+                "('A', 'Item A', 2, 2.00, 5, '2026-03-05 12:00:00'), ('B', 'Item B', 1, 0.50, 5, '2026-03-06 20:00:00'), " +
+                "('A', 'Item A', 1, 1.00, 6, '2026-03-05 12:00:00'), ('A', 'Item A', 1, 1.00, 5, '2026-03-07 09:00:00');");
+            var lines = new BRConsultaTaxaServicoProvider(_db.Context).GetList(5, new DateTime(2026, 3, 5), new DateTime(2026, 3, 6), out decimal total);
+            Assert.Equal(new[] { "A", "B" }, lines.Select(x => x.ItemKeyId));
+            Assert.Equal(2.5m, total);
+        }
+
+        /// <summary>
         /// A warehouse as WarehouseUI creates it and lists it again.
         /// </summary>
         [Fact]
