@@ -46,7 +46,14 @@ namespace RalnoRa.Entities
 
         public int CurrencyId { get; set; }
         public decimal CurrencyRate { get; set; }
-        public DocumentCurrencyBE OriginalCurrency { get; set; }
+        private DocumentCurrencyBE _originalCurrency;
+
+        /// <summary>The receipt's currency: the one set, else (nothing sets it) the program's currency of CurrencyId.</summary>
+        public DocumentCurrencyBE OriginalCurrency
+        {
+            get { return _originalCurrency ?? RalnoRa.Utils.GlobalVars.GlobalCurrencyList?.Find(x => x.Id == CurrencyId); }
+            set { _originalCurrency = value; }
+        }
         public string OriginalCurrencyKeyId { get; set; }
 
         public decimal DiscountPercentage { get; set; }
