@@ -42,8 +42,8 @@ namespace XRest
         public enum FormatType
         {
             Text, Integer, Decimal, Password,
-            /// <summary>The text format, under the name the keyboard screens use.</summary>
-            AlphaNumeric = Text
+            /// <summary>The text format, under the names the keyboard screens use.</summary>
+            AlphaNumeric = Text, Free = Text
         }
 
         Gdk.Color _entryColor = new Gdk.Color(255, 255, 255);

@@ -18,7 +18,7 @@ namespace XRest {
         List<T> _list;
         public XDctrGridView(List<T> list, settings settings = null, List<RalnoRa.Framework.Column> columns = null, bool showKeyboard=false, bool multiselection =false) : this(list, settings, XDctrGridViewColumn.Settings.FromFrameWorkColumns(columns), null, showKeyboard, multiselection) {}
         public XDctrGridView(List<T> list, settings settings = null, List<XDctrGridViewColumn.Settings> columns = null, bool showKeyboard=false, bool multiselection=false) : this(list, settings, columns, null, showKeyboard, multiselection) {}
-        public XDctrGridView(List<T> list, settings settings, List<XDctrGridViewColumn.Settings> columns, Tuple<string, string> masterDetail, bool showKeyboard) : this(list, settings, columns, masterDetail, showKeyboard, false) { }
+        public XDctrGridView(List<T> list, settings settings, List<XDctrGridViewColumn.Settings> columns, Tuple<string, string> masterDetail, bool showKeyboard = false) : this(list, settings, columns, masterDetail, showKeyboard, false) { }
         /// <summary>
         /// Every public constructor funnels here. The list is stored both in the typed field and in
         /// the base field dqa before BuildBase runs, because BuildBase calls back into BuildColumns
