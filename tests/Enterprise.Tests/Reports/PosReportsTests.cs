@@ -64,6 +64,22 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The report screen's chart (the report's Chart, drawn by the served ZedGraph): the terminals' totals as the
+        /// bars of an image.
+        /// </summary>
+        [Fact]
+        public void ReportChartDrawsTheTotalsPerTerminal()
+        {
+            Document(2, 1, DateTime.Today.AddHours(9), 25m);
+            var report = new TotalByTerminalSyvoVan();
+            report.VerifyParameters();
+            report.Refresh();
+            Assert.Equal(25m, Convert.ToDecimal(Assert.Single(report.ValuesTable.Rows.Cast<DataRow>())["Total"]));
+            using (System.Drawing.Image chart = report.Chart)
+                Assert.True(chart.Width > 0 && chart.Height > 0);
+        }
+
+        /// <summary>
         /// Sales saved as the POS saves them (SalesDocumentManager in POS mode): each item's quantity and total of the
         /// period add up over the sales, after the line and document discounts, with the net and the tax of its rate.
         /// </summary>
