@@ -482,4 +482,24 @@ namespace XRest
             return vat;
         }
     }
+
+    /// <summary>
+    /// The function that takes a customer by tax number for the sale: a plug-in's (MEF, imported
+    /// by MainWindow) before the program's own UseCustomerFromVatFunction.
+    /// </summary>
+    public static class CustomerVatFunction
+    {
+        /// <summary>The imported functions, as MainWindow holds them after each composition.</summary>
+        public static Func<IEnumerable<Lazy<InjectedFunctions.IUseCustomerFromVatFunction>>> Imports;
+
+        public static InjectedFunctions.IUseCustomerFromVatFunction Current
+        {
+            get
+            {
+                var imported = (Imports == null ? null : Imports()) ?? Enumerable.Empty<Lazy<InjectedFunctions.IUseCustomerFromVatFunction>>();
+                return imported.Select(x => x.Value).OrderBy(x => x is InjectedFunctions.UseCustomerFromVatFunction).FirstOrDefault()
+                    ?? new InjectedFunctions.UseCustomerFromVatFunction();
+            }
+        }
+    }
 }
