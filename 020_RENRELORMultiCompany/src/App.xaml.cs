@@ -11,8 +11,8 @@ using RENRELOR.MultiCompany.Entities;
 using RENRELOR.MultiCompany.Utils;
 using System.Threading;
 using RENRELOR.MultiCompany.Views.Wizard;
-using XDPeople.Framework;
-using XDPeople.GC.Utils;
+using RalnoRa.Framework;
+using RalnoRa.GC.Utils;
 
 namespace RENRELOR.MultiCompany
 {

@@ -12,7 +12,7 @@ using RENRELOR.MultiCompany.Helpers;
 using DevExpress.Xpf.Core;
 using System.Windows.Media.Animation;
 using RENRELOR.MultiCompany.Views;
-using XDPeople.Framework;
+using RalnoRa.Framework;
 
 namespace RENRELOR.MultiCompany
 {

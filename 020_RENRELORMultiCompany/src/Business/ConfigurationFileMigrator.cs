@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Data;
 using System.Linq;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using MySqlConnector;
 using System.Collections.Generic;
 using RENRELOR.MultiCompany.Data;

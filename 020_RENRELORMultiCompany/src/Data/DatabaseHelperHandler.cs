@@ -1,3 +1,4 @@
+using System.Data;
 using System;
 using RENRELOR.MultiCompany.Utils;
 using RalnoRa.Data;
@@ -53,6 +54,11 @@ public class DatabaseHelperHandler
     public void CreateDatabase()
     {
         _dataAccess.ExecuteCommand("CREATE DATABASE IF NOT EXISTS " + QuoteIdentifier(ServerInfoHandler.DataBaseName));
+    }
+
+    public DataTable GetDataTable(string query)
+    {
+        return _dataAccess.GetDataTable(query);
     }
 
     public bool DoesDatabaseExist()

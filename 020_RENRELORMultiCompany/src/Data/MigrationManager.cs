@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using XDPeople.Data;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Utils;
 using System.Collections.Generic;
 using RENRELOR.MultiCompany.Interfaces;
 using RENRELOR.MultiCompany.Data.Migration;

@@ -42,7 +42,7 @@ public class Company
         Vat = licenceData.Vat;
         Terminal = licenceData.MaxTerminalNumber;
         LicenseId = licenceData.Number;
-        Country = licenceData.Country;
+        Country = licenceData.CountryCode.ToString();
         Address = licenceData.Address;
         // Stores the program enum as its integer value, matching the INT LicenseType column.
         LicenseType = (int)licenceData.Program;

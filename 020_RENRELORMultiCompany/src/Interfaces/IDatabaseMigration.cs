@@ -1,4 +1,4 @@
-using XDPeople.Data;
+using RalnoRa.Data;
 
 namespace RENRELOR.MultiCompany.Interfaces
 {

@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using RENRELOR.MultiCompany.Entities;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace RENRELOR.MultiCompany.Utils
 {

@@ -1,8 +1,8 @@
 using System;
 using RENRELOR.MultiCompany.Data;
 using RENRELOR.MultiCompany.Utils;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace RENRELOR.MultiCompany.ViewModel
 {
@@ -118,7 +118,7 @@ namespace RENRELOR.MultiCompany.ViewModel
 		{
 			try
 			{
-				var db = new XDPeople.Data.DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, database, ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
+				var db = new RalnoRa.Data.DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, database, ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
 				// Opening and closing first makes connection errors surface here, inside the
 				// catch.
 				db.Open();

@@ -1,7 +1,7 @@
 using System;
 using RENRELOR.MultiCompany.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 using RENRELOR.MultiCompany.Utils;
 using System.ComponentModel;
 using System.Threading;

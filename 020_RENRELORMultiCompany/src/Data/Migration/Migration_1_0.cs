@@ -1,6 +1,6 @@
 using System;
-using XDPeople.Data;
-using XDPeople.Utils;
+using RalnoRa.Data;
+using RalnoRa.Utils;
 using RENRELOR.MultiCompany.Interfaces;
 
 namespace RENRELOR.MultiCompany.Data.Migration
