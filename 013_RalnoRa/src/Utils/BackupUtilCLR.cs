@@ -50,7 +50,8 @@ namespace RalnoRa.Utils
 
         private static bool IsSqlite => Database.DbType == DbTypes.SQLITE;
 
-        private static string SqliteFile => Path.Combine(Constant.PathDatabase, Database.Database);
+        // As the SQLite layer opens it: a bare file name lives in the database folder, a path is taken as given.
+        private static string SqliteFile => Database.Database.Replace('\\', '/').Contains("/") ? Database.Database : Constant.PathDatabase + Database.Database;
 
         public void StartBackup(string path)
         {
