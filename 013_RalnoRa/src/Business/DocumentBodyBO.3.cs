@@ -234,5 +234,15 @@ namespace RalnoRa.Business
 
             return copy;
         }
+
+        /// <summary>
+        /// The Id of the board's last line in the table of lines (TmpDocumentsTables), 0 when it has none.
+        /// </summary>
+        public int GetLastDocumentId(string dataTable, int boardId)
+        {
+            object id = _currentDb.ExecuteScalarCommand($"SELECT MAX(Id) FROM {dataTable} WHERE SaleZoneAreaObjectId = @p_board;",
+                _currentDb.CreateParameter("@p_board", boardId));
+            return id == null || id == DBNull.Value ? 0 : Convert.ToInt32(id);
+        }
     }
 }
