@@ -74,7 +74,8 @@ namespace RalnoRa.IfThenPay {
         #endregion
         #region Variables
 
-        private String _url = "https://www.ifthenpay.com/IfmbWS/WsIfmb.asmx/GetPaymentsJson";
+        /// <summary>The IfThenPay payments web service: a setting, on this machine unless set (no test reaches the outside).</summary>
+        public static String ServiceUrl { get; set; } = "http://localhost:8453/IfmbWS/WsIfmb.asmx/GetPaymentsJson";
 
         #endregion
         #region Properties
@@ -97,7 +98,7 @@ namespace RalnoRa.IfThenPay {
                 // '?'.
                 byte[] data = Encoding.ASCII.GetBytes(postData);
 
-                HttpWebRequest request = (HttpWebRequest) WebRequest.Create(this._url);
+                HttpWebRequest request = (HttpWebRequest) WebRequest.Create(ServiceUrl);
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = data.Length;

@@ -4,6 +4,10 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Enterprise.Tests.Core;
 using RalnoRa.Plugins;
 using RalnoRa.Utils;
@@ -44,6 +48,54 @@ namespace Enterprise.Tests.XRest
             finally
             {
                 Directory.Delete(plugins, true);
+            }
+        }
+    
+        /// <summary>
+        /// The service downloads the period's payments from the IfThenPay web service (its address a setting, here a
+        /// local listener answering as the service does): the paid references come back, a row with an error is left out.
+        /// </summary>
+        [Fact]
+        public void PaymentsOfAPeriodAreDownloadedFromTheService()
+        {
+            using (new SalesDatabase())
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                int port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                var listener = new HttpListener();
+                listener.Prefixes.Add("http://localhost:" + port + "/ifthenpay/");
+                listener.Start();
+                string previous = RalnoRa.IfThenPay.IfThenPayService.ServiceUrl;
+                RalnoRa.IfThenPay.IfThenPayService.ServiceUrl = "http://localhost:" + port + "/ifthenpay/GetPaymentsJson";
+                try
+                {
+                    Task<string> request = Task.Run(() =>
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        string body = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+                        byte[] answer = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<string xmlns=\"https://www.ifthenpay.com/\">"
+                            + "[{\"Entidade\":\"11604\",\"Referencia\":\"123456789\",\"Valor\":\"12,50\",\"DtHrPagamento\":\"13/12/2026 10:15:00\",\"CodigoErro\":\"0\",\"MensagemErro\":\"\"},"
+                            + "{\"Entidade\":\"11604\",\"Referencia\":\"987654321\",\"Valor\":\"3,00\",\"DtHrPagamento\":\"13/12/2026 11:00:00\",\"CodigoErro\":\"1\",\"MensagemErro\":\"Erro\"}]</string>");
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                        return body;
+                    });
+
+                    var payments = new RalnoRa.IfThenPay.IfThenPay().GetPayments(new DateTime(2026, 12, 1), new DateTime(2026, 12, 13, 23, 59, 59));
+
+                    Assert.Contains("dtHrInicio=01-12-2026 00:00:00&&dtHrFim=13-12-2026 23:59:59", request.Result);
+                    RalnoRa.Entities.MBReference payment = payments.Single();
+                    Assert.Equal(11604, payment.Entity);
+                    Assert.Equal(123456789, payment.Reference);
+                    Assert.Equal(12.50m, payment.Amount);
+                }
+                finally
+                {
+                    RalnoRa.IfThenPay.IfThenPayService.ServiceUrl = previous;
+                    listener.Close();
+                }
             }
         }
     }
