@@ -6,7 +6,7 @@ using System.Reflection;
 using DevExpress.Xpf.Core;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Resources;
@@ -17,7 +17,6 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Utils;
 using System.Data.Common;
 using RalnoRa.GC.Auto;
-using RalnoRa.GC.Auto.UserControls;
 using RalnoRa.GC.Auto.Reports;
 
 namespace RalnoRa.GC.Auto
@@ -124,14 +123,14 @@ namespace RalnoRa.GC.Auto
         private void AppendAutoLayouts()
         {
             var l = new List<Layout>();
-            l.Add(CreateLayout(new Guid("28db2cb2-8967-4a7c-9875-93a095222773"), "Reparação de Viatura", "Auto_Repair.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.Listings));
-            l.Add(CreateLayout(new Guid("3fbdda4d-f0e1-40f7-98af-e6fe759a5fde"), "Auto Recepção Folha de Serviço", "Auto_Reception.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.Listings));
-            l.Add(CreateLayout(new Guid("887ef5ac-c172-4325-a050-398b5db659a6"), "Cedência de Viatura de Cortesia", "Auto_CourtesyVehicle.crd", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.Cards));
-            l.Add(CreateLayout(new Guid("9e5c8ea0-7c25-4537-9f4c-47ec610f3279"), "Receção de Viatura", "Auto_VehicleReception.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.Listings));
-            l.Add(CreateLayout(new Guid("a6509305-11db-414e-9a43-044c61fc4402"), "Fatura - Oficinas", "SalesDocument_Auto.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.Listings));
+            l.Add(CreateLayout(new Guid("28db2cb2-8967-4a7c-9875-93a095222773"), "Reparação de Viatura", "Auto_Repair.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.List));
+            l.Add(CreateLayout(new Guid("3fbdda4d-f0e1-40f7-98af-e6fe759a5fde"), "Auto Recepção Folha de Serviço", "Auto_Reception.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.List));
+            l.Add(CreateLayout(new Guid("887ef5ac-c172-4325-a050-398b5db659a6"), "Cedência de Viatura de Cortesia", "Auto_CourtesyVehicle.crd", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.Card));
+            l.Add(CreateLayout(new Guid("9e5c8ea0-7c25-4537-9f4c-47ec610f3279"), "Receção de Viatura", "Auto_VehicleReception.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.List));
+            l.Add(CreateLayout(new Guid("a6509305-11db-414e-9a43-044c61fc4402"), "Fatura - Oficinas", "SalesDocument_Auto.lst", typeof(RalnoRa.Entities.SalesDocument), 0, LayoutProjectType.List));
             // PathType 1 puts this layout under the report layout path instead of the entity
             // layout path used by the sales document layouts.
-            l.Add(CreateLayout(new Guid("AC8CC4BA-BA41-428C-AD65-29C098703394"), "Análise de Consumos por Documento", "XDAutoDetailSalesReport.lst", typeof(XDAutoDetailSalesReport), 1, LayoutProjectType.Listings));
+            l.Add(CreateLayout(new Guid("AC8CC4BA-BA41-428C-AD65-29C098703394"), "Análise de Consumos por Documento", "XDAutoDetailSalesReport.lst", typeof(XDAutoDetailSalesReport), 1, LayoutProjectType.List));
             LayoutProvider.AddCustomLayoutsToResources(l);
         }
 
@@ -139,7 +138,7 @@ namespace RalnoRa.GC.Auto
         /// PathType selects the folder: 0 entity layouts, 1 reports, 2 listings, 3 others. Any
         /// other value leaves Path unset.
         /// </summary>
-        private RalnoRa.Utils.Printing.Layout CreateLayout(Guid guid, string name, string filename, Type entityType, int PathType, LayoutProjectType contentType = LayoutProjectType.Listings)
+        private RalnoRa.Utils.Printing.Layout CreateLayout(Guid guid, string name, string filename, Type entityType, int PathType, LayoutProjectType contentType = LayoutProjectType.List)
         {
             RalnoRa.Utils.Printing.Layout layout = RalnoRa.Utils.Printing.Layout.NewResourceLayout();
             layout.CreationUser = new RalnoRa.Entities.UserBE() { Name = "RalnoRa" };
@@ -188,12 +187,12 @@ namespace RalnoRa.GC.Auto
             string basefilename = filename.Substring(0, filename.LastIndexOf('.'));
             string fileExt = ".lst";
             string fileExtThumb = ".lsv";
-            if (contentType == LayoutProjectType.Labels)
+            if (contentType == LayoutProjectType.Label)
             {
                 fileExt = ".lbl";
                 fileExtThumb = ".lbv";
             }
-            else if (contentType == LayoutProjectType.Cards)
+            else if (contentType == LayoutProjectType.Card)
             {
                 fileExt = ".crd";
                 fileExtThumb = ".crv";
@@ -239,7 +238,7 @@ namespace RalnoRa.GC.Auto
         /// <summary>
         /// Gets the icon path of this entry point (32 x 32 pixels)
         /// </summary>
-        public override Uri Icon32 { get; } = new Uri("pack://application:,,,/RalnoRa.Resources;component/Images/32x32/car.png");
+        public override Uri Icon32 { get; set; } = new Uri("pack://application:,,,/RalnoRa.Resources;component/Images/32x32/car.png");
 
         /// <summary>
         /// Gets the title of this entry point
@@ -284,7 +283,7 @@ namespace RalnoRa.GC.Auto
                     MessageDispatcher.Show("O módulo já se encontra ativo");
                 }
             }
-            else if (MainWindowViewModel.IsXDProgramLineValid(BusinessArea.AutoWorkshops))
+            else if (MainWindowViewModel.IsXDProgramLineValid(BusinessArea.AutoRepair))
             {
                 MessageResult result = MessageResult.Yes;
                 if (ShowConfirmationMessage)

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using RalnoRa.GC.Utils;
+using RalnoRa.UI.Utils;
 using DevExpress.Xpf.Core;
 using Microsoft.Win32;
 using RalnoRa.Business;

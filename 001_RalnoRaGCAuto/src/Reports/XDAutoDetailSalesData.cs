@@ -20,17 +20,17 @@ namespace RalnoRa.GC.Auto.Reports
 		public string DocShortName { get; set; }
 
 		[ColumnWidth(50.0)]
-		[BrowsableFlags(BrowsableFlagTypes.ExportDetailGrids)]
+		[BrowsableFlags(BrowsableFlagTypes.InDetail)]
 		[EntityLinkCellTemplate(typeof(XConfigDocumentsSeriesBE), null)]
 		[DisplayNameLocalized(35047, null)]
 		public int Series { get; set; }
 
-		[BrowsableFlags(BrowsableFlagTypes.ExportDetailGrids)]
+		[BrowsableFlags(BrowsableFlagTypes.InDetail)]
 		[ColumnWidth(50.0)]
 		[DisplayNameLocalized(35044, null)]
 		public string TypeKeyId { get; set; }
 
-		[BrowsableFlags(BrowsableFlagTypes.ExportDetailGrids)]
+		[BrowsableFlags(BrowsableFlagTypes.InDetail)]
 		[ColumnWidth(50.0)]
 		[DisplayNameLocalized(35046, null)]
 		public int Number { get; set; }
@@ -41,7 +41,7 @@ namespace RalnoRa.GC.Auto.Reports
 		/// <summary>
 		/// Sorted by the underlying data field rather than the displayed text.
 		/// </summary>
-		[ColumnCustomSort(ColumnCustomSort.ColumnCustomSortMode.ByDataField)]
+		[ColumnCustomSort(ColumnCustomSort.ColumnCustomSortMode.Default)]
 		[ColumnWidth(60.0)]
 		[DisplayNameLocalized(35060, null)]
 		[EntityType(typeof(Entity), "EntityKeyId", true)]
@@ -247,7 +247,7 @@ namespace RalnoRa.GC.Auto.Reports
 		/// Marked Internal so it stays out of the visible grid while still feeding the document
 		/// link on DocShortName.
 		/// </summary>
-		[BrowsableFlags(BrowsableFlagTypes.Internal)]
+		[BrowsableFlags(BrowsableFlagTypes.BrowsableFlagInternal)]
 		public Guid Guid { get; set; }
 	}
 }

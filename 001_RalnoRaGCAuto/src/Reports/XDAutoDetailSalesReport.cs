@@ -10,7 +10,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Data;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
-using RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Auto.Reports
 {
@@ -38,7 +38,7 @@ namespace RalnoRa.GC.Auto.Reports
         public XDAutoDetailSalesReport()
         {
             SetupParams();
-            _columns = Extensions.GetColumns(typeof(XDAutoDetailSalesData));
+            _columns = RalnoRa.Framework.Extensions.GetColumns(typeof(XDAutoDetailSalesData));
             // SelectedItems starts as an empty collection rather than null.
             SelectedItems = new ObservableCollection<object>();
         }

@@ -76,6 +76,9 @@ namespace RalnoRa.GC.Reports.Model
 
         public virtual object SelectedItem { get; set; }
 
+        /// <summary>The rows selected in the report's grid.</summary>
+        public IList SelectedItems { get; set; }
+
         public virtual object ReportSummaryData => null;
 
         public virtual string ReportSummaryDataURI => null;

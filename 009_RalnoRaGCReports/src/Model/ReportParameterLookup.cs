@@ -19,6 +19,9 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The description of the entity of the key, as its lookup gives it.</summary>
         public string EntityDescription { get; private set; }
 
+        /// <summary>The entity of the key, when it was found through FindEntity.</summary>
+        public TEntity SelectedEntity { get; private set; }
+
         /// <summary>The entities to choose from, when the report offers only these (else the lookup searches all).</summary>
         public List<TEntity> ValueList { get; set; }
 
@@ -41,6 +44,7 @@ namespace RalnoRa.GC.Reports.Model
             if (entity == null)
                 return null;
             EntityDescription = description;
+            SelectedEntity = entity;
             SetParameterValue(key, true);
             if (notify)
                 SelectionChanged?.Invoke(this, EventArgs.Empty);

@@ -36,6 +36,11 @@ namespace RalnoRa.Framework
             return new Date(_value.AddDays(days));
         }
 
+        public Date AddMonths(int months)
+        {
+            return new Date(_value.AddMonths(months));
+        }
+
         public static implicit operator DateTime(Date date)
         {
             return date._value;

@@ -82,6 +82,17 @@ namespace RalnoRa.GC.Core.ViewModel
         /// <summary>The program's scheduled tasks (price updates, tax changes...), started with the main window.</summary>
         public static RalnoRa.Utils.AppTaskManager AppTaskManager { get; set; } = new RalnoRa.Utils.AppTaskManager();
 
+        /// <summary>The main window's ribbon, for the plug-ins and widgets that add to it or show it; set by the program.</summary>
+        public static Func<MenuGroups> GetMainMenuDelegate;
+
+        /// <summary>
+        /// Whether the licence's program line allows the business area: the vehicle areas take the Vehicles line.
+        /// </summary>
+        public static bool IsXDProgramLineValid(BusinessArea area)
+        {
+            return area == BusinessArea.Standard || SolroMex.XDProgramLine == RalnoRa.License.XDProgLine.Vehicles;
+        }
+
         /// <summary>
         /// Opens the report of the command (Parameter1: its type; ExtraData: the kind of documents
         /// or a factory of the report) bound to the screen that asked: the screen's property

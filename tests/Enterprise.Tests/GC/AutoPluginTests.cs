@@ -1,0 +1,82 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Enterprise.Tests.Core;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Plugins;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    [Collection(CoreSettingsCollection.Name)]
+    public class AutoPluginTests
+    {
+        /// <summary>
+        /// The vehicles plug-in in plugins/ as the back office loads it: the core's PluginLoader
+        /// passes over it while it is not authorized; behind that check, a MEF catalog of the
+        /// plug-in gives its entry point, which (business area 1) puts its report first among the
+        /// ribbon's other reports and registers the vehicle lookup. Its command refuses a licence
+        /// without the Vehicles line.
+        /// </summary>
+        [Fact]
+        public void HostLoadsThePlugInAndItJoinsTheRibbon()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            string folder = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
+            IMessageDispatcher dispatcher = MessageDispatcher.Dispatcher;
+            using (new SalesDatabase())
+            {
+                try
+                {
+                    Directory.CreateDirectory(Path.Combine(folder, "plugins"));
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RalnoRa.GC.Auto.dll"), Path.Combine(folder, "plugins", "RalnoRa.GC.Auto.dll"));
+                    Directory.SetCurrentDirectory(folder);
+                    Assert.Empty(new PluginLoader().LoadPlugins().Parts);
+
+                    var otherReports = new SplitMenuButton("OtherReportsGroup", "Other reports");
+                    var reportsGroup = new MenuGroup("ReportsGroup", "Reports");
+                    reportsGroup.Items.Add(otherReports);
+                    var reportsMenu = new MenuGroup("ReportsMenu", "Reports");
+                    reportsMenu.Items.Add(reportsGroup);
+                    var ribbon = new MenuGroups();
+                    ribbon.Items.Add(reportsMenu);
+                    MainWindowViewModel.GetMainMenuDelegate = () => ribbon;
+                    GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea = 1;
+
+                    // The plug-in's dialog is a WPF window, a type Mono cannot load, so the catalog takes the
+                    // plug-in's other types (the host's DirectoryCatalog reads them all).
+                    var plugin = Assembly.LoadFrom(Path.GetFullPath("plugins/RalnoRa.GC.Auto.dll"));
+                    Type[] types;
+                    try { types = plugin.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(type => type != null).ToArray(); }
+                    // Its icons are pack addresses, a scheme WPF knows (the core registers it without WPF).
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(RalnoRa.Resources.ResourceManager).TypeHandle);
+                    GCAddinEntryPoint entryPoint = new CompositionContainer(new TypeCatalog(types)).GetExportedValues<IEntryPoint>().Single().GetEntryPoint();
+                    Assert.Equal("XDAutoDetailSalesReport", ((MenuButton)otherReports.Items[0]).Key);
+                    Assert.NotNull(Services.EntityLookupService.GetService(typeof(Vehicle)));
+
+                    var messages = new PlainMessageDispatcher();
+                    MessageDispatcher.Dispatcher = messages;
+                    GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea = 0;
+                    entryPoint.ExecuteCommand.Execute(null);
+                    Assert.Contains("licença não permite", messages.Messages.Single());
+                }
+                finally
+                {
+                    GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea = 0;
+                    MainWindowViewModel.GetMainMenuDelegate = null;
+                    // Its report assembly holds the WPF dialog too, which Mono cannot list for later reports.
+                    ((System.Collections.Generic.List<Assembly>)typeof(RalnoRa.GC.Reports.Utils.ReportManager).GetField("_probeAssemblies", BindingFlags.NonPublic | BindingFlags.Static)
+                        .GetValue(null)).RemoveAll(assembly => assembly.GetName().Name == "RalnoRa.GC.Auto");
+                    MessageDispatcher.Dispatcher = dispatcher;
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+    }
+}
