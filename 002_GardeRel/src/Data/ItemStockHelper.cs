@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using MySql.Data.MySqlClient;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using GardeRel.Entities;
 using System.Data.Common;
 using GardeRel.Importer;
-using XDPeople.Helpers;
 using GardeRel.Utils;
-using XDPeople.Interfaces;
 
 namespace GardeRel.Data
 {

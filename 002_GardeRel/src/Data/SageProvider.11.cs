@@ -3,13 +3,12 @@ using System.Data;
 using System;
 using GardeRel.Entities;
 using System.Collections.Generic;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using System.Data.Common;
 using System.Linq;
-using XDPeople.Helpers;
 using GardeRel.Importer;
-using XDPeople.Entities;
-using static XDPeople.Entities.ItemHelper;
+using RalnoRa.Entities;
+using static RalnoRa.Entities.ItemHelper;
 
 namespace GardeRel.Data
 {

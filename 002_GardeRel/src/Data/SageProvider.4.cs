@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Entities;
-using XDPeople.gencode;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using GardeRel.Utils;
 
 namespace GardeRel.Data
@@ -29,7 +28,7 @@ namespace GardeRel.Data
 
             // Work runs on a clone of the current database, so both the normal return and the
             // outer catch must close it.
-            XDPeople.Data.DbUniversal imported = XDPeople.Data.Db.CurrentDatabase.Clone();
+            RalnoRa.Data.DbUniversal imported = RalnoRa.Data.Db.CurrentDatabase.Clone();
             // Reset on every call, so only the keys of documents saved in this run are held.
             _importedDocuments = new HashSet<string>();
 
@@ -46,7 +45,7 @@ namespace GardeRel.Data
                     Dictionary<int, int> paymentMethods = GetPayments();
                     DataTable dtDocumentos = GetSalesDocuments(documentsTypes.Keys, year);
 
-                    XDPeople.Business.SalesDocumentManager sdm = new XDPeople.Business.SalesDocumentManager(imported, default(XDPeople.Entities.EDocumentType), true);
+                    RalnoRa.Business.SalesDocumentManager sdm = new RalnoRa.Business.SalesDocumentManager(imported, default(RalnoRa.Entities.EDocumentType), true);
                     if (dtDocumentos != null && dtDocumentos.Rows.Count > 0)
                     {
                         // Payment modes keyed by their increment in days. When two modes share the
@@ -85,7 +84,7 @@ namespace GardeRel.Data
                             // A zero, negative or unparsable factor is treated as 1. Header
                             // amounts are divided by it, so 123.00 with a factor of 1.23 becomes
                             // 100.00.
-                            factor = XDPeople.Utils.StringUtils.StringToDecimal(dr["CurrencyFactor"].ToString());
+                            factor = RalnoRa.Utils.StringUtils.StringToDecimal(dr["CurrencyFactor"].ToString());
                             if (factor <= 0) factor = 1;
 
                             string customerVatNumber = dr["PartyFederalTaxID"].ToString();
@@ -215,7 +214,7 @@ namespace GardeRel.Data
                             // they cannot stop the save.
                             cust.Inactive = false;
                             cust.ForbiddenDocuments = false;
-                            cust.LimitCreditType = XDPeople.Entities.CreditLimitTypes.No_blocking;
+                            cust.LimitCreditType = RalnoRa.Entities.CreditLimitTypes.No_blocking;
                             cust.Name = customerName;
 
                             sdm.CurrentDocument.Account = cust;
@@ -224,7 +223,7 @@ namespace GardeRel.Data
                             Address customerAddress = new Address();
                             customerAddress.Line1 = customerAddress1;
                             customerAddress.Line2 = customerAddress2;
-                            customerAddress.Country = XDPeople.Utils.Localization.ConvertToISOAplha2(customerCountryId);
+                            customerAddress.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(customerCountryId);
 
                             // Split(' ') always returns at least one element, so this test never
                             // fails. An empty postal code gives an empty string, not the default.
@@ -264,7 +263,7 @@ namespace GardeRel.Data
                             }
                             else
                             {
-                                UserBE currentUser = XDPeople.Framework.SystemSettings.CurrentUser.Clone();
+                                UserBE currentUser = RalnoRa.Framework.SystemSettings.CurrentUser.Clone();
                                 sdm.CurrentDocument.SalesMan = currentUser;
                                 sdm.CurrentDocument.SalesManId = currentUser.Id;
 
@@ -424,7 +423,7 @@ namespace GardeRel.Data
                                                 PaymentModeBE pFake = new PaymentModeBE();
                                                 pFake.Id = paymentMethodId;
                                                 pFake.Description = "Pronto Pagamento";
-                                                pFake.PaymentModeType = XDPeople.Utils.PaymentModeType.Cash;
+                                                pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.Cash;
                                                 pFake.IncrementDays = 0;
                                                 sdm.SetPaymentMode(pFake);
                                             }
@@ -458,7 +457,7 @@ namespace GardeRel.Data
                                             PaymentModeBE pFake = new PaymentModeBE();
                                             pFake.Id = paymentMethodId;
                                             pFake.Description = "Pronto Pagamento";
-                                            pFake.PaymentModeType = XDPeople.Utils.PaymentModeType.Cash;
+                                            pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.Cash;
                                             pFake.IncrementDays = 0;
                                             sdm.SetPaymentMode(pFake);
                                         }
@@ -485,7 +484,7 @@ namespace GardeRel.Data
                                         PaymentModeBE pFake = new PaymentModeBE();
                                         pFake.Id = paymentMethodId;
                                         pFake.Description = "Pronto Pagamento";
-                                        pFake.PaymentModeType = XDPeople.Utils.PaymentModeType.Cash;
+                                        pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.Cash;
                                         pFake.IncrementDays = 0;
                                         sdm.SetPaymentMode(pFake);
                                     }
@@ -537,7 +536,7 @@ namespace GardeRel.Data
                             Address address = new Address();
                             address.Line1 = loadPlaceDetailLine1;
                             address.Line2 = loadPlaceDetailLine2;
-                            address.Country = XDPeople.Utils.Localization.ConvertToISOAplha2(loadPlaceCountryId);
+                            address.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(loadPlaceCountryId);
                             // As with the customer address, the first word of the postal field is
                             // the code and the second is the city. The "0000-000" branch is never
                             // reached.
@@ -555,7 +554,7 @@ namespace GardeRel.Data
                             address = new Address();
                             address.Line1 = unloadPlaceDetailLine1;
                             address.Line2 = unloadPlaceDetailLine2;
-                            address.Country = XDPeople.Utils.Localization.ConvertToISOAplha2(unloadPlaceCountryId);
+                            address.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(unloadPlaceCountryId);
                             if (unloadPlacePostalCode.Length > 0) address.PostalCode = unloadPlacePostalCode[0].Trim();
                             else address.PostalCode = "0000-000";
                             if (unloadPlacePostalCode.Length > 1)
@@ -611,7 +610,7 @@ namespace GardeRel.Data
                                     int color = 0, size = 0;
                                     decimal currencyFactorDetail = 1;
                                     List<ItemAttributeElement> listAllItemAtt = new List<ItemAttributeElement>();
-                                    XDPeople.Business.SalesDocumentDetailManager sddmdt = sdm.DetailManager;
+                                    RalnoRa.Business.SalesDocumentDetailManager sddmdt = sdm.DetailManager;
 
                                     for (int detailrow = 0; detailrow < dtDetails.Rows.Count; detailrow++)
                                     {
@@ -628,7 +627,7 @@ namespace GardeRel.Data
 
                                         sddmdt.Init(true, true);
 
-                                        currencyFactorDetail = XDPeople.Utils.StringUtils.StringToDecimal(drd["CurrencyFactor"].ToString());
+                                        currencyFactorDetail = RalnoRa.Utils.StringUtils.StringToDecimal(drd["CurrencyFactor"].ToString());
                                         if (currencyFactorDetail <= 0) currencyFactorDetail = 1;
 
                                         size = Convert.ToInt32(drd["SizeID"].ToString());
@@ -644,19 +643,19 @@ namespace GardeRel.Data
                                         }
 
                                         string itemDescription = drd["Description"].ToString();
-                                        decimal quantity = XDPeople.Utils.StringUtils.StringToDecimal(drd["Quantity"].ToString());
+                                        decimal quantity = RalnoRa.Utils.StringUtils.StringToDecimal(drd["Quantity"].ToString());
 
-                                        decimal unitPrice = XDPeople.Utils.StringUtils.StringToDecimal(drd["UnitPrice"].ToString());
+                                        decimal unitPrice = RalnoRa.Utils.StringUtils.StringToDecimal(drd["UnitPrice"].ToString());
                                         unitPrice = Decimal.Divide(unitPrice, currencyFactorDetail);
 
-                                        decimal discPercent = XDPeople.Utils.StringUtils.StringToDecimal(drd["DiscountPercent"].ToString());
+                                        decimal discPercent = RalnoRa.Utils.StringUtils.StringToDecimal(drd["DiscountPercent"].ToString());
 
-                                        decimal unitPriceWithTax = XDPeople.Utils.StringUtils.StringToDecimal(drd["TaxIncludedPrice"].ToString());
+                                        decimal unitPriceWithTax = RalnoRa.Utils.StringUtils.StringToDecimal(drd["TaxIncludedPrice"].ToString());
                                         unitPriceWithTax = Decimal.Divide(unitPriceWithTax, currencyFactorDetail);
 
                                         int taxableGroupId = Convert.ToInt32(drd["TaxableGroupID"].ToString());
 
-                                        decimal retentionTaxRateDetail = XDPeople.Utils.StringUtils.StringToDecimal(drd["RetentionTax"].ToString());
+                                        decimal retentionTaxRateDetail = RalnoRa.Utils.StringUtils.StringToDecimal(drd["RetentionTax"].ToString());
                                         // A non-zero retention rate on any line replaces the
                                         // header rate. The last non-zero line wins.
                                         if (retentionTaxRateDetail != 0) retentionTaxRate = retentionTaxRateDetail;
@@ -702,7 +701,7 @@ namespace GardeRel.Data
                                         // keeps a rate of 0, so the line is matched to a 0% tax.
                                         if (zoneType == 0)
                                         {
-                                            if (drd["TaxRate"] != null && drd["TaxRate"].ToString() != string.Empty) taxRateDetail = XDPeople.Utils.StringUtils.StringToDecimal(drd["TaxRate"].ToString());
+                                            if (drd["TaxRate"] != null && drd["TaxRate"].ToString() != string.Empty) taxRateDetail = RalnoRa.Utils.StringUtils.StringToDecimal(drd["TaxRate"].ToString());
                                         }
 
                                         XConfigTaxGroupBE taxGroup = null;
@@ -833,17 +832,17 @@ namespace GardeRel.Data
                                         {
                                             if (sdm.CurrentDocument.Details != null && sdm.CurrentDocument.Details.Count > 0)
                                             {
-                                                XDPeople.Entities.SalesDocumentDetail linhaImpostoMesmaTaxa =
+                                                RalnoRa.Entities.SalesDocumentDetail linhaImpostoMesmaTaxa =
                                                     sdm.CurrentDocument.Details.FirstOrDefault(x => x.TaxValue.Tax == taxRateDetail);
 
                                                 if (linhaImpostoMesmaTaxa != null)
                                                 {
-                                                    XDPeople.Entities.TaxValue tx = linhaImpostoMesmaTaxa.TaxValue.Clone();
+                                                    RalnoRa.Entities.TaxValue tx = linhaImpostoMesmaTaxa.TaxValue.Clone();
                                                     sddmdt.SetTaxValue(tx);
                                                 }
                                                 else
                                                 {
-                                                    XDPeople.Entities.TaxValue tv = new TaxValue();
+                                                    RalnoRa.Entities.TaxValue tv = new TaxValue();
                                                     if (GlobalVars.GlobalListTaxes.Count > taxIndex)
                                                     {
                                                         tv.Id = GlobalVars.GlobalListTaxes[taxIndex].Id;
@@ -860,7 +859,7 @@ namespace GardeRel.Data
                                             }
                                             else
                                             {
-                                                XDPeople.Entities.TaxValue tv = new TaxValue();
+                                                RalnoRa.Entities.TaxValue tv = new TaxValue();
                                                 if (GlobalVars.GlobalListTaxes.Count > taxIndex)
                                                 {
                                                     tv.Id = GlobalVars.GlobalListTaxes[taxIndex].Id;
@@ -911,7 +910,7 @@ namespace GardeRel.Data
                                             if (sdm.CurrentDocument.Details.Count > 1)
                                             {
                                                 //penultima linha  e o ItemTypes.Variant_Producm_BOM
-                                                XDPeople.Entities.SalesDocumentDetail linhaVariant =
+                                                RalnoRa.Entities.SalesDocumentDetail linhaVariant =
                                                     sdm.CurrentDocument.Details.ElementAt(sdm.CurrentDocument.Details.Count - 2);
                                                 if (linhaVariant != null && linhaVariant.Item != null && linhaVariant.Item.ItemType == ItemTypes.Variant_Producm_BOM)
                                                 {
@@ -1086,13 +1085,13 @@ namespace GardeRel.Data
 
                             // HoldingTax is a global setting switched on for each document, so it
                             // must be restored on every path, including after an exception.
-                            bool origHoldingTax = XDPeople.Utils.GlobalVars.GlobalXConfigBE.HoldingTax;
+                            bool origHoldingTax = RalnoRa.Utils.GlobalVars.GlobalXConfigBE.HoldingTax;
 
                             try
                             {
                                 if (retentionTaxRate != 0)
                                 {
-                                    XDPeople.Utils.GlobalVars.GlobalXConfigBE.HoldingTax = true;
+                                    RalnoRa.Utils.GlobalVars.GlobalXConfigBE.HoldingTax = true;
                                     sdm.CurrentDocument.Entity.HoldingTax = true;
                                     sdm.CurrentDocument.Entity.HoldingTaxAmount = retentionTaxRate;
                                 }
@@ -1160,11 +1159,11 @@ namespace GardeRel.Data
                                                         serie, docnumber, "Não foi possível gravar"));
                                 }
 
-                                XDPeople.Utils.GlobalVars.GlobalXConfigBE.HoldingTax = origHoldingTax;
+                                RalnoRa.Utils.GlobalVars.GlobalXConfigBE.HoldingTax = origHoldingTax;
                             }
                             catch (Exception exc)
                             {
-                                XDPeople.Utils.GlobalVars.GlobalXConfigBE.HoldingTax = origHoldingTax;
+                                RalnoRa.Utils.GlobalVars.GlobalXConfigBE.HoldingTax = origHoldingTax;
                                 errorList.Add(string.Format("Documento de Venda {0} {1}/{2}: {3}", keydocumento,
                                                         serie, docnumber, exc.Message));
                             }

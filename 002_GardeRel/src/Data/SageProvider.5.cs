@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using XDPeople.Entities;
-using XDPeople.Data;
+using RalnoRa.Entities;
+using RalnoRa.Data;
 using System.Data;
-using XDPeople.Business;
-using XDPeople.Framework;
+using RalnoRa.Business;
+using RalnoRa.Framework;
 using System.ComponentModel;
-using XDPeople.Utils;
+using RalnoRa.Utils;
 using GardeRel.Utils;
 
 namespace GardeRel.Data
@@ -199,7 +199,7 @@ namespace GardeRel.Data
                             Address address = new Address();
                             address.Line1 = address1;
                             address.Line2 = address2;
-                            address.Country = XDPeople.Utils.Localization.ConvertToISOAplha2(country);
+                            address.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(country);
                             if (postalCode.Length != 0)
                             {
                                 address.PostalCode = postalCode[0].Trim();
@@ -464,7 +464,7 @@ namespace GardeRel.Data
                             Address addressL = new Address();
                             addressL.Line1 = loadAddress1;
                             addressL.Line2 = loadAddress2;
-                            addressL.Country = XDPeople.Utils.Localization.ConvertToISOAplha2(loadCountry);
+                            addressL.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(loadCountry);
                             if (loadPostalCode.Length != 0)
                                 addressL.PostalCode = loadPostalCode[0].Trim();
                             else
@@ -481,7 +481,7 @@ namespace GardeRel.Data
                             Address addressU = new Address();
                             addressU.Line1 = unloadAddress1;
                             addressU.Line2 = unloadAddress2;
-                            addressU.Country = XDPeople.Utils.Localization.ConvertToISOAplha2(unloadCountry);
+                            addressU.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(unloadCountry);
                             if (unloadPostalCode.Length != 0)
                                 addressU.PostalCode = unloadPostalCode[0].Trim();
                             else

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Framework;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace GardeRel.Data
 {
@@ -348,10 +348,10 @@ namespace GardeRel.Data
                                         detail.ItemGroup = item.BaseGroup;
                                         detail.Description = itemDesc.Trim();
                                         detail.Quantity = quantity;
-                                        detail.Price = new XDPeople.Entities.CommonStructures.Price { TaxIncludedPrice = taxIncludedPrice, NetPrice = netPrice };
+                                        detail.Price = new RalnoRa.Entities.CommonStructures.Price { TaxIncludedPrice = taxIncludedPrice, NetPrice = netPrice };
 
                                         if (discountpercent > 0)
-                                            detail.DiscountPercent = new XDPeople.Entities.CommonStructures.DiscountPercentage { Percentage1 = discountpercent };
+                                            detail.DiscountPercent = new RalnoRa.Entities.CommonStructures.DiscountPercentage { Percentage1 = discountpercent };
 
                                         manager.CurrentDocument.Details.Add(detail);
 
@@ -484,7 +484,7 @@ namespace GardeRel.Data
             detail.ItemKeyId = item.KeyId;
             detail.ItemGroup = item.BaseGroup;
             detail.Description = item.Description;
-            detail.Price = new XDPeople.Entities.CommonStructures.Price { TaxIncludedPrice = 0, NetPrice = 0 };
+            detail.Price = new RalnoRa.Entities.CommonStructures.Price { TaxIncludedPrice = 0, NetPrice = 0 };
 
             return detail;
         }

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using GardeRel.Utils;
 
 namespace GardeRel.Data
@@ -255,7 +255,7 @@ namespace GardeRel.Data
                 db.Close();
                 db = null;
                 errorList.Add(string.Format("Erro ao importar Acerto Conta Corrente Fornecedor {0} {1}/{2}. Detalhes em baixo", docReference, serial, docNumber));
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
                 // throw ex resets the stack trace; the original trace survives only in the log
                 // written just above.
                 throw ex;
@@ -692,7 +692,7 @@ namespace GardeRel.Data
                 db.Close();
                 db = null;
                 errorList.Add(string.Format("Erro ao importar {0} {1}/{2}. Detalhes em baixo", docReference, serial, docNumber));
-                XDPeople.Utils.Log.Write(ex);
+                RalnoRa.Utils.Log.Write(ex);
                 throw ex;
             }
         }

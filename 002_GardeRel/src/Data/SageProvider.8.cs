@@ -6,10 +6,10 @@ using System.Data.Common;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Linq;
-using XDPeople.Business;
-using XDPeople.Data;
-using XDPeople.Entities;
-using XDPeople.Utils;
+using RalnoRa.Business;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 using GardeRel.Entities;
 using GardeRel.Utils;
 
@@ -21,7 +21,7 @@ namespace GardeRel.Data
         /// Importa as faturas
         /// </summary>
         /// <returns></returns>
-        public int ImportBills(XDPeople.Utils.EntityBaseType entityType, int xdSerie, out List<string> errorList)
+        public int ImportBills(RalnoRa.Utils.EntityBaseType entityType, int xdSerie, out List<string> errorList)
         {
             errorList = new List<string>();
             string transDocument = string.Empty;
@@ -30,7 +30,7 @@ namespace GardeRel.Data
 
             // Document types are read and created through a cloned connection. The clone is closed
             // on both the success path and the error path.
-            DbUniversal sageCloneDb = XDPeople.Data.Db.CurrentDatabase.Clone();
+            DbUniversal sageCloneDb = RalnoRa.Data.Db.CurrentDatabase.Clone();
             try
             {
                 int imported = 0;
@@ -39,7 +39,7 @@ namespace GardeRel.Data
                 {
                     Dictionary<int, int> allPayments = this.GetPayments();
                     DocumentTypeProvider docTypeProvider = new DocumentTypeProvider(sageCloneDb);
-                    Dictionary<int, XDPeople.Entities.PaymentModeBE> dictPm = new Dictionary<int, PaymentModeBE>();
+                    Dictionary<int, RalnoRa.Entities.PaymentModeBE> dictPm = new Dictionary<int, PaymentModeBE>();
                     // This builds a lookup from day count to payment mode. The first mode found
                     // for each IncrementDays value wins, and later duplicates are ignored. Clones
                     // are stored so that the documents never share the global instances.
@@ -55,7 +55,7 @@ namespace GardeRel.Data
                     XConfigDocumentsTypesBE docTypeMore = null;
                     XConfigDocumentsTypesBE purDocType = null;
                     XConfigDocumentsTypesBE purDocTypeMore = null;
-                    if (entityType == XDPeople.Utils.EntityBaseType.Customer)
+                    if (entityType == RalnoRa.Utils.EntityBaseType.Customer)
                     {
                         docType = docTypeProvider.Get("CCC"); //Cobrança diversa
                         if (docType == null)
@@ -344,7 +344,7 @@ namespace GardeRel.Data
             if (dtCustomer != null && dtCustomer.Rows.Count > 0)
             {
                 Dictionary<int, int> allPayments = this.GetPayments();
-                Dictionary<int, XDPeople.Entities.PaymentModeBE> dictPm = new Dictionary<int, PaymentModeBE>();
+                Dictionary<int, RalnoRa.Entities.PaymentModeBE> dictPm = new Dictionary<int, PaymentModeBE>();
                 foreach (PaymentModeBE pmDays in GlobalVars.GlobalListPaymentMode)
                 {
                     if (!dictPm.ContainsKey(pmDays.IncrementDays))
@@ -397,7 +397,7 @@ namespace GardeRel.Data
             if (dtSupplier != null && dtSupplier.Rows.Count > 0)
             {
                 Dictionary<int, int> allPayments = this.GetPayments();
-                Dictionary<int, XDPeople.Entities.PaymentModeBE> dictPm = new Dictionary<int, PaymentModeBE>();
+                Dictionary<int, RalnoRa.Entities.PaymentModeBE> dictPm = new Dictionary<int, PaymentModeBE>();
                 foreach (PaymentModeBE pmDays in GlobalVars.GlobalListPaymentMode)
                 {
                     if (!dictPm.ContainsKey(pmDays.IncrementDays))

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Data;
-using XDPeople.Entities;
-using XDPeople.Business;
-using XDPeople.Utils;
-using XDPeople.App;
+using RalnoRa.Entities;
+using RalnoRa.Business;
+using RalnoRa.Utils;
 using System.Windows;
-using XDPeople.Data;
+using RalnoRa.Data;
 using GardeRel.Entities;
 using GardeRel.Utils;
 
@@ -726,7 +725,7 @@ namespace GardeRel.Data
                     XConfigDocumentsTypesBE debitReceived = dtProv.Get("CCD");
                     if (debitReceived == null)
                     {
-                        XDPeople.Utils.UpdateScripts.CreateMoreManualCheckingAccountDocTypes(_currentDb);
+                        RalnoRa.Utils.UpdateScripts.CreateMoreManualCheckingAccountDocTypes(_currentDb);
                         debitReceived = dtProv.Get("CCD");
                     }
 
@@ -887,7 +886,7 @@ namespace GardeRel.Data
                     XConfigDocumentsTypesBE creditReceived = dtProv.Get("CFC");
                     if (creditReceived == null)
                     {
-                        XDPeople.Utils.UpdateScripts.CreateMoreManualCheckingAccountDocTypes(_currentDb);
+                        RalnoRa.Utils.UpdateScripts.CreateMoreManualCheckingAccountDocTypes(_currentDb);
                         creditReceived = dtProv.Get("CFC");
                     }
 

@@ -1,4 +1,4 @@
-using XDPeople.Utils;
+using RalnoRa.Utils;
 
 namespace GardeRel.Entities
 {
@@ -6,7 +6,7 @@ namespace GardeRel.Entities
     /// Import options for one conversion run. Existing rows are only skipped, never updated, while
     /// ImportDataJustIfNotExist stays at its default of true.
     /// </summary>
-    public class SageConfig
+    public partial class SageConfig
     {
         public DatabaseParams DatabaseParams
         {

@@ -6,7 +6,7 @@ namespace GardeRel.Entities
     /// Settings for one import run. Only PriceConfig is set up by the constructor, so AppPath,
     /// ShippingItemKeyId and ExtConnection stay null and every flag stays false until assigned.
     /// </summary>
-    public class SageConfig
+    public partial class SageConfig
     {
         private String _appPath;
         private Boolean _syncItems;
@@ -27,12 +27,6 @@ namespace GardeRel.Entities
         /// Never created here, so callers must check it for null before use.
         /// </summary>
         public ExternalConnectionConfig ExtConnection { get { return _extConnection; } set { _extConnection = value; } }
-
-        /// <summary>
-        /// Defaults to false, the same as the other flags. The explicit initializer changes
-        /// nothing.
-        /// </summary>
-        private Boolean _importDataJustIfNotExist = false;
 
         public SageConfig() 
         {
@@ -140,7 +134,5 @@ namespace GardeRel.Entities
         /// change its fields in place and cannot swap it for null.
         /// </summary>
         public PriceConfiguration PriceConfig { get { return _priceConfig; } }
-
-        public Boolean ImportDataJustIfNotExist { get { return _importDataJustIfNotExist; } set { _importDataJustIfNotExist = value; } }
     }
 }

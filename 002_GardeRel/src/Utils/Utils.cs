@@ -1,7 +1,6 @@
 using System;
-using XDPeople.Entities;
-using XDPeople.Helpers;
-using XDPeople.Utils;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace GardeRel.Utils
 {
