@@ -49,8 +49,9 @@ namespace Enterprise.Tests.GC
                     GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea = 1;
 
                     // The plug-in's dialog is a WPF window, a type Mono cannot load, so the catalog takes the
-                    // plug-in's other types (the host's DirectoryCatalog reads them all).
-                    var plugin = Assembly.LoadFrom(Path.GetFullPath("plugins/RalnoRa.GC.Auto.dll"));
+                    // plug-in's other types (the host's DirectoryCatalog reads them all). The same build is
+                    // loaded from the test's folder, which outlives this one (scripts compile against it).
+                    var plugin = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RalnoRa.GC.Auto.dll"));
                     Type[] types;
                     try { types = plugin.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(type => type != null).ToArray(); }
                     // Its icons are pack addresses, a scheme WPF knows (the core registers it without WPF).
