@@ -2477,7 +2477,7 @@ namespace XRest
                 }
 
                 // The cancellation is sent before the delete, while the receipt still exists.
-                SendReceiptDocumentAgt(currentReceipt, AgtDocumentType.Canceled);
+                SendReceiptDocumentAgt(currentReceipt, AgtDocumentType.Cancelled);
                 receiptDocumentProvider.Delete(currentReceipt);
 				// Update active customer balance
 				if (GlobalVars.GlobalDictionaryEntities.ContainsKey(currentCustomer.KeyId))

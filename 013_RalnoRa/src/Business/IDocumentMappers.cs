@@ -28,11 +28,7 @@ public enum AgtDocumentType
     /// Documento cancelado
     /// </summary>
     [EnumMember(Value = "A")]
-    Cancelled,
-    Invoice = Normal,
-    CreditNote = Normal,
-    Canceled = Cancelled,
-    CanceledDocuments = Cancelled
+    Cancelled
 }
 
 #endregion;

@@ -663,7 +663,7 @@ namespace XRest.LR_Business
                 // the cancellation is sent.
                 new RalnoRa.Business.DocumentHeaderBO(_currentDb).CalculateHeader(documentHeader, documentBodies, false);
                 var manager = new RalnoRa.Business.AgtDocumentManager();
-                manager.SendSalesDocument(documentHeader, documentBodies, RalnoRa.Business.AgtDocumentType.CanceledDocuments, null, true);
+                manager.SendSalesDocument(documentHeader, documentBodies, RalnoRa.Business.AgtDocumentType.Cancelled, null, true);
             }
             catch (Exception exception)
             {

@@ -99,5 +99,14 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(3, Count("DocumentsHeadersHistory"));
             Assert.Equal(1, Count("DocumentsBodysHistory"));
         }
+
+        [Fact]
+        public void AngolanRegisterSendsTheDocumentStatusCode()
+        {
+            string normal = Newtonsoft.Json.JsonConvert.SerializeObject(new InvoiceDocument { DocumentStatus = AgtDocumentType.Normal });
+            string cancelled = Newtonsoft.Json.JsonConvert.SerializeObject(new InvoiceDocument { DocumentStatus = AgtDocumentType.Cancelled });
+            Assert.Contains("\"documentStatus\":\"N\"", normal);
+            Assert.Contains("\"documentStatus\":\"A\"", cancelled);
+        }
     }
 }

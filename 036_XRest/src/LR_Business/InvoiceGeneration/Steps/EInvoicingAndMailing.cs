@@ -106,7 +106,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 			try
 			{
 				var agtDocumentManager = new AgtDocumentManager();
-				AgtDocumentType agtDocType = AgtDocumentType.Invoice;
+				AgtDocumentType agtDocType = AgtDocumentType.Normal;
 				// Reimbursements are sent as invoices carrying the origin document identifier from
 				// the first stored reference. An empty reference list throws here and is logged by
 				// the catch below.
@@ -148,7 +148,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 							_invoiceDetails.InvoiceHeader.ExtraDocReference =
 								$"{relatedDocumentCounter.InvoiceType} {relatedDocumentCounter.DocumentSeriesId}/{relDoc.RelatedNumber}";
 
-							agtDocType = AgtDocumentType.CreditNote;
+							agtDocType = AgtDocumentType.Normal;
 						}
 					}
 				}
