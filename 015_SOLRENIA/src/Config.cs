@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using XDPeople.Entities;
+using RalnoRa.Entities;
 using System.Windows.Media;
 
 namespace SOLRENIA
