@@ -11,6 +11,7 @@ using RENRELOR.MultiCompany.Entities;
 using RENRELOR.MultiCompany.Utils;
 using System.Threading;
 using RENRELOR.MultiCompany.Views.Wizard;
+using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 

@@ -8,6 +8,7 @@ using RENRELOR.MultiCompany.Entities;
 using RENRELOR.MultiCompany.ViewModel;
 using System.Windows.Controls.Primitives;
 using RENRELOR.MultiCompany.Views.Wizard;
+using RalnoRa.GC.Views.Wizard;
 using RENRELOR.MultiCompany.Helpers;
 using DevExpress.Xpf.Core;
 using System.Windows.Media.Animation;

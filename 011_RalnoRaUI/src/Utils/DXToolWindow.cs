@@ -296,6 +296,16 @@ namespace RalnoRa.UI.Utils
         }
         public Window Owner { get; set; }
 
+        /// <summary>
+        /// Sets the owner only when none is set yet: the active window, or the main window when
+        /// findOwner is false. Off the UI thread the Owner stays as it is.
+        /// </summary>
+        public void SetOwner(bool findOwner = true)
+        {
+            if (Owner == null && Application.Current.Dispatcher.CheckAccess())
+                Owner = findOwner ? Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive) : Application.Current.MainWindow;
+        }
+
 
         #endregion
     }

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Editors;
 using RENRELOR.MultiCompany.ViewModel;
 using RENRELOR.MultiCompany.Views.Wizard;
+using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Framework;
 
 namespace RENRELOR.MultiCompany.Views

@@ -1,5 +1,6 @@
 using RENRELOR.MultiCompany.ViewModel;
 using RENRELOR.MultiCompany.Views.Wizard;
+using RalnoRa.GC.Views.Wizard;
 using System;
 using System.Windows;
 

@@ -1,4 +1,5 @@
 using RENRELOR.MultiCompany.Views.Wizard;
+using RalnoRa.GC.Views.Wizard;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Xpf.Editors.Settings;

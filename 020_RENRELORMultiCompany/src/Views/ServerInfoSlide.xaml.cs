@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using RENRELOR.MultiCompany.Views.Wizard;
+using RalnoRa.GC.Views.Wizard;
 using RENRELOR.MultiCompany.ViewModel;
 using RalnoRa.Framework;
 using RalnoRa.UI.Utils;

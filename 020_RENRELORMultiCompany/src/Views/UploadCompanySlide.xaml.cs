@@ -6,6 +6,7 @@ using Microsoft.Win32;
 using RENRELOR.MultiCompany.Business;
 using RENRELOR.MultiCompany.ViewModel;
 using RENRELOR.MultiCompany.Views.Wizard;
+using RalnoRa.GC.Views.Wizard;
 using RalnoRa.GC.Utils;
 
 namespace RENRELOR.MultiCompany.Views

@@ -163,6 +163,13 @@ namespace DevExpress.Xpf.Core.Native
             return null;
         }
     }
+
+    public static class DependencyObjectExtensions
+    {
+        /// <summary>The visual parent, or the logical one for an element outside the visual tree.</summary>
+        public static DependencyObject GetParent(this DependencyObject d) =>
+            VisualTreeHelper.GetParent(d) ?? LogicalTreeHelper.GetParent(d);
+    }
 }
 
 namespace DevExpress.Xpf.WindowsUI

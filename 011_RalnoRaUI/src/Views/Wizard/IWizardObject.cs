@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Controls;
 
-namespace RENRELOR.MultiCompany.Views.Wizard
+namespace RalnoRa.GC.Views.Wizard
 {
     /// <summary>
     /// Describes a wizard step and creates its slide on demand; KeyId links it to the slide of the

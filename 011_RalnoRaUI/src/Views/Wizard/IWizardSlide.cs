@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 
-namespace RENRELOR.MultiCompany.Views.Wizard
+namespace RalnoRa.GC.Views.Wizard
 {
     /// <summary>
     /// One wizard page; it raises the request events and the host performs the navigation after

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Framework;
 
-namespace RENRELOR.MultiCompany.Views.Wizard
+namespace RalnoRa.GC.Views.Wizard
 {
     public class WizardManager : BindableBase
     {

@@ -11,6 +11,7 @@ using System.Windows.Media.Imaging;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using RalnoRa.GC.Utils;
+using RalnoRa.UI.Utils;
 using static RalnoRa.Utils.Localization;
 using Key = System.Windows.Input.Key;
 
