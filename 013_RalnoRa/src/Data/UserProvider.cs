@@ -155,6 +155,19 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// Counts a login of the user now (to the minute), as the POS's login does.
+        /// </summary>
+        public bool UpdateLastLogin(UserBE user)
+        {
+            user.Logins++;
+            user.LastLogin = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd HH:mm"));
+            return _currentDb.ExecuteCommand("UPDATE Users SET LastLogin = @p_lastLogin, Logins = @p_logins WHERE Id = @p_userId;",
+                _currentDb.CreateParameter("@p_lastLogin", user.LastLogin),
+                _currentDb.CreateParameter("@p_logins", user.Logins),
+                _currentDb.CreateParameter("@p_userId", user.Id)) > 0;
+        }
+
+        /// <summary>
         /// Reloads the user's allowed actions from its group (administrators keep theirs).
         /// </summary>
         public void UpdateInMemoryUserActions(UserBE user)

@@ -159,6 +159,14 @@ namespace RalnoRa.License
         XTouch,
         QSR,
         FBAR,
-        Connector
+        Connector,
+        // The back office (GC, its store and multi-branch editions, XDGCS), the point of sale (PON)
+        // and the SMS program, as their start screens name them.
+        GC,
+        PON,
+        GCSTORE,
+        GC_MULTIBRANCH,
+        XDGCS,
+        SMS
     }
 }

@@ -27,6 +27,7 @@ namespace RalnoRa.License
         Vehicles,
         XDStartupBasic,
         Comercial,
+        XDPalanca,
         XDExpired = 999999999
     }
 }

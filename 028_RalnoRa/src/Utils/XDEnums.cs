@@ -1407,7 +1407,8 @@ namespace RalnoRa.Utils
 		Client,
 		Nilvalue,
 		Reseller,
-		Supervisor
+		Supervisor,
+		Kitchen
 	}
 
 	/// <summary>

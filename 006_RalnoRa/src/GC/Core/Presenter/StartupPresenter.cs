@@ -371,30 +371,30 @@ namespace RalnoRa.GC.Core.Presenter
                 switch (SolroMex.ClientCountryCode)
                 {
                     case 351: // Portugal
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.PT, "Portugal - Certificação AT"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.PT_AT, "Portugal - Certificação AT"));
                         break;
                     case 55: // Brazil
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.BR, "Brasil - Sistema Fiscal Paulista"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.BR_SPAULO, "Brasil - Sistema Fiscal Paulista"));
                         break;
                     case 34: // Spain
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.ES, "España - Sistema Fiscal"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.ES_ES, "España - Sistema Fiscal"));
                         break;
                     case 244: // Angola
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.AO, "Angola - Sistema Fiscal Angolano"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.PT_AO, "Angola - Sistema Fiscal Angolano"));
                         break;
                     case 258: // Mozambique
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.MZ, "Moçambique - Sistema Fiscal Moçambique"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.PT_MZ, "Moçambique - Sistema Fiscal Moçambique"));
                         break;
                     case 33: // France
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.FR, "France - Le systéme fiscal Français"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.FR_FR, "France - Le systéme fiscal Français"));
                         break;
                     default:
                         models.Add(new KeyValuePair<BusinessModel, string>(default(BusinessModel), "Manual - International Configuration"));
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.PT, "Portugal - Certificação AT"));
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.BR, "Brasil - Sistema Fiscal Paulista"));
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.ES, "España - Sistema Fiscal"));
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.AO, "Angola - Sistema Fiscal Angolano"));
-                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.FR, "France - Le systéme fiscal Français"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.PT_AT, "Portugal - Certificação AT"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.BR_SPAULO, "Brasil - Sistema Fiscal Paulista"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.ES_ES, "España - Sistema Fiscal"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.PT_AO, "Angola - Sistema Fiscal Angolano"));
+                        models.Add(new KeyValuePair<BusinessModel, string>(BusinessModel.FR_FR, "France - Le systéme fiscal Français"));
                         break;
                 }
             }
@@ -428,23 +428,23 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 switch (_currentBusinessModel)
                 {
-                    case BusinessModel.PT:
+                    case BusinessModel.PT_AT:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_REST_EMPTY, "Base de Dados Vazia (REST)"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_REST_DEMO1, "Restaurante Demonstrativo"));
                         break;
-                    case BusinessModel.BR:
+                    case BusinessModel.BR_SPAULO:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_REST_EMPTY, "Banco de Dados Vazio (REST)"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_REST_DEMO1, "Restaurante XD Brasil Demonstrativo"));
                         break;
-                    case BusinessModel.ES:
+                    case BusinessModel.ES_ES:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.ESES_REST_EMPTY, "Base de Datos Vacia (REST)"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.ESES_REST_DEMO1, "Restauración XD (REST)"));
                         break;
-                    case BusinessModel.AO:
+                    case BusinessModel.PT_AO:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAO_REST_EMPTY, "Base de Dados Vazia (REST-Angola)"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAO_REST_DEMO1, "Restaurante Demonstrativo Angola"));
                         break;
-                    case BusinessModel.Unknown:
+                    case BusinessModel.EN_UK:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.UNKNOWN_REST_EMPTY, "Empty Database (REST)"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.UNKNOWN_REST_DEMO1, "Demo Restaurant"));
                         break;
@@ -456,19 +456,19 @@ namespace RalnoRa.GC.Core.Presenter
                 {
                     switch (_currentBusinessModel)
                     {
-                        case BusinessModel.PT:
+                        case BusinessModel.PT_AT:
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_POS_EMPTY, "Base de Dados Vazia (POS)"));
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_POS_DEMO1, "POS Demonstrativo"));
                             break;
-                        case BusinessModel.BR:
+                        case BusinessModel.BR_SPAULO:
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_POS_EMPTY, "Banco de Dados Vazio (PDV)"));
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_POS_DEMO1, "Demonstrativo Brasil (PDV)"));
                             break;
-                        case BusinessModel.ES:
+                        case BusinessModel.ES_ES:
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.ESES_POS_EMPTY, "Base de Datos Vacia (Comercio)"));
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.ESES_POS_DEMO1, "Tienda XD (Comercio)"));
                             break;
-                        case BusinessModel.AO:
+                        case BusinessModel.PT_AO:
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAO_POS_EMPTY, "Base de Dados Vazia (POS-Angola)"));
                             demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAO_POS_DEMO1, "POS Demonstrativo Angola"));
                             break;
@@ -483,16 +483,16 @@ namespace RalnoRa.GC.Core.Presenter
                     {
                         switch (_currentBusinessModel)
                         {
-                            case BusinessModel.PT:
+                            case BusinessModel.PT_AT:
                                 demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_DISCO_EMPTY, "Base de Dados Vazia (DISCO)"));
                                 break;
-                            case BusinessModel.BR:
+                            case BusinessModel.BR_SPAULO:
                                 demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_DISCO_EMPTY, "Banco de Dados Vazio (DISCO)"));
                                 break;
-                            case BusinessModel.ES:
+                            case BusinessModel.ES_ES:
                                 demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_DISCO_EMPTY, "Base de Datos Vacia (DISCO)"));
                                 break;
-                            case BusinessModel.AO:
+                            case BusinessModel.PT_AO:
                                 demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAO_DISCO_EMPTY, "Base de Dados Vazia (DISCO)"));
                                 break;
                             default:
@@ -508,26 +508,26 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 switch (_currentBusinessModel)
                 {
-                    case BusinessModel.PT:
+                    case BusinessModel.PT_AT:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_GC_EMPTY, "Base de dados vazia (GC)"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_GC_DEMO1, "GC Demonstrativo"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAT_GC_DEMO2, "GC Demonstrativo com Faturação"));
                         break;
-                    case BusinessModel.BR:
+                    case BusinessModel.BR_SPAULO:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_GC_EMPTY, "Banco de dados vazio (GC)"));
                         break;
-                    case BusinessModel.ES:
+                    case BusinessModel.ES_ES:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_GC_EMPTY, "Base de datos vacia (GC)"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.SP_GC_DEMO1, "GC España Demostrativo"));
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.SP_GC_DEMO2, "GC España Demostrativo con Facturación"));
                         break;
-                    case BusinessModel.AO:
+                    case BusinessModel.PT_AO:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAO_GC_EMPTY, "Base de dados vazia (GC)"));
                         break;
-                    case BusinessModel.MZ:
+                    case BusinessModel.PT_MZ:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTMZ_GC_EMPTY, "Base de dados vazia (GC)"));
                         break;
-                    case BusinessModel.FR:
+                    case BusinessModel.FR_FR:
                         demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTMZ_GC_EMPTY, "Base de données vide (GC)"));
                         break;
                     default:
@@ -730,7 +730,7 @@ namespace RalnoRa.GC.Core.Presenter
 
             if (GlobalVars.GlobalListEmployee == null)
             {
-                GlobalVars.LoadListEmployeesForLogin();
+                GlobalVars.LoadListEmployees();
             }
 
             users.AddRange(from x in GlobalVars.GlobalListEmployee

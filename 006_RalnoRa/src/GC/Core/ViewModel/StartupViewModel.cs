@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using RalnoRa.Business;
 using RalnoRa.Data;
+using RalnoRa.Data.UpdateScript;
 using RalnoRa.Entities;
 using RalnoRa.Exceptions;
 using RalnoRa.Framework;
@@ -1134,7 +1135,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             }
                             catch (ApplicationIsAlreadyUpdatingException ex)
                             {
-                                _startupPresenter.DatabaseErrorDetail = String.Format(Localization.Language.Translate(39234), ex.TerminalNumber); ;
+                                _startupPresenter.DatabaseErrorDetail = String.Format(Localization.Language.Translate(39234), ex.TerminalUpdating); ;
                                 IsDatabaseErrorVisible = true;
                                 state = DatabaseCheckState.ErrorChecking;
                             }
@@ -1228,7 +1229,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         }
                         catch (ApplicationIsAlreadyUpdatingException ex)
                         {
-                            _startupPresenter.DatabaseErrorDetail = String.Format(Localization.Language.Translate(39234), ex.TerminalNumber);
+                            _startupPresenter.DatabaseErrorDetail = String.Format(Localization.Language.Translate(39234), ex.TerminalUpdating);
                             IsDatabaseErrorVisible = true;
                             state = DatabaseCheckState.ErrorChecking;
                             return;
@@ -1251,7 +1252,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // Each load step is preceded by a splash increment carrying its message,
                         // so the progress bar advances once per step in this order.
                         Db.OnIncrementedSplash(this, new IncrementSplashArgs { Message = Localization.Language.Translate(39250) }); //"A carregar Utilizadores..."
-                        GlobalVars.LoadListEmployeesForLogin();
+                        GlobalVars.LoadListEmployees();
                         Db.OnIncrementedSplash(this, new IncrementSplashArgs { Message = Localization.Language.Translate(40583) }); // "A carregar Grupos de Utilizadores..."
                         GlobalVars.LoadListEmployeeGroup();
                         Db.OnIncrementedSplash(this, new IncrementSplashArgs { Message = Localization.Language.Translate(40584) }); // "A carregar Configuração do Terminal..."
@@ -1455,7 +1456,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // When no business model is chosen yet, the last model in the list is preselected. The
             // demo is then chosen after the model, so AvailableDemos is read with the new model
             // already set.
-            if (this.BusinessModel == BusinessModel.Undefined && BusinessModelList.Count > 0)
+            if (this.BusinessModel == BusinessModel.EN_UK && BusinessModelList.Count > 0)
             {
                 this.BusinessModel = BusinessModelList[BusinessModelList.Count - 1].Key;
                 if (AvailableDemos.Count > 0)
