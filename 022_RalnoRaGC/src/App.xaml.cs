@@ -16,6 +16,7 @@ using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.POS;
 using RalnoRa.License;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC
 {

@@ -51,10 +51,7 @@ using Dashboard = RalnoRa.Entities.Dashboard;
 using DevExpress.Xpf.Utils;
 using RalnoRa.GC.Views.POS;
 using DevExpress.Xpf.Core.ConditionalFormatting;
-using Microsoft.AspNet.SignalR.Messaging;
 using DevExpress.Data;
-using Microsoft.Xaml.Behaviors.Core;
-using Microsoft.Xaml.Behaviors;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.ViewModel;
 

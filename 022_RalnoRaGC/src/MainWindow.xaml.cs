@@ -34,7 +34,6 @@ using RalnoRa.Data;
 using RalnoRa.Business;
 using System.Windows.Media.Effects;
 using DevExpress.Xpf.Core.FilteringUI;
-using Microsoft.Xaml.Behaviors;
 using RalnoRa.UI;
 using RalnoRa.GC.Utils;
 using System.Windows.Forms;

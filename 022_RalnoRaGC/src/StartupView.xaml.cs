@@ -23,6 +23,7 @@ using RalnoRa.Interfaces;
 using RalnoRa.License;
 using RalnoRa.UI.Utils;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 
 #endregion
 

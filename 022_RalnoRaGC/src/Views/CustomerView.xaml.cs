@@ -6,6 +6,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 using RalnoRa.GC.Utils;
 using IView = RalnoRa.Framework.IView;
 using System.IO;

@@ -13,6 +13,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.License;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 using static RalnoRa.Utils.Localization;
 using Key = System.Windows.Input.Key;
 

@@ -11,6 +11,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 using System.Linq;
  
 namespace RalnoRa.GC.Views

@@ -15,11 +15,23 @@ namespace DevExpress.Data.Filtering
             throw new NotSupportedException("Filter texts are not read by the DevExpress stand-in.");
         public static CriteriaOperator TryParse(string criteria, params object[] parameters) => null;
 
+        /// <summary>Custom functions that filter texts may name; kept by name (the stand-in evaluates no filter text).</summary>
+        static readonly Dictionary<string, ICustomFunctionOperator> customFunctions = new Dictionary<string, ICustomFunctionOperator>();
+        public static void RegisterCustomFunction(ICustomFunctionOperator customFunction) => customFunctions[customFunction.Name] = customFunction;
+
         public static implicit operator CriteriaOperator(string value) => new OperandValue(value);
         public static implicit operator CriteriaOperator(int value) => new OperandValue(value);
 
         public static CriteriaOperator operator &(CriteriaOperator left, CriteriaOperator right) => GroupOperator.Combine(GroupOperatorType.And, left, right);
         public static CriteriaOperator operator |(CriteriaOperator left, CriteriaOperator right) => GroupOperator.Combine(GroupOperatorType.Or, left, right);
+    }
+
+    /// <summary>A function that filter texts can call by Name, e.g. "IsBirthday([BirthDate])".</summary>
+    public interface ICustomFunctionOperator
+    {
+        string Name { get; }
+        object Evaluate(params object[] operands);
+        Type ResultType(params Type[] operands);
     }
 
     public class OperandProperty : CriteriaOperator

@@ -7,6 +7,7 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 using RalnoRa.Framework;
 using DevExpress.Xpf.Editors.Helpers;
 using System.Windows;

@@ -7,6 +7,7 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Views.Wizard;
 using RalnoRa.GC.Views.Wizard.Slides;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;
 using RalnoRa.Views.Wizard.Slides;
 

@@ -11,6 +11,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 
 namespace RalnoRa.Views.Wizard.Slides
 {
