@@ -31,7 +31,7 @@ namespace GardeRel.Data
 
             // SQL Server takes a SqlParameter and unbracketed names. The OLE DB branch brackets
             // Name and Position and wraps each join in parentheses.
-            if (_config.ExtConnection.ConnType == ExtConnType.MS_Sql)
+            if (_config.ExtConnection.ConnType == ExtConnType.SQLServer)
             {
                 // Both halves of the UNION ALL must list the same columns in the same order. So
                 // each half fills the other half's contact columns with NULL.
@@ -153,7 +153,7 @@ namespace GardeRel.Data
             var sqlPCDString = String.Empty;
             // Fills placeholder {2} with the three cumulative discount columns. The list ends in a
             // comma because the next selected column follows it directly in the template.
-            if (_config.ExtConnection.ConnType == ExtConnType.MySql)
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL)
             {
                 sqlPCDString = @"SaleTransaction.PaymentCumulativeDiscountPercent1, SaleTransaction.PaymentCumulativeDiscountPercent2, SaleTransaction.PaymentCumulativeDiscountPercent3,";
             }
@@ -270,7 +270,7 @@ namespace GardeRel.Data
             #endregion sqlWhere
             #region PCDSQLString
             var sqlPCDString = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MySql)
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL)
             {
                 sqlPCDString = @"BuyTransaction.PaymentCumulativeDiscountPercent1, BuyTransaction.PaymentCumulativeDiscountPercent2, BuyTransaction.PaymentCumulativeDiscountPercent3,";
             }
@@ -373,7 +373,7 @@ namespace GardeRel.Data
         private DataTable GetAllItemSuppliers()
         {
             string sql;
-            if (_config.ExtConnection.ConnType == ExtConnType.MS_Sql)
+            if (_config.ExtConnection.ConnType == ExtConnType.SQLServer)
             {
                 sql = @"SELECT ItemID, SizeID, 'F' + CAST(SupplierID AS VARCHAR) AS RSupplierID, ReorderID, CostPrice, TaxIncludedCostPrice, CostPriceDate, CurrencyID, CurrencyExchange, Discount1, Discount2, Discount3, MinOrder
                              FROM ItemSupplier;";
@@ -556,7 +556,7 @@ namespace GardeRel.Data
 
         /// <summary>
         /// Returns receipt or payment headers from the starting year on. PartyTypeCode 0 is chosen
-        /// for EntityBaseType.Cliente and 1 for every other entity type.
+        /// for EntityBaseType.Customer and 1 for every other entity type.
         /// </summary>
         private DataTable GetReceiptHeaders(EntityBaseType entityType, int year)
         {
@@ -592,7 +592,7 @@ namespace GardeRel.Data
             // an int, so it is written into the text without quotes.
             string where = string.Empty;
 
-            if (entityType == EntityBaseType.Cliente)
+            if (entityType == EntityBaseType.Customer)
                 where = string.Format("WHERE AccountTransaction.PartyTypeCode = 0 AND Year(AccountTransaction.CreateDate) >= {0}", year);
             else
                 where = string.Format("WHERE AccountTransaction.PartyTypeCode = 1 AND Year(AccountTransaction.CreateDate) >= {0}", year);

@@ -8,7 +8,6 @@ using System.Data.Common;
 using System.Linq;
 using GardeRel.Importer;
 using RalnoRa.Entities;
-using static RalnoRa.Entities.ItemHelper;
 
 namespace GardeRel.Data
 {
@@ -64,7 +63,7 @@ namespace GardeRel.Data
             // client transactions and 1 selects supplier ones. Any entity type other than Client
             // falls into the supplier branch.
             string where = string.Empty;
-            if (entityType == EntityBaseType.Client)
+            if (entityType == EntityBaseType.Customer)
             {
                 where = @"WHERE PartyAccountTypeID = 'CC' AND PartyType = 0 ";
             }
@@ -115,7 +114,7 @@ namespace GardeRel.Data
             // add TotalPayedAmount only for transactions created before the given year. For
             // example, with year 2020 a payment dated in 2019 counts and one dated in 2020 does
             // not.
-            if (_config.ExtConnection.ConnType == ExtConnType.MSAccess2007)
+            if (_config.ExtConnection.ConnType == ExtConnType.Access)
             {
                 modifiedSelect = string.Format("SUM(IIF(YEAR(ACT.CreateDate) < {0}, TotalPayedAmount, 0)) AS paidBefore", year);
                 modifiedHaving = string.Format("SUM(IIF(YEAR(ACT.CreateDate) < {0}, TotalPayedAmount, 0)) <> 0", year);
@@ -181,7 +180,7 @@ modifiedSelect, docTypes, modifiedHaving);
 
             // The year goes straight into the SQL text. Because it is an int, it can only ever
             // insert digits.
-            if (_config.ExtConnection.ConnType == ExtConnType.MSAccess2007)
+            if (_config.ExtConnection.ConnType == ExtConnType.Access)
             {
                 modifiedSelect = string.Format("SUM(IIF(YEAR(ACT.CreateDate) < {0}, TotalPayedAmount, 0)) AS paidBefore", year);
                 modifiedHaving = string.Format("SUM(IIF(YEAR(ACT.CreateDate) < {0}, TotalPayedAmount, 0)) <> 0", year);
@@ -632,10 +631,10 @@ modifiedSelect, docTypes, modifiedHaving);
             return this.GetSageDocTypes("AccountTransaction", 3, docType);
         }
         /// <summary>
-        /// Client and Supplier narrow the result by PartyTypeCode (0 and 1), so the target table
+        /// Sales (customers) and Purchase (suppliers) narrow the result by PartyTypeCode (0 and 1), so the target table
         /// must have that column. Any other docType filters by TransDocType only.
         /// </summary>
-        private Dictionary<string, string> GetSageDocTypes(string table, int transDocType, EDocumentType docType = EDocumentType.Undefined)
+        private Dictionary<string, string> GetSageDocTypes(string table, int transDocType, EDocumentType docType = EDocumentType.NotDefined)
         {
             Dictionary<string, string> seriesList = new Dictionary<string, string>();
 
@@ -644,11 +643,11 @@ modifiedSelect, docTypes, modifiedHaving);
                 string sageCurrentDocumentSeriesQuery = string.Format("SELECT DISTINCT {0}.TransDocument, DocumentsName.Description FROM (DOCUMENTS LEFT JOIN DocumentsName ON Documents.TransDocumentID = DocumentsName.TransDocumentID ) INNER JOIN {0} ON {0}.TransDocument = Documents.TransDocumentID <<WHERE>> ", table);
 
                 string where = string.Empty;
-                if (docType == EDocumentType.Client)
+                if (docType == EDocumentType.Sales)
                 {
                     where = string.Format("WHERE TransDocType = {0} AND PartyTypeCode = {1}", transDocType, 0);
                 }
-                else if (docType == EDocumentType.Supplier)
+                else if (docType == EDocumentType.Purchase)
                 {
                     where = string.Format("WHERE TransDocType = {0} AND PartyTypeCode = {1}", transDocType, 1);
                 }

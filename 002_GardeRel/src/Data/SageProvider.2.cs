@@ -3,9 +3,10 @@ using System;
 using System.ComponentModel;
 using RalnoRa.Data;
 using RalnoRa.Entities;
-using RalnoRa.Entities.CommonStructures;
+using static RalnoRa.Entities.CommonStructures;
 using RalnoRa.Business;
 using RalnoRa.Utils;
+using GardeRel.Utils;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -34,10 +35,10 @@ namespace GardeRel.Data
                 {
                     ItemStockProvider itemStockProvider = new ItemStockProvider(_currentDb);
 
-                    var parentDocType = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.Initial);
+                    var parentDocType = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.inventory);
                     var nature = GlobalVars.GlobalListDocumentTypes2[(int)EDocumentType.Sales].DocumentNatures.FirstOrDefault(x => x.KeyId == parentDocType.InvoiceType);
 
-                    SalesDocumentManager documentManager = new SalesDocumentManager(_currentDb, EDocumentType.Sales, nature, StockFlow.Initial);
+                    SalesDocumentManager documentManager = new SalesDocumentManager(_currentDb, EDocumentType.Sales, nature, StockFlow.inventory);
 
                     int rows = data.Rows.Count;
 
@@ -123,15 +124,10 @@ namespace GardeRel.Data
                                 {
                                     documentManager.DetailManager.Init(true, true);
 
-                                    // These flags let the same item appear on several lines and
-                                    // take stock below zero. This matters because one warehouse
-                                    // document can hold several attribute combinations and
-                                    // negative balances.
+                                    // The same item may stand on several lines (one per attribute
+                                    // combination) and take stock below zero: stock is not
+                                    // validated (no validateStock flag).
                                     ItemDetailAdditionFlags flags = 0;
-                                    flags |= ItemDetailAdditionFlags.AddOnSameLine;
-                                    flags |= ItemDetailAdditionFlags.AllowNegativeStock;
-                                    flags |= ItemDetailAdditionFlags.AllowRepetion;
-                                    flags |= ItemDetailAdditionFlags.NotRecalculateDetail;
 
                                     documentManager.DetailManager.SetItem(item, helper.AttributesElements, flags);
 
@@ -268,10 +264,10 @@ namespace GardeRel.Data
                             {
                                 rows += data.Rows.Count;
 
-                                var parentDocType = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.Initial);
+                                var parentDocType = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.inventory);
                                 var nature = GlobalVars.GlobalListDocumentTypes2[(int)EDocumentType.Sales].DocumentNatures.FirstOrDefault(x => x.KeyId == parentDocType.InvoiceType);
 
-                                SalesDocumentManager documentManager = new SalesDocumentManager(db, EDocumentType.Sales, nature, StockFlow.Initial);
+                                SalesDocumentManager documentManager = new SalesDocumentManager(db, EDocumentType.Sales, nature, StockFlow.inventory);
                                 documentManager.Init();
                                 documentManager.SetSeries(serieId);
                                 // The inventory document is given an entity with key "0" instead
@@ -320,10 +316,6 @@ namespace GardeRel.Data
                                             documentManager.DetailManager.Init(true, true);
 
                                             ItemDetailAdditionFlags flags = 0;
-                                            flags |= ItemDetailAdditionFlags.AddOnSameLine;
-                                            flags |= ItemDetailAdditionFlags.AllowNegativeStock;
-                                            flags |= ItemDetailAdditionFlags.AllowRepetion;
-                                            flags |= ItemDetailAdditionFlags.NotRecalculateDetail;
 
                                             documentManager.DetailManager.SetItem(item, attributes, flags);
 
@@ -377,14 +369,14 @@ namespace GardeRel.Data
                             {
                                 rows += dailyData.Rows.Count;
 
-                                var stockEntry = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.StockEntry);
-                                var stockExit = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.StockExit);
+                                var stockEntry = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.ingoing);
+                                var stockExit = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.DocumentType == (int)EDocumentType.Sales && x.StockFlow == (int)StockFlow.outgoing);
 
                                 var stockEntryNature = GlobalVars.GlobalListDocumentTypes2[(int)EDocumentType.Sales].DocumentNatures.FirstOrDefault(x => x.KeyId == stockEntry.InvoiceType);
                                 var stockExitNature = GlobalVars.GlobalListDocumentTypes2[(int)EDocumentType.Sales].DocumentNatures.FirstOrDefault(x => x.KeyId == stockExit.InvoiceType);
 
-                                SalesDocumentManager documentManagerStockEntry = new SalesDocumentManager(db, EDocumentType.Sales, stockEntryNature, StockFlow.StockEntry);
-                                SalesDocumentManager documentManagerStockExit = new SalesDocumentManager(db, EDocumentType.Sales, stockExitNature, StockFlow.StockExit);
+                                SalesDocumentManager documentManagerStockEntry = new SalesDocumentManager(db, EDocumentType.Sales, stockEntryNature, StockFlow.ingoing);
+                                SalesDocumentManager documentManagerStockExit = new SalesDocumentManager(db, EDocumentType.Sales, stockExitNature, StockFlow.outgoing);
 
                                 documentManagerStockEntry.Init();
                                 documentManagerStockExit.Init();
@@ -412,10 +404,6 @@ namespace GardeRel.Data
                                     if (item != null)
                                     {
                                         ItemDetailAdditionFlags flags = 0;
-                                        flags |= ItemDetailAdditionFlags.AddOnSameLine;
-                                        flags |= ItemDetailAdditionFlags.AllowNegativeStock;
-                                        flags |= ItemDetailAdditionFlags.AllowRepetion;
-                                        flags |= ItemDetailAdditionFlags.NotRecalculateDetail;
 
                                         // Rows with the Increase rule go to the entry document.
                                         // Every other rule goes to the exit document with the

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
+using RalnoRa;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -214,7 +215,7 @@ namespace GardeRel.Data
                             // they cannot stop the save.
                             cust.Inactive = false;
                             cust.ForbiddenDocuments = false;
-                            cust.LimitCreditType = RalnoRa.Entities.CreditLimitTypes.No_blocking;
+                            cust.LimitCreditType = RalnoRa.Entities.CreditLimitTypes.none;
                             cust.Name = customerName;
 
                             sdm.CurrentDocument.Account = cust;
@@ -423,7 +424,7 @@ namespace GardeRel.Data
                                                 PaymentModeBE pFake = new PaymentModeBE();
                                                 pFake.Id = paymentMethodId;
                                                 pFake.Description = "Pronto Pagamento";
-                                                pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.Cash;
+                                                pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.ImmediatePayment;
                                                 pFake.IncrementDays = 0;
                                                 sdm.SetPaymentMode(pFake);
                                             }
@@ -457,7 +458,7 @@ namespace GardeRel.Data
                                             PaymentModeBE pFake = new PaymentModeBE();
                                             pFake.Id = paymentMethodId;
                                             pFake.Description = "Pronto Pagamento";
-                                            pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.Cash;
+                                            pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.ImmediatePayment;
                                             pFake.IncrementDays = 0;
                                             sdm.SetPaymentMode(pFake);
                                         }
@@ -484,7 +485,7 @@ namespace GardeRel.Data
                                         PaymentModeBE pFake = new PaymentModeBE();
                                         pFake.Id = paymentMethodId;
                                         pFake.Description = "Pronto Pagamento";
-                                        pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.Cash;
+                                        pFake.PaymentModeType = RalnoRa.Utils.PaymentModeType.ImmediatePayment;
                                         pFake.IncrementDays = 0;
                                         sdm.SetPaymentMode(pFake);
                                     }
@@ -676,9 +677,9 @@ namespace GardeRel.Data
                                             item = new ItemBE();
                                             item.KeyId = itemKeyId; //nao encontrou artigo
 
-                                            if (itemType == 1) item.ItemType = ItemTypes.Product_or_Merchandice;
-                                            else if (itemType == -1) item.ItemType = ItemTypes.Credit_Voucher;
-                                            else if (itemType == 4 || itemType == 6 || itemType == 7) item.ItemType = ItemTypes.Variant_Producm_BOM;
+                                            if (itemType == 1) item.ItemType = (int)ItemType.Normal;
+                                            else if (itemType == -1) item.ItemType = (int)ItemType.GiftCard;
+                                            else if (itemType == 4 || itemType == 6 || itemType == 7) item.ItemType = (int)ItemType.Composite;
                                         }
                                         else
                                         {
@@ -777,8 +778,7 @@ namespace GardeRel.Data
                                         }
 
                                         ItemDetailAdditionFlags flags = new ItemDetailAdditionFlags();
-                                        flags |= ItemDetailAdditionFlags.ReloadItemTax;
-                                        flags |= ItemDetailAdditionFlags.IgnoreCategoriesFilters;
+                                        flags |= ItemDetailAdditionFlags.SkipUnavailabilityCheck;
 
                                         // SetItem must run before the attributes and the tax value
                                         // are set on the current detail. A failure aborts the
@@ -912,7 +912,7 @@ namespace GardeRel.Data
                                                 //penultima linha  e o ItemTypes.Variant_Producm_BOM
                                                 RalnoRa.Entities.SalesDocumentDetail linhaVariant =
                                                     sdm.CurrentDocument.Details.ElementAt(sdm.CurrentDocument.Details.Count - 2);
-                                                if (linhaVariant != null && linhaVariant.Item != null && linhaVariant.Item.ItemType == ItemTypes.Variant_Producm_BOM)
+                                                if (linhaVariant != null && linhaVariant.Item != null && linhaVariant.Item.ItemType == (int)ItemType.Composite)
                                                 {
                                                     if (linhaVariant.Components == null) linhaVariant.Components = new List<SalesDocumentDetailComponent>();
 
@@ -1038,8 +1038,7 @@ namespace GardeRel.Data
                                     sdm.DetailManager.Init(true, true);
 
                                     ItemDetailAdditionFlags flags = new ItemDetailAdditionFlags();
-                                    flags |= ItemDetailAdditionFlags.ReloadItemTax;
-                                    flags |= ItemDetailAdditionFlags.IgnoreCategoriesFilters;
+                                    flags |= ItemDetailAdditionFlags.SkipUnavailabilityCheck;
 
                                     // Added with an empty attribute list, and the result is not
                                     // checked.

@@ -4,6 +4,7 @@ using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Data;
 using System.Data;
+using RalnoRa;
 using RalnoRa.Business;
 using RalnoRa.Framework;
 using System.ComponentModel;
@@ -193,7 +194,7 @@ namespace GardeRel.Data
                             entity.Vat = vatForeign;
                             entity.Inactive = false;
                             entity.ForbiddenDocuments = false;
-                            entity.LimitCreditType = CreditLimitTypes.Unlimited;
+                            entity.LimitCreditType = CreditLimitTypes.none;
                             docManager.CurrentDocument.Account = entity;
                             docManager.CurrentDocument.Entity = entity;
                             Address address = new Address();
@@ -363,7 +364,7 @@ namespace GardeRel.Data
                                             PayModeDefault = new PaymentModeBE();
                                             PayModeDefault.Id = paymentId;
                                             PayModeDefault.Description = "Pronto Pagamento";
-                                            PayModeDefault.PaymentModeType = PaymentModeType.PaymentCondition;
+                                            PayModeDefault.PaymentModeType = PaymentModeType.DaysAfterDate;
                                             PayModeDefault.IncrementDays = 0;
                                             docManager.SetPaymentMode(PayModeDefault);
 
@@ -391,7 +392,7 @@ namespace GardeRel.Data
                                             PayModeDefault = new PaymentModeBE();
                                             PayModeDefault.Id = paymentId;
                                             PayModeDefault.Description = "Pronto Pagamento";
-                                            PayModeDefault.PaymentModeType = PaymentModeType.PaymentCondition;
+                                            PayModeDefault.PaymentModeType = PaymentModeType.DaysAfterDate;
                                             PayModeDefault.IncrementDays = 0;
                                             docManager.SetPaymentMode(PayModeDefault);
 
@@ -420,7 +421,7 @@ namespace GardeRel.Data
                                         PayModeDefault = new PaymentModeBE();
                                         PayModeDefault.Id = paymentId;
                                         PayModeDefault.Description = "Pronto Pagamento";
-                                        PayModeDefault.PaymentModeType = PaymentModeType.PaymentCondition;
+                                        PayModeDefault.PaymentModeType = PaymentModeType.DaysAfterDate;
                                         PayModeDefault.IncrementDays = 0;
                                         docManager.SetPaymentMode(PayModeDefault);
 
@@ -685,8 +686,7 @@ namespace GardeRel.Data
                                         }
 
                                         ItemDetailAdditionFlags itemFlags = 0;
-                                        itemFlags |= ItemDetailAdditionFlags.StockMoviment;
-                                        itemFlags |= ItemDetailAdditionFlags.RecalculateVat;
+                                        itemFlags |= ItemDetailAdditionFlags.updateStock;
                                         FunctionResponse fr = manager.SetItem(item, null, itemFlags);
                                         if (!fr.Success)
                                         {
@@ -880,8 +880,7 @@ namespace GardeRel.Data
 
                                     docManager.DetailManager.Init(true, true);
                                     ItemDetailAdditionFlags itemFlags = 0;
-                                    itemFlags |= ItemDetailAdditionFlags.StockMoviment;
-                                    itemFlags |= ItemDetailAdditionFlags.RecalculateVat;
+                                    itemFlags |= ItemDetailAdditionFlags.updateStock;
                                     docManager.DetailManager.SetItem(shippingItem, new List<ItemAttributeElement>(), itemFlags);
                                     docManager.DetailManager.SetQuantity(1, false, true);
                                     if (taxIncluded)

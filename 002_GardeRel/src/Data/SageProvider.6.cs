@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using RalnoRa;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
@@ -150,7 +151,7 @@ namespace GardeRel.Data
                     //obter documentos para importar
                     DataTable dt = GetStockDocuments(documentsTypes.Keys, year);
 
-                    SalesDocumentManager manager = new SalesDocumentManager(_currentDb, EDocumentType.CommercialDocumentsSales, true);
+                    SalesDocumentManager manager = new SalesDocumentManager(_currentDb, EDocumentType.Sales, true);
 
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -221,7 +222,7 @@ namespace GardeRel.Data
                             manager.SetExternalDocumentSourceCreationDate(manager.CurrentDocument.CreateDate);
                             // Repeated lines for the same item are grouped, so the source and the
                             // zero lines can still merge when the document is saved.
-                            manager.RepeatedStockOption = OptionRepeatItemStock.Group;
+                            manager.RepeatedStockOption = OptionRepeatItemStock.AddQuantityToOldItem;
                             manager.CurrentDocument.HasTaxIncludedPrices = taxIncluded;
                             manager.CurrentDocument.CreateDate = createDate;
                             manager.DefaultTaxPointDate = taxPointDate;
@@ -582,7 +583,7 @@ namespace GardeRel.Data
                                     Entity ent = GlobalVars.GlobalDictionaryEntities[entityId].Clone();
                                     ent.Inactive = false;
                                     ent.ForbiddenDocuments = false;
-                                    ent.LimitCreditType = CreditLimitTypes.Fixed;
+                                    ent.LimitCreditType = CreditLimitTypes.none;
 
                                     manager.CurrentDocument.Account = ent;
                                     manager.CurrentDocument.Entity = ent;
@@ -663,7 +664,7 @@ namespace GardeRel.Data
                                     Entity ent = GlobalVars.GlobalDictionaryEntities[entityId].Clone();
                                     ent.Inactive = false;
                                     ent.ForbiddenDocuments = false;
-                                    ent.LimitCreditType = CreditLimitTypes.Fixed;
+                                    ent.LimitCreditType = CreditLimitTypes.none;
 
                                     manager.CurrentDocument.Account = ent;
                                     manager.CurrentDocument.Entity = ent;

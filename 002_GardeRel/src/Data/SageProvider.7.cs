@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using RalnoRa;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
@@ -119,7 +120,7 @@ namespace GardeRel.Data
                                     Entity entity = GlobalVars.GlobalDictionaryEntities[entityId].Clone();
                                     entity.Inactive = false;
                                     entity.ForbiddenDocuments = false;
-                                    entity.LimitCreditType = CreditLimitTypes.None;
+                                    entity.LimitCreditType = CreditLimitTypes.none;
 
                                     manager.CurrentDocument.Account = entity;
                                     manager.CurrentDocument.Entity = entity;
@@ -202,7 +203,7 @@ namespace GardeRel.Data
                                     Entity entity = GlobalVars.GlobalDictionaryEntities[entityId].Clone();
                                     entity.Inactive = false;
                                     entity.ForbiddenDocuments = false;
-                                    entity.LimitCreditType = CreditLimitTypes.None;
+                                    entity.LimitCreditType = CreditLimitTypes.none;
 
                                     manager.CurrentDocument.Account = entity;
                                     manager.CurrentDocument.Entity = entity;
@@ -396,7 +397,7 @@ namespace GardeRel.Data
                                 entity.Vat = customerFederalTaxId;
                                 entity.Inactive = false;
                                 entity.ForbiddenDocuments = false;
-                                entity.LimitCreditType = CreditLimitTypes.None;
+                                entity.LimitCreditType = CreditLimitTypes.none;
                                 entity.Name = customerName;
 
                                 manager.SetCustomer(entity, true, false);
@@ -444,7 +445,7 @@ namespace GardeRel.Data
                             var user = GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Id == salesmanId);
                             if (user == null)
                             {
-                                user = GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Profile == UserProfile.Gestor || x.Profile == UserProfile.Administrador);
+                                user = GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Supervisor || x.IsAdmin);
                                 if (user == null)
                                     user = GlobalVars.GlobalListEmployee[0];
                             }

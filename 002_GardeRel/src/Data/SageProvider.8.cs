@@ -187,7 +187,7 @@ namespace GardeRel.Data
                         entity.Vat = vat;
                         entity.Inactive = false;
                         entity.ForbiddenDocuments = false;
-                        entity.LimitCreditType = CreditLimitTypes.Insured;
+                        entity.LimitCreditType = CreditLimitTypes.none;
                         entity.Name = name;
 
                         manager.CurrentDocument.Account = entity;
@@ -422,7 +422,7 @@ namespace GardeRel.Data
                     if (row["PartyID"] != null)
                     {
                         string partyId = row["PartyID"].ToString();
-                        InsertEntityContacts(partyId, newEntity.KeyId, EntityContactType.Fornecedor);
+                        InsertEntityContacts(partyId, newEntity.KeyId, EntityContactType.Supplier);
                         InsertEntityAddress(partyId, newEntity.KeyId);
                     }
                 }

@@ -5,6 +5,7 @@ namespace GardeRel.Data {
     using System.Data.Common;
     using System.Data.OleDb;
     using System.Globalization;
+    using RalnoRa.Entities;
     using RalnoRa.Utils;
     using GardeRel.Entities;
 
@@ -18,7 +19,7 @@ namespace GardeRel.Data {
             // Both branches select the same columns. They differ only in join syntax and boolean
             // literal, because Access-style SQL needs nested parentheses around chained joins and
             // compares booleans with true.
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
                 query = @"SELECT Customer.PartyID, 
                             CustomerID, 
                             CreateDate, 
@@ -129,7 +130,7 @@ namespace GardeRel.Data {
             // so "0042" becomes "42".
             partyId = Int64.Parse(partyId, NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
             String query = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
                 query = String.Format(@"SELECT Customer.PartyID, 
                                               CustomerID, 
                                               CreateDate, 
@@ -231,7 +232,7 @@ namespace GardeRel.Data {
         /// </summary>
         private DataTable GetAllSuppliers() {
             String query = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
                 query = @"SELECT Supplier.PartyID, 
                                 SupplierID, 
                                 OrganizationName, 
@@ -349,7 +350,7 @@ namespace GardeRel.Data {
             // MySQL gets the date as a CAST string. The Access-style engine needs the #yyyy-MM-dd#
             // date literal. The joins to Telephone and EmailAddress can return one row per phone
             // and email combination.
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL)
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL)
                 query = @"SELECT OtherContactID, OtherContactName, FederalTaxID, TelephoneNumber, EmailAddress, countryId, AddressLine1, AddressLine2, PostalCode FROM ((OtherContact LEFT JOIN PartyAddress ON OtherContact.PartyID = PartyAddress.PartyID) LEFT JOIN Telephone ON OtherContact.PartyID = Telephone.PartyID)LEFT JOIN EmailAddress ON OtherContact.PartyID = EmailAddress.PartyID WHERE OtherContact.DTALT >= CAST('" + _config.LastSync.ToString("yyyy-MM-dd") + "' as date)";
             else
                 query = @"SELECT OtherContactID, OtherContactName, FederalTaxID, TelephoneNumber, EmailAddress, countryId, AddressLine1, AddressLine2, PostalCode FROM ((OtherContact LEFT JOIN PartyAddress ON OtherContact.PartyID = PartyAddress.PartyID) LEFT JOIN Telephone ON OtherContact.PartyID = Telephone.PartyID)LEFT JOIN EmailAddress ON OtherContact.PartyID = EmailAddress.PartyID WHERE OtherContact.DTALT >= #" + _config.LastSync.ToString("yyyy-MM-dd") + "#";
@@ -364,7 +365,7 @@ namespace GardeRel.Data {
         private DataTable GetAllEntitiesBankAccounts(Boolean importClient, Boolean importSupplier, Boolean importOtherEntities) {
             String query = String.Empty;
 
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
                 // PartyIDs are offset by party type. Customers keep the raw id. Suppliers subtract
                 // 1000000000 and get the prefix F, so 1000000123 becomes "F123". Other entities
                 // subtract 2000000000 and get the prefix O, so 2000000045 becomes "O45".
@@ -430,7 +431,7 @@ namespace GardeRel.Data {
         /// </summary>
         private DataTable GetAllBanks() {
             String query = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
                 query = @"SELECT 
                               b.BankId AS BankId,
                               b.Name AS Name,
@@ -483,7 +484,7 @@ namespace GardeRel.Data {
         /// </summary>
         private DataTable GetCustomerBalance() {
             String query = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
                 // CurrencyID is in the GROUP BY, so each group holds a single currency. That is
                 // what lets the CASE on CurrencyID wrap the SUM. Removing CurrencyID from the
                 // grouping would break this.
@@ -550,7 +551,7 @@ namespace GardeRel.Data {
         /// </summary>
         private DataTable GetSupplierBalance() {
             String query = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
                 query = @"SELECT CLA.TransDocument, 
                           	   CLA.TransSerial, 
                           	   CLA.TransDocNumber, 
@@ -603,7 +604,7 @@ namespace GardeRel.Data {
         /// </summary>
         private DataTable GetItemStock() {
             String query = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL)
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL)
                 query = @"SELECT ItemID, ColorID, SizeID, WarehouseID, Sum(PhysicalQty) AS PhysicalQty2, Sum(ReorderPoint) AS ReorderPoint2, Sum(RestockLevel) AS RestockLevel2, BinLocation FROM Stock WHERE PhysicalQty <> 0 GROUP BY ItemID, ColorID, SizeID, WarehouseID, BinLocation";
             else
                 query = @"SELECT ItemID, ColorID, SizeID, WarehouseID, Sum(PhysicalQty) AS PhysicalQty2, Sum(ReorderPoint) AS ReorderPoint2, Sum(RestockLevel) AS RestockLevel2, BinLocation FROM Stock WHERE PhysicalQty <> 0 GROUP BY ItemID, ColorID, SizeID, WarehouseID, BinLocation";
@@ -616,7 +617,7 @@ namespace GardeRel.Data {
         /// </summary>
         private DataTable GetItemStockInfo() {
             String query = String.Empty;
-            if (_config.ExtConnection.ConnType == ExtConnType.MYSQL)
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL)
                 query = @"SELECT ItemID, ColorID, SizeID, WarehouseID, BinLocation FROM Stock WHERE BinLocation <> '' AND BinLocation IS NOT NULL";
             else
                 query = @"SELECT ItemID, ColorID, SizeID, WarehouseID, BinLocation FROM Stock WHERE BinLocation <> '' AND BinLocation IS NOT NULL";
@@ -633,7 +634,7 @@ namespace GardeRel.Data {
             // Rule 2 adds the quantity and every other rule subtracts it. For example, 5 under
             // rule 2 and 3 under another rule, in the same group, sum to 2. Because
             // PhysicalQtyRule is in the GROUP BY, each row holds only one sign.
-            if (_config.ExtConnection.ConnType == ExtConnType.MSSQL) {
+            if (_config.ExtConnection.ConnType == ExtConnType.SQLServer) {
                 // This branch writes the expression with IIF and quotes the alias. Every other
                 // connection type uses CASE instead.
                 count = "SUM(IIF(PhysicalQtyRule = 2, Quantity, -Quantity)) AS 'Quantity'";
@@ -685,7 +686,7 @@ namespace GardeRel.Data {
         private DataTable GetAllUsers(String companyDB, String companyId) {
             ExternalConnectionConfig ext = new ExternalConnectionConfig();
             ext.DbName = companyDB;
-            ext.ConnType = ExtConnType.MSSQL;
+            ext.ConnType = ExtConnType.SQLServer;
 
             DbConnection conn = ext.CreateConnection();
             DbCommand command = conn.CreateCommand();

@@ -318,7 +318,7 @@ namespace GardeRel.Data
                             if (load2 == null)
                             {
                                 load.Description = line1 + "\n" + line2;
-                                load.Country = Localization.ConvertToISOAplha2(dtRow["CountryID"].ToString());
+                                load.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(dtRow["CountryID"].ToString());
                                 // Postalcode is split on spaces: the first part is the code and
                                 // the second part is the city. Split always returns at least one
                                 // element, so the "0000-000" fallback is never reached. For
@@ -509,7 +509,7 @@ namespace GardeRel.Data
             if (row["EmailAddress"] != null)
                 entity.Email1 = row["EmailAddress"].ToString();
             if (row["countryId"] != null)
-                entity.Country = Localization.ConvertToISOAplha2(row["countryId"].ToString());
+                entity.Country = RalnoRa.Utils.Localization.ConvertToISOAplha2(row["countryId"].ToString());
             if (row["AddressLine1"] != null)
                 entity.Address = row["AddressLine1"].ToString();
             if (row["AddressLine2"] != null)
@@ -632,7 +632,7 @@ namespace GardeRel.Data
 
                             BankAccount bankAccount = new BankAccount();
                             bankAccount.Id = bankAccountId;
-                            bankAccount.BankAccountType = BankAccountType.Businness;
+                            bankAccount.BankAccountType = BankAccountType.Account;
                             bankAccount.EntityKeyId = dtRow["BankId"].ToString();
                             bankAccount.Description = dtRow["Description"].ToString();
                             bankCountry = dtRow["CountryId"].ToString();
@@ -663,7 +663,7 @@ namespace GardeRel.Data
                                 // For an existing account, the first business bank account under
                                 // its key is updated. If there is none, a new one is inserted with
                                 // the next id.
-                                var baList = provBankAccount.GetAll(bankAccount.EntityKeyId, BankAccountType.Businness);
+                                var baList = provBankAccount.GetAll(bankAccount.EntityKeyId, BankAccountType.Account);
                                 if (baList != null && baList.Count > 0)
                                 {
                                     bankAccount.Id = baList[0].Id;

@@ -1,4 +1,6 @@
 using System;
+using RalnoRa.Entities;
+using static RalnoRa.Utils.SageConnector;
 
 namespace GardeRel.Entities
 {

@@ -4,6 +4,19 @@ using RalnoRa.Utils;
 
 namespace GardeRel.Utils
 {
+    public static class Utils
+    {
+        /// <summary>The prefix a Sage supplier id takes as a key of the product's entities (the queries
+        /// read suppliers as 'F' + SupplierID), apart from the customers of the same number.</summary>
+        public const string SUPPLIER_PREFIX = "F";
+    }
+
+    /// <summary>How a Sage stock line moves the quantity (its PhysicalQtyRule column): 2 adds to the stock.</summary>
+    public enum PhysicalQtyRule
+    {
+        Increase = 2
+    }
+
     public enum AuthenticationMode
     {
         [EnumDisplayName(38633)]

@@ -47,7 +47,7 @@ namespace GardeRel.Views
 
 			// Only the MDB connection type gets an Access file filter; any other type opens the
 			// dialog with no filter set.
-			if (_viewModel.ConnectionType == ExtConnType.MDB) args.Filter = "Microsoft Access Database (.mdb)|*.mdb|Todos (*.*)|*.*";
+			if (_viewModel.ConnectionType == ExtConnType.Access) args.Filter = "Microsoft Access Database (.mdb)|*.mdb|Todos (*.*)|*.*";
 
 			var r = RalnoRa.GC.Core.ViewModel.MainWindowViewModel.ShowFileChooserDialogWithResult(this, args);
 
