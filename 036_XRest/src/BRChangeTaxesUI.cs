@@ -2,7 +2,7 @@ using System;
 using Gtk;
 using Gdk;
 using Pango;
-using RalnoRa.GC.Widgets.CustomControls;
+using XDuControlWT = XRest;
 
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
@@ -10,7 +10,6 @@ using RalnoRa.Entities;
 
 using RalnoRa.Data;
 
-using RalnoRa.GC.Widgets.Dialogs;
 using RalnoRa.Utils.Printing;
 using System.IO.Ports;
 using RalnoRa.GC.Widgets;

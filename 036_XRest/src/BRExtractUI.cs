@@ -1007,7 +1007,7 @@ namespace XRest {
                         "Nenhum documento foi selecionado, selecione o(s) documento(s) que deseja enviar.");
                     return;
                 }
-                BRExtractXMLPathFinderResponse savePathFinderResponse = finder.GetXmlSaveLocationPath(docType);
+                var savePathFinderResponse = finder.GetXmlSaveLocationPath(docType);
                 if (!savePathFinderResponse.Success)
                 {
                     MessageDispatcher.ViewMessage(savePathFinderResponse.MessageType, Language.Translate(63),
@@ -1023,8 +1023,8 @@ namespace XRest {
                     saveLocationPath += @"\";
                 }
 
-                List<BRExtractXMLPathFinderResponse> xmlPathFinalResponses = finder.GetXMLPaths(selectedList, docType);
-                List<BRExtractXMLPathFinderResponse> xmlPathReponsesWithSuccess = xmlPathFinalResponses.Where(x => x.Success).ToList();
+                List<FunctionResponseExtension<string>> xmlPathFinalResponses = new BRResponseManager().GetXmlResponses(selectedList, docType);
+                List<FunctionResponseExtension<string>> xmlPathReponsesWithSuccess = xmlPathFinalResponses.Where(x => x.Success).ToList();
 
 
                 var  pdfGenerator = BRDocumentGeneratorFactory.Create(docType);
@@ -1044,11 +1044,11 @@ namespace XRest {
 
                 List<string> pdfFilePaths = successfulGeneratedPdfs.Select(pdfResponse => pdfResponse.ResponseData).ToList();
 
-                List<BRExtractXMLPathFinderResponse> allRepsonses = new List<BRExtractXMLPathFinderResponse>();
+                List<FunctionResponseExtension<string>> allRepsonses = new List<FunctionResponseExtension<string>>();
                 allRepsonses.AddRange(xmlPathFinalResponses);
                 allRepsonses.AddRange(pdfGenerateResults);
 
-                string errormessages = allRepsonses.GetErrorResponsesMessage();
+                string errormessages = new BRResponseManager().GetErrorResponsesMessage(allRepsonses);
 
                 List<string> xmlFilePaths = new List<string>();
                 // Only XMLs whose PDF succeeded are zipped, so each zipped XML has its PDF beside

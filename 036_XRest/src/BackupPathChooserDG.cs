@@ -2,6 +2,7 @@ using System;
 using Gtk;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.BackupUtilCLR;
 
 namespace XRest
 {
@@ -78,8 +79,8 @@ namespace XRest
 			FileChooserDialog fileChooser = new FileChooserDialog (Language.Translate(10104),
                  this, FileChooserAction.SelectFolder,
                  Language.Translate(21), ResponseType.Cancel,
-                 Language.Translate(35), ResponseType.Open);
-			 if (fileChooser.Run () == (int)ResponseType.Open) {	
+                 Language.Translate(35), ResponseType.Accept);
+			 if (fileChooser.Run () == (int)ResponseType.Accept) {	
 				tx_path.Text = fileChooser.Filename;
 				fx_main.ShowAll();
 				fileChooser.Destroy();	

@@ -1128,7 +1128,7 @@ namespace XRest
             // The combo index is zero-based and the regime code starts at 1, so index 0 ("Simples
             // Nacional") is stored as code 1 and index 3 (MEI) as code 4.
             // RaiseGlobalConfigsProperties subtracts 1 to undo this.
-            _fiscalConfig.CodigoRegimeTributario = (BrazilTaxRegimeCode) (_cbCRT.Active + 1);
+            _fiscalConfig.CodigoRegimeTributario = (RalnoRa.Entities.Brazil.NFe.Base.SchemaClasses.v4.TNFeInfNFeEmitCRT) (_cbCRT.Active + 1);
             // Identity fields are validated only when NFCe or NFe is ticked. With neither service
             // active, an incomplete identity is still saved.
             if ((ckNFCeButtonActive.Active || ckNFeButtonActive.Active) && !Validate(_fiscalConfig))
@@ -1162,7 +1162,7 @@ namespace XRest
             _nfce.BackupLocation = txtNFCeBackup.Text.Trim();
             _nfce.TechRespEnabled = ckNFCeButtonTechRespEnabled.Active;
             _nfce.ContingencyEnabled = ckNFCeButtonContingencyEnabled.Active;
-            _nfce.AmbientType = (RalnoRa.Entities.Brazil.NFCe.NfceEnvironment) (cbNFCeAmbientType.Active + 1);
+            _nfce.AmbientType = (int) (RalnoRa.Entities.Brazil.NFCe.NfceEnvironment) (cbNFCeAmbientType.Active + 1);
             _nfce.QRCodeVersion = cbNFCeQRCodeVersion.Active == 1
                 ? NFCeQRCodeVersion.Version3_00
                 : NFCeQRCodeVersion.Version2_00;
@@ -1538,7 +1538,7 @@ namespace XRest
             };
 
             cbNFCeQRCodeVersion =
-                new ComboBox(StringUtils.GetEnumDisplayNames<NFCeQRCodeVersion>())
+                new ComboBox(EnumExtensions.GetEnumDisplayNames(typeof(NFCeQRCodeVersion)).ToArray())
                 {
                     Sensitive = false,
                     Active = 0,

@@ -7,6 +7,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.BackupUtilCLR;
 
 namespace XRest
 {

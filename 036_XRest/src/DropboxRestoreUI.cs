@@ -6,6 +6,7 @@ using static XRest.SkinUtilsUI;
 using RalnoRa.Utils;
 using RalnoRa.Business;
 using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.BackupUtilCLR;
 using System.Linq;
 namespace XRest
 {
@@ -286,7 +287,7 @@ namespace XRest
 					
 					// Entries with a non-normal format get the numeric keyboard, whose result
 					// replaces the entry text as a decimal.
-					if(entry.Format == EntryFormaterXD.Normal)
+					if(entry.Format == EntryXD.FormatType.Text)
 					{
 						EntryXD entryTemp = currentFocusedObject as EntryXD;
 						KeyboardWT keyboardAlpha = new KeyboardWT (this, ref entryTemp, false);

@@ -232,15 +232,15 @@ namespace XRest
 			// ignored.
 			if (checkButtonAllItems.Active == true)
 			{
-				itemsData.ActivateStockControl (StockActivateOption.ActivateAllitems);
+				itemsData.ActivateStockControl (StockActivateOption.AllItems);
 			}
 			else if (checkButtonItemsWithoutMov.Active == true)
 			{
-				itemsData.ActivateStockControl (StockActivateOption.ActivateItemsWithoutMov);
+				itemsData.ActivateStockControl (StockActivateOption.ItemsWithoutFactsheet);
 			}
 			else if (checkButtonItemsWithMov.Active == true)
 			{
-				itemsData.ActivateStockControl (StockActivateOption.ActivateItemsWithMov);
+				itemsData.ActivateStockControl (StockActivateOption.ItemsWithFactsheet);
 			}
 			else
 			{
@@ -249,7 +249,7 @@ namespace XRest
 			
 			if (_actInventory == true)
 			{
-				GlobalVars.LoadListItemBE (null);
+				GlobalVars.LoadListItemBE ();
 			}
 			
 			ItemStockProvider instockItems = new ItemStockProvider ();

@@ -583,7 +583,7 @@ namespace XRest
             bool ok = false;
             // The dictionary is rebuilt first so that items created or changed elsewhere since the
             // last build are matched by ProductCode rather than created a second time.
-            GlobalVars.BuildItemsDictionary(null);
+            GlobalVars.BuildItemsDictionary();
             try
             {
                 for (i = 0; i < listStock.Count; i++)
@@ -607,7 +607,7 @@ namespace XRest
                         currentItem.PurchaseNetPrice = listStock[i].PurchaseNetPrice;
                         currentItem.StockControl = true;
                         currentItem.Barcode = listStock[i].ProductNumberCode;
-                        provider.Save(currentItem);
+                        provider.Save(currentItem, true);
                         GlobalVars.GlobalListItemBE.Add(currentItem);
                         // New items are added to GlobalListItemBE but not to
                         // GlobalDictionaryItems. A ProductCode repeated in the file (e.g. counted
@@ -652,7 +652,7 @@ namespace XRest
 
                 // The rebuild picks up items created in the loop above, which document generation
                 // depends on.
-                GlobalVars.BuildItemsDictionary(null);
+                GlobalVars.BuildItemsDictionary();
                 return true;
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@ using System;
 using Gtk;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using static RalnoRa.Utils.BackupUtilCLR;
 
 namespace XRest
 {
@@ -85,10 +86,10 @@ namespace XRest
 			FileChooserDialog fileChooser = new FileChooserDialog (Language.Translate(10102),
                  this, FileChooserAction.Open,
                  Language.Translate(21), ResponseType.Cancel,
-                 Language.Translate(35), ResponseType.Open);
+                 Language.Translate(35), ResponseType.Accept);
 			 // The dialog is destroyed on both branches; only an Open response copies the chosen
 			 // file into the entry.
-			 if (fileChooser.Run () == (int)ResponseType.Open) {	
+			 if (fileChooser.Run () == (int)ResponseType.Accept) {	
 				tx_path.Text = fileChooser.Filename;
 				fx_main.ShowAll();
 				fileChooser.Destroy();	

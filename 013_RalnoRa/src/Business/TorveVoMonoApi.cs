@@ -102,5 +102,10 @@ namespace RalnoRa.Business
         {
             return _service.AddLogEntry(logEntry).Data;
         }
+
+        public RalnoRa.Entities.Brazil.SAT.SatAcSignature CreateAcSignature(string licenceNumber, string cnpj, string satSerialNumber)
+        {
+            return _service.CreateAcSignature(licenceNumber, cnpj, satSerialNumber).Data;
+        }
     }
 }

@@ -70,6 +70,28 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The stock document types that set an inventory (stock flow "inventory"), in the types' order.
+        /// </summary>
+        public List<XConfigDocumentsTypesBE> GetInventoryDocumentsList()
+        {
+            return GetAll().FindAll(x => x.DocumentType == (int)EDocumentType.Stock && x.StockFlow == (int)StockFlow.inventory && !x.Inactive);
+        }
+
+        /// <summary>
+        /// Creates the inventory document type INV, for a database that has none.
+        /// </summary>
+        public void CreateDefaultInventoryDocuments()
+        {
+            Save(new XConfigDocumentsTypesBE
+            {
+                KeyId = "INV",
+                Description = "Inventário",
+                DocumentType = (int)EDocumentType.Stock,
+                StockFlow = (int)StockFlow.inventory
+            }, true);
+        }
+
+        /// <summary>
         /// The Id of the document type the POS closes a table's entry charge with (the type whose key is
         /// "ADE"), or 0 when there is none, so that the usual type is taken.
         /// </summary>

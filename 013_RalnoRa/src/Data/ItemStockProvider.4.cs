@@ -105,6 +105,46 @@ namespace RalnoRa.Data
             return stockList;
         }
 
+        /// <summary>
+        /// The count sheet of a warehouse at a date: one row per stock-controlled item with its family,
+        /// category, key, description, barcode, unit, purchase price, the quantity in stock, the count
+        /// (0, to be filled in), whether it is discontinued and the date, in the column order the
+        /// inventory import reads back.
+        /// </summary>
+        public DataTable GetInventoryCheckList(DateTime date, int warehouseId)
+        {
+            string query = InventoryUtils.GetInventoryQuery("@p_warehouseId", 0, "@p_inventoryDate", 0);
+            DbParameter[] parameters =
+                {
+                    _currentDb.CreateParameter("@p_warehouseId", warehouseId),
+                    _currentDb.CreateParameter("@p_inventoryDate", date)
+                };
+            List<InventoryGlobalExistenceData> existences = InventoryUtils.FillDataFromDataTable(_currentDb.GetDataTable(query, parameters), true);
+
+            DataTable table = new DataTable("Inventory");
+            table.Columns.Add("GroupId", typeof(int));
+            table.Columns.Add("ProductCategory", typeof(int));
+            table.Columns.Add("Itemkeyid", typeof(string));
+            table.Columns.Add("Description", typeof(string));
+            table.Columns.Add("Barcode", typeof(string));
+            table.Columns.Add("UnitOfMeasure", typeof(string));
+            table.Columns.Add("PurchaseNetPrice", typeof(decimal));
+            table.Columns.Add("Quantity", typeof(decimal));
+            table.Columns.Add("Count", typeof(decimal));
+            table.Columns.Add("Discontinued", typeof(bool));
+            table.Columns.Add("CheckDate", typeof(DateTime));
+            foreach (InventoryGlobalExistenceData existence in existences)
+            {
+                ItemBE item = existence.Item;
+                if (item == null || !item.StockControl)
+                    continue;
+                ItemUnitBE unit = GlobalVars.GlobalListItemUnit?.FirstOrDefault(x => x.Id == existence.UnitOfSale);
+                table.Rows.Add(existence.FamilyId, existence.StockType, existence.ItemKeyId, existence.ItemDescription, existence.Barcode,
+                    unit == null ? "UND" : unit.ShortName, existence.PurchaseNetPrice, existence.AvailableQuantity, 0m, item.Discontinued, date);
+            }
+            return table;
+        }
+
         public event EventHandler<ProgressInfoEvent> ItemStockProgress;
 
         public void RebuildItemStockOrders(DateTime taxPointDate)

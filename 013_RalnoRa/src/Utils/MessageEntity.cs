@@ -71,6 +71,15 @@ namespace RalnoRa.Utils
             }
         }
 
+        public void AddRecipients(string[] addresses, RecipientType recipientType)
+        {
+            if (addresses != null) {
+                foreach (var address in addresses) {
+                    AddRecipient(address, recipientType);
+                }
+            }
+        }
+
         public void AddFileAttachment(string path)
         {
             if (!string.IsNullOrWhiteSpace(path)) {

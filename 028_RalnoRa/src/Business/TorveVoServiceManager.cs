@@ -249,6 +249,23 @@ namespace RalnoRa.Business
 			log.UsedOn = default(DateTime).ToUnix (dateTime);
 			return monoApi.AddLogEntry (log);
 		}
+
+		/// <summary>
+		/// The software house signature (signAC) for activating a SAT of the taxpayer (CNPJ) under
+		/// this licence, or null when the account service did not give one.
+		/// </summary>
+		public virtual RalnoRa.Entities.Brazil.SAT.SatAcSignature CreateAcSignature(string licenceNumber, string cnpj, string satSerialNumber)
+		{
+			try
+			{
+				return monoApi.CreateAcSignature(licenceNumber, cnpj, satSerialNumber);
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return null;
+			}
+		}
 	}
 
 

@@ -352,7 +352,7 @@ namespace XRest.DFeIssueHub
                 case DFeIssueHubUIMode.CreditNote:
                 {
                     cfops = RalnoRa.Business.Brazil.FiscalTables.CfopManager.CfopDictionary.Values
-                        .Where(cfop => cfop.Direction == CFOPBase.DirectionType.Output).ToList();
+                        .Where(cfop => cfop.Direction == CFOPBase.DirectionType.Outbound).ToList();
                     break;
                 }
                 default:
@@ -1818,13 +1818,13 @@ namespace XRest.DFeIssueHub
                 {
                     salesDocumentDetailManager.Init(false, true);
 
-                    RalnoRa.Entities.FunctionResponse result = salesDocumentDetailManager.SetItem(
+                    RalnoRa.Entities.FunctionResponse itemResult = salesDocumentDetailManager.SetItem(
                         RalnoRa.Utils.GlobalVars.GlobalDictionaryItems[doc.ItemKeyId],
                         RalnoRa.Business.ItemDetailAdditionFlags.None);
 
-                    if (!result.Success)
+                    if (!itemResult.Success)
                     {
-                        result.ShowErrorMessage(true);
+                        itemResult.ShowErrorMessage(true);
                         return;
                     }
 
@@ -1875,8 +1875,7 @@ namespace XRest.DFeIssueHub
                 salesDocumentManager.CurrentDocument.PaymentDetails.ForEach(p =>
                     p.BusinessAccountId = paymentCtrl.CashierAccount.Id);
 
-                RalnoRa.Utils.ItemTransactionDocumentExtensions.AddDocumentReferencesToDetails(
-                    salesDocumentManager.CurrentDocument,
+                ((RalnoRa.Entities.SalesDocument)salesDocumentManager.CurrentDocument).AddDocumentReferencesToDetails(
                     _savedDetails.ToDictionary(kv => kv.Item1.Guid, kv => kv.Item2));
 
                 if (!salesDocumentManager.Validate(false, false, true, true, false, false, false, true, true))
@@ -2203,7 +2202,7 @@ namespace XRest.DFeIssueHub
             var debitNoteType = _debitNoteTypes.ElementAtOrDefault((_comboBoxNDTypes?.Active ?? -1) - 1);
             _entryClassificationCode.Text = string.Empty;
 
-            if (debitNoteType != DebitNoteType.DebtSettlement)
+            if (debitNoteType != DebitNoteType.UnprocessedInvoicesDebit)
                 return;
 
             var ibsCbsCode = "811002";

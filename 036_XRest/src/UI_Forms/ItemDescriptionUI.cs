@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gtk;
-using XDctrButtonWT = XRest.UI_Widget.XDctrButtonWT;
-using XDctrGridView = XRest.UI_Widget.XDctrGridView;
-using XDctrGridViewColumn = XRest.UI_Widget.XDctrGridViewColumn;
+using XDctrButtonWT = XRest.XDctrButtonWT;
+using XDctrGridView = XRest.XDctrGridView;
+using XDctrGridViewColumn = XRest.XDctrGridViewColumn;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
@@ -145,7 +145,7 @@ namespace XRest.UI_Forms
                 else
                 {
                     MessageDispatcher.Show(Language.Translate(LanguageIndex.NO_TRANSLATION_SELECTED), Constant.ApplicationName, MessageButton.OK,
-                        MessageImage.STOP);
+                        MessageImage.Stop);
                 }
             };
 
@@ -167,7 +167,7 @@ namespace XRest.UI_Forms
                 if (DataContext.Translations.Any(item => (item.IsoCode == tmpItemDescription.IsoCode)))
                 {
                     MessageDispatcher.Show(String.Format(Language.Translate(LanguageIndex.TRANSLATION_ALREADY_ADDED), tmpItemDescription.IsoCode), Constant.ApplicationName, MessageButton.OK,
-                        MessageImage.STOP);
+                        MessageImage.Stop);
                     return;
                 }
                 DataContext.Translations.Add(tmpItemDescription);

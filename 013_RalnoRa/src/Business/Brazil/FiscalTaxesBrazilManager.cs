@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace RalnoRa.Business.Brazil
 {
     /// <summary>
@@ -28,6 +32,15 @@ namespace RalnoRa.Business.Brazil
             }
 
             return vat;
+        }
+
+        /// <summary>
+        /// The CFOPs of the fiscal tables as (code, description), by code.
+        /// </summary>
+        public static List<Tuple<int, string>> GetCfopList()
+        {
+            return FiscalTables.CfopManager.CfopDictionary.Values.OrderBy(cfop => cfop.Code)
+                .Select(cfop => Tuple.Create(cfop.Code, cfop.Description)).ToList();
         }
     }
 }

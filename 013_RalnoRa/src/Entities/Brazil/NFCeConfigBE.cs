@@ -58,6 +58,12 @@ namespace RalnoRa.Entities.Brazil
         /// number or key is not picked up until it is set back to null.
         /// </summary>
         public static System.Security.Cryptography.X509Certificates.X509Certificate2 CertificateCache;
+
+        /// <summary>Drops the cached certificate, so the next read opens the stored one again.</summary>
+        public static void ResetCertificateCache()
+        {
+            CertificateCache = null;
+        }
         public string Id => "NFCeConfig";
         public string SecondaryId { get; set; } = "";
 

@@ -174,6 +174,12 @@ namespace RalnoRa.Entities.Brazil
         /// </summary>
         public static X509Certificate2 CertificateCache;
 
+        /// <summary>Drops the cached certificate, so the next read opens the stored one again.</summary>
+        public static void ResetCertificateCache()
+        {
+            CertificateCache = null;
+        }
+
 
         public NFSeConfigBE Clone()
         {

@@ -33,6 +33,12 @@ namespace RalnoRa.Entities.Brazil
         private int _timeout = 10;
         public static X509Certificate2 CertificateCache;
 
+        /// <summary>Drops the cached certificate, so the next read opens the stored one again.</summary>
+        public static void ResetCertificateCache()
+        {
+            CertificateCache = null;
+        }
+
         private bool sendMonthlyExtract;
         private bool sendWeeklyExtract;
 

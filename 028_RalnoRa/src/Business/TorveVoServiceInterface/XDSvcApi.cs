@@ -97,6 +97,9 @@ namespace RalnoRa.Business.TorveVoServiceInterface
 		[PostAttribute(XDSvcPath.UTILIZATION_LOG_SVC_PATH)]
 		RestResponse<UtilizationLog> AddLogEntry([BodyAttribute] UtilizationLog logEntry);
 
+		[GetAttribute(XDSvcPath.SAT_AC_SIGNATURE_SVC_PATH + "/{licnumber}/{cnpj}/{serial}/")]
+		RestResponse<RalnoRa.Entities.Brazil.SAT.SatAcSignature> CreateAcSignature([PathAttribute("licnumber")] string licNumber, [PathAttribute("cnpj")] string cnpj, [PathAttribute("serial")] string satSerialNumber);
+
 		#region Routes from License
 		/// <summary>
 		/// Revision is an int segment, formatted as text in the path.

@@ -20,6 +20,7 @@ namespace RalnoRa.Business.TorveVoServiceInterface
 		public const string CUSTOMER_LOG_SVC_PATH = "/customerlog";
 		public const string BILLING_SVC_PATH = "/billing";
 		public const string UTILIZATION_LOG_SVC_PATH = "/utilizationlog";
+		public const string SAT_AC_SIGNATURE_SVC_PATH = "/satacsignature";
 		public const string TOKEN_PATH = "/oauth/token";
 		public const string ID_PARAMETER = "id";
 		public const string PASSWORD_PARAMETER = "password";
