@@ -70,10 +70,10 @@ namespace XRest
         /// <returns>The icon.</returns>
         public string AnimationIcon(IDeliveryOrder order)
         {
-            // Take-away orders get their own animated icon and every other delivery type shares
+            // Dralano (take-away) orders get their own animated icon and every other delivery type shares
             // the default one.
             return Constant.PathImageControls
-            + (order.DeliveryType == AirMenuMode.TAKE_AWAY.ToString() ? "dralano.gif" : "airmenu.gif");
+            + (order.DeliveryType == AirMenuMode.Dralano.ToString() ? "dralano.gif" : "airmenu.gif");
         }
 
         /// <summary>

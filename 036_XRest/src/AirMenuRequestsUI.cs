@@ -656,7 +656,7 @@ namespace XRest
                     {
                         // Each relation appends its lines into _productList for this table number.
                         // The grid is then set once with the full list.
-                        AirMenuManager.ProcessIMenuRelation(bLogic, relation, _productList, order.Table.Number);
+                        AirMenuManager.ProcessIMenuRelation(bLogic, relation, _productList, order.Table.Number, 1, 0);
                     }
                     _dataGridListView.ModifyList(_productList);
                 }

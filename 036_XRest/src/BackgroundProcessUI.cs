@@ -138,7 +138,7 @@ namespace XRest
 				{
 					// Ignores notifications with no property name or from a sender that is not a
 					// BackgroundProcess.
-					if (string.IsNullOrWhiteSpace(e.PropertyName) || !(sender is BackgroundProcess.BackgroundProcess backgroundProcess))
+					if (string.IsNullOrWhiteSpace(e.PropertyName) || !(sender is RalnoRa.Utils.BackgroundProcess.BackgroundProcess backgroundProcess))
 					{
 						return;
 					}

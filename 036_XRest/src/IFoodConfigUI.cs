@@ -123,7 +123,7 @@ namespace XRest
 			_btOpen.Sensitive = false;
 			_btOpen.Clicked += delegate
 			{
-				BtOpenClose_Clicked(IFoodAvailabilityStatus.RESTAURANT_IS_AVAILABLE);
+				BtOpenClose_Clicked(IFoodAvailabilityStatus.AVAILABLE);
 			};
 
 			_btClose = new XDctrButtonWT(ButtonType.Help, "Fechar Restaurante")
@@ -135,7 +135,7 @@ namespace XRest
 			_btClose.Sensitive = false;
 			_btClose.Clicked += delegate
 			{
-				BtOpenClose_Clicked(IFoodAvailabilityStatus.RESTAURANT_IS_UNAVAILABLE);
+				BtOpenClose_Clicked(IFoodAvailabilityStatus.UNAVAILABLE);
 			};
 
 			MainHBox.PackEnd(_btClose, false, false, 5);

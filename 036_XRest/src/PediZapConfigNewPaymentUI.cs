@@ -4,8 +4,8 @@ using System.Linq;
 using System.Collections.Generic;
 using RalnoRa.Entities.Brazil.PediZap;
 using RalnoRa.Utils;
-using Font = SkinUtilsUI.Font;
-using FontSize = SkinUtilsUI.Font.FontSize;
+using Font = XRest.SkinUtilsUI.Font;
+using FontSize = XRest.SkinUtilsUI.Font.FontSize;
 
 namespace XRest
 {

@@ -16,6 +16,7 @@ using RalnoRa.Utils.BackgroundProcess;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Business;
 using RalnoRa.Business.Brazil.PediZap;
+using static RalnoRa.Entities.Brazil.PediZap.PediZapPaymentMatchTranslation;
 
 using MessageDispatcher = RalnoRa.Framework.MessageDispatcher;
 using MessageButton = RalnoRa.Framework.MessageButton;

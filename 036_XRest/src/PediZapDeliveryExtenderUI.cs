@@ -382,7 +382,7 @@ namespace XRest
                     dt.Clear();
                     if (pediZapOrder.Detail != null)
                     {
-                        FillDataTable(pediZapOrder.Detail.ItemsList.Items, dt);
+                        FillDataTable(pediZapOrder.Detail.ItemsList, dt);
                     }
 
                     _pediZapItemGrid.SetSource(dt);
@@ -434,7 +434,7 @@ namespace XRest
             var idString = _pediZapItemGrid.SelectedItem.ItemArray[0].ToString();
             // _currentOrder is the order last shown by GetInfoWidget. The grid rows and this
             // lookup therefore refer to the same order only while that view is the one on screen.
-            var item = GetOrderItemFromList(_currentOrder.Detail?.ItemsList?.Items, idString);
+            var item = GetOrderItemFromList(_currentOrder.Detail?.ItemsList, idString);
             // An item can be remapped when it has no key, when its key is not a known item, or
             // when it was already marked as fixable. The last case keeps an item editable after a
             // temporary mapping gives it a valid key.

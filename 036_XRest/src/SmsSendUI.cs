@@ -83,7 +83,7 @@ namespace XRest
             try
             {
                 RalnoRa.Data.LayoutProvider lp = new RalnoRa.Data.LayoutProvider();
-                _layouts = lp.GetLayoutsForPath("Listings.Entity", RalnoRa.Utils.Printing.LayoutTypes.Text, true, true, true, true);
+                _layouts = lp.GetLayoutsForPath("Listings.Entity", RalnoRa.Utils.Printing.LayoutTypes.SMS, true, true, true, true);
 
                 // The first layout in the list is taken as a fallback, and any later layout
                 // flagged as default replaces it. With several defaults, the last one wins.
@@ -198,7 +198,7 @@ namespace XRest
             // Each property of T that carries the PhoneNumber attribute becomes one check button.
             // The button's Name is the property name, and GetPhonesList and GetPhonesListCount
             // read the property back by that name.
-            System.Reflection.PropertyInfo[] propNames = typeof(T).GetProperties().Where(prop => Attribute.IsDefined(prop, typeof(RalnoRa.Utils.PhoneNumber))).ToArray();
+            System.Reflection.PropertyInfo[] propNames = typeof(T).GetProperties().Where(prop => Attribute.IsDefined(prop, typeof(RalnoRa.Entities.PhoneNumber))).ToArray();
             if (propNames != null && propNames.Length > 0)
             {
                 for (int i = 0; i < propNames.Length; i++)
@@ -655,7 +655,7 @@ namespace XRest
                 {
                     // Entries are keyed by the entity itself, which is why the key is cast back to
                     // T below.
-                    Dictionary<object, RalnoRa.Utils.EngineLayout> dicContent = RalnoRa.Utils.Engines.Engine.Process<List<T>>(_objectList, _contentLayout, "", null, RalnoRa.Utils.Printing.LayoutTypes.Text);
+                    Dictionary<object, RalnoRa.Utils.EngineLayout> dicContent = RalnoRa.Utils.Engines.Engine.Process<List<T>>(_objectList, _contentLayout, "", null, RalnoRa.Utils.Printing.LayoutTypes.SMS);
                     var sms = new RalnoRa.Business.SMS.SmsManager();
                     sms.CheckAccount();
 

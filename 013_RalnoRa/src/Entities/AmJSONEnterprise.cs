@@ -15,6 +15,9 @@ namespace RalnoRa.Entities
         public string latitude { get; set; }
         public string longitude { get; set; }
 
+        /// <summary>The enterprise's business model on AirMenu ("delivery" labels orders by place, not table).</summary>
+        public string enterpriseType { get; set; }
+
         /// <summary>
         /// The point of sale AirMenu notifies about orders when an order names none.
         /// </summary>

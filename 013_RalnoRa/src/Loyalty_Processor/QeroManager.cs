@@ -97,6 +97,56 @@ namespace RalnoRa.Loyalty_Processor
             });
         }
 
+        /// <summary>
+        /// Registers the company as a Qero client; the service's keys for it are kept in
+        /// <paramref name="qero"/>. False with the service's reason in <paramref name="error"/>.
+        /// </summary>
+        public bool CreateClient(QeroCompany qero, out string error)
+        {
+            error = string.Empty;
+            try
+            {
+                var client = Send<Dictionary<string, string>>("POST", "clients", new { qero.Name, qero.Password, qero.Email, qero.Mobile, qero.Address, qero.StoreName });
+                if (client == null || !client.TryGetValue("ExternalApiKey", out string externalApiKey) || !client.TryGetValue("QeroApiKey", out string qeroApiKey))
+                    return false;
+                qero.ExternalApiKey = externalApiKey;
+                qero.QeroApiKey = qeroApiKey;
+                return true;
+            }
+            catch (WebException ex)
+            {
+                Log.Write(ex);
+                error = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>Creates the company's store (its name is StoreName) under its Qero account.</summary>
+        public bool CreateStore(QeroCompany qero)
+        {
+            return SendStore("POST", "clients/" + Uri.EscapeDataString(qero.ExternalApiKey ?? string.Empty) + "/stores", qero);
+        }
+
+        /// <summary>Renames the company's store number <paramref name="storeId"/> to StoreName.</summary>
+        public bool ChangeStoreName(QeroCompany qero, int storeId)
+        {
+            return SendStore("PUT", "clients/" + Uri.EscapeDataString(qero.ExternalApiKey ?? string.Empty) + "/stores/" + storeId, qero);
+        }
+
+        private static bool SendStore(string method, string route, QeroCompany qero)
+        {
+            try
+            {
+                Send<object>(method, route, new { Name = qero.StoreName, ApiKey = qero.QeroApiKey });
+                return true;
+            }
+            catch (WebException ex)
+            {
+                Log.Write(ex);
+                return false;
+            }
+        }
+
         private static Dictionary<string, object> Movement(string phoneNumber, DocumentHeaderBE header, List<DocumentBodyBE> lines)
         {
             return new Dictionary<string, object>

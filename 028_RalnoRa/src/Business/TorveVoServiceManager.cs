@@ -95,6 +95,12 @@ namespace RalnoRa.Business
 			}
 		}
 
+		/// <summary>Stores the mobile identification under its credential (CredentialsId).</summary>
+		public virtual bool SaveMobileId(TorveVoMobileId mobileId)
+		{
+			return UpdateHostDevice(mobileId.CredentialsId, mobileId, false);
+		}
+
 		public virtual TorveVoMobileId GetMobileIdentificationFromCredentials(string credentialsId)
 		{
 			try

@@ -50,6 +50,10 @@ namespace RalnoRa.Framework
 
             return MessageResult.None;
         }
+        public static MessageResult Show(string messageBoxText, string caption, MessageImage icon)
+        {
+            return Show(messageBoxText, caption, MessageButton.OK, icon);
+        }
         public static MessageResult Show(string messageBoxText, string caption, MessageButton button, MessageImage icon)
         {
             if (MessageDispatcher._dispatcher != null)

@@ -45,6 +45,37 @@ namespace RalnoRa.Business.XDCloud
             return Send("PUT", settings);
         }
 
+        /// <summary>True when the service knows the main store's account with that password.</summary>
+        public bool ValidateMainStoreAccount(RalnoRa.Entities.XDCloud settings)
+        {
+            return Validate(settings.MainStoreAccount, settings.MainStorePass);
+        }
+
+        /// <summary>True when the service knows the store's account with that password.</summary>
+        public bool ValidateStoreAccount(RalnoRa.Entities.XDCloud settings)
+        {
+            return Validate(settings.Account, settings.Pass);
+        }
+
+        private static bool Validate(string account, string pass)
+        {
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    client.Encoding = Encoding.UTF8;
+                    client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    client.UploadString(BaseUrl.TrimEnd('/') + "/accounts/validate", "POST", JsonConvert.SerializeObject(new { Account = account, Pass = pass }));
+                }
+                return true;
+            }
+            catch (WebException ex)
+            {
+                Log.Write("XDCloud: the account was not validated", ex);
+                return false;
+            }
+        }
+
         private bool Send(string method, RalnoRa.Entities.XDCloud settings)
         {
             var body = JsonConvert.SerializeObject(new

@@ -828,7 +828,9 @@ namespace RalnoRa.Entities.AirMenu
             Delivery,
             TakeAway,
             DigitalMenu,
-            Reservation
+            Reservation,
+            PIZZERIA,
+            CAFETERIA
         }
 
         public enum DralanoCategory

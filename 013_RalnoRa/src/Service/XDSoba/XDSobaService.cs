@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using RalnoRa.Entities;
+using RalnoRa.Entities.XDSoba;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Service.XDSoba
@@ -19,10 +20,10 @@ namespace RalnoRa.Service.XDSoba
         /// <summary>Address of the XDSoba hub.</summary>
         public static string BaseUrl { get; set; } = "http://localhost:8451/xdsoba";
 
-        private readonly object _operations;
+        private readonly IXDSobaOperations _operations;
 
         /// <param name="operations">The point of sale's handler of the orders received; none for a credential check.</param>
-        public XDSobaService(object operations)
+        public XDSobaService(IXDSobaOperations operations)
         {
             _operations = operations;
         }

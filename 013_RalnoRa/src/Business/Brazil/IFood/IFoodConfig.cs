@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using RalnoRa.Entities;
+using RalnoRa.Entities.Brazil.IFood;
 using RalnoRa.Utils;
 
 namespace RalnoRa.Business.Brazil.IFood

@@ -64,7 +64,8 @@ namespace RalnoRa.Entities.Brazil.PediZap
         public string QrCodeDescription { get; set; }
 
         [JsonProperty("qrcodeViagem")]
-        public bool? QrCodeIsTravel { get; set; }
+        [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+        public RalnoRa.Business.Brazil.PediZap.PediZapTravelStatus? QrCodeIsTravel { get; set; }
 
         [JsonProperty("detalhe")]
         public PediZapOrderDetail Detail { get; set; }

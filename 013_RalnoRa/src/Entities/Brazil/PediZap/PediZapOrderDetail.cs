@@ -41,8 +41,20 @@ namespace RalnoRa.Entities.Brazil.PediZap
         [JsonProperty("enderecoPais")]
         public string AddressCountry { get; set; }
 
+        /// <summary>The delivery kind as PediZap sends it; DeliveryType reads it (unknown when it is no known kind).</summary>
         [JsonProperty("tipoEntrega")]
-        public RalnoRa.Business.Brazil.PediZap.PediZapOrderDeliveryType DeliveryType { get; set; }
+        public string DeliveryTypeHolder { get; set; }
+
+        [JsonIgnore]
+        public RalnoRa.Business.Brazil.PediZap.PediZapOrderDeliveryType DeliveryType
+        {
+            get => System.Enum.TryParse(DeliveryTypeHolder, true, out RalnoRa.Business.Brazil.PediZap.PediZapOrderDeliveryType type) ? type : default;
+            set => DeliveryTypeHolder = value.ToString();
+        }
+
+        /// <summary>The text PediZap gives the delivery kind (who delivers), as it sends it.</summary>
+        [JsonProperty("tipoEntregaDescricao")]
+        public string DeliveryTypeDescriptionHolder { get; set; }
 
         [JsonProperty("taxaEntrega")]
         public decimal DeliveryFee { get; set; }

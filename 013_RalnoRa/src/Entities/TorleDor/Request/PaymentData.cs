@@ -11,7 +11,7 @@ namespace RalnoRa.Entities.TorleDor.Request
         public decimal TotalAmount { get; set; }
 
         /// <summary>Fees the payment provider charged on top.</summary>
-        public decimal FeesAmount { get; set; }
+        public DataTypes.TotalWithFeesData FeesAmount { get; set; }
 
         public string TransactionId { get; set; }
 
@@ -23,7 +23,7 @@ namespace RalnoRa.Entities.TorleDor.Request
 
         public override string ToString()
         {
-            return "CardId=" + CardId + " Total=" + TotalAmount + " Fees=" + FeesAmount + " PaymentType=" + PaymentTypeId + " Transaction=" + TransactionId;
+            return "CardId=" + CardId + " Total=" + TotalAmount + " Fees=" + FeesAmount?.GetTotalFees() + " PaymentType=" + PaymentTypeId + " Transaction=" + TransactionId;
         }
     }
 }

@@ -141,7 +141,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
 
             var fcPriceLine = new HBox();
             var lbPriceLine = new Gtk.Label(Language.Translate(30467)) { Xalign = 0 };
-            RalnoRa.Utils.SkinUtilsUI.Font.SetLabelFont(lbPriceLine);
+            SkinUtilsUI.Font.SetLabelFont(lbPriceLine);
             fcPriceLine.PackStart(lbPriceLine, false, false, 0);
             // Entries are the price line numbers as text. LoadConfig stores PriceLine - 1 as the
             // index and SaveConfig parses ActiveText back, so the list must stay "1".."5" in
@@ -197,7 +197,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
             };
 
             btnUploadItems.Clicked += OnUploadItemsClicked;
-            this.ContentButtons.PackStart(new XRest.UI.Forms.Dummie(), false, false, 5);
+            this.ContentButtons.PackStart(new XRest.Dummie(), false, false, 5);
             this.ContentButtons.PackStart(btnUploadItems, false, false, 0);
 
             //_mapeamento de pagamento _________________________________________________________________
@@ -239,7 +239,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
                 }
             };
 
-            _paymentsMatchGrid = new XDctrGridView<OpenDeliveryPaymentMatch>(columns: columnsPayment);
+            _paymentsMatchGrid = new XDctrGridView<OpenDeliveryPaymentMatch>(new List<OpenDeliveryPaymentMatch>(), columns: columnsPayment);
             this.Content.PackStart(_paymentsMatchGrid, true, true, 1);
         }
 

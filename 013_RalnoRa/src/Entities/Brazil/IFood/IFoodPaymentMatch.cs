@@ -1,4 +1,4 @@
-namespace RalnoRa.Business.Brazil.IFood
+namespace RalnoRa.Entities.Brazil.IFood
 {
     /// <summary>
     /// Which payment type here an iFood payment becomes, by its type (ONLINE/OFFLINE), method and
