@@ -19,6 +19,7 @@ namespace XRest
         private String _formName;
         private String _formTitle;
         private Boolean _hasKeyboardButton = true;
+        private Boolean _withScroll;
 
         private Boolean _canUseFullScreen;
 
@@ -149,9 +150,13 @@ namespace XRest
         /// packs into MainVBox from the top, so this order is the vertical order on screen. Call it
         /// once; calling it again packs the same widgets a second time.
         /// </summary>
-        public virtual void Initialize(FormType formType = FormType.OkCancelForm, Boolean withKeyboardButton = true)
+        /// <param name="withScroll">The content scrolls inside the form when it is taller than the form.</param>
+        /// <param name="noSubBox">The content box is packed straight into the form's box, as this layout always does.</param>
+        /// <param name="wideEntry">The entries keep their standard widths (false), as this layout always does.</param>
+        public virtual void Initialize(FormType formType = FormType.OkCancelForm, Boolean withKeyboardButton = true, Boolean withScroll = false, Boolean noSubBox = true, Boolean wideEntry = false)
         {
             this._hasKeyboardButton = withKeyboardButton;
+            this._withScroll = withScroll;
 
             this.InitializeForm();
             this.InitializeTitle(formType);
@@ -218,7 +223,15 @@ namespace XRest
 
         public virtual void InitializeMainContent(FormType formType)
         {
-            this.MainVBox.PackStart(this.Content, true, true, 0);
+            if (this._withScroll)
+            {
+                ScrolledWindow scrolledWindow = new ScrolledWindow { Name = "ScroolBarLarge", ShadowType = ShadowType.None };
+                scrolledWindow.SetPolicy(PolicyType.Never, PolicyType.Automatic);
+                scrolledWindow.AddWithViewport(this.Content);
+                this.MainVBox.PackStart(scrolledWindow, true, true, 0);
+            }
+            else
+                this.MainVBox.PackStart(this.Content, true, true, 0);
         }
 
         /// <summary>
@@ -270,6 +283,14 @@ namespace XRest
         public Label GetNewLabel(String text = "", int width = -1, float xAlign = 0.0f, Boolean hasSkin = true, SkinUtilsUI.Font.FontSize fontSize = SkinUtilsUI.Font.FontSize.Paragraph1)
         {
             return this._commondFormUtils.GetNewLabel(text, width, xAlign, hasSkin, fontSize);
+        }
+
+        /// <summary>A skinned label of the standard width, placed by halign and in bold when asked.</summary>
+        public Label GetNewLabel(String text, float halign, Boolean bold, SkinUtilsUI.Font.FontSize fontSize = SkinUtilsUI.Font.FontSize.Paragraph1)
+        {
+            Label label = this._commondFormUtils.GetNewLabel(text, -1, halign, false);
+            SkinUtilsUI.Font.SetLabelFont(label, bold, fontSize);
+            return label;
         }
 
         /// <summary>
@@ -339,9 +360,10 @@ namespace XRest
             return entry;
         }
 
-        public EntryXD GetNewEntryText(String currentValue = "", int width = -1, int maxLength = 100, Boolean hasFrame = true)
+        public EntryXD GetNewEntryText(String currentValue = "", int width = -1, int maxLength = 100, Boolean hasFrame = true, Boolean editable = true)
         {
             EntryXD entry = this._commondFormUtils.GetNewEntryText(currentValue, width, maxLength, hasFrame);
+            entry.IsEditable = editable;
             if (RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.AutoShowVirtualKeyboard)
             {
                 entry.FocusInEvent += delegate (object a, Gtk.FocusInEventArgs b)
@@ -415,6 +437,12 @@ namespace XRest
         public HBox GetNewHBox()
         {
             return new HBox(false, MainVBoxSpacing);
+        }
+
+        /// <summary>A column for the lines of the form: a box laid out top to bottom.</summary>
+        public VBox GetNewVBox()
+        {
+            return new VBox(false, MainVBoxSpacing);
         }
 
         public CheckButton GetNewCheckBox(String text = "", int width = -1, Boolean hasSkin = true, Boolean isActive = false)
@@ -546,12 +574,12 @@ namespace XRest
                 });
             }
 
-            return new XDctrGridView<T>(list, columns: columns);
+            return new XDctrGridView<T>(list, viewColumnSettingList: columns);
         }
 
         public XDctrGridView<T> GetNewGridView<T>(List<T> list, List<XDctrGridViewColumn.Settings> columns = null)
         {
-            return new XDctrGridView<T>(list, columns: columns);
+            return new XDctrGridView<T>(list, viewColumnSettingList: columns);
         }
 
         public String GetDataGridColumnDefinition(String title, String fieldName, DataGridColumnAlignment align, int size)

@@ -295,6 +295,7 @@ namespace XRest
 			{
 				var captionLabel = new Gtk.Label();
 				captionLabel.LabelProp = baseItem.Caption;
+				captionLabel.NoShowAll = baseItem.CaptionPosition == LabelPosition.None;
 				captionLabel.SetAlignment(0, 0.5f);
 				SkinUtilsUI.Font.SetLabelsFont(new Gtk.Label[] { captionLabel }, true, SkinUtilsUI.Font.FontSize.Paragraph1);
 				var labelWidth = SkinUtilsUI.Font.GetStringWidth(captionLabel.Text, true, SkinUtilsUI.Font.FontSize.Paragraph1);
@@ -338,6 +339,7 @@ namespace XRest
 				tmpItem.OnRefreshValueRequest += OnDataRequestItemRefreshValueRequest;
 				var captionLabel = new Gtk.Label();
 				captionLabel.LabelProp = baseItem.Caption;
+				captionLabel.NoShowAll = baseItem.CaptionPosition == LabelPosition.None;
 				captionLabel.TooltipText = baseItem.Tooltip;
 				captionLabel.SetAlignment(0, 0.5f);
 				SkinUtilsUI.Font.SetLabelsFont(new Gtk.Label[] { captionLabel }, true, SkinUtilsUI.Font.FontSize.Paragraph1);

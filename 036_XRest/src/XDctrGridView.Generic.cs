@@ -17,7 +17,9 @@ namespace XRest {
         
         List<T> _list;
         public XDctrGridView(List<T> list, settings settings = null, List<RalnoRa.Framework.Column> columns = null, bool showKeyboard=false, bool multiselection =false) : this(list, settings, XDctrGridViewColumn.Settings.FromFrameWorkColumns(columns), null, showKeyboard, multiselection) {}
-        public XDctrGridView(List<T> list, settings settings = null, List<XDctrGridViewColumn.Settings> columns = null, bool showKeyboard=false, bool multiselection=false) : this(list, settings, columns, null, showKeyboard, multiselection) {}
+        public XDctrGridView(List<T> items, settings settings = null, List<XDctrGridViewColumn.Settings> viewColumnSettingList = null, bool showKeyboard=false, bool multiselection=false) : this(items, settings, viewColumnSettingList, null, showKeyboard, multiselection) {}
+        /// <summary>An empty grid of these columns; its rows are set later (SetSource).</summary>
+        public XDctrGridView(List<XDctrGridViewColumn.Settings> columns) : this(null, null, columns, null, false, false) {}
         public XDctrGridView(List<T> list, settings settings, List<XDctrGridViewColumn.Settings> columns, Tuple<string, string> masterDetail, bool showKeyboard = false) : this(list, settings, columns, masterDetail, showKeyboard, false) { }
         /// <summary>
         /// Every public constructor funnels here. The list is stored both in the typed field and in

@@ -508,15 +508,15 @@ namespace XRest
 			}
 		}
 
-		public XDctrListView(DataTable dt, int rowColumnId, int parentRowColumnId)
+		public XDctrListView(DataTable dt, int columnKeyIndex, int columnNodeLevel)
 		{
 			try
 			{
 
 				Name = "ScroolBarLarge";
 
-				_parentRowColumnId = parentRowColumnId;
-				_columnRowId = rowColumnId;
+				_parentRowColumnId = columnNodeLevel;
+				_columnRowId = columnKeyIndex;
 
 
 				_dt = dt;

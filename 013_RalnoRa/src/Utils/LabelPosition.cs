@@ -7,6 +7,8 @@ namespace RalnoRa.Utils
     public enum LabelPosition
     {
         Left = 0,
-        Top = 1
+        Top = 1,
+        /// <summary>No caption is shown (the POS's request panel hides it).</summary>
+        None = 2
     }
 }

@@ -149,7 +149,9 @@ namespace RalnoRa.Framework
 		Info = Information,
 		Alert = Exclamation,
 		Approved = Information,
-		Notice = Information
+		Notice = Information,
+		STOP = Stop,
+		Success = Information
 	}
 	/// <summary>
 	/// Values 3 to 5 are unused, so Yes is 6 and No is 7.

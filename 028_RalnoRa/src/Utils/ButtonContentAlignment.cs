@@ -13,6 +13,8 @@ namespace RalnoRa.Utils
 		CenterRight = 6,
 		BottomLeft = 7,
 		BottomCenter = 8,
-		BottomRight = 9
+		BottomRight = 9,
+		Center = CenterCenter,
+		MiddleCenter = CenterCenter
 	}
 }

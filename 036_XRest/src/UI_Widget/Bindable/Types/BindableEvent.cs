@@ -7,9 +7,9 @@ namespace XRest.UI_Widget.Bindable.Types
     /// </summary>
     public class BindableEvent : BindableData
     {
-        public BindableEvent(string controlMember, string dataMember)
+        public BindableEvent(string propertyName, string dataMember)
         {
-            ControlMember = controlMember;
+            ControlMember = propertyName;
             DataMember = dataMember;
         }
 

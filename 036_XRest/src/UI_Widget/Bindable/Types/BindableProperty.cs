@@ -7,9 +7,9 @@ namespace XRest.UI_Widget.Bindable.Types
     /// </summary>
     public class BindableProperty : BindableData
     {
-        public BindableProperty(string controlMember, string dataMember)
+        public BindableProperty(string propertyName, string dataMember)
         {
-            ControlMember = controlMember;
+            ControlMember = propertyName;
             DataMember = dataMember;
         }
 

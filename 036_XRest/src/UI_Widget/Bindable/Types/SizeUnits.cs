@@ -10,7 +10,10 @@ namespace XRest.UI_Widget.Bindable.Types
         PercentageOfWindow = Percentage,
         ScaledPixels
     }
+}
 
+namespace XRest.UI_Widget.Bindable
+{
     public enum HorizontalAlignment
     {
         Left,
