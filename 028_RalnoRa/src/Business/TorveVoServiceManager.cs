@@ -95,6 +95,12 @@ namespace RalnoRa.Business
 			}
 		}
 
+		/// <summary>Stores the mobile identification under its credential (CredentialsId).</summary>
+		public virtual bool SaveMobileId(TorveVoMobileId mobileId)
+		{
+			return UpdateHostDevice(mobileId.CredentialsId, mobileId, false);
+		}
+
 		public virtual TorveVoMobileId GetMobileIdentificationFromCredentials(string credentialsId)
 		{
 			try
@@ -248,6 +254,23 @@ namespace RalnoRa.Business
 			log.ModuleId = moduleId; 
 			log.UsedOn = default(DateTime).ToUnix (dateTime);
 			return monoApi.AddLogEntry (log);
+		}
+
+		/// <summary>
+		/// The software house signature (signAC) for activating a SAT of the taxpayer (CNPJ) under
+		/// this licence, or null when the account service did not give one.
+		/// </summary>
+		public virtual RalnoRa.Entities.Brazil.SAT.SatAcSignature CreateAcSignature(string licenceNumber, string cnpj, string satSerialNumber)
+		{
+			try
+			{
+				return monoApi.CreateAcSignature(licenceNumber, cnpj, satSerialNumber);
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return null;
+			}
 		}
 	}
 
