@@ -28,6 +28,7 @@ namespace RalnoRa.License
         XDStartupBasic,
         Comercial,
         XDPalanca,
+        EssentialSubscription,
         XDExpired = 999999999
     }
 }

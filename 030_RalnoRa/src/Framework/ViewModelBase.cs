@@ -172,6 +172,16 @@ public abstract class ViewModelBase : BindableBase, IDisposable
     }
 
     /// <summary>
+    /// A button with its images already resolved and its own enabling rule instead of CanExecute.
+    /// </summary>
+    protected virtual MenuButton CreateMenuButton(string key, string caption, CommandParameter commandParameter, Uri smallIcon, Uri icon, Action<CommandParameter> command, Func<CommandParameter, bool> canExecute)
+    {
+        commandParameter.CommandId = key;
+        CommandBroker.RegisterViewCommand(ViewId, new DelegateCommand<CommandParameter>(key, command, canExecute));
+        return new MenuButton(key, caption, key, commandParameter) { SmallIcon = smallIcon, Icon = icon };
+    }
+
+    /// <summary>
     /// A ribbon search box: its text is bound through editValue (editWidth wide, 150 when 0) and the
     /// command runs the search with the action.
     /// </summary>

@@ -8,6 +8,8 @@ using RalnoRa.GC.Core.Presenter;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
+    using Utils = RalnoRa.Utils;
+
 	public class XConfigDocumentsCountersViewModel : EntityViewModel<XConfigDocumentsCountersBE>
 	{
 		public override string ColumnGenerator { get { return "columnGeneratorStyleWithWidth"; } }
@@ -63,7 +65,7 @@ namespace RalnoRa.GC.Core.ViewModel
 					{
 						try
 						{
-							MessageResult result = MessageResult.NA;
+							MessageResult result = MessageResult.NoResponse;
 							string extradata = string.Empty;
 
 							// Any failure reading ExtraData is swallowed and leaves extradata
@@ -403,11 +405,11 @@ namespace RalnoRa.GC.Core.ViewModel
 				{
 					// "Comunicar" is only possible from Registred, while "Finalizar" and "Anular"
 					// are only possible from Published.
-					return (HaveATCommunication && _counter.ATSeriesState == SeriesCommunicationState.Registred);
+					return (HaveATCommunication && _counter.ATSeriesState == SeriesCommunicationState.Undefined);
 				}
 				else if (arg.Action == "counterFinish" || arg.Action == "counterCancel")
 				{
-					return (HaveATCommunication && _counter.ATSeriesState == SeriesCommunicationState.Published);
+					return (HaveATCommunication && _counter.ATSeriesState == SeriesCommunicationState.Active);
 				} 
 			}
 

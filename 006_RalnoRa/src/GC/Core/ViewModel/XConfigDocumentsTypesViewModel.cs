@@ -543,7 +543,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 						this.PriceWithTaxIncludedIsVisible = true;
 					}
-					else if (_selectedDocType.Id == EDocumentType.PurchaseDocument)
+					else if (_selectedDocType.Id == EDocumentType.Purchase)
 					{
 						layouts.Add(this._defaultLayout);
 						layouts.AddRange(_layoutProvider.GetLayoutsForPath(typeof(PurchaseDocument).GetLayoutPath(), false, true, true, true, true));
@@ -553,7 +553,7 @@ namespace RalnoRa.GC.Core.ViewModel
 						// chosen.
 						_docType.DefaultEntityType = 1;
 					}
-					else if (_selectedDocType.Id == EDocumentType.ReceiptDocument)
+					else if (_selectedDocType.Id == EDocumentType.CheckingAccount)
 					{
 						if (this._selectedDocNature != null)
 						{
@@ -582,7 +582,7 @@ namespace RalnoRa.GC.Core.ViewModel
 							this.PriceWithTaxIncludedIsVisible = true;
 						}
 					}
-					else if (_selectedDocType.Id == EDocumentType.StockMoviment)
+					else if (_selectedDocType.Id == EDocumentType.Stock)
 					{
 						layouts.Add(this._defaultLayout);
 						layouts.AddRange(_layoutProvider.GetLayoutsForPath(typeof(StockDocument).GetLayoutPath(), false, true, true, true, true));
@@ -596,10 +596,10 @@ namespace RalnoRa.GC.Core.ViewModel
 					}
 
 					// Standard Layouts
-					Layouts = layouts.Where(x => x.LayoutType == LayoutTypes.Standard).ToList();
+					Layouts = layouts.Where(x => x.LayoutType == LayoutTypes.ListAndLabel).ToList();
 
 					// HTML Layouts
-					List<Layout> htmlLayouts = layouts.Where(x => x.LayoutType == LayoutTypes.HTML).ToList();
+					List<Layout> htmlLayouts = layouts.Where(x => x.LayoutType == LayoutTypes.Html).ToList();
 					// The HTML combo always offers the default HTML layout first, whatever the
 					// path returns.
 					htmlLayouts.Insert(0, _defaultHtmlLayout);
@@ -624,16 +624,16 @@ namespace RalnoRa.GC.Core.ViewModel
 					// Stock is managed for sales, purchases and stock movements, and for receipts
 					// only with the DCP nature.
 					this.ManageStock = _selectedDocType.Id == EDocumentType.SalesDocument
-						|| _selectedDocType.Id == EDocumentType.PurchaseDocument
-						|| _selectedDocType.Id == EDocumentType.StockMoviment
-						|| (_selectedDocType.Id == EDocumentType.ReceiptDocument && this._selectedDocNature.KeyId.Equals("DCP")); // DCP = "Desconto por Pontos"
+						|| _selectedDocType.Id == EDocumentType.Purchase
+						|| _selectedDocType.Id == EDocumentType.Stock
+						|| (_selectedDocType.Id == EDocumentType.CheckingAccount && this._selectedDocNature.KeyId.Equals("DCP")); // DCP = "Desconto por Pontos"
 
-					this.CanChangeMoveSettings = _selectedDocType.Id == EDocumentType.SalesDocument || _selectedDocType.Id == EDocumentType.PurchaseDocument;
+					this.CanChangeMoveSettings = _selectedDocType.Id == EDocumentType.SalesDocument || _selectedDocType.Id == EDocumentType.Purchase;
 
 					// Stock movements use the list with keys 1 to 5, which has no 0 entry. All
 					// other types use keys 0 to 2. The list is reassigned only when it differs, so
 					// no needless change notification is raised.
-					if (_selectedDocType.Id == EDocumentType.StockMoviment)
+					if (_selectedDocType.Id == EDocumentType.Stock)
 					{
 						StockFlowType = _stockFlowTypeForStockType;
 					}
@@ -665,7 +665,7 @@ namespace RalnoRa.GC.Core.ViewModel
 		{
 			get
 			{
-				return _selectedDocType != null && _selectedDocType.Id == EDocumentType.PurchaseDocument;
+				return _selectedDocType != null && _selectedDocType.Id == EDocumentType.Purchase;
 			}
 		}
 
@@ -747,7 +747,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 				// Stock movements never touch the checking account or the cashier, so both flows
 				// are zeroed and hidden before the model is set.
-				if (this._selectedDocType != null && this._selectedDocType.Id == EDocumentType.StockMoviment)
+				if (this._selectedDocType != null && this._selectedDocType.Id == EDocumentType.Stock)
 				{
 					this._docType.CheckingAccountFlow = 0;
 					this._docType.CashierFlow = 0;
@@ -1017,7 +1017,7 @@ namespace RalnoRa.GC.Core.ViewModel
 		{
 			get
 			{
-				if (_docType.StockFlow == 0 || _selectedDocType == null || _selectedDocType.Id == EDocumentType.StockMoviment)
+				if (_docType.StockFlow == 0 || _selectedDocType == null || _selectedDocType.Id == EDocumentType.Stock)
 				{
 					return false;
 				}
@@ -1176,7 +1176,7 @@ namespace RalnoRa.GC.Core.ViewModel
 					Name = Language.Translate(10493)
 				} });
 
-				list.AddRange(GlobalVars.GlobalListBusinessAccount.Where(b => b != null && !b.Offline && b.Type == (int)(BusinessAccountType.BusinessAccount))); //apenas apresenta as contas do tipo "Constas Empresa"
+				list.AddRange(GlobalVars.GlobalListBusinessAccount.Where(b => b != null && !b.Offline && b.Type == (int)(BusinessAccountType.Bank))); //apenas apresenta as contas do tipo "Constas Empresa"
 				return list;
 			}
 		}
@@ -1606,7 +1606,7 @@ namespace RalnoRa.GC.Core.ViewModel
 					}
 				}
 			}
-			else if (this._selectedDocType != null && this._selectedDocType.Id == EDocumentType.ReceiptDocument)
+			else if (this._selectedDocType != null && this._selectedDocType.Id == EDocumentType.CheckingAccount)
 			{
 				if (this._selectedDocNature != null && this._selectedDocNature.KeyId.Equals("DCP"))
 				{
@@ -2151,10 +2151,10 @@ namespace RalnoRa.GC.Core.ViewModel
 
 					_entityListExtraMenu.Items.Add(groupOtherOptions);
 
-					var splitMenuExtraFields = CreateSplitMenuButton("ConfigHeaderExtraFields", Language.Translate(35591), "16x16/form-gear.png", "32x32/form-gear.png");
+					var splitMenuExtraFields = CreateSplitMenuButton("ConfigHeaderExtraFields", Language.Translate(35591), "16x16/form-gear.png", "32x32/form-gear.png", new List<MenuButton>());
 					splitMenuExtraFields.Items.Add(this.CreateMenuButton("ConfigHeaderExtraFieldsSales", Language.Translate(35592), new CommandParameter("ConfigHeaderExtraFieldsSales") { ExtraData = EDocumentType.SalesDocument }, "16x16/form-gear.png", "32x32/form-gear.png", ShowExtraFieldsConfig));
-					splitMenuExtraFields.Items.Add(this.CreateMenuButton("ConfigHeaderExtraFieldsPurchase", Language.Translate(35593), new CommandParameter("ConfigHeaderExtraFieldsPurchase") { ExtraData = EDocumentType.PurchaseDocument }, "16x16/form-gear.png", "32x32/form-gear.png", ShowExtraFieldsConfig));
-					splitMenuExtraFields.Items.Add(this.CreateMenuButton("ConfigHeaderExtraFieldsStock", Language.Translate(35594), new CommandParameter("ConfigHeaderExtraFieldsStock") { ExtraData = EDocumentType.StockMoviment }, "16x16/form-gear.png", "32x32/form-gear.png", ShowExtraFieldsConfig));
+					splitMenuExtraFields.Items.Add(this.CreateMenuButton("ConfigHeaderExtraFieldsPurchase", Language.Translate(35593), new CommandParameter("ConfigHeaderExtraFieldsPurchase") { ExtraData = EDocumentType.Purchase }, "16x16/form-gear.png", "32x32/form-gear.png", ShowExtraFieldsConfig));
+					splitMenuExtraFields.Items.Add(this.CreateMenuButton("ConfigHeaderExtraFieldsStock", Language.Translate(35594), new CommandParameter("ConfigHeaderExtraFieldsStock") { ExtraData = EDocumentType.Stock }, "16x16/form-gear.png", "32x32/form-gear.png", ShowExtraFieldsConfig));
 					splitMenuExtraFields.Items.Add(this.CreateMenuButton("ConfigManualCCExtraFields", Language.Translate(44201), new CommandParameter("ConfigManualCCExtraFields") { ExtraData = EDocumentType.ManualCheckingAccount }, "16x16/form-gear.png", "32x32/form-gear.png", ShowExtraFieldsConfig));
 
 					MenuGroup extraTablesConfigGroup = new MenuGroup("ExtraTablesConfig", Language.Translate(35595));
@@ -2231,7 +2231,7 @@ namespace RalnoRa.GC.Core.ViewModel
 		{
 			get
 			{
-				if (this._selectedDocType != null && (this._selectedDocType.Id == EDocumentType.PurchaseDocument || this._selectedDocType.Id == EDocumentType.SalesDocument))
+				if (this._selectedDocType != null && (this._selectedDocType.Id == EDocumentType.Purchase || this._selectedDocType.Id == EDocumentType.SalesDocument))
 				{
 					return true;
 				}
