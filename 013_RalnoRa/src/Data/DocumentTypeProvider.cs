@@ -85,6 +85,7 @@ namespace RalnoRa.Data
             Save(new XConfigDocumentsTypesBE
             {
                 KeyId = "INV",
+                InvoiceType = "",
                 Description = "Inventário",
                 DocumentType = (int)EDocumentType.Stock,
                 StockFlow = (int)StockFlow.inventory

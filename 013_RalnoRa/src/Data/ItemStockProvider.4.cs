@@ -106,7 +106,7 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
-        /// The count sheet of a warehouse at a date: one row per stock-controlled item with its family,
+        /// The count sheet of a warehouse at a date: one row per stock-controlled item (of the inventory query) with its family,
         /// category, key, description, barcode, unit, purchase price, the quantity in stock, the count
         /// (0, to be filled in), whether it is discontinued and the date, in the column order the
         /// inventory import reads back.
@@ -135,12 +135,9 @@ namespace RalnoRa.Data
             table.Columns.Add("CheckDate", typeof(DateTime));
             foreach (InventoryGlobalExistenceData existence in existences)
             {
-                ItemBE item = existence.Item;
-                if (item == null || !item.StockControl)
-                    continue;
                 ItemUnitBE unit = GlobalVars.GlobalListItemUnit?.FirstOrDefault(x => x.Id == existence.UnitOfSale);
                 table.Rows.Add(existence.FamilyId, existence.StockType, existence.ItemKeyId, existence.ItemDescription, existence.Barcode,
-                    unit == null ? "UND" : unit.ShortName, existence.PurchaseNetPrice, existence.AvailableQuantity, 0m, item.Discontinued, date);
+                    unit == null ? "UND" : unit.ShortName, existence.PurchaseNetPrice, existence.AvailableQuantity, 0m, existence.Item?.Discontinued ?? false, date);
             }
             return table;
         }
