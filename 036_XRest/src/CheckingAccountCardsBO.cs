@@ -608,19 +608,19 @@ namespace XRest
                          IniFile.Terminal,
                          1,
                          prePaymentParams.InvoicePaymentDetailsList,
-                         closeDocument: true,
-                         printDocument: false,
-                         isOffer: false,
+                         true,
+                         false,
+                         false,
                          0, 0, 0,
-                         customer: prePaymentParams.Customer,
-                         invoiceRealValue: ItemsSelectionWT.GetInstance().GetTotalValue(),
-                         cashierAccount: prePaymentParams.CashierAccount,
-                         dalsoftOperationType: null,
-                         customerContact: null,
-                         feesConfig: null,
-                         paymentAmounts: null,
-                         includeLogoAndSignature: true,
-                         registerCheckingAccount: true
+                         prePaymentParams.Customer,
+                         ItemsSelectionWT.GetInstance().GetTotalValue(),
+                         prePaymentParams.CashierAccount,
+                         null,
+                         null,
+                         null,
+                         null,
+                         true,
+                         true
                      );
                 ItemsSelectionWT.GetInstance().FECHA_CONTA_N(props);
 

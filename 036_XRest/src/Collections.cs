@@ -388,7 +388,7 @@ namespace XRest
         /// the given order, and a name that is not a property of T fails because its descriptor is
         /// null.
         /// </summary>
-        public static DataTable ToDataTable<T>(IList<T> data, string[] propertyName)
+        public static DataTable ToDataTable<T>(IList<T> data, params string[] propertyName)
 		{
 			PropertyDescriptorCollection props =
 				TypeDescriptor.GetProperties(typeof(T));

@@ -184,7 +184,7 @@ namespace XRest
 
 		/// <param name="o">A el objeto.</param>
 		/// <param name="args">Argumentos.</param>
-		[ConnectBefore]
+		[GLib.ConnectBefore]
 		protected void OnKeyRelease(object o, KeyPressEventArgs args)
 		{
 			// Enter selects the highlighted row and F2 opens the filter dialog; ConnectBefore runs

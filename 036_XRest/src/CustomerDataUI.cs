@@ -12,6 +12,7 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using System.Linq;
+using Address = RalnoRa.Address;
 
 namespace XRest
 {
@@ -1020,8 +1021,8 @@ namespace XRest
 
             var dates = SalesDocumentManager.CalculateLoadAndUnloadDates(calDocDate.Value, GlobalVars.GlobalXConfigBE.OtherConfigurations.LoadDateAdditionMinutes);
 
-            DateTime loadDate = dates.loadDateTime;
-            DateTime unloadDate = dates.unloadDateTime;
+            DateTime loadDate = dates.InitialDate;
+            DateTime unloadDate = dates.FinalDate;
 
             calLoadDate.Value = loadDate;
             calUnloadDate.Value = unloadDate;
@@ -1346,7 +1347,7 @@ namespace XRest
 
             var vat = (sender as Entry).Text;
 
-            if (!FunctionValidation.ValidateVat(vat, SolroMex.ClientCountryCode.GetCountryCode()))
+            if (!FunctionValidation.ValidateVat(vat, Localization.GetCountryCode(SolroMex.ClientCountryCode)))
                 return;
 
             var customer = GlobalVars.GlobalListEntity.FirstOrDefault(x => x.Vat == (sender as Entry).Text);
@@ -1935,7 +1936,7 @@ namespace XRest
             if (vouchers != null && vouchers.Count > 0)
             {
                 string docs = string.Join("\n", vouchers.Select(x =>
-                    Language.Translate(46934, x.DocumentIdentifier, x.TotalValue.ToString(x.Currency.MaskCurrency()), x.SpentValue.ToString(x.Currency.MaskCurrency()))));
+                    Language.Translate(46934, x.DocumentIdentifier.ToString(), x.TotalValue.ToString(x.Currency.MaskCurrency()), x.SpentValue.ToString(x.Currency.MaskCurrency()))));
 
                 return MessageDispatcher.Show(Language.Translate(46933, docs), Constant.ApplicationName,
                            MessageButton.YesNo, MessageImage.Question) == MessageResult.Yes;
@@ -1955,7 +1956,7 @@ namespace XRest
             }
             else
             {
-                customerUI = new CustomerTempUI(this);
+                customerUI = new CustomerTempUI(this, false);
             }
 
             customerUI.ShowAll();

@@ -7,6 +7,7 @@ namespace XRest
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;
     using Constant = RalnoRa.Utils.Constant;
+    using XRest.Util;
 
     /// <summary>
     /// Escrever uma observação para o cliente

@@ -360,7 +360,7 @@ namespace XRest
             lbCmbMode.LabelProp = Language.Translate(43976) + ": ";
             lbCmbMode.Xalign = 1;
             lbCmbMode.ModifyFont(font14);
-            SkinUtilsUI.Font.SetLabelFontColor(lbCmbMode, GeneralSkin.Titles);
+            SkinUtilsUI.Font.SetLabelFontColor(lbCmbMode);
             hbox2.PackStart(lbCmbMode, false, false, 5);
 
             cmbVisualisationMode = new ComboBoxXD(new string[] { Language.Translate(4061), Language.Translate(4060) });

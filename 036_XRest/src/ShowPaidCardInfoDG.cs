@@ -69,7 +69,7 @@ namespace XRest
             if (sde != null && sde.SerieType == SeriesDiscountType.PrepaidCard)
             {
                 _isNormalPrepaidCard = true;
-                _prepaidBalance = Core.BO.CheckingAccountCardsBO.GetInstance().GetBalance(_cardId);
+                _prepaidBalance = XRest.CheckingAccountCardsBO.GetInstance().GetBalance(_cardId);
             }
             else
             {

@@ -336,8 +336,8 @@ namespace XRest
                 // series are excluded.
                 _seriesList = GlobalVars.GlobalListXConfigDocumentsSeries.Where(s =>  !s.Inactive && s.Offline == GlobalVars.IsOffline
                             && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true)
-                            && s.SourceBilling != (int)DocumentSource.POS
-                            && s.SourceBilling != (int)DocumentSource.InventoryImport).ToList();
+                            && s.SourceBilling != (int)SourceBilling.BillingPOS
+                            && s.SourceBilling != (int)SourceBilling.InventoryMoviments).ToList();
                 //Document Type
                 cbDocumentType.Clear();
                 Gtk.CellRendererText docType = new Gtk.CellRendererText();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using RalnoRa.Entities;
 
@@ -68,6 +69,24 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The folders of the given kind of object that the entity's files use: the kind's root
+        /// folder (IdParent 0) first, then the entity's own folder (named by its key), where they
+        /// exist; only folders of the system (CreationUserId -1) or of the user are listed.
+        /// </summary>
+        public List<DigitalArchiveDirectory> GetEntityList(Type type, string keyId, int userId, int groupId)
+        {
+            DataTable table = _currentDb.GetDataTable(Select + "WHERE Type = @p_type AND (IdParent = 0 OR Name = @p_name) AND (CreationUserId = -1 OR CreationUserId = @p_userId) ORDER BY IdParent, Id;",
+                _currentDb.CreateParameter("@p_type", TypeName(type)),
+                _currentDb.CreateParameter("@p_name", keyId),
+                _currentDb.CreateParameter("@p_userId", userId));
+            var list = new List<DigitalArchiveDirectory>();
+            if (table != null)
+                foreach (DataRow row in table.Rows)
+                    list.Add(FromRow(row));
+            return list;
+        }
+
+        /// <summary>
         /// A new folder keeps the Id it was given (see GetNextSugestedId) or else gets one from
         /// the table; an existing one is written over by Id.
         /// </summary>
@@ -122,9 +141,11 @@ namespace RalnoRa.Data
         private DigitalArchiveDirectory Read(string where, params IDbDataParameter[] parameters)
         {
             DataRow row = _currentDb.GetDataRow(Select + where, parameters);
-            if (row == null)
-                return null;
+            return row == null ? null : FromRow(row);
+        }
 
+        private static DigitalArchiveDirectory FromRow(DataRow row)
+        {
             return new DigitalArchiveDirectory
             {
                 Id = Convert.ToInt32(row["Id"]),

@@ -347,6 +347,30 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The vouchers GetAll(includeDeleted, nonUsed) gives, of the issuing document type and
+        /// series the criteria name (none or 0: any); unless includeDeletedSeries, only those whose
+        /// series still exists.
+        /// </summary>
+        public List<Entities.Voucher> GetAll(bool includeDeleted, bool nonUsed, bool includeDeletedSeries, DocumentSelectionCriteria criteria)
+        {
+            IEnumerable<Entities.Voucher> items = GetAll(includeDeleted, nonUsed);
+            if (criteria?.TypeId > 0)
+                items = items.Where(v => v.DocTypeId == criteria.TypeId);
+            if (criteria?.SeriesId > 0)
+                items = items.Where(v => v.DocSerieId == criteria.SeriesId);
+            if (!includeDeletedSeries)
+            {
+                var series = new HashSet<int>();
+                DataTable dt = _currentDb.GetDataTable("SELECT Id FROM XConfigDocumentsSeries;");
+                if (dt != null)
+                    foreach (DataRow row in dt.Rows)
+                        series.Add(Convert.ToInt32(row["Id"]));
+                items = items.Where(v => series.Contains(v.DocSerieId));
+            }
+            return items.ToList();
+        }
+
+        /// <summary>
         /// This overload always keeps only vouchers with SpentValue below TotalValue and applies no
         /// expiration filter.
         /// </summary>

@@ -85,7 +85,7 @@ namespace RalnoRa.Loyalty_Processor
             Send<object>("POST", "movements/return", movement);
         }
 
-        public void SetPointsManually(string phoneNumber, int points, LoyaltyPointMovementType movement, LoyaltyManualPointMovementReason reason, int pointsExpirationInDays, string documentId)
+        public void SetPointsManually(string phoneNumber, int points, LoyaltyPointMovementType movement, LoyaltyManualPointMovementReason reason, int pointsExpirationInDays, string documentId = null)
         {
             Send<object>("POST", "subscribers/" + Uri.EscapeDataString(phoneNumber) + "/points", new
             {

@@ -18,6 +18,34 @@ namespace RalnoRa.Utils
         /// sale (one such batch per item and attribute).
         /// </summary>
         public const string UnknownBatchKeyId = "UNKNOWN";
+
+        /// <summary>
+        /// Phrases of the POS customer chooser (its buttons and grid columns), by key; the phrase
+        /// table holds numbered phrases only, so Language.Translate shows these as written.
+        /// </summary>
+        public const string SELECT = "Select";
+        public const string CANCEL = "Cancel";
+        public const string RETURN = "Clear";
+        public const string FINAL_CUSTOMER = "Final customer";
+        public const string TEMP_CUSTOMER = "Temporary customer";
+        public const string DATA = "Details";
+        public const string NO_CUSTOMER_SELECTED = "No customer selected";
+        public const string CODE = "Code";
+        public const string NAME = "Name";
+        public const string VAT = "VAT number";
+        public const string PHONE = "Phone";
+        public const string MOBILE = "Mobile";
+        public const string ADDRESS = "Address";
+        public const string POSTAL_CODE = "Postal code";
+        public const string STATE = "State";
+        public const string CITY = "City";
+        public const string EMAIL = "Email";
+        public const string CONTACT = "Contact";
+        public const string CONTACT_PHONE = "Contact phone";
+        public const string FAX = "Fax";
+        public const string CUSTOMER_CARD = "Customer card";
+        public const string IDENTIFICATION_NUMBER = "Identification number";
+        public const string BANK = "Bank";
         /// <summary>
         /// A decimal, so printing it under a culture that uses a comma separator gives "2,294".
         /// InternalVersionToAppVersion accepts that form.
