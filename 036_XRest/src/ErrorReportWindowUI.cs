@@ -8,6 +8,7 @@ using RalnoRa.Data;
 using System.IO;
 using static XRest.SkinUtilsUI;
 using BackupUtilCLR = RalnoRa.Utils.BackupUtilCLR;
+using RalnoRa.Business;
 using RalnoRa.Business.SAFT;
 
 namespace XRest
