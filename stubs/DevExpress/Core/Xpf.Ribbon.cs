@@ -110,6 +110,7 @@ namespace DevExpress.Xpf.Ribbon
     public class RibbonGalleryBarItem : BarItem
     {
         public Gallery Gallery { get; set; }
+        public event DropDownGalleryEventHandler DropDownGalleryInit;
     }
 
     public class RibbonGalleryBarItemLink : BarItemLink
