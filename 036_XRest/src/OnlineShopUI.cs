@@ -2,7 +2,7 @@ using System;
 using Gdk;
 using Gtk;
 using RalnoRa.Framework;
-using RalnoRa.GC.Widgets.Search.Entity;
+using XRest;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.ViewModel;

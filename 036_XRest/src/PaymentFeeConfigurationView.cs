@@ -82,7 +82,7 @@ namespace XRest
                         UseAvailableSpace = true,
                         ExtraBindings = 
                         [
-                            new BindableProperty(controlMember: nameof(LabelXD.Text), 
+                            new BindableProperty(propertyName: nameof(LabelXD.Text), 
                                 nameof(DataContext.ProductDescription))
                         ]
                     })
@@ -133,13 +133,13 @@ namespace XRest
                 .Widget(new RuleSettings())
                 .Widget(new LabelSettings(string.Empty)
                 {
-                    HorizontalAlignment = UI_Widget.Bindable.Types.HorizontalAlignment.Center,
-                    VerticalAlignment = UI_Widget.Bindable.Types.VerticalAlignment.Middle,
+                    HorizontalAlignment = UI_Widget.Bindable.HorizontalAlignment.Center,
+                    VerticalAlignment = UI_Widget.Bindable.VerticalAlignment.Middle,
                     UseAvailableSpace = true,
                 
                     ExtraBindings = 
                     [
-                        new BindableProperty(controlMember: nameof(LabelXD.Text), 
+                        new BindableProperty(propertyName: nameof(LabelXD.Text), 
                             nameof(DataContext.ExampleText))
                     ],
                     
@@ -172,7 +172,7 @@ namespace XRest
                 {
                     ExtraBindings =
                     [
-                        new BindableEvent(controlMember: "FocusOutEvent", nameof(DataContext.ProductSkuFocusOut))
+                        new BindableEvent(propertyName: "FocusOutEvent", nameof(DataContext.ProductSkuFocusOut))
                     ]
                 });
 

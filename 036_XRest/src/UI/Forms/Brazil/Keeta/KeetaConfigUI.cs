@@ -239,7 +239,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
                 }
             };
 
-            _paymentsMatchGrid = new XDctrGridView<OpenDeliveryPaymentMatch>(new List<OpenDeliveryPaymentMatch>(), columns: columnsPayment);
+            _paymentsMatchGrid = new XDctrGridView<OpenDeliveryPaymentMatch>(columns: columnsPayment);
             this.Content.PackStart(_paymentsMatchGrid, true, true, 1);
         }
 
