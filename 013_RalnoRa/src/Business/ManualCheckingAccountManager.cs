@@ -39,6 +39,12 @@ namespace RalnoRa.Business
             return true;
         }
 
+        /// <summary>A new (or existing) document for customers, dated now.</summary>
+        public bool Init(bool isNew)
+        {
+            return Init(isNew, 0);
+        }
+
         public override bool SetType(int type)
         {
             XConfigDocumentsTypesBE typeEntity = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == type);
@@ -72,6 +78,13 @@ namespace RalnoRa.Business
         public bool SetCustomer(Entity customer)
         {
             CurrentDocument.Entity = customer;
+            return true;
+        }
+
+        /// <summary>The payment mode (its days) the document is due under.</summary>
+        public bool SetPaymentMode(PaymentModeBE paymentMode)
+        {
+            CurrentDocument.PaymentMode = paymentMode;
             return true;
         }
 
@@ -134,8 +147,8 @@ namespace RalnoRa.Business
                 Guid = CurrentDocument.Guid, DocumentTypeId = type.Id, DocumentKeyId = type.KeyId, InvoiceType = type.InvoiceType ?? "", SerieId = CurrentDocument.Series,
                 Number = CurrentDocument.Number, EntityKeyId = customer.KeyId, EntityDescription = customer.Name, EntityVat = customer.Vat, Total = CurrentDocument.TotalAmount,
                 DueValue = CurrentDocument.DueValue, CreationDate = CurrentDocument.CreateDate, CloseDate = CurrentDocument.CreateDate, DueDate = CurrentDocument.DueDate,
-                OsDate = DateTime.Now, CheckingAccountFlow = CurrentDocument.CheckingAccountFlow, Terminal = IniFile.Terminal, CreationUserId = GlobalVars.GlobalEmployeeNumber,
-                CloseUserId = GlobalVars.GlobalEmployeeNumber, CurrencyId = 1, CurrencyRate = 1, ATCUD = "0"
+                OsDate = DateTime.Now, CheckingAccountFlow = CurrentDocument.CheckingAccountFlow, Terminal = IniFile.Terminal, CreationUserId = CurrentDocument.SalesmanId > 0 ? CurrentDocument.SalesmanId : GlobalVars.GlobalEmployeeNumber,
+                CloseUserId = GlobalVars.GlobalEmployeeNumber, CurrencyId = 1, PaymentModeId = CurrentDocument.PaymentMode?.Id ?? 0, CurrencyRate = 1, ATCUD = "0"
             };
             var documents = new SalesDocumentProvider(_context);
             bool saved = documents.DocumentHeaderInsert(header, "DocumentsHeaders") > 0
@@ -146,6 +159,18 @@ namespace RalnoRa.Business
                 counters.Delete(counter);
             counters.UnlockCounter(CurrentDocument.Type, CurrentDocument.Series);
             return saved;
+        }
+    
+        /// <summary>
+        /// Voids the saved document as a sale is voided: it moves to the cancelled documents and its
+        /// account movement is undone. False for a document not saved yet.
+        /// </summary>
+        public bool Void()
+        {
+            if (CurrentDocument == null || CurrentDocument.IsNew || !SalesDocumentProvider.VoidSalesDocument(CurrentDocument.Guid))
+                return false;
+            CurrentDocument.Deleted = true;
+            return true;
         }
     }
 }

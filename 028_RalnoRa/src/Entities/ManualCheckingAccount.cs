@@ -123,6 +123,10 @@ namespace RalnoRa.Entities
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
         public bool Deleted { get; set; }
 
+        /// <summary>The salesman the document stands for (its header's user); 0 for the one logged in.</summary>
+        [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
+        public int SalesmanId { get; set; }
+
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
         public decimal DueValue { get; set; }
 

@@ -7,6 +7,8 @@ namespace RalnoRa.Utils
 	/// </summary>
 	public enum ExtConnType
 	{
-		MySQL = 1, SQLServer = 2, Access = 3
+		MySQL = 1, SQLServer = 2, Access = 3,
+		/// <summary>A Microsip source, which the Sage importer (002) reads with queries of its own; no connection is made for it here.</summary>
+		Microsip = 4
 	}
 }
