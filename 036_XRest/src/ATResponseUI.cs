@@ -410,7 +410,7 @@ namespace XRest {
 							provider.GetAllDocumentBodyOf(seletedDocHeader.DocumentTypeId, seletedDocHeader.SerieId, seletedDocHeader.Number, (seletedDocHeader.Deleted ? "DocBodysCanceled" : "DocumentsBodys")),
 							currentDocumentTypeObject,
 							xConfigDocumentsSeriesBE,
-							isInfo: true);
+							eInvoicingReprint: true);
 					}
 					catch (Exception ex) {
 						Log.Write(ex);
@@ -423,37 +423,37 @@ namespace XRest {
 					try {
 						if (seletedDocHeader.Deleted) {
 							XCPrintSystem.PrintFunctionFCONTA(
-								terminal: IniFile.Terminal,
-								documentHeaderBE: seletedDocHeader,
-								documentBodyList: documentBodyList,
-								newTransBallance: decimal.Zero,
-								prevTransBallance: decimal.Zero,
-								tableName: "DocBodysCanceled",
-								title: Language.Translate(5040),
-								isdeleted: true,
-								headerTableName: "DocHeadersCanceled",
-								seriesBE: xConfigDocumentsSeriesBE,
-								documentTypesBE: currentDocumentTypeObject,
-								saleZoneAreaBE: SaleZoneAreaObjectBO.GetInstance().DbSelect(seletedDocHeader.SaleZoneAreaObjectId),
-								user: MainWindow.GetUserOnGlobalListEmployee(GlobalVars.GlobalEmployeeNumber),
-								entityBE: GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == seletedDocHeader.EntityKeyId));
+								IniFile.Terminal,
+								seletedDocHeader,
+								documentBodyList,
+								decimal.Zero,
+								decimal.Zero,
+								"DocBodysCanceled",
+								Language.Translate(5040),
+								true,
+								"DocHeadersCanceled",
+								xConfigDocumentsSeriesBE,
+								currentDocumentTypeObject,
+								SaleZoneAreaObjectBO.GetInstance().DbSelect(seletedDocHeader.SaleZoneAreaObjectId),
+								MainWindow.GetUserOnGlobalListEmployee(GlobalVars.GlobalEmployeeNumber),
+								GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == seletedDocHeader.EntityKeyId));
 						}
 						else {
 							XCPrintSystem.PrintFunctionFCONTA(
-								terminal: IniFile.Terminal,
-								documentHeaderBE: seletedDocHeader,
-								documentBodyList: documentBodyList,
-								newTransBallance: decimal.Zero,
-								prevTransBallance: decimal.Zero,
-								tableName: "DocumentsBodys",
-								title: "",
-								isdeleted:false,
-								headerTableName: "DocumentsHeaders",
-								seriesBE: xConfigDocumentsSeriesBE,
-								documentTypesBE: currentDocumentTypeObject,
-								saleZoneAreaBE: SaleZoneAreaObjectBO.GetInstance().DbSelect(seletedDocHeader.SaleZoneAreaObjectId),
-								user: MainWindow.GetUserOnGlobalListEmployee(GlobalVars.GlobalEmployeeNumber),
-								entityBE: GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == seletedDocHeader.EntityKeyId));
+								IniFile.Terminal,
+								seletedDocHeader,
+								documentBodyList,
+								decimal.Zero,
+								decimal.Zero,
+								"DocumentsBodys",
+								"",
+								false,
+								"DocumentsHeaders",
+								xConfigDocumentsSeriesBE,
+								currentDocumentTypeObject,
+								SaleZoneAreaObjectBO.GetInstance().DbSelect(seletedDocHeader.SaleZoneAreaObjectId),
+								MainWindow.GetUserOnGlobalListEmployee(GlobalVars.GlobalEmployeeNumber),
+								GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == seletedDocHeader.EntityKeyId));
 						}
 					}
 					catch (Exception ex) {

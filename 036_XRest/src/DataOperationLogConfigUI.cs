@@ -125,7 +125,7 @@ namespace XRest
 
             // Column 2 is the row id and column 3 the parent id, which the list view uses to build
             // the hierarchy.
-            ConfigListView = new XDctrListView(treeTable, columnKeyIndex: 2, columnNodeLevel: 3);
+            ConfigListView = new XDctrListView(treeTable, 2, 3);
             // Toggling a node propagates both down to its children and up to its parents.
             ConfigListView.AppliedToggleValueToChilds = true;
             ConfigListView.AppliedToggleValueToParents = true;

@@ -622,7 +622,7 @@ namespace XRest
 			// over.
 			if (list.Count > 0)
 			{
-				ItemsSelectionWT.GetInstance().ENVIA(documentBodyBO.CurrentDb, statusBE.BoardNumber, DeliveryHelper.Get().NumberEmployeeUser, bImpKitchen: false, bNotPrint: true, IniFile.Terminal, deliveryPrint);
+				ItemsSelectionWT.GetInstance().ENVIA(documentBodyBO.CurrentDb, statusBE.BoardNumber, DeliveryHelper.Get().NumberEmployeeUser, false, true, IniFile.Terminal, deliveryPrint);
 				ItemsSelectionWT.GetInstance().documentController.ClearListsAndVars();
 			}
 		}

@@ -153,7 +153,7 @@ namespace XRest
             {
                 if (response.ErrorList?.Count > 0)
                 {
-					response.ShowErrorMessage(isSales: true);
+					response.ShowErrorMessage(true);
 				}
 				ExitFormInfo_VatSecondScreen();
 				return;
@@ -168,7 +168,7 @@ namespace XRest
 
 			
 			// A match needs the same tax number and either the customer type or no types at all.
-			var cli = GlobalVars.GlobalListEntity.Where(c => c.Vat == customerVat && (c.Types == null || c.Types.Count == 0 ||  c.Types.ContainsKey(RalnoRa.Entities.Entity.EntityType.EntityTypeCustomer))).ToList();
+			var cli = GlobalVars.GlobalListEntity.Where(c => c.Vat == customerVat && (c.Types == null || c.Types.Count == 0 ||  c.Types.ContainsKey(EntityType.Client))).ToList();
 
 			if (cli != null)
 			{

@@ -341,7 +341,7 @@ namespace XRest
 			List<Entity> entities = GlobalVars.GlobalListEntity;
 			if (GlobalVars.GlobalListEntity != null)
 			{
-				entities = GlobalVars.GlobalListEntity.Where(x => x.Inactive == false && x.EntityType == EntityTypes.Normal).ToList();
+				entities = GlobalVars.GlobalListEntity.Where(x => x.Inactive == false && x.EntityType == EntityTypes.CUSTOMER).ToList();
 			}
 
 			QuickListSearchUI<RalnoRa.Entities.Entity> quickListSearchUI = new QuickListSearchUI<Entity>(this, entities, QuickSearchTypes.Customers, 800, 600);
@@ -645,7 +645,7 @@ namespace XRest
 					// Send is called before the local save. If the save then returns false, no
 					// relations are written, nothing is printed and the counters are not
 					// resynchronised, and no message is shown.
-					RalnoRa.Entities.Brazil.NFe.Messages.NFeDelivery4 result = RalnoRa.Business.Brazil.NFeBO.Send(documentManager.CurrentDocument, CFOP);
+					RalnoRa.Entities.Brazil.NFe.Messages.NFeDelivery4 result = RalnoRa.Business.Brazil.NFeBO.Send((SalesDocument)documentManager.CurrentDocument, CFOP);
 
 					RalnoRa.Data.Providers.DocumentHeaderProvider docHeaderProvider = new RalnoRa.Data.Providers.DocumentHeaderProvider(db);
 					// Relations, printing and the counter update only happen after a successful
@@ -680,7 +680,7 @@ namespace XRest
 						// clears it again, so an exception thrown while printing cannot leave it
 						// set.
 						MainWindow.FCONTA_FLAG = true;
-						SyvoVansUtil.PrintNFE(document, result.Documents[0]);
+						SyvoVansUtil.PrintNFE(document, result.Documents[0].SalesNFCe);
 						MainWindow.FCONTA_FLAG = false;
 
 						//Alterar o contador para o número da FTE
@@ -722,7 +722,7 @@ namespace XRest
 				documentSelectionCriteria.InvoiceTypes = new string[] { "FT", "FR", "FS" }.ToList();
 				// Every refresh rebuilds both lists from the store and discards the current
 				// selection. Passing a null customer key means no customer is chosen.
-				invoiceAvailableList = invoiceBO.GetAll(documentSelectionCriteria, RalnoRa.Entities.Brazil.BRDocumentType.InvoiceReceipt, this.currentCustomer != null ? currentCustomer.KeyId : null);
+				invoiceAvailableList = invoiceBO.GetAll(documentSelectionCriteria, RalnoRa.Entities.Brazil.BRDocumentType.NFCe, this.currentCustomer != null ? currentCustomer.KeyId : null);
 				// AddRange is called on the result before the null check below, so a null from
 				// GetAll would throw here. That exception is only logged, and both lists are left
 				// as they were before the refresh.
@@ -738,7 +738,7 @@ namespace XRest
 				// unticked, so leftover Signed flags from earlier moves do not carry over into a
 				// new query.
 				List<DocumentHeaderBE> results = invoiceAvailableList
-					.Where(header => header.NFCeStatusHolder == NFCeStatus.Authorized || header.NFCeStatusHolder == NFCeStatus.Cancelled || header.NFCeStatusHolder == NFCeStatus.Denied)
+					.Where(header => header.NFCeStatusHolder == NFCeStatus.Sent || header.NFCeStatusHolder == NFCeStatus.Canceled || header.NFCeStatusHolder == NFCeStatus.Denied)
 					.Select(header =>
 					{
 						header.Signed = false; // Define Signed como false

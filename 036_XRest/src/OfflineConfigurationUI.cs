@@ -774,7 +774,7 @@ namespace XRest
             {
                 if (sid.TerminalId == terminal)
                 {
-                    wcfClient.SendIndividualMessage(sid, new SetYourOfflineFlagMessage().MakeDeliverable(), false);
+                    System.Threading.Tasks.Task.Run(() => wcfClient.SendIndividualMessage(sid, new SetYourOfflineFlagMessage().MakeDeliverable()));
                     return;
                 }
             }

@@ -15,6 +15,8 @@ using RalnoRa.Business;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Business.SAFT;
+using RalnoRa;
+using SaftExportationManager = RalnoRa.Business.Exportation.SaftExportationManager;
 using Gtk;
 using NLog;
 using Utils = RalnoRa.Utils;
@@ -336,7 +338,6 @@ namespace XRest
         XDctrDateCalendarWT UserStartDate;
         XDctrDateCalendarWT UserEndDate;
 
-        ExportStockFileVersion _stockVersion = ExportStockFileVersion.PT201;
 
         Gtk.ComboBox _cbYear;
         Gtk.Label _companyIdLabel;
@@ -762,12 +763,10 @@ namespace XRest
             if (index == 0)
             {
                 _saftVersion = SaftPTVersion.Version_1_03;
-                _stockVersion = ExportStockFileVersion.PT102;
             }
             else
             {
                 _saftVersion = SaftPTVersion.Version_1_04;
-                _stockVersion = ExportStockFileVersion.PT201;
             }
         }
 
@@ -1364,8 +1363,8 @@ namespace XRest
             if (_isStock)
             {
                 // Any radio other than XML, including Excel, exports stock as CSV.
-                var outputType = _xmlRadio != null && _xmlRadio.Active ? ExportStockFileType.XML : ExportStockFileType.CSV;
-                manager.ExportStock(this.GetFilePath(), this.UserEndDate.Value, outputType, _stockVersion);
+                var outputType = _xmlRadio != null && _xmlRadio.Active ? ExportStockFileVersion.xml : ExportStockFileVersion.csv;
+                manager.ExportStock(this.GetFilePath(), this.UserEndDate.Value, outputType);
             }
             else
             {

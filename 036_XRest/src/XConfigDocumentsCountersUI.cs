@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Framework;
+using XRest.UI_Dialog;
 
 namespace XRest
 {

@@ -110,9 +110,9 @@ namespace XRest
 
             //UNIDADE DE TEMPO
             string[] periodicityUnits = new string[] {
-                RalnoRa.Utils.PeriodicityUnity.Day.GetEnumDisplayName(),
-                RalnoRa.Utils.PeriodicityUnity.Month.GetEnumDisplayName(),
-                RalnoRa.Utils.PeriodicityUnity.Year.GetEnumDisplayName()
+                RalnoRa.Utils.PeriodicityUnity.Daily.GetEnumDisplayName(),
+                RalnoRa.Utils.PeriodicityUnity.Monthly.GetEnumDisplayName(),
+                RalnoRa.Utils.PeriodicityUnity.Yearly.GetEnumDisplayName()
             };
             ComboExpireTimeUnit = new Gtk.ComboBox(periodicityUnits);
             // Default selection only; the value loaded from Item below replaces it.
@@ -126,8 +126,8 @@ namespace XRest
             //Tipo do detalhe do contrato
             string[] detailTypes = new string[] {
                 RalnoRa.Utils.ItemContractDetailType.Item.GetEnumDisplayName(),
-                RalnoRa.Utils.ItemContractDetailType.Group.GetEnumDisplayName(),
-                RalnoRa.Utils.ItemContractDetailType.Category.GetEnumDisplayName()
+                RalnoRa.Utils.ItemContractDetailType.ItemGroup.GetEnumDisplayName(),
+                RalnoRa.Utils.ItemContractDetailType.ItemCategory.GetEnumDisplayName()
             };
             ComboItemContractDetailType = new Gtk.ComboBox(detailTypes);
             ComboItemContractDetailType.Active = 0;
@@ -280,7 +280,7 @@ namespace XRest
                         TextItemContractDetailKeyId.Text = item.GetSelectedItem().KeyId;
                     }
                     break;
-                case ItemContractDetailType.Group:
+                case ItemContractDetailType.ItemGroup:
                     ItemGroupProvider iGP = new ItemGroupProvider();
                     List<ItemGroupBE> groups = iGP.GetAll();
                     QuickListSearchUI<ItemGroupBE> group = new QuickListSearchUI<ItemGroupBE>(parentWindow, groups, QuickSearchTypes.ItemGroups);
@@ -289,7 +289,7 @@ namespace XRest
                         TextItemContractDetailKeyId.Text = group.GetSelectedItem().Id.ToString();
                     }
                     break;
-                case ItemContractDetailType.Category:
+                case ItemContractDetailType.ItemCategory:
                     ItemCategoriesProvider iCP = new ItemCategoriesProvider();
 					List<ItemCategories> categories = iCP.GetAll();
                     var category = new QuickListSearchUI<ItemCategories>(parentWindow, categories, QuickSearchTypes.ItemCategories);

@@ -82,7 +82,7 @@ namespace XRest
         
         private bool _ladiesNight;
         private Window _parentWin;
-        private OfferSystemProvider _controler;
+        private XConfigOfferSystemBO _controler;
         private XConfigOfferSystemBE _currentOffer;
         private ItemGroupBE _itemGroup;
         private List<ItemGroupBE> _dtItems;
@@ -105,7 +105,7 @@ namespace XRest
         {
             _parentWin = ParentWin;
             _ladiesNight = LadiesNight;
-            _controler = new OfferSystemProvider();
+            _controler = XConfigOfferSystemBO.GetInstance();
             _currentOffer = new XConfigOfferSystemBE();
             _currentOffer.Id = -1;
             _AllGroups = GlobalVars.GlobalListItemGroups;
@@ -849,7 +849,7 @@ namespace XRest
                 {
                     this.ClearData();
                     _currentOffer = geralDataGrid.GetSelectedDocument();
-                    _controler.Delete(_currentOffer);
+                    _controler.DbDelete(_currentOffer);
                     geralDataGrid.RemoveDocument(_currentOffer);
                     geralDataGrid.ReConnectData();
                 }
@@ -1103,7 +1103,7 @@ namespace XRest
             try
             {
                 UpdateCurrentItem();
-                _controler.Update(_currentOffer);
+                _controler.DbUpdate(_currentOffer);
                 geralDataGrid.ShowAll();
                 geralDataGrid.ReConnectData();
             }
@@ -1122,9 +1122,9 @@ namespace XRest
         {
             try
             {
-                _currentOffer.Id = _controler.GetNextOfferSystemId();
+                _currentOffer.Id = XConfigOfferSystemBO.GetLastOfferSystemId();
                 UpdateCurrentItem();
-                _controler.Insert(_currentOffer);
+                _controler.DbInsert(_currentOffer);
                 geralDataGrid.AddDocument(_currentOffer);
             }
             catch (Exception ex)

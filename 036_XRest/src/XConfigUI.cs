@@ -2100,7 +2100,7 @@ namespace XRest{
 		
 		private void HandleButton1709handleClicked(XDctrButtonWT sender)
 		{
-			var dg = new EmailConfigurationUsageUI(this, RalnoRa.Utils.EmailEntityType.Define, "0");
+			var dg = new EmailConfigurationUsageUI(this, RalnoRa.Utils.EmailEntityType.General, "0");
 			dg.Modal = true;
 			dg.ShowAll();
 		}
@@ -2550,7 +2550,7 @@ namespace XRest{
 					// written back as a decimal string. All other entries get the full keyboard.
 					if(entry.Name.ToString().Equals("XDctrNumbersEntry")){
 						var scaleValuePickerWindow = new XDctrNumericKeyboardWT(this, "", false, "");
-						decimal res = scaleValuePickerWindow.Run();
+						decimal res = (decimal)scaleValuePickerWindow.Run();
 						entry.Text = res.ToString();
 					}else{
 						new KeyboardWT(this, ref entry, false, true);

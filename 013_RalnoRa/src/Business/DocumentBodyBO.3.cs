@@ -244,5 +244,16 @@ namespace RalnoRa.Business
                 _currentDb.CreateParameter("@p_board", boardId));
             return id == null || id == DBNull.Value ? 0 : Convert.ToInt32(id);
         }
+
+        /// <summary>
+        /// Credits the delivery man of a table order with its service charge (the delivery tax that
+        /// FECHA_CONTA charges as service tax): every line of the board in TmpDocumentsTables gets him
+        /// as ServiceTaxUserId, which the service-tax reports read.
+        /// </summary>
+        public void UpdateTableDeliveryEmployee(int deliveryEmployeeId, int boardNumber)
+        {
+            _currentDb.ExecuteCommand("UPDATE TmpDocumentsTables SET ServiceTaxUserId = @p_employee WHERE SaleZoneAreaObjectId = @p_board;",
+                _currentDb.CreateParameter("@p_employee", deliveryEmployeeId), _currentDb.CreateParameter("@p_board", boardNumber));
+        }
     }
 }

@@ -76,5 +76,18 @@ namespace RalnoRa.Data
                 throw;
             }
         }
+    
+
+        /// <summary>
+        /// Sets the counter's last number by hand (the next document takes number + 1), dated with
+        /// the session date and the machine's time; the checksum is written again with it.
+        /// </summary>
+        public void OverrideCounter(XConfigDocumentsCountersBE counter, int number, DateTime sessionDate, DateTime osDate)
+        {
+            counter.Counter = number;
+            counter.LastIncrementDate = sessionDate;
+            counter.LastOsDate = osDate;
+            Save(counter, false);
+        }
     }
 }

@@ -124,5 +124,14 @@ namespace RalnoRa.Data
             DataRow row = _currentDb.GetDataRow("SELECT * FROM " + Table + " " + where + ";", _currentDb.CreateParameter("@p_key", key));
             return row == null ? null : DataRowMapper.Fill<XConfigDocumentsTypesBE>(row);
         }
+    
+
+        /// <summary>
+        /// True when a document type already has this key.
+        /// </summary>
+        public bool CheckIfExists(string keyId)
+        {
+            return Get(keyId) != null;
+        }
     }
 }

@@ -4766,6 +4766,8 @@ CREATE TABLE IF NOT EXISTS XConfigDocumentsTypes (
     DocumentOrder VARCHAR(255),
     MandatoryExtraReference VARCHAR(255),
     ShowCostChanges DECIMAL(18,6),
+    ForceAskBatches BOOLEAN NOT NULL DEFAULT 0,
+    SaveDocuments BOOLEAN NOT NULL DEFAULT 0,
     DefaultAccountId INT NOT NULL DEFAULT 0,
     DocumentsFlags INT NOT NULL DEFAULT 1,
     UNIQUE (KeyId)

@@ -37,9 +37,14 @@ namespace RalnoRa.Entities
         public int ReplacementDocumentTypeId { get; set; }
 
         /// <summary>
-        /// Batches are asked line by line.
+        /// Batches are asked on every line, whatever the warehouse setting.
         /// </summary>
-        public bool ForceAskBatches => BatchesRequest == ExtraInfoRequestType.Detail;
+        public bool ForceAskBatches { get; set; }
+
+        /// <summary>
+        /// The documents of this type printed on A4 are kept as files.
+        /// </summary>
+        public bool SaveDocuments { get; set; }
 
         public bool HasStockMovement => StockFlow != (int)Entities.StockFlow.none;
 

@@ -21,9 +21,9 @@ namespace RalnoRa.Utils
 
         /// <summary>
         /// A message with the layout and recipients of an e-mail usage; the recipients are added
-        /// as the given kind.
+        /// as the given kind (the main recipients unless told).
         /// </summary>
-        public MessageEntity(EmailConfigurationUsage usage, RecipientType recipientType)
+        public MessageEntity(EmailConfigurationUsage usage, RecipientType recipientType = RecipientType.Recipients)
         {
             if (usage == null) {
                 return;

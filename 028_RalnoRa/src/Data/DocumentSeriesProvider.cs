@@ -338,6 +338,14 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// True when any of the series is referenced by a terminal, a user or a sale zone object (see below).
+        /// </summary>
+        public bool HasAssociatedTerminal(List<int> serieIds)
+        {
+            return serieIds != null && serieIds.Exists(HasAssociatedTerminal);
+        }
+
+        /// <summary>
         /// Verifica se exite alguma refêrencia para a série como offlineserie num terminal. Existindo refêrencia não será possivel efectuar a certificação das séries
         /// </summary>
         /// <returns></returns>

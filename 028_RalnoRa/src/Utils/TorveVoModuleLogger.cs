@@ -19,7 +19,8 @@ namespace RalnoRa.Utils
 			BRNFCe,
 			BRNFe,
 			BRSAT,
-			MobileOrders
+			MobileOrders,
+			OfflineUse
 		}
 
 		/// <summary>

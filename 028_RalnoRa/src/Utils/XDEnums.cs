@@ -558,7 +558,9 @@ namespace RalnoRa.Utils
 		Canceled = 3,
 		Unknown = 4,
 		Archived = 5,
-		ArchivedError = 6
+		ArchivedError = 6,
+		/// <summary>Refused by the tax authority (BRFiscalDocumentStatus.NotAutorized).</summary>
+		Denied = 8
 	}
 
 	/// <summary>

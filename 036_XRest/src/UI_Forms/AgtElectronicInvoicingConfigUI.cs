@@ -183,7 +183,7 @@ namespace XRest.UI_Forms
             {
                 // Text entries get the full keyboard. Any other format gets the numeric keypad,
                 // whose result replaces the entry text.
-                if (entryXd.Format == NumberFormat.Text)
+                if (entryXd.Format == EntryXD.FormatType.Text)
                 {
                     new KeyboardWT(this, ref entryXd, true);
                 }
@@ -319,7 +319,7 @@ namespace XRest.UI_Forms
 
                 MessageDispatcher.Show(
                     "Configuração guardada com sucesso \n\n" + Language.Translate(46084),
-                    Language.Translate(63), MessageButton.Ok, MessageImage.Success);
+                    Language.Translate(63), MessageButton.Ok, MessageImage.Information);
 
                 // The globals are replaced only after a successful save, so memory never reflects
                 // unsaved keys.

@@ -416,7 +416,7 @@ namespace XRest.UI_Forms
                     {
                         // The copy gets a new Guid, so the original line and its copy never share
                         // a key in the temporary table or in the reference dictionary.
-                        var toModify = rebate.Clone(inicNewGuid: true);
+                        var toModify = rebate.Clone(generateNewGuid: true);
                         toModify.SaleZoneAreaObjectId = boardNumber;
                         toModify.Terminal = IniFile.Terminal;
                         toModify.CreationUserId = SystemSettings.CurrentUser?.Id ?? 0;

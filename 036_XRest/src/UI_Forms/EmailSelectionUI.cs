@@ -26,7 +26,7 @@ namespace XRest.UI_Forms
         {
             _emails = BuildEmailList(customer);
 
-            Initialize(FormType.OkCancelForm, wideEntry: false);
+            Initialize(FormType.OkCancelForm);
             WindowPosition = WindowPosition.CenterAlways;
             Build();
 

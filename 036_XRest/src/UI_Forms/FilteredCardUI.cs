@@ -307,7 +307,7 @@ namespace XRest.UI_Forms
 			{
 				// The selection is cleared even when the delete fails, so a retry needs a new
 				// double-click.
-				if (_cardControl.Delete(_keyId))
+				if (_cardControl.Delete(cardLoked))
 					MessageDG.ShowSuccess(this, Language.Translate(12267), Language.Translate(14390));
 				_keyId = string.Empty;
 				

@@ -5,7 +5,8 @@ using RalnoRa.ViewModel;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.Types;
-using EntryXD = XRest.UI_Widget.EntryXD;
+using EntryXD = XRest.EntryXD;
+using WidgetSettings = XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Forms
 {

@@ -58,7 +58,7 @@ namespace XRest.UI_Forms {
                     FontSize = SkinUtilsUI.Font.FontSize.H1,
                     Height = labelHeight
                 })
-                .Widget(new LabelSettings(string.Format("{0:" + DataContext.Currency.MaskCurrency(onlyCurrency: true) + "}", 0)) {
+                .Widget(new LabelSettings(string.Format("{0:" + DataContext.Currency.MaskCurrency() + "}", 0)) {
                     Bold = true,
                     FontSize = SkinUtilsUI.Font.FontSize.H1,
                     ExtraBindings = new BindableData[] {new BindableProperty("Text", "Total")},

@@ -20,6 +20,8 @@ namespace RalnoRa.Data.MySqlInitialization
             AddDatabaseColumn(new DbInt("XConfigDocumentsTypes", "DocumentsFlags", false, "1"));
             AddDatabaseColumn(new DbBool("XConfigPaymentTypes", "VisibleOnXDOrders"));
             AddDatabaseColumn(new DbBool("XConfigSaleZonesAreaObjects", "PrintOrderOnCloseAccount", false, "0"));
+            AddDatabaseColumn(new DbBool("XConfigDocumentsTypes", "ForceAskBatches", false, "0"));
+            AddDatabaseColumn(new DbBool("XConfigDocumentsTypes", "SaveDocuments", false, "0"));
 
             return ColumnCreationDictionary;
         }
