@@ -14,8 +14,6 @@ using XRest;
 using XRest.ViewModel;
 using XRest.UI_Dialog;
 using XRest.UI_Widget;
-using XRest.UI_Widget.Dialog;
-using XRest.UI_Widget.View;
 using XRest.UI_Forms;
 using XRest.UI_Forms.Robots;
 

@@ -70,6 +70,11 @@ namespace RalnoRa.Utils
         public const string PASSWORD = "Password";
         public const string OLD_PASSWORD = "Current password";
         public const string CONFIRM_PASSWORD = "Confirm password";
+        // The blind close settings of a cashier (business accounts screen).
+        public const string BLIND_CLOSE_ACTIVE = "Blind close";
+        public const string BLIND_CLOSE_TRIES_LIMIT = "Attempts allowed";
+        public const string BLIND_CLOSE_MARGIN = "Margin allowed";
+        public const string BLIND_CLOSE_BLOCK_CASHIER = "Block the cashier after the attempts";
         public const string NO_TRANSLATION_SELECTED = "No translation is selected";
         public const string TRANSLATION_ALREADY_ADDED = "That translation was already added";
     }

@@ -53,7 +53,7 @@ namespace XRest.UI_Forms
             // The command name is given both to the window and to the OK button, so submitting and
             // pressing OK run the same command.
             SetWindowButtons( true, "SubmitPasswordCommand",
-                new WidgetSettings.ButtonSettings(ButtonType.OK, "SubmitPasswordCommand", LanguageIndex.OK)  );
+                new WidgetSettings.ButtonSettings(ButtonType.OK, "SubmitPasswordCommand", null, Language.Translate(LanguageIndex.OK))  );
         }
 
         private void InitializePasswordOldLine()
