@@ -180,7 +180,13 @@ namespace XRest.ViewModel
 
         private void New()
         {
-            SetAccount(new BusinessAccount { Id = _provider.GetNextFreeBusinessAccountId(), Type = (int)BusinessAccountType.Cashier }, true);
+            SetAccount(NewAccount(_provider.GetNextFreeBusinessAccountId()), true);
+        }
+
+        /// <summary>A cashier with the code; its texts start empty, as the table wants them.</summary>
+        private static BusinessAccount NewAccount(int id)
+        {
+            return new BusinessAccount { Id = id, Type = (int)BusinessAccountType.Cashier, Name = string.Empty, Description = string.Empty, CreditorSchemeId = string.Empty };
         }
 
         /// <summary>The account whose code was typed; a free code starts a new account with it.</summary>
@@ -191,7 +197,7 @@ namespace XRest.ViewModel
             if (account != null)
                 Open(account);
             else if (!_isNew)
-                SetAccount(new BusinessAccount { Id = id, Type = (int)BusinessAccountType.Cashier }, true);
+                SetAccount(NewAccount(id), true);
         }
 
         /// <summary>Opens a copy of the account in the form; one with a password asks for it first.</summary>

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Enterprise.Tests.Core;
+using Newtonsoft.Json;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+using RalnoRa.ViewModel;
+using XRest.ViewModel;
+using Xunit;
+
+namespace Enterprise.Tests.XRest
+{
+    /// <summary>
+    /// Jobs of the POS's configuration screens, on a SQLite sales database: the Angola VAT
+    /// migration the wizard runs, the data operation log of the data protection settings, and the
+    /// password of a business account.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class ConfigJobsTests : IDisposable
+    {
+        private readonly SalesDatabase _db = new SalesDatabase();
+
+        public void Dispose() => _db.Dispose();
+
+        private object Scalar(string sql) => _db.Context.ExecuteScalarCommand(sql);
+
+        [Fact]
+        public void AngolanVatMigrationMovesTheDefaultSeriesAndStoresTheRegime()
+        {
+            var provider = new DocumentSeriesProvider(_db.Context);
+            var old = provider.Get(1) ?? new XConfigDocumentsSeriesBE { Id = 1, Description = "Old" };
+            if (provider.Get(1) == null)
+                provider.Save(old, true);
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultSerieId = 1;");
+            old.Inactive = true;
+            var data = new UpdateAOData
+            {
+                Series = new List<Tuple<bool, XConfigDocumentsSeriesBE>> { Tuple.Create(false, old), Tuple.Create(true, new XConfigDocumentsSeriesBE { Id = 9, Description = "AO 2019" }) },
+                SeriesMatch = new Dictionary<int, int> { { 1, 9 } },
+                Tax = AOTaxRegime.RegimeGeral
+            };
+            Assert.False(new UpdateAOData { SeriesMatch = data.SeriesMatch }.Validate());
+            Assert.True(data.Validate());
+
+            var task = new UpdateAODataTask { TaskGuid = Guid.NewGuid(), TaskData = JsonConvert.SerializeObject(data) };
+            task.Run();
+
+            Assert.Equal(AppTaskStatus.Executed, task.Status);
+            Assert.Equal(9L, Convert.ToInt64(Scalar("SELECT DefaultSerieId FROM XConfigTerminals WHERE Id = 1;")));
+            Assert.True(provider.Get(1).Inactive);
+            Assert.Equal("AO 2019", provider.Get(9).Description);
+            Assert.False(new UpdateAODataProvider().MigrationNeeded());
+            var settings = new XConfigMisc();
+            new ConfigProvider(_db.Context).Get(settings);
+            Assert.Equal(14m, settings.DeductibleTax);
+        }
+
+        [Fact]
+        public void OperationLogKeepsTheConfiguredOperationsOfARecordType()
+        {
+            bool active = GlobalVars.GDPR.UseOperationLog;
+            try
+            {
+                GlobalVars.GDPR.UseOperationLog = true;
+                Assert.Contains(typeof(Entity), DataOperationLogManager.AvailableLogTypes);
+                new ConfigProvider().Save(new DataOperationLogConfig { EntityType = typeof(Entity), OperationFlags = (int)(DataOperations.Create | DataOperations.Update), FullOperationLog = true });
+                DataOperationLogManager.RegisterFromConfig();
+
+                var customer = new Entity { KeyId = "C1", Name = "Customer" };
+                DataOperationsManager.OnUpdate(customer);
+                DataOperationsManager.OnDelete(customer);
+
+                DataTable log = _db.Context.GetDataTable("SELECT DataType, OperationFlags, KeyId, ObjectState FROM DataOperationLog;");
+                Assert.Equal(1, log.Rows.Count);
+                Assert.Equal(("Entity", 4L, "C1"), (log.Rows[0]["DataType"].ToString(), Convert.ToInt64(log.Rows[0]["OperationFlags"]), log.Rows[0]["KeyId"].ToString()));
+                Assert.Contains("Customer", log.Rows[0]["ObjectState"].ToString());
+            }
+            finally
+            {
+                GlobalVars.GDPR.UseOperationLog = false;
+                DataOperationLogManager.RegisterFromConfig();
+                GlobalVars.GDPR.UseOperationLog = active;
+            }
+        }
+
+        [Fact]
+        public void BusinessAccountWithAPasswordOpensOnlyWithIt()
+        {
+            new BusinessAccountProvider(_db.Context).Save(new BusinessAccount { Id = 5, Name = "Safe", Description = "", CreditorSchemeId = "", Type = (int)BusinessAccountType.Cashier, Password = Hash.GetHash("1234", Hash.HashType.SHA1) }, true);
+            var screen = new BusinessAccountViewModel();
+            string typed = "0000";
+            screen.AuthorizationRequest += (sender, e) => { e.Handled = true; e.Result = Hash.CheckHash(typed, e.HashedCorrectPassword[0], Hash.HashType.SHA1); };
+
+            Assert.False(screen.Open(new BusinessAccountProvider(_db.Context).Get(5)));
+            Assert.True(screen.IsNew);
+            typed = "1234";
+            Assert.True(screen.Open(new BusinessAccountProvider(_db.Context).Get(5)));
+            Assert.Equal(("Safe", false, true), (screen.Name, screen.IsNew, screen.CanDeleteBusinessAccountPassword));
+
+            // A new password is taken only with the current one right and typed twice the same.
+            var request = new PasswordSelectionEventArgs(new List<string> { Hash.GetHash("1234", Hash.HashType.SHA1) });
+            var choice = new PasswordSelectionViewModel(request) { PasswordOld = "9999", Password = "5678", PasswordConfirmation = "5678" };
+            Assert.False(choice.SubmitPassword());
+            choice.PasswordOld = "1234";
+            choice.PasswordConfirmation = "567";
+            Assert.False(choice.SubmitPassword());
+            choice.PasswordConfirmation = "5678";
+            Assert.True(choice.SubmitPassword());
+            Assert.Equal(Hash.GetHash("5678", Hash.HashType.SHA1), request.HashedNewPassword);
+        }
+    }
+}
