@@ -437,7 +437,7 @@ namespace XRest
             
             // HasFlag is also true for ProductsAndTotals, assuming that value includes the
             // Products bit. Such templates then default to Line.
-            if (_model.Object.CanBeMatchedOn.HasFlag(AdvancedDiscountMatchingGroup.Products))
+            if (_model.Object.CanBeMatchedOn.HasFlag(AdvancedDiscountMatchingGroup.Line))
             {
                 _model.AppliedTo = AdvancedDiscount.AppliesTo.Line;
             }
@@ -484,7 +484,7 @@ namespace XRest
 
 				// When both modes are offered, the store order is Line then Total. The
 				// index-to-enum cast on save assumes AppliesTo.Line is 0 and AppliesTo.Document is 1.
-				if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.ProductsAndTotals)
+				if (_model.Object.CanBeMatchedOn == (AdvancedDiscountMatchingGroup.Line | AdvancedDiscountMatchingGroup.Document))
 				{
 					modeStore.AppendValues(AdvancedDiscount.AppliesTo.Line.GetEnumDisplayName());
 					modeStore.AppendValues(AdvancedDiscount.AppliesTo.Document.GetEnumDisplayName());
@@ -492,12 +492,12 @@ namespace XRest
 				}
 				else
 				{
-					if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Totals)
+					if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Document)
 					{
 						modeStore.AppendValues(AdvancedDiscount.AppliesTo.Document.GetEnumDisplayName());
 					}
 					
-					if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Products)
+					if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Line)
                     {
                         modeStore.AppendValues(AdvancedDiscount.AppliesTo.Line.GetEnumDisplayName());
                     }
@@ -796,13 +796,13 @@ namespace XRest
 
                 // Only a ProductsAndTotals template lets the user choose. For the others the mode
                 // follows CanBeMatchedOn, and anything other than Totals becomes Line.
-                if (this._model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.ProductsAndTotals)
+                if (this._model.Object.CanBeMatchedOn == (AdvancedDiscountMatchingGroup.Line | AdvancedDiscountMatchingGroup.Document))
                 {
                     this._model.AppliedTo = (AdvancedDiscount.AppliesTo)this._cmbApplyTo.Active;
                 }
                 else
                 {
-                    this._model.AppliedTo = this._model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Totals 
+                    this._model.AppliedTo = this._model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Document 
 						? AdvancedDiscount.AppliesTo.Document 
 						: AdvancedDiscount.AppliesTo.Line;
                 }

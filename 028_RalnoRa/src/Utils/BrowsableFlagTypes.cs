@@ -74,6 +74,8 @@ namespace RalnoRa.Utils
 		 CollectionTableHide = 1L << 60,
 		 AllowEnlarge = 1L << 61,
 		 GenericView = 1L << 62,
+		 /// <summary>Shown in the screens that list records for translating their texts.</summary>
+		 ScreensForTranslations = 1L << 63,
 
 		 // Other names for the same places.
 		 List = InLists,
