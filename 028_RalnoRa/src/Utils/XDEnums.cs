@@ -1409,7 +1409,8 @@ namespace RalnoRa.Utils
 		Client,
 		Nilvalue,
 		Reseller,
-		Supervisor
+		Supervisor,
+		Kitchen
 	}
 
 	/// <summary>
