@@ -85,6 +85,7 @@ namespace RalnoRa.Data
             Save(new XConfigDocumentsTypesBE
             {
                 KeyId = "INV",
+                InvoiceType = "",
                 Description = "Inventário",
                 DocumentType = (int)EDocumentType.Stock,
                 StockFlow = (int)StockFlow.inventory
@@ -145,6 +146,15 @@ namespace RalnoRa.Data
         {
             DataRow row = _currentDb.GetDataRow("SELECT * FROM " + Table + " " + where + ";", _currentDb.CreateParameter("@p_key", key));
             return row == null ? null : DataRowMapper.Fill<XConfigDocumentsTypesBE>(row);
+        }
+    
+
+        /// <summary>
+        /// True when a document type already has this key.
+        /// </summary>
+        public bool CheckIfExists(string keyId)
+        {
+            return Get(keyId) != null;
         }
     }
 }
