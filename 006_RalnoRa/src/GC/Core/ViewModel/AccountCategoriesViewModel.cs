@@ -349,7 +349,7 @@ namespace RalnoRa.GC.Core.ViewModel
             SplitMenuButton button;
             if (preview)
             {
-                button = new SplitMenuButton(key, caption + RalnoRa.GC.Core.Utils.Utils.GetCommandShortcutCaption(WindowTypes.Window, "PreviewLayout"));
+                button = new SplitMenuButton(key, caption + RalnoRa.GC.Core.Utils.Utils.GetCommandShortcutCaption(WindowTypes.Entity, "PreviewLayout"));
             }
             else
             {
@@ -537,7 +537,7 @@ namespace RalnoRa.GC.Core.ViewModel
             this._visibleData = GlobalVars.GlobalListAccountCategories;
             try
             {
-                PrintEngine.Print(this._visibleData, lay, new PrintingSetting() { PrintMode = PrintingMode.PrintPreview });
+                PrintEngine.Print(this._visibleData, lay, new PrintingSetting() { PrintMode = PrintingMode.Preview });
             }
             catch (Exception e)
             {
