@@ -176,7 +176,7 @@ namespace RalnoRa.ViewModel
         {
             try
             {
-                // The password must be encrypted before CanSave, because the Mailchimp check reads
+                // The password must be encrypted before CanSave, because the XD (SMTP) check reads
                 // SmtpPassword rather than TextPassword.
                 if (string.IsNullOrWhiteSpace(TextPassword))
                 {
@@ -193,7 +193,7 @@ namespace RalnoRa.ViewModel
                 }
 
                 //Setting user
-                if (_model.PermissionType == Utils.PermissionTypes.Private)
+                if (_model.PermissionType == Utils.PermissionTypes.CurrenUser)
                 {
                     _model.UserId = SystemSettings.CurrentUser.Id;
                 }
@@ -269,8 +269,8 @@ namespace RalnoRa.ViewModel
 
         /// <summary>
         /// Stops at the first missing value and shows its own alert. Description is required for
-        /// Outlook and Mailchimp, while user, password, server and port are checked only for
-        /// Mailchimp.
+        /// Outlook and XD (SMTP), while user, password, server and port are checked only for
+        /// XD (SMTP).
         /// </summary>
         private bool CanSave(EmailConfiguration model)
         {
@@ -280,14 +280,14 @@ namespace RalnoRa.ViewModel
             }
             string msg = "";
 
-            if (_model.ClientType == EmailClientType.NONE)
+            if (_model.ClientType == EmailClientType.NotConfigured)
             {
                 msg = Language.Translate(45786, Language.Translate(45776));
                 MessageDispatcher.ViewMessage(ViewMessageImage.Alert, Language.Translate(12217), msg);
                 return false;
             }
 
-            if (_model.ClientType == EmailClientType.Outlook || _model.ClientType == EmailClientType.Mailchimp)
+            if (_model.ClientType == EmailClientType.Outlook || _model.ClientType == EmailClientType.XD)
             {
                 if (string.IsNullOrWhiteSpace(_model.Description))
                 {
@@ -297,7 +297,7 @@ namespace RalnoRa.ViewModel
                 }
             }
 
-            if (_model.ClientType == EmailClientType.Mailchimp)
+            if (_model.ClientType == EmailClientType.XD)
             {
                 if (string.IsNullOrWhiteSpace(_model.SmtpUser))
                 {

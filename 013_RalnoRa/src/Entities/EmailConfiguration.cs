@@ -31,6 +31,14 @@ namespace RalnoRa.Entities
         public int[] UserGroupIds { get; set; } = Array.Empty<int>();
         public DateTime SyncStamp { get; set; }
 
+        /// <summary>A copy to edit without touching the listed configuration (its own group list).</summary>
+        public EmailConfiguration Clone()
+        {
+            var copy = (EmailConfiguration)MemberwiseClone();
+            copy.UserGroupIds = (int[])UserGroupIds?.Clone();
+            return copy;
+        }
+
         public override string ToString()
         {
             return Description;

@@ -36,6 +36,15 @@ public abstract class ViewModelBase : BindableBase, IDisposable
     public abstract object BaseModel { get; }
 
     /// <summary>
+    /// A screen's commands are registered under its view id: the type name until the screen sets
+    /// its own.
+    /// </summary>
+    protected ViewModelBase()
+    {
+        _viewId = GetType().Name;
+    }
+
+    /// <summary>
     /// The finalizer runs the same teardown as Dispose, so it also calls the base Dispose.
     /// </summary>
     ~ViewModelBase()
