@@ -5,7 +5,6 @@ using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.Builder;
 using XRest.UI_Widget.Bindable.Builder.Containers;
 using XRest.UI_Widget.Bindable.Builder.Window;
-using XRest.UI_Widget.Bindable.Builder.Widget;
 using XRest.UI_Widget.Bindable.Types;
 using XRest.UI_Widget.Bindable.WidgetSettings;
 using XRest.ViewModel;
@@ -82,7 +81,7 @@ namespace XRest
                         UseAvailableSpace = true,
                         ExtraBindings = 
                         [
-                            new BindableProperty(propertyName: nameof(LabelXD.Text), 
+                            new BindableProperty(propertyName: nameof(Label.Text), 
                                 nameof(DataContext.ProductDescription))
                         ]
                     })
@@ -129,7 +128,7 @@ namespace XRest
                     new ComboBoxSettings(
                         nameof(DataContext.CurrencyList),
                         nameof(DataContext.CurrencySelected),
-                        nameof(LabelXD.Description)))
+                        nameof(RalnoRa.Entities.DocumentCurrencyBE.Description)))
                 .Widget(new RuleSettings())
                 .Widget(new LabelSettings(string.Empty)
                 {
@@ -139,7 +138,7 @@ namespace XRest
                 
                     ExtraBindings = 
                     [
-                        new BindableProperty(propertyName: nameof(LabelXD.Text), 
+                        new BindableProperty(propertyName: nameof(Label.Text), 
                             nameof(DataContext.ExampleText))
                     ],
                     
