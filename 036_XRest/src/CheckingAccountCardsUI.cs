@@ -140,20 +140,20 @@ namespace XRest
       this.vboxCard = new VBox();
 
       HBox hboxCardNumber = new HBox();
-      Label labelCardNumberTitle = GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(13015) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
-      this.labelCardNumber = GetNewLabel("", 300, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
+      Label labelCardNumberTitle = GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(13015) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
+      this.labelCardNumber = GetNewLabel("", 300, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
       hboxCardNumber.PackStart(labelCardNumberTitle, false, false, 6U);
       hboxCardNumber.PackStart(this.labelCardNumber, false, false, 6U);
 
       HBox hboxCardSerie = new HBox();
-      Label labelCardSerieTitle = GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(20029) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
-      this.labelCardSerie = GetNewLabel("", 300, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
+      Label labelCardSerieTitle = GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(20029) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
+      this.labelCardSerie = GetNewLabel("", 300, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
       hboxCardSerie.PackStart(labelCardSerieTitle, false, false, 6U);
       hboxCardSerie.PackStart(this.labelCardSerie, false, false, 6U);
 
       HBox hboxCardBalance = new HBox();
-      Label labelCardBalanceTitle = GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(31284) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
-      this.labelCardBalance = GetNewLabel("", 300, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
+      Label labelCardBalanceTitle = GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(31284) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
+      this.labelCardBalance = GetNewLabel("", 300, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
       hboxCardBalance.PackStart(labelCardBalanceTitle, false, false, 6U);
       hboxCardBalance.PackStart(this.labelCardBalance, false, false, 6U);
 
@@ -195,7 +195,7 @@ namespace XRest
       };
       buttonFindCustomer.Clicked += ButtonFindCustomer_Clicked;
 
-      hboxSearchCustomer.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(33747) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
+      hboxSearchCustomer.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(33747) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
       hboxSearchCustomer.PackStart(this.entryCustomerKeyId, false, false, 6U);
       hboxSearchCustomer.PackStart(this.buttonFindCustomer, false, false, 6U);
 
@@ -204,8 +204,8 @@ namespace XRest
       // HBox hboxCustomerName
       hboxCustomerName = new HBox();
 
-      labelCustomerName = GetNewLabel("", 300, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
-      hboxCustomerName.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(33993) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
+      labelCustomerName = GetNewLabel("", 300, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
+      hboxCustomerName.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(33993) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
       hboxCustomerName.PackStart(this.labelCustomerName, false, false, 6U);
 
       this.vboxCustomer.PackStart(this.hboxCustomerName, false, false, 6U);
@@ -213,8 +213,8 @@ namespace XRest
       // HBox hboxCustomerVat
       hboxCustomerVat = new HBox();
 
-      labelCustomerVat = GetNewLabel("", 300, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1);
-      hboxCustomerVat.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(4262) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
+      labelCustomerVat = GetNewLabel("", 300, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1);
+      hboxCustomerVat.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(4262) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
       hboxCustomerVat.PackStart(this.labelCustomerVat, false, false, 6U);
 
       this.vboxCustomer.PackStart(this.hboxCustomerVat, false, false, 6U);
@@ -236,7 +236,7 @@ namespace XRest
       // Enter in the amount field submits the form in the same way as pressing OK.
       this.entryValue.KeyPressEvent += EntryValue_KeyPressEvent;
 
-      hboxCreditValue.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(10153) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
+      hboxCreditValue.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(10153) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
       hboxCreditValue.PackStart(this.entryValue, false, false, 6U);
 
       // Bonus interface
@@ -246,7 +246,7 @@ namespace XRest
       entryBonus.Sensitive = _canChangeValues;
       entryBonus.Text = _currentBonusValue.ToString();
 
-      hboxBonus.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(41961) + ": ", -1, 0.0f, true, RalnoRa.Utils.SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
+      hboxBonus.PackStart(GetNewLabel(RalnoRa.Utils.Localization.Language.Translate(41961) + ": ", -1, 0.0f, true, SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 6U);
       hboxBonus.PackStart(entryBonus, false, false, 6U);
 
       // Pack´s
