@@ -14,7 +14,7 @@ namespace RalnoRa.Entities.Brazil.PediZap
         public static IReadOnlyDictionary<string, string> Types { get; } = new Dictionary<string, string>
         {
             { "pagtoentrega", "Pagamento na entrega" },
-            { "pagtoonline", "Pagamento online" }
+            { "online", "Pagamento online" }
         };
 
         public static IReadOnlyDictionary<string, string> Methods { get; } = new Dictionary<string, string>
@@ -41,7 +41,7 @@ namespace RalnoRa.Entities.Brazil.PediZap
             return new Dictionary<string, HashSet<string>>
             {
                 { "pagtoentrega", new HashSet<string> { string.Empty, "dinheiro", "credito", "debito", "pix", "vale" } },
-                { "pagtoonline", new HashSet<string> { string.Empty, "credito", "debito", "pix" } }
+                { "online", new HashSet<string> { string.Empty, "credito", "debito", "pix" } }
             };
         }
     }
