@@ -32,12 +32,6 @@ namespace GardeRel.Data
             _currentDb = Db.CurrentDatabase;
         }
 
-        /// <summary>"n de total" of the step running now.</summary>
-        public string DetailProgress
-        {
-            get { return _detailProgress; }
-        }
-
         /// <summary>The running step stops before its next row.</summary>
         public void CancelImport()
         {

@@ -80,4 +80,23 @@ namespace GardeRel.Utils
         SupplierBalance = 2,
         ItemStock = 4
     }
+
+    /// <summary>Every table the converter imports (the slide's "all" box).</summary>
+    public static class AllImportTables
+    {
+        public const ImportTables Value = ImportTables.Client | ImportTables.Supplier | ImportTables.Item | ImportTables.Family | ImportTables.User |
+            ImportTables.ExtraAddress | ImportTables.ConvenantAgreement | ImportTables.Warehouses | ImportTables.OtherEntities | ImportTables.Banks | ImportTables.PaymentMode;
+    }
+
+    /// <summary>Every movement the converter imports (the slide's "all" box).</summary>
+    public static class AllImportMovements
+    {
+        public const ImportMovements Value = ImportMovements.CustomerBalance | ImportMovements.SupplierBalance | ImportMovements.ItemStock;
+    }
+
+    /// <summary>Every kind of document the converter imports (the slide's "all" box).</summary>
+    public static class AllImportDocuments
+    {
+        public const ImportDocuments Value = ImportDocuments.Sales | ImportDocuments.Purchases | ImportDocuments.Stocks;
+    }
 }

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Enterprise.Tests.Core;
 using GardeRel.Data;
 using GardeRel.Entities;
+using GardeRel.Utils;
+using GardeRel.ViewModel;
 using MySql.Data.MySqlClient;
 using RalnoRa.Data;
 using RalnoRa.Entities;
@@ -16,12 +19,13 @@ namespace Enterprise.Tests.GardeRel
     public class SageImportTests
     {
         /// <summary>
-        /// The wizard's import of the Sage tables, as its last step runs it: the warehouses of the Sage source
-        /// (a MariaDB database of the test) come into the product's database; one the product already has
-        /// stays as it is (import only what does not exist), and a new one gets its load place from its address.
+        /// The wizard's import as its last slide runs it: with the source tested and the warehouses chosen, the
+        /// view model imports them in the background from the Sage source (a MariaDB database of the test);
+        /// one the product already has stays as it is (import only what does not exist), and a new one gets
+        /// its load place from its address.
         /// </summary>
         [Fact]
-        public void WarehousesOfTheSageSourceAreImported()
+        public void ChosenTablesAreImportedFromTheSageSource()
         {
             if (!SalesDatabase.MySqlConfigured())
                 return;
@@ -30,13 +34,20 @@ namespace Enterprise.Tests.GardeRel
                 "CREATE TABLE Warehouse (WarehouseID INT, Description VARCHAR(50), AddressLine1 VARCHAR(50), AddressLine2 VARCHAR(50), CountryID VARCHAR(5), Postalcode VARCHAR(30))",
                 "INSERT INTO Warehouse VALUES (1, 'Central', 'Rua A', NULL, 'PT', '4000-001 Porto'), (2, 'Loja', 'Rua B 5', '', 'PT', '1000-001 Lisboa')"))
             {
-                var provider = new SageProvider(new SageConfig(new DatabaseParams()) { ExtConnection = source.Connection });
-                List<string> errors;
+                var viewModel = new SageConverterViewModel();
+                Copy(source.Connection, viewModel.Connection);
+                Assert.False(viewModel.HasConnectionChanged());
+                Assert.True(viewModel.TestConnection());
+                Assert.True(viewModel.HasConnectionChanged());
+                viewModel.ImportTablesValue = ImportTables.Warehouses;
+                var completed = new ManualResetEventSlim();
+                viewModel.ImportCompleted += (sender, e) => completed.Set();
 
-                Assert.Equal(1, provider.InsertXDWarehouses(out errors));
+                viewModel.BeginImport();
 
-                Assert.Empty(errors);
-                Assert.Equal("2 de 2", provider.DetailProgress);
+                Assert.True(completed.Wait(60000));
+                Assert.Empty(viewModel.ErrorList);
+                Assert.Equal("Armazéns: 1", viewModel.ImportDetails.Trim());
                 var warehouses = new WarehouseProvider(db.Context).GetAll();
                 Assert.Equal("Main", warehouses.Single(w => w.Id == 1).Description);
                 Assert.Equal("Loja", warehouses.Single(w => w.Id == 2).Description);
@@ -48,29 +59,45 @@ namespace Enterprise.Tests.GardeRel
         }
 
         /// <summary>
-        /// The wizard's mapping steps read the Sage source through the settings' external connection: the
-        /// years that hold documents, newest first, and the receipt document types of customers apart from
-        /// those of suppliers (Sage's PartyTypeCode).
+        /// The mapping slides read the Sage source: the years that hold documents, newest first, and the
+        /// document types of the chosen kind of documents only (Sage's TransDocType), which must all be
+        /// given a type of the product before the wizard goes on.
         /// </summary>
         [Fact]
-        public void MappingStepsReadTheSageSource()
+        public void DocumentMappingListsTheTypesOfTheChosenDocuments()
         {
             if (!SalesDatabase.MySqlConfigured())
                 return;
             using (var source = new SageSource(
-                "CREATE TABLE SaleTransaction (CreateDate DATETIME)", "CREATE TABLE BuyTransaction (CreateDate DATETIME)", "CREATE TABLE StockTransaction (CreateDate DATETIME)",
-                "INSERT INTO SaleTransaction VALUES ('2023-03-01'), ('2024-05-02')", "INSERT INTO BuyTransaction VALUES ('2022-01-10'), ('2024-07-01')",
-                "CREATE TABLE Documents (TransDocumentID VARCHAR(10))", "CREATE TABLE DocumentsName (TransDocumentID VARCHAR(10), Description VARCHAR(50))",
-                "CREATE TABLE AccountTransaction (TransDocument VARCHAR(10), TransDocType INT, PartyTypeCode INT)",
-                "INSERT INTO Documents VALUES ('RC'), ('RF'), ('FT')", "INSERT INTO DocumentsName VALUES ('RC', 'Recibo'), ('RF', 'Pagamento'), ('FT', 'Fatura')",
-                "INSERT INTO AccountTransaction VALUES ('RC', 3, 0), ('RC', 3, 0), ('RF', 3, 1), ('FT', 1, 0)"))
+                "CREATE TABLE SaleTransaction (TransDocument VARCHAR(10), CreateDate DATETIME)", "CREATE TABLE BuyTransaction (TransDocument VARCHAR(10), CreateDate DATETIME)",
+                "CREATE TABLE StockTransaction (TransDocument VARCHAR(10), CreateDate DATETIME)",
+                "INSERT INTO SaleTransaction VALUES ('FT', '2023-03-01'), ('FT', '2024-05-02')", "INSERT INTO BuyTransaction VALUES ('VFA', '2022-01-10'), ('VFA', '2024-07-01')",
+                "CREATE TABLE Documents (TransDocumentID VARCHAR(10), TransDocType INT)", "CREATE TABLE DocumentsName (TransDocumentID VARCHAR(10), Description VARCHAR(50))",
+                "INSERT INTO Documents VALUES ('FT', 1), ('VFA', 0)", "INSERT INTO DocumentsName VALUES ('FT', 'Fatura'), ('VFA', 'Fatura de fornecedor')"))
             {
-                var provider = new SageProvider(new SageConfig { ExtConnection = source.Connection });
+                var viewModel = new SageConverterViewModel();
+                Copy(source.Connection, viewModel.Connection);
+                viewModel.ImportDocumentsValue = ImportDocuments.Sales;
 
-                Assert.Equal(new List<int> { 2024, 2023, 2022 }, provider.GetDocumentDates());
-                Assert.Equal("RC=Recibo", string.Join(",", provider.GetReceiptsDocTypes(EDocumentType.Sales).Select(x => x.Key + "=" + x.Value)));
-                Assert.Equal("RF=Pagamento", string.Join(",", provider.GetReceiptsDocTypes(EDocumentType.Purchase).Select(x => x.Key + "=" + x.Value)));
+                viewModel.LoadDates();
+                viewModel.LoadDocuments();
+
+                Assert.Equal(new List<int> { 2024, 2023, 2022 }, viewModel.Years);
+                Assert.Equal("FT=Fatura", string.Join(",", viewModel.DocumentsMapping.Select(x => x.SageKey + "=" + x.Description)));
+                Assert.False(viewModel.DocumentsSelected());
+                viewModel.DocumentsMapping[0].XDId = 1;
+                Assert.True(viewModel.DocumentsSelected());
             }
+        }
+
+        private static void Copy(ExternalConnectionConfig from, ExternalConnectionConfig to)
+        {
+            to.ConnType = from.ConnType;
+            to.Server = from.Server;
+            to.Port = from.Port;
+            to.User = from.User;
+            to.Password = from.Password;
+            to.DbName = from.DbName;
         }
 
         /// <summary>A Sage database of the test's own on the MariaDB server, with the tables the commands make; dropped at the end.</summary>
