@@ -124,7 +124,7 @@ namespace QUAMEVEL
             }
 
             // Abort app shutdown
-            if (RalnoRa.Framework.MessageDispatcher.Show(Localization.Language.Translate(32852) + " " + Title + "?", Title, MessageButton.YesNo, MessageImage.Question) != MessageResult.Yes)
+            if (RalnoRa.Framework.MessageDispatcher.Show(RalnoRa.Utils.Localization.Language.Translate(32852) + " " + Title + "?", Title, MessageButton.YesNo, MessageImage.Question) != MessageResult.Yes)
             {
                 // Any answer other than Yes keeps the window open.
                 e.Cancel = true;

@@ -15,21 +15,27 @@ namespace RalnoRa.Business.SMS {
     private static string _account = "YOUR_ACCOUNT";
     private static string _apiKey = "YOUR_API_KEY";
 
-    private static string _checkApiUrl = "http://smspanel.example/WLAPI/getAPIKey.php?";
+    /// <summary>
+    /// The SMS gateway's address (its API, the account pages and the API key service under it): a
+    /// setting, this machine unless set.
+    /// </summary>
+    public static string BaseUrl { get; set; } = "http://localhost:8454/smspanel";
 
-    private static string _createAccountUrl = "http://203.0.113.10/smspanel/API/createXDSubUser.php?";
+    private static string _checkApiUrl => BaseUrl + "/WLAPI/getAPIKey.php?";
 
-    private static string _getMBRefUrl = "http://203.0.113.10/smspanel/admin/WLAPI/getMB.php?";
+    private static string _createAccountUrl => BaseUrl + "/API/createXDSubUser.php?";
 
-    private static string _getCreditsUrl = "http://203.0.113.10/smspanel/API/getAvailableCredits.php?";
+    private static string _getMBRefUrl => BaseUrl + "/admin/WLAPI/getMB.php?";
 
-    private static string _sendSmsUrl = "http://203.0.113.10/smspanel/API/sendSMS.php?";
+    private static string _getCreditsUrl => BaseUrl + "/API/getAvailableCredits.php?";
 
-    private static string _changePasswordUrl = "http://203.0.113.10/smspanel/admin/WLAPI/changePassword.php?";
+    private static string _sendSmsUrl => BaseUrl + "/API/sendSMS.php?";
 
-    private static string _transferCreditsUrl = "http://203.0.113.10/smspanel/API/transferCredits.php?";
+    private static string _changePasswordUrl => BaseUrl + "/admin/WLAPI/changePassword.php?";
 
-    private static string _mbPaymentsUrl = "http://203.0.113.10/smspanel/admin/WLAPI/getMBPayments.php?";
+    private static string _transferCreditsUrl => BaseUrl + "/API/transferCredits.php?";
+
+    private static string _mbPaymentsUrl => BaseUrl + "/admin/WLAPI/getMBPayments.php?";
 
     private string _clientAPIKey;
 
@@ -49,7 +55,7 @@ namespace RalnoRa.Business.SMS {
     }
 
     public string GetAccountUrl() {
-      return string.Format("http://203.0.113.10/smspanel/admin/WLAPI/loginAPI.php?account={0}&licensekey={1}", SolroMex.Number, _clientAPIKey);
+      return string.Format(BaseUrl + "/admin/WLAPI/loginAPI.php?account={0}&licensekey={1}", SolroMex.Number, _clientAPIKey);
     }
 
     // get API key using the licence number
