@@ -1157,9 +1157,10 @@ namespace RalnoRa.Utils
 		Users = 2,
 		Clients = 3,
 		Items = 4,
-		// The names the agenda's pipe messages carry (a clinic's clients are its patients).
+		// The names the agenda's pipe messages carry (a clinic's clients are its patients; an entity's change is its account's).
 		Appointment = Appointments,
-		Patient = Clients
+		Patient = Clients,
+		Account = Clients
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

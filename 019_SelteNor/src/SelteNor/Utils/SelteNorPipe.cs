@@ -8,7 +8,7 @@ using System.ComponentModel;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.Entities.SyncMessage;
+using static RalnoRa.Entities.SyncMessage;
 using System.Windows;
 
 namespace SelteNor.Utils
