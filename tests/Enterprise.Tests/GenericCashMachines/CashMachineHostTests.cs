@@ -54,6 +54,12 @@ namespace Enterprise.Tests.GenericCashMachines
                 try
                 {
                     var cashKeeper = new CashKeeper();
+                    // The host takes a while to open its pipe under Mono; the first operation waits only
+                    // 2 s for it, so the test lets the host come up first (its settings, as the POS sends them).
+                    var pipe = new GenericCashMachinesPipe();
+                    var settings = new GenericCashMachineCommandConfigurationData(cashKeeper.DriverDescription, GlobalVars.GlobalCashKeeperConfig);
+                    for (int i = 0; i < 30 && pipe.SendCommand(settings, 2000)?.Success != true; i++)
+                        Thread.Sleep(500);
                     var answers = new List<ResponseArgs>();
                     var answered = new AutoResetEvent(false);
                     cashKeeper.ResponseReceived += (sender, args) => { answers.Add(args); answered.Set(); };
