@@ -34,7 +34,10 @@ namespace Enterprise.Tests.XRest
 
             public DropboxFolder()
             {
-                int port = 18000 + new Random().Next(2000);
+                var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
                 Url = "http://localhost:" + port;
                 _listener.Prefixes.Add(Url + "/");
                 _listener.Start();
