@@ -319,7 +319,7 @@ namespace XRest
 					{
 						_currentGCMask.Description = entryMaskName.Text;
 						_currentGCMask.Prefix = entryMaskCodePrefix.Text;
-						_currentGCMask.VariableLength = entryMaskItemCodeLength.GetInteger();
+						_currentGCMask.ItemKeyLength = entryMaskItemCodeLength.GetInteger();
 						_currentGCMask.UseCheckDigit = cbUseCheckDigit.Active;
 						// The attribute ids are stored in table row order, and this order later
 						// picks the placeholder letters in RefresMaskCode.
@@ -332,7 +332,7 @@ namespace XRest
 						_currentGCMask.Id = currentMaskId;
 						_currentGCMask.Description = entryMaskName.Text;
 						_currentGCMask.Prefix = entryMaskCodePrefix.Text;
-						_currentGCMask.VariableLength = entryMaskItemCodeLength.GetInteger();
+						_currentGCMask.ItemKeyLength = entryMaskItemCodeLength.GetInteger();
 						_currentGCMask.UseCheckDigit = cbUseCheckDigit.Active;
 						_currentGCMask.IdAttributes = selectedAttributes.AsEnumerable().Select(x => Convert.ToInt32(x["Id"])).ToList();
 

@@ -223,7 +223,7 @@ namespace XRest
             Gtk.HBox hboxItemGroup = new Gtk.HBox();
             Gtk.Label labelItemGroup = GetNewLabel(Language.Translate(5073), 95, 0, true, SkinUtilsUI.Font.FontSize.Paragraph1);
             hboxItemGroup.PackStart(labelItemGroup, false, false, 5);
-            comboItemGroup = GetNewComboXD(200,null);
+            comboItemGroup = GetNewComboXD(200);
             hboxItemGroup.PackStart(comboItemGroup, false, false, 5);
 
             this.buttonNewItemGroup = new XDctrButtonWT(ButtonType.Add);
@@ -258,7 +258,7 @@ namespace XRest
             Gtk.HBox hboxItemType = new Gtk.HBox();
             Gtk.Label labelItemType = GetNewLabel(Language.Translate(31571), 95, 0, true, SkinUtilsUI.Font.FontSize.Paragraph1);
             hboxItemType.PackStart(labelItemType, false, false, 5);
-            comboItemType = GetNewComboXD(200,null);
+            comboItemType = GetNewComboXD(200);
             hboxItemType.PackStart(comboItemType, false, false, 5);
 
             vBoxMainRight.PackStart(hboxItemType, false, false, 5);

@@ -496,7 +496,7 @@ namespace XRest
 				return;
 			}
 
-			// One option is built for every calculation type. BY_AMOUNT is preselected and the
+			// One option is built for every calculation type. CalculateByQuantity (by amount) is preselected and the
 			// quantity starts at zero.
 			List<Tuple<EcoTaxCalculationType, string>> options = new List<Tuple<EcoTaxCalculationType, string>>();
 			foreach(EcoTaxCalculationType enumValue in Enum.GetValues(typeof(EcoTaxCalculationType)))
@@ -506,7 +506,7 @@ namespace XRest
 
 			RequestItem<decimal> requestQuantity = new RequestItem<decimal>(Language.Translate(4296), decimal.Zero) { CaptionPosition = RalnoRa.Utils.LabelPosition.None };
 			RequestItemOptions<Tuple<EcoTaxCalculationType, string>> requestCalculation = new RequestItemOptions<Tuple<EcoTaxCalculationType, string>>(
-				Language.Translate(43494), new Tuple<EcoTaxCalculationType, string>(EcoTaxCalculationType.BY_AMOUNT, EcoTaxCalculationType.BY_AMOUNT.GetEnumDisplayName()), options,
+				Language.Translate(43494), new Tuple<EcoTaxCalculationType, string>(EcoTaxCalculationType.CalculateByQuantity, EcoTaxCalculationType.CalculateByQuantity.GetEnumDisplayName()), options,
 				"Item2",
 				"") { CaptionPosition = LabelPosition.None };
 
@@ -547,7 +547,7 @@ namespace XRest
 				{
 					// Only these item types can be dosage or ration components. An item is never
 					// linked to itself.
-					List<ItemBE> filteredGlobalListItemBE = GlobalVars.GlobalListItemBE.Where(x => x.ItemType == ItemType.PRODUTO || x.ItemType == ItemType.REFEICAO || x.ItemType == ItemType.SERVICOS || x.ItemType == ItemType.INSUMO).ToList();
+					List<ItemBE> filteredGlobalListItemBE = GlobalVars.GlobalListItemBE.Where(x => x.ItemType == (int)ItemType.PRODUTO || x.ItemType == (int)ItemType.REFEICAO || x.ItemType == (int)ItemType.SERVICOS || x.ItemType == (int)ItemType.INSUMO).ToList();
 					var search = new QuickListSearchUI<ItemBE>(
 						this,
 						filteredGlobalListItemBE,
@@ -638,7 +638,7 @@ namespace XRest
 			{
 				if(GlobalVars.GlobalListItemBE.Count > 0)
 				{
-					List<ItemBE> filteredGlobalListItemBE = GlobalVars.GlobalListItemBE.Where(x => x.ItemType == ItemType.PRODUTO || x.ItemType == ItemType.REFEICAO || x.ItemType == ItemType.SERVICOS || x.ItemType == ItemType.INSUMO).ToList();
+					List<ItemBE> filteredGlobalListItemBE = GlobalVars.GlobalListItemBE.Where(x => x.ItemType == (int)ItemType.PRODUTO || x.ItemType == (int)ItemType.REFEICAO || x.ItemType == (int)ItemType.SERVICOS || x.ItemType == (int)ItemType.INSUMO).ToList();
 					var search = new QuickListSearchUI<ItemBE>(
 						this,
 						filteredGlobalListItemBE,

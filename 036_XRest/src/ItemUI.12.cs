@@ -26,7 +26,7 @@ namespace XRest
             {
                 bool ok = true;
 
-                ItemCompositionProvider icProvider = new ItemCompositionProvider();
+                ItemProvider icProvider = new ItemProvider();
 
                 // A recipe may not contain its own item. This check compares an upper-cased key
                 // with the trimmed entry text as typed.
@@ -39,7 +39,7 @@ namespace XRest
                     // A direct two-way cycle is also refused: if the chosen component already has
                     // the current item as one of its own components, it cannot be added. Only this
                     // one level is checked.
-                    List<ItemCompositionBE> _items = icProvider.GetAllForItem(_entryItemCompositionKeyId.Text);
+                    List<ItemCompositionBE> _items = icProvider.SelectAllItemComposition(_entryItemCompositionKeyId.Text);
 
                     if (_items?.Find(x => x.CompositionKeyId.ToUpper() == _currentItem.KeyId.ToUpper()) != null)
                         ok = false;
@@ -74,7 +74,7 @@ namespace XRest
                         // rounded to 2 places. An unknown component costs 0. For example, 3.456 *
                         // 2 = 6.912, which is stored as 6.91.
                         newRow.CostPrice = Math.Round((_itemControl.Get(_entryItemCompositionKeyId.Text.Trim())?.PurchasePrice ?? 0M) * qty, 2);
-                        icProvider.Update(newRow);
+                        icProvider.SaveItemComposition(newRow, false);
                         dataGridItemComposition.ModifyList(_listItemComposition);
                         _entryItemCompositionKeyId.Text = "";
                         _entryItemCompositionDescription.Text = "";
@@ -104,11 +104,11 @@ namespace XRest
                         newRow.Description = xitem.Description;
                         newRow.Quantity = qty;
 
-                        icProvider.Insert(newRow);
+                        icProvider.SaveItemComposition(newRow, true);
 
                         // The row is re-read after the insert so the list holds the stored version
                         // of the line. If that read returns null, the line is saved but not shown.
-                        newRow = icProvider.Get(newRow.ItemKeyId, newRow.CompositionKeyId);
+                        newRow = icProvider.SelectItemComposition(newRow.ItemKeyId, newRow.CompositionKeyId);
 
                         if (newRow != null)
                             _listItemComposition.Add(newRow);
@@ -152,7 +152,7 @@ namespace XRest
 
                 dataGridItemComposition.ModifyList(_listItemComposition);
 
-                new RalnoRa.Data.Providers.ItemCompositionProvider().Delete(itemCompositionBE);
+                new ItemProvider().DeleteItemComposition(itemCompositionBE);
             }
             catch (Exception ex)
             {
@@ -741,9 +741,9 @@ namespace XRest
 
                 if (response == (int)(ResponseType.Accept))
                 {
-                    // Accepting the price wizard always switches the item to Override pricing with
+                    // Accepting the price wizard always switches the item to individual (matrix) pricing with
                     // the wizard's prices.
-                    _currentItem.AttributeInfo.PriceMode = ItemAttributePriceMode.Override;
+                    _currentItem.AttributeInfo.PriceMode = ItemAttributePriceMode.PriceMatrix;
                     _currentItem.AttributeInfo.AttributePriceInfo.Prices = wizard.GetItemAttributePrices();
                 }
                 LoadItemAttributesPrices();

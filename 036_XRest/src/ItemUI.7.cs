@@ -568,7 +568,7 @@ namespace XRest
             // was.
             if (_currentItem.ItemType != (int)ItemBE.ItemTypes.Service)
             {
-                _listItemComposition = new ItemCompositionProvider().GetAllForItem(_currentItem.KeyId);
+                _listItemComposition = new ItemProvider().SelectAllItemComposition(_currentItem.KeyId);
 
                 if (_listItemComposition.Count > 0)
                 {

@@ -49,7 +49,7 @@ namespace XRest
             // The controller list is rebuilt from scratch, so loading again does not duplicate
             // rows.
             ListController = new List<MenuCompositionBE>();
-            var listComposition = new MenuCompositionProvider().GetAll(this.MenuId);
+            var listComposition = new RalnoRa.Business.MenuCompositionBO().SelectAll(this.MenuId);
 
             foreach (var item in listComposition)
             {

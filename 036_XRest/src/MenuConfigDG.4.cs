@@ -612,17 +612,17 @@ namespace XRest
         }
 
 
-        protected void OnButtonCancelClicked(RalnoRa.GC.Widgets.XDctrButtonWT button)
+        protected void OnButtonCancelClicked(XDctrButtonWT button)
         {
             // Closes without touching stored data; nothing from the form is saved.
             this.Destroy();
         }
 
-        protected void OnButtonOkClicked(RalnoRa.GC.Widgets.XDctrButtonWT button)
+        protected void OnButtonOkClicked(XDctrButtonWT button)
         {
             try
             {
-                var provider = new MenuCompositionProvider();
+                var provider = new RalnoRa.Business.MenuCompositionBO();
                 GetList();
 
                 // All stored lines of the menu are removed before the new ones are inserted, so
@@ -651,12 +651,12 @@ namespace XRest
 
                 foreach (var item in ListMenuCompositionBE)
                 {
-                    provider.Insert(item);
+                    provider.DbInsert(item);
                 }
 
                 // The global composition list is reloaded from storage after the inserts, so it
                 // reflects the lines just saved.
-                GlobalVars.GlobalListMenuComposition = provider.GetAll(""); 
+                GlobalVars.GlobalListMenuComposition = provider.SelectAll(""); 
             }
             catch (Exception ex)
             {

@@ -15,13 +15,13 @@ namespace XRest
 			{
 				// The exact type comparisons match only these classes; a subclass of any of them
 				// gets no keyboard.
-				if (this.Focus.GetType() == typeof(XDctr.Widgets.EntryXD))
+				if (this.Focus.GetType() == typeof(EntryXD))
 				{
 					EntryXD entry = this.Focus as EntryXD;
 
 					// Any format other than Text opens the numeric keyboard instead of the text
 					// one.
-					if (entry.Format == XDctr.Widgets.EntryXD.EntryType.Text)
+					if (entry.Format == EntryXD.FormatType.Text)
 					{
 						EntryXD entryKeyBoard = this.Focus as EntryXD;
 						new KeyboardWT(this, ref entryKeyBoard, true);

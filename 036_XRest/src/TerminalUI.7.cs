@@ -458,6 +458,11 @@ namespace XRest
             );
         }
         
+        // The box is read when the terminal is saved (StartWithTables); activating it changes nothing else.
+        private void OnChkStartWithTablesActivated(object sender, EventArgs e)
+        {
+        }
+
         private void ShowCashierClosing()
         {
             var cashierClosingUi = new CashierClosingUI(this, Language.Translate(10168), null, null, false);

@@ -34,13 +34,21 @@ namespace RalnoRa.Entities
         public TaxFreeClassification TaxFreeClassification { get; set; }
 
         /// <summary>
-        /// Whether the group is shown where the given kind of list is built. Inactive groups are
-        /// never shown.
+        /// Whether the group is shown where the given kind of list is built (the item navigation
+        /// when none is given). Inactive groups are never shown. With checkParents, a group under
+        /// a hidden parent counts as hidden too (it cannot be reached through the tree).
         /// </summary>
-        public bool IsVisibleOnCurrentTerminal(ItemGroupVisibilityType visibilityType)
+        public bool IsVisibleOnCurrentTerminal(ItemGroupVisibilityType visibilityType = ItemGroupVisibilityType.FAMIX, bool checkParents = false)
         {
             if (Inactive)
                 return false;
+
+            if (checkParents && IdParent != 0 && IdParent != Id)
+            {
+                ItemGroupBE parent = ParentGroup ?? FindGroup(IdParent);
+                if (parent != null && !parent.IsVisibleOnCurrentTerminal(visibilityType, true))
+                    return false;
+            }
 
             switch (visibilityType)
             {

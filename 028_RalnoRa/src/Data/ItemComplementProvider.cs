@@ -233,7 +233,7 @@ namespace RalnoRa.Data
 			return GetAllComplements(itemBE, recursive, complementType, showGroupComplements);
 		}
 
-		public List<ItemBE> GetAllComplements(ItemBE itemBE, bool recursive, ComplementType complementType, bool showGroupComplements)
+		public List<ItemBE> GetAllComplements(ItemBE itemBE, bool recursive, ComplementType complementType, bool showGroupComplements = false)
 		{
 			// An unknown item gives null, not an empty list. The string overload passes through
 			// here when the key is not in the global list.
@@ -1547,10 +1547,11 @@ namespace RalnoRa.Data
 
 
 		/// <summary>
-		/// Returns true whenever the command runs, even if no row matched. Failures are logged and
-		/// rethrown rather than returning false.
+		/// Deletes the link of the given type (a plain complement when none is given). Returns true
+		/// whenever the command runs, even if no row matched. Failures are logged and rethrown
+		/// rather than returning false.
 		/// </summary>
-		public bool Delete(ItemComplementBE itemComplement)
+		public bool Delete(ItemComplementBE itemComplement, ComplementType complementType = ComplementType.Normal)
 		{
 			DbParameter[] parameters = new DbParameter[3];
 			string sql = @"delete from itemscomplements
@@ -1560,10 +1561,9 @@ namespace RalnoRa.Data
 			{
 				parameters[0] = this._currentDb.CreateParameter("@p_keyId", itemComplement.ItemKeyId);
 				parameters[1] = this._currentDb.CreateParameter("@p_complementKeyId", itemComplement.ComplementKeyId);
-				// The type is always the fixed Complemento value, not
-				// itemComplement.ComplementType, so only rows of that type are deleted whatever
-				// the entity holds.
-				parameters[2] = this._currentDb.CreateParameter("@p_complementType", (int)ComplementType.Normal);
+				// The type is the one given, not itemComplement.ComplementType, so only rows of that
+				// type are deleted whatever the entity holds.
+				parameters[2] = this._currentDb.CreateParameter("@p_complementType", (int)complementType);
 				this._currentDb.ExecuteCommand(sql, parameters);
 				return true;
 			}
@@ -1571,6 +1571,67 @@ namespace RalnoRa.Data
 			{
 				Log.Write(ex);
 				throw ex;
+			}
+		}
+
+		/// <summary>
+		/// The items that may still be added as complements of the item: those sold (not
+		/// discontinued), other than the item itself and not yet linked to it as complements; null
+		/// when they cannot be read.
+		/// </summary>
+		public List<ItemBE> GetAvailableItemComplements(ItemBE item)
+		{
+			try
+			{
+				var linked = new HashSet<string>(GetAll(item.KeyId, ComplementType.Normal).Select(x => x.ComplementKeyId));
+				return (GlobalVars.GlobalListItemBE ?? new ItemProvider(_currentDb).GetAll())
+					.Where(x => !x.Discontinued && x.KeyId != item.KeyId && !linked.Contains(x.KeyId)).ToList();
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// The available complements (see GetAvailableItemComplements) of one item group.
+		/// </summary>
+		public List<ItemBE> GetAvailableItemComplementsFromGroup(ItemBE item, ItemGroupBE group)
+		{
+			return GetAvailableItemComplements(item)?.Where(x => x.GroupId == group.Id).ToList();
+		}
+
+		/// <summary>
+		/// The other items that have complements configured, whose list can be copied to the item;
+		/// null when they cannot be read.
+		/// </summary>
+		public List<ItemBE> GetAvailableConfiguredItemComplements(ItemBE item)
+		{
+			try
+			{
+				var configured = new HashSet<string>(GetAll().Where(x => x.ComplementType == ComplementType.Normal).Select(x => x.ItemKeyId));
+				return (GlobalVars.GlobalListItemBE ?? new ItemProvider(_currentDb).GetAll())
+					.Where(x => x.KeyId != item.KeyId && configured.Contains(x.KeyId)).ToList();
+			}
+			catch (Exception ex)
+			{
+				Log.Write(ex);
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Gives the target item the complements of the source item that it does not have yet.
+		/// </summary>
+		public void ItemComplementCopy(string fromKeyId, string toKeyId)
+		{
+			var existing = new HashSet<string>(GetAll(toKeyId, ComplementType.Normal).Select(x => x.ComplementKeyId));
+			foreach (var complement in GetAll(fromKeyId, ComplementType.Normal).Where(x => x.ComplementKeyId != toKeyId && !existing.Contains(x.ComplementKeyId)))
+			{
+				complement.ItemKeyId = toKeyId;
+				Save(complement);
+				GlobalVars.GlobalListItemsComplements?.Add(complement);
 			}
 		}
 

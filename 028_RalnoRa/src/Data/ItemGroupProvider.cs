@@ -1303,6 +1303,33 @@ namespace RalnoRa.Data
                 _currentDb.CreateParameter("@p_idParent", parentId), _currentDb.CreateParameter("@p_id", itemGroupId)) > 0;
         }
 
+        /// <summary>
+        /// Whether groupId may be saved under parentGroupId: a group cannot be its own parent nor
+        /// sit under one of its own sub-groups (the tree would loop).
+        /// </summary>
+        public bool CheckIfItemGroupIsPossible(int groupId, int parentGroupId)
+        {
+            var visited = new HashSet<int>();
+            for (int id = parentGroupId; id != 0 && visited.Add(id); )
+            {
+                if (id == groupId)
+                    return false;
+                ItemGroupBE parent = Get(id);
+                id = parent == null ? 0 : parent.IdParent;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A group still holding items or sub-groups cannot be deleted.
+        /// </summary>
+        public bool CanDeleteItemGroup(int itemGroupId)
+        {
+            DataRow row = _currentDb.GetDataRow("Select (Select count(*) from Items Where GroupId = @p_id) + (Select count(*) from ItemsGroups Where IdParent = @p_id);",
+                _currentDb.CreateParameter("@p_id", itemGroupId));
+            return row != null && Convert.ToInt32(row[0].ToString()) == 0;
+        }
+
         public int GetNextSugestedId()
         {
             const string sql = @"Select ifnull(max(Id),0) + 1 from ItemsGroups;";

@@ -606,6 +606,54 @@ namespace RalnoRa.Data
             }
         }
 
+        /// <summary>
+        /// Gives the target item the recipe (ItemsComposition lines) of the source item, as
+        /// CopyComplements does for the complements.
+        /// </summary>
+        public bool CopyCompositions(string fromKeyId, string toKeyId)
+        {
+            try
+            {
+                _currentDb.ExecuteCommand(@"insert into ItemsComposition (ItemKeyId, CompositionKeyId, Description, Quantity)
+                    select @p_toKeyId, CompositionKeyId, Description, Quantity from ItemsComposition
+                    where ItemKeyId = @p_fromKeyId and ItemKeyId != @p_toKeyId;",
+                    _currentDb.CreateParameter("@p_fromKeyId", fromKeyId), _currentDb.CreateParameter("@p_toKeyId", toKeyId));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Stores whether the item is a favourite (item.IsFavorite) in the favourite items list and
+        /// refreshes the favourites group.
+        /// </summary>
+        public bool UpdateFavorite(ItemBE item)
+        {
+            try
+            {
+                if (GlobalVars.GlobalFavoriteItems == null)
+                    GlobalVars.LoadFavoriteItems();
+                List<string> favorites = GlobalVars.GlobalFavoriteItems.FavoriteItemList;
+                favorites.Remove(item.KeyId);
+                if (item.IsFavorite)
+                    favorites.Add(item.KeyId);
+                if (GlobalVars.GlobalDictionaryItems != null && GlobalVars.GlobalDictionaryItems.TryGetValue(item.KeyId, out ItemBE loaded) && loaded != null)
+                    loaded.IsFavorite = item.IsFavorite;
+                bool saved = new ConfigProvider(_currentDb).Save(GlobalVars.GlobalFavoriteItems);
+                GlobalVars.RefreshFavoriteItemsGroup();
+                return saved;
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+                return false;
+            }
+        }
+
         public bool CopyComplements(string fromKeyId, string toKeyId)
         {
             DbParameter[] parameters = new DbParameter[2];

@@ -9,6 +9,11 @@ namespace RalnoRa.Utils
 	public enum AdvancedDiscountMatchingGroup
 	{
 		Line = 0x01,
-		Document = 0x02
+		Document = 0x02,
+
+		// The names the POS's promotion screen uses.
+		Products = Line,
+		Totals = Document,
+		ProductsAndTotals = Line | Document
 	}
 }

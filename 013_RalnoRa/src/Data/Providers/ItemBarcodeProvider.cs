@@ -63,6 +63,33 @@ namespace RalnoRa.Data.Providers
             return new ItemProvider(_currentDb).Get(keyId);
         }
 
+        /// <summary>
+        /// A new EAN-13 barcode starting with prefix (the country prefix when the prefix is empty or
+        /// not a number of up to 12 digits) that no item uses yet, as far as a few tries find one.
+        /// </summary>
+        public string GenerateEAN13Barcode(string prefix)
+        {
+            if (string.IsNullOrEmpty(prefix) || prefix.Length > 12 || !StringUtils.ContainsDigitsOnly(prefix))
+                prefix = BarcodeGenerator.CountryBarCodePrefix().ToString();
+
+            string code = BarcodeGenerator.Generate(BarCodeFormat.EAN_13, prefix);
+            for (int i = 0; i < 10 && prefix.Length < 12 && GetItemWithBarcode(code) != null; i++)
+            {
+                System.Threading.Thread.Sleep(1);
+                code = BarcodeGenerator.Generate(BarCodeFormat.EAN_13, prefix);
+            }
+            return code;
+        }
+
+        /// <summary>
+        /// The code itself when it is a valid EAN-13 barcode; otherwise one completed from its digits
+        /// (12 digits get their check digit) or generated anew.
+        /// </summary>
+        public string GetEAN13Barcode(string code)
+        {
+            return StringUtils.ContainsDigitsOnly(code) && BarcodeGenerator.Verify(BarCodeFormat.EAN_13, code) ? code : GenerateEAN13Barcode(code);
+        }
+
         public bool Save(ItemBarcodeBE barcode, bool isNew)
         {
             string sql = isNew
