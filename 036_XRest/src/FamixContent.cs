@@ -562,7 +562,7 @@ namespace XRest
 				displaySettings.Font = "sans " + (7 + (10 - _columns));
 				displaySettings.FontColor = new MyColor(65535, 65535, 65535);
 				displaySettings.BackgroudImagePath = "2";
-				displaySettings.ImagePosition = ButtonContentAlignment.CenterCenter;
+				displaySettings.ImagePosition = ButtonContentAlignment.MiddleCenter;
 				displaySettings.ImagePath = "[ Select ]";
 			}
 			if (displaySettings.GetType().Equals(typeof(DisplaySettings)))

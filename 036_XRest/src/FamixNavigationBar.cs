@@ -777,7 +777,7 @@ public class FamixNavigationBar : BinContainer
             displaySettings.Font = "sans " + (6 + (10 - _columns));
             displaySettings.FontColor = new MyColor(65535, 65535, 65535);
             displaySettings.BackgroudImagePath = "3";
-            displaySettings.ImagePosition = ButtonContentAlignment.CenterCenter;
+            displaySettings.ImagePosition = ButtonContentAlignment.Center;
             displaySettings.ImagePath = "[ Select ]";
             displaySettings.Text = buttonText;
         }
@@ -947,7 +947,7 @@ public class FamixNavigationBar : BinContainer
         displaySettings.Font = "sans " + (6 + (10 - _columns));
         displaySettings.FontColor = new MyColor(65535, 65535, 65535);
         displaySettings.BackgroudImagePath = "4";
-        displaySettings.ImagePosition = ButtonContentAlignment.CenterCenter;
+        displaySettings.ImagePosition = ButtonContentAlignment.Center;
         displaySettings.ImagePath = "[ Select ]";
         displaySettings.Text = Language.Translate(72).ToUpper();
 

@@ -61,7 +61,7 @@ namespace XRest
                     FormButtonOK.Sensitive = false;
             }
 
-            Initialize(FormType.OkCancelForm); // the content is packed straight into the form (no sub box)
+            Initialize(FormType.OkCancelForm, noSubBox: true);
             // Order matters: the widgets must exist before events are wired and before LoadItem
             // writes values into them.
             MyBuild();
@@ -91,9 +91,9 @@ namespace XRest
                     List<XDctrGridViewColumn.Settings> columns = ItemStockColumnsSettings.GetColumnsWithAttributes(this.CurrentItem);
 
                     XDctrGridView<RalnoRa.Entities.ItemStock> gridview = new XDctrGridView<ItemStock>(
-                        list,
-                        new XDctrGridView.settings { ShowGenericFilter = true, CanResizeColumns = true },
-                        columns);
+                        items: list,
+                        settings: new XDctrGridView.settings { ShowGenericFilter = true, CanResizeColumns = true },
+                        viewColumnSettingList: columns);
 
                     vboxStock.PackStart(gridview);
                     notebook.AddNewTab(Language.Translate(4177), null, vboxStock);

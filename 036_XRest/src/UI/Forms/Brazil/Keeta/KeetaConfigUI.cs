@@ -8,6 +8,7 @@ using RalnoRa.Business.Brazil.OpenDelivery;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil.Keeta;
+using RalnoRa.Entities.Brazil.NinetyNineFood;
 using RalnoRa.Entities.Brazil.OpenDelivery;
 using RalnoRa.Utils;
 using Gtk;
@@ -28,9 +29,13 @@ namespace XRest.UI.Forms.Brazil.Keeta
     /// </summary>
     public class KeetaConfigUI : CommonFormUI
     {
-        private KeetaConfig _config;
+        private OpenDeliveryConfig _config;
 
-        private readonly KeetaManager _manager;
+        private readonly OpenDeliveryManager _manager;
+
+        private readonly OpenDeliveryPlatform _platform;
+
+        private EntryXD _txtApiUrl, _txtApiTokenUrl, _txtApiClientId, _txtApiClientSecret;
 
         private CheckButton _cbActivate;
 
@@ -73,11 +78,20 @@ namespace XRest.UI.Forms.Brazil.Keeta
         private WaitingWT _waiting;
 
         private bool _isNew;
-        public KeetaConfigUI(Gtk.Window parentForm) : base(parentForm, 800, 700, "KeetaConfigUI", "Keeta")
+        public KeetaConfigUI(Gtk.Window parentForm) : this(parentForm, OpenDeliveryPlatform.Keeta, "KeetaConfigUI", "Keeta")
         {
-            // Null when no "Keeta" extender is registered. Saving then falls back to Restart(),
-            // and product upload is refused.
-            _manager = DeliveryExtenderManager.UIExtenders.ContainsKey("Keeta") ? (KeetaManager)DeliveryExtenderManager.UIExtenders["Keeta"].Extender : null;
+        }
+
+        /// <summary>
+        /// The same form for another Open Delivery platform (OpenDeliveryConfigUI): that
+        /// platform's config and manager, and its extender, registered under the form's title.
+        /// </summary>
+        protected KeetaConfigUI(Gtk.Window parentForm, OpenDeliveryPlatform platform, string formName, string formTitle) : base(parentForm, 800, 700, formName, formTitle)
+        {
+            _platform = platform;
+            // Null when no extender of that name is registered. Saving then falls back to
+            // Restart(), and product upload is refused.
+            _manager = DeliveryExtenderManager.UIExtenders.ContainsKey(formTitle) ? (OpenDeliveryManager)DeliveryExtenderManager.UIExtenders[formTitle].Extender : null;
 
             Initialize(CommonFormUI.FormType.OkCancelForm, true);
             this.Build();
@@ -130,6 +144,16 @@ namespace XRest.UI.Forms.Brazil.Keeta
             fcMerchantId.PackStart(_merchantTestResult, false, false, 5);
 
             fcCredentials.PackStart(fcMerchantId, false, false, 5);
+
+            // The other platforms are reached at the store's own addresses and credentials
+            // (NinetyNineFoodConfig's Api settings).
+            if (_platform != OpenDeliveryPlatform.Keeta)
+            {
+                _txtApiUrl = AddCredentialEntry(fcCredentials, "URL da API:");
+                _txtApiTokenUrl = AddCredentialEntry(fcCredentials, "URL do token:");
+                _txtApiClientId = AddCredentialEntry(fcCredentials, "Client ID:");
+                _txtApiClientSecret = AddCredentialEntry(fcCredentials, "Client Secret:");
+            }
 
             frmCredentials.Add(fcCredentials);
 
@@ -239,8 +263,18 @@ namespace XRest.UI.Forms.Brazil.Keeta
                 }
             };
 
-            _paymentsMatchGrid = new XDctrGridView<OpenDeliveryPaymentMatch>(new List<OpenDeliveryPaymentMatch>(), columns: columnsPayment);
+            _paymentsMatchGrid = new XDctrGridView<OpenDeliveryPaymentMatch>(columns: columnsPayment);
             this.Content.PackStart(_paymentsMatchGrid, true, true, 1);
+        }
+
+        private EntryXD AddCredentialEntry(Box box, string caption)
+        {
+            var row = new HBox();
+            var entry = GetNewEntryText("", 400, 300, true);
+            row.PackStart(GetNewLabel(caption, ViewUtils.scale(100), 0, true, SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 5);
+            row.PackStart(entry, false, false, 5);
+            box.PackStart(row, false, false, 5);
+            return entry;
         }
 
         private Frame CreateFrame(string title)
@@ -284,7 +318,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
                 return;
             }
 
-            var sound = new CustomSoundSelectorUI(this, "KEETA_SOUND");
+            var sound = new CustomSoundSelectorUI(this, Title.ToUpper() + "_SOUND");
             sound.Updated += (a, b) =>
             {
                 // The chosen sound goes straight into _config, so it is saved only when the user
@@ -298,13 +332,20 @@ namespace XRest.UI.Forms.Brazil.Keeta
         {
             try
             {
-                _config = new KeetaConfig();
+                _config = OpenDeliveryPlatformFactory.CreateConfig(_platform);
                 // Get returns false when no stored config exists. _isNew then makes SaveConfig
                 // create an UpdateObjectsId.
                 _isNew = !new ConfigProvider().Get(_config);
 
                 _cbActivate.Active = _config.Active;
                 _txtMerchantId.Text = _config.MerchantId;
+                if (_config is NinetyNineFoodConfig apiConfig)
+                {
+                    _txtApiUrl.Text = apiConfig.ApiUrl ?? "";
+                    _txtApiTokenUrl.Text = apiConfig.ApiTokenUrl ?? "";
+                    _txtApiClientId.Text = apiConfig.ApiClientId ?? "";
+                    _txtApiClientSecret.Text = apiConfig.ApiClientSecret ?? "";
+                }
                 // A PriceLine outside 1..5 gives an index with no matching entry.
                 _cbPriceLine.Active = _config.PriceLine - 1;
                 _cbBeepOnNewOrder.Active = _config.BeepOnNewOrder;
@@ -329,6 +370,13 @@ namespace XRest.UI.Forms.Brazil.Keeta
                 // The ID is saved trimmed, but the test, the association and the
                 // already-associated check all use the untrimmed text.
                 _config.MerchantId = _txtMerchantId.Text.Trim();
+                if (_config is NinetyNineFoodConfig apiConfig)
+                {
+                    apiConfig.ApiUrl = _txtApiUrl.Text.Trim();
+                    apiConfig.ApiTokenUrl = _txtApiTokenUrl.Text.Trim();
+                    apiConfig.ApiClientId = _txtApiClientId.Text.Trim();
+                    apiConfig.ApiClientSecret = _txtApiClientSecret.Text.Trim();
+                }
                 _config.PriceLine = Convert.ToInt32(_cbPriceLine.ActiveText);
                 _config.BeepOnNewOrder = _cbBeepOnNewOrder.Active;
                 _config.AutoAccept = _cbAutoAccept.Active;
@@ -342,7 +390,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
 
                 if (!new ConfigProvider().Save(_config))
                 {
-                    MessageDispatcher.Show("Erro ao gravar configuração.", "Keeta", MessageButton.Ok, MessageImage.Error);
+                    MessageDispatcher.Show("Erro ao gravar configuração.", Title, MessageButton.Ok, MessageImage.Error);
                     return;
                 }
 
@@ -360,7 +408,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
             catch (Exception ex)
             {
                 Log.Write("KeetaConfigUI.SaveConfig exception: " + ex.Message);
-                MessageDispatcher.Show("Erro ao salvar configuração: " + ex.Message, "Keeta", MessageButton.Ok, MessageImage.Error);
+                MessageDispatcher.Show("Erro ao salvar configuração: " + ex.Message, Title, MessageButton.Ok, MessageImage.Error);
             }
         }
 
@@ -437,7 +485,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
             // ID is associated at once.
             if (_config.MerchantId == _txtMerchantId.Text && _config.IsMerchantIdAlreadyAssociated)
             {
-                if (MessageDG.ShowQuestionYesNo(this, "Keeta", "O MerchantId já se encontra associado.\nDeseja associar novamente?") == MessageDG.MessageResponse.No)
+                if (MessageDG.ShowQuestionYesNo(this, Title, "O MerchantId já se encontra associado.\nDeseja associar novamente?") == MessageDG.MessageResponse.No)
                 {
                     return;
                 }
@@ -447,13 +495,13 @@ namespace XRest.UI.Forms.Brazil.Keeta
             // answers.
             if (!KeetaManager.AssociatedMerchantIdOnPlatform(_txtMerchantId.Text, _config))
             {
-                MessageDG.ShowExclamation(this, "Keeta", "Não foi possível associar o merchantId");
+                MessageDG.ShowExclamation(this, Title, "Não foi possível associar o merchantId");
                 return;
             }
 
             // This flag is kept in memory only and is lost unless the form is then saved.
             _config.IsMerchantIdAlreadyAssociated = true;
-            MessageDG.ShowSuccess(this, "Keeta", "MerchantId foi associada com sucesso.");
+            MessageDG.ShowSuccess(this, Title, "MerchantId foi associada com sucesso.");
         }
 
         private void OnUploadItemsClicked(XDctrButtonWT button)
@@ -494,20 +542,20 @@ namespace XRest.UI.Forms.Brazil.Keeta
         {
             if (_manager == null || !_manager.IsAuthenticated)
             {
-                MessageDispatcher.Show("Não é possível atualizar produtos. Verifique a conexão com a Keeta.", "Keeta", MessageButton.Ok, MessageImage.Warning);
+                MessageDispatcher.Show("Não é possível atualizar produtos. Verifique a conexão com a " + Title + ".", Title, MessageButton.Ok, MessageImage.Warning);
                 return false;
             }
 
             // Only one menu upload may run at a time, checked by its background-process id.
-            if (BackgroundProcessManager.Exists(KeetaMenuService.UploadProcessId))
+            if (BackgroundProcessManager.Exists(_platform == OpenDeliveryPlatform.Keeta ? KeetaMenuService.UploadProcessId : OpenDeliveryMenuService.UploadProcessId))
             {
-                MessageDispatcher.Show("O processo de cadastrar produtos já está em execução.", "Keeta", MessageButton.Ok, MessageImage.Warning);
+                MessageDispatcher.Show("O processo de cadastrar produtos já está em execução.", Title, MessageButton.Ok, MessageImage.Warning);
                 return false;
             }
 
             // Upload removes online families, items and details that are missing in XD, so the
             // user must answer Yes to continue.
-            if (MessageDG.ShowQuestionYesNo(this,"Keeta",
+            if (MessageDG.ShowQuestionYesNo(this,Title,
                     "Ao executar esta função, todas as famílias, artigos e detalhes associados que estejam presentes no cardápio online e não façam parte do software XD serão eliminados.\nDeseja continuar?") != MessageDG.MessageResponse.Yes)
             {
                 return false;
@@ -544,26 +592,26 @@ namespace XRest.UI.Forms.Brazil.Keeta
         {
             if (error)
             {
-                MessageDispatcher.Show("Ocorreu um erro ao selecionar os produtos para cadastrar.", "Keeta", MessageButton.Ok, MessageImage.Error);
+                MessageDispatcher.Show("Ocorreu um erro ao selecionar os produtos para cadastrar.", Title, MessageButton.Ok, MessageImage.Error);
                 return;
             }
 
             if (items.Count == 0)
             {
-                MessageDispatcher.Show("Nenhum produto ativo encontrado para enviar.", "Keeta", MessageButton.Ok, MessageImage.Warning);
+                MessageDispatcher.Show("Nenhum produto ativo encontrado para enviar.", Title, MessageButton.Ok, MessageImage.Warning);
                 return;
             }
 
             // The upload itself runs in KeetaManager. This form does not wait for it or report its
             // result.
-            new KeetaManager().UploadMenu(items);
+            OpenDeliveryPlatformFactory.CreateManager(_platform).UploadMenu(items);
         }
 
         private void OnAddPaymentClicked(XDctrButtonWT button)
         {
             // The dialog gets the current list, so _config.PaymentsMatch must not be null here; it
             // stays null after loading a config that had none until the first save.
-            var paymentMatchUi = new XRest.UI_Forms.Brazil.OpenDelivery.OpenDeliveryConfigNewPaymentUI(this, _config.PaymentsMatch, _config.GetType().Name, "Keeta");
+            var paymentMatchUi = new XRest.UI_Forms.Brazil.OpenDelivery.OpenDeliveryConfigNewPaymentUI(this, _config.PaymentsMatch, _config.GetType().Name, Title);
 
             if (paymentMatchUi.PaymentMatch != null)
             {
@@ -589,7 +637,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
                 action = "terminar";
             }
 
-            if (MessageDG.ShowQuestionYesNo(this, "Keeta", "Para " + action + " o serviço Keeta é necessário reiniciar a aplicação.\nReiniciar agora?") == MessageDG.MessageResponse.Yes)
+            if (MessageDG.ShowQuestionYesNo(this, Title, "Para " + action + " o serviço " + Title + " é necessário reiniciar a aplicação.\nReiniciar agora?") == MessageDG.MessageResponse.Yes)
             {
                 Shutdown.RestartXD();
             }
@@ -649,7 +697,7 @@ namespace XRest.UI.Forms.Brazil.Keeta
             if (!string.IsNullOrWhiteSpace(_txtMerchantId.Text))
                 return true;
 
-            MessageDG.ShowExclamation(this, "Keeta", "Necessário definir o MerchantId.\nPara obter o merchantId entre em contacto com o suporte.");
+            MessageDG.ShowExclamation(this, Title, "Necessário definir o MerchantId.\nPara obter o merchantId entre em contacto com o suporte.");
             return false;
         }
     }
