@@ -5,7 +5,8 @@ using RalnoRa.ViewModel;
 using XRest.UI_Widget;
 using XRest.UI_Widget.Bindable;
 using XRest.UI_Widget.Bindable.Types;
-using EntryXD = XRest.UI_Widget.EntryXD;
+using EntryXD = XRest.EntryXD;
+using WidgetSettings = XRest.UI_Widget.Bindable.WidgetSettings;
 
 namespace XRest.UI_Forms
 {
@@ -52,7 +53,7 @@ namespace XRest.UI_Forms
             // The command name is given both to the window and to the OK button, so submitting and
             // pressing OK run the same command.
             SetWindowButtons( true, "SubmitPasswordCommand",
-                new WidgetSettings.ButtonSettings(ButtonType.OK, "SubmitPasswordCommand", LanguageIndex.OK)  );
+                new WidgetSettings.ButtonSettings(ButtonType.OK, "SubmitPasswordCommand", null, Language.Translate(LanguageIndex.OK))  );
         }
 
         private void InitializePasswordOldLine()
