@@ -9,11 +9,6 @@ namespace RalnoRa.Utils
 	public enum AdvancedDiscountMatchingGroup
 	{
 		Line = 0x01,
-		Document = 0x02,
-
-		// The names the POS's promotion screen uses.
-		Products = Line,
-		Totals = Document,
-		ProductsAndTotals = Line | Document
+		Document = 0x02
 	}
 }

@@ -110,8 +110,6 @@ namespace RalnoRa.Utils
 		 LongGrid = InGrids,
 		 ShortGrid = InQuicksearches,
 		 TableVisible = Table,
-		 // The list columns of the POS screens that show an entity's translated names.
-		 ScreensForTranslations = InLists,
 
 		 // Combinations.
 		 InListsAndQuicksearchesThenFormsAndFilters = InLists | InQuicksearches | InEditViews | VisibleInFilter,
