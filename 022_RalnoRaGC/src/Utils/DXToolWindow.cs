@@ -10,6 +10,7 @@ using RalnoRa.GC.Utils.NotifyMessage;
 using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.GC.Views;
 using RalnoRa.Utils;
+using RemoveParameterToValueConverter = RalnoRa.UI.Utils.RemoveParameterToValueConverter;
 
 namespace RalnoRa.GC.Utils
 {
