@@ -137,7 +137,7 @@ namespace RalnoRa.GC
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Template; }
+            get { return RalnoRa.Utils.WindowTypes.Report; }
         }
     }
 }

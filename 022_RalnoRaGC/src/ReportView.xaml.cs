@@ -1316,7 +1316,7 @@ namespace RalnoRa.GC
 
         public WindowTypes Type
         {
-            get { return WindowTypes.View; }
+            get { return WindowTypes.Report; }
         }
         #endregion
 

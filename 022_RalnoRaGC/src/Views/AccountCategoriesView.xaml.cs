@@ -205,7 +205,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.UserControl; }
+            get { return WindowTypes.Entity; }
         }
 
         public IView Iview

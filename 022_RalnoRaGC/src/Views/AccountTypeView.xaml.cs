@@ -238,7 +238,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.UserControl; }
+            get { return WindowTypes.Entity; }
         }
 
         #endregion

@@ -294,7 +294,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Tab;
+                return WindowTypes.Entity;
             }
         }
 

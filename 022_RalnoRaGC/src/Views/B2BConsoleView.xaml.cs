@@ -430,7 +430,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.EntityList;
+                return WindowTypes.Listing;
             }
         }
 

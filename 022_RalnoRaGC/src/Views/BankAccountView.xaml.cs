@@ -138,7 +138,7 @@ namespace RalnoRa.GC.Views
         #region IView Members
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Helper; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
 

@@ -368,7 +368,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return WindowTypes.BankReceipt; }
+            get { return WindowTypes.Receipt; }
         }
 
         private void viewModelViewBankReceiptHistory(object sender, EventArgs e)

@@ -247,7 +247,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return RalnoRa.Utils.WindowTypes.GCParametrizations;
+                return RalnoRa.Utils.WindowTypes.Sale;
             }
         }
 

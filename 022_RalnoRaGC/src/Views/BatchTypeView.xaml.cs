@@ -71,7 +71,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.View; }
+            get { return WindowTypes.Entity; }
         }
         public ViewModelBase ViewModel{
              get { return this._viewModel; }

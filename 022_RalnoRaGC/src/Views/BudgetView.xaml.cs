@@ -168,7 +168,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public RalnoRa.Utils.WindowTypes Type { get { return RalnoRa.Utils.WindowTypes.Document; } }
+        public RalnoRa.Utils.WindowTypes Type { get { return RalnoRa.Utils.WindowTypes.Entity; } }
         ViewModelBase IView.ViewModel { get { return _viewModel; } }
 
         public IView Iview { get { return this; } }

@@ -244,7 +244,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.View; }
+            get { return WindowTypes.Report; }
         }
 
         /// <summary>

@@ -195,7 +195,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.UserControl; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         public object DockLayoutManager { get { return uiLayoutManager; } }

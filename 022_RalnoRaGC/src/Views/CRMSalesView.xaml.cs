@@ -87,7 +87,7 @@ namespace RalnoRa.GC.Views
         }
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.UserControl; }
+            get { return RalnoRa.Utils.WindowTypes.CRM; }
         }
         #endregion
         #region IView implementation

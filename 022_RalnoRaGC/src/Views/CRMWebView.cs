@@ -61,7 +61,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.ViewWindow; }
+            get { return WindowTypes.CRM; }
         }
 
         public ViewModelBase ViewModel

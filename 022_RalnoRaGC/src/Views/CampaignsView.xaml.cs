@@ -352,7 +352,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// NotCustomizable is returned as this view's WindowTypes value.
         /// </summary>
-        public WindowTypes Type { get { return WindowTypes.NotCustomizable; } }
+        public WindowTypes Type { get { return WindowTypes.Entity; } }
 
         public IView Iview
         {

@@ -99,7 +99,7 @@ namespace RalnoRa.GC.Views
 
         ViewModelBase IView.ViewModel => _viewModel;
 
-        public WindowTypes Type => WindowTypes.InnerWindows;
+        public WindowTypes Type => WindowTypes.Entity;
 
         public IView Iview => this;
 

@@ -58,7 +58,7 @@ namespace RalnoRa.GC.Views
         public CashierManagementViewModel ViewModel => this._viewModel;
         public object Ribbon => MainRibbon;
         public string ViewId => ViewModel.ViewId;
-        public WindowTypes Type => WindowTypes.InnerWindows;
+        public WindowTypes Type => WindowTypes.Entity;
         ViewModelBase IView.ViewModel => ViewModel;
 
         public event EventHandler<ViewClosedEventArgs> ViewClosed;

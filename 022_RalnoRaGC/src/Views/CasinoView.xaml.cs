@@ -124,7 +124,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Maximized;
+                return WindowTypes.Sale;
             }
         }
 

@@ -133,7 +133,7 @@ namespace RalnoRa.GC.Views
 		{
 			get
 			{
-				return WindowTypes.SingleTab;
+				return WindowTypes.Report;
 			}
 		}
 

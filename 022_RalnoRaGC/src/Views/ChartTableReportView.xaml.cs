@@ -129,7 +129,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// The type of the ViewModel
         /// </summary>
-        public WindowTypes Type => WindowTypes.ChartReport;
+        public WindowTypes Type => WindowTypes.Report;
 
         ChartTableReportViewModel IView<ChartTableReportViewModel>.ViewModel => _viewModel;
         ViewModelBase IView.ViewModel => _viewModel;

@@ -202,7 +202,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.DocumentWindow; }
+            get { return RalnoRa.Utils.WindowTypes.Report; }
         }
 
         /// <summary>

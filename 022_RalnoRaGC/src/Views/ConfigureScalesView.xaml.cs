@@ -103,7 +103,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.ConfigureScalesModuleView; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         ViewModelBase IView.ViewModel

@@ -137,7 +137,7 @@ namespace RalnoRa.GC.Views
         #region implementation IView
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.XCountriesModuleView; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         public IView Iview

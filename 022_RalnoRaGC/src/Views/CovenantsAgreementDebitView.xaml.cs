@@ -239,7 +239,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public WindowTypes Type => WindowTypes.Document;
+        public WindowTypes Type => WindowTypes.Entity;
 
         ViewModelBase IView.ViewModel => _viewModel;
 

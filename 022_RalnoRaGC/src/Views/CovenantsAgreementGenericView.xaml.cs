@@ -168,7 +168,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.Document; }
+            get { return WindowTypes.Entity; }
         }
 
         ViewModelBase IView.ViewModel

@@ -212,7 +212,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.Finder; }
+            get { return WindowTypes.Entity; }
         }
     }
 }

@@ -125,7 +125,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.List; }
+            get { return RalnoRa.Utils.WindowTypes.CRM; }
         }
 
 

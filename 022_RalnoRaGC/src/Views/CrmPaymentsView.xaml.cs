@@ -107,7 +107,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Document; }
+            get { return RalnoRa.Utils.WindowTypes.CRM; }
         }
 
         #endregion

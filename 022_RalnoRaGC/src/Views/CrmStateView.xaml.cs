@@ -235,7 +235,7 @@ namespace RalnoRa.GC.Views
         public string GetSettingsId() { return string.Empty; }
         public bool UseViewId { get { return false; } }
 
-        public WindowTypes Type { get { return WindowTypes.Normal; } }
+        public WindowTypes Type { get { return WindowTypes.Entity; } }
 
         #endregion
     }

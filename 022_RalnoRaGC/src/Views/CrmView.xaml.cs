@@ -394,7 +394,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.MasterDetail; }
+            get { return WindowTypes.CRM; }
         }
 
         #endregion

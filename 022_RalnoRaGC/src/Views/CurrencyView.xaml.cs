@@ -141,7 +141,7 @@ namespace RalnoRa.GC.Views
                 Utils.Utils.FocusNext();
         }
 
-        public WindowTypes Type => WindowTypes.Currency;
+        public WindowTypes Type => WindowTypes.Entity;
 
         public IView Iview
         {

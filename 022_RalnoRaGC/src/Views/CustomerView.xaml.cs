@@ -48,7 +48,7 @@ namespace RalnoRa.GC.Views
         private RalnoRa.Framework.EntityModelSettings _defaultSettings;
 
         /// <summary>
-        /// A fresh key per instance, so several open customer views (WindowTypes.Multiple) register
+        /// A fresh key per instance, so several open customer views register
         /// as separate subscribers.
         /// </summary>
         private readonly string _subscriberKey = Guid.NewGuid().ToString();
@@ -566,7 +566,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Multiple;
+                return WindowTypes.Entity;
             }
         }
 

@@ -126,7 +126,7 @@ namespace RalnoRa.GC.Views
 				ViewClosed(this, args);
 			}
 		}
-		public WindowTypes Type { get { return WindowTypes.ReportWindow; } }
+		public WindowTypes Type { get { return WindowTypes.Report; } }
 		public ViewModelBase ViewModel { get { return _viewModel; } }
 
         public IView Iview => throw new NotImplementedException();

@@ -311,7 +311,7 @@ public partial class DashboardReportView : UserControl, IView<ReportViewModel>, 
 
 	RalnoRa.Framework.ViewModelBase IView.ViewModel => _viewModel;
 
-	public WindowTypes Type => WindowTypes.DockLayoutDocument;
+	public WindowTypes Type => WindowTypes.Report;
 
 	private void BarButtonItem_ItemClick(object sender, ItemClickEventArgs e)
 	{

@@ -1114,7 +1114,7 @@ namespace RalnoRa.GC.Views
         }
         #endregion
 
-        public RalnoRa.Utils.WindowTypes Type => WindowTypes.CodeWindow;
+        public RalnoRa.Utils.WindowTypes Type => WindowTypes.Report;
 
         /// <summary>
         /// Creates a panel for the widget inside its own group at the bottom of LayoutRoot.

@@ -167,7 +167,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return RalnoRa.Utils.WindowTypes.UserControl;
+                return RalnoRa.Utils.WindowTypes.Entity;
             }
         }
 

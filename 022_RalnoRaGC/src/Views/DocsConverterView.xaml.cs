@@ -210,7 +210,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.DocsConverter; }
+            get { return WindowTypes.Sale; }
         }
 
         ViewModelBase IView.ViewModel

@@ -193,6 +193,6 @@ namespace RalnoRa.GC.Views
             this.DialogResult = false;
         }
 
-        public WindowTypes Type => WindowTypes.View;
+        public WindowTypes Type => WindowTypes.Entity;
     }
 }

@@ -269,7 +269,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.UnKnown; }
+            get { return RalnoRa.Utils.WindowTypes.Report; }
         }
 
 

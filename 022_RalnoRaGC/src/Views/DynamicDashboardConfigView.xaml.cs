@@ -418,7 +418,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Undefined;
+                return WindowTypes.Report;
             }
         }
 

@@ -441,7 +441,7 @@ namespace RalnoRa.GC.Views
 		{
 			get
 			{
-				return WindowTypes.Dashboard;
+				return WindowTypes.Report;
 			}
 		}
 

@@ -169,7 +169,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.AdvApp; }
+            get { return WindowTypes.Report; }
         }
 
         public IView Iview

@@ -1297,7 +1297,7 @@ namespace RalnoRa.GC.Views
 
         public object Ribbon => MainRibbon;
 
-        public WindowTypes Type => WindowTypes.Document;
+        public WindowTypes Type => WindowTypes.Listing;
 
         #region IView Members
 

@@ -27,7 +27,7 @@ namespace RalnoRa.GC.Views
 
         public Utils.WindowTypes Type
         {
-            get { return Utils.WindowTypes.Document; }
+            get { return Utils.WindowTypes.Entity; }
         }
 
         public string ViewId

@@ -93,7 +93,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.Windowed; }
+            get { return WindowTypes.Entity; }
         }
 
         public string ViewId

@@ -122,7 +122,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public WindowTypes Type { get { return WindowTypes.AdminDocument; } }
+        public WindowTypes Type { get { return WindowTypes.Sale; } }
 
         ViewModelBase IView.ViewModel { get { return this._viewModel; } }
 

@@ -203,7 +203,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.User;
+                return WindowTypes.Entity;
             }
         }
 

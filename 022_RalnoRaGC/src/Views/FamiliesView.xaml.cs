@@ -168,7 +168,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Collections; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         public IView Iview

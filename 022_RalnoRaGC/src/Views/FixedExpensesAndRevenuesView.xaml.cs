@@ -371,7 +371,7 @@ namespace RalnoRa.GC.Views
         }
         #region States
 
-        public WindowTypes Type { get { return WindowTypes.View; } }
+        public WindowTypes Type { get { return WindowTypes.Entity; } }
         #endregion
 
         public string GetSettingsId() { return string.Empty; }

@@ -223,7 +223,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return RalnoRa.Utils.WindowTypes.Document;
+                return RalnoRa.Utils.WindowTypes.Sale;
             }
         }
 

@@ -97,7 +97,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Main;
+                return WindowTypes.Entity;
             }
         }
 

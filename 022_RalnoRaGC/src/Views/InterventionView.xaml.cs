@@ -131,7 +131,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Form;
+                return WindowTypes.Entity;
             }
         }
 

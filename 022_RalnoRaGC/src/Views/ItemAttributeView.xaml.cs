@@ -88,7 +88,7 @@ namespace RalnoRa.GC.Views
             get { return _viewModel.ViewId; }
         }
 
-        public WindowTypes Type => WindowTypes.Window;
+        public WindowTypes Type => WindowTypes.Entity;
 
         public ViewModelBase ViewModel
         {

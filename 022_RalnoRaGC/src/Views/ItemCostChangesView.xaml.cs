@@ -372,7 +372,7 @@ namespace RalnoRa.GC.Views
 
     public WindowTypes Type
     {
-      get { return WindowTypes.Default; }
+      get { return WindowTypes.Entity; }
     }
     #endregion
 

@@ -26,7 +26,7 @@ namespace RalnoRa.GC.Views
         /// The docking host shows this object as the view's ribbon.
         /// </summary>
         public object Ribbon { get { return MainRibbon; } }
-        public RalnoRa.Utils.WindowTypes Type { get { return RalnoRa.Utils.WindowTypes.EcoTaxes; } }
+        public RalnoRa.Utils.WindowTypes Type { get { return RalnoRa.Utils.WindowTypes.Entity; } }
         public string ViewId { get { return _viewModel.ViewId; } }
         public ViewModelBase ViewModel { get { return _viewModel; } }
         public event EventHandler<ViewClosedEventArgs> ViewClosed;

@@ -80,7 +80,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.MDI; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         ViewModelBase RalnoRa.Framework.IView.ViewModel

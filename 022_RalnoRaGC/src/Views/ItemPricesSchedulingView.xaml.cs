@@ -213,7 +213,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.MDI; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         public event EventHandler<ViewClosedEventArgs> ViewClosed;

@@ -179,7 +179,7 @@ namespace RalnoRa.GC.Views
             get { return false; }
         }
 
-        public WindowTypes Type { get { return WindowTypes.Main; } }
+        public WindowTypes Type { get { return WindowTypes.Entity; } }
         public object DockLayoutManager { get { return uiLayoutManager; } }
         public object RootGroup { get { return uiRootGroup; } }
 

@@ -813,7 +813,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Dialog;
+                return WindowTypes.Entity;
             }
         }
         #endregion

@@ -122,7 +122,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Workspace; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         private void buttonClose_Click(object sender, RoutedEventArgs e)

@@ -188,7 +188,7 @@ namespace RalnoRa.GC.Views
         /// <value>The type of the window.</value>
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Workspace; ; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; ; }
         }
 
         #region IViewConfig

@@ -113,7 +113,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.ManualCheckingAccount; }
+            get { return WindowTypes.Sale; }
         }
 
         public ManualCheckingAccountViewModel ViewModel

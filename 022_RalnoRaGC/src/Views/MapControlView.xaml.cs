@@ -384,7 +384,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.DocumentWindow; }
+            get { return WindowTypes.Report; }
         }
 
         ViewModelBase IView.ViewModel

@@ -133,7 +133,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public WindowTypes Type
         {
-            get { return WindowTypes.Document; }
+            get { return WindowTypes.Report; }
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.APPLICATION; }
+            get { return WindowTypes.Entity; }
         }
 
         public ViewModelBase ViewModel

@@ -137,7 +137,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.DOCUMENT; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
         #endregion
 

@@ -26,7 +26,7 @@ namespace RalnoRa.GC.Views
         PaymentDetailsViewModel _viewModel;
         PaymentDetailsPresenter _presenter;
         ShortcutKeyManager _keysManager = new ShortcutKeyManager();
-        string _saveShortcutKey = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.PaymentDetail, "save");
+        string _saveShortcutKey = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.Receipt, "save");
 
         public PaymentDetailsView(PaymentDetailsViewModel viewModel)
         {
@@ -593,7 +593,7 @@ namespace RalnoRa.GC.Views
             PaymentLisBox.Items.Refresh();
         }
 
-        public WindowTypes Type { get { return WindowTypes.Payment; } }
+        public WindowTypes Type { get { return WindowTypes.Receipt; } }
 
         private void CheckIsPayed()
         {

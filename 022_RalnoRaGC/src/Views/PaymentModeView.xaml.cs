@@ -143,7 +143,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Multiple;
+                return WindowTypes.Entity;
             }
         }
 

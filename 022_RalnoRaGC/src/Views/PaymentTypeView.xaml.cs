@@ -148,7 +148,7 @@ namespace RalnoRa.GC.Views
         #region IGCView Members
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.DOCUMENT; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
 

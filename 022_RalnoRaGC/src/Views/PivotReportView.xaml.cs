@@ -454,7 +454,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Popup; }
+            get { return RalnoRa.Utils.WindowTypes.Report; }
         }
 
         public ViewModelBase ViewModel

@@ -78,7 +78,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.Document; }
+            get { return WindowTypes.Entity; }
         }
 
         public PointsDiscountViewModel ViewModel

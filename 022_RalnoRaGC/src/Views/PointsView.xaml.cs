@@ -130,7 +130,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public WindowTypes Type => WindowTypes.MdiPanel;
+        public WindowTypes Type => WindowTypes.Entity;
 
         #endregion
 

@@ -578,7 +578,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public WindowTypes Type
         {
-            get { return WindowTypes.MainView; }
+            get { return WindowTypes.Report; }
         }
 
         ViewModelBase IView.ViewModel

@@ -552,7 +552,7 @@ namespace RalnoRa.GC.Views
         public object Ribbon { get { return this.MainRibbon; } }
         public string ViewId { get { return _viewModel.ViewId; } }
  
-        public WindowTypes Type { get { return WindowTypes.Normal; } }
+        public WindowTypes Type { get { return WindowTypes.Sale; } }
         ViewModelBase IView.ViewModel
         {
             get { return _viewModel; }

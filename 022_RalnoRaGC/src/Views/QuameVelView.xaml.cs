@@ -159,7 +159,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.Other; }
+            get { return WindowTypes.Entity; }
         }
 
         public ViewModelBase ViewModel 

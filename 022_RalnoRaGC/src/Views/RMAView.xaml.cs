@@ -85,7 +85,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Tab; }
+            get { return RalnoRa.Utils.WindowTypes.Sale; }
         }
 
         public RMAViewModel ViewModel

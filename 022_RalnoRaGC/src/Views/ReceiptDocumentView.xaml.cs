@@ -554,7 +554,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.Sales; }
+            get { return WindowTypes.Receipt; }
         }
 
         #region each instance connections to private functions

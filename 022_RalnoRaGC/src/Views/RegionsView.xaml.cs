@@ -173,7 +173,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.View; }
+            get { return WindowTypes.Entity; }
         }
 
         public IView Iview

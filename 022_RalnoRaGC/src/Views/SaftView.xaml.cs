@@ -232,7 +232,7 @@ namespace RalnoRa.GC.Views
 
 		public RalnoRa.Utils.WindowTypes Type
 		{
-			get { return WindowTypes.Other; }
+			get { return WindowTypes.Entity; }
 		}
 
 		#endregion

@@ -555,7 +555,7 @@ namespace RalnoRa.GC.Views
         }
         public WindowTypes Type
         {
-            get { return WindowTypes.Normal; }
+            get { return WindowTypes.Listing; }
         }
 
 
@@ -633,7 +633,7 @@ namespace RalnoRa.GC.Views
 
             // Each key serves as command id, description and shortcut lookup name. Command
             // dispatches on the same strings.
-            var commands = commandKeys.Select(x => new DelegateCommand<CommandParameter>(x, (Action<CommandParameter>)Command) { Description = x, ActionKeys = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.Normal, x) }).ToArray();
+            var commands = commandKeys.Select(x => new DelegateCommand<CommandParameter>(x, (Action<CommandParameter>)Command) { Description = x, ActionKeys = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.Listing, x) }).ToArray();
             foreach (var command in commands)
             {
                 CommandBroker.RegisterViewCommand(((IView)this).ViewId, command);

@@ -34,7 +34,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Tab; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         public string ViewId

@@ -24,7 +24,7 @@ namespace RalnoRa.GC.Views
 
         public object Ribbon => MainRibbon;
 
-        public WindowTypes Type => WindowTypes.Main;
+        public WindowTypes Type => WindowTypes.Entity;
 
         public string ViewId => _viewModel.ViewId;
 

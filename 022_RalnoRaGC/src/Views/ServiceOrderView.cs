@@ -226,7 +226,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Gets or sets view type.
         /// </summary>
-        public WindowTypes Type { get { return WindowTypes.SAT; } }
+        public WindowTypes Type { get { return WindowTypes.Sale; } }
 
         /// <summary>
         /// Gets unique identifier of associated view model.

@@ -212,7 +212,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Typ des Fensters (AccountView, DokumentScanView, EntityView, HtmlView, ListView)
         /// </summary>
-        public WindowTypes Type => WindowTypes.ListView;
+        public WindowTypes Type => WindowTypes.Listing;
 
         /// <summary>
         /// View welches auch immer Angezeigt wird.

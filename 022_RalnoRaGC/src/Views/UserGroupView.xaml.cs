@@ -182,7 +182,7 @@ namespace RalnoRa.GC.Views {
         {
             get
             {
-                return WindowTypes.Hierarchy;
+                return WindowTypes.Entity;
             }
         }
 

@@ -167,7 +167,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.DocumentView;
+                return WindowTypes.Entity;
             }
         }
 

@@ -166,7 +166,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.DocumentView;
+                return WindowTypes.Entity;
             }
         }
 

@@ -147,7 +147,7 @@ namespace RalnoRa.GC.Views
       }
     }
 
-    public WindowTypes Type { get { return WindowTypes.Datos; } }
+    public WindowTypes Type { get { return WindowTypes.Entity; } }
 
     ViewModelBase IView.ViewModel
     {

@@ -147,7 +147,7 @@ namespace RalnoRa.GC.Views
 
     public WindowTypes Type
     {
-      get { return WindowTypes.Datos; }
+      get { return WindowTypes.Entity; }
     }
 
     #region IView Members

@@ -145,7 +145,7 @@ namespace RalnoRa.GC.Views
 
     public WindowTypes Type
     {
-      get { return WindowTypes.Datos; }
+      get { return WindowTypes.Entity; }
     }
 
     #region IView Members

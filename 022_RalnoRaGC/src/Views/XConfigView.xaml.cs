@@ -428,7 +428,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Tool;
+                return WindowTypes.Entity;
             }
         }
 

@@ -101,7 +101,7 @@ namespace RalnoRa.GC.Views
 
         #region IView Implementation
 
-        public WindowTypes Type => WindowTypes.DocumentWindow;
+        public WindowTypes Type => WindowTypes.Entity;
 
         ViewModelBase IView.ViewModel => _viewModel;
 

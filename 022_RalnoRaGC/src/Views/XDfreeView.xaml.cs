@@ -131,7 +131,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.MDIView; }
+            get { return WindowTypes.Entity; }
         }
 
         Framework.ViewModelBase IView.ViewModel

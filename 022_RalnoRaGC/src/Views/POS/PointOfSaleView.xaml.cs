@@ -2749,7 +2749,7 @@ namespace RalnoRa.GC.Views.POS
         {
         }
 
-        public WindowTypes Type => WindowTypes.POINT_OF_SALE;
+        public WindowTypes Type => WindowTypes.Sale;
 
         #region Second Screen
 

@@ -530,7 +530,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
 
     public WindowTypes Type
     {
-        get { return WindowTypes.spreadsheet; }
+        get { return WindowTypes.Report; }
     }
 
     ViewModelBase IView.ViewModel
