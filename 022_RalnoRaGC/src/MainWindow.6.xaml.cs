@@ -805,7 +805,7 @@ namespace RalnoRa.GC
                 if (kvp.Value.GetType().Equals(iView.GetType())
                     && kvp.Value is IViewConfig)
                 {
-                    (kvp.Value as IViewConfig).LoadSettings(LoadSettingsMode.ReadDefaults);
+                    (kvp.Value as IViewConfig).LoadSettings(LoadSettingsMode.RestoreDefault);
                 }
             }
 

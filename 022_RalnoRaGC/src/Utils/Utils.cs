@@ -478,7 +478,7 @@ namespace RalnoRa.GC.Utils
             return uiLayoutManager.Dispatcher.BeginInvoke(new Action(() =>
             {
                 RalnoRa.Framework.EntityModelSettings layoutSettings;
-                if (loadMode == RalnoRa.Framework.LoadSettingsMode.LoadDefaultSettings)
+                if (loadMode == RalnoRa.Framework.LoadSettingsMode.RestoreDefault)
                 {
                     layoutSettings = defaultSettings;
                 }
@@ -490,13 +490,13 @@ namespace RalnoRa.GC.Utils
                 }
                 // Reports are generated before the layout is restored, so their panels exist when
                 // the saved layout is applied and when the panel names are compared.
-                if (loadMode != RalnoRa.Framework.LoadSettingsMode.LoadDefaultSettings && loadMode != RalnoRa.Framework.LoadSettingsMode.LoadSavedSettingsButNoReports)
+                if (loadMode != RalnoRa.Framework.LoadSettingsMode.RestoreDefault && loadMode != RalnoRa.Framework.LoadSettingsMode.LayoutOnly)
                 {
                     TabbedGroup reportsGroup = Utils.CreateAndDockReportsGroup(ref uiLayoutManager, viewModel);
                     Utils.GenerateAllReports(viewModel, reportsGroup);
                 }
                 // Default settings are applied even when the panel check fails.
-                if (CanRestoreLayout(uiLayoutManager, layoutSettings) || loadMode == RalnoRa.Framework.LoadSettingsMode.LoadDefaultSettings)
+                if (CanRestoreLayout(uiLayoutManager, layoutSettings) || loadMode == RalnoRa.Framework.LoadSettingsMode.RestoreDefault)
                 {
                     if (layoutSettings != null)
                     {
@@ -517,7 +517,7 @@ namespace RalnoRa.GC.Utils
                 }
                 // Default mode reopens the extra fields panel, docks an empty reports group, and
                 // clears the saved report list.
-                if (loadMode == RalnoRa.Framework.LoadSettingsMode.LoadDefaultSettings)
+                if (loadMode == RalnoRa.Framework.LoadSettingsMode.RestoreDefault)
                 {
                     BaseLayoutItem panel = uiLayoutManager.GetItem(Utils.ExtraFieldsPanelName);
                     if (panel != null)
@@ -597,7 +597,7 @@ namespace RalnoRa.GC.Utils
                 RalnoRa.Entities.EntityReport item = viewModel.ReportSettings.EntityReports[i];
                 // Reports referenced by type and reports referenced by Guid go through different
                 // GenerateReport overloads. Other report kinds are skipped.
-                if (item.GCReportType == GCReportType.Standard || item.GCReportType == GCReportType.DevEx)
+                if (item.GCReportType == GCReportType.DefaultReport || item.GCReportType == GCReportType.DefaultChart)
                 {
                     try
                     {
@@ -616,7 +616,7 @@ namespace RalnoRa.GC.Utils
                         types.Add(item.ReportType);
                     }
                 }
-                else if (item.GCReportType == GCReportType.StandarGuid || item.GCReportType == GCReportType.DevExGuid)
+                else if (item.GCReportType == GCReportType.DynamicReport || item.GCReportType == GCReportType.DynamicChart)
                 {
                     try
                     {

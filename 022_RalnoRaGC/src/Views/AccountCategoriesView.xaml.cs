@@ -266,13 +266,13 @@ namespace RalnoRa.GC.Views
         /// Reads the user's saved layout, or the XAML default when DefaultSettings is requested,
         /// and applies it to the dock manager. Any failure leaves the current layout unchanged.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Settings)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
                 EntityModelSettings Sett;
 
-                if (loadMode == LoadSettingsMode.DefaultSettings)
+                if (loadMode == LoadSettingsMode.RestoreDefault)
                 {
                     Sett = _defaultSettings;
                 }
@@ -287,7 +287,7 @@ namespace RalnoRa.GC.Views
                 {
                     // CanRestoreLayout is skipped for the default snapshot, because that snapshot
                     // was taken from this same layout in the constructor.
-                    if (uiLayoutManager.CanRestoreLayout(Sett) || loadMode == LoadSettingsMode.DefaultSettings)
+                    if (uiLayoutManager.CanRestoreLayout(Sett) || loadMode == LoadSettingsMode.RestoreDefault)
                     {
                         MemoryStream b = new MemoryStream(Convert.FromBase64String(Sett.LayoutManagerString));
                         // Rewinds explicitly before restoring; a stream built from a byte array

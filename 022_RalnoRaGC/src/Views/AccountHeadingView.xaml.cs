@@ -212,14 +212,14 @@ namespace RalnoRa.GC.Views
 
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Settings)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
 
                 EntityModelSettings Sett;
 
-                if (loadMode == LoadSettingsMode.DefaultSettings)
+                if (loadMode == LoadSettingsMode.RestoreDefault)
                 {
                     Sett = _defaultSettings;
                 }
@@ -234,7 +234,7 @@ namespace RalnoRa.GC.Views
                 {
                     // The default snapshot bypasses CanRestoreLayout because it was captured from
                     // this same layout.
-                    if (uiLayoutManager.CanRestoreLayout(Sett) || loadMode == LoadSettingsMode.DefaultSettings)
+                    if (uiLayoutManager.CanRestoreLayout(Sett) || loadMode == LoadSettingsMode.RestoreDefault)
                     {
                         MemoryStream b = new MemoryStream(Convert.FromBase64String(Sett.LayoutManagerString));
                         b.Seek(0, SeekOrigin.Begin);

@@ -208,7 +208,7 @@ namespace RalnoRa.GC.Views
 
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Settings)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -210,7 +210,7 @@ namespace RalnoRa.GC.Views
         /// Restore errors are swallowed so a damaged or incompatible saved layout cannot stop the
         /// view from opening.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Original)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -482,7 +482,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Load user settings
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Normal)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

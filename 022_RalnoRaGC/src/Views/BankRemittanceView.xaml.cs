@@ -162,7 +162,7 @@ namespace RalnoRa.GC.Views
                 // Seleccionamos el primer item
                 uiBankAccountValue.SelectedIndex = 0;
             }
-            LoadSettings(LoadSettingsMode.Default);
+            LoadSettings(LoadSettingsMode.All);
         }
 
 
@@ -316,7 +316,7 @@ namespace RalnoRa.GC.Views
         /// Layout restore failures are swallowed so a bad saved layout never stops the view from
         /// opening.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

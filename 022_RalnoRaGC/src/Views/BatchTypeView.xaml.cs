@@ -170,7 +170,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Restore failures are ignored, which leaves the XAML layout in place.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Startup)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

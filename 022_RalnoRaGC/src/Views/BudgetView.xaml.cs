@@ -91,7 +91,7 @@ namespace RalnoRa.GC.Views
             // that is already filled.
             _viewModel.LoadViews();
             _viewModel.OnViewLoaded();
-            LoadSettings(LoadSettingsMode.Only);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         private void LoadGridSettings()
@@ -271,7 +271,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Only)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
@@ -280,7 +280,7 @@ namespace RalnoRa.GC.Views
                 EntityModelSettings modelSettings;
                 // OnlyPanels mode restores the layout captured in the constructor and not the
                 // stored settings. It also skips the CanRestoreLayout check.
-                if (loadMode == LoadSettingsMode.OnlyPanels)
+                if (loadMode == LoadSettingsMode.RestoreDefault)
                 {
                     modelSettings = _defaultSettings;
                 }
@@ -293,7 +293,7 @@ namespace RalnoRa.GC.Views
                 // layout saved with a different set of panels is ignored.
                 if (modelSettings != null && modelSettings.PanelsCount == uiLayoutManager.GetPanelsCount())
                 {
-                    if (RalnoRa.GC.Utils.Utils.CanRestoreLayout(uiLayoutManager, modelSettings) || loadMode == LoadSettingsMode.OnlyPanels)
+                    if (RalnoRa.GC.Utils.Utils.CanRestoreLayout(uiLayoutManager, modelSettings) || loadMode == LoadSettingsMode.RestoreDefault)
                     {
                         var ms = new MemoryStream(Convert.FromBase64String(modelSettings.LayoutManagerString));
                         // Seek is a no-op on a stream that has just been built from a byte array.

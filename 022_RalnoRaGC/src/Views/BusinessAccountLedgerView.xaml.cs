@@ -86,7 +86,7 @@ namespace RalnoRa.GC.Views
             Loaded -= new RoutedEventHandler(View_Loaded);
             _viewModel.OnViewLoaded();
 
-            LoadSettings(LoadSettingsMode.Settings);
+            LoadSettings(LoadSettingsMode.All);
         }
         #endregion CONSTRUCTOR | DESTRUCTOR
 
@@ -340,12 +340,12 @@ namespace RalnoRa.GC.Views
         }
 
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Settings)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
                 EntityModelSettings Settings;
-                if (loadMode == LoadSettingsMode.Default)
+                if (loadMode == LoadSettingsMode.RestoreDefault)
                 {
                     Settings = _defaultSettings;
                 }
@@ -363,7 +363,7 @@ namespace RalnoRa.GC.Views
                     {
                         // Default mode skips CanRestoreLayout, because _defaultSettings was taken
                         // from this same manager in the constructor.
-                        if (Utils.Utils.CanRestoreLayout(uiLayoutManager, Settings) || loadMode == LoadSettingsMode.Default)
+                        if (Utils.Utils.CanRestoreLayout(uiLayoutManager, Settings) || loadMode == LoadSettingsMode.RestoreDefault)
                         {
                             // LayoutManagerString must be the Base64 text written by SaveSettings
                             // or the constructor. Text that is not valid Base64 throws and lands

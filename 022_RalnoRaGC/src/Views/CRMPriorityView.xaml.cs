@@ -165,7 +165,7 @@ namespace RalnoRa.GC.Views
         /// Merged is the default mode. The reports group is emptied after the restore because
         /// AllowIncludeReports is false, and any failure leaves the current layout as it is.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Merged)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

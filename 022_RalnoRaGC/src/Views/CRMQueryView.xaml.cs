@@ -168,7 +168,7 @@ namespace RalnoRa.GC.Views
         /// The restore runs in Merged mode unless told otherwise. Reports are then removed because
         /// AllowIncludeReports is false, and exceptions leave the current layout in place.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Merged)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -130,7 +130,7 @@ namespace RalnoRa.GC.Views
                 return;
             }
         }
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.RuntimeWithReset)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

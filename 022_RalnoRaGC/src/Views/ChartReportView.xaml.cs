@@ -203,7 +203,7 @@ namespace RalnoRa.GC.Views
 		{
 		}
 
-		public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.AllTabs)
+		public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
 		{
 		}
 

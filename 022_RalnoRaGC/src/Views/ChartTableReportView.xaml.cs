@@ -188,7 +188,7 @@ namespace RalnoRa.GC.Views
         /// Default mode is applied in the constructor and Global mode on load, so user-level
         /// settings override the defaults.
         /// </summary>
-        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = RalnoRa.Framework.LoadSettingsMode.Global)
+        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = RalnoRa.Framework.LoadSettingsMode.All)
         {
             try
             {
@@ -260,7 +260,7 @@ namespace RalnoRa.GC.Views
             ReportList.SaveLayoutToStream(resultSave);
             _originalGridSettings = Convert.ToBase64String(resultSave.ToArray());
 
-            LoadSettings(RalnoRa.Framework.LoadSettingsMode.Default);
+            LoadSettings(RalnoRa.Framework.LoadSettingsMode.All);
         }
         #endregion
 
@@ -357,7 +357,7 @@ namespace RalnoRa.GC.Views
                 _originalGridSettings = Convert.ToBase64String(gridStream.ToArray());
             }
 
-            LoadSettings(RalnoRa.Framework.LoadSettingsMode.Global);
+            LoadSettings(RalnoRa.Framework.LoadSettingsMode.All);
             _viewModel.LoadViews();
             _viewModel.OnViewLoaded();
             this.Loaded -= View_Loaded;

@@ -48,7 +48,7 @@ namespace RalnoRa.GC.Views
         {
             // Restores the layout before telling the view model it is loaded, and detaches the
             // handler so this runs once even if the control is loaded again.
-            LoadSettings(LoadSettingsMode.Default);
+            LoadSettings(LoadSettingsMode.All);
             this.Loaded -= View_Loaded;
             _viewModel.OnViewLoaded();
         }
@@ -303,7 +303,7 @@ namespace RalnoRa.GC.Views
         /// and empties the reports group when there is one. Errors are swallowed and leave the
         /// current layout in place.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -40,7 +40,7 @@ namespace RalnoRa.GC.Views
             // is restored.
             this.Loaded -= View_Loaded;
             _viewModel.OnViewLoaded();
-            LoadSettings(LoadSettingsMode.Default);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Restore failures are swallowed, so the view keeps whatever layout it had before.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -108,7 +108,7 @@ namespace RalnoRa.GC.Views
             _viewModel.NewEntity(new CommandParameter(typeof(CovenantsAgreement).Name));
             this.Loaded -= View_Loaded;
             _viewModel.OnViewLoaded();
-            LoadSettings(LoadSettingsMode.OnlyFields);
+            LoadSettings(LoadSettingsMode.All);
             _viewModel.SetModelCA();
         }
 
@@ -237,7 +237,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Errors while restoring are swallowed, and the view keeps whatever layout it has.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.OnlyFields)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

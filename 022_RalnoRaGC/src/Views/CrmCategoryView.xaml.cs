@@ -52,7 +52,7 @@ namespace RalnoRa.GC.Views
         {
             this.Loaded -= View_Loaded;
             _viewModel.OnViewLoaded();
-            LoadSettings(LoadSettingsMode.OnlyFields);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         public void SetBinding()
@@ -182,7 +182,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.OnlyFields)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

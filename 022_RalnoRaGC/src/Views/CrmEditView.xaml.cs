@@ -196,7 +196,7 @@ namespace RalnoRa.GC.Views
         /// By default restores the user layout falling back to the captured default; a failed
         /// restore leaves the XAML layout in place.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.UserAndDefault)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

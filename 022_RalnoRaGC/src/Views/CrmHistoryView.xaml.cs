@@ -211,7 +211,7 @@ namespace RalnoRa.GC.Views
         /// Falls back to the captured default when there is no user layout; any failure keeps the
         /// XAML layout.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.UserAndDefault)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -71,7 +71,7 @@ namespace RalnoRa.GC.Views
 
             // Restoring runs after the view model has loaded, so the restored layout is applied
             // over a view whose data is already initialised.
-            LoadSettings(LoadSettingsMode.Default);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         public void SetBinding()
@@ -216,7 +216,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Any failure while restoring is swallowed, leaving the current layout as it is.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -158,7 +158,7 @@ namespace RalnoRa.GC.Views
             foreach (var item in _loadedViews)
             {
                 if (_viewToReset != null && item.Value != null && item.Value.GetType().Equals(_viewToReset.GetType()) && item.Value is IViewConfig)
-                    (item.Value as IViewConfig).LoadSettings(LoadSettingsMode.NewConfigSettings);
+                    (item.Value as IViewConfig).LoadSettings(LoadSettingsMode.RestoreDefault);
             }
         }
 
@@ -176,7 +176,7 @@ namespace RalnoRa.GC.Views
 
             _viewModel.OnViewLoaded();
 
-            (this as IViewConfig).LoadSettings(LoadSettingsMode.Normal);
+            (this as IViewConfig).LoadSettings(LoadSettingsMode.All);
 
             foreach (DocumentPanel docPanel in LayoutItemsHelper.GetItems(crmViewsContainer as LayoutGroup))
             {

@@ -184,7 +184,7 @@ namespace RalnoRa.GC.Views
             // Cached views load user settings in Show instead, once per reuse; loading here as
             // well would apply the layout twice.
             if (!ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.EnableValues))
-                this.LoadSettings(LoadSettingsMode.User);
+                this.LoadSettings(LoadSettingsMode.All);
 
             EntityConsentmentUserControl.ViewModel = _viewModel.EntityConsentmentUserControlViewModel;
 
@@ -272,7 +272,7 @@ namespace RalnoRa.GC.Views
 
                         _viewModel.OnViewLoaded();
 
-                        this.LoadSettings(LoadSettingsMode.User);
+                        this.LoadSettings(LoadSettingsMode.All);
                     };
 
                     Loaded += loaded;
@@ -280,7 +280,7 @@ namespace RalnoRa.GC.Views
                 else
                 {
                     _viewModel.OnViewLoaded();
-                    this.LoadSettings(LoadSettingsMode.User);
+                    this.LoadSettings(LoadSettingsMode.All);
                 }
             }
             else
@@ -298,7 +298,7 @@ namespace RalnoRa.GC.Views
             if (ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.EnableValues))
             {
                 _viewModel.ViewRestoredFromCache();
-                this.LoadSettings(LoadSettingsMode.User);
+                this.LoadSettings(LoadSettingsMode.All);
             }
 
             _viewModel.SetCustomer((Entity)Entity);
@@ -443,7 +443,7 @@ namespace RalnoRa.GC.Views
             catch (Exception) { }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.User)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

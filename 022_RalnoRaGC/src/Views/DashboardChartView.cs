@@ -144,7 +144,7 @@ namespace RalnoRa.GC.Views
         public void SaveSettings()
         { }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.NotApplicationStartup)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         { }
 
         public string GetSettingsId()

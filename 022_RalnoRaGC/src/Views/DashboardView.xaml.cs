@@ -907,7 +907,7 @@ namespace RalnoRa.GC.Views
         /// Returns the dispatcher operation from the layout restore so callers can run code after
         /// it, or null if the restore threw.
         /// </summary>
-        public DispatcherOperation LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Normal)
+        public DispatcherOperation LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
@@ -2361,7 +2361,7 @@ namespace RalnoRa.GC.Views
                 // ClearBefore restores the saved default layout. The defaults and the refresh run
                 // only when that has finished; if the restore fails, neither runs and the waiting
                 // dialog stays open.
-                var dispatcherOperation = LoadSettings(loadMode: LoadSettingsMode.ClearBefore);
+                var dispatcherOperation = LoadSettings(loadMode: LoadSettingsMode.RestoreDefault);
                 if (dispatcherOperation != null)
                 {
                     dispatcherOperation.Completed += (s, op) =>

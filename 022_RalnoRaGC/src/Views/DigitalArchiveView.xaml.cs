@@ -104,7 +104,7 @@ namespace RalnoRa.GC.Views
             // Detaching first makes the settings load run once, even if the control is loaded
             // again after being re-parented.
             this.Loaded -= DigitalArchiveView_Loaded;
-            LoadSettings(RalnoRa.Framework.LoadSettingsMode.Default);
+            LoadSettings(RalnoRa.Framework.LoadSettingsMode.All);
         }
 
         public RalnoRa.GC.Core.ViewModel.DigitalArchiveViewModel ViewModel
@@ -234,7 +234,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = Framework.LoadSettingsMode.Default)
+        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = Framework.LoadSettingsMode.All)
         {
             try
             {

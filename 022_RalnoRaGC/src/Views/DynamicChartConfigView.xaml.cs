@@ -65,7 +65,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
             // Runs on first Loaded only, after the view model has initialised, so restored panel
             // state applies to the live layout rather than the constructor-time one.
-            LoadSettings(RalnoRa.Framework.LoadSettingsMode.SavedSettings);
+            LoadSettings(RalnoRa.Framework.LoadSettingsMode.All);
         }
 
 
@@ -194,7 +194,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Failures are only written to the console, leaving the current layout in place.
         /// </summary>
-        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode =  RalnoRa.Framework.LoadSettingsMode.SavedSettings)
+        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode =  RalnoRa.Framework.LoadSettingsMode.All)
         {
             try
             {

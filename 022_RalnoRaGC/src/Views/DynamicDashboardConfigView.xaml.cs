@@ -250,7 +250,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.SystemMetrics)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

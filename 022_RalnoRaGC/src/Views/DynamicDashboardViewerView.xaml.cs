@@ -85,7 +85,7 @@ namespace RalnoRa.GC.Views
 
 			_viewModel.OnViewLoaded();
 
-			LoadSettings(LoadSettingsMode.PreferingLayoutSettings);
+			LoadSettings(LoadSettingsMode.All);
 		}
 
 		private void RefreshAll()
@@ -501,7 +501,7 @@ namespace RalnoRa.GC.Views
 		{
 		}
 
-		public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.PreferingLayoutSettings)
+		public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
 		{
 			try
 			{

@@ -230,7 +230,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Any failure to restore is swallowed, and the view keeps the layout it was built with.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LoadLastSettingsUsed)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -64,7 +64,7 @@ namespace RalnoRa.GC.Views
 
             // Restoring must follow the default snapshot above; reversing them would make the
             // restored user layout the default.
-            this.LoadSettings(LoadSettingsMode.Init);
+            this.LoadSettings(LoadSettingsMode.All);
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace RalnoRa.GC.Views
             {
             }
         }
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Init)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

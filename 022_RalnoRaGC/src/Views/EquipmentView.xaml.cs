@@ -78,7 +78,7 @@ namespace RalnoRa.GC.Views
 
             _viewModel.OnViewLoaded();
 
-            this.LoadSettings(LoadSettingsMode.Init);
+            this.LoadSettings(LoadSettingsMode.All);
         }
 
         #region IDocView Members
@@ -233,7 +233,7 @@ namespace RalnoRa.GC.Views
         }
 
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Init)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -287,7 +287,7 @@ namespace RalnoRa.GC.Views
         /// Restaura as configurações dos paineis
         /// </summary>
         /// <param name="loadMode">Determina o modo de leitura das configurações</param>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Automatic)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             // Errors from a corrupt or incompatible stored layout are ignored and the view keeps
             // whatever layout it already had.

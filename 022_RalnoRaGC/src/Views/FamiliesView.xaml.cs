@@ -224,7 +224,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.DONTConfirm)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -189,7 +189,7 @@ namespace RalnoRa.GC.Views
             catch (Exception) { }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LocalUser)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

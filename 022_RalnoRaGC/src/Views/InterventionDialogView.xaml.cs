@@ -124,7 +124,7 @@ namespace RalnoRa.GC.Views
 
             ViewModel.OnViewLoaded();
 
-            LoadSettings(LoadSettingsMode.Default);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         private void uiExit_ItemClick(object sender, ItemClickEventArgs e)
@@ -278,7 +278,7 @@ namespace RalnoRa.GC.Views
         /// Layout restore errors are written to the console and swallowed, so a corrupt saved
         /// layout leaves the current layout in place instead of breaking the dialog.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

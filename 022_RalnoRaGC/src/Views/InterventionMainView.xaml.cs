@@ -62,7 +62,7 @@ namespace RalnoRa.GC.Views
             Loaded -= View_Loaded;
             _viewModel.OnViewLoaded();
 
-            this.LoadSettings(LoadSettingsMode.ByUser);
+            this.LoadSettings(LoadSettingsMode.All);
         }
 
         private void UserControl_KeyDown(object sender, KeyEventArgs e)
@@ -386,7 +386,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.ByUser)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -88,7 +88,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
             // Restoring must come after the default snapshot and after OnViewLoaded, so the
             // default reflects the XAML layout and not a restored one.
-            this.LoadSettings(LoadSettingsMode.LastBackupOrDefault);
+            this.LoadSettings(LoadSettingsMode.All);
         }
            
 
@@ -464,7 +464,7 @@ namespace RalnoRa.GC.Views
             catch (Exception) { }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LastBackupOrDefault)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -75,7 +75,7 @@ namespace RalnoRa.GC.Views
             // The view model is initialised before the layout is restored.
             _viewModel.OnViewLoaded();
 
-            LoadSettings(LoadSettingsMode.ViewLoading);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         public object Ribbon
@@ -295,7 +295,7 @@ namespace RalnoRa.GC.Views
             catch (Exception) { }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.ViewLoading)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

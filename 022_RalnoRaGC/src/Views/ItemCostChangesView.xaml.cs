@@ -503,7 +503,7 @@ namespace RalnoRa.GC.Views
     /// <summary>
     /// If restoring fails, the layout captured at load time stays in place.
     /// </summary>
-    public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Full)
+    public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
     {
       try
       {

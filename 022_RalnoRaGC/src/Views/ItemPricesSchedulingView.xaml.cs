@@ -115,7 +115,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
 
             //Restore last settings available for the current user
-            LoadSettings(LoadSettingsMode.OnlyUser);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         private void _viewModel_ItemTempPricesDataChanged(object sender, EventArgs e)
@@ -280,7 +280,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Restores against _defaultSettings, which is null until the Loaded handler has run.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.OnlyUser)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -152,7 +152,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.SettingEditLoad)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -139,7 +139,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Beggining)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
@@ -181,7 +181,7 @@ namespace RalnoRa.GC.Views
         {
             this.Loaded -= View_Loaded;
             _viewModel.OnViewLoaded();
-            LoadSettings(LoadSettingsMode.TabChange);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         private void RequestImportExport(object sender, ImportExportRequestEventArgs e)

@@ -254,7 +254,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// If restoring fails, the layout stays as designed in XAML.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LoadLast)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -392,7 +392,7 @@ namespace RalnoRa.GC.Views
         /// Restores the saved layout, falling back to the defaults captured at load; errors only go
         /// to the console.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -211,7 +211,7 @@ namespace RalnoRa.GC.Views
             }
         }
         
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Both)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

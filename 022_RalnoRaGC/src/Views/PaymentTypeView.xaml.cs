@@ -219,7 +219,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// LocalFirst is the default mode; any restore error leaves the current layout as it is.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LocalFirst)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

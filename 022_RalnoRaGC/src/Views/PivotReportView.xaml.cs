@@ -273,7 +273,7 @@ namespace RalnoRa.GC.Views
                 _originalGridSettings = Convert.ToBase64String(stream.ToArray());
             }
 
-            LoadSettings(LoadSettingsMode.TableLayout);
+            LoadSettings(LoadSettingsMode.All);
 
             _viewModel.LoadViews();
 
@@ -539,7 +539,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = LoadSettingsMode.TableLayout)
+        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
 
         }

@@ -175,7 +175,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Restore failures are swallowed as well, leaving the XAML layout in place.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

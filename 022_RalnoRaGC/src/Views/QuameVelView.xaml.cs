@@ -78,7 +78,7 @@ namespace RalnoRa.GC.Views
             }
 
             // The saved layout is restored before the view model is told the view loaded.
-            LoadSettings(LoadSettingsMode.Firstload);
+            LoadSettings(LoadSettingsMode.All);
             _viewModel.OnViewLoaded();
         }
 
@@ -219,7 +219,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Cargar settings del layout
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Firstload)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -273,7 +273,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// A failed restore is only written to the console and keeps the current layout.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.UserConfigFromDB)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -244,7 +244,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
 
             // Restoring the stored layout happens last, after the grid columns are set up.
-            LoadSettings(LoadSettingsMode.Application);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         void _presenter_DocumentPaymentBankDetailsRequest(object sender, Presenter.DocumentPaymentBankDetailsRequestEventArgs e)
@@ -630,7 +630,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Application)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -254,7 +254,7 @@ namespace RalnoRa.GC.Views
             catch (Exception) { }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.FromDisk)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -205,7 +205,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
 
             //Applying settings
-            LoadSettings(LoadSettingsMode.User);
+            LoadSettings(LoadSettingsMode.All);
           
             uiServiceOrderNumberValue.Focus();
 
@@ -397,7 +397,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Loads view settings for current view model.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.User)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -266,7 +266,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Lädt die Konfiguration des View aus der Datenbank.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.NextFree)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -75,7 +75,7 @@ namespace RalnoRa.GC.Views {
         private void View_Loaded(object sender, RoutedEventArgs e) {
             this.Loaded -= View_Loaded;
             _viewModel.OnViewLoaded();
-            this.LoadSettings(LoadSettingsMode.Silent);
+            this.LoadSettings(LoadSettingsMode.All);
         }
         #endregion
 
@@ -259,7 +259,7 @@ namespace RalnoRa.GC.Views {
         /// <summary>
         /// Failures are swallowed, and the current layout then stays on screen.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Silent)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

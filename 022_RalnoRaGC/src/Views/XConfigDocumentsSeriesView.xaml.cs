@@ -44,7 +44,7 @@ namespace RalnoRa.GC.Views
             // again, does not re-run the load and overwrite the user's layout.
             this.Loaded -= new RoutedEventHandler(this.View_Loaded);
             this._viewModel.OnViewLoaded();
-            this.LoadSettings(LoadSettingsMode.CurrentAndDefault);
+            this.LoadSettings(LoadSettingsMode.All);
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.CurrentAndDefault)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -224,7 +224,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Restore errors are swallowed as well; the view keeps whatever layout it currently has.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.BaseOnSistema)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -144,7 +144,7 @@ namespace RalnoRa.GC.Views
 
             // The layout is restored only once the control is loaded, after the view model has had
             // OnViewLoaded.
-            LoadSettings(LoadSettingsMode.Settings);
+            LoadSettings(LoadSettingsMode.All);
         }
         #endregion
 
@@ -390,7 +390,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Settings)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -133,7 +133,7 @@ namespace RalnoRa.GC.Views
             { }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LayoutAndSettings)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
@@ -163,7 +163,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
             // Runs after OnViewLoaded; failures inside RestoreLayout are swallowed by
             // LoadSettings.
-            LoadSettings(LoadSettingsMode.LayoutAndSettings);
+            LoadSettings(LoadSettingsMode.All);
         }
 
     }

@@ -65,7 +65,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
 
             // Load settings on first attempt
-            LoadSettings(LoadSettingsMode.Firstload);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         public XDfreeViewModel ViewModel
@@ -225,7 +225,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Cargar settings del layout
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Firstload)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -22,9 +22,9 @@ namespace RalnoRa.GC.Views.Helpers
             Type genericViewModelType = typeof(ViewModelBase<>).MakeGenericType(types);
             var view = ViewFactoryService.GetService(genericViewModelType).CreateOrAppendView(args.ReportViewModel);
             string panelName = args.ReportId;
-            // Client reports are named from their guid, which may not be a valid panel name as it
+            // Dynamic reports are named from their guid, which may not be a valid panel name as it
             // stands, so it is converted; other reports use the id.
-            if(args.ReportType == RalnoRa.Utils.GCReportType.Client)
+            if(args.ReportType == RalnoRa.Utils.GCReportType.DynamicReport)
             {
                 panelName = Utils.DevEx22LayoutPanelNameRestrictions.GetPanelNameFromGuid(args.ReportGuid);
             }
