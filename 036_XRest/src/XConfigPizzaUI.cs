@@ -77,9 +77,9 @@ namespace XRest
 			_entryPvpForObservations = GetNewEntryInt(_config.PvpForObservations, false, 60);
 			Row(GetNewLabel(Language.Translate(72) + " (obs.)", 180), _entryGroupIdForObservations, GetNewLabel("Linha de preço (obs.)", 180), _entryPvpForObservations);
 
-			_checkPayBorder = GetNewCheckBox("Paga borda", -1, true, _config.PayBorder);
-			_checkFree = GetNewCheckBox("Grátis", -1, true, _config.Free);
-			_checkCloseAfterFlavor = GetNewCheckBox("Fechar após os sabores", -1, true, _config.CloseAfterFlavor);
+			_checkPayBorder = GetNewCheckBox("Paga borda", 160, true, _config.PayBorder);
+			_checkFree = GetNewCheckBox("Grátis", 120, true, _config.Free);
+			_checkCloseAfterFlavor = GetNewCheckBox("Fechar após os sabores", 250, true, _config.CloseAfterFlavor);
 			Row(_checkPayBorder, _checkFree, _checkCloseAfterFlavor);
 
 			_comboType = GetNewComboXD(150, Enum.GetNames(typeof(PizzaConfigType)));
