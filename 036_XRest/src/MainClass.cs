@@ -25,6 +25,8 @@ namespace XRest
 
 			Application.Init();
 			LanguageSetup.LoadPackage();
+			// The skin is read before any window: SkinUtilsUI takes it when first used.
+			SkinBO.GetInstance().LoadSkin();
 
 			// A first run writes cfg/xd.ini with its defaults, then asks the language and the database.
 			bool firstRun = !IniFile.Exists();
