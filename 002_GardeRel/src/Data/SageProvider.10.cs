@@ -368,7 +368,7 @@ namespace GardeRel.Data
 
         /// <summary>
         /// Prefixes each supplier id with F, so supplier 12 becomes RSupplierID F12. SQL Server
-        /// needs CAST and +, while Access concatenates with &amp;.
+        /// needs CAST and +, MySQL CONCAT, while Access concatenates with &amp;.
         /// </summary>
         private DataTable GetAllItemSuppliers()
         {
@@ -376,6 +376,11 @@ namespace GardeRel.Data
             if (_config.ExtConnection.ConnType == ExtConnType.SQLServer)
             {
                 sql = @"SELECT ItemID, SizeID, 'F' + CAST(SupplierID AS VARCHAR) AS RSupplierID, ReorderID, CostPrice, TaxIncludedCostPrice, CostPriceDate, CurrencyID, CurrencyExchange, Discount1, Discount2, Discount3, MinOrder
+                             FROM ItemSupplier;";
+            }
+            else if (_config.ExtConnection.ConnType == ExtConnType.MySQL)
+            {
+                sql = @"SELECT ItemID, SizeID, CONCAT('F', SupplierID) AS RSupplierID, ReorderID, CostPrice, TaxIncludedCostPrice, CostPriceDate, CurrencyID, CurrencyExchange, Discount1, Discount2, Discount3, MinOrder
                              FROM ItemSupplier;";
             }
             else

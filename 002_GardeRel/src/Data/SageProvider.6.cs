@@ -63,8 +63,7 @@ namespace GardeRel.Data
 
                             if (attributeValueId > 0)
                             {
-                                iSupplier.ItemAttributes = new List<ItemAttributeElement>();
-                                iSupplier.ItemAttributes.Add(new ItemAttributeElement(sizeId, attributeValueId));
+                                iSupplier.AttributeKey = ItemAttributeElement.GetKey(new List<ItemAttributeElement> { new ItemAttributeElement(sizeId, attributeValueId) });
                             }
                         }
                         if (!row.IsNull("RSupplierID"))
@@ -93,7 +92,7 @@ namespace GardeRel.Data
                         //save    
                         try
                         {
-                            iSupplierProvider.Save(iSupplier, true);
+                            iSupplierProvider.Save(iSupplier);
                             imported++;
                         }
                         catch (Exception ex)

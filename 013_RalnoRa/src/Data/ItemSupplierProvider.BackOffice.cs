@@ -12,6 +12,12 @@ namespace RalnoRa.Data
             return GetList("SELECT * FROM ItemSupplier WHERE ItemId = @p_itemId;", _currentDb.CreateParameter("@p_itemId", itemKeyId));
         }
 
+        /// <summary>Every item's suppliers go (an import replaces them all).</summary>
+        public void DeleteAll()
+        {
+            _currentDb.ExecuteCommand("DELETE FROM ItemSupplier;");
+        }
+
         public void DeleteFromItem(string itemKeyId)
         {
             _currentDb.ExecuteCommand("DELETE FROM ItemSupplier WHERE ItemId = @p_itemId;", _currentDb.CreateParameter("@p_itemId", itemKeyId));

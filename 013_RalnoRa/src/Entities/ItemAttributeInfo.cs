@@ -49,5 +49,20 @@ namespace RalnoRa.Entities
         {
             return Attributes.ToList();
         }
+
+        /// <summary>
+        /// Every combination of one value of each attribute (the item's variants: size S/M with colour
+        /// red/blue gives four), over the stock attributes, or over the price attributes when asked.
+        /// </summary>
+        public List<List<ItemAttributeElement>> GenerateAllCombinations(bool priceAttributes)
+        {
+            var combinations = new List<List<ItemAttributeElement>> { new List<ItemAttributeElement>() };
+            foreach (ItemAttribute attribute in priceAttributes ? GetPriceAttributes() : GetStockAttributes())
+            {
+                combinations = combinations.SelectMany(combination => (attribute.Values ?? new System.Collections.ObjectModel.ObservableCollection<ItemAttributeValue>())
+                    .Select(value => new List<ItemAttributeElement>(combination) { new ItemAttributeElement(attribute.Id, value.Id) })).ToList();
+            }
+            return combinations;
+        }
     }
 }

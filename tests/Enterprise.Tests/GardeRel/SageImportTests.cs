@@ -59,6 +59,39 @@ namespace Enterprise.Tests.GardeRel
         }
 
         /// <summary>
+        /// The item suppliers' prices of the Sage source replace the product's (Sage's supplier numbers under
+        /// the supplier prefix, as the suppliers are imported); an empty source leaves them as they are.
+        /// </summary>
+        [Fact]
+        public void ItemSuppliersOfTheSageSourceReplaceTheProducts()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            using (var source = new SageSource(
+                "CREATE TABLE ItemSupplier (ItemID VARCHAR(25), SizeID INT, SupplierID INT, ReorderID VARCHAR(25), CostPrice DECIMAL(18,6), TaxIncludedCostPrice DECIMAL(18,6), " +
+                "CostPriceDate DATETIME, CurrencyID VARCHAR(3), CurrencyExchange DECIMAL(18,6), Discount1 DECIMAL(18,6), Discount2 DECIMAL(18,6), Discount3 DECIMAL(18,6), MinOrder DECIMAL(18,6))"))
+            {
+                var suppliers = new ItemSupplierProvider(db.Context);
+                suppliers.Save(new ItemSupplier { ItemId = "B", SupplierId = "F9", SupplierItemId = "OLD" });
+                var provider = new SageProvider(new SageConfig { ExtConnection = source.Connection });
+                List<string> errors;
+
+                Assert.Equal(0, provider.ImportItemSupplier(0, out errors));
+                Assert.Single(suppliers.GetAll());
+
+                source.Run("INSERT INTO ItemSupplier VALUES ('A', 0, 5, 'REF-A', 8.13, 10, '2024-02-01', 'EUR', 1, 5, 0, 0, 2)");
+                Assert.Equal(1, provider.ImportItemSupplier(0, out errors));
+
+                Assert.Empty(errors);
+                ItemSupplier imported = suppliers.GetAll().Single();
+                Assert.Equal(new[] { "A", "F5", "REF-A" }, new[] { imported.ItemId, imported.SupplierId, imported.SupplierItemId });
+                Assert.Equal(8.13m, imported.NetPrice);
+                Assert.Equal(5m, imported.Discount1);
+            }
+        }
+
+        /// <summary>
         /// The mapping slides read the Sage source: the years that hold documents, newest first, and the
         /// document types of the chosen kind of documents only (Sage's TransDocType), which must all be
         /// given a type of the product before the wizard goes on.
@@ -122,6 +155,11 @@ namespace Enterprise.Tests.GardeRel
             public void Dispose()
             {
                 Run("", "DROP DATABASE IF EXISTS `" + Connection.DbName + "`");
+            }
+
+            public void Run(params string[] commands)
+            {
+                Run(Connection.DbName, commands);
             }
 
             private void Run(string database, params string[] commands)
