@@ -131,7 +131,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Document; }
+            get { return RalnoRa.Utils.WindowTypes.CRM; }
         }
 
         #endregion
@@ -196,7 +196,7 @@ namespace RalnoRa.GC.Views
         /// By default restores the user layout falling back to the captured default; a failed
         /// restore leaves the XAML layout in place.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.UserAndDefault)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

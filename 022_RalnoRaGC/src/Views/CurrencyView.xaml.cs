@@ -141,7 +141,7 @@ namespace RalnoRa.GC.Views
                 Utils.Utils.FocusNext();
         }
 
-        public WindowTypes Type => WindowTypes.Currency;
+        public WindowTypes Type => WindowTypes.Entity;
 
         public IView Iview
         {
@@ -213,7 +213,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.DefaultSettings)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

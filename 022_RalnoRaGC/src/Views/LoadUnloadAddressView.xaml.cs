@@ -188,7 +188,7 @@ namespace RalnoRa.GC.Views
         /// <value>The type of the window.</value>
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Workspace; ; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; ; }
         }
 
         #region IViewConfig
@@ -254,7 +254,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// If restoring fails, the layout stays as designed in XAML.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LoadLast)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -212,7 +212,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Typ des Fensters (AccountView, DokumentScanView, EntityView, HtmlView, ListView)
         /// </summary>
-        public WindowTypes Type => WindowTypes.ListView;
+        public WindowTypes Type => WindowTypes.Listing;
 
         /// <summary>
         /// View welches auch immer Angezeigt wird.
@@ -266,7 +266,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Lädt die Konfiguration des View aus der Datenbank.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.NextFree)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
