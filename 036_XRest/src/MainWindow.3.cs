@@ -447,7 +447,7 @@ public partial class MainWindow: Gtk.Window
 			"GtkScrollbar   ::min_slider_length = 24 " +
 			"GtkScrollbar   ::slider_width  = 30 " +
 			"GtkScrollbar   ::stepper_size = 0 " +
-			"} widget  '*ScroolBarLarge*' style 'ScroolBarLarge');");
+			"} widget  '*ScroolBarLarge*' style 'ScroolBarLarge'");
 
 		// Scrool bar Large2
 		Rc.ParseString (
