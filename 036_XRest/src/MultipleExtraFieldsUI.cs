@@ -174,7 +174,7 @@ namespace XRest
             DataListView.Sortable = false;
             DataListView.LineSize = 2;
             DataListView.MultiSelect = false;
-            DataListView.RowActivated += new RalnoRa.Utils.XDctrListView.RowActivateHandler(this.ReportDataListDataTable_RowActivated);
+            DataListView.RowActivated += new XDctrListView.RowActivateHandler(this.ReportDataListDataTable_RowActivated);
             contentVBox.PackStart(DataListView, false, false, 0);
 
 
@@ -259,20 +259,20 @@ namespace XRest
                 else if (tuple.Item2 == typeof(int))
                 {
                     widget = new EntryXD();
-                    ((RalnoRa.Utils.EntryXD)widget).Format = EntryXD.FormatType.Integer;
-                    ((RalnoRa.Utils.EntryXD)widget).FocusInEvent += this.ActivateKeyboard;
-                    ((RalnoRa.Utils.EntryXD)widget).HeightRequest = ViewUtils.scaleHeight(30);
+                    ((EntryXD)widget).Format = EntryXD.FormatType.Integer;
+                    ((EntryXD)widget).FocusInEvent += this.ActivateKeyboard;
+                    ((EntryXD)widget).HeightRequest = ViewUtils.scaleHeight(30);
                     if (dr != null)
-                        ((RalnoRa.Utils.EntryXD)widget).Text = dr[dataColumn].ToString();
+                        ((EntryXD)widget).Text = dr[dataColumn].ToString();
                 }
                 else if (tuple.Item2 == typeof(decimal))
                 {
                     widget = new EntryXD();
-                    ((RalnoRa.Utils.EntryXD)widget).Format = EntryXD.FormatType.Decimal;
-                    ((RalnoRa.Utils.EntryXD)widget).FocusInEvent += this.ActivateKeyboard;
-                    ((RalnoRa.Utils.EntryXD)widget).HeightRequest = ViewUtils.scaleHeight(30);
+                    ((EntryXD)widget).Format = EntryXD.FormatType.Decimal;
+                    ((EntryXD)widget).FocusInEvent += this.ActivateKeyboard;
+                    ((EntryXD)widget).HeightRequest = ViewUtils.scaleHeight(30);
                     if (dr != null)
-                        ((RalnoRa.Utils.EntryXD)widget).Text = dr[dataColumn].ToString();
+                        ((EntryXD)widget).Text = dr[dataColumn].ToString();
                 }
                 else
                 {
@@ -355,22 +355,22 @@ namespace XRest
                 {
                     if (!Convert.IsDBNull(dr[dataColumn]))
                     {
-                        ((RalnoRa.Utils.XDctrDateCalendarWT)WidgetDictionary[extraReg.Key]).Value = Convert.ToDateTime(dr[dataColumn]);
+                        ((XDctrDateCalendarWT)WidgetDictionary[extraReg.Key]).Value = Convert.ToDateTime(dr[dataColumn]);
                     }
                     else
                     {
-                        ((RalnoRa.Utils.XDctrDateCalendarWT)WidgetDictionary[extraReg.Key]).Value = DateTime.Now;
+                        ((XDctrDateCalendarWT)WidgetDictionary[extraReg.Key]).Value = DateTime.Now;
                     }
                 }
                 else if ((extraReg.Value.Item2 == typeof(int) || extraReg.Value.Item2 == typeof(decimal)))
                 {
                     if (!Convert.IsDBNull(dr[dataColumn]))
                     {
-                        ((RalnoRa.Utils.EntryXD)WidgetDictionary[extraReg.Key]).Text = dr[dataColumn].ToString();
+                        ((EntryXD)WidgetDictionary[extraReg.Key]).Text = dr[dataColumn].ToString();
                     }
                     else
                     {
-                        ((RalnoRa.Utils.EntryXD)WidgetDictionary[extraReg.Key]).Text = "0";
+                        ((EntryXD)WidgetDictionary[extraReg.Key]).Text = "0";
                     }
                 }
                 else if (extraReg.Value.Item2 == typeof(string) && DataValuesDictionary[extraReg.Key].Length != 0)
@@ -425,11 +425,11 @@ namespace XRest
                 }
                 else if (extraReg.Value.Item2 == typeof(DateTime))
                 {
-                    ((RalnoRa.Utils.XDctrDateCalendarWT)WidgetDictionary[extraReg.Key]).Value = DateTime.Now;
+                    ((XDctrDateCalendarWT)WidgetDictionary[extraReg.Key]).Value = DateTime.Now;
                 }
                 else if ((extraReg.Value.Item2 == typeof(int) || extraReg.Value.Item2 == typeof(decimal)))
                 {
-                    ((RalnoRa.Utils.EntryXD)WidgetDictionary[extraReg.Key]).Text = "";
+                    ((EntryXD)WidgetDictionary[extraReg.Key]).Text = "";
                 }
                 else if (extraReg.Value.Item2 == typeof(string) && DataValuesDictionary[extraReg.Key].Length != 0)
                 {
@@ -503,15 +503,15 @@ namespace XRest
                     {
                         // Text that is not a valid number throws here, which aborts the whole save
                         // into the catch below.
-                        data = Convert.ToDecimal(((RalnoRa.Utils.EntryXD)WidgetDictionary[extraField.Key]).Text);
+                        data = Convert.ToDecimal(((EntryXD)WidgetDictionary[extraField.Key]).Text);
                     }
                     else if (extraField.Value.Item2 == typeof(int))
                     {
-                        data = Convert.ToInt32(((RalnoRa.Utils.EntryXD)WidgetDictionary[extraField.Key]).Text);
+                        data = Convert.ToInt32(((EntryXD)WidgetDictionary[extraField.Key]).Text);
                     }
                     else if (extraField.Value.Item2 == typeof(DateTime))
                     {
-                        data = ((RalnoRa.Utils.XDctrDateCalendarWT)WidgetDictionary[extraField.Key]).Value;
+                        data = ((XDctrDateCalendarWT)WidgetDictionary[extraField.Key]).Value;
                     }
                     else if (extraField.Value.Item2 == typeof(string) && DataValuesDictionary[extraField.Key].Length != 0)
                     {
@@ -608,7 +608,7 @@ namespace XRest
 
                     if (entryXD.Format == EntryXD.FormatType.Integer || entryXD.Format == EntryXD.FormatType.Decimal)
                     {
-                        RalnoRa.Utils.XDctrNumericKeyboardWT numericKeyboard = new RalnoRa.Utils.XDctrNumericKeyboardWT(this, "", false, "");
+                        XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this, "", false, "");
 
                         // The pad result is cast to decimal, so an integer field gets the number's
                         // text as the pad returns it.
@@ -621,7 +621,7 @@ namespace XRest
 
                         // The entry is passed by ref so the keyboard writes its text straight into
                         // the focused entry.
-                        new RalnoRa.Utils.KeyboardWT(this, ref entry, false);
+                        new KeyboardWT(this, ref entry, false);
                         this.ShowAll();
                     }
                 }
@@ -629,7 +629,7 @@ namespace XRest
                 {
                     TextView textView = currentFocusedObject as TextView;
 
-                    RalnoRa.Utils.KeyboardWT formKeyboard = new RalnoRa.Utils.KeyboardWT((Window)this, ref textView, false, true);
+                    KeyboardWT formKeyboard = new KeyboardWT((Window)this, ref textView, false, true);
                     formKeyboard.Modal = true;
                 }
             }
