@@ -12,6 +12,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using RalnoRa.Entities.TaxFree;
 using RalnoRa.Framework;
 using RalnoRa.License;
 using RalnoRa.Utils;
@@ -841,7 +842,7 @@ public class ItemGroupUI : Gtk.Window
 
         // The item updates run on a background worker so the UI stays responsive; the waiting
         // dialog is closed in RunWorkerCompleted, on both success and error.
-        var cts = MessageDispatcher.ShowWaitingDialog(showCancelButton: true);
+        var cts = MessageDispatcher.ShowWaitingDialog(cancelAvailable: true);
         var bw = new System.ComponentModel.BackgroundWorker();
         bw.DoWork += delegate
             {
@@ -1012,7 +1013,7 @@ public class ItemGroupUI : Gtk.Window
 							{
 								_itemSettings.SetDisplaySettings(_itemGroupDisplaySettings.ItemDisplaySettings);
 							}else{
-								_itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings));
+								_itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings), null);
 							}
 						}	
 					}
@@ -1308,9 +1309,9 @@ public class ItemGroupUI : Gtk.Window
                 this._itemGroupDisplaySettings = new ItemGroupDisplaySettings(result);
             }
 
-            this._itemgroupSettings.SetDisplaySettings(typeof(ItemGroupDisplaySettings));
+            this._itemgroupSettings.SetDisplaySettings(typeof(ItemGroupDisplaySettings), null);
             if (this._itemSettings != null)
-                this._itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings));
+                this._itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings), null);
         }
 
 		_terminalSelectionWT.Reset();
@@ -1367,9 +1368,9 @@ public class ItemGroupUI : Gtk.Window
                 this._itemGroupDisplaySettings = new ItemGroupDisplaySettings(result);
             }
 
-            this._itemgroupSettings.SetDisplaySettings(typeof(ItemGroupDisplaySettings));
+            this._itemgroupSettings.SetDisplaySettings(typeof(ItemGroupDisplaySettings), null);
             if (this._itemSettings != null)
-                this._itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings));
+                this._itemSettings.SetDisplaySettings(typeof(ItemDisplaySettings), null);
         }
 
 		_terminalSelectionWT.Reset();
@@ -1501,7 +1502,7 @@ public class ItemGroupUI : Gtk.Window
 				if(entry.Name.ToString().Equals("XDctrNumbersEntry"))
 				{
 					XDctrNumericKeyboardWT numericKeyboard = new XDctrNumericKeyboardWT(this, "", false, "");
-					decimal value = numericKeyboard.Run();
+					decimal value = (decimal)numericKeyboard.Run();
 					entry.Text = value.ToString(); 
 				}
 				else
@@ -1548,8 +1549,8 @@ public class ItemGroupUI : Gtk.Window
 		if(itemGroup != null)
 		{
             var model = new ItemDescriptionViewModel();
-            model.Load(itemGroup.Id.ToString(), ExtraDescriptionType.GroupDescription);
-            model.Type = ExtraDescriptionType.GroupDescription;
+            model.Load(itemGroup.Id.ToString(), ExtraDescriptionType.Family);
+            model.Type = ExtraDescriptionType.Family;
 			new ItemDescriptionUI(model);
 		}
 	}

@@ -1332,6 +1332,31 @@ namespace RalnoRa.Data
             }
         }
 
+        /// <summary>
+        /// False when the family would sit under itself: the parent is the family or one of the
+        /// families below it (0: no parent, always possible).
+        /// </summary>
+        public bool CheckIfItemGroupIsPossible(int itemGroupId, int parentId)
+        {
+            var visited = new HashSet<int>();
+            while (parentId != 0 && visited.Add(parentId))
+            {
+                if (parentId == itemGroupId)
+                    return false;
+                object parent = _currentDb.ExecuteScalarCommand("SELECT IdParent FROM ItemsGroups WHERE Id = @p_id;", _currentDb.CreateParameter("@p_id", parentId));
+                parentId = parent == null || parent == DBNull.Value ? 0 : Convert.ToInt32(parent);
+            }
+            return true;
+        }
+
+        /// <summary>A family may be deleted while no item and no other family is in it.</summary>
+        public bool CanDeleteItemGroup(int itemGroupId)
+        {
+            var id = _currentDb.CreateParameter("@p_id", itemGroupId);
+            return Convert.ToInt64(_currentDb.ExecuteScalarCommand("SELECT COUNT(*) FROM Items WHERE GroupId = @p_id;", id)) == 0
+                && Convert.ToInt64(_currentDb.ExecuteScalarCommand("SELECT COUNT(*) FROM ItemsGroups WHERE IdParent = @p_id AND Id <> @p_id;", _currentDb.CreateParameter("@p_id", itemGroupId))) == 0;
+        }
+
         public void Fill(ItemGroupBE Entity)
         {
             throw new System.NotSupportedException();
