@@ -897,14 +897,14 @@ namespace XRest
 
 		#region Events
 
-		public override void FormButtonNew_Clicked(CommonFormUI.XDctrButtonWT button)
+		public override void FormButtonNew_Clicked(XDctrButtonWT button)
 		{
 			NewSerie();
 			Refresh();
 			entryDescription.GrabFocus();
 		}
 
-		public override void FormButtonDelete_Clicked(CommonFormUI.XDctrButtonWT button)
+		public override void FormButtonDelete_Clicked(XDctrButtonWT button)
 		{
 			// Only series already in the global list can be deleted; a new unsaved series does
 			// nothing.
@@ -930,7 +930,7 @@ namespace XRest
 		}
 		
 
-		public override void FormButtonSave_Clicked(CommonFormUI.XDctrButtonWT button)
+		public override void FormButtonSave_Clicked(XDctrButtonWT button)
 		{
 			// The controls must be copied into the series before validation, since Validate checks
 			// _currentSerie and not the widgets.

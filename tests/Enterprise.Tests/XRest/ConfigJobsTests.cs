@@ -111,5 +111,26 @@ namespace Enterprise.Tests.XRest
             Assert.True(choice.SubmitPassword());
             Assert.Equal(Hash.GetHash("5678", Hash.HashType.SHA1), request.HashedNewPassword);
         }
+    
+
+        [Fact]
+        public void CardSeriesMayNotShareCardNumbersWhileActive()
+        {
+            var loaded = GlobalVars.GlobalListSeriesDiscount;
+            try
+            {
+                GlobalVars.GlobalListSeriesDiscount = new List<SeriesDiscountBE> { new SeriesDiscountBE { Id = 1, Name = "Door", StartSerie = 1, EndSerie = 100, Active = true } };
+                var rules = new RalnoRa.Business.SeriesDiscountBO();
+                Assert.Equal(2, rules.GetNewIdFromGlobalList());
+                Assert.Throws<Exception>(() => rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Bar", StartSerie = 100, EndSerie = 150, Active = true }));
+                Assert.Throws<Exception>(() => rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Bar", StartSerie = 150, EndSerie = 101, Active = true }));
+                rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Bar", StartSerie = 101, EndSerie = 150, Active = true });
+                rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Old", StartSerie = 50, EndSerie = 60, Active = false });
+            }
+            finally
+            {
+                GlobalVars.GlobalListSeriesDiscount = loaded;
+            }
+        }
     }
 }
