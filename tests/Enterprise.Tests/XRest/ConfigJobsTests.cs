@@ -132,5 +132,30 @@ namespace Enterprise.Tests.XRest
                 GlobalVars.GlobalListSeriesDiscount = loaded;
             }
         }
+    
+
+        [Fact]
+        public void AccountancyMapSumsTheSalesPerTaxLessTheCredits()
+        {
+            DbUniversal db = _db.Context;
+            db.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, CashierFlow) VALUES (901, 'FX', 'Sale', 1), (902, 'NX', 'Credit', 2);");
+            var day = new DateTime(2025, 5, 2, 12, 0, 0);
+            foreach (var (type, number, net, tax) in new[] { (901, 1, 100m, 14m), (901, 2, 50m, 7m), (902, 1, 20m, 2.8m) })
+            {
+                db.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, Total) VALUES (@g, @t, 1, @n, @d, @d, 0);",
+                    db.CreateParameter("@g", Guid.NewGuid().ToString()), db.CreateParameter("@t", type), db.CreateParameter("@n", number), db.CreateParameter("@d", day));
+                db.ExecuteCommand("INSERT INTO DocumentsBodys (Guid, DocumentTypeId, SerieId, Number, CloseDate, TaxValue, TotalNetAmount, TotalTaxAmount, TotalAmount, Deleted) VALUES (@g, @t, 1, @n, @d, 14, @b, @x, @a, 0);",
+                    db.CreateParameter("@g", Guid.NewGuid().ToString()), db.CreateParameter("@t", type), db.CreateParameter("@n", number), db.CreateParameter("@d", day),
+                    db.CreateParameter("@b", net), db.CreateParameter("@x", tax), db.CreateParameter("@a", net + tax));
+            }
+            string pdf = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            var map = new RalnoRa.Business.GenerateAccountancyMapForSaft(pdf, day.Date, day.Date);
+
+            DataTable rows = map.GetMap();
+            Assert.Equal(150m, Convert.ToDecimal(rows.Select("DocumentType = 'FX'")[0]["Base"]));
+            Assert.Equal(-2.8m, Convert.ToDecimal(rows.Select("DocumentType = 'NX'")[0]["Tax"]));
+            Assert.True(map.ExportAccountancyMap() && new System.IO.FileInfo(pdf).Length > 0);
+            System.IO.File.Delete(pdf);
+        }
     }
 }
