@@ -1303,6 +1303,33 @@ namespace RalnoRa.Data
                 _currentDb.CreateParameter("@p_idParent", parentId), _currentDb.CreateParameter("@p_id", itemGroupId)) > 0;
         }
 
+        /// <summary>
+        /// Whether groupId may be saved under parentGroupId: a group cannot be its own parent nor
+        /// sit under one of its own sub-groups (the tree would loop).
+        /// </summary>
+        public bool CheckIfItemGroupIsPossible(int groupId, int parentGroupId)
+        {
+            var visited = new HashSet<int>();
+            for (int id = parentGroupId; id != 0 && visited.Add(id); )
+            {
+                if (id == groupId)
+                    return false;
+                ItemGroupBE parent = Get(id);
+                id = parent == null ? 0 : parent.IdParent;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A group still holding items or sub-groups cannot be deleted.
+        /// </summary>
+        public bool CanDeleteItemGroup(int itemGroupId)
+        {
+            DataRow row = _currentDb.GetDataRow("Select (Select count(*) from Items Where GroupId = @p_id) + (Select count(*) from ItemsGroups Where IdParent = @p_id);",
+                _currentDb.CreateParameter("@p_id", itemGroupId));
+            return row != null && Convert.ToInt32(row[0].ToString()) == 0;
+        }
+
         public int GetNextSugestedId()
         {
             const string sql = @"Select ifnull(max(Id),0) + 1 from ItemsGroups;";
@@ -1330,31 +1357,6 @@ namespace RalnoRa.Data
                 Utils.Log.Write(ex);
                 return 0;
             }
-        }
-
-        /// <summary>
-        /// False when the family would sit under itself: the parent is the family or one of the
-        /// families below it (0: no parent, always possible).
-        /// </summary>
-        public bool CheckIfItemGroupIsPossible(int itemGroupId, int parentId)
-        {
-            var visited = new HashSet<int>();
-            while (parentId != 0 && visited.Add(parentId))
-            {
-                if (parentId == itemGroupId)
-                    return false;
-                object parent = _currentDb.ExecuteScalarCommand("SELECT IdParent FROM ItemsGroups WHERE Id = @p_id;", _currentDb.CreateParameter("@p_id", parentId));
-                parentId = parent == null || parent == DBNull.Value ? 0 : Convert.ToInt32(parent);
-            }
-            return true;
-        }
-
-        /// <summary>A family may be deleted while no item and no other family is in it.</summary>
-        public bool CanDeleteItemGroup(int itemGroupId)
-        {
-            var id = _currentDb.CreateParameter("@p_id", itemGroupId);
-            return Convert.ToInt64(_currentDb.ExecuteScalarCommand("SELECT COUNT(*) FROM Items WHERE GroupId = @p_id;", id)) == 0
-                && Convert.ToInt64(_currentDb.ExecuteScalarCommand("SELECT COUNT(*) FROM ItemsGroups WHERE IdParent = @p_id AND Id <> @p_id;", _currentDb.CreateParameter("@p_id", itemGroupId))) == 0;
         }
 
         public void Fill(ItemGroupBE Entity)
