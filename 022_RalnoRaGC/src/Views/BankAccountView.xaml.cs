@@ -138,7 +138,7 @@ namespace RalnoRa.GC.Views
         #region IView Members
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Helper; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
 
@@ -210,7 +210,7 @@ namespace RalnoRa.GC.Views
         /// Restore errors are swallowed so a damaged or incompatible saved layout cannot stop the
         /// view from opening.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Original)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -168,7 +168,7 @@ namespace RalnoRa.GC.Views
         /// The restore runs in Merged mode unless told otherwise. Reports are then removed because
         /// AllowIncludeReports is false, and exceptions leave the current layout in place.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Merged)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
@@ -198,7 +198,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.UserControl; }
+            get { return RalnoRa.Utils.WindowTypes.CRM; }
         }
 
         #endregion

@@ -133,7 +133,7 @@ namespace RalnoRa.GC.Views
 		{
 			get
 			{
-				return WindowTypes.SingleTab;
+				return WindowTypes.Report;
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace RalnoRa.GC.Views
 		{
 		}
 
-		public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.AllTabs)
+		public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
 		{
 		}
 

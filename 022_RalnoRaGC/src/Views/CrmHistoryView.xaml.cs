@@ -125,7 +125,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.List; }
+            get { return RalnoRa.Utils.WindowTypes.CRM; }
         }
 
 
@@ -211,7 +211,7 @@ namespace RalnoRa.GC.Views
         /// Falls back to the captured default when there is no user layout; any failure keeps the
         /// XAML layout.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.UserAndDefault)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

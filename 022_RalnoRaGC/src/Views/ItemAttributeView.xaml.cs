@@ -75,7 +75,7 @@ namespace RalnoRa.GC.Views
             // The view model is initialised before the layout is restored.
             _viewModel.OnViewLoaded();
 
-            LoadSettings(LoadSettingsMode.ViewLoading);
+            LoadSettings(LoadSettingsMode.All);
         }
 
         public object Ribbon
@@ -88,7 +88,7 @@ namespace RalnoRa.GC.Views
             get { return _viewModel.ViewId; }
         }
 
-        public WindowTypes Type => WindowTypes.Window;
+        public WindowTypes Type => WindowTypes.Entity;
 
         public ViewModelBase ViewModel
         {
@@ -295,7 +295,7 @@ namespace RalnoRa.GC.Views
             catch (Exception) { }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.ViewLoading)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

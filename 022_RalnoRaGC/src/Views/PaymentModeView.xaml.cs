@@ -143,7 +143,7 @@ namespace RalnoRa.GC.Views
         {
             get
             {
-                return WindowTypes.Multiple;
+                return WindowTypes.Entity;
             }
         }
 
@@ -211,7 +211,7 @@ namespace RalnoRa.GC.Views
             }
         }
         
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Both)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

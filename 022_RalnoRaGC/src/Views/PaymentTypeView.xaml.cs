@@ -148,7 +148,7 @@ namespace RalnoRa.GC.Views
         #region IGCView Members
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.DOCUMENT; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
 
@@ -219,7 +219,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// LocalFirst is the default mode; any restore error leaves the current layout as it is.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.LocalFirst)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
