@@ -368,7 +368,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return WindowTypes.BankReceipt; }
+            get { return WindowTypes.Receipt; }
         }
 
         private void viewModelViewBankReceiptHistory(object sender, EventArgs e)
@@ -482,7 +482,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Load user settings
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Normal)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -168,7 +168,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Collections; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         public IView Iview
@@ -224,7 +224,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.DONTConfirm)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

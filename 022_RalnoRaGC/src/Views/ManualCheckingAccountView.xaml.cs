@@ -113,7 +113,7 @@ namespace RalnoRa.GC.Views
 
         public WindowTypes Type
         {
-            get { return WindowTypes.ManualCheckingAccount; }
+            get { return WindowTypes.Sale; }
         }
 
         public ManualCheckingAccountViewModel ViewModel
@@ -392,7 +392,7 @@ namespace RalnoRa.GC.Views
         /// Restores the saved layout, falling back to the defaults captured at load; errors only go
         /// to the console.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.Default)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

@@ -273,7 +273,7 @@ namespace RalnoRa.GC.Views
                 _originalGridSettings = Convert.ToBase64String(stream.ToArray());
             }
 
-            LoadSettings(LoadSettingsMode.TableLayout);
+            LoadSettings(LoadSettingsMode.All);
 
             _viewModel.LoadViews();
 
@@ -454,7 +454,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Popup; }
+            get { return RalnoRa.Utils.WindowTypes.Report; }
         }
 
         public ViewModelBase ViewModel
@@ -539,7 +539,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = LoadSettingsMode.TableLayout)
+        public void LoadSettings(RalnoRa.Framework.LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
 
         }

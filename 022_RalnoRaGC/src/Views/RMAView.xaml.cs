@@ -85,7 +85,7 @@ namespace RalnoRa.GC.Views
 
         public RalnoRa.Utils.WindowTypes Type
         {
-            get { return RalnoRa.Utils.WindowTypes.Tab; }
+            get { return RalnoRa.Utils.WindowTypes.Sale; }
         }
 
         public RMAViewModel ViewModel
@@ -273,7 +273,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// A failed restore is only written to the console and keeps the current layout.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.UserConfigFromDB)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {

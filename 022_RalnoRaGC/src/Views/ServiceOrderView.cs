@@ -205,7 +205,7 @@ namespace RalnoRa.GC.Views
             _viewModel.OnViewLoaded();
 
             //Applying settings
-            LoadSettings(LoadSettingsMode.User);
+            LoadSettings(LoadSettingsMode.All);
           
             uiServiceOrderNumberValue.Focus();
 
@@ -226,7 +226,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Gets or sets view type.
         /// </summary>
-        public WindowTypes Type { get { return WindowTypes.SAT; } }
+        public WindowTypes Type { get { return WindowTypes.Sale; } }
 
         /// <summary>
         /// Gets unique identifier of associated view model.
@@ -397,7 +397,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Loads view settings for current view model.
         /// </summary>
-        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.User)
+        public void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All)
         {
             try
             {
