@@ -111,5 +111,51 @@ namespace Enterprise.Tests.XRest
             Assert.True(choice.SubmitPassword());
             Assert.Equal(Hash.GetHash("5678", Hash.HashType.SHA1), request.HashedNewPassword);
         }
+    
+
+        [Fact]
+        public void CardSeriesMayNotShareCardNumbersWhileActive()
+        {
+            var loaded = GlobalVars.GlobalListSeriesDiscount;
+            try
+            {
+                GlobalVars.GlobalListSeriesDiscount = new List<SeriesDiscountBE> { new SeriesDiscountBE { Id = 1, Name = "Door", StartSerie = 1, EndSerie = 100, Active = true } };
+                var rules = new RalnoRa.Business.SeriesDiscountBO();
+                Assert.Equal(2, rules.GetNewIdFromGlobalList());
+                Assert.Throws<Exception>(() => rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Bar", StartSerie = 100, EndSerie = 150, Active = true }));
+                Assert.Throws<Exception>(() => rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Bar", StartSerie = 150, EndSerie = 101, Active = true }));
+                rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Bar", StartSerie = 101, EndSerie = 150, Active = true });
+                rules.ValidateSerie(new SeriesDiscountBE { Id = 2, Name = "Old", StartSerie = 50, EndSerie = 60, Active = false });
+            }
+            finally
+            {
+                GlobalVars.GlobalListSeriesDiscount = loaded;
+            }
+        }
+    
+
+        [Fact]
+        public void AccountancyMapSumsTheSalesPerTaxLessTheCredits()
+        {
+            DbUniversal db = _db.Context;
+            db.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, CashierFlow) VALUES (901, 'FX', 'Sale', 1), (902, 'NX', 'Credit', 2);");
+            var day = new DateTime(2025, 5, 2, 12, 0, 0);
+            foreach (var (type, number, net, tax) in new[] { (901, 1, 100m, 14m), (901, 2, 50m, 7m), (902, 1, 20m, 2.8m) })
+            {
+                db.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, Total) VALUES (@g, @t, 1, @n, @d, @d, 0);",
+                    db.CreateParameter("@g", Guid.NewGuid().ToString()), db.CreateParameter("@t", type), db.CreateParameter("@n", number), db.CreateParameter("@d", day));
+                db.ExecuteCommand("INSERT INTO DocumentsBodys (Guid, DocumentTypeId, SerieId, Number, CloseDate, TaxValue, TotalNetAmount, TotalTaxAmount, TotalAmount, Deleted) VALUES (@g, @t, 1, @n, @d, 14, @b, @x, @a, 0);",
+                    db.CreateParameter("@g", Guid.NewGuid().ToString()), db.CreateParameter("@t", type), db.CreateParameter("@n", number), db.CreateParameter("@d", day),
+                    db.CreateParameter("@b", net), db.CreateParameter("@x", tax), db.CreateParameter("@a", net + tax));
+            }
+            string pdf = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            var map = new RalnoRa.Business.GenerateAccountancyMapForSaft(pdf, day.Date, day.Date);
+
+            DataTable rows = map.GetMap();
+            Assert.Equal(150m, Convert.ToDecimal(rows.Select("DocumentType = 'FX'")[0]["Base"]));
+            Assert.Equal(-2.8m, Convert.ToDecimal(rows.Select("DocumentType = 'NX'")[0]["Tax"]));
+            Assert.True(map.ExportAccountancyMap() && new System.IO.FileInfo(pdf).Length > 0);
+            System.IO.File.Delete(pdf);
+        }
     }
 }
