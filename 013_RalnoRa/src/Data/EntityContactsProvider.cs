@@ -6,7 +6,7 @@ using RalnoRa.Entities;
 namespace RalnoRa.Data
 {
     /// <summary>
-    /// The contacts of customers and suppliers (table EntityContacts).
+    /// The contacts of customers and suppliers (table CustomersContacts).
     /// </summary>
     public class EntityContactsProvider
     {
@@ -43,14 +43,14 @@ namespace RalnoRa.Data
 
         public List<EntityContactsBE> GetEntityContactsByEntityKeyId(string entityKeyId)
         {
-            DataTable table = _currentDb.GetDataTable("SELECT * FROM EntityContacts WHERE EntityKeyId = @p_entityKeyId ORDER BY Id",
+            DataTable table = _currentDb.GetDataTable("SELECT *, CustomerKeyId AS EntityKeyId FROM CustomersContacts WHERE CustomerKeyId = @p_entityKeyId ORDER BY Id",
                 _currentDb.CreateParameter("@p_entityKeyId", entityKeyId));
             return table.Rows.Cast<DataRow>().Select(DataRowMapper.Fill<EntityContactsBE>).ToList();
         }
 
         public void UpdateGeoCoordinates(IEntityGeoLocalize contact)
         {
-            _currentDb.ExecuteCommand("UPDATE EntityContacts SET Latitude = @p_latitude, Longitude = @p_longitude WHERE Id = @p_id",
+            _currentDb.ExecuteCommand("UPDATE CustomersContacts SET Latitude = @p_latitude, Longitude = @p_longitude WHERE Id = @p_id",
                 _currentDb.CreateParameter("@p_latitude", contact.Latitude), _currentDb.CreateParameter("@p_longitude", contact.Longitude),
                 _currentDb.CreateParameter("@p_id", contact.Id));
         }
