@@ -472,6 +472,8 @@ namespace XRest
                 {
                     var container = ComposeMefInternalInterfaces();
                     ComposeMefExternalInterfaces(container);
+                    // The payment terminal drivers composed above (plugins/ included) are loaded once composed.
+                    RalnoRa.Business.TpaMachine.Load(_tpaMachines);
                 }
                 catch (ReflectionTypeLoadException e)
                 {
