@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
@@ -83,6 +84,85 @@ namespace Enterprise.Tests.Reports
         /// Sales saved as the POS saves them (SalesDocumentManager in POS mode): each item's quantity and total of the
         /// period add up over the sales, after the line and document discounts, with the net and the tax of its rate.
         /// </summary>
+        /// <summary>
+        /// The A4 invoice PDF of a stored sale as the POS exports it (SyvoVansUtil.ExportToPDF, with the template that
+        /// ships with the program in doclayout/A4): the file holds the document's number, its lines and its total.
+        /// </summary>
+        [Fact]
+        public void InvoicePdfOfAStoredSaleHoldsItsNumberLinesAndTotal()
+        {
+            SalesDocumentManager sale = Core.SalesJobsTests.NewSale(_db.Context);
+            Core.SalesJobsTests.AddLine(sale, "A", 3, 0m);
+            sale.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            sale.Calculate();
+            Assert.True(sale.Save());
+
+            // The POS runs it with Gtk started, its printing database set and its skin loaded (the default one here).
+            Gtk.Application.Init();
+            DbContexts.PrinterOrder = _db.Context;
+            if (SkinUtilsUI.LoadedSkin == null)
+                SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE = new SkinBE();
+            string previous = Directory.GetCurrentDirectory(), previousImages = Constant.PathImage;
+            // The skin's spinner (the program's images folder), blank here.
+            Constant.PathImage = Directory.CreateDirectory(Path.Combine(Constant.PathDatabase, "images")).FullName + Path.DirectorySeparatorChar;
+            using (var blank = new Gdk.Pixbuf(Gdk.Colorspace.Rgb, true, 8, 4, 4))
+                blank.Save(Path.Combine(Directory.CreateDirectory(Constant.PathImageControls).FullName, "spinner.gif"), "png");
+            // The program's folder is two above its working folder; the template ships in the tests' output.
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin", "debug")).FullName);
+            Constant.GlobalApplicationBinaryFolder = Constant.PathDatabase;
+            IniFile.MonoSafePrint = true;
+            string pdf;
+            try
+            {
+                DocumentHeaderBE header = new RalnoRa.Data.Providers.DocumentHeaderProvider(_db.Context).Get(sale.CurrentDocument.Guid);
+                pdf = SyvoVansUtil.ExportToPDF(_db.Context, header, new SalesDocumentProvider(_db.Context).GetAllDocumentBodyOf(header.Guid),
+                    Function.GetDocumentTypeById(header.DocumentTypeId), Function.GetDocumentSeriesById(header.SerieId));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(previous);
+                Constant.PathImage = previousImages;
+                DbContexts.PrinterOrder = null;
+            }
+
+            string text;
+            using (var reader = new iTextSharp.text.pdf.PdfReader(pdf))
+                text = System.Text.Encoding.GetEncoding(1252).GetString(reader.GetPageContent(1));
+            Assert.Contains("(" + sale.CurrentDocument.DocumentKeyId + " 1/1)", text);
+            Assert.Contains("(Item A)", text);
+            Assert.Contains("(" + 30m.ToString("N2") + ")", text);
+        }
+
+        /// <summary>
+        /// The report screen's grid (SyvoVansViewUI: the report's columns, then its rows, in an XDctrGridViewReport) exported to a
+        /// spreadsheet (ExportGridToFile.ToExcel) and read back: the captions on the first row, each row's values under them.
+        /// </summary>
+        [Fact]
+        public void ReportGridExportedToSpreadsheetReadsBack()
+        {
+            Document(2, 1, DateTime.Today.AddHours(9), 25m);
+            var report = new TotalPerDaySyvoVan();
+            var viewModel = new SyvoVanViewModel(report);
+            Gtk.Application.Init();
+            var grid = new XDctrGridViewReport(new XDctrGridView.settings { Title = report.Title });
+            grid.SetSource(viewModel.GridViewColumns);
+            report.VerifyParameters();
+            report.Refresh();
+            grid.SetSource(report.ValuesTable, new System.Collections.Generic.Dictionary<string, RalnoRa.Framework.PresenterBase>(),
+                viewModel.VerifyColumns() ? viewModel.GridViewColumns : null, report.MasterDetail);
+            string file = Path.Combine(Constant.PathDatabase, "grid.xls");
+            ExportGridToFile.ToExcel(grid, file);
+
+            NPOI.SS.UserModel.ISheet sheet;
+            using (var stream = File.OpenRead(file))
+                sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(stream).GetSheetAt(0);
+            var captions = Enumerable.Range(0, grid.Columns.Count).Select(c => sheet.GetRow(0).GetCell(c).StringCellValue).ToList();
+            Assert.Equal(grid.Columns.Select(c => c.Caption), captions);
+            var day = Enumerable.Range(0, grid.Columns.Count).ToDictionary(c => grid.Columns[c].GridField, c => sheet.GetRow(1).GetCell(c).ToString());
+            Assert.Equal(new[] { DateTime.Today.ToString("yyyy-MM-dd"), 25m.ToString("0.00") }, new[] { day["Date"], day["Total"] });
+            Assert.Null(sheet.GetRow(2));
+        }
+
         [Fact]
         public void TotalsPerItemAddUpTheSavedSalesLines()
         {
