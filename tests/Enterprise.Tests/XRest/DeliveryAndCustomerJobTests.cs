@@ -17,7 +17,8 @@ namespace Enterprise.Tests.XRest
     /// Customer and delivery jobs as the POS runs them, on a SQLite sales database, behind the
     /// licence check: a customer saved from the customer screen (CustomerUI) and applied to the
     /// sale as the customer chooser applies it (MainWindow.SetCustomer): the order sent to the open
-    /// table (ENVIA) carries it on the lines the bill is made of.
+    /// table (ENVIA) carries it on the lines the bill is made of; a delivery order taken as the
+    /// delivery screen (DeliveryUI) takes it.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class DeliveryAndCustomerJobTests : IDisposable
@@ -46,6 +47,7 @@ namespace Enterprise.Tests.XRest
             GlobalVars.GlobalBoardNumber = _board;
             GlobalVars.GlobalListPrintersENVIA = _printers;
             DbContexts.PrinterOrder = null;
+            DeliveryHelper.Get().ClearVariables();
             Constant.PathImage = _images;
             _database.Dispose();
         }
@@ -83,6 +85,48 @@ namespace Enterprise.Tests.XRest
             new DocumentBodyBO(_database.Context).GetHeaderAndBodysFromTable(5, 1, 1, ref header, out var lines);
             Assert.Equal("C77", Assert.Single(lines).EntityKeyId);
             Assert.Equal(10m, header.Total);
+        }
+
+        /// <summary>
+        /// As DeliveryUI takes an order: the customer and the delivery address (saved as the
+        /// customer screen saves addresses) are the helper's current ones, CreateNewOrder gives the
+        /// order its id, number and delivery table, the order is stored with them and its lines are
+        /// sent to that table (ENVIA with the board set, as SendOrderToTable does).
+        /// </summary>
+        [Fact]
+        public void DeliveryOrderKeepsCustomerAddressAndItsLinesOnTheDeliveryTable()
+        {
+            var address = new EntityAddress { EntityKeyId = "C1", EntityType = AddressEntityType.Customer, AddressLine1 = "Rua Nova 5", City = "Porto", PostalCode = "4000-001", Country = "PT" };
+            Assert.True(new EntityAddressProvider(_database.Context).Save(address, true));
+            DeliveryHelper helper = DeliveryHelper.Get();
+            helper.CurrentCustomer = new EntityProvider(_database.Context).Get("C1");
+            helper.CurrentAddress = new EntityAddressProvider(_database.Context).GetAll().Find(a => a.EntityKeyId == "C1");
+
+            var deliveries = new DeliveryProvider(_database.Context);
+            deliveries.CreateNewOrder(out int id, out int number, out int board);
+            var order = new DeliveryStatusBE
+            {
+                Id = id, BoardNumber = board, DocOrderNumber = number, OrderDate = DateTime.Now, SessionDate = DateTime.Today, IsDelivery = 1,
+                CustomerKeyId = helper.CurrentCustomer.KeyId, CustomerName = helper.CurrentCustomer.Name, CustomerAddressId = helper.CurrentAddress.Id,
+                CustomerAddress = helper.CurrentAddress.ToString(), TotalValue = 20m, TerminalId = IniFile.Terminal,
+                DeliveryStatus = Convert.ToInt32(DeliveryOrderStatus.CREATED), PaymentTypeId = "1", PaymentTypeValue = "20", PaymentObs = "",
+                CustomerPhone = "", CustomerObs = "", CustomerVat = "", EmployeeName = "Admin", DeliveryEmployeeName = ""
+            };
+            ItemBE item = new ItemProvider(_database.Context).Get("A");
+            new SalesDocumentProvider(_database.Context).DocumentBodyInsert(new DocumentBodyBO(_database.Context).GetDocumentBody(board, item, 2m, 10m, GlobalVars.GlobalEmployeeNumber), "TmpDocumentsBodys" + IniFile.Terminal);
+            GlobalVars.GlobalBoardNumber = board;
+            deliveries.Update(order);
+            ItemsSelectionWT.GetInstance().ENVIA(_database.Context, board, GlobalVars.GlobalEmployeeNumber, false, true, IniFile.Terminal);
+
+            DeliveryStatusBE stored = deliveries.GetByBoardNumber(board);
+            Assert.Equal(id, stored.Id);
+            Assert.Equal("C1", stored.CustomerKeyId);
+            Assert.Equal(helper.CurrentAddress.Id, stored.CustomerAddressId);
+            Assert.True(board > GlobalVars.GlobalDeliveryBoard);
+            var header = new DocumentHeaderBE();
+            new DocumentBodyBO(_database.Context).GetHeaderAndBodysFromTable(board, 1, 1, ref header, out var lines);
+            Assert.Equal(2m, Assert.Single(lines).Quantity);
+            Assert.Equal(20m, header.Total);
         }
     }
 }
