@@ -748,7 +748,7 @@ namespace XRest
                 return false;
 
             // A user without a stored password passes only with an empty entry. Stored passwords
-            // are compared as SHA-512 hashes.
+            // are compared as the SHA-1 hashes ChangePasswordDG stores.
             if (string.IsNullOrEmpty(ube.Password))
             {
                 if (_passwordEntry.Text != ube.Password)
@@ -756,7 +756,7 @@ namespace XRest
                     throw new Exception(Language.Translate(2451));
                 }
             }
-            else if (!Hash.CheckHash(_passwordEntry.Text, ube.Password, Hash.HashType.SHA512, null))
+            else if (!Hash.CheckHash(_passwordEntry.Text, ube.Password, Hash.HashType.SHA1, null))
             {
                 return false;
             }

@@ -60,7 +60,8 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// A new movement without an Id gets the next free one. Unless forceAppend, a new movement
-        /// of a document payment that is stored already replaces the stored one.
+        /// of a document payment that is stored already replaces the stored one. A text left null
+        /// is stored empty (the table's text columns are NOT NULL).
         /// </summary>
         public bool Save(BusinessAccountLedgerBE ledger, bool isNew = true, bool forceAppend = false)
         {
@@ -83,10 +84,10 @@ namespace RalnoRa.Data
             IDbDataParameter[] parameters =
             {
                 P("@p_Id", ledger.Id), P("@p_BusinessAccountId", ledger.BusinessAccountId), P("@p_CreationDate", ledger.CreationDate),
-                P("@p_PaymentDate", ledger.PaymentDate), P("@p_EntityType", ledger.EntityType), P("@p_EntityKeyId", ledger.EntityKeyId),
+                P("@p_PaymentDate", ledger.PaymentDate), P("@p_EntityType", ledger.EntityType), P("@p_EntityKeyId", ledger.EntityKeyId ?? string.Empty),
                 P("@p_AccountHeadingId", ledger.AccountHeadingId), P("@p_AccountCategoryId", ledger.AccountCategoryId), P("@p_BalanceType", (int)ledger.BalanceType),
-                P("@p_Amount", ledger.Amount), P("@p_Comments", ledger.Comments), P("@p_CurrencyId", ledger.CurrencyId), P("@p_CurrencyRate", ledger.CurrencyRate),
-                P("@p_DocReferences", ledger.DocReferences), P("@p_DocumentTypeId", ledger.DocumentTypeId), P("@p_DocumentSerieId", ledger.DocumentSerieId),
+                P("@p_Amount", ledger.Amount), P("@p_Comments", ledger.Comments ?? string.Empty), P("@p_CurrencyId", ledger.CurrencyId), P("@p_CurrencyRate", ledger.CurrencyRate),
+                P("@p_DocReferences", ledger.DocReferences ?? string.Empty), P("@p_DocumentTypeId", ledger.DocumentTypeId), P("@p_DocumentSerieId", ledger.DocumentSerieId),
                 P("@p_DocumentNumber", ledger.DocumentNumber), P("@p_IsManual", ledger.IsManual ? 1 : 0), P("@p_IsPending", ledger.IsPending ? 1 : 0),
                 P("@p_OriginalTransferId", ledger.OriginalTransferId),
                 P("@p_DocumentGuid", ledger.DocumentGuid == Guid.Empty ? null : ledger.DocumentGuid.ToString()), P("@p_DocumentIsDeposited", ledger.DocumentIsDeposited ? 1 : 0),

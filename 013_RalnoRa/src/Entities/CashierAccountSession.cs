@@ -10,7 +10,10 @@ namespace RalnoRa.Entities
     {
         public int Id { get; set; }
 
-        public Guid Guid { get; set; }
+        /// <summary>
+        /// A new session's own key; the declarations of its close are stored under it.
+        /// </summary>
+        public Guid Guid { get; set; } = Guid.NewGuid();
 
         public int CashierAccountId { get; set; }
 

@@ -174,11 +174,12 @@ namespace RalnoRa.Data
 				p[62] = new SqliteParameter("@p_icCustomerKeyId", DbType.String); p[62].Value = user.ICCustomerKeyId;
 				p[63] = new SqliteParameter("@p_startupPasswordRequest", DbType.Boolean); p[63].Value = user.StartupPasswordRequest;
 				// From here on the constructor takes the value directly, with no explicit DbType,
-				// so each column's type is inferred from the runtime type of the property.
+				// so each column's type is inferred from the runtime type of the property; the Guids
+				// go as text, the form UserSelect reads back (a Guid parameter is stored as a blob).
 				p[64] = new SqliteParameter("@p_isAdmin", user.IsAdmin);
-				p[65] = new SqliteParameter("@p_pictureId", user.PictureId);
-				p[66] = new SqliteParameter("@p_thumbId", user.ThumbId);
-				p[67] = new SqliteParameter("@p_schedulerResource", user.SchedulerResource);
+				p[65] = new SqliteParameter("@p_pictureId", user.PictureId.ToString());
+				p[66] = new SqliteParameter("@p_thumbId", user.ThumbId.ToString());
+				p[67] = new SqliteParameter("@p_schedulerResource", user.SchedulerResource.ToString());
 				p[68] = new SqliteParameter("@p_isPublicRelations", user.IsPublicRelations);
 				p[69] = new SqliteParameter("@p_schedulerOwnEvents", user.SchedulerOwnEvents);
 
