@@ -39,8 +39,9 @@ namespace Enterprise.Tests.XRest
             Constant.PathImage = Path.Combine(folder, "036_XRest", "images") + Path.DirectorySeparatorChar;
             Application.Init();
             WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);
-            if (SkinUtilsUI.LoadedSkin == null)
-                SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE = new SkinBE();
+            // As Main does: the skin read before any window.
+            SkinBO.GetInstance().LoadSkin();
+            SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE;
             _answering = GLib.Timeout.Add(50, AnswerDialogs);
         }
 
