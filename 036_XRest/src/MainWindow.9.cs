@@ -74,6 +74,9 @@ namespace XRest
 				DeleteQRCodeImages();
 			}
 
+			// The button pages (dbconf/) and the table map, which the order screen and TablesDG read.
+			LoadPages();
+			LoadBoards();
 			LoadInitialContent();
 			splashWindow.Destroy();
 			this.Sensitive = true;
