@@ -517,7 +517,7 @@ namespace RalnoRa.GC.Core.ViewModel
 			};
 
 			FileChooserDialogResult result = MainWindowViewModel.ShowFileChooserDialogWithResult(this, args);
-			if (result.DialogResult != System.Windows.Forms.DialogResult.OK) return;
+			if (result.DialogResult != RalnoRa.GC.Core.ViewModel.DialogResult.OK) return;
 
 			string fileName = result.FileName;
 
@@ -1518,7 +1518,7 @@ namespace RalnoRa.GC.Core.ViewModel
 							// Show Dialog Box to choose export paths
 							FolderBrowserDialogResult result = MainWindowViewModel.ShowFolderBrowserDialog(this, args);
 
-							if (result.DialogResult == System.Windows.Forms.DialogResult.OK)
+							if (result.DialogResult == RalnoRa.GC.Core.ViewModel.DialogResult.OK)
 							{
 								if (!string.IsNullOrEmpty(result.SelectedPath))
 								{

@@ -235,13 +235,13 @@ namespace RalnoRa.GC.Core.ViewModel
 
     public class FileChooserDialogResult
     {
-        public System.Windows.Forms.DialogResult DialogResult { get; set; } = System.Windows.Forms.DialogResult.None;
+        public DialogResult DialogResult { get; set; } = DialogResult.None;
         public string FileName { get; set; }
     }
 
     public class FolderBrowserDialogResult
     {
-        public System.Windows.Forms.DialogResult DialogResult { get; set; } = System.Windows.Forms.DialogResult.None;
+        public DialogResult DialogResult { get; set; } = DialogResult.None;
         public string SelectedPath { get; set; }
     }
 

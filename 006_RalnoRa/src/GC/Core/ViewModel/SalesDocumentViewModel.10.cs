@@ -47,7 +47,7 @@ namespace RalnoRa.GC.Core.ViewModel
             else if (obj.Action == "csv")
                 args.Filter = $"{Language.Translate(38723)} (.csv)|*.csv|{Language.Translate(38724)} (*.*)|*.*";
 
-            if (MainWindowViewModel.ShowFileChooserDialogWithResult(this, args).DialogResult == System.Windows.Forms.DialogResult.OK)
+            if (MainWindowViewModel.ShowFileChooserDialogWithResult(this, args).DialogResult == RalnoRa.GC.Core.ViewModel.DialogResult.OK)
             {
                 System.Threading.CancellationTokenSource tokenSource = MessageDispatcher.ShowWaitingDialog("A carregar o ficheiro XML", true);
                 FunctionResponse response = null;

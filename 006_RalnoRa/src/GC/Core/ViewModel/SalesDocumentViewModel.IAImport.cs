@@ -190,7 +190,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     return Array.Empty<string>();
             }
 
-            if (MainWindowViewModel.ShowFileChooserDialogWithResult(this, args).DialogResult != System.Windows.Forms.DialogResult.OK)
+            if (MainWindowViewModel.ShowFileChooserDialogWithResult(this, args).DialogResult != RalnoRa.GC.Core.ViewModel.DialogResult.OK)
                 return Array.Empty<string>();
 
             // With multiselect the selection comes from FileNames, otherwise from the single
