@@ -66,9 +66,9 @@ namespace RalnoRa.GC
             // Cleanup must come before the kill below, because nothing after Kill runs.
             DataOperationsManager.Dispose();
 
-            if (DataSync.MobileDocumentService != null)
+            if (RalnoRa.Utils.DataSync.MobileDocumentService != null)
             {
-                DataSync.MobileDocumentService.Dispose();
+                RalnoRa.Utils.DataSync.MobileDocumentService.Dispose();
             }
 
             //Force kill this.
@@ -82,6 +82,7 @@ namespace RalnoRa.GC
         {
             bool launchPOSView = false;
             IsBirthday.Register();
+            RalnoRa.GC.Utils.NotifyMessage.NotifyMessageManager.ContextWindow = ContextWindow;
             new Branding().LoadBrandings();
 
             try
@@ -195,14 +196,14 @@ namespace RalnoRa.GC
 
             if (launchPOSView)
             {
-                // /pos is honoured only when the PointOfSale module is licensed and protection has
+                // /pos is honoured only when the retail (XD Retail) module is licensed and protection has
                 // not expired.
-                launchPOSView = SolroMex.IsModuleActive(LicenseModules.PointOfSale) && !SolroMex.IsActiveProtectionExpired;
+                launchPOSView = SolroMex.IsModuleActive(LicenseModules.GC_Retail) && !SolroMex.IsActiveProtectionExpired;
             }
 
             if (launchPOSView || IniFile.TerminalConfiguration.TerminalMisc.UsePOSMode)
             {
-                TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.PointOfSale);
+                TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.XDRetail);
                 GlobalVars.PosInForeground = true;
                 GlobalVars.POSModeActive = true;
                 // In POS mode MainWindow is created but not shown, and the POS view is shown

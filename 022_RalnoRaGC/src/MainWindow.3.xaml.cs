@@ -728,7 +728,7 @@ namespace RalnoRa.GC
                 KillYourselfMessage killMsg = new KillYourselfMessage();
                 killMsg.OverrideMessage = message;
 
-                DataSync.DefaultClient.SendMessage(killMsg.MakeDeliverable());
+                RalnoRa.Utils.DataSync.DefaultClient.SendMessage(killMsg.MakeDeliverable());
             }
             if (restart)
             {

@@ -24,6 +24,7 @@ using RalnoRa.License;
 using RalnoRa.UI.Utils;
 using RalnoRa.Utils;
 using Localization = RalnoRa.Utils.Localization;
+using AutoUpdateViewModel = RalnoRa.ViewModel.AutoUpdateViewModel;
 
 #endregion
 
@@ -988,7 +989,7 @@ public partial class StartupView : Window
     {
         // On success the process restarts so that the new licence is read. Otherwise the user is
         // pointed to loading a licence by hand.
-        if (SolroMex.LoadOnlineLicense())
+        if (SolroMex.LoadOnlineLicense(false))
         {
             MessageBox.Show("Foi encontrada uma licença valida, a aplicação sera reiniciada.", "Licença", MessageBoxButton.OK);
             Shutdown.RestartGC();

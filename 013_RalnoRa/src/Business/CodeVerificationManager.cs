@@ -47,7 +47,7 @@ namespace RalnoRa.Business
         /// null), made like the unlock codes for the whole application (-9999) with the reference "extension" and
         /// today's date; no challenge is read out. Without the vendor's key every code is refused.
         /// </summary>
-        public bool Verify(long code, RalnoRa.License.LicenceData licence)
+        public bool Verify(long code, RalnoRa.License.LicenceData licence = null)
         {
             Func<string> source = LicenceSource;
             if (licence != null)
@@ -60,6 +60,12 @@ namespace RalnoRa.Business
             {
                 LicenceSource = source;
             }
+        }
+
+        /// <summary>Stores an accepted licence extension code for the current licence, as the POS licence extension screen does.</summary>
+        public void Save(long code)
+        {
+            new RalnoRa.Data.LicenseCodeProvider().Save(new RalnoRa.Entities.LicenseCode { Code = code, LicenseNumber = SolroMex.Number }, true);
         }
 
         /// <summary>Where the vendor's unlock key is read from; null or missing refuses every code.</summary>

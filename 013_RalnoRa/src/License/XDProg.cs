@@ -167,6 +167,9 @@ namespace RalnoRa.License
         GCSTORE,
         GC_MULTIBRANCH,
         XDGCS,
-        SMS
+        SMS,
+        // The GD programs, whose start screen plays its looping video.
+        GD,
+        GDBack
     }
 }

@@ -8,7 +8,7 @@ namespace RalnoRa.Utils
     /// The brand of this installation, read once from "brand.json" in the config folder; null (the
     /// product's own names) without that file.
     /// </summary>
-    public static class Branding
+    public class Branding
     {
         public const string BrandFile = "brand.json";
 
@@ -34,6 +34,13 @@ namespace RalnoRa.Utils
                 }
                 return _currentBrand;
             }
+        }
+
+        /// <summary>Reads the brand file again (the back office does it as it starts).</summary>
+        public void LoadBrandings()
+        {
+            _loaded = false;
+            _ = CurrentBrand;
         }
     }
 }

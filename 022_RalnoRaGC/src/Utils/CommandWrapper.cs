@@ -71,3 +71,66 @@ namespace RalnoRa.GC.Utils
         }
 	}
 }
+
+namespace RalnoRa.GC.Utils
+{
+    using RalnoRa.Framework;
+
+    /// <summary>
+    /// The WPF command of a ribbon button or a screen button: a framework command given directly, or
+    /// the one the CommandBroker holds under the button's command id (among a view's commands when a
+    /// view id is given), looked up each time so that a command registered after the ribbon was
+    /// built is found. Without a command the button is disabled.
+    /// </summary>
+    public class CommandWrapper : System.Windows.Input.ICommand
+    {
+        private readonly DelegateCommand<CommandParameter> _source;
+        private readonly string _commandId;
+        private readonly string _viewId;
+
+        public CommandWrapper(DelegateCommand<CommandParameter> source)
+        {
+            _source = source;
+        }
+
+        public CommandWrapper(string commandId)
+        {
+            _commandId = commandId;
+        }
+
+        /// <param name="viewName">The caption of the view the button belongs to.</param>
+        public CommandWrapper(string commandId, string viewId, string viewName)
+        {
+            _commandId = commandId;
+            _viewId = viewId;
+        }
+
+        private DelegateCommand<CommandParameter> Source
+        {
+            get { return _source ?? (_viewId == null ? CommandBroker.Command(_commandId) : CommandBroker.Command(_commandId, _viewId)); }
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { System.Windows.Input.CommandManager.RequerySuggested += value; }
+            remove { System.Windows.Input.CommandManager.RequerySuggested -= value; }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            var command = Source;
+            return command != null && command.CanExecute(parameter as CommandParameter);
+        }
+
+        public void Execute(object parameter)
+        {
+            var command = Source;
+            if (command == null)
+                return;
+            using (new WaitCursor())
+            {
+                command.Execute(parameter as CommandParameter);
+            }
+        }
+    }
+}

@@ -7,26 +7,26 @@ namespace RalnoRa.Framework.ParallelWaiting
 {
     /// <summary>
     /// Waits for background work from the UI thread without freezing the screen: the UI installs
-    /// a waiter that keeps its message loop running (<see cref="Implementation"/>); without one the
+    /// a waiter that keeps its message loop running (<see cref="ParallelWaiter"/>); without one the
     /// calling thread simply blocks until the work ends.
     /// </summary>
     public static class MessagePumpParallelWaiter
     {
         /// <summary>The UI's waiter; null for a plain blocking wait.</summary>
-        public static IMessagePumpParallelWaiter Implementation { get; set; }
+        public static IMessagePumpParallelWaiter ParallelWaiter { get; set; }
 
         public static TResult WaitFor<TResult>(Task<TResult> task)
         {
-            if (Implementation != null)
-                return Implementation.WaitFor(task);
+            if (ParallelWaiter != null)
+                return ParallelWaiter.WaitFor(task);
             return task.GetAwaiter().GetResult();
         }
 
         public static void WaitFor(Task task)
         {
-            if (Implementation != null)
+            if (ParallelWaiter != null)
             {
-                Implementation.WaitFor(task);
+                ParallelWaiter.WaitFor(task);
                 return;
             }
             task.GetAwaiter().GetResult();
@@ -34,9 +34,9 @@ namespace RalnoRa.Framework.ParallelWaiting
 
         public static void WaitFor(BackgroundWorker backgroundWorker)
         {
-            if (Implementation != null)
+            if (ParallelWaiter != null)
             {
-                Implementation.WaitFor(backgroundWorker);
+                ParallelWaiter.WaitFor(backgroundWorker);
                 return;
             }
             while (backgroundWorker.IsBusy)
@@ -46,8 +46,8 @@ namespace RalnoRa.Framework.ParallelWaiting
         /// <summary>Waits for the worker and returns what its DoWork put in Result (default when it already ended).</summary>
         public static TResult WaitFor<TResult>(BackgroundWorker backgroundWorker)
         {
-            if (Implementation != null)
-                return Implementation.WaitFor<TResult>(backgroundWorker);
+            if (ParallelWaiter != null)
+                return ParallelWaiter.WaitFor<TResult>(backgroundWorker);
 
             TResult result = default(TResult);
             RunWorkerCompletedEventHandler handler = (s, e) =>

@@ -85,7 +85,7 @@ namespace RalnoRa.GC.Utils.NotifyMessage
         /// The owner is read once, when the field initializes. Every notice created afterwards
         /// attaches to that same window.
         /// </summary>
-        readonly Window m = App.ContextWindow();
+        readonly Window m = NotifyMessageManager.ContextWindow();
 
         public NotifyMessageWindow(double width)
         {
