@@ -1,18 +1,22 @@
 using System;
+using System.IO;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
-using RENRELOR.MultiCompany.Business;
+using RalnoRa.Utils;
 using RENRELOR.MultiCompany.Data;
 using RENRELOR.MultiCompany.Entities;
 using RENRELOR.MultiCompany.Utils;
+using RENRELOR.MultiCompany.ViewModel;
 using Xunit;
 
 namespace Enterprise.Tests.MultiCompany
 {
     /// <summary>
-    /// The Companies database of the multi-company launcher (020) on MariaDB: created as the start's view model does,
-    /// brought to version 1.0 by its migration, then two companies added, reordered and one removed.
+    /// The companies of the multi-company launcher (020) on MariaDB, through the main window's CompanyViewModel: the
+    /// Companies database created as the start does and brought to version 1.0, two companies registered as the wizard
+    /// finishes (each with its settings file), a third on a taken terminal refused, reordered as the card arrows do,
+    /// one edited and one removed.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class CompaniesDatabaseTests
@@ -29,39 +33,56 @@ namespace Enterprise.Tests.MultiCompany
             ServerInfoHandler.DataBaseName = "companies_" + Guid.NewGuid().ToString("N").Substring(0, 12);
             var db = new DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, ServerInfoHandler.DataBaseName, ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
             var server = new DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, "information_schema", ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
+            string pathConfig = Constant.PathConfig;
+            Constant.PathConfig = Path.Combine(Path.GetTempPath(), ServerInfoHandler.DataBaseName) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Constant.PathConfig);
             server.Open();
             try
             {
-                // As the start's view model does (it holds WPF commands, so it does not load under Mono).
-                var helper = new DatabaseHelperHandler(server);
-                Assert.False(helper.DoesDatabaseExist());
-                helper.CreateDatabase();
+                // As the start's MainViewModel does (it holds WPF events, so it does not load under Mono).
+                new DatabaseHelperHandler(server).CreateDatabase();
                 db.Open();
                 Assert.True(new DatabaseHelperHandler(db).CreateTables());
-                new MigrationManager(db).ApplyPendingMigrations();
+
+                var viewModel = new CompanyViewModel();
                 Assert.Equal("1.0", db.ExecuteScalarCommand("SELECT VersionNumber FROM Version").ToString());
-
-                var provider = new MultiCompanyProvider();
-                var first = new Company { CompanyName = "First", Vat = "500000001", LicenseId = "L1", Terminal = 1 };
-                var second = new Company { CompanyName = "Second", Vat = "500000002", LicenseId = "L2", Terminal = 1 };
-                Assert.True(provider.Save(first, true));
-                Assert.True(provider.Save(second, true));
-                Assert.Equal(new[] { "First", "Second" }, provider.GetAll().OrderBy(c => c.DisplayOrder).Select(c => c.CompanyName));
-
-                Company[] companies = provider.GetAll().ToArray();
-                foreach (Company company in companies)
+                foreach (string name in new[] { "First", "Second" })
                 {
-                    company.DisplayOrder = company.CompanyName == "First" ? 2 : 1;
-                    Assert.True(provider.UpdateCompanyOrderInDb(company));
+                    viewModel.ResetViewModel();
+                    viewModel.Company = new Company { CompanyName = name, Vat = "50000000" + name.Length, LicenseId = "L" + name, Terminal = 1 };
+                    viewModel.IsMySqlSelected = true;
+                    viewModel.Server.DataBaseName = "xd_" + name;
+                    Assert.True(viewModel.Save());
                 }
-                Assert.Equal(new[] { "Second", "First" }, provider.GetAll().OrderBy(c => c.DisplayOrder).Select(c => c.CompanyName));
+                viewModel.ResetViewModel();
+                viewModel.Company = new Company { CompanyName = "Third", Vat = "500000009", LicenseId = "LFirst", Terminal = 1 };
+                Assert.False(viewModel.Save());
 
-                Assert.True(provider.Delete(companies.Single(c => c.CompanyName == "First")));
-                Assert.Equal("Second", provider.GetAll().Single().CompanyName);
+                Company first = viewModel.Companies[0], second = viewModel.Companies[1];
+                Assert.Equal(new[] { "First", "Second" }, viewModel.Companies.Select(c => c.CompanyName));
+                int order = first.DisplayOrder;
+                first.DisplayOrder = second.DisplayOrder;
+                second.DisplayOrder = order;
+                viewModel.SaveCompanyDisplayOrder(first);
+                viewModel.SaveCompanyDisplayOrder(second);
+                Assert.Equal(new[] { "Second", "First" }, new CompanyViewModel().Companies.Select(c => c.CompanyName));
+
+                viewModel.IsNew = false;
+                viewModel.Company = second;
+                viewModel.LoadServerConfigFromIniFile();
+                Assert.Equal("xd_Second", viewModel.Server.DataBaseName);
+                Assert.True(viewModel.IsMySqlSelected);
+
+                viewModel.Company = first;
+                Assert.True(viewModel.DeleteCompany());
+                Assert.Equal("Second", new CompanyViewModel().Companies.Single().CompanyName);
+                Assert.Single(Directory.GetFiles(Constant.PathConfig, "*.ini"));
             }
             finally
             {
                 server.ExecuteCommand("DROP DATABASE IF EXISTS `" + ServerInfoHandler.DataBaseName + "`");
+                Directory.Delete(Constant.PathConfig, true);
+                Constant.PathConfig = pathConfig;
             }
         }
     }
