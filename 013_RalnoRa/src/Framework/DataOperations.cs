@@ -13,6 +13,8 @@ namespace RalnoRa.Framework
         Delete = 8,
         /// <summary>The whole list was read again.</summary>
         List = 16,
-        All = Create | Read | Update | Delete
+        All = Create | Read | Update | Delete,
+        /// <summary>The writes (the agenda program tells the POS of them, 019).</summary>
+        UpdateCustomField = Create | Update | Delete
     }
 }

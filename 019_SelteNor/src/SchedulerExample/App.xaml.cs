@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows;
 using RalnoRa.Data;
 using RalnoRa.Framework;
-using RalnoRa.NET;
 using RalnoRa.UI.Views;
 using RalnoRa.Utils;
 

@@ -5,10 +5,10 @@ using System.Windows;
 using System.Windows.Interop;
 using RalnoRa.Data;
 using RalnoRa.Framework;
-using RalnoRa.NET;
 using RalnoRa.UI.Utils;
 using RalnoRa.UI.Views;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 
 namespace SchedulerExample;
 
@@ -66,7 +66,7 @@ public partial class MainWindow : Window
 
                     if (Db.CurrentDatabase == null)
                     {
-                        if (IniFile.DbType == DbUniversal.DbType.MySql)
+                        if (IniFile.DbType == DbTypes.MySql)
                         {
                             dbconnected = true;
                             Db.Configure();
@@ -80,7 +80,7 @@ public partial class MainWindow : Window
 
                     }
                     else
-                        if (IniFile.DbType == DbUniversal.DbType.MySql)
+                        if (IniFile.DbType == DbTypes.MySql)
                     {
                         dbconnected = true;
                     }
