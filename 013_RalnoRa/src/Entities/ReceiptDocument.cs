@@ -59,6 +59,35 @@ namespace RalnoRa.Entities
 
         public string Obs { get; set; }
 
+        /// <summary>The observation printed on the receipt (the same text as Obs).</summary>
+        public string Observation { get => Obs; set => Obs = value; }
+
+        /// <summary>The customer's own reference of the receipt.</summary>
+        public string ExtraDocReference { get; set; }
+
+        /// <summary>The address printed on the receipt (the entity's, unless set).</summary>
+        public Address Address { get; set; }
+
+        /// <summary>How the receipt is paid when it has no payment lines of its own.</summary>
+        public PaymentTypeBE PaymentType { get; set; }
+
+        public PaymentModeBE PaymentMode { get; set; }
+
+        public int SalesManId { get; set; }
+
+        public UserBE Salesman { get; set; }
+
+        /// <summary>A discount on the whole receipt (taken off what the documents are paid with).</summary>
+        public decimal DiscountValue { get; set; }
+
+        public bool DiscountOnNetAmount { get; set; }
+
+        /// <summary>Other amounts charged with the receipt (added to what is paid).</summary>
+        public decimal OtherValues { get; set; }
+
+        /// <summary>What is actually paid: the documents' paid amounts less the discount plus the other values.</summary>
+        public decimal VirtualTotalAmount { get; set; }
+
         public ReceiptDocument()
         {
             Guid = Guid.NewGuid();

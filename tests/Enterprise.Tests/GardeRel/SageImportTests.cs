@@ -123,6 +123,60 @@ namespace Enterprise.Tests.GardeRel
             }
         }
 
+        /// <summary>
+        /// A customer receipt of the Sage source settles the invoice the document import brought in (found by its
+        /// "Importado de" note): the receipt is numbered in the series and stored with the invoice as its paid line,
+        /// paid in cash (the source has no tender lines), what the invoice owes goes down and the customer's account
+        /// gets the credit. A receipt of a type not chosen is passed over.
+        /// </summary>
+        [Fact]
+        public void ReceiptsOfTheSageSourceSettleTheImportedInvoices()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            using (var source = new SageSource(
+                "CREATE TABLE AccountTransaction (TransDocument VARCHAR(10), TransSerial VARCHAR(10), TransDocNumber INT, PartyTypeCode INT, PartyID VARCHAR(25), PartyFederalTaxID VARCHAR(25), " +
+                "CreateDate DATETIME, CreateTime DATETIME, SystemEntryDate DATETIME, PartyName VARCHAR(50), PartyAddress1 VARCHAR(50), PartyAddress2 VARCHAR(50), PartyCountryID VARCHAR(5), " +
+                "PartyPostalCode VARCHAR(30), SalesmanID INT, TotalAmount DECIMAL(18,2), TotalNetAmount DECIMAL(18,2), TotalOtherDebit DECIMAL(18,2), TotalDiscountAmount DECIMAL(18,2), " +
+                "TotalRetentionAmount DECIMAL(18,2), TotalExchangeDifference DECIMAL(18,2), Comments VARCHAR(50), CurrencyFactor DECIMAL(18,6))",
+                "INSERT INTO AccountTransaction VALUES ('RC', 'A', 3, 0, 'C1', '123456789', '2024-03-01', '2024-03-01 10:00', '2024-03-01', 'Customer', 'Rua A', '', 'PT', '4000-001 Porto', 1, 60, 60, 0, 0, 0, 0, '', 1), " +
+                "('RX', 'A', 4, 0, 'C1', '123456789', '2024-03-02', '2024-03-02 10:00', '2024-03-02', 'Customer', 'Rua A', '', 'PT', '4000-001 Porto', 1, 10, 10, 0, 0, 0, 0, '', 1)",
+                "CREATE TABLE AccountTransactionDetails (TransDocument VARCHAR(10), TransSerial VARCHAR(10), TransDocNumber INT, PartyID VARCHAR(25), DocSerial VARCHAR(10), DocID VARCHAR(10), " +
+                "DocNumber INT, DocContractReference VARCHAR(25), DocCreateDate DATETIME, DocDeferredPaymentDate DATETIME, TotalPendingAmount DECIMAL(18,2), TotalOriginalAmount DECIMAL(18,2), " +
+                "TotalPayedAmount DECIMAL(18,2), TotalDiscountAmount DECIMAL(18,2), TotalDiscountPercent DECIMAL(18,2), RetentionPayedAmount DECIMAL(18,2), DocCurrencyFactor DECIMAL(18,6))",
+                "INSERT INTO AccountTransactionDetails VALUES ('RC', 'A', 3, 'C1', 'A', 'FA', 5, '', '2024-02-01', '2024-03-01', 40, 100, 60, 0, 0, 0, 1)",
+                "CREATE TABLE Tender (TenderID INT, TenderType INT, SAFTPaymentMechanism VARCHAR(5))",
+                "CREATE TABLE TenderLineItem (TransSerial VARCHAR(10), TransDocument VARCHAR(10), TransDocNumber INT, CreateDate DATETIME, SalesmanID INT, PartyTypeCode INT, PartyID VARCHAR(25), " +
+                "PartyName VARCHAR(50), Amount DECIMAL(18,2), TenderID INT, CurrencyFactor DECIMAL(18,6))"))
+            {
+                db.Context.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (EntityType, Description, CheckingAccountFlow, StockFlow, KeyId, DocumentType, CashierFlow, InvoiceType) VALUES (0, 'Receipt', 2, 0, 'RE', 2, 0, 'RE')");
+                GlobalVars.LoadListXConfigDocumentsTypes();
+                GlobalVars.GlobalListPaymentType.First(x => x.Id == 1).PaymentMechanism = "NU";
+                XConfigDocumentsTypesBE invoice = GlobalVars.GlobalListXConfigDocumentsTypes.First(x => x.KeyId == "FT");
+                XConfigDocumentsTypesBE receipt = GlobalVars.GlobalListXConfigDocumentsTypes.First(x => x.InvoiceType == "RE");
+                var header = new DocumentHeaderBE
+                {
+                    Guid = Guid.NewGuid(), DocumentTypeId = invoice.Id, DocumentKeyId = invoice.KeyId, InvoiceType = invoice.InvoiceType ?? "", SerieId = 1, Number = 5,
+                    EntityKeyId = "C1", EntityDescription = "Customer", Total = 100, DueValue = 100, CreationDate = new DateTime(2024, 2, 1), CloseDate = new DateTime(2024, 2, 1),
+                    DueDate = new DateTime(2024, 3, 1), OsDate = DateTime.Now, CheckingAccountFlow = 1, Terminal = 1, CurrencyId = 1, CurrencyRate = 1, ATCUD = "0", Obs = "Importado de FA A/5"
+                };
+                Assert.True(new SalesDocumentProvider(db.Context).DocumentHeaderInsert(header, "DocumentsHeaders") > 0);
+
+                int imported = new SageProvider(new SageConfig { ExtConnection = source.Connection })
+                    .ImportReceiptDocuments(EntityBaseType.Customer, new Dictionary<string, int> { { "RC", receipt.Id } }, 1, 2024, out List<string> errors);
+
+                Assert.Empty(errors);
+                Assert.Equal(1, imported);
+                ReceiptHeaderBE stored = new ReceiptDocumentProvider(db.Context).ReceiptHeaderSelect(1, 1, receipt.Id);
+                Assert.Equal(new object[] { "C1", 60m }, new object[] { stored.EntityKeyId, stored.Total });
+                Assert.Equal(5, stored.ReceiptBodyList.Single().Number);
+                Assert.Equal("NU", stored.ReceiptPaymentDetailList.Single().PaymentMechanism);
+                Assert.Equal(40m, Convert.ToDecimal(db.Context.ExecuteScalarCommand("SELECT DueValue FROM DocumentsHeaders WHERE Number = 5")));
+                Assert.Equal(60m, new CheckingAccountCustomerProvider(db.Context).GetCustomerBalance("C1"));
+            }
+        }
+
         private static void Copy(ExternalConnectionConfig from, ExternalConnectionConfig to)
         {
             to.ConnType = from.ConnType;

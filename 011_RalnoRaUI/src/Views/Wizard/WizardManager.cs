@@ -144,7 +144,7 @@ namespace RalnoRa.GC.Views.Wizard
             }
         }
 
-        protected void PreviousSlide( int previous, bool showPreviousButton, bool showNextButton = true, bool showFinishButton = false, string keyId = null )
+        protected void PreviousSlide( int previous, bool showPreviousButton = true, bool showNextButton = true, bool showFinishButton = false, string keyId = null )
         {
             int current = _slidesCreated.IndexOf( _slide );
             IWizardSlide slide = null;
@@ -185,7 +185,7 @@ namespace RalnoRa.GC.Views.Wizard
             }
         }
 
-        protected void NextSlide( int next, bool showNextButton, bool showFinishButton, bool showPreviousButton = true, string keyId = null )
+        protected void NextSlide( int next, bool showNextButton = true, bool showFinishButton = false, bool showPreviousButton = true, string keyId = null )
         {
             int current = _slidesCreated.IndexOf( _slide );
             IWizardSlide slide = null;
