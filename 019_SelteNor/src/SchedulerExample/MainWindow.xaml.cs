@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Interop;
 using RalnoRa.Data;
 using RalnoRa.Framework;
+using RalnoRa.GC.Utils;
 using RalnoRa.UI.Utils;
 using RalnoRa.UI.Views;
 using RalnoRa.Utils;
@@ -197,7 +198,7 @@ public partial class MainWindow : Window
     void LoadBaseData()
     {
         GlobalVars.XDSpa = true;
-        MessageDispatcher.Dispatcher = new RalnoRa.UI.Utils.MessageDispatcherClient();
+        MessageDispatcher.Dispatcher = new RalnoRa.GC.Utils.MessageDispatcherClient();
         FileChooserDispatcher.SetDispatcherClient(new RalnoRa.UI.Utils.FileChooserDispatcherClient());
 
         SchedulerSyncService = new SelteNor.Utils.SelteNorPipe();
