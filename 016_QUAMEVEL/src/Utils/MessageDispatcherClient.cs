@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using QUAMEVEL.Utils.NotifyMessage;
+using RalnoRa.GC.Utils.NotifyMessage;
 
 namespace QUAMEVEL.Utils
 {
