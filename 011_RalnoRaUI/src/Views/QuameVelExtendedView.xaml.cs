@@ -3,18 +3,14 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RalnoRa.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.UI.Utils;
-using RalnoRa.Entities.Communication;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.ERP.License;
 using RalnoRa.Entities.SMS;
 using System.Windows.Forms;
 using RalnoRa.GC.Core;
 using DataTable = System.Data.DataTable;
 using DxWaitDialog = RalnoRa.UI.Utils.WaitingDialog.WaitingDialog;
-using DxWaitDialogStyle = RalnoRa.UI.Utils.WaitingDialog.WaitingDialogStyle;
 
 
 namespace RalnoRa.UI.Views
@@ -205,7 +201,7 @@ namespace RalnoRa.UI.Views
         private void uiMessagesView_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
 
-            if(e.Key == Key.Delete)
+            if(e.Key == System.Windows.Input.Key.Delete)
             {
                 // SelectedItem may be null when no row is selected; RemoveFromList then receives
                 // null.
