@@ -947,7 +947,11 @@ namespace RalnoRa
             PurchaseInvoice = Purchase,
             StockDocument = Stock,
             InventoryIn = Stock,
-            None = NotDefined
+            None = NotDefined,
+            PurchasesDocument = Purchase,
+            StocksDocument = Stock,
+            ReceiptsDocument = CheckingAccount,
+            PostingUnknown = NotDefined
         }
 
         /// <summary>

@@ -15,11 +15,10 @@ namespace RalnoRa.GC.Reports.Model
     /// A report of the rows its query gives for a period (@initialDate to @finalDate, whole days), each row read into
     /// a TData by its columns' names. The log, item contract and online platform reports are of this kind.
     /// </summary>
-    public abstract class PeriodReportBase<TData> : ReportBase where TData : new()
+    public abstract class PeriodReportBase<TData> : RowsReportBase<TData> where TData : new()
     {
         protected readonly ReportParameter<Date> InitialDate;
         protected readonly ReportParameter<Date> FinalDate;
-        private List<TData> _values = new List<TData>();
 
         protected PeriodReportBase()
         {
@@ -27,6 +26,12 @@ namespace RalnoRa.GC.Reports.Model
             FinalDate = new ReportParameter<Date> { Name = "FinalDate", Caption = Language.Translate(32971), Value = DateTime.Today, ParamHolder = "@finalDate" };
             ParameterGroups.Add(new ReportParameterGroup(Language.Translate(32972)) { Parameters = new List<ReportParameter> { InitialDate, FinalDate } });
         }
+    }
+
+    /// <summary>A report of the rows its query gives, each row read into a TData by its columns' names.</summary>
+    public abstract class RowsReportBase<TData> : ReportBase where TData : new()
+    {
+        private List<TData> _values = new List<TData>();
 
         public override IList Values => _values;
 

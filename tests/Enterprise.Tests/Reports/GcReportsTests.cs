@@ -169,6 +169,54 @@ namespace Enterprise.Tests.Reports
             Assert.Equal(new[] { "A 3/10", "B 1/5" }, details.Values.Cast<ItemContractDetailSalesData>().Select(x => $"{x.ComponentKeyId} {x.TotalQuantity:0}/{x.MaxQuantity:0}"));
         }
 
+        private static void AddLine(string table, int typeId, int groupId, DateTime date, decimal quantity, decimal total)
+        {
+            var db = Db.CurrentDatabase;
+            db.ExecuteCommand("INSERT INTO " + table + " (Guid, DocumentGuid, DocumentTypeId, SerieId, Number, ItemKeyId, ItemDescription, ItemGroupId, CreationDate, CloseDate, " +
+                              "Quantity, Total, TotalAmount, TotalNetAmount, TotalTaxAmount) VALUES (@guid, @document, @type, 1, 1, 'I1', 'Item', @group, @date, @date, @quantity, @total, @total, @net, @tax);",
+                new System.Data.IDbDataParameter[]
+                {
+                    db.CreateParameter("@guid", Guid.NewGuid().ToString()), db.CreateParameter("@document", Guid.NewGuid().ToString()), db.CreateParameter("@type", typeId),
+                    db.CreateParameter("@group", groupId), db.CreateParameter("@date", date), db.CreateParameter("@quantity", quantity), db.CreateParameter("@total", total),
+                    db.CreateParameter("@net", Math.Round(total / 1.23m, 2)), db.CreateParameter("@tax", total - Math.Round(total / 1.23m, 2))
+                });
+        }
+
+        /// <summary>
+        /// A report of the back office's ribbon opened as its button opens it (its type and the kind of documents, through
+        /// ReportViewModel) and refreshed: the sales totals by family sum the period's sales lines of each family, a return
+        /// taken off; a purchase, a canceled sale and a sale of the month before are left out.
+        /// </summary>
+        [Fact]
+        public void RibbonSalesTotalsByFamilySumTheSalesLinesOfThePeriod()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Db.CurrentDatabase.ExecuteCommand(
+                "INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES " +
+                "(901, 'TS', 'Sale', 0, 1, 'FT'), (902, 'TR', 'Return', 0, 2, 'NC'), (904, 'TP', 'Purchase', 1, 1, 'FT');" +
+                "INSERT INTO ItemsGroups (Id, Description) VALUES (71, 'Drinks'), (72, 'Food');");
+            DateTime today = DateTime.Today.AddHours(12);
+            AddLine("DocumentsBodys", 901, 71, today, 3, 6m);
+            AddLine("DocumentsBodys", 901, 72, today, 1, 12.3m);
+            AddLine("DocumentsBodys", 902, 71, today, 1, 2m);
+            AddLine("DocumentsBodys", 904, 71, today, 10, 100m);
+            AddLine("DocBodysCanceled", 901, 71, today, 5, 10m);
+            AddLine("DocumentsBodys", 901, 72, new DateTime(today.Year, today.Month, 1).AddDays(-1), 1, 50m);
+
+            var viewModel = new RalnoRa.GC.Core.ViewModel.ReportViewModel(typeof(TotalSalesByGroupReport), EDocumentType.SalesDocument);
+            var report = (TotalSalesByGroupReport)viewModel.BaseModel;
+            using (var refreshed = new System.Threading.ManualResetEventSlim())
+            {
+                report.ReportRefreshed += (s, e) => refreshed.Set();
+                viewModel.Refresh(null);
+                Assert.True(refreshed.Wait(TimeSpan.FromSeconds(30)));
+            }
+
+            Assert.Equal(new[] { "71 Drinks 2 4.00 3.25", "72 Food 1 12.30 10.00" },
+                report.Values.Cast<DocumentTotalData>().Select(x => $"{x.KeyId} {x.Description} {x.Quantity:0} {x.Total:0.00} {x.TotalNetAmount:0.00}"));
+        }
+
         public void Dispose()
         {
             try
