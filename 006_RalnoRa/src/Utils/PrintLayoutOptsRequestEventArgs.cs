@@ -82,6 +82,9 @@ namespace RalnoRa.Utils
 
         public object ViewModel { get; set; }
 
+        /// <summary>What is asked (the ribbon command's action, e.g. "Support").</summary>
+        public string Action { get; set; }
+
         public bool Handled { get; set; }
     }
 }

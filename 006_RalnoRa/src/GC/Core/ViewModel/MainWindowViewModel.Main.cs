@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Core.ViewModel
     /// </summary>
     public partial class MainWindowViewModel
     {
-        public delegate void ClosureSlipRequestEventArgs(object sender, EventArgs e);
+        public delegate void ClosureSlipRequestEventArgs(TipoFecho closureType);
 
         public delegate FileChooserDialogResult FileChooserDialogWithResultHandler(object sender, FileChooserEventArgs e);
 

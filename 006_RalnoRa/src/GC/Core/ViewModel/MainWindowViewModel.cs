@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// gated on licence modules, the client country code or an attached debugger. Those are
         /// read once here, so a change to any of them shows only when the menu is rebuilt.
         /// </summary>
-        private void CreateMainMenu()
+        partial void CreateMainMenu()
         {
             // The favourites tab is created and added first so it is the first tab. It stays empty
             // here; CreateFavoritesMenu fills it at the very end.

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using Enterprise.Tests.Core;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// The back office's main window as the program makes it (MainWindowViewModel on the window's
+    /// view manager): a ribbon command opens the new-supplier screen through ShowUncachedView, the
+    /// factory the program registers for the screen's view model builds its view on the window,
+    /// and the view is shown.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class MainWindowJobTests
+    {
+        [Fact]
+        public void ARibbonCommandOpensItsScreenOnTheWindow()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                var window = new WindowStandIn();
+                var main = new MainWindowViewModel(window, null, null);
+                Services.ViewFactoryService.Register<CustomerViewModel>(new FactoryStandIn(window));
+                try
+                {
+                    Assert.Same(main.Menu, MainWindowViewModel.GetMainMenuDelegate());
+                    main.ShowUncachedView(new CommandParameter(typeof(CustomerViewModel)) { CommandId = "NewSupplier", ExtraData = 1 });
+                    IView shown = Assert.Single(window.Shown);
+                    Assert.IsType<CustomerViewModel>(shown.ViewModel);
+                    Assert.True(window.ViewExists(shown.ViewId));
+                }
+                finally
+                {
+                    Services.ViewFactoryService.Unregister<CustomerViewModel>();
+                    MainWindowViewModel.GetMainMenuDelegate = null;
+                }
+            }
+        }
+
+        private sealed class WindowStandIn : IViewManager
+        {
+            public readonly List<IView> Shown = new List<IView>();
+            private readonly Dictionary<string, IView> _views = new Dictionary<string, IView>();
+
+            public void AppendView(ViewModelBase viewModel, IView view) => _views[view.ViewId] = view;
+            public void RegisterView(IView view) => _views[view.ViewId] = view;
+            public bool ViewExists(string viewId) => _views.ContainsKey(viewId);
+            public void ShowView(string viewId, object entityObject = null) => Shown.Add(_views[viewId]);
+            public IView GetView(string viewId) => _views[viewId];
+            public void ShowNewView(object entityObject, IView view) => Shown.Add(view);
+            public void PreloadView(ViewModelBase viewModel, IView view) => RegisterView(view);
+            public void ShowCachedView(string viewId, object entityObject = null) => ShowView(viewId, entityObject);
+            public void ReplaceViewId(string oldViewId, string newViewId) { }
+            public List<IView> GetLoadedViewes() => new List<IView>(_views.Values);
+        }
+
+        private sealed class FactoryStandIn : ViewFactory
+        {
+            public FactoryStandIn(IViewManager manager) : base(manager) { }
+
+            public override IView CreateOrAppendView(ViewModelBase viewModel)
+            {
+                var view = new ViewStandIn(viewModel, (WindowStandIn)ViewManager);
+                ViewManager.AppendView(viewModel, view);
+                return view;
+            }
+        }
+
+        private sealed class ViewStandIn : IView
+        {
+            private readonly WindowStandIn _window;
+
+            public ViewStandIn(ViewModelBase viewModel, WindowStandIn window)
+            {
+                ViewModel = viewModel;
+                _window = window;
+            }
+
+            public event EventHandler<ViewClosedEventArgs> ViewClosed;
+            public object Ribbon => null;
+            public string ViewId => ViewModel.ViewId;
+            public void Show() => _window.ShowNewView(null, this);
+            public void Show(object entity) => _window.ShowNewView(entity, this);
+            public void Close() { }
+            public WindowTypes Type => WindowTypes.Entity;
+            public ViewModelBase ViewModel { get; }
+        }
+    }
+}
