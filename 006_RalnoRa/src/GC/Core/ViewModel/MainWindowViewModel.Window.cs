@@ -279,7 +279,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private void ShowImportOptions(CommandParameter param)
         {
             var file = ShowFileChooserDialogWithResult(this, new FileChooserEventArgs { Filter = "Zip (*.zip)|*.zip" });
-            if (file.DialogResult == System.Windows.Forms.DialogResult.OK && !string.IsNullOrEmpty(file.FileName))
+            if (file.DialogResult == DialogResult.OK && !string.IsNullOrEmpty(file.FileName))
                 ShowCustomDataExportImportDialog?.Invoke(this, new CustomDataImportExportEventArgs { Import = true, FileOrFolder = file.FileName });
         }
 
@@ -582,6 +582,86 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 Log.Write(e);
             }
+        }
+
+        /// <summary>The user tasks tab's view buttons (simple, priority, gantt, detail, filter) go to the tasks panel.</summary>
+        private void ShowTaskView(CommandParameter param)
+        {
+            _userTasksVM?.ShowTaskView(param);
+        }
+
+        /// <summary>Shows the database check: the tables off the schema's collation and those off InnoDB.</summary>
+        private void BDDiagnosis(CommandParameter param)
+        {
+            Entities.BDDiagnosis diagnosis = Db.DiagnoseDatabase();
+            string text = Localization.Language.Translate(42204) + ": " + diagnosis.OccurrencesCollation + Environment.NewLine
+                + string.Join(Environment.NewLine, diagnosis.DetailsCollation) + Environment.NewLine + Environment.NewLine
+                + Localization.Language.Translate(42205) + ": " + diagnosis.OccurrencesEngine + Environment.NewLine
+                + string.Join(Environment.NewLine, diagnosis.DetailsEngine);
+            MessageDispatcher.ViewMessage(diagnosis.NumTotalOccurrences == 0 ? ViewMessageImage.Information : ViewMessageImage.Warning, Localization.Language.Translate(45545), text);
+        }
+
+        /// <summary>Optimizes the database's tables (MySQL) or rebuilds its file (SQLite).</summary>
+        private void CompressDatabase(CommandParameter param)
+        {
+            RunWithWaitingDialog(Localization.Language.Translate(32722), () => Db.VerifyDatabase());
+        }
+
+        private void FixCollation(CommandParameter param)
+        {
+            RunWithWaitingDialog(Localization.Language.Translate(42204), Db.FixCollation);
+        }
+
+        private void FixEngine(CommandParameter param)
+        {
+            RunWithWaitingDialog(Localization.Language.Translate(42205), Db.FixEngine);
+        }
+
+        /// <summary>Wipes the documents, movements and balances (master data stays) once the user confirms.</summary>
+        private void ClearDocuments(CommandParameter param)
+        {
+            if (MessageDispatcher.Show(Localization.Language.Translate(32725) + "?", Constant.ApplicationName, MessageButton.YesNo, MessageImage.Warning, MessageResult.No) != MessageResult.Yes)
+                return;
+            RunWithWaitingDialog(Localization.Language.Translate(32725), () => Db.ClearAllData());
+        }
+
+        /// <summary>Reads every list the program keeps in memory (items, entities, configurations...) again.</summary>
+        private void ReloadCache(CommandParameter param)
+        {
+            RunWithWaitingDialog(Localization.Language.Translate(37737), () => GlobalVars.LoadInitialConfigurations(false));
+        }
+
+        /// <summary>Opens the folder of the terminal's error log.</summary>
+        private void RequestTerminalErrorLog(CommandParameter param)
+        {
+            try
+            {
+                System.IO.Directory.CreateDirectory(Constant.PathLog);
+                Process.Start(Constant.PathLog);
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
+        }
+
+        /// <summary>Starts the bundled remote support tool, as the POS does.</summary>
+        private void RemoteSupportButton(CommandParameter param)
+        {
+            try
+            {
+                Process.Start(System.IO.Path.GetFullPath("..//..//tools//suportexd_win.exe"));
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
+        }
+
+        /// <summary>The update settings are asked of the window's update request, with the button's action.</summary>
+        private void UpdateConfigButton(CommandParameter param)
+        {
+            RequestAutoUpdate?.Invoke(this, new RequestEventArgsViewModel(this) { Action = param.Action });
         }
 
         #endregion

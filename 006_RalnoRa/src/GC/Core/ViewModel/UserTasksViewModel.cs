@@ -141,6 +141,17 @@ namespace RalnoRa.GC.Core.ViewModel
             OpenUserTaskConfigurationsRequest?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>The panel's view (simple, priority, gantt, detail, filter; cleanSettings: back to the defaults).</summary>
+        public string AppliedView { get; private set; }
+
+        public event EventHandler UpdateViewRequest;
+
+        public void ShowTaskView(CommandParameter param)
+        {
+            AppliedView = param.Action;
+            UpdateViewRequest?.Invoke(this, EventArgs.Empty);
+        }
+
         /// <summary>A task to open (null: a new one) and what is asked of it.</summary>
         public class UserTaskEventArgs : EventArgs
         {
