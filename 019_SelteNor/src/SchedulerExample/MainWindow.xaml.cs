@@ -5,10 +5,11 @@ using System.Windows;
 using System.Windows.Interop;
 using RalnoRa.Data;
 using RalnoRa.Framework;
-using RalnoRa.NET;
+using RalnoRa.GC.Utils;
 using RalnoRa.UI.Utils;
 using RalnoRa.UI.Views;
 using RalnoRa.Utils;
+using Localization = RalnoRa.Utils.Localization;
 
 namespace SchedulerExample;
 
@@ -66,7 +67,7 @@ public partial class MainWindow : Window
 
                     if (Db.CurrentDatabase == null)
                     {
-                        if (IniFile.DbType == DbUniversal.DbType.MySql)
+                        if (IniFile.DbType == DbTypes.MySql)
                         {
                             dbconnected = true;
                             Db.Configure();
@@ -80,7 +81,7 @@ public partial class MainWindow : Window
 
                     }
                     else
-                        if (IniFile.DbType == DbUniversal.DbType.MySql)
+                        if (IniFile.DbType == DbTypes.MySql)
                     {
                         dbconnected = true;
                     }
@@ -197,7 +198,7 @@ public partial class MainWindow : Window
     void LoadBaseData()
     {
         GlobalVars.XDSpa = true;
-        MessageDispatcher.Dispatcher = new RalnoRa.UI.Utils.MessageDispatcherClient();
+        MessageDispatcher.Dispatcher = new RalnoRa.GC.Utils.MessageDispatcherClient();
         FileChooserDispatcher.SetDispatcherClient(new RalnoRa.UI.Utils.FileChooserDispatcherClient());
 
         SchedulerSyncService = new SelteNor.Utils.SelteNorPipe();
