@@ -6,6 +6,9 @@ namespace RalnoRa.Entities
 {
     public partial class XConfigMisc
     {
+        /// <summary>The back office hides its sales documents tab.</summary>
+        public bool HideSalesMenu { get; set; }
+
         /// <summary>
         /// Decimal places of quantities on sales, purchase and stock documents.
         /// </summary>

@@ -15,6 +15,9 @@ namespace RalnoRa.License
         OPENSOURCE,
         FACTURACAO,
         XDCore,
-        WebServices
+        WebServices,
+        // Licences sold per point of sale, and those combining a perpetual base with such points (their licence can be extended).
+        PerPoint,
+        Combined
     }
 }

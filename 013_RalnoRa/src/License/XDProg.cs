@@ -170,6 +170,8 @@ namespace RalnoRa.License
         SMS,
         // The GD programs, whose start screen plays its looping video.
         GD,
-        GDBack
+        GDBack,
+        // The fast demo program (a demonstration licence; the back office hides its service tabs for it).
+        FastDemo
     }
 }

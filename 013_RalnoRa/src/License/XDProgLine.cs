@@ -29,6 +29,8 @@ namespace RalnoRa.License
         Comercial,
         XDPalanca,
         EssentialSubscription,
+        // The back office's own line (its service and contracts tab is shown for it).
+        XDGC,
         XDExpired = 999999999
     }
 }

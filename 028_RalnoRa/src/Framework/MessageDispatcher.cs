@@ -296,6 +296,12 @@ namespace RalnoRa.Framework
             ViewMessage(ToViewMessageImage(image), title, message);
         }
 
+        /// <summary>A notification of information to this terminal.</summary>
+        public static void Notify(string title, string message)
+        {
+            Notify(title, message, MessageImage.Information, NotificationTarget.Terminal);
+        }
+
         private static ViewMessageImage ToViewMessageImage(MessageImage image)
         {
             switch (image)

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Enterprise.Tests.Core;
+using RalnoRa.GC.Reports.Data;
+using RalnoRa.GC.Reports.Model;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
@@ -38,6 +41,37 @@ namespace Enterprise.Tests.GC
                 finally
                 {
                     Services.ViewFactoryService.Unregister<CustomerViewModel>();
+                    MainWindowViewModel.GetMainMenuDelegate = null;
+                }
+            }
+        }
+
+        [Fact]
+        public void TheUsersDynamicReportIsOnTheRibbonAndOpensOnTheReportScreen()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, GroupId = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                var reports = new DynamicReportProvider<DynamicReportData>();
+                var mine = new DynamicReportData { Name = "Vendas do dia", ReportType = (int)GCReportType.DynamicReport, PermissionType = 1, UserId = 1, Query = new ReportQuery { Sql = "select 1 as Total" } };
+                Assert.True(reports.Save(mine, true));
+                Assert.True(reports.Save(new DynamicReportData { Name = "De outro", ReportType = (int)GCReportType.DynamicReport, PermissionType = 1, UserId = 2, Query = new ReportQuery { Sql = "select 2 as Total" } }, true));
+                var window = new WindowStandIn();
+                var main = new MainWindowViewModel(window, null, null);
+                Services.ViewFactoryService.Register<ReportViewModel>(new FactoryStandIn(window));
+                try
+                {
+                    main.BuildDynamicReportsMenus();
+                    MenuButton button = Assert.Single(main.DynamicReportsGroup.Items.OfType<MenuButton>());
+                    Assert.Equal("Vendas do dia", button.Caption);
+
+                    CommandBroker.Command(button.CommandID).Execute(button.CommandParameter);
+                    var report = Assert.IsType<ReportViewModel>(Assert.Single(window.Shown).ViewModel);
+                    Assert.Contains("Vendas do dia", report.Title);
+                }
+                finally
+                {
+                    Services.ViewFactoryService.Unregister<ReportViewModel>();
                     MainWindowViewModel.GetMainMenuDelegate = null;
                 }
             }

@@ -70,7 +70,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public static EventHandler ShowPdfSigningManagerViewRequest;
         public static EventHandler ShowPosWindow;
         public static EventHandler CloseViewsRequest;
-        public static EventHandler UpdateEntityViewMenu;
+        public static EventHandler<UpdateEntityViewMenuEventArgs> UpdateEntityViewMenu;
         public static Action<IViewConfig, IEntityExtraFieldData> ClearDeletedExtraTablePanelsRequest;
         public static Action<IViewConfig, IEntityExtraFieldData> ClearSingleExtraTablePanelsRequest;
         public static Action<IViewConfig, IEntityExtraFieldData> ClearMultipleExtraTablePanelsRequest;
@@ -231,6 +231,20 @@ namespace RalnoRa.GC.Core.ViewModel
         public string GroupName { get; }
         public MenuGroup ChangedMenu { get; }
         public string ViewId { get; }
+    }
+
+    /// <summary>A view's ribbon group (GroupName) to build again; the view with ViewId fills Group.</summary>
+    public class UpdateEntityViewMenuEventArgs : EventArgs
+    {
+        public UpdateEntityViewMenuEventArgs(string groupName, string viewId)
+        {
+            GroupName = groupName;
+            ViewId = viewId;
+        }
+
+        public string GroupName { get; }
+        public string ViewId { get; }
+        public MenuGroup Group { get; set; }
     }
 
     public class FileChooserDialogResult

@@ -207,6 +207,23 @@ namespace RalnoRa.GC.Core.ViewModel
             ShowSingleView(new CommandParameter(typeof(DataBaseAccessViewModel)) { CommandId = param.CommandId });
         }
 
+        /// <summary>The manual checking account document (ExtraData: 0 customers, 1 suppliers) opens a screen of its own.</summary>
+        private void ShowManualCheckingAccountView(CommandParameter param)
+        {
+            ShowUncachedView(param);
+        }
+
+        /// <summary>Each points discount document opens a screen of its own.</summary>
+        private void ShowPointsDiscountView(CommandParameter param)
+        {
+            ShowUncachedView(param);
+        }
+
+        private void ShowPdfSigningManagerView(CommandParameter param)
+        {
+            ShowPdfSigningManagerViewRequest?.Invoke(this, EventArgs.Empty);
+        }
+
         /// <summary>Hands a view model to the factory of its type and shows the screen it makes.</summary>
         private void ShowNewView(ViewModelBase viewModel)
         {

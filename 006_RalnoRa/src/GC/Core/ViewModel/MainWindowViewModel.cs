@@ -1195,7 +1195,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // Table, card and item-per-table totals appear only for the XDGC and XDGCAndEconomato
             // program values.
-            if (Utils.SolroMex.XDProgram == License.XDProg.XDGC || Utils.SolroMex.XDProgram == License.XDProg.XDGCAndEconomato)
+            if (Utils.SolroMex.XDProgram == License.XDProg.GC || Utils.SolroMex.XDProgram == License.XDProg.GCSTORE)
             {
                 #region >> Totais de Venda POR TABELA
                 mTotalSalesReport.Items.Add(CreateMenuButton("TotalTableReport", Utils.Localization.Language.Translate(46247), new CommandParameter(typeof(GC.Reports.Model.TotalTableReport)),
@@ -2251,15 +2251,15 @@ a => { ShowReportView(a); }));
             mDiverseGroup.Items.Add(_diverseConfigGroup);
 
             #region Documents and Series
-            MenuGroup mDocuments = new MenuGroup("DocumentAndSeriesGroup", Utils.Localization.Language.Translate(30089));
+            MenuGroup mDocumentsAndSeries = new MenuGroup("DocumentAndSeriesGroup", Utils.Localization.Language.Translate(30089));
             // The group is added before its buttons. It is the same instance, so the buttons added
             // next still show, and its position is fixed at this Add.
-            mDiverseGroup.Items.Add(mDocuments);
+            mDiverseGroup.Items.Add(mDocumentsAndSeries);
 
-            mDocuments.Items.Add(CreateMenuButton("Documents", Utils.Localization.Language.Translate(30090), new CommandParameter(typeof(EntityListViewModel), typeof(XConfigDocumentsTypesViewModel)), "16x16/documents.png", "32x32/documents.png", ShowView));
-            mDocuments.Items.Add(CreateMenuButton("Series", Utils.Localization.Language.Translate(30091), new CommandParameter(typeof(EntityListViewModel), typeof(XConfigDocumentsSeriesViewModel)), "16x16/document_flat-link.png", "32x32/document_flat-link.png", ShowView));
-            mDocuments.Items.Add(CreateMenuButton("DocumentSeriesNumbers", Utils.Localization.Language.Translate(30092), new CommandParameter(typeof(EntityListViewModel), typeof(XConfigDocumentsCountersViewModel)), "16x16/document_numbers.png", "32x32/document_numbers.png", ShowView));
-            mDocuments.Items.Add(CreateMenuButton("Layout", Utils.Localization.Language.Translate(30093), new CommandParameter(typeof(LayoutViewModel)), "16x16/order-design.png", "32x32/order-design.png", ShowView));
+            mDocumentsAndSeries.Items.Add(CreateMenuButton("Documents", Utils.Localization.Language.Translate(30090), new CommandParameter(typeof(EntityListViewModel), typeof(XConfigDocumentsTypesViewModel)), "16x16/documents.png", "32x32/documents.png", ShowView));
+            mDocumentsAndSeries.Items.Add(CreateMenuButton("Series", Utils.Localization.Language.Translate(30091), new CommandParameter(typeof(EntityListViewModel), typeof(XConfigDocumentsSeriesViewModel)), "16x16/document_flat-link.png", "32x32/document_flat-link.png", ShowView));
+            mDocumentsAndSeries.Items.Add(CreateMenuButton("DocumentSeriesNumbers", Utils.Localization.Language.Translate(30092), new CommandParameter(typeof(EntityListViewModel), typeof(XConfigDocumentsCountersViewModel)), "16x16/document_numbers.png", "32x32/document_numbers.png", ShowView));
+            mDocumentsAndSeries.Items.Add(CreateMenuButton("Layout", Utils.Localization.Language.Translate(30093), new CommandParameter(typeof(LayoutViewModel)), "16x16/order-design.png", "32x32/order-design.png", ShowView));
             #endregion
 
             #region Digital Archive
@@ -2292,7 +2292,7 @@ a => { ShowReportView(a); }));
             // SAF-T shows when CanExportSaftPT is set or the client code is 244 or 258. The switch
             // checks the code first, so a 244 licence with CanExportSaftPT set still gets the
             // "SAF-T_AO" caption and the 244 entries.
-            if (Utils.SolroMex.CanExportSaftPT || Utils.SolroMex.ClientCountryCode == 244 || Utils.SolroMex.ClientCountryCode == 258)
+            if (Utils.SolroMex.IsPT || Utils.SolroMex.ClientCountryCode == 244 || Utils.SolroMex.ClientCountryCode == 258)
             {
                 string saftCaption;
                 switch (Utils.SolroMex.ClientCountryCode)
@@ -2359,7 +2359,7 @@ a => { ShowReportView(a); }));
 
             // This is the console also offered in the debug group, shown here only while XD B2B is
             // active.
-            if (Utils.GlobalVars.IsZENSALIAActive)
+            if (Business.ZENSALIAManager.IsActiveModule)
             {
                 mUtilsGroup.Items.Add(CreateMenuButton("B2BConsole", Utils.Localization.Language.Translate(46630), new CommandParameter(typeof(B2BConsoleViewModel)),
                     "smartconnect/ZENSALIA_48x48.png", "smartconnect/ZENSALIA_48x48.png", ShowView));

@@ -1,0 +1,68 @@
+using System;
+using RalnoRa.Framework;
+using RalnoRa.Utils;
+
+namespace RalnoRa.GC.Core.ViewModel
+{
+    /// <summary>
+    /// The ribbon's commands that open the report, chart, map and SAF-T screens and the reports
+    /// made by a factory; they wait in build/pending with the view models they open.
+    /// </summary>
+    public partial class MainWindowViewModel
+    {
+        /// <summary>Opens the report of the parameter's type on the scheduler's report screen.</summary>
+        private void ShowSchedulerReportView(CommandParameter param)
+        {
+            ShowNewView(new SchedulerReportViewModel(param.Parameter1));
+        }
+
+        /// <summary>Opens the map of the locations of the parameter's second type (the entities').</summary>
+        private void ShowMapControlView(CommandParameter param)
+        {
+            ShowNewView(new MapControlViewModel(param.Parameter2));
+        }
+
+        private void ShowChartTableView(CommandParameter param)
+        {
+            ShowNewView(new ChartTableReportViewModel(param.Parameter1));
+        }
+
+        private void ShowChartView(CommandParameter param)
+        {
+            ShowNewView(new ChartReportViewModel(param.Parameter1));
+        }
+
+        private void ShowPivotView(CommandParameter param)
+        {
+            ShowNewView(new PivotReportViewModel(param.Parameter1));
+        }
+
+        /// <summary>Opens the SAF-T export (action: simplified, global, stock and the Angolan/Mozambican ones).</summary>
+        private void ShowSaftView(CommandParameter param)
+        {
+            ShowView(new CommandParameter(typeof(SaftViewModel)) { CommandId = param.CommandId, ExtraData = param.Action });
+        }
+
+        private void OfflineConfiguration(CommandParameter param)
+        {
+            ShowSingleView(new CommandParameter(typeof(OfflineConfigurationViewModel)) { CommandId = param.CommandId });
+        }
+
+        /// <summary>With the user's preference, the covenants' debits due open once the window is shown.</summary>
+        public void CheckCovenantAgreementsAtStartUp()
+        {
+            if (_checkCovenantAgreementsAtStartUp)
+                ShowView(new CommandParameter(typeof(CovenantsAgreementDebitViewModel)) { CommandId = "CovenantsAgreementDebit" });
+        }
+
+        private RalnoRa.GC.Reports.Model.ReportBase NewItemIssueStockMapReport()
+        {
+            return new RalnoRa.GC.Reports.Reports.ItemIssueStockMapReportNew();
+        }
+
+        private RalnoRa.GC.Reports.Model.ReportBase NewItemTaxChangedReport()
+        {
+            return new RalnoRa.GC.Reports.Reports.ItemsWithChangedTaxReport();
+        }
+    }
+}
