@@ -46,7 +46,8 @@ namespace RalnoRa.Business
                 "UPDATE XConfig SET DatabaseIdentifier = '" + Guid.NewGuid() + "' WHERE Id = " + configId + " AND (DatabaseIdentifier IS NULL OR DatabaseIdentifier = '');",
                 "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition) VALUES (1, 'Euro', 1, '€', 1);",
                 "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1);",
-                "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange) VALUES (1, 'Numerário', 1);",
+                "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange, PaymentMechanism) VALUES (1, 'Numerário', 1, 'NU');",
+                "INSERT IGNORE INTO XConfigPaymentMode (Id, PaymentKey, Description, IncrementDays) VALUES (1, 1, 'Pronto pagamento', 0);",
                 "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying, EACCode, CashRegime, SourceBilling, CertificationNumber, Offline) VALUES (1, 'A', 0, 0, 0, '', 0, 0, 0, 0);",
                 "INSERT IGNORE INTO XConfigTaxes (Id, Description, DocumentDescription, Tax, TaxCode) VALUES " +
                 "(1, 'IVA Normal', 'IVA 23%', '23', 'NOR'), (2, 'IVA Intermédio', 'IVA 13%', '13', 'INT'), (3, 'IVA Reduzido', 'IVA 6%', '6', 'RED'), (4, 'Isento', 'Isento', '0', 'ISE');",
@@ -72,9 +73,10 @@ namespace RalnoRa.Business
             };
             for (int i = 0; i < documentTypes.GetLength(0); i++)
             {
-                commands.Add("INSERT IGNORE INTO XConfigDocumentsTypes (Id, KeyId, InvoiceType, Description, DocumentType, CheckingAccountFlow, StockFlow, CashierFlow, EntityType) VALUES (" +
+                // The value limits of a new type, as the configuration screens give it: 9999999.
+                commands.Add("INSERT IGNORE INTO XConfigDocumentsTypes (Id, KeyId, InvoiceType, Description, DocumentType, CheckingAccountFlow, StockFlow, CashierFlow, EntityType, LimitValue, NifLimit, FullInfoLimit) VALUES (" +
                              documentTypes[i, 0] + ", '" + documentTypes[i, 1] + "', '" + documentTypes[i, 1] + "', '" + documentTypes[i, 2] + "', " + (int)EDocumentType.Sales + ", " +
-                             documentTypes[i, 3] + ", " + documentTypes[i, 4] + ", " + documentTypes[i, 5] + ", 0);");
+                             documentTypes[i, 3] + ", " + documentTypes[i, 4] + ", " + documentTypes[i, 5] + ", 0, 9999999, 9999999, 9999999);");
                 commands.Add("INSERT INTO XConfigDocumentsCounters (DocumentId, SerieId, Counter) SELECT " + documentTypes[i, 0] + ", 1, 0 FROM DUAL " +
                              "WHERE NOT EXISTS (SELECT 1 FROM XConfigDocumentsCounters WHERE DocumentId = " + documentTypes[i, 0] + " AND SerieId = 1);");
             }

@@ -312,7 +312,7 @@ CREATE TABLE IF NOT EXISTS BusinessAccounts (
     AccountOwner INT,
     CreditorSchemeId VARCHAR(35) NOT NULL DEFAULT '',
     WorkingCapital DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
-    CashierControl BOOLEAN NOT NULL DEFAULT 0,
+    CashierControl INT NOT NULL DEFAULT 0,
     DailySession BOOLEAN NOT NULL DEFAULT 0,
     Offline BOOLEAN NOT NULL DEFAULT 0,
     IsCashierBlocked BOOLEAN NOT NULL DEFAULT 0,

@@ -19,6 +19,8 @@ namespace RalnoRa.Entities
             EntityKeyId = "0";
             CurrencyId = 1;
             CurrencyRate = 1;
+            // Prices include tax unless the document says otherwise, as the column's default.
+            HasTaxIncludedPrices = true;
             InvoicePaymentDetailsList = new List<InvoicePaymentDetailsBE>();
         }
 

@@ -341,12 +341,10 @@ namespace DalnoTo
 		}
 		
 		
-		// Get the selected document
+		// Get the selected document, or the default when no row is selected
 		public T GetSelectedDocument()
 		{
-			// Indexes by SelectedRow, so with no selection this throws
-			// ArgumentOutOfRangeException.
-			return DocumentList[SelectedRow];
+			return GetDocumentFromIndex(SelectedRow);
 		}
 		
 		// The document of a row, or the default when there is no such row

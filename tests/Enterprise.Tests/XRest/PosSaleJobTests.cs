@@ -1,25 +1,33 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
+using System.Linq;
 using Enterprise.Tests.Core;
 using Gtk;
 using RalnoRa.Utils;
 using XRest;
 using Xunit;
 using PosWindow = global::XRest.MainWindow;
-using SplashDG = global::XRest.SplashDG;
 
 namespace Enterprise.Tests.XRest
 {
     /// <summary>
-    /// Sale jobs through the POS's own windows as MainWindow joins them, begun behind the licence
-    /// check (MainWindow's panes and configuration, then the order entry screen).
+    /// Sale jobs through the POS's own windows as MainWindow joins them, on a new SQLite sales
+    /// database, from where MainWindow.Start goes on after the licence check (no licence is made):
+    /// a table opened from the table map, two items added as the item buttons add them, and the
+    /// bill taken on the payment screen (PaymentWT) that MULTIPAYMENT opens. The amount is typed on
+    /// the screen's keypad and given in cash; the messages the POS shows are read and closed.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
-    public class PosSaleJobTests : System.IDisposable
+    public class PosSaleJobTests : IDisposable
     {
         private readonly SalesDatabase _db = new SalesDatabase();
-        private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-pos-" + System.Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile };
+        private readonly List<string> _messages = new List<string>();
+        private readonly HashSet<Window> _answered = new HashSet<Window>();
+        private uint _answering;
+        private string[] _amounts;
 
         public PosSaleJobTests()
         {
@@ -30,29 +38,158 @@ namespace Enterprise.Tests.XRest
             CopyFolder(Path.Combine(dir, "036_XRest", "images"), _images);
             Constant.PathImage = _images;
             Constant.PathSkinConfigFile = Directory.CreateDirectory(Constant.PathCurrentSkin).FullName + "/skin.cfg";
+            // The cashier that takes the sale's money, opened by the first sale.
+            new RalnoRa.Data.BusinessAccountProvider().Save(new RalnoRa.Entities.BusinessAccount
+            {
+                Id = 1, Name = "Cashier 1", Description = "Cashier 1", CreditorSchemeId = "", Type = (int)RalnoRa.Entities.BusinessAccountType.Cashier,
+                CashierControl = (int)CashierControl.AutomaticOpening
+            }, true);
+            // The terminal's bills are invoice-receipts (type 3, FR, of a new database).
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 3;");
         }
 
         public void Dispose()
         {
+            GLib.Source.Remove(_answering);
+            foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
+                window.Destroy();
             Constant.PathImage = _paths[0];
             Constant.PathSkinConfigFile = _paths[1];
             Directory.Delete(_images, true);
             _db.Dispose();
         }
 
-        private PosWindow StartBehindTheLicence()
+        /// <summary>
+        /// The POS as MainWindow.Start leaves it without a licence, then what the start goes on
+        /// with behind the check: the button pages and table map, the sale panel, table 1 opened
+        /// (MESA_N) and items A (10.00) and B (5.00) added as an item button adds them.
+        /// </summary>
+        private PosWindow TableWithTwoItems()
         {
             Application.Init();
             WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);
-            global::XRest.SkinBO.GetInstance().LoadSkin();
-            var window = new PosWindow(new SplashDG());
-            foreach (string step in new[] { "Build", "LoadStyles", "LoadInitialConfigurations" })
-                typeof(PosWindow).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, null);
-            // Button page 1, with no button on it (the program reads its pages from dbconf/).
-            window.LoadPages();
-            window.LoadBoards();
-            PosWindow.GlobalPages[1] = new Table(6, 6, true);
-            return window;
+            SkinBO.GetInstance().LoadSkin();
+            SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE;
+            _answering = GLib.Timeout.Add(50, AnswerDialogs);
+            var main = new PosWindow(new SplashDG());
+            main.Start();
+            Assert.Contains(Window.ListToplevels(), w => w is LicenseUI && w.Visible);
+            main.LoadPages();
+            main.LoadBoards();
+            // The keyboard of its commands (setUpCommands), which the sale panel clears.
+            main.keyboardMapper = new KeyboardMapper(main);
+            main.ShowItemsSelectionWT(1);
+            ItemsSelectionWT sale = main.itemsSelectionWT;
+            sale.MESA_N("1");
+            Assert.Equal(1, GlobalVars.GlobalBoardNumber);
+            foreach (string item in new[] { "A", "B" })
+                sale.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), item, main);
+            Assert.Equal(new[] { "A", "B" }, sale.documentController.GetList().Select(b => b.ItemKeyId));
+            Assert.Equal(15m, sale.documentController.VirtualTotal);
+            return main;
+        }
+
+        /// <summary>
+        /// 20.00 given in cash for the 15.00 bill: the invoice-receipt is written with its total,
+        /// the 23% tax included in it, and the payment lines of the cash given and the 5.00 change.
+        /// </summary>
+        [Fact]
+        public void BillIsPaidCashWithChange()
+        {
+            PosWindow main = TableWithTwoItems();
+            _amounts = new[] { "20" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+
+            Assert.False(Window.ListToplevels().OfType<PaymentWT>().Any(w => w.Visible), string.Join("|", _messages));
+            System.Data.DataRow header = _db.Context.GetDataTable("SELECT InvoiceType, Number, SerieId, DocumentTypeId, Total, TotalTaxes FROM DocumentsHeaders;").Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal("FR", header["InvoiceType"]);
+            Assert.Equal(15m, Convert.ToDecimal(header["Total"]));
+            Assert.Equal(2.80m, Math.Round(Convert.ToDecimal(header["TotalTaxes"]), 2));
+            // The payment lines are the document's: the cash given and the change.
+            var payments = _db.Context.GetDataTable("SELECT Total, IsChange FROM InvoicePaymentDetails WHERE InvoiceNumber = @p_number AND SerieId = @p_serie AND DocumentTypeId = @p_type ORDER BY Id;",
+                _db.Context.CreateParameter("@p_number", header["Number"]), _db.Context.CreateParameter("@p_serie", header["SerieId"]), _db.Context.CreateParameter("@p_type", header["DocumentTypeId"]));
+            Assert.Equal(new[] { 20m, -5m }, payments.Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToDecimal(r["Total"])));
+        }
+
+        /// <summary>
+        /// 10.00 given for the 15.00 bill: the payment screen refuses it with message 14004 and no
+        /// document is written; the screen is left with its exit button.
+        /// </summary>
+        [Fact]
+        public void PayingLessThanDueIsRefused()
+        {
+            PosWindow main = TableWithTwoItems();
+            _amounts = new[] { "10" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+
+            Assert.Equal(Localization.Language.Translate(14004) + ".", _messages.Last());
+            Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM DocumentsHeaders;")));
+        }
+
+        /// <summary>
+        /// Each dialog the POS runs is answered once, from an idle call of its own: on the payment
+        /// screen the cashier is chosen, the next amount typed and given in cash, and the pay button
+        /// pressed (the screen is left with its exit button when it stays open); a message is read
+        /// and closed with its button.
+        /// </summary>
+        private bool AnswerDialogs()
+        {
+            foreach (Window window in Window.ListToplevels().Where(w => w.Visible && !_answered.Contains(w)))
+            {
+                _answered.Add(window);
+                if (window is PaymentWT payment)
+                    Later(() =>
+                    {
+                        List<Widget> widgets = Widgets(payment);
+                        widgets.OfType<ComboBoxXD>().Last().Active = 1;
+                        foreach (char digit in _amounts[0])
+                            widgets.OfType<KeyBoardButton>().First(b => b.Caracter == digit.ToString()).Click();
+                        Release(widgets.OfType<XDButton>().First(b => b.PaymentType?.Id == 1));
+                        VBox middle = widgets.OfType<VBox>().First(v => v.Children.Count(c => c is XDctrButtonWT) == 5);
+                        Release(middle.Children.Last());
+                        if (payment.Visible)
+                            Release(middle.Children.First());
+                    });
+                else if (window.GetType() == typeof(Dialog))
+                    Later(() =>
+                    {
+                        List<Widget> widgets = Widgets(window);
+                        _messages.Add(widgets.OfType<Label>().Select(l => l.Text).Last(t => !string.IsNullOrEmpty(t)));
+                        widgets.OfType<XDctrButtonWT>().First().Click();
+                    });
+            }
+            return true;
+        }
+
+        private void Later(System.Action answer)
+        {
+            GLib.Idle.Add(() =>
+            {
+                try
+                {
+                    answer();
+                }
+                catch (Exception e)
+                {
+                    _messages.Add(e.ToString());
+                }
+                return false;
+            });
+        }
+
+        /// <summary>The button let go on the widget, as at the end of a touch.</summary>
+        private static void Release(Widget widget)
+        {
+            widget.ProcessEvent(Gdk.EventHelper.New(Gdk.EventType.ButtonRelease));
+        }
+
+        private static List<Widget> Widgets(Widget widget)
+        {
+            var found = new List<Widget> { widget };
+            if (widget is Container container)
+                foreach (Widget child in container.AllChildren)
+                    found.AddRange(Widgets(child));
+            return found;
         }
 
         private static void CopyFolder(string from, string to)
@@ -62,19 +199,6 @@ namespace Enterprise.Tests.XRest
                 File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
             foreach (string folder in Directory.GetDirectories(from))
                 CopyFolder(folder, Path.Combine(to, Path.GetFileName(folder)));
-        }
-
-        /// <summary>
-        /// The order screen opens on button page 1 and MESA_N opens table 1 of the table map as the
-        /// current board (the items' part of the job is still to come).
-        /// </summary>
-        [Fact]
-        public void TableOpensFromTheOrderScreen()
-        {
-            PosWindow window = StartBehindTheLicence();
-            window.ShowItemsSelectionWT(1);
-            window.itemsSelectionWT.MESA_N("1");
-            Assert.Equal(1, GlobalVars.GlobalBoardNumber);
         }
     }
 }

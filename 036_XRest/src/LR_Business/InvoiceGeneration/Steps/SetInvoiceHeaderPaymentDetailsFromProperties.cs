@@ -28,6 +28,15 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             // This assigns the same list reference rather than a copy, so later changes through
             // either the header or the properties show in both.
             _invoiceDetails.InvoiceHeader.InvoicePaymentDetailsList = _properties.InvoicePaymentDetailsList;
+            // The lines were made before the document had its number (the payment screen, the
+            // steps above): they take the document's number, series and type, which the cashier
+            // steps and the saving of the lines read.
+            foreach (var payment in _properties.InvoicePaymentDetailsList)
+            {
+                payment.InvoiceNumber = _invoiceDetails.InvoiceHeader.Number;
+                payment.SerieId = _invoiceDetails.InvoiceHeader.SerieId;
+                payment.DocumentTypeId = _invoiceDetails.InvoiceHeader.DocumentTypeId;
+            }
             return response;
         }
     }
