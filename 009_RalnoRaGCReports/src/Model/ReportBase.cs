@@ -119,6 +119,17 @@ namespace RalnoRa.GC.Reports.Model
             ReportRefreshed?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// The screen the report is shown in asks for its data again (an entity's screen: its RefreshReport): the report
+        /// follows the screen's entity and refreshes.
+        /// </summary>
+        public void RefreshRequest(object sender, EventArgs e)
+        {
+            if (sender is ViewModelBase screen && screen.BaseModel != null)
+                BindingObject = screen.BaseModel;
+            Refresh();
+        }
+
         public abstract ReportQuery GetQuery();
 
         public abstract IList GetValuesFromDataTable(DataTable data);

@@ -55,6 +55,18 @@ namespace RalnoRa.GC.Reports.Model
 
         public double ValueWidth { get; set; } = 150;
 
+        /// <summary>
+        /// The screen the report is shown in changed its entity (its BaseModelUpdated): a parameter whose Tag names a
+        /// property of the entity takes that property's value.
+        /// </summary>
+        public void UpdateParameter(object sender, EventArgs e)
+        {
+            object model = (sender as ViewModelBase)?.BaseModel;
+            var property = string.IsNullOrEmpty(Tag) ? null : model?.GetType().GetProperty(Tag);
+            if (property != null)
+                SetParameterValue(property.GetValue(model), true);
+        }
+
         /// <summary>The name of the SQL parameter, e.g. "@initialDate".</summary>
         public string ParamHolder { get; set; }
 
