@@ -116,7 +116,7 @@ namespace MyChart
             Diagram diagram = null;
             switch (diagramType)
             {
-                case DiagramType.Simple2d:
+                case DiagramType.SimpleDiagram2D:
                     {
                         diagram = new SimpleDiagram2D();
                         foreach (MySeries s in mySeries)
@@ -126,12 +126,12 @@ namespace MyChart
                             Series ser = new LineSeries2D();
                             switch (s.SeriesType)
                             {
-                                case SeriesType.Pie2d:
-                                    // Donut2d maps to the same pie series as Pie2d, so the two
+                                case SeriesType.Pie:
+                                    // Donut maps to the same pie series as Pie, so the two
                                     // look the same.
                                     ser = new PieSeries2D();
                                     break;
-                                case SeriesType.Donut2d:
+                                case SeriesType.Donut:
                                     ser = new PieSeries2D();
                                     break;
                             }
@@ -148,7 +148,7 @@ namespace MyChart
 
                         return diagram;
                     }
-                case DiagramType.Cartesian2d:
+                case DiagramType.XYDiagram2D:
                     {
                         // Bitmap caching is turned off for this diagram.
                         diagram = new XYDiagram2D()
@@ -163,45 +163,45 @@ namespace MyChart
                             Series ser = null;
                             switch (s.SeriesType)
                             {
-                                case SeriesType.AreaSideBySide:
+                                case SeriesType.Area:
                                     ser = new AreaSeries2D();
                                     break;
-                                case SeriesType.AreaStacked:
+                                case SeriesType.StackedArea:
                                     ser = new AreaStackedSeries2D();
                                     break;
-                                case SeriesType.AreaFullStacked:
+                                case SeriesType.FullStackedArea:
                                     ser = new AreaFullStackedSeries2D();
                                     break;
 
-                                case SeriesType.Radar:
-                                    // Radar maps to a full-stacked area series, not to a radar
+                                case SeriesType.RadarLine:
+                                    // RadarLine maps to a full-stacked area series, not to a radar
                                     // series.
                                     ser = new AreaFullStackedSeries2D();
                                     break;
                                 case SeriesType.RadarArea:
                                     ser = new RadarAreaSeries2D();
                                     break;
-                                case SeriesType.BarSideBySide:
+                                case SeriesType.SideBySideBar:
                                     ser = new BarSideBySideSeries2D();
                                     (ser as BarSideBySideSeries2D).ColorEach = true;
                                     (ser as BarSideBySideSeries2D).LegendTextPattern = "{A}";
                                     break;
-                                case SeriesType.BarSideBySideStacked:
+                                case SeriesType.SideBySideStackedBar:
                                     ser = new BarSideBySideStackedSeries2D();
                                     break;
-                                case SeriesType.BarSideBySideFullStacked:
+                                case SeriesType.SideBySideFullStackedBar:
                                     ser = new BarSideBySideFullStackedSeries2D();
                                     break;
-                                case SeriesType.BarStacked:
+                                case SeriesType.StackedBar:
                                     ser = new BarStackedSeries2D();
                                     break;
-                                case SeriesType.BarFullStacked:
+                                case SeriesType.FullStackedBar:
                                     ser = new BarFullStackedSeries2D();
                                     break;
-                                case SeriesType.RangeBarSideBySide:
+                                case SeriesType.SideBySideRangeBar:
                                     ser = new RangeBarSideBySideSeries2D();
                                     break;
-                                case SeriesType.RangeBarOverlapped:
+                                case SeriesType.OverlappedRangeBar:
                                     ser = new RangeBarOverlappedSeries2D();
                                     break;
                                 case SeriesType.Bubble:
@@ -210,16 +210,16 @@ namespace MyChart
                                 case SeriesType.Line:
                                     ser = new LineSeries2D();
                                     break;
-                                case SeriesType.LineStacked:
+                                case SeriesType.StackedLine:
                                     ser = new LineStackedSeries2D();
                                     break;
-                                case SeriesType.LineFullStacked:
+                                case SeriesType.FullStackedLine:
                                     ser = new LineFullStackedSeries2D();
                                     break;
-                                case SeriesType.LineStep:
+                                case SeriesType.StepLine:
                                     ser = new LineStepSeries2D();
                                     break;
-                                case SeriesType.LineScatter:
+                                case SeriesType.ScatterLine:
                                     ser = new LineScatterSeries2D();
                                     break;
                                 case SeriesType.Point:
@@ -243,7 +243,7 @@ namespace MyChart
 
                         return diagram;
                     }
-                case DiagramType.Radar2d:
+                case DiagramType.RadarDiagram2D:
                     {
                         diagram = new RadarDiagram2D();
                         foreach (MySeries s in mySeries)
@@ -271,9 +271,9 @@ namespace MyChart
 
                         return diagram;
                     }
-                case DiagramType.Radar3d:
+                case DiagramType.PolarDiagram2D:
                     {
-                        // Radar3d uses a 2D radar diagram holding polar series.
+                        // The polar diagram is drawn as a 2D radar diagram holding polar series.
                         diagram = new RadarDiagram2D();
                         foreach (MySeries s in mySeries)
                         {
@@ -300,7 +300,7 @@ namespace MyChart
 
                         return diagram;
                     }
-                case DiagramType.Simple3d:
+                case DiagramType.SimpleDiagram3D:
                     {
                         diagram = new SimpleDiagram3D();
                         foreach (MySeries s in mySeries)
@@ -308,11 +308,11 @@ namespace MyChart
                             Series ser = null;
                             switch (s.SeriesType)
                             {
-                                case SeriesType.Pie2d:
+                                case SeriesType.Pie:
                                     // Both pie types map to a 3D pie in the 3D simple diagram.
                                     ser = new PieSeries3D();
                                     break;
-                                case SeriesType.Donut2d:
+                                case SeriesType.Donut:
                                     ser = new PieSeries3D();
                                     break;
                             }
@@ -326,7 +326,7 @@ namespace MyChart
 
                         return diagram;
                     }
-                case DiagramType.Cartesian3d:
+                case DiagramType.XYDiagram3D:
                     {
                         diagram = new XYDiagram3D();
                         foreach (MySeries s in mySeries)
@@ -334,22 +334,22 @@ namespace MyChart
                             Series ser = null;
                             switch (s.SeriesType)
                             {
-                                case SeriesType.AreaSideBySide:
+                                case SeriesType.Area:
                                     ser = new AreaSeries3D();
                                     break;
-                                case SeriesType.AreaStacked:
+                                case SeriesType.StackedArea:
                                     ser = new AreaStackedSeries3D();
                                     break;
-                                case SeriesType.AreaFullStacked:
+                                case SeriesType.FullStackedArea:
                                     ser = new AreaFullStackedSeries3D();
                                     break;
-                                case SeriesType.BarFullStacked:
+                                case SeriesType.FullStackedBar:
                                     ser = new BarFullStackedSeries2D();
                                     break;
-                                case SeriesType.BarSideBySide:
+                                case SeriesType.SideBySideBar:
                                     ser = new BarSideBySideSeries3D();
                                     break;
-                                case SeriesType.BarSeries3D:
+                                case SeriesType.ManhattanBar:
                                     ser = new BarSeries3D();
                                     break;
                                 case SeriesType.Bubble:
@@ -361,16 +361,16 @@ namespace MyChart
                                     break;
                                 // These cases assign no series, so ser stays null and the next
                                 // assignment throws.
-                                case SeriesType.Radar:
+                                case SeriesType.RadarLine:
                                     break;
                                 case SeriesType.RadarArea:
                                     break;
 
-                                case SeriesType.BarSideBySideStacked:
+                                case SeriesType.SideBySideStackedBar:
                                     break;
-                                case SeriesType.BarSideBySideFullStacked:
+                                case SeriesType.SideBySideFullStackedBar:
                                     break;
-                                case SeriesType.BarStacked:
+                                case SeriesType.StackedBar:
                                     break;
 
                             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DevExpress.Xpf.Charts;
+using RalnoRa.Framework.Charts;
 
 namespace MyChart
 {

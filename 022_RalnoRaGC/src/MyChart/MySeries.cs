@@ -68,25 +68,25 @@ namespace MyChart
         /// </summary>
         protected override double GetRefinedPointAbsMin(RefinedPoint point)
         {
-            MessageDispatcher.Show(Language.Translate(34790));
+            MessageDispatcher.Show(RalnoRa.Utils.Localization.Language.Translate(34790));
             return double.NaN;
         }
 
         protected override double GetRefinedPointMax(RefinedPoint point)
         {
-            MessageDispatcher.Show(Language.Translate(34790));
+            MessageDispatcher.Show(RalnoRa.Utils.Localization.Language.Translate(34790));
             return double.NaN;
         }
 
         protected override double GetRefinedPointMin(RefinedPoint point)
         {
-            MessageDispatcher.Show(Language.Translate(34790));
+            MessageDispatcher.Show(RalnoRa.Utils.Localization.Language.Translate(34790));
             return double.NaN;
         }
 
         protected override PatternDataProvider GetDataProvider(string patternConstant)
         {
-            MessageDispatcher.Show(Language.Translate(34790));
+            MessageDispatcher.Show(RalnoRa.Utils.Localization.Language.Translate(34790));
             return null;
         }
         protected override bool IsCorrectValueLevel(ValueLevelInternal valueLevel)

@@ -13,17 +13,17 @@ namespace MyChart
     {
         public MyTitle(string content) : base()
         {
-            this.Content = Language.Translate(Convert.ToInt32(content));
+            this.Content = RalnoRa.Utils.Localization.Language.Translate(Convert.ToInt32(content));
         }
 
         public MyTitle(string content, HorizontalAlignment hAligment) : base()
         {
-            this.Content = Language.Translate(Convert.ToInt32(content));
+            this.Content = RalnoRa.Utils.Localization.Language.Translate(Convert.ToInt32(content));
             this.HorizontalAlignment = hAligment;
         }
         public MyTitle(string content, HorizontalAlignment hAligment, VerticalAlignment vAligment) : base()
         {
-            this.Content = Language.Translate(Convert.ToInt32(content));
+            this.Content = RalnoRa.Utils.Localization.Language.Translate(Convert.ToInt32(content));
             this.HorizontalAlignment = hAligment;
             this.VerticalAlignment = vAligment;
         }

@@ -217,6 +217,55 @@ namespace Enterprise.Tests.Reports
                 report.Values.Cast<DocumentTotalData>().Select(x => $"{x.KeyId} {x.Description} {x.Quantity:0} {x.Total:0.00} {x.TotalNetAmount:0.00}"));
         }
 
+        private static void AddAccountDocument(string table, int typeId, string customer, DateTime date, DateTime due, int flow, decimal total, decimal paid)
+        {
+            var db = Db.CurrentDatabase;
+            string sql = table == "ReceiptsHeaders"
+                ? "INSERT INTO ReceiptsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CreationUserId, EntityKeyId, EntityDescription, Total) " +
+                  "VALUES (@guid, @type, 1, @number, @date, (SELECT MIN(Id) FROM Users), @customer, @customer, @total);"
+                : "INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, DueDate, EntityKeyId, EntityDescription, CheckingAccountFlow, Total, PaidAmount) " +
+                  "VALUES (@guid, @type, 1, @number, @date, @date, @due, @customer, @customer, @flow, @total, @paid);";
+            db.ExecuteCommand(sql, new System.Data.IDbDataParameter[]
+            {
+                db.CreateParameter("@guid", Guid.NewGuid().ToString()), db.CreateParameter("@type", typeId), db.CreateParameter("@number", (int)(date.Ticks % 100000)),
+                db.CreateParameter("@date", date), db.CreateParameter("@due", due), db.CreateParameter("@customer", customer), db.CreateParameter("@flow", flow),
+                db.CreateParameter("@total", total), db.CreateParameter("@paid", paid)
+            });
+        }
+
+        /// <summary>
+        /// A customer's current account as the receipt screen opens it (its Customer parameter set): invoices debit it, a
+        /// credit note and a receipt credit it, each row with the balance after it; another customer's documents are left
+        /// out. The age balance puts what each invoice still owes under the days it is overdue.
+        /// </summary>
+        [Fact]
+        public void CustomerAccountRunsTheBalanceAndTheAgeBalanceSortsWhatIsOwedByDaysOverdue()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Db.CurrentDatabase.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow) VALUES " +
+                                              "(901, 'TF', 'Invoice', 0, 0), (902, 'TN', 'Credit note', 0, 0), (903, 'TE', 'Receipt', 2, 0);");
+            DateTime today = DateTime.Today;
+            AddAccountDocument("DocumentsHeaders", 901, "C1", today.AddDays(-50), today.AddDays(-45), 1, 100m, 20m);
+            AddAccountDocument("DocumentsHeaders", 902, "C1", today.AddDays(-40), today.AddDays(-40), 2, 30m, 0m);
+            AddAccountDocument("ReceiptsHeaders", 903, "C1", today.AddDays(-30), today, 0, 20m, 0m);
+            AddAccountDocument("DocumentsHeaders", 901, "C1", today.AddDays(-10), today.AddDays(20), 1, 50m, 0m);
+            AddAccountDocument("DocumentsHeaders", 901, "C2", today.AddDays(-10), today.AddDays(-5), 1, 70m, 0m);
+
+            var viewModel = new RalnoRa.GC.Core.ViewModel.ReportViewModel(typeof(CustomerAccountReport));
+            var account = (CustomerAccountReport)viewModel.BaseModel;
+            account.Customer.Value = "C1";
+            account.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "InitialDate").SetParameterValue(today.AddDays(-60), true);
+            account.Refresh();
+            Assert.Equal(new[] { "100 0 100", "0 30 70", "0 20 50", "50 0 100" },
+                account.Values.Cast<CustomerAccountData>().Select(x => $"{x.Debit:0} {x.Credit:0} {x.Balance:0}"));
+
+            var ages = new CustomerAgeBalanceReport();
+            ages.Refresh();
+            Assert.Equal(new[] { "C1 50 0 80 0 0 130", "C2 0 70 0 0 0 70" },
+                ages.Values.Cast<CustomerAgeBalanceData>().Select(x => $"{x.EntityKeyId} {x.NotDue:0} {x.Days30:0} {x.Days60:0} {x.Days90:0} {x.Over90:0} {x.Total:0}"));
+        }
+
         public void Dispose()
         {
             try
