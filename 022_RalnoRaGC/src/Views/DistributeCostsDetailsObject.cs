@@ -11,6 +11,7 @@ namespace RalnoRa.GC.Views
     using DevExpress.Xpf.Grid;
     using RalnoRa.Entities;
     using RalnoRa.Framework;
+    using RalnoRa.GC.Core.Model;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;
     using RalnoRa.UI;

@@ -238,7 +238,7 @@ namespace RalnoRa.GC.Views {
         private void FillColumns() {
             _columns = new ObservableCollection<Column>() {
                 new Column("DocumentIdentifier", Language.Translate(10412), false, null, 0, true, true) { Width = 120, Editable = false },
-                new Column("EntityKeyId", Language.Translate(33503), false, null, 0, true, true) { Width = 80, CustomSortMode = ColumnCustomSortMode.CustomSortInt64, Editable = false },
+                new Column("EntityKeyId", Language.Translate(33503), false, null, 0, true, true) { Width = 80, CustomSortMode = ColumnCustomSortMode.StringToIntSort, Editable = false },
                 new Column("EntityDescription", Language.Translate(33457), false, null, 0, true, true) { Width = 150, Editable = false },
                 new Column("CreationDate", Language.Translate(33460), false, null, 0, true, true) { Width = 100, Editable = false },
                 new Column("TotalNetAmount", Language.Translate(40044), true, new AmountCellTemplateAttribute(), 0, true, true){ Width = 100, Editable = false, HorizontalContentAlignment = ColumnHorizontalContentAlignment.Right }
@@ -360,7 +360,7 @@ namespace RalnoRa.GC.Views {
             else {
                 // The "not found" warning appears only when the query returns nothing. An empty
                 // filter result shows no message.
-                MessageDispatcher.ViewMessage(ViewMessageImage.NotFound, Language.Translate(33483), Language.Translate(33484));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(33483), Language.Translate(33484));
             }
         }
 

@@ -1,6 +1,7 @@
 namespace RalnoRa.GC.Views {
     using System;
     using RalnoRa.Framework;
+    using RalnoRa.GC.Core.Model;
     using RalnoRa.GC.Views.Wizard;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;

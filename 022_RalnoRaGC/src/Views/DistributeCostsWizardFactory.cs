@@ -4,6 +4,7 @@ namespace RalnoRa.GC.Views {
     using System.Linq;
     using RalnoRa.Business;
     using RalnoRa.Framework;
+    using RalnoRa.GC.Core.Model;
     using RalnoRa.Utils;
 
     /// <summary>

@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Views
     {
         #region Fields
         private ItemContractDetailsSelectionViewModel _viewModel;
-        private GC.Views.CustomControls.GenericDialogView _dialog;
+        private CustomControls.GenericDialogView _dialog;
         #endregion
 
         #region Constructor
@@ -55,7 +55,7 @@ namespace RalnoRa.GC.Views
         /// Set by the host. While it is null, an OK request from the view model moves focus on
         /// instead.
         /// </summary>
-        public GC.Views.CustomControls.GenericDialogView Dialog
+        public CustomControls.GenericDialogView Dialog
         {
             get
             {

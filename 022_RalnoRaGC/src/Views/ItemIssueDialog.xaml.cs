@@ -1,4 +1,3 @@
-using DevExpress.Printing.Native;
 using DevExpress.Xpf.Core;
 using System;
 using System.ComponentModel;

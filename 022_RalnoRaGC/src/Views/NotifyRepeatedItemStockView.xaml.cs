@@ -29,7 +29,7 @@ namespace RalnoRa.GC.Views
             // notice, so the binding reads it only once.
             _currentDetail = currentDetail;
             _newDetail = newDetail;
-            _selectedOption = OptionRepeatItemStock.OverrideExistingLine;
+            _selectedOption = OptionRepeatItemStock.ReplaceOldItem;
             InitializeComponent();
             // Focusing Option2 checks it through its GotFocus handler.
             Option2.Focus();

@@ -1,6 +1,7 @@
 using System;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.Model;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
