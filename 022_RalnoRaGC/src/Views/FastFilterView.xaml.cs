@@ -338,6 +338,20 @@ namespace RalnoRa.GC.Views
             return result;
         }
 
+        /// <summary>
+        /// Offers a grid column to filter on: in the column combo (by its caption), in the advanced
+        /// filter editor, and with the type of its values (the row's property of that name, else
+        /// the column's own type).
+        /// </summary>
+        void subRotineFillForm(GridColumn column)
+        {
+            Type type = _itemType?.GetProperty(column.FieldName)?.PropertyType ?? column.FieldType ?? typeof(string);
+            string caption = Convert.ToString(column.HeaderCaption);
+            _filterColumns.Add(new FilterColumn { FieldName = column.FieldName, ColumnCaption = caption, ColumnType = type, EditSettings = column.EditSettings });
+            _comboColumns[column.FieldName] = caption;
+            _comboColumnsType[column.FieldName] = type;
+        }
+
         #endregion Routines
 
         #region Property
