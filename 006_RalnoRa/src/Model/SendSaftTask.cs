@@ -120,8 +120,8 @@ namespace RalnoRa.Model
             try
             {
                 string fileNameAO = $"SAFT_AO_VENDAS_{DateTime.UtcNow.ToString("yyyyMMddHHmmss").Replace("0", "")}";
-                SaftAOExportationManager exportAO = new SaftAOExportationManager(StartTime, DateTime.UtcNow, _saftSettings.Directory, _companyIdGlobal);
                 _saftFullPath = System.IO.Path.Combine(_saftSettings.Directory, $"{fileNameAO}.xml");
+                SaftAOExportationManager exportAO = new SaftAOExportationManager(StartTime, DateTime.UtcNow, _saftFullPath, _companyIdGlobal);
                 bool exportDone = exportAO.ExportSalesAuditFile();
                 // The file is validated only once the export has returned true.
                 bool validationDone = exportDone && exportAO.ValidateSAFT(_saftFullPath, ignoreValidation: true);

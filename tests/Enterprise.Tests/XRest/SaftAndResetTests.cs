@@ -1,7 +1,10 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Xml.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
+using RalnoRa.Business.SAFT.SAFTAO;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -98,6 +101,43 @@ namespace Enterprise.Tests.XRest
             Assert.True(history.MoveToHistoryTable());
             Assert.Equal(3, Count("DocumentsHeadersHistory"));
             Assert.Equal(1, Count("DocumentsBodysHistory"));
+        }
+
+        /// <summary>
+        /// Angola's sales file as SaftUI exports it (SaftAOExportationManager): a stored invoice of
+        /// two A (10.00, 23% tax included) exported for its day is read back under Angola's
+        /// namespace with its number, totals and the control totals of its lines.
+        /// </summary>
+        [Fact]
+        public void AngolanSalesFileCarriesTheStoredSaleAndItsTotals()
+        {
+            // The series carries the program's certification, as Angola's series wizard makes it.
+            var series = new DocumentSeriesProvider(_db.Context);
+            XConfigDocumentsSeriesBE serie = series.Get(1);
+            serie.CertificationNumber = int.Parse(Constant.SoftwareCertificateNumber);
+            Assert.True(series.Save(serie, false));
+            SalesDocumentManager sale = SalesJobsTests.NewSale(_db.Context);
+            SalesJobsTests.AddLine(sale, "A", 2, 0m);
+            sale.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            sale.Calculate();
+            Assert.True(sale.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(sale.Save());
+            string path = Path.Combine(Path.GetTempPath(), "SAFT_AO_" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                var exporter = new SaftAOExportationManager(DateTime.Today, DateTime.Today, path, "5417000000");
+                Assert.True(exporter.ExportSalesAuditFile());
+
+                XNamespace ns = SaftBO.AngolaNamespace;
+                XElement file = XDocument.Load(path).Root;
+                Assert.Equal("AO", file.Element(ns + "Header").Element(ns + "CompanyAddress").Element(ns + "Country").Value);
+                XElement sales = file.Element(ns + "SourceDocuments").Element(ns + "SalesInvoices");
+                XElement invoice = sales.Element(ns + "Invoice");
+                Assert.Equal(new[] { "1", "16.260000" }, new[] { sales.Element(ns + "NumberOfEntries").Value, sales.Element(ns + "TotalCredit").Value });
+                Assert.Equal(new[] { "FT 1/1", "123456789.C1.0" }, new[] { invoice.Element(ns + "InvoiceNo").Value, invoice.Element(ns + "CustomerID").Value });
+                Assert.Equal(new[] { "16.26", "20.00" }, new[] { invoice.Element(ns + "DocumentTotals").Element(ns + "NetTotal").Value, invoice.Element(ns + "DocumentTotals").Element(ns + "GrossTotal").Value });
+            }
+            finally { File.Delete(path); }
         }
 
         [Fact]

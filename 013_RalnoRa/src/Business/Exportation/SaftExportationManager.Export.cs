@@ -22,16 +22,21 @@ namespace RalnoRa.Business.Exportation
     /// </summary>
     public partial class SaftExportationManager
     {
-        private const string AuditFileNamespace = "urn:OECD:StandardAuditFile-Tax:PT_1.04_01";
+        // The Angolan file (SaftAOExportationManager) has the same sections under its own namespace,
+        // version, country and currency.
+        protected string AuditFileNamespace = SaftBO.PortugalNamespace;
+        protected string AuditFileVersion = "1.04_01";
+        protected string AuditFileCountry = "PT";
+        protected string AuditFileCurrency = "EUR";
 
         private readonly bool _isSimplifiedSAFT;
         private readonly bool _isOnlyMovementOfGoods;
         private readonly List<DocumentHeaderBE> _partialMovementOfGoodsList;
-        private readonly DateTime _initialDate;
-        private readonly DateTime _finalDate;
+        protected readonly DateTime _initialDate;
+        protected readonly DateTime _finalDate;
         private readonly string _companyId;
         private SaftPTVersion _saftVersion = SaftPTVersion.Version_1_04;
-        private string _fullPath;
+        protected string _fullPath;
 
         private int currentProgress;
         private string progressStatus;
@@ -105,14 +110,7 @@ namespace RalnoRa.Business.Exportation
         /// </summary>
         public bool Export(string certificationNumber, string fullPath)
         {
-            if (SolroMex.IsActiveProtectionExpired)
-                throw new SaftException(SolroMex.GetActiveProtectionRestrictionMessage());
-            if (GlobalVars.IsOffline)
-                throw new SaftException(Language.Translate(38595));
-            if (SolroMex.IsDemo)
-                throw new SaftException("Prezado Utilizador,\nA funcionalidade que deseja executar não está disponivel nas versões demonstrativas");
-            if (!new DocumentCounterProvider().CheckConsistency())
-                throw new SaftException(Language.Translate(47135, "SAF-T"));
+            CheckExportAllowed("SAF-T");
 
             if (Directory.Exists(fullPath))
                 fullPath = Path.Combine(fullPath, "SAFT_" + (_companyId ?? string.Empty).Trim() + "_" + _initialDate.ToString("yyyyMMdd") + "_" + _finalDate.ToString("yyyyMMdd") + ".xml");
@@ -144,7 +142,19 @@ namespace RalnoRa.Business.Exportation
             return true;
         }
 
-        private void Report(string status)
+        protected void CheckExportAllowed(string fileName)
+        {
+            if (SolroMex.IsActiveProtectionExpired)
+                throw new SaftException(SolroMex.GetActiveProtectionRestrictionMessage());
+            if (GlobalVars.IsOffline)
+                throw new SaftException(Language.Translate(38595));
+            if (SolroMex.IsDemo)
+                throw new SaftException("Prezado Utilizador,\nA funcionalidade que deseja executar não está disponivel nas versões demonstrativas");
+            if (!new DocumentCounterProvider().CheckConsistency())
+                throw new SaftException(Language.Translate(47135, fileName));
+        }
+
+        protected void Report(string status)
         {
             progressStatus = status;
             currentProgress++;
@@ -190,30 +200,30 @@ namespace RalnoRa.Business.Exportation
             }
         }
 
-        private void WriteHeader(string certificationNumber)
+        /// <summary>The header; taxAccountingBasis, when given, replaces the file's own (F, or S for a simplified file).</summary>
+        protected void WriteHeader(string certificationNumber, string taxAccountingBasis = null)
         {
             Report("Exporting Header");
             XmlWriter.WriteStartElement("Header");
-            XmlWriter.WriteElementString("AuditFileVersion", "1.04_01");
+            XmlWriter.WriteElementString("AuditFileVersion", AuditFileVersion);
             XmlWriter.WriteElementString("CompanyID", Cut(string.IsNullOrWhiteSpace(_companyId) ? SolroMex.ClientVat : _companyId, 50));
             XmlWriter.WriteElementString("TaxRegistrationNumber", GetCleanVAT(SolroMex.ClientVat ?? string.Empty));
-            XmlWriter.WriteElementString("TaxAccountingBasis", _isSimplifiedSAFT ? "S" : "F");
+            XmlWriter.WriteElementString("TaxAccountingBasis", taxAccountingBasis ?? (_isSimplifiedSAFT ? "S" : "F"));
             XmlWriter.WriteElementString("CompanyName", Cut(SolroMex.ClientFiscalName, 100));
             XmlWriter.WriteElementString("BusinessName", Cut(SolroMex.ClientComercialName, 60));
             XmlWriter.WriteStartElement("CompanyAddress");
             XmlWriter.WriteElementString("AddressDetail", Cut(SolroMex.ClientAddress, 210));
             XmlWriter.WriteElementString("City", Cut(SolroMex.ClientCity, 50));
             XmlWriter.WriteElementString("PostalCode", Cut(SolroMex.ClientPostalCode, 20));
-            XmlWriter.WriteElementString("Country", "PT");
+            XmlWriter.WriteElementString("Country", AuditFileCountry);
             XmlWriter.WriteEndElement();
             XmlWriter.WriteElementString("FiscalYear", _initialDate.Year.ToString());
             XmlWriter.WriteElementString("StartDate", _initialDate.ToString("yyyy-MM-dd"));
             XmlWriter.WriteElementString("EndDate", _finalDate.ToString("yyyy-MM-dd"));
-            XmlWriter.WriteElementString("CurrencyCode", "EUR");
+            XmlWriter.WriteElementString("CurrencyCode", AuditFileCurrency);
             XmlWriter.WriteElementString("DateCreated", DateTime.Now.ToString("yyyy-MM-dd"));
             XmlWriter.WriteElementString("TaxEntity", "Global");
-            // ProductCompanyTaxID (the software producer's tax number) is not held by the program
-            // and is left out.
+            XmlWriter.WriteElementString("ProductCompanyTaxID", Constant.CompanyProductTaxID);
             XmlWriter.WriteElementString("SoftwareCertificateNumber", certificationNumber);
             XmlWriter.WriteElementString("ProductID", Constant.ApplicationName + "/" + (Branding.CurrentBrand?.FullLegalCompanyName ?? "RalnoRa Lda."));
             XmlWriter.WriteElementString("ProductVersion", typeof(SaftExportationManager).Assembly.GetName().Version.ToString());
@@ -267,7 +277,7 @@ namespace RalnoRa.Business.Exportation
             {
                 XmlWriter.WriteStartElement("TaxTableEntry");
                 XmlWriter.WriteElementString("TaxType", string.IsNullOrWhiteSpace(tax.TaxType) ? "IVA" : tax.TaxType);
-                XmlWriter.WriteElementString("TaxCountryRegion", GlobalVars.GlobalXConfigBE?.TaxCountryRegion ?? "PT");
+                XmlWriter.WriteElementString("TaxCountryRegion", GlobalVars.GlobalXConfigBE?.TaxCountryRegion ?? AuditFileCountry);
                 XmlWriter.WriteElementString("TaxCode", (tax.TaxCode ?? string.Empty).ToUpper());
                 XmlWriter.WriteElementString("Description", Cut(tax.Description, 255));
                 XmlWriter.WriteElementString("TaxPercentage", tax.Tax.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
@@ -278,7 +288,7 @@ namespace RalnoRa.Business.Exportation
             XmlWriter.WriteEndElement();
         }
 
-        private static string Cut(string text, int length)
+        protected static string Cut(string text, int length)
         {
             text = (text ?? string.Empty).Trim();
             return text.Length > length ? text.Substring(0, length) : text;

@@ -27,7 +27,7 @@ namespace RalnoRa.Business.Exportation
 {
     public partial class SaftExportationManager
     {
-        XmlTextWriter XmlWriter;
+        protected XmlTextWriter XmlWriter;
         List<DocumentBodyBE> LineBEList;
 
         List<DocumentHeaderBE> _invoiceBEList;
