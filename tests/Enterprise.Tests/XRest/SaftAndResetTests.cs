@@ -123,6 +123,11 @@ namespace Enterprise.Tests.XRest
             Assert.True(sale.Validate(false, false, true, false, false, false, false, true, false));
             Assert.True(sale.Save());
             string path = Path.Combine(Path.GetTempPath(), "SAFT_AO_" + Guid.NewGuid().ToString("N") + ".xml");
+            // Begun behind the licence check, as a licensed (not demo) installation: a licence
+            // read by an earlier test may have left the process in demo mode.
+            var demo = typeof(SolroMex).GetField("_isDemo", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            object wasDemo = demo.GetValue(null);
+            demo.SetValue(null, false);
             try
             {
                 var exporter = new SaftAOExportationManager(DateTime.Today, DateTime.Today, path, "5417000000");
@@ -137,7 +142,11 @@ namespace Enterprise.Tests.XRest
                 Assert.Equal(new[] { "FT 1/1", "123456789.C1.0" }, new[] { invoice.Element(ns + "InvoiceNo").Value, invoice.Element(ns + "CustomerID").Value });
                 Assert.Equal(new[] { "16.26", "20.00" }, new[] { invoice.Element(ns + "DocumentTotals").Element(ns + "NetTotal").Value, invoice.Element(ns + "DocumentTotals").Element(ns + "GrossTotal").Value });
             }
-            finally { File.Delete(path); }
+            finally
+            {
+                demo.SetValue(null, wasDemo);
+                File.Delete(path);
+            }
         }
 
         [Fact]
