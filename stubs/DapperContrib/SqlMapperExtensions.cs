@@ -2,7 +2,7 @@
 // (and their Async forms) the core uses, written over Dapper. Table: the Name of an attribute
 // called TableAttribute on the class, else the class name plus "s". Key: the property marked
 // [Key] (set from the database after insert) or [ExplicitKey], else the property named Id.
-// Columns: the public read/write properties of simple types.
+// Columns: the public read/write properties of simple types or of types with a Dapper type handler.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -51,7 +51,7 @@ namespace Dapper.Contrib.Extensions
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
-                || type == typeof(DateTimeOffset) || type == typeof(Guid) || type == typeof(TimeSpan) || type == typeof(byte[]);
+                || type == typeof(DateTimeOffset) || type == typeof(Guid) || type == typeof(TimeSpan) || type == typeof(byte[]) || SqlMapper.HasTypeHandler(type);
         }
 
         private static DynamicParameters KeyParameter(TypeMap map, object id)

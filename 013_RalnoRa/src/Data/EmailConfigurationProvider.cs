@@ -12,6 +12,19 @@ namespace RalnoRa.Data
 {
     public partial class EmailConfigurationProvider : BaseCacheBackedProvider<EmailConfiguration, Guid>
     {
+        static EmailConfigurationProvider()
+        {
+            SqlMapper.AddTypeHandler(new GroupIdsHandler());
+        }
+
+        /// <summary>UserGroupIds is kept in its column as the ids separated by commas.</summary>
+        private class GroupIdsHandler : SqlMapper.TypeHandler<int[]>
+        {
+            public override void SetValue(IDbDataParameter parameter, int[] value) => parameter.Value = string.Join(",", value ?? Array.Empty<int>());
+
+            public override int[] Parse(object value) => (value as string ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
+        }
+
         public EmailConfigurationProvider(ISqlDA connection) : base(connection)
         {
         }

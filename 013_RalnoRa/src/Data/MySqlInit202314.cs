@@ -138,7 +138,7 @@ namespace RalnoRa.Data
                     Guid         VARCHAR(50) NULL
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS EmailConfigurationUsage (
-                    EmailConfigurationId INT(11) NULL,
+                    EmailConfigurationId VARCHAR(36) NULL,
                     EntityId             INT(11) NULL,
                     EntityTypeId         INT(11) NULL,
                     FunctionId           INT(11) NULL,

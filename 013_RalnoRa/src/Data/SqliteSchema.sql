@@ -1829,7 +1829,9 @@ CREATE TABLE IF NOT EXISTS DynamicReportTypes (
 );
 
 CREATE TABLE IF NOT EXISTS EmailConfiguration (
-    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Id GUID PRIMARY KEY,
+    Description VARCHAR(255),
+    PermissionType INT DEFAULT 0,
     ConfigID INT,
     TerminalId INT,
     FunctionId INT,

@@ -251,7 +251,7 @@ namespace RalnoRa.Data
 
 
             createTablesCmd += "CREATE TABLE IF NOT EXISTS EmailConfiguration ( " +
-                      "Id                int PRIMARY KEY AUTO_INCREMENT NOT NULL, " +
+                      "Id                Char(36) PRIMARY KEY NOT NULL, " +
                       "ConfigID          int, " +
                       "TerminalId        int, " +
                       "FunctionId        int, " +

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
@@ -11,8 +13,8 @@ namespace Enterprise.Tests.GC
 {
     /// <summary>
     /// The e-mail accounts screen (EmailConfigurationViewModel) through its ribbon command: an SMTP
-    /// account without a server is refused and nothing is stored (the back office's MariaDB
-    /// database).
+    /// account without a server is refused and nothing is stored, a complete one is stored with the
+    /// user groups that may use it (the back office's MariaDB database).
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class EmailConfigurationJobTests
@@ -45,6 +47,45 @@ namespace Enterprise.Tests.GC
             finally
             {
                 MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        [Fact]
+        public void AnSmtpAccountIsStoredWithTheUserGroupsThatMayUseIt()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                    var screen = new EmailConfigurationViewModel();
+                    var save = CommandBroker.Command("save", screen.ViewId);
+                    EmailConfiguration account = screen.Model;
+                    account.Description = "Shop mail";
+                    account.ClientType = EmailClientType.XD;
+                    account.SmtpServer = "localhost";
+                    account.SmtpPort = 25;
+                    account.SmtpUser = account.SenderEmail = "shop@example.test";
+                    account.PermissionType = PermissionTypes.UserGroups;
+                    account.UserGroupIds = new[] { 1, 2 };
+                    screen.TextPassword = "secret";
+                    save.Execute(new CommandParameter("save"));
+
+                    // Read from the table, past the provider's memory cache.
+                    EmailConfiguration stored = ((RalnoRa.Data.Repository.GenericRepository<EmailConfiguration, Guid>)new EmailConfigurationProvider()).Get(account.Id);
+                    Assert.Equal("Shop mail", stored.Description);
+                    Assert.Equal(PermissionTypes.UserGroups, stored.PermissionType);
+                    Assert.Equal(new[] { 1, 2 }, stored.UserGroupIds);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+                GlobalVars.GlobalDictionaryEmailConfiguration = new Dictionary<Guid, EmailConfiguration>();
             }
         }
     }

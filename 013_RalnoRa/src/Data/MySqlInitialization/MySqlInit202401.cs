@@ -59,6 +59,9 @@ namespace RalnoRa.Data.MySqlInitialization
             AddDatabaseColumn(new DbVarchar("xconfigsalezonesareaobjects", "RequestObs", 2000, true, "NULL"));
 
             AddDatabaseColumn(new DbVarchar("EmailConfiguration", "UserGroupIds", 100, true));
+            AddDatabaseColumn(new DbVarchar("EmailConfiguration", "Description", 255, true));
+            AddDatabaseColumn(new DbInt("EmailConfiguration", "PermissionType", false, "0"));
+            AddDatabaseColumn(new DbInt("EmailConfiguration", "UserId", false, "0"));
 
             AddDatabaseColumn(new DbInt("Items", "BlockSalesBelowCostPrice", false, "0"));
 
