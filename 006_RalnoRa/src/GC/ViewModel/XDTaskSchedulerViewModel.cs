@@ -645,8 +645,8 @@ namespace RalnoRa.GC.ViewModel
         private void ConfigureSmsSettings()
         {
             var _dataConfig = new ConfigProvider();
-            // The licence number is the key used to look up the SMS configuration.
-            var _tem_config = new SmsConfig() { SecondaryId = _userName };
+            // The licence number (SmsConfig.SecondaryId) is the key used to look up the SMS configuration.
+            var _tem_config = new SmsConfig();
 
             // Sets the field without raising IsSmsInstalled, so a bound view sees the new value
             // only when it reads the property again.
@@ -724,7 +724,7 @@ namespace RalnoRa.GC.ViewModel
         {
             if (_isRecurrent)
             {
-                return Frequency.Daily;
+                return Frequency.Recurrent;
             }
             else if (_isWeekly)
             {
@@ -749,8 +749,8 @@ namespace RalnoRa.GC.ViewModel
 
             _isNew = true;
             _taskOptions = tscheduler.AllTaskSchedulers.Select(x => x.Value).ToList();
-            // Only e-mail configurations that are ReadAndWrite and of POP client type are offered.
-            _configuredEmails = new EmailConfigurationProvider().GetAll().Where(x => x.PermissionType == PermissionTypes.ReadAndWrite && x.ClientType == EmailClientType.POP).ToList();
+            // Only e-mail configurations open to all users and sent by the program itself (SMTP) are offered: the service sends unattended.
+            _configuredEmails = new EmailConfigurationProvider().GetAll().Where(x => x.PermissionType == PermissionTypes.AllUsers && x.ClientType == EmailClientType.XD).ToList();
             _xdTaskScheduler = new EmptyTask();
             _tasks = tscheduler.AllTaskSchedulers?.Select(x => x.Value).ToList();
             _presenter = new RalnoRa.GC.Core.Presenter.XDTaskSchedulerPresenter();
@@ -774,7 +774,7 @@ namespace RalnoRa.GC.ViewModel
             _isRecurrent = _isWeekly = _isMonthly = false;
             switch (scheduledTask?.Frequency)
             {
-                case Frequency.Daily: _isRecurrent = true; break;
+                case Frequency.Recurrent: _isRecurrent = true; break;
                 case Frequency.Weekly: _isWeekly = true; break;
                 case Frequency.Monthly: _isMonthly = true; break;
             }
