@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using DevExpress.Data.Filtering;
 using RalnoRa.Utils;
+using FilterCondition = DevExpress.Data.Filtering.FilterCondition;
 
 namespace RalnoRa.GC.Views {
 	/// <summary>

@@ -44,7 +44,7 @@ namespace RalnoRa.GC.Views
 
         private void buttonOk_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Result = MessageResult.Ok;
+            Result = MessageResult.OK;
             this.Close();
         }
 

@@ -1,4 +1,3 @@
-using DevExpress.Data.PivotGrid.MemberData;
 using DevExpress.Xpf.Editors;
 using System;
 using System.ComponentModel;

@@ -7,7 +7,7 @@ namespace RalnoRa.GC.Views.Wizard
 {
     /// <summary>
     /// Reads the optional parameters: index 0 is an int for minPeople, defaulting to 1, and index 1
-    /// is the minimum document type, defaulting to UNDEFINED. Values of the wrong type keep their
+    /// is the minimum document type, defaulting to NotDefined. Values of the wrong type keep their
     /// defaults.
     /// </summary>
     public class ItemsImportWizardFactory : WizardFactory
@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Views.Wizard
         public override void ShowManager(out List<object> results, object[] param)
         {
             int minPeople = 1;
-            EDocumentType minDocumentType = EDocumentType.UNDEFINED;
+            EDocumentType minDocumentType = EDocumentType.NotDefined;
 
             if (param != null)
             {
