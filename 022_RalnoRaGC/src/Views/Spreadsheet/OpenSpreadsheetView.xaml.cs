@@ -92,7 +92,7 @@ namespace RalnoRa.GC.Views.Spreadsheet
                             // Group permissions are removed only after the spreadsheet delete
                             // succeeds, and only for group-restricted files. They are keyed by the
                             // file Id as a string.
-                            if (CurrentFile.PermissionType == PermissionTypes.Grupos)
+                            if (CurrentFile.PermissionType == PermissionTypes.UserGroups)
                                 AssetsGroupsPermissionsProvider.Delete(CurrentFile.Id.ToString());
 
                             // Files and the list share the same instance. List<T> raises no change

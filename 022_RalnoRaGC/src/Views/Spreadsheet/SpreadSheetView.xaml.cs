@@ -8,10 +8,10 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
-using DevExpress.Mvvm.Xpf;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Spreadsheet;
+using DevExpress.Spreadsheet.Functions;
 using Microsoft.Win32;
 using RalnoRa.Data;
 using RalnoRa.Entities;
@@ -81,7 +81,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
 
         // GlobalCustomFunctions is shared by every workbook. The Contains check keeps later views
         // from adding DBEXECUTE a second time.
-        if (!workbook.GlobalCustomFunctions.Contains(dbExecute.Name))
+        if (!workbook.GlobalCustomFunctions.Contains(((IFunction)dbExecute).Name))
             workbook.GlobalCustomFunctions.Add(dbExecute);
         #endregion
 
@@ -90,7 +90,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
         var dbExecuteExt = new DbExecuteExtFunction();
 
         // Uses the same guard against a duplicate global registration as DBEXECUTE.
-        if (!workbook.GlobalCustomFunctions.Contains(dbExecuteExt.Name))
+        if (!workbook.GlobalCustomFunctions.Contains(((IFunction)dbExecuteExt).Name))
             workbook.GlobalCustomFunctions.Add(dbExecuteExt);
         #endregion
 
@@ -242,7 +242,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
                         // loaded OpenXml content carries its own calculation settings. Without the
                         // second line, those settings replace the manual mode.
                         workbook.DocumentSettings.Calculation.Mode = CalculationMode.Manual;
-                        workbook.LoadDocument(file.Content, DocumentFormat.OpenXml);
+                        workbook.LoadDocument(file.Content, DevExpress.Spreadsheet.DocumentFormat.OpenXml);
                         workbook.DocumentSettings.Calculation.Mode = CalculationMode.Manual;
                     }
 
@@ -314,22 +314,22 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
             groups = importWindow.AccessUsersGroups;
 
             // Ownership moves to the current user only for a new file or when the permission type
-            // is "all". Saving a group-restricted file keeps its existing owner.
-            bool shouldUpdateOwner = isNew || (PermissionTypes)permissionType == PermissionTypes.all;
+            // is AllUsers. Saving a group-restricted file keeps its existing owner.
+            bool shouldUpdateOwner = isNew || (PermissionTypes)permissionType == PermissionTypes.AllUsers;
             if (shouldUpdateOwner)
             {
                 file.UserId = SystemSettings.CurrentUser.Id;
             }
 
             file.Description = name;
-            file.Content = workbook.SaveDocument(DocumentFormat.OpenXml);
+            file.Content = workbook.SaveDocument(DevExpress.Spreadsheet.DocumentFormat.OpenXml);
             file.PermissionType = (PermissionTypes)permissionType;
 
             // file.Id is read only after Save succeeds, so a new file already has its id when its
             // group permissions are written.
             if (provider.Save(file))
             {
-                if ((PermissionTypes)permissionType == PermissionTypes.groups)
+                if ((PermissionTypes)permissionType == PermissionTypes.UserGroups)
                 {
                     // Existing group rows are always deleted first, so the stored set matches the
                     // dialog exactly. An empty group list leaves no rows.
@@ -411,7 +411,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
 
     void ImportXLS(Stream stream)
     {
-        spreadsheetControl1.LoadDocument(stream, DocumentFormat.Xls);
+        spreadsheetControl1.LoadDocument(stream, DevExpress.Spreadsheet.DocumentFormat.Xls);
 
         if (spreadsheetControl1.Document == null || spreadsheetControl1.Document.Worksheets[0] == null)
         {

@@ -51,7 +51,7 @@ namespace RalnoRa.GC.Views.Wizard
 
         void SearchFile(object sender, RoutedEventArgs e)
         {
-            FileChooserEventArgs fileChooserArgs = new FileChooserEventArgs(FileChooserEventArgs.FileChooserAction.OpenFile);
+            FileChooserEventArgs fileChooserArgs = new FileChooserEventArgs(FileChooserEventArgs.FileChooserAction.Open);
             fileChooserArgs.Title = _title;
             fileChooserArgs.Filter = _filter;
             // The chosen file name is copied back only when the dialog reports OK; cancelling

@@ -372,18 +372,18 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (param.Action == "save")
                 {
-                    if (_data.PrintServiceOrder != AskLayoutPrint.NoPrintLayout
+                    if (_data.PrintServiceOrder != AskLayoutPrint.NeverPrint
                         && _data.ServiceOrderLayout == Guid.Empty)
                     {
                         return false;
                     }
-                    if (_data.PrintIntervention != AskLayoutPrint.NoPrintLayout
+                    if (_data.PrintIntervention != AskLayoutPrint.NeverPrint
                         && _data.InterventionLayout == Guid.Empty)
                     {
                         return false;
                     }
 
-                    if (_data.PrintInterventionResume != AskLayoutPrint.NoPrintLayout
+                    if (_data.PrintInterventionResume != AskLayoutPrint.NeverPrint
                         && _data.InterventionResumeLayout == Guid.Empty)
                     {
                         return false;
