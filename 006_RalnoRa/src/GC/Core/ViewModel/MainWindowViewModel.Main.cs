@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Core.ViewModel
     /// </summary>
     public partial class MainWindowViewModel
     {
-        public delegate void ClosureSlipRequestEventArgs(object sender, EventArgs e);
+        public delegate void ClosureSlipRequestEventArgs(TipoFecho closureType);
 
         public delegate FileChooserDialogResult FileChooserDialogWithResultHandler(object sender, FileChooserEventArgs e);
 
@@ -235,13 +235,13 @@ namespace RalnoRa.GC.Core.ViewModel
 
     public class FileChooserDialogResult
     {
-        public System.Windows.Forms.DialogResult DialogResult { get; set; } = System.Windows.Forms.DialogResult.None;
+        public DialogResult DialogResult { get; set; } = DialogResult.None;
         public string FileName { get; set; }
     }
 
     public class FolderBrowserDialogResult
     {
-        public System.Windows.Forms.DialogResult DialogResult { get; set; } = System.Windows.Forms.DialogResult.None;
+        public DialogResult DialogResult { get; set; } = DialogResult.None;
         public string SelectedPath { get; set; }
     }
 
