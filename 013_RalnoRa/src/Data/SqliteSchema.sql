@@ -312,7 +312,7 @@ CREATE TABLE IF NOT EXISTS BusinessAccounts (
     AccountOwner INT,
     CreditorSchemeId VARCHAR(35) NOT NULL DEFAULT '',
     WorkingCapital DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
-    CashierControl BOOLEAN NOT NULL DEFAULT 0,
+    CashierControl INT NOT NULL DEFAULT 0,
     DailySession BOOLEAN NOT NULL DEFAULT 0,
     Offline BOOLEAN NOT NULL DEFAULT 0,
     IsCashierBlocked BOOLEAN NOT NULL DEFAULT 0,
@@ -1829,7 +1829,9 @@ CREATE TABLE IF NOT EXISTS DynamicReportTypes (
 );
 
 CREATE TABLE IF NOT EXISTS EmailConfiguration (
-    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Id GUID PRIMARY KEY,
+    Description VARCHAR(255),
+    PermissionType INT DEFAULT 0,
     ConfigID INT,
     TerminalId INT,
     FunctionId INT,
