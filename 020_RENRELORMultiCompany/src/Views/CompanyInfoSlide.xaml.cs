@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Data.Helpers;
 using RalnoRa.Framework;
 
 namespace RENRELOR.MultiCompany.Views
