@@ -231,16 +231,22 @@ namespace GardeRel.ViewModel
             return TaxesMapping.All(x => x.XDId > 0);
         }
 
-        /// <summary>The Sage document types to map: the covenants' documents, and the sales, purchase and stock types imported.</summary>
+        /// <summary>The Sage document types to map: the covenants' documents, and the sales (with the customers' receipts), purchase (with the payments to suppliers) and stock types imported.</summary>
         public void LoadDocuments()
         {
             var types = new Dictionary<string, string>();
             if (ImportCovenants)
                 Add(types, Provider.GetSageContractsDocumentsTypes());
             if ((ImportDocumentsValue & ImportDocuments.Sales) != 0)
+            {
                 Add(types, Provider.GetSageSaleDocTypes());
+                Add(types, Provider.GetReceiptsDocTypes(EDocumentType.Sales));
+            }
             if ((ImportDocumentsValue & ImportDocuments.Purchases) != 0)
+            {
                 Add(types, Provider.GetSagePurchaseDocTypes());
+                Add(types, Provider.GetReceiptsDocTypes(EDocumentType.Purchase));
+            }
             if ((ImportDocumentsValue & ImportDocuments.Stocks) != 0)
                 Add(types, Provider.GetSageStockDocTypes());
             DocumentsMapping = types.Select(x => new SageMapping<string> { SageKey = x.Key, Description = x.Value }).ToList();
@@ -325,7 +331,11 @@ namespace GardeRel.ViewModel
             add((ImportMovementsValue & ImportMovements.SupplierBalance) != 0, "Pendentes de fornecedores", Provider.InsertSupplierBalance);
             add((ImportMovementsValue & ImportMovements.ItemStock) != 0, "Stock inicial de artigos", (out List<string> e) => Provider.InsertItemStock(_sizeId, _colorId, out e));
             add((ImportDocumentsValue & ImportDocuments.Sales) != 0, "Documentos de venda", (out List<string> e) => Provider.ImportSalesDocuments(documentTypes, taxes, SeriesId, Year, _sizeId, _colorId, out e));
+            add((ImportDocumentsValue & ImportDocuments.Sales) != 0, "Recibos de clientes", (out List<string> e) => Provider.ImportReceiptDocuments(EntityBaseType.Customer, documentTypes, SeriesId, Year, out e));
             add((ImportDocumentsValue & ImportDocuments.Purchases) != 0, "Documentos de compra", (out List<string> e) => Provider.ImportPurchaseDocuments(documentTypes, taxes, SeriesId, Year, _sizeId, _colorId, out e));
+            // The suppliers' open balances are set right after their payments, which they leave out.
+            add((ImportDocumentsValue & ImportDocuments.Purchases) != 0, "Pagamentos a fornecedores", (out List<string> e) => Provider.ImportReceiptDocuments(EntityBaseType.Supplier, documentTypes, SeriesId, Year, out e));
+            add((ImportDocumentsValue & ImportDocuments.Purchases) != 0, "Pendentes de fornecedores anteriores", (out List<string> e) => Provider.RectifySupplierCheckingAccount(documentTypes, SeriesId, Year, out e));
             return steps;
         }
 

@@ -93,8 +93,8 @@ namespace Enterprise.Tests.GardeRel
 
         /// <summary>
         /// The mapping slides read the Sage source: the years that hold documents, newest first, and the
-        /// document types of the chosen kind of documents only (Sage's TransDocType), which must all be
-        /// given a type of the product before the wizard goes on.
+        /// document types of the chosen kind of documents only (Sage's TransDocType; with sales the customers' receipts,
+        /// not the payments to suppliers), which must all be given a type of the product before the wizard goes on.
         /// </summary>
         [Fact]
         public void DocumentMappingListsTheTypesOfTheChosenDocuments()
@@ -106,7 +106,9 @@ namespace Enterprise.Tests.GardeRel
                 "CREATE TABLE StockTransaction (TransDocument VARCHAR(10), CreateDate DATETIME)",
                 "INSERT INTO SaleTransaction VALUES ('FT', '2023-03-01'), ('FT', '2024-05-02')", "INSERT INTO BuyTransaction VALUES ('VFA', '2022-01-10'), ('VFA', '2024-07-01')",
                 "CREATE TABLE Documents (TransDocumentID VARCHAR(10), TransDocType INT)", "CREATE TABLE DocumentsName (TransDocumentID VARCHAR(10), Description VARCHAR(50))",
-                "INSERT INTO Documents VALUES ('FT', 1), ('VFA', 0)", "INSERT INTO DocumentsName VALUES ('FT', 'Fatura'), ('VFA', 'Fatura de fornecedor')"))
+                "CREATE TABLE AccountTransaction (TransDocument VARCHAR(10), PartyTypeCode INT)", "INSERT INTO AccountTransaction VALUES ('RC', 0), ('PG', 1)",
+                "INSERT INTO Documents VALUES ('FT', 1), ('VFA', 0), ('RC', 3), ('PG', 3)",
+                "INSERT INTO DocumentsName VALUES ('FT', 'Fatura'), ('VFA', 'Fatura de fornecedor'), ('RC', 'Recibo'), ('PG', 'Pagamento')"))
             {
                 var viewModel = new SageConverterViewModel();
                 Copy(source.Connection, viewModel.Connection);
@@ -116,9 +118,10 @@ namespace Enterprise.Tests.GardeRel
                 viewModel.LoadDocuments();
 
                 Assert.Equal(new List<int> { 2024, 2023, 2022 }, viewModel.Years);
-                Assert.Equal("FT=Fatura", string.Join(",", viewModel.DocumentsMapping.Select(x => x.SageKey + "=" + x.Description)));
+                Assert.Equal("FT=Fatura,RC=Recibo", string.Join(",", viewModel.DocumentsMapping.Select(x => x.SageKey + "=" + x.Description)));
                 Assert.False(viewModel.DocumentsSelected());
                 viewModel.DocumentsMapping[0].XDId = 1;
+                viewModel.DocumentsMapping[1].XDId = 2;
                 Assert.True(viewModel.DocumentsSelected());
             }
         }
