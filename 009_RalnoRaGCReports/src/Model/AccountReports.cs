@@ -464,19 +464,21 @@ namespace RalnoRa.GC.Reports.Model
         protected override string Condition => "1 = 1";
     }
 
-    /// <summary>The business accounts' movements of the period summed by heading (for its chart and table).</summary>
+    /// <summary>The business accounts' movements of the period summed by heading (a chart beside its table), credits taken off.</summary>
     [ClassTranslation(37693)]
-    [ReportDataType(typeof(DocumentTotalData))]
-    public class HeadingChartTableReport : PeriodReportBase<DocumentTotalData>
+    [ReportDataType(typeof(ChartPointData))]
+    public class HeadingChartTableReport : ChartTableReport
     {
         public override string Name => Language.Translate(37693);
+
+        public override RalnoRa.Framework.Charts.SeriesType SeriesType => RalnoRa.Framework.Charts.SeriesType.Pie;
 
         public override ReportQuery GetQuery()
         {
             return new ReportQuery
             {
-                Sql = "SELECT l.AccountHeadingId AS KeyId, MAX(g.Description) AS Description, COUNT(*) AS Quantity, SUM(CASE WHEN l.BalanceType = " + (int)BalanceTypes.credit +
-                      " THEN -l.Amount ELSE l.Amount END) AS Total FROM BusinessAccountLedger l LEFT JOIN AccountHeadings g ON g.Id = l.AccountHeadingId " +
+                Sql = "SELECT COALESCE(MAX(g.Description), '') AS Argument, SUM(CASE WHEN l.BalanceType = " + (int)BalanceTypes.credit +
+                      " THEN -l.Amount ELSE l.Amount END) AS Value FROM BusinessAccountLedger l LEFT JOIN AccountHeadings g ON g.Id = l.AccountHeadingId " +
                       "WHERE DATE(l.CreationDate) BETWEEN @initialDate AND @finalDate GROUP BY l.AccountHeadingId ORDER BY l.AccountHeadingId;",
                 DataTableName = GetType().Name
             };

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,6 +72,35 @@ namespace RalnoRa.GC.Reports.Model
         {
             base.SetValues(values);
             RaisePropertyChanged(nameof(Series));
+        }
+    }
+
+    /// <summary>
+    /// A chart report shown beside its table (ShowChartTableView): picking a row tells the view (SelectedRowChanged),
+    /// and the chart alone can be read again (RefreshChart).
+    /// </summary>
+    public abstract class ChartTableReport : ChartReport
+    {
+        private object _selectedItem;
+
+        public event EventHandler ReportChartRefreshed;
+
+        public event EventHandler SelectedRowChanged;
+
+        public override object SelectedItem
+        {
+            get { return _selectedItem; }
+            set
+            {
+                _selectedItem = value;
+                SelectedRowChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void RefreshChart()
+        {
+            Refresh();
+            ReportChartRefreshed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -33,6 +33,12 @@ namespace RalnoRa.GC.Reports.Model
         public virtual object BindingObject { get; set; }
 
         /// <summary>The report has parameters the user can see.</summary>
+        /// <summary>True when a parameter of any group is shown (HasParameters also asks its group to be shown).</summary>
+        public bool HasVisibleParameters()
+        {
+            return ParameterGroups.Any(g => g?.Parameters != null && g.Parameters.Any(p => p.IsVisible));
+        }
+
         public bool HasParameters()
         {
             return ParameterGroups.Any(g => g?.Parameters != null && g.IsVisible && g.Parameters.Any(p => p.IsVisible));

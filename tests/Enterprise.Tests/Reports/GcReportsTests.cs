@@ -266,6 +266,39 @@ namespace Enterprise.Tests.Reports
                 ages.Values.Cast<CustomerAgeBalanceData>().Select(x => $"{x.EntityKeyId} {x.NotDue:0} {x.Days30:0} {x.Days60:0} {x.Days90:0} {x.Over90:0} {x.Total:0}"));
         }
 
+        /// <summary>
+        /// The treasury's headings chart as the ribbon opens it (ShowChartTableView: ChartTableReportViewModel of its type):
+        /// the business accounts' movements of the period summed by heading, credits taken off, one point a heading.
+        /// </summary>
+        [Fact]
+        public void TreasuryHeadingsChartSumsTheLedgerByHeading()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var db = Db.CurrentDatabase;
+            db.ExecuteCommand("INSERT INTO AccountHeadings (Id, Description, Name) VALUES (81, 'Rent', 'Rent'), (82, 'Sales', 'Sales');");
+            void Movement(int heading, int balanceType, decimal amount, DateTime date) =>
+                db.ExecuteCommand("INSERT INTO BusinessAccountLedger (BusinessAccountId, CreationDate, PaymentDate, EntityType, EntityKeyId, AccountHeadingId, AccountCategoryId, BalanceType, " +
+                                  "Amount, Comments, CurrencyId, CurrencyRate, DocReferences, DocumentTypeId, DocumentSerieId, DocumentNumber, IsManual) " +
+                                  "VALUES (1, @date, @date, 0, '', @heading, 0, @type, @amount, '', 1, 1, '', 0, 0, 0, 1);",
+                    new System.Data.IDbDataParameter[] { db.CreateParameter("@date", date), db.CreateParameter("@heading", heading), db.CreateParameter("@type", balanceType), db.CreateParameter("@amount", amount) });
+            DateTime today = DateTime.Today.AddHours(10);
+            Movement(82, (int)BalanceTypes.debit, 100m, today);
+            Movement(82, (int)BalanceTypes.debit, 50m, today);
+            Movement(81, (int)BalanceTypes.credit, 30m, today);
+            Movement(81, (int)BalanceTypes.credit, 99m, new DateTime(today.Year, today.Month, 1).AddDays(-1));
+
+            var viewModel = new RalnoRa.GC.Core.ViewModel.ChartTableReportViewModel(typeof(HeadingChartTableReport));
+            using (var refreshed = new System.Threading.ManualResetEventSlim())
+            {
+                viewModel.Model.ReportRefreshed += (s, e) => refreshed.Set();
+                viewModel.Refresh(null);
+                Assert.True(refreshed.Wait(TimeSpan.FromSeconds(30)));
+            }
+
+            Assert.Equal(new[] { "Rent -30", "Sales 150" }, viewModel.Model.Series.Single().Values.Cast<ChartPointData>().Select(x => $"{x.Argument} {x.Value:0}"));
+        }
+
         public void Dispose()
         {
             try

@@ -361,7 +361,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 "32x32/filter-delete2.png", CleanFilter));
 
             //Sort Dialog
-            string sortDialogCaption = "Ordenação" + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Browse, "SortColumns");
+            string sortDialogCaption = "Ordenação" + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Listing, "SortColumns");
             _filtersMenu.Items.Add(CreateMenuButton("SortColumns", sortDialogCaption, "SortColumns", "",
                 "32x32/sort_az.png  ", SortColumnsRequestButton));
 
@@ -512,7 +512,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 SetGridSettings(this, EventArgs.Empty);
 
                 LayoutView newView = CreateDefaultView(gridSettings);
-                ConfigHelper.Save<LayoutView>(Model.ValuesType.Name + ".ChartTableReportList.DefaultView", newView, SecondaryIdMode.CurrentUser);
+                ConfigHelper.Save<LayoutView>(Model.ValuesType.Name + ".ChartTableReportList.DefaultView", newView, SecondaryIdMode.User);
                 _views.Insert(0, newView);
                 AppliedView = newView.ViewID;
             }
@@ -1027,7 +1027,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             try
             {
-                PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.PrintSelectLayoutVisibleData };
+                PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.Preview };
 
                 PrintEngine.Print(dataForLayout, selectedLayout, setting, GetReportParameters());
             }
@@ -1105,7 +1105,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 try
                 {
 
-                    PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.JustPrintVisibleData };
+                    PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.Print };
 
                     PrintEngine.Print(dataForLayout, selectedLayout, setting, GetReportParameters());
                 }
@@ -1162,7 +1162,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     selectedLayout.EntityType = _report.GetType();
                 }
 
-                PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.JustExportVisibleData, LayoutName = selectedLayout.Name};
+                PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.Export, LayoutName = selectedLayout.Name};
 
                 PrintEngine.Export(dataForLayout, selectedLayout, setting, GetReportParameters());
             }
@@ -1211,7 +1211,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
                 try
                 {
-                    PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.PrintSelectLayoutVisibleData };
+                    PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.Preview };
 
                     PrintEngine.Print(dataForLayout, selectedLayout, setting, GetReportParameters());
                 }
@@ -1247,7 +1247,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             try
             {
-                PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.JustPrintVisibleData };
+                PrintingSetting setting = new PrintingSetting { PrintMode = PrintingMode.Print };
 
                 PrintEngine.Print(dataForLayout, selectedLayout, setting, GetReportParameters());
             }
@@ -1518,7 +1518,7 @@ namespace RalnoRa.GC.Core.ViewModel
             LayoutView defaultView = null;
             try
             {
-                defaultView = ConfigHelper.Load<LayoutView>(Model.ValuesType.Name + ".ChartTableReportList.DefaultView", SecondaryIdMode.CurrentUser);
+                defaultView = ConfigHelper.Load<LayoutView>(Model.ValuesType.Name + ".ChartTableReportList.DefaultView", SecondaryIdMode.User);
             }
             catch
             {
@@ -1533,12 +1533,12 @@ namespace RalnoRa.GC.Core.ViewModel
                     SetGridSettings(this, EventArgs.Empty);
                 defaultView = CreateDefaultView(_gridSettings);
 
-                ConfigHelper.Save<LayoutView>(Model.ValuesType.Name + ".ChartTableReportList.DefaultView", defaultView, SecondaryIdMode.CurrentUser);
+                ConfigHelper.Save<LayoutView>(Model.ValuesType.Name + ".ChartTableReportList.DefaultView", defaultView, SecondaryIdMode.User);
 
             }
 
             string viewControl = Model.ValuesType.Name;
-            List<FilterAndViewSettings> views = _filterAndViewsPresenter.GetAll(viewControl, AssetsType.ChartTableReportListView);
+            List<FilterAndViewSettings> views = _filterAndViewsPresenter.GetAll(viewControl, AssetsType.View);
             ObservableCollection<LayoutView> result = new ObservableCollection<LayoutView> { defaultView };
 
             foreach (FilterAndViewSettings view in views)
@@ -1583,11 +1583,11 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                return ConfigHelper.Load<string>(Model.ValuesType.Name + ".ChartTableReportList.InitialView", SystemSettings.CurrentUser.Id.ToString());
+                return ConfigHelper.Load<string>(Model.ValuesType.Name + ".ChartTableReportList.InitialView", SystemSettings.CurrentUser.Id.ToString(), true);
             }
             set
             {
-                ConfigHelper.Save<string>(Model.ValuesType.Name + ".ChartTableReportList.InitialView", SystemSettings.CurrentUser.Id.ToString(), value);
+                ConfigHelper.Save<string>(Model.ValuesType.Name + ".ChartTableReportList.InitialView", SystemSettings.CurrentUser.Id.ToString(), value, true);
             }
         }
 
