@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.DocumentViewer;
 using DevExpress.Xpf.Printing;
 using System;
 using System.CodeDom.Compiler;

@@ -101,7 +101,7 @@ namespace RalnoRa.GC.Views
 
             // Only the first DashboardPreferences entry is ever used; dpList[0] is the entry that
             // SaveSettings writes back.
-            dpList = ConfigHelper.Load<List<DashboardPreferences>>("DashboardPreferences", SecondaryIdMode.NotUsed);
+            dpList = ConfigHelper.Load<List<DashboardPreferences>>("DashboardPreferences", SecondaryIdMode.Type);
             if (dpList != null && dpList.Count() > 0)
             {
                 // A fresh preferences object is built instead of using dpList[0] directly, so
@@ -874,7 +874,7 @@ namespace RalnoRa.GC.Views
             {
                 // The palette stored on the dashboard follows the combo box at save time.
                 currentDashboardPrefs.ChartPalette = (int)cbChartStyle.EditValue;
-                ConfigHelper.Save("DashboardPreferences", dpList, SecondaryIdMode.NotUsed);
+                ConfigHelper.Save("DashboardPreferences", dpList, SecondaryIdMode.Type);
             }
             catch (Exception ex)
             {
@@ -1355,7 +1355,7 @@ namespace RalnoRa.GC.Views
             return new ChartWidgetConfig
             {
                 Id = Guid.NewGuid(),
-                PermissionType = PermissionTypes.User,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = ((int)TimeSpan.FromMinutes(30).TotalMilliseconds), /*Default to refresh every 30 minutes*/
                 Description = type.ToString(),
@@ -1369,7 +1369,7 @@ namespace RalnoRa.GC.Views
             return new ReportWidgetConfig
             {
                 Id = Guid.NewGuid(),
-                PermissionType = PermissionTypes.User,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = ((int)TimeSpan.FromMinutes(30).TotalMilliseconds), /*Default to refresh every 30 minutes*/
                 Description = type.ToString(),
@@ -1382,7 +1382,7 @@ namespace RalnoRa.GC.Views
             return new ImageWidgetConfig
             {
                 Id = Guid.NewGuid(),
-                PermissionType = PermissionTypes.User,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 Description = type.ToString(),
             };
@@ -1393,7 +1393,7 @@ namespace RalnoRa.GC.Views
             return new WebPageWidgetConfig
             {
                 Id = Guid.NewGuid(),
-                PermissionType = PermissionTypes.User,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 Description = type.ToString(),
             };
@@ -1403,7 +1403,7 @@ namespace RalnoRa.GC.Views
         {
             return new MenuWidgetConfig
             {
-                PermissionType = PermissionTypes.User,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 Description = type.ToString(),
             };
@@ -2503,7 +2503,7 @@ namespace RalnoRa.GC.Views
             dashVM.DynamicDashboard.AddToRibbon = true;
             dashVM.DynamicDashboard.Description = "Conversão de Dashboard Principal";
             dashVM.DynamicDashboard.Name = "Dashboard Principal";
-            dashVM.DynamicDashboard.PermissionType = (int)PermissionTypes.User;
+            dashVM.DynamicDashboard.PermissionType = (int)PermissionTypes.CurrenUser;
             dashVM.DynamicDashboard.UserId = SystemSettings.CurrentUser.Id;
             //Saving
             if (dashVM.CanSaveDashboard(true))

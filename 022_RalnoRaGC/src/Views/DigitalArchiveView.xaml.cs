@@ -18,10 +18,8 @@ using RalnoRa.GC.Utils;
 using RalnoRa.Entities;
 using System.Windows.Ink;
 using DevExpress.Xpf.PropertyGrid;
-using DevExpress.Utils.Drawing;
 using RalnoRa.UI;
 using RalnoRa.Framework;
-using DevExpress.Xpf.Grid.TreeList.StaticFilter;
 using RalnoRa.GC.Core.ViewModel;
 
 namespace RalnoRa.GC.Views

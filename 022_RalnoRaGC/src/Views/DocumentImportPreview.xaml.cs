@@ -9,6 +9,7 @@ using System.Windows.Data;
 using RalnoRa.Business.Retail;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using MenuItem = System.Windows.Controls.MenuItem;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
 using RalnoRa.UI.Views;
@@ -122,7 +123,7 @@ namespace RalnoRa.GC.Views
                 CustomerViewModel customerView;
                 // Buyer documents use 1 and other entity types use -1 as the second view model
                 // argument.
-                if(_viewModel.EntityType == DocumentEntityType.Buyer)
+                if(_viewModel.EntityType == DocumentEntityType.Customer)
                     customerView = new CustomerViewModel(false, 1, true);
                 else
                     customerView = new CustomerViewModel(false, -1, true);
@@ -140,7 +141,7 @@ namespace RalnoRa.GC.Views
                     // Closes the form right after save so ShowDialog returns and the saved entity
                     // can be read back.
                     customerWindow1.ViewModel.ForceCloseAfterSave = true;
-                    if(_viewModel.EntityType == DocumentEntityType.Buyer)
+                    if(_viewModel.EntityType == DocumentEntityType.Customer)
                         customerWindow1.ViewModel.SetNewEntity(false, _viewModel.Model.DocumentIssuer);
                     else
                         customerWindow1.ViewModel.SetNewEntity(true);
@@ -157,7 +158,7 @@ namespace RalnoRa.GC.Views
             }
             catch (Exception ex)
             {
-                MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.Warning_Big, RalnoRa.Utils.Localization.Language.Translate(41776), ex.Message);
+                MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(41776), ex.Message);
             }
         }
 

@@ -69,7 +69,7 @@ namespace RalnoRa.GC.Views
             // order.
             DataOperationsManager.OnRefreshEntityList(typeof(XConfigDocumentsTypesBE));
 
-            SubscriberManager.Notify(typeof(XConfigDocumentsTypesBE), null, NotifyingAction.Changed);
+            SubscriberManager.Notify(typeof(XConfigDocumentsTypesBE), null, NotifyingAction.Update);
         }
 
         #region Buttons move delegation

@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Views
         public Object Ribbon => MainRibbon;
 
         public string ViewId => this.ViewModel.ViewId;
-        public Utils.WindowTypes Type => Utils.WindowTypes.Entity;
+        public RalnoRa.Utils.WindowTypes Type => RalnoRa.Utils.WindowTypes.Entity;
 
         public event EventHandler<ViewClosedEventArgs> ViewClosed;
 

@@ -685,7 +685,7 @@ namespace RalnoRa.GC.Views
         private void CreateDefaultView()
         {
             LayoutViewBase lvb = LayoutViewBase.CreateDefaultView(_viewModel, null, SaveGridLayoutToBase64(), _viewModel.ModelType);
-            ConfigHelper.Save(_viewModel.ModelType.Name + ".EntityList.Views", lvb, Framework.SecondaryIdMode.PersonalSettings);
+            ConfigHelper.Save(_viewModel.ModelType.Name + ".EntityList.Views", lvb, Framework.SecondaryIdMode.User);
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.ServerMode;
 using System;
 using System.Configuration;
 using System.IO;

@@ -25,9 +25,9 @@ namespace RalnoRa.GC.Views
             get { return this.MainRibbon; }
         }
 
-        public Utils.WindowTypes Type
+        public RalnoRa.Utils.WindowTypes Type
         {
-            get { return Utils.WindowTypes.Entity; }
+            get { return RalnoRa.Utils.WindowTypes.Entity; }
         }
 
         public string ViewId

@@ -11,7 +11,6 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Core;
 using RalnoRa.Utils;
-using DevExpress.XtraRichEdit.Model;
 using RalnoRa.Entities;
 using RalnoRa.GC.Views.Widgets;
 using MahApps.Metro.Controls;
@@ -58,7 +57,7 @@ namespace RalnoRa.GC.Views
             using (MemoryStream stream = new MemoryStream())
             {
                 this.uiLayoutManager.SaveLayoutToStream(stream);
-                _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()), Extensions.GetPanelsName(this.uiLayoutManager), Extensions.GetPanelsCount(this.uiLayoutManager));
+                _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()), RalnoRa.GC.Utils.Extensions.GetPanelsName(this.uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(this.uiLayoutManager));
             }
             _viewModel.OnViewLoaded();
 

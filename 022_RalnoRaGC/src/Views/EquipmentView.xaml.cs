@@ -13,7 +13,6 @@ using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Core;
 using RalnoRa.Utils;
-using DevExpress.XtraRichEdit.Model;
 
 
 using RalnoRa.GC.Views.Widgets;
@@ -73,7 +72,7 @@ namespace RalnoRa.GC.Views
             using (MemoryStream stream = new MemoryStream())
             {
                 this.uiLayoutManager.SaveLayoutToStream(stream);
-                _defaultSettings = Framework.EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()), Extensions.GetPanelsName(this.uiLayoutManager), Extensions.GetPanelsCount(this.uiLayoutManager));
+                _defaultSettings = Framework.EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()), RalnoRa.GC.Utils.Extensions.GetPanelsName(this.uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(this.uiLayoutManager));
             }
 
             _viewModel.OnViewLoaded();

@@ -77,7 +77,7 @@ namespace RalnoRa.GC.Views
 			}
 			else
 			{
-				MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.OK, nsLanguage.Translate(37201), message);
+				MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.Information, nsLanguage.Translate(37201), message);
 			}
 		}
 

@@ -1,4 +1,3 @@
-using DevExpress.Mvvm.Native;
 using DevExpress.Utils;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
@@ -23,7 +22,6 @@ using static RalnoRa.Utils.Localization;
 using Key = System.Windows.Input.Key;
 using RalnoRa.UI;
 using System.Net.NetworkInformation;
-using DevExpress.XtraPrinting.Native;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Views

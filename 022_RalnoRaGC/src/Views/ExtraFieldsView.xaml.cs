@@ -1,5 +1,4 @@
 using DevExpress.Charts.Native;
-using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Docking.Base;
@@ -101,7 +100,7 @@ namespace RalnoRa.GC.Views
                 SaveSettings();
             }
             //Se não pode ser guardado em memória então limpa os binds e realiza o Detach do ViewModel
-            if (!ViewHelper.AllowsCache(_viewModel.Model.GetType(), ViewCacheOptions.Tie))
+            if (!ViewHelper.AllowsCache(_viewModel.Model.GetType(), ViewCacheOptions.AllowView))
             {
                 SubscriberManager.Detach(_viewModel);
                 _viewModel.ViewClosureRequest -= _viewModel_ViewClosureRequest;

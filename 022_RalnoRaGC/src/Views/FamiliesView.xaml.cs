@@ -42,7 +42,7 @@ namespace RalnoRa.GC.Views
 
         private void ShowExtraDescriptions(object sender, EventArgs e)
         {
-            ExtraDescriptionsView win = new ExtraDescriptionsView(_viewModel.ItemGroup.Id.ToString(), RalnoRa.Utils.ExtraDescriptionType.ItemGroup);
+            ExtraDescriptionsView win = new ExtraDescriptionsView(_viewModel.ItemGroup.Id.ToString(), RalnoRa.Utils.ExtraDescriptionType.Family);
             win.ShowDialog();
         }
 

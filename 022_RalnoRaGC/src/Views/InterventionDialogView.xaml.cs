@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Bars.Native;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Docking;
 using System;

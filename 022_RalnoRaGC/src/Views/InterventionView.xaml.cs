@@ -1060,7 +1060,7 @@ namespace RalnoRa.GC.Views
             // edit with an error.
             if (_viewModel.ValidateDetail() == false)
             {
-                if (_viewModel.CurrentDetail.State == DetailStateType.Created)
+                if (_viewModel.CurrentDetail.State == DetailStateType.New)
                 {
                     try
                     {
@@ -1077,7 +1077,7 @@ namespace RalnoRa.GC.Views
             {
                 // A valid row is marked updated and a fresh detail is selected. The header flags
                 // that depend on the lines are refreshed.
-                _viewModel.CurrentDetail.State = DetailStateType.Updated;
+                _viewModel.CurrentDetail.State = DetailStateType.Changed;
                 this._viewModel.SelectNewDetail();
                 this._viewModel.RaisePropertyChanged("Model");
                 this._viewModel.RaisePropertyChanged("IsHeaderDiscountEnable");

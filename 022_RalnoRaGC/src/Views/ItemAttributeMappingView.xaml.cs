@@ -10,6 +10,8 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.ViewModel;
 using RalnoRa.UI.Utils;
+using DXToolWindow = RalnoRa.GC.Utils.DXToolWindow;
+using DXToolWindowStyle = RalnoRa.GC.Utils.DXToolWindowStyle;
 using static RalnoRa.Utils.Localization;
 using Key = System.Windows.Input.Key;
 

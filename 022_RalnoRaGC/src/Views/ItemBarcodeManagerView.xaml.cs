@@ -164,7 +164,7 @@ namespace RalnoRa.GC.Views
             // handler still sees Return and opens the selected row.
             if (e.Key == Key.Return)
             {
-                Utils.FocusNext();
+                RalnoRa.GC.Utils.Utils.FocusNext();
             }
         }
 

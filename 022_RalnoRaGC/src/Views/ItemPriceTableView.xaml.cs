@@ -165,7 +165,7 @@ namespace RalnoRa.GC.Views
             {
                 // Discount tables ask for the three discounts per batch, pre-filled with the table
                 // defaults; other types add the rows with the table defaults directly.
-                if (_viewModel.PriceTableType == PriceTableType.Discount)
+                if (_viewModel.PriceTableType == PriceTableType.Relative)
                 {
                     var win = new ItemPriceTableSelectionControl(_viewModel.PriceTableDiscount1,
                         _viewModel.PriceTableDiscount2, 
@@ -221,7 +221,7 @@ namespace RalnoRa.GC.Views
 
             if (itemBEList.Count > 0)
             {
-                if (_viewModel.PriceTableType == PriceTableType.Discount)
+                if (_viewModel.PriceTableType == PriceTableType.Relative)
                 {
                     var win = new ItemPriceTableSelectionControl(_viewModel.PriceTableDiscount1,
                         _viewModel.PriceTableDiscount2, 

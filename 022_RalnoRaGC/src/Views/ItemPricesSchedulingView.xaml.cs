@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.Framework;
-using DevExpress.Xpf.Docking.Customization;
 using DevExpress.Xpf.Docking;
 using RalnoRa.GC.Utils;
 using DevExpress.Xpf.Editors;

@@ -2263,16 +2263,16 @@ namespace RalnoRa.GC.Views
                 {
                     // An item that already has prices keeps its mode. Matrix reopens the matrix,
                     // and Rule reopens the rules dialog.
-                    if (_viewModel.Item.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.Matrix)
+                    if (_viewModel.Item.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.PriceMatrix)
                     {
                         _viewModel.SetInitialPriceMatrix();
                     }
-                    else if (_viewModel.Item.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.Rule)
+                    else if (_viewModel.Item.AttributeInfo.AttributePriceInfo.PriceMode == ItemAttributePriceMode.PriceRules)
                     {
                         var itemAttributePriceRulesView = new ItemAttributePriceRulesView(_viewModel.Item);
                         if (itemAttributePriceRulesView.ShowDialog() ?? true)
                         {
-                            _viewModel.Item.AttributeInfo.PriceMode = ItemAttributePriceMode.Rule;
+                            _viewModel.Item.AttributeInfo.PriceMode = ItemAttributePriceMode.PriceRules;
                             _viewModel.ItemAttributePrices = itemAttributePriceRulesView.GetItemAttributePrices();
                         }
                     }
@@ -2291,7 +2291,7 @@ namespace RalnoRa.GC.Views
                             var itemAttributePriceRulesView = new ItemAttributePriceRulesView(_viewModel.Item);
                             if (itemAttributePriceRulesView.ShowDialog() ?? true)
                             {
-                                _viewModel.Item.AttributeInfo.PriceMode = ItemAttributePriceMode.Rule;
+                                _viewModel.Item.AttributeInfo.PriceMode = ItemAttributePriceMode.PriceRules;
                                 _viewModel.ItemAttributePrices = itemAttributePriceRulesView.GetItemAttributePrices();
                             }
                         }
@@ -2300,16 +2300,16 @@ namespace RalnoRa.GC.Views
                             var itemAttributePriceModeView = new ItemAttributePriceModeView();
                             if (itemAttributePriceModeView.ShowDialog() ?? true)
                             {
-                                if (itemAttributePriceModeView.GetPriceMode() == ItemAttributePriceMode.Matrix)
+                                if (itemAttributePriceModeView.GetPriceMode() == ItemAttributePriceMode.PriceMatrix)
                                 {
                                     _viewModel.SetInitialPriceMatrix();
                                 }
-                                else if (itemAttributePriceModeView.GetPriceMode() == ItemAttributePriceMode.Rule)
+                                else if (itemAttributePriceModeView.GetPriceMode() == ItemAttributePriceMode.PriceRules)
                                 {
                                     var itemAttributePriceRulesView = new ItemAttributePriceRulesView(_viewModel.Item);
                                     if (itemAttributePriceRulesView.ShowDialog() ?? true)
                                     {
-                                        _viewModel.Item.AttributeInfo.PriceMode = ItemAttributePriceMode.Rule;
+                                        _viewModel.Item.AttributeInfo.PriceMode = ItemAttributePriceMode.PriceRules;
                                         _viewModel.ItemAttributePrices = itemAttributePriceRulesView.GetItemAttributePrices();
                                     }
                                 }

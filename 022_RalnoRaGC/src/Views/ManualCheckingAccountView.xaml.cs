@@ -16,7 +16,6 @@ using RalnoRa.GC.Utils;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
-using DevExpress.XtraExport;
 using System.Linq;
 using RalnoRa.GC.Core.Model;
 

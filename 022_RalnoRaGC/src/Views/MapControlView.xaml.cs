@@ -1,4 +1,3 @@
-using DevExpress.Printing;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Map;
 using DevExpress.XtraPrinting;

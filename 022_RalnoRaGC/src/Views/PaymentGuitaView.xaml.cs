@@ -1,4 +1,3 @@
-using DevExpress.XtraReports.UI;
 using System.Windows;
 using RalnoRa.Framework;
 using RalnoRa.GC.Utils;

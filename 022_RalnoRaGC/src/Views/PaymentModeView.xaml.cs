@@ -1,4 +1,3 @@
-using DevExpress.XtraCharts.Printing;
 using System;
 using System.IO;
 using System.Windows;

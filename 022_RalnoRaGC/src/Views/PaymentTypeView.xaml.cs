@@ -5,7 +5,6 @@ namespace RalnoRa.GC.Views
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using DevExpress.Mvvm.POCO;
     using DevExpress.Xpf.Docking;
     using DevExpress.Xpf.LayoutControl;
     using DevExpress.Xpf.Ribbon;

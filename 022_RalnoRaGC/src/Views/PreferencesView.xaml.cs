@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.IO;
 using System.Configuration;
 using DevExpress.Xpf.Core;
-using DevExpress.Data.Helpers;
 using RalnoRa.Utils;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Core.ViewModel;
@@ -118,7 +117,7 @@ namespace RalnoRa.GC.Views {
                 // The cache is reloaded before subscribers are notified, so anything they reread
                 // reflects the saved values.
                 RalnoRa.Utils.ViewHelper.LoadCacheInfo(true);
-                Notify(typeof(Preferences), _viewModel.Preferences, NotifyingAction.Post);
+                Notify(typeof(Preferences), _viewModel.Preferences, NotifyingAction.Update);
                 // The in-memory current user is updated directly, apart from the subscriber
                 // notification above.
                 SystemSettings.CurrentUser.Preferences.LockViewPanels = _viewModel.Preferences.LockViewPanels;

@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.ComponentModel.Composition;
-using DevExpress.Mvvm.Native;
 using DevExpress.Utils;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Bars;

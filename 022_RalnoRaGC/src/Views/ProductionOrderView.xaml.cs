@@ -52,7 +52,7 @@ namespace RalnoRa.GC.Views
             this.uiLayoutManager.SaveLayoutToStream(MemStm);
             // The default layout is kept as Base64 text of the saved stream, together with the
             // panel names and the panel count of the manager.
-            _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(MemStm.ToArray()), Extensions.GetPanelsName(uiLayoutManager), Extensions.GetPanelsCount(uiLayoutManager));
+            _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(MemStm.ToArray()), RalnoRa.GC.Utils.Extensions.GetPanelsName(uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(uiLayoutManager));
             _viewModel = viewModel;
             // Each handler added here is removed again in the finalizer, so any new subscription
             // should be paired there as well.

@@ -57,7 +57,7 @@ namespace RalnoRa.GC.Views.POS
             // check is then skipped, no provider is called, and the "not found" warning below is
             // shown.
             var tipo = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == DocSelectionControl.Type);
-            if (tipo != null && !SystemSettings.CurrentUser.CheckActionPermission(tipo, DocAction.CreateDocument))
+            if (tipo != null && !SystemSettings.CurrentUser.CheckActionPermission(tipo, DocAction.New))
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, 
                     RalnoRa.Utils.Localization.Language.Translate(32275),

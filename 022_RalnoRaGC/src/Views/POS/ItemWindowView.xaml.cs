@@ -17,7 +17,6 @@ using Key = System.Windows.Input.Key;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Framework;
 using DevExpress.Data;
-using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
 
 namespace RalnoRa.GC.Views.POS

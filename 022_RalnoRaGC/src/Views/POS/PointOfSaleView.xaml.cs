@@ -1049,7 +1049,7 @@ namespace RalnoRa.GC.Views.POS
         {
             // Only a new detail that passes validation is pushed from the grid before saving. An
             // invalid new line is left out of the commit rather than blocking the save.
-            if (_presenter.SalesManager.DetailManager.CurrentDetail.State == DetailStateType.NEW)
+            if (_presenter.SalesManager.DetailManager.CurrentDetail.State == DetailStateType.New)
             {
                 if (_presenter.SalesManager.DetailManager.ValidateDetail(false))
                 {
@@ -1604,7 +1604,7 @@ namespace RalnoRa.GC.Views.POS
         /// </summary>
         private void DetailsGrid_MasterRowExpanding(object sender, RowAllowEventArgs e)
         {
-            if (_viewModel.CurrentDetail != null && _viewModel.CurrentDetail.State == DetailStateType.NEW)
+            if (_viewModel.CurrentDetail != null && _viewModel.CurrentDetail.State == DetailStateType.New)
             {
                 e.Allow = false;
             }
@@ -1731,7 +1731,7 @@ namespace RalnoRa.GC.Views.POS
                             // calculator. In every other case the popup falls back to a plain
                             // calculator.
                             if (detail.Item.ItemType == 1 &&
-                                detail.Item.QuantityCalcMode != ItemQuantityCalcMode.NONE)
+                                detail.Item.QuantityCalcMode != ItemQuantityCalcMode.Default)
                             {
                                 viewModel = new CustomControls.ItemQuantityCalcTemplate(_presenter.SalesManager.DetailManager,
                                                                                         new ItemTotalQuantityEventArgs(detail),
@@ -1857,7 +1857,7 @@ namespace RalnoRa.GC.Views.POS
             // An existing detail is kept in the grid as an invalid row until it is corrected.
             if (!_presenter.SalesManager.DetailManager.ValidateDetail(true))
             {
-                if (_presenter.SalesManager.DetailManager.CurrentDetail.State == DetailStateType.NEW)
+                if (_presenter.SalesManager.DetailManager.CurrentDetail.State == DetailStateType.New)
                 {
                     try
                     {
@@ -1874,7 +1874,7 @@ namespace RalnoRa.GC.Views.POS
             {
                 // A detail marked DISCARD is reset through Init instead of being committed as
                 // entered.
-                if (detail.State == DetailStateType.DISCARD)
+                if (detail.State == DetailStateType.Removed)
                 {
                     _presenter.SalesManager.DetailManager.Init(detail, false, false);
                 }
@@ -2667,7 +2667,7 @@ namespace RalnoRa.GC.Views.POS
             {
                 // Update = 2; New = 4 ; Delete = 8
 
-                if (action == NotifyingAction.UPDATE || action == NotifyingAction.NEW)
+                if (action == NotifyingAction.Update || action == NotifyingAction.Create)
                 {
                     DetailsGrid.ColumnGeneratorStyle = new ResourceDictionary
                     {
@@ -2706,7 +2706,7 @@ namespace RalnoRa.GC.Views.POS
             try
             {
                 var detail = _presenter.SalesManager.DetailManager.CurrentDetail;
-                if (detail != null && detail.State == DetailStateType.NEW)
+                if (detail != null && detail.State == DetailStateType.New)
                 {
                     if (_presenter.SalesManager.DetailManager.ValidateDetail(false))
                     {
