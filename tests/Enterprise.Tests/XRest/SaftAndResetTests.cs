@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
@@ -122,13 +123,7 @@ namespace Enterprise.Tests.XRest
             sale.Calculate();
             Assert.True(sale.Validate(false, false, true, false, false, false, false, true, false));
             Assert.True(sale.Save());
-            string path = Path.Combine(Path.GetTempPath(), "SAFT_AO_" + Guid.NewGuid().ToString("N") + ".xml");
-            // Begun behind the licence check, as a licensed (not demo) installation: a licence
-            // read by an earlier test may have left the process in demo mode.
-            var demo = typeof(SolroMex).GetField("_isDemo", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-            object wasDemo = demo.GetValue(null);
-            demo.SetValue(null, false);
-            try
+            ExportedBehindTheLicence(path =>
             {
                 var exporter = new SaftAOExportationManager(DateTime.Today, DateTime.Today, path, "5417000000");
                 Assert.True(exporter.ExportSalesAuditFile());
@@ -141,6 +136,55 @@ namespace Enterprise.Tests.XRest
                 Assert.Equal(new[] { "1", "16.260000" }, new[] { sales.Element(ns + "NumberOfEntries").Value, sales.Element(ns + "TotalCredit").Value });
                 Assert.Equal(new[] { "FT 1/1", "123456789.C1.0" }, new[] { invoice.Element(ns + "InvoiceNo").Value, invoice.Element(ns + "CustomerID").Value });
                 Assert.Equal(new[] { "16.26", "20.00" }, new[] { invoice.Element(ns + "DocumentTotals").Element(ns + "NetTotal").Value, invoice.Element(ns + "DocumentTotals").Element(ns + "GrossTotal").Value });
+            });
+        }
+
+        /// <summary>
+        /// Angola's purchase file (SaftUI's other AO export): the day's supplier invoice and credit
+        /// note, under the supplier's own document number, with the supplier once in the master
+        /// files; the credit note counts on the credit side.
+        /// </summary>
+        [Fact]
+        public void AngolanPurchaseFileListsThePurchaseDocumentsAndTheirSupplier()
+        {
+            GlobalVars.GlobalListXConfigDocumentsTypes.Add(new XConfigDocumentsTypesBE { Id = 50, KeyId = "FTF", InvoiceType = "FTF", DocumentType = (int)EDocumentType.Purchase });
+            GlobalVars.GlobalListXConfigDocumentsTypes.Add(new XConfigDocumentsTypesBE { Id = 51, KeyId = "NCF", InvoiceType = "NCF", DocumentType = (int)EDocumentType.Purchase });
+            AddPurchase(50, "FTF", "FT 9/77", 100m);
+            AddPurchase(51, "NCF", "NC 9/3", 10m);
+            ExportedBehindTheLicence(path =>
+            {
+                Assert.True(new SaftAOExportationManager(DateTime.Today, DateTime.Today, path, "5417000000").ExportPurchaseAuditFile());
+
+                XNamespace ns = SaftBO.AngolaNamespace;
+                XElement file = XDocument.Load(path).Root;
+                Assert.Equal("F1", file.Element(ns + "MasterFiles").Elements(ns + "Supplier").Single().Element(ns + "SupplierID").Value);
+                XElement purchases = file.Element(ns + "SourceDocuments").Element(ns + "PurchaseInvoices");
+                Assert.Equal(new[] { "2", "100.00", "10.00" }, new[] { purchases.Element(ns + "NumberOfEntries").Value, purchases.Element(ns + "TotalDebit").Value, purchases.Element(ns + "TotalCredit").Value });
+                Assert.Equal(new[] { "FT 9/77", "NC 9/3" }, purchases.Elements(ns + "Invoice").Select(x => x.Element(ns + "InvoiceNo").Value));
+            });
+        }
+
+        private void AddPurchase(int type, string invoiceType, string supplierNumber, decimal net)
+        {
+            DbUniversal db = _db.Context;
+            db.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, EntityKeyId, EntityDescription, InvoiceType, DocumentKeyId, DocReference, TotalNetAmount, TotalTaxAmount, Total) " +
+                              "VALUES (@g, @t, 1, 1, @d, @d, 'F1', 'Supplier', @i, @i, @r, @n, 0, @n);",
+                new IDbDataParameter[] { db.CreateParameter("@g", Guid.NewGuid().ToString()), db.CreateParameter("@t", type), db.CreateParameter("@d", DateTime.Now), db.CreateParameter("@i", invoiceType), db.CreateParameter("@r", supplierNumber), db.CreateParameter("@n", net) });
+        }
+
+        /// <summary>
+        /// Runs an export to a file of its own, begun behind the licence check as a licensed (not
+        /// demo) installation: a licence read by an earlier test may have left the process in demo mode.
+        /// </summary>
+        private static void ExportedBehindTheLicence(Action<string> export)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "SAFT_AO_" + Guid.NewGuid().ToString("N") + ".xml");
+            var demo = typeof(SolroMex).GetField("_isDemo", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            object wasDemo = demo.GetValue(null);
+            demo.SetValue(null, false);
+            try
+            {
+                export(path);
             }
             finally
             {
