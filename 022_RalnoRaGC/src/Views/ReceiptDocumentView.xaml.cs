@@ -345,7 +345,7 @@ namespace RalnoRa.GC.Views
                 ReceiptDocument doc = (ReceiptDocument)document;
                 // Users without query permission on this document type get a warning and the view
                 // stays as it was.
-                if (!SystemSettings.CurrentUser.CheckActionPermission(doc.TypeEntity, RalnoRa.Utils.DocAction.Query))
+                if (!SystemSettings.CurrentUser.CheckActionPermission(doc.TypeEntity, RalnoRa.Utils.DocAction.View))
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(32275), RalnoRa.Utils.Localization.Language.Translate(40880));
                     return;

@@ -98,7 +98,7 @@ namespace RalnoRa.GC.Views
             {
                 // Cancel, or a blank selection, leaves both the text box and the settings as they
                 // were.
-                if (folderBrowserDialog.ShowDialog() == DialogResult.OK && !string.IsNullOrWhiteSpace(folderBrowserDialog.SelectedPath))
+                if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK && !string.IsNullOrWhiteSpace(folderBrowserDialog.SelectedPath))
                 {
                     string folderpath = folderBrowserDialog.SelectedPath;
                     targetTextBox.Text = folderpath;

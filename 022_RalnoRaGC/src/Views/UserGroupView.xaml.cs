@@ -161,7 +161,7 @@ namespace RalnoRa.GC.Views {
         {
             // A preview handler runs before the click toggles the check box, so the node Key is
             // stored before any check-change handling runs.
-            GC.Core.Utils.CheckBoxId.checkBoxId = ((CheckBox)sender).Uid;
+            RalnoRa.GC.Core.Utils.CheckBoxId.checkBoxId = ((CheckBox)sender).Uid;
         }
 
         #endregion //Methods
@@ -237,7 +237,7 @@ namespace RalnoRa.GC.Views {
         {
             get
             {
-                return DevExpress.Xpf.Docking.DockLayoutManagerExtension.GetItem(this.uiLayoutManager, GC.Utils.Utils.ExtraFieldsPanelName);
+                return DevExpress.Xpf.Docking.DockLayoutManagerExtension.GetItem(this.uiLayoutManager, RalnoRa.GC.Utils.Utils.ExtraFieldsPanelName);
             }
         }
 
@@ -250,7 +250,7 @@ namespace RalnoRa.GC.Views {
             {
                 var ms = new System.IO.MemoryStream();
                 uiLayoutManager.SaveLayoutToStream(ms);
-                GC.Utils.Utils.SaveViewSettings(uiLayoutManager, _viewModel, System.Convert.ToBase64String(ms.ToArray()));
+                RalnoRa.GC.Utils.Utils.SaveViewSettings(uiLayoutManager, _viewModel, System.Convert.ToBase64String(ms.ToArray()));
             }
             catch (Exception)
             { }

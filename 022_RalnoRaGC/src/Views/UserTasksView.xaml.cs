@@ -36,7 +36,7 @@ using RalnoRa.ViewModel;
 using static RalnoRa.ViewModel.UserTasksViewModel;
 using Column = RalnoRa.Framework.Column;
 using Label = System.Windows.Controls.Label;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 using Settings = RalnoRa.Utils.Settings;
 
 namespace RalnoRa.GC.Views

@@ -20,7 +20,8 @@ using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Editors;
 using RalnoRa.GC.Views.UserControls;
 using RequestEventArgsViewModel = RalnoRa.Utils.RequestEventArgsViewModel;
-using Language = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
+using Key = System.Windows.Input.Key;
 
 namespace RalnoRa.GC.Views
 {

@@ -89,7 +89,7 @@ namespace RalnoRa.GC.Views
             this.SetBinding();
             this.Visibility = Visibility.Visible;
             // With no entity passed, the view model starts a new counter.
-            this._viewModel.NewEntity();
+            this._viewModel.NewEntity(null);
         }
 
         public void Show(object Entity)

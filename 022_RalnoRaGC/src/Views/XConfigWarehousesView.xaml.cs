@@ -1,4 +1,3 @@
-using DevExpress.Pdf.Native;
 using DevExpress.Xpf.Docking;
 using System;
 using System.IO;

@@ -8,6 +8,8 @@ namespace RalnoRa.Utils
 		New = 0,
 		Edit = 1,
 		Delete = 2,
-		Cancel = 3
+		Cancel = 3,
+		/// <summary>Opening a document to look at it: the "{KeyId}.View" permission of the group permission tree.</summary>
+		View = 4
 	}
 }

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils;
-using Localization = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.UserControls
 {

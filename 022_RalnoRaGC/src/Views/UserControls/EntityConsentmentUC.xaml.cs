@@ -10,7 +10,7 @@ using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using Localization = RalnoRa.Utils.Localization.Language;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Views.UserControls
 {
@@ -101,23 +101,23 @@ namespace RalnoRa.GC.Views.UserControls
             switch (state)
             {
                 case RalnoRa.Utils.EntityConsentmentState.Undefined:
-                    GDPRTExtBlock.Inlines.Add(Localization.Translate(43644));
+                    GDPRTExtBlock.Inlines.Add(Language.Translate(43644));
                     GDPRTExtBlock.Inlines.Add(new LineBreak());
-                    GDPRTExtBlock.Inlines.Add(Localization.Translate(43645) + " ");
+                    GDPRTExtBlock.Inlines.Add(Language.Translate(43645) + " ");
 
                     // With the consent-forms module licensed, staff can print, attach a file or
                     // sign digitally. Without it, attaching a file is the only action offered.
                     if (SolroMex.IsModuleActive(License.LicenseModules.GDPR_Consentment_Forms))
                     {
-                        h = new Hyperlink(new Run(Localization.Translate(43646)))
+                        h = new Hyperlink(new Run(Language.Translate(43646)))
                         {
                             NavigateUri =
                                new Uri("print", UriKind.RelativeOrAbsolute)
                         };
                         h.RequestNavigate += ConsenttmentHyperlinkClicked;
                         GDPRTExtBlock.Inlines.Add(h);
-                        GDPRTExtBlock.Inlines.Add(" " + Localization.Translate(43647) + " ");
-                        h1 = new Hyperlink(new Run(Localization.Translate(43648)))
+                        GDPRTExtBlock.Inlines.Add(" " + Language.Translate(43647) + " ");
+                        h1 = new Hyperlink(new Run(Language.Translate(43648)))
                         {
                             NavigateUri =
                                new Uri("addFile", UriKind.RelativeOrAbsolute)
@@ -127,20 +127,20 @@ namespace RalnoRa.GC.Views.UserControls
 
                         GDPRTExtBlock.Inlines.Add(new LineBreak());
 
-                        GDPRTExtBlock.Inlines.Add(Localization.Translate(43649) + " ");
-                        h2 = new Hyperlink(new Run(Localization.Translate(43650)))
+                        GDPRTExtBlock.Inlines.Add(Language.Translate(43649) + " ");
+                        h2 = new Hyperlink(new Run(Language.Translate(43650)))
                         {
                             NavigateUri =
                                new Uri("digitalSignature", UriKind.RelativeOrAbsolute)
                         };
                         h2.RequestNavigate += ConsenttmentHyperlinkClicked;
                         GDPRTExtBlock.Inlines.Add(h2);
-                        GDPRTExtBlock.Inlines.Add(" " + Localization.Translate(43651));
+                        GDPRTExtBlock.Inlines.Add(" " + Language.Translate(43651));
                     }
                     else
                     {
-                        GDPRTExtBlock.Inlines.Add(Localization.Translate(43652) + " ");
-                        h = new Hyperlink(new Run(Localization.Translate(43653)))
+                        GDPRTExtBlock.Inlines.Add(Language.Translate(43652) + " ");
+                        h = new Hyperlink(new Run(Language.Translate(43653)))
                         {
                             NavigateUri =
                                new Uri("addFile", UriKind.RelativeOrAbsolute)
@@ -150,20 +150,20 @@ namespace RalnoRa.GC.Views.UserControls
                     }
                     break;
                 case RalnoRa.Utils.EntityConsentmentState.Agreed:
-                    GDPRTExtBlock.Inlines.Add(Localization.Translate(43654));
+                    GDPRTExtBlock.Inlines.Add(Language.Translate(43654));
                     GDPRTExtBlock.Inlines.Add(new LineBreak());
-                    GDPRTExtBlock.Inlines.Add(Localization.Translate(43645));
+                    GDPRTExtBlock.Inlines.Add(Language.Translate(43645));
                     if (SolroMex.IsModuleActive(License.LicenseModules.GDPR_Consentment_Forms))
                     {
-                        h = new Hyperlink(new Run(Localization.Translate(43646)))
+                        h = new Hyperlink(new Run(Language.Translate(43646)))
                         {
                             NavigateUri =
                                new Uri("print", UriKind.RelativeOrAbsolute)
                         };
                         h.RequestNavigate += ConsenttmentHyperlinkClicked;
                         GDPRTExtBlock.Inlines.Add(h);
-                        GDPRTExtBlock.Inlines.Add(" " + Localization.Translate(43647) + " ");
-                        h1 = new Hyperlink(new Run(Localization.Translate(43648)))
+                        GDPRTExtBlock.Inlines.Add(" " + Language.Translate(43647) + " ");
+                        h1 = new Hyperlink(new Run(Language.Translate(43648)))
                         {
                             NavigateUri =
                                new Uri("addFile", UriKind.RelativeOrAbsolute)
@@ -173,20 +173,20 @@ namespace RalnoRa.GC.Views.UserControls
 
                         GDPRTExtBlock.Inlines.Add(new LineBreak());
 
-                        GDPRTExtBlock.Inlines.Add(Localization.Translate(43649) + " ");
-                        h2 = new Hyperlink(new Run(Localization.Translate(43650)))
+                        GDPRTExtBlock.Inlines.Add(Language.Translate(43649) + " ");
+                        h2 = new Hyperlink(new Run(Language.Translate(43650)))
                         {
                             NavigateUri =
                                new Uri("digitalSignature", UriKind.RelativeOrAbsolute)
                         };
                         h2.RequestNavigate += ConsenttmentHyperlinkClicked;
                         GDPRTExtBlock.Inlines.Add(h2);
-                        GDPRTExtBlock.Inlines.Add(" " + Localization.Translate(43651));
+                        GDPRTExtBlock.Inlines.Add(" " + Language.Translate(43651));
                     }
                     else
                     {
-                        GDPRTExtBlock.Inlines.Add(" " + Localization.Translate(43652));
-                        h = new Hyperlink(new Run(Localization.Translate(43653)))
+                        GDPRTExtBlock.Inlines.Add(" " + Language.Translate(43652));
+                        h = new Hyperlink(new Run(Language.Translate(43653)))
                         {
                             NavigateUri =
                                new Uri("addFile", UriKind.RelativeOrAbsolute)
@@ -196,11 +196,11 @@ namespace RalnoRa.GC.Views.UserControls
                     }
                     break;
                 case RalnoRa.Utils.EntityConsentmentState.Refused:
-                    GDPRTExtBlock.Inlines.Add(Localization.Translate(43656));
+                    GDPRTExtBlock.Inlines.Add(Language.Translate(43656));
                     break;
                 case RalnoRa.Utils.EntityConsentmentState.Revoked:
-                    GDPRTExtBlock.Inlines.Add(Localization.Translate(43657) + " ");
-                    h = new Hyperlink(new Run(Localization.Translate(43658)))
+                    GDPRTExtBlock.Inlines.Add(Language.Translate(43657) + " ");
+                    h = new Hyperlink(new Run(Language.Translate(43658)))
                     {
                         NavigateUri =
                             new Uri("moreInfo", UriKind.RelativeOrAbsolute)
@@ -209,23 +209,23 @@ namespace RalnoRa.GC.Views.UserControls
                     GDPRTExtBlock.Inlines.Add(h);
                     break;
                 case RalnoRa.Utils.EntityConsentmentState.Forgetness:
-                    GDPRTExtBlock.Inlines.Add(Localization.Translate(43659) + " ");
+                    GDPRTExtBlock.Inlines.Add(Language.Translate(43659) + " ");
                     // This reads Model without a null check; a null Model always reaches the
                     // Undefined case, so Model is set here.
                     if (string.IsNullOrWhiteSpace(_viewModel.Model.ForgetfulnessReason))
                     {
-                        GDPRTExtBlock.Inlines.Add(Localization.Translate(43660));
+                        GDPRTExtBlock.Inlines.Add(Language.Translate(43660));
                     }
                     else
                     {
-                        h = new Hyperlink(new Run(Localization.Translate(43661)))
+                        h = new Hyperlink(new Run(Language.Translate(43661)))
                         {
                             NavigateUri =
                                new Uri("showforgetfullness", UriKind.RelativeOrAbsolute)
                         };
                         h.RequestNavigate += ConsenttmentHyperlinkClicked;
                         GDPRTExtBlock.Inlines.Add(h);
-                        GDPRTExtBlock.Inlines.Add(" " + Localization.Translate(43662));
+                        GDPRTExtBlock.Inlines.Add(" " + Language.Translate(43662));
                     }
                     break;
             }
@@ -252,7 +252,7 @@ namespace RalnoRa.GC.Views.UserControls
                     _viewModel.DigitalSignatureConsentment();
                     break;
                 case "showforgetfullness":
-                    MessageDispatcher.Show(_viewModel.Model.ForgetfulnessReason, Localization.Translate(43643));
+                    MessageDispatcher.Show(_viewModel.Model.ForgetfulnessReason, Language.Translate(43643));
                     break;
             }
         }
@@ -265,7 +265,7 @@ namespace RalnoRa.GC.Views.UserControls
         private void RequestConsentmentQuestionFileAdd(object sender, ConsentmentQuestionsEventArgs e)
         {
             DigitalArchiveSimpleView dig = new DigitalArchiveSimpleView() { DataContext = _viewModel.DigitalArchiveViewModel, ShowMenu = Visibility.Visible };
-            GenericDialogView genericView = new GenericDialogView(dig, Localization.Translate(43641), null, null, null, true) { MinHeight = 200, MinWidth = 300 };
+            GenericDialogView genericView = new GenericDialogView(dig, Language.Translate(43641), null, null, null, true) { MinHeight = 200, MinWidth = 300 };
 
             if (!(genericView.ShowDialog() ?? false))
                 return;
@@ -274,7 +274,7 @@ namespace RalnoRa.GC.Views.UserControls
             // back.
             e.SelectedQuestions = new Dictionary<string, int>();
             var m = new ConsentmentQuestionsViewModel(e);
-            genericView = new GenericDialogView(new ConsentmentQuestionsUC(m), Localization.Translate(43642),
+            genericView = new GenericDialogView(new ConsentmentQuestionsUC(m), Language.Translate(43642),
                 new Action<DevExpress.Xpf.Core.DXWindow>((a) =>
                 {
                     foreach (Tuple<string, int, string> q in m.SelectedQuestions)

@@ -1,4 +1,4 @@
-using Mvvm.Shared.Components;
+using RalnoRa.Entities;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -4,7 +4,6 @@ using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Spreadsheet;
-using DevExpress.XtraExport;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -91,7 +91,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public bool PrintOnTPA
         {
             get {
-                if (_config.PrintMode == Utils.TPAPrintOption.TPAPrintReceipt)
+                if (_config.PrintMode == TPAPrintOption.TPA)
                     return true;
                 else
                     return false;
@@ -166,7 +166,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // A DOK printer is required only when receipts are not printed on the device itself;
             // an id of zero or below counts as none selected.
-            if (_config.UseTPAConfiguration && _config.PrintMode != Utils.TPAPrintOption.TPAPrintReceipt && _config.DokPrinterId <= 0)
+            if (_config.UseTPAConfiguration && _config.PrintMode != TPAPrintOption.TPA && _config.DokPrinterId <= 0)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(41905), Language.Translate(42791));
                 return false;
@@ -225,17 +225,17 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        void ing_RequestReceiptCommunication(object sender, TAPIngenicoReceiptCommunicationEventArgs e)
+        void ing_RequestReceiptCommunication(object sender, TpaMachineReceiptCommunicationEventArgs e)
         {
             Log.Write(e.Receipt);
         }
 
-        void ing_RequestIntermediateCommunication(object sender, TAPIngenicoIntermediateCommunicationEventArgs e)
+        void ing_RequestIntermediateCommunication(object sender, TpaMachineIntermediateCommunicationEventArgs e)
         {
             Log.Write(e.Message);
         }
 
-        void ing_RequestFinalCommunication(object sender, TAPIngenicoFinalCommunicationEventArgs e)
+        void ing_RequestFinalCommunication(object sender, TpaMachineFinalCommunicationEventArgs e)
         {
             // A null event argument leaves the previous connection result unchanged.
             if (e != null)
