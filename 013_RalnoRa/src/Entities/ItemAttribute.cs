@@ -31,6 +31,12 @@ namespace RalnoRa.Entities
         /// </summary>
         public int SelectedValueId { get; set; }
 
+        /// <summary>
+        /// Whether the value may still be chosen on the attribute screens (SelectItemAttributeView clears it for an
+        /// attribute whose values are stored; the composite screen suggests only editable ones).
+        /// </summary>
+        public bool IsEditable { get; set; } = true;
+
         public override string ToString()
         {
             return Name;
