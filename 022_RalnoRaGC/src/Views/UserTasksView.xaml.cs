@@ -999,7 +999,7 @@ namespace RalnoRa.GC.Views
         {
             // SingleOrDefault throws if two views share the applied id, and returns null if none
             // matches.
-            LayoutView selectedView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
+            RalnoRa.GC.Core.Model.LayoutView selectedView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
             if (selectedView is object)
             {
                 GetLayoutSettings(selectedView);
@@ -1019,7 +1019,7 @@ namespace RalnoRa.GC.Views
         /// Restores a saved layout. The applied view's filter replaces the filter pane's, and the
         /// selected task is reselected afterwards.
         /// </summary>
-        private void GetLayoutSettings(LayoutView lv)
+        private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
         {
             int _selectedUserTaskTemporalId = _viewModel.SelectedUserTask is object ? _viewModel.SelectedUserTask.Id : 0;
 
