@@ -18,7 +18,8 @@ namespace RalnoRa.Data
             // Both columns get a default of 0, so existing accounts receive a value when the
             // column is added.
             this.AddDatabaseColumn(new DbDecimal("BusinessAccounts", "WorkingCapital", 18, 6, false, "0"));
-            this.AddDatabaseColumn(new DbBool("BusinessAccounts", "CashierControl", false, "0"));
+            // CashierControl holds a CashierControl value (0 to 3), not a flag.
+            this.AddDatabaseColumn(new DbInt("BusinessAccounts", "CashierControl", false, "0"));
 
             this.AddDatabaseColumn(new DbInt("BusinessAccountLedger", "PaymentTypeId", true, "0"));
             this.AddDatabaseColumn(new DbInt("BusinessAccountLedger", "MovementType", true, "0"));

@@ -24,6 +24,7 @@ namespace Enterprise.Tests.XRest
         private readonly SalesDatabase _db = new SalesDatabase();
         private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile };
+        private readonly List<RalnoRa.Entities.XConfigDocumentsPrintersBE> _printers = GlobalVars.GlobalListPrintersFCONTA;
         private readonly List<string> _messages = new List<string>();
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private uint _answering;
@@ -55,6 +56,7 @@ namespace Enterprise.Tests.XRest
                 window.Destroy();
             Constant.PathImage = _paths[0];
             Constant.PathSkinConfigFile = _paths[1];
+            GlobalVars.GlobalListPrintersFCONTA = _printers;
             Directory.Delete(_images, true);
             _db.Dispose();
         }
@@ -78,6 +80,8 @@ namespace Enterprise.Tests.XRest
             main.LoadBoards();
             // The keyboard of its commands (setUpCommands), which the sale panel clears.
             main.keyboardMapper = new KeyboardMapper(main);
+            // The invoice printers the print system reads for the terminal (InitializePrintSystem): none.
+            GlobalVars.GlobalListPrintersFCONTA = new List<RalnoRa.Entities.XConfigDocumentsPrintersBE>();
             main.ShowItemsSelectionWT(1);
             ItemsSelectionWT sale = main.itemsSelectionWT;
             sale.MESA_N("1");

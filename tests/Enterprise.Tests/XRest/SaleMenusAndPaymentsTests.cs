@@ -19,7 +19,8 @@ namespace Enterprise.Tests.XRest
     /// What the POS's order entry and payments rest on, on a SQLite sales database: a menu's price
     /// shared among its lines (outside Brazil) and a menu copied for more menus, the cancellation
     /// reasons, reservations, pizza prices, the last cash movement, the digital archive, who
-    /// receives documents electronically, which payments go through the TEF and how SiTef menus read.
+    /// receives documents electronically, which payments go through the TEF and how SiTef menus read,
+    /// the Guita account the back office reads.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class SaleMenusAndPaymentsTests : IDisposable
@@ -284,6 +285,26 @@ namespace Enterprise.Tests.XRest
             var processor = new SiTefCommandProcessor();
             Assert.Equal(TefCommandStatus.NotSupported, processor.ProcessCommand(new SiTefCommand(new Transaction()) { Command = "999" }).Status);
             Assert.Equal(TefCommandStatus.Processed, processor.ProcessCommand(new SiTefCommand(new Transaction()) { Command = "1", SiTefBuffer = "Insira o cartão" }).Status);
+        }
+
+        /// <summary>
+        /// The Guita account as the POS's settings screen stores it (GuitaConfigUI: encrypted with
+        /// the licence number, saved through ConfigProvider) is the one the back office's Guita
+        /// settings screen reads back, and the one the POS's Guita payments read.
+        /// </summary>
+        [Fact]
+        public void GuitaAccountStoredAtThePosIsReadByTheBackOffice()
+        {
+            var account = new RalnoRa.Entities.Guita.GuitaPaymentConfig
+            {
+                Token = SimpleCrypt.Encrypt("token", SolroMex.Number),
+                ClientId = SimpleCrypt.Encrypt("shop-1", SolroMex.Number),
+                SecretKey = SimpleCrypt.Encrypt("secret", SolroMex.Number)
+            };
+            Assert.True(new ConfigProvider().Save(account, true));
+
+            Assert.Equal("shop-1", new RalnoRa.ViewModel.GuitaSettingViewModel().GetGuitaConfig().ClientId);
+            Assert.True(new RalnoRa.Business.Guita.GuitaBusinessModel().UserIsLogged);
         }
 
         [Fact]

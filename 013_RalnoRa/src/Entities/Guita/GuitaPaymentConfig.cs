@@ -22,10 +22,11 @@ namespace RalnoRa.Entities.Guita
             get { return "GuitaPaymentConfig"; }
         }
 
+        /// <summary>The key the back office's Guita settings screen reads the account under.</summary>
         [JsonIgnore]
         public string SecondaryId
         {
-            get { return string.Empty; }
+            get { return "GUITA"; }
         }
 
         /// <summary>
