@@ -51,7 +51,7 @@ namespace RalnoRa.GC.Views
             _provider.ItemStockProgress += _provider_ItemStockProgress;
             _provider.RebuildLastAndAverageCostPriceCompleted += _provider_RebuildLastAndAverageCostPriceCompleted;
             _providerBatches = new ItemBatchStockOrdersProvider();
-            _selectedOption = OptionRecalcStock.Accumulated;
+            _selectedOption = OptionRecalcStock.RecalculationAccumulated;
             _stockDefinition = StockCalculusDefinition.Valued;
             // DataContext is set before this so the description bindings resolve as soon as the
             // XAML loads.
@@ -213,7 +213,7 @@ namespace RalnoRa.GC.Views
 
         private void btRecalculate_Click(object sender, RoutedEventArgs e)
         {
-            if (SelectedOption == OptionRecalcStock.Integrate)
+            if (SelectedOption == OptionRecalcStock.RecalculationIntegrate)
             {
 
                 MainST.IsEnabled = false;
@@ -225,7 +225,7 @@ namespace RalnoRa.GC.Views
                 _worker.RunWorkerCompleted += _worker_RunWorkerCompleted;
                 _worker.RunWorkerAsync();
             }
-            else if (SelectedOption == OptionRecalcStock.Accumulated)
+            else if (SelectedOption == OptionRecalcStock.RecalculationAccumulated)
             {
                 // Runs on the UI thread, so no progress panel is shown and the window waits until
                 // it returns.
