@@ -45,5 +45,28 @@ namespace RalnoRa.Data
         {
             return GetAll().Where(x => x.Type != CrmQuery.QueryType.ListView).ToList();
         }
+
+        /// <summary>A new filter is inserted with its id, a known one updated.</summary>
+        public bool Save(CrmQuery query, bool isNew)
+        {
+            string sql = isNew
+                ? "Insert Into CrmQuery (Id, UserId, Type, Query, Description) Values (@p_id, @p_userId, @p_type, @p_query, @p_description);"
+                : "Update CrmQuery Set UserId = @p_userId, Type = @p_type, Query = @p_query, Description = @p_description Where Id = @p_id;";
+            return _currentDb.ExecuteCommand(sql, _currentDb.CreateParameter("@p_id", query.Id), _currentDb.CreateParameter("@p_userId", query.UserId),
+                _currentDb.CreateParameter("@p_type", (int)query.Type), _currentDb.CreateParameter("@p_query", query.Query ?? string.Empty),
+                _currentDb.CreateParameter("@p_description", query.Description ?? string.Empty)) > 0;
+        }
+
+        public bool Delete(CrmQuery query)
+        {
+            return _currentDb.ExecuteCommand("Delete From CrmQuery Where Id = @p_id;", _currentDb.CreateParameter("@p_id", query.Id)) > 0;
+        }
+
+        /// <summary>The id after the highest saved one (1 when there is none).</summary>
+        public int GetNextFreeId()
+        {
+            object max = _currentDb.ExecuteScalarCommand("Select Max(Id) From CrmQuery;");
+            return max == null || max == DBNull.Value ? 1 : Convert.ToInt32(max) + 1;
+        }
     }
 }

@@ -155,5 +155,20 @@ namespace RalnoRa.GC.Core.Presenter
         {
             return _provider.GetNextTaskFreeId();
         }
+
+        IEnumerable InMemoryOperationProvider.GetList()
+        {
+            return GlobalVars.GlobalCrmCategoryList;
+        }
+
+        void InMemoryOperationProvider.ReloadList()
+        {
+            GlobalVars.LoadCrmCategories();
+        }
+
+        public override bool Delete(object value)
+        {
+            return Delete((CRM_TaskBE)value);
+        }
     }
 }

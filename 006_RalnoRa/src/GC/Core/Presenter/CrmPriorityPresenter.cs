@@ -164,5 +164,15 @@ namespace RalnoRa.GC.Core.Presenter
         {
             return _provider.GetNextPriorityFreeId();
         }
+
+        IEnumerable InMemoryOperationProvider.GetList()
+        {
+            return GlobalVars.GlobalCrmPriorityList;
+        }
+
+        void InMemoryOperationProvider.ReloadList()
+        {
+            GlobalVars.LoadCrmPriorities();
+        }
     }
 }

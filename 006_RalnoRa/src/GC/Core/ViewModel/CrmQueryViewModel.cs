@@ -89,7 +89,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             return new ObservableCollection<Framework.Column>
             {
-                new Framework.Column("Description", Language.Translate(34635), false, null, width: 0, editable: true)
+                new Framework.Column("Description", Language.Translate(34635), false, null, width: 0, isEditable: true)
             };
         }
         public override void SaveEntity(CommandParameter param)
@@ -200,14 +200,14 @@ namespace RalnoRa.GC.Core.ViewModel
 
             MenuGroup menuOptionsGroup = new MenuGroup("Options", Language.Translate(31067));
             menuOptionsGroup.Items.Add(CreateMenuButton("new", Language.Translate(31068),
-                action: "new", image1: "16x16/application-add.png", image2: "32x32/application-add.png",
-                actionCommand: NewEntity));
+                action: "new", smallIcon: "16x16/application-add.png", icon: "32x32/application-add.png",
+                command: NewEntity));
             menuOptionsGroup.Items.Add(CreateMenuButton("save", Language.Translate(31069),
-                action: "save", image1: "16x16/save.png", image2: "32x32/save.png",
-                actionCommand: SaveEntity));
+                action: "save", smallIcon: "16x16/save.png", icon: "32x32/save.png",
+                command: SaveEntity));
             menuOptionsGroup.Items.Add(CreateMenuButton("delete", Language.Translate(31070),
-                action: "delete", image1: "16x16/delete.png", image2: "32x32/delete.png",
-                actionCommand: DeleteEntity));
+                action: "delete", smallIcon: "16x16/delete.png", icon: "32x32/delete.png",
+                command: DeleteEntity));
 
             MenuGroup menuCloseGroup = new MenuGroup("Close", Language.Translate(31071));
             menuCloseGroup.Items.Add(CreateMenuButton("close", string.Empty, "close",

@@ -56,7 +56,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public CrmSummaryViewModel(EDocumentType docType) : this()
         {
             _docType = docType;
-            // For example, EDocumentType.Sale gives the ViewId "CrmSummaryViewModel_Sale".
+            // For example, EDocumentType.Sales gives the ViewId "CrmSummaryViewModel_Sales".
             ViewId = "CrmSummaryViewModel_" + docType.ToString();
         }
 
@@ -136,7 +136,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                if (_docType == EDocumentType.Sale)
+                if (_docType == EDocumentType.Sales)
                     return Language.Translate(38627);
                 else if (_docType == EDocumentType.Purchase)
                     return Language.Translate(38628);

@@ -152,5 +152,17 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             ShowReportView(new CommandParameter(report) { CommandId = param.CommandId });
         }
+
+        /// <summary>The stock map of item issues, made when its button is used (the ribbon and the item screen).</summary>
+        public static ReportBase NewItemIssueStockMapReport()
+        {
+            return new RalnoRa.GC.Reports.Reports.ItemIssueStockMapReportNew();
+        }
+
+        /// <summary>The items whose tax changed, made when its button is used.</summary>
+        public static ReportBase NewItemTaxChangedReport()
+        {
+            return new RalnoRa.GC.Reports.Reports.ItemsWithChangedTaxReport();
+        }
     }
 }

@@ -5,8 +5,7 @@ using RalnoRa.Utils;
 namespace RalnoRa.GC.Core.ViewModel
 {
     /// <summary>
-    /// The ribbon's commands that open the report, chart, map and SAF-T screens and the reports
-    /// made by a factory; they wait in build/pending with the view models they open.
+    /// The ribbon's commands that open the report, chart, map and SAF-T screens; they wait in build/pending with the view models they open.
     /// </summary>
     public partial class MainWindowViewModel
     {
@@ -53,16 +52,6 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             if (_checkCovenantAgreementsAtStartUp)
                 ShowView(new CommandParameter(typeof(CovenantsAgreementDebitViewModel)) { CommandId = "CovenantsAgreementDebit" });
-        }
-
-        private RalnoRa.GC.Reports.Model.ReportBase NewItemIssueStockMapReport()
-        {
-            return new RalnoRa.GC.Reports.Reports.ItemIssueStockMapReportNew();
-        }
-
-        private RalnoRa.GC.Reports.Model.ReportBase NewItemTaxChangedReport()
-        {
-            return new RalnoRa.GC.Reports.Reports.ItemsWithChangedTaxReport();
         }
     }
 }
