@@ -198,7 +198,7 @@ namespace RalnoRa.GC.Utils
 
         /// <summary>
         /// Custom sort is applied only when the column Tag carries a CellTemplateAttribute with a
-        /// sort mode other than None. In every other case Handled stays false and the grid sorts
+        /// sort mode other than Default. In every other case Handled stays false and the grid sorts
         /// normally.
         /// </summary>
         public static void ColumnSort(this GridControl gc, object sender, CustomColumnSortEventArgs e)
@@ -206,12 +206,12 @@ namespace RalnoRa.GC.Utils
             if (e != null && e.Column != null && e.Column.Tag != null && e.Column.Tag is RalnoRa.Utils.CellTemplateAttribute)
             {
                 RalnoRa.Utils.ColumnCustomSort.ColumnCustomSortMode mode = ((RalnoRa.Utils.CellTemplateAttribute)e.Column.Tag).ColumnSortMode;
-                if (mode != RalnoRa.Utils.ColumnCustomSort.ColumnCustomSortMode.None)
+                if (mode != RalnoRa.Utils.ColumnCustomSort.ColumnCustomSortMode.Default)
                 {
                     try
                     {
                         RalnoRa.Utils.StringAsIntegerComparer comparer = new RalnoRa.Utils.StringAsIntegerComparer(e.Value1, e.Value2);
-                        if (mode == RalnoRa.Utils.ColumnCustomSort.ColumnCustomSortMode.StringAsInteger)
+                        if (mode == RalnoRa.Utils.ColumnCustomSort.ColumnCustomSortMode.StringToIntSort)
                             e.Result = comparer.StringNumberCompare();
                         // Handled comes from the comparer, so a pair it could not compare falls
                         // back to the grid's default ordering.
@@ -241,7 +241,7 @@ namespace RalnoRa.GC.Utils
             {
                 // ToDictionary throws if two such columns share a FieldName, so field names must
                 // be unique among these columns.
-                Dictionary<string, RalnoRa.Utils.ExtendableObjectParameters> dictionary = columns.Where(x => x.CellTemplateAttribute != null && x.CellTemplateAttribute is RalnoRa.Utils.ExtendableObjectCellTemplateAttribute).ToDictionary(y => y.FieldName, y => y.TypeParameters);
+                Dictionary<string, RalnoRa.Utils.ExtendableObjectParameters> dictionary = columns.Where(x => x.CellTemplateAttribute != null && x.CellTemplateAttribute is RalnoRa.Utils.ExtendableObjectCellTemplateAttribute).ToDictionary(y => y.FieldName, y => (RalnoRa.Utils.ExtendableObjectParameters)y.CellTemplateAttribute.Parameters);
                 foreach (GridColumn gridColumn in gridColumns)
                 {
                     if (dictionary.ContainsKey(gridColumn.FieldName) && !typeof(object).Equals(dictionary[gridColumn.FieldName].FieldType))

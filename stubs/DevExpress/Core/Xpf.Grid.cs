@@ -122,6 +122,7 @@ namespace DevExpress.Xpf.Grid
         public bool IsMasterRowExpanded(int rowHandle) => false;
         public void ExpandMasterRow(int rowHandle) { }
         public void CollapseMasterRow(int rowHandle) { }
+        public DataControlBase GetDetail(int rowHandle) => null;
         public DataControlBase GetDetail(int rowHandle, DetailDescriptorBase descriptor) => null;
         public void UpdateTotalSummary() { }
         public void PopulateColumns() { }

@@ -34,22 +34,13 @@ namespace DevExpress.Xpf.Grid
         public TreeListNode Node { get; set; }
     }
 
-    /// <summary>How the rows or cells that meet a conditional format look.</summary>
-    public class Format : DependencyObject
-    {
-        public Brush Background { get; set; }
-        public Brush Foreground { get; set; }
-        public FontWeight FontWeight { get; set; }
-        public ImageSource Icon { get; set; }
-    }
-
     /// <summary>A conditional format: the rows (or the cells of FieldName) that meet Expression look as Format says.</summary>
     public class FormatCondition : DependencyObject
     {
         public string FieldName { get; set; }
         public string Expression { get; set; }
         public bool ApplyToRow { get; set; }
-        public Format Format { get; set; }
+        public DevExpress.Xpf.Core.ConditionalFormatting.Format Format { get; set; }
     }
 
     public class FormatConditionCollection : ObservableCollection<FormatCondition>
@@ -117,5 +108,17 @@ namespace DevExpress.Xpf.Core.Native
                     yield return descendant;
             }
         }
+    }
+}
+
+namespace DevExpress.Xpf.Core.ConditionalFormatting
+{
+    /// <summary>How the rows or cells that meet a conditional format look.</summary>
+    public class Format : DependencyObject
+    {
+        public Brush Background { get; set; }
+        public Brush Foreground { get; set; }
+        public FontWeight FontWeight { get; set; }
+        public ImageSource Icon { get; set; }
     }
 }
