@@ -561,6 +561,7 @@ namespace DevExpress.Xpf.Grid
     public class CellValueEventArgs : RowEventArgs
     {
         public ColumnBase Column { get; set; }
+        public new DataViewBase Source { get => base.Source as DataViewBase; set => base.Source = value; }
         public object Value { get; set; }
     }
 

@@ -65,7 +65,7 @@ namespace RalnoRa.GC.Views.Widgets
                                     // Input-style parameters take the stored value as a string,
                                     // and Date parameters need an explicit unboxing to Date. The
                                     // rest receive the object as is.
-                                    if (reportParameter.ViewType == ReportParameter.ParameterViewType.AsInput)
+                                    if (reportParameter.ViewType == ReportParameter.ParameterViewType.Text)
                                         reportParameter.ParamValue = (string)dictionary[reportParameter.Name];
                                     else if (reportParameter.ParameterType == typeof(RalnoRa.Framework.Date))
                                         reportParameter.SetParameterValue((RalnoRa.Framework.Date)dictionary[reportParameter.Name], true);

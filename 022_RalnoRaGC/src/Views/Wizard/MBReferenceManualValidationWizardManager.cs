@@ -119,7 +119,7 @@ namespace RalnoRa.GC.Views.Wizard
             {
                 // _documents is read when the button is clicked, so it holds the candidates loaded
                 // further down in the constructor.
-                _document = Search.FindEntity<SalesDocument>(_documents, null);
+                _document = Search.FindEntity<SalesDocument>(_documents, null, null);
                 // Without this raise the box would keep showing the previous document after a new
                 // pick.
                 RaisePropertyChanged("DocIdentifier");
