@@ -47,7 +47,7 @@ namespace RalnoRa.GC
         /// </summary>
         private void SubscribeEvents()
         {
-            GlobalVars.DataSyncService.CheckEntityEdition += CheckEntityEdition;
+            GlobalVars.GlobalSyncService.CheckEntityEdition += CheckEntityEdition;
             this.viewModel.ShowExternConnViewRequest += new EventHandler<EventArgs>(this.viewModel_ShowExternConnViewRequest);
             this.viewModel.ShowRecalculateStockViewRequest += new EventHandler<EventArgs>(this.viewModel_ShowRecalculateStockViewRequest);
             this.viewModel.ShowCustomDataExportImportDialog += new EventHandler<CustomDataImportExportEventArgs>(this.viewModel_ShowExportTestViewEvent);

@@ -136,7 +136,7 @@ namespace RalnoRa.GC
                 MessageDispatcher.Show(_shutDownReason);
                 try
                 {
-                    (sender as DataSyncService).Dispose();
+                    (sender as XDDataSyncService).Dispose();
                 }
                 catch { }
                 // Sync has asked for shutdown after the window was activated, so the reason is
@@ -169,7 +169,7 @@ namespace RalnoRa.GC
                 MessageDispatcher.Show(_shutDownReason);
                 try
                 {
-                    GlobalVars.DataSyncService.Dispose();
+                    GlobalVars.GlobalSyncService.Dispose();
                 }
                 catch { }
                 Shutdown.Now();
@@ -222,7 +222,7 @@ namespace RalnoRa.GC
 
                 if (view.Ribbon != null && ViewModel.RibbonMenu != null)
                 {
-                    RibbonBuilder.BuildRibbon(view.Ribbon, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
+                    RibbonBuilder.BuildRibbon(view.Ribbon as RibbonControl, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
                 }
 
                 ViewContainer.Add(panel);

@@ -66,7 +66,7 @@ namespace RalnoRa.GC
                 {
                     // Disposal errors are swallowed on purpose. A failure while releasing the sync
                     // service must never stop Shutdown.Now from running.
-                    GlobalVars.DataSyncService.Dispose();
+                    GlobalVars.GlobalSyncService.Dispose();
                 }
                 catch
                 {
@@ -95,7 +95,7 @@ namespace RalnoRa.GC
                 {
                     try
                     {
-                        GlobalVars.DataSyncService.Dispose();
+                        GlobalVars.GlobalSyncService.Dispose();
                     }
                     catch
                     {
@@ -122,7 +122,7 @@ namespace RalnoRa.GC
             // exit paths.
             try
             {
-                GlobalVars.DataSyncService.Dispose();
+                GlobalVars.GlobalSyncService.Dispose();
             }
             catch
             {

@@ -162,7 +162,7 @@ namespace RalnoRa.GC
                 // menu caption.
                 if (view.Ribbon != null && ViewModel.RibbonMenu != null)
                 {
-                    Utils.RibbonBuilder.BuildRibbon(view.Ribbon, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
+                    Utils.RibbonBuilder.BuildRibbon(view.Ribbon as RibbonControl, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
                 }
                 panel.Content = view;
 

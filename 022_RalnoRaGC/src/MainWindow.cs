@@ -495,7 +495,7 @@ namespace RalnoRa.GC
 
 
 
-            if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.Default)
+            if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.System)
             {
 
 
@@ -521,7 +521,7 @@ namespace RalnoRa.GC
                 try
                 {
                     // The "true" selector returns a default dashboard. If none is returned, one is
-                    // generated below, saved, and made the user's Specific dashboard.
+                    // generated below, saved, and made the user's own (User) dashboard.
                     _dashboard = RalnoRa.GC.Views.CustomControls.DashBoard.Selector("true");
                     if (_dashboard != null)
                     {
@@ -567,8 +567,8 @@ namespace RalnoRa.GC
                         viewModel.DynamicDashboard.UserId = Framework.SystemSettings.CurrentUser.Id;
 
                         // Preferences are saved and the panels rebuilt only when the dashboard can
-                        // be saved. Because the option becomes Specific, the rebuild takes the
-                        // Specific branch and does not generate another dashboard.
+                        // be saved. Because the option becomes User, the rebuild takes the
+                        // User branch and does not generate another dashboard.
                         if (viewModel.CanSaveDashboard(true))
                         {
                             viewModel.SaveEntity(new RalnoRa.Framework.CommandParameter("Skip_DetailsDialog"));
@@ -576,7 +576,7 @@ namespace RalnoRa.GC
                             // The saved model's Guid string must parse as a Guid; Guid.Parse
                             // throws otherwise, and the catch below logs it.
                             Framework.SystemSettings.CurrentUser.Preferences.DefaultDynamicDashboard = Guid.Parse(viewModel.Model.Guid);
-                            Framework.SystemSettings.CurrentUser.Preferences.DashboardOption = RalnoRa.Utils.DashboardOption.Specific;
+                            Framework.SystemSettings.CurrentUser.Preferences.DashboardOption = RalnoRa.Utils.DashboardOption.User;
 
                             Framework.ConfigHelper.Save(RalnoRa.Framework.SystemSettings.CurrentUser.Preferences, Framework.SecondaryIdMode.User);
 
@@ -590,8 +590,8 @@ namespace RalnoRa.GC
                 }
 
             }
-            else if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.PreConfigured
-                || (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.Specific))
+            else if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.Universal
+                || (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.User))
             {
                 try
                 {
@@ -601,15 +601,15 @@ namespace RalnoRa.GC
                         _dashboard = null;
                     }
 
-                    if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.Specific)
+                    if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.User)
                     {
                         if (RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DefaultDynamicDashboard != Guid.Empty)
                             _dashboard = RalnoRa.GC.Views.CustomControls.DashBoard.Selector(RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DefaultDynamicDashboard);
                     }
-                    // A Specific dashboard that is missing or has an empty id falls back to the
+                    // A User dashboard that is missing or has an empty id falls back to the
                     // globally configured dashboard Guid, which is the only source used for
-                    // PreConfigured.
-                    if (_dashboard == null || RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.PreConfigured)
+                    // Universal.
+                    if (_dashboard == null || RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.DashboardOption == RalnoRa.Utils.DashboardOption.Universal)
                     {
                         if (RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations != null && RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.DashboardPanel != null)
                         {

@@ -206,7 +206,7 @@ namespace RalnoRa.GC
             UserTasksViewModel userTasksVM = null;
             SchedulerViewModel schedulerVM = null;
 
-            DataSyncService.ShutdownRequest += DataSyncService_ShutdownRequest;
+            XDDataSyncService.ShutdownRequest += DataSyncService_ShutdownRequest;
 
             SetupWidgetService();
 

@@ -80,7 +80,7 @@ namespace RalnoRa.GC.Utils
         /// Replaces every existing category with one new category. PosMode picks a default
         /// category; otherwise a plain page category is used.
         /// </summary>
-        public static void BuildRibbon(RibbonControl ribbon, MenuGroups Menu, string CategoryName, Tuple<string,string> viewId,bool PosMode = false)
+        public static void BuildRibbon(this RibbonControl ribbon, MenuGroups Menu, string CategoryName, Tuple<string,string> viewId,bool PosMode = false)
         {
             _viewId = viewId;
             ribbon.ToolbarShowMode = RibbonQuickAccessToolbarShowMode.ShowBelow;

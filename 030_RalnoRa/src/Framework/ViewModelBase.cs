@@ -24,6 +24,8 @@ public abstract class ViewModelBase : BindableBase, IDisposable
     public abstract Type ModelType { get; }
     public abstract string Title { get; }
     public abstract MenuGroups Menu { get; }
+    /// <summary>The menu the screen's own ribbon is built from (its Menu).</summary>
+    public MenuGroups RibbonMenu => Menu;
     protected abstract bool CanExecute(CommandParameter param);
     public ViewClosureRequestEventHandler ViewClosureRequest;
 

@@ -127,8 +127,11 @@ namespace DevExpress.Xpf.Docking
         public BaseLayoutItem SelectedItem { get; set; }
         public int SelectedTabIndex { get; set; }
         public void Add(BaseLayoutItem item) => Items.Add(item);
+        public void Insert(int index, BaseLayoutItem item) => Items.Insert(index, item);
         public void Remove(BaseLayoutItem item) => Items.Remove(item);
         public void Clear() => Items.Clear();
+        public int GetChildrenCount() => Items.Count;
+        public BaseLayoutItem this[int index] => Items[index];
 
         public event SelectedItemChangedEventHandler SelectedItemChanged;
     }

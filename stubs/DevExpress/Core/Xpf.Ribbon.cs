@@ -1,6 +1,7 @@
 // DevExpress WPF stand-in: DevExpress.Xpf.Ribbon (ribbon control, page categories, pages, page groups, ribbon
 // window), plain WPF types with the members the back office's code and XAML use.
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -9,6 +10,8 @@ using DevExpress.Xpf.Bars;
 
 namespace DevExpress.Xpf.Ribbon
 {
+    public enum RibbonMinimizationButtonVisibility { Auto, Visible, Collapsed }
+
     [ContentProperty(nameof(Categories))]
     public class RibbonControl : Control
     {
@@ -21,6 +24,29 @@ namespace DevExpress.Xpf.Ribbon
         public RibbonStyle RibbonStyle { get; set; }
         public bool ShowApplicationButton { get; set; }
         public RibbonQuickAccessToolbarShowMode ToolbarShowMode { get; set; }
+        public RibbonMinimizationButtonVisibility MinimizationButtonVisibility { get; set; }
+        public bool AllowMinimizeRibbon { get; set; }
+
+        /// <summary>The name of the selected page; setting it selects the page of that name.</summary>
+        public string SelectedPageName
+        {
+            get => SelectedPage?.Name;
+            set => SelectedPage = Categories.SelectMany(c => c.Pages).FirstOrDefault(p => p.Name == value) ?? SelectedPage;
+        }
+
+        /// <summary>A child ribbon's categories show in this one until UnMerge.</summary>
+        public void Merge(RibbonControl child)
+        {
+            foreach (var category in child.Categories.Where(c => !Categories.Contains(c)).ToList())
+                Categories.Add(category);
+        }
+
+        public void UnMerge(RibbonControl child)
+        {
+            foreach (var category in child.Categories)
+                Categories.Remove(category);
+        }
+
         public event RibbonPropertyChangedEventHandler SelectedPageChanged;
         public event RibbonPopupMenuShowingEventHandler RibbonPopupMenuShowing;
     }
