@@ -250,11 +250,11 @@ namespace RalnoRa.GC
             // set; otherwise a warning is shown and nothing is sent to the terminal.
             if (IniFile.TerminalConfiguration != null && IniFile.TerminalConfiguration.TerminalMisc != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.UseTPAConfiguration)
             {
-                // Each handler differs only in the TPAOperation passed in: ClosePopUp for the
-                // menu, OpenPopUp to open a period, and ClosePopUpFinalCont to close one. Close is
+                // Each handler differs only in the TPAOperation passed in: Menu for the menu,
+                // OpenAccountingPeriod to open a period, and CloseAccountingPeriod to close one. Close is
                 // called after ShowDialog returns so the window is disposed even if the view left
                 // itself open.
-                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.ClosePopUp));
+                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.Menu));
                 view.ShowDialog();
                 view.Close();
             }
@@ -267,7 +267,7 @@ namespace RalnoRa.GC
         {
             if (IniFile.TerminalConfiguration != null && IniFile.TerminalConfiguration.TerminalMisc != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.UseTPAConfiguration)
             {
-                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.OpenPopUp));
+                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.OpenAccountingPeriod));
                 view.ShowDialog();
                 view.Close();
             }
@@ -280,7 +280,7 @@ namespace RalnoRa.GC
         {
             if (IniFile.TerminalConfiguration != null && IniFile.TerminalConfiguration.TerminalMisc != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.UseTPAConfiguration)
             {
-                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.ClosePopUpFinalCont));
+                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.CloseAccountingPeriod));
                 view.ShowDialog();
                 view.Close();
             }

@@ -324,7 +324,7 @@ namespace RalnoRa.GC
 
 		private void RequestAutoUpdate(object sender, RequestEventArgsViewModel e)
 		{
-			var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.System);
+			var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.NormalStart);
 			view.ShowDialog();
 		}
 
@@ -354,7 +354,7 @@ namespace RalnoRa.GC
 					// warning instead.
 					if (autoPenVersion > currentVersion)
 					{
-						var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.AutoPen, file);
+						var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.LocalFileStart, file);
 						view.ShowDialog();
 					}
 					else
@@ -580,7 +580,7 @@ namespace RalnoRa.GC
 	                    updUtils.GetFileFromShare(nrversion.ToString());
 	                    // The package name is built from the version. For example, version 512
 	                    // gives D512.zip.
-	                    var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.AutoPen, "D" + nrversion + ".zip");
+	                    var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.LocalFileStart, "D" + nrversion + ".zip");
 	                    view.ShowDialog();
 	                }
 	                else if (updUtils.AutoPenAvailable())
@@ -590,7 +590,7 @@ namespace RalnoRa.GC
 
 	                    if (updUtils.GetFileVersionFromZip("AutoPen.zip") > currentVersion)
 	                    {
-	                        var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.AutoPen, "AutoPen.zip");
+	                        var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.LocalFileStart, "AutoPen.zip");
 	                        view.ShowDialog();
 	                    }
 	                    else

@@ -102,7 +102,7 @@ namespace RalnoRa.GC
 
         private void SetupCustomMenuItemService()
         {
-            RalnoRa.Framework.CustomMenuItemIdentifier docIdenfifier = CustomMenuItemIdentifier.Document;
+            RalnoRa.Framework.CustomMenuItemIdentifier docIdenfifier = CustomMenuItemIdentifier.DocumentIdentifier;
 
             // The service key is the enum member's name as a string, so the registration and any
             // lookup must use the same Enum.GetName form.
@@ -252,7 +252,7 @@ namespace RalnoRa.GC
                         RibbonMergeHelper.SetMergeWithMainRibbon(panel, true);
                     }
 
-                    if (view.Type != ViewType.Unknown)
+                    if (view.Type != WindowTypes.None)
                     {
                         var viewControl = view as UserControl;
                         if (viewControl != null)

@@ -25,12 +25,12 @@ namespace RalnoRa.GC
     using System.Diagnostics;
     using DevExpress.Xpf.WindowsUI.Internal;
     using System.Windows.Threading;
-    using DevExpress.Xpf.Bars.Automation;
     using DevExpress.Pdf.Native;
     using System.Windows.Input.StylusPlugIns;
     using DevExpress.Xpf.Map;
     using DevExpress.Xpf.Charts;
     using DevExpress.XtraScheduler.Native;
+    using AutoUpdateViewModel = RalnoRa.ViewModel.AutoUpdateViewModel;
 
     public partial class MainWindow : DXRibbonWindow, IViewManager
     {
@@ -220,7 +220,7 @@ namespace RalnoRa.GC
                     return;
                 }
 
-                AutoUpdateWindow win = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.SilentRestartApp, null);
+                AutoUpdateWindow win = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.DownloadStart, null);
                 win.ShowDialog();
                 // The flag is cleared after the dialog closes, whatever the update outcome.
                 ViewModel.UpdatesAvailable = false;

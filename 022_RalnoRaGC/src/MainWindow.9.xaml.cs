@@ -202,7 +202,7 @@ namespace RalnoRa.GC
   
                         // Point-of-sale views are left out of the shortcut manager's key handlers,
                         // so global shortcuts only act in ordinary views.
-                        if (loadedView.Type != RalnoRa.Framework.ViewType.PointOfSale)
+                        if (loadedView.Type != WindowTypes.Sale)
                         {
                             userControl.PreviewKeyDown += App.ShortcutKeyManager.KeyDownShortcut;
                             userControl.KeyUp += App.ShortcutKeyManager.KeyUpShortcut;

@@ -44,7 +44,7 @@ namespace RalnoRa.GC
         {
             // Only processes in the Finished status are counted. With 3 finished processes the
             // label becomes the translated text followed by " (3)"; with none it is the bare text.
-            var finishedProcesses = RalnoRa.Utils.BackgroundProcess.BackgroundProcessManager.GetProcessCount(RalnoRa.Utils.BackgroundProcess.ProcessStatus.Finished);
+            var finishedProcesses = RalnoRa.Utils.BackgroundProcess.BackgroundProcessManager.GetProcessCount(RalnoRa.Utils.BackgroundProcess.ProcessStatus.Finish);
             string backgroundProcessText = RalnoRa.Utils.Localization.Language.Translate(38087);
 
             if (finishedProcesses > 0)
@@ -134,7 +134,7 @@ namespace RalnoRa.GC
         private void VerifyActiveProtection()
         {
             // Verificação AT
-            if (RalnoRa.Utils.SolroMex.BusinessModel == License.XDBusinessModels.Software)
+            if (RalnoRa.Utils.SolroMex.BusinessModel == License.XDBusinessModels.Perpetual)
             {
 
                 if (RalnoRa.Utils.SolroMex.ClientCountryCode == 351) // Somente Portugal

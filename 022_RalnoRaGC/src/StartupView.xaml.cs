@@ -769,7 +769,7 @@ public partial class StartupView : Window
 
             // The LAN package is fetched by number and opened as "D<number>.zip", for example
             // D1234.zip for 1234.
-            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.File, "D" + answertovalidate.ToString() + ".zip");
+            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.LocalFileStart, "D" + answertovalidate.ToString() + ".zip");
             autoUpdate.ViewModel.ShowTaskSchedulerServiceStopMessage = false;
             autoUpdate.ShowDialog();
         }
@@ -780,14 +780,14 @@ public partial class StartupView : Window
             // otherwise the web update runs.
             if (updateUtils.GetFileVersionFromZip("AutoPen.zip") > currentVersion)
             {
-                AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.File, "AutoPen.zip");
+                AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.LocalFileStart, "AutoPen.zip");
                 autoUpdate.ViewModel.ShowTaskSchedulerServiceStopMessage = false;
                 autoUpdate.ShowDialog();
             }
             else
             {
                 //Check for updates on the web
-                AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.Http);
+                AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.NormalStart);
                 autoUpdate.ViewModel.ShowTaskSchedulerServiceStopMessage = false;
                 autoUpdate.ShowDialog();
             }
@@ -795,7 +795,7 @@ public partial class StartupView : Window
         else
         {
             //Check for updates on the web
-            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.Http);
+            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.NormalStart);
             autoUpdate.ViewModel.ShowTaskSchedulerServiceStopMessage = false;
             autoUpdate.ShowDialog();
         }
@@ -822,7 +822,7 @@ public partial class StartupView : Window
 
             updateUtils.GetFileFromShare(answertovalidate.ToString());
 
-            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.File, "D" + answertovalidate.ToString() + ".zip");
+            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.LocalFileStart, "D" + answertovalidate.ToString() + ".zip");
             autoUpdate.ViewModel.ShowTaskSchedulerServiceStopMessage = false;
             autoUpdate.ShowDialog();
         }
@@ -831,7 +831,7 @@ public partial class StartupView : Window
             updateUtils.GetFileFromShare("AutoPen");
             if (updateUtils.GetFileVersionFromZip("AutoPen.zip") > currentVersion)
             {
-                var autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.File, "AutoPen.zip");
+                var autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.LocalFileStart, "AutoPen.zip");
                 autoUpdate.ShowDialog();
             }
             else
@@ -852,7 +852,7 @@ public partial class StartupView : Window
                     {
                         if (updateUtils.GetFileVersionFromZip(fileName) > currentVersion)
                         {
-                            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.File, fileName);
+                            AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.LocalFileStart, fileName);
                             autoUpdate.ViewModel.ShowTaskSchedulerServiceStopMessage = false;
                             autoUpdate.ShowDialog();
                         }
@@ -883,7 +883,7 @@ public partial class StartupView : Window
                 {
                     if (updateUtils.GetFileVersionFromZip(fileName) > currentVersion)
                     {
-                        AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.File, fileName);
+                        AutoUpdateWindow autoUpdate = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.LocalFileStart, fileName);
                         autoUpdate.ViewModel.ShowTaskSchedulerServiceStopMessage = false;
                         autoUpdate.ShowDialog();
                     }

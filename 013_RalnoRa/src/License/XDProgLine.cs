@@ -29,6 +29,10 @@ namespace RalnoRa.License
         Comercial,
         XDPalanca,
         EssentialSubscription,
+        // The program lines of the automotive edition, for which the back office offers its auto data.
+        AP,
+        AG,
+        AV,
         XDExpired = 999999999
     }
 }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using RalnoRa.GC.Core.ViewModel;
+using AutoUpdateViewModel = RalnoRa.ViewModel.AutoUpdateViewModel;
 using RalnoRa.Utils;
 using System.Configuration;
 using System.Reflection;
@@ -26,9 +27,9 @@ namespace RalnoRa.GC.Views
         }
 
         /// <summary>
-        /// localFile is used only in AutomaticPenMode.
+        /// localFile is used only in LocalFileStart mode.
         /// </summary>
-        public AutoUpdateWindow( AutoUpdateViewModel.UpdateMode uMode = AutoUpdateViewModel.UpdateMode.NormalMode, String localFile = null )
+        public AutoUpdateWindow( AutoUpdateViewModel.UpdateMode uMode = AutoUpdateViewModel.UpdateMode.NormalStart, String localFile = null )
         {
             new RalnoRa.GC.Utils.DXToolWindow(this, new RalnoRa.GC.Utils.DXToolWindowStyle { IconPathType = UriKind.Absolute, IconPath="pack://application:,,,/RalnoRa.Resources;component/Images/16x16/database-update.png" });
             InitializeComponent();
@@ -41,17 +42,17 @@ namespace RalnoRa.GC.Views
 
             switch ( uMode )
             {
-                case AutoUpdateViewModel.UpdateMode.NormalMode:
+                case AutoUpdateViewModel.UpdateMode.NormalStart:
                     // In normal mode the check starts by simulating a click on the action button,
                     // so it goes through the same status logic as a user click.
                     CheckUpdate.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent)); 
                     VerifySpyPlugin();
                     break;
-                case AutoUpdateViewModel.UpdateMode.PreDownloadMode:
+                case AutoUpdateViewModel.UpdateMode.DownloadStart:
                     ViewModel.SetPreDownloadMode();
                     ViewModel.DoOperation();
                     break;
-                case AutoUpdateViewModel.UpdateMode.AutomaticPenMode:
+                case AutoUpdateViewModel.UpdateMode.LocalFileStart:
                     ViewModel.StartAutoPen(localFile);
                     break;
             }
@@ -114,7 +115,7 @@ namespace RalnoRa.GC.Views
             using ( new RalnoRa.GC.Utils.WaitCursor() )
             {
 
-                if ( ViewModel.Status == AutoUpdateViewModel.UpdateStatus.ReadyToReboot )
+                if ( ViewModel.Status == AutoUpdateViewModel.UpdateStatus.Success )
                 {
                     // Set before starting the launcher so that shutdown code can see that closing
                     // is intended.
@@ -142,11 +143,11 @@ namespace RalnoRa.GC.Views
                     RalnoRa.Utils.Shutdown.Now(false);
 
                 }
-                else if ( ViewModel.Status == AutoUpdateViewModel.UpdateStatus.NoUpdatesFound || ViewModel.Status == AutoUpdateViewModel.UpdateStatus.Completed || ViewModel.Status == AutoUpdateViewModel.UpdateStatus.Penned )
+                else if ( ViewModel.Status == AutoUpdateViewModel.UpdateStatus.UpToDate || ViewModel.Status == AutoUpdateViewModel.UpdateStatus.NoConnection )
                 {
                     Close();
                 }
-                else if ( ViewModel.Status == AutoUpdateViewModel.UpdateStatus.UpdateFail )
+                else if ( ViewModel.Status == AutoUpdateViewModel.UpdateStatus.Error )
                 {
                     // After a failure the button retries the same operation.
                     ViewModel.DoOperation();

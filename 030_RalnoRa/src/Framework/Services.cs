@@ -20,6 +20,10 @@ namespace RalnoRa.Framework
             private static ServiceManager<CustomMenuItemViewFactory> _customMenuItemService = new ServiceManager<CustomMenuItemViewFactory>();
             private static ServiceManager<WidgetFactory> _widgetService = new ServiceManager<WidgetFactory>();
             private static ServiceManager<WizardFactory> _wizardFactoryService = new ServiceManager<WizardFactory>();
+            private static ServiceManager<DialogFactory> _genericDialogFactoryService = new ServiceManager<DialogFactory>();
+            private static ServiceManager<SearchItemCardFactory, object> _searchItemCardFactoryService = new ServiceManager<SearchItemCardFactory, object>();
+            private static ServiceManager<NotificationCardFactory, RalnoRa.Entities.BaseNotification> _notificationCardFactoryService = new ServiceManager<NotificationCardFactory, RalnoRa.Entities.BaseNotification>();
+            private static ServiceManager<RalnoRa.GC.Widgets.ICloudDashboardService> _cloudDashboardService = new ServiceManager<RalnoRa.GC.Widgets.ICloudDashboardService>();
 
         #region Properties
         public static ServiceManager<PresenterBase, object> EntityLookupService
@@ -69,6 +73,29 @@ namespace RalnoRa.Framework
         public static ServiceManager<WizardFactory> WizardFactoryService
         {
             get { return _wizardFactoryService; }
+        }
+
+        /// <summary>The dialogs the core opens by name.</summary>
+        public static ServiceManager<DialogFactory> GenericDialogFactoryService
+        {
+            get { return _genericDialogFactoryService; }
+        }
+
+        /// <summary>The cards of the main search box, by the type of the result.</summary>
+        public static ServiceManager<SearchItemCardFactory, object> SearchItemCardFactoryService
+        {
+            get { return _searchItemCardFactoryService; }
+        }
+
+        /// <summary>The cards of the notifications, by the notification's type.</summary>
+        public static ServiceManager<NotificationCardFactory, RalnoRa.Entities.BaseNotification> NotificationCardFactoryService
+        {
+            get { return _notificationCardFactoryService; }
+        }
+
+        public static ServiceManager<RalnoRa.GC.Widgets.ICloudDashboardService> CloudDashboardService
+        {
+            get { return _cloudDashboardService; }
         }
         #endregion
     }
