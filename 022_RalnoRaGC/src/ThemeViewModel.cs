@@ -52,7 +52,7 @@ namespace RalnoRa.GC
                     try
                     {
                         SystemSettings.CurrentUser.Preferences.UserTheme = Theme.Name;
-                        ConfigHelper.Save<RalnoRa.Entities.Preferences>(SystemSettings.CurrentUser.Preferences, SecondaryIdMode.UseExternalSecondaryId);
+                        ConfigHelper.Save<RalnoRa.Entities.Preferences>(SystemSettings.CurrentUser.Preferences, SecondaryIdMode.User);
                     }
                     catch (Exception)
                     {

@@ -64,5 +64,9 @@ namespace RalnoRa.License
         public string ParentLicenseNumber { get; set; }
         public bool Boot004 { get; set; }
         public bool ValidLicense { get; set; }
+        /// <summary>The licence file's text as it was read.</summary>
+        public string LicenseFileContent { get; set; }
+        /// <summary>The licences this licence holds (each shown apart by the licence viewer).</summary>
+        public List<LicenceData> ChildLicensesHolder { get; set; }
     }
 }

@@ -35,7 +35,9 @@ namespace RalnoRa.Utils {
                 if (!File.Exists(licencePath)) return null;
                 string json = System.IO.File.ReadAllText(licencePath);
                 JsonLicense jsLicence = JsonConvert.DeserializeObject<JsonLicense>(json);
-                return JsonLicenseToLicenceData(jsLicence);
+                LicenceData licenceData = JsonLicenseToLicenceData(jsLicence);
+                licenceData.LicenseFileContent = json;
+                return licenceData;
             } catch (Exception ex) {
                 Console.WriteLine(ex);
                 return null;

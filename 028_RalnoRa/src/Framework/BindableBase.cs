@@ -46,6 +46,15 @@ namespace RalnoRa.Framework
             return false;
         }
 
+        /// <summary>As the three-argument form; <paramref name="changedCallback"/> runs after a change.</summary>
+        public bool SetProperty<T>(ref T storage, T value, string propertyName, System.Action changedCallback)
+        {
+            if (!SetProperty(ref storage, value, propertyName))
+                return false;
+            changedCallback?.Invoke();
+            return true;
+        }
+
         /// <summary>
         /// Checks if a property already matches a desired value. Sets the property
         /// without notifying listeners.
