@@ -16,6 +16,7 @@ namespace DevExpress.Xpf.Editors
 {
     public class BaseEdit : Control, IBaseEdit
     {
+        public ControlTemplate EditTemplate { get; set; }
         public static readonly DependencyProperty EditValueProperty = Dp.Of<BaseEdit, object>(nameof(EditValue));
         public static readonly DependencyProperty IsReadOnlyProperty = Dp.Of<BaseEdit, bool>(nameof(IsReadOnly));
         public static readonly DependencyProperty ShowBorderProperty = Dp.Of<BaseEdit, bool>(nameof(ShowBorder));
@@ -315,7 +316,6 @@ namespace DevExpress.Xpf.Editors
     {
         public ImageSource Source { get; set; }
         public ControlTemplate MenuTemplate { get; set; }
-        public ControlTemplate EditTemplate { get; set; }
     }
 
     public class ImageEditToolButton : Button
