@@ -135,10 +135,10 @@ namespace RalnoRa.GC
             MainWindowViewModel.ShowNewSeriesCommunicationRequest += MainWindowViewModel_ShowNewSeriesCommunicationRequest;
             MainWindowViewModel.ShowSwiftImportRequest += MainWindowViewModel_ShowSwiftImportRequest;
             GlobalVars.ShowTaxFreeSettingsRequest += GlobalVars_ShowTaxFreeSettingsRequest;
-            GlobalVars.ShowTaxFreeSummaryRequest += GlobalVars_ShowTaxFreeSummaryRequest;
+            GlobalVars.TaxFreeSummaryRequest += GlobalVars_ShowTaxFreeSummaryRequest;
             GlobalVars.CustomerDirectDebitRequest += Global_CustomerDirectDebitRequest;
             GlobalVars.ShowAppTaskExecuteDialogRequest += MainWindowViewModel_ShowAppTaskExecuteDialogRequest;
-            GlobalVars.RequestRubyMaximaConfig += Global_RequestRubyMaximaConfig;
+            GlobalVars.RubyMaximaConfigRequest += Global_RequestRubyMaximaConfig;
 
 
             Db.ConnectionRetriesExceeded += Db_ConnectionRetriesExceeded;

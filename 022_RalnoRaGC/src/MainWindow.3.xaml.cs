@@ -180,7 +180,7 @@ namespace RalnoRa.GC
 						GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, SolroMex.GetLicCanceledMessage(), Constant.RenewalLicence, ViewMessageImage.Information);
                         messageWindow.SetWidthMainGrid(1000);
 						messageWindow.ShowDialog();
-						GlobalVars.ActivateConsultationMode();
+						GlobalVars.ActivateConsultationMode(false);
 					}));
 					// This return, and the ones after other consultation-mode cases, skip the POS
 					// identification and activity log below. The blocked-partner error case does
@@ -203,7 +203,7 @@ namespace RalnoRa.GC
                         GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, SolroMex.GetDataWorkErrorMessage(e.XDDateWork), Constant.RenewalLicence, ViewMessageImage.Error);
                         messageWindow.SetWidthMainGrid(1000);
 						messageWindow.ShowDialog();
-						GlobalVars.ActivateConsultationMode();
+						GlobalVars.ActivateConsultationMode(false);
 					}));
 					return;
 				}
@@ -223,7 +223,7 @@ namespace RalnoRa.GC
                         GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, e.ErrorMessage, Constant.RenewalLicence, ViewMessageImage.Error);
                         messageWindow.SetWidthMainGrid(1000);
                         messageWindow.ShowDialog();
-                        GlobalVars.ActivateConsultationMode();
+                        GlobalVars.ActivateConsultationMode(false);
                     }));
                 }
                 catch (Exception)
@@ -252,7 +252,7 @@ namespace RalnoRa.GC
 							GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, SolroMex.GetDataWorkErrorMessage(e.XDDateWork), Constant.RenewalLicence, ViewMessageImage.Information);
 							messageWindow.SetWidthMainGrid(1000);
 							messageWindow.ShowDialog();
-							GlobalVars.ActivateConsultationMode(mustShowInfo:true);
+							GlobalVars.ActivateConsultationMode(false);
 						}));
 						return;
 					}

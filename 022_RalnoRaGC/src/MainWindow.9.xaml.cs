@@ -323,7 +323,7 @@ namespace RalnoRa.GC
                 RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.ShowPopupPOSMode = false;
             }
 
-            ConfigHelper.Save(RalnoRa.Framework.SystemSettings.CurrentUser.Preferences);
+            ConfigHelper.Save(RalnoRa.Framework.SystemSettings.CurrentUser.Preferences, RalnoRa.Framework.SecondaryIdMode.User);
             MyPopup.IsOpen = false;
         }
 

@@ -400,7 +400,7 @@ namespace RalnoRa.GC
 
             // Data operation logging is registered only when both license modules are active and
             // GDPR is switched on.
-            if (SolroMex.IsModuleActive(LicenseModules.Document_Rules_Yellow_Red) && SolroMex.IsModuleActive(LicenseModules.GDPR_Plugiu)
+            if (SolroMex.IsModuleActive(License.LicenseModules.GDPR2Module) && SolroMex.IsModuleActive(License.LicenseModules.GDPROperationLogModule)
                 && GlobalVars.GDPR.Active)
             {
                 DataOperationLogManager.RegisterFromConfig();

@@ -51,6 +51,8 @@ namespace RalnoRa.Utils
 
         public static event EventHandler<RubyMaximaConfigEventArgs> RubyMaximaConfigRequest;
         public static event EventHandler<TaxFreeSummaryEventArgs> TaxFreeSummaryRequest;
+        /// <summary>Asks the program to show the tax free settings (the back office's window).</summary>
+        public static event EventHandler<System.ComponentModel.CancelEventArgs> ShowTaxFreeSettingsRequest;
 
         /// <summary>
         /// Angolan electronic invoicing needs the AGT settings with both keys.

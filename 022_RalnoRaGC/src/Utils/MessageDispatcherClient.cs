@@ -39,13 +39,13 @@ namespace RalnoRa.GC.Utils
 
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                result = MessageBox.Show(this.GetOwner(), messageBoxText);
+                result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText);
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                 {
-                    result = MessageBox.Show(this.GetOwner(), messageBoxText);
+                    result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText);
                 }));
             }
             return result;
@@ -57,13 +57,13 @@ namespace RalnoRa.GC.Utils
 
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                result = MessageBox.Show(this.GetOwner(), messageBoxText, caption);
+                result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption);
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                 {
-                    result = MessageBox.Show(this.GetOwner(), messageBoxText, caption);
+                    result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption);
                 }));
             }
             return result;
@@ -75,13 +75,13 @@ namespace RalnoRa.GC.Utils
 
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                result = MessageBox.Show(this.GetOwner(), messageBoxText, caption, button);
+                result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption, (MessageBoxButton)button);
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                 {
-                    result = MessageBox.Show(this.GetOwner(), messageBoxText, caption, button);
+                    result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption, (MessageBoxButton)button);
                 }));
             }
             return result;
@@ -99,18 +99,18 @@ namespace RalnoRa.GC.Utils
             {
                 if (GetOwner() != null)
                 {
-                    result = MessageBox.Show(this.GetOwner(), messageBoxText, caption, button, icon);
+                    result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption, (MessageBoxButton)button, (MessageBoxImage)icon);
                 }
                 else
                 {
-                    result = MessageBox.Show(messageBoxText, caption, button, icon);
+                    result = (MessageResult)MessageBox.Show(messageBoxText, caption, (MessageBoxButton)button, (MessageBoxImage)icon);
                 }
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                {
-                   result = MessageBox.Show(this.GetOwner(), messageBoxText, caption, button, icon);
+                   result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption, (MessageBoxButton)button, (MessageBoxImage)icon);
                }));
             }
             return result;
@@ -123,13 +123,13 @@ namespace RalnoRa.GC.Utils
 
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                result = MessageBox.Show(this.GetOwner(), messageBoxText, caption, button, icon, defaultResult);
+                result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption, (MessageBoxButton)button, (MessageBoxImage)icon, (MessageBoxResult)defaultResult);
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                 {
-                    result = MessageBox.Show(this.GetOwner(), messageBoxText, caption, button, icon, defaultResult);
+                    result = (MessageResult)MessageBox.Show(this.GetOwner(), messageBoxText, caption, (MessageBoxButton)button, (MessageBoxImage)icon, (MessageBoxResult)defaultResult);
                 }));
             }
             return result;
@@ -143,7 +143,7 @@ namespace RalnoRa.GC.Utils
             {
                 // Window.GetWindow resolves the top-level window of the owner, which the WinUI box
                 // needs as its parent.
-                result = WinUIMessageBox.Show(Window.GetWindow(this.GetOwner()), messageBoxText, caption, button, icon, defaultResult);
+                result = (MessageResult)WinUIMessageBox.Show(Window.GetWindow(this.GetOwner()), messageBoxText, caption, (MessageBoxButton)button, (MessageBoxImage)icon, (MessageBoxResult)defaultResult);
             }
             else
             {
@@ -151,7 +151,7 @@ namespace RalnoRa.GC.Utils
                 // is processed, unlike the Normal priority used by the plain MessageBox overloads.
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() =>
                 {
-                    result = WinUIMessageBox.Show(Window.GetWindow(this.GetOwner()), messageBoxText, caption, button, icon, defaultResult);
+                    result = (MessageResult)WinUIMessageBox.Show(Window.GetWindow(this.GetOwner()), messageBoxText, caption, (MessageBoxButton)button, (MessageBoxImage)icon, (MessageBoxResult)defaultResult);
                 }));
             }
             return result;
@@ -624,8 +624,8 @@ namespace RalnoRa.GC.Utils
         /// </summary>
         public T FindEntity<T>(List<T> list, List<Column> columns = null, string title = null) where T : class
         {
-            SearchViewModel viewModel = (columns == null) ? new SearchViewModel(list, typeof(T)) :
-                                                            new SearchViewModel(list, typeof(T), columns);
+            SearchViewModel viewModel = (columns == null) ? new SearchViewModel(list, typeof(T), string.Empty) :
+                                                            new SearchViewModel(list, typeof(T), columns, string.Empty);
 
             SearchView view = new SearchView(viewModel) { };
             view.ShowDialog();

@@ -8,6 +8,14 @@ namespace RalnoRa.Framework
     /// <summary>
     /// Base of all menu items. Each one gets a new random Guid unless Id is set later.
     /// </summary>
+    /// <summary>The glyph size a ribbon button is shown with; Default leaves it to the ribbon.</summary>
+    public enum RibbonIconSize
+    {
+        Default,
+        Small,
+        Large
+    }
+
     public abstract class MenuItem 
     {
         private Guid _id;        
@@ -497,6 +505,9 @@ namespace RalnoRa.Framework
             set { _visibleBinding = value; }
         }
 
+        /// <summary>The glyph size on the ribbon when the button has both icons.</summary>
+        public RibbonIconSize IconSize { get; set; }
+
         public bool IsDynamic
         {
             get { return _isDynamic; }
@@ -640,6 +651,9 @@ namespace RalnoRa.Framework
             get { return _isChecked; }
             set { _isChecked = value; }
         }
+
+        /// <summary>Binds the button's visibility, as MenuButton.VisibleBinding does.</summary>
+        public BindingOperation VisibleBinding { get; set; }
 
     }
 

@@ -30,4 +30,7 @@ public class GalleryMenuGroup : MenuGroup
         get { return _allowItemSelection; }
         set { _allowItemSelection = value; }
     }
+    /// <summary>Whether the gallery items show their captions and descriptions (both by default).</summary>
+    public bool IsItemCaptionVisible { get; set; } = true;
+    public bool IsItemDescriptionVisible { get; set; } = true;
 }

@@ -118,4 +118,11 @@ namespace DevExpress.Xpf.Core.Native
             }
         }
     }
+
+    /// <summary>The z-order of an element in its panel (Panel.ZIndex).</summary>
+    public static class ZIndexExtensions
+    {
+        public static void SetZIndex(this UIElement element, int value) => System.Windows.Controls.Panel.SetZIndex(element, value);
+        public static int GetZIndex(this UIElement element) => System.Windows.Controls.Panel.GetZIndex(element);
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 
@@ -143,4 +144,18 @@ namespace RalnoRa.GC.Core.ViewModel
         public override object BaseModel => null;
     }
 
+    /// <summary>
+    /// The message list of items of one type (the main window's ShowMessageList): the columns
+    /// given, or those of the type when none are.
+    /// </summary>
+    public class ShowMessageListViewModel<T> : ShowMessageListViewModel
+    {
+        public ShowMessageListViewModel(string messageBoxText, string caption, List<T> listDetails, ObservableCollection<Column> columns, MessageButton button, string icon)
+            : base(messageBoxText, caption, listDetails.Cast<object>().ToList(), button, icon)
+        {
+            ListType = typeof(T);
+            if (columns != null)
+                ModelColumns = columns;
+        }
+    }
 }
