@@ -892,7 +892,7 @@ namespace RalnoRa.GC.Utils
             Binding b = new Binding(bo.PropertyName)
             {
                 Source = bo.Source,
-                Mode = bo.BindingMode,
+                Mode = (BindingMode)bo.BindingMode,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
             };
             if (!string.IsNullOrEmpty(bo.ConverterNameWithAssemblyName))

@@ -657,6 +657,26 @@ namespace RalnoRa.Framework
 
     }
 
+    /// <summary>
+    /// A ribbon button that opens a popup holding a control of the type named by ContentType, bound
+    /// to EditValue; EditValueValidate tells what is wrong with a value (null when it is right).
+    /// </summary>
+    public class CustomPopupMenuButton : MenuButton
+    {
+        public CustomPopupMenuButton(string key, string contentType, string icon, string commandId, CommandParameter commandParameter, BindingOperation editValue, Func<object, string> editValueValidate)
+            : base(key, string.Empty, commandId, commandParameter)
+        {
+            ContentType = contentType;
+            EditValue = editValue;
+            EditValueValidate = editValueValidate;
+            Icon = Resources.ResourceManager.GetImage(icon);
+        }
+
+        public string ContentType { get; set; }
+        public BindingOperation EditValue { get; set; }
+        public Func<object, string> EditValueValidate { get; set; }
+    }
+
     public class SearchMenuButton : MenuButton
     {
         private BindingOperation _editValue;

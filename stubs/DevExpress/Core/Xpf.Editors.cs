@@ -119,6 +119,8 @@ namespace DevExpress.Xpf.Editors
     {
         public static readonly DependencyProperty TextProperty = Dp.Of<TextEditBase, string>(nameof(Text));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public static readonly DependencyProperty NullTextProperty = Dp.Of<TextEditBase, string>(nameof(NullText));
+        public string NullText { get => (string)GetValue(NullTextProperty); set => SetValue(NullTextProperty, value); }
         public bool AcceptsReturn { get; set; }
         public int MaxLength { get; set; }
         public int CaretIndex { get; set; }
