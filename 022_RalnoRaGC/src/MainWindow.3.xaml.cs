@@ -131,7 +131,7 @@ namespace RalnoRa.GC
 					var torveVo = new TorveVo();
 					torveVo.SelectLicence(true);
 				}
-				catch (RalnoRa.Exceptions.Boot001_0WarningException)
+				catch (TorveVo.Boot001_0WarningException)
 				{
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
@@ -147,7 +147,7 @@ namespace RalnoRa.GC
 						}
 					}));
 				}
-				catch (RalnoRa.Exceptions.Boot001_1WarningException)
+				catch (TorveVo.Boot001_1WarningException)
 				{
                     XDUpdateManager xDUpdateManager = new XDUpdateManager();
                     if (xDUpdateManager.IsUpdateAvailable())
@@ -155,14 +155,14 @@ namespace RalnoRa.GC
                         xDUpdateManager.LaunchXDUpdate();
                     }
                 }
-                catch (RalnoRa.Exceptions.Boot002WarningException boot002exception)
+                catch (TorveVo.Boot002WarningException boot002exception)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         MessageDispatcher.Show(boot002exception.Message, Constant.ApplicationName, MessageButton.YesNo);
                     }));
                 }
-				catch (RalnoRa.Exceptions.Boot003WarningException)
+				catch (TorveVo.Boot003WarningException)
 				{
 					Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
@@ -173,7 +173,7 @@ namespace RalnoRa.GC
 					}));
 				}
 
-				catch (RalnoRa.Exceptions.Boot004WarningException)
+				catch (TorveVo.Boot004WarningException)
 				{
 					Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
@@ -187,7 +187,7 @@ namespace RalnoRa.GC
 					// not return, so those calls still run after it.
 					return;
 				}
-				catch (RalnoRa.Exceptions.DateWorkWarningException e)
+				catch (TorveVo.DateWorkWarningException e)
 				{
 					Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
@@ -196,7 +196,7 @@ namespace RalnoRa.GC
 						messageWindow.ShowDialog();
 					}));
 				}
-				catch (RalnoRa.Exceptions.DateWorkErrorException e)
+				catch (TorveVo.DateWorkErrorException e)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
@@ -207,7 +207,7 @@ namespace RalnoRa.GC
 					}));
 					return;
 				}
-                catch (LicPartnerBlockWarningException e)
+                catch (TorveVo.LicPartnerBlockWarningException e)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
@@ -216,7 +216,7 @@ namespace RalnoRa.GC
                         messageWindow.ShowDialog();
                     }));
                 }
-                catch (LicPartnerBlockErrorException e)
+                catch (TorveVo.LicPartnerBlockErrorException e)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
@@ -236,7 +236,7 @@ namespace RalnoRa.GC
 						//Verify dateWork
 						TorveVo.VerifyDateWork(SolroMex.DateWork);
 					}
-					catch (RalnoRa.Exceptions.DateWorkWarningException e)
+					catch (TorveVo.DateWorkWarningException e)
 					{
 						Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 						{
@@ -245,7 +245,7 @@ namespace RalnoRa.GC
 							messageWindow.ShowDialog();
 						}));
 					}
-					catch (RalnoRa.Exceptions.DateWorkErrorException e)
+					catch (TorveVo.DateWorkErrorException e)
 					{
 						Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 						{
