@@ -105,6 +105,12 @@ namespace RalnoRa.GC.Utils
             _viewId = viewId;
         }
 
+        /// <summary>The id the command is looked up by; null when it was given directly.</summary>
+        public string CommandId
+        {
+            get { return _commandId; }
+        }
+
         private DelegateCommand<CommandParameter> Source
         {
             get { return _source ?? (_viewId == null ? CommandBroker.Command(_commandId) : CommandBroker.Command(_commandId, _viewId)); }
