@@ -1,8 +1,15 @@
 // Stand-in for AvalonEdit's text editor (ICSharpCode.AvalonEdit, not served): a plain WPF control that holds its text
-// and tells when it changes; it draws and edits nothing.
+// (its document) and tells when it changes, and the folding and highlighting types the back office names; it draws,
+// folds and colours nothing.
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using ICSharpCode.AvalonEdit.Document;
+using ICSharpCode.AvalonEdit.Editing;
+using ICSharpCode.AvalonEdit.Highlighting;
 
 [assembly: XmlnsDefinition("http://icsharpcode.net/sharpdevelop/avalonedit", "ICSharpCode.AvalonEdit")]
 
@@ -10,14 +17,23 @@ namespace ICSharpCode.AvalonEdit
 {
     public class TextEditor : Control
     {
-        string _text = string.Empty;
+        public TextEditor()
+        {
+            TextArea = new TextArea(Document);
+        }
+
+        public TextDocument Document { get; } = new TextDocument();
+
+        public TextArea TextArea { get; }
+
+        public IHighlightingDefinition SyntaxHighlighting { get; set; }
 
         public string Text
         {
-            get => _text;
+            get => Document.Text;
             set
             {
-                _text = value ?? string.Empty;
+                Document.Text = value ?? string.Empty;
                 OnTextChanged(EventArgs.Empty);
             }
         }
@@ -25,5 +41,91 @@ namespace ICSharpCode.AvalonEdit
         public event EventHandler TextChanged;
 
         protected virtual void OnTextChanged(EventArgs e) => TextChanged?.Invoke(this, e);
+    }
+}
+
+namespace ICSharpCode.AvalonEdit.Document
+{
+    /// <summary>Read access to a text.</summary>
+    public interface ITextSource
+    {
+        string Text { get; }
+        int TextLength { get; }
+        char GetCharAt(int offset);
+    }
+
+    /// <summary>The editor's text.</summary>
+    public class TextDocument : ITextSource
+    {
+        public string Text { get; set; } = string.Empty;
+        public int TextLength => Text.Length;
+        public char GetCharAt(int offset) => Text[offset];
+    }
+}
+
+namespace ICSharpCode.AvalonEdit.Editing
+{
+    /// <summary>The editing area of a text editor, over its document.</summary>
+    public class TextArea : Control
+    {
+        public TextArea(TextDocument document)
+        {
+            Document = document;
+        }
+
+        public TextDocument Document { get; }
+    }
+}
+
+namespace ICSharpCode.AvalonEdit.Folding
+{
+    /// <summary>A range of the text that can be folded.</summary>
+    public class NewFolding
+    {
+        public NewFolding(int start, int end)
+        {
+            StartOffset = start;
+            EndOffset = end;
+        }
+
+        public int StartOffset { get; set; }
+        public int EndOffset { get; set; }
+    }
+
+    /// <summary>The foldings of a text area (kept, not drawn).</summary>
+    public class FoldingManager
+    {
+        private readonly List<NewFolding> _foldings = new List<NewFolding>();
+
+        public static FoldingManager Install(TextArea textArea) => new FoldingManager();
+
+        public void UpdateFoldings(IEnumerable<NewFolding> newFoldings, int firstErrorOffset)
+        {
+            _foldings.Clear();
+            _foldings.AddRange(newFoldings);
+        }
+    }
+}
+
+namespace ICSharpCode.AvalonEdit.Highlighting
+{
+    /// <summary>A syntax highlighting, by its name.</summary>
+    public interface IHighlightingDefinition
+    {
+        string Name { get; }
+    }
+
+    /// <summary>Gives the highlighting definition of a language name (as "C#").</summary>
+    public class HighlightingDefinitionTypeConverter : TypeConverter
+    {
+        private class Definition : IHighlightingDefinition
+        {
+            public string Name { get; set; }
+        }
+
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) => sourceType == typeof(string);
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) =>
+            value is string name ? new Definition { Name = name } : base.ConvertFrom(context, culture, value);
     }
 }
