@@ -3,18 +3,15 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RalnoRa.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.UI.Utils;
-using RalnoRa.Entities.Communication;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.ERP.License;
+using Key = System.Windows.Input.Key;
 using RalnoRa.Entities.SMS;
 using System.Windows.Forms;
 using RalnoRa.GC.Core;
 using DataTable = System.Data.DataTable;
 using DxWaitDialog = RalnoRa.UI.Utils.WaitingDialog.WaitingDialog;
-using DxWaitDialogStyle = RalnoRa.UI.Utils.WaitingDialog.WaitingDialogStyle;
 
 
 namespace RalnoRa.UI.Views

@@ -7,7 +7,6 @@ using DataTable = System.Data.DataTable;
 using MessageBox = System.Windows.MessageBox;
 using RalnoRa.GC.Core.ViewModel;
 using System.Windows.Forms;
-using RalnoRa.Entities.Communication;
 using RalnoRa.UI.Utils;
 using DevExpress.Xpf.Editors;
 using RalnoRa.Utils;

@@ -1,17 +1,12 @@
 using DevExpress.Xpf.Grid;
 using System.Windows;
 using System.Windows.Controls;
-using RalnoRa.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.UI.Utils;
-using RalnoRa.Entities.Communication;
 using static RalnoRa.Utils.Localization;
-using RalnoRa.ERP.License;
 using RalnoRa.Entities.SMS;
 using RalnoRa.GC.Core;
 using DataTable = System.Data.DataTable;
-using DxWaitDialog = RalnoRa.UI.Utils.WaitingDialog.WaitingDialog;
-using DxWaitDialogStyle = RalnoRa.UI.Utils.WaitingDialog.WaitingDialogStyle;
 
 namespace RalnoRa.UI.Views
 {
