@@ -338,7 +338,7 @@ namespace RalnoRa.GC.Views
         private void UpdateViewRequest(object sender, EventArgs e)
         {
             // SingleOrDefault throws if more than one view shares the applied id.
-            LayoutView layoutView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
+            RalnoRa.GC.Core.Model.LayoutView layoutView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
             
             if (layoutView != null)
             {
@@ -522,7 +522,7 @@ namespace RalnoRa.GC.Views
                 {
                     if (_viewModel.AppliedView.Equals("0"))
                     {
-                        LayoutView defaultView = _viewModel.Views.SingleOrDefault(v => v.ViewID.Equals("0"));
+                        RalnoRa.GC.Core.Model.LayoutView defaultView = _viewModel.Views.SingleOrDefault(v => v.ViewID.Equals("0"));
 
                         if (defaultView != null)
                         {
@@ -542,7 +542,7 @@ namespace RalnoRa.GC.Views
 
                         if (filterAndViewSettings != null)
                         {
-                            LayoutView layoutView = JsonConvert.DeserializeObject<LayoutView>(filterAndViewSettings.FilterAndViewData);
+                            RalnoRa.GC.Core.Model.LayoutView layoutView = JsonConvert.DeserializeObject<RalnoRa.GC.Core.Model.LayoutView>(filterAndViewSettings.FilterAndViewData);
 
                             if (layoutView != null)
                             {
@@ -615,7 +615,7 @@ namespace RalnoRa.GC.Views
         /// The default view "0", and any view without details for this model type, fall back to the
         /// model's default column visibility.
         /// </summary>
-        private void GetLayoutSettings(LayoutView lv)
+        private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
         {
             if (BusinessesGrid != null && BusinessesGrid.IsLoaded && lv.LayoutSettings != null)
             {

@@ -462,7 +462,7 @@ namespace RalnoRa.GC.Views
                         var filterAndView = presenter.Get(_viewModel.AppliedView);
                         if (filterAndView != null)
                         {
-                            var view = Newtonsoft.Json.JsonConvert.DeserializeObject<LayoutView>(filterAndView.FilterAndViewData);
+                            var view = Newtonsoft.Json.JsonConvert.DeserializeObject<RalnoRa.GC.Core.Model.LayoutView>(filterAndView.FilterAndViewData);
                             if (view != null)
                             {
                                 view.LayoutSettings = gridSettings;
@@ -594,7 +594,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        private void GetLayoutSettings(LayoutView lv)
+        private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
         {
             using (MemoryStream stm = new MemoryStream(Convert.FromBase64String(lv.LayoutSettings)))
             {

@@ -252,7 +252,7 @@ namespace RalnoRa.GC.Views
                         RalnoRa.GC.Core.Model.LayoutView layoutView;
                         if (filterAndView != null)
                         {
-                            layoutView = JsonConvert.DeserializeObject<LayoutView>(filterAndView.FilterAndViewData);
+                            layoutView = JsonConvert.DeserializeObject<RalnoRa.GC.Core.Model.LayoutView>(filterAndView.FilterAndViewData);
                             // If the stored JSON does not deserialize to a LayoutView, the record
                             // is saved back without changes.
                             if (layoutView != null)
@@ -335,14 +335,14 @@ namespace RalnoRa.GC.Views
         {
             // SingleOrDefault throws if two views share the applied id. It returns null when none
             // matches, and in that case nothing is applied.
-            LayoutView layoutview = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
+            RalnoRa.GC.Core.Model.LayoutView layoutview = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
             if (layoutview != null)
             {
                 GetLayoutSettings(layoutview);
             }
         }
 
-        private void GetLayoutSettings(LayoutView lv)
+        private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
         {
             var ms = new MemoryStream(Convert.FromBase64String(lv.LayoutSettings));
             GridBudgetItems.RestoreLayoutFromStream(ms);

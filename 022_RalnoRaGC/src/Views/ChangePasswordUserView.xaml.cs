@@ -334,31 +334,31 @@ namespace RalnoRa.GC.Views
 
             switch (passwordScore)
             {
-                case RalnoRa.Utils.PasswordScore.Blank:
+                case PasswordScore.Blank:
                     pbarPasswordStrength.Visibility = Visibility.Hidden;
                     labelProgress.Visibility = Visibility.Hidden;
                     break;
-                case RalnoRa.Utils.PasswordScore.VeryWeak:
+                case PasswordScore.VeryWeak:
                     pbarPasswordStrength.Value = 1;
                     labelProgress.Text = Language.Translate(39901);
                     pbarPasswordStrength.Foreground = (System.Windows.Media.Brush)_brushConverter.ConvertFromString("#E5FF0000");
                     break;
-                case RalnoRa.Utils.PasswordScore.Weak:
+                case PasswordScore.Weak:
                     pbarPasswordStrength.Value = 2;
                     labelProgress.Text = Language.Translate(39902);
                     pbarPasswordStrength.Foreground = (System.Windows.Media.Brush)_brushConverter.ConvertFromString("#B2FF0000");
                     break;
-                case RalnoRa.Utils.PasswordScore.Medium:
+                case PasswordScore.Medium:
                     pbarPasswordStrength.Value = 3;
                     labelProgress.Text = Language.Translate(39903);
                     pbarPasswordStrength.Foreground = (System.Windows.Media.Brush)_brushConverter.ConvertFromString("#B2FFE750");
                     break;
-                case RalnoRa.Utils.PasswordScore.Strong:
+                case PasswordScore.Strong:
                     pbarPasswordStrength.Value = 4;
                     labelProgress.Text = Language.Translate(39904);
                     pbarPasswordStrength.Foreground = (System.Windows.Media.Brush)_brushConverter.ConvertFromString("#B290FF50");
                     break;
-                case RalnoRa.Utils.PasswordScore.VeryStrong:
+                case PasswordScore.VeryStrong:
                     pbarPasswordStrength.Value = 5;
                     labelProgress.Text = Language.Translate(39905);
                     pbarPasswordStrength.Foreground = (System.Windows.Media.Brush)_brushConverter.ConvertFromString("#B201B912");

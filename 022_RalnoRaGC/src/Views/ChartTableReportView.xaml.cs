@@ -440,7 +440,7 @@ namespace RalnoRa.GC.Views
             // null, the key becomes just ".InitialView".
             string initialViewKey = _viewModel.Model.ValuesType?.ToString() + ".InitialView";
             // SingleOrDefault throws if more than one view shares the applied ID.
-            LayoutView appliedView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
+            RalnoRa.GC.Core.Model.LayoutView appliedView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
 
             new SortColumnsView(ReportList, initialViewKey, appliedView).ShowDialog();
         }
@@ -551,7 +551,7 @@ namespace RalnoRa.GC.Views
 
         private void viewModel_UpdateViewRequest(object sender, EventArgs e)
         {
-            LayoutView appliedView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
+            RalnoRa.GC.Core.Model.LayoutView appliedView = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
 
             if (appliedView != null)
                 GetLayoutSettings(appliedView);
@@ -561,7 +561,7 @@ namespace RalnoRa.GC.Views
         /// Falls back to the default layout string when the view has none; the grid sorting is
         /// cleared after the restore, so only the view's ColumnsSort applies.
         /// </summary>
-        private void GetLayoutSettings(LayoutView lv)
+        private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
         {
             MemoryStream layoutStream;
 
