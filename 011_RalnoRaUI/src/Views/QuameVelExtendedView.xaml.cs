@@ -6,7 +6,10 @@ using System.Windows.Input;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.UI.Utils;
 using static RalnoRa.Utils.Localization;
+<<<<<<< HEAD
 using Key = System.Windows.Input.Key;
+=======
+>>>>>>> main
 using RalnoRa.Entities.SMS;
 using System.Windows.Forms;
 using RalnoRa.GC.Core;
@@ -202,7 +205,7 @@ namespace RalnoRa.UI.Views
         private void uiMessagesView_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
 
-            if(e.Key == Key.Delete)
+            if(e.Key == System.Windows.Input.Key.Delete)
             {
                 // SelectedItem may be null when no row is selected; RemoveFromList then receives
                 // null.

@@ -242,7 +242,7 @@ namespace RalnoRa.GC.Views
                         if (layoutview != null)
                         {
                             layoutview.LayoutSettings = gridSettings;
-                            ConfigHelper.Save(_viewModel.ViewId + ".DefaultView", layoutview, SecondaryIdMode.BaseEntityName);
+                            ConfigHelper.Save(_viewModel.ViewId + ".DefaultView", layoutview, SecondaryIdMode.User);
                         }
                     }
                     else
