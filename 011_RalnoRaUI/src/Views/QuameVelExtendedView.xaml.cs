@@ -6,10 +6,6 @@ using System.Windows.Input;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.UI.Utils;
 using static RalnoRa.Utils.Localization;
-<<<<<<< HEAD
-using Key = System.Windows.Input.Key;
-=======
->>>>>>> main
 using RalnoRa.Entities.SMS;
 using System.Windows.Forms;
 using RalnoRa.GC.Core;

@@ -7,10 +7,7 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities.SMS;
 using RalnoRa.GC.Core;
 using DataTable = System.Data.DataTable;
-<<<<<<< HEAD
-=======
 using DxWaitDialog = RalnoRa.UI.Utils.WaitingDialog.WaitingDialog;
->>>>>>> main
 
 namespace RalnoRa.UI.Views
 {
