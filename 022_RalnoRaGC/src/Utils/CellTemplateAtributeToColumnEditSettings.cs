@@ -191,7 +191,7 @@ namespace RalnoRa.GC.Utils
                 string mask = "###,###,###,###,###,##0";
                 if (GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityDecimalsType == 1)
                 {
-                    if (cellTemplate.DocumentType == EDocumentType.Purchases && GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces > 0)
+                    if (cellTemplate.DocumentType == EDocumentType.Purchase && GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces > 0)
                         mask += string.Format("." + new String('0', GlobalVars.GlobalXConfigBE.OtherConfigurations.PurchaseQuantityDecimalsPlaces));
                     else if (cellTemplate.DocumentType == EDocumentType.Stock && GlobalVars.GlobalXConfigBE.OtherConfigurations.StockQuantityDecimalsPlaces > 0)
                         mask += string.Format("." + new String('0', GlobalVars.GlobalXConfigBE.OtherConfigurations.StockQuantityDecimalsPlaces));
@@ -484,10 +484,11 @@ namespace RalnoRa.GC.Utils
             {
                 if (result == null || result.GetType() == typeof(TextEditSettings) || result.GetType() == typeof(ComboBoxEditSettings))
                 {
+                    var alignment = (EditSettingsHorizontalAlignment)Enum.Parse(typeof(EditSettingsHorizontalAlignment), horizontalContentAlignment.ToString());
                     if (result != null)
-                        (result as DevExpress.Xpf.Editors.Settings.BaseEditSettings).HorizontalContentAlignment = horizontalContentAlignment;
+                        (result as DevExpress.Xpf.Editors.Settings.BaseEditSettings).HorizontalContentAlignment = alignment;
                     else
-                        result = new TextEditSettings { HorizontalContentAlignment = horizontalContentAlignment };
+                        result = new TextEditSettings { HorizontalContentAlignment = alignment };
                 }
             }
             return result;

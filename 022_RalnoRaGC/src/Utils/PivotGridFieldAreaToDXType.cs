@@ -15,13 +15,13 @@ namespace RalnoRa.GC.Utils
             // The cast throws if value is null or not a PivotFieldArea.
             switch ((PivotFieldArea)value)
             {
-                case PivotFieldArea.RowsArea:
+                case PivotFieldArea.RowArea:
                     return DevExpress.Xpf.PivotGrid.FieldArea.RowArea;
                 case PivotFieldArea.FilterArea:
                     return DevExpress.Xpf.PivotGrid.FieldArea.FilterArea;
                 case PivotFieldArea.DataArea:
                     return DevExpress.Xpf.PivotGrid.FieldArea.DataArea;
-                case PivotFieldArea.ColumnsArea:
+                case PivotFieldArea.Column:
                     return DevExpress.Xpf.PivotGrid.FieldArea.ColumnArea;
                 // Values outside the four listed areas fall back to the column area.
                 default:
@@ -36,7 +36,7 @@ namespace RalnoRa.GC.Utils
             switch ((DevExpress.Xpf.PivotGrid.FieldArea)value)
             {
                 case DevExpress.Xpf.PivotGrid.FieldArea.RowArea:
-                    return PivotFieldArea.RowsArea;
+                    return PivotFieldArea.RowArea;
 
                 case DevExpress.Xpf.PivotGrid.FieldArea.FilterArea:
                     return PivotFieldArea.FilterArea;
@@ -45,13 +45,13 @@ namespace RalnoRa.GC.Utils
                     return PivotFieldArea.DataArea;
 
                 case DevExpress.Xpf.PivotGrid.FieldArea.ColumnArea:
-                    return PivotFieldArea.ColumnsArea;
+                    return PivotFieldArea.Column;
 
 
-                // Unlisted grid areas become ColumnsArea, which keeps a round trip consistent with
+                // Unlisted grid areas become Column, which keeps a round trip consistent with
                 // Convert's fallback.
                 default:
-                    return PivotFieldArea.ColumnsArea;
+                    return PivotFieldArea.Column;
             }
         }
     }

@@ -123,6 +123,10 @@ namespace RalnoRa.Entities
             set { _inactive = value; }
         }
 
+        /// <summary>How the field's text is shown (plain, e-mail, web address).</summary>
+        [Browsable(false)]
+        public RalnoRa.Utils.ExtraFieldFormatType FormatType { get; set; }
+
         [Browsable(false)]
         public string Formatting
         {

@@ -17,6 +17,9 @@ namespace RalnoRa.Utils {
 
 		#region Getters/Setters
 
+		/// <summary>How the field's text is shown in the grid (plain, e-mail, web address).</summary>
+		public ExtraFieldFormatType FormatType { get; set; }
+
 		public string Path
 		{
 			get
