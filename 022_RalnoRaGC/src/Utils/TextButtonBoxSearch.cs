@@ -547,7 +547,7 @@ namespace RalnoRa.GC.Utils
                         XDfreeBE itemFocused = null;
                         if ( ReturnEntity != null && ReturnEntity is ExtraFieldsRegistry && ((ExtraFieldsRegistry)ReturnEntity).FieldName == type.Name && ((ExtraFieldsRegistry)ReturnEntity).Id > 0 )
                         {
-                            itemFocused = xfp.GetEntityFromList( ((ExtraFieldsRegistry)ReturnEntity).Id );
+                            itemFocused = xfp.GetXDfreeById( ((ExtraFieldsRegistry)ReturnEntity).Id );
                         }
                         if ( itemFocused == null )
                         {
