@@ -1,4 +1,3 @@
-using DevExpress.Data.Services;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
@@ -7,7 +6,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
 using DevExpress.Xpf.Ribbon;
 using DevExpress.Xpf.Scheduler;
-using DevExpress.Xpf.Scheduler.Drawing;
 using DevExpress.Xpf.Scheduler.UI;
 using DevExpress.XtraScheduler;
 using MahApps.Metro.Controls;

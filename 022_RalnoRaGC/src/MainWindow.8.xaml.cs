@@ -20,12 +20,9 @@ namespace RalnoRa.GC
     using System.Windows.Media.Imaging;
     using System.Windows.Media;
     using DevExpress.Xpf.Grid;
-    using DevExpress.Core;
     using System.Windows.Media.Animation;
     using System.Diagnostics;
-    using DevExpress.Xpf.WindowsUI.Internal;
     using System.Windows.Threading;
-    using DevExpress.Pdf.Native;
     using System.Windows.Input.StylusPlugIns;
     using DevExpress.Xpf.Map;
     using DevExpress.Xpf.Charts;

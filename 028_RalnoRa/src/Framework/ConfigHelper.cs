@@ -58,12 +58,6 @@ namespace RalnoRa.Framework
         /// "LAYOUT_-1_&lt;user id&gt;" and Terminal gives "LAYOUT_&lt;terminal&gt;_-1". With no
         /// current user the user id is "0", so user 12 gives "LAYOUT_-1_12".
         /// </summary>
-        /// <summary>Saves the one setting of its type (SecondaryIdMode.Type).</summary>
-        public static void Save<T>(T data)
-        {
-            Save(data, SecondaryIdMode.Type);
-        }
-
         public static void Save<T>(T data, SecondaryIdMode idMode)
         {
             string id = typeof(T).Name;
@@ -256,12 +250,6 @@ namespace RalnoRa.Framework
 			}
 
             return requestConfig.Data;
-        }
-
-        /// <summary>Loads the one setting of its type (SecondaryIdMode.Type), as Save(data) stores it.</summary>
-        public static T Load<T>()
-        {
-            return Load<T>(SecondaryIdMode.Type);
         }
 
         public static T Load<T>(SecondaryIdMode idMode)

@@ -65,6 +65,12 @@ namespace RalnoRa.Framework
             }
         }
 
+        /// <summary>Saves the one setting of its type (SecondaryIdMode.Type).</summary>
+        public static void Save<T>(T data)
+        {
+            Save(data, SecondaryIdMode.Type);
+        }
+
         /// <summary>
         /// Saves some data of type T with IdMode specified by caller.
         /// </summary>
@@ -288,6 +294,12 @@ namespace RalnoRa.Framework
             }
 
             return ch.Data;
+        }
+
+        /// <summary>Loads the one setting of its type (SecondaryIdMode.Type), as Save(data) stores it.</summary>
+        public static T Load<T>()
+        {
+            return Load<T>(SecondaryIdMode.Type);
         }
 
         /// <summary>
