@@ -29,6 +29,8 @@ namespace RalnoRa.License
         Comercial,
         XDPalanca,
         EssentialSubscription,
+        // The back office's own line (its service and contracts tab is shown for it).
+        XDGC,
         // The program lines of the automotive edition, for which the back office offers its auto data.
         AP,
         AG,
