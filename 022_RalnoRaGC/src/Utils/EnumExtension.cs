@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Markup;
 using RalnoRa.Utils;
 using RalnoRa.GC.Core.Utils;
-
+using static RalnoRa.GC.Utils.Utils;
 
 namespace RalnoRa.GC.Utils
 {

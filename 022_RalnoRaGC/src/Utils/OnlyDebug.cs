@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Markup;
+using static RalnoRa.GC.Utils.Utils;
 
 namespace RalnoRa.GC.Utils
 {

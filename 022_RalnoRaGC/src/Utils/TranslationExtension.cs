@@ -3,6 +3,7 @@ using System.Windows.Markup;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Core.Utils;
+using static RalnoRa.GC.Utils.Utils;
 
 namespace RalnoRa.GC.Utils
 {

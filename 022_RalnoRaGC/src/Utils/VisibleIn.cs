@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Markup;
+using static RalnoRa.GC.Utils.Utils;
+using VisibilityFlag = RalnoRa.UI.Utils.VisibilityFlag;
 
 namespace RalnoRa.GC.Utils
 {
