@@ -22,8 +22,8 @@ namespace Enterprise.Tests.XRest
     public class PosSaleJobTests : IDisposable
     {
         private readonly SalesDatabase _db = new SalesDatabase();
-        private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-        private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile };
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile, Constant.PathXml };
         private readonly List<RalnoRa.Entities.XConfigDocumentsPrintersBE> _printers = GlobalVars.GlobalListPrintersFCONTA;
         private readonly List<string> _messages = new List<string>();
         private readonly HashSet<Window> _answered = new HashSet<Window>();
@@ -32,12 +32,14 @@ namespace Enterprise.Tests.XRest
 
         public PosSaleJobTests()
         {
-            // A copy of the program's images folder (036_XRest/images); the skin writes its skin.cfg there.
+            // A copy of the program's images and button pages (036_XRest/images, dbconf); the skin writes its skin.cfg there.
             string dir = Path.GetDirectoryName(typeof(PosSaleJobTests).Assembly.Location);
             while (!Directory.Exists(Path.Combine(dir, "036_XRest", "images")))
                 dir = Path.GetDirectoryName(dir);
-            CopyFolder(Path.Combine(dir, "036_XRest", "images"), _images);
-            Constant.PathImage = _images;
+            CopyFolder(Path.Combine(dir, "036_XRest", "images"), _folder + "images");
+            CopyFolder(Path.Combine(dir, "036_XRest", "dbconf"), _folder + "dbconf");
+            Constant.PathImage = _folder + "images" + Path.DirectorySeparatorChar;
+            Constant.PathXml = _folder + "dbconf" + Path.DirectorySeparatorChar;
             Constant.PathSkinConfigFile = Directory.CreateDirectory(Constant.PathCurrentSkin).FullName + "/skin.cfg";
             // The cashier that takes the sale's money, opened by the first sale.
             new RalnoRa.Data.BusinessAccountProvider().Save(new RalnoRa.Entities.BusinessAccount
@@ -56,14 +58,15 @@ namespace Enterprise.Tests.XRest
                 window.Destroy();
             Constant.PathImage = _paths[0];
             Constant.PathSkinConfigFile = _paths[1];
+            Constant.PathXml = _paths[2];
             GlobalVars.GlobalListPrintersFCONTA = _printers;
-            Directory.Delete(_images, true);
+            Directory.Delete(_folder, true);
             _db.Dispose();
         }
 
         /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence, then what the start goes on
-        /// with behind the check: the button pages and table map, the sale panel, table 1 opened
+        /// with behind the check: the button pages and table map, the sale panel on page 1, table 1 opened
         /// (MESA_N) and items A (10.00) and B (5.00) added as an item button adds them.
         /// </summary>
         private PosWindow TableWithTwoItems()
@@ -78,6 +81,8 @@ namespace Enterprise.Tests.XRest
             Assert.Contains(Window.ListToplevels(), w => w is LicenseUI && w.Visible);
             main.LoadPages();
             main.LoadBoards();
+            // Page 1, the sale panel's first, from the program's dbconf/ files.
+            Assert.True(PosWindow.GlobalPages.ContainsKey(1));
             // The keyboard of its commands (setUpCommands), which the sale panel clears.
             main.keyboardMapper = new KeyboardMapper(main);
             // The invoice printers the print system reads for the terminal (InitializePrintSystem): none.
