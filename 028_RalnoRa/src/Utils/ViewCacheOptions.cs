@@ -29,6 +29,12 @@ namespace RalnoRa.Utils
 		None = AllowNone,
 		AllowEntityBrowser = AllowList,
 		Preload = AllowPreload,
-		Single = AllowSingleInstance
+		Single = AllowSingleInstance,
+		// The names the main window (022) asks with: a list or a detail screen kept when closed, an
+		// entity list whose type allows it, a screen kept as the one instance of its type.
+		ListView = AllowList,
+		DetailView = AllowView,
+		OnlyWhenTypeExplicitlyAllows = AllowList,
+		OnlyWhenInstanceExplicitlyAllows = AllowSingleInstance
 	}
 }

@@ -15,12 +15,6 @@ namespace RalnoRa.GC.Core.ViewModel
             ShowNewView(new SchedulerReportViewModel(param.Parameter1));
         }
 
-        /// <summary>Opens the map of the locations of the parameter's second type (the entities').</summary>
-        private void ShowMapControlView(CommandParameter param)
-        {
-            ShowNewView(new MapControlViewModel(param.Parameter2));
-        }
-
         private void ShowChartTableView(CommandParameter param)
         {
             ShowNewView(new ChartTableReportViewModel(param.Parameter1));

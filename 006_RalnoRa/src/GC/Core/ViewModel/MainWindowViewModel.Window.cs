@@ -197,6 +197,12 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
+        /// <summary>Opens the map of the locations of the parameter's second type (the entities').</summary>
+        private void ShowMapControlView(CommandParameter param)
+        {
+            ShowNewView(new MapControlViewModel(param.Parameter2));
+        }
+
         private void ShowLicenseView(CommandParameter param)
         {
             ShowSingleView(new CommandParameter(typeof(LicenseViewModel)) { CommandId = param.CommandId });
