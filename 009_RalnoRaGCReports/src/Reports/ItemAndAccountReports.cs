@@ -227,11 +227,15 @@ namespace RalnoRa.GC.Reports.Reports
 
     #region Accounts and receipts
 
-    /// <summary>A manual movement of a cashier (business account ledger) and its amount.</summary>
+    /// <summary>A movement of a business account (its ledger) and its amount; in the scheduler, from its date to its payment.</summary>
+    [SchedulerReportMapping(nameof(Comments), nameof(CreationDate), nameof(PaymentDate), nameof(Account))]
     public class LedgerMovementData
     {
         [DateCellTemplate(true)]
         public DateTime CreationDate { get; set; }
+
+        [DateCellTemplate(true)]
+        public DateTime PaymentDate { get; set; }
 
         public string Account { get; set; }
 
@@ -258,7 +262,7 @@ namespace RalnoRa.GC.Reports.Reports
         {
             return new ReportQuery
             {
-                Sql = "SELECT l.CreationDate, a.Description AS Account, g.Description AS Heading, l.EntityKeyId, l.Comments, " +
+                Sql = "SELECT l.CreationDate, l.PaymentDate, a.Description AS Account, g.Description AS Heading, l.EntityKeyId, l.Comments, " +
                       "CASE WHEN l.BalanceType = " + (int)BalanceTypes.credit + " THEN -l.Amount ELSE l.Amount END AS Amount FROM BusinessAccountLedger l LEFT JOIN BusinessAccounts a ON a.Id = l.BusinessAccountId " +
                       "LEFT JOIN AccountHeadings g ON g.Id = l.AccountHeadingId WHERE " + Condition + " AND DATE(l.CreationDate) BETWEEN @initialDate AND @finalDate ORDER BY l.CreationDate, l.Id;",
                 DataTableName = GetType().Name
@@ -365,6 +369,7 @@ namespace RalnoRa.GC.Reports.Reports
     #endregion
 
     /// <summary>An intervention as the scheduler shows it: its technician, when it starts and ends.</summary>
+    [SchedulerReportMapping(nameof(Description), nameof(OpeningTime), nameof(EstimatedConclusion), nameof(Technician))]
     public class InterventionSchedulerData
     {
         public string Technician { get; set; }

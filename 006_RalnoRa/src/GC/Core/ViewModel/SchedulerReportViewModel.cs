@@ -23,6 +23,12 @@ namespace RalnoRa.GC.Core.ViewModel
         public event EventHandler RaiseAppoitmentBEtoSchedulerAppointment;
         public event EventHandler PrintPreviewRequest;
         public event EventHandler ParametersMappingViewRequest;
+
+        /// <summary>The mapping request's arguments: Handle tells whether a handler took it.</summary>
+        public class EventArgsWithHandle : EventArgs
+        {
+            public bool Handle { get; set; }
+        }
         public event EventHandler ShowErrorPermissionRequest;
 
         #endregion Events
