@@ -20,17 +20,14 @@ namespace RalnoRa.GC
     using System.Windows.Media.Imaging;
     using System.Windows.Media;
     using DevExpress.Xpf.Grid;
-    using DevExpress.Core;
     using System.Windows.Media.Animation;
     using System.Diagnostics;
-    using DevExpress.Xpf.WindowsUI.Internal;
     using System.Windows.Threading;
-    using DevExpress.Xpf.Bars.Automation;
-    using DevExpress.Pdf.Native;
     using System.Windows.Input.StylusPlugIns;
     using DevExpress.Xpf.Map;
     using DevExpress.Xpf.Charts;
     using DevExpress.XtraScheduler.Native;
+    using AutoUpdateViewModel = RalnoRa.ViewModel.AutoUpdateViewModel;
 
     public partial class MainWindow : DXRibbonWindow, IViewManager
     {
@@ -66,7 +63,7 @@ namespace RalnoRa.GC
                 {
                     // Disposal errors are swallowed on purpose. A failure while releasing the sync
                     // service must never stop Shutdown.Now from running.
-                    GlobalVars.DataSyncService.Dispose();
+                    GlobalVars.GlobalSyncService.Dispose();
                 }
                 catch
                 {
@@ -95,7 +92,7 @@ namespace RalnoRa.GC
                 {
                     try
                     {
-                        GlobalVars.DataSyncService.Dispose();
+                        GlobalVars.GlobalSyncService.Dispose();
                     }
                     catch
                     {
@@ -122,7 +119,7 @@ namespace RalnoRa.GC
             // exit paths.
             try
             {
-                GlobalVars.DataSyncService.Dispose();
+                GlobalVars.GlobalSyncService.Dispose();
             }
             catch
             {
@@ -220,7 +217,7 @@ namespace RalnoRa.GC
                     return;
                 }
 
-                AutoUpdateWindow win = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.SilentRestartApp, null);
+                AutoUpdateWindow win = new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.DownloadStart, null);
                 win.ShowDialog();
                 // The flag is cleared after the dialog closes, whatever the update outcome.
                 ViewModel.UpdatesAvailable = false;

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using DevExpress.Xpf.Editors;
+using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Entities;
@@ -546,7 +547,7 @@ namespace RalnoRa.GC.Utils
                         XDfreeBE itemFocused = null;
                         if ( ReturnEntity != null && ReturnEntity is ExtraFieldsRegistry && ((ExtraFieldsRegistry)ReturnEntity).FieldName == type.Name && ((ExtraFieldsRegistry)ReturnEntity).Id > 0 )
                         {
-                            itemFocused = xfp.GetEntityFromList( ((ExtraFieldsRegistry)ReturnEntity).Id );
+                            itemFocused = xfp.GetXDfreeById( ((ExtraFieldsRegistry)ReturnEntity).Id );
                         }
                         if ( itemFocused == null )
                         {

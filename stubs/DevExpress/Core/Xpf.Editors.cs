@@ -16,6 +16,7 @@ namespace DevExpress.Xpf.Editors
 {
     public class BaseEdit : Control, IBaseEdit
     {
+        public ControlTemplate EditTemplate { get; set; }
         public static readonly DependencyProperty EditValueProperty = Dp.Of<BaseEdit, object>(nameof(EditValue));
         public static readonly DependencyProperty IsReadOnlyProperty = Dp.Of<BaseEdit, bool>(nameof(IsReadOnly));
         public static readonly DependencyProperty ShowBorderProperty = Dp.Of<BaseEdit, bool>(nameof(ShowBorder));
@@ -118,6 +119,8 @@ namespace DevExpress.Xpf.Editors
     {
         public static readonly DependencyProperty TextProperty = Dp.Of<TextEditBase, string>(nameof(Text));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public static readonly DependencyProperty NullTextProperty = Dp.Of<TextEditBase, string>(nameof(NullText));
+        public string NullText { get => (string)GetValue(NullTextProperty); set => SetValue(NullTextProperty, value); }
         public bool AcceptsReturn { get; set; }
         public int MaxLength { get; set; }
         public int CaretIndex { get; set; }
@@ -315,7 +318,6 @@ namespace DevExpress.Xpf.Editors
     {
         public ImageSource Source { get; set; }
         public ControlTemplate MenuTemplate { get; set; }
-        public ControlTemplate EditTemplate { get; set; }
     }
 
     public class ImageEditToolButton : Button
