@@ -131,7 +131,7 @@ namespace RalnoRa.GC
 					var torveVo = new TorveVo();
 					torveVo.SelectLicence(true);
 				}
-				catch (RalnoRa.Exceptions.Boot001_0WarningException)
+				catch (TorveVo.Boot001_0WarningException)
 				{
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
@@ -147,7 +147,7 @@ namespace RalnoRa.GC
 						}
 					}));
 				}
-				catch (RalnoRa.Exceptions.Boot001_1WarningException)
+				catch (TorveVo.Boot001_1WarningException)
 				{
                     XDUpdateManager xDUpdateManager = new XDUpdateManager();
                     if (xDUpdateManager.IsUpdateAvailable())
@@ -155,14 +155,14 @@ namespace RalnoRa.GC
                         xDUpdateManager.LaunchXDUpdate();
                     }
                 }
-                catch (RalnoRa.Exceptions.Boot002WarningException boot002exception)
+                catch (TorveVo.Boot002WarningException boot002exception)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         MessageDispatcher.Show(boot002exception.Message, Constant.ApplicationName, MessageButton.YesNo);
                     }));
                 }
-				catch (RalnoRa.Exceptions.Boot003WarningException)
+				catch (TorveVo.Boot003WarningException)
 				{
 					Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
@@ -173,21 +173,21 @@ namespace RalnoRa.GC
 					}));
 				}
 
-				catch (RalnoRa.Exceptions.Boot004WarningException)
+				catch (TorveVo.Boot004WarningException)
 				{
 					Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
 						GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, SolroMex.GetLicCanceledMessage(), Constant.RenewalLicence, ViewMessageImage.Information);
                         messageWindow.SetWidthMainGrid(1000);
 						messageWindow.ShowDialog();
-						GlobalVars.ActivateConsultationMode();
+						GlobalVars.ActivateConsultationMode(false);
 					}));
 					// This return, and the ones after other consultation-mode cases, skip the POS
 					// identification and activity log below. The blocked-partner error case does
 					// not return, so those calls still run after it.
 					return;
 				}
-				catch (RalnoRa.Exceptions.DateWorkWarningException e)
+				catch (TorveVo.DateWorkWarningException e)
 				{
 					Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 					{
@@ -196,18 +196,18 @@ namespace RalnoRa.GC
 						messageWindow.ShowDialog();
 					}));
 				}
-				catch (RalnoRa.Exceptions.DateWorkErrorException e)
+				catch (TorveVo.DateWorkErrorException e)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, SolroMex.GetDataWorkErrorMessage(e.XDDateWork), Constant.RenewalLicence, ViewMessageImage.Error);
                         messageWindow.SetWidthMainGrid(1000);
 						messageWindow.ShowDialog();
-						GlobalVars.ActivateConsultationMode();
+						GlobalVars.ActivateConsultationMode(false);
 					}));
 					return;
 				}
-                catch (LicPartnerBlockWarningException e)
+                catch (TorveVo.LicPartnerBlockWarningException e)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
@@ -216,14 +216,14 @@ namespace RalnoRa.GC
                         messageWindow.ShowDialog();
                     }));
                 }
-                catch (LicPartnerBlockErrorException e)
+                catch (TorveVo.LicPartnerBlockErrorException e)
                 {
                     Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, e.ErrorMessage, Constant.RenewalLicence, ViewMessageImage.Error);
                         messageWindow.SetWidthMainGrid(1000);
                         messageWindow.ShowDialog();
-                        GlobalVars.ActivateConsultationMode();
+                        GlobalVars.ActivateConsultationMode(false);
                     }));
                 }
                 catch (Exception)
@@ -236,7 +236,7 @@ namespace RalnoRa.GC
 						//Verify dateWork
 						TorveVo.VerifyDateWork(SolroMex.DateWork);
 					}
-					catch (RalnoRa.Exceptions.DateWorkWarningException e)
+					catch (TorveVo.DateWorkWarningException e)
 					{
 						Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 						{
@@ -245,14 +245,14 @@ namespace RalnoRa.GC
 							messageWindow.ShowDialog();
 						}));
 					}
-					catch (RalnoRa.Exceptions.DateWorkErrorException e)
+					catch (TorveVo.DateWorkErrorException e)
 					{
 						Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 						{
 							GC.Views.ActiveProtectionWarningView messageWindow = new Views.ActiveProtectionWarningView(Constant.ApplicationName, SolroMex.GetDataWorkErrorMessage(e.XDDateWork), Constant.RenewalLicence, ViewMessageImage.Information);
 							messageWindow.SetWidthMainGrid(1000);
 							messageWindow.ShowDialog();
-							GlobalVars.ActivateConsultationMode(mustShowInfo:true);
+							GlobalVars.ActivateConsultationMode(false);
 						}));
 						return;
 					}
@@ -324,7 +324,7 @@ namespace RalnoRa.GC
 
 		private void RequestAutoUpdate(object sender, RequestEventArgsViewModel e)
 		{
-			var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.System);
+			var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.NormalStart);
 			view.ShowDialog();
 		}
 
@@ -354,7 +354,7 @@ namespace RalnoRa.GC
 					// warning instead.
 					if (autoPenVersion > currentVersion)
 					{
-						var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.AutoPen, file);
+						var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.LocalFileStart, file);
 						view.ShowDialog();
 					}
 					else
@@ -580,7 +580,7 @@ namespace RalnoRa.GC
 	                    updUtils.GetFileFromShare(nrversion.ToString());
 	                    // The package name is built from the version. For example, version 512
 	                    // gives D512.zip.
-	                    var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.AutoPen, "D" + nrversion + ".zip");
+	                    var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.LocalFileStart, "D" + nrversion + ".zip");
 	                    view.ShowDialog();
 	                }
 	                else if (updUtils.AutoPenAvailable())
@@ -590,7 +590,7 @@ namespace RalnoRa.GC
 
 	                    if (updUtils.GetFileVersionFromZip("AutoPen.zip") > currentVersion)
 	                    {
-	                        var view = new GC.Views.AutoUpdateWindow(GC.Core.ViewModel.AutoUpdateViewModel.UpdateMode.AutoPen, "AutoPen.zip");
+	                        var view = new GC.Views.AutoUpdateWindow(RalnoRa.ViewModel.AutoUpdateViewModel.UpdateMode.LocalFileStart, "AutoPen.zip");
 	                        view.ShowDialog();
 	                    }
 	                    else

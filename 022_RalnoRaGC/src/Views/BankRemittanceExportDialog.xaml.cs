@@ -37,7 +37,7 @@ namespace RalnoRa.GC.Views
         {
             // Saved options override whatever the view model held; when nothing is stored, fresh
             // defaults are used and saved on OK.
-            _settings = ConfigHelper.Load<BankRemittanceExportSettings>("BankRemittanceExportSettings", SecondaryIdMode.EntityId);
+            _settings = ConfigHelper.Load<BankRemittanceExportSettings>("BankRemittanceExportSettings", SecondaryIdMode.Type);
             if (_settings != null)
             {
                 viewModel.ExportPath = _settings.Path;
@@ -85,7 +85,7 @@ namespace RalnoRa.GC.Views
             _settings.Path = _viewModel.ExportPath;
             // Options are saved only after validation passes, so a rejected date never changes the
             // stored defaults.
-            ConfigHelper.Save<BankRemittanceExportSettings>("BankRemittanceExportSettings", _settings, SecondaryIdMode.EntityId);
+            ConfigHelper.Save<BankRemittanceExportSettings>("BankRemittanceExportSettings", _settings, SecondaryIdMode.Type);
 
             // Export is set before DialogResult, which closes the window, so the caller sees the
             // flag once ShowDialog returns.

@@ -44,13 +44,12 @@ namespace RalnoRa.GC.Views
 
             this.DataContext = this._viewModel;
 
-            // The three options are saved on every close, including after a successful send, so
-            // the next opening can restore them; the first two are saved with SecondaryIdMode.None
-            // and the third with the default mode.
+            // The three options are saved on every close, including after a successful send, under
+            // the names the view model reads them back by.
             this.Closing += (sender, args) =>
             {
-                ConfigHelper.Save("CustomerMailing", _viewModel.SendLiquidationWarning, SecondaryIdMode.None);
-                ConfigHelper.Save("CustomerMailingDueValues", _viewModel.OnlyIncludeWithDueValues, SecondaryIdMode.None);
+                ConfigHelper.Save("CustomerMailing", _viewModel.SendLiquidationWarning);
+                ConfigHelper.Save("CustomerMailingDueValues", _viewModel.OnlyIncludeWithDueValues);
                 ConfigHelper.Save("GenerateMBReference", _viewModel.GenerateMBReference);
             };
 

@@ -5,8 +5,7 @@ using RalnoRa.Utils;
 namespace RalnoRa.GC.Core.ViewModel
 {
     /// <summary>
-    /// The ribbon's commands that open the report, chart, map and SAF-T screens and the reports
-    /// made by a factory; they wait in build/pending with the view models they open.
+    /// The ribbon's commands that open the report, chart, map and SAF-T screens; they wait in build/pending with the view models they open.
     /// </summary>
     public partial class MainWindowViewModel
     {
@@ -14,12 +13,6 @@ namespace RalnoRa.GC.Core.ViewModel
         private void ShowSchedulerReportView(CommandParameter param)
         {
             ShowNewView(new SchedulerReportViewModel(param.Parameter1));
-        }
-
-        /// <summary>Opens the map of the locations of the parameter's second type (the entities').</summary>
-        private void ShowMapControlView(CommandParameter param)
-        {
-            ShowNewView(new MapControlViewModel(param.Parameter2));
         }
 
         private void ShowChartTableView(CommandParameter param)
@@ -53,16 +46,6 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             if (_checkCovenantAgreementsAtStartUp)
                 ShowView(new CommandParameter(typeof(CovenantsAgreementDebitViewModel)) { CommandId = "CovenantsAgreementDebit" });
-        }
-
-        private RalnoRa.GC.Reports.Model.ReportBase NewItemIssueStockMapReport()
-        {
-            return new RalnoRa.GC.Reports.Reports.ItemIssueStockMapReportNew();
-        }
-
-        private RalnoRa.GC.Reports.Model.ReportBase NewItemTaxChangedReport()
-        {
-            return new RalnoRa.GC.Reports.Reports.ItemsWithChangedTaxReport();
         }
     }
 }
