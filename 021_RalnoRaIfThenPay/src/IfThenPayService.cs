@@ -74,9 +74,6 @@ namespace RalnoRa.IfThenPay {
         #endregion
         #region Variables
 
-        /// <summary>The IfThenPay payments web service: a setting, on this machine unless set (no test reaches the outside).</summary>
-        public static String ServiceUrl { get; set; } = "http://localhost:8453/IfmbWS/WsIfmb.asmx/GetPaymentsJson";
-
         #endregion
         #region Properties
 
@@ -98,7 +95,7 @@ namespace RalnoRa.IfThenPay {
                 // '?'.
                 byte[] data = Encoding.ASCII.GetBytes(postData);
 
-                HttpWebRequest request = (HttpWebRequest) WebRequest.Create(ServiceUrl);
+                HttpWebRequest request = (HttpWebRequest) WebRequest.Create(this._settings.ServiceUrl);
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.ContentLength = data.Length;

@@ -30,6 +30,9 @@ namespace RalnoRa.IfThenPay {
             set;
         }
 
+        /// <summary>The IfThenPay payments web service, kept with the other settings: this machine unless set.</summary>
+        public string ServiceUrl { get; set; } = "http://localhost:8453/IfmbWS/WsIfmb.asmx/GetPaymentsJson";
+
         #endregion
 
         #region IConfig
@@ -67,6 +70,7 @@ namespace RalnoRa.IfThenPay {
                 Entidade = obj.Entidade;
                 Subentidade = obj.Subentidade;
                 Sandbox = obj.Sandbox;
+                ServiceUrl = obj.ServiceUrl;
                 return true;
             }
             else {

@@ -52,7 +52,7 @@ namespace Enterprise.Tests.XRest
         }
     
         /// <summary>
-        /// The service downloads the period's payments from the IfThenPay web service (its address a setting, here a
+        /// The service downloads the period's payments from the IfThenPay web service (its address one of the plug-in's settings, here a
         /// local listener answering as the service does): the paid references come back, a row with an error is left out.
         /// </summary>
         [Fact]
@@ -67,8 +67,8 @@ namespace Enterprise.Tests.XRest
                 var listener = new HttpListener();
                 listener.Prefixes.Add("http://localhost:" + port + "/ifthenpay/");
                 listener.Start();
-                string previous = RalnoRa.IfThenPay.IfThenPayService.ServiceUrl;
-                RalnoRa.IfThenPay.IfThenPayService.ServiceUrl = "http://localhost:" + port + "/ifthenpay/GetPaymentsJson";
+                var settings = new RalnoRa.IfThenPay.IfThenPaySettings { ServiceUrl = "http://localhost:" + port + "/ifthenpay/GetPaymentsJson" };
+                RalnoRa.Framework.ConfigHelper.Save(settings.Id, settings.SecondaryId, settings, false);
                 try
                 {
                     Task<string> request = Task.Run(() =>
@@ -93,7 +93,6 @@ namespace Enterprise.Tests.XRest
                 }
                 finally
                 {
-                    RalnoRa.IfThenPay.IfThenPayService.ServiceUrl = previous;
                     listener.Close();
                 }
             }
