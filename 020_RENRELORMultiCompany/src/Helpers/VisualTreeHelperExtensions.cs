@@ -10,7 +10,7 @@ namespace RENRELOR.MultiCompany.Helpers
         /// The search starts with current itself, so an element of type T is its own match. It
         /// walks visual parents only.
         /// </summary>
-        public static T FindAncestor<T>(DependencyObject current) where T : DependencyObject
+        public static T FindAncestor<T>(this DependencyObject current) where T : DependencyObject
         {
             for (; current != null; current = VisualTreeHelper.GetParent(current))
             {
@@ -45,7 +45,7 @@ namespace RENRELOR.MultiCompany.Helpers
             return null;
         }
 
-        public static T FindChildByName<T>(DependencyObject parent, string name) where T : FrameworkElement
+        public static T FindChildByName<T>(this DependencyObject parent, string name) where T : FrameworkElement
         {
             if (parent == null)
                 return null;
@@ -66,7 +66,7 @@ namespace RENRELOR.MultiCompany.Helpers
             return null;
         }
 
-        public static List<T> FindChildrenByTag<T>(DependencyObject parent, object tag) where T : FrameworkElement
+        public static List<T> FindChildrenByTag<T>(this DependencyObject parent, object tag) where T : FrameworkElement
         {
             var result = new List<T>();
             if (parent == null)
