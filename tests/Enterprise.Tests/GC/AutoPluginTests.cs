@@ -8,6 +8,8 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Plugins;
+using RalnoRa.Plugins.Manager;
+using RalnoRa.Data;
 using RalnoRa.Utils;
 using Xunit;
 
@@ -21,7 +23,7 @@ namespace Enterprise.Tests.GC
         /// passes over it while it is not authorized; behind that check, a MEF catalog of the
         /// plug-in gives its entry point, which (business area 1) puts its report first among the
         /// ribbon's other reports and registers the vehicle lookup. Its command refuses a licence
-        /// without the Vehicles line.
+        /// without the Vehicles line. Its document extension keeps the vehicle's mileage.
         /// </summary>
         [Fact]
         public void HostLoadsThePlugInAndItJoinsTheRibbon()
@@ -56,7 +58,8 @@ namespace Enterprise.Tests.GC
                     try { types = plugin.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(type => type != null).ToArray(); }
                     // Its icons are pack addresses, a scheme WPF knows (the core registers it without WPF).
                     System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(RalnoRa.Resources.ResourceManager).TypeHandle);
-                    GCAddinEntryPoint entryPoint = new CompositionContainer(new TypeCatalog(types)).GetExportedValues<IEntryPoint>().Single().GetEntryPoint();
+                    var container = new CompositionContainer(new TypeCatalog(types));
+                    GCAddinEntryPoint entryPoint = container.GetExportedValues<IEntryPoint>().Single().GetEntryPoint();
                     Assert.Equal("XDAutoDetailSalesReport", ((MenuButton)otherReports.Items[0]).Key);
                     Assert.NotNull(Services.EntityLookupService.GetService(typeof(Vehicle)));
 
@@ -65,11 +68,27 @@ namespace Enterprise.Tests.GC
                     GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea = 0;
                     entryPoint.ExecuteCommand.Execute(null);
                     Assert.Contains("licença não permite", messages.Messages.Single());
+
+                    // A document saved with a vehicle's mileage moves the vehicle's mileage onward (its extension, handed
+                    // to the screens as the host hands the plug-in's extensions); a lower reading leaves it.
+                    GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea = 1;
+                    DocumentExtensionManager.EntityPlugins = container.GetExports<IEntityExtensions>();
+                    Db.CurrentDatabase.ExecuteCommand("CREATE TABLE extrainfo_xdfree01_extrafields (xdfree01_keyid VARCHAR(25), kms INT); INSERT INTO extrainfo_xdfree01_extrafields VALUES ('V1', 1000)");
+                    var extensions = new EntityExtensionManager<ItemTransactionDocument>();
+                    foreach (string kms in new[] { "1500", "1200" })
+                    {
+                        var document = new SalesDocument();
+                        document["ExtraTableReferences.XDfree01.KeyId"] = "V1";
+                        document["ReceptionAuto.Kms"] = kms;
+                        extensions.OnSaved(document, true);
+                    }
+                    Assert.Equal(1500, Convert.ToInt32(Db.CurrentDatabase.ExecuteScalarCommand("SELECT kms FROM extrainfo_xdfree01_extrafields")));
                 }
                 finally
                 {
                     GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea = 0;
                     MainWindowViewModel.GetMainMenuDelegate = null;
+                    DocumentExtensionManager.EntityPlugins = null;
                     // Its report assembly holds the WPF dialog too, which Mono cannot list for later reports.
                     ((System.Collections.Generic.List<Assembly>)typeof(RalnoRa.GC.Reports.Utils.ReportManager).GetField("_probeAssemblies", BindingFlags.NonPublic | BindingFlags.Static)
                         .GetValue(null)).RemoveAll(assembly => assembly.GetName().Name == "RalnoRa.GC.Auto");

@@ -494,13 +494,16 @@ namespace RalnoRa.GC.Core.ViewModel
 
         /// <summary>
         /// Adds each plug-in (plugins/*.dll, enabled and authorized) to the add-ins tab: its button
-        /// runs its command, or opens its view model, and its views are registered with the window.
+        /// runs its command, or opens its view model, and its views are registered with the window;
+        /// its document and entity extensions go to the screens that call them.
         /// </summary>
         private void LoadAllPlugins(MenuGroup addInGroup)
         {
             try
             {
                 var container = new CompositionContainer(new PluginLoader().LoadPlugins());
+                RalnoRa.Plugins.Manager.DocumentExtensionManager.DocumentPlugins = container.GetExports<IDocumentExtensions>();
+                RalnoRa.Plugins.Manager.DocumentExtensionManager.EntityPlugins = container.GetExports<IEntityExtensions>();
                 MenuGroup group = new MenuGroup("AddinsGroup", Localization.Language.Translate(32735));
                 foreach (IEntryPoint entryPoint in container.GetExportedValues<IEntryPoint>())
                 {
