@@ -82,9 +82,9 @@ namespace RalnoRa.Presenter
 		{
 			// Combines pivot, simple tabular and external-table reports visible to the current
 			// user and group, in that order. The flag is not used.
-			var pList = _provider.GetAll((int)GCReportType.Pivot_Report, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId);
-			pList.AddRange(_provider.GetAll((int)GCReportType.TabularReport_Simple, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId));
-			pList.AddRange(_provider.GetAll((int)GCReportType.TabularReport_TablaExterna, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId));
+			var pList = _provider.GetAll((int)GCReportType.DynamicPivotReport, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId);
+			pList.AddRange(_provider.GetAll((int)GCReportType.DynamicReport, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId));
+			pList.AddRange(_provider.GetAll((int)GCReportType.ExtraTablesDynamicReport, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId));
 			return pList;
 
 		}
@@ -240,7 +240,7 @@ namespace RalnoRa.Presenter
 				string list = string.Empty;
 				foreach (var row in references)
 				{
-					if (row.Value == GCReportType.TabularReport_TablaExterna)
+					if (row.Value == GCReportType.ExtraTablesDynamicReport)
 					{
 						list += Language.Translate(34773) + row.Key + "\n";
 					}
@@ -290,8 +290,8 @@ namespace RalnoRa.Presenter
         {
             // Unlike GetEntityList, this leaves out external-table reports and uses the given user
             // and group.
-            List<DynamicReportData> pList = _provider.GetAll((int)GCReportType.Pivot_Report, userId, groupId);
-            pList.AddRange(_provider.GetAll((int)GCReportType.TabularReport_Simple, userId, groupId));
+            List<DynamicReportData> pList = _provider.GetAll((int)GCReportType.DynamicPivotReport, userId, groupId);
+            pList.AddRange(_provider.GetAll((int)GCReportType.DynamicReport, userId, groupId));
             return pList;
         }
 

@@ -54,7 +54,7 @@ namespace Enterprise.Tests.GC
                 SystemSettings.CurrentUser = new UserBE { Id = 1, GroupId = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
                 var reports = new DynamicReportProvider<DynamicReportData>();
                 var mine = new DynamicReportData { Name = "Vendas do dia", ReportType = (int)GCReportType.DynamicReport, PermissionType = 1, UserId = 1, Query = new ReportQuery { Sql = "select 1 as Total" } };
-                Assert.True(reports.Save(mine, true));
+                Assert.True(new RalnoRa.Presenter.DynamicReportPresenter().Save(mine, true));
                 Assert.True(reports.Save(new DynamicReportData { Name = "De outro", ReportType = (int)GCReportType.DynamicReport, PermissionType = 1, UserId = 2, Query = new ReportQuery { Sql = "select 2 as Total" } }, true));
                 var window = new WindowStandIn();
                 var main = new MainWindowViewModel(window, null, null);
