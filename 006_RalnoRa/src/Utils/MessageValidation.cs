@@ -15,7 +15,7 @@ namespace RalnoRa.Utils
     {
         private static string _message;
 
-        public static DelegateCommand<CommandParameter> Message(string message)
+        public static DelegateCommand<CommandParameter> Message(this string message)
         {
             _message = message;
             return new DelegateCommand<CommandParameter>("showSave", ShowMessage);

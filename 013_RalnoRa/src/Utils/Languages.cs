@@ -636,6 +636,11 @@ namespace RalnoRa.Utils {
         /// phrase table (it holds ids only): a number is looked up as an id, and a plain text is
         /// shown as written, with args filling its {0}, {1}... placeholders.
         /// </summary>
+        /// <summary>A text key with a phrase id: the id's phrase when the language file holds it, else the key's.</summary>
+        public string Translate(string phraseKey, int phraseId) {
+            return this.translationTable.ContainsKey(phraseId) ? Translate(phraseId) : Translate(phraseKey);
+        }
+
         public string Translate(string phraseKey, params string[] args) {
             if (phraseKey == null) {
                 return string.Empty;

@@ -20,6 +20,8 @@ namespace RalnoRa.GC.Core.Presenter
 
         public XConfigTaxCodeBE GetTaxeCode(int id) => List.Find(x => x.Id == id);
 
+        public int GetNextSugestedIdTaxeCode() => _provider.GetNextSugestedIdTaxeCode();
+
         public int LastTaxeCodeIndex => LastIndex;
 
         public XConfigTaxCodeBE GetTaxeCodeFromGlobalVars(int index) => At(index);
