@@ -5,6 +5,8 @@ namespace RalnoRa.Model
     using System.IO;
     using RalnoRa.Business;
     using RalnoRa.Business.SAFT;
+    using RalnoRa.Business.Exportation;
+    using RalnoRa.Business.SAFT.SAFTAO;
     using RalnoRa.Entities;
     using RalnoRa.GC.Core.ViewModel;
     using RalnoRa.Utils;
@@ -212,17 +214,17 @@ namespace RalnoRa.Model
             try
             {
                 // The period and the base file name are derived from the task's StartTime.
-                var periodSaft = _sendSaftHelper.GetSaftSubmissionPeriodAndName(StartTime, isDynamic: true);
+                var periodSaft = _sendSaftHelper.GetSaftSubmissionPeriodAndName(StartTime, isSimplified: true, isAoSales: false);
                 DateTime initialDate = periodSaft.InitialYearMonth;
                 DateTime finalDate = periodSaft.FinalYearMonth;
                 string fileNameBase = periodSaft.SaftFileName;
-                SaftPTVersion saftVersion = SaftPTVersion.Revision_1;
+                SaftPTVersion saftVersion = SaftPTVersion.Version_1_04;
                 SaftExportationManager exporter = new SaftExportationManager(true, saftVersion, false, null, initialDate, finalDate, _saftSettings.Directory, _companyIdGlobal);
                 _saftFullPath = Path.Combine(_saftSettings.Directory, $"{fileNameBase}{optionSuffix}.xml");
 
                 // ValidationPT skips the export when the option code does not match a selected
                 // application. The method then returns error 30658.
-                var exportDone = ValidationPT(optionCode) && exporter.Export(optionCode, _saftFullPath, new List<string> { }, _includeBankReceipts);
+                var exportDone = ValidationPT(optionCode) && exporter.Export(optionCode, _saftFullPath);
                 var validationDone = exportDone && exporter.ValidateSAFT(_saftFullPath);
 
                 if (exportDone && validationDone)

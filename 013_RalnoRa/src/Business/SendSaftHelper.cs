@@ -135,7 +135,7 @@ namespace RalnoRa.Business
         /// and otherwise it covers that month's full calendar year. Example: 15 Jan 2024 gives 1 to
         /// 31 Dec 2023, or 1 Jan to 31 Dec 2023.
         /// </summary>
-        public (DateTime, DateTime, string) GetSaftSubmissionPeriodAndName(DateTime contextDate, bool isSimplified, bool isAoSales)
+        public (DateTime InitialYearMonth, DateTime FinalYearMonth, string SaftFileName) GetSaftSubmissionPeriodAndName(DateTime contextDate, bool isSimplified, bool isAoSales)
         {
             DateTime initialDate = contextDate.AddMonths(-1);
             DateTime finalDate;

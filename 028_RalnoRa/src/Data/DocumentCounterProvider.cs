@@ -797,8 +797,9 @@ namespace RalnoRa.Data
             foreach (var counter in counters)
             {
                 // An Id of 0 comes from the ifnull in GetAll and marks a type/series pair that has
-                // no counter row, so there is nothing to check.
-                if (counter.Id == 0)
+                // no counter row, and a counter at 1 has issued nothing yet (its own check is this
+                // whole scan): there is nothing to check.
+                if (counter.Id == 0 || counter.Counter == 1)
                     continue;
 
                 XConfigDocumentsTypesBE documentType = null;
@@ -822,8 +823,7 @@ namespace RalnoRa.Data
             if (SolroMex.ClientCountryCode != (int)CountryCode.Portugal)
                 return checksumValue;
 
-            // A counter at 1 returns the whole-table result from CheckConsistency instead of
-            // checking its own hash, so this call leads back into the full scan.
+            // A counter at 1 (nothing issued yet) returns the whole-table result from CheckConsistency.
             if (counter.Counter == 1)
             {
                 return CheckConsistency();
