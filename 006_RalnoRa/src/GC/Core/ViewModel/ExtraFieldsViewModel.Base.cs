@@ -17,7 +17,7 @@ namespace RalnoRa.GC.Core.ViewModel
     /// While the owner's entity is new (temporary mode) the registries are kept in memory and
     /// written by SaveTemporaryValues once the entity has its keys.
     /// </summary>
-    public class ExtraFieldsViewModel : ViewModelBase<ExtraFieldsRegistry>
+    public class ExtraFieldsViewModel : ViewModelBase<ExtraFieldsRegistry>, ISubscriber
     {
         private readonly IEntityExtraFieldData _data;
         private readonly ExtraFieldsTable _table;
@@ -45,6 +45,8 @@ namespace RalnoRa.GC.Core.ViewModel
             ViewId = (data?.BaseViewId ?? string.Empty) + "." + table.Name;
             _linkingEntityKeysValues = data?.EntityKeysValues;
             Reload();
+            // Detached by its view (ExtraFieldsView) when the view closes.
+            SubscriberManager.Attach(this);
         }
 
         public IEntityExtraFieldData Data => _data;
@@ -329,6 +331,23 @@ namespace RalnoRa.GC.Core.ViewModel
                 return _menu;
             }
         }
+
+        #endregion
+
+        #region ISubscriber
+
+        private readonly string _subscriberKey = Guid.NewGuid().ToString();
+
+        /// <summary>A field of this table was defined, changed or removed: the field list is read again.</summary>
+        void ISubscriber.Update(Type notifyingType, object entity, NotifyingAction action)
+        {
+            if ((entity as EntityExtraField)?.TableName == _table.Name)
+                OnBaseExtraFieldsChanged();
+        }
+
+        IEnumerable<Type> ISubscriber.SubscribingTypes => new[] { typeof(EntityExtraField) };
+
+        string ISubscriber.SubscriberKey => _subscriberKey;
 
         #endregion
     }
