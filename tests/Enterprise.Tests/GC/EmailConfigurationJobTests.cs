@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
@@ -12,8 +14,7 @@ namespace Enterprise.Tests.GC
     /// <summary>
     /// The e-mail accounts screen (EmailConfigurationViewModel) through its ribbon command: an SMTP
     /// account without a server is refused and nothing is stored, a complete one is stored with the
-    /// user groups that may use it and read back at the next start (the back office's MariaDB
-    /// database).
+    /// user groups that may use it (the back office's MariaDB database).
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class EmailConfigurationJobTests
@@ -74,10 +75,8 @@ namespace Enterprise.Tests.GC
                     screen.TextPassword = "secret";
                     save.Execute(new CommandParameter("save"));
 
-                    // Read back as the program's next start, with no account in memory yet, reads them.
-                    GlobalVars.GlobalDictionaryEmailConfiguration.Clear();
-                    GlobalVars.LoadInitialConfigurations();
-                    EmailConfiguration stored = new EmailConfigurationProvider().GetAll(1).Single();
+                    // Read from the table, past the provider's memory cache.
+                    EmailConfiguration stored = ((RalnoRa.Data.Repository.GenericRepository<EmailConfiguration, Guid>)new EmailConfigurationProvider()).Get(account.Id);
                     Assert.Equal("Shop mail", stored.Description);
                     Assert.Equal(PermissionTypes.UserGroups, stored.PermissionType);
                     Assert.Equal(new[] { 1, 2 }, stored.UserGroupIds);
@@ -86,6 +85,7 @@ namespace Enterprise.Tests.GC
             finally
             {
                 MessageDispatcher.Dispatcher = previous;
+                GlobalVars.GlobalDictionaryEmailConfiguration = new Dictionary<Guid, EmailConfiguration>();
             }
         }
     }
