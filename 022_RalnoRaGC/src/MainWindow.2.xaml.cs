@@ -19,14 +19,12 @@ using RalnoRa.GC.Views.Wizard;
 using RalnoRa.Utils;
 using RalnoRa.UI;
 using System.Windows.Documents;
-using DevExpress.Xpf.Ribbon.Internal;
 using System.ComponentModel;
 using DevExpress.Xpf.WindowsUI;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Docking;
 using RalnoRa.License;
 using RalnoRa.Business;
-using GridViewDropShadowSettings = RalnoRa.GC.Utils.GridViewDropShadowSettings;
 using DevExpress.Xpf.Grid;
 using System.Windows.Media.TextFormatting;
 using RalnoRa.GC.Reports.Utils;
@@ -47,7 +45,7 @@ namespace RalnoRa.GC
         /// </summary>
         private void SubscribeEvents()
         {
-            GlobalVars.DataSyncService.CheckEntityEdition += CheckEntityEdition;
+            GlobalVars.GlobalSyncService.CheckEntityEdition += CheckEntityEdition;
             this.viewModel.ShowExternConnViewRequest += new EventHandler<EventArgs>(this.viewModel_ShowExternConnViewRequest);
             this.viewModel.ShowRecalculateStockViewRequest += new EventHandler<EventArgs>(this.viewModel_ShowRecalculateStockViewRequest);
             this.viewModel.ShowCustomDataExportImportDialog += new EventHandler<CustomDataImportExportEventArgs>(this.viewModel_ShowExportTestViewEvent);
@@ -135,10 +133,10 @@ namespace RalnoRa.GC
             MainWindowViewModel.ShowNewSeriesCommunicationRequest += MainWindowViewModel_ShowNewSeriesCommunicationRequest;
             MainWindowViewModel.ShowSwiftImportRequest += MainWindowViewModel_ShowSwiftImportRequest;
             GlobalVars.ShowTaxFreeSettingsRequest += GlobalVars_ShowTaxFreeSettingsRequest;
-            GlobalVars.ShowTaxFreeSummaryRequest += GlobalVars_ShowTaxFreeSummaryRequest;
+            GlobalVars.TaxFreeSummaryRequest += GlobalVars_ShowTaxFreeSummaryRequest;
             GlobalVars.CustomerDirectDebitRequest += Global_CustomerDirectDebitRequest;
             GlobalVars.ShowAppTaskExecuteDialogRequest += MainWindowViewModel_ShowAppTaskExecuteDialogRequest;
-            GlobalVars.RequestRubyMaximaConfig += Global_RequestRubyMaximaConfig;
+            GlobalVars.RubyMaximaConfigRequest += Global_RequestRubyMaximaConfig;
 
 
             Db.ConnectionRetriesExceeded += Db_ConnectionRetriesExceeded;
@@ -250,11 +248,11 @@ namespace RalnoRa.GC
             // set; otherwise a warning is shown and nothing is sent to the terminal.
             if (IniFile.TerminalConfiguration != null && IniFile.TerminalConfiguration.TerminalMisc != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.UseTPAConfiguration)
             {
-                // Each handler differs only in the TPAOperation passed in: ClosePopUp for the
-                // menu, OpenPopUp to open a period, and ClosePopUpFinalCont to close one. Close is
+                // Each handler differs only in the TPAOperation passed in: Menu for the menu,
+                // OpenAccountingPeriod to open a period, and CloseAccountingPeriod to close one. Close is
                 // called after ShowDialog returns so the window is disposed even if the view left
                 // itself open.
-                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.ClosePopUp));
+                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.Menu));
                 view.ShowDialog();
                 view.Close();
             }
@@ -267,7 +265,7 @@ namespace RalnoRa.GC
         {
             if (IniFile.TerminalConfiguration != null && IniFile.TerminalConfiguration.TerminalMisc != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.UseTPAConfiguration)
             {
-                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.OpenPopUp));
+                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.OpenAccountingPeriod));
                 view.ShowDialog();
                 view.Close();
             }
@@ -280,7 +278,7 @@ namespace RalnoRa.GC
         {
             if (IniFile.TerminalConfiguration != null && IniFile.TerminalConfiguration.TerminalMisc != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig != null && IniFile.TerminalConfiguration.TerminalMisc.TPAIngenicoConfig.UseTPAConfiguration)
             {
-                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.ClosePopUpFinalCont));
+                var view = new TPAIngenicoCommunicationView(new RalnoRa.ViewModel.TPAIngenicoCommunicationViewModel(TPAOperation.CloseAccountingPeriod));
                 view.ShowDialog();
                 view.Close();
             }

@@ -3,7 +3,6 @@ using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpf.Navigation;
 using DevExpress.Xpf.Ribbon;
 using MahApps.Metro.Controls;
 using Microsoft.Web.WebView2.Wpf;
@@ -23,11 +22,8 @@ using System.Windows.Markup;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Timers;
-using DevExpress.Xpf.PropertyGrid.PropertyDescriptors;
-using NameCollectionEditor = RalnoRa.Framework.NameCollectionEditor;
 using Newtonsoft.Json;
 using Timer = System.Timers.Timer;
-using System.Device.Location;
 using RalnoRa.Business;
 using RalnoRa.DataSync;
 using RalnoRa.Framework.Search;
@@ -102,7 +98,7 @@ namespace RalnoRa.GC
 
         private void SetupCustomMenuItemService()
         {
-            RalnoRa.Framework.CustomMenuItemIdentifier docIdenfifier = CustomMenuItemIdentifier.Document;
+            RalnoRa.Framework.CustomMenuItemIdentifier docIdenfifier = CustomMenuItemIdentifier.DocumentIdentifier;
 
             // The service key is the enum member's name as a string, so the registration and any
             // lookup must use the same Enum.GetName form.
@@ -136,7 +132,7 @@ namespace RalnoRa.GC
                 MessageDispatcher.Show(_shutDownReason);
                 try
                 {
-                    (sender as DataSyncService).Dispose();
+                    (sender as XDDataSyncService).Dispose();
                 }
                 catch { }
                 // Sync has asked for shutdown after the window was activated, so the reason is
@@ -169,7 +165,7 @@ namespace RalnoRa.GC
                 MessageDispatcher.Show(_shutDownReason);
                 try
                 {
-                    GlobalVars.DataSyncService.Dispose();
+                    GlobalVars.GlobalSyncService.Dispose();
                 }
                 catch { }
                 Shutdown.Now();
@@ -222,7 +218,7 @@ namespace RalnoRa.GC
 
                 if (view.Ribbon != null && ViewModel.RibbonMenu != null)
                 {
-                    RibbonBuilder.BuildRibbon(view.Ribbon, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
+                    RibbonBuilder.BuildRibbon(view.Ribbon as RibbonControl, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
                 }
 
                 ViewContainer.Add(panel);
@@ -252,7 +248,7 @@ namespace RalnoRa.GC
                         RibbonMergeHelper.SetMergeWithMainRibbon(panel, true);
                     }
 
-                    if (view.Type != ViewType.Unknown)
+                    if (view.Type != WindowTypes.None)
                     {
                         var viewControl = view as UserControl;
                         if (viewControl != null)

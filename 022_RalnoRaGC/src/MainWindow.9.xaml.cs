@@ -9,9 +9,7 @@ using System.Windows.Resources;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Grid = System.Windows.Controls.Grid;
-using DevExpress.Xpf.Bars.Native;
 using Microsoft.Win32;
-using Emgu.CV.UI;
 using Emgu.CV;
 using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Core.ViewModel;
@@ -36,9 +34,8 @@ using RalnoRa.GC.Factories;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Reports;
+using RalnoRa.GC.Reports.ChartReports;
 using RalnoRa.Entities;
-using DevExpress.Mvvm.CodeGenerators;
-using DevExpress.Mvvm.UI.Native;
 using System.Net.NetworkInformation;
 using ViewModelBase = RalnoRa.Framework.ViewModelBase;
 
@@ -162,7 +159,7 @@ namespace RalnoRa.GC
                 // menu caption.
                 if (view.Ribbon != null && ViewModel.RibbonMenu != null)
                 {
-                    Utils.RibbonBuilder.BuildRibbon(view.Ribbon, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
+                    Utils.RibbonBuilder.BuildRibbon(view.Ribbon as RibbonControl, ViewModel.RibbonMenu, ViewModel.Menu.Caption, new Tuple<string, string>(ViewModel.ViewId, ViewModel.RibbonMenu.Caption), false);
                 }
                 panel.Content = view;
 
@@ -202,7 +199,7 @@ namespace RalnoRa.GC
   
                         // Point-of-sale views are left out of the shortcut manager's key handlers,
                         // so global shortcuts only act in ordinary views.
-                        if (loadedView.Type != RalnoRa.Framework.ViewType.PointOfSale)
+                        if (loadedView.Type != WindowTypes.Sale)
                         {
                             userControl.PreviewKeyDown += App.ShortcutKeyManager.KeyDownShortcut;
                             userControl.KeyUp += App.ShortcutKeyManager.KeyUpShortcut;
@@ -323,7 +320,7 @@ namespace RalnoRa.GC
                 RalnoRa.Framework.SystemSettings.CurrentUser.Preferences.ShowPopupPOSMode = false;
             }
 
-            ConfigHelper.Save(RalnoRa.Framework.SystemSettings.CurrentUser.Preferences);
+            ConfigHelper.Save(RalnoRa.Framework.SystemSettings.CurrentUser.Preferences, RalnoRa.Framework.SecondaryIdMode.User);
             MyPopup.IsOpen = false;
         }
 

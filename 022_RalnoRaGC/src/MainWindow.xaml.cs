@@ -17,7 +17,6 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
 using System.ComponentModel.Composition.Hosting;
-using DevExpress.Xpf.Scheduler.Native;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.GC.Views;
 using RalnoRa.GC.Views.Helpers;
@@ -33,7 +32,6 @@ using RalnoRa.DataSync;
 using RalnoRa.Data;
 using RalnoRa.Business;
 using System.Windows.Media.Effects;
-using DevExpress.Xpf.Core.FilteringUI;
 using RalnoRa.UI;
 using RalnoRa.GC.Utils;
 using System.Windows.Forms;
@@ -206,7 +204,7 @@ namespace RalnoRa.GC
             UserTasksViewModel userTasksVM = null;
             SchedulerViewModel schedulerVM = null;
 
-            DataSyncService.ShutdownRequest += DataSyncService_ShutdownRequest;
+            XDDataSyncService.ShutdownRequest += DataSyncService_ShutdownRequest;
 
             SetupWidgetService();
 
@@ -400,7 +398,7 @@ namespace RalnoRa.GC
 
             // Data operation logging is registered only when both license modules are active and
             // GDPR is switched on.
-            if (SolroMex.IsModuleActive(LicenseModules.Document_Rules_Yellow_Red) && SolroMex.IsModuleActive(LicenseModules.GDPR_Plugiu)
+            if (SolroMex.IsModuleActive(License.LicenseModules.GDPR2Module) && SolroMex.IsModuleActive(License.LicenseModules.GDPROperationLogModule)
                 && GlobalVars.GDPR.Active)
             {
                 DataOperationLogManager.RegisterFromConfig();

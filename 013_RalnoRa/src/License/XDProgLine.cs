@@ -31,6 +31,10 @@ namespace RalnoRa.License
         EssentialSubscription,
         // The back office's own line (its service and contracts tab is shown for it).
         XDGC,
+        // The program lines of the automotive edition, for which the back office offers its auto data.
+        AP,
+        AG,
+        AV,
         XDExpired = 999999999
     }
 }

@@ -839,7 +839,7 @@ namespace RalnoRa.GC.Views
                 _viewModel.SaveViewConfig();
                 // Setting the flag to 0 lets LoadSettings restore the layout next time. A stored
                 // value of 1 skips the restore.
-                ConfigHelper.Save("CrmViewConfigChanged", 0, SecondaryIdMode.System);
+                ConfigHelper.Save("CrmViewConfigChanged", 0, SecondaryIdMode.Type);
             }
             catch (Exception)
             {
@@ -851,7 +851,7 @@ namespace RalnoRa.GC.Views
         {
             try
             {
-                if (ConfigHelper.Load<int>("CrmViewConfigChanged", SecondaryIdMode.System) != 1)
+                if (ConfigHelper.Load<int>("CrmViewConfigChanged", SecondaryIdMode.Type) != 1)
                 {
                     // Tag is excluded from layout serialization so restored panels keep the view
                     // ids given by BuildPanel.

@@ -8,6 +8,14 @@ namespace RalnoRa.Framework
     /// <summary>
     /// Base of all menu items. Each one gets a new random Guid unless Id is set later.
     /// </summary>
+    /// <summary>The glyph size a ribbon button is shown with; Default leaves it to the ribbon.</summary>
+    public enum RibbonIconSize
+    {
+        Default,
+        Small,
+        Large
+    }
+
     public abstract class MenuItem 
     {
         private Guid _id;        
@@ -497,6 +505,9 @@ namespace RalnoRa.Framework
             set { _visibleBinding = value; }
         }
 
+        /// <summary>The glyph size on the ribbon when the button has both icons.</summary>
+        public RibbonIconSize IconSize { get; set; }
+
         public bool IsDynamic
         {
             get { return _isDynamic; }
@@ -641,6 +652,29 @@ namespace RalnoRa.Framework
             set { _isChecked = value; }
         }
 
+        /// <summary>Binds the button's visibility, as MenuButton.VisibleBinding does.</summary>
+        public BindingOperation VisibleBinding { get; set; }
+
+    }
+
+    /// <summary>
+    /// A ribbon button that opens a popup holding a control of the type named by ContentType, bound
+    /// to EditValue; EditValueValidate tells what is wrong with a value (null when it is right).
+    /// </summary>
+    public class CustomPopupMenuButton : MenuButton
+    {
+        public CustomPopupMenuButton(string key, string contentType, string icon, string commandId, CommandParameter commandParameter, BindingOperation editValue, Func<object, string> editValueValidate)
+            : base(key, string.Empty, commandId, commandParameter)
+        {
+            ContentType = contentType;
+            EditValue = editValue;
+            EditValueValidate = editValueValidate;
+            Icon = Resources.ResourceManager.GetImage(icon);
+        }
+
+        public string ContentType { get; set; }
+        public BindingOperation EditValue { get; set; }
+        public Func<object, string> EditValueValidate { get; set; }
     }
 
     public class SearchMenuButton : MenuButton
