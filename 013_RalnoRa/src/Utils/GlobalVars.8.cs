@@ -17,6 +17,15 @@ namespace RalnoRa.Utils
         public static Dictionary<Guid, EmailConfiguration> GlobalDictionaryEmailConfiguration = new Dictionary<Guid, EmailConfiguration>();
 
         /// <summary>
+        /// The e-mail accounts of the database, read into the provider's cache at start.
+        /// </summary>
+        public static void LoadEmailConfigurations()
+        {
+            GlobalDictionaryEmailConfiguration = new Dictionary<Guid, EmailConfiguration>();
+            new EmailConfigurationProvider().LoadOrCreateLocalCache(true);
+        }
+
+        /// <summary>
         /// The points system settings, read through the given database.
         /// </summary>
         public static void LoadPointConfigs(DbUniversal context)

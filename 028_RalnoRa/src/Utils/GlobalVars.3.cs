@@ -244,6 +244,7 @@ namespace RalnoRa.Utils
             list.Add(new InitialConfigAction(Localization.Language.Translate(32844), LoadCrmQueries));
             list.Add(new InitialConfigAction(Localization.Language.Translate(32845), LoadCrmStates));
             list.Add(new InitialConfigAction(Localization.Language.Translate(32846), LoadSchedulerResources));
+            list.Add(new InitialConfigAction(Localization.Language.Translate(2510), LoadEmailConfigurations));
 
             list.Add(new InitialConfigAction(Localization.Language.Translate(32847), ConvertBitmapsToJpgStreams));
             list.Add(new InitialConfigAction(Localization.Language.Translate(39241), LoadPointConfigs));

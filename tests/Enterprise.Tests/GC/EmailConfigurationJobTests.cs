@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
@@ -14,7 +12,8 @@ namespace Enterprise.Tests.GC
     /// <summary>
     /// The e-mail accounts screen (EmailConfigurationViewModel) through its ribbon command: an SMTP
     /// account without a server is refused and nothing is stored, a complete one is stored with the
-    /// user groups that may use it (the back office's MariaDB database).
+    /// user groups that may use it and read back at the next start (the back office's MariaDB
+    /// database).
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class EmailConfigurationJobTests
@@ -75,8 +74,10 @@ namespace Enterprise.Tests.GC
                     screen.TextPassword = "secret";
                     save.Execute(new CommandParameter("save"));
 
-                    // Read from the table, past the provider's memory cache.
-                    EmailConfiguration stored = ((RalnoRa.Data.Repository.GenericRepository<EmailConfiguration, Guid>)new EmailConfigurationProvider()).Get(account.Id);
+                    // Read back as the program's next start, with no account in memory yet, reads them.
+                    GlobalVars.GlobalDictionaryEmailConfiguration.Clear();
+                    GlobalVars.LoadInitialConfigurations();
+                    EmailConfiguration stored = new EmailConfigurationProvider().GetAll(1).Single();
                     Assert.Equal("Shop mail", stored.Description);
                     Assert.Equal(PermissionTypes.UserGroups, stored.PermissionType);
                     Assert.Equal(new[] { 1, 2 }, stored.UserGroupIds);
@@ -85,7 +86,6 @@ namespace Enterprise.Tests.GC
             finally
             {
                 MessageDispatcher.Dispatcher = previous;
-                GlobalVars.GlobalDictionaryEmailConfiguration = new Dictionary<Guid, EmailConfiguration>();
             }
         }
     }

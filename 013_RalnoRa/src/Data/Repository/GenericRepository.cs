@@ -9,7 +9,7 @@ namespace RalnoRa.Data.Repository
     /// <summary>
     /// Dapper.Contrib CRUD over the data access object. After each call the connection is closed
     /// unless a transaction is active, so work inside a transaction keeps sharing one open
-    /// connection.
+    /// connection, or it is SQLite's, the program's one connection.
     /// </summary>
     public abstract class GenericRepository<TEntity, TPrimaryKey> :
         IEntityProvider<TEntity, TPrimaryKey>,
@@ -28,7 +28,7 @@ namespace RalnoRa.Data.Repository
             await InternalSqlDA.CurrentConnection().InsertAsync(entity);
             // Closing while a transaction is open would end it before commit, so the close is
             // skipped then.
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
             // Always true once the insert completes; a failure surfaces as an exception rather
             // than false.
@@ -38,7 +38,7 @@ namespace RalnoRa.Data.Repository
         public async Task<bool> DeleteAsync(TEntity entity)
         {
             var result = await InternalSqlDA.CurrentConnection().DeleteAsync(entity);
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
             return result;
         }
@@ -46,7 +46,7 @@ namespace RalnoRa.Data.Repository
         public async Task<IQueryable<TEntity>> FindAllAsync()
         {
             var result = await InternalSqlDA.CurrentConnection().GetAllAsync<TEntity>();
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
             // The rows are already loaded, so AsQueryable runs in memory, not against the
             // database.
@@ -56,7 +56,7 @@ namespace RalnoRa.Data.Repository
         public async Task<TEntity> FindByIdAsync(TPrimaryKey id)
         {
             var result = await InternalSqlDA.CurrentConnection().GetAsync<TEntity>(id);
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
             return result;
         }
@@ -64,7 +64,7 @@ namespace RalnoRa.Data.Repository
         public async Task<bool> UpdateAsync(TEntity entity)
         {
             var result = await InternalSqlDA.CurrentConnection().UpdateAsync(entity);
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
             return result;
         }
@@ -72,7 +72,7 @@ namespace RalnoRa.Data.Repository
         public TEntity Get(TPrimaryKey primaryKey)
         {
             var result = InternalSqlDA.CurrentConnection().Get<TEntity>(primaryKey);
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
             return result;
         }
@@ -80,7 +80,7 @@ namespace RalnoRa.Data.Repository
         public  List<TEntity> GetAll()
         {
             var result = InternalSqlDA.CurrentConnection().GetAll<TEntity>();
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
 
             return result.ToList();
@@ -88,7 +88,7 @@ namespace RalnoRa.Data.Repository
         public bool Delete(TEntity entity)
         {
             var result = InternalSqlDA.CurrentConnection().Delete(entity);
-            if (!InternalSqlDA.HasActiveTransactions())
+            if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                 InternalSqlDA.Close();
             return result;
         }
@@ -102,14 +102,14 @@ namespace RalnoRa.Data.Repository
             if (isNew)
             {
                 InternalSqlDA.CurrentConnection().Insert(entity);
-                if (!InternalSqlDA.HasActiveTransactions())
+                if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                     InternalSqlDA.Close();
                 return true;
             }
             else
             {
                 var result = InternalSqlDA.CurrentConnection().Update(entity);
-                if (!InternalSqlDA.HasActiveTransactions())
+                if (!InternalSqlDA.HasActiveTransactions() && InternalSqlDA.DatabaseType != DatabaseType.SQLite)
                     InternalSqlDA.Close();
                 return result;
             }
