@@ -34,5 +34,21 @@ namespace RalnoRa.Data
             }
             return last;
         }
+
+        /// <summary>Gives the members of the group its payment, price line, credit and discount values.</summary>
+        public bool UpdateCustomerByEntityGroup(EntityGroups group)
+        {
+            _currentDb.ExecuteCommand("UPDATE Entities SET DefaultPaymentMode = @p_paymentMode, DefaultPaymentType = @p_paymentType, PriceLine = @p_priceLine, AlertCredit = @p_alertCredit, LimitCreditType = @p_limitCreditType, LimitCredit = @p_limitCredit, LimitDays = @p_limitDays, Discount = @p_discount WHERE EntityGroupId = @p_id",
+                _currentDb.CreateParameter("@p_paymentMode", group.DefaultPaymentMode),
+                _currentDb.CreateParameter("@p_paymentType", group.DefaultPaymentType),
+                _currentDb.CreateParameter("@p_priceLine", group.PriceLine),
+                _currentDb.CreateParameter("@p_alertCredit", group.AlertCredit),
+                _currentDb.CreateParameter("@p_limitCreditType", (int)group.LimitCreditType),
+                _currentDb.CreateParameter("@p_limitCredit", group.LimitCredit),
+                _currentDb.CreateParameter("@p_limitDays", group.LimitDays),
+                _currentDb.CreateParameter("@p_discount", group.Discount),
+                _currentDb.CreateParameter("@p_id", group.Id));
+            return true;
+        }
     }
 }

@@ -87,13 +87,13 @@ namespace RalnoRa.GC.Core.Presenter
 
         public override bool Delete(Entities.FixedExpensesAndRevenues value)
         {
-            // NOT_SPECIFIED means no dialog was shown. The second test below lets the delete go
+            // None means no dialog was shown. The second test below lets the delete go
             // ahead without an answer when confirmation is turned off.
-            MessageResult answer = MessageResult.NOT_SPECIFIED;
+            MessageResult answer = MessageResult.None;
 
             if (SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
             {
-                answer = MessageDispatcher.Show(Language.Translate(36198), Language.Translate(36199), MessageButton.YesNo, MessageImage.CONFIRMATION);
+                answer = MessageDispatcher.Show(Language.Translate(36198), Language.Translate(36199), MessageButton.YesNo, MessageImage.Question);
             }
 
             if (answer == MessageResult.Yes || !SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation)
@@ -288,6 +288,16 @@ namespace RalnoRa.GC.Core.Presenter
             catch (Exception)
             {
             }
+        }
+
+        IEnumerable InMemoryOperationProvider.GetList()
+        {
+            return GlobalVars.GlobalListFixedExpensesAndRevenues;
+        }
+
+        void InMemoryOperationProvider.ReloadList()
+        {
+            GlobalVars.LoadListFixedExpensesAndRevenues();
         }
 
         public List<Entities.FixedExpensesAndRevenues> GetFixedExpensesAndRevenuesPendingByDate(DateTime dataFinal)

@@ -1,0 +1,119 @@
+using System;
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// Back office ribbon screens that keep settings of the treasury and of the customers, each
+    /// through its view model as the ribbon opens it, stored and read back on a new database.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class TreasuryRibbonJobTests
+    {
+        private static void OnNewDatabase(Action<PlainMessageDispatcher> job)
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    job(dispatcher);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        [Fact]
+        public void ACurrencyIsStoredAndTheReferenceCurrencyKept()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new CurrencyViewModel();
+                screen.Currency.KeyId = "USD";
+                screen.Currency.Description = "Dollar";
+                screen.Currency.EuroConvertionRate = 1.1m;
+                screen.SaveEntity(null);
+                Assert.Contains(GlobalVars.GlobalCurrencyList, x => x.KeyId == "USD" && x.EuroConvertionRate == 1.1m);
+
+                int reference = GlobalVars.GlobalCurrency.Id;
+                new CurrencyViewModel { Currency = GlobalVars.GlobalCurrency }.DeleteEntity(null);
+                Assert.Contains(new CurrencyProvider().GetAll(), x => x.Id == reference);
+            });
+        }
+
+        [Fact]
+        public void AnAccountTypeIsStoredAndKeptWhileAnAccountHasIt()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new AccountTypeViewModel();
+                screen.AccountType.Description = "Savings";
+                screen.SaveEntity(null);
+                int id = screen.AccountType.Id;
+                Assert.Contains(GlobalVars.GlobalListAccountType, x => x.Id == id && x.Description == "Savings");
+
+                new BusinessAccountProvider().Save(new BusinessAccount { Id = 1, Name = "Bank", Description = "Bank", CreditorSchemeId = "", Type = id }, true);
+                screen.DeleteEntity(null);
+                Assert.NotNull(new AccountTypeProvider().Get(id));
+            });
+        }
+
+        [Fact]
+        public void ACustomerGroupGivesItsValuesToItsCustomers()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new EntityGroupsViewModel();
+                screen.EntityGroup.Description = "Wholesale";
+                screen.EntityGroup.Discount = 5m;
+                screen.EntityGroup.PriceLine = 2;
+                screen.SaveEntity(null);
+                Db.CurrentDatabase.ExecuteCommand("UPDATE Entities SET EntityGroupId = @p_id WHERE KeyId = 'C1';", Db.CurrentDatabase.CreateParameter("@p_id", screen.EntityGroup.Id));
+
+                screen.ApplySettingsToCustomers();
+                Entity customer = new EntityProvider().Get("C1");
+                Assert.Equal(5m, customer.Discount);
+                Assert.Equal(2, customer.PriceLine);
+            });
+        }
+
+        [Fact]
+        public void AFixedExpenseIsStoredWithItsRecurrence()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new FixedExpensesAndRevenuesViewModel();
+                screen.Movement.Name = "Rent";
+                screen.Movement.BusinessAccountId = 1;
+                screen.SaveEntity(null);
+                Assert.True(screen.IsNew);
+
+                screen.Movement.Amount = 800m;
+                screen.Movement.RecurrenceType = 1;
+                screen.AddWeekdaysSelected((int)DailyType.Monday);
+                screen.AddWeekdaysSelected((int)DailyType.Monday);
+                screen.AddWeekdaysSelected((int)DailyType.Friday);
+                screen.SaveEntity(null);
+                Assert.False(screen.IsNew);
+
+                FixedExpensesAndRevenues stored = new FixedExpensesAndRevenuesProvider().Get(screen.Movement.Id);
+                Assert.Equal(800m, stored.Amount);
+                Assert.Equal((int)(DailyType.Monday | DailyType.Friday), stored.DailyValue);
+                Assert.Contains(GlobalVars.GlobalListFixedExpensesAndRevenues, x => x.Id == stored.Id);
+            });
+        }
+    }
+}
