@@ -597,12 +597,12 @@ namespace RalnoRa.Data {
 
 		#region Contacts
 		/// <summary>
-		/// Inserts one contact row and returns ExecuteCommand's result. SyncStamp is always the
+		/// Inserts one contact row and returns its id. SyncStamp is always the
 		/// time of the insert, not a value taken from the contact. Errors are logged and thrown
 		/// again.
 		/// </summary>
 		public int EntityContactsInsert(EntityContactsBE entityContact) {
-			SqliteParameter[] parameters = new SqliteParameter[24];
+			SqliteParameter[] parameters = new SqliteParameter[25];
 			int res;
 
 			string sql =
@@ -705,7 +705,10 @@ namespace RalnoRa.Data {
 				parameters[23] = new SqliteParameter("@p_picturePath", DbType.String);
 				parameters[23].Value = entityContact.PicturePath;
 
-				res = ExecuteCommand (sql, parameters);
+				parameters[24] = new SqliteParameter("@p_entityType", (int)entityContact.EntityType);
+
+				ExecuteCommand (sql, parameters);
+				res = Convert.ToInt32(ExecuteScalarCommand("Select Max(Id) From CustomersContacts;"));
 			} catch (Exception ex) {
 				Log.Write (ex);
 				throw ex;

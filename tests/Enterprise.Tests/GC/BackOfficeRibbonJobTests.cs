@@ -15,7 +15,7 @@ namespace Enterprise.Tests.GC
     /// through its view model as the ribbon opens it, stored and read back on a new database.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
-    public class TreasuryRibbonJobTests
+    public class BackOfficeRibbonJobTests
     {
         private static void OnNewDatabase(Action<PlainMessageDispatcher> job)
         {
@@ -87,6 +87,20 @@ namespace Enterprise.Tests.GC
                 Entity customer = new EntityProvider().Get("C1");
                 Assert.Equal(5m, customer.Discount);
                 Assert.Equal(2, customer.PriceLine);
+            });
+        }
+
+        [Fact]
+        public void ACustomersContactIsStoredWithTheCustomer()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new EntityContactsViewModel("C1", true);
+                screen.Contact.Name = "Ana";
+                screen.Contact.Email1 = "ana@example.com";
+                screen.SaveEntity(null);
+                Assert.False(screen.IsNew, string.Join("\n", dispatcher.Messages));
+                Assert.Contains(new EntityContactsProvider().GetEntityContactsByEntityKeyId("C1"), x => x.Name == "Ana" && x.Email1 == "ana@example.com");
             });
         }
 
