@@ -15,6 +15,8 @@ namespace RalnoRa.Entities
             AttributePriceInfo = new AttributePriceInfo(this);
         }
 
+        /// <summary>The owner, left out when the item is written as JSON (it would write the item again).</summary>
+        [Newtonsoft.Json.JsonIgnore]
         public ItemBE Item { get; }
 
         public List<ItemAttribute> Attributes { get; set; }

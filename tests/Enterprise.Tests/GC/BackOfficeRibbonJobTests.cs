@@ -129,5 +129,34 @@ namespace Enterprise.Tests.GC
                 Assert.Contains(GlobalVars.GlobalListFixedExpensesAndRevenues, x => x.Id == stored.Id);
             });
         }
+
+        [Fact]
+        public void APointsPlanIsStoredInItsPlaceWithItsItem()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var first = new PointsViewModel();
+                first.PointConfig.Description = "Every sale";
+                first.PointsBase = 1;
+                first.SaveEntity(null);
+
+                var screen = new PointsViewModel();
+                screen.PointConfig.Description = "Coffee";
+                screen.PointConfig.Order = 1;
+                screen.PointConfig.CriteriaType = PointsConfigCriteriaType.DetailItem;
+                screen.SelectedSearchType = (int)SearchTypeEnum.SingleSelect;
+                screen.PointsBase = 2;
+                screen.SaveEntity(null);
+                Assert.True(screen.IsNew);
+                Assert.True(screen.SetItemByKeyId("a"));
+                screen.SaveEntity(null);
+                Assert.False(screen.IsNew, string.Join("\n", dispatcher.Messages));
+
+                GlobalVars.LoadPointConfigs();
+                var plans = GlobalVars.GlobalPointSystemSettings.ConfigList.OrderBy(x => x.Order).ToList();
+                Assert.Equal(new[] { "Coffee", "Every sale" }, plans.Select(x => x.Description));
+                Assert.Equal("A", ((DefaultDetailsWithItemSearchCriteria)plans[0].Criteria).SearchPool.Single().KeyId);
+            });
+        }
     }
 }
