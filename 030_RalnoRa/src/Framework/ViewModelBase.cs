@@ -192,6 +192,14 @@ public abstract class ViewModelBase : BindableBase, IDisposable
         return new MenuButton(key, caption, key, commandParameter) { SmallIcon = smallIcon, Icon = icon };
     }
 
+    /// <summary>A check button of the view's ribbon; isChecked binds its state to a property of the view model.</summary>
+    protected virtual CheckMenuButton CreateCheckMenuButton(string key, string caption, CommandParameter commandParameter, string smallIcon, string icon, Action<CommandParameter> command, BindingOperation isChecked)
+    {
+        commandParameter.CommandId = key;
+        CommandBroker.RegisterViewCommand(ViewId, new DelegateCommand<CommandParameter>(key, command, CanExecute));
+        return new CheckMenuButton(key, caption, key, commandParameter, isChecked) { SmallIcon = ResourceManager.GetImage(smallIcon), Icon = ResourceManager.GetImage(icon) };
+    }
+
     /// <summary>
     /// A ribbon search box: its text is bound through editValue (editWidth wide, 150 when 0) and the
     /// command runs the search with the action.

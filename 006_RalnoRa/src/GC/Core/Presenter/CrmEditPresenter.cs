@@ -96,6 +96,11 @@ namespace RalnoRa.GC.Core.Presenter
             }
         }
 
+        public override bool Save(object value, bool isNew)
+        {
+            return Save((CRM_HistoryBE)value, isNew);
+        }
+
         public override System.Collections.IList GetAll(bool LoadFullData = false)
         {
             return this.GetEntityList(LoadFullData);

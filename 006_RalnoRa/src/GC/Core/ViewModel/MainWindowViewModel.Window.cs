@@ -20,7 +20,7 @@ namespace RalnoRa.GC.Core.ViewModel
     public partial class MainWindowViewModel : BindableBase
     {
         private readonly IViewManager _window;
-        private readonly SchedulerViewModel _schedulerVM;
+        private static SchedulerViewModel _schedulerVM;
         private readonly UserTasksViewModel _userTasksVM;
         private readonly ViewHelper _viewHelper = new ViewHelper();
         private readonly MenuGroups _menu = new MenuGroups();
@@ -86,6 +86,12 @@ namespace RalnoRa.GC.Core.ViewModel
         public MenuGroup DiverseConfigGroup { get { return _diverseConfigGroup; } }
 
         public SchedulerViewModel SchedulerVM { get { return _schedulerVM; } }
+
+        /// <summary>A program that shows the scheduler without this window (the agenda) hands its scheduler view model here.</summary>
+        public static void SetSchedulerViewModel(SchedulerViewModel viewModel)
+        {
+            _schedulerVM = viewModel;
+        }
         public UserTasksViewModel UserTasksVM { get { return _userTasksVM; } }
 
         /// <summary>The user tasks tab and layouts are shown when the program has the user tasks view model.</summary>
