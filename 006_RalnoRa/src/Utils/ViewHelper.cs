@@ -999,7 +999,7 @@ namespace RalnoRa.Utils
         /// Adds the built-in cache options. Existing entries are kept unless clear is true, so a
         /// repeated call without clear never overrides options set elsewhere.
         /// </summary>
-        public static void LoadCacheInfo(bool clear)
+        public static void LoadCacheInfo(bool clear = false)
         {
             if (clear)
             {

@@ -71,9 +71,9 @@ namespace RalnoRa.GC.Core.ViewModel
         public static EventHandler ShowPosWindow;
         public static EventHandler CloseViewsRequest;
         public static EventHandler<UpdateEntityViewMenuEventArgs> UpdateEntityViewMenu;
-        public static Action<IViewConfig, IEntityExtraFieldData> ClearDeletedExtraTablePanelsRequest;
-        public static Action<IViewConfig, IEntityExtraFieldData> ClearSingleExtraTablePanelsRequest;
-        public static Action<IViewConfig, IEntityExtraFieldData> ClearMultipleExtraTablePanelsRequest;
+        public static EventHandler<ExtraFieldsPanelEventArgs> ClearDeletedExtraTablePanelsRequest;
+        public static EventHandler<ExtraFieldsPanelEventArgs> ClearSingleExtraTablePanelsRequest;
+        public static EventHandler<ExtraFieldsPanelEventArgs> ClearMultipleExtraTablePanelsRequest;
         public static Func<string, IView> GetIView;
         public static Func<int?, bool, bool> OpenCashierRequest;
         public static Func<bool> CloseCashierRequest;
@@ -158,7 +158,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// <summary>Opens the extra fields configuration of a view model's extra fields.</summary>
         public static void ShowExtraFieldsConfiguration(object sender, object data)
         {
-            ShowExtraFieldsConfigRequest?.Invoke(sender, new ExtraFieldsConfigEventArgs { Data = data });
+            ShowExtraFieldsConfigRequest?.Invoke(sender, new ExtraFieldsConfigEventArgs { Data = data as IEntityExtraFieldData });
         }
 
         /// <summary>Lays the extra fields of one table in the panel of a view.</summary>
@@ -268,7 +268,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
     public class ExtraFieldsConfigEventArgs : EventArgs
     {
-        public object Data { get; set; }
+        public IEntityExtraFieldData Data { get; set; }
     }
 
     public class ExtraFieldsPanelEventArgs : EventArgs

@@ -67,10 +67,10 @@ namespace RalnoRa.GC.Core.ViewModel
     {
         public SeriesCommunicationEventArgs(XConfigDocumentsSeriesBE serie)
         {
-            Serie = serie;
+            CurrentSerie = serie;
         }
 
-        public XConfigDocumentsSeriesBE Serie { get; }
+        public XConfigDocumentsSeriesBE CurrentSerie { get; }
     }
 
     /// <summary>Asks the screen to run the import of files into the importer's entities.</summary>
@@ -125,12 +125,12 @@ namespace RalnoRa.GC.Core.ViewModel
     {
         public RequestDocumentEventArgs(Document document, string title, bool includeReceipts)
         {
-            Document = document;
+            CurrentDocument = document;
             Title = title;
             IncludeReceipts = includeReceipts;
         }
 
-        public Document Document { get; }
+        public Document CurrentDocument { get; }
         public string Title { get; }
         public bool IncludeReceipts { get; set; }
         public bool ForAdvancement { get; set; }

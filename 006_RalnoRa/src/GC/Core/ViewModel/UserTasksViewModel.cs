@@ -6,7 +6,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Utils;
 
-namespace RalnoRa.GC.Core.ViewModel
+namespace RalnoRa.ViewModel
 {
     /// <summary>
     /// The users' tasks of the main window's tasks panel and tab: the tasks, reminders, resources

@@ -24,19 +24,19 @@ namespace RalnoRa.GC.Core.ViewModel
         private BarcodeMaskBE _selectedBarcodeMask;
         private MenuGroups _menu;
 
-        public EventHandler RequestEmailConfig;
-        public EventHandler RequestBarcodeMask;
-        public EventHandler RequestWebServicesAT;
-        public EventHandler RequestAutoUpdateServer;
-        public EventHandler RequestAdvancedNetwork;
-        public EventHandler RequestAutoUpdate;
-        public EventHandler RequestPDTDocumentDefinition;
-        public EventHandler RequestXDRetailCommandsConfig;
-        public EventHandler RequestFTPRepositoryConfig;
-        public EventHandler RequestEInvoicingConfig;
-        public EventHandler RequestAdvancedSettings;
-        public EventHandler RequestConfigViewGenericScales;
-        public EventHandler RequestSafeConfigView;
+        public EventHandler<RequestEventArgsViewModel> RequestEmailConfig;
+        public EventHandler<RequestEventArgsViewModel> RequestBarcodeMask;
+        public EventHandler<RequestEventArgsViewModel> RequestWebServicesAT;
+        public EventHandler<RequestEventArgsViewModel> RequestAutoUpdateServer;
+        public EventHandler<RequestEventArgsViewModel> RequestAdvancedNetwork;
+        public EventHandler<RequestEventArgsViewModel> RequestAutoUpdate;
+        public EventHandler<RequestEventArgsViewModel> RequestPDTDocumentDefinition;
+        public EventHandler<RequestEventArgsViewModel> RequestXDRetailCommandsConfig;
+        public EventHandler<RequestEventArgsViewModel> RequestFTPRepositoryConfig;
+        public EventHandler<RequestEventArgsViewModel> RequestEInvoicingConfig;
+        public EventHandler<RequestEventArgsViewModel> RequestAdvancedSettings;
+        public EventHandler<RequestEventArgsViewModel> RequestConfigViewGenericScales;
+        public EventHandler<RequestEventArgsViewModel> RequestSafeConfigView;
 
         public XConfigViewModel()
         {
@@ -59,6 +59,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public XConfigBE XConfig
         {
             get { return _xconfig; }
+            set { _xconfig = value; RaisePropertyChanged("XConfig"); }
         }
 
         public ObservableCollection<BarcodeMaskBE> BarcodeMasks
@@ -114,12 +115,12 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public void OnRequestAdvancedSettings()
         {
-            RequestAdvancedSettings?.Invoke(this, EventArgs.Empty);
+            Raise(RequestAdvancedSettings);
         }
 
-        private void Raise(EventHandler request)
+        private void Raise(EventHandler<RequestEventArgsViewModel> request)
         {
-            request?.Invoke(this, EventArgs.Empty);
+            request?.Invoke(this, new RequestEventArgsViewModel());
         }
 
         #region ViewModelBase
