@@ -122,6 +122,12 @@ namespace RalnoRa.Framework
             return file;
         }
 
+        /// <summary>A person no consent request can reach: without an e-mail and without a mobile number.</summary>
+        public static bool HasAnyException(IPersonalDataHolder person)
+        {
+            return string.IsNullOrWhiteSpace(person.ContactEmail) && string.IsNullOrWhiteSpace(person.ContactMobilePhoneNumber);
+        }
+
         /// <summary>
         /// Forgets the person's personal data in memory (the caller saves it): every text field its
         /// type marks with a level is emptied, and its consent becomes "forgotten".

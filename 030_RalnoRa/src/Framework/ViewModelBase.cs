@@ -362,6 +362,12 @@ public abstract class ViewModelBase : BindableBase, IDisposable
         };
     }
 
+    /// <summary>The shown entity may be deleted (an entity screen asks its scripts).</summary>
+    public virtual FunctionResponse ValidateDeletion()
+    {
+        return new FunctionResponse(true);
+    }
+
     public virtual void BaseSetModel(object model)
     {
         // nothing

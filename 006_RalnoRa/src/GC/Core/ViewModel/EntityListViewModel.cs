@@ -23,11 +23,11 @@ using Newtonsoft.Json;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.License;
 using RalnoRa.GC.Reports.Data;
+using RalnoRa.GC.Reports.MapControl;
 using RalnoRa.Utils.Exceptions;
 using RalnoRa.Data.Providers;
 using System.IO;
 using RalnoRa.GC.Core.Manager;
-using Setting = RalnoRa.Utils.Printing.Setting;
 using System.ComponentModel;
 using RalnoRa.Business;
 
@@ -478,7 +478,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                 MenuGroup sensitiveDataGroup = new MenuGroup("SensitiveDataGroup", Language.Translate(42033));
                
-                if (SensitiveDataManager.TypeShowConfigButton(_baseViewModel.ModelType))
+                if (SensitiveDataManager.TypeHasSensitiveData(_baseViewModel.ModelType))
                 {
                     MenuButton configSensitiveData = CreateMenuButton("ConfigSensitiveData", Language.Translate(42034), "ConfigSensitiveData", "16x16/protection-employees.png", "32x32/protection-employees.png", OpenSensitiveDataConfigView);
                     configSensitiveData.VisibleBinding = showItem;
@@ -492,7 +492,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     CommandBroker.Command("ConfigSensitiveData", ViewId).CanExecuteDelegate = (CommandParameter a) => { return SystemSettings.CurrentUser.CheckActionPermission("SensitiveData_Config"); };
                 }
 
-                if (SensitiveDataManager.TypeShowConsentmentRequest(ModelType))
+                if (typeof(IPersonalDataHolder).IsAssignableFrom(ModelType))
                 {
                     SplitMenuButton consentmentMenu = this.CreateSplitMenuButton("consentmentMenu", Language.Translate(42035), "16x16/manage-employees.png", "32x32/manage-employees.png", (List<MenuButton>)null);
                     // Items was given as null when the split button was created, so a list is
@@ -1136,7 +1136,7 @@ namespace RalnoRa.GC.Core.ViewModel
             foreach (Layout layout in _layouts)
             {
                 // Only active GridControl layouts are listed for print and preview.
-                if (layout.LayoutType == LayoutTypes.GridControl && !layout.Inactive)
+                if (layout.LayoutType == LayoutTypes.ListAndLabel && !layout.Inactive)
                 {
                     if (preview)
                     {
@@ -1714,11 +1714,11 @@ namespace RalnoRa.GC.Core.ViewModel
                         GetVisibleData();
                         SensitiveDataManager.ClearSensitiveDataToExport( ModelType,_visibleData);
                         Boolean savedLayout = false;
-                        if (layout.LayoutType == LayoutTypes.GridControl)
+                        if (layout.LayoutType == LayoutTypes.ListAndLabel)
                         {
                             savedLayout = PrintEngine.Design(layout, _visibleData);
                         }
-                        else if (layout.LayoutType == LayoutTypes.Template || layout.LayoutType == LayoutTypes.Declaration)
+                        else if (layout.LayoutType == LayoutTypes.Html)
                         {
                             savedLayout = Engine.Design(layout, _visibleData);
                         }
@@ -1759,11 +1759,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 GetVisibleData();
                 SensitiveDataManager.ClearSensitiveDataToExport(ModelType, _visibleData);
                 Boolean savedLayout = false;
-                if (l.LayoutType == LayoutTypes.GridControl)
+                if (l.LayoutType == LayoutTypes.ListAndLabel)
                 {
                     savedLayout = PrintEngine.Design(l, _visibleData);
                 }
-                else if (l.LayoutType == LayoutTypes.Template || l.LayoutType == LayoutTypes.Declaration)
+                else if (l.LayoutType == LayoutTypes.Html)
                 {
                     // Template and declaration designs enumerate the rows as Entity, so every
                     // visible item must be an Entity or the cast throws InvalidCastException.
@@ -1894,7 +1894,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     if (opt.PrintToPrinter)
                     {
-                        setting.PrintMode = PrintingMode.Printer;
+                        setting.PrintMode = PrintingMode.Print;
 
                         try
                         {
@@ -1962,7 +1962,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     GetVisibleData(validConsentmentRequestResult);
                     SensitiveDataManager.ClearSensitiveDataToExport(ModelType, _visibleData);
-                    PrintEngine.Export(_visibleData, layout, new PrintingSetting() { PrintMode = PrintingMode.PdfToFile, LayoutName = layout.Name });                    
+                    PrintEngine.Export(_visibleData, layout, new PrintingSetting() { PrintMode = PrintingMode.Export, LayoutName = layout.Name });                    
                 }
                 else
                 {
@@ -1987,7 +1987,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (_layouts.Count > 0 && _layouts.Where(x => !x.Inactive).Count() > 0)
                 {
-                    Layout layout = _layouts.Where(x => x.IsDefault && !x.Inactive && x.Path == this.ModelType.GetListingsLayoutPath() && x.LayoutType == LayoutTypes.GridControl).FirstOrDefault();
+                    Layout layout = _layouts.Where(x => x.IsDefault && !x.Inactive && x.Path == this.ModelType.GetListingsLayoutPath() && x.LayoutType == LayoutTypes.ListAndLabel).FirstOrDefault();
                     if (layout == null)
                     {
                         layout = _layouts.Where(x => !x.Inactive && x.Path == this.ModelType.GetListingsLayoutPath()).FirstOrDefault();
@@ -2011,11 +2011,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     SensitiveDataManager.ClearSensitiveDataToExport(ModelType, _visibleData);
                     try
                     {
-                        if (layout.LayoutType == LayoutTypes.GridControl)
+                        if (layout.LayoutType == LayoutTypes.ListAndLabel)
                         {
                             PrintEngine.Print(_visibleData, layout, new PrintingSetting() { PrintMode = PrintingMode.Preview });
                         }
-                        else if (layout.LayoutType == LayoutTypes.Template || layout.LayoutType == LayoutTypes.Declaration)
+                        else if (layout.LayoutType == LayoutTypes.Html)
                         {
                             Engine.Preview(layout, _visibleData);
                         }
@@ -2051,11 +2051,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 SensitiveDataManager.ClearSensitiveDataToExport(ModelType, _visibleData);
                 try
                 {
-                    if (l.LayoutType == LayoutTypes.GridControl)
+                    if (l.LayoutType == LayoutTypes.ListAndLabel)
                     {
                         PrintEngine.Print(_visibleData, l, new PrintingSetting() { PrintMode = PrintingMode.Preview });
                     }
-                    else if (l.LayoutType == LayoutTypes.Template || l.LayoutType == LayoutTypes.Declaration)
+                    else if (l.LayoutType == LayoutTypes.Html)
                     {
                         Engine.Preview(l, _visibleData);
                     }
@@ -2926,7 +2926,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     switch(action)
                     {
-                        case NotifyingAction.Update:
+                        case NotifyingAction.Create:
                             _layouts.Add(entity as Layout);
                             break;
                         case NotifyingAction.Update:

@@ -349,7 +349,7 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>The attached scripts may refuse the delete of the shown entity.</summary>
-        protected FunctionResponse ValidateDeletion()
+        public override FunctionResponse ValidateDeletion()
         {
             return ValidateScripts(true);
         }

@@ -111,10 +111,10 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        /// <summary>The user changed: the dynamic reports' buttons go (the menu's rebuild makes those of the new user).</summary>
+        /// <summary>The user changed: the group gets the dynamic reports of the new user.</summary>
         public void RefreshDynamicReportsMenu()
         {
-            ClearGroup(_dynamicReportsGroup);
+            BuildDynamicReportsMenus();
         }
 
         /// <summary>Empties a group and unregisters the commands of its buttons (those in split buttons too).</summary>

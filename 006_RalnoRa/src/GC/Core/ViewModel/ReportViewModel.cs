@@ -93,10 +93,10 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
-        /// As above for the documents of one table (sales zone object): the (EDocumentType, int)
-        /// constructor when the report has one.
+        /// As above for the documents of one table (sales zone object, extra table id): the
+        /// (EDocumentType, table id) constructor when the report has one.
         /// </summary>
-        public ReportViewModel(Type reportType, EDocumentType documentType, int tableId)
+        public ReportViewModel(Type reportType, EDocumentType documentType, object tableId)
             : this(CreateReport(reportType, documentType, tableId))
         {
         }

@@ -9,10 +9,8 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using static RalnoRa.Framework.Services;
 using RalnoRa.GC.Core.Utils;
-using RalnoRa.GC.Reports.Columns;
-using RalnoRa.GC.Reports.Exporting.Excel;
+using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Reports.Model;
-using RalnoRa.GC.Reports.RowFilters;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Presenter;
 using RalnoRa.Utils;
@@ -137,7 +135,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // The vehicle search is offered only for the automotive business area and table 01,
             // and only if Vehicle.Locator is already set when the screen is built.
-            if (GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea == Enums.ConstantsBusinessArea.ConstantsBusAreaAutomotive &&
+            if (GlobalVars.GlobalXConfigBE.OtherConfigurations.BusinessArea == (int)BusinessArea.AutoRepair &&
                 _xdfree.GetType() == typeof(XDfree01) && Vehicle.Locator != null)
             {
                 var automaticSearch = new MenuGroup("AutoSearch", "");
@@ -225,7 +223,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     if (IsNew && _xdfree != null)
                     {
                         this._xdfree.KeyId = value;
-                        RaisePropertyChanged(nameof(KeyId));
+                        RaisePropertyChanged(nameof(XDfreeKeyId));
                     }
                     else
                     {
@@ -248,7 +246,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (_isModel && _isnew)
                 {
                     this._xdfree.KeyId = value;
-                    RaisePropertyChanged(nameof(KeyId));
+                    RaisePropertyChanged(nameof(XDfreeKeyId));
                 }
                 else if (xdFree != null)
                 {
@@ -760,7 +758,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // Reports that don't generate themselves are refreshed once here.
                     if (!report.AutoGenerate)
                     {
-                        vm.Refresh();
+                        vm.Refresh(null);
                     }
                 }
             }
