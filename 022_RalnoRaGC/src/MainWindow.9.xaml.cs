@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Docking;
+using DevExpress.Xpf.Ribbon;
 using System.Windows.Resources;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;

@@ -35,8 +35,6 @@ using System.Windows.Media.Effects;
 using RalnoRa.UI;
 using RalnoRa.GC.Utils;
 using System.Windows.Forms;
-using Container = RalnoRa.GC.Utils.Container;
-using PanelGroup = DevExpress.Xpf.Docking.PanelGroup;
 using System.Windows.Interop;
 using RalnoRa.GC.ViewModel;
 

@@ -50,6 +50,16 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The Guid of the production order with this series and number, or Guid.Empty when there is none.
+        /// </summary>
+        public Guid GetGuid(int series, int number)
+        {
+            DataRow dr = _currentDb.GetDataRow("SELECT Guid FROM ProductionOrder WHERE SerieId = @p_serie AND Number = @p_number;",
+                new DbParameter[] { _currentDb.CreateParameter("@p_serie", series), _currentDb.CreateParameter("@p_number", number) });
+            return dr == null ? Guid.Empty : new Guid(dr["Guid"].ToString());
+        }
+
+        /// <summary>
         /// The production orders that are not deleted, by Guid (without their lines).
         /// </summary>
         public Dictionary<Guid, ProductionOrder> GetDictionary()

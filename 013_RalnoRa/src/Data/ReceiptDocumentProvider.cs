@@ -79,6 +79,18 @@ namespace RalnoRa.Data
                 _currentDb.CreateParameter("@p_documentTypeId", documentTypeId));
         }
 
+        /// <summary>
+        /// The row id of the receipt with this type, series and number, or -1 when there is none.
+        /// </summary>
+        public int GetId(int documentTypeId, int serieId, int number)
+        {
+            var row = _currentDb.GetDataRow("SELECT Id FROM ReceiptsHeaders WHERE DocumentTypeId = @p_documentTypeId AND SerieId = @p_serieId AND Number = @p_number;",
+                _currentDb.CreateParameter("@p_documentTypeId", documentTypeId),
+                _currentDb.CreateParameter("@p_serieId", serieId),
+                _currentDb.CreateParameter("@p_number", number));
+            return row == null ? -1 : Convert.ToInt32(row["Id"]);
+        }
+
         private ReceiptHeaderBE SelectOne(string where, params IDbDataParameter[] parameters)
         {
             var row = _currentDb.GetDataRow(HeaderSelect + where, parameters);

@@ -34,6 +34,11 @@ namespace RalnoRa.GC.Utils
 
         public static EventHandler<RequestNavigateLinkDataEventArgs> LinkDataClick;
 
+        /// <summary>
+        /// The agenda's scheduler view, set by the program that shows it (019).
+        /// </summary>
+        public static RalnoRa.UI.Views.SchedulerView SchedulerView { get; set; }
+
         public static string GetLink(DependencyObject d)
         {
             return d.GetValue(Link) as string;
@@ -280,7 +285,7 @@ namespace RalnoRa.GC.Utils
                         {
                             // For Document, the concrete entity type comes from the document-type
                             // configuration, read here as a numeric Id from a DataRowView column.
-                            if (!string.IsNullOrEmpty(parameters.DocumentTypeField) && parameters.DocumentFieldType == DocTypeField.Desc && grid_data.Row is DataRowView)
+                            if (!string.IsNullOrEmpty(parameters.DocumentTypeField) && parameters.DocumentFieldType == DocTypeField.KeyId && grid_data.Row is DataRowView)
                             {
                                 DataRowView data_row = (DataRowView)grid_data.Row;
                                 int col_index = data_row.Row.Table.Columns.IndexOf(parameters.DocumentTypeField);
@@ -301,9 +306,9 @@ namespace RalnoRa.GC.Utils
                                         entityType = typeof(PointsDiscountDocument);
                                     else if (document_type.InvoiceType.Equals("CC"))
                                         entityType = typeof(ManualCheckingAccount);
-                                    else if (document_type.DocumentType == (int)SalesDocumentType.Sales || document_type.DocumentType == (int)SalesDocumentType.Delivery || document_type.DocumentType == (int)SalesDocumentType.Order)
+                                    else if (document_type.DocumentType == (int)EDocumentType.Sales || document_type.DocumentType == (int)EDocumentType.Delivery || document_type.DocumentType == (int)EDocumentType.Order)
                                         entityType = typeof(ItemTransactionDocument);
-                                    else if (document_type.DocumentType == (int)SalesDocumentType.Receipt)
+                                    else if (document_type.DocumentType == (int)EDocumentType.ReceiptsDocument)
                                         entityType = typeof(ReceiptDocument);
                                 }
                             }
@@ -327,12 +332,12 @@ namespace RalnoRa.GC.Utils
                         {
                             switch (parameters.DocumentFieldType)
                             {
-                                case DocTypeField.Desc:
-                                    // With Desc the field holds the configuration KeyId string;
-                                    // with KeyId it holds the numeric Id.
+                                case DocTypeField.KeyId:
+                                    // With KeyId the field holds the configuration KeyId string;
+                                    // with Id it holds the numeric Id.
                                     document_type = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.KeyId == documentType);
                                     break;
-                                case DocTypeField.KeyId:
+                                case DocTypeField.Id:
                                     int docTypeId = -1;
                                     if (int.TryParse(documentType, out docTypeId))
                                         document_type = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == docTypeId);
@@ -348,9 +353,9 @@ namespace RalnoRa.GC.Utils
                                     entityType = typeof(PointsDiscountDocument);
                                 else if (document_type.InvoiceType.Equals("CC"))
                                     entityType = typeof(ManualCheckingAccount);
-                                else if (document_type.DocumentType == (int)SalesDocumentType.Sales || document_type.DocumentType == (int)SalesDocumentType.Delivery || document_type.DocumentType == (int)SalesDocumentType.Order)
+                                else if (document_type.DocumentType == (int)EDocumentType.Sales || document_type.DocumentType == (int)EDocumentType.Delivery || document_type.DocumentType == (int)EDocumentType.Order)
                                     entityType = typeof(ItemTransactionDocument);
-                                else if (document_type.DocumentType == (int)SalesDocumentType.Receipt)
+                                else if (document_type.DocumentType == (int)EDocumentType.ReceiptsDocument)
                                     entityType = typeof(ReceiptDocument);
                             }
                         }
@@ -385,7 +390,7 @@ namespace RalnoRa.GC.Utils
                             // names below) rather than a column, and KeyIdField names the
                             // DataRowView column with the key.
                             if (!string.IsNullOrEmpty(parameters.DocumentTypeField) && grid_data.Row is DataRowView
-                                && (parameters.DocumentFieldType == DocTypeField.Guid || parameters.DocumentFieldType == DocTypeField.KeyId))
+                                && (parameters.DocumentFieldType == DocTypeField.Guid || parameters.DocumentFieldType == DocTypeField.Id))
                             {
                                 DataRow data_row = ((DataRowView)grid_data.Row).Row;
                                 int col_index = data_row.Table.Columns.IndexOf(parameters.KeyIdField);
@@ -402,7 +407,7 @@ namespace RalnoRa.GC.Utils
                                 else if (!string.IsNullOrEmpty(keyIdValue_str))
                                 {
                                     int keyIdValue_int;
-                                    if (parameters.DocumentFieldType == DocTypeField.KeyId && int.TryParse(keyIdValue_str, out keyIdValue_int))
+                                    if (parameters.DocumentFieldType == DocTypeField.Id && int.TryParse(keyIdValue_str, out keyIdValue_int))
                                         keyIdValue = keyIdValue_int;
 
                                     switch (parameters.DocumentTypeField)
@@ -446,9 +451,9 @@ namespace RalnoRa.GC.Utils
                         object number = null;
                         bool from_row = false;
 
-                        // Desc reads series and number from DataRowView columns; other rows, or
+                        // KeyId reads series and number from DataRowView columns; other rows, or
                         // other field types, fall back to property paths.
-                        if (parameters.DocumentFieldType == DocTypeField.Desc)
+                        if (parameters.DocumentFieldType == DocTypeField.KeyId)
                         {
                             DataRowView data_row = grid_data.Row as DataRowView;
                             if (data_row != null)
@@ -596,7 +601,7 @@ namespace RalnoRa.GC.Utils
                     }
                 }
 
-                if (entityType == typeof(Entity) && FlagSettingsManager.HasFlag(AdvancedFlags.AllowMultipleCrmPerEntity))
+                if (entityType == typeof(Entity) && FlagSettingsManager.HasFlag(AdvancedFlags.EditEntityInCrm))
                 {
                     ViewHelper view_helper = new ViewHelper();
 

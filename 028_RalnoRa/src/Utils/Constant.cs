@@ -165,6 +165,9 @@ namespace RalnoRa.Utils
         public static string CompanyVat = "123456789";
         public static string ApplicationType = "rest"; // special ApplicationTypes
         public static string ApplicationName = "XDRest";
+        // Footers of the licence warnings (ActiveProtectionWarningView) when the work date runs out.
+        public static string RenewalLicence = "Please contact your reseller to renew your licence.";
+        public static string RenewalLicenceLastDay = "Your licence ends today: please contact your reseller to renew it.";
         //FILE NAMES
         public static string IniFile = "xd.ini";
         public static string LogFile = "xd.log";
