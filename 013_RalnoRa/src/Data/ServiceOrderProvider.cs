@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Data.Common;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
@@ -57,6 +58,29 @@ namespace RalnoRa.Data
             DataRow dr = _currentDb.GetDataRow("SELECT Guid FROM ServiceOrder WHERE Serie = @p_serie AND Number = @p_number;",
                 new DbParameter[] { _currentDb.CreateParameter("@p_serie", series), _currentDb.CreateParameter("@p_number", number) });
             return dr == null ? Guid.Empty : new Guid(dr["Guid"].ToString());
+        }
+
+        /// <summary>
+        /// The last service order number and creation date, for the licence's activity log (as
+        /// DocumentCounterProvider.FillLastDocNumberAndDate does for fiscal documents); a failure
+        /// leaves the log unchanged.
+        /// </summary>
+        public void FillLastServiceOrderNumberAndDate(CustomerActivityLog activityLog)
+        {
+            try
+            {
+                DataRow row = _currentDb.GetDataRow("SELECT MAX(Number) AS LastNumber, MAX(CreationDate) AS LastDate FROM ServiceOrder;");
+                if (row != null)
+                {
+                    if (int.TryParse(row[0].ToString(), out int number))
+                        activityLog.LastServiceOrderNumber = number;
+                    if (DateTime.TryParse(row[1].ToString(), out DateTime date))
+                        activityLog.LastServiceOrderDate = date.ToUnix();
+                }
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>

@@ -251,6 +251,7 @@ namespace DevExpress.Xpf.Editors
     public class PasswordBoxEdit : TextEditBase
     {
         public string Password { get; set; }
+        public DataTemplate CapsLockWarningToolTipTemplate { get; set; }
     }
 
     public class CheckEdit : BaseEdit
