@@ -45,7 +45,7 @@ namespace RalnoRa.Utils
             }
         }
 
-        public static string RemoveDiacritics(string text)
+        public static string RemoveDiacritics(this string text)
         {
             var normalizedString = text.Normalize(NormalizationForm.FormD);
             var stringBuilder = new StringBuilder();

@@ -166,9 +166,11 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty IsPopupOpenProperty = Dp.Of<PopupBaseEdit, bool>(nameof(IsPopupOpen));
         public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
         public ControlTemplate PopupContentTemplate { get; set; }
+        public ControlTemplate PopupTopAreaTemplate { get; set; }
         public bool FocusPopupOnOpen { get; set; }
         protected virtual bool CanShowPopup => !IsReadOnly;
         public event RoutedEventHandler PopupOpened;
+        public event RoutedEventHandler PopupClosed;
         public event OpenPopupEventHandler PopupOpening { add => AddHandler(PopupOpeningEvent, value); remove => RemoveHandler(PopupOpeningEvent, value); }
         public ICommand OpenPopupCommand => new PopupCommand(this, true);
         public ICommand ClosePopupCommand => new PopupCommand(this, false);
@@ -198,6 +200,7 @@ namespace DevExpress.Xpf.Editors
         void ISelectorEdit.BeginDataUpdate() { }
         void ISelectorEdit.EndDataUpdate() { }
         public static readonly DependencyProperty ItemsSourceProperty = Dp.Of<LookUpEditBase, object>(nameof(ItemsSource));
+        public DataTemplateSelector ItemTemplateSelector { get; set; }
         public static readonly DependencyProperty DisplayMemberProperty = Dp.Of<LookUpEditBase, string>(nameof(DisplayMember));
         public static readonly DependencyProperty ValueMemberProperty = Dp.Of<LookUpEditBase, string>(nameof(ValueMember));
         public static readonly DependencyProperty SelectedItemProperty = Dp.Of<LookUpEditBase, object>(nameof(SelectedItem));
