@@ -40,7 +40,7 @@ namespace RalnoRa.GC.Reports.Model
 
         public string Id { get; }
 
-        public string SecondaryId => null;
+        public string SecondaryId => string.Empty;
 
         public Dictionary<string, ReportParameterConfig> Configs { get; set; } = new Dictionary<string, ReportParameterConfig>();
 

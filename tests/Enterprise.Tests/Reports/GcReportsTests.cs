@@ -7,7 +7,9 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
+using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
+using RalnoRa.ViewModel;
 using Xunit;
 
 namespace Enterprise.Tests.Reports
@@ -297,6 +299,37 @@ namespace Enterprise.Tests.Reports
             }
 
             Assert.Equal(new[] { "Rent -30", "Sales 150" }, viewModel.Model.Series.Single().Values.Cast<ChartPointData>().Select(x => $"{x.Argument} {x.Value:0}"));
+        }
+
+        /// <summary>
+        /// A dashboard widget's report parameters as its parameter settings screen keeps them: a fixed value and a date
+        /// function saved for the widget are stored, and in a later session that widget's report starts with them (the
+        /// function giving its date then); another widget of the same report keeps the report's own values.
+        /// </summary>
+        [Fact]
+        public void WidgetReportParametersSavedInTheSettingsScreenAreTheWidgetsNextTime()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var settings = new ReportParameterConfigViewModel(new ItemContractSalesReport(), "w1");
+            ReportParameterConfigHelper customer = settings.Parameters.Single(p => p.Parameter.Name == "Customer");
+            customer.Parameter.SetParameterValue("C7", true);
+            customer.DefaultValueType = ParamDefaultValue.FixedValue;
+            ReportParameterConfigHelper from = settings.Parameters.Single(p => p.Parameter.Name == "InitialDate");
+            from.DateTimeFunction = DateTimeFunctions.Yesterday;
+            from.FunctionParamValueChanged();
+            settings.Save();
+            ReportGlobalVars.ParametersConfig.Clear();
+
+            var report = new ItemContractSalesReport();
+            ReportParameterConfigViewModel.UpdateWidgetParametersValues(report.ReportGuid, report.ParameterGroups, "w1");
+            var values = report.ParameterGroups.SelectMany(g => g.Parameters).ToDictionary(p => p.Name, p => p.ParamValue);
+            Assert.Equal("C7", values["Customer"]);
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), values["InitialDate"]);
+
+            var other = new ItemContractSalesReport();
+            ReportParameterConfigViewModel.UpdateWidgetParametersValues(other.ReportGuid, other.ParameterGroups, "w2");
+            Assert.Equal(string.Empty, other.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "Customer").ParamValue);
         }
 
         public void Dispose()

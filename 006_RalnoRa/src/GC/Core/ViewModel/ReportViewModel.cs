@@ -19,6 +19,7 @@ using RalnoRa.Resources;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Data.Common;
+using RalnoRa.License;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
@@ -69,6 +70,13 @@ namespace RalnoRa.GC.Core.ViewModel
         public EventHandler<ExportEventArgs> ExportRequest;
         public EventHandler QuickPrintRequest;
         public event EventHandler SetGridSettings;
+        public EventHandler<EventArgs> SaveActualFilterRequest;
+        public EventHandler<EventArgs> TotalSummaryConfigRequest;
+        public EventHandler<PasswordSelectionEventArgs> RequestPasswordSelection;
+        public event EventHandler ShowDynamicGridFieldsRequest;
+        public event EventHandler SetGridColumnsName;
+        public delegate System.IO.Stream GetXLSStream();
+        public GetXLSStream GetXLS;
 
         public event GetLayoutSettingsHandler GetLayoutSettings;
         public event GetOriginalGridSettingsHandler GetOriginalGridSettings;
@@ -125,7 +133,7 @@ namespace RalnoRa.GC.Core.ViewModel
             : this(new DynamicReport(new DynamicReportData { Name = Language.Translate(30362), Query = new ReportQuery { Sql = query } }))
         {
             if (columns != null)
-                ModelColumns = columns;
+                ModelColumns = OriginalColumns = columns;
         }
 
         /// <summary>
@@ -270,6 +278,48 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         private string _gridSettings;
+        /// <summary>The name of the applied view, without the caption's prefix.</summary>
+        public string AppliedViewName
+        {
+            get { return _appliedViewDescription; }
+        }
+
+        /// <summary>The columns given to an ad hoc report, which its default view shows; null for the others.</summary>
+        public ObservableCollection<Column> OriginalColumns { get; private set; }
+
+        /// <summary>The guid of a dynamic report (DynamicReport table); empty for the program's reports.</summary>
+        public string DynamicReportGuid
+        {
+            get { return (_report as DynamicReport)?.Data?.Guid ?? string.Empty; }
+        }
+
+        /// <summary>The report's parameters take the settings saved for it (parameter settings screen).</summary>
+        public void CheckParamConfig()
+        {
+            RalnoRa.ViewModel.ReportParameterConfigViewModel.UpdateWidgetParametersValues(_report.ReportGuid, _report.ParameterGroups, "");
+            RaisePropertyChanged("BindingObject");
+        }
+
+        /// <summary>
+        /// Logs the export of a report that shows personal data (GDPR module, export log on),
+        /// with user, terminal, time, view and the format or action (Print, XLS, QuickPrint...).
+        /// </summary>
+        public void PersonalDataExportLog(string fileExtension)
+        {
+            if (SolroMex.IsModuleActive(LicenseModules.GDPR_MODULE) && GlobalVars.GDPR.UseExportLog
+                && SensitiveDataManager.TypeHasSensitiveData(ModelType))
+            {
+                new PersonalDataExportLogProvider().Save(new PersonalDataExportLog
+                {
+                    UserId = SystemSettings.CurrentUser.Id,
+                    Terminal = IniFile.Terminal,
+                    OSDate = DateTime.Now,
+                    ViewId = ViewId,
+                    FileExtension = fileExtension
+                }, true);
+            }
+        }
+
         public string GridSettings
         {
             get { return _gridSettings; }
