@@ -175,7 +175,7 @@ namespace RalnoRa.ViewModel
                 {
                     return (int)_selectedGridField.PermissionType;
                 }
-                return (int)PermissionTypes.Private;
+                return (int)PermissionTypes.CurrenUser;
             }
             set
             {
@@ -247,7 +247,7 @@ namespace RalnoRa.ViewModel
                         // saves update this field instead of adding it again.
                         _isNew = false;
 
-                        if (GlobalVars.GlobalXConfigBE.OtherConfigurations.OnEntitySaveBehavior == EntitySaveBehavior.New)
+                        if (GlobalVars.GlobalXConfigBE.OtherConfigurations.OnEntitySaveBehavior == EntitySaveBehavior.CreateNew)
                         {
                             NewField();
                         }
@@ -282,7 +282,7 @@ namespace RalnoRa.ViewModel
                         _bindingFields = new ObservableCollection<DynamicGridFieldConfiguration>(_fieldsConfig.DynamicFields);
                         RaisePropertyChanged("DynamicFields");
 
-                        if (GlobalVars.GlobalXConfigBE.OtherConfigurations.OnEntitySaveBehavior == EntitySaveBehavior.New)
+                        if (GlobalVars.GlobalXConfigBE.OtherConfigurations.OnEntitySaveBehavior == EntitySaveBehavior.CreateNew)
                         {
                             NewField();
                         }
@@ -361,7 +361,7 @@ namespace RalnoRa.ViewModel
 
                 // Checked last, so a Groups permission with no group chosen replaces any earlier
                 // message.
-                if (_selectedGridField.PermissionType == PermissionTypes.Groups &&
+                if (_selectedGridField.PermissionType == PermissionTypes.UserGroups &&
                     (SelectedGroups == null || SelectedGroups.Count == 0))
                 {
                     error = Language.Translate(36302);
@@ -530,7 +530,7 @@ namespace RalnoRa.ViewModel
             }
             // Always cleared, so any permission other than Groups is saved with no group ids.
             _selectedGridField.GroupsId.Clear();
-            if (_selectedGridField.PermissionType == PermissionTypes.Groups && SelectedGroups != null)
+            if (_selectedGridField.PermissionType == PermissionTypes.UserGroups && SelectedGroups != null)
             {
                 foreach (UserGroupBE groupItem in SelectedGroups)
                 {

@@ -6,6 +6,7 @@ using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
@@ -330,6 +331,34 @@ namespace Enterprise.Tests.Reports
             var other = new ItemContractSalesReport();
             ReportParameterConfigViewModel.UpdateWidgetParametersValues(other.ReportGuid, other.ParameterGroups, "w2");
             Assert.Equal(string.Empty, other.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "Customer").ParamValue);
+        }
+
+        /// <summary>
+        /// A field a user adds to a report's grid in the grid fields screen is stored, and that report's screen then
+        /// shows it as a column with its caption and expression; another user does not see it.
+        /// </summary>
+        [Fact]
+        public void GridFieldAddedToAReportBecomesItsColumnForItsAuthorOnly()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            GlobalVars.LoadXConfig();
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            var screen = new DynamicGridFieldsViewModel(report.ModelColumns, report.ModelType);
+            screen.FieldName = "UsedPercent";
+            screen.FieldDescription = "Used %";
+            screen.FieldType = typeof(decimal);
+            screen.FieldExpression = "[TotalValue] * 100 / [MaxValue]";
+            Assert.True(screen.SaveField());
+
+            report.UpdateDynamicFields();
+            Column added = report.ModelColumns.Single(c => c.FieldName == "UsedPercent");
+            Assert.Equal(new object[] { "Used %", "[TotalValue] * 100 / [MaxValue]", typeof(decimal), true }, new object[] { added.FieldCaption, added.Expression, added.PropertyType, added.IsDynamicGridField });
+
+            SystemSettings.CurrentUser = new UserBE { Id = 2, Preferences = new Preferences() };
+            var other = new ReportViewModel(typeof(ItemContractSalesReport));
+            other.UpdateDynamicFields();
+            Assert.DoesNotContain(other.ModelColumns, c => c.FieldName == "UsedPercent");
         }
 
         public void Dispose()

@@ -301,6 +301,41 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
+        /// The fields users added to this report's grid (of its type, or of the dynamic report) become
+        /// its columns, in place of a column of the same name; fields no longer there are dropped.
+        /// </summary>
+        public void UpdateDynamicFields(DynamicGridFieldsConfiguration config = null)
+        {
+            if (config == null)
+            {
+                config = new DynamicGridFieldsConfiguration(ModelType, DynamicReportGuid);
+                new DynamicGridFieldsConfigProvider().Get(config);
+            }
+            foreach (DynamicGridField field in config.DynamicFields.Select(x => x.DynamicField))
+            {
+                Column col = ModelColumns.FirstOrDefault(x => x.FieldName == field.Name);
+                Column dynamicColumn = col == null ? new Column { FieldName = field.Name, Width = 50, Editable = false } : (Column)col.Clone();
+                dynamicColumn.FieldCaption = field.Description;
+                dynamicColumn.PropertyType = field.Type;
+                dynamicColumn.Expression = field.Expression;
+                dynamicColumn.Visible = dynamicColumn.IsDynamicGridField = true;
+                if (field.Type == typeof(AmountCellTemplateAttribute))
+                    dynamicColumn.CellTemplateAttribute = new AmountCellTemplateAttribute();
+                else if (field.Type == typeof(DateTime))
+                    dynamicColumn.CellTemplateAttribute = new CustomCellTemplateAttribute("cell_dateTime", false, null);
+                if (col == null)
+                    ModelColumns.Insert(0, dynamicColumn);
+                else
+                    ModelColumns[ModelColumns.IndexOf(col)] = dynamicColumn;
+            }
+            HashSet<string> names = config.GetFieldNames();
+            foreach (Column col in ModelColumns.Where(x => x.IsDynamicGridField && !names.Contains(x.FieldName)).ToList())
+                ModelColumns.Remove(col);
+            RaisePropertyChanged("ModelColumns");
+            SetGridColumnsName?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// Logs the export of a report that shows personal data (GDPR module, export log on),
         /// with user, terminal, time, view and the format or action (Print, XLS, QuickPrint...).
         /// </summary>

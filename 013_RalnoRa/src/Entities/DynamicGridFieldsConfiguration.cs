@@ -2,17 +2,18 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using RalnoRa.Framework;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Entities
 {
-    public class DynamicGridFieldsConfig : IConfig
+    public class DynamicGridFieldsConfiguration : IConfig
     {
         private string _guid;
         private Type _entityType;
         private string _secondaryId;
-        private List<DynamicGridField> _dynamicFields;
+        private List<DynamicGridFieldConfiguration> _dynamicFields;
 
-        public DynamicGridFieldsConfig()
+        public DynamicGridFieldsConfiguration()
         {
         }
 
@@ -20,11 +21,11 @@ namespace RalnoRa.Entities
         /// Without a dynamic report GUID the config is keyed by entity type alone. The secondary id
         /// stays null when no user is logged in.
         /// </summary>
-        public DynamicGridFieldsConfig(Type entityType, string dynamicReportGuid = "")
+        public DynamicGridFieldsConfiguration(Type entityType, string dynamicReportGuid = "")
         {
             _guid = dynamicReportGuid;
             _entityType = entityType;
-            _dynamicFields = new List<DynamicGridField>();
+            _dynamicFields = new List<DynamicGridFieldConfiguration>();
 
             if (SystemSettings.CurrentUser is not null)
             {
@@ -70,10 +71,10 @@ namespace RalnoRa.Entities
         /// </summary>
         public bool Deserialize(string objectString)
         {
-            DynamicGridFieldsConfig tmpConfig;
+            DynamicGridFieldsConfiguration tmpConfig;
             try
             {
-                tmpConfig = JsonConvert.DeserializeObject<DynamicGridFieldsConfig>(objectString);
+                tmpConfig = JsonConvert.DeserializeObject<DynamicGridFieldsConfiguration>(objectString);
             }
             catch (Exception)
             {
@@ -87,7 +88,7 @@ namespace RalnoRa.Entities
             return false;
         }
 
-        public List<DynamicGridField> DynamicFields { get => _dynamicFields; set => _dynamicFields = value; }
+        public List<DynamicGridFieldConfiguration> DynamicFields { get => _dynamicFields; set => _dynamicFields = value; }
 
         /// <summary>
         /// Duplicate field names collapse into one entry.
@@ -97,9 +98,20 @@ namespace RalnoRa.Entities
             HashSet<string> ret = new HashSet<string>();
             foreach (var field in _dynamicFields)
             {
-                ret.Add(field.Name);
+                ret.Add(field.DynamicField.Name);
             }
             return ret;
+        }
+
+        /// <summary>A new field of this grid, seen by its author only until it is given to others.</summary>
+        public DynamicGridFieldConfiguration NewDynamicGridFieldConfiguration()
+        {
+            return new DynamicGridFieldConfiguration
+            {
+                ConfigId = Id,
+                PermissionType = PermissionTypes.CurrenUser,
+                UserId = SystemSettings.CurrentUser?.Id ?? 0
+            };
         }
 
         public void SetSecondaryId(string secondaryId)
