@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Data;
@@ -44,7 +45,7 @@ namespace RalnoRa.GC.Factories
             ChartWithParamWidgetConfig config = new ChartWithParamWidgetConfig
             {
                 Id = Guid.NewGuid(),
-                PermissionType = PermissionTypes.Private,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = 900000*2,
                 Description = Enum.GetName(typeof(WidgetTypeId), WidgetTypeId.ChartReport),

@@ -45,7 +45,7 @@ namespace RalnoRa.GC.Factories
                     ChartWithParamWidgetConfig config = new ChartWithParamWidgetConfig
                     {
                         Id = Guid.NewGuid(),
-                        PermissionType = PermissionTypes.Private,
+                        PermissionType = PermissionTypes.CurrenUser,
                         UserId = SystemSettings.CurrentUser.Id,
                         RefreshRate = 900000 * 2,
                         Description = Enum.GetName(typeof(WidgetTypeId), WidgetTypeId.ChartDynamic),

@@ -25,7 +25,7 @@ namespace RalnoRa.GC.Factories
 			ImageWidgetConfig newConfig = new ImageWidgetConfig
 			{
 				Id = Guid.NewGuid(),
-				PermissionType = PermissionTypes.Private,
+				PermissionType = PermissionTypes.CurrenUser,
 				UserId = SystemSettings.CurrentUser.Id,
 				Description = Enum.GetName(typeof(WidgetTypeId), WidgetTypeId.Image),
 			};

@@ -40,7 +40,7 @@ namespace RalnoRa.GC.Factories
 		{
 			return new MenuWidgetConfig
 			{
-				PermissionType = PermissionTypes.Private,
+				PermissionType = PermissionTypes.CurrenUser,
 				UserId = SystemSettings.CurrentUser.Id,
 				Description = Enum.GetName(typeof(WidgetTypeId), WidgetTypeId.Menu),
 			};

@@ -37,7 +37,7 @@ namespace RalnoRa.GC.Factories
             ReportWithParamWidgetConfig config = new ReportWithParamWidgetConfig
             {
                 Id = Guid.NewGuid(),
-                PermissionType = PermissionTypes.Private,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = 900000 * 2,
                 Description = Enum.GetName(typeof(WidgetTypeId), WidgetTypeId.Report)

@@ -43,7 +43,7 @@ namespace RalnoRa.GC.Factories
             return new WebPageWidgetConfig
             {
                 Id = Guid.NewGuid(),
-                PermissionType = PermissionTypes.Private,
+                PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 Description = Enum.GetName(typeof(WidgetTypeId), WidgetTypeId.Url),
             };

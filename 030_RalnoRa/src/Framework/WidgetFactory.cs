@@ -3,7 +3,20 @@ using RalnoRa.Utils;
 using System;
 namespace RalnoRa.Framework
 {
-    public abstract class WidgetFactory
+    /// <summary>
+    /// What the dashboards ask of a widget factory (WidgetService) to list and build its widgets.
+    /// </summary>
+    public interface IWidgetFactory
+    {
+        string Title { get; }
+        string WidgetKeyId { get; set; }
+        WidgetTypeId WidgetType { get; set; }
+        object Thumbnail { get; set; }
+        IWidget BuildWidget(int ChartPalette = 0, bool isNew = false);
+        IWidget BuildWidget(IConfigExtended config, int ChartPalette = 0, bool isNew = false);
+    }
+
+    public abstract class WidgetFactory : IWidgetFactory
     {
         private bool _showValues;
         /// <summary>
@@ -11,15 +24,15 @@ namespace RalnoRa.Framework
         /// </summary>
         private bool _showLegend = true;
         
-        public WidgetFactory(Widget.WidgetTypeId type)
+        public WidgetFactory(WidgetTypeId type)
         {
             WidgetType = type;
             // With no explicit key the key is the category name, for example "Chart" for
             // WidgetTypeId.Chart, so two factories of one category share a key.
-            WidgetKeyId = Enum.GetName(typeof(Widget.WidgetTypeId), type);
+            WidgetKeyId = Enum.GetName(typeof(WidgetTypeId), type);
         }
 
-        public WidgetFactory(string keyId, Widget.WidgetTypeId type)
+        public WidgetFactory(string keyId, WidgetTypeId type)
         {
             WidgetKeyId = keyId;
             WidgetType = type;
@@ -31,7 +44,7 @@ namespace RalnoRa.Framework
         }
 
         public string WidgetKeyId { get; set; }
-        public Widget.WidgetTypeId WidgetType{ get; set; }
+        public WidgetTypeId WidgetType{ get; set; }
         public object Thumbnail { get; set; }
         public bool ShowLegend { get => _showLegend; set => _showLegend = value; }
         public bool ShowValues { get => _showValues; set => _showValues = value; }
@@ -40,13 +53,13 @@ namespace RalnoRa.Framework
         /// Creates a new instance of the widget
         /// </summary>
         /// <returns></returns>
-        public abstract Widget BuildWidget(int ChartPalette = 0, bool isNew = false);
+        public abstract IWidget BuildWidget(int ChartPalette = 0, bool isNew = false);
 
         /// <summary>
         /// Creates a new instance of the widget
         /// </summary>
         /// <returns></returns>
-        public virtual Widget BuildWidget(IConfigExtended config, int ChartPalette = 0, bool isNew = false)
+        public virtual IWidget BuildWidget(IConfigExtended config, int ChartPalette = 0, bool isNew = false)
         {
             // Both checks are independent, so a config matching both types gets the second set of
             // values; any other config keeps the ChartPalette argument and the current legend and
@@ -84,7 +97,7 @@ namespace RalnoRa.Framework
                 PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = 1800000,
-                Description = Enum.GetName(typeof(Widget.WidgetTypeId),Widget.WidgetTypeId.Report),
+                Description = Enum.GetName(typeof(WidgetTypeId),WidgetTypeId.Report),
                 ReportType = (int)this.WidgetType,
             };
         }
@@ -103,7 +116,7 @@ namespace RalnoRa.Framework
                 PermissionType = PermissionTypes.CurrenUser,
                 UserId = SystemSettings.CurrentUser.Id,
                 RefreshRate = 1800000,
-                Description = Enum.GetName(typeof(Widget.WidgetTypeId), Widget.WidgetTypeId.Chart),
+                Description = Enum.GetName(typeof(WidgetTypeId), WidgetTypeId.Chart),
                 ChartType = (int)this.WidgetType,
                 ChartPalette = chartPalette
             };
