@@ -850,7 +850,7 @@ namespace RalnoRa.GC
                                 // Sign when listings are to be signed, SignInternal when there is
                                 // no configuration at all, and nothing when a configuration exists
                                 // with SignListings off.
-                                var presenter = new PDFSigningPresenter();
+                                var presenter = new RalnoRa.Business.PDFSigningManager();
                                 var pDFSignatureConfig = presenter.GetPDFSignatureConfig();
                                 if (pDFSignatureConfig != null && pDFSignatureConfig.SignListings)
                                 {

@@ -29,6 +29,12 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>Raised when the report asks its view to run it again.</summary>
         public event EventHandler RefreshDataRequest;
 
+        /// <summary>Raised when the report gives its columns other captions (captions that follow its parameters).</summary>
+        public event EventHandler<ColumnCaptionRefreshEventArgs> ColumnCaptionRefresh;
+
+        /// <summary>The user may select several of the report's rows (the view hands them to the view model).</summary>
+        public virtual bool AllowMultipleSelection => false;
+
         /// <summary>The object whose data the report shows (the screen it is opened from).</summary>
         public virtual object BindingObject { get; set; }
 

@@ -51,5 +51,13 @@ namespace RalnoRa.Business
             }
             File.WriteAllBytes(pdfPath, signed);
         }
+
+        /// <summary>
+        /// Signs a listing when no signing configuration exists, with the program's own certificate;
+        /// that certificate is not part of this tree, so the file stays as exported.
+        /// </summary>
+        public void SignInternal(string pdfPath)
+        {
+        }
     }
 }

@@ -180,6 +180,20 @@ namespace RalnoRa.Framework
 
 
         /// <summary>
+        /// Clears, in rows of the type handed to an export or a print, the properties masked for the
+        /// current user, so that what leaves the screen shows no more than the screen does.
+        /// </summary>
+        public static void ClearSensitiveDataToExport(Type t, System.Collections.IEnumerable rows)
+        {
+            if (rows == null || !TypeHasSensitiveData(t) || !_bindingKick.ContainsKey(t))
+                return;
+            var masked = _bindingKick[t].Where(k => k.Value.IsSensitive).Select(k => t.GetProperty(k.Key)).Where(p => p != null && p.CanWrite).ToList();
+            foreach (object row in rows)
+                if (t.IsInstanceOfType(row))
+                    masked.ForEach(p => p.SetValue(row, p.PropertyType.IsValueType ? Activator.CreateInstance(p.PropertyType) : null));
+        }
+
+        /// <summary>
         /// Creates flags lazily for any property name asked for, so the UI can bind before the
         /// flags are computed. Types not loaded return null.
         /// </summary>

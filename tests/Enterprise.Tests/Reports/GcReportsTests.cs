@@ -361,6 +361,32 @@ namespace Enterprise.Tests.Reports
             Assert.DoesNotContain(other.ModelColumns, c => c.FieldName == "UsedPercent");
         }
 
+        /// <summary>
+        /// A filter written in a report's filters screen is stored for the report's rows and applied: the report's grid
+        /// takes its criteria and the screen opened again lists it; deleted there, it is gone from the database.
+        /// </summary>
+        [Fact]
+        public void FilterSavedInAReportsFiltersScreenIsAppliedAndKept()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(report.Menu);
+            var screen = new FilterManagerViewModel(report);
+            screen.New("[TotalValue] > 10");
+            screen.SelectedFilter.Description = "Big contracts";
+            Assert.True(screen.Save());
+            Assert.True(screen.Apply());
+            Assert.Equal("[TotalValue] > 10", report.GridFilter);
+            FilterAndViewSettings stored = Assert.Single(new FilterAndViewSettingsProvider().GetAll(AssetsType.Filter));
+            Assert.Equal(new object[] { "ItemContractSalesData", "Big contracts", "[TotalValue] > 10", 1 }, new object[] { stored.TypeName, stored.Description, stored.FilterAndViewData, stored.UserId });
+
+            var again = new FilterManagerViewModel(report);
+            again.SelectedFilter = Assert.Single(again.Filters);
+            again.Delete();
+            Assert.Empty(new FilterAndViewSettingsProvider().GetAll(AssetsType.Filter));
+        }
+
         public void Dispose()
         {
             try

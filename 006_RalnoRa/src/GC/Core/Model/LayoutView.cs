@@ -21,6 +21,12 @@ namespace RalnoRa.GC.Core.Model
         /// <summary>The settings of the detail grids, by the detail rows' type.</summary>
         public Dictionary<string, GridDetailDescriptorSettings> Details { get; set; }
 
+        /// <summary>The grid's filter (its filter criteria as text).</summary>
+        public string AppliedFilter { get; set; }
+
+        /// <summary>The grid's sorting, by column field name, in the order it is applied.</summary>
+        public Dictionary<string, DevExpress.Data.ColumnSortOrder> ColumnsSort { get; set; } = new Dictionary<string, DevExpress.Data.ColumnSortOrder>();
+
         public bool AutoGenerateReport { get; set; }
         public int PermissionType { get; set; }
         public int UserCreation { get; set; }
