@@ -387,6 +387,34 @@ namespace Enterprise.Tests.Reports
             Assert.Empty(new FilterAndViewSettingsProvider().GetAll(AssetsType.Filter));
         }
 
+        /// <summary>
+        /// A report's current layout saved as a view (with the columns it shows and its filter) and marked as the one it
+        /// opens with: the report opened again lists it among its views and applies it.
+        /// </summary>
+        [Fact]
+        public void CurrentLayoutSavedAsAViewIsTheReportsViewNextTime()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(report.Menu);
+            report.LoadViews();
+            var save = new ViewManagerViewModel(report, report.Model.ValuesType, "ItemContractSalesData.ReportList.InitialView");
+            save.New("bGF5b3V0", "[TotalValue] > 10");
+            save.SelectedView.Description = "Big";
+            save.SelectedView.IsDefault = true;
+            save.VisibleColumns.Add(report.ModelColumns[0].FieldCaption);
+            Assert.True(save.Save());
+
+            var again = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(again.Menu);
+            again.LoadViews();
+            RalnoRa.GC.Core.Model.LayoutView view = again.Views.Single(v => v.Description == "Big");
+            Assert.Equal(view.ViewID, again.AppliedView);
+            Assert.Equal("[TotalValue] > 10", view.AppliedFilter);
+            Assert.Equal(new[] { report.ModelColumns[0].FieldName }, view.Details[typeof(ItemContractSalesData).FullName].VisibleColumns);
+        }
+
         public void Dispose()
         {
             try

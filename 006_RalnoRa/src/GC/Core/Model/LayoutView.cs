@@ -21,8 +21,23 @@ namespace RalnoRa.GC.Core.Model
         /// <summary>The settings of the detail grids, by the detail rows' type.</summary>
         public Dictionary<string, GridDetailDescriptorSettings> Details { get; set; }
 
+        public string Observations { get; set; }
+
+        /// <summary>The view the screen opens with (its user's initial view).</summary>
+        public bool IsDefault { get; set; }
+
         /// <summary>The grid's filter (its filter criteria as text).</summary>
         public string AppliedFilter { get; set; }
+
+        public string FilterDescription { get; set; }
+
+        /// <summary>The filter as the filter editor shows it.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public DevExpress.Data.Filtering.CriteriaOperator FilterCriteria
+        {
+            get { return string.IsNullOrEmpty(AppliedFilter) ? null : DevExpress.Data.Filtering.CriteriaOperator.Parse(AppliedFilter); }
+            set { AppliedFilter = value?.ToString(); }
+        }
 
         /// <summary>The grid's sorting, by column field name, in the order it is applied.</summary>
         public Dictionary<string, DevExpress.Data.ColumnSortOrder> ColumnsSort { get; set; } = new Dictionary<string, DevExpress.Data.ColumnSortOrder>();
