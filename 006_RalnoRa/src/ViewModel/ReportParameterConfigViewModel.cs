@@ -74,6 +74,11 @@ namespace RalnoRa.ViewModel
 
         public List<ReportParameterConfigHelper> Parameters { get; }
 
+        /// <summary>The choices of the screen's lists: how a default is given, the date functions.</summary>
+        public Array DefaultValueTypes => Enum.GetValues(typeof(ParamDefaultValue));
+
+        public Array DateTimeFunctions => Enum.GetValues(typeof(DateTimeFunctions));
+
         public ReportParameterConfigHelper SelectedParameter
         {
             get { return _selectedParameter; }
