@@ -6,8 +6,11 @@ using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
+using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
+using RalnoRa.ViewModel;
 using Xunit;
 
 namespace Enterprise.Tests.Reports
@@ -297,6 +300,119 @@ namespace Enterprise.Tests.Reports
             }
 
             Assert.Equal(new[] { "Rent -30", "Sales 150" }, viewModel.Model.Series.Single().Values.Cast<ChartPointData>().Select(x => $"{x.Argument} {x.Value:0}"));
+        }
+
+        /// <summary>
+        /// A dashboard widget's report parameters as its parameter settings screen keeps them: a fixed value and a date
+        /// function saved for the widget are stored, and in a later session that widget's report starts with them (the
+        /// function giving its date then); another widget of the same report keeps the report's own values.
+        /// </summary>
+        [Fact]
+        public void WidgetReportParametersSavedInTheSettingsScreenAreTheWidgetsNextTime()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var settings = new ReportParameterConfigViewModel(new ItemContractSalesReport(), "w1");
+            ReportParameterConfigHelper customer = settings.Parameters.Single(p => p.Parameter.Name == "Customer");
+            customer.Parameter.SetParameterValue("C7", true);
+            customer.DefaultValueType = ParamDefaultValue.FixedValue;
+            ReportParameterConfigHelper from = settings.Parameters.Single(p => p.Parameter.Name == "InitialDate");
+            from.DateTimeFunction = DateTimeFunctions.Yesterday;
+            from.FunctionParamValueChanged();
+            settings.Save();
+            ReportGlobalVars.ParametersConfig.Clear();
+
+            var report = new ItemContractSalesReport();
+            ReportParameterConfigViewModel.UpdateWidgetParametersValues(report.ReportGuid, report.ParameterGroups, "w1");
+            var values = report.ParameterGroups.SelectMany(g => g.Parameters).ToDictionary(p => p.Name, p => p.ParamValue);
+            Assert.Equal("C7", values["Customer"]);
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), values["InitialDate"]);
+
+            var other = new ItemContractSalesReport();
+            ReportParameterConfigViewModel.UpdateWidgetParametersValues(other.ReportGuid, other.ParameterGroups, "w2");
+            Assert.Equal(string.Empty, other.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "Customer").ParamValue);
+        }
+
+        /// <summary>
+        /// A field a user adds to a report's grid in the grid fields screen is stored, and that report's screen then
+        /// shows it as a column with its caption and expression; another user does not see it.
+        /// </summary>
+        [Fact]
+        public void GridFieldAddedToAReportBecomesItsColumnForItsAuthorOnly()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            GlobalVars.LoadXConfig();
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            var screen = new DynamicGridFieldsViewModel(report.ModelColumns, report.ModelType);
+            screen.FieldName = "UsedPercent";
+            screen.FieldDescription = "Used %";
+            screen.FieldType = typeof(decimal);
+            screen.FieldExpression = "[TotalValue] * 100 / [MaxValue]";
+            Assert.True(screen.SaveField());
+
+            report.UpdateDynamicFields();
+            Column added = report.ModelColumns.Single(c => c.FieldName == "UsedPercent");
+            Assert.Equal(new object[] { "Used %", "[TotalValue] * 100 / [MaxValue]", typeof(decimal), true }, new object[] { added.FieldCaption, added.Expression, added.PropertyType, added.IsDynamicGridField });
+
+            SystemSettings.CurrentUser = new UserBE { Id = 2, Preferences = new Preferences() };
+            var other = new ReportViewModel(typeof(ItemContractSalesReport));
+            other.UpdateDynamicFields();
+            Assert.DoesNotContain(other.ModelColumns, c => c.FieldName == "UsedPercent");
+        }
+
+        /// <summary>
+        /// A filter written in a report's filters screen is stored for the report's rows and applied: the report's grid
+        /// takes its criteria and the screen opened again lists it; deleted there, it is gone from the database.
+        /// </summary>
+        [Fact]
+        public void FilterSavedInAReportsFiltersScreenIsAppliedAndKept()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(report.Menu);
+            var screen = new FilterManagerViewModel(report);
+            screen.New("[TotalValue] > 10");
+            screen.SelectedFilter.Description = "Big contracts";
+            Assert.True(screen.Save());
+            Assert.True(screen.Apply());
+            Assert.Equal("[TotalValue] > 10", report.GridFilter);
+            FilterAndViewSettings stored = Assert.Single(new FilterAndViewSettingsProvider().GetAll(AssetsType.Filter));
+            Assert.Equal(new object[] { "ItemContractSalesData", "Big contracts", "[TotalValue] > 10", 1 }, new object[] { stored.TypeName, stored.Description, stored.FilterAndViewData, stored.UserId });
+
+            var again = new FilterManagerViewModel(report);
+            again.SelectedFilter = Assert.Single(again.Filters);
+            again.Delete();
+            Assert.Empty(new FilterAndViewSettingsProvider().GetAll(AssetsType.Filter));
+        }
+
+        /// <summary>
+        /// A report's current layout saved as a view (with the columns it shows and its filter) and marked as the one it
+        /// opens with: the report opened again lists it among its views and applies it.
+        /// </summary>
+        [Fact]
+        public void CurrentLayoutSavedAsAViewIsTheReportsViewNextTime()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(report.Menu);
+            report.LoadViews();
+            var save = new ViewManagerViewModel(report, report.Model.ValuesType, "ItemContractSalesData.ReportList.InitialView");
+            save.New("bGF5b3V0", "[TotalValue] > 10");
+            save.SelectedView.Description = "Big";
+            save.SelectedView.IsDefault = true;
+            save.VisibleColumns.Add(report.ModelColumns[0].FieldCaption);
+            Assert.True(save.Save());
+
+            var again = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(again.Menu);
+            again.LoadViews();
+            RalnoRa.GC.Core.Model.LayoutView view = again.Views.Single(v => v.Description == "Big");
+            Assert.Equal(view.ViewID, again.AppliedView);
+            Assert.Equal("[TotalValue] > 10", view.AppliedFilter);
+            Assert.Equal(new[] { report.ModelColumns[0].FieldName }, view.Details[typeof(ItemContractSalesData).FullName].VisibleColumns);
         }
 
         public void Dispose()
