@@ -90,9 +90,13 @@ namespace RalnoRa.Business
             return true;
         }
 
+        /// <summary>Opens the stored receipt of the current type and series with this number; false when there is none.</summary>
         public override bool SetNumber(int number)
         {
-            CurrentDocument.Number = number;
+            ReceiptDocument stored = new ReceiptDocumentProvider(DbContext).Get(CurrentDocument.Type, CurrentDocument.Series, number);
+            if (stored == null)
+                return false;
+            CurrentDocument = stored;
             return true;
         }
 
@@ -144,6 +148,29 @@ namespace RalnoRa.Business
         public void SetPaymentType(PaymentTypeBE paymentType)
         {
             CurrentDocument.PaymentType = paymentType;
+        }
+
+        /// <summary>The line the receipt screen works on (what SetMarkedForPaymentFlag and SetDetailAmountToPay change).</summary>
+        public ReceiptDocumentDetail CurrentDetail { get; set; }
+
+        /// <summary>The current line paid whole (what it owes) or not at all; the totals follow.</summary>
+        public void SetMarkedForPaymentFlag(bool marked)
+        {
+            if (CurrentDetail == null)
+                return;
+            CurrentDetail.MarkedForPayment = marked;
+            CurrentDetail.PaidAmount = marked ? CurrentDetail.DueValue : 0;
+            Calculate();
+        }
+
+        /// <summary>The current line paid with the amount typed in; it is marked while something is paid.</summary>
+        public void SetDetailAmountToPay(decimal amount)
+        {
+            if (CurrentDetail == null)
+                return;
+            CurrentDetail.PaidAmount = amount;
+            CurrentDetail.MarkedForPayment = amount != 0;
+            Calculate();
         }
 
         public void SetOtherValues(decimal otherValues)

@@ -177,6 +177,92 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// What the suppliers (Entities.EntityType 1) are owed: their documents on the checking
+        /// account, not deleted, still owing something, as receipt lines with nothing paid; oldest
+        /// first.
+        /// </summary>
+        public List<ReceiptDocumentDetail> GetAllSupplierPendingDocuments()
+        {
+            DataTable table = _currentDb.GetDataTable(
+                @"SELECT DH.Guid, DH.DocumentTypeId, DH.SerieId, DH.Number, DH.CreationDate, DH.DueDate, DH.Total, DH.DueValue, DH.ExtraDocReference, DH.Obs,
+                         DT.Description AS DocumentTypeDescription
+                  FROM DocumentsHeaders AS DH INNER JOIN XConfigDocumentsTypes AS DT ON DT.Id = DH.DocumentTypeId
+                       INNER JOIN Entities AS E ON E.KeyId = DH.EntityKeyId
+                  WHERE E.EntityType = @p_entityType AND DT.CheckingAccountFlow <> 0 AND IFNULL(DH.Deleted, 0) = 0 AND ABS(IFNULL(DH.DueValue, 0)) > 0.0001
+                  ORDER BY DH.CreationDate, DH.Id;",
+                new IDbDataParameter[] { _currentDb.CreateParameter("@p_entityType", 1) });
+            var pending = new List<ReceiptDocumentDetail>();
+            if (table == null)
+                return pending;
+            foreach (DataRow row in table.Rows)
+            {
+                pending.Add(new ReceiptDocumentDetail
+                {
+                    Guid = Guid.NewGuid(), InvoiceGuid = ParseGuid(row.GetValueOrFallback<string>("Guid")),
+                    Document = new DocumentIdentifier(row.GetValueOrFallback<int>("DocumentTypeId"), row.GetValueOrFallback<int>("SerieId"), row.GetValueOrFallback<int>("Number")),
+                    DocumentTypeDescription = row.GetValueOrFallback<string>("DocumentTypeDescription"), ExtraDocReference = row.GetValueOrFallback<string>("ExtraDocReference"),
+                    DocumentObs = row.GetValueOrFallback<string>("Obs") ?? string.Empty, CreationDate = row.GetValueOrFallback<DateTime>("CreationDate"),
+                    DueDate = row.GetValueOrFallback<DateTime>("DueDate"), Total = row.GetValueOrFallback<decimal>("Total"), DueValue = row.GetValueOrFallback<decimal>("DueValue")
+                });
+            }
+            return pending;
+        }
+
+        /// <summary>The receipts of the criteria's type and series as the receipt screen shows them, newest first.</summary>
+        public List<ReceiptDocument> GetForTypeAndSeries(DocumentSelectionCriteria criteria)
+        {
+            return GetAll(criteria, true).Select(ToDocument).ToList();
+        }
+
+        /// <summary>The stored receipt with this row id as a document, or null.</summary>
+        public ReceiptDocument Get(int id)
+        {
+            return ToDocument(ReceiptHeaderSelect(id));
+        }
+
+        /// <summary>The stored receipt of this type, series and number as a document, or null.</summary>
+        public ReceiptDocument Get(int type, int series, int number)
+        {
+            return ToDocument(ReceiptHeaderSelect(number, series, type));
+        }
+
+        /// <summary>The stored receipt with this guid as a document, or null.</summary>
+        public ReceiptDocument Get(Guid guid)
+        {
+            return ToDocument(ReceiptHeaderSelect(guid));
+        }
+
+        /// <summary>
+        /// A stored receipt as ReceiptDocumentManager makes it (the reverse of its header): each line
+        /// is a document paid with its TotalIncome; what is paid is the receipt's Total.
+        /// </summary>
+        private static ReceiptDocument ToDocument(ReceiptHeaderBE header)
+        {
+            if (header == null)
+                return null;
+            Entity entity = null;
+            if (header.EntityKeyId != null && GlobalVars.GlobalDictionaryEntities != null)
+                GlobalVars.GlobalDictionaryEntities.TryGetValue(header.EntityKeyId, out entity);
+            return new ReceiptDocument
+            {
+                Guid = header.Guid, Type = header.DocumentTypeId, Series = header.SerieId, Number = header.Number, ATCUD = header.ATCUD,
+                TypeEntity = GlobalVars.GlobalListXConfigDocumentsTypes?.FirstOrDefault(x => x.Id == header.DocumentTypeId),
+                SeriesEntity = GlobalVars.GlobalListXConfigDocumentsSeries?.FirstOrDefault(x => x.Id == header.SerieId),
+                CreateDate = header.CreationDate, OsDate = header.OsDate, SalesManId = header.CreationUserId, NumbersCopies = header.NumberCopies, Deleted = header.Deleted,
+                Entity = entity ?? new Entity { KeyId = header.EntityKeyId, Name = header.EntityDescription, Vat = header.EntityVat },
+                Address = new Address { Line1 = header.EntityAddress, PostalCode = header.EntityPostalCode, City = header.EntityCity, StateOrProvince = header.EntityState },
+                DiscountValue = header.DiscountValue, DiscountOnNetAmount = header.DiscountOnNetAmount, OtherValues = header.OtherValues, Obs = header.Obs,
+                TotalAmount = (header.ReceiptBodyList ?? new List<ReceiptBodyBE>()).Sum(x => x.TotalIncome), VirtualTotalAmount = header.Total, PaidAmount = header.Total,
+                Details = (header.ReceiptBodyList ?? new List<ReceiptBodyBE>()).Select(x => new ReceiptDocumentDetail
+                {
+                    Guid = x.Guid, InvoiceGuid = x.InvoiceGuid, Document = new DocumentIdentifier(x.DocumentTypeId, x.SerieId, x.Number),
+                    DocumentTypeDescription = x.DocumentTypeDescription, ExtraDocReference = x.ExtraDocReference, DocumentObs = x.DocumentObs, CreationDate = x.CreationDate,
+                    DueDate = x.DueDate, Total = x.Total, DueValue = x.DueValue, PaidAmount = x.TotalIncome, PaidHoldingTaxAmount = x.TotalHoldingTaxes, MarkedForPayment = true
+                }).ToList()
+            };
+        }
+
+        /// <summary>
         /// The receipt's payment lines from the payments taken in the payment screen (one line per
         /// payment, with its bank, voucher, card terminal or MB Way detail).
         /// </summary>

@@ -47,6 +47,9 @@ namespace RalnoRa.Entities
 
         public decimal PaidAmount { get; set; }
 
+        /// <summary>The document is paid whole by the receipt (the receipt screen's check column).</summary>
+        public bool MarkedForPayment { get; set; }
+
         public decimal PaidNetAmount { get; set; }
 
         public decimal PaidTaxAmount { get; set; }

@@ -1261,6 +1261,16 @@ namespace RalnoRa.Entities
         #region Business Logic
 
         /// <summary>
+        /// Whether a new document may take the series: an inactive one only when the user's
+        /// preference shows inactive series (as the documents converter and manual checking
+        /// account screens filter them).
+        /// </summary>
+        public bool VisibleForDocuments()
+        {
+            return !Inactive || (Framework.SystemSettings.CurrentUser != null && Framework.SystemSettings.CurrentUser.Preferences.ShowInactiveSeriesInDocuments);
+        }
+
+        /// <summary>
         /// Returns true if it's a valid value to insert a new document
         /// </summary>
         public bool IsValidForNormalSaleUsage()

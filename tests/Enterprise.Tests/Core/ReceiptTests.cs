@@ -4,6 +4,8 @@ using System.Linq;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
+using RalnoRa.GC.Core.Presenter;
+using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
 using Xunit;
 
@@ -11,7 +13,8 @@ namespace Enterprise.Tests.Core
 {
     /// <summary>
     /// Receipts as the POS's receipt screen (036 DocumentUI) makes them through ReceiptDocumentProvider:
-    /// the customer's open invoices listed, one paid in two receipts, a receipt cancelled.
+    /// the customer's open invoices listed, one paid in two receipts, a receipt cancelled; and as the
+    /// back office's receipt screen makes them.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ReceiptTests : IDisposable
@@ -24,7 +27,7 @@ namespace Enterprise.Tests.Core
             // A receipt type: it credits the customer's account (flow 2), as receipts do.
             _db.Context.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (Id, KeyId, InvoiceType, Description, DocumentType, CheckingAccountFlow, StockFlow, CashierFlow, EntityType) " +
                                        "VALUES (10, 'RC', 'RC', 'Recibo', " + (int)EDocumentType.Sales + ", 2, 0, 1, 0);");
-            _receiptType = new XConfigDocumentsTypesBE { Id = 10, KeyId = "RC", Description = "Recibo", CheckingAccountFlow = 2 };
+            _receiptType = new XConfigDocumentsTypesBE { Id = 10, KeyId = "RC", InvoiceType = "RC", Description = "Recibo", CheckingAccountFlow = 2 };
             GlobalVars.GlobalListXConfigDocumentsTypes.Add(_receiptType);
         }
 
@@ -140,6 +143,36 @@ namespace Enterprise.Tests.Core
             Assert.Equal(4m, sales.Get<SalesDocument>(invoice).DueValue);
             Assert.Equal(-4m, accounts.GetCustomerBalance("C1"));
             Assert.Equal(4m, Assert.Single(receipts.GetAllPendingDocuments("C1", _receiptType)).DueValue);
+        }
+
+        /// <summary>
+        /// The back office's receipt screen (ReceiptDocumentViewModel, as the ribbon opens it with
+        /// the receipts' nature): the customer's open invoice is its line; with nothing marked it is
+        /// not stored; marked whole and paid in cash it is stored numbered, reads back through the
+        /// presenter and leaves the invoice owing nothing.
+        /// </summary>
+        [Fact]
+        public void TheReceiptScreenPaysTheOpenInvoice()
+        {
+            Guid invoice = SellOnAccount();
+            var screen = new ReceiptDocumentViewModel("RC");
+            screen.AccountId = "C1";
+            Assert.Equal(10m, Assert.Single(screen.Model.Details).DueValue);
+            screen.ReceiptPresenter.DocumentPaymentDetailsRequest += (sender, e) =>
+            {
+                e.PaymentDetails = new List<InvoicePaymentDetailsBE> { new InvoicePaymentDetailsBE { PaymentTypeId = 1, PaymentMechanism = "NU", CurrencyId = 1, CurrencyRate = 1, Total = 10m } };
+                e.Handled = true;
+            };
+            screen.SaveDocument(null);
+            Assert.True(screen.CanEditDocument);
+
+            screen.MarkedForPaymentHeader = true;
+            screen.SaveDocument(null);
+            Assert.False(screen.CanEditDocument);
+            ReceiptDocument stored = new ReceiptDocumentPresenter("RC").GetEntity(screen.Model.Guid.ToString());
+            Assert.Equal(10m, stored.PaidAmount);
+            Assert.Equal(invoice, Assert.Single(stored.Details).InvoiceGuid);
+            Assert.Equal(0m, new SalesDocumentProvider(_db.Context).Get<SalesDocument>(invoice).DueValue);
         }
 
         /// <summary>
