@@ -12,10 +12,13 @@ namespace RalnoRa.GC.Reports.Model
 
         public string WhereClause { get; set; }
 
+        /// <summary>What follows the where clause (GROUP BY, ORDER BY...) in a query written in parts (dynamic reports).</summary>
+        public string OtherClauses { get; set; }
+
         /// <summary>Name given to the table of the query's rows.</summary>
         public string DataTableName { get; set; }
 
-        /// <summary>The SQL that runs: Sql with the where clause in its place.</summary>
-        public string FinalQuery => (Sql ?? string.Empty).Replace(WHERE_CLAUSE, WhereClause ?? string.Empty);
+        /// <summary>The SQL that runs: Sql with the where clause in its place, then the other clauses.</summary>
+        public string FinalQuery => (Sql ?? string.Empty).Replace(WHERE_CLAUSE, WhereClause ?? string.Empty) + (string.IsNullOrEmpty(OtherClauses) ? string.Empty : " " + OtherClauses);
     }
 }

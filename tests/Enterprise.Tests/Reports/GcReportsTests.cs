@@ -415,6 +415,62 @@ namespace Enterprise.Tests.Reports
             Assert.Equal(new[] { report.ModelColumns[0].FieldName }, view.Details[typeof(ItemContractSalesData).FullName].VisibleColumns);
         }
 
+        /// <summary>
+        /// A report written as SQL in the dynamic report screen: saving checks its query, takes the fields it gives and
+        /// stores it; opened as the ribbon opens dynamic reports (by its guid), it runs and gives the query's rows.
+        /// </summary>
+        [Fact]
+        public void DynamicReportWrittenAsSqlIsStoredAndRuns()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C1", Name = "Customer one" }, true);
+            var screen = new DynamicReportViewModel();
+            screen.Model.Name = "Customers";
+            screen.SQLQuery = "SELECT KeyId, Name FROM Entities " + ReportQuery.WHERE_CLAUSE;
+            screen.SQLQueryWhere = "WHERE KeyId = 'C1'";
+            screen.SQLQueryOthers = "ORDER BY Name";
+            screen.SaveEntity(null);
+            Assert.False(screen.IsNew);
+            Assert.Equal(new[] { "KeyId", "Name" }, screen.Fields.Select(f => f.Name));
+
+            var report = new ReportViewModel(screen.Model.Guid);
+            report.Model.Refresh();
+            System.Data.DataRowView row = Assert.Single(report.Model.Values.Cast<System.Data.DataRowView>());
+            Assert.Equal("Customer one", row["Name"]);
+        }
+
+        /// <summary>
+        /// The dashboard's customer widgets: the top customers rank the period's buyers by their sales (returns and
+        /// purchases left out), and the return rate gives what each customer returned of what they bought.
+        /// </summary>
+        [Fact]
+        public void DashboardCustomerWidgetsRankCustomersAndTheirReturns()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Db.CurrentDatabase.ExecuteCommand(
+                "INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES " +
+                "(901, 'TS', 'Sale', 0, 1, 'FT'), (902, 'TR', 'Return', 0, 2, 'NC'), (904, 'TP', 'Purchase', 1, 1, 'FT');");
+            DateTime today = DateTime.Today.AddHours(12);
+            void Document(int type, string customer, decimal total) =>
+                Db.CurrentDatabase.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, EntityKeyId, EntityDescription, Total) " +
+                                                  "VALUES (UUID(), " + type + ", 1, 1, @date, @date, '" + customer + "', 'Name " + customer + "', " + total.ToString(System.Globalization.CultureInfo.InvariantCulture) + ");",
+                    new System.Data.IDbDataParameter[] { Db.CurrentDatabase.CreateParameter("@date", today) });
+            Document(901, "C1", 100m);
+            Document(902, "C1", 25m);
+            Document(901, "C2", 300m);
+            Document(904, "C3", 999m);
+
+            var top = new TopCustomersReport();
+            top.Refresh();
+            Assert.Equal(new[] { "C2 300", "C1 100" }, top.Values.Cast<WidgetTotalData>().Select(x => $"{x.KeyId} {x.Total:0}"));
+
+            var returns = new CustomerReturnRateReport();
+            returns.Refresh();
+            Assert.Equal(new[] { "C1 100 25 25", "C2 300 0 0" }, returns.Values.Cast<CustomerReturnRateData>().Select(x => $"{x.EntityKeyId} {x.Sales:0} {x.Returns:0} {x.Rate:0}"));
+        }
+
         public void Dispose()
         {
             try
