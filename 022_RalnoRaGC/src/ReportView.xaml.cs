@@ -39,6 +39,7 @@ using DevExpress.XtraPrinting;
 using DevExpress.Xpf.Printing;
 using System.Windows.Data;
 using RalnoRa.Entities;
+using LayoutView = RalnoRa.GC.Core.Model.LayoutView;
 
 namespace RalnoRa.GC
 {
@@ -798,6 +799,14 @@ namespace RalnoRa.GC
             throw new NotSupportedException();
         }
 
+        public void Close()
+        {
+            if (Parent is ContentPresenter container && container.Parent is DocumentPanel panel)
+                panel.Closed = true;
+            _viewModel.OnViewClosed();
+            OnViewClosed();
+        }
+
         private void OnViewClosed()
         {
             if (ViewClosed != null)
@@ -1397,7 +1406,7 @@ namespace RalnoRa.GC
         {
             try
             {
-                PasswordSelectionView dialog = new PasswordSelectionView(new PasswordSelectionViewModel(e));
+                PasswordSelectionView dialog = new PasswordSelectionView(new RalnoRa.ViewModel.PasswordSelectionViewModel(e));
                 if(dialog.ShowDialog().GetValueOrDefault())
                 {
                     e.Handled = true;

@@ -35,6 +35,13 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The user may select several of the report's rows (the view hands them to the view model).</summary>
         public virtual bool AllowMultipleSelection => false;
 
+        /// <summary>The fields of the report's pivot grid: amounts in the data area, the year and month across, the others down.</summary>
+        public virtual List<PivotGridField> Fields => ValuesType.GetColumns().Select(c => new PivotGridField
+        {
+            Name = "field" + c.FieldName, FieldName = c.FieldName, Caption = c.FieldCaption,
+            Area = c.PropertyType == typeof(decimal) ? PivotFieldArea.DataArea : c.FieldName == "Year" || c.FieldName == "Month" ? PivotFieldArea.Column : PivotFieldArea.RowArea
+        }).ToList();
+
         /// <summary>The object whose data the report shows (the screen it is opened from).</summary>
         public virtual object BindingObject { get; set; }
 

@@ -34,6 +34,16 @@ public partial class DashboardReportView : UserControl, IView<ReportViewModel>, 
 
 	public event EventHandler<ViewClosedEventArgs> ViewClosed;
 
+	/// <summary>A report's table in a dashboard widget, with the widget's bar (refresh, print, SQL) when showMenu is set.</summary>
+	public DashboardReportView(ReportViewModel viewModel, bool showMenu)
+	{
+		_viewModel = viewModel;
+		InitializeComponent();
+		mainBar.Visible = showMenu;
+		SetBinding();
+		base.Loaded += View_Loaded;
+	}
+
 	private void View_Loaded(object sender, RoutedEventArgs e)
 	{
 		base.Loaded -= View_Loaded;
@@ -45,7 +55,7 @@ public partial class DashboardReportView : UserControl, IView<ReportViewModel>, 
 		base.DataContext = _viewModel;
 		// The layout of view "0" is replaced with the grid's current layout, so that view always
 		// holds the layout in effect when the panel was shown.
-		LayoutView layoutView = _viewModel.Views.SingleOrDefault((LayoutView x) => x.ViewID.Equals("0"));
+		RalnoRa.GC.Core.Model.LayoutView layoutView = _viewModel.Views.SingleOrDefault((RalnoRa.GC.Core.Model.LayoutView x) => x.ViewID.Equals("0"));
 		if (layoutView != null)
 		{
 			MemoryStream memoryStream = new MemoryStream();
@@ -233,7 +243,7 @@ public partial class DashboardReportView : UserControl, IView<ReportViewModel>, 
 		ConfigHelper.Save(_viewModel.Model.ValuesType.Name + ".ReportList.Views", layout);
 	}
 
-	private void GetLayoutSettings(LayoutView lv)
+	private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
 	{
 		MemoryStream stream = new MemoryStream(Convert.FromBase64String(lv.LayoutSettings));
 		ReportList.RestoreLayoutFromStream(stream);
@@ -402,7 +412,7 @@ public partial class DashboardReportView : UserControl, IView<ReportViewModel>, 
 		{
 			// Only a default layout stored at the model type's shared layout path is used for
 			// preview.
-			Layout layout = _viewModel.Layouts.FirstOrDefault((Layout x) => x.IsDefault && x.Path == _viewModel.Model.GetType().GetReportsLayoutPath(localPath: false));
+			Layout layout = _viewModel.Layouts.FirstOrDefault((Layout x) => x.IsDefault && x.Path == _viewModel.Model.GetType().GetReportsLayoutPath(false));
 			if (layout != null && layout != null)
 			{
 				_viewModel.PreviewLayout(new CommandParameter(layout.Guid.ToString()));

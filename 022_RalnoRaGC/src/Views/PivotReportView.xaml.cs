@@ -134,7 +134,7 @@ namespace RalnoRa.GC.Views
 
             _focusedCellChanged = new RoutedEventHandler(OnFocusedCellChanged);
 
-            _viewModel.MenuChanged += new EventHandler<EntityListMenuChangedEventArgs>(viewModel_MenuChanged);
+            _viewModel.MenuChanged += new EventHandler<ReportMenuChangedEventArgs>(viewModel_MenuChanged);
 
             _viewModel.ManageViewsRequest += new EventHandler<EventArgs>(viewModel_ManageViewsRequest);
             _viewModel.SaveActualViewRequest += new EventHandler<EventArgs>(viewModel_SaveActualViewRequest);
@@ -144,7 +144,7 @@ namespace RalnoRa.GC.Views
             _viewModel.GetLayoutSettings += new PivotReportViewModel.GetLayoutSettingsHandler(_viewModel_GetLayoutSettings);
             _viewModel.SetGridSettings += new EventHandler(_viewModel_SetGridSettings);
 
-            _viewModel.ModelColumns = _viewModel.ModelType.GetColumns(RalnoRa.Utils.BrowsableFlagTypes.Column);
+            _viewModel.ModelColumns = _viewModel.ModelType.GetColumns(RalnoRa.Utils.BrowsableFlagTypes.InReports);
 
             this.uiPivotGrid.FocusedCellChanged += _focusedCellChanged;
 
@@ -171,7 +171,7 @@ namespace RalnoRa.GC.Views
         {
             _viewModel.ExportRequest -= new EventHandler<ExportEventArgs>(viewModel_ExportRequest);
             _viewModel.PreviewRequest -= new EventHandler<EventArgs>(viewModel_PreviewRequest);
-            _viewModel.MenuChanged -= new EventHandler<EntityListMenuChangedEventArgs>(viewModel_MenuChanged);
+            _viewModel.MenuChanged -= new EventHandler<ReportMenuChangedEventArgs>(viewModel_MenuChanged);
 
             _viewModel.ManageViewsRequest -= new EventHandler<EventArgs>(viewModel_ManageViewsRequest);
             _viewModel.SaveActualViewRequest -= new EventHandler<EventArgs>(viewModel_SaveActualViewRequest);
@@ -182,7 +182,7 @@ namespace RalnoRa.GC.Views
             _viewModel.SetGridSettings -= new EventHandler(_viewModel_SetGridSettings);
         }
 
-        void viewModel_MenuChanged(object sender, EntityListMenuChangedEventArgs e)
+        void viewModel_MenuChanged(object sender, ReportMenuChangedEventArgs e)
         {
             if(e.ChangedMenu != null)
             {
@@ -206,7 +206,7 @@ namespace RalnoRa.GC.Views
 
         void viewModel_UpdateViewRequest(object sender, EventArgs e)
         {
-            LayoutView lv = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
+            RalnoRa.GC.Core.Model.LayoutView lv = _viewModel.Views.SingleOrDefault(x => x.ViewID.Equals(_viewModel.AppliedView));
 
             if(lv != null && lv.LayoutSettings != null)
             {
@@ -223,7 +223,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        private void GetLayoutSettings(LayoutView lv)
+        private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
         {
             // LayoutSettings is Base64 text from the grid's SaveLayoutToStream; non-Base64 text
             // throws here.
@@ -234,7 +234,7 @@ namespace RalnoRa.GC.Views
                 //Si es un layout por defecto debo restaurarle la visibilidad por default sino se restaurar una incorrecta en ocasiones
                 if(lv.ViewID.Equals("0"))
                 {
-                    RalnoRa.Framework.Column.UpdateDefaultVisility(_viewModel.ModelColumns, this._viewModel.ModelType.GetColumns(RalnoRa.Utils.BrowsableFlagTypes.Column).ToList());
+                    RalnoRa.Framework.Column.UpdateDefaultVisility(_viewModel.ModelColumns, this._viewModel.ModelType.GetColumns(RalnoRa.Utils.BrowsableFlagTypes.InReports).ToList());
                 }
                 else
                 {
@@ -503,12 +503,12 @@ namespace RalnoRa.GC.Views
                 {
                     if(_viewModel.AppliedView.Equals("0"))
                     {
-                        LayoutView lv = _viewModel.Views.SingleOrDefault(v => v.ViewID.Equals("0"));
+                        RalnoRa.GC.Core.Model.LayoutView lv = _viewModel.Views.SingleOrDefault(v => v.ViewID.Equals("0"));
 
                         if(lv != null)
                         {
                             lv.LayoutSettings = xpmGridLayout;
-                            ConfigHelper.Save(_viewModel.ModelType.Name + ".DefaultView", lv, SecondaryIdMode.Add);
+                            ConfigHelper.Save(_viewModel.ModelType.Name + ".DefaultView", lv, SecondaryIdMode.User);
                         }
                     }
                     else
@@ -518,7 +518,7 @@ namespace RalnoRa.GC.Views
 
                         if(faSettings != null)
                         {
-                            LayoutView lv = Newtonsoft.Json.JsonConvert.DeserializeObject<LayoutView>(faSettings.FilterAndViewData);
+                            RalnoRa.GC.Core.Model.LayoutView lv = Newtonsoft.Json.JsonConvert.DeserializeObject<RalnoRa.GC.Core.Model.LayoutView>(faSettings.FilterAndViewData);
 
                             if(lv != null)
                             {

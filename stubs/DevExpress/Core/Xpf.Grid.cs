@@ -191,7 +191,7 @@ namespace DevExpress.Xpf.Grid
         public void ExportToXls(string filePath, XlsExportOptions options) { }
         public void ExportToXls(Stream stream, XlsExportOptions options) { }
         public void ExportToXlsx(string filePath, XlsxExportOptions options) { }
-        public void ExportToCsv(string filePath, CsvExportOptions options) { }
+        public void ExportToCsv(string filePath, CsvExportOptions options = null) { }
         public void ExportToHtml(string filePath) { }
 
         public event CellValueChangedEventHandler CellValueChanged;

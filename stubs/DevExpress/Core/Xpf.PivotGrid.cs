@@ -37,6 +37,8 @@ namespace DevExpress.Xpf.PivotGrid
         public void BeginUpdate() { }
         public void EndUpdate() { }
         public void RefreshData() { }
+        public void ExportToPdf(string filePath) { }
+        public void ExportToXls(string filePath) { }
         public void BestFit(bool fitRowArea, bool fitDataArea) { }
         public void SaveLayoutToStream(System.IO.Stream stream) { }
         public void RestoreLayoutFromStream(System.IO.Stream stream) { }
@@ -159,5 +161,30 @@ namespace DevExpress.Xpf.PivotGrid
     public class PivotFieldEventArgs : RoutedEventArgs
     {
         public PivotGridField Field { get; set; }
+    }
+}
+
+namespace DevExpress.Xpf.PivotGrid.Internal
+{
+    using System.Collections.Generic;
+
+    /// <summary>Stand-in: the names taken by a pivot grid's fields, and the next free default name (prefix + number).</summary>
+    public class NamesController
+    {
+        private readonly string _prefix;
+        private readonly HashSet<string> _names = new HashSet<string>();
+
+        public NamesController(string prefix) { _prefix = prefix; }
+
+        public void RegisterAvailableName(string name) { if (name != null) _names.Add(name); }
+
+        public void UnRegisterAvailableName(string name) { _names.Remove(name); }
+
+        public string GetNextDefaultName()
+        {
+            int i = 1;
+            while (_names.Contains(_prefix + i)) i++;
+            return _prefix + i;
+        }
     }
 }

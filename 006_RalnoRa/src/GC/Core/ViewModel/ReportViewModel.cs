@@ -675,6 +675,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             try
             {
+                Refreshing = true;
                 _report.Refresh();
 
             }
@@ -683,7 +684,21 @@ namespace RalnoRa.GC.Core.ViewModel
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(35454),
                     Language.Translate(33132) + ex.Message);
             }
+            finally
+            {
+                Refreshing = false;
+            }
         }
+
+        public void Refresh()
+        {
+            Refresh(null);
+        }
+
+        /// <summary>A refresh runs (in the background).</summary>
+        public bool Refreshing { get; private set; }
+
+        public List<ReportParameterGroup> ParameterGroups => _report.ParameterGroups;
 
         public DelegateCommand<CommandParameter> ExecuteRefresh
         {
@@ -1107,7 +1122,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// CreatePrintLayoutMenu. When the report has a generic report, the visible rows go into
         /// its Details and the generic report is printed, with the layout typed to match.
         /// </summary>
-        private void PreviewLayout(CommandParameter param)
+        public void PreviewLayout(CommandParameter param)
         {
             Layout selectedLayout = _layoutPresenter.GetLayout(new Guid(param.Action));
             GetVisibleData();
