@@ -97,10 +97,15 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The SQL whose rows are the values (key, description) when AvailableValueType is Query.</summary>
         public string Query { get; set; }
 
-        public object Clone()
+        public DynamicReportParameter Clone()
         {
             var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
             return JsonConvert.DeserializeObject<DynamicReportParameter>(JsonConvert.SerializeObject(this, settings), settings);
+        }
+
+        object ICloneable.Clone()
+        {
+            return Clone();
         }
 
         public string Name { get; set; }

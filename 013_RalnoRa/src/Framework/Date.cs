@@ -9,6 +9,12 @@ namespace RalnoRa.Framework
     /// </summary>
     public struct Date : IComparable<Date>, IEquatable<Date>, IFormattable
     {
+        /// <summary>The date written in the text (any form DateTime reads, in the current culture).</summary>
+        public static Date Parse(string text)
+        {
+            return DateTime.Parse(text);
+        }
+
         private readonly DateTime _value;
 
         public Date(DateTime value)

@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Factories
             ProductionOrderView xxx = new ProductionOrderView((ProductionOrderViewModel)ViewModel);
             ViewManager.AppendView(ViewModel, xxx);
             // Logged only after the view is appended, so a failed cast or append records nothing.
-            RalnoRa.Utils.TorveVoModuleLogger.Write(RalnoRa.Utils.TorveVoModuleLogger.Module.GenericDoc);
+            RalnoRa.Utils.TorveVoModuleLogger.Write(RalnoRa.Utils.TorveVoModuleLogger.Module.ProductionOrder);
             return xxx;
         }
     }

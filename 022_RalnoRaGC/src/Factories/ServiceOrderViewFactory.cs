@@ -18,7 +18,7 @@ namespace RalnoRa.GC.Factories
             var view = new ServiceOrderView((ServiceOrderViewModel)ViewModel);
             ViewManager.AppendView(ViewModel, view);
             // The log write happens only after the view has been appended.
-            TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.GC);
+            TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.ServiceOrder);
             return view;
         }
     }

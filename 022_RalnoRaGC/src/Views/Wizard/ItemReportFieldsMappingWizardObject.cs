@@ -10,6 +10,7 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.GC.Reports.Model;
 using DevExpress.Xpf.Grid;
 using System.Reflection;
+using RalnoRa.Framework;
 
 namespace RalnoRa.GC.Views.Wizard
 {
@@ -122,25 +123,25 @@ namespace RalnoRa.GC.Views.Wizard
                         DynamicReport dynamicReport = (DynamicReport)_report.Model;
                         if (dynamicReport != null && dynamicReport.Data != null && dynamicReport.Data.Fields != null)
                         {
-                            foreach (var field in dynamicReport.Data.Fields)
+                            foreach (var @field in dynamicReport.Data.Fields)
                             {
-                                string fieldCaption = string.IsNullOrEmpty(field.Caption) ? field.Name : field.Caption;
-                                if (field.EntityType == typeof(ItemBE))
-                                    _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemKeyId, field.Name), fieldCaption);
-                                else if (field.EntityType == typeof(ItemBarcodeBE))
-                                    _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemBarcode, field.Name), fieldCaption);
+                                string fieldCaption = string.IsNullOrEmpty(@field.Caption) ? @field.Name : @field.Caption;
+                                if (@field.EntityType == typeof(ItemBE))
+                                    _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemKeyId, @field.Name), fieldCaption);
+                                else if (@field.EntityType == typeof(ItemBarcodeBE))
+                                    _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.Barcode, @field.Name), fieldCaption);
 
                                 // This test is independent of the item test above, so a string
                                 // column holding item codes is also offered as an attributes
                                 // source.
-                                if (field.FieldType == typeof(string))
-                                    _attributesFields.Add(field.Name, fieldCaption);
-                                else if (field.FieldType == typeof(int) || field.FieldType == typeof(long) || field.FieldType == typeof(decimal) || field.FieldType == typeof(double) || field.FieldType == typeof(float))
+                                if (@field.FieldType == typeof(string))
+                                    _attributesFields.Add(@field.Name, fieldCaption);
+                                else if (@field.FieldType == typeof(int) || @field.FieldType == typeof(long) || @field.FieldType == typeof(decimal) || @field.FieldType == typeof(double) || @field.FieldType == typeof(float))
                                 {
                                     // Every numeric column is offered both as quantity and as
                                     // price; the user tells them apart.
-                                    _quantityFields.Add(field.Name, fieldCaption);
-                                    _priceFields.Add(field.Name, fieldCaption);
+                                    _quantityFields.Add(@field.Name, fieldCaption);
+                                    _priceFields.Add(@field.Name, fieldCaption);
                                 }
                             }
                         }
@@ -166,7 +167,7 @@ namespace RalnoRa.GC.Views.Wizard
                                     // one enumerated wins.
                                     fieldCaption = ((DisplayNameLocalized)attribute).DisplayName;
                                 }
-                                else if (attribute is EntityType && ((EntityType)attribute).Type == typeof(ItemBE))
+                                else if (attribute is EntityTypeAttribute && ((EntityTypeAttribute)attribute).EntityType == typeof(ItemBE))
                                     isItemField = true;
                                 else if (attribute is QuantityCellTemplateAttribute)
                                     isQuantityField = true;
@@ -204,7 +205,7 @@ namespace RalnoRa.GC.Views.Wizard
                                 {
                                     fieldCaption = ((DisplayNameLocalized)attributes[0]).DisplayName;
                                 }
-                                _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemDetails, pi.Name), fieldCaption);
+                                _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemBE, pi.Name), fieldCaption);
                             }
                             else if (pi.PropertyType == typeof(ItemBarcodeBE))
                             {
@@ -213,7 +214,7 @@ namespace RalnoRa.GC.Views.Wizard
                                 {
                                     fieldCaption = ((DisplayNameLocalized)attributes[0]).DisplayName;
                                 }
-                                _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemBarcodeDetails, pi.Name), fieldCaption);
+                                _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemBarcodeBE, pi.Name), fieldCaption);
                             }
                             else
                             {
@@ -228,9 +229,9 @@ namespace RalnoRa.GC.Views.Wizard
                                     {
                                         fieldCaption = ((DisplayNameLocalized)attribute).DisplayName;
                                     }
-                                    else if (attribute is EntityType && ((EntityType)attribute).Type == typeof(ItemBE))
+                                    else if (attribute is EntityTypeAttribute && ((EntityTypeAttribute)attribute).EntityType == typeof(ItemBE))
                                         isItemField = true;
-                                    else if (attribute is EntityType && ((EntityType)attribute).Type == typeof(ItemBarcodeBE))
+                                    else if (attribute is EntityTypeAttribute && ((EntityTypeAttribute)attribute).EntityType == typeof(ItemBarcodeBE))
                                         isItemBarcodeField = true;
                                     else if (attribute is QuantityCellTemplateAttribute)
                                         isQuantityField = true;
@@ -240,7 +241,7 @@ namespace RalnoRa.GC.Views.Wizard
                                 if (isItemField)
                                     _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemKeyId, pi.Name), fieldCaption);
                                 else if (isItemBarcodeField)
-                                    _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.ItemBarcode, pi.Name), fieldCaption);
+                                    _itemFields.Add(new Tuple<ItemDetailReportMapping.EntityFieldMapping, string>(ItemDetailReportMapping.EntityFieldMapping.Barcode, pi.Name), fieldCaption);
                                 else if (isQuantityField)
                                     _quantityFields.Add(pi.Name, fieldCaption);
                                 else if (isPriceField)
@@ -621,7 +622,7 @@ namespace RalnoRa.GC.Views.Wizard
                                     }
                                 }
                             }
-                            else if (_itemMapping.Item1 == ItemDetailReportMapping.EntityFieldMapping.ItemBarcode)
+                            else if (_itemMapping.Item1 == ItemDetailReportMapping.EntityFieldMapping.Barcode)
                             {
                                 ItemDetailImport itemLine = new ItemDetailImport() { KeyId = itemKeyId, Quantity = quantity, NetPrice = netPrice };
                                 ItemBarcodeBE itemBarcode = BarcodeGenerator.ParseBarcode(itemKeyId);
@@ -740,7 +741,7 @@ namespace RalnoRa.GC.Views.Wizard
                                     }
                                 }
                                 break;
-                            case ItemDetailReportMapping.EntityFieldMapping.ItemDetails:
+                            case ItemDetailReportMapping.EntityFieldMapping.ItemBE:
                                 object reportItemDetailsKeyIdValue = rowType.GetValue(_itemMapping.Item2, row);
                                 if (reportItemDetailsKeyIdValue != null)
                                 {
@@ -755,7 +756,7 @@ namespace RalnoRa.GC.Views.Wizard
                                     }
                                 }
                                 break;
-                            case ItemDetailReportMapping.EntityFieldMapping.ItemBarcode:
+                            case ItemDetailReportMapping.EntityFieldMapping.Barcode:
                                 object reportItemDetailsBarcodeValue = rowType.GetValue(_itemMapping.Item2, row);
                                 if (reportItemDetailsBarcodeValue != null)
                                 {
@@ -767,7 +768,7 @@ namespace RalnoRa.GC.Views.Wizard
                                     }
                                 }
                                 break;
-                            case ItemDetailReportMapping.EntityFieldMapping.ItemBarcodeDetails:
+                            case ItemDetailReportMapping.EntityFieldMapping.ItemBarcodeBE:
                                 object reportItemDetailsBarcodeDetailsValue = rowType.GetValue(_itemMapping.Item2, row);
                                 // The type test also rejects values of any other type. That leaves
                                 // the key empty, so the row is skipped.

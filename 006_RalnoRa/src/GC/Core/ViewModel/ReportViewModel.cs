@@ -118,11 +118,13 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
-        /// A dynamic report; parameters, when given, replace the report's own.
+        /// A dynamic report; columns, when given, are shown instead of the ones its query returns.
         /// </summary>
-        public ReportViewModel(DynamicReportData reportData, List<DynamicReportParameter> parameters = null)
-            : this(new DynamicReport(WithParameters(reportData, parameters)))
+        public ReportViewModel(DynamicReportData reportData, ObservableCollection<Column> columns = null)
+            : this(new DynamicReport(reportData))
         {
+            if (columns != null)
+                ModelColumns = OriginalColumns = columns;
         }
 
         /// <summary>
@@ -174,13 +176,6 @@ namespace RalnoRa.GC.Core.ViewModel
                     return (ReportBase)ctor.Invoke(take);
             }
             return (ReportBase)Activator.CreateInstance(reportType);
-        }
-
-        private static DynamicReportData WithParameters(DynamicReportData data, List<DynamicReportParameter> parameters)
-        {
-            if (data != null && parameters != null)
-                data.Parameters = parameters;
-            return data;
         }
 
         private void _report_RefreshDataRequest(object sender, EventArgs e)
@@ -716,7 +711,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// A GetVisibleDataRequest handler must be attached and must set VisibleData synchronously,
         /// because every caller reads _visibleData right after this returns.
         /// </summary>
-        private void GetVisibleData()
+        public void GetVisibleData()
         {
             EventArgs e = new EventArgs();
             GetVisibleDataRequest(this, e);
