@@ -471,6 +471,34 @@ namespace Enterprise.Tests.Reports
             Assert.Equal(new[] { "C1 100 25 25", "C2 300 0 0" }, returns.Values.Cast<CustomerReturnRateData>().Select(x => $"{x.EntityKeyId} {x.Sales:0} {x.Returns:0} {x.Rate:0}"));
         }
 
+        /// <summary>
+        /// The ribbon's business account movements in the scheduler: each movement of the period becomes an appointment
+        /// from its date to its payment date, named by its comment, at its account.
+        /// </summary>
+        [Fact]
+        public void BusinessAccountMovementsShowInTheSchedulerFromTheirDateToTheirPayment()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var db = Db.CurrentDatabase;
+            db.ExecuteCommand("INSERT INTO BusinessAccounts (Id, Description, Name, Type) VALUES (7, 'Main bank', 'Bank', 0);" +
+                              "INSERT INTO BusinessAccountLedger (BusinessAccountId, CreationDate, PaymentDate, EntityType, EntityKeyId, AccountHeadingId, AccountCategoryId, BalanceType, " +
+                              "Amount, Comments, CurrencyId, CurrencyRate, DocReferences, DocumentTypeId, DocumentSerieId, DocumentNumber, IsManual) " +
+                              "VALUES (7, @date, @paid, 0, '', 0, 0, 0, 40, 'Rent cheque', 1, 1, '', 0, 0, 0, 1);",
+                new System.Data.IDbDataParameter[] { db.CreateParameter("@date", DateTime.Today.AddHours(9)), db.CreateParameter("@paid", DateTime.Today.AddDays(20)) });
+
+            var viewModel = new RalnoRa.GC.Core.ViewModel.SchedulerReportViewModel(typeof(BusinessAccountReport));
+            using (var shown = new System.Threading.ManualResetEventSlim())
+            {
+                viewModel.RaiseAppoitmentBEtoSchedulerAppointment += (s, e) => shown.Set();
+                viewModel.Refresh(null);
+                Assert.True(shown.Wait(TimeSpan.FromSeconds(30)));
+            }
+            SchedulerReportBaseData appointment = Assert.Single(viewModel.Appointments);
+            Assert.Equal(new object[] { "Rent cheque", "Main bank", DateTime.Today.AddHours(9), DateTime.Today.AddDays(20) },
+                new object[] { appointment.Subject, appointment.Location, appointment.StartTime, appointment.EndTime });
+        }
+
         public void Dispose()
         {
             try
