@@ -499,6 +499,33 @@ namespace Enterprise.Tests.Reports
                 new object[] { appointment.Subject, appointment.Location, appointment.StartTime, appointment.EndTime });
         }
 
+        /// <summary>
+        /// A dynamic chart over a dynamic report, stored and read back as the dashboards read it, draws the report's rows:
+        /// its argument and value columns as the chart's points, one series for each value of its series column.
+        /// </summary>
+        [Fact]
+        public void DynamicChartDrawsItsDynamicReportsRows()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C1", Name = "North" }, true);
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C2", Name = "South" }, true);
+            var report = new DynamicReportData { Name = "Customers", ReportType = (int)GCReportType.DynamicReport, Query = new ReportQuery { Sql = "SELECT KeyId, Name, LENGTH(KeyId) + 1 AS Amount FROM Entities WHERE KeyId IN ('C1', 'C2')" } };
+            Assert.True(new RalnoRa.Presenter.DynamicReportPresenter(false).Save(report, true));
+            var chart = new DynamicChartData { Name = "Customer chart" };
+            chart.SettingsEntity.DynamicReportGuid = report.Guid;
+            chart.SettingsEntity.Argument = "KeyId";
+            chart.SettingsEntity.Value = "Amount";
+            chart.SettingsEntity.SerieMember = "Name";
+            Assert.True(new RalnoRa.Presenter.DynamicChartPresenter().Save(chart, true));
+
+            var viewModel = new ChartReportViewModel(Assert.Single(new RalnoRa.Presenter.DynamicChartPresenter().GetEntityList()));
+            viewModel.Model.Refresh();
+            Assert.True(viewModel.IsDynamicChart);
+            Assert.Equal(new[] { "C1 3", "C2 3" }, viewModel.Model.Values.Cast<ChartPointData>().OrderBy(p => p.Argument).Select(p => $"{p.Argument} {p.Value:0}"));
+            Assert.Equal(new[] { "North", "South" }, viewModel.ChartSeries.Select(s => s.DisplayName).OrderBy(n => n));
+        }
+
         public void Dispose()
         {
             try

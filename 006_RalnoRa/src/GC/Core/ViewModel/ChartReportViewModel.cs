@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using RalnoRa.Framework;
+using RalnoRa.GC.Reports.Data;
 using RalnoRa.GC.Reports.Model;
 
 namespace RalnoRa.GC.Core.ViewModel
@@ -16,6 +20,41 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public ChartReportViewModel(ChartReport report) : base(report)
         {
+        }
+
+        /// <summary>A dynamic chart: its series are read from its dynamic report's rows when it is refreshed.</summary>
+        public ChartReportViewModel(DynamicChartData chart) : base(new DynamicChart(chart))
+        {
+            ChartSettings = chart.SettingsEntity.Clone();
+            Model.ReportRefreshed += (s, e) => LoadDynamicSeries();
+        }
+
+        public bool IsDynamicChart => Model is DynamicChart;
+
+        public bool IsDrillDownChart => false;
+
+        /// <summary>The rows a dynamic chart is drawn from.</summary>
+        public DataTable ChartDataSource { get; private set; }
+
+        /// <summary>A dynamic chart's series: one, or one for each value of its series column.</summary>
+        public List<ChartSeries> ChartSeries { get; private set; } = new List<ChartSeries>();
+
+        public DynamicChartSettings ChartSettings { get; private set; }
+
+        private void LoadDynamicSeries()
+        {
+            var chart = (DynamicChart)Model;
+            DynamicReportData report = new DynamicReportProvider<DynamicReportData>().Get(chart.Data.SelectedDynamicReportGuid);
+            if (report == null)
+                return;
+            ChartDataSource = ReportDataProvider.GetInstance().ExecuteQuery(report.Query, chart.ParameterGroups);
+            ChartSeries = ChartSettings.HasSeriesMember
+                ? ChartDataSource.AsEnumerable().GroupBy(r => Convert.ToString(r[ChartSettings.SerieMember])).Select(g => new ChartSeries
+                {
+                    DisplayName = g.Key, ArgumentDataMember = ChartSettings.Argument, ValueDataMember = ChartSettings.Value, DataSource = g.CopyToDataTable()
+                }).ToList()
+                : new List<ChartSeries> { new ChartSeries { DisplayName = ChartSettings.Argument, ArgumentDataMember = ChartSettings.Argument, ValueDataMember = ChartSettings.Value, DataSource = ChartDataSource } };
+            RaisePropertyChanged(nameof(ChartSeries));
         }
 
         public new ChartReport Model
