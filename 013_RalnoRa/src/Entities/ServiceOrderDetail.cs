@@ -21,5 +21,8 @@ namespace RalnoRa.Entities
         public TaxValue TaxValue { get; set; } = new TaxValue();
 
         public DetailStateType State { get; set; }
+
+        /// <summary>The line's unit price as the intervention grid shows and checks it (its net price).</summary>
+        public decimal UnitPrice => Price != null ? Price.NetPrice : 0;
     }
 }

@@ -875,7 +875,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                     }
                 }
 
-                if ( checkEntityContractValidation.ToString() != string.Empty && result != MessageResult.Ok)
+                if ( checkEntityContractValidation.ToString() != string.Empty && result != MessageResult.OK)
                 {
                     result = MessageDispatcher.Show(checkEntityContractValidation + Language.Translate(37533), Language.Translate(37532), MessageButton.YesNo, MessageImage.Question);
                     if (result == MessageResult.No)
@@ -884,7 +884,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                     }
                 }
 
-                if (contractHoursExceeded != string.Empty && result != MessageResult.Ok)
+                if (contractHoursExceeded != string.Empty && result != MessageResult.OK)
                 {
                     result = MessageDispatcher.Show(contractHoursExceeded + Language.Translate(37533), Language.Translate(37532), MessageButton.YesNo, MessageImage.Question);
                     if (result == MessageResult.No)
@@ -906,10 +906,10 @@ namespace RalnoRa.GC.Core.ViewModel {
                         // Clone the full object before removing the temporary row, so the UI row stays in the editable grid.
                         Intervention tmp = JsonConvert.DeserializeObject<Intervention>(JsonConvert.SerializeObject(_currentIntervention));
 
-                        // A trailing row still in NotEdited state is the blank row added by
+                        // A trailing row still in New state is the blank row added by
                         // SelectNewDetail/Init. Only the last row is checked, so an untouched row
                         // elsewhere in the list is kept.
-                        if (tmp.Details != null && tmp.Details.Count > 0 && tmp.Details[tmp.Details.Count - 1].State == DetailStateType.NotEdited)
+                        if (tmp.Details != null && tmp.Details.Count > 0 && tmp.Details[tmp.Details.Count - 1].State == DetailStateType.New)
                         {
                             tmp.Details.RemoveAt(tmp.Details.Count - 1);
                         }
@@ -989,7 +989,7 @@ namespace RalnoRa.GC.Core.ViewModel {
             return true;
         }
         /// <summary>
-        /// Keeps exactly one blank row at the end. A trailing NotEdited row is reused, and a new
+        /// Keeps exactly one blank row at the end. A trailing New (untouched) row is reused, and a new
         /// one is appended only when the last row has been edited.
         /// </summary>
         public void SelectNewDetail()
@@ -997,7 +997,7 @@ namespace RalnoRa.GC.Core.ViewModel {
             if (this._currentIntervention.Details.Count > 0)
             {
                 ServiceOrderDetail lastDetail = this._currentIntervention.Details[this._currentIntervention.Details.Count - 1];
-                if (lastDetail.State == DetailStateType.NotEdited)
+                if (lastDetail.State == DetailStateType.New)
                 {
                     this.CurrentDetail = lastDetail;
                 }
@@ -1632,7 +1632,7 @@ namespace RalnoRa.GC.Core.ViewModel {
             if (this.DocumentEditionEnabled)
             {
                 // The blank placeholder row cannot be removed.
-                if (detail.State == DetailStateType.NotEdited)
+                if (detail.State == DetailStateType.New)
                 {
                     return;
                 }
@@ -1904,7 +1904,7 @@ namespace RalnoRa.GC.Core.ViewModel {
 
             // Only untouched rows get quantity 1 and the link to this intervention's Guid. Rows
             // already edited keep their values.
-            if (_detail.State == DetailStateType.NotEdited)
+            if (_detail.State == DetailStateType.New)
             {
                 _detail.Quantity = 1;
     
@@ -2239,8 +2239,8 @@ namespace RalnoRa.GC.Core.ViewModel {
             EntityContractProvider provider = new EntityContractProvider();
             var contract = provider.Get(this._currentIntervention.EntityContractId);
 
-            // Contracts of the ServiceByReference type are not limited by hours here.
-            if (contract.ContractType.ContractType == RalnoRa.Utils.ContractServiceType.ServiceByReference)
+            // Per-service contracts are not limited by hours here.
+            if (contract.ContractType.ContractType == RalnoRa.Utils.ContractServiceType.PerService)
             {
                 return string.Empty;
             }
@@ -2252,7 +2252,7 @@ namespace RalnoRa.GC.Core.ViewModel {
             {
                 // This reads _currentServiceOrder.Guid inside the try. Without a parent order the
                 // exception is swallowed and no warning is produced.
-                var links = new DocumentReferenceProvider().GetAllForDocumentFromServiceOrder(this._currentServiceOrder.Guid, DocumentRelationType.RelatedServiceOrderIntervention);
+                var links = new DocumentReferenceProvider().GetAllForDocumentFromServiceOrder(this._currentServiceOrder.Guid, DocumentRelationType.ServiceOrderInterventionHours);
 
                 foreach (var intervention in this._currentServiceOrder.Interventions)
                 {
@@ -2262,7 +2262,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                     // quantity 3 adds 2; spent 4 with quantity 4 adds 4.
                     if (this._currentIntervention.Id != intervention.Id && intervention.InvoiceGuid != Guid.Empty)
                     {
-                        var link = links.FirstOrDefault(x => x.DestinationDocumentGuid == intervention.InvoiceGuid && x.RelationType == DocumentRelationType.RelatedServiceOrderIntervention && x.OriginBodyGuid == intervention.Guid);
+                        var link = links.FirstOrDefault(x => x.DestinationDocumentGuid == intervention.InvoiceGuid && x.RelationType == DocumentRelationType.ServiceOrderInterventionHours && x.OriginBodyGuid == intervention.Guid);
 
                         if (link != null && link != null)
                         {
@@ -2282,7 +2282,7 @@ namespace RalnoRa.GC.Core.ViewModel {
 
                 // Example: 10 hours available outside this order and 12.5 counted gives -2.5. The
                 // message then shows the contract id and 2.5, rounded to three decimals.
-                hoursLeft = provider.GetHoursAvailableOutsideServiceOrder(this._currentIntervention.ServiceOrderGuid, this._currentIntervention.EntityContractId) - otherSpentHours;
+                hoursLeft = provider.GetHoursAvailableOutsideServiceOrder(this._currentIntervention.ServiceOrderGuid, this._currentIntervention.EntityContractId, false) - otherSpentHours;
 
                 if (hoursLeft < 0)
                 {
