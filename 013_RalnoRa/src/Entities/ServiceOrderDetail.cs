@@ -23,6 +23,6 @@ namespace RalnoRa.Entities
         public DetailStateType State { get; set; }
 
         /// <summary>The line's unit price as the intervention grid shows and checks it (its net price).</summary>
-        public decimal UnitPrice => Price != null ? Price.NetPrice : 0;
+        public decimal UnitPrice => Price.NetPrice;
     }
 }
