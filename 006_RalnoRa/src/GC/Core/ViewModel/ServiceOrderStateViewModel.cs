@@ -62,10 +62,10 @@ namespace RalnoRa.GC.Core.ViewModel
 
             foreach (Layout l in lstLayouts)
             {
-                // Table layouts go to the plain list only when their content type is e-mail. Html
-                // layouts go to the HTML list whatever their content type, and all other layouts
-                // are left out.
-                if (l.LayoutType == LayoutTypes.Table && l.ContentType == LayoutProjectType.Email)
+                // List & Label layouts go to the plain list only when their content is a card (the
+                // e-mail text, as the base e-mail layouts are). Html layouts go to the HTML list
+                // whatever their content type, and all other layouts are left out.
+                if (l.LayoutType == LayoutTypes.ListAndLabel && l.ContentType == LayoutProjectType.Card)
                 {
                     _emailLayouts.Add(l);
                 }
