@@ -60,23 +60,23 @@ namespace RalnoRa.GC.Views
 
             switch (provider.Execute(queryId, password))
             {
-                case XDFixProvider.XDFixExecutionResult.NoParameters:
+                case XDFixProvider.XDFixExecutionResult.AlreadyExecuted:
                     System.Windows.MessageBox.Show(Language.Translate(37313),
                         Language.Translate(37314), MessageBoxButton.OK, MessageBoxImage.Warning);
                     break;
-                case XDFixProvider.XDFixExecutionResult.QueryNotFound:
+                case XDFixProvider.XDFixExecutionResult.ConnectionError:
                     System.Windows.MessageBox.Show(Language.Translate(37315),
                         Language.Translate(30299), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     break;
-                case XDFixProvider.XDFixExecutionResult.Error:
+                case XDFixProvider.XDFixExecutionResult.QueryNotFound:
                     System.Windows.MessageBox.Show(Language.Translate(37316),
                         Language.Translate(37309), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     break;
-                case XDFixProvider.XDFixExecutionResult.InvalidPassword:
+                case XDFixProvider.XDFixExecutionResult.PasswordError:
                     System.Windows.MessageBox.Show(Language.Translate(37317),
                         Language.Translate(31581), MessageBoxButton.OK, MessageBoxImage.Warning);
                     break;
-                case XDFixProvider.XDFixExecutionResult.Success:
+                case XDFixProvider.XDFixExecutionResult.Sucess:
                     System.Windows.MessageBox.Show(Language.Translate(37318),
                         Language.Translate(37319), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     // Only success sets DialogResult, which also closes the dialog; every failure

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RalnoRa.Entities;
+using RalnoRa.Entities.TaxFree;
 using RalnoRa.Utils;
 using System.ComponentModel;
 using RalnoRa.Data;
