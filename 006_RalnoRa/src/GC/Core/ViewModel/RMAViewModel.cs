@@ -157,8 +157,8 @@ namespace RalnoRa.GC.Core.ViewModel
         }
         public RMAType RmaType
         {
-            // With no record the getter reports Reimbursement, the same type NewEntity assigns.
-            get => _currentRMA != null ? _currentRMA.RmaType : RMAType.Reimbursement;
+            // With no record the getter reports Component (the reimbursement type), the same type NewEntity assigns.
+            get => _currentRMA != null ? _currentRMA.RmaType : RMAType.Component;
             set
             {
                 if (_currentRMA != null)
@@ -515,11 +515,11 @@ namespace RalnoRa.GC.Core.ViewModel
             // reloaded.
             _returnTypes = _presenter.GetAllReturnTypes();
             _returnReasons = _presenter.GetAllReturnReasons();
-            _entityPresenter = new EntityPresenter(EntityTypes.Customer);            
+            _entityPresenter = new EntityPresenter(EntityTypes.CUSTOMER);            
  
             _rmaTypes = new Dictionary<RMAType, string>
             {
-                { RMAType.Reimbursement, Language.Translate(37631)},
+                { RMAType.Component, Language.Translate(37631)},
                 { RMAType.Equipment, Language.Translate(37632)}
             };
         }
@@ -682,7 +682,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         error = Language.Translate(37635);
                     else if (_currentRMA.Quantity < 0)
                         error = Language.Translate(37636);
-                    else if(_currentRMA.RmaType == RMAType.Reimbursement && _currentRMA.EquipmentId == 0)
+                    else if(_currentRMA.RmaType == RMAType.Component && _currentRMA.EquipmentId == 0)
                         error = Language.Translate(37637);
                     else if (_currentRMA.RmaType == RMAType.Equipment && string.IsNullOrEmpty(_currentRMA.ComponentKeyId))
                         error = Language.Translate(37638);
@@ -719,7 +719,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 result = Language.Translate(37636);
                             break;
                         case "EquipmentId":
-                            if (_currentRMA.RmaType == RMAType.Reimbursement && _currentRMA.EquipmentId == 0)
+                            if (_currentRMA.RmaType == RMAType.Component && _currentRMA.EquipmentId == 0)
                                 result = Language.Translate(37637);
                             break;
                         case "ComponentKeyId":
@@ -757,7 +757,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 _currentRMA = new RMA();
                 _currentRMA.RmaId = _presenter.GetNextFreeId();
-                _currentRMA.RmaType = RMAType.Reimbursement;
+                _currentRMA.RmaType = RMAType.Component;
                 _currentRMA.IsNew = true;
                 // The fields set just above travel through the copy made by the CurrentRMA setter,
                 // which then replaces _currentRMA. Any field set on the local object after this
