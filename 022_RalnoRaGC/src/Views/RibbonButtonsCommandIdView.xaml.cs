@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Views
     public partial class RibbonButtonsCommandIdView
     {
         // Value by default
-        private string _selectLine = Language.Translate(36741);
+        private string _selectLine = RalnoRa.Utils.Localization.Language.Translate(36741);
 
         /// <summary>
         /// Constructor
@@ -27,7 +27,7 @@ namespace RalnoRa.GC.Views
             InitializeComponent();
             // Every top-level item hangs under a "root" node; group nodes get the group Id as
             // their own Id so children can refer to it as parent.
-            treeList.ItemsSource = AddToList(menu.Items.ToList(), new List<Node>() { new Node(null, Language.Translate(30319), null) { Id = "root" } }, "root");
+            treeList.ItemsSource = AddToList(menu.Items.ToList<MenuItem>(), new List<Node>() { new Node(null, RalnoRa.Utils.Localization.Language.Translate(30319), null) { Id = "root" } }, "root");
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace RalnoRa.GC.Views
             {
                 { SmartConnectionType.XDOrders, "XD Orders" },
                 { SmartConnectionType.XDItems, "XD Items" },
-                { SmartConnectionType.XDKOrders, "Ecrã de Cozinha" },
+                { SmartConnectionType.KitchenDisplay, "Ecrã de Cozinha" },
                 { SmartConnectionType.WebAPI, "XD Web API" }
             };
             InitializeComponent();

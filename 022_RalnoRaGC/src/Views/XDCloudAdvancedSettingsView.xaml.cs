@@ -42,16 +42,16 @@ namespace Views
             // The && means saving runs only after validation passes.
             if (status && _viewModel.SaveAdvancedSetting())
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.information,
-                    Language.Translate(46881), Language.Translate(46882));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Information,
+                    RalnoRa.Utils.Localization.Language.Translate(46881), RalnoRa.Utils.Localization.Language.Translate(46882));
                 // The dialog closes only on success. On failure it stays open and shows the
                 // message.
                 window.DialogResult = true;
             }
             else
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.stop,
-                    Language.Translate(46881), mess);
+                MessageDispatcher.ViewMessage(ViewMessageImage.Stop,
+                    RalnoRa.Utils.Localization.Language.Translate(46881), mess);
             }
         }
         #endregion

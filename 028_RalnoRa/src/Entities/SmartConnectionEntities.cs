@@ -36,7 +36,10 @@ namespace RalnoRa.Entities
         COMPANY = 21,
         BRANCH = 22,
         GROUP = 23,
-        USER = 24
+        USER = 24,
+        /// <summary>The XD Web API service (installed and credentialed from the smart connections screen).</summary>
+        XDWEBAPI = 25,
+        WebAPI = XDWEBAPI
     }
 
     public enum SmartConnectionServer

@@ -109,4 +109,8 @@ namespace DevExpress.Xpf.Editors
     public class RadioListBoxEditStyleSettings : BaseEditStyleSettings
     {
     }
+
+    public class DateEditCalendarStyleSettings : BaseEditStyleSettings
+    {
+    }
 }

@@ -233,6 +233,7 @@ namespace DevExpress.Xpf.Editors
 
     public class DateEdit : PopupBaseEdit
     {
+        public BaseEditStyleSettings StyleSettings { get; set; }
         public static readonly DependencyProperty MinValueProperty = Dp.Of<DateEdit, DateTime?>(nameof(MinValue));
         public static readonly DependencyProperty DateTimeProperty = Dp.Of<DateEdit, DateTime>(nameof(DateTime));
         public DateTime? MinValue { get => (DateTime?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }

@@ -31,6 +31,19 @@ namespace RalnoRa.GC.Core.Utils
             _caption = caption;
         }
 
+        /// <summary>A node of a flat tree (the ribbon's command ids list): its parent's Id and the command it stands for.</summary>
+        public Node(string parentId, string caption, string commandId)
+        {
+            ParentId = parentId;
+            _caption = caption;
+            CommandId = commandId;
+        }
+
+        /// <summary>The node's and its parent's ids in a flat tree (a tree list's key and parent fields).</summary>
+        public string Id { get; set; }
+
+        public string ParentId { get; set; }
+
         public string Key { get; set; }
 
         /// <summary>The ribbon command the node stands for.</summary>
