@@ -76,6 +76,23 @@ namespace RalnoRa.Entities
             set => AddressLine1 = value;
         }
 
+        /// <summary>
+        /// The address's texts in capitals (the address screens do it when a looked-up address is
+        /// taken with Shift or Caps Lock on).
+        /// </summary>
+        public void ToUpper()
+        {
+            AddressLine1 = AddressLine1?.ToUpper();
+            AddressLine2 = AddressLine2?.ToUpper();
+            PostalCode = PostalCode?.ToUpper();
+            City = City?.ToUpper();
+            State = State?.ToUpper();
+            Country = Country?.ToUpper();
+            Neighborhood = Neighborhood?.ToUpper();
+            Complement = Complement?.ToUpper();
+            Reference = Reference?.ToUpper();
+        }
+
         public Address ToAddress()
         {
             return new Address

@@ -65,15 +65,13 @@ namespace RalnoRa.GC.Views
 
                                 switch (_viewModel.Operation)
                                 {
-                                    case RalnoRa.Utils.TPAOperation.None:
-                                        break;
-                                    case RalnoRa.Utils.TPAOperation.OpenMainMenu:
+                                    case RalnoRa.Utils.TPAOperation.Menu:
                                         _viewModel.OpenMainMenu();
                                         break;
                                     case RalnoRa.Utils.TPAOperation.OpenAccountingPeriod:
                                         _viewModel.OpenAccountingPeriod();
                                         break;
-                                    case RalnoRa.Utils.TPAOperation.Close:
+                                    case RalnoRa.Utils.TPAOperation.CloseAccountingPeriod:
                                         _viewModel.CloseAccountingPeriod();
                                         break;
                                     default:

@@ -609,9 +609,9 @@ namespace RalnoRa.GC.Views
             // clickable.
             gcDokPrinter.Columns.Insert(0, (GridColumn)gcDokPrinter.FindResource("gcDokPrinter_column_IsDefault"));
 
-            foreach (GridColumn col in gcDokPrinter.Columns)
+            foreach (GridColumn column in gcDokPrinter.Columns)
             {
-                col.ReadOnly = true;
+                column.ReadOnly = true;
             }
 
             gcDokPrinter.Columns.Add((GridColumn)gcDokPrinter.FindResource("gcDokPrinter_column_EditDokPrinter"));

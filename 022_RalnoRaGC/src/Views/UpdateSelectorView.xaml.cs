@@ -36,7 +36,7 @@ namespace RalnoRa.GC.Views
                 if (updateUtils.GetFileVersionFromZip(dialog.FileName) > updateUtils.GetCurrentUpdateFileVersion())
                     Run(new AutoUpdateWindow(AutoUpdateViewModel.UpdateMode.LocalFileStart, dialog.FileName));
                 else
-                    MessageBox.Show(Localization.Language.Translate(37089), "AutoPen", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(RalnoRa.Utils.Localization.Language.Translate(37089), "AutoPen", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception ex)
             {
