@@ -1,5 +1,4 @@
 using DevExpress.Mvvm.UI;
-using DevExpress.Printing.Core.PdfExport.Metafile;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Themes;
 using DevExpress.Xpf.Editors;

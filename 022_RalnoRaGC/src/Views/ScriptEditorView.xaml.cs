@@ -7,7 +7,6 @@ using RalnoRa.Utils;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core;
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using AvalonEdit.Sample;
 using ICSharpCode.AvalonEdit.Highlighting;

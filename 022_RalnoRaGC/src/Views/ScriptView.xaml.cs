@@ -17,7 +17,6 @@ using DevExpress.Xpf.Docking;
 
 using RalnoRa.GC.Core;
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using AvalonEdit.Sample;
 using ICSharpCode.AvalonEdit.Highlighting;

@@ -11,7 +11,6 @@ using System.Linq;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
 using RalnoRa.UI;
-using DevExpress.Xpf.Gauges.Printing;
 
 
 namespace RalnoRa.GC.Views

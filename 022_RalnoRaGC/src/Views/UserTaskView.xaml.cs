@@ -2,8 +2,6 @@ using DevExpress.Office.Utils;
 using DevExpress.XtraRichEdit.API.Native;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.RichEdit.Controls.Internal;
-using DevExpress.Xpf.RichEdit.UI;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
