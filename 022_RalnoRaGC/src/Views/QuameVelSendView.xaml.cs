@@ -127,7 +127,7 @@ namespace RalnoRa.GC.Views
             // reports and a delivery report was requested.
             if (_success && _showReport)
             {
-                if (_viewModel.DeliveryReport != SmsDeliveryReport.NotRequested)
+                if (_viewModel.DeliveryReport != SmsDeliveryReport.Denied)
                 {
                     QuameVelCreditsDialogView creditDialog = new QuameVelCreditsDialogView();
                     creditDialog.ShowDialog();

@@ -45,7 +45,7 @@ namespace RalnoRa.GC.Views
             MemoryStream ms = new MemoryStream();
             uiLayoutManager.SaveLayoutToStream(ms);
             _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(ms.ToArray()),
-                Extensions.GetPanelsName(this.uiLayoutManager), Extensions.GetPanelsCount(this.uiLayoutManager));
+                RalnoRa.GC.Utils.Extensions.GetPanelsName(this.uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(this.uiLayoutManager));
             // Unhooked so that a repeated Loaded, for example after re-docking, neither captures
             // the default again nor reloads settings.
             Loaded -= View_Loaded;

@@ -104,7 +104,7 @@ namespace RalnoRa.GC.Views
             }
             else
             {
-                _viewModel.CurrentDetail.State = DetailStateType.Edited;
+                _viewModel.CurrentDetail.State = DetailStateType.Edit;
                 _viewModel.SelectNewDetail();
             }
         }
@@ -813,7 +813,7 @@ namespace RalnoRa.GC.Views
             }
             else
             {
-                _viewModel.CurrentDetail.State = DetailStateType.Edited;
+                _viewModel.CurrentDetail.State = DetailStateType.Edit;
                 _viewModel.SelectNewDetail();
                 _viewModel.RaisePropertyChanged("Model");
                 _viewModel.RaisePropertyChanged("IsHeaderDiscountEnable");
