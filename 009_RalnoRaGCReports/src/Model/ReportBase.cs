@@ -29,6 +29,19 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>Raised when the report asks its view to run it again.</summary>
         public event EventHandler RefreshDataRequest;
 
+        /// <summary>Raised when the report gives its columns other captions (captions that follow its parameters).</summary>
+        public event EventHandler<ColumnCaptionRefreshEventArgs> ColumnCaptionRefresh;
+
+        /// <summary>The user may select several of the report's rows (the view hands them to the view model).</summary>
+        public virtual bool AllowMultipleSelection => false;
+
+        /// <summary>The fields of the report's pivot grid: amounts in the data area, the year and month across, the others down.</summary>
+        public virtual List<PivotGridField> Fields => ValuesType.GetColumns().Select(c => new PivotGridField
+        {
+            Name = "field" + c.FieldName, FieldName = c.FieldName, Caption = c.FieldCaption,
+            Area = c.PropertyType == typeof(decimal) ? PivotFieldArea.DataArea : c.FieldName == "Year" || c.FieldName == "Month" ? PivotFieldArea.Column : PivotFieldArea.RowArea
+        }).ToList();
+
         /// <summary>The object whose data the report shows (the screen it is opened from).</summary>
         public virtual object BindingObject { get; set; }
 
