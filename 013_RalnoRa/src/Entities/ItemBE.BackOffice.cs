@@ -77,6 +77,9 @@ namespace RalnoRa.Entities
 
         /// <summary>The lists keep the text of their quick filter when they are opened again.</summary>
         public bool KeepFilterTextOnLists { get; set; }
+
+        /// <summary>The search windows keep the text of their search when they are opened again.</summary>
+        public bool KeepFilterTextOnQuicksearch { get; set; }
     }
 }
 

@@ -39,6 +39,28 @@ namespace RalnoRa.GC.Views
         private string _initialSearchString;
         private bool _cached = false;
 
+        /// <summary>
+        /// The search of the view model's entities; a cached one (its factory keeps it for the next
+        /// search) is hidden when it closes. What was typed before it opened is searched once its
+        /// settings are loaded.
+        /// </summary>
+        public SearchView(SearchViewModel viewModel, bool cached)
+        {
+            _viewModel = viewModel;
+            _cached = cached;
+            _initialSearchString = viewModel.SearchString;
+            _dxWindow = new DXToolWindow(this, new DXToolWindowStyle());
+            InitializeComponent();
+            DataContext = _viewModel;
+            _viewModel.RefreshData += RefreshDataGrid;
+            _viewModel.RefreshFiltersMenu += RefreshFiltersMenu;
+            _viewModel.RefreshExtraOptionsMenu += RefreshExtraOptionsMenu;
+            _viewModel.ViewClosureRequest += ViewModel_ViewClosureRequested;
+            Loaded += SearchView_Loaded;
+            RegisterCommands();
+            VerifySpyPlugin();
+        }
+
         public SearchView(SearchViewModel viewModel) : this(viewModel, false)
         {
 
@@ -412,7 +434,7 @@ namespace RalnoRa.GC.Views
             _viewSettings.WindowHeight = this.ActualHeight;
 
             _viewSettings.SearchColumn = SearchGrid.View.SearchColumns;
-            _viewSettings.CriteriaOperatorType = SearchGrid.View.SearchControl.CriteriaOperatorType;
+            _viewSettings.CriteriaOperatorType = (RalnoRa.Utils.CriteriaOperatorType)SearchGrid.View.SearchControl.CriteriaOperatorType;
             _viewSettings.FilterCondition = SearchGrid.View.SearchControl.FilterCondition;
             _viewSettings.VisibleColumns = SearchGrid.Columns.Where(x => x.Visible).OrderBy(x => x.VisibleIndex).Select(x => x.FieldName).ToList();
             _viewSettings.VisibleColumnsWidths = SearchGrid.Columns.Where(x => x.Visible).OrderBy(x => x.VisibleIndex).Select(x => x.ActualWidth).ToList();
@@ -499,7 +521,7 @@ namespace RalnoRa.GC.Views
                 }
                 if (_viewSettings.CriteriaOperatorType.HasValue)
                 {
-                    SearchGrid.View.SearchControl.CriteriaOperatorType = _viewSettings.CriteriaOperatorType.Value;
+                    SearchGrid.View.SearchControl.CriteriaOperatorType = (DevExpress.Xpf.Editors.CriteriaOperatorType)_viewSettings.CriteriaOperatorType.Value;
                 }
                 if (_viewSettings.FilterCondition.HasValue)
                 {
