@@ -63,5 +63,16 @@ namespace RalnoRa.Framework
             if (view != null)
                 view.Show(null);
         }
+
+        /// <summary>
+        /// Shows the view of the view model as a dialog on the entity selected in a list (an entity
+        /// list's edit of a dialog factory's entity). The base shows the view with the entity.
+        /// </summary>
+        public virtual void ShowDialog(ViewModelBase ViewModel, object selectedEntity)
+        {
+            IView view = CreateOrAppendView(ViewModel);
+            if (view != null)
+                view.Show(selectedEntity);
+        }
     }
 }
