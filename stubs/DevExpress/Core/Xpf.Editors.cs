@@ -122,6 +122,7 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty NullTextProperty = Dp.Of<TextEditBase, string>(nameof(NullText));
         public string NullText { get => (string)GetValue(NullTextProperty); set => SetValue(NullTextProperty, value); }
         public bool AcceptsReturn { get; set; }
+        public bool AcceptsTab { get; set; }
         public int MaxLength { get; set; }
         public int CaretIndex { get; set; }
         public int SelectionStart { get; set; }
@@ -235,6 +236,7 @@ namespace DevExpress.Xpf.Editors
 
     public class DateEdit : PopupBaseEdit
     {
+        public BaseEditStyleSettings StyleSettings { get; set; }
         public static readonly DependencyProperty MinValueProperty = Dp.Of<DateEdit, DateTime?>(nameof(MinValue));
         public static readonly DependencyProperty DateTimeProperty = Dp.Of<DateEdit, DateTime>(nameof(DateTime));
         public DateTime? MinValue { get => (DateTime?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
