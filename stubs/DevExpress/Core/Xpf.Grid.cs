@@ -259,7 +259,9 @@ namespace DevExpress.Xpf.Grid
         public string KeyFieldName { get; set; }
         public string ParentFieldName { get; set; }
         public bool AutoExpandAllNodes { get; set; }
+        public bool ShowCheckboxes { get; set; }
         public DataTemplate RowTemplate { get; set; }
+        public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();
 
         public TreeListNode GetNodeByKeyValue(object keyValue) => null;
         public TreeListNode GetNodeByRowHandle(int rowHandle) => null;
@@ -277,6 +279,8 @@ namespace DevExpress.Xpf.Grid
         public object Content { get; set; }
         public bool IsExpanded { get; set; }
         public bool? IsChecked { get; set; }
+        public bool IsCheckBoxEnabled { get; set; } = true;
+        public DevExpress.Utils.DefaultBoolean IsExpandButtonVisible { get; set; }
         public int RowHandle { get; set; }
         public TreeListNode ParentNode { get; set; }
         public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();

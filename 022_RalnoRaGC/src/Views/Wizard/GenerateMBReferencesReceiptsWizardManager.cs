@@ -21,6 +21,7 @@ using RalnoRa.Data;
 
 namespace RalnoRa.GC.Views.Wizard
 {
+    using Utils = RalnoRa.Utils;
     /// <summary>
     /// Wizard that turns paid bank-transfer references into receipts ("RE_Receipt") or
     /// invoice-receipts ("FacRE_Ticket"), saves them, links each one back to its reference, and

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using RalnoRa.Entities;
+using RalnoRa.Framework;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 
