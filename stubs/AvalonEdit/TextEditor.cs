@@ -1,5 +1,5 @@
 // Stand-in for AvalonEdit's text editor (ICSharpCode.AvalonEdit, not served): a plain WPF control that holds its text
-// (its document) and tells when it changes, and the folding and highlighting types the back office names; it draws,
+// (its document) and selection and tells when the text changes, and the folding and highlighting types the back office names; it draws,
 // folds and colours nothing.
 using System;
 using System.Collections.Generic;
@@ -28,6 +28,8 @@ namespace ICSharpCode.AvalonEdit
 
         public IHighlightingDefinition SyntaxHighlighting { get; set; }
 
+        public TextEditorOptions Options { get; } = new TextEditorOptions();
+
         public string Text
         {
             get => Document.Text;
@@ -38,14 +40,43 @@ namespace ICSharpCode.AvalonEdit
             }
         }
 
+        public int SelectionStart { get; private set; }
+
+        public int SelectionLength { get; private set; }
+
+        /// <summary>Selects length characters of the text from start.</summary>
+        public void Select(int start, int length)
+        {
+            SelectionStart = start;
+            SelectionLength = length;
+        }
+
         public event EventHandler TextChanged;
 
         protected virtual void OnTextChanged(EventArgs e) => TextChanged?.Invoke(this, e);
     }
 }
 
+namespace ICSharpCode.AvalonEdit
+{
+    /// <summary>The editor's options (kept).</summary>
+    public class TextEditorOptions
+    {
+        public bool ConvertTabsToSpaces { get; set; }
+        public bool InheritWordWrapIndentation { get; set; } = true;
+    }
+}
+
 namespace ICSharpCode.AvalonEdit.Document
 {
+    /// <summary>A range of the text.</summary>
+    public class TextSegment
+    {
+        public int StartOffset { get; set; }
+        public int Length { get; set; }
+        public int EndOffset => StartOffset + Length;
+    }
+
     /// <summary>Read access to a text.</summary>
     public interface ITextSource
     {
@@ -74,6 +105,23 @@ namespace ICSharpCode.AvalonEdit.Editing
         }
 
         public TextDocument Document { get; }
+
+        /// <summary>The parts of the text that may not be edited (kept, not enforced).</summary>
+        public IReadOnlySectionProvider ReadOnlySectionProvider { get; set; }
+    }
+
+    public interface IReadOnlySectionProvider
+    {
+    }
+
+    /// <summary>Read-only sections given as segments of the document.</summary>
+    public class TextSegmentReadOnlySectionProvider<T> : IReadOnlySectionProvider where T : TextSegment
+    {
+        public TextSegmentReadOnlySectionProvider(TextDocument document)
+        {
+        }
+
+        public ICollection<T> Segments { get; } = new List<T>();
     }
 }
 
@@ -127,5 +175,29 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) =>
             value is string name ? new Definition { Name = name } : base.ConvertFrom(context, culture, value);
+    }
+
+    /// <summary>The registry of highlightings (one instance).</summary>
+    public class HighlightingManager
+    {
+        public static HighlightingManager Instance { get; } = new HighlightingManager();
+    }
+}
+
+namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
+{
+    /// <summary>Reads a highlighting definition (.xshd): its name, from the root's name attribute.</summary>
+    public static class HighlightingLoader
+    {
+        private class Definition : IHighlightingDefinition
+        {
+            public string Name { get; set; }
+        }
+
+        public static IHighlightingDefinition Load(System.Xml.XmlReader reader, HighlightingManager resolver)
+        {
+            reader.MoveToContent();
+            return new Definition { Name = reader.GetAttribute("name") };
+        }
     }
 }

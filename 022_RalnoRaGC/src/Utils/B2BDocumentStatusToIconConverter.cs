@@ -24,7 +24,7 @@ namespace RalnoRa.GC.Utils
 
       switch (status)
       {
-        case B2BDocumentStatus.Processed:
+        case B2BDocumentStatus.Integrated:
           // These are pack URIs into RalnoRa.Resources, returned as strings. The binding target
           // must accept a URI string, for example Image.Source.
           image = "pack://application:,,,/RalnoRa.Resources;component/Images/16X16/arrow_download.png";
@@ -32,10 +32,10 @@ namespace RalnoRa.GC.Utils
         case B2BDocumentStatus.Sent:
           image = "pack://application:,,,/RalnoRa.Resources;component/Images/16X16/arrow_upload.png";
           break;
-        case B2BDocumentStatus.Failed:
+        case B2BDocumentStatus.Pending:
           image = "pack://application:,,,/RalnoRa.Resources;component/Images/16X16/warning.png";
           break;
-        case B2BDocumentStatus.Ignored:
+        case B2BDocumentStatus.NotEligibleToSend:
           image = "pack://application:,,,/RalnoRa.Resources;component/Images/16X16/info.png";
           break;
       }

@@ -118,24 +118,24 @@ namespace RalnoRa.GC.Utils
         {
             switch (DetailDescriptor.DetailDescriptorType)
             {
-                // This cast assumes every GridDetail definition is a GridDetailDescriptor. A
+                // This cast assumes every Grid definition is a GridDetailDescriptor. A
                 // mismatch throws and ends up as null in Convert.
-                case DetailDescriptor.DetailDescriptorTypes.GridDetail:
+                case DetailDescriptor.DetailDescriptorTypes.Grid:
                     return new DataControlDetailDescriptor
                     {
                         ItemsSourcePath = DetailDescriptor.BindingFieldName,
                         DataControl = SetupDetailGrid((GridDetailDescriptor)DetailDescriptor),
                         Name = "MyDetailDescriptor"
                     };
-                // This cast assumes every ExtraFields definition is an
+                // This cast assumes every Extrafields definition is an
                 // ExtraFieldsDetailDescriptor.
-                case DetailDescriptor.DetailDescriptorTypes.ExtraFields:
+                case DetailDescriptor.DetailDescriptorTypes.Extrafields:
                     return new ContentDetailDescriptor
                     {
                         HeaderContent = DetailDescriptor.Header,
                         ContentTemplate = SetupDetailExtraFields((ExtraFieldsDetailDescriptor)DetailDescriptor)
                     };
-                case DetailDescriptor.DetailDescriptorTypes.ContentTemplate:
+                case DetailDescriptor.DetailDescriptorTypes.Card:
                     {
                         // Loading the dictionary from DataTemplateUri can throw for a bad or
                         // missing URI. That is caught in Convert.

@@ -52,12 +52,12 @@ namespace RalnoRa.GC.Utils
             return Guid.TryParse(layoutPanel.Name.Replace("lp_", "").Replace("_", "-"), out guid);
         }
 
-        public static void SetNameFromGuid(LayoutPanel layoutPanel, Guid guid)
+        public static void SetNameFromGuid(this LayoutPanel layoutPanel, Guid guid)
         {
             layoutPanel.Name = GetPanelNameFromGuid(guid.ToString());
         }
 
-        public static void SetNameFromGuid(LayoutPanel layoutPanel, string guid)
+        public static void SetNameFromGuid(this LayoutPanel layoutPanel, string guid)
         {
             layoutPanel.Name = GetPanelNameFromGuid(guid);
         }

@@ -26,7 +26,7 @@ namespace RalnoRa.GC.Utils
                     ReportParameter prm = item as ReportParameter;
                     switch (prm.ViewType)
                     {
-                        case ReportParameter.ParameterViewType.Value:
+                        case ReportParameter.ParameterViewType.None:
                             // The key is built from the type name, e.g.
                             // "String_ValueReportTemplate".
                             return (DataTemplate)rd[prm.ParameterType.Name + "_ValueReportTemplate"];

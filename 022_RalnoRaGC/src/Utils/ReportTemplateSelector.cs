@@ -22,11 +22,11 @@ namespace RalnoRa.GC.Utils
                     ReportParameter prm = item as ReportParameter;
                     switch (prm.ViewType)
                     {
-                        case ReportParameter.ParameterViewType.Value:
+                        case ReportParameter.ParameterViewType.None:
                             // Value parameters use a key built from the type name, e.g. an Int32
                             // parameter resolves "Int32_ValueReportTemplate".
                             return (DataTemplate)((ContentPresenter)container).FindResource(prm.ParameterType.Name + "_ValueReportTemplate");
-                        case ReportParameter.ParameterViewType.DynamicParameter:
+                        case ReportParameter.ParameterViewType.Dynamic:
                             return (DataTemplate)((ContentPresenter)container).FindResource("DynamicParameterTemplate");
                         case ReportParameter.ParameterViewType.Lookup:
                             return (DataTemplate)((ContentPresenter)container).FindResource("LookupReportParameterTemplate");

@@ -131,17 +131,17 @@ namespace RalnoRa.GC.Utils
             }
         }
 
-        public static void Refresh(RibbonControl ribbon)
+        public static void Refresh(this RibbonControl ribbon)
         {
             Refresh(ribbon, null, null);
         }
 
-        public static void Refresh(RibbonControl ribbon, MenuGroup MenuToRebuild)
+        public static void Refresh(this RibbonControl ribbon, MenuGroup MenuToRebuild)
         {
             Refresh(ribbon, MenuToRebuild, null);
         }
 
-        public static void Refresh(RibbonControl ribbon, MenuGroup MenuToRebuild,Tuple<string, string> viewId)
+        public static void Refresh(this RibbonControl ribbon, MenuGroup MenuToRebuild,Tuple<string, string> viewId)
         {
             // The view id is replaced even when null is passed, so the one- and two-argument
             // overloads clear it. Commands built after this point have no view id.

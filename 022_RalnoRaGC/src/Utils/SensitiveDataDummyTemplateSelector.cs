@@ -7,6 +7,7 @@ using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Helpers;
 using RalnoRa.Framework;
+using RalnoRa.GC.Utils;
 
 namespace RalnoRa.UI.Utils
 {
@@ -75,9 +76,9 @@ namespace RalnoRa.UI.Utils
                                         }
                                     }
                                 }
-                                else if(SensitiveDataManager.TypeHasSensitiveDataForEntityList(entityType))
+                                else if(SensitiveDataManager.TypeHasSensitiveData(entityType))
                                 {
-                                    return VerifySensitiveCellData(cellData, editor, SensitiveDataManager.IsPropertySensitiveDataForEntityList(entityType, fieldName, entity));
+                                    return VerifySensitiveCellData(cellData, editor, SensitiveDataManager.IsPropertySensitiveData(entityType, fieldName, entity, true));
                                 }
                             }
                         }

@@ -9,7 +9,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
 using RalnoRa.UI.Views.CustomControls;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Services.Implementation;
 using System.Windows.Automation.Peers;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
@@ -164,8 +163,8 @@ namespace RalnoRa.GC.Utils
                     // An IsSensitiveData binding already set in XAML is left in place.
                     if (frameworkContentElement.GetBindingExpression(IsSensitiveDataProperty) == null)
                     {
-                        SensitiveDataManager.SensitiveDataBinding sensitiveDataBinding =
-                            SensitiveDataManager.GetSensitiveDataBinding(tp, field);
+                        SensitiveDataManager.BindingKick sensitiveDataBinding =
+                            SensitiveDataManager.GetBindingKick(tp, field);
 
                         // If the manager has no binding for this type and field, IsSensitiveData
                         // keeps its default of false.
@@ -185,8 +184,8 @@ namespace RalnoRa.GC.Utils
                         {
                             frameworkElement.SetValue(IsSensitiveDataSetProperty, true);
 
-                            SensitiveDataManager.SensitiveDataBinding sensitiveDataBinding =
-                                SensitiveDataManager.GetSensitiveDataBinding(tp, field);
+                            SensitiveDataManager.BindingKick sensitiveDataBinding =
+                                SensitiveDataManager.GetBindingKick(tp, field);
 
                             if (sensitiveDataBinding != null)
                             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using __Resources = RalnoRa.GC.Core.Resources;
 using RalnoRa.GC.Core.Utils;
 
 namespace RalnoRa.GC.Utils

@@ -454,7 +454,7 @@ namespace RalnoRa.GC.Utils
         /// example, saved {A,B,C} with current {A,B} passes, but current {A,D} fails. Null
         /// arguments give false.
         /// </summary>
-        public static bool CanRestoreLayout(DockLayoutManager layoutManager, RalnoRa.Framework.EntityModelSettings layoutSettings)
+        public static bool CanRestoreLayout(this DockLayoutManager layoutManager, RalnoRa.Framework.EntityModelSettings layoutSettings)
         {
             if (layoutManager != null && layoutSettings != null)
             {

@@ -16,7 +16,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.HtmlEngine;
-using DevExpress.Printing.Core.DocumentExport;
 using DevExpress.XtraPrinting;
 using DevExpress.Xpf.Ribbon;
 

@@ -63,7 +63,7 @@ namespace RalnoRa.GC.Views
         {
             _entityCount = _presenter.AllEntities.Count;
             _currentEntity = 0;
-            var countryArray = Utils.Localization.GetISO31661Alpha2();
+            var countryArray = RalnoRa.Utils.Localization.GetISO31661Alpha2();
                
             foreach (var item in _presenter.AllEntities)
             {
@@ -83,7 +83,7 @@ namespace RalnoRa.GC.Views
                     // the record keeps its current values.
                     if (!string.IsNullOrEmpty(item.Address) && !string.IsNullOrEmpty(item.State) && !string.IsNullOrEmpty(item.Country))                   
                     {
-                        string bingMapsKey = Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.BingMapsApiKey;
+                        string bingMapsKey = RalnoRa.Utils.GlobalVars.GlobalXConfigBE.OtherConfigurations.BingMapsApiKey;
                         var coords = Business.BingMaps.GetCoordinates(item.Address.Replace("\n", "").Replace("\r", ""), item.State, item.Country, bingMapsKey, false);
 
                         // A null result leaves the record unchanged and unsaved.

@@ -1,5 +1,3 @@
-using DevExpress.Data.Browsing.Design;
-using DevExpress.Printing.Core.PdfExport.Metafile;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
@@ -651,9 +649,9 @@ namespace RalnoRa.GC.Views
                         // Validate if is a correct discount type
                         if (Enum.TryParse(e.Value.ToString(), out discountType))
                         {
-                            // A Gift discount is rejected for a Family line. It is only valid on
+                            // A fixed-price discount is rejected for a Family line. It is only valid on
                             // single items.
-                            if (discountType == CampaignsDiscountType.Gift && _viewModel.PromoDetails_SelectedPromoDetail.Type == PromoType.Family)
+                            if (discountType == CampaignsDiscountType.FixedPrice && _viewModel.PromoDetails_SelectedPromoDetail.Type == PromoType.Family)
                             {
                                 e.ErrorContent = Language.Translate(43756);
                                 e.IsValid = false;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using DevExpress.Charts.Native;
-using DevExpress.Utils.Internal;
 using DevExpress.Xpf.Charts;
 using MyChart;
 using RalnoRa.Framework;

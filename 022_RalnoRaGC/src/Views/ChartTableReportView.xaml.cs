@@ -14,7 +14,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Docking.Base;
-using DevExpress.Xpf.DocumentViewer;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Printing;
 using Microsoft.Web.WebView2.Core;

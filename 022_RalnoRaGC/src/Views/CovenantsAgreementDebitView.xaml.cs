@@ -6,7 +6,6 @@ using System.Windows.Data;
 using DevExpress.Xpf.Docking;
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.Printing;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;

@@ -39,7 +39,7 @@ namespace RalnoRa.GC.Views
             var stream = new MemoryStream();
             uiLayoutManager.SaveLayoutToStream(stream);
             _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()),
-                Extensions.GetPanelsName(uiLayoutManager), Extensions.GetPanelsCount(uiLayoutManager));
+                Utils.Extensions.GetPanelsName(uiLayoutManager), Utils.Extensions.GetPanelsCount(uiLayoutManager));
 
             // Both Loaded handlers detach themselves, so their setup runs once even if the control
             // is loaded again after being re-docked.

@@ -21,7 +21,6 @@ using System.Windows;
 using DevExpress.Xpf.Printing;
 using static RalnoRa.Utils.Localization;
 using Key = System.Windows.Input.Key;
-using DevExpress.Mvvm.Native;
 using RalnoRa.Exceptions;
 using RalnoRa.Business.AddressSearch;
 using RalnoRa.UI.Utils;

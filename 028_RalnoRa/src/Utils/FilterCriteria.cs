@@ -37,5 +37,11 @@ namespace RalnoRa.Utils
 		public string Operation {get;set;}
 		public Object Value {get;set;}
 		public string FunctionName {get;set;}
+		/// <summary>The end of an IsBetween range (Value is its start).</summary>
+		public Object LeftValue {get;set;}
+		/// <summary>The values of an IsAnyOf criterion.</summary>
+		public List<Object> ValueList {get;set;}
+		/// <summary>The function's negated form (Not Contains, Not Like...).</summary>
+		public bool NotOperator {get;set;}
 	}
 }

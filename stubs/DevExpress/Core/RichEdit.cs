@@ -121,6 +121,13 @@ namespace DevExpress.Xpf.RichEdit
             if (format == DevExpress.XtraRichEdit.DocumentFormat.Rtf) RtfText = content; else HtmlText = content;
         }
 
+        /// <summary>Takes the file's text as LoadDocument(stream, format) takes a stream's.</summary>
+        public void LoadDocument(string fileName)
+        {
+            using (var stream = System.IO.File.OpenRead(fileName))
+                LoadDocument(stream, DevExpress.XtraRichEdit.DocumentFormat.Undefined);
+        }
+
         public event EventHandler SelectionChanged;
         public event EventHandler TextChanged;
     }
@@ -170,7 +177,7 @@ namespace DevExpress.Xpf.Office.UI
 
 namespace DevExpress.XtraRichEdit
 {
-    public enum DocumentFormat { Undefined, PlainText, Rtf, Html, OpenXml }
+    public enum DocumentFormat { Undefined, PlainText, Rtf, Html, OpenXml, Doc }
     public enum RichEditRulerVisibility { Auto, Visible, Hidden }
 }
 

@@ -72,6 +72,7 @@ namespace DevExpress.Xpf.Bars
     {
         public string Caption { get; set; }
         public bool IsMainMenu { get; set; }
+        public bool Visible { get; set; } = true;
         public bool UseWholeRow { get; set; }
         public bool AllowCustomizationMenu { get; set; }
         public bool AllowQuickCustomization { get; set; }

@@ -22,6 +22,7 @@ namespace DevExpress.Xpf.Charts
         public Legend Legend { get; set; }
         public ObservableCollection<Title> Titles { get; } = new ObservableCollection<Title>();
         public Palette Palette { get; set; }
+        public void UpdateData() { }
         public ChartAnimationMode AnimationMode { get; set; }
         public ChartPrintOptions PrintOptions { get; set; }
         public bool CrosshairEnabled { get; set; }
@@ -55,6 +56,7 @@ namespace DevExpress.Xpf.Charts
 
     public abstract class Diagram3D : Diagram
     {
+        public bool RuntimeRotation { get; set; }
     }
 
     public class SimpleDiagram2D : Diagram2D

@@ -12,6 +12,7 @@ namespace DevExpress.Xpf.Docking
     public class DockLayoutManager : Control
     {
         public LayoutGroup LayoutRoot { get; set; }
+        public BaseLayoutItem ActiveDockItem { get; set; }
         public ObservableCollection<AutoHideGroup> AutoHideGroups { get; } = new ObservableCollection<AutoHideGroup>();
         public FloatingMode FloatingMode { get; set; }
         public DockController DockController { get; }
@@ -91,6 +92,8 @@ namespace DevExpress.Xpf.Docking
         public bool AllowHide { get; set; }
         public bool AllowSizing { get; set; }
         public bool AllowContextMenu { get; set; }
+        public bool AllowRename { get; set; }
+        public bool AllowRestore { get; set; }
         public bool FloatOnDoubleClick { get; set; }
         public bool ShowCaption { get; set; }
         public bool ShowCloseButton { get; set; }
@@ -122,6 +125,7 @@ namespace DevExpress.Xpf.Docking
     public class LayoutGroup : BaseLayoutItem
     {
         public ObservableCollection<BaseLayoutItem> Items { get; } = new ObservableCollection<BaseLayoutItem>();
+        public void AddRange(params BaseLayoutItem[] items) { foreach (var item in items) Items.Add(item); }
         public Orientation Orientation { get; set; }
         public bool AllowSplitters { get; set; }
         public BaseLayoutItem SelectedItem { get; set; }

@@ -119,6 +119,7 @@ namespace DevExpress.Xpf.Editors
     {
         public static readonly DependencyProperty TextProperty = Dp.Of<TextEditBase, string>(nameof(Text));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        public bool AcceptsTab { get; set; }
         public static readonly DependencyProperty NullTextProperty = Dp.Of<TextEditBase, string>(nameof(NullText));
         public string NullText { get => (string)GetValue(NullTextProperty); set => SetValue(NullTextProperty, value); }
         public bool AcceptsReturn { get; set; }

@@ -111,6 +111,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty ViewProperty = Dp.Of<GridControl, DataViewBase>(nameof(View));
         public DataViewBase View { get => (DataViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
+        public void CollapseAllGroups() { }
         public GridSummaryItemCollection TotalSummary { get; } = new GridSummaryItemCollection();
         public DetailDescriptorBase DetailDescriptor { get; set; }
 
@@ -179,6 +180,11 @@ namespace DevExpress.Xpf.Grid
         public void CancelRowEdit() { }
         public void AddNewRow() => FocusedRowHandle = DataControlBase.NewItemRowHandle;
         public void MoveNextRow() => FocusedRowHandle++;
+        public void MoveFirstRow() => FocusedRowHandle = 0;
+        /// <summary>The presenter of the scrolled rows: none, nothing is laid out here.</summary>
+        public object ScrollContentPresenter => null;
+        /// <summary>The row under the mouse: nothing is laid out here, so the focused row.</summary>
+        public int GetRowHandleByMouseEventArgs(System.Windows.Input.MouseEventArgs e) => FocusedRowHandle;
         public void MoveLastRow() { }
         public void MoveFocusedRow(int visibleIndex) => FocusedRowHandle = visibleIndex;
         public void ScrollIntoView(int rowHandle) { }
@@ -444,6 +450,17 @@ namespace DevExpress.Xpf.Grid
         public BindingBase ItemsSourceBinding { get => (BindingBase)GetValue(ItemsSourceBindingProperty); set => SetValue(ItemsSourceBindingProperty, value); }
         public string ItemsSourcePath { get; set; }
         public DataControlBase DataControl { get; set; }
+    }
+
+    public class TabViewDetailDescriptor : DetailDescriptorBase
+    {
+        public Collection<DetailDescriptorBase> DetailDescriptors { get; } = new Collection<DetailDescriptorBase>();
+    }
+
+    public class ContentDetailDescriptor : DetailDescriptorBase
+    {
+        public object HeaderContent { get; set; }
+        public DataTemplate ContentTemplate { get; set; }
     }
 
     public enum AutoGenerateColumnsMode { None, AddNew, KeepOld, RemoveOld }

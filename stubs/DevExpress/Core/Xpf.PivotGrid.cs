@@ -16,6 +16,8 @@ namespace DevExpress.Xpf.PivotGrid
         public object DataSource { get => GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
         public bool ChartSelectionOnly { get => (bool)GetValue(ChartSelectionOnlyProperty); set => SetValue(ChartSelectionOnlyProperty, value); }
         public BarItemCollection FieldValueMenuCustomizations { get; } = new BarItemCollection();
+        public void ExportToPdf(string filePath) { }
+        public void ExportToXls(string filePath) { }
         public static readonly RoutedEvent BrushChangedEvent = EventManager.RegisterRoutedEvent(
             "BrushChanged", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(PivotGridControl));
 

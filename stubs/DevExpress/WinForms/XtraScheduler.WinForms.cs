@@ -96,6 +96,7 @@ namespace DevExpress.XtraScheduler
     {
         int _lock;
         public object DataSource { get; set; }
+        public string Filter { get; set; }
         public bool IsUpdateLocked => _lock > 0;
         public void BeginUpdate() => _lock++;
         public void EndUpdate() => _lock = Math.Max(0, _lock - 1);

@@ -294,7 +294,7 @@ namespace Views.AdvancedDiscountTemplatesViews {
                     CampaignsDiscountType _discountType;
                     if (Enum.TryParse<CampaignsDiscountType>(e.Value.ToString(), out _discountType)) {
                         // A fixed discount is not allowed on a family line.
-                        if (_discountType == CampaignsDiscountType.Fixed && _viewModel.PromoDetails_SelectedPromoDetail.Type == PromoType.Family) {
+                        if (_discountType == CampaignsDiscountType.FixedPrice && _viewModel.PromoDetails_SelectedPromoDetail.Type == PromoType.Family) {
                             e.ErrorContent = Localization.Language.Translate(43756);
                             e.IsValid = false;
                         } else {

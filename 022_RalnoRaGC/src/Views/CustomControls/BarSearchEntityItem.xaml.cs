@@ -26,8 +26,8 @@ namespace RalnoRa.GC.Views.CustomControls
         public void SetParameters(SearchBoxParameters searchBoxParameters)
         {
             _searchBox = new FrameworkElementFactory(typeof(TextButtonBoxSearch));
-            _searchBox.SetValue(WidthProperty, 80.0);
-            _searchBox.SetValue(HeightProperty, 17.0);
+            _searchBox.SetValue(FrameworkElement.WidthProperty, 80.0);
+            _searchBox.SetValue(FrameworkElement.HeightProperty, 17.0);
             _searchBox.SetValue(TextButtonBoxSearch.EntityFieldProperty, searchBoxParameters.EntityField);
             _searchBox.SetValue(TextButtonBoxSearch.EntityDescriptionFieldProperty, searchBoxParameters.EntityDescriptionField);
             _searchBox.SetValue(TextButtonBoxSearch.NewEntityButtonVisibleProperty, searchBoxParameters.NewEntityButtonVisible);

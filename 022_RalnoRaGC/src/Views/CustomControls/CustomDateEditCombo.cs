@@ -1,4 +1,3 @@
-using DevExpress.Schedule;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Scheduler;
 using System;

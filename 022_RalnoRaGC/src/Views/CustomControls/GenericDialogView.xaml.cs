@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Core;
-using DevExpress.XtraPrinting.Preview;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -47,7 +47,7 @@ namespace RalnoRa.GC.Views.CustomControls
 			// Picks the direction of the calculation. If the total quantity was edited, the gross
 			// weight is worked back from it; otherwise the total is worked out from the fields.
 			// This runs before InitializeComponent so the bindings read the calculated values.
-			if (_e.ChangedField == ItemTotalQuantityEventArgs.ChangedFields.TotalQuantity)
+			if (_e.ChangedField == ItemTotalQuantityEventArgs.ChangedFields.QuantityField)
 			{
 				CalcQuantityFromTotalQuantity();
 			}
@@ -74,7 +74,7 @@ namespace RalnoRa.GC.Views.CustomControls
 		{
 			get
 			{
-				return _quantityCalcMode != ItemQuantityCalcMode.WeighedPackage ? Visibility.Collapsed : Visibility.Visible;
+				return _quantityCalcMode != ItemQuantityCalcMode.KerbWeight ? Visibility.Collapsed : Visibility.Visible;
 			}
 		}
 
@@ -82,7 +82,7 @@ namespace RalnoRa.GC.Views.CustomControls
 		{
 			get
 			{
-				return _quantityCalcMode != ItemQuantityCalcMode.WeighedPackage ? "false" : "true";
+				return _quantityCalcMode != ItemQuantityCalcMode.KerbWeight ? "false" : "true";
 			}
 		}
 
@@ -187,13 +187,13 @@ namespace RalnoRa.GC.Views.CustomControls
 
 		private void CalcTotalQuantity()
 		{
-			if (_quantityCalcMode == ItemQuantityCalcMode.WeighedPackage)
+			if (_quantityCalcMode == ItemQuantityCalcMode.KerbWeight)
 			{
 				// Net equals gross minus tare per package times the package count, minus the fixed
 				// weight. For example, 10 - 0.2 * 5 - 0.5 = 8.5.
 				_e.TotalQuantity = _totalWeight - _kerbWeight * _volumeCount - _fixedWeight;
 			}
-			else if (_quantityCalcMode == ItemQuantityCalcMode.FixedPackage)
+			else if (_quantityCalcMode == ItemQuantityCalcMode.FixedWeightByVolume)
 			{
 				// For example, a fixed weight of 2 and 3 packages gives 6. In any other mode the
 				// total quantity is left unchanged.
@@ -204,14 +204,14 @@ namespace RalnoRa.GC.Views.CustomControls
 
 		private void CalcQuantityFromTotalQuantity()
 		{
-			if (_quantityCalcMode == ItemQuantityCalcMode.WeighedPackage)
+			if (_quantityCalcMode == ItemQuantityCalcMode.KerbWeight)
 			{
 				_e.TotalQuantity = ((DocumentDetail)_e.Detail).Quantity;
 				// This is the inverse of CalcTotalQuantity. For example, 8.5 + 0.2 * 5 + 0.5 = 10
 				// gross.
 				_totalWeight = _e.TotalQuantity + _kerbWeight * _volumeCount + _fixedWeight;
 			}
-			else if (_quantityCalcMode == ItemQuantityCalcMode.FixedPackage)
+			else if (_quantityCalcMode == ItemQuantityCalcMode.FixedWeightByVolume)
 			{
 				_e.TotalQuantity = _fixedWeight * _volumeCount;
 			}

@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using RalnoRa.Plugins;
+using static RalnoRa.Plugins.MBReferenceServiceCustomized;
 
 namespace RalnoRa.GC.Views.CustomControls
 {

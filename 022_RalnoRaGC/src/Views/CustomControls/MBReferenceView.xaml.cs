@@ -1,4 +1,3 @@
-using DevExpress.Mvvm.UI.Native;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -18,10 +18,11 @@ namespace RalnoRa.GC.Core.Utils
         private bool _isSelected;
         private bool _isExpanded;
 
-        public Node(string key, string caption)
+        public Node(string key, string caption, string commandId = null)
         {
             Key = key;
             _caption = caption;
+            CommandId = commandId;
         }
 
         public Node(int idFamily, string caption)

@@ -116,5 +116,16 @@ namespace RalnoRa.GC.Core.Utils
                 return string.Empty;
             }
         }
+
+        /// <summary>
+        /// Writes the content to a file of that name in the program's temporary folder (the path
+        /// GetTempPath gives) for a viewer that reads files, and returns its path.
+        /// </summary>
+        public static string SaveTempFile(string fileName, byte[] content)
+        {
+            string path = GetTempPath(fileName);
+            File.WriteAllBytes(path, content);
+            return path;
+        }
     }
 }

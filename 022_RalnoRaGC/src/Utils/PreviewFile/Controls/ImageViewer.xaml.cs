@@ -1,12 +1,12 @@
 using System;
+using System.Collections.Generic;
+using RalnoRa.GC.Utils.PreviewFile;
 using System.IO;
 using System.Windows.Threading;
-using DevExpress.Utils.About;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
-using DevExpress.Data.Extensions;
 
 namespace Utils.PreviewFile.Controls {
     public class Photo {
@@ -58,5 +58,39 @@ namespace Utils.PreviewFile.Controls {
             SelectedPhoto.Image = BitmapFrame.Create(new TransformedBitmap(cachedBitmap, transform));
             ViewedPhoto.Source = SelectedPhoto.Image as ImageSource;
         }
+    }
+
+    /// <summary>
+    /// Shows a picture in ImageViewer (which turns it left and right), read from a temporary file
+    /// written from the content. Extensions are upper case with a leading dot.
+    /// </summary>
+    public class ImageFileViewer : IFilePreviewer
+    {
+        private readonly List<string> _extensions = new List<string> { ".JPG", ".JPEG", ".PNG", ".BMP", ".GIF" };
+        private ImageViewer _viewer;
+        private string _filename;
+
+        public void SetPreview(string fileName, byte[] content, bool forcedNewPanel = false)
+        {
+            if (forcedNewPanel)
+                _viewer = null;
+            FileName = RalnoRa.GC.Core.Utils.Utils.SaveTempFile(fileName, content);
+        }
+
+        public string FileName
+        {
+            get { return _filename; }
+            set
+            {
+                _filename = value;
+                var viewer = (ImageViewer)Panel;
+                viewer.SelectedPhoto = new Photo(value);
+                viewer.ViewedPhoto.Source = viewer.SelectedPhoto.Image;
+            }
+        }
+
+        public List<string> Extensions => _extensions;
+
+        public UIElement Panel => _viewer ?? (_viewer = new ImageViewer());
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using DevExpress.Pdf;
-using DevExpress.Xpf.DocumentViewer;
 using DevExpress.Xpf.PdfViewer;
 
 namespace RalnoRa.GC.Utils.PreviewFile.Controls

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using DevExpress.XtraRichEdit.DocumentLayout.Internal;
 
 namespace RalnoRa.GC.Utils.PreviewFile.Controls
 {

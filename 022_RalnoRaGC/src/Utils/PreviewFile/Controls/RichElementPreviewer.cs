@@ -42,15 +42,15 @@ namespace RalnoRa.GC.Utils.PreviewFile.Controls
                 {
                     if (extension == ".DOC")
                     {
-                        richControl.LoadDocument(ms, DocumentFormat.Doc);
+                        richControl.LoadDocument(ms, DevExpress.XtraRichEdit.DocumentFormat.Doc);
                     }
                     else if (extension == ".DOCX")
                     {
-                        richControl.LoadDocument(ms, DocumentFormat.OpenXml);
+                        richControl.LoadDocument(ms, DevExpress.XtraRichEdit.DocumentFormat.OpenXml);
                     }
                     else if (extension == ".TXT")
                     {
-                        richControl.LoadDocument(ms, DocumentFormat.PlainText);
+                        richControl.LoadDocument(ms, DevExpress.XtraRichEdit.DocumentFormat.PlainText);
                     }
                 }
             }

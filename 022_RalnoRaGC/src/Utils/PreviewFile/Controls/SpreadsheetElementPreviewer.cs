@@ -36,11 +36,11 @@ namespace RalnoRa.GC.Utils.PreviewFile.Controls
                 var extension = Path.GetExtension(fileName).ToUpper();
                 if (extension == ".XLS")
                 {
-                    spreadsheet.spreadsheet.LoadDocument(content, DocumentFormat.Xls);
+                    spreadsheet.spreadsheet.LoadDocument(content, DevExpress.Spreadsheet.DocumentFormat.Xls);
                 }
                 else if (extension == ".XLSX")
                 {
-                    spreadsheet.spreadsheet.LoadDocument(content, DocumentFormat.Xlsx);
+                    spreadsheet.spreadsheet.LoadDocument(content, DevExpress.Spreadsheet.DocumentFormat.Xlsx);
                 }
             }
         }
