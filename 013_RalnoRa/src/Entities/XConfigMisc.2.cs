@@ -9,6 +9,9 @@ namespace RalnoRa.Entities
         /// <summary>The back office hides its sales documents tab.</summary>
         public bool HideSalesMenu { get; set; }
 
+        /// <summary>The installation's key to the Bing Maps geocoding of addresses (BingMaps).</summary>
+        public string BingMapsApiKey { get; set; }
+
         /// <summary>
         /// Decimal places of quantities on sales, purchase and stock documents.
         /// </summary>

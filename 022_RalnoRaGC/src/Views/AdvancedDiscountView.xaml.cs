@@ -1,5 +1,6 @@
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Filtering;
+using DevExpress.Xpf.Editors.Settings;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -229,7 +229,7 @@ namespace RalnoRa.GC.Views
                 MaxProgress = csr.GroupHeader.OriginalPaymentInformationAndStatus.Sum(x => x.TransactionInformationAndStatus.Count),
                 AllowLog = true,
                 AllowCancelation = true,
-                OpenLogBehavior = BackgroundProcess.OpenLogBehaviors.IfError
+                OpenLogBehavior = BackgroundProcess.OpenLogBehaviors.IfErrorExist
             };
 
             import.DoWork += _viewModel.ProcessCustomerPaymentStatusReport;
