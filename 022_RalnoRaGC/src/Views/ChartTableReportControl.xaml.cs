@@ -8,6 +8,7 @@ using DevExpress.Charts.Native;
 using DevExpress.Xpf.Charts;
 using MyChart;
 using RalnoRa.Framework;
+using RalnoRa.Framework.Charts;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Widgets;
