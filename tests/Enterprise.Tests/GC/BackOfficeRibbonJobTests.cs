@@ -158,5 +158,18 @@ namespace Enterprise.Tests.GC
                 Assert.Equal("A", ((DefaultDetailsWithItemSearchCriteria)plans[0].Criteria).SearchPool.Single().KeyId);
             });
         }
+
+        [Fact]
+        public void ACancellationReasonIsStored()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new CancelReasonsViewModel();
+                screen.ReasonCancellation.Description = "Customer changed his mind";
+                screen.SaveEntity(null);
+                Assert.False(screen.IsNew);
+                Assert.Contains(GlobalVars.GlobalListReasonsCancellation, x => x.Id == screen.ReasonCancellation.Id && x.Description == "Customer changed his mind");
+            });
+        }
     }
 }
