@@ -171,5 +171,24 @@ namespace Enterprise.Tests.GC
                 Assert.Contains(GlobalVars.GlobalListReasonsCancellation, x => x.Id == screen.ReasonCancellation.Id && x.Description == "Customer changed his mind");
             });
         }
+
+        [Fact]
+        public void TheCashMachinesSettingsAreStoredForTheProgram()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var cashDro = new RalnoRa.ViewModel.CashDroConfigViewModel();
+                cashDro.Config.Active = true;
+                cashDro.Config.CashDroRequestsFolder = "/srv/cashdro/in";
+                cashDro.Save();
+                var cashlogy = new RalnoRa.ViewModel.CashlogyConfigViewModel();
+                cashlogy.Config.IP = "192.0.2.10";
+                cashlogy.Save();
+
+                Assert.Equal("/srv/cashdro/in", new RalnoRa.ViewModel.CashDroConfigViewModel().Config.CashDroRequestsFolder);
+                Assert.True(GlobalVars.GlobalCashDroConfig.Active);
+                Assert.Equal("192.0.2.10", new RalnoRa.ViewModel.CashlogyConfigViewModel().Config.IP);
+            });
+        }
     }
 }
