@@ -43,7 +43,7 @@ namespace RalnoRa.GC.Views
             var stream = new MemoryStream();
             this.uiLayoutManager.SaveLayoutToStream(stream);
             _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()),
-                Extensions.GetPanelsName(uiLayoutManager), Extensions.GetPanelsCount(uiLayoutManager));
+                GC.Utils.Extensions.GetPanelsName(uiLayoutManager), GC.Utils.Extensions.GetPanelsCount(uiLayoutManager));
 
             this.Loaded += View_Loaded;
         }
