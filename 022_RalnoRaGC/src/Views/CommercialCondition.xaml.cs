@@ -33,12 +33,12 @@ namespace RalnoRa.GC.Views
 
 
         /// <summary>
-        /// The Money group updates currency values, and every other group goes through the
+        /// The Cash group updates currency values, and every other group goes through the
         /// card/other update. Either way the dialog then closes with true.
         /// </summary>
         private void BtOk_Click(object sender, RoutedEventArgs e)
         {
-             if (_viewModel.PaymentTypeGroup == RalnoRa.Utils.PaymentTypeGroup.Money)
+             if (_viewModel.PaymentTypeGroup == RalnoRa.Utils.PaymentTypeGroup.Cash)
              {
                 _viewModel.UpdateCurrencyValues();
              } else

@@ -129,7 +129,7 @@ namespace RalnoRa.GC.Views
 		{
 			if (_viewModel.Save())
 			{
-				Notify(typeof(CrmViewConfig), _viewModel.CrmViewConfig, NotifyingAction.Load);
+				Notify(typeof(CrmViewConfig), _viewModel.CrmViewConfig, NotifyingAction.Reload);
 				this.DialogResult = true;
 			}
 		}
