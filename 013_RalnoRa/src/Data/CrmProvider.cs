@@ -78,10 +78,10 @@ namespace RalnoRa.Data
             return Read(sql + " ORDER BY CRMH.Date DESC, CRMH.Time DESC", _currentDb.CreateParameter("@p_key", customerKeyId ?? ""));
         }
 
-        /// <summary>The newest entry the user wrote, or null.</summary>
+        /// <summary>The newest entry the user wrote (its state, category and priority start the next one), or an empty one.</summary>
         public CRM_HistoryBE GetLastCrmByUser(int userId)
         {
-            return Read(SelectHistory + " WHERE CRMH.User = @p_user ORDER BY CRMH.Id DESC LIMIT 1", _currentDb.CreateParameter("@p_user", userId)).FirstOrDefault();
+            return Read(SelectHistory + " WHERE CRMH.User = @p_user ORDER BY CRMH.Id DESC LIMIT 1", _currentDb.CreateParameter("@p_user", userId)).FirstOrDefault() ?? new CRM_HistoryBE();
         }
 
         /// <summary>The customer's receipts that are not deleted, newest first (header data only).</summary>

@@ -263,6 +263,19 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
+        /// The payments of the stored receipt of this type, series and number as the payment screen
+        /// takes them (the reverse of BuilFromInvoicePaymentDetails); none without the receipt.
+        /// </summary>
+        public List<InvoicePaymentDetailsBE> GetReceiptPaymentsDetails(int type, int series, int number)
+        {
+            return (ReceiptHeaderSelect(number, series, type)?.ReceiptPaymentDetailList ?? new List<ReceiptPaymentDetailBE>()).Select(x => new InvoicePaymentDetailsBE
+            {
+                PaymentTypeId = x.PaymentTypeId, CurrencyId = x.CurrencyId, CurrencyRate = x.CurrencyRate, Total = x.NetAmount, PaymentMechanism = x.PaymentMechanism, IsChange = x.IsChange,
+                ChildGuid = x.ChildGuid, PaymentBankDetail = x.PaymentBankDetail, VoucherPaymentDetail = x.VoucherPaymentDetail, TPAPaymentDetail = x.TPAPaymentDetail, PaymentMBWayDetail = x.PaymentMBWayDetail
+            }).ToList();
+        }
+
+        /// <summary>
         /// The receipt's payment lines from the payments taken in the payment screen (one line per
         /// payment, with its bank, voucher, card terminal or MB Way detail).
         /// </summary>

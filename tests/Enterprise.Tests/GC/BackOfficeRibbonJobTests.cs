@@ -190,5 +190,20 @@ namespace Enterprise.Tests.GC
                 Assert.Equal("192.0.2.10", new RalnoRa.ViewModel.CashlogyConfigViewModel().Config.IP);
             });
         }
+
+        [Fact]
+        public void ACustomersCrmEntryIsStored()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new CrmHistoryViewModel();
+                ((ICRMView)screen).CurrentEntity = new EntityProvider().Get("C1");
+                screen.NewEntity(null);
+                screen.Record.Obs = "Called about the order";
+                screen.Record.StateId = 1;
+                screen.SaveEntity(null);
+                Assert.Contains(new RalnoRa.GC.Core.Presenter.CrmPresenter().GetAllForCustomer("C1"), x => x.Obs == "Called about the order");
+            });
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using RalnoRa.Data;
 using RalnoRa.Entities;
@@ -106,6 +107,26 @@ namespace RalnoRa.GC.Core.Presenter
                 Log.Write(ex);
                 return false;
             }
+        }
+
+        public override List<CRM_HistoryBE> GetEntityList(bool LoadFullData = false)
+        {
+            return _provider.GetAll();
+        }
+
+        public override IList GetAll(bool LoadFullData = false)
+        {
+            return GetEntityList(LoadFullData);
+        }
+
+        public override bool Save(object value, bool isNew)
+        {
+            return Save((CRM_HistoryBE)value, isNew);
+        }
+
+        public override bool Delete(object value)
+        {
+            return Delete((CRM_HistoryBE)value);
         }
 
         /// <summary>

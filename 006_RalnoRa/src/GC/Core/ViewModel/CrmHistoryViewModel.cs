@@ -264,13 +264,13 @@ namespace RalnoRa.GC.Core.ViewModel
             string sTextKeyFilter = Language.Translate(31542);
             // The shortcut text is appended to the caption only when a shortcut is defined for
             // this window.
-            if (GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRMHistory, "quickfilter") != null)
-                sTextKeyFilter = sTextKeyFilter + $" ({GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRMHistory, "quickfilter")})";
+            if (GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRM, "quickfilter") != null)
+                sTextKeyFilter = sTextKeyFilter + $" ({GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRM, "quickfilter")})";
             searchGroup.Items.Add(CreateMenuButton("quickfilter", sTextKeyFilter, "QuickFilter", @"16x16/filter-execute.png", @"32x32/filter-execute.png", new Action<CommandParameter>(OnQuickFilterRequest)));
 
             string sTextKeyClean = Language.Translate(30351);
-            if (GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRMHistory, "CleanFilter") != null)
-                sTextKeyClean = sTextKeyClean + $" ({GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRMHistory, "CleanFilter")})";
+            if (GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRM, "CleanFilter") != null)
+                sTextKeyClean = sTextKeyClean + $" ({GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.CRM, "CleanFilter")})";
             searchGroup.Items.Add(CreateMenuButton("CleanFilter", sTextKeyClean, "CleanFilter", @"16x16/filter-delete2.png", @"32x32/filter-delete2.png", new Action<CommandParameter>(this.CleanFilter)));
 
             MenuGroup reportsGroup = new MenuGroup("CustomerReportsGroup", Language.Translate(30056));
