@@ -55,17 +55,17 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             return new ObservableCollection<Column>
             {
-                new Column("DocumentIdentifier", Language.Translate(34664), linkcolumn: true,
-                    celltemplate: new EntityLinkCellTemplateAttribute("Type", DocTypeField.Number, "Series", "Number"), width: 90,
-                    editable: true, visible: true),
+                new Column("DocumentIdentifier", Language.Translate(34664), readOnly: true,
+                    cellTemplateAttribute: new EntityLinkCellTemplateAttribute("Type", DocTypeField.Id, "Series", "Number"), width: 90,
+                    isEditable: true, isVisible: true),
                 new Column("CreateDate", Language.Translate(34623), true, new DateCellTemplateAttribute(false), 80d,
                     true, true),
                 new Column("TotalAmount", Language.Translate(40044), true, new AmountCellTemplateAttribute(),
-                    width: 100, editable: true, visible: true),
+                    width: 100, isEditable: true, isVisible: true),
                 new Column("OtherValues", Language.Translate(40045), true, new AmountCellTemplateAttribute(),
-                    width: 100, editable: true, visible: true),
+                    width: 100, isEditable: true, isVisible: true),
                 new Column("VirtualTotalAmount", Language.Translate(40046), true, new AmountCellTemplateAttribute(),
-                    width: 100, editable: true, visible: true),
+                    width: 100, isEditable: true, isVisible: true),
                 new Column("Salesman.Name", Language.Translate(34625), true, null, 150d, true, true),
                 new Column("Observation", Language.Translate(34626), true, null, 300d, true, true),
             };
@@ -347,7 +347,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     else
                     {
                         // Preview shows every option's layout and never mails or exports.
-                        settings.PrintMode = PrintingMode.PrintPreview;
+                        settings.PrintMode = PrintingMode.Preview;
                         PrintEngine.Print(CurrentDocument, layout, settings);
                     }
                 }
