@@ -51,8 +51,8 @@ namespace RalnoRa.GC.Views
             // for translated text. All the figures come from the same reports.
             if(_viewModel.DocType == EDocumentType.Receivable)
             {
-                salesTableLabel.Content = Utils.Localization.Language.Translate(32097);
-                paymentsTableLabel.Content = Utils.Localization.Language.Translate(33967);
+                salesTableLabel.Content = RalnoRa.Utils.Localization.Language.Translate(32097);
+                paymentsTableLabel.Content = RalnoRa.Utils.Localization.Language.Translate(33967);
             }
         }
 
@@ -445,9 +445,9 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public Utils.WindowTypes Type
+        public RalnoRa.Utils.WindowTypes Type
         {
-            get { return Utils.WindowTypes.CRM; }
+            get { return RalnoRa.Utils.WindowTypes.CRM; }
         }
 
         ViewModelBase IView.ViewModel
