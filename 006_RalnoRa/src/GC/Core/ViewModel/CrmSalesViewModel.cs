@@ -63,7 +63,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // changing the path here too.
             ObservableCollection<Column> Columns = new ObservableCollection<Column>
             {
-                new Column("DocumentIdentifier", Language.Translate(34664), true, new EntityLinkCellTemplateAttribute("Type", DocTypeField.Description, "Series", "Number"), 50),
+                new Column("DocumentIdentifier", Language.Translate(34664), true, new EntityLinkCellTemplateAttribute("Type", DocTypeField.Id, "Series", "Number"), 50),
                 new Column("CreateDate", Language.Translate(34665), true, new DateCellTemplateAttribute(false), 50),
                 new Column("SalesManId", Language.Translate(34666), true, new SalesmansCellTemplateAttribute(), 100),
                 /*Colunas da parent*/
@@ -423,7 +423,7 @@ namespace RalnoRa.GC.Core.ViewModel
 			if (docConfigType == null)
 				return;
 
-			if (docConfigType.DocumentType == (int)EDocumentType.Sale)
+			if (docConfigType.DocumentType == (int)EDocumentType.Sales)
 				doc = provider.Get<SalesDocument>(CurrentDocument.Type, CurrentDocument.Series, CurrentDocument.Number);
 			else if (docConfigType.DocumentType == (int)EDocumentType.Purchase)
 				doc = provider.Get<PurchaseDocument>(CurrentDocument.Type, CurrentDocument.Series, CurrentDocument.Number);
@@ -462,7 +462,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 				if (!layoutAssigned)
 				{
-					if (docConfigType.DocumentType == (int)EDocumentType.Sale)
+					if (docConfigType.DocumentType == (int)EDocumentType.Sales)
 						opt.Layout = layoutPresenter.GetLayout(typeof(SalesDocument));
 					else if (docConfigType.DocumentType == (int)EDocumentType.Purchase)
 						opt.Layout = layoutPresenter.GetLayout(typeof(PurchaseDocument));
@@ -481,7 +481,7 @@ namespace RalnoRa.GC.Core.ViewModel
 					for (int i = 0; i < printLayoutOpts.PrintLayoutOpts.Count; i++)
 					{
 						var layout = printLayoutOpts.PrintLayoutOpts[i].Layout;
-						var settings = printLayoutOpts.PrintLayoutOpts[i].ToSettings(false, silent: true);
+						var settings = printLayoutOpts.PrintLayoutOpts[i].ToSettings(false, true, false);
 
                         if (param.Action == "print")
 						{
@@ -499,7 +499,7 @@ namespace RalnoRa.GC.Core.ViewModel
 							// each flag set is carried out.
 							if (printLayoutOpts.PrintLayoutOpts[i].PrintToPrinter)
 							{
-								settings.PrintMode = PrintingMode.PrinterOnly;
+								settings.PrintMode = PrintingMode.Print;
 								printed = PrintEngine.Print(doc, layout, settings);
 							}
 							if (printLayoutOpts.PrintLayoutOpts[i].SendToMail || printLayoutOpts.PrintLayoutOpts[i].PrintToPdf)
@@ -508,7 +508,7 @@ namespace RalnoRa.GC.Core.ViewModel
 						else
 						{
 							// Preview ignores the printer, mail and PDF flags of the option.
-							settings.PrintMode = PrintingMode.PreviewOnly;
+							settings.PrintMode = PrintingMode.Preview;
 							PrintEngine.Print(doc, layout, settings);
 						}
 					}
