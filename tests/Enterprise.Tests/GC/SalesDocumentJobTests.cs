@@ -13,7 +13,8 @@ namespace Enterprise.Tests.GC
     /// <summary>
     /// A sale made in the back office's sales document screen (SalesDocumentViewModel on
     /// SalesDocumentPresenter), its lines entered as the screen's grid enters them: the customer by
-    /// code, two lines priced from the items, saved, and read back in another screen.
+    /// code, two lines priced from the items, saved, and read back in another screen and in the
+    /// customer's CRM sales tab (CrmSalesViewModel).
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class SalesDocumentJobTests
@@ -50,6 +51,10 @@ namespace Enterprise.Tests.GC
                     Assert.Equal("C1", sale.Account.KeyId);
                     Assert.Equal(new[] { 20m, 5m }, sale.Details.OrderBy(x => x.ItemKeyId).Select(x => x.TotalAmount));
                     Assert.Equal(25m, sale.TotalAmount);
+
+                    var crmSales = new CrmSalesViewModel(null) { Customer = new EntityProvider().Get("C1") };
+                    System.Threading.SpinWait.SpinUntil(() => !crmSales.IsLoading, 10000);
+                    Assert.Contains(crmSales.DocumentList, x => x.Guid == saved);
 
                     var other = new SalesDocumentViewModel(EDocumentType.Sales);
                     other.CurrentDocument = sale;
