@@ -158,5 +158,52 @@ namespace Enterprise.Tests.GC
                 Assert.Equal("A", ((DefaultDetailsWithItemSearchCriteria)plans[0].Criteria).SearchPool.Single().KeyId);
             });
         }
+
+        [Fact]
+        public void ACancellationReasonIsStored()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new CancelReasonsViewModel();
+                screen.ReasonCancellation.Description = "Customer changed his mind";
+                screen.SaveEntity(null);
+                Assert.False(screen.IsNew);
+                Assert.Contains(GlobalVars.GlobalListReasonsCancellation, x => x.Id == screen.ReasonCancellation.Id && x.Description == "Customer changed his mind");
+            });
+        }
+
+        [Fact]
+        public void TheCashMachinesSettingsAreStoredForTheProgram()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var cashDro = new RalnoRa.ViewModel.CashDroConfigViewModel();
+                cashDro.Config.Active = true;
+                cashDro.Config.CashDroRequestsFolder = "/srv/cashdro/in";
+                cashDro.Save();
+                var cashlogy = new RalnoRa.ViewModel.CashlogyConfigViewModel();
+                cashlogy.Config.IP = "192.0.2.10";
+                cashlogy.Save();
+
+                Assert.Equal("/srv/cashdro/in", new RalnoRa.ViewModel.CashDroConfigViewModel().Config.CashDroRequestsFolder);
+                Assert.True(GlobalVars.GlobalCashDroConfig.Active);
+                Assert.Equal("192.0.2.10", new RalnoRa.ViewModel.CashlogyConfigViewModel().Config.IP);
+            });
+        }
+
+        [Fact]
+        public void ACustomersCrmEntryIsStored()
+        {
+            OnNewDatabase(dispatcher =>
+            {
+                var screen = new CrmHistoryViewModel();
+                ((ICRMView)screen).CurrentEntity = new EntityProvider().Get("C1");
+                screen.NewEntity(null);
+                screen.Record.Obs = "Called about the order";
+                screen.Record.StateId = 1;
+                screen.SaveEntity(null);
+                Assert.Contains(new RalnoRa.GC.Core.Presenter.CrmPresenter().GetAllForCustomer("C1"), x => x.Obs == "Called about the order");
+            });
+        }
     }
 }
