@@ -290,7 +290,7 @@ namespace RalnoRa.GC.Views
             {
                 var memoryStream = new MemoryStream();
                 uiLayoutManager.SaveLayoutToStream(memoryStream);
-                uiLayoutManager.SaveViewSettings(_viewModel, Convert.ToBase64String(memoryStream.ToArray()));
+                Utils.Utils.SaveViewSettings(uiLayoutManager, _viewModel, Convert.ToBase64String(memoryStream.ToArray()));
             }
             catch (Exception) { }
         }
@@ -299,7 +299,7 @@ namespace RalnoRa.GC.Views
         {
             try
             {
-                uiLayoutManager.RestoreLayout(_viewModel, loadMode, _defaultSettings);
+                Utils.Utils.RestoreLayout(uiLayoutManager, _viewModel, loadMode, _defaultSettings);
             }
             catch (Exception) { }
         }

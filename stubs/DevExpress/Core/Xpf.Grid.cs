@@ -178,6 +178,7 @@ namespace DevExpress.Xpf.Grid
         public bool CommitEditing() => !HasValidationError;
         public void CancelRowEdit() { }
         public void AddNewRow() => FocusedRowHandle = DataControlBase.NewItemRowHandle;
+        public void AddNewRow(bool focusNewRow) => AddNewRow();
         public void MoveNextRow() => FocusedRowHandle++;
         public void MoveLastRow() { }
         public void MoveFocusedRow(int visibleIndex) => FocusedRowHandle = visibleIndex;

@@ -19,6 +19,8 @@ namespace RalnoRa.Utils.Printing
         public LayoutTypes LayoutType { get; set; }
         public Type EntityType { get; set; }
         public string Path { get; set; }
+        /// <summary>Where the layouts screen shows the layout (its tree node): its path.</summary>
+        public string VisualPath => Path;
         public string Subject { get; set; }
         public List<LayoutMetaData> MetaData { get; set; }
         public Stream Thumbnail { get; set; }

@@ -10,5 +10,6 @@ namespace RalnoRa.GC.Core.ViewModel
         Import,
         Export,
         SaveData,
+        CreateEmptyLayout,
     }
 }
