@@ -90,6 +90,41 @@ namespace RalnoRa.Data
         /// A new folder keeps the Id it was given (see GetNextSugestedId) or else gets one from
         /// the table; an existing one is written over by Id.
         /// </summary>
+        /// <summary>The user's folders: the shared ones (made by the program, -1) and the user's own.</summary>
+        public List<DigitalArchiveDirectory> GetAll(int userId, int groupId)
+        {
+            return List("WHERE CreationUserId = -1 OR CreationUserId = @p_userId OR CreationUserId = 0 ORDER BY IdParent, Id;", _currentDb.CreateParameter("@p_userId", userId));
+        }
+
+        /// <summary>The user's folders of a kind (the objects of one type).</summary>
+        public List<DigitalArchiveDirectory> GetEntityListByType(Type type, int userId, int groupId)
+        {
+            return List("WHERE Type = @p_type AND (CreationUserId = -1 OR CreationUserId = @p_userId OR CreationUserId = 0) ORDER BY IdParent, Id;",
+                _currentDb.CreateParameter("@p_type", TypeName(type)), _currentDb.CreateParameter("@p_userId", userId));
+        }
+
+        public bool UpdateNameAndCaption(DigitalArchiveDirectory directory)
+        {
+            return _currentDb.ExecuteCommand("UPDATE DigitalArchiveDirectory SET Name = @p_name, Caption = @p_caption WHERE Id = @p_id;",
+                _currentDb.CreateParameter("@p_name", directory.Name), _currentDb.CreateParameter("@p_caption", directory.Caption), _currentDb.CreateParameter("@p_id", directory.Id)) > 0;
+        }
+
+        /// <summary>True when the parent folder already holds a folder of that name and kind.</summary>
+        public bool VerifyIfExists(string name, int idParent, Type type)
+        {
+            return Get(name, idParent, type) != null;
+        }
+
+        private List<DigitalArchiveDirectory> List(string where, params IDbDataParameter[] parameters)
+        {
+            var list = new List<DigitalArchiveDirectory>();
+            DataTable table = _currentDb.GetDataTable(Select + where, parameters);
+            if (table != null)
+                foreach (DataRow row in table.Rows)
+                    list.Add(FromRow(row));
+            return list;
+        }
+
         public bool Save(DigitalArchiveDirectory directory, bool isNew = true)
         {
             IDbDataParameter[] parameters =

@@ -130,6 +130,79 @@ namespace RalnoRa.Data
                 _currentDb.CreateParameter("@p_hashTag", "%" + (hashTag ?? string.Empty) + "%"));
         }
 
+        /// <summary>The files of the folders the user sees (the folders carry no per-user permissions on files).</summary>
+        public List<DigitalArchive> GetAll(int userId, int groupId)
+        {
+            return Read("ORDER BY Name;");
+        }
+
+        public Tuple<List<DigitalArchiveDirectory>, List<DigitalArchive>> GetAllFilesAndFolders(int userId, int groupId)
+        {
+            return Tuple.Create(new DigitalArchiveDirectoryProvider(_currentDb).GetAll(userId, groupId), GetAll(userId, groupId));
+        }
+
+        /// <summary>The folders of a kind (the objects of one type) and their files.</summary>
+        public Tuple<List<DigitalArchiveDirectory>, List<DigitalArchive>> GetAllFilesAndFolders(Type entityType, int userId, int groupId)
+        {
+            var folders = new DigitalArchiveDirectoryProvider(_currentDb).GetEntityListByType(entityType, userId, groupId);
+            return Tuple.Create(folders, GetAll(userId, groupId).FindAll(x => folders.Exists(f => f.Path == x.Path)));
+        }
+
+        public DigitalArchive Get(Guid guid)
+        {
+            return Read("WHERE Guid = @p_guid;", _currentDb.CreateParameter("@p_guid", guid.ToString())).Find(x => true);
+        }
+
+        /// <summary>Reads the file's content when it has none yet.</summary>
+        public void FillContent(ref DigitalArchive archive)
+        {
+            if (archive.Content == null)
+                archive.Content = Get(archive.Guid)?.Content;
+        }
+
+        /// <summary>The files of an object's folder and the folders below it (of every object of the type when no key is given).</summary>
+        public List<DigitalArchive> GetListDigitalArchive(Type type, int userId, int groupId, string keyId = null)
+        {
+            return keyId != null ? GetAllFilesFromFolderAndSubfolders(type, userId, groupId, keyId, null) : GetAllFilesAndFolders(type, userId, groupId).Item2;
+        }
+
+        public List<DigitalArchive> GetFolderListDigitalArchive(string path)
+        {
+            return Read("WHERE Path = @p_path ORDER BY Name;", _currentDb.CreateParameter("@p_path", path));
+        }
+
+        public bool UpdateDigitalArchiveName(DigitalArchive archive)
+        {
+            return Update(archive, "Name = @p_value", archive.Name);
+        }
+
+        public bool UpdateDigitalArchiveDescription(DigitalArchive archive)
+        {
+            return Update(archive, "Description = @p_value", archive.Description);
+        }
+
+        public bool UpdateSelectedDigitalArchiveHashTag(DigitalArchive archive)
+        {
+            return Update(archive, "HashTag = @p_value", archive.HashTag);
+        }
+
+        /// <summary>True when the folder already holds a file of that name and extension.</summary>
+        public bool VerifyIfFileExists(string name, string extension, string path)
+        {
+            return _currentDb.GetDataRow("SELECT Guid FROM DigitalArchive WHERE Name = @p_name AND Extension = @p_extension AND Path = @p_path;", new IDbDataParameter[]
+            {
+                _currentDb.CreateParameter("@p_name", name), _currentDb.CreateParameter("@p_extension", extension), _currentDb.CreateParameter("@p_path", path)
+            }) != null;
+        }
+
+        private bool Update(DigitalArchive archive, string column, string value)
+        {
+            return _currentDb.ExecuteCommand("UPDATE DigitalArchive SET " + column + ", LastChange = @p_lastChange WHERE Guid = @p_guid;", new IDbDataParameter[]
+            {
+                _currentDb.CreateParameter("@p_value", value), _currentDb.CreateParameter("@p_lastChange", archive.LastChange), _currentDb.CreateParameter("@p_guid", archive.Guid.ToString())
+            }) > 0;
+        }
+
         private List<DigitalArchive> Read(string where, params IDbDataParameter[] parameters)
         {
             var result = new List<DigitalArchive>();
