@@ -202,7 +202,7 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <param name="inFolder">The file goes into the folder chosen.</param>
-        public bool CanAdd(bool inFolder)
+        public bool CanAdd(bool inFolder = true)
         {
             return _editable && (!inFolder || _selectedFolder != null || (_embedded && IsNewEntityEditable));
         }
