@@ -20,7 +20,7 @@ namespace RalnoRa.GC.Core.ViewModel
     public partial class MainWindowViewModel : BindableBase
     {
         private readonly IViewManager _window;
-        private readonly SchedulerViewModel _schedulerVM;
+        private static SchedulerViewModel _schedulerVM;
         private readonly UserTasksViewModel _userTasksVM;
         private readonly ViewHelper _viewHelper = new ViewHelper();
         private readonly MenuGroups _menu = new MenuGroups();
@@ -86,6 +86,12 @@ namespace RalnoRa.GC.Core.ViewModel
         public MenuGroup DiverseConfigGroup { get { return _diverseConfigGroup; } }
 
         public SchedulerViewModel SchedulerVM { get { return _schedulerVM; } }
+
+        /// <summary>A program that shows the scheduler without this window (the agenda) hands its scheduler view model here.</summary>
+        public static void SetSchedulerViewModel(SchedulerViewModel viewModel)
+        {
+            _schedulerVM = viewModel;
+        }
         public UserTasksViewModel UserTasksVM { get { return _userTasksVM; } }
 
         /// <summary>The user tasks tab and layouts are shown when the program has the user tasks view model.</summary>
@@ -494,13 +500,16 @@ namespace RalnoRa.GC.Core.ViewModel
 
         /// <summary>
         /// Adds each plug-in (plugins/*.dll, enabled and authorized) to the add-ins tab: its button
-        /// runs its command, or opens its view model, and its views are registered with the window.
+        /// runs its command, or opens its view model, and its views are registered with the window;
+        /// its document and entity extensions go to the screens that call them.
         /// </summary>
         private void LoadAllPlugins(MenuGroup addInGroup)
         {
             try
             {
                 var container = new CompositionContainer(new PluginLoader().LoadPlugins());
+                RalnoRa.Plugins.Manager.DocumentExtensionManager.DocumentPlugins = container.GetExports<IDocumentExtensions>();
+                RalnoRa.Plugins.Manager.DocumentExtensionManager.EntityPlugins = container.GetExports<IEntityExtensions>();
                 MenuGroup group = new MenuGroup("AddinsGroup", Localization.Language.Translate(32735));
                 foreach (IEntryPoint entryPoint in container.GetExportedValues<IEntryPoint>())
                 {
