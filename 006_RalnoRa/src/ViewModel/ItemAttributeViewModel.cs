@@ -57,12 +57,7 @@ namespace RalnoRa.ViewModel
                 SetItemAttribute(itemAttribute);
         }
 
-        public void NewEntity()
-        {
-            NewEntity(null);
-        }
-
-        public override void NewEntity(CommandParameter param)
+        public override void NewEntity(CommandParameter param = null)
         {
             _isNew = true;
             _itemAttribute = new ItemAttribute() { Id = _presenter.GetNextFreeId() };

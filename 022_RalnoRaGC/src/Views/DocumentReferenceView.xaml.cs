@@ -10,7 +10,6 @@ namespace RalnoRa.GC.Views
     using RalnoRa.GC.Utils;
     using RalnoRa.Utils;
     using static RalnoRa.Utils.Localization;
-    using Language = RalnoRa.Utils.Localization.Language;
 
     public partial class DocumentReferenceView : DevExpress.Xpf.Core.DXWindow, IView<DocumentReferenceViewModel>
     {

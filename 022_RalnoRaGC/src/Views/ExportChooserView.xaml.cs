@@ -3,7 +3,6 @@ using System.Windows;
 using DevExpress.Xpf.Core;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using nsLanguage = RalnoRa.Utils.Localization.Language;
 using System.Windows.Input;
 using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Grid;
@@ -77,7 +76,7 @@ namespace RalnoRa.GC.Views
 			}
 			else
 			{
-				MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.Information, nsLanguage.Translate(37201), message);
+				MessageDispatcher.ViewMessage(RalnoRa.Framework.ViewMessageImage.Information, RalnoRa.Utils.Localization.Language.Translate(37201), message);
 			}
 		}
 

@@ -11,7 +11,6 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using Localization = RalnoRa.Utils.Localization.Language;
 using System.IO;
 using System.Configuration;
 using System.Reflection;
@@ -173,14 +172,14 @@ namespace RalnoRa.GC.Views
                 // warning.
                 if(this._viewModel.SelectedFilter.UserCreation == SystemSettings.CurrentUser.Id || SystemSettings.CurrentUser.IsAdmin)
                 {
-                    if((MessageBox.Show(Localization.Translate(36296), Localization.Translate(36297), MessageBoxButton.YesNo) == MessageBoxResult.Yes))
+                    if((MessageBox.Show(RalnoRa.Utils.Localization.Language.Translate(36296), RalnoRa.Utils.Localization.Language.Translate(36297), MessageBoxButton.YesNo) == MessageBoxResult.Yes))
                     {
                         this._viewModel.Delete();
                     }
                 }
                 else
                 {
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Translate(36298), Localization.Translate(36299));
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36298), RalnoRa.Utils.Localization.Language.Translate(36299));
                 }             
             }
         }
@@ -219,7 +218,7 @@ namespace RalnoRa.GC.Views
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show(Localization.Translate(36300));
+                    MessageBox.Show(RalnoRa.Utils.Localization.Language.Translate(36300));
                 }
 
                 // Edits reach the view model only here, through explicit source updates, and they
@@ -240,7 +239,7 @@ namespace RalnoRa.GC.Views
             }
             else
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Translate(36301), Localization.Translate(36302));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36301), RalnoRa.Utils.Localization.Language.Translate(36302));
             }
         }
 
@@ -261,7 +260,7 @@ namespace RalnoRa.GC.Views
             }
             catch (Exception)
             {
-                MessageBox.Show(Localization.Translate(36300));
+                MessageBox.Show(RalnoRa.Utils.Localization.Language.Translate(36300));
             }
             this._viewModel.Apply();
             
@@ -286,7 +285,7 @@ namespace RalnoRa.GC.Views
                 }
                 else
                 {
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Translate(36298), Localization.Translate(36303));
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36298), RalnoRa.Utils.Localization.Language.Translate(36303));
                 }
                 
             }
@@ -321,7 +320,7 @@ namespace RalnoRa.GC.Views
             // Confirming with no groups checked is refused, and the permissions panel stays open.
             if (this._viewModel.SelectedGroups == null || this._viewModel.SelectedGroups.Count == 0)
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Translate(36298), Localization.Translate(36304));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36298), RalnoRa.Utils.Localization.Language.Translate(36304));
                 return;
             }
             this.NavigationFramePermissionsUndoRun.Begin();

@@ -77,7 +77,7 @@ namespace RalnoRa.GC.Views
         {
             // Header checkbox column for IsSelected; if the XAML drops that column the whole block
             // is skipped and the column keeps the default grid behaviour.
-            var istColumn = uiItemTempPricesGrid.Columns.GetColumnByFieldName(nameof(Core.Entities.ItemTempPrices.IsSelected));
+            var istColumn = uiItemTempPricesGrid.Columns.GetColumnByFieldName(nameof(Core.ViewModel.ItemTempPricesPresentation.IsSelected));
             if (istColumn != null)
             {
                 istColumn.HeaderTemplate = (DataTemplate)uiItemTempPricesGrid.FindResource("CheckBoxColumnHeader");

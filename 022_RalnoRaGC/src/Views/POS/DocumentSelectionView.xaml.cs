@@ -31,7 +31,7 @@ namespace RalnoRa.GC.Views.POS
                 settings.CurrentDocument != null ? settings.CurrentDocument.GetIdentifier() : null);
             Activated += DocumentSelectionView_Activated;
             Title = settings.Title;
-            PreviewKeyDown += ShortcutKeyManager.KeyDownShortcut;
+            PreviewKeyDown += App.ShortcutKeyManager.KeyDownShortcut;
         }
 
         private void DocumentSelectionView_Activated(object sender, EventArgs e)

@@ -386,7 +386,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        public override void NewEntity(CommandParameter param)
+        public override void NewEntity(CommandParameter param = null)
         {
             // CanCloseRecord decides whether the current record may be left before it is replaced.
             if (CanCloseRecord())

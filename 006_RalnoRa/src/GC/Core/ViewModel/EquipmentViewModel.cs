@@ -82,7 +82,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 Views.ShowEntityView(new CustomerViewModel(), _equipment.Entity);
         }
 
-        public override void NewEntity(CommandParameter param)
+        public override void NewEntity(CommandParameter param = null)
         {
             if (param != null && !CanCloseRecord())
                 return;
