@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Layout.Core;
-using DevExpress.XtraRichEdit.Layout;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
