@@ -26,6 +26,8 @@ using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Views
 {
+	// Utils here is the core's RalnoRa.Utils (Localization, UserTaskPermission, Utils), not RalnoRa.GC.Utils.
+	using Utils = RalnoRa.Utils;
 	/// <summary>
 	/// Gantt view of tasks grouped by department resources, with a department tree beside it.
 	/// </summary>

@@ -259,7 +259,7 @@ namespace RalnoRa.GC.Views
                     {
                         var removeButton = new DevExpress.Xpf.Editors.ButtonInfo();
                         removeButton.GlyphKind = DevExpress.Xpf.Editors.GlyphKind.Cancel;
-                        removeButton.Content = Utils.Localization.Language.Translate(30642);
+                        removeButton.Content = RalnoRa.Utils.Localization.Language.Translate(30642);
                         removeButton.Click += btInfo_DeleteWastedDetail;
  
                         if (column.EditSettings != null && column.EditSettings is CalcEditSettings)
@@ -315,17 +315,17 @@ namespace RalnoRa.GC.Views
                 if (string.IsNullOrEmpty(itemKeyId))
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(39748); // El código no puede estar vacío
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39748); // El código no puede estar vacío
                 }
                 else if (!GlobalVars.GlobalDictionaryItems.ContainsKey(itemKeyId))
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(39818); // No existe un stock con ese código;
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39818); // No existe un stock con ese código;
                 }
                 else if (itemKeyId == _viewModel.ItemKeyId)
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(39819); // El artículo no puede ser igual al código compuesto principal
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39819); // El artículo no puede ser igual al código compuesto principal
                 }
                 else if (_viewModel.ProductionOrder.ProductionState == ProductionState.Temporal)
                 {
@@ -333,7 +333,7 @@ namespace RalnoRa.GC.Views
                     if (item == null || item.StockControl)
                     {
                         valid = false;
-                        e.ErrorContent = Utils.Localization.Language.Translate(39820); // No se puede emitir un articulos con control de stock.
+                        e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39820); // No se puede emitir un articulos con control de stock.
                     }
                 }
                 else
@@ -342,7 +342,7 @@ namespace RalnoRa.GC.Views
                     if (item.ItemType == (int)ItemType.Finished && item.CompositeType == CompositeType.None)
                     {
                         valid = false;
-                        e.ErrorContent = Utils.Localization.Language.Translate(44288); // No se puede emitir un artículo de tipo terminado.
+                        e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(44288); // No se puede emitir un artículo de tipo terminado.
                     }
                 }
             }
@@ -354,7 +354,7 @@ namespace RalnoRa.GC.Views
                 if (e.Value != null && (decimal)e.Value <= 0)
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(10009); // El valor debe ser mayor que 0
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(10009); // El valor debe ser mayor que 0
                 }
             }
             e.IsValid = valid;
@@ -378,17 +378,17 @@ namespace RalnoRa.GC.Views
                 if (string.IsNullOrEmpty(itemKeyId))
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(39748); // El código no puede estar vacío
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39748); // El código no puede estar vacío
                 }
                 else if (!GlobalVars.GlobalDictionaryItems.ContainsKey(itemKeyId))
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(39818); // No existe un stock con ese código;
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39818); // No existe un stock con ese código;
                 }
                 else if (itemKeyId == _viewModel.ItemKeyId)
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(39821); // El artículo no puede ser igual al artículo principal de la orden de producción
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39821); // El artículo no puede ser igual al artículo principal de la orden de producción
                 }
                 else
                 {
@@ -396,7 +396,7 @@ namespace RalnoRa.GC.Views
                     if (item.ItemType == (int)ItemType.Finished && item.CompositeType == CompositeType.None)
                     {
                         valid = false;
-                        e.ErrorContent = Utils.Localization.Language.Translate(44288); // No se puede emitir un artículo de tipo terminado.
+                        e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(44288); // No se puede emitir un artículo de tipo terminado.
                     }
                 }
             }
@@ -406,7 +406,7 @@ namespace RalnoRa.GC.Views
                 if (e.Value != null && (decimal)e.Value <= 0)
                 {
                     valid = false;
-                    e.ErrorContent = Utils.Localization.Language.Translate(10009); // El valor debe ser mayor que 0
+                    e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(10009); // El valor debe ser mayor que 0
                 }
             }
             e.IsValid = valid;
