@@ -11,6 +11,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
+using Localization = RalnoRa.Utils.Localization;
 using System.IO;
 using System.Configuration;
 using System.Reflection;
@@ -172,14 +173,14 @@ namespace RalnoRa.GC.Views
                 // warning.
                 if(this._viewModel.SelectedFilter.UserCreation == SystemSettings.CurrentUser.Id || SystemSettings.CurrentUser.IsAdmin)
                 {
-                    if((MessageBox.Show(RalnoRa.Utils.Localization.Language.Translate(36296), RalnoRa.Utils.Localization.Language.Translate(36297), MessageBoxButton.YesNo) == MessageBoxResult.Yes))
+                    if((MessageBox.Show(Localization.Language.Translate(36296), Localization.Language.Translate(36297), MessageBoxButton.YesNo) == MessageBoxResult.Yes))
                     {
                         this._viewModel.Delete();
                     }
                 }
                 else
                 {
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36298), RalnoRa.Utils.Localization.Language.Translate(36299));
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Language.Translate(36298), Localization.Language.Translate(36299));
                 }             
             }
         }
@@ -218,7 +219,7 @@ namespace RalnoRa.GC.Views
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show(RalnoRa.Utils.Localization.Language.Translate(36300));
+                    MessageBox.Show(Localization.Language.Translate(36300));
                 }
 
                 // Edits reach the view model only here, through explicit source updates, and they
@@ -239,7 +240,7 @@ namespace RalnoRa.GC.Views
             }
             else
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36301), RalnoRa.Utils.Localization.Language.Translate(36302));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Language.Translate(36301), Localization.Language.Translate(36302));
             }
         }
 
@@ -260,7 +261,7 @@ namespace RalnoRa.GC.Views
             }
             catch (Exception)
             {
-                MessageBox.Show(RalnoRa.Utils.Localization.Language.Translate(36300));
+                MessageBox.Show(Localization.Language.Translate(36300));
             }
             this._viewModel.Apply();
             
@@ -285,7 +286,7 @@ namespace RalnoRa.GC.Views
                 }
                 else
                 {
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36298), RalnoRa.Utils.Localization.Language.Translate(36303));
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Language.Translate(36298), Localization.Language.Translate(36303));
                 }
                 
             }
@@ -320,7 +321,7 @@ namespace RalnoRa.GC.Views
             // Confirming with no groups checked is refused, and the permissions panel stays open.
             if (this._viewModel.SelectedGroups == null || this._viewModel.SelectedGroups.Count == 0)
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(36298), RalnoRa.Utils.Localization.Language.Translate(36304));
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Localization.Language.Translate(36298), Localization.Language.Translate(36304));
                 return;
             }
             this.NavigationFramePermissionsUndoRun.Begin();

@@ -19,6 +19,7 @@ using RalnoRa.Resources;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Data.Common;
+using RalnoRa.License;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
@@ -69,6 +70,13 @@ namespace RalnoRa.GC.Core.ViewModel
         public EventHandler<ExportEventArgs> ExportRequest;
         public EventHandler QuickPrintRequest;
         public event EventHandler SetGridSettings;
+        public EventHandler<EventArgs> SaveActualFilterRequest;
+        public EventHandler<EventArgs> TotalSummaryConfigRequest;
+        public EventHandler<PasswordSelectionEventArgs> RequestPasswordSelection;
+        public event EventHandler ShowDynamicGridFieldsRequest;
+        public event EventHandler SetGridColumnsName;
+        public delegate System.IO.Stream GetXLSStream();
+        public GetXLSStream GetXLS;
 
         public event GetLayoutSettingsHandler GetLayoutSettings;
         public event GetOriginalGridSettingsHandler GetOriginalGridSettings;
@@ -125,7 +133,7 @@ namespace RalnoRa.GC.Core.ViewModel
             : this(new DynamicReport(new DynamicReportData { Name = Language.Translate(30362), Query = new ReportQuery { Sql = query } }))
         {
             if (columns != null)
-                ModelColumns = columns;
+                ModelColumns = OriginalColumns = columns;
         }
 
         /// <summary>
@@ -270,6 +278,83 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         private string _gridSettings;
+        /// <summary>The name of the applied view, without the caption's prefix.</summary>
+        public string AppliedViewName
+        {
+            get { return _appliedViewDescription; }
+        }
+
+        /// <summary>The columns given to an ad hoc report, which its default view shows; null for the others.</summary>
+        public ObservableCollection<Column> OriginalColumns { get; private set; }
+
+        /// <summary>The guid of a dynamic report (DynamicReport table); empty for the program's reports.</summary>
+        public string DynamicReportGuid
+        {
+            get { return (_report as DynamicReport)?.Data?.Guid ?? string.Empty; }
+        }
+
+        /// <summary>The report's parameters take the settings saved for it (parameter settings screen).</summary>
+        public void CheckParamConfig()
+        {
+            RalnoRa.ViewModel.ReportParameterConfigViewModel.UpdateWidgetParametersValues(_report.ReportGuid, _report.ParameterGroups, "");
+            RaisePropertyChanged("BindingObject");
+        }
+
+        /// <summary>
+        /// The fields users added to this report's grid (of its type, or of the dynamic report) become
+        /// its columns, in place of a column of the same name; fields no longer there are dropped.
+        /// </summary>
+        public void UpdateDynamicFields(DynamicGridFieldsConfiguration config = null)
+        {
+            if (config == null)
+            {
+                config = new DynamicGridFieldsConfiguration(ModelType, DynamicReportGuid);
+                new DynamicGridFieldsConfigProvider().Get(config);
+            }
+            foreach (DynamicGridField field in config.DynamicFields.Select(x => x.DynamicField))
+            {
+                Column col = ModelColumns.FirstOrDefault(x => x.FieldName == field.Name);
+                Column dynamicColumn = col == null ? new Column { FieldName = field.Name, Width = 50, Editable = false } : (Column)col.Clone();
+                dynamicColumn.FieldCaption = field.Description;
+                dynamicColumn.PropertyType = field.Type;
+                dynamicColumn.Expression = field.Expression;
+                dynamicColumn.Visible = dynamicColumn.IsDynamicGridField = true;
+                if (field.Type == typeof(AmountCellTemplateAttribute))
+                    dynamicColumn.CellTemplateAttribute = new AmountCellTemplateAttribute();
+                else if (field.Type == typeof(DateTime))
+                    dynamicColumn.CellTemplateAttribute = new CustomCellTemplateAttribute("cell_dateTime", false, null);
+                if (col == null)
+                    ModelColumns.Insert(0, dynamicColumn);
+                else
+                    ModelColumns[ModelColumns.IndexOf(col)] = dynamicColumn;
+            }
+            HashSet<string> names = config.GetFieldNames();
+            foreach (Column col in ModelColumns.Where(x => x.IsDynamicGridField && !names.Contains(x.FieldName)).ToList())
+                ModelColumns.Remove(col);
+            RaisePropertyChanged("ModelColumns");
+            SetGridColumnsName?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Logs the export of a report that shows personal data (GDPR module, export log on),
+        /// with user, terminal, time, view and the format or action (Print, XLS, QuickPrint...).
+        /// </summary>
+        public void PersonalDataExportLog(string fileExtension)
+        {
+            if (SolroMex.IsModuleActive(LicenseModules.GDPR_MODULE) && GlobalVars.GDPR.UseExportLog
+                && SensitiveDataManager.TypeHasSensitiveData(ModelType))
+            {
+                new PersonalDataExportLogProvider().Save(new PersonalDataExportLog
+                {
+                    UserId = SystemSettings.CurrentUser.Id,
+                    Terminal = IniFile.Terminal,
+                    OSDate = DateTime.Now,
+                    ViewId = ViewId,
+                    FileExtension = fileExtension
+                }, true);
+            }
+        }
+
         public string GridSettings
         {
             get { return _gridSettings; }
@@ -590,6 +675,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             try
             {
+                Refreshing = true;
                 _report.Refresh();
 
             }
@@ -598,7 +684,21 @@ namespace RalnoRa.GC.Core.ViewModel
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(35454),
                     Language.Translate(33132) + ex.Message);
             }
+            finally
+            {
+                Refreshing = false;
+            }
         }
+
+        public void Refresh()
+        {
+            Refresh(null);
+        }
+
+        /// <summary>A refresh runs (in the background).</summary>
+        public bool Refreshing { get; private set; }
+
+        public List<ReportParameterGroup> ParameterGroups => _report.ParameterGroups;
 
         public DelegateCommand<CommandParameter> ExecuteRefresh
         {
@@ -1022,7 +1122,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// CreatePrintLayoutMenu. When the report has a generic report, the visible rows go into
         /// its Details and the generic report is printed, with the layout typed to match.
         /// </summary>
-        private void PreviewLayout(CommandParameter param)
+        public void PreviewLayout(CommandParameter param)
         {
             Layout selectedLayout = _layoutPresenter.GetLayout(new Guid(param.Action));
             GetVisibleData();
