@@ -179,6 +179,7 @@ namespace DevExpress.Xpf.Grid
         public bool CommitEditing() => !HasValidationError;
         public void CancelRowEdit() { }
         public void AddNewRow() => FocusedRowHandle = DataControlBase.NewItemRowHandle;
+        public void AddNewRow(bool focusNewRow) => AddNewRow();
         public void MoveNextRow() => FocusedRowHandle++;
         public void MoveFirstRow() => FocusedRowHandle = 0;
         /// <summary>The presenter of the scrolled rows: none, nothing is laid out here.</summary>
