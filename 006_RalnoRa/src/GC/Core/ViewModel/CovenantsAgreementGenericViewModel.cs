@@ -440,7 +440,7 @@ namespace RalnoRa.GC.Core.ViewModel
       {
         this.OnDelete(this._covenantsAgreement);
         this.RaiseRefreshData();
-        this.CloseView((object) null);
+        this.CloseView(null);
       }
     }
 
@@ -645,7 +645,7 @@ namespace RalnoRa.GC.Core.ViewModel
       {
         // Only manual pricing derives the prices here. For market price types, the prices were
         // already filled from the catalog by UpdatePrices when the item was chosen.
-        if (this._covenantsAgreement.PriceType == CovenantAgreementPrices.NotDefinedByMarket)
+        if (this._covenantsAgreement.PriceType == CovenantAgreementPrices.Manual)
         {
           ItemBE itemBe;
           // The item is taken from the in-memory dictionary first. The presenter is asked only
@@ -720,7 +720,7 @@ namespace RalnoRa.GC.Core.ViewModel
           // entry, reprices all listed entries from the catalog unless pricing is manual,
           // recomputes the total and raises change notifications.
           this._priceType = (int) this._covenantsAgreement.PriceType;
-          if (this._covenantsAgreement.PriceType == CovenantAgreementPrices.NotDefinedByMarket)
+          if (this._covenantsAgreement.PriceType == CovenantAgreementPrices.Manual)
               this._isManualPrice = true;
           else
               this._isManualPrice = false;
@@ -734,7 +734,7 @@ namespace RalnoRa.GC.Core.ViewModel
           }
           // Listed entries are left alone under manual pricing so that prices typed by the user
           // survive a read of this property.
-          if (this.CovenantAgreementItemList != null && this.CovenantAgreementItemList.Count > 0 && this._covenantsAgreement.PriceType != CovenantAgreementPrices.NotDefinedByMarket)
+          if (this.CovenantAgreementItemList != null && this.CovenantAgreementItemList.Count > 0 && this._covenantsAgreement.PriceType != CovenantAgreementPrices.Manual)
           {
             foreach (CovenantAgreementItem covenantAgreementItem in this.CovenantAgreementItemList)
             {
@@ -755,7 +755,7 @@ namespace RalnoRa.GC.Core.ViewModel
       {
         // Leaving manual pricing asks for confirmation first, because the next read of the getter
         // overwrites the manual prices with catalog prices.
-        if (this._covenantsAgreement.PriceType == CovenantAgreementPrices.NotDefinedByMarket)
+        if (this._covenantsAgreement.PriceType == CovenantAgreementPrices.Manual)
         {
           if (MessageDispatcher.Show(Language.Translate(32539), Language.Translate(32290), MessageButton.YesNo, MessageImage.Question) == MessageResult.Yes)
           {
@@ -787,13 +787,13 @@ namespace RalnoRa.GC.Core.ViewModel
 
     private CovenantAgreementItem UpdatePrices(CovenantAgreementItem covenantAgreementItem, ItemBE item)
     {
-            // NotDefinedByMarket, Price1 and Price2 all use price level 1. Price3 to Price6 use
+            // Manual, Indifferent and PLine1 all use price level 1. PLine2 to PLine5 use
             // levels 2 to 5. Any other value leaves the entry unchanged.
             switch (this._covenantsAgreement.PriceType)
             {
-                case CovenantAgreementPrices.NotDefinedByMarket:
-                case CovenantAgreementPrices.Price1:
-                case CovenantAgreementPrices.Price2:
+                case CovenantAgreementPrices.Manual:
+                case CovenantAgreementPrices.Indifferent:
+                case CovenantAgreementPrices.PLine1:
                     // NetPrice and TaxIncludedPrice are always both filled, and UnitPrice shows
                     // whichever one WithTax selects. This lets RefreshWithTax switch modes without
                     // recalculating.
@@ -808,7 +808,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     covenantAgreementItem.NetPrice = item.NetPrice1;
                     covenantAgreementItem.TaxIncludedPrice = item.RetailPrice1;
                     break;
-                case CovenantAgreementPrices.Price3:
+                case CovenantAgreementPrices.PLine2:
                     if (this._covenantsAgreement.WithTax)
                     {
                         covenantAgreementItem.UnitPrice = item.RetailPrice2;
@@ -820,7 +820,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     covenantAgreementItem.NetPrice = item.NetPrice2;
                     covenantAgreementItem.TaxIncludedPrice = item.RetailPrice2;
                     break;
-                case CovenantAgreementPrices.Price4:
+                case CovenantAgreementPrices.PLine3:
                     if (this._covenantsAgreement.WithTax)
                     {
                         covenantAgreementItem.UnitPrice = item.RetailPrice3;
@@ -832,7 +832,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     covenantAgreementItem.NetPrice = item.NetPrice3;
                     covenantAgreementItem.TaxIncludedPrice = item.RetailPrice3;
                     break;
-                case CovenantAgreementPrices.Price5:
+                case CovenantAgreementPrices.PLine4:
                     if (this._covenantsAgreement.WithTax)
                     {
                         covenantAgreementItem.UnitPrice = item.RetailPrice4;
@@ -844,7 +844,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     covenantAgreementItem.NetPrice = item.NetPrice4;
                     covenantAgreementItem.TaxIncludedPrice = item.RetailPrice4;
                     break;
-                case CovenantAgreementPrices.Price6:
+                case CovenantAgreementPrices.PLine5:
                     if (this._covenantsAgreement.WithTax)
                     {
                         covenantAgreementItem.UnitPrice = item.RetailPrice5;
@@ -1483,7 +1483,7 @@ namespace RalnoRa.GC.Core.ViewModel
         // Description.
         CovenantsAgreement covenantsAgreement = this._covenantsAgreement.Clone();
         covenantsAgreement.Description = description;
-        description = Extensions.ParseFunctionsInDescription(covenantsAgreement, creationDate, processDate, covenantsAgreement.LastProcessDate);
+        description = covenantsAgreement.ParseFunctionsInDescription(creationDate, processDate, covenantsAgreement.LastProcessDate);
       }
       return description;
     }

@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// A campaign made on the back office's campaigns screen (as CampaignsView opens a new one): a
+    /// week of 10% off item A on this terminal, saved with its line, is the campaign the POS loads
+    /// for its terminal today.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class CampaignJobTests
+    {
+        [Fact]
+        public void ACampaignMadeOnTheScreenIsTheOneThePosFindsForItsTerminal()
+        {
+            using (new SalesDatabase())
+            {
+                GlobalVars.LoadListTerminals();
+                GlobalVars.GlobalListCampaign = null;
+                var screen = new CampaignsViewModel();
+                screen.NewEntity(new CommandParameter("SalePromo"));
+                screen.SalePromo.Description = "Week";
+                screen.SalePromo.EndDate = DateTime.Today.AddDays(7);
+                screen.PromoDetails.Add(new PromoItemBE { Type = PromoType.Item, Id = "A", Percentage = 10m });
+                screen.CampaignTree.Single(x => x.Key == IniFile.Terminal.ToString()).IsChecked = true;
+                screen.SaveEntity(null);
+
+                SalesPromoBE campaign = Assert.Single(new CampaignProvider().GetAll(DateTime.Now, true));
+                PromoItemBE line = Assert.Single(new CampaignProvider().GetAllForPromo(campaign.Id));
+                Assert.Equal(new object[] { "Week", "A", 10m }, new object[] { campaign.Description, line.Id, line.Percentage });
+            }
+        }
+    }
+}
