@@ -123,7 +123,6 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty NullTextProperty = Dp.Of<TextEditBase, string>(nameof(NullText));
         public string NullText { get => (string)GetValue(NullTextProperty); set => SetValue(NullTextProperty, value); }
         public bool AcceptsReturn { get; set; }
-        public bool AcceptsTab { get; set; }
         public int MaxLength { get; set; }
         public int CaretIndex { get; set; }
         public int SelectionStart { get; set; }

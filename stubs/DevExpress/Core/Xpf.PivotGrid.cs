@@ -39,8 +39,6 @@ namespace DevExpress.Xpf.PivotGrid
         public void BeginUpdate() { }
         public void EndUpdate() { }
         public void RefreshData() { }
-        public void ExportToPdf(string filePath) { }
-        public void ExportToXls(string filePath) { }
         public void BestFit(bool fitRowArea, bool fitDataArea) { }
         public void SaveLayoutToStream(System.IO.Stream stream) { }
         public void RestoreLayoutFromStream(System.IO.Stream stream) { }

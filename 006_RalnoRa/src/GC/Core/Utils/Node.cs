@@ -18,11 +18,10 @@ namespace RalnoRa.GC.Core.Utils
         private bool _isSelected;
         private bool _isExpanded;
 
-        public Node(string key, string caption, string commandId = null)
+        public Node(string key, string caption)
         {
             Key = key;
             _caption = caption;
-            CommandId = commandId;
         }
 
         public Node(int idFamily, string caption)
