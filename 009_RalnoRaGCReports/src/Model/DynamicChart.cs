@@ -20,7 +20,7 @@ namespace RalnoRa.GC.Reports.Model
     /// The design of a dynamic chart: the dynamic report it reads, the column of the arguments,
     /// of the values and (when the chart has several series) of the series, and its look.
     /// </summary>
-    public class DynamicChartSettings
+    public class DynamicChartSettings : RalnoRa.Entities.IConfig
     {
         public string Name { get; set; }
 
@@ -57,6 +57,24 @@ namespace RalnoRa.GC.Reports.Model
         public DynamicChartSettings Clone()
         {
             return JsonConvert.DeserializeObject<DynamicChartSettings>(JsonConvert.SerializeObject(this));
+        }
+
+        /// <summary>Kept in Config under the chart's name (a user's own look of a chart), when stored there.</summary>
+        [JsonIgnore]
+        public string Id => "DynamicChart_" + Name;
+
+        [JsonIgnore]
+        public string SecondaryId => string.Empty;
+
+        public string Serialize()
+        {
+            return JsonConvert.SerializeObject(this);
+        }
+
+        public bool Deserialize(string objectString)
+        {
+            JsonConvert.PopulateObject(objectString, this);
+            return true;
         }
     }
 

@@ -311,7 +311,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return _dynamicChartData.SettingsEntity.SelectedSeries;
                 }
-                return SeriesType.Bar;
+                return SeriesType.SideBySideBar;
             }
             set
             {
@@ -339,7 +339,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return _dynamicChartData.SettingsEntity.SelectedPalette;
                 }
-                return PaletteName.Default;
+                return PaletteName.DXCharts;
             }
             set
             {
@@ -359,7 +359,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     return _dynamicChartData.SettingsEntity.SelectedDiagram;
                 }
-                return DiagramType.XYDiagram;
+                return DiagramType.XYDiagram2D;
             }
             set
             {
@@ -926,7 +926,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     return (PermissionTypes)_dynamicChartData.PermissionType;
                 }
                 
-                return PermissionTypes.Owner;
+                return PermissionTypes.CurrenUser;
             }
             set
             {
@@ -958,11 +958,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     var executeGroup = new MenuGroup("ExecuteGroup", Language.Translate(30362));
                     executeGroup.InsertOrder = 1;
 
-                    string caption = Language.Translate(30368) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.DynamicChart, "executeButton");
+                    string caption = Language.Translate(30368) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Entity, "executeButton");
                     executeGroup.Items.Add(CreateMenuButton("executeButton", caption, "execute", "16x16/execute.png", "32x32/execute.png", ExecuteChart));
 
                     var command = CommandBroker.Command("executeButton", ViewId);
-                    command.ActionKeys = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.DynamicChart, "executeButton");
+                    command.ActionKeys = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.Entity, "executeButton");
 
                     _entityListExtraMenu.Items.Add(executeGroup);
                 }
@@ -1013,11 +1013,11 @@ namespace RalnoRa.GC.Core.ViewModel
         public override void NewEntity(CommandParameter param)
         {
             var dynamicChart = new DynamicChartData();
-            dynamicChart.SettingsEntity.SelectedDiagram = DiagramType.XYDiagram;
+            dynamicChart.SettingsEntity.SelectedDiagram = DiagramType.XYDiagram2D;
 
-            if (MCC.SeriesTypeCompatibility.ContainsKey(DiagramType.XYDiagram))
+            if (MCC.SeriesTypeCompatibility.ContainsKey(DiagramType.XYDiagram2D))
             {
-                Series = MCC.SeriesTypeCompatibility[DiagramType.XYDiagram];
+                Series = MCC.SeriesTypeCompatibility[DiagramType.XYDiagram2D];
                 dynamicChart.SettingsEntity.SelectedSeries = _series.ElementAt(0);
             }
 
@@ -1085,7 +1085,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     // Collective charts have their group rows rebuilt: all rows are deleted, then
                     // one is inserted per selected group.
-                    if( ReportPermissionType == PermissionTypes.Collective )
+                    if( ReportPermissionType == PermissionTypes.UserGroups )
                     {
                         AssetsGroupsPermissionsProvider.Delete(_dynamicChartData.Guid);
 
