@@ -526,6 +526,29 @@ namespace Enterprise.Tests.Reports
             Assert.Equal(new[] { "North", "South" }, viewModel.ChartSeries.Select(s => s.DisplayName).OrderBy(n => n));
         }
 
+        /// <summary>
+        /// A dashboard stored with its widgets' settings (each widget's factory key and typed configuration) and its
+        /// panels' layout is opened in the dashboard viewer with them; a dashboard of another user is not listed.
+        /// </summary>
+        [Fact]
+        public void DashboardKeepsItsWidgetsSettingsForTheViewer()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Guid widget = Guid.NewGuid();
+            var dash = new RalnoRa.GC.Core.Model.DynamicDashboardData { Name = "Sales", UserId = 1, PermissionType = (int)PermissionTypes.CurrenUser, Config = new RalnoRa.GC.Core.Model.DynamicDashboardConfig { LayoutSettings = "panels" } };
+            dash.Config.Configs[widget] = Tuple.Create("TopCustomersReportWidget", (IConfigExtended)new ReportWithParamWidgetConfig { Id = widget, RefreshRate = 60000, ParametersValues = new Dictionary<string, object> { { "Customer", "C1" } } });
+            Assert.True(new RalnoRa.Presenter.DynamicDashboardPresenter().Save(dash, true));
+
+            var viewer = new RalnoRa.GC.Core.ViewModel.DefaultGenericDashboardViewModel(Assert.Single(new RalnoRa.Presenter.DynamicDashboardPresenter().GetEntityList()), false);
+            Assert.Equal("panels", viewer.LayoutSettings);
+            var stored = Assert.IsType<ReportWithParamWidgetConfig>(viewer.DashboardData.Config.Configs[widget].Item2);
+            Assert.Equal(new object[] { "TopCustomersReportWidget", 60000, "C1" }, new object[] { viewer.DashboardData.Config.Configs[widget].Item1, stored.RefreshRate, stored.ParametersValues["Customer"] });
+
+            SystemSettings.CurrentUser = new UserBE { Id = 2, Preferences = new Preferences() };
+            Assert.Empty(new RalnoRa.Presenter.DynamicDashboardPresenter().GetEntityList());
+        }
+
         public void Dispose()
         {
             try
