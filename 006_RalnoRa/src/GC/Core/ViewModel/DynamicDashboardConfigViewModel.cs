@@ -80,6 +80,9 @@ namespace RalnoRa.GC.Core.ViewModel
 
         LayoutProvider _layoutProvider = new LayoutProvider();
 
+        /// <summary>The print layouts of dashboards.</summary>
+        public List<Layout> Layouts { get; private set; }
+
         bool _isMainWindowButtonConfig;
 
         SplitMenuButton _designButton;
@@ -266,7 +269,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                         // Only native layouts are opened in the designer. For any other type
                         // VisualDesignerUpdated stays false, so nothing is saved.
-                        if (layout.LayoutType == LayoutTypes.NativeLayout)
+                        if (layout.LayoutType == LayoutTypes.ListAndLabel)
                         {
                             try
                             {
@@ -331,7 +334,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     layout.EntityType = typeof(DashboardData);
 
                 bool VisualDesignerUpdated = false;
-                if (layout.LayoutType == LayoutTypes.NativeLayout)
+                if (layout.LayoutType == LayoutTypes.ListAndLabel)
                     VisualDesignerUpdated = PrintEngine.Design(layout, _currentDash.GenerateDashboardData());
 
                 // The layout is written back only when the designer reports a change.
@@ -655,8 +658,8 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         
                         SystemSettings.CurrentUser.Preferences.DefaultDynamicDashboard = Guid.Parse(_dynamicDashboardData.Guid);
-                        SystemSettings.CurrentUser.Preferences.DashboardOption = RalnoRa.Utils.DashboardOption.DefaultDynamicDashboard;
-                        ConfigHelper.Save(SystemSettings.CurrentUser.Preferences, SecondaryIdMode.SecondaryFilter);
+                        SystemSettings.CurrentUser.Preferences.DashboardOption = RalnoRa.Utils.DashboardOption.User;
+                        ConfigHelper.Save(SystemSettings.CurrentUser.Preferences, SecondaryIdMode.User);
                         MainWindowViewModel.SetViewContainerPanelsRequest(this, new EventArgs());
                     }
                     catch (Exception ex)
@@ -671,8 +674,8 @@ namespace RalnoRa.GC.Core.ViewModel
                         SystemSettings.CurrentUser.Preferences.DefaultDynamicDashboard = Guid.Empty;
                         // When this dashboard stops being the default, the preference falls back
                         // to the calendar agenda panel.
-                        SystemSettings.CurrentUser.Preferences.DashboardOption = RalnoRa.Utils.DashboardOption.CalendarAgendaPanel;
-                        ConfigHelper.Save(SystemSettings.CurrentUser.Preferences, SecondaryIdMode.SecondaryFilter);
+                        SystemSettings.CurrentUser.Preferences.DashboardOption = RalnoRa.Utils.DashboardOption.System;
+                        ConfigHelper.Save(SystemSettings.CurrentUser.Preferences, SecondaryIdMode.User);
                         MainWindowViewModel.SetViewContainerPanelsRequest(this, new EventArgs());
                     }
                 }
@@ -788,7 +791,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 // Only the first chart with a non-zero palette sets the theme.
                                 // After that SelectedTheme is no longer None, so later widgets
                                 // cannot override it.
-                                if (config.ChartPalette != 0 && SelectedTheme == PaletteName.None)
+                                if (config.ChartPalette != 0 && SelectedTheme == default(PaletteName))
                                 {
                                     SelectedTheme = (PaletteName)config.ChartPalette;
                                 }
@@ -797,7 +800,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             else if (widget.Configuration is ChartWidgetConfig)
                             {
                                 ChartWidgetConfig config = widget.Configuration as ChartWidgetConfig;
-                                if (config.ChartPalette != 0 && SelectedTheme == PaletteName.None)
+                                if (config.ChartPalette != 0 && SelectedTheme == default(PaletteName))
                                 {
                                     SelectedTheme = (PaletteName)config.ChartPalette;
                                 }
