@@ -35,6 +35,7 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using MyChart;
+using PaletteName = RalnoRa.Framework.Charts.PaletteName;
 using RalnoRa.Data;
 using System.ComponentModel;
 using Newtonsoft.Json;

@@ -6,6 +6,17 @@ namespace RalnoRa.GC.Widgets
     /// <summary>A dashboard widget showing a chart report (ChartWidgetConfig).</summary>
     public class ChartWidget : GenericWidget
     {
+        /// <summary>The chart palette (MyChart.PaletteName) of the dashboard's theme.</summary>
+        public int Palette { get; set; }
+    }
+
+    /// <summary>A chart widget of the chart report T.</summary>
+    public class ChartWidget<T> : ChartWidget
+    {
+        public ChartWidget(ChartWidgetConfig config)
+        {
+            Configuration = config;
+        }
     }
 
     /// <summary>A dashboard widget showing a report's table (ReportWidgetConfig).</summary>
