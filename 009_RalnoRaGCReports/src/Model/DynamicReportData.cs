@@ -122,6 +122,12 @@ namespace RalnoRa.GC.Reports.Model
         public object DefaultValue { get; set; }
 
         /// <summary>The report parameter the user fills in for this one.</summary>
+        private ReportParameter _reportParameter;
+
+        /// <summary>The report parameter of this parameter, made once (a widget sets its value through it).</summary>
+        [JsonIgnore]
+        public ReportParameter ReportParameter => _reportParameter ?? (_reportParameter = GetReportParameter());
+
         public ReportParameter GetReportParameter()
         {
             Type type = ParameterType ?? typeof(string);

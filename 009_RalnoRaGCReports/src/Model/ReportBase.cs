@@ -71,7 +71,14 @@ namespace RalnoRa.GC.Reports.Model
 
         public abstract string Name { get; }
 
-        public virtual string Title => Name;
+        private string _title;
+
+        /// <summary>The report's title: its name unless one is given (a dashboard widget's own title).</summary>
+        public virtual string Title
+        {
+            get { return _title ?? Name; }
+            set { _title = value; }
+        }
 
         public virtual string Description => null;
 

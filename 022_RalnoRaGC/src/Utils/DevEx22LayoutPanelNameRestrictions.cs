@@ -38,7 +38,7 @@ namespace RalnoRa.GC.Utils
         /// "1a2b3c4d-aaaa-bbbb-cccc-0123456789ab"; a name that is not in that form makes Guid.Parse
         /// throw FormatException.
         /// </summary>
-        public static Guid GetGuidFromName(LayoutPanel layoutPanel)
+        public static Guid GetGuidFromName(this LayoutPanel layoutPanel)
         {
             return Guid.Parse(layoutPanel.Name.Replace("lp_", "").Replace("_", "-"));
         }
@@ -47,17 +47,17 @@ namespace RalnoRa.GC.Utils
         /// Same conversion as GetGuidFromName, but a panel whose name is not a prefixed GUID
         /// returns false instead of throwing.
         /// </summary>
-        public static Boolean TryGetGuidFromName(LayoutPanel layoutPanel, out Guid guid)
+        public static Boolean TryGetGuidFromName(this LayoutPanel layoutPanel, out Guid guid)
         {
             return Guid.TryParse(layoutPanel.Name.Replace("lp_", "").Replace("_", "-"), out guid);
         }
 
-        public static void SetNameFromGuid(LayoutPanel layoutPanel, Guid guid)
+        public static void SetNameFromGuid(this LayoutPanel layoutPanel, Guid guid)
         {
             layoutPanel.Name = GetPanelNameFromGuid(guid.ToString());
         }
 
-        public static void SetNameFromGuid(LayoutPanel layoutPanel, string guid)
+        public static void SetNameFromGuid(this LayoutPanel layoutPanel, string guid)
         {
             layoutPanel.Name = GetPanelNameFromGuid(guid);
         }

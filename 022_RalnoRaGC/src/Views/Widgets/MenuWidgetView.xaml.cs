@@ -58,7 +58,7 @@ namespace RalnoRa.GC.Views.Widgets
 
         #endregion // Constructors
 
-        public void Rebuild(bool fromRibbon)
+        public void Rebuild(bool fromRibbon = false)
         {
             // A ribbon refresh skips LoadConfig and only rebuilds the tree from the current menu.
             if(!fromRibbon)
