@@ -37,22 +37,17 @@ namespace RalnoRa.GC.Core.ViewModel
         private EquipmentModelPresenter _equipPresenter;
         private ConfigProvider _serviceOrderConfigProvider;
         
-        private ObservableCollection<Accessory> _allAccessories;
         private List<Accessory> _commonAccessories;
         private List<Accessory> _equipmentTypeAccessories;
         
-        private List<InterventionTask> _defaultTasks;
-        private InterventionTask _selectedDefaultTask;
         private ServiceOrderConfigurationData _serviceOrderConfig;
         private bool _isnew;
         private bool _canEditEquipment = true;
-        private bool _saved;
         private bool _isModel;
         private SATExpandersConfig _satExpanderConfig = new SATExpandersConfig();
         private bool _isExpandedEntityInfo = true;
         private bool _isExpandedEquipmentInfo = true;
         
-        private EntityContractPresenter _entityContractPresenter;
         private EntityContract _entityContract;
         private decimal _priceTotalComponents;
 
