@@ -951,5 +951,27 @@ namespace RalnoRa.Utils
             // An unknown build number yields an empty string rather than an exception.
             return "";
         }
+
+        /// <summary>The names of the bound properties the series screen raises (XConfigDocumentsSeriesViewModel).</summary>
+        public static class BindingsProperty
+        {
+            public const string Title = "Title";
+            public const string Serie = "Serie";
+            public const string SerieId = "SerieId";
+            public const string SerieFinalDate = "SerieFinalDate";
+            public const string SerieNewSerieId = "SerieNewSerieId";
+            public const string SourceBilling = "SourceBilling";
+            public const string SourceBillingList = "SourceBillingList";
+            public const string CertificationApplication = "CertificationApplication";
+            public const string CertificationApplicationList = "CertificationApplicationList";
+            public const string CertificationApplicationFromList = "CertificationApplicationFromList";
+            public const string CertificationApplicationRequired = "CertificationApplicationRequired";
+            public const string CanEditCertificationApplication = "CanEditCertificationApplication";
+            public const string CanChangeCertificationApplication = "CanChangeCertificationApplication";
+            public const string CanChangeOfflineState = "CanChangeOfflineState";
+            public const string ReplaceInfo = "ReplaceInfo";
+            public const string ReplaceInfoVisible = "ReplaceInfoVisible";
+            public const string WhithoutDocuments = "WhithoutDocuments";
+        }
     }
 }
