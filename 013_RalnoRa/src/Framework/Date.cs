@@ -31,6 +31,9 @@ namespace RalnoRa.Framework
 
         public static Date Today => new Date(DateTime.Today);
 
+        /// <summary>The earliest date (a series valid from always starts there).</summary>
+        public static Date MinValue => new Date(DateTime.MinValue);
+
         public Date AddDays(int days)
         {
             return new Date(_value.AddDays(days));

@@ -402,6 +402,12 @@ namespace RalnoRa.Data
         /// The counters whose series were communicated to the tax authority: those with the series'
         /// validation code (ATCUD), which DocumentSeriesId carries.
         /// </summary>
+        /// <summary>The communicated counters of one series.</summary>
+        public List<XConfigDocumentsCountersBE> GetAllSerieCommunicated(int serieId)
+        {
+            return GetAllSerieCommunicated().Where(x => x.SerieId == serieId).ToList();
+        }
+
         public List<XConfigDocumentsCountersBE> GetAllSerieCommunicated()
         {
             var counters = new List<XConfigDocumentsCountersBE>();
