@@ -22,5 +22,8 @@ namespace RalnoRa.ViewModel
         public EnumTreasuryBaseData Type { get; }
 
         public string AccountType { get; }
+
+        /// <summary>Picked in the selection of starter records to create (BusinessAccountBaseDataSelectionView).</summary>
+        public bool Ispicked { get; set; }
     }
 }
