@@ -24,6 +24,8 @@ using Key = System.Windows.Input.Key;
 using RalnoRa.Exceptions;
 using RalnoRa.Business.AddressSearch;
 using RalnoRa.UI.Utils;
+using TextButtonBox = RalnoRa.GC.Utils.TextButtonBox;
+using WaitCursor = RalnoRa.GC.Utils.WaitCursor;
 using RalnoRa.GC.Views.CustomControls;
 
 namespace RalnoRa.GC.Views
@@ -109,7 +111,7 @@ namespace RalnoRa.GC.Views
             {
                 this.uiLayoutManager.SaveLayoutToStream(memory);
                 _defaultSettings = Framework.EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(memory.ToArray()),
-                                                                                    this.uiLayoutManager.GetPanelsName(), this.uiLayoutManager.GetPanelsCount());
+                                                                                    RalnoRa.GC.Utils.Extensions.GetPanelsName(this.uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(this.uiLayoutManager));
             }
 
             // DataContext is set after the layout snapshot; the XAML bindings to Customer resolve
@@ -169,7 +171,7 @@ namespace RalnoRa.GC.Views
                 {
                     this.uiLayoutManager.SaveLayoutToStream(memory);
                     _defaultSettings = Framework.EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(memory.ToArray()),
-                                                                                        this.uiLayoutManager.GetPanelsName(), this.uiLayoutManager.GetPanelsCount());
+                                                                                        RalnoRa.GC.Utils.Extensions.GetPanelsName(this.uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(this.uiLayoutManager));
                 }
             }
 
@@ -182,7 +184,7 @@ namespace RalnoRa.GC.Views
 
             // Cached views load user settings in Show instead, once per reuse; loading here as
             // well would apply the layout twice.
-            if (!ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.EnableValues))
+            if (!ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.AllowView))
                 this.LoadSettings(LoadSettingsMode.All);
 
             EntityConsentmentUserControl.ViewModel = _viewModel.EntityConsentmentUserControlViewModel;
@@ -257,7 +259,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public void Show()
         {
-            if (ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.EnableValues))
+            if (ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.AllowView))
             {
                 _viewModel.ViewRestoredFromCache();
                 _viewModel.SetNewEntity();
@@ -294,7 +296,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public void Show(object Entity)
         {
-            if (ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.EnableValues))
+            if (ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.AllowView))
             {
                 _viewModel.ViewRestoredFromCache();
                 this.LoadSettings(LoadSettingsMode.All);
@@ -313,7 +315,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public void Close()
         {
-            if (ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.EnableValues))
+            if (ViewHelper.AllowsCache(_viewModel.GetType(), ViewCacheOptions.AllowView))
                 return;
 
             SubscriberManager.Detach(_viewModel);
