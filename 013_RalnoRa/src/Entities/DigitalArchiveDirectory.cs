@@ -44,5 +44,13 @@ namespace RalnoRa.Entities
         /// Built in memory for a document being edited and not stored yet.
         /// </summary>
         public bool InMemory { get; set; }
+
+        /// <summary>The folder's node is open in the archive's tree.</summary>
+        public bool IsExpanded { get; set; }
+
+        public DigitalArchiveDirectory Clone()
+        {
+            return (DigitalArchiveDirectory)MemberwiseClone();
+        }
     }
 }

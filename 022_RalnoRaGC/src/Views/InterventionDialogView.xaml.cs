@@ -13,7 +13,6 @@ using System.IO;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
-using static RalnoRa.GC.Core.Business.Constants;
 using static RalnoRa.GC.Utils.Utils;
 using DXToolWindow = RalnoRa.GC.Utils.DXToolWindow;
 using DXToolWindowStyle = RalnoRa.GC.Utils.DXToolWindowStyle;

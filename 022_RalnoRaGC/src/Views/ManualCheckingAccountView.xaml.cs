@@ -79,7 +79,7 @@ namespace RalnoRa.GC.Views
                 // not a user's restored one.
                 this.uiLayoutManager.SaveLayoutToStream(stream);
 
-                _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()), this.uiLayoutManager.GetPanelsName(), this.uiLayoutManager.GetPanelsCount());
+                _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(stream.ToArray()), RalnoRa.GC.Utils.Extensions.GetPanelsName(this.uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(this.uiLayoutManager));
             }
 
             _viewModel.OnViewLoaded();

@@ -813,7 +813,7 @@ namespace DevExpress.Data
     /// <summary>Runs an action once an element has waited a delay (on its dispatcher).</summary>
     public static class DelayedExecutionExtension
     {
-        public static void DelayedExecute(System.Windows.DependencyObject owner, int delayMilliseconds, System.Action action)
+        public static void DelayedExecute(this System.Windows.DependencyObject owner, int delayMilliseconds, System.Action action)
         {
             var timer = new System.Windows.Threading.DispatcherTimer(System.TimeSpan.FromMilliseconds(delayMilliseconds), System.Windows.Threading.DispatcherPriority.Normal, null, owner.Dispatcher);
             timer.Tick += (sender, e) => { timer.Stop(); action(); };
