@@ -8,6 +8,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Data;
+using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.GC.Widgets;
@@ -329,7 +330,7 @@ namespace RalnoRa.GC.Views
             catch
             {
             }
-            SubscriberManager.Detach(_viewModel.Presenter);
+            SubscriberManager.Detach((IProvider)_viewModel.Presenter);
             _viewModel.OnViewClosed();
             if (ViewClosed != null)
             {
