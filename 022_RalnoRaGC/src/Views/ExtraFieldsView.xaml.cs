@@ -39,6 +39,8 @@ namespace RalnoRa.GC.Views
 
             _viewModel = viewModel;
             DataContext = viewModel;
+            // Follows its table's field definitions while shown; detached when the view closes.
+            SubscriberManager.Attach(_viewModel);
 
             //Salva o estado inicial dos Paineis
             var stremLayout = new MemoryStream();

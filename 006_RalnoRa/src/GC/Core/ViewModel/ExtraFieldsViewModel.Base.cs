@@ -45,8 +45,6 @@ namespace RalnoRa.GC.Core.ViewModel
             ViewId = (data?.BaseViewId ?? string.Empty) + "." + table.Name;
             _linkingEntityKeysValues = data?.EntityKeysValues;
             Reload();
-            // Detached by its view (ExtraFieldsView) when the view closes.
-            SubscriberManager.Attach(this);
         }
 
         public IEntityExtraFieldData Data => _data;
