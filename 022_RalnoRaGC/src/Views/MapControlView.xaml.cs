@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Reports.MapControl;
 using RalnoRa.GC.Utils.WaitingDialog;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
