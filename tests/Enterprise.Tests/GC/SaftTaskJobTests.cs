@@ -45,7 +45,11 @@ namespace Enterprise.Tests.GC
                     Assert.True(sale.Validate(false, false, true, false, false, false, false, true, false));
                     Assert.True(sale.Save());
 
-                    var task = new TaskScheduleSAFT().CreateTask(new SendSaftSettings { Directory = folder, XDGc = true });
+                    // The settings as the scheduler stores and reads them back.
+                    var scheduler = new TaskScheduleSAFT();
+                    IConfig settings = scheduler.CreateSettings();
+                    Assert.True(settings.Deserialize(new SendSaftSettings { Directory = folder, XDGc = true }.Serialize()));
+                    var task = scheduler.CreateTask(settings);
                     task.StartTime = DateTime.Today.AddMonths(1);
                     FunctionResponse response = task.Execute(DateTime.Now);
 
