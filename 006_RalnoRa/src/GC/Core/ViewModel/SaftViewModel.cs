@@ -91,7 +91,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public bool ExportSaftPT()
         {
-            if (!ShowMultipleDates)
+            // The stock file is of the date chosen; a SAF-T file of the month or year of FinalDate.
+            if (!ShowMultipleDates && !IsStock)
             {
                 InitialDate = _isSimplified ? new DateTime(FinalDate.Year, FinalDate.Month, 1) : new DateTime(FinalDate.Year, 1, 1);
                 FinalDate = _isSimplified ? InitialDate.AddMonths(1).AddDays(-1) : new DateTime(FinalDate.Year, 12, 31);
