@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
@@ -24,6 +25,8 @@ namespace Enterprise.Tests.GC
                 return;
             IMessageDispatcher previous = MessageDispatcher.Dispatcher;
             MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            // The program's attributes cache is static: the SQLite tests after this one must not see this database's attribute.
+            var attributes = new Dictionary<int, ItemAttribute>(GlobalVars.GlobalDicItemAttribute);
             try
             {
                 using (new SalesDatabase(DatabaseType.MySql))
@@ -59,6 +62,7 @@ namespace Enterprise.Tests.GC
             finally
             {
                 MessageDispatcher.Dispatcher = previous;
+                GlobalVars.GlobalDicItemAttribute = attributes;
             }
         }
     }
