@@ -99,7 +99,7 @@ namespace RalnoRa.GC.Views.CustomControls
                             {
                                 innerSeries.Label.TextPattern = "{A}";
                             }
-                            else if (settings.SeriesSettings.PointView == MyPointView.ArgumentAndValue)
+                            else if (settings.SeriesSettings.PointView == MyPointView.ArgumentAndValues)
                             {
                                 // Pie slices label with VP, the point's share of the total,
                                 // instead of the raw value V.
@@ -112,7 +112,7 @@ namespace RalnoRa.GC.Views.CustomControls
                                     innerSeries.Label.TextPattern = "{A} {V:<NM>}";
                                 }
                             }
-                            else if (settings.SeriesSettings.PointView == MyPointView.Value)
+                            else if (settings.SeriesSettings.PointView == MyPointView.Values)
                             {
                                 if (innerSeries is PieSeries2D)
                                 {
@@ -123,7 +123,7 @@ namespace RalnoRa.GC.Views.CustomControls
                                     innerSeries.Label.TextPattern = "{V:<NM>}";
                                 }
                             }
-                            else if (settings.SeriesSettings.PointView == MyPointView.Series)
+                            else if (settings.SeriesSettings.PointView == MyPointView.SeriesName)
                             {
                                 innerSeries.Label.TextPattern = "{S}";
                             }
@@ -142,7 +142,7 @@ namespace RalnoRa.GC.Views.CustomControls
                                 // (the spacing depends on culture).
                                 numFormat = "P0";
                             }
-                            else if (settings.SeriesSettings.ValueNumOptions == MyNumericFormat.Quantity)
+                            else if (settings.SeriesSettings.ValueNumOptions == MyNumericFormat.Number)
                             {
                                 numFormat = GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityMask();
                             }
@@ -220,12 +220,12 @@ namespace RalnoRa.GC.Views.CustomControls
                         PieSeries2D innerSeries = null;
                         switch (settings.SelectedSeries)
                         {
-                            case SeriesType.PieDonut2D:
+                            case SeriesType.Donut:
                                 innerSeries = new PieSeries2D();
                                 // A hole radius of 0 draws the donut as a full pie.
                                 innerSeries.HoleRadiusPercent = 0d; //for example: 0.3;                    
                                 break;
-                            case SeriesType.Pie2D:
+                            case SeriesType.Pie:
                                 innerSeries = new PieSeries2D();
                                 break;
                         }
@@ -256,66 +256,66 @@ namespace RalnoRa.GC.Views.CustomControls
                         {
                             #region [  2D Series  ]
                             //Area and area-resembling Series
-                            case SeriesType.Area2D:
+                            case SeriesType.Area:
                                 innerSeries = new AreaSeries2D();
                                 break;
-                            case SeriesType.AreaStacked2D:
+                            case SeriesType.StackedArea:
                                 innerSeries = new AreaStackedSeries2D();
                                 break;
-                            case SeriesType.AreaFullStacked2D:
+                            case SeriesType.FullStackedArea:
                                 innerSeries = new AreaFullStackedSeries2D();
                                 break;
-                            case SeriesType.AreaStep2D:
+                            case SeriesType.StepArea:
                                 innerSeries = new AreaStepSeries2D();
                                 break;
-                            case SeriesType.AreaRadar2D:
+                            case SeriesType.RadarArea:
                                 innerSeries = new RadarAreaSeries2D();
                                 break;
                             //Bar Series
-                            case SeriesType.BarSideBySide2D:
+                            case SeriesType.SideBySideBar:
                                 innerSeries = new BarSideBySideSeries2D();
                                 // Only side-by-side bars override the legend text, showing the
                                 // argument alone. The other series keep the library default.
                                 innerSeries.LegendTextPattern = "{A}";
                                 break;
-                            case SeriesType.BarSideBySideStacked2D:
+                            case SeriesType.SideBySideStackedBar:
                                 innerSeries = new BarSideBySideStackedSeries2D();
                                 break;
-                            case SeriesType.BarSideBySideFullStacked2D:
+                            case SeriesType.SideBySideFullStackedBar:
                                 innerSeries = new BarSideBySideFullStackedSeries2D();
                                 break;
-                            case SeriesType.BarStacked2D:
+                            case SeriesType.StackedBar:
                                 innerSeries = new BarStackedSeries2D();
                                 break;
-                            case SeriesType.BarFullStacked2D:
+                            case SeriesType.FullStackedBar:
                                 innerSeries = new BarFullStackedSeries2D();
                                 break;
-                            case SeriesType.RangeBar2D:
+                            case SeriesType.SideBySideRangeBar:
                                 innerSeries = new RangeBarSideBySideSeries2D();
                                 break;
-                            case SeriesType.RangeBarOverlapped2D:
+                            case SeriesType.OverlappedRangeBar:
                                 innerSeries = new RangeBarOverlappedSeries2D();
                                 break;
                             //Bubble and Bubble-resembling Series
-                            case SeriesType.Bubble2D:
+                            case SeriesType.Bubble:
                                 innerSeries = new BubbleSeries3D();
                                 break;
-                            case SeriesType.Line2D:
+                            case SeriesType.Line:
                                 innerSeries = new LineSeries2D();
                                 break;
-                            case SeriesType.LineStacked2D:
+                            case SeriesType.StackedLine:
                                 innerSeries = new LineStackedSeries2D();
                                 break;
-                            case SeriesType.LineFullStacked2D:
+                            case SeriesType.FullStackedLine:
                                 innerSeries = new LineFullStackedSeries2D();
                                 break;
-                            case SeriesType.LineStep2D:
+                            case SeriesType.StepLine:
                                 innerSeries = new LineStepSeries2D();
                                 break;
-                            case SeriesType.LineScatter2D:
+                            case SeriesType.ScatterLine:
                                 innerSeries = new LineScatterSeries2D();
                                 break;
-                            case SeriesType.Point2D:
+                            case SeriesType.Point:
                                 innerSeries = new PointSeries2D();
                                 break;
                             case SeriesType.Stock:
@@ -338,7 +338,7 @@ namespace RalnoRa.GC.Views.CustomControls
                     return diagram;
                 #endregion
                 #region [   Radar XY Diagram   ]
-                case DiagramType.RadarXYDiagram:
+                case DiagramType.RadarDiagram2D:
                     diagram = new RadarDiagram2D();
 
                     foreach (var chSeries in cSeries)
@@ -349,10 +349,10 @@ namespace RalnoRa.GC.Views.CustomControls
                             case SeriesType.RadarArea:
                                 innerSeries = new RadarAreaSeries2D();
                                 break;
-                            case SeriesType.AreaLine:
+                            case SeriesType.RadarLine:
                                 innerSeries = new RadarLineSeries2D();
                                 break;
-                            case SeriesType.AreaPoint:
+                            case SeriesType.RadarPoint:
                                 innerSeries = new RadarPointSeries2D();
                                 break;
                         }
@@ -368,7 +368,7 @@ namespace RalnoRa.GC.Views.CustomControls
                     return diagram;
                 #endregion
                 #region [   Polar XY Diagram   ]
-                case DiagramType.PolarXYDiagram:
+                case DiagramType.PolarDiagram2D:
 
                     diagram = new RadarDiagram2D();
 
@@ -414,14 +414,14 @@ namespace RalnoRa.GC.Views.CustomControls
                         PieSeries3D innerSeries = null;
                         switch (settings.SelectedSeries)
                         {
-                            case SeriesType.PieDonut2D:
+                            case SeriesType.Donut:
                                 innerSeries = new PieSeries3D();
                                 innerSeries.HoleRadiusPercent = 0d; //for example: 0.3;
                                 // Depth is applied only to the donut variant; a plain 3D pie keeps
                                 // the default depth.
                                 innerSeries.DepthTransform = 0.5;
                                 break;
-                            case SeriesType.Pie2D:
+                            case SeriesType.Pie:
                                 innerSeries = new PieSeries3D();
                                 break;
                         }
@@ -450,40 +450,40 @@ namespace RalnoRa.GC.Views.CustomControls
                         {
                             #region [  3D Series  ]
                             //Area and area-resembling Series
-                            case SeriesType.Area2D:
+                            case SeriesType.Area:
                                 innerSeries = new AreaSeries3D();
                                 break;
-                            case SeriesType.AreaStacked2D:
+                            case SeriesType.StackedArea:
                                 innerSeries = new AreaStackedSeries3D();
                                 break;
-                            case SeriesType.AreaFullStacked2D:
+                            case SeriesType.FullStackedArea:
                                 innerSeries = new AreaFullStackedSeries3D();
                                 break;
                             //Bar Series
-                            case SeriesType.BarFullStacked2D:
+                            case SeriesType.FullStackedBar:
                                 innerSeries = new BarFullStackedSeries2D();
                                 break;
-                            case SeriesType.BarSideBySide2D:
+                            case SeriesType.SideBySideBar:
                                 innerSeries = new BarSideBySideSeries3D();
                                 break;
-                            case SeriesType.BarSm2D:
+                            case SeriesType.ManhattanBar:
                                 innerSeries = new BarSeries3D();
                                 break;
-                            case SeriesType.Bubble2D:
+                            case SeriesType.Bubble:
                                 innerSeries = new BubbleSeries3D();
                                 break;
-                            case SeriesType.Point2D:
+                            case SeriesType.Point:
                                 innerSeries = new PointSeries3D();
                                 break;
-                            case SeriesType.AreaStep2D:
+                            case SeriesType.StepArea:
                                 break;
-                            case SeriesType.AreaRadar2D:
+                            case SeriesType.RadarArea:
                                 break;
-                            case SeriesType.BarSideBySideStacked2D:
+                            case SeriesType.SideBySideStackedBar:
                                 break;
-                            case SeriesType.BarSideBySideFullStacked2D:
+                            case SeriesType.SideBySideFullStackedBar:
                                 break;
-                            case SeriesType.BarStacked2D:
+                            case SeriesType.StackedBar:
                                 break;
                                 #endregion
                         }
