@@ -11,6 +11,7 @@ using System.Windows.Media.Animation;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.GC.Widgets;
+using RalnoRa.Entities;
 
 namespace RalnoRa.GC.Views
 {
@@ -31,7 +32,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Used by the static path only; a widget config replaces it with its own palette value.
         /// </summary>
-        private MyChart.PaletteName _chartPalette = MyChart.PaletteName.NorthernLights;
+        private RalnoRa.Framework.Charts.PaletteName _chartPalette = RalnoRa.Framework.Charts.PaletteName.NorthernLights;
 
         private bool _showValues = true;
 
@@ -48,7 +49,7 @@ namespace RalnoRa.GC.Views
         public ChartControl ChartControl { get => cc; set => cc = value; }
         public bool ShowValues { get => _showValues; set => _showValues = value; }
         public bool ShowLegend { get => _showLegend; set => _showLegend = value; }
-        public MyChart.PaletteName ChartPalette { get => _chartPalette; set => _chartPalette = value; }
+        public RalnoRa.Framework.Charts.PaletteName ChartPalette { get => _chartPalette; set => _chartPalette = value; }
         public ChartReportViewModel ViewModel
         {
             get { return _viewModel; }
@@ -72,7 +73,7 @@ namespace RalnoRa.GC.Views
             {
                 ShowLegend = config.ShowLegend;
                 ShowValues = config.ShowValues;
-                ChartPalette = (MyChart.PaletteName)config.ChartPalette;
+                ChartPalette = (RalnoRa.Framework.Charts.PaletteName)config.ChartPalette;
             }
             else
             {
@@ -102,19 +103,19 @@ namespace RalnoRa.GC.Views
                 {
 
 
-                    List<GC.MyChart.MySeries> mySeries = new List<GC.MyChart.MySeries>();
-                    GC.MyChart.MyChartSetting myChartSettings = new GC.MyChart.MyChartSetting();
+                    List<global::MyChart.MySeries> mySeries = new List<global::MyChart.MySeries>();
+                    global::MyChart.MyChartSetting myChartSettings = new global::MyChart.MyChartSetting();
                     myChartSettings.ShowLegend = ShowLegend;
                     // This value is overwritten a few lines below by the user's AnimateCharts
                     // preference.
                     myChartSettings.Animate = ViewModel.Model.Animated;
                     myChartSettings.Palette = _chartPalette;
                     List<MyChart.MyTitle> titles = new List<MyChart.MyTitle>();
-                    titles.Add(new GC.MyChart.MyTitle(ViewModel.Model.ChartName));
+                    titles.Add(new global::MyChart.MyTitle(ViewModel.Model.ChartName));
                     myChartSettings.Titles = titles;
 
                     myChartSettings.ShowSeriesLabel = ShowValues;
-                    MyChart.MySeriesSettings mySeriesSettings = new GC.MyChart.MySeriesSettings();
+                    MyChart.MySeriesSettings mySeriesSettings = new global::MyChart.MySeriesSettings();
                     mySeriesSettings.PointView = ViewModel.Model.MyPointView;
                     DevExpress.Xpf.Charts.NumericOptions numOptions = new DevExpress.Xpf.Charts.NumericOptions();
                     numOptions.Format = ViewModel.Model.MyNumericFormat;
@@ -131,7 +132,7 @@ namespace RalnoRa.GC.Views
                         {
                             if (series != null)
                             {
-                                GC.MyChart.MySeries serie = new GC.MyChart.MySeries();
+                                global::MyChart.MySeries serie = new global::MyChart.MySeries();
                                 serie.SeriesType = this.ViewModel.Model.SeriesType;
                                 // The cast throws if Values is not exactly a List<object>. The
                                 // catch below then stops the loop, and only the series added so
@@ -151,7 +152,7 @@ namespace RalnoRa.GC.Views
 
                     // A new control is created on every build, and DPChart.Content is replaced, so
                     // the uiChart declared in XAML is no longer shown on this path.
-                    cc = new GC.MyChart.MyChartControl(this.ViewModel.Model.DiagramType, mySeries, myChartSettings);
+                    cc = new global::MyChart.MyChartControl(this.ViewModel.Model.DiagramType, mySeries, myChartSettings);
                     cc.Background = null;
                     cc.BorderBrush = null;
                     cc.MouseUp += cc_MouseUp;
@@ -194,8 +195,8 @@ namespace RalnoRa.GC.Views
                 {
 
 
-                    List<GC.MyChart.MySeries> mySeries = new List<GC.MyChart.MySeries>();
-                    GC.MyChart.MyChartSetting myChartSettings = new GC.MyChart.MyChartSetting();
+                    List<global::MyChart.MySeries> mySeries = new List<global::MyChart.MySeries>();
+                    global::MyChart.MyChartSetting myChartSettings = new global::MyChart.MyChartSetting();
 
                     // Here the flags are resolved inside the UI-thread call, whereas the other
                     // overload resolves them before dispatching.
@@ -203,7 +204,7 @@ namespace RalnoRa.GC.Views
                     {
                         ShowLegend = config.ShowLegend;
                         ShowValues = config.ShowValues;
-                        ChartPalette = (MyChart.PaletteName)config.ChartPalette;
+                        ChartPalette = (RalnoRa.Framework.Charts.PaletteName)config.ChartPalette;
                     }
                     else
                     {
@@ -216,11 +217,11 @@ namespace RalnoRa.GC.Views
                     myChartSettings.Animate = ViewModel.Model.Animated;
                     myChartSettings.Palette = _chartPalette;
                     List<MyChart.MyTitle> titles = new List<MyChart.MyTitle>();
-                    titles.Add(new GC.MyChart.MyTitle(ViewModel.Model.Title));
+                    titles.Add(new global::MyChart.MyTitle(ViewModel.Model.Title));
                     myChartSettings.Titles = titles;
 
                     myChartSettings.ShowSeriesLabel = ShowValues;
-                    MyChart.MySeriesSettings mySeriesSettings = new GC.MyChart.MySeriesSettings();
+                    MyChart.MySeriesSettings mySeriesSettings = new global::MyChart.MySeriesSettings();
                     mySeriesSettings.PointView = ViewModel.Model.MyPointView;
                     DevExpress.Xpf.Charts.NumericOptions numOptions = new DevExpress.Xpf.Charts.NumericOptions();
                     numOptions.Format = ViewModel.Model.MyNumericFormat;
@@ -237,7 +238,7 @@ namespace RalnoRa.GC.Views
                         {
                             if (series != null)
                             {
-                                GC.MyChart.MySeries serie = new GC.MyChart.MySeries();
+                                global::MyChart.MySeries serie = new global::MyChart.MySeries();
                                 serie.SeriesType = this.ViewModel.Model.SeriesType;
                                 serie.DataSource = (List<object>)series.Values;
                                 serie.ArgumentDataMember = series.ArgumentDataMember;
@@ -252,7 +253,7 @@ namespace RalnoRa.GC.Views
                         Console.WriteLine(ex.Message);
                     }
 
-                    cc = new GC.MyChart.MyChartControl(this.ViewModel.Model.DiagramType, mySeries, myChartSettings);
+                    cc = new global::MyChart.MyChartControl(this.ViewModel.Model.DiagramType, mySeries, myChartSettings);
                     cc.Background = null;
                     cc.BorderBrush = null;
                     cc.MouseUp += cc_MouseUp;
