@@ -20,6 +20,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Data;
 using RalnoRa.GC.Reports.Model;
+using RalnoRa.GC.Reports.ChartReports;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Views.Widgets;
 using RalnoRa.GC.Widgets;

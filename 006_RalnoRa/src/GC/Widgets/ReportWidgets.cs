@@ -24,6 +24,15 @@ namespace RalnoRa.GC.Widgets
     {
     }
 
+    /// <summary>A table widget of the report T.</summary>
+    public class ReportWidget<T> : ReportWidget
+    {
+        public ReportWidget(ReportWidgetConfig config)
+        {
+            Configuration = config;
+        }
+    }
+
     /// <summary>A dashboard widget showing a chart whose report parameters the widget keeps (ChartWithParamWidgetConfig).</summary>
     public class ChartWithParamWidget : GenericWidget
     {
