@@ -46,6 +46,10 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The POS lists the report among its own.</summary>
         public bool ShowInPos { get; set; }
 
+        /// <summary>The groups that see the report when it is given to groups (kept in AssetsGroupPermissions).</summary>
+        [JsonIgnore]
+        public List<RalnoRa.Entities.UserGroupBE> PermissionGroups { get; set; } = new List<RalnoRa.Entities.UserGroupBE>();
+
         public object Clone()
         {
             var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };

@@ -438,6 +438,15 @@ namespace Enterprise.Tests.Reports
             report.Model.Refresh();
             System.Data.DataRowView row = Assert.Single(report.Model.Values.Cast<System.Data.DataRowView>());
             Assert.Equal("Customer one", row["Name"]);
+
+            // Given to group 5 only: a user of group 6 no longer lists it, one of group 5 does.
+            screen.Model.PermissionType = (int)PermissionTypes.UserGroups;
+            screen.Model.PermissionGroups.Add(new UserGroupBE { Id = 5 });
+            screen.SaveEntity(null);
+            SystemSettings.CurrentUser = new UserBE { Id = 2, GroupId = 6, Preferences = new Preferences() };
+            Assert.Empty(new RalnoRa.Presenter.DynamicReportPresenter(false).GetEntityList());
+            SystemSettings.CurrentUser = new UserBE { Id = 3, GroupId = 5, Preferences = new Preferences() };
+            Assert.Single(new RalnoRa.Presenter.DynamicReportPresenter(false).GetEntityList());
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using RalnoRa.Data;
 using RalnoRa.Framework;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Presenter;
@@ -55,6 +56,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             _isNew = false;
             _report = (DynamicReportData)report.Clone();
+            _report.PermissionGroups = AssetsGroupsPermissionsProvider.GetGroups(_report.Guid);
             SetModel(_report);
             RaiseProperties();
         }
@@ -107,6 +109,9 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             if (_presenter.Save(_report, _isNew))
             {
+                AssetsGroupsPermissionsProvider.Delete(_report.Guid);
+                if (_report.PermissionType == (int)PermissionTypes.UserGroups)
+                    _report.PermissionGroups.ForEach(group => AssetsGroupsPermissionsProvider.Save(_report.Guid, group.Id));
                 _isNew = false;
                 OnResponseSuccess();
                 RaiseRefreshData();
