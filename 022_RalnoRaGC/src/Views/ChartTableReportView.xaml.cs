@@ -304,7 +304,7 @@ namespace RalnoRa.GC.Views
                         {
                             case "PDF":
                                 view.ExportToPdf(path);
-                                var signingPresenter = new PDFSigningPresenter();
+                                var signingPresenter = new RalnoRa.Business.PDFSigningManager();
                                 var signatureConfig = signingPresenter.GetPDFSignatureConfig();
 
                                 // Signing uses the configuration when it has SignListings set;
@@ -428,7 +428,7 @@ namespace RalnoRa.GC.Views
             e.Data = bitmap;
         }
 
-        private void ReportList_SelectedItemChanged(object sender, SelectedItemChangedEventArgs e)
+        private void ReportList_SelectedItemChanged(object sender, DevExpress.Xpf.Grid.SelectedItemChangedEventArgs e)
         {
             _viewModel.RaisePropertyChanged("SelectedRow");
             _viewModel.RefreshChart(null);
@@ -579,7 +579,7 @@ namespace RalnoRa.GC.Views
             if (lv.ViewID.Equals("0"))
             {
                 Column.UpdateDefaultVisility(_viewModel.ModelColumns,
-                    new List<Column>(RalnoRa.Utils.Extensions.GetColumns(_viewModel.Model.ValuesType)));
+                    new List<Column>(RalnoRa.Framework.Extensions.GetColumns(_viewModel.Model.ValuesType)));
             }
             else
             {

@@ -24,6 +24,7 @@ using RalnoRa.Entities;
 using RalnoRa.Presenter;
 using RalnoRa.ViewModel;
 using RalnoRa.GC.Utils;
+using LayoutGroup = DevExpress.Xpf.Docking.LayoutGroup;
 
 namespace RalnoRa.GC.Views
 {

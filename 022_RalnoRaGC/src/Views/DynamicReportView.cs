@@ -211,7 +211,7 @@ namespace RalnoRa.GC.Views
             get { return _viewModel; }
         }
 
-        public object ExtraFieldsPanel => this.uiLayoutManager.GetItem(Utils.ExtraFieldsPanelName);
+        public object ExtraFieldsPanel => this.uiLayoutManager.GetItem(RalnoRa.GC.Utils.Utils.ExtraFieldsPanelName);
 
         public void SaveSettings()
         {
@@ -220,7 +220,7 @@ namespace RalnoRa.GC.Views
                 var memoryStream = new MemoryStream();
                 uiLayoutManager.SaveLayoutToStream(memoryStream);
 
-                Utils.SaveViewSettings(uiLayoutManager, _viewModel, Convert.ToBase64String(memoryStream.ToArray()), false);
+                RalnoRa.GC.Utils.Utils.SaveViewSettings(uiLayoutManager, _viewModel, Convert.ToBase64String(memoryStream.ToArray()), false);
             }
             catch (Exception)
             {
@@ -234,7 +234,7 @@ namespace RalnoRa.GC.Views
         {
             try
             {
-                Utils.RestoreLayout(uiLayoutManager, _viewModel, loadMode, _defaultSettings);
+                RalnoRa.GC.Utils.Utils.RestoreLayout(uiLayoutManager, _viewModel, loadMode, _defaultSettings);
             }
             catch (Exception)
             {
@@ -357,7 +357,7 @@ namespace RalnoRa.GC.Views
             }
             else
             {
-                RalnoRa.Framework.MessageDispatcher.ViewMessage(ViewMessageImage.Warn, RalnoRa.Utils.Localization.Language.Translate(41308), RalnoRa.Utils.Localization.Language.Translate(41318));
+                RalnoRa.Framework.MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(41308), RalnoRa.Utils.Localization.Language.Translate(41318));
             }
         }
 

@@ -440,6 +440,7 @@ namespace Enterprise.Tests.Reports
             Assert.Equal("Customer one", row["Name"]);
 
             // Given to group 5 only: a user of group 6 no longer lists it, one of group 5 does.
+            AssetsGroupsPermissionsProvider.SetDatabaseContext(Db.CurrentDatabase);
             screen.Model.PermissionType = (int)PermissionTypes.UserGroups;
             screen.Model.PermissionGroups.Add(new UserGroupBE { Id = 5 });
             screen.SaveEntity(null);
