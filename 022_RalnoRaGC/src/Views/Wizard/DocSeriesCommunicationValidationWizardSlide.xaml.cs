@@ -295,7 +295,7 @@ namespace RalnoRa.GC.Views.Wizard
                     enabledBinding2.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value"), Converter = new NullToBoolConverter(), Mode = BindingMode.OneWay });
                     // The new series number is editable only when the chosen action is
                     // ChangeSerie.
-                    enabledBinding2.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value.Serie.Action"), Converter = new MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.ChangeSerie, Mode = BindingMode.OneWay });
+                    enabledBinding2.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value.Serie.Action"), Converter = new RalnoRa.UI.Utils.MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.ChangeSerie, Mode = BindingMode.OneWay });
                     root.SetBinding(ComboBoxEdit.IsEnabledProperty, enabledBinding2);
                     root.AddHandler(ComboBoxEdit.ValidateEvent, new ValidateEventHandler(this.NewSerie_Validate));
                     root.AddHandler(ComboBoxEdit.EditValueChangedEvent, new EditValueChangedEventHandler(this.NewSerie_EditValueChanged));
@@ -309,7 +309,7 @@ namespace RalnoRa.GC.Views.Wizard
                     enabledBinding3.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value"), Converter = new NullToBoolConverter(), Mode = BindingMode.OneWay });
                     // Like the new series number, the description is editable only for
                     // ChangeSerie.
-                    enabledBinding3.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value.Serie.Action"), Converter = new MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.ChangeSerie, Mode = BindingMode.OneWay });
+                    enabledBinding3.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value.Serie.Action"), Converter = new RalnoRa.UI.Utils.MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.ChangeSerie, Mode = BindingMode.OneWay });
                     root.SetBinding(ComboBoxEdit.IsEnabledProperty, enabledBinding3);
                     root.AddHandler(ComboBoxEdit.ValidateEvent, new ValidateEventHandler(this.NewSerieDescription_Validate));
                     root.AddHandler(ComboBoxEdit.EditValueChangedEvent, new EditValueChangedEventHandler(this.NewSerieDescription_EditValueChanged));
@@ -326,7 +326,7 @@ namespace RalnoRa.GC.Views.Wizard
                     enabledBinding4.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value"), Converter = new NullToBoolConverter(), Mode = BindingMode.OneWay });
                     // The replacement date is likewise tied to the ChangeSerie action. It has no
                     // validate handler: it depends on nothing in other rows.
-                    enabledBinding4.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value.Serie.Action"), Converter = new MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.ChangeSerie, Mode = BindingMode.OneWay });
+                    enabledBinding4.Bindings.Add(new Binding() { Path = new PropertyPath(@"RowData.Row.Value.Serie.Action"), Converter = new RalnoRa.UI.Utils.MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.ChangeSerie, Mode = BindingMode.OneWay });
                     root.SetBinding(ComboBoxEdit.IsEnabledProperty, enabledBinding4);
                     break;
             }

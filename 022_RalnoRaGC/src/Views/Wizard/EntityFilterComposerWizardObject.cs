@@ -12,9 +12,14 @@ namespace RalnoRa.GC.Views.Wizard
             KeyId = keyId;
         }
 
+        /// <summary>The slide's advanced-filter link, handed on to the wizard that opens the advanced filter.</summary>
+        public event EventHandler RequestAdvancedFilter;
+
         public IWizardSlide CreateNew()
         {
-            return new EntityFilterComposerWizardSlide(this);
+            var slide = new EntityFilterComposerWizardSlide(this);
+            slide.RequestAdvancedFilter += (sender, e) => RequestAdvancedFilter?.Invoke(sender, e);
+            return slide;
         }
 
         public Type GetSlideType()

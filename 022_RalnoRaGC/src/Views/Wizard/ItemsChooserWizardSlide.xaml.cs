@@ -162,7 +162,7 @@ namespace RalnoRa.GC.Views.Wizard
 
             // Columns come from CheckableItem's List-browsable members. Because Item is flagged,
             // its fields arrive with an "Item." prefix.
-            var columns = RalnoRa.Utils.Extensions.GetColumns(typeof(CheckableItem), BrowsableFlagTypes.List);
+            var columns = RalnoRa.Framework.Extensions.GetColumns(typeof(CheckableItem), BrowsableFlagTypes.List);
 
 
             foreach (RalnoRa.Framework.Column column in columns)

@@ -468,7 +468,7 @@ namespace RalnoRa.GC.Views.Wizard
                     // columns.
                     var multiIsEnabled = new MultiBinding { Converter = new MultiBoolAndConverter(), Mode = BindingMode.OneWay };
                     multiIsEnabled.Bindings.Add(new Binding("RowData.Row.IsChecked") { Mode = BindingMode.OneWay });
-                    multiIsEnabled.Bindings.Add(new Binding("RowData.Row.Object.Action") { Converter = new MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.Replace, Mode = BindingMode.OneWay });
+                    multiIsEnabled.Bindings.Add(new Binding("RowData.Row.Object.Action") { Converter = new RalnoRa.UI.Utils.MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.Replace, Mode = BindingMode.OneWay });
                     cellFactory.SetBinding(TextEdit.IsEnabledProperty, multiIsEnabled);
 
                     cellFactory.AddHandler(TextEdit.ValidateEvent, new DevExpress.Xpf.Editors.Validation.ValidateEventHandler((sender, e) =>
@@ -511,7 +511,7 @@ namespace RalnoRa.GC.Views.Wizard
 
                     var multiIsEnabledNSD = new MultiBinding { Converter = new MultiBoolAndConverter(), Mode = BindingMode.OneWay };
                     multiIsEnabledNSD.Bindings.Add(new Binding("RowData.Row.IsChecked") { Mode = BindingMode.OneWay });
-                    multiIsEnabledNSD.Bindings.Add(new Binding("RowData.Row.Object.Action") { Converter = new MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.Replace, Mode = BindingMode.OneWay });
+                    multiIsEnabledNSD.Bindings.Add(new Binding("RowData.Row.Object.Action") { Converter = new RalnoRa.UI.Utils.MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.Replace, Mode = BindingMode.OneWay });
                     cellFactory.SetBinding(TextEdit.IsEnabledProperty, multiIsEnabledNSD);
 
                     cellFactory.AddHandler(TextEdit.ValidateEvent, new DevExpress.Xpf.Editors.Validation.ValidateEventHandler((sender, e) =>
@@ -555,7 +555,7 @@ namespace RalnoRa.GC.Views.Wizard
 
                     var multiIsEnabledRD = new MultiBinding { Converter = new MultiBoolAndConverter(), Mode = BindingMode.OneWay };
                     multiIsEnabledRD.Bindings.Add(new Binding("RowData.Row.IsChecked") { Mode = BindingMode.OneWay });
-                    multiIsEnabledRD.Bindings.Add(new Binding("RowData.Row.Object.Action") { Converter = new MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.Replace, Mode = BindingMode.OneWay });
+                    multiIsEnabledRD.Bindings.Add(new Binding("RowData.Row.Object.Action") { Converter = new RalnoRa.UI.Utils.MatchValueToParameterConveter(), ConverterParameter = SeriesCommunicationWizardViewModel.SerieCommunicationAction.Replace, Mode = BindingMode.OneWay });
                     cellFactory.SetBinding(TextEdit.IsEnabledProperty, multiIsEnabledRD);
                     break;
             }
