@@ -34,7 +34,7 @@ namespace RalnoRa.Entities
         /// </summary>
         public abstract bool IsEqual(object obj);
 
-        protected void RaisePropertyChanged(string propertyName)
+        public void RaisePropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

@@ -35,7 +35,7 @@ namespace RalnoRa.GC.Views.Wizard
         public class SendMailHelper
         {
             public Utils.HtmlMailingEngine HtmlEngine { get; set; }
-            public Utils.PrintLayoutOpt Settings { get; set; }
+            public Utils.Printing.PrintLayoutOpt Settings { get; set; }
             public string[] ccRecipients { get; set; }
             public string FilePath { get; set; }
             public string Subject { get; set; }
@@ -148,7 +148,7 @@ namespace RalnoRa.GC.Views.Wizard
                     // This list starts empty and is only filled when moving from the report slide
                     // to printing. That happens only once, while it is still empty, so going back
                     // and forth never adds duplicate print jobs.
-                    PrintLayoutOpts = new List<Utils.PrintLayoutOpt>(),
+                    PrintLayoutOpts = new List<Utils.Printing.PrintLayoutOpt>(),
                     Controls = new Utils.PrintLayoutControls
                     {
                         ShowJobHeader = true,
@@ -270,14 +270,14 @@ namespace RalnoRa.GC.Views.Wizard
                         {
                             if (_documentsToPrint.FirstOrDefault(x => x is ReceiptDocument) != null)
                             {
-                                p.Args.PrintLayoutOpts.Add(new Utils.PrintLayoutOpt(1)
+                                p.Args.PrintLayoutOpts.Add(new Utils.Printing.PrintLayoutOpt(1)
                                 {
                                     JobHeader = "REC"
                                 });
                             }
                             if (_documentsToPrint.FirstOrDefault(x => x is SalesDocument) != null)
                             {
-                                Utils.PrintLayoutOpt opt = new Utils.PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(typeof(SalesDocument))).GetDefaultPrintLayoutOpt();
+                                Utils.Printing.PrintLayoutOpt opt = new Utils.PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(typeof(SalesDocument))).GetDefaultPrintLayoutOpt();
                                 opt.JobHeader = "FR";
                                 p.Args.PrintLayoutOpts.Add(opt);
                             }
@@ -796,20 +796,20 @@ namespace RalnoRa.GC.Views.Wizard
             if (Slide != null && Slide is PrintingOptionsWizardSlide)
             {
                 object res = ((PrintingOptionsWizardSlide)Slide).Result;
-                if (res != null && res is ObservableCollection<Utils.PrintLayoutOpt>)
+                if (res != null && res is ObservableCollection<Utils.Printing.PrintLayoutOpt>)
                 {
-                    ObservableCollection<Utils.PrintLayoutOpt> list = (ObservableCollection<Utils.PrintLayoutOpt>)res;
+                    ObservableCollection<Utils.Printing.PrintLayoutOpt> list = (ObservableCollection<Utils.Printing.PrintLayoutOpt>)res;
 
                     if (list != null && list.Count > 0)
                     {
                         Utils.PrintEmailExport.BackgroundSettings<Entities.Document> bgSettings = new Utils.PrintEmailExport.BackgroundSettings<Document>(null, "Recibos das referências multibanco", "");
 
-                        Utils.PrintLayoutOpt optRe = list.FirstOrDefault(x => "REC".Equals(x.JobHeader));
+                        Utils.Printing.PrintLayoutOpt optRe = list.FirstOrDefault(x => "REC".Equals(x.JobHeader));
                         // ToSettings is called even when no job with that header exists. On a null
                         // option, the outcome depends on ToSettings, since this is an ordinary
                         // method call, not a check.
                         Utils.Printing.PrintingSetting reSetting = optRe.ToSettings(false, true, true);
-                        Utils.PrintLayoutOpt optFrRe = list.FirstOrDefault(x => "FR".Equals(x.JobHeader));
+                        Utils.Printing.PrintLayoutOpt optFrRe = list.FirstOrDefault(x => "FR".Equals(x.JobHeader));
                         Utils.Printing.PrintingSetting frReSetting = optFrRe.ToSettings(false, true, true);
 
                         // The recipient question is shown once for the whole batch, and only when

@@ -1,6 +1,5 @@
 using DevExpress.Data.Filtering;
 using DevExpress.Utils;
-using DevExpress.Xpf.Controls;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Layout.Core; 
