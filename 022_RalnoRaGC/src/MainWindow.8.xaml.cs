@@ -181,7 +181,7 @@ namespace RalnoRa.GC
             {
                 // Only one LicenseView may be open at a time. If it is already open, nothing new
                 // is created.
-                if (!GC.Utils.Utils.IsWindowOpen<Window>(typeof(LicenseView)))
+                if (!RalnoRa.GC.Utils.Utils.IsWindowOpen<Window>(typeof(LicenseView)))
                 {
                     LicenseView licenseView = new LicenseView(new LicenseViewModel());
                     licenseView.Show();

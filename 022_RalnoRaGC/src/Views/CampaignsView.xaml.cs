@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.Business;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils.NotifyMessage;

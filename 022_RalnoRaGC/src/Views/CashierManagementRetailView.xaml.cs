@@ -48,7 +48,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         private void BtEditValues_Click(object sender, RoutedEventArgs e)
         {
-            _helper.EditDeclaredValuesInSessionClick(editDeclaredValues: true);
+            _helper.EditDeclaredValuesInSessionClick(isRetail: true);
         }
 
         private void BtPrintSession_Click(object sender, RoutedEventArgs e)

@@ -427,7 +427,7 @@ namespace RalnoRa.GC.Views
             e.Data = bitmap;
         }
 
-        private void ReportList_SelectedItemChanged(object sender, SelectedItemChangedEventArgs e)
+        private void ReportList_SelectedItemChanged(object sender, DevExpress.Xpf.Grid.SelectedItemChangedEventArgs e)
         {
             _viewModel.RaisePropertyChanged("SelectedRow");
             _viewModel.RefreshChart(null);
@@ -578,7 +578,7 @@ namespace RalnoRa.GC.Views
             if (lv.ViewID.Equals("0"))
             {
                 Column.UpdateDefaultVisility(_viewModel.ModelColumns,
-                    new List<Column>(RalnoRa.Utils.Extensions.GetColumns(_viewModel.Model.ValuesType)));
+                    new List<Column>(RalnoRa.Framework.Extensions.GetColumns(_viewModel.Model.ValuesType)));
             }
             else
             {
