@@ -85,14 +85,14 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public void Close()
         {
-            SubscriberManager.Detach(_viewModel.Presenter);
+            SubscriberManager.Detach((IProvider)_viewModel.Presenter);
             _viewModel.OnViewClosed();
             this.OnViewClosed();
         }
 
         public void Show()
         {
-            _viewModel.NewEntity();
+            _viewModel.NewEntity(null);
         }
 
         public void Show(object Entity)

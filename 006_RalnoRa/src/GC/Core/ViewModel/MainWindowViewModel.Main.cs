@@ -56,6 +56,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public static event EventHandler<TextInfoRequestEventArgs> TextInfoRequest;
         public static event EventHandler<CheckEntityEditionArgs> CheckItemEdition;
         public static event EventHandler<InterventionEditEventArgs> InterventionEditDialog;
+        public static event EventHandler<Model.GenericCrudEventArgs> ShowGenericCrudViewModel;
 
         public static EventHandler SetViewContainerPanelsRequest;
         public static EventHandler UpdateLockViewPanelsInLoadedViewsRequest;
