@@ -269,7 +269,7 @@ namespace RalnoRa.GC
 			ViewFactoryService.Register<EmailConfigurationViewModel>(new EmailConfigurationViewFactory( this ) );
             ViewFactoryService.Register<XDTaskSchedulerViewModel>(new TaskSchedulerWizardViewFactory(this));
             ViewFactoryService.Register<IAQueryGeneratorViewModel>(new IAQueryGeneratorViewFactory(this));
-            ViewFactoryService.Register<PasswordSelectionViewModel>(new PasswordSelectionViewFactory(this));
+            ViewFactoryService.Register<Core.ViewModel.PasswordSelectionViewModel>(new PasswordSelectionViewFactory(this));
             // DocumentImporterIAViewModel is served by QRCodeViewFactory. The key is the generic
             // type argument, not the factory's name.
             ViewFactoryService.Register<DocumentImporterIAViewModel>(new QRCodeViewFactory(this));

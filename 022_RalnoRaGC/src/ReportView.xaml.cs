@@ -1406,7 +1406,7 @@ namespace RalnoRa.GC
         {
             try
             {
-                PasswordSelectionView dialog = new PasswordSelectionView(new RalnoRa.ViewModel.PasswordSelectionViewModel(e));
+                PasswordSelectionView dialog = new PasswordSelectionView(new PasswordSelectionViewModel(e));
                 if(dialog.ShowDialog().GetValueOrDefault())
                 {
                     e.Handled = true;

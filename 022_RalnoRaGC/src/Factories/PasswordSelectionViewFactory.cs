@@ -24,7 +24,7 @@ namespace RalnoRa.GC.Factories
         public override void ShowDialog(ViewModelBase viewModel)
         {
             // A view model of another type returns without opening anything.
-            if (!(viewModel is PasswordSelectionViewModel vm)) return;
+            if (!(viewModel is Core.ViewModel.PasswordSelectionViewModel vm)) return;
             var result = new PasswordSelectionView(vm);
             result.ShowDialog();
         }
