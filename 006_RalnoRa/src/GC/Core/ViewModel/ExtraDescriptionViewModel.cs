@@ -5,7 +5,6 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
-using RalnoRa.ViewModel;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
@@ -14,20 +13,29 @@ namespace RalnoRa.GC.Core.ViewModel
     /// The extra descriptions of an item or an item family (022 ExtraDescriptionsView, opened from
     /// the item and family screens): a title and a text per language, edited one at a time in the
     /// form above the list (a language given twice keeps the last), and stored together by Save,
-    /// which replaces those of the key.
+    /// which replaces those of the key (as the POS's ItemDescriptionViewModel stores them; its
+    /// provider is a static bound to the database of its first use, so this one reads its own).
     /// </summary>
-    public class ExtraDescriptionViewModel : ItemDescriptionViewModel
+    public class ExtraDescriptionViewModel : BindableBase
     {
+        private readonly ItemDescriptionProvider _provider = new ItemDescriptionProvider();
         private ItemDescription _currentDescription;
 
         public ExtraDescriptionViewModel(string id, ExtraDescriptionType type)
         {
             KeyId = id;
             Type = type;
-            Translations = new ItemDescriptionProvider().GetAllItemDescriptionsForKey(id, type);
-            Languages = GetAllLanguages();
+            Translations = _provider.GetAllItemDescriptionsForKey(id, type);
+            List<string> used = _provider.GetAllLanguages();
+            Languages = Localization.GetAllLanguageCodes().OrderBy(x => !used.Contains(x.Key, StringComparer.OrdinalIgnoreCase)).ToList();
             NewItemDescription();
         }
+
+        public string KeyId { get; }
+
+        public ExtraDescriptionType Type { get; }
+
+        public List<ItemDescription> Translations { get; private set; }
 
         /// <summary>The languages, by code, those already used first.</summary>
         public List<KeyValuePair<string, string>> Languages { get; }
@@ -73,11 +81,12 @@ namespace RalnoRa.GC.Core.ViewModel
             RaisePropertyChanged("Translations");
         }
 
-        public new bool Save()
+        public bool Save()
         {
             try
             {
-                base.Save();
+                _provider.DeleteItemDescriptionsForKeyId(KeyId, Type);
+                _provider.SaveItemDescriptions(Translations);
                 return true;
             }
             catch (Exception ex)
