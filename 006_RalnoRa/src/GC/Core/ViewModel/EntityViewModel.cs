@@ -342,6 +342,14 @@ namespace RalnoRa.GC.Core.ViewModel
             OnEntitySavedEvent?.Invoke(this, new EntitySavedEventArgs<T>(entity));
         }
 
+        /// <summary>Asks the view to put the extra fields being edited into the entity.</summary>
+        public EventHandler UpdateExtraFieldsValuesRequest;
+
+        protected void UpdateExtraFieldsValues()
+        {
+            UpdateExtraFieldsValuesRequest?.Invoke(this, EventArgs.Empty);
+        }
+
         /// <summary>The attached scripts may refuse the save of the shown entity.</summary>
         protected FunctionResponse Validate(CommandParameter param)
         {

@@ -511,6 +511,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 RalnoRa.Plugins.Manager.DocumentExtensionManager.DocumentPlugins = container.GetExports<IDocumentExtensions>();
                 RalnoRa.Plugins.Manager.DocumentExtensionManager.EntityPlugins = container.GetExports<IEntityExtensions>();
                 MenuGroup group = new MenuGroup("AddinsGroup", Localization.Language.Translate(32735));
+                Manager.MailingManager.Extensions = container.GetExportedValues<Manager.IMailingExtensions>().ToList();
                 foreach (IEntryPoint entryPoint in container.GetExportedValues<IEntryPoint>())
                 {
                     GCAddinEntryPoint plugin = entryPoint.GetEntryPoint();
