@@ -185,7 +185,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// an imported document); askToSave: the shown entity may be left only when its changes are
         /// not wanted.
         /// </summary>
-        public void SetNewEntity(bool askToSave, Entity template)
+        public void SetNewEntity(bool askToSave = true, Entity template = null)
         {
             if (askToSave && !CanCloseRecord())
                 return;
@@ -240,15 +240,15 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>Takes the address chosen on the map or in the address search.</summary>
-        public void SetEntityAddress(string address, string postalCode, string city, string country)
+        public void SetEntityAddress(EntityAddress address)
         {
-            if (_customer == null)
+            if (_customer == null || address == null)
                 return;
-            _customer.Address = address;
-            _customer.PostalCode = postalCode;
-            _customer.City = city;
-            if (!string.IsNullOrEmpty(country))
-                _customer.Country = country;
+            _customer.Address = address.AddressLine1;
+            _customer.PostalCode = address.PostalCode;
+            _customer.City = address.City;
+            if (!string.IsNullOrEmpty(address.Country))
+                _customer.Country = address.Country;
             RaisePropertyChanged("Customer");
         }
 

@@ -25,6 +25,29 @@ namespace RalnoRa.GC.Core.ViewModel
             set { SetItem(value); }
         }
 
+        /// <summary>How the item's barcode is made; any type but Attributes drops the attribute mask.</summary>
+        public int BarcodeType
+        {
+            get { return _item == null ? 0 : _item.BarcodeType; }
+            set
+            {
+                _item.BarcodeType = value;
+                RaisePropertyChanged("BarcodeType");
+                RaisePropertyChanged("BarcodeAttributeMaskId");
+            }
+        }
+
+        /// <summary>The attributes barcode mask of an Attributes barcode.</summary>
+        public int BarcodeAttributeMaskId
+        {
+            get { return _item == null ? 0 : _item.BarcodeAttributeMaskId; }
+            set
+            {
+                _item.BarcodeAttributeMaskId = value;
+                RaisePropertyChanged("BarcodeAttributeMaskId");
+            }
+        }
+
         public string KeyId
         {
             get { return _item?.KeyId; }

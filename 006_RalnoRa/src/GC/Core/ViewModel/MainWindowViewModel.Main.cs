@@ -127,7 +127,7 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>Asks which of the entity's e-mail addresses to send to (those checked to begin with when asked).</summary>
-        public static RequestMailSelectionEventArgs OnRequestMailSelection(object sender, IPersonalDataHolder entity, bool isChecked)
+        public static RequestMailSelectionEventArgs OnRequestMailSelection(object sender, IPersonalDataHolder entity = null, bool isChecked = false)
         {
             var args = new RequestMailSelectionEventArgs(entity) { IsChecked = isChecked };
             RequestMailSelection?.Invoke(sender, args);

@@ -581,6 +581,12 @@ namespace RalnoRa.GC.Core.ViewModel
             RaiseLoadPlaceProperties();
         }
 
+        /// <summary>A line of the document on this screen holds the item (it may not be deleted meanwhile).</summary>
+        public bool ItemInUse(string keyId)
+        {
+            return _presenter.CurrentDocument != null && _presenter.CurrentDocument.Details.Any(x => x.ItemKeyId == keyId);
+        }
+
         private void RaiseLoadPlaceProperties()
         {
             RaisePropertyChanged("Model");
