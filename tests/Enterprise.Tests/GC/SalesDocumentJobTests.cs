@@ -37,7 +37,8 @@ namespace Enterprise.Tests.GC
                     {
                         screen.SelectNewDetail();
                         Assert.True(lines.SetItemID(item), string.Join("\n", dispatcher.Messages));
-                        lines.SetQuantity(quantity, true, true);
+                        screen.NumericDataRequest = (s, e) => e.Value = quantity;
+                        screen.GetNumericValue(new CommandParameter("numericQuantityValue"));
                         Assert.True(lines.ValidateDetail(true), string.Join("\n", dispatcher.Messages));
                         lines.Commit(true, false, true);
                     }

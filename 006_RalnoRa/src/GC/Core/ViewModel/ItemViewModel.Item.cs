@@ -25,6 +25,13 @@ namespace RalnoRa.GC.Core.ViewModel
             set { SetItem(value); }
         }
 
+        /// <summary>An item chosen in the items search (alternative, associated, factsheet lines); false when none was.</summary>
+        public bool FindItem(out ItemBE item, string searchString)
+        {
+            item = GC.Core.Utils.Search.FindEntity<ItemBE>(_presenter, null, searchString, false, false, false);
+            return item != null;
+        }
+
         /// <summary>How the item's barcode is made; any type but Attributes drops the attribute mask.</summary>
         public int BarcodeType
         {

@@ -581,6 +581,24 @@ namespace RalnoRa.GC.Core.ViewModel
             RaiseLoadPlaceProperties();
         }
 
+        /// <summary>
+        /// Asks the screen for a number for the current line: its price (askingPrice: an item sold
+        /// at the price asked for; numericPriceValue) or else its quantity.
+        /// </summary>
+        public void GetNumericValue(CommandParameter param)
+        {
+            bool price = param != null && (param.Action == "askingPrice" || param.Action == "numericPriceValue");
+            var request = new NumericRequestEventArgs(Language.Translate(price ? 38640 : 38639), string.Empty, price);
+            NumericDataRequest?.Invoke(this, request);
+            if (request.Cancel)
+                return;
+            if (price)
+                _presenter.SalesManager.DetailManager.SetPrice(request.Value);
+            else
+                _presenter.SalesManager.DetailManager.SetQuantity(request.Value);
+            RaisePropertyChanged("Model");
+        }
+
         /// <summary>A line of the document on this screen holds the item (it may not be deleted meanwhile).</summary>
         public bool ItemInUse(string keyId)
         {
