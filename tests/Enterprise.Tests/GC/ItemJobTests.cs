@@ -30,7 +30,7 @@ namespace Enterprise.Tests.GC
                 {
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true, AskUpdateConfirmation = true } };
                     var screen = new ItemViewModel();
-                    screen.NewEntity(null);
+                    screen.NewDefaultModel();
                     Assert.True(screen.IsNew);
                     string keyId = screen.KeyId;
                     Assert.False(string.IsNullOrEmpty(keyId));

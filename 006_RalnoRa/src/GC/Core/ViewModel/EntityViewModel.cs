@@ -342,6 +342,16 @@ namespace RalnoRa.GC.Core.ViewModel
             OnEntitySavedEvent?.Invoke(this, new EntitySavedEventArgs<T>(entity));
         }
 
+        /// <summary>A new entity, filled from the entity model marked default for the screen's type when there is one.</summary>
+        public void NewDefaultModel()
+        {
+            NewEntity(null);
+            var models = new RalnoRa.Presenter.EntityModelPresenter();
+            EntityModel model = models.GetDefaultModel(ModelType);
+            if (model != null)
+                UpdateModel(models.ApplyEntityModel(model, Model), true);
+        }
+
         /// <summary>Asks the view to put the extra fields being edited into the entity.</summary>
         public EventHandler UpdateExtraFieldsValuesRequest;
 
