@@ -25,6 +25,20 @@ namespace RalnoRa.GC.Core.ViewModel
             set { SetItem(value); }
         }
 
+        /// <summary>Opens the units screen on a new unit; the item's unit lists show it once it is saved.</summary>
+        public void ShowItemUnitView()
+        {
+            var viewModel = new ItemUnitsViewModel();
+            EventHandler<EntitySavedEventArgs<ItemUnitBE>> handler = null;
+            handler = (sender, args) =>
+            {
+                viewModel.OnEntitySavedEvent -= handler;
+                UpdateListItemUnit();
+            };
+            viewModel.OnEntitySavedEvent += handler;
+            GC.Core.Utils.Views.ShowEntityView(viewModel, null);
+        }
+
         /// <summary>An item chosen in the items search (alternative, associated, factsheet lines); false when none was.</summary>
         public bool FindItem(out ItemBE item, string searchString)
         {
