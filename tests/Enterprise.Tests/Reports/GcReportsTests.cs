@@ -6,8 +6,11 @@ using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
+using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
+using RalnoRa.ViewModel;
 using Xunit;
 
 namespace Enterprise.Tests.Reports
@@ -297,6 +300,175 @@ namespace Enterprise.Tests.Reports
             }
 
             Assert.Equal(new[] { "Rent -30", "Sales 150" }, viewModel.Model.Series.Single().Values.Cast<ChartPointData>().Select(x => $"{x.Argument} {x.Value:0}"));
+        }
+
+        /// <summary>
+        /// A dashboard widget's report parameters as its parameter settings screen keeps them: a fixed value and a date
+        /// function saved for the widget are stored, and in a later session that widget's report starts with them (the
+        /// function giving its date then); another widget of the same report keeps the report's own values.
+        /// </summary>
+        [Fact]
+        public void WidgetReportParametersSavedInTheSettingsScreenAreTheWidgetsNextTime()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var settings = new ReportParameterConfigViewModel(new ItemContractSalesReport(), "w1");
+            ReportParameterConfigHelper customer = settings.Parameters.Single(p => p.Parameter.Name == "Customer");
+            customer.Parameter.SetParameterValue("C7", true);
+            customer.DefaultValueType = ParamDefaultValue.FixedValue;
+            ReportParameterConfigHelper from = settings.Parameters.Single(p => p.Parameter.Name == "InitialDate");
+            from.DateTimeFunction = DateTimeFunctions.Yesterday;
+            from.FunctionParamValueChanged();
+            settings.Save();
+            ReportGlobalVars.ParametersConfig.Clear();
+
+            var report = new ItemContractSalesReport();
+            ReportParameterConfigViewModel.UpdateWidgetParametersValues(report.ReportGuid, report.ParameterGroups, "w1");
+            var values = report.ParameterGroups.SelectMany(g => g.Parameters).ToDictionary(p => p.Name, p => p.ParamValue);
+            Assert.Equal("C7", values["Customer"]);
+            Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), values["InitialDate"]);
+
+            var other = new ItemContractSalesReport();
+            ReportParameterConfigViewModel.UpdateWidgetParametersValues(other.ReportGuid, other.ParameterGroups, "w2");
+            Assert.Equal(string.Empty, other.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "Customer").ParamValue);
+        }
+
+        /// <summary>
+        /// A field a user adds to a report's grid in the grid fields screen is stored, and that report's screen then
+        /// shows it as a column with its caption and expression; another user does not see it.
+        /// </summary>
+        [Fact]
+        public void GridFieldAddedToAReportBecomesItsColumnForItsAuthorOnly()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            GlobalVars.LoadXConfig();
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            var screen = new DynamicGridFieldsViewModel(report.ModelColumns, report.ModelType);
+            screen.FieldName = "UsedPercent";
+            screen.FieldDescription = "Used %";
+            screen.FieldType = typeof(decimal);
+            screen.FieldExpression = "[TotalValue] * 100 / [MaxValue]";
+            Assert.True(screen.SaveField());
+
+            report.UpdateDynamicFields();
+            Column added = report.ModelColumns.Single(c => c.FieldName == "UsedPercent");
+            Assert.Equal(new object[] { "Used %", "[TotalValue] * 100 / [MaxValue]", typeof(decimal), true }, new object[] { added.FieldCaption, added.Expression, added.PropertyType, added.IsDynamicGridField });
+
+            SystemSettings.CurrentUser = new UserBE { Id = 2, Preferences = new Preferences() };
+            var other = new ReportViewModel(typeof(ItemContractSalesReport));
+            other.UpdateDynamicFields();
+            Assert.DoesNotContain(other.ModelColumns, c => c.FieldName == "UsedPercent");
+        }
+
+        /// <summary>
+        /// A filter written in a report's filters screen is stored for the report's rows and applied: the report's grid
+        /// takes its criteria and the screen opened again lists it; deleted there, it is gone from the database.
+        /// </summary>
+        [Fact]
+        public void FilterSavedInAReportsFiltersScreenIsAppliedAndKept()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(report.Menu);
+            var screen = new FilterManagerViewModel(report);
+            screen.New("[TotalValue] > 10");
+            screen.SelectedFilter.Description = "Big contracts";
+            Assert.True(screen.Save());
+            Assert.True(screen.Apply());
+            Assert.Equal("[TotalValue] > 10", report.GridFilter);
+            FilterAndViewSettings stored = Assert.Single(new FilterAndViewSettingsProvider().GetAll(AssetsType.Filter));
+            Assert.Equal(new object[] { "ItemContractSalesData", "Big contracts", "[TotalValue] > 10", 1 }, new object[] { stored.TypeName, stored.Description, stored.FilterAndViewData, stored.UserId });
+
+            var again = new FilterManagerViewModel(report);
+            again.SelectedFilter = Assert.Single(again.Filters);
+            again.Delete();
+            Assert.Empty(new FilterAndViewSettingsProvider().GetAll(AssetsType.Filter));
+        }
+
+        /// <summary>
+        /// A report's current layout saved as a view (with the columns it shows and its filter) and marked as the one it
+        /// opens with: the report opened again lists it among its views and applies it.
+        /// </summary>
+        [Fact]
+        public void CurrentLayoutSavedAsAViewIsTheReportsViewNextTime()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var report = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(report.Menu);
+            report.LoadViews();
+            var save = new ViewManagerViewModel(report, report.Model.ValuesType, "ItemContractSalesData.ReportList.InitialView");
+            save.New("bGF5b3V0", "[TotalValue] > 10");
+            save.SelectedView.Description = "Big";
+            save.SelectedView.IsDefault = true;
+            save.VisibleColumns.Add(report.ModelColumns[0].FieldCaption);
+            Assert.True(save.Save());
+
+            var again = new ReportViewModel(typeof(ItemContractSalesReport));
+            Assert.NotNull(again.Menu);
+            again.LoadViews();
+            RalnoRa.GC.Core.Model.LayoutView view = again.Views.Single(v => v.Description == "Big");
+            Assert.Equal(view.ViewID, again.AppliedView);
+            Assert.Equal("[TotalValue] > 10", view.AppliedFilter);
+            Assert.Equal(new[] { report.ModelColumns[0].FieldName }, view.Details[typeof(ItemContractSalesData).FullName].VisibleColumns);
+        }
+
+        /// <summary>
+        /// A report written as SQL in the dynamic report screen: saving checks its query, takes the fields it gives and
+        /// stores it; opened as the ribbon opens dynamic reports (by its guid), it runs and gives the query's rows.
+        /// </summary>
+        [Fact]
+        public void DynamicReportWrittenAsSqlIsStoredAndRuns()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C1", Name = "Customer one" }, true);
+            var screen = new DynamicReportViewModel();
+            screen.Model.Name = "Customers";
+            screen.SQLQuery = "SELECT KeyId, Name FROM Entities " + ReportQuery.WHERE_CLAUSE;
+            screen.SQLQueryWhere = "WHERE KeyId = 'C1'";
+            screen.SQLQueryOthers = "ORDER BY Name";
+            screen.SaveEntity(null);
+            Assert.False(screen.IsNew);
+            Assert.Equal(new[] { "KeyId", "Name" }, screen.Fields.Select(f => f.Name));
+
+            var report = new ReportViewModel(screen.Model.Guid);
+            report.Model.Refresh();
+            System.Data.DataRowView row = Assert.Single(report.Model.Values.Cast<System.Data.DataRowView>());
+            Assert.Equal("Customer one", row["Name"]);
+        }
+
+        /// <summary>
+        /// The dashboard's customer widgets: the top customers rank the period's buyers by their sales (returns and
+        /// purchases left out), and the return rate gives what each customer returned of what they bought.
+        /// </summary>
+        [Fact]
+        public void DashboardCustomerWidgetsRankCustomersAndTheirReturns()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Db.CurrentDatabase.ExecuteCommand(
+                "INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES " +
+                "(901, 'TS', 'Sale', 0, 1, 'FT'), (902, 'TR', 'Return', 0, 2, 'NC'), (904, 'TP', 'Purchase', 1, 1, 'FT');");
+            DateTime today = DateTime.Today.AddHours(12);
+            void Document(int type, string customer, decimal total) =>
+                Db.CurrentDatabase.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, EntityKeyId, EntityDescription, Total) " +
+                                                  "VALUES (UUID(), " + type + ", 1, 1, @date, @date, '" + customer + "', 'Name " + customer + "', " + total.ToString(System.Globalization.CultureInfo.InvariantCulture) + ");",
+                    new System.Data.IDbDataParameter[] { Db.CurrentDatabase.CreateParameter("@date", today) });
+            Document(901, "C1", 100m);
+            Document(902, "C1", 25m);
+            Document(901, "C2", 300m);
+            Document(904, "C3", 999m);
+
+            var top = new TopCustomersReport();
+            top.Refresh();
+            Assert.Equal(new[] { "C2 300", "C1 100" }, top.Values.Cast<WidgetTotalData>().Select(x => $"{x.KeyId} {x.Total:0}"));
+
+            var returns = new CustomerReturnRateReport();
+            returns.Refresh();
+            Assert.Equal(new[] { "C1 100 25 25", "C2 300 0 0" }, returns.Values.Cast<CustomerReturnRateData>().Select(x => $"{x.EntityKeyId} {x.Sales:0} {x.Returns:0} {x.Rate:0}"));
         }
 
         public void Dispose()
