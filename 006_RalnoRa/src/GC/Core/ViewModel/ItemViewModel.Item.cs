@@ -25,6 +25,50 @@ namespace RalnoRa.GC.Core.ViewModel
             set { SetItem(value); }
         }
 
+        /// <summary>Opens the units screen on a new unit; the item's unit lists show it once it is saved.</summary>
+        public void ShowItemUnitView()
+        {
+            var viewModel = new ItemUnitsViewModel();
+            EventHandler<EntitySavedEventArgs<ItemUnitBE>> handler = null;
+            handler = (sender, args) =>
+            {
+                viewModel.OnEntitySavedEvent -= handler;
+                UpdateListItemUnit();
+            };
+            viewModel.OnEntitySavedEvent += handler;
+            GC.Core.Utils.Views.ShowEntityView(viewModel, null);
+        }
+
+        /// <summary>An item chosen in the items search (alternative, associated, factsheet lines); false when none was.</summary>
+        public bool FindItem(out ItemBE item, string searchString)
+        {
+            item = GC.Core.Utils.Search.FindEntity<ItemBE>(_presenter, null, searchString, false, false, false);
+            return item != null;
+        }
+
+        /// <summary>How the item's barcode is made; any type but Attributes drops the attribute mask.</summary>
+        public int BarcodeType
+        {
+            get { return _item == null ? 0 : _item.BarcodeType; }
+            set
+            {
+                _item.BarcodeType = value;
+                RaisePropertyChanged("BarcodeType");
+                RaisePropertyChanged("BarcodeAttributeMaskId");
+            }
+        }
+
+        /// <summary>The attributes barcode mask of an Attributes barcode.</summary>
+        public int BarcodeAttributeMaskId
+        {
+            get { return _item == null ? 0 : _item.BarcodeAttributeMaskId; }
+            set
+            {
+                _item.BarcodeAttributeMaskId = value;
+                RaisePropertyChanged("BarcodeAttributeMaskId");
+            }
+        }
+
         public string KeyId
         {
             get { return _item?.KeyId; }
