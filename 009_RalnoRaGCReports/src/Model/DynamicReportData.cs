@@ -97,10 +97,15 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The SQL whose rows are the values (key, description) when AvailableValueType is Query.</summary>
         public string Query { get; set; }
 
-        public object Clone()
+        public DynamicReportParameter Clone()
         {
             var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
             return JsonConvert.DeserializeObject<DynamicReportParameter>(JsonConvert.SerializeObject(this, settings), settings);
+        }
+
+        object ICloneable.Clone()
+        {
+            return Clone();
         }
 
         public string Name { get; set; }
@@ -117,6 +122,12 @@ namespace RalnoRa.GC.Reports.Model
         public object DefaultValue { get; set; }
 
         /// <summary>The report parameter the user fills in for this one.</summary>
+        private ReportParameter _reportParameter;
+
+        /// <summary>The report parameter of this parameter, made once (a widget sets its value through it).</summary>
+        [JsonIgnore]
+        public ReportParameter ReportParameter => _reportParameter ?? (_reportParameter = GetReportParameter());
+
         public ReportParameter GetReportParameter()
         {
             Type type = ParameterType ?? typeof(string);

@@ -9,6 +9,12 @@ namespace RalnoRa.Framework
     /// </summary>
     public struct Date : IComparable<Date>, IEquatable<Date>, IFormattable
     {
+        /// <summary>The date written in the text (any form DateTime reads, in the current culture).</summary>
+        public static Date Parse(string text)
+        {
+            return DateTime.Parse(text);
+        }
+
         private readonly DateTime _value;
 
         public Date(DateTime value)
@@ -30,6 +36,9 @@ namespace RalnoRa.Framework
         public int Day => _value.Day;
 
         public static Date Today => new Date(DateTime.Today);
+
+        /// <summary>The earliest date (a series valid from always starts there).</summary>
+        public static Date MinValue => new Date(DateTime.MinValue);
 
         public Date AddDays(int days)
         {

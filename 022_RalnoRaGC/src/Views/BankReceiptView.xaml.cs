@@ -2,18 +2,15 @@ using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.Localization;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Editors.Settings.Extension;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.PivotGrid;
 using DevExpress.Xpf.RichEdit;
 using DevExpress.Xpf.Spreadsheet;
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 using MahApps.Metro;
 using System;
 using System.Collections.Generic;
@@ -232,7 +229,7 @@ namespace RalnoRa.GC.Views
                 MaxProgress = csr.GroupHeader.OriginalPaymentInformationAndStatus.Sum(x => x.TransactionInformationAndStatus.Count),
                 AllowLog = true,
                 AllowCancelation = true,
-                OpenLogBehavior = BackgroundProcess.OpenLogBehaviors.IfError
+                OpenLogBehavior = BackgroundProcess.OpenLogBehaviors.IfErrorExist
             };
 
             import.DoWork += _viewModel.ProcessCustomerPaymentStatusReport;

@@ -471,6 +471,84 @@ namespace Enterprise.Tests.Reports
             Assert.Equal(new[] { "C1 100 25 25", "C2 300 0 0" }, returns.Values.Cast<CustomerReturnRateData>().Select(x => $"{x.EntityKeyId} {x.Sales:0} {x.Returns:0} {x.Rate:0}"));
         }
 
+        /// <summary>
+        /// The ribbon's business account movements in the scheduler: each movement of the period becomes an appointment
+        /// from its date to its payment date, named by its comment, at its account.
+        /// </summary>
+        [Fact]
+        public void BusinessAccountMovementsShowInTheSchedulerFromTheirDateToTheirPayment()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var db = Db.CurrentDatabase;
+            db.ExecuteCommand("INSERT INTO BusinessAccounts (Id, Description, Name, Type) VALUES (7, 'Main bank', 'Bank', 0);" +
+                              "INSERT INTO BusinessAccountLedger (BusinessAccountId, CreationDate, PaymentDate, EntityType, EntityKeyId, AccountHeadingId, AccountCategoryId, BalanceType, " +
+                              "Amount, Comments, CurrencyId, CurrencyRate, DocReferences, DocumentTypeId, DocumentSerieId, DocumentNumber, IsManual) " +
+                              "VALUES (7, @date, @paid, 0, '', 0, 0, 0, 40, 'Rent cheque', 1, 1, '', 0, 0, 0, 1);",
+                new System.Data.IDbDataParameter[] { db.CreateParameter("@date", DateTime.Today.AddHours(9)), db.CreateParameter("@paid", DateTime.Today.AddDays(20)) });
+
+            var viewModel = new RalnoRa.GC.Core.ViewModel.SchedulerReportViewModel(typeof(BusinessAccountReport));
+            using (var shown = new System.Threading.ManualResetEventSlim())
+            {
+                viewModel.RaiseAppoitmentBEtoSchedulerAppointment += (s, e) => shown.Set();
+                viewModel.Refresh(null);
+                Assert.True(shown.Wait(TimeSpan.FromSeconds(30)));
+            }
+            SchedulerReportBaseData appointment = Assert.Single(viewModel.Appointments);
+            Assert.Equal(new object[] { "Rent cheque", "Main bank", DateTime.Today.AddHours(9), DateTime.Today.AddDays(20) },
+                new object[] { appointment.Subject, appointment.Location, appointment.StartTime, appointment.EndTime });
+        }
+
+        /// <summary>
+        /// A dynamic chart over a dynamic report, stored and read back as the dashboards read it, draws the report's rows:
+        /// its argument and value columns as the chart's points, one series for each value of its series column.
+        /// </summary>
+        [Fact]
+        public void DynamicChartDrawsItsDynamicReportsRows()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C1", Name = "North" }, true);
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C2", Name = "South" }, true);
+            var report = new DynamicReportData { Name = "Customers", ReportType = (int)GCReportType.DynamicReport, Query = new ReportQuery { Sql = "SELECT KeyId, Name, LENGTH(KeyId) + 1 AS Amount FROM Entities WHERE KeyId IN ('C1', 'C2')" } };
+            Assert.True(new RalnoRa.Presenter.DynamicReportPresenter(false).Save(report, true));
+            var chart = new DynamicChartData { Name = "Customer chart" };
+            chart.SettingsEntity.DynamicReportGuid = report.Guid;
+            chart.SettingsEntity.Argument = "KeyId";
+            chart.SettingsEntity.Value = "Amount";
+            chart.SettingsEntity.SerieMember = "Name";
+            Assert.True(new RalnoRa.Presenter.DynamicChartPresenter().Save(chart, true));
+
+            var viewModel = new ChartReportViewModel(Assert.Single(new RalnoRa.Presenter.DynamicChartPresenter().GetEntityList()));
+            viewModel.Model.Refresh();
+            Assert.True(viewModel.IsDynamicChart);
+            Assert.Equal(new[] { "C1 3", "C2 3" }, viewModel.Model.Values.Cast<ChartPointData>().OrderBy(p => p.Argument).Select(p => $"{p.Argument} {p.Value:0}"));
+            Assert.Equal(new[] { "North", "South" }, viewModel.ChartSeries.Select(s => s.DisplayName).OrderBy(n => n));
+        }
+
+        /// <summary>
+        /// A dashboard stored with its widgets' settings (each widget's factory key and typed configuration) and its
+        /// panels' layout is opened in the dashboard viewer with them; a dashboard of another user is not listed.
+        /// </summary>
+        [Fact]
+        public void DashboardKeepsItsWidgetsSettingsForTheViewer()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Guid widget = Guid.NewGuid();
+            var dash = new RalnoRa.GC.Core.Model.DynamicDashboardData { Name = "Sales", UserId = 1, PermissionType = (int)PermissionTypes.CurrenUser, Config = new RalnoRa.GC.Core.Model.DynamicDashboardConfig { LayoutSettings = "panels" } };
+            dash.Config.Configs[widget] = Tuple.Create("TopCustomersReportWidget", (IConfigExtended)new ReportWithParamWidgetConfig { Id = widget, RefreshRate = 60000, ParametersValues = new Dictionary<string, object> { { "Customer", "C1" } } });
+            Assert.True(new RalnoRa.Presenter.DynamicDashboardPresenter().Save(dash, true));
+
+            var viewer = new RalnoRa.GC.Core.ViewModel.DefaultGenericDashboardViewModel(Assert.Single(new RalnoRa.Presenter.DynamicDashboardPresenter().GetEntityList()), false);
+            Assert.Equal("panels", viewer.LayoutSettings);
+            var stored = Assert.IsType<ReportWithParamWidgetConfig>(viewer.DashboardData.Config.Configs[widget].Item2);
+            Assert.Equal(new object[] { "TopCustomersReportWidget", 60000, "C1" }, new object[] { viewer.DashboardData.Config.Configs[widget].Item1, stored.RefreshRate, stored.ParametersValues["Customer"] });
+
+            SystemSettings.CurrentUser = new UserBE { Id = 2, Preferences = new Preferences() };
+            Assert.Empty(new RalnoRa.Presenter.DynamicDashboardPresenter().GetEntityList());
+        }
+
         public void Dispose()
         {
             try
