@@ -179,6 +179,7 @@ namespace DevExpress.Xpf.Grid
         public bool CommitEditing() => !HasValidationError;
         public void CancelRowEdit() { }
         public void AddNewRow() => FocusedRowHandle = DataControlBase.NewItemRowHandle;
+        public void AddNewRow(bool focusNewRow) => AddNewRow();
         public void MoveNextRow() => FocusedRowHandle++;
         public void MoveFirstRow() => FocusedRowHandle = 0;
         /// <summary>The presenter of the scrolled rows: none, nothing is laid out here.</summary>
@@ -265,7 +266,9 @@ namespace DevExpress.Xpf.Grid
         public string KeyFieldName { get; set; }
         public string ParentFieldName { get; set; }
         public bool AutoExpandAllNodes { get; set; }
+        public bool ShowCheckboxes { get; set; }
         public DataTemplate RowTemplate { get; set; }
+        public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();
 
         public TreeListNode GetNodeByKeyValue(object keyValue) => null;
         public TreeListNode GetNodeByRowHandle(int rowHandle) => null;
@@ -283,6 +286,8 @@ namespace DevExpress.Xpf.Grid
         public object Content { get; set; }
         public bool IsExpanded { get; set; }
         public bool? IsChecked { get; set; }
+        public bool IsCheckBoxEnabled { get; set; } = true;
+        public DevExpress.Utils.DefaultBoolean IsExpandButtonVisible { get; set; }
         public int RowHandle { get; set; }
         public TreeListNode ParentNode { get; set; }
         public TreeListNodeCollection Nodes { get; } = new TreeListNodeCollection();
@@ -829,7 +834,7 @@ namespace DevExpress.Data
     /// <summary>Runs an action once an element has waited a delay (on its dispatcher).</summary>
     public static class DelayedExecutionExtension
     {
-        public static void DelayedExecute(System.Windows.DependencyObject owner, int delayMilliseconds, System.Action action)
+        public static void DelayedExecute(this System.Windows.DependencyObject owner, int delayMilliseconds, System.Action action)
         {
             var timer = new System.Windows.Threading.DispatcherTimer(System.TimeSpan.FromMilliseconds(delayMilliseconds), System.Windows.Threading.DispatcherPriority.Normal, null, owner.Dispatcher);
             timer.Tick += (sender, e) => { timer.Stop(); action(); };
