@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
@@ -13,127 +10,39 @@ namespace RalnoRa.GC.Core.ViewModel
     /// time, edited as a copy and saved through AccountTypePresenter. A type needs a description
     /// no other type has; a type that business accounts have is not deleted.
     /// </summary>
-    public class AccountTypeViewModel : EntityViewModel<AccountTypeBE>
+    public class AccountTypeViewModel : RecordViewModel<AccountTypeBE>
     {
         private readonly AccountTypePresenter _presenter = new AccountTypePresenter();
-        private AccountTypeBE _accountType;
-        private bool _isNew;
-
-        public AccountTypeViewModel()
-        {
-            AllowMultipleInstances = true;
-            SupportsNavigation = true;
-            NewEntity(null);
-        }
 
         public AccountTypeBE AccountType
         {
-            get { return _accountType; }
-            set
-            {
-                _isNew = false;
-                _accountType = JsonConvert.DeserializeObject<AccountTypeBE>(JsonConvert.SerializeObject(value));
-                SetModel(_accountType);
-                RaiseProperties();
-            }
+            get { return Record; }
+            set { Record = value; }
         }
 
-        public override void NewEntity(CommandParameter param)
+        protected override string RecordProperty
         {
-            if (param != null && !CanCloseRecord())
-                return;
-            _isNew = true;
-            _accountType = new AccountTypeBE() { Id = _presenter.GetNextFreeId() };
-            SetModel(_accountType);
-            RaiseProperties();
+            get { return "AccountType"; }
         }
 
-        public override void SaveEntity(CommandParameter param)
+        protected override AccountTypeBE NewRecord()
         {
-            if (string.IsNullOrWhiteSpace(_accountType.Description) || (_isNew && !_presenter.IsDescriptionFree(_accountType.Description)))
-            {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Title, Language.Translate(37424));
-                return;
-            }
-            if (_presenter.Save(_accountType, _isNew))
-            {
-                _isNew = false;
-                OnResponseSuccess();
-                RaiseRefreshData();
-                OnEntitySaved(_accountType);
-                RaiseProperties();
-            }
+            return new AccountTypeBE() { Id = _presenter.GetNextFreeId() };
         }
 
-        public override void DeleteEntity(CommandParameter param)
+        protected override bool CanSaveRecord(AccountTypeBE record)
         {
-            if (_isNew)
-                return;
-            if (!_presenter.CanDelete(_accountType))
-            {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Title, Language.Translate(34188));
-                return;
-            }
-            if (_presenter.Delete(_accountType))
-            {
-                RaiseRefreshData();
-                CloseView(null);
-            }
+            return !string.IsNullOrWhiteSpace(record.Description) && (!IsNew || _presenter.IsDescriptionFree(record.Description));
         }
 
-        protected override void NavigateFirst()
+        protected override string DeleteRefusal(AccountTypeBE record)
         {
-            Navigate(list => 0);
+            return _presenter.CanDelete(record) ? null : Language.Translate(34188);
         }
 
-        protected override void NavigateLast()
+        protected override object KeyOf(AccountTypeBE record)
         {
-            Navigate(list => list.Count - 1);
-        }
-
-        protected override void NavigateNext()
-        {
-            Navigate(list => list.FindIndex(x => x.Id == _accountType.Id) + 1);
-        }
-
-        protected override void NavigatePrevious()
-        {
-            Navigate(list => _isNew ? list.Count - 1 : list.FindIndex(x => x.Id == _accountType.Id) - 1);
-        }
-
-        private void Navigate(Func<List<AccountTypeBE>, int> index)
-        {
-            List<AccountTypeBE> list = _presenter.GetEntityList();
-            int i = index(list);
-            if (i >= 0 && i < list.Count)
-                AccountType = list[i];
-        }
-
-        protected override void RaiseProperties()
-        {
-            RaisePropertyChanged("AccountType");
-            RaisePropertyChanged("Title");
-        }
-
-        protected override bool CanExecute(CommandParameter param)
-        {
-            return param == null || param.Action != "delete" || !_isNew;
-        }
-
-        public override bool IsNew
-        {
-            get { return _isNew; }
-            protected set { _isNew = value; }
-        }
-
-        public override string[] BindingEntityKeysValues
-        {
-            get { return new string[] { _accountType.Id.ToString() }; }
-        }
-
-        public override AccountTypeBE Model
-        {
-            get { return _accountType; }
+            return record.Id;
         }
 
         public override PresenterBase<AccountTypeBE> Presenter
@@ -141,24 +50,9 @@ namespace RalnoRa.GC.Core.ViewModel
             get { return _presenter; }
         }
 
-        public override PresenterBase BasePresenter
-        {
-            get { return _presenter; }
-        }
-
-        public override object BaseModel
-        {
-            get { return _accountType; }
-        }
-
-        public override Type ModelType
-        {
-            get { return typeof(AccountTypeBE); }
-        }
-
         public override string Title
         {
-            get { return Language.Translate(32682) + (_isNew ? string.Empty : ": " + _accountType.Description); }
+            get { return Language.Translate(32682) + (IsNew ? string.Empty : ": " + Record.Description); }
         }
     }
 }

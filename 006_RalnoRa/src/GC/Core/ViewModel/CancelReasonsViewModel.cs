@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
@@ -13,127 +10,39 @@ namespace RalnoRa.GC.Core.ViewModel
     /// and saved through CancelReasonsPresenter. A reason needs a description; a reason that
     /// cancelled lines name is not deleted.
     /// </summary>
-    public class CancelReasonsViewModel : EntityViewModel<ReasonsCancellationBE>
+    public class CancelReasonsViewModel : RecordViewModel<ReasonsCancellationBE>
     {
         private readonly CancelReasonsPresenter _presenter = new CancelReasonsPresenter();
-        private ReasonsCancellationBE _reason;
-        private bool _isNew;
-
-        public CancelReasonsViewModel()
-        {
-            AllowMultipleInstances = true;
-            SupportsNavigation = true;
-            NewEntity(null);
-        }
 
         public ReasonsCancellationBE ReasonCancellation
         {
-            get { return _reason; }
-            set
-            {
-                _isNew = false;
-                _reason = JsonConvert.DeserializeObject<ReasonsCancellationBE>(JsonConvert.SerializeObject(value));
-                SetModel(_reason);
-                RaiseProperties();
-            }
+            get { return Record; }
+            set { Record = value; }
         }
 
-        public override void NewEntity(CommandParameter param)
+        protected override string RecordProperty
         {
-            if (param != null && !CanCloseRecord())
-                return;
-            _isNew = true;
-            _reason = new ReasonsCancellationBE(string.Empty);
-            SetModel(_reason);
-            RaiseProperties();
+            get { return "ReasonCancellation"; }
         }
 
-        public override void SaveEntity(CommandParameter param)
+        protected override ReasonsCancellationBE NewRecord()
         {
-            if (string.IsNullOrWhiteSpace(_reason.Description))
-            {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Title, Language.Translate(37424));
-                return;
-            }
-            if (_presenter.Save(_reason, _isNew))
-            {
-                _isNew = false;
-                OnResponseSuccess();
-                RaiseRefreshData();
-                OnEntitySaved(_reason);
-                RaiseProperties();
-            }
+            return new ReasonsCancellationBE(string.Empty);
         }
 
-        public override void DeleteEntity(CommandParameter param)
+        protected override bool CanSaveRecord(ReasonsCancellationBE record)
         {
-            if (_isNew)
-                return;
-            if (!_presenter.CanDelete(_reason))
-            {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Title, Language.Translate(12287));
-                return;
-            }
-            if (_presenter.Delete(_reason))
-            {
-                RaiseRefreshData();
-                CloseView(null);
-            }
+            return !string.IsNullOrWhiteSpace(record.Description);
         }
 
-        protected override void NavigateFirst()
+        protected override string DeleteRefusal(ReasonsCancellationBE record)
         {
-            Navigate(list => 0);
+            return _presenter.CanDelete(record) ? null : Language.Translate(12287);
         }
 
-        protected override void NavigateLast()
+        protected override object KeyOf(ReasonsCancellationBE record)
         {
-            Navigate(list => list.Count - 1);
-        }
-
-        protected override void NavigateNext()
-        {
-            Navigate(list => list.FindIndex(x => x.Id == _reason.Id) + 1);
-        }
-
-        protected override void NavigatePrevious()
-        {
-            Navigate(list => _isNew ? list.Count - 1 : list.FindIndex(x => x.Id == _reason.Id) - 1);
-        }
-
-        private void Navigate(Func<List<ReasonsCancellationBE>, int> index)
-        {
-            List<ReasonsCancellationBE> list = _presenter.GetEntityList();
-            int i = index(list);
-            if (i >= 0 && i < list.Count)
-                ReasonCancellation = list[i];
-        }
-
-        protected override void RaiseProperties()
-        {
-            RaisePropertyChanged("ReasonCancellation");
-            RaisePropertyChanged("Title");
-        }
-
-        protected override bool CanExecute(CommandParameter param)
-        {
-            return param == null || param.Action != "delete" || !_isNew;
-        }
-
-        public override bool IsNew
-        {
-            get { return _isNew; }
-            protected set { _isNew = value; }
-        }
-
-        public override string[] BindingEntityKeysValues
-        {
-            get { return new string[] { _reason.Id.ToString() }; }
-        }
-
-        public override ReasonsCancellationBE Model
-        {
-            get { return _reason; }
+            return record.Id;
         }
 
         public override PresenterBase<ReasonsCancellationBE> Presenter
@@ -141,24 +50,9 @@ namespace RalnoRa.GC.Core.ViewModel
             get { return _presenter; }
         }
 
-        public override PresenterBase BasePresenter
-        {
-            get { return _presenter; }
-        }
-
-        public override object BaseModel
-        {
-            get { return _reason; }
-        }
-
-        public override Type ModelType
-        {
-            get { return typeof(ReasonsCancellationBE); }
-        }
-
         public override string Title
         {
-            get { return Language.Translate(12297) + (_isNew ? string.Empty : ": " + _reason.Description); }
+            get { return Language.Translate(12297) + (IsNew ? string.Empty : ": " + Record.Description); }
         }
     }
 }

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using Newtonsoft.Json;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
@@ -13,129 +10,41 @@ namespace RalnoRa.GC.Core.ViewModel
     /// edited as a copy and saved through EntityGroupsPresenter (which asks before a delete). A
     /// group needs a description; its values can be given to the customers of the group.
     /// </summary>
-    public class EntityGroupsViewModel : EntityViewModel<EntityGroups>
+    public class EntityGroupsViewModel : RecordViewModel<EntityGroups>
     {
         private readonly EntityGroupsPresenter _presenter = new EntityGroupsPresenter();
-        private EntityGroups _group;
-        private bool _isNew;
-
-        public EntityGroupsViewModel()
-        {
-            AllowMultipleInstances = true;
-            SupportsNavigation = true;
-            NewEntity(null);
-        }
 
         public EntityGroups EntityGroup
         {
-            get { return _group; }
-            set
-            {
-                _isNew = false;
-                _group = JsonConvert.DeserializeObject<EntityGroups>(JsonConvert.SerializeObject(value));
-                SetModel(_group);
-                RaiseProperties();
-            }
+            get { return Record; }
+            set { Record = value; }
         }
 
-        public override void NewEntity(CommandParameter param)
+        protected override string RecordProperty
         {
-            if (param != null && !CanCloseRecord())
-                return;
-            _isNew = true;
-            _group = new EntityGroups() { Id = _presenter.GetNextFreeEntityGroupId() };
-            SetModel(_group);
-            RaiseProperties();
+            get { return "EntityGroup"; }
         }
 
-        public override void SaveEntity(CommandParameter param)
+        protected override EntityGroups NewRecord()
         {
-            if (string.IsNullOrWhiteSpace(_group.Description))
-            {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Title, Language.Translate(37424));
-                return;
-            }
-            if (_presenter.Save(_group, _isNew))
-            {
-                _isNew = false;
-                OnResponseSuccess();
-                RaiseRefreshData();
-                OnEntitySaved(_group);
-                RaiseProperties();
-            }
+            return new EntityGroups() { Id = _presenter.GetNextFreeEntityGroupId() };
         }
 
-        public override void DeleteEntity(CommandParameter param)
+        protected override bool CanSaveRecord(EntityGroups record)
         {
-            if (_isNew)
-                return;
-            if (_presenter.Delete(_group))
-            {
-                RaiseRefreshData();
-                CloseView(null);
-            }
+            return !string.IsNullOrWhiteSpace(record.Description);
+        }
+
+        protected override object KeyOf(EntityGroups record)
+        {
+            return record.Id;
         }
 
         /// <summary>The customers of the stored group take its values.</summary>
         public void ApplySettingsToCustomers()
         {
-            if (!_isNew)
-                _presenter.ApplyEntityGroupSettingsToCustomers(_group);
-        }
-
-        protected override void NavigateFirst()
-        {
-            Navigate(list => 0);
-        }
-
-        protected override void NavigateLast()
-        {
-            Navigate(list => list.Count - 1);
-        }
-
-        protected override void NavigateNext()
-        {
-            Navigate(list => list.FindIndex(x => x.Id == _group.Id) + 1);
-        }
-
-        protected override void NavigatePrevious()
-        {
-            Navigate(list => _isNew ? list.Count - 1 : list.FindIndex(x => x.Id == _group.Id) - 1);
-        }
-
-        private void Navigate(Func<List<EntityGroups>, int> index)
-        {
-            List<EntityGroups> list = _presenter.GetEntityList();
-            int i = index(list);
-            if (i >= 0 && i < list.Count)
-                EntityGroup = list[i];
-        }
-
-        protected override void RaiseProperties()
-        {
-            RaisePropertyChanged("EntityGroup");
-            RaisePropertyChanged("Title");
-        }
-
-        protected override bool CanExecute(CommandParameter param)
-        {
-            return param == null || param.Action != "delete" || !_isNew;
-        }
-
-        public override bool IsNew
-        {
-            get { return _isNew; }
-            protected set { _isNew = value; }
-        }
-
-        public override string[] BindingEntityKeysValues
-        {
-            get { return new string[] { _group.Id.ToString() }; }
-        }
-
-        public override EntityGroups Model
-        {
-            get { return _group; }
+            if (!IsNew)
+                _presenter.ApplyEntityGroupSettingsToCustomers(Record);
         }
 
         public override PresenterBase<EntityGroups> Presenter
@@ -143,24 +52,9 @@ namespace RalnoRa.GC.Core.ViewModel
             get { return _presenter; }
         }
 
-        public override PresenterBase BasePresenter
-        {
-            get { return _presenter; }
-        }
-
-        public override object BaseModel
-        {
-            get { return _group; }
-        }
-
-        public override Type ModelType
-        {
-            get { return typeof(EntityGroups); }
-        }
-
         public override string Title
         {
-            get { return Language.Translate(36692) + (_isNew ? string.Empty : ": " + _group.Description); }
+            get { return Language.Translate(36692) + (IsNew ? string.Empty : ": " + Record.Description); }
         }
     }
 }
