@@ -742,7 +742,12 @@ namespace RalnoRa
             /// <summary>
             /// A detail taken out of the list; it is skipped by totals, counts and stock checks.
             /// </summary>
-            Removed = 4
+            Removed = 4,
+
+            /// <summary>
+            /// A line the program made from another (a kit's component lines), not one the user edits.
+            /// </summary>
+            Processed = 5
         }
 
         /// <summary>

@@ -705,9 +705,9 @@ namespace RalnoRa.ViewModel
             {
                 if (!layout.Inactive)
                 {
-                    if (layout.ContentType == LayoutProjectType.RawText || layout.ContentType == LayoutProjectType.XtraReport)
+                    if (layout.ContentType == LayoutProjectType.Document || layout.ContentType == LayoutProjectType.Label)
                     {
-                        if (layout.LayoutType == LayoutTypes.Listing)
+                        if (layout.LayoutType == LayoutTypes.ListAndLabel)
                         {
                             response.Add(layout);
                         }

@@ -180,7 +180,7 @@ namespace RalnoRa.ViewModel
                 r.ErrorList.Add(Language.Translate(39746));
                 r.Success = false;
             }
-            else if (this._compositeDetails.Exists(x => x.QuantityType == CompositeDetailQuantityType.Variable && (x.Quantity < x.MinRangedQuantity || x.Quantity > x.MaxRangedQuantity)))
+            else if (this._compositeDetails.Exists(x => x.QuantityType == CompositeDetailQuantityType.Ranged && (x.Quantity < x.MinRangedQuantity || x.Quantity > x.MaxRangedQuantity)))
             {
                 r.ErrorList.Add(Language.Translate(39747));
                 r.Success = false;
@@ -318,7 +318,7 @@ namespace RalnoRa.ViewModel
                         var item = GlobalVars.GlobalDictionaryItems[itemKey];
 
                         // Assembly-type items are rejected, so a kit cannot contain another kit.
-                        if (item.ItemType == (int)ProductType.Item && item.CompositeType == CompositeType.ProductionComposite)
+                        if (item.ItemType == (int)ItemType.Composite && item.CompositeType == CompositeType.ProductionComposite)
                         {
                             ErrorContent = Language.Translate(45082); //Este no puede ser un kit
                             return false;
@@ -448,7 +448,7 @@ namespace RalnoRa.ViewModel
                     _currentCompositeDetail.Quantity = Convert.ToDecimal(value);
                 }
                
-                    if (_currentCompositeDetail.QuantityType == CompositeDetailQuantityType.Variable)
+                    if (_currentCompositeDetail.QuantityType == CompositeDetailQuantityType.Ranged)
                     {
                         // The range is inclusive on both ends. Fixed quantities are not checked
                         // here.
@@ -461,7 +461,7 @@ namespace RalnoRa.ViewModel
                     } 
                     
                     // Only free quantities must be positive. Variable ones rely on their range.
-                    if(_currentCompositeDetail.QuantityType == CompositeDetailQuantityType.Free && _currentCompositeDetail.Quantity <= 0) {
+                    if(_currentCompositeDetail.QuantityType == CompositeDetailQuantityType.Unlimited && _currentCompositeDetail.Quantity <= 0) {
                         ErrorContent = Language.Translate(39746);
                         return false;
                     }
@@ -543,13 +543,13 @@ namespace RalnoRa.ViewModel
 
             ItemPresenter presenter = null;
 
-            if (_currentCompositeDetail.DetailType == CompositeDetailType.Family)
+            if (_currentCompositeDetail.DetailType == CompositeDetailType.ItemGroup)
             {
                 // For family and service rows, ComponentKeyId holds a numeric id used as the
                 // search filter. A non-numeric value makes Convert.ToInt32 throw.
                 presenter = new ItemPresenter(true, Convert.ToInt32(_currentCompositeDetail.ComponentKeyId), -1);
             }
-            else if (_currentCompositeDetail.DetailType == CompositeDetailType.Service)
+            else if (_currentCompositeDetail.DetailType == CompositeDetailType.ItemCategory)
             {
                 presenter = new ItemPresenter(true, -1, Convert.ToInt32(_currentCompositeDetail.ComponentKeyId));
             }
@@ -673,7 +673,7 @@ namespace RalnoRa.ViewModel
             {
                 ComponentKeyId = string.Empty,
                 DetailType = CompositeDetailType.Item,
-                QuantityType = CompositeDetailQuantityType.Free,
+                QuantityType = CompositeDetailQuantityType.Unlimited,
                 IsNew = true
             };
             _compositeDetails.Add(cd);

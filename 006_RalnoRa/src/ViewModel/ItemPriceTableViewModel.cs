@@ -527,7 +527,7 @@ namespace RalnoRa.ViewModel
                 {
                     if (Validate())
                     {
-                        MessageResult userResponse = MessageResult.Ok;
+                        MessageResult userResponse = MessageResult.OK;
                         string extraData = string.Empty;
                         try
                         {
@@ -541,7 +541,7 @@ namespace RalnoRa.ViewModel
                         // on, and not while closing.
                         if (!_isNew && SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation && extraData != "onClose")                          
                         {
-                            userResponse = MessageDispatcher.Show(Language.Translate(42174), Language.Translate(42175), MessageButton.YesNo, MessageImage.Help);
+                            userResponse = MessageDispatcher.Show(Language.Translate(42174), Language.Translate(42175), MessageButton.YesNo, MessageImage.Question);
                         }
                         if (extraData == "onClose")
                             userResponse = MessageResult.Yes;

@@ -6,6 +6,19 @@ namespace RalnoRa.Entities
     public static class Enums
     {
         /// <summary>
+        /// Kinds of an item's other barcodes (ItemBarcodeBE.BarcodeType); a mask barcode carries the
+        /// item's attributes in the code (4, as BarcodeTypeEnum.Attributes).
+        /// </summary>
+        public enum ItemBarcodeTypes
+        {
+            Normal = 0,
+            Alternative = 1,
+            Box = 2,
+            Pack = 3,
+            Mask = 4
+        }
+
+        /// <summary>
         /// Checkout scale models, by the number stored in the terminal's scale setting (the same
         /// numbers WeightCheckoutScaleFactory builds the readers from).
         /// </summary>

@@ -10,7 +10,7 @@ namespace RalnoRa.Data.Providers
     /// The alternative barcodes of the items (table ItemsBarcodes): each one may carry its own
     /// description, pack quantity and prices.
     /// </summary>
-    public class ItemBarcodeProvider
+    public class ItemBarcodeProvider : IEntityProvider<ItemBarcodeBE, int>
     {
         private readonly DbUniversal _currentDb;
 
@@ -120,6 +120,14 @@ namespace RalnoRa.Data.Providers
                 Log.Write(e);
                 throw;
             }
+        }
+
+        /// <summary>The barcode with this Id; null when there is none.</summary>
+        public ItemBarcodeBE Get(int id)
+        {
+            IDbDataParameter[] parameters = { _currentDb.CreateParameter("@p_id", id) };
+            List<ItemBarcodeBE> found = Read(_currentDb.GetDataTable(SelectColumns + " Where Id = @p_id;", parameters));
+            return found.Count > 0 ? found[0] : null;
         }
 
         /// <summary>The item's barcode with this code (compared trimmed, ignoring case); null when it has none.</summary>

@@ -16,6 +16,17 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies the export print mode.
 		/// </summary>
-		Export = 2048
+		Export = 2048,
+
+		// The names the back office's screens give the same modes: straight to the printer (labels
+		// included), a view of the result only, a PDF export.
+		Direct = Print,
+		Printing = Print,
+		Bitmap = Print,
+		ModifyLabel = Print,
+		ModifyRegion = Print,
+		SaveRegionByEntityKey = Print,
+		ViewOnly = Preview,
+		PdfExport = Export
 	}
 }

@@ -62,21 +62,21 @@ namespace RalnoRa.GC.Core.ViewModel
             _appliedToDictionary = new Dictionary<AdvancedDiscount.AppliesTo, string>();
             if (_model != null && _model.Object != null)
             {
-                if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Both)
+                if (_model.Object.CanBeMatchedOn == (AdvancedDiscountMatchingGroup.Line | AdvancedDiscountMatchingGroup.Document))
                 {
-                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Items, AdvancedDiscount.AppliesTo.Items.GetEnumDisplayName());
-                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Qm, AdvancedDiscount.AppliesTo.Qm.GetEnumDisplayName());
+                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Line, AdvancedDiscount.AppliesTo.Line.GetEnumDisplayName());
+                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Document, AdvancedDiscount.AppliesTo.Document.GetEnumDisplayName());
                 }
-                else if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Items)
+                else if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Line)
                 {
-                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Items, AdvancedDiscount.AppliesTo.Items.GetEnumDisplayName());
+                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Line, AdvancedDiscount.AppliesTo.Line.GetEnumDisplayName());
                 }
-                else if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Qm)
+                else if (_model.Object.CanBeMatchedOn == AdvancedDiscountMatchingGroup.Document)
                 {
-                    // A template that matches only on Qm forces AppliedTo to Qm, even though the
-                    // type setter has just reset it to Items.
-                    _model.AppliedTo = AdvancedDiscount.AppliesTo.Qm;
-                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Qm, AdvancedDiscount.AppliesTo.Qm.GetEnumDisplayName());
+                    // A template that matches only on the document forces AppliedTo to Document, even though the
+                    // type setter has just reset it to Line.
+                    _model.AppliedTo = AdvancedDiscount.AppliesTo.Document;
+                    _appliedToDictionary.Add(AdvancedDiscount.AppliesTo.Document, AdvancedDiscount.AppliesTo.Document.GetEnumDisplayName());
                 }
             }
             this.RaisePropertyChanged("AppliedToDictionary");
@@ -138,7 +138,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         Object = new OffersTemplate(),
                         PreCompiledObjectType = typeof(OffersTemplate).ToString(),
                         HasPreCompiledObject = true,
-                        AppliedTo = AdvancedDiscount.AppliesTo.Items,
+                        AppliedTo = AdvancedDiscount.AppliesTo.Line,
                         Order = AdvancedDiscountManager.Discounts.Count > 0 ? AdvancedDiscountManager.Discounts.OrderByDescending(item => item.Order).First().Order + 1 : 1
                     };
                     _selectedWeekDays = null;
@@ -171,7 +171,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 _model.Object = (IDiscountObjectTemplate)Activator.CreateInstance(_advancedDiscountObjectType);
                 _model.PreCompiledObjectType = _model.Object?.GetType().ToString();
                 _model.HasPreCompiledObject = _model.PreCompiledObjectType != null;
-                _model.AppliedTo = AdvancedDiscount.AppliesTo.Items;
+                _model.AppliedTo = AdvancedDiscount.AppliesTo.Line;
                 FillAppliedToDictionary();
                 this.RaisePropertyChanged("AdvancedDiscount");
                 this.RaisePropertyChanged("AdvancedDiscount.Object");

@@ -6,6 +6,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using RalnoRa.Data;
 using RalnoRa.Entities;
+using RalnoRa.Entities.TaxFree;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;

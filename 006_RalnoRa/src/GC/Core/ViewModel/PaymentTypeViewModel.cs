@@ -114,7 +114,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // SendToCheckingAccount to true; every other mechanism sets it to false. Changing
                 // the mechanism therefore overwrites a manual choice.
                 _paymentType.PaymentMechanism = value;
-                if (value.Equals(RalnoRa.Utils.PaymentMechanism.CartaoDeCredito.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                if (value.Equals(RalnoRa.Utils.PaymentMechanism.CC.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
                     _paymentType.SendToCheckingAccount = true;
                 }
@@ -207,12 +207,12 @@ namespace RalnoRa.GC.Core.ViewModel
                     return true;
                 }
 
-                if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.DebitoDireto.ToString(), StringComparison.InvariantCultureIgnoreCase) && _paymentType.IssueDirectDebit)
+                if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.RB.ToString(), StringComparison.InvariantCultureIgnoreCase) && _paymentType.IssueDirectDebit)
                 {
                     return false;
                 }
 
-                if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.CartaoDeCredito.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.CC.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
                     return false;
                 }
@@ -316,7 +316,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 // Exact, case-sensitive match on the enum name. Only cash gets the cashier list
                 // with its -1 entry.
-                if (_paymentType.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.Numerario.ToString())
+                if (_paymentType.PaymentMechanism == RalnoRa.Utils.PaymentMechanism.NU.ToString())
                 {
                     return _businessCashierAccounts;
                 }
@@ -345,9 +345,9 @@ namespace RalnoRa.GC.Core.ViewModel
             get
             {
                 bool res = false;
-                if (PaymentMechanism == RalnoRa.Utils.PaymentMechanism.Numerario.ToString() ||
-                    PaymentMechanism == RalnoRa.Utils.PaymentMechanism.DebitoDireto.ToString() ||
-                    PaymentMechanism == RalnoRa.Utils.PaymentMechanism.Credito.ToString())
+                if (PaymentMechanism == RalnoRa.Utils.PaymentMechanism.NU.ToString() ||
+                    PaymentMechanism == RalnoRa.Utils.PaymentMechanism.RB.ToString() ||
+                    PaymentMechanism == RalnoRa.Utils.PaymentMechanism.CL.ToString())
                 {
                     return true;
                 }
@@ -361,7 +361,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 // False only for direct debit.
                 bool res = true;
-                if (PaymentMechanism == RalnoRa.Utils.PaymentMechanism.DebitoDireto.ToString())
+                if (PaymentMechanism == RalnoRa.Utils.PaymentMechanism.RB.ToString())
                 {
                     return false;
                 }
@@ -502,7 +502,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // it.
                 if (!_isnew && SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation && extraData != "onClose")
                 {
-                    res = MessageDispatcher.Show(Language.Translate(32612), Language.Translate(32613), MessageButton.Yes_No, MessageImage.Question);
+                    res = MessageDispatcher.Show(Language.Translate(32612), Language.Translate(32613), MessageButton.YesNo, MessageImage.Question);
                 }
                 if (extraData == "onClose")
                 {
@@ -526,7 +526,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // SendToCheckingAccount to false for direct debit. Picking the mechanism
                         // after ticking direct debit would otherwise lose the flag.
                         // CanSavePaymentType has already rejected an empty mechanism.
-                        if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.DebitoDireto.ToString(), StringComparison.InvariantCultureIgnoreCase) && _paymentType.IssueDirectDebit)
+                        if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.RB.ToString(), StringComparison.InvariantCultureIgnoreCase) && _paymentType.IssueDirectDebit)
                         {
                             _paymentType.SendToCheckingAccount = true;
                         }
@@ -551,7 +551,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     else
                     {
                         FunctionResponse response = base.Validate(param);
-                        if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.DebitoDireto.ToString(), StringComparison.InvariantCultureIgnoreCase) && _paymentType.IssueDirectDebit)
+                        if (_paymentType.PaymentMechanism.Equals(RalnoRa.Utils.PaymentMechanism.RB.ToString(), StringComparison.InvariantCultureIgnoreCase) && _paymentType.IssueDirectDebit)
                         {
                             _paymentType.SendToCheckingAccount = true;
                         }
