@@ -25,7 +25,16 @@ namespace RalnoRa.Business
             _context = context;
         }
 
-        public ManualCheckingAccount CurrentDocument { get; private set; }
+        public ManualCheckingAccount CurrentDocument { get; set; }
+
+        /// <summary>The entities the documents are for, as given to Init: 0 customers, 1 suppliers.</summary>
+        public int DefaultEntityType { get; private set; }
+
+        /// <summary>How the document's type moves the account (1 debit, 2 credit).</summary>
+        public int CheckingAccountFlow => CurrentDocument?.CheckingAccountFlow ?? 0;
+
+        /// <summary>The name of the salesman the document stands for; empty when none is set.</summary>
+        public string SalesmanName => GlobalVars.GlobalListEmployee?.FirstOrDefault(x => x.Id == CurrentDocument.SalesmanId)?.Name ?? string.Empty;
 
         public override bool Init()
         {
@@ -36,6 +45,7 @@ namespace RalnoRa.Business
         public bool Init(bool isNew, int entityType)
         {
             CurrentDocument = new ManualCheckingAccount { Guid = Guid.NewGuid(), IsNew = isNew, CreateDate = DateTime.Now, DueDate = DateTime.Now };
+            DefaultEntityType = entityType;
             return true;
         }
 
@@ -51,6 +61,7 @@ namespace RalnoRa.Business
             if (typeEntity == null)
                 return false;
             CurrentDocument.Type = type;
+            CurrentDocument.TypeEntity = typeEntity;
             CurrentDocument.CheckingAccountFlow = typeEntity.CheckingAccountFlow;
             return true;
         }
@@ -69,10 +80,50 @@ namespace RalnoRa.Business
             return true;
         }
 
+        /// <summary>The account; when it is (or names) an entity, that entity is the document's.</summary>
         public override bool SetAccount(Account account)
         {
             CurrentDocument.Account = account;
+            Entity entity = account as Entity ?? FindEntity(account?.KeyId);
+            if (entity != null)
+            {
+                CurrentDocument.Entity = entity;
+                CurrentDocument.Account = entity;
+            }
             return true;
+        }
+
+        /// <summary>Whether an entity has this key.</summary>
+        public bool CheckAccountId(string keyId)
+        {
+            return FindEntity(keyId) != null;
+        }
+
+        public string GetEntityName()
+        {
+            return CurrentDocument?.Account?.Name ?? string.Empty;
+        }
+
+        public bool SetSalesmanId(int salesmanId)
+        {
+            CurrentDocument.SalesmanId = salesmanId;
+            return true;
+        }
+
+        /// <summary>Whether a receipt (not voided) settles the saved document.</summary>
+        public bool HasReceipts()
+        {
+            return CurrentDocument != null && !CurrentDocument.IsNew
+                && new ReceiptDocumentProvider(_context).ReceiptContainsDocument(CurrentDocument.Type, CurrentDocument.Series, CurrentDocument.Number);
+        }
+
+        private Entity FindEntity(string keyId)
+        {
+            if (string.IsNullOrEmpty(keyId))
+                return null;
+            if (GlobalVars.GlobalDictionaryEntities != null && GlobalVars.GlobalDictionaryEntities.TryGetValue(keyId, out Entity entity))
+                return entity;
+            return new EntityProvider(_context).Get(keyId);
         }
 
         public bool SetCustomer(Entity customer)
@@ -85,6 +136,7 @@ namespace RalnoRa.Business
         public bool SetPaymentMode(PaymentModeBE paymentMode)
         {
             CurrentDocument.PaymentMode = paymentMode;
+            SetDueDateFromPaymentMode();
             return true;
         }
 
@@ -104,7 +156,15 @@ namespace RalnoRa.Business
         public bool SetCreateDate(DateTime createDate)
         {
             CurrentDocument.CreateDate = createDate;
+            SetDueDateFromPaymentMode();
             return true;
+        }
+
+        /// <summary>With a payment mode the document is due its days after it is made.</summary>
+        private void SetDueDateFromPaymentMode()
+        {
+            if (CurrentDocument.PaymentMode != null)
+                CurrentDocument.DueDate = CurrentDocument.CreateDate.AddDays(CurrentDocument.PaymentMode.IncrementDays);
         }
 
         /// <summary>The whole amount is due.</summary>
@@ -148,7 +208,8 @@ namespace RalnoRa.Business
                 Number = CurrentDocument.Number, EntityKeyId = customer.KeyId, EntityDescription = customer.Name, EntityVat = customer.Vat, Total = CurrentDocument.TotalAmount,
                 DueValue = CurrentDocument.DueValue, CreationDate = CurrentDocument.CreateDate, CloseDate = CurrentDocument.CreateDate, DueDate = CurrentDocument.DueDate,
                 OsDate = DateTime.Now, CheckingAccountFlow = CurrentDocument.CheckingAccountFlow, Terminal = IniFile.Terminal, CreationUserId = CurrentDocument.SalesmanId > 0 ? CurrentDocument.SalesmanId : GlobalVars.GlobalEmployeeNumber,
-                CloseUserId = GlobalVars.GlobalEmployeeNumber, CurrencyId = 1, PaymentModeId = CurrentDocument.PaymentMode?.Id ?? 0, CurrencyRate = 1, ATCUD = "0"
+                CloseUserId = GlobalVars.GlobalEmployeeNumber, CurrencyId = 1, PaymentModeId = CurrentDocument.PaymentMode?.Id ?? 0, CurrencyRate = 1, ATCUD = "0",
+                ExtraDocReference = CurrentDocument.ExtraDocReference, Obs = CurrentDocument.Observation
             };
             var documents = new SalesDocumentProvider(_context);
             bool saved = documents.DocumentHeaderInsert(header, "DocumentsHeaders") > 0

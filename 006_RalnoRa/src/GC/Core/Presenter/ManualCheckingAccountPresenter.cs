@@ -273,6 +273,23 @@ public class ManualCheckingAccountPresenter : PresenterBase<ManualCheckingAccoun
 		return Save().Success;
 	}
 
+	public override bool Save(ManualCheckingAccount value, bool isNew)
+	{
+		return Save((object)value, isNew);
+	}
+
+	/// <summary>Voids the given document (it becomes the manager's current one).</summary>
+	public override bool Delete(ManualCheckingAccount value)
+	{
+		_manager.CurrentDocument = value;
+		return Delete();
+	}
+
+	public override bool Delete(object value)
+	{
+		return Delete((ManualCheckingAccount)value);
+	}
+
 	public override System.Collections.IList GetAll(bool LoadFullData = false)
 	{
 		return GetEntityList(true);

@@ -202,7 +202,7 @@ namespace RalnoRa.GC.Core.ViewModel
           // For suppliers with an extra reference already entered, the reference is checked
           // against the new account's documents of this type. If the check reports a match, the
           // account is not set.
-          if ((this._defaultEntityType == (int)EEntityType.Suplier) && !string.IsNullOrEmpty(this._presenter.CurrentDocument.ExtraDocReference) && this.VerifyExtraDocReferenceExist(value, this._presenter.CurrentDocument.ExtraDocReference, ((Document)this._presenter.CurrentDocument).Type))
+          if ((this._defaultEntityType == (int)EntityBaseType.Supplier) && !string.IsNullOrEmpty(this._presenter.CurrentDocument.ExtraDocReference) && this.VerifyExtraDocReferenceExist(value, this._presenter.CurrentDocument.ExtraDocReference, ((Document)this._presenter.CurrentDocument).Type))
           {
             return;
           }
@@ -377,11 +377,11 @@ namespace RalnoRa.GC.Core.ViewModel
     {
       get
       {
-        if (this._presenter.Manager.DefaultEntityType == (int)EEntityType.Customer)
+        if (this._presenter.Manager.DefaultEntityType == (int)EntityBaseType.Customer)
         {
           return Language.Translate(37744);
         }
-        else if (this._presenter.Manager.DefaultEntityType == (int)EEntityType.Suplier)
+        else if (this._presenter.Manager.DefaultEntityType == (int)EntityBaseType.Supplier)
         {
           return Language.Translate(37745);
         }
@@ -400,7 +400,7 @@ namespace RalnoRa.GC.Core.ViewModel
         bool flag = true;
         // The duplicate check applies only to suppliers; for other entity types any value is
         // accepted.
-        if (this._defaultEntityType == (int)EEntityType.Suplier)
+        if (this._defaultEntityType == (int)EntityBaseType.Supplier)
         {
           flag = !this.VerifyExtraDocReferenceExist(this._presenter.CurrentDocument.EntityId, value, ((Document)this._presenter.CurrentDocument).Type);
         }
@@ -478,7 +478,7 @@ namespace RalnoRa.GC.Core.ViewModel
         // are excluded either way.
         if (GlobalVars.GlobalListEmployee != null)
         {
-          lVendedores.AddRange(GlobalVars.GlobalListEmployee.Where(x => x.Profile != UserProfile.Administrator && x.Inactive == false));
+          lVendedores.AddRange(GlobalVars.GlobalListEmployee.Where(x => x.Profile != UserProfile.User && x.Inactive == false));
           return lVendedores;
         }
 
@@ -486,7 +486,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         try
         {
-          lVendedores.AddRange(provider.GetAll().Where(x => x.Profile != UserProfile.Administrator && x.Inactive == false));
+          lVendedores.AddRange(provider.GetAll().Where(x => x.Profile != UserProfile.User && x.Inactive == false));
           return lVendedores;
         }
         catch
@@ -603,11 +603,11 @@ namespace RalnoRa.GC.Core.ViewModel
     {
       get
       {
-        if (this._presenter.Manager.DefaultEntityType == (int)EEntityType.Customer)
+        if (this._presenter.Manager.DefaultEntityType == (int)EntityBaseType.Customer)
         {
           return GlobalVars.GlobalListEntity.Where(x => x.IsCustomer == true).ToList();
         }
-        else if (this._presenter.Manager.DefaultEntityType == (int)EEntityType.Suplier)
+        else if (this._presenter.Manager.DefaultEntityType == (int)EntityBaseType.Supplier)
         {
           return GlobalVars.GlobalListEntity.Where(x => x.IsSuplier == true).ToList();
         }
@@ -615,7 +615,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
           // The default entity type -1 stands for parties that are neither customers nor
           // suppliers; any other type gets the full list.
-          return GlobalVars.GlobalListEntity.Where(x => (int)x.EntityType != (int)EEntityType.Customer && (int)x.EntityType != (int)EEntityType.Suplier).ToList();
+          return GlobalVars.GlobalListEntity.Where(x => (int)x.EntityType != (int)EntityBaseType.Customer && (int)x.EntityType != (int)EntityBaseType.Supplier).ToList();
         }
 
         return GlobalVars.GlobalListEntity;
@@ -948,7 +948,7 @@ namespace RalnoRa.GC.Core.ViewModel
     /// <returns>The button with captions</returns>
     private MenuButton CreatePrintPreviewButton(MenuButton button)
     {
-      button.Caption += RalnoRa.GC.Core.Utils.Utils.GetCommandShortcutCaption(WindowTypes.Default, "PreviewLayout");
+      button.Caption += RalnoRa.GC.Core.Utils.Utils.GetCommandShortcutCaption(WindowTypes.None, "PreviewLayout");
       return button;
     }
 
@@ -1817,7 +1817,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
           Guid = "XDfree01",
           TypeName = typeof(XDfree01).Name,
-          AssetsType = AssetsType.Entity,
+          AssetsType = AssetsType.FreeTables,
           Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable1
         });
       }
@@ -1828,7 +1828,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
           Guid = "XDfree02",
           TypeName = typeof(XDfree02).Name,
-          AssetsType = AssetsType.Entity,
+          AssetsType = AssetsType.FreeTables,
           Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable2
         });
       }
@@ -1839,7 +1839,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
           Guid = "XDfree03",
           TypeName = typeof(XDfree03).Name,
-          AssetsType = AssetsType.Entity,
+          AssetsType = AssetsType.FreeTables,
           Description = GlobalVars.GlobalXConfigBE.OtherConfigurations.NameTable3
         });
       }
@@ -1946,7 +1946,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
       if (GlobalVars.GlobalDictionaryExtraTablesByType.ContainsKey(typeName))
       {
-        List<ExtraTablesAndFieldsSettings> list = new ExtraTablesAndFieldsSettingsProvider().GetAll(typeName, AssetsType.Document, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId, onlyInDocuments);
+        List<ExtraTablesAndFieldsSettings> list = new ExtraTablesAndFieldsSettingsProvider().GetAll(typeName, AssetsType.ExtraTable, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId, onlyInDocuments);
         for (int i = 0; i < list.Count; i++)
         {
           // A table is kept only if it is known for the type and its AllowMultipleRegistries
