@@ -280,6 +280,23 @@ namespace RalnoRa.Presenter
                 return false;
         }
 
+        public override List<PointsDiscountDocument> GetEntityList(bool LoadFullData = false)
+        {
+            return (List<PointsDiscountDocument>)GetAll(LoadFullData);
+        }
+
+        /// <summary>Voids the given document (it becomes the manager's current one).</summary>
+        public override bool Delete(PointsDiscountDocument value)
+        {
+            _pointsManager.CurrentDocument = value;
+            return _pointsManager.Void();
+        }
+
+        public override bool Delete(object value)
+        {
+            return Delete((PointsDiscountDocument)value);
+        }
+
         public override PointsDiscountDocument GetEntity<K>(K id)
         {
             PointsDiscountDocument itemBE = null;
@@ -394,7 +411,7 @@ namespace RalnoRa.Presenter
         private sealed class PointsDiscountImport
         {
             [SwiftImportField(true)]
-            [DisplayNameLocalizedAttribute(StringId.KeyId)]
+            [DisplayNameLocalized(StringId.KeyId)]
             public string EntityKeyId { get; set; }
 
             [SwiftImportField(true)]

@@ -13,17 +13,39 @@ namespace RalnoRa.Business
     /// gets) outside a sale line, recorded in the points ledger. The document is numbered in its
     /// series when saved; its balance is the customer's ledger balance after the movement.
     /// </summary>
-    public class PointsDiscountManager
+    public class PointsDiscountManager : BindableBase
     {
         private readonly DbUniversal _context;
         private PointsDiscountDocument _document;
+
+        public PointsDiscountManager() : this(Db.CurrentDatabase)
+        {
+        }
 
         public PointsDiscountManager(DbUniversal context)
         {
             _context = context;
         }
 
-        public PointsDiscountDocument CurrentDocument => _document;
+        public PointsDiscountDocument CurrentDocument
+        {
+            get => _document;
+            set => _document = value;
+        }
+
+        /// <summary>Points documents are for customers (entity type 0).</summary>
+        public int DefaultEntityType => 0;
+
+        /// <summary>The document types of points discounts (invoice type DCP).</summary>
+        public List<XConfigDocumentsTypesBE> Documents => (GlobalVars.GlobalListXConfigDocumentsTypes ?? new List<XConfigDocumentsTypesBE>()).Where(x => x.InvoiceType == "DCP").ToList();
+
+        /// <summary>Whether an entity has this key.</summary>
+        public bool CheckAccountId(string keyId)
+        {
+            if (string.IsNullOrEmpty(keyId))
+                return false;
+            return (GlobalVars.GlobalDictionaryEntities != null && GlobalVars.GlobalDictionaryEntities.ContainsKey(keyId)) || new EntityProvider(_context).Get(keyId) != null;
+        }
 
         /// <summary>The sale the discount belongs to.</summary>
         public Guid OriginDocumentGuid { get; private set; }
@@ -45,35 +67,41 @@ namespace RalnoRa.Business
             OriginDocument = null;
         }
 
-        public void SetDocument(PointsDiscountDocument document)
+        public bool SetDocument(PointsDiscountDocument document)
         {
             _document = document;
+            return true;
         }
 
-        public void SetType(int documentTypeId)
+        public bool SetType(int documentTypeId)
         {
             _document.Type = documentTypeId;
             _document.TypeEntity = GlobalVars.GlobalListXConfigDocumentsTypes?.FirstOrDefault(t => t.Id == documentTypeId);
+            return true;
         }
 
-        public void SetSeries(int seriesId)
+        public bool SetSeries(int seriesId)
         {
             _document.Series = seriesId;
+            return true;
         }
 
-        public void SetAccount(Account account)
+        public bool SetAccount(Account account)
         {
             _document.Account = account;
+            return true;
         }
 
-        public void SetCustomer(Entity customer)
+        public bool SetCustomer(Entity customer)
         {
             _document.Entity = customer;
+            return true;
         }
 
-        public void SetSalesmanId(int salesmanId)
+        public bool SetSalesmanId(int salesmanId)
         {
             _document.SalesManId = salesmanId;
+            return true;
         }
 
         public void SetPointsDiscountOrigin(Guid originDocumentGuid, DocumentIdentifier originDocument)
@@ -83,45 +111,78 @@ namespace RalnoRa.Business
             _document.Observations = originDocument?.ToString();
         }
 
-        public void SetDiscountType(PointsDiscountType discountType)
+        public bool SetDiscountType(PointsDiscountType discountType)
         {
             _document.DiscountType = discountType;
+            return true;
         }
 
         /// <summary>The points the document takes from the customer's balance.</summary>
-        public void SetPointsMovement(decimal points)
+        public bool SetPointsMovement(decimal points)
         {
             _document.PointsMovement = points;
+            return true;
         }
 
-        public void SetNumber(int number)
+        public bool SetNumber(int number)
         {
             _document.Number = number;
+            return true;
         }
 
-        public void SetObservation(string observation)
+        public bool SetObservation(string observation)
         {
             _document.Observations = observation;
+            return true;
         }
 
         /// <summary>The item the points are given for (a points document may carry one line).</summary>
-        public void SetItem(ItemBE item)
+        public bool SetItem(ItemBE item)
         {
             _document.Item = item;
             _document.ItemKeyId = item?.KeyId;
+            return true;
         }
 
-        public void SetItemKeyId(string itemKeyId)
+        public bool SetItemKeyId(string itemKeyId)
         {
             _document.ItemKeyId = itemKeyId;
             _document.Item = itemKeyId != null && GlobalVars.GlobalDictionaryItems != null && GlobalVars.GlobalDictionaryItems.ContainsKey(itemKeyId)
                 ? GlobalVars.GlobalDictionaryItems[itemKeyId]
                 : null;
+            return true;
         }
 
-        public void SetItemQuantity(decimal quantity)
+        public bool SetItemQuantity(decimal quantity)
         {
             _document.ItemQuantity = quantity;
+            return true;
+        }
+
+        /// <summary>What the document is worth (its total).</summary>
+        public bool SetTotalAmount(decimal value)
+        {
+            _document.TotalAmount = value;
+            return true;
+        }
+
+        /// <summary>The value of the document's voucher (and so the document's total).</summary>
+        public bool SetVoucherValue(decimal value)
+        {
+            _document.TotalAmount = value;
+            if (_document.Voucher != null)
+                _document.Voucher.TotalValue = value;
+            return true;
+        }
+
+        /// <summary>The document type the voucher is issued under.</summary>
+        public bool SetVoucherDocType(XConfigDocumentsTypesBE docType)
+        {
+            if (_document.Voucher == null || docType == null)
+                return false;
+            _document.Voucher.DocTypeId = docType.Id;
+            _document.Voucher.TypeEntity = docType;
+            return true;
         }
 
         public void SetSalesman(UserBE salesman)

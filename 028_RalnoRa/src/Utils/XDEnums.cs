@@ -851,7 +851,12 @@ namespace RalnoRa.Utils
 		LoyaltySystem = 4,
 		Invoice = Immediate,
 		ByValue = Voucher,
-		Tax = CheckingAccount
+		Tax = CheckingAccount,
+		// The back office's names: the points buy a voucher (worth the point system's tier), also
+		// when a sale is paid with points.
+		Percentage = Voucher,
+		Value = Voucher,
+		SkipProductDiscountValue = Voucher
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
+using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
@@ -550,7 +551,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private MenuButton CreatePrintPreviewButton(MenuButton button)
         {
             // The preview shortcut text is added to the button caption.
-            button.Caption += Utils.Utils.GetCommandShortcutCaption(WindowTypes.Unknown, "PreviewLayout");
+            button.Caption += Utils.Utils.GetCommandShortcutCaption(WindowTypes.None, "PreviewLayout");
             return button;
         }
 
@@ -745,7 +746,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 mailRequested = true;
                             }
                             _presenter.CurrentDocument.EmailOrExportDocument(
-                                requestOpts.PrintLayoutOpts[i], this, mailTo: mailAuxLst);
+                                requestOpts.PrintLayoutOpts[i], this, listEmailsToSend: mailAuxLst);
                         }
                     }
                     else
