@@ -68,9 +68,11 @@ namespace RalnoRa.Business
 
         public override bool SetSeries(int series)
         {
-            if (!GlobalVars.GlobalListXConfigDocumentsSeries.Any(x => x.Id == series))
+            XConfigDocumentsSeriesBE seriesEntity = GlobalVars.GlobalListXConfigDocumentsSeries.FirstOrDefault(x => x.Id == series);
+            if (seriesEntity == null)
                 return false;
             CurrentDocument.Series = series;
+            CurrentDocument.SeriesEntity = seriesEntity;
             return true;
         }
 

@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// The manual current-account entries screen (ribbon ManualCheckingAccount): an amount that
+    /// customer C1 owes, entered on a debit type of invoice type CC by the customer's code and
+    /// saved, moves the customer's balance and is listed again when the screen is opened anew.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class ManualCheckingAccountJobTests
+    {
+        [Fact]
+        public void AnEntryMadeOnTheScreenIsOwedByTheCustomerAndListed()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher { Answer = MessageResult.No };
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (var database = new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var types = new DocumentTypeProvider(database.Context);
+                    types.Save(new XConfigDocumentsTypesBE
+                    {
+                        Id = 90, KeyId = "CCC", InvoiceType = "CC", Description = "Customer debit", DocumentType = (int)EDocumentType.ManualCheckingAccount,
+                        DefaultEntityType = 0, CheckingAccountFlow = (int)BalanceTypes.debit
+                    }, true);
+                    GlobalVars.GlobalListXConfigDocumentsTypes.Add(types.Get("CCC"));
+
+                    var screen = new ManualCheckingAccountViewModel(0);
+                    screen.Type = 90;
+                    screen.Series = GlobalVars.GlobalListXConfigDocumentsSeries.First(x => !x.Rectifying).Id;
+                    screen.AccountId = "C1";
+                    screen.Amount = 40m;
+                    screen.Observations = "Opening balance";
+                    Assert.Equal("Customer", screen.EntityName);
+                    screen.SaveEntity(new CommandParameter("save"));
+
+                    Assert.Equal(40m, new CheckingAccountCustomerProvider(database.Context).GetCustomerBalance("C1"));
+                    ManualCheckingAccount entry = Assert.Single(new ManualCheckingAccountViewModel(0).ManualCAData);
+                    Assert.Equal(new object[] { "C1", 40m, "Opening balance", 1 }, new object[] { entry.EntityId, entry.TotalAmount, entry.Observation, entry.Number });
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+    }
+}
