@@ -38,6 +38,12 @@ namespace RalnoRa.Data
             return First("WHERE KeyId = @p_key", keyId);
         }
 
+        /// <summary>The types of one invoice type (RBC: the bank remittances).</summary>
+        public List<XConfigDocumentsTypesBE> GetAll(string invoiceType)
+        {
+            return GetAll().FindAll(x => x.InvoiceType == invoiceType);
+        }
+
         public List<XConfigDocumentsTypesBE> GetAll()
         {
             List<XConfigDocumentsTypesBE> types = new List<XConfigDocumentsTypesBE>();

@@ -182,6 +182,9 @@ namespace RalnoRa.GC.Core.Utils
             return !search.Success ? default(T) : (T)search.ReturnEntity;
         }
 
+        /// <summary>The search over the presenter's list, with nothing chosen yet.</summary>
+        public static object FindEntity(PresenterBase presenter) => FindEntity(presenter, null, string.Empty, false);
+
         public static object FindEntity(PresenterBase presenter, object currentEntity, string initialSearchString, bool newEntityButtonVisible, bool cached = false)
         {
             IView searchView = null;

@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using RalnoRa.GC.Core.Utils;
 using System.IO;
 using System.ComponentModel;
+using XDSepa.DirectDebitImplementation;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using RalnoRa.Data;
@@ -67,7 +68,7 @@ namespace RalnoRa.GC.Core.ViewModel
             AllowMultipleInstances = false;
 
             _presenter = new BankRemittancePresenter();
-            _bankAccountPresenter = new BankAccountPresenter(BankAccountType.Normal);
+            _bankAccountPresenter = new BankAccountPresenter(BankAccountType.Account);
             // The range runs from day 1 of the previous month to the last day of the next month.
             // In January, AddMonths(-1) lands in December of the year before, which is why Year is
             // also taken from the shifted date.
@@ -102,7 +103,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private List<Layout> GetDefinedLayouts()
         {
             LayoutProvider capturer = new LayoutProvider();
-            return capturer.GetLayoutsForPath(Extensions.GetLayoutPath(ModelType), false, true);
+            return capturer.GetLayoutsForPath(Utils.Extensions.GetLayoutPath(ModelType), false, true);
         }
 
         #endregion
@@ -174,13 +175,13 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     // The bank accounts are loaded once and cached in the public field. Later
                     // changes are only seen after the field is set back to null.
-                    _bankAccounts = (List<BankAccount>)_bankAccountPresenter.GetAll(BankAccountType.Normal);
+                    _bankAccounts = (List<BankAccount>)_bankAccountPresenter.GetAll(BankAccountType.Account);
                 }
 
                 // This keeps only business-type accounts whose Id, as a string, equals the
                 // EntityKeyId of a bank account flagged as a remittance account. The list is
                 // recomputed on every get.
-                return GlobalVars.GlobalListBusinessAccount.FindAll(x => x.Type == (int)EPersonType.Business && _bankAccounts.FindIndex(
+                return GlobalVars.GlobalListBusinessAccount.FindAll(x => x.Type == (int)BusinessAccountType.Bank && _bankAccounts.FindIndex(
                     y => y.RemittanceAccount && y.EntityKeyId == x.Id.ToString()) >= 0);
             }
         }
@@ -207,7 +208,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 _bankRemittance.BankId = value;
 
                 _bankRemittance.ListBankReceipt = new List<BankReceipt>();
-                _bank = _bankAccountPresenter.Get(_bankRemittance.BankId.ToString(), BankAccountType.Normal);
+                _bank = _bankAccountPresenter.Get(_bankRemittance.BankId.ToString(), BankAccountType.Account);
                 RaisePropertyChanged("Bank");
                 RaisePropertyChanged("ListBankReceipt");
 
@@ -350,7 +351,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (BankAccountList.Count > 0)
                 {
                     _bankRemittance.BankId = BankAccountList[0].Id;
-                    _bank = _bankAccountPresenter.Get(_bankRemittance.BankId.ToString(), BankAccountType.Normal);
+                    _bank = _bankAccountPresenter.Get(_bankRemittance.BankId.ToString(), BankAccountType.Account);
                 }
 
                 RaisePropertyChanged("Type");
@@ -453,7 +454,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             _finalDate = _bankRemittance.ListBankReceipt.Max(x => x.DueDateHolder);
                             _selectedInstrumentCode = _bankRemittance.LocalInstrumentCode;                            
                         }
-                        _bank = _bankAccountPresenter.Get(_bankRemittance.BankId.ToString(), BankAccountType.Normal);
+                        _bank = _bankAccountPresenter.Get(_bankRemittance.BankId.ToString(), BankAccountType.Account);
                         // The waiting dialog is cancelled on both the success path and the error
                         // path so it never stays open.
                         cts.Cancel();
@@ -557,27 +558,27 @@ namespace RalnoRa.GC.Core.ViewModel
                 new Column("Document.Series", 
                     Language.Translate(36020), 
                     width:50,
-                    isReadOnly:true), 
+                    readOnly:true), 
                 new Column("Document.DocumentIdentifier",
                     Language.Translate(36021), 
                     width:130,
-                    isReadOnly:true), 
+                    readOnly:true), 
                 new Column("Document.CreateDate", 
                     Language.Translate(36022), 
                     width:130,
-                    isReadOnly:true), 
+                    readOnly:true), 
                 new Column ("Document.DueDate",
                     Language.Translate(36023), 
                     width:130,
-                    isReadOnly:true), 
+                    readOnly:true), 
                 new Column("Document.Entity.KeyId", 
                     Language.Translate(36024), 
                     width:130,
-                    isReadOnly:true), 
+                    readOnly:true), 
                 new Column("Document.Entity.Name",
                     Language.Translate(36025), 
                     width:350,
-                    isReadOnly:true),
+                    readOnly:true),
                 new Column("Document.TotalAmount", 
                     Language.Translate(36026), 
                     true,
@@ -701,7 +702,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         private SplitMenuButton CreatePreviewLayoutMenu(string key, string caption)
         {
-            SplitMenuButton smb = new SplitMenuButton(key, caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.BankRemittance, key));
+            SplitMenuButton smb = new SplitMenuButton(key, caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.None, key));
             smb.HaveMainButton = true;
             smb.CommandID = key;
             smb.SmallIcon = Resources.ResourceManager.GetImage("16x16/print_preview.png");
@@ -733,7 +734,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     // The default layout is the one flagged IsDefault whose path matches this
                     // model's layout path.
-                    Layout layout = _layouts.FirstOrDefault(x => x.IsDefault && x.Path == Extensions.GetLayoutPath(ModelType));
+                    Layout layout = _layouts.FirstOrDefault(x => x.IsDefault && x.Path == Utils.Extensions.GetLayoutPath(ModelType));
                     if (layout.EntityType == null)
                     {
                         layout.EntityType = this.ModelType.GetType();
@@ -1152,7 +1153,7 @@ namespace RalnoRa.GC.Core.ViewModel
             else
             {
                 // Previsa. Não necessita saber quais as instâncias/Layouts a imprimir
-                args = new PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(this.ModelType));
+                args = new PrintLayoutOptsRequestEventArgs(Utils.Extensions.GetLayoutPath(this.ModelType));
                 args.Handled = true;
                 args.PrintLayoutOpts = new List<PrintLayoutOpt>();
                 Guid myLayoutGuid;
@@ -1189,7 +1190,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     Layout layout = args.PrintLayoutOpts[i].Layout;
 
-                    PrintingSetting pst = Extensions.ToSettings(args.PrintLayoutOpts[i]);
+                    PrintingSetting pst = Utils.Extensions.ToSettings(args.PrintLayoutOpts[i]);
                     if (param.Action == "print")
                     {
                         // The copy count comes from each option when printing. Preview always uses
@@ -1246,7 +1247,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         private PrintLayoutOptsRequestEventArgs OnPrintLayoutOptsRequest()
         {
-            PrintLayoutOptsRequestEventArgs message = new PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(this.ModelType));
+            PrintLayoutOptsRequestEventArgs message = new PrintLayoutOptsRequestEventArgs(Utils.Extensions.GetLayoutPath(this.ModelType));
             if (PrintLayoutOptsRequest != null)
             {
                 LayoutPresenter lp = new LayoutPresenter();
@@ -1298,7 +1299,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private MenuButton CreatePrintPreviewButton(MenuButton button)
         {
             MenuButton mb = button;
-            mb.Caption = mb.Caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.DefaultView, "PreviewLayout");
+            mb.Caption = mb.Caption + Utils.Utils.GetCommandShortcutCaption(WindowTypes.None, "PreviewLayout");
             return mb;
         }
 
