@@ -22,6 +22,7 @@ namespace RalnoRa.Utils.Printing
 		// included), a view of the result only, a PDF export.
 		Direct = Print,
 		Printing = Print,
+		Printer = Print,
 		Bitmap = Print,
 		ModifyLabel = Print,
 		ModifyRegion = Print,

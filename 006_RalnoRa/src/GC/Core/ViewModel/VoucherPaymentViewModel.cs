@@ -615,7 +615,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 // Fractional points are truncated before being issued, so 12.7
                                 // points become 12. This runs only for a loyalty subscriber with a
                                 // cached balance.
-                                LoyaltyProcessor.Current.SetPointsManually(_entity, Convert.ToInt32(Math.Truncate(PointsToUse)), LoyaltyPointMovementType.Issue, LoyaltyManualPointMovementReason.LoyaltyOperatorAction, _pointsDiscountManager.CurrentDocument.DocumentIdentifier);
+                                LoyaltyProcessor.Current.SetPointsManually(_entity, Convert.ToInt32(Math.Truncate(PointsToUse)), LoyaltyPointMovementType.Remove, LoyaltyManualPointMovementReason.User, _pointsDiscountManager.CurrentDocument.DocumentIdentifier);
                             }
 
                             if (_pointsDiscountManager.CurrentDocument.Voucher != null)
@@ -682,7 +682,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     docOptions.Add(new MessageOption("Documento"));
                     docOptions.Add(new MessageOption("Voucher (Talão)"));
                     docOptions.Add(new MessageOption("Ambos"));
-                    selectedDocOption = MessageDispatcher.ShowOptionsMessage(showCheckAll: true, Language.Translate(41603), Language.Translate(42275), string.Empty, docOptions, docOptions[2]);
+                    selectedDocOption = MessageDispatcher.ShowOptionsMessage(allowCancel: true, Language.Translate(41603), Language.Translate(42275), string.Empty, docOptions, docOptions[2]);
                     if (selectedDocOption == null)
                     {
                         return;
@@ -718,7 +718,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         {
                             if (_pointsDiscountManager.CurrentDocument.Voucher != null)
                             {
-                                Layout layout = layoutPresenter.GetDefaultLayout(Extensions.GetLayoutPath(typeof(Voucher)));
+                                Layout layout = layoutPresenter.GetDefaultLayout(Utils.Extensions.GetLayoutPath(typeof(Voucher)));
                                 if (layout.Content == null)
                                 {
                                     layoutPresenter.FillContent(ref layout);
@@ -758,7 +758,7 @@ namespace RalnoRa.GC.Core.ViewModel
             catch (Exception ex)
             {
                 string errorMessage = Language.Translate(30393);
-                MessageDispatcher.Show(errorMessage + ": " + ex.Message, errorMessage, MessageButton.Ok, MessageImage.Error, MessageResult.Ok);
+                MessageDispatcher.Show(errorMessage + ": " + ex.Message, errorMessage, MessageButton.Ok, MessageImage.Error, MessageResult.OK);
             }
         }
 
