@@ -83,6 +83,7 @@ namespace RalnoRa.Business
         public bool SetSeries(int seriesId)
         {
             _document.Series = seriesId;
+            _document.SeriesEntity = GlobalVars.GlobalListXConfigDocumentsSeries?.FirstOrDefault(s => s.Id == seriesId);
             return true;
         }
 
