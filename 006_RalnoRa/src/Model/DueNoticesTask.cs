@@ -76,8 +76,8 @@ namespace RalnoRa.Model
 
                 var listLayouts = new List<Layout>();
                 LayoutProvider layoutProvider = new LayoutProvider();
-                listLayouts.AddRange(layoutProvider.GetLayoutsForPath(typeof(CustomerAccountReport).GetReportsLayoutPath(), LayoutTypes.HTML));
-                listLayouts.AddRange(layoutProvider.GetLayoutsForPath(typeof(CustomerDueDocumentsData).GetReportsLayoutPath(), LayoutTypes.HTML));
+                listLayouts.AddRange(layoutProvider.GetLayoutsForPath(typeof(CustomerAccountReport).GetReportsLayoutPath(), LayoutTypes.Html));
+                listLayouts.AddRange(layoutProvider.GetLayoutsForPath(typeof(CustomerDueDocumentsData).GetReportsLayoutPath(), LayoutTypes.Html));
                 // Null when the saved layout is in neither report path. ValidateSending then
                 // receives null.
                 Layout layout = new ObservableCollection<Layout>(listLayouts).FirstOrDefault(x => x.Guid == _settings.IdSelectedLayout);
@@ -96,15 +96,15 @@ namespace RalnoRa.Model
                 Utils.SendEmailContacts contactEmailsToSend = 0;
                 if (_settings.ContactEmail)
                 {
-                    contactEmailsToSend |= Utils.SendEmailContacts.Contact;
+                    contactEmailsToSend |= Utils.SendEmailContacts.ContactEmail;
                 }
                 if (_settings.GeneralEmail)
                 {
-                    contactEmailsToSend |= Utils.SendEmailContacts.General;
+                    contactEmailsToSend |= Utils.SendEmailContacts.Email1;
                 }
                 if (_settings.SecondaryEmail)
                 {
-                    contactEmailsToSend |= Utils.SendEmailContacts.Secondary;
+                    contactEmailsToSend |= Utils.SendEmailContacts.Email2;
                 }
 
                 CustomerMailingViewModel.CustomerMalingProcessArgs args = new CustomerMailingViewModel.CustomerMalingProcessArgs

@@ -78,7 +78,7 @@ namespace RalnoRa.Model
         public TaskAppointmentReminder()
         {
             // Only system-wide accounts of the XDSender client type are offered as senders.
-            _emailConfigurations =  new EmailConfigurationProvider().GetAll().Where(x => x.PermissionType == PermissionTypes.System && x.ClientType == EmailClientType.XDSender).ToList();
+            _emailConfigurations =  new EmailConfigurationProvider().GetAll().Where(x => x.PermissionType == PermissionTypes.AllUsers && x.ClientType == EmailClientType.XD).ToList();
 
             // The HTML and SMS lists are filtered once here, so layouts added later appear only in
             // a new instance.
@@ -86,11 +86,11 @@ namespace RalnoRa.Model
 
             this._listLayoutsHTML = new ObservableCollection<Layout>(
                 layouts.Where(x =>
-                    x.LayoutType == global::RalnoRa.Utils.Printing.LayoutTypes.HTML));
+                    x.LayoutType == global::RalnoRa.Utils.Printing.LayoutTypes.Html));
 
             this._listLayoutsSMS = new ObservableCollection<RalnoRa.Utils.Printing.Layout>(
                 layouts.Where(
-                        x => x.LayoutType == global::RalnoRa.Utils.Printing.LayoutTypes.Sms)
+                        x => x.LayoutType == global::RalnoRa.Utils.Printing.LayoutTypes.SMS)
                     );
 
             ConfigureSmsSettings();

@@ -10,6 +10,7 @@ using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 using RalnoRa.Utils.Printing;
 using EntityTypes = RalnoRa.Entities.EntityTypes;
+using Extendable_Interfaces = RalnoRa.Entities;
 
 namespace RalnoRa.Model
 {
@@ -79,14 +80,14 @@ namespace RalnoRa.Model
         public TaskSchedulerBirthdays()
         {
             var layoutProvider = new LayoutProvider();
-            // Only accounts with PermissionTypes.None and this client type are offered. An empty
+            // Only accounts with PermissionTypes.AllUsers and this client type are offered. An empty
             // result stops email sending in CreateSettings.
-            _emailConfigurations = new EmailConfigurationProvider().GetAll().Where(x => x.PermissionType == PermissionTypes.None && x.ClientType == EmailClientType.Comerciocloud).ToList();
+            _emailConfigurations = new EmailConfigurationProvider().GetAll().Where(x => x.PermissionType == PermissionTypes.AllUsers && x.ClientType == EmailClientType.XD).ToList();
             List<Layout> listTaskLayouts = layoutProvider.GetAll(typeof(EntityContactsBE));
 
             // HTML layouts are offered for email and SMS layouts for SMS. Other layout types are
             // never listed.
-            _listLayoutsHTML = new ObservableCollection<Layout>(listTaskLayouts.Where(x => x.LayoutType == LayoutTypes.HTML));
+            _listLayoutsHTML = new ObservableCollection<Layout>(listTaskLayouts.Where(x => x.LayoutType == LayoutTypes.Html));
             _listLayoutsSMS = new ObservableCollection<Layout>(listTaskLayouts.Where(x => x.LayoutType == LayoutTypes.SMS));
             LoadResources();
         }

@@ -101,6 +101,11 @@ namespace RalnoRa.Entities
                         Field("codValidacaoSerie", counter.DocumentSeriesId),
                         Field("seqUltimoDocEmitido", counter.Counter.ToString(CultureInfo.InvariantCulture)));
                     break;
+                case SeriesCommunicationOperation.ChecksOperations:
+                    request = Operation("consultarSeries",
+                        Field("serie", serie), Field("classeDoc", documentClass), Field("tipoDoc", documentType),
+                        Field("codValidacaoSerie", counter.DocumentSeriesId));
+                    break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(operation));
             }

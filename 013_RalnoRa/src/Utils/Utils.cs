@@ -110,7 +110,7 @@ namespace RalnoRa.Utils
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
-	public enum SeriesCommunicationOperation : int { Register = 1, Cancel = 2, Finish = 3 }
+	public enum SeriesCommunicationOperation : int { Register = 1, Cancel = 2, Finish = 3, ChecksOperations = 4 }
 
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum SessionFilterParameters : int

@@ -528,6 +528,18 @@ values
         return list;
       }
 
+      /// <summary>The fixed exemption reasons (table XConfigTaxesExemptions), which the users cannot edit.</summary>
+      public List<string> TaxExemptions => GetTaxExemptions(false);
+
+      /// <summary>The exemption reasons the users wrote themselves, kept as one list of descriptions (ConfigHelper).</summary>
+      public List<string> GetTaxExemptions(){
+        return Framework.ConfigHelper.Load<List<string>>("TaxExemptions") ?? new List<string>();
+      }
+
+      public void SaveTaxExemptions(List<string> taxExemptions){
+        Framework.ConfigHelper.Save("TaxExemptions", taxExemptions);
+      }
+
       /// <summary>
       /// Gets the discount taxes from the global list,
       /// assuming that discount is the 1st element.

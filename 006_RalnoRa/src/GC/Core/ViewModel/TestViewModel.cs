@@ -74,7 +74,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (this._menu == null)
                 {
                     MenuGroup buttonsGroup = new MenuGroup("TestButtonsGroup", "Teste de botões");
-                    buttonsGroup.Items.Add(this.CreateCustomPopupMenuButton("asdawe", "RalnoRa.GC.Views.CustomControls.TestPopupContent", ExecuteSomething, "32x32/panel_config.png", new BindingOperation(this, "PopupEditValue", ModeOfBinding.Biway), EditValueValidate, this.MainCanExecute));
+                    buttonsGroup.Items.Add(this.CreateCustomPopupMenuButton("asdawe", "RalnoRa.GC.Views.CustomControls.TestPopupContent", ExecuteSomething, "32x32/panel_config.png", new BindingOperation(this, "PopupEditValue", ModeOfBinding.TwoWay), EditValueValidate, this.CanExecute));
                     buttonsGroup.Items.Add(this.CreateMenuButton("CCCCC", "CCCCC", "DDDDD", "32x32/panel_config.png", "32x32/panel_config.png", TestCalcStockThings));
                     MenuGroup closeGroup = new MenuGroup("CloseGroup", Language.Translate(30429));
                     closeGroup.Items.Add(this.CreateMenuButton("close", String.Empty, "close", "16x16/close_window.png", "32x32/close_window.png", this.CloseView));
@@ -92,7 +92,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private void TestCalcStockThings(RalnoRa.Framework.CommandParameter obj)
         {
             RalnoRa.Data.DocumentCounterProvider docCounter = new RalnoRa.Data.DocumentCounterProvider();
-            var docCtrs = docCounter.GetAll(true);
+            var docCtrs = docCounter.GetAll();
             // Only the first counter is checked. An empty result throws here, and nothing in this
             // method catches it.
             XConfigDocumentsCountersBE DocCounter = docCtrs[0];
@@ -244,8 +244,8 @@ namespace RalnoRa.GC.Core.ViewModel
             try
             {
                 TPAIngenico ing = new TPAIngenico(null);
-                ing.RequestFinalCommunication += new EventHandler<TAPIngenicoFinalCommunicationEventArgs>(ing_RequestFinalCommunication);
-                ing.RequestReceiptCommunication += new EventHandler<TAPIngenicoReceiptCommunicationEventArgs>(ing_RequestReceiptCommunication);
+                ing.RequestFinalCommunication += new EventHandler<TpaMachineFinalCommunicationEventArgs>(ing_RequestFinalCommunication);
+                ing.RequestReceiptCommunication += new EventHandler<TpaMachineReceiptCommunicationEventArgs>(ing_RequestReceiptCommunication);
 
                 merchantReceipt = "";
                 // The receipts are cleared before each purchase so text from an earlier run does
@@ -260,23 +260,23 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        void ing_RequestReceiptCommunication(object sender, TAPIngenicoReceiptCommunicationEventArgs e)
+        void ing_RequestReceiptCommunication(object sender, TpaMachineReceiptCommunicationEventArgs e)
         {
             // Null arguments and receipt types other than merchant or customer are ignored.
             if (e != null)
             {
-                if (e.Type == TPAReceiptType.MerchantReceipt)
+                if (e.Type == TPAReceiptType.Merchant)
                 {
                     this.merchantReceipt = e.Receipt;
                 }
-                else if (e.Type == TPAReceiptType.CustomerReceipt)
+                else if (e.Type == TPAReceiptType.Customer)
                 {
                     this.customerReceipt = e.Receipt;
                 } 
             }
         }
 
-        void ing_RequestFinalCommunication(object sender, TAPIngenicoFinalCommunicationEventArgs e)
+        void ing_RequestFinalCommunication(object sender, TpaMachineFinalCommunicationEventArgs e)
         {
             if (e != null)
             {
@@ -381,5 +381,19 @@ namespace RalnoRa.GC.Core.ViewModel
             get { return _num; }
             set { _num = value; }
         }
+    }
+    /// <summary>Three values of a link's payload (getUrlFileBunker: the document's type, series and number).</summary>
+    public class u<T1, T2, T3>
+    {
+        public u(T1 item1, T2 item2, T3 item3)
+        {
+            Item1 = item1;
+            Item2 = item2;
+            Item3 = item3;
+        }
+
+        public T1 Item1 { get; set; }
+        public T2 Item2 { get; set; }
+        public T3 Item3 { get; set; }
     }
 }

@@ -11,6 +11,18 @@ namespace RalnoRa.GC.Utils.VatChecker {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
     public delegate void checkVatCompletedEventHandler(object sender, checkVatCompletedEventArgs e);
 
+    /// <summary>The end of an asynchronous checkVatApprox call (the VIES service's approximate-match check).</summary>
+    public partial class checkVatApproxCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal checkVatApproxCompletedEventArgs(Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <summary>The end of an asynchronous checkVat call.</summary>
+    public partial class checkVatCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal checkVatCompletedEventArgs(Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+
     [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:ec.europa.eu:taxud:vies:services:checkVat:types")]
