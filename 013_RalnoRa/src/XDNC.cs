@@ -711,7 +711,12 @@ namespace RalnoRa
             /// <summary>
             /// Player dies and respawns at a random safe location.
             /// </summary>
-            Respawn = 2    // Player dies and is teleported to a safe location.
+            Respawn = 2,    // Player dies and is teleported to a safe location.
+
+            /// <summary>
+            /// A sync server shut down from the back office's network map.
+            /// </summary>
+            NoSync = 3
         }
 
         /// <summary>

@@ -449,7 +449,7 @@ namespace RalnoRa.ViewModel
                     // was saved.
                     if (DataOperationConfigVM.Save())
                     {
-                        DataOperationLogManager.RegisterFromConfig((false));
+                        DataOperationLogManager.RegisterFromConfig();
                     }
 
                     MessageDispatcher.ViewMessage(Language.Translate(41676), Language.Translate(35501));
@@ -863,10 +863,10 @@ namespace RalnoRa.ViewModel
                 try
                 {
                     guid = entityList[i].Guid.ToString();
-                    // The checksum is SHA2 over databaseId + batchId + guid joined with no
+                    // The checksum is SHA256 over databaseId + batchId + guid joined with no
                     // separator. Changing the order, or adding a separator, changes the checksum
                     // of every link.
-                    checkSum = Hash.GetHash(databaseId + batchId.ToString() + guid, Hash.HashType.SHA2, UTF8Encoding.UTF8);
+                    checkSum = Hash.GetHash(databaseId + batchId.ToString() + guid, Hash.HashType.SHA256, UTF8Encoding.UTF8);
 
                     // The placeholders are filled in order: database id, batch id, entity guid,
                     // checksum.

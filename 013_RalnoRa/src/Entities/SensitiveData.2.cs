@@ -19,6 +19,14 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// The type has fields whose levels are set one by one (the GDPR screen lists only these).
+        /// </summary>
+        public bool ByField
+        {
+            get { return _allProps != null && _allProps.Length > 0; }
+        }
+
+        /// <summary>
         /// The field has a sensitivity level set.
         /// </summary>
         public bool IsSensitiveData(string prop)

@@ -37,6 +37,11 @@ namespace RalnoRa.Entities
         public String OverrideMessage { get; set; }
 
         /// <summary>
+        /// Why the server is told to shut down (NoSync when an administrator stops it from the network map).
+        /// </summary>
+        public DeathType DeathType { get; set; }
+
+        /// <summary>
         /// Empty until MakeDeliverable has run; parsed instances never set it.
         /// </summary>
         public String ToMessageString()

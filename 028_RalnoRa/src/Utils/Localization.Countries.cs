@@ -83,6 +83,22 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>
+        /// The pattern a postal code of the country (alpha-2) must match, for the address and
+        /// customer screens' postal code fields; a country without a known format, or none, takes
+        /// any text.
+        /// </summary>
+        public static string GetCountryPostalCodeRegex(string countryISOAcronym)
+        {
+            switch (countryISOAcronym)
+            {
+                case "PT": return @"^\d{4}(-\d{3})?$";
+                case "BR": return @"^\d{5}-?\d{3}$";
+                case "ES": return @"^\d{5}$";
+                default: return ".*";
+            }
+        }
+
+        /// <summary>
         /// The address of a postal code from the country's online lookup (Portugal, Brazil); null
         /// when the country has none. The chooser picks a street when the code has several.
         /// </summary>

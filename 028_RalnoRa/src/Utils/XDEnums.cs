@@ -43,7 +43,8 @@ namespace RalnoRa.Utils
 		Notificacao_Documento,
 		SendResumeEmail,
 		SendResumeEmailShift,
-		StatementMailing
+		StatementMailing,
+		FunctionGDPR
 	}
 
 	/// <summary>

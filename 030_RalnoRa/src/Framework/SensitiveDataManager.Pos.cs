@@ -63,6 +63,27 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// The settings of every type with sensitive data (loaded first when they are not yet).
+        /// </summary>
+        public static List<SensitiveData> SensitiveDataTypes
+        {
+            get
+            {
+                Load();
+                return _dictionary.Values.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Saves the settings of every type and refreshes the masks bound to them.
+        /// </summary>
+        public static void SaveAll()
+        {
+            foreach (SensitiveData data in _dictionary.Values)
+                data.Save(true);
+        }
+
+        /// <summary>
         /// Whether the field is masked for the current user: it has a level, the user's mask lacks
         /// it, and (with useEntityTypeLevels and a customer as value) the level applies to the
         /// customer's types.

@@ -145,7 +145,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     if (_printOpt.PrintToPrinter)
                     {
-                        _settings.PrintMode = PrintingMode.PrintNative;
+                        _settings.PrintMode = PrintingMode.Print;
 
                         try
                         {
@@ -174,7 +174,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             // The PDF goes to the path picked in the dialog. It keeps the option's
                             // copy count and printer.
                             var _pdfExpOpt = new PrintingSetting() {
-                                PrintMode = PrintingMode.ExportPdf,
+                                PrintMode = PrintingMode.Export,
                                 LayoutName = _fcea.Filename,
                                 CopyNumber = _settings.CopyNumber
                             };
@@ -294,7 +294,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 BatchId = batch.BatchId,
                 EntityId = Model.EntityId.ToString(),
-                Type = GDPRConsentPaths.Paper,
+                Type = GDPRConsentPaths.DigitalArchiveDocument,
                 DigitalArchiveId = _generatedAttach[0],
                 ResponseDate = DateTime.Now,
                 EntityTypeHolder = this.Model.GetType(),
@@ -397,7 +397,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     PrintingSetting _opts = new PrintingSetting()
                     {
-                        PrintMode = PrintingMode.ExportPdf,
+                        PrintMode = PrintingMode.Export,
                         LayoutName = _tempPath,
                         CopyNumber = 1,
                         ShowPrintDialog = false
@@ -474,7 +474,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         var response = new GDPREntityConsentmentResponse() {
                             BatchId = batch.BatchId,
                             EntityId = Model.EntityId.ToString(),
-                            Type = GDPRConsentPaths.Paper, 
+                            Type = GDPRConsentPaths.DigitalArchiveDocument, 
                             DigitalArchiveId = _savedAttach,
                             ResponseDate =  DateTime.Now,
                             EntityTypeHolder = this.Model.GetType(),

@@ -58,7 +58,7 @@ namespace RalnoRa.GC.Core.ViewModel {
             this.ForEntityList = forEntityList;
             // Keyed by two-letter country code; Country and PostCodeRegex look up the place's
             // country here.
-            _countries = Language.GetISO31661Alpha2();
+            _countries = Localization.GetISO31661Alpha2();
             _geoLocalizer = new DelegateCommand<CommandParameter>("GeoLocalize", GeoLocalize);
         }
 
@@ -84,7 +84,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                     
                     // Connectivity is checked before the API key, so offline users get the
                     // connection message even without a key.
-                    bool b = NetworkUtils.CheckForInternetConnection(isOffline:true);
+                    bool b = NetworkUtils.CheckForInternetConnection(true);
                     if (b)
                     {
                         if (!string.IsNullOrWhiteSpace(apyKey))
@@ -179,7 +179,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                 string value;
                 // The fallback is the licence client's country; the Countries indexer throws
                 // KeyNotFoundException if that code is not in the dictionary.
-                var ret = new KeyValuePair<string, string>(Language.GetCountryCode(SolroMex.ClientCountryCode), Countries[Language.GetCountryCode(SolroMex.ClientCountryCode)]);
+                var ret = new KeyValuePair<string, string>(Localization.GetCountryCode(SolroMex.ClientCountryCode), Countries[Localization.GetCountryCode(SolroMex.ClientCountryCode)]);
 
                 if (_loadUnloadPlace != null)
                 {
@@ -360,7 +360,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                 // must be set to true after this statement.
                 LoadUnloadPlace = new LoadUnloadPlaceBE()
                 {
-                    Country = Language.GetCountryCode(SolroMex.ClientCountryCode)
+                    Country = Localization.GetCountryCode(SolroMex.ClientCountryCode)
                 };
                 _isnew = true;
                 RaisePropertyChanged("LoadUnloadPlace");
@@ -618,7 +618,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                 // Reading Country may write the licence country into the place, as its getter
                 // shows; ".*" accepts any post code.
                 if (!string.IsNullOrWhiteSpace(Country.Key))
-                    return Language.GetCountryPostalCodeRegex(Country.Key);
+                    return Localization.GetCountryPostalCodeRegex(Country.Key);
 
                 return ".*";
             }

@@ -123,7 +123,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private void KillServer(int id)
         {
             ServerIdentifier serverIdentifier = GetServer(id);
-            DataSync.DefaultClient.SendIndividualMessage(serverIdentifier, new KillYourselfMessage() { DeathType = DeathType.NoSync }.MakeDeliverable(), false);
+            RalnoRa.Utils.DataSync.DefaultClient.SendIndividualMessage(serverIdentifier, new KillYourselfMessage() { DeathType = DeathType.NoSync }.MakeDeliverable(), false);
         }
 
         private void SendMessage(int id)
@@ -135,13 +135,13 @@ namespace RalnoRa.GC.Core.ViewModel
             RequestItem<string> sub = new RequestItem<string>(Language.Translate(40563) + " ", GlobalVars.GlobalListTerminals.FirstOrDefault(t => t.Id == si.TerminalId).Description) { CaptionPosition = LabelPosition.Left, IsRequired = true };
 
             // Each option pairs the enum's int value (Item1, the stored value) with its name
-            // (Item2, the display text). The default is Normal.
+            // (Item2, the display text). The default is Info.
             List<Tuple<int, string>> valsSev = new List<Tuple<int, string>>();
             foreach (ChatSeverity item in Enum.GetValues(typeof(ChatSeverity)))
             {
                 valsSev.Add(new Tuple<int, string>((int)item, item.ToString()));
             }
-            RequestItemOptions sev = new RequestItemOptions(Language.Translate(30562) + " ", ChatSeverity.Normal, valsSev, "Item2", "Item1") { CaptionPosition = LabelPosition.Left };
+            RequestItemOptions sev = new RequestItemOptions(Language.Translate(30562) + " ", ChatSeverity.Info, valsSev, "Item2", "Item1") { CaptionPosition = LabelPosition.Left };
             RequestItem<string> txt = new RequestItem<string>(Language.Translate(37953) + " ", "") { CaptionPosition = LabelPosition.Left, ItemSize = DataRequestItemHeight.X2, IsRequired = true };
 
             // The message is sent only if the user confirms the dialog.
@@ -150,7 +150,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 ChatSeverity chatSeverity = (ChatSeverity)sev.Value;
                 string str = txt.Value;
 
-                Utils.DataSync.DefaultClient.SendIndividualMessage(si, new ChatMessage() { ChatSeverity = chatSeverity, ChatText = str }.MakeDeliverable(), false);
+                RalnoRa.Utils.DataSync.DefaultClient.SendIndividualMessage(si, new ChatMessage() { ChatSeverity = chatSeverity, ChatText = str }.MakeDeliverable(), false);
             }
         }
 
