@@ -40,6 +40,11 @@ namespace RalnoRa.Data
 
                 if (isNew)
                 {
+                    // The document's header (and an immediate discount's item line) is what the
+                    // ledger is dated by, Get reads and Delete moves to the cancelled tables.
+                    salesProvider.DocumentHeaderInsert(GetDocumentHeader(document), "DocumentsHeaders");
+                    if (document.DiscountType == PointsDiscountType.Immediate && document.Item != null)
+                        salesProvider.DocumentBodyInsert(GetDocumentBody(document), "DocumentsBodys");
                     this.PointsDiscountDocumentInsert(document);
 
                     new EntityPointsLedgerProvider(this._currentDb).Save(document);
@@ -127,26 +132,27 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
-        /// Builds the header row used for the cancelled-table copy. It needs Entity, Address,
-        /// Currency, Salesman and TypeEntity to be set on the document, because it reads each
-        /// without a null check. The isVoucher argument is not read.
+        /// Builds the document's header row (saved, and copied to the cancelled table). It needs
+        /// TypeEntity; without an address, currency or salesman it takes none, the program's
+        /// currency and SalesManId. The isVoucher argument is not read.
         /// </summary>
         private DocumentHeaderBE GetDocumentHeader(PointsDiscountDocument document, bool isVoucher = false)
         {
             DocumentHeaderBE head = new DocumentHeaderBE();
 
             head.Id = document.Id;
-            head.EntityKeyId = document.Entity.KeyId;
-            head.EntityDescription = document.Entity.Name;
-            head.EntityVat = document.Entity.Vat;
+            head.EntityKeyId = document.EntityId;
+            head.EntityDescription = document.EntityName;
+            head.EntityVat = document.Entity?.Vat ?? "";
             // Line1 and Line2 are joined with a space, so an empty Line2 leaves a trailing space.
-            head.EntityAddress = document.Address.Line1 + " " + document.Address.Line2;
-            head.EntityCity = (document.Address.City != null) ? document.Address.City : "";
-            head.EntityPostalCode = (document.Address.PostalCode != null) ? document.Address.PostalCode : "";
-            head.EntityState = (document.Address.StateOrProvince != null) ? document.Address.StateOrProvince : "";
+            head.EntityAddress = document.Address == null ? "" : document.Address.Line1 + " " + document.Address.Line2;
+            head.EntityCity = document.Address?.City ?? "";
+            head.EntityPostalCode = document.Address?.PostalCode ?? "";
+            head.EntityState = document.Address?.StateOrProvince ?? "";
             head.CreationDate = document.CreateDate;
-            head.CurrencyId = document.Currency.Id;
-            head.CurrencyRate = document.Currency.EuroConvertionRate;
+            head.CloseDate = document.CreateDate;
+            head.CurrencyId = document.Currency?.Id ?? GlobalVars.GlobalActualCurrency.Id;
+            head.CurrencyRate = document.Currency?.EuroConvertionRate ?? GlobalVars.GlobalActualCurrency.EuroConvertionRate;
             head.Guid = document.Guid;
             head.Number = document.Number;
             head.OsDate = document.OsDate;
@@ -156,7 +162,7 @@ namespace RalnoRa.Data
             head.Total = document.TotalAmount;
             head.DocumentTypeId = document.Type;
             head.Obs = document.Observations;
-            head.CreationUserId = document.Salesman.Id;
+            head.CreationUserId = document.Salesman?.Id ?? document.SalesManId;
             head.DocumentKeyId = document.TypeEntity.KeyId;
             head.InvoiceType = document.TypeEntity.InvoiceType;
             head.StatusReason = document.StatusReason;
@@ -166,7 +172,7 @@ namespace RalnoRa.Data
 
 
         /// <summary>
-        /// Builds the body row for the cancelled copy. Bar and shop come from the terminal
+        /// Builds the body row (saved, and copied to the cancelled table). Bar and shop come from the terminal
         /// configuration and the order number from the global counter, not from the stored body.
         /// SortNumber and SortLevel are fixed at 1 because a points document has a single line.
         /// </summary>
@@ -189,8 +195,8 @@ namespace RalnoRa.Data
             body.IdShop = IniFile.TerminalConfiguration.IdShop;
             body.ReasonsCancellation = 0;
             body.Observation = String.Empty;
-            body.CurrencyId = document.Currency.Id;
-            body.CurrencyRate = document.Currency.EuroConvertionRate;
+            body.CurrencyId = document.Currency?.Id ?? GlobalVars.GlobalActualCurrency.Id;
+            body.CurrencyRate = document.Currency?.EuroConvertionRate ?? GlobalVars.GlobalActualCurrency.EuroConvertionRate;
             body.OrderNumber = GlobalVars.GlobalXConfigBE.OrderCounter;
             body.SessionDate = document.OsDate;
             body.ClosedDate = document.CreateDate;
