@@ -769,11 +769,12 @@ namespace RalnoRa.Data
                 br.Document.Account = br.Document.Entity;
             }
 
-            // The bank account is taken from the customer's cached AccountList. An Id that is not
-            // in the list leaves EntityBankAccount null.
+            // The bank account is taken from the customer's cached AccountList, or read when the
+            // list does not hold it (the entities are loaded without their bank accounts).
             if (entityBankAccountId != -1 && br.Document.Entity != null && GlobalVars.GlobalDictionaryEntities.ContainsKey(br.Document.Entity.KeyId))
             {
-                br.EntityBankAccount = GlobalVars.GlobalDictionaryEntities[br.Document.Entity.KeyId].AccountList.FirstOrDefault(x => x.Id == entityBankAccountId);
+                br.EntityBankAccount = GlobalVars.GlobalDictionaryEntities[br.Document.Entity.KeyId].AccountList?.FirstOrDefault(x => x.Id == entityBankAccountId)
+                    ?? new BankAccountProvider(_currentDb).Get(entityBankAccountId);
             }
 
             // A failure to load the direct debit is logged and swallowed, so the receipt is still
