@@ -203,7 +203,7 @@ namespace RalnoRa.Presenter
             HashSet<string> tempPricesKeys = new HashSet<string>();
             try
             {
-                tempPricesKeys = _tempPricesProvider.GetAllItemIdentification();
+                tempPricesKeys = _tempPricesProvider.GetAllItemKeyId();
             }
             catch(Exception ex)
             {

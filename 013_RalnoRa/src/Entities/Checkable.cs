@@ -27,4 +27,44 @@ namespace RalnoRa.Entities
 
         public bool IsChecked { get; set; }
     }
+
+    /// <summary>A typed row of a check-box list (Value is the object shown) that tells its bindings when it changes.</summary>
+    public class Checkable<T> : RalnoRa.Framework.BindableBase
+    {
+        private bool _isChecked;
+
+        public Checkable(T value, bool isChecked)
+        {
+            Value = value;
+            _isChecked = isChecked;
+        }
+
+        public T Value { get; }
+
+        public bool IsChecked
+        {
+            get { return _isChecked; }
+            set { _isChecked = value; RaisePropertyChanged(nameof(IsChecked)); }
+        }
+    }
+
+    /// <summary>As Checkable&lt;T&gt;, with a third (null) state for a row whose own rows are partly checked.</summary>
+    public class CheckableNullable<T> : RalnoRa.Framework.BindableBase
+    {
+        private bool? _isChecked;
+
+        public CheckableNullable(T value, bool? isChecked)
+        {
+            Value = value;
+            _isChecked = isChecked;
+        }
+
+        public T Value { get; }
+
+        public bool? IsChecked
+        {
+            get { return _isChecked; }
+            set { _isChecked = value; RaisePropertyChanged(nameof(IsChecked)); }
+        }
+    }
 }

@@ -48,6 +48,27 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// The caption of a property known only by its descriptor, with the same precedence as the
+        /// PropertyInfo form; when it has no caption attribute, its name, or null when nullIfNone.
+        /// </summary>
+        public static string GetPropertyDisplayName(this PropertyDescriptor prop, bool nullIfNone)
+        {
+            DisplayNameLocalized localized = prop.Attributes.OfType<DisplayNameLocalized>().FirstOrDefault();
+            if (localized != null)
+            {
+                return localized.DisplayName;
+            }
+
+            DisplayNameAttribute displayAttr = prop.Attributes.OfType<DisplayNameAttribute>().FirstOrDefault(x => !String.IsNullOrEmpty(x.DisplayName));
+            if (displayAttr != null)
+            {
+                return displayAttr.DisplayName;
+            }
+
+            return nullIfNone ? null : prop.Name;
+        }
+
+        /// <summary>
         /// A field counts as mapped only when a name matches ignoring case and that entry has a
         /// non-blank DataHeader. Only the first matching entry is checked, so a later duplicate
         /// with a header does not count.

@@ -681,12 +681,13 @@ namespace RalnoRa.Data.Providers
         /// Obtiene el coste del artículo en función de la tabla ItemCostChanges
         /// </summary>
         /// <param name="itemKeyId">Artículo a buscar.</param>
+        /// <param name="attributeCode">Attribute combination of the lines to read (empty: any line of the item).</param>
         /// <returns>Previous Cost Price, Document Cost Price, Average Cost Price</returns>
-        public decimal[] GetCostPrices(string itemKeyId)
+        public decimal[] GetCostPrices(string itemKeyId, string attributeCode = "")
         {
             decimal[] itemCosts = new decimal[3] { 0.00M, 0.00M, 0.00M };
 
-            var args = new[] { _currentDb.CreateParameter("@p_itemKeyId", itemKeyId) };
+            var args = new[] { _currentDb.CreateParameter("@p_itemKeyId", itemKeyId), _currentDb.CreateParameter("@p_attributeCode", attributeCode ?? "") };
 
             String sql = @"
                             SELECT  
@@ -697,8 +698,11 @@ namespace RalnoRa.Data.Providers
                                 itemcostchanges 
                             INNER JOIN 
                                 documentsbodys AS DB ON itemcostchanges.DetailGuid = DB.Guid 
+                            LEFT JOIN 
+                                itemattributedetails AS Attribs ON Attribs.DocumentGuid = itemcostchanges.DocumentGuid AND Attribs.DetailGuid = itemcostchanges.DetailGuid 
                             WHERE 
                                 DB.ItemKeyId = @p_itemKeyId 
+                                AND (@p_attributeCode = '' OR IFNULL(Attribs.StockAttributeCode, '') = @p_attributeCode) 
                             ORDER BY DB.TaxPointDate DESC LIMIT 1";
 
             var row = _currentDb.GetDataRow(sql, args);

@@ -280,6 +280,11 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
+        private void SalesManager_ImportAuditFileProgress(object sender, ProgressBarEventArgs e)
+        {
+            ProgressBarImportRequest?.Invoke(this, e);
+        }
+
         /// <summary>
         /// Faz a limpeza de subscriçoes e pedidos de fecho do channel connection
         /// </summary>
@@ -314,6 +319,8 @@ namespace RalnoRa.GC.Core.ViewModel
         /// </summary>
         private void RequestIaDocumentImport(ItemRequestEventArgs eventArgs, IADocumentImportCancellationToken waitingDialogCancellationToken)
         {
+            // The import's progress goes to the progress bar until CleanupImportProcess.
+            _presenter.SalesManager.ImportAuditFileProgress += SalesManager_ImportAuditFileProgress;
             try
             {
                 // An invoice with no detail lines is ignored, and the finally block still cleans
