@@ -128,6 +128,9 @@ namespace RalnoRa.Entities
         public string SourceBilling { get; set; }
         public string InvoiceStatus { get; set; }
         public string ATDocCodeId { get; set; }
+
+        /// <summary>The row's check mark in the transport documents list (the documents acted on).</summary>
+        public bool SignedToPayHolder { get; set; }
         public string CarrierDescription { get; set; }
         public string LoadPlaceDescription { get; set; }
         public DateTime LoadPlaceDate { get; set; }

@@ -35,6 +35,8 @@ namespace RalnoRa.License
         AP,
         AG,
         AV,
+        // The Work line: its licences are not subscriptions for the series communication.
+        Work,
         XDExpired = 999999999
     }
 }

@@ -1267,6 +1267,8 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30964)] M,
 		[EnumDisplayName(30965)] D,
         [EnumDisplayName(38869)] Z,
+		/// <summary>Documents of the touch POS program (read-only in the back office, per-series certification).</summary>
+		POS_xd_pos = 5,
 		SOPIntegration = 6,
 		Order = 7,
 		BillingPOS = 8,
@@ -1282,7 +1284,9 @@ namespace RalnoRa.Utils
 		/// <summary>FGM pro forma documents (no print from the document view).</summary>
 		FgmProForma = 16,
 		/// <summary>Documents received through electronic invoicing.</summary>
-		EInvoicing = 17
+		EInvoicing = 17,
+		/// <summary>Documents of the commercial management POS (offered only with the GestãoComercial module).</summary>
+		POS_XDGestComercial = 18
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

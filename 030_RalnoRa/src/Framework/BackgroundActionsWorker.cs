@@ -26,6 +26,15 @@ namespace RalnoRa.Framework
         /// </summary>
         public bool IsSta { get; set; }
 
+        public BackgroundActionsWorker()
+        {
+        }
+
+        public BackgroundActionsWorker(bool isSta)
+        {
+            IsSta = isSta;
+        }
+
         public bool IsBusy
         {
             get { return _bg != null && _bg.IsBusy; }

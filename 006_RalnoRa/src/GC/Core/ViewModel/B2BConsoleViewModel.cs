@@ -14,16 +14,13 @@ using RalnoRa.Utils;
 using RalnoRa.Utils.BackgroundProcess;
 using static RalnoRa.Utils.Localization;
 using static RalnoRa.Utils.Extensions;
-using Category = RalnoRa.Entities.Category;
 using System.Collections.Generic;
-using RalnoRa.GC.Reports.Utils.Parameters;
 using System.ComponentModel;
 using RalnoRa.Business;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Business.B2B;
-using DomInter = RalnoRa.Business.B2B.Delivery.DocumentOperations.Interpretation;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
@@ -456,8 +453,8 @@ namespace RalnoRa.GC.Core.ViewModel
 			var consoleGroup = new MenuGroup("ZENSALIAConsoleGroup", Language.Translate(46542));
 			#region Console - Operations
 			var consoleOperationsGroup = new MenuGroup("ZENSALIAConsoleOperationsGroup", Language.Translate(46543));
-			// The shareable authorization code button exists only for V20 business access.
-			if (b2bConfig is { BusinessAccess: B2BBusinessAccessType.V20 })
+			// The shareable authorization code button exists only for shared-code business access.
+			if (b2bConfig is { BusinessAccess: B2BBusinessAccessType.SharedCode })
 			{
 				consoleOperationsGroup.Items.Add(CreateMenuButton("ZENSALIAConsoleOperationsShowShareableAuthCode", Language.Translate(46544), "ZENSALIAConsoleOperationsShowShareableAuthCode", "16x16/business_link.png", "32x32/business_link.png", ExecuteCommandParameter));
 			}

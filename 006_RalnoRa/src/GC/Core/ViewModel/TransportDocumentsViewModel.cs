@@ -38,7 +38,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private TransportDocumentsPresenter _presenter = new TransportDocumentsPresenter();
 
         private DelegateCommand<CommandParameter> delegateWebServiceConfiguration = new DelegateCommand<CommandParameter>("WebServiceConfiguration", WebServiceConfiguration);
-        public static EventHandler<Utils.RequestEventArgsViewModel> RequestWebServicesAT = null;
+        public static EventHandler<RalnoRa.Utils.RequestEventArgsViewModel> RequestWebServicesAT = null;
         #endregion
 
         #region Commands methods
@@ -51,7 +51,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             if (RequestWebServicesAT != null)
             {
-                Utils.RequestEventArgsViewModel argsView = new Utils.RequestEventArgsViewModel(new XConfigViewModel());
+                RalnoRa.Utils.RequestEventArgsViewModel argsView = new RalnoRa.Utils.RequestEventArgsViewModel(new XConfigViewModel());
                 RequestWebServicesAT(null, argsView);
             }
         }

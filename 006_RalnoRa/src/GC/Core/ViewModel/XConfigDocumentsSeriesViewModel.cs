@@ -301,7 +301,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, "Atenção", "Para efetuar a ação, precisa de gravar a série primeiro.");
                 return false;
             }
-            if (_serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.DocumentoExterno)
+            if (_serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.Z)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, "Atenção", "Não pode realizar a operação para séries criadas para documentos externos para efeitos de consulta.");
                 return false;
@@ -663,7 +663,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 // The offer to communicate uses the same licence conditions as
                                 // CommunicationSeries and also requires an active series that is
                                 // not an external document. The default answer is Yes.
-                                if (SolroMex.ClientCountryCode == 351 && SolroMex.IsSubscription && SolroMex.XDProgramLine != XDProgLine.Work && !GlobalVars.ConsultationMode && !_serie.Inactive && _serie.SourceBilling != (int)RalnoRa.Utils.SourceBilling.DocumentoExterno)
+                                if (SolroMex.ClientCountryCode == 351 && SolroMex.IsSubscription && SolroMex.XDProgramLine != XDProgLine.Work && !GlobalVars.ConsultationMode && !_serie.Inactive && _serie.SourceBilling != (int)RalnoRa.Utils.SourceBilling.Z)
                                 {
                                     if (MessageDispatcher.Show("Deseja comunicar a série que acabou de criar?", "Comunicar Série", MessageButton.YesNo, MessageImage.Question, MessageResult.Yes) == MessageResult.Yes)
                                     {
