@@ -882,7 +882,18 @@ namespace RalnoRa
             /// Logistics line made from an original document (AS400 integration).
             /// </summary>
             Logistics = 47,
+            /// <summary>
+            /// The deductible document of an insurance invoice made by the document converter: links
+            /// its line to the insurance invoice that gave rise to it.
+            /// </summary>
+            EmissionReason = 48,
+            /// <summary>
+            /// A document made as a copy of another (its lines copied, the origin kept as reference).
+            /// </summary>
+            Copy = 49,
             Unspecified = Unknown,
+            Origin = ReferenceOrigin,
+            Transform = Conversion,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,
             SalesDocumentToItemContract = ItemContract
@@ -951,7 +962,12 @@ namespace RalnoRa
             PurchasesDocument = Purchase,
             StocksDocument = Stock,
             ReceiptsDocument = CheckingAccount,
-            PostingUnknown = NotDefined
+            PostingUnknown = NotDefined,
+            // The directions the document converter names: sales (income), purchases (expense), any.
+            Income = Sales,
+            Invoices = Sales,
+            Expense = Purchase,
+            DocAll = NotDefined
         }
 
         /// <summary>

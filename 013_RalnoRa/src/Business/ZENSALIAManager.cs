@@ -316,7 +316,7 @@ namespace RalnoRa.Business
         /// </summary>
         /// <param name="document">Document to be sent.</param>
         /// <param name="showSuccessMessage">Indicates whether to show a notification after sending.</param>
-        public void SendDocument(ItemTransactionDocument document, bool showSuccessMessage)
+        public void SendDocument(ItemTransactionDocument document, bool showSuccessMessage = false)
         {
             Task.Run(() =>
             {

@@ -121,6 +121,17 @@ namespace RalnoRa.Entities
             return !RectifyingNatures.Contains(source) && !ReceiptNatures.Contains(source);
         }
 
+        /// <summary>
+        /// The natures (of the configured document types) whose documents may be converted into one
+        /// of nature "target", by IsInAllowedReferenceOrConversionNatures.
+        /// </summary>
+        public static List<string> GetAllowedConversionNatures(string target)
+        {
+            return (RalnoRa.Utils.GlobalVars.GlobalListXConfigDocumentsTypes ?? new List<XConfigDocumentsTypesBE>())
+                .Select(x => x.InvoiceType).Where(x => !string.IsNullOrEmpty(x)).Distinct()
+                .Where(source => IsInAllowedReferenceOrConversionNatures(target, source)).ToList();
+        }
+
         private static DocumentNature Nature(string keyId, string atKeyId, string description)
         {
             return new DocumentNature { KeyId = keyId, ATKeyId = atKeyId, Description = description };

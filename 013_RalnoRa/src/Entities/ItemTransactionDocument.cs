@@ -348,6 +348,14 @@ namespace RalnoRa.Entities {
         [DBField (false)]
         public List<DocumentReferenceBE> DocumentReferences { get; set; }
 
+        /// <summary>
+        /// A caption the bulk screens show for the document in their lists (e.g. "FT A/?????" until
+        /// it is numbered); not stored.
+        /// </summary>
+        [BrowsableFlags (BrowsableFlagTypes.IgnoreInList)]
+        [DBField (false)]
+        public string Tag { get; set; }
+
         [BrowsableFlags (BrowsableFlagTypes.IgnoreInList)]
         [DBField (false)]
         public CommonStructures.ExternalDocumentPrimaryKey ExternalDocumentPrimaryKey { get; set; }

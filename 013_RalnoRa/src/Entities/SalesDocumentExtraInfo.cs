@@ -59,5 +59,17 @@ namespace RalnoRa.Entities
         public string ContractDocumentReference { get; set; }
 
         public bool B2BSent { get; set; }
+
+        /// <summary>The document carries an insurance deductible item (its deductible is billed apart).</summary>
+        public bool HasInsuranceDeductibleItem()
+        {
+            return InsuranceDedutibleItem != null && !string.IsNullOrEmpty(InsuranceDedutibleItem.KeyId);
+        }
+
+        /// <summary>The insurance data was filled in: the entity invoiced, the deductible item or amount.</summary>
+        public bool HasData()
+        {
+            return (InvoiceEntity != null && !string.IsNullOrEmpty(InvoiceEntity.KeyId)) || HasInsuranceDeductibleItem() || InsuranceDeductibleAmount != 0;
+        }
     }
 }

@@ -13,7 +13,8 @@ namespace RalnoRa.Utils
             Default,
             StringNumber,
             StringToIntSort,
-            Natural
+            Natural,
+            AsNumber = StringNumber
         }
 
         public ColumnCustomSort(ColumnCustomSortMode customSort)

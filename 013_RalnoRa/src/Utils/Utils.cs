@@ -85,6 +85,8 @@ namespace RalnoRa.Utils
 		Email2 = 1 << 2,
 		/// <summary>Every contact: the representative's address and both of the entity's.</summary>
 		All = ContactEmail | Email1 | Email2,
+		/// <summary>The entity's own contact address (the converter's name for ContactEmail).</summary>
+		Account = ContactEmail,
 	}
 
 

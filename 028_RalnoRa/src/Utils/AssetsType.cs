@@ -13,7 +13,9 @@ namespace RalnoRa.Utils
 		ExtraTableDynamicReport,
 		DynamicReport,
 		DynamicChart,
-		FreeTables
+		FreeTables,
+		/// <summary>Filters of the document lists of the bulk screens (converter, stock documents).</summary>
+		AssetsDocStock
 	}
 	
 }

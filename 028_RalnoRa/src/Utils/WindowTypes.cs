@@ -54,6 +54,10 @@ namespace RalnoRa.Utils
 		/// Specifies that tab is a Receipt
 		/// </summary>
 		[EnumDisplayName(31627)]
-		Receipt = 5
+		Receipt = 5,
+		/// <summary>
+		/// Specifies the main window (its commands' shortcuts, e.g. the filters of the bulk screens).
+		/// </summary>
+		MainWindow = 6
 	}
 }

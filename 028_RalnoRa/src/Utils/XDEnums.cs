@@ -1267,8 +1267,6 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(30964)] M,
 		[EnumDisplayName(30965)] D,
         [EnumDisplayName(38869)] Z,
-		/// <summary>Documents of the touch POS program (read-only in the back office, per-series certification).</summary>
-		POS_xd_pos = 5,
 		SOPIntegration = 6,
 		Order = 7,
 		BillingPOS = 8,

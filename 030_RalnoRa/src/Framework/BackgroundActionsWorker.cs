@@ -44,7 +44,7 @@ namespace RalnoRa.Framework
         /// Wraps the typed delegate with its argument so actions of different T can share one
         /// queue.
         /// </summary>
-        public void AddAction<T>(Action<T> action, T parameter, string description)
+        public void AddAction<T>(Action<T> action, T parameter, string description = null)
         {
             _actions.Enqueue(new MyAction<T>
                 {

@@ -104,6 +104,9 @@ namespace RalnoRa.Framework
                         // without a user.
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
                         break;
+                    case SecondaryIdMode.RoomPcAndUser:
+                        secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
+                        break;
                     case SecondaryIdMode.Terminal:
                         // Terminal mode gives "LAYOUT_<terminal>_-1", e.g. "LAYOUT_4_-1", the same
                         // for every user on that terminal.
@@ -207,6 +210,9 @@ namespace RalnoRa.Framework
                 {
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
+                        break;
+                    case SecondaryIdMode.RoomPcAndUser:
+                        secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
                         break;
                     case SecondaryIdMode.Terminal:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + "-1";
@@ -331,6 +337,9 @@ namespace RalnoRa.Framework
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
                         break;
+                    case SecondaryIdMode.RoomPcAndUser:
+                        secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
+                        break;
                     case SecondaryIdMode.Terminal:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + "-1";
                         break;
@@ -426,6 +435,9 @@ namespace RalnoRa.Framework
                 {
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
+                        break;
+                    case SecondaryIdMode.RoomPcAndUser:
+                        secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
                         break;
                     case SecondaryIdMode.Terminal:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + "-1";
@@ -533,6 +545,9 @@ namespace RalnoRa.Framework
                 {
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
+                        break;
+                    case SecondaryIdMode.RoomPcAndUser:
+                        secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
                         break;
                     case SecondaryIdMode.Terminal:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + "-1";

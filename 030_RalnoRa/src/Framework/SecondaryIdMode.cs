@@ -9,6 +9,8 @@ namespace RalnoRa.Framework
     {
         Type,
         User,
-        Terminal
+        Terminal,
+        /// <summary>One value per terminal (room PC) and user.</summary>
+        RoomPcAndUser
     }
 }

@@ -96,6 +96,80 @@ namespace RalnoRa.Plugins.Manager
         }
 
         /// <summary>
+        /// Tells every document plugin that the document converter starts a run.
+        /// </summary>
+        public static void ConversionProcessStarted()
+        {
+            try
+            {
+                if (DocumentPlugins != null)
+                    foreach (var plugin in DocumentPlugins)
+                    {
+                        plugin.Value.OnConversionProcessStarted();
+                    }
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Lets each document plugin act on a converted document; the first refusal (or exception)
+        /// is the answer, success when every plugin agrees or there is none.
+        /// </summary>
+        public static FunctionResponse ConvertDocument(ItemTransactionDocument document)
+        {
+            return Ask(plugin => plugin.OnConvertDocument(document));
+        }
+
+        /// <summary>
+        /// Lets each document plugin validate a converted document, as ConvertDocument.
+        /// </summary>
+        public static FunctionResponse Validate(ItemTransactionDocument document)
+        {
+            return Ask(plugin => plugin.OnValidateDocument(document));
+        }
+
+        /// <summary>
+        /// Notifies plugins after a converted document is saved.
+        /// </summary>
+        public static void DocumentSaved(ItemTransactionDocument document)
+        {
+            try
+            {
+                if (DocumentPlugins != null)
+                    foreach (var plugin in DocumentPlugins)
+                    {
+                        plugin.Value.OnDocumentSaved(document);
+                    }
+            }
+            catch
+            {
+            }
+        }
+
+        private static FunctionResponse Ask(System.Func<IDocumentExtensions, FunctionResponse> question)
+        {
+            try
+            {
+                if (DocumentPlugins != null)
+                    foreach (var plugin in DocumentPlugins)
+                    {
+                        FunctionResponse answer = question(plugin.Value);
+                        if (answer != null && !answer.Success)
+                            return answer;
+                    }
+            }
+            catch (System.Exception ex)
+            {
+                var failure = new FunctionResponse(false);
+                failure.AppendError(ex.Message);
+                return failure;
+            }
+            return new FunctionResponse(true);
+        }
+
+        /// <summary>
         /// propertyName names the detail property whose value changed.
         /// </summary>
         public static void DetailValueChanged(SalesDocumentDetail detail, string propertyName)

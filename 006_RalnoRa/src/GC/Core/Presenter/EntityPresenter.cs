@@ -33,6 +33,17 @@ namespace RalnoRa.GC.Core.Presenter
 
         }
 
+        /// <summary>The entities of every type.</summary>
+        public EntityPresenter() : this(-1)
+        {
+        }
+
+        /// <summary>The entities of a document direction: customers for sales, suppliers for purchases, every type for any other.</summary>
+        public EntityPresenter(EDocumentType documentType)
+            : this(documentType == EDocumentType.Sales ? EntityTypes.CUSTOMER : documentType == EDocumentType.Purchase ? EntityTypes.SUPPLIER : -1)
+        {
+        }
+
         public EntityPresenter(int entityType, bool hideInactive) : this(entityType, Data.Db.CurrentDatabase)
         {
             _hideInactive = hideInactive;

@@ -291,7 +291,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 City = SolroMex.ClientCity,
                 StateOrProvince = SolroMex.ClientCity,
                 PostalCode = SolroMex.ClientPostalCode,
-                Country = Language.GetCountryCode(SolroMex.ClientCountryCode)
+                Country = RalnoRa.Utils.Localization.GetCountryCode(SolroMex.ClientCountryCode)
             };
 
             // Falls back to the licence address when the warehouse has no configured load place or
@@ -964,7 +964,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // The source moved no stock, so the target takes the stock date as its tax point and
             // the item's purchase price as its cost.
-            if (docOriginal.Doc.TypeEntity.StockFlow == StockFlow.None)
+            if (docOriginal.Doc.TypeEntity.StockFlow == (int)StockFlow.None)
             {
                 sdd.TaxPointDate = this._dateStock;
                 sdd.LastCostPrice = sdd.Item.PurchaseNetPrice;
@@ -981,8 +981,9 @@ namespace RalnoRa.GC.Core.ViewModel
             else
             {
                 sdd.LastCostPrice = sdd.Item.PurchaseNetPrice;
-                // When the source saved stock, the tax point moves to the stock date.
-                if (docOriginal.Doc.TypeEntity.StockBehaviour == StockBehaviour.Save)
+                // When the source saved stock (its stock behaviour is the plain available stock),
+                // the tax point moves to the stock date.
+                if (docOriginal.Doc.TypeEntity.StockBehaviour == (int)StockBehaviour.Available)
                 {
                     sdd.TaxPointDate = this._dateStock;
                 }
@@ -1128,7 +1129,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             try
             {
-                if (_manager.CurrentDocument.TypeEntity.CashierFlow != CashierFlow.None && _manager.IsSale && _manager.CurrentDocument.PaymentType != null && _manager.CurrentDocument.PaymentType.IssueDirectDebit)
+                if (_manager.CurrentDocument.TypeEntity.CashierFlow != (int)CashierFlow.NoAction && _manager.IsSale && _manager.CurrentDocument.PaymentType != null && _manager.CurrentDocument.PaymentType.IssueDirectDebit)
                     _manager.SetEntityDirectDebit();
 	            this._manager.Calculate();
 
@@ -1285,7 +1286,7 @@ namespace RalnoRa.GC.Core.ViewModel
 			                // exception message.
 			                if (d.InsuranceGroupGuid == baseDoc.InsuranceGroupGuid)
 			                {
-			                	d.ShowTagLink = d.IsChecked = false;
+			                	d.IsChecked = d.ShowTagLink = false;
 				                d.Doc.Tag = $"{d.Doc.TypeEntity.KeyId} {d.Doc.Series}/????";
 				                d.Validate = Language.Translate(41935);
                             }

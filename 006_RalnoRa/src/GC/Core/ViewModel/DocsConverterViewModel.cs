@@ -963,8 +963,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
         private void CreateFiltersMenuGroup()
         {
-            string quickCaption = Language.Translate(31542) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Main, "quickfilter");
-            string cleanCaption = Language.Translate(30351) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Main, "CleanFilter");
+            string quickCaption = Language.Translate(31542) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.MainWindow, "quickfilter");
+            string cleanCaption = Language.Translate(30351) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.MainWindow, "CleanFilter");
             filters.Items.Clear();
             filters.Items.Add(CreateMenuButton("quickfilter", quickCaption, "quickfilter", "16x16/filter-execute.png", "32x32/zoom.png", OnQuickFilterRequest));
             filters.Items.Add(CreateMenuButton("ManagerFilters", Language.Translate(30349), "ManagerFilters", "16x16/filter.png", "32x32/filter.png", ManageFilters));

@@ -5,8 +5,9 @@ namespace RalnoRa.GC.Core.ViewModel
     public enum OutputConverters
     {
         /// <summary>
-        /// Members start at 1, so the default 0 matches neither member.
+        /// No mode chosen yet (the default of saved settings).
         /// </summary>
+        None = 0,
         Individual = 1,  
         Grouped = 2
     }

@@ -1009,14 +1009,14 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
-        /// A number typed by hand is allowed only for origin POS_xd_pos with the per-series entry
+        /// A number typed by hand is allowed only for origin I (integrated: the POS documents) with the per-series entry
         /// (0) selected.
         /// </summary>
         public bool CanEditCertificationApplication
         {
             get
             {
-                return CanChangeCertificationApplication && ((Serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.POS_xd_pos) && (CertificationApplicationFromList == 0));
+                return CanChangeCertificationApplication && ((Serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.I) && (CertificationApplicationFromList == 0));
             }
         }
         public int CertificationApplication
@@ -1100,9 +1100,9 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
 
                 // The key 0 entry, for a certification number set per series, exists only for
-                // origin POS_xd_pos. The list must be complete before the next line, because that
+                // origin I (integrated, the POS documents). The list must be complete before the next line, because that
                 // setter checks membership against it.
-                if(Serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.POS_xd_pos)
+                if(Serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.I)
                 {
                     _certificationApplicationList.Add(new KeyValuePair<int, string>(0, (Language.Translate(40786))));
                 }
@@ -1284,7 +1284,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
         /// <summary>
-        /// Only the CertificationApplication column is checked. For POS_xd_pos with the per-series
+        /// Only the CertificationApplication column is checked. For origin I (the POS documents) with the per-series
         /// entry, a number equal to a listed application's number is flagged, and the per-series
         /// entry's label is added when the list holds it. Null means no error.
         /// </summary>
@@ -1294,7 +1294,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (columnName == Constant.BindingsProperty.CertificationApplication)
                 {
-                    if ((Serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.POS_xd_pos ) && (_certificationApplicationFromList == 0))
+                    if ((Serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.I ) && (_certificationApplicationFromList == 0))
                     {
                         //Certificação por série
                         if (SolroMex.ClientCountryCode == (int)CountryCode.Angola)
