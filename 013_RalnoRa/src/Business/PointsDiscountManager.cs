@@ -18,9 +18,19 @@ namespace RalnoRa.Business
         private readonly DbUniversal _context;
         private PointsDiscountDocument _document;
 
+        public PointsDiscountManager() : this(Db.CurrentDatabase)
+        {
+        }
+
         public PointsDiscountManager(DbUniversal context)
         {
             _context = context;
+        }
+
+        /// <summary>The document types a points discount is saved as (nature DCP).</summary>
+        public List<XConfigDocumentsTypesBE> Documents
+        {
+            get { return (GlobalVars.GlobalListXConfigDocumentsTypes ?? new List<XConfigDocumentsTypesBE>()).Where(t => t.InvoiceType == "DCP").ToList(); }
         }
 
         public PointsDiscountDocument CurrentDocument => _document;

@@ -47,7 +47,9 @@ namespace RalnoRa.Utils
 		/// </summary>
 		Add = 0,
 		Remove = 1,
-		Set = 2
+		Set = 2,
+		/// <summary>Points spent on a voucher issued to the customer.</summary>
+		Issue = 3
 	}
 	[TypeConverter(typeof(EnumTypeConverter))]
 	public enum LoyaltyManualPointMovementReason
@@ -56,7 +58,9 @@ namespace RalnoRa.Utils
 		Integration = 1,
 		Campaign = 2,
 		Voucher = 3,
-		XDPeopleResubmission = 4
+		XDPeopleResubmission = 4,
+		/// <summary>An operator of the program acted for the customer (e.g. paid with points).</summary>
+		LoyaltyOperatorAction = 5
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

@@ -161,6 +161,7 @@ namespace RalnoRa.Framework
 		NoResponse = -1,
 		None = 0,
 		OK = 1,
+		Ok = OK,
 		Cancel = 2,
 		Yes = 6,
 		No = 7,

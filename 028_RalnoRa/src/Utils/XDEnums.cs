@@ -851,7 +851,9 @@ namespace RalnoRa.Utils
 		LoyaltySystem = 4,
 		Invoice = Immediate,
 		ByValue = Voucher,
-		Tax = CheckingAccount
+		Tax = CheckingAccount,
+		/// <summary>The points' value as a voucher (paying a document), with no product discount line.</summary>
+		SkipProductDiscountValue = Voucher
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]

@@ -16,6 +16,11 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies the export print mode.
 		/// </summary>
-		Export = 2048
+		Export = 2048,
+		/// <summary>
+		/// Straight to the printer (the names the bulk and voucher screens use for Print).
+		/// </summary>
+		Printer = Print,
+		Silent = Print
 	}
 }

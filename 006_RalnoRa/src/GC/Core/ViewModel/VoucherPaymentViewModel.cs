@@ -682,7 +682,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     docOptions.Add(new MessageOption("Documento"));
                     docOptions.Add(new MessageOption("Voucher (Talão)"));
                     docOptions.Add(new MessageOption("Ambos"));
-                    selectedDocOption = MessageDispatcher.ShowOptionsMessage(showCheckAll: true, Language.Translate(41603), Language.Translate(42275), string.Empty, docOptions, docOptions[2]);
+                    selectedDocOption = MessageDispatcher.ShowOptionsMessage(true, Language.Translate(41603), Language.Translate(42275), string.Empty, docOptions, docOptions[2]);
                     if (selectedDocOption == null)
                     {
                         return;
@@ -718,7 +718,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         {
                             if (_pointsDiscountManager.CurrentDocument.Voucher != null)
                             {
-                                Layout layout = layoutPresenter.GetDefaultLayout(Extensions.GetLayoutPath(typeof(Voucher)));
+                                Layout layout = layoutPresenter.GetDefaultLayout(RalnoRa.GC.Core.Utils.Extensions.GetLayoutPath(typeof(Voucher)));
                                 if (layout.Content == null)
                                 {
                                     layoutPresenter.FillContent(ref layout);
