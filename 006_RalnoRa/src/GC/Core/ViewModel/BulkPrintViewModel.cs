@@ -4,6 +4,10 @@ using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.Presenter;
+using RalnoRa.GC.Core.Utils;
+using RalnoRa.GC.Printing;
+using RalnoRa.Utils.Printing;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
@@ -101,8 +105,9 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
-        /// Prints the documents of the chosen type and series numbered FromNumber to ToNumber (the
-        /// numbers with no document are skipped); false when nothing was chosen or a print failed.
+        /// Prints the documents of the chosen type and series numbered FromNumber to ToNumber with the
+        /// type's default layout (the numbers with no document are skipped); false when nothing was
+        /// chosen, there is no layout or nothing was printed.
         /// </summary>
         public bool PrintDocuments()
         {
@@ -111,8 +116,19 @@ namespace RalnoRa.GC.Core.ViewModel
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Title, Language.Translate(37424));
                 return false;
             }
+            var layoutPresenter = new LayoutPresenter();
+            Layout layout = layoutPresenter.GetAll(ModelType.GetLayoutPath()).GetDefaultLayout(_documentType);
+            if (layout == null)
+            {
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Title, Language.Translate(33115));
+                return false;
+            }
+            if (layout.Content == null)
+            {
+                layoutPresenter.FillContent(ref layout);
+            }
+            layout.EntityType = layout.EntityType ?? ModelType;
             var provider = new SalesDocumentProvider();
-            var printer = new BunkerDocumentPrinter();
             int printed = 0;
             try
             {
@@ -125,9 +141,8 @@ namespace RalnoRa.GC.Core.ViewModel
                     ItemTransactionDocument doc = _documentKind == EDocumentType.Purchase ? provider.Get<PurchaseDocument>(_documentType.Id, SeriesId, number)
                         : _documentKind == EDocumentType.Stock ? provider.Get<StockDocument>(_documentType.Id, SeriesId, number)
                         : (ItemTransactionDocument)provider.Get<SalesDocument>(_documentType.Id, SeriesId, number);
-                    if (doc != null)
+                    if (doc != null && PrintEngine.Print(doc, layout, new PrintingSetting { PrintMode = PrintingMode.Print }))
                     {
-                        printer.Print(doc, null);
                         printed++;
                         ProgressChanged?.Invoke(this, new ProgressChangedArgs(printed));
                     }
@@ -139,7 +154,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 MessageDispatcher.ViewMessage(ViewMessageImage.Error, Title, ex.Message);
                 return false;
             }
-            return true;
+            return printed > 0;
         }
     }
 }
