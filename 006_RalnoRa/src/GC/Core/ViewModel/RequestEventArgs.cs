@@ -112,6 +112,12 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         public int Value { get; }
+
+        /// <summary>The value as the new total of a progress (the price changes' progress window).</summary>
+        public int Maximum
+        {
+            get { return Value; }
+        }
     }
 
     public class CustomerKeyIdEditedArgs : EventArgs
