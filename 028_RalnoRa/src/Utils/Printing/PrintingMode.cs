@@ -28,6 +28,7 @@ namespace RalnoRa.Utils.Printing
 		ModifyRegion = Print,
 		SaveRegionByEntityKey = Print,
 		ViewOnly = Preview,
-		PdfExport = Export
+		PdfExport = Export,
+		Silent = Print
 	}
 }
