@@ -150,7 +150,7 @@ namespace RalnoRa.ViewModel
 
         public override EntityAccessResult CheckEntityAccess(string id)
         {
-            return EntityAccessResult.NoError;
+            return EntityAccessResult.Full;
         }
 
         public override List<BusinessAccountBudget> GetValues()
@@ -259,7 +259,7 @@ namespace RalnoRa.ViewModel
                 Value = 0,
                 Dynamic = false,
                 ValueList = this.populateYearsListDictionary(),
-                ViewType = ReportParameter.ParameterViewType.DropDown
+                ViewType = ReportParameter.ParameterViewType.ComboBox
             };
 
             docGroup.Parameters.Add(docYear);
@@ -275,7 +275,7 @@ namespace RalnoRa.ViewModel
                 Value = 0m,
                 Dynamic = false,
                 Mask = "##0.00\\%",
-                ViewType = ReportParameter.ParameterViewType.TextEditor
+                ViewType = ReportParameter.ParameterViewType.TextBoxControl
             };
 
             docGroup.Parameters.Add(docGT);
@@ -297,7 +297,7 @@ namespace RalnoRa.ViewModel
                 Value = 0m,
                 Dynamic = false,
                 Mask = "##0.00\\%",
-                ViewType = ReportParameter.ParameterViewType.TextEditor
+                ViewType = ReportParameter.ParameterViewType.TextBoxControl
             };
 
             averageGroup.Parameters.Add(marketGT);

@@ -25,7 +25,12 @@ namespace RalnoRa.GC.Reports.Model
             List,
             Text,
             Numeric,
-            Date
+            Date,
+            TextBoxControl,
+            TextBoxWithRange,
+            MultiSelector,
+            MultiSelectWithSelectAll,
+            BooleanRadioButton
         }
 
         private bool _isVisible = true;

@@ -382,6 +382,42 @@ namespace RalnoRa.Data
                 .ToList();
         }
 
+        /// <summary>
+        /// The balance of the account's movements (credit adds, debit takes) in the month that
+        /// starts on the date given, of everyone or of the user whose hashed name is given.
+        /// </summary>
+        public decimal GetTotalBalanceAccountMonth(int businessAccountId, DateTime monthStart, string hashedUserName = null)
+        {
+            return Sum("SELECT " + Balance + " FROM BusinessAccountLedger WHERE BusinessAccountId = @p_accountId AND " + NotPending + " AND CreationDate >= @p_start AND CreationDate < @p_end" +
+                (hashedUserName == null ? string.Empty : " AND CreatedBy = @p_createdBy") + ";",
+                P("@p_accountId", businessAccountId), P("@p_start", monthStart), P("@p_end", monthStart.AddMonths(1)), P("@p_createdBy", hashedUserName ?? string.Empty));
+        }
+
+        /// <summary>
+        /// The account's average balance of each month (January first) over the years that have
+        /// movements in that month, of everyone or of the user whose hashed name is given.
+        /// </summary>
+        public List<decimal> GetAverageMonthAccountAmount(int businessAccountId, string hashedUserName = null)
+        {
+            return MonthAverages(List("WHERE BusinessAccountId = @p_accountId AND " + NotPending + (hashedUserName == null ? string.Empty : " AND CreatedBy = @p_createdBy"),
+                P("@p_accountId", businessAccountId), P("@p_createdBy", hashedUserName ?? string.Empty)));
+        }
+
+        /// <summary>The average balance of each month (January first) over the years that have movements in that month.</summary>
+        public static List<decimal> MonthAverages(IEnumerable<BusinessAccountLedgerBE> ledgers)
+        {
+            var months = ledgers.GroupBy(l => l.CreationDate.Month)
+                .ToDictionary(g => g.Key, g => Math.Round(g.Sum(l => l.BalanceType == BalanceTypes.credit ? l.Amount : -l.Amount) / g.Select(l => l.CreationDate.Year).Distinct().Count(), 2));
+            return Enumerable.Range(1, 12).Select(m => months.TryGetValue(m, out decimal average) ? average : 0m).ToList();
+        }
+
+        /// <summary>The years that have movements, in order.</summary>
+        public List<int> GetYearsWithLedgers()
+        {
+            return _currentDb.GetDataTable("SELECT DISTINCT CreationDate FROM BusinessAccountLedger WHERE CreationDate IS NOT NULL;").Rows.Cast<DataRow>()
+                .Select(r => Convert.ToDateTime(r[0]).Year).Distinct().OrderBy(y => y).ToList();
+        }
+
         private List<BusinessAccountLedgerBE> List(string clause, params IDbDataParameter[] parameters)
         {
             List<BusinessAccountLedgerBE> ledgers = new List<BusinessAccountLedgerBE>();

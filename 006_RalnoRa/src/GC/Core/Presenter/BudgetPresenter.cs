@@ -23,7 +23,7 @@ namespace RalnoRa.GC.Core.Presenter
         #region Abstracts
         public abstract List<decimal> GetTotalAmount(int EntityId, int year);
         public abstract List<decimal> GetTotalAmount(int EntityId, int year, EntityAccessResult access);
-        public abstract BusinessAccountBudget GetTotalAmountForNullEntity(int year, EntityAccessResult access = EntityAccessResult.FullAccess);
+        public abstract BusinessAccountBudget GetTotalAmountForNullEntity(int year, EntityAccessResult access = EntityAccessResult.Full);
         public abstract void GetTotalAmountForNullEntity(BusinessAccountBudget item, int year);
         #endregion 
         #region Overrides

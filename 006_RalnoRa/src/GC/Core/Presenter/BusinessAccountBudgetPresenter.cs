@@ -34,7 +34,7 @@ namespace RalnoRa.GC.Core.Presenter
           applyValuesAndTax(item, monthTotalAmount, 0);
         }
 
-        public void UpdateValuesFromLedger(BusinessAccountBudget item, int yearBudgetGen, Utils.EntityAccessResult access)
+        public void UpdateValuesFromLedger(BusinessAccountBudget item, int yearBudgetGen, EntityAccessResult access)
         {
           BusinessAccountLedgerProvider blp = new BusinessAccountLedgerProvider();
           List<decimal> monthTotalAmount = new List<decimal>(12);
@@ -47,9 +47,9 @@ namespace RalnoRa.GC.Core.Presenter
             // Only FullAccess and OwnDataAccess add a month total, and applyValuesAndTax needs all
             // twelve. OwnDataAccess passes an MD5 hash of the current user's name to the ledger so
             // totals cover that user's own data.
-            if (access == EntityAccessResult.FullAccess)
+            if (access == EntityAccessResult.Full)
               monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(item.EntityId, monthLimitStart));
-            else if (access == EntityAccessResult.OwnDataAccess)
+            else if (access == EntityAccessResult.Partial)
             monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(item.EntityId, monthLimitStart, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.MD5, null)));
           }
           applyValuesAndTax(item, monthTotalAmount, 0);
@@ -67,15 +67,15 @@ namespace RalnoRa.GC.Core.Presenter
           applyValuesAndTax(item, monthAmount, 0);
         }
 
-        public void GetAverageMonthAmount(BusinessAccountBudget item, int EntityId, Utils.EntityAccessResult access)
+        public void GetAverageMonthAmount(BusinessAccountBudget item, int EntityId, EntityAccessResult access)
         {
           BusinessAccountLedgerProvider blp = new BusinessAccountLedgerProvider();
           // The capacity of 12 adds no elements; Count stays 0 until a branch assigns the
           // provider's list. Only FullAccess and OwnDataAccess assign one.
           List<decimal> monthAmount = new List<decimal>(12);
-          if (access == EntityAccessResult.FullAccess)
+          if (access == EntityAccessResult.Full)
             monthAmount = blp.GetAverageMonthAccountAmount(EntityId);
-          else if (access == EntityAccessResult.OwnDataAccess)
+          else if (access == EntityAccessResult.Partial)
             monthAmount = blp.GetAverageMonthAccountAmount(EntityId, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.MD5, null));
 
           applyValuesAndTax(item, monthAmount, 0);
@@ -98,7 +98,7 @@ namespace RalnoRa.GC.Core.Presenter
             return monthTotalAmount;
         }
 
-      public override List<decimal> GetTotalAmount(int EntityId, int year, Utils.EntityAccessResult access)
+      public override List<decimal> GetTotalAmount(int EntityId, int year, EntityAccessResult access)
       {
         BusinessAccountLedgerProvider blp = new BusinessAccountLedgerProvider();
         List<decimal> monthTotalAmount = new List<decimal>(12);
@@ -108,10 +108,10 @@ namespace RalnoRa.GC.Core.Presenter
           monthLimitStart = new DateTime(year, i, 1, 0, 0, 0);
           // Unlike UpdateValuesFromLedger, every access value other than FullAccess takes the
           // hashed own-data path here.
-          if (access == EntityAccessResult.FullAccess)
+          if (access == EntityAccessResult.Full)
           monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(EntityId, monthLimitStart));
         else
-          monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(EntityId, monthLimitStart, Utils.Hash.GetHash(SystemSettings.CurrentUser.Name, Hash.HashType.MD5, null)));
+          monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(EntityId, monthLimitStart, Hash.GetHash(SystemSettings.CurrentUser.Name, Hash.HashType.MD5, null)));
         }
         return monthTotalAmount;
       }
@@ -121,7 +121,7 @@ namespace RalnoRa.GC.Core.Presenter
         /// Always null for business accounts, whatever the year or access, so callers must handle
         /// null.
         /// </summary>
-        public override BusinessAccountBudget GetTotalAmountForNullEntity(int yearBudgetGen, EntityAccessResult access = EntityAccessResult.FullAccess)
+        public override BusinessAccountBudget GetTotalAmountForNullEntity(int yearBudgetGen, EntityAccessResult access = EntityAccessResult.Full)
         {
             return null;
         }

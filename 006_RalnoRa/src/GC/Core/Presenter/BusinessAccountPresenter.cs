@@ -13,8 +13,6 @@ namespace RalnoRa.GC.Core.Presenter
 	using RalnoRa.GC.Core.ViewModel;
 
 
-	using R = RalnoRa.GC.Core.Properties.Resources;
-	using S = RalnoRa.Utils.Strings;
 	using Crh = RalnoRa.GC.Core.Utils;
 
 	/// <summary>
@@ -121,7 +119,7 @@ namespace RalnoRa.GC.Core.Presenter
 				{
 					// A cash account may have a BlindCloseConfig keyed by its id in SecondaryId,
 					// which is removed along with the account.
-					if (account.Type == (int)BusinessAccountType.CashAccount)
+					if (account.Type == (int)BusinessAccountType.Cashier)
 					{
 						BlindCloseConfig blindCloseConfig = new BlindCloseConfig() { SecondaryId = account.Id.ToString() };
 						ConfigProvider configProvider = new ConfigProvider();
@@ -438,15 +436,15 @@ namespace RalnoRa.GC.Core.Presenter
 			Predicate<BusinessAccount> predicate;
 
 			if (justAddBankAccounts)
-				predicate = x => x.Type == (int)BusinessAccountType.BankAccount;
+				predicate = x => x.Type == (int)BusinessAccountType.Bank;
 			else if (GlobalVars.IsOffline)
-				predicate = x => x.Type == (int)BusinessAccountType.BankAccount || x.Id == offlineTerminalAccountId;
+				predicate = x => x.Type == (int)BusinessAccountType.Bank || x.Id == offlineTerminalAccountId;
 			else
 			{				
 				predicate = x =>
 				{
 					// When online, accounts marked Offline are left out, and so are null entries.
-					if (x != null && ( x.Type == (int)BusinessAccountType.CashAccount || x.Type == (int)BusinessAccountType.BankAccount ) && x.Offline == false)
+					if (x != null && ( x.Type == (int)BusinessAccountType.Cashier || x.Type == (int)BusinessAccountType.Bank ) && x.Offline == false)
 						return true;
 					return false;
 				};

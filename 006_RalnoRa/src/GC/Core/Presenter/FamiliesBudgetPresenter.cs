@@ -293,7 +293,7 @@ namespace RalnoRa.GC.Core.Presenter
         /// <summary>
         /// For families, this yields null whatever the year and access.
         /// </summary>
-        public override BusinessAccountBudget GetTotalAmountForNullEntity(int year, EntityAccessResult access = EntityAccessResult.Denied)
+        public override BusinessAccountBudget GetTotalAmountForNullEntity(int year, EntityAccessResult access = EntityAccessResult.None)
         {
             return null;
         }

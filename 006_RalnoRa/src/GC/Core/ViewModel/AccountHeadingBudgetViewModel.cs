@@ -192,9 +192,9 @@ namespace RalnoRa.GC.Core.ViewModel
             var autoGen = new BudgetParameterGroup(Language.Translate(37215), Language.Translate(37682));
             // Value 0 means no year has been picked, and CheckParams refuses group 1 until one is
             // chosen.
-            autoGen.Parameters.Add(new ReportParameterList<int> { Name = "LedgerYearList", Description = "", Caption = Language.Translate(32985), ParamHolder = "@BudgetYear", Value = 0, Dynamic = false, ValueWidth = 100, CaptionWidth = 140, ValueList = populateYearsListDictionary(), ViewType = ReportParameter.ParameterViewType.REPORTPARAMETERLIST });
+            autoGen.Parameters.Add(new ReportParameterList<int> { Name = "LedgerYearList", Description = "", Caption = Language.Translate(32985), ParamHolder = "@BudgetYear", Value = 0, Dynamic = false, ValueWidth = 100, CaptionWidth = 140, ValueList = populateYearsListDictionary(), ViewType = ReportParameter.ParameterViewType.ComboBox });
             // Entered as a percentage with two decimals; GetValues divides it by 100.
-            autoGen.Parameters.Add(new ReportParameter<decimal> { Name = "GrowthTax", Description = "", Caption = Language.Translate(37214), CaptionWidth = 140, ValueWidth = 100, ParamHolder = "@GrowthTax", Value = 0, Dynamic = false, Mask = @"##0.00\%", ViewType = ReportParameter.ParameterViewType.TEXTBOX });
+            autoGen.Parameters.Add(new ReportParameter<decimal> { Name = "GrowthTax", Description = "", Caption = Language.Translate(37214), CaptionWidth = 140, ValueWidth = 100, ParamHolder = "@GrowthTax", Value = 0, Dynamic = false, Mask = @"##0.00\%", ViewType = ReportParameter.ParameterViewType.TextBoxControl });
 
             NewParamsGroup(1, autoGen);
             // The tax group must be the second group of each mode. GetValues reads its first value
@@ -203,7 +203,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // monthly avg
             var monthlyAvgParam = new BudgetParameterGroup(Language.Translate(37683), Language.Translate(37684));
-            monthlyAvgParam.Parameters.Add(new ReportParameter<decimal> { Name = "GrowthTax", Description = "", Caption = Language.Translate(37214), CaptionWidth = 140, ValueWidth = 100, ParamHolder = "@GrowthTax", Value = 0, Dynamic = false, Mask = @"##0.00\%", ViewType = ReportParameter.ParameterViewType.TEXTBOX });
+            monthlyAvgParam.Parameters.Add(new ReportParameter<decimal> { Name = "GrowthTax", Description = "", Caption = Language.Translate(37214), CaptionWidth = 140, ValueWidth = 100, ParamHolder = "@GrowthTax", Value = 0, Dynamic = false, Mask = @"##0.00\%", ViewType = ReportParameter.ParameterViewType.TextBoxControl });
 
             NewParamsGroup(2, monthlyAvgParam);
             NewParamsGroup(2, SetupDescriminatedTax());
@@ -279,7 +279,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     AccountHeadingBE accountHeading = GlobalVars.GlobalListAccountHeading.FirstOrDefault(x => x.Id == item.EntityId);
                     if (accountHeading != null)
-                        if (_presenter.CheckIsEmpty(item) && accountHeading.DefaultBalanceType == (int)AccountHeadingDefaultBalanceType.Credit)
+                        if (_presenter.CheckIsEmpty(item) && accountHeading.DefaultBalanceType == (int)BalanceTypes.credit)
                             _presenter.ApplyDefaultBalance(item, accountHeading.DefaultBalanceType);
                 }
             }
@@ -310,7 +310,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public override EntityAccessResult CheckEntityAccess(string id)
         {
             // This module must be always available
-            return EntityAccessResult.Granted;
+            return EntityAccessResult.Full;
         }
 
         public override bool AddNullEntity

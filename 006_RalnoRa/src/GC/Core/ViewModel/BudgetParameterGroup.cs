@@ -71,7 +71,8 @@ namespace RalnoRa.GC.Core.ViewModel
             try
             {
                 if (param.ViewType == ReportParameter.ParameterViewType.MultiSelectWithSelectAll ||
-                                        param.ViewType == ReportParameter.ParameterViewType.MultiSelector)
+                                        param.ViewType == ReportParameter.ParameterViewType.MultiSelector ||
+                                        param.ViewType == ReportParameter.ParameterViewType.ComboBox)
                 {
                     // The cast goes through object, so the type is checked only at run time. If
                     // the runtime class does not match ParameterType, the InvalidCastException is

@@ -214,7 +214,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 Value = 0,
                 Dynamic = false,
                 Mask = "##0.00\\%",
-                ViewType = ReportParameter.ParameterViewType.TextBox
+                ViewType = ReportParameter.ParameterViewType.TextBoxControl
             };
 
             gpg.Parameters.Add(taxParam);
@@ -237,7 +237,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 Value = 0,
                 Dynamic = false,
                 Mask = "##0.00\\%",
-                ViewType = ReportParameter.ParameterViewType.TextBox
+                ViewType = ReportParameter.ParameterViewType.TextBoxControl
             };
 
             gpg2.Parameters.Add(taxParam2);
@@ -344,7 +344,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public override EntityAccessResult CheckEntityAccess(string id)
         {
             // Always denies access, whatever the id.
-            return EntityAccessResult.NoAuthorization;
+            return EntityAccessResult.None;
         }
 
         public override bool AddNullEntity

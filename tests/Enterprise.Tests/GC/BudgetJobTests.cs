@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.Presenter;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// The budget of the account headings (ribbon "BusinessAccountBudgetHeading",
+    /// AccountHeadingBudgetViewModel on AccountHeadingBudgetPresenter): the year's budget generated
+    /// from last year's movements (mode 1), saved, and read back by the screen opened again.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class BudgetJobTests
+    {
+        [Fact]
+        public void AHeadingsBudgetIsGeneratedFromTheMovementsSavedAndReadBack()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, Name = "admin", IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                    new AccountHeadingProvider().Save(new AccountHeadingBE { Id = 7, Name = "Rent", Description = "Office rent" }, true);
+                    GlobalVars.LoadListAccountHeading();
+                    new BusinessAccountProvider().Save(new BusinessAccount { Id = 1, Name = "Bank", Description = "Bank", AccountOwner = 1, CreditorSchemeId = "" }, true);
+                    GlobalVars.LoadListBusinessAccount();
+                    Assert.True(new BusinessAccountLedgerPresenter().Save(new BusinessAccountLedgerBE
+                    {
+                        BusinessAccountId = 1, AccountHeadingId = 7, Amount = 50m, BalanceType = BalanceTypes.debit, Comments = "March rent",
+                        CreationDate = new DateTime(2025, 3, 1), PaymentDate = new DateTime(2025, 3, 1), IsManual = true, PaymentTypeId = 2, EntityKeyId = string.Empty, DocReferences = string.Empty
+                    }, true));
+
+                    var screen = new AccountHeadingBudgetViewModel();
+                    Assert.Contains(screen.BudgetEntriesList, e => e.EntityId == 7);
+                    Assert.Contains(screen.BudgetEntriesList, e => e.EntityId == -1);
+                    screen.SelectedMode = 1;
+                    ((ReportParameterList<int>)screen.ParameterGroups[0].Parameters[0]).Value = 2025;
+                    ((ReportParameter<decimal>)screen.ParameterGroups[1].Parameters[0]).Value = 10m;
+                    screen.CreateNewBudget(new CommandParameter("save"));
+
+                    var reopened = new AccountHeadingBudgetViewModel();
+                    Assert.Equal(new[] { DateTime.Today.Year }, reopened.Budgets);
+                    BusinessAccountBudget rent = reopened.BudgetEntriesList.Single(e => e.EntityId == 7);
+                    Assert.True(rent.Id > 0, string.Join("\n", dispatcher.Messages));
+                    Assert.Equal(55m, rent.M3);
+                    Assert.Equal(1, rent.T3);
+                    Assert.Equal(0m, rent.M4);
+                    Assert.Equal(-55m, new AccountHeadingBudgetPresenter().getValueByMonth(rent, new DateTime(2026, 3, 1)));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+    }
+}
