@@ -68,11 +68,11 @@ namespace RalnoRa.GC.Core.ViewModel
 
             if (_currentEntity != null)
             {
-                _presenter = new BankAccountPresenter(_currentEntity.KeyId, BankAccountType.RalnoRa);
+                _presenter = new BankAccountPresenter(_currentEntity.KeyId, BankAccountType.Account);
             }
             else
             {
-                _presenter = new BankAccountPresenter(BankAccountType.RalnoRa);
+                _presenter = new BankAccountPresenter(BankAccountType.Account);
             }
             _tableAccountsColumns = FillColumnAccountList();
 
@@ -530,7 +530,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 }
             }
 
-            if (BankCalcs.ValidateIBAN(_account.IBAN) != ValidationResult.Valid)
+            if (BankCalcs.ValidateIBAN(_account.IBAN) != ValidationResult.IsValid)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Error, Localization.Language.Translate(40448), Localization.Language.Translate(40570));
                 return;
@@ -573,7 +573,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                             MessageDispatcher.ViewMessage(Localization.Language.Translate(33345), Localization.Language.Translate(33346));
                             //reset presenter
-                            _presenter = new BankAccountPresenter(_currentEntity.KeyId, BankAccountType.RalnoRa);
+                            _presenter = new BankAccountPresenter(_currentEntity.KeyId, BankAccountType.Account);
                             _currentEntity.AccountList = _presenter.GetEntityList(true);
                             // From now on, saves of this account are checked against the ".edit"
                             // permission.
@@ -664,7 +664,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 this.Account = new BankAccount
                 {
                     Id = _presenter.GetNextSugestedBankAccountId(),
-                    BankAccountType = BankAccountType.RalnoRa,
+                    BankAccountType = BankAccountType.Account,
                     EntityKeyId = _currentEntity.KeyId
                 };
 
@@ -709,7 +709,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (SystemSettings.CurrentUser.Preferences.AskDeleteConfirmation)
                 {
                     // Cancel is the dialog's default answer.
-                    res = MessageDispatcher.Show(Localization.Language.Translate(33355), Localization.Language.Translate(33356), MessageButton.OKCancel, MessageImage.Delete, MessageResult.Cancel);
+                    res = MessageDispatcher.Show(Localization.Language.Translate(33355), Localization.Language.Translate(33356), MessageButton.OKCancel, MessageImage.Warning, MessageResult.Cancel);
                 }
 
 
@@ -725,7 +725,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             this.DeleteExtraFieldsRegistries();
 
                             //reset presenter
-                            _presenter = new BankAccountPresenter(_currentEntity.KeyId, BankAccountType.RalnoRa);
+                            _presenter = new BankAccountPresenter(_currentEntity.KeyId, BankAccountType.Account);
                             _currentEntity.AccountList = _presenter.GetEntityList(true);
                             RaisePropertyChanged("AccountList");
                             // After a delete, the screen moves to a fresh new account.
