@@ -64,5 +64,41 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>Mode 0 copies another year's budget, grown by the rate given.</summary>
+        [Fact]
+        public void ABudgetIsCopiedFromAnotherYearWithGrowth()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, Name = "admin", IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                    new AccountHeadingProvider().Save(new AccountHeadingBE { Id = 7, Name = "Rent", Description = "Office rent" }, true);
+                    GlobalVars.LoadListAccountHeading();
+                    GlobalVars.LoadListBusinessAccount();
+
+                    var screen = new AccountHeadingBudgetViewModel();
+                    screen.BudgetEntriesList.Single(e => e.EntityId == 7).M5 = 200m;
+                    Assert.True(screen.SaveBudget());
+
+                    screen.NextBudget();
+                    Assert.Equal(0m, screen.BudgetEntriesList.Single(e => e.EntityId == 7).M5);
+                    screen.SelectedMode = 0;
+                    ((ReportParameterList<int>)screen.ParameterGroups[0].Parameters[0]).Value = DateTime.Today.Year;
+                    ((ReportParameter<decimal>)screen.ParameterGroups[0].Parameters[1]).Value = 5m;
+                    screen.CreateNewBudget(new CommandParameter("save"));
+
+                    Assert.Equal(new[] { DateTime.Today.Year, DateTime.Today.Year + 1 }, screen.Budgets);
+                    Assert.Equal(210m, screen.BudgetEntriesList.Single(e => e.EntityId == 7).M5);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }
