@@ -65,6 +65,46 @@ namespace Enterprise.Tests.GC
             }
         }
 
+        /// <summary>
+        /// A password protected account shared with the user (not its owner) is budgeted from the
+        /// user's own movements only: the ones whose CreatedBy is the user's hashed name.
+        /// </summary>
+        [Fact]
+        public void ASharedAccountIsBudgetedFromTheUsersOwnMovements()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, Name = "admin", IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                    new BusinessAccountProvider().Save(new BusinessAccount { Id = 1, Name = "Safe", Description = "Safe", AccountOwner = 2, Password = Hash.GetHash("secret"), UserPermissions = "[\"1\"]", CreditorSchemeId = "" }, true);
+                    GlobalVars.LoadListBusinessAccount();
+                    var ledgers = new BusinessAccountLedgerPresenter();
+                    foreach (var movement in new[] { Tuple.Create("admin", 40m), Tuple.Create("owner", 100m) })
+                        Assert.True(ledgers.Save(new BusinessAccountLedgerBE
+                        {
+                            BusinessAccountId = 1, Amount = movement.Item2, BalanceType = BalanceTypes.credit, Comments = "Cash in", CreatedBy = Hash.GetHash(movement.Item1, Hash.HashType.SHA1),
+                            CreationDate = new DateTime(2025, 3, 2), PaymentDate = new DateTime(2025, 3, 2), IsManual = true, PaymentTypeId = 2, EntityKeyId = string.Empty, DocReferences = string.Empty
+                        }, true));
+
+                    var screen = new BusinessAccountBudgetViewModel();
+                    screen.SelectedMode = 1;
+                    ((ReportParameterList<int>)screen.ParameterGroups[0].Parameters[0]).Value = 2025;
+                    screen.CreateNewBudget(new CommandParameter("save"));
+
+                    BusinessAccountBudget safe = new BusinessAccountBudgetViewModel().BudgetEntriesList.Single(e => e.EntityId == 1);
+                    Assert.Equal(40m, safe.M3);
+                    Assert.Equal(2, safe.T3);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
         /// <summary>Mode 0 copies another year's budget, grown by the rate given.</summary>
         [Fact]
         public void ABudgetIsCopiedFromAnotherYearWithGrowth()

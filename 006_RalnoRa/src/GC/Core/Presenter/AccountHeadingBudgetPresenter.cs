@@ -65,7 +65,7 @@ namespace RalnoRa.GC.Core.Presenter
             IEnumerable<BusinessAccountLedgerBE> ledgers = Ledgers(EntityId, GeneratePermissionsClause());
             if (access != EntityAccessResult.Full)
             {
-                string hashedUserName = Hash.GetHash(SystemSettings.CurrentUser.Name, Hash.HashType.MD5, null);
+                string hashedUserName = Hash.GetHash(SystemSettings.CurrentUser.Name, Hash.HashType.SHA1, null);
                 ledgers = ledgers.Where(l => l.CreatedBy == hashedUserName);
             }
             return MonthTotals(ledgers, year);

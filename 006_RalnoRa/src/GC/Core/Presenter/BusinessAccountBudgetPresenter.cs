@@ -44,13 +44,13 @@ namespace RalnoRa.GC.Core.Presenter
           for (int i = 1; i <= 12; i++)
           {
             monthLimitStart = new DateTime(yearBudgetGen, i, 1, 0, 0, 0);
-            // Only FullAccess and OwnDataAccess add a month total, and applyValuesAndTax needs all
-            // twelve. OwnDataAccess passes an MD5 hash of the current user's name to the ledger so
+            // Only Full and Partial access add a month total, and applyValuesAndTax needs all
+            // twelve. Partial access passes the SHA1 hash (as movements keep it in CreatedBy) of the current user's name to the ledger so
             // totals cover that user's own data.
             if (access == EntityAccessResult.Full)
               monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(item.EntityId, monthLimitStart));
             else if (access == EntityAccessResult.Partial)
-            monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(item.EntityId, monthLimitStart, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.MD5, null)));
+            monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(item.EntityId, monthLimitStart, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.SHA1, null)));
           }
           applyValuesAndTax(item, monthTotalAmount, 0);
         }
@@ -71,12 +71,12 @@ namespace RalnoRa.GC.Core.Presenter
         {
           BusinessAccountLedgerProvider blp = new BusinessAccountLedgerProvider();
           // The capacity of 12 adds no elements; Count stays 0 until a branch assigns the
-          // provider's list. Only FullAccess and OwnDataAccess assign one.
+          // provider's list. Only Full and Partial access assign one.
           List<decimal> monthAmount = new List<decimal>(12);
           if (access == EntityAccessResult.Full)
             monthAmount = blp.GetAverageMonthAccountAmount(EntityId);
           else if (access == EntityAccessResult.Partial)
-            monthAmount = blp.GetAverageMonthAccountAmount(EntityId, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.MD5, null));
+            monthAmount = blp.GetAverageMonthAccountAmount(EntityId, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.SHA1, null));
 
           applyValuesAndTax(item, monthAmount, 0);
         }
@@ -106,12 +106,12 @@ namespace RalnoRa.GC.Core.Presenter
         for (int i = 1; i <= 12; i++)
         {
           monthLimitStart = new DateTime(year, i, 1, 0, 0, 0);
-          // Unlike UpdateValuesFromLedger, every access value other than FullAccess takes the
+          // Unlike UpdateValuesFromLedger, every access value other than Full takes the
           // hashed own-data path here.
           if (access == EntityAccessResult.Full)
           monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(EntityId, monthLimitStart));
         else
-          monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(EntityId, monthLimitStart, Hash.GetHash(SystemSettings.CurrentUser.Name, Hash.HashType.MD5, null)));
+          monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(EntityId, monthLimitStart, Hash.GetHash(SystemSettings.CurrentUser.Name, Hash.HashType.SHA1, null)));
         }
         return monthTotalAmount;
       }
