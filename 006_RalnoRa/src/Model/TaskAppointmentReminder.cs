@@ -567,35 +567,35 @@ namespace RalnoRa.Model
 
                 if (selectedProcedureItem.Value == null)
                 {
-                    MessageDispatcher.Show(Language.Translate(34209), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                    MessageDispatcher.Show(Language.Translate(34209), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                     return false;
                 }
                 if (timeOption.Value == null)
                 {
-                    MessageDispatcher.Show(Language.Translate(46732), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                    MessageDispatcher.Show(Language.Translate(46732), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                     return false;
                 }
                 // The interval must be at least 1; zero and negative values are refused.
                 if (timeInterval.Value < 1)
                 {
-                    MessageDispatcher.Show(Language.Translate(46731), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                    MessageDispatcher.Show(Language.Translate(46731), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                     return false;
                 }
                 if (!settings.IsEmailNotificationEnabled && !settings.IsSmsNotificationEnabled)
                 {
-                    MessageDispatcher.Show(Language.Translate(34209), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                    MessageDispatcher.Show(Language.Translate(34209), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                     return false;
                 }
                 if (settings.IsEmailNotificationEnabled)
                 {
                     if (selectedEmail.Value == null)
                     {
-                        MessageDispatcher.Show(Language.Translate(46726), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                        MessageDispatcher.Show(Language.Translate(46726), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                         return false;
                     }
                     if (selectedLayoutHTML.Value == null)
                     {
-                        MessageDispatcher.Show(Language.Translate(40167), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                        MessageDispatcher.Show(Language.Translate(40167), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                         return false;
                     }
                 }
@@ -604,26 +604,26 @@ namespace RalnoRa.Model
                 // account always goes with enabled e-mail.
                 if (selectedEmail.Value != null && !settings.IsEmailNotificationEnabled)
                 {
-                    MessageDispatcher.Show(Language.Translate(46726), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                    MessageDispatcher.Show(Language.Translate(46726), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                     return false;
                 }
                 if (selectedLayoutHTML.Value != null && !settings.IsEmailNotificationEnabled)
                 {
-                    MessageDispatcher.Show(Language.Translate(40167), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                    MessageDispatcher.Show(Language.Translate(40167), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                     return false;
                 }
                 if (settings.IsSmsNotificationEnabled)
                 {
                     if (selectedLayoutSMS.Value == null)
                     {
-                        MessageDispatcher.Show(Language.Translate(40169), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                        MessageDispatcher.Show(Language.Translate(40169), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                         return false;
                     }
                 }
                 // An SMS layout chosen with no phone checkbox ticked is rejected in the same way.
                 if (!settings.IsSmsNotificationEnabled && selectedLayoutSMS.Value != null)
                 {
-                    MessageDispatcher.Show(Language.Translate(46727), Language.Translate(46694), buttons: MessageButton.OK, image: MessageImage.Error);
+                    MessageDispatcher.Show(Language.Translate(46727), Language.Translate(46694), MessageButton.OK, MessageImage.Error);
                     return false;
                 }
 

@@ -54,7 +54,10 @@ namespace RalnoRa.Entities.SMS
 
         public string Id { get { return "SMS_APIKey"; } }
 
-        public string SecondaryId { get {return SolroMex.Number; } }
+        private string _secondaryId;
+
+        /// <summary>The licence number the settings are kept under; this licence's unless set.</summary>
+        public string SecondaryId { get { return _secondaryId ?? SolroMex.Number; } set { _secondaryId = value; } }
 
         public string Serialize()
         {

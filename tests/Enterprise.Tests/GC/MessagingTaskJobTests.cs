@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Web;
+using Enterprise.Tests.Core;
+using RalnoRa.Business;
+using RalnoRa.Business.SMS;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using RalnoRa.Model;
+using RalnoRa.Utils;
+using RalnoRa.GC.Reports.Model;
+using RalnoRa.Utils.Printing;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// The scheduled tasks that send messages, saved as the task scheduler saves them, read back
+    /// through the task kinds the scheduler finds and run as its service runs them; their SMS go
+    /// through the core's SmsManager to a local listener that plays the gateway.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class MessagingTaskJobTests
+    {
+        /// <summary>
+        /// The birthday greetings (TaskSchedulerBirthdays): the customer born on the run's day
+        /// (plus the notice day) gets the SMS layout filled with its name; one born on another
+        /// day gets nothing.
+        /// </summary>
+        [Fact]
+        public void TheCustomerBornOnTheDayGetsTheSms()
+        {
+            RunWithGateway(messages =>
+            {
+                using (var database = new SalesDatabase())
+                {
+                    DateTime day = DateTime.Today.AddDays(1);
+                    database.Context.ExecuteCommand("INSERT INTO Entities (KeyId, EntityGuid, Name, EntityType, DateOfBirth, MobilePhone1) VALUES " +
+                        "('BD1', 'bd1', 'Ana', 0, @born, '912345678'), ('BD2', 'bd2', 'Rui', 0, @other, '937654321');",
+                        database.Context.CreateParameter("@born", new DateTime(1990, day.Month, day.Day)), database.Context.CreateParameter("@other", new DateTime(1990, day.Month, day.Day).AddDays(3)));
+                    Layout layout = SmsLayout(typeof(EntityContactsBE), "Parabens <<EntityContactsBE.Name>>!");
+                    var scheduler = new TaskSchedulerBirthdays();
+                    IConfig settings = scheduler.CreateSettings();
+                    Assert.True(settings.Deserialize(new BirthdayTaskSettings { EntityTypes = 0, NotificationAdvanceDays = 1, SendSms = true, SmsLayoutId = layout.Guid, UseMobilePhone1 = true }.Serialize()));
+
+                    FunctionResponse response = SaveAndRun(scheduler.CreateTask(settings), DateTime.Now);
+
+                    Assert.True(response.Success, response.GetErrorMessage());
+                    var sent = HttpUtility.ParseQueryString(messages.Single());
+                    Assert.Equal("Parabens Ana!", sent["messageText"]);
+                    Assert.Contains("912345678", sent["phoneNumber"]);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The appointment reminders (TaskAppointmentReminder), run every 30 minutes with a 2 hours
+        /// advance: the appointment of the category and status starting 2 hours after the run's
+        /// slot is reminded once, by SMS to the entity's mobile phone; an appointment of another
+        /// status and one starting later are not.
+        /// </summary>
+        [Fact]
+        public void AnAppointmentIsRemindedTheChosenTimeBefore()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            RunWithGateway(messages =>
+            {
+                using (var database = new SalesDatabase(DatabaseType.MySql))
+                {
+                    DbUniversal db = database.Context;
+                    DateTime slot = DateTime.Today.AddHours(10);
+                    db.ExecuteCommand("INSERT INTO Entities (KeyId, EntityGuid, Name, EntityType, MobilePhone1) VALUES ('AP1', 'ap1', 'Ana', 0, '912345678');");
+                    db.ExecuteCommand("INSERT INTO scheduler_crm_categories (SchedulerId, Color, DisplayName, CrmId) VALUES (3, '#fff', 'Consulta', 0);");
+                    db.ExecuteCommand("INSERT INTO appointment (Id, Label, Status, Subject, StartTime, EndTime, EntityKeyID) VALUES " +
+                        "(1, 3, 1, 'Revisao', @at, @at, 'AP1'), (2, 3, 2, 'Outra', @at, @at, 'AP1'), (3, 3, 1, 'Depois', @later, @later, 'AP1');",
+                        db.CreateParameter("@at", slot.AddHours(2).AddMinutes(-10)), db.CreateParameter("@later", slot.AddHours(2).AddMinutes(20)));
+                    Layout layout = SmsLayout(typeof(AppointmentsByEntitiesReport), "<<AppointmentData.EntityName>>: <<AppointmentData.Subject>> (<<AppointmentData.Category>>)");
+                    var scheduler = new TaskAppointmentReminder();
+                    IConfig settings = scheduler.CreateSettings();
+                    Assert.True(settings.Deserialize(new AppointmentReminderSettings
+                    {
+                        AppointmentCategory = 3, AppointmentStatus = 1, NotificationDeadline = NotifyOption.Hours, NotificationInterval = 2,
+                        IsSmsNotificationEnabled = true, LayoutSMSId = layout.Guid, IsFirstMobilPhoneEnabled = true
+                    }.Serialize()));
+                    ScheduledTask task = scheduler.CreateTask(settings);
+                    task.Frequency = Frequency.Recurrent;
+                    task.MinutesInterval = 30;
+
+                    FunctionResponse response = SaveAndRun(task, slot);
+
+                    Assert.True(response.Success, response.GetErrorMessage());
+                    var sent = HttpUtility.ParseQueryString(messages.Single());
+                    Assert.Equal("Ana: Revisao (Consulta)", sent["messageText"]);
+                    Assert.Contains("912345678", sent["phoneNumber"]);
+                }
+            });
+        }
+
+        private static Layout SmsLayout(Type entityType, string content)
+        {
+            var text = new TextLayout();
+            text.SetContentString(content);
+            var layout = new Layout { Name = "Message", EntityType = entityType, LayoutType = LayoutTypes.SMS, Content = text.ToStream() };
+            new LayoutProvider().Insert(layout);
+            return layout;
+        }
+
+        /// <summary>The task saved as the scheduler saves it, read back and run for the slot.</summary>
+        private static FunctionResponse SaveAndRun(ScheduledTask task, DateTime slot)
+        {
+            ScheduledTaskProvider.SetTaskSchedulers(new CompositionContainer(new AssemblyCatalog(typeof(TaskSchedulerBirthdays).Assembly)).GetExports<ITaskScheduler>());
+            task.Description = "Messages";
+            Assert.True(new TaskSchedulerManager().Save(task, true));
+            return new TaskSchedulerManager().GetAllScheduledTask().Single().Execute(slot);
+        }
+
+        /// <summary>Runs the job with the SMS gateway at a local listener; it gets the messages sent.</summary>
+        private static void RunWithGateway(Action<List<string>> job)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var gateway = new HttpListener();
+            gateway.Prefixes.Add("http://localhost:" + port + "/smspanel/");
+            gateway.Start();
+            var messages = new List<string>();
+            new Thread(() =>
+            {
+                while (gateway.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = gateway.GetContext(); } catch (HttpListenerException) { return; }
+                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                    bool key = context.Request.Url.AbsolutePath.EndsWith("getAPIKey.php");
+                    if (!key)
+                        lock (messages)
+                            messages.Add(body);
+                    byte[] answer = Encoding.UTF8.GetBytes(key ? "{\"Result\":\"OK\",\"APIKey\":\"k1\"}" : "{\"Result\":\"OK\",\"NrOfInsertedMessages\":1,\"SMSIDs\":[]}");
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            string previousUrl = SmsManager.BaseUrl;
+            try
+            {
+                SmsManager.BaseUrl = "http://localhost:" + port + "/smspanel";
+                job(messages);
+            }
+            finally
+            {
+                SmsManager.BaseUrl = previousUrl;
+                gateway.Stop();
+            }
+        }
+    }
+}
