@@ -88,9 +88,9 @@ public class TaskGenericReport : ITaskScheduler
 
 	public TaskGenericReport()
 	{
-		// Only built-in-client accounts with PermissionType None are offered for sending.
+		// Only SMTP (XD client) accounts open to all users are offered for sending.
 		_emailConfigurations = (from x in new EmailConfigurationProvider().GetAll()
-			where x.PermissionType == PermissionTypes.None && x.ClientType == EmailClientType.Builtin
+			where x.PermissionType == PermissionTypes.AllUsers && x.ClientType == EmailClientType.XD
 			select x).ToList();
 		_allReportTypes = ReportManager.FindAllReports();
 	}
@@ -355,8 +355,8 @@ public class TaskGenericReport : ITaskScheduler
 
 	private void SelectExportLayout(BaseRequestItem item, Dictionary<Guid, object> items)
 	{
-		// Exports offer only Total layouts whose content is a widget.
-		Layout layout = SelectLayout(_availableLayouts.Where((Layout x) => x.LayoutType == LayoutTypes.Total && x.ContentType == LayoutProjectType.Widget).ToList());
+		// Exports offer only List & Label list layouts (PrintEngine exports the report with it).
+		Layout layout = SelectLayout(_availableLayouts.Where((Layout x) => x.LayoutType == LayoutTypes.ListAndLabel && x.ContentType == LayoutProjectType.List).ToList());
 		if (layout != null)
 		{
 			_selectedExportLayoutId = layout.Guid;
@@ -367,7 +367,7 @@ public class TaskGenericReport : ITaskScheduler
 
 	private void SelectEmailLayout(BaseRequestItem item, Dictionary<Guid, object> items)
 	{
-		Layout layout = SelectLayout(_availableLayouts.Where((Layout x) => x.LayoutType == LayoutTypes.EmailMsg).ToList());
+		Layout layout = SelectLayout(_availableLayouts.Where((Layout x) => x.LayoutType == LayoutTypes.Html).ToList());
 		if (layout != null)
 		{
 			_selectedEmailLayoutId = layout.Guid;

@@ -9,6 +9,8 @@ namespace RalnoRa.Utils
         Left = 0,
         Top = 1,
         /// <summary>No caption is shown (the POS's request panel hides it).</summary>
-        None = 2
+        None = 2,
+        /// <summary>The caption after the value (a link's text).</summary>
+        Right = 3
     }
 }

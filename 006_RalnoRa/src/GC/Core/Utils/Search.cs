@@ -98,7 +98,7 @@ namespace RalnoRa.GC.Core.Utils
         /// <summary>
         /// Uses an in-memory list instead of a presenter and is never cached.
         /// </summary>
-        public static T FindEntity<T>(List<T> list, T currentEntity, string initialSearchString, bool newEntityButtonVisible = false, string title = null)
+        public static T FindEntity<T>(List<T> list, T currentEntity = null, string initialSearchString = "", bool newEntityButtonVisible = false, string title = null)
             where T : class
         {
             var viewFactory = ViewFactoryService.GetService<SearchViewModel>();
