@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.Utils;
@@ -117,7 +118,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             _isNew = false;
                             OnResponseSuccess();
                             //Save Permission Group
-                            if (ScriptPermissionType == PermissionTypes.UserGroup)
+                            if (ScriptPermissionType == PermissionTypes.UserGroups)
                             {
                                 // Existing group rows are deleted first and then rewritten from
                                 // the list. This way groups removed in the editor disappear and
@@ -230,10 +231,10 @@ namespace RalnoRa.GC.Core.ViewModel
                     executeGroup.InsertOrder = 1;
 
                     // The caption includes the shortcut text, so the button and its key binding
-                    // are read from the same WindowTypes.DataView entry.
-                    string name = Language.Translate(36512) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.DataView, "executeButton");
+                    // are read from the same WindowTypes.Listing entry.
+                    string name = Language.Translate(36512) + Utils.Utils.GetCommandShortcutCaption(WindowTypes.Listing, "executeButton");
                     executeGroup.Items.Add(CreateMenuButton("executeButton", name, "scriptExecute", "16x16/query-execute.png", "32x32/query-execute.png", ExecuteScriptFromList));
-                    CommandBroker.Command("executeButton", ViewId).ActionKeys = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.DataView, "executeButton");
+                    CommandBroker.Command("executeButton", ViewId).ActionKeys = GlobalVars.DictionaryShortcutKeys.GetShortcutKey(WindowTypes.Listing, "executeButton");
 
                     _entityListExtraMenu.Items.Add(executeGroup);
                 }
@@ -250,6 +251,11 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         public override PresenterBase BasePresenter
+        {
+            get { return _presenter; }
+        }
+
+        public override PresenterBase<Script> Presenter
         {
             get { return _presenter; }
         }
@@ -427,7 +433,7 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
-        /// With no model, reads report Everyone and writes only raise the change notification.
+        /// With no model, reads report AllUsers and writes only raise the change notification.
         /// </summary>
         public PermissionTypes ScriptPermissionType
         {
@@ -436,7 +442,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (_model != null)
                     return _model.PermissionType;
 
-                return PermissionTypes.Everyone;
+                return PermissionTypes.AllUsers;
             }
             set
             {
