@@ -17,7 +17,7 @@ namespace RalnoRa.CloudSync
     public class AccumulatedTotalsSyncManager
     {
         /// <summary>Rows sent per request.</summary>
-        private const int BatchSize = 500;
+        private static int BatchSize => IniFile.CloudAccSyncBatch > 0 ? IniFile.CloudAccSyncBatch : 500;
 
         private readonly List<ICloudTableConfigProvider> _providers;
         private int _synchronizing;

@@ -27,7 +27,7 @@ namespace RalnoRa.CloudSync
         public static string BaseUrl { get; set; } = "http://localhost:8447/cloudsync";
 
         /// <summary>Rows sent per request.</summary>
-        private const int BatchSize = 500;
+        private static int BatchSize => IniFile.CloudSyncBatch > 0 ? IniFile.CloudSyncBatch : 500;
 
         private readonly Dictionary<ICloudTableConfigProvider, CloudSyncConfigMappingAttribute> _providers;
         private ClientWebSocket _webSocket;
@@ -39,6 +39,11 @@ namespace RalnoRa.CloudSync
         }
 
         public bool IsSynchronizing => _synchronizing != 0;
+
+        public bool WebSocketConnected => _webSocket != null && _webSocket.State == WebSocketState.Open;
+
+        /// <summary>The cloud settings last saved from the cloud console.</summary>
+        public XDCloud CloudConfig { get; set; }
 
         /// <summary>The entity types that have a cloud table configuration.</summary>
         public List<Type> SynchronizedTypes => _providers.Values.Select(m => m.Type).Distinct().ToList();

@@ -40,6 +40,8 @@ namespace RalnoRa.Framework
         /// <summary>The earliest date (a series valid from always starts there).</summary>
         public static Date MinValue => new Date(DateTime.MinValue);
 
+        public static int DaysInMonth(int year, int month) => DateTime.DaysInMonth(year, month);
+
         public Date AddDays(int days)
         {
             return new Date(_value.AddDays(days));

@@ -182,6 +182,9 @@ namespace RalnoRa.Utils {
 		public static bool AirmenuForceHttp { get; set; }
 		public static int CloudSyncInterval { get; set; }
 		public static int CloudAccSyncInterval { get; set; }
+		/// <summary>Rows sent to the cloud per request (entities, accumulated totals).</summary>
+		public static int CloudSyncBatch { get; set; }
+		public static int CloudAccSyncBatch { get; set; }
 		public static int CashMachineOperationTimeout { get; set; }
 		public static int TransactionOperationQueueTimeout { get; set; }
 		public static int TransactionOperationClientTimeout { get; set; }
@@ -335,6 +338,8 @@ namespace RalnoRa.Utils {
 			AirmenuForceHttp = false;
 			CloudSyncInterval = 5;
 			CloudAccSyncInterval = 5;
+			CloudSyncBatch = 500;
+			CloudAccSyncBatch = 500;
 			CashMachineOperationTimeout = 90;
 			TransactionOperationQueueTimeout = 30000;
 			TransactionOperationClientTimeout = 10000;

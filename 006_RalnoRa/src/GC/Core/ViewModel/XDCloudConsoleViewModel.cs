@@ -343,9 +343,9 @@ namespace RalnoRa.GC.Core.ViewModel
 			var notification = new XDCloudConsoleNotification(eventArgs.NotificationType, eventArgs.Category, eventArgs.Description);
 			_values.Add(notification);
 			SelectedNotification = notification;
-			// Only Success notifications refresh the per-type counters. Other kinds are just added
+			// Only synchronization notifications refresh the per-type counters. Other kinds are just added
 			// to the list.
-			if (eventArgs.NotificationType == CloudSyncServiceNotificationKind.Success)
+			if (eventArgs.NotificationType == CloudSyncServiceNotificationKind.Synchronization)
 			{
 				GetSyncStats();
 			}
@@ -585,7 +585,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 			// One checkbox per entity type the manager syncs, all checked at first. Tag carries
 			// the Type so the selection can be read back below.
-			foreach (var entityType in _cloudSyncService.EntitiesCloudSyncManager.Entities)
+			foreach (var entityType in _cloudSyncService.EntitiesCloudSyncManager.SynchronizedTypes)
 			{
 				entitiesGroup.Content.Add(new RequestItem<bool>(entityType.GetClassDisplayName() + "\t", true)
 				{
