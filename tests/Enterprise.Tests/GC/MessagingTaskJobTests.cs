@@ -16,6 +16,7 @@ using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Model;
 using RalnoRa.Utils;
+using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils.Printing;
 using Xunit;
@@ -103,6 +104,105 @@ namespace Enterprise.Tests.GC
                     Assert.Contains("912345678", sent["phoneNumber"]);
                 }
             });
+        }
+
+        /// <summary>
+        /// The scheduled due notices (TaskSchedulerDueNotices): of the customers of the key range,
+        /// only the one with a document overdue gets the notice layout filled with its report, at
+        /// its general address through the chosen SMTP account (a local listener plays the
+        /// server), and its PDF is written; the customer who owes nothing gets nothing.
+        /// </summary>
+        [Fact]
+        public void TheCustomerWithAnOverdueDocumentGetsTheNotice()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            var smtp = new TcpListener(IPAddress.Loopback, 0);
+            smtp.Start();
+            var mails = new List<string>();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = smtp.AcceptTcpClient(); } catch (SocketException) { return; } catch (ObjectDisposedException) { return; }
+                    using (client)
+                    {
+                        var reader = new StreamReader(client.GetStream());
+                        var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                        writer.WriteLine("220 localhost");
+                        var mail = new StringBuilder();
+                        for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                        {
+                            if (line.StartsWith("DATA"))
+                            {
+                                writer.WriteLine("354 go on");
+                                for (string data = reader.ReadLine(); data != null && data != "."; data = reader.ReadLine())
+                                    mail.AppendLine(data);
+                                lock (mails)
+                                    mails.Add(mail.ToString());
+                                writer.WriteLine("250 ok");
+                            }
+                            else if (line.StartsWith("QUIT"))
+                            {
+                                writer.WriteLine("221 bye");
+                                break;
+                            }
+                            else
+                            {
+                                if (line.StartsWith("RCPT"))
+                                    mail.AppendLine(line);
+                                writer.WriteLine("250 ok");
+                            }
+                        }
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                using (var database = new SalesDatabase(DatabaseType.MySql))
+                {
+                    DbUniversal db = database.Context;
+                    var account = new EmailConfiguration
+                    {
+                        Description = "Shop", ClientType = EmailClientType.XD, SmtpServer = "127.0.0.1", SmtpPort = ((IPEndPoint)smtp.LocalEndpoint).Port,
+                        SmtpUser = "shop@example.test", SenderEmail = "shop@example.test", SmtpPassword = SimpleCrypt.Encrypt("secret", "shop@example.test"), PermissionType = PermissionTypes.AllUsers
+                    };
+                    Assert.True(new EmailConfigurationProvider().Save(account, true));
+                    db.ExecuteCommand("INSERT INTO Entities (KeyId, EntityGuid, Name, EntityType, Email1) VALUES ('DN1', 'dn1', 'Ana', 0, 'ana@example.test'), ('DN2', 'dn2', 'Rui', 0, 'rui@example.test');");
+                    db.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES (901, 'TS', 'Sale', 0, 1, 'FT');");
+                    db.ExecuteCommand("INSERT INTO DocumentsHeaders (Guid, DocumentTypeId, SerieId, Number, CreationDate, CloseDate, DueDate, Total, PaidAmount, EntityKeyId, EntityDescription, CheckingAccountFlow) " +
+                        "VALUES (@guid, 901, 1, 1, @date, @date, @due, 100, 0, 'DN1', 'Ana', 1);",
+                        db.CreateParameter("@guid", Guid.NewGuid().ToString()), db.CreateParameter("@date", DateTime.Today.AddDays(-20)), db.CreateParameter("@due", DateTime.Today.AddDays(-10)));
+                    var text = new TextLayout { Subject = "Aviso" };
+                    text.SetContentString("<p>Valores em atraso: <<CustomerDueDocumentsReport.Name>></p>");
+                    var layout = new Layout { Name = "Notice", EntityType = typeof(CustomerDueDocumentsData), Path = typeof(CustomerDueDocumentsData).GetReportsLayoutPath(), LayoutType = LayoutTypes.Html, Content = text.ToStream() };
+                    new LayoutProvider().Insert(layout);
+                    string pdf = Path.Combine(TaskSchedulerManager.GetServiceTempPath(), "DN1_Notice.pdf");
+                    File.Delete(pdf);
+
+                    var scheduler = new TaskSchedulerDueNotices();
+                    IConfig settings = scheduler.CreateSettings();
+                    Assert.True(settings.Deserialize(new DueNoticesTaskSettings
+                    {
+                        InitialCustomerKeyId = "DN1", FinalCustomerKeyId = "DN2", AnalysisDays = 30, SendLiquidationWarning = true, OnlyIncludeWithDueValues = true,
+                        IdSelectedLayout = layout.Guid, ConfiguredEmail = account.Id, GeneralEmail = true
+                    }.Serialize()));
+
+                    FunctionResponse response = SaveAndRun(scheduler.CreateTask(settings), DateTime.Now);
+
+                    Assert.True(response.Success, response.GetErrorMessage());
+                    string mail = mails.Single();
+                    Assert.Contains("ana@example.test", mail);
+                    Assert.DoesNotContain("rui@example.test", mail);
+                    Assert.True(File.Exists(pdf));
+                    Assert.False(File.Exists(Path.Combine(TaskSchedulerManager.GetServiceTempPath(), "DN2_Notice.pdf")));
+                }
+            }
+            finally
+            {
+                smtp.Stop();
+            }
         }
 
         private static Layout SmsLayout(Type entityType, string content)

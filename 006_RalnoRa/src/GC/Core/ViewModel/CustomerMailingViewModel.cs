@@ -56,7 +56,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // The default period runs from one month ago to now.
             _endDate = DateTime.Now;
             _startDate = DateTime.Now.AddMonths(-1);
-            CustomerPresenter = new EntityPresenter();
+            CustomerPresenter = new EntityPresenter(EntityTypes.CUSTOMER);
             // These nullable settings keep null when nothing is stored, which leaves the matching
             // tri-state option undetermined.
             _sendLiquidationWarning = ConfigHelper.Load<bool?>("CustomerMailing");
@@ -356,11 +356,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         List<MessageMultipleOption> list = new List<MessageMultipleOption>
                         {
-                            new MessageMultipleOption(1, isChecked: true, Language.Translate(39414)),
-                            new MessageMultipleOption(2, isChecked: false, Language.Translate(39413)),
-                            new MessageMultipleOption(4, isChecked: false, Language.Translate(39415))
+                            new MessageMultipleOption(1, true, Language.Translate(39414)),
+                            new MessageMultipleOption(2, false, Language.Translate(39413)),
+                            new MessageMultipleOption(4, false, Language.Translate(39415))
                         };
-                        List<MessageMultipleOption> list2 = MessageDispatcher.ShowMultipleOptionsMessage(isEnabledOKButton: true, Language.Translate(39416), Language.Translate(39417), list);
+                        List<MessageMultipleOption> list2 = MessageDispatcher.ShowMultipleOptionsMessage(true, Language.Translate(39416), Language.Translate(39417), list);
                         if (list2 == null || list2.Count == 0)
                         {
                             return;
@@ -406,7 +406,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 BackgroundProcessManager.Register(backgroundProcess);
                 // Runs on a worker thread, so SendEmails returns before the mailing finishes.
                 // Results arrive in RunWorkerCompleted.
-                backgroundProcess.Start(customerMalingProcessArgs, multiThread: true);
+                backgroundProcess.Start(customerMalingProcessArgs, true);
             }
             catch (Exception ex)
             {
