@@ -29,34 +29,41 @@ namespace Enterprise.Tests.GC
             {
                 using (new SalesDatabase())
                 {
-                    var console = new XDCloudConsoleViewModel();
-                    console.CloudSyncBatch = 200;
-                    console.CloudAccSyncBatch = 100;
-                    console.SaveSettingsIniFile();
-                    IniFile.CloudSyncBatch = IniFile.CloudAccSyncBatch = 0;
-                    IniFile.Load();
-                    Assert.Equal(new[] { 200, 100 }, new[] { IniFile.CloudSyncBatch, IniFile.CloudAccSyncBatch });
+                    try
+                    {
+                        var console = new XDCloudConsoleViewModel();
+                        console.CloudSyncBatch = 200;
+                        console.CloudAccSyncBatch = 100;
+                        console.SaveSettingsIniFile();
+                        IniFile.CloudSyncBatch = IniFile.CloudAccSyncBatch = 0;
+                        IniFile.Load();
+                        Assert.Equal(new[] { 200, 100 }, new[] { IniFile.CloudSyncBatch, IniFile.CloudAccSyncBatch });
 
-                    console.InitialSyncTime = DateTime.Today.AddHours(23).AddMinutes(50);
-                    console.FinalSyncTime = DateTime.Today.AddMinutes(10);
-                    Assert.False(console.ValidateAdvancedSetting().Item1);
-                    console.InitialSyncTime = DateTime.Today.AddHours(23);
-                    console.FinalSyncTime = DateTime.Today.AddMinutes(20);
-                    Assert.True(console.ValidateAdvancedSetting().Item1);
-                    Assert.True(console.SaveAdvancedSetting());
+                        console.InitialSyncTime = DateTime.Today.AddHours(23).AddMinutes(50);
+                        console.FinalSyncTime = DateTime.Today.AddMinutes(10);
+                        Assert.False(console.ValidateAdvancedSetting().Item1);
+                        console.InitialSyncTime = DateTime.Today.AddHours(23);
+                        console.FinalSyncTime = DateTime.Today.AddMinutes(20);
+                        Assert.True(console.ValidateAdvancedSetting().Item1);
+                        Assert.True(console.SaveAdvancedSetting());
 
-                    var stored = new XDCloud();
-                    new ConfigProvider().Get(stored);
-                    Assert.Equal(TimeSpan.FromHours(23), stored.InitialSyncTime);
-                    Assert.True(CloudSyncService.Instance.IsSyncingAllowed(stored, TimeSpan.FromMinutes(10)));
-                    Assert.False(CloudSyncService.Instance.IsSyncingAllowed(stored, TimeSpan.FromHours(12)));
+                        var stored = new XDCloud();
+                        new ConfigProvider().Get(stored);
+                        Assert.Equal(TimeSpan.FromHours(23), stored.InitialSyncTime);
+                        Assert.True(CloudSyncService.Instance.IsSyncingAllowed(stored, TimeSpan.FromMinutes(10)));
+                        Assert.False(CloudSyncService.Instance.IsSyncingAllowed(stored, TimeSpan.FromHours(12)));
+                    }
+                    finally
+                    {
+                        // Saved back while the test's settings folder is the current one.
+                        IniFile.CloudSyncBatch = batch;
+                        IniFile.CloudAccSyncBatch = accumulatedBatch;
+                        IniFile.Save();
+                    }
                 }
             }
             finally
             {
-                IniFile.CloudSyncBatch = batch;
-                IniFile.CloudAccSyncBatch = accumulatedBatch;
-                IniFile.Save();
                 MessageDispatcher.Dispatcher = previous;
             }
         }
