@@ -68,9 +68,12 @@ namespace RalnoRa.Model
         /// <summary>Null, after one warning, when the settings would not send.</summary>
         public IConfig CreateSettings(List<BaseRequestItem> baseRequestItems)
         {
-            Dictionary<Guid, object> values = baseRequestItems.OfType<RequestItemGroup>().SelectMany(g => g.Content).Concat(baseRequestItems)
-                .GroupBy(x => x.Id).ToDictionary(x => x.Key, x => x.First().GetType().GetProperty("Value")?.GetValue(x.First()));
-            T Value<T>(Guid id) => values.TryGetValue(id, out object value) && value is T typed ? typed : default(T);
+            List<BaseRequestItem> items = baseRequestItems.OfType<RequestItemGroup>().SelectMany(g => g.Content).Concat(baseRequestItems).ToList();
+            T Value<T>(Guid id)
+            {
+                BaseRequestItem item = items.FirstOrDefault(x => x.Id == id);
+                return item is RequestItem<T> value ? value.Value : item is RequestItemOptions<T> option ? option.Value : default(T);
+            }
             var settings = new DueNoticesTaskSettings
             {
                 InitialCustomerKeyId = Value<string>(_initialCustomerId),

@@ -81,6 +81,7 @@ namespace Enterprise.Tests.GC
                     DateTime slot = DateTime.Today.AddHours(10);
                     db.ExecuteCommand("INSERT INTO Entities (KeyId, EntityGuid, Name, EntityType, MobilePhone1) VALUES ('AP1', 'ap1', 'Ana', 0, '912345678');");
                     db.ExecuteCommand("INSERT INTO scheduler_crm_categories (SchedulerId, Color, DisplayName, CrmId) VALUES (3, '#fff', 'Consulta', 0);");
+                    db.ExecuteCommand("INSERT INTO scheduler_crm_statuses (SchedulerId, Color, DisplayName, CrmId) VALUES (1, '#fff', 'Marcada', 0);");
                     db.ExecuteCommand("INSERT INTO appointment (Id, Label, Status, Subject, StartTime, EndTime, EntityKeyID) VALUES " +
                         "(1, 3, 1, 'Revisao', @at, @at, 'AP1'), (2, 3, 2, 'Outra', @at, @at, 'AP1'), (3, 3, 1, 'Depois', @later, @later, 'AP1');",
                         db.CreateParameter("@at", slot.AddHours(2).AddMinutes(-10)), db.CreateParameter("@later", slot.AddHours(2).AddMinutes(20)));
@@ -95,6 +96,8 @@ namespace Enterprise.Tests.GC
                     ScheduledTask task = scheduler.CreateTask(settings);
                     task.Frequency = Frequency.Recurrent;
                     task.MinutesInterval = 30;
+                    // The task's form, as the task scheduler shows it again, reads back to the same settings.
+                    Assert.Equal(settings.Serialize(), scheduler.CreateSettings(scheduler.CreateSettings(task)).Serialize());
 
                     FunctionResponse response = SaveAndRun(task, slot);
 
@@ -189,7 +192,10 @@ namespace Enterprise.Tests.GC
                         IdSelectedLayout = layout.Guid, ConfiguredEmail = account.Id, GeneralEmail = true
                     }.Serialize()));
 
-                    FunctionResponse response = SaveAndRun(scheduler.CreateTask(settings), DateTime.Now);
+                    ScheduledTask task = scheduler.CreateTask(settings);
+                    // The task's form, as the task scheduler shows it again, reads back to the same settings.
+                    Assert.Equal(settings.Serialize(), scheduler.CreateSettings(scheduler.CreateSettings(task))?.Serialize());
+                    FunctionResponse response = SaveAndRun(task, DateTime.Now);
 
                     Assert.True(response.Success, response.GetErrorMessage());
                     string mail = mails.Single();
