@@ -700,6 +700,24 @@ namespace RalnoRa.GC.Printing
 			return Export(exportObject, layout, settings, null);
 		}
 
+		/// <summary>
+		/// The file chosen in the save dialog for an export given only a file name; null when
+		/// cancelled. A method of its own, so an export to a full path (the task service, under
+		/// Mono) never loads the dialog's WPF assembly.
+		/// </summary>
+		private static string AskExportFileName(string fileName, string fileExtencion)
+		{
+			var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
+
+			saveFileDialog.FileName = fileName;
+			saveFileDialog.DefaultExt = fileExtencion;
+			saveFileDialog.Filter = $@"Documents ({fileExtencion})|*{fileExtencion}";
+
+			var dialogResult = saveFileDialog.ShowDialog();
+
+			return dialogResult == false ? null : saveFileDialog.FileName;
+		}
+
 		public static bool Export<T>(T exportObject, Layout layout, PrintingSetting settings, List<ReportPrintParameter> injectableData)
 		{
 			if (layout.LayoutType != LayoutTypes.ListAndLabel) throw new Exception(Language.Translate(42876));
@@ -801,20 +819,12 @@ namespace RalnoRa.GC.Printing
 
 				if (fileName.Equals(Path.GetFileName(fileName)))
 				{
-					var saveFileDialog = new Microsoft.Win32.SaveFileDialog();
+					fileName = AskExportFileName(fileName, fileExtencion);
 
-					saveFileDialog.FileName = fileName;
-					saveFileDialog.DefaultExt = fileExtencion;
-					saveFileDialog.Filter = $@"Documents ({fileExtencion})|*{fileExtencion}";
-
-					var dialogResult = saveFileDialog.ShowDialog();
-
-					if (dialogResult == false)
+					if (fileName == null)
 					{
 						return false;
 					}
-
-					fileName = saveFileDialog.FileName;
 				}
 
 				ExportConfiguration expConfig = new ExportConfiguration(exportTarget, fileName, layout.Content, layout.PrinterSetting.Content);

@@ -120,47 +120,8 @@ namespace Enterprise.Tests.GC
         {
             if (!SalesDatabase.MySqlConfigured())
                 return;
-            var smtp = new TcpListener(IPAddress.Loopback, 0);
-            smtp.Start();
             var mails = new List<string>();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client;
-                    try { client = smtp.AcceptTcpClient(); } catch (SocketException) { return; } catch (ObjectDisposedException) { return; }
-                    using (client)
-                    {
-                        var reader = new StreamReader(client.GetStream());
-                        var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
-                        writer.WriteLine("220 localhost");
-                        var mail = new StringBuilder();
-                        for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
-                        {
-                            if (line.StartsWith("DATA"))
-                            {
-                                writer.WriteLine("354 go on");
-                                for (string data = reader.ReadLine(); data != null && data != "."; data = reader.ReadLine())
-                                    mail.AppendLine(data);
-                                lock (mails)
-                                    mails.Add(mail.ToString());
-                                writer.WriteLine("250 ok");
-                            }
-                            else if (line.StartsWith("QUIT"))
-                            {
-                                writer.WriteLine("221 bye");
-                                break;
-                            }
-                            else
-                            {
-                                if (line.StartsWith("RCPT"))
-                                    mail.AppendLine(line);
-                                writer.WriteLine("250 ok");
-                            }
-                        }
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            TcpListener smtp = StartSmtpServer(mails);
             try
             {
                 using (var database = new SalesDatabase(DatabaseType.MySql))
@@ -209,6 +170,108 @@ namespace Enterprise.Tests.GC
             {
                 smtp.Stop();
             }
+        }
+
+        /// <summary>
+        /// The report e-mailing (TaskGenericReport): the chosen report refreshed with its saved
+        /// parameters, exported to PDF with its List &amp; Label layout and e-mailed with the e-mail
+        /// layout to the recipient through the chosen SMTP account (a local listener).
+        /// </summary>
+        [Fact]
+        public void TheReportIsExportedAndMailed()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            var mails = new List<string>();
+            TcpListener smtp = StartSmtpServer(mails);
+            try
+            {
+                using (new SalesDatabase(DatabaseType.MySql))
+                {
+                    var account = new EmailConfiguration
+                    {
+                        Description = "Shop", ClientType = EmailClientType.XD, SmtpServer = "127.0.0.1", SmtpPort = ((IPEndPoint)smtp.LocalEndpoint).Port,
+                        SmtpUser = "shop@example.test", SenderEmail = "shop@example.test", SmtpPassword = SimpleCrypt.Encrypt("secret", "shop@example.test"), PermissionType = PermissionTypes.AllUsers
+                    };
+                    Assert.True(new EmailConfigurationProvider().Save(account, true));
+                    var layouts = new LayoutProvider();
+                    var export = new Layout
+                    {
+                        Name = "Consumption", EntityType = typeof(AverageConsumptionByHeadReport), Path = "Reports.AverageConsumptionByHead",
+                        ContentType = LayoutProjectType.List, LayoutType = LayoutTypes.ListAndLabel, Content = new MemoryStream(Encoding.UTF8.GetBytes("<Project Copies=\"1\" />"))
+                    };
+                    layouts.Insert(export);
+                    var text = new TextLayout { Subject = "Relatorio" };
+                    text.SetContentString("<p>Segue o relatorio.</p>");
+                    var message = new Layout { Name = "Mail", EntityType = typeof(AverageConsumptionByHeadReport), Path = "Reports.AverageConsumptionByHead", LayoutType = LayoutTypes.Html, Content = text.ToStream() };
+                    layouts.Insert(message);
+
+                    var scheduler = new TaskGenericReport();
+                    IConfig settings = scheduler.CreateSettings();
+                    Assert.True(settings.Deserialize(new GenericReportTaskSettings
+                    {
+                        SelectedReport = typeof(AverageConsumptionByHeadReport).FullName, SelectedEmail = account.Id, ExportLayoutId = export.Guid, EmailLayoutId = message.Guid,
+                        RecipientEmail = "boss@example.test", ParametersConfig = new Dictionary<string, ReportParameterConfig>()
+                    }.Serialize()));
+
+                    FunctionResponse response = SaveAndRun(scheduler.CreateTask(settings), DateTime.Now);
+
+                    Assert.True(response.Success, response.GetErrorMessage());
+                    string mail = mails.Single();
+                    Assert.Contains("boss@example.test", mail);
+                    Assert.Contains("Consumption.pdf", mail);
+                }
+            }
+            finally
+            {
+                smtp.Stop();
+            }
+        }
+
+        /// <summary>A local SMTP server that keeps each message (its RCPT lines, then its data).</summary>
+        private static TcpListener StartSmtpServer(List<string> mails)
+        {
+            var smtp = new TcpListener(IPAddress.Loopback, 0);
+            smtp.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = smtp.AcceptTcpClient(); } catch (SocketException) { return; } catch (ObjectDisposedException) { return; }
+                    using (client)
+                    {
+                        var reader = new StreamReader(client.GetStream());
+                        var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                        writer.WriteLine("220 localhost");
+                        var mail = new StringBuilder();
+                        for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                        {
+                            if (line.StartsWith("DATA"))
+                            {
+                                writer.WriteLine("354 go on");
+                                for (string data = reader.ReadLine(); data != null && data != "."; data = reader.ReadLine())
+                                    mail.AppendLine(data);
+                                lock (mails)
+                                    mails.Add(mail.ToString());
+                                writer.WriteLine("250 ok");
+                            }
+                            else if (line.StartsWith("QUIT"))
+                            {
+                                writer.WriteLine("221 bye");
+                                break;
+                            }
+                            else
+                            {
+                                if (line.StartsWith("RCPT"))
+                                    mail.AppendLine(line);
+                                writer.WriteLine("250 ok");
+                            }
+                        }
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            return smtp;
         }
 
         private static Layout SmsLayout(Type entityType, string content)
