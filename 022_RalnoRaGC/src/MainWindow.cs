@@ -9,7 +9,7 @@ using System.Windows;
 
 namespace RalnoRa.GC
 {
-    public partial class MainWindow : DevExpress.Xpf.Ribbon.DXRibbonWindow, System.Windows.Markup.IComponentConnector, Framework.IViewManager, Framework.ISubscriber, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : DevExpress.Xpf.Ribbon.DXRibbonWindow, Framework.IViewManager, Framework.ISubscriber
     {
         private void MainWindowViewModel_RefreshRibbonUserGroupChange(object sender, RalnoRa.GC.Core.ViewModel.RefreshRibbonEventArgs e)
         {
@@ -557,8 +557,8 @@ namespace RalnoRa.GC
                         // this block.
                         RalnoRa.GC.Core.ViewModel.DynamicDashboardConfigViewModel viewModel = new RalnoRa.GC.Core.ViewModel.DynamicDashboardConfigViewModel();
 
-                        viewModel.NewEntity();
-                        viewModel.GenerateDefaultDashboard();
+                        viewModel.NewEntity(null);
+                        viewModel.GenerateDefaultDashboard(null);
                         viewModel.Model.PermissionType = 1;
                         viewModel.DynamicDashboard.AddToRibbon = true;
                         viewModel.DynamicDashboard.Description = RalnoRa.Utils.Localization.Language.Translate(41028);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.Framework.Charts;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
@@ -190,22 +191,28 @@ namespace RalnoRa.GC.Reports.Model
 
     #region Totals
 
-    /// <summary>The totals of each day of the period.</summary>
+    /// <summary>The totals of each day of the period, as a chart (the ribbon's report and the dashboard's "TotalSalesPerDay" widget).</summary>
     [ClassTranslation(30046)]
-    [ReportDataType(typeof(DocumentTotalByDayData))]
-    public class TotalSalesPerDayReport : DocumentTotalsReportBase<DocumentTotalByDayData>
+    public class TotalSalesPerDayReport : ChartReports.DocumentsChartReport
     {
+        private readonly EDocumentType _documentType;
+
         public TotalSalesPerDayReport() : this(EDocumentType.Sales)
         {
         }
 
-        public TotalSalesPerDayReport(EDocumentType documentType) : base(documentType)
+        public TotalSalesPerDayReport(EDocumentType documentType)
         {
+            _documentType = documentType;
         }
 
         public override string Name => Language.Translate(30046);
 
-        protected override string KeyColumn => "''";
+        public override SeriesType SeriesType => SeriesType.Area;
+
+        protected override int DocumentType => (int)_documentType;
+
+        protected override string Argument => "DATE(v.CloseDate)";
     }
 
     public class TotalPurchasesPerDayReport : TotalSalesPerDayReport
@@ -577,9 +584,16 @@ namespace RalnoRa.GC.Reports.Model
 
     /// <summary>The totals of each day (the POS's day totals report).</summary>
     [ClassTranslation(43295)]
-    public class TotalPerDayReport : TotalSalesPerDayReport
+    [ReportDataType(typeof(DocumentTotalByDayData))]
+    public class TotalPerDayReport : DocumentTotalsReportBase<DocumentTotalByDayData>
     {
+        public TotalPerDayReport() : base(EDocumentType.Sales)
+        {
+        }
+
         public override string Name => Language.Translate(43295);
+
+        protected override string KeyColumn => "''";
     }
 
     /// <summary>The items given as offers in the period (lines marked IsOffer).</summary>

@@ -334,6 +334,61 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The back office's start reads the widgets' saved report parameters (LoadParametersConfig): after a restart a
+        /// widget's settings are there before its report asks for them.
+        /// </summary>
+        [Fact]
+        public void SavedWidgetReportParametersAreReadAtTheStart()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var settings = new ReportParameterConfigViewModel(new ItemContractSalesReport(), "w1");
+            ReportParameterConfigHelper customer = settings.Parameters.Single(p => p.Parameter.Name == "Customer");
+            customer.Parameter.SetParameterValue("C7", true);
+            customer.DefaultValueType = ParamDefaultValue.FixedValue;
+            settings.Save();
+            ReportGlobalVars.ParametersConfig.Clear();
+
+            ReportGlobalVars.LoadParametersConfig();
+
+            var loaded = (ReportParametersConfig)ReportGlobalVars.ParametersConfig["ReportParamConfig_widget_w1_" + new ItemContractSalesReport().ReportGuid];
+            Assert.Equal("C7", loaded.Configs["Customer"].Value);
+        }
+
+        /// <summary>
+        /// The dashboard's daily sales widget (and the ribbon's sales per day) charts the sales of each day of the period:
+        /// one point a day, purchases and days before the period left out.
+        /// </summary>
+        [Fact]
+        public void SalesPerDayChartSumsEachDaysSales()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Db.CurrentDatabase.ExecuteCommand(
+                "INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES " +
+                "(901, 'TS', 'Sale', 0, 1, 'FT'), (904, 'TP', 'Purchase', 1, 1, 'FT');");
+            DateTime today = DateTime.Today.AddHours(12);
+            AddLine("DocumentsBodys", 901, 71, today, 3, 6m);
+            AddLine("DocumentsBodys", 901, 71, today, 1, 12.3m);
+            AddLine("DocumentsBodys", 901, 71, today.AddDays(-1), 1, 50m);
+            AddLine("DocumentsBodys", 904, 71, today, 10, 100m);
+            AddLine("DocumentsBodys", 901, 71, today.AddDays(-5), 1, 70m);
+
+            var viewModel = new ChartReportViewModel(typeof(TotalSalesPerDayReport));
+            var from = (ReportParameter<Date>)viewModel.Model.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.Name == "InitialDate");
+            from.Value = DateTime.Today.AddDays(-2);
+            using (var refreshed = new System.Threading.ManualResetEventSlim())
+            {
+                viewModel.Model.ReportRefreshed += (s, e) => refreshed.Set();
+                viewModel.Refresh(null);
+                Assert.True(refreshed.Wait(TimeSpan.FromSeconds(30)));
+            }
+
+            Assert.Equal(new[] { $"{DateTime.Today.AddDays(-1):yyyy-MM-dd} 50.00", $"{DateTime.Today:yyyy-MM-dd} 18.30" },
+                viewModel.Model.Series.Single().Values.Cast<ChartPointData>().Select(x => $"{DateTime.Parse(x.Argument):yyyy-MM-dd} {x.Value:0.00}"));
+        }
+
+        /// <summary>
         /// A field a user adds to a report's grid in the grid fields screen is stored, and that report's screen then
         /// shows it as a column with its caption and expression; another user does not see it.
         /// </summary>
