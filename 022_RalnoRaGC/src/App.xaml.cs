@@ -23,7 +23,7 @@ namespace RalnoRa.GC
     /// <summary>
     /// Application class
     /// </summary>
-    public partial class App
+    public partial class App : Application
     {
         private static StartUp _startup;
         private static ShortcutKeyManager _shortcutKeyManager;

@@ -22,7 +22,7 @@ namespace RalnoRa.GC.Views
 	/// <summary>
 	/// DashboardChartView
 	/// </summary>
-	public partial class DashboardChartView : UserControl, IView, IViewConfig, IComponentConnector
+	public partial class DashboardChartView : UserControl, IView, IViewConfig
 	{
 		private ChartReportViewModel _viewModel;
 		private ChartWidgetConfig _chartConfig;

@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Views
 	/// <summary>
 	/// Interaction logic for SaftErrorReportView.xaml
 	/// </summary>
-	public partial class SaftErrorReportView : DevExpress.Xpf.Core.DXWindow, IComponentConnector
+	public partial class SaftErrorReportView : DevExpress.Xpf.Core.DXWindow
 	{
 		private DataTable _errorTable;
 

@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Views
 	/// <summary>
 	/// Interaction logic for SaftFixView.xaml
 	/// </summary>
-	public partial class SaftFixView : DevExpress.Xpf.Core.DXWindow, IComponentConnector
+	public partial class SaftFixView : DevExpress.Xpf.Core.DXWindow
 	{
 		private SaftFixViewModel _viewModel;
 

@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Views
 	/// <summary>
 	/// Interaction logic for SaftView.xaml
 	/// </summary>
-	public partial class SaftView : DevExpress.Xpf.Core.DXWindow, RalnoRa.Framework.IView, IComponentConnector
+	public partial class SaftView : DevExpress.Xpf.Core.DXWindow, RalnoRa.Framework.IView
 	{
 		private SaftViewModel _viewModel;
 		private event EventHandler<ViewClosedEventArgs> ViewClosed;

@@ -10,7 +10,7 @@ namespace RalnoRa.GC.Views
 	/// <summary>
 	/// Interaction logic for SalesDocumentDiscountView.xaml
 	/// </summary>
-	public partial class SalesDocumentDiscountView : DevExpress.Xpf.Core.DXWindow, IComponentConnector
+	public partial class SalesDocumentDiscountView : DevExpress.Xpf.Core.DXWindow
 	{
 		private SalesDocumentViewModel _viewModel;
 
