@@ -52,6 +52,9 @@ namespace RalnoRa.Entities
 
         public decimal Amount { get; set; }
 
+        /// <summary>The symbol of the currency the amount is in (the program's current currency).</summary>
+        public string CurrencySymbol => RalnoRa.Utils.GlobalVars.GlobalActualCurrency?.Symbol;
+
         public int Serie { get; set; }
 
         public MBDocReferenceRelationType RelationType { get; set; }

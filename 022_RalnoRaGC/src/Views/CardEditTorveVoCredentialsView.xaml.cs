@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using DevExpress.Mvvm.Native;
 
 namespace RalnoRa.GC.Views
 {
