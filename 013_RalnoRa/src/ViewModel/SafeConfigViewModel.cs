@@ -57,7 +57,9 @@ namespace RalnoRa.ViewModel
         {
             Authorize,
             Authorizing,
-            Cancel
+            Cancel,
+            /// <summary>The steps can be run again (the screen then clears their marks).</summary>
+            RunAgain
         }
 
         public enum StepStatus
