@@ -939,6 +939,10 @@ namespace RalnoRa
             BuyOrder = 8,
             Delivery = 9,
             BoardDocument = 10,
+            /// <summary>Quotes, supplier orders and returns of the POS (XD Retail) document types.</summary>
+            Quote = 11,
+            PurchaseOrder = BuyOrder,
+            Devolution = 12,
             Invoice = Sales,
             SalesInvoice = Sales,
             SalesDocument = Sales,

@@ -132,6 +132,20 @@ namespace RalnoRa.GC.Reports.Model
         [JsonIgnore]
         public ReportParameter ReportParameter => _reportParameter ?? (_reportParameter = GetReportParameter());
 
+        /// <summary>
+        /// The report parameter of this one for its default value's editor: with withValues it offers its list
+        /// or query values (the editor's combo or grid), else it is a plain field of its type; an index above 0
+        /// numbers its name.
+        /// </summary>
+        public ReportParameter GetReportParameter(int index, bool withValues)
+        {
+            var source = withValues ? this : new DynamicReportParameter { Name = Name, Caption = Caption, ParameterType = ParameterType, DefaultValue = DefaultValue };
+            ReportParameter parameter = source.GetReportParameter();
+            if (index > 0)
+                parameter.Name += index;
+            return parameter;
+        }
+
         public ReportParameter GetReportParameter()
         {
             Type type = ParameterType ?? typeof(string);

@@ -84,7 +84,7 @@ namespace RalnoRa.Entities
         private bool _deliveryMan;
         private HashSet<string> _actions;
         private DateTime _syncStamp;
-        private List<EmailConfigurationBE> _emailConfigs;
+        private List<EmailConfigurationUsage> _emailConfigs;
         private bool _internalConsumption;
         private string _icCustomerKeyId;
         private bool _isAdmin;
@@ -696,7 +696,7 @@ namespace RalnoRa.Entities
 
         [BrowsableFlags(BrowsableFlagTypes.DefaultNotVisibleInObject)]
         [SensitiveDataCellTemplate(typeof(EmailConfigurationBE))]
-        public List<EmailConfigurationBE> EmailConfigs
+        public List<EmailConfigurationUsage> EmailConfigs
         {
             get { return _emailConfigs; }
             set { _emailConfigs = value; }

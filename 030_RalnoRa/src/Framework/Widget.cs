@@ -159,6 +159,16 @@ namespace RalnoRa.Framework
         ReportWithParam = DynamicReport,
         ReportWithParamWidget = DynamicReport,
         Feed = NewsFeed,
-        Url = WebPage
+        Url = WebPage,
+        // the groups of the widgets' permission tree: the chart and the report (table) widgets
+        Charts = Chart,
+        Reports = Report,
+        // kinds of chart and ranking widgets with a group of their own in the permission tree
+        BarChart = 9,
+        PieChart = 10,
+        DoubleAxisChart = 11,
+        BubbleChart = 12,
+        RankingReports = 13,
+        GaugeBase = 14
     }
 }

@@ -305,7 +305,7 @@ namespace RalnoRa.GC.Core.Presenter
             _layout = CreateTextLayout(new Guid("{42C4AE63-D99B-494C-83A6-CEB111725268}"), Language.Translate(44918), "Receipt.dok", typeof(ReceiptDocument), 0, LayoutTypes.ListAndLabel, LayoutProjectType.Document, true, "dok");
             _layout.MultipleJobPrinting = true;
             layouts.Add(_layout);
-            _layout = CreateTextLayout(new Guid("{cd9710b1-c167-4ea2-bd30-d61921ac1056}"), Language.Translate(44919), "CashierOperation.dok", typeof(PresentationLedger), 0, LayoutTypes.ListAndLabel, LayoutProjectType.Document, true, "dok");
+            _layout = CreateTextLayout(new Guid("{cd9710b1-c167-4ea2-bd30-d61921ac1056}"), Language.Translate(44919), "CashierOperation.dok", typeof(BusinessAccountLedgerBE), 0, LayoutTypes.ListAndLabel, LayoutProjectType.Document, true, "dok");
             _layout.MultipleJobPrinting = false;
             layouts.Add(_layout);
             _layout = CreateTextLayout(new Guid("{c3a3167e-4d6e-4e34-93bb-f39bc8dffb15}"), Language.Translate(44920), "ClosureSlip.dok", typeof(ClosureSlip), 0, LayoutTypes.ListAndLabel, LayoutProjectType.Document, true, "dok");

@@ -10,7 +10,6 @@ using RalnoRa.GC.Reports;
 using RalnoRa.License;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
-using static RalnoRa.Framework.Services.LocalizationService;
 
 namespace RalnoRa.GC.Core.Utils
 {

@@ -1,6 +1,7 @@
 using System;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
+using RalnoRa.ViewModel;
 
 namespace RalnoRa.GC.Core.ViewModel
 {

@@ -11,6 +11,11 @@ namespace RalnoRa.GC.Core.ViewModel
         {
         }
 
+        /// <summary>A dynamic pivot report (the ribbon's BI group).</summary>
+        public PivotReportViewModel(RalnoRa.GC.Reports.Model.DynamicReportData reportData) : base(reportData)
+        {
+        }
+
         /// <summary>The pivot's chart shows only the selected cells.</summary>
         public bool ChartSelectionOnly
         {

@@ -480,7 +480,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     int[] certNumbers = new[]
                     {
-                        XDCrypt.GetInstance().GetProgramCertificationNumber(XDProg.RalnoRaEnterprise),
+                        XDCrypt.GetInstance().GetProgramCertificationNumber(XDProg.PEOPLEENTERPRISE),
                         XDCrypt.GetInstance().GetProgramCertificationNumber(XDProg.RalnoRa)
                     };
 
@@ -1479,6 +1479,12 @@ namespace RalnoRa.GC.Core.ViewModel
             // has been called.
             _colors = RalnoRa.Utils.MapControls.getColor(1);
             return _colors[0];
+        }
+
+        /// <summary>The legend shows the value of each colour's range.</summary>
+        public string GetLegendCaption(double legendValue)
+        {
+            return legendValue.ToString();
         }
 
         public int Profile
