@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Core.ViewModel
     /// To Digital Archive or Entity Consentment
     /// </summary>
     public class EntityConsentmentUCViewModel
-        : BindableBase
+        : ViewModelBase
     {
         #region Fields
 
@@ -561,6 +561,22 @@ namespace RalnoRa.GC.Core.ViewModel
 
         #endregion
 
+
+        #region ViewModelBase (the panel of an entity's screen, linked to its entity: no ribbon or presenter of its own)
+
+        public override Type ModelType => typeof(IPersonalDataHolder);
+
+        public override string Title => Language.Translate(42059);
+
+        public override MenuGroups Menu => null;
+
+        protected override bool CanExecute(CommandParameter param) => true;
+
+        public override PresenterBase BasePresenter => null;
+
+        public override object BaseModel => _model;
+
+        #endregion
     }
 
 
