@@ -88,9 +88,7 @@ namespace RalnoRa.Utils
 		DigitalSignature = 3,
 		DigitalArchiveDocument = 4,
 		/// <summary>A signed paper form scanned into the digital archive (the POS's name).</summary>
-		ManualScanned = DigitalArchiveDocument,
-		/// <summary>The printed consent form, signed and archived (the back office's name).</summary>
-		Paper = DigitalArchiveDocument
+		ManualScanned = DigitalArchiveDocument
 	}
 	public enum Gateway
 	{

@@ -16,10 +16,6 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies the export print mode.
 		/// </summary>
-		Export = 2048,
-		/// <summary>Printing straight to the printer (the consent form's name of Print).</summary>
-		PrintNative = Print,
-		/// <summary>Exporting to a PDF file (the consent form's name of Export).</summary>
-		ExportPdf = Export
+		Export = 2048
 	}
 }
