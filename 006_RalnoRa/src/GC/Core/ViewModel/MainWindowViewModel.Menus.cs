@@ -59,11 +59,10 @@ namespace RalnoRa.GC.Core.ViewModel
                 var buttons = group.Items.OfType<MenuButton>().SelectMany(x => x is SplitMenuButton split ? new[] { x }.Concat(split.Items.OfType<MenuButton>()) : new[] { x });
                 foreach (MenuButton button in buttons.Where(x => x.ShowEditViewDirectly && x.CommandParameter?.Parameter2 != null))
                 {
-                    lists.Items.Add(CreateMenuButton("Listings_" + button.Key, button.Caption, new CommandParameter(typeof(EntityListViewModel), button.CommandParameter.Parameter2),
-                        null, null, ShowView));
-                    var created = (MenuButton)lists.Items[lists.Items.Count - 1];
-                    created.SmallIcon = button.SmallIcon;
-                    created.Icon = button.Icon;
+                    MenuButton list = CreateMenuButton("Listings_" + button.Key, button.Caption, new CommandParameter(typeof(EntityListViewModel), button.CommandParameter.Parameter2), null, null, ShowView);
+                    list.SmallIcon = button.SmallIcon;
+                    list.Icon = button.Icon;
+                    lists.Items.Add(list);
                 }
                 if (lists.Items.Count > 0)
                     listings.Items.Add(lists);
