@@ -77,6 +77,37 @@ namespace Enterprise.Tests.GC
             }
         }
 
+        [Fact]
+        public void ADashboardMarkedForTheRibbonOpensInTheDashboardViewer()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, GroupId = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                var dashboards = new RalnoRa.Presenter.DynamicDashboardPresenter();
+                var sales = new RalnoRa.GC.Core.Model.DynamicDashboardData { Name = "Vendas", AddToRibbon = true };
+                Assert.True(dashboards.Save(sales, true));
+                Assert.True(dashboards.Save(new RalnoRa.GC.Core.Model.DynamicDashboardData { Name = "Fora da barra" }, true));
+                var window = new WindowStandIn();
+                var main = new MainWindowViewModel(window, null, null);
+                Services.ViewFactoryService.Register<DefaultGenericDashboardViewModel>(new FactoryStandIn(window));
+                try
+                {
+                    main.BuildDynamicDashboard();
+                    var buttons = main.DynamicDashboardGroup.Items.OfType<MenuButton>().ToList();
+                    Assert.Equal(new[] { "DynamicDashboardConfig", "dynamicDashboard_" + sales.Guid }, buttons.Select(x => x.Key));
+
+                    CommandBroker.Command(buttons[1].CommandID).Execute(buttons[1].CommandParameter);
+                    var viewer = Assert.IsType<DefaultGenericDashboardViewModel>(Assert.Single(window.Shown).ViewModel);
+                    Assert.Equal("Vendas", viewer.Title);
+                }
+                finally
+                {
+                    Services.ViewFactoryService.Unregister<DefaultGenericDashboardViewModel>();
+                    MainWindowViewModel.GetMainMenuDelegate = null;
+                }
+            }
+        }
+
         private sealed class WindowStandIn : IViewManager
         {
             public readonly List<IView> Shown = new List<IView>();
