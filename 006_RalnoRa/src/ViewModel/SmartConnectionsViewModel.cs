@@ -1974,7 +1974,7 @@ namespace RalnoRa.ViewModel
             bool resultWs = true, resultBillingData = true;
 
             //Hash de Password
-            smsSettings.SmsConfig.PasswordHash = Hash.GetHash(smsSettings.SmsConfig.Password, Hash.HashType.Sha1, new System.Text.ASCIIEncoding());
+            smsSettings.SmsConfig.PasswordHash = Hash.GetHash(smsSettings.SmsConfig.Password, Hash.HashType.SHA1, new System.Text.ASCIIEncoding());
 
             //Web Service Request
             if (!smsSettings.Active)
@@ -2419,7 +2419,7 @@ namespace RalnoRa.ViewModel
                     return false;
                 }
 
-                GlobalVars.GlobalImporterSettings = importer;
+                GlobalVars.SetGlobalIAImporterSettings(importer);
 
                 DataOperationsManager.OnUpdate(importer);
 

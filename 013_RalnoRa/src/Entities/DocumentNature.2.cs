@@ -8,8 +8,22 @@ namespace RalnoRa.Entities
     /// The code of a nature at the Portuguese tax authority, and the nature sets the SAF-T,
     /// ATCUD and Angolan e-invoicing rules work with.
     /// </summary>
+    /// <summary>How the documents of a nature are summed up: invoices, invoice-receipts, pro formas, or internal documents (quotes, orders).</summary>
+    public enum DocumentRecapType
+    {
+        InternalDocuments,
+        Invoices,
+        InvoiceReceipts,
+        ProFormaIntrastat
+    }
+
     public partial class DocumentNature
     {
+        public DocumentRecapType RecapType { get; set; }
+
+        /// <summary>The nature is an invoice of its own (a sale invoiced without being settled).</summary>
+        public bool IsInvoiceSheet { get; set; }
+
         private static readonly string[] SalesInvoiceNatures = { "FT", "FS", "FR", "ND", "NC" };
 
         private static readonly string[] MovementOfGoodsNatures = { "GR", "GT", "GA", "GC", "GD" };

@@ -22,6 +22,10 @@ namespace RalnoRa.Entities
 
         public virtual bool Active { get; set; }
 
+        /// <summary>The connection is being read or installed in the background (its commands wait).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsUpdating { get; set; }
+
         /// <summary>
         /// The type edited for this connection.
         /// </summary>

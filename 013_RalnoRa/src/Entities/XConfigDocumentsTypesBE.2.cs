@@ -48,6 +48,14 @@ namespace RalnoRa.Entities
 
         public bool HasStockMovement => StockFlow != (int)Entities.StockFlow.none;
 
+        /// <summary>
+        /// The stage of a sale the type's documents belong to: DocumentStageOpen for working documents
+        /// (quotes ORC, orders, pro formas FPF), DocumentStageProcessed for invoices, DocumentStageConference for
+        /// shipments; empty for the others.
+        /// </summary>
+        [RalnoRa.Utils.DBField(false)]
+        public string Group => IsWorkingDocument() || IsNature("ORC") || IsNature("FPF") ? "DocumentStageOpen" : IsInvoice() ? "DocumentStageProcessed" : IsShipmentDocument() ? "DocumentStageConference" : string.Empty;
+
         public bool IsNFe => IsNature("NFE");
 
         public bool IsNFCe => IsNature("NFC");

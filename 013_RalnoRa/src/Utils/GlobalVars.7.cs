@@ -369,6 +369,42 @@ namespace RalnoRa.Utils
         public static void LoadListXConfigDocumentsTypes()
         {
             GlobalListXConfigDocumentsTypes = new DocumentTypeProvider().GetAll();
+            LoadListDocumentTypes2();
+        }
+
+        /// <summary>
+        /// The document types (one per EDocumentType from Sales on, in its order, so the list is indexed
+        /// by it; the sales keyed DOC_RECAP_TYPE_SAL) and last the quotes (DOC_NATURE_ORCAMENTO), each
+        /// with the natures of the configured document types of its kind.
+        /// </summary>
+        public static void LoadListDocumentTypes2()
+        {
+            var types = new List<DocumentType>();
+            foreach (EDocumentType id in Enum.GetValues(typeof(EDocumentType)).Cast<EDocumentType>().Where(x => (int)x >= 0).Distinct().OrderBy(x => (int)x))
+            {
+                var configured = GlobalListXConfigDocumentsTypes.Where(x => x.DocumentType == (int)id);
+                types.Add(new DocumentType { Id = id, KeyId = id == EDocumentType.Sales ? GlobalConsts.DOC_RECAP_TYPE_SAL : id.ToString(), Description = id.ToString(), DocumentNatures = NaturesOf(configured) });
+            }
+            types.Add(new DocumentType
+            {
+                Id = EDocumentType.Sales,
+                KeyId = GlobalConsts.DOC_NATURE_ORCAMENTO,
+                Description = "ORC",
+                DocumentNatures = NaturesOf(GlobalListXConfigDocumentsTypes.Where(x => x.DocumentType == (int)EDocumentType.Sales && x.Group == "DocumentStageOpen"))
+            });
+            GlobalListDocumentTypes2 = types;
+        }
+
+        private static List<DocumentNature> NaturesOf(IEnumerable<XConfigDocumentsTypesBE> documentTypes)
+        {
+            return documentTypes.Where(x => !string.IsNullOrEmpty(x.InvoiceType)).GroupBy(x => x.InvoiceType).Select(x => new DocumentNature
+            {
+                KeyId = x.Key,
+                Description = x.First().Description,
+                IsInvoiceSheet = x.First().IsInvoice() && x.Key != "FR",
+                RecapType = x.Key == "FR" ? DocumentRecapType.InvoiceReceipts : x.Key == "PF" ? DocumentRecapType.ProFormaIntrastat
+                    : x.First().IsInvoice() ? DocumentRecapType.Invoices : DocumentRecapType.InternalDocuments
+            }).ToList();
         }
 
         public static void LoadListTerminals()

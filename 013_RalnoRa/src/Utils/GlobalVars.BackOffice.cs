@@ -7,6 +7,9 @@ namespace RalnoRa.Utils
     {
         private static IADocumentImporter _globalImporterSettings;
 
+        /// <summary>The SIBS payment account as last saved from the smart connections screen.</summary>
+        public static SIBSPayment GlobalSIBSSettings { get; set; }
+
         /// <summary>
         /// The settings of the AI invoice importer (its session token and import options), read
         /// from the configuration on first use.

@@ -36,6 +36,17 @@ namespace RalnoRa.Entities
 		public BillingData()
 		{
 		}
+
+		public BillingData Clone()
+		{
+			return (BillingData)MemberwiseClone();
+		}
+
+		/// <summary>The same licence, phone, e-mail and address.</summary>
+		public bool IsEquals(BillingData other)
+		{
+			return other != null && LicNumber == other.LicNumber && PhoneNumber == other.PhoneNumber && Email == other.Email && Address == other.Address;
+		}
 	}
 
 }

@@ -21,6 +21,9 @@ namespace RalnoRa.Entities
 			set{this._id = value;}
 		}
 		
+		/// <summary>The key screens look the type up by (GlobalConsts).</summary>
+		public string KeyId { get; set; }
+
 		public List<DocumentNature> DocumentNatures
 		{
 			get{return this._documentNatures;}

@@ -39,7 +39,13 @@ namespace RalnoRa.Entities
         USER = 24,
         /// <summary>The XD Web API service (installed and credentialed from the smart connections screen).</summary>
         XDWEBAPI = 25,
-        WebAPI = XDWEBAPI
+        WebAPI = XDWEBAPI,
+        /// <summary>The smart connections screen's names of the items app, the kitchen screen and the AI document importer.</summary>
+        XDServiceItems = XDItems,
+        XDService_KitchenScreen = KitchenDisplay,
+        IADocumentImporter = IAInvoice,
+        /// <summary>The SMS service account (XD SMS).</summary>
+        QUAMEVEL = 26
     }
 
     public enum SmartConnectionServer

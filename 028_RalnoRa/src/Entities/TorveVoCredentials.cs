@@ -61,6 +61,9 @@ namespace RalnoRa.Entities
 			set { active = value; }
 		}
 
+		/// <summary>The local service of these credentials (the Web API) is running.</summary>
+		public bool Running { get; set; }
+
 		public override bool IsExpired
 		{
 			get{

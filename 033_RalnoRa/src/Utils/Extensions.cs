@@ -60,6 +60,11 @@ namespace RalnoRa.Utils {
         /// <summary>
         /// Function <c>ToInt</c> converts boolean to type int
         /// </summary>
+        /// <summary>The value of an enum member as a number (what it is stored and sent as).</summary>
+        public static int ToInt(this Enum value) {
+            return Convert.ToInt32(value);
+        }
+
         public static int ToInt(this bool value) {
             return value ? 1 : 0;
         }

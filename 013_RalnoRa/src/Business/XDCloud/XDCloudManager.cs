@@ -57,6 +57,41 @@ namespace RalnoRa.Business.XDCloud
             return Validate(settings.Account, settings.Pass);
         }
 
+        /// <summary>Removes the store's account from the service and the stored settings.</summary>
+        public bool DeleteCredentials(RalnoRa.Entities.XDCloud settings)
+        {
+            if (!Upload("/accounts", "DELETE", new { settings.Account, settings.Store, settings.StoreId }))
+                return false;
+            new ConfigProvider().Delete(settings);
+            _settings = null;
+            return true;
+        }
+
+        /// <summary>Tells the service the credentials the cloud reaches the store's local Web API with.</summary>
+        public bool UpdateWebAPI(RalnoRa.Entities.XDCloud settings, RalnoRa.Entities.TorveVoCredentials webApi)
+        {
+            return Upload("/accounts/webapi", "PUT", new { settings.Account, settings.Store, settings.StoreId, webApi.Username, webApi.Password, webApi.Terminal });
+        }
+
+        private static bool Upload(string path, string method, object content)
+        {
+            try
+            {
+                using (var client = new WebClient())
+                {
+                    client.Encoding = Encoding.UTF8;
+                    client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    client.UploadString(BaseUrl.TrimEnd('/') + path, method, JsonConvert.SerializeObject(content));
+                }
+                return true;
+            }
+            catch (WebException ex)
+            {
+                Log.Write("XDCloud: the account service did not answer " + method + " " + path, ex);
+                return false;
+            }
+        }
+
         private static bool Validate(string account, string pass)
         {
             try

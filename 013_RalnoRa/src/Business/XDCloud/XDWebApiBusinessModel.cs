@@ -88,6 +88,32 @@ namespace RalnoRa.Business.XDCloud
             return Installed;
         }
 
+        /// <summary>The service is installed here and can be removed (Windows only).</summary>
+        public bool CanUninstall()
+        {
+            VerifyService();
+            return Installed && Platform.IsWindows;
+        }
+
+        /// <summary>Stops and removes the service.</summary>
+        public bool Uninstall()
+        {
+            if (!Platform.IsWindows)
+                return false;
+            Run("sc.exe", "stop " + ServiceName);
+            bool removed = Run("sc.exe", "delete " + ServiceName);
+            VerifyService();
+            return removed;
+        }
+
+        /// <summary>Deletes the unpacked service and the downloaded package.</summary>
+        public bool CleanInstallFiles()
+        {
+            if (Directory.Exists(InstallFolder))
+                Directory.Delete(InstallFolder, true);
+            return CleanTmpfiles();
+        }
+
         public bool CleanTmpfiles()
         {
             if (Directory.Exists(TempFolder))

@@ -5,6 +5,21 @@ namespace RalnoRa.Entities.SIBS
     /// </summary>
     public class SIBSSettings
     {
+        public SIBSSettings()
+        {
+        }
+
+        /// <summary>The gateway credentials of the stored payment account.</summary>
+        public SIBSSettings(RalnoRa.Entities.SIBSPayment sibs)
+        {
+            TerminalId = sibs.TerminalId;
+            ClientId = System.Guid.TryParse(sibs.ClientId, out System.Guid clientId) ? clientId : System.Guid.Empty;
+            Token = sibs.SibsToken;
+            SecretKey = sibs.SecretKey;
+            Entity = sibs.Entity;
+            MinimumExpirationDays = sibs.MinimumExpirationDays;
+        }
+
         public string UserId { get; set; }
 
         public string TerminalId { get; set; }

@@ -54,7 +54,12 @@ namespace RalnoRa.Entities.SMS
 
         public string Id { get { return "SMS_APIKey"; } }
 
-        public string SecondaryId { get {return SolroMex.Number; } }
+        public string SecondaryId { get; set; } = SolroMex.Number;
+
+        public SmsConfig Clone()
+        {
+            return (SmsConfig)MemberwiseClone();
+        }
 
         public string Serialize()
         {

@@ -44,6 +44,13 @@ namespace RalnoRa.GC.Core.ViewModel
         public bool Handled { get; set; }
     }
 
+    /// <summary>Asks the screen why a service order's state changes; it answers Sucess and the reason.</summary>
+    public class StatusChangeEventArgs : EventArgs
+    {
+        public bool Sucess { get; set; }
+        public string ChangeReason { get; set; }
+    }
+
     /// <summary>Asks the screen which of an entity's e-mail addresses (or phone numbers) to send to.</summary>
     public class RequestMailSelectionEventArgs : EventArgs
     {

@@ -821,7 +821,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public override void SaveEntity(CommandParameter param)
         {
-            SaveServiceOrder(false, OperationTypes.Update, true);
+            SaveServiceOrder(false, OperationTypes.update, true);
         }
 
         private bool SaveServiceOrder(bool OverrideStatus, OperationTypes OperationForOverride, bool initNewAfer, bool IsAutoSave = false)
@@ -846,7 +846,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                 if (string.IsNullOrEmpty(errors))
                 {
-                    OperationTypes opType = _isnew ? OperationTypes.Insert : OperationTypes.Update;
+                    OperationTypes opType = _isnew ? OperationTypes.create : OperationTypes.update;
                     // bErrorContratoCliente starts true and means the save may go on. The
                     // override, reason and contract checks below can set it to false, and then
                     // nothing is saved and no message is shown, yet the method still reaches the
@@ -939,7 +939,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // Any exception during the save is shown and reported as false, the same as a
                 // failed save.
                 MessageDispatcher.ViewMessage(
-                    ViewMessageImage.Exception,
+                    ViewMessageImage.Critical,
                     Language.Translate("Aviso"),
                     ex.Message);
                 return false;

@@ -125,7 +125,7 @@ namespace RalnoRa.GC.Core.ViewModel
             Menu.Items[0].Items.Insert(2, _lockUnlockGroup);
               
             _layoutProvider = new LayoutProvider();
-            _layouts = _layoutProvider.GetLayoutsForPath(Extensions.GetLayoutPath(typeof(ServiceOrder)), false, true, true, true, true);    
+            _layouts = _layoutProvider.GetLayoutsForPath(Utils.Extensions.GetLayoutPath(typeof(ServiceOrder)), false, true, true, true, true);    
             BuldPrintMenu();
 
             //Search bar code
@@ -169,7 +169,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
              MenuGroup optionsGroup = new MenuGroup("optionGroup", Language.Translate(40873));      
              var ordemQuote = 0;
-             SplitMenuButton quotes = CreateSplitMenuButton("IssueQuote", Language.Translate(42637), "16x16/invoice.png", "32x32/invoice.png");
+             SplitMenuButton quotes = CreateSplitMenuButton("IssueQuote", Language.Translate(42637), "16x16/invoice.png", "32x32/invoice.png", new List<MenuButton>());
              var natureQuote = GlobalVars.GlobalListDocumentTypes2.FirstOrDefault(x => x.KeyId == GlobalConsts.DOC_NATURE_ORCAMENTO).DocumentNatures.FirstOrDefault(d => d.RecapType == DocumentRecapType.InternalDocuments);
 
              foreach (XConfigDocumentsTypesBE StaticDocument in GlobalVars.GlobalListXConfigDocumentsTypes.Where(x => x.Group == "DocumentStageOpen").ToList())
@@ -184,7 +184,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
              //Invoice
             var ordemInvoice = 0;
-            SplitMenuButton invoice = CreateSplitMenuButton("IssueInvoice", Language.Translate(42638), "16x16/invoice.png", "32x32/invoice.png");
+            SplitMenuButton invoice = CreateSplitMenuButton("IssueInvoice", Language.Translate(42638), "16x16/invoice.png", "32x32/invoice.png", new List<MenuButton>());
             var documenType = GlobalVars.GlobalListDocumentTypes2.FirstOrDefault(x => x.KeyId == GlobalConsts.DOC_RECAP_TYPE_SAL);
             var natureInv1 = documenType.DocumentNatures.FirstOrDefault(d => d.IsInvoiceSheet == true);
             var natureInv2 = documenType.DocumentNatures.FirstOrDefault(d => d.RecapType == DocumentRecapType.ProFormaIntrastat);

@@ -1,0 +1,60 @@
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Presenter;
+using static RalnoRa.Utils.Localization;
+
+namespace RalnoRa.ViewModel
+{
+    /// <summary>
+    /// The customers' contracts of the S.A.T. (ribbon "Contract", opened from the contracts list):
+    /// one contract at a time, edited as a copy and saved through EntityContractPresenter. A
+    /// contract needs its customer and type and an id no other contract has; one that documents
+    /// were issued under is not deleted.
+    /// </summary>
+    public class EntityContractViewModel : RecordViewModel<EntityContract>
+    {
+        private readonly EntityContractPresenter _presenter = new EntityContractPresenter(true);
+
+        public EntityContract EntityContract
+        {
+            get { return Record; }
+            set { Record = value; }
+        }
+
+        protected override string RecordProperty
+        {
+            get { return "EntityContract"; }
+        }
+
+        protected override EntityContract NewRecord()
+        {
+            return new EntityContract { Id = _presenter.GetNextId() };
+        }
+
+        protected override bool CanSaveRecord(EntityContract record)
+        {
+            return record.ContractEntity != null && !string.IsNullOrEmpty(record.ContractEntityKeyId) && record.ContractType != null && _presenter.Validate(record, IsNew, false).Success;
+        }
+
+        protected override string DeleteRefusal(EntityContract record)
+        {
+            return _presenter.HasDocuments(record.Id) ? Language.Translate("O contrato tem documentos associados!") : null;
+        }
+
+        protected override object KeyOf(EntityContract record)
+        {
+            return record.Id;
+        }
+
+        public override PresenterBase<EntityContract> Presenter
+        {
+            get { return _presenter; }
+        }
+
+        public override string Title
+        {
+            get { return Language.Translate(38759) + (IsNew ? string.Empty : ": " + Record.Id + " " + Record.ContractEntityName); }
+        }
+    }
+}

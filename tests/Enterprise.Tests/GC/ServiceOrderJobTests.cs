@@ -1,0 +1,68 @@
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// A service order (ServiceOrderViewModel, as the S.A.T. ribbon opens it) on the test database:
+    /// without an assistance type it is refused; filled in it is saved under its series and number,
+    /// with its customer, accessories and state history, and typing its number reads it back.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class ServiceOrderJobTests
+    {
+        [Fact]
+        public void AServiceOrderIsSavedAndReadBackByItsNumber()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher { Answer = MessageResult.No };
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (var db = new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    new SimpleObjectProvider<ServiceOrderState>(db.Context).Save(new ServiceOrderState { KeyId = "AB", Description = "Open" }, true);
+                    new SimpleObjectProvider<ServiceOrderPriority>(db.Context).Save(new ServiceOrderPriority { KeyId = "N", Description = "Normal" }, true);
+                    new SimpleObjectProvider<AssistanceType>(db.Context).Save(new AssistanceType { KeyId = "W", Description = "Warranty" }, true);
+
+                    var order = new ServiceOrderViewModel();
+                    Assert.True(order.IsNew);
+                    Assert.Equal(1, order.Number);
+                    order.EntityId = "C1";
+                    order.ServiceOrder.BreakdownDescription = "Does not start";
+                    order.SelectedAccessories.Add(new Accessory { Description = "Charger", SerialNumber = "CH-1" });
+                    order.SaveEntity(null);
+                    Assert.True(order.IsNew);
+                    Assert.Contains(dispatcher.Messages, m => m.Contains("tipo de assistência"));
+
+                    order.AssistanceTypeKeyId = "W";
+                    order.SaveEntity(null);
+                    Assert.False(order.IsNew);
+
+                    var reopened = new ServiceOrderViewModel();
+                    Assert.Equal(2, reopened.Number);
+                    reopened.Number = 1;
+                    Assert.False(reopened.IsNew);
+                    Assert.Equal("C1", reopened.EntityId);
+                    Assert.Equal("Customer", reopened.ServiceOrder.Entity.Name);
+                    Assert.Equal("Does not start", reopened.ServiceOrder.BreakdownDescription);
+                    Assert.Equal("AB", reopened.ServiceOrderStatusKeyId);
+                    Assert.Equal("W", reopened.AssistanceTypeKeyId);
+                    Assert.Equal("CH-1", Assert.Single(reopened.SelectedAccessories).SerialNumber);
+                    Assert.Equal(1L, System.Convert.ToInt64(db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM ServiceOrderStateHistory WHERE NewState = 'AB';")));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+    }
+}
