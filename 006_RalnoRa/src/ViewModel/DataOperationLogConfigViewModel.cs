@@ -7,7 +7,7 @@ using RalnoRa.Framework;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
-namespace RalnoRa.ViewModel
+namespace RalnoRa.GC.ViewModel
 {
     /// <summary>
     /// Which operations on each loggable record type go to the data operation log (the GDPR

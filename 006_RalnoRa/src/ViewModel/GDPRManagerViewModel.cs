@@ -5,6 +5,7 @@ using System.Text;
 using RalnoRa.Framework;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.ViewModel;
 using RalnoRa.GC.Reports;
 using RalnoRa.GC.Reports.Reports;
 using RalnoRa.Utils;

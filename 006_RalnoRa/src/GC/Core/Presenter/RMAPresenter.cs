@@ -7,14 +7,14 @@ using RalnoRa.Framework;
 namespace RalnoRa.GC.Core.Presenter
 {
     /// <summary>
-    /// The RMAs (RMAProvider) and the return types and reasons they are filed under (simple tables
-    /// ReturnTypes and ReturnReasons).
+    /// The RMAs (RMAProvider) and the return types and reasons they are filed under (through their
+    /// presenters).
     /// </summary>
     public class RMAPresenter : PresenterBase<RMA>
     {
         private readonly RMAProvider _provider = new RMAProvider();
-        private readonly SimpleObjectProvider<ReturnType> _returnTypeProvider = new SimpleObjectProvider<ReturnType>();
-        private readonly SimpleObjectProvider<ReturnReason> _returnReasonProvider = new SimpleObjectProvider<ReturnReason>();
+        private readonly ReturnTypePresenter _returnTypePresenter = new ReturnTypePresenter();
+        private readonly ReturnReasonPresenter _returnReasonPresenter = new ReturnReasonPresenter();
 
         public RMA Get(string rmaId)
         {
@@ -28,22 +28,22 @@ namespace RalnoRa.GC.Core.Presenter
 
         public List<ReturnType> GetAllReturnTypes()
         {
-            return _returnTypeProvider.GetAll();
+            return _returnTypePresenter.GetEntityList();
         }
 
         public List<ReturnReason> GetAllReturnReasons()
         {
-            return _returnReasonProvider.GetAll();
+            return _returnReasonPresenter.GetEntityList();
         }
 
         public bool SaveReturnType(ReturnType returnType, bool isNew)
         {
-            return _returnTypeProvider.Save(returnType, isNew);
+            return _returnTypePresenter.Save(returnType, isNew);
         }
 
         public bool SaveReturnReason(ReturnReason returnReason, bool isNew)
         {
-            return _returnReasonProvider.Save(returnReason, isNew);
+            return _returnReasonPresenter.Save(returnReason, isNew);
         }
 
         public override List<RMA> GetEntityList(bool LoadFullData = false)

@@ -637,7 +637,7 @@ namespace RalnoRa.GC.Core.ViewModel
             get { return "columnGeneratorStyleWithWidth"; }
         }
 
-        public override void SaveEntity(CommandParameter param)
+        public override void SaveEntity(CommandParameter param = null)
         {
             //Validate permissions
             string auxName = _isnew ? ".new" : ".edit";
@@ -789,7 +789,7 @@ namespace RalnoRa.GC.Core.ViewModel
             return true;
         }
 
-        public override void NewEntity(CommandParameter param)
+        public override void NewEntity(CommandParameter param = null)
         {
             // Nothing changes when CanCloseRecord refuses.
             if (this.CanCloseRecord())
@@ -820,7 +820,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        public override void DeleteEntity(CommandParameter param)
+        public override void DeleteEntity(CommandParameter param = null)
         {
             if (!CanDelete()) { return; }
 
