@@ -1,3 +1,4 @@
+using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
@@ -57,6 +58,61 @@ namespace Enterprise.Tests.GC
                     Assert.Equal("W", reopened.AssistanceTypeKeyId);
                     Assert.Equal("CH-1", Assert.Single(reopened.SelectedAccessories).SerialNumber);
                     Assert.Equal(1L, System.Convert.ToInt64(db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM ServiceOrderStateHistory WHERE NewState = 'AB';")));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        /// <summary>
+        /// A state that closes orders closes the order on its save (logged as a close); a closed order
+        /// is refused further saves until it is reopened (logged as a reopen).
+        /// </summary>
+        [Fact]
+        public void AClosingStateClosesTheOrderUntilItIsReopened()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher { Answer = MessageResult.No };
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (var db = new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    new SimpleObjectProvider<ServiceOrderState>(db.Context).Save(new ServiceOrderState { KeyId = "AB", Description = "Open" }, true);
+                    new SimpleObjectProvider<ServiceOrderState>(db.Context).Save(new ServiceOrderState { KeyId = "RP", Description = "Repaired", CloseServiceOrder = true }, true);
+                    new SimpleObjectProvider<ServiceOrderPriority>(db.Context).Save(new ServiceOrderPriority { KeyId = "N", Description = "Normal" }, true);
+                    new SimpleObjectProvider<AssistanceType>(db.Context).Save(new AssistanceType { KeyId = "W", Description = "Warranty" }, true);
+
+                    var order = new ServiceOrderViewModel();
+                    order.EntityId = "C1";
+                    order.AssistanceTypeKeyId = "W";
+                    order.SaveEntity(null);
+                    order.ServiceOrderStatusKeyId = "RP";
+                    order.SaveEntity(null);
+                    Assert.True(order.ServiceOrder.Closed);
+                    Assert.True(order.ShowStamp);
+
+                    dispatcher.Messages.Clear();
+                    order.ServiceOrder.BreakdownDescription = "Changed after closing";
+                    order.SaveEntity(null);
+                    Assert.Contains(dispatcher.Messages, m => m.Contains("O.A.T. fechada"));
+
+                    order.ServiceOrderStatusKeyId = "AB";
+                    order.UnlockServiceOrder();
+                    Assert.False(order.ServiceOrder.Closed);
+
+                    var reopened = new ServiceOrderViewModel();
+                    reopened.Number = 1;
+                    Assert.False(reopened.ServiceOrder.Closed);
+                    Assert.Equal("AB", reopened.ServiceOrderStatusKeyId);
+                    string operations = string.Join(",", db.Context.GetDataTable("SELECT OperationType FROM ServiceOrderStateHistory ORDER BY ChangeDate, OperationType;").Rows
+                        .Cast<System.Data.DataRow>().Select(r => ((OperationTypes)System.Convert.ToInt32(r[0])).ToString()));
+                    Assert.Equal("create,close,reopen", operations);
                 }
             }
             finally
