@@ -1,7 +1,10 @@
+using System.Collections.Generic;
+using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Presenter;
+using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.ViewModel
@@ -20,6 +23,47 @@ namespace RalnoRa.ViewModel
         {
             get { return Record; }
             set { Record = value; }
+        }
+
+        public List<EntityContractType> ContractTypes
+        {
+            get { return _presenter.EntityContractTypeList; }
+        }
+
+        public List<EntityContractGroup> ContractGroups
+        {
+            get { return _presenter.EntityContractGroupList; }
+        }
+
+        /// <summary>The contract's customer, by key (an unknown key leaves it without one).</summary>
+        public string EntityKeyId
+        {
+            get { return Record.ContractEntity?.KeyId; }
+            set
+            {
+                Record.ContractEntity = !string.IsNullOrEmpty(value) && GlobalVars.GlobalDictionaryEntities.ContainsKey(value) ? GlobalVars.GlobalDictionaryEntities[value] : null;
+                RaiseProperties();
+            }
+        }
+
+        public int ContractTypeId
+        {
+            get { return Record.ContractType?.Id ?? 0; }
+            set { Record.ContractType = ContractTypes.FirstOrDefault(x => x.Id == value); }
+        }
+
+        public int ContractGroupId
+        {
+            get { return Record.ContractGroup?.Id ?? 0; }
+            set { Record.ContractGroup = ContractGroups.FirstOrDefault(x => x.Id == value); }
+        }
+
+        protected override void RaiseProperties()
+        {
+            base.RaiseProperties();
+            RaisePropertyChanged("EntityKeyId");
+            RaisePropertyChanged("ContractTypeId");
+            RaisePropertyChanged("ContractGroupId");
         }
 
         protected override string RecordProperty

@@ -349,12 +349,13 @@ namespace RalnoRa.GC.Core.ViewModel
             return false;
         }
 
-        /// <summary>The hours the contract's interventions spent are kept on the contract.</summary>
+        /// <summary>The hours the contract's interventions spent (and those left) are kept on the contract.</summary>
         private void UpdateEntityContractHours()
         {
             if (_entityContract == null)
                 return;
             _entityContract.UsedHours = new InterventionProvider().GetAllFromEntityContract(_entityContract.Id).Sum(x => x.SpentHours);
+            _entityContract.AvailableHours = _entityContract.TotalHours - _entityContract.UsedHours;
             EntityContractPresenter.Save(_entityContract, false);
         }
 
