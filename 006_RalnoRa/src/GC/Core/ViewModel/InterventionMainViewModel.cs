@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
+using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Printing;
 using RalnoRa.Utils;
@@ -22,6 +23,12 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public InterventionMainViewModel() : base(false, true)
         {
+        }
+
+        /// <summary>A new intervention; the screen calls it without a parameter when it is shown empty.</summary>
+        public override void NewEntity(CommandParameter param = null)
+        {
+            base.NewEntity(param);
         }
 
         /// <summary>The closed stamp over the screen (hidden by the user once read).</summary>
