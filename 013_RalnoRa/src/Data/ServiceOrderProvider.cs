@@ -170,6 +170,7 @@ namespace RalnoRa.Data
                 entity.Phone1, entity.ContactEmail, so.Priority?.KeyId, so.DeliveryForecast, so.BreakdownDescription, so.TechnicalReport, so.AdditionalObservations, so.Deleted,
                 so.DeletedDate, so.AssistanceType?.KeyId ?? string.Empty, so.BreakdownResponsible, so.EquipmentPassword, so.Closed, so.EntityContractId
             };
+            bool committed = false;
             try
             {
                 _currentDb.StartTransaction();
@@ -219,12 +220,31 @@ namespace RalnoRa.Data
                         });
                 }
                 _currentDb.CommitTransaction();
+                committed = true;
                 so.OriginalStatus = so.Status?.KeyId;
+
+                // The RMAs and interventions added on the order's screen (kept in its lists until
+                // then) are written with it, under its Guid.
+                var rmaProvider = new RMAProvider(_currentDb);
+                foreach (RMA rma in so.RmaList)
+                {
+                    rma.ServiceOrderGuid = so.Guid;
+                    rmaProvider.Save(rma, rma.IsNew);
+                }
+                var interventionProvider = new InterventionProvider(_currentDb);
+                foreach (Intervention intervention in so.Interventions)
+                {
+                    intervention.ServiceOrderGuid = so.Guid;
+                    intervention.ServiceOrderSerie = so.SerieId;
+                    intervention.ServiceOrderNumber = so.Number;
+                    interventionProvider.Save(intervention, !interventionProvider.Exists(intervention.Guid));
+                }
                 return true;
             }
             catch (Exception ex)
             {
-                _currentDb.RollbackTransaction();
+                if (!committed)
+                    _currentDb.RollbackTransaction();
                 Log.Write(ex);
                 return false;
             }
