@@ -59,6 +59,11 @@ namespace RalnoRa.Entities.SMS
         /// <summary>The licence number the settings are kept under; this licence's unless set.</summary>
         public string SecondaryId { get { return _secondaryId ?? SolroMex.Number; } set { _secondaryId = value; } }
 
+        public SmsConfig Clone()
+        {
+            return (SmsConfig)MemberwiseClone();
+        }
+
         public string Serialize()
         {
             if (this == null)
