@@ -8,8 +8,22 @@ namespace RalnoRa.Entities
     /// The code of a nature at the Portuguese tax authority, and the nature sets the SAF-T,
     /// ATCUD and Angolan e-invoicing rules work with.
     /// </summary>
+    /// <summary>How the documents of a nature are summed up: invoices, invoice-receipts, pro formas, or internal documents (quotes, orders).</summary>
+    public enum DocumentRecapType
+    {
+        InternalDocuments,
+        Invoices,
+        InvoiceReceipts,
+        ProFormaIntrastat
+    }
+
     public partial class DocumentNature
     {
+        public DocumentRecapType RecapType { get; set; }
+
+        /// <summary>The nature is an invoice of its own (a sale invoiced without being settled).</summary>
+        public bool IsInvoiceSheet { get; set; }
+
         private static readonly string[] SalesInvoiceNatures = { "FT", "FS", "FR", "ND", "NC" };
 
         private static readonly string[] MovementOfGoodsNatures = { "GR", "GT", "GA", "GC", "GD" };
@@ -119,6 +133,17 @@ namespace RalnoRa.Entities
                 return !InvoiceNatures.Contains(source) && !RectifyingNatures.Contains(source) && !ReceiptNatures.Contains(source);
 
             return !RectifyingNatures.Contains(source) && !ReceiptNatures.Contains(source);
+        }
+
+        /// <summary>
+        /// The natures (of the configured document types) whose documents may be converted into one
+        /// of nature "target", by IsInAllowedReferenceOrConversionNatures.
+        /// </summary>
+        public static List<string> GetAllowedConversionNatures(string target)
+        {
+            return (RalnoRa.Utils.GlobalVars.GlobalListXConfigDocumentsTypes ?? new List<XConfigDocumentsTypesBE>())
+                .Select(x => x.InvoiceType).Where(x => !string.IsNullOrEmpty(x)).Distinct()
+                .Where(source => IsInAllowedReferenceOrConversionNatures(target, source)).ToList();
         }
 
         private static DocumentNature Nature(string keyId, string atKeyId, string description)

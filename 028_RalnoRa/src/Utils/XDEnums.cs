@@ -1288,7 +1288,9 @@ namespace RalnoRa.Utils
 		/// <summary>FGM pro forma documents (no print from the document view).</summary>
 		FgmProForma = 16,
 		/// <summary>Documents received through electronic invoicing.</summary>
-		EInvoicing = 17
+		EInvoicing = 17,
+		/// <summary>Documents of the commercial management POS (offered only with the GestãoComercial module).</summary>
+		POS_XDGestComercial = 18
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]
