@@ -37,8 +37,8 @@ namespace RalnoRa.Utils
             provider.Save(new XConfigDocumentsTypesBE
             {
                 Id = System.Convert.ToInt32(db.ExecuteScalarCommand("SELECT COALESCE(MAX(Id), 0) + 1 FROM XConfigDocumentsTypes;")),
-                KeyId = keyId, InvoiceType = keyId, Description = description, DocumentType = (int)EDocumentType.ManualCheckingAccount,
-                EntityType = entityType, CheckingAccountFlow = (int)flow
+                KeyId = keyId, InvoiceType = "CC", Description = description, DocumentType = (int)EDocumentType.ManualCheckingAccount,
+                EntityType = entityType, DefaultEntityType = entityType, CheckingAccountFlow = (int)flow
             }, true);
             if (GlobalVars.GlobalListXConfigDocumentsTypes != null && !GlobalVars.GlobalListXConfigDocumentsTypes.Any(x => x.KeyId == keyId))
                 GlobalVars.GlobalListXConfigDocumentsTypes.Add(provider.Get(keyId));

@@ -12,8 +12,9 @@ namespace Enterprise.Tests.GC
 {
     /// <summary>
     /// The manual current-account entries screen (ribbon ManualCheckingAccount): an amount that
-    /// customer C1 owes, entered on a debit type of invoice type CC by the customer's code and
-    /// saved, moves the customer's balance and is listed again when the screen is opened anew.
+    /// customer C1 owes, entered on the customer debit type (CCC, as the database gets it) by the
+    /// customer's code and saved, moves the customer's balance and is listed again when the screen
+    /// is opened anew.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ManualCheckingAccountJobTests
@@ -29,16 +30,10 @@ namespace Enterprise.Tests.GC
                 using (var database = new SalesDatabase())
                 {
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
-                    var types = new DocumentTypeProvider(database.Context);
-                    types.Save(new XConfigDocumentsTypesBE
-                    {
-                        Id = 90, KeyId = "CCC", InvoiceType = "CC", Description = "Customer debit", DocumentType = (int)EDocumentType.ManualCheckingAccount,
-                        DefaultEntityType = 0, CheckingAccountFlow = (int)BalanceTypes.debit
-                    }, true);
-                    GlobalVars.GlobalListXConfigDocumentsTypes.Add(types.Get("CCC"));
+                    UpdateScripts.CreateManualCheckingAccountDocTypes(database.Context);
 
                     var screen = new ManualCheckingAccountViewModel(0);
-                    screen.Type = 90;
+                    screen.Type = screen.DocumentTypesList.Single(x => x.KeyId == "CCC").Id;
                     screen.Series = GlobalVars.GlobalListXConfigDocumentsSeries.First(x => !x.Rectifying).Id;
                     screen.AccountId = "C1";
                     screen.Amount = 40m;
