@@ -853,7 +853,10 @@ namespace RalnoRa.Utils
 		Invoice = Immediate,
 		ByValue = Voucher,
 		Tax = CheckingAccount,
-		/// <summary>The points' value as a voucher (paying a document), with no product discount line.</summary>
+		// The back office's names: the points buy a voucher (worth the point system's tier), also
+		// when a sale is paid with points.
+		Percentage = Voucher,
+		Value = Voucher,
 		SkipProductDiscountValue = Voucher
 	}
 

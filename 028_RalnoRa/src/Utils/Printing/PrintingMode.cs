@@ -17,10 +17,18 @@ namespace RalnoRa.Utils.Printing
 		/// Identifies the export print mode.
 		/// </summary>
 		Export = 2048,
-		/// <summary>
-		/// Straight to the printer (the names the bulk and voucher screens use for Print).
-		/// </summary>
+
+		// The names the back office's screens give the same modes: straight to the printer (labels
+		// included), a view of the result only, a PDF export.
+		Direct = Print,
+		Printing = Print,
 		Printer = Print,
+		Bitmap = Print,
+		ModifyLabel = Print,
+		ModifyRegion = Print,
+		SaveRegionByEntityKey = Print,
+		ViewOnly = Preview,
+		PdfExport = Export,
 		Silent = Print
 	}
 }

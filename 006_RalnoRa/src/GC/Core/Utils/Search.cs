@@ -98,7 +98,7 @@ namespace RalnoRa.GC.Core.Utils
         /// <summary>
         /// Uses an in-memory list instead of a presenter and is never cached.
         /// </summary>
-        public static T FindEntity<T>(List<T> list, T currentEntity, string initialSearchString, bool newEntityButtonVisible = false, string title = null)
+        public static T FindEntity<T>(List<T> list, T currentEntity = null, string initialSearchString = "", bool newEntityButtonVisible = false, string title = null)
             where T : class
         {
             var viewFactory = ViewFactoryService.GetService<SearchViewModel>();
@@ -181,6 +181,9 @@ namespace RalnoRa.GC.Core.Utils
 
             return !search.Success ? default(T) : (T)search.ReturnEntity;
         }
+
+        /// <summary>The search over the presenter's list, with nothing chosen yet.</summary>
+        public static object FindEntity(PresenterBase presenter) => FindEntity(presenter, null, string.Empty, false);
 
         public static object FindEntity(PresenterBase presenter, object currentEntity, string initialSearchString, bool newEntityButtonVisible, bool cached = false)
         {

@@ -56,7 +56,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // The default period runs from one month ago to now.
             _endDate = DateTime.Now;
             _startDate = DateTime.Now.AddMonths(-1);
-            CustomerPresenter = new EntityPresenter();
+            CustomerPresenter = new EntityPresenter(EntityTypes.CUSTOMER);
             // These nullable settings keep null when nothing is stored, which leaves the matching
             // tri-state option undetermined.
             _sendLiquidationWarning = ConfigHelper.Load<bool?>("CustomerMailing");
