@@ -981,7 +981,13 @@ namespace RalnoRa
             Income = Sales,
             Invoices = Sales,
             Expense = Purchase,
-            DocAll = NotDefined
+            DocAll = NotDefined,
+            // The kinds the bulk (spreadsheet) document generation screen is opened with; the
+            // ribbon opens it with the sales and purchase kinds above.
+            Sale = 11,
+            GoodsDeliveryNote = 12,
+            ReturnShipping = 13,
+            SimpleInvoice = 14
         }
 
         /// <summary>

@@ -41,6 +41,11 @@ namespace RalnoRa.Entities
         public Guid LinkedTo { get; set; }
 
         /// <summary>
+        /// External reference of the document the row belongs to (spreadsheet generation groups rows by it).
+        /// </summary>
+        public string ExtraReference { get; set; }
+
+        /// <summary>
         /// Line whose item is the model for creating the item when it does not exist.
         /// </summary>
         public DocumentDetail ModelItemBE { get; set; }

@@ -1,7 +1,7 @@
 namespace RalnoRa.Utils
 {
     /// <summary>
-    /// Values are explicit and 2 is unused. Convert stored integers by value, never by position.
+    /// Values are explicit. Convert stored integers by value, never by position.
     /// </summary>
     public enum BulkDocumentGenerationSettingsStatus
     {
@@ -9,9 +9,12 @@ namespace RalnoRa.Utils
         Imported = 0,
         [EnumDisplayName("Processado")]
         Processed = 1,
+        /// <summary>The document of the row could not be calculated (its error is shown on the row).</summary>
+        ErrorComputingDocument = 2,
         [EnumDisplayName("Gravado")]
         Saved = 3,
         [EnumDisplayName("Com Erros")]
-        WhitErrors = 4
+        WhitErrors = 4,
+        DocumentProcessed = Processed
     }
 }

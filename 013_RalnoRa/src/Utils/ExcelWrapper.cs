@@ -1,3 +1,5 @@
+using System.Data;
+using System.Linq;
 using ClosedXML.Excel;
 
 namespace RalnoRa.Utils
@@ -22,6 +24,37 @@ namespace RalnoRa.Utils
         public void SaveAs(string filePath)
         {
             Workbook.SaveAs(filePath);
+        }
+
+        /// <summary>
+        /// The workbook's sheets as tables of text, one per sheet: the first used row gives the
+        /// column names (a blank one "[BLANK&lt;i&gt;]", a repeated one "Column &lt;i&gt;", as pasted data
+        /// is read), the other rows the values.
+        /// </summary>
+        public DataSet GetDataSet()
+        {
+            var dataSet = new DataSet();
+            foreach (IXLWorksheet sheet in Workbook.Worksheets)
+            {
+                var table = new DataTable(sheet.Name);
+                IXLRange range = sheet.RangeUsed();
+                if (range != null)
+                {
+                    int columns = range.ColumnCount();
+                    var header = range.FirstRow();
+                    for (int i = 0; i < columns; i++)
+                    {
+                        string name = header.Cell(i + 1).GetFormattedString().Trim();
+                        table.Columns.Add(string.IsNullOrWhiteSpace(name) ? string.Format("[BLANK{0}]", i) : table.Columns.Contains(name) ? string.Format("Column {0}", i) : name);
+                    }
+                    foreach (var row in range.Rows().Skip(1))
+                    {
+                        table.Rows.Add(Enumerable.Range(1, columns).Select(i => (object)row.Cell(i).GetFormattedString()).ToArray());
+                    }
+                }
+                dataSet.Tables.Add(table);
+            }
+            return dataSet;
         }
     }
 }

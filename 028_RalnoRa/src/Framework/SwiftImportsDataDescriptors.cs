@@ -216,6 +216,19 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// Takes a table already read (a spreadsheet's sheet) as the data; false when it has no columns.
+        /// </summary>
+        public bool Parse(DataTable data)
+        {
+            if (data == null || data.Columns.Count == 0)
+            {
+                return false;
+            }
+            _source = data;
+            return true;
+        }
+
+        /// <summary>
         /// Fingerprints the column names and their order, so an import mapping can be found again
         /// for pasted data with the same headers. Returns an empty string when no data was parsed
         /// or on error.

@@ -104,6 +104,9 @@ namespace RalnoRa.Framework
                         // without a user.
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
                         break;
+                    case SecondaryIdMode.XmlPerModule:
+                        secondaryId = typeof(T).Name;
+                        break;
                     case SecondaryIdMode.RoomPcAndUser:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
                         break;
@@ -210,6 +213,9 @@ namespace RalnoRa.Framework
                 {
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
+                        break;
+                    case SecondaryIdMode.XmlPerModule:
+                        secondaryId = typeof(T).Name;
                         break;
                     case SecondaryIdMode.RoomPcAndUser:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
@@ -337,6 +343,9 @@ namespace RalnoRa.Framework
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
                         break;
+                    case SecondaryIdMode.XmlPerModule:
+                        secondaryId = typeof(T).Name;
+                        break;
                     case SecondaryIdMode.RoomPcAndUser:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
                         break;
@@ -435,6 +444,9 @@ namespace RalnoRa.Framework
                 {
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
+                        break;
+                    case SecondaryIdMode.XmlPerModule:
+                        secondaryId = typeof(T).Name;
                         break;
                     case SecondaryIdMode.RoomPcAndUser:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());
@@ -545,6 +557,9 @@ namespace RalnoRa.Framework
                 {
                     case SecondaryIdMode.User:
                         secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
+                        break;
+                    case SecondaryIdMode.XmlPerModule:
+                        secondaryId = typeof(T).Name;
                         break;
                     case SecondaryIdMode.RoomPcAndUser:
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString());

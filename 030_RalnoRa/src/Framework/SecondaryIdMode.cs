@@ -11,6 +11,8 @@ namespace RalnoRa.Framework
         User,
         Terminal,
         /// <summary>One value per terminal (room PC) and user.</summary>
-        RoomPcAndUser
+        RoomPcAndUser,
+        /// <summary>One value per module (the primary id names it), shared by every user and terminal.</summary>
+        XmlPerModule
     }
 }
