@@ -24,6 +24,7 @@ namespace RalnoRa.Framework
             private static ServiceManager<SearchItemCardFactory, object> _searchItemCardFactoryService = new ServiceManager<SearchItemCardFactory, object>();
             private static ServiceManager<NotificationCardFactory, RalnoRa.Entities.BaseNotification> _notificationCardFactoryService = new ServiceManager<NotificationCardFactory, RalnoRa.Entities.BaseNotification>();
             private static ServiceManager<RalnoRa.GC.Widgets.ICloudDashboardService> _cloudDashboardService = new ServiceManager<RalnoRa.GC.Widgets.ICloudDashboardService>();
+            private static ServiceManager<RalnoRa.GC.Widgets.ICloudWidgetFactory, object> _cloudWidgetService = new ServiceManager<RalnoRa.GC.Widgets.ICloudWidgetFactory, object>();
 
         #region Properties
         public static ServiceManager<PresenterBase, object> EntityLookupService
@@ -96,6 +97,12 @@ namespace RalnoRa.Framework
         public static ServiceManager<RalnoRa.GC.Widgets.ICloudDashboardService> CloudDashboardService
         {
             get { return _cloudDashboardService; }
+        }
+
+        /// <summary>The kinds of cloud dashboard widgets, by the type each shows (its report).</summary>
+        public static ServiceManager<RalnoRa.GC.Widgets.ICloudWidgetFactory, object> CloudWidgetService
+        {
+            get { return _cloudWidgetService; }
         }
         #endregion
     }
