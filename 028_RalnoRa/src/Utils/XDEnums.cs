@@ -852,7 +852,12 @@ namespace RalnoRa.Utils
 		LoyaltySystem = 4,
 		Invoice = Immediate,
 		ByValue = Voucher,
-		Tax = CheckingAccount
+		Tax = CheckingAccount,
+		// The back office's names: the points buy a voucher (worth the point system's tier), also
+		// when a sale is paid with points.
+		Percentage = Voucher,
+		Value = Voucher,
+		SkipProductDiscountValue = Voucher
 	}
 
     [TypeConverter(typeof(EnumTypeConverter))]
@@ -1283,7 +1288,9 @@ namespace RalnoRa.Utils
 		/// <summary>FGM pro forma documents (no print from the document view).</summary>
 		FgmProForma = 16,
 		/// <summary>Documents received through electronic invoicing.</summary>
-		EInvoicing = 17
+		EInvoicing = 17,
+		/// <summary>Documents of the commercial management POS (offered only with the GestãoComercial module).</summary>
+		POS_XDGestComercial = 18
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

@@ -54,7 +54,15 @@ namespace RalnoRa.Entities.SMS
 
         public string Id { get { return "SMS_APIKey"; } }
 
-        public string SecondaryId { get {return SolroMex.Number; } }
+        private string _secondaryId;
+
+        /// <summary>The licence number the settings are kept under; this licence's unless set.</summary>
+        public string SecondaryId { get { return _secondaryId ?? SolroMex.Number; } set { _secondaryId = value; } }
+
+        public SmsConfig Clone()
+        {
+            return (SmsConfig)MemberwiseClone();
+        }
 
         public string Serialize()
         {
