@@ -5,7 +5,7 @@ namespace RalnoRa.Entities
     /// <summary>
     /// A notification shown to the users of the POS; persistent ones stay until dismissed.
     /// </summary>
-    public class BaseNotification
+    public class BaseNotification : RalnoRa.Framework.BindableBase
     {
         public event EventHandler Dismissed;
 

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using RalnoRa.GC.ViewModel;
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Views

@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Threading;
 using System.Windows.Threading;
 using RalnoRa.GC.ViewModel;
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 using System.Windows.Media.Animation;
 

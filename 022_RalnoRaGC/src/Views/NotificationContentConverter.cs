@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Data;
+using RalnoRa.Entities;
 using RalnoRa.Framework;
 using System.Windows;
 using RalnoRa.Utils;
