@@ -117,9 +117,17 @@ namespace RalnoRa.GC.Views.Wizard
     public class ObjectsChooserWizardObject<T> : ObjectsChooserWizardObject
     {
         #region Constructor
+        private readonly Func<T, Checkable> _factory;
+
         public ObjectsChooserWizardObject(WizardBarItem barItem, string nextButtonText = null) : base(barItem, typeof(T), nextButtonText)
         {
 
+        }
+
+        /// <summary>The rows of the values are made by the factory (null: each value a checked row).</summary>
+        public ObjectsChooserWizardObject(WizardBarItem barItem, Func<T, Checkable> factory, string nextButtonText = null) : this(barItem, nextButtonText)
+        {
+            _factory = factory;
         }
         #endregion
 
@@ -128,8 +136,8 @@ namespace RalnoRa.GC.Views.Wizard
         {
             // Holds every object, checked or not. Each must be a T or the cast throws.
             get { return Objects.Select(x => x.Object).Cast<T>().ToList(); }
-            // Every value starts checked. Assigning null throws.
-            set { Objects = value.Select(x => new Checkable(x, true)).ToList(); }
+            // Every value starts checked unless the factory makes its row. Assigning null throws.
+            set { Objects = value.Select(x => _factory != null ? _factory(x) : new Checkable(x, true)).ToList(); }
         }
         #endregion
     }
