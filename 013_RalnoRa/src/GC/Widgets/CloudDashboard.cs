@@ -12,7 +12,7 @@ namespace RalnoRa.GC.Widgets
         public string Description { get; set; }
 
         /// <summary>User the dashboard belongs to (0: everyone).</summary>
-        public int UserId { get; set; }
+        public int OwnerId { get; set; }
 
         /// <summary>Ids of the widgets, in layout order.</summary>
         public List<string> Widgets { get; set; } = new List<string>();

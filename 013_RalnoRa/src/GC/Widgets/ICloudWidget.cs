@@ -10,7 +10,7 @@ namespace RalnoRa.GC.Widgets
         string Name { get; }
 
         /// <summary>Widget kind (the factory that draws it).</summary>
-        string WidgetType { get; }
+        string WidgetTypeName { get; }
 
         IWidgetConfiguration Configuration { get; }
 
