@@ -8,6 +8,7 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Ribbon;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.ViewModel;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
