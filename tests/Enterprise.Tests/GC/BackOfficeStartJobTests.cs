@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
@@ -23,7 +25,12 @@ namespace Enterprise.Tests.GC
         public void TheStartOnSqliteStopsWithoutAValidLicence()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gc-start-" + Guid.NewGuid().ToString("N"))).FullName + Path.DirectorySeparatorChar;
-            string config = Constant.PathConfig, licences = Constant.PathLicense, log = Constant.PathLog;
+            // The start changes the settings, the licence and the language the whole process
+            // shares: they are put back as they were for the tests that follow.
+            var shared = new[] { typeof(Constant), typeof(IniFile), typeof(SolroMex), typeof(Localization), typeof(GlobalVars) }
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly)
+                .Select(f => (field: f, value: f.GetValue(null))).ToList();
             StartupViewModel start = null;
             try
             {
@@ -64,9 +71,7 @@ namespace Enterprise.Tests.GC
             finally
             {
                 start?.CloseView();
-                Constant.PathConfig = config;
-                Constant.PathLicense = licences;
-                Constant.PathLog = log;
+                shared.ForEach(x => x.field.SetValue(null, x.value));
                 Directory.Delete(folder, true);
             }
         }
