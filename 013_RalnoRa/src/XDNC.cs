@@ -747,7 +747,12 @@ namespace RalnoRa
             /// <summary>
             /// A detail taken out of the list; it is skipped by totals, counts and stock checks.
             /// </summary>
-            Removed = 4
+            Removed = 4,
+
+            /// <summary>
+            /// A line the program made from another (a kit's component lines), not one the user edits.
+            /// </summary>
+            Processed = 5
         }
 
         /// <summary>
@@ -887,7 +892,18 @@ namespace RalnoRa
             /// Logistics line made from an original document (AS400 integration).
             /// </summary>
             Logistics = 47,
+            /// <summary>
+            /// The deductible document of an insurance invoice made by the document converter: links
+            /// its line to the insurance invoice that gave rise to it.
+            /// </summary>
+            EmissionReason = 48,
+            /// <summary>
+            /// A document made as a copy of another (its lines copied, the origin kept as reference).
+            /// </summary>
+            Copy = 49,
             Unspecified = Unknown,
+            Origin = ReferenceOrigin,
+            Transform = Conversion,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,
             SalesDocumentToItemContract = ItemContract
@@ -944,6 +960,10 @@ namespace RalnoRa
             BuyOrder = 8,
             Delivery = 9,
             BoardDocument = 10,
+            /// <summary>Quotes, supplier orders and returns of the POS (XD Retail) document types.</summary>
+            Quote = 11,
+            PurchaseOrder = BuyOrder,
+            Devolution = 12,
             Invoice = Sales,
             SalesInvoice = Sales,
             SalesDocument = Sales,
@@ -956,7 +976,12 @@ namespace RalnoRa
             PurchasesDocument = Purchase,
             StocksDocument = Stock,
             ReceiptsDocument = CheckingAccount,
-            PostingUnknown = NotDefined
+            PostingUnknown = NotDefined,
+            // The directions the document converter names: sales (income), purchases (expense), any.
+            Income = Sales,
+            Invoices = Sales,
+            Expense = Purchase,
+            DocAll = NotDefined
         }
 
         /// <summary>

@@ -44,6 +44,13 @@ namespace RalnoRa.GC.Core.ViewModel
         public bool Handled { get; set; }
     }
 
+    /// <summary>Asks the screen why a service order's state changes; it answers Sucess and the reason.</summary>
+    public class StatusChangeEventArgs : EventArgs
+    {
+        public bool Sucess { get; set; }
+        public string ChangeReason { get; set; }
+    }
+
     /// <summary>Asks the screen which of an entity's e-mail addresses (or phone numbers) to send to.</summary>
     public class RequestMailSelectionEventArgs : EventArgs
     {
@@ -112,6 +119,12 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         public int Value { get; }
+
+        /// <summary>The value as the new total of a progress (the price changes' progress window).</summary>
+        public int Maximum
+        {
+            get { return Value; }
+        }
     }
 
     public class CustomerKeyIdEditedArgs : EventArgs
