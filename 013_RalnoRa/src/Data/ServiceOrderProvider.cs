@@ -188,7 +188,8 @@ namespace RalnoRa.Data
                 }
 
                 _currentDb.ExecuteCommand("DELETE FROM ServiceOrderDetails WHERE ServiceOrderGuid = @p_guid;", guidParameter);
-                foreach (ServiceOrderDetail detail in so.Details)
+                // The screen's blank last line, to type the next item in, is not a line of the order.
+                foreach (ServiceOrderDetail detail in so.Details.Where((x, i) => i < so.Details.Count - 1 || x.State != DetailStateType.New))
                 {
                     if (detail.Guid == Guid.Empty)
                         detail.Guid = Guid.NewGuid();

@@ -444,13 +444,12 @@ namespace RalnoRa.Data
                     {
                         // When the item key is in the global item cache, the detail receives a
                         // clone of the cached item, so edits to the line never alter the shared
-                        // cache entry. Otherwise only the key is kept.
+                        // cache entry. The key is kept either way (the line is saved by it).
                         if (RalnoRa.Utils.GlobalVars.GlobalDictionaryItems.ContainsKey(dr["ItemKeyId"].ToString()))
                         {
                             interDetail.Item = RalnoRa.Utils.GlobalVars.GlobalDictionaryItems[dr["ItemKeyId"].ToString()].Clone();
                         }
-                        else
-                            interDetail.ItemKeyId = dr["ItemKeyId"].ToString();
+                        interDetail.ItemKeyId = dr["ItemKeyId"].ToString();
 
                         // ItemType is written onto Item, so this relies on Item being non-null
                         // even when the key was missing from the cache.

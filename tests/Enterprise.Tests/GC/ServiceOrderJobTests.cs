@@ -11,7 +11,7 @@ namespace Enterprise.Tests.GC
     /// <summary>
     /// A service order (ServiceOrderViewModel, as the S.A.T. ribbon opens it) on the test database:
     /// without an assistance type it is refused; filled in it is saved under its series and number,
-    /// with its customer, accessories and state history, and typing its number reads it back.
+    /// with its customer, accessories, a line and its state history, and typing its number reads it back.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ServiceOrderJobTests
@@ -39,6 +39,10 @@ namespace Enterprise.Tests.GC
                     order.EntityId = "C1";
                     order.ServiceOrder.BreakdownDescription = "Does not start";
                     order.SelectedAccessories.Add(new Accessory { Description = "Charger", SerialNumber = "CH-1" });
+                    Assert.True(order.SetItem("A"));
+                    Assert.True(order.SetQuantity(2));
+                    order.CurrentDetail.State = DetailStateType.Edit;
+                    order.SelectNewDetail();
                     order.SaveEntity(null);
                     Assert.True(order.IsNew);
                     Assert.Contains(dispatcher.Messages, m => m.Contains("tipo de assistência"));
@@ -57,6 +61,9 @@ namespace Enterprise.Tests.GC
                     Assert.Equal("AB", reopened.ServiceOrderStatusKeyId);
                     Assert.Equal("W", reopened.AssistanceTypeKeyId);
                     Assert.Equal("CH-1", Assert.Single(reopened.SelectedAccessories).SerialNumber);
+                    ServiceOrderDetail line = Assert.Single(reopened.DetailsList, d => d.State != DetailStateType.New);
+                    Assert.Equal("A", line.ItemKeyId);
+                    Assert.Equal(2m, line.Quantity);
                     Assert.Equal(1L, System.Convert.ToInt64(db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM ServiceOrderStateHistory WHERE NewState = 'AB';")));
                 }
             }

@@ -1723,7 +1723,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                 var old = this._detail.Item;
                 if (string.IsNullOrEmpty(this._detail.ItemKeyId))
                 {
-                    this._detail.ItemKeyId = this._detail.Item.KeyId;
+                    this._detail.ItemKeyId = item.KeyId;
                 }
                 // The line gets a clone, so edits made on the line do not reach the shared item.
                 _detail.Item = item.Clone();

@@ -104,13 +104,6 @@ namespace RalnoRa.GC.Core.ViewModel
             Barcode = code + BarcodeGenerator.CalculateCheckDigit(code);
         }
 
-        /// <summary>A new blank line to type the next item in.</summary>
-        private void SelectNewDetail()
-        {
-            _detail = new ServiceOrderDetail { State = DetailStateType.New };
-            RaisePropertyChanged("CurrentDetail");
-        }
-
         public void SaveExpandersConfig()
         {
             _satExpanderConfig.IsExpandedEntityInfo = _isExpandedEntityInfo;
