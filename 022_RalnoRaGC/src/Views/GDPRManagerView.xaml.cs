@@ -24,6 +24,7 @@ namespace RalnoRa.GC.Views
             _viewModel = viewModel;
             DataContext = _viewModel;
             uiSensitiveDataTypes.ItemsSource = GDPRManagerViewModel.SensitiveDataTypes;
+            uiOperationLog.Content = new UserControls.DataOperationLogConfigUC(_viewModel.DataOperationConfigVM);
         }
 
         #region IView
