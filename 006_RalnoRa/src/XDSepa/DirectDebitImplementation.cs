@@ -75,7 +75,7 @@ namespace XDSepa.DirectDebitImplementation
             return document;
         }
 
-        private static void SetBic(Agent agent, string bic)
+        internal static void SetBic(Agent agent, string bic)
         {
             if (string.IsNullOrWhiteSpace(bic))
                 agent.FinInstnId.Othr = new OtherIdentification { Id = "NOTPROVIDED" };
@@ -83,13 +83,15 @@ namespace XDSepa.DirectDebitImplementation
                 agent.FinInstnId.BIC = bic.Replace(" ", string.Empty).ToUpperInvariant();
         }
 
-        private static string Iban(string iban) => iban?.Replace(" ", string.Empty).ToUpperInvariant();
+        internal static string Iban(string iban) => iban?.Replace(" ", string.Empty).ToUpperInvariant();
 
         /// <summary>The text cut to the length the standard allows, in the SEPA character set when asked.</summary>
-        private string Text(string value, int length)
+        private string Text(string value, int length) => Text(value, length, ExcludeChars);
+
+        internal static string Text(string value, int length, bool excludeChars)
         {
             value = value ?? string.Empty;
-            if (ExcludeChars)
+            if (excludeChars)
             {
                 var clean = new StringBuilder();
                 foreach (char c in value.Normalize(NormalizationForm.FormD))
@@ -101,61 +103,6 @@ namespace XDSepa.DirectDebitImplementation
                 value = clean.ToString();
             }
             return value.Length > length ? value.Substring(0, length) : value;
-        }
-    }
-
-    /// <summary>Makes the SEPA direct debit document of a bank remittance (its checked receipts).</summary>
-    public class SEPADocManager
-    {
-        /// <summary>
-        /// The creditor is the issuing business (its name and SEPA creditor identifier) on the
-        /// remittance's bank account; the debits are collected on the payment date, or on each
-        /// receipt's due date when grouped by it.
-        /// </summary>
-        public DirecDebitDocument GetDirectDebitDocPT(BankRemittance remittance, BusinessAccount business, BankAccount bank, bool groupByDueDate, bool excludeChars, LocalInstrumentCode instrumentCode, DateTime paymentDate)
-        {
-            return Build(remittance, business.Name, business.CreditorSchemeId, bank, groupByDueDate, excludeChars, instrumentCode, paymentDate);
-        }
-
-        /// <summary>
-        /// Spain (norm 19.14): the creditor is the account's holder, identified by the company's
-        /// tax number with the account's suffix (SpanishCreditorId); collected on the remittance's
-        /// date, or on each receipt's due date when grouped by it.
-        /// </summary>
-        public DirecDebitDocument GetDirectDebitDocES(BankRemittance remittance, BankAccount bank, bool groupByDueDate)
-        {
-            return Build(remittance, bank.Holder, SpanishCreditorId(SolroMex.ClientVat, bank.Suffix), bank, groupByDueDate, true, remittance.LocalInstrumentCode, remittance.Date);
-        }
-
-        /// <summary>
-        /// The creditor identifier of a Spanish company: "ES", two check digits (ISO 7064 mod 97-10
-        /// of the tax number followed by "ES00", letters as 10 to 35), the three-digit suffix and the
-        /// tax number.
-        /// </summary>
-        public static string SpanishCreditorId(string taxNumber, int suffix)
-        {
-            string nif = new string((taxNumber ?? string.Empty).Where(char.IsLetterOrDigit).ToArray()).ToUpperInvariant();
-            string digits = string.Concat((nif + "ES00").Select(c => char.IsDigit(c) ? c.ToString() : (c - 'A' + 10).ToString()));
-            int check = 98 - digits.Aggregate(0, (rest, digit) => (rest * 10 + (digit - '0')) % 97);
-            return "ES" + check.ToString("00") + suffix.ToString("000") + nif;
-        }
-
-        private static DirecDebitDocument Build(BankRemittance remittance, string creditorName, string creditorId, BankAccount bank, bool groupByDueDate, bool excludeChars, LocalInstrumentCode instrumentCode, DateTime collectionDate)
-        {
-            var document = new DirecDebitDocument
-            {
-                MessageId = remittance.DocumentIdentifier.Replace(" ", string.Empty).Replace("/", "-"),
-                CreditorName = creditorName, CreditorId = creditorId, CreditorIban = bank.IBAN, CreditorBic = bank.SwiftCode,
-                LocalInstrument = instrumentCode, SequenceType = remittance.SequenceType, ExcludeChars = excludeChars
-            };
-            foreach (BankReceipt receipt in remittance.ListBankReceipt.Where(x => x.IsChecked))
-            {
-                DateTime date = (groupByDueDate ? receipt.Document.DueDate : collectionDate).Date;
-                if (!document.Collections.TryGetValue(date, out List<BankReceipt> debits))
-                    document.Collections[date] = debits = new List<BankReceipt>();
-                debits.Add(receipt);
-            }
-            return document;
         }
     }
 }
