@@ -55,8 +55,11 @@ namespace RalnoRa.Business
             foreach (ReceiptDocument receipt in documents)
             {
                 string supplier = receipt.EntityId;
+                // The account the payment names (the bulk payment's account matching), else the
+                // supplier's default one for payments, else any with an IBAN.
+                int chosen = receipt.PaymentDetails?.Select(x => x.PaymentBankDetail?.EntityBusinessAccountId ?? 0).FirstOrDefault(x => x > 0) ?? 0;
                 BankAccount account = (receipt.Entity?.AccountList ?? new List<BankAccount>()).Concat(accounts.GetAll(supplier, BankAccountType.Entity))
-                    .Where(x => !string.IsNullOrWhiteSpace(x.IBAN)).OrderByDescending(x => x.DefaultPayments).FirstOrDefault();
+                    .Where(x => !string.IsNullOrWhiteSpace(x.IBAN)).OrderByDescending(x => x.Id == chosen).ThenByDescending(x => x.DefaultPayments).FirstOrDefault();
                 if (account == null)
                 {
                     response.ErrorList.Add(supplier + " " + receipt.Account?.Name + ": IBAN");

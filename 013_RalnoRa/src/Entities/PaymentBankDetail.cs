@@ -42,6 +42,9 @@ namespace RalnoRa.Entities
 
         public int BusinessAccountId { get; set; }
 
+        /// <summary>The payee's bank account (BankAccounts Id) a transfer is made to; kept with the payment in memory (the SEPA export reads it).</summary>
+        public int EntityBusinessAccountId { get; set; }
+
         /// <summary>
         /// The folder and the files of the digital archive that go with the payment.
         /// </summary>
