@@ -720,6 +720,10 @@ namespace RalnoRa.Data
             if (!dr.IsNull("DueDate"))
                 br.Document.DueDate = Convert.ToDateTime(dr["DueDate"].ToString());
 
+            // The grids and the current account read the dates under these names.
+            br.CreateDateHolder = br.Document.CreateDate;
+            br.DueDateHolder = br.Document.DueDate;
+
             if (!dr.IsNull("DocumentTypeId"))
                 br.Document.Type = Convert.ToInt32(dr["DocumentTypeId"].ToString());
 

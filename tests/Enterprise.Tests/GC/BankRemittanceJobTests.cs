@@ -16,7 +16,8 @@ namespace Enterprise.Tests.GC
     /// The bank remittance screen (ribbon BankRemittance, SEPA direct debits): customer C1's bank
     /// receipt of 30.00, due today on the company's remittance account, is found, saved on a
     /// remittance (the receipt is then remitted) and exported as the bank's pain.008 file, with the
-    /// creditor's identifier and the customer's account and mandate.
+    /// creditor's identifier and the customer's account and mandate; opened again by its number,
+    /// the remittance shows its receipt and the receipts' due dates as its date range.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class BankRemittanceJobTests
@@ -64,6 +65,10 @@ namespace Enterprise.Tests.GC
                     Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(folder).Length > 0 && screen.BankRemittance.Exported, 10000), string.Join("\n", dispatcher.Messages));
 
                     Assert.Equal(BankReceiptStatus.Remitted, new BankReceiptProvider(EDocumentType.Invoice, db).Get(sale.Guid).Status);
+                    var reopened = new BankRemittanceViewModel();
+                    reopened.Number = screen.BankRemittance.Number;
+                    Assert.Equal(sale.Guid, Assert.Single(reopened.ListBankReceipt).Document.Guid);
+                    Assert.Equal(DateTime.Today, reopened.InitialDate);
                     string xml = File.ReadAllText(Directory.GetFiles(folder).Single());
                     foreach (string part in new[] { "pain.008.001.02", "<CtrlSum>30", "PT12ZZZ123456", "PT50003506510000000000033", "<MndtId>MANDATE-1</MndtId>", "<SeqTp>" })
                         Assert.Contains(part, xml);
