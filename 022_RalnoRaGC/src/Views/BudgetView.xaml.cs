@@ -261,7 +261,7 @@ namespace RalnoRa.GC.Views
                                 filterAndView.FilterAndViewData = JsonConvert.SerializeObject(layoutView);
                             }
 
-                            presenter.Save(filterAndView);
+                            presenter.Save(filterAndView, false);
                         }
                     }
                 }
@@ -359,7 +359,7 @@ namespace RalnoRa.GC.Views
             }
             if (_viewModel.BindingDetailDescriptor != null)
             {
-                foreach (var detailView in _viewModel.BindingDetailDescriptor)
+                foreach (GridDetailDescriptor detailView in _viewModel.BindingDetailDescriptor)
                 {
                     // A detail descriptor with no entry in the view keeps its current columns and
                     // filter.

@@ -147,7 +147,7 @@ namespace RalnoRa.GC.Views
 
         private void SortColumnsRequest(object sender, EventArgs e)
         {
-            SortColumnsView scv = new SortColumnsView(this.GridLedgerDocuments, "");
+            SortColumnsView scv = new SortColumnsView(this.GridLedgerDocuments, "", null);
             scv.ShowDialog();
         }
 
