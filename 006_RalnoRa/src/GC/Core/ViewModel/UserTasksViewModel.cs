@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using RalnoRa.Data;
+using RalnoRa.Entities;
 using RalnoRa.Data.UserTasksDataSetTableAdapters;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
@@ -85,13 +86,13 @@ namespace RalnoRa.ViewModel
 
         public void NewUserTask(CommandParameter param)
         {
-            OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(null));
+            OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, null) { NewTask = new UserTask { StartTime = DateTime.Now, EndTime = DateTime.Now, CreateDate = DateTime.Now, CreateUser = SystemSettings.CurrentUser?.Id ?? 0, AssignTo = SystemSettings.CurrentUser?.Id ?? 0 } });
         }
 
         public void EditUserTask(CommandParameter param)
         {
             if (_selectedUserTask != null)
-                OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(_selectedUserTask));
+                OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, _selectedUserTask));
         }
 
         /// <summary>Deletes the selected task (after the user confirms) and stores the change.</summary>
@@ -121,14 +122,14 @@ namespace RalnoRa.ViewModel
             }
             else
             {
-                OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(_selectedUserTask) { Action = param.Action });
+                OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, _selectedUserTask) { Action = param.Action });
             }
         }
 
         public void AttachFileFromMain(CommandParameter param)
         {
             if (_selectedUserTask != null)
-                AttachFileRequest?.Invoke(this, new UserTaskEventArgs(_selectedUserTask) { Action = param.Action });
+                AttachFileRequest?.Invoke(this, new UserTaskEventArgs(this, _selectedUserTask) { Action = param.Action });
         }
 
         public void ResourceTaskManager(CommandParameter param)
@@ -155,12 +156,24 @@ namespace RalnoRa.ViewModel
         /// <summary>A task to open (null: a new one) and what is asked of it.</summary>
         public class UserTaskEventArgs : EventArgs
         {
-            public UserTaskEventArgs(DataRow userTask)
+            public UserTaskEventArgs(UserTasksViewModel viewModel, UserTasksDataSet.TasksRow task)
             {
-                UserTask = userTask;
+                ViewModel = viewModel;
+                Task = task;
             }
 
-            public DataRow UserTask { get; }
+            /// <summary>The tasks the task belongs to (the task window saves into its data set).</summary>
+            public UserTasksViewModel ViewModel { get; }
+
+            /// <summary>The task's row; null for a new task until the task window saves it.</summary>
+            public UserTasksDataSet.TasksRow Task { get; set; }
+
+            /// <summary>The values a new task starts with.</summary>
+            public UserTask NewTask { get; set; }
+
+            /// <summary>The task is opened from its reminder.</summary>
+            public bool IsReminder { get; set; }
+
             public string Action { get; set; }
         }
 
