@@ -557,8 +557,8 @@ namespace RalnoRa.GC
                         // this block.
                         RalnoRa.GC.Core.ViewModel.DynamicDashboardConfigViewModel viewModel = new RalnoRa.GC.Core.ViewModel.DynamicDashboardConfigViewModel();
 
-                        viewModel.NewEntity(null);
-                        viewModel.GenerateDefaultDashboard(null);
+                        viewModel.NewEntity();
+                        viewModel.GenerateDefaultDashboard();
                         viewModel.Model.PermissionType = 1;
                         viewModel.DynamicDashboard.AddToRibbon = true;
                         viewModel.DynamicDashboard.Description = RalnoRa.Utils.Localization.Language.Translate(41028);

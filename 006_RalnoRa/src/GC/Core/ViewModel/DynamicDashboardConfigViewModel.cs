@@ -717,7 +717,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// assigned only at first save, so for a new dashboard the two values are generated
         /// separately.
         /// </summary>
-        public override void NewEntity(CommandParameter param)
+        public override void NewEntity(CommandParameter param = null)
         {
             this.DynamicDashboard = new DynamicDashboardData();
             this.CurrentDash = new Dashboard();
@@ -1321,7 +1321,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// and shown before any widgets are added, because NewWidget does nothing while
         /// RaiseNewWidget has no subscriber.
         /// </summary>
-        public void GenerateDefaultDashboard(CommandParameter obj)
+        public void GenerateDefaultDashboard(CommandParameter obj = null)
         {
             try
             {
