@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using RalnoRa.Business;
 using RalnoRa.Entities;
+using RalnoRa.Loyalty_Processor;
 
 namespace RalnoRa.GC.Views
 {

@@ -13,6 +13,7 @@ using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Widgets;
 using ChartSeries = RalnoRa.GC.Reports.Model.ChartSeries;
+using RalnoRa.Entities;
 
 namespace RalnoRa.GC.Views
 {

@@ -8,6 +8,7 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports;
 using RalnoRa.Utils;
+using RalnoRa.GC.Reports.ChartReports;
 
 namespace RalnoRa.GC.Views
 {

@@ -14,6 +14,7 @@ using RalnoRa.Framework;
 using System.IO;
 using DevExpress.Xpf.Charts;
 using RalnoRa.Entities;
+using WaitCursor = RalnoRa.GC.Utils.WaitCursor;
 
 namespace RalnoRa.GC.Views
 {

@@ -23,6 +23,8 @@ using RalnoRa.Framework;
 using RalnoRa.GC.Core;
 using RalnoRa.Utils;
 using RalnoRa.ViewModel;
+using SchedulerViewType = DevExpress.XtraScheduler.SchedulerViewType;
+using SchedulerGroupType = DevExpress.XtraScheduler.SchedulerGroupType;
 
 namespace RalnoRa.GC.Views
 {

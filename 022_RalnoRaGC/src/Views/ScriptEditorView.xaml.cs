@@ -12,6 +12,7 @@ using AvalonEdit.Sample;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Folding;
+using RalnoRa.GC.Core.Model;
 
 namespace RalnoRa.GC.Views
 {

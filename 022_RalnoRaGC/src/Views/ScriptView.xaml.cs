@@ -23,6 +23,7 @@ using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Folding;
 using System.IO;
+using RalnoRa.GC.Core.Model;
 
 namespace RalnoRa.GC.Views
 {

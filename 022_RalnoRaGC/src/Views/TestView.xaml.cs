@@ -11,6 +11,7 @@ using System.Linq;
 using RalnoRa.Utils;
 using RalnoRa.Utils.Printing;
 using RalnoRa.UI;
+using RalnoRa.Business;
 
 
 namespace RalnoRa.GC.Views

@@ -23,6 +23,7 @@ using static RalnoRa.Utils.Localization;
 using Key = System.Windows.Input.Key;
 using RalnoRa.Utils.Printing;
 using RalnoRa.ViewModel;
+using MatchValueToParameterConveter = RalnoRa.UI.Utils.MatchValueToParameterConveter;
 
 namespace RalnoRa.GC.Views
 {

@@ -14,6 +14,7 @@ using RalnoRa.GC.Views.Wizard;
 using RalnoRa.UI;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
+using XDSepa.DirectDebitImplementation;
 
 namespace RalnoRa.GC.Views.BulkPayment
 {

@@ -67,7 +67,7 @@ namespace RalnoRa.GC.Views.BulkPayment
             this.ObjectsList.Add(new BulkPaymentProcessObject(this.BarItems[4], this));
             this.ObjectsList.Add(new PrintingOptionsWizardObject(this.BarItems[5])
             {
-                Args = new PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(typeof(ReceiptDocument)))
+                Args = new PrintLayoutOptsRequestEventArgs(RalnoRa.GC.Core.Utils.Extensions.GetLayoutPath(typeof(ReceiptDocument)))
                 {
                     // Print options start with a single layout option; the print slide can change
                     // it before printing.

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
 using static RalnoRa.Utils.Localization;
+using RalnoRa.Framework;
 
 namespace RalnoRa.GC.Views.Charts
 {

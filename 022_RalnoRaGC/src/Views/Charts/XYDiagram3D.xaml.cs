@@ -7,6 +7,7 @@ using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils.WaitingDialog;
 using static RalnoRa.Utils.Localization;
+using RalnoRa.Framework;
 
 namespace RalnoRa.GC.Views.Charts
 {

@@ -18,6 +18,7 @@ using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Framework;
 using DevExpress.Data;
 using DevExpress.Xpf.Core;
+using RalnoRa.Business;
 
 namespace RalnoRa.GC.Views.POS
 {

@@ -194,7 +194,7 @@ namespace RalnoRa.GC.Views.Wizard
 
       ObjectsList.Add(new PrintingOptionsWizardObject(BarItems[4])
       {
-        Args = new PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(typeof(ReceiptDocument)))
+        Args = new PrintLayoutOptsRequestEventArgs(RalnoRa.GC.Core.Utils.Extensions.GetLayoutPath(typeof(ReceiptDocument)))
         {
           Controls = new PrintLayoutControls
           {

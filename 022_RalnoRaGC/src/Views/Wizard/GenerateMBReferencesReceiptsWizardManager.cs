@@ -143,7 +143,7 @@ namespace RalnoRa.GC.Views.Wizard
             ObjectsList.Add(new TasksProcessLogWizardObject(BarItems[i++], _log, "Imprimir"));
             ObjectsList.Add(new PrintingOptionsWizardObject(BarItems[i++])
             {
-                Args = new Utils.PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(typeof(ReceiptDocument)))
+                Args = new Utils.PrintLayoutOptsRequestEventArgs(RalnoRa.GC.Core.Utils.Extensions.GetLayoutPath(typeof(ReceiptDocument)))
                 {
                     // This list starts empty and is only filled when moving from the report slide
                     // to printing. That happens only once, while it is still empty, so going back
@@ -277,7 +277,7 @@ namespace RalnoRa.GC.Views.Wizard
                             }
                             if (_documentsToPrint.FirstOrDefault(x => x is SalesDocument) != null)
                             {
-                                Utils.Printing.PrintLayoutOpt opt = new Utils.PrintLayoutOptsRequestEventArgs(Extensions.GetLayoutPath(typeof(SalesDocument))).GetDefaultPrintLayoutOpt();
+                                Utils.Printing.PrintLayoutOpt opt = new Utils.PrintLayoutOptsRequestEventArgs(RalnoRa.GC.Core.Utils.Extensions.GetLayoutPath(typeof(SalesDocument))).GetDefaultPrintLayoutOpt();
                                 opt.JobHeader = "FR";
                                 p.Args.PrintLayoutOpts.Add(opt);
                             }
