@@ -1,6 +1,6 @@
 using System;
 
-namespace RalnoRa.Entities
+namespace RalnoRa.Utils
 {
     /// <summary>
     /// Marks the property that holds the latitude of the object's position.
