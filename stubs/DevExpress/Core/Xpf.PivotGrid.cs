@@ -38,6 +38,8 @@ namespace DevExpress.Xpf.PivotGrid
         public void EndUpdate() { }
         public void RefreshData() { }
         public void BestFit(bool fitRowArea, bool fitDataArea) { }
+        public void ExportToPdf(string filePath) { }
+        public void ExportToXls(string filePath) { }
         public void SaveLayoutToStream(System.IO.Stream stream) { }
         public void RestoreLayoutFromStream(System.IO.Stream stream) { }
         public void ShowUnboundExpressionEditor(PivotGridField field) { }
