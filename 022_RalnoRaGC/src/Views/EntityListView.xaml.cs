@@ -613,7 +613,7 @@ namespace RalnoRa.GC.Views
 									var view = presenter.Get(_viewModel.AppliedView);
 									if (view != null)
 									{
-										LayoutView layoutView = JsonConvert.DeserializeObject<LayoutView>(view.FilterAndViewData);
+										RalnoRa.GC.Core.Model.LayoutView layoutView = JsonConvert.DeserializeObject<RalnoRa.GC.Core.Model.LayoutView>(view.FilterAndViewData);
 										if (layoutView != null)
 										{
 											layoutView.LayoutSettings = layoutSettings;
@@ -694,7 +694,7 @@ namespace RalnoRa.GC.Views
         /// ColumnsSort, applied in the dictionary's enumeration order. Sort keys with no matching
         /// column are ignored.
         /// </summary>
-        private void GetLayoutSettings(LayoutView lv)
+        private void GetLayoutSettings(RalnoRa.GC.Core.Model.LayoutView lv)
         {
             if (EntityList != null && EntityList.IsLoaded)
             {
