@@ -95,7 +95,7 @@ namespace RalnoRa.GC.Views
         private void ShowSmsAccountConfig(CommandParameter param)
         {
             ViewHelper helper = new ViewHelper();
-            helper.ShowView(new CommandParameter(typeof(ViewModel.SmartConnectionsViewModel)));
+            helper.ShowView(new CommandParameter(typeof(RalnoRa.ViewModel.SmartConnectionsViewModel)));
         }
 
         private void quameVelUC_Loaded(Object sender, RoutedEventArgs e)
