@@ -116,6 +116,20 @@ namespace DevExpress.Xpf.Core.Native
         public static void SetZIndex(this UIElement element, int value) => System.Windows.Controls.Panel.SetZIndex(element, value);
         public static int GetZIndex(this UIElement element) => System.Windows.Controls.Panel.GetZIndex(element);
     }
+
+    /// <summary>Reading a whole stream.</summary>
+    public static class StreamExtension
+    {
+        /// <summary>The bytes of the stream from its current position to its end.</summary>
+        public static byte[] GetDataFromStream(System.IO.Stream stream)
+        {
+            using (var copy = new System.IO.MemoryStream())
+            {
+                stream.CopyTo(copy);
+                return copy.ToArray();
+            }
+        }
+    }
 }
 
 namespace DevExpress.Xpf.Core.ConditionalFormatting
