@@ -56,14 +56,20 @@ namespace RalnoRa.GC.Reports.Model
 
         public NumericFormat MyNumericFormat { get; set; } = NumericFormat.Number;
 
+        /// <summary>The member of a series' point the chart's arguments are read from.</summary>
+        public virtual string ArgumentDataMember => nameof(ChartPointData.Argument);
+
+        /// <summary>The member of a series' point the chart's values are read from.</summary>
+        public virtual string ValueDataMember => nameof(ChartPointData.Value);
+
         /// <summary>The chart's series: the report's points.</summary>
-        public List<ChartSeries> Series
+        public virtual List<ChartSeries> Series
         {
             get
             {
                 return new List<ChartSeries>
                 {
-                    new ChartSeries { DisplayName = Name, ArgumentDataMember = nameof(ChartPointData.Argument), ValueDataMember = nameof(ChartPointData.Value), DataSource = Values, Values = Values.Cast<object>().ToList() }
+                    new ChartSeries { DisplayName = Name, ArgumentDataMember = ArgumentDataMember, ValueDataMember = ValueDataMember, DataSource = Values, Values = Values.Cast<object>().ToList() }
                 };
             }
         }

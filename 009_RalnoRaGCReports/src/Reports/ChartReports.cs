@@ -1,4 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using RalnoRa.Entities;
 using RalnoRa.Framework.Charts;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
@@ -60,6 +65,7 @@ namespace RalnoRa.GC.Reports.ChartReports
     {
         private readonly string _customer;
         private readonly bool _withTax;
+        private readonly int _documentType;
 
         public TotalSalesByMonthForCustomerChartReport() : this(string.Empty, true)
         {
@@ -69,14 +75,70 @@ namespace RalnoRa.GC.Reports.ChartReports
         {
             _customer = customerKeyId ?? string.Empty;
             _withTax = withTax;
+            InitialDate.Value = new DateTime(DateTime.Today.Year - 2, 1, 1);
             ParameterGroups[0].Parameters.Add(new ReportParameter<string> { Name = "Customer", Value = _customer, ParamHolder = "@customer", IsVisible = false });
+        }
+
+        /// <summary>All the accounts' documents of a kind (sales or purchases) by month.</summary>
+        public TotalSalesByMonthForCustomerChartReport(EDocumentType documentType, bool withTax) : this(string.Empty, withTax)
+        {
+            _documentType = (int)documentType;
         }
 
         public override SeriesType SeriesType => SeriesType.Line;
 
+        public override string ArgumentDataMember => nameof(TotalSalesByMonthForCustomerData.Month);
+
+        public override string ValueDataMember => nameof(TotalSalesByMonthForCustomerData.Total);
+
+        /// <summary>A series a year (the year before last, last year, this year), each of the twelve months, January first.</summary>
+        public override List<ChartSeries> Series => CustomerMonthSeries.ByYear(Values, (month, total) => new TotalSalesByMonthForCustomerData { Month = month, Total = total });
+
+        protected override int DocumentType => _documentType;
+
+        protected override string Argument => "v.Year * 100 + v.Month";
+
         protected override string Value => _withTax ? "v.Total" : "v.TotalNetAmount";
 
         protected override string Condition => "(@customer = '' OR v.EntityKeyId = @customer)";
+    }
+
+    /// <summary>A customer's sales total of a month.</summary>
+    public class TotalSalesByMonthForCustomerData
+    {
+        public string Month { get; set; }
+
+        public decimal Total { get; set; }
+    }
+
+    /// <summary>A customer's receipts total of a month.</summary>
+    public class TotalReceiptsByMonthForCustomerData
+    {
+        public string Month { get; set; }
+
+        public decimal Total { get; set; }
+    }
+
+    /// <summary>The customer's summary's series: points read with Argument = year * 100 + month, spread by year.</summary>
+    internal static class CustomerMonthSeries
+    {
+        internal static List<ChartSeries> ByYear<TData>(IList values, Func<string, decimal, TData> point)
+        {
+            Dictionary<string, decimal> totals = values.Cast<ChartPointData>().ToDictionary(p => p.Argument, p => p.Value);
+            var series = new List<ChartSeries>();
+            for (int year = DateTime.Today.Year - 2; year <= DateTime.Today.Year; year++)
+            {
+                var points = new List<object>();
+                for (int month = 1; month <= 12; month++)
+                {
+                    decimal total;
+                    totals.TryGetValue((year * 100 + month).ToString(CultureInfo.InvariantCulture), out total);
+                    points.Add(point(CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month), total));
+                }
+                series.Add(new ChartSeries { DisplayName = year.ToString(), ArgumentDataMember = "Month", ValueDataMember = "Total", DataSource = points, Values = points });
+            }
+            return series;
+        }
     }
 
     [ClassTranslation(32708)]
@@ -142,20 +204,32 @@ namespace RalnoRa.GC.Reports.ChartReports
 
         public TotalReceiptsByMonthForCustomerChartReport(string customerKeyId)
         {
-            InitialDate.Value = new DateTime(DateTime.Today.Year, 1, 1);
+            InitialDate.Value = new DateTime(DateTime.Today.Year - 2, 1, 1);
             ParameterGroups[0].Parameters.Add(new ReportParameter<string> { Name = "Customer", Value = customerKeyId ?? string.Empty, ParamHolder = "@customer", IsVisible = false });
+        }
+
+        /// <summary>All the accounts' receipts (the receipts table holds one kind).</summary>
+        public TotalReceiptsByMonthForCustomerChartReport(EDocumentType documentType) : this(string.Empty)
+        {
         }
 
         public override string Name => Language.Translate(30027);
 
         public override SeriesType SeriesType => SeriesType.Line;
 
+        public override string ArgumentDataMember => nameof(TotalReceiptsByMonthForCustomerData.Month);
+
+        public override string ValueDataMember => nameof(TotalReceiptsByMonthForCustomerData.Total);
+
+        /// <summary>A series a year (the year before last, last year, this year), each of the twelve months, January first.</summary>
+        public override List<ChartSeries> Series => CustomerMonthSeries.ByYear(Values, (month, total) => new TotalReceiptsByMonthForCustomerData { Month = month, Total = total });
+
         public override ReportQuery GetQuery()
         {
             return new ReportQuery
             {
-                Sql = "SELECT r.Month AS Argument, SUM(r.Total) AS Value FROM ReceiptsDocumentsView r WHERE r.Date BETWEEN @initialDate AND @finalDate " +
-                      "AND (@customer = '' OR r.EntityKeyId = @customer) GROUP BY r.Month ORDER BY r.Month;",
+                Sql = "SELECT r.Year * 100 + r.Month AS Argument, SUM(r.Total) AS Value FROM ReceiptsDocumentsView r WHERE r.Date BETWEEN @initialDate AND @finalDate " +
+                      "AND (@customer = '' OR r.EntityKeyId = @customer) GROUP BY r.Year * 100 + r.Month ORDER BY r.Year * 100 + r.Month;",
                 DataTableName = GetType().Name
             };
         }

@@ -7,6 +7,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Reports;
+using RalnoRa.GC.Reports.ChartReports;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Views

@@ -7,6 +7,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Reports.ChartReports;
 using RalnoRa.GC.Reports.Model;
 using RalnoRa.GC.Reports.Utils;
 using RalnoRa.Utils;
@@ -534,6 +535,43 @@ namespace Enterprise.Tests.Reports
             var returns = new CustomerReturnRateReport();
             returns.Refresh();
             Assert.Equal(new[] { "C1 100 25 25", "C2 300 0 0" }, returns.Values.Cast<CustomerReturnRateData>().Select(x => $"{x.EntityKeyId} {x.Sales:0} {x.Returns:0} {x.Rate:0}"));
+        }
+
+        /// <summary>
+        /// The customer's summary: the customer's sales (with or without tax) and receipts of each month, a series a year
+        /// (the year before last, last year, this year), January first; other customers' documents and purchases are left out.
+        /// </summary>
+        [Fact]
+        public void CustomerSummaryGivesTheCustomersSalesAndReceiptsOfEachMonthOfThreeYears()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            Db.CurrentDatabase.ExecuteCommand(
+                "INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES " +
+                "(901, 'TS', 'Sale', 0, 1, 'FT'), (904, 'TP', 'Purchase', 1, 1, 'FT'), (905, 'TE', 'Receipt', 2, 0, NULL);");
+            DateTime january = new DateTime(DateTime.Today.Year, 1, 1, 12, 0, 0);
+            AddLine("DocumentsBodys", 901, 71, january, 1, 123m);
+            AddLine("DocumentsBodys", 901, 71, january.AddYears(-1).AddMonths(2), 1, 24.6m);
+            AddLine("DocumentsBodys", 904, 71, january, 1, 1000m);
+            Db.CurrentDatabase.ExecuteCommand("UPDATE DocumentsBodys SET EntityKeyId = 'C1';");
+            AddLine("DocumentsBodys", 901, 71, january, 1, 500m);
+            AddAccountDocument("ReceiptsHeaders", 905, "C1", january.AddYears(-2).AddMonths(11), january, 1, 80m, 0m);
+            AddAccountDocument("ReceiptsHeaders", 905, "C2", january.AddYears(-2).AddMonths(11).AddTicks(1), january, 1, 999m, 0m);
+
+            var sales = new TotalSalesByMonthForCustomerChartReport("C1", false);
+            sales.Refresh();
+            List<ChartSeries> salesSeries = sales.Series;
+            Assert.Equal(3, salesSeries.Count);
+            Assert.All(salesSeries, s => Assert.Equal(12, s.Values.Count));
+            Assert.Equal(100m, ((TotalSalesByMonthForCustomerData)salesSeries[2].Values[0]).Total);
+            Assert.Equal(20m, ((TotalSalesByMonthForCustomerData)salesSeries[1].Values[2]).Total);
+            Assert.Equal(120m, salesSeries.Sum(s => s.Values.Cast<TotalSalesByMonthForCustomerData>().Sum(x => x.Total)));
+            Assert.Equal(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(1), ((TotalSalesByMonthForCustomerData)salesSeries[0].Values[0]).Month);
+
+            var receipts = new TotalReceiptsByMonthForCustomerChartReport("C1");
+            receipts.Refresh();
+            Assert.Equal(new[] { "0 11 80" }, receipts.Series.SelectMany((s, year) => s.Values.Cast<TotalReceiptsByMonthForCustomerData>().Select((x, month) => new { year, month, x.Total }))
+                .Where(x => x.Total != 0).Select(x => $"{x.year} {x.month} {x.Total:0}"));
         }
 
         /// <summary>
