@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using RalnoRa.Framework;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils.WaitingDialog;
