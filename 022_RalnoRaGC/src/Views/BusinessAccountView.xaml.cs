@@ -4,7 +4,7 @@ using RalnoRa.GC.Core.ViewModel;
 namespace RalnoRa.GC.Views
 {
     /// <summary>
-    /// The business account screen (BusinessAccountViewModel, created by BusinessAccountViewFactory): the account record.
+    /// A treasury business account (BusinessAccountViewModel): the account record.
     /// </summary>
     public partial class BusinessAccountView : ScreenViewBase, IView<BusinessAccountViewModel>
     {
@@ -17,6 +17,13 @@ namespace RalnoRa.GC.Views
         public new BusinessAccountViewModel ViewModel
         {
             get { return (BusinessAccountViewModel)base.ViewModel; }
+        }
+
+        /// <summary>A new record unless an entity is handed to Show.</summary>
+        public override void Show()
+        {
+            base.Show();
+            ViewModel.NewEntity(null);
         }
     }
 }
