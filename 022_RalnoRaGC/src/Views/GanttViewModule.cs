@@ -247,7 +247,7 @@ namespace RalnoRa.GC.Views
 					UserTaskResource department = this._viewModel.GetDepartment(num.Value);
 					if (department != null)
 					{
-						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 					}
 				}
 			}
@@ -297,7 +297,7 @@ namespace RalnoRa.GC.Views
 					UserTaskResource department = this._viewModel.GetDepartment(num.Value);
 					if (department != null)
 					{
-						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 					}
 				}
 			}
@@ -348,7 +348,7 @@ namespace RalnoRa.GC.Views
 					UserTaskResource department = this._viewModel.GetDepartment(num.Value);
 					if (department != null)
 					{
-						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 					}
 				}
 			}
@@ -568,7 +568,7 @@ namespace RalnoRa.GC.Views
 						UserTaskResource department = this._viewModel.GetDepartment(userTask.ResourceId);
 						if (department != null)
 						{
-							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 						}
 					}
 				}
@@ -602,7 +602,7 @@ namespace RalnoRa.GC.Views
 						UserTaskResource department = this._viewModel.GetDepartment(userTask.ResourceId);
 						if (department != null)
 						{
-							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 						}
 					}
 				}
@@ -639,7 +639,7 @@ namespace RalnoRa.GC.Views
 						UserTaskResource department = this._viewModel.GetDepartment(userTask.ResourceId);
 						if (department != null)
 						{
-							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 						}
 					}
 				}

@@ -126,7 +126,7 @@ namespace RalnoRa.GC.Views
 					department = selection;
 				}
 
-				if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.Write))
+				if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.EditTasks))
 				{
 					MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(39053), Language.Translate(39099, new[] { department.Description }));
 					return;
@@ -182,7 +182,7 @@ namespace RalnoRa.GC.Views
 				if (!_selectedForChangeUserTaskResource.IsDepartment)
 				{
 					UserTaskResource department = _userTasksViewModel.GetDepartment(_selectedForChangeUserTaskResource.Id);
-					if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.Write))
+					if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.EditTasks))
 					{
 						MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(39053), Language.Translate(39101, new[] { department.Description }));
 						return;
@@ -306,7 +306,7 @@ namespace RalnoRa.GC.Views
 				if (!_selectedForChangeUserTaskResource.IsDepartment)
 				{
 					UserTaskResource department = _userTasksViewModel.GetDepartment(_selectedForChangeUserTaskResource.Id);
-					if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.Write))
+					if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.EditTasks))
 					{
 						MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(39053), Language.Translate(39108, new[] { department.Description }));
 						return;

@@ -758,7 +758,7 @@ namespace RalnoRa.GC.Views
             if (_e.ViewModel != null && _task != null)
             {
                 var department = this._e.ViewModel.GetDepartment(_task.ResourceId);
-                if (department!=null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.Write))
+                if (department!=null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.EditTasks))
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Info, Language.Translate(39053),
                         Language.Translate(39058, department.Description));
@@ -779,7 +779,7 @@ namespace RalnoRa.GC.Views
             if (_e.ViewModel != null && _task != null)
             {
                 var department = this._e.ViewModel.GetDepartment(_task.ResourceId);
-                if (department!=null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.Write))
+                if (department!=null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.EditTasks))
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Info, Language.Translate(39053),
                         Language.Translate(39058, department.Description));
@@ -800,7 +800,7 @@ namespace RalnoRa.GC.Views
             if (_e.ViewModel != null && _task != null)
             {
                 var department = this._e.ViewModel.GetDepartment(_task.ResourceId);
-                if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.Write))
+                if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.EditTasks))
                 {
                     MessageDispatcher.ViewMessage(ViewMessageImage.Info, Language.Translate(39053),
                         Language.Translate(39059, department.Description));
@@ -948,7 +948,7 @@ namespace RalnoRa.GC.Views
         private void CheckPermission(int resourceId)
         {
             var department = this._e.ViewModel.GetDepartment(resourceId);
-            if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(this._task.AssignTo, department.Id, UserTaskPermission.UserRead))
+            if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(this._task.AssignTo, department.Id, UserTaskPermission.View))
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Info, Language.Translate(39053),
                     Language.Translate(39061, this.uiAssignToCombo.DisplayText, department.Description));

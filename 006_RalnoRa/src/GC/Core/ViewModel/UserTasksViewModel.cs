@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Data.UserTasksDataSetTableAdapters;
@@ -46,6 +47,37 @@ namespace RalnoRa.ViewModel
         {
             get { return _selectedUserTask; }
             set { SetProperty(ref _selectedUserTask, value, "SelectedUserTask"); }
+        }
+
+        /// <summary>The task row selected in the list (a row of the tasks' view).</summary>
+        public DataRowView SelectedUserTaskInList { get; set; }
+
+        /// <summary>The task selected in the gantt.</summary>
+        public UserTasksDataSet.TasksRow SelectedUserTaskInGantt { get; set; }
+
+        /// <summary>Asks the gantt to show its selected task again (set to null by the panel when it closes).</summary>
+        public EventHandler RefreshSelectedUserTaskInGanttRequest;
+
+        /// <summary>
+        /// Selects again, after the tasks are read anew, the task listId in the list and ganttId in the
+        /// gantt (0 or a task no longer there: none); the list's one is the selected task.
+        /// </summary>
+        public void ReSetSelectedUserTask(int listId, int ganttId)
+        {
+            SelectedUserTaskInList = _userTasksDataSet.Tasks.DefaultView.Cast<DataRowView>().FirstOrDefault(x => ((UserTasksDataSet.TasksRow)x.Row).Id == listId);
+            SelectedUserTaskInGantt = _userTasksDataSet.Tasks.Rows.Cast<UserTasksDataSet.TasksRow>().FirstOrDefault(x => x.RowState != DataRowState.Deleted && x.Id == ganttId);
+            SelectedUserTask = (UserTasksDataSet.TasksRow)SelectedUserTaskInList?.Row;
+            RefreshSelectedUserTaskInGanttRequest?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>The department (the top resource) a resource belongs to; null when the resource is not in the data set.</summary>
+        public UserTaskResource GetDepartment(int resourceId)
+        {
+            var resources = _userTasksDataSet.Resources.Rows.Cast<UserTasksDataSet.ResourcesRow>().Where(x => x.RowState != DataRowState.Deleted).ToList();
+            UserTasksDataSet.ResourcesRow resource = resources.FirstOrDefault(x => x.Id == resourceId);
+            while (resource != null && resource.ParentId != 0)
+                resource = resources.FirstOrDefault(x => x.Id == resource.ParentId);
+            return resource == null ? null : new UserTaskResource { Id = resource.Id, IsDepartment = true };
         }
 
         /// <summary>Reads the reminders of the user's tasks; false when they can't be read.</summary>
@@ -150,7 +182,52 @@ namespace RalnoRa.ViewModel
         public void ShowTaskView(CommandParameter param)
         {
             AppliedView = param.Action;
+            UserTaskViewEventArgs state = ViewState.Clone();
+            switch (param.Action)
+            {
+                case "simple": state.ShowGantt = false; state.ShowPriority = false; state.SelectedView = param.Action; break;
+                case "priority": state.ShowGantt = false; state.ShowPriority = true; state.SelectedView = param.Action; break;
+                case "gantt": state.ShowGantt = true; state.ShowPriority = false; state.SelectedView = param.Action; break;
+                case "detail": state.ShowDetail = !state.ShowDetail; break;
+                case "filter": state.ShowFilter = !state.ShowFilter; break;
+                case "cleanSettings": state = new UserTaskViewEventArgs { ShowGantt = true, ShowDetail = true, ShowFilter = true }; break;
+            }
+            ViewState = state;
             UpdateViewRequest?.Invoke(this, EventArgs.Empty);
+            RefreshViewRequest?.Invoke(this, state.Clone());
+        }
+
+        /// <summary>The panel's layout (what is shown and the sizes the user gave it), kept while the session's tasks model lives.</summary>
+        public UserTaskViewEventArgs ViewState { get; private set; } = new UserTaskViewEventArgs { ShowGantt = true, ShowDetail = true, ShowFilter = true };
+
+        /// <summary>Asks the panel to show the given layout.</summary>
+        public event EventHandler<UserTaskViewEventArgs> RefreshViewRequest;
+
+        /// <summary>Keeps the layout handed in (a UserTaskViewEventArgs; anything else: the current one, changed in place).</summary>
+        public void SaveViewState(object sender, object e)
+        {
+            if (e is UserTaskViewEventArgs state)
+                ViewState = state.Clone();
+        }
+
+        /// <summary>What the tasks panel shows: the gantt, the priority columns, the detail and the filter, and the sizes of its parts.</summary>
+        public class UserTaskViewEventArgs : BindableBase
+        {
+            public bool ShowGantt { get; set; }
+            public bool ShowPriority { get; set; }
+            public bool ShowDetail { get; set; }
+            public bool ShowFilter { get; set; }
+            public string SelectedView { get; set; }
+            public bool HasRaiseFilterRequestEvent { get; set; }
+            public double NavBarWidth { get; set; }
+            public double DetailWidth { get; set; }
+            public double FilterHeight { get; set; }
+
+            public UserTaskViewEventArgs Clone()
+            {
+                return new UserTaskViewEventArgs { ShowGantt = ShowGantt, ShowPriority = ShowPriority, ShowDetail = ShowDetail, ShowFilter = ShowFilter, SelectedView = SelectedView,
+                    HasRaiseFilterRequestEvent = HasRaiseFilterRequestEvent, NavBarWidth = NavBarWidth, DetailWidth = DetailWidth, FilterHeight = FilterHeight };
+            }
         }
 
         /// <summary>A task to open (null: a new one) and what is asked of it.</summary>
