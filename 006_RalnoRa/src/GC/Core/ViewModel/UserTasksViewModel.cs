@@ -25,7 +25,7 @@ namespace RalnoRa.ViewModel
         public event EventHandler<ResourceTaskManagerArgs> ResourceTaskManagerRequest;
         public event EventHandler OpenUserTaskConfigurationsRequest;
         public event EventHandler<UserTaskEventArgs> AttachFileRequest;
-        public event EventHandler RefreshDataRequest;
+        public EventHandler RefreshDataRequest;
 
         public UserTasksPresenter Presenter
         {
@@ -47,6 +47,47 @@ namespace RalnoRa.ViewModel
         {
             get { return _selectedUserTask; }
             set { SetProperty(ref _selectedUserTask, value, "SelectedUserTask"); }
+        }
+
+        /// <summary>The adapters the gantt reads and stores the data set's tables with.</summary>
+        public TasksTableAdapter TasksTableAdapter { get; } = new TasksTableAdapter();
+        public ResourcesTableAdapter ResourcesTableAdapter { get; } = new ResourcesTableAdapter();
+        public TaskDependenciesTableAdapter TaskDependenciesTableAdapter { get; } = new TaskDependenciesTableAdapter();
+
+        /// <summary>A task was deleted (in the task window or the gantt): nothing is selected any more.</summary>
+        public void AfterDeleteUserTask()
+        {
+            SelectedUserTaskInList = null;
+            SelectedUserTaskInGantt = null;
+            SelectedUserTask = null;
+        }
+
+        /// <summary>The tasks' settings shared by all users (the categories); read by LoadUserTaskConfigurations.</summary>
+        public UserTaskConfigurations UserTaskConfigurations { get; private set; } = new UserTaskConfigurations();
+
+        /// <summary>The current user's tasks settings; read by LoadUserTaskConfigurations.</summary>
+        public UserTaskUserConfiguration UserTaskUserConfiguration { get; private set; } = new UserTaskUserConfiguration { Id = (SystemSettings.CurrentUser?.Id ?? 0).ToString() };
+
+        /// <summary>Reads the shared and the current user's tasks settings (defaults where none is stored).</summary>
+        public void LoadUserTaskConfigurations()
+        {
+            var provider = new ExtraConfigDataProvider();
+            var configurations = new UserTaskConfigurations();
+            provider.Get(configurations);
+            UserTaskConfigurations = configurations;
+            var userConfiguration = new UserTaskUserConfiguration { Id = (SystemSettings.CurrentUser?.Id ?? 0).ToString() };
+            provider.Get(userConfiguration);
+            UserTaskUserConfiguration = userConfiguration;
+        }
+
+        public bool SaveUserTaskConfigurations()
+        {
+            return new ExtraConfigDataProvider().Save(UserTaskConfigurations);
+        }
+
+        public bool SaveUserTaskUserConfigurations()
+        {
+            return new ExtraConfigDataProvider().Save(UserTaskUserConfiguration);
         }
 
         /// <summary>The task row selected in the list (a row of the tasks' view).</summary>
@@ -102,7 +143,7 @@ namespace RalnoRa.ViewModel
             new ResourcesTableAdapter().Fill(_userTasksDataSet.Resources);
         }
 
-        /// <summary>Reads the tasks, reminders, resources and dependencies again; refreshData tells the panel.</summary>
+        /// <summary>Reads the tasks, reminders, resources, dependencies and the tasks' settings again; refreshData tells the panel.</summary>
         public void LoadAll(bool refreshData)
         {
             UserTasksDataSet read = _presenter.GetEntityList(true)[0];
@@ -111,6 +152,7 @@ namespace RalnoRa.ViewModel
             _userTasksDataSet.Tasks.Merge(read.Tasks);
             _userTasksDataSet.TasksReminders.Merge(read.TasksReminders);
             _userTasksDataSet.TaskDependencies.Merge(read.TaskDependencies);
+            LoadUserTaskConfigurations();
             FirstLoad = false;
             if (refreshData)
                 RefreshDataRequest?.Invoke(this, EventArgs.Empty);
@@ -219,6 +261,8 @@ namespace RalnoRa.ViewModel
             public bool ShowFilter { get; set; }
             public string SelectedView { get; set; }
             public bool HasRaiseFilterRequestEvent { get; set; }
+            /// <summary>The priorities the list is filtered on (a List&lt;object&gt; of the boxed priority values); null: all.</summary>
+            public object FilterTasksPriority { get; set; }
             public double NavBarWidth { get; set; }
             public double DetailWidth { get; set; }
             public double FilterHeight { get; set; }
@@ -226,7 +270,7 @@ namespace RalnoRa.ViewModel
             public UserTaskViewEventArgs Clone()
             {
                 return new UserTaskViewEventArgs { ShowGantt = ShowGantt, ShowPriority = ShowPriority, ShowDetail = ShowDetail, ShowFilter = ShowFilter, SelectedView = SelectedView,
-                    HasRaiseFilterRequestEvent = HasRaiseFilterRequestEvent, NavBarWidth = NavBarWidth, DetailWidth = DetailWidth, FilterHeight = FilterHeight };
+                    HasRaiseFilterRequestEvent = HasRaiseFilterRequestEvent, FilterTasksPriority = FilterTasksPriority, NavBarWidth = NavBarWidth, DetailWidth = DetailWidth, FilterHeight = FilterHeight };
             }
         }
 
