@@ -6,6 +6,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Utils;
+using RalnoRa.ViewModel;
 using Xunit;
 
 namespace Enterprise.Tests.GC
@@ -57,6 +58,19 @@ namespace Enterprise.Tests.GC
                 Assert.Equal(new[] { department.Id, project.Id }, presenter.GetChildResourcesIds(department.Id));
                 Assert.Equal(department.Id, presenter.GetResourceDepartmentId(project.Id));
                 Assert.Equal(project.Id, presenter.GetResourceProjectId(project.Id));
+
+                // The task windows ask the tasks model for a resource's department; the settings go through ExtraConfigData.
+                var viewModel = new UserTasksViewModel();
+                viewModel.LoadAll(false);
+                UserTaskResource found = viewModel.GetDepartment(project.Id);
+                Assert.Equal(department.Id, found.Id);
+                Assert.Equal("Shop", found.Description);
+                Assert.Null(viewModel.GetDepartment(project.Id + 1000));
+                viewModel.UserTaskUserConfiguration.ShowGroupPanel = true;
+                Assert.True(viewModel.SaveUserTaskUserConfigurations());
+                var reread = new UserTasksViewModel();
+                reread.LoadUserTaskConfigurations();
+                Assert.True(reread.UserTaskUserConfiguration.ShowGroupPanel);
 
                 SystemSettings.CurrentUser = new UserBE { Id = 2 };
                 Assert.Empty(presenter.GetTasks());

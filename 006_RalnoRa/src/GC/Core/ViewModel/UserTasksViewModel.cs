@@ -118,7 +118,7 @@ namespace RalnoRa.ViewModel
             UserTasksDataSet.ResourcesRow resource = resources.FirstOrDefault(x => x.Id == resourceId);
             while (resource != null && resource.ParentId != 0)
                 resource = resources.FirstOrDefault(x => x.Id == resource.ParentId);
-            return resource == null ? null : new UserTaskResource { Id = resource.Id, IsDepartment = true };
+            return (UserTaskResource)resource;
         }
 
         /// <summary>Reads the reminders of the user's tasks; false when they can't be read.</summary>
