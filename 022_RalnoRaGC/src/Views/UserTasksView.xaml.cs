@@ -170,24 +170,24 @@ namespace RalnoRa.GC.Views
                             _viewModel.UpdateNavBarData();
                             break;
                         case UserTasksRefreshType.RefreshTasks:
-                            _ganttViewModule.UpdateOrFillTasksTable(reset: false);
+                            _ganttViewModule.UpdateOrFillTasksTable(fill: false);
                             break;
                         case UserTasksRefreshType.RefreshDependencies:
-                            _ganttViewModule.UpdateOrFillDependenciesTable(reset: false);
+                            _ganttViewModule.UpdateOrFillDependenciesTable(fill: false);
                             break;
                         case UserTasksRefreshType.RefreshResources:
-                            _ganttViewModule.UpdateOrFillResourcesTable(reset: false);
+                            _ganttViewModule.UpdateOrFillResourcesTable(fill: false);
                             break;
                         case UserTasksRefreshType.RefreshAll:
                             // Resources and dependencies are reloaded before tasks, the same order
                             // used in RefreshResourcesAndTasks and in the outside refresh.
-                            _ganttViewModule.UpdateOrFillResourcesTable(reset: false);
-                            _ganttViewModule.UpdateOrFillDependenciesTable(reset: false);
-                            _ganttViewModule.UpdateOrFillTasksTable(reset: false);
+                            _ganttViewModule.UpdateOrFillResourcesTable(fill: false);
+                            _ganttViewModule.UpdateOrFillDependenciesTable(fill: false);
+                            _ganttViewModule.UpdateOrFillTasksTable(fill: false);
                             break;
                         case UserTasksRefreshType.RefreshResourcesAndTasks:
-                            _ganttViewModule.UpdateOrFillResourcesTable(reset: false);
-                            _ganttViewModule.UpdateOrFillTasksTable(reset: false);
+                            _ganttViewModule.UpdateOrFillResourcesTable(fill: false);
+                            _ganttViewModule.UpdateOrFillTasksTable(fill: false);
                             break;
                         case UserTasksRefreshType.RefreshGanttLabels:
                             _ganttViewModule.UpdateLabels();
@@ -222,7 +222,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Raised through a static presenter event, possibly off the UI thread, so every branch
         /// runs through Dispatcher.Invoke. Invoke blocks until the UI thread finishes. Unlike
-        /// RefreshData, the tables here are reloaded with reset: true.
+        /// RefreshData, the tables here are reloaded with fill: true.
         /// </summary>
         private void RefreshDataFromOutSide(object sender, EventArgs e)
         {
@@ -247,7 +247,7 @@ namespace RalnoRa.GC.Views
                             {
                                 // Reminders are reloaded after the tasks, and resources are
                                 // reloaded only when LoadDataTableReminders returns true.
-                                GanttView.UpdateOrFillTasksTable(reset: true);
+                                GanttView.UpdateOrFillTasksTable(fill: true);
                                 // RELOAD reminders too...
                                 if (_viewModel.LoadDataTableReminders())
                                 {
@@ -259,28 +259,28 @@ namespace RalnoRa.GC.Views
                         case UserTasksRefreshType.RefreshDependencies:
                             Dispatcher.Invoke(new Action(() =>
                             {
-                                GanttView.UpdateOrFillDependenciesTable(reset: true);
+                                GanttView.UpdateOrFillDependenciesTable(fill: true);
                             }));
                             break;
                         case UserTasksRefreshType.RefreshResources:
                             Dispatcher.Invoke(new Action(() =>
                             {
-                                GanttView.UpdateOrFillResourcesTable(reset: true);
+                                GanttView.UpdateOrFillResourcesTable(fill: true);
                             }));
                             break;
                         case UserTasksRefreshType.RefreshAll:
                             Dispatcher.Invoke(new Action(() =>
                             {
-                                GanttView.UpdateOrFillResourcesTable(reset: true);
-                                GanttView.UpdateOrFillDependenciesTable(reset: true);
-                                GanttView.UpdateOrFillTasksTable(reset: true);
+                                GanttView.UpdateOrFillResourcesTable(fill: true);
+                                GanttView.UpdateOrFillDependenciesTable(fill: true);
+                                GanttView.UpdateOrFillTasksTable(fill: true);
                             }));
                             break;
                         case UserTasksRefreshType.RefreshResourcesAndTasks:
                             Dispatcher.Invoke(new Action(() =>
                             {
-                                GanttView.UpdateOrFillResourcesTable(reset: true);
-                                GanttView.UpdateOrFillTasksTable(reset: true);
+                                GanttView.UpdateOrFillResourcesTable(fill: true);
+                                GanttView.UpdateOrFillTasksTable(fill: true);
                             }));
                             break;
                         case UserTasksRefreshType.RefreshGanttLabels:

@@ -23,7 +23,7 @@ namespace RalnoRa.ViewModel
 
         public event EventHandler<UserTaskEventArgs> OpenUserTaskRequest;
         public event EventHandler<ResourceTaskManagerArgs> ResourceTaskManagerRequest;
-        public event EventHandler OpenUserTaskConfigurationsRequest;
+        public event EventHandler<RalnoRa.GC.Core.ViewModel.EventArgsWithHandle> OpenUserTaskConfigurationsRequest;
         public event EventHandler<UserTaskEventArgs> AttachFileRequest;
         public EventHandler RefreshDataRequest;
 
@@ -163,7 +163,7 @@ namespace RalnoRa.ViewModel
             OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, null) { NewTask = new UserTask { StartTime = DateTime.Now, EndTime = DateTime.Now, CreateDate = DateTime.Now, CreateUser = SystemSettings.CurrentUser?.Id ?? 0, AssignTo = SystemSettings.CurrentUser?.Id ?? 0 } });
         }
 
-        public void EditUserTask(CommandParameter param)
+        public void EditUserTask(CommandParameter param = null)
         {
             if (_selectedUserTask != null)
                 OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, _selectedUserTask));
@@ -208,12 +208,12 @@ namespace RalnoRa.ViewModel
 
         public void ResourceTaskManager(CommandParameter param)
         {
-            ResourceTaskManagerRequest?.Invoke(this, new ResourceTaskManagerArgs { Action = param.Action });
+            ResourceTaskManagerRequest?.Invoke(this, new ResourceTaskManagerArgs { Action = param.Action, UserTasksViewModel = this });
         }
 
         public void OpenUserTaskConfigurations(CommandParameter param)
         {
-            OpenUserTaskConfigurationsRequest?.Invoke(this, EventArgs.Empty);
+            OpenUserTaskConfigurationsRequest?.Invoke(this, new RalnoRa.GC.Core.ViewModel.EventArgsWithHandle());
         }
 
         /// <summary>The panel's view (simple, priority, gantt, detail, filter; cleanSettings: back to the defaults).</summary>
@@ -301,6 +301,9 @@ namespace RalnoRa.ViewModel
         public class ResourceTaskManagerArgs : EventArgs
         {
             public string Action { get; set; }
+
+            /// <summary>The tasks whose resources are managed.</summary>
+            public UserTasksViewModel UserTasksViewModel { get; set; }
         }
     }
 }
