@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 using RalnoRa.Data;
@@ -15,7 +16,7 @@ namespace RalnoRa.ViewModel
     /// and dependencies in one data set, and the tab's commands. What needs a dialog (a task to
     /// edit, the resources, the settings) is asked of the tasks panel through its requests.
     /// </summary>
-    public class UserTasksViewModel : BindableBase
+    public class UserTasksViewModel : BindableBase, RalnoRa.GC.Core.Model.ILayoutViewData
     {
         private readonly UserTasksPresenter _presenter = new UserTasksPresenter();
         private readonly UserTasksDataSet _userTasksDataSet = new UserTasksDataSet();
@@ -90,6 +91,25 @@ namespace RalnoRa.ViewModel
             return new ExtraConfigDataProvider().Save(UserTaskUserConfiguration);
         }
 
+        /// <summary>The list's rows are tasks.</summary>
+        public Type ModelType => typeof(UserTask);
+
+        public ObservableCollection<Column> ModelColumns { get; } = new ObservableCollection<Column>(typeof(UserTask).GetColumns(BrowsableFlagTypes.List));
+
+        /// <summary>The list's layout views (the panel manages them) and the grid's settings the panel writes.</summary>
+        public ObservableCollection<RalnoRa.GC.Core.Model.LayoutView> Views { get; set; } = new ObservableCollection<RalnoRa.GC.Core.Model.LayoutView>();
+        public string IntialViewId { get; set; }
+        public string GridSettings { get; set; }
+        public string DefaultGridSettings => GetLayoutSettings?.Invoke(this, EventArgs.Empty) ?? GetOriginalGridSettings?.Invoke(this, EventArgs.Empty) ?? string.Empty;
+
+        public event EventHandler SetGridSettings;
+        public event Func<object, EventArgs, string> GetLayoutSettings;
+        public event Func<object, EventArgs, string> GetOriginalGridSettings;
+        /// <summary>Asked once, when the tasks are first read: the panel takes the grid's original settings.</summary>
+        public event EventHandler GetGridOriginalSettingsRequest;
+        public event EventHandler ManageViewsRequest;
+        public event EventHandler SaveActualViewRequest;
+
         /// <summary>The task row selected in the list (a row of the tasks' view).</summary>
         public DataRowView SelectedUserTaskInList { get; set; }
 
@@ -153,6 +173,8 @@ namespace RalnoRa.ViewModel
             _userTasksDataSet.TasksReminders.Merge(read.TasksReminders);
             _userTasksDataSet.TaskDependencies.Merge(read.TaskDependencies);
             LoadUserTaskConfigurations();
+            if (FirstLoad)
+                GetGridOriginalSettingsRequest?.Invoke(this, EventArgs.Empty);
             FirstLoad = false;
             if (refreshData)
                 RefreshDataRequest?.Invoke(this, EventArgs.Empty);
@@ -216,14 +238,13 @@ namespace RalnoRa.ViewModel
             OpenUserTaskConfigurationsRequest?.Invoke(this, new RalnoRa.GC.Core.ViewModel.EventArgsWithHandle());
         }
 
-        /// <summary>The panel's view (simple, priority, gantt, detail, filter; cleanSettings: back to the defaults).</summary>
-        public string AppliedView { get; private set; }
+        /// <summary>The list's layout view applied (a LayoutView's id).</summary>
+        public string AppliedView { get; set; }
 
         public event EventHandler UpdateViewRequest;
 
         public void ShowTaskView(CommandParameter param)
         {
-            AppliedView = param.Action;
             UserTaskViewEventArgs state = ViewState.Clone();
             switch (param.Action)
             {
