@@ -109,6 +109,8 @@ namespace RalnoRa.ViewModel
         public event EventHandler GetGridOriginalSettingsRequest;
         public event EventHandler ManageViewsRequest;
         public event EventHandler SaveActualViewRequest;
+        /// <summary>Asks the panel for the list's row of a task (among the rows it shows).</summary>
+        public event EventHandler<DataRowViewEventArgs> GetUserTaskDataRowView;
 
         /// <summary>The task row selected in the list (a row of the tasks' view).</summary>
         public DataRowView SelectedUserTaskInList { get; set; }
@@ -125,7 +127,9 @@ namespace RalnoRa.ViewModel
         /// </summary>
         public void ReSetSelectedUserTask(int listId, int ganttId)
         {
-            SelectedUserTaskInList = _userTasksDataSet.Tasks.DefaultView.Cast<DataRowView>().FirstOrDefault(x => ((UserTasksDataSet.TasksRow)x.Row).Id == listId);
+            var shown = new DataRowViewEventArgs { Id = listId };
+            GetUserTaskDataRowView?.Invoke(this, shown);
+            SelectedUserTaskInList = shown.DataRowView ?? _userTasksDataSet.Tasks.DefaultView.Cast<DataRowView>().FirstOrDefault(x => ((UserTasksDataSet.TasksRow)x.Row).Id == listId);
             SelectedUserTaskInGantt = _userTasksDataSet.Tasks.Rows.Cast<UserTasksDataSet.TasksRow>().FirstOrDefault(x => x.RowState != DataRowState.Deleted && x.Id == ganttId);
             SelectedUserTask = (UserTasksDataSet.TasksRow)SelectedUserTaskInList?.Row;
             RefreshSelectedUserTaskInGanttRequest?.Invoke(this, EventArgs.Empty);
@@ -281,7 +285,29 @@ namespace RalnoRa.ViewModel
             public bool ShowDetail { get; set; }
             public bool ShowFilter { get; set; }
             public string SelectedView { get; set; }
-            public bool HasRaiseFilterRequestEvent { get; set; }
+            private bool _filterTasksCompleted, _filterTasksNotCompleted, _filterTasksDelayed;
+
+            /// <summary>Asks the panel to filter the list again (a filter below changed).</summary>
+            public event EventHandler<UserTaskViewEventArgs> RaiseFilterRequest;
+
+            public bool HasRaiseFilterRequestEvent => RaiseFilterRequest != null;
+
+            /// <summary>A filter changed and the list is not filtered on it yet.</summary>
+            public bool FilterChanged { get; set; }
+
+            public bool FilterTasksCompleted { get => _filterTasksCompleted; set => SetFilter(ref _filterTasksCompleted, value, "FilterTasksCompleted"); }
+            public bool FilterTasksNotCompleted { get => _filterTasksNotCompleted; set => SetFilter(ref _filterTasksNotCompleted, value, "FilterTasksNotCompleted"); }
+            public bool FilterTasksDelayed { get => _filterTasksDelayed; set => SetFilter(ref _filterTasksDelayed, value, "FilterTasksDelayed"); }
+
+            private void SetFilter(ref bool field, bool value, string name)
+            {
+                if (field == value)
+                    return;
+                field = value;
+                FilterChanged = true;
+                RaisePropertyChanged(name);
+                RaiseFilterRequest?.Invoke(this, this);
+            }
             /// <summary>The priorities the list is filtered on (a List&lt;object&gt; of the boxed priority values); null: all.</summary>
             public object FilterTasksPriority { get; set; }
             public double NavBarWidth { get; set; }
@@ -291,7 +317,7 @@ namespace RalnoRa.ViewModel
             public UserTaskViewEventArgs Clone()
             {
                 return new UserTaskViewEventArgs { ShowGantt = ShowGantt, ShowPriority = ShowPriority, ShowDetail = ShowDetail, ShowFilter = ShowFilter, SelectedView = SelectedView,
-                    HasRaiseFilterRequestEvent = HasRaiseFilterRequestEvent, FilterTasksPriority = FilterTasksPriority, NavBarWidth = NavBarWidth, DetailWidth = DetailWidth, FilterHeight = FilterHeight };
+                    FilterTasksPriority = FilterTasksPriority, _filterTasksCompleted = _filterTasksCompleted, _filterTasksNotCompleted = _filterTasksNotCompleted, _filterTasksDelayed = _filterTasksDelayed, FilterChanged = FilterChanged, NavBarWidth = NavBarWidth, DetailWidth = DetailWidth, FilterHeight = FilterHeight };
             }
         }
 
@@ -317,6 +343,13 @@ namespace RalnoRa.ViewModel
             public bool IsReminder { get; set; }
 
             public string Action { get; set; }
+        }
+
+        /// <summary>The list's row of the task Id (the panel sets DataRowView when the task is shown).</summary>
+        public class DataRowViewEventArgs : EventArgs
+        {
+            public int Id { get; set; }
+            public DataRowView DataRowView { get; set; }
         }
 
         public class ResourceTaskManagerArgs : EventArgs
