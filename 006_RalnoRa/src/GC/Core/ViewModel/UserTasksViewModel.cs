@@ -118,6 +118,12 @@ namespace RalnoRa.ViewModel
         /// <summary>The task selected in the gantt.</summary>
         public UserTasksDataSet.TasksRow SelectedUserTaskInGantt { get; set; }
 
+        /// <summary>The interval selected in the gantt when no task is (a new task's times).</summary>
+        public UserTask SelectionUserTaskInGantt { get; set; }
+
+        /// <summary>The id the task the gantt just added got when it was stored (the highest id in the tasks, ids growing).</summary>
+        public int NextAppointmentId => _userTasksDataSet.Tasks.Rows.Cast<UserTasksDataSet.TasksRow>().Where(x => x.RowState != DataRowState.Deleted).Select(x => x.Id).DefaultIfEmpty(0).Max();
+
         /// <summary>Asks the gantt to show its selected task again (set to null by the panel when it closes).</summary>
         public EventHandler RefreshSelectedUserTaskInGanttRequest;
 
