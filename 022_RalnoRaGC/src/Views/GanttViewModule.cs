@@ -249,7 +249,7 @@ namespace RalnoRa.GC.Views
 					UserTaskResource department = this._viewModel.GetDepartment(num.Value);
 					if (department != null)
 					{
-						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 					}
 				}
 			}
@@ -299,7 +299,7 @@ namespace RalnoRa.GC.Views
 					UserTaskResource department = this._viewModel.GetDepartment(num.Value);
 					if (department != null)
 					{
-						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 					}
 				}
 			}
@@ -350,7 +350,7 @@ namespace RalnoRa.GC.Views
 					UserTaskResource department = this._viewModel.GetDepartment(num.Value);
 					if (department != null)
 					{
-						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+						flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 					}
 				}
 			}
@@ -570,7 +570,7 @@ namespace RalnoRa.GC.Views
 						UserTaskResource department = this._viewModel.GetDepartment(userTask.ResourceId);
 						if (department != null)
 						{
-							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 						}
 					}
 				}
@@ -604,7 +604,7 @@ namespace RalnoRa.GC.Views
 						UserTaskResource department = this._viewModel.GetDepartment(userTask.ResourceId);
 						if (department != null)
 						{
-							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 						}
 					}
 				}
@@ -641,7 +641,7 @@ namespace RalnoRa.GC.Views
 						UserTaskResource department = this._viewModel.GetDepartment(userTask.ResourceId);
 						if (department != null)
 						{
-							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.Edit);
+							flag = Utils.Utils.UserTaskHasPermission(department.Id, Utils.UserTaskPermission.EditTasks);
 						}
 					}
 				}
