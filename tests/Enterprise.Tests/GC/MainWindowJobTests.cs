@@ -28,7 +28,7 @@ namespace Enterprise.Tests.GC
             {
                 SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
                 var window = new WindowStandIn();
-                var main = new MainWindowViewModel(window, null, null);
+                var main = new MainWindowViewModel(window, new RalnoRa.ViewModel.SchedulerViewModel(), new RalnoRa.ViewModel.UserTasksViewModel());
                 Services.ViewFactoryService.Register<CustomerViewModel>(new FactoryStandIn(window));
                 try
                 {
@@ -57,7 +57,7 @@ namespace Enterprise.Tests.GC
                 Assert.True(new RalnoRa.Presenter.DynamicReportPresenter().Save(mine, true));
                 Assert.True(reports.Save(new DynamicReportData { Name = "De outro", ReportType = (int)GCReportType.DynamicReport, PermissionType = 1, UserId = 2, Query = new ReportQuery { Sql = "select 2 as Total" } }, true));
                 var window = new WindowStandIn();
-                var main = new MainWindowViewModel(window, null, null);
+                var main = new MainWindowViewModel(window, new RalnoRa.ViewModel.SchedulerViewModel(), new RalnoRa.ViewModel.UserTasksViewModel());
                 Services.ViewFactoryService.Register<ReportViewModel>(new FactoryStandIn(window));
                 try
                 {
@@ -88,7 +88,7 @@ namespace Enterprise.Tests.GC
                 Assert.True(dashboards.Save(sales, true));
                 Assert.True(dashboards.Save(new RalnoRa.GC.Core.Model.DynamicDashboardData { Name = "Fora da barra" }, true));
                 var window = new WindowStandIn();
-                var main = new MainWindowViewModel(window, null, null);
+                var main = new MainWindowViewModel(window, new RalnoRa.ViewModel.SchedulerViewModel(), new RalnoRa.ViewModel.UserTasksViewModel());
                 Services.ViewFactoryService.Register<DefaultGenericDashboardViewModel>(new FactoryStandIn(window));
                 try
                 {
