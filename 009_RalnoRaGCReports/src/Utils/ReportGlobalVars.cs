@@ -18,6 +18,15 @@ namespace RalnoRa.GC.Reports.Utils
         public static Dictionary<string, IConfig> ParametersConfig { get; } = new Dictionary<string, IConfig>();
 
         /// <summary>
+        /// Loads the type builder that the reports' dynamic data rows are made with (DynamicObjectBuilder, Reflection.Emit)
+        /// while the back office starts, in the background, so the first report opened does not wait for it.
+        /// </summary>
+        public static void AddTypeBuilder()
+        {
+            new DynamicObjectBuilder(new List<KeyValuePair<string, Type>> { new KeyValuePair<string, Type>("Value", typeof(string)) }, "ReportRow").GetNewInstance();
+        }
+
+        /// <summary>
         /// Reads the saved parameter values of the dashboard widgets' reports (at the start of the back office), so the
         /// widgets find them without a query each; a key not read here is still read when first asked for.
         /// </summary>

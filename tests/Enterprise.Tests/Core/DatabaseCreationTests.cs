@@ -205,6 +205,7 @@ namespace Enterprise.Tests.Core
             {
                 Db.CurrentDatabase = null;
                 Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
+                MySqlConnector.MySqlConnection.ClearAllPools();
                 Directory.Delete(_folder, true);
                 Constant.PathConfig = _paths[0];
                 Constant.PathDatabase = _paths[1];

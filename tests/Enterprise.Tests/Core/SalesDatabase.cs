@@ -100,6 +100,7 @@ namespace Enterprise.Tests.Core
                 SystemSettings.CurrentUser = _user;
                 XDCrypt.KeysPath = _keysPath;
                 Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
+                MySqlConnector.MySqlConnection.ClearAllPools();
                 Directory.Delete(_folder, true);
                 Constant.PathConfig = _paths[0];
                 Constant.PathDatabase = _paths[1];

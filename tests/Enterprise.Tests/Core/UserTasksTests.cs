@@ -143,6 +143,7 @@ namespace Enterprise.Tests.Core
             finally
             {
                 Db.CurrentDatabase = null;
+                MySqlConnector.MySqlConnection.ClearAllPools();
                 SystemSettings.CurrentUser = _user;
                 Directory.Delete(_folder, true);
                 Constant.PathConfig = _paths[0];

@@ -127,5 +127,48 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// The scheduler edits an intervention through its order (InterventionEdit, as the back office's window answers
+        /// the appointment form): the order is opened, the intervention selected and its edit asked of the screen;
+        /// HasChanges tells the appointment whether to take the intervention's values.
+        /// </summary>
+        [Fact]
+        public void TheSchedulerEditsAnInterventionThroughItsOrder()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher { Answer = MessageResult.No };
+            try
+            {
+                using (var db = new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    new SimpleObjectProvider<ServiceOrderState>(db.Context).Save(new ServiceOrderState { KeyId = "AB", Description = "Open" }, true);
+                    new SimpleObjectProvider<ServiceOrderPriority>(db.Context).Save(new ServiceOrderPriority { KeyId = "N", Description = "Normal" }, true);
+                    new SimpleObjectProvider<AssistanceType>(db.Context).Save(new AssistanceType { KeyId = "W", Description = "Warranty" }, true);
+                    var order = new ServiceOrderViewModel();
+                    order.EntityId = "C1";
+                    order.AssistanceTypeKeyId = "W";
+                    order.GenerateIntervention();
+                    order.SaveEntity(null);
+                    Intervention stored = Assert.Single(new InterventionProvider(db.Context).GetAll());
+
+                    var editor = new ServiceOrderViewModel();
+                    editor.InterventionEditRequest += (s, e) => editor.SelectedIntervention.Problem = "Battery replaced";
+                    var edited = editor.InterventionEdit(new RalnoRa.ViewModel.InterventionEditEventArgs { Intervention = stored });
+                    Assert.Equal(1, editor.Number);
+                    Assert.Equal(stored.Guid, edited.Intervention.Guid);
+                    Assert.Equal("Battery replaced", edited.Intervention.Problem);
+                    Assert.True(edited.HasChanges);
+                    Assert.False(new ServiceOrderViewModel().InterventionEdit(new RalnoRa.ViewModel.InterventionEditEventArgs { Intervention = stored }).HasChanges);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }

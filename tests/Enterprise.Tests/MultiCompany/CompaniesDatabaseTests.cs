@@ -81,6 +81,7 @@ namespace Enterprise.Tests.MultiCompany
             finally
             {
                 server.ExecuteCommand("DROP DATABASE IF EXISTS `" + ServerInfoHandler.DataBaseName + "`");
+                MySqlConnector.MySqlConnection.ClearAllPools();
                 Directory.Delete(Constant.PathConfig, true);
                 Constant.PathConfig = pathConfig;
             }

@@ -254,6 +254,26 @@ namespace RalnoRa.GC.Core.ViewModel
             InterventionEditRequest?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// The scheduler asks to edit an intervention: its service order is shown, the intervention selected and the
+        /// screen's edit dialog asked for (InterventionEditRequest). The same arguments answer with the intervention
+        /// edited, and HasChanges tells whether the values an appointment takes from it changed.
+        /// </summary>
+        public RalnoRa.ViewModel.InterventionEditEventArgs InterventionEdit(RalnoRa.ViewModel.InterventionEditEventArgs e)
+        {
+            if (e?.Intervention == null)
+                return e;
+            if (e.Intervention.ServiceOrderGuid != Guid.Empty && _presenter.Get(e.Intervention.ServiceOrderGuid) is ServiceOrder order)
+                SetServiceOrder(order);
+            SelectedIntervention = InterventionData?.FirstOrDefault(x => x.Guid == e.Intervention.Guid) ?? e.Intervention;
+            Func<Intervention, string> shown = x => string.Join("|", x.Id, x.Type, x.Description, x.Problem, x.OpeningTime, x.EstimatedConclusion);
+            string before = shown(SelectedIntervention);
+            InterventionEditRequest?.Invoke(this, EventArgs.Empty);
+            e.Intervention = SelectedIntervention ?? e.Intervention;
+            e.HasChanges = shown(e.Intervention) != before;
+            return e;
+        }
+
         /// <summary>The customer's interventions that belong to no service order join this one, once confirmed.</summary>
         public void AssociateUnboundInterventions()
         {
