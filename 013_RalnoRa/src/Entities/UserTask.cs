@@ -112,6 +112,15 @@ namespace RalnoRa.Entities
             return (UserTask)MemberwiseClone();
         }
 
+        /// <summary>Copies the task's values of row source into row target (a new row of a tasks table) and returns target.</summary>
+        public static UserTasksDataSet.TasksRow Clone(UserTasksDataSet.TasksRow source, UserTasksDataSet.TasksRow target)
+        {
+            if (source == null)
+                return null;
+            target.ItemArray = source.ItemArray;
+            return target;
+        }
+
         /// <summary>Sets the moment the user is reminded of the task.</summary>
         public void SetReminder(DateTime alertTime)
         {

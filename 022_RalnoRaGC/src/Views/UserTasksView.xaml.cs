@@ -7,7 +7,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.NavBar;
 using DevExpress.Xpf.RichEdit;
 using DevExpress.XtraScheduler;
-using DevExpress.XtraScheduler.Drawing;
 using DevExpress.XtraScheduler.Internal;
 using System;
 using System.Collections.Generic;
@@ -37,7 +36,6 @@ using static RalnoRa.ViewModel.UserTasksViewModel;
 using Column = RalnoRa.Framework.Column;
 using Label = System.Windows.Controls.Label;
 using static RalnoRa.Utils.Localization;
-using Settings = RalnoRa.Utils.Settings;
 
 namespace RalnoRa.GC.Views
 {

@@ -72,10 +72,11 @@ namespace RalnoRa.Framework {
 			_action = action;
 		}
 		
-		public CommandParameter (string action, string category) : this (null, null, null)
+		/// <summary>An action with what is to be done with it (a layout's guid and "Preview"), kept as its category.</summary>
+		public CommandParameter (string action, string task) : this (null, null, null)
 		{
 			_action = action;
-			_actionCategory = category;
+			_actionCategory = task;
 		}
 		
 		public CommandParameter (Type t1) : this (t1, null, null)

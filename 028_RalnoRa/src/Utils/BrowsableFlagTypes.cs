@@ -110,6 +110,7 @@ namespace RalnoRa.Utils
 		 LongGrid = InGrids,
 		 ShortGrid = InQuicksearches,
 		 TableVisible = Table,
+		 NearBrowsable = InLists,
 
 		 // Combinations.
 		 InListsAndQuicksearchesThenFormsAndFilters = InLists | InQuicksearches | InEditViews | VisibleInFilter,

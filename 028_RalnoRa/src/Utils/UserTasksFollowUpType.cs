@@ -27,6 +27,15 @@ namespace RalnoRa.Utils
 		[EnumDisplayName(39019)]
 			NoDate	= 0x05,
 		[EnumDisplayName(39020)]
-			Custom	= 0x06
+			Custom	= 0x06,
+
+		// How the task is followed up (the task's summary reads FollowUp as one of these).
+			Call	= 0x07,
+			Visit	= 0x08,
+			Show	= 0x09,
+			Demonstration	= 0x0A,
+			Email	= 0x0B,
+			Mailing	= 0x0C,
+			Other	= 0x0D
 	}
 }

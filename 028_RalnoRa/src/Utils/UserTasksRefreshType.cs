@@ -34,6 +34,35 @@ namespace RalnoRa.Utils
 		/// <summary>
 		/// Specifies to refresh the tasks' categories.
 		/// </summary>
-		Categories
+		Categories,
+
+		// The names the back office's task views (RalnoRa.GC) give the same refreshes.
+		RefreshNavBar = NavBar,
+		RefreshTasks = TasksTable,
+		RefreshDependencies = DependenciesTable,
+		RefreshResources = ResourcesTable,
+		RefreshAll = AllTables,
+		RefreshResourcesAndTasks = TasksAndResourcesTable,
+		/// <summary>The gantt's labels (the tasks' categories).</summary>
+		RefreshGanttLabels = Categories,
+		// Raised by the gantt after it stored a table (DataOperationsManager.OnUpdate).
+		Tasks = TasksTable,
+		TaskDependencies = DependenciesTable,
+		EmployeeTasks = ResourcesTable,
+		/// <summary>Tasks stored with the resources' planned days changed.</summary>
+		DaysPlanned = TasksAndResourcesTable,
+
+		/// <summary>
+		/// Specifies to refresh the tasks' settings.
+		/// </summary>
+		RefreshConfigurations = 7,
+		/// <summary>
+		/// A task window stored or deleted its task: the panel shows the tasks again.
+		/// </summary>
+		UserTasksRestricted = 8,
+		/// <summary>
+		/// The resources manager changed the resources: the gantt's resources tree shows them again.
+		/// </summary>
+		ChartGanttTreeList = 9
 	}
 }

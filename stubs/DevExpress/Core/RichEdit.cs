@@ -188,4 +188,9 @@ namespace DevExpress.Office.Utils
         /// <summary>Document units (1/300 inch) as pixels at the given resolution.</summary>
         public static int DocumentsToPixels(int value, float dpi) => (int)Math.Round(value * dpi / 300);
     }
+
+    /// <summary>The element of the rich text editor that takes the keyboard focus while the user types in it.</summary>
+    public class KeyCodeConverter : Control
+    {
+    }
 }

@@ -76,5 +76,60 @@ namespace Enterprise.Tests.GC
                 Assert.Empty(presenter.GetTasks());
             }
         }
+    
+
+        /// <summary>
+        /// The tasks panel's navigation: my tasks, all tasks, each department (with the projects below it) and each
+        /// project still in progress (a complete one only when the user's settings show them); choosing an entry asks
+        /// the gantt for its resources.
+        /// </summary>
+        [Fact]
+        public void TheNavigationShowsTheDepartmentsAndTheProjectsInProgress()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (new SalesDatabase(DatabaseType.MySql))
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1 };
+                var presenter = new UserTasksPresenter();
+                UserTasksDataSet tasks = presenter.GetEntityList().Single();
+                UserTasksDataSet.ResourcesRow department = tasks.Resources.NewResourcesRow();
+                department["Description"] = "Workshop";
+                tasks.Resources.AddResourcesRow(department);
+                presenter.Save(tasks, true);
+                var projects = new[] { "Roof", "Doors" }.Select(name =>
+                {
+                    UserTasksDataSet.ResourcesRow project = tasks.Resources.NewResourcesRow();
+                    project["Description"] = name;
+                    project.ParentId = department.Id;
+                    tasks.Resources.AddResourcesRow(project);
+                    return project;
+                }).ToList();
+                presenter.Save(tasks, true);
+                int roof = projects[0].Id, doors = projects[1].Id;
+                new UserTaskPermissionConfigProvider().Save(new[] { roof, doors }.Select(id =>
+                    new UserTaskPermissionConfig { UserId = 1, TaskResourceId = id, Permission = UserTaskPermission.View | UserTaskPermission.EditTasks }).ToArray());
+                tasks.Tasks.AddTasksRow(new UserTask { ResourceId = roof, Subject = "Tiles", AssignTo = 1, PercentComplete = 100, StartTime = new System.DateTime(2026, 3, 2), EndTime = new System.DateTime(2026, 3, 3) }.Update(tasks.Tasks.NewTasksRow()));
+                tasks.Tasks.AddTasksRow(new UserTask { ResourceId = doors, Subject = "Hinges", AssignTo = 1, PercentComplete = 40, StartTime = new System.DateTime(2026, 3, 2), EndTime = new System.DateTime(2026, 3, 6) }.Update(tasks.Tasks.NewTasksRow()));
+                presenter.Save(tasks, true);
+
+                var viewModel = new UserTasksViewModel();
+                viewModel.LoadAll(false);
+                Assert.False(viewModel.UpdateNavBarData());
+                Assert.Equal(new[] { "Workshop", "Doors", "Roof" }, viewModel.UserTasksResourcesSorted.Select(x => x.Description));
+                Assert.Equal("Workshop", viewModel.UserTasksResourcesSorted[1].Belongs);
+                Assert.Equal(new System.Collections.Generic.List<UserTaskGroup> { UserTaskGroup.MyTasks, UserTaskGroup.AllTasks, UserTaskGroup.ByDepartment, UserTaskGroup.ByProject }, viewModel.NavBarItems.Select(x => x.Group).ToList());
+                Assert.Equal(new[] { doors }, viewModel.NavBarItems[0].Resources);
+                Assert.Equal(doors, viewModel.NavBarItems[3].Id);
+
+                object shown = null;
+                viewModel.RefreshDataRequest += (sender, e) => shown = sender;
+                viewModel.SelectInNavBar((int)UserTaskGroup.ByDepartment, department.Id);
+                Assert.Equal(new[] { department.Id, doors, roof }, (System.Collections.Generic.List<int>)shown);
+                viewModel.UserTaskUserConfiguration.ShowProjectsCompleted = true;
+                Assert.True(viewModel.UpdateNavBarData());
+                Assert.Equal(new[] { doors, roof }, viewModel.NavBarItems.Where(x => x.Group == UserTaskGroup.ByProject).Select(x => x.Id));
+            }
+        }
     }
 }

@@ -23,6 +23,14 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Specifies a text document layout (.dok), printed by the coupon printers.
 		/// </summary>
-		Document = 4
+		Document = 4,
+		/// <summary>
+		/// A layout for any record (the task window offers these and the tasks' own).
+		/// </summary>
+		General = 5,
+		/// <summary>
+		/// A layout of a user task.
+		/// </summary>
+		Task = 6
 	};
 }

@@ -17,6 +17,10 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies the Short Message Service format.
 		/// </summary>
-		SMS
+		SMS,
+		/// <summary>
+		/// Identifies a layout that prints one record (a user task).
+		/// </summary>
+		Document
 	};
 }

@@ -127,5 +127,15 @@ namespace RalnoRa.GC.Core.Utils
             File.WriteAllBytes(path, content);
             return path;
         }
+
+        /// <summary>The working days (Monday to Friday) from the day of start to the day of end, both counted; 0 when end is before start.</summary>
+        public static int BusinessDaysUntil(DateTime start, DateTime end)
+        {
+            int days = 0;
+            for (DateTime day = start.Date; day <= end.Date; day = day.AddDays(1))
+                if (day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday)
+                    days++;
+            return days;
+        }
     }
 }

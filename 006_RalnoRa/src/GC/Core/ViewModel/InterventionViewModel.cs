@@ -1019,7 +1019,7 @@ namespace RalnoRa.GC.Core.ViewModel {
         {
             Save();
         }
-        public override void NewEntity(CommandParameter param)
+        public override void NewEntity(CommandParameter param = null)
         {
             // Does nothing unless CanCloseRecord allows leaving the current record.
             if (CanCloseRecord())

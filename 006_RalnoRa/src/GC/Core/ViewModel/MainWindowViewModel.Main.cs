@@ -262,6 +262,16 @@ namespace RalnoRa.GC.Core.ViewModel
 
     public class PanelConfigEventArgs : EventArgs
     {
+        public PanelConfigEventArgs()
+        {
+        }
+
+        /// <summary>The panels of the view with the id are configured.</summary>
+        public PanelConfigEventArgs(string viewId)
+        {
+            ViewId = viewId;
+        }
+
         public string ViewId { get; set; }
         public string PanelName { get; set; }
         public object DataContext { get; set; }

@@ -254,6 +254,25 @@ namespace RalnoRa.GC.Core.ViewModel
             InterventionEditRequest?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Edits an intervention (a scheduler appointment's) in this screen's intervention dialog: it joins the order as
+        /// the selected intervention, the screen is asked to edit it, and e answers with the intervention edited and
+        /// whether it changed.
+        /// </summary>
+        public RalnoRa.ViewModel.InterventionEditEventArgs InterventionEdit(RalnoRa.ViewModel.InterventionEditEventArgs e)
+        {
+            if (e?.Intervention == null)
+                return e;
+            if (!_serviceOrder.Interventions.Contains(e.Intervention))
+                _serviceOrder.Interventions.Add(e.Intervention);
+            string before = Newtonsoft.Json.JsonConvert.SerializeObject(e.Intervention);
+            SelectedIntervention = e.Intervention;
+            InterventionEditRequest?.Invoke(this, EventArgs.Empty);
+            e.Intervention = SelectedIntervention ?? e.Intervention;
+            e.HasChanges = Newtonsoft.Json.JsonConvert.SerializeObject(e.Intervention) != before;
+            return e;
+        }
+
         /// <summary>The customer's interventions that belong to no service order join this one, once confirmed.</summary>
         public void AssociateUnboundInterventions()
         {

@@ -16,7 +16,7 @@ namespace RalnoRa.ViewModel
     /// and dependencies in one data set, and the tab's commands. What needs a dialog (a task to
     /// edit, the resources, the settings) is asked of the tasks panel through its requests.
     /// </summary>
-    public class UserTasksViewModel : BindableBase, RalnoRa.GC.Core.Model.ILayoutViewData
+    public partial class UserTasksViewModel : BindableBase, RalnoRa.GC.Core.Model.ILayoutViewData
     {
         private readonly UserTasksPresenter _presenter = new UserTasksPresenter();
         private readonly UserTasksDataSet _userTasksDataSet = new UserTasksDataSet();
@@ -47,7 +47,11 @@ namespace RalnoRa.ViewModel
         public UserTasksDataSet.TasksRow SelectedUserTask
         {
             get { return _selectedUserTask; }
-            set { SetProperty(ref _selectedUserTask, value, "SelectedUserTask"); }
+            set
+            {
+                SetProperty(ref _selectedUserTask, value, "SelectedUserTask");
+                SetDigitalArchiveUserTask(value);
+            }
         }
 
         /// <summary>The adapters the gantt reads and stores the data set's tables with.</summary>
@@ -171,6 +175,7 @@ namespace RalnoRa.ViewModel
         {
             _userTasksDataSet.Resources.Clear();
             new ResourcesTableAdapter().Fill(_userTasksDataSet.Resources);
+            UserTasksResourcesSorted = SortResources();
         }
 
         /// <summary>Reads the tasks, reminders, resources, dependencies and the tasks' settings again; refreshData tells the panel.</summary>
@@ -195,9 +200,12 @@ namespace RalnoRa.ViewModel
             OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, null) { NewTask = new UserTask { StartTime = DateTime.Now, EndTime = DateTime.Now, CreateDate = DateTime.Now, CreateUser = SystemSettings.CurrentUser?.Id ?? 0, AssignTo = SystemSettings.CurrentUser?.Id ?? 0 } });
         }
 
+        /// <summary>Opens the selected task; the gantt hands a reminder's task (a copy of its row) in the parameter's ExtraData.</summary>
         public void EditUserTask(CommandParameter param = null)
         {
-            if (_selectedUserTask != null)
+            if (param?.ExtraData is UserTasksDataSet.TasksRow reminder)
+                OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, reminder) { IsReminder = true });
+            else if (_selectedUserTask != null)
                 OpenUserTaskRequest?.Invoke(this, new UserTaskEventArgs(this, _selectedUserTask));
         }
 
