@@ -59,6 +59,11 @@ namespace RalnoRa.Business
             _detail = detail;
             _changedField = changedField;
         }
+
+        /// <summary>The calculator opened on a line, no field edited yet.</summary>
+        public ItemTotalQuantityEventArgs(SalesDocumentDetail detail) : this(detail, ChangedFields.Indiferent)
+        {
+        }
         #endregion
         /// <summary>
         /// The receiver reads the line here and answers through TotalQuantity, VolumeCount and
@@ -86,7 +91,9 @@ namespace RalnoRa.Business
             /// </summary>
             Indiferent,
             QuantityField,
-            VolumeCountField
+            VolumeCountField,
+            /// <summary>The total quantity (the Quantity field) was edited.</summary>
+            TotalQuantity = QuantityField
         }
         #endregion
     }

@@ -73,6 +73,12 @@ namespace RalnoRa.Entities
             set { if (this._measures != null) { this._measures.Formula = value; } }
         }
 
+        /// <summary>
+        /// The decimal places of quantities in this unit; -1 (the default) takes the document's
+        /// default quantity decimals.
+        /// </summary>
+        public int DecimalPlaces { get; set; } = -1;
+
         public ItemMeasures Measures
         {
             get { return _measures; }

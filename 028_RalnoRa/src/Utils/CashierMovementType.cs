@@ -23,6 +23,8 @@ namespace RalnoRa.Utils
 		Receipt = 9,
 		Declaracao = 10,
 		BusinessInAccount = 11,
+		// The money a customer leaves for a special order, kept apart from the other entries.
+		DepositForSpecialOrder = 12,
 		Abertura = Opening,
 		Deposito = Inlet,
 		Deposit = Inlet,
@@ -31,6 +33,7 @@ namespace RalnoRa.Utils
 		CashierMovementValueIn = Inlet,
 		CashierMovementSupply = Inlet,
 		Withdrawal = Outlet,
+		Withdraw = Outlet,
 		ManualWithdrawal = Outlet,
 		CashierMovementValueOut = Outlet,
 		CashierMovementWithdraw = Depletion,

@@ -285,7 +285,9 @@ namespace RalnoRa.Utils
     {
         [EnumDisplayName(36808)] Default = 0,
         [EnumDisplayName(36809)] KerbWeight = 1,
-        [EnumDisplayName(36810)] FixedWeightByVolume = 2
+        [EnumDisplayName(36810)] FixedWeightByVolume = 2,
+        // The lines screens' name for the plain quantity (no calculation).
+        Never = Default
 
     }
 

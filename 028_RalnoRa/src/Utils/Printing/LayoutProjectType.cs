@@ -23,6 +23,10 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Specifies a text document layout (.dok), printed by the coupon printers.
 		/// </summary>
-		Document = 4
+		Document = 4,
+		/// <summary>
+		/// The slip a cash movement is printed on at the closure printer (the ledger's talon list).
+		/// </summary>
+		Miverio = List
 	};
 }

@@ -21,6 +21,7 @@ namespace RalnoRa.Utils.Printing
 		// The names the back office's screens give the same modes: straight to the printer (labels
 		// included), a view of the result only, a PDF export.
 		Direct = Print,
+		Immediately = Print,
 		Printing = Print,
 		Printer = Print,
 		Bitmap = Print,
