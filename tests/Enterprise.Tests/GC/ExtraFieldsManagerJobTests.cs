@@ -28,6 +28,8 @@ namespace Enterprise.Tests.GC
             {
                 using (new SalesDatabase(DatabaseType.MySql))
                 {
+                    // The provider is static and keeps the context of the test that touched it first.
+                    AssetsGroupsPermissionsProvider.SetDatabaseContext(Db.CurrentDatabase);
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
                     var data = new SalesDocumentDetailExtraFieldsData(EDocumentType.Sales);
                     var manager = new ExtraFieldsManagerViewModel(data, false);
