@@ -965,6 +965,8 @@ namespace RalnoRa
             PurchaseOrder = BuyOrder,
             Devolution = 12,
             Invoice = Sales,
+            // The sales documents the start page opens (invoices, transport documents).
+            FinancialDocument = Sales,
             SalesInvoice = Sales,
             SalesDocument = Sales,
             documents = Sales,

@@ -46,6 +46,9 @@ namespace RalnoRa.Entities
 
         public string BackofficeUrl { get; set; }
 
+        /// <summary>The Qero back office site opened when the account names none.</summary>
+        public static string DefaultQeroBackofficeURL { get; set; } = "http://localhost:8449/qero/backoffice";
+
         /// <summary>The device the corporate connection was registered as.</summary>
         public string CorporateDeviceId { get; set; }
 

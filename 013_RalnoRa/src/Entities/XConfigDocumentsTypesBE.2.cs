@@ -32,6 +32,11 @@ namespace RalnoRa.Entities
         public DocumentsFlags DocumentsFlags { get; set; }
 
         /// <summary>
+        /// Position of the type in the lists of document types (1 is the first).
+        /// </summary>
+        public int DocumentOrder { get; set; }
+
+        /// <summary>
         /// The type a sale of this type becomes when its net total passes LimitValue (0: none).
         /// </summary>
         public int ReplacementDocumentTypeId { get; set; }

@@ -172,6 +172,9 @@ namespace RalnoRa.License
         GD,
         GDBack,
         // The fast demo program (a demonstration licence; the back office hides its service tabs for it).
-        FastDemo
+        FastDemo,
+        // The Premium and ERP editions: the back office's start page of the other programs is welcome2.
+        Premium,
+        ERP
     }
 }

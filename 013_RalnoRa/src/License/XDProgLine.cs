@@ -37,6 +37,8 @@ namespace RalnoRa.License
         AV,
         // The Work line: its licences are not subscriptions for the series communication.
         Work,
+        // The Palanca line, as the back office's start page names it (its Angolan start page).
+        Office = XDPalanca,
         XDExpired = 999999999
     }
 }

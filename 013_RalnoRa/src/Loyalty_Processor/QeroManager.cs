@@ -121,6 +121,16 @@ namespace RalnoRa.Loyalty_Processor
             }
         }
 
+        /// <summary>
+        /// A token that logs the store into the Qero back office site (empty when the service
+        /// gives none).
+        /// </summary>
+        public string GetTokenGoSite()
+        {
+            var answer = Send<Dictionary<string, string>>("GET", "backoffice/token", null);
+            return answer != null && answer.TryGetValue("Token", out string token) ? token : string.Empty;
+        }
+
         /// <summary>Creates the company's store (its name is StoreName) under its Qero account.</summary>
         public bool CreateStore(QeroCompany qero)
         {

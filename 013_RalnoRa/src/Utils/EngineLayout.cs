@@ -16,6 +16,19 @@ namespace RalnoRa.Utils
             HtmlContent = htmlContent;
         }
 
+        /// <summary>
+        /// The subject and text of a text layout (its content read as a TextLayout); the text is
+        /// HTML when the layout is an HTML one.
+        /// </summary>
+        public EngineLayout(RalnoRa.Utils.Printing.Layout layout)
+        {
+            var text = new TextLayout();
+            text.FromStream(layout);
+            Subject = text.Subject;
+            Content = text.GetContentString();
+            HtmlContent = layout.LayoutType == RalnoRa.Utils.Printing.LayoutTypes.Html;
+        }
+
         public string Subject { get; set; }
 
         public string Content { get; set; }

@@ -47,7 +47,10 @@ namespace RalnoRa.Utils
         Terminal,
 
         [EnumDisplayName(6006)]    //User
-        User
+        User,
+
+        // A customer or supplier: the default of the e-mail server settings screen.
+        Entity
     }
 
 

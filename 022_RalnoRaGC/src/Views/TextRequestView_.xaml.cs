@@ -55,6 +55,11 @@ namespace RalnoRa.GC.Views
         }
 
         /// <summary>
+        /// Named form: a title, the explanation and the length limit, with no current text.
+        /// </summary>
+        public TextRequestView(string title, string description, int textMaxLength) : this(title, description, null, textMaxLength) { }
+
+        /// <summary>
         /// Args form; here _maxLength stays 0, so the length check on OK is skipped and only the
         /// editor's MaxLength limits input.
         /// </summary>

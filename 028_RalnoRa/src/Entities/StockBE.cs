@@ -29,6 +29,7 @@ namespace RalnoRa.Entities
         [EnumDisplayName(20322)]
         inventory = 5,
         NoStockFlow = none,
+        NotApply = none,
         No = none,
         DONT_CHANGE = none,
         Input = ingoing,

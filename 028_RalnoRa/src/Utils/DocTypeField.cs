@@ -14,6 +14,8 @@ namespace RalnoRa.Utils
 		Id = 2,
 		[EnumDisplayName (37563)]
 		Guid = 3,
-		HeaderIdGuid = 4
+		HeaderIdGuid = 4,
+		// The document type's KeyId (its model), as the document converter names it.
+		MODEL_TYPE = KeyId
 	}
 }

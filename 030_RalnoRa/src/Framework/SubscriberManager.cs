@@ -81,6 +81,15 @@ namespace RalnoRa.Framework
                     _currentProviders[iType].Remove(iProvider);
         }
 
+        /// <summary>
+        /// A view model's presenter, typed as its base class: detached when it is a provider.
+        /// </summary>
+        public static void Detach(object presenter)
+        {
+            if (presenter is IProvider provider)
+                Detach(provider);
+        }
+
         public static void Detach(ISubscriber subscriber)
         {
             foreach (var iType in subscriber.SubscribingTypes)

@@ -112,6 +112,7 @@ namespace DevExpress.Xpf.Grid
         public DataViewBase View { get => (DataViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
         public void CollapseAllGroups() { }
+        public void GroupBy(string fieldName) { foreach (var c in Columns) if (c.FieldName == fieldName) c.IsGrouped = true; }
         public GridSummaryItemCollection TotalSummary { get; } = new GridSummaryItemCollection();
         public DetailDescriptorBase DetailDescriptor { get; set; }
 
@@ -694,6 +695,18 @@ namespace DevExpress.Xpf.Grid.TreeList
     }
 }
 
+namespace DevExpress.Xpf.Grid
+{
+    /// <summary>What a drag over a grid points at (the drag hint's data).</summary>
+    public class DragDropViewInfo
+    {
+        public object DropTargetRow { get; set; }
+        public DropTargetType DropTargetType { get; set; }
+    }
+
+    public enum DropTargetType { None, InsertRowsBefore, InsertRowsAfter, InsertRowsIntoNode, DataArea }
+}
+
 namespace DevExpress.Xpf.Grid.DragDrop
 {
     public class TreeListDragDropManager : DevExpress.Mvvm.UI.Interactivity.Behavior
@@ -702,13 +715,6 @@ namespace DevExpress.Xpf.Grid.DragDrop
         public event TreeListDragOverEventHandler DragOver;
         public event TreeListDropEventHandler Drop;
     }
-
-    public class DragDropViewInfo
-    {
-        public DropTargetType DropTargetType { get; set; }
-    }
-
-    public enum DropTargetType { None, InsertRowsBefore, InsertRowsAfter, InsertRowsIntoNode, DataArea }
 
     public delegate void TreeListDragOverEventHandler(object sender, TreeListDragOverEventArgs e);
     public delegate void TreeListDropEventHandler(object sender, TreeListDropEventArgs e);

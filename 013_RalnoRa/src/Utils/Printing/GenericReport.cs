@@ -14,4 +14,11 @@ namespace RalnoRa.Utils.Printing
 
         public Dictionary<string, object> HeaderVars { get; set; }
     }   
+
+    /// <summary>
+    /// A report with a THeader header and TDetail lines; its layouts are named after TDetail.
+    /// </summary>
+    public abstract class GenericReport<THeader, TDetail> : GenericReport
+    {
+    }
 }

@@ -31,6 +31,8 @@ namespace RalnoRa.Utils.Printing
         public DateTime LastChange { get; set; }
         public bool Internal { get; set; }
         public bool Inactive { get; set; }
+        /// <summary>The layout stays inactive: the layouts screen does not let Inactive be changed.</summary>
+        public bool DefaultInactive { get; set; }
         public bool IsDefault { get; set; }
         public bool Closed { get; set; }
         public bool MultipleJobPrinting { get; set; }

@@ -12,10 +12,11 @@ namespace RalnoRa.GC.Views.CustomControls
 		Action<DXWindow> _ok_button;
 		Action<DXWindow> _cancel_button;
 		
-        public GenericDialogView(FrameworkElement content, string title, Action<DXWindow> ok_button = null, Action<DXWindow> cancel_button = null, DXToolWindowStyle dxToolWindowStyle = null, bool useShortcutKeyManager = true, bool hideCancelButton = false)
+        public GenericDialogView(FrameworkElement content, string title, Action<DXWindow> ok_button = null, Action<DXWindow> cancel_button = null, DXToolWindowStyle dxToolWindowStyle = null, bool useShortcutKeyManager = true, bool hideCancelButton = false, bool resizable = false)
         {
             if (title != null)
                 Title = title;
+            ResizeMode = resizable ? ResizeMode.CanResize : ResizeMode.NoResize;
 
             _ok_button = ok_button;
             _cancel_button = cancel_button;

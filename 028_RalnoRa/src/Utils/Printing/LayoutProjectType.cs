@@ -23,6 +23,22 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Specifies a text document layout (.dok), printed by the coupon printers.
 		/// </summary>
-		Document = 4
+		Document = 4,
+		/// <summary>
+		/// A layout for the web (the default kind of a new print layout).
+		/// </summary>
+		Web = 5,
+		/// <summary>
+		/// A layout for mobile devices.
+		/// </summary>
+		Mobile = 6,
+		/// <summary>
+		/// Avery label sheets (a PDF filled label by label).
+		/// </summary>
+		EtiquetasAvery = 7,
+		/// <summary>
+		/// The text of a short message.
+		/// </summary>
+		Sms = 8
 	};
 }

@@ -17,6 +17,18 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies the Short Message Service format.
 		/// </summary>
-		SMS
+		SMS,
+		/// <summary>
+		/// A PDF document filled by the program (the Avery label sheets).
+		/// </summary>
+		Pdf = 3,
+		/// <summary>
+		/// The list and label layout, as the layout screens name it.
+		/// </summary>
+		Layout = ListAndLabel,
+		/// <summary>
+		/// A print layout (list and label).
+		/// </summary>
+		Print = ListAndLabel
 	};
 }

@@ -284,6 +284,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
         }
 
+        public void NewEntity() => NewEntity(null);
+
         public virtual void SaveEntity(CommandParameter param)
         {
         }
