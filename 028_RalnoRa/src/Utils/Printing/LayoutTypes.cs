@@ -19,8 +19,20 @@ namespace RalnoRa.Utils.Printing
 		/// </summary>
 		SMS,
 		/// <summary>
+		/// A PDF document filled by the program (the Avery label sheets).
+		/// </summary>
+		Pdf = 3,
+		/// <summary>
+		/// The list and label layout, as the layout screens name it.
+		/// </summary>
+		Layout = ListAndLabel,
+		/// <summary>
+		/// A print layout (list and label).
+		/// </summary>
+		Print = ListAndLabel,
+		/// <summary>
 		/// Identifies a layout that prints one record (a user task).
 		/// </summary>
-		Document
+		Document = 4
 	};
 }
