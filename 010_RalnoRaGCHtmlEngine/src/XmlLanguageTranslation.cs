@@ -14,5 +14,7 @@ namespace RalnoRa
         public static string Translate(this XmlLanguage elementLanguage, int phraseId, params string[] args) => Language.Translate(phraseId, args);
 
         public static string Translate(this XmlLanguage elementLanguage, string phraseKey, params string[] args) => Language.Translate(phraseKey, args);
+
+        public static string Translate(this XmlLanguage elementLanguage, RalnoRa.Utils.DictionaryAreas area, int phraseId, string defaultText) => Language.Translate(area, phraseId, defaultText);
     }
 }

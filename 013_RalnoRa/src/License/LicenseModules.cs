@@ -293,6 +293,8 @@ namespace RalnoRa.License
         Guita,
         ItemPriceTable,
         Lote,
-        PromotionSystem
+        PromotionSystem,
+        GDPR_Consentment_Forms,
+        ContaCorrente
     }
 }

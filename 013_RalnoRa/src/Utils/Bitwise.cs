@@ -32,9 +32,9 @@ namespace RalnoRa.Utils
         }
 
         /// <summary>The bits set in a number, e.g. 5 gives 1 and 4.</summary>
-        public static List<int> GetValues(int value)
+        public static HashSet<int> GetValues(int value)
         {
-            var values = new List<int>();
+            var values = new HashSet<int>();
             for (int bit = 1; bit > 0 && bit <= value; bit <<= 1)
             {
                 if ((value & bit) == bit)

@@ -17,6 +17,11 @@ using System.Data;
 using ClosedXML.Excel;
 
 namespace RalnoRa.Utils {
+    /// <summary>The dictionaries phrases are kept in (the back office's phrases: GC).</summary>
+    public enum DictionaryAreas {
+        GC
+    }
+
     /// <summary>
     /// Holds the id-to-phrase table for one language. It is filled once at construction, and the
     /// Translate overloads read it, substituting brand details and line-break markers.
@@ -639,6 +644,11 @@ namespace RalnoRa.Utils {
         /// <summary>A text key with a phrase id: the id's phrase when the language file holds it, else the key's.</summary>
         public string Translate(string phraseKey, int phraseId) {
             return this.translationTable.ContainsKey(phraseId) ? Translate(phraseId) : Translate(phraseKey);
+        }
+
+        /// <summary>A phrase of an area's dictionary by id; the text given when the language file lacks it.</summary>
+        public string Translate(DictionaryAreas area, int phraseId, string defaultText) {
+            return this.translationTable.ContainsKey(phraseId) ? Translate(phraseId) : defaultText;
         }
 
         public string Translate(string phraseKey, params string[] args) {

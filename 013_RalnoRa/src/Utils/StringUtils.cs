@@ -210,6 +210,12 @@ namespace RalnoRa.Utils
             return GetDigits(value);
         }
 
+        /// <summary>The text as a UTF-8 stream (the content of a text layout, as TextLayout reads it).</summary>
+        public static System.IO.Stream FromString(this string value)
+        {
+            return new System.IO.MemoryStream(new UTF8Encoding(false).GetBytes(value ?? string.Empty));
+        }
+
         public static string GetAlphaNumeric(this string value)
         {
             if (string.IsNullOrEmpty(value)) return string.Empty;

@@ -83,6 +83,24 @@ namespace RalnoRa.GC.Views
         }
 
         /// <summary>
+        /// The screen of a CRM view model: it is the manager the view model hands its panels to, and it follows the
+        /// view model's panel requests and the main window's menu, settings and panel requests while it is open.
+        /// </summary>
+        public CrmView(CrmViewModel viewModel) : this()
+        {
+            _viewModel = viewModel;
+            _viewModel.ViewManager = this;
+            this.DataContext = _viewModel;
+            _viewModel.CheckPanelOrder += _viewModel_CheckPanelOrder;
+            _viewModel.ClosePanel += _viewModel_ClosePanel;
+            _viewModel.ViewsLoaded += _viewModel_ViewsLoaded;
+            MainWindowViewModel.MenuChanged += MainWindowViewModel_MenuChanged;
+            MainWindowViewModel.ViewSettingReset += MainWindowViewModel_ViewSettingReset;
+            MainWindowViewModel.ShowPanelConfigRequest += CrmView_ShowPanelConfigRequest;
+            MainWindowViewModel.CreateSingleExtraTablePanelsRequest += CrmView_CreateExtraFieldsPanelRequest;
+        }
+
+        /// <summary>
         /// e.Order is 1-based, so Order 1 maps to Items[0]. If the panel at that position has a
         /// different Tag, it swaps places with the panel whose Tag matches e.ViewId.
         /// </summary>
@@ -390,6 +408,27 @@ namespace RalnoRa.GC.Views
             get { return _viewModel; }
         }
 
+        /// <summary>Closes the panels' views (their settings saved first) and leaves the main window's requests.</summary>
+        public void Close()
+        {
+            SubscriberManager.Detach(this);
+            MainWindowViewModel.MenuChanged -= MainWindowViewModel_MenuChanged;
+            MainWindowViewModel.ViewSettingReset -= MainWindowViewModel_ViewSettingReset;
+            MainWindowViewModel.ShowPanelConfigRequest -= CrmView_ShowPanelConfigRequest;
+            MainWindowViewModel.CreateSingleExtraTablePanelsRequest -= CrmView_CreateExtraFieldsPanelRequest;
+            foreach (IView view in _loadedViews.Values.Where(x => x != null).ToList())
+            {
+                if (view is IViewConfig)
+                    (view as IViewConfig).SaveSettings();
+                view.Close();
+            }
+            _loadedViews.Clear();
+            _loadedViewModels.Clear();
+            viewsBelongingToPanel.Clear();
+            _viewModel.OnViewClosed();
+            ViewClosed?.Invoke(this, new ViewClosedEventArgs(ViewId));
+        }
+
         public event EventHandler<ViewClosedEventArgs> ViewClosed;
 
         public WindowTypes Type
@@ -608,6 +647,11 @@ namespace RalnoRa.GC.Views
 
                 return;
             }
+        }
+
+        public void ShowCachedView(string ViewId, object EntityObject)
+        {
+            ShowView(ViewId, EntityObject);
         }
 
         public IView GetView(string ViewId)

@@ -21,6 +21,15 @@ namespace RalnoRa.GC.Views
 
         private RalnoRa.GC.Core.ViewModel.CustomerMailingViewModel _viewModel;
 
+        /// <summary>
+        /// The answers of the folder dialog (MainWindowViewModel.ShowFolderBrowserDialog): inside the window the name
+        /// DialogResult would be the window's own result.
+        /// </summary>
+        private new static class DialogResult
+        {
+            public const RalnoRa.GC.Core.ViewModel.DialogResult Ok = RalnoRa.GC.Core.ViewModel.DialogResult.OK;
+        }
+
         #endregion
 
         #region Constructors

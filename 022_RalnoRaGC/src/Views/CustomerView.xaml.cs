@@ -30,7 +30,7 @@ using RalnoRa.GC.Views.CustomControls;
 
 namespace RalnoRa.GC.Views
 {
-    public partial class CustomerView : UserControl, IView<CustomerViewModel>, ISubscriber
+    public partial class CustomerView : UserControl, IView<CustomerViewModel>, IViewConfig, ISubscriber
     {
         #region Variables
 

@@ -9,6 +9,7 @@ using RalnoRa.Data;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.HtmlEngine;
+using EditorHTML = RalnoRa.GC.HtmlEngine.EditorHTML;
 using RalnoRa.GC.Utils;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

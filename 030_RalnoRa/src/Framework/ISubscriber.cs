@@ -39,6 +39,10 @@ namespace RalnoRa.Framework
         Create = 1,
         Update = 2,
         Delete = 3,
-        Reload = 4
+        Reload = 4,
+        Edit = 5,
+        Modified = 6,
+        New = 7,
+        Reassign = 8
     }
 }

@@ -16,6 +16,9 @@ namespace RalnoRa.Framework
       /// </summary>
       void SaveSettings();
       void LoadSettings(LoadSettingsMode loadMode = LoadSettingsMode.All);
+      /// <summary>The id the view's settings are stored under (with UseViewId, instead of the view model's).</summary>
+      string GetSettingsId();
+      bool UseViewId { get; }
     }
 
     /// <summary>

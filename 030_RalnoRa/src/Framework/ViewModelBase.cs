@@ -159,7 +159,7 @@ public abstract class ViewModelBase : BindableBase, IDisposable
     /// <summary>
     /// The action string is wrapped in a new CommandParameter and passed to the overload below.
     /// </summary>
-    protected virtual MenuButton CreateMenuButton(string key, string caption, string action, string smallIcon, string icon, Action<CommandParameter> command)
+    public virtual MenuButton CreateMenuButton(string key, string caption, string action, string smallIcon, string icon, Action<CommandParameter> command)
     {
         return CreateMenuButton(key, caption, new CommandParameter(action), smallIcon, icon, command);
     }
@@ -371,6 +371,22 @@ public abstract class ViewModelBase : BindableBase, IDisposable
     public virtual void BaseSetModel(object model)
     {
         // nothing
+    }
+
+    private object _masterViewData;
+
+    /// <summary>
+    /// The record of the screen this one is linked to (LinkTo(..., "MasterViewData")): the screen shows it, as
+    /// BaseSetModel does.
+    /// </summary>
+    public object MasterViewData
+    {
+        get { return _masterViewData; }
+        set
+        {
+            _masterViewData = value;
+            BaseSetModel(value);
+        }
     }
 
     public virtual object MasterLink

@@ -184,3 +184,21 @@ namespace DevExpress.Xpf.WindowsUI
             MessageBox.Show(owner, messageBoxText, caption, button, icon);
     }
 }
+
+namespace DevExpress.Xpf.Core.Serialization
+{
+    public delegate void AllowPropertyEventHandler(object sender, AllowPropertyEventArgs e);
+
+    /// <summary>Asked for each property a layout is saved with: Allow false leaves it out.</summary>
+    public class AllowPropertyEventArgs : System.Windows.RoutedEventArgs
+    {
+        public System.Windows.DependencyProperty DependencyProperty { get; set; }
+        public bool Allow { get; set; } = true;
+    }
+
+    public static class DXSerializer
+    {
+        public static readonly System.Windows.RoutedEvent AllowPropertyEvent = System.Windows.EventManager.RegisterRoutedEvent("AllowProperty",
+            System.Windows.RoutingStrategy.Direct, typeof(AllowPropertyEventHandler), typeof(DXSerializer));
+    }
+}

@@ -111,7 +111,12 @@ namespace DevExpress.Xpf.Docking
         public System.Windows.Input.ICommand ActivateCommand { get; set; }
     }
 
-    public class LayoutPanel : BaseLayoutItem
+    /// <summary>A layout item that holds content (a panel).</summary>
+    public abstract class ContentItem : BaseLayoutItem
+    {
+    }
+
+    public class LayoutPanel : ContentItem
     {
         public bool ShowBorder { get; set; }
         public object ControlBoxContent { get; set; }

@@ -12,6 +12,16 @@ namespace RalnoRa.Utils.Printing
     /// </summary>
     public class Layout
     {
+        public Layout()
+        {
+        }
+
+        /// <summary>A layout of this kind (e-mail, SMS, print...).</summary>
+        public Layout(LayoutTypes layoutType)
+        {
+            LayoutType = layoutType;
+        }
+
         public Guid Guid { get; set; }
         public string Name { get; set; }
         public Stream Content { get; set; }

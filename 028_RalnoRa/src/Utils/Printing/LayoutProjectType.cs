@@ -23,6 +23,10 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Specifies a text document layout (.dok), printed by the coupon printers.
 		/// </summary>
-		Document = 4
+		Document = 4,
+		/// <summary>
+		/// Free content written by the user (the mailing's own e-mail text instead of a template).
+		/// </summary>
+		Generic = 11
 	};
 }

@@ -17,6 +17,14 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies the Short Message Service format.
 		/// </summary>
-		SMS
+		SMS,
+		/// <summary>
+		/// An e-mail layout (the html format).
+		/// </summary>
+		Email = Html,
+		/// <summary>
+		/// A report layout sent with an e-mail (list and label).
+		/// </summary>
+		Report = ListAndLabel
 	};
 }

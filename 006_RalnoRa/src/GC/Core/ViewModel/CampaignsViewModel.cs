@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -25,11 +26,19 @@ namespace RalnoRa.GC.Core.ViewModel
         private readonly CampaignsPresenter _presenter = new CampaignsPresenter();
         private SalesPromoBE _salePromo;
         private PromoItemBE _selectedPromoDetail;
+        private IList<PromoItemBE> _promoDetails = new ObservableCollection<PromoItemBE>();
         private MenuGroups _menu;
 
-        public CampaignsViewModel()
+        public CampaignsViewModel() : this(false, true)
         {
-            AllowMultipleInstances = true;
+        }
+
+        /// <param name="forEntityList">Serves an entity list (not a screen of its own).</param>
+        /// <param name="allowMultipleInstances">Several may be open at once (a screen of the ribbon).</param>
+        public CampaignsViewModel(bool forEntityList, bool allowMultipleInstances)
+        {
+            ForEntityList = forEntityList;
+            AllowMultipleInstances = allowMultipleInstances;
         }
 
         public event EventHandler<RequestEventArgsViewModel> RequestPDTDocumentDefinition;
@@ -56,7 +65,12 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        public ObservableCollection<PromoItemBE> PromoDetails { get; private set; } = new ObservableCollection<PromoItemBE>();
+        /// <summary>The lines edited: the campaign's, or a discount template's own list (CampaignTemplate.CampaignItems).</summary>
+        public IList<PromoItemBE> PromoDetails
+        {
+            get { return _promoDetails; }
+            set { _promoDetails = value; RaisePropertyChanged("PromoDetails"); }
+        }
 
         public PromoItemBE PromoDetails_SelectedPromoDetail
         {

@@ -14,6 +14,17 @@ namespace RalnoRa.GC.Core.ViewModel
     /// </summary>
     public class ChartReportViewModel : ReportViewModel
     {
+        /// <summary>The CRM's chart panel with no chart chosen: the customer's sales by month.</summary>
+        public ChartReportViewModel() : this(typeof(RalnoRa.GC.Reports.ChartReports.TotalSalesByMonthForCustomerChartReport))
+        {
+        }
+
+        /// <summary>The dynamic chart stored under this guid.</summary>
+        public ChartReportViewModel(string reportGuid)
+            : this(new RalnoRa.Presenter.DynamicChartPresenter().Get(reportGuid) ?? new DynamicChartData { Guid = reportGuid, Name = reportGuid })
+        {
+        }
+
         public ChartReportViewModel(Type reportType) : base(reportType)
         {
         }

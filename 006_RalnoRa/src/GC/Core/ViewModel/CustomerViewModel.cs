@@ -18,13 +18,16 @@ namespace RalnoRa.GC.Core.ViewModel
     /// go through the core's MessageDispatcher; the other screens it opens (contacts, addresses,
     /// sensitive data) are asked for through its events.
     /// </summary>
-    public class CustomerViewModel : EntityViewModel<Entity>
+    public class CustomerViewModel : EntityViewModel<Entity>, ISubscriber, ICachedViewModel
     {
         private readonly EntityPresenter _presenter;
         private readonly int _entityType;
         private Entity _customer;
         private string _prevCustomerKeyId;
         private int _currentIndex = -1;
+        private bool _canEditHoldingTax = true;
+        private bool _canEditCashRegime = true;
+        private EntityConsentmentUCViewModel _entityConsentmentUCViewModel;
 
         /// <summary>Asks the screen to show the entity's contacts.</summary>
         public EventHandler ShowContactsViewRequest;
@@ -37,6 +40,9 @@ namespace RalnoRa.GC.Core.ViewModel
 
         /// <summary>Asks the screen for the sensitive-data configuration of the entity's type.</summary>
         public EventHandler OpenSensitiveDataConfigViewRequest;
+
+        /// <summary>Asks the screen to re-read the address and coordinates (set by an address or map lookup).</summary>
+        public event EventHandler UpdateBinding;
 
         /// <summary>Asks the screen to place the entity on the map (GeoLocalize).</summary>
         public EventHandler<GeoLocalizeEventArgs> GeoLocalizeRequest;
@@ -146,11 +152,31 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public List<DeliveryRegionBE> ListDeliveryRegion => GlobalVars.GlobalListDeliveryRegion?.ToList() ?? new List<DeliveryRegionBE>();
 
-        /// <summary>Holding tax may be edited by users with the right, on entities that are not the final consumer.</summary>
-        public bool CanEditHoldingTax => _customer != null && !IsFinalConsumer && (SystemSettings.CurrentUser?.CheckActionPermission(nameof(CustomerViewModel) + ".HoldingTax") ?? true);
+        /// <summary>
+        /// Holding tax may be edited by users with the right, on entities that are not the final consumer, while the
+        /// screen leaves it open (the chosen holding tax type).
+        /// </summary>
+        public bool CanEditHoldingTax
+        {
+            get { return _canEditHoldingTax && _customer != null && !IsFinalConsumer && (SystemSettings.CurrentUser?.CheckActionPermission(nameof(CustomerViewModel) + ".HoldingTax") ?? true); }
+            set { _canEditHoldingTax = value; RaisePropertyChanged("CanEditHoldingTax"); }
+        }
 
-        /// <summary>The cash VAT regime may be set on entities that are not the final consumer.</summary>
-        public bool CanEditCashRegime => _customer != null && !IsFinalConsumer;
+        /// <summary>The cash VAT regime may be set on entities that are not the final consumer, while the screen leaves it open.</summary>
+        public bool CanEditCashRegime
+        {
+            get { return _canEditCashRegime && _customer != null && !IsFinalConsumer; }
+            set { _canEditCashRegime = value; RaisePropertyChanged("CanEditCashRegime"); }
+        }
+
+        /// <summary>The GDPR consent panel of the screen (the screen links its Model to Customer).</summary>
+        public EntityConsentmentUCViewModel EntityConsentmentUserControlViewModel
+        {
+            get { return _entityConsentmentUCViewModel ?? (_entityConsentmentUCViewModel = new EntityConsentmentUCViewModel()); }
+        }
+
+        /// <summary>The screen is kept by the view cache (ViewHelper) and shown again.</summary>
+        public bool Cached { get; set; }
 
         private bool IsFinalConsumer => _customer != null && _customer.Vat == "999999990";
 
@@ -250,6 +276,7 @@ namespace RalnoRa.GC.Core.ViewModel
             if (!string.IsNullOrEmpty(address.Country))
                 _customer.Country = address.Country;
             RaisePropertyChanged("Customer");
+            UpdateBinding?.Invoke(this, EventArgs.Empty);
         }
 
         public void UpdateListEntityTypes()
@@ -261,12 +288,6 @@ namespace RalnoRa.GC.Core.ViewModel
         public void UpdateListDeliveryRegion()
         {
             RaisePropertyChanged("ListDeliveryRegion");
-        }
-
-        /// <summary>Rebinds the screen to the entity (after the view came back from the cache).</summary>
-        public void UpdateBinding()
-        {
-            RaiseProperties();
         }
 
         public void ViewRestoredFromCache()
