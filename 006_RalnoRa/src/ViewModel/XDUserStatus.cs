@@ -12,6 +12,13 @@ namespace RalnoRa.ViewModel
         ErrorResettingPassword = 2,
         ErrorDeletingUser = 3,
         ErrorSendingEmail = 4,
-        Sucess = 5
+        Sucess = 5,
+        /// <summary>The community users' e-mail was not sent (as ErrorSendingEmail).</summary>
+        ErrorSending = ErrorSendingEmail,
+        SentWithSuccess = 6,
+        SentWithSuccessTest = 7,
+        /// <summary>Sent, with errors for some of the users.</summary>
+        SentWithError = 8,
+        ErrorSendingTest = 9
     }
 }

@@ -48,23 +48,31 @@ namespace RalnoRa.Entities
         }
     }
 
-    /// <summary>As Checkable&lt;T&gt;, with a third (null) state for a row whose own rows are partly checked.</summary>
-    public class CheckableNullable<T> : RalnoRa.Framework.BindableBase
+    /// <summary>A row of a check-box list with a third (null) state, for a row whose own rows are partly checked.</summary>
+    public class CheckableNullable : RalnoRa.Framework.BindableBase
     {
         private bool? _isChecked;
 
-        public CheckableNullable(T value, bool? isChecked)
+        public CheckableNullable(bool? isChecked)
         {
-            Value = value;
             _isChecked = isChecked;
         }
-
-        public T Value { get; }
 
         public bool? IsChecked
         {
             get { return _isChecked; }
             set { _isChecked = value; RaisePropertyChanged(nameof(IsChecked)); }
         }
+    }
+
+    /// <summary>As Checkable&lt;T&gt;, with a third (null) state for a row whose own rows are partly checked.</summary>
+    public class CheckableNullable<T> : CheckableNullable
+    {
+        public CheckableNullable(T value, bool? isChecked) : base(isChecked)
+        {
+            Value = value;
+        }
+
+        public T Value { get; }
     }
 }

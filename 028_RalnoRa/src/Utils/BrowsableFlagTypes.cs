@@ -106,6 +106,7 @@ namespace RalnoRa.Utils
 		 BrowsableWhenNotEmpty = InLists,
 		 AllowedInList = InLists,
 		 CanView = InLists,
+		 General = InLists,
 		 Data = ForDatabase,
 		 LongGrid = InGrids,
 		 ShortGrid = InQuicksearches,
