@@ -128,6 +128,15 @@ namespace RalnoRa.GC.Views
 
 
 
+        /// <summary>
+        /// The customer screen inside a dialog window of its own (a document's new issuer): the window closes when
+        /// the screen asks to be closed (ForceCloseAfterSave, once the entity is saved).
+        /// </summary>
+        public CustomerView(Window window, CustomerViewModel ViewModel) : this(ViewModel)
+        {
+            _viewModel.ViewClosureRequest += (sender, e) => window.Close();
+        }
+
         private void ViewModel_OpenSensitiveDataConfigViewRequest(object sender, EventArgs e)
         {
             if (_sensitiveDataManager == null)
