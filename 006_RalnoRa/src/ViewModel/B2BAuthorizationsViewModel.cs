@@ -36,10 +36,12 @@ namespace RalnoRa.ViewModel
         /// <summary>Reads the pending requests and the authorizations again.</summary>
         public void Load()
         {
+            // Without the B2B service configured and active, only the stored authorizations are shown.
             List<Entity> entities = GlobalVars.GlobalListEntity ?? new List<Entity>();
-            Requests = new ObservableCollection<B2BAuthorizationRequest>((_manager.GetPendingRequests() ?? new HashSet<string>())
+            HashSet<string> pending = _manager.CanBeExecute ? _manager.GetPendingRequests() : null;
+            Requests = new ObservableCollection<B2BAuthorizationRequest>((pending ?? new HashSet<string>())
                 .Select(vat => new B2BAuthorizationRequest(vat, entities.Where(x => x.Vat != null && x.Vat.GetAlphaNumeric() == vat.GetAlphaNumeric()).ToList())));
-            Authorizations = new ObservableCollection<B2BAuthorization>(_manager.GetAuthorizations(true));
+            Authorizations = new ObservableCollection<B2BAuthorization>(_manager.GetAuthorizations(_manager.CanBeExecute));
             RaisePropertyChanged("Requests");
             RaisePropertyChanged("Authorizations");
         }
@@ -47,7 +49,7 @@ namespace RalnoRa.ViewModel
         /// <summary>Authorizes the request's business under its chosen customer (its VAT number when it has none).</summary>
         public bool Authorize(B2BAuthorizationRequest request)
         {
-            if (request == null)
+            if (request == null || !_manager.CanBeExecute)
                 return false;
             var authorization = new B2BAuthorization { Vat = request.Vat, KeyId = request.SelectedEntity?.KeyId ?? request.Vat, CreationDate = DateTime.Now };
             if (!_manager.AuthorizeBussiness(authorization))
@@ -58,7 +60,7 @@ namespace RalnoRa.ViewModel
 
         public bool Revoke(B2BAuthorization authorization)
         {
-            if (!_manager.RevokeBusinessAuthorization(authorization))
+            if (!_manager.CanBeExecute || !_manager.RevokeBusinessAuthorization(authorization))
                 return false;
             Load();
             return true;

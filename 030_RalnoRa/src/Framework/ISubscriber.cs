@@ -40,9 +40,11 @@ namespace RalnoRa.Framework
         Update = 2,
         Delete = 3,
         Reload = 4,
-        Edit = 5,
-        Modified = 6,
-        New = 7,
-        Reassign = 8
+        /// <summary>An entity edited: the same notice as Update (PreferencesView sends Update, the customer screen reads Edit).</summary>
+        Edit = Update,
+        /// <summary>An entity made: the same notice as Create.</summary>
+        New = Create,
+        Modified = 5,
+        Reassign = 6
     }
 }

@@ -4,6 +4,7 @@ using RalnoRa.Entities;
 using RalnoRa.Entities.B2B;
 using RalnoRa.Framework;
 using RalnoRa.Utils;
+using static RalnoRa.Utils.Localization;
 
 namespace RalnoRa.GC.Core.ViewModel
 {
@@ -37,12 +38,19 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public void Load()
         {
-            Subscriptions = new ObservableCollection<B2BSubscription>(_manager.GetSubscriptions(true));
+            // Checked with the B2B service only when it is configured and active.
+            Subscriptions = new ObservableCollection<B2BSubscription>(_manager.GetSubscriptions(_manager.CanBeExecute));
             RaisePropertyChanged("Subscriptions");
         }
 
         public FunctionResponse Subscribe()
         {
+            if (!_manager.CanBeExecute)
+            {
+                var refused = new FunctionResponse(true);
+                refused.AppendError(Language.Translate(46501));
+                return refused;
+            }
             FunctionResponse response = _manager.SubscribeBusiness(EntityKeyId, SharedCode);
             if (response.Success)
                 Load();
@@ -51,7 +59,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public bool Unsubscribe()
         {
-            if (!_manager.UnsubscribeBusiness(SelectedSubscription))
+            if (!_manager.CanBeExecute || !_manager.UnsubscribeBusiness(SelectedSubscription))
                 return false;
             Load();
             return true;
