@@ -97,6 +97,12 @@ namespace Enterprise.Tests.GC
                     Assert.Equal(new[] { typeof(CustomerViewModel), typeof(ReportViewModel) }, screen.Preloaded.Select(x => x.GetType()));
                     Assert.Equal(Tuple.Create(screen.Preloaded[1].ViewId, 2), Assert.Single(order));
 
+                    // The customer panel follows the CRM's customer, as the screen links it.
+                    var customerPanel = (CustomerViewModel)screen.Preloaded[0];
+                    crm.LinkTo(customerPanel, "CurrentCustomer", "MasterViewData", true);
+                    crm.CurrentCustomer = crm.Customers.Single(x => x.KeyId == "C2");
+                    Assert.Equal("Beta Lda", customerPanel.Customer.Name);
+
                     Assert.Single(crm.CrmViews).Order = 4;
                     crm.SaveViewConfig();
                     Assert.Equal(4, Assert.Single(ConfigHelper.Load<CrmViewConfig>(SecondaryIdMode.Type).Panels).Order);
