@@ -33,6 +33,14 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies a layout that prints one record (a user task).
 		/// </summary>
-		Document = 4
+		Document = 4,
+		/// <summary>
+		/// An e-mail layout (the html format).
+		/// </summary>
+		Email = Html,
+		/// <summary>
+		/// A report layout sent with an e-mail (list and label).
+		/// </summary>
+		Report = ListAndLabel
 	};
 }
