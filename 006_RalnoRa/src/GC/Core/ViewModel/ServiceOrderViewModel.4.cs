@@ -255,21 +255,22 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>
-        /// Edits an intervention (a scheduler appointment's) in this screen's intervention dialog: it joins the order as
-        /// the selected intervention, the screen is asked to edit it, and e answers with the intervention edited and
-        /// whether it changed.
+        /// The scheduler asks to edit an intervention: its service order is shown, the intervention selected and the
+        /// screen's edit dialog asked for (InterventionEditRequest). The same arguments answer with the intervention
+        /// edited, and HasChanges tells whether the values an appointment takes from it changed.
         /// </summary>
         public RalnoRa.ViewModel.InterventionEditEventArgs InterventionEdit(RalnoRa.ViewModel.InterventionEditEventArgs e)
         {
             if (e?.Intervention == null)
                 return e;
-            if (!_serviceOrder.Interventions.Contains(e.Intervention))
-                _serviceOrder.Interventions.Add(e.Intervention);
-            string before = Newtonsoft.Json.JsonConvert.SerializeObject(e.Intervention);
-            SelectedIntervention = e.Intervention;
+            if (e.Intervention.ServiceOrderGuid != Guid.Empty && _presenter.Get(e.Intervention.ServiceOrderGuid) is ServiceOrder order)
+                SetServiceOrder(order);
+            SelectedIntervention = InterventionData?.FirstOrDefault(x => x.Guid == e.Intervention.Guid) ?? e.Intervention;
+            Func<Intervention, string> shown = x => string.Join("|", x.Id, x.Type, x.Description, x.Problem, x.OpeningTime, x.EstimatedConclusion);
+            string before = shown(SelectedIntervention);
             InterventionEditRequest?.Invoke(this, EventArgs.Empty);
             e.Intervention = SelectedIntervention ?? e.Intervention;
-            e.HasChanges = Newtonsoft.Json.JsonConvert.SerializeObject(e.Intervention) != before;
+            e.HasChanges = shown(e.Intervention) != before;
             return e;
         }
 
