@@ -27,10 +27,10 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// A layout for any record (the task window offers these and the tasks' own).
 		/// </summary>
-		General = 5,
+		General = 9,
 		/// <summary>
 		/// A layout of a user task.
 		/// </summary>
-		Task = 6
+		Task = 10
 	};
 }

@@ -21,6 +21,6 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Identifies a layout that prints one record (a user task).
 		/// </summary>
-		Document
+		Document = 4
 	};
 }
