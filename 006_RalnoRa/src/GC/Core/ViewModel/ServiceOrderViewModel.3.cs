@@ -127,6 +127,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             MenuGroup printGroup = new MenuGroup("PrintGroup", Language.Translate("Imprimir"));
             printGroup.Items.Add(CreateSplitMenuButton("printSO", Language.Translate("Imprimir"), "16x16/print.png", "32x32/print.png", buttons));
+            printGroup.Items.Add(CreateMenuButton("printLabels", LayoutProjectType.Label.GetEnumDisplayName(), "labels", "16x16/print.png", "32x32/print.png", p => RequestPrintLabels?.Invoke(this, EventArgs.Empty)));
             Menu.Items[0].Items.Add(printGroup);
         }
 
