@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
@@ -129,6 +130,45 @@ namespace Enterprise.Tests.GC
                 viewModel.UserTaskUserConfiguration.ShowProjectsCompleted = true;
                 Assert.True(viewModel.UpdateNavBarData());
                 Assert.Equal(new[] { doors, roof }, viewModel.NavBarItems.Where(x => x.Group == UserTaskGroup.ByProject).Select(x => x.Id));
+            }
+        }
+    
+
+        /// <summary>
+        /// The tasks tab of the main window's ribbon: the tasks screen fills its views group (manage, save, the user's
+        /// default view) and has the ribbon show it; a view's button applies that view to the list.
+        /// </summary>
+        [Fact]
+        public void TheTasksTabOffersTheListsViews()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                var tasks = new UserTasksViewModel();
+                new RalnoRa.GC.Core.ViewModel.MainWindowViewModel(null, new SchedulerViewModel(), tasks);
+                var changed = new System.Collections.Generic.List<string>();
+                EventHandler<RalnoRa.GC.Core.ViewModel.MenuChangedEventArgs> menuChanged = (sender, e) => { if (sender == tasks) changed.Add(e.GroupName); };
+                RalnoRa.GC.Core.ViewModel.MainWindowViewModel.MenuChanged += menuChanged;
+                try
+                {
+                    tasks.BuildUserTasksMenu();
+                    Assert.Equal(new[] { "UserTasks_PrintOptions", "UserTasks_ManageView" }, changed);
+                    MenuGroup views = tasks.UserTasksGroup.FindGroup("UserTasks_ManageView");
+                    Assert.Equal(new[] { "UserTasks_ManageViews", "UserTasks_SaveActualView", "UserTasks_View_0" }, views.Items.Cast<MenuButton>().Select(x => x.Key));
+                    Assert.Contains(tasks.UserTasksGroup.FindGroup("UserTasks_PrintOptions").Items.OfType<SplitMenuButton>().Single().Items.Cast<MenuButton>(), x => x.Key == "UserTasks_NewLayout");
+
+                    bool applied = false;
+                    tasks.UpdateViewRequest += (sender, e) => applied = true;
+                    var view = (MenuButton)views.Items[2];
+                    CommandBroker.Execute(view.CommandID, view.CommandParameter);
+                    Assert.True(applied);
+                    Assert.Equal("0", tasks.AppliedView);
+                }
+                finally
+                {
+                    RalnoRa.GC.Core.ViewModel.MainWindowViewModel.MenuChanged -= menuChanged;
+                    RalnoRa.GC.Core.ViewModel.MainWindowViewModel.GetMainMenuDelegate = null;
+                }
             }
         }
     }
