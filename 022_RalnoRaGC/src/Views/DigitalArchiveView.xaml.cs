@@ -40,6 +40,18 @@ namespace RalnoRa.GC.Views
         {
         }
 
+        /// <summary>
+        /// The files panel inside a screen (embedded: the screen's ribbon serves it). The file's properties panel is
+        /// shown with loadComplementaryData or in a main (list) screen; showPanelLabel false: the panels show no caption.
+        /// </summary>
+        public DigitalArchiveView(RalnoRa.GC.Core.ViewModel.DigitalArchiveViewModel viewModel, bool? loadComplementaryData = null, bool showPanelLabel = true, bool isMainView = false)
+            : this(viewModel, true)
+        {
+            propGridPainel.Closed = loadComplementaryData != true && !isMainView;
+            foreach (DevExpress.Xpf.Docking.LayoutPanel panel in new[] { LayoutViewPanel, LayoutViewPanel2, LayoutViewPanel3, propGridPainel })
+                panel.ShowCaption = showPanelLabel;
+        }
+
         public DigitalArchiveView(RalnoRa.GC.Core.ViewModel.DigitalArchiveViewModel viewModel, bool embedded, bool simpleView = false)
         {
             InitializeComponent();
