@@ -46,6 +46,9 @@ namespace RalnoRa.GC.Reports.Model
         /// <summary>The POS lists the report among its own.</summary>
         public bool ShowInPos { get; set; }
 
+        /// <summary>What the pins of the report's map show (set in the map settings).</summary>
+        public DynamicReportMapQualifier MapQualifier { get; set; } = new DynamicReportMapQualifier();
+
         /// <summary>The groups that see the report when it is given to groups (kept in AssetsGroupPermissions).</summary>
         [JsonIgnore]
         public List<RalnoRa.Entities.UserGroupBE> PermissionGroups { get; set; } = new List<RalnoRa.Entities.UserGroupBE>();
@@ -55,6 +58,14 @@ namespace RalnoRa.GC.Reports.Model
             var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
             return JsonConvert.DeserializeObject(JsonConvert.SerializeObject(this, settings), GetType(), settings);
         }
+    }
+
+    /// <summary>The map of a dynamic report: the column each pin is qualified by and the column of its tooltip.</summary>
+    public class DynamicReportMapQualifier
+    {
+        public string QualifierField { get; set; }
+
+        public string ToolTipDataField { get; set; }
     }
 
     /// <summary>A column of a dynamic report.</summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace RalnoRa.Entities
 {
     public partial class ItemSupplier
@@ -8,9 +10,14 @@ namespace RalnoRa.Entities
         public string AttributeKey { get; set; }
 
         /// <summary>
-        /// The attribute combination as the mobile terminals receive it.
+        /// The attribute values of AttributeKey (the item screen sets them from the attribute
+        /// chooser; null clears them).
         /// </summary>
-        public string ItemAttributes => AttributeKey;
+        public List<ItemAttributeElement> ItemAttributes
+        {
+            get { return ItemAttributeElement.FromKey(AttributeKey); }
+            set { AttributeKey = ItemAttributeElement.GetKey(value); }
+        }
 
         public bool HasAttributes()
         {

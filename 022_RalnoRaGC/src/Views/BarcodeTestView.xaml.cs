@@ -75,18 +75,18 @@ namespace RalnoRa.GC.Views
             {
                 switch (newBarcodeBE.BarcodeType)
                 {
-                    case RalnoRa.Entities.Barcode_TypeEnum.PLU:
+                    case RalnoRa.Entities.BarcodeType.Value:
                         resultString = $"{Language.Translate(929)} {newBarcodeBE.Barcode}\n {Language.Translate(30562)} {newBarcodeBE.BarcodeTypeDescription}\n {Language.Translate(31960)} {newBarcodeBE.RetailPrice}";
                         break;
-                    case RalnoRa.Entities.Barcode_TypeEnum.ITEM:
+                    case RalnoRa.Entities.BarcodeType.Normal:
                         resultString = $"{Language.Translate(929)} {newBarcodeBE.Barcode}\n {Language.Translate(30562)} {newBarcodeBE.BarcodeTypeDescription}\n {Language.Translate(31960)} {newBarcodeBE.RetailPrice}";
                         break;
-                    case RalnoRa.Entities.Barcode_TypeEnum.QUANTITY:
+                    case RalnoRa.Entities.BarcodeType.Weigh:
                         // Quantity barcodes show the parsed quantity, while the other types show
                         // the retail price.
                         resultString = $"{Language.Translate(929)} {newBarcodeBE.Barcode}\n {Language.Translate(30562)} {newBarcodeBE.BarcodeTypeDescription}\n {Language.Translate(32149)} {newBarcodeBE.Quantity}";
                         break;
-                    case RalnoRa.Entities.Barcode_TypeEnum.TOTAL:
+                    case RalnoRa.Entities.BarcodeType.Price:
                         resultString = $"{Language.Translate(929)} {newBarcodeBE.Barcode}\n {Language.Translate(30562)} {newBarcodeBE.BarcodeTypeDescription}\n {Language.Translate(31960)} {newBarcodeBE.RetailPrice}";
                         break;
                 }

@@ -80,6 +80,53 @@ namespace RalnoRa.GC.Views
             view.ShowDialog();
         }
 
+		/// <summary>
+		/// The list screen of the view model (as its factory makes it): the view answers the view
+		/// model's requests, and the first load runs once the grid is loaded.
+		/// </summary>
+		public EntityListView(EntityListViewModel viewModel)
+		{
+			_viewModel = viewModel;
+			InitializeComponent();
+			DataContext = _viewModel;
+			_infoDataTemplates = Resources;
+			_quickPrintPageSettings = new QuickPrintSettings();
+
+			_viewModel.PropertyChanged += _viewModel_PropertyChanged;
+			_viewModel.RefreshData += RefreshDataGrid;
+			_viewModel.MenuChanged += viewModel_MenuChanged;
+			_viewModel.NewPrintLayoutRequest += viewModel_NewPrintLayoutRequest;
+			_viewModel.ManageFiltersRequest += viewModel_ManageFiltersRequest;
+			_viewModel.SaveActualFilterRequest += viewModel_SaveActualFilterRequest;
+			_viewModel.ExportRequest += viewModel_ExportRequest;
+			_viewModel.GetVisibleDataRequest += viewModel_GetVisibleData;
+			_viewModel.ManageViewsRequest += viewModel_ManageViewsRequest;
+			_viewModel.SaveActualViewRequest += viewModel_SaveActualViewRequest;
+			_viewModel.UpdateViewRequest += viewModel_UpdateViewRequest;
+			_viewModel.QuickFilterRequest += QuickFilterRequest;
+			_viewModel.TotalSummaryConfigRequest += TotalSummaryConfigRequest;
+			_viewModel.SetGridSettings += _viewModel_SetGridSettings;
+			_viewModel.SortColumnsRequest += SortColumnsRequest;
+			_viewModel.GetOriginalGridSettings += _viewModel_GetOriginalGridSettings;
+			_viewModel.ShowDynamicGridFieldsRequest += _viewModel_ShowDynamicGridFieldsRequest;
+			_viewModel.GetLayoutSettings += _viewModel_GetLayoutSettings;
+			_viewModel.QuickPrintRequest += _viewModel_QuickPrintRequest;
+			_viewModel.SetGridColumnsName += _viewModel_SetGridColumnsName;
+			_viewModel.GetXLS += GetXLSStream;
+			_viewModel.ClearSearchString += _viewModel_ClearSearchString;
+			_viewModel.ShowBulkGeoLocalize += ShowBulkGeoLocalize;
+			_viewModel.PrintLayoutOptsRequest += _viewModel_PrintLayoutOptsRequest;
+			_viewModel.OpenSensitiveDataConfigViewRequest += viewModel_OpenSensitiveDataConfigViewRequest;
+			_viewModel.RequestScriptEditor += RequestScriptEditor;
+			_viewModel.ConsentmentQuestionsRequest += _viewModel_ConsentmentQuestionsRequest;
+			if (_viewModel.BasePresenter is ISwiftImport)
+			{
+				EntityList.PastingFromClipboard += EntityList_PastingFromClipboard;
+			}
+
+			Loaded += EntityListView_Loaded;
+		}
+
 		private void _viewModel_ClearSearchString(object sender, EventArgs e)
 		{
 			EntityList.View.SearchString = String.Empty;
@@ -765,7 +812,7 @@ namespace RalnoRa.GC.Views
                 bool add = true;
                 // When GDPR is off, the module is unlicensed, or the row holds no personal data,
                 // add stays true and the row is always exported.
-                if (row is IPersonalDataHolder personalDataHolder && GlobalVars.GDPR.Active && SolroMex.IsModuleActive(LicenseModules.Widget_398_GdprModule))
+                if (row is IPersonalDataHolder personalDataHolder && GlobalVars.GDPR.Active && SolroMex.IsModuleActive(LicenseModules.GDPR_MODULE))
                 {
                     if(SensitiveDataManager.HasAnyException(row, true))
                     {
@@ -969,7 +1016,7 @@ namespace RalnoRa.GC.Views
 					// the file is not signed.
 					case "PDF":
 						view.ExportToPdf(path);
-						var presenter = new PDFSigningPresenter();
+						var presenter = new PDFSigningManager();
 						var signConfig = presenter.GetPDFSignatureConfig();
 						if (signConfig != null && signConfig.SignListings)
 						{

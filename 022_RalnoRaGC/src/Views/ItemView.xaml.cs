@@ -196,6 +196,39 @@ namespace RalnoRa.GC.Views
 
         }
 
+        /// <summary>
+        /// The item screen of the view model (as its factory makes it): the default layout is kept
+        /// before a saved one is restored, and the view answers the view model's requests.
+        /// </summary>
+        public ItemView(ItemViewModel ViewModel)
+            : this()
+        {
+            _viewModel = ViewModel;
+            _presenter = (ItemPresenter)_viewModel.Presenter;
+
+            using (var memory = new System.IO.MemoryStream())
+            {
+                uiLayoutManager.SaveLayoutToStream(memory);
+                _defaultSettings = EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(memory.ToArray()),
+                                                                           RalnoRa.GC.Utils.Extensions.GetPanelsName(uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(uiLayoutManager));
+            }
+
+            this.DataContext = _viewModel;
+
+            _viewModel.ShowItemBarcodesConfigRequest += ShowItemBarcodeConfig;
+            _viewModel.ShowExtraDescriptionsRequest += ShowExtraDescriptions;
+            _viewModel.CheckUIErrorsEventHandlerRequest += viewModel_CheckUIErrorsEventHandlerRequest;
+            _viewModel.ProgressBarStockRequest += _viewModel_ProgressBarStockRequest;
+            _viewModel.ProgressBarStockCloseRequest += _viewModel_ProgressBarStockCloseRequest;
+            _viewModel.CompositeDetailsGridUpdateRequest += _viewModel_CompositeDetailsGridUpdateRequest;
+            _viewModel.CompositeDetailFormInitFocus += _viewModel_CompositeDetailFormInitFocus;
+            _viewModel.CompositeDetailActivateCompositeTab += CompositeDetail_ActivateCompositeTab;
+            _viewModel.ItemContractDetailsGridUpdateRequest += _viewModel_ItemContractDetailsGridUpdateRequest;
+            _viewModel.ItemContractDetailsFormInitFocus += _viewModel_ItemContractDetailsFormInitFocus;
+            _viewModel.ItemAttributesQuantityRequest += _viewModel_ItemAttributesQuantityRequest;
+            ItemViewModel.RequestTaxUseGoodsConfiguration += RequestTaxUseGoodsHandler;
+        }
+
         private void View_Loaded(object sender, RoutedEventArgs e)
         {
 
@@ -2241,7 +2274,7 @@ namespace RalnoRa.GC.Views
             // A barcode is generated automatically only for a new item, when automatic barcodes
             // are configured, the barcode type is Attributes, and the selected mask covers exactly
             // the item's attributes.
-            if (_viewModel.IsNew && globalConfig.OtherConfigurations.BarCodeRefAuto && _viewModel.BarcodeType == (byte)BarcodeTypes.Attributes)
+            if (_viewModel.IsNew && globalConfig.OtherConfigurations.BarCodeRefAuto && _viewModel.BarcodeType == (byte)BarcodeTypeEnum.Attributes)
             {
                 if (_viewModel.Item.AttributeInfo != null && _viewModel.Item.AttributeInfo.HasAttributes)
                 {

@@ -327,7 +327,7 @@ namespace RalnoRa.GC.Views
                     valid = false;
                     e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(39819); // El artículo no puede ser igual al código compuesto principal
                 }
-                else if (_viewModel.ProductionOrder.ProductionState == ProductionState.Temporal)
+                else if (_viewModel.ProductionOrder.ProductionState == ProductionState.Standby)
                 {
                     var item = GlobalVars.GlobalDictionaryItems[itemKeyId];
                     if (item == null || item.StockControl)
@@ -339,7 +339,7 @@ namespace RalnoRa.GC.Views
                 else
                 {
                     var item = GlobalVars.GlobalDictionaryItems[itemKeyId];
-                    if (item.ItemType == (int)ItemType.Finished && item.CompositeType == CompositeType.None)
+                    if (item.ItemType == (int)ItemType.Composite && item.CompositeType == CompositeType.None)
                     {
                         valid = false;
                         e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(44288); // No se puede emitir un artículo de tipo terminado.
@@ -393,7 +393,7 @@ namespace RalnoRa.GC.Views
                 else
                 {
                     var item = GlobalVars.GlobalDictionaryItems[itemKeyId];
-                    if (item.ItemType == (int)ItemType.Finished && item.CompositeType == CompositeType.None)
+                    if (item.ItemType == (int)ItemType.Composite && item.CompositeType == CompositeType.None)
                     {
                         valid = false;
                         e.ErrorContent = RalnoRa.Utils.Localization.Language.Translate(44288); // No se puede emitir un artículo de tipo terminado.

@@ -177,7 +177,7 @@ namespace RalnoRa.GC.Views
             {
                 // The binding reads this once and no change is raised, so a licence change only
                 // shows in a new window.
-                return SolroMex.IsModuleActive(LicenseModules.Reception);
+                return SolroMex.IsModuleActive(LicenseModules.StockItemIssue);
             }
         }
 

@@ -67,6 +67,10 @@ namespace RalnoRa.Framework {
 		/// Chaining to the three-type constructor leaves all parameter types null when only an
 		/// action is given.
 		/// </summary>
+		public CommandParameter () : this (null, null, null)
+		{
+		}
+
 		public CommandParameter (string action) : this (null, null, null)
 		{
 			_action = action;

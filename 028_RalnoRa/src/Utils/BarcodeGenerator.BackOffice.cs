@@ -5,6 +5,25 @@ namespace RalnoRa.Utils
     public static partial class BarcodeGenerator
     {
         /// <summary>
+        /// A new EAN-13 barcode for the item's barcode box (the item and price screens' generate
+        /// button): the country prefix and a code no item uses yet, in ResponseData.
+        /// </summary>
+        public static FunctionResponse<string> Generate(ItemBE item)
+        {
+            var response = new FunctionResponse<string>();
+            try
+            {
+                response.ResponseData = new RalnoRa.Data.Providers.ItemBarcodeProvider().GenerateEAN13Barcode(null);
+                response.Success = !string.IsNullOrEmpty(response.ResponseData);
+            }
+            catch (System.Exception ex)
+            {
+                response.AppendError(ex);
+            }
+            return response;
+        }
+
+        /// <summary>
         /// A barcode read in full: the item's own code, or a weight, price or total code with the
         /// quantity or value it carries (see ParseBarcode); null when it is not an item's.
         /// </summary>

@@ -35,6 +35,9 @@ namespace RalnoRa.Utils
 		ListView = AllowList,
 		DetailView = AllowView,
 		OnlyWhenTypeExplicitlyAllows = AllowList,
-		OnlyWhenInstanceExplicitlyAllows = AllowSingleInstance
+		OnlyWhenInstanceExplicitlyAllows = AllowSingleInstance,
+		// The names a detail screen (the item view) and an entity list ask with on close and show.
+		OnlyClosePreviousOpenedViews = AllowView,
+		ClearSortingGroupingFilteringOnLoad = AllowList
 	}
 }

@@ -614,7 +614,10 @@ namespace RalnoRa.Utils
 	public enum OptionRecalcStock
 	{
 		RecalculationIntegrate=1,
-		RecalculationAccumulated=2
+		RecalculationAccumulated=2,
+		LastAndAverageCostPrice=3,
+		Batches=4,
+		ItemIssues=5
 	}
 
 	/// <summary>
@@ -905,7 +908,9 @@ namespace RalnoRa.Utils
 		ItemsCreatedIntervalDates = 2,
 		ItemsTempPrices = 3,
 		ItemsPromoPrices = 4,
-		NoneCriteria = 0
+		NoneCriteria = 0,
+		/// <summary>The labels of a line follow the item's stock in the chosen warehouse.</summary>
+		WarehouseQuantity = 5
 	}
 
 	/// <summary>
@@ -1307,7 +1312,10 @@ namespace RalnoRa.Utils
 	public enum StockCalculusDefinition
 	{
 		[EnumDisplayName(39021)] DocumentType = 1,
-		[EnumDisplayName(39022)] Detail
+		[EnumDisplayName(39022)] Detail,
+		// The stock recalculation's rebuild: valued (quantities and values) or quantities only.
+		Valued = 3,
+		Quantity = 4
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

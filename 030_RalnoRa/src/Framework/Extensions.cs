@@ -146,6 +146,15 @@ namespace RalnoRa.Framework
             return returnCol;
         }
 
+        /// <summary>
+        /// The list columns of a type as it declares them (without the sensitive-data templates of
+        /// GetColumns(flags)); a list's print and export take their order and widths from its grid.
+        /// </summary>
+        public static ObservableCollection<Column> GetOriginalColumns(this Type t)
+        {
+            return t.GetColumns(BrowsableFlagTypes.BrowsableWhenNotEmpty, false, null, null);
+        }
+
         public static ObservableCollection<Column> GetColumnsDB(this Type t, BrowsableFlagTypes flags)
         {
             return t.GetColumnsDB(flags, false, null, null);

@@ -150,6 +150,15 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// The same for a list row: a row that holds no personal data has an exception only when
+        /// noPersonalDataIsException.
+        /// </summary>
+        public static bool HasAnyException(object row, bool noPersonalDataIsException)
+        {
+            return row is IPersonalDataHolder person ? HasAnyException(person) : noPersonalDataIsException;
+        }
+
+        /// <summary>
         /// Forgets the person's personal data in memory (the caller saves it): every text field its
         /// type marks with a level is emptied, and its consent becomes "forgotten".
         /// </summary>

@@ -633,6 +633,13 @@ namespace DevExpress.Xpf.Grid
 
     public enum ExceptionMode { DisplayError, ThrowException, NoAction, Ignore }
 
+    /// <summary>An entry of a column's filter list: what it shows and the filter it applies.</summary>
+    public class CustomComboBoxItem
+    {
+        public object DisplayValue { get; set; }
+        public object EditValue { get; set; }
+    }
+
     public class FilterPopupEventArgs : RoutedEventArgs
     {
         public ColumnBase Column { get; set; }

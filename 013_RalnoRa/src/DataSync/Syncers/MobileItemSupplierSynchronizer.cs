@@ -39,7 +39,7 @@ namespace RalnoRa.DataSync.Syncers
                 mobile.RetailPrice = (double)i.RetailPrice;
                 mobile.SupplierItemId = i.SupplierItemId;
                 mobile.SupplierId = i.SupplierId;
-                mobile.ItemAttributes = i.ItemAttributes;
+                mobile.ItemAttributes = i.AttributeKey;
                 mobileItemSuppliers.Add(mobile);
             }
 

@@ -14,10 +14,10 @@ namespace RalnoRa.GC.Views.UserControls
 {
     public partial class ItemIssueUC : UserControl
     {
-        ViewModel.ItemIssueInfoViewModel _viewModel;
+        RalnoRa.ViewModel.ItemIssueInfoViewModel _viewModel;
         public ItemIssueUC(RequestItemIssueInfoEventArgs args)
         {
-            DataContext = _viewModel = new ViewModel.ItemIssueInfoViewModel(args);
+            DataContext = _viewModel = new RalnoRa.ViewModel.ItemIssueInfoViewModel(args);
             InitializeComponent();
             Loaded += ItemIssueUC_Loaded;
             Unloaded += ItemIssueUC_Unloaded;
@@ -99,7 +99,7 @@ namespace RalnoRa.GC.Views.UserControls
         private void RemoveItemIssue(object sender, RoutedEventArgs e)
         {
 
-            ViewModel.ItemIssueViewModel it = (ViewModel.ItemIssueViewModel)((ButtonClose)sender).Tag;
+            RalnoRa.ViewModel.ItemIssueViewModel it = (RalnoRa.ViewModel.ItemIssueViewModel)((ButtonClose)sender).Tag;
             if (_viewModel.RemoveIssue(it))
             {
                 // The search starts from item container 0, so it finds the last TextEdit inside

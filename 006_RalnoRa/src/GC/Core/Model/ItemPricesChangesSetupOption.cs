@@ -18,6 +18,13 @@ namespace RalnoRa.GC.Core.Model
         [EnumDisplayNameAttribute(36638)]
         ItemCriteria = 4,
         [EnumDisplayNameAttribute(32746)]
-        PurchaseDocument = 5
+        PurchaseDocument = 5,
+        // The setup wizard's options: items read from chosen purchase documents, a group of items
+        // by criteria, and the three it finishes from its first page.
+        FilterSourceItems = PurchaseDocument,
+        GroupPriceChanging = ItemCriteria,
+        ClearPriceChangedSource = 6,
+        SavePriceChanging = 7,
+        SaveSchedulePriceChanging = 8
     }
 }

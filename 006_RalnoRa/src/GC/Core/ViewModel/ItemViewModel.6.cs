@@ -74,7 +74,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// screen mirrors what the presenter accepted. A PrinterNumber outside 1 to 20, including
         /// the 0 left by a previous run, only shows an information message.
         /// </summary>
-        public void UpdatePrinters(bool toMark)
+        public void UpdatePrinters(bool toMark = true)
         {
             // This range matches the twenty switch cases below. A number outside it would change
             // no flag.

@@ -210,6 +210,51 @@ namespace RalnoRa.GC.Core.ViewModel
             RaiseMargins();
         }
 
+        /// <summary>
+        /// After the purchase net price changes: every price line with a reference margin gets its
+        /// net price from that margin over the purchase net price, and its price with tax from it.
+        /// </summary>
+        public void UpdateNetPricesByRefMargin()
+        {
+            if (_item == null)
+                return;
+            decimal[] refs = { _item.MarginRef1, _item.MarginRef2, _item.MarginRef3, _item.MarginRef4, _item.MarginRef5 };
+            for (int level = 1; level <= 5; level++)
+            {
+                if (refs[level - 1] != 0m)
+                    SetPriceByMargin(level, refs[level - 1]);
+            }
+        }
+
+        /// <summary>
+        /// After the purchase price with tax changes, or asked (allLines, the calculate-by-margin
+        /// button): the price lines with a reference margin (every line when allLines) get their
+        /// price with tax from it over the purchase price with tax, and their net price from that.
+        /// </summary>
+        public void UpdateRetailPricesByRefMargin(bool allLines = false)
+        {
+            if (_item == null || _item.PurchasePrice == 0m)
+                return;
+            decimal[] refs = { _item.MarginRef1, _item.MarginRef2, _item.MarginRef3, _item.MarginRef4, _item.MarginRef5 };
+            for (int level = 1; level <= 5; level++)
+            {
+                if (refs[level - 1] == 0m && !allLines)
+                    continue;
+                decimal retail = Calculate.CalculatePriceByPercentage(refs[level - 1], _item.PurchasePrice);
+                decimal net = CalculateNetPrice(retail);
+                switch (level)
+                {
+                    case 1: _item.RetailPrice1 = retail; _item.NetPrice1 = net; break;
+                    case 2: _item.RetailPrice2 = retail; _item.NetPrice2 = net; break;
+                    case 3: _item.RetailPrice3 = retail; _item.NetPrice3 = net; break;
+                    case 4: _item.RetailPrice4 = retail; _item.NetPrice4 = net; break;
+                    case 5: _item.RetailPrice5 = retail; _item.NetPrice5 = net; break;
+                }
+            }
+            RaisePropertyChanged("Item");
+            RaiseMargins();
+        }
+
         private void RaiseMargins()
         {
             RaisePropertyChanged("Margin1");

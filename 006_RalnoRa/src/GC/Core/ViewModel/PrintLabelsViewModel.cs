@@ -9,6 +9,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.Utils;
 using RalnoRa.GC.Printing;
@@ -27,6 +28,9 @@ namespace RalnoRa.GC.Core.ViewModel
         private bool _isChecked = true;
 
         public ItemBE Item { get; private set; }
+
+        /// <summary>A line whose item is not typed in yet (only its key may still be edited).</summary>
+        public bool IsNew => string.IsNullOrEmpty(_itemKeyId);
 
         public string ItemKeyId
         {
@@ -79,7 +83,7 @@ namespace RalnoRa.GC.Core.ViewModel
     /// The number of labels is a fixed number or the item's quantity (its stock in the chosen
     /// warehouse when asked).
     /// </summary>
-    public class PrintLabelsViewModel : ViewModelBase<LinePrintItem>
+    public class PrintLabelsViewModel : ViewModelBase<LinePrintItem>, IFilterData
     {
         private readonly ItemPresenter _itemPresenter = new ItemPresenter();
         private ObservableCollection<LinePrintItem> _listPrintItems = new ObservableCollection<LinePrintItem>();
@@ -92,13 +96,13 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public EventHandler<EventArgs> NewLineAddedRequest;
         public EventHandler<EventArgs> RefreshListRequest;
-        public EventHandler<EventArgs> ManageFiltersRequest;
-        public EventHandler<EventArgs> QuickFilterRequest;
+        public EventHandler<EventArgsWithHandle> ManageFiltersRequest;
+        public EventHandler<EventArgsWithHandle> QuickFilterRequest;
         public EventHandler<PrintLayoutOptsRequestEventArgs> PrintLayoutOptsRequest;
-        public EventHandler<RequestAttributeSearchEventArgs> SelectItemAttributeRequest;
+        public EventHandler<SelectItemAttributeEventArgs> SelectItemAttributeRequest;
         public EventHandler<ProgressChangedEventArgs> ReportProgressRequest;
-        public EventHandler<int> SetProgressMaximum;
-        public EventHandler<CancellationTokenSource> ShowItemPriceChangesProgressDialog;
+        public EventHandler<ItemCostEventArgs> SetProgressMaximum;
+        public EventHandler<ItemPriceProgressEventArgs> ShowItemPriceChangesProgressDialog;
 
         public PrintLabelsViewModel()
         {
@@ -134,13 +138,21 @@ namespace RalnoRa.GC.Core.ViewModel
             set { _selectedPrintItem = value; RaisePropertyChanged("SelectedPrintItem"); }
         }
 
-        public bool GridHeaderIsChecked
+        /// <summary>The header check: true when every line is checked, false when none, null when some.</summary>
+        public bool? GridHeaderIsChecked
         {
-            get { return _listPrintItems.Count > 0 && _listPrintItems.All(x => x.IsChecked); }
+            get
+            {
+                int count = _listPrintItems.Count(x => x.IsChecked);
+                if (count == 0)
+                    return false;
+                return count == _listPrintItems.Count ? true : (bool?)null;
+            }
             set
             {
-                foreach (LinePrintItem line in _listPrintItems)
-                    line.IsChecked = value;
+                if (value.HasValue)
+                    foreach (LinePrintItem line in _listPrintItems)
+                        line.IsChecked = value.Value;
                 RaisePropertyChanged("GridHeaderIsChecked");
             }
         }
@@ -230,18 +242,26 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         /// <summary>The column the cursor moves to after the given one (key, quantity, labels, back to key).</summary>
-        public string GetNextEditableColumn(string fieldName)
+        public Column GetNextEditableColumn(string fieldName)
         {
             switch (fieldName)
             {
                 case "ItemKeyId":
-                    return _isFixedNumberPrint ? "NumCopies" : "Quantity";
+                    return new Column(_isFixedNumberPrint ? "NumCopies" : "Quantity", string.Empty);
                 case "Quantity":
-                    return "NumCopies";
+                    return new Column("NumCopies", string.Empty);
                 default:
-                    return "ItemKeyId";
+                    return new Column("ItemKeyId", string.Empty);
             }
         }
+
+        public ObservableCollection<Filter> Filters { get; set; } = new ObservableCollection<Filter>();
+
+        public string AppliedFilter { get; set; }
+
+        public Type GetColumnsModelType() => ModelType;
+
+        public string SaveId => ViewId;
 
         public ObservableCollection<Column> GetColumnsToFilter()
         {
