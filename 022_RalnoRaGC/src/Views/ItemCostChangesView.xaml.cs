@@ -163,7 +163,7 @@ namespace RalnoRa.GC.Views
 
     private void viewModel_ManageFiltersRequest(object sender, EventArgs e)
     {
-      var filterView = new FilterManagerView(_viewModel, onlyDefault: false);
+      var filterView = new FilterManagerView(_viewModel, false);
 
       filterView.ShowDialog();
     }

@@ -12,6 +12,8 @@ namespace DevExpress.Xpf.Editors.Settings
         public EditSettingsHorizontalAlignment HorizontalContentAlignment { get; set; }
         public VerticalAlignment VerticalContentAlignment { get; set; }
         public bool AllowNullInput { get; set; }
+        /// <summary>The text shown for an empty value.</summary>
+        public string NullText { get; set; }
         public System.Windows.Data.IValueConverter DisplayTextConverter { get; set; }
 
         /// <summary>An editor of the kind these settings describe.</summary>

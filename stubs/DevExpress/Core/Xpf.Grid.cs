@@ -365,6 +365,8 @@ namespace DevExpress.Xpf.Grid
         public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
         public DefaultBoolean AllowEditing { get => (DefaultBoolean)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
         public BaseEditSettings EditSettings { get => (BaseEditSettings)GetValue(EditSettingsProperty); set => SetValue(EditSettingsProperty, value); }
+        /// <summary>The settings in use: the column's, or plain text settings it is given when it has none.</summary>
+        public BaseEditSettings ActualEditSettings => EditSettings ?? (EditSettings = new TextEditSettings());
         public DefaultBoolean AllowResizing { get; set; }
         public DefaultBoolean AllowSorting { get; set; }
         public DefaultBoolean AllowColumnFiltering { get; set; }

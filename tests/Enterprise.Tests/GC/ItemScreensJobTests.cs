@@ -101,6 +101,82 @@ namespace Enterprise.Tests.GC
         }
 
         [Fact]
+        public void ADocumentLinesQuantityIsSplitIntoBatchesAndWrittenBack()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                ItemBE item = GlobalVars.GlobalDictionaryItems["A"].Clone();
+                item.BatchType = new BatchType { Id = 1, MovementType = ItemMovementType.Batch };
+                var detail = new SalesDocumentDetail { Item = item, ItemKeyId = "A", Quantity = 5m, OriginWarehouse = 1, Guid = System.Guid.NewGuid() };
+                var args = new RalnoRa.Business.ItemBatchInfoEventArgs { AllowEdit = true, Details = new List<DocumentDetail> { detail }, StockFlow = StockFlow.EntryStock, DocumentType = EDocumentType.Purchase };
+
+                var batches = new BatchInfoViewModel(args);
+                var entries = batches.BatchByDetails.Values.Single();
+                Assert.Equal(5m, entries.Single().Quantity);
+
+                // Part of the line in a first batch: the rest goes to a new entry.
+                entries[0].ItemBatchId = "L1";
+                entries[0].Quantity = 2m;
+                Assert.True(batches.CheckQuantity());
+                Assert.Equal(2, entries.Count);
+                Assert.Equal(3m, entries[1].Quantity);
+                Assert.True(entries[1].IsLast);
+                Assert.False(batches.CheckQuantity());
+
+                // An entry without a batch is refused; the last entry of a line stays.
+                Assert.False(batches.Validate().Success);
+                entries[1].ItemBatchId = "L2";
+                FunctionResponse valid = batches.Validate();
+                Assert.True(valid.Success, valid.GetErrorMessage());
+
+                batches.Save();
+                Assert.Equal(new[] { "L1", "L2" }, detail.Batches.Select(x => x.KeyId));
+                Assert.Equal(new[] { 2m, 3m }, detail.Batches.Select(x => x.Quantity));
+
+                Assert.True(batches.RemoveBatch(entries[1]));
+                Assert.False(batches.RemoveBatch(entries[0]));
+            }
+        }
+
+        [Fact]
+        public void PriceRulesOfAnItemsAttributesAreKeptByTheirValues()
+        {
+            using (new SalesDatabase())
+            {
+                ItemBE item = GlobalVars.GlobalDictionaryItems["A"].Clone();
+                item.AttributeInfo.Attributes = new List<ItemAttribute>
+                {
+                    new ItemAttribute { Id = 1, Name = "Colour", AskPrice = true },
+                    new ItemAttribute { Id = 2, Name = "Size", AskPrice = false }
+                };
+                var rules = new ItemAttributePriceRulesViewModel(item);
+                Assert.Equal(new[] { 1 }, rules.ItemAttributes.Select(x => x.Id));
+
+                rules.ItemAttributes[0].SelectedValueId = 7;
+                rules.PurchasePrice = 5m;
+                rules.Prices[0] = 12.30m;
+                rules.Apply();
+                ItemAttributePrices rule = rules.GetItemAttributePrices().Single();
+                Assert.Equal(ItemAttributeElement.GetKey(new List<ItemAttributeElement> { new ItemAttributeElement(1, 7) }), rule.AttributesKey);
+                Assert.Equal(10m, rule.Price1.NetPrice);
+                Assert.Equal(0, rules.ItemAttributes[0].SelectedValueId);
+
+                // The same values again replace their rule.
+                rules.ItemAttributes[0].SelectedValueId = 7;
+                rules.Prices[0] = 24.60m;
+                rules.Apply();
+                Assert.Equal(24.60m, rules.GetItemAttributePrices().Single().Price1.TaxIncludedPrice);
+
+                rules.SelectedPriceConfig = rules.PricesConfig.Single();
+                Assert.Equal(24.60m, rules.Prices[0]);
+                Assert.Equal(7, rules.ItemAttributes[0].SelectedValueId);
+                rules.Remove();
+                Assert.Empty(rules.GetItemAttributePrices());
+            }
+        }
+
+        [Fact]
         public void ThePriceChangesSetupHandsItsChoiceToTheCostChangesScreen()
         {
             using (new SalesDatabase())

@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Core.ViewModel
     /// cost or by passing the cost variation on to the price; the rows not ignored are written to
     /// the items through ItemCostChangesPresenter.
     /// </summary>
-    public class ItemCostChangesViewModel : ViewModelBase
+    public class ItemCostChangesViewModel : ViewModelBase, IFilterData
     {
         private readonly ItemCostChangesPresenter _presenter = new ItemCostChangesPresenter();
         private readonly ItemPriceChangesSetupVars _setup;
@@ -76,6 +76,16 @@ namespace RalnoRa.GC.Core.ViewModel
             PriceLines = Enumerable.Range(1, 5).Select(x => new ItemPriceLines(x, selectedLines == null || selectedLines.Contains(x))).ToList();
             PricesTasks = _presenter.GetUpdatePriceTasks();
         }
+
+        public ObservableCollection<Filter> Filters { get; set; } = new ObservableCollection<Filter>();
+
+        public string AppliedFilter { get; set; }
+
+        public ObservableCollection<Column> GetColumnsToFilter() => ModelType.GetColumns(BrowsableFlagTypes.ShowInList);
+
+        public Type GetColumnsModelType() => ModelType;
+
+        public string SaveId => ViewId;
 
         /// <summary>The price lines (1 to 5) whose rows are shown and changed.</summary>
         public List<ItemPriceLines> PriceLines { get; private set; }
