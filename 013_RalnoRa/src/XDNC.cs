@@ -752,7 +752,12 @@ namespace RalnoRa
             /// <summary>
             /// A line the program made from another (a kit's component lines), not one the user edits.
             /// </summary>
-            Processed = 5
+            Processed = 5,
+
+            /// <summary>
+            /// The lines screens' name for such a line: it is neither expanded nor dragged.
+            /// </summary>
+            Blocked = Processed
         }
 
         /// <summary>

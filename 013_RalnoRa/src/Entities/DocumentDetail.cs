@@ -72,6 +72,9 @@ namespace RalnoRa.Entities
 
         public DateTime TaxPointDate { get; set; }
 
+        /// <summary>The id of the line's tax (the tax column of the lines grids).</summary>
+        public virtual int DefaultTaxId { get; set; }
+
         public int SortKey { get; set; }
 
         public List<ItemBatch> Batches { get; set; }

@@ -12,7 +12,7 @@ namespace RalnoRa.Entities
     /// SalesDocumentManager) compute its totals; the line keeps them with the values they start
     /// from: item, quantity, price, tax and the line and header discounts.
     /// </summary>
-    public class SalesDocumentDetail : DocumentDetail, INotifyPropertyChanged
+    public class SalesDocumentDetail : DocumentDetail, INotifyPropertyChanged, IDataError
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -210,7 +210,7 @@ namespace RalnoRa.Entities
         /// </summary>
         public List<TaxValue> TaxValues { get; set; }
 
-        public int DefaultTaxId => TaxValue?.Id ?? 0;
+        public override int DefaultTaxId => TaxValue?.Id ?? 0;
 
         public decimal DefaultTaxRate => TaxValue == null ? 0 : TaxValue.Tax;
 
@@ -233,6 +233,8 @@ namespace RalnoRa.Entities
         public string Error { get; set; }
 
         public string Warning { get; set; }
+
+        public bool HasError => !string.IsNullOrEmpty(Error);
 
         public List<DocumentReferenceBE> DetailReferences { get; set; }
 

@@ -16,7 +16,7 @@ namespace RalnoRa.Entities
         /// <summary>
         /// The tax id stored with the line when the tax list no longer holds it.
         /// </summary>
-        public int DefaultTaxId { get; set; }
+        public override int DefaultTaxId { get; set; }
 
         public TaxValue TaxValue { get; set; } = new TaxValue();
 

@@ -26,6 +26,12 @@ namespace RalnoRa.GC.Utils
     /// </summary>
     public static class Extensions
     {
+        /// <summary>Shows the element, or collapses it.</summary>
+        public static void SetVisible(this UIElement element, bool visible)
+        {
+            element.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+        }
+
         /// <summary>
         /// Counts only LayoutPanel items; groups and other layout items are not included, so an
         /// empty layout yields 0.

@@ -26,7 +26,7 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Shows value of total; a text, when given, replaces the message.
         /// </summary>
-        public void SetCurrentProgressValue(int value, int total, string text)
+        public void SetCurrentProgressValue(int value, int total, string text = null)
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {

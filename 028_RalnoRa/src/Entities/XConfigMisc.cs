@@ -12,6 +12,15 @@ namespace RalnoRa.Entities
     /// </summary>
     public partial class XConfigMisc : IConfig
     {
+        /// <summary>
+        /// How MarginType reads a margin: as a share of the retail price (1, so it stays below
+        /// 100), else as a markup on the cost (0).
+        /// </summary>
+        public enum MarginTypes
+        {
+            NegativeMargin = 1
+        }
+
         private EntitySaveBehavior _onEntitySaveBehavior;
         private bool _schedulerCrmLink;
         private int _taxUsedGoods;

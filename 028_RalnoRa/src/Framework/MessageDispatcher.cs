@@ -74,6 +74,12 @@ namespace RalnoRa.Framework
             return MessageResult.None;
         }
 
+        /// <summary>The message in the window of the point of sale's style, with no default answer.</summary>
+        public static MessageResult ShowWin8Style(string text, string caption, MessageButton messageButton, MessageImage messageIcon)
+        {
+            return ShowWin8Style(text, caption, messageButton, messageIcon, MessageResult.None);
+        }
+
         public static MessageResult ShowWin8Style(string messageBoxText, string caption, MessageButton button, MessageImage icon, MessageResult defaultResult)
         {
             if (MessageDispatcher._dispatcher != null)

@@ -118,6 +118,8 @@ namespace RalnoRa.Utils
     {
         bool HasError { get; }
         string Error { get; set; }
+        /// <summary>A message that lets the row be kept (null or empty for none).</summary>
+        string Warning { get; }
     }
 
 	public interface IDataEvents

@@ -149,10 +149,10 @@ namespace DevExpress.Xpf.Editors
     [ContentProperty(nameof(Buttons))]
     public class ButtonEdit : TextEdit
     {
-        public static readonly DependencyProperty AllowDefaultButtonProperty = Dp.Of<ButtonEdit, bool>(nameof(AllowDefaultButton));
+        public static readonly DependencyProperty AllowDefaultButtonProperty = Dp.Of<ButtonEdit, bool?>(nameof(AllowDefaultButton));
         public static readonly DependencyProperty IsTextEditableProperty = Dp.Of<ButtonEdit, bool>(nameof(IsTextEditable));
         public static readonly DependencyProperty ShowEditorButtonsProperty = Dp.Of<ButtonEdit, bool>(nameof(ShowEditorButtons));
-        public bool AllowDefaultButton { get => (bool)GetValue(AllowDefaultButtonProperty); set => SetValue(AllowDefaultButtonProperty, value); }
+        public bool? AllowDefaultButton { get => (bool?)GetValue(AllowDefaultButtonProperty); set => SetValue(AllowDefaultButtonProperty, value); }
         public bool IsTextEditable { get => (bool)GetValue(IsTextEditableProperty); set => SetValue(IsTextEditableProperty, value); }
         public bool ShowEditorButtons { get => (bool)GetValue(ShowEditorButtonsProperty); set => SetValue(ShowEditorButtonsProperty, value); }
         public bool ShowText { get; set; }

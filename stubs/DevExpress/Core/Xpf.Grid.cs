@@ -793,11 +793,16 @@ namespace DevExpress.Xpf.Grid.Themes
 
 namespace DevExpress.Xpf.Utils.Themes
 {
+    /// <summary>The theme part of a theme resource key (ThemeName), whatever the resource's kind.</summary>
+    public abstract class ThemeKeyExtensionGeneric : System.Windows.ResourceKey
+    {
+        public string ThemeName { get; set; }
+    }
+
     /// <summary>The key of a theme resource: which resource (ResourceKey) of which theme (ThemeName).</summary>
-    public abstract class ThemeKeyExtensionBase<T> : System.Windows.ResourceKey
+    public abstract class ThemeKeyExtensionBase<T> : ThemeKeyExtensionGeneric
     {
         public T ResourceKey { get; set; }
-        public string ThemeName { get; set; }
         public bool IsThemeIndependent { get; set; }
         public override System.Reflection.Assembly Assembly => typeof(ThemeKeyExtensionBase<T>).Assembly;
         public override object ProvideValue(System.IServiceProvider serviceProvider) => this;

@@ -10,6 +10,7 @@ using DevExpress.Xpf.Editors.Popups;
 using DevExpress.Xpf.Docking;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Utils;
+using XConfigOtherBE = RalnoRa.Entities.XConfigMisc;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;

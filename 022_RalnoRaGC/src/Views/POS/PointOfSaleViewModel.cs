@@ -89,7 +89,7 @@ namespace RalnoRa.GC.Views.POS
             OtherOptions2 = new List<PosCommand>
             {
                 Command("changeUser", p => ChangeUserRequest?.Invoke(this, EventArgs.Empty)),
-                Command("shortcutKeys", p => RequestShortcutKeysPOS?.Invoke(this, new RequestShortcutKeysEventArgs(IniFile.Terminal?.Id ?? 0))),
+                Command("shortcutKeys", p => RequestShortcutKeysPOS?.Invoke(this, new RequestShortcutKeysEventArgs(IniFile.Terminal))),
                 Command("saveLayout", p => SaveLayoutGridControlRequest?.Invoke(this, EventArgs.Empty)),
                 Command("mainMenu", p => ShowMenuRequest?.Invoke(this, new ShowMenuArgs("MainMenu"))),
             };

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using RalnoRa.GC.Core.ViewModel;
+using _DocumentItemToCompareViewModel = RalnoRa.Entities.ItemPricesInfo;
 
 namespace RalnoRa.GC.Views.SalesViewPanels
 {

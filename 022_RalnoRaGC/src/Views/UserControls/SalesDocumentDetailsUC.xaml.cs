@@ -9,7 +9,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Themes;
 using DevExpress.Xpf.Spreadsheet;
 using DevExpress.Xpf.Utils.Themes;
-using DevExpress.XtraPrinting.Export;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using System;

@@ -172,6 +172,11 @@ namespace RalnoRa.Plugins.Manager
         /// <summary>
         /// propertyName names the detail property whose value changed.
         /// </summary>
+        public static void DetailValueChanged(Business.SalesDocumentManager manager, SalesDocumentDetail detail, string propertyName)
+        {
+            DetailValueChanged(detail, propertyName);
+        }
+
         public static void DetailValueChanged(SalesDocumentDetail detail, string propertyName)
         {
             try

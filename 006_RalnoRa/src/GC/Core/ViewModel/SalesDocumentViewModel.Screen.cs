@@ -18,6 +18,9 @@ namespace RalnoRa.GC.Core.ViewModel
         /// <summary>The sub-grids of the lines (references, batches, serial numbers, components, issues).</summary>
         public ObservableCollection<DetailDescriptor> DetailDescriptors => _detailDescriptors;
 
+        /// <summary>The columns of the lines grid (the document type's, as the presenter loaded them).</summary>
+        public ObservableCollection<Column> TableViewColumns => _presenter.SalesManager.Columns;
+
         /// <summary>The header discount may be given while the fiscal content may change.</summary>
         public bool IsHeaderDiscountEnable => FiscalDocumentEditionEnabled;
 
@@ -26,6 +29,15 @@ namespace RalnoRa.GC.Core.ViewModel
 
         /// <summary>The tax region may be changed until the document has lines.</summary>
         public bool CanChangeTaxRegion => FiscalDocumentEditionEnabled && (_presenter.CurrentDocument.Details == null || _presenter.CurrentDocument.Details.Count == 0);
+
+        /// <summary>
+        /// True blocks the editor of a cell of the latest purchase prices panel: only the new
+        /// margin and the new price are typed in, and only where the document may change cost prices.
+        /// </summary>
+        public bool CanEditCellPurchaseItemInfo(string fieldName)
+        {
+            return !CanChangeCostPrice || (fieldName != nameof(ItemPricesInfo.NewMargin) && fieldName != nameof(ItemPricesInfo.NewPrice));
+        }
 
         /// <summary>The current account balance of the document's customer (0 without one).</summary>
         public decimal CustomerBalance => _presenter.CurrentDocument.Entity?.Balance ?? 0;
