@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Business.Retail;
+using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
@@ -20,8 +21,6 @@ namespace RalnoRa.GC.Views.POS
     /// </summary>
     public class PointOfSaleViewModel : SalesDocumentViewModel
     {
-        private readonly IView<PointOfSaleViewModel> _view;
-
         /// <summary>The second screen closes with the point of sale.</summary>
         public static event EventHandler CloseSecondScreenViewRequest;
 
@@ -40,8 +39,10 @@ namespace RalnoRa.GC.Views.POS
         public PointOfSaleViewModel(IView<PointOfSaleViewModel> view)
             : base(EDocumentType.Sales, null, StockFlow.Neutral, true, nameof(PointOfSaleViewModel), true)
         {
-            _view = view;
             ReceiptDocumentViewModel = new ReceiptDocumentViewModel("RE");
+            // The line being typed is committed before the payment is asked, so the totals the
+            // payment screen shows include it.
+            ((SalesDocumentPresenter)Presenter).DocumentPaymentDetailsRequest += (s, e) => OnForceGridCommit?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>The receipt shown instead of the sale (receipt mode).</summary>
@@ -63,36 +64,73 @@ namespace RalnoRa.GC.Views.POS
         /// <summary>The amount the receipt pays.</summary>
         public decimal VirtualTotalAmountReceipt => ReceiptModel.PaymentAmount;
 
-        /// <summary>The buttons of the main menu.</summary>
+        /// <summary>The quick buttons of the main menu: the first of the commands in the configured order.</summary>
         public List<PosCommand> OtherOptions { get; private set; } = new List<PosCommand>();
 
-        /// <summary>The buttons of the other options dialog.</summary>
+        /// <summary>Every command of the screen in the configured order (the other options dialog).</summary>
         public List<PosCommand> OtherOptions2 { get; private set; } = new List<PosCommand>();
 
-        /// <summary>Builds the screen's buttons (once).</summary>
+        /// <summary>The main menu's quick buttons.</summary>
+        private const int QuickCommands = 11;
+
+        /// <summary>
+        /// Builds the screen's buttons (once), in the order set in the retail commands
+        /// configuration (XDRetailCommandsConfigView; every command in its enum order when none is
+        /// stored). A command this screen has no action for gets no button.
+        /// </summary>
         public void AddCommands()
         {
-            if (OtherOptions.Count > 0)
+            if (OtherOptions2.Count > 0)
                 return;
 
-            OtherOptions = new List<PosCommand>
+            var config = new XDRetailCommandsConfig();
+            if (!new ConfigProvider().Get(config) || config.ListCommands.Count == 0)
+                config.ListCommands = new System.Collections.ObjectModel.ObservableCollection<XDRetailCommands>(Enum.GetValues(typeof(XDRetailCommands)).Cast<XDRetailCommands>());
+
+            MenuGroups menu = Menu; // the document menu registers the screen's commands
+            foreach (XDRetailCommands retailCommand in config.ListCommands.Distinct())
             {
-                Command("save", p => SaveDocument(new CommandParameter("save"))),
-                Command("receipt", p => { if (ReceiptRetail.IsOpen) SalesDocumentRequest?.Invoke(this, EventArgs.Empty); else ReceiptDocumentRequest?.Invoke(this, EventArgs.Empty); }),
-                Command("setDocument", p => SetDocument(null)),
-                Command("setSalesperson", p => SetSalesperson(null)),
-                Command("setCustomer", p => ChangeCustomerInfo()),
-                Command("discount", p => ConfigDiscountRequest?.Invoke(this, EventArgs.Empty)),
-                Command("documentInfo", p => ShowDocumentInfoRequest?.Invoke(this, EventArgs.Empty)),
-                Command("optionsMenu", p => ShowMenuRequest?.Invoke(this, new ShowMenuArgs("OptionsMenu"))),
-            };
-            OtherOptions2 = new List<PosCommand>
+                PosCommand command = Command(retailCommand);
+                if (command != null)
+                    OtherOptions2.Add(command);
+            }
+            OtherOptions = OtherOptions2.Take(QuickCommands).ToList();
+        }
+
+        private PosCommand Command(XDRetailCommands retailCommand)
+        {
+            switch (retailCommand)
             {
-                Command("changeUser", p => ChangeUserRequest?.Invoke(this, EventArgs.Empty)),
-                Command("shortcutKeys", p => RequestShortcutKeysPOS?.Invoke(this, new RequestShortcutKeysEventArgs(IniFile.Terminal))),
-                Command("saveLayout", p => SaveLayoutGridControlRequest?.Invoke(this, EventArgs.Empty)),
-                Command("mainMenu", p => ShowMenuRequest?.Invoke(this, new ShowMenuArgs("MainMenu"))),
-            };
+                case XDRetailCommands.NewCommand: return MenuCommand("new");
+                case XDRetailCommands.SaveCommand: return MenuCommand("save");
+                case XDRetailCommands.SaveCreditCommand: return MenuCommand("savecredit");
+                case XDRetailCommands.PrintCommand: return MenuCommand("print");
+                case XDRetailCommands.PrintTicketsCommand: return MenuCommand("printTickets");
+                case XDRetailCommands.DeleteCommand: return MenuCommand("delete");
+                case XDRetailCommands.ConvertCommand: return MenuCommand("conversion");
+                case XDRetailCommands.DocReferenceCommand: return MenuCommand("origin");
+                case XDRetailCommands.LockWindowCommand: return MenuCommand("lock");
+                case XDRetailCommands.SaveSuspended: return MenuCommand("saveSuspended");
+                case XDRetailCommands.OpenSuspended: return MenuCommand("loadSuspended");
+                case XDRetailCommands.ImportPDT: return MenuCommand("importPDT");
+                case XDRetailCommands.ProfitFunction: return MenuCommand("profitFunction");
+                case XDRetailCommands.EditItem: return Command("editItem", p => EditItem.Execute(p));
+                case XDRetailCommands.DeleteRowCommand: return Command("deleteRow", DeleteCurrentRow);
+                case XDRetailCommands.QuantityRequestCommand: return Command("numericQuantityValue", GetNumericValue);
+                case XDRetailCommands.PriceRequestCommand: return Command("askingPrice", GetNumericValue);
+                case XDRetailCommands.ShowDiscountCommand: return Command("discount", p => ConfigDiscountRequest?.Invoke(this, EventArgs.Empty));
+                case XDRetailCommands.ShowDocInfoCommand: return Command("documentInfo", p => ShowDocumentInfoRequest?.Invoke(this, EventArgs.Empty));
+                case XDRetailCommands.IssueReceiptCommand: return Command("receipt", p => { if (ReceiptRetail.IsOpen) SalesDocumentRequest?.Invoke(this, EventArgs.Empty); else ReceiptDocumentRequest?.Invoke(this, EventArgs.Empty); });
+                case XDRetailCommands.ShowShortcutConfigCommand: return Command("shortcutKeys", p => RequestShortcutKeysPOS?.Invoke(this, new RequestShortcutKeysEventArgs(IniFile.Terminal)));
+                default: return null;
+            }
+        }
+
+        /// <summary>The document menu's command of that key.</summary>
+        private PosCommand MenuCommand(string key)
+        {
+            DelegateCommand<CommandParameter> command = CommandBroker.Command(key, ViewId);
+            return command == null ? null : new PosCommand { Id = key, Parameter = new CommandParameter(key), Command = command };
         }
 
         private static PosCommand Command(string id, Action<CommandParameter> execute)
@@ -183,24 +221,6 @@ namespace RalnoRa.GC.Views.POS
             RaisePropertyChanged(nameof(ReceiptModel));
             RaisePropertyChanged(nameof(VirtualTotalAmountReceipt));
             RaisePropertyChanged(nameof(CustomerBalance));
-        }
-
-        /// <summary>The screen closes: so does its second screen.</summary>
-        public static void CloseSecondScreen()
-        {
-            CloseSecondScreenViewRequest?.Invoke(null, EventArgs.Empty);
-        }
-
-        /// <summary>Asks the screen to commit the line being edited (before the payment).</summary>
-        public void ForceGridCommit()
-        {
-            OnForceGridCommit?.Invoke(this, EventArgs.Empty);
-        }
-
-        /// <summary>A document paid by card is voided: the screen answers the terminal's refund.</summary>
-        public void RequestDeleteWithTPA()
-        {
-            DeleteWithTPARequest?.Invoke(this, new DeleteWithTPAEventArgs((SalesDocumentPresenter)Presenter));
         }
     }
 }
