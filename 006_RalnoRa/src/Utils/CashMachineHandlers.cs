@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using RalnoRa.Business;
@@ -39,7 +40,7 @@ namespace RalnoRa.Utils
             };
 
             e.WentThroughCashMachine = true;
-            e.TotalOwed = cash;
+            e.TotalOwed = Math.Abs(cash);
             manager.Transact(document.TypeEntity.CashierFlow, cash);
             e.Handled = manager.WaitForCompletion();
         }
