@@ -56,6 +56,44 @@ namespace RalnoRa.GC
         private BitmapImage _arrow_slide_down;
         private QuickPrintSettings _quickPrintPageSettings;
 
+        /// <summary>
+        /// The report's screen (ReportViewFactory): the view model's requests go to this view (the
+        /// finalizer takes them off again); its ribbon only when showMenu.
+        /// </summary>
+        public ReportView(ReportViewModel viewModel, bool showMenu)
+        {
+            _viewModel = viewModel;
+            DataContext = viewModel;
+            InitializeComponent();
+            MainRibbon.Visibility = showMenu ? Visibility.Visible : Visibility.Collapsed;
+            _quickPrintPageSettings = new QuickPrintSettings();
+
+            _viewModel.NewPrintLayoutRequest += viewModel_NewPrintLayoutRequest;
+            _viewModel.ManageFiltersRequest += viewModel_ManageFiltersRequest;
+            _viewModel.SaveActualFilterRequest += viewModel_SaveActualFilterRequest;
+            _viewModel.ExportRequest += viewModel_ExportRequest;
+            _viewModel.ManageViewsRequest += viewModel_ManageViewsRequest;
+            _viewModel.SaveActualViewRequest += viewModel_SaveActualViewRequest;
+            _viewModel.UpdateViewRequest += viewModel_UpdateViewRequest;
+            _viewModel.QuickFilterRequest += QuickFilterRequest;
+            _viewModel.TotalSummaryConfigRequest += TotalSummaryConfigRequest;
+            _viewModel.MenuChanged += viewModel_MenuChanged;
+            _viewModel.SetGridSettings += _viewModel_SetGridSettings;
+            _viewModel.SortColumnsRequest += SortColumnsRequest;
+            _viewModel.GetLayoutSettings += _viewModel_GetLayoutSettings;
+            _viewModel.GetVisibleDataRequest += viewModel_GetVisibleData;
+            _viewModel.GetOriginalGridSettings += _viewModel_GetOriginalGridSettings;
+            _viewModel.QuickPrintRequest += _viewModel_QuickPrintRequest;
+            _viewModel.RequestPasswordSelection += viewModel_RequestPasswordSelection;
+            _viewModel.ShowDynamicGridFieldsRequest += _viewModel_ShowDynamicGridFieldsRequest;
+            _viewModel.RefreshData += _viewModel_RefreshData;
+            _viewModel.GetXLS += GetXLSStream;
+            _viewModel.SetGridColumnsName += _viewModel_SetGridColumnsName;
+
+            ReportList.Columns.CollectionChanged += ReportListColumns_CollectionChanged;
+            Loaded += ReportView_Loaded;
+        }
+
         private void _viewModel_ColumnCaptionsRefresh(object sender, ColumnCaptionRefreshEventArgs e)
         {
             // Each caption update is queued on the grid's dispatcher separately, so this handler

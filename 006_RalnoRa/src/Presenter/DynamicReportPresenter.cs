@@ -286,7 +286,7 @@ namespace RalnoRa.Presenter
         /// Gets the entity collection
         /// </summary> 
         /// <returns>A entity collection</returns>
-        public IList GetAll(int userId, int groupId)
+        public List<DynamicReportData> GetAll(int userId, int groupId)
         {
             // Unlike GetEntityList, this leaves out external-table reports and uses the given user
             // and group.

@@ -72,6 +72,12 @@ namespace RalnoRa.GC.Reports.Model
 
         /// <summary>The display format of the values.</summary>
         public string Formatting { get; set; }
+
+        /// <summary>The columns that identify the document (or service or production order) the column links to.</summary>
+        public RalnoRa.Utils.EntityLinkParameters EntityLink { get; set; }
+
+        /// <summary>Where a pivot report puts the column.</summary>
+        public RalnoRa.Framework.PivotFieldArea Area { get; set; }
     }
 
     /// <summary>Where the values a dynamic report parameter may take come from.</summary>

@@ -81,6 +81,9 @@ namespace RalnoRa.GC.Reports.Model
 
         public bool IsVisibleOnWidget { get; set; }
 
+        /// <summary>Whether a visible parameter may be given a value of its own in a widget's set-up (CloudDashboardView).</summary>
+        public bool AllowConfig { get; set; } = true;
+
         public bool IsVisible
         {
             get { return _isVisible; }
@@ -114,8 +117,11 @@ namespace RalnoRa.GC.Reports.Model
 
         public abstract object GetParameterValue();
 
-        /// <summary>Sets the value from a value of the parameter's type or from its text; notify raises PropertyChanged.</summary>
-        public abstract void SetParameterValue(object value, bool notify);
+        /// <summary>
+        /// Sets the value from a value of the parameter's type or from its text; reverseParameter (the name the
+        /// widget set-up calls it by: the value goes back to the screens) raises PropertyChanged.
+        /// </summary>
+        public abstract void SetParameterValue(object value, bool reverseParameter);
 
         /// <summary>The value as text: dates as yyyy-MM-dd, numbers in the invariant culture.</summary>
         public string ParamValue

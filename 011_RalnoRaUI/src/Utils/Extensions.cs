@@ -19,10 +19,11 @@ namespace RalnoRa.UI.Utils
     {
         /// <summary>
         /// Counts the number of Panels of the DockManag
+        /// (internal: 022's RalnoRa.GC.Utils.Extensions holds the same two for the program's views, which import both)
         /// </summary>
         /// <param name="layoutManager">the dock manager with panels</param>
         /// <returns>int with the ammount of panels</returns>
-        public static int GetPanelsCount(this DockLayoutManager layoutManager)
+        internal static int GetPanelsCount(this DockLayoutManager layoutManager)
         {
             int result = 0;
             // Only LayoutPanel items are counted; other layout items are skipped.
@@ -40,7 +41,7 @@ namespace RalnoRa.UI.Utils
         /// Gets the Panels names from the docking manager
         /// </summary>
         /// <returns>List of strings with the panels name</returns>
-        public static List<string> GetPanelsName(this DockLayoutManager layoutManager)
+        internal static List<string> GetPanelsName(this DockLayoutManager layoutManager)
         {
             List<string> result = new List<string>();
             foreach(BaseLayoutItem item in layoutManager.GetItems())

@@ -19,7 +19,7 @@ namespace RalnoRa.GC.Factories
         {
             // The view is created only while the spreadsheet licence module is active, so no cast
             // or append happens without it.
-            if (SolroMex.IsModuleActive(LicenseModules.SpreadsheetManager))
+            if (SolroMex.IsModuleActive(LicenseModules.XDGC_XDSpreadSheet))
             {
                 ExcelDocumentGenerationView view = new ExcelDocumentGenerationView((ExcelDocumentGenerationViewModel)ViewModel);
                 ViewManager.AppendView(ViewModel, view);

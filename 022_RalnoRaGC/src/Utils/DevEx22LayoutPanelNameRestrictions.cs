@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Utils
         /// underscore-joined groups; a layout that was already converted has no GUID-shaped name
         /// left, so running it twice changes nothing.
         /// </summary>
-        public static void ApplyToSettings(EntityModelSettings ems)
+        public static void ApplyToSettings(this EntityModelSettings ems)
         {
             //Приводим к удобному формату
             string baseLayout = Encoding.UTF8.GetString(Convert.FromBase64String(ems.LayoutManagerString));

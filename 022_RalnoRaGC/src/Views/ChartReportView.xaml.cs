@@ -229,8 +229,8 @@ namespace RalnoRa.GC.Views
 
 		private void viewModel_RefreshRequest(object sender, EventArgs e)
 		{
-			// Passing null rebuilds the chart from the view model's current data.
-			this.chartControl.BuildChart(null);
+			// With no config the chart is rebuilt from the view model's current data.
+			this.chartControl.BuildChart();
 		}
 
 		private void viewModel_PreviewRequest(object sender, EventArgs e)

@@ -33,7 +33,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Layout.Core;
 using ICSharpCode.AvalonEdit.Highlighting;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using MyChart;
 using PaletteName = RalnoRa.Framework.Charts.PaletteName;

@@ -528,7 +528,7 @@ namespace RalnoRa.GC.Views
 
                             // Saved even when the JSON fails to deserialize, in which case the
                             // stored data is written back unchanged.
-                            faPresenter.Save(faSettings);
+                            faPresenter.Save(faSettings, false);
                         }
                     }
                 }

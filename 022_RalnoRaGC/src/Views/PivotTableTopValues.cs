@@ -59,7 +59,7 @@ namespace RalnoRa.GC.Views
                         Name = item.Name,
                         Caption = item.Caption,
                         FieldName = item.FieldName,
-                        Area = pivottableAreaToDxArea.Convert(RalnoRa.Framework.PivotFieldArea.Row)
+                        Area = pivottableAreaToDxArea.Convert(RalnoRa.Framework.PivotFieldArea.RowArea)
                     };
 
                     this.uiPivotGrid.Fields.Add(fieldRow);

@@ -159,11 +159,14 @@ namespace DevExpress.Xpf.RichEdit
     {
     }
 
-    public class RichEditFontSizeEditSettings : DevExpress.Xpf.Editors.Settings.ComboBoxEditSettings
+    public class FontComboBoxEditSettings : DevExpress.Xpf.Editors.Settings.ComboBoxEditSettings
     {
     }
+}
 
-    public class FontComboBoxEditSettings : DevExpress.Xpf.Editors.Settings.ComboBoxEditSettings
+namespace DevExpress.Xpf.RichEdit.UI
+{
+    public class RichEditFontSizeEditSettings : DevExpress.Xpf.Editors.Settings.ComboBoxEditSettings
     {
     }
 }

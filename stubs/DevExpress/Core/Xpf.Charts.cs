@@ -111,7 +111,7 @@ namespace DevExpress.Xpf.Charts
 
     public class SeriesPoint : DependencyObject
     {
-        public object Argument { get; set; }
+        public string Argument { get; set; }
         public double Value { get; set; }
         public DateTime DateTimeArgument { get; set; }
     }

@@ -166,6 +166,7 @@ namespace DevExpress.Xpf.Grid
         public BaseEdit ActiveEditor { get; set; }
         public int FocusedRowHandle { get; set; }
         public object FocusedRow { get; set; }
+        public RowData FocusedRowData { get; } = new RowData();
         public int TopRowIndex { get; set; }
         public bool EnterMoveNextColumn { get; set; }
         public BaseValidationError ValidationError { get; set; }
@@ -272,6 +273,8 @@ namespace DevExpress.Xpf.Grid
 
         public TreeListNode GetNodeByKeyValue(object keyValue) => null;
         public TreeListNode GetNodeByRowHandle(int rowHandle) => null;
+        public TreeListNode GetNodeByVisibleIndex(int visibleIndex) => null;
+        public TreeListNode FocusedNode { get; set; }
         public void ExpandNode(int rowHandle) { }
         public void CollapseNode(int rowHandle) { }
         public void ExpandAllNodes() { }

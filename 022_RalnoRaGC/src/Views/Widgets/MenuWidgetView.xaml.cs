@@ -118,7 +118,7 @@ namespace RalnoRa.GC.Views.Widgets
         /// Flattens the menu into one list. Each node carries its parent's Id, and groups and split
         /// buttons recurse with their own Id as the parent.
         /// </summary>
-        private List<ExtendedNode> AddToList(List<MenuItem> items, List<ExtendedNode> list, string parentId)
+        private List<ExtendedNode> AddToList(IEnumerable<MenuItem> items, List<ExtendedNode> list, string parentId)
         {
 
             foreach (MenuItem item in items)

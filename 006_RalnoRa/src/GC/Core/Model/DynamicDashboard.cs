@@ -82,7 +82,7 @@ namespace RalnoRa.GC.Core.Model
     }
 
     /// <summary>A dashboard as it is stored (table dynamicdashboard): who sees it, whether the ribbon lists it, and its widgets (DashboardConfig, as JSON).</summary>
-    public class DynamicDashboardData
+    public class DynamicDashboardData : RalnoRa.Data.IDynamicDashboardProviderData
     {
         public string Guid { get; set; } = System.Guid.NewGuid().ToString();
 
@@ -97,6 +97,10 @@ namespace RalnoRa.GC.Core.Model
         public bool AddToRibbon { get; set; }
 
         public int PermissionType { get; set; }
+
+        /// <summary>The table keeps none.</summary>
+        [JsonIgnore]
+        public string Thumbnail { get; set; }
 
         [JsonIgnore]
         public DynamicDashboardConfig Config { get; set; }

@@ -12,6 +12,8 @@ namespace RalnoRa.GC.Core.Utils
         InsertRowsBefore,
         InsertRowsIntoGroup,
         InsertRowsIntoNode,
-        DataArea
+        DataArea,
+        /// <summary>After the target, or at the end when there is none.</summary>
+        AfterItem
     }
 }

@@ -49,6 +49,9 @@ namespace RalnoRa.GC.Core.Utils
         /// <summary>The ribbon command the node stands for.</summary>
         public string CommandId { get; set; }
 
+        /// <summary>The parameter the command runs with (the ribbon button's).</summary>
+        public CommandParameter CommandParameter { get; set; }
+
         public int IdFamily { get; set; }
 
         public string Caption

@@ -550,19 +550,29 @@ namespace RalnoRa.GC.Core.ViewModel
         /// </summary>
         public void CreateFavoritesMenu()
         {
-            if (_favoritesPage == null)
+            CreateFavoritesMenu(_menu, _favoritesPage);
+        }
+
+        /// <summary>
+        /// The same for the ribbon and favourites page given (the dashboard's menu widget has only the
+        /// ribbon, through GetMainMenuDelegate). The copies' keys end in "_favorite": the menu widget
+        /// takes drops onto them.
+        /// </summary>
+        public static void CreateFavoritesMenu(MenuGroups menu, MenuGroup favoritesPage)
+        {
+            if (favoritesPage == null)
                 return;
-            _favoritesPage.Items.Clear();
+            favoritesPage.Items.Clear();
             if (GlobalVars.MenuFavoritesConfig == null)
                 return;
-            MenuGroup group = new MenuGroup("FavoritesGroup", _favoritesPage.Caption);
+            MenuGroup group = new MenuGroup("FavoritesGroup", favoritesPage.Caption);
             foreach (FavoriteMenu favorite in GlobalVars.MenuFavoritesConfig.Buttons.Values.OrderBy(x => x.Order))
             {
-                MenuButton button = _menu.FindButtonByKey(favorite.Key);
+                MenuButton button = menu.FindButtonByKey(favorite.Key);
                 if (button != null)
-                    group.Items.Add(new MenuButton(button.Key, button.Caption, button.CommandID, button.CommandParameter) { Icon = button.Icon, SmallIcon = button.SmallIcon });
+                    group.Items.Add(new MenuButton(button.Key + "_favorite", button.Caption, button.CommandID, button.CommandParameter) { Icon = button.Icon, SmallIcon = button.SmallIcon });
             }
-            _favoritesPage.Items.Add(group);
+            favoritesPage.Items.Add(group);
         }
 
         public void AddToFavorites(string commandId)
