@@ -212,9 +212,11 @@ namespace RalnoRa.GC.Views
         /// wired, and every handler must be attached before LoadSettings so the view model can
         /// already request settings from the view.
         /// </summary>
-        public ChartTableReportView()
+        public ChartTableReportView(ChartTableReportViewModel viewModel)
         {
             InitializeComponent();
+            // The factory's view model (the report the ribbon opened) replaces the markup's.
+            DataContext = viewModel;
             _viewModel = (ChartTableReportViewModel)DataContext;
             _viewModel.SetActiveDocumentRequest += (sender, e) => uiLayoutManager.ActiveLayoutItem = (BaseLayoutItem)e.Content;
 
@@ -229,7 +231,7 @@ namespace RalnoRa.GC.Views
             _viewModel.PreviewChart += ViewModel_PreviewChart;
             _viewModel.PreviewRequest += viewModel_PreviewRequest;
             _viewModel.RefreshChartRequest += viewModel_RefreshChartRequest;
-            _viewModel.GetVisibleData += viewModel_GetVisibleData;
+            _viewModel.GetVisibleDataRequest += viewModel_GetVisibleData;
             _viewModel.GetDefaultSettings += viewModel_GetDefaultSettings;
             _viewModel.GetGridSettings += viewModel_GetGridSettings;
             _viewModel.SetGridSettings += _viewModel_SetGridSettings;
@@ -248,7 +250,7 @@ namespace RalnoRa.GC.Views
             _viewModel.ExportRequest += viewModel_ExportRequest;
 
             _viewModel.NewPrintLayoutRequest += viewModel_NewPrintLayoutRequest;
-            chartControl.ControlViewModel = _viewModel;
+            chartControl.ViewModel = _viewModel;
             _viewModel.RefreshRequest += viewModel_RefreshRequest;
 
             this.Loaded += View_Loaded;
