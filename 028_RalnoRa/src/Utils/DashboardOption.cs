@@ -16,11 +16,6 @@ namespace RalnoRa.Utils
 		[EnumDisplayName ("Utilizador")]
 		User = 3,
 		[EnumDisplayName ("Definições Gerais")]
-		Universal = 4,
-		/// <summary>The user's own dynamic dashboard (Preferences.DefaultDynamicDashboard), as User: the names the dashboard screens and the preferences give it.</summary>
-		[Browsable(false)]
-		Dynamic = User,
-		[Browsable(false)]
-		DynamicDashboard = User
+		Universal = 4
 	}
 }
