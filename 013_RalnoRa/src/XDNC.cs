@@ -906,7 +906,9 @@ namespace RalnoRa
             Transform = Conversion,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,
-            SalesDocumentToItemContract = ItemContract
+            SalesDocumentToItemContract = ItemContract,
+            Composition = ProductionOrder,
+            RelatedDocument = Related
         }
 
         /// <summary>
@@ -987,7 +989,13 @@ namespace RalnoRa
             Sale = 11,
             GoodsDeliveryNote = 12,
             ReturnShipping = 13,
-            SimpleInvoice = 14
+            SimpleInvoice = 14,
+            // Names the wizards use: transport documents are sales document types (their natures
+            // are among the sales natures); purchase sheets are purchases; delivery notes deliveries.
+            Documento_de_Transporte = Sales,
+            NormalDocument = Sales,
+            PurchaseSheet = Purchase,
+            DeliveryNote = Delivery
         }
 
         /// <summary>

@@ -14,6 +14,8 @@ namespace RalnoRa.Utils
 		None = 3,
 		ItemList = 4,
 		BUNDLE = 5,
-		Vouchers = 6
+		Vouchers = 6,
+		/// <summary>An assembled (produced) composite, as the production wizards name it.</summary>
+		Composed = ProductionComposite
 	}
 }

@@ -415,7 +415,14 @@ namespace RalnoRa.Utils
 		Minconsumo = 110,
 		VendingMachine = 111,
 		VendingMachineItem = 112,
-		ColoredProduct = 113
+		ColoredProduct = 113,
+		// The goods kinds the item choosers of the production/purchase wizards offer are all
+		// plain items here; their composed items are the composites.
+		Sales = Normal,
+		Merchandice = Normal,
+		Purchase = Normal,
+		ElectronicItems = Normal,
+		Composed = Composite
     }
 
 	public enum ItemVisibility
@@ -937,7 +944,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(39762)] Standby = 0,
 		[EnumDisplayName(39763)] Processing = 1,
-		[EnumDisplayName(39764)] Finalized = 2
+		[EnumDisplayName(39764)] Finalized = 2,
+		ToDo = Standby
 	}
 	
 	[TypeConverter(typeof(EnumTypeConverter))]

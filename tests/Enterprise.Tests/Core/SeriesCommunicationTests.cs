@@ -104,7 +104,7 @@ namespace Enterprise.Tests.Core
             }
         }
 
-        private static HttpListener Serve(RSA key, List<XElement> received)
+        internal static HttpListener Serve(RSA key, List<XElement> received)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
