@@ -161,6 +161,12 @@ namespace RalnoRa.Data
                         _currentDb.CreateParameter("@p_attr", detail.AttributesKey), _currentDb.CreateParameter("@p_avg", detail.AverageCostPrice),
                         _currentDb.CreateParameter("@p_price", detail.ItemUnitPrice), _currentDb.CreateParameter("@p_total", detail.TotalQuantity));
                 }
+                if (isNew && order.DocumentsReferences != null)
+                {
+                    var references = new DocumentReferenceProvider(_currentDb);
+                    foreach (DocumentReferenceBE reference in order.DocumentsReferences)
+                        references.Save(reference, true);
+                }
                 _currentDb.CommitTransaction();
                 return rows > 0;
             }

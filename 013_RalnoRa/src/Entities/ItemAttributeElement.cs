@@ -74,6 +74,12 @@ namespace RalnoRa.Entities
             return ItemAttributeId.ToString() + ValueSeparator + ItemAttributeValueId;
         }
 
+        /// <summary>The key of this value alone.</summary>
+        public string GetKey()
+        {
+            return GetKey(new List<ItemAttributeElement> { this });
+        }
+
         /// <summary>
         /// The key of a list of values, in the list's order; "" for a null or empty list.
         /// </summary>

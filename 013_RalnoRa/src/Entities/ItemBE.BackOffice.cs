@@ -5,6 +5,9 @@ namespace RalnoRa.Entities
         /// <summary>The time it takes to produce one unit of a production composite, in minutes.</summary>
         public int CompositeProductionDuration { get; set; }
 
+        /// <summary>The quantity a production composite is made in at a time (one production order each); 0 for no batches.</summary>
+        public decimal CompositeProductionQuantity { get; set; }
+
         /// <summary>
         /// The rate (percent) of the item's main tax code (Tax1) in the configured tax region; 0
         /// when the code has no tax there. Read from the database on each use.

@@ -104,6 +104,9 @@ namespace RalnoRa.Entities
             set { _details = value; }
         }
 
+        /// <summary>The document lines the order produces for (written with a new order).</summary>
+        public List<DocumentReferenceBE> DocumentsReferences { get; set; } = new List<DocumentReferenceBE>();
+
         public string Observations
         {
             get { return _observations; }

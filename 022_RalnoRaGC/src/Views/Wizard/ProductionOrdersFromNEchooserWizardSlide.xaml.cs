@@ -13,6 +13,7 @@ using static RalnoRa.Utils.Localization;
 using RalnoRa.Entities;
 using RalnoRa.GC.Utils;
 using RalnoRa.GC.Reports.Model;
+using static RalnoRa.GC.Views.Wizard.ProductionOrders_From_NE_WizardManager;
 
 namespace RalnoRa.GC.Views.Wizard
 {
