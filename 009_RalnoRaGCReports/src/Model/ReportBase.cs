@@ -131,6 +131,20 @@ namespace RalnoRa.GC.Reports.Model
             return null;
         }
 
+        /// <summary>The rows the report's grid shows (filtered and sorted), as its screen last read them; null before.</summary>
+        public IEnumerable VisibleData { get; set; }
+
+        /// <summary>Makes the rows the grid shows (VisibleData, once read) the report's values.</summary>
+        public void UpdateValuesWithVisibleData()
+        {
+            if (VisibleData == null || ValuesType == null)
+                return;
+            var values = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(ValuesType));
+            foreach (object value in VisibleData)
+                values.Add(value);
+            SetValues(values);
+        }
+
         /// <summary>Orders Values by the column sort of Columns, as the grid shows them.</summary>
         public virtual void SortValues()
         {

@@ -4,7 +4,7 @@ using MySqlConnector;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.Utils;
 
-namespace RalnoRa.GC.Utils
+namespace RalnoRa.Utils
 {
     /// <summary>
     /// The back office's backup and restore of its database (the backup manager screen and the mandatory backup

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 using RalnoRa.Utils;
+using RalnoRa.Framework;
 
 namespace RalnoRa.GC.Utils
 {

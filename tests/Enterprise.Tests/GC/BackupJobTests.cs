@@ -5,6 +5,7 @@ using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.GC.Utils;
+using RalnoRa.Utils;
 using Xunit;
 
 namespace Enterprise.Tests.GC

@@ -144,6 +144,12 @@ namespace RalnoRa.GC.Views.Wizard
             }
         }
 
+        /// <summary>PreviousSlide with the argument names some wizards give the three buttons' flags (same order).</summary>
+        protected void PreviousSlide( int previous, bool back, bool completed, bool validate )
+        {
+            PreviousSlide( previous, back, completed, validate, null );
+        }
+
         protected void PreviousSlide( int previous, bool showPreviousButton = true, bool showNextButton = true, bool showFinishButton = false, string keyId = null )
         {
             int current = _slidesCreated.IndexOf( _slide );
@@ -183,6 +189,12 @@ namespace RalnoRa.GC.Views.Wizard
                         _wizardSlider.SelectBarItem( barItem );
                 }
             }
+        }
+
+        /// <summary>NextSlide with the argument names some wizards give the three buttons' flags (same order).</summary>
+        protected void NextSlide( int next, bool back, bool async, bool validate )
+        {
+            NextSlide( next, back, async, validate, null );
         }
 
         protected void NextSlide( int next, bool showNextButton = true, bool showFinishButton = false, bool showPreviousButton = true, string keyId = null )

@@ -720,7 +720,12 @@ namespace RalnoRa.GC.Core.ViewModel
         public IEnumerable VisibleData
         {
             get { return _visibleData; }
-            set { _visibleData = value; }
+            set
+            {
+                _visibleData = value;
+                if (Model != null)
+                    Model.VisibleData = value;
+            }
         }
 
         #region IFilterData
