@@ -71,7 +71,7 @@ namespace XRest
  		{
             // Only properties flagged Browsable are offered; when none are, every public property
             // is offered instead so the combo is never empty for a type with properties.
-            PropertyInfo[] propertyInfos = typeof(T).GetProperties().Where(x => Attribute.IsDefined(x, typeof(BrowsableFlags)) && x.GetCustomAttributes(typeof(BrowsableFlags), true).Any(a => (a as BrowsableFlags).Flags.HasFlag(BrowsableFlagTypes.Browsable) )).ToArray();
+            PropertyInfo[] propertyInfos = typeof(T).GetProperties().Where(x => Attribute.IsDefined(x, typeof(BrowsableFlagsAttribute)) && x.GetCustomAttributes(typeof(BrowsableFlagsAttribute), true).Any(a => (a as BrowsableFlagsAttribute).Flags.HasFlag(BrowsableFlagTypes.Browsable) )).ToArray();
 
             if (propertyInfos == null || propertyInfos.Length == 0)
             {

@@ -206,7 +206,7 @@ namespace XRest
         {
             FillFilterOptions();
 
-            _propertiesInfo = typeof(T).GetProperties().Where(x => Attribute.IsDefined(x, typeof(BrowsableFlags)) && x.GetCustomAttributes(typeof(BrowsableFlags), true).Any(a => (a as BrowsableFlags).Flags.HasFlag(BrowsableFlagTypes.Searchable))).ToArray();
+            _propertiesInfo = typeof(T).GetProperties().Where(x => Attribute.IsDefined(x, typeof(BrowsableFlagsAttribute)) && x.GetCustomAttributes(typeof(BrowsableFlagsAttribute), true).Any(a => (a as BrowsableFlagsAttribute).Flags.HasFlag(BrowsableFlagTypes.Searchable))).ToArray();
             if(_propertiesInfo == null || _propertiesInfo.Length==0)
                 _propertiesInfo = typeof(T).GetProperties();
 

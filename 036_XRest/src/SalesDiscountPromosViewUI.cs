@@ -36,8 +36,8 @@ namespace XRest
 			// Shows only the properties flagged for translation screens. If none are flagged,
 			// every public property becomes a column.
 			var propArray = typeof(AdvancedDiscount).GetProperties()
-                              .Where(x => Attribute.IsDefined(x, typeof(BrowsableFlags))
-                              && x.GetCustomAttributes(typeof(BrowsableFlags), true).Any(a => (((BrowsableFlags)a).Flags & BrowsableFlagTypes.ScreensForTranslations) == BrowsableFlagTypes.ScreensForTranslations))
+                              .Where(x => Attribute.IsDefined(x, typeof(BrowsableFlagsAttribute))
+                              && x.GetCustomAttributes(typeof(BrowsableFlagsAttribute), true).Any(a => (((BrowsableFlagsAttribute)a).Flags & BrowsableFlagTypes.ScreensForTranslations) == BrowsableFlagTypes.ScreensForTranslations))
                               .ToArray();
 
 			if (propArray == null || propArray.Length == 0)

@@ -256,7 +256,7 @@ namespace XRest
             if (_visibleColumns == null)
             {
                 // We should only take BrowsableFlag attributes that have property DataVisible true
-                PropertyInfo[] properties = typeof(T).GetProperties().Where(x => Attribute.IsDefined(x, typeof(BrowsableFlags)) && x.GetCustomAttributes(typeof(BrowsableFlags), true).Any(a => (a as BrowsableFlags).Flags.HasFlag(BrowsableFlagTypes.Visible))).ToArray();
+                PropertyInfo[] properties = typeof(T).GetProperties().Where(x => Attribute.IsDefined(x, typeof(BrowsableFlagsAttribute)) && x.GetCustomAttributes(typeof(BrowsableFlagsAttribute), true).Any(a => (a as BrowsableFlagsAttribute).Flags.HasFlag(BrowsableFlagTypes.Visible))).ToArray();
 
                 // If there are no attributes set, take all properties
                 if ((properties == null) || (properties.Length == 0))

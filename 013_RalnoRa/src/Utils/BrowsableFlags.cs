@@ -7,9 +7,9 @@ namespace RalnoRa.Utils
     /// builders (Framework.Extensions.GetColumns) and the searches read Flags by reflection.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false, Inherited = true)]
-    public class BrowsableFlags : Attribute
+    public class BrowsableFlagsAttribute : Attribute
     {
-        public BrowsableFlags(BrowsableFlagTypes flags)
+        public BrowsableFlagsAttribute(BrowsableFlagTypes flags)
         {
             Flags = flags;
         }

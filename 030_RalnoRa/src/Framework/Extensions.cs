@@ -92,10 +92,10 @@ namespace RalnoRa.Framework
         /// </summary>
         private static BrowsableFlagTypes GetBrowsableFlags(PropertyInfo po)
         {
-            Object[] atributos=po.GetCustomAttributes(typeof(BrowsableFlags), true);
+            Object[] atributos=po.GetCustomAttributes(typeof(BrowsableFlagsAttribute), true);
             foreach (var atr in atributos) 
             {
-                BrowsableFlags brow= (atr as BrowsableFlags);
+                BrowsableFlagsAttribute brow= (atr as BrowsableFlagsAttribute);
                 BrowsableFlagTypes tb = brow.Flags;
                 return tb;
             }

@@ -432,10 +432,10 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     string propName = valuesProps[i].Name;
 
-                    object[] propGridBrowsableAttributes = valuesProps[i].GetCustomAttributes(typeof(BrowsableFlags), true);
+                    object[] propGridBrowsableAttributes = valuesProps[i].GetCustomAttributes(typeof(BrowsableFlagsAttribute), true);
                     if (propGridBrowsableAttributes != null && propGridBrowsableAttributes.Length > 0)
                     {
-                        BrowsableFlags flagsAttribute = propGridBrowsableAttributes[0] as BrowsableFlags;
+                        BrowsableFlagsAttribute flagsAttribute = propGridBrowsableAttributes[0] as BrowsableFlagsAttribute;
                         if (flagsAttribute.Flags == BrowsableFlagTypes.ShortGrid || flagsAttribute.Flags == BrowsableFlagTypes.LongGrid)
                         {
                             // This break ends the property loop for the whole row, not only this
@@ -505,10 +505,10 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     string propName = props[i].Name;
 
-                    object[] propGridBrowsableAttributes = props[i].GetCustomAttributes(typeof(BrowsableFlags), true);
+                    object[] propGridBrowsableAttributes = props[i].GetCustomAttributes(typeof(BrowsableFlagsAttribute), true);
                     if (propGridBrowsableAttributes != null && propGridBrowsableAttributes.Length > 0)
                     {
-                        BrowsableFlags flagsAttribute = propGridBrowsableAttributes[0] as BrowsableFlags;
+                        BrowsableFlagsAttribute flagsAttribute = propGridBrowsableAttributes[0] as BrowsableFlagsAttribute;
                         if (flagsAttribute.Flags == BrowsableFlagTypes.ShortGrid || flagsAttribute.Flags == BrowsableFlagTypes.LongGrid)
                         {
                             break;
