@@ -906,7 +906,10 @@ namespace RalnoRa
             Transform = Conversion,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,
-            SalesDocumentToItemContract = ItemContract
+            SalesDocumentToItemContract = ItemContract,
+            // The next document made from an origin's lines (the MB references wizard's
+            // invoice-receipt from the referenced document): a conversion.
+            DocumentNextOne = Conversion
         }
 
         /// <summary>
@@ -987,7 +990,11 @@ namespace RalnoRa
             Sale = 11,
             GoodsDeliveryNote = 12,
             ReturnShipping = 13,
-            SimpleInvoice = 14
+            SimpleInvoice = 14,
+            // The stock kinds the items import wizard is opened with (goods received, stock count):
+            // it asks their quantities only.
+            Receipt = Stock,
+            Inventory = Stock
         }
 
         /// <summary>

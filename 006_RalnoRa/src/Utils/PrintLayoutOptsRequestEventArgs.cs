@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using RalnoRa.Entities;
 using RalnoRa.Utils.Printing;
 
@@ -51,6 +52,17 @@ namespace RalnoRa.Utils
         public List<PrintLayoutOpt> PrintLayoutOpts { get; set; } = new List<PrintLayoutOpt>();
 
         public bool Handled { get; set; }
+
+        /// <summary>
+        /// One print job with the path's default layout (the active layout marked default, else
+        /// the first active one, else DefaultLayout) and these args' printer and destinations.
+        /// </summary>
+        public PrintLayoutOpt GetDefaultPrintLayoutOpt()
+        {
+            List<Layout> layouts = string.IsNullOrEmpty(LayoutPath) ? null : new GC.Core.Presenter.LayoutPresenter().GetAll(LayoutPath);
+            Layout layout = layouts?.FirstOrDefault(x => x.IsDefault && !x.Inactive) ?? layouts?.FirstOrDefault(x => !x.Inactive) ?? DefaultLayout;
+            return new PrintLayoutOpt(Instances, layout, DefaultPrinter, PrintToPrinter, SendToMail, PrintToPdf, DefaultHtmlLayout);
+        }
     }
 
     /// <summary>What the print options screen shows and lets change.</summary>

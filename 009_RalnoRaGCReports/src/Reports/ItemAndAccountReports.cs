@@ -288,6 +288,45 @@ namespace RalnoRa.GC.Reports.Reports
 
         [DateCellTemplate(true)]
         public DateTime PaymentDate { get; set; }
+
+        /// <summary>What the receipts wizard makes for a paid reference: a receipt of the documents
+        /// behind it, or an invoice-receipt from its one document.</summary>
+        public enum MbDocumentGenerationType
+        {
+            None = 0,
+            RE_Receipt = 1,
+            FacRE_Ticket = 2
+        }
+
+        public MbDocumentGenerationType DocumentGenerationType { get; set; }
+
+        /// <summary>What the reference was made for (a document or a receipt).</summary>
+        public MBDocReferenceRelationType ReferenceType { get; set; }
+
+        /// <summary>The customer that paid.</summary>
+        public string EntityKeyId { get; set; }
+
+        public string EntityName { get; set; }
+
+        /// <summary>The stored reference; its ReceiptGuid links it to the document that settled it.</summary>
+        public MBReference MBReference { get; set; }
+
+        /// <summary>The documents the reference pays.</summary>
+        public List<ReferencedDocument> Documents { get; set; } = new List<ReferencedDocument>();
+
+        /// <summary>The receipt or invoice-receipt made for the reference (null until made and saved).</summary>
+        public Document Receipt { get; set; }
+
+        /// <summary>A document a reference pays, and what it still owes.</summary>
+        public class ReferencedDocument
+        {
+            public Guid Guid { get; set; }
+
+            public string DocumentIdentifier { get; set; }
+
+            [AmountCellTemplate]
+            public decimal DueValue { get; set; }
+        }
     }
 
     /// <summary>The Multibanco references made in the period and when they were paid.</summary>

@@ -173,6 +173,41 @@ namespace RalnoRa.Business
             Calculate();
         }
 
+        /// <summary>
+        /// A line's paid amount split into net and tax in the proportion of the document's own
+        /// (its taxes over its total); marked while something is paid; the receipt's totals follow
+        /// when asked.
+        /// </summary>
+        public void UpdateDetailTotals(ReceiptDocumentDetail detail, bool calculate)
+        {
+            if (detail == null)
+                return;
+            detail.MarkedForPayment = detail.PaidAmount != 0;
+            decimal taxes = detail.TaxValues?.Sum(x => x.TaxAmount) ?? 0;
+            detail.PaidTaxAmount = detail.Total != 0 ? Math.Round(taxes * detail.PaidAmount / detail.Total, 2, MidpointRounding.AwayFromZero) : 0;
+            detail.PaidNetAmount = detail.PaidAmount - detail.PaidTaxAmount;
+            if (calculate)
+                Calculate();
+        }
+
+        /// <summary>
+        /// The receipt pays this amount: its lines are paid in their order, each with what it owes
+        /// up to what is left (lines that owe in the other sign add to what is left), the rest
+        /// with nothing; the totals follow.
+        /// </summary>
+        public void SetTotalAmountToPay(decimal amount)
+        {
+            decimal left = amount;
+            foreach (ReceiptDocumentDetail detail in CurrentDocument.Details)
+            {
+                decimal paid = detail.DueValue < 0 ? detail.DueValue : Math.Min(detail.DueValue, Math.Max(left, 0));
+                detail.PaidAmount = paid;
+                left -= paid;
+                UpdateDetailTotals(detail, false);
+            }
+            Calculate();
+        }
+
         public void SetOtherValues(decimal otherValues)
         {
             CurrentDocument.OtherValues = otherValues;

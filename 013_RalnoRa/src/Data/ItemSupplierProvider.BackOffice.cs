@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using RalnoRa.Entities;
 
@@ -10,6 +12,24 @@ namespace RalnoRa.Data
         public List<ItemSupplier> GetAllFromItem(string itemKeyId)
         {
             return GetList("SELECT * FROM ItemSupplier WHERE ItemId = @p_itemId;", _currentDb.CreateParameter("@p_itemId", itemKeyId));
+        }
+
+        /// <summary>The keys of the items any of these suppliers (by key) sells.</summary>
+        public HashSet<string> GetItemsIdsFromSuppliersIds(IEnumerable<string> supplierKeyIds)
+        {
+            var result = new HashSet<string>();
+            List<string> keys = supplierKeyIds?.ToList() ?? new List<string>();
+            if (keys.Count == 0)
+                return result;
+            IDbDataParameter[] parameters = keys.Select((key, i) => _currentDb.CreateParameter("@p_supplier" + i, key)).ToArray();
+            DataTable table = _currentDb.GetDataTable("SELECT DISTINCT ItemId FROM ItemSupplier WHERE SupplierId IN (" +
+                string.Join(", ", keys.Select((key, i) => "@p_supplier" + i)) + ");", parameters);
+            if (table != null)
+            {
+                foreach (DataRow row in table.Rows)
+                    result.Add(Convert.ToString(row["ItemId"]));
+            }
+            return result;
         }
 
         /// <summary>Every item's suppliers go (an import replaces them all).</summary>

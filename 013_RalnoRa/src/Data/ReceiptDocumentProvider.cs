@@ -196,7 +196,7 @@ namespace RalnoRa.Data
         public List<ReceiptDocumentDetail> GetAllSupplierPendingDocuments()
         {
             DataTable table = _currentDb.GetDataTable(
-                @"SELECT DH.Guid, DH.DocumentTypeId, DH.SerieId, DH.Number, DH.CreationDate, DH.DueDate, DH.Total, DH.DueValue, DH.ExtraDocReference, DH.Obs,
+                @"SELECT DH.Guid, DH.EntityKeyId, DH.DocumentTypeId, DH.SerieId, DH.Number, DH.CreationDate, DH.DueDate, DH.Total, DH.DueValue, DH.ExtraDocReference, DH.Obs,
                          DT.Description AS DocumentTypeDescription
                   FROM DocumentsHeaders AS DH INNER JOIN XConfigDocumentsTypes AS DT ON DT.Id = DH.DocumentTypeId
                        INNER JOIN Entities AS E ON E.KeyId = DH.EntityKeyId
@@ -210,12 +210,113 @@ namespace RalnoRa.Data
             {
                 pending.Add(new ReceiptDocumentDetail
                 {
-                    Guid = Guid.NewGuid(), InvoiceGuid = ParseGuid(row.GetValueOrFallback<string>("Guid")),
+                    Guid = Guid.NewGuid(), InvoiceGuid = ParseGuid(row.GetValueOrFallback<string>("Guid")), EntityKeyId = row.GetValueOrFallback<string>("EntityKeyId"),
                     Document = new DocumentIdentifier(row.GetValueOrFallback<int>("DocumentTypeId"), row.GetValueOrFallback<int>("SerieId"), row.GetValueOrFallback<int>("Number")),
                     DocumentTypeDescription = row.GetValueOrFallback<string>("DocumentTypeDescription"), ExtraDocReference = row.GetValueOrFallback<string>("ExtraDocReference"),
                     DocumentObs = row.GetValueOrFallback<string>("Obs") ?? string.Empty, CreationDate = row.GetValueOrFallback<DateTime>("CreationDate"),
                     DueDate = row.GetValueOrFallback<DateTime>("DueDate"), Total = row.GetValueOrFallback<decimal>("Total"), DueValue = row.GetValueOrFallback<decimal>("DueValue")
                 });
+            }
+            return pending;
+        }
+
+        /// <summary>
+        /// The documents with these guids that are not deleted and still owe something, with what
+        /// they owe as stored (unsigned), oldest first; a document already paid is left out.
+        /// </summary>
+        public List<ReceiptBodyBE> GetPendingDocuments(Guid[] documentGuids)
+        {
+            if (documentGuids == null || documentGuids.Length == 0)
+                return new List<ReceiptBodyBE>();
+            IDbDataParameter[] parameters = documentGuids.Select((guid, i) => _currentDb.CreateParameter("@p_guid" + i, guid.ToString())).ToArray();
+            return ReadPendingBodies("DH.Guid IN (" + string.Join(", ", documentGuids.Select((guid, i) => "@p_guid" + i)) + ")", parameters)
+                .Select(x => x.Value).ToList();
+        }
+
+        /// <summary>
+        /// The pending documents (not deleted, on the checking account, still owing something) of
+        /// each of these entities, by entity key, with what they owe as stored (unsigned) and that
+        /// as what is to pay; oldest first. Entities with none are left out.
+        /// </summary>
+        public Dictionary<string, List<ReceiptBodyBE>> GetAllPendingDocumentsForAllEntities(List<string> entityKeyIds)
+        {
+            var result = new Dictionary<string, List<ReceiptBodyBE>>();
+            if (entityKeyIds == null || entityKeyIds.Count == 0)
+                return result;
+            IDbDataParameter[] parameters = entityKeyIds.Select((key, i) => _currentDb.CreateParameter("@p_entity" + i, key)).ToArray();
+            foreach (KeyValuePair<string, ReceiptBodyBE> pending in ReadPendingBodies("DH.EntityKeyId IN (" + string.Join(", ", entityKeyIds.Select((key, i) => "@p_entity" + i)) + ")", parameters))
+            {
+                pending.Value.TotalToPay = pending.Value.DueValue;
+                if (!result.ContainsKey(pending.Key))
+                    result[pending.Key] = new List<ReceiptBodyBE>();
+                result[pending.Key].Add(pending.Value);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A receipt line settling a pending document, with the document's taxes, paying what the
+        /// body says is to pay (marked when that is not zero).
+        /// </summary>
+        public ReceiptDocumentDetail BuildDetailFromBody(ReceiptBodyBE body, List<TaxValue> taxes)
+        {
+            return new ReceiptDocumentDetail
+            {
+                Guid = Guid.NewGuid(), InvoiceGuid = body.InvoiceGuid, Document = new DocumentIdentifier(body.DocumentTypeId, body.SerieId, body.Number),
+                DocumentTypeDescription = body.DocumentTypeDescription, ExtraDocReference = body.ExtraDocReference, DocumentObs = body.DocumentObs ?? string.Empty,
+                CreationDate = body.CreationDate, DueDate = body.DueDate, Total = body.Total, DueValue = body.DueValue, HoldingTaxAmount = body.TotalHoldingTaxes,
+                TaxValues = taxes ?? new List<TaxValue>(), PaidAmount = body.TotalToPay, MarkedForPayment = body.TotalToPay != 0
+            };
+        }
+
+        /// <summary>
+        /// The lines of a receipt of the customer settling these pending documents whole: each one
+        /// marked and paid with what it owes.
+        /// </summary>
+        public List<ReceiptDocumentDetail> GetReceiptDetailsForCustomer(Entity customer, ReceiptDocument receipt, List<ReceiptBodyBE> pendingDocuments)
+        {
+            return (pendingDocuments ?? new List<ReceiptBodyBE>()).Select(x =>
+            {
+                ReceiptDocumentDetail detail = BuildDetailFromBody(x, null);
+                detail.DocumentGuid = receipt?.Guid ?? Guid.Empty;
+                detail.EntityKeyId = customer?.KeyId;
+                detail.PaidAmount = x.DueValue;
+                detail.MarkedForPayment = x.DueValue != 0;
+                return detail;
+            }).ToList();
+        }
+
+        /// <summary>The pending documents matching the condition, each with its entity's key.</summary>
+        private List<KeyValuePair<string, ReceiptBodyBE>> ReadPendingBodies(string condition, IDbDataParameter[] parameters)
+        {
+            var pending = new List<KeyValuePair<string, ReceiptBodyBE>>();
+            DataTable table = _currentDb.GetDataTable(
+                @"SELECT DH.Guid, DH.EntityKeyId, DH.DocumentTypeId, DH.SerieId, DH.Number, DH.CreationDate, DH.DueDate, DH.CurrencyId, DH.CurrencyRate,
+                         DH.Total, DH.DueValue, DH.TotalHoldingTaxes, DH.ExtraDocReference, DH.Obs, DT.Description AS DocumentTypeDescription
+                  FROM DocumentsHeaders AS DH INNER JOIN XConfigDocumentsTypes AS DT ON DT.Id = DH.DocumentTypeId
+                  WHERE " + condition + @" AND DT.CheckingAccountFlow <> 0 AND IFNULL(DH.Deleted, 0) = 0 AND ABS(IFNULL(DH.DueValue, 0)) > 0.0001
+                  ORDER BY DH.CreationDate, DH.Id;", parameters);
+            if (table == null)
+                return pending;
+            foreach (DataRow row in table.Rows)
+            {
+                pending.Add(new KeyValuePair<string, ReceiptBodyBE>(row.GetValueOrFallback<string>("EntityKeyId"), new ReceiptBodyBE
+                {
+                    InvoiceGuid = ParseGuid(row.GetValueOrFallback<string>("Guid")),
+                    DocumentTypeId = row.GetValueOrFallback<int>("DocumentTypeId"),
+                    SerieId = row.GetValueOrFallback<int>("SerieId"),
+                    Number = row.GetValueOrFallback<int>("Number"),
+                    DocumentTypeDescription = row.GetValueOrFallback<string>("DocumentTypeDescription"),
+                    CreationDate = row.GetValueOrFallback<DateTime>("CreationDate"),
+                    DueDate = row.GetValueOrFallback<DateTime>("DueDate"),
+                    CurrencyId = row.GetValueOrFallback("CurrencyId", 1),
+                    CurrencyRate = row.GetValueOrFallback("CurrencyRate", 1m),
+                    Total = row.GetValueOrFallback<decimal>("Total"),
+                    DueValue = row.GetValueOrFallback<decimal>("DueValue"),
+                    TotalHoldingTaxes = row.GetValueOrFallback<decimal>("TotalHoldingTaxes"),
+                    ExtraDocReference = row.GetValueOrFallback<string>("ExtraDocReference"),
+                    DocumentObs = row.GetValueOrFallback<string>("Obs")
+                }));
             }
             return pending;
         }

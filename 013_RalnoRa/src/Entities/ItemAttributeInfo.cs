@@ -66,5 +66,16 @@ namespace RalnoRa.Entities
             }
             return combinations;
         }
+
+        /// <summary>
+        /// As GenerateAllCombinations over the stock attributes, with the attributes named in
+        /// values (attribute id: value ids) taking only those values; the others take all theirs.
+        /// </summary>
+        public List<List<ItemAttributeElement>> GenerateAllCombinationsWithSpecificValues(Dictionary<int, HashSet<int>> values)
+        {
+            return GenerateAllCombinations(false)
+                .Where(combination => combination.All(x => values == null || !values.ContainsKey(x.ItemAttributeId) || values[x.ItemAttributeId].Contains(x.ItemAttributeValueId)))
+                .ToList();
+        }
     }
 }

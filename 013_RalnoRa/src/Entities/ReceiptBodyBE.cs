@@ -63,6 +63,13 @@ namespace RalnoRa.Entities
         /// </summary>
         public decimal ToPayValueHolder { get; set; }
 
+        /// <summary>What is to pay of the document (the matching-accounts wizard's name of ToPayValueHolder).</summary>
+        public decimal TotalToPay
+        {
+            get => ToPayValueHolder;
+            set => ToPayValueHolder = value;
+        }
+
         /// <summary>
         /// The withholding tax settled with this payment. Not stored.
         /// </summary>

@@ -40,8 +40,14 @@ namespace RalnoRa.Entities
 
         public bool Deleted { get; set; }
 
-        /// <summary>Not saved yet: a receipt is numbered when it is saved.</summary>
-        public bool IsNew => Number == 0;
+        /// <summary>Not saved yet: a receipt is numbered when it is saved (unless told otherwise).</summary>
+        public bool IsNew
+        {
+            get => _isNew ?? Number == 0;
+            set => _isNew = value;
+        }
+
+        private bool? _isNew;
 
         /// <summary>The documents paid.</summary>
         public List<ReceiptDocumentDetail> Details { get; set; } = new List<ReceiptDocumentDetail>();

@@ -25,6 +25,9 @@ namespace RalnoRa.Entities
 
         public Guid InvoiceGuid { get; set; }
 
+        /// <summary>The entity that owes (or is owed) the document.</summary>
+        public string EntityKeyId { get; set; }
+
         public Guid ParentGuid { get; set; }
 
         public string DocumentTypeDescription { get; set; }

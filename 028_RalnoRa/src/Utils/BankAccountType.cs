@@ -6,6 +6,10 @@ namespace RalnoRa.Utils
 	public enum BankAccountType
 	{
 		Account = 1,
-		Entity = 2
+		Entity = 2,
+		// The bulk payments wizard's names: the company's own banks (paid from) and the accounts
+		// of the entities (paid to).
+		Banco = Account,
+		BankAccounts = Entity
 	}
 }

@@ -32,6 +32,18 @@ namespace RalnoRa.Utils
 			catch {}
 		}
 		
+		/// <summary>The log a line goes to; every kind is written to the program's log file.</summary>
+		public enum Identifier
+		{
+			Errors
+		}
+
+		/// <summary>An error written to the log it names (the program's log file).</summary>
+		public static void Write(Exception ex, Identifier identifier)
+		{
+			Write(ex);
+		}
+
 		public static Exception GetLastError()
 		{
 			return (_lastError);

@@ -70,6 +70,12 @@ namespace RalnoRa.Utils.Engines
             return Process<T>(obj, preProcessedLayout, injectableData);
         }
 
+        /// <summary>An e-mail text and subject (HTML) filled from the object, no injectable data.</summary>
+        public static Dictionary<object, EngineLayout> Process<T>(T obj, string text, string subject)
+        {
+            return Process<T>(obj, text, subject, null, LayoutTypes.Html);
+        }
+
         /// <summary>
         /// the main function
         /// </summary>

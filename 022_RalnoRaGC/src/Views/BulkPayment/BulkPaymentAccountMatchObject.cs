@@ -69,7 +69,7 @@ namespace RalnoRa.GC.Views.BulkPayment
         {
             get
             {
-                return _paymentTypeMechanism == RalnoRa.Utils.PaymentMechanism.CHEQUE.ToString();
+                return _paymentTypeMechanism == RalnoRa.Utils.PaymentMechanism.CH.ToString();
             }
         }
 

@@ -142,7 +142,7 @@ namespace RalnoRa.GC.Views.Wizard
                               where x.CheckingAccountFlow == 1 || x.CheckingAccountFlow == 2
                               select x).ToList(),
         PaymentTypes = (from x in GlobalVars.GlobalListPaymentType
-                        where !x.SendToCheckingAccount && !x.Inactive && x.PaymentMechanism == PaymentMechanism.CBank.ToString()
+                        where !x.SendToCheckingAccount && !x.Inactive && x.PaymentMechanism == PaymentMechanism.CS.ToString()
                         select x).ToList()
       });
 
@@ -507,7 +507,7 @@ namespace RalnoRa.GC.Views.Wizard
           // since the last load; otherwise the earlier grid, including manual matches, is kept.
           if (Slide != null && Slide is EntitiesChooserWizardSlide && (_receipts == null || _receiptDocumentRE.CheckingAccountFlow == 2 != _matchPositive))
           {
-            CancellationTokenSource cts = WaitingDialog.ShowWaitingDialog(null);
+            CancellationTokenSource cts = WaitingDialog.ShowWaitingDialog((string)null);
             if (_entitiesChooserWizardSlide == null)
             {
               _entitiesChooserWizardSlide = (EntitiesChooserWizardSlide)Slide;

@@ -98,7 +98,7 @@ namespace RalnoRa.GC.Views.Wizard
             _settings = new ReceiptSettingsWizardObject(BarItems[i++])
             {
                 DocumentSeries = Utils.GlobalVars.GlobalListXConfigDocumentsSeries.Where(x => !x.Inactive).Select(x => x.Clone()).ToList(),
-                PaymentTypes = Utils.GlobalVars.GlobalListPaymentType.Where(x => !x.SendToCheckingAccount && x.PaymentMechanism == Utils.PaymentMechanism.Multibanco.ToString()).Select(x => x.Clone()).ToList(),
+                PaymentTypes = Utils.GlobalVars.GlobalListPaymentType.Where(x => !x.SendToCheckingAccount && x.PaymentMechanism == Utils.PaymentMechanism.MB.ToString()).Select(x => x.Clone()).ToList(),
                 ShowReceiptSettings = includeReceipts,
                 ReceiptDocuments = includeReceipts ? Utils.GlobalVars.GlobalListXConfigDocumentsTypes.Where(x => x.InvoiceType == "RE" && x.CheckingAccountFlow == 2).Select(x => x.Clone()).ToList() : null,
                 ShowFrSettings = includeTicketRs,

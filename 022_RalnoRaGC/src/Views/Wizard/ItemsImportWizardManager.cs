@@ -345,7 +345,7 @@ namespace RalnoRa.GC.Views.Wizard
             spQuantity.Children.Add(_cbeQuantityCalc);
             spQuantity.Children.Add(_lOfQuantity);
             spQuantity.Children.Add(_seFixedQuantity);
-            spQuantity.SetValue(Visibility.VisibilityProperty, visibilityQuantity);
+            spQuantity.SetValue(UIElement.VisibilityProperty, visibilityQuantity);
 
 
             #endregion
@@ -399,7 +399,7 @@ namespace RalnoRa.GC.Views.Wizard
                 VerticalContentAlignment = VerticalAlignment.Center
             });
             spTablePrice.Children.Add(_cbeTablePrice);
-            spTablePrice.SetValue(Visibility.VisibilityProperty, tableVisibilityPrice);
+            spTablePrice.SetValue(UIElement.VisibilityProperty, tableVisibilityPrice);
             #endregion
 
             _baseOptionsGui = new StackPanel();

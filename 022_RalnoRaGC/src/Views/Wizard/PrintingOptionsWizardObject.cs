@@ -30,5 +30,17 @@ namespace RalnoRa.GC.Views.Wizard
         public WizardBarItem BarItem { get; set; }
 
         public PrintLayoutOptsRequestEventArgs Args { get; set; }
+
+        /// <summary>
+        /// The print jobs take the document type's layout (the one it names, else the default one
+        /// of the args' layout path).
+        /// </summary>
+        public void SetPrintDefaults(RalnoRa.Entities.XConfigDocumentsTypesBE docType)
+        {
+            if (Args == null || docType == null)
+                return;
+            RalnoRa.Utils.Printing.Layout layout = RalnoRa.GC.Core.Utils.Extensions.GetDefaultLayout(new RalnoRa.GC.Core.Presenter.LayoutPresenter().GetAll(Args.LayoutPath), docType);
+            Args.PrintLayoutOpts.ForEach(x => x.Layout = layout);
+        }
     }
 }

@@ -29,6 +29,8 @@ namespace RalnoRa.Utils.Printing
 		SaveRegionByEntityKey = Print,
 		ViewOnly = Preview,
 		PdfExport = Export,
+		// A report exported to the file LayoutName names (the matching-accounts mail attachments).
+		Report = Export,
 		Silent = Print
 	}
 }

@@ -630,6 +630,12 @@ namespace RalnoRa.GC.Core.Utils
         /// a UBL XML. The method returns before sending ends. Messages, the save dialog and cleanup
         /// follow in the worker's completion handler.
         /// </summary>
+        /// <summary>As the full form, with no view model to report to.</summary>
+        public static void EmailOrExportDocument(this Document doc, PrintLayoutOpt option)
+        {
+            EmailOrExportDocument(doc, option, null);
+        }
+
         public static void EmailOrExportDocument(this Document doc, PrintLayoutOpt option, ViewModelBase vm, String filePath = null, List<string> listEmailsToSend = null, String pdfPrefix = null, bool notify = true, bool includeCiusPT = false, bool excludePdf = false, String ciusExportPath = null)
         {
             String defaultFilePath = String.Empty;
