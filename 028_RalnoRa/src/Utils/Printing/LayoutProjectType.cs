@@ -23,6 +23,34 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// Specifies a text document layout (.dok), printed by the coupon printers.
 		/// </summary>
-		Document = 4
+		Document = 4,
+		/// <summary>
+		/// A layout for the web (the default kind of a new print layout).
+		/// </summary>
+		Web = 5,
+		/// <summary>
+		/// A layout for mobile devices.
+		/// </summary>
+		Mobile = 6,
+		/// <summary>
+		/// Avery label sheets (a PDF filled label by label).
+		/// </summary>
+		EtiquetasAvery = 7,
+		/// <summary>
+		/// The text of a short message.
+		/// </summary>
+		Sms = 8,
+		/// <summary>
+		/// A layout for any record (the task window offers these and the tasks' own).
+		/// </summary>
+		General = 9,
+		/// <summary>
+		/// A layout of a user task.
+		/// </summary>
+		Task = 10,
+		/// <summary>
+		/// The slip a cash movement is printed on at the closure printer (the ledger's talon list).
+		/// </summary>
+		Miverio = List
 	};
 }
