@@ -913,7 +913,10 @@ namespace RalnoRa
             DocumentSharedPaymentToDocument = SharedPayment,
             SalesDocumentToItemContract = ItemContract,
             Composition = ProductionOrder,
-            RelatedDocument = Related
+            RelatedDocument = Related,
+            // The next document made from an origin's lines (the MB references wizard's
+            // invoice-receipt from the referenced document): a conversion.
+            DocumentNextOne = Conversion
         }
 
         /// <summary>
@@ -1002,7 +1005,11 @@ namespace RalnoRa
             Documento_de_Transporte = Sales,
             NormalDocument = Sales,
             PurchaseSheet = Purchase,
-            DeliveryNote = Delivery
+            DeliveryNote = Delivery,
+            // The stock kinds the items import wizard is opened with (goods received, stock count):
+            // it asks their quantities only.
+            Receipt = Stock,
+            Inventory = Stock
         }
 
         /// <summary>
