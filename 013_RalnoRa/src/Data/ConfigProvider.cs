@@ -838,7 +838,7 @@ namespace RalnoRa.Data
                     {
                         sql = "delete from config where id = @p_id and secondaryId = @p_secondaryId;" +
                                  "INSERT INTO Config (Id, SecondaryId, Description, Data, UserId, PermissionType, SyncStamp) " +
-                                 "VALUE (@p_id, @p_secondaryId, @p_description, @p_data, @p_userId, @p_permissionType, @p_syncStamp); ";
+                                 "VALUES (@p_id, @p_secondaryId, @p_description, @p_data, @p_userId, @p_permissionType, @p_syncStamp); ";
                     }
 
 

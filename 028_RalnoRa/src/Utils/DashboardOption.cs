@@ -16,6 +16,13 @@ namespace RalnoRa.Utils
 		[EnumDisplayName ("Utilizador")]
 		User = 3,
 		[EnumDisplayName ("Definições Gerais")]
-		Universal = 4
+		Universal = 4,
+		/// <summary>The standard dashboard with only its grids.</summary>
+		DashboardXtraGridsOnly = 5,
+		// The names the preferences and dashboard screens give them: the standard (system)
+		// dashboard, and the user's dynamic dashboard (Preferences.DefaultDynamicDashboard).
+		DashboardStandard = System,
+		DynamicDashboard = User,
+		Dynamic = User
 	}
 }

@@ -380,6 +380,22 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
+        /// As Load&lt;T&gt;(idMode); without useCache the data is read from the database again (the
+        /// cached copies of T are dropped first).
+        /// </summary>
+        public static T Load<T>(SecondaryIdMode idMode, bool useCache)
+        {
+            if (!useCache)
+            {
+                string primaryId = typeof(T).Name;
+                CheckId(ref primaryId);
+                foreach (var key in Cache.Where(x => x.Value.Item1 == primaryId).Select(x => x.Key).ToList())
+                    Cache.Remove(key);
+            }
+            return Load<T>(idMode);
+        }
+
+        /// <summary>
         /// Loads a specific data from the database which was stored together with an id, which is given
         /// as a parameter to this method.
         /// </summary>
