@@ -45,9 +45,17 @@ namespace RalnoRa.Entities
         /// <summary>
         /// Writes the keys as held in memory, along with Id and SecondaryId.
         /// </summary>
+        /// <summary>
+        /// The keys are stored encrypted with the company's VAT number, as Deserialize reads them.
+        /// </summary>
         public string Serialize()
         {
-            return JsonConvert.SerializeObject(this);
+            return JsonConvert.SerializeObject(new
+            {
+                PrivateKey = SimpleCrypt.Encrypt(PrivateKey, SolroMex.ClientVat),
+                PublicKey = SimpleCrypt.Encrypt(PublicKey, SolroMex.ClientVat),
+                IsBaseUrl
+            });
         }
     }
 }

@@ -14,7 +14,8 @@ namespace Enterprise.Tests.GC
     /// The user's settings screens: the favourites screen (FavoritesConfigViewModel over the main
     /// window's ribbon) stores the chosen buttons in the order shown; the preferences screen
     /// reads the stored preferences again, not the cached copy, and shows the dynamic dashboard
-    /// chosen by its Guid.
+    /// chosen by its Guid; the AGT settings screen reads the stored settings, their keys included,
+    /// and stores the environment chosen.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class PreferencesJobTests
@@ -77,6 +78,31 @@ namespace Enterprise.Tests.GC
                 Assert.Equal("false", loaded.WelcomePanel);
                 var screen = new PreferencesViewModel { Preferences = loaded };
                 Assert.Equal(dashboard.ToString(), screen.DashboardOption);
+            }
+        }
+
+        [Fact]
+        public void AgtSettingsAreReadWithTheirKeysAndStored()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                new ConfigProvider().Save(new AgtGeneralSettings { PrivateKey = "private-key", PublicKey = "public-key", IsBaseUrl = false });
+                GlobalVars.GlobalAGTSettings = null;
+                bool closed = false;
+                var screen = new AgtGeneralSettingsViewModel();
+                screen.CloseViewRequest += (s, e) => closed = true;
+                Assert.False(screen.IsProduction);
+                Assert.Equal("private-key", GlobalVars.GlobalAGTSettings.PrivateKey);
+
+                screen.IsProduction = true;
+                screen.SaveConfig();
+                Assert.True(closed);
+                var stored = new AgtGeneralSettings();
+                Assert.True(new ConfigProvider().Get(stored));
+                Assert.True(stored.IsBaseUrl);
+                Assert.Equal("public-key", stored.PublicKey);
+                GlobalVars.GlobalAGTSettings = null;
             }
         }
     }

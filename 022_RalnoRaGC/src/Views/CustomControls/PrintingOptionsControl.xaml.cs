@@ -705,7 +705,7 @@ namespace RalnoRa.GC.Views.CustomControls
                 // becomes "Kitchen (3)".
                 if (printer.TerminalId != IniFile.Terminal)
                 {
-                    var _terminalName = Utils.GlobalVars.GlobalListTerminals.FirstOrDefault(x => x.Id == printer.TerminalId);
+                    var _terminalName = RalnoRa.Utils.GlobalVars.GlobalListTerminals.FirstOrDefault(x => x.Id == printer.TerminalId);
 
                     printer.Description += _terminalName != null ? " (" + _terminalName.Description + ")" : " (" + printer.TerminalId.ToString() + ")";
                 }
