@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using RalnoRa.UI;
-using static RalnoRa.GC.Core.ViewModel.CardsPageViewModel;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.PdfViewer;

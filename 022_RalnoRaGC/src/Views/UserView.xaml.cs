@@ -66,6 +66,34 @@ namespace RalnoRa.GC.Views
 
         #endregion
 
+        #region Constructor
+
+        /// <summary>
+        /// The layout is captured before any saved layout is restored (LoadSettings on Loaded), as
+        /// the other entity views do; the view model's password and e-mail requests open their
+        /// dialogs here.
+        /// </summary>
+        public UserView(UserViewModel viewModel)
+        {
+            InitializeComponent();
+            _viewModel = viewModel;
+            translate();
+
+            using (var memory = new System.IO.MemoryStream())
+            {
+                this.uiLayoutManager.SaveLayoutToStream(memory);
+                _defaultSettings = Framework.EntityModelSettings.SaveDefaultSettings(Convert.ToBase64String(memory.ToArray()),
+                    RalnoRa.GC.Utils.Extensions.GetPanelsName(this.uiLayoutManager), RalnoRa.GC.Utils.Extensions.GetPanelsCount(this.uiLayoutManager));
+            }
+
+            this.DataContext = _viewModel;
+            this.Loaded += View_Loaded;
+            _viewModel.RequestChangePassword += RequestChangePassword;
+            _viewModel.RequestEmailConfig += RequestEmailConfig;
+        }
+
+        #endregion
+
         #region Sensitive Data Button
 
         void ViewModel_OpenSensitiveDataConfigViewRequest(object sender, EventArgs e)

@@ -155,7 +155,7 @@ namespace DevExpress.Xpf.Core.Native
             return null;
         }
 
-        public static T FindParentObject<T>(DependencyObject child) where T : class
+        public static T FindParentObject<T>(this DependencyObject child) where T : class
         {
             for (var d = child; d != null; d = VisualTreeHelper.GetParent(d))
                 if (d is T found)

@@ -14,7 +14,6 @@ using RalnoRa.Entities;
 using RalnoRa.GC.Core.ViewModel;
 using DevExpress.Xpf.Printing;
 using System.Diagnostics.Eventing.Reader;
-using static RalnoRa.GC.Core.ViewModel.WelcomePageViewModel;
 using System.Windows.Controls;
 using RalnoRa.GC.Core.Model;
 

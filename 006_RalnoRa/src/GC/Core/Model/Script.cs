@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using RalnoRa.Utils;
 
-namespace RalnoRa.GC.Core.Model
+namespace RalnoRa.Entities
 {
     /// <summary>
     /// A user's C# script (the scripts screen, ScriptViewModel): its name and description, its

@@ -5,6 +5,7 @@ using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Model;
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Core.Presenter

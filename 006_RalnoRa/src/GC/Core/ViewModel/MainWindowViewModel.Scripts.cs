@@ -2,6 +2,7 @@ using System.Linq;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Model;
 using RalnoRa.GC.Core.Presenter;
+using RalnoRa.Entities;
 using RalnoRa.Utils;
 
 namespace RalnoRa.GC.Core.ViewModel
