@@ -1,0 +1,38 @@
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// The back office's small configuration screens, through their view models on a test
+    /// database: the address types screen deletes the type selected.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class ConfigScreensJobTests
+    {
+        [Fact]
+        public void TheSelectedAddressTypeIsDeleted()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                var provider = new AddressTypeProvider();
+                provider.Save(new AddressType { Id = provider.GetNextFreeAddressTypeId(), Description = "Warehouse" }, true);
+                provider.Save(new AddressType { Id = provider.GetNextFreeAddressTypeId(), Description = "Billing" }, true);
+
+                var screen = new AddressTypeViewModel();
+                Assert.Equal(new[] { "Billing", "Warehouse" }, screen.AddressTypes.Select(x => x.Description));
+                screen.SelectedAddressType = screen.AddressTypes.First(x => x.Description == "Warehouse");
+                screen.Delete();
+
+                Assert.Equal(new[] { "Billing" }, screen.AddressTypes.Select(x => x.Description));
+                Assert.Equal(new[] { "Billing" }, provider.GetAll().Select(x => x.Description));
+            }
+        }
+    }
+}
