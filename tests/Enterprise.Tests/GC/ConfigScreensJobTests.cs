@@ -4,13 +4,15 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.ViewModel;
 using Xunit;
 
 namespace Enterprise.Tests.GC
 {
     /// <summary>
     /// The back office's small configuration screens, through their view models on a test
-    /// database: the address types screen deletes the type selected.
+    /// database: the address types screen deletes the type selected; the document status screen
+    /// adds, renames (refusing a repeat), orders and stores the statuses.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigScreensJobTests
@@ -32,6 +34,34 @@ namespace Enterprise.Tests.GC
 
                 Assert.Equal(new[] { "Billing" }, screen.AddressTypes.Select(x => x.Description));
                 Assert.Equal(new[] { "Billing" }, provider.GetAll().Select(x => x.Description));
+            }
+        }
+
+        [Fact]
+        public void DocumentStatusesAreStoredInTheOrderShown()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                var screen = new ConfigDocStatusViewModel();
+                foreach (var status in new[] { "Open", "Waiting", "Closed" })
+                {
+                    screen.EditedStatus = status;
+                    Assert.True(screen.SaveDocStatus());
+                }
+                screen.EditedStatus = "Open";
+                Assert.False(screen.SaveDocStatus());
+
+                screen.SelectedRowDocStatus = screen.DocStatusRows[1];
+                screen.EditSelectedStatus();
+                screen.EditedStatus = "Closed";
+                Assert.False(screen.SaveDocStatus());
+                screen.EditedStatus = "On hold";
+                Assert.True(screen.SaveDocStatus());
+                screen.MoveToDown();
+                screen.SaveAll();
+
+                Assert.Equal(new[] { "Open", "Closed", "On hold" }, new ConfigDocStatusViewModel().DocStatusRows.Select(x => x.Status));
             }
         }
     }
