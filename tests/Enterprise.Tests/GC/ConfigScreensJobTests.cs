@@ -4,6 +4,7 @@ using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Utils;
 using RalnoRa.ViewModel;
 using Xunit;
 
@@ -12,7 +13,9 @@ namespace Enterprise.Tests.GC
     /// <summary>
     /// The back office's small configuration screens, through their view models on a test
     /// database: the address types screen deletes the type selected; the document status screen
-    /// adds, renames (refusing a repeat), orders and stores the statuses.
+    /// adds, renames (refusing a repeat), orders and stores the statuses; the AT web services
+    /// screen stores the series communication credentials, the password encrypted, and refuses an
+    /// active communication without them.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigScreensJobTests
@@ -62,6 +65,42 @@ namespace Enterprise.Tests.GC
                 screen.SaveAll();
 
                 Assert.Equal(new[] { "Open", "Closed", "On hold" }, new ConfigDocStatusViewModel().DocStatusRows.Select(x => x.Status));
+            }
+        }
+
+        [Fact]
+        public void SeriesCommunicationCredentialsAreStoredEncrypted()
+        {
+            var previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var screen = new XConfigViewModel();
+                    screen.LoadingATCredentials();
+                    screen.SeriesCommunicationConfig.Active = true;
+                    screen.SeriesCommunicationConfig.Username = "599999993/1";
+                    Assert.False(screen.ValidateCommunicationSeriesCredentials());
+                    Assert.False(new ConfigProvider().Get(new SeriesCommunicationConfig()));
+
+                    screen.SeriesCommunicationConfig.Password = "secret";
+                    Assert.True(screen.ValidateCommunicationSeriesCredentials());
+                    var stored = new SeriesCommunicationConfig();
+                    Assert.True(new ConfigProvider().Get(stored));
+                    Assert.NotEqual("secret", stored.Password);
+                    Assert.Equal("secret", SimpleCrypt.Decrypt(stored.Password, "599999993/1"));
+
+                    var other = new XConfigViewModel();
+                    other.LoadingATCredentials();
+                    Assert.True(other.SeriesCommunicationConfig.Active);
+                    Assert.Equal("secret", other.SeriesCommunicationConfig.Password);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
             }
         }
     }

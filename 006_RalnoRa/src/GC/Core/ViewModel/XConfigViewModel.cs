@@ -118,6 +118,68 @@ namespace RalnoRa.GC.Core.ViewModel
             Raise(RequestAdvancedSettings);
         }
 
+        /// <summary>
+        /// The AT series communication settings being edited (the password in clear while edited;
+        /// it is stored encrypted with the user name).
+        /// </summary>
+        public SeriesCommunicationConfig SeriesCommunicationConfig { get; private set; } = new SeriesCommunicationConfig();
+
+        /// <summary>Reads the stored AT series communication settings for the AT web services screen.</summary>
+        public void LoadingATCredentials()
+        {
+            var config = new SeriesCommunicationConfig();
+            new ConfigProvider().Get(config);
+            if (!string.IsNullOrEmpty(config.Password))
+                config.Password = SimpleCrypt.Decrypt(config.Password, config.Username);
+            SeriesCommunicationConfig = config;
+            RaisePropertyChanged("SeriesCommunicationConfig");
+        }
+
+        /// <summary>
+        /// Stores the AT series communication settings; false, with a warning, when the communication
+        /// is active without a user name and a password.
+        /// </summary>
+        public bool ValidateCommunicationSeriesCredentials()
+        {
+            var config = SeriesCommunicationConfig;
+            if (config.Active && (string.IsNullOrWhiteSpace(config.Username) || string.IsNullOrEmpty(config.Password)))
+            {
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, "AT", "Username / Password");
+                return false;
+            }
+            new ConfigProvider().Save(new SeriesCommunicationConfig
+            {
+                Active = config.Active,
+                Username = config.Username,
+                Password = string.IsNullOrEmpty(config.Password) ? config.Password : SimpleCrypt.Encrypt(config.Password, config.Username)
+            });
+            return true;
+        }
+
+        /// <summary>
+        /// Asks the AT series web service for the series registered with the credentials typed, and
+        /// tells its answer.
+        /// </summary>
+        public bool TestCommunicationSeries()
+        {
+            var config = SeriesCommunicationConfig;
+            string password = string.IsNullOrEmpty(config.Password) ? config.Password : SimpleCrypt.Encrypt(config.Password, config.Username);
+            ConsultSeriesCommunicationResp answer;
+            try
+            {
+                answer = new SeriesCommunicationWebService(config.Username, password).ConsultOperation(new ConsultSeriesRequest());
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+                MessageDispatcher.ViewMessage(ViewMessageImage.Error, "AT", ex.Message);
+                return false;
+            }
+            MessageDispatcher.ViewMessage(answer.IsValidResponse ? ViewMessageImage.Information : ViewMessageImage.Error, "AT",
+                answer.InfoResultOper?.CodResultOper + " " + answer.InfoResultOper?.MsgResultOper);
+            return answer.IsValidResponse;
+        }
+
         private void Raise(EventHandler<RequestEventArgsViewModel> request)
         {
             request?.Invoke(this, new RequestEventArgsViewModel());
