@@ -2,6 +2,14 @@ using System;
 
 namespace RalnoRa.Entities
 {
+    /// <summary>Who sees a folder of the digital archive (DigitalArchiveDirectory.PermissionType).</summary>
+    public static class DigitalArchivePermissionType
+    {
+        public const int AllUsers = 0;
+        public const int Owner = 1;
+        public const int SelectedGroups = 2;
+    }
+
     /// <summary>
     /// A folder of the digital archive (DigitalArchiveDirectory table): the files of an item, a
     /// document or a payment are filed under it.

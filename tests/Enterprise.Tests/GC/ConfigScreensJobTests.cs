@@ -15,7 +15,8 @@ namespace Enterprise.Tests.GC
     /// database: the address types screen deletes the type selected; the document status screen
     /// adds, renames (refusing a repeat), orders and stores the statuses; the AT web services
     /// screen stores the series communication credentials, the password encrypted, and refuses an
-    /// active communication without them.
+    /// active communication without them; the digital archive's folder dialog refuses a name its
+    /// parent folder already holds.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigScreensJobTests
@@ -96,6 +97,37 @@ namespace Enterprise.Tests.GC
                     other.LoadingATCredentials();
                     Assert.True(other.SeriesCommunicationConfig.Active);
                     Assert.Equal("secret", other.SeriesCommunicationConfig.Password);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        [Fact]
+        public void ANewArchiveFolderTakesANameItsParentLacks()
+        {
+            var previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var provider = new DigitalArchiveDirectoryProvider();
+                    var parent = new DigitalArchiveDirectory { Id = 1, FolderIdentifier = System.Guid.NewGuid(), Name = "Items", Caption = "Items", Path = "items", Type = typeof(ItemBE), CreationUserId = 1 };
+                    provider.Save(parent, true);
+                    provider.Save(new DigitalArchiveDirectory { Id = 2, FolderIdentifier = System.Guid.NewGuid(), Name = "Photos", Caption = "Photos", IdParent = 1, Path = "items/photos", Type = typeof(ItemBE), CreationUserId = 1 }, true);
+
+                    var dialog = new AddNewDirectoryViewModel(parent, true);
+                    dialog.DigitalArchiveDirectory.Caption = "Photos ";
+                    Assert.False(dialog.Save());
+                    dialog.DigitalArchiveDirectory.Caption = "Manuals";
+                    Assert.True(dialog.Save());
+                    Assert.Equal("Manuals", dialog.DigitalArchiveDirectory.Name);
+                    Assert.Equal(1, dialog.DigitalArchiveDirectory.IdParent);
+                    Assert.Equal(DigitalArchivePermissionType.AllUsers, dialog.DigitalArchiveDirectory.PermissionType);
                 }
             }
             finally
