@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
@@ -16,7 +17,8 @@ namespace Enterprise.Tests.GC
     /// adds, renames (refusing a repeat), orders and stores the statuses; the AT web services
     /// screen stores the series communication credentials, the password encrypted, and refuses an
     /// active communication without them; the digital archive's folder dialog refuses a name its
-    /// parent folder already holds.
+    /// parent folder already holds; the shortcut keys screen gives an operation a new combination,
+    /// takes one away and puts a screen's defaults back.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigScreensJobTests
@@ -134,6 +136,35 @@ namespace Enterprise.Tests.GC
             {
                 MessageDispatcher.Dispatcher = previous;
             }
+        }
+
+        [Fact]
+        public void ShortcutKeysAreChangedAndResetPerScreen()
+        {
+            var defaults = new Dictionary<string, ShortcutKeysBE>
+            {
+                { "Listing.Ctrl+N", new ShortcutKeysBE(WindowTypes.Listing, "new", "Ctrl+N") },
+                { "Listing.Ctrl+D", new ShortcutKeysBE(WindowTypes.Listing, "delete", "Ctrl+D") },
+                { "Sale.F2", new ShortcutKeysBE(WindowTypes.Sale, "pay", "F2") }
+            };
+            var screen = new ShortcutKeysViewModel { DictionaryShortcutKeys = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, ShortcutKeysBE>>(Newtonsoft.Json.JsonConvert.SerializeObject(defaults)) };
+            Assert.Equal(WindowTypes.Sale, screen.WindowTypes[4]);
+            screen.SelectedWindowType = WindowTypes.Listing;
+            Assert.Equal(new[] { "new", "delete" }, screen.Operations.Select(x => x.Value));
+
+            screen.SelectedOperation = screen.Operations[0];
+            screen.SetSelectedShortcutKey();
+            Assert.Equal("Ctrl+N", screen.ShortcutLabel);
+            screen.ShortcutLabel = "Shift+Ctrl+N";
+            screen.NewShortcutKey();
+            screen.SelectedOperation = screen.Operations[1];
+            screen.DeleteShortcutKey();
+            Assert.Equal(new[] { "Listing.Shift+Ctrl+N", "Sale.F2" }, screen.DictionaryShortcutKeys.Keys.OrderBy(x => x));
+            Assert.Equal(new[] { "new", "delete" }, screen.Operations.Select(x => x.Value));
+
+            screen.DeleteAllShortcutKeysPOS();
+            screen.ResetAllShortcutKeys(defaults);
+            Assert.Equal(new[] { "Listing.Ctrl+D", "Listing.Ctrl+N" }, screen.DictionaryShortcutKeys.Keys.OrderBy(x => x));
         }
     }
 }
