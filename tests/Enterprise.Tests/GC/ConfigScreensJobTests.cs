@@ -18,7 +18,8 @@ namespace Enterprise.Tests.GC
     /// screen stores the series communication credentials, the password encrypted, and refuses an
     /// active communication without them; the digital archive's folder dialog refuses a name its
     /// parent folder already holds; the shortcut keys screen gives an operation a new combination,
-    /// takes one away and puts a screen's defaults back.
+    /// takes one away and puts a screen's defaults back; the export of resources packs the folders
+    /// and files checked, with their paths below the installation folder.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigScreensJobTests
@@ -165,6 +166,39 @@ namespace Enterprise.Tests.GC
             screen.DeleteAllShortcutKeysPOS();
             screen.ResetAllShortcutKeys(defaults);
             Assert.Equal(new[] { "Listing.Ctrl+D", "Listing.Ctrl+N" }, screen.DictionaryShortcutKeys.Keys.OrderBy(x => x));
+        }
+
+        [Fact]
+        public void CheckedResourcesArePackedWithTheirPaths()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ralnora-export-" + System.Guid.NewGuid().ToString("N"));
+            string target = root + "-out";
+            try
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "layouts", "sales"));
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "images"));
+                System.IO.Directory.CreateDirectory(target);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(root, "layouts", "sales", "invoice.lst"), "invoice");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(root, "images", "logo.png"), "logo");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(root, "xd.ini"), "ini");
+
+                var screen = new ExportChooserViewModel(root);
+                Assert.False(screen.CanExport(out string message));
+                Assert.NotEmpty(message);
+                screen.Resources.Single(x => x.Name == "layouts").IsChecked = true;
+                screen.Resources.Single(x => x.Name == "xd.ini").IsChecked = true;
+                Assert.Equal(screen.Resources.Single(x => x.Name == "sales").Id, screen.Resources.Single(x => x.Name == "invoice.lst").ParentId);
+                Assert.True(screen.CanExport(out message));
+
+                screen.Export(new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true }, target);
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(System.IO.Path.Combine(target, ExportChooserViewModel.PackageName)))
+                    Assert.Equal(new[] { "layouts/sales/invoice.lst", "xd.ini" }, zip.Entries.Select(x => x.FullName).OrderBy(x => x));
+            }
+            finally
+            {
+                System.IO.Directory.Delete(root, true);
+                System.IO.Directory.Delete(target, true);
+            }
         }
     }
 }
