@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RalnoRa.Entities;
 
 namespace RalnoRa.Business
@@ -35,5 +36,8 @@ namespace RalnoRa.Business
 
         /// <summary>Fills the reference number (and whatever else the service returns) for the amount in <paramref name="reference"/>.</summary>
         void FillReferenceData(MBReference reference, DateTime expirationDate);
+
+        /// <summary>The references paid between the two dates, as the service knows them.</summary>
+        List<MBReference> GetPayments(DateTime start, DateTime end);
     }
 }

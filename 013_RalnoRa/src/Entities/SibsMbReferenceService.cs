@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Business.SIBS;
 using RalnoRa.Data;
@@ -67,6 +68,38 @@ namespace RalnoRa.Entities
             reference.Entity = int.Parse(string.IsNullOrEmpty(mb.Data.Entity) ? Entity : mb.Data.Entity);
             reference.Reference = int.Parse(mb.Data.Reference.Replace(" ", ""));
             reference.ExpirationDate = expirationDate;
+        }
+
+        /// <summary>
+        /// The Multibanco references the gateway lists as paid ("Success") between the two dates,
+        /// read page by page; the reference's Guid is the merchant transaction id it was created with.
+        /// </summary>
+        public List<MBReference> GetPayments(DateTime start, DateTime end)
+        {
+            var result = new List<MBReference>();
+            var manager = new SIBSPaymentManager();
+            var query = new RalnoRa.Entities.SIBS.GetPayments { UserId = new SIBSBusinessModel().UserId, Page = 1, ItemsPerPage = 100 };
+            var filters = new GetPaymentsFilters { StartDate = start, EndDate = end };
+            int read = 0;
+            while (true)
+            {
+                TransactionList list = manager.GetPaymentsAsync(query, filters).Result;
+                if (list == null || !list.Success || list.Data == null || list.Data.Count == 0) break;
+                foreach (TransactionData data in list.Data)
+                {
+                    int entity, reference;
+                    if (data.Status != "Success" || !int.TryParse(data.Entity, out entity)
+                        || !int.TryParse((data.Reference ?? string.Empty).Replace(" ", ""), out reference)) continue;
+                    Guid guid;
+                    Guid.TryParse(data.MerchantTransactionId, out guid);
+                    DateTime date = data.CreationDate ?? DateTime.MinValue;
+                    result.Add(new MBReference(guid, entity, reference, data.Amount, date, date));
+                }
+                read += list.Data.Count;
+                if (read >= list.TotalItems) break;
+                query.Page++;
+            }
+            return result;
         }
     }
 }

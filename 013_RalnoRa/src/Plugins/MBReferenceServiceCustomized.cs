@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
@@ -65,6 +66,12 @@ namespace RalnoRa.Plugins
 
         /// <summary>Nothing to fill: the references of this service are numbered locally.</summary>
         public void FillReferenceData(MBReference reference, DateTime expirationDate) { }
+
+        /// <summary>The references are numbered locally: the service itself learns of no payment.</summary>
+        public List<MBReference> GetPayments(DateTime start, DateTime end)
+        {
+            return new List<MBReference>();
+        }
     }
 
     /// <summary>The entity and sub-entity of the customized Multibanco service.</summary>

@@ -77,7 +77,9 @@ namespace RalnoRa.Utils
 		DefaultChart,
 		DynamicChart,
 		DynamicPivotReport,
-		ExtraTablesDynamicReport
+		ExtraTablesDynamicReport,
+		/// <summary>The pivot reports (their rows a tree of groups): the export screen's name.</summary>
+		Tree = DynamicPivotReport
 	}
 	/// <summary>
 	/// Explicit values start at 1, so 0 is no valid consent path.
