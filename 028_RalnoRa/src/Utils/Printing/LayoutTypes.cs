@@ -19,6 +19,22 @@ namespace RalnoRa.Utils.Printing
 		/// </summary>
 		SMS,
 		/// <summary>
+		/// A PDF document filled by the program (the Avery label sheets).
+		/// </summary>
+		Pdf = 3,
+		/// <summary>
+		/// The list and label layout, as the layout screens name it.
+		/// </summary>
+		Layout = ListAndLabel,
+		/// <summary>
+		/// A print layout (list and label).
+		/// </summary>
+		Print = ListAndLabel,
+		/// <summary>
+		/// Identifies a layout that prints one record (a user task).
+		/// </summary>
+		Document = 4,
+		/// <summary>
 		/// An e-mail layout (the html format).
 		/// </summary>
 		Email = Html,
