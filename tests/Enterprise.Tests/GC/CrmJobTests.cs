@@ -106,6 +106,14 @@ namespace Enterprise.Tests.GC
                     Assert.Single(crm.CrmViews).Order = 4;
                     crm.SaveViewConfig();
                     Assert.Equal(4, Assert.Single(ConfigHelper.Load<CrmViewConfig>(SecondaryIdMode.Type).Panels).Order);
+
+                    // A panel taken out in the panels dialog is closed on the screen; the default views stay.
+                    var closed = new List<string>();
+                    crm.ClosePanel += (s, e) => closed.Add(e.ViewId);
+                    crm.CrmViewConfig = new CrmViewConfig();
+                    crm.UpdateLinkedViews();
+                    Assert.Equal(screen.Preloaded[1].ViewId, Assert.Single(closed));
+                    Assert.Empty(crm.CrmViews);
                 }
                 finally
                 {
