@@ -630,6 +630,18 @@ namespace RalnoRa.GC.Core.Utils
         /// a UBL XML. The method returns before sending ends. Messages, the save dialog and cleanup
         /// follow in the worker's completion handler.
         /// </summary>
+        /// <summary>
+        /// The form the purchase orders wizard (from production orders) calls: the mail's html is built from the documents'
+        /// template (buildHtml: the full form always builds it) and is not opened for editing (modifyHtml: this form has no
+        /// editor); alsoPrintPdf prints the document on its layout's printer as well.
+        /// </summary>
+        public static void EmailOrExportDocument(this Document doc, PrintLayoutOpt option, ViewModelBase vm, String filePath, List<string> listEmailsToSend, String pdfPrefix, bool buildHtml, bool modifyHtml, bool alsoPrintPdf, String ciusExportPath, bool notify = true)
+        {
+            EmailOrExportDocument(doc, option, vm, filePath, listEmailsToSend, pdfPrefix, notify, false, false, ciusExportPath);
+            if (alsoPrintPdf)
+                PrintEngine.Print(doc, option.Layout, option.ToSettings(PrintingMode.Print));
+        }
+
         public static void EmailOrExportDocument(this Document doc, PrintLayoutOpt option, ViewModelBase vm, String filePath = null, List<string> listEmailsToSend = null, String pdfPrefix = null, bool notify = true, bool includeCiusPT = false, bool excludePdf = false, String ciusExportPath = null)
         {
             String defaultFilePath = String.Empty;
