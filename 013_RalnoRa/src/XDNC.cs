@@ -752,7 +752,12 @@ namespace RalnoRa
             /// <summary>
             /// A line the program made from another (a kit's component lines), not one the user edits.
             /// </summary>
-            Processed = 5
+            Processed = 5,
+
+            /// <summary>
+            /// The lines screens' name for such a line: it is neither expanded nor dragged.
+            /// </summary>
+            Blocked = Processed
         }
 
         /// <summary>
@@ -906,7 +911,12 @@ namespace RalnoRa
             Transform = Conversion,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,
-            SalesDocumentToItemContract = ItemContract
+            SalesDocumentToItemContract = ItemContract,
+            Composition = ProductionOrder,
+            RelatedDocument = Related,
+            // The next document made from an origin's lines (the MB references wizard's
+            // invoice-receipt from the referenced document): a conversion.
+            DocumentNextOne = Conversion
         }
 
         /// <summary>
@@ -989,7 +999,17 @@ namespace RalnoRa
             Sale = 11,
             GoodsDeliveryNote = 12,
             ReturnShipping = 13,
-            SimpleInvoice = 14
+            SimpleInvoice = 14,
+            // Names the wizards use: transport documents are sales document types (their natures
+            // are among the sales natures); purchase sheets are purchases; delivery notes deliveries.
+            Documento_de_Transporte = Sales,
+            NormalDocument = Sales,
+            PurchaseSheet = Purchase,
+            DeliveryNote = Delivery,
+            // The stock kinds the items import wizard is opened with (goods received, stock count):
+            // it asks their quantities only.
+            Receipt = Stock,
+            Inventory = Stock
         }
 
         /// <summary>

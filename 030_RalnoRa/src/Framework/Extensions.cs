@@ -92,10 +92,10 @@ namespace RalnoRa.Framework
         /// </summary>
         private static BrowsableFlagTypes GetBrowsableFlags(PropertyInfo po)
         {
-            Object[] atributos=po.GetCustomAttributes(typeof(BrowsableFlags), true);
+            Object[] atributos=po.GetCustomAttributes(typeof(BrowsableFlagsAttribute), true);
             foreach (var atr in atributos) 
             {
-                BrowsableFlags brow= (atr as BrowsableFlags);
+                BrowsableFlagsAttribute brow= (atr as BrowsableFlagsAttribute);
                 BrowsableFlagTypes tb = brow.Flags;
                 return tb;
             }
@@ -144,6 +144,15 @@ namespace RalnoRa.Framework
                     col.CellTemplateAttribute = attr;
             }
             return returnCol;
+        }
+
+        /// <summary>
+        /// The list columns of a type as it declares them (without the sensitive-data templates of
+        /// GetColumns(flags)); a list's print and export take their order and widths from its grid.
+        /// </summary>
+        public static ObservableCollection<Column> GetOriginalColumns(this Type t)
+        {
+            return t.GetColumns(BrowsableFlagTypes.BrowsableWhenNotEmpty, false, null, null);
         }
 
         public static ObservableCollection<Column> GetColumnsDB(this Type t, BrowsableFlagTypes flags)

@@ -167,6 +167,7 @@ namespace DevExpress.Xpf.Grid
         public BaseEdit ActiveEditor { get; set; }
         public int FocusedRowHandle { get; set; }
         public object FocusedRow { get; set; }
+        public RowData FocusedRowData { get; } = new RowData();
         public int TopRowIndex { get; set; }
         public bool EnterMoveNextColumn { get; set; }
         public BaseValidationError ValidationError { get; set; }
@@ -273,6 +274,8 @@ namespace DevExpress.Xpf.Grid
 
         public TreeListNode GetNodeByKeyValue(object keyValue) => null;
         public TreeListNode GetNodeByRowHandle(int rowHandle) => null;
+        public TreeListNode GetNodeByVisibleIndex(int visibleIndex) => null;
+        public TreeListNode FocusedNode { get; set; }
         public void ExpandNode(int rowHandle) { }
         public void CollapseNode(int rowHandle) { }
         public void ExpandAllNodes() { }
@@ -366,6 +369,8 @@ namespace DevExpress.Xpf.Grid
         public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
         public DefaultBoolean AllowEditing { get => (DefaultBoolean)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
         public BaseEditSettings EditSettings { get => (BaseEditSettings)GetValue(EditSettingsProperty); set => SetValue(EditSettingsProperty, value); }
+        /// <summary>The settings in use: the column's, or plain text settings it is given when it has none.</summary>
+        public BaseEditSettings ActualEditSettings => EditSettings ?? (EditSettings = new TextEditSettings());
         public DefaultBoolean AllowResizing { get; set; }
         public DefaultBoolean AllowSorting { get; set; }
         public DefaultBoolean AllowColumnFiltering { get; set; }
@@ -634,6 +639,13 @@ namespace DevExpress.Xpf.Grid
 
     public enum ExceptionMode { DisplayError, ThrowException, NoAction, Ignore }
 
+    /// <summary>An entry of a column's filter list: what it shows and the filter it applies.</summary>
+    public class CustomComboBoxItem
+    {
+        public object DisplayValue { get; set; }
+        public object EditValue { get; set; }
+    }
+
     public class FilterPopupEventArgs : RoutedEventArgs
     {
         public ColumnBase Column { get; set; }
@@ -799,11 +811,16 @@ namespace DevExpress.Xpf.Grid.Themes
 
 namespace DevExpress.Xpf.Utils.Themes
 {
+    /// <summary>The theme part of a theme resource key (ThemeName), whatever the resource's kind.</summary>
+    public abstract class ThemeKeyExtensionGeneric : System.Windows.ResourceKey
+    {
+        public string ThemeName { get; set; }
+    }
+
     /// <summary>The key of a theme resource: which resource (ResourceKey) of which theme (ThemeName).</summary>
-    public abstract class ThemeKeyExtensionBase<T> : System.Windows.ResourceKey
+    public abstract class ThemeKeyExtensionBase<T> : ThemeKeyExtensionGeneric
     {
         public T ResourceKey { get; set; }
-        public string ThemeName { get; set; }
         public bool IsThemeIndependent { get; set; }
         public override System.Reflection.Assembly Assembly => typeof(ThemeKeyExtensionBase<T>).Assembly;
         public override object ProvideValue(System.IServiceProvider serviceProvider) => this;
