@@ -28,6 +28,9 @@ namespace ICSharpCode.AvalonEdit
 
         public IHighlightingDefinition SyntaxHighlighting { get; set; }
 
+        /// <summary>Whether the line numbers are shown beside the text (nothing is drawn here).</summary>
+        public bool ShowLineNumbers { get; set; }
+
         public TextEditorOptions Options { get; } = new TextEditorOptions();
 
         public string Text

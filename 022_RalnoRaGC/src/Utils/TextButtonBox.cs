@@ -373,6 +373,16 @@ namespace RalnoRa.GC.Utils
         /// <summary>
         /// Set the below event listener to the event you want it to catch
         /// </summary>
+        /// <summary>The first button's click, under the name the move buttons' markup gives it (FavoritesConfigView, XDRetailCommandsConfigView).</summary>
+        public event RoutedEventHandler Click
+        {
+            add { AddHandler(EventButtonClickProperty, value); }
+            remove { RemoveHandler(EventButtonClickProperty, value); }
+        }
+
+        /// <summary>What the markup shows on the button (the move buttons' arrows).</summary>
+        public object Content { get; set; }
+
         public event RoutedEventHandler EventButtonClick
         {
             add
