@@ -1009,7 +1009,12 @@ namespace RalnoRa
             // The stock kinds the items import wizard is opened with (goods received, stock count):
             // it asks their quantities only.
             Receipt = Stock,
-            Inventory = Stock
+            Inventory = Stock,
+            // The kinds the POS's entity filter rules are kept for (FilterRulesManagerView): outgoing documents
+            // (saídas) and the service orders (OS) an employee makes are sales document types, as the POS's are;
+            // no other kind of their own exists.
+            SAIDA = Sales,
+            OS_COLABORADOR = Sales
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
+using RalnoRa.Framework;
 using Framework = RalnoRa.Framework;
 
 namespace RalnoRa.GC.Views
