@@ -401,10 +401,14 @@ namespace RalnoRa.GC.Core.ViewModel
                     var print = new MenuGroup("PrintGroup", Language.Translate(30363));
                     print.Items.Add(CreateMenuButton("print", Language.Translate(30370), "print", "16x16/print.png", "32x32/print.png", PrintCommand));
                     print.Items.Add(CreateMenuButton("preview", Language.Translate(30371), new CommandParameter("preview", "preview"), "16x16/print_preview.png", "32x32/print_preview.png", PrintCommand));
+                    var filters = new MenuGroup("FiltersGroup", Language.Translate(31021));
+                    filters.Items.Add(CreateMenuButton("QuickFilter", Language.Translate(31020), "quickFilter", "16x16/filter.png", "32x32/filter.png", p => QuickFilterRequest?.Invoke(this, new EventArgsWithHandle())));
+                    filters.Items.Add(CreateMenuButton("ManageFilters", Language.Translate(31021), "manageFilters", "16x16/filter_edit.png", "32x32/filter_edit.png", p => ManageFiltersRequest?.Invoke(this, new EventArgsWithHandle())));
                     var close = new MenuGroup("CloseGroup", Language.Translate(30429));
                     close.Items.Add(CreateMenuButton("close", string.Empty, "close", "16x16/close_window.png", "32x32/close_window.png", p => RaiseViewClosureRequest()));
                     options.Items.Add(lines);
                     options.Items.Add(print);
+                    options.Items.Add(filters);
                     options.LastItem = close;
                     _menu.Items.Add(options);
                 }
