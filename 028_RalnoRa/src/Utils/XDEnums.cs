@@ -118,6 +118,8 @@ namespace RalnoRa.Utils
     {
         bool HasError { get; }
         string Error { get; set; }
+        /// <summary>A message that lets the row be kept (null or empty for none).</summary>
+        string Warning { get; }
     }
 
 	public interface IDataEvents
@@ -417,7 +419,14 @@ namespace RalnoRa.Utils
 		Minconsumo = 110,
 		VendingMachine = 111,
 		VendingMachineItem = 112,
-		ColoredProduct = 113
+		ColoredProduct = 113,
+		// The goods kinds the item choosers of the production/purchase wizards offer are all
+		// plain items here; their composed items are the composites.
+		Sales = Normal,
+		Merchandice = Normal,
+		Purchase = Normal,
+		ElectronicItems = Normal,
+		Composed = Composite
     }
 
 	public enum ItemVisibility
@@ -944,7 +953,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(39762)] Standby = 0,
 		[EnumDisplayName(39763)] Processing = 1,
-		[EnumDisplayName(39764)] Finalized = 2
+		[EnumDisplayName(39764)] Finalized = 2,
+		ToDo = Standby
 	}
 	
 	[TypeConverter(typeof(EnumTypeConverter))]

@@ -167,6 +167,7 @@ namespace DevExpress.Xpf.Grid
         public BaseEdit ActiveEditor { get; set; }
         public int FocusedRowHandle { get; set; }
         public object FocusedRow { get; set; }
+        public RowData FocusedRowData { get; } = new RowData();
         public int TopRowIndex { get; set; }
         public bool EnterMoveNextColumn { get; set; }
         public BaseValidationError ValidationError { get; set; }
@@ -273,6 +274,8 @@ namespace DevExpress.Xpf.Grid
 
         public TreeListNode GetNodeByKeyValue(object keyValue) => null;
         public TreeListNode GetNodeByRowHandle(int rowHandle) => null;
+        public TreeListNode GetNodeByVisibleIndex(int visibleIndex) => null;
+        public TreeListNode FocusedNode { get; set; }
         public void ExpandNode(int rowHandle) { }
         public void CollapseNode(int rowHandle) { }
         public void ExpandAllNodes() { }
@@ -808,11 +811,16 @@ namespace DevExpress.Xpf.Grid.Themes
 
 namespace DevExpress.Xpf.Utils.Themes
 {
+    /// <summary>The theme part of a theme resource key (ThemeName), whatever the resource's kind.</summary>
+    public abstract class ThemeKeyExtensionGeneric : System.Windows.ResourceKey
+    {
+        public string ThemeName { get; set; }
+    }
+
     /// <summary>The key of a theme resource: which resource (ResourceKey) of which theme (ThemeName).</summary>
-    public abstract class ThemeKeyExtensionBase<T> : System.Windows.ResourceKey
+    public abstract class ThemeKeyExtensionBase<T> : ThemeKeyExtensionGeneric
     {
         public T ResourceKey { get; set; }
-        public string ThemeName { get; set; }
         public bool IsThemeIndependent { get; set; }
         public override System.Reflection.Assembly Assembly => typeof(ThemeKeyExtensionBase<T>).Assembly;
         public override object ProvideValue(System.IServiceProvider serviceProvider) => this;
