@@ -301,7 +301,8 @@ namespace RalnoRa.Business
 
 
 
-        public void AppendDetailLines(ObservableCollection<SalesDocumentDetail> DetailsToAppend, bool applyEntityPrices, bool applyDetailDefaultTaxIdWithFallback = false)
+        // processGiftCards: the lines appended here issue no gift cards (the reference screen passes false).
+        public void AppendDetailLines(ObservableCollection<SalesDocumentDetail> DetailsToAppend, bool applyEntityPrices, bool applyDetailDefaultTaxIdWithFallback = false, bool processGiftCards = false)
         {
             var invalidItemError = Language.Translate(30129) + ": {0} - " + Language.Translate(31595) + ": {1:" + GlobalVars.GlobalXConfigBE.OtherConfigurations.QuantityMask() + "}";
             var errorList = new List<string>();

@@ -198,7 +198,7 @@ namespace RalnoRa.Business
             }
         }
 
-        public SalesDocumentDetailManager GetNewDetailManager(bool assign)
+        public SalesDocumentDetailManager GetNewDetailManager(bool assign = false)
         {
             return new SalesDocumentDetailManager(this, assign, null);
         }

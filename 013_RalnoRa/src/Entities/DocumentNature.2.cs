@@ -146,6 +146,20 @@ namespace RalnoRa.Entities
                 .Where(source => IsInAllowedReferenceOrConversionNatures(target, source)).ToList();
         }
 
+        /// <summary>The natures whose documents one of nature "target" may reference (the same rule as conversion).</summary>
+        public static List<string> GetAllowedReferenceNatures(string target)
+        {
+            return GetAllowedConversionNatures(target);
+        }
+
+        /// <summary>The natures (of the configured document types) a document of nature "source" may be converted into.</summary>
+        public static List<string> GetAllowedDocumentConversionDestinations(string source)
+        {
+            return (RalnoRa.Utils.GlobalVars.GlobalListXConfigDocumentsTypes ?? new List<XConfigDocumentsTypesBE>())
+                .Select(x => x.InvoiceType).Where(x => !string.IsNullOrEmpty(x)).Distinct()
+                .Where(target => IsInAllowedReferenceOrConversionNatures(target, source)).ToList();
+        }
+
         private static DocumentNature Nature(string keyId, string atKeyId, string description)
         {
             return new DocumentNature { KeyId = keyId, ATKeyId = atKeyId, Description = description };

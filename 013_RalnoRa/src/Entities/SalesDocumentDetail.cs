@@ -247,7 +247,14 @@ namespace RalnoRa.Entities
         /// <summary>
         /// A returnable package given back by the customer: it is credited apart from the totals.
         /// </summary>
-        public bool IsReturn => Item != null && Item.ItemType == (int)ItemType.ReturnablePackage && Quantity < 0;
+        /// <summary>A returnable package given back, or a line a return (reference screen) marks as returned.</summary>
+        public bool IsReturn
+        {
+            get => _isReturn || (Item != null && Item.ItemType == (int)ItemType.ReturnablePackage && Quantity < 0);
+            set => _isReturn = value;
+        }
+
+        private bool _isReturn;
 
         /// <summary>
         /// A cash-in or cash-out line on a document that is not a cashier document.

@@ -3,6 +3,14 @@ namespace RalnoRa.Entities
 {
 	public class DocumentType  
 	{
+		/// <summary>
+		/// The document type groups (XConfigDocumentsTypesBE.DocumentType) of debit notes with
+		/// items and of transport documents, whose stock the reference screen reads on the lines'
+		/// tax point date; beyond EDocumentType's groups, no type in the tree is in them yet.
+		/// </summary>
+		public const int DebitNoteWithItens = 15;
+		public const int Transport = 16;
+
 		private int _initialHashCode;
 		private EDocumentType _id;
 		private string _description;

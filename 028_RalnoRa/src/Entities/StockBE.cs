@@ -84,7 +84,14 @@ namespace RalnoRa.Entities
         /// Use Consignment Stock field
         /// </summary>
         [EnumDisplayName(37146)]
-        Consignment = 2
+        Consignment = 2,
+
+        // The names the document reference screen compares a document type's behaviour with: a
+        // regular one (None), or stock valued at the best cost, or kept for the document alone
+        // (no type in the tree carries the last two yet).
+        None = Available,
+        BestCost = 3,
+        Exclusive = 4
     }
     #endregion
 }

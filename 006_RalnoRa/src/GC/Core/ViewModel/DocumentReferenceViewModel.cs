@@ -612,7 +612,7 @@ namespace RalnoRa.GC.Core.ViewModel
             set { _salesmanDocConverterOption = (SalesmanDocConverterOption)value; }
         }
 
-        private SalesmanDocConverterOption _salesmanDocConverterOption = SalesmanDocConverterOption.MapToDocument;
+        private SalesmanDocConverterOption _salesmanDocConverterOption = global::RalnoRa.GC.Core.ViewModel.SalesmanDocConverterOption.MapToDocument;
 
         public bool IsDocConverter {
             get { return _documentRelationType == DocumentRelationType.Conversion && !ShowDestinationDocuments; }
@@ -1288,7 +1288,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				}
 			}
 
-			_presenter.SalesManager.DetailManager.SetQuantity(quantity, calcDiscount: false, retrieveBatchesLike: false, propagateComponentChanges: false, generateBatchesWarningMessage: false, ignoreSelectableComponents: false);
+			_presenter.SalesManager.DetailManager.SetQuantity(quantity);
 		}
 
 		//Função que movimenta um artigo de uma lista para outra na interface do utilizador,
@@ -1437,7 +1437,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				detailAux.StockWasValidated = false;
 
 				//atribui o utilizador do artigo (sim ,por detalhe, pois um documento pode ter mais do que um utilizador em uso pelo big boss)
-				if (_salesmanDocConverterOption == SalesmanDocConverterOption.MapToDocument)
+				if (_salesmanDocConverterOption == global::RalnoRa.GC.Core.ViewModel.SalesmanDocConverterOption.MapToDocument)
 					detailAux.UserId = _presenter.SalesManager.SalesmanId;
 
 				//Caso o artigo tenha interação a stock com restrição a documentos iguais
@@ -1652,7 +1652,7 @@ namespace RalnoRa.GC.Core.ViewModel
 					_presenter.SalesManager.RaiseProperty(nameof(_presenter.SalesManager.SalesmanId));
 					_presenter.SalesManager.RaiseProperty(nameof(_presenter.SalesManager.SalesmanName));
 					_presenter.SalesManager.RaiseProperty(nameof(_presenter.SalesManager.SalesmanPhoto));
-					_presenter.SalesManager.RaiseProperty(nameof(_presenter.SalesManager.SalesmanNamePOS));
+					_presenter.SalesManager.RaiseProperty(nameof(_presenter.SalesManager.SalesmanNamePos));
 					_presenter.SalesManager.RaiseProperty(nameof(_presenter.SalesManager.SalesmanIdPos));
 				}
 			}
@@ -1886,6 +1886,25 @@ namespace RalnoRa.GC.Core.ViewModel
 				_configurations = null;
 			}
 		}
+
+		#region ViewModelBase
+
+		// The screen edits the references of the presenter's document: that document is its model.
+		public override DocumentReferenceBE Model => null;
+
+		public override PresenterBase<DocumentReferenceBE> Presenter => null;
+
+		public override PresenterBase BasePresenter => _presenter;
+
+		public override object BaseModel => _presenter.CurrentDocument;
+
+		public override Type ModelType => typeof(DocumentReferenceViewModel);
+
+		public override MenuGroups Menu => null;
+
+		protected override bool CanExecute(CommandParameter param) => true;
+
+		#endregion
 
         #endregion
 	}
