@@ -1008,6 +1008,18 @@ namespace RalnoRa.Business
             return this.SetQuantity(quantity, validateStock, true, false, true, force);
         }
 
+        /// <summary>
+        /// The quantity of a line brought in from another document (the document reference
+        /// screen): as the overload above, with the discount recalculation and the components'
+        /// quantities as asked. Setting a quantity here retrieves no batches and offers no
+        /// selectable components, so retrieveBatchesLike, generateBatchesWarningMessage and
+        /// ignoreSelectableComponents have nothing to act on.
+        /// </summary>
+        public bool SetQuantity(decimal quantity, bool calcDiscount, bool retrieveBatchesLike, bool propagateComponentChanges, bool generateBatchesWarningMessage, bool ignoreSelectableComponents)
+        {
+            return this.SetQuantity(quantity, true, true, false, true, true, calcDiscount, propagateComponentChanges);
+        }
+
         #endregion
     }
 }

@@ -15,10 +15,12 @@ namespace RalnoRa.Business
     public partial class SalesDocumentDetailManager : DocumentDetailManager, IDisposable
     {
         /// <summary>
-        /// Defines the Quantity field on the detail
+        /// Defines the Quantity field on the detail; without calcDiscount the line's discount is
+        /// not recalculated for the new quantity, without propagateComponentChanges its
+        /// components keep their quantities.
         /// </summary>
         public bool SetQuantity(decimal quantity, bool validateStock, bool checkWeightCalcMode, bool fromScale,
-            bool checkReferences = true, bool force = false)
+            bool checkReferences = true, bool force = false, bool calcDiscount = true, bool propagateComponentChanges = true)
         {
             // oldTotalV keeps the quantity from before the change, so a total-quantity request
             // that is not handled can put it back.
@@ -109,7 +111,7 @@ namespace RalnoRa.Business
                     }
                 }
 
-                if (_detail.DiscountPercent.TotalPercentage > 0)
+                if (calcDiscount && _detail.DiscountPercent.TotalPercentage > 0)
                 {
                     // _discountAmountSet means the last discount was entered as an amount. In that
                     // case the per-unit amount is kept and scaled to the new quantity instead of
@@ -148,7 +150,7 @@ namespace RalnoRa.Business
                     }
                 }
 
-                UpdateDetailQuantities();
+                UpdateDetailQuantities(propagateComponentChanges);
 
                 // Stock is checked only after totals, references and child lines reflect the new
                 // quantity.
@@ -173,7 +175,7 @@ namespace RalnoRa.Business
             return true;
         }
 
-        private void UpdateDetailQuantities()
+        private void UpdateDetailQuantities(bool propagateComponentChanges)
         {
             if (_detail.ChildDetails != null
                 && _detail.ChildDetails.Count > 0)
@@ -194,7 +196,7 @@ namespace RalnoRa.Business
                 _documentManager.RefreshDetails?.Invoke(this, new EventArgs());
             }
 
-            if (_detail.HasComponents)
+            if (propagateComponentChanges && _detail.HasComponents)
             {
                 // Component quantity scales with the parent, e.g. 3 units × 2 ComponentUnits = 6.
                 foreach (var component in _detail.Components)

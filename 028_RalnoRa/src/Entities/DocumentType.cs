@@ -4,12 +4,13 @@ namespace RalnoRa.Entities
 	public class DocumentType  
 	{
 		/// <summary>
-		/// The document type groups (XConfigDocumentsTypesBE.DocumentType) of debit notes with
-		/// items and of transport documents, whose stock the reference screen reads on the lines'
-		/// tax point date; beyond EDocumentType's groups, no type in the tree is in them yet.
+		/// The kind (XConfigDocumentsTypesBE.DocumentType) of the document types of debit notes
+		/// with items and of transport documents, whose stock the reference screen reads on the
+		/// lines' tax point date. Both are sales document types: the debit note (ND) is a nature
+		/// of the sales invoices, the transport documents (GT, GR, GA, GC, GD) are sales natures.
 		/// </summary>
-		public const int DebitNoteWithItens = 15;
-		public const int Transport = 16;
+		public const EDocumentType DebitNoteWithItens = EDocumentType.Sales;
+		public const EDocumentType Transport = EDocumentType.Documento_de_Transporte;
 
 		private int _initialHashCode;
 		private EDocumentType _id;

@@ -1288,7 +1288,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				}
 			}
 
-			_presenter.SalesManager.DetailManager.SetQuantity(quantity);
+			_presenter.SalesManager.DetailManager.SetQuantity(quantity, calcDiscount: false, retrieveBatchesLike: false, propagateComponentChanges: false, generateBatchesWarningMessage: false, ignoreSelectableComponents: false);
 		}
 
 		//Função que movimenta um artigo de uma lista para outra na interface do utilizador,
