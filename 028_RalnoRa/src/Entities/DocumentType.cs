@@ -3,6 +3,15 @@ namespace RalnoRa.Entities
 {
 	public class DocumentType  
 	{
+		/// <summary>
+		/// The kind (XConfigDocumentsTypesBE.DocumentType) of the document types of debit notes
+		/// with items and of transport documents, whose stock the reference screen reads on the
+		/// lines' tax point date. Both are sales document types: the debit note (ND) is a nature
+		/// of the sales invoices, the transport documents (GT, GR, GA, GC, GD) are sales natures.
+		/// </summary>
+		public const EDocumentType DebitNoteWithItens = EDocumentType.Sales;
+		public const EDocumentType Transport = EDocumentType.Documento_de_Transporte;
+
 		private int _initialHashCode;
 		private EDocumentType _id;
 		private string _description;
