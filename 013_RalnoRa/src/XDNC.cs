@@ -911,7 +911,12 @@ namespace RalnoRa
             Transform = Conversion,
             Reference = ReferenceOrigin,
             DocumentSharedPaymentToDocument = SharedPayment,
-            SalesDocumentToItemContract = ItemContract
+            SalesDocumentToItemContract = ItemContract,
+            Composition = ProductionOrder,
+            RelatedDocument = Related,
+            // The next document made from an origin's lines (the MB references wizard's
+            // invoice-receipt from the referenced document): a conversion.
+            DocumentNextOne = Conversion
         }
 
         /// <summary>
@@ -994,7 +999,17 @@ namespace RalnoRa
             Sale = 11,
             GoodsDeliveryNote = 12,
             ReturnShipping = 13,
-            SimpleInvoice = 14
+            SimpleInvoice = 14,
+            // Names the wizards use: transport documents are sales document types (their natures
+            // are among the sales natures); purchase sheets are purchases; delivery notes deliveries.
+            Documento_de_Transporte = Sales,
+            NormalDocument = Sales,
+            PurchaseSheet = Purchase,
+            DeliveryNote = Delivery,
+            // The stock kinds the items import wizard is opened with (goods received, stock count):
+            // it asks their quantities only.
+            Receipt = Stock,
+            Inventory = Stock
         }
 
         /// <summary>

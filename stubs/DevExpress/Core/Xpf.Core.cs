@@ -155,7 +155,7 @@ namespace DevExpress.Xpf.Core.Native
             return null;
         }
 
-        public static T FindParentObject<T>(DependencyObject child) where T : class
+        public static T FindParentObject<T>(this DependencyObject child) where T : class
         {
             for (var d = child; d != null; d = VisualTreeHelper.GetParent(d))
                 if (d is T found)
@@ -182,5 +182,23 @@ namespace DevExpress.Xpf.WindowsUI
         public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button,
             MessageBoxImage icon) =>
             MessageBox.Show(owner, messageBoxText, caption, button, icon);
+    }
+}
+
+namespace DevExpress.Xpf.Core.Serialization
+{
+    public delegate void AllowPropertyEventHandler(object sender, AllowPropertyEventArgs e);
+
+    /// <summary>Asked for each property a layout is saved with: Allow false leaves it out.</summary>
+    public class AllowPropertyEventArgs : System.Windows.RoutedEventArgs
+    {
+        public System.Windows.DependencyProperty DependencyProperty { get; set; }
+        public bool Allow { get; set; } = true;
+    }
+
+    public static class DXSerializer
+    {
+        public static readonly System.Windows.RoutedEvent AllowPropertyEvent = System.Windows.EventManager.RegisterRoutedEvent("AllowProperty",
+            System.Windows.RoutingStrategy.Direct, typeof(AllowPropertyEventHandler), typeof(DXSerializer));
     }
 }

@@ -51,6 +51,10 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// The slip a cash movement is printed on at the closure printer (the ledger's talon list).
 		/// </summary>
-		Miverio = List
+		Miverio = List,
+		/// <summary>
+		/// Free content written by the user (the mailing's own e-mail text instead of a template).
+		/// </summary>
+		Generic = 11
 	};
 }
