@@ -13,7 +13,7 @@ namespace RalnoRa.GC.Views.CustomControls
     /// quantity (the ones of the list handed in shown first); SetQuantities writes the rows with a
     /// quantity back into that list.
     /// </summary>
-    public class ItemAttributesQuantityAndPrice : UserControl
+    public partial class ItemAttributesQuantityAndPrice : UserControl
     {
         private readonly List<ItemAttributeQuantity> _quantities;
         private readonly List<ItemAttributeQuantity> _rows;
