@@ -15,7 +15,7 @@ namespace RalnoRa.GC.Views.CustomControls
     /// rows with a quantity back into that list; from a document (the item's price line) each row
     /// also shows its price and CalcResult makes a document line of each row with a quantity.
     /// </summary>
-    public class ItemAttributesQuantityAndPrice : UserControl
+    public partial class ItemAttributesQuantityAndPrice : UserControl
     {
         private readonly List<ItemAttributeQuantity> _quantities;
         private readonly List<ItemAttributeQuantity> _rows;
