@@ -45,8 +45,8 @@ namespace RalnoRa.GC.Views
         #region Proprieties
 
         /// <summary>
-        /// Taken from the DataContext the XAML creates, so the view model exists before any handler
-        /// below is wired and is never replaced afterwards.
+        /// The factory's view model, set as DataContext in the constructor before any handler below
+        /// is wired, and never replaced afterwards.
         /// </summary>
         private ChartTableReportViewModel _viewModel;
 
@@ -215,10 +215,9 @@ namespace RalnoRa.GC.Views
         public ChartTableReportView(ChartTableReportViewModel viewModel)
         {
             InitializeComponent();
-            // The factory's view model (the report the ribbon opened) replaces the markup's.
+            // The factory's view model: the report the ribbon opened.
             DataContext = viewModel;
             _viewModel = (ChartTableReportViewModel)DataContext;
-            _viewModel.SetActiveDocumentRequest += (sender, e) => uiLayoutManager.ActiveLayoutItem = (BaseLayoutItem)e.Content;
 
             // Only a TabbedGroup named "uiReportResultsGroup" is matched; the shown XAML declares
             // none, so this stays null unless the restored layout supplies it, and LoadSettings
@@ -226,14 +225,10 @@ namespace RalnoRa.GC.Views
             _reportsPanel =
                 (TabbedGroup)LayoutTreeHelper.GetVisualChildren(uiLayoutManager)
                     .FirstOrDefault(x => x is TabbedGroup && ((TabbedGroup)x).Name == "uiReportResultsGroup");
-            _viewModel.SetParent(this);
 
-            _viewModel.PreviewChart += ViewModel_PreviewChart;
             _viewModel.PreviewRequest += viewModel_PreviewRequest;
             _viewModel.RefreshChartRequest += viewModel_RefreshChartRequest;
             _viewModel.GetVisibleDataRequest += viewModel_GetVisibleData;
-            _viewModel.GetDefaultSettings += viewModel_GetDefaultSettings;
-            _viewModel.GetGridSettings += viewModel_GetGridSettings;
             _viewModel.SetGridSettings += _viewModel_SetGridSettings;
             _viewModel.GetOriginalGridSettings += _viewModel_GetOriginalGridSettings;
             _viewModel.GetLayoutSettings += _viewModel_GetLayoutSettings;
