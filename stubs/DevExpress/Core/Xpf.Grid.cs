@@ -369,6 +369,8 @@ namespace DevExpress.Xpf.Grid
         public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
         public DefaultBoolean AllowEditing { get => (DefaultBoolean)GetValue(AllowEditingProperty); set => SetValue(AllowEditingProperty, value); }
         public BaseEditSettings EditSettings { get => (BaseEditSettings)GetValue(EditSettingsProperty); set => SetValue(EditSettingsProperty, value); }
+        /// <summary>The settings in use: the column's, or plain text settings it is given when it has none.</summary>
+        public BaseEditSettings ActualEditSettings => EditSettings ?? (EditSettings = new TextEditSettings());
         public DefaultBoolean AllowResizing { get; set; }
         public DefaultBoolean AllowSorting { get; set; }
         public DefaultBoolean AllowColumnFiltering { get; set; }
@@ -637,6 +639,13 @@ namespace DevExpress.Xpf.Grid
 
     public enum ExceptionMode { DisplayError, ThrowException, NoAction, Ignore }
 
+    /// <summary>An entry of a column's filter list: what it shows and the filter it applies.</summary>
+    public class CustomComboBoxItem
+    {
+        public object DisplayValue { get; set; }
+        public object EditValue { get; set; }
+    }
+
     public class FilterPopupEventArgs : RoutedEventArgs
     {
         public ColumnBase Column { get; set; }
@@ -802,11 +811,16 @@ namespace DevExpress.Xpf.Grid.Themes
 
 namespace DevExpress.Xpf.Utils.Themes
 {
+    /// <summary>The theme part of a theme resource key (ThemeName), whatever the resource's kind.</summary>
+    public abstract class ThemeKeyExtensionGeneric : System.Windows.ResourceKey
+    {
+        public string ThemeName { get; set; }
+    }
+
     /// <summary>The key of a theme resource: which resource (ResourceKey) of which theme (ThemeName).</summary>
-    public abstract class ThemeKeyExtensionBase<T> : System.Windows.ResourceKey
+    public abstract class ThemeKeyExtensionBase<T> : ThemeKeyExtensionGeneric
     {
         public T ResourceKey { get; set; }
-        public string ThemeName { get; set; }
         public bool IsThemeIndependent { get; set; }
         public override System.Reflection.Assembly Assembly => typeof(ThemeKeyExtensionBase<T>).Assembly;
         public override object ProvideValue(System.IServiceProvider serviceProvider) => this;

@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Entities;
+using RalnoRa.Framework;
+using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.Utils;
+using RalnoRa.ViewModel;
+using Xunit;
+
+namespace Enterprise.Tests.GC
+{
+    /// <summary>
+    /// The back office's small configuration screens, through their view models on a test
+    /// database: the address types screen deletes the type selected; the document status screen
+    /// adds, renames (refusing a repeat), orders and stores the statuses; the AT web services
+    /// screen stores the series communication credentials, the password encrypted, and refuses an
+    /// active communication without them; the digital archive's folder dialog refuses a name its
+    /// parent folder already holds; the shortcut keys screen gives an operation a new combination,
+    /// takes one away and puts a screen's defaults back; the export of resources packs the folders
+    /// and files checked, with their paths below the installation folder.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class ConfigScreensJobTests
+    {
+        [Fact]
+        public void TheSelectedAddressTypeIsDeleted()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                var provider = new AddressTypeProvider();
+                provider.Save(new AddressType { Id = provider.GetNextFreeAddressTypeId(), Description = "Warehouse" }, true);
+                provider.Save(new AddressType { Id = provider.GetNextFreeAddressTypeId(), Description = "Billing" }, true);
+
+                var screen = new AddressTypeViewModel();
+                Assert.Equal(new[] { "Billing", "Warehouse" }, screen.AddressTypes.Select(x => x.Description));
+                screen.SelectedAddressType = screen.AddressTypes.First(x => x.Description == "Warehouse");
+                screen.Delete();
+
+                Assert.Equal(new[] { "Billing" }, screen.AddressTypes.Select(x => x.Description));
+                Assert.Equal(new[] { "Billing" }, provider.GetAll().Select(x => x.Description));
+            }
+        }
+
+        [Fact]
+        public void DocumentStatusesAreStoredInTheOrderShown()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                var screen = new ConfigDocStatusViewModel();
+                foreach (var status in new[] { "Open", "Waiting", "Closed" })
+                {
+                    screen.EditedStatus = status;
+                    Assert.True(screen.SaveDocStatus());
+                }
+                screen.EditedStatus = "Open";
+                Assert.False(screen.SaveDocStatus());
+
+                screen.SelectedRowDocStatus = screen.DocStatusRows[1];
+                screen.EditSelectedStatus();
+                screen.EditedStatus = "Closed";
+                Assert.False(screen.SaveDocStatus());
+                screen.EditedStatus = "On hold";
+                Assert.True(screen.SaveDocStatus());
+                screen.MoveToDown();
+                screen.SaveAll();
+
+                Assert.Equal(new[] { "Open", "Closed", "On hold" }, new ConfigDocStatusViewModel().DocStatusRows.Select(x => x.Status));
+            }
+        }
+
+        [Fact]
+        public void SeriesCommunicationCredentialsAreStoredEncrypted()
+        {
+            var previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var screen = new XConfigViewModel();
+                    screen.LoadingATCredentials();
+                    screen.SeriesCommunicationConfig.Active = true;
+                    screen.SeriesCommunicationConfig.Username = "599999993/1";
+                    Assert.False(screen.ValidateCommunicationSeriesCredentials());
+                    Assert.False(new ConfigProvider().Get(new SeriesCommunicationConfig()));
+
+                    screen.SeriesCommunicationConfig.Password = "secret";
+                    Assert.True(screen.ValidateCommunicationSeriesCredentials());
+                    var stored = new SeriesCommunicationConfig();
+                    Assert.True(new ConfigProvider().Get(stored));
+                    Assert.NotEqual("secret", stored.Password);
+                    Assert.Equal("secret", SimpleCrypt.Decrypt(stored.Password, "599999993/1"));
+
+                    var other = new XConfigViewModel();
+                    other.LoadingATCredentials();
+                    Assert.True(other.SeriesCommunicationConfig.Active);
+                    Assert.Equal("secret", other.SeriesCommunicationConfig.Password);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        [Fact]
+        public void ANewArchiveFolderTakesANameItsParentLacks()
+        {
+            var previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var provider = new DigitalArchiveDirectoryProvider();
+                    var parent = new DigitalArchiveDirectory { Id = 1, FolderIdentifier = System.Guid.NewGuid(), Name = "Items", Caption = "Items", Path = "items", Type = typeof(ItemBE), CreationUserId = 1 };
+                    provider.Save(parent, true);
+                    provider.Save(new DigitalArchiveDirectory { Id = 2, FolderIdentifier = System.Guid.NewGuid(), Name = "Photos", Caption = "Photos", IdParent = 1, Path = "items/photos", Type = typeof(ItemBE), CreationUserId = 1 }, true);
+
+                    var dialog = new AddNewDirectoryViewModel(parent, true);
+                    dialog.DigitalArchiveDirectory.Caption = "Photos ";
+                    Assert.False(dialog.Save());
+                    dialog.DigitalArchiveDirectory.Caption = "Manuals";
+                    Assert.True(dialog.Save());
+                    Assert.Equal("Manuals", dialog.DigitalArchiveDirectory.Name);
+                    Assert.Equal(1, dialog.DigitalArchiveDirectory.IdParent);
+                    Assert.Equal(DigitalArchivePermissionType.AllUsers, dialog.DigitalArchiveDirectory.PermissionType);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        [Fact]
+        public void ShortcutKeysAreChangedAndResetPerScreen()
+        {
+            var defaults = new Dictionary<string, ShortcutKeysBE>
+            {
+                { "Listing.Ctrl+N", new ShortcutKeysBE(WindowTypes.Listing, "new", "Ctrl+N") },
+                { "Listing.Ctrl+D", new ShortcutKeysBE(WindowTypes.Listing, "delete", "Ctrl+D") },
+                { "Sale.F2", new ShortcutKeysBE(WindowTypes.Sale, "pay", "F2") }
+            };
+            var screen = new ShortcutKeysViewModel { DictionaryShortcutKeys = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, ShortcutKeysBE>>(Newtonsoft.Json.JsonConvert.SerializeObject(defaults)) };
+            Assert.Equal(WindowTypes.Sale, screen.WindowTypes[4]);
+            screen.SelectedWindowType = WindowTypes.Listing;
+            Assert.Equal(new[] { "new", "delete" }, screen.Operations.Select(x => x.Value));
+
+            screen.SelectedOperation = screen.Operations[0];
+            screen.SetSelectedShortcutKey();
+            Assert.Equal("Ctrl+N", screen.ShortcutLabel);
+            screen.ShortcutLabel = "Shift+Ctrl+N";
+            screen.NewShortcutKey();
+            screen.SelectedOperation = screen.Operations[1];
+            screen.DeleteShortcutKey();
+            Assert.Equal(new[] { "Listing.Shift+Ctrl+N", "Sale.F2" }, screen.DictionaryShortcutKeys.Keys.OrderBy(x => x));
+            Assert.Equal(new[] { "new", "delete" }, screen.Operations.Select(x => x.Value));
+
+            screen.DeleteAllShortcutKeysPOS();
+            screen.ResetAllShortcutKeys(defaults);
+            Assert.Equal(new[] { "Listing.Ctrl+D", "Listing.Ctrl+N" }, screen.DictionaryShortcutKeys.Keys.OrderBy(x => x));
+        }
+
+        [Fact]
+        public void CheckedResourcesArePackedWithTheirPaths()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ralnora-export-" + System.Guid.NewGuid().ToString("N"));
+            string target = root + "-out";
+            try
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "layouts", "sales"));
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "images"));
+                System.IO.Directory.CreateDirectory(target);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(root, "layouts", "sales", "invoice.lst"), "invoice");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(root, "images", "logo.png"), "logo");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(root, "xd.ini"), "ini");
+
+                var screen = new ExportChooserViewModel(root);
+                Assert.False(screen.CanExport(out string message));
+                Assert.NotEmpty(message);
+                screen.Resources.Single(x => x.Name == "layouts").IsChecked = true;
+                screen.Resources.Single(x => x.Name == "xd.ini").IsChecked = true;
+                Assert.Equal(screen.Resources.Single(x => x.Name == "sales").Id, screen.Resources.Single(x => x.Name == "invoice.lst").ParentId);
+                Assert.True(screen.CanExport(out message));
+
+                screen.Export(new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true }, target);
+                using (var zip = System.IO.Compression.ZipFile.OpenRead(System.IO.Path.Combine(target, ExportChooserViewModel.PackageName)))
+                    Assert.Equal(new[] { "layouts/sales/invoice.lst", "xd.ini" }, zip.Entries.Select(x => x.FullName).OrderBy(x => x));
+            }
+            finally
+            {
+                System.IO.Directory.Delete(root, true);
+                System.IO.Directory.Delete(target, true);
+            }
+        }
+    }
+}
