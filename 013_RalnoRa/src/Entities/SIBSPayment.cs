@@ -54,6 +54,9 @@ namespace RalnoRa.Entities
         /// <summary>Days a Multibanco reference stays payable.</summary>
         public int MinimumExpirationDays { get; set; } = 1;
 
+        /// <summary>An account is linked: its access token was kept (the SIBS wizard's SaveConfiguration).</summary>
+        [JsonIgnore] public bool HasConfiguration => !string.IsNullOrEmpty(Token);
+
         [JsonIgnore] public bool LoginCard { get; set; }
         [JsonIgnore] public bool ConfigurationCard { get; set; }
         [JsonIgnore] public bool ResetPassword { get; set; }

@@ -14,9 +14,9 @@ namespace RalnoRa.Utils
     {
         private static readonly byte[] Salt = Encoding.UTF8.GetBytes("RalnoRa.SimpleCrypt");
 
-        public static string Encrypt(string text, string passphrase)
+        public static string Encrypt(string value, string passphrase)
         {
-            if (string.IsNullOrEmpty(text)) return text;
+            if (string.IsNullOrEmpty(value)) return value;
             using (Aes aes = CreateAes(passphrase))
             {
                 aes.GenerateIV();
@@ -25,7 +25,7 @@ namespace RalnoRa.Utils
                     output.Write(aes.IV, 0, aes.IV.Length);
                     using (CryptoStream crypto = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write))
                     {
-                        byte[] plain = Encoding.UTF8.GetBytes(text);
+                        byte[] plain = Encoding.UTF8.GetBytes(value);
                         crypto.Write(plain, 0, plain.Length);
                     }
                     return Convert.ToBase64String(output.ToArray());

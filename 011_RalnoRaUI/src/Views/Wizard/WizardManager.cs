@@ -115,7 +115,7 @@ namespace RalnoRa.GC.Views.Wizard
         /// opens the dialog modally. _barItems is never filled on this path, so no sequence bar is
         /// shown.
         /// </summary>
-        protected void ShowDialog( string wizardTitle, int slideWidth = 0, int slideHeight = 0, bool showNavigation = true, bool allowCancel = true, bool allowSlideSequenceItemLink = true )
+        protected void ShowDialog( string wizardTitle, int slideWidth = 0, int slideHeight = 0, bool cancel_button = true, bool dialog_button = true, bool use_wizard_finish = true )
         {
             if( _slidesToCreate != null && _slidesToCreate.Count > 0 )
             {
@@ -137,7 +137,7 @@ namespace RalnoRa.GC.Views.Wizard
                         ButtonFinishVisibility = Visibility.Visible;
                     }
 
-                    _wizardSlider = new WizardSlider( this, wizardTitle, showNavigation, allowCancel, _barItems, allowSlideSequenceItemLink );
+                    _wizardSlider = new WizardSlider( this, wizardTitle, cancel_button, dialog_button, _barItems, use_wizard_finish );
                     _wizardSlider.SetSlideWidthAndHeight( slideWidth, slideHeight );
                     _wizardSlider.ShowDialog();
                 }
@@ -322,18 +322,18 @@ namespace RalnoRa.GC.Views.Wizard
 
         #region IWizardObject Methods
 
-        protected IWizardObject getWizardObject( string keyId )
+        protected IWizardObject getWizardObject( string key_id )
         {
-            return _slidesToCreate.FirstOrDefault( x => x.KeyId == keyId );
+            return _slidesToCreate.FirstOrDefault( x => x.KeyId == key_id );
         }
 
         #endregion IWizardObject Methods
 
         #region IWizardSlide Methods
 
-        protected IWizardSlide getWizardSlide( string keyId )
+        protected IWizardSlide getWizardSlide( string key_id )
         {
-            return _slidesCreated.FirstOrDefault( x => x.KeyId == keyId );
+            return _slidesCreated.FirstOrDefault( x => x.KeyId == key_id );
         }
 
         #endregion IWizardSlide Methods
