@@ -7,7 +7,7 @@ namespace RalnoRa.Utils
     /// property (path) that holds the key and whether the link is shown.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
-    public class EntityTypeAttribute : Attribute
+    public class EntityTypeAttribute : Attribute, EntityType
     {
         public EntityTypeAttribute(Type entityType, string keyProperty) : this(entityType, keyProperty, false)
         {
@@ -25,5 +25,16 @@ namespace RalnoRa.Utils
         public string KeyProperty { get; private set; }
 
         public bool ShowLink { get; private set; }
+
+        Type EntityType.Type => EntityType;
+    }
+
+    /// <summary>
+    /// The linked entity type of an EntityTypeAttribute, as the code that scans a property's
+    /// attributes reads it (obj is EntityType, .Type).
+    /// </summary>
+    public interface EntityType
+    {
+        Type Type { get; }
     }
 }
