@@ -19,7 +19,8 @@ namespace Enterprise.Tests.GC
     /// active communication without them; the digital archive's folder dialog refuses a name its
     /// parent folder already holds; the shortcut keys screen gives an operation a new combination,
     /// takes one away and puts a screen's defaults back; the export of resources packs the folders
-    /// and files checked, with their paths below the installation folder.
+    /// and files checked, with their paths below the installation folder; the treasury's starter
+    /// records picked are made once, an account with the type it names.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigScreensJobTests
@@ -198,6 +199,41 @@ namespace Enterprise.Tests.GC
             {
                 System.IO.Directory.Delete(root, true);
                 System.IO.Directory.Delete(target, true);
+            }
+        }
+
+        [Fact]
+        public void PickedTreasuryStarterRecordsAreMadeOnce()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                var data = new List<TreasuryBaseDataObject>
+                {
+                    new TreasuryBaseDataObject("Bank", "", EnumTreasuryBaseData.Type),
+                    new TreasuryBaseDataObject("Main bank", "Current account", EnumTreasuryBaseData.Account, "Bank"),
+                    new TreasuryBaseDataObject("Till", "Cash", EnumTreasuryBaseData.Account, "Cash"),
+                    new TreasuryBaseDataObject("Sales", "Sales income", EnumTreasuryBaseData.Heading),
+                    new TreasuryBaseDataObject("Rent", "Office rent", EnumTreasuryBaseData.Heading),
+                    new TreasuryBaseDataObject("Services", "Services", EnumTreasuryBaseData.Category)
+                };
+                bool closed = false;
+                var screen = new BusinessAccountBaseDataSelectionViewModel(data, 1);
+                screen.RequestDialogResult += (s, e) => closed = true;
+                screen.GridBaseDataAccountsGridHeaderIsChecked = true;
+                screen.GridBaseDataHeadingsGridHeaderIsChecked = true;
+                screen.HeadingsData[1].Ispicked = false;
+                screen.SaveBaseData();
+                Assert.True(closed);
+                new BusinessAccountBaseDataSelectionViewModel(data, 1).SaveBaseData();
+
+                var types = new RalnoRa.GC.Core.Presenter.AccountTypePresenter().GetEntityList();
+                Assert.Equal(new[] { "Bank", "Cash" }, types.Select(x => x.Description).OrderBy(x => x));
+                var accounts = new BusinessAccountProvider().GetAll();
+                Assert.Equal(new[] { "Main bank", "Till" }, accounts.Select(x => x.Name).OrderBy(x => x));
+                Assert.Equal(types.Single(x => x.Description == "Cash").Id, accounts.Single(x => x.Name == "Till").Type);
+                Assert.Equal(new[] { "Sales" }, new RalnoRa.Business.AccountHeadingBO().GetAllAccountHeadings().Select(x => x.Name));
+                Assert.Empty(new RalnoRa.Business.AccountCategoriesBO().GetAllAccountCategories() ?? new List<AccountCategoriesBE>());
             }
         }
     }
