@@ -39,6 +39,18 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// The text of a short message.
 		/// </summary>
-		Sms = 8
+		Sms = 8,
+		/// <summary>
+		/// A layout for any record (the task window offers these and the tasks' own).
+		/// </summary>
+		General = 9,
+		/// <summary>
+		/// A layout of a user task.
+		/// </summary>
+		Task = 10,
+		/// <summary>
+		/// The slip a cash movement is printed on at the closure printer (the ledger's talon list).
+		/// </summary>
+		Miverio = List
 	};
 }

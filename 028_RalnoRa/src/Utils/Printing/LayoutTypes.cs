@@ -29,6 +29,10 @@ namespace RalnoRa.Utils.Printing
 		/// <summary>
 		/// A print layout (list and label).
 		/// </summary>
-		Print = ListAndLabel
+		Print = ListAndLabel,
+		/// <summary>
+		/// Identifies a layout that prints one record (a user task).
+		/// </summary>
+		Document = 4
 	};
 }
