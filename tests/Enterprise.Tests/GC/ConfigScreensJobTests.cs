@@ -20,7 +20,8 @@ namespace Enterprise.Tests.GC
     /// parent folder already holds; the shortcut keys screen gives an operation a new combination,
     /// takes one away and puts a screen's defaults back; the export of resources packs the folders
     /// and files checked, with their paths below the installation folder; the treasury's starter
-    /// records picked are made once, an account with the type it names.
+    /// records picked are made once, an account with the type it names; the generic scales screen
+    /// stores the order of the scales and removes a scale with its settings.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigScreensJobTests
@@ -234,6 +235,44 @@ namespace Enterprise.Tests.GC
                 Assert.Equal(types.Single(x => x.Description == "Cash").Id, accounts.Single(x => x.Name == "Till").Type);
                 Assert.Equal(new[] { "Sales" }, new RalnoRa.Business.AccountHeadingBO().GetAllAccountHeadings().Select(x => x.Name));
                 Assert.Empty(new RalnoRa.Business.AccountCategoriesBO().GetAllAccountCategories() ?? new List<AccountCategoriesBE>());
+            }
+        }
+
+        [Fact]
+        public void GenericScalesAreOrderedAndRemoved()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                var manager = new RalnoRa.Scales.GenericScaleManager();
+                var config = new ConfigProvider();
+                foreach (var name in new[] { "Counter", "Deli", "Bakery" })
+                    config.Save(new RalnoRa.Scales.ScaleDriverConfig { ScaleGuid = System.Guid.NewGuid(), IdDriver = "Dibal", ScaleName = name });
+                manager.SetScales(null);
+                try
+                {
+                    var screen = new ConfigGenericScalesViewModel();
+                    Assert.Equal(3, screen.Scales.Count);
+                    screen.SelectedScale = screen.Scales.Single(x => x.ScaleName == "Bakery");
+                    screen.MoveUp();
+                    screen.MoveUp();
+                    screen.SaveScaleOrder();
+                    manager.SetScales(null);
+                    var order = new ConfigGenericScalesViewModel().Scales.Select(x => x.ScaleName).ToList();
+                    Assert.Equal("Bakery", order[0]);
+                    Assert.Equal(3, order.Count);
+
+                    var other = new ConfigGenericScalesViewModel();
+                    other.SelectedScale = other.Scales[0];
+                    other.DeleteScale();
+                    Assert.DoesNotContain(other.Scales, x => x.ScaleName == "Bakery");
+                    manager.SetScales(null);
+                    Assert.Equal(2, new ConfigGenericScalesViewModel().Scales.Count);
+                }
+                finally
+                {
+                    manager.SetScales(null);
+                }
             }
         }
     }
