@@ -37,6 +37,10 @@ namespace RalnoRa.GC.Core.ViewModel
         public event EventHandler<RequestNewClipboardImportModelEventArgs> RequestClipboardImport;
         public event EventHandler<PasswordSelectionEventArgs> RequestPasswordSelection;
         public event EventHandler<RequestGridSelectedItemEventArgs> RequestGridLedgerDocumentsSelectedItem;
+        /// <summary>Asks the screen for the print jobs of a movement (the retail movement screen shows the printing options).</summary>
+        public event EventHandler<PrintLayoutOptsRequestEventArgs> PrintLayoutOptsRequest;
+        /// <summary>Asks the screen for a count of the amount by payment type (as the cashier screens do).</summary>
+        public event EventHandler<ShowPaymentTypeCountEventArgs> ShowPaymentTypeCountRequest;
 
         /// <summary>The account shown; a password protected one is shown once its password is given.</summary>
         public int BusinessAccountId
@@ -72,6 +76,20 @@ namespace RalnoRa.GC.Core.ViewModel
         }
 
         public List<BusinessAccountLedgerBE> SelectedDocuments { get; set; }
+
+        /// <summary>The date of the movement in the form (today when there is none).</summary>
+        public DateTime CreationDate
+        {
+            get { return _model?.CreationDate ?? DateTime.Today; }
+            set { if (_model != null) _model.CreationDate = value; RaisePropertyChanged("CreationDate"); }
+        }
+
+        /// <summary>The payment date of the movement in the form (today when there is none).</summary>
+        public DateTime PaymentDate
+        {
+            get { return _model?.PaymentDate ?? DateTime.Today; }
+            set { if (_model != null) _model.PaymentDate = value; RaisePropertyChanged("PaymentDate"); }
+        }
 
         public List<Layout> Layouts => _layouts ?? (_layouts = new LayoutProvider().GetAll(typeof(BusinessAccountLedgerBE)));
 
