@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using RalnoRa.Entities;
+using ExternalAccessHelper = RalnoRa.Entities.ExternalAccessBE;
 
 namespace RalnoRa.GC.Views
 {
