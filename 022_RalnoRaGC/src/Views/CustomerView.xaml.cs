@@ -30,7 +30,7 @@ using RalnoRa.GC.Views.CustomControls;
 
 namespace RalnoRa.GC.Views
 {
-    public partial class CustomerView : UserControl, IView<CustomerViewModel>, ISubscriber
+    public partial class CustomerView : UserControl, IView<CustomerViewModel>, IViewConfig, ISubscriber
     {
         #region Variables
 
@@ -127,6 +127,15 @@ namespace RalnoRa.GC.Views
         }
 
 
+
+        /// <summary>
+        /// The customer screen inside a dialog window of its own (a document's new issuer): the window closes when
+        /// the screen asks to be closed (ForceCloseAfterSave, once the entity is saved).
+        /// </summary>
+        public CustomerView(Window window, CustomerViewModel ViewModel) : this(ViewModel)
+        {
+            _viewModel.ViewClosureRequest += (sender, e) => window.Close();
+        }
 
         private void ViewModel_OpenSensitiveDataConfigViewRequest(object sender, EventArgs e)
         {

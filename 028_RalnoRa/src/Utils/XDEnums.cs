@@ -118,6 +118,8 @@ namespace RalnoRa.Utils
     {
         bool HasError { get; }
         string Error { get; set; }
+        /// <summary>A message that lets the row be kept (null or empty for none).</summary>
+        string Warning { get; }
     }
 
 	public interface IDataEvents
@@ -417,7 +419,14 @@ namespace RalnoRa.Utils
 		Minconsumo = 110,
 		VendingMachine = 111,
 		VendingMachineItem = 112,
-		ColoredProduct = 113
+		ColoredProduct = 113,
+		// The goods kinds the item choosers of the production/purchase wizards offer are all
+		// plain items here; their composed items are the composites.
+		Sales = Normal,
+		Merchandice = Normal,
+		Purchase = Normal,
+		ElectronicItems = Normal,
+		Composed = Composite
     }
 
 	public enum ItemVisibility
@@ -616,7 +625,10 @@ namespace RalnoRa.Utils
 	public enum OptionRecalcStock
 	{
 		RecalculationIntegrate=1,
-		RecalculationAccumulated=2
+		RecalculationAccumulated=2,
+		LastAndAverageCostPrice=3,
+		Batches=4,
+		ItemIssues=5
 	}
 
 	/// <summary>
@@ -907,7 +919,9 @@ namespace RalnoRa.Utils
 		ItemsCreatedIntervalDates = 2,
 		ItemsTempPrices = 3,
 		ItemsPromoPrices = 4,
-		NoneCriteria = 0
+		NoneCriteria = 0,
+		/// <summary>The labels of a line follow the item's stock in the chosen warehouse.</summary>
+		WarehouseQuantity = 5
 	}
 
 	/// <summary>
@@ -939,7 +953,8 @@ namespace RalnoRa.Utils
 	{
 		[EnumDisplayName(39762)] Standby = 0,
 		[EnumDisplayName(39763)] Processing = 1,
-		[EnumDisplayName(39764)] Finalized = 2
+		[EnumDisplayName(39764)] Finalized = 2,
+		ToDo = Standby
 	}
 	
 	[TypeConverter(typeof(EnumTypeConverter))]
@@ -1309,7 +1324,10 @@ namespace RalnoRa.Utils
 	public enum StockCalculusDefinition
 	{
 		[EnumDisplayName(39021)] DocumentType = 1,
-		[EnumDisplayName(39022)] Detail
+		[EnumDisplayName(39022)] Detail,
+		// The stock recalculation's rebuild: valued (quantities and values) or quantities only.
+		Valued = 3,
+		Quantity = 4
 	}
 
 	[TypeConverter(typeof(EnumTypeConverter))]

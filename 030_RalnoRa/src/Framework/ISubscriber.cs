@@ -39,6 +39,12 @@ namespace RalnoRa.Framework
         Create = 1,
         Update = 2,
         Delete = 3,
-        Reload = 4
+        Reload = 4,
+        /// <summary>An entity edited: the same notice as Update (PreferencesView sends Update, the customer screen reads Edit).</summary>
+        Edit = Update,
+        /// <summary>An entity made: the same notice as Create.</summary>
+        New = Create,
+        Modified = 5,
+        Reassign = 6
     }
 }
