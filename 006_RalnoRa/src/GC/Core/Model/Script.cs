@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using RalnoRa.Utils;
 
@@ -30,5 +31,9 @@ namespace RalnoRa.Entities
 
         [Browsable(false)]
         public PermissionTypes PermissionType { get; set; }
+
+        /// <summary>The ranges of ScriptData the live script editor keeps read-only.</summary>
+        [Browsable(false)]
+        public List<ReadOnlyBlock> BaseBlocks { get; set; } = new List<ReadOnlyBlock>();
     }
 }

@@ -113,6 +113,16 @@ namespace RalnoRa.GC.Core.ViewModel
             return true;
         }
 
+        /// <summary>Whether the phone box (true) or the mobile phone box (false) of the settings shows its text.</summary>
+        public bool IsPhoneNumberTextShown { get; private set; }
+
+        /// <summary>Shows the text of the phone box (true) or of the mobile phone box (false).</summary>
+        public void ShowPhoneText(bool phoneNumber)
+        {
+            IsPhoneNumberTextShown = phoneNumber;
+            RaisePropertyChanged("IsPhoneNumberTextShown");
+        }
+
         public void OnRequestAdvancedSettings()
         {
             Raise(RequestAdvancedSettings);
