@@ -12,7 +12,7 @@ namespace RalnoRa.Entities
     {
         public string Id => "PaymentStatusNotificationConfig";
 
-        public string SecondaryId => null;
+        public string SecondaryId => string.Empty;
 
         public string Serialize()
         {

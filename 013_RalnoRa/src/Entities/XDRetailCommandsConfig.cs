@@ -13,7 +13,7 @@ namespace RalnoRa.Entities
     {
         public string Id => "XDRetailCommandsConfig";
 
-        public string SecondaryId => null;
+        public string SecondaryId => string.Empty;
 
         public ObservableCollection<XDRetailCommands> ListCommands { get; set; } = new ObservableCollection<XDRetailCommands>();
 

@@ -22,7 +22,7 @@ namespace RalnoRa.GC.Core.Model
         public string Id => "SalesGridLayoutSettings";
 
         [JsonIgnore]
-        public string SecondaryId { get; private set; }
+        public string SecondaryId { get; private set; } = string.Empty;
 
         public Dictionary<int, Dictionary<string, double>> DicConfiguration { get; set; } = new Dictionary<int, Dictionary<string, double>>();
 

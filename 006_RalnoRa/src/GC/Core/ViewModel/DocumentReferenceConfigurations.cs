@@ -21,7 +21,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public string Id => "DocumentReferenceConfigurations_" + _relationType;
 
-        public string SecondaryId => SystemSettings.CurrentUser?.Id.ToString();
+        public string SecondaryId => SystemSettings.CurrentUser?.Id.ToString() ?? string.Empty;
 
         public int DocumentTypeId { get; set; }
 
