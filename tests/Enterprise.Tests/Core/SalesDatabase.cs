@@ -101,7 +101,20 @@ namespace Enterprise.Tests.Core
                 XDCrypt.KeysPath = _keysPath;
                 Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
                 MySqlConnector.MySqlConnection.ClearAllPools();
-                Directory.Delete(_folder, true);
+                // A screen's background work (the cloud console's sync, logs) may still be writing into the
+                // folder for a moment: the delete is tried again before it fails.
+                for (int attempt = 1; ; attempt++)
+                {
+                    try
+                    {
+                        Directory.Delete(_folder, true);
+                        break;
+                    }
+                    catch (IOException) when (attempt < 10)
+                    {
+                        System.Threading.Thread.Sleep(200);
+                    }
+                }
                 Constant.PathConfig = _paths[0];
                 Constant.PathDatabase = _paths[1];
                 Constant.PathLog = _paths[2];
