@@ -199,7 +199,8 @@ namespace RalnoRa.Data
                 
                 try
                 {
-                    parameters[0] = _currentDb.CreateParameter("@p_id", userGroup.Id);
+                    // A new group (Id 0) is numbered by the database: SQLite would store the 0 itself.
+                    parameters[0] = _currentDb.CreateParameter("@p_id", userGroup.Id == 0 ? (object)DBNull.Value : userGroup.Id);
                     parameters[1] = _currentDb.CreateParameter("@p_description", userGroup.Description);
                     _currentDb.StartTransaction();
                     DataRow rows = _currentDb.GetDataRow(query, parameters);

@@ -15,8 +15,8 @@ namespace Enterprise.Tests.XRest
 {
     /// <summary>
     /// Jobs of the POS's configuration screens, on a SQLite sales database: the Angola VAT
-    /// migration the wizard runs, the data operation log of the data protection settings, and the
-    /// password of a business account.
+    /// migration the wizard runs, new user groups with their permissions, the data operation log of the data
+    /// protection settings, and the password of a business account.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ConfigJobsTests : IDisposable
@@ -56,6 +56,26 @@ namespace Enterprise.Tests.XRest
             var settings = new XConfigMisc();
             new ConfigProvider(_db.Context).Get(settings);
             Assert.Equal(14m, settings.DeductibleTax);
+        }
+
+        [Fact]
+        public void NewUserGroupsAreNumberedWithTheirOwnPermissions()
+        {
+            // As the POS's user group form saves a new group (UserGroupEditUI: a provider on a clone of the database).
+            var groups = new UserGroupProvider(_db.Context.Clone());
+            int admins = groups.GetAll().Count;
+            var cashiers = new UserGroupBE { Description = "Caixas" };
+            cashiers.Permissions["Sales"] = new UserActionConfigBE { ActionId = 7, ActionKey = "Sales" };
+            var waiters = new UserGroupBE { Description = "Empregados" };
+            Assert.True(groups.Save(cashiers, true));
+            Assert.True(groups.Save(waiters, true));
+
+            Assert.NotEqual(0, cashiers.Id);
+            Assert.NotEqual(cashiers.Id, waiters.Id);
+            Assert.Equal(admins + 2, groups.GetAll().Count);
+            Assert.Equal("Caixas", groups.Get(cashiers.Id).Description);
+            Assert.Equal(new[] { "Sales" }, groups.Get(cashiers.Id).Permissions.Keys);
+            Assert.Empty(groups.Get(waiters.Id).Permissions);
         }
 
         [Fact]
