@@ -50,7 +50,7 @@ namespace XRest
 						Description = Language.Translate(43784),
 						Caption = Language.Translate(43784),
 						Value = 1,
-						ParamHolder = "@businessaccount",
+						ParamHolder = "@businessAccount",
 						Dynamic = false,
 						ShowOnWidget = true,
 						ValueList = this.LoadBusinessAccountValuesParams(),										

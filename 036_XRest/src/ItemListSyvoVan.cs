@@ -102,11 +102,11 @@ namespace XRest
                                 LEFT JOIN
                             xconfigtaxes ON xconfigtaxesgroups.taxid = xconfigtaxes.id
                         WHERE
-                            (CAST(keyid AS SIGNED) < 9000
-                                OR CAST(keyid AS SIGNED) > 9100)
+                            (CAST(items.keyid AS SIGNED) < 9000
+                                OR CAST(items.keyid AS SIGNED) > 9100)
                             AND items.ItemType <> {(int)ItemType.VendingMachine} AND items.ItemType <> {(int)ItemType.VendingMachineItem} and items.ItemType <> { (int)ItemType.ColoredProduct}
                         ORDER BY CASE
-                            WHEN CAST(keyid AS SIGNED) > 0 THEN CAST(keyid AS SIGNED)
+                            WHEN CAST(items.keyid AS SIGNED) > 0 THEN CAST(items.keyid AS SIGNED)
                             ELSE 999999999
                         END";
 
@@ -139,11 +139,11 @@ namespace XRest
                                 LEFT JOIN
                             xconfigtaxes ON xconfigtaxesgroups.taxid = xconfigtaxes.id
                         WHERE
-                            (CAST(keyid AS Integer) < 9000
-                                OR CAST(keyid AS Integer) > 9100)
+                            (CAST(items.keyid AS Integer) < 9000
+                                OR CAST(items.keyid AS Integer) > 9100)
                             AND items.ItemType <> {(int)ItemType.VendingMachine} AND items.ItemType <> {(int)ItemType.VendingMachineItem} and items.ItemType <> { (int)ItemType.ColoredProduct}
                         ORDER BY CASE
-                            WHEN CAST(keyid AS Integer) > 0 THEN CAST(keyid AS Integer)
+                            WHEN CAST(items.keyid AS Integer) > 0 THEN CAST(items.keyid AS Integer)
                             ELSE 999999999
                         END";
 

@@ -295,8 +295,8 @@ namespace XRest
             ELSE 0.000000
         END ) AS Qnt,
         ( CASE 
-            WHEN Doctype.CashierFlow = 1 THEN( DocumentsBodys.TotalAmount ) 
-            WHEN Doctype.CashierFlow = 2 THEN( ( -1 ) * ( DocumentsBodys.TotalAmount ) ) 
+            WHEN Doctype.CashierFlow = 1 THEN( DocumentsBodys.TotalAmount + 0.000000 ) 
+            WHEN Doctype.CashierFlow = 2 THEN( ( -1 ) * ( DocumentsBodys.TotalAmount + 0.000000 ) ) 
             ELSE 0.000000
         END ) AS Total
    FROM DocumentsBodys

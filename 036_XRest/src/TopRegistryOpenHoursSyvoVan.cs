@@ -379,11 +379,11 @@ namespace XRest
                     "DocumentsBodys.DocumentTypeId,        DocumentsBodys.CreationDate,        STRFTIME( '%H', DocumentsBodys.CreationDate ) AS HoursRange,            " +
                     "CASE                 WHEN CAST ( STRFTIME( '%M', DocumentsBodys.CreationDate )  AS SIGNED ) < 30 THEN 0   " +
                     "ELSE 30             END AS MinutsRange,        " +
-                    "( CASE                 WHEN DocType.CashierFlow = 1 THEN( CASE WHEN DocType.InvoiceType <> 'CAS' THEN TotalAmount ELSE 0 END )   " +
-                    "WHEN DocType.CashierFlow = 2 THEN( ( -1 )  *( CASE WHEN DocType.InvoiceType <> 'CAS' THEN TotalAmount ELSE 0 END )  )   " +
+                    "( CASE                 WHEN DocType.CashierFlow = 1 THEN( CASE WHEN DocType.InvoiceType <> 'CAS' THEN TotalAmount ELSE 0 END + 0.000000 )   " +
+                    "WHEN DocType.CashierFlow = 2 THEN( ( -1 )  *( CASE WHEN DocType.InvoiceType <> 'CAS' THEN TotalAmount ELSE 0 END + 0.000000 )  )   " +
                     "ELSE 0.000         END )  AS Total,       " +
-                    "( CASE                 WHEN DocType.CashierFlow = 1 THEN( CASE WHEN DocType.InvoiceType = 'CAS' THEN TotalAmount ELSE 0 END )   " +
-                    "WHEN DocType.CashierFlow = 2 THEN( ( -1 )  *( CASE WHEN DocType.InvoiceType = 'CAS' THEN TotalAmount ELSE 0 END )  )    " +
+                    "( CASE                 WHEN DocType.CashierFlow = 1 THEN( CASE WHEN DocType.InvoiceType = 'CAS' THEN TotalAmount ELSE 0 END + 0.000000 )   " +
+                    "WHEN DocType.CashierFlow = 2 THEN( ( -1 )  *( CASE WHEN DocType.InvoiceType = 'CAS' THEN TotalAmount ELSE 0 END + 0.000000 )  )    " +
                     "ELSE 0.000         END )  AS TotalCashier   FROM DocumentsBodys        LEFT JOIN XConfigDocumentsTypes AS DocType               ON DocType.Id = DocumentsBodys.DocumentTypeId        " +
                     "LEFT JOIN XConfigDocumentsSeries               ON XConfigDocumentsSeries.Id = DocumentsBodys.SerieId  WHERE   (  " +
                     "(DATE(DocumentsBodys.CreationDate) >= DATE(@initialDate) AND DATE(DocumentsBodys.CreationDate) <= DATE(@finalDate))  " +

@@ -387,8 +387,8 @@ namespace XRest
 	DocBody.ItemKeyId,
     DocBody.ItemDescription,
 	sum( CASE 
-        WHEN Doctype.CashierFlow = 1 THEN( DocBody.Quantity)
-        WHEN Doctype.CashierFlow = 2 THEN( ( -1 )  *( DocBody.Quantity) )
+        WHEN Doctype.CashierFlow = 1 THEN( DocBody.Quantity + 0.000000)
+        WHEN Doctype.CashierFlow = 2 THEN( ( -1 )  *( DocBody.Quantity + 0.000000) )
         ELSE 0.000
     END )  AS ItemQuantity,
 	round(DocBody.RetailPrice,2) as RetailPrice,

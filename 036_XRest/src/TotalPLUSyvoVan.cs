@@ -187,8 +187,8 @@ namespace XRest
     IFNULL(IG.Id,9999) AS GroupId,
     IFNULL(IG.Description,'Desconhecido') AS GroupDescription,
     ( CASE 
-        WHEN Doctype.CashierFlow = 1 THEN( DocBody.Quantity )
-        WHEN Doctype.CashierFlow = 2 THEN( ( -1 ) * ( DocBody.Quantity )  )
+        WHEN Doctype.CashierFlow = 1 THEN( DocBody.Quantity + 0.000000 )
+        WHEN Doctype.CashierFlow = 2 THEN( ( -1 ) * ( DocBody.Quantity + 0.000000 )  )
         ELSE 0.000
     END )  AS Qnt,
     TaxValue,

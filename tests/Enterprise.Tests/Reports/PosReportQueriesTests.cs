@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Enterprise.Tests.Core;
+using RalnoRa.Business;
+using RalnoRa.Utils;
+using XRest;
+using Xunit;
+
+namespace Enterprise.Tests.Reports
+{
+    /// <summary>
+    /// Every POS report (036's SyvoVanBase classes) run as the report screen runs it (VerifyParameters, then Refresh,
+    /// default period: today) on a new SQLite sales database with the day's sales saved as the POS saves them.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class PosReportQueriesTests : IDisposable
+    {
+        private readonly SalesDatabase _db = new SalesDatabase();
+
+        public void Dispose() => _db.Dispose();
+
+        private void Sale(params (string Item, decimal Quantity, decimal Discount)[] lines)
+        {
+            SalesDocumentManager sale = SalesJobsTests.NewSale(_db.Context);
+            foreach (var (item, quantity, discount) in lines)
+                SalesJobsTests.AddLine(sale, item, quantity, discount);
+            sale.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            sale.Calculate();
+            Assert.True(sale.Save());
+        }
+
+        /// <summary>
+        /// Each report's query runs; the reports of the day's lines keep the fractions of the figures (item B: 1.5
+        /// sold for 6.75, the day 36.75) where a whole figure comes first (SQLite types a computed column by its
+        /// first row).
+        /// </summary>
+        [Fact]
+        public void EveryPosReportRunsOnSqliteWithTheDaysFigures()
+        {
+            Sale(("A", 1m, 0m));
+            Sale(("A", 2m, 0m), ("B", 1.5m, 10m));
+
+            // AgeBalancesSyvoVan is left out: its SQL (MySQL and SQLite alike) reads CheckingAccountCustomers.MovementType, a column no schema of the program has.
+            var byItem = new Dictionary<Type, string[]>
+            {
+                [typeof(TotalPLUSyvoVan)] = new[] { "Qnt", "Total" },
+                [typeof(TotalItemsByItemGroupSyvoVan)] = new[] { "ItemQuantity", "Total" },
+                [typeof(SalesBySalesmanSyvoVan)] = new[] { "Qnt", "Total" },
+            };
+            var dayTotal = new[] { typeof(TopRegistryOpenHoursSyvoVan), typeof(TopEmployeeOpeningSyvoVan), typeof(TotalBySalesmanSyvoVan) };
+
+            var failures = new List<string>();
+            foreach (Type type in typeof(SyvoVanBase).Assembly.GetTypes()
+                .Where(t => t.IsSubclassOf(typeof(SyvoVanBase)) && !t.IsAbstract && t != typeof(AgeBalancesSyvoVan)).OrderBy(t => t.Name))
+            {
+                try
+                {
+                    var report = (SyvoVanBase)Activator.CreateInstance(type);
+                    report.VerifyParameters();
+                    report.Refresh();
+                    var rows = report.ValuesTable?.Rows.Cast<DataRow>().ToList() ?? new List<DataRow>();
+                    if (byItem.TryGetValue(type, out string[] columns))
+                    {
+                        DataRow b = rows.Single(r => r["ItemKeyId"].ToString() == "B");
+                        var figures = columns.Select(c => Convert.ToDecimal(b[c])).ToArray();
+                        if (!figures.SequenceEqual(new[] { 1.5m, 6.75m }))
+                            failures.Add(type.Name + ": item B " + string.Join(" ", figures));
+                    }
+                    if (dayTotal.Contains(type) && rows.Sum(r => Convert.ToDecimal(r["Total"])) != 36.75m)
+                        failures.Add(type.Name + ": day " + rows.Sum(r => Convert.ToDecimal(r["Total"])));
+                }
+                catch (Exception ex)
+                {
+                    failures.Add(type.Name + ": " + (ex.InnerException ?? ex).Message);
+                }
+            }
+            Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
+        }
+    }
+}
