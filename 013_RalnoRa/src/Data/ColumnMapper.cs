@@ -42,7 +42,8 @@ namespace RalnoRa.Data
         public static int Save(DbUniversal db, string table, object entity, string keyColumn, bool isNew, Func<string, string> propertyName = null)
         {
             List<Tuple<string, PropertyInfo>> columns = ColumnProperties(db, table, entity.GetType(), propertyName);
-            IDbDataParameter[] parameters = columns.Select(c => (IDbDataParameter)db.CreateParameter("@p_" + c.Item1, ToDb(c.Item2.GetValue(entity)))).ToArray();
+            // A new record's key 0 goes as NULL, so the database numbers it (SQLite would store the 0 itself).
+            IDbDataParameter[] parameters = columns.Select(c => (IDbDataParameter)db.CreateParameter("@p_" + c.Item1, isNew && c.Item1.Equals(keyColumn, StringComparison.OrdinalIgnoreCase) && Equals(c.Item2.GetValue(entity), 0) ? DBNull.Value : ToDb(c.Item2.GetValue(entity)))).ToArray();
             string sql = isNew
                 ? "INSERT INTO " + table + " (" + string.Join(", ", columns.Select(c => c.Item1)) + ") VALUES (" + string.Join(", ", columns.Select(c => "@p_" + c.Item1)) + ");"
                 : "UPDATE " + table + " SET " + string.Join(", ", columns.Where(c => !c.Item1.Equals(keyColumn, StringComparison.OrdinalIgnoreCase)).Select(c => c.Item1 + " = @p_" + c.Item1))

@@ -7038,9 +7038,10 @@ values(
 				myParms[62] = new SqliteParameter("@p_icCustomerKeyId", user.ICCustomerKeyId);
 				myParms[63] = new SqliteParameter("@p_startupPasswordRequest", user.StartupPasswordRequest);
 				myParms[64] = new SqliteParameter("@p_isAdmin", user.IsAdmin);
-				myParms[65] = new SqliteParameter("@p_pictureId", user.PictureId);
-				myParms[66] = new SqliteParameter("@p_thumbId", user.ThumbId);
-				myParms[67] = new SqliteParameter("@p_schedulerResource", user.SchedulerResource);
+				// The Guids go as text, the form UserSelect reads back (a Guid parameter is stored as a blob).
+				myParms[65] = new SqliteParameter("@p_pictureId", user.PictureId.ToString());
+				myParms[66] = new SqliteParameter("@p_thumbId", user.ThumbId.ToString());
+				myParms[67] = new SqliteParameter("@p_schedulerResource", user.SchedulerResource.ToString());
 				myParms[68] = new SqliteParameter("@p_isPublicRelations", user.IsPublicRelations);
 				myParms[69] = new SqliteParameter("@p_schedulerOwnEvents", user.SchedulerOwnEvents);
 				

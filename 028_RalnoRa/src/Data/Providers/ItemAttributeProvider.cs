@@ -106,9 +106,8 @@ namespace RalnoRa.Data.Providers
 			try {
 
 				//Delete attribute values first
-				ItemAttributeValueProvider itemAttributeValueProvider = new ItemAttributeValueProvider ();
-				// The value provider is created with the default database, so it only joins this
-				// transaction if that is the same object as _currentDb.
+				// The value provider works in this transaction (on SQLite another connection's write waits for it).
+				ItemAttributeValueProvider itemAttributeValueProvider = new ItemAttributeValueProvider (_currentDb);
 				itemAttributeValueProvider.DeleteFromAttribute (itemAttribute.Id);
 
 				string strDelete = "DELETE FROM ItemAttribute WHERE Id = @p_id";
@@ -138,7 +137,7 @@ namespace RalnoRa.Data.Providers
 
 			try {
 				//attributes
-				ItemAttributeValueProvider itemAttributeValueProvider = new ItemAttributeValueProvider ();
+				ItemAttributeValueProvider itemAttributeValueProvider = new ItemAttributeValueProvider (_currentDb);
 
 				if (isNew) {
 					this.Insert (itemAttribute);

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using Enterprise.Tests.Core;
+using RalnoRa.Data;
+using RalnoRa.Data.Providers;
+using RalnoRa.Entities;
+using Xunit;
+
+namespace Enterprise.Tests.XRest
+{
+    /// <summary>
+    /// The POS's configuration forms save on the SQLite sales database as the forms call their providers:
+    /// a new record (with Id 0 where the form leaves it to the database) and then an edited one, read back.
+    /// </summary>
+    [Collection(CoreSettingsCollection.Name)]
+    public class PosFormsSaveTests : IDisposable
+    {
+        private readonly SalesDatabase _db = new SalesDatabase();
+
+        public void Dispose() => _db.Dispose();
+
+        [Fact]
+        public void FormsStoreNewAndEditedRecords()
+        {
+            var failures = new List<string>();
+            void Case(string name, Func<string> check)
+            {
+                try { string failure = check(); if (failure != null) failures.Add(name + ": " + failure); }
+                catch (Exception e) { failures.Add(name + ": " + e.GetType().Name + " " + e.Message); }
+            }
+            DbUniversal db = _db.Context;
+
+            // UserUI: a new user is saved, then opened again (the login and the user form load it by Id).
+            Case("User", () =>
+            {
+                var users = new UserProvider();
+                int id = Convert.ToInt32(users.GetNextFreeUserId()[0]);
+                users.Save(new UserBE { Id = id, Name = "Maria", GroupId = 1, Password = "" }, true);
+                UserBE user = users.Get(id);
+                if (user?.Name != "Maria") return "new " + user?.Name;
+                user.Name = "Maria Silva";
+                users.Save(user, false);
+                return users.Get(id)?.Name == "Maria Silva" ? null : "edited";
+            });
+
+            // ItemAttributeConfigUI: the attribute and its values on a clone of the database, in one transaction.
+            Case("ItemAttribute", () =>
+            {
+                int id = new ItemAttributeProvider().GetNextFreeId();
+                var size = new ItemAttribute { Id = id, Name = "Size", BarcodeDigits = 2 };
+                size.Values.Add(new ItemAttributeValue { Id = 1, ItemAttributeId = id, Value = "S", Order = 1 });
+                new ItemAttributeProvider(db.Clone()).Save(size, true);
+                ItemAttribute stored = new ItemAttributeProvider().Get(id);
+                if (stored?.Name != "Size" || stored.Values.Count != 1) return "new " + stored?.Values.Count;
+                stored.Name = "Sizes";
+                stored.Values.Add(new ItemAttributeValue { Id = 2, ItemAttributeId = id, Value = "M", Order = 2 });
+                new ItemAttributeProvider(db.Clone()).Save(stored, false);
+                stored = new ItemAttributeProvider().Get(id);
+                if (stored?.Name != "Sizes" || stored.Values.Count != 2) return "edited " + stored?.Values.Count;
+                return new ItemAttributeProvider(db.Clone()).Delete(stored) && new ItemAttributeProvider().Get(id) == null ? null : "deleted";
+            });
+
+            // XConfigDocumentsTypesUI's duplicate: a copy of a type with Id 0 and its own key, twice.
+            Case("DocumentType", () =>
+            {
+                var types = new DocumentTypeProvider();
+                XConfigDocumentsTypesBE invoice = types.Get("FT");
+                foreach (string key in new[] { "FT2", "FT3" })
+                {
+                    XConfigDocumentsTypesBE copy = invoice.Clone();
+                    copy.Id = 0;
+                    copy.KeyId = key;
+                    types.Save(copy, true);
+                }
+                XConfigDocumentsTypesBE second = types.Get("FT2"), third = types.Get("FT3");
+                if (second == null || third == null || second.Id == 0 || second.Id == third.Id) return "new " + second?.Id + " " + third?.Id;
+                second.Description = "Fatura 2";
+                types.Save(second, false);
+                return types.Get(second.Id)?.Description == "Fatura 2" && types.Get("FT").Description == invoice.Description ? null : "edited";
+            });
+
+            // ReasonsCancellationUI: new reasons go with Id 0.
+            Case("ReasonsCancellation", () =>
+            {
+                var reasons = new ReasonsCancellationProvider();
+                reasons.Insert(new ReasonsCancellationBE { Id = 0, Description = "Erro" });
+                reasons.Insert(new ReasonsCancellationBE { Id = 0, Description = "Cliente" });
+                List<ReasonsCancellationBE> all = reasons.GetAll();
+                if (all.Count != 2 || all[0].Id == 0 || all[0].Id == all[1].Id) return "new " + all.Count;
+                all[0].Description = "Erro de registo";
+                reasons.Update(all[0]);
+                return reasons.Get(all[0].Id)?.Description == "Erro de registo" ? null : "edited";
+            });
+
+            // XConfigTaxGroupUI: a new group has Id 0; an edit replaces it.
+            Case("TaxGroup", () =>
+            {
+                var groups = new TaxGroupProvider(db);
+                groups.Save(new XConfigTaxGroupBE { TaxCodeId = 99, TaxTypeKeyId = "IVA", RegionId = 1, TaxId = 1 }, true);
+                XConfigTaxGroupBE group = groups.GetAll().Find(g => g.TaxCodeId == 99);
+                if (group == null || group.Id == 0) return "new " + group?.Id;
+                group.TaxId = 2;
+                groups.Save(group, false);
+                return groups.GetAll().Find(g => g.TaxCodeId == 99)?.TaxId == 2 ? null : "edited";
+            });
+
+            // XConfigPizzaUI: a new rule (Id 0) and its items; an edit writes the items again.
+            Case("PizzaConfig", () =>
+            {
+                var rules = RalnoRa.Business.PizzaConfigBO.GetInstance();
+                var items = RalnoRa.Business.PizzaConfigItemBO.GetInstance();
+                var rule = new PizzaConfigBE { ItemKeyId = "A", NumberItems = 2, SellingRules = 1, TabletTerminals = "" };
+                rules.DbInsert(rule);
+                rule.Id = rules.DbSelect("A")?.Id ?? 0;
+                items.DbInsert(new PizzaConfigItemBE { PizzaConfigId = rule.Id, ItemKeyId = "B", Description = "B", Price = 1m, Type = (int)PizzaConfigType.Flavor });
+                if (rule.Id == 0 || items.DbSelectAll(rule.Id).Count != 1) return "new " + rule.Id;
+                rule.NumberItems = 3;
+                rules.DbUpdate(rule);
+                foreach (PizzaConfigItemBE old in items.DbSelectAll(rule.Id))
+                    items.DbDelete(old);
+                items.DbInsert(new PizzaConfigItemBE { PizzaConfigId = rule.Id, ItemKeyId = "B", Description = "B", Price = 1.5m, Type = (int)PizzaConfigType.Flavor });
+                List<PizzaConfigItemBE> stored = items.DbSelectAll(rule.Id);
+                return rules.DbSelect("A")?.NumberItems == 3 && stored.Count == 1 && stored[0].Price == 1.5m ? null : "edited " + stored.Count;
+            });
+
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+    }
+}
