@@ -285,7 +285,7 @@ namespace RalnoRa.Data
 						// already be set on the item.
 						if(item.IsSchedulerResource)
 						{
-							SchedulerResourceProvider schedulerResourceDAO = new SchedulerResourceProvider();
+							SchedulerResourceProvider schedulerResourceDAO = new SchedulerResourceProvider(this._currentDb);
 							schedulerResourceDAO.InsertSchedulerResource(item.SchedulerResource, item.Description, item.ThumbId, typeof(ItemBE));
 						}
 

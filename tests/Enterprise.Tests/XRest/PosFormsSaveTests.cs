@@ -60,6 +60,18 @@ namespace Enterprise.Tests.XRest
                 return new ItemAttributeProvider(db.Clone()).Delete(stored) && new ItemAttributeProvider().Get(id) == null ? null : "deleted";
             });
 
+            // ItemUI: a new item that is a scheduler resource, saved by the item provider on a clone of the database.
+            Case("ItemResource", () =>
+            {
+                var room = new ItemBE { KeyId = "ROOM", Description = "Room", RetailPrice1 = 20m, Tax1 = 1, GroupId = 1, IsSchedulerResource = true, SchedulerResource = Guid.NewGuid() };
+                new ItemProvider(db.Clone()).Save(room, true);
+                if (new ItemProvider(db).Get("ROOM")?.Description != "Room") return "new";
+                if (new SchedulerResourceProvider(db).Get(room.SchedulerResource.ToString())?.Name != "Room") return "new resource";
+                room.Description = "Meeting room";
+                new ItemProvider(db.Clone()).Save(room, false);
+                return new ItemProvider(db).Get("ROOM")?.Description == "Meeting room" ? null : "edited";
+            });
+
             // XConfigDocumentsTypesUI's duplicate: a copy of a type with Id 0 and its own key, twice.
             Case("DocumentType", () =>
             {
