@@ -501,7 +501,7 @@ namespace RalnoRa.GC.Reports.Model
 
         public int MovementType { get; set; }
 
-        public decimal Hours { get; set; }
+        public DateTime Hours { get; set; }
     }
 
     /// <summary>The employees' checks of the period.</summary>
