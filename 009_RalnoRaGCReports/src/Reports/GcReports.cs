@@ -635,8 +635,8 @@ namespace RalnoRa.GC.Reports
             return new ReportQuery
             {
                 Sql = "SELECT i.ServiceOrderSerie, i.ServiceOrderNumber, i.OpeningTime, i.ClosureTime, t.Description AS Type, i.Description, u.Name AS Technician, i.EntityKeyId, " +
-                      "s.Status, i.Concluded FROM Intervention i LEFT JOIN InterventionType t ON t.Id = i.Type LEFT JOIN Users u ON u.Id = i.UserId " +
-                      "LEFT JOIN InterventionStatus s ON s.Id = i.Status WHERE (i.Deleted IS NULL OR i.Deleted = 0) AND DATE(i.OpeningTime) BETWEEN @initialDate AND @finalDate " +
+                      "s.Status, i.Concluded FROM Intervention i LEFT JOIN InterventionType t ON t.Description = i.Type LEFT JOIN Users u ON u.Id = i.UserId " +
+                      "LEFT JOIN InterventionStatus s ON s.Status = i.Status WHERE (i.Deleted IS NULL OR i.Deleted = 0) AND DATE(i.OpeningTime) BETWEEN @initialDate AND @finalDate " +
                       "ORDER BY i.OpeningTime;",
                 DataTableName = GetType().Name
             };

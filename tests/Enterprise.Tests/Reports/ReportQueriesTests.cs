@@ -49,6 +49,30 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The interventions report gives an intervention's type and status as the intervention keeps them (their texts,
+        /// as the intervention screen picks them from its lists).
+        /// </summary>
+        [Fact]
+        public void InterventionsReportGivesTheInterventionsTypeAndStatus()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            {
+                new SimpleObjectProvider<InterventionType>(db.Context).Save(new InterventionType { Description = "Install" }, true);
+                new SimpleObjectProvider<InterventionType>(db.Context).Save(new InterventionType { Description = "Repair" }, true);
+                new SimpleObjectProvider<InterventionStatus>(db.Context).Save(new InterventionStatus { Status = "Open" }, true);
+                new SimpleObjectProvider<InterventionStatus>(db.Context).Save(new InterventionStatus { Status = "Waiting" }, true);
+                Assert.True(new InterventionProvider(db.Context).Save(new Intervention { Type = "Repair", Status = "Waiting", Description = "Screen", EntityKeyId = "C1", OpeningTime = DateTime.Now }, true));
+
+                var report = new RalnoRa.GC.Reports.InterventionReport();
+                report.Refresh();
+                RalnoRa.GC.Reports.InterventionData row = Assert.Single(report.Values.Cast<RalnoRa.GC.Reports.InterventionData>());
+                Assert.Equal(new[] { "Screen", "Repair", "Waiting" }, new[] { row.Description, row.Type, row.Status });
+            }
+        }
+
+        /// <summary>
         /// Three rows in every table: numbers 1 (2, 0), texts '1' ('2', '0'), switches off, dates now; so the reports'
         /// joins meet and their rows are read. The second kind of document is made a purchase, the third a stock document.
         /// </summary>
