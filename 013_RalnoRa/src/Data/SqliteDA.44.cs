@@ -7038,7 +7038,7 @@ values(
 				myParms[62] = new SqliteParameter("@p_icCustomerKeyId", user.ICCustomerKeyId);
 				myParms[63] = new SqliteParameter("@p_startupPasswordRequest", user.StartupPasswordRequest);
 				myParms[64] = new SqliteParameter("@p_isAdmin", user.IsAdmin);
-				// The Guids go as text, the form UserSelect reads back (a Guid parameter is stored as a blob).
+				// The Guids go as text, as UserUpdate sends them and UserSelect reads them (a Guid parameter is stored as a blob).
 				myParms[65] = new SqliteParameter("@p_pictureId", user.PictureId.ToString());
 				myParms[66] = new SqliteParameter("@p_thumbId", user.ThumbId.ToString());
 				myParms[67] = new SqliteParameter("@p_schedulerResource", user.SchedulerResource.ToString());
