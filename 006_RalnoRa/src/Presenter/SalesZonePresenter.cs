@@ -55,7 +55,7 @@ namespace RalnoRa.Presenter
         public bool Save(SalesZone _model)
         {
             // Determine whether isNew or not.
-            return this.Save(_model, this.Exists(_model.Id));
+            return this.Save(_model, !this.Exists(_model.Id));
         }
 
         public SalesZone GetSaleZone(int id)

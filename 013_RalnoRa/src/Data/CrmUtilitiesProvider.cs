@@ -32,12 +32,12 @@ namespace RalnoRa.Data
 
         public bool SaveTask(CRM_TaskBE task, bool isNew)
         {
-            return (isNew ? CRM_TaskBO.GetInstance().DbInsert(task) : CRM_TaskBO.GetInstance().DbUpdate(task)) > 0;
+            return (isNew ? CRM_TaskBO.GetInstance().DbInsert(task) : CRM_TaskBO.GetInstance().DbUpdate(task)) == 0;
         }
 
         public bool DeleteTask(CRM_TaskBE task)
         {
-            return CRM_TaskBO.GetInstance().DbDelete(task) > 0;
+            return CRM_TaskBO.GetInstance().DbDelete(task) == 0;
         }
 
         public CrmPriority GetPriority(int id)

@@ -26,6 +26,6 @@ namespace RalnoRa.Entities
         public int UserId { get; set; }
         public QueryType Type { get; set; }
         public string Query { get; set; }
-        public string Description { get; set; } = string.Empty;
+        public string Description { get; set; }
     }
 }

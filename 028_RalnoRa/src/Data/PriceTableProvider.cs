@@ -107,14 +107,15 @@ namespace RalnoRa.Data
 			if (dr != null)
 			{
 				model = new PriceTable();
-				// Values go through ToString before conversion, so a DBNull in any of these
-				// columns throws a FormatException rather than giving a default.
+				// Values go through ToString before conversion (the type and the absolute line, DECIMAL
+				// on MariaDB, are converted as read), so a DBNull in any of these columns throws
+				// rather than giving a default.
 				model.Id = Convert.ToInt32(dr["Id"].ToString());
-                model.PriceTableType = (PriceTableType)Convert.ToInt16(dr["priceTableType"].ToString());                                                                
+                model.PriceTableType = (PriceTableType)Convert.ToInt16(dr["priceTableType"]);                                                                
 				model.Description = dr["description"].ToString();
 				model.StartDate = Convert.ToDateTime(dr["StartDate"].ToString());
                 model.EndDate = Convert.ToDateTime(dr["EndDate"].ToString());
-                model.AbsolutePriceLineId = Convert.ToInt32(dr["AbsolutePriceLineId"].ToString());
+                model.AbsolutePriceLineId = Convert.ToInt32(dr["AbsolutePriceLineId"]);
                 model.PercentageReference = StringUtils.StringToDecimal(dr["PercentageReference"]);
                 model.Discounts = new CommonStructures.DiscountPercentage()
                 {

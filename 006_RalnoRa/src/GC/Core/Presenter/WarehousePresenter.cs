@@ -14,9 +14,9 @@ namespace RalnoRa.GC.Core.Presenter
 
         protected override bool Same(WarehouseBE a, WarehouseBE b) => a.Id == b.Id;
 
-        protected override bool SaveToDatabase(WarehouseBE value, bool isNew) => (isNew ? _warehouses.DbInsert(value) : _warehouses.DbUpdate(value)) > 0;
+        protected override bool SaveToDatabase(WarehouseBE value, bool isNew) => (isNew ? _warehouses.DbInsert(value) : _warehouses.DbUpdate(value)) == 0;
 
-        protected override bool DeleteFromDatabase(WarehouseBE value) => _warehouses.DbDelete(value) > 0;
+        protected override bool DeleteFromDatabase(WarehouseBE value) => _warehouses.DbDelete(value) == 0;
 
         public WarehouseBE GetWarehouse(int id) => List.Find(x => x.Id == id);
 

@@ -800,6 +800,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // postal code start as empty strings rather than null.
                     Address = new EntityAddress
                     {
+                        Id = -1,
                         Country = Localization.GetCountryCode(SolroMex.ClientCountryCode),
                         City = string.Empty,
                         Latitude = string.Empty,

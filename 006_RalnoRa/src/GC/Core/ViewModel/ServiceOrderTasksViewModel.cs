@@ -63,7 +63,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
         }
 
-        public override object BaseModel => typeof(InterventionTask);
+        public override object BaseModel => _model;
         public override PresenterBase BasePresenter => _presenter;
         public override string[] BindingEntityKeysValues => null;
 
