@@ -187,6 +187,14 @@ namespace RalnoRa.GC.Core.ViewModel
 
         #region Commands
 
+        private MenuGroups _listExtraMenu;
+
+        /// <summary>
+        /// The entity list's extra buttons, one set per screen: empty until a screen adds its own to it
+        /// (XConfigDocumentsCountersViewModel adds its group once; FamiliesViewModel puts them in its menu).
+        /// </summary>
+        public override MenuGroups EntityListExtraMenu => _listExtraMenu ?? (_listExtraMenu = new MenuGroups());
+
         public override MenuGroups Menu
         {
             get

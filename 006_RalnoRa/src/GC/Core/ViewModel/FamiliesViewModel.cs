@@ -73,8 +73,7 @@ namespace RalnoRa.GC.Core.ViewModel
             menuDeleteItemGroup.SmallIcon = Resources.ResourceManager.GetImage("16x16/item_group_delete.png");
             menuDeleteItemGroup.Icon = Resources.ResourceManager.GetImage("32x32/item_group_delete.png");
 
-            if (base.EntityListExtraMenu != null)
-                base.Menu.Items[0].Items.AddRange(base.EntityListExtraMenu.Items);
+            base.Menu.Items[0].Items.AddRange(base.EntityListExtraMenu.Items);
         }
 
         /// <summary>
