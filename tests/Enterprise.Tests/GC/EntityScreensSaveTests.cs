@@ -85,12 +85,15 @@ namespace Enterprise.Tests.GC
         {
             if (!SalesDatabase.MySqlConfigured()) return;
             IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            UserBE previousUser = SystemSettings.CurrentUser;
+            Dictionary<int, ItemAttribute> previousAttributes = GlobalVars.GlobalDicItemAttribute;
             var dispatcher = new PlainMessageDispatcher();
             MessageDispatcher.Dispatcher = dispatcher;
             try
             {
                 using (new SalesDatabase(DatabaseType.MySql))
                 {
+                    AssetsGroupsPermissionsProvider.SetDatabaseContext(Db.CurrentDatabase);
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
                     var main = new MainWindowViewModel(null, new RalnoRa.ViewModel.SchedulerViewModel(), new RalnoRa.ViewModel.UserTasksViewModel());
                     List<Type> screens = Buttons(main.Menu.Items).Select(x => x.CommandParameter)
@@ -193,6 +196,8 @@ namespace Enterprise.Tests.GC
             {
                 MainWindowViewModel.GetMainMenuDelegate = null;
                 MessageDispatcher.Dispatcher = previous;
+                SystemSettings.CurrentUser = previousUser;
+                GlobalVars.GlobalDicItemAttribute = previousAttributes;
             }
         }
 
