@@ -121,6 +121,33 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Where item attributes are defined (the POS loads them at its start), the bill's lines are still moved to the
+        /// document when it is paid: their attribute code is built on SQLite too.
+        /// </summary>
+        [Fact]
+        public void BillIsPaidWhereItemAttributesAreDefined()
+        {
+            var size = new RalnoRa.Entities.ItemAttribute { Id = 1, Name = "Size", BarcodeDigits = 2 };
+            size.Values.Add(new RalnoRa.Entities.ItemAttributeValue { Id = 1, ItemAttributeId = 1, Value = "S", Order = 1 });
+            new RalnoRa.Data.Providers.ItemAttributeProvider(_db.Context.Clone()).Save(size, true);
+            var attributes = GlobalVars.GlobalDicItemAttribute;
+            GlobalVars.LoadItemAttributes();
+            try
+            {
+                PosWindow main = TableWithTwoItems();
+                _amounts = new[] { "20" };
+                main.itemsSelectionWT.MULTIPAYMENT();
+
+                Assert.Equal(1L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM DocumentsHeaders;")));
+                Assert.Equal(2L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM DocumentsBodys;")));
+            }
+            finally
+            {
+                GlobalVars.GlobalDicItemAttribute = attributes;
+            }
+        }
+
+        /// <summary>
         /// 10.00 given for the 15.00 bill: the payment screen refuses it with message 14004 and no
         /// document is written; the screen is left with its exit button.
         /// </summary>

@@ -1187,14 +1187,14 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
             // When item attributes are loaded, the ItemStock join also requires the stock row's
             // attribute code to match the line's attribute pairs, built as {attribute,value} items
             // joined by ';' in attribute order. Lines without attributes match an empty code.
-            // SQLite's group_concat takes the separator as an argument, while MySQL uses the
-            // SEPARATOR keyword, hence the two forms.
+            // SQLite's group_concat takes one value (the item built with ||) and the separator as its
+            // arguments, in the mapping rows' order, while MySQL uses the SEPARATOR keyword, hence the two forms.
             if (GlobalVars.GlobalDicItemAttribute != null && GlobalVars.GlobalDicItemAttribute.Count > 0)
             {
                 moveBodyQuery = moveBodyQuery.Replace("<<ATTRIBUTES>>", " and attributecode = ifnull((select " +
                         (_currentDb.DbType == (int)DatabaseType.MySql
                             ? "group_concat('{', detailitemattributesmapping.Attributeid, ',', detailitemattributesmapping.attributevalueid, '}' order by detailitemattributesmapping.Attributeid separator ';')"
-                            : "group_concat('{', detailitemattributesmapping.Attributeid, ',', detailitemattributesmapping.attributevalueid, '}' order by detailitemattributesmapping.Attributeid, ';')")
+                            : "group_concat('{' || detailitemattributesmapping.Attributeid || ',' || detailitemattributesmapping.attributevalueid || '}', ';')")
                         + @" as attributecode 
                         from 
                             detailitemattributesmapping where detailitemattributesmapping.detailguid = TmpDocumentsTables.guid),'') ");
