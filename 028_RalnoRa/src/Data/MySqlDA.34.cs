@@ -31,7 +31,7 @@ namespace RalnoRa.Data
     , SalePoint4, SalePoint5, Printer1, Printer2, Printer3, Printer4, Printer5, Printer6, Printer7, Printer8
     , Printer9, Printer10, Printer11, Printer12, Printer13, Printer14, Printer15, Printer16, Printer17, Printer18
     , Printer19, Printer20, Language1, LanguageIcon1, Language2, LanguageIcon2, Language3, LanguageIcon3, Language4
-    , LanguageIcon4, Language5, LanguageIcon5, ifnull(SignatureHashPT,'') as SignatureHashPT, cast(ifnull(SignatureVersionPT,0)as signed) as SignatureVersionPT, cast(ifnull(OrderCounter,0)as signed) as OrderCounter, cast(ifnull(SignatureHashSubPT,'')as signed) as SignatureHashSubPT 
+    , LanguageIcon4, Language5, LanguageIcon5, ifnull(SignatureHashPT,'') as SignatureHashPT, cast(ifnull(SignatureVersionPT,0)as signed) as SignatureVersionPT, cast(ifnull(OrderCounter,0)as signed) as OrderCounter, ifnull(SignatureHashSubPT,'') as SignatureHashSubPT 
     , cast(ifnull(UpdateScript,0)as signed) as UpdateScript, cast(ifnull(Shift,1)as signed) as Shift 
     , cast(ifnull(ClosedMondays,0) as signed) as ClosedMondays, cast(ifnull(ClosedTuesdays,0) as signed) as ClosedTuesdays, cast(ifnull(ClosedWednesdays,0) as signed) as ClosedWednesdays 
     , cast(ifnull(ClosedThursdays,0) as signed) as ClosedThursdays, cast(ifnull(ClosedFridays,0) as signed) as ClosedFridays, cast(ifnull(ClosedSaturdays,0) as signed) as ClosedSaturdays, cast(ifnull(ClosedSundays,0) as signed) as ClosedSundays 

@@ -34,7 +34,7 @@ namespace RalnoRa.Data
                                             
                                             cast(ifnull(XPrinter11,0)as signed) as XPrinter11, cast(ifnull(XPrinter12,0)as signed) as XPrinter12, cast(ifnull(XPrinter13,0)as signed) as XPrinter13, cast(ifnull(XPrinter14,0)as signed) as XPrinter14, cast(ifnull(XPrinter15,0)as signed) as XPrinter15, cast(ifnull(XPrinter16,0)as signed) as XPrinter16, cast(ifnull(XPrinter17,0)as signed) as XPrinter17, cast(ifnull(XPrinter18,0)as signed) as XPrinter18, cast(ifnull(XPrinter19,0)as signed) as XPrinter19, cast(ifnull(XPrinter20,0)as signed) as XPrinter20, 
                                             
-                                            cast(ifnull(SContaPrinterId,0)as signed) as SContaPrinterId, cast(ifnull(FContaPrinterId,0)as signed) as FContaPrinterId, cast(ifnull(Navigate,0)as signed) as Navigate, cast(ifnull(Manager, 0)as signed) as Manager, cast(ifnull(MaxDiscount,0)as signed) as MaxDiscount, ifnull(SalesKeyId,'') as SalesKeyId, cast(ifnull(DeliveryMan, 0)as signed) as DeliveryMan, SyncStamp, 
+                                            cast(ifnull(SContaPrinterId,0)as signed) as SContaPrinterId, cast(ifnull(FContaPrinterId,0)as signed) as FContaPrinterId, cast(ifnull(Navigate,0)as signed) as Navigate, cast(ifnull(Manager, 0)as signed) as Manager, ifnull(MaxDiscount,0) as MaxDiscount, ifnull(SalesKeyId,'') as SalesKeyId, cast(ifnull(DeliveryMan, 0)as signed) as DeliveryMan, SyncStamp, 
                                             
                                             cast(ifnull(InternalConsumption,0) as signed) as InternalConsumption, ifnull(ICCustomerKeyId,'') as ICCustomerKeyId, StartupPasswordRequest, cast(ifnull(IsAdmin,0)as signed) as IsAdmin, PictureId, ThumbId, SchedulerResource, cast(IsPublicRelations as signed) as IsPublicRelations, SchedulerOwnEvents 
 
@@ -184,8 +184,6 @@ namespace RalnoRa.Data
                     else userBE.SalesKeyId = string.Empty;
 
                     if (!row.IsNull("DeliveryMan")) userBE.DeliveryMan = DbUtil.GetBoolean(row["DeliveryMan"]);
-                    // MaxDiscount is cast as signed in the query, so any fractional part is gone
-                    // before StringToDecimal sees it.
                     if (!row.IsNull("MaxDiscount")) userBE.MaxDiscount = StringUtils.StringToDecimal(row["MaxDiscount"].ToString());
                     else userBE.MaxDiscount = decimal.Zero;
 

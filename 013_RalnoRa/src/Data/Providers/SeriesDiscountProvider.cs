@@ -106,7 +106,7 @@ namespace RalnoRa.Data.Providers
             };
             if (!dr.IsNull("Price"))
             {
-                item.Price = Convert.ToInt32(dr["Price"].ToString());
+                item.Price = Convert.ToInt32(dr["Price"]);
             };
             if (!dr.IsNull("Observation"))
             {
