@@ -197,7 +197,14 @@ namespace RalnoRa.GC.Core.ViewModel
             if (_item == null || _item.PurchaseNetPrice == 0m)
                 return;
             decimal net = Calculate.CalculatePriceByPercentage(margin, _item.PurchaseNetPrice);
-            decimal retail = CalculateTaxIncludedPrice(net);
+            SetPriceLine(level, net, CalculateTaxIncludedPrice(net));
+            RaisePropertyChanged("Item");
+            RaiseMargins();
+        }
+
+        /// <summary>The net price and the price with tax of one of the item's five price lines.</summary>
+        private void SetPriceLine(int level, decimal net, decimal retail)
+        {
             switch (level)
             {
                 case 1: _item.NetPrice1 = net; _item.RetailPrice1 = retail; break;
@@ -206,8 +213,6 @@ namespace RalnoRa.GC.Core.ViewModel
                 case 4: _item.NetPrice4 = net; _item.RetailPrice4 = retail; break;
                 case 5: _item.NetPrice5 = net; _item.RetailPrice5 = retail; break;
             }
-            RaisePropertyChanged("Item");
-            RaiseMargins();
         }
 
         /// <summary>
@@ -241,15 +246,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (refs[level - 1] == 0m && !allLines)
                     continue;
                 decimal retail = Calculate.CalculatePriceByPercentage(refs[level - 1], _item.PurchasePrice);
-                decimal net = CalculateNetPrice(retail);
-                switch (level)
-                {
-                    case 1: _item.RetailPrice1 = retail; _item.NetPrice1 = net; break;
-                    case 2: _item.RetailPrice2 = retail; _item.NetPrice2 = net; break;
-                    case 3: _item.RetailPrice3 = retail; _item.NetPrice3 = net; break;
-                    case 4: _item.RetailPrice4 = retail; _item.NetPrice4 = net; break;
-                    case 5: _item.RetailPrice5 = retail; _item.NetPrice5 = net; break;
-                }
+                SetPriceLine(level, CalculateNetPrice(retail), retail);
             }
             RaisePropertyChanged("Item");
             RaiseMargins();
