@@ -113,7 +113,7 @@ namespace Enterprise.Tests.GC
                         string step = "make";
                         try
                         {
-                            var model = (ViewModelBase)(screen.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(screen) : Activator.CreateInstance(screen, false));
+                            var model = MakeScreen(screen);
                             step = "new";
                             screen.GetMethod("NewEntity", new[] { typeof(CommandParameter) }).Invoke(model, new object[] { null });
                             object entity = model.BaseModel;
@@ -180,7 +180,7 @@ namespace Enterprise.Tests.GC
                     {
                         try
                         {
-                            var model = (ViewModelBase)(record.Key.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(record.Key) : Activator.CreateInstance(record.Key, false));
+                            var model = MakeScreen(record.Key);
                             string missing = ReadBack(model.BasePresenter, record.Value);
                             if (missing != null) faults.Add(record.Key.Name + ": not read back after a new start (" + missing + ")");
                         }
@@ -200,6 +200,10 @@ namespace Enterprise.Tests.GC
                 GlobalVars.GlobalDicItemAttribute = previousAttributes;
             }
         }
+
+        /// <summary>A screen made without arguments, or with false where its only constructor takes a flag.</summary>
+        private static ViewModelBase MakeScreen(Type screen) =>
+            (ViewModelBase)(screen.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(screen) : Activator.CreateInstance(screen, false));
 
         /// <summary>A CRM state for a CRM record (one is stored when there is none).</summary>
         private static int CrmStateId()
