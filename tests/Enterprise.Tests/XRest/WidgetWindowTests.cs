@@ -94,6 +94,54 @@ namespace Enterprise.Tests.XRest
             }
         }
 
+        /// <summary>
+        /// The first run's database dialog, as Main opens it after the language dialog (English chosen), with the
+        /// program's own cfg/ (languages.json and the xd.lng that ships) and images: its keyboard, test, cancel and
+        /// OK buttons lie inside the dialog's width.
+        /// </summary>
+        [Fact]
+        public void FirstRunDatabaseDialogShowsItsButtonsInItsWidth()
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(folder, "036_XRest")))
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            string[] paths = { Constant.PathConfig, Constant.PathImage, IniFile.Lang };
+            Languages language = Localization.Language;
+            SkinBE skin = SkinUtilsUI.LoadedSkin;
+            Application.Init();
+            WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);
+            InitializeDatabaseConfiguration dialog = null;
+            try
+            {
+                Constant.PathConfig = Path.Combine(folder, "036_XRest", "cfg") + Path.DirectorySeparatorChar;
+                Constant.PathImage = Path.Combine(folder, "036_XRest", "images") + Path.DirectorySeparatorChar;
+                LanguageSetup.LoadPackage();
+                SkinBO.GetInstance().LoadSkin();
+                SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE;
+                IniFile.Lang = "EN";
+                Localization.Language = new Languages(IniFile.Lang);
+                dialog = new InitializeDatabaseConfiguration(true);
+                Flush();
+                List<XDctrButtonWT> buttons = Widgets(dialog).OfType<XDctrButtonWT>().ToList();
+                Assert.Equal(4, buttons.Count);
+                foreach (XDctrButtonWT button in buttons)
+                {
+                    button.TranslateCoordinates(dialog, 0, 0, out int x, out int y);
+                    Assert.True(x + button.Allocation.Width <= dialog.Allocation.Width, button.ButtonType + " " + button.Text + " ends at " + (x + button.Allocation.Width));
+                }
+            }
+            finally
+            {
+                dialog?.Destroy();
+                Constant.PathConfig = paths[0];
+                Constant.PathImage = paths[1];
+                IniFile.Lang = paths[2];
+                Localization.Language = language;
+                LanguageSetup.CurrentPackage = null;
+                SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE = skin;
+            }
+        }
+
         private static void WriteBlankImages(string folder, params string[] names)
         {
             Directory.CreateDirectory(folder);
