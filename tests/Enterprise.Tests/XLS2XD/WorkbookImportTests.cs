@@ -22,7 +22,8 @@ namespace Enterprise.Tests.XLS2XD
         /// <summary>
         /// The importer behind its licence check (its window's widgets and providers set up as its
         /// start does after the check), on a database of its own: a workbook of one customer, one
-        /// family, one item and one Brazil fiscal row is analysed (one row each) and imported; the
+        /// family, one item and one Brazil fiscal row, its sheets named in the language that ships
+        /// with the program, is analysed (one row each) and imported; the
         /// customer, family, item and the item's fiscal data are read back from the database. An
         /// empty file is refused when opened.
         /// </summary>
@@ -37,18 +38,21 @@ namespace Enterprise.Tests.XLS2XD
             {
                 try
                 {
-                    // The sheets are named in the program's language (phrases 30017, 72 and 900).
-                    File.WriteAllText(Path.Combine(Constant.PathConfig, LanguageSetup.PackageFile), "{\"AvailableLanguages\":[{\"IniFileLanguageCode\":\"PT\",\"LanguageFile\":\"xd.pt.lng\"}]}");
-                    File.WriteAllText(Path.Combine(Constant.PathConfig, "xd.pt.lng"), "<phrases><phrase id=\"30017\">Clientes</phrase><phrase id=\"72\">Familias</phrase><phrase id=\"900\">Artigos</phrase></phrases>");
+                    // The sheets are named in the program's language (phrases 30017, 72 and 900): the language package
+                    // that ships in 008_XLS2XD/cfg, loaded for the LANG of a default xd.ini as the program loads it.
+                    string shipped = AppDomain.CurrentDomain.BaseDirectory;
+                    while (!Directory.Exists(Path.Combine(shipped, "008_XLS2XD")))
+                        shipped = Path.GetDirectoryName(shipped.TrimEnd(Path.DirectorySeparatorChar));
+                    foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
+                        File.Copy(Path.Combine(shipped, "008_XLS2XD", "cfg", file), Path.Combine(Constant.PathConfig, file));
                     LanguageSetup.CurrentPackage = null;
-                    IniFile.Lang = "PT";
-                    Localization.Language = new Languages("PT");
+                    Localization.Language = new Languages(IniFile.Lang);
                     Directory.SetCurrentDirectory(folder);
                     File.WriteAllText("NCM.csv", "codigo;ex;tipo;descricao;nacional;importado;estadual;municipal;inicio;fim;chave;versao\n22030000;;0;Cervejas;13;15;18;0;01/01/2024;31/12/2030;X;1\n");
                     var book = new ExcelFile();
-                    Sheet(book, "Clientes", 23, "C9", "Cliente Nove", "123456789", "", "Rua Um", "Centro", "1", "", "SP", "Campinas", "BR", "13010", "", "", "", "", "", "", "0");
-                    Sheet(book, "Familias", 7, "5", "0", "Bebidas");
-                    Sheet(book, "Artigos", 31, "X1", "Cerveja", "", "2.5", "", "", "", "", "", "5", "1");
+                    Sheet(book, "Customers", 23, "C9", "Cliente Nove", "123456789", "", "Rua Um", "Centro", "1", "", "SP", "Campinas", "BR", "13010", "", "", "", "", "", "", "0");
+                    Sheet(book, "Family", 7, "5", "0", "Bebidas");
+                    Sheet(book, "Item", 31, "X1", "Cerveja", "", "2.5", "", "", "", "", "", "5", "1");
                     Sheet(book, "Fiscal Brasil", 27, "X1", "5102", "22030000", "N", "0", "0", "0", "0", "0", "0", "0", "0", "0", "0", "0", "0", "4");
                     book.Save("XLS2XD.xls");
                     File.WriteAllText("empty.xls", "");
