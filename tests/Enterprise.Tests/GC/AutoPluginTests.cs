@@ -98,5 +98,49 @@ namespace Enterprise.Tests.GC
                 }
             }
         }
+
+        /// <summary>
+        /// The vehicles plug-in and the Sage importer both installed: the main window loads them (behind the
+        /// authorization check, from their catalog) into its add-ins tab, and each button runs its own plug-in's
+        /// command: the vehicles one refuses the licence, the Sage one builds its wizard (whose WPF base Mono cannot load).
+        /// </summary>
+        [Fact]
+        public void EachAddInButtonRunsItsOwnPlugIn()
+        {
+            IMessageDispatcher dispatcher = MessageDispatcher.Dispatcher;
+            var messages = new PlainMessageDispatcher();
+            var documentPlugins = DocumentExtensionManager.DocumentPlugins;
+            var entityPlugins = DocumentExtensionManager.EntityPlugins;
+            using (new SalesDatabase())
+            {
+                var addIns = new MenuGroup("AddinsMenu", "Add-ins");
+                try
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    MessageDispatcher.Dispatcher = messages;
+                    var main = new MainWindowViewModel(null, new RalnoRa.ViewModel.SchedulerViewModel(), new RalnoRa.ViewModel.UserTasksViewModel());
+                    // Their dialogs are WPF types, which Mono cannot load: the catalog takes their entry points (with pack icons).
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(RalnoRa.Resources.ResourceManager).TypeHandle);
+                    var catalog = new TypeCatalog(typeof(RalnoRa.GC.Auto.ExportManagerEntryPoint), typeof(global::GardeRel.EntryPoint));
+                    typeof(MainWindowViewModel).GetMethod("LoadAllPlugins", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { addIns, catalog });
+                    var buttons = ((MenuGroup)addIns.Items.Single()).Items.Cast<MenuButton>().ToDictionary(x => x.Caption);
+
+                    MenuButton auto = buttons["Ativar RENRELOR Auto"], sage = buttons["Conversor Sage Gestão Comercial"];
+                    CommandBroker.Command(auto.CommandID).Execute(auto.CommandParameter);
+                    Assert.Contains("licença não permite", messages.Messages.Single());
+                    Exception wizard = Record.Exception(() => CommandBroker.Command(sage.CommandID).Execute(sage.CommandParameter));
+                    Assert.Contains("WizardManager", wizard.Message);
+                }
+                finally
+                {
+                    foreach (MenuButton button in addIns.Items.OfType<MenuGroup>().SelectMany(x => x.Items).OfType<MenuButton>())
+                        CommandBroker.UnregisterCommand(button.CommandID);
+                    MainWindowViewModel.GetMainMenuDelegate = null;
+                    DocumentExtensionManager.DocumentPlugins = documentPlugins;
+                    DocumentExtensionManager.EntityPlugins = entityPlugins;
+                    MessageDispatcher.Dispatcher = dispatcher;
+                }
+            }
+        }
     }
 }

@@ -503,11 +503,12 @@ namespace RalnoRa.GC.Core.ViewModel
         /// runs its command, or opens its view model, and its views are registered with the window;
         /// its document and entity extensions go to the screens that call them.
         /// </summary>
-        private void LoadAllPlugins(MenuGroup addInGroup)
+        /// <param name="catalog">The plug-ins' catalog; without one, PluginLoader's of plugins/.</param>
+        private void LoadAllPlugins(MenuGroup addInGroup, System.ComponentModel.Composition.Primitives.ComposablePartCatalog catalog = null)
         {
             try
             {
-                var container = new CompositionContainer(new PluginLoader().LoadPlugins());
+                var container = new CompositionContainer(catalog ?? new PluginLoader().LoadPlugins());
                 RalnoRa.Plugins.Manager.DocumentExtensionManager.DocumentPlugins = container.GetExports<IDocumentExtensions>();
                 RalnoRa.Plugins.Manager.DocumentExtensionManager.EntityPlugins = container.GetExports<IEntityExtensions>();
                 MenuGroup group = new MenuGroup("AddinsGroup", Localization.Language.Translate(32735));
@@ -523,11 +524,14 @@ namespace RalnoRa.GC.Core.ViewModel
                     var param = plugin.ViewModelType != null ? new CommandParameter(plugin.ViewModelType) : new CommandParameter(plugin.Id);
                     param.CommandId = plugin.Id;
                     var command = plugin.ExecuteCommand;
+                    // Plug-ins name their commands alike ("Execute"): each is kept under its plug-in's type, without dots
+                    // (the button's command id is also its WPF name).
+                    string key = plugin.GetType().FullName.Replace('.', '_');
                     if (command != null)
-                        CommandBroker.Register(command);
+                        CommandBroker.Register(new DelegateCommand<CommandParameter>(key, command.Execute));
                     else
-                        CommandBroker.Register(new DelegateCommand<CommandParameter>(plugin.Id, ShowView, CanExecute));
-                    group.Items.Add(new MenuButton(plugin.Id, plugin.Title, command != null ? command.Id : plugin.Id, param) { SmallIcon = plugin.Icon16, Icon = plugin.Icon32 });
+                        CommandBroker.Register(new DelegateCommand<CommandParameter>(key, ShowView, CanExecute));
+                    group.Items.Add(new MenuButton(plugin.Id, plugin.Title, key, param) { SmallIcon = plugin.Icon16, Icon = plugin.Icon32 });
                 }
                 if (group.Items.Count > 0)
                     addInGroup.Items.Add(group);
