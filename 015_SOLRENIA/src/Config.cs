@@ -56,6 +56,8 @@ namespace SOLRENIA
       if (config != null)
       {
         Widgets = config.Widgets;
+        BackgroundColor = config.BackgroundColor;
+        ImagesNames = config.ImagesNames;
         return true;
       }
 
