@@ -59,6 +59,7 @@ namespace QUAMEVEL
             _viewModel = new MainWindowViewModel();
             this.DataContext = _viewModel;
             InitializeComponent();
+            quameVelExtended.ParentWindow = this;
             // MessageDispatcher dispatches the messages throw the mainWindow 
             MessageDispatcher.Dispatcher = new MessageDispatcherClient();
 
