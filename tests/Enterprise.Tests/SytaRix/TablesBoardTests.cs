@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using DalnoTo;
 using Enterprise.Tests.Core;
@@ -19,7 +20,7 @@ namespace Enterprise.Tests.SytaRix
     public class TablesBoardTests
     {
         /// <summary>
-        /// The kitchen board on a POS database of its own with two open tables (5: A and B, 7: A):
+        /// The kitchen board started as Main starts it, on a POS database of its own with two open tables (5: A and B, 7: A):
         /// each table's board lists its items, none prepared. Table 5 chosen and its detail shown,
         /// the kitchen marks A prepared; then it closes the table: all its items are prepared, the
         /// table is finished, and its two lines are written as kitchen requests for the POS.
@@ -31,6 +32,8 @@ namespace Enterprise.Tests.SytaRix
             string board = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sytarix-" + Guid.NewGuid().ToString("N"))).FullName;
             using (var db = new SalesDatabase())
             {
+                DocumentCurrencyBE currency = GlobalVars.GlobalActualCurrency;
+                List<PaymentTypeBE> paymentTypes = GlobalVars.GlobalListPaymentType;
                 try
                 {
                     var lines = new SalesDocumentProvider(db.Context);
@@ -39,37 +42,70 @@ namespace Enterprise.Tests.SytaRix
                     Directory.SetCurrentDirectory(board);
                     XmlSerializable.SerializeToXML(Constants.ConfigurationFileUri, new ConfigurationModel { DatabaseURI = IniFile.DbName, NotifyXD = true });
 
-                    Application.Init();
-                    MainController controller = MainController.Singleton;
-                    controller.Start();
-                    var window = controller.View;
-                    var grids = Widgets(window).OfType<DataGridList<DocumentBodyBE>>().ToList();
-                    DataGridList<DocumentBodyBE> table5 = grids.Single(grid => grid.DocumentList.Any(line => line.SaleZoneAreaObjectId == 5));
-                    Assert.Equal(new[] { "Item A", "Item B" }, table5.DocumentList.Select(line => line.ItemDescription));
-                    Assert.Contains(grids, grid => grid.DocumentList.Select(line => line.SaleZoneAreaObjectId).SequenceEqual(new[] { 7 }));
-                    Assert.DoesNotContain(controller.Database.DocumentsBodysModel.Map.Values.SelectMany(table => table.Items), line => line.IsPrepared);
-
-                    Press(((Fixed)table5.Parent).Children.OfType<EventBox>().Last());
-                    Press(Widgets(window).OfType<EventBox>().Single(box => box.Child is Image image && image.WidthRequest == 30));
-                    VBox detail = Widgets(window).OfType<VBox>().Single(box => box.Children.Length == 50);
-                    Press(detail.Children[0]);
-                    Assert.Equal(new[] { true, false }, controller.Database.DocumentsBodysModel.Map[5].Items.Select(line => line.IsPrepared));
-
-                    Widgets(window).OfType<Button>().Single(button => button.Label == global::SytaRix.Functions.Lang.Translate(20124)).Click();
-                    DocumentsBodysModelSQL.TableInformation closed = controller.Database.DocumentsBodysModel.Map[5];
-                    Assert.True(closed.IsFinished);
-                    Assert.All(closed.Items, line => Assert.True(line.IsPrepared));
-                    Assert.Equal(new[] { "A", "B" }, db.Context.GetDataTable("SELECT ItemKeyId FROM KitchenRequests WHERE XconfigSaleZoneAreaObjectId = 5 ORDER BY ItemKeyId").Rows.Cast<System.Data.DataRow>().Select(row => row[0].ToString()));
-                    window.timer.Dispose();
-                    controller.ExitApplication();
-                    window.Destroy();
+                    // The board starts as its own process (Main): no connection open, the core's lists not loaded yet;
+                    // the steps below run once its window is up.
+                    db.Context.Close();
+                    GlobalVars.GlobalActualCurrency = null;
+                    GlobalVars.GlobalListPaymentType = null;
+                    ExceptionDispatchInfo failure = null;
+                    uint steps = GLib.Idle.Add(() =>
+                    {
+                        try
+                        {
+                            UseBoard(db);
+                        }
+                        catch (Exception e)
+                        {
+                            failure = ExceptionDispatchInfo.Capture(e);
+                            Application.Quit();
+                        }
+                        return false;
+                    });
+                    try
+                    {
+                        MainClass.Main(new string[0]);
+                    }
+                    catch
+                    {
+                        GLib.Source.Remove(steps);
+                        throw;
+                    }
+                    failure?.Throw();
                 }
                 finally
                 {
+                    GlobalVars.GlobalActualCurrency = currency;
+                    GlobalVars.GlobalListPaymentType = paymentTypes;
                     Directory.SetCurrentDirectory(previous);
                     Directory.Delete(board, true);
                 }
             }
+        }
+
+        private static void UseBoard(SalesDatabase db)
+        {
+            MainController controller = MainController.Singleton;
+            var window = controller.View;
+            var grids = Widgets(window).OfType<DataGridList<DocumentBodyBE>>().ToList();
+            DataGridList<DocumentBodyBE> table5 = grids.Single(grid => grid.DocumentList.Any(line => line.SaleZoneAreaObjectId == 5));
+            Assert.Equal(new[] { "Item A", "Item B" }, table5.DocumentList.Select(line => line.ItemDescription));
+            Assert.Contains(grids, grid => grid.DocumentList.Select(line => line.SaleZoneAreaObjectId).SequenceEqual(new[] { 7 }));
+            Assert.DoesNotContain(controller.Database.DocumentsBodysModel.Map.Values.SelectMany(table => table.Items), line => line.IsPrepared);
+
+            Press(((Fixed)table5.Parent).Children.OfType<EventBox>().Last());
+            Press(Widgets(window).OfType<EventBox>().Single(box => box.Child is Image image && image.WidthRequest == 30));
+            VBox detail = Widgets(window).OfType<VBox>().Single(box => box.Children.Length == 50);
+            Press(detail.Children[0]);
+            Assert.Equal(new[] { true, false }, controller.Database.DocumentsBodysModel.Map[5].Items.Select(line => line.IsPrepared));
+
+            Widgets(window).OfType<Button>().Single(button => button.Label == global::SytaRix.Functions.Lang.Translate(20124)).Click();
+            DocumentsBodysModelSQL.TableInformation closed = controller.Database.DocumentsBodysModel.Map[5];
+            Assert.True(closed.IsFinished);
+            Assert.All(closed.Items, line => Assert.True(line.IsPrepared));
+            Assert.Equal(new[] { "A", "B" }, db.Context.GetDataTable("SELECT ItemKeyId FROM KitchenRequests WHERE XconfigSaleZoneAreaObjectId = 5 ORDER BY ItemKeyId").Rows.Cast<System.Data.DataRow>().Select(row => row[0].ToString()));
+            window.timer.Dispose();
+            controller.ExitApplication();
+            window.Destroy();
         }
 
         /// <summary>A finger on the widget (the button pressed on its window).</summary>
