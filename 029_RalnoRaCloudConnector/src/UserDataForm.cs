@@ -24,13 +24,13 @@ namespace RalnoRa.Cloud.Connector
         {
             // On first run neither the connector folder nor config.ini may exist, so both are
             // created empty before writing.
-            if (!File.Exists("connector\\config.ini"))
+            if (!File.Exists(Path.Combine("connector", "config.ini")))
             {
                 if (!Directory.Exists("connector"))
                 {
                     Directory.CreateDirectory("connector");
                 }
-                File.Create("connector\\config.ini").Dispose();
+                File.Create(Path.Combine("connector", "config.ini")).Dispose();
             }
 
             IniManager ini = new IniManager("connector\\config.ini");

@@ -9,6 +9,7 @@ using CefSharp.WinForms;
 using Enterprise.Tests.Core;
 using Enterprise.Tests.GenericScales;
 using RalnoRa.Cloud.Connector;
+using RalnoRa.Utils;
 using Xunit;
 
 namespace Enterprise.Tests.CloudConnector
@@ -17,7 +18,8 @@ namespace Enterprise.Tests.CloudConnector
     public class ConnectorStartTests
     {
         /// <summary>
-        /// The connector behind its licence check: its form starts the local web server (the
+        /// The connector behind its licence check, first started: its database prompt writes
+        /// connector/config.ini (and nothing else); then its form starts the local web server (the
         /// ConnectorTool stand-in, on 127.0.0.1:54007, serving the connector folder) and shows its
         /// address in the browser (the CefSharp stand-in); disposing the form stops the server.
         /// The start's event report goes to the host of connector/api.ini, here a closed port.
@@ -40,6 +42,18 @@ namespace Enterprise.Tests.CloudConnector
                     Directory.SetCurrentDirectory(folder);
 
                     var form = new XDCloudConnector();
+                    // The first start (no connector/config.ini): the form's Load asks for the XD database.
+                    var userData = new UserDataForm();
+                    userData.Shown += (s, e) =>
+                    {
+                        foreach (string field in new[] { "txServer=db01", "txPort=3306", "txUser=sync", "txPass=secret", "txBd=xdshop" })
+                            userData.Controls[field.Split('=')[0]].Text = field.Split('=')[1];
+                        ((Button)userData.Controls["button1"]).PerformClick();
+                    };
+                    userData.ShowDialog();
+                    Assert.Equal(new[] { "[base-de-dados]", "servidor=\"db01\"", "basededados=\"xdshop\"", "username=\"sync\"", "password=\"secret\"", "porta=\"3306\"", "[config]", "licenca=\"" + SolroMex.Number + "\"" },
+                        File.ReadAllLines(Path.Combine(folder, "connector", "config.ini")));
+                    Assert.Equal(new[] { "connector", "connector_tool" }, Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(name => name));
                     typeof(XDCloudConnector).GetMethod("StartConnector", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, null);
                     Process server = Program.phpProcess;
                     ChromiumWebBrowser browser = form.Controls.OfType<ChromiumWebBrowser>().Single();
