@@ -2053,11 +2053,20 @@ namespace ZennoVex
             _currentCard = cardObject;
             _currentSerieDiscount = matchingSerie;
 
-            // The x offset is relative to fxdFooter, which sits at half the width minus scale(300)
-            // (see 463), so the button ends up horizontally centred on screen. Example at width
-            // 1280, a 300-wide button and scale(300)=300: 490 - 340 = 150.
+            // The x offset is relative to fxdFooter, which in the verification layout sits at half the
+            // width minus scale(300) (see 463), so the button ends up horizontally centred on screen.
+            // Example at width 1280, a 300-wide button and scale(300)=300: 490 - 340 = 150. The
+            // consultation layout's footer lies under the lines list, at the window's foot, so there
+            // the button goes right under its total line.
             int x = ((ScaleUtil.ResolutionWidth - _reopenCardButton.WidthRequest) / 2) - ((ScaleUtil.ResolutionWidth / 2) - ScaleUtil.scale(300));
-            fxdFooter.Put(_reopenCardButton, x, 150);
+            if (_controller.Preferences.TerminalType == TerminalType.CARD_CONSULTATION)
+            {
+                fxdFooter.Put(_reopenCardButton, 0, ScaleUtil.scaleHeight(30));
+            }
+            else
+            {
+                fxdFooter.Put(_reopenCardButton, x, 150);
+            }
 
             fxdFooter.ShowAll();
         }

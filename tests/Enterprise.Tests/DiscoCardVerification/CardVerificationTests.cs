@@ -29,8 +29,8 @@ namespace Enterprise.Tests.DiscoCardVerification
         /// The consultation terminal, behind its licence check, on a MariaDB database of its own:
         /// the card reader types card 101 (open, two lines of 15.00 in a series with a minimum
         /// consumption of 20.00): the screen shows its state, the 20.00 it will pay and its lines.
-        /// Card 102 is closed: the screen says so and offers to reopen it (the series allows it),
-        /// and reopening makes it an activated card again.
+        /// Card 102 is closed: the screen says so and offers to reopen it (the series allows it) with
+        /// a button within the window, and reopening makes it an activated card again.
         /// </summary>
         [Fact]
         public void TypedCardShowsItsTotalAndLinesAndClosedCardIsReopened()
@@ -68,6 +68,9 @@ namespace Enterprise.Tests.DiscoCardVerification
                     Type(view, "102");
                     Assert.Contains(Functions.Lang.Translate(14478), Texts(view));
                     EventBox reopen = Widgets(view).OfType<EventBox>().Single(box => box.Child is EventBox inner && (inner.Child as Label)?.Text == "Reabrir Cartão");
+                    reopen.TranslateCoordinates(view, 0, 0, out int x, out int y);
+                    view.GetSize(out int width, out int height);
+                    Assert.True(x >= 0 && y >= 0 && x + reopen.Allocation.Width <= width && y + reopen.Allocation.Height <= height, $"reopen button at ({x}, {y}), {reopen.Allocation.Width} x {reopen.Allocation.Height}, in a {width} x {height} window");
                     Click(reopen);
                     Assert.Equal(4, Convert.ToInt32(db.Context.GetDataTable("SELECT Status FROM XConfigSaleZonesAreaObjects WHERE Id = 102").Rows[0][0]));
                     view.Destroy();
