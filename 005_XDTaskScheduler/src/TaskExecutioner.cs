@@ -2,6 +2,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Threading;
 using System.Threading.Tasks;
 using RalnoRa.Business;
 using RalnoRa.Business.SMS;
@@ -29,8 +30,14 @@ namespace XDTaskScheduler
             get { return _executing; }
         }
 
-        private readonly ScheduledTaskProvider _taskProvider = new ScheduledTaskProvider();
+        // The timer asks whether a task runs while other tasks run: each task keeps its running
+        // mark through a data access of its own.
+        private readonly ScheduledTaskProvider _taskProvider = new ScheduledTaskProvider(Db.CurrentDatabase.Clone());
         private readonly TaskSchedulerManager _taskSchedulerManager = new TaskSchedulerManager();
+
+        // The task kinds, the history and the notices work through the one Db.CurrentDatabase, whose
+        // connection serves one command at a time: the runs take turns on it.
+        private static readonly SemaphoreSlim _runningOnDatabase = new SemaphoreSlim(1);
 
         private static readonly NLog.Logger _logger = LogManager.GetLogger("seltenor");
 
@@ -109,7 +116,7 @@ namespace XDTaskScheduler
             _executing = true;
 
             var backgroundWorker = new BackgroundWorker();
-            FunctionResponse taskResponse = new FunctionResponse(true);
+            FunctionResponse taskResponse = new FunctionResponse(false);
             var executionStartDate = DateTime.Now;
             // Captured before the worker starts because NextExecutionDate is changed afterwards.
             // The run, the history entry and the next-date calculation must all use the slot that
@@ -118,12 +125,12 @@ namespace XDTaskScheduler
 
             backgroundWorker.DoWork += (sender, e) =>
             {
+                _runningOnDatabase.Wait();
                 try
                 {
                     _logger.Debug($"Before SetRunning task: {_task.Id} - {_task.Description}");
-                    // When the provider refuses the running mark, the task is not run but
-                    // taskResponse keeps its default success. History and notifications still
-                    // report success.
+                    // When the provider refuses the running mark, the task is not run and
+                    // taskResponse keeps its default failure.
                     if (_taskProvider.SetRunningTask(_task.Id))
                     {
                         _logger.Debug($"Before executing task: {_task.Id} - {_task.Description}");
@@ -141,6 +148,7 @@ namespace XDTaskScheduler
                 catch (Exception ex)
                 {
                     _logger.Error(ex);
+                    taskResponse.AppendError(ex);
                 }
             };
             backgroundWorker.RunWorkerCompleted += (sender, e) =>
@@ -203,6 +211,7 @@ namespace XDTaskScheduler
                 {
                     _logger.Error(ex);
                 }
+                _runningOnDatabase.Release();
             };
 
             backgroundWorker.RunWorkerAsync();

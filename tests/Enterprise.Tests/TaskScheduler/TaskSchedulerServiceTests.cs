@@ -11,6 +11,7 @@ using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using RalnoRa.Model;
 using RalnoRa.TaskScheduling;
 using RalnoRa.Utils;
 using XDTaskScheduler;
@@ -24,7 +25,9 @@ namespace Enterprise.Tests.TaskScheduler
         /// <summary>
         /// The service on a MariaDB database, with a backup saved as the back office saves it and a
         /// missed run to catch up: its timer (made short) runs it once, the dump is written and the
-        /// run's history row too. A backup without a folder then fails, and its history says so.
+        /// run's history row too. Due in the same tick, the back office's birthday greetings (which
+        /// read the customers through the program's database) run and a backup without a folder
+        /// fails, each as its history says.
         /// </summary>
         [Fact]
         public void DueTaskRunsOnceAndRecordsItsResult()
@@ -37,28 +40,29 @@ namespace Enterprise.Tests.TaskScheduler
                 ScheduledTaskProvider.SetTaskSchedulers(Enumerable.Empty<Lazy<ITaskScheduler>>());
                 new TaskSchedulerLoader().InitializeComposition();
                 Assert.Empty(new ScheduledTaskProvider().AllTaskSchedulers);
-                // Behind the licence: the kinds of the core, as the loader composes them.
-                ScheduledTaskProvider.SetTaskSchedulers(new CompositionContainer(new AssemblyCatalog(typeof(Log).Assembly)).GetExports<ITaskScheduler>());
+                // Behind the licence: the kinds of the core and the back office, as the loader composes them.
+                ScheduledTaskProvider.SetTaskSchedulers(new CompositionContainer(new AggregateCatalog(new AssemblyCatalog(typeof(Log).Assembly), new AssemblyCatalog(typeof(TaskSchedulerLoader).Assembly))).GetExports<ITaskScheduler>());
+                database.Context.ExecuteCommand("INSERT INTO Entities (KeyId, EntityGuid, Name, EntityType, DateOfBirth) SELECT CONCAT('E', seq), CONCAT('g', seq), 'Born', 0, '1990-01-01' FROM seq_1_to_200;");
 
                 string folder = Path.Combine(Constant.PathConfig, "backups");
                 var manager = new TaskSchedulerManager();
                 var backup = new AutomaticBackup(new BackupTaskSettings { Path = folder }) { Description = "Backup" };
+                var birthdays = new BirthdayTask(new BirthdayTaskSettings { IncludeExtraContacts = true }) { Description = "Birthdays" };
                 var failing = new AutomaticBackup(new BackupTaskSettings()) { Description = "No folder" };
-                foreach (var task in new[] { backup, failing })
+                foreach (var task in new ScheduledTask[] { backup, birthdays, failing })
                 {
                     task.StartTime = DateTime.Now.AddMinutes(-10);
                     task.Frequency = Frequency.Recurrent;
                     task.MinutesInterval = 4;
                     task.RecoveryOption = RecoveryOptions.ExecuteImmediately;
                     Assert.True(manager.Save(task, true));
-                    Assert.Equal(database.Context.GetDataTable("Select Occurrence From HistoryTaskScheduler").Rows.Count + 1, RunService());
-                    if (task == backup)
-                        Assert.True(manager.Delete(task));
                 }
+                Assert.Equal(3, RunService());
 
                 DataTable history = database.Context.GetDataTable("Select TaskId, Occurrence From HistoryTaskScheduler");
                 string Occurrence(ScheduledTask task) => history.Rows.Cast<DataRow>().Single(r => r["TaskId"].ToString() == task.Id.ToString())["Occurrence"].ToString();
                 Assert.StartsWith("Backup " + Localization.Language.Translate(46177), Occurrence(backup));
+                Assert.StartsWith("Birthdays " + Localization.Language.Translate(46177), Occurrence(birthdays));
                 Assert.StartsWith("No folder " + Localization.Language.Translate(46178), Occurrence(failing));
                 Assert.Contains("CREATE TABLE", File.ReadAllText(Directory.GetFiles(folder, "*.sql").Single()));
 
