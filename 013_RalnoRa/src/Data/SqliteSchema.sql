@@ -408,7 +408,8 @@ CREATE TABLE IF NOT EXISTS CheckingAccountCustomers (
     DocumentTypeId INT DEFAULT 0,
     CurrencyRate DECIMAL(18,6) DEFAULT 1.000000,
     SyncStamp DATETIME DEFAULT CURRENT_TIMESTAMP,
-    CloudSyncStamp DATETIME
+    CloudSyncStamp DATETIME,
+    MovementType INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS CloakRoom (

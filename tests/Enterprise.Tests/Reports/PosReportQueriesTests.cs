@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
+using RalnoRa.Data;
 using RalnoRa.Utils;
 using XRest;
 using Xunit;
@@ -42,7 +43,6 @@ namespace Enterprise.Tests.Reports
             Sale(("A", 1m, 0m));
             Sale(("A", 2m, 0m), ("B", 1.5m, 10m));
 
-            // AgeBalancesSyvoVan is left out: its SQL (MySQL and SQLite alike) reads CheckingAccountCustomers.MovementType, a column no schema of the program has.
             var byItem = new Dictionary<Type, string[]>
             {
                 [typeof(TotalPLUSyvoVan)] = new[] { "Qnt", "Total" },
@@ -53,7 +53,7 @@ namespace Enterprise.Tests.Reports
 
             var failures = new List<string>();
             foreach (Type type in typeof(SyvoVanBase).Assembly.GetTypes()
-                .Where(t => t.IsSubclassOf(typeof(SyvoVanBase)) && !t.IsAbstract && t != typeof(AgeBalancesSyvoVan)).OrderBy(t => t.Name))
+                .Where(t => t.IsSubclassOf(typeof(SyvoVanBase)) && !t.IsAbstract).OrderBy(t => t.Name))
             {
                 try
                 {
@@ -77,6 +77,36 @@ namespace Enterprise.Tests.Reports
                 }
             }
             Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
+        }
+
+        /// <summary>
+        /// The age balances report (AgeBalancesSyvoVan) of a sale on the customer's account, on SQLite and on MariaDB:
+        /// the customer owes the sale's total.
+        /// </summary>
+        [Fact]
+        public void AgeBalancesGiveTheCustomersSaleOnAccount()
+        {
+            void Check(string database)
+            {
+                Sale(("A", 1m, 0m));
+                var report = new AgeBalancesSyvoVan();
+                report.VerifyParameters();
+                report.Refresh();
+                DataRow customer = Assert.Single(report.ValuesTable.Rows.Cast<DataRow>());
+                Assert.True(customer["EntityKeyId"].ToString() == "C1" && Convert.ToDecimal(customer["Total"]) == 10m, database + " " + customer["Total"]);
+            }
+            DbUniversal sqlite = _db.Context;
+            try
+            {
+                Check("SQLite");
+                if (SalesDatabase.MySqlConfigured())
+                    using (new SalesDatabase(DatabaseType.MySql))
+                        Check("MariaDB");
+            }
+            finally
+            {
+                Db.CurrentDatabase = sqlite;
+            }
         }
     }
 }
