@@ -4,6 +4,8 @@ using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
+using XRest;
 using Xunit;
 
 namespace Enterprise.Tests.XRest
@@ -136,6 +138,34 @@ namespace Enterprise.Tests.XRest
             });
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>
+        /// ItemBarcodeUI's barcode of an item's variant, as the POS finds it when scanned after the start loads the
+        /// barcodes (CommandReceiver.GetTempBarcode), keeps the variant, on SQLite and on MariaDB.
+        /// </summary>
+        [Fact]
+        public void BarcodeOfAVariantKeepsTheVariant()
+        {
+            string variant = ItemAttributeElement.GetKey(new List<ItemAttributeElement> { new ItemAttributeElement { ItemAttributeId = 1, ItemAttributeValueId = 2 } });
+            void Check(string database)
+            {
+                new ItemBarcodeProvider().Save(new ItemBarcodeBE { ItemKeyId = "A", Barcode = "5601234567892", Quantity = 1m, RetailPrice = 10m, ItemAttributeCode = variant }, true);
+                GlobalVars.LoadListItemBE();
+                Assert.True(variant == CommandReceiver.GetTempBarcode("5601234567892").tempBarcode?.ItemAttributeCode, database);
+            }
+            DbUniversal sqlite = _db.Context;
+            try
+            {
+                Check("SQLite");
+                if (SalesDatabase.MySqlConfigured())
+                    using (new SalesDatabase(DatabaseType.MySql))
+                        Check("MariaDB");
+            }
+            finally
+            {
+                Db.CurrentDatabase = sqlite;
+            }
         }
     }
 }

@@ -93,10 +93,10 @@ namespace RalnoRa.Data.Providers
         public bool Save(ItemBarcodeBE barcode, bool isNew)
         {
             string sql = isNew
-                ? "Insert Into ItemsBarcodes (ItemKeyId, Barcode, BarcodeType, Description, Quantity, RetailPrice, NetPrice, UseItemPrice, SyncStamp) " +
-                  "Values (@p_itemKeyId, @p_barcode, @p_barcodeType, @p_description, @p_quantity, @p_retailPrice, @p_netPrice, @p_useItemPrice, @p_syncStamp);"
+                ? "Insert Into ItemsBarcodes (ItemKeyId, Barcode, BarcodeType, Description, Quantity, RetailPrice, NetPrice, UseItemPrice, ItemAttributeCode, SyncStamp) " +
+                  "Values (@p_itemKeyId, @p_barcode, @p_barcodeType, @p_description, @p_quantity, @p_retailPrice, @p_netPrice, @p_useItemPrice, @p_itemAttributeCode, @p_syncStamp);"
                 : "Update ItemsBarcodes Set ItemKeyId = @p_itemKeyId, Barcode = @p_barcode, BarcodeType = @p_barcodeType, Description = @p_description, " +
-                  "Quantity = @p_quantity, RetailPrice = @p_retailPrice, NetPrice = @p_netPrice, UseItemPrice = @p_useItemPrice, SyncStamp = @p_syncStamp " +
+                  "Quantity = @p_quantity, RetailPrice = @p_retailPrice, NetPrice = @p_netPrice, UseItemPrice = @p_useItemPrice, ItemAttributeCode = @p_itemAttributeCode, SyncStamp = @p_syncStamp " +
                   "Where Id = @p_id;";
             IDbDataParameter[] parameters =
             {
@@ -109,6 +109,7 @@ namespace RalnoRa.Data.Providers
                 _currentDb.CreateParameter("@p_retailPrice", barcode.RetailPrice),
                 _currentDb.CreateParameter("@p_netPrice", barcode.NetPrice),
                 _currentDb.CreateParameter("@p_useItemPrice", barcode.UseItemPrice),
+                _currentDb.CreateParameter("@p_itemAttributeCode", barcode.ItemAttributeCode),
                 _currentDb.CreateParameter("@p_syncStamp", DateTime.Now)
             };
             try
@@ -174,7 +175,8 @@ namespace RalnoRa.Data.Providers
                     Quantity = row.IsNull("Quantity") ? 0 : Convert.ToDecimal(row["Quantity"]),
                     RetailPrice = row.IsNull("RetailPrice") ? 0 : Convert.ToDecimal(row["RetailPrice"]),
                     NetPrice = row.IsNullOrNotExists("NetPrice") ? 0 : Convert.ToDecimal(row["NetPrice"]),
-                    UseItemPrice = !row.IsNullOrNotExists("UseItemPrice") && Convert.ToBoolean(row["UseItemPrice"])
+                    UseItemPrice = !row.IsNullOrNotExists("UseItemPrice") && Convert.ToBoolean(row["UseItemPrice"]),
+                    ItemAttributeCode = row["ItemAttributeCode"].ToString()
                 });
             }
             return list;
