@@ -1227,7 +1227,7 @@ namespace XRest
 
 			this._serialNumberStockGridList = new DataGridList<ItemSerialNumberStock> (new List<ItemSerialNumberStock> (), new string[] { 
 				Language.Translate (32191) + ",WarehouseDescription,LEFT",
-				Language.Translate (39598) + ",AttributeHoler,LEFT",
+				Language.Translate (39598) + ",AttributeHolder,LEFT",
 				Language.Translate (39597) + ",BatchKeyId,LEFT",
                 Language.Translate(38667) + ",AvailableQuantity,RIGHT",
 				Language.Translate (39612) + ",SerialNumberTypeHolder,LEFT",

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
@@ -138,6 +140,30 @@ namespace Enterprise.Tests.XRest
             });
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>
+        /// ConfigUI's item button opens the item form (ItemUI) on the stored units of sale, the first one chosen.
+        /// </summary>
+        [Fact]
+        public void ItemFormOpensOnTheStoredUnits()
+        {
+            string images = Constant.PathImage;
+            Constant.PathImage = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "036_XRest", "images")) + Path.DirectorySeparatorChar;
+            try
+            {
+                new ItemUnitProvider().Save(new ItemUnitBE { Id = 1, Description = "Unit", ShortName = "UN" }, true);
+                Gtk.Application.Init();
+                SkinBO.GetInstance().LoadSkin();
+                var form = new ItemUI(new Gtk.Window("POS"));
+                var units = (ComboBoxXD)typeof(ItemUI).GetField("cmbUnitOfSale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                form.Destroy();
+                Assert.Equal("Unit", units.ActiveText);
+            }
+            finally
+            {
+                Constant.PathImage = images;
+            }
         }
 
         /// <summary>
