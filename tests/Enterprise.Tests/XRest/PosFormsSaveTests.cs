@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
+using XRest;
 using Xunit;
 
 namespace Enterprise.Tests.XRest
@@ -136,6 +140,58 @@ namespace Enterprise.Tests.XRest
             });
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>
+        /// ConfigUI's item button opens the item form (ItemUI) on the stored units of sale, the first one chosen.
+        /// </summary>
+        [Fact]
+        public void ItemFormOpensOnTheStoredUnits()
+        {
+            string images = Constant.PathImage;
+            Constant.PathImage = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "036_XRest", "images")) + Path.DirectorySeparatorChar;
+            try
+            {
+                new ItemUnitProvider().Save(new ItemUnitBE { Id = 1, Description = "Unit", ShortName = "UN" }, true);
+                Gtk.Application.Init();
+                SkinBO.GetInstance().LoadSkin();
+                var form = new ItemUI(new Gtk.Window("POS"));
+                var units = (ComboBoxXD)typeof(ItemUI).GetField("cmbUnitOfSale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                form.Destroy();
+                Assert.Equal("Unit", units.ActiveText);
+            }
+            finally
+            {
+                Constant.PathImage = images;
+            }
+        }
+
+        /// <summary>
+        /// ItemBarcodeUI's barcode of an item's variant, as the POS finds it when scanned after the start loads the
+        /// barcodes (CommandReceiver.GetTempBarcode), keeps the variant, on SQLite and on MariaDB.
+        /// </summary>
+        [Fact]
+        public void BarcodeOfAVariantKeepsTheVariant()
+        {
+            string variant = ItemAttributeElement.GetKey(new List<ItemAttributeElement> { new ItemAttributeElement { ItemAttributeId = 1, ItemAttributeValueId = 2 } });
+            void Check(string database)
+            {
+                new ItemBarcodeProvider().Save(new ItemBarcodeBE { ItemKeyId = "A", Barcode = "5601234567892", Quantity = 1m, RetailPrice = 10m, ItemAttributeCode = variant }, true);
+                GlobalVars.LoadListItemBE();
+                Assert.True(variant == CommandReceiver.GetTempBarcode("5601234567892").tempBarcode?.ItemAttributeCode, database);
+            }
+            DbUniversal sqlite = _db.Context;
+            try
+            {
+                Check("SQLite");
+                if (SalesDatabase.MySqlConfigured())
+                    using (new SalesDatabase(DatabaseType.MySql))
+                        Check("MariaDB");
+            }
+            finally
+            {
+                Db.CurrentDatabase = sqlite;
+            }
         }
     }
 }
