@@ -474,6 +474,9 @@ namespace XRest
                     ComposeMefExternalInterfaces(container);
                     // The payment terminal drivers composed above (plugins/ included) are loaded once composed.
                     RalnoRa.Business.TpaMachine.Load(_tpaMachines);
+                    // Each plug-in's entry point registers what it brings to the POS.
+                    foreach (var entryPoint in entryPoints)
+                        entryPoint.Value.Init();
                 }
                 catch (ReflectionTypeLoadException e)
                 {

@@ -20,11 +20,14 @@ namespace XRest
 
 		/// <summary>
 		/// The start sequence after the splash: the panes, the database and configuration, the
-		/// licence, the devices, the print system, the tasks and timers, then the home content.
+		/// licence, the devices, the print system, the tasks and timers, then the sale panel.
 		/// Without a valid licence it stops at the licence screen, and closing that ends the program.
 		/// </summary>
 		public void Start()
 		{
+			// The print queue's files (SQLite) are kept beside the database unless a server's folder is set: first time.
+			if (Constant.PathServerDatabase.Trim() == string.Empty)
+				Constant.PathServerDatabase = Constant.PathDatabase;
 			Build();
 			LoadStyles();
 			LoadInitialConfigurations();
@@ -37,7 +40,12 @@ namespace XRest
 				licenseUI.ShowAll();
 				return;
 			}
+			StartLicensed();
+		}
 
+		/// <summary>The start sequence behind a valid licence, up to the sale panel shown on the terminal's initial page.</summary>
+		private void StartLicensed()
+		{
 			LoadTranslateLangConfig();
 			LoadGlobalDicEmailVars();
 			SetLicenseBrazil();
@@ -77,7 +85,8 @@ namespace XRest
 			// The button pages (dbconf/) and the table map, which the order screen and TablesDG read.
 			LoadPages();
 			LoadBoards();
-			LoadInitialContent();
+			// The sale panel on the initial page: the controller's buttons, the table map and the logins act on it.
+			ShowItemsSelectionWT(GlobalVars.GlobalInitialPageNumber);
 			splashWindow.Destroy();
 			this.Sensitive = true;
 			this.ShowAll();

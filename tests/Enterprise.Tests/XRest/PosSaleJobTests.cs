@@ -16,14 +16,15 @@ namespace Enterprise.Tests.XRest
     /// database, from where MainWindow.Start goes on after the licence check (no licence is made):
     /// a table opened from the table map, two items added as the item buttons add them, and the
     /// bill taken on the payment screen (PaymentWT) that MULTIPAYMENT opens. The amount is typed on
-    /// the screen's keypad and given in cash; the messages the POS shows are read and closed.
+    /// the screen's keypad and given in cash; the messages the POS shows are read and closed. An
+    /// order sent to the kitchen through the print queue.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class PosSaleJobTests : IDisposable
     {
         private readonly SalesDatabase _db = new SalesDatabase();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-        private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile, Constant.PathXml };
+        private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile, Constant.PathXml, Constant.PathServerDatabase, Constant.PathDocLayout };
         private readonly List<RalnoRa.Entities.XConfigDocumentsPrintersBE> _printers = GlobalVars.GlobalListPrintersFCONTA;
         private readonly List<string> _messages = new List<string>();
         private readonly HashSet<Window> _answered = new HashSet<Window>();
@@ -54,11 +55,17 @@ namespace Enterprise.Tests.XRest
         public void Dispose()
         {
             GLib.Source.Remove(_answering);
+            // The start's timers stop with the test: the configuration check, the print system and the app tasks.
+            PosWindow.timerConfigCheck?.Stop();
+            PosWindow.timerPrintSystem?.Stop();
+            PosWindow.AppTaskManager?.Stop();
             foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
                 window.Destroy();
             Constant.PathImage = _paths[0];
             Constant.PathSkinConfigFile = _paths[1];
             Constant.PathXml = _paths[2];
+            Constant.PathServerDatabase = _paths[3];
+            Constant.PathDocLayout = _paths[4];
             GlobalVars.GlobalListPrintersFCONTA = _printers;
             Directory.Delete(_folder, true);
             _db.Dispose();
@@ -79,15 +86,7 @@ namespace Enterprise.Tests.XRest
             var main = new PosWindow(new SplashDG());
             main.Start();
             Assert.Contains(Window.ListToplevels(), w => w is LicenseUI && w.Visible);
-            main.LoadPages();
-            main.LoadBoards();
-            // Page 1, the sale panel's first, from the program's dbconf/ files.
-            Assert.True(PosWindow.GlobalPages.ContainsKey(1));
-            // The keyboard of its commands (setUpCommands), which the sale panel clears.
-            main.keyboardMapper = new KeyboardMapper(main);
-            // The invoice printers the print system reads for the terminal (InitializePrintSystem): none.
-            GlobalVars.GlobalListPrintersFCONTA = new List<RalnoRa.Entities.XConfigDocumentsPrintersBE>();
-            main.ShowItemsSelectionWT(1);
+            typeof(PosWindow).GetMethod("StartLicensed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(main, null);
             ItemsSelectionWT sale = main.itemsSelectionWT;
             sale.MESA_N("1");
             Assert.Equal(1, GlobalVars.GlobalBoardNumber);
@@ -144,6 +143,41 @@ namespace Enterprise.Tests.XRest
             finally
             {
                 GlobalVars.GlobalDicItemAttribute = attributes;
+            }
+        }
+
+        /// <summary>
+        /// With the print spooler on, the order sent to the kitchen (ENVIA) goes through the print
+        /// queue: the ticket of item A is queued for the kitchen printer installed for the terminal
+        /// (an ESC/POS printer whose port is a file) and printed there by the print system's timer,
+        /// with no question asked.
+        /// </summary>
+        [Fact]
+        public void OrderReachesTheKitchenPrinterThroughThePrintQueue()
+        {
+            string port = _folder + "kitchen";
+            File.WriteAllBytes(port, new byte[0]);
+            File.WriteAllText(_folder + "envia.dok", "<<DBVAL=BEGIN>>\n[#ItemDescription,10][#NewQuantity,6]\n<<DBVAL=END>>\n");
+            Constant.PathDocLayout = _folder;
+            _db.Context.ExecuteCommand("INSERT INTO XConfigPrinters (Id, ConfigId, Driver, Port, ReportConfiguration, UsePrinter, InvertPrinting, Terminal, DriverId) VALUES (1, 1, 'EPSONTM', @p_port, '', 1, 0, 1, 1);",
+                _db.Context.CreateParameter("@p_port", port));
+            new RalnoRa.Data.Providers.DocumentsPrintersProvider(_db.Context).Insert(new RalnoRa.Entities.XConfigDocumentsPrintersBE { FunctionName = "ENVIA", PrinterId = 1, TerminalId = 1, Report = "envia.dok" });
+            _db.Context.ExecuteCommand("UPDATE Items SET Printer1 = 1 WHERE KeyId = 'A';");
+            IniFile.PrintSpooler = true;
+            try
+            {
+                PosWindow main = TableWithTwoItems();
+                main.itemsSelectionWT.ENVIA(RalnoRa.Data.Db.CurrentDatabase.Clone(), main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), false, false, IniFile.Terminal);
+                for (int wait = 0; wait < 100 && new FileInfo(port).Length == 0; wait++, System.Threading.Thread.Sleep(100))
+                    while (Application.EventsPending())
+                        Application.RunIteration();
+
+                Assert.Contains("Item A", System.Text.Encoding.GetEncoding(850).GetString(File.ReadAllBytes(port)));
+                Assert.Empty(_messages);
+            }
+            finally
+            {
+                IniFile.PrintSpooler = false;
             }
         }
 

@@ -18,8 +18,9 @@ namespace Enterprise.Tests.XRest
     /// The POS's session jobs through its own windows, on a new SQLite sales database, from where
     /// MainWindow.Start goes on after the licence check (no licence is made): the login that
     /// MainWindow.SetEmployee opens (UserLoginWT), and a cashier session opened and closed by the
-    /// Cashier function's windows (CashierOpeningUI, CashierClosingUI). The dialogs the windows run
-    /// modally are answered from the main loop, and the messages' texts are kept.
+    /// Cashier function's windows (CashierOpeningUI, CashierClosingUI), the controller's buttons
+    /// and the table map on what the start leaves, and the plug-ins the start composes and starts.
+    /// The dialogs the windows run modally are answered from the main loop, and the messages' texts are kept.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class PosSessionJobTests : IDisposable
@@ -28,15 +29,20 @@ namespace Enterprise.Tests.XRest
         private readonly List<string> _messages = new List<string>();
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private readonly uint _answering;
-        private readonly string _images = Constant.PathImage;
+        private readonly string[] _paths = { Constant.PathImage, Constant.PathXml, Constant.PathServerDatabase };
+        private readonly string _pages = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xrest-pages-" + Guid.NewGuid().ToString("N"))).FullName;
 
         public PosSessionJobTests()
         {
-            // The program's images (036_XRest/images, beside its bin/ folder).
+            // The program's images (036_XRest/images, beside its bin/ folder) and a copy of its
+            // button pages (dbconf), which the sale panel adds its own pages to.
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(folder, "036_XRest")))
                 folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
             Constant.PathImage = Path.Combine(folder, "036_XRest", "images") + Path.DirectorySeparatorChar;
+            foreach (string file in Directory.GetFiles(Path.Combine(folder, "036_XRest", "dbconf")))
+                File.Copy(file, Path.Combine(_pages, Path.GetFileName(file)));
+            Constant.PathXml = _pages + Path.DirectorySeparatorChar;
             Application.Init();
             WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);
             // As Main does: the skin read before any window.
@@ -48,10 +54,17 @@ namespace Enterprise.Tests.XRest
         public void Dispose()
         {
             GLib.Source.Remove(_answering);
+            // The start's timers stop with the test: the configuration check, the print system and the app tasks.
+            PosWindow.timerConfigCheck?.Stop();
+            PosWindow.timerPrintSystem?.Stop();
+            PosWindow.AppTaskManager?.Stop();
             foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
                 window.Destroy();
             _db.Dispose();
-            Constant.PathImage = _images;
+            Constant.PathImage = _paths[0];
+            Constant.PathXml = _paths[1];
+            Constant.PathServerDatabase = _paths[2];
+            Directory.Delete(_pages, true);
         }
 
         /// <summary>
@@ -119,19 +132,84 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The start leaves the sale panel on the terminal's initial page, which the controller's
+        /// buttons act on: Employees asks it for the employees' page (1001, which the shipped pages
+        /// lack: message 2205) and Home for the initial page; a table touched on the table map
+        /// (Boards) is opened on the main window.
+        /// </summary>
+        [Fact]
+        public void StartLeavesTheSalePanelThatTheControllerAndTheTableMapUse()
+        {
+            GLib.UnhandledExceptionHandler caught = e => { _messages.Add(e.ExceptionObject.ToString()); e.ExitApplication = false; };
+            GLib.ExceptionManager.UnhandledException += caught;
+            try
+            {
+                PosWindow main = StartPos();
+                // The controller's touch areas in the order MainWindow puts them: Boards, Employees, Home, ...
+                List<EventBox> controller = Widgets(main.fixedController).OfType<EventBox>().ToList();
+                Press(controller[1]);
+                Press(controller[2]);
+                Assert.Equal(GlobalVars.GlobalInitialPageNumber, main.GetPageNumber());
+                Press(controller[0]);
+                Widgets(TablesDG.Instance.Dialog).OfType<ButtonBoardWT>().First(b => b.Number == 2).Click();
+                Assert.Equal(2, GlobalVars.GlobalBoardNumber);
+                Assert.Equal(new[] { Localization.Language.Translate(2205) }, _messages);
+            }
+            finally
+            {
+                GLib.ExceptionManager.UnhandledException -= caught;
+            }
+        }
+
+        /// <summary>
+        /// The IfThenPay plug-in (021) in plugins/ beside the POS is composed at its start and its
+        /// entry point started (Init); without the licence module it adds no reference service.
+        /// </summary>
+        [Fact]
+        public void PluginInPluginsIsStartedByTheStart()
+        {
+            // The program's folder, where it is started from.
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            File.Copy("RalnoRaIfThenPay.dll", Path.Combine(Directory.CreateDirectory("plugins").FullName, "RalnoRaIfThenPay.dll"));
+            try
+            {
+                var main = new PosWindow(new SplashDG());
+                main.Start();
+                // The composition runs on a thread of its own.
+                var entryPoints = typeof(PosWindow).GetField("entryPoints", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                Lazy<RalnoRa.Plugins.IXDEntryPoint> started = null;
+                for (int wait = 0; wait < 600 && started == null; wait++, System.Threading.Thread.Sleep(100))
+                    started = ((IEnumerable<Lazy<RalnoRa.Plugins.IXDEntryPoint>>)entryPoints.GetValue(main))?.FirstOrDefault(e => e.IsValueCreated);
+                Assert.Equal("RalnoRa.IfThenPay.EntryPoint", started?.Value.GetType().FullName);
+                Assert.DoesNotContain(GlobalVars.GlobalListMBReferenceService, service => service.GetType().FullName == "RalnoRa.IfThenPay.IfThenPay");
+            }
+            finally
+            {
+                Directory.Delete("plugins", true);
+                Environment.CurrentDirectory = current;
+            }
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
-        /// what the start goes on with behind the check: the sale panel on the database's pages.
+        /// the rest of the start that it runs behind the check.
         /// </summary>
         private static PosWindow StartPos()
         {
             var main = new PosWindow(new SplashDG());
             main.Start();
             Assert.Contains(Window.ListToplevels(), w => w is LicenseUI && w.Visible);
-            Assert.True(main.LoadPages());
-            main.ShowItemsSelectionWT(1);
-            // The keyboard and barcode reader of its commands (setUpCommands), which the sale panel clears.
-            main.keyboardMapper = new KeyboardMapper(main);
+            typeof(PosWindow).GetMethod("StartLicensed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(main, null);
             return main;
+        }
+
+        /// <summary>A finger on the widget.</summary>
+        private static void Press(Widget widget)
+        {
+            Gdk.Event press = Gdk.EventHelper.New(Gdk.EventType.ButtonPress);
+            System.Runtime.InteropServices.Marshal.WriteIntPtr(press.Handle, IntPtr.Size, widget.GdkWindow.Handle); // GdkEventAny.window
+            widget.ProcessEvent(press);
         }
 
         private decimal Ledger(CashierMovementType movement)
