@@ -198,6 +198,8 @@ namespace Enterprise.Tests.GC
             {
                 var screen = new CrmHistoryViewModel();
                 ((ICRMView)screen).CurrentEntity = new EntityProvider().Get("C1");
+                // The screen reads the customer's history in the background and, finding none, opens a new entry itself; the window waits for it (IsLoadingCrm).
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => !screen.IsLoadingCrm, 10000));
                 screen.NewEntity(null);
                 screen.Record.Obs = "Called about the order";
                 screen.Record.StateId = 1;
