@@ -12,7 +12,7 @@ namespace RalnoRa.ViewModel
     /// <summary>
     /// The customers' contracts of the S.A.T. (ribbon "Contract", opened from the contracts list):
     /// one contract at a time, edited as a copy and saved through EntityContractPresenter. A
-    /// contract needs its customer and type and an id no other contract has; one that documents
+    /// contract needs its customer, type and group and an id no other contract has; one that documents
     /// were issued under is not deleted.
     /// </summary>
     public class EntityContractViewModel : RecordViewModel<EntityContract>
@@ -78,7 +78,7 @@ namespace RalnoRa.ViewModel
 
         protected override bool CanSaveRecord(EntityContract record)
         {
-            return record.ContractEntity != null && !string.IsNullOrEmpty(record.ContractEntityKeyId) && record.ContractType != null && _presenter.Validate(record, IsNew, false).Success;
+            return record.ContractEntity != null && !string.IsNullOrEmpty(record.ContractEntityKeyId) && record.ContractType != null && record.ContractGroup != null && _presenter.Validate(record, IsNew, false).Success;
         }
 
         protected override string DeleteRefusal(EntityContract record)

@@ -1,3 +1,4 @@
+using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
@@ -12,7 +13,7 @@ namespace Enterprise.Tests.GC
     /// The contract groups and types tables of the S.A.T. contracts (EntityContractGroupViewModel,
     /// EntityContractTypeViewModel, as the ribbon opens them): a group without a description is
     /// not saved; a group saved is read back by its id and, once deleted, is gone; a type is saved
-    /// with its renewal.
+    /// with its renewal; a contract (EntityContractViewModel) without a group is refused with a warning.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class ContractTablesJobTests
@@ -46,6 +47,12 @@ namespace Enterprise.Tests.GC
                     types.EntityContractType.Renewable = true;
                     types.SaveEntity(null);
                     Assert.True(new EntityContractTypePresenter().Get(types.TypeId).Renewable);
+
+                    var contract = new EntityContractViewModel();
+                    contract.EntityKeyId = "C1";
+                    contract.ContractTypeId = types.TypeId;
+                    contract.SaveEntity(null);
+                    Assert.Contains("37424", ((PlainMessageDispatcher)MessageDispatcher.Dispatcher).Messages.Last());
                 }
             }
             finally
