@@ -1998,6 +1998,7 @@ CREATE TABLE IF NOT EXISTS EntityAddresses (
     AddressLine1 VARCHAR(300) NOT NULL DEFAULT '',
     AddressLine2 VARCHAR(300),
     City VARCHAR(200) NOT NULL DEFAULT '',
+    State VARCHAR(255),
     PostalCode VARCHAR(200) NOT NULL DEFAULT '',
     Country VARCHAR(200),
     Latitude VARCHAR(20),

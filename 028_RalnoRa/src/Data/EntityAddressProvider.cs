@@ -44,7 +44,7 @@ namespace RalnoRa.Data
             };
 
             string sql = "SELECT " +
-                         " AddressType, EntityType, EntityKeyId, AddressLine1, AddressLine2, City, PostalCode, Country, " +
+                         " AddressType, EntityType, EntityKeyId, AddressLine1, AddressLine2, City, State, PostalCode, Country, " +
                          "Latitude, Longitude " +
                          " FROM EntityAddresses " +
                          "WHERE Id = @p_id";
@@ -64,6 +64,7 @@ namespace RalnoRa.Data
                     if (!dr.IsNull("AddressLine1")) ea.AddressLine1 = dr["AddressLine1"].ToString();
                     if (!dr.IsNull("AddressLine2")) ea.AddressLine2 = dr["AddressLine2"].ToString();
                     if (!dr.IsNull("City")) ea.City = dr["City"].ToString();
+                    if (!dr.IsNull("State")) ea.State = dr["State"].ToString();
                     if (!dr.IsNull("PostalCode")) ea.PostalCode = dr["PostalCode"].ToString();
                     if (!dr.IsNull("Country")) ea.Country = dr["Country"].ToString();
                     // Coordinates are kept as strings, so no numeric parsing or range check
@@ -165,6 +166,7 @@ namespace RalnoRa.Data
                     if (!dr.IsNull("AddressLine1")) ea.AddressLine1 = dr["AddressLine1"].ToString();
                     if (!dr.IsNull("AddressLine2")) ea.AddressLine2 = dr["AddressLine2"].ToString();
                     if (!dr.IsNull("City")) ea.City = dr["City"].ToString();
+                    if (!dr.IsNull("State")) ea.State = dr["State"].ToString();
                     if (!dr.IsNull("PostalCode")) ea.PostalCode = dr["PostalCode"].ToString();
                     if (!dr.IsNull("Country")) ea.Country = dr["Country"].ToString();
                     if (!dr.IsNull("Latitude")) ea.Latitude = dr["Latitude"].ToString();
@@ -212,6 +214,7 @@ namespace RalnoRa.Data
                     if (!dr.IsNull("AddressLine1")) ea.AddressLine1 = dr["AddressLine1"].ToString();
                     if (!dr.IsNull("AddressLine2")) ea.AddressLine2 = dr["AddressLine2"].ToString();
                     if (!dr.IsNull("City")) ea.City = dr["City"].ToString();
+                    if (!dr.IsNull("State")) ea.State = dr["State"].ToString();
                     if (!dr.IsNull("PostalCode")) ea.PostalCode = dr["PostalCode"].ToString();
                     if (!dr.IsNull("Country")) ea.Country = dr["Country"].ToString();
                     if (!dr.IsNull("Latitude")) ea.Latitude = dr["Latitude"].ToString();
@@ -287,6 +290,7 @@ namespace RalnoRa.Data
                         _currentDb.CreateParameter("@p_addressLine1", Entity.AddressLine1 ?? string.Empty),
                         _currentDb.CreateParameter("@p_addressLine2", Entity.AddressLine2),
                         _currentDb.CreateParameter("@p_city", Entity.City ?? string.Empty),
+                        _currentDb.CreateParameter("@p_state", Entity.State),
                         _currentDb.CreateParameter("@p_postalCode", Entity.PostalCode ?? string.Empty),
                         _currentDb.CreateParameter("@p_country", Entity.Country),
                         _currentDb.CreateParameter("@p_latitude", Entity.Latitude),
@@ -296,9 +300,9 @@ namespace RalnoRa.Data
                     // The second statement in the batch returns the largest Id in the table, which
                     // is taken as the Id of the row just inserted.
                     sql = "INSERT INTO EntityAddresses " +
-                                "(AddressType, EntityType, EntityKeyId, AddressLine1, AddressLine2, City, PostalCode, Country, " +
+                                "(AddressType, EntityType, EntityKeyId, AddressLine1, AddressLine2, City, State, PostalCode, Country, " +
                                 "Latitude, Longitude) " +
-                                "values(@p_addressType, @p_entityType, @p_entityKeyId, @p_addressLine1, @p_addressLine2, @p_city, " +
+                                "values(@p_addressType, @p_entityType, @p_entityKeyId, @p_addressLine1, @p_addressLine2, @p_city, @p_state, " +
                                 "@p_postalCode, @p_country, @p_latitude, @p_longitude); select max(ifnull(id,0)) from EntityAddresses;";
                     dr = _currentDb.GetDataRow(sql, dbParams);
 
@@ -326,6 +330,7 @@ namespace RalnoRa.Data
                         _currentDb.CreateParameter("@p_addressLine1", Entity.AddressLine1 ?? string.Empty),
                         _currentDb.CreateParameter("@p_addressLine2", Entity.AddressLine2),
                         _currentDb.CreateParameter("@p_city", Entity.City ?? string.Empty),
+                        _currentDb.CreateParameter("@p_state", Entity.State),
                         _currentDb.CreateParameter("@p_postalCode", Entity.PostalCode ?? string.Empty),
                         _currentDb.CreateParameter("@p_country", Entity.Country),
                         _currentDb.CreateParameter("@p_latitude", Entity.Latitude),
@@ -342,6 +347,7 @@ namespace RalnoRa.Data
                                 "AddressLine1 = @p_addressLine1, " +
                                 "AddressLine2 = @p_addressLine2, " +
                                 "City = @p_city, " +
+                                "State = @p_state, " +
                                 "PostalCode = @p_postalCode, " +
                                 "Country = @p_country, " +
                                 "Latitude = @p_latitude, " +

@@ -31,7 +31,7 @@ namespace Enterprise.Tests.GC
         {
             { "CustomerViewModel", new object[] { "Address", "Rua 2", "PostalCode", "4000-001", "City", "Porto", "Vat", "999999990" } },
             { "EntityContactsViewModel", new object[] { "EntityKeyId", "C1" } },
-            { "EntityAddressViewModel", new object[] { "~EntityKeyId", "C1", "AddressType", 1, "AddressLine1", "Rua 1" } },
+            { "EntityAddressViewModel", new object[] { "~EntityKeyId", "C1", "AddressType", 1, "AddressLine1", "Rua 1", "State", "Douro" } },
             { "ItemViewModel", new object[] { "GroupId", 1, "ShortName1", "Sweep" } },
             { "CovenantsAgreementGenericViewModel", new object[] { "DocumentType", 1, "PeriodicityType", 3, "PeriodicityValue", 1, "~MonthlyValue", 1, "~PrevCustomerKeyId", "{text}", "ItemList", new List<CovenantAgreementItem> { new CovenantAgreementItem { ItemKeyId = "A", Description = "Item A" } } } },
             { "ItemUnitsViewModel", new object[] { "ShortName", "SU" } },
