@@ -4,8 +4,7 @@ using RalnoRa.Entities;
 namespace RalnoRa.Data
 {
     /// <summary>
-    /// The communications sent to the entities (table EntityComunicationLog, the name its report reads;
-    /// created on first use).
+    /// The communications sent to the entities (table EntityComunicationLog, the names its report reads).
     /// </summary>
     public class EntityCommunicationLogProvider
     {
@@ -19,9 +18,7 @@ namespace RalnoRa.Data
         {
             if (log.Guid == Guid.Empty)
                 log.Guid = Guid.NewGuid();
-            _currentDb.ExecuteCommand("CREATE TABLE IF NOT EXISTS EntityComunicationLog (Guid VARCHAR(36) NOT NULL PRIMARY KEY, KeyId VARCHAR(255) NULL, Type INT NOT NULL, " +
-                                      "SendDate DATETIME NOT NULL, SendedTo VARCHAR(1024) NULL, Subject VARCHAR(1024) NULL, ComunicationDescriptor VARCHAR(255) NULL);");
-            return _currentDb.ExecuteCommand("Insert Into EntityComunicationLog (Guid, KeyId, Type, SendDate, SendedTo, Subject, ComunicationDescriptor) " +
+            return _currentDb.ExecuteCommand("Insert Into EntityComunicationLog (Guid, KeyId, ComunicationType, SendDate, SendedTo, Subject, ComunicationDescriptor) " +
                                              "Values (@p_guid, @p_keyId, @p_type, @p_sendDate, @p_sendedTo, @p_subject, @p_descriptor);",
                 _currentDb.CreateParameter("@p_guid", log.Guid.ToString()),
                 _currentDb.CreateParameter("@p_keyId", log.KeyId),

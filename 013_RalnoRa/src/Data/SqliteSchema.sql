@@ -2006,6 +2006,17 @@ CREATE TABLE IF NOT EXISTS EntityAddresses (
     DefaultShipmentAddress BOOLEAN NOT NULL DEFAULT 0
 );
 
+CREATE TABLE IF NOT EXISTS EntityComunicationLog (
+    Guid VARCHAR(36) NOT NULL,
+    KeyId VARCHAR(255),
+    ComunicationType INT NOT NULL DEFAULT 0,
+    SendDate DATETIME NOT NULL,
+    SendedTo VARCHAR(1024),
+    Subject VARCHAR(1024),
+    ComunicationDescriptor VARCHAR(255),
+    PRIMARY KEY (Guid)
+);
+
 CREATE TABLE IF NOT EXISTS EntityConsentments (
     EntityGuid VARCHAR(40) NOT NULL,
     Response INT NOT NULL DEFAULT 0,

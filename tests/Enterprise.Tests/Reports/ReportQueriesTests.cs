@@ -28,8 +28,6 @@ namespace Enterprise.Tests.Reports
         /// <summary>Reports left out of the sweep, each with why.</summary>
         private static readonly Dictionary<string, string> LeftOut = new Dictionary<string, string>
         {
-            // First commit's SQL: its table EntityComunicationLog is made by its provider on the first communication logged, not by the schema.
-            { "EntityCommunicationLogReport", "no table EntityComunicationLog on a new database" },
             // Angola only (country 244): made with the AGT settings and asks AGT's web service, no query.
             { "AgtInvoiceStatusReport", "Angolan AGT web service report" }
         };
@@ -69,6 +67,21 @@ namespace Enterprise.Tests.Reports
                 report.Refresh();
                 RalnoRa.GC.Reports.InterventionData row = Assert.Single(report.Values.Cast<RalnoRa.GC.Reports.InterventionData>());
                 Assert.Equal(new[] { "Screen", "Repair", "Waiting" }, new[] { row.Description, row.Type, row.Status });
+            }
+        }
+
+        /// <summary>The communication log report gives a logged communication with its type (as the sending screens log it).</summary>
+        [Fact]
+        public void CommunicationLogReportGivesTheCommunicationsType()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            {
+                new EntityCommunicationLogProvider(db.Context).Save(new EntityCommunicationLog { KeyId = "C1", Type = EntityCommunicationType.TextMessage, SendDate = DateTime.Now, Subject = "Order" });
+                var report = new RalnoRa.GC.Reports.Reports.EntityCommunicationLogReport();
+                report.Refresh();
+                Assert.Equal(EntityCommunicationType.TextMessage, Assert.Single(report.Values.Cast<RalnoRa.GC.Reports.Reports.EntityCommunicationLogData>()).CommunicationType);
             }
         }
 
