@@ -1999,11 +1999,23 @@ CREATE TABLE IF NOT EXISTS EntityAddresses (
     AddressLine1 VARCHAR(300) NOT NULL DEFAULT '',
     AddressLine2 VARCHAR(300),
     City VARCHAR(200) NOT NULL DEFAULT '',
+    State VARCHAR(255),
     PostalCode VARCHAR(200) NOT NULL DEFAULT '',
     Country VARCHAR(200),
     Latitude VARCHAR(20),
     Longitude VARCHAR(20),
     DefaultShipmentAddress BOOLEAN NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS EntityComunicationLog (
+    Guid VARCHAR(36) NOT NULL,
+    KeyId VARCHAR(255),
+    ComunicationType INT NOT NULL DEFAULT 0,
+    SendDate DATETIME NOT NULL,
+    SendedTo VARCHAR(1024),
+    Subject VARCHAR(1024),
+    ComunicationDescriptor VARCHAR(255),
+    PRIMARY KEY (Guid)
 );
 
 CREATE TABLE IF NOT EXISTS EntityConsentments (
