@@ -148,8 +148,10 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void ItemFormOpensOnTheStoredUnits()
         {
-            string images = Constant.PathImage;
-            Constant.PathImage = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "036_XRest", "images")) + Path.DirectorySeparatorChar;
+            // A copy of the program's images, where the form writes its buttons' thumbnails.
+            string images = Constant.PathImage, copy = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
+            PosSaleJobTests.CopyFolder(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "036_XRest", "images")), copy);
+            Constant.PathImage = copy + Path.DirectorySeparatorChar;
             try
             {
                 new ItemUnitProvider().Save(new ItemUnitBE { Id = 1, Description = "Unit", ShortName = "UN" }, true);
@@ -163,6 +165,7 @@ namespace Enterprise.Tests.XRest
             finally
             {
                 Constant.PathImage = images;
+                Directory.Delete(copy, true);
             }
         }
 

@@ -262,7 +262,7 @@ namespace Enterprise.Tests.XRest
             return found;
         }
 
-        private static void CopyFolder(string from, string to)
+        internal static void CopyFolder(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))

@@ -31,15 +31,17 @@ namespace Enterprise.Tests.XRest
         private readonly uint _answering;
         private readonly string[] _paths = { Constant.PathImage, Constant.PathXml, Constant.PathServerDatabase };
         private readonly string _pages = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xrest-pages-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
 
         public PosSessionJobTests()
         {
-            // The program's images (036_XRest/images, beside its bin/ folder) and a copy of its
-            // button pages (dbconf), which the sale panel adds its own pages to.
+            // A copy of the program's images (036_XRest/images, beside its bin/ folder), where the sale panel writes its
+            // buttons' thumbnails, and of its button pages (dbconf), which the sale panel adds its own pages to.
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(folder, "036_XRest")))
                 folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
-            Constant.PathImage = Path.Combine(folder, "036_XRest", "images") + Path.DirectorySeparatorChar;
+            PosSaleJobTests.CopyFolder(Path.Combine(folder, "036_XRest", "images"), _images);
+            Constant.PathImage = _images + Path.DirectorySeparatorChar;
             foreach (string file in Directory.GetFiles(Path.Combine(folder, "036_XRest", "dbconf")))
                 File.Copy(file, Path.Combine(_pages, Path.GetFileName(file)));
             Constant.PathXml = _pages + Path.DirectorySeparatorChar;
@@ -65,6 +67,7 @@ namespace Enterprise.Tests.XRest
             Constant.PathXml = _paths[1];
             Constant.PathServerDatabase = _paths[2];
             Directory.Delete(_pages, true);
+            Directory.Delete(_images, true);
         }
 
         /// <summary>
