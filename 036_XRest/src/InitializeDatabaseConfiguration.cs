@@ -240,6 +240,7 @@ namespace XRest
             buttonCancel.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OnButtonCancelClicked);
             hboxButtons.PackStart(buttonCancel, false, false, 6);
             buttonOk = new XDctrButtonWT(ButtonType.OkWithOutIcon);
+            buttonOk.Text = Language.Translate(20);//OK
             buttonOk.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(OnButtonOkClicked);
             hboxButtons.PackStart(buttonOk, false, false, 6);
             mainVBox.PackStart(hboxButtons, false, false, 6);

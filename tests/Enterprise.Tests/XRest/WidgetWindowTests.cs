@@ -97,7 +97,7 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// The first run's database dialog, as Main opens it after the language dialog (English chosen), with the
         /// program's own cfg/ (languages.json and the xd.lng that ships) and images: its keyboard, test, cancel and
-        /// OK buttons lie inside the dialog's width.
+        /// OK buttons show their captions and lie inside the dialog's width.
         /// </summary>
         [Fact]
         public void FirstRunDatabaseDialogShowsItsButtonsInItsWidth()
@@ -127,7 +127,7 @@ namespace Enterprise.Tests.XRest
                 foreach (XDctrButtonWT button in buttons)
                 {
                     button.TranslateCoordinates(dialog, 0, 0, out int x, out int y);
-                    Assert.True(x + button.Allocation.Width <= dialog.Allocation.Width, button.ButtonType + " " + button.Text + " ends at " + (x + button.Allocation.Width));
+                    Assert.True(Widgets(button).OfType<Label>().Any(l => l.LabelProp.Trim() != "") && x + button.Allocation.Width <= dialog.Allocation.Width, button.ButtonType + " " + button.Text + " ends at " + (x + button.Allocation.Width));
                 }
             }
             finally
