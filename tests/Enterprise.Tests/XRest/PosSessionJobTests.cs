@@ -42,8 +42,7 @@ namespace Enterprise.Tests.XRest
                 folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
             PosSaleJobTests.CopyFolder(Path.Combine(folder, "036_XRest", "images"), _images);
             Constant.PathImage = _images + Path.DirectorySeparatorChar;
-            foreach (string file in Directory.GetFiles(Path.Combine(folder, "036_XRest", "dbconf")))
-                File.Copy(file, Path.Combine(_pages, Path.GetFileName(file)));
+            PosSaleJobTests.CopyFolder(Path.Combine(folder, "036_XRest", "dbconf"), _pages);
             Constant.PathXml = _pages + Path.DirectorySeparatorChar;
             Application.Init();
             WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);
