@@ -9,8 +9,7 @@ namespace RalnoRa.Data
     /// ItemContractDetailRecord,
     /// ManualItemPriceChanges, Mobileexternalpaymentdetails, PersonalDataExportLog, Pixpaymentdetails, Pixtransactions,
     /// Teftransactiondetails,
-    /// TerminalDocDefaultsConfig, DokPrinters (the back office's coupon printers), OrderStatus (the kitchen status of order lines),
-    /// EntityComunicationLog (the communications sent to the entities), and adds the columns, that the program reads and writes and no
+    /// TerminalDocDefaultsConfig, DokPrinters (the back office's coupon printers), OrderStatus (the kitchen status of order lines), and adds the columns, that the program reads and writes and no
     /// other step makes.
     /// </summary>
     public class MySqlInit202314 : DatabaseInitializerBase
@@ -99,7 +98,6 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbInt("XConfigPrinters", "Redirected", true));
             AddDatabaseColumn(new DbBool("XConfigTerminals", "DirectBarcode", true, "0"));
             AddDatabaseColumn(new DbBool("BoardZones", "InitialUserOnly", false, "0"));
-            AddDatabaseColumn(new DbVarchar("EntityAddresses", "State", 255));
 
             return ColumnCreationDictionary;
         }
@@ -329,15 +327,6 @@ namespace RalnoRa.Data
                     Description VARCHAR(255) NULL,
                     DriverId    INT(11) NULL,
                     Port        VARCHAR(255) NULL
-                );";
-            commands += @"CREATE TABLE IF NOT EXISTS EntityComunicationLog (
-                    Guid                   VARCHAR(36) NOT NULL PRIMARY KEY,
-                    KeyId                  VARCHAR(255) NULL,
-                    ComunicationType       INT(11) NOT NULL DEFAULT 0,
-                    SendDate               DATETIME NOT NULL,
-                    SendedTo               VARCHAR(1024) NULL,
-                    Subject                VARCHAR(1024) NULL,
-                    ComunicationDescriptor VARCHAR(255) NULL
                 );";
 
             return commands;

@@ -11,7 +11,8 @@ namespace RalnoRa.Data
 {
     /// <summary>
     /// Runs on every start, for all versions, and records which version, licence, OS and database
-    /// type each terminal has run.
+    /// type each terminal has run. It also adds the address's State and the communication log
+    /// EntityComunicationLog, which a database already at schema version 2.437 would not get from the steps.
     /// </summary>
     public class MySqlInitRunAlways : DatabaseInitializerBase
     {
@@ -33,6 +34,7 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbVarchar("XConfigTerminalVersion", "LicenceLine", 50, true, "''"));
             AddDatabaseColumn(new DbVarchar("XConfigTerminalVersion", "OsType", 50, true, "''"));
             AddDatabaseColumn(new DbInt("XConfigTerminalVersion", "DbType", true, "0"));
+            AddDatabaseColumn(new DbVarchar("EntityAddresses", "State", 255));
             return ColumnCreationDictionary;
         }
         /// <summary>
@@ -52,6 +54,9 @@ namespace RalnoRa.Data
                         "VersionDate VARCHAR(250), " +
                         "Constraint UK_XConfigTerminalVersion UNIQUE (Terminal,Version) " +
                         " );";
+            query += "create table if not exists EntityComunicationLog ( " +
+                        "Guid VARCHAR(36) NOT NULL PRIMARY KEY, KeyId VARCHAR(255) NULL, ComunicationType INT(11) NOT NULL DEFAULT 0, " +
+                        "SendDate DATETIME NOT NULL, SendedTo VARCHAR(1024) NULL, Subject VARCHAR(1024) NULL, ComunicationDescriptor VARCHAR(255) NULL);";
             return query;
         }
         /// <summary>

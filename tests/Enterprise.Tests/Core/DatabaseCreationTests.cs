@@ -95,6 +95,30 @@ namespace Enterprise.Tests.Core
             Assert.Equal(1m, new ItemProvider(db).Get("NEW").RetailPrice1);
         }
 
+        /// <summary>
+        /// A MariaDB database made before an address's State and the communication log table came with the schema, at the
+        /// schema version (whose steps do not run again): the next start adds both, so an address keeps its State and a
+        /// logged communication reaches its report.
+        /// </summary>
+        [Fact]
+        public void OlderMySqlDatabaseGetsTheAddressStateAndTheCommunicationLogAtStart()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            {
+                db.Context.ExecuteCommand("ALTER TABLE EntityAddresses DROP COLUMN State; DROP TABLE EntityComunicationLog;");
+                Db.InitializeDatabase(null, true);
+                var address = new EntityAddress { Id = -1, EntityKeyId = "C1", AddressType = 1, AddressLine1 = "Rua 1", City = "Porto", PostalCode = "4000-001", State = "Douro" };
+                Assert.True(new EntityAddressProvider(db.Context).Save(address, true));
+                Assert.Equal("Douro", new EntityAddressProvider(db.Context).Get(address.Id).State);
+                new EntityCommunicationLogProvider(db.Context).Save(new EntityCommunicationLog { KeyId = "C1", Type = EntityCommunicationType.TextMessage, SendDate = DateTime.Now });
+                var report = new RalnoRa.GC.Reports.Reports.EntityCommunicationLogReport();
+                report.Refresh();
+                Assert.Single(report.Values);
+            }
+        }
+
         private void CreateAndRoundTrip()
         {
             Db.Configure();
