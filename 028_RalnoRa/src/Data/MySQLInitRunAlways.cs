@@ -11,8 +11,8 @@ namespace RalnoRa.Data
 {
     /// <summary>
     /// Runs on every start, for all versions, and records which version, licence, OS and database
-    /// type each terminal has run. It also adds the address's State and the communication log
-    /// EntityComunicationLog, which a database already at schema version 2.437 would not get from the steps.
+    /// type each terminal has run. It also adds the address's State, the customers' account MovementType and the
+    /// communication log EntityComunicationLog, which a database already at schema version 2.437 would not get from the steps.
     /// </summary>
     public class MySqlInitRunAlways : DatabaseInitializerBase
     {
@@ -35,6 +35,7 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbVarchar("XConfigTerminalVersion", "OsType", 50, true, "''"));
             AddDatabaseColumn(new DbInt("XConfigTerminalVersion", "DbType", true, "0"));
             AddDatabaseColumn(new DbVarchar("EntityAddresses", "State", 255));
+            AddDatabaseColumn(new DbInt("CheckingAccountCustomers", "MovementType", false, "0"));
             return ColumnCreationDictionary;
         }
         /// <summary>

@@ -96,9 +96,9 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
-        /// A MariaDB database made before an address's State and the communication log table came with the schema, at the
-        /// schema version (whose steps do not run again): the next start adds both, so an address keeps its State and a
-        /// logged communication reaches its report.
+        /// A MariaDB database made before an address's State, the customers' account MovementType and the communication log
+        /// table came with the schema, at the schema version (whose steps do not run again): the next start adds them, so the
+        /// age balances find their column, an address keeps its State and a logged communication reaches its report.
         /// </summary>
         [Fact]
         public void OlderMySqlDatabaseGetsTheAddressStateAndTheCommunicationLogAtStart()
@@ -107,8 +107,9 @@ namespace Enterprise.Tests.Core
                 return;
             using (var db = new SalesDatabase(DatabaseType.MySql))
             {
-                db.Context.ExecuteCommand("ALTER TABLE EntityAddresses DROP COLUMN State; DROP TABLE EntityComunicationLog;");
+                db.Context.ExecuteCommand("ALTER TABLE EntityAddresses DROP COLUMN State; DROP TABLE EntityComunicationLog; ALTER TABLE CheckingAccountCustomers DROP COLUMN MovementType;");
                 Db.InitializeDatabase(null, true);
+                Assert.True(((MySqlDA)db.Context.Connection()).ColumnExists("CheckingAccountCustomers", "MovementType"));
                 var address = new EntityAddress { Id = -1, EntityKeyId = "C1", AddressType = 1, AddressLine1 = "Rua 1", City = "Porto", PostalCode = "4000-001", State = "Douro" };
                 Assert.True(new EntityAddressProvider(db.Context).Save(address, true));
                 Assert.Equal("Douro", new EntityAddressProvider(db.Context).Get(address.Id).State);

@@ -22,7 +22,6 @@ namespace RalnoRa.Data.MySqlInitialization
             AddDatabaseColumn(new DbBool("XConfigSaleZonesAreaObjects", "PrintOrderOnCloseAccount", false, "0"));
             AddDatabaseColumn(new DbBool("XConfigDocumentsTypes", "ForceAskBatches", false, "0"));
             AddDatabaseColumn(new DbBool("XConfigDocumentsTypes", "SaveDocuments", false, "0"));
-            AddDatabaseColumn(new DbInt("CheckingAccountCustomers", "MovementType", false, "0"));
 
             return ColumnCreationDictionary;
         }
