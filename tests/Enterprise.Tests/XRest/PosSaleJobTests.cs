@@ -83,10 +83,7 @@ namespace Enterprise.Tests.XRest
             SkinBO.GetInstance().LoadSkin();
             SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE;
             _answering = GLib.Timeout.Add(50, AnswerDialogs);
-            var main = new PosWindow(new SplashDG());
-            main.Start();
-            Assert.Contains(Window.ListToplevels(), w => w is LicenseUI && w.Visible);
-            typeof(PosWindow).GetMethod("StartLicensed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(main, null);
+            PosWindow main = PosSessionJobTests.StartPos();
             ItemsSelectionWT sale = main.itemsSelectionWT;
             sale.MESA_N("1");
             Assert.Equal(1, GlobalVars.GlobalBoardNumber);

@@ -197,7 +197,7 @@ namespace Enterprise.Tests.XRest
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
-        private static PosWindow StartPos()
+        internal static PosWindow StartPos()
         {
             var main = new PosWindow(new SplashDG());
             main.Start();
