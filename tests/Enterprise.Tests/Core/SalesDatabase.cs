@@ -35,6 +35,15 @@ namespace Enterprise.Tests.Core
             return false;
         }
 
+        /// <summary>A part's folder in the repository (036_XRest, ...), found upward from the tests' own folder.</summary>
+        public static string PartFolder(string part)
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(folder, part)))
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(folder, part);
+        }
+
         public SalesDatabase() : this(DatabaseType.SQLite)
         {
         }
@@ -85,6 +94,26 @@ namespace Enterprise.Tests.Core
         }
 
         public DbUniversal Context => Db.CurrentDatabase;
+
+        /// <summary>
+        /// The check on this database, then (where a MariaDB server is configured) on a MariaDB one made as this one
+        /// was; this one is the current database again after. The check is given the database's name.
+        /// </summary>
+        public void CheckAlsoOnMariaDb(Action<string> check)
+        {
+            DbUniversal sqlite = Context;
+            try
+            {
+                check("SQLite");
+                if (MySqlConfigured())
+                    using (new SalesDatabase(DatabaseType.MySql))
+                        check("MariaDB");
+            }
+            finally
+            {
+                Db.CurrentDatabase = sqlite;
+            }
+        }
 
         public void Dispose()
         {

@@ -95,18 +95,7 @@ namespace Enterprise.Tests.Reports
                 DataRow customer = Assert.Single(report.ValuesTable.Rows.Cast<DataRow>());
                 Assert.True(customer["EntityKeyId"].ToString() == "C1" && Convert.ToDecimal(customer["Total"]) == 10m, database + " " + customer["Total"]);
             }
-            DbUniversal sqlite = _db.Context;
-            try
-            {
-                Check("SQLite");
-                if (SalesDatabase.MySqlConfigured())
-                    using (new SalesDatabase(DatabaseType.MySql))
-                        Check("MariaDB");
-            }
-            finally
-            {
-                Db.CurrentDatabase = sqlite;
-            }
+            _db.CheckAlsoOnMariaDb(Check);
         }
     }
 }

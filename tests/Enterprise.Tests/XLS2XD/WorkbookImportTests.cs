@@ -40,11 +40,8 @@ namespace Enterprise.Tests.XLS2XD
                 {
                     // The sheets are named in the program's language (phrases 30017, 72 and 900): the language package
                     // that ships in 008_XLS2XD/cfg, loaded for the LANG of a default xd.ini as the program loads it.
-                    string shipped = AppDomain.CurrentDomain.BaseDirectory;
-                    while (!Directory.Exists(Path.Combine(shipped, "008_XLS2XD")))
-                        shipped = Path.GetDirectoryName(shipped.TrimEnd(Path.DirectorySeparatorChar));
                     foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
-                        File.Copy(Path.Combine(shipped, "008_XLS2XD", "cfg", file), Path.Combine(Constant.PathConfig, file));
+                        File.Copy(Path.Combine(SalesDatabase.PartFolder("008_XLS2XD"), "cfg", file), Path.Combine(Constant.PathConfig, file));
                     LanguageSetup.CurrentPackage = null;
                     Localization.Language = new Languages(IniFile.Lang);
                     Directory.SetCurrentDirectory(folder);

@@ -32,7 +32,7 @@ namespace Enterprise.Tests.XRest
         public DeliveryAndCustomerJobTests()
         {
             // The POS's own images (its screens load their button pictures when built).
-            Constant.PathImage = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "036_XRest", "images")) + Path.DirectorySeparatorChar;
+            Constant.PathImage = Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images") + Path.DirectorySeparatorChar;
             Gtk.Application.Init();
             SkinBO.GetInstance().LoadSkin();
             IniFile.TerminalConfiguration = IniFile.TerminalConfiguration ?? new TerminalBE();

@@ -34,7 +34,7 @@ namespace Enterprise.Tests.XRest
             File.WriteAllText(Path.Combine(_folder, "envia.dok"), "<<DBVAL=BEGIN>>\n[#ItemDescription,10][#NewQuantity,6]\n<<DBVAL=END>>\n");
             DbContexts.PrinterOrder = _database.Context;
             // The POS's own images (the main window loads its table pictures when first used).
-            Constant.PathImage = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "036_XRest", "images")) + Path.DirectorySeparatorChar;
+            Constant.PathImage = Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images") + Path.DirectorySeparatorChar;
             Gtk.Application.Init();
             IniFile.TerminalConfiguration = IniFile.TerminalConfiguration ?? new TerminalBE();
         }

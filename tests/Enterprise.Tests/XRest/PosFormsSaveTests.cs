@@ -150,7 +150,7 @@ namespace Enterprise.Tests.XRest
         {
             // A copy of the program's images, where the form writes its buttons' thumbnails.
             string images = Constant.PathImage, copy = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
-            PosSaleJobTests.CopyFolder(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "036_XRest", "images")), copy);
+            PosSaleJobTests.CopyFolder(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images"), copy);
             Constant.PathImage = copy + Path.DirectorySeparatorChar;
             try
             {
@@ -183,18 +183,7 @@ namespace Enterprise.Tests.XRest
                 GlobalVars.LoadListItemBE();
                 Assert.True(variant == CommandReceiver.GetTempBarcode("5601234567892").tempBarcode?.ItemAttributeCode, database);
             }
-            DbUniversal sqlite = _db.Context;
-            try
-            {
-                Check("SQLite");
-                if (SalesDatabase.MySqlConfigured())
-                    using (new SalesDatabase(DatabaseType.MySql))
-                        Check("MariaDB");
-            }
-            finally
-            {
-                Db.CurrentDatabase = sqlite;
-            }
+            _db.CheckAlsoOnMariaDb(Check);
         }
     }
 }

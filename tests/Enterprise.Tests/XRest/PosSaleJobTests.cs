@@ -34,11 +34,9 @@ namespace Enterprise.Tests.XRest
         public PosSaleJobTests()
         {
             // A copy of the program's images and button pages (036_XRest/images, dbconf); the skin writes its skin.cfg there.
-            string dir = Path.GetDirectoryName(typeof(PosSaleJobTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(dir, "036_XRest", "images")))
-                dir = Path.GetDirectoryName(dir);
-            CopyFolder(Path.Combine(dir, "036_XRest", "images"), _folder + "images");
-            CopyFolder(Path.Combine(dir, "036_XRest", "dbconf"), _folder + "dbconf");
+            string program = SalesDatabase.PartFolder("036_XRest");
+            CopyFolder(Path.Combine(program, "images"), _folder + "images");
+            CopyFolder(Path.Combine(program, "dbconf"), _folder + "dbconf");
             Constant.PathImage = _folder + "images" + Path.DirectorySeparatorChar;
             Constant.PathXml = _folder + "dbconf" + Path.DirectorySeparatorChar;
             Constant.PathSkinConfigFile = Directory.CreateDirectory(Constant.PathCurrentSkin).FullName + "/skin.cfg";

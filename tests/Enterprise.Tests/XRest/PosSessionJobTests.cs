@@ -37,12 +37,10 @@ namespace Enterprise.Tests.XRest
         {
             // A copy of the program's images (036_XRest/images, beside its bin/ folder), where the sale panel writes its
             // buttons' thumbnails, and of its button pages (dbconf), which the sale panel adds its own pages to.
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(folder, "036_XRest")))
-                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
-            PosSaleJobTests.CopyFolder(Path.Combine(folder, "036_XRest", "images"), _images);
+            string program = SalesDatabase.PartFolder("036_XRest");
+            PosSaleJobTests.CopyFolder(Path.Combine(program, "images"), _images);
             Constant.PathImage = _images + Path.DirectorySeparatorChar;
-            PosSaleJobTests.CopyFolder(Path.Combine(folder, "036_XRest", "dbconf"), _pages);
+            PosSaleJobTests.CopyFolder(Path.Combine(program, "dbconf"), _pages);
             Constant.PathXml = _pages + Path.DirectorySeparatorChar;
             Application.Init();
             WidgetUtil.SetUIThread(System.Threading.Thread.CurrentThread);

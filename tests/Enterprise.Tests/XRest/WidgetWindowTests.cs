@@ -102,9 +102,7 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void FirstRunDatabaseDialogShowsItsButtonsInItsWidth()
         {
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(folder, "036_XRest")))
-                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            string program = SalesDatabase.PartFolder("036_XRest");
             string[] paths = { Constant.PathConfig, Constant.PathImage, IniFile.Lang };
             Languages language = Localization.Language;
             SkinBE skin = SkinUtilsUI.LoadedSkin;
@@ -113,8 +111,8 @@ namespace Enterprise.Tests.XRest
             InitializeDatabaseConfiguration dialog = null;
             try
             {
-                Constant.PathConfig = Path.Combine(folder, "036_XRest", "cfg") + Path.DirectorySeparatorChar;
-                Constant.PathImage = Path.Combine(folder, "036_XRest", "images") + Path.DirectorySeparatorChar;
+                Constant.PathConfig = Path.Combine(program, "cfg") + Path.DirectorySeparatorChar;
+                Constant.PathImage = Path.Combine(program, "images") + Path.DirectorySeparatorChar;
                 LanguageSetup.LoadPackage();
                 SkinBO.GetInstance().LoadSkin();
                 SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE;
