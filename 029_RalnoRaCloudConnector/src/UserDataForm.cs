@@ -24,16 +24,17 @@ namespace RalnoRa.Cloud.Connector
         {
             // On first run neither the connector folder nor config.ini may exist, so both are
             // created empty before writing.
-            if (!File.Exists(Path.Combine("connector", "config.ini")))
+            string configFile = Path.Combine("connector", "config.ini");
+            if (!File.Exists(configFile))
             {
                 if (!Directory.Exists("connector"))
                 {
                     Directory.CreateDirectory("connector");
                 }
-                File.Create(Path.Combine("connector", "config.ini")).Dispose();
+                File.Create(configFile).Dispose();
             }
 
-            IniManager ini = new IniManager("connector\\config.ini");
+            IniManager ini = new IniManager(configFile);
 
             string server = txServer.Text;
             string bd = txBd.Text;
