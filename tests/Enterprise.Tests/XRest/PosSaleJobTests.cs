@@ -53,10 +53,7 @@ namespace Enterprise.Tests.XRest
         public void Dispose()
         {
             GLib.Source.Remove(_answering);
-            // The start's timers stop with the test: the configuration check, the print system and the app tasks.
-            PosWindow.timerConfigCheck?.Stop();
-            PosWindow.timerPrintSystem?.Stop();
-            PosWindow.AppTaskManager?.Stop();
+            PosSessionJobTests.StopStartTimers();
             foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
                 window.Destroy();
             Constant.PathImage = _paths[0];

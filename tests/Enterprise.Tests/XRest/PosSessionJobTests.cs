@@ -53,10 +53,7 @@ namespace Enterprise.Tests.XRest
         public void Dispose()
         {
             GLib.Source.Remove(_answering);
-            // The start's timers stop with the test: the configuration check, the print system and the app tasks.
-            PosWindow.timerConfigCheck?.Stop();
-            PosWindow.timerPrintSystem?.Stop();
-            PosWindow.AppTaskManager?.Stop();
+            StopStartTimers();
             foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
                 window.Destroy();
             _db.Dispose();
@@ -202,6 +199,14 @@ namespace Enterprise.Tests.XRest
             Assert.Contains(Window.ListToplevels(), w => w is LicenseUI && w.Visible);
             typeof(PosWindow).GetMethod("StartLicensed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(main, null);
             return main;
+        }
+
+        /// <summary>The timers that the start set going stop with the test: the configuration check, the print system and the app tasks.</summary>
+        internal static void StopStartTimers()
+        {
+            PosWindow.timerConfigCheck?.Stop();
+            PosWindow.timerPrintSystem?.Stop();
+            PosWindow.AppTaskManager?.Stop();
         }
 
         /// <summary>A finger on the widget.</summary>
