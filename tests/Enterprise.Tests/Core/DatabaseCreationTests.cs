@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -98,7 +99,7 @@ namespace Enterprise.Tests.Core
         /// <summary>
         /// A MariaDB database made before an address's State, the customers' account MovementType and the communication log
         /// table came with the schema, at the schema version (whose steps do not run again): the next start adds them, so the
-        /// age balances find their column, an address keeps its State and a logged communication reaches its report.
+        /// age balances find their column, an address keeps its State and a logged communication reaches its report with its type.
         /// </summary>
         [Fact]
         public void OlderMySqlDatabaseGetsTheAddressStateAndTheCommunicationLogAtStart()
@@ -116,7 +117,7 @@ namespace Enterprise.Tests.Core
                 new EntityCommunicationLogProvider(db.Context).Save(new EntityCommunicationLog { KeyId = "C1", Type = EntityCommunicationType.TextMessage, SendDate = DateTime.Now });
                 var report = new RalnoRa.GC.Reports.Reports.EntityCommunicationLogReport();
                 report.Refresh();
-                Assert.Single(report.Values);
+                Assert.Equal(EntityCommunicationType.TextMessage, Assert.Single(report.Values.Cast<RalnoRa.GC.Reports.Reports.EntityCommunicationLogData>()).CommunicationType);
             }
         }
 

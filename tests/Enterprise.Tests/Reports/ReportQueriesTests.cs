@@ -70,21 +70,6 @@ namespace Enterprise.Tests.Reports
             }
         }
 
-        /// <summary>The communication log report gives a logged communication with its type (as the sending screens log it).</summary>
-        [Fact]
-        public void CommunicationLogReportGivesTheCommunicationsType()
-        {
-            if (!SalesDatabase.MySqlConfigured())
-                return;
-            using (var db = new SalesDatabase(DatabaseType.MySql))
-            {
-                new EntityCommunicationLogProvider(db.Context).Save(new EntityCommunicationLog { KeyId = "C1", Type = EntityCommunicationType.TextMessage, SendDate = DateTime.Now, Subject = "Order" });
-                var report = new RalnoRa.GC.Reports.Reports.EntityCommunicationLogReport();
-                report.Refresh();
-                Assert.Equal(EntityCommunicationType.TextMessage, Assert.Single(report.Values.Cast<RalnoRa.GC.Reports.Reports.EntityCommunicationLogData>()).CommunicationType);
-            }
-        }
-
         /// <summary>
         /// Three rows in every table: numbers 1 (2, 0), texts '1' ('2', '0'), switches off, dates now; so the reports'
         /// joins meet and their rows are read. The second kind of document is made a purchase, the third a stock document.
