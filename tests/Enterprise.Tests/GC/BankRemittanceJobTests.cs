@@ -60,9 +60,12 @@ namespace Enterprise.Tests.GC
                     BankReceipt receipt = Assert.Single(screen.ListBankReceipt);
                     Assert.Equal(30m, receipt.Document.TotalAmount);
 
-                    screen.ShowExportDialogRequest += (s, e) => { screen.ExportPath = folder; screen.Export = true; };
+                    // The export's completion marks the remittance exported and saves it again (off the test's thread);
+                    // that save ends by replacing the receipts it was saved with, so the test waits for that.
+                    object saved = null;
+                    screen.ShowExportDialogRequest += (s, e) => { saved = screen.BankRemittance.OriginalListBankReceipt; screen.ExportPath = folder; screen.Export = true; };
                     CommandBroker.Command("export", screen.ViewId).Execute(new CommandParameter("export"));
-                    Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(folder).Length > 0 && screen.BankRemittance.Exported, 10000), string.Join("\n", dispatcher.Messages));
+                    Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(folder).Length > 0 && screen.BankRemittance.Exported && !ReferenceEquals(saved, screen.BankRemittance.OriginalListBankReceipt), 10000), string.Join("\n", dispatcher.Messages));
 
                     Assert.Equal(BankReceiptStatus.Remitted, new BankReceiptProvider(EDocumentType.Invoice, db).Get(sale.Guid).Status);
                     var reopened = new BankRemittanceViewModel();
