@@ -64,10 +64,24 @@ namespace Enterprise.Tests.GenericCashMachines
                     var answered = new AutoResetEvent(false);
                     cashKeeper.ResponseReceived += (sender, args) => { answers.Add(args); answered.Set(); };
 
-                    string payment = cashKeeper.RequestPaymentWithValue(12.50m);
-                    Assert.True(answered.WaitOne(60000));
-                    string sale = cashKeeper.RequestSaleWithValue(5m);
-                    Assert.True(answered.WaitOne(60000));
+                    // Under Mono a pipe client that connects while the host closes its previous
+                    // connection is reset (the host keeps one pipe instance at a time); the POS
+                    // reports that operation as failed and starts over on the next one, so an
+                    // operation that failed before it reached the machine is asked once more.
+                    Func<Func<string>, string> ask = request =>
+                    {
+                        int sent = requests.Count;
+                        string identifier = request();
+                        Assert.True(answered.WaitOne(60000));
+                        if (answers[answers.Count - 1].SuccessfullOperation || requests.Count > sent)
+                            return identifier;
+                        answers.RemoveAt(answers.Count - 1);
+                        identifier = request();
+                        Assert.True(answered.WaitOne(60000));
+                        return identifier;
+                    };
+                    string payment = ask(() => cashKeeper.RequestPaymentWithValue(12.50m));
+                    string sale = ask(() => cashKeeper.RequestSaleWithValue(5m));
 
                     Assert.Equal(new[] { "PAY 1250", "CHARGE 500" }, requests);
                     Assert.Equal(payment, answers[0].OperationIdentifier);
