@@ -126,12 +126,8 @@ namespace Enterprise.Tests.GC
         /// <summary>The back office's assembly as the solution's build left it beside this one's.</summary>
         private static string BackOfficeAssembly()
         {
-            var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            string configuration = folder.Name;
-            while (folder != null && !File.Exists(Path.Combine(folder.FullName, "Enterprise.sln")))
-                folder = folder.Parent;
-            Assert.NotNull(folder);
-            string bin = Path.Combine(folder.FullName, "022_RalnoRaGC", "bin", configuration);
+            string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Name;
+            string bin = Path.Combine(SalesDatabase.PartFolder("022_RalnoRaGC"), "bin", configuration);
             string path = new[] { "RalnoRa.GC.exe", "RalnoRa.GC.dll" }.Select(x => Path.Combine(bin, x)).FirstOrDefault(File.Exists);
             Assert.True(path != null, "RalnoRa.GC is not built in " + bin);
             return path;
