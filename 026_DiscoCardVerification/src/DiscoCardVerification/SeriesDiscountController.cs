@@ -39,18 +39,8 @@ namespace DiscoCardVerification
                         seriesDiscountBE.PrepaidCards = Convert.ToBoolean(dataTable.Rows[i]["PrepaidCards"].ToString());
                         seriesDiscountBE.SerieType = (SeriesDiscountType)Convert.ToInt32(dataTable.Rows[i]["SerieType"].ToString());
                         seriesDiscountBE.EntryPrice = Convert.ToDecimal(dataTable.Rows[i]["EntryPrice"].ToString());
-
-                        // Any value other than "0", including an empty string from NULL, counts as
-                        // true.
-                        if (dataTable.Rows[i]["InitializedCardsOnly"].ToString() == "0")
-                            seriesDiscountBE.InitializedCardsOnly = false;
-                        else
-                            seriesDiscountBE.InitializedCardsOnly = true;
-
-                        if (dataTable.Rows[i]["OpenTablesOnce"].ToString() == "0")
-                            seriesDiscountBE.OpenTablesOnce = false;
-                        else
-                            seriesDiscountBE.OpenTablesOnce = true;
+                        seriesDiscountBE.InitializedCardsOnly = Convert.ToBoolean(dataTable.Rows[i]["InitializedCardsOnly"].ToString());
+                        seriesDiscountBE.OpenTablesOnce = Convert.ToBoolean(dataTable.Rows[i]["OpenTablesOnce"].ToString());
                         listSeriesDiscountBE.Add(seriesDiscountBE);
                     }
                 }

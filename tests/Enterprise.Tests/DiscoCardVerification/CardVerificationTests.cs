@@ -83,6 +83,26 @@ namespace Enterprise.Tests.DiscoCardVerification
             }
         }
 
+        /// <summary>
+        /// The card series as the terminal reads them at its start, on SQLite and on MariaDB: one with "initialised
+        /// cards only" and "open tables once" off and one with both on are read back as stored.
+        /// </summary>
+        [Fact]
+        public void SeriesAreReadWithTheirInitializedCardsOnlyAndOpenTablesOnce()
+        {
+            using (var db = new SalesDatabase())
+                db.CheckAlsoOnMariaDb(name =>
+                {
+                    var series = new SeriesDiscountProvider(db.Context);
+                    series.Save(new SeriesDiscountBE { Id = 1, Name = "Off", Observation = "", StartSerie = 100, EndSerie = 199, Active = true }, true);
+                    series.Save(new SeriesDiscountBE { Id = 2, Name = "On", Observation = "", StartSerie = 200, EndSerie = 299, Active = true, InitializedCardsOnly = true, OpenTablesOnce = true }, true);
+                    IniFile.Save();
+                    Database database = name == "SQLite" ? new SQLite(IniFile.DbName) : (Database)new MySQL(IniFile.DbServer, IniFile.DbPort, IniFile.DbUser, IniFile.DbPassword, IniFile.DbName);
+                    Assert.Equal(new[] { "100 False False", "200 True True" }, new SeriesDiscountController(database).RetrieveSeriesDiscount(null)
+                        .Select(serie => $"{serie.StartSerie} {serie.InitializedCardsOnly} {serie.OpenTablesOnce}"));
+                });
+        }
+
         /// <summary>The card reader: the number's keys, then Enter, on the terminal's window.</summary>
         private static void Type(Window window, string card)
         {
