@@ -45,6 +45,11 @@ namespace RalnoRa.GC.Views
             _viewModel.Delete();
         }
 
+        private void uiDescriptionValue_EventButtonClick(object sender, RoutedEventArgs e)
+        {
+            _viewModel.Add();
+        }
+
         /// <summary>
         /// The editor is replaced only once, on the first selection change, so the Click handler is
         /// never attached twice.

@@ -4,6 +4,7 @@ using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
 using RalnoRa.ViewModel;
@@ -13,8 +14,9 @@ namespace Enterprise.Tests.GC
 {
     /// <summary>
     /// The back office's small configuration screens, through their view models on a test
-    /// database: the address types screen deletes the type selected; the document status screen
-    /// adds, renames (refusing a repeat), orders and stores the statuses; the AT web services
+    /// database: the address types screen adds the types typed (an address is then saved with
+    /// one) and deletes the type selected; the document status screen adds, renames (refusing a
+    /// repeat), orders and stores the statuses; the AT web services
     /// screen stores the series communication credentials, the password encrypted, and refuses an
     /// active communication without them; the digital archive's folder dialog refuses a name its
     /// parent folder already holds; the shortcut keys screen gives an operation a new combination,
@@ -43,6 +45,50 @@ namespace Enterprise.Tests.GC
 
                 Assert.Equal(new[] { "Billing" }, screen.AddressTypes.Select(x => x.Description));
                 Assert.Equal(new[] { "Billing" }, provider.GetAll().Select(x => x.Description));
+            }
+        }
+
+        /// <summary>
+        /// On a new MariaDB database, which has no address type: the address screen is open, its new-type button's screen
+        /// refuses an empty description and adds two types typed in its description box (each joins the list, the box is
+        /// emptied); the address screen reads the types again, as after that screen, and saves an address with one.
+        /// </summary>
+        [Fact]
+        public void AddressTypesAddedInTheirScreenAreGivenToAnAddress()
+        {
+            if (!SalesDatabase.MySqlConfigured()) return;
+            var previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var address = new EntityAddressViewModel();
+                    address.NewEntity();
+                    var screen = new AddressTypeViewModel();
+                    Assert.False(screen.Add());
+                    Assert.Single(dispatcher.Messages);
+                    foreach (string type in new[] { "Warehouse", "Billing" })
+                    {
+                        screen.Description = type;
+                        Assert.True(screen.Add());
+                        Assert.Equal(string.Empty, screen.Description);
+                    }
+                    Assert.Equal(new[] { "Billing", "Warehouse" }, screen.AddressTypes.Select(x => x.Description).OrderBy(x => x));
+
+                    address.UpdateListAddressTypes();
+                    address.EntityKeyId = "C1";
+                    address.AddressTypeSelected = address.ListAddressTypes.Single(x => x.Description == "Billing");
+                    address.AddressLine1 = "Rua 1";
+                    address.SaveEntity();
+                    Assert.Equal(screen.AddressTypes.Single(x => x.Description == "Billing").Id, new EntityAddressPresenter("C1", true, true).GetEntityList(true).Single().AddressType);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
             }
         }
 
