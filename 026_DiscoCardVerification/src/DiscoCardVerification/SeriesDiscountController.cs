@@ -39,8 +39,16 @@ namespace DiscoCardVerification
                         seriesDiscountBE.PrepaidCards = Convert.ToBoolean(dataTable.Rows[i]["PrepaidCards"].ToString());
                         seriesDiscountBE.SerieType = (SeriesDiscountType)Convert.ToInt32(dataTable.Rows[i]["SerieType"].ToString());
                         seriesDiscountBE.EntryPrice = Convert.ToDecimal(dataTable.Rows[i]["EntryPrice"].ToString());
-                        seriesDiscountBE.InitializedCardsOnly = Convert.ToBoolean(dataTable.Rows[i]["InitializedCardsOnly"].ToString());
-                        seriesDiscountBE.OpenTablesOnce = Convert.ToBoolean(dataTable.Rows[i]["OpenTablesOnce"].ToString());
+
+                        if (!Convert.ToBoolean(dataTable.Rows[i]["InitializedCardsOnly"].ToString()))
+                            seriesDiscountBE.InitializedCardsOnly = false;
+                        else
+                            seriesDiscountBE.InitializedCardsOnly = true;
+
+                        if (!Convert.ToBoolean(dataTable.Rows[i]["OpenTablesOnce"].ToString()))
+                            seriesDiscountBE.OpenTablesOnce = false;
+                        else
+                            seriesDiscountBE.OpenTablesOnce = true;
                         listSeriesDiscountBE.Add(seriesDiscountBE);
                     }
                 }
