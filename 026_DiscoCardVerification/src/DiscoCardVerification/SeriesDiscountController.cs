@@ -40,14 +40,12 @@ namespace DiscoCardVerification
                         seriesDiscountBE.SerieType = (SeriesDiscountType)Convert.ToInt32(dataTable.Rows[i]["SerieType"].ToString());
                         seriesDiscountBE.EntryPrice = Convert.ToDecimal(dataTable.Rows[i]["EntryPrice"].ToString());
 
-                        // Any value other than "0", including an empty string from NULL, counts as
-                        // true.
-                        if (dataTable.Rows[i]["InitializedCardsOnly"].ToString() == "0")
+                        if (!Convert.ToBoolean(dataTable.Rows[i]["InitializedCardsOnly"].ToString()))
                             seriesDiscountBE.InitializedCardsOnly = false;
                         else
                             seriesDiscountBE.InitializedCardsOnly = true;
 
-                        if (dataTable.Rows[i]["OpenTablesOnce"].ToString() == "0")
+                        if (!Convert.ToBoolean(dataTable.Rows[i]["OpenTablesOnce"].ToString()))
                             seriesDiscountBE.OpenTablesOnce = false;
                         else
                             seriesDiscountBE.OpenTablesOnce = true;
