@@ -31,10 +31,12 @@ namespace RalnoRa.Entities.Brazil.NFCe.Elements
         /// <summary>
         /// The state comes from the fiscal configuration, the rest from the document type's own
         /// configuration. The enum values are cast directly from the configs, so the config
-        /// numbers must match the schema enum values.
+        /// numbers must match the schema enum values. Outside Brazil the configs are not loaded
+        /// (null), and the NFC-e manager that builds this factory is inactive: the values are left
+        /// unset.
         /// </summary>
         public NFeElementFactory(BrazilFiscalConfigBE fiscalConfig, NFCeConfigBE config)
-            : this(config.Certificate, (TAmb)config.AmbientType, (TCodUfIBGE)fiscalConfig.UFCode, config.ServerVersion, config.Timeout)
+            : this(config?.Certificate, (TAmb)(config?.AmbientType ?? 0), (TCodUfIBGE)(fiscalConfig?.UFCode ?? 0), config?.ServerVersion ?? NFCeVersion.v400, config?.Timeout ?? 0)
         {
         }
 
