@@ -47,6 +47,8 @@ namespace RalnoRa.Entities
         public bool DocumentCopy { get; set; }
 
         public DateTime CreationDate { get; set; }
+        /// <summary>The creation day as text, the column the POS's document lists show (as DocumentBodyBE's).</summary>
+        public string CreationDateDate => CreationDate.ToString("yyyy-MM-dd");
         public int CreationUserId { get; set; }
         public DateTime CloseDate { get; set; }
         public int CloseUserId { get; set; }

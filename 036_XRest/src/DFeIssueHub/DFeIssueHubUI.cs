@@ -3536,14 +3536,16 @@ namespace XRest.DFeIssueHub
         private void LockDocumentTypeCombo(Predicate<RalnoRa.Entities.XConfigDocumentsTypesBE> expression)
         {
             // If no type matches, the index is -1, the current type becomes null and the combo
-            // shows nothing, while still locked.
+            // shows nothing, while still locked; the series stays as it was (issuing then refuses
+            // the missing type).
             int docTypeIndex = _listDocTypes.FindIndex(expression);
 
             _currentDocumentType = _listDocTypes.ElementAtOrDefault(docTypeIndex);
             _cmbDocumentType.Active = docTypeIndex;
             _cmbDocumentType.Sensitive = false;
 
-            LoadSelectedSerie();
+            if (_currentDocumentType != null)
+                LoadSelectedSerie();
             cmbSerie.Active = tempSelectedSerie;
         }
 
