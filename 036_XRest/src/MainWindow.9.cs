@@ -2,6 +2,7 @@ using Gtk;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
+using XRest.ViewModel;
 
 namespace XRest
 {
@@ -63,6 +64,10 @@ namespace XRest
 			LoadTorveVo();
 			setUpCommands();
 			InitializeDeliveryExtender();
+			// The main window's own notifications client, as the delivery screen has its own: a notification received shows the icon.
+			_notificationClientViewModel = new NotificationClientViewModel();
+			_notificationClientViewModel.OnShowNotificationAction = () => WidgetUtil.Invoke(this, ShowNotificationIcon);
+			NotificationManager.RegisterClient(_notificationClientViewModel);
 
 			// The auto-send countdown ticks each second once ResetAutoSendTimer arms it.
 			timerEnvia = new System.Timers.Timer(1000);
