@@ -329,7 +329,7 @@ namespace RalnoRa.Data
             // GetSelect contains no " WHERE ", so this check only sees a clause added just above
             // and picks AND or WHERE accordingly.
             if (!expired)
-                query += (query.Contains(" WHERE ") ? " AND" : " WHERE") + " date(ExpirationDate)>=Curdate()";
+                query += (query.Contains(" WHERE ") ? " AND" : " WHERE") + " date(ExpirationDate)>=" + (_currentDb.DbType == DatabaseType.SQLite ? "date('now', 'localtime')" : "Curdate()");
 
             var dt = _currentDb.GetDataTable(query);
             if (dt != null)
