@@ -6,6 +6,11 @@ namespace RalnoRa.Data
 {
     public partial class SqliteDA
     {
+        public List<DocumentBodyBE> GetKitchenWeightDocumentBody(DateTime currentDate, string familiesFilter)
+        {
+            return CommonDataAccess.GetKitchenWeightDocumentBody(this, currentDate, familiesFilter);
+        }
+
         public DocumentHeaderBE DocumentHeaderSelect(int number, int serieId, int documenttypeId, string dataTable)
         {
             return CommonDataAccess.DocumentHeaderSelect(this, number, serieId, documenttypeId, dataTable);

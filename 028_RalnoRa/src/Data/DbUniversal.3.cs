@@ -1015,7 +1015,7 @@ namespace RalnoRa.Data
 		}
 
 		/// <summary>
-		/// This is MySQL only. familiesFilter is a raw string whose format is interpreted by the
+		/// MySQL and SQLite. familiesFilter is a raw string whose format is interpreted by the
 		/// backend.
 		/// </summary>
 		public List<DocumentBodyBE> GetKitchenWeightDocumentBody(DateTime currentDate, string familiesFilter)
@@ -1027,7 +1027,7 @@ namespace RalnoRa.Data
 					case 1:
 						return this._mySql.GetKitchenWeightDocumentBody(currentDate, familiesFilter);
 					case 2:
-						throw new NotImplementedException();
+						return this._sqlite.GetKitchenWeightDocumentBody(currentDate, familiesFilter);
 					case 3:
 						throw new NotImplementedException();
 					case 4:
