@@ -94,7 +94,8 @@ namespace XRest
 			// Combo entries are the upper-cased folder names in the same order as newLayoutDirs,
 			// so packsCombo.Active indexes newLayoutDirs directly.
 			packsCombo = new ComboBoxXD (newLayoutDirs.Select (x=> x.ToUpper ().Substring (x.LastIndexOf (System.IO.Path.DirectorySeparatorChar) + 1)).ToArray ());
-			packsCombo.Active = 0;
+			if (newLayoutDirs.Count > 0)
+				packsCombo.Active = 0;
 			packsCombo.HasEntry = false;
 			packsCombo.Changed += OnPacksComboActiveChanged;
 			comboHBox.PackStart (packsCombo, true,  true,  0);
