@@ -42,6 +42,11 @@ namespace RalnoRa.Entities
         public decimal TotalLineDiscountValue => Math.Round(PriceDecimal * QuantityDecimal * LineDiscount / 100m, 2, MidpointRounding.AwayFromZero);
 
         /// <summary>
+        /// The quantity as the delivery screen's order grid shows it: the text kept (empty where none is shown).
+        /// </summary>
+        public string QuantityHolder => Quantity;
+
+        /// <summary>
         /// The line's total after its discount.
         /// </summary>
         public decimal TotalAmount => Math.Round(PriceDecimal * QuantityDecimal, 2, MidpointRounding.AwayFromZero) - TotalLineDiscountValue;
