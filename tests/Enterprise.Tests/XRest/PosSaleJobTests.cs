@@ -79,6 +79,13 @@ namespace Enterprise.Tests.XRest
             SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE;
             _answering = GLib.Timeout.Add(50, AnswerDialogs);
             PosWindow main = PosSessionJobTests.StartPos();
+            OpenTableWithTwoItems(main);
+            return main;
+        }
+
+        /// <summary>On the sale panel, table 1 opened (MESA_N) and items A (10.00) and B (5.00) added as an item button adds them.</summary>
+        internal static void OpenTableWithTwoItems(PosWindow main)
+        {
             ItemsSelectionWT sale = main.itemsSelectionWT;
             sale.MESA_N("1");
             Assert.Equal(1, GlobalVars.GlobalBoardNumber);
@@ -86,7 +93,6 @@ namespace Enterprise.Tests.XRest
                 sale.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), item, main);
             Assert.Equal(new[] { "A", "B" }, sale.documentController.GetList().Select(b => b.ItemKeyId));
             Assert.Equal(15m, sale.documentController.VirtualTotal);
-            return main;
         }
 
         /// <summary>

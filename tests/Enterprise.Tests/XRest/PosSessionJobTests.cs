@@ -23,7 +23,7 @@ namespace Enterprise.Tests.XRest
     /// The dialogs the windows run modally are answered from the main loop, and the messages' texts are kept.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
-    public class PosSessionJobTests : IDisposable
+    public partial class PosSessionJobTests : IDisposable
     {
         private readonly SalesDatabase _db = new SalesDatabase();
         private readonly List<string> _messages = new List<string>();
@@ -98,10 +98,7 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void CashierSessionIsOpenedAndClosedWithItsTotals()
         {
-            new RalnoRa.Data.BusinessAccountProvider().Save(new BusinessAccount
-            {
-                Id = 1, Name = "Cashier 1", Description = "Cashier 1", CreditorSchemeId = "", Type = (int)BusinessAccountType.Cashier, WorkingCapital = 50m
-            }, true);
+            SaveCashier();
             PosWindow main = StartPos();
             CashierFunction cashier = main.InjectedFunctions.Select(f => f.Value).OfType<CashierFunction>().Single();
             Assert.True(cashier.GetFunctionProperties().CanExecute());
@@ -207,6 +204,15 @@ namespace Enterprise.Tests.XRest
             PosWindow.timerConfigCheck?.Stop();
             PosWindow.timerPrintSystem?.Stop();
             PosWindow.AppTaskManager?.Stop();
+        }
+
+        /// <summary>Cashier 1, with a working capital of 50.00.</summary>
+        private static void SaveCashier()
+        {
+            new RalnoRa.Data.BusinessAccountProvider().Save(new BusinessAccount
+            {
+                Id = 1, Name = "Cashier 1", Description = "Cashier 1", CreditorSchemeId = "", Type = (int)BusinessAccountType.Cashier, WorkingCapital = 50m
+            }, true);
         }
 
         /// <summary>A finger on the widget.</summary>
