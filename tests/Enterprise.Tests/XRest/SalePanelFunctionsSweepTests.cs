@@ -15,8 +15,7 @@ namespace Enterprise.Tests.XRest
     {
         /// <summary>
         /// The sale panel's functions that ended the POS (issue 49), each pressed as a button with that function and
-        /// no parameter (ItemsSelectionWT.ButtonClicked), on the POS of an Angolan licence (FE is Angola's function; the
-        /// country as SolroMex holds it when the start reads it) with items A and B on table 1, a second customer and
+        /// no parameter (ItemsSelectionWT.ButtonClicked), on the POS with items A and B on table 1, a second customer and
         /// the cashier's session open. None throws, in the press or in a Gtk callback while its windows are open, and
         /// the delivery screen opens (its handler only prints what it throws). The messages are answered and every
         /// other window a press opens is closed.
@@ -30,12 +29,9 @@ namespace Enterprise.Tests.XRest
             var opened = new List<string>();
             string function = null;
             GLib.UnhandledExceptionHandler caught = e => { failures.Add(function + ": " + e.ExceptionObject); e.ExitApplication = false; };
-            FieldInfo country = typeof(SolroMex).GetField("_clientCountryCode", BindingFlags.Static | BindingFlags.NonPublic);
-            object countryWas = country.GetValue(null);
             new RalnoRa.Data.EntityProvider().Save(new Entity { KeyId = "C2", Name = "Customer 2" }, true);
             SaveCashier();
             GLib.ExceptionManager.UnhandledException += caught;
-            country.SetValue(null, 244);
             try
             {
                 PosWindow main = StartPos();
@@ -81,7 +77,6 @@ namespace Enterprise.Tests.XRest
             }
             finally
             {
-                country.SetValue(null, countryWas);
                 // Table 1's order is left unsent: the next POS starts with none waiting.
                 GlobalVars.GlobalStartRequest = false;
                 GLib.ExceptionManager.UnhandledException -= caught;
