@@ -470,6 +470,8 @@ namespace RalnoRa.Utils
             try
             {
                 GlobalXConfigBE = configProvider.Get(IniFile.ConfigID);
+                // The receipt header that the licence screen stores, which every invoice prints.
+                BusinessDataGlobal = GlobalXConfigBE?.BusinessDataGlobal ?? "";
                 SolroMex.ReloadLicenceModules();
             }
             catch

@@ -147,30 +147,37 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void OrderReachesTheKitchenPrinterThroughThePrintQueue()
         {
-            string port = _folder + "kitchen";
-            File.WriteAllBytes(port, new byte[0]);
-            File.WriteAllText(_folder + "envia.dok", "<<DBVAL=BEGIN>>\n[#ItemDescription,10][#NewQuantity,6]\n<<DBVAL=END>>\n");
-            Constant.PathDocLayout = _folder;
-            _db.Context.ExecuteCommand("INSERT INTO XConfigPrinters (Id, ConfigId, Driver, Port, ReportConfiguration, UsePrinter, InvertPrinting, Terminal, DriverId) VALUES (1, 1, 'EPSONTM', @p_port, '', 1, 0, 1, 1);",
-                _db.Context.CreateParameter("@p_port", port));
-            new RalnoRa.Data.Providers.DocumentsPrintersProvider(_db.Context).Insert(new RalnoRa.Entities.XConfigDocumentsPrintersBE { FunctionName = "ENVIA", PrinterId = 1, TerminalId = 1, Report = "envia.dok" });
+            string port = FilePrinter("ENVIA", 1, "<<DBVAL=BEGIN>>\n[#ItemDescription,10][#NewQuantity,6]\n<<DBVAL=END>>\n");
             _db.Context.ExecuteCommand("UPDATE Items SET Printer1 = 1 WHERE KeyId = 'A';");
             IniFile.PrintSpooler = true;
             try
             {
                 PosWindow main = TableWithTwoItems();
                 main.itemsSelectionWT.ENVIA(RalnoRa.Data.Db.CurrentDatabase.Clone(), main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), false, false, IniFile.Terminal);
-                for (int wait = 0; wait < 100 && new FileInfo(port).Length == 0; wait++, System.Threading.Thread.Sleep(100))
-                    while (Application.EventsPending())
-                        Application.RunIteration();
-
-                Assert.Contains("Item A", System.Text.Encoding.GetEncoding(850).GetString(File.ReadAllBytes(port)));
+                Assert.Contains("Item A", Printed(port));
                 Assert.Empty(_messages);
             }
             finally
             {
                 IniFile.PrintSpooler = false;
             }
+        }
+
+        /// <summary>
+        /// The receipt header that the licence screen stored is read by the next start: the bill paid in cash prints
+        /// on the terminal's invoice printer with it.
+        /// </summary>
+        [Fact]
+        public void PaidBillPrintsTheStoredHeader()
+        {
+            string port = FilePrinter("FCONTA_N", PrinterUtils.GetPrinterCode(1, "FCONTA_N"), "[$BUSINESS_DATA_GLOBAL]\n[$FISCAL_DATA]\n[$DOCUMENTID]\n[$COPYINFO]\nTOTAL [$TOTAL]\n");
+            _db.Context.ExecuteCommand("UPDATE XConfig SET BusinessDataGlobal = 'Casa Ralnora';");
+            GlobalVars.BusinessDataGlobal = "";
+            PosWindow main = TableWithTwoItems();
+            _amounts = new[] { "20" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+
+            Assert.Contains("Casa Ralnora", Printed(port));
         }
 
         /// <summary>
@@ -186,6 +193,31 @@ namespace Enterprise.Tests.XRest
 
             Assert.Equal(Localization.Language.Translate(14004) + ".", _messages.Last());
             Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM DocumentsHeaders;")));
+        }
+
+        /// <summary>
+        /// The terminal's printer for the function (with the Id that the terminal's function reads): an ESC/POS printer
+        /// whose port is an empty file (returned), printing the layout given.
+        /// </summary>
+        private string FilePrinter(string function, int id, string layout)
+        {
+            string port = _folder + function;
+            File.WriteAllBytes(port, new byte[0]);
+            File.WriteAllText(_folder + function.ToLower() + ".dok", layout);
+            Constant.PathDocLayout = _folder;
+            _db.Context.ExecuteCommand("INSERT INTO XConfigPrinters (Id, ConfigId, Driver, Port, ReportConfiguration, UsePrinter, InvertPrinting, Terminal, DriverId) VALUES (@p_id, 1, 'EPSONTM', @p_port, '', 1, 0, 1, 1);",
+                _db.Context.CreateParameter("@p_id", id), _db.Context.CreateParameter("@p_port", port));
+            new RalnoRa.Data.Providers.DocumentsPrintersProvider(_db.Context).Insert(new RalnoRa.Entities.XConfigDocumentsPrintersBE { FunctionName = function, PrinterId = id, TerminalId = 1, Report = function.ToLower() + ".dok" });
+            return port;
+        }
+
+        /// <summary>What the printer whose port is this file printed, within ten seconds (it prints off the main loop).</summary>
+        private static string Printed(string port)
+        {
+            for (int wait = 0; wait < 100 && new FileInfo(port).Length == 0; wait++, System.Threading.Thread.Sleep(100))
+                while (Application.EventsPending())
+                    Application.RunIteration();
+            return System.Text.Encoding.GetEncoding(850).GetString(File.ReadAllBytes(port));
         }
 
         /// <summary>
