@@ -25,6 +25,8 @@ namespace XRest
 		/// </summary>
 		public void Start()
 		{
+			// The core's messages and questions are shown by the POS's own dispatcher.
+			RalnoRa.Framework.MessageDispatcher.Dispatcher = new XDMessageDispatcherClient();
 			// The print queue's files (SQLite) are kept beside the database unless a server's folder is set: first time.
 			if (Constant.PathServerDatabase.Trim() == string.Empty)
 				Constant.PathServerDatabase = Constant.PathDatabase;

@@ -189,6 +189,20 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The series screen's New asks the new series' code and description through the core's RequestData, which
+        /// the POS's message dispatcher shows (DataRequestUI), and saves the series described.
+        /// </summary>
+        [Fact]
+        public void SeriesScreenAsksANewSeriesAndSavesIt()
+        {
+            PosWindow main = StartPos();
+            var series = new XConfigDocumentsSeriesUI(main);
+            Widgets(series).OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.New).Click();
+
+            Assert.Contains(new RalnoRa.Data.DocumentSeriesProvider().GetAll(), s => s.Description == "Balcao");
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
@@ -201,12 +215,16 @@ namespace Enterprise.Tests.XRest
             return main;
         }
 
-        /// <summary>The timers that the start set going stop with the test: the configuration check, the print system and the app tasks.</summary>
+        /// <summary>
+        /// The timers that the start set going stop with the test: the configuration check, the print system and the app
+        /// tasks; the message dispatcher that it set, which waits for answers in windows, goes too.
+        /// </summary>
         internal static void StopStartTimers()
         {
             PosWindow.timerConfigCheck?.Stop();
             PosWindow.timerPrintSystem?.Stop();
             PosWindow.AppTaskManager?.Stop();
+            RalnoRa.Framework.MessageDispatcher.Dispatcher = null;
         }
 
         /// <summary>A finger on the widget.</summary>
@@ -234,7 +252,7 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own, so that a dialog
         /// it opens in turn is answered too: the forced password change sets 1234, a message is
-        /// read and closed with its button.
+        /// read and closed with its button, a data request is given the description Balcao.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -248,6 +266,16 @@ namespace Enterprise.Tests.XRest
                         List<EntryXD> entries = Widgets(change).OfType<EntryXD>().ToList();
                         entries[1].Text = entries[2].Text = "1234";
                         OkButton(change).Click();
+                    });
+                }
+                else if (window is DataRequestUI request)
+                {
+                    _answered.Add(window);
+                    Later(() =>
+                    {
+                        List<Widget> widgets = Widgets(request);
+                        widgets.OfType<EntryXD>().Last().Text = "Balcao";
+                        widgets.OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.OkButton).Click();
                     });
                 }
                 else if (window.GetType() == typeof(Dialog))
