@@ -355,7 +355,7 @@ namespace XRest
 			w25.Fill = false;
 			// Container child hbox4.Gtk.Box+BoxChild
 			this.cmbUnitOfSale = new global::XRest.ComboBoxXD ();
-			this.cmbUnitOfSale.HasEntry = false;
+			this.cmbUnitOfSale.HasEntry = true;
 			this.cmbUnitOfSale.WidthRequest = 90;
 			this.cmbUnitOfSale.Name = "cmbUnitOfSale";
 			this.hbox4.PackStart (this.cmbUnitOfSale, false, false, 0);

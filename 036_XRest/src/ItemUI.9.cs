@@ -127,13 +127,14 @@ namespace XRest
                     iu.Id = 1;
                 }
                 iu.Description = cmbUnitOfSale.ActiveText;
+                // The short name (three characters at most) is the unit's text as far as it goes.
+                iu.ShortName = iu.Description.Length > 3 ? iu.Description.Substring(0, 3) : iu.Description;
 
                 _unitControl.Save(iu, true);
-                // Reloading refreshes the combo before selecting the new unit. The selection uses
-                // the id as the combo index, which assumes the reloaded combo positions match unit
-                // ids.
+                // Reloading refreshes the combo before selecting the new unit at its position in
+                // the reloaded list.
                 LoadUnits();
-                cmbUnitOfSale.Active = iu.Id;
+                cmbUnitOfSale.Active = _unitList.FindIndex(o => o.Id == iu.Id);
             }
 
             if (_currentItem == null)
@@ -403,11 +404,12 @@ namespace XRest
 
             // Units are looked up by exact description, whereas the existence check above used a
             // substring match. A description with no exact match makes FirstOrDefault return null,
-            // and reading Id then throws.
+            // and reading Id then throws. No capacity unit chosen (none was stored when the form
+            // opened) leaves the item without one.
             if (_unitList.Count != 0)
             {
                 _currentItem.UnitOfSale = _unitList.FirstOrDefault(a => a.Description == cmbUnitOfSale.ActiveText).Id;
-                _currentItem.CapacityUnit = _unitList.FirstOrDefault(x => x.Description == cmbCapacityUnit.ActiveText).Id;
+                _currentItem.CapacityUnit = _unitList.FirstOrDefault(x => x.Description == cmbCapacityUnit.ActiveText)?.Id ?? 0;
             }
 
             // A single tax choice is applied to all five price levels.

@@ -109,7 +109,7 @@ namespace RalnoRa.Data
         internal ItemStock Get(string keyId, int warehouseId, string attributeCode)
         {
             DbParameter[] param = new DbParameter[3];
-            ItemStock itemStock = new ItemStock();
+            ItemStock itemStock = new ItemStock { IsNew = true };
             DataRow row;
 
             param[0] = _currentDb.CreateParameter("@p_itemKeyId", keyId);
@@ -121,7 +121,7 @@ namespace RalnoRa.Data
             var query = "SELECT * FROM ItemStock WHERE ItemKeyId=@p_itemKeyId AND WarehouseId=@p_warehouseId AND AttributeCode=@p_attributeCode;";
 
             row = _currentDb.GetDataRow(query, param);
-            // When no row matches, an empty ItemStock is returned rather than null.
+            // When no row matches, a new (IsNew) empty ItemStock is returned rather than null.
             if (row != null)
             {
                 itemStock = GetFromDataRow(row, false);

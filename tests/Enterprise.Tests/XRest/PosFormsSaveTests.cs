@@ -158,9 +158,10 @@ namespace Enterprise.Tests.XRest
                 Gtk.Application.Init();
                 SkinBO.GetInstance().LoadSkin();
                 var form = new ItemUI(new Gtk.Window("POS"));
-                var units = (ComboBoxXD)typeof(ItemUI).GetField("cmbUnitOfSale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                // Read before the form goes: the combo's entry, where the unit can be typed, goes with it.
+                string unit = ((ComboBoxXD)typeof(ItemUI).GetField("cmbUnitOfSale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).ActiveText;
                 form.Destroy();
-                Assert.Equal("Unit", units.ActiveText);
+                Assert.Equal("Unit", unit);
             }
             finally
             {

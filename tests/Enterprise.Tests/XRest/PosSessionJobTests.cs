@@ -203,6 +203,26 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A new database has no unit of sale: the item form saves the first item with the unit typed in its combo,
+        /// which it creates, and writes the item's stock row in the terminal's warehouse.
+        /// </summary>
+        [Fact]
+        public void FirstItemIsSavedWithATypedUnitAndItsStock()
+        {
+            PosWindow main = StartPos();
+            var form = new ItemUI(main);
+            Field<Entry>(form, "txtKeyId").Text = "CAFE";
+            Field<Entry>(form, "txtDescription").Text = "Cafe";
+            Field<ComboBoxXD>(form, "_tree").Active = 1;
+            Field<ComboBoxXD>(form, "cmbTax").Active = 0;
+            Widgets(Field<ComboBoxXD>(form, "cmbUnitOfSale")).OfType<EntryXD>().Single().Text = "Chavena";
+            Field<XDctrButtonWT>(form, "buttonSave").Click();
+
+            Assert.Equal("Chavena", new RalnoRa.Data.ItemUnitProvider().Get(new RalnoRa.Data.ItemProvider().Get("CAFE").UnitOfSale)?.Description);
+            Assert.Equal(1L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM ItemStock WHERE ItemKeyId = 'CAFE';")));
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
@@ -306,6 +326,11 @@ namespace Enterprise.Tests.XRest
                 }
                 return false;
             });
+        }
+
+        private static T Field<T>(object window, string name)
+        {
+            return (T)window.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
         }
 
         private static XDctrButtonWT OkButton(Widget window)
