@@ -1033,7 +1033,8 @@ namespace XRest
 					_gridLabel.Text = gridTitle;
 					_grid.Settings.Title = gridTitle;
 
-					_grid.SetSource(_viewModel.GridViewColumns);
+					// The previous report's rows go with its columns: they are not reloaded under the new ones.
+					_grid.SetSource(_viewModel.GridViewColumns, true);
 					_grid.ShowAll();
 
 					ShowReportParameters();

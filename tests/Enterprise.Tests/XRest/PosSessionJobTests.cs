@@ -223,6 +223,29 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Two reports with rows shown one after the other on one reports screen (the items list, then the sales by
+        /// hour of the day): the second report's rows are shown under its own columns.
+        /// </summary>
+        [Fact]
+        public void SecondReportIsShownOnTheReportsScreen()
+        {
+            var screen = new SyvoVansViewUI(StartPos());
+            var grid = Field<XDctrGridViewReport>(screen, "_grid");
+            foreach (Type report in new[] { typeof(ItemListSyvoVan), typeof(TopRegistryOpenHoursSyvoVan) })
+            {
+                typeof(SyvoVansViewUI).GetMethod("ShowReport", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(screen, new object[] { SyvoVans.GetReport(report) });
+                // The report runs off the main loop; the grid is put back with its rows.
+                for (int wait = 0; wait < 100 && grid.Parent == null; wait++, System.Threading.Thread.Sleep(100))
+                    while (Application.EventsPending())
+                        Application.RunIteration();
+            }
+
+            Assert.Contains(grid.Columns, c => c.GridField == "HourRange");
+            Assert.True(grid.HasVisibleRows, string.Join("|", _messages));
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
@@ -272,7 +295,8 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own, so that a dialog
         /// it opens in turn is answered too: the forced password change sets 1234, a message is
-        /// read and closed with its button, a data request is given the description Balcao.
+        /// read and closed with its button, a data request is given the description Balcao, a report's parameters are
+        /// taken as they are.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -297,6 +321,11 @@ namespace Enterprise.Tests.XRest
                         widgets.OfType<EntryXD>().Last().Text = "Balcao";
                         widgets.OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.OkButton).Click();
                     });
+                }
+                else if (window is SyvoVanParametersViewUI parameters)
+                {
+                    _answered.Add(window);
+                    Later(() => parameters.FormButtonOK.Click());
                 }
                 else if (window.GetType() == typeof(Dialog))
                 {
