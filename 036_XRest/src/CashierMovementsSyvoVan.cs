@@ -174,9 +174,9 @@ namespace XRest
                 LEFT JOIN businessaccounts ba ON ba.Id = bal.BusinessAccountId
                 WHERE
                     ba.Type = 1
-	                AND bal.ApplicationSessionDate >= @initialDate
+	                AND DATE(bal.ApplicationSessionDate) >= DATE(@initialDate)
 	                AND TIME(bal.CreationDate) >= TIME(@initialTime)
-	                AND bal.ApplicationSessionDate <= @finalDate
+	                AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)
 	                AND TIME(bal.CreationDate) <= TIME(@finalTime)
                     AND bal.MovementType != 5
 					AND (bal.MovementType != 6 OR bal.PaymentTypeId != 0)
@@ -268,9 +268,9 @@ namespace XRest
                     LEFT JOIN businessaccounts AS ba ON ba.Id = bal.BusinessAccountId
                     WHERE 
                         ba.Type = 1
-	                    AND bal.ApplicationSessionDate >= @initialDate
+	                    AND DATE(bal.ApplicationSessionDate) >= DATE(@initialDate)
 	                    AND TIME(bal.CreationDate) >= TIME(@initialTime)
-	                    AND bal.ApplicationSessionDate <= @finalDate
+	                    AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)
 	                    AND TIME(bal.CreationDate) <= TIME(@finalTime)
                         AND bal.MovementType = 5
                     GROUP BY

@@ -147,8 +147,8 @@ namespace XRest
                     LEFT JOIN xconfigterminals ON xconfigterminals.Id = bal.Terminal
                     WHERE
     	                ba.Type = {12}
-                        AND bal.ApplicationSessionDate >= @initialDate  AND TIME(bal.CreationDate) >= TIME(@initialTime)
-                        AND bal.ApplicationSessionDate <= @finalDate  AND TIME(bal.CreationDate) <= TIME(@finalTime)
+                        AND DATE(bal.ApplicationSessionDate) >= DATE(@initialDate)  AND TIME(bal.CreationDate) >= TIME(@initialTime)
+                        AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)  AND TIME(bal.CreationDate) <= TIME(@finalTime)
                         AND (bal.MovementType != {13} OR bal.PaymentTypeId != 0)
                         {14}
                     GROUP BY
@@ -173,8 +173,8 @@ namespace XRest
                                 AND ((c.EndDate IS NOT NULL AND bal.CreationDate BETWEEN c.StartDate AND c.EndDate)
     		                        OR (c.EndDate IS NULL AND bal.CreationDate >= c.StartDate))
 	                        WHERE
-                                bal.ApplicationSessionDate >= @initialDate AND TIME(bal.CreationDate) >= TIME(@initialTime)
-                                AND bal.ApplicationSessionDate <= @finalDate AND TIME(bal.CreationDate) <= TIME(@finalTime)
+                                DATE(bal.ApplicationSessionDate) >= DATE(@initialDate) AND TIME(bal.CreationDate) >= TIME(@initialTime)
+                                AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate) AND TIME(bal.CreationDate) <= TIME(@finalTime)
                         ) sessions 
                         INNER JOIN cashieraccountsession c2 ON c2.Id = sessions.SessionId
                         INNER JOIN cashieraccountsessiondeclarations c ON c2.Guid = c.CashierAccountSessionGuid

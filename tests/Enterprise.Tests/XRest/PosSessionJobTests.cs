@@ -93,7 +93,8 @@ namespace Enterprise.Tests.XRest
         /// The Cashier function's opening (parameter 1) opens the chosen cashier with the amount
         /// typed over its working capital; its closing (5) declares the cash counted. The ledger
         /// holds the opening of 60.00 and the closing of the session's balance, 60.00; the closed
-        /// session keeps that balance and, under its own key, the 55.00 declared in cash.
+        /// session keeps that balance and, under its own key, the 55.00 declared in cash, both of which the day's
+        /// cashier reports give.
         /// </summary>
         [Fact]
         public void CashierSessionIsOpenedAndClosedWithItsTotals()
@@ -126,6 +127,10 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(60m, Ledger(CashierMovementType.Closing));
             Assert.Equal(60m, sessions.Get(session.Guid).Balance);
             Assert.Equal(55m, new RalnoRa.Data.CashierAccountSessionDeclarationProvider().GetTotalDeclaredInSessionByPaymentGroup(session.Guid, PaymentTypeGroup.Cash));
+            // The day's cashier reports: the cash of the session against its declaration, and the opening fund.
+            System.Data.DataRow cash = Report(new TotalCashierByPaymentTypeSyvoVan()).Single(r => Convert.ToDecimal(r["Declared"]) == 55m);
+            Assert.Equal(60m, Convert.ToDecimal(cash["Sales"]));
+            Assert.Equal(60m, Convert.ToDecimal(Report(new CashierMovementsSyvoVan()).Single()["MovValue"]));
         }
 
         /// <summary>
@@ -276,6 +281,14 @@ namespace Enterprise.Tests.XRest
             Gdk.Event press = Gdk.EventHelper.New(Gdk.EventType.ButtonPress);
             System.Runtime.InteropServices.Marshal.WriteIntPtr(press.Handle, IntPtr.Size, widget.GdkWindow.Handle); // GdkEventAny.window
             widget.ProcessEvent(press);
+        }
+
+        /// <summary>The report's rows as the reports screen runs it (its default period: today).</summary>
+        private static IEnumerable<System.Data.DataRow> Report(SyvoVanBase report)
+        {
+            report.VerifyParameters();
+            report.Refresh();
+            return report.ValuesTable.Rows.Cast<System.Data.DataRow>();
         }
 
         private decimal Ledger(CashierMovementType movement)
