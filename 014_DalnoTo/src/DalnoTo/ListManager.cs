@@ -7,8 +7,8 @@ using System.Reflection;
 namespace DalnoTo
 {
 	/// <summary>
-	/// Binds a list of objects to a table: each public property of the item type is a column (in
-	/// the order the type lists them), each item a row. Values written through a row go to the
+	/// Binds a list of objects to a table: each public property of the item type that is no
+	/// indexer is a column (in the order the type lists them), each item a row. Values written through a row go to the
 	/// object and are announced by ContentChanged, so the table redraws that row.
 	/// </summary>
 	public class ListManager<T>
@@ -74,7 +74,7 @@ namespace DalnoTo
 		}
 
 		/// <summary>
-		/// The columns of a ListManager: the item type's properties, by index or by name.
+		/// The columns of a ListManager: the item type's properties (indexers are none), by index or by name.
 		/// </summary>
 		public class ColumnCollection
 		{
@@ -86,7 +86,7 @@ namespace DalnoTo
 			internal ColumnCollection(ListManager<T> manager, Type itemType)
 			{
 				this.manager = manager;
-				properties = itemType.GetProperties();
+				properties = Array.FindAll(itemType.GetProperties(), p => p.GetIndexParameters().Length == 0);
 				for (int i = 0; i < properties.Length; i++)
 				{
 					ColumnHolder holder = new ColumnHolder();
