@@ -228,6 +228,21 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The currencies' form saves a new currency with its date as the form shows it (today).
+        /// </summary>
+        [Fact]
+        public void CurrencyIsSavedWithTheDateTheFormShows()
+        {
+            var form = new XConfigCurrencyUI(StartPos());
+            Field<Entry>(form, "entryCod").Text = "USD";
+            Field<Entry>(form, "entryDescription").Text = "Dolar";
+            Field<Entry>(form, "entryExchangeValor").Text = "1.1";
+            Field<XDctrButtonWT>(form, "buttonSave").Click();
+
+            Assert.Equal(DateTime.Today, new RalnoRa.Data.CurrencyProvider().GetAll().Single(c => c.KeyId == "USD").Date.Date);
+        }
+
+        /// <summary>
         /// Two reports with rows shown one after the other on one reports screen (the items list, then the sales by
         /// hour of the day): the second report's rows are shown under its own columns.
         /// </summary>
