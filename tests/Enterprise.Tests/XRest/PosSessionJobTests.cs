@@ -19,7 +19,9 @@ namespace Enterprise.Tests.XRest
     /// MainWindow.Start goes on after the licence check (no licence is made): the login that
     /// MainWindow.SetEmployee opens (UserLoginWT), and a cashier session opened and closed by the
     /// Cashier function's windows (CashierOpeningUI, CashierClosingUI), the controller's buttons
-    /// and the table map on what the start leaves, and the plug-ins the start composes and starts.
+    /// and the table map on what the start leaves, and the plug-ins the start composes and starts;
+    /// the screens of the configuration menu and the reports screen on the started POS (series, items,
+    /// currencies, two reports in turn) and the day's cashier reports.
     /// The dialogs the windows run modally are answered from the main loop, and the messages' texts are kept.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
