@@ -19,7 +19,9 @@ namespace Enterprise.Tests.XRest
     /// MainWindow.Start goes on after the licence check (no licence is made): the login that
     /// MainWindow.SetEmployee opens (UserLoginWT), and a cashier session opened and closed by the
     /// Cashier function's windows (CashierOpeningUI, CashierClosingUI), the controller's buttons
-    /// and the table map on what the start leaves, and the plug-ins the start composes and starts.
+    /// and the table map on what the start leaves, and the plug-ins the start composes and starts;
+    /// the screens of the configuration menu and the reports screen on the started POS (series, items,
+    /// currencies, two reports in turn) and the day's cashier reports.
     /// The dialogs the windows run modally are answered from the main loop, and the messages' texts are kept.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
@@ -93,7 +95,8 @@ namespace Enterprise.Tests.XRest
         /// The Cashier function's opening (parameter 1) opens the chosen cashier with the amount
         /// typed over its working capital; its closing (5) declares the cash counted. The ledger
         /// holds the opening of 60.00 and the closing of the session's balance, 60.00; the closed
-        /// session keeps that balance and, under its own key, the 55.00 declared in cash.
+        /// session keeps that balance and, under its own key, the 55.00 declared in cash, both of which the day's
+        /// cashier reports give.
         /// </summary>
         [Fact]
         public void CashierSessionIsOpenedAndClosedWithItsTotals()
@@ -123,6 +126,10 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(60m, Ledger(CashierMovementType.Closing));
             Assert.Equal(60m, sessions.Get(session.Guid).Balance);
             Assert.Equal(55m, new RalnoRa.Data.CashierAccountSessionDeclarationProvider().GetTotalDeclaredInSessionByPaymentGroup(session.Guid, PaymentTypeGroup.Cash));
+            // The day's cashier reports: the cash of the session against its declaration, and the opening fund.
+            System.Data.DataRow cash = Report(new TotalCashierByPaymentTypeSyvoVan()).Single(r => Convert.ToDecimal(r["Declared"]) == 55m);
+            Assert.Equal(60m, Convert.ToDecimal(cash["Sales"]));
+            Assert.Equal(60m, Convert.ToDecimal(Report(new CashierMovementsSyvoVan()).Single()["MovValue"]));
         }
 
         /// <summary>
@@ -186,6 +193,78 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The series screen's New asks the new series' code and description through the core's RequestData, which
+        /// the POS's message dispatcher shows (DataRequestUI), and saves the series described.
+        /// </summary>
+        [Fact]
+        public void SeriesScreenAsksANewSeriesAndSavesIt()
+        {
+            PosWindow main = StartPos();
+            var series = new XConfigDocumentsSeriesUI(main);
+            Widgets(series).OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.New).Click();
+
+            Assert.Contains(new RalnoRa.Data.DocumentSeriesProvider().GetAll(), s => s.Description == "Balcao");
+        }
+
+        /// <summary>
+        /// A new database has no unit of sale: the item form saves the first item with the unit typed in its combo,
+        /// which it creates, and writes the item's stock row in the terminal's warehouse.
+        /// </summary>
+        [Fact]
+        public void FirstItemIsSavedWithATypedUnitAndItsStock()
+        {
+            PosWindow main = StartPos();
+            var form = new ItemUI(main);
+            Field<Entry>(form, "txtKeyId").Text = "CAFE";
+            Field<Entry>(form, "txtDescription").Text = "Cafe";
+            Field<ComboBoxXD>(form, "_tree").Active = 1;
+            Field<ComboBoxXD>(form, "cmbTax").Active = 0;
+            Widgets(Field<ComboBoxXD>(form, "cmbUnitOfSale")).OfType<EntryXD>().Single().Text = "Chavena";
+            Field<XDctrButtonWT>(form, "buttonSave").Click();
+
+            Assert.Equal("Chavena", new RalnoRa.Data.ItemUnitProvider().Get(new RalnoRa.Data.ItemProvider().Get("CAFE").UnitOfSale)?.Description);
+            Assert.Equal(1L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM ItemStock WHERE ItemKeyId = 'CAFE';")));
+        }
+
+        /// <summary>
+        /// The currencies' form saves a new currency with its date as the form shows it (today).
+        /// </summary>
+        [Fact]
+        public void CurrencyIsSavedWithTheDateTheFormShows()
+        {
+            var form = new XConfigCurrencyUI(StartPos());
+            Field<Entry>(form, "entryCod").Text = "USD";
+            Field<Entry>(form, "entryDescription").Text = "Dolar";
+            Field<Entry>(form, "entryExchangeValor").Text = "1.1";
+            Field<XDctrButtonWT>(form, "buttonSave").Click();
+
+            Assert.Equal(DateTime.Today, new RalnoRa.Data.CurrencyProvider().GetAll().Single(c => c.KeyId == "USD").Date.Date);
+        }
+
+        /// <summary>
+        /// Two reports with rows shown one after the other on one reports screen (the items list, then the sales by
+        /// hour of the day): the second report's rows are shown under its own columns.
+        /// </summary>
+        [Fact]
+        public void SecondReportIsShownOnTheReportsScreen()
+        {
+            var screen = new SyvoVansViewUI(StartPos());
+            var grid = Field<XDctrGridViewReport>(screen, "_grid");
+            foreach (Type report in new[] { typeof(ItemListSyvoVan), typeof(TopRegistryOpenHoursSyvoVan) })
+            {
+                typeof(SyvoVansViewUI).GetMethod("ShowReport", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(screen, new object[] { SyvoVans.GetReport(report) });
+                // The report runs off the main loop; the grid is put back with its rows.
+                for (int wait = 0; wait < 100 && grid.Parent == null; wait++, System.Threading.Thread.Sleep(100))
+                    while (Application.EventsPending())
+                        Application.RunIteration();
+            }
+
+            Assert.Contains(grid.Columns, c => c.GridField == "HourRange");
+            Assert.True(grid.HasVisibleRows, string.Join("|", _messages));
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
@@ -198,12 +277,16 @@ namespace Enterprise.Tests.XRest
             return main;
         }
 
-        /// <summary>The timers that the start set going stop with the test: the configuration check, the print system and the app tasks.</summary>
+        /// <summary>
+        /// The timers that the start set going stop with the test: the configuration check, the print system and the app
+        /// tasks; the message dispatcher that it set, which waits for answers in windows, goes too.
+        /// </summary>
         internal static void StopStartTimers()
         {
             PosWindow.timerConfigCheck?.Stop();
             PosWindow.timerPrintSystem?.Stop();
             PosWindow.AppTaskManager?.Stop();
+            RalnoRa.Framework.MessageDispatcher.Dispatcher = null;
         }
 
         /// <summary>Cashier 1, with a working capital of 50.00.</summary>
@@ -223,6 +306,14 @@ namespace Enterprise.Tests.XRest
             widget.ProcessEvent(press);
         }
 
+        /// <summary>The report's rows as the reports screen runs it (its default period: today).</summary>
+        private static IEnumerable<System.Data.DataRow> Report(SyvoVanBase report)
+        {
+            report.VerifyParameters();
+            report.Refresh();
+            return report.ValuesTable.Rows.Cast<System.Data.DataRow>();
+        }
+
         private decimal Ledger(CashierMovementType movement)
         {
             return Convert.ToDecimal(_db.Context.ExecuteScalarCommand("SELECT SUM(Amount) FROM BusinessAccountLedger WHERE BusinessAccountId = 1 AND MovementType = @p_movement;",
@@ -240,7 +331,8 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own, so that a dialog
         /// it opens in turn is answered too: the forced password change sets 1234, a message is
-        /// read and closed with its button.
+        /// read and closed with its button, a data request is given the description Balcao, a report's parameters are
+        /// taken as they are.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -255,6 +347,21 @@ namespace Enterprise.Tests.XRest
                         entries[1].Text = entries[2].Text = "1234";
                         OkButton(change).Click();
                     });
+                }
+                else if (window is DataRequestUI request)
+                {
+                    _answered.Add(window);
+                    Later(() =>
+                    {
+                        List<Widget> widgets = Widgets(request);
+                        widgets.OfType<EntryXD>().Last().Text = "Balcao";
+                        widgets.OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.OkButton).Click();
+                    });
+                }
+                else if (window is SyvoVanParametersViewUI parameters)
+                {
+                    _answered.Add(window);
+                    Later(() => parameters.FormButtonOK.Click());
                 }
                 else if (window.GetType() == typeof(Dialog))
                 {
@@ -284,6 +391,11 @@ namespace Enterprise.Tests.XRest
                 }
                 return false;
             });
+        }
+
+        private static T Field<T>(object window, string name)
+        {
+            return (T)window.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
         }
 
         private static XDctrButtonWT OkButton(Widget window)
