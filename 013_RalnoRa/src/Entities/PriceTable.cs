@@ -56,6 +56,13 @@ namespace RalnoRa.Entities
 
         public Guid SyncGuid { get; set; }
 
+        /// <summary>The validity and type as the price tables list shows them; no date is blank.</summary>
+        public string StartDateHolder => StartDate == DateTime.MinValue ? string.Empty : StartDate.ToShortDateString();
+
+        public string EndDateHolder => EndDate == DateTime.MinValue || EndDate == DateTime.MaxValue ? string.Empty : EndDate.ToShortDateString();
+
+        public string PriceTableTypeHolder => RalnoRa.Utils.EnumExtensions.GetEnumDisplayName(PriceTableType);
+
         public override string ToString()
         {
             return Description;

@@ -20,6 +20,12 @@ namespace RalnoRa.Entities
         /// <summary>The file name of the template.</summary>
         public string ReportURIFileName => System.IO.Path.GetFileName(ReportURI ?? string.Empty);
 
+        /// <summary>The report's type as the reports list shows it: its parameters ("SQL").</summary>
+        public string ParameterType => Parameters;
+
+        /// <summary>Visible as the reports list shows it (yes, no).</summary>
+        public string VisibleString => RalnoRa.Utils.Localization.Language.Translate(Visible ? 22 : 23);
+
         public ReportBE Clone()
         {
             return (ReportBE)MemberwiseClone();
