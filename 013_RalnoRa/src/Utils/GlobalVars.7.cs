@@ -243,12 +243,15 @@ namespace RalnoRa.Utils
         /// <summary>
         /// The names shown for the device drivers, indexed by the driver number stored in the
         /// terminal (drawer, display, scale) or the printer (kitchen printers; 0 is no driver).
-        /// Displays and checkout scales are known only by number.
+        /// Displays and checkout scales are known only by number. The printers' port lists offer
+        /// the system's printers to the OS printer driver and the device ports to the others.
         /// </summary>
         public static void LoadListDrivers()
         {
             DrawerDriversList = Enum.GetNames(typeof(RalnoRa.PosDevices.DrawersDrivers));
             KitchenPrintersDriversList = new[] { string.Empty }.Concat(Enum.GetNames(typeof(Constant.DriversId))).ToArray();
+            KitchenPrintersOSDependable = new List<int> { (int)Constant.DriversId.OSPRINTER };
+            KitchenPrintersDirectDependable = Enum.GetValues(typeof(Constant.DriversId)).Cast<int>().Where(d => d != (int)Constant.DriversId.OSPRINTER).ToList();
             DisplayDriversList = Enumerable.Range(0, 42).Select(i => i == 0 ? string.Empty : i.ToString()).ToArray();
             TradeBalanceDriversList = Enumerable.Range(0, 45).Select(i => i == 0 ? string.Empty : i.ToString()).ToArray();
         }
