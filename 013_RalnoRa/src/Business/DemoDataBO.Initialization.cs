@@ -31,7 +31,8 @@ namespace RalnoRa.Business
         /// invoice FS, invoice-receipt FR, credit note NC) and their counters, the VAT rates of
         /// mainland Portugal with their tax codes and groups (region 1), the customer and supplier
         /// entity types, the final consumer (KeyId 0, a customer), the administrator (user 1 of
-        /// group 1) and the delivery configuration (row 1, which the screens read). MySQL syntax.
+        /// group 1), the delivery configuration (row 1, which the screens read) and the business
+        /// accounts' types (cashier, bank: on MySQL they come with the tables). MySQL syntax.
         /// </summary>
         public List<string> GetStandardInitialization()
         {
@@ -60,6 +61,7 @@ namespace RalnoRa.Business
                 "INSERT IGNORE INTO UsersGroups (Id, Description) VALUES (1, 'Administradores');",
                 "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, IsAdmin, Password) VALUES (1, 'Administrador', 1, 1, 1, '');",
                 "INSERT IGNORE INTO DeliveryConfig (Id) VALUES (1);",
+                "INSERT IGNORE INTO AccountType (Id, Description) VALUES (1, 'Caixa'), (2, 'Banco');",
                 "INSERT IGNORE INTO EntityTypes (Id, Description, UseConfig, SensitiveLevel) VALUES (" + EntityTypes.CUSTOMER + ", 'Clientes', 0, 0), (" + EntityTypes.SUPPLIER + ", 'Fornecedores', 0, 0);",
                 "INSERT IGNORE INTO Entities (KeyId, Name, Vat, EntityType, Inactive) VALUES ('0', 'Consumidor Final', '999999990', 0, 0);",
                 "INSERT IGNORE INTO EntitiesTypes (EntityKeyId, EntityTypeId) SELECT '0', " + EntityTypes.CUSTOMER + " FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM EntitiesTypes WHERE EntityKeyId = '0');"
