@@ -24,7 +24,7 @@ namespace RalnoRa.Data.DeviceAuth
 		public DeviceAuthenticationProvider (DbUniversal context)
 		{
 			config = new DevicesConfig ();
-			configProvider = new ConfigProvider (context);
+			configProvider = new ConfigProvider (context ?? Db.CurrentDatabase);
 
 			if (!configProvider.Get (config))
 				configProvider.Save (config);
