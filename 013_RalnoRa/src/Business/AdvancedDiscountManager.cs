@@ -24,10 +24,21 @@ namespace RalnoRa.Business
         private readonly List<AdvancedDiscount> _validDiscounts;
         private List<AdvancedDiscount> _matchedDiscounts;
 
+        private static List<AdvancedDiscount> _discounts;
+
         /// <summary>
-        /// All the discounts, as the configuration screens edit them; null until loaded.
+        /// All the discounts, as the configuration screens edit them; read on first use.
         /// </summary>
-        public static List<AdvancedDiscount> Discounts { get; set; }
+        public static List<AdvancedDiscount> Discounts
+        {
+            get
+            {
+                if (_discounts == null)
+                    LoadDiscounts();
+                return _discounts;
+            }
+            set { _discounts = value; }
+        }
 
         /// <summary>
         /// The discount template types (implementations of IDiscountObjectTemplate) a discount can use.
