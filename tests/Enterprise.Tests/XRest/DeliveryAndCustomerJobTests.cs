@@ -36,8 +36,7 @@ namespace Enterprise.Tests.XRest
             Gtk.Application.Init();
             SkinBO.GetInstance().LoadSkin();
             IniFile.TerminalConfiguration = IniFile.TerminalConfiguration ?? new TerminalBE();
-            // The delivery configuration, as its screen saves it, and the regions the main window loads.
-            new DeliveryProvider(_database.Context).DeliveryConfigInsert(new DeliveryConfigBE { Id = 1, City = "Porto", FractionatedName = "", PromotionText = "" });
+            // The regions the main window loads (a new database has its delivery configuration).
             GlobalVars.GlobalListDeliveryRegion = new DeliveryRegionProvider().GetAll();
         }
 

@@ -23,7 +23,7 @@ namespace Enterprise.Tests.XRest
     /// The dialogs the windows run modally are answered from the main loop, and the messages' texts are kept.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
-    public class PosSessionJobTests : IDisposable
+    public partial class PosSessionJobTests : IDisposable
     {
         private readonly SalesDatabase _db = new SalesDatabase();
         private readonly List<string> _messages = new List<string>();
