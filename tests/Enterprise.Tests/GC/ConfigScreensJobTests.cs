@@ -229,7 +229,8 @@ namespace Enterprise.Tests.GC
                 new BusinessAccountBaseDataSelectionViewModel(data, 1).SaveBaseData();
 
                 var types = new RalnoRa.GC.Core.Presenter.AccountTypePresenter().GetEntityList();
-                Assert.Equal(new[] { "Bank", "Cash" }, types.Select(x => x.Description).OrderBy(x => x));
+                // Beside the types a new database has (Caixa, Banco).
+                Assert.Equal(new[] { "Banco", "Bank", "Caixa", "Cash" }, types.Select(x => x.Description).OrderBy(x => x));
                 var accounts = new BusinessAccountProvider().GetAll();
                 Assert.Equal(new[] { "Main bank", "Till" }, accounts.Select(x => x.Name).OrderBy(x => x));
                 Assert.Equal(types.Single(x => x.Description == "Cash").Id, accounts.Single(x => x.Name == "Till").Type);
