@@ -70,7 +70,7 @@ namespace RalnoRa.Business
             lock (_lock)
             {
                 if (discount != null)
-                    Discounts?.RemoveAll(x => x.Id == discount.Id);
+                    _discounts?.RemoveAll(x => x.Id == discount.Id);
                 _reloadPending = true;
             }
         }
@@ -84,7 +84,7 @@ namespace RalnoRa.Business
         {
             lock (_lock)
             {
-                if (Discounts == null || _reloadPending)
+                if (_reloadPending)
                     LoadDiscounts();
                 _validDiscounts = (Discounts ?? new List<AdvancedDiscount>()).Where(d => IsValid(d, now, terminal)).OrderBy(d => d.Order).ToList();
             }

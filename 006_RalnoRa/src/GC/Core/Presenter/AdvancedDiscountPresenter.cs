@@ -13,15 +13,7 @@ namespace RalnoRa.GC.Core.Presenter
     {
         private readonly AdvancedDiscountProvider _provider = new AdvancedDiscountProvider();
 
-        protected override List<AdvancedDiscount> List
-        {
-            get
-            {
-                if (AdvancedDiscountManager.Discounts == null)
-                    AdvancedDiscountManager.LoadDiscounts();
-                return AdvancedDiscountManager.Discounts;
-            }
-        }
+        protected override List<AdvancedDiscount> List => AdvancedDiscountManager.Discounts;
 
         protected override bool Same(AdvancedDiscount a, AdvancedDiscount b) => a.Id == b.Id;
 
