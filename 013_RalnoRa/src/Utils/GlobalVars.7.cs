@@ -62,6 +62,18 @@ namespace RalnoRa.Utils
             get { return GlobalAGTSettings != null && !string.IsNullOrWhiteSpace(GlobalAGTSettings.PrivateKey) && !string.IsNullOrWhiteSpace(GlobalAGTSettings.PublicKey); }
         }
 
+        /// <summary>
+        /// Reads the AGT settings where nothing has read them yet: the start reads them only on an Angolan licence.
+        /// </summary>
+        public static void LoadAGTSettingsIfMissing()
+        {
+            if (GlobalAGTSettings != null)
+                return;
+            var settings = new AgtGeneralSettings();
+            new ConfigProvider().Get(settings);
+            GlobalAGTSettings = settings;
+        }
+
         public static bool IsLoyaltySystemActive
         {
             get { return LoyaltyProcessor.Current != null && LoyaltyProcessor.Current.Active; }

@@ -13,13 +13,7 @@ namespace XRest.InjectedFunctions
     {
         public void ExecuteFunction(ItemsSelectionWT functionPanel, string buttonParameter)
         {            
-            // The settings are loaded at the start only on an Angolan licence; read them here as the back office's settings screen does.
-            if (GlobalVars.GlobalAGTSettings == null)
-            {
-                var settings = new RalnoRa.Entities.AgtGeneralSettings();
-                new RalnoRa.Data.ConfigProvider().Get(settings);
-                GlobalVars.GlobalAGTSettings = settings;
-            }
+            GlobalVars.LoadAGTSettingsIfMissing();
             new AgtInvoiceStatusUI(functionPanel.mainWindow);
         }
 

@@ -23,12 +23,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public AgtGeneralSettingsViewModel()
         {
-            if (GlobalVars.GlobalAGTSettings == null)
-            {
-                var settings = new AgtGeneralSettings();
-                new ConfigProvider().Get(settings);
-                GlobalVars.GlobalAGTSettings = settings;
-            }
+            GlobalVars.LoadAGTSettingsIfMissing();
             _isProduction = GlobalVars.GlobalAGTSettings.IsBaseUrl;
         }
 
