@@ -21,12 +21,14 @@ namespace RalnoRa.Utils
         private static int _lastUniqueId;
 
         /// <summary>
-        /// Puts the text in invariant form: spaces dropped, the last ',' or '.' is the decimal
+        /// Puts the text in invariant form: spaces and a currency symbol before or after the number
+        /// ("2.00 €", "R$ 2,00", as the screens show amounts) dropped, the last ',' or '.' is the decimal
         /// separator and any earlier one a group separator. "1.234,5" and "1,234.5" both give "1234.5".
         /// </summary>
         private static string NormalizeNumber(string value)
         {
             string text = value.Trim().Replace(" ", "").Replace("\u00A0", "");
+            text = text.Trim(text.Where(c => !char.IsDigit(c) && c != '-' && c != '+' && c != ',' && c != '.').ToArray());
             int separator = Math.Max(text.LastIndexOf(','), text.LastIndexOf('.'));
             if (separator < 0) return text;
             return text.Substring(0, separator).Replace(",", "").Replace(".", "") + "." + text.Substring(separator + 1);

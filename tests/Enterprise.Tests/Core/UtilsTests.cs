@@ -13,6 +13,8 @@ namespace Enterprise.Tests.Core
         [InlineData("1.234,56", 1234.56)]
         [InlineData("-0,005", -0.005)]
         [InlineData("", 0)]
+        [InlineData("2.00 €", 2)]
+        [InlineData("R$ 1.234,56", 1234.56)]
         public void StringToDecimalReadsEitherSeparator(string text, double expected)
         {
             Assert.Equal((decimal)expected, StringUtils.StringToDecimal(text));
