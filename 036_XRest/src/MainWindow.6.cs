@@ -243,7 +243,7 @@ namespace XRest
 					var dialog = new ChangePasswordDG(employee, Language.Translate(5015), window, DialogFlags.DestroyWithParent);
 					dialog.Modal = true;
 					// A cancelled forced password change aborts the login.
-					if (dialog.Run() != (int)ResponseType.Accept)
+					if (dialog.Run() != (int)ResponseType.Ok)
 					{
 						return false;
 					}

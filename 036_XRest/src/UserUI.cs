@@ -2107,7 +2107,7 @@ namespace XRest
                             if (entryPassword.Text != "")
                             {
                                 if(entryPassword.Text != user.Password){
-                                    user.Password = Hash.GetHash(entryPassword.Text, Hash.HashType.MD5);
+                                    user.Password = Hash.GetHash(entryPassword.Text, Hash.HashType.SHA1);
                                     user.ChangePassword = 1;
                                     MessageDG.ShowInfo(this, "", Language.Translate(15064));
                                 }
@@ -2124,7 +2124,7 @@ namespace XRest
                                 MessageDG.ShowInfo(this, "", Language.Translate(15064));
                             }else{
                                 if(entryPassword.Text != user.Password){
-                                    user.Password = RalnoRa.Utils.Hash.GetHash(entryPassword.Text, Hash.HashType.MD5);
+                                    user.Password = RalnoRa.Utils.Hash.GetHash(entryPassword.Text, Hash.HashType.SHA1);
                                     user.ChangePassword = 1;
                                     MessageDG.ShowInfo(this, "", Language.Translate(15064));
                                 }
@@ -2332,7 +2332,7 @@ namespace XRest
                         {
 
                             if(entryPassword.Text != user.Password){
-                                user.Password = Hash.GetHash(entryPassword.Text, Hash.HashType.MD5);
+                                user.Password = Hash.GetHash(entryPassword.Text, Hash.HashType.SHA1);
                                 user.ChangePassword = 1;
                                 MessageDG.ShowInfo(this, "", Language.Translate(15064));
                             }
@@ -2347,7 +2347,7 @@ namespace XRest
                             user.ChangePassword = 1;
                             MessageDG.ShowInfo(this, "", Language.Translate(15064));
                         }else{
-                            user.Password = RalnoRa.Utils.Hash.GetHash(entryPassword.Text, Hash.HashType.MD5);
+                            user.Password = RalnoRa.Utils.Hash.GetHash(entryPassword.Text, Hash.HashType.SHA1);
                             user.ChangePassword = 1;
                             MessageDG.ShowInfo(this, "", Language.Translate(15064));
                         }

@@ -330,9 +330,9 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own, so that a dialog
-        /// it opens in turn is answered too: the forced password change sets 1234, a message is
-        /// read and closed with its button, a data request is given the description Balcao, a report's parameters are
-        /// taken as they are.
+        /// it opens in turn is answered too: the forced password change sets 1234 (given _currentPassword as
+        /// the current one; cancelled if refused), a message is read and closed with its button, a data
+        /// request is given the description Balcao, a report's parameters are taken as they are.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -344,8 +344,11 @@ namespace Enterprise.Tests.XRest
                     Later(() =>
                     {
                         List<EntryXD> entries = Widgets(change).OfType<EntryXD>().ToList();
+                        entries[0].Text = _currentPassword;
                         entries[1].Text = entries[2].Text = "1234";
                         OkButton(change).Click();
+                        if (change.Visible)
+                            Widgets(change).OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.Cancel).Click();
                     });
                 }
                 else if (window is DataRequestUI request)
