@@ -1,7 +1,8 @@
 // Replacement for Dapper.Contrib (not served here): the Get/GetAll/Insert/Update/Delete calls
 // (and their Async forms) the core uses, written over Dapper. Table: the Name of an attribute
 // called TableAttribute on the class, else the class name plus "s". Key: the property marked
-// [Key] (set from the database after insert) or [ExplicitKey], else the property named Id.
+// with an attribute called KeyAttribute (this one's or DataAnnotations', as the entities use;
+// set from the database after insert) or [ExplicitKey], else the property named Id.
 // Columns: the public read/write properties of simple types or of types with a Dapper type handler.
 using System;
 using System.Collections.Concurrent;
@@ -34,7 +35,7 @@ namespace Dapper.Contrib.Extensions
                 map.Table = table != null ? (string)table.GetType().GetProperty("Name").GetValue(table) : t.Name + "s";
                 var properties = t.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                     .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType)).ToList();
-                map.Key = properties.FirstOrDefault(p => p.IsDefined(typeof(KeyAttribute), true));
+                map.Key = properties.FirstOrDefault(p => p.GetCustomAttributes(true).Any(a => a.GetType().Name == "KeyAttribute"));
                 map.KeyIsGenerated = map.Key != null;
                 map.Key = map.Key ?? properties.FirstOrDefault(p => p.IsDefined(typeof(ExplicitKeyAttribute), true))
                                   ?? properties.FirstOrDefault(p => string.Equals(p.Name, "Id", StringComparison.OrdinalIgnoreCase));

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -32,6 +34,22 @@ namespace Enterprise.Tests.XRest
             Assert.True(main.SetEmployee(PosWindow.GetUserOnGlobalListEmployee(2), false, false, true, false), string.Join("|", _messages));
             Assert.Equal(2, GlobalVars.GlobalEmployeeNumber);
             Assert.Equal(Hash.GetHash("1234", Hash.HashType.SHA1), new RalnoRa.Data.UserProvider().Get(2).Password);
+        }
+
+        /// <summary>
+        /// The clock-in and clock-out functions of the sale panel, pressed twice each by the employee logged in,
+        /// store his four movements.
+        /// </summary>
+        [Fact]
+        public void EmployeeClocksInAndOutTwice()
+        {
+            PosWindow main = StartPos();
+            GlobalVars.GlobalEmployeeNumber = 1;
+            foreach (string function in new[] { "PONTO_ON", "PONTO_OFF", "PONTO_ON", "PONTO_OFF" })
+                main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = function, Parameter = "" }, EventArgs.Empty);
+
+            var movements = _db.Context.GetDataTable("SELECT MovementType FROM EmployeeChecking WHERE EmployeeId = 1 ORDER BY Id;");
+            Assert.Equal(new[] { 1, 2, 1, 2 }, movements.Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToInt32(r[0])).ToArray());
         }
     }
 }
