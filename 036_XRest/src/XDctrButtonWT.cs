@@ -591,7 +591,7 @@ namespace XRest
         {
             image = null;
             text = "";
-            switch (type)
+            switch (DrawnAs(type))
             {
                 case ButtonType.OkButton:
                     text = Language.Translate(20);
@@ -971,6 +971,34 @@ namespace XRest
                 imageBoxControler.Fill = false;
                 imageBoxControler.Expand = false;
             }
+        }
+
+        /// <summary>
+        /// The kinds the screens name beside the ones drawn above, each drawn as the drawn kind of the same
+        /// purpose (a Close as Exit, an OK or Accept as Ok, ...); every other kind is drawn as itself.
+        /// </summary>
+        private static ButtonType DrawnAs(ButtonType type)
+        {
+            return type switch
+            {
+                ButtonType.Close or ButtonType.CloseButton or ButtonType.CloseProcess or ButtonType.ButtonExit or ButtonType.BtnExit or ButtonType.EXIT or ButtonType.exit or ButtonType.ExitWindow
+                    or ButtonType.XButtonExit or ButtonType.XDctrButtonExitWT or ButtonType.Quit or ButtonType.CCbtnClose or ButtonType.closeWindow25 or ButtonType.WT008_DialogButtonClose => ButtonType.Exit,
+                ButtonType.OK or ButtonType.ok or ButtonType.OkSm or ButtonType.WT1_DialogButtonOk or ButtonType.Accept or ButtonType.AcceptProcess or ButtonType.Confirm or ButtonType.Confirmation
+                    or ButtonType.btConfirm or ButtonType.Cash => ButtonType.Ok,
+                ButtonType.CANCEL or ButtonType.cancel or ButtonType.Cancelar or ButtonType.CancelSm or ButtonType.SmallCancel or ButtonType.CancelModal or ButtonType.MenuCancelA => ButtonType.Cancel,
+                ButtonType.ButtonSave or ButtonType.SaveButton or ButtonType.SAVE => ButtonType.Save,
+                ButtonType.ButtonRemove or ButtonType.DeleteButton or ButtonType.DELETE or ButtonType.Del or ButtonType.XDDelete or ButtonType.DeleteForm or ButtonType.EliminateProcess => ButtonType.Delete,
+                ButtonType.REMOVE or ButtonType.remove => ButtonType.Remove,
+                ButtonType.ADD or ButtonType.add or ButtonType.FormAdd => ButtonType.Add,
+                ButtonType.NewForm => ButtonType.New,
+                ButtonType.EditButton or ButtonType.EditForm => ButtonType.Edit,
+                ButtonType.KeyBoard or ButtonType.KEYBOARD or ButtonType.keyboard or ButtonType.ButtonKeyboard or ButtonType.KeyboardButton or ButtonType.XButtonKeyboard or ButtonType.WT020_Button_keyboard
+                    or ButtonType.Teclado or ButtonType.SmallKeyboard or ButtonType.ShowKeyboard or ButtonType.OpenKeyboard or ButtonType.openKeyboard or ButtonType.show_keybaord
+                    or ButtonType.VirtualKeyboard or ButtonType.MenuKeyboardA or ButtonType.SmallBlueKeyboard or ButtonType.EVKeyboard or ButtonType.ChooseKeyboard => ButtonType.Keyboard,
+                ButtonType.Find or ButtonType.Search or ButtonType.search or ButtonType.ButtonSearch or ButtonType.SearchProcess or ButtonType.SearchSmall or ButtonType.SmallSearch
+                    or ButtonType.MenuSearchA or ButtonType.OnlySearch or ButtonType.DocumentFind => ButtonType.Id,
+                _ => type
+            };
         }
 
         #region IWidgetXD implementation

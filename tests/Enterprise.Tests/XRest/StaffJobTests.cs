@@ -51,5 +51,35 @@ namespace Enterprise.Tests.XRest
             var movements = _db.Context.GetDataTable("SELECT MovementType FROM EmployeeChecking WHERE EmployeeId = 1 ORDER BY Id;");
             Assert.Equal(new[] { 1, 2, 1, 2 }, movements.Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToInt32(r[0])).ToArray());
         }
+
+        /// <summary>
+        /// The buttons the screens make of the kinds named beside the drawn ones show the caption of the drawn kind
+        /// of the same purpose: the users screen's Delete, Close and Save, the password keypad's OK.
+        /// </summary>
+        [Fact]
+        public void ScreensShowTheCaptionsOfTheirButtons()
+        {
+            PosWindow main = StartPos();
+            var users = new UserUI(main);
+            var password = new PasswordUI(main, Hash.GetHash("1234", Hash.HashType.SHA1));
+            try
+            {
+                Assert.Equal(Localization.Language.Translate(28), Caption(Field<XDctrButtonWT>(users, "btDelete")));
+                Assert.Equal(Localization.Language.Translate(37), Caption(Field<XDctrButtonWT>(users, "btClose")));
+                Assert.Equal(Localization.Language.Translate(31), Caption(Field<XDctrButtonWT>(users, "btSave")));
+                Assert.Equal(Localization.Language.Translate(22), Caption(Field<XDctrButtonWT>(password, "_btOk")));
+            }
+            finally
+            {
+                users.Destroy();
+                password.Destroy();
+            }
+        }
+
+        /// <summary>The caption the button shows (a label in it).</summary>
+        private static string Caption(XDctrButtonWT button)
+        {
+            return Widgets(button).OfType<Label>().Select(l => l.LabelProp.Trim()).FirstOrDefault(t => t != "");
+        }
     }
 }
