@@ -227,10 +227,8 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
-        /// Each dialog the POS runs is answered once, from an idle call of its own: on the payment
-        /// screen the cashier is chosen, the next amount typed and given in cash, and the pay button
-        /// pressed (the screen is left with its exit button when it stays open); a message is read
-        /// and closed with its button.
+        /// Each dialog the POS runs is answered once, from an idle call of its own: the payment
+        /// screen is paid in cash with the next amount; a message is read and closed with its button.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -238,18 +236,7 @@ namespace Enterprise.Tests.XRest
             {
                 _answered.Add(window);
                 if (window is PaymentWT payment)
-                    Later(() =>
-                    {
-                        List<Widget> widgets = Widgets(payment);
-                        widgets.OfType<ComboBoxXD>().Last().Active = 1;
-                        foreach (char digit in _amounts[0])
-                            widgets.OfType<KeyBoardButton>().First(b => b.Caracter == digit.ToString()).Click();
-                        Release(widgets.OfType<XDButton>().First(b => b.PaymentType?.Id == 1));
-                        VBox middle = widgets.OfType<VBox>().First(v => v.Children.Count(c => c is XDctrButtonWT) == 5);
-                        Release(middle.Children.Last());
-                        if (payment.Visible)
-                            Release(middle.Children.First());
-                    });
+                    Later(() => PayInCash(payment, _amounts[0]));
                 else if (window.GetType() == typeof(Dialog))
                     Later(() =>
                     {
@@ -259,6 +246,23 @@ namespace Enterprise.Tests.XRest
                     });
             }
             return true;
+        }
+
+        /// <summary>
+        /// On the payment screen the cashier is chosen, the amount typed and given in cash, and the pay button pressed
+        /// (the screen is left with its exit button when it stays open).
+        /// </summary>
+        internal static void PayInCash(PaymentWT payment, string amount)
+        {
+            List<Widget> widgets = Widgets(payment);
+            widgets.OfType<ComboBoxXD>().Last().Active = 1;
+            foreach (char digit in amount)
+                widgets.OfType<KeyBoardButton>().First(b => b.Caracter == digit.ToString()).Click();
+            Release(widgets.OfType<XDButton>().First(b => b.PaymentType?.Id == 1));
+            VBox middle = widgets.OfType<VBox>().First(v => v.Children.Count(c => c is XDctrButtonWT) == 5);
+            Release(middle.Children.Last());
+            if (payment.Visible)
+                Release(middle.Children.First());
         }
 
         private void Later(System.Action answer)

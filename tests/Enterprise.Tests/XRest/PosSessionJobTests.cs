@@ -93,15 +93,18 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// The Cashier function's opening (parameter 1) opens the chosen cashier with the amount
-        /// typed over its working capital; its closing (5) declares the cash counted. The ledger
-        /// holds the opening of 60.00 and the closing of the session's balance, 60.00; the closed
-        /// session keeps that balance and, under its own key, the 55.00 declared in cash, both of which the day's
-        /// cashier reports give.
+        /// typed over its working capital; its cash in (2) and cash out (3) move 15.00 in and 5.00 out; a bill of 15.00
+        /// is paid to it in cash (20.00 given); its closing (5) declares the cash counted. The ledger holds the opening
+        /// of 60.00, the sale of 15.00 and the closing of the session's balance, 85.00; the closed session keeps that
+        /// balance and, under its own key, the 80.00 declared in cash, both of which the day's cashier reports give; the
+        /// movements report names each movement as the ledger holds it.
         /// </summary>
         [Fact]
-        public void CashierSessionIsOpenedAndClosedWithItsTotals()
+        public void CashierSessionWithMovementsAndACashSaleIsClosedWithItsTotals()
         {
             SaveCashier();
+            // The terminal's bills are invoice-receipts (type 3, FR, of a new database).
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 3;");
             PosWindow main = StartPos();
             CashierFunction cashier = main.InjectedFunctions.Select(f => f.Value).OfType<CashierFunction>().Single();
             Assert.True(cashier.GetFunctionProperties().CanExecute());
@@ -113,23 +116,37 @@ namespace Enterprise.Tests.XRest
             opening.FormButtonOK.Click();
             var sessions = new RalnoRa.Data.CashierAccountSessionProvider();
             Assert.True(sessions.IsOpenCashier(1, out CashierAccountSession session), string.Join("|", _messages));
+            foreach (var (movement, amount) in new[] { ("2", "15"), ("3", "5") })
+            {
+                cashier.ExecuteFunction(ItemsSelectionWT.GetInstance(), movement);
+                ManualCashierMovementsUI form = Window.ListToplevels().OfType<ManualCashierMovementsUI>().Single(w => w.Visible);
+                Widgets(form).OfType<ComboBoxXD>().First().Active = 0;
+                Field<EntryXD>(form, "_valueEntryXD").Text = amount;
+                form.FormButtonOK.Click();
+                form.FormButtonExit.Click();
+            }
+            PosSaleJobTests.OpenTableWithTwoItems(main);
+            main.itemsSelectionWT.MULTIPAYMENT();
 
             cashier.ExecuteFunction(ItemsSelectionWT.GetInstance(), "5");
             CashierClosingUI closing = Window.ListToplevels().OfType<CashierClosingUI>().Single(w => w.Visible);
             Widgets(closing).OfType<ComboBoxXD>().First().Active = 0;
-            Widgets(closing).OfType<EntryXD>().First(e => e.Sensitive && e.IsEditable).Text = "55";
+            Widgets(closing).OfType<EntryXD>().First(e => e.Sensitive && e.IsEditable).Text = "80";
             closing.FormButtonOK.Click();
 
             Assert.False(sessions.IsOpenCashier(1), string.Join("|", _messages));
-            Assert.Equal(2, _messages.Count(m => m == Localization.Language.Translate(10160)));
+            Assert.Equal(4, _messages.Count(m => m == Localization.Language.Translate(10160)));
             Assert.Equal(60m, Ledger(CashierMovementType.Opening));
-            Assert.Equal(60m, Ledger(CashierMovementType.Closing));
-            Assert.Equal(60m, sessions.Get(session.Guid).Balance);
-            Assert.Equal(55m, new RalnoRa.Data.CashierAccountSessionDeclarationProvider().GetTotalDeclaredInSessionByPaymentGroup(session.Guid, PaymentTypeGroup.Cash));
-            // The day's cashier reports: the cash of the session against its declaration, and the opening fund.
-            System.Data.DataRow cash = Report(new TotalCashierByPaymentTypeSyvoVan()).Single(r => Convert.ToDecimal(r["Declared"]) == 55m);
-            Assert.Equal(60m, Convert.ToDecimal(cash["Sales"]));
-            Assert.Equal(60m, Convert.ToDecimal(Report(new CashierMovementsSyvoVan()).Single()["MovValue"]));
+            Assert.Equal(15m, Ledger(CashierMovementType.sales));
+            Assert.Equal(85m, Ledger(CashierMovementType.Closing));
+            Assert.Equal(85m, sessions.Get(session.Guid).Balance);
+            Assert.Equal(80m, new RalnoRa.Data.CashierAccountSessionDeclarationProvider().GetTotalDeclaredInSessionByPaymentGroup(session.Guid, PaymentTypeGroup.Cash));
+            // The day's cashier reports: the cash of the session against its declaration, and the movements one by one.
+            System.Data.DataRow cash = Report(new TotalCashierByPaymentTypeSyvoVan()).Single(r => Convert.ToDecimal(r["Declared"]) == 80m);
+            Assert.Equal(85m, Convert.ToDecimal(cash["Sales"]));
+            var movements = new[] { (CashierMovementType.Opening, 60m), (CashierMovementType.Inlet, 15m), (CashierMovementType.Outlet, -5m), (CashierMovementType.sales, 15m) };
+            Assert.Equal(movements.Select(m => m.Item1.GetEnumDisplayName() + " " + m.Item2.ToString("0.00")),
+                Report(new CashierMovementsSyvoVan()).Select(r => r["MovTypeDescription"] + " " + Convert.ToDecimal(r["MovValue"]).ToString("0.00")));
         }
 
         /// <summary>
@@ -332,7 +349,7 @@ namespace Enterprise.Tests.XRest
         /// Each dialog the POS runs is answered once, from an idle call of its own, so that a dialog
         /// it opens in turn is answered too: the forced password change sets 1234, a message is
         /// read and closed with its button, a data request is given the description Balcao, a report's parameters are
-        /// taken as they are.
+        /// taken as they are, the payment screen is paid in cash with 20.00.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -357,6 +374,11 @@ namespace Enterprise.Tests.XRest
                         widgets.OfType<EntryXD>().Last().Text = "Balcao";
                         widgets.OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.OkButton).Click();
                     });
+                }
+                else if (window is PaymentWT payment)
+                {
+                    _answered.Add(window);
+                    Later(() => PosSaleJobTests.PayInCash(payment, "20"));
                 }
                 else if (window is SyvoVanParametersViewUI parameters)
                 {
