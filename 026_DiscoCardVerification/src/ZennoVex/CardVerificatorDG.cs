@@ -1141,12 +1141,12 @@ namespace ZennoVex
             }
         }
         /// <summary>
-        /// 14474 is the default text id when no remote state is available or the state matches
-        /// nothing.
+        /// 14474 is the default text id when no remote state is available (a card without its row
+        /// has none) or the state matches nothing.
         /// </summary>
         private int GetCardTransactionState(SaleZoneAreaObjectBE cardObject)
         {
-            var cardStateFromTorleDor = GetCardStateFromTorleDor(cardObject.Id);
+            var cardStateFromTorleDor = cardObject == null ? null : GetCardStateFromTorleDor(cardObject.Id);
             var text = 14474;
 
             if (cardStateFromTorleDor != null)

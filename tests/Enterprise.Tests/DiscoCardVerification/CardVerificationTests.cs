@@ -50,16 +50,7 @@ namespace Enterprise.Tests.DiscoCardVerification
                     var documents = new SalesDocumentProvider(db.Context);
                     foreach (var line in new[] { new { Key = "A", Price = 10m }, new { Key = "B", Price = 5m } })
                         documents.DocumentBodyInsert(new RalnoRa.Entities.DocumentBodyBE { SaleZoneAreaObjectId = 101, ItemKeyId = line.Key, ItemDescription = "Item " + line.Key, Quantity = 1, RetailPrice = line.Price, Total = line.Price, TaxId = 1, Terminal = 1 }, "TmpDocumentsTables");
-                    GlobalVars.LoadListSeriesDiscounts();
-                    XMLStringSerializer.XmlSerializeToString(new PreferencesBE
-                    {
-                        DatabaseType = Enums.DatabaseType.MYSQL, MysqlHost = IniFile.DbServer, MysqlPort = IniFile.DbPort, MysqlUsername = IniFile.DbUser,
-                        MysqlPassword = IniFile.DbPassword, MysqlDatabaseName = IniFile.DbName, TerminalType = Enums.TerminalType.CARD_CONSULTATION
-                    }, "config.xml");
-
-                    Application.Init();
-                    ScaleUtil.scaleInit(1024, 768);
-                    CardVerificatorDG view = new CardVerificator_Controller().RetrieveNewView();
+                    CardVerificatorDG view = ConsultationTerminal(Enums.DatabaseType.MYSQL);
                     Type(view, "101");
                     Assert.Contains(Functions.Lang.Translate(14474), Texts(view));
                     Assert.Contains("20.00", Texts(view));
@@ -84,6 +75,37 @@ namespace Enterprise.Tests.DiscoCardVerification
         }
 
         /// <summary>
+        /// A card never used, in a series with a minimum consumption of 10.00 that takes cards not initialised before,
+        /// on SQLite and on MariaDB: the consultation terminal shows it with its minimum and activates it.
+        /// </summary>
+        [Fact]
+        public void NewCardOfASeriesWithAMinimumConsumptionIsShownAndActivated()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            using (var db = new SalesDatabase())
+                db.CheckAlsoOnMariaDb(name =>
+                {
+                    string terminal = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zennovex-" + Guid.NewGuid().ToString("N"))).FullName;
+                    try
+                    {
+                        IniFile.Save();
+                        Directory.SetCurrentDirectory(terminal);
+                        new SeriesDiscountProvider(db.Context).Save(new SeriesDiscountBE { Id = 1, Name = "Disco", Observation = "", StartSerie = 200, EndSerie = 299, MinConsumption = 10m, Active = true }, true);
+                        CardVerificatorDG view = ConsultationTerminal(name == "SQLite" ? Enums.DatabaseType.SQLITE : Enums.DatabaseType.MYSQL);
+                        Type(view, "201");
+                        Assert.Contains("10.00", Texts(view));
+                        Assert.Equal(4, Convert.ToInt32(db.Context.GetDataTable("SELECT Status FROM XConfigSaleZonesAreaObjects WHERE Id = 201").Rows[0][0]));
+                        view.Destroy();
+                    }
+                    finally
+                    {
+                        Directory.SetCurrentDirectory(previous);
+                        Directory.Delete(terminal, true);
+                    }
+                });
+        }
+
+        /// <summary>
         /// The card series as the terminal reads them at its start, on SQLite and on MariaDB: one with "initialised
         /// cards only" and "open tables once" off and one with both on are read back as stored.
         /// </summary>
@@ -101,6 +123,23 @@ namespace Enterprise.Tests.DiscoCardVerification
                     Assert.Equal(new[] { "100 False False", "200 True True" }, new SeriesDiscountController(database).RetrieveSeriesDiscount(null)
                         .Select(serie => $"{serie.StartSerie} {serie.InitializedCardsOnly} {serie.OpenTablesOnce}"));
                 });
+        }
+
+        /// <summary>
+        /// The consultation terminal on the current database (its settings in config.xml of the current folder), as its
+        /// start opens it behind the licence check, with the card series loaded as at the POS's start.
+        /// </summary>
+        private static CardVerificatorDG ConsultationTerminal(Enums.DatabaseType type)
+        {
+            GlobalVars.LoadListSeriesDiscounts();
+            XMLStringSerializer.XmlSerializeToString(new PreferencesBE
+            {
+                DatabaseType = type, DatabaseURI = IniFile.DbName, MysqlHost = IniFile.DbServer, MysqlPort = IniFile.DbPort, MysqlUsername = IniFile.DbUser,
+                MysqlPassword = IniFile.DbPassword, MysqlDatabaseName = IniFile.DbName, TerminalType = Enums.TerminalType.CARD_CONSULTATION
+            }, "config.xml");
+            Application.Init();
+            ScaleUtil.scaleInit(1024, 768);
+            return new CardVerificator_Controller().RetrieveNewView();
         }
 
         /// <summary>The card reader: the number's keys, then Enter, on the terminal's window.</summary>
