@@ -49,6 +49,8 @@ namespace RalnoRa.Entities
         public DateTime CreationDate { get; set; }
         /// <summary>The creation day as text, the column the POS's document lists show (as DocumentBodyBE's).</summary>
         public string CreationDateDate => CreationDate.ToString("yyyy-MM-dd");
+        /// <summary>The creation time as text, beside CreationDateDate (as DocumentBodyBE's).</summary>
+        public string CreationDateHour => CreationDate.ToString("HH:mm:ss");
         public int CreationUserId { get; set; }
         public DateTime CloseDate { get; set; }
         public int CloseUserId { get; set; }
@@ -149,6 +151,26 @@ namespace RalnoRa.Entities
         public string NFCeReceiptNumberHolder { get; set; }
         public NFCeStatus NFCeStatusHolder { get; set; }
 
+        /// <summary>The NFC-e state as the POS's lists show it (as BRExtractBE.StatusHolder).</summary>
+        public string NFCeStatusStringHolder
+        {
+            get
+            {
+                switch (NFCeStatusHolder)
+                {
+                    case NFCeStatus.None: return "Não gerada";
+                    case NFCeStatus.Pending: return "Pendente";
+                    case NFCeStatus.Contingency: return "Contingência";
+                    case NFCeStatus.Sent: return "Autorizado";
+                    case NFCeStatus.Canceled: return "Anulado";
+                    case NFCeStatus.Archived: return "Arquivado";
+                    case NFCeStatus.ArchivedError: return "Arquivado (Erro)";
+                    case NFCeStatus.Denied: return "Não autorizado";
+                    default: return "Desconhecido";
+                }
+            }
+        }
+
         /// <summary>
         /// The documents this one refers to (credit note to invoice, receipt to invoices...), as the
         /// printers and the second copy list them.
@@ -200,6 +222,9 @@ namespace RalnoRa.Entities
         /// The total in the program's currency as text, with that currency's decimal places.
         /// </summary>
         public string ActualCurrencyTotal => Math.Round(Total, GlobalVars.GlobalActualCurrency?.DecimalPlaces ?? 2, MidpointRounding.AwayFromZero).ToString();
+
+        /// <summary>The total as text in the program's currency mask (as DocumentBodyBE's).</summary>
+        public string StringTotal => string.Format("{0:" + GlobalVars.GlobalActualCurrency?.MaskCurrency(false, false) + "}", Total);
 
         public string DueValueString => DueValue.ToString("0.00");
 

@@ -20,7 +20,7 @@ namespace Enterprise.Tests.XRest
     /// order sent to the kitchen through the print queue.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
-    public class PosSaleJobTests : IDisposable
+    public partial class PosSaleJobTests : IDisposable
     {
         private readonly SalesDatabase _db = new SalesDatabase();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
