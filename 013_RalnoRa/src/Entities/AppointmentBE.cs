@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace RalnoRa.Entities
 {
@@ -34,6 +35,18 @@ namespace RalnoRa.Entities
         public string EntityName { get; set; }
         public string EntityType { get; set; }
         public Guid InterventionGuid { get; set; }
+
+        /// <summary>The name of the scheduler resource the appointment is for; blank when none is known.</summary>
+        public string UserName => Utils.GlobalVars.GlobalListSchedulerResources?.FirstOrDefault(r => r.Id == ResourceId)?.Name ?? string.Empty;
+
+        public string StartTimeHolder => StartTime.ToString("yyyy-MM-dd HH:mm");
+
+        public string EndTimeHolder => EndTime.ToString("yyyy-MM-dd HH:mm");
+
+        /// <summary>The status and the label by the scheduler's names (its 5 statuses and 11 labels).</summary>
+        public string StatusHolder => Status >= 0 && Status < 5 ? Utils.Localization.Language.Translate(37009 + Status) : string.Empty;
+
+        public string LabelHolder => Label >= 0 && Label < 11 ? Utils.Localization.Language.Translate(36998 + Label) : string.Empty;
 
         /// <summary>
         /// A copy with its own list of resource ids, so that the shared appointment list and the

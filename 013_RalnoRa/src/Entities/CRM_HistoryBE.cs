@@ -22,6 +22,8 @@ namespace RalnoRa.Entities
         public string PriorityDescription { get; set; }
         public string Obs { get; set; }
         public DateTime Date { get; set; }
+        /// <summary>The day as the customer screen's history shows and enters it.</summary>
+        public string GetDate => Date.ToString("yyyy-MM-dd");
         public DateTime Time { get; set; }
         public DateTime EndDate { get; set; }
         public DateTime EndTime { get; set; }

@@ -51,6 +51,11 @@ namespace RalnoRa.Entities
         /// </summary>
         public decimal TotalAmount => Math.Round(PriceDecimal * QuantityDecimal, 2, MidpointRounding.AwayFromZero) - TotalLineDiscountValue;
 
+        /// <summary>
+        /// The line's total as the order grid shows it, in place of the price (as Price, two decimals).
+        /// </summary>
+        public string TotalAmountHolder => TotalAmount.ToString("0.00");
+
         private ItemBE FindItem()
         {
             return GlobalVars.GlobalListItemBE?.Find(x => x.KeyId == ItemKeyId);

@@ -98,6 +98,16 @@ namespace RalnoRa.Entities
         /// </summary>
         public string OrderId => string.IsNullOrEmpty(ExternalOrderDisplayId) ? DocOrderNumber.ToString() : ExternalOrderDisplayId;
 
+        /// <summary>Delivered or taken away, as the delivery screen's button names it.</summary>
+        public string IsDeliveryString => RalnoRa.Utils.Localization.Language.Translate(IsDelivery == 1 ? 20276 : 20277);
+
+        /// <summary>The order, session and delivery times under the names of the orders grid's date and time columns.</summary>
+        public DateTime OrderDateTime => OrderDate;
+
+        public DateTime SessionDateTime => SessionDate;
+
+        public DateTime DeliveryDateTime => DeliveryDate;
+
         /// <summary>The order's state as the delivery screens show it.</summary>
         public string DeliveryStatusString => RalnoRa.Utils.EnumExtensions.GetEnumDisplayName((RalnoRa.Utils.DeliveryOrderStatus)DeliveryStatus);
 

@@ -20,6 +20,9 @@ namespace RalnoRa.Entities
 
         public GDPRConsentPaths Type { get; set; }
 
+        /// <summary>How the answer arrived, as text.</summary>
+        public string TypeHolder => Type.ToString();
+
         /// <summary>Sum of the bits of the questions agreed to.</summary>
         public int Answers { get; set; }
 

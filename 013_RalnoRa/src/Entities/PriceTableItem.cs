@@ -59,6 +59,21 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
+        /// The line's values as the price table screen's grid shows them.
+        /// </summary>
+        public string ItemTypeHolder => ItemType.GetEnumDisplayName();
+
+        public string PriceHolder => Price.ToString("0.00");
+
+        public string Discount1Holder => Discount1.ToString("0.00");
+
+        public string Discount2Holder => Discount2.ToString("0.00");
+
+        public string Discount3Holder => Discount3.ToString("0.00");
+
+        public string ItemPriceLineHolder => ((PriceLines)ItemPriceLineId).GetEnumDisplayName();
+
+        /// <summary>
         /// The price with or without tax, as the line's IsTaxIncludedPrice says.
         /// </summary>
         public decimal Price

@@ -22,6 +22,11 @@ namespace RalnoRa.Entities
         public int? OfflineDefaultAccountId { get; set; }
 
         /// <summary>
+        /// OfflineDefaultAccountId as text, blank when unset.
+        /// </summary>
+        public string OfflineDefaultAccountIdHolder => OfflineDefaultAccountId?.ToString() ?? string.Empty;
+
+        /// <summary>
         /// The terminal has series to sell with while it works offline.
         /// </summary>
         public bool HasOfflineSeries

@@ -12,5 +12,8 @@ namespace RalnoRa.Entities
         public int IDSalesMan { get; set; }
         public string Name { get; set; }
         public bool IsLogged { get; set; }
+
+        /// <summary>The handhelds screen's name of IsLogged.</summary>
+        public bool Logged => IsLogged;
     }
 }

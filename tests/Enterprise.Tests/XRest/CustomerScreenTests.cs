@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using Gtk;
+using RalnoRa.Entities;
+using XRest;
+using Xunit;
+
+namespace Enterprise.Tests.XRest
+{
+    public partial class PosSessionJobTests
+    {
+        /// <summary>
+        /// On the customers screen of the started POS, a saved customer's key typed and Enter pressed loads him,
+        /// his history shown (no Gtk callback throws, which ends the POS); an entry added to his history with a
+        /// task and a user chosen is saved for him.
+        /// </summary>
+        [Fact]
+        public void SavedCustomerIsLoadedOnItsScreenAndAHistoryEntrySaved()
+        {
+            new RalnoRa.Data.EntityProvider().Save(new Entity { KeyId = "C201", Name = "Rui Costa" }, true);
+            new RalnoRa.Data.CrmUtilitiesProvider().SaveTask(new CRM_TaskBE { Name = "Call" }, true);
+            var faults = new List<string>();
+            GLib.UnhandledExceptionHandler caught = e => { faults.Add(e.ExceptionObject.ToString()); e.ExitApplication = false; };
+            GLib.ExceptionManager.UnhandledException += caught;
+            try
+            {
+                var screen = new CustomerUI(StartPos());
+                var key = Field<Entry>(screen, "entryNumber");
+                key.Text = "C201";
+                Gdk.Event enter = Gdk.EventHelper.New(Gdk.EventType.KeyRelease);
+                System.Runtime.InteropServices.Marshal.WriteIntPtr(enter.Handle, IntPtr.Size, key.GdkWindow.Handle); // GdkEventKey.window
+                System.Runtime.InteropServices.Marshal.WriteInt32(enter.Handle, 2 * IntPtr.Size + 12, (int)Gdk.Key.Return); // GdkEventKey.keyval
+                key.ProcessEvent(enter);
+                Assert.Equal("Rui Costa", Field<Entry>(screen, "entryName").Text);
+
+                Field<XDctrButtonWT>(screen, "btAddHistory").Click();
+                Field<ComboBox>(screen, "comboHistoryTask").Active = 0;
+                Field<ComboBox>(screen, "comboHistoryUser").Active = 0;
+                Field<XDctrButtonWT>(screen, "btSaveHistory").Click();
+            }
+            finally
+            {
+                GLib.ExceptionManager.UnhandledException -= caught;
+            }
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
+            CRM_HistoryBE saved = Assert.Single(new RalnoRa.Data.CrmProvider().GetAllCustomerHistoryTasks("C201"));
+            Assert.Equal("Call", saved.TaskDescription);
+            Assert.Equal(DateTime.Today, saved.Date);
+        }
+    }
+}
