@@ -27,10 +27,11 @@ namespace RalnoRa.Business
         /// <summary>
         /// The configuration IniFile.ConfigID (on MySQL its row and currency already come with the
         /// tables) with its session date and database identifier, the euro, the terminal
-        /// IniFile.Terminal, cash payment, series A with the sales documents (invoice FT, simplified
-        /// invoice FS, invoice-receipt FR, credit note NC) and their counters, the VAT rates of
-        /// mainland Portugal with their tax codes and groups (region 1), the customer and supplier
-        /// entity types, the final consumer (KeyId 0, a customer), the administrator (user 1 of
+        /// IniFile.Terminal on warehouse 1 (the warehouse the documents' lines default to), cash
+        /// payment, series A with the sales documents (invoice FT, simplified invoice FS,
+        /// invoice-receipt FR, credit note NC) and their counters, the VAT rates of mainland
+        /// Portugal with their tax codes and groups (region 1), the customer and supplier entity
+        /// types, the final consumer (KeyId 0, a customer), the administrator (user 1 of
         /// group 1), the delivery configuration (row 1, which the screens read) and the business
         /// accounts' types (cashier, bank: on MySQL they come with the tables). MySQL syntax.
         /// </summary>
@@ -46,7 +47,8 @@ namespace RalnoRa.Business
                 "UPDATE XConfig SET SessionDate = IFNULL(SessionDate, '" + now + "'), OsDate = IFNULL(OsDate, '" + now + "') WHERE Id = " + configId + ";",
                 "UPDATE XConfig SET DatabaseIdentifier = '" + Guid.NewGuid() + "' WHERE Id = " + configId + " AND (DatabaseIdentifier IS NULL OR DatabaseIdentifier = '');",
                 "INSERT IGNORE INTO XConfigCurrency (Id, Description, EuroConvertionRate, Symbol, SymbolPosition) VALUES (1, 'Euro', 1, '€', 1);",
-                "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1);",
+                "INSERT IGNORE INTO XConfigWarehouses (Id, Description) VALUES (1, 'Armazém');",
+                "INSERT IGNORE INTO XConfigTerminals (Id, Description, Shift, DefaultUserId, DocumentSerie, NumDocCX, DefaultWarehouseId) VALUES (" + terminal + ", 'Terminal " + terminal + "', 1, 1, 1, 1, 1);",
                 "INSERT IGNORE INTO XConfigPaymentTypes (Id, Description, RequiresExchange, PaymentMechanism) VALUES (1, 'Numerário', 1, 'NU');",
                 "INSERT IGNORE INTO XConfigPaymentMode (Id, PaymentKey, Description, IncrementDays) VALUES (1, 1, 'Pronto pagamento', 0);",
                 "INSERT IGNORE INTO XConfigDocumentsSeries (Id, Description, Manual, Inactive, Rectifying, EACCode, CashRegime, SourceBilling, CertificationNumber, Offline) VALUES (1, 'A', 0, 0, 0, '', 0, 0, 0, 0);",

@@ -10,8 +10,9 @@ namespace Enterprise.Tests.Core
     /// <summary>
     /// A new SQLite database created as the programs create it (IniFile, Db.Configure, Db.Connect,
     /// Db.InitializeDatabase without screens), with the configuration lists loaded as at start, a
-    /// customer "C1", the payment type 2 that sends the sale to the customer's account,
-    /// warehouse 1 and two items taxed at 23%: "A" at 10.00 and "B" at 5.00 (tax included).
+    /// customer "C1", the payment type 2 that sends the sale to the customer's account and two
+    /// items taxed at 23%: "A" at 10.00 and "B" at 5.00 (tax included), beside what a new
+    /// database has (warehouse 1, the terminal on it, the document types).
     /// With DatabaseType.MySql the same database is made on the MariaDB server that
     /// RALNORA_TEST_MYSQL_* name, under a name of its own, and dropped at the end.
     /// </summary>
@@ -87,7 +88,6 @@ namespace Enterprise.Tests.Core
             new ItemProvider(Context).Save(new ItemBE { KeyId = "A", Description = "Item A", RetailPrice1 = 10m, NetPrice1 = 8.13m, Tax1 = 1, GroupId = 1 }, true);
             new ItemProvider(Context).Save(new ItemBE { KeyId = "B", Description = "Item B", RetailPrice1 = 5m, NetPrice1 = 4.07m, Tax1 = 1, GroupId = 1 }, true);
             new PaymentTypeProvider(Context).Save(new PaymentTypeBE { Id = 2, Description = "On account", SendToCheckingAccount = true, PaymentMechanism = "OU" }, true);
-            RalnoRa.Business.WarehouseBO.GetInstance().DbInsert(new WarehouseBE { Id = 1, Description = "Main" });
             GlobalVars.LoadInitialConfigurations();
             // The administrator logs in, as at the POS.
             GlobalVars.GlobalEmployeeNumber = 1;

@@ -30,7 +30,6 @@ namespace Enterprise.Tests.GC
                 using (new SalesDatabase())
                 {
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true, AskUpdateConfirmation = true } };
-                    IniFile.TerminalConfiguration.DefaultWarehouseId = 1;
                     var screen = new SalesDocumentViewModel(EDocumentType.Sales);
                     screen.AccountId = "C1";
                     SalesDocumentDetailManager lines = screen.PresenterRetail.SalesManager.DetailManager;

@@ -49,7 +49,7 @@ namespace Enterprise.Tests.GardeRel
                 Assert.Empty(viewModel.ErrorList);
                 Assert.Equal("Armazéns: 1", viewModel.ImportDetails.Trim());
                 var warehouses = new WarehouseProvider(db.Context).GetAll();
-                Assert.Equal("Main", warehouses.Single(w => w.Id == 1).Description);
+                Assert.Equal("Armazém", warehouses.Single(w => w.Id == 1).Description);
                 Assert.Equal("Loja", warehouses.Single(w => w.Id == 2).Description);
                 var place = new LoadUnloadAddressProvider(db.Context).GetAll().Single();
                 Assert.Equal(2, place.WarehouseId);

@@ -265,6 +265,23 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The terminals screen of the configuration menu (TerminalUI) saves this terminal on a new database: its
+        /// warehouse combo offers the warehouse the database has, which the terminal keeps, and its new description is
+        /// stored.
+        /// </summary>
+        [Fact]
+        public void TerminalIsSavedOnANewDatabase()
+        {
+            var screen = new TerminalUI(StartPos());
+            Field<XDctrTextWT>(screen, "txtDescription").Text = "Bar";
+            Field<XDctrButtonWT>(screen, "buttonSave").Click();
+
+            TerminalBE terminal = new RalnoRa.Data.TerminalProvider().Get(1);
+            Assert.True(terminal.Description == "Bar", string.Join("|", _messages));
+            Assert.Equal(1, terminal.DefaultWarehouseId);
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
