@@ -124,7 +124,7 @@ namespace Enterprise.Tests.GC
         }
 
         /// <summary>The back office's assembly as the solution's build left it beside this one's.</summary>
-        private static string BackOfficeAssembly()
+        internal static string BackOfficeAssembly()
         {
             string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Name;
             string bin = Path.Combine(SalesDatabase.PartFolder("022_RalnoRaGC"), "bin", configuration);

@@ -1,9 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
 using Xunit;
@@ -32,20 +39,11 @@ namespace Enterprise.Tests.GC
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true, AskUpdateConfirmation = true } };
                     var screen = new SalesDocumentViewModel(EDocumentType.Sales);
                     screen.AccountId = "C1";
-                    SalesDocumentDetailManager lines = screen.PresenterRetail.SalesManager.DetailManager;
-                    foreach (var (item, quantity) in new[] { ("A", 2m), ("B", 1m) })
-                    {
-                        screen.SelectNewDetail();
-                        Assert.True(lines.SetItemID(item), string.Join("\n", dispatcher.Messages));
-                        screen.NumericDataRequest = (s, e) => e.Value = quantity;
-                        screen.GetNumericValue(new CommandParameter("numericQuantityValue"));
-                        Assert.True(lines.ValidateDetail(true), string.Join("\n", dispatcher.Messages));
-                        lines.Commit(true, false, true);
-                    }
-                    var saved = System.Guid.Empty;
+                    AddLines(screen, dispatcher, ("A", 2m), ("B", 1m));
+                    var saved = Guid.Empty;
                     screen.DocumentFinished += (s, e) => saved = screen.PresenterRetail.CurrentDocument.Guid;
                     screen.SaveDocument(new CommandParameter("save"));
-                    Assert.True(saved != System.Guid.Empty, string.Join("\n", dispatcher.Messages));
+                    Assert.True(saved != Guid.Empty, string.Join("\n", dispatcher.Messages));
 
                     var sale = new SalesDocumentProvider().Get<SalesDocument>(saved);
                     Assert.Equal("C1", sale.Account.KeyId);
@@ -65,6 +63,116 @@ namespace Enterprise.Tests.GC
             finally
             {
                 MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        /// <summary>
+        /// A cash invoice-receipt (FR) saved in the screen with no payment chosen: the save asks for the payment
+        /// (SalesDocumentPresenter.DocumentPaymentDetailsRequest), which 022's SalesDocumentView answers with its payment
+        /// dialog, joined as PointOfSaleView joins it (with the status reason and reference requests); the dialog is
+        /// answered with cash for the total, and the invoice is saved with that payment.
+        /// </summary>
+        [Fact]
+        public void ACashInvoiceIsSavedWithThePaymentTheScreenAsksFor()
+        {
+            Assert.Equal(new[] { "DocumentPaymentDetailsRequest", "DocumentReferenceDetailsRequest", "DocumentStatusReasonRequest" }, RequestsTheViewJoins());
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (var database = new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, Name = "Administrador", IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true, AskUpdateConfirmation = true } };
+                    // The cashier that takes the cash, opened by the first sale.
+                    new BusinessAccountProvider().Save(new BusinessAccount
+                    {
+                        Id = 1, Name = "Cashier 1", Description = "Cashier 1", CreditorSchemeId = "", Type = (int)BusinessAccountType.Cashier, CashierControl = (int)CashierControl.AutomaticOpening
+                    }, true);
+                    GlobalVars.LoadListBusinessAccount();
+                    var screen = new SalesDocumentViewModel(EDocumentType.Sales, "FR");
+                    screen.AccountId = "C1";
+                    AddLines(screen, dispatcher, ("A", 1m), ("B", 1m));
+                    PayInCashAsTheViewAsks(screen);
+                    var saved = Guid.Empty;
+                    screen.DocumentFinished += (s, e) => saved = screen.PresenterRetail.CurrentDocument.Guid;
+                    screen.SaveDocument(new CommandParameter("save"));
+                    Assert.True(saved != Guid.Empty, string.Join("\n", dispatcher.Messages));
+
+                    var sale = new SalesDocumentProvider().Get<SalesDocument>(saved);
+                    Assert.Equal("FR", sale.TypeEntity.KeyId);
+                    var payments = database.Context.GetDataTable("SELECT PaymentTypeId, Total FROM InvoicePaymentDetails WHERE DocumentTypeId = @p_type AND InvoiceNumber = @p_number;",
+                        database.Context.CreateParameter("@p_type", sale.Type), database.Context.CreateParameter("@p_number", sale.Number));
+                    Assert.Equal(new[] { "1 15.00" }, payments.Rows.Cast<System.Data.DataRow>().Select(x => $"{x["PaymentTypeId"]} {Convert.ToDecimal(x["Total"]):0.00}"));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        /// <summary>
+        /// The payment request answered as SalesDocumentView's handler answers it: the payment dialog on the screen's
+        /// document, where cashier 1 and cash (payment type 1) are chosen, which fills in what is missing, and confirmed.
+        /// </summary>
+        private static void PayInCashAsTheViewAsks(SalesDocumentViewModel screen)
+        {
+            screen.PresenterRetail.DocumentPaymentDetailsRequest += (s, e) =>
+            {
+                var payment = new PaymentDetailsViewModel(screen.Model) { SelectedCurrency = screen.Model.Currency, PhoneNumber = screen.Model.Entity.MobilePhone1 };
+                payment.CashierAccountId = 1;
+                payment.PaymentDetail = payment.PaymentDetailsList.Single(x => x.PaymentTypeId == 1);
+                payment.PaymentDetail.Total = payment.Missing;
+                e.Handled = true;
+                e.PaymentDetails = payment.PaymentDetailsList;
+                e.ViewModel = payment;
+            };
+        }
+
+        /// <summary>
+        /// The presenter's requests that 022's SalesDocumentView joins (its code stores a handler in them), read from
+        /// the back office's assembly, which Mono cannot load.
+        /// </summary>
+        private static List<string> RequestsTheViewJoins()
+        {
+            var joined = new List<string>();
+            using (var stream = File.OpenRead(RibbonScreensJobTests.BackOfficeAssembly()))
+            using (var pe = new PEReader(stream))
+            {
+                MetadataReader metadata = pe.GetMetadataReader();
+                TypeDefinition view = metadata.TypeDefinitions.Select(metadata.GetTypeDefinition)
+                    .Single(t => metadata.GetString(t.Namespace) == "RalnoRa.GC.Views" && metadata.GetString(t.Name) == "SalesDocumentView");
+                foreach (MethodDefinition method in view.GetMethods().Select(metadata.GetMethodDefinition).Where(m => m.RelativeVirtualAddress != 0))
+                {
+                    byte[] il = pe.GetMethodBody(method.RelativeVirtualAddress).GetILBytes();
+                    // stfld (0x7D) of a member reference (token table 0x0A) of the presenter
+                    for (int i = 0; i + 4 < il.Length; i++)
+                    {
+                        int row = il[i + 1] | il[i + 2] << 8 | il[i + 3] << 16;
+                        if (il[i] != 0x7D || il[i + 4] != 0x0A || row == 0 || row > metadata.GetTableRowCount(TableIndex.MemberRef))
+                            continue;
+                        MemberReference field = metadata.GetMemberReference(MetadataTokens.MemberReferenceHandle(row));
+                        if (field.Parent.Kind == HandleKind.TypeReference && metadata.GetString(metadata.GetTypeReference((TypeReferenceHandle)field.Parent).Name) == nameof(SalesDocumentPresenter))
+                            joined.Add(metadata.GetString(field.Name));
+                    }
+                }
+            }
+            return joined.Distinct().OrderBy(x => x).ToList();
+        }
+
+        /// <summary>The lines entered as the screen's grid enters them: the item's code, then the quantity.</summary>
+        private static void AddLines(SalesDocumentViewModel screen, PlainMessageDispatcher dispatcher, params (string item, decimal quantity)[] lines)
+        {
+            SalesDocumentDetailManager details = screen.PresenterRetail.SalesManager.DetailManager;
+            foreach (var (item, quantity) in lines)
+            {
+                screen.SelectNewDetail();
+                Assert.True(details.SetItemID(item), string.Join("\n", dispatcher.Messages));
+                screen.NumericDataRequest = (s, e) => e.Value = quantity;
+                screen.GetNumericValue(new CommandParameter("numericQuantityValue"));
+                Assert.True(details.ValidateDetail(true), string.Join("\n", dispatcher.Messages));
+                details.Commit(true, false, true);
             }
         }
     }
