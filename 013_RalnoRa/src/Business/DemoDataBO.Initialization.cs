@@ -29,11 +29,13 @@ namespace RalnoRa.Business
         /// tables) with its session date and database identifier, the euro, the terminal
         /// IniFile.Terminal on warehouse 1 (the warehouse the documents' lines default to), cash
         /// payment, series A with the sales documents (invoice FT, simplified invoice FS,
-        /// invoice-receipt FR, credit note NC) and their counters, the VAT rates of mainland
-        /// Portugal with their tax codes and groups (region 1), the customer and supplier entity
-        /// types, the final consumer (KeyId 0, a customer), the administrator (user 1 of
-        /// group 1), the delivery configuration (row 1, which the screens read) and the business
-        /// accounts' types (cashier, bank: on MySQL they come with the tables). MySQL syntax.
+        /// invoice-receipt FR, credit note NC), their purchase counterparts (FTF, FSF, FRF, NCF, as
+        /// B2BDocumentMappingSettings maps them; the purchases screen opens on the first) and their
+        /// counters, the VAT rates of mainland Portugal with their tax codes and groups (region 1),
+        /// the customer and supplier entity types, the final consumer (KeyId 0, a customer), the
+        /// administrator (user 1 of group 1), the delivery configuration (row 1, which the screens
+        /// read) and the business accounts' types (cashier, bank: on MySQL they come with the
+        /// tables). MySQL syntax.
         /// </summary>
         public List<string> GetStandardInitialization()
         {
@@ -69,19 +71,26 @@ namespace RalnoRa.Business
                 "INSERT IGNORE INTO EntitiesTypes (EntityKeyId, EntityTypeId) SELECT '0', " + EntityTypes.CUSTOMER + " FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM EntitiesTypes WHERE EntityKeyId = '0');"
             };
 
+            // Id, key and nature, description, account, stock and cashier flows, and kind (sales 0 or
+            // purchases 1: the suppliers' documents, whose default entities are suppliers,
+            // EntityTypes.SUPPLIER, and which are not signed here, so carry no signature or ATCUD).
             string[,] documentTypes =
             {
-                { "1", "FT", "Fatura", "1", "2", "1" },
-                { "2", "FS", "Fatura Simplificada", "1", "2", "1" },
-                { "3", "FR", "Fatura-Recibo", "1", "2", "1" },
-                { "4", "NC", "Nota de Crédito", "2", "0", "2" }
+                { "1", "FT", "Fatura", "1", "2", "1", "0" },
+                { "2", "FS", "Fatura Simplificada", "1", "2", "1", "0" },
+                { "3", "FR", "Fatura-Recibo", "1", "2", "1", "0" },
+                { "4", "NC", "Nota de Crédito", "2", "0", "2", "0" },
+                { "5", "FTF", "Fatura de Fornecedor", "2", "1", "2", "1" },
+                { "6", "FSF", "Fatura Simplificada de Fornecedor", "2", "1", "2", "1" },
+                { "7", "FRF", "Fatura-Recibo de Fornecedor", "2", "1", "2", "1" },
+                { "8", "NCF", "Nota de Crédito de Fornecedor", "1", "0", "1", "1" }
             };
             for (int i = 0; i < documentTypes.GetLength(0); i++)
             {
                 // The value limits of a new type, as the configuration screens give it: 9999999.
-                commands.Add("INSERT IGNORE INTO XConfigDocumentsTypes (Id, KeyId, InvoiceType, Description, DocumentType, CheckingAccountFlow, StockFlow, CashierFlow, EntityType, LimitValue, NifLimit, FullInfoLimit) VALUES (" +
-                             documentTypes[i, 0] + ", '" + documentTypes[i, 1] + "', '" + documentTypes[i, 1] + "', '" + documentTypes[i, 2] + "', " + (int)EDocumentType.Sales + ", " +
-                             documentTypes[i, 3] + ", " + documentTypes[i, 4] + ", " + documentTypes[i, 5] + ", 0, 9999999, 9999999, 9999999);");
+                commands.Add("INSERT IGNORE INTO XConfigDocumentsTypes (Id, KeyId, InvoiceType, Description, DocumentType, CheckingAccountFlow, StockFlow, CashierFlow, EntityType, DefaultEntityType, CertificationPT, LimitValue, NifLimit, FullInfoLimit) VALUES (" +
+                             documentTypes[i, 0] + ", '" + documentTypes[i, 1] + "', '" + documentTypes[i, 1] + "', '" + documentTypes[i, 2] + "', " + documentTypes[i, 6] + ", " +
+                             documentTypes[i, 3] + ", " + documentTypes[i, 4] + ", " + documentTypes[i, 5] + ", 0, " + documentTypes[i, 6] + ", " + (documentTypes[i, 6] == "0" ? 1 : 0) + ", 9999999, 9999999, 9999999);");
                 commands.Add("INSERT INTO XConfigDocumentsCounters (DocumentId, SerieId, Counter) SELECT " + documentTypes[i, 0] + ", 1, 0 FROM DUAL " +
                              "WHERE NOT EXISTS (SELECT 1 FROM XConfigDocumentsCounters WHERE DocumentId = " + documentTypes[i, 0] + " AND SerieId = 1);");
             }

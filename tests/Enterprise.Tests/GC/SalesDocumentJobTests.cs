@@ -21,7 +21,8 @@ namespace Enterprise.Tests.GC
     /// A sale made in the back office's sales document screen (SalesDocumentViewModel on
     /// SalesDocumentPresenter), its lines entered as the screen's grid enters them: the customer by
     /// code, two lines priced from the items, saved, and read back in another screen and in the
-    /// customer's CRM sales tab (CrmSalesViewModel).
+    /// customer's CRM sales tab (CrmSalesViewModel); on a new database, as the database gives its
+    /// warehouse and document types.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class SalesDocumentJobTests
@@ -104,6 +105,42 @@ namespace Enterprise.Tests.GC
                     var payments = database.Context.GetDataTable("SELECT PaymentTypeId, Total FROM InvoicePaymentDetails WHERE DocumentTypeId = @p_type AND InvoiceNumber = @p_number;",
                         database.Context.CreateParameter("@p_type", sale.Type), database.Context.CreateParameter("@p_number", sale.Number));
                     Assert.Equal(new[] { "1 15.00" }, payments.Rows.Cast<System.Data.DataRow>().Select(x => $"{x["PaymentTypeId"]} {Convert.ToDecimal(x["Total"]):0.00}"));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        /// <summary>
+        /// The purchases screen as the ribbon's button opens it (MainWindowViewModel.ShowPurchaseDocument) on a new
+        /// database: it opens on the supplier invoice (FTF) the database has, and a purchase of two of A from a supplier
+        /// is entered and saved on it, paid in cash.
+        /// </summary>
+        [Fact]
+        public void APurchaseIsEnteredOnTheScreenOfANewDatabase()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true, AskUpdateConfirmation = true } };
+                    new EntityProvider().Save(new Entity { KeyId = "S1", Name = "Supplier", Vat = "987654321", TypeHolder = EntityTypes.SUPPLIER.ToString() }, true);
+                    var screen = new SalesDocumentViewModel(EDocumentType.Purchase);
+                    Assert.Equal("FTF", screen.PresenterRetail.CurrentDocument.TypeEntity.KeyId);
+                    screen.AccountId = "S1";
+                    AddLines(screen, dispatcher, ("A", 2m));
+                    var saved = Guid.Empty;
+                    screen.DocumentFinished += (s, e) => saved = screen.PresenterRetail.CurrentDocument.Guid;
+                    PayInCashAsTheViewAsks(screen);
+                    screen.SaveDocument(new CommandParameter("save"));
+                    Assert.True(saved != Guid.Empty, string.Join("\n", dispatcher.Messages));
+                    var purchase = new SalesDocumentProvider().Get<SalesDocument>(saved);
+                    Assert.Equal(new[] { "S1", "FTF" }, new[] { purchase.Account.KeyId, purchase.TypeEntity.KeyId });
                 }
             }
             finally
