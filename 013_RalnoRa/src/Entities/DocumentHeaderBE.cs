@@ -283,6 +283,8 @@ namespace RalnoRa.Entities
             NumberCopies = document.NumbersCopies;
 
             CreationDate = document.CreateDate;
+            // Closed when created, as its lines (DocumentBodyBE.ClosedDate) and the POS's own headers are.
+            CloseDate = document.CreateDate;
             CreationUserId = document.SalesManId;
             CloseUserId = document.CloseUserId;
             Closed = document.Closed;

@@ -12,6 +12,7 @@ using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
 using Xunit;
 
@@ -59,6 +60,54 @@ namespace Enterprise.Tests.GC
                     other.CurrentDocument = sale;
                     Assert.Equal("C1", other.AccountId);
                     Assert.Equal(new[] { "A", "B" }, other.Details.Where(x => !string.IsNullOrEmpty(x.ItemKeyId)).Select(x => x.ItemKeyId).OrderBy(x => x));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        /// <summary>
+        /// A sale saved in the screen on MariaDB (through the core's SalesDocumentManager, as the POS's split bill saves)
+        /// is closed when it is issued: the customer's account entry is registered that day, and the ribbon's "Issued
+        /// sales" (IssuedSalesReport, opened as its button opens it), which lists the documents by their close date, lists
+        /// it among today's.
+        /// </summary>
+        [Fact]
+        public void ASaleSavedInTheScreenIsListedInTheIssuedSalesOfTheDay()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (var database = new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true, AskUpdateConfirmation = true } };
+                    var screen = new SalesDocumentViewModel(EDocumentType.Sales);
+                    screen.AccountId = "C1";
+                    AddLines(screen, dispatcher, ("A", 2m));
+                    var saved = Guid.Empty;
+                    screen.DocumentFinished += (s, e) => saved = screen.PresenterRetail.CurrentDocument.Guid;
+                    screen.SaveDocument(new CommandParameter("save"));
+                    Assert.True(saved != Guid.Empty, string.Join("\n", dispatcher.Messages));
+                    var sale = new SalesDocumentProvider().Get<SalesDocument>(saved);
+
+                    object registered = database.Context.ExecuteScalarCommand("SELECT RegisterDate FROM CheckingAccountCustomers WHERE DocumentTypeId = @p_type AND DocNumber = @p_number;",
+                        database.Context.CreateParameter("@p_type", sale.Type), database.Context.CreateParameter("@p_number", sale.Number));
+                    Assert.Equal(DateTime.Today, Convert.ToDateTime(registered).Date);
+                    var viewModel = new ReportViewModel(typeof(IssuedSalesReport), EDocumentType.SalesDocument);
+                    var report = (IssuedSalesReport)viewModel.BaseModel;
+                    using (var refreshed = new System.Threading.ManualResetEventSlim())
+                    {
+                        report.ReportRefreshed += (s, e) => refreshed.Set();
+                        viewModel.Refresh(null);
+                        Assert.True(refreshed.Wait(TimeSpan.FromSeconds(30)));
+                    }
+                    Assert.Equal(new[] { $"FT 1/{sale.Number} C1 20.00" }, report.Values.Cast<IssuedDocumentData>().Select(x => $"{x.DocTypeKeyId} {x.SerieId}/{x.Number} {x.EntityKeyId} {x.Total:0.00}"));
                 }
             }
             finally
