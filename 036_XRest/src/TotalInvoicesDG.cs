@@ -552,8 +552,8 @@ namespace XRest
 		private void HandleExportButtonClicked(XDctrButtonWT button)
         {
 			// Export uses the visible print columns, not the view columns: the grid's visible rows,
-			// formatted as those columns show them.
-			new ExportGridToFileUI(this, _grid.GetVisibleRowsDataFormattedFromColumns(_gridPrintColumns.Where(x => x.Visible == true).ToList()));
+			// formatted as those columns show them, under the grid's settings (the file's title).
+			new ExportGridToFileUI(this, _grid.GetVisibleRowsDataFormattedFromColumns(_gridPrintColumns.Where(x => x.Visible == true).ToList()), null, _grid.Settings);
         }
 
         #region IConfig

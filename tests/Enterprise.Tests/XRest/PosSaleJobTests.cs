@@ -17,7 +17,7 @@ namespace Enterprise.Tests.XRest
     /// a table opened from the table map, two items added as the item buttons add them, and the
     /// bill taken on the payment screen (PaymentWT) that MULTIPAYMENT opens. The amount is typed on
     /// the screen's keypad and given in cash; the messages the POS shows are read and closed. An
-    /// order sent to the kitchen through the print queue.
+    /// order sent to the kitchen through the print queue; the day's documents exported to a file.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public class PosSaleJobTests : IDisposable
@@ -30,6 +30,7 @@ namespace Enterprise.Tests.XRest
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private uint _answering;
         private string[] _amounts;
+        private string _exportTo;
 
         public PosSaleJobTests()
         {
@@ -202,6 +203,31 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The day's documents (TOTDIA, pressed on the sale panel) after the bill is paid, exported from their list as
+        /// its Export button and the chooser's PDF button export them: the file chosen in the save dialog is written, and
+        /// the POS says so.
+        /// </summary>
+        [Fact]
+        public void DaysDocumentsAreExportedToPdf()
+        {
+            PosWindow main = TableWithTwoItems();
+            _amounts = new[] { "15" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+            _exportTo = _folder + "day.pdf";
+            main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "TOTDIA", Parameter = "" }, EventArgs.Empty);
+            TotalInvoicesDG list = Window.ListToplevels().OfType<TotalInvoicesDG>().Single(w => w.Visible);
+            Widgets(list).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Export).Click();
+            Window chooser = Window.ListToplevels().Single(w => w.Visible && w.TransientFor == list);
+            Widgets(chooser).OfType<Button>().Single(b => (b.Child as Label)?.Text == "PDF").Click();
+
+            for (int wait = 0; wait < 100 && !_messages.Contains(Localization.Language.Translate(14390)); wait++, System.Threading.Thread.Sleep(100))
+                while (Application.EventsPending())
+                    Application.RunIteration();
+            Assert.True(File.Exists(_exportTo), string.Join("|", _messages));
+            Assert.Contains(Localization.Language.Translate(14390), _messages);
+        }
+
+        /// <summary>
         /// The terminal's printer for the function (with the Id that the terminal's function reads): an ESC/POS printer
         /// whose port is an empty file (returned), printing the layout given.
         /// </summary>
@@ -229,8 +255,8 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own: on the payment
         /// screen the cashier is chosen, the next amount typed and given in cash, and the pay button
-        /// pressed (the screen is left with its exit button when it stays open); a message is read
-        /// and closed with its button.
+        /// pressed (the screen is left with its exit button when it stays open); a file is saved where
+        /// the test exports to; a message is read and closed with its button.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -249,6 +275,18 @@ namespace Enterprise.Tests.XRest
                         Release(middle.Children.Last());
                         if (payment.Visible)
                             Release(middle.Children.First());
+                    });
+                else if (window is FileChooserDialog save)
+                    Later(() =>
+                    {
+                        save.SetCurrentFolder(Path.GetDirectoryName(_exportTo));
+                        save.CurrentName = Path.GetFileName(_exportTo);
+                        // Its save button is taken once the folder is read (the chooser refuses it before).
+                        GLib.Timeout.Add(1000, () =>
+                        {
+                            save.Respond(ResponseType.Ok);
+                            return false;
+                        });
                     });
                 else if (window.GetType() == typeof(Dialog))
                     Later(() =>
