@@ -131,9 +131,10 @@ namespace XRest
                 iu.ShortName = iu.Description.Length > 3 ? iu.Description.Substring(0, 3) : iu.Description;
 
                 _unitControl.Save(iu, true);
-                // Reloading refreshes the combo before selecting the new unit at its position in
-                // the reloaded list.
+                // Reloading refreshes both unit combos before selecting the new unit at its position
+                // in the reloaded list.
                 LoadUnits();
+                LoadCapacityUnits();
                 cmbUnitOfSale.Active = _unitList.FindIndex(o => o.Id == iu.Id);
             }
 

@@ -208,7 +208,8 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// A new database has no unit of sale: the item form saves the first item with the unit typed in its combo,
-        /// which it creates, and writes the item's stock row in the terminal's warehouse.
+        /// which it creates, and writes the item's stock row in the terminal's warehouse; the next item typed is saved
+        /// on that unit, which the form then offers first.
         /// </summary>
         [Fact]
         public void FirstItemIsSavedWithATypedUnitAndItsStock()
@@ -224,6 +225,15 @@ namespace Enterprise.Tests.XRest
 
             Assert.Equal("Chavena", new RalnoRa.Data.ItemUnitProvider().Get(new RalnoRa.Data.ItemProvider().Get("CAFE").UnitOfSale)?.Description);
             Assert.Equal(1L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM ItemStock WHERE ItemKeyId = 'CAFE';")));
+            Assert.Empty(_messages);
+
+            Field<Entry>(form, "txtKeyId").Text = "CHA";
+            Field<Entry>(form, "txtDescription").Text = "Cha";
+            Field<ComboBoxXD>(form, "_tree").Active = 1;
+            Field<ComboBoxXD>(form, "cmbTax").Active = 0;
+            Field<XDctrButtonWT>(form, "buttonSave").Click();
+
+            Assert.Equal("Chavena", new RalnoRa.Data.ItemUnitProvider().Get(new RalnoRa.Data.ItemProvider().Get("CHA").UnitOfSale)?.Description);
         }
 
         /// <summary>
