@@ -498,7 +498,7 @@ namespace XRest
 
 						// After a save the global list is read again, the view goes back to the
 						// full list and any old search results are dropped.
-						if (response == (int)ResponseType.Apply)
+						if (response == (int)ResponseType.Ok)
 						{
 							listAllCustomer = GlobalVars.GlobalListEntity.Where(c => c.Name != null && c.Name.Length > 0 && c.KeyId != "0" && ((c.Types == null || c.Types.Count == 0) || c.Types.ContainsKey((int)EntityType.OneCustomer)) && !c.Inactive).ToList();
 							loadFromTmpList = false;

@@ -368,9 +368,9 @@ namespace XRest
             {
                 var win2 = new DeliveryCustomerUI(win.parent, "", win.entryT1Phone.Text, customer, address);
                 var response = win2.Run();
-                // -3 (Accept) means the form was saved; the returned customer then replaces the
-                // current search result.
-                if (response == -3)
+                // Ok means the form was saved; the returned customer then replaces the current
+                // search result.
+                if (response == (int)ResponseType.Ok)
                 {
                     var customer2 = win2._customer;
 

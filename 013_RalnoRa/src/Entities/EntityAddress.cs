@@ -130,6 +130,15 @@ namespace RalnoRa.Entities
             return string.Equals((a ?? string.Empty).Trim(), (b ?? string.Empty).Trim(), StringComparison.InvariantCultureIgnoreCase);
         }
 
+        /// <summary>
+        /// The address as the delivery screens show it: the street, its number (unless none or "0") and the
+        /// complement, e.g. "Main St, 12 - apt 3".
+        /// </summary>
+        public override string ToString()
+        {
+            return AddressLine1 + (!string.IsNullOrEmpty(PortNumber) && PortNumber != "0" ? ", " + PortNumber : "") + (!string.IsNullOrEmpty(Complement) ? " - " + Complement : "");
+        }
+
         public EntityAddress Clone()
         {
             return (EntityAddress)MemberwiseClone();

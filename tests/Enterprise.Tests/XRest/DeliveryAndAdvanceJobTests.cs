@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using RalnoRa.Entities;
+using RalnoRa.Utils;
+using XRest;
+using Xunit;
+using PosWindow = XRest.MainWindow;
+
+namespace Enterprise.Tests.XRest
+{
+    public partial class PosSessionJobTests
+    {
+        /// <summary>
+        /// A delivery taken on the screen DELIVERY_NOVO opens, for a new customer: the phone not found opens the
+        /// customer form, whose saved customer and address the order goes on with; item A (10.00) is added and paid
+        /// in cash with 20.00 on the payment tab's keypad, and the order is sent. It is stored with the address as its
+        /// text and the 20.00 given with 10.00 change; nothing throws in a Gtk callback.
+        /// </summary>
+        [Fact]
+        public void CashPaidDeliveryIsStoredWithItsAddress()
+        {
+            var faults = new List<string>();
+            GLib.UnhandledExceptionHandler caught = e => { faults.Add(e.ExceptionObject.ToString()); e.ExitApplication = false; };
+            GLib.ExceptionManager.UnhandledException += caught;
+            uint answering = Answer<DeliveryCustomerUI>(form =>
+            {
+                Field<Entry>(form, "_entryName").Text = "Ana Lima";
+                Field<Entry>(form, "_entryAddress").Text = "Rua Nova";
+                Field<Entry>(form, "_entryNumber").Text = "12";
+                form.FormButtonOK.Click();
+            });
+            // Items A and B's group, which the order's products are chosen from.
+            new RalnoRa.Data.ItemGroupProvider().Save(new ItemGroupBE { Id = 1, Description = "Bebidas" }, true);
+            try
+            {
+                PosWindow main = StartPos();
+                main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "DELIVERY_NOVO", Parameter = "" }, EventArgs.Empty);
+                // This POS's delivery screen (the POS started by an earlier test opens its own too).
+                DeliveryUI delivery = Window.ListToplevels().OfType<DeliveryUI>().Single(w => w.Visible && w.TransientFor == main);
+                Named<XDctrButtonWT>(delivery, "TabExpeditionBtnT4New").Click();
+                Named<Entry>(delivery, "TabClientEntryT1Phone").Text = "912345678";
+                Named<XDctrButtonWT>(delivery, "TabClientBtnT1FindByPhone").Click();
+                Release(Widgets(delivery).OfType<EventBox>().First(b => b.Name.StartsWith("[G]")));
+                Release(Named<EventBox>(delivery, "[P]A"));
+                Named<XDctrButtonWT>(delivery, "TabOrderBtnT2GoToPayment").Click();
+                Named<ButtonXD>(delivery, "Payment_1").Click();
+                List<Widget> keypad = Widgets(Window.ListToplevels().OfType<MacEmployeeKeyboardWT>().Single(w => w.Visible));
+                foreach (string key in new[] { "2", "0", "Enter" })
+                    keypad.OfType<KeyBoardButton>().First(b => b.Caracter == key).Click();
+                Named<XDctrButtonWT>(delivery, "TabPaymentBtnT3SendOrder").Click();
+                while (Application.EventsPending())
+                    Application.RunIteration();
+            }
+            finally
+            {
+                GLib.Source.Remove(answering);
+                GLib.ExceptionManager.UnhandledException -= caught;
+                DeliveryHelper.Get().ClearVariables();
+                // The next POS starts with no order waiting.
+                GlobalVars.GlobalStartRequest = false;
+            }
+
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
+            DeliveryStatusBE order = new RalnoRa.DeliveryProvider().GetAllPending().Single();
+            Assert.Equal("ANA LIMA", order.CustomerName);
+            Assert.Equal("RUA NOVA, 12", order.CustomerAddress);
+            Assert.Equal("20", order.PaymentTypeValue);
+            Assert.Equal(10m, order.ExchangeValue);
+        }
+
+        /// <summary>Each window of the type that the POS shows is answered once, from an idle call of its own.</summary>
+        private uint Answer<T>(Action<T> answer) where T : Window
+        {
+            return GLib.Timeout.Add(50, () =>
+            {
+                foreach (T window in Window.ListToplevels().OfType<T>().Where(w => w.Visible && !_answered.Contains(w)).ToList())
+                {
+                    _answered.Add(window);
+                    Later(() => answer(window));
+                }
+                return true;
+            });
+        }
+
+        private static T Named<T>(Widget window, string name) where T : Widget
+        {
+            return Widgets(window).OfType<T>().Single(w => w.Name == name);
+        }
+
+        /// <summary>The button let go on the widget, as at the end of a touch.</summary>
+        private static void Release(Widget widget)
+        {
+            widget.ProcessEvent(Gdk.EventHelper.New(Gdk.EventType.ButtonRelease));
+        }
+    }
+}
