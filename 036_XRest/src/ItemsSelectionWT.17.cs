@@ -82,7 +82,7 @@ namespace XRest
                     ResponseType responseType = (ResponseType)paymentOptions.Run();
                     // If the picker is cancelled the payment type stays null and is passed on that
                     // way.
-                    if (responseType == Gtk.ResponseType.Ok)
+                    if (responseType == Gtk.ResponseType.Accept)
                     {
                         paymentTypeBE = GlobalVars.GlobalListPaymentType.SingleOrDefault(o => o.Id == paymentOptions.Return);
                     }

@@ -221,7 +221,7 @@ namespace XRest
                 var pmView = new PaymentMethodsUI(mainWindow, PaymentMethodsUI.ShowOptions.ShowAll);
                 pmView.Modal = true;
 
-                if (pmView.Run() == (int)Gtk.ResponseType.Ok)
+                if (pmView.Run() == (int)Gtk.ResponseType.Accept)
                 {
                     advanceTypeId = pmView.Return;
                 }
@@ -621,7 +621,7 @@ namespace XRest
                     pmView.Modal = true;
                     // Cancelling the payment method dialog stops here, before anything is written,
                     // so no entry line is inserted without a payment.
-                    if (pmView.Run() != (int)Gtk.ResponseType.Ok)
+                    if (pmView.Run() != (int)Gtk.ResponseType.Accept)
                     {
                         return;
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DalnoTo;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -68,6 +69,47 @@ namespace Enterprise.Tests.XRest
             Assert.Equal("RUA NOVA, 12", order.CustomerAddress);
             Assert.Equal("20", order.PaymentTypeValue);
             Assert.Equal(10m, order.ExchangeValue);
+        }
+
+        /// <summary>
+        /// ADIANTAMENTO on table 1 with items A and B: the amount typed on its keypad (5) and the cash payment type
+        /// chosen on its payment methods dialog, with the cashier, are taken on the table as the advance line (item
+        /// 9017) of that amount and type.
+        /// </summary>
+        [Fact]
+        public void AdvanceIsPaidThroughItsDialogs()
+        {
+            SaveCashier();
+            uint[] answering =
+            {
+                Answer<KeyboardDG>(keyboard =>
+                {
+                    foreach (string key in new[] { "5", "Enter" })
+                        Widgets(keyboard).OfType<KeyBoardButton>().First(b => b.Caracter == key).Click();
+                }),
+                Answer<PaymentMethodsUI>(methods =>
+                {
+                    Field<ComboBoxXD>(methods, "_destinationCashierComboBox").Active = 1;
+                    Field<DataGridList<PaymentTypeBE>>(methods, "DataGrid").TreeView.SetCursor(new TreePath("0"), null, false);
+                    Field<XDctrButtonWT>(methods, "buttonOk").Click();
+                })
+            };
+            try
+            {
+                PosWindow main = StartPos();
+                PosSaleJobTests.OpenTableWithTwoItems(main);
+                main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "ADIANTAMENTO", Parameter = "" }, EventArgs.Empty);
+            }
+            finally
+            {
+                Array.ForEach(answering, source => GLib.Source.Remove(source));
+                // Table 1's order is left on the table: the next POS starts with none waiting.
+                GlobalVars.GlobalStartRequest = false;
+            }
+
+            System.Data.DataRow advance = _db.Context.GetDataTable("SELECT Total, PaymentType FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = 1 AND ItemKeyId = '9017';").Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal(5m, Convert.ToDecimal(advance["Total"]));
+            Assert.Equal(1, Convert.ToInt32(advance["PaymentType"]));
         }
 
         /// <summary>Each window of the type that the POS shows is answered once, from an idle call of its own.</summary>
