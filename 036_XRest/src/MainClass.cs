@@ -32,6 +32,10 @@ namespace XRest
 			bool firstRun = !IniFile.Exists();
 			bool licenseFileExists = File.Exists(Constant.PathLicense + Constant.LicFile);
 			IniFile.Load();
+			// The POS's resolution, xd.ini's SCALEWIDTH and SCALEHEIGHT (the screen's with AUTOSCALE, as the ini
+			// settings screen fills them): MainWindow goes full screen on a screen of that size, dialogs fit in it.
+			Constant.resolutionWidth = IniFile.AutoScale ? Gdk.Screen.Default.Width : IniFile.ScaleWidth;
+			Constant.resolutionHeight = IniFile.AutoScale ? Gdk.Screen.Default.Height : IniFile.ScaleHeight;
 			// Without a language package the language dialog has nothing to show.
 			if (firstRun && LanguageSetup.CurrentPackage != null)
 				new InitializeLanguageUI(IniFile.Lang).Run();
