@@ -208,7 +208,7 @@ namespace XRest
             {
                 var kbView = new KeyboardDG(Language.Translate(14136), "0", mainWindow, DialogFlags.Modal);
 
-                if (kbView.Run() == (int)Gtk.ResponseType.Ok)
+                if (kbView.Run() == (int)Gtk.ResponseType.Accept)
                 {
                     advanceValue = kbView.Value;
                 }

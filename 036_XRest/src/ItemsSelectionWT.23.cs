@@ -249,7 +249,7 @@ namespace XRest
                 keyboard.Destroy();
             };
 
-            if (keyboard.Run() == (int)ResponseType.Ok)
+            if (keyboard.Run() == (int)ResponseType.Accept)
             {
                 // The tare is subtracted before the check, so a reading equal to or below the tare
                 // counts as no quantity: 0.300 with a 0.300 tare returns false.

@@ -383,7 +383,7 @@ namespace XRest
 		}
 
 		/// <summary>
-		/// Confirms the entry. An empty or null display is ignored so that Ok is never sent without
+		/// Confirms the entry. An empty or null display is ignored so that Accept is never sent without
 		/// a value.
 		/// </summary>
 		void HandleEnterClicked(object sender, EventArgs e)
@@ -396,9 +396,9 @@ namespace XRest
 			// decimal separator before parsing; "2.5" becomes "2,5" under a comma culture.
 			string value = this.DisplayValue.Replace(".", CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
 			this.Value = StringUtils.StringToDecimal(value);
-			// Respond comes before Destroy so that the caller gets Ok while the dialog still
+			// Respond comes before Destroy so that the caller gets Accept while the dialog still
 			// exists.
-			this.Respond(ResponseType.Ok);
+			this.Respond(ResponseType.Accept);
 			this.Destroy();
 		}
 	}

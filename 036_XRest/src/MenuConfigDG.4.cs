@@ -28,9 +28,9 @@ namespace XRest
                 // The keypad starts at "0", not at the current price.
                 KeyboardDG keyboard = new KeyboardDG(Language.Translate(71), "0", parent,
                                        DialogFlags.DestroyWithParent);
-                // Only Apply writes the value, formatted with two decimals. Any other response
+                // Only Accept writes the value, formatted with two decimals. Any other response
                 // leaves the entry text as it was.
-                if ((ResponseType)keyboard.Run() == ResponseType.Apply)
+                if ((ResponseType)keyboard.Run() == ResponseType.Accept)
                     ((Gtk.Entry)o).Text = keyboard.Value.ToString("0.00");
 
                 keyboard.Destroy();
@@ -77,7 +77,7 @@ namespace XRest
             // The keypad starts at "0" regardless of the current quantity text.
             KeyboardDG keyboard = new KeyboardDG(Language.Translate(12291), "0", parent,
                                    DialogFlags.DestroyWithParent);
-            if ((ResponseType)keyboard.Run() == ResponseType.Apply)
+            if ((ResponseType)keyboard.Run() == ResponseType.Accept)
                 ((Gtk.Entry)o).Text = keyboard.Value.ToString("0");
 
             this.Focus = entryFixEventFocus;

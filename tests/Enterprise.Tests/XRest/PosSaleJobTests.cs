@@ -20,7 +20,7 @@ namespace Enterprise.Tests.XRest
     /// order sent to the kitchen through the print queue.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
-    public class PosSaleJobTests : IDisposable
+    public partial class PosSaleJobTests : IDisposable
     {
         private readonly SalesDatabase _db = new SalesDatabase();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
@@ -30,6 +30,7 @@ namespace Enterprise.Tests.XRest
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private uint _answering;
         private string[] _amounts;
+        private Func<Window, System.Action> _answer;
 
         public PosSaleJobTests()
         {
@@ -54,6 +55,8 @@ namespace Enterprise.Tests.XRest
         {
             GLib.Source.Remove(_answering);
             PosSessionJobTests.StopStartTimers();
+            // A table's order left unsent (a line changed): the next POS starts with none waiting.
+            GlobalVars.GlobalStartRequest = false;
             foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
                 window.Destroy();
             Constant.PathImage = _paths[0];
@@ -229,8 +232,8 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own: on the payment
         /// screen the cashier is chosen, the next amount typed and given in cash, and the pay button
-        /// pressed (the screen is left with its exit button when it stays open); a message is read
-        /// and closed with its button.
+        /// pressed (the screen is left with its exit button when it stays open); a window the test
+        /// answers itself (_answer) is answered so; a message is read and closed with its button.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -250,6 +253,8 @@ namespace Enterprise.Tests.XRest
                         if (payment.Visible)
                             Release(middle.Children.First());
                     });
+                else if (_answer?.Invoke(window) is System.Action answer)
+                    Later(answer);
                 else if (window.GetType() == typeof(Dialog))
                     Later(() =>
                     {
