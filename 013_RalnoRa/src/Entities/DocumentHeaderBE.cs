@@ -161,11 +161,17 @@ namespace RalnoRa.Entities
         public PaymentTypeBE PaymentTypeEntity { get; set; }
 
         /// <summary>
-        /// The payment mode (due days) of PaymentModeId.
+        /// The payment mode (due days) of PaymentModeId; a document saved without one (0) has mode 1, as the sales
+        /// manager gives a customer without a default mode.
         /// </summary>
-        public PaymentModeBE PaymentModeEntity => GlobalVars.GlobalListPaymentMode != null
-            ? GlobalVars.GlobalListPaymentMode.FirstOrDefault(x => x.Id == PaymentModeId)
-            : new Data.PaymentModeProvider().Get(PaymentModeId);
+        public PaymentModeBE PaymentModeEntity
+        {
+            get
+            {
+                int id = PaymentModeId == 0 ? 1 : PaymentModeId;
+                return GlobalVars.GlobalListPaymentMode != null ? GlobalVars.GlobalListPaymentMode.FirstOrDefault(x => x.Id == id) : new Data.PaymentModeProvider().Get(id);
+            }
+        }
 
         /// <summary>
         /// The change given back: the change payment lines are stored negative.

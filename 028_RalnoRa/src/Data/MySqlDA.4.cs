@@ -186,6 +186,9 @@ namespace RalnoRa.Data
                 Int32.TryParse(dr["NumberCopies"].ToString(), out aux);
             bD.NumberCopies = aux;
 
+            if (!dr.IsNull("PaymentModeId"))
+                bD.PaymentModeId = Convert.ToInt32(dr["PaymentModeId"].ToString());
+
             if (!dr.IsNull("PaymentDivisionDiscount"))
                 bD.PaymentDivisionDiscount = StringUtils.StringToDecimal(dr["PaymentDivisionDiscount"].ToString());
 
@@ -312,10 +315,9 @@ namespace RalnoRa.Data
                     for (int i = 0; i < dtResult.Rows.Count; i++)
                     {
 
-                        // This loop repeats the column mapping of GetFromDataRow and adds
-                        // PaymentModeId. A column added or changed in one mapping has to be
-                        // changed in the other too, or the two readers return different objects
-                        // for the same row.
+                        // This loop repeats the column mapping of GetFromDataRow. A column added or
+                        // changed in one mapping has to be changed in the other too, or the two
+                        // readers return different objects for the same row.
                         DocumentHeaderBE bD = new DocumentHeaderBE();
 
                         DataRow dr = dtResult.Rows[i];
@@ -478,10 +480,10 @@ namespace RalnoRa.Data
                         bD.NumberCopies = aux;
 
                         int paymentid = 0;
-                        // PaymentModeId is read with no IsNull check and is set only in this
-                        // method, never in GetFromDataRow. A DBNull value gives an empty string,
-                        // TryParse fails, and the property becomes 0. If the result set has no
-                        // such column at all, the indexer throws and the whole call returns null.
+                        // PaymentModeId is read with no IsNull check. A DBNull value gives an
+                        // empty string, TryParse fails, and the property becomes 0. If the result
+                        // set has no such column at all, the indexer throws and the whole call
+                        // returns null.
                         Int32.TryParse(dr["PaymentModeId"].ToString(), out paymentid);
                         bD.PaymentModeId = paymentid;
 

@@ -13,7 +13,7 @@ namespace Enterprise.Tests.XRest
 {
     /// <summary>
     /// The sale panel's everyday functions pressed as buttons (ItemsSelectionWT.ButtonClicked) on table 1 with items A
-    /// (10.00) and B (5.00): a line's quantity and price typed on the keypad.
+    /// (10.00) and B (5.00): a line's quantity and price typed on the keypad and an invoice printed again.
     /// </summary>
     public partial class PosSaleJobTests
     {
@@ -34,6 +34,45 @@ namespace Enterprise.Tests.XRest
             sale.dataGridListView.SelectedRow = sale.documentController.GetList().FindIndex(b => b.ItemKeyId == "B");
             Press(main, "TROCA_PRECO");
             Assert.Equal(2m, sale.documentController.GetList().Single(b => b.ItemKeyId == "B").RetailPrice);
+        }
+
+        /// <summary>SEGVIA prints the last invoice-receipt again on the invoice printer and counts the copy.</summary>
+        [Fact]
+        public void InvoiceIsPrintedAgain()
+        {
+            string port = ReceiptPrinter();
+            PosWindow main = TableWithTwoItems();
+            _amounts = new[] { "20" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+            Printed(port, "MODE Pronto pagamento", 1);
+            long copies = Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT NumberCopies FROM DocumentsHeaders;"));
+            Press(main, "SEGVIA");
+            Widgets(Window.ListToplevels().OfType<SecondInvoicePrintDG>().Single(w => w.Visible)).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Print).Click();
+
+            Printed(port, "MODE Pronto pagamento", 2);
+            Assert.Equal(copies + 1, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT NumberCopies FROM DocumentsHeaders;")));
+        }
+
+        /// <summary>The terminal's invoice printer (its port a file), printing the document, its payment mode and total.</summary>
+        private string ReceiptPrinter()
+        {
+            _db.Context.ExecuteCommand("UPDATE XConfig SET BusinessDataGlobal = 'Casa Ralnora';");
+            GlobalVars.BusinessDataGlobal = "";
+            return FilePrinter("FCONTA_N", PrinterUtils.GetPrinterCode(1, "FCONTA_N"), "[$BUSINESS_DATA_GLOBAL]\n[$FISCAL_DATA]\n[$DOCUMENTID]\n[$COPYINFO]\nMODE [$PAYMENTMODE]\nTOTAL [$TOTAL]\n");
+        }
+
+        /// <summary>What the printer whose port is this file printed, once it holds the text the times given (it prints off the main loop).</summary>
+        private static string Printed(string port, string text, int times)
+        {
+            string printed = Printed(port);
+            for (int wait = 0; wait < 100 && printed.Split(new[] { text }, StringSplitOptions.None).Length - 1 < times; wait++, System.Threading.Thread.Sleep(100))
+            {
+                while (Application.EventsPending())
+                    Application.RunIteration();
+                printed = Printed(port);
+            }
+            Assert.Equal(times, printed.Split(new[] { text }, StringSplitOptions.None).Length - 1);
+            return printed;
         }
 
         /// <summary>The digits typed on a keypad (KeyboardDG, the numeric keyboard), then Enter.</summary>
