@@ -877,6 +877,7 @@ namespace XRest.DivAccount
 
                 switch (_option)
                 {
+                    case DivAccountOption.Equal:
                     case DivAccountOption.Value:
                         DivByValue();
                         break;

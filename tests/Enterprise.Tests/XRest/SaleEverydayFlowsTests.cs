@@ -13,7 +13,8 @@ namespace Enterprise.Tests.XRest
 {
     /// <summary>
     /// The sale panel's everyday functions pressed as buttons (ItemsSelectionWT.ButtonClicked) on table 1 with items A
-    /// (10.00) and B (5.00): a line's quantity and price typed on the keypad and an invoice printed again.
+    /// (10.00) and B (5.00): a line's quantity and price typed on the keypad, the bill split in two equally and an
+    /// invoice printed again.
     /// </summary>
     public partial class PosSaleJobTests
     {
@@ -34,6 +35,19 @@ namespace Enterprise.Tests.XRest
             sale.dataGridListView.SelectedRow = sale.documentController.GetList().FindIndex(b => b.ItemKeyId == "B");
             Press(main, "TROCA_PRECO");
             Assert.Equal(2m, sale.documentController.GetList().Single(b => b.ItemKeyId == "B").RetailPrice);
+        }
+
+        /// <summary>DIVCONTA in two equal parts, each paid in cash with 10.00 on the change dialog: two invoice-receipts of 7.50.</summary>
+        [Fact]
+        public void BillSplitEquallyIsPaid()
+        {
+            PosWindow main = TableWithTwoItems();
+            _answer = Split;
+            Press(main, "DIVCONTA");
+            Pay(Window.ListToplevels().OfType<SplitWindow>().Single(w => w.Visible));
+
+            Assert.Equal(new[] { 7.5m, 7.5m }, Column("SELECT Total FROM DocumentsHeaders ORDER BY Number;"));
+            Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM TmpDocumentsTables;")));
         }
 
         /// <summary>SEGVIA prints the last invoice-receipt again on the invoice printer and counts the copy.</summary>
@@ -59,6 +73,51 @@ namespace Enterprise.Tests.XRest
             _db.Context.ExecuteCommand("UPDATE XConfig SET BusinessDataGlobal = 'Casa Ralnora';");
             GlobalVars.BusinessDataGlobal = "";
             return FilePrinter("FCONTA_N", PrinterUtils.GetPrinterCode(1, "FCONTA_N"), "[$BUSINESS_DATA_GLOBAL]\n[$FISCAL_DATA]\n[$DOCUMENTID]\n[$COPYINFO]\nMODE [$PAYMENTMODE]\nTOTAL [$TOTAL]\n");
+        }
+
+        /// <summary>
+        /// The split's dialogs answered: by quantity, in two parts, a part paid in cash with 10.00 on the change dialog (given
+        /// up if the dialog refuses it), a part on the account at the second payment mode.
+        /// </summary>
+        private System.Action Split(Window window)
+        {
+            if (window is DivAccountOptionsUI options)
+                return () => Widgets(options).OfType<XDctrButtonWT>().Single(b => b.Text == Localization.Language.Translate(10302)).Click();
+            if (window is PaymentModeDG mode)
+                return () =>
+                {
+                    Widgets(mode).OfType<ComboBoxXD>().Single().Active = 1;
+                    Widgets(mode).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Confirm).Click();
+                };
+            if (window.GetType() == typeof(Dialog) && window.Title == Localization.Language.Translate(5061))
+                return () =>
+                {
+                    foreach (char digit in "10")
+                        Widgets(window).OfType<KeyBoardButton>().First(b => b.Caracter == digit.ToString()).Click();
+                    Widgets(window).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Right).Click();
+                    // An amount the dialog refuses leaves it open: it is closed, the payment given up.
+                    if (window.Visible)
+                        window.Destroy();
+                };
+            if (window.GetType() != typeof(Dialog) && Widgets(window).OfType<KeyBoardButton>().Any(b => b.Caracter == "Enter"))
+                return () => Type(window, "2");
+            return null;
+        }
+
+        /// <summary>The split's parts paid to cashier 1, in cash or on the account of the customer typed in each part.</summary>
+        private static void Pay(SplitWindow split, string customer = null)
+        {
+            List<Widget> widgets = Widgets(split);
+            if (customer != null)
+            {
+                var paymentTypes = (List<PaymentTypeBE>)typeof(SplitWindow).GetField("paymentTypes", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(split);
+                foreach (ComboBox payment in widgets.OfType<ComboBox>().Where(c => c.Name.StartsWith("combo")))
+                    payment.Active = paymentTypes.FindIndex(p => p.SendToCheckingAccount);
+                foreach (Entry key in widgets.OfType<Entry>().Where(e => e.Name.StartsWith("entryKeyId")))
+                    key.Text = customer;
+            }
+            widgets.OfType<ComboBoxXD>().Single().Active = 1;
+            widgets.OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Cash).Click();
         }
 
         /// <summary>What the printer whose port is this file printed, once it holds the text the times given (it prints off the main loop).</summary>
@@ -87,6 +146,11 @@ namespace Enterprise.Tests.XRest
         private static void Press(PosWindow main, string function)
         {
             main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = function, Parameter = "" }, EventArgs.Empty);
+        }
+
+        private IEnumerable<decimal> Column(string query)
+        {
+            return _db.Context.GetDataTable(query).Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToDecimal(r[0]));
         }
     }
 }
