@@ -2475,6 +2475,10 @@ namespace XRest.DivAccount
                 // discount shares.
                 sdm.SetHeaderDiscountAmount(accountData.Details.Sum(x => x.HeaderDiscountAmount));
 
+                // The document is paid as its share was (an invoice's default is the account): its payment type first,
+                // which makes a payment line, then the share's payment lines.
+                if (accountData.PaymentDetails is { Count: > 0 })
+                    sdm.SetPaymentType(accountData.PaymentDetails[0].PaymentType());
                 if (accountData.PaymentDetails != null)
                     sdm.CurrentDocument.PaymentDetails = accountData.PaymentDetails;
 

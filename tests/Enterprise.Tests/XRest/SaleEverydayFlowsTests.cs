@@ -13,8 +13,8 @@ namespace Enterprise.Tests.XRest
 {
     /// <summary>
     /// The sale panel's everyday functions pressed as buttons (ItemsSelectionWT.ButtonClicked) on table 1 with items A
-    /// (10.00) and B (5.00): a line's quantity and price typed on the keypad, the bill split in two equally and an
-    /// invoice printed again.
+    /// (10.00) and B (5.00): a line's quantity and price typed on the keypad, the bill split in two (equally, by quantity
+    /// paid in cash) and an invoice printed again.
     /// </summary>
     public partial class PosSaleJobTests
     {
@@ -48,6 +48,27 @@ namespace Enterprise.Tests.XRest
 
             Assert.Equal(new[] { 7.5m, 7.5m }, Column("SELECT Total FROM DocumentsHeaders ORDER BY Number;"));
             Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM TmpDocumentsTables;")));
+        }
+
+        /// <summary>
+        /// DIVCONTA_N by quantity in two parts paid in cash: 10.00 typed on each part's change dialog gives two invoice-receipts of
+        /// 7.50 paid in cash with 2.50 change, printed, and the table emptied.
+        /// </summary>
+        [Fact]
+        public void BillSplitByQuantityIsPaidInCash()
+        {
+            string port = ReceiptPrinter();
+            // The terminal sells from warehouse 1 (a new database has none).
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultWarehouseId = 1;");
+            PosWindow main = TableWithTwoItems();
+            _answer = Split;
+            Press(main, "DIVCONTA_N");
+            Pay(Window.ListToplevels().OfType<SplitWindow>().Single(w => w.Visible));
+
+            Assert.Equal(new[] { 1m, 1m }, Column("SELECT PaymentType FROM DocumentsHeaders ORDER BY Number;"));
+            Assert.Equal(new[] { 10m, -2.5m, 10m, -2.5m }, Column("SELECT Total FROM InvoicePaymentDetails ORDER BY InvoiceNumber, Id;"));
+            Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM TmpDocumentsTables;")));
+            Printed(port, "FR 1/2", 1);
         }
 
         /// <summary>SEGVIA prints the last invoice-receipt again on the invoice printer and counts the copy.</summary>
