@@ -122,8 +122,29 @@ namespace XRest.DivAccount
                 throw new Exception(Language.Translate(43516));
             }
 
+            PostToCheckingAccountAsPosSales(currentDocument);
             UpdatePeopleCount(currentDocument, partialDocument.SetupData, ref first);
             return currentDocument;
+        }
+
+        /// <summary>
+        /// The customer's account movement of a part is the one the POS's own sales write (its invoicing's
+        /// SaveCheckingAccountDocument reads the type's flow as CheckingAccountFlow: an invoice is a Credit, C); the core's
+        /// save reads the flow the other way round, so the movement it wrote is written again that way.
+        /// </summary>
+        private void PostToCheckingAccountAsPosSales(SalesDocument document)
+        {
+            int flow = document.TypeEntity.CheckingAccountFlow;
+            if (document.Entity == null || document.Entity.KeyId == "0" || (flow != (int)CheckingAccountFlow.Credit && flow != (int)CheckingAccountFlow.Debit))
+            {
+                return;
+            }
+
+            if (!new SalesDocumentProvider(_dbContext).SendToCheckingAccount(new DocumentHeaderProvider(_dbContext).Get(document.Guid, "DocumentsHeaders"),
+                    flow == (int)CheckingAccountFlow.Credit ? CheckingAccountType.Credit : CheckingAccountType.Debit, document.TypeEntity.Description, document.Entity, false))
+            {
+                throw new Exception(Language.Translate(43516));
+            }
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Enterprise.Tests.XRest
     /// <summary>
     /// The sale panel's everyday functions pressed as buttons (ItemsSelectionWT.ButtonClicked) on table 1 with items A
     /// (10.00) and B (5.00): a line's quantity and price typed on the keypad, the bill split in two (equally, by quantity
-    /// paid in cash) and an invoice printed again.
+    /// paid in cash, by quantity on the customer's account) and an invoice printed again.
     /// </summary>
     public partial class PosSaleJobTests
     {
@@ -69,6 +69,29 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(new[] { 10m, -2.5m, 10m, -2.5m }, Column("SELECT Total FROM InvoicePaymentDetails ORDER BY InvoiceNumber, Id;"));
             Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM TmpDocumentsTables;")));
             Printed(port, "FR 1/2", 1);
+        }
+
+        /// <summary>
+        /// On a new database's invoices (FT, sold from warehouse 1), DIVCONTA_N by quantity in two parts on customer C1's
+        /// account at 30 days: each invoice of 7.50 goes to the account as a sale on account does (C, the balance 15.00) and
+        /// prints with its payment mode.
+        /// </summary>
+        [Fact]
+        public void BillSplitByQuantityOnAccountGoesToTheCustomersAccount()
+        {
+            string port = ReceiptPrinter();
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 1, DefaultWarehouseId = 1;");
+            new RalnoRa.Data.PaymentModeProvider().Save(new PaymentModeBE { Id = 2, PaymentKey = 30, Description = "30 dias", IncrementDays = 30 }, true);
+            GlobalVars.GlobalListPaymentMode = new RalnoRa.Data.PaymentModeProvider().GetAll();
+            PosWindow main = TableWithTwoItems();
+            _answer = Split;
+            Press(main, "DIVCONTA_N");
+            Pay(Window.ListToplevels().OfType<SplitWindow>().Single(w => w.Visible), "C1");
+
+            Assert.Equal(new[] { "C", "C" }, _db.Context.GetDataTable("SELECT Type FROM CheckingAccountCustomers ORDER BY DocNumber;").Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString()));
+            Assert.Equal(15m, new RalnoRa.Data.CheckingAccountCustomerProvider().GetCustomerBalance("C1"));
+            Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM TmpDocumentsTables;")));
+            Printed(port, "MODE 30 dias", 2);
         }
 
         /// <summary>SEGVIA prints the last invoice-receipt again on the invoice printer and counts the copy.</summary>
