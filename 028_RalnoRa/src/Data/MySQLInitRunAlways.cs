@@ -58,6 +58,12 @@ namespace RalnoRa.Data
             query += "create table if not exists EntityComunicationLog ( " +
                         "Guid VARCHAR(36) NOT NULL PRIMARY KEY, KeyId VARCHAR(255) NULL, ComunicationType INT(11) NOT NULL DEFAULT 0, " +
                         "SendDate DATETIME NOT NULL, SendedTo VARCHAR(1024) NULL, Subject VARCHAR(1024) NULL, ComunicationDescriptor VARCHAR(255) NULL);";
+            // A discount's template type name (RalnoRa.Entities.DiscountInDocumentLineTemplate, 47 characters) does not fit the
+            // 45 characters step 201760 gives PreCompiledObjectType: the column is widened on every database.
+            if (Database.ColumnExists("AdvancedDiscount", "PreCompiledObjectType"))
+            {
+                query += "ALTER TABLE AdvancedDiscount MODIFY COLUMN PreCompiledObjectType VARCHAR(255) DEFAULT NULL;";
+            }
             return query;
         }
         /// <summary>

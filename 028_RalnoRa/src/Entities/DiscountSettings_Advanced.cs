@@ -46,8 +46,9 @@ namespace RalnoRa.Entities
 			GeneratedVolumeGift,
 			OfferTotalLine,
 			OfferPercentageLine,
-			CALCULATED_DISCOUNT = DiscountPercentage,
-			CALCULATED_VALUE = DiscountAmount,
+			// The POS's discount screens: row 0 of their type combo an amount, row 1 a percentage ("%").
+			CALCULATED_DISCOUNT = DiscountAmount,
+			CALCULATED_VALUE = DiscountPercentage,
 			VOUCHER_VALUE = VoucherAmount,
 			VOUCHER_PERCENT = VoucherPercentage,
 			Percentage = DiscountPercentage,

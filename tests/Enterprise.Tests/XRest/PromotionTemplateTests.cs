@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gtk;
+using RalnoRa.Business;
+using RalnoRa.Entities;
+using XRest;
+using Xunit;
+
+namespace Enterprise.Tests.XRest
+{
+    public partial class PosSessionJobTests
+    {
+        /// <summary>
+        /// A promotion on sale lines made on the POS's promotions screen (SalesDiscountsPromosConfigUI), its line template's
+        /// type row 1 ("%") at 10, saved, then read back as the next start reads the promotions: it takes 10% of a line
+        /// (2.00 of 2 x 10.00), on SQLite and on MariaDB.
+        /// </summary>
+        [Fact]
+        public void LineTemplatePromotionIsReadBackAsTheScreenSavedIt()
+        {
+            try
+            {
+                _db.CheckAlsoOnMariaDb(database =>
+                {
+                    AdvancedDiscountManager.Discounts = null;
+                    var screen = new SalesDiscountsPromosConfigUI(null, null);
+                    Field<ComboBox>(screen, "_cmbModel").Active = AdvancedDiscountManager.DiscountTemplates.IndexOf(typeof(DiscountInDocumentLineTemplate));
+                    DiscountInDocumentLineTemplateView template = Widgets(screen).OfType<DiscountInDocumentLineTemplateView>().Single();
+                    Field<ComboBox>(template, "_cmbType").Active = 1;
+                    Field<EntryXD>(template, "_entryDiscount").Text = "10";
+                    Field<EntryXD>(screen, "_entryDescription").Text = "Ten percent";
+                    Field<CheckButton>(screen, "_cbActive").Active = true;
+                    screen.FormButtonSave.Click();
+
+                    AdvancedDiscountManager.LoadDiscounts();
+                    var header = new DocumentHeaderBE { HasTaxIncludedPrices = true, OriginalCurrency = new DocumentCurrencyBE { DecimalItemPlaces = 2 } };
+                    var line = new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "A", Quantity = 2, RetailPrice = 10m };
+                    AdvancedDiscountSettings discount = Assert.Single(new AdvancedDiscountManager().ApplyLineDiscounts(header, new List<DocumentBodyBE> { line }));
+                    Assert.True(discount.Amount == 2m, database + ": " + discount.Amount);
+                });
+            }
+            finally
+            {
+                AdvancedDiscountManager.Discounts = null;
+            }
+        }
+    }
+}
