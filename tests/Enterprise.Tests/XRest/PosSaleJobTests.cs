@@ -31,6 +31,7 @@ namespace Enterprise.Tests.XRest
         private uint _answering;
         private string[] _amounts;
         private string _exportTo;
+        private Func<Window, System.Action> _answer;
 
         public PosSaleJobTests()
         {
@@ -55,6 +56,8 @@ namespace Enterprise.Tests.XRest
         {
             GLib.Source.Remove(_answering);
             PosSessionJobTests.StopStartTimers();
+            // A table's order left unsent (a line changed): the next POS starts with none waiting.
+            GlobalVars.GlobalStartRequest = false;
             foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
                 window.Destroy();
             Constant.PathImage = _paths[0];
@@ -255,7 +258,8 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own: the payment
         /// screen is paid in cash with the next amount; a file is saved where the test exports to; a
-        /// message is read and closed with its button.
+        /// window the test answers itself (_answer) is answered so; a message is read and closed with
+        /// its button.
         /// </summary>
         private bool AnswerDialogs()
         {
@@ -276,6 +280,8 @@ namespace Enterprise.Tests.XRest
                             return false;
                         });
                     });
+                else if (_answer?.Invoke(window) is System.Action answer)
+                    Later(answer);
                 else if (window.GetType() == typeof(Dialog))
                     Later(() =>
                     {
