@@ -58,8 +58,6 @@ namespace Enterprise.Tests.XRest
         public void BillSplitByQuantityIsPaidInCash()
         {
             string port = ReceiptPrinter();
-            // The terminal sells from warehouse 1 (a new database has none).
-            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultWarehouseId = 1;");
             PosWindow main = TableWithTwoItems();
             _answer = Split;
             Press(main, "DIVCONTA_N");
@@ -80,7 +78,7 @@ namespace Enterprise.Tests.XRest
         public void BillSplitByQuantityOnAccountGoesToTheCustomersAccount()
         {
             string port = ReceiptPrinter();
-            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 1, DefaultWarehouseId = 1;");
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 1;");
             new RalnoRa.Data.PaymentModeProvider().Save(new PaymentModeBE { Id = 2, PaymentKey = 30, Description = "30 dias", IncrementDays = 30 }, true);
             GlobalVars.GlobalListPaymentMode = new RalnoRa.Data.PaymentModeProvider().GetAll();
             PosWindow main = TableWithTwoItems();
@@ -89,6 +87,9 @@ namespace Enterprise.Tests.XRest
             Pay(Window.ListToplevels().OfType<SplitWindow>().Single(w => w.Visible), "C1");
 
             Assert.Equal(new[] { "C", "C" }, _db.Context.GetDataTable("SELECT Type FROM CheckingAccountCustomers ORDER BY DocNumber;").Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString()));
+            // Each part closed today, and its account entry registered on that day.
+            Assert.Equal(new[] { DateTime.Today, DateTime.Today, DateTime.Today, DateTime.Today }, _db.Context.GetDataTable("SELECT h.CloseDate, c.RegisterDate FROM DocumentsHeaders h JOIN CheckingAccountCustomers c ON c.DocNumber = h.Number AND c.SerieId = h.SerieId;")
+                .Rows.Cast<System.Data.DataRow>().SelectMany(r => new[] { Convert.ToDateTime(r[0]).Date, Convert.ToDateTime(r[1]).Date }));
             Assert.Equal(15m, new RalnoRa.Data.CheckingAccountCustomerProvider().GetCustomerBalance("C1"));
             Assert.Equal(0L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM TmpDocumentsTables;")));
             Printed(port, "MODE 30 dias", 2);
