@@ -28,7 +28,7 @@ namespace Enterprise.Tests.XRest
                 PosWindow main = TableWithTwoItems();
                 _amounts = new[] { "20" };
                 main.itemsSelectionWT.MULTIPAYMENT();
-                main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "ANULADOC", Parameter = "" }, EventArgs.Empty);
+                Press(main, "ANULADOC");
                 CancelDocumentsUI cancel = Window.ListToplevels().OfType<CancelDocumentsUI>().Single(w => w.Visible);
                 FieldInfo ok = typeof(CancelDocumentsUI).GetField("buttonOk", BindingFlags.Instance | BindingFlags.NonPublic);
                 ((XDctrButtonWT)ok.GetValue(cancel)).Click();

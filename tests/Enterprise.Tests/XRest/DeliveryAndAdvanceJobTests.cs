@@ -43,8 +43,8 @@ namespace Enterprise.Tests.XRest
                 Named<XDctrButtonWT>(delivery, "TabExpeditionBtnT4New").Click();
                 Named<Entry>(delivery, "TabClientEntryT1Phone").Text = "912345678";
                 Named<XDctrButtonWT>(delivery, "TabClientBtnT1FindByPhone").Click();
-                Release(Widgets(delivery).OfType<EventBox>().First(b => b.Name.StartsWith("[G]")));
-                Release(Named<EventBox>(delivery, "[P]A"));
+                PosSaleJobTests.Release(Widgets(delivery).OfType<EventBox>().First(b => b.Name.StartsWith("[G]")));
+                PosSaleJobTests.Release(Named<EventBox>(delivery, "[P]A"));
                 Named<XDctrButtonWT>(delivery, "TabOrderBtnT2GoToPayment").Click();
                 Named<ButtonXD>(delivery, "Payment_1").Click();
                 List<Widget> keypad = Widgets(Window.ListToplevels().OfType<MacEmployeeKeyboardWT>().Single(w => w.Visible));
@@ -129,12 +129,6 @@ namespace Enterprise.Tests.XRest
         private static T Named<T>(Widget window, string name) where T : Widget
         {
             return Widgets(window).OfType<T>().Single(w => w.Name == name);
-        }
-
-        /// <summary>The button let go on the widget, as at the end of a touch.</summary>
-        private static void Release(Widget widget)
-        {
-            widget.ProcessEvent(Gdk.EventHelper.New(Gdk.EventType.ButtonRelease));
         }
     }
 }

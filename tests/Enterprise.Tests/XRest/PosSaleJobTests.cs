@@ -217,7 +217,7 @@ namespace Enterprise.Tests.XRest
             _amounts = new[] { "15" };
             main.itemsSelectionWT.MULTIPAYMENT();
             _exportTo = _folder + "day.pdf";
-            main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "TOTDIA", Parameter = "" }, EventArgs.Empty);
+            Press(main, "TOTDIA");
             TotalInvoicesDG list = Window.ListToplevels().OfType<TotalInvoicesDG>().Single(w => w.Visible);
             Widgets(list).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Export).Click();
             Window chooser = Window.ListToplevels().Single(w => w.Visible && w.TransientFor == list);
@@ -327,7 +327,7 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>The button let go on the widget, as at the end of a touch.</summary>
-        private static void Release(Widget widget)
+        internal static void Release(Widget widget)
         {
             widget.ProcessEvent(Gdk.EventHelper.New(Gdk.EventType.ButtonRelease));
         }
