@@ -426,6 +426,8 @@ namespace XRest
             // The photo is stored before the entity itself is saved.
             SavePhoto();
             bool ret = DataOperationsManager.Save(_entityProvider, customer, isNew);
+            if (ret)
+                GlobalVars.AddEntityToMemory(customer);
             if (!isNew)
             {
                 // After an erase request, only on an existing customer, each contact whose Name is

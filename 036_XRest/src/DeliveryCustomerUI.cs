@@ -862,6 +862,7 @@ namespace XRest
             {
                 RalnoRa.Framework.DataOperationsManager.Save(_entityProvider, _customer, false);
             }
+            RalnoRa.Utils.GlobalVars.AddEntityToMemory(_customer);
         }
 
         public override void FormButtonExit_Clicked(XDctrButtonWT button)

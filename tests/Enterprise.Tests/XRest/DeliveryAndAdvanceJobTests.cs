@@ -17,7 +17,8 @@ namespace Enterprise.Tests.XRest
         /// A delivery taken on the screen DELIVERY_NOVO opens, for a new customer: the phone not found opens the
         /// customer form, whose saved customer and address the order goes on with; item A (10.00) is added and paid
         /// in cash with 20.00 on the payment tab's keypad, and the order is sent. It is stored with the address as its
-        /// text and the 20.00 given with 10.00 change; nothing throws in a Gtk callback.
+        /// text and the 20.00 given with 10.00 change; its view (the orders tab's view order) opens, its customer made in
+        /// this session; nothing throws in a Gtk callback.
         /// </summary>
         [Fact]
         public void CashPaidDeliveryIsStoredWithItsAddress()
@@ -53,6 +54,9 @@ namespace Enterprise.Tests.XRest
                 Named<XDctrButtonWT>(delivery, "TabPaymentBtnT3SendOrder").Click();
                 while (Application.EventsPending())
                     Application.RunIteration();
+                Field<XDctrGridView<DeliveryStatusBE>>(delivery, "uscOrders").SelectedIndex = 0;
+                Named<XDctrButtonWT>(delivery, "TabExpeditionBtnT4ViewOrder").Click();
+                Assert.Contains(Window.ListToplevels(), w => w is DeliveryViewOrderUI && w.Visible);
             }
             finally
             {

@@ -70,6 +70,8 @@ namespace Enterprise.Tests.XRest
 
             Entity saved = new EntityProvider(_database.Context).Get("C77");
             Assert.Equal("Ana Lima", saved.Name);
+            // The customers the POS's screens list and look up (the customer chooser, the delivery phone search).
+            Assert.Contains(GlobalVars.GlobalListEntity, e => e.KeyId == "C77");
 
             // Table 5 is open on the screen and the customer applied to it.
             GlobalVars.GlobalBoardNumber = 5;
