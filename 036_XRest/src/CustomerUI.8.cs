@@ -415,6 +415,7 @@ namespace XRest {
 					// the combo rows were appended in list order and a row is active; -1 here
 					// throws and is caught below.
 					customerHistory.User = GlobalVars.GlobalListEmployee[comboHistoryUser.Active].Id;
+					customerHistory.UserName = GlobalVars.GlobalListEmployee[comboHistoryUser.Active].Name;
 					// Unlike the new-record branch, this path does not check for an active task
 					// first, so an empty selection reaches the indexer.
 					customerHistory.Task_Id = listCustomerTasks[comboHistoryTask.Active].Id;
@@ -441,6 +442,7 @@ namespace XRest {
 					customerHistory.Date = Convert.ToDateTime(CalendarHistory.Value.ToString("yyyy-MM-dd"));
 					customerHistory.Obs = textviewHistoryObs.Buffer.Text;
 					customerHistory.User = GlobalVars.GlobalListEmployee[comboHistoryUser.Active].Id;
+					customerHistory.UserName = GlobalVars.GlobalListEmployee[comboHistoryUser.Active].Name;
 					customerHistory.Task_Id = listCustomerTasks[comboHistoryTask.Active].Id;
 					customerHistory.TaskDescription = listCustomerTasks[comboHistoryTask.Active].Name;
 					// The row is added to the grid before the database save, so a failing save

@@ -18,11 +18,11 @@ namespace XRest
         {
             try 
             {
-                // Any exception from the lookup, not only a missing record, falls back to a blank
-                // terminal with the requested Id.
+                // A terminal not stored (the provider answers null) and any exception from the
+                // lookup fall back to a blank terminal with the requested Id.
                 try 
                 {
-                    _terminal = _terminalProvider.Get(Convert.ToInt32(txtTerminalId.Value));
+                    _terminal = _terminalProvider.Get(Convert.ToInt32(txtTerminalId.Value)) ?? throw new System.Collections.Generic.KeyNotFoundException();
                 } 
                 catch 
                 {

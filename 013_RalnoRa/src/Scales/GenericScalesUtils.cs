@@ -55,7 +55,7 @@ namespace RalnoRa.Scales
             // IniFile.Terminal and saves it.
             try
             {
-                IniFile.TerminalConfiguration = provider.Get(IniFile.Terminal);
+                IniFile.TerminalConfiguration = provider.Get(IniFile.Terminal) ?? throw new KeyNotFoundException();
 
             }
             catch

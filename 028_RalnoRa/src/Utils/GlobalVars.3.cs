@@ -497,7 +497,7 @@ namespace RalnoRa.Utils
 
             try
             {
-                IniFile.TerminalConfiguration = provider.Get(IniFile.Terminal);
+                IniFile.TerminalConfiguration = provider.Get(IniFile.Terminal) ?? throw new KeyNotFoundException();
             }
             catch
             {

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using DalnoTo;
 using Gtk;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
 using XRest;
 using Xunit;
 
@@ -12,7 +15,7 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// On the customers screen of the started POS, a saved customer's key typed and Enter pressed loads him,
         /// his history shown (no Gtk callback throws, which ends the POS); an entry added to his history with a
-        /// task and a user chosen is saved for him.
+        /// task and a user chosen is shown in it with the user's name and saved for him.
         /// </summary>
         [Fact]
         public void SavedCustomerIsLoadedOnItsScreenAndAHistoryEntrySaved()
@@ -37,6 +40,7 @@ namespace Enterprise.Tests.XRest
                 Field<ComboBox>(screen, "comboHistoryTask").Active = 0;
                 Field<ComboBox>(screen, "comboHistoryUser").Active = 0;
                 Field<XDctrButtonWT>(screen, "btSaveHistory").Click();
+                Assert.Equal(GlobalVars.GlobalListEmployee[0].Name, Field<DataGridList<CRM_HistoryBE>>(screen, "dataGridCustomerHistory").DocumentList.Single().UserName);
             }
             finally
             {

@@ -54,6 +54,10 @@ namespace Enterprise.Tests.XRest
 
         public void Dispose()
         {
+            // What the start posted to the main loop (its licence-date notice) is shown and answered in this test, not
+            // run by the next one's database start after the program's folders are given back.
+            while (Application.EventsPending())
+                Application.RunIteration();
             GLib.Source.Remove(_answering);
             StopStartTimers();
             foreach (Window window in Window.ListToplevels().Where(w => w.Visible))
@@ -306,6 +310,42 @@ namespace Enterprise.Tests.XRest
             TerminalBE terminal = new RalnoRa.Data.TerminalProvider().Get(1);
             Assert.True(terminal.Description == "Bar", string.Join("|", _messages));
             Assert.Equal(1, terminal.DefaultWarehouseId);
+        }
+
+        /// <summary>
+        /// On the terminals screen, the number of a terminal not yet stored typed in shows a blank terminal of that
+        /// number to fill in (no message 4101).
+        /// </summary>
+        [Fact]
+        public void UnstoredTerminalNumberShowsABlankTerminal()
+        {
+            var screen = new TerminalUI(StartPos());
+            Field<SpinButton>(screen, "txtTerminalId").Value = 2;
+
+            Assert.True(_messages.Count == 0, string.Join("|", _messages));
+            Assert.Equal(2, Field<TerminalBE>(screen, "_terminal").Id);
+            Assert.Equal("", Field<XDctrTextWT>(screen, "txtDescription").Text);
+        }
+
+        /// <summary>
+        /// The POS started as a terminal the database has not stored yet (its second terminal) stores it with its
+        /// defaults and starts on it.
+        /// </summary>
+        [Fact]
+        public void StartAsATerminalNotYetStoredStoresIt()
+        {
+            int terminal = IniFile.Terminal;
+            IniFile.Terminal = 2;
+            try
+            {
+                StartPos();
+                Assert.Equal(2, IniFile.TerminalConfiguration.Id);
+                Assert.NotNull(new RalnoRa.Data.TerminalProvider().Get(2));
+            }
+            finally
+            {
+                IniFile.Terminal = terminal;
+            }
         }
 
         /// <summary>
