@@ -60,11 +60,22 @@ namespace RalnoRa.Utils
         /// <summary>
         /// The rows of both tables in one table (columns the first lacks are added), ordered by the
         /// column and direction given ("ASC" or "DESC"). A missing second table leaves the first as it is.
+        /// A column the second table leaves untyped (Object: SQLite types a computed column by its first
+        /// value, so an empty result has none) takes the first table's type, as DataTable.Merge requires.
         /// </summary>
         public static DataTable SafeMerge(this DataTable table, DataTable other, (string column, string direction) sort)
         {
             DataTable result = table.Copy();
-            if (other != null) result.Merge(other, false, MissingSchemaAction.Add);
+            if (other != null)
+            {
+                DataTable typed = other.Clone();
+                foreach (DataColumn column in typed.Columns)
+                {
+                    if (column.DataType == typeof(object) && result.Columns.Contains(column.ColumnName)) column.DataType = result.Columns[column.ColumnName].DataType;
+                }
+                foreach (DataRow row in other.Rows) typed.Rows.Add(row.ItemArray);
+                result.Merge(typed, false, MissingSchemaAction.Add);
+            }
             if (string.IsNullOrEmpty(sort.column) || !result.Columns.Contains(sort.column)) return result;
             DataView view = result.DefaultView;
             view.Sort = sort.column + " " + (string.IsNullOrEmpty(sort.direction) ? "ASC" : sort.direction);

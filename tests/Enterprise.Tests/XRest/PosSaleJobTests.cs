@@ -157,7 +157,7 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void OrderReachesTheKitchenPrinterThroughThePrintQueue()
         {
-            string port = FilePrinter("ENVIA", 1, "<<DBVAL=BEGIN>>\n[#ItemDescription,10][#NewQuantity,6]\n<<DBVAL=END>>\n");
+            string port = FilePrinter(_folder, "ENVIA", 1, "<<DBVAL=BEGIN>>\n[#ItemDescription,10][#NewQuantity,6]\n<<DBVAL=END>>\n");
             _db.Context.ExecuteCommand("UPDATE Items SET Printer1 = 1 WHERE KeyId = 'A';");
             IniFile.PrintSpooler = true;
             try
@@ -180,7 +180,7 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void PaidBillPrintsTheStoredHeader()
         {
-            string port = FilePrinter("FCONTA_N", PrinterUtils.GetPrinterCode(1, "FCONTA_N"), "[$BUSINESS_DATA_GLOBAL]\n[$FISCAL_DATA]\n[$DOCUMENTID]\n[$COPYINFO]\nTOTAL [$TOTAL]\n");
+            string port = FilePrinter(_folder, "FCONTA_N", PrinterUtils.GetPrinterCode(1, "FCONTA_N"), "[$BUSINESS_DATA_GLOBAL]\n[$FISCAL_DATA]\n[$DOCUMENTID]\n[$COPYINFO]\nTOTAL [$TOTAL]\n");
             _db.Context.ExecuteCommand("UPDATE XConfig SET BusinessDataGlobal = 'Casa Ralnora';");
             GlobalVars.BusinessDataGlobal = "";
             PosWindow main = TableWithTwoItems();
@@ -234,20 +234,21 @@ namespace Enterprise.Tests.XRest
         /// The terminal's printer for the function (with the Id that the terminal's function reads): an ESC/POS printer
         /// whose port is an empty file (returned), printing the layout given.
         /// </summary>
-        private string FilePrinter(string function, int id, string layout)
+        internal static string FilePrinter(string folder, string function, int id, string layout)
         {
-            string port = _folder + function;
+            string port = folder + function;
             File.WriteAllBytes(port, new byte[0]);
-            File.WriteAllText(_folder + function.ToLower() + ".dok", layout);
-            Constant.PathDocLayout = _folder;
-            _db.Context.ExecuteCommand("INSERT INTO XConfigPrinters (Id, ConfigId, Driver, Port, ReportConfiguration, UsePrinter, InvertPrinting, Terminal, DriverId) VALUES (@p_id, 1, 'EPSONTM', @p_port, '', 1, 0, 1, 1);",
-                _db.Context.CreateParameter("@p_id", id), _db.Context.CreateParameter("@p_port", port));
-            new RalnoRa.Data.Providers.DocumentsPrintersProvider(_db.Context).Insert(new RalnoRa.Entities.XConfigDocumentsPrintersBE { FunctionName = function, PrinterId = id, TerminalId = 1, Report = function.ToLower() + ".dok" });
+            File.WriteAllText(folder + function.ToLower() + ".dok", layout);
+            Constant.PathDocLayout = folder;
+            RalnoRa.Data.DbUniversal db = RalnoRa.Data.Db.CurrentDatabase;
+            db.ExecuteCommand("INSERT INTO XConfigPrinters (Id, ConfigId, Driver, Port, ReportConfiguration, UsePrinter, InvertPrinting, Terminal, DriverId) VALUES (@p_id, 1, 'EPSONTM', @p_port, '', 1, 0, 1, 1);",
+                db.CreateParameter("@p_id", id), db.CreateParameter("@p_port", port));
+            new RalnoRa.Data.Providers.DocumentsPrintersProvider(db).Insert(new RalnoRa.Entities.XConfigDocumentsPrintersBE { FunctionName = function, PrinterId = id, TerminalId = 1, Report = function.ToLower() + ".dok" });
             return port;
         }
 
         /// <summary>What the printer whose port is this file printed, within ten seconds (it prints off the main loop).</summary>
-        private static string Printed(string port)
+        internal static string Printed(string port)
         {
             for (int wait = 0; wait < 100 && new FileInfo(port).Length == 0; wait++, System.Threading.Thread.Sleep(100))
                 while (Application.EventsPending())

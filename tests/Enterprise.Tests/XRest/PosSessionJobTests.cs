@@ -31,7 +31,7 @@ namespace Enterprise.Tests.XRest
         private readonly List<string> _messages = new List<string>();
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private readonly uint _answering;
-        private readonly string[] _paths = { Constant.PathImage, Constant.PathXml, Constant.PathServerDatabase };
+        private readonly string[] _paths = { Constant.PathImage, Constant.PathXml, Constant.PathServerDatabase, Constant.PathDocLayout };
         private readonly string _pages = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xrest-pages-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
 
@@ -62,6 +62,7 @@ namespace Enterprise.Tests.XRest
             Constant.PathImage = _paths[0];
             Constant.PathXml = _paths[1];
             Constant.PathServerDatabase = _paths[2];
+            Constant.PathDocLayout = _paths[3];
             Directory.Delete(_pages, true);
             Directory.Delete(_images, true);
         }
@@ -93,18 +94,20 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// The Cashier function's opening (parameter 1) opens the chosen cashier with the amount
-        /// typed over its working capital; its cash in (2) and cash out (3) move 15.00 in and 5.00 out; a bill of 15.00
-        /// is paid to it in cash (20.00 given); its closing (5) declares the cash counted. The ledger holds the opening
-        /// of 60.00, the sale of 15.00 and the closing of the session's balance, 85.00; the closed session keeps that
+        /// typed over its working capital; its cash in (2) and cash out (3) move 15.00 in and 5.00 out; a bill of 10.80
+        /// (5.90 + 4.90) is paid to it in cash (20.00 given); its closing (5) declares the cash counted. The ledger holds the opening
+        /// of 60.00, the sale of 10.80 and the closing of the session's balance, 80.80; the closed session keeps that
         /// balance and, under its own key, the 80.00 declared in cash, both of which the day's cashier reports give; the
-        /// movements report names each movement as the ledger holds it.
+        /// movements report names each movement as the ledger holds it, with its cents. The closing ticket (a session
+        /// without receipts) is printed on the terminal's CAIXAFECHO printer with the session's movements.
         /// </summary>
         [Fact]
         public void CashierSessionWithMovementsAndACashSaleIsClosedWithItsTotals()
         {
             SaveCashier();
             // The terminal's bills are invoice-receipts (type 3, FR, of a new database).
-            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 3;");
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 3; UPDATE Items SET RetailPrice1 = 5.9 WHERE KeyId = 'A'; UPDATE Items SET RetailPrice1 = 4.9 WHERE KeyId = 'B';");
+            string ticket = PosSaleJobTests.FilePrinter(_pages + "/", "CAIXAFECHO", PrinterUtils.GetPrinterCode(1, "CAIXAFECHO"), "<<DBVAL=BEGIN>>\n[#Amount,10]\n<<DBVAL=END>>\n");
             PosWindow main = StartPos();
             CashierFunction cashier = main.InjectedFunctions.Select(f => f.Value).OfType<CashierFunction>().Single();
             Assert.True(cashier.GetFunctionProperties().CanExecute());
@@ -125,7 +128,9 @@ namespace Enterprise.Tests.XRest
                 form.FormButtonOK.Click();
                 form.FormButtonExit.Click();
             }
-            PosSaleJobTests.OpenTableWithTwoItems(main);
+            main.itemsSelectionWT.MESA_N("1");
+            foreach (string item in new[] { "A", "B" })
+                main.itemsSelectionWT.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), item, main);
             main.itemsSelectionWT.MULTIPAYMENT();
 
             cashier.ExecuteFunction(ItemsSelectionWT.GetInstance(), "5");
@@ -137,14 +142,15 @@ namespace Enterprise.Tests.XRest
             Assert.False(sessions.IsOpenCashier(1), string.Join("|", _messages));
             Assert.Equal(4, _messages.Count(m => m == Localization.Language.Translate(10160)));
             Assert.Equal(60m, Ledger(CashierMovementType.Opening));
-            Assert.Equal(15m, Ledger(CashierMovementType.sales));
-            Assert.Equal(85m, Ledger(CashierMovementType.Closing));
-            Assert.Equal(85m, sessions.Get(session.Guid).Balance);
+            Assert.Equal(10.8m, Ledger(CashierMovementType.sales));
+            Assert.Equal(80.8m, Ledger(CashierMovementType.Closing));
+            Assert.Equal(80.8m, sessions.Get(session.Guid).Balance);
+            Assert.Contains("     10.80", PosSaleJobTests.Printed(ticket));
             Assert.Equal(80m, new RalnoRa.Data.CashierAccountSessionDeclarationProvider().GetTotalDeclaredInSessionByPaymentGroup(session.Guid, PaymentTypeGroup.Cash));
             // The day's cashier reports: the cash of the session against its declaration, and the movements one by one.
             System.Data.DataRow cash = Report(new TotalCashierByPaymentTypeSyvoVan()).Single(r => Convert.ToDecimal(r["Declared"]) == 80m);
-            Assert.Equal(85m, Convert.ToDecimal(cash["Sales"]));
-            var movements = new[] { (CashierMovementType.Opening, 60m), (CashierMovementType.Inlet, 15m), (CashierMovementType.Outlet, -5m), (CashierMovementType.sales, 15m) };
+            Assert.Equal(80.8m, Convert.ToDecimal(cash["Sales"]));
+            var movements = new[] { (CashierMovementType.Opening, 60m), (CashierMovementType.Inlet, 15m), (CashierMovementType.Outlet, -5m), (CashierMovementType.sales, 10.8m) };
             Assert.Equal(movements.Select(m => m.Item1.GetEnumDisplayName() + " " + m.Item2.ToString("0.00")),
                 Report(new CashierMovementsSyvoVan()).Select(r => r["MovTypeDescription"] + " " + Convert.ToDecimal(r["MovValue"]).ToString("0.00")));
         }

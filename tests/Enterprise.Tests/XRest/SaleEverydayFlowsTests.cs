@@ -117,7 +117,7 @@ namespace Enterprise.Tests.XRest
         {
             _db.Context.ExecuteCommand("UPDATE XConfig SET BusinessDataGlobal = 'Casa Ralnora';");
             GlobalVars.BusinessDataGlobal = "";
-            return FilePrinter("FCONTA_N", PrinterUtils.GetPrinterCode(1, "FCONTA_N"), "[$BUSINESS_DATA_GLOBAL]\n[$FISCAL_DATA]\n[$DOCUMENTID]\n[$COPYINFO]\nMODE [$PAYMENTMODE]\nTOTAL [$TOTAL]\n");
+            return FilePrinter(_folder, "FCONTA_N", PrinterUtils.GetPrinterCode(1, "FCONTA_N"), "[$BUSINESS_DATA_GLOBAL]\n[$FISCAL_DATA]\n[$DOCUMENTID]\n[$COPYINFO]\nMODE [$PAYMENTMODE]\nTOTAL [$TOTAL]\n");
         }
 
         /// <summary>
