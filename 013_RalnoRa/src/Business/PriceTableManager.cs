@@ -32,9 +32,6 @@ namespace RalnoRa.Business
 
         private readonly DbUniversal _currentDb;
 
-        /// <summary>Every table header, loaded once per process (LoadPriceTablesHeaders).</summary>
-        private static List<PriceTable> _headers;
-
         /// <summary>Tables read by this manager, with their lines.</summary>
         private readonly Dictionary<int, PriceTable> _loaded = new Dictionary<int, PriceTable>();
 
@@ -303,9 +300,9 @@ namespace RalnoRa.Business
                 }
             }
 
-            if (_headers == null)
+            if (GlobalVars.GlobalListPriceTablesHeaders.Count == 0)
                 LoadPriceTablesHeaders();
-            list.AddRange(_headers ?? new List<PriceTable>());
+            list.AddRange(GlobalVars.GlobalListPriceTablesHeaders);
             return list;
         }
 
@@ -315,21 +312,21 @@ namespace RalnoRa.Business
             return GetAllPriceTableHeadersList(false).Where(t => t.PriceTableType == PriceTableType.Absolute).ToList();
         }
 
-        /// <summary>(Re)reads every table header.</summary>
+        /// <summary>(Re)reads every table header into the list the price tables screen shows.</summary>
         public void LoadPriceTablesHeaders()
         {
-            _headers = new PriceTableProvider(_currentDb).GetAll() ?? new List<PriceTable>();
+            GlobalVars.GlobalListPriceTablesHeaders = new PriceTableProvider(_currentDb).GetAll() ?? new List<PriceTable>();
         }
 
         /// <summary>Loads, with their lines, the tables valid today into the active list (replacing what it held).</summary>
         public void LoadActivePriceTables()
         {
-            if (_headers == null)
+            if (GlobalVars.GlobalListPriceTablesHeaders.Count == 0)
                 LoadPriceTablesHeaders();
 
             DateTime date = (DateSource ?? DefaultDate)();
             var active = new List<PriceTable>();
-            foreach (var header in _headers.Where(t => IsValidOn(t, date)))
+            foreach (var header in GlobalVars.GlobalListPriceTablesHeaders.Where(t => IsValidOn(t, date)))
             {
                 LoadPriceTableItems(header);
                 active.Add(header);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DalnoTo;
 using Enterprise.Tests.Core;
 using Gtk;
 using RalnoRa.Entities;
@@ -306,6 +307,30 @@ namespace Enterprise.Tests.XRest
             TerminalBE terminal = new RalnoRa.Data.TerminalProvider().Get(1);
             Assert.True(terminal.Description == "Bar", string.Join("|", _messages));
             Assert.Equal(1, terminal.DefaultWarehouseId);
+        }
+
+        /// <summary>
+        /// The price tables screen (ItemPriceTableUI, in the configuration menu behind its licence module) lists the
+        /// table its New saved at 10 %, which is chosen again to edit and then deleted from the list.
+        /// </summary>
+        [Fact]
+        public void PriceTableSavedOnItsScreenIsListedToBeChosenAgain()
+        {
+            var screen = new ItemPriceTableUI(StartPos());
+            var list = Field<DataGridList<PriceTable>>(screen, "grid");
+            XDctrButtonWT Button(RalnoRa.Utils.ButtonType type) => Widgets(screen).OfType<XDctrButtonWT>().Single(b => b.ButtonType == type);
+            Button(RalnoRa.Utils.ButtonType.NewForm).Click();
+            var form = Window.ListToplevels().OfType<ItemPriceTableConfigUI>().Single();
+            Field<Entry>(form, "entryDescription").Text = "Staff";
+            Field<Entry>(form, "entryDiscount1").Text = "10";
+            form.FormButtonOK.Click();
+
+            Assert.Equal("Staff", Assert.Single(list.DocumentList).Description);
+            list.SelectedRow = 0;
+            Button(RalnoRa.Utils.ButtonType.EditForm).Click();
+            Assert.Equal(10m, Field<PriceTable>(Window.ListToplevels().OfType<ItemPriceTableConfigUI>().Single(w => w.Visible), "_priceTable").Discount1);
+            Button(RalnoRa.Utils.ButtonType.DeleteForm).Click();
+            Assert.Empty(list.DocumentList);
         }
 
         /// <summary>
