@@ -13,6 +13,11 @@ namespace XRest
     public class XDButton : EventBox
     {
         public XDButton(string imagePath, int width, int height, Position imagePosition, bool keepImageProportions)
+            : this(imagePath, width, height, imagePosition, keepImageProportions, true)
+        {
+        }
+
+        private XDButton(string imagePath, int width, int height, Position imagePosition, bool keepImageProportions, bool withTexts)
         {
             WidthRequest = width;
             HeightRequest = height;
@@ -28,9 +33,12 @@ namespace XRest
             texts.PackStart(amount, true, true, 0);
 
             Image image = null;
-            if (!string.IsNullOrEmpty(imagePath))
+            // Above or below the texts, the image has the height they leave (their lines, the border of 4 and the spacing
+            // of 2); a button of its image alone gives it the whole height.
+            texts.ShowAll();
+            int side = System.Math.Min(width, height - (withTexts && (imagePosition == Position.Top || imagePosition == Position.Bottom) ? texts.SizeRequest().Height + 10 : 0));
+            if (!string.IsNullOrEmpty(imagePath) && side > 0)
             {
-                int side = System.Math.Min(width, height);
                 image = keepImageProportions ? GTKViewUtils.GenerateImageNotStretch(imagePath, side, side) : GTKViewUtils.GenerateImage(imagePath, side, side);
             }
 
@@ -47,7 +55,7 @@ namespace XRest
 
         /// <summary>A button that shows only its image.</summary>
         public XDButton(string imagePath, int width, int height, bool keepImageProportions)
-            : this(imagePath, width, height, Position.Top, keepImageProportions)
+            : this(imagePath, width, height, Position.Top, keepImageProportions, false)
         {
         }
 

@@ -975,7 +975,8 @@ namespace XRest
 
         /// <summary>
         /// The kinds the screens name beside the ones drawn above, each drawn as the drawn kind of the same
-        /// purpose (a Close as Exit, an OK or Accept as Ok, ...); every other kind is drawn as itself.
+        /// purpose (a Close as Exit, an OK or Accept as Ok, a question's Yes and No as Ok and Cancel, whose captions are
+        /// the phrases of yes and no, a plain Normal button as its caption alone, ...); every other kind is drawn as itself.
         /// </summary>
         private static ButtonType DrawnAs(ButtonType type)
         {
@@ -984,12 +985,17 @@ namespace XRest
                 ButtonType.Close or ButtonType.CloseButton or ButtonType.CloseProcess or ButtonType.ButtonExit or ButtonType.BtnExit or ButtonType.EXIT or ButtonType.exit or ButtonType.ExitWindow
                     or ButtonType.XButtonExit or ButtonType.XDctrButtonExitWT or ButtonType.Quit or ButtonType.CCbtnClose or ButtonType.closeWindow25 or ButtonType.WT008_DialogButtonClose => ButtonType.Exit,
                 ButtonType.OK or ButtonType.ok or ButtonType.OkSm or ButtonType.WT1_DialogButtonOk or ButtonType.Accept or ButtonType.AcceptProcess or ButtonType.Confirm or ButtonType.Confirmation
-                    or ButtonType.btConfirm or ButtonType.Cash => ButtonType.Ok,
-                ButtonType.CANCEL or ButtonType.cancel or ButtonType.Cancelar or ButtonType.CancelSm or ButtonType.SmallCancel or ButtonType.CancelModal or ButtonType.MenuCancelA => ButtonType.Cancel,
+                    or ButtonType.btConfirm or ButtonType.Cash or ButtonType.Yes => ButtonType.Ok,
+                ButtonType.CANCEL or ButtonType.cancel or ButtonType.Cancelar or ButtonType.CancelSm or ButtonType.SmallCancel or ButtonType.CancelModal or ButtonType.MenuCancelA
+                    or ButtonType.No => ButtonType.Cancel,
+                ButtonType.BlueColor => ButtonType.OkButton,
                 ButtonType.ButtonSave or ButtonType.SaveButton or ButtonType.SAVE => ButtonType.Save,
-                ButtonType.ButtonRemove or ButtonType.DeleteButton or ButtonType.DELETE or ButtonType.Del or ButtonType.XDDelete or ButtonType.DeleteForm or ButtonType.EliminateProcess => ButtonType.Delete,
+                ButtonType.ButtonRemove or ButtonType.DeleteButton or ButtonType.DELETE or ButtonType.Del or ButtonType.XDDelete or ButtonType.DeleteForm or ButtonType.EliminateProcess
+                    or ButtonType.EliminateWithMessage => ButtonType.Delete,
                 ButtonType.REMOVE or ButtonType.remove => ButtonType.Remove,
-                ButtonType.ADD or ButtonType.add or ButtonType.FormAdd => ButtonType.Add,
+                ButtonType.ADD or ButtonType.add or ButtonType.FormAdd or ButtonType.DelegateProcess => ButtonType.Add,
+                ButtonType.GridColumnsConfig => ButtonType.Config,
+                ButtonType.Normal => ButtonType.Empty,
                 ButtonType.NewForm => ButtonType.New,
                 ButtonType.EditButton or ButtonType.EditForm => ButtonType.Edit,
                 ButtonType.KeyBoard or ButtonType.KEYBOARD or ButtonType.keyboard or ButtonType.ButtonKeyboard or ButtonType.KeyboardButton or ButtonType.XButtonKeyboard or ButtonType.WT020_Button_keyboard

@@ -27,6 +27,7 @@ namespace Enterprise.Tests.XRest
         private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile, Constant.PathXml, Constant.PathServerDatabase, Constant.PathDocLayout };
         private readonly List<RalnoRa.Entities.XConfigDocumentsPrintersBE> _printers = GlobalVars.GlobalListPrintersFCONTA;
         private readonly List<string> _messages = new List<string>();
+        private readonly List<string> _unreadable = new List<string>();
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private uint _answering;
         private string[] _amounts;
@@ -267,7 +268,11 @@ namespace Enterprise.Tests.XRest
             {
                 _answered.Add(window);
                 if (window is PaymentWT payment)
-                    Later(() => PayInCash(payment, _amounts[0]));
+                    Later(() =>
+                    {
+                        _unreadable.AddRange(Unreadable(payment));
+                        PayInCash(payment, _amounts[0]);
+                    });
                 else if (window is FileChooserDialog save)
                     Later(() =>
                     {
@@ -287,6 +292,7 @@ namespace Enterprise.Tests.XRest
                     {
                         List<Widget> widgets = Widgets(window);
                         _messages.Add(widgets.OfType<Label>().Select(l => l.Text).Last(t => !string.IsNullOrEmpty(t)));
+                        _unreadable.AddRange(Unreadable(window));
                         widgets.OfType<XDctrButtonWT>().First().Click();
                     });
             }

@@ -14,7 +14,7 @@ namespace Enterprise.Tests.XRest
     /// <summary>
     /// The sale panel's everyday functions pressed as buttons (ItemsSelectionWT.ButtonClicked) on table 1 with items A
     /// (10.00) and B (5.00): a line's quantity and price typed on the keypad, the bill split in two (equally, by quantity
-    /// paid in cash, by quantity on the customer's account) and an invoice printed again.
+    /// paid in cash, by quantity on the customer's account) and an invoice printed again; the buttons of the screens it opens.
     /// </summary>
     public partial class PosSaleJobTests
     {
@@ -186,6 +186,40 @@ namespace Enterprise.Tests.XRest
             foreach (char digit in digits)
                 widgets.OfType<KeyBoardButton>().First(b => b.Caracter == digit.ToString()).Click();
             widgets.OfType<KeyBoardButton>().First(b => b.Caracter == "Enter").Click();
+        }
+
+        /// <summary>
+        /// The buttons of the screens the sale panel opens show what they are (issue 60): a question's Yes and No, the
+        /// delivery screen's client buttons, TOTDIA's grid columns, the cancel screen's OK, the customers screen's image
+        /// buttons and the adds of its pages, the payment window's tiles. None is left an empty box or squeezed.
+        /// </summary>
+        [Fact]
+        public void SalePanelScreensDrawTheirButtons()
+        {
+            PosWindow main = TableWithTwoItems();
+            foreach (string function in new[] { "DELIVERY_NOVO", "TOTDIA", "ANULADOC" })
+                Press(main, function);
+            List<Window> open = Window.ListToplevels().Where(w => w.Visible && w.TransientFor == main).ToList();
+            var screens = new List<Widget> { new CustomerUI(main), open.OfType<TotalInvoicesDG>().Single(), open.OfType<CancelDocumentsUI>().Single(),
+                (Widget)typeof(DeliveryUI).GetField("uscClient", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(open.OfType<DeliveryUI>().Single()) };
+            MessageDG.ShowQuestionYesNo(main, "", "?");
+            _amounts = new[] { "20" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+            List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).ToList();
+            Assert.True(unreadable.Count == 0, string.Join("\n", unreadable));
+        }
+
+        /// <summary>
+        /// The buttons of the screen (on every page of its notebooks) that show nothing: an XDctrButtonWT with neither a
+        /// caption nor an image in it, a payment tile whose image leaves its texts no room.
+        /// </summary>
+        private static IEnumerable<string> Unreadable(Widget screen)
+        {
+            List<Widget> widgets = Widgets(screen).Concat(Widgets(screen).OfType<NotebookXD>().SelectMany(n => n.Tabs).SelectMany(t => Widgets(t.TabContent))).ToList();
+            return widgets.OfType<XDctrButtonWT>().Where(b => b.Visible && !Widgets(b).Any(w => w is Label l && l.Text.Trim() != "" || w is Image i && i.Pixbuf != null))
+                .Select(b => screen.GetType().Name + " " + b.Name + " " + b.ButtonType)
+                .Concat(widgets.OfType<XDButton>().Where(t => t.PaymentType != null && t.Child.SizeRequest().Height > t.HeightRequest).Select(t => screen.GetType().Name + " " + t.LabelText.Text))
+                .Distinct();
         }
 
         private static void Press(PosWindow main, string function)
