@@ -975,7 +975,7 @@ namespace XRest
 
         /// <summary>
         /// The kinds the screens name beside the ones drawn above, each drawn as the drawn kind of the same
-        /// purpose (a Close as Exit, an OK or Accept as Ok, a question's Yes and No as Ok and Cancel, whose captions are
+        /// purpose (a Close as Exit, an OK or Accept as OkButton, a question's Yes and No as Ok and Cancel, whose captions are
         /// the phrases of yes and no, a plain Normal button as its caption alone, ...); every other kind is drawn as itself.
         /// </summary>
         private static ButtonType DrawnAs(ButtonType type)
@@ -985,10 +985,10 @@ namespace XRest
                 ButtonType.Close or ButtonType.CloseButton or ButtonType.CloseProcess or ButtonType.ButtonExit or ButtonType.BtnExit or ButtonType.EXIT or ButtonType.exit or ButtonType.ExitWindow
                     or ButtonType.XButtonExit or ButtonType.XDctrButtonExitWT or ButtonType.Quit or ButtonType.CCbtnClose or ButtonType.closeWindow25 or ButtonType.WT008_DialogButtonClose => ButtonType.Exit,
                 ButtonType.OK or ButtonType.ok or ButtonType.OkSm or ButtonType.WT1_DialogButtonOk or ButtonType.Accept or ButtonType.AcceptProcess or ButtonType.Confirm or ButtonType.Confirmation
-                    or ButtonType.btConfirm or ButtonType.Cash or ButtonType.Yes => ButtonType.Ok,
+                    or ButtonType.btConfirm or ButtonType.Cash or ButtonType.BlueColor => ButtonType.OkButton,
+                ButtonType.Yes => ButtonType.Ok,
                 ButtonType.CANCEL or ButtonType.cancel or ButtonType.Cancelar or ButtonType.CancelSm or ButtonType.SmallCancel or ButtonType.CancelModal or ButtonType.MenuCancelA
                     or ButtonType.No => ButtonType.Cancel,
-                ButtonType.BlueColor => ButtonType.OkButton,
                 ButtonType.ButtonSave or ButtonType.SaveButton or ButtonType.SAVE => ButtonType.Save,
                 ButtonType.ButtonRemove or ButtonType.DeleteButton or ButtonType.DELETE or ButtonType.Del or ButtonType.XDDelete or ButtonType.DeleteForm or ButtonType.EliminateProcess
                     or ButtonType.EliminateWithMessage => ButtonType.Delete,

@@ -67,7 +67,7 @@ namespace Enterprise.Tests.XRest
                 Assert.Equal(Localization.Language.Translate(28), Caption(Field<XDctrButtonWT>(users, "btDelete")));
                 Assert.Equal(Localization.Language.Translate(37), Caption(Field<XDctrButtonWT>(users, "btClose")));
                 Assert.Equal(Localization.Language.Translate(31), Caption(Field<XDctrButtonWT>(users, "btSave")));
-                Assert.Equal(Localization.Language.Translate(22), Caption(Field<XDctrButtonWT>(password, "_btOk")));
+                Assert.Equal(Localization.Language.Translate(20), Caption(Field<XDctrButtonWT>(password, "_btOk")));
             }
             finally
             {
