@@ -190,8 +190,9 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// The buttons of the screens the sale panel opens show what they are (issue 60): a question's Yes and No, the
-        /// delivery screen's client buttons, TOTDIA's grid columns, the cancel screen's OK, the customers screen's image
-        /// buttons and the adds of its pages, the payment window's tiles. None is left an empty box or squeezed.
+        /// delivery screen's (its client tab's, its back and edit buttons), TOTDIA's grid columns, the cancel screen's OK,
+        /// the customers screen's image buttons and the adds of its pages, the payment window's tiles. None is left an
+        /// empty box or squeezed.
         /// </summary>
         [Fact]
         public void SalePanelScreensDrawTheirButtons()
@@ -201,7 +202,7 @@ namespace Enterprise.Tests.XRest
                 Press(main, function);
             List<Window> open = Window.ListToplevels().Where(w => w.Visible && w.TransientFor == main).ToList();
             var screens = new List<Widget> { new CustomerUI(main), open.OfType<TotalInvoicesDG>().Single(), open.OfType<CancelDocumentsUI>().Single(),
-                (Widget)typeof(DeliveryUI).GetField("uscClient", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(open.OfType<DeliveryUI>().Single()) };
+                open.OfType<DeliveryUI>().Single() };
             MessageDG.ShowQuestionYesNo(main, "", "?");
             _amounts = new[] { "20" };
             main.itemsSelectionWT.MULTIPAYMENT();
