@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using RalnoRa.Framework;
 using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
+using RalnoRa.GC.Views.Helpers;
 
 namespace RalnoRa.GC.Views
 {
@@ -24,57 +25,9 @@ namespace RalnoRa.GC.Views
             DataContext = _viewModel;
 
             SalesDocumentPresenter presenter = _viewModel.PresenterRetail;
-            presenter.DocumentStatusReasonRequest += new EventHandler<DocumentStatusReasonRequestEventArgs>(_presenter_DocumentStatusReasonRequest);
-            presenter.DocumentPaymentDetailsRequest += new EventHandler<DocumentPaymentDetailsRequestEventArgs>(_presenter_DocumentPaymentDetailsRequest);
-            presenter.DocumentReferenceDetailsRequest += new EventHandler<DocumentReferenceRequestEventArgs>(_presenter_DocumentReferenceDetailsRequest);
-        }
-
-        // Request the document reference.
-        private void _presenter_DocumentReferenceDetailsRequest(object sender, DocumentReferenceRequestEventArgs e)
-        {
-            SalesDocumentPresenter presenter = _viewModel.PresenterRetail;
-            DocumentReferenceViewModel documentReferenceModel = new DocumentReferenceViewModel(e.Action, presenter, e.OriginDocument);
-            DocumentReferenceView viewDocumentReference = new DocumentReferenceView(documentReferenceModel);
-
-            // Credit notes ("NC") open the reference dialog with converter option 2.
-            if (presenter.CurrentDocument?.InvoiceType?.Equals("NC") == true)
-            {
-                documentReferenceModel.SalesmanDocConverterOption = 2;
-            }
-
-            e.Handled = viewDocumentReference.ShowDialog() == true;
-            e.NewDetails = documentReferenceModel.AddedDetailsList;
-            e.NewDocumentType = documentReferenceModel.CurrentDocumentType;
-            e.NewDocumentSeries = documentReferenceModel.CurrentDocumentSerie;
-        }
-
-        // Request the document payment details.
-        private void _presenter_DocumentPaymentDetailsRequest(object sender, DocumentPaymentDetailsRequestEventArgs e)
-        {
-            PaymentDetailsViewModel viewModel = new PaymentDetailsViewModel(_viewModel.Model);
-            viewModel.SelectedCurrency = _viewModel.Model.Currency;
-            viewModel.PhoneNumber = _viewModel.Model.Entity.MobilePhone1;
-
-            PaymentDetailsView view = new PaymentDetailsView(viewModel);
-
-            if (view.ShowDialog() == true)
-            {
-                e.Handled = true;
-                e.PaymentDetails = viewModel.PaymentDetailsList;
-                e.ViewModel = viewModel;
-            }
-        }
-
-        // Request the status description/reason.
-        private void _presenter_DocumentStatusReasonRequest(object sender, DocumentStatusReasonRequestEventArgs e)
-        {
-            TextRequestView textRequest = new TextRequestView(RalnoRa.Utils.Localization.Language.Translate(33865), RalnoRa.Utils.Localization.Language.Translate(33866), null, e.TextMaxLength, Window.GetWindow(this));
-
-            if (textRequest.ShowDialog() == true)
-            {
-                e.Handled = true;
-                e.StatusReason = textRequest.Text;
-            }
+            presenter.DocumentStatusReasonRequest += (sender, e) => SalesViewHelper.HandleStatusReason(e, Window.GetWindow(this));
+            presenter.DocumentPaymentDetailsRequest += (sender, e) => SalesViewHelper.HandlePaymentDetails(e, _viewModel);
+            presenter.DocumentReferenceDetailsRequest += (sender, e) => SalesViewHelper.HandleDocumentReference(e, _viewModel.PresenterRetail);
         }
 
         #region IView

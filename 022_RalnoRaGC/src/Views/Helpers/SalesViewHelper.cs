@@ -5,6 +5,7 @@ using DevExpress.Xpf.Core;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.GC.Core.Presenter;
+using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.GC.Views.CustomControls;
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
@@ -117,5 +118,53 @@ namespace RalnoRa.GC.Views.Helpers
             e.DisplayText = "-" + e.DisplayText;
         }
 
+        // Request the document reference (the point of sale's and the sales document's presenters).
+        public static void HandleDocumentReference(DocumentReferenceRequestEventArgs e, SalesDocumentPresenter presenter)
+        {
+            DocumentReferenceViewModel documentReferenceModel = new DocumentReferenceViewModel(e.Action, presenter, e.OriginDocument);
+            DocumentReferenceView viewDocumentReference = new DocumentReferenceView(documentReferenceModel);
+
+            // Credit notes ("NC") open the reference dialog with converter option 2.
+            if (presenter.CurrentDocument?.InvoiceType?.Equals("NC") == true)
+            {
+                documentReferenceModel.SalesmanDocConverterOption = 2;
+            }
+
+            // The selections are copied back even when the dialog is cancelled; Handled tells the
+            // caller whether to use them.
+            e.Handled = viewDocumentReference.ShowDialog() == true;
+            e.NewDetails = documentReferenceModel.AddedDetailsList;
+            e.NewDocumentType = documentReferenceModel.CurrentDocumentType;
+            e.NewDocumentSeries = documentReferenceModel.CurrentDocumentSerie;
+        }
+
+        // Request the document payment details.
+        public static void HandlePaymentDetails(DocumentPaymentDetailsRequestEventArgs e, SalesDocumentViewModel document)
+        {
+            PaymentDetailsViewModel viewModel = new PaymentDetailsViewModel(document.Model);
+            viewModel.SelectedCurrency = document.Model.Currency;
+            viewModel.PhoneNumber = document.Model.Entity.MobilePhone1;
+
+            PaymentDetailsView view = new PaymentDetailsView(viewModel);
+
+            if (view.ShowDialog() == true)
+            {
+                e.Handled = true;
+                e.PaymentDetails = viewModel.PaymentDetailsList;
+                e.ViewModel = viewModel;
+            }
+        }
+
+        // Request the status description/reason.
+        public static void HandleStatusReason(DocumentStatusReasonRequestEventArgs e, Window owner)
+        {
+            TextRequestView textRequest = new TextRequestView(RalnoRa.Utils.Localization.Language.Translate(33865), RalnoRa.Utils.Localization.Language.Translate(33866), null, e.TextMaxLength, owner);
+
+            if (textRequest.ShowDialog() == true)
+            {
+                e.Handled = true;
+                e.StatusReason = textRequest.Text;
+            }
+        }
     }
 }

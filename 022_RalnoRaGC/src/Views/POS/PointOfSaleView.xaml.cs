@@ -611,50 +611,19 @@ namespace RalnoRa.GC.Views.POS
         // Request the document reference.
         private void _presenter_DocumentReferenceDetailsRequest(object sender, DocumentReferenceRequestEventArgs e)
         {
-            DocumentReferenceViewModel documentReferenceModel = new DocumentReferenceViewModel(e.Action, _presenter, e.OriginDocument);
-            DocumentReferenceView viewDocumentReference = new DocumentReferenceView(documentReferenceModel);
-
-            // Credit notes ("NC") open the reference dialog with converter option 2.
-            if (_presenter.CurrentDocument?.InvoiceType?.Equals("NC") == true)
-            {
-                documentReferenceModel.SalesmanDocConverterOption = 2;
-            }
-
-            // The selections are copied back even when the dialog is cancelled; Handled tells the
-            // caller whether to use them.
-            e.Handled = viewDocumentReference.ShowDialog() == true;
-            e.NewDetails = documentReferenceModel.AddedDetailsList;
-            e.NewDocumentType = documentReferenceModel.CurrentDocumentType;
-            e.NewDocumentSeries = documentReferenceModel.CurrentDocumentSerie;
+            SalesViewHelper.HandleDocumentReference(e, _presenter);
         }
 
         // Request the document payment details.
         private void _presenter_DocumentPaymentDetailsRequest(object sender, DocumentPaymentDetailsRequestEventArgs e)
         {
-            RalnoRa.GC.Core.ViewModel.PaymentDetailsViewModel viewModel = new PaymentDetailsViewModel(_viewModel.Model);
-            viewModel.SelectedCurrency = _viewModel.Model.Currency;
-            viewModel.PhoneNumber = _viewModel.Model.Entity.MobilePhone1;
-
-            PaymentDetailsView view = new PaymentDetailsView(viewModel);
-
-            if (view.ShowDialog() == true)
-            {
-                e.Handled = true;
-                e.PaymentDetails = viewModel.PaymentDetailsList;
-                e.ViewModel = viewModel;
-            }
+            SalesViewHelper.HandlePaymentDetails(e, _viewModel);
         }
 
         // Request the status description/reason.
         private void _presenter_DocumentStatusReasonRequest(object sender, DocumentStatusReasonRequestEventArgs e)
         {
-            TextRequestView textRequest = new TextRequestView(RalnoRa.Utils.Localization.Language.Translate(33865), RalnoRa.Utils.Localization.Language.Translate(33866), null, e.TextMaxLength, this);
-
-            if (textRequest.ShowDialog() == true)
-            {
-                e.Handled = true;
-                e.StatusReason = textRequest.Text;
-            }
+            SalesViewHelper.HandleStatusReason(e, this);
         }
 
         /// <summary>
