@@ -51,6 +51,9 @@ namespace XRest
 		{
 			LoadTranslateLangConfig();
 			LoadGlobalDicEmailVars();
+			LoadGlobalDicReports();
+			LoadGlobalBarcodeMasksList();
+			LoadGlobalListReasonsCancellation();
 			SetLicenseBrazil();
 			LoadServiceTaxValue();
 			LoadDeliveryData();

@@ -207,6 +207,25 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// On a terminal that reads codes directly, codes typed on the sale panel as the keyboard reader hands them on
+        /// (its CommandReceiver): item A's code adds A to the table (25.00), an unknown code is refused with message 44528.
+        /// </summary>
+        [Fact]
+        public void CodeTypedOnTheSalePanelAddsItsItem()
+        {
+            _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DirectBarcode = 1;");
+            PosWindow main = TableWithTwoItems();
+            main.commandReceiver.ProcessStringCode("A");
+            main.commandReceiver.ProcessStringCode("ZZ9");
+
+            for (int wait = 0; wait < 50 && _messages.Count == 0; wait++, System.Threading.Thread.Sleep(100))
+                while (Application.EventsPending())
+                    Application.RunIteration();
+            Assert.Equal(25m, main.itemsSelectionWT.documentController.VirtualTotal);
+            Assert.Equal(new[] { Localization.Language.Translate(44528) }, _messages);
+        }
+
+        /// <summary>
         /// The day's documents (TOTDIA, pressed on the sale panel) after the bill is paid, exported from their list as
         /// its Export button and the chooser's PDF button export them: the file chosen in the save dialog is written, and
         /// the POS says so.
