@@ -499,6 +499,51 @@ namespace RalnoRa.Data
         #region "Read Section"
 
         /// <summary>
+        /// Fills every result set of the command into the DataSet (Table, Table1, ...) as
+        /// SqliteDataAdapter.Fill does, except that a column the reader gives as whole numbers is
+        /// Double when a later row holds a decimal one: SQLite types a computed column (a CAST AS
+        /// DECIMAL, a SUM) by each row's value, and the adapter took the first row's type for the whole
+        /// column, so after a whole 0 a declared 40.8 was stored as 41.
+        /// </summary>
+        private static void FillDataSet(SqliteCommand cmd, DataSet ds)
+        {
+            using (SqliteDataReader reader = cmd.ExecuteReader())
+            {
+                do
+                {
+                    if (reader.FieldCount == 0)
+                        continue;
+                    var types = new Type[reader.FieldCount];
+                    for (int i = 0; i < types.Length; i++)
+                        types[i] = reader.GetFieldType(i);
+                    var rows = new List<object[]>();
+                    while (reader.Read())
+                    {
+                        var values = new object[types.Length];
+                        reader.GetValues(values);
+                        rows.Add(values);
+                        for (int i = 0; i < types.Length; i++)
+                            if (types[i] == typeof(long) && values[i] is double)
+                                types[i] = typeof(double);
+                    }
+                    DataTable table = ds.Tables.Add(ds.Tables.Count == 0 ? "Table" : "Table" + ds.Tables.Count);
+                    for (int i = 0; i < types.Length; i++)
+                    {
+                        string name = reader.GetName(i);
+                        for (int n = 1; table.Columns.Contains(name); n++)
+                            name = reader.GetName(i) + n;
+                        table.Columns.Add(name, types[i]);
+                    }
+                    table.BeginLoadData();
+                    foreach (object[] values in rows)
+                        table.LoadDataRow(values, true);
+                    table.EndLoadData();
+                }
+                while (reader.NextResult());
+            }
+        }
+
+        /// <summary>
         /// Fills every result set of the command into one DataSet. Errors are logged and rethrown.
         /// </summary>
         private DataSet getDataSet(SqliteCommand cmd)
@@ -507,8 +552,7 @@ namespace RalnoRa.Data
 
             try
             {
-                var adapter = new SqliteDataAdapter(cmd);
-                adapter.Fill(ds);
+                FillDataSet(cmd, ds);
                 return ds;
             }
             catch (Exception ex)
@@ -563,8 +607,7 @@ namespace RalnoRa.Data
             DataSet ds = new DataSet();
             try
             {
-                var adapter = new SqliteDataAdapter(cmd);
-                adapter.Fill(ds);
+                FillDataSet(cmd, ds);
                 if (ds.Tables.Count > 0)
                 {
                     return ds.Tables[0];
@@ -677,9 +720,7 @@ namespace RalnoRa.Data
 
             try
             {
-                var adapter = new SqliteDataAdapter(cmd);
-
-                adapter.Fill(ds);
+                FillDataSet(cmd, ds);
                 if (ds.Tables.Count > 0)
                 {
                     if (ds.Tables[0].Rows.Count > 0)

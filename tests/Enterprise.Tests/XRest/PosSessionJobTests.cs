@@ -102,9 +102,9 @@ namespace Enterprise.Tests.XRest
         /// typed over its working capital; its cash in (2) and cash out (3) move 15.00 in and 5.00 out; a bill of 10.80
         /// (5.90 + 4.90) is paid to it in cash (20.00 given); its closing (5) declares the cash counted. The ledger holds the opening
         /// of 60.00, the sale of 10.80 and the closing of the session's balance, 80.80; the closed session keeps that
-        /// balance and, under its own key, the 80.00 declared in cash, both of which the day's cashier reports give; the
+        /// balance and, under its own key, the 80.80 declared in cash, both of which the day's cashier reports give; the
         /// movements report names each movement as the ledger holds it, with its cents. The closing ticket (a session
-        /// without receipts) is printed on the terminal's CAIXAFECHO printer with the session's movements.
+        /// without receipts) is printed on the terminal's CAIXAFECHO printer with the session's movements and its cash declared, with its cents.
         /// </summary>
         [Fact]
         public void CashierSessionWithMovementsAndACashSaleIsClosedWithItsTotals()
@@ -112,7 +112,7 @@ namespace Enterprise.Tests.XRest
             SaveCashier();
             // The terminal's bills are invoice-receipts (type 3, FR, of a new database).
             _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultDocumentTypeId = 3; UPDATE Items SET RetailPrice1 = 5.9 WHERE KeyId = 'A'; UPDATE Items SET RetailPrice1 = 4.9 WHERE KeyId = 'B';");
-            string ticket = PosSaleJobTests.FilePrinter(_pages + "/", "CAIXAFECHO", PrinterUtils.GetPrinterCode(1, "CAIXAFECHO"), "<<DBVAL=BEGIN>>\n[#Amount,10]\n<<DBVAL=END>>\n");
+            string ticket = PosSaleJobTests.FilePrinter(_pages + "/", "CAIXAFECHO", PrinterUtils.GetPrinterCode(1, "CAIXAFECHO"), "<<DBVAL=BEGIN>>\n[#Amount,10]\n<<DBVAL=END>>\n<<DBVAL=BEGIN>>\nDeclared [#Declared,10]\n<<DBVAL=END>>\n");
             PosWindow main = StartPos();
             CashierFunction cashier = main.InjectedFunctions.Select(f => f.Value).OfType<CashierFunction>().Single();
             Assert.True(cashier.GetFunctionProperties().CanExecute());
@@ -141,7 +141,7 @@ namespace Enterprise.Tests.XRest
             cashier.ExecuteFunction(ItemsSelectionWT.GetInstance(), "5");
             CashierClosingUI closing = Window.ListToplevels().OfType<CashierClosingUI>().Single(w => w.Visible);
             Widgets(closing).OfType<ComboBoxXD>().First().Active = 0;
-            Widgets(closing).OfType<EntryXD>().First(e => e.Sensitive && e.IsEditable).Text = "80";
+            Widgets(closing).OfType<EntryXD>().First(e => e.Sensitive && e.IsEditable).Text = 80.8m.ToString("N2");
             closing.FormButtonOK.Click();
 
             Assert.False(sessions.IsOpenCashier(1), string.Join("|", _messages));
@@ -150,10 +150,13 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(10.8m, Ledger(CashierMovementType.sales));
             Assert.Equal(80.8m, Ledger(CashierMovementType.Closing));
             Assert.Equal(80.8m, sessions.Get(session.Guid).Balance);
-            Assert.Contains("     10.80", PosSaleJobTests.Printed(ticket));
-            Assert.Equal(80m, new RalnoRa.Data.CashierAccountSessionDeclarationProvider().GetTotalDeclaredInSessionByPaymentGroup(session.Guid, PaymentTypeGroup.Cash));
+            string printed = PosSaleJobTests.Printed(ticket);
+            Assert.Contains("     10.80", printed);
+            // The session's conference: the cash declared, with its cents (SQLite gives the column's first row, no declaration, as a whole 0).
+            Assert.Contains("Declared      80.80", printed);
+            Assert.Equal(80.8m, new RalnoRa.Data.CashierAccountSessionDeclarationProvider().GetTotalDeclaredInSessionByPaymentGroup(session.Guid, PaymentTypeGroup.Cash));
             // The day's cashier reports: the cash of the session against its declaration, and the movements one by one.
-            System.Data.DataRow cash = Report(new TotalCashierByPaymentTypeSyvoVan()).Single(r => Convert.ToDecimal(r["Declared"]) == 80m);
+            System.Data.DataRow cash = Report(new TotalCashierByPaymentTypeSyvoVan()).Single(r => Convert.ToDecimal(r["Declared"]) == 80.8m);
             Assert.Equal(80.8m, Convert.ToDecimal(cash["Sales"]));
             var movements = new[] { (CashierMovementType.Opening, 60m), (CashierMovementType.Inlet, 15m), (CashierMovementType.Outlet, -5m), (CashierMovementType.sales, 10.8m) };
             Assert.Equal(movements.Select(m => m.Item1.GetEnumDisplayName() + " " + m.Item2.ToString("0.00")),
