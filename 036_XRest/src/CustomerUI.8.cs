@@ -235,7 +235,7 @@ namespace XRest {
 			// to update mode.
 			dataGridTasks.RowActivated += new RowActivatedHandler(OnDataGridTaskClick);
 			Gtk.HBox buttonBox1 = new HBox();
-			XDctrButtonWT btnDetails = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Details);
+			XDctrButtonWT btnDetails = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
 			btnDetails.HeightRequest = (RalnoRa.Utils.ViewUtils.scaleHeight(40));
 			btnDetails.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler(((XDctrButtonWT a) => {
 				new KeyboardWT(_taskwindow, ref entryTaskName, false);

@@ -1861,7 +1861,7 @@ namespace XRest
 			this.btnRemoveEcoTax.WidthRequest = 200;
 			this.btnRemoveEcoTax.Sensitive = false;
 			this.btnRemoveEcoTax.Clicked += OnButtonRemoveEcoTaxClicked;
-			this.btnEditEcoTax = new XDctrButtonWT (ButtonType.Update);
+			this.btnEditEcoTax = new XDctrButtonWT (ButtonType.Edit);
 			this.btnEditEcoTax.WidthRequest = 200;
 			this.btnEditEcoTax.Sensitive = false;
 			this.btnEditEcoTax.Clicked += OnButtonEditEcoTaxClicked;

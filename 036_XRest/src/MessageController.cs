@@ -625,7 +625,8 @@ namespace XRest
 			fixGeneral.Put(buttonNo, ViewUtils.scale(170), ViewUtils.scaleHeight(220) ); 
 			buttonNo.Clicked += ButtonNo_Click;
 
-			XDctrButtonWT buttonCancel = new XDctrButtonWT(ButtonType.Cancel);
+			// No is drawn as the Cancel kind (phrase 23, no); the third answer is the form's cancel (phrase 21).
+			XDctrButtonWT buttonCancel = new XDctrButtonWT(ButtonType.CancelButton);
 			buttonCancel.CanFocus = false;
 			buttonCancel.HeightRequest = ViewUtils.scaleHeight(45);
 			buttonCancel.WidthRequest = ViewUtils.scale(150);

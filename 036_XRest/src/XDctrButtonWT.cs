@@ -985,24 +985,27 @@ namespace XRest
                 ButtonType.Close or ButtonType.CloseButton or ButtonType.CloseProcess or ButtonType.ButtonExit or ButtonType.BtnExit or ButtonType.EXIT or ButtonType.exit or ButtonType.ExitWindow
                     or ButtonType.XButtonExit or ButtonType.XDctrButtonExitWT or ButtonType.Quit or ButtonType.CCbtnClose or ButtonType.closeWindow25 or ButtonType.WT008_DialogButtonClose => ButtonType.Exit,
                 ButtonType.OK or ButtonType.ok or ButtonType.OkSm or ButtonType.WT1_DialogButtonOk or ButtonType.Accept or ButtonType.AcceptProcess or ButtonType.Confirm or ButtonType.Confirmation
-                    or ButtonType.btConfirm or ButtonType.Cash or ButtonType.BlueColor or ButtonType.Selection => ButtonType.OkButton,
+                    or ButtonType.btConfirm or ButtonType.Cash or ButtonType.BlueColor or ButtonType.Selection or ButtonType.Apply => ButtonType.OkButton,
                 ButtonType.Yes => ButtonType.Ok,
                 ButtonType.CANCEL or ButtonType.cancel or ButtonType.Cancelar or ButtonType.CancelSm or ButtonType.SmallCancel or ButtonType.CancelModal or ButtonType.MenuCancelA
-                    or ButtonType.No => ButtonType.Cancel,
-                ButtonType.ButtonSave or ButtonType.SaveButton or ButtonType.SAVE => ButtonType.Save,
+                    or ButtonType.No or ButtonType.btInvalid => ButtonType.Cancel,
+                ButtonType.ButtonSave or ButtonType.SaveButton or ButtonType.SAVE or ButtonType.GreenButton => ButtonType.Save,
                 ButtonType.ButtonRemove or ButtonType.DeleteButton or ButtonType.DELETE or ButtonType.Del or ButtonType.XDDelete or ButtonType.DeleteForm or ButtonType.EliminateProcess
                     or ButtonType.EliminateWithMessage => ButtonType.Delete,
-                ButtonType.REMOVE or ButtonType.remove => ButtonType.Remove,
-                ButtonType.ADD or ButtonType.add or ButtonType.FormAdd or ButtonType.DelegateProcess or ButtonType.AddImage => ButtonType.Add,
+                ButtonType.REMOVE or ButtonType.remove or ButtonType.Minus => ButtonType.Remove,
+                ButtonType.ADD or ButtonType.add or ButtonType.FormAdd or ButtonType.DelegateProcess or ButtonType.AddImage or ButtonType.AddNew or ButtonType.Plus => ButtonType.Add,
+                ButtonType.PriceTableMoveUp => ButtonType.UpImage,
+                ButtonType.PriceTableMoveDown => ButtonType.DownImage,
+                ButtonType.EuroIngredientsFtecnica => ButtonType.Calculator,
                 ButtonType.GridColumnsConfig => ButtonType.Config,
                 ButtonType.Back or ButtonType.Leave => ButtonType.Exit,
-                ButtonType.CloseOSK or ButtonType.Editor => ButtonType.Keyboard,
+                ButtonType.CloseOSK or ButtonType.Editor or ButtonType.MetalTecladoQWERTY or ButtonType.Keypad => ButtonType.Keyboard,
                 ButtonType.WEB => ButtonType.WebIcon,
                 ButtonType.Copy or ButtonType.JustClipBoardCopy => ButtonType.Edit2,
                 ButtonType.Folder => ButtonType.Id,
-                ButtonType.Normal or ButtonType.Style => ButtonType.Empty,
+                ButtonType.Normal or ButtonType.Style or ButtonType.PasswordSetup => ButtonType.Empty,
                 ButtonType.NewForm or ButtonType.Button => ButtonType.New,
-                ButtonType.EditButton or ButtonType.EditForm or ButtonType.Pencil => ButtonType.Edit,
+                ButtonType.EditButton or ButtonType.EditForm or ButtonType.Pencil or ButtonType.Language or ButtonType.Translations => ButtonType.Edit,
                 ButtonType.KeyBoard or ButtonType.KEYBOARD or ButtonType.keyboard or ButtonType.ButtonKeyboard or ButtonType.KeyboardButton or ButtonType.XButtonKeyboard or ButtonType.WT020_Button_keyboard
                     or ButtonType.Teclado or ButtonType.SmallKeyboard or ButtonType.ShowKeyboard or ButtonType.OpenKeyboard or ButtonType.openKeyboard or ButtonType.show_keybaord
                     or ButtonType.VirtualKeyboard or ButtonType.MenuKeyboardA or ButtonType.SmallBlueKeyboard or ButtonType.EVKeyboard or ButtonType.ChooseKeyboard => ButtonType.Keyboard,

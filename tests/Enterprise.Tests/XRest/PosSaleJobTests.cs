@@ -24,7 +24,7 @@ namespace Enterprise.Tests.XRest
     {
         private readonly SalesDatabase _db = new SalesDatabase();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "xrest-pos-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-        private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile, Constant.PathXml, Constant.PathServerDatabase, Constant.PathDocLayout };
+        private readonly string[] _paths = { Constant.PathImage, Constant.PathSkinConfigFile, Constant.PathXml, Constant.PathServerDatabase, Constant.PathDocLayout, Constant.PathStyle };
         private readonly List<RalnoRa.Entities.XConfigDocumentsPrintersBE> _printers = GlobalVars.GlobalListPrintersFCONTA;
         private readonly List<string> _messages = new List<string>();
         private readonly List<string> _unreadable = new List<string>();
@@ -42,6 +42,7 @@ namespace Enterprise.Tests.XRest
             CopyFolder(Path.Combine(program, "dbconf"), _folder + "dbconf");
             Constant.PathImage = _folder + "images" + Path.DirectorySeparatorChar;
             Constant.PathXml = _folder + "dbconf" + Path.DirectorySeparatorChar;
+            Constant.PathStyle = Path.Combine(_folder + "images", "common", "style") + Path.DirectorySeparatorChar;
             Constant.PathSkinConfigFile = Directory.CreateDirectory(Constant.PathCurrentSkin).FullName + "/skin.cfg";
             // The cashier that takes the sale's money, opened by the first sale.
             new RalnoRa.Data.BusinessAccountProvider().Save(new RalnoRa.Entities.BusinessAccount
@@ -66,6 +67,7 @@ namespace Enterprise.Tests.XRest
             Constant.PathXml = _paths[2];
             Constant.PathServerDatabase = _paths[3];
             Constant.PathDocLayout = _paths[4];
+            Constant.PathStyle = _paths[5];
             GlobalVars.GlobalListPrintersFCONTA = _printers;
             Directory.Delete(_folder, true);
             _db.Dispose();

@@ -191,8 +191,8 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// The buttons of the screens the sale panel opens show what they are (issue 60): a question's Yes and No, the
         /// delivery screen's (its client tab's, its back and edit buttons), TOTDIA's grid columns, the cancel screen's OK,
-        /// the customers screen's image buttons and the adds of its pages, the payment window's tiles. None is left an
-        /// empty box or squeezed.
+        /// the customers screen's image buttons and the adds of its pages, the payment window's tiles; the item form's on
+        /// every tab (issue 63). None is left an empty box or squeezed, and a Yes/No/Cancel question's three read apart.
         /// </summary>
         [Fact]
         public void SalePanelScreensDrawTheirButtons()
@@ -202,21 +202,38 @@ namespace Enterprise.Tests.XRest
                 Press(main, function);
             List<Window> open = Window.ListToplevels().Where(w => w.Visible && w.TransientFor == main).ToList();
             var screens = new List<Widget> { new CustomerUI(main), open.OfType<TotalInvoicesDG>().Single(), open.OfType<CancelDocumentsUI>().Single(),
-                open.OfType<DeliveryUI>().Single() };
+                open.OfType<DeliveryUI>().Single(), new ItemUI(main) };
+            screens.Last().ShowAll();
             MessageDG.ShowQuestionYesNo(main, "", "?");
+            string[] answers = null;
+            _answer = w => w.GetType() == typeof(Dialog) ? () =>
+            {
+                answers = Widgets(w).OfType<XDctrButtonWT>().Select(b => b.Text.Trim()).ToArray();
+                Widgets(w).OfType<XDctrButtonWT>().Last().Click();
+            } : (System.Action)null;
+            MessageDG.ShowQuestionYesNoCancel(main, "", "?");
+            _answer = null;
             _amounts = new[] { "20" };
             main.itemsSelectionWT.MULTIPAYMENT();
             List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).ToList();
             Assert.True(unreadable.Count == 0, string.Join("\n", unreadable));
+            Assert.Equal(3, answers.Distinct().Count());
         }
 
         /// <summary>
-        /// The buttons of the screen (on every page of its notebooks) that show nothing: an XDctrButtonWT with neither a
+        /// The buttons of the screen (on every page of its notebooks, each opened) that show nothing: an XDctrButtonWT with neither a
         /// caption nor an image in it, a payment tile whose image leaves its texts no room.
         /// </summary>
         private static IEnumerable<string> Unreadable(Widget screen)
         {
-            List<Widget> widgets = Widgets(screen).Concat(Widgets(screen).OfType<NotebookXD>().SelectMany(n => n.Tabs).SelectMany(t => Widgets(t.TabContent))).ToList();
+            List<Widget> widgets = Widgets(screen);
+            for (int i = 0; i < widgets.Count; i++)
+                if (widgets[i] is NotebookXD notebook)
+                    for (int tab = 0; tab < notebook.Tabs.Count; tab++)
+                    {
+                        notebook.CurrentTab = tab;
+                        widgets.AddRange(Widgets(notebook.Tabs[tab].TabContent));
+                    }
             return widgets.OfType<XDctrButtonWT>().Where(b => b.Visible && !Widgets(b).Any(w => w is Label l && l.Text.Trim() != "" || w is Image i && i.Pixbuf != null))
                 .Select(b => screen.GetType().Name + " " + b.Name + " " + b.ButtonType)
                 .Concat(widgets.OfType<XDButton>().Where(t => t.PaymentType != null && t.Child.SizeRequest().Height > t.HeightRequest).Select(t => screen.GetType().Name + " " + t.LabelText.Text))
