@@ -387,7 +387,7 @@ namespace RalnoRa.Business
 
         /// <summary>
         /// Adds (or replaces) a line for each item: the given three discounts, the item's price on
-        /// the given price line (1 to 5; 0 the item's first), tax included.
+        /// the given price line (1 to 5; 0 the item's first), with or without tax as the table's box says.
         /// </summary>
         public void AddItemToPriceTable(PriceTable priceTable, IEnumerable<ItemBE> items, decimal discount1, decimal discount2, decimal discount3, int priceLine)
         {
@@ -401,7 +401,7 @@ namespace RalnoRa.Business
                     ItemKeyId = item.KeyId,
                     ItemType = PriceTableItemType.Item,
                     ItemPriceLineId = line,
-                    IsTaxIncludedPrice = true,
+                    IsTaxIncludedPrice = priceTable.IsTaxIncludedPrice,
                     Discounts = new CommonStructures.DiscountPercentage { Percentage1 = discount1, Percentage2 = discount2, Percentage3 = discount3 },
                     Prices = new CommonStructures.Price { TaxIncludedPrice = item.RetailPrice(line), NetPrice = item.NetPrice(line) }
                 });

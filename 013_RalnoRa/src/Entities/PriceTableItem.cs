@@ -74,23 +74,21 @@ namespace RalnoRa.Entities
         public string ItemPriceLineHolder => ((PriceLines)ItemPriceLineId).GetEnumDisplayName();
 
         /// <summary>
-        /// The price with or without tax, as the line's IsTaxIncludedPrice says.
+        /// The price with or without tax, as the line's IsTaxIncludedPrice says; set, the other price
+        /// follows from the item's tax.
         /// </summary>
         public decimal Price
         {
             get { return Prices.GetPrice(IsTaxIncludedPrice); }
             set
             {
-                CommonStructures.Price prices = Prices;
-                if (IsTaxIncludedPrice)
-                {
-                    prices.TaxIncludedPrice = value;
-                }
-                else
-                {
-                    prices.NetPrice = value;
-                }
-                Prices = prices;
+                ItemBE item = null;
+                if (ItemType == PriceTableItemType.Item && ItemKeyId != null)
+                    GlobalVars.GlobalDictionaryItems?.TryGetValue(ItemKeyId, out item);
+                decimal tax = item?.TaxRate ?? 0m;
+                Prices = IsTaxIncludedPrice
+                    ? new CommonStructures.Price { TaxIncludedPrice = value, NetPrice = Calculate.CalculateNetPrice(value, tax) }
+                    : new CommonStructures.Price { NetPrice = value, TaxIncludedPrice = Calculate.CalculateTaxIncludedPrice(value, tax) };
             }
         }
 

@@ -380,6 +380,52 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// On a net price table (its tax included box unticked) item A (23 %) at 10 %, its price typed with the form's Edit
+        /// (2.00), is shown as typed when the table is opened again and charged to a customer given the table with the
+        /// item's tax, less the 10 %: 2.46, 2.21.
+        /// </summary>
+        [Fact]
+        public void PriceTypedIntoANetPriceTableIsChargedWithTheItemsTax()
+        {
+            PosWindow main = StartPos();
+            var screen = new ItemPriceTableUI(main);
+            XDctrButtonWT Button(Widget window, RalnoRa.Utils.ButtonType type) => Widgets(window).OfType<XDctrButtonWT>().Single(b => b.ButtonType == type);
+            Button(screen, RalnoRa.Utils.ButtonType.NewForm).Click();
+            var form = Window.ListToplevels().OfType<ItemPriceTableConfigUI>().Single();
+            Field<Entry>(form, "entryDescription").Text = "Net";
+            form.AssignValues();
+            PriceTable table = Field<PriceTable>(form, "_priceTable");
+            // As the form's Add items adds the items chosen, at the discount its dialog gives.
+            new RalnoRa.Business.PriceTableManager().AddItemToPriceTable(table, new[] { GlobalVars.GlobalDictionaryItems["A"] }, 10m, 0m, 0m, 1);
+            form.PopulateValues();
+            Field<DataGridList<PriceTableItem>>(form, "grid").SelectedRow = 0;
+            Button(form, RalnoRa.Utils.ButtonType.Edit).Click();
+            List<Widget> keypad = Widgets(Window.ListToplevels().OfType<MacEmployeeKeyboardWT>().Single(w => w.Visible));
+            foreach (string key in new[] { "2", "Enter" })
+                keypad.OfType<KeyBoardButton>().First(b => b.Caracter == key).Click();
+            form.FormButtonOK.Click();
+
+            Field<DataGridList<PriceTable>>(screen, "grid").SelectedRow = 0;
+            Button(screen, RalnoRa.Utils.ButtonType.EditForm).Click();
+            var reopened = Window.ListToplevels().OfType<ItemPriceTableConfigUI>().Single(w => w.Visible);
+            Assert.Equal("2.00", Assert.Single(Field<DataGridList<PriceTableItem>>(reopened, "grid").DocumentList).PriceHolder);
+
+            main.itemsSelectionWT.MESA_N("1");
+            GlobalVars.GlobalCustomer = new Entity { KeyId = "C1", PriceLine = table.Id };
+            try
+            {
+                main.itemsSelectionWT.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), "A", main);
+                Assert.Equal(2.21m, Math.Round(main.itemsSelectionWT.documentController.VirtualTotal, 2));
+            }
+            finally
+            {
+                // Table 1's order is left on the table: the next POS starts with none waiting.
+                GlobalVars.GlobalCustomer = null;
+                GlobalVars.GlobalStartRequest = false;
+            }
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
