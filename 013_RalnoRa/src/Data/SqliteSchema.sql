@@ -264,9 +264,6 @@ CREATE TABLE IF NOT EXISTS BusinessAccountBudget (
     SecundaryId VARCHAR(255)
 );
 
--- Amount is DOUBLE (REAL affinity, read as a Double): under DECIMAL's NUMERIC affinity a whole amount is stored
--- as an INTEGER, and a column the cashier queries compute from it (CASE, SUM, UNION ALL) takes the type of its
--- first row, so 20.00 made the column Int64 and the 10.80 after it was read as 11.
 CREATE TABLE IF NOT EXISTS BusinessAccountLedger (
     Id INTEGER PRIMARY KEY AUTOINCREMENT,
     BusinessAccountId INT NOT NULL DEFAULT 0,
@@ -277,7 +274,7 @@ CREATE TABLE IF NOT EXISTS BusinessAccountLedger (
     AccountHeadingId INT NOT NULL DEFAULT 0,
     AccountCategoryId INT NOT NULL DEFAULT 0,
     BalanceType INT NOT NULL DEFAULT 0,
-    Amount DOUBLE NOT NULL DEFAULT 0,
+    Amount DECIMAL(18,6) NOT NULL DEFAULT 0,
     Comments VARCHAR(255) NOT NULL DEFAULT '',
     CurrencyId INT NOT NULL DEFAULT 0,
     CurrencyRate DECIMAL(18,6) NOT NULL DEFAULT 0,
