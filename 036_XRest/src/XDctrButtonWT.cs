@@ -983,7 +983,8 @@ namespace XRest
             return type switch
             {
                 ButtonType.Close or ButtonType.CloseButton or ButtonType.CloseProcess or ButtonType.ButtonExit or ButtonType.BtnExit or ButtonType.EXIT or ButtonType.exit or ButtonType.ExitWindow
-                    or ButtonType.XButtonExit or ButtonType.XDctrButtonExitWT or ButtonType.Quit or ButtonType.CCbtnClose or ButtonType.closeWindow25 or ButtonType.WT008_DialogButtonClose => ButtonType.Exit,
+                    or ButtonType.XButtonExit or ButtonType.XDctrButtonExitWT or ButtonType.Quit or ButtonType.CCbtnClose or ButtonType.closeWindow25 or ButtonType.WT008_DialogButtonClose
+                    or ButtonType.Back or ButtonType.Leave => ButtonType.Exit,
                 ButtonType.OK or ButtonType.ok or ButtonType.OkSm or ButtonType.WT1_DialogButtonOk or ButtonType.Accept or ButtonType.AcceptProcess or ButtonType.Confirm or ButtonType.Confirmation
                     or ButtonType.btConfirm or ButtonType.Cash or ButtonType.BlueColor or ButtonType.Selection or ButtonType.Apply => ButtonType.OkButton,
                 ButtonType.Yes => ButtonType.Ok,
@@ -998,19 +999,17 @@ namespace XRest
                 ButtonType.PriceTableMoveDown => ButtonType.DownImage,
                 ButtonType.EuroIngredientsFtecnica => ButtonType.Calculator,
                 ButtonType.GridColumnsConfig => ButtonType.Config,
-                ButtonType.Back or ButtonType.Leave => ButtonType.Exit,
-                ButtonType.CloseOSK or ButtonType.Editor or ButtonType.MetalTecladoQWERTY or ButtonType.Keypad => ButtonType.Keyboard,
                 ButtonType.WEB => ButtonType.WebIcon,
                 ButtonType.Copy or ButtonType.JustClipBoardCopy => ButtonType.Edit2,
-                ButtonType.Folder => ButtonType.Id,
                 ButtonType.Normal or ButtonType.Style or ButtonType.PasswordSetup => ButtonType.Empty,
                 ButtonType.NewForm or ButtonType.Button => ButtonType.New,
                 ButtonType.EditButton or ButtonType.EditForm or ButtonType.Pencil or ButtonType.Language or ButtonType.Translations => ButtonType.Edit,
                 ButtonType.KeyBoard or ButtonType.KEYBOARD or ButtonType.keyboard or ButtonType.ButtonKeyboard or ButtonType.KeyboardButton or ButtonType.XButtonKeyboard or ButtonType.WT020_Button_keyboard
                     or ButtonType.Teclado or ButtonType.SmallKeyboard or ButtonType.ShowKeyboard or ButtonType.OpenKeyboard or ButtonType.openKeyboard or ButtonType.show_keybaord
-                    or ButtonType.VirtualKeyboard or ButtonType.MenuKeyboardA or ButtonType.SmallBlueKeyboard or ButtonType.EVKeyboard or ButtonType.ChooseKeyboard => ButtonType.Keyboard,
+                    or ButtonType.VirtualKeyboard or ButtonType.MenuKeyboardA or ButtonType.SmallBlueKeyboard or ButtonType.EVKeyboard or ButtonType.ChooseKeyboard
+                    or ButtonType.CloseOSK or ButtonType.Editor or ButtonType.MetalTecladoQWERTY or ButtonType.Keypad => ButtonType.Keyboard,
                 ButtonType.Find or ButtonType.Search or ButtonType.search or ButtonType.ButtonSearch or ButtonType.SearchProcess or ButtonType.SearchSmall or ButtonType.SmallSearch
-                    or ButtonType.MenuSearchA or ButtonType.OnlySearch or ButtonType.DocumentFind => ButtonType.Id,
+                    or ButtonType.MenuSearchA or ButtonType.OnlySearch or ButtonType.DocumentFind or ButtonType.Folder => ButtonType.Id,
                 _ => type
             };
         }
