@@ -63,7 +63,7 @@ namespace RalnoRa.Business
                 "INSERT INTO XConfigTaxesGroups (TaxCodeId, TaxCodeKeyId, TaxTypeKeyId, RegionId, TaxId) SELECT c.Id, c.KeyId, 'IVA', 1, c.Id FROM XConfigTaxesCodes c " +
                 "WHERE c.Id <= 4 AND NOT EXISTS (SELECT 1 FROM XConfigTaxesGroups g WHERE g.TaxCodeId = c.Id AND g.RegionId = 1);",
                 "INSERT IGNORE INTO UsersGroups (Id, Description) VALUES (1, 'Administradores');",
-                "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, IsAdmin, Password) VALUES (1, 'Administrador', 1, 1, 1, '');",
+                "INSERT IGNORE INTO Users (Id, Name, GroupId, Supervisor, IsAdmin, Password, MaxDiscount) VALUES (1, 'Administrador', 1, 1, 1, '', 100);",
                 "INSERT IGNORE INTO DeliveryConfig (Id) VALUES (1);",
                 "INSERT IGNORE INTO AccountType (Id, Description) VALUES (1, 'Caixa'), (2, 'Banco');",
                 "INSERT IGNORE INTO EntityTypes (Id, Description, UseConfig, SensitiveLevel) VALUES (" + EntityTypes.CUSTOMER + ", 'Clientes', 0, 0), (" + EntityTypes.SUPPLIER + ", 'Fornecedores', 0, 0);",

@@ -209,6 +209,36 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// On a new database the first administrator sells item A to a customer given a price table at 10 % (9.00 beside the
+        /// table's 15.00) and is paid: the discount is within what the user may give.
+        /// </summary>
+        [Fact]
+        public void PriceTableDiscountIsPaidByTheFirstAdministrator()
+        {
+            PosWindow main = TableWithTwoItems();
+            var prices = new RalnoRa.Business.PriceTableManager();
+            RalnoRa.Entities.PriceTable table = prices.GetNewPriceTable();
+            table.Description = "Ten";
+            prices.AddItemToPriceTable(table, new[] { GlobalVars.GlobalDictionaryItems["A"] }, 10m, 0m, 0m, 1);
+            prices.Save(table);
+            GlobalVars.GlobalCustomer = new RalnoRa.Entities.Entity { KeyId = "C1", PriceLine = table.Id };
+            try
+            {
+                main.itemsSelectionWT.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), "A", main);
+                Assert.Equal(24m, main.itemsSelectionWT.documentController.VirtualTotal);
+                _amounts = new[] { "30" };
+                main.itemsSelectionWT.MULTIPAYMENT();
+            }
+            finally
+            {
+                GlobalVars.GlobalCustomer = null;
+            }
+
+            Assert.False(Window.ListToplevels().OfType<PaymentWT>().Any(w => w.Visible), string.Join("|", _messages));
+            Assert.True(24m == Convert.ToDecimal(_db.Context.ExecuteScalarCommand("SELECT Total FROM DocumentsHeaders;")), string.Join("|", _messages));
+        }
+
+        /// <summary>
         /// On a terminal that reads codes directly, codes typed on the sale panel as the keyboard reader hands them on
         /// (its CommandReceiver): item A's code adds A to the table (25.00), an unknown code is refused with message 44528.
         /// </summary>
