@@ -54,8 +54,7 @@ namespace RalnoRa.Data
             foreach (var description in descriptions ?? new List<ItemDescription>())
             {
                 _currentDb.ExecuteCommand(
-                    @"INSERT INTO itemdescription (KeyId, Type, IsoCode, Title, Description) VALUES (@p_keyId, @p_type, @p_isoCode, @p_title, @p_description)
-                      ON DUPLICATE KEY UPDATE Type = @p_type, Title = @p_title, Description = @p_description;",
+                    @"INSERT INTO itemdescription (KeyId, Type, IsoCode, Title, Description) VALUES (@p_keyId, @p_type, @p_isoCode, @p_title, @p_description);",
                     _currentDb.CreateParameter("@p_keyId", description.KeyId),
                     _currentDb.CreateParameter("@p_type", (int)description.Type),
                     _currentDb.CreateParameter("@p_isoCode", description.IsoCode),

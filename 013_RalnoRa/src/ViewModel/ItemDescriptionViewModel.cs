@@ -53,8 +53,8 @@ namespace RalnoRa.ViewModel
 
 			RaisePropertyChanged("KeyId");
 
-			// Throws if KeyId is not in the global item dictionary.
-			ItemDescription = GlobalVars.GlobalDictionaryItems[KeyId].Description;
+			// An item's name comes from the global item dictionary, a family's from the group list.
+			ItemDescription = Type == ExtraDescriptionType.Family ? GlobalVars.GlobalListItemGroups.First(x => x.Id.ToString() == KeyId).Description : GlobalVars.GlobalDictionaryItems[KeyId].Description;
 			RaisePropertyChanged("ItemDescription");
 
 			Translations = ItemDescriptionProvider.GetAllItemDescriptionsForKey(KeyId, Type);

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
+using RalnoRa.ViewModel;
 using XRest;
 using Xunit;
 
@@ -185,6 +187,42 @@ namespace Enterprise.Tests.XRest
                 Assert.True(variant == CommandReceiver.GetTempBarcode("5601234567892").tempBarcode?.ItemAttributeCode, database);
             }
             _db.CheckAlsoOnMariaDb(Check);
+        }
+
+        /// <summary>The item form's translations: a title in Albanian for item A is shown again on reopening, on SQLite and MariaDB.</summary>
+        [Fact]
+        public void ItemTranslationIsShownAgain()
+        {
+            _db.CheckAlsoOnMariaDb(database => Assert.True(Translated("A", ExtraDescriptionType.Item) == "Artikull", database));
+        }
+
+        /// <summary>The item group screen's translations of a saved group (kept in the groups' list as it saves it), on SQLite and MariaDB.</summary>
+        [Fact]
+        public void ItemGroupTranslationIsShownAgain()
+        {
+            _db.CheckAlsoOnMariaDb(database =>
+            {
+                var drinks = new ItemGroupBE { Id = 1, Description = "Drinks" };
+                new ItemGroupProvider().Save(drinks, true);
+                GlobalVars.GlobalListItemGroups.Add(drinks);
+                Assert.True(Translated("1", ExtraDescriptionType.Family) == "Artikull", database);
+            });
+        }
+
+        /// <summary>
+        /// As ItemDescriptionUI does: the translations opened on the key, a title in "sq" added and saved; the title they show opened again.
+        /// </summary>
+        private static string Translated(string keyId, ExtraDescriptionType type)
+        {
+            // The screens' provider stays on the database of its first use: here it is given this check's.
+            typeof(ItemDescriptionViewModel).GetField("ItemDescriptionProvider", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new ItemDescriptionProvider());
+            var translations = new ItemDescriptionViewModel();
+            translations.Load(keyId, type);
+            translations.Translations.Add(new ItemDescription { KeyId = keyId, Type = type, IsoCode = "sq", Title = "Artikull", Description = "" });
+            translations.Save();
+            var reopened = new ItemDescriptionViewModel();
+            reopened.Load(keyId, type);
+            return reopened.Translations.Single().Title;
         }
     }
 }
