@@ -4419,6 +4419,7 @@ CREATE TABLE IF NOT EXISTS Users (
     FixedUser BOOLEAN DEFAULT 0,
     Profile INT NOT NULL DEFAULT 0,
     Inactive BOOLEAN NOT NULL DEFAULT 0,
+    DefaultAccountId INT NOT NULL DEFAULT 0,
     CloudSyncStamp DATETIME,
     Guid VARCHAR(50)
 );

@@ -43,7 +43,10 @@ namespace RalnoRa.Data
         /// </summary>
         public UserBE Get(int id)
         {
-            return _currentDb.UserSelect(id);
+            UserBE user = _currentDb.UserSelect(id);
+            if (user != null)
+                user.DefaultAccountId = Convert.ToInt32(_currentDb.ExecuteScalarCommand("SELECT DefaultAccountId FROM Users WHERE Id = @p_userId;", _currentDb.CreateParameter("@p_userId", id)));
+            return user;
         }
 
         public List<UserBE> GetAll()
@@ -80,7 +83,12 @@ namespace RalnoRa.Data
 
         public bool Save(UserBE user, bool isNew)
         {
-            return (isNew ? _currentDb.UserInsert(user) : _currentDb.UserUpdate(user)) > 0;
+            bool saved = (isNew ? _currentDb.UserInsert(user) : _currentDb.UserUpdate(user)) > 0;
+            if (saved)
+                _currentDb.ExecuteCommand("UPDATE Users SET DefaultAccountId = @p_defaultAccountId WHERE Id = @p_userId;",
+                    _currentDb.CreateParameter("@p_defaultAccountId", user.DefaultAccountId),
+                    _currentDb.CreateParameter("@p_userId", user.Id));
+            return saved;
         }
 
         /// <summary>

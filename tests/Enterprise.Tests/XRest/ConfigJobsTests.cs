@@ -131,6 +131,38 @@ namespace Enterprise.Tests.XRest
             Assert.True(choice.SubmitPassword());
             Assert.Equal(Hash.GetHash("5678", Hash.HashType.SHA1), request.HashedNewPassword);
         }
+
+        /// <summary>
+        /// The cashier accounts screen deletes an account nothing uses after its Yes/No question and refuses (37264)
+        /// one that terminal 1 uses, on SQLite and on MariaDB.
+        /// </summary>
+        [Fact]
+        public void UnusedCashierAccountIsDeletedAndTheTerminalsIsKept()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new GC.PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                _db.CheckAlsoOnMariaDb(database =>
+                {
+                    var accounts = new BusinessAccountProvider();
+                    foreach (int id in new[] { 6, 7 })
+                        accounts.Save(new BusinessAccount { Id = id, Name = "Caixa " + id, Description = "", CreditorSchemeId = "", Type = (int)BusinessAccountType.Cashier }, true);
+                    _db.Context.ExecuteCommand("UPDATE XConfigTerminals SET DefaultAccountId = 7 WHERE Id = 1;");
+                    var screen = new BusinessAccountViewModel();
+                    dispatcher.Messages.Clear();
+                    Assert.True(screen.Open(accounts.Get(6)) && screen.Delete() && accounts.Get(6) == null, database);
+                    Assert.True(screen.Open(accounts.Get(7)) && !screen.Delete() && accounts.Get(7) != null, database);
+                    Assert.Equal(new[] { Localization.Language.Translate(36178) + ": " + Localization.Language.Translate(36177),
+                        ViewMessageImage.Information + " " + Localization.Language.Translate(36182) + ": " + Localization.Language.Translate(37264) }, dispatcher.Messages);
+                });
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     
 
         [Fact]

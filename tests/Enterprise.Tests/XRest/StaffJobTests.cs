@@ -37,6 +37,27 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The default cashier account chosen for a user in the users screen is shown again when the user is opened
+        /// again there (his number and Return), as after a restart.
+        /// </summary>
+        [Fact]
+        public void UsersScreenShowsTheDefaultCashierAccountAgain()
+        {
+            PosWindow main = StartPos();
+            SaveCashier();
+            var users = new UserUI(main);
+            Field<FormatedEntryWT>(users, "entryNome").Text = "Ana";
+            Field<ComboBox>(users, "cmbDefaultBusinessAccount").Active = 1;
+            Field<XDctrButtonWT>(users, "btSave").Click();
+            Field<XDctrButtonWT>(users, "btClose").Click();
+
+            users = new UserUI(main);
+            Field<EntryXD>(users, "entryNumero").Text = "2";
+            typeof(UserUI).GetMethod("OnIDTextInsert", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(users, new object[] { null, null });
+            Assert.Equal(("Ana", 1), (Field<FormatedEntryWT>(users, "entryNome").Text, Field<ComboBox>(users, "cmbDefaultBusinessAccount").Active));
+        }
+
+        /// <summary>
         /// The clock-in and clock-out functions of the sale panel, pressed twice each by the employee logged in,
         /// store his four movements.
         /// </summary>
