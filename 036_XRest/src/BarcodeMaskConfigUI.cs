@@ -93,6 +93,7 @@ namespace XRest
  				Language.Translate(312)+",ActiveString,left"};
 			maskDataGridList = new DataGridList<BarcodeMaskBE>(new List<BarcodeMaskBE>(), masksColumns);
  			maskDataGridList.TreeView.CursorChanged += OnMaskDataGridListCursorChange;
+			maskDataGridList.Sw.HscrollbarPolicy = PolicyType.Automatic;
 			controlHBox.PackStart(maskDataGridList, true, true, 0);
 
 			controlVBox=new VBox(false, 6);
