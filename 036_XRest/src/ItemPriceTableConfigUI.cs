@@ -69,7 +69,7 @@ namespace XRest
         #endregion
 
         public ItemPriceTableConfigUI(Window parent, PriceTable priceTable) :
-            base(parent, 800, 600, "XRest.ItemPriceTableUI", Language.Translate(40109))
+            base(parent, 1024, 600, "XRest.ItemPriceTableUI", Language.Translate(40109))
         {
             Initialize(FormType.OkCancelForm, true);
 
