@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Enterprise.Tests.Core;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -193,10 +195,16 @@ namespace Enterprise.Tests.XRest
         /// delivery screen's (its client tab's, its back and edit buttons), TOTDIA's grid columns, the cancel screen's OK,
         /// the customers screen's image buttons and the adds of its pages, the payment window's tiles; the item form's on
         /// every tab (issue 63). None is left an empty box or squeezed, and a Yes/No/Cancel question's three read apart.
+        /// With the captions that ship (036's cfg/xd.lng), the barcode masks screen and the price table form leave each of
+        /// their buttons and entries a click (issue 66).
         /// </summary>
         [Fact]
         public void SalePanelScreensDrawTheirButtons()
         {
+            foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
+                File.Copy(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "cfg", file), Path.Combine(Constant.PathConfig, file));
+            LanguageSetup.CurrentPackage = null;
+            Localization.Language = new Languages(IniFile.Lang);
             PosWindow main = TableWithTwoItems();
             foreach (string function in new[] { "DELIVERY_NOVO", "TOTDIA", "ANULADOC" })
                 Press(main, function);
@@ -215,7 +223,11 @@ namespace Enterprise.Tests.XRest
             _answer = null;
             _amounts = new[] { "20" };
             main.itemsSelectionWT.MULTIPAYMENT();
-            List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).ToList();
+            var forms = new List<Window> { new BarcodeMaskConfigUI(main), new ItemPriceTableConfigUI(main, null) };
+            forms.Last().ShowAll();
+            while (Application.EventsPending())
+                Application.RunIteration();
+            List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).Concat(forms.SelectMany(Unreachable)).ToList();
             Assert.True(unreadable.Count == 0, string.Join("\n", unreadable));
             Assert.Equal(3, answers.Distinct().Count());
         }
@@ -238,6 +250,20 @@ namespace Enterprise.Tests.XRest
                 .Select(b => screen.GetType().Name + " " + b.Name + " " + b.ButtonType)
                 .Concat(widgets.OfType<XDButton>().Where(t => t.PaymentType != null && t.Child.SizeRequest().Height > t.HeightRequest).Select(t => screen.GetType().Name + " " + t.LabelText.Text))
                 .Distinct();
+        }
+
+        /// <summary>The buttons and entries drawn on the window that a click can't reach: out of it, under another, or less than 24 px.</summary>
+        private static IEnumerable<string> Unreachable(Window window)
+        {
+            var places = new List<(Widget Widget, Gdk.Rectangle Place)>();
+            foreach (Widget widget in Widgets(window).Where(w => (w is XDctrButtonWT || w is Entry) && w.IsDrawable))
+            {
+                widget.TranslateCoordinates(window, 0, 0, out int x, out int y);
+                places.Add((widget, new Gdk.Rectangle(x, y, widget.Allocation.Width, widget.Allocation.Height)));
+            }
+            return places.Where(p => p.Place.Width < 24 || p.Place.Height < 24 || !new Gdk.Rectangle(0, 0, window.Allocation.Width, window.Allocation.Height).Contains(p.Place)
+                    || places.Any(o => o.Widget != p.Widget && o.Place.IntersectsWith(p.Place)))
+                .Select(p => window.GetType().Name + " " + ((p.Widget as XDctrButtonWT)?.Text ?? "entry") + " at " + p.Place);
         }
 
         private static void Press(PosWindow main, string function)
