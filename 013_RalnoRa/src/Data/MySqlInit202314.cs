@@ -98,6 +98,7 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbInt("XConfigPrinters", "Redirected", true));
             AddDatabaseColumn(new DbBool("XConfigTerminals", "DirectBarcode", true, "0"));
             AddDatabaseColumn(new DbBool("BoardZones", "InitialUserOnly", false, "0"));
+            AddDatabaseColumn(new DbInt("ItemsComplements", "CalculationType", false, "0"));
 
             return ColumnCreationDictionary;
         }

@@ -32,6 +32,7 @@ namespace Enterprise.Tests.XRest
         private readonly List<string> _messages = new List<string>();
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private readonly uint _answering;
+        private Action<List<Widget>> _request;
         private readonly string[] _paths = { Constant.PathImage, Constant.PathXml, Constant.PathServerDatabase, Constant.PathDocLayout };
         private readonly string _pages = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xrest-pages-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
@@ -429,6 +430,48 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Item A's eco tax (ECO, its formula the complement's quantity, at 23 %), edited on the item form's eco-tax tab to 2
+        /// charged by volumes, is shown so when the item is opened again; a sale of A with eco taxes allowed charges it by the
+        /// line's volumes, none: no eco-tax line (by unit it is one of 2.46).
+        /// </summary>
+        [Fact]
+        public void EcoTaxEditedToByVolumesIsKeptAndChargedSo()
+        {
+            new RalnoRa.Data.ItemProvider().Save(new ItemEcoTax { KeyId = "ECO", Description = "Ecovalor", Formula = "[ItemTax]", TaxId = 1 }, true);
+            new RalnoRa.Data.ItemComplementProvider().Save(new ItemComplementBE { ItemKeyId = "A", ComplementKeyId = "ECO", ComplementType = ComplementType.EcoTax });
+            PosWindow main = StartPos();
+            _request = widgets =>
+            {
+                widgets.OfType<EntryXD>().Last().Text = "2";
+                // The type chosen on the combo's list as a finger chooses it.
+                ComboBoxXD type = widgets.OfType<ComboBoxXD>().Single();
+                PosSaleJobTests.Release(Field<EventBox>(type, "mainEvBox"));
+                Field<TreeView>(type, "_tree").SetCursor(new TreePath(((int)EcoTaxCalculationType.CalculateByVolumes).ToString()), null, false);
+                PosSaleJobTests.Release(Field<TreeView>(type, "_tree"));
+            };
+            DataGridList<ItemComplementBE> OpenA(ItemUI form)
+            {
+                Field<Entry>(form, "txtKeyId").Text = "A";
+                form.PopulateItem("A");
+                while (Application.EventsPending())
+                    Application.RunIteration();
+                return Field<DataGridList<ItemComplementBE>>(form, "dataGridItemEcoTax");
+            }
+            var edited = new ItemUI(main);
+            OpenA(edited).SelectedRow = 0;
+            Field<XDctrButtonWT>(edited, "btnEditEcoTax").Click();
+
+            ItemComplementBE reopened = Assert.Single(OpenA(new ItemUI(main)).DocumentList);
+            Assert.Equal((2m, EcoTaxCalculationType.CalculateByVolumes), (reopened.Quantity, reopened.CalculationType));
+            GlobalVars.GlobalXConfigBE.OtherConfigurations.AllowSalesWithEcoTax = true;
+            main.itemsSelectionWT.MESA_N("1");
+            main.itemsSelectionWT.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), "A", main);
+            Assert.Equal(new[] { "A" }, main.itemsSelectionWT.documentController.GetList().Select(b => b.ItemKeyId));
+            // Table 1's order is left on the table: the next POS starts with none waiting.
+            GlobalVars.GlobalStartRequest = false;
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
@@ -496,7 +539,7 @@ namespace Enterprise.Tests.XRest
         /// Each dialog the POS runs is answered once, from an idle call of its own, so that a dialog
         /// it opens in turn is answered too: the forced password change sets 1234 (given _currentPassword as
         /// the current one; cancelled if refused), a message is read and closed with its button, a data
-        /// request is given the description Balcao, a report's parameters are taken as they are, the payment
+        /// request is given the description Balcao (then what _request fills in), a report's parameters are taken as they are, the payment
         /// screen is paid in cash with 20.00.
         /// </summary>
         private bool AnswerDialogs()
@@ -523,6 +566,7 @@ namespace Enterprise.Tests.XRest
                     {
                         List<Widget> widgets = Widgets(request);
                         widgets.OfType<EntryXD>().Last().Text = "Balcao";
+                        _request?.Invoke(widgets);
                         widgets.OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.OkButton).Click();
                     });
                 }
