@@ -98,7 +98,6 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbInt("XConfigPrinters", "Redirected", true));
             AddDatabaseColumn(new DbBool("XConfigTerminals", "DirectBarcode", true, "0"));
             AddDatabaseColumn(new DbBool("BoardZones", "InitialUserOnly", false, "0"));
-            AddDatabaseColumn(new DbInt("ItemsComplements", "CalculationType", false, "0"));
 
             return ColumnCreationDictionary;
         }
@@ -132,6 +131,13 @@ namespace RalnoRa.Data
             commands += @"CREATE TABLE IF NOT EXISTS CloudwareIntegrationPayments (
                     DocGuid   VARCHAR(50) NULL,
                     PaymentId INT(11) NULL
+                );";
+            // An eco tax's calculation type, beside its complement row (whose copy, ItemProvider.CopyComplements, takes its four columns).
+            commands += @"CREATE TABLE IF NOT EXISTS ItemsComplementsCalculationTypes (
+                    ItemKeyId       VARCHAR(25) NOT NULL,
+                    ComplementKeyId VARCHAR(25) NOT NULL,
+                    CalculationType INT(11) NOT NULL DEFAULT 0,
+                    PRIMARY KEY (ItemKeyId, ComplementKeyId)
                 );";
             commands += @"CREATE TABLE IF NOT EXISTS DocumentsBodysExtraInfo (
                     DocumentGuid VARCHAR(50) NULL,

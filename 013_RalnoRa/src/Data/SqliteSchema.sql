@@ -2805,6 +2805,12 @@ CREATE TABLE IF NOT EXISTS ItemsComplements (
     ComplementKeyId VARCHAR(25) NOT NULL,
     ComplementType INT NOT NULL DEFAULT 0,
     quantity DECIMAL(18,6) NOT NULL DEFAULT 0.000000,
+    PRIMARY KEY (ItemKeyId, ComplementKeyId)
+);
+
+CREATE TABLE IF NOT EXISTS ItemsComplementsCalculationTypes (
+    ItemKeyId VARCHAR(25) NOT NULL,
+    ComplementKeyId VARCHAR(25) NOT NULL,
     CalculationType INT NOT NULL DEFAULT 0,
     PRIMARY KEY (ItemKeyId, ComplementKeyId)
 );

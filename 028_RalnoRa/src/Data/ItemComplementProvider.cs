@@ -193,7 +193,7 @@ namespace RalnoRa.Data
 						{
 							anEntity.Quantity = StringUtils.StringToDecimal(dr["Quantity"].ToString());
 						}
-						anEntity.CalculationType = (EcoTaxCalculationType)Convert.ToInt32(this._currentDb.ExecuteScalarCommand("select CalculationType from itemscomplements where ItemKeyId = @p_itemKeyId and ComplementKeyId = @p_complementKeyId;",
+						anEntity.CalculationType = (EcoTaxCalculationType)Convert.ToInt32(this._currentDb.ExecuteScalarCommand("select CalculationType from ItemsComplementsCalculationTypes where ItemKeyId = @p_itemKeyId and ComplementKeyId = @p_complementKeyId;",
 							this._currentDb.CreateParameter("@p_itemKeyId", itemKeyId), this._currentDb.CreateParameter("@p_complementKeyId", anEntity.ComplementKeyId)));
 						lista.Add(anEntity);
 					}
@@ -1692,8 +1692,8 @@ namespace RalnoRa.Data
 				// from its string form with StringUtils.StringToDecimal.
 				parameters[3] = this._currentDb.CreateParameter("@p_quantity", itemComplement.Quantity);
 				this._currentDb.ExecuteCommand(sql, parameters);
-				this._currentDb.ExecuteCommand("update itemscomplements set CalculationType = @p_calculationType where ItemKeyId = @p_ItemKeyId and ComplementKeyId = @p_ComplementKeyId;", this._currentDb.CreateParameter("@p_calculationType", (int)itemComplement.CalculationType),
-					this._currentDb.CreateParameter("@p_ItemKeyId", itemComplement.ItemKeyId), this._currentDb.CreateParameter("@p_ComplementKeyId", itemComplement.ComplementKeyId));
+				this._currentDb.ExecuteCommand("delete from ItemsComplementsCalculationTypes where ItemKeyId = @p_ItemKeyId and ComplementKeyId = @p_ComplementKeyId; insert into ItemsComplementsCalculationTypes (ItemKeyId, ComplementKeyId, CalculationType) values (@p_ItemKeyId, @p_ComplementKeyId, @p_calculationType);",
+					this._currentDb.CreateParameter("@p_calculationType", (int)itemComplement.CalculationType), this._currentDb.CreateParameter("@p_ItemKeyId", itemComplement.ItemKeyId), this._currentDb.CreateParameter("@p_ComplementKeyId", itemComplement.ComplementKeyId));
 				return true;
 			}
 			catch (Exception ex)
