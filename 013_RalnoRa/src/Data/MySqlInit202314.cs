@@ -133,6 +133,13 @@ namespace RalnoRa.Data
                     DocGuid   VARCHAR(50) NULL,
                     PaymentId INT(11) NULL
                 );";
+            // An eco tax's calculation type, beside its complement row (whose copy, ItemProvider.CopyComplements, takes its four columns).
+            commands += @"CREATE TABLE IF NOT EXISTS ItemsComplementsCalculationTypes (
+                    ItemKeyId       VARCHAR(25) NOT NULL,
+                    ComplementKeyId VARCHAR(25) NOT NULL,
+                    CalculationType INT(11) NOT NULL DEFAULT 0,
+                    PRIMARY KEY (ItemKeyId, ComplementKeyId)
+                );";
             commands += @"CREATE TABLE IF NOT EXISTS DocumentsBodysExtraInfo (
                     DocumentGuid VARCHAR(50) NULL,
                     ExtraCost    DECIMAL(18,6) NULL,

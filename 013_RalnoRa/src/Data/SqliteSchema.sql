@@ -2808,6 +2808,13 @@ CREATE TABLE IF NOT EXISTS ItemsComplements (
     PRIMARY KEY (ItemKeyId, ComplementKeyId)
 );
 
+CREATE TABLE IF NOT EXISTS ItemsComplementsCalculationTypes (
+    ItemKeyId VARCHAR(25) NOT NULL,
+    ComplementKeyId VARCHAR(25) NOT NULL,
+    CalculationType INT NOT NULL DEFAULT 0,
+    PRIMARY KEY (ItemKeyId, ComplementKeyId)
+);
+
 CREATE TABLE IF NOT EXISTS ItemsComposition (
     ItemKeyId VARCHAR(25) NOT NULL,
     CompositionKeyId VARCHAR(25) NOT NULL,
