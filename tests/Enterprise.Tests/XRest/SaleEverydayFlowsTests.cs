@@ -195,7 +195,7 @@ namespace Enterprise.Tests.XRest
         /// delivery screen's (its client tab's, its back and edit buttons), TOTDIA's grid columns, the cancel screen's OK,
         /// the customers screen's image buttons and the adds of its pages, the payment window's tiles; the item form's on
         /// every tab (issue 63). None is left an empty box or squeezed, and a Yes/No/Cancel question's three read apart.
-        /// With the captions that ship (036's cfg/xd.lng), the barcode masks screen and the price table form leave each of
+        /// With the captions that ship (036's cfg/xd.lng), the item form's footer, the barcode masks screen and the price table form leave each of
         /// their buttons and entries a click (issue 66).
         /// </summary>
         [Fact]
@@ -223,7 +223,7 @@ namespace Enterprise.Tests.XRest
             _answer = null;
             _amounts = new[] { "20" };
             main.itemsSelectionWT.MULTIPAYMENT();
-            var forms = new List<Window> { new BarcodeMaskConfigUI(main), new ItemPriceTableConfigUI(main, null) };
+            var forms = new List<Window> { (Window)screens.Last(), new BarcodeMaskConfigUI(main), new ItemPriceTableConfigUI(main, null) };
             forms.Last().ShowAll();
             while (Application.EventsPending())
                 Application.RunIteration();
@@ -252,11 +252,14 @@ namespace Enterprise.Tests.XRest
                 .Distinct();
         }
 
-        /// <summary>The buttons and entries drawn on the window that a click can't reach: out of it, under another, or less than 24 px.</summary>
+        /// <summary>
+        /// The buttons and entries drawn on the window, outside a part that scrolls, that a click can't reach: out of it, under
+        /// another, or less than 24 px.
+        /// </summary>
         private static IEnumerable<string> Unreachable(Window window)
         {
             var places = new List<(Widget Widget, Gdk.Rectangle Place)>();
-            foreach (Widget widget in Widgets(window).Where(w => (w is XDctrButtonWT || w is Entry) && w.IsDrawable))
+            foreach (Widget widget in Widgets(window).Where(w => (w is XDctrButtonWT || w is Entry) && w.IsDrawable && w.GetAncestor(Viewport.GType) == null))
             {
                 widget.TranslateCoordinates(window, 0, 0, out int x, out int y);
                 places.Add((widget, new Gdk.Rectangle(x, y, widget.Allocation.Width, widget.Allocation.Height)));
