@@ -189,12 +189,12 @@ namespace XRest {
 			_taskwindow.WindowPosition = Gtk.WindowPosition.CenterAlways;
 			_taskwindow.Modal = true;
 			_taskwindow.TransientFor = this;
-			_taskwindow.SetSizeRequest(ViewUtils.scale(500), ViewUtils.scaleHeight(500));
+			_taskwindow.SetSizeRequest(ViewUtils.scale(530), ViewUtils.scaleHeight(500));
 			Gtk.Fixed fixedBackground = new Gtk.Fixed();
-			SkinUtilsUI.Background.SetFixedBackgroundColor(fixedBackground, RalnoRa.Utils.ViewUtils.scale(500), RalnoRa.Utils.ViewUtils.scaleHeight(500));
+			SkinUtilsUI.Background.SetFixedBackgroundColor(fixedBackground, RalnoRa.Utils.ViewUtils.scale(530), RalnoRa.Utils.ViewUtils.scaleHeight(500));
 			Gtk.VBox vboxInBackground = new Gtk.VBox();
 			vboxInBackground.BorderWidth = ((uint)(RalnoRa.Utils.ViewUtils.scaleHeight(15)));
-			vboxInBackground.SetSizeRequest(RalnoRa.Utils.ViewUtils.scale(500), RalnoRa.Utils.ViewUtils.scaleHeight(500));
+			vboxInBackground.SetSizeRequest(RalnoRa.Utils.ViewUtils.scale(530), RalnoRa.Utils.ViewUtils.scaleHeight(500));
 			Gtk.Label labelTaskList = new Gtk.Label(RalnoRa.Utils.Localization.Language.Translate(14083));
 			labelTaskList.WidthRequest = RalnoRa.Utils.ViewUtils.scale(450);
 			labelTaskList.HeightRequest = RalnoRa.Utils.ViewUtils.scaleHeight(30);

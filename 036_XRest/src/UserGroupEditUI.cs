@@ -22,7 +22,7 @@ namespace XRest
         private bool _isNew;
 		private bool _isDeleteEnabled;
         public UserGroupEditUI(Gtk.Window parent, UserGroupBE userGroup = null,  bool isDeleteEnabled = true) :
-            base(parent, 350, 200, "XRest.UserGroupUI", Language.Translate(14189))
+            base(parent, 480, 200, "XRest.UserGroupUI", Language.Translate(14189))
         {
             // The provider works on a clone of the current database object rather than the shared
             // one.

@@ -185,12 +185,12 @@ namespace XRest
             w34.Expand = false;
             w34.Fill = false;
             Fixed aux = new Fixed();
-            aux.WidthRequest = 440;
+            aux.WidthRequest = 480;
             aux.HeightRequest = 445;
-            this.WidthRequest = 440;
+            this.WidthRequest = 480;
             this.HeightRequest = 445;
 
-            SkinUtilsUI.Background.SetFixedBackgroundColor(aux, 440, 445);
+            SkinUtilsUI.Background.SetFixedBackgroundColor(aux, 480, 445);
             aux.Put(this.vbox1, 0 , 0);
             this.vbox1.BorderWidth = 15;
             this.Add(aux);

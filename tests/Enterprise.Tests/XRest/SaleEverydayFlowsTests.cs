@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Enterprise.Tests.Core;
 using Gtk;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
@@ -198,12 +200,26 @@ namespace Enterprise.Tests.XRest
         public void SalePanelScreensDrawTheirButtons()
         {
             PosWindow main = TableWithTwoItems();
+            // The captions the program ships (its cfg: language package and xd.lng), as Main loads them.
+            foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
+                File.Copy(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "cfg", file), Path.Combine(Constant.PathConfig, file));
+            LanguageSetup.CurrentPackage = null;
+            Localization.Language = new Languages("EN");
             foreach (string function in new[] { "DELIVERY_NOVO", "TOTDIA", "ANULADOC" })
                 Press(main, function);
             List<Window> open = Window.ListToplevels().Where(w => w.Visible && w.TransientFor == main).ToList();
             var screens = new List<Widget> { new CustomerUI(main), open.OfType<TotalInvoicesDG>().Single(), open.OfType<CancelDocumentsUI>().Single(),
                 open.OfType<DeliveryUI>().Single(), new ItemUI(main) };
             screens.Last().ShowAll();
+            // Issue 66: the function passwords, the customers screen's task window, the user groups' edit window.
+            Widgets(screens[0]).OfType<NotebookXD>().SelectMany(n => n.Tabs).SelectMany(t => Widgets(t.TabContent)).OfType<XDctrButtonWT>()
+                .Single(b => b.Text == Localization.Language.Translate(14083)).Click();
+            var groups = new UserGroupUI(main);
+            groups.ShowAll();
+            Widgets(groups).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Edit).Click();
+            var rows = new List<Window> { new XConfigFunctionPasswordDG(main) };
+            rows[0].ShowAll();
+            rows.AddRange(Window.ListToplevels().Where(w => w.Visible && (w.TransientFor == screens[0] || w is UserGroupEditUI)));
             MessageDG.ShowQuestionYesNo(main, "", "?");
             string[] answers = null;
             _answer = w => w.GetType() == typeof(Dialog) ? () =>
@@ -215,7 +231,10 @@ namespace Enterprise.Tests.XRest
             _answer = null;
             _amounts = new[] { "20" };
             main.itemsSelectionWT.MULTIPAYMENT();
-            List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).ToList();
+            List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).Concat(rows.SelectMany(Unreachable)).ToList();
+            // Closed before its groups screen, as its modal keeps it: its close refreshes that screen.
+            rows.OfType<UserGroupEditUI>().Single().Destroy();
+            LanguageSetup.CurrentPackage = null;
             Assert.True(unreadable.Count == 0, string.Join("\n", unreadable));
             Assert.Equal(3, answers.Distinct().Count());
         }
@@ -238,6 +257,18 @@ namespace Enterprise.Tests.XRest
                 .Select(b => screen.GetType().Name + " " + b.Name + " " + b.ButtonType)
                 .Concat(widgets.OfType<XDButton>().Where(t => t.PaymentType != null && t.Child.SizeRequest().Height > t.HeightRequest).Select(t => screen.GetType().Name + " " + t.LabelText.Text))
                 .Distinct();
+        }
+
+        /// <summary>The buttons of the window that lie outside it or under another of its buttons, so a click can't reach them.</summary>
+        private static IEnumerable<string> Unreachable(Window window)
+        {
+            var boxes = Widgets(window).OfType<XDctrButtonWT>().Where(b => b.IsMapped).ToDictionary(b => b, b =>
+            {
+                b.TranslateCoordinates(window, 0, 0, out int x, out int y);
+                return new Gdk.Rectangle(x, y, b.Allocation.Width, b.Allocation.Height);
+            });
+            return boxes.Where(b => !new Gdk.Rectangle(0, 0, window.Allocation.Width, window.Allocation.Height).Contains(b.Value) || boxes.Any(o => o.Key != b.Key && o.Value.IntersectsWith(b.Value)))
+                .Select(b => window.GetType().Name + " " + b.Key.ButtonType + " at " + b.Value);
         }
 
         private static void Press(PosWindow main, string function)
