@@ -195,8 +195,9 @@ namespace Enterprise.Tests.XRest
         /// delivery screen's (its client tab's, its back and edit buttons), TOTDIA's grid columns, the cancel screen's OK,
         /// the customers screen's image buttons and the adds of its pages, the payment window's tiles; the item form's on
         /// every tab (issue 63). None is left an empty box or squeezed, and a Yes/No/Cancel question's three read apart.
-        /// With the captions that ship (036's cfg/xd.lng), the item form's footer, the barcode masks screen and the price table form leave each of
-        /// their buttons and entries a click (issue 66).
+        /// With the captions that ship (036's cfg/xd.lng), the item form's footer, the barcode masks screen, the price table form,
+        /// the function passwords, the customers' task window, the user groups screen and its edit window and RESTORE's path
+        /// chooser leave each of their buttons and entries a click (issue 66).
         /// </summary>
         [Fact]
         public void SalePanelScreensDrawTheirButtons()
@@ -212,6 +213,12 @@ namespace Enterprise.Tests.XRest
             var screens = new List<Widget> { new CustomerUI(main), open.OfType<TotalInvoicesDG>().Single(), open.OfType<CancelDocumentsUI>().Single(),
                 open.OfType<DeliveryUI>().Single(), new ItemUI(main) };
             screens.Last().ShowAll();
+            // The customers screen's task window and the user groups' edit window, as their buttons open them.
+            Widgets(screens[0]).OfType<NotebookXD>().SelectMany(n => n.Tabs).SelectMany(t => Widgets(t.TabContent)).OfType<XDctrButtonWT>()
+                .Single(b => b.Text == Localization.Language.Translate(14083)).Click();
+            var groups = new UserGroupUI(main);
+            groups.ShowAll();
+            Widgets(groups).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Edit).Click();
             MessageDG.ShowQuestionYesNo(main, "", "?");
             string[] answers = null;
             _answer = w => w.GetType() == typeof(Dialog) ? () =>
@@ -223,11 +230,15 @@ namespace Enterprise.Tests.XRest
             _answer = null;
             _amounts = new[] { "20" };
             main.itemsSelectionWT.MULTIPAYMENT();
-            var forms = new List<Window> { (Window)screens.Last(), new BarcodeMaskConfigUI(main), new ItemPriceTableConfigUI(main, null) };
-            forms.Last().ShowAll();
+            var shown = new List<Window> { new XConfigFunctionPasswordDG(main), new RestorePathChooserDG("", main), new ItemPriceTableConfigUI(main, null) };
+            shown.ForEach(w => w.ShowAll());
+            var forms = new List<Window> { (Window)screens.Last(), new BarcodeMaskConfigUI(main), groups }.Concat(shown)
+                .Concat(Window.ListToplevels().Where(w => w.Visible && (w.TransientFor == screens[0] || w is UserGroupEditUI))).ToList();
             while (Application.EventsPending())
                 Application.RunIteration();
             List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).Concat(forms.SelectMany(Unreachable)).ToList();
+            // Closed before its groups screen, as its modal keeps it: its close refreshes that screen.
+            forms.OfType<UserGroupEditUI>().Single().Destroy();
             Assert.True(unreadable.Count == 0, string.Join("\n", unreadable));
             Assert.Equal(3, answers.Distinct().Count());
         }
