@@ -73,6 +73,9 @@ namespace RalnoRa.Data
             {
                 _currentDb.XConfigUpdate(entity);
             }
+            // Its other settings are kept in Config, where Get reads them.
+            if (entity.OtherConfigurations != null)
+                new ConfigProvider(_currentDb).Save(entity.OtherConfigurations);
             return true;
         }
 

@@ -133,6 +133,20 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The general settings screen's save (XConfigMemoryHelper, as XConfigUI saves) keeps its other settings: sales with
+        /// eco tax allowed are still allowed when the configuration is read again, as at the next start.
+        /// </summary>
+        [Fact]
+        public void GeneralSettingsKeepTheirOtherSettings()
+        {
+            var helper = new XConfigMemoryHelper();
+            XConfigBE config = helper.Get(IniFile.ConfigID);
+            config.OtherConfigurations.AllowSalesWithEcoTax = true;
+            helper.Save(config, false);
+            Assert.True(helper.Get(IniFile.ConfigID).OtherConfigurations.AllowSalesWithEcoTax);
+        }
+
+        /// <summary>
         /// The cashier accounts screen deletes an account nothing uses after its Yes/No question and refuses (37264)
         /// one that terminal 1 uses, on SQLite and on MariaDB.
         /// </summary>
