@@ -673,6 +673,10 @@ namespace RalnoRa.Data
             try
             {
                 _currentDb.ExecuteCommand(commandText, parameters);
+                // The eco taxes' calculation types, kept beside the complements, go with them.
+                _currentDb.ExecuteCommand(@"insert into ItemsComplementsCalculationTypes (ItemKeyId, ComplementKeyId, CalculationType)
+                    select @p_toKeyId, ComplementKeyId, CalculationType from ItemsComplementsCalculationTypes where ItemKeyId = @p_fromKeyId and ItemKeyId != @p_toKeyId;",
+                    _currentDb.CreateParameter("@p_fromKeyId", fromKeyId), _currentDb.CreateParameter("@p_toKeyId", toKeyId));
                 return true;
             }
             catch (Exception ex)

@@ -431,7 +431,7 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// Item A's eco tax (ECO, its formula the complement's quantity, at 23 %), edited on the item form's eco-tax tab to 2
-        /// charged by volumes, is shown so when the item is opened again; a sale of A with eco taxes allowed charges it by the
+        /// charged by volumes, is shown so when the item is opened again and copied so by Duplicate; a sale of A with eco taxes allowed charges it by the
         /// line's volumes, none: no eco-tax line (by unit it is one of 2.46).
         /// </summary>
         [Fact]
@@ -463,6 +463,9 @@ namespace Enterprise.Tests.XRest
 
             ItemComplementBE reopened = Assert.Single(OpenA(new ItemUI(main)).DocumentList);
             Assert.Equal((2m, EcoTaxCalculationType.CalculateByVolumes), (reopened.Quantity, reopened.CalculationType));
+            // The item form's Duplicate copies it with its type.
+            new RalnoRa.Data.ItemProvider().CopyComplements("A", "B");
+            Assert.Equal(EcoTaxCalculationType.CalculateByVolumes, Assert.Single(new RalnoRa.Data.ItemComplementProvider().GetAll("B", ComplementType.EcoTax)).CalculationType);
             GlobalVars.GlobalXConfigBE.OtherConfigurations.AllowSalesWithEcoTax = true;
             main.itemsSelectionWT.MESA_N("1");
             main.itemsSelectionWT.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), "A", main);
