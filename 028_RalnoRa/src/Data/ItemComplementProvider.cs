@@ -176,6 +176,9 @@ namespace RalnoRa.Data
                 dataTable = this._currentDb.GetDataTable(sql, parameters);
 				if (dataTable != null)
 				{
+					// The eco taxes' calculation types of the item, kept beside its complements.
+					Dictionary<string, EcoTaxCalculationType> calculationTypes = this._currentDb.GetDataTable("select ComplementKeyId, CalculationType from ItemsComplementsCalculationTypes where ItemKeyId = @p_itemKeyId;",
+						this._currentDb.CreateParameter("@p_itemKeyId", itemKeyId)).Rows.Cast<DataRow>().ToDictionary(r => r["ComplementKeyId"].ToString(), r => (EcoTaxCalculationType)Convert.ToInt32(r["CalculationType"]));
 					for (int i = 0; i < dataTable.Rows.Count; i++)
 					{
 						ItemComplementBE anEntity = new ItemComplementBE();
@@ -193,8 +196,8 @@ namespace RalnoRa.Data
 						{
 							anEntity.Quantity = StringUtils.StringToDecimal(dr["Quantity"].ToString());
 						}
-						anEntity.CalculationType = (EcoTaxCalculationType)Convert.ToInt32(this._currentDb.ExecuteScalarCommand("select CalculationType from ItemsComplementsCalculationTypes where ItemKeyId = @p_itemKeyId and ComplementKeyId = @p_complementKeyId;",
-							this._currentDb.CreateParameter("@p_itemKeyId", itemKeyId), this._currentDb.CreateParameter("@p_complementKeyId", anEntity.ComplementKeyId)));
+						calculationTypes.TryGetValue(anEntity.ComplementKeyId ?? string.Empty, out EcoTaxCalculationType calculationType);
+						anEntity.CalculationType = calculationType;
 						lista.Add(anEntity);
 					}
 				}
