@@ -622,7 +622,7 @@ namespace XRest
                 screen.labelA5.Text = Language.Translate(4287) + " [" + discountPercentage.ToString("0.00") + "%]";
                 screen.labelA6.Text = FormatInformationAmount(discount);
             }
-            if (serviceTaxValue != 0 || serviceTaxRate > 0)
+            if (serviceTaxValue != 0)
             {
                 screen.labelA7.Text = Language.Translate(12256) + " [" + serviceTaxRate.ToString("0.00") + "%]";
                 screen.labelA8.Text = FormatInformationAmount(serviceTaxValue);

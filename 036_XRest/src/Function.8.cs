@@ -183,10 +183,10 @@ namespace XRest
             return TableManager.GetInstance().GetSeriesDiscountForTable(tableNumber);
         }
 
-        /// <summary>Whether the table is charged service tax: the installation charges it and the table's is not cancelled or suspended.</summary>
+        /// <summary>Whether the table is charged service tax: the licence is Brazil's (GlobalVars.GlobalIsBrazil), the installation charges it and the table's is not cancelled or suspended.</summary>
         public static bool VerifyServiceTax(DbUniversal context, int tableNumber)
         {
-            if (GlobalVars.GlobalXConfigBE == null || !GlobalVars.GlobalXConfigBE.UsingServiceTax)
+            if (!GlobalVars.GlobalIsBrazil || GlobalVars.GlobalXConfigBE == null || !GlobalVars.GlobalXConfigBE.UsingServiceTax)
                 return false;
             SaleZoneAreaObjectBE table = new SaleZoneAreaObjectProvider(context ?? Db.CurrentDatabase).Get(tableNumber);
             return table == null || (!table.ServiceTxCanceled && !table.ServiceTxSuspended);

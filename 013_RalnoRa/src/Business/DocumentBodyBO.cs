@@ -88,12 +88,12 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// The service tax of the lines, when the installation charges it (see
-        /// SalesDocumentProvider.GetServiceTaxOnList for which lines are taxed).
+        /// The service tax of the lines, when the installation charges it and the licence is Brazil's
+        /// (GlobalVars.GlobalIsBrazil; see SalesDocumentProvider.GetServiceTaxOnList for which lines are taxed).
         /// </summary>
         public decimal CalculateServiceTax(List<DocumentBodyBE> bodys, bool withDishes = false, bool withAlchool = false, bool fromIva = false)
         {
-            if (bodys == null || bodys.Count == 0 || GlobalVars.GlobalXConfigBE == null || !GlobalVars.GlobalXConfigBE.UsingServiceTax)
+            if (bodys == null || bodys.Count == 0 || !GlobalVars.GlobalIsBrazil || GlobalVars.GlobalXConfigBE == null || !GlobalVars.GlobalXConfigBE.UsingServiceTax)
             {
                 return decimal.Zero;
             }

@@ -239,6 +239,41 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Where the licence is not Brazil's, a new database's service tax (10 %) is not charged (the first commit charges it in
+        /// Brazil only): item A ticked for it x2 and B x3 on table 1 are 35.00 on the panel (with no service row), asked and paid
+        /// in cash (40.00 given), on the invoice-receipt and in the cashier's ledger; so is a second sale after CANCEL_SERVICE_TAX
+        /// pressed twice.
+        /// </summary>
+        [Fact]
+        public void ServiceTaxIsNotChargedOutsideBrazil()
+        {
+            _db.Context.ExecuteCommand("UPDATE Items SET ServiceTxAuto = 1 WHERE KeyId = 'A';");
+            PosWindow main = TableWithTwoItems();
+            ItemsSelectionWT sale = main.itemsSelectionWT;
+            Assert.True(!GlobalVars.GlobalIsBrazil && GlobalVars.GlobalXConfigBE.UsingServiceTax && GlobalVars.GlobalServiceTax == 10m);
+            _amounts = new[] { "40" };
+            for (int bill = 1; bill <= 2; bill++)
+            {
+                if (bill == 2)
+                    OpenTableWithTwoItems(main);
+                foreach (string item in new[] { "A", "B", "B" })
+                    sale.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), item, main);
+                if (bill == 2)
+                    for (int press = 0; press < 2; press++)
+                        Press(main, "CANCEL_SERVICE_TAX");
+                Assert.Equal(bill == 2 ? Localization.Language.Translate(12120) : null, _messages.LastOrDefault());
+                Assert.Equal(35m.ToString(GlobalVars.GlobalActualCurrency.MaskCurrency(false, true)), sale.labelTotalPrice.Text);
+                Assert.Equal(35m, sale.documentController.VirtualTotal);
+                Assert.Empty(sale.labelA8.Text);
+                sale.MULTIPAYMENT();
+                List<decimal> amounts = _db.Context.GetDataTable("SELECT Total FROM DocumentsHeaders WHERE Number = @p_bill UNION ALL SELECT PaidAmount FROM DocumentsHeaders WHERE Number = @p_bill"
+                    + " UNION ALL SELECT Total FROM InvoicePaymentDetails WHERE InvoiceNumber = @p_bill UNION ALL SELECT SUM(Amount) FROM BusinessAccountLedger WHERE DocumentNumber = @p_bill;",
+                    _db.Context.CreateParameter("@p_bill", bill)).Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToDecimal(r[0])).ToList();
+                Assert.True(amounts.SequenceEqual(new[] { 35m, 35m, 40m, -5m, 35m }), string.Join(" ", amounts) + "|" + string.Join("|", _messages));
+            }
+        }
+
+        /// <summary>
         /// On a terminal that reads codes directly, codes typed on the sale panel as the keyboard reader hands them on
         /// (its CommandReceiver): item A's code adds A to the table (25.00), an unknown code is refused with message 44528.
         /// </summary>
