@@ -197,7 +197,7 @@ namespace Enterprise.Tests.XRest
         /// every tab (issue 63). None is left an empty box or squeezed, and a Yes/No/Cancel question's three read apart.
         /// With the captions that ship (036's cfg/xd.lng), the item form's footer, the barcode masks screen, the price table form,
         /// the function passwords, the customers' task window, the user groups screen and its edit window and RESTORE's path
-        /// chooser leave each of their buttons and entries a click (issue 66).
+        /// chooser leave each of their buttons and entries a click (issue 66); so does the item form's Labels window (issue 69).
         /// </summary>
         [Fact]
         public void SalePanelScreensDrawTheirButtons()
@@ -219,6 +219,7 @@ namespace Enterprise.Tests.XRest
             var groups = new UserGroupUI(main);
             groups.ShowAll();
             Widgets(groups).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Edit).Click();
+            Widgets(screens.Last()).OfType<XDctrButtonWT>().Single(b => b.Text == Localization.Language.Translate(40533)).Click();
             MessageDG.ShowQuestionYesNo(main, "", "?");
             string[] answers = null;
             _answer = w => w.GetType() == typeof(Dialog) ? () =>
@@ -233,7 +234,7 @@ namespace Enterprise.Tests.XRest
             var shown = new List<Window> { new XConfigFunctionPasswordDG(main), new RestorePathChooserDG("", main), new ItemPriceTableConfigUI(main, null) };
             shown.ForEach(w => w.ShowAll());
             var forms = new List<Window> { (Window)screens.Last(), new BarcodeMaskConfigUI(main), groups }.Concat(shown)
-                .Concat(Window.ListToplevels().Where(w => w.Visible && (w.TransientFor == screens[0] || w is UserGroupEditUI))).ToList();
+                .Concat(Window.ListToplevels().Where(w => w.Visible && (w.TransientFor == screens[0] || w is UserGroupEditUI || w is ItemBarcodePrintUI))).ToList();
             while (Application.EventsPending())
                 Application.RunIteration();
             List<string> unreadable = screens.SelectMany(Unreadable).Concat(_unreadable).Concat(forms.SelectMany(Unreachable)).ToList();
