@@ -17,7 +17,8 @@ namespace Enterprise.Tests.XRest
     /// a table opened from the table map, two items added as the item buttons add them, and the
     /// bill taken on the payment screen (PaymentWT) that MULTIPAYMENT opens. The amount is typed on
     /// the screen's keypad and given in cash; the messages the POS shows are read and closed. An
-    /// order sent to the kitchen through the print queue; the day's documents exported to a file.
+    /// order sent to the kitchen through the print queue; the day's documents exported to a file; the labels of a range of
+    /// items printed from the item form.
     /// </summary>
     [Collection(CoreSettingsCollection.Name)]
     public partial class PosSaleJobTests : IDisposable
@@ -191,6 +192,28 @@ namespace Enterprise.Tests.XRest
             main.itemsSelectionWT.MULTIPAYMENT();
 
             Assert.Contains("Casa Ralnora", Printed(port));
+        }
+
+        /// <summary>
+        /// The item form's Labels window prints the labels of items A to B with 2 copies, after its question is answered
+        /// Yes, on the terminal's label printer (ITEMSBARCODES, its port a file): each item's label twice, in item order.
+        /// </summary>
+        [Fact]
+        public void ItemRangeLabelsArePrintedInCopies()
+        {
+            string port = FilePrinter(_folder, "ITEMSBARCODES", PrinterUtils.GetPrinterCode(1, "ITEMSBARCODES"), "<<DBVAL=BEGIN>>\nLABEL [#KeyId,2]\n<<DBVAL=END>>\n");
+            PosWindow main = TableWithTwoItems();
+            var form = new ItemUI(main);
+            form.ShowAll();
+            Widgets(form).OfType<XDctrButtonWT>().Single(b => b.Text == Localization.Language.Translate(40533)).Click();
+            List<Widget> labels = Widgets(Window.ListToplevels().OfType<ItemBarcodePrintUI>().Single(w => w.Visible));
+            labels.OfType<Entry>().Single(e => e.Name == "txtItemIni").Text = "A";
+            labels.OfType<Entry>().Single(e => e.Name == "txtItemEnd").Text = "B";
+            labels.OfType<SpinButton>().Single().Value = 2;
+            labels.OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Print).Click();
+
+            Assert.Equal(new[] { "A", "A", "B", "B" }, System.Text.RegularExpressions.Regex.Matches(Printed(port, "LABEL", 4), @"LABEL (\w)")
+                .Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
         }
 
         /// <summary>
