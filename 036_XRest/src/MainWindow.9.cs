@@ -34,6 +34,8 @@ namespace XRest
 			Build();
 			LoadStyles();
 			LoadInitialConfigurations();
+			// The session's date, which the sale panel's header and the due dates are checked against, as the closes set it.
+			GlobalVars.SessionDate = GlobalVars.GlobalXConfigBE.SessionDate;
 
 			if (!SolroMex.ValidLicense)
 			{
