@@ -475,6 +475,37 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// After the start the sale panel's header gives the session's date (XConfig's SessionDate of the new database); the
+        /// payment mode window, as the payment window's account payment opens it, at its first mode, refuses a due date chosen
+        /// on its calendar the day before the session's with message 15027 and takes the day after it.
+        /// </summary>
+        [Fact]
+        public void SessionDateIsShownAfterTheStartAndADueDateBeforeItIsRefused()
+        {
+            // As a new process has it: an earlier test may have set it.
+            GlobalVars.SessionDate = DateTime.MinValue;
+            PosWindow main = StartPos();
+            DateTime session = new RalnoRa.Data.XConfigProvider().Get(IniFile.ConfigID).SessionDate.Date;
+            Assert.StartsWith(session.ToString("dd-MM-yyyy") + " [", main.itemsSelectionWT.labelWorkingDate.Text);
+
+            var mode = new PaymentModeDG(main);
+            Widgets(mode).OfType<ComboBoxXD>().Single().Active = 0;
+            XDctrButtonWT confirm = Widgets(mode).OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.Confirm);
+            foreach (DateTime day in new[] { session.AddDays(-1), session.AddDays(1) })
+            {
+                // The day picked on the calendar's popup, which a press closes.
+                Widgets(Field<XDctrDateCalendarWT>(mode, "calendar")).OfType<ToggleButton>().Single().Click();
+                Window popup = Window.ListToplevels().Single(w => w.Name == "XDRest.DateDialogDG" && w.Visible);
+                Widgets(popup).OfType<Calendar>().Single().Date = day;
+                Press(popup);
+                confirm.Click();
+            }
+            Assert.Equal(new[] { Localization.Language.Translate(15027) }, _messages);
+            Assert.Equal(session.AddDays(1), GlobalVars.DueDateInvoice);
+            Assert.False(mode.Visible);
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
