@@ -297,6 +297,33 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// With the captions that ship (036's cfg/xd.lng), a 10 % bill discount (DESCONTO pressed with 10) on table 1 sent to
+        /// the kitchen and opened again: the information rows' subtotal, tax and discount amounts lie inside the sale panel.
+        /// </summary>
+        [Fact]
+        public void BillDiscountAmountsLieInsideTheSalePanel()
+        {
+            foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
+                File.Copy(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "cfg", file), Path.Combine(Constant.PathConfig, file));
+            LanguageSetup.CurrentPackage = null;
+            Localization.Language = new Languages(IniFile.Lang);
+            PosWindow main = TableWithTwoItems();
+            ItemsSelectionWT sale = main.itemsSelectionWT;
+            sale.ENVIA(RalnoRa.Data.Db.CurrentDatabase.Clone(), main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), false, false, IniFile.Terminal);
+            sale.MESA_N("1");
+            sale.ButtonClicked(new KeyboardFunctionStruct { Function = "DESCONTO", Parameter = "10" }, EventArgs.Empty);
+            while (Application.EventsPending())
+                Application.RunIteration();
+
+            foreach (Label amount in new[] { sale.labelA2, sale.labelA4, sale.labelA6 })
+            {
+                amount.TranslateCoordinates(main.fixedController, 0, 0, out int x, out _);
+                Assert.True(amount.Text != "" && x + amount.Allocation.Width <= main.fixedController.Allocation.Width,
+                    amount.Text + " ends at " + (x + amount.Allocation.Width) + " of " + main.fixedController.Allocation.Width);
+            }
+        }
+
+        /// <summary>
         /// On a terminal that reads codes directly, codes typed on the sale panel as the keyboard reader hands them on
         /// (its CommandReceiver): item A's code adds A to the table (25.00), an unknown code is refused with message 44528.
         /// </summary>
