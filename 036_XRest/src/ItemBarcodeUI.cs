@@ -719,9 +719,9 @@ namespace XRest
                 barcodeItem.RetailPrice = _currentItem.RetailPrice1;
             }
             // Net price strips the primary tax from the gross price. For example, 12.30 with a tax
-            // value of 0.23 gives 12.30 / 1.23 = 10.00, rounded to the currency's decimal places
+            // percentage of 23 gives 12.30 / 1.23 = 10.00, rounded to the currency's decimal places
             // with midpoints away from zero.
-            barcodeItem.NetPrice = barcodeItem.RetailPrice / (1 + _taxCodeProvider.GetPrimaryTaxValue(_currentItem.Tax1, GlobalVars.GlobalXConfigBE.RegionId));
+            barcodeItem.NetPrice = barcodeItem.RetailPrice / (1 + _taxCodeProvider.GetPrimaryTaxValue(_currentItem.Tax1, GlobalVars.GlobalXConfigBE.RegionId) / 100);
             barcodeItem.NetPrice = Math.Round(barcodeItem.NetPrice, GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
 
             // Stays empty unless at least one attribute has a real value selected.

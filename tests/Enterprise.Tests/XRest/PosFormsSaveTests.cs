@@ -189,6 +189,45 @@ namespace Enterprise.Tests.XRest
             _db.CheckAlsoOnMariaDb(Check);
         }
 
+        /// <summary>
+        /// The item form's alternative barcodes button on item A, taxed at 23 %: a barcode typed in its window
+        /// (ItemBarcodeUI) with its own price 12.30 and saved stores the net price 10.00.
+        /// </summary>
+        [Fact]
+        public void AlternativeBarcodeStoresItsPriceWithoutTax()
+        {
+            string images = Constant.PathImage, copy = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
+            PosSaleJobTests.CopyFolder(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images"), copy);
+            Constant.PathImage = copy + Path.DirectorySeparatorChar;
+            T Field<T>(object window, string name) => (T)window.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+            void Pump() { while (Gtk.Application.EventsPending()) Gtk.Application.RunIteration(); }
+            try
+            {
+                Gtk.Application.Init();
+                SkinBO.GetInstance().LoadSkin();
+                var form = new ItemUI(new Gtk.Window("POS"));
+                Field<Gtk.Entry>(form, "txtKeyId").Text = "A";
+                form.PopulateItem("A");
+                Pump();
+                Field<XDctrButtonWT>(form, "buttonCodBarAlter").Click();
+                ItemBarcodeUI barcodes = Gtk.Window.ListToplevels().OfType<ItemBarcodeUI>().Single();
+                Field<XDctrTextWT>(barcodes, "entryCodBar").Text = "5601234567892";
+                Field<System.Threading.Thread>(barcodes, "threadSearch").Join();
+                Pump();
+                Field<Gtk.CheckButton>(barcodes, "checkUseItemPrice").Active = false;
+                Field<XDctrNumbersWT>(barcodes, "entryRetailPrice").Text = "12.30";
+                Field<XDctrButtonWT>(barcodes, "buttonSave").Click();
+                barcodes.Destroy();
+                form.Destroy();
+                Assert.Equal(10.00m, new ItemBarcodeProvider().GetAll("A").Single().NetPrice);
+            }
+            finally
+            {
+                Constant.PathImage = images;
+                Directory.Delete(copy, true);
+            }
+        }
+
         /// <summary>The item form's translations: a title in Albanian for item A is shown again on reopening, on SQLite and MariaDB.</summary>
         [Fact]
         public void ItemTranslationIsShownAgain()
