@@ -150,20 +150,29 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void ItemFormOpensOnTheStoredUnits()
         {
-            // A copy of the program's images, where the form writes its buttons' thumbnails.
+            new ItemUnitProvider().Save(new ItemUnitBE { Id = 1, Description = "Unit", ShortName = "UN" }, true);
+            string unit = null;
+            // Read before the form goes: the combo's entry, where the unit can be typed, goes with it.
+            OnItemForm(form => unit = ((ComboBoxXD)typeof(ItemUI).GetField("cmbUnitOfSale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).ActiveText);
+            Assert.Equal("Unit", unit);
+        }
+
+        /// <summary>
+        /// The item form (ItemUI) on a copy of the program's images, where it writes its buttons' thumbnails, given the steps
+        /// and then closed.
+        /// </summary>
+        private static void OnItemForm(Action<ItemUI> steps)
+        {
             string images = Constant.PathImage, copy = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
             PosSaleJobTests.CopyFolder(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images"), copy);
             Constant.PathImage = copy + Path.DirectorySeparatorChar;
             try
             {
-                new ItemUnitProvider().Save(new ItemUnitBE { Id = 1, Description = "Unit", ShortName = "UN" }, true);
                 Gtk.Application.Init();
                 SkinBO.GetInstance().LoadSkin();
                 var form = new ItemUI(new Gtk.Window("POS"));
-                // Read before the form goes: the combo's entry, where the unit can be typed, goes with it.
-                string unit = ((ComboBoxXD)typeof(ItemUI).GetField("cmbUnitOfSale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).ActiveText;
+                steps(form);
                 form.Destroy();
-                Assert.Equal("Unit", unit);
             }
             finally
             {
@@ -196,36 +205,23 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void AlternativeBarcodeStoresItsPriceWithoutTax()
         {
-            string images = Constant.PathImage, copy = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
-            PosSaleJobTests.CopyFolder(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images"), copy);
-            Constant.PathImage = copy + Path.DirectorySeparatorChar;
-            T Field<T>(object window, string name) => (T)window.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
             void Pump() { while (Gtk.Application.EventsPending()) Gtk.Application.RunIteration(); }
-            try
+            OnItemForm(form =>
             {
-                Gtk.Application.Init();
-                SkinBO.GetInstance().LoadSkin();
-                var form = new ItemUI(new Gtk.Window("POS"));
-                Field<Gtk.Entry>(form, "txtKeyId").Text = "A";
+                PosSessionJobTests.Field<Gtk.Entry>(form, "txtKeyId").Text = "A";
                 form.PopulateItem("A");
                 Pump();
-                Field<XDctrButtonWT>(form, "buttonCodBarAlter").Click();
+                PosSessionJobTests.Field<XDctrButtonWT>(form, "buttonCodBarAlter").Click();
                 ItemBarcodeUI barcodes = Gtk.Window.ListToplevels().OfType<ItemBarcodeUI>().Single();
-                Field<XDctrTextWT>(barcodes, "entryCodBar").Text = "5601234567892";
-                Field<System.Threading.Thread>(barcodes, "threadSearch").Join();
+                PosSessionJobTests.Field<XDctrTextWT>(barcodes, "entryCodBar").Text = "5601234567892";
+                PosSessionJobTests.Field<System.Threading.Thread>(barcodes, "threadSearch").Join();
                 Pump();
-                Field<Gtk.CheckButton>(barcodes, "checkUseItemPrice").Active = false;
-                Field<XDctrNumbersWT>(barcodes, "entryRetailPrice").Text = "12.30";
-                Field<XDctrButtonWT>(barcodes, "buttonSave").Click();
+                PosSessionJobTests.Field<Gtk.CheckButton>(barcodes, "checkUseItemPrice").Active = false;
+                PosSessionJobTests.Field<XDctrNumbersWT>(barcodes, "entryRetailPrice").Text = "12.30";
+                PosSessionJobTests.Field<XDctrButtonWT>(barcodes, "buttonSave").Click();
                 barcodes.Destroy();
-                form.Destroy();
-                Assert.Equal(10.00m, new ItemBarcodeProvider().GetAll("A").Single().NetPrice);
-            }
-            finally
-            {
-                Constant.PathImage = images;
-                Directory.Delete(copy, true);
-            }
+            });
+            Assert.Equal(10.00m, new ItemBarcodeProvider().GetAll("A").Single().NetPrice);
         }
 
         /// <summary>The item form's translations: a title in Albanian for item A is shown again on reopening, on SQLite and MariaDB.</summary>

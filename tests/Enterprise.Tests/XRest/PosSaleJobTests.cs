@@ -74,6 +74,15 @@ namespace Enterprise.Tests.XRest
             _db.Dispose();
         }
 
+        /// <summary>The captions that ship with the program (036's cfg/languages.json and cfg/xd.lng), read as its start reads them.</summary>
+        private static void UseShippedCaptions()
+        {
+            foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
+                File.Copy(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "cfg", file), Path.Combine(Constant.PathConfig, file));
+            LanguageSetup.CurrentPackage = null;
+            Localization.Language = new Languages(IniFile.Lang);
+        }
+
         /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence, then what the start goes on
         /// with behind the check: the button pages and table map, the sale panel on page 1, table 1 opened
@@ -303,10 +312,7 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void BillDiscountAmountsLieInsideTheSalePanel()
         {
-            foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
-                File.Copy(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "cfg", file), Path.Combine(Constant.PathConfig, file));
-            LanguageSetup.CurrentPackage = null;
-            Localization.Language = new Languages(IniFile.Lang);
+            UseShippedCaptions();
             PosWindow main = TableWithTwoItems();
             ItemsSelectionWT sale = main.itemsSelectionWT;
             sale.ENVIA(RalnoRa.Data.Db.CurrentDatabase.Clone(), main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), false, false, IniFile.Terminal);

@@ -644,7 +644,7 @@ namespace Enterprise.Tests.XRest
             });
         }
 
-        private static T Field<T>(object window, string name)
+        internal static T Field<T>(object window, string name)
         {
             return (T)window.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
         }

@@ -202,10 +202,7 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void SalePanelScreensDrawTheirButtons()
         {
-            foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
-                File.Copy(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "cfg", file), Path.Combine(Constant.PathConfig, file));
-            LanguageSetup.CurrentPackage = null;
-            Localization.Language = new Languages(IniFile.Lang);
+            UseShippedCaptions();
             PosWindow main = TableWithTwoItems();
             foreach (string function in new[] { "DELIVERY_NOVO", "TOTDIA", "ANULADOC" })
                 Press(main, function);
