@@ -677,8 +677,9 @@ namespace XRest
 
             if (itemCurrent != null)
             {
-                // The existing record's id is reused when updating. A new record gets id 0.
-                barcodeItem.id = itemCurrent.Id;
+                // The item's barcode record with this code is updated, so its id is reused (itemCurrent
+                // is the item, whose Id is not a barcode record's). A new record gets id 0.
+                barcodeItem.id = _itemBarcodeControl.Get(_currentItem.KeyId, entryCodBar.Text.Trim())?.id ?? 0;
             }
             else
             {

@@ -224,6 +224,42 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(10.00m, new ItemBarcodeProvider().GetAll("A").Single().NetPrice);
         }
 
+        /// <summary>
+        /// In item A's alternative barcodes window, a barcode saved at 11.30, typed again (it loads), and saved at 11.87
+        /// updates its own row to 11.87 and the net price 9.65, and not item B's barcode, whose row has item A's Id.
+        /// </summary>
+        [Fact]
+        public void SavedAlternativeBarcodeLoadedAgainSavesItsNewPrice()
+        {
+            void Pump() { while (Gtk.Application.EventsPending()) Gtk.Application.RunIteration(); }
+            var provider = new ItemBarcodeProvider();
+            provider.Save(new ItemBarcodeBE { ItemKeyId = "B", Barcode = "5601234567885", Quantity = 1m, RetailPrice = 5m, NetPrice = 4.07m }, true);
+            Assert.Equal(new ItemProvider().Get("A").Id, provider.Get("B", "5601234567885").id);
+            var ids = new List<int>();
+            OnItemForm(form =>
+            {
+                PosSessionJobTests.Field<Gtk.Entry>(form, "txtKeyId").Text = "A";
+                form.PopulateItem("A");
+                Pump();
+                PosSessionJobTests.Field<XDctrButtonWT>(form, "buttonCodBarAlter").Click();
+                ItemBarcodeUI barcodes = Gtk.Window.ListToplevels().OfType<ItemBarcodeUI>().Single();
+                foreach (string price in new[] { "11.30", "11.87" })
+                {
+                    PosSessionJobTests.Field<XDctrTextWT>(barcodes, "entryCodBar").Text = "5601234567892";
+                    PosSessionJobTests.Field<System.Threading.Thread>(barcodes, "threadSearch").Join();
+                    Pump();
+                    PosSessionJobTests.Field<Gtk.CheckButton>(barcodes, "checkUseItemPrice").Active = false;
+                    PosSessionJobTests.Field<XDctrNumbersWT>(barcodes, "entryRetailPrice").Text = price;
+                    PosSessionJobTests.Field<XDctrButtonWT>(barcodes, "buttonSave").Click();
+                    ids.Add(provider.Get("A", "5601234567892").id);
+                }
+                barcodes.Destroy();
+            });
+            Assert.Equal(new[] { ids[0] + " A 5601234567892 11.87 9.65", "1 B 5601234567885 5.00 4.07" },
+                provider.GetAll().Select(x => x.id + " " + x.ItemKeyId + " " + x.Barcode + " " + x.RetailPrice.ToString("0.00") + " " + x.NetPrice.ToString("0.00")));
+            Assert.Equal(ids[0], ids[1]);
+        }
+
         /// <summary>The item form's translations: a title in Albanian for item A is shown again on reopening, on SQLite and MariaDB.</summary>
         [Fact]
         public void ItemTranslationIsShownAgain()
