@@ -522,7 +522,9 @@ namespace DalnoTo
 
 		void CreateTreeViewBinding()
 		{
-			// Subscribe to focus changes
+			// Subscribe to row activation and focus changes
+			treeView.RowActivated -= treeView_RowActivated;
+			treeView.RowActivated += treeView_RowActivated;
 			treeView.FocusInEvent -= treeView_FocusInEvent;
 			treeView.FocusInEvent += treeView_FocusInEvent;
 			treeView.FocusChildSet -= treeView_FocusChildSet;
@@ -531,7 +533,12 @@ namespace DalnoTo
 
 		void treeView_RowActivated(object o, RowActivatedArgs args)
 		{
-			
+			if (cellChanging)
+				return;
+			cellChanging = true;
+			if (rowActivated != null)
+				rowActivated(o, args);
+			cellChanging = false;
 		}
 		
 		/// <summary>

@@ -223,5 +223,33 @@ namespace Enterprise.Tests.XRest
             Assert.True(map.ExportAccountancyMap() && new System.IO.FileInfo(pdf).Length > 0);
             System.IO.File.Delete(pdf);
         }
+
+        /// <summary>
+        /// A payment type's row of the payment types screen (XConfigPaymentTypesUI), activated on its grid as GTK does on a
+        /// double click or Return (the cursor on the row, then the tree's row activation), is loaded into the screen's fields.
+        /// </summary>
+        [Fact]
+        public void ActivatedPaymentTypeRowIsLoadedIntoTheFields()
+        {
+            string images = Constant.PathImage;
+            Constant.PathImage = System.IO.Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images") + System.IO.Path.DirectorySeparatorChar;
+            try
+            {
+                Gtk.Application.Init();
+                global::XRest.SkinBO.GetInstance().LoadSkin();
+                var screen = new global::XRest.XConfigPaymentTypesUI(new Gtk.Window("POS"));
+                var grid = PosSessionJobTests.Field<global::DalnoTo.DataGridList<PaymentTypeBE>>(screen, "gridPaymentTypes");
+                PaymentTypeBE first = grid.DocumentList[0];
+                grid.TreeView.SetCursor(new Gtk.TreePath("0"), null, false);
+                grid.TreeView.ActivateRow(new Gtk.TreePath("0"), grid.TreeView.Columns[0]);
+                Assert.Equal((first.Id.ToString(), first.Description),
+                    (PosSessionJobTests.Field<global::XRest.EntryXD>(screen, "txtId").Text, PosSessionJobTests.Field<Gtk.Entry>(screen, "txtDescription").Text));
+                screen.Destroy();
+            }
+            finally
+            {
+                Constant.PathImage = images;
+            }
+        }
     }
 }
