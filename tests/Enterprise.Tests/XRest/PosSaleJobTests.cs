@@ -330,6 +330,36 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// With the captions that ship (036's cfg/xd.lng), the payment window for table 1's 15.00 as MULTIPAYMENT makes it, 20 typed
+        /// and given in cash: its total and the amount given show their words, whole inside their boxes and the window.
+        /// </summary>
+        [Fact]
+        public void PaymentAmountsLieWholeInsideThePaymentWindow()
+        {
+            UseShippedCaptions();
+            PosWindow main = TableWithTwoItems();
+            ItemsSelectionWT sale = main.itemsSelectionWT;
+            var payment = new PaymentWT(main, main.GetCurrentBoardNumber(), sale.documentController.VirtualTotal, false, sale.documentController.InvoicePaymentDetailsList);
+            _answered.Add(payment);
+            payment.ShowAll();
+            List<Widget> widgets = Widgets(payment);
+            foreach (char digit in "20")
+                widgets.OfType<KeyBoardButton>().First(b => b.Caracter == digit.ToString()).Click();
+            Release(widgets.OfType<XDButton>().First(b => b.PaymentType?.Id == 1));
+            while (Application.EventsPending())
+                Application.RunIteration();
+
+            var field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            foreach (Label amount in new[] { ((XDButton)typeof(PaymentWT).GetField("totalButton", field).GetValue(payment)).LabelText, (Label)typeof(PaymentWT).GetField("_deliveredLabel", field).GetValue(payment) })
+            {
+                amount.TranslateCoordinates(payment, 0, 0, out int x, out _);
+                amount.Layout.GetPixelSize(out int width, out _);
+                Assert.True(!amount.Text.Contains(":TRANSLATE") && width <= amount.Allocation.Width && x + amount.Allocation.Width <= payment.Allocation.Width,
+                    amount.Text + " is " + width + " wide in " + amount.Allocation.Width + ", ending at " + (x + amount.Allocation.Width) + " of " + payment.Allocation.Width);
+            }
+        }
+
+        /// <summary>
         /// On a terminal that reads codes directly, codes typed on the sale panel as the keyboard reader hands them on
         /// (its CommandReceiver): item A's code adds A to the table (25.00), an unknown code is refused with message 44528.
         /// </summary>
