@@ -777,7 +777,7 @@ namespace XRest
                         var taskVerifyFollowUpFFile = FollowUpFileFunctions.VerifyAndCreateFollowUpErp(Db.CurrentDatabase.Clone());
                         try
                         {
-                            CDIA(Db.CurrentDatabase.Clone(), TipoFecho.Diario, 0);
+                            FDIA(Db.CurrentDatabase.Clone(), TipoFecho.DayMovement, true, true);
                         }
                         catch(Exception)
                         {

@@ -33,6 +33,7 @@ namespace Enterprise.Tests.XRest
         private readonly HashSet<Window> _answered = new HashSet<Window>();
         private readonly uint _answering;
         private Action<List<Widget>> _request;
+        private string _refused;
         private readonly string[] _paths = { Constant.PathImage, Constant.PathXml, Constant.PathServerDatabase, Constant.PathDocLayout };
         private readonly string _pages = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xrest-pages-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly string _images = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
@@ -506,6 +507,26 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The day close pressed as the sale panel's FDIA button (ItemsSelectionWT.ButtonClicked), its questions answered
+        /// Yes and the exit question 2079 No: the session goes on to the next day, in XConfig and on the panel's header.
+        /// </summary>
+        [Fact]
+        public void DayCloseMovesTheSessionToTheNextDay()
+        {
+            PosWindow main = StartPos();
+            DateTime session = new RalnoRa.Data.XConfigProvider().Get(IniFile.ConfigID).SessionDate.Date;
+            _refused = Localization.Language.Translate(2079);
+
+            main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "FDIA", Parameter = "" }, EventArgs.Empty);
+            main.itemsSelectionWT.t.Join();
+            while (Application.EventsPending())
+                Application.RunIteration();
+
+            Assert.True(session.AddDays(1) == new RalnoRa.Data.XConfigProvider().Get(IniFile.ConfigID).SessionDate.Date, string.Join("|", _messages));
+            Assert.StartsWith(session.AddDays(1).ToString("dd-MM-yyyy"), main.itemsSelectionWT.labelWorkingDate.Text);
+        }
+
+        /// <summary>
         /// The POS as MainWindow.Start leaves it without a licence (the licence screen shown), then
         /// the rest of the start that it runs behind the check.
         /// </summary>
@@ -572,7 +593,8 @@ namespace Enterprise.Tests.XRest
         /// <summary>
         /// Each dialog the POS runs is answered once, from an idle call of its own, so that a dialog
         /// it opens in turn is answered too: the forced password change sets 1234 (given _currentPassword as
-        /// the current one; cancelled if refused), a message is read and closed with its button, a data
+        /// the current one; cancelled if refused), a message is read and closed with its button (the question
+        /// _refused asks with No), a data
         /// request is given the description Balcao (then what _request fills in), a report's parameters are taken as they are, the payment
         /// screen is paid in cash with 20.00.
         /// </summary>
@@ -621,7 +643,8 @@ namespace Enterprise.Tests.XRest
                     {
                         List<Widget> widgets = Widgets(window);
                         _messages.Add(widgets.OfType<Label>().Select(l => l.Text).Last(t => !string.IsNullOrEmpty(t)));
-                        widgets.OfType<XDctrButtonWT>().First().Click();
+                        bool refuse = widgets.OfType<Label>().Any(l => l.Text == _refused);
+                        widgets.OfType<XDctrButtonWT>().First(b => !refuse || b.ButtonType == RalnoRa.Utils.ButtonType.No).Click();
                     });
                 }
             }
