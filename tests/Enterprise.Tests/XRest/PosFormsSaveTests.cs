@@ -205,22 +205,7 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void AlternativeBarcodeStoresItsPriceWithoutTax()
         {
-            void Pump() { while (Gtk.Application.EventsPending()) Gtk.Application.RunIteration(); }
-            OnItemForm(form =>
-            {
-                PosSessionJobTests.Field<Gtk.Entry>(form, "txtKeyId").Text = "A";
-                form.PopulateItem("A");
-                Pump();
-                PosSessionJobTests.Field<XDctrButtonWT>(form, "buttonCodBarAlter").Click();
-                ItemBarcodeUI barcodes = Gtk.Window.ListToplevels().OfType<ItemBarcodeUI>().Single();
-                PosSessionJobTests.Field<XDctrTextWT>(barcodes, "entryCodBar").Text = "5601234567892";
-                PosSessionJobTests.Field<System.Threading.Thread>(barcodes, "threadSearch").Join();
-                Pump();
-                PosSessionJobTests.Field<Gtk.CheckButton>(barcodes, "checkUseItemPrice").Active = false;
-                PosSessionJobTests.Field<XDctrNumbersWT>(barcodes, "entryRetailPrice").Text = "12.30";
-                PosSessionJobTests.Field<XDctrButtonWT>(barcodes, "buttonSave").Click();
-                barcodes.Destroy();
-            });
+            SaveAlternativeBarcodeOfItemA("12.30");
             Assert.Equal(10.00m, new ItemBarcodeProvider().GetAll("A").Single().NetPrice);
         }
 
@@ -231,10 +216,23 @@ namespace Enterprise.Tests.XRest
         [Fact]
         public void SavedAlternativeBarcodeLoadedAgainSavesItsNewPrice()
         {
-            void Pump() { while (Gtk.Application.EventsPending()) Gtk.Application.RunIteration(); }
             var provider = new ItemBarcodeProvider();
             provider.Save(new ItemBarcodeBE { ItemKeyId = "B", Barcode = "5601234567885", Quantity = 1m, RetailPrice = 5m, NetPrice = 4.07m }, true);
             Assert.Equal(new ItemProvider().Get("A").Id, provider.Get("B", "5601234567885").id);
+            List<int> ids = SaveAlternativeBarcodeOfItemA("11.30", "11.87");
+            Assert.Equal(new[] { ids[0] + " A 5601234567892 11.87 9.65", "1 B 5601234567885 5.00 4.07" },
+                provider.GetAll().Select(x => x.id + " " + x.ItemKeyId + " " + x.Barcode + " " + x.RetailPrice.ToString("0.00") + " " + x.NetPrice.ToString("0.00")));
+            Assert.Equal(ids[0], ids[1]);
+        }
+
+        /// <summary>
+        /// Item A's form, its alternative barcodes button, then in that window (ItemBarcodeUI) for each price in turn: the
+        /// code 5601234567892 typed (a saved one loads), the item's price unticked, the price entered and saved. Returns the
+        /// code's row id after each save.
+        /// </summary>
+        private List<int> SaveAlternativeBarcodeOfItemA(params string[] prices)
+        {
+            void Pump() { while (Gtk.Application.EventsPending()) Gtk.Application.RunIteration(); }
             var ids = new List<int>();
             OnItemForm(form =>
             {
@@ -243,7 +241,7 @@ namespace Enterprise.Tests.XRest
                 Pump();
                 PosSessionJobTests.Field<XDctrButtonWT>(form, "buttonCodBarAlter").Click();
                 ItemBarcodeUI barcodes = Gtk.Window.ListToplevels().OfType<ItemBarcodeUI>().Single();
-                foreach (string price in new[] { "11.30", "11.87" })
+                foreach (string price in prices)
                 {
                     PosSessionJobTests.Field<XDctrTextWT>(barcodes, "entryCodBar").Text = "5601234567892";
                     PosSessionJobTests.Field<System.Threading.Thread>(barcodes, "threadSearch").Join();
@@ -251,13 +249,11 @@ namespace Enterprise.Tests.XRest
                     PosSessionJobTests.Field<Gtk.CheckButton>(barcodes, "checkUseItemPrice").Active = false;
                     PosSessionJobTests.Field<XDctrNumbersWT>(barcodes, "entryRetailPrice").Text = price;
                     PosSessionJobTests.Field<XDctrButtonWT>(barcodes, "buttonSave").Click();
-                    ids.Add(provider.Get("A", "5601234567892").id);
+                    ids.Add(new ItemBarcodeProvider().Get("A", "5601234567892").id);
                 }
                 barcodes.Destroy();
             });
-            Assert.Equal(new[] { ids[0] + " A 5601234567892 11.87 9.65", "1 B 5601234567885 5.00 4.07" },
-                provider.GetAll().Select(x => x.id + " " + x.ItemKeyId + " " + x.Barcode + " " + x.RetailPrice.ToString("0.00") + " " + x.NetPrice.ToString("0.00")));
-            Assert.Equal(ids[0], ids[1]);
+            return ids;
         }
 
         /// <summary>The item form's translations: a title in Albanian for item A is shown again on reopening, on SQLite and MariaDB.</summary>
