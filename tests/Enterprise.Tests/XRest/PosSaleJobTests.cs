@@ -349,8 +349,7 @@ namespace Enterprise.Tests.XRest
             while (Application.EventsPending())
                 Application.RunIteration();
 
-            var field = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            foreach (Label amount in new[] { ((XDButton)typeof(PaymentWT).GetField("totalButton", field).GetValue(payment)).LabelText, (Label)typeof(PaymentWT).GetField("_deliveredLabel", field).GetValue(payment) })
+            foreach (Label amount in new[] { PosSessionJobTests.Field<XDButton>(payment, "totalButton").LabelText, PosSessionJobTests.Field<Label>(payment, "_deliveredLabel") })
             {
                 amount.TranslateCoordinates(payment, 0, 0, out int x, out _);
                 amount.Layout.GetPixelSize(out int width, out _);
