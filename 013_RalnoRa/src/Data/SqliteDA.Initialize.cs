@@ -62,7 +62,7 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// The rows a new database starts with (DemoDataBO's standard initialization, in SQLite
-        /// syntax).
+        /// syntax) and the countries, as a new MySQL database gets them.
         /// </summary>
         private void InsertStandardData()
         {
@@ -70,6 +70,7 @@ namespace RalnoRa.Data
             {
                 ExecuteCommand(command.Replace("INSERT IGNORE", "INSERT OR IGNORE").Replace(" FROM DUAL", string.Empty));
             }
+            InitializeCountries();
         }
 
         /// <summary>

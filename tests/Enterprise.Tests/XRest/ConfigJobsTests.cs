@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Enterprise.Tests.Core;
 using Newtonsoft.Json;
 using RalnoRa.Data;
@@ -226,30 +227,77 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// A payment type's row of the payment types screen (XConfigPaymentTypesUI), activated on its grid as GTK does on a
-        /// double click or Return (the cursor on the row, then the tree's row activation), is loaded into the screen's fields.
+        /// double click or Return, is loaded into the screen's fields.
         /// </summary>
         [Fact]
         public void ActivatedPaymentTypeRowIsLoadedIntoTheFields()
         {
+            OnPosScreens(pos =>
+            {
+                var screen = new global::XRest.XConfigPaymentTypesUI(pos);
+                var grid = PosSessionJobTests.Field<global::DalnoTo.DataGridList<PaymentTypeBE>>(screen, "gridPaymentTypes");
+                PaymentTypeBE first = grid.DocumentList[0];
+                Activate(grid, first);
+                Assert.Equal((first.Id.ToString(), first.Description),
+                    (PosSessionJobTests.Field<global::XRest.EntryXD>(screen, "txtId").Text, PosSessionJobTests.Field<Gtk.Entry>(screen, "txtDescription").Text));
+                screen.Destroy();
+            });
+        }
+
+        /// <summary>
+        /// The regions screen (XConfigRegionUI) of a new database shows its region PT in its country (351, which a new
+        /// database has); the row activated loads its code, country and description, and a description changed and saved
+        /// updates the row.
+        /// </summary>
+        [Fact]
+        public void RegionOfANewDatabaseIsLoadedWithItsCountryAndSaved()
+        {
+            OnPosScreens(pos =>
+            {
+                var screen = new global::XRest.XConfigRegionUI(pos);
+                var grid = PosSessionJobTests.Field<global::DalnoTo.DataGridList<XConfigRegionBE>>(screen, "gridList");
+                Activate(grid, grid.DocumentList.Single(r => r.KeyId == "PT"));
+                var description = PosSessionJobTests.Field<global::XRest.EntryXD>(screen, "txtDescription");
+                Assert.Equal(("PT", "351-Portugal", "Portugal Continental"), (PosSessionJobTests.Field<global::XRest.EntryXD>(screen, "txtKeyId").Text,
+                    PosSessionJobTests.Field<Gtk.ComboBox>(screen, "comboCountry").ActiveText, description.Text));
+                description.Text = "Continente";
+                PosSessionJobTests.Field<global::XRest.XDctrButtonWT>(screen, "buttonSave").Click();
+                Assert.Equal("Continente", new TaxRegionProvider().Get("PT", 351).Description);
+                screen.Destroy();
+            });
+        }
+
+        /// <summary>
+        /// The job on the POS's screens (the shipped images, the skin), with a window as their parent; a Gtk callback that
+        /// throws (which ends the POS) fails the test.
+        /// </summary>
+        private static void OnPosScreens(Action<Gtk.Window> job)
+        {
             string images = Constant.PathImage;
             Constant.PathImage = System.IO.Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images") + System.IO.Path.DirectorySeparatorChar;
+            var faults = new List<string>();
+            GLib.UnhandledExceptionHandler caught = e => { faults.Add(e.ExceptionObject.ToString()); e.ExitApplication = false; };
+            GLib.ExceptionManager.UnhandledException += caught;
             try
             {
                 Gtk.Application.Init();
                 global::XRest.SkinBO.GetInstance().LoadSkin();
-                var screen = new global::XRest.XConfigPaymentTypesUI(new Gtk.Window("POS"));
-                var grid = PosSessionJobTests.Field<global::DalnoTo.DataGridList<PaymentTypeBE>>(screen, "gridPaymentTypes");
-                PaymentTypeBE first = grid.DocumentList[0];
-                grid.TreeView.SetCursor(new Gtk.TreePath("0"), null, false);
-                grid.TreeView.ActivateRow(new Gtk.TreePath("0"), grid.TreeView.Columns[0]);
-                Assert.Equal((first.Id.ToString(), first.Description),
-                    (PosSessionJobTests.Field<global::XRest.EntryXD>(screen, "txtId").Text, PosSessionJobTests.Field<Gtk.Entry>(screen, "txtDescription").Text));
-                screen.Destroy();
+                job(new Gtk.Window("POS"));
             }
             finally
             {
+                GLib.ExceptionManager.UnhandledException -= caught;
                 Constant.PathImage = images;
             }
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
+        }
+
+        /// <summary>The row of the document activated on its grid as GTK does on a double click or Return (the cursor on the row, then the tree's row activation).</summary>
+        private static void Activate<T>(global::DalnoTo.DataGridList<T> grid, T document)
+        {
+            var row = new Gtk.TreePath(grid.DocumentList.IndexOf(document).ToString());
+            grid.TreeView.SetCursor(row, null, false);
+            grid.TreeView.ActivateRow(row, grid.TreeView.Columns[0]);
         }
     }
 }
