@@ -286,8 +286,12 @@ namespace RalnoRa.Utils
             new ConfigProvider().Get(GlobalCashDroConfig);
         }
 
+        /// <summary>
+        /// The taxes, their types, codes and groups, and the countries the tax screens look up.
+        /// </summary>
         public static void LoadTaxes()
         {
+            LoadListCountries();
             GlobalListTaxes = new TaxProvider().GetAll();
             GlobalListTaxesTypes = new TaxTypeProvider().GetAll();
             GlobalListTaxesCodes = new TaxCodeProvider().GetAll();

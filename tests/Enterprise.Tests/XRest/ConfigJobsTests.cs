@@ -268,6 +268,41 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A country saved on the countries screen (XConfigCountryUI) is loaded whole when its row is activated, and the
+        /// regions screen opened after offers it and loads a region saved in it, without a restart.
+        /// </summary>
+        [Fact]
+        public void CountrySavedOnItsScreenIsLoadedAndOfferedToTheRegions()
+        {
+            OnPosScreens(pos =>
+            {
+                var countries = new global::XRest.XConfigCountryUI(pos);
+                string[] fields = { "txtId", "txtKeyId", "txtShortDescription", "txtDescription" };
+                string[] egypt = { "20", "EG", "EGY", "Egypt" };
+                for (int i = 0; i < fields.Length; i++)
+                    PosSessionJobTests.Field<global::XRest.EntryXD>(countries, fields[i]).Text = egypt[i];
+                PosSessionJobTests.Field<global::XRest.XDctrButtonWT>(countries, "buttonSave").Click();
+                var countryGrid = PosSessionJobTests.Field<global::DalnoTo.DataGridList<XConfigCountryBE>>(countries, "gridList");
+                Activate(countryGrid, countryGrid.DocumentList.Single(c => c.Id == 20));
+                Assert.Equal(egypt, fields.Select(f => PosSessionJobTests.Field<global::XRest.EntryXD>(countries, f).Text));
+                countries.Destroy();
+
+                var regions = new global::XRest.XConfigRegionUI(pos);
+                var combo = PosSessionJobTests.Field<Gtk.ComboBox>(regions, "comboCountry");
+                combo.Active = regions.GetCountryPosition(20);
+                PosSessionJobTests.Field<global::XRest.EntryXD>(regions, "txtKeyId").Text = "CAI";
+                PosSessionJobTests.Field<global::XRest.EntryXD>(regions, "txtDescription").Text = "Cairo";
+                PosSessionJobTests.Field<global::XRest.XDctrButtonWT>(regions, "buttonSave").Click();
+                combo.Active = regions.GetCountryPosition(351);
+                var regionGrid = PosSessionJobTests.Field<global::DalnoTo.DataGridList<XConfigRegionBE>>(regions, "gridList");
+                Activate(regionGrid, regionGrid.DocumentList.Single(r => r.KeyId == "CAI"));
+                Assert.Equal(("CAI", "20-Egypt", "Cairo"), (PosSessionJobTests.Field<global::XRest.EntryXD>(regions, "txtKeyId").Text, combo.ActiveText,
+                    PosSessionJobTests.Field<global::XRest.EntryXD>(regions, "txtDescription").Text));
+                regions.Destroy();
+            });
+        }
+
+        /// <summary>
         /// The job on the POS's screens (the shipped images, the skin), with a window as their parent; a Gtk callback that
         /// throws (which ends the POS) fails the test.
         /// </summary>
