@@ -260,7 +260,7 @@ namespace RalnoRa.GC.Auto.Reports
                         ExtraTableRef.BaseTypeName,
                         ExtraTableRef.ExtraFieldRegistryId,
                         IF(saleszone.Description IS NULL, 'Sem Zona',saleszone.Description) AS SalesZoneName
-					FROM {_bodyTable} AS db
+					FROM {_bodyTable.Value} AS db
                     LEFT JOIN xconfigdocumentstypes AS DocType
                            ON DocType.Id = db.DocumentTypeId
 					LEFT JOIN Users AS CreationUser
