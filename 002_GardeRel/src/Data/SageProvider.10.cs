@@ -361,7 +361,7 @@ namespace GardeRel.Data
 		            ) AS pa ON BuyTransaction.TransSerial = pa.DocSerial AND BuyTransaction.TransDocument = pa.DocID AND BuyTransaction.TransDocNumber = PA.DocNumber
 		        )
                 LEFT JOIN Tender AS Tender ON Tender.TenderID = BuyTransaction.TenderID
-                WHERE BuyTransaction.TransDocument IN({0}) AND (Year(BuyTransaction.CreateDate) >= {1} OR Ledger.TPA > 0 OR pa.paidAfter IS NOT NULL) ORDER BY BuyTransaction.CreateDate, BuyTransaction.CreateTime", sqlWhere, year, sqlPCDString);
+                WHERE BuyTransaction.TransDocument IN({0}) AND (Year(BuyTransaction.CreateDate) >= {1} OR Ledger.TPA <> 0 OR pa.paidAfter IS NOT NULL) ORDER BY BuyTransaction.CreateDate, BuyTransaction.CreateTime", sqlWhere, year, sqlPCDString);
             #endregion sqlString
             return GetDataTable(sql);
         }
