@@ -93,11 +93,10 @@ namespace GardeRel.Data
                 // Single quotes are doubled so a document type can be embedded in a quoted SQL
                 // literal, e.g. O'X becomes 'O''X'.
                 string safeDocType = docType == null ? null : docType.Replace("'", "''");
-                // The first element is detected by value, not by position. If a later type equals
-                // the first one, it is written without a leading comma and the IN list breaks. A
-                // null entry throws here even though the line above allows for it. An empty
-                // sequence leaves docTypes empty, which produces IN() in the query.
-                if (docType.Equals(documentTypes.First()))
+                // The first element is detected by position, so repeated values still get a
+                // leading comma. An empty sequence leaves docTypes empty, and NULL is then used
+                // in the IN list so that it matches nothing.
+                if (docTypes.Length == 0)
                 {
                     docTypes += "'" + safeDocType + "' ";
                 }
@@ -146,7 +145,7 @@ namespace GardeRel.Data
                     atd.PartyTypeCode
                 HAVING
                     SUM(atd.TotalPendingAmount) <> 0 AND {2} ;",
-modifiedSelect, docTypes, modifiedHaving);
+modifiedSelect, docTypes.Length == 0 ? "NULL" : docTypes, modifiedHaving);
 
             return this.GetDataTable(sqlQuery);
         }
@@ -162,10 +161,10 @@ modifiedSelect, docTypes, modifiedHaving);
             //Crea la cadena para la consulta en sage
             foreach (string docType in documentTypes)
             {
-                // Quotes are doubled exactly as in the sales version. The same empty-list, null
-                // and duplicate-first-value cases apply.
+                // Quotes are doubled exactly as in the sales version, and the list is built and
+                // its empty case handled in the same way.
                 string safeDocType = docType == null ? null : docType.Replace("'", "''");
-                if (docType.Equals(documentTypes.First()))
+                if (docTypes.Length == 0)
                 {
                     docTypes += "'" + safeDocType + "' ";
                 }
@@ -210,7 +209,7 @@ modifiedSelect, docTypes, modifiedHaving);
                     atd.PartyTypeCode
                 HAVING
                     SUM(atd.TotalPendingAmount) <> 0 AND {2} ;",
-                                                modifiedSelect, docTypes, modifiedHaving);
+                                                modifiedSelect, docTypes.Length == 0 ? "NULL" : docTypes, modifiedHaving);
 
             return this.GetDataTable(sqlQuery);
         }
