@@ -950,12 +950,12 @@ namespace GardeRel.Data
                                 if (shiping != null)
                                 {
                                     shiping = shiping.Clone();
-                                    // Unlike the item lines, the mapped freight code is compared
-                                    // directly against the tax Ids, not against the group
-                                    // TaxCodeId.
+                                    // As with the item lines, the mapped freight code is compared
+                                    // against the group TaxCodeId.
                                     if (taxMatch.ContainsKey(freightTaxableGroupID))
                                     {
-                                        XConfigTaxesBE taxDetail = GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Id == taxMatch[freightTaxableGroupID]);
+                                        XConfigTaxGroupBE freightGroup = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxCodeId == taxMatch[freightTaxableGroupID]);
+                                        XConfigTaxesBE taxDetail = freightGroup != null ? GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Id == freightGroup.TaxId) : null;
 
                                         if (taxDetail != null && taxDetail.Tax == freighttax)
                                         {
@@ -971,7 +971,8 @@ namespace GardeRel.Data
 
                                             if (taxDetail != null)
                                             {
-                                                shiping.Tax1 = taxDetail.Id;
+                                                XConfigTaxGroupBE rateGroup = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxId == taxDetail.Id);
+                                                shiping.Tax1 = rateGroup != null ? rateGroup.TaxCodeId : -1;
                                                 shiping.Tax2 = shiping.Tax1;
                                                 shiping.Tax3 = shiping.Tax1;
                                                 shiping.Tax4 = shiping.Tax1;
