@@ -322,9 +322,8 @@ namespace GardeRel.Data
 
                                     PaymentTypeBE defaultPaymentType = null;
                                     // paymentDetails is null when the source returns no table; in
-                                    // that case this line throws and the catch rethrows it, ending
-                                    // the import.
-                                    if (paymentDetails.Rows.Count != 0 && !transactionCreditSale)
+                                    // that case the checking-account branch below is taken.
+                                    if (paymentDetails != null && paymentDetails.Rows.Count != 0 && !transactionCreditSale)
                                     {
                                         // The tender is read from the header row, not from the
                                         // payment detail rows.
