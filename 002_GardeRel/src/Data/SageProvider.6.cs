@@ -218,7 +218,7 @@ namespace GardeRel.Data
 
                             manager.CurrentDocument.PaymentMode = new PaymentModeBE();
                             manager.CurrentDocument.PaymentType = new PaymentTypeBE();
-                            manager.SetExternalDocumentSourceCreationDate(manager.CurrentDocument.CreateDate);
+                            manager.SetExternalDocumentSourceCreationDate(createDate);
                             // Repeated lines for the same item are grouped, so the source and the
                             // zero lines can still merge when the document is saved.
                             manager.RepeatedStockOption = OptionRepeatItemStock.AddQuantityToOldItem;
