@@ -641,6 +641,19 @@ namespace GardeRel.Data {
             } else {
                 count = "SUM(CASE WHEN PhysicalQtyRule = 2 THEN Quantity ELSE -Quantity END) AS Quantity";
             }
+            // The dates go as parameters of the source's own provider, so no engine reads them as
+            // arithmetic or by its language's date order.
+            DbParameter[] param = new DbParameter[2];
+            if (_config.ExtConnection.ConnType == ExtConnType.MySQL) {
+                param[0] = new MySqlParameter("@p_maxDate", maxDate.Date);
+                param[1] = new MySqlParameter("@p_yearStart", new DateTime(year, 1, 1));
+            } else if (_config.ExtConnection.ConnType == ExtConnType.SQLServer) {
+                param[0] = new System.Data.SqlClient.SqlParameter("@p_maxDate", maxDate.Date);
+                param[1] = new System.Data.SqlClient.SqlParameter("@p_yearStart", new DateTime(year, 1, 1));
+            } else {
+                param[0] = new OleDbParameter("@p_maxDate", maxDate.Date);
+                param[1] = new OleDbParameter("@p_yearStart", new DateTime(year, 1, 1));
+            }
 
             String query = String.Format(@"SELECT
                                                ItemID,
@@ -651,11 +664,11 @@ namespace GardeRel.Data {
                                                ActualDeliveryDate,
                                                {0}
                                            FROM StockHistory
-                                           WHERE CreateDate < {1} AND CreateDate > {2}-01-01 and Quantity <> 0 AND WarehouseID = {3} 
+                                           WHERE CreateDate < @p_maxDate AND CreateDate > @p_yearStart and Quantity <> 0 AND WarehouseID = {1} 
                                            GROUP BY ItemID, ColorID, SizeID, WarehouseID, PhysicalQtyRule, ActualDeliveryDate",
-                                              count, maxDate.ToString("yyyy-MM-dd"), year, warehouse);
+                                              count, warehouse);
 
-            return this.GetDataTable(query, null);
+            return this.GetDataTable(query, param);
         }
 
         /// <summary>
