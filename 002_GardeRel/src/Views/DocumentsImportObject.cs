@@ -46,11 +46,11 @@ namespace GardeRel.Views
 
 
         /// <summary>
-        /// The type returned here does not match the slide that CreateNew builds.
+        /// The type returned here matches the slide that CreateNew builds.
         /// </summary>
         public Type GetSlideType()
         {
-            return typeof(DocumentMappingSlide);
+            return typeof(DocumentsImportSlide);
         }
 
         #endregion
