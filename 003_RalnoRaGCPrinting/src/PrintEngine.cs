@@ -646,6 +646,7 @@ namespace RalnoRa.GC.Printing
 
 					if (File.Exists(LL.AutoProjectFile))
 					{
+						if (File.Exists(_localProjectFileName.Replace("<hash>", layout.HashCode))) File.Delete(_localProjectFileName.Replace("<hash>", layout.HashCode));
 						File.Move(LL.AutoProjectFile, _localProjectFileName.Replace("<hash>", layout.HashCode));
 
 						if (File.Exists(_localPrinterSettingsFileName.Replace("<hash>", layout.HashCode)))
@@ -1322,7 +1323,7 @@ namespace RalnoRa.GC.Printing
 
 							sortedList.Sort((x, x1) =>
 							{
-								if (x.Item == null || x.Item.BaseGroup == null) return 2;
+								if (x.Item == null || x.Item.BaseGroup == null) return (x1.Item == null || x1.Item.BaseGroup == null) ? x.SortKey.CompareTo(x1.SortKey) : 1;
 
 								if (x1.Item == null || x1.Item.BaseGroup == null) return -1;
 
@@ -1600,7 +1601,7 @@ namespace RalnoRa.GC.Printing
 
 					sortedList.Sort((x, x1) =>
 					{
-						if (x.Item == null || x.Item.BaseGroup == null) return 2;
+						if (x.Item == null || x.Item.BaseGroup == null) return (x1.Item == null || x1.Item.BaseGroup == null) ? 0 : 1;
 
 						if (x1.Item == null || x1.Item.BaseGroup == null) return -1;
 
