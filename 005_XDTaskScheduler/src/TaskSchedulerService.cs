@@ -132,6 +132,7 @@ namespace XDTaskScheduler
             catch (Exception ex)
             {
                 _logger.Error(ex, serviceName + " - Error obtaining tasks list");
+                throw;
             }
         }
 
