@@ -400,7 +400,7 @@ namespace RalnoRa.GC.Core.Presenter
                             }
                             else
                             {
-                                clause = "( BusinessAccountId = " + businessAccount.Id.ToString() + " )";
+                                clause = "( BusinessAccountId <> " + businessAccount.Id.ToString() + " )";
                             }
                         }
                         else
@@ -416,7 +416,7 @@ namespace RalnoRa.GC.Core.Presenter
             // Example: account 1 without a password, and account 2 whose list omits the user, give
             // roughly "((( BusinessAccountId = 1 )) AND ( BusinessAccountId <> 2 ))".
             clause = clause != string.Empty ? " ( " + clause + " ) " : string.Empty;
-            clause = orClause != string.Empty ? "( " + clause + " AND " + orClause + " ) " : clause;
+            clause = orClause != string.Empty ? (clause != string.Empty ? "( " + clause + " AND " + orClause + " ) " : "( " + orClause + " ) ") : clause;
             return clause;
         }
         #endregion
