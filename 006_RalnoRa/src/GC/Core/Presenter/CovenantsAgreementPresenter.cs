@@ -203,7 +203,10 @@ namespace RalnoRa.GC.Core.Presenter
                     {
                         var place = _covenantsAgreementList.FindIndex(x => x.Id == value.Id);
 
-                        _covenantsAgreementList[place] = value;
+                        if (place >= 0)
+                        {
+                            _covenantsAgreementList[place] = value;
+                        }
                     }
 
                     return true;
