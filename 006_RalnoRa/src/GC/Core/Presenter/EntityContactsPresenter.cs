@@ -120,6 +120,8 @@ namespace RalnoRa.GC.Core.Presenter
                     // lists and notices below only change for a positive id and a loaded company.
                     int id = _provider.Save(value, true);
                     value.Id = id;
+                    if (id <= 0)
+                        return false;
 
                     if (id > 0 && GlobalVars.GlobalDictionaryEntities.ContainsKey(value.EntityKeyId))
                     {
@@ -163,6 +165,10 @@ namespace RalnoRa.GC.Core.Presenter
 
                     // notificar no UpdatedList de assinantes.
                     DataOperationsManager.OnUpdate(value);
+                }
+                else
+                {
+                    return false;
                 }
 
                 // The current key is sent as both the old and the new key, so listeners only
