@@ -129,7 +129,8 @@ namespace RalnoRa.GC.Core.Presenter
             }
             catch (Exception ex)
             {
-                customer.KeyId = oldKeyId;
+                if (updateKeyId)
+                    customer.KeyId = oldKeyId;
                 _currentDb.RollbackTransaction();
                 Log.Write(ex);
                 return false;
