@@ -100,6 +100,8 @@ namespace RalnoRa.GC.Core.Presenter
                     else
                     {
                         _extraField.Values.Add(1, value.Value);
+
+                        value.Id = 1;
                     }
                 }
                 else
