@@ -335,7 +335,7 @@ namespace RalnoRa.GC.Core.Presenter
                             }
                             else
                             {
-                                if (value is string && prop.PropertyType == typeof(bool) && int.TryParse((string)value, out int val))
+                                if (value is string && Nullable.GetUnderlyingType(prop.PropertyType) == typeof(bool) && int.TryParse((string)value, out int val))
                                 {
                                     value = val;
                                 }
