@@ -159,7 +159,7 @@ namespace RalnoRa.GC.Core.Presenter
                 // When KeyId names a known item, attribute columns resolve only against that
                 // item's own attributes. Otherwise they fall back to the global attribute
                 // dictionary, so an unknown item code can still carry attributes.
-                if (GlobalVars.GlobalDictionaryItems.ContainsKey(newItem.KeyId))
+                if (newItem.KeyId != null && GlobalVars.GlobalDictionaryItems.ContainsKey(newItem.KeyId))
                 {
                     item = GlobalVars.GlobalDictionaryItems[newItem.KeyId];
                 }
