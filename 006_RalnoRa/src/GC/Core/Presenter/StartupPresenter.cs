@@ -490,7 +490,7 @@ namespace RalnoRa.GC.Core.Presenter
                                 demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_DISCO_EMPTY, "Banco de Dados Vazio (DISCO)"));
                                 break;
                             case BusinessModel.ES_ES:
-                                demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.BRSP_DISCO_EMPTY, "Base de Datos Vacia (DISCO)"));
+                                demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.ESES_DISCO_EMPTY, "Base de Datos Vacia (DISCO)"));
                                 break;
                             case BusinessModel.PT_AO:
                                 demos.Add(new KeyValuePair<DemoCodes, string>(DemoCodes.PTAO_DISCO_EMPTY, "Base de Dados Vazia (DISCO)"));
