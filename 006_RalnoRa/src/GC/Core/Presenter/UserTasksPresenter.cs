@@ -20,18 +20,21 @@ namespace RalnoRa.GC.Core.Presenter
         static private bool _canUpdate = false;
         static private bool _updatePendding = false;
 
+        static UserTasksPresenter()
+        {
+            // The handler is shared by all instances, so the type subscribes once to the static synchronizer event.
+            UserTasksSynchronizer.Updated += SyncUpdated;
+        }
+
         public UserTasksPresenter()
         {
-            // Every instance subscribes to the static synchronizer event.
-            UserTasksSynchronizer.Updated += SyncUpdated;
         }
 
         ~UserTasksPresenter()
         {
-            UserTasksSynchronizer.Updated -= SyncUpdated;
         }
 
-        private void SyncUpdated(object sender, EventArgs args)
+        private static void SyncUpdated(object sender, EventArgs args)
         {
             // While updates are off, nothing is forwarded. Only the pending flag is set, for a
             // caller to read and reset through UpdatePendding.
