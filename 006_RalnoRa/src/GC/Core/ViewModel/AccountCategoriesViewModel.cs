@@ -171,6 +171,7 @@ namespace RalnoRa.GC.Core.ViewModel
             else
             {
                 _categoryPicture = null;
+                CategoryBitmap = null;
             }
 
             RaisePropertyChanged("AccountCategory");
