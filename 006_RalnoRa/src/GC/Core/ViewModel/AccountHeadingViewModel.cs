@@ -752,6 +752,7 @@ namespace RalnoRa.GC.Core.ViewModel
             else
             {
                 _headingPicture = null;
+                _headingBitmap = null;
             }
 
             base.RaisePropertyChanged("AccountHeading");
