@@ -197,14 +197,17 @@ namespace RalnoRa.GC.Core.ViewModel
                         _target = _target | weekday;
                     }
                     _model.WeekDaysAvailability = _target;
+                    _selectedWeekDays = ((System.Collections.IList)value).Cast<WeekDay>().ToArray();
                 }
                 else if (value != null && value is System.Collections.IList)
                 {
                     _model.WeekDaysAvailability = WeekDay.None;
+                    _selectedWeekDays = new WeekDay[0];
                 }
                 else
                 {
                     _model.WeekDaysAvailability = WeekDay.None;
+                    _selectedWeekDays = null;
                 }
                 this.RaisePropertyChanged("SelectedWeekDays");
             }
