@@ -199,6 +199,7 @@ namespace RalnoRa.GC.Core.ViewModel
             else
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(35705), message);
+                result = false;
             }
             return result;
         }
