@@ -263,7 +263,7 @@ namespace RalnoRa.GC.Core.ViewModel
 			var worker = new BackgroundActionsWorker(true);
 			foreach (var (business, document) in GetSelectedDocuments())
 			{
-				worker.AddAction(IntegrateDocument, (business, document), Language.Translate(46631, document.Value.DocumentIdentifier, business.Name));
+				worker.AddAction(IntegrateDocument, (business, document), Language.Translate(46631, document.Value?.DocumentIdentifier, business.Name));
 			}
 			RunInBackgroundProcess(worker, Language.Translate(46528), Language.Translate(46528), callback);
 		}
@@ -336,9 +336,17 @@ namespace RalnoRa.GC.Core.ViewModel
 			_worker.DoWork += (_, _) => work(_worker);
 			// afterWork runs before RefreshEntityList because the refresh replaces EntityList.
 			// IsProcessing is cleared last so commands stay disabled until the list is rebuilt.
-			_worker.RunWorkerCompleted += (_ , _) =>
+			_worker.RunWorkerCompleted += (_, e) =>
 			{
-				afterWork?.Invoke();
+				if (e.Error != null)
+				{
+					Log.Write(e.Error);
+					MessageDispatcher.Show(e.Error.Message);
+				}
+				else
+				{
+					afterWork?.Invoke();
+				}
 				RefreshEntityList();
 				WaitingText = null;
 				IsProcessing = false;
