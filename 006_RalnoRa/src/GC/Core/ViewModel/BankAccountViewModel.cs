@@ -86,7 +86,7 @@ namespace RalnoRa.GC.Core.ViewModel
             _directDebitPresenter = new CustomerDirectDebitPresenter();
             _directDebits = new List<CustomerDirectDebit>();
 
-            if (_currentEntity.AccountList != null && _currentEntity.AccountList.Count > 0 && _currentEntity.AccountList[0] != null)
+            if (_currentEntity != null && _currentEntity.AccountList != null && _currentEntity.AccountList.Count > 0 && _currentEntity.AccountList[0] != null)
             {
                 this.Account = _currentEntity.AccountList[0];
             }
@@ -203,6 +203,8 @@ namespace RalnoRa.GC.Core.ViewModel
                 if(_tempaccount != null)
                 {
                     Account = _tempaccount.Clone();
+                    // The held account was never persisted, so it is still new.
+                    _isnew = true;
                     _tempaccount = null ;
                 }
 
