@@ -274,9 +274,11 @@ namespace RalnoRa.GC.Core.ViewModel
             }
             catch (Exception)
             {
-                // A load failure falls back to a new, empty model, so the dialog starts with no
-                // entries.
+                // A load failure falls back to a new, empty model for the same account, so the
+                // dialog starts with no entries.
+                var businessAccount = _config.BusinessAccount;
                 _config = new XConfigExtractModel();
+                _config.BusinessAccount = businessAccount;
             }
         }
 
