@@ -1379,10 +1379,15 @@ namespace RalnoRa.GC.Core.ViewModel
                     selectedLayout = _layouts[0];
                 }
 
+                if (selectedLayout.Content == null)
+                {
+                    _layoutPresenter.FillContent(ref selectedLayout);
+                }
+
                 object dataForLayout = _report.Values;
 
                 if (selectedLayout.EntityType == null)
-                    selectedLayout.EntityType = _layouts.GetType();
+                    selectedLayout.EntityType = _report.ValuesType;
 
                 if (PrintEngine.Design(selectedLayout, GetReportParameters(), dataForLayout))
                 {
