@@ -133,9 +133,9 @@ namespace RalnoRa.GC.Core.ViewModel
 			if (extraTables != null)
 			{
                 // Copies the list so the caller's list is not reordered. OrderBy is stable, so
-                // tables with equal Order keep their input order. The field is set directly, so
-                // the split lists are not rebuilt here.
-                this._allExtraTables = new List<ExtraFieldsTable>(extraTables.OrderBy(x => x.Order));
+                // tables with equal Order keep their input order. The list is assigned through the
+                // property, so the split lists and view models are rebuilt here.
+                this.ExtraFieldsTables = new List<ExtraFieldsTable>(extraTables.OrderBy(x => x.Order));
             }
 			else
 			{
