@@ -29,6 +29,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private CRM_HistoryBE _record;
         private CrmPresenter _presenter = new CrmPresenter();
         private bool _crmEnabled;
+        private int _loadId;
 
         private CrmQuery _defaultCrmQuery;
         private CrmQuery _currentCrmQuery;
@@ -173,6 +174,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         List<CRM_HistoryBE> tempList = new List<CRM_HistoryBE>();
                         BackgroundWorker w = new BackgroundWorker();
                         IsLoadingCrm = true;
+                        int loadId = ++_loadId;
                         w.DoWork += (a, b) =>
                         {
                             // DoWork runs on a pool thread. Only the result is assigned here, and
@@ -182,6 +184,8 @@ namespace RalnoRa.GC.Core.ViewModel
                         };
                         w.RunWorkerCompleted += (a, b) =>
                         {
+                            if (loadId != _loadId)
+                                return;
                             CrmList = tempList;
                             IsLoadingCrm = false;
                         };
@@ -197,12 +201,15 @@ namespace RalnoRa.GC.Core.ViewModel
                     // property but leaves the list untouched.
                     BackgroundWorker w = new BackgroundWorker();
                     IsLoadingCrm = true;
+                    int loadId = ++_loadId;
                     w.DoWork += (a, b) =>
                     {
                         tempList = _presenter.GetAllForCustomer(((Account)_currentEntity).KeyId);
                     };
                     w.RunWorkerCompleted += (a, b) =>
                     {
+                        if (loadId != _loadId)
+                            return;
                         CrmList = tempList;
                         IsLoadingCrm = false;
                     };
@@ -556,7 +563,10 @@ namespace RalnoRa.GC.Core.ViewModel
                         MessageDispatcher.ViewMessage(Language.Translate(34595), Language.Translate(34596));
                     }
                     else
+                    {
                         MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(34588), Language.Translate(34597));
+                        return;
+                    }
                 }
                 else
                 {
@@ -569,7 +579,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     else
                         MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(34588), Language.Translate(34599));
                 }
-                // These resets run whether the save succeeded or not.
+                // These resets run after a successful insert and after any update attempt.
                 _isnew = false;
                 CrmEnabled = false;
                 if (_currentEntity != null)
@@ -689,6 +699,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     List<CRM_HistoryBE> tempList = new List<CRM_HistoryBE>();
                     BackgroundWorker w = new BackgroundWorker();
                     IsLoadingCrm = true;
+                    int loadId = ++_loadId;
                     // Loading runs in the background so the window stays responsive while the
                     // customer changes. A null customer leaves the current list and loading flag
                     // as they are.
@@ -698,6 +709,14 @@ namespace RalnoRa.GC.Core.ViewModel
                     };
                     w.RunWorkerCompleted += (a, b) =>
                     {
+                        if (loadId != _loadId)
+                            return;
+                        if (b.Error != null)
+                        {
+                            Log.Write(b.Error);
+                            IsLoadingCrm = false;
+                            return;
+                        }
                         this.CrmList = tempList;
                         if (this.CrmList != null)
                         {
