@@ -164,6 +164,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     DocumentList = new List<ReceiptDocument>();
                     _receiptDocument = new ReceiptDocument();
                     var tempList = new List<ReceiptDocument>();
+                    var loadCustomer = value;
                     
                     BackgroundWorker _bgw = new BackgroundWorker();
                     // Set before the worker starts, so CurrentDocument ignores selections until
@@ -173,7 +174,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         // Runs on a worker thread and only writes tempList. Bound properties are
                         // set in the completed handler instead.
-                        tempList = _presenter.GetPaymentsForCustomer(_customer.KeyId);
+                        tempList = _presenter.GetPaymentsForCustomer(loadCustomer.KeyId);
                     };
 
                     // If the fetch throws, BackgroundWorker passes the error here and this handler
@@ -181,6 +182,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // with no receipts.
                     _bgw.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs args)
                     {
+                        if (loadCustomer != _customer) return;
                         DocumentList = tempList;
                         IsLoading = false;
                     };
@@ -331,6 +333,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             Layout l = args.PrintLayoutOpts[i].Layout;
                             _layoutPresenter.FillContent(ref l);
                             args.PrintLayoutOpts[i].Layout = l;
+                            layout = l;
                         }
 
                         if (args.PrintLayoutOpts[i].PrintToPrinter)
