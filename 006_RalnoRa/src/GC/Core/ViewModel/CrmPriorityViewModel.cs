@@ -51,12 +51,13 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 // Null is ignored but still announced. The stored priority is a JSON copy, so
                 // editing the form does not touch the list item until it is saved. This setter
-                // leaves _isnew unchanged.
+                // clears _isnew.
                 if (value != null)
                 {
                     IsBeingEdited = false;
                     CheckModelEdition(value.Id);
                     _priority = JsonConvert.DeserializeObject<CrmPriority>(JsonConvert.SerializeObject(value));
+                    _isnew = false;
                 }
                 RaisePropertyChanged("Priority");
             }
@@ -79,17 +80,20 @@ namespace RalnoRa.GC.Core.ViewModel
 
             try
             {
-                if (_isnew)
-                {
-                    result = _presenter.Save(_priority, true);
-                }
-                else
-                {
-                    result = _presenter.Save(_priority, false);
-                }
-
-                // Save runs before Validate, and the success path needs both to pass.
+                // Validate runs before Save, and Save runs only when it passes.
                 FunctionResponse fr = Validate(param);
+
+                if (fr.Success)
+                {
+                    if (_isnew)
+                    {
+                        result = _presenter.Save(_priority, true);
+                    }
+                    else
+                    {
+                        result = _presenter.Save(_priority, false);
+                    }
+                }
 
                 if (fr.Success && result)
                 {
@@ -120,7 +124,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             try
             {
-                // Set before Priority is assigned, because the setter does not change it. The id
+                // Set before and after Priority is assigned, because the setter clears it. The id
                 // comes from the presenter's next free id.
                 _isnew = true;
                 var entity = new CrmPriority
@@ -129,6 +133,7 @@ namespace RalnoRa.GC.Core.ViewModel
                              };
                 
                 Priority = entity;
+                _isnew = true;
                 RaisePropertyChanged("Priority");
                 NewExtraFieldsRegistries();
             }
