@@ -98,10 +98,11 @@ namespace RalnoRa.GC.Core.ViewModel
 
             try
             {
-                // _isnew is passed straight to Save. The record is saved before Validate runs, and
-                // success needs both.
-                result = _presenter.Save(_query, _isnew);
+                // _isnew is passed straight to Save. The record is saved only after Validate
+                // succeeds, and success needs both.
                 FunctionResponse fr = Validate(param);
+                if (fr.Success)
+                    result = _presenter.Save(_query, _isnew);
 
                 if (fr.Success && result)
                 {
