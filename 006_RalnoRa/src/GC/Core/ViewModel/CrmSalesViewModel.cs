@@ -34,6 +34,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private string _obs;
         private bool _isLoading;
         private bool _isLoadingDetails;
+        private int _loadVersion;
         private CrmSalesPresenter _presenter = new CrmSalesPresenter();
         #endregion
 
@@ -299,6 +300,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // IsLoading must be set before the worker starts, so grid selections are
                         // blocked until the completed handler has set the first document.
                         IsLoading = true;
+                        int version = ++_loadVersion;
                         worker.DoWork += (a, b) =>
                         {
                             tempList = _presenter.GetSalesForCustomer(_customer);
@@ -309,6 +311,8 @@ namespace RalnoRa.GC.Core.ViewModel
                         // lines are refreshed last so they belong to the new first document.
                         worker.RunWorkerCompleted += (a, b) =>
                         {
+                            if (version != _loadVersion)
+                                return;
                             DocumentList = tempList;
                             IsLoading = false;
                             RaisePropertyChanged("DocumentDetailList");
