@@ -89,25 +89,25 @@ namespace RalnoRa.GC.Core.ViewModel
         #region Save/New/Delete
 
         /// <summary>
-        /// The presenter saves first, inserting when the record is new and updating otherwise. The
-        /// success message and the end of new mode happen only when both the save and Validate
-        /// succeed.
+        /// Validate runs first; only when it succeeds does the presenter save, inserting when the
+        /// record is new and updating otherwise. The success message and the end of new mode
+        /// happen only when both the save and Validate succeed.
         /// </summary>
         public override void SaveEntity(CommandParameter param)
         {
             bool result = false;
             try
             {
-                if (_isnew)
+                FunctionResponse functionresponse = Validate(param);
+                if (functionresponse.Success && _isnew)
                 {
                     result = _presenter.Save(_state, true);
                 }
-                else
+                else if (functionresponse.Success)
                 {
                     result = _presenter.Save(_state, false);
                 }
 
-                FunctionResponse functionresponse = Validate(param);
                 if (functionresponse.Success && result)
                 {
                     OnResponseSuccess();
