@@ -177,7 +177,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // The typed text is always kept, so the getter can echo it back when no entity
                 // matches. Find returns null on no match, which clears InitialCustomer and falls
                 // back to that text.
-                if (!(_initialCustomer?.KeyId.Equals(value) ?? false) && !(GlobalVars.GlobalListEntity?.Count == 0))
+                if (!(_initialCustomer?.KeyId.Equals(value) ?? false) && GlobalVars.GlobalListEntity?.Count > 0)
                 {
                     InitialCustomer = GlobalVars.GlobalListEntity.Find((Entity x) => x.KeyId == value);
                 }
@@ -193,7 +193,7 @@ namespace RalnoRa.GC.Core.ViewModel
             set
             {
                 _finalCustomerString = value;
-                if (!(_finalCustomer?.KeyId.Equals(value) ?? false) && !(GlobalVars.GlobalListEntity?.Count == 0))
+                if (!(_finalCustomer?.KeyId.Equals(value) ?? false) && GlobalVars.GlobalListEntity?.Count > 0)
                 {
                     FinalCustomer = GlobalVars.GlobalListEntity.Find((Entity x) => x.KeyId == value);
                 }
@@ -338,10 +338,9 @@ namespace RalnoRa.GC.Core.ViewModel
                 List<string> emailList = null;
                 if (_sendEmail)
                 {
-                    // This test compares the last typed key texts, not the resolved entities. A
-                    // customer set only through InitialCustomer/FinalCustomer leaves both texts
-                    // empty, so it also counts as a single customer.
-                    if (_initialCustomerString == _finalCustomerString && InitialCustomer != null)
+                    // This test compares the resolved keys, falling back to the typed texts when
+                    // no entity is resolved.
+                    if (InitialCustomerKeyId == FinalCustomerKeyId && InitialCustomer != null)
                     {
                         // For one customer the user picks specific addresses. Cancelling or
                         // choosing none aborts without starting a job.
@@ -438,6 +437,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         private void RunWorkerCompleted(object sender, ProcessCompletedEventArgs args)
         {
+            this.SendingEmailFinished?.Invoke(this, EventArgs.Empty);
             // Logging happens only when the result is the mailing engine and the sender is a
             // BackgroundProcess. Any other outcome is ignored.
             if (!(args.Result is HtmlMailingEngine engine))
