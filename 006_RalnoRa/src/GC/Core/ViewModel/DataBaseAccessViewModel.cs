@@ -177,6 +177,9 @@ namespace RalnoRa.GC.Core.ViewModel {
             if (IniFile.DbName != _db){
                 return true;
             }
+            if (IniFile.IgnoreMySQLVersionCheck != _ignoreVerifyDatabase){
+                return true;
+            }
                  
             return false;
         }
