@@ -128,8 +128,8 @@ namespace RalnoRa.GC.Core.ViewModel {
 
         public void Save(CommandParameter param) {
             try {
-                // On success the list is changed in place and the form is reset. Any exception is
-                // swallowed, with no message shown.
+                // On success the list is changed in place and the form is reset. Any exception
+                // shows the same warning as a reported failure.
                 if (_presenter.Save(_deliveryRegion, _isnew)) {
                     if (_isnew) {
                         _deliveryRegionList.Add(_deliveryRegion);
@@ -140,12 +140,12 @@ namespace RalnoRa.GC.Core.ViewModel {
                     RaisePropertyChanged("DeliveryRegionList");
                     New();
                 } else {
-                    // Shown only when the presenter reports failure, not when an exception is
-                    // thrown.
+                    // Shown when the presenter reports failure; the catch below shows it when an
+                    // exception is thrown.
                     MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(33749), Language.Translate(46055));
                 }
             } catch (Exception) {
-
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(33749), Language.Translate(46055));
             }
         }
         public void Delete() {
