@@ -769,7 +769,8 @@ namespace RalnoRa.GC.Core.ViewModel
                                 itemToGroup.DetailReferences.Add(reference);
                         }
                     }
-                    detail.DestinationWarehouse = 0;
+                    if (this._selectedDocType.InvoiceType != "GR" && this._selectedDocType.InvoiceType != "GT")
+                        detail.DestinationWarehouse = 0;
                     if (allowCreateNewGroup)
                         docToConvert.Doc.Details.Add(detail);
                 }
@@ -838,7 +839,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 docToConvert.Doc.ExtraInfo.InsuranceDeductibleNetAmount = 0;
                             }
                         }
-                        else
+                        else if (docToConvert.Doc.ExtraInfo.InvoiceEntity != null)
                         {
                             var entityToInvoice = docToConvert.Doc.ExtraInfo.InvoiceEntity;
                             docToConvert.Doc.Entity = entityToInvoice;
@@ -1241,7 +1242,8 @@ namespace RalnoRa.GC.Core.ViewModel
 			        {
 				        // Errors from the document-saved extensions are ignored, since the data is
 				        // already committed.
-				        DocumentExtensionManager.DocumentSaved(this._manager.CurrentDocument);
+				        foreach (var savedDoc in docsSucess)
+					        DocumentExtensionManager.DocumentSaved(savedDoc);
 			        }
 			        catch
 			        {
@@ -1255,21 +1257,35 @@ namespace RalnoRa.GC.Core.ViewModel
 			            catch
 			            {
 			            }
-                        if (EInvoicingUtils.ProcessAsElectronicInvoice(docsSucess[i]))
+                        try
                         {
-                            var utils = new EInvoicingUtils();
-                            if (utils.FindAndLoadPrintLayout(this.GetEInvoicePrintingLayouts(), docsSucess[i].TypeEntity, out Layout cLayout))
+                            if (EInvoicingUtils.ProcessAsElectronicInvoice(docsSucess[i]))
                             {
-                                utils.UploadElectronicInvoice(docsSucess[i], cLayout);
-                                _manager.UpdateNumberCopies(docsSucess[i]);
+                                var utils = new EInvoicingUtils();
+                                if (utils.FindAndLoadPrintLayout(this.GetEInvoicePrintingLayouts(), docsSucess[i].TypeEntity, out Layout cLayout))
+                                {
+                                    utils.UploadElectronicInvoice(docsSucess[i], cLayout);
+                                    _manager.UpdateNumberCopies(docsSucess[i]);
+                                }
                             }
+                        }
+                        catch (Exception exc)
+                        {
+                            Log.Write(exc.Message);
                         }
                         // Tax authority codes, electronic invoice upload and the send on the B2B
                         // channel all run after the commit, so they work on saved numbers. A
                         // failure to obtain a tax authority code is swallowed and does not stop
                         // the rest.
                         docsSucess[i].IsNew = false;
-                        _zensaLiaManager?.SendDocument(docsSucess[i]);
+                        try
+                        {
+                            _zensaLiaManager?.SendDocument(docsSucess[i]);
+                        }
+                        catch (Exception exc)
+                        {
+                            Log.Write(exc.Message);
+                        }
                     }
 	            }
 	            catch (Exception ex)
