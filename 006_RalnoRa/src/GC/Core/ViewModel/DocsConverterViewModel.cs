@@ -1216,7 +1216,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     // Destination series priority: first the terminal default, then the series
                     // saved in the form settings, then the first destination series.
-                    SelectedSerie = _destinationSeries.FirstOrDefault(x => x.Id == IniFile.TerminalConfiguration.DefaultSerieId);
+                    SelectedSerie = IniFile.TerminalConfiguration == null ? null : _destinationSeries.FirstOrDefault(x => x.Id == IniFile.TerminalConfiguration.DefaultSerieId);
 
                     if (_selectedSerie == null)
                     {
@@ -1255,7 +1255,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // GetNextNumber returns the emission date through its out parameter. The value
                 // goes straight into the field, so it skips the counter check in the DateEmission
                 // setter, and the change is announced by hand.
-                _salesDocProvider.GetNextNumber(_selectedSerie.Id, _docTypes[0].Id, out _dateEmission);
+                _salesDocProvider.GetNextNumber(_selectedSerie.Id, _selectedDocType.Id, out _dateEmission);
                 RaisePropertyChanged("DateEmission");
                 DateTime LastInventoryDate = _inventoryProvider.GetLastInventoryDate();
 
