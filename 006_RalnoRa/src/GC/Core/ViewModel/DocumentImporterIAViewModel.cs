@@ -142,7 +142,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public async void RequestCloseChannelCommunication(object sender, EventArgs eventArgs)
         {
-            await CloseChannelAsync();
+            await CloseChannelCommunication();
         }
 
         private async Task<bool> CloseChannelAsync()
