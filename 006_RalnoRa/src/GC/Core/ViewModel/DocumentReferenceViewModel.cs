@@ -570,6 +570,7 @@ namespace RalnoRa.GC.Core.ViewModel
             set
             {
                 SetProperty(ref _currentDocumentType, value, "CurrentDocumentType");
+                _isInternalDoc = false;
                 //caso seja um tipo de documento interno, deve mudar o actual entityType para o tipo de entidade deste documento configurado
                 if (_currentDocumentType != null && _currentDocumentType.InvoiceType.Equals("DI") &&
                     _currentDocumentType.DefaultEntityType > (int)EntityTypeChoice.None)
