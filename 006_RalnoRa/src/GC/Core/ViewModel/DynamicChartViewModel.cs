@@ -570,7 +570,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                             foreach (DataRow row in t.Rows)
                             {
-                                if (row[0] != null)
+                                if (row[0] != null && row[0] != DBNull.Value)
                                 {
                                     // Clone copies the schema without rows, so every per-series
                                     // table keeps the same columns as the full result.
