@@ -55,6 +55,7 @@ namespace RalnoRa.GC.Core.ViewModel
         DynamicDashboardData _dynamicDashboardData;
         List<UserGroupBE> _savedPermissionGroups;
         Dashboard _currentDash;
+        Guid _newDashId;
 
         bool _isNew;
         bool _isPanelSelected;
@@ -396,6 +397,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     // The default layout is the one flagged IsDefault whose path is the listings
                     // layout path of the model type.
                     Layout layout = Layouts.FirstOrDefault(x => x.IsDefault && x.Path == this.ModelType.GetListingsLayoutPath(false));
+                    if (layout == null)
+                    {
+                        MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(33114), Language.Translate(33115));
+                        return;
+                    }
                     if (layout.EntityType == null)
                         layout.EntityType = typeof(DashboardData);
                     if (PrintEngine.Design(layout, _currentDash.GenerateDashboardData()))
@@ -564,10 +570,11 @@ namespace RalnoRa.GC.Core.ViewModel
             var defaultDashboard = false;
             var isRestoringOriginalDashboard = false;
             var skipInfoWindow = param.Action.Equals("Skip_DetailsDialog");
-            // A new dashboard gets its Guid here, before the default comparison and the save. Once
+            // A new dashboard gets its Guid here, before the default comparison and the save: the
+            // Id NewEntity gave it, or a fresh one when another dashboard was loaded into it. Once
             // a save succeeds, _isNew is cleared and the Guid stays fixed.
             if (_isNew)
-                _dynamicDashboardData.Guid = Guid.NewGuid().ToString();
+                _dynamicDashboardData.Guid = (_currentDash != null && _currentDash.Id == _newDashId) ? _currentDash.Id.ToString() : Guid.NewGuid().ToString();
 
             // Preferences hold a Guid, and Guid.ToString() gives the lowercase hyphenated form.
             // Equals is an ordinal comparison, so this matches only when the stored Guid string
@@ -714,14 +721,14 @@ namespace RalnoRa.GC.Core.ViewModel
 
         /// <summary>
         /// Starts an empty dashboard with a fresh Dashboard Id. The stored Guid of the data is
-        /// assigned only at first save, so for a new dashboard the two values are generated
-        /// separately.
+        /// assigned only at first save, where it takes this Dashboard Id so print layouts keyed
+        /// by it stay linked.
         /// </summary>
         public override void NewEntity(CommandParameter param = null)
         {
             this.DynamicDashboard = new DynamicDashboardData();
             this.CurrentDash = new Dashboard();
-            CurrentDash.Id = Guid.NewGuid();
+            CurrentDash.Id = _newDashId = Guid.NewGuid();
             this.IsNew = true;
             this.RaisePropertyChanged("IsNew");
 
