@@ -333,7 +333,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     error = Language.Translate(34728);
                 }
-                else if (Regex.IsMatch(sqlTrim, @"\bdelete\b",
+                else if (Regex.IsMatch(sqlTrim, @"\b(delete|drop|truncate|alter|exec|execute)\b",
                          RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace))
                 {
                     error = Language.Translate(34729);
@@ -404,13 +404,23 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (_reportParameter.DefaultValueType == ParamDefaultValue.Constant &&
                         !string.IsNullOrEmpty(_defaultParameter.ParamValue))
                 {
-                    if (_reportParameter.ParameterType == typeof(Date))
+                    try
                     {
-                        _reportParameter.DefaultValue = Date.Parse(_defaultParameter.ParamValue);
+                        if (_reportParameter.ParameterType == typeof(Date))
+                        {
+                            _reportParameter.DefaultValue = Date.Parse(_defaultParameter.ParamValue);
+                        }
+                        else
+                        {
+                            _reportParameter.DefaultValue = Convert.ChangeType(_defaultParameter.ParamValue, _reportParameter.ParameterType);
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        _reportParameter.DefaultValue = Convert.ChangeType(_defaultParameter.ParamValue, _reportParameter.ParameterType);
+                        MessageDispatcher.ViewMessage(ViewMessageImage.Error,
+                                    Language.Translate(35607),
+                                    ex.Message);
+                        return false;
                     }
                 }                
                 return true;
