@@ -315,9 +315,9 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                // This needs a loaded address whose EntityKeyId is present in the global
-                // dictionary, because the indexer throws for an unknown key.
-                if (!_isnew && !string.IsNullOrEmpty(_address.EntityKeyId))
+                // The parent is returned only for a loaded address whose EntityKeyId is present in
+                // the global dictionary, because the indexer throws for an unknown key.
+                if (!_isnew && _address != null && !string.IsNullOrEmpty(_address.EntityKeyId) && GlobalVars.GlobalDictionaryEntities.ContainsKey(_address.EntityKeyId))
                 {
                     return GlobalVars.GlobalDictionaryEntities[_address.EntityKeyId];
                 }
@@ -405,7 +405,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                 // With no entity or no addresses a blank new address is started. Otherwise the
                 // first address is shown.
-                if (_currentEntity == null || _currentEntity.AddressList.Count == 0)
+                if (_currentEntity == null || AddressList.Count == 0)
                 {
                     NewEntity(new CommandParameter("new"));
                 }
