@@ -288,14 +288,14 @@ namespace RalnoRa.GC.Core.ViewModel
             //
             GDPREntityConsentmentResponseProvider _dp = new GDPREntityConsentmentResponseProvider();
 
-            // The response links only the first archive added in this call. If none was added,
-            // indexing the empty list throws ArgumentOutOfRangeException before anything is saved.
+            // The response links only the first archive added in this call, or Guid.Empty when
+            // none was added.
             var response = new GDPREntityConsentmentResponse()
             {
                 BatchId = batch.BatchId,
                 EntityId = Model.EntityId.ToString(),
                 Type = GDPRConsentPaths.DigitalArchiveDocument,
-                DigitalArchiveId = _generatedAttach[0],
+                DigitalArchiveId = _generatedAttach.Count > 0 ? _generatedAttach[0] : Guid.Empty,
                 ResponseDate = DateTime.Now,
                 EntityTypeHolder = this.Model.GetType(),
             };
@@ -367,9 +367,9 @@ namespace RalnoRa.GC.Core.ViewModel
             if (layout.Count > 0)
             {
 
-                // Only a layout flagged IsDefault is used. When none is flagged, or the list is
-                // empty, doc stays null and the method just closes the wait dialog at the end.
-                doc = layout.FirstOrDefault(x => x.IsDefault);
+                // The layout flagged IsDefault is used, or the first one when none is flagged. When
+                // the list is empty, doc stays null and the method just closes the wait dialog at the end.
+                doc = layout.FirstOrDefault(x => x.IsDefault) ?? layout.FirstOrDefault();
 
             }
             else
