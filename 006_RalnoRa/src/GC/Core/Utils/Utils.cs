@@ -32,7 +32,7 @@ namespace RalnoRa.GC.Core.Utils
         /// <summary>Key of the configuration group that entity screens add to their list menus.</summary>
         public const string ConfigurationsGroupKey = "ConfigurationsGroup";
 
-        /// <summary>Answered by the most recently opened entity listing.</summary>
+        /// <summary>Answered by an open entity listing of the asked model type.</summary>
         public static EventHandler<GetEntityListEventArgs> GetEntityListRequest;
 
         /// <summary>The title of an entity screen: one text for a new entity, another for an existing one.</summary>

@@ -187,10 +187,9 @@ namespace RalnoRa.GC.Core.ViewModel
             _deleteEntity = new DelegateCommand<CommandParameter>("delete", DeleteEntityInternal);
 
             MainWindowViewModel.UpdateEntityViewMenu += MainWindowViewModel_UpdateEntityViewMenu;
-            // The handler is assigned with "=", not added with "+=", so only the most recently
-            // constructed list screen answers Utils.Utils.GetEntityListRequest; constructing
-            // another list replaces this hook.
-            Utils.Utils.GetEntityListRequest = Utils_GetEntityListRequest;
+            // The handler is added with "+=", so every open list screen can answer
+            // Utils.Utils.GetEntityListRequest; CloseView removes it again.
+            Utils.Utils.GetEntityListRequest += Utils_GetEntityListRequest;
         }
 
         public EntityListViewModel(ViewModelBase viewModel) : this()
@@ -873,7 +872,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             qualifierProperty = _baseViewModel.ModelType.GetProperty(qualifier.QualifierField);
                         }
 
-                        foreach (var item in _entityList as IList)
+                        foreach (var item in _visibleData)
                         {
                             String latitude = (String) columnLatitude.GetColumnValue(item);
                             String longitude = (String) columnLongitude.GetColumnValue(item);
@@ -1630,6 +1629,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             DataOperationsManager.RefreshEntityList -= OnRefreshEntityList;
             MainWindowViewModel.UpdateEntityViewMenu -= MainWindowViewModel_UpdateEntityViewMenu;
+            Utils.Utils.GetEntityListRequest -= Utils_GetEntityListRequest;
+            SubscriberManager.Detach(this);
             _baseViewModel.EntityModelDataChanged -= OnEntityModelDataChanged;
             _baseViewModel.RefreshData -= OnRefreshData;
             _baseViewModel.OnViewClosed();
@@ -1814,6 +1815,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (_layouts.Count > 0)
                 {
                     Layout layout = _layouts.Where(x => x.IsDefault && x.Path == this.ModelType.GetListingsLayoutPath()).FirstOrDefault();
+                    if (layout == null)
+                    {
+                        MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(33114), Language.Translate(33115));
+                        return;
+                    }
                     if (layout.EntityType == null)
                         layout.EntityType = _entityList.GetType();
 
@@ -1947,6 +1953,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (_layouts.Count > 0)
                 {
                     Layout layout = _layouts.Where(x => x.IsDefault && x.Path == this.ModelType.GetListingsLayoutPath()).FirstOrDefault();
+                    if (layout == null)
+                    {
+                        MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(33114), Language.Translate(33115));
+                        return;
+                    }
                     if (layout.EntityType == null)
                         layout.EntityType = _entityList.GetType();
 
@@ -3009,7 +3020,7 @@ namespace RalnoRa.GC.Core.ViewModel
             else
             {
                 // Limpar Comandos dentro do Split para evitar que não sejam excutados
-                SplitMenuButton spExtraReportMenu = this._applyViewMenu;
+                SplitMenuButton spExtraReportMenu = _extraReportsGroup.Items.OfType<SplitMenuButton>().FirstOrDefault();
                 if (spExtraReportMenu != null)
                 {
                     spExtraReportMenu.Items.Cast<MenuButton>().ToList().ForEach(x =>
