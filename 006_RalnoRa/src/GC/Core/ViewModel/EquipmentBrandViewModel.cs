@@ -25,6 +25,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private EquipmentBrandPresenter _presenter;
         private EquipmentBrand _equipmentBrand;
         private bool _isNew;
+        private bool _lastSaveSucceeded;
         private int _currentIndex;
         private EquipmentModel _selectedEquipmentModel;
         private EquipmentModelPresenter _equipModelPresenter;
@@ -143,6 +144,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // The model list is reloaded for the chosen key, so models staged for the previous
                 // brand are dropped.
                 this._equipmentModels = new ObservableCollection<EquipmentModel>(this._equipModelPresenter.GetAllModels(this._equipmentBrand.KeyId));
+                this._equipmentModelsToDelete.Clear();
                 this.RaisePropertyChanged(nameof(this.EquipmentModels));
                 this.SelectedEquipmentModel = new EquipmentModel();
             }
@@ -166,6 +168,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public override void SaveEntity(CommandParameter param)
         {
+            this._lastSaveSucceeded = false;
             if (!this.CanSaveBrand())
                 return;
             try
@@ -198,8 +201,9 @@ namespace RalnoRa.GC.Core.ViewModel
                     // saved before staged deletions.
                     if (response.Success && this._presenter.Save(this._equipmentBrand, this._isNew))
                     {
+                        this._lastSaveSucceeded = true;
                         this._equipModelPresenter.Save(this._equipmentModels.ToList());
-                        this._equipModelPresenter.Delete(this._equipmentModelsToDelete);
+                        this._equipModelPresenter.Delete(this._equipmentModelsToDelete.Where(x => !this._equipmentModels.Any(m => m.KeyId == x.KeyId)).ToList());
 
                         if (this._isNew)
                             MessageDispatcher.ViewMessage(Language.Translate(37419), Language.Translate(37420));
@@ -209,10 +213,11 @@ namespace RalnoRa.GC.Core.ViewModel
                         this._isNew = false;
                         this.RaiseRefreshData();
                         this.SetModel(this._equipmentBrand);
-                        // The staging lists are emptied so that a later save does not send the
-                        // same models or deletions again.
-                        this._equipmentModels = new ObservableCollection<EquipmentModel>();
+                        // The model list is reloaded from storage and the deletion list is emptied
+                        // so that a later save does not send the same deletions again.
+                        this._equipmentModels = new ObservableCollection<EquipmentModel>(this._equipModelPresenter.GetAllModels(this._equipmentBrand.KeyId));
                         this._equipmentModelsToDelete = new List<EquipmentModel>();
+                        this.RaisePropertyChanged(nameof(this.EquipmentModels));
                         this.OnEntitySaved(this._equipmentBrand);
                         this.RaisePropertyChanged(nameof(this.Title));
                     }
@@ -239,6 +244,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // The presenter proposes the key, so a new brand starts out with a key filled in.
             this._equipmentBrand.KeyId = this._presenter.GetNextFreeKeyId();
             this._equipmentModels = new ObservableCollection<EquipmentModel>();
+            this._equipmentModelsToDelete.Clear();
             this.SelectedEquipmentModel = new EquipmentModel();
             this._isNew = true;
 
@@ -387,7 +393,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         if (this.CanExecute(param))
                         {
                             this.SaveEntity(param);
-                            return true;
+                            return this._lastSaveSucceeded;
                         }
                         MessageDispatcher.ViewMessage(ViewMessageImage.Alert, Language.Translate(32882), Language.Translate(32883));
                         return false;
@@ -422,6 +428,7 @@ namespace RalnoRa.GC.Core.ViewModel
             this.RaiseProperties();
 
             this._equipmentModels = new ObservableCollection<EquipmentModel>(this._equipModelPresenter.GetAllModels(this._equipmentBrand.KeyId));
+            this._equipmentModelsToDelete.Clear();
             this.RaisePropertyChanged(nameof(this.EquipmentModels));
             this.SelectedEquipmentModel = new EquipmentModel();
         }
@@ -459,7 +466,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     if (string.IsNullOrEmpty(equipmentModel.KeyId))
                     {
-                        equipmentModel = this._equipmentModels.FirstOrDefault(x => x.KeyId.Equals(this._selectedEquipmentModel.KeyId));
+                        equipmentModel = this._equipmentModels.FirstOrDefault(x => x.KeyId.Equals(value));
 
                         // Otherwise a fresh model holds the typed key and is added to the list on
                         // SaveEquipModel.
@@ -617,7 +624,10 @@ namespace RalnoRa.GC.Core.ViewModel
                 error = Language.Translate(37730);
 
             if (this._selectedEquipmentModel == null)
+            {
                 error = Language.Translate(37731);
+                return false;
+            }
 
             if (string.IsNullOrEmpty(this._selectedEquipmentModel.KeyId))
                 error = Language.Translate(37732);
