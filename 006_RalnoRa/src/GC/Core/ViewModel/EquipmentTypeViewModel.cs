@@ -398,6 +398,8 @@ namespace RalnoRa.GC.Core.ViewModel
                 _isNew = true;
 
                 RaiseProperties();
+                LoadAccessories(true);
+                LoadTasks(true);
             }
         }
 
