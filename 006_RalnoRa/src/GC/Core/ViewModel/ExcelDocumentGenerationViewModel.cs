@@ -1157,6 +1157,13 @@ namespace RalnoRa.GC.Core.ViewModel
 					// Here we only save documents fulfilled
 					if (el.ImportDocument)
 					{
+						// A row without a generated document keeps its message and is not saved.
+						if (el.Document == null)
+						{
+							checkedDocumentGenerationSettingsHelper.Add(el);
+							continue;
+						}
+
 						// Clears the message before queuing, so a document the save worker never
 						// reaches (for example after a cancel) keeps an empty Validate and is
 						// dropped by AllSaveCompleted.
@@ -1400,7 +1407,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				{
 					Layout layout = null;
 					Layout htmllayout = null;
-					if (!el.ImportDocument) continue;
+					if (!el.ImportDocument || el.Document == null) continue;
 
 					checkedDocumentGenerationSettingsHelper.Add(el);
 					// Layout options are collected once per document type; later documents of a
@@ -1469,7 +1476,10 @@ namespace RalnoRa.GC.Core.ViewModel
 									}
 									else
 									{
-										lplo_toprint.Add(new PrintLayoutOpt(dpc, layoutPresenter.GetLayout(dpc.LayoutId), layoutPresenter.GetLayout(dpc.LayoutHTMLId)));
+										lplo_toprint.Add(new PrintLayoutOpt(dpc, layoutPresenter.GetLayout(dpc.LayoutId), layoutPresenter.GetLayout(dpc.LayoutHTMLId))
+										{
+											JobData = el.Document.TypeEntity
+										});
 									}
 								}
 							}
@@ -1531,7 +1541,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 						var worker = new BackgroundActionsWorker(true);
 
-						foreach (BulkDocumentGenerationSettingsHelper helper in _importedDocumentsList)
+						foreach (BulkDocumentGenerationSettingsHelper helper in checkedDocumentGenerationSettingsHelper)
 						{
 							PrintObject po = new PrintObject
 							{
