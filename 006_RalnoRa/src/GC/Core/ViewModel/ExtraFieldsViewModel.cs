@@ -57,7 +57,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 // Which tables apply depends on the document's type key. Existing editors are
                 // therefore reset before the tables are reclassified for the new document.
                 _salesDocument = value;
-                foreach (ExtraFieldsTable extraTable in _extraTables)
+                foreach (ExtraFieldsTable extraTable in _extraTables ?? new List<ExtraFieldsTable>())
                 {
                     if (_extraFieldsViewModels != null && _extraFieldsViewModels.ContainsKey(extraTable.Name))
                     {
@@ -317,11 +317,10 @@ namespace RalnoRa.GC.Core.ViewModel
                 foreach (ExtraFieldsTable extraTable in _extraTables)
                 {
                     Boolean toAdd = false;
-                    if (extraTable.AllowedValuesKeys != null && extraTable.AllowedValuesKeys.Count > 0
-                        && _salesDocument != null)
+                    if (extraTable.AllowedValuesKeys != null && extraTable.AllowedValuesKeys.Count > 0)
                     {
                         Object filterValue;
-                        if (Utils.Utils.GetValue(PropertyPath, _salesDocument, out filterValue))
+                        if (_salesDocument != null && Utils.Utils.GetValue(PropertyPath, _salesDocument, out filterValue))
                         {
                             if (extraTable.AllowedValuesKeys.Contains(filterValue))
                             {
