@@ -131,8 +131,8 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         // A rename deletes the old row and saves a new object. The renamed status
                         // moves to the end of the list.
-                        _statusProvider.Delete(_selectedRowInterventionStatus);
-                        _interventionStatusList.Remove(_selectedRowInterventionStatus);
+                        _statusProvider.Delete(_selectedInterventionStatus);
+                        _interventionStatusList.Remove(_selectedInterventionStatus);
                         _statusProvider.Save(existingglobalstatus, true);
                         _interventionStatusList.Add(existingglobalstatus);
                     }
@@ -149,8 +149,10 @@ namespace RalnoRa.GC.Core.ViewModel
                     return false;
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(36981),
+                    ex.Message);
                 return false;
             }
         }
