@@ -651,7 +651,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // compared, so a batch expiring today passes.
                         if (_batch.BatchType != null && _batch.BatchType.HasExpirationDate && _batch.ExpirationDate.Value.Date < DateTime.Now.Date)
                         {
-                            if(_batch.BatchType.ExpirationOption != BatchExpirationOption.NotPermit)
+                            if(_batch.BatchType.ExpirationOption == BatchExpirationOption.NotPermit || _batch.BatchType.ExpirationOption == BatchExpirationOption.Warn)
                             {
                                 // Inside this branch, admins or the Warn option get a Yes/No
                                 // prompt that defaults to No. Anyone else gets an error.
