@@ -312,6 +312,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 MessageDispatcher.ViewMessage("", Language.Translate(38389));
                 _itemData.Clear();
+                _currentItemsKeys.Clear();
                 base.RaisePropertyChanged("ItemData");
             }
         }
