@@ -114,9 +114,9 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         item = new ItemUnitBE();
                         item.Id = value;
-                        // The new record has no place in the list yet, so the index is parked on
-                        // the last entry. With an empty list this gives -1.
-                        this._currentIndex = GlobalVars.GlobalListItemUnit.Count - 1;
+                        // The new record has no place in the list yet, so the index is set to -1
+                        // (no position).
+                        this._currentIndex = -1;
                         this._isnew = true;
                     }
                     else
