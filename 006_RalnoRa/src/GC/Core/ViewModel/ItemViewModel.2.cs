@@ -326,11 +326,12 @@ namespace RalnoRa.GC.Core.ViewModel
                                 MessageDispatcher.Show(Language.Translate(40599) + "\n" + ex.Message, Language.Translate(32275));
                             }
 
+                            bool wasNew = this._isnew;
                             this.IsNew = false;
                             this.SetModel(this._item);
                             this.LinkedItem(this._item);
                             this.OnEntitySaved(_item);
-                            this.OnSaved(this._item, this._isnew);
+                            this.OnSaved(this._item, wasNew);
                             // From here on the view model edits the object returned by Clone, not
                             // the instance just passed to SetModel, LinkedItem, OnEntitySaved and
                             // OnSaved, so later edits on the screen do not reach the object those
