@@ -356,6 +356,12 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         foreach (ItemStock itemStock in _itemStockData)
                         {
+                            // The All Warehouses total row at the top is built in memory and is not saved.
+                            if (_itemStockData.Count > 1 && ReferenceEquals(itemStock, _itemStockData[0]))
+                            {
+                                continue;
+                            }
+
                             itemStock.ItemKeyId = _item.KeyId;
                             _itemStocksHash[itemStock.GetUniqueKey(true)] = ComputeItemStockHash(itemStock);
                         }
