@@ -386,7 +386,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                if (_item.ClosedComposite || AllCompositeDetailsAreItemAndFixed())
+                if ((_item.ClosedComposite && _item.CompositeDetails != null) || AllCompositeDetailsAreItemAndFixed())
                 {
 
                     bool allDetailsAreItemsAndFixed = !_item.CompositeDetails.Any(x => x.DetailType != CompositeDetailType.Item) &&
