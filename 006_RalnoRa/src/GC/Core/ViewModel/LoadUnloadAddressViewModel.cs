@@ -283,9 +283,10 @@ namespace RalnoRa.GC.Core.ViewModel {
                 /// Verify if this description already exists in database, only a warning displayed
                 foreach (var unloadPlace in GlobalVars.GlobalListLoadUnloadPlace)
                 {
-                    // Asks at the first other place in the same warehouse (different Id, equal
-                    // WarehouseId); No aborts the save, any other answer continues it.
-                    if (unloadPlace.Id != _loadUnloadPlace.Id && unloadPlace.WarehouseId == _loadUnloadPlace.WarehouseId)
+                    // Asks at the first other place in the same warehouse with the same description
+                    // (different Id, equal WarehouseId and Description); No aborts the save, any other answer continues it.
+                    if (unloadPlace.Id != _loadUnloadPlace.Id && unloadPlace.WarehouseId == _loadUnloadPlace.WarehouseId
+                        && unloadPlace.Description == _loadUnloadPlace.Description)
                     {
                         if (MessageDispatcher.Show(Language.Translate(32650) + "\n" + Language.Translate(32651),
                             Language.Translate(32649), MessageButton.YesNo, MessageImage.Question) != MessageResult.No)
@@ -315,6 +316,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                             // index set on load.
                             _currentIndex = _presenter.GetLoadUnloadPlaceIndex(_loadUnloadPlace);
                             OnEntitySaved(_loadUnloadPlace);
+                            _isnew = false;
                         }
                         else
                             OnResponseUnsuccess(response);
@@ -334,10 +336,8 @@ namespace RalnoRa.GC.Core.ViewModel {
                             OnResponseUnsuccess(response);
                     }
 
-                    // These run whether or not the save succeeded, so even a failed insert leaves
-                    // new mode and triggers a refresh.
+                    // These run whether or not the save succeeded and trigger a refresh.
                     SetModel(_loadUnloadPlace);
-                    _isnew = false;
                     RaiseRefreshData();
                 }
             }
