@@ -294,7 +294,7 @@ namespace RalnoRa.GC.Core.ViewModel
               return index;
             }
 
-            return this.PaymentModeList[0].Id;
+            return 0;
           }
         }
 
@@ -432,7 +432,7 @@ namespace RalnoRa.GC.Core.ViewModel
         }
       }
 
-      return false;
+      return docId != null;
     }
 
     public string DocTypeCheckingAccountFlow
