@@ -189,6 +189,10 @@ namespace RalnoRa.GC.Core.ViewModel
                             item.ImagePath = _paymentDetailsList[paymentIndex].ImagePath;
                             if (_paymentDetailsList[paymentIndex].Total == 0)
                             {
+                                if (_presenter.PaymentDetail == _paymentDetailsList[paymentIndex])
+                                {
+                                    _presenter.PaymentDetail = item;
+                                }
                                 _paymentDetailsList[paymentIndex] = item;
                             }
                             else
