@@ -126,6 +126,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 RaisePropertyChanged("SendToCheckingAccountEnabled");
                 RaisePropertyChanged("ValidForBusinessAccount");
                 RaisePropertyChanged("InvalidForBankTransfers");
+                RaisePropertyChanged("BusinessCashierAccounts");
             }
         }
 
