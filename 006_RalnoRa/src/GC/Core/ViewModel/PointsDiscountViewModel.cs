@@ -585,8 +585,9 @@ namespace RalnoRa.GC.Core.ViewModel
                                 PrintDocument(new CommandParameter("print"));
                             }
 
+                            var savedEntity = this._presenter.PointsManager.CurrentDocument.Entity;
                             this.InitializeNewDocument();
-                            DataOperationsManager.OnUpdate(this._presenter.PointsManager.CurrentDocument.Entity);
+                            DataOperationsManager.OnUpdate(savedEntity);
                         }
                     }
                 }
