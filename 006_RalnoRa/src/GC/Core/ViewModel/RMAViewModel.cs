@@ -454,7 +454,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     if (response.Success)
                     {
                         // List mode only updates the service order's in-memory list. Nothing is
-                        // written to storage here, and IsNew is left unchanged.
+                        // written to storage here, and IsNew is cleared once the RMA is added.
                         if (_saveToList)
                         {
                             if (_currentServiceOrder != null)
@@ -462,6 +462,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 if (_isNew)
                                 {
                                     _currentServiceOrder.RmaList.Add(_currentRMA);
+                                    this.IsNew = false;
                                 }
                                 else
                                 {
