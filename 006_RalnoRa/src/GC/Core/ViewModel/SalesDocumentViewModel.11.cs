@@ -480,7 +480,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                                     {
                                                         if (warehouseImported >= 0)
                                                         {
-                                                            manager.SetOriginWarehouseId(warehouseImported, false);
+                                                            newDetail.Warehouse = warehouseImported;
                                                         }
                                                     }
                                                     else
