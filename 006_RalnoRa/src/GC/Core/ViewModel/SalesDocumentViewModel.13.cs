@@ -302,7 +302,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
                     if (string.IsNullOrEmpty(value))
                     {
-                        doc.ExtraInfo.InvoiceEntity = null;
+                        if (doc != null)
+                            doc.ExtraInfo.InvoiceEntity = null;
                         this.RaisePropertyChanged("InvoiceEntityName");
                         return;
                     }
