@@ -73,7 +73,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                if (_presenter.CurrentDocument.PaymentDetails == null && PaymentDetails.Count > 0)
+                if (_presenter.CurrentDocument.PaymentDetails != null && PaymentDetails.Count > 0)
                     return PaymentDetails[0];
                 else
                     return _paymenDetail;
