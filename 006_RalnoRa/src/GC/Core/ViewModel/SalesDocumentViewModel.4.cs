@@ -356,7 +356,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 }
                                 // The voucher dialog is skipped when the first detail already
                                 // carries voucher data.
-                                if (_presenter.CurrentDocument.PaymentDetails[0].VoucherPaymentDetail == null && !PaymentDetailsPresenter.ShowVoucherPayment(_presenter.CurrentDocument, _presenter.CurrentDocument.PaidAmount, true))
+                                if ((_presenter.CurrentDocument.PaymentDetails.Count == 0 || _presenter.CurrentDocument.PaymentDetails[0].VoucherPaymentDetail == null) && !PaymentDetailsPresenter.ShowVoucherPayment(_presenter.CurrentDocument, _presenter.CurrentDocument.PaidAmount, true))
                                 {
                                     if (_POSModeActive)
                                     {
