@@ -86,7 +86,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                     if (r[0].ToString() == _selectedDetailRegistryId.ToString())
                                     {
                                         ExtraFieldsRegistry.TryParse(r.Table.Columns.Cast<DataColumn>().Select(dc => dc.ColumnName).ToArray(), r.ItemArray, out ExtraFieldsRegistry registry);
-                                        _selectedHeaderRelatedRegistry = registry;
+                                        _selectedDetailRelatedRegistries[((DocumentDetail)CurrentDetail).Guid.ToString()] = registry;
                                         found = true;
                                         break;
                                     }
@@ -201,19 +201,19 @@ namespace RalnoRa.GC.Core.ViewModel
                                     if (found)
                                         continue;
 
-                                    result.AppendError(Language.Translate(38704) + _selectedDetailRelatedExtraTable.Description + ".");
+                                    result.AppendError(Language.Translate(38704) + kvp.Value.Description + ".");
 
                                     break;
                                 }
                                 else
                                 {
-                                    result.AppendError(Language.Translate(38704) + _selectedDetailRelatedExtraTable.Description + ".");
+                                    result.AppendError(Language.Translate(38704) + kvp.Value.Description + ".");
                                     break;
                                 }
                             }
                             else
                             {
-                                result.AppendError(Language.Translate(38704) + _selectedDetailRelatedExtraTable.Description + ".");
+                                result.AppendError(Language.Translate(38704) + kvp.Value.Description + ".");
                                 break;
                             }
                         }
