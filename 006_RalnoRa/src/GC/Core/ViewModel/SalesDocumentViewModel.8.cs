@@ -674,6 +674,15 @@ namespace RalnoRa.GC.Core.ViewModel
                     SetDocumentExtraFieldReference();
                     utils.UploadElectronicInvoice(modelToPrint, layoutToPrint);
                 }
+                else if (uploadSuccessfully)
+                {
+                    uploadSuccessfully = false;
+                    if (upload != null && !upload.IsCancellationRequested)
+                    {
+                        upload.Cancel();
+                    }
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(33114), Language.Translate(33115));
+                }
 
                 if (upload != null && !upload.IsCancellationRequested)
                 {
@@ -719,8 +728,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
             AfterPrint?.Invoke(this, new EventArgs());
 
-            // A success message appears only when the user did not decline the upload and no
-            // exception occurred.
+            // A success message appears only when the user did not decline the upload, a print
+            // layout was found and no exception occurred.
             if (uploadSuccessfully)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Information, Language.Translate(40104), Language.Translate(36149));
