@@ -269,11 +269,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         if (_hasTaxIncludedPricesInfo)
                         {
-                            itemPricesInfo.NewPrice = Calculate.CalculatePriceByPercentage(itemPricesInfo.NewMargin, this.CurrentDetail.Price.TaxIncludedPrice);
+                            itemPricesInfo.NewPrice = Calculate.CalculatePriceByPercentage(itemPricesInfo.NewMargin, currentDetailTaxIncludedPrice);
                         }
                         else
                         {
-                            itemPricesInfo.NewPrice = Calculate.CalculatePriceByPercentage(itemPricesInfo.NewMargin, this.CurrentDetail.Price.NetPrice);
+                            itemPricesInfo.NewPrice = Calculate.CalculatePriceByPercentage(itemPricesInfo.NewMargin, newPrice);
                         }
                     }
                 }
