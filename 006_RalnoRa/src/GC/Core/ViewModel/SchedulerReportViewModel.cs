@@ -244,6 +244,7 @@ namespace RalnoRa.GC.Core.ViewModel
             reportGroup.Items.Add(_viewsGroup);
             reportGroup.Items.Add(_printgroup);
             reportGroup.Items.Add(_configGroup);
+            reportGroup.Items.Add(_paramMapping);
             reportGroup.LastItem = close;
             _menu.Items.Add(reportGroup);
         }
@@ -324,6 +325,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 return;
             }
+            _refreshing = true;
 
             // This try covers only setting up and starting the worker. Failures of the report
             // itself occur inside bw_DoWork.
@@ -357,8 +359,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             try
             {
-                // The flag is set only once the worker is running, and CanExecute disables
-                // "execute" while it is true.
+                // The flag is already set by Refresh before the worker starts, and CanExecute
+                // disables "execute" while it is true.
                 _refreshing = true;
                 _report.Refresh();
                 ConvertValuesToAppointment();
@@ -438,10 +440,9 @@ namespace RalnoRa.GC.Core.ViewModel
                         BrowsableFlagsAttribute flagsAttribute = propGridBrowsableAttributes[0] as BrowsableFlagsAttribute;
                         if (flagsAttribute.Flags == BrowsableFlagTypes.ShortGrid || flagsAttribute.Flags == BrowsableFlagTypes.LongGrid)
                         {
-                            // This break ends the property loop for the whole row, not only this
-                            // property. Properties listed after the first ShortGrid or LongGrid
-                            // one are not copied into the appointment.
-                            break;
+                            // This skips only this property. Properties listed after a ShortGrid
+                            // or LongGrid one are still copied into the appointment.
+                            continue;
                         }
                     }
                     object[] propLocalizerAttributes = valuesProps[i].GetCustomAttributes(typeof(DisplayNameLocalized), true);
