@@ -147,10 +147,10 @@ namespace RalnoRa.GC.Core.ViewModel
                             MessageDispatcher.ViewMessage(Language.Translate(36515), Language.Translate(36516));
                             OnEntitySaved(_model);
                         }
-                    }
-                    else
-                    {
-                        OnResponseUnsuccess(response);
+                        else if (!response.Success)
+                        {
+                            OnResponseUnsuccess(response);
+                        }
                     }
                 }
                 else
