@@ -458,6 +458,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // Only the single SelectedEntity is deleted, not SelectedEntities. On failure Values
             // is left as it was.
+            if (_presenter == null)
+                return false;
             if (_presenter.Delete(_selectedEntity))
             {
                 _values = _presenter.GetAll(true);
