@@ -21,6 +21,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private AssistanceType _serviceOrderAssistanceType;
         private bool _isNew;
         private int _currentIndex;
+        private bool _closeSaveSucceeded;
         #region Constructors and Init
 
         public ServiceOrderAssistanceTypeViewModel() : this(new ServiceOrderAssistanceTypePresenter())
@@ -218,6 +219,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // Cleared before the title is raised so the title, and any later save,
                         // treat the record as existing.
                         _isNew = false;
+                        _closeSaveSucceeded = true;
 
                         RaiseRefreshData();
                         SetModel(_serviceOrderAssistanceType);
@@ -469,8 +471,9 @@ namespace RalnoRa.GC.Core.ViewModel
                         // warning and the record stays open.
                         if (CanExecute(param))
                         {
+                            _closeSaveSucceeded = false;
                             SaveEntity(param);
-                            return true;
+                            return _closeSaveSucceeded;
                         }
                         else
                         {
