@@ -324,8 +324,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
         #region Dirty
         /// <summary>
-        /// Yes lets the view close only when CanExecute accepts the "save" action; SaveEntity is
-        /// not invoked here. Cancel keeps the view open, and No closes it.
+        /// Yes saves and lets the view close only when CanExecute accepts the "save" action.
+        /// Cancel keeps the view open, and No closes it.
         /// </summary>
         public override bool CanCloseRecord()
         {
@@ -339,6 +339,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         CommandParameter param = new CommandParameter("save") { CommandId = "save", ExtraData = "onClose" };
                         if (CanExecute(param))
                         {
+                            SaveEntity(param);
                             return true;
                         }
                         else
