@@ -26,6 +26,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private ServiceOrderPriorityPresenter _presenter = new ServiceOrderPriorityPresenter();
         private bool _isNew;
         private int _currentIndex = 0;
+        private bool _lastSaveSucceeded;
 
         #endregion
 
@@ -155,6 +156,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public override void SaveEntity(CommandParameter param)
         {
+            _lastSaveSucceeded = false;
+
             if (!CanSavePriority())
             {
                 return;
@@ -208,6 +211,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // This is cleared only after a successful save, so a failed insert stays
                         // new and can be retried.
                         _isNew = false;
+                        _lastSaveSucceeded = true;
 
                         RaiseRefreshData();
                         SetModel(_serviceOrderPriority);
@@ -416,7 +420,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         if (CanExecute(cp))
                         {
                             SaveEntity(cp);
-                            return true;
+                            return _lastSaveSucceeded;
                         }
 
                         MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32882), Language.Translate(32883));
