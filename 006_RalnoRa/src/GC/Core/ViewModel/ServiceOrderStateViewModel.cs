@@ -528,6 +528,7 @@ namespace RalnoRa.GC.Core.ViewModel
             RaisePropertyChanged("Model");
             RaisePropertyChanged("CurrentEmailLayout");
             RaisePropertyChanged("SMSText");
+            RaisePropertyChanged("SMSTextUser");
             RaisePropertyChanged("ClosePendingQuotes");
         }
         #endregion
