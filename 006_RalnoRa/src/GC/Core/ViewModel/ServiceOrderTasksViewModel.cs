@@ -15,6 +15,7 @@ namespace RalnoRa.GC.Core.ViewModel
     public class ServiceOrderTasksViewModel : EntityViewModel<InterventionTask>, IDataErrorInfo
     {
         bool _isNew = false;
+        bool _saveSucceeded = false;
         int _currentIndex = 0;
         InterventionTask _model;
         InterventionTasksPresenter _presenter;
@@ -207,7 +208,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             if (CanExecute(param))
                             {
                                 SaveEntity(param);
-                                return true;
+                                return _saveSucceeded;
                             }
                             else
                             {
@@ -330,7 +331,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             // After a successful save the screen moves to a fresh record. Title is read after
             // that, so the message shows the new record's title.
-            if (_presenter.Save(_model, _isNew))
+            _saveSucceeded = _presenter.Save(_model, _isNew);
+            if (_saveSucceeded)
             {
                 NewEntity(null);
                 RaiseRefreshData();
