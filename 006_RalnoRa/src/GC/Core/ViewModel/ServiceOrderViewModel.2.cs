@@ -395,7 +395,17 @@ namespace RalnoRa.GC.Core.ViewModel
                     }
                     else
                     {
-                        _serviceOrder.Entity.Vat = value;
+                        try
+                        {
+                            if (string.IsNullOrEmpty(EntityId))
+                                EntityId = "0";
+
+                            _serviceOrder.Entity.Vat = value;
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageDispatcher.Show(ex.Message);
+                        }
                     }
                 }
 
