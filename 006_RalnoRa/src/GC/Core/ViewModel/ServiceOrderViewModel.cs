@@ -261,7 +261,7 @@ namespace RalnoRa.GC.Core.ViewModel
                        // If no order has this series and number, the current order stays as it
                        // was.
                        ServiceOrder so = _presenter.Get(documentserie.Id, number);
-                       if (so != null)
+                       if (so != null && CanCloseRecord())
                        {
                            ServiceOrder = so;
                            _isnew = false;
