@@ -32,6 +32,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private String _appliedRowsMessage;
         private ObservableCollection<Column> _columns;
         private DelegateCommand<CommandParameter> _showErrors;
+        private SwiftImportAppyProgressEventArgs _applyProgressEvent;
 
         public event EventHandler<EventArgs> ImportCompleted;
         public event EventHandler<EventArgs> PreviewCompleted;
@@ -148,6 +149,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 Message = Language.Translate(MessageCore.IMPORTING),
                 Maximum = _preLoaded ? _validCount : RowCount
             };
+            _applyProgressEvent = progressEvent;
             if (ShowApplyProgressDialog != null)
             {
                 ShowApplyProgressDialog(this, progressEvent);
@@ -407,7 +409,8 @@ namespace RalnoRa.GC.Core.ViewModel
                 MessageDispatcher.Show(e.Error.Message);
             }
 
-            (e.Result as SwiftImportAppyProgressEventArgs).CancellationToken.Cancel();
+            var progressArgs = e.Error != null ? _applyProgressEvent : e.Result as SwiftImportAppyProgressEventArgs;
+            progressArgs.CancellationToken.Cancel();
 
             if (_iSwiftImport.ShowMessages)
             {
@@ -534,8 +537,8 @@ namespace RalnoRa.GC.Core.ViewModel
                             if (valueToSet is DBNull)
                             {
                                // Value types get their default, for example false for bool or the
-                               // empty DateTime. Reference types get null.
-                               if (type.IsValueType && Nullable.GetUnderlyingType(type) == null)
+                               // empty DateTime. Reference and nullable types get null.
+                               if (property.PropertyType.IsValueType && Nullable.GetUnderlyingType(property.PropertyType) == null)
                                 {
                                     valueToSet = Activator.CreateInstance(type);
                                 }
