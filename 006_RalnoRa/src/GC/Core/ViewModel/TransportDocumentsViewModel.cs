@@ -120,7 +120,7 @@ namespace RalnoRa.GC.Core.ViewModel
         #endregion
 
         #region Implemented overrides
-        public override DocumentHeaderBE Model { get { return Model; } }
+        public override DocumentHeaderBE Model { get { return _selectedDocument; } }
 
         public override PresenterBase<DocumentHeaderBE> Presenter
         {
@@ -159,7 +159,7 @@ namespace RalnoRa.GC.Core.ViewModel
             get { return _presenter; }
         }
 
-        public override object BaseModel { get { return BaseModel; } }
+        public override object BaseModel { get { return Model; } }
         #endregion
         #region override methods
         /// <summary>
