@@ -221,6 +221,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
                 // A picture is loaded from the resource store only when the user has a thumbnail
                 // id. _loadedPicsFromResource is true only if a bitmap was actually built.
+                UserBitmap = null;
+                _loadedPicsFromResource = false;
                 if (!Equals(User.ThumbId, Guid.Empty))
                 {
                     _userPicture = new PictureResourceManager().GetImageStream(User.ThumbId);
@@ -811,8 +813,8 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 try
                 {
-                    // The picture fields are cleared before the User setter runs. The setter only
-                    // nulls the stream for an empty ThumbId and never clears the bitmap.
+                    // The picture fields are cleared before the User setter runs. The setter also
+                    // clears the bitmap and nulls the stream for an empty ThumbId.
                     _userPicture = null;
                     _userBitmap = null;
                     _loadedPicsFromResource = false;
