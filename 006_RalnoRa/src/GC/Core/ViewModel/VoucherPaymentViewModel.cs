@@ -117,7 +117,10 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (_presenter.SetType(value))
                 {
-                    _pointsDiscountManager.SetType(value);
+                    if (_pointsDiscountManager != null)
+                    {
+                        _pointsDiscountManager.SetType(value);
+                    }
                     RaiseProperties();
                 }
             }
@@ -133,7 +136,10 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (_presenter.SetSeries(value))
                 {
-                    _pointsDiscountManager.SetSeries(value);
+                    if (_pointsDiscountManager != null)
+                    {
+                        _pointsDiscountManager.SetSeries(value);
+                    }
                     RaiseProperties();
                 }
             }
