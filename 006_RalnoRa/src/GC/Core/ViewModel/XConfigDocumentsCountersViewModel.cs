@@ -125,6 +125,10 @@ namespace RalnoRa.GC.Core.ViewModel
 
 										OnEntitySaved(_counter);
 									}
+									else
+									{
+										MessageDispatcher.ViewMessage(ViewMessageImage.Error, Utils.Localization.Language.Translate(35818),  "");
+									}
 								}
 								else
 								{
