@@ -178,10 +178,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (option.Option == "Finalizar 'Séries AT' e inativar série")
                     inactive = true;
 
-                var cts = MessageDispatcher.ShowWaitingDialog("A finalizar séries...");
-                var response = new SeriesCommunicationWebService().FinishSeriesOption(_serie.Id);
-                cts.Cancel();
-                cts.Dispose();
+                var response = RunWithWaitingDialog("A finalizar séries...", () => new SeriesCommunicationWebService().FinishSeriesOption(_serie.Id));
 
                 if (!response.Success)
                 {
@@ -256,10 +253,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 if (option.Option == "Cancelar 'Séries AT' e inativar série")
                     inactive = true;
 
-                var cts = MessageDispatcher.ShowWaitingDialog("A anular séries...");
-                var response = new SeriesCommunicationWebService().CancelSeriesOption(_serie.Id);
-                cts.Cancel();
-                cts.Dispose();
+                var response = RunWithWaitingDialog("A anular séries...", () => new SeriesCommunicationWebService().CancelSeriesOption(_serie.Id));
 
                 if (!response.Success)
                 {
@@ -288,6 +282,20 @@ namespace RalnoRa.GC.Core.ViewModel
             catch (Exception e)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, "Anular Séries", e.Message);
+            }
+        }
+
+        private static T RunWithWaitingDialog<T>(string message, Func<T> call)
+        {
+            var cts = MessageDispatcher.ShowWaitingDialog(message);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                cts.Cancel();
+                cts.Dispose();
             }
         }
 
