@@ -1456,7 +1456,11 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             try
             {
-
+                if (!SystemSettings.CurrentUser.CheckActionPermission($"{nameof(XConfigTaxGroupViewModel)}.new"))
+                {
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(36532), Language.Translate(36534));
+                    return false;
+                }
 
                 if (!CanSaveTaxType())
                     return false;
