@@ -328,7 +328,10 @@ namespace RalnoRa.GC.Core.ViewModel
 
             if (GlobalVars.IsOffline)
             {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32305), Language.Translate(38543));
+                if (showMessage)
+                {
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32305), Language.Translate(38543));
+                }
                 return false;
             }
             return true;
