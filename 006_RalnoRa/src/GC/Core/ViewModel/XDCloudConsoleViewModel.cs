@@ -784,7 +784,9 @@ namespace RalnoRa.GC.Core.ViewModel
 			// The settings are loaded again into the same object before the three window values
 			// are written over it. Those values come from this view model's own fields, not from
 			// _xdCloudSettings.
+			var accumulatedSyncTime = _xdCloudSettings.AccumulatedSyncTime;
 			_configProvider.Get(_xdCloudSettings);
+			_xdCloudSettings.AccumulatedSyncTime = accumulatedSyncTime;
 			_xdCloudSettings.InitialSyncTime = InitialSyncTime.TimeOfDay;
 			_xdCloudSettings.FinalSyncTime = FinalSyncTime.TimeOfDay;
 			_xdCloudSettings.SingleEntitySync = SingleEntitySync;
