@@ -381,12 +381,13 @@ namespace RalnoRa.GC.Core.ViewModel
                             MessageDispatcher.ViewMessage(Language.Translate(34058), Language.Translate(34060));
                         }
 
+                        var wasNew = this._isnew;
                         this.IsNew = false;
                         SetModel(this._xdfree);
                         RaiseRefreshData();
                         OnEntitySaved(_xdfree);
 
-                        OnSaved(this._xdfree, this._isnew);
+                        OnSaved(this._xdfree, wasNew);
 
                         RaisePropertyChanged(nameof(Title));
                         RaisePropertyChanged(nameof(XDfreeId));
