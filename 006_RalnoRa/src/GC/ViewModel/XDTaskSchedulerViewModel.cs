@@ -1170,14 +1170,20 @@ namespace RalnoRa.GC.ViewModel
                 { Arguments = "/C \"" + _serviceDirPath + _serviceInstallFileName + "\"", FileName = "cmd.exe", Verb = "runas", CreateNoWindow = true, WindowStyle = ProcessWindowStyle.Hidden };
 
                 var p = new Process { StartInfo = processStartInfo };
-                p.Start();
+                try
+                {
+                    p.Start();
 
-                // The result is judged by the service state after a fixed 5 s on the calling
-                // thread, not by the script's exit. A script still running at that point is
-                // reported as not installed.
-                Thread.Sleep(5000);
-                waitingDialogToken?.Cancel();
-                waitingDialogToken?.Dispose();
+                    // The result is judged by the service state after a fixed 5 s on the calling
+                    // thread, not by the script's exit. A script still running at that point is
+                    // reported as not installed.
+                    Thread.Sleep(5000);
+                }
+                finally
+                {
+                    waitingDialogToken?.Cancel();
+                    waitingDialogToken?.Dispose();
+                }
 
                 if (_windowsServiceUtils.IsRunning())
                 {
@@ -1208,11 +1214,17 @@ namespace RalnoRa.GC.ViewModel
                 { Arguments = "/C \"" + _serviceDirPath + _serviceUninstallFileName + "\"", FileName = "cmd.exe", Verb = "runas", CreateNoWindow = true, WindowStyle = ProcessWindowStyle.Hidden };
 
                 var p = new Process { StartInfo = processStartInfo };
-                p.Start();
+                try
+                {
+                    p.Start();
 
-                Thread.Sleep(5000);
-                waitingDialogToken?.Cancel();
-                waitingDialogToken?.Dispose();
+                    Thread.Sleep(5000);
+                }
+                finally
+                {
+                    waitingDialogToken?.Cancel();
+                    waitingDialogToken?.Dispose();
+                }
 
                 // A stopped but still installed service also counts as uninstalled here.
                 if (!_windowsServiceUtils.IsRunning())
