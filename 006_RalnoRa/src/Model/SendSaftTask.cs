@@ -67,8 +67,8 @@ namespace RalnoRa.Model
             return sendSaftTask;
         }
         /// <summary>
-        /// Enabled steps run in a fixed order: e-mail, then submission, then cloud. Success is
-        /// overwritten by each step, so it reflects the last step that ran. .Result blocks until
+        /// Enabled steps run in a fixed order: e-mail, then submission, then cloud. Every enabled
+        /// step runs, and Success stays false once any step has failed. .Result blocks until
         /// the upload finishes.
         /// </summary>
         private FunctionResponse SendOrSubmitForPortugal()
@@ -81,14 +81,19 @@ namespace RalnoRa.Model
                     fr.Success = SendEmailSaft();
 
                 if (_saftSettings.IsSubmissionEnabled)
-                    fr.Success = SubmitSaft();
+                    fr.Success &= SubmitSaft();
                 if (_saftSettings.IsCloudExportEnabled)
-                    fr.Success = ExportSaftToXDCloud().Result;
+                    fr.Success &= ExportSaftToXDCloud().Result;
                 return fr;
             }
             catch (InvalidOperationException ioException)
             {
                 fr.AppendError(ioException.Message);
+                return fr;
+            }
+            catch (AggregateException aggregateException)
+            {
+                fr.AppendError(aggregateException.GetBaseException().Message);
                 return fr;
             }
         }
@@ -170,18 +175,18 @@ namespace RalnoRa.Model
                 }
                 else
                 {
-                    // Each selected application writes its own file. fr keeps only the last
+                    // Each selected application writes its own file. fr keeps the first failed
                     // export's response, and _saftFullPath ends up pointing at the last file.
                     // Submission and cloud upload use that path, while e-mail uses every file in
                     // _allXmlFiles.
                     if (_saftSettings.XDGc)
                         fr = ExportSaftPT(optionSuffix: "_XDGC", optionCode: "2123");
                     if (_saftSettings.XDRetail)
-                        fr = ExportSaftPT(optionSuffix: "_XDRETAIL", optionCode: "2611");
+                        fr = KeepFailure(fr, ExportSaftPT(optionSuffix: "_XDRETAIL", optionCode: "2611"));
                     if (_saftSettings.XDRest)
-                        fr = ExportSaftPT(optionSuffix: "_XDREST", optionCode: "1522");
+                        fr = KeepFailure(fr, ExportSaftPT(optionSuffix: "_XDREST", optionCode: "1522"));
                     if (_saftSettings.XDPos)
-                        fr = ExportSaftPT(optionSuffix: "_XDPOS", optionCode: "1523");
+                        fr = KeepFailure(fr, ExportSaftPT(optionSuffix: "_XDPOS", optionCode: "1523"));
                 }
 
                 // If no application is selected, fr keeps its initial success and the sending
@@ -261,6 +266,11 @@ namespace RalnoRa.Model
                 case "1523": return _saftSettings.XDPos;
                 default: return false;
             }
+        }
+
+        private static FunctionResponse KeepFailure(FunctionResponse current, FunctionResponse next)
+        {
+            return current.Success ? next : current;
         }
 
         /// <summary>
