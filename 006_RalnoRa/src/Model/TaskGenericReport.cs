@@ -338,13 +338,16 @@ public class TaskGenericReport : ITaskScheduler
 		{
 			LoadAvailableLayouts(defaultValue.TypeName);
 			_availableLayouts = new LayoutProvider().GetAll(defaultValue.ReportType);
-			// Export layout and parameters belong to the old report, so they are cleared when the
-			// report changes. Picking the same report again keeps them.
+			// Export layout, email layout and parameters belong to the old report, so they are
+			// cleared when the report changes. Picking the same report again keeps them.
 			if (defaultValue.TypeName != _selectedReport?.TypeName)
 			{
 				_layoutNameItem.Value = string.Empty;
 				_selectedExportLayoutId = Guid.Empty;
 				_layoutNameItem.RefreshValuesToUI();
+				_emailLayoutNameItem.Value = string.Empty;
+				_selectedEmailLayoutId = Guid.Empty;
+				_emailLayoutNameItem.RefreshValuesToUI();
 				_parameterConfigs = null;
 			}
 			_selectedReport = defaultValue;
@@ -411,7 +414,7 @@ public class TaskGenericReport : ITaskScheduler
 				MessageDispatcher.Show(Language.Translate(47125), Language.Translate(43610), MessageButton.OK, MessageImage.Warning);
 				return false;
 			}
-			if (_selectedEmailId.Equals(Guid.Empty))
+			if (GetValue<EmailConfiguration>(requestItems, _selectedEmailId) == null)
 			{
 				MessageDispatcher.Show(Language.Translate(47125), Language.Translate(43610), MessageButton.OK, MessageImage.Warning);
 				return false;
