@@ -285,10 +285,11 @@ namespace RalnoRa.Presenter
         {
             // The next id is the highest cached Id plus one, so Ids 3 and 8 give 9, and an empty
             // list gives 1. While a filter is active the cache holds one entity's contracts only,
-            // so the maximum comes from those.
-            if (this.List != null && this.List.Count > 0)
+            // so the maximum comes from all contracts loaded from the provider instead.
+            List<EntityContract> all = _entityKeyIdFilter == string.Empty ? this.List : _provider.GetAll();
+            if (all != null && all.Count > 0)
             {
-                return this.List.Max(o => o.Id) + 1;
+                return all.Max(o => o.Id) + 1;
             }
 
             return 1;
