@@ -58,7 +58,7 @@ namespace RalnoRa.Presenter
         {
             try
             {
-                return Get(fieldName, typeName, assetsType);
+                return _provider.GetAll(typeName, assetsType).FirstOrDefault(x => x.Description == fieldName);
             }
             catch (Exception ex)
             {
