@@ -181,7 +181,7 @@ namespace RalnoRa.Presenter
             }
 
             ItemEcoTax value = new ItemEcoTax();
-            value = Search.FindEntity(this, value, searchString);
+            value = Search.FindEntity(list, value, searchString);
 
             if (value != null)
             {
