@@ -154,6 +154,10 @@ namespace RalnoRa.Presenter
                             // Subscribers of the item list are told that this item changed.
                             SubscriberManager.Notify(typeof(List<ItemBE>), item, NotifyingAction.Update);
                         }
+                        else
+                        {
+                            saved = false;
+                        }
                     }
 
                     if (saved)
