@@ -20,20 +20,32 @@ namespace RalnoRa.Presenter
     public class SchedulerPresenter : PresenterBase<AppointmentBE>
     {
         private AppointmentProvider _provider;
+        private EventHandler _syncHandler;
         public event EventHandler RefreshData;
 
         public SchedulerPresenter()
         {
             _provider = new AppointmentProvider(true);
             RefreshData += SchedulerViewModel.RefreshData;
-            SchedulerSynchronizer.RefreshData += new EventHandler(SchedulerSynchronizer_RefreshData);
+            // The handler holds the presenter weakly so the static event does not keep it alive.
+            WeakReference weakSelf = new WeakReference(this);
+            EventHandler handler = null;
+            handler = (s, e) =>
+            {
+                SchedulerPresenter self = weakSelf.Target as SchedulerPresenter;
+                if (self != null)
+                    self.SchedulerSynchronizer_RefreshData(s, e);
+                else
+                    SchedulerSynchronizer.RefreshData -= handler;
+            };
+            _syncHandler = handler;
+            SchedulerSynchronizer.RefreshData += _syncHandler;
         }
 
         ~SchedulerPresenter()
         {
-            // A new delegate with the same target and method removes the earlier subscription,
-            // because delegate equality compares both.
-            SchedulerSynchronizer.RefreshData -= new EventHandler(SchedulerSynchronizer_RefreshData);
+            // Removes the forwarding handler that the constructor added.
+            SchedulerSynchronizer.RefreshData -= _syncHandler;
         }
 
         /// <summary>
