@@ -77,9 +77,9 @@ namespace RalnoRa.Presenter
             catch (Exception)
             {
 
-                // On failure the caller gets an empty list, while _allTaxExemptions keeps whatever
-                // was added before the error.
-                return new List<TaxExemption>();
+                // On failure the error is passed on to the caller, so a partial list is never
+                // returned as if it were complete.
+                throw;
             }
         }
 
