@@ -27,6 +27,7 @@ namespace RalnoRa.Utils
             /// quoted literal.
             /// </summary>
             private static readonly string tablesQuery = "SELECT DISTINCT table_name FROM information_schema.tables WHERE table_schema LIKE '" + Data.Db.CurrentDatabase.Database?.Replace("\\", "\\\\").Replace("'", "''") + "' ORDER BY table_name ";
+            private static readonly string schemaName = Data.Db.CurrentDatabase.Database?.Replace("\\", "\\\\").Replace("'", "''");
 
             /// <summary>
             /// Gera uma lista de DataTables no ficheiro "C:\DataTableCode.txt"
@@ -69,7 +70,7 @@ namespace RalnoRa.Utils
                     // and type pair.
                     var columnsQuery = @"SELECT DISTINCT COLUMN_NAME, DATA_TYPE
                     FROM INFORMATION_SCHEMA.COLUMNS
-                    WHERE TABLE_NAME LIKE '" + dr.ItemArray.ElementAt(0)?.ToString()?.Replace("\\", "\\\\").Replace("'", "''") + "'";
+                    WHERE TABLE_SCHEMA LIKE '" + schemaName + "' AND TABLE_NAME LIKE '" + dr.ItemArray.ElementAt(0)?.ToString()?.Replace("\\", "\\\\").Replace("'", "''") + "'";
 
                     foreach (DataRow drColumn in Data.Db.CurrentDatabase.GetDataTable(columnsQuery).Rows)
                     {
@@ -124,7 +125,7 @@ namespace RalnoRa.Utils
                     // Without DISTINCT, every returned row writes its own Columns.Add line.
                     var columnsQuery = @"SELECT COLUMN_NAME, DATA_TYPE
                     FROM INFORMATION_SCHEMA.COLUMNS
-                    WHERE TABLE_NAME LIKE '" + dr.ItemArray.ElementAt(0)?.ToString()?.Replace("\\", "\\\\").Replace("'", "''") + "'";
+                    WHERE TABLE_SCHEMA LIKE '" + schemaName + "' AND TABLE_NAME LIKE '" + dr.ItemArray.ElementAt(0)?.ToString()?.Replace("\\", "\\\\").Replace("'", "''") + "'";
 
                     foreach (DataRow drColumn in Data.Db.CurrentDatabase.GetDataTable(columnsQuery).Rows)
                     {
@@ -195,7 +196,7 @@ namespace RalnoRa.Utils
                         type = "int";
                         break;
                     case "smallint":
-                        type = "string";
+                        type = "int";
                         break;
                     case "mediumint":
                         type = "int";
@@ -213,6 +214,9 @@ namespace RalnoRa.Utils
                         type = "decimal";
                         break;
                     case "date":
+                        type = "DateTime";
+                        break;
+                    case "datetime":
                         type = "DateTime";
                         break;
                     case "timestamp":
