@@ -48,6 +48,7 @@ namespace RalnoRa.Utils
                     _exception = new Exception("Unknown");
                 }
             }
+            webResponse?.Close();
             return _exception;
         }
 
