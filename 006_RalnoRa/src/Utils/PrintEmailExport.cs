@@ -97,9 +97,9 @@ namespace RalnoRa.Utils
                     InChargeUserId = GlobalVars.GlobalEmployeeNumber,
                     InChargeUserName = userName,
                     Obs = Language.Translate(30396) + settings.Identifier,  // Output of document by email: 
-                    PriorityId = 1,
-                    StateId = 3,
-                    Task_Id = 22,
+                    PriorityId = GlobalVars.GlobalXConfigBE.OtherConfigurations.PriorityId,
+                    StateId = GlobalVars.GlobalXConfigBE.OtherConfigurations.StateId,
+                    Task_Id = GlobalVars.GlobalXConfigBE.OtherConfigurations.TaskId,
                     User = GlobalVars.GlobalEmployeeNumber,
                     UserName = userName,
                     Verified = true
@@ -272,10 +272,6 @@ namespace RalnoRa.Utils
           // This sets the mode on the PrintingSetting object the caller passed in.
           settings.PrintingSettings.PrintMode = PrintingMode.Print;
           response.ResponseData.Printed = PrintEngine.Print(obj, settings.Option.Layout, settings.PrintingSettings);
-          if (response.ResponseData.Printed && settings.AfterPrint != null)
-          {
-            settings.AfterPrint(null, null);
-          }
         }
         else
         {
@@ -287,6 +283,10 @@ namespace RalnoRa.Utils
           NotifyResponse(response);
         }
         settings.MergeResponse(response);
+        if (response.ResponseData.Printed && settings.AfterPrint != null)
+        {
+          settings.AfterPrint(null, null);
+        }
       }
       return response;
     }
@@ -514,11 +514,11 @@ namespace RalnoRa.Utils
             MessageDispatcher.ViewMessage(ViewMessageImage.Error, Language.Translate(41734), notification); // Error
           }
         }
+        settings.MergeResponse(response);
         if (settings.AfterEmailOrExport != null)
         {
           settings.AfterEmailOrExport(null, null);
         }
-        settings.MergeResponse(response);
       }
       return response;
     }
