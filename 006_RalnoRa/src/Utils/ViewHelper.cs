@@ -378,7 +378,7 @@ namespace RalnoRa.Utils
             var factory = Services.ViewFactoryService.GetService(viewModelType);
             if (factory != null)
             {
-                var key = string.Format("View_{0}", viewModelType);
+                var key = string.Format("View_{0}", viewModelType.Name);
 
                 bool allowCache = false;
                 if (ViewCacheInfo.ContainsKey(viewModelType))
