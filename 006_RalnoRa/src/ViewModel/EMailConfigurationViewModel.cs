@@ -223,7 +223,15 @@ namespace RalnoRa.ViewModel
             try
             {
                 // Sends with the in-memory _model as edited, without saving. SmtpPassword is
-                // whatever the model last held, not the text currently in TextPassword.
+                // taken from the text currently in TextPassword.
+                if (string.IsNullOrWhiteSpace(TextPassword))
+                {
+                    _model.SmtpPassword = string.Empty;
+                }
+                else
+                {
+                    _model.SmtpPassword = SimpleCrypt.Encrypt(TextPassword.Trim(), _model.SmtpUser);
+                }
                 if(!CanSave(_model))
                 {
                     return;
