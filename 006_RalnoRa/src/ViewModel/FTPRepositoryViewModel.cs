@@ -217,12 +217,20 @@ namespace RalnoRa.ViewModel
                 worker.RunWorkerAsync();
 
                 // BackgroundWorker raises this after DoWork ends, even when it ended with an
-                // exception. The flag is cleared and the message is shown either way.
+                // exception. The flag is cleared either way; the error is shown if there was one,
+                // otherwise the completion message.
                 worker.RunWorkerCompleted += (s, ev) =>
                 {
                     DownloadInProgress = false;
                     RaisePropertyChanged("DownloadInProgress");
-                    MessageDispatcher.ViewMessage(Language.Translate(42116), Language.Translate(42115));
+                    if (ev.Error != null)
+                    {
+                        MessageDispatcher.Show(ev.Error.Message);
+                    }
+                    else
+                    {
+                        MessageDispatcher.ViewMessage(Language.Translate(42116), Language.Translate(42115));
+                    }
                 };
             }
         }
