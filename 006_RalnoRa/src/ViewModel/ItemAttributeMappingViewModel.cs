@@ -81,6 +81,11 @@ namespace RalnoRa.ViewModel
                     _selectedAvailableAttribute = _availableAttributes[0];
                     RaisePropertyChanged(nameof(SelectedAvailableAttribute));
                 }
+                else
+                {
+                    _selectedAvailableAttribute = null;
+                    RaisePropertyChanged(nameof(SelectedAvailableAttribute));
+                }
 
                 RaisePropertyChanged(nameof(HasAttributes));
             }
