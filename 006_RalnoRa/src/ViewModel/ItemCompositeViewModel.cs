@@ -509,11 +509,20 @@ namespace RalnoRa.ViewModel
                 if (_currentCompositeDetail.AllowEditItem || _currentCompositeDetail.AllowEditQuantity)
                 {
                     // Instead of removing a row from the kit definition, the edited row is swapped
-                    // back for the definition's entry at the same position. This relies on rows
+                    // back for a fresh copy of the definition's entry at the same position. This relies on rows
                     // keeping the order of Item.CompositeDetails.
                     int index = this._compositeDetails.IndexOf(_currentCompositeDetail);
                     _compositeDetails.Remove(_currentCompositeDetail);
-                    _compositeDetails.Insert(index, this.Item.CompositeDetails[index]);
+                    CompositeDetail restored = (CompositeDetail)this.Item.CompositeDetails[index].Clone();
+                    if (restored.DetailType == CompositeDetailType.Item && !string.IsNullOrEmpty(restored.ComponentKeyId) && GlobalVars.GlobalDictionaryItems.ContainsKey(restored.ComponentKeyId.Trim()))
+                    {
+                        restored.DetailItemKey = restored.ComponentKeyId;
+                    }
+                    if (this.Item.CompositeNeededComponents != 1 && restored.QuantityType == CompositeDetailQuantityType.Fixed)
+                    {
+                        restored.Quantity = restored.Quantity / ((decimal)(this.Item.CompositeNeededComponents));
+                    }
+                    _compositeDetails.Insert(index, restored);
                     RaisePropertyChanged("CompositeDetails");
                     if (this.RequestGridUpdate != null)
                     {
