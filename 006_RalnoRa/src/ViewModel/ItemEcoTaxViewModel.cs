@@ -233,6 +233,9 @@ namespace RalnoRa.ViewModel
                 this._isNew = true;
             }
 
+            ItemGroupBE group = GlobalVars.GlobalListItemGroups.FirstOrDefault(x => x.Id == this._model.GroupId);
+            _itemGroupDescription = group != null ? group.Description : "";
+
             // The whole model was replaced, so every property derived from it is re-announced.
             RaisePropertyChanged("AllowCodeChange");
             RaisePropertyChanged("IsNew");
