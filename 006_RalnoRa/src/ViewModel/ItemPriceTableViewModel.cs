@@ -166,7 +166,7 @@ namespace RalnoRa.ViewModel
             set
             {
                 _priceTable.StartDate = value;
-                RaisePropertyChanged("StartDate");
+                RaisePropertyChanged("PriceTableStartDate");
             }
         }
 
@@ -553,7 +553,11 @@ namespace RalnoRa.ViewModel
                             {
                                 // New tables are saved without the Validate(param) step used for
                                 // existing ones.
-                                _priceTablePresenter.Save(_priceTable, _isNew);
+                                if (!_priceTablePresenter.Save(_priceTable, _isNew))
+                                {
+                                    MessageDispatcher.ViewMessage(Framework.ViewMessageImage.Warning, Language.Translate(41905), Language.Translate(42172));
+                                    return;
+                                }
                                 MessageDispatcher.ViewMessage(Framework.ViewMessageImage.Information, Language.Translate(41676), Language.Translate(42176));
                                 OnEntitySaved(_priceTable);
                             }
@@ -765,7 +769,7 @@ namespace RalnoRa.ViewModel
         {
             RaisePropertyChanged("PriceTableId");
             RaisePropertyChanged("PriceTableDescription");
-            RaisePropertyChanged("StartDate");
+            RaisePropertyChanged("PriceTableStartDate");
             RaisePropertyChanged("PriceTableEndDate");
             RaisePropertyChanged("PriceTableType");
             RaisePropertyChanged("IsAbsolutePriceTable");
@@ -827,7 +831,7 @@ namespace RalnoRa.ViewModel
         protected override void NavigateLast()
         {
             // Loads the highest id without prompting to close the current record.
-            if (_priceTablePresenter.MaxId >= 0)
+            if (_priceTablePresenter.MaxId > 5)
                 SetPriceTableId(_priceTablePresenter.MaxId, false);
         }
 
