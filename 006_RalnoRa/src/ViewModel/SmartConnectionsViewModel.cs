@@ -1479,14 +1479,14 @@ namespace RalnoRa.ViewModel
                             _smsSettings.RaisePropertyChanged("Active");
                         }), null);
                     }
+
+                    // The 5 second wait runs on the worker thread, before RunWorkerCompleted is
+                    // raised on the synchronization context captured when the worker started.
+                    System.Threading.Thread.Sleep(5000);
                 };
 
                 background.RunWorkerCompleted += delegate
                 {
-                    // RunWorkerCompleted is raised on the synchronization context captured when
-                    // the worker started. When that is the UI thread, this sleep holds it for 5
-                    // seconds.
-                    System.Threading.Thread.Sleep(5000);
                     _smsSettings.RaisePropertyChanged("Active");
                     _smsSettings.IsUpdating = false;
                 };
@@ -1656,6 +1656,8 @@ namespace RalnoRa.ViewModel
             // save prompt.
             SmartConnectionEditing = null;
 
+            var deletedConnection = _smartConnectionSelected;
+
             switch (_smartConnectionSelected)
             {
                 case B2BConfig config:
@@ -1795,7 +1797,7 @@ namespace RalnoRa.ViewModel
 
             if (result)
             {
-                _smartConnections.Remove(_smartConnectionSelected);
+                _smartConnections.Remove(deletedConnection);
 
                 SmartConnectionSelected = _smartConnections.Count > 0 ? _smartConnections[0] : null;
             }
