@@ -268,7 +268,7 @@ namespace RalnoRa.ViewModel
         /// "vida" also occurs in "seguro de vida", and "carro" in "prestação carro", so
         /// descriptions aimed at personal headings can hit these category entries too. Accented and
         /// unaccented forms are listed side by side so both spellings match. The fallback targets
-        /// Translate(34536), the same text as the personal heading fallback.
+        /// Translate(34428), the last name in bdCategoriesPersonal.
         /// </summary>
         public List<TreasuryBaseDataObject> bdCategoryRegexPersonal => new List<TreasuryBaseDataObject>
         {
@@ -281,7 +281,7 @@ namespace RalnoRa.ViewModel
             new TreasuryBaseDataObject("transporte|metro|carro|autocarro|comboio", Language.Translate(34422), EnumTreasuryBaseData.Regex),
             new TreasuryBaseDataObject("educacao|educação|educaçao|escola|universidade|faculdade", Language.Translate(34424), EnumTreasuryBaseData.Regex),
             new TreasuryBaseDataObject("lazer|recreação|recreacao", Language.Translate(34426), EnumTreasuryBaseData.Regex),
-            new TreasuryBaseDataObject("", Language.Translate(34536), EnumTreasuryBaseData.RegexDefault)
+            new TreasuryBaseDataObject("", Language.Translate(34428), EnumTreasuryBaseData.RegexDefault)
         };
     }
 }
