@@ -102,9 +102,11 @@ namespace RalnoRa.ViewModel
         {
             foreach (BusinessAccountBudget item in BudgetEntriesList)
             {
-                // Every entry's EntityId must exist in GlobalListItemGroups. Find returns null
-                // otherwise, and reading IdParent then throws.
-                item.ParentKey = GlobalVars.GlobalListItemGroups.Find(x => x.Id == item.EntityId).IdParent;
+                // An entry whose EntityId is missing from GlobalListItemGroups keeps its ParentKey,
+                // since Find returns null for it.
+                var group = GlobalVars.GlobalListItemGroups.Find(x => x.Id == item.EntityId);
+                if (group != null)
+                    item.ParentKey = group.IdParent;
             }
         }
 
