@@ -344,6 +344,7 @@ namespace RalnoRa.GC.Launcher
         private void FileSweepForUpdate()
         {
             PleaseWait pw = null;
+            DispatcherFrame frame = new DispatcherFrame();
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (e, h) =>
             {
@@ -415,13 +416,18 @@ namespace RalnoRa.GC.Launcher
             {
                 if (pw != null)
                     pw.Close();
+                frame.Continue = false;
             };
             worker.RunWorkerAsync();
 
-            if (UpdateFiles.Length > 0)
+            if (UpdateFiles != null && UpdateFiles.Length > 0)
             {
                 pw = new PleaseWait();
                 pw.ShowDialog();
+            }
+            else
+            {
+                System.Windows.Threading.Dispatcher.PushFrame(frame);
             }
 
             // The log holds entries from startup, KillProcessess and the sweep, and it replaces
