@@ -43,14 +43,18 @@ namespace RalnoRa.GC.Launcher
                 string operationType = segments[0].Trim();
 
                 // Get first path
+                if (segments.Length < 2)
+                {
+                    File.AppendAllText(UpdateOperationsLogFile, DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString() + " - ERROR ON " + operation + "\r\n");
+                    continue;
+                }
                 string pathOne = segments[1].Trim();
 
                 // Check if there is a second path
                 string pathTwo = null;
                 // Lines are split on '$', so paths cannot contain it. "MOVEFILE $ old.txt $
                 // new.txt" gives "MOVEFILE ", " old.txt " and " new.txt ", which are trimmed
-                // above. A line without any '$' has already thrown on segments[1]. Nothing here
-                // catches that, so the remaining lines and the deletion of the script are skipped.
+                // above. A line without any '$' has already been logged as an error and skipped.
                 if (segments.Length > 2)
                 {
                     pathTwo = segments[2].Trim();
