@@ -411,6 +411,11 @@ namespace XLS2XD
 
                 lastValidationResult = this.ValidateFiscalItems();
 
+                if (lastValidationResult != "")
+                {
+                    excelErrors += "\r\n*** Fiscal Brasil ******************************" + "\r\n" + lastValidationResult;
+                }
+
                 #endregion
 
                 #region Store Excel Errors
@@ -894,12 +899,13 @@ namespace XLS2XD
         }
 
         /// <summary>
-        /// Builds _dicFiscalItems from the Fiscal Brasil sheet, keyed by the raw item key text, and
+        /// Builds _dicFiscalItems from the Fiscal Brasil sheet, keyed by the trimmed, upper-cased item key, and
         /// returns warning lines. Rows without a key, or without a known NCM code, are left out.
         /// </summary>
         public string ValidateFiscalItems()
         {
             string _lastValidationResult = string.Empty;
+            this._dicFiscalItems.Clear();
             if (this._dtFiscalItems != null)
             {
                 if (this._dtFiscalItems.Rows.Count > 0)
@@ -994,7 +1000,7 @@ namespace XLS2XD
                         _csosnTax = 0;
                         _stTax = 0;
                         _benefCode = "";
-                        _itemKeyId = this._dtFiscalItems.Rows[i][0].ToString();
+                        _itemKeyId = this._dtFiscalItems.Rows[i][0].ToString().Trim().ToUpper();
                         // Unparsable numbers silently become 0, since TryParse sets the out value
                         // to 0 on failure. A 0 NCM code therefore rejects the row below.
                         int.TryParse(this._dtFiscalItems.Rows[i][1].ToString(), out _cfop);
@@ -1146,7 +1152,7 @@ namespace XLS2XD
 
                         // The duplicate check runs after the lookups, so warnings for a repeated
                         // row are still printed. The first row for a key wins. Keys are compared
-                        // as typed, before the upper-casing that ExecuteItems applies.
+                        // trimmed and upper-cased, as ExecuteItems does.
                         if (this._dicFiscalItems.ContainsKey(_itemKeyId))
                         {
                             _lastValidationResult +=
@@ -1391,11 +1397,12 @@ namespace XLS2XD
                         {
                             int temtType = -1;
                             string[] entities = _entityType.Split(';');
+                            _entityType = "0";
                             for (int f = 0; f < entities.Length; f++)
                             {
                                 if (int.TryParse(entities[f].Trim(), out temtType) && (temtType >= 0 && temtType <= 1))
                                 {
-                                    if (f == 0)
+                                    if (_customer.Types.Count == 0)
                                         _entityType = temtType.ToString();
                                     if (!_customer.Types.ContainsKey(temtType))
                                     {
@@ -1408,11 +1415,12 @@ namespace XLS2XD
                         {
                             int tempType = -1;
                             string[] entities = _entityType.Split(',');
+                            _entityType = "0";
                             for (int f = 0; f < entities.Length; f++)
                             {
                                 if (int.TryParse(entities[f].Trim(), out tempType) && (tempType >= 0 && tempType <= 1))
                                 {
-                                    if (f == 0)
+                                    if (_customer.Types.Count == 0)
                                         _entityType = tempType.ToString();
                                     if (!_customer.Types.ContainsKey(tempType))
                                     {
@@ -1467,8 +1475,13 @@ namespace XLS2XD
             }
             catch (Exception ex)
             {
-                MessageDialog md = new MessageDialog(null, DialogFlags.Modal, MessageType.Error, ButtonsType.Close, Localization.Language.Translate(14378) + " " + i.ToString() + ") !" + "\r\n" + ex.Message.ToString());
-                md.Run();
+                Application.Invoke((sender, e) =>
+                {
+                    MessageDialog md = new MessageDialog(null, DialogFlags.Modal, MessageType.Error, ButtonsType.Close, Localization.Language.Translate(14378) + " " + i.ToString() + ") !" + "\r\n" + ex.Message.ToString());
+                    md.Run();
+                    md.Destroy();
+                    btClose.Sensitive = true;
+                });
             }
             #endregion
         }
@@ -1697,8 +1710,13 @@ namespace XLS2XD
             }
             catch (Exception ex)
             {
-                MessageDialog md = new MessageDialog(null, DialogFlags.Modal, MessageType.Error, ButtonsType.Close, Localization.Language.Translate(14380) + " " + i.ToString() + ") !" + "\r\n" + ex.Message.ToString());
-                md.Run();
+                Application.Invoke((sender, e) =>
+                {
+                    MessageDialog md = new MessageDialog(null, DialogFlags.Modal, MessageType.Error, ButtonsType.Close, Localization.Language.Translate(14380) + " " + i.ToString() + ") !" + "\r\n" + ex.Message.ToString());
+                    md.Run();
+                    md.Destroy();
+                    btClose.Sensitive = true;
+                });
             }
             #endregion
         }
@@ -2256,8 +2274,13 @@ namespace XLS2XD
             }
             catch (Exception ex)
             {
-                MessageDialog md = new MessageDialog(null, DialogFlags.Modal, MessageType.Error, ButtonsType.Close, Localization.Language.Translate(14382) + " " + i.ToString() + " !" + "\r\n" + ex.Message.ToString());
-                md.Run();
+                Application.Invoke((sender, e) =>
+                {
+                    MessageDialog md = new MessageDialog(null, DialogFlags.Modal, MessageType.Error, ButtonsType.Close, Localization.Language.Translate(14382) + " " + i.ToString() + " !" + "\r\n" + ex.Message.ToString());
+                    md.Run();
+                    md.Destroy();
+                    btClose.Sensitive = true;
+                });
             }
             #endregion
         }
@@ -2326,9 +2349,8 @@ namespace XLS2XD
         /// </summary>
         public void FillFiscalItems(string tempKeyId)
         {
-            // The lookup uses the upper-cased item key, while the dictionary holds keys exactly as
-            // typed on the fiscal sheet. Keys written in lower case in that sheet are therefore
-            // not matched here.
+            // The lookup uses the upper-cased item key, and the dictionary holds the fiscal sheet
+            // keys trimmed and upper-cased the same way.
             if (this._dicFiscalItems.TryGetValue(tempKeyId, out var fiscal))
             {
                 _item.Cfop = fiscal.Cfop;
