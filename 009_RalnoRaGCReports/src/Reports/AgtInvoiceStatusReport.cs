@@ -42,9 +42,9 @@ namespace RalnoRa.GC.Reports.Reports
         public AgtInvoiceStatusReport()
         {
             SetupParams();
+            _columns = typeof(InvoiceStatusData).GetColumns();
             typeof(InvoiceStatusData).AppendExtendableObjectColumns(_columns);
             _agtInvoiceDocumentManager = new AgtDocumentManager();
-            _columns = typeof(InvoiceStatusData).GetColumns();
         }
 
         private void SetupParams()
@@ -320,6 +320,7 @@ namespace RalnoRa.GC.Reports.Reports
                     if (MessageDispatcher.ShowMessageList(Language.Translate(4115), "", result.ErrorList, null,
                             MessageButton.YesNo, ViewMessageImage.Question) == MessageResult.Yes)
                     {
+                        CancellationToken();
                         await ChecksInvoicetatusAsync();
                     }
                 }
