@@ -269,7 +269,7 @@ namespace RalnoRa.GC.Reports.Reports
                             reportLine.EntityContactType = Language.Translate((int)CoreTranslationTable.Common_Contact);
                             if (!row.IsNull("EntityContactName"))
                             {
-                                reportLine.EntityContactName = reportLine.EntityName;
+                                reportLine.EntityContactName = row["EntityContactName"].ToString();
                             }
                         }
                         if (!row.IsNull("EntityPhone1"))
@@ -313,10 +313,9 @@ namespace RalnoRa.GC.Reports.Reports
                             reportLine.EntityEmail2 = row["EntityEmail2"].ToString();
                         }
 
-                        // Rows with no phone number and no e-mail are left out. EntityContactEmail
-                        // is not part of this test, so a row whose only e-mail is in that column
-                        // is dropped.
-                        if (!string.IsNullOrWhiteSpace(reportLine.EntityPhone1) ||
+                        // Rows with no phone number and no e-mail are left out.
+                        if (!string.IsNullOrWhiteSpace(reportLine.EntityContactEmail) ||
+                            !string.IsNullOrWhiteSpace(reportLine.EntityPhone1) ||
                             !string.IsNullOrWhiteSpace(reportLine.EntityPhone2) ||
                             !string.IsNullOrWhiteSpace(reportLine.EntityPhone3) ||
                             !string.IsNullOrWhiteSpace(reportLine.EntityPhone4) ||
