@@ -281,10 +281,10 @@ namespace RalnoRa.GC.Reports.Utils
             }
             else if (report.GetType() == typeof(DynamicReport))
             {
-                layoutEntityType = report.Values.GetType();
+                layoutEntityType = report.Values != null ? report.Values.GetType() : report.GetType();
                 // The type check above already guarantees a DynamicReport, so the else branch only
-                // runs when Values is null; layoutEntityType is read from Values first, so a null
-                // Values throws here before that branch is reached.
+                // runs when Values is null; layoutEntityType then falls back to the report type,
+                // since the report itself is the data.
                 if (report is DynamicReport
                     && report.Values != null)
                 {
