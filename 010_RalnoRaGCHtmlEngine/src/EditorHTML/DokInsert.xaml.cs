@@ -129,10 +129,10 @@ public partial class DokInsert : DXWindow, INotifyPropertyChanged
     public bool SetSize { get { return _setSize; } set { _setSize = value; RaisePropertyChanged(nameof(SetSize)); } }
     public List<string> Sizes { get { return _sizes; } }
     /// <summary>
-    /// Zero or negative input is dropped and the last width is kept. This includes combo index 0
-    /// and a cleared selection of -1.
+    /// Negative input is dropped and the last width is kept, including a cleared selection of -1.
+    /// Zero is accepted only as combo index 0 when sizes are listed.
     /// </summary>
-    public int WidthSize { get { return _widthSize; } set { if (value > 0) _widthSize = value; } }
+    public int WidthSize { get { return _widthSize; } set { if (value > 0 || (value == 0 && _sizes != null)) _widthSize = value; } }
     public int HeightSize { get; set; }
     #endregion
 
