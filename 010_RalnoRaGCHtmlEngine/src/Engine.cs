@@ -78,9 +78,9 @@ namespace RalnoRa.GC.HtmlEngine
             }
             else
             {
-                // The substitution receives the raw exampleData, not parameterData, so its
-                // variables come from the caller's object rather than the picked sample.
-                Stream aux = GetProcessedStream(layout, exampleData, injectableData);
+                // The substitution receives parameterData, so its variables come from the picked
+                // sample rather than the caller's container.
+                Stream aux = GetProcessedStream(layout, parameterData, injectableData);
                 he.htmlEditorControl.LoadHtmlStream(aux);
             }
             he.htmlEditorControl.AllowEdit = false;
@@ -433,9 +433,9 @@ namespace RalnoRa.GC.HtmlEngine
                     // Por isso, em vez de ser feito um cast a lista "SalesDocumentDetail", a lista tem de ser criada de raiz
                     // para depois poder ser feita a alteracao da lista
                     var list = doc.Details.ToList();
-                    // Items with a base group come first, ordered by group Id. The comparer is not
-                    // symmetric for items without a group, so their relative order is not
-                    // guaranteed.
+                    // Items with a base group come first, ordered by group Id. Items without a
+                    // group compare as equal and the sort is not stable, so their relative order
+                    // is not guaranteed.
                     list.Sort((x, x1) =>
                     {
                         if (x.Item != null && x.Item.BaseGroup != null)
@@ -450,7 +450,7 @@ namespace RalnoRa.GC.HtmlEngine
                             }
                         }
 
-                        return 2;
+                        return (x1.Item != null && x1.Item.BaseGroup != null) ? 1 : 0;
                     });
                     // Every detail must be a SalesDocumentDetail here, or building this collection
                     // throws.
