@@ -43,7 +43,8 @@ namespace RalnoRa.GC.HtmlEngine.View
                     {
                         // Each distinct placeholder is searched once, since FindAll already
                         // returns all of its occurrences.
-                        if (!_valuesAdded.Contains(match.Value) && _dicVariables.ContainsKey(match.Value.Replace("<<",string.Empty).Replace(">>",string.Empty)))
+                        string variableName = Regex.Match(match.Value, @"^<<([a-zA-Z0-9.`]*)").Groups[1].Value;
+                        if (!_valuesAdded.Contains(match.Value) && _dicVariables.ContainsKey(variableName))
                         {
                             ms = document.FindAll(match.Value, SearchOptions.CaseSensitive);
                             for (int i = 0; i < ms.Length; i++)
