@@ -145,7 +145,7 @@ namespace RalnoRa.UI.Utils
 
         /// <summary>
         /// When focus leaves, the description of an extra table or dynamic report is refreshed. An
-        /// entity search gets its description from SetEntityDescription instead.
+        /// entity search refreshes its description through SetEntityDescription.
         /// </summary>
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
@@ -155,6 +155,8 @@ namespace RalnoRa.UI.Utils
                 this.SetExtraTableDescription();
             else if (this.SearchDynamicReport)
                 this.SetDynamicReportDescription();
+            else if (!this.IsKeyboardFocusWithin)
+                this.SetEntityDescription(this, null);
         }
 
         /// <summary>
@@ -512,15 +514,18 @@ namespace RalnoRa.UI.Utils
                 {
                     if (EntityDescriptionField != null)
                     {
-                        // A record that was returned has priority over a GlobalList lookup, using
-                        // the record's own runtime type. A null description value throws in
-                        // ToString.
-                        if (this.ReturnEntity != null)
+                        // A record that was returned, while its code still matches Text, has
+                        // priority over a GlobalList lookup, using the record's own runtime type.
+                        // A null description value clears the description.
+                        if (this.ReturnEntity != null && this.ReturnEntityMatchesText())
                         {
                             var piDescription = this.ReturnEntity.GetType().GetProperty(this.EntityDescriptionField);
 
                             if (piDescription != null)
-                                this.EntityDescription = piDescription.GetValue(this.ReturnEntity, null).ToString();
+                            {
+                                object descriptionValue = piDescription.GetValue(this.ReturnEntity, null);
+                                this.EntityDescription = descriptionValue != null ? descriptionValue.ToString() : null;
+                            }
 
                         }
                         else if (this.Presenter != null && this.GlobalList != null)
@@ -530,10 +535,13 @@ namespace RalnoRa.UI.Utils
 
                             if (pi != null && piDescription != null)
                             {
-                                var entityFound = this.GlobalList.FirstOrDefault(x => pi.GetValue(x, null).ToString() == this.Text);
+                                var entityFound = this.GlobalList.FirstOrDefault(x => { object code = pi.GetValue(x, null); return code != null && code.ToString() == this.Text; });
 
                                 if (entityFound != null)
-                                    this.EntityDescription = piDescription.GetValue(entityFound, null).ToString();
+                                {
+                                    object descriptionValue = piDescription.GetValue(entityFound, null);
+                                    this.EntityDescription = descriptionValue != null ? descriptionValue.ToString() : null;
+                                }
                                 else
                                     this.EntityDescription = null;
                             }
@@ -590,6 +598,19 @@ namespace RalnoRa.UI.Utils
         private void SetDynamicReportDescription()
         {
             this.EntityDescription = null;
+        }
+
+        private bool ReturnEntityMatchesText()
+        {
+            if (this.EntityField == null)
+                return true;
+
+            PropertyInfo piCode = this.ReturnEntity.GetType().GetProperty(this.EntityField);
+            if (piCode == null)
+                return true;
+
+            object code = piCode.GetValue(this.ReturnEntity, null);
+            return code != null && code.ToString() == this.Text;
         }
     }
 }
