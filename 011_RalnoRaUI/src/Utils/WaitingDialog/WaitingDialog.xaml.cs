@@ -36,6 +36,7 @@ namespace RalnoRa.UI.Utils.WaitingDialog
         {
             var t = new System.Timers.Timer { Interval = 5000 }; //In MiliSeconds here
             t.Elapsed += new ElapsedEventHandler(t_Elapsed);
+            this.Closed += (s, args) => t.Dispose();
             t.Start();
         }
 
@@ -61,6 +62,8 @@ namespace RalnoRa.UI.Utils.WaitingDialog
         {
             Task task = null;
             WaitingDialog waitingDialog = null;
+            bool closeRequested = false;
+            object dialogLock = new object();
 
 
             Action showWaitingDialogAction = () =>
@@ -74,6 +77,10 @@ namespace RalnoRa.UI.Utils.WaitingDialog
                 {
                     waitingDialog = new WaitingDialog();
                 }
+                lock (dialogLock)
+                {
+                    if (closeRequested) return;
+                }
                 waitingDialog.ShowDialog();
             };
 
@@ -84,8 +91,14 @@ namespace RalnoRa.UI.Utils.WaitingDialog
                 Dispatcher.CurrentDispatcher.BeginInvoke((System.Delegate)new Action(() =>
                 {
                     // The dialog may not exist yet if work finished before the STA thread built
-                    // it; then only the task is disposed and the 5-second timeout never applies.
-                    if (waitingDialog != null)
+                    // it; then the dialog is told not to open.
+                    bool dialogExists;
+                    lock (dialogLock)
+                    {
+                        dialogExists = waitingDialog != null;
+                        if (!dialogExists) closeRequested = true;
+                    }
+                    if (dialogExists)
                     {
                         waitingDialog.Dispatcher.BeginInvoke(new Action(() =>
                         {
@@ -97,7 +110,7 @@ namespace RalnoRa.UI.Utils.WaitingDialog
                         Log.Write("Waiting Dialog is null");
                         if (task != null)
                         {
-                            task.Dispose();
+                            if (task.IsCompleted) task.Dispose();
                         }
                         else
                         {
@@ -117,6 +130,7 @@ namespace RalnoRa.UI.Utils.WaitingDialog
 
             task = new Task(showWaitingDialogAction, source.Token);
             task.Start(waitingDialogScheduler);
+            task.ContinueWith(_ => waitingDialogScheduler.Dispose(), TaskScheduler.Default);
 
             try
             {
