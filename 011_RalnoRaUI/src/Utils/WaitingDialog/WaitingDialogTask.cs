@@ -25,11 +25,16 @@ namespace RalnoRa.UI.Utils.WaitingDialog
         {
             Task task = null;
             WaitingDialog waitingDialog = null;
+            var tokenSource = new CancellationTokenSource();
             
 
             Action showWaitingDialogAction = () =>
             {
                 waitingDialog = new WaitingDialog(caption);
+                if (tokenSource.IsCancellationRequested)
+                {
+                    return;
+                }
                 waitingDialog.ShowDialog();
             };
 
@@ -49,7 +54,7 @@ namespace RalnoRa.UI.Utils.WaitingDialog
                     else
                     {
                         Log.Write("Waiting Dialog is null");
-                        if (task != null)
+                        if (task != null && task.IsCompleted)
                         {
                             task.Dispose();
                         }
@@ -63,12 +68,13 @@ namespace RalnoRa.UI.Utils.WaitingDialog
 
             var waitingDialogScheduler = new StaTaskScheduler(1);
 
-            _tokenSource = new CancellationTokenSource();
+            _tokenSource = tokenSource;
             // Cancelling this token is what triggers the close.
             _tokenSource.Token.Register(closeWaitingDialogAction);
 
             task = new Task(showWaitingDialogAction, _tokenSource.Token);            
             task.Start(waitingDialogScheduler);
+            task.ContinueWith(t => waitingDialogScheduler.Dispose(), TaskScheduler.Default);
         }
 
         public static void Close()
