@@ -336,6 +336,7 @@ namespace RalnoRa.UI.Views
                 else
                 {
                     this.Entity = null;
+                    this.XDfree = null;
                     SelectedEntityName.Content = null;
                 }
             }
