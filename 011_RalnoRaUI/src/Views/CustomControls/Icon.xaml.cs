@@ -123,6 +123,9 @@ namespace RalnoRa.UI.Views.CustomControls
                             return;
                         }
 
+                        icon.XamlIcon = null;
+                        icon.ImageSource = null;
+                        icon.SetValue(IconTypeProperty, string.Empty);
                         icon.Content = null;
                         return;
                     }
