@@ -204,6 +204,8 @@ namespace RalnoRa.UI.Views.CustomControls
         /// </summary>
         private void buttonTakePhoto_Click(object sender, RoutedEventArgs e)
         {
+            if (timer == null || _capture == null)
+                return;
             acceptPhoto.Visibility = Visibility.Visible;
             removePhoto.Visibility = Visibility.Visible;
             buttonTakePhoto.Visibility = Visibility.Hidden;
@@ -244,6 +246,13 @@ namespace RalnoRa.UI.Views.CustomControls
 
         private void dXWindow_Closed(object sender, EventArgs e)
         {
+            if (timer != null)
+            {
+                timer.Stop();
+                timer.Close();
+            }
+            if (_capture != null)
+                _capture.Dispose();
             Application.Current.MainWindow.IsEnabled = true;
             Application.Current.MainWindow.Opacity = 1;
         }
