@@ -236,7 +236,7 @@ namespace RalnoRa.UI.Views
 
 		private void FindCustomer(object sender, RoutedEventArgs e)
 		{
-            FindObjectEventArgs FindData = new FindObjectEventArgs(_customers, true, null, uiCustomerKeyId.EditValue.ToString());
+            FindObjectEventArgs FindData = new FindObjectEventArgs(_customers, true, null, Convert.ToString(uiCustomerKeyId.EditValue));
             ToolWindow window = new ToolWindow()
             {
                 Title = Language.Translate(100)
@@ -395,6 +395,10 @@ namespace RalnoRa.UI.Views
 			// The same collection instance is cleared and refilled so the grid bound to it keeps
 			// its binding and updates in place.
 			_entityMovements.Clear();
+			if (_customerVM.Customer == null)
+			{
+				return;
+			}
 
 			DocumentSelectionCriteria SelectionCriteria = new DocumentSelectionCriteria();
 			SelectionCriteria.InitialDate = _movementInitialDate;
@@ -415,6 +419,10 @@ namespace RalnoRa.UI.Views
 		void LoadAppointments()
 		{
 			_entityAppointments.Clear();
+			if (_customerVM.Customer == null)
+			{
+				return;
+			}
 
 			foreach (AppointmentBE Item in _appointmentProvider.GetEntityAppointments(_customerVM.Customer.KeyId, null, null))
 			{
