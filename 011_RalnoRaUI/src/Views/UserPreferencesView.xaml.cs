@@ -204,7 +204,7 @@ namespace RalnoRa.UI.Views
             {
                 _schedulerUserSettings.GroupType = value;
                 RaisePropertyChanged("GroupTypeResourceSelected");
-                RaisePropertyChanged("GroupTypeEntitiesResourceSelected");
+                RaisePropertyChanged("GroupTypeEntityResourceSelected");
             }
         }
 
