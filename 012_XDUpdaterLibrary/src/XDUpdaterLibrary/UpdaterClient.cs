@@ -92,6 +92,8 @@ namespace XDUpdaterLibrary
             fullDownloadList = DownloadOptimizer.Optimize(fullDownloadList);
 
 
+            _backedUpFiles.Clear();
+            _copiedFiles.Clear();
             TotalOperations = fullDownloadList.Count;
             PreUpdate?.Invoke();
             CurrentOperation = 1;
@@ -257,7 +259,7 @@ namespace XDUpdaterLibrary
             //ArgumentNullException exceptions can be occur if service returns bad URL
             //Validate Url first
             if (string.IsNullOrEmpty(file.Url))
-                return;
+                throw new FileDownloadException(file.Url, file.FilePath);
 
             using (WebClient wc = new WebClient())
             {
