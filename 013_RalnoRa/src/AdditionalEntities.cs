@@ -26,7 +26,7 @@ namespace RalnoRa
             /// e.g. Total 1234.5 gives "1234,50". The format has no group separator, so only the
             /// decimal mark is swapped.
             /// </summary>
-            public String TotalStr { get => Total.ToString("0.00").Replace(".", ","); set => TotalStr = value; }
+            public String TotalStr { get => Total.ToString("0.00").Replace(".", ","); set { } }
             public string HeaderGuid { get; set; }
             public string CpfCnpj { get; set; }
 
