@@ -104,12 +104,14 @@ namespace RalnoRa.Business
             {
                 manager.Validate();
 
-                if (manager.Save())
+                if (!manager.Save())
                 {
-                    // Conversion flags are refreshed only when Save reports success; a false
-                    // result still returns success with the unsaved document.
-                    new SalesDocumentProvider().ForceUpdateConversionFlag(manager.CurrentDocument.DocumentReferences);
+                    response.AppendError("Não foi possível gravar a nota de crédito.");
+                    return response;
                 }
+
+                // Conversion flags are refreshed only when Save reports success.
+                new SalesDocumentProvider().ForceUpdateConversionFlag(manager.CurrentDocument.DocumentReferences);
 
                 response.Success = true;
                 manager.CurrentDocument.IsNew = false;
