@@ -113,9 +113,9 @@ namespace RalnoRa.Business
 
             var taxpayer = apiResponse?.Data?.GetTaxpayer?.Taxpayer;
 
-            // apiResponse is dereferenced without a null check, so a null response throws here. A
-            // server error or a missing taxpayer counts as the lookup being unavailable.
-            if (apiResponse.StatusCode == System.Net.HttpStatusCode.InternalServerError || taxpayer == null)
+            // A missing response, a server error or a missing taxpayer counts as the lookup being
+            // unavailable.
+            if (apiResponse?.StatusCode == System.Net.HttpStatusCode.InternalServerError || taxpayer == null)
             {
                 // With showMessage set, the user is only informed and the number is accepted.
                 // Otherwise the user must answer Yes, and No is the default.
