@@ -627,12 +627,19 @@ namespace RalnoRa.Business
                 }
 
                 dataContext.CommitTransaction();
-                DataOperationsManager.OnCreate(deliveryStatus);
-                DeliveryExtenderManager.OnOrderSubmissionRequest(new OrderSubmissionRequesEventArgs(boardNumber,
-                    GlobalVars.GlobalEmployeeNumber, deliveryStatus, autoAccept));
-                order.Table.Number = boardNumber;
-                order.EmployeeId = GlobalVars.GlobalEmployeeNumber.ToString();
-                SendToDeliveryCallback(deliveryProvider, order, currentCustomer, paymentTypeBe, operationUI);
+                try
+                {
+                    DataOperationsManager.OnCreate(deliveryStatus);
+                    DeliveryExtenderManager.OnOrderSubmissionRequest(new OrderSubmissionRequesEventArgs(boardNumber,
+                        GlobalVars.GlobalEmployeeNumber, deliveryStatus, autoAccept));
+                    order.Table.Number = boardNumber;
+                    order.EmployeeId = GlobalVars.GlobalEmployeeNumber.ToString();
+                    SendToDeliveryCallback(deliveryProvider, order, currentCustomer, paymentTypeBe, operationUI);
+                }
+                catch (Exception callbackError)
+                {
+                    Log.Write(callbackError);
+                }
                 return true;
             }
             catch (Exception ee)
@@ -759,7 +766,7 @@ namespace RalnoRa.Business
                     deliveryStatusBE.CustomerPhone = string.Empty;
             }
 
-            PaymentTypeBE paymentType =
+            PaymentTypeBE paymentType = string.IsNullOrWhiteSpace(order.PaymentMethod) ? null :
                 GlobalVars.GlobalListPaymentType.FirstOrDefault(
                         x => x.Description.StartsWith(order.PaymentMethod, StringComparison.CurrentCultureIgnoreCase)) ??
                 GlobalVars.GlobalListPaymentType.FirstOrDefault(x =>
