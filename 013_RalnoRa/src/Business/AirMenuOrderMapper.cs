@@ -132,7 +132,7 @@ namespace RalnoRa.Business
             DateTime.TryParse(extraInfoJToken.Value<string>("date"), out DateTime deliveryDate);
             currentExtraInfo.DeliveryDate = GetExpectedValue(currentExtraInfo.DeliveryDate, deliveryDate);
             bool dateParse = DateTime.TryParse(extraInfoJToken.Value<string>("time"), out DateTime deliveryTime);
-            currentExtraInfo.DeliveryDate = dateParse ? currentExtraInfo.DeliveryDate.AddTicks(deliveryTime.Ticks) : currentExtraInfo.DeliveryDate;
+            currentExtraInfo.DeliveryDate = dateParse ? (currentExtraInfo.DeliveryDate == DateTime.MinValue ? deliveryTime : currentExtraInfo.DeliveryDate.Date.Add(deliveryTime.TimeOfDay)) : currentExtraInfo.DeliveryDate;
             currentExtraInfo.AM_PROVIDER_ORDER_ID = currentExtraInfo.AM_PROVIDER_ORDER_ID ?? extraInfoJToken.Value<string>("AM_PROVIDER_ORDER_ID");
             currentExtraInfo.AM_PROVIDER_NAME = currentExtraInfo.AM_PROVIDER_NAME ?? extraInfoJToken.Value<string>("AM_PROVIDER_NAME");
             currentExtraInfo.Payment = currentExtraInfo.Payment ?? extraInfoJToken.Value<string>("pagamento");
