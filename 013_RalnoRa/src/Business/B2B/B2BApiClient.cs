@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -476,8 +477,13 @@ namespace RalnoRa.Business.B2B
 
 		private string GenerateShareableAuthCode(B2BConfig b2b)
 		{
-			// Hash{Hash{Username} + Password}
-			var code = Hash.GetHash(Hash.GetHash(b2b.Username) + b2b.Password);
+			// Hash{random bytes}, so each newly generated code is unrelated to earlier ones
+			var randomBytes = new byte[32];
+			using (var rng = RandomNumberGenerator.Create())
+			{
+				rng.GetBytes(randomBytes);
+			}
+			var code = Hash.GetHash(Convert.ToBase64String(randomBytes));
 			return code;
 		}
 	}
