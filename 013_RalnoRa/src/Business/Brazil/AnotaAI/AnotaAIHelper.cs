@@ -182,6 +182,7 @@ namespace RalnoRa.Business.Brazil.AnotaAI
             foreach (var item in items)
             {
                 interationGroup.Clear();
+                if (item.SubItems == null) { continue; }
                 // Sub-items may arrive flat under the top item; those whose IdParent is not this
                 // item are pulled out and re-attached under the matching sub-item, one level deep
                 // only.
@@ -379,7 +380,7 @@ namespace RalnoRa.Business.Brazil.AnotaAI
             {
                 return x.PaymentType.Equals(payment.Type, StringComparison.OrdinalIgnoreCase)
                     && x.PaymentMethod.Equals(payment.Code, StringComparison.OrdinalIgnoreCase)
-                    && x.PaymentBrand.Equals(payment.CardSelected, StringComparison.OrdinalIgnoreCase);
+                    && string.Equals(x.PaymentBrand, payment.CardSelected, StringComparison.OrdinalIgnoreCase);
             }) ?? anotaAiConfig.PaymentsMatch.FirstOrDefault(x =>
             {
                 return x.PaymentType.Equals(payment.Type, StringComparison.OrdinalIgnoreCase)
