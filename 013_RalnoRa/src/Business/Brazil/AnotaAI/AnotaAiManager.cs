@@ -19,6 +19,7 @@ namespace RalnoRa.Business.Brazil.AnotaAi
         private AnotaAiConfig _config;
         private AnotaAiAPI _apiService;
         private Timer _pollTimer;
+        private readonly object _pollLock = new object();
 
         public string Title => _managerId;
 
@@ -102,7 +103,22 @@ namespace RalnoRa.Business.Brazil.AnotaAi
                 // Polls once right away, then every 25 seconds on the timer.
                 Pooling();
                 _pollTimer = new Timer { AutoReset = true };
-                _pollTimer.Elapsed += (_, _1) => Pooling();
+                _pollTimer.Elapsed += (_, _1) =>
+                {
+                    if (!System.Threading.Monitor.TryEnter(_pollLock))
+                    {
+                        return;
+                    }
+
+                    try
+                    {
+                        Pooling();
+                    }
+                    finally
+                    {
+                        System.Threading.Monitor.Exit(_pollLock);
+                    }
+                };
                 _pollTimer.Interval = 25 * 1000;
                 _pollTimer.Enabled = true;
             }
@@ -265,6 +281,7 @@ namespace RalnoRa.Business.Brazil.AnotaAi
             var order = DeliveryExtenderManager.GetOrder(_managerId, orderId) as AnotaAiOrder;
 
             CleanObservations(order.Detail.Items);
+            var originalObservations = new List<(AnotaAiOrderItem, string)>();
             var db = Data.Db.CurrentDatabase.Clone();
 
             try
@@ -293,6 +310,7 @@ namespace RalnoRa.Business.Brazil.AnotaAi
                     if (!string.IsNullOrEmpty(obs.Observation))
                     {
                         var obsDescription = StringUtils.RemoveAllEmoji(obs.Observation);
+                        originalObservations.Add((obs, obs.Observation));
                         // The text is cleared here because it now travels as a sub-item and should
                         // not be printed twice.
                         obs.Observation = string.Empty;
@@ -397,6 +415,10 @@ namespace RalnoRa.Business.Brazil.AnotaAi
                 // accepted on this path.
                 db.RollbackTransaction();
                 Log.Write(e);
+                foreach (var (item, observation) in originalObservations)
+                {
+                    item.Observation = observation;
+                }
 
                 // Auto-accept shows a generic message, while a manual accept shows the order id
                 // and the error.
