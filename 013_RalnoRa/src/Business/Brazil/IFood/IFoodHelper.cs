@@ -293,10 +293,9 @@ namespace RalnoRa.Business.Brazil.IFood
             deliveryStatusBE.IsDiscountValue = deliveryStatusBE.DiscountValue > 0;
             deliveryStatusBE.AnnulmentValue = 0;
             deliveryStatusBE.TotalValue = order.Detail.TotalPrice;
-            // Change owed is the sum of cash ChangeFor minus the sum of cash Value; e.g. ChangeFor
-            // 100 and Value 73.50 gives 26.50. A cash payment with ChangeFor 0 makes this
-            // negative.
-            deliveryStatusBE.ExchangeValue = order.Detail.Payments.Where(x => x.Cash != null).Sum(x => x.ChangeFor) - order.Detail.Payments.Where(x => x.Cash != null).Sum(x => x.Value);
+            // Change owed is the sum over cash payments of ChangeFor minus Value; e.g. ChangeFor
+            // 100 and Value 73.50 gives 26.50. A cash payment with ChangeFor 0 adds nothing.
+            deliveryStatusBE.ExchangeValue = order.Detail.Payments.Where(x => x.Cash != null).Sum(x => x.ChangeFor > 0 ? x.ChangeFor - x.Value : 0);
             FillOrderPayment(deliveryStatusBE, order.Detail.Payments, ifoodConfig);
             return deliveryStatusBE;
         }
