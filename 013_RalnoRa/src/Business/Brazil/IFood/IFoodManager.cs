@@ -119,10 +119,14 @@ namespace RalnoRa.Business.Brazil.IFood
                     }
 
                 // The first poll runs synchronously. After that, Elapsed fires on a thread-pool
-                // thread every 25 s whether or not the previous Pooling call has returned.
+                // thread 25 s after the previous Pooling call has returned.
                 Pooling();
-                _pollTimer = new System.Timers.Timer(25000) { AutoReset = true };
-                _pollTimer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) => { Pooling(); };
+                _pollTimer = new System.Timers.Timer(25000) { AutoReset = false };
+                _pollTimer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) =>
+                {
+                    try { Pooling(); }
+                    finally { if (sender == _pollTimer) ((System.Timers.Timer)sender).Start(); }
+                };
                 _pollTimer.Enabled = true;
             }
         }
@@ -474,7 +478,10 @@ namespace RalnoRa.Business.Brazil.IFood
             {
                 // Every item ends with a non-null SubItems list, leaves included.
                 item.SubItems ??= new();
-                item.SubItems.RemoveAll(x => x.ExternalCode.StartsWith("_" + IniFile.Terminal.ToString() + "_"));
+                var note = item.SubItems.FirstOrDefault(x => x.ExternalCode != null && x.ExternalCode.StartsWith("_" + IniFile.Terminal.ToString() + "_"));
+                if (note != null && string.IsNullOrEmpty(item.Observations))
+                    item.Observations = note.Name;
+                item.SubItems.RemoveAll(x => x.ExternalCode != null && x.ExternalCode.StartsWith("_" + IniFile.Terminal.ToString() + "_"));
 
                 CleanObservations(item.SubItems);
             }
@@ -596,12 +603,12 @@ namespace RalnoRa.Business.Brazil.IFood
                         var iFoodProductsToEvaluate = new Dictionary<string, IFoodProduct>();
                         var iFoodProducts = new Dictionary<string, IFoodProduct>();
                         var products = _ifoodAPI.GetProducts();
-                        FilterProducts(products, itemsList, iFoodProducts, iFoodProductsToEvaluate, iFoodProductsToRemove, pizzas);
 
                         if (products == null)
                             process.AddLog("Fail to obtain products");
                         else
                         {
+                            FilterProducts(products, itemsList, iFoodProducts, iFoodProductsToEvaluate, iFoodProductsToRemove, pizzas);
                             UpdateProducts(dbContext, iFoodProducts, e, itemsList, pizzas, process, iFoodProductsToRemove, ref productsUpdated, ref productsImagesUpdated);
                         }
                         // Every option group on the platform is deleted before items are rebuilt.
