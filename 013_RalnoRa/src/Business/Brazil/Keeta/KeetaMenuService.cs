@@ -431,7 +431,7 @@ namespace RalnoRa.Business.Brazil.Keeta
         {
             var signature = BuildOptionGroupSignature(newGroup);
 
-            // Groups with the same name, min/max, price method and option item IDs are shared. The
+            // Groups with the same name, min/max, price method and option item IDs and prices are shared. The
             // item is added to RelatedItemKeys of the group that already exists, and the new group
             // is dropped.
             if (_optionGroupCache.TryGetValue(signature, out var existingGroup))
@@ -461,16 +461,16 @@ namespace RalnoRa.Business.Brazil.Keeta
             // Ordena os IDs para garantir que a mesma lista em ordem diferente
             // ainda seja reconhecida como o mesmo grupo
             var itemIds = group.Options
-                .Select(o => o.ItemId)
+                .Select(o => o.ItemId + "=" + o.Price?.Value)
                 .OrderBy(id => id); 
 
             // Combina os dados principais e os IDs ordenados
             var itemCollectionHash = string.Join("|", itemIds);
 
             // Example: a group named "Complementos" with min 0, max 2, price method SUM and
-            // options "b","a" gives the signature "Complementos:0:2:SUM:a|b". Option prices are
-            // not part of the signature, so two groups with the same items but different prices
-            // are merged.
+            // options "b" (price 1) and "a" (price 0) gives the signature
+            // "Complementos:0:2:SUM:a=0|b=1". Option prices are part of the signature, so two
+            // groups with the same items but different prices are kept apart.
             return $"{group.Name ?? ""}:{group.MinPermitted}:{group.MaxPermitted}:{group.PriceMethod}:{itemCollectionHash}";
         }
 
