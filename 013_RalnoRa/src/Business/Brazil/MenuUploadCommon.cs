@@ -669,9 +669,8 @@ namespace RalnoRa.Business.Brazil
             string relatedItemKeyId)
         {
             // Two groups match only if name, min, max, price method and the sorted option ItemIds
-            // are all equal. Id, Index, ExternalCode, Description and option prices are not in the
-            // key. So two items whose groups differ only in option price share the first group
-            // built, and its prices.
+            // with their prices are all equal. Id, Index, ExternalCode and Description are not in
+            // the key.
             var signature = BuildOptionGroupSignature(newGroup);
             if (_optionGroupCache.TryGetValue(signature, out var existing))
             {
@@ -698,13 +697,13 @@ namespace RalnoRa.Business.Brazil
 
         /// <summary>
         /// Constrói a signature única de um OptionGroup baseado no conteúdo.
-        /// Signature = name + minPermitted + maxPermitted + priceMethod + sorted(optionItemIds).
+        /// Signature = name + minPermitted + maxPermitted + priceMethod + sorted(optionItemIds + prices).
         /// </summary>
         private static string BuildOptionGroupSignature(OpenDeliveryMenu.OpenDeliveryOptionGroup group)
         {
             // Sorting makes the key independent of option order. For example, options [B, A] and
-            // [A, B] both give "A|B".
-            var sortedOptionIds = group.Options.Select(o => o.ItemId).OrderBy(id => id);
+            // [A, B] give the same key.
+            var sortedOptionIds = group.Options.Select(o => $"{o.ItemId}={o.Price?.Value}/{o.Price?.OriginalValue}").OrderBy(id => id, StringComparer.Ordinal);
             var optionIdsJoined = string.Join("|", sortedOptionIds);
             return $"{group.Name ?? ""}:{group.MinPermitted}:{group.MaxPermitted}:{group.PriceMethod}:{optionIdsJoined}";
         }
