@@ -812,8 +812,8 @@ namespace RalnoRa.Business.Brazil.NFCe
                                     temp.Items = new string[2];
                                     temp.Items[0] = calculoST.ToString("0.00").Replace(',', '.');
                                     temp.Items[1] = item.Item.PisOutTax.ToString("0.00").Replace(',', '.');
-                                    temp.vPIS = (Math.Round((item.TotalAmount * (item.Item.PisOutTax / 100)), 2, MidpointRounding.AwayFromZero)).ToString("0.00").Replace(',', '.');
-                                    _totalPIS += (Math.Round((item.TotalAmount * (item.Item.PisOutTax / 100)), 2, MidpointRounding.AwayFromZero));
+                                    temp.vPIS = (Math.Round((calculoST * (item.Item.PisOutTax / 100)), 2, MidpointRounding.AwayFromZero)).ToString("0.00").Replace(',', '.');
+                                    _totalPIS += (Math.Round((calculoST * (item.Item.PisOutTax / 100)), 2, MidpointRounding.AwayFromZero));
 
                                     det.Tax.PIS = new TNFeInfNFeDetImpostoPIS();
                                     det.Tax.PIS.Item = temp;
