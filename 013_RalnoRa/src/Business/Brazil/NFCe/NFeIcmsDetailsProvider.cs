@@ -110,10 +110,10 @@ namespace RalnoRa.Business.Brazil.NFCe
                     itemICMS10.vICMSST = Math.Round((vBCST10) * (docDetail.Item.TaxesBrazil.ICMSSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
                     if (docDetail.Item.TaxesBrazil.FcpSTTax != 0)
                     {
-                        itemICMS10.vBCFCPST = itemVBC.ToString("0.00").Replace(",", ".");
+                        itemICMS10.vBCFCPST = vBCST10.ToString("0.00").Replace(",", ".");
 
                         itemICMS10.pFCPST = docDetail.Item.TaxesBrazil.FcpSTTax.ToString("0.00##").Replace(",", "."); ;
-                        itemICMS10.vFCPST = Math.Round((itemVBC) * (docDetail.Item.TaxesBrazil.FcpSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
+                        itemICMS10.vFCPST = Math.Round((vBCST10) * (docDetail.Item.TaxesBrazil.FcpSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
                     }
 
                     icmsDetails.FCP = Utils.StringUtils.StringToDecimal(itemICMS10.vFCP);
@@ -300,7 +300,7 @@ namespace RalnoRa.Business.Brazil.NFCe
                 case 70:
                     TNFeInfNFeDetImpostoICMSICMS70 itemICMS70 = new TNFeInfNFeDetImpostoICMSICMS70();
 
-                    itemICMS70.vICMSDeson = Math.Round((itemVBC) * (docDetail.Item.TaxesBrazil.RedBCSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
+                    itemICMS70.vICMSDeson = Math.Round((itemVBC) * (docDetail.Item.TaxesBrazil.RedBCTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
 
                     // The base is lowered before any amount in this case is computed. vBCST70,
                     // both FCP blocks and vICMS all work from the reduced base.
@@ -482,16 +482,17 @@ namespace RalnoRa.Business.Brazil.NFCe
                     // because its flag is false.
                     itemICMS900.modBCSpecified = true;
                     itemICMS900.modBC = TNFeInfNFeDetImpostoICMSICMSSN900ModBC.Item0;
-                    itemICMS900.vBC = itemVBC.ToString("0.00").Replace(",", ".");
-                    // pRedBC is written, but vBC and vICMS here use the unreduced base.
+                    decimal vBC900 = Math.Round((itemVBC) * (1 - (docDetail.Item.TaxesBrazil.RedBCTax / 100)), 2, MidpointRounding.AwayFromZero);
+                    itemICMS900.vBC = vBC900.ToString("0.00").Replace(",", ".");
+                    // pRedBC is written, and vBC and vICMS here use the base reduced by it.
                     itemICMS900.pRedBC = docDetail.Item.TaxesBrazil.RedBCTax.ToString("0.00##").Replace(",", ".");
                     itemICMS900.pICMS = docDetail.Item.IcmsTax.ToString("0.00##").Replace(",", ".");
-                    itemICMS900.vICMS = Math.Round((itemVBC) * (docDetail.Item.IcmsTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
+                    itemICMS900.vICMS = Math.Round((vBC900) * (docDetail.Item.IcmsTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
 
                     itemICMS900.modBCSTSpecified = false;
 
                     icmsDetails.ICMS = Utils.StringUtils.StringToDecimal(itemICMS900.vICMS);
-                    icmsDetails.VBC = itemVBC;
+                    icmsDetails.VBC = vBC900;
 
                     icmsDetails.NFeInfNFeDetImpostoICMS.Item = itemICMS900;
                     break;
