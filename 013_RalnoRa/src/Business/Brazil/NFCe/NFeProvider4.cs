@@ -934,9 +934,9 @@ namespace RalnoRa.Business.Brazil.NFCe
                             pisOut.ItemsElementName = new ItemsChoiceType1[] { ItemsChoiceType1.vBC, ItemsChoiceType1.pPIS };
                             pisOut.Items = new string[] { entityDetailAmount.ToString("0.00").Replace(",", "."), entityDetail.Item.PisOutTax.ToString("0.00").Replace(",", ".") };
 
-                            pisOut.vPIS = Math.Round(entityDetail.TotalAmount * ((decimal)entityDetail.Item.PisOutTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
+                            pisOut.vPIS = Math.Round(entityDetailAmount * ((decimal)entityDetail.Item.PisOutTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
 
-                            _totalPIS += Math.Round(entityDetail.TotalAmount * ((decimal)entityDetail.Item.PisOutTax / 100), 2, MidpointRounding.AwayFromZero);
+                            _totalPIS += Math.Round(entityDetailAmount * ((decimal)entityDetail.Item.PisOutTax / 100), 2, MidpointRounding.AwayFromZero);
 
                             detail.Tax.PIS = new TNFeInfNFeDetImpostoPIS();
                             detail.Tax.PIS.Item = pisOut;
@@ -1243,7 +1243,7 @@ namespace RalnoRa.Business.Brazil.NFCe
             p.vPag = GetFormatedVPag(invoicePaymentDetails);
 
             // Returns are written as payment type 90 with value 0.00, whatever was paid.
-            if (salesDoc.TypeEntity.InvoiceType == "NC")
+            if (salesDoc.TypeEntity != null && salesDoc.TypeEntity.InvoiceType == "NC")
             {
                 p.tPag = TNFeInfNFePagDetPagTPag.Item90;
                 p.vPag = "0.00";
