@@ -997,7 +997,8 @@ namespace GardeRel.Data
                                             XConfigTaxesBE taxDetail = GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Tax == 0);
                                             if (taxDetail != null)
                                             {
-                                                shiping.Tax1 = taxDetail.Id;
+                                                XConfigTaxGroupBE rateGroup = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxId == taxDetail.Id);
+                                                shiping.Tax1 = rateGroup != null ? rateGroup.TaxCodeId : -1;
                                                 shiping.Tax2 = shiping.Tax1;
                                                 shiping.Tax3 = shiping.Tax1;
                                                 shiping.Tax4 = shiping.Tax1;
