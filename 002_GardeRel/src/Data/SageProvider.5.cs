@@ -618,7 +618,8 @@ namespace GardeRel.Data
                                         // TaxValue below.
                                         if (taxMatch.ContainsKey(taxableGroupId))
                                         {
-                                            XConfigTaxesBE tax = GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Id == taxMatch[taxableGroupId]);
+                                            XConfigTaxGroupBE group = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxCodeId == taxMatch[taxableGroupId]);
+                                            XConfigTaxesBE tax = group != null ? GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Id == group.TaxId) : null;
                                             if (tax != null && tax.Tax == taxRate)
                                             {
                                                 item.Tax1 = taxMatch[taxableGroupId];
@@ -632,7 +633,8 @@ namespace GardeRel.Data
                                                 tax = GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Tax == taxRate);
                                                 if (tax != null)
                                                 {
-                                                    item.Tax1 = tax.Id;
+                                                    XConfigTaxGroupBE rateGroup = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxId == tax.Id);
+                                                    item.Tax1 = rateGroup != null ? rateGroup.TaxCodeId : -1;
                                                     item.Tax2 = item.Tax1;
                                                     item.Tax3 = item.Tax1;
                                                     item.Tax4 = item.Tax1;
@@ -653,7 +655,8 @@ namespace GardeRel.Data
                                             XConfigTaxesBE tax = GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Tax == taxRate);
                                             if (tax != null)
                                             {
-                                                item.Tax1 = tax.Id;
+                                                XConfigTaxGroupBE rateGroup = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxId == tax.Id);
+                                                item.Tax1 = rateGroup != null ? rateGroup.TaxCodeId : -1;
                                                 item.Tax2 = item.Tax1;
                                                 item.Tax3 = item.Tax1;
                                                 item.Tax4 = item.Tax1;
@@ -800,7 +803,8 @@ namespace GardeRel.Data
                                     shippingItem = shippingItem.Clone();
                                     if (taxMatch.ContainsKey(shippingTax))
                                     {
-                                        XConfigTaxesBE tax = GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Id == taxMatch[shippingTax]);
+                                        XConfigTaxGroupBE group = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxCodeId == taxMatch[shippingTax]);
+                                        XConfigTaxesBE tax = group != null ? GlobalVars.GlobalListTaxes.FirstOrDefault(x => x.Id == group.TaxId) : null;
 
                                         if (tax != null && tax.Tax == shippingTaxRate)
                                         {
@@ -816,7 +820,8 @@ namespace GardeRel.Data
 
                                             if (tax != null)
                                             {
-                                                shippingItem.Tax1 = tax.Id;
+                                                XConfigTaxGroupBE rateGroup = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxId == tax.Id);
+                                                shippingItem.Tax1 = rateGroup != null ? rateGroup.TaxCodeId : -1;
                                                 shippingItem.Tax2 = shippingItem.Tax1;
                                                 shippingItem.Tax3 = shippingItem.Tax1;
                                                 shippingItem.Tax4 = shippingItem.Tax1;
@@ -839,7 +844,8 @@ namespace GardeRel.Data
 
                                         if (tax != null)
                                         {
-                                            shippingItem.Tax1 = tax.Id;
+                                            XConfigTaxGroupBE rateGroup = GlobalVars.GlobalListTaxesGroups.FirstOrDefault(x => x.TaxId == tax.Id);
+                                            shippingItem.Tax1 = rateGroup != null ? rateGroup.TaxCodeId : -1;
                                             shippingItem.Tax2 = shippingItem.Tax1;
                                             shippingItem.Tax3 = shippingItem.Tax1;
                                             shippingItem.Tax4 = shippingItem.Tax1;
