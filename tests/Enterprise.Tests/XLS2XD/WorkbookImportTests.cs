@@ -99,6 +99,55 @@ namespace Enterprise.Tests.XLS2XD
             }
         }
 
+        /// <summary>
+        /// The workbook analysed last is the one imported: its Brazil fiscal row, whose item key is typed in lower
+        /// case after a space, replaces the row of the workbook analysed before it, and the item gets its data.
+        /// </summary>
+        [Fact]
+        public void LastAnalysedWorkbookGivesTheItemItsFiscalRow()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            Languages previousLanguage = Localization.Language;
+            string previousLang = IniFile.Lang;
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xls2xd-" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var db = new SalesDatabase())
+            {
+                try
+                {
+                    foreach (string file in new[] { LanguageSetup.PackageFile, "xd.lng" })
+                        File.Copy(Path.Combine(SalesDatabase.PartFolder("008_XLS2XD"), "cfg", file), Path.Combine(Constant.PathConfig, file));
+                    LanguageSetup.CurrentPackage = null;
+                    Localization.Language = new Languages(IniFile.Lang);
+                    Directory.SetCurrentDirectory(folder);
+                    File.WriteAllText("NCM.csv", "codigo;ex;tipo;descricao;nacional;importado;estadual;municipal;inicio;fim;chave;versao\n22030000;;0;Cervejas;13;15;18;0;01/01/2024;31/12/2030;X;1\n");
+                    global::XLS2XD.MainWindow importer = BehindTheLicence();
+                    foreach (var (name, key, cfop) in new[] { ("first.xls", "X1", "5102"), ("second.xls", " x1", "5405") })
+                    {
+                        var book = new ExcelFile();
+                        Sheet(book, "Family", 7, "5", "0", "Bebidas");
+                        Sheet(book, "Item", 31, "X1", "Cerveja", "", "2.5", "", "", "", "", "", "5", "1");
+                        Sheet(book, "Fiscal Brasil", 27, key, cfop, "22030000", "N", "0", "0", "0", "0", "0", "0", "0", "0", "0", "0", "0", "0", "4");
+                        book.Save(name);
+                        importer.CheckArgs(new[] { "/FilePath=" + Path.Combine(folder, name) });
+                        Assert.True(importer.OpenExcelFile());
+                        Assert.True(importer.LoadData());
+                    }
+                    importer.ExecuteCustomers();
+
+                    Assert.Equal(5405, new ItemTaxesBrazilProvider(db.Context).Get("X1").Cfop);
+                    importer.Destroy();
+                }
+                finally
+                {
+                    LanguageSetup.CurrentPackage = null;
+                    Localization.Language = previousLanguage;
+                    IniFile.Lang = previousLang;
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
         /// <summary>A sheet of the given width with a header row and one row of values (the rest empty).</summary>
         private static void Sheet(ExcelFile book, string name, int columns, params string[] values)
         {
