@@ -190,10 +190,10 @@ namespace RalnoRa.Business.Brazil.NFCe
 
                     if (docDetail.Item.TaxesBrazil.FcpSTTax != 0)
                     {
-                        itemICMS30.vBCFCPST = itemVBC.ToString("0.00").Replace(",", ".");
+                        itemICMS30.vBCFCPST = vBCST30.ToString("0.00").Replace(",", ".");
                         itemICMS30.pFCPST = docDetail.Item.TaxesBrazil.FcpSTTax.ToString("0.00##").Replace(",", "."); ;
 
-                        itemICMS30.vFCPST = Math.Round((itemVBC) * (docDetail.Item.TaxesBrazil.FcpSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
+                        itemICMS30.vFCPST = Math.Round((vBCST30) * (docDetail.Item.TaxesBrazil.FcpSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
                     }
 
                     // pRedBCST was already set above with the same value; setting it again changes
@@ -322,9 +322,9 @@ namespace RalnoRa.Business.Brazil.NFCe
 
                     if (docDetail.Item.TaxesBrazil.FcpSTTax != 0)
                     {
-                        itemICMS70.vBCFCPST = itemVBC.ToString("0.00").Replace(",", ".");
+                        itemICMS70.vBCFCPST = vBCST70.ToString("0.00").Replace(",", ".");
                         itemICMS70.pFCPST = docDetail.Item.TaxesBrazil.FcpSTTax.ToString("0.00##").Replace(",", ".");
-                        itemICMS70.vFCPST = Math.Round((itemVBC) * (docDetail.Item.TaxesBrazil.FcpSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
+                        itemICMS70.vFCPST = Math.Round((vBCST70) * (docDetail.Item.TaxesBrazil.FcpSTTax / 100), 2, MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", ".");
                     }
 
                     itemICMS70.vBC = itemVBC.ToString("0.00").Replace(",", ".");
