@@ -682,14 +682,15 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
         /// </summary>
         private object BuildIcmsCst900Details(ItemTaxCalculationData taxData, IcmsDetails icmsDetails, decimal taxBase)
         {
-            decimal ICMSTax = IcmsTaxCalculator.CalculateIcmsTax(taxData, taxBase);
+            decimal ICMSReducedTaxBase = IcmsTaxCalculator.CalculateIcmsReducedTaxBase(taxData, taxBase);
+            decimal ICMSTax = IcmsTaxCalculator.CalculateIcmsTax(taxData, ICMSReducedTaxBase);
 
             TNFeInfNFeDetImpostoICMSICMSSN900 Cst900Details = new TNFeInfNFeDetImpostoICMSICMSSN900();
             Cst900Details.orig = taxData.Item.NcmRegion == 0 ? 0 : Torig.Item1;
             Cst900Details.origSpecified = true;
             Cst900Details.CSOSN = TNFeInfNFeDetImpostoICMSICMSSN900CSOSN.Item900;
             Cst900Details.modBC = TNFeInfNFeDetImpostoICMSICMSSN900ModBC.Item0;
-            Cst900Details.vBC = taxBase.ToXmlDecimal();
+            Cst900Details.vBC = ICMSReducedTaxBase.ToXmlDecimal();
             Cst900Details.pRedBC = taxData.Item.TaxesBrazil.RedBCTax.ToXmlPercentage();
             Cst900Details.pICMS = taxData.Item.IcmsTax.ToXmlPercentage();
             Cst900Details.vICMS = ICMSTax.ToXmlDecimal();
@@ -698,7 +699,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             Cst900Details.modBCSTSpecified = false;
 
             icmsDetails.ICMS = ICMSTax;
-            icmsDetails.VBC = taxBase;
+            icmsDetails.VBC = ICMSReducedTaxBase;
 
             return Cst900Details;
         }
