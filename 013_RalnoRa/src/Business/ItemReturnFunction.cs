@@ -82,7 +82,11 @@ namespace RalnoRa.Business
                 };
 
                 manager.Validate();
-                manager.Save();
+                if (!manager.Save())
+                {
+                    response.AppendError("Não foi possível gravar a nota de crédito.");
+                    return response;
+                }
                 manager.CurrentDocument.IsNew = false;
                 response.ResponseData = (SalesDocument)manager.CurrentDocument;
             }
