@@ -108,8 +108,12 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
             if (IsActive && _api != null && _pollTimer == null)
             {
                 Pooling();
-                _pollTimer = new System.Timers.Timer(25000) { AutoReset = true };
-                _pollTimer.Elapsed += (sender, e) => Pooling();
+                _pollTimer = new System.Timers.Timer(25000) { AutoReset = false };
+                _pollTimer.Elapsed += (sender, e) =>
+                {
+                    try { Pooling(); }
+                    finally { if (sender == _pollTimer) ((System.Timers.Timer)sender).Start(); }
+                };
                 _pollTimer.Enabled = true;
             }
         }
