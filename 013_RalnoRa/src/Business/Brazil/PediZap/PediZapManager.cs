@@ -111,8 +111,12 @@ namespace RalnoRa.Business.Brazil.PediZap
                 return;
 
             Pooling();
-            _pollTimer = new Timer { AutoReset = true, Interval = 30 * 1000 };
-            _pollTimer.Elapsed += (_, _1) => Pooling();
+            _pollTimer = new Timer { AutoReset = false, Interval = 30 * 1000 };
+            _pollTimer.Elapsed += (sender, _1) =>
+            {
+                try { Pooling(); }
+                finally { if (sender == _pollTimer) ((Timer)sender).Start(); }
+            };
             _pollTimer.Enabled = true;
         }
 
