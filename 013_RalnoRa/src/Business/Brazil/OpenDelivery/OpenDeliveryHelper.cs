@@ -420,8 +420,8 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
             if (keetaPayment == null || keetaConfig?.PaymentsMatch == null) return 1;
 
             // The enum names are lowercased, but the comparisons below ignore case anyway. A null
-            // PaymentType, PaymentMethod or PaymentBrand in a config entry would throw in the
-            // Equals calls, except where IsNullOrEmpty is tested.
+            // PaymentType or PaymentMethod in a config entry would throw in the Equals calls,
+            // except where IsNullOrEmpty is tested.
             string type = keetaPayment.Type.ToString().ToLowerInvariant();
             string method = keetaPayment.Method.ToString().ToLowerInvariant();
             string brand = keetaPayment.Brand.ToString().ToLowerInvariant();
@@ -430,7 +430,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
             var matched = keetaConfig.PaymentsMatch.FirstOrDefault(x =>
                 x.PaymentType.Equals(type, StringComparison.OrdinalIgnoreCase) &&
                 x.PaymentMethod.Equals(method, StringComparison.OrdinalIgnoreCase) &&
-                x.PaymentBrand.Equals(brand, StringComparison.OrdinalIgnoreCase));
+                string.Equals(x.PaymentBrand, brand, StringComparison.OrdinalIgnoreCase));
             if (matched != null) return matched.PaymentId;
 
             // 2. Busca ignorando a Bandeira (Apenas Tipo + Método)
@@ -444,7 +444,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
             matched = keetaConfig.PaymentsMatch.FirstOrDefault(x =>
                 x.PaymentType.Equals(type, StringComparison.OrdinalIgnoreCase) &&
                 string.IsNullOrEmpty(x.PaymentMethod) &&
-                x.PaymentBrand.Equals(brand, StringComparison.OrdinalIgnoreCase));
+                string.Equals(x.PaymentBrand, brand, StringComparison.OrdinalIgnoreCase));
             if (matched != null) return matched.PaymentId;
 
             // 4. Busca Genérica pelo Tipo puro (ex: 'ONLINE', 'OFFLINE')
