@@ -170,6 +170,29 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// An ICMS base reduced by 20%: under CST 20 the PIS of CST 99 is taken on the reduced base
+        /// it declares (20.00), and under CSOSN 900 vBC and vICMS are the reduced base and its tax.
+        /// </summary>
+        [Fact]
+        public void ReducedIcmsBaseIsTheBaseOfOtherPisAndOfTheSimplesNacionalIcms()
+        {
+            ItemTaxesBrazil taxes = GlobalVars.GlobalDictionaryItems["10"].TaxesBrazil;
+            taxes.IcmsCode = AddFiscalTax(20, "ICMS");
+            taxes.RedBCTax = 20m;
+            taxes.PisOutCode = AddFiscalTax(99, "PIS");
+            XElement infNFe = IssueSale(offline: false).Descendants(Nfe + "infNFe").Single();
+            Assert.Equal("20.00", Value(infNFe, "PISOutr/vBC"));
+            Assert.Equal("0.33", Value(infNFe, "PISOutr/vPIS"));
+            Assert.Equal("0.33", Value(infNFe, "ICMSTot/vPIS"));
+
+            taxes.IcmsCode = AddFiscalTax(900, "ICMS");
+            infNFe = IssueSale(offline: false).Descendants(Nfe + "infNFe").Single();
+            Assert.Equal("20.00", Value(infNFe, "ICMSSN900/vBC"));
+            Assert.Equal("3.60", Value(infNFe, "ICMSSN900/vICMS"));
+            Assert.Equal("3.60", Value(infNFe, "ICMSTot/vICMS"));
+        }
+
+        /// <summary>
         /// Issued in contingency: the key carries issue type 9 and the QR code adds the day, the
         /// total and the hex of the signature's digest as written in the XML (its Base64 text).
         /// </summary>
