@@ -50,5 +50,36 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// A user left out of the user list of the only account, a password protected one, opens
+        /// the screen without that account's movements.
+        /// </summary>
+        [Fact]
+        public void AUserLeftOutOfAProtectedAccountDoesNotSeeItsMovements()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, Name = "admin", IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                    new BusinessAccountProvider().Save(new BusinessAccount { Id = 1, Name = "Safe", Description = "Safe", AccountOwner = 2, Password = Hash.GetHash("secret"), UserPermissions = "[\"2\"]", CreditorSchemeId = "" }, true);
+                    GlobalVars.LoadListBusinessAccount();
+                    Assert.True(new BusinessAccountLedgerPresenter().Save(new BusinessAccountLedgerBE
+                    {
+                        BusinessAccountId = 1, Amount = 30m, BalanceType = BalanceTypes.credit, Comments = "Cash in", IsPending = true,
+                        CreationDate = DateTime.Today, PaymentDate = DateTime.Today, PaymentTypeId = 2, EntityKeyId = string.Empty, DocReferences = string.Empty
+                    }, true));
+
+                    Assert.Empty(new ExpenseAndRevenueProcessingViewModel().MovementList);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }
