@@ -57,6 +57,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     IsBeingEdited = false;
                     CheckModelEdition(value.Id);
                     _state = JsonConvert.DeserializeObject<RalnoRa.Entities.CrmState>(JsonConvert.SerializeObject(value));
+                    _isnew = false;
                 }
                 RaisePropertyChanged("State");
             }
@@ -142,13 +143,12 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             try
             {
-                _isnew = true;
-
                 RalnoRa.Entities.CrmState newPlan = new CrmState();
                 // The id is the presenter's next free id. The state is stored only when it is
                 // saved.
                 newPlan.Id = _presenter.GetNextFreeId();
                 State = newPlan;
+                _isnew = true;
                 RaisePropertyChanged("State");
                 base.NewExtraFieldsRegistries();
             }
