@@ -735,6 +735,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     // The default layout is the one flagged IsDefault whose path matches this
                     // model's layout path.
                     Layout layout = _layouts.FirstOrDefault(x => x.IsDefault && x.Path == Utils.Extensions.GetLayoutPath(ModelType));
+                    if (layout == null)
+                    {
+                        MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(33114), Language.Translate(33115));
+                        return;
+                    }
                     if (layout.EntityType == null)
                     {
                         layout.EntityType = this.ModelType.GetType();
