@@ -58,5 +58,48 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>A priority and a state picked from the list after New are renamed, not inserted again.</summary>
+        [Fact]
+        public void APriorityAndAStatePickedAfterNewAreRenamed()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                    GlobalVars.LoadCrmPriorities();
+                    GlobalVars.LoadCrmStates();
+
+                    var priorities = new CrmPriorityViewModel();
+                    priorities.NewEntity(new CommandParameter("new"));
+                    int priorityId = priorities.Priority.Id;
+                    priorities.Priority.Priority = "Alta";
+                    priorities.SaveEntity(new CommandParameter("save"));
+                    priorities.NewEntity(new CommandParameter("new"));
+                    priorities.Priority = priorities.PriorityList.Single(x => x.Id == priorityId);
+                    priorities.Priority.Priority = "Urgente";
+                    priorities.SaveEntity(new CommandParameter("save"));
+                    Assert.Equal("Urgente", new CrmUtilitiesProvider().GetPriority(priorityId).Priority);
+
+                    var states = new CrmStateViewModel();
+                    states.NewEntity(new CommandParameter("new"));
+                    int stateId = states.State.Id;
+                    states.State.State = "Aberto";
+                    states.SaveEntity(new CommandParameter("save"));
+                    states.NewEntity(new CommandParameter("new"));
+                    states.State = states.StateList.Single(x => x.Id == stateId);
+                    states.State.State = "Fechado";
+                    states.SaveEntity(new CommandParameter("save"));
+                    Assert.Equal("Fechado", new CrmUtilitiesProvider().GetState(stateId).State);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }
