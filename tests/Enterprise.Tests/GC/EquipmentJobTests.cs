@@ -48,5 +48,44 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// The brand screen (EquipmentBrandViewModel): a model removed from a brand that is then left
+        /// unsaved stays stored when another brand is saved.
+        /// </summary>
+        [Fact]
+        public void AModelRemovedFromAnUnsavedBrandStaysWhenAnotherBrandIsSaved()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var brands = new EquipmentBrandViewModel();
+                    brands.NewEntity(null);
+                    brands.KeyId = "ACME";
+                    brands.Description = "Acme";
+                    brands.EquipModelKeyId = "P2";
+                    brands.EquipModelDescription = "Press 2";
+                    brands.SaveEquipModel();
+                    brands.SaveEntity(new CommandParameter("save"));
+
+                    brands.KeyId = "ACME";
+                    brands.SelectedEquipmentModel = brands.EquipmentModels.Single(x => x.KeyId == "P2");
+                    brands.DeleteEquipModel();
+                    brands.KeyId = "BOSCH";
+                    brands.Description = "Bosch";
+                    brands.SaveEntity(new CommandParameter("save"));
+
+                    Assert.Equal("Press 2", new EquipmentModelPresenter().Get("P2").Description);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }
