@@ -804,11 +804,10 @@ namespace RalnoRa.GC.Core.ViewModel
                 foreach (ExtraFieldsTable extraTable in _extraTables)
                 {
                     Boolean toAdd = false;
-                    if (extraTable.AllowedValuesKeys != null && extraTable.AllowedValuesKeys.Count > 0
-                        && _document != null)
+                    if (extraTable.AllowedValuesKeys != null && extraTable.AllowedValuesKeys.Count > 0)
                     {
                         Object filterValue;
-                        if (Utils.Utils.GetValue(PropertyPath, _document, out filterValue))
+                        if (_document != null && Utils.Utils.GetValue(PropertyPath, _document, out filterValue))
                         {
                             if (extraTable.AllowedValuesKeys.Contains(filterValue))
                             {
