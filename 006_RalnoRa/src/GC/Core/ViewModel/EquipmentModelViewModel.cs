@@ -158,9 +158,9 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         dbmodel = new EquipmentModel();
                         dbmodel.KeyId = value;
-                        // A new record sits after the last list position, so Next wraps to the
-                        // first record and Previous moves to the one before the last.
-                        _currentIndex = _presenter.EquipmentModelList.Count - 1;
+                        // A new record has no list position, so Next goes to the first record
+                        // and Previous to the last.
+                        _currentIndex = -1;
                         _isNew = true;
                     }
                     else
