@@ -68,5 +68,42 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// An item kept in two warehouses: its stock tab shows the All Warehouses total on top, selected first. The item
+        /// is saved, a minimum quantity is typed on that total and the item is saved again: only the two warehouses'
+        /// rows are stored.
+        /// </summary>
+        [Fact]
+        public void TheAllWarehousesTotalIsNotStoredAsAStockRow()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher();
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var stocks = new ItemStockProvider();
+                    stocks.Save(new ItemStock { ItemKeyId = "A", WarehouseId = 1 }, true, true);
+                    stocks.Save(new ItemStock { ItemKeyId = "A", WarehouseId = 2 }, true, true);
+
+                    var screen = new ItemViewModel();
+                    screen.Item = GlobalVars.GlobalDictionaryItems["A"];
+                    screen.ShortDescription = "Item A";
+                    Assert.Equal(new[] { 0, 1, 2 }, screen.ItemStockData.Select(x => x.WarehouseId));
+                    screen.SaveEntity(null);
+                    screen.IS_MinimumQuantity = 4m;
+                    screen.SaveEntity(null);
+
+                    Assert.Equal(new[] { 1, 2 }, stocks.GetAllForItem("A").Select(x => x.WarehouseId));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }
