@@ -139,6 +139,29 @@ namespace Enterprise.Tests.GC
             }
         }
 
+        /// <summary>
+        /// A batch that expired yesterday, typed on a document line by a user who is no administrator: its batch type
+        /// that does not permit expired batches refuses it, one that permits them takes it.
+        /// </summary>
+        [Fact]
+        public void AnExpiredBatchIsRefusedOnlyWhereItsTypeForbidsIt()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 2, IsAdmin = false, Preferences = new Preferences() };
+                foreach (BatchExpirationOption option in new[] { BatchExpirationOption.NotPermit, BatchExpirationOption.Permit })
+                {
+                    ItemBE item = GlobalVars.GlobalDictionaryItems["A"].Clone();
+                    item.BatchType = new BatchType { Id = 90, MovementType = ItemMovementType.Batch, HasExpirationDate = true, ExpirationOption = option };
+                    var detail = new SalesDocumentDetail { Item = item, ItemKeyId = "A", Quantity = 2m, OriginWarehouse = 1, Guid = System.Guid.NewGuid() };
+                    var batch = new ItemBatchViewModel(StockFlow.EntryStock, detail, EDocumentType.Purchase);
+                    batch.ItemBatchId = "L9";
+                    batch.ItemBatch.ExpirationDate = System.DateTime.Today.AddDays(-1);
+                    Assert.Equal(option == BatchExpirationOption.Permit, batch.Validate().Success);
+                }
+            }
+        }
+
         [Fact]
         public void PriceRulesOfAnItemsAttributesAreKeptByTheirValues()
         {
