@@ -110,12 +110,17 @@ namespace RalnoRa.Model
                     fr.Success = SendEmailSaft();
 
                 if (_saftSettings.IsCloudExportEnabled)
-                    fr.Success = ExportSaftToXDCloud().Result;
+                    fr.Success &= ExportSaftToXDCloud().Result;
                 return fr;
             }
             catch (InvalidOperationException ioException)
             {
                 fr.AppendError(ioException.Message);
+                return fr;
+            }
+            catch (AggregateException aggregateException)
+            {
+                fr.AppendError(aggregateException.GetBaseException().Message);
                 return fr;
             }
         }
