@@ -329,12 +329,12 @@ namespace RalnoRa.GC.Core.ViewModel
                             MessageDispatcher.ViewMessage(Language.Translate(37419), Language.Translate(34694));
                         }
                         // Re-running the setter recomputes the index, the new flag and a fresh
-                        // clone from the saved model. The calls below read _isnew after this
-                        // lookup, not the value from before the save.
+                        // clone from the saved model. OnSaved gets the new flag from before the save.
+                        bool wasNew = _isnew;
                         this.AdvancedDiscount = _model;
                         RaiseRefreshData();
                         this.OnEntitySaved(_model);
-                        this.OnSaved(_model, _isnew);
+                        this.OnSaved(_model, wasNew);
                     }
                     else
                     {
