@@ -124,9 +124,9 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     equipmentBrand = new EquipmentBrand();
                     equipmentBrand.KeyId = value;
-                    // A new record is placed at the last index, so Next wraps to the first brand
-                    // and Previous moves back from the end.
-                    this._currentIndex = this._presenter.EquipmentBrandList.Count - 1;
+                    // A new record has no list position, so Next goes to the first brand and
+                    // Previous to the last.
+                    this._currentIndex = -1;
                     this._isNew = true;
                 }
                 else
