@@ -237,9 +237,9 @@ namespace RalnoRa.GC.Core.ViewModel
                         m = new EquipmentType();
                         m.KeyId = value;
                         _isNew = true;
-                        // With the index on the last entry, Next wraps to the first record and
-                        // Previous steps to the one before the last.
-                        _currentIndex = _presenter.EquipmentTypeList.Count - 1;
+                        // A new record has no list position, so Next goes to the first record
+                        // and Previous to the last.
+                        _currentIndex = -1;
                     }
                     else
                     {
