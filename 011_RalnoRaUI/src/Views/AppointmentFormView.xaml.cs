@@ -254,6 +254,7 @@ namespace RalnoRa.UI.Views
                     _selectedEntityType = value;
                     uiEntitySearch.EditValue = null;
                     this.Entity = null;
+                    this.XDfree = null;
                     SelectedEntityName.Content = null;
                     if (Debugger.IsAttached)
                     {
