@@ -260,9 +260,9 @@ namespace RalnoRa.UI.Utils
                     object parentEntity = this.CurrentEntity;
 
                     // With no CurrentEntity, the parent is taken from GlobalList by matching the
-                    // code's string form to Text. A null code value there throws in ToString.
+                    // code's string form to Text. An entry with a null code does not match.
                     if (this.CurrentEntity == null && this.GlobalList != null)
-                        parentEntity = this.GlobalList.FirstOrDefault(x => pi.GetValue(x, null).ToString() == this.Text);
+                        parentEntity = this.GlobalList.FirstOrDefault(x => pi.GetValue(x, null)?.ToString() == this.Text);
 
                     ReturnEntity = Search.FindEntity(Presenter, parentEntity, searchString, NewEntityButtonVisible, false);
 
@@ -393,7 +393,7 @@ namespace RalnoRa.UI.Utils
                     // is valid.
                     if (this.GlobalList != null)
                     {
-                        var entityFound = this.GlobalList.FirstOrDefault(x => pi.GetValue(x, null).ToString() == this.Text);
+                        var entityFound = this.GlobalList.FirstOrDefault(x => pi.GetValue(x, null)?.ToString() == this.Text);
 
                         if (entityFound != null)
                         {
@@ -402,7 +402,7 @@ namespace RalnoRa.UI.Utils
                                 PropertyInfo piDescription = this.Presenter.BaseType.GetProperty(this.EntityDescriptionField);
 
                                 if (piDescription != null)
-                                    this.EntityDescription = piDescription.GetValue(entityFound, null).ToString();
+                                    this.EntityDescription = piDescription.GetValue(entityFound, null)?.ToString();
                             }
 
                             return true;
