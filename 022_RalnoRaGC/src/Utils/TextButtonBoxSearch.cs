@@ -657,7 +657,7 @@ namespace RalnoRa.GC.Utils
         /// Returns true when the check does not apply (EntityField, Presenter or
         /// EntityDescriptionField missing). Matching is by string equality of the key property
         /// against Text, and only against GlobalList. With no match, the text binding is pushed to
-        /// its source and the method returns false. A null key value on any list item throws.
+        /// its source and the method returns false. A list item with a null key never matches.
         /// </summary>
         bool VerifyEntityValue( out String error )
         {
@@ -669,7 +669,7 @@ namespace RalnoRa.GC.Utils
                 PropertyInfo pi = Presenter.BaseType.GetProperty( EntityField );
                 if ( pi != null && GlobalList != null )
                 {
-                    var br = GlobalList.FirstOrDefault( x => pi.GetValue( x, null ).ToString() == Text );
+                    var br = GlobalList.FirstOrDefault( x => pi.GetValue( x, null )?.ToString() == Text );
                     if ( br != null )
                     {
                         ReturnEntity = br;
@@ -806,7 +806,7 @@ namespace RalnoRa.GC.Utils
         /// The description is resolved only once focus has left the control, so it is not
         /// recomputed on each keystroke. A cached ReturnEntity is reused when its key string equals
         /// EditValue; otherwise the entity is found again by a linear scan of
-        /// Presenter.GetAll(false) or of GlobalList. Any item with a null key throws.
+        /// Presenter.GetAll(false) or of GlobalList, where an item with a null key never matches.
         /// </summary>
         public void SetEntityDescription()
         {
@@ -823,11 +823,11 @@ namespace RalnoRa.GC.Utils
                         String val = null;
                         if ( pi != null )
                         {
-                            val = pi.GetValue( ReturnEntity, null ).ToString();
+                            val = pi.GetValue( ReturnEntity, null )?.ToString();
                         }
                         // Equals compares a string with EditValue as an object, so a non-string
                         // EditValue (for example a number) never matches and forces a new lookup.
-                        if ( val.Equals( EditValue ) )
+                        if ( val != null && val.Equals( EditValue ) )
                         {
                             PropertyInfo piDesc = ReturnEntity.GetType().GetProperty( EntityDescriptionField );
                             if ( piDesc != null )
@@ -858,7 +858,7 @@ namespace RalnoRa.GC.Utils
                                 {
                                     foreach ( var br in list )
                                     {
-                                        string entityValor = pi.GetValue( br, null ).ToString();
+                                        string entityValor = pi.GetValue( br, null )?.ToString();
                                         if ( entityValor == Text )
                                         {
                                             result = br;
@@ -893,7 +893,7 @@ namespace RalnoRa.GC.Utils
 
                                     foreach ( var br in GlobalList )
                                     {
-                                        string entityValor = pi.GetValue( br, null ).ToString();
+                                        string entityValor = pi.GetValue( br, null )?.ToString();
                                         if ( entityValor == Text )
                                         {
                                             result = br;
