@@ -271,6 +271,25 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The entity contacts report as the ribbon opens it: a customer's row with its phone, and the row of its contact
+        /// under the contact's own name, listed for its e-mail alone.
+        /// </summary>
+        [Fact]
+        public void EntityContactsGivesEachContactItsOwnNameAndItsEmail()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            new EntityProvider(Db.CurrentDatabase).Save(new Entity { KeyId = "C1", Name = "Customer one", Phone1 = "211000111" }, true);
+            Db.CurrentDatabase.ExecuteCommand("INSERT INTO CustomersContacts (CustomerKeyId, Name, Email1) VALUES ('C1', 'Rui Costa', 'rui@example.test');");
+
+            var report = (RalnoRa.GC.Reports.Reports.EntityContactsReport)new ReportViewModel(typeof(RalnoRa.GC.Reports.Reports.EntityContactsReport)).BaseModel;
+            report.Refresh();
+            Assert.Equal(new[] { "Customer one  211000111 ", "Customer one Rui Costa  rui@example.test" },
+                report.Values.Cast<RalnoRa.GC.Reports.Reports.EntityContactsReportData>().Where(x => x.EntityKeyId == "C1").OrderBy(x => x.EntityContactName)
+                    .Select(x => $"{x.EntityName} {x.EntityContactName} {x.EntityPhone1} {x.EntityContactEmail}"));
+        }
+
+        /// <summary>
         /// The treasury's headings chart as the ribbon opens it (ShowChartTableView: ChartTableReportViewModel of its type):
         /// the business accounts' movements of the period summed by heading, credits taken off, one point a heading.
         /// </summary>
