@@ -108,5 +108,32 @@ namespace Enterprise.Tests.XDUpdaterLibrary
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public async Task OperationWithoutAddressKeepsTheFileAndFailsTheUpdate()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "xdupdater-" + Guid.NewGuid().ToString("N"));
+            string target = Path.Combine(dir, "app.dll");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(target, "version 50");
+            StartServer(path => path.StartsWith("/api/Update/") ? "[" + Operation("", 57, target) + "]" : null, out HttpListener server);
+            try
+            {
+                var client = new UpdaterClient();
+                client.SetupApp((int)AppDescriptor.XDPlusXDGC);
+                client.SetupVersions(50, 57);
+                PassthroughArguments.ServerVersion = -1;
+                await client.Update();
+
+                Assert.Equal("version 50", File.ReadAllText(target));
+                Assert.Equal(0, PassthroughArguments.ServerVersion);
+            }
+            finally
+            {
+                server.Close();
+                PassthroughArguments.BaseUrl = null;
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
