@@ -512,7 +512,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         BrowsableFlagsAttribute flagsAttribute = propGridBrowsableAttributes[0] as BrowsableFlagsAttribute;
                         if (flagsAttribute.Flags == BrowsableFlagTypes.ShortGrid || flagsAttribute.Flags == BrowsableFlagTypes.LongGrid)
                         {
-                            break;
+                            continue;
                         }
                     }
                     object[] propLocalizerAttributes = props[i].GetCustomAttributes(typeof(DisplayNameLocalized), true);
