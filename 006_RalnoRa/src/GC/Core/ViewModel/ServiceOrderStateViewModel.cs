@@ -28,6 +28,7 @@ namespace RalnoRa.GC.Core.ViewModel
         private ServiceOrderStatePresenter _presenter = new ServiceOrderStatePresenter();
         private bool _isNew;
         private int _currentIndex = 0;
+        private bool _lastSaveSucceeded;
         private List<Layout> _emailLayouts = new List<Layout>();
         private List<Layout> _emailLayoutsHTML = new List<Layout>();
 
@@ -212,6 +213,8 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public override void SaveEntity(CommandParameter param)
         {
+            _lastSaveSucceeded = false;
+
             if (!CanSaveState())
             {
                 return;
@@ -265,6 +268,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         // This is cleared only after a successful save, so a failed insert stays
                         // new and can be retried.
                         _isNew = false;
+                        _lastSaveSucceeded = true;
 
                         RaiseRefreshData();
                         SetModel(_serviceOrderState);
@@ -473,7 +477,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         if (CanExecute(cp))
                         {
                             SaveEntity(cp);
-                            return true;
+                            return _lastSaveSucceeded;
                         }
 
                         MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32882), Language.Translate(32883));
