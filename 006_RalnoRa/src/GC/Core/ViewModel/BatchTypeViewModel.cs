@@ -14,6 +14,7 @@ namespace RalnoRa.GC.Core.ViewModel
 	public class BatchTypeViewModel : EntityViewModel<BatchType>, IDataErrorInfo
 	{
 		bool _isNew;
+		bool _lastSaveSucceeded;
 		int _currentIndex;
 		BatchType _batchType;
 		BatchType _originalBatchType;
@@ -334,7 +335,7 @@ namespace RalnoRa.GC.Core.ViewModel
 						if (CanExecute(cp))
 						{
 							SaveEntity(cp);
-							return true;
+							return _lastSaveSucceeded;
 						}
 						else
 						{
@@ -374,6 +375,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 		public override void SaveEntity(CommandParameter param)
 		{
+			_lastSaveSucceeded = false;
 			TorveVoModuleLogger.Write(TorveVoModuleLogger.Module.ItemBatches);
 			// Runs before the permission and validation checks, so a movement kind change on a
 			// batch type that already has stock movements is refused even for users allowed to
@@ -431,6 +433,7 @@ namespace RalnoRa.GC.Core.ViewModel
 								MessageDispatcher.ViewMessage(Language.Translate(35569), string.Format(Language.Translate(39533), _batchType.Description));
 
 							_isNew = false;
+							_lastSaveSucceeded = true;
 							this.SetModel(this._batchType);
 							// Resets the baseline to the saved state, so a later movement kind
 							// check compares against what is stored.
