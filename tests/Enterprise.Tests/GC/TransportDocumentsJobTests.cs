@@ -60,5 +60,22 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// The screen's property grid (bound to Model) shows the checked document.
+        /// </summary>
+        [Fact]
+        public void TheScreensModelIsTheCheckedDocument()
+        {
+            using (new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                var screen = new TransportDocumentsViewModel();
+                var document = new DocumentHeaderBE { Number = 7 };
+                screen.SelectedDocument = document;
+                Assert.Same(document, screen.Model);
+                Assert.Same(document, screen.BaseModel);
+            }
+        }
     }
 }
