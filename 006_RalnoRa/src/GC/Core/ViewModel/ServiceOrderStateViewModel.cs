@@ -157,7 +157,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         state = new ServiceOrderState();
                         state.KeyId = value;
-                        _currentIndex = _presenter.ServiceOrderStateList.Count - 1;
+                        _currentIndex = -1;
                         _isNew = true;
                     }
                     else
