@@ -125,7 +125,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         priority = new ServiceOrderPriority();
                         priority.KeyId = value;
-                        _currentIndex = _presenter.ServiceOrderPriorityList.Count - 1;
+                        _currentIndex = -1;
                         _isNew = true;
                     }
                     else
