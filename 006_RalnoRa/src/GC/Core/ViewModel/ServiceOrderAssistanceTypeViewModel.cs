@@ -127,9 +127,8 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         item = new AssistanceType();
                         item.KeyId = value;
-                        // The new record is not in the list yet, so the index is parked on the
-                        // last existing entry.
-                        _currentIndex = _presenter.ServiceOrderAssistanceTypeList.Count - 1;
+                        // The new record is not in the list yet, so it has no position (-1).
+                        _currentIndex = -1;
                         _isNew = true;
                     }
                     else
