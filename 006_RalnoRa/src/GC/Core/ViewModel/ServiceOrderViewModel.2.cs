@@ -370,7 +370,11 @@ namespace RalnoRa.GC.Core.ViewModel
                 // the order to that entity, and No writes the same VAT onto the current entity.
                 Entity EntityDB = GlobalVars.GlobalListEntity.FirstOrDefault(c => c.Vat == value);
 
-                if (EntityDB == null)
+                if (EntityDB != null && MessageDispatcher.Show(Language.Translate("Já existe outra entidade na base de dados com o NIF indicado. Este regista foi preenchido automaticamente.\nPretende alterar a informação e selecionar a outra entidade já registada na base de dados?"), Language.Translate("Assistência"), MessageButton.YesNo, MessageImage.Warning) == MessageResult.Yes)
+                {
+                    EntityId = EntityDB.KeyId;
+                }
+                else
                 {
                     try
                     {
@@ -385,27 +389,6 @@ namespace RalnoRa.GC.Core.ViewModel
                     catch (Exception ex)
                     {
                         MessageDispatcher.Show(ex.Message);
-                    }
-                }
-                else
-                {
-                    if (MessageDispatcher.Show(Language.Translate("Já existe outra entidade na base de dados com o NIF indicado. Este regista foi preenchido automaticamente.\nPretende alterar a informação e selecionar a outra entidade já registada na base de dados?"), Language.Translate("Assistência"), MessageButton.YesNo, MessageImage.Warning) == MessageResult.Yes)
-                    {
-                        EntityId = EntityDB.KeyId;
-                    }
-                    else
-                    {
-                        try
-                        {
-                            if (string.IsNullOrEmpty(EntityId))
-                                EntityId = "0";
-
-                            _serviceOrder.Entity.Vat = value;
-                        }
-                        catch (Exception ex)
-                        {
-                            MessageDispatcher.Show(ex.Message);
-                        }
                     }
                 }
 
