@@ -758,7 +758,7 @@ namespace RalnoRa.Business.Brazil
 	                    // Set when the protocol's reason text contains "nRec". It lets the
 	                    // duplicate branch below go on even when the returned key differs from
 	                    // ours.
-	                    bool isInutilizacao = protNFe.infProt.xMotivo.Contains( "nRec" );
+	                    bool isInutilizacao = protNFe.infProt.xMotivo != null && protNFe.infProt.xMotivo.Contains( "nRec" );
 
 	                    //Só quando Autorizado o uso da NF-e
 	                    if ( wasAdded )
@@ -816,7 +816,7 @@ namespace RalnoRa.Business.Brazil
 	                        // A code of 200 and above is a rejection and always ends in the
 	                        // exception below. Lower codes fall through and are stored as Unknown
 	                        // with the protocol's number.
-	                        if (int.Parse(protNFe.infProt.cStat) >= 200)
+	                        if (protNFe.infProt.cStat != null && int.Parse(protNFe.infProt.cStat) >= 200)
 	                        {
 	                            // A rejected contingency copy (Item9) reopens the earlier normal
 	                            // attempt (Item1) of the same document, but only while that record
@@ -963,7 +963,14 @@ namespace RalnoRa.Business.Brazil
 	                // coming from TriggerOffline skip this to avoid recursion.
 	                if ( !triggeredByOffline )
 	                {
-	                    TriggerOffline( dbContext );
+	                    try
+	                    {
+	                        TriggerOffline( dbContext );
+	                    }
+	                    catch ( Exception a )
+	                    {
+	                        RalnoRa.Utils.Log.Write( a );
+	                    }
 	                }
 	            }
 	            catch ( Exception e )
@@ -1676,11 +1683,9 @@ namespace RalnoRa.Business.Brazil
 						}
 
 						xmlPathNFCe = GlobalVars.GlobalNfceConfig.BackupLocation;
-						// Steps whole months from initialDate's day, so the final month is
-						// included only if that day is not past finalDate's. For example, the 15th
-						// of one month to the 10th two months later covers only the first two
-						// months.
-						for ( DateTime i = initialDate; i <= finalDate; i = i.AddMonths( 1 ) )
+						// Steps whole months from the first day of initialDate's month, so every
+						// month up to and including finalDate's is covered.
+						for ( DateTime i = new DateTime( initialDate.Year, initialDate.Month, 1 ); i <= finalDate; i = i.AddMonths( 1 ) )
 						{
 							string theMonthPath = xmlPathNFCe;
 							theMonthPath += "\\" + i.Year;
