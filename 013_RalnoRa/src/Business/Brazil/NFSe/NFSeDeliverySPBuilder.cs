@@ -153,11 +153,11 @@ namespace RalnoRa.Business.Brazil.NFSe
             };
 
             var pisCst = new FiscalTaxesBrazilProvider().Get(detail.Item.TaxesBrazil.PisOutCode)?.Code ?? -1;
-            // The second arm bases PIS on TotalAmount while the first arm and COFINS use Total.
+            // Both arms base PIS on Total, as COFINS does.
             var valorPis = pisCst switch
             {
                 >= 01 and <= 03 => Math.Round((detail.Total * (detail.Item.PisOutTax / 100)), 2, MidpointRounding.AwayFromZero),
-                (>= 49 and <= 75) or 98 or 99 => Math.Round((detail.TotalAmount * (detail.Item.PisOutTax / 100)), 2, MidpointRounding.AwayFromZero),
+                (>= 49 and <= 75) or 98 or 99 => Math.Round((detail.Total * (detail.Item.PisOutTax / 100)), 2, MidpointRounding.AwayFromZero),
                 _ => 0.00M,
             };
 
