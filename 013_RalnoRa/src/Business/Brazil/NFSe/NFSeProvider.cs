@@ -155,8 +155,8 @@ namespace RalnoRa.Business.Brazil.NFSe
                         case 1:
                         case 2:
                         case 3:
-                            // Codes 1 to 3 use item.Total as the base, while the codes in the next
-                            // group use item.TotalAmount.
+                            // Codes 1 to 3 and the codes in the next group all use item.Total as
+                            // the base.
                             _totalPIS = _totalPIS + Math.Round(item.Total * (item.Item.PisOutTax / 100), 2, MidpointRounding.AwayFromZero);
                             break;
                         case 49:
@@ -183,7 +183,7 @@ namespace RalnoRa.Business.Brazil.NFSe
                         case 75:
                         case 98:
                         case 99:
-                            _totalPIS = _totalPIS + Math.Round(item.TotalAmount * (item.Item.PisOutTax / 100), 2, MidpointRounding.AwayFromZero);
+                            _totalPIS = _totalPIS + Math.Round(item.Total * (item.Item.PisOutTax / 100), 2, MidpointRounding.AwayFromZero);
                             break;
                         default:
                             break;
