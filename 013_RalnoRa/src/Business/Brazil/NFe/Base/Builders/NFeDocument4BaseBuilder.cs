@@ -237,7 +237,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
         {
             var chave = this.Document.Info.Description.UFCode.ToString().Replace("Item", "");
             chave += this.Document.Info.Description.EmissionDate.ToString("yyMM");
-            chave += this.Document.Info.Issuer.Item;
+            chave += this.Document.Info.Issuer.Item.PadLeft(14, '0');
             chave += this.Document.Info.Description.DocumentModel.ToString().Replace("Item", "");
             chave += this.Document.Info.Description.Serie.Trim().PadLeft(3, '0');
             chave += this.Document.Info.Description.NFNumber.Trim().PadLeft(9, '0');
