@@ -509,7 +509,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             Cst90Details.pFCP = taxData.Item.TaxesBrazil.FcpTax.ToXmlPercentage();
             Cst90Details.vFCP = FCPTax.ToXmlDecimal();
             Cst90Details.vBCST = ICMSSTTaxBase.ToXmlDecimal();
-            Cst90Details.pICMSST = taxData.Item.IcmsTax.ToXmlPercentage();
+            Cst90Details.pICMSST = taxData.Item.TaxesBrazil.ICMSSTTax.ToXmlPercentage();
             Cst90Details.vICMSST = ICMSSTTax.ToXmlDecimal();
             // The own-tax relief reason is left out of the XML for this code; only the
             // substitution relief reason is sent.
