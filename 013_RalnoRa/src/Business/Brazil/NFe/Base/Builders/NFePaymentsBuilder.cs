@@ -73,9 +73,9 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
         {
             PaymentTypeBE PaymentType = invoicePaymentDetail.PaymentType();
 
-            // A null payment type gives a null comparison here, which is not equal to zero. It
-            // falls through to the cast below and dereferences null.
-            if (PaymentType?.BrPaymentTypeId == 0)
+            // A missing payment type is treated like one without a BrPaymentTypeId, so the
+            // mechanism-based mapping is used instead.
+            if ((PaymentType?.BrPaymentTypeId ?? 0) == 0)
             {
                 return null;
             }
@@ -142,7 +142,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             // BrPaymentTypeId maps directly to Others.
             if (payment.tPag == FiscalPaymentMethod.Others.ToCode().FromXmlValue<TNFeInfNFePagDetPagTPag>())
             {
-                payment.xPag = PaymentType.BrPaymentTypeDescription;
+                payment.xPag = PaymentType?.BrPaymentTypeDescription;
                 payment.xPagSpecified = true;
             }
 
@@ -170,7 +170,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
             // Pix-like methods get a card group with tpIntegra Item2 even without a brand. In that
             // case tBand is left null and not specified.
             bool isPixPayment = fiscalPaymentMethod == FiscalPaymentMethod.PixAutomatic || fiscalPaymentMethod == FiscalPaymentMethod.PixStatic || fiscalPaymentMethod == FiscalPaymentMethod.PixDynamic;
-            bool hasPaymentTypeProviderSet = PaymentType.BrPaymentTypeProviderId != 0;
+            bool hasPaymentTypeProviderSet = (PaymentType?.BrPaymentTypeProviderId ?? 0) != 0;
 
             if (!isPixPayment && !hasPaymentTypeProviderSet)
             {
