@@ -86,9 +86,8 @@ namespace RalnoRa.Business.Brazil.NFe
                     throw new BRFiscalDocumentException("Código de Munícipio do Cliente não indicado.");
                 }
 
-                // Throws NullReferenceException instead of the friendly message when Neighborhood
-                // is null.
-                if (string.IsNullOrEmpty(SalesDoc.Entity.Neighborhood.Trim()))
+                // A missing or blank Neighborhood is rejected with the friendly message.
+                if (string.IsNullOrWhiteSpace(SalesDoc.Entity.Neighborhood))
                 {
                     throw new BRFiscalDocumentException("Bairro do Cliente não indicado.");
                 }
