@@ -254,7 +254,7 @@ namespace RalnoRa.Business.Brazil
                     if (document == null)
                         throw new Exception(salesNFCe.DocumentGuid + "não encontrado.");
 
-                    var nfeFactory = new NFeElementFactory(GlobalVars.GlobalBrazilFiscalConfig, GlobalVars.GlobalNfceConfig);
+                    var nfeFactory = new NFeElementFactory(GlobalVars.GlobalBrazilFiscalConfig, GlobalVars.GlobalNfeConfig);
                     var envioNFCe = nfeFactory.Create<TEnviNFe, NFeDelivery4>();
                     envioNFCe.LotId = "1";
                     envioNFCe.Documents = NFeDocument4.FromSalesDocuments<TEnviNFe>(document, envioNFCe, 0);
@@ -385,7 +385,7 @@ namespace RalnoRa.Business.Brazil
                             if (nRec || protocol.infProt.xMotivo.Substring(pos + 1, 44) == envioNFCe.Documents[0].Info.Id.Replace("NFe", ""))
                             {
                                 TRetConsSitNFe retSit = CheckDocumentStatus(NFeConfig, envioNFCe.Documents[0].Info.Id.Replace("NFe", ""));
-                                if (retSit != null)
+                                if (retSit != null && retSit.protNFe != null)
                                 {
                                     protocol = retSit.protNFe;
                                     sentCorrectStatus = true;
