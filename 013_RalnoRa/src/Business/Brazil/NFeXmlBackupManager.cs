@@ -31,12 +31,16 @@ namespace RalnoRa.Business.Brazil
                 if (!Directory.Exists(Path.GetDirectoryName(backupLocation)))
                     Directory.GetParent(backupLocation).Create();
 
-                // Deletes any existing file of the same name first, because File.Copy without
-                // overwrite throws when the target exists.
-                foreach (string foundXmlFile in Directory.EnumerateFiles(Path.GetDirectoryName(backupLocation), fileName))
-                    File.Delete(foundXmlFile);
+                // Copies to a temporary file first, then deletes any existing file of the same name,
+                // because File.Move throws when the target exists.
                 if (File.Exists(xmlLocation))
-                    File.Copy(xmlLocation, backupLocation);
+                {
+                    var tempLocation = backupLocation + ".tmp";
+                    File.Copy(xmlLocation, tempLocation, true);
+                    foreach (string foundXmlFile in Directory.EnumerateFiles(Path.GetDirectoryName(backupLocation), fileName))
+                        File.Delete(foundXmlFile);
+                    File.Move(tempLocation, backupLocation);
+                }
             }
             catch (Exception ex)
             {
