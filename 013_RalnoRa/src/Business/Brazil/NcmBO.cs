@@ -108,21 +108,23 @@ namespace RalnoRa.Business.Brazil
                         if (lastFileExpirationDateAvailable.Date <= DateTime.Now.Date && lastFileExpirationDateAvailable.Date > currentFileExpirationDate)
                         {
                             var ftpEspecificManager = new FTPManager("ftp://ftp.updates.example", "ncmupdate/" + lastExpDate, "downloads@updates.example", "<FTP_PASSWORD>");
-                            if (!useLatest)
-                            {
-                                //rename current file as old
-                                var oldFilename = NCMFILE + "." + currentFileExpirationDate.ToString("yyyyMMdd");
-                                if (!File.Exists(oldFilename))
-                                    File.Move(NCMFILE, oldFilename);
-                                else
-                                    File.Delete(NCMFILE);
-                            }
-
                             //download latest
                             if (ftpEspecificManager.DownloadFile("NCM" + (GlobalVars.GlobalBrazilFiscalConfig.UFCode) + ".csv"))
+                            {
+                                if (!useLatest)
+                                {
+                                    //rename current file as old
+                                    var oldFilename = NCMFILE + "." + currentFileExpirationDate.ToString("yyyyMMdd");
+                                    if (!File.Exists(oldFilename))
+                                        File.Move(NCMFILE, oldFilename);
+                                    else
+                                        File.Delete(NCMFILE);
+                                }
+
                                 File.Move("NCM" + (GlobalVars.GlobalBrazilFiscalConfig.UFCode) + ".csv", NCMFILE);
 
-                            LoadNCMListFromCSV();
+                                LoadNCMListFromCSV();
+                            }
                         }
                     }
                 }
