@@ -326,7 +326,7 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
                     Currency = "BRL"
                 },
                 MerchantType = "RESTAURANT",
-                MerchantCategories = config.MerchantCategories.Select(c => c.ToUpper()).ToList() ?? new List<string>()
+                MerchantCategories = config.MerchantCategories?.Select(c => c.ToUpper()).ToList() ?? new List<string>()
             };
 
 
@@ -441,26 +441,26 @@ namespace RalnoRa.Business.Brazil.OpenDelivery
             {
                 var dayOfWeek = ConvertDaysOfWeekToStringArray(dayGroup.Key);
 
-                var timePeriods = new OpenDeliveryTimePeriod();
-
                 foreach (var interval in dayGroup)
                 {
+                    var timePeriods = new OpenDeliveryTimePeriod();
+
                     var startTime = ConvertMinutesToIsoTimeString(interval.StartMinutes);
                     var endTime = ConvertMinutesToIsoTimeString(interval.StartMinutes + interval.DurationMinutes);
                     
-                    // Each pass overwrites the previous one, so only the last interval in each
-                    // group ends up in the week hour.
+                    // Each interval in the group gets its own week hour, so every opening
+                    // window for those days is sent.
                     timePeriods.StartTime = startTime;
                     timePeriods.EndTime = endTime;
+
+                    var weekHour = new OpenDeliveryWeekHour
+                    {
+                        DayOfWeek = dayOfWeek,
+                        TimePeriods = timePeriods
+                    };
+
+                    serviceHours.WeekHours.Add(weekHour);
                 }
-
-                var weekHour = new OpenDeliveryWeekHour
-                {
-                    DayOfWeek = dayOfWeek,
-                    TimePeriods = timePeriods
-                };
-
-                serviceHours.WeekHours.Add(weekHour);
             }
 
             return serviceHours;
