@@ -63,11 +63,11 @@ namespace RalnoRa.Business.Brazil.Pix.Itau
         }
         public PixApiResponse<ChargeComplete> GetCharges(ChargeFilter chargeFilter)
         {
-            // Start and end dates are cut to midnight local time, then converted to UTC with an
-            // offset.
+            // The start date is cut to midnight local time and the end date to the last second of
+            // its day, then both are converted to UTC with an offset.
             var request = new RestRequest("cob", Method.Get)
                 .AddQueryParameter("inicio", chargeFilter.StartDate.Date.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssK"), false)
-                .AddQueryParameter("fim", chargeFilter.EndDate.Date.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssK"), false);
+                .AddQueryParameter("fim", chargeFilter.EndDate.Date.AddDays(1).AddSeconds(-1).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssK"), false);
             if (!string.IsNullOrEmpty(chargeFilter.Cpf))
             {
                 request = request.AddQueryParameter("cpf", chargeFilter.Cpf, true);
