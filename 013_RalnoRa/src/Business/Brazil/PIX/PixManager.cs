@@ -83,7 +83,7 @@ namespace RalnoRa.Business.Brazil.PIX
             // built from the transaction.
             transaction.QrCodeString = _pixQrCodeGenerator.GenerateDynamicQRCodeString(transaction);
             _pixTransactionProvider.Save(transaction, true);
-            // Replaces _transaction and _pollChargerTimer without stopping a timer still running,
+            // Stops any timer still running, then replaces _transaction and _pollChargerTimer,
             // so only the newest transaction is polled by the handlers that read _transaction.
             StartPollingEventsTransaction(transaction);
             return transaction;
@@ -137,6 +137,7 @@ namespace RalnoRa.Business.Brazil.PIX
         
         private void StartPollingEventsTransaction(PixTransactionBE transaction)
         {
+            StopPollingEventsTransaction();
             _transaction = transaction;
             // Fires every 5000 ms on a thread-pool thread, so listeners are not called on the UI
             // thread.
