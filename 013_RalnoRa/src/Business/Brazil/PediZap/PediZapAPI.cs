@@ -310,8 +310,8 @@ namespace RalnoRa.Business.Brazil.PediZap
 
         /// <summary>
         /// The photo path is only known once the server has processed the upload. This polls the
-        /// product every 200 ms until at least one photo path comes back, then stores the first one
-        /// on the product.
+        /// product every 200 ms until at least one photo path comes back or 30 seconds pass, then
+        /// stores the first one on the product if any was found.
         /// </summary>
         public void InsertProductImage(PediZapProduct product)
         {
@@ -321,12 +321,16 @@ namespace RalnoRa.Business.Brazil.PediZap
                 {
                     InsertImage(product.Image, GetUrl($"{_itemUrl}/{product.Id}{_photosUrl}"));
                     string[] photo = null;
+                    var deadline = DateTime.UtcNow.AddMilliseconds(30000);
                     do
                     {
                         Thread.Sleep(200);
                         photo = GetProductImagePath(product.Id);
-                    } while (photo == null || photo.Length == 0);
-                    product.ImagePath = photo.First();
+                    } while ((photo == null || photo.Length == 0) && DateTime.UtcNow < deadline);
+                    if (photo != null && photo.Length > 0)
+                    {
+                        product.ImagePath = photo.First();
+                    }
                 }
             }
             catch
@@ -501,13 +505,16 @@ namespace RalnoRa.Business.Brazil.PediZap
                 webRequest.CachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
                 webRequest.Method = "POST";
                 // ContentLength must be set before the request stream is opened. The response is
-                // never read, so this method cannot tell the caller whether the upload was
+                // only closed, so this method cannot tell the caller whether the upload was
                 // accepted.
                 webRequest.ContentLength = byte_return.Length;
 
                 using (Stream requestStream = webRequest.GetRequestStream())
                 {
                     requestStream.Write(byte_return, 0, byte_return.Length);
+                }
+                using (WebResponse webResponse = webRequest.GetResponse())
+                {
                 }
             }
             catch
