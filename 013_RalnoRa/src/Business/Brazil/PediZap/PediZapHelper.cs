@@ -153,7 +153,7 @@ namespace RalnoRa.Business.Brazil.PediZap
                     // than RetailPrice.
                     if (pedizapItem.SubItems != null && pedizapItem.SubItems.Count > 0)
                     {
-                        pedizapItem.SubItems.ForEach(subItem => { subItem.Price = 0; });
+                        pedizapItem.SubItems.ForEach(subItem => { subItem.RetailPrice = 0; });
                     }
                     body.RetailPrice = pedizapItem.Price;
                     body.OriginalRetailPrice = pedizapItem.Price;

@@ -33,7 +33,13 @@ namespace RalnoRa.Entities.Brazil.PediZap
         /// The unit price a document line gets.
         /// </summary>
         [JsonIgnore]
-        public decimal RetailPrice => Price;
+        public decimal RetailPrice
+        {
+            get { return _retailPrice ?? Price; }
+            set { _retailPrice = value; }
+        }
+
+        private decimal? _retailPrice;
 
         /// <summary>
         /// The item may be linked by hand to a local item (its code names none, or it was linked
