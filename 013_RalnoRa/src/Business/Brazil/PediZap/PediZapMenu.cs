@@ -313,7 +313,7 @@ namespace RalnoRa.Business.Brazil.PediZap
         /// <summary>
         /// Updates the matching remote category or inserts the group as a new one. A successful
         /// update removes it from pedizapCategories so cleanup will not delete it. A failed update
-        /// leaves it there, so it is deleted at the end of the run.
+        /// removes it as well, so it is kept on the platform.
         /// </summary>
         private static void UploadMenu_SendCategory(ItemGroupBE family, PediZapDummyCategory dummyCategory, Dictionary<string, PediZapCategory> pedizapCategories, Func<PediZapProduct, PediZapProduct> insertDummy, Func<PediZapCategory, PediZapCategory> insert, Func<PediZapCategory, bool> update, 
                                                     ref int categoriesInserted, ref int categoriesUpdated, ref int categoriesImageUploaded, out PediZapCategory category)
@@ -322,6 +322,7 @@ namespace RalnoRa.Business.Brazil.PediZap
             if (pedizapCategories.ContainsKey(familyIdStr))
             {
                 category = pedizapCategories[familyIdStr].Update(family);
+                pedizapCategories.Remove(familyIdStr);
                 if (category.Image == null)
                 {
                     if (update(category))
@@ -366,7 +367,7 @@ namespace RalnoRa.Business.Brazil.PediZap
         }
         /// <summary>
         /// Updates an existing product only when it is a regular item; pizzas and unmatched keys go
-        /// to insert. As with categories, a failed update leaves the product in pedizapProducts, so
+        /// to insert. Unlike categories, a failed update leaves the product in pedizapProducts, so
         /// it is deleted during cleanup.
         /// </summary>
         private static void UploadMenu_SendProduct(PediZapConfig config, string categoryId, string keyId, Dictionary<string, ItemBE> items, Dictionary<string, PediZapPizzaConfig> pizzas, Dictionary<string, PediZapProduct> pedizapProducts, 
