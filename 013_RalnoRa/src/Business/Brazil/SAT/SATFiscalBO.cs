@@ -204,14 +204,21 @@ namespace RalnoRa.Business.Brazil.SAT
                         qrcodePath = GetQRCode(objSatXmlEt.ChaveConsulta, objSatXmlEt.TimeStamp, objSatXmlEt.ValorTotalCfe, objSatXmlEt.CpfCnpj, objSatXmlEt.AssinaturaQrCode, _satEntity);
 
                         // The SalesSat row is saved before the nCFe decode and the second file
-                        // write, so a failure in those steps still leaves the row stored while the
-                        // caller gets an exception.
+                        // write. The sale is already emitted, so a failure in those steps is only
+                        // logged.
                         int nNumeroVenda = InsertOnSalesSat(objSatXmlEt.ChaveConsulta, docHeader.PaidAmount, docHeader.Guid, docHeader.EntityVat);
-                        satNCFe = DecodeFromBase64(objSatXmlEt.ArquivoCfeSat);
+                        try
+                        {
+                            satNCFe = DecodeFromBase64(objSatXmlEt.ArquivoCfeSat);
 
-                        byte[] dataBytes = Convert.FromBase64String(objSatXmlEt.ArquivoCfeSat);
-                        string cfeStringBase64ToString = Encoding.UTF8.GetString(dataBytes);
-                        SaveXmlFile(cfeStringBase64ToString, objSatXmlEt.ChaveConsulta, _satEntity, true);
+                            byte[] dataBytes = Convert.FromBase64String(objSatXmlEt.ArquivoCfeSat);
+                            string cfeStringBase64ToString = Encoding.UTF8.GetString(dataBytes);
+                            SaveXmlFile(cfeStringBase64ToString, objSatXmlEt.ChaveConsulta, _satEntity, true);
+                        }
+                        catch (Exception exCfe)
+                        {
+                            Log.Write(exCfe);
+                        }
 
                         Log.Write("[SAT sucesso] Emitido com sucesso. Numero da Venda: " + nNumeroVenda + " ");
 
@@ -399,11 +406,13 @@ namespace RalnoRa.Business.Brazil.SAT
         {
             try
             {
+                string raiz = Path.Combine(satEntity.XmlPath, "SAT");
                 string diretorio = Path.Combine(satEntity.XmlPath, "SAT", DateTime.Now.Year.ToString(), DateTime.Now.Month.ToString(), "Imagens");
                 string nomeQrCode = satKey + ".png";
                 string nomeBarcode = "BC_" + satKey + ".png";
-                // Only the current month's folder is searched. A key archived in another month
-                // leaves the working images unchanged. Errors are logged and never thrown.
+                // The current month's folder is searched first, then the other archived folders.
+                // Errors are logged and never thrown.
+                if (!File.Exists(Path.Combine(diretorio, nomeQrCode)) && Directory.Exists(raiz)) diretorio = Path.GetDirectoryName(Directory.GetFiles(raiz, nomeQrCode, SearchOption.AllDirectories).FirstOrDefault() ?? Path.Combine(diretorio, nomeQrCode));
                 if (!Directory.Exists(diretorio)) return;
                 //Repõe a imagem qrcode guardada no diretorio de imagens
                 if (File.Exists(Path.Combine(diretorio, nomeQrCode))) File.Copy(Path.Combine(diretorio, nomeQrCode), Constant.PathImage + "SatQRCode.png", true);
