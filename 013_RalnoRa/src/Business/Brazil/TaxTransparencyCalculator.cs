@@ -17,9 +17,10 @@ namespace RalnoRa.Business.Brazil
 
             foreach (var doc in details)
             {
-                // Find returns null when no item matches the key, and the next line then
-                // dereferences itemEntity.
+                // Find returns null when no item matches the key; such a line adds no tax.
                 itemEntity = Utils.GlobalVars.GlobalListItemBE.Find(i => i.KeyId == doc.ItemKeyId);
+                if (itemEntity == null)
+                    continue;
                 var ncm = Utils.GlobalVars.GlobalListNcmBE?.Find(l => l.Code == itemEntity.NcmCode);
 
                 if (ncm != null)
