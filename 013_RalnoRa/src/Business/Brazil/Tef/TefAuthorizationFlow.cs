@@ -72,11 +72,9 @@ namespace RalnoRa.Business.Brazil.Tef
         {
             if (_status != TefTransactionStatus.Pending)
             {
-                // A second confirm or reverse after an attempt reports success without calling the
-                // client again, even if the first attempt failed.
-                return _hasAttemptedFinalization
-                    ? new TefFunctionResponse(true)
-                    : new TefFunctionResponse().AppendNewError($"Transação já foi finalizada com status: {_status}").Build();
+                // A second confirm or reverse after an attempt is refused without calling the
+                // client again, whatever the outcome of the first attempt.
+                return new TefFunctionResponse().AppendNewError($"Transação já foi finalizada com status: {_status}").Build();
             }
 
             return new TefFunctionResponse(true);
