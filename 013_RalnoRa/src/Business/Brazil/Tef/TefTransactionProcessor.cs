@@ -239,12 +239,12 @@ namespace RalnoRa.Business.Brazil.Tef
         private TefFunctionResponse<Transaction> PrintCoupons(Transaction transaction)
         {
             var response = new TefFunctionResponse<Transaction> {ResponseData = transaction};
+            _printingStatus = PrintingRequestReceived != null ? PrintingStatus.Printing : PrintingStatus.NotPrinting;
             PrintingRequestReceived?.Invoke(this, new PrintingResponseEventArgs {Transaction = transaction});
 
             // Blocks the calling thread until ConfirmPrintSuccess or ConfirmPrintFailure moves the
             // status out of Printing or Checking. If neither is called from another thread, this
-            // loop never ends. It only waits when the status is Printing or Checking, and nothing
-            // shown here sets either of those values.
+            // loop never ends. The status is set to Printing above whenever a handler is subscribed.
             while (_printingStatus == PrintingStatus.Printing || _printingStatus == PrintingStatus.Checking)
             {
                 System.Threading.Thread.Sleep(100);
@@ -255,9 +255,8 @@ namespace RalnoRa.Business.Brazil.Tef
                 return response.AppendNewError("Ocorreu um erro ao imprimir o comprovante").Build();
             }
 
-            // The reset happens only on success. After a failure the status stays Failed, so the
-            // next PrintCoupons call returns an error right away unless ConfirmPrintSuccess is
-            // called first.
+            // The reset happens only on success. After a failure the status stays Failed until the
+            // next PrintCoupons call sets it again.
             _printingStatus = PrintingStatus.NotPrinting;
             return response;
         }
