@@ -148,6 +148,7 @@ namespace RalnoRa.Business.Brazil
 
 		private Transaction PrintCoupons(Transaction transaction)
 		{
+			_printingStatus = PrintingFlags.Printing;
 			PrintingRequestReceived?.Invoke(this, new ResponseEventArgs() { Transaction = transaction });
 			// Polls every 100 ms with no timeout until a Confirm method leaves the Printing and
 			// Checking states.
@@ -158,11 +159,11 @@ namespace RalnoRa.Business.Brazil
 
 			if (_printingStatus == PrintingFlags.Failed)
 			{
+				_printingStatus = PrintingFlags.NotPrinting;
 				return ReturnWithError(transaction, "Ocorreu um erro ao imprimir o comprovante");
 			}
 
-			// Resets the flag only on success; after a failure it stays Failed until the next
-			// Confirm call.
+			// Resets the flag after both success and failure.
 			_printingStatus = PrintingFlags.NotPrinting;
 			return transaction;
 		}
