@@ -210,7 +210,7 @@ namespace RalnoRa.Business
             }
 
 
-            dataTable = Db.UserSelectAll();
+            dataTable = Db.BusinessAccountSelectAll();
 
             if (dataTable != null)
             {
