@@ -453,6 +453,7 @@ namespace RalnoRa.Business
                     // added here are not visited by the loop, because it walks a copy taken before
                     // the split.
                     bodyList.Add(new Tuple<string, DocumentBodyBE>(tuple.Item1, newBody));
+                    return;
                 }
             }
         }
@@ -637,8 +638,10 @@ namespace RalnoRa.Business
             }
             else if (_documentControllerBO != null)
             {
+                MergeTmpDocumentsBodiesTable(tempTablesBodysLines);
                 //reload && recalculate
                 _documentControllerBO.ReloadAndRecalculateAll(false, false, _currentDb);
+                return;
             }
 
             // Pending lines of the same item, discount and price are merged into one row when the
