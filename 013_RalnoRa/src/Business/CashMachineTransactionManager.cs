@@ -145,18 +145,35 @@ namespace RalnoRa.Business
             _bgWorker.DoWork += (a, b) =>
             {
                 DateTime firstTry = DateTime.Now;
-                switch (type)
+                try
                 {
-                    case TransactionType.Sale:
-                        // The returned id is what the response handler compares against.
-                        GlobalVars.GlobalCashMachineSaleIdentification = cash?.RequestSaleWithValue(amount, _currentDb);
-                        break;
-                    case TransactionType.Payment:
-                        GlobalVars.GlobalCashMachineSaleIdentification = cash?.RequestPaymentWithValue(amount);
-                        break;
-                    default:
-                        cash?.CancellationOperation?.Execute(null);
-                        break;
+                    switch (type)
+                    {
+                        case TransactionType.Sale:
+                            // The returned id is what the response handler compares against.
+                            GlobalVars.GlobalCashMachineSaleIdentification = cash?.RequestSaleWithValue(amount, _currentDb);
+                            break;
+                        case TransactionType.Payment:
+                            GlobalVars.GlobalCashMachineSaleIdentification = cash?.RequestPaymentWithValue(amount);
+                            break;
+                        default:
+                            cash?.CancellationOperation?.Execute(null);
+                            break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    // Set before the worker ends, so WaitForCompletion already sees the rejection.
+                    Logger.Error(e, "Cash machine request failed");
+                    response = new PosDevices.ResponseArgs
+                    {
+                        SuccessfullOperation = false,
+                        ExtraData = new PosDevices.ExtraData
+                        {
+                            Data = e.Message
+                        }
+                    };
+                    _status = CashMachineStatus.Rejected;
                 }
 
                 // Polls every 50 ms; leaves only when the handler, the timeout prompt or cancel
