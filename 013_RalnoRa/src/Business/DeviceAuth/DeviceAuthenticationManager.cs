@@ -49,6 +49,21 @@ namespace RalnoRa.Business.DeviceAuth
             return null;
         }
 
+        /// <summary>
+        /// The broadcast request read as T, or null when it is not valid JSON of that shape.
+        /// </summary>
+        private static T ReadRequest<T>(string json) where T : class
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(json);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
         public static bool IsSmartConnectListeningForConnections()
         {
             return keepRunning;
@@ -92,7 +107,11 @@ namespace RalnoRa.Business.DeviceAuth
                         if (requestWithoutEOM.StartsWith("SMARTRECON"))
                         {
                             requestWithoutEOM = requestWithoutEOM.Replace("SMARTRECON", "");
-                            SmartReconnect smartReconnectObject = JsonConvert.DeserializeObject<SmartReconnect>(requestWithoutEOM);
+                            SmartReconnect smartReconnectObject = ReadRequest<SmartReconnect>(requestWithoutEOM);
+                            if (smartReconnectObject == null)
+                            {
+                                continue;
+                            }
                             NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.ReceivedSmartReconnectObject, JsonConvert.SerializeObject(smartReconnectObject));
                             DeviceAuthenticationProvider provider = new DeviceAuthenticationProvider(Data.DbContexts.NetworkSync);
 
@@ -113,7 +132,11 @@ namespace RalnoRa.Business.DeviceAuth
                         }
                         else
                         {
-                            DeviceAuthenticationRequest requestObject = JsonConvert.DeserializeObject<DeviceAuthenticationRequest>(requestWithoutEOM);
+                            DeviceAuthenticationRequest requestObject = ReadRequest<DeviceAuthenticationRequest>(requestWithoutEOM);
+                            if (requestObject == null)
+                            {
+                                continue;
+                            }
 
                             TorveVoCredentials credentials = MatchAuthorizationCode(requestObject.AuthorizationCode);
                             if (credentials != null)
