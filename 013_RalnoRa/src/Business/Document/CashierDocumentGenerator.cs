@@ -54,7 +54,7 @@ namespace RalnoRa.Business.Document
                 var salesDocumentManagers = CreateCashierSalesDocumentManagers(cashierDocumentRequest);
 
                 // Invoice is going to be generated
-                if (cashierDocumentRequest.CashierDetails is { Count: > 0 } && cashierDocumentRequest.InvoiceDocumentBodies is { Count: 0 })
+                if (cashierDocumentRequest.CashierDetails is { Count: > 0 } && cashierDocumentRequest.InvoiceDocumentBodies is not { Count: > 0 })
                 {
                     UpdateInvoiceDetails(salesDocumentManagers, cashierDocumentRequest);
                 }
@@ -64,7 +64,10 @@ namespace RalnoRa.Business.Document
                 // message in the response.
                 foreach (var manager in salesDocumentManagers)
                 {
-                    manager.Validate(false, false, true, false, false, false, false, true, false);
+                    if (!manager.Validate(false, false, true, false, false, false, false, true, false))
+                    {
+                        throw new Exception(Language.Translate(30392));
+                    }
                     manager.Save();
                 }
 
