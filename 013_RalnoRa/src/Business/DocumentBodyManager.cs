@@ -47,8 +47,8 @@ namespace RalnoRa.Business
 
         /// <summary>
         /// Walks the lines summing quantities. The line that crosses splitValue is cut in two: it
-        /// keeps splitValue and a clone takes the excess. Example: quantities 2, 5, 3 with
-        /// splitValue 4 give 2, 4 (cut line), 3 (clone), 3.
+        /// keeps the quantity up to splitValue and a clone takes the excess. Example: quantities 2, 5, 3 with
+        /// splitValue 4 give 2, 2 (cut line), 3 (clone), 3.
         /// </summary>
         private static List<Tuple<string, DocumentBodyBE>> SplitOnQuantity(List<Tuple<string, DocumentBodyBE>> originalList, decimal splitValue)
         {
@@ -88,7 +88,7 @@ namespace RalnoRa.Business
 
                     // The original line object is modified in place, so the caller's list sees the
                     // new quantity too.
-                    CalculateFullBodyWithQuantity(body.Item2, splitValue, documentBodyBO);
+                    CalculateFullBodyWithQuantity(body.Item2, body.Item2.Quantity - result, documentBodyBO);
 
                     newList.Add(body);
 
@@ -144,7 +144,7 @@ namespace RalnoRa.Business
                 {
                     decimal result = currentValue - splitValue;
 
-                    CalculateFullBodyWithQuantity(body, splitValue, documentBodyBO);
+                    CalculateFullBodyWithQuantity(body, body.Quantity - result, documentBodyBO);
 
                     newList.Add(body);
 
@@ -223,14 +223,15 @@ namespace RalnoRa.Business
                 {
                     foreach (DocumentBodyBE child in clone.ChildrenMenu)
                     {
-                        if (child.Quantity <= 0)
-                            continue;
-
-                        child.Quantity = quantityOfClone;
                         // Cloned children are reset to Id 0 as well, so they are stored as new
                         // rows.
                         child.Id = 0;
                         child.SortLevel = clone.SortLevel;
+
+                        if (child.Quantity <= 0)
+                            continue;
+
+                        child.Quantity = quantityOfClone;
 
                         // Normal calculation sequence
                         documentBodyBO.CalculateBody(child, true);
