@@ -189,6 +189,8 @@ namespace RalnoRa.Business
                 {
                     RemoveChild(child, (int)child.Quantity, true);
                 }
+                _newList.Remove(menuTemp);
+                return;
             }
             else
             {
