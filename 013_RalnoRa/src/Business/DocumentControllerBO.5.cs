@@ -117,10 +117,10 @@ namespace RalnoRa.Business
                         }
                         else if (ItemQnatity + sale_atual_quant_on_table > offer.MaxQuantity)
                         {
-                            // Algebraically this reduces to offer.MaxQuantity. For example, 3
-                            // units on the table, 4 requested and a maximum of 5 gives 3 + 4 - 2 =
-                            // 5.
-                            FinalQuatity = sale_atual_quant_on_table + ItemQnatity - (sale_atual_quant_on_table + ItemQnatity - offer.MaxQuantity);
+                            // Only the units still left under offer.MaxQuantity are free. For
+                            // example, 3 units on the table, 4 requested and a maximum of 5 gives
+                            // 5 - 3 = 2.
+                            FinalQuatity = offer.MaxQuantity - sale_atual_quant_on_table;
                         }
                     }
                     else
@@ -160,7 +160,10 @@ namespace RalnoRa.Business
                         if (offer.ExcessPlafond && (valoratual + ItemPrice) > offer.Plafond && offer.Plafond != decimal.Zero)
                         {
                             FinalValue = (valoratual + ItemPrice) - offer.Plafond;
-                            valuePlusCurrentItem = ItemPrice - FinalValue;
+                            if (ItemPrice > FinalValue)
+                            {
+                                valuePlusCurrentItem = ItemPrice - FinalValue;
+                            }
                         }
 
                         if (ItemQnatity > 1)
@@ -437,10 +440,10 @@ namespace RalnoRa.Business
                         docBO.RecalculateBody(detailBody);
 
                     }
-                    finalValue = filteredItems[i].ChildrenMenu.Sum(o => o.Quantity);
-                    // The first child with a positive quantity absorbs the difference, so the
-                    // children's quantities sum to newQuantity.
-                    finalValue = newQuantity - finalValue;
+                    finalValue = filteredItems[i].ChildrenMenu.Where(o => o.Quantity > 0).Sum(o => o.Quantity);
+                    // The first child with a positive quantity absorbs the difference, so each
+                    // child with a positive quantity ends at newQuantity.
+                    finalValue = newQuantity * filteredItems[i].ChildrenMenu.Count(o => o.Quantity > 0) - finalValue;
                     if (finalValue != 0)
                     {
                         foreach (DocumentBodyBE detailBody in filteredItems[i].ChildrenMenu)
@@ -623,7 +626,7 @@ namespace RalnoRa.Business
                             }
                         }
 
-                        if (finalValue != 0 && currentList != null && currentList.Count > 0)
+                        if (finalValue != 0 && currentList != null && currentList.Count > 0 && currentList.Max(x => x.RetailPrice) != 0m)
                         {
                             var highest = currentList.Find(o => o.RetailPrice == currentList.Max(x => x.RetailPrice));
 
