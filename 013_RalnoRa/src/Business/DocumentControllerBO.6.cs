@@ -611,7 +611,7 @@ namespace RalnoRa.Business
 
             // Caso o cliente não tenha Zona de Cliente definida que seja de PT, Verificar se a mesa tem uma alternativa ...
             // Ex: Mesa Esplanada -> Taxa Zero
-            XConfigTaxesBE itemAlternativeTax = BoardZoneBO.GetInstance().GetItemAlternativeTax(body.SaleZoneAreaObjectId, item);
+            XConfigTaxesBE itemAlternativeTax = item != null ? BoardZoneBO.GetInstance().GetItemAlternativeTax(body.SaleZoneAreaObjectId, item) : null;
 
             // Unlike the main loop, the board alternative is checked for every region. When it
             // applies, the second tax fields keep their previous values.
@@ -620,7 +620,7 @@ namespace RalnoRa.Business
                 body.TaxId = itemAlternativeTax.Id;
                 body.TaxValue = itemAlternativeTax.Tax;
             }
-            else
+            else if (item != null)
             {
                 primaryTax = taxes.GetPrimaryTax(item.Tax1, currentRegionId);
                 secondaryTax = taxes.GetSecondaryTax(item.Tax1, currentRegionId);
