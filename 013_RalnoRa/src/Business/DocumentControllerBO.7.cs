@@ -109,9 +109,9 @@ namespace RalnoRa.Business
                     documentBodyBO.RecalculateBody(bodyOnView_List);
                     if (bodyOnView_List.Quantity == 0)
                     {
-                        // This uses Parent directly, so a view line found here must be a child of
-                        // a grouped line.
-                        RemoveBodyFromList(documentBodyBO, bodyOnView_List.Parent.ChildList, bodyOnView_List);
+                        // A view line found here may be a child of a grouped line or a top-level
+                        // line.
+                        RemoveBodyFromList(documentBodyBO, bodyOnView_List.Parent != null ? bodyOnView_List.Parent.ChildList : _groupedList, bodyOnView_List);
                     }
 
                     documentBodyBO.RecalculateBody(bodyOnDB_List);
@@ -831,14 +831,17 @@ namespace RalnoRa.Business
             if (configdocsSeries == null || configdocsSeries.Count <= 0)
             { return null; }
 
-            // docType must be non-null whenever series are configured, or this throws.
+            // Returns null when no document type is given.
+            if (docType == null)
+            { return null; }
+
             return DocumentSeriesSelector.SelectEntity(docType.Id, user, szao);
         }
         public void GetDocumentTypeAndSerieObjectsToApply(int szaoId, int userId, out XConfigDocumentsTypesBE docType, out XConfigDocumentsSeriesBE docSerie)
         {
             docType = GetDocumentTypeObjectToApply(szaoId, userId);
             // If no document types are configured, docType is null here and the series lookup
-            // throws when series exist.
+            // returns null.
             docSerie = GetDocumentSerieObjectToApply(szaoId, userId, docType);
         }
         public void GetDocumentTypeAndSerieObjectsToApply(SaleZoneAreaObjectBE szao, UserBE user, out XConfigDocumentsTypesBE docType, out XConfigDocumentsSeriesBE docSerie)
