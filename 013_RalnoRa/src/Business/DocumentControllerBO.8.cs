@@ -59,8 +59,8 @@ namespace RalnoRa.Business
         secondaryTax = null;
         itemComplement = (GlobalVars.GlobalDictionaryItems.ContainsKey(itemComplements[i].ComplementKeyId)) ? GlobalVars.GlobalDictionaryItems[itemComplements[i].ComplementKeyId] : null;
         itemComplementEcoTax = (GlobalVars.GlobalDictionaryItemEcoTax.ContainsKey(itemComplements[i].ComplementKeyId)) ? GlobalVars.GlobalDictionaryItemEcoTax[itemComplements[i].ComplementKeyId] : null;
-        // Complements missing from the global item dictionary produce no line.
-        if (itemComplement == null)
+        // Complements missing from the global item or eco-tax dictionary produce no line.
+        if (itemComplement == null || itemComplementEcoTax == null)
           continue;
 
         //Linha da Taxa Ecológica (Iva do artigo)
