@@ -349,7 +349,7 @@ namespace RalnoRa.Business
                 // Same rule as HeaderDiscount, applied to the accumulated grand subtotal plus the
                 // current one.
                 decimal newSubTotal = Math.Round(_grandSubtotal + SubTotal -
-                        ((_grandSubtotal + SubTotal - TotalShipmentCosts - TotalCashierMovement) * (GlobalVars.GlobalDiscountPercentage / 100)),
+                        ((_grandSubtotal + SubTotal - TotalShipmentCosts - TotalCashierMovement - TotalPaymentFees) * (GlobalVars.GlobalDiscountPercentage / 100)),
                         GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
                 return (_grandSubtotal + SubTotal) - newSubTotal;
             }
@@ -418,8 +418,8 @@ namespace RalnoRa.Business
                 {
                     if (o.ItemType == (int)ItemTypes.ServiceMenu)
                     {
-                        o.HoldingTaxValue = GlobalVars.GlobalCustomer.HoldingTaxAmount;
-                        o.TotalHoldingTaxes = Math.Round((o.TotalIncome - (o.TotalIncome * (GlobalVars.GlobalDiscountPercentage / 100))) * (GlobalVars.GlobalCustomer.HoldingTaxAmount / 100), GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
+                        o.HoldingTaxValue = CurrentCustomer.HoldingTaxAmount;
+                        o.TotalHoldingTaxes = Math.Round((o.TotalIncome - (o.TotalIncome * (GlobalVars.GlobalDiscountPercentage / 100))) * (CurrentCustomer.HoldingTaxAmount / 100), GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
                     }
 
                     return o;
