@@ -214,14 +214,19 @@ namespace RalnoRa.Business
                 foreach (var currentImage in imagePath)
                 {
                     if (!File.Exists(currentImage)) { throw new FileNotFoundException(Language.Translate(39338), currentImage); };
-                    var fileStream = new FileStream(currentImage, FileMode.Open, FileAccess.Read);
+                    var fileStream = new MemoryStream();
+                    using (var sourceStream = new FileStream(currentImage, FileMode.Open, FileAccess.Read))
+                    {
+                        ValidateFileSize(sourceStream.Length, _maxAllowedFileSizeInBytes);
+                        sourceStream.CopyTo(fileStream);
+                    }
+                    fileStream.Position = 0;
                     var fileName = Path.GetFileName(currentImage);
                     var formFile = new Microsoft.AspNetCore.Http.Internal.FormFile(fileStream, 0, fileStream.Length, "file", fileName)
                     {
                         Headers = new HeaderDictionary(),
                         ContentType = "image/png"
                     };
-                    ValidateFileSize(fileStream.Length, _maxAllowedFileSizeInBytes);
                     fileusplooad.Add(formFile);
                     totalSize += (int)fileStream.Length;
                 }
