@@ -166,6 +166,8 @@ namespace RalnoRa.Business.EInvoicing
 				if (errorResponse.error == "Bad Request" && errorResponse.error_description == "The access or refresh token is expired or has been revoked")
 				{
 					UpdateTokens();
+
+					credentials = SignatureServiceClient.GetCredentialsList($"Bearer {_account.AccessToken}", basicAuthentication, credentialsRequest);
 				}
 				else if (errorResponse.error == "Unauthorized" && _account.Certificates == null)
 				{
