@@ -52,11 +52,18 @@ namespace RalnoRa.Business
 				this.backgroundWorker = new BackgroundWorker();
 				this.backgroundWorker.DoWork += (sender, e) =>
                 {
-					FTPManager ftpManager = new FTPManager(ftpRepository.ServerAddress, BackupDirName, ftpRepository.ServerUser, ftpRepository.ServerPassword);
+					try
+					{
+						FTPManager ftpManager = new FTPManager(ftpRepository.ServerAddress, BackupDirName, ftpRepository.ServerUser, ftpRepository.ServerPassword);
 
-					ftpManager.MakeDir(BackupDirName);
+						ftpManager.MakeDir(BackupDirName);
 
-					ftpManager.UploadFile(backupFile);
+						ftpManager.UploadFile(backupFile);
+					}
+					catch (System.Exception ex)
+					{
+						Log.Write(string.Format("Unable to upload backup file {0}: {1}", backupFile, ex));
+					}
 				};
 				this.backgroundWorker.RunWorkerAsync();
 			}
