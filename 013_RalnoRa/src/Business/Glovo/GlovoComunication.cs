@@ -27,11 +27,11 @@ namespace RalnoRa.Business.Glovo
             { Endpoint.CreateOrderReturn, new Tuple<HttpMethod, string>(HttpMethod.POST, "/b2b/orders") },
             { Endpoint.CreateMultiplePickUpOrder, new Tuple<HttpMethod, string>(HttpMethod.POST, "/b2b/orders") },
             { Endpoint.CreateMultipleDropOffOrder, new Tuple<HttpMethod, string>(HttpMethod.POST, "/b2b/orders") },
-            { Endpoint.GetOrder, new Tuple<HttpMethod, string>(HttpMethod.GET, "/b2b/orders/:{0}") },
-            { Endpoint.GetOrderTracking, new Tuple<HttpMethod, string>(HttpMethod.GET, "/b2b/orders/:{0}/tracking") },
-            { Endpoint.GetOrderCourierContact, new Tuple<HttpMethod, string>(HttpMethod.GET, "/b2b/orders/:{0}/courier-contact") },
+            { Endpoint.GetOrder, new Tuple<HttpMethod, string>(HttpMethod.GET, "/b2b/orders/{0}") },
+            { Endpoint.GetOrderTracking, new Tuple<HttpMethod, string>(HttpMethod.GET, "/b2b/orders/{0}/tracking") },
+            { Endpoint.GetOrderCourierContact, new Tuple<HttpMethod, string>(HttpMethod.GET, "/b2b/orders/{0}/courier-contact") },
             { Endpoint.GetOrders, new Tuple<HttpMethod, string>(HttpMethod.GET, "/b2b/orders?limit={0}&offset={1}") },
-            { Endpoint.CancelOrder, new Tuple<HttpMethod, string>(HttpMethod.POST, "/b2b/orders/:{0}/cancel") }
+            { Endpoint.CancelOrder, new Tuple<HttpMethod, string>(HttpMethod.POST, "/b2b/orders/{0}/cancel") }
         };
 
         public GlovoComunication(string apiKey, string apiSecret)
