@@ -38,7 +38,7 @@ namespace RalnoRa.Business.Guita
             if (options.EndPoint == "/transactions")
             {
                 // This first send happens only for "/transactions". Without a Location header and
-                // with a successful status, the request is sent a second time below.
+                // with a successful status, the body of this same response is returned.
                 var responseNewtonSoft = await client.ExecuteAsync<T>(request);
 
                 var location = responseNewtonSoft.Headers.FirstOrDefault(h => h.Name == "Location")?.Value?.ToString();
@@ -82,16 +82,11 @@ namespace RalnoRa.Business.Guita
                         throw new GuitaTransactionException("Error executing request");
                     }
                 }
+
+                return (T)(object)JsonConvert.DeserializeObject<TransactionData>(responseNewtonSoft.Content);
             }
 
             var response = await client.ExecuteAsync<T>(request);
-
-            // Sends the request again to the address the response reports, so it goes out twice
-            // whenever ResponseUri is set.
-            if (response.ResponseUri != null)
-            {
-                response = await new RestClient(response.ResponseUri.ToString(), configureSerialization: configSerializer).ExecuteAsync<T>(request);
-            }
 
             if (response.IsSuccessful)
             {
