@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 using RestSharp;
 using System.Configuration;
@@ -28,8 +29,11 @@ namespace RalnoRa.Business
             // literal, not as the raw object it contains.
             request.AddJsonBody(jsonString);
             var response = client.Execute(request);
-            // The body is parsed without checking the status code, so an empty body returns null
-            // and a non-JSON body throws.
+            // Any body is parsed, as a refused call answers with success false and its
+            // errorMessage. A non-JSON body throws, and no body throws an exception that
+            // describes the failed call.
+            if (string.IsNullOrEmpty(response.Content))
+                throw new InvalidOperationException($"Query generation failed: {(int)response.StatusCode} {response.ErrorMessage ?? response.StatusDescription}", response.ErrorException);
             return JsonConvert.DeserializeObject<QueryResponse>(response.Content);
         }
     }
