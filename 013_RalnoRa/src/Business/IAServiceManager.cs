@@ -308,11 +308,14 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// A new hub connection replaces any earlier one without disposing it. Start failures are
+        /// A new hub connection replaces any earlier one, which is disposed first. Start failures are
         /// logged and not rethrown, which leaves the connection built but disconnected.
         /// </summary>
         public async Task InitializeHubConnectionAsync()
         {
+            if (_hubConnection != null)
+                await _hubConnection.DisposeAsync();
+
             _hubConnection = new HubConnectionBuilder().WithUrl(_apiUrl + "/XDImportHub", configuration =>
             {
                 // The hub handler uses the same certificate rule as the REST client.
