@@ -38,7 +38,9 @@ namespace RalnoRa.Business
             {
                 if (line.ItemType == MenuItemType)
                 {
-                    var menuConfig = globalMenuCompositions.FirstOrDefault(gm => gm.MenuId == line.ItemKeyId);
+                    var menuConfig = globalMenuCompositions.FirstOrDefault(gm => gm.MenuId == line.ItemKeyId &&
+                                                                                 gm.ItemId == gm.MenuId) ??
+                                     globalMenuCompositions.FirstOrDefault(gm => gm.MenuId == line.ItemKeyId);
                     var menuAuxDataForLine = FindMenuAuxDataForLine(menuAuxData, line);
 
                     // The early return also drops every menu and child after this line, along with
