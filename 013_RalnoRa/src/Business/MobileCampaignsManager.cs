@@ -172,7 +172,7 @@ namespace RalnoRa.Business
                             // measured on the whole family.
                             if (campaign.PromoItems.Any(x => x.Id == itemBE.KeyId && x.Type == PromoType.Item && x.Quantity <= totalQuantity)) // Verificar se existe algum produto definido na campanha
                             {
-                                PromoItemBE promoItem = campaign.PromoItems.FirstOrDefault(x => x.Id == itemBE.KeyId && x.Type == PromoType.Item);
+                                PromoItemBE promoItem = campaign.PromoItems.FirstOrDefault(x => x.Id == itemBE.KeyId && x.Type == PromoType.Item && x.Quantity <= totalQuantity);
 
                                 discount = promoItem.Percentage;
 
@@ -338,7 +338,7 @@ namespace RalnoRa.Business
                             // after-quantity rules.
                             if (campaign.PromoItems.Any(x => x.Id == item.KeyId && x.Type == PromoType.Item && x.Quantity <= totalQuantity)) // Verificar se existe algum produto definido na campanha
                             {
-                                PromoItemBE promoItem = campaign.PromoItems.FirstOrDefault(x => x.Id == item.KeyId && x.Type == PromoType.Item);
+                                PromoItemBE promoItem = campaign.PromoItems.FirstOrDefault(x => x.Id == item.KeyId && x.Type == PromoType.Item && x.Quantity <= totalQuantity);
 
                                 discount = promoItem.Percentage;
                                 ApplyItemCampaignDiscounts(item, discount, boardNumber);
@@ -407,6 +407,11 @@ namespace RalnoRa.Business
                                     }
                                 }
 
+                                break;
+                            }
+                            else if (campaign.PromoItems.Any(x => x.Id == item.KeyId && x.Type == PromoType.Item)) // Nao alcancou a quantidade minima da campanha. Aplica desconto 0.
+                            {
+                                ApplyItemCampaignDiscounts(item, 0, boardNumber);
                                 break;
                             }
                         }
