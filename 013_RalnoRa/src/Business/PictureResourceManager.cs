@@ -32,7 +32,11 @@ namespace RalnoRa.Business
             {
                 using (MemoryStream ms = GetImageStream(id))
                 {
-                    return (ms == null ? null : new Bitmap(ms));
+                    if (ms == null) return null;
+                    using (Bitmap decoded = new Bitmap(ms))
+                    {
+                        return new Bitmap(decoded);
+                    }
                 }
             }
             catch
