@@ -38,7 +38,8 @@ namespace RalnoRa.Business
 									{
 										decimal TotalPoints = 0;
 										public void CalculatePointsFor(ItemTransactionDocument Document, object[] Params)
-										{";
+										{
+											TotalPoints = 0;";
         private const string ClassFooter =
 @"	}
 
@@ -68,6 +69,7 @@ namespace RalnoRa.Business
         public void CheckConfigList()
         {
             OrderedConfigs = new List<PointsConfig>();
+            Evaluators = new Dictionary<PointsConfig, IDocumentToPointsAdapter>();
             foreach (PointsConfig config in GlobalVars.GlobalPointSystemSettings.ConfigList)
             {
                 // The date window is inclusive at both ends and read from the local clock at build
