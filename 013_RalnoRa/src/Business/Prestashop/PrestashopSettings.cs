@@ -89,8 +89,7 @@ namespace RalnoRa.Business.Prestashop
             return (PrestashopSettings)MemberwiseClone();
         }
         /// <summary>
-        /// Used to compare saved and edited settings. UseFamilyAsCategory is not compared, so two
-        /// configs differing only there count as equal.
+        /// Used to compare saved and edited settings. Every persisted field is compared.
         /// </summary>
         public bool IsEqual(Object? obj)
         {
@@ -103,6 +102,7 @@ namespace RalnoRa.Business.Prestashop
                             Protocol == x.Protocol &&
                             Apikey == x.Apikey &&
                             UseObsAsDescription == x.UseObsAsDescription &&
+                            UseFamilyAsCategory == x.UseFamilyAsCategory &&
                             SendImages == x.SendImages &&
                             UpdateDescription == x.UpdateDescription &&
                             UpdatePrice == x.UpdatePrice &&
