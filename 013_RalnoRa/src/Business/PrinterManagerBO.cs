@@ -20,7 +20,7 @@ namespace RalnoRa.Business
         private PrinterDriverBE[] _drivers;
         private PrinterTypeBE[] _types;
 
-        private OSPrinter _osPrinter;
+        private OSPrinter _osPrinter = new OSPrinter(null, string.Empty);
 
         /// <summary>
         /// The driver and type lists must exist before GetPrinterDriversArrayList and
