@@ -41,9 +41,9 @@ namespace RalnoRa.Business.SIBS
         }
 
         /// <summary>
-        /// _originalSibs is always assigned, so this is always true.
+        /// True when the stored account was loaded, in which case the working copy is that instance.
         /// </summary>
-        public bool HasAccount => _originalSibs != null;
+        public bool HasAccount => ReferenceEquals(_sibs, _originalSibs);
         public bool UserIsLogged => !String.IsNullOrEmpty(_sibs.Token);
 
         public string Token
