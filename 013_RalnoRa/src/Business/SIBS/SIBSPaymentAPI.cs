@@ -62,6 +62,11 @@ namespace RalnoRa.Business.SIBS
             var response = await client.ExecuteAsync<T>(request);
 
             
+            if (!response.IsSuccessful)
+            {
+                throw new Exception($"Transaction request failed ({(int)response.StatusCode}): {response.ErrorMessage}", response.ErrorException);
+            }
+
             return Newtonsoft.Json.JsonConvert.DeserializeObject<TransactionList>(response.Content);
         }
     }
