@@ -46,7 +46,7 @@ namespace RalnoRa.Business.SIBS
                 return _token = SimpleCrypt.Decrypt(sibsBusinessModel.Token, SolroMex.Number);
             }
 
-            // An empty result means not logged in. Callers then skip the request and return
+            // An empty result means not logged in. Callers then skip the request, and most return
             // whatever their shared field last held, which may be the result of an earlier call.
             return string.Empty;
         }
@@ -187,6 +187,10 @@ namespace RalnoRa.Business.SIBS
                     // marks failure here; callers must also check Data.
                     _transactionResponseData = await _api.ExecuteRequestAsync<TransactionResponseData>(options, headers);
                     _transactionResponseData.Success = true;
+                }
+                else
+                {
+                    _transactionResponseData = new TransactionResponseData();
                 }
             }
             catch (Exception e)
@@ -393,9 +397,9 @@ namespace RalnoRa.Business.SIBS
             }
             catch (Exception e)
             {
-                // Unlike the other settings calls, a failed update returns the previous settings
-                // response instead of an empty one.
+                // Like the other settings calls, a failed update returns an empty response.
                 Log.Write($"Error: {e.Message}");
+                _sibsSettingsResponse = new Response<SIBSSettings>();
             }
             return _sibsSettingsResponse;
         }
