@@ -90,7 +90,7 @@ namespace RalnoRa.Business.SMS {
         // does not exit until after the callback is called.
         requestState.Done.WaitOne();
 
-        response = JsonConvert.DeserializeObject<SmsGetApiResponse>(requestState.RequestData.ToString());
+        response = JsonConvert.DeserializeObject<SmsGetApiResponse>(requestState.RequestData.ToString()) ?? response;
         requestState.Response.Close();
       } catch (Exception e) {
         Log.Write(e);
@@ -477,7 +477,7 @@ namespace RalnoRa.Business.SMS {
           myRequestState.Done.Set();
         }
 
-        throw e;
+        Log.Write(e);
       }
 
       return;
@@ -527,7 +527,11 @@ namespace RalnoRa.Business.SMS {
           myRequestState.Done.Set();
         }
       } catch (Exception e) {
-        throw e;
+        if (myRequestState != null && myRequestState.Done != null) {
+          myRequestState.Done.Set();
+        }
+
+        Log.Write(e);
       }
 
       return;
