@@ -219,13 +219,14 @@ namespace RalnoRa.Business
                 return false;
 
             //Verifies if all elements are valid
-            var success = false;
+            var success = true;
+            var itemAttributeInfo = _detail.Item.AttributeInfo;
 
             foreach (var element in lineElements)
             {
                 //Checks if key exists
-                success |= lineElements.FirstOrDefault(x => x.ItemAttributeId == element.ItemAttributeId &&
-                                                        x.ItemAttributeValueId == element.ItemAttributeValueId) != null;
+                success &= itemAttributeInfo.Attributes.FirstOrDefault(x => x.Id == element.ItemAttributeId &&
+                                                        x.Values.Any(v => v.Id == element.ItemAttributeValueId)) != null;
             }
 
             if (success)
