@@ -109,6 +109,7 @@ namespace RalnoRa.Business
         public bool SetTaxPointDate(DateTime taxPointDate, bool recalculateQuantity)
         {
             var currentTaxPointDate = _detail.TaxPointDate;
+            var previousTaxPointDate = currentTaxPointDate;
             if (SetProperty(ref currentTaxPointDate, taxPointDate))
             {
                 _detail.TaxPointDate = taxPointDate;
@@ -118,7 +119,7 @@ namespace RalnoRa.Business
                     // The available quantity from the stock query over the dates is added to the
                     // line quantity.
                     var currentStock = _stockProvider.Get(_detail.ItemKeyId, _detail.OriginWarehouse,
-                        currentTaxPointDate.MinDate(taxPointDate), currentTaxPointDate.MaxDate(taxPointDate));
+                        previousTaxPointDate.MinDate(taxPointDate), previousTaxPointDate.MaxDate(taxPointDate));
 
                     _detail.Quantity += currentStock.AvailableQuantity;
                 }
@@ -315,7 +316,7 @@ namespace RalnoRa.Business
                     totalIncome = taxG.TaxIncidenceAmount;
                     roundValue = Math.Round(taxG.TaxTotalAmount / (1M + taxG.Tax / 100), _documentManager.CurrentDocument.Currency.DecimalPlaces,
                                      MidpointRounding.AwayFromZero) -
-                                 totalAmount / (1M + taxPercentage / 100);
+                                 taxG.TaxIncidenceAmount;
 
                     // The clone carries no stock flow, no discounts and no margin flag. The
                     // recursive call therefore takes the ordinary branch, stops there, and moves
@@ -330,9 +331,10 @@ namespace RalnoRa.Business
                     detailG.DiscountPercent = new DiscountPercentage();
                     detailG.HeaderDiscountAmount = 0;
                     detailG.Total = valProfit;
-                    // Unit price is the part divided by Quantity. A zero quantity makes decimal
-                    // division throw DivideByZeroException here.
-                    detailG.Price = new Price {NetPrice = valProfit / detail.Quantity, TaxIncludedPrice = valProfit / detail.Quantity};
+                    // Unit price is the part divided by Quantity, or 0 when Quantity is 0.
+                    detailG.Price = detail.Quantity != 0
+                        ? new Price {NetPrice = valProfit / detail.Quantity, TaxIncludedPrice = valProfit / detail.Quantity}
+                        : new Price {NetPrice = 0, TaxIncludedPrice = 0};
                     UpdateDetailTotals(detailG, false, true);
 
                     taxes.Add(taxG);
@@ -354,7 +356,7 @@ namespace RalnoRa.Business
                         totalIncome += taxNG.TaxIncidenceAmount;
                         roundValue += Math.Round(taxNG.TaxTotalAmount / (1M + taxNG.Tax / 100), _documentManager.CurrentDocument.Currency.DecimalPlaces,
                                           MidpointRounding.AwayFromZero) -
-                                      totalAmount / (1M + taxPercentage / 100);
+                                      taxNG.TaxIncidenceAmount;
 
                         var detailNG = detail.Clone(true, true, true);
                         detailNG.LastCostPrice = 0;
@@ -409,6 +411,8 @@ namespace RalnoRa.Business
                 // afterwards, so total and totalAmount are the rounded gross values.
                 CalculateTotalNetAmount(detail.Price.NetPrice, out tempDiscountAmount, out totalIncome,
                     out totalNetAmount, detail.Quantity, detail.TotalDiscountPercent);
+                totalNetAmount = Math.Round(totalIncome - totalIncome * (headerDiscountPerc / 100),
+                    _documentManager.CurrentDocument.Currency.DecimalPlaces, MidpointRounding.AwayFromZero);
 
                 total = Math.Round(totalIncome * (1M + taxPercentage / 100),
                     _documentManager.CurrentDocument.Currency.DecimalPlaces, MidpointRounding.AwayFromZero);
@@ -560,7 +564,8 @@ namespace RalnoRa.Business
                         }
                         else
                         {
-                            detail.LastCostPrice = detail.TotalNetAmount / detail.Quantity;
+                            if (detail.Quantity != 0)
+                                detail.LastCostPrice = detail.TotalNetAmount / detail.Quantity;
                             detail.AverageCostPrice =
                                   (detail.CurrentStock.AverageCostPrice * detail.CurrentStock.AvailableQuantity +
                                    detail.TotalNetAmount) /
@@ -847,7 +852,7 @@ namespace RalnoRa.Business
             catch (Exception e)
             {
                 Log.Write(e);
-                Init();
+                Init(false);
                 return false;
             }
         }
