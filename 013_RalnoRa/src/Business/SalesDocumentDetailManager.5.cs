@@ -616,6 +616,14 @@ namespace RalnoRa.Business
 
         internal void MergeDetails(SalesDocumentDetail detail, SalesDocumentDetail mergeDetail)
         {
+            // An issue with no Guid match in this line means the merge cannot be completed, so
+            // nothing is combined and the new line stays in the document without being marked Merged.
+            if (detail.ItemIssues is { Count: > 0 }
+                && detail.ItemIssues.Exists(issue => mergeDetail.ItemIssues == null || !mergeDetail.ItemIssues.Exists(x => x.Guid == issue.Guid)))
+            {
+                return;
+            }
+
             mergeDetail.Quantity += detail.Quantity;
             mergeDetail.VolumeCount += detail.VolumeCount;
             if (mergeDetail.HasComponents)
