@@ -493,7 +493,7 @@ namespace RalnoRa.Business
 
             // An item without stock control keeps returnValue true, but its components are still
             // checked below.
-            if (detail.Item.StockControl)
+            if (detail.Item.StockControl && detail.CurrentStock != null)
             {
                 returnValue = ValidateDetailStock(detail, showNotification, stockFlow, returnValue, warehouse, allowNegativeStock, showNegativeStockWarning, showRestockWarning, quantityToValidate, quantity);
             }
