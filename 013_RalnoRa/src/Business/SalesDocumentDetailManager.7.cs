@@ -70,7 +70,10 @@ namespace RalnoRa.Business
 					}
 
 					item = FindItem(itemSupplier[0].ItemId, false, false, ref attributesKey, null);
-					item.SupplierItemId = keyId;
+					if (item != null)
+					{
+						item.SupplierItemId = keyId;
+					}
 					return;
 				}
 				if (itemSupplier != null && itemSupplier.Count > 0 && GlobalVars.GlobalDictionaryItems.ContainsKey(itemSupplier[0].ItemId))
