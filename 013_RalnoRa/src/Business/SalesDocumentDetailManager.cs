@@ -112,6 +112,7 @@ namespace RalnoRa.Business
             if (fromScale) flags |= ItemDetailAdditionFlags.fromScale;
             if (resetChildDetails) flags |= ItemDetailAdditionFlags.resetChildDetails;
             if (validateStock) flags |= ItemDetailAdditionFlags.validateStock;
+            if (isBulkOperation) flags |= ItemDetailAdditionFlags.isBulkOperation;
             var response = SetItem(item, attributes, flags);
             if (response.ErrorList.Count > 0)
             {
