@@ -434,6 +434,7 @@ namespace RalnoRa.Business
                             }
 
                             details.Add(currentDetail);
+                            existentItems[currentDetail.GetUniqueKey(false, true, false)] = currentDetail;
                         }
                         else if (result == OptionRepeatItemStock.AddQuantityToNewItem)
                         {
@@ -460,6 +461,7 @@ namespace RalnoRa.Business
                             }
 
                             details.Add(currentDetail);
+                            existentItems[currentDetail.GetUniqueKey(false, true, false)] = currentDetail;
 
                         }
                         else if (result == OptionRepeatItemStock.AddQuantityToOldItem)
@@ -553,8 +555,9 @@ namespace RalnoRa.Business
 
                 RefreshAppendDetailLines(applyEntityPrices);
             }
-            catch
+            catch (Exception ex)
             {
+                errorList.Add(ex.Message);
             }
             finally
             {
