@@ -121,7 +121,7 @@ namespace RalnoRa.Business
                     voucher.UsageDate = allowedCheckDate;
 
                 var limitDate = voucher.UsageDate.AddDays(expirationDays).Date;
-                if (voucher.UsageDate > limitDate)
+                if (expirationDays > 0)
                     voucher.ExpirationDate = limitDate;
 
                 // The amount is rounded away from zero to the currency's decimal places before
