@@ -279,6 +279,8 @@ namespace RalnoRa.Business
         public bool SetHeaderDiscountAmountCompound(decimal discountAmount)
         {
             decimal grossTotalAmount = _document.GrossTotal - _document.ShipmentCostsTotal - _document.LineDiscountAmount - _document.AdvancementAmount;
+            if (grossTotalAmount == 0)
+            { return false; }
             // The added amount is capped at what the base still allows after the existing header
             // discount, so the total never passes 100%.
             if (discountAmount > (grossTotalAmount - _document.HeaderDiscountAmount))
