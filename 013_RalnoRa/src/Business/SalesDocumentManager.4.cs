@@ -244,8 +244,10 @@ namespace RalnoRa.Business
                         decimal previousTotal = taxWithTaxOver0.TaxTotalAmount;
                         decimal previousNet = taxWithTaxOver0.TaxIncidenceAmount;
                         taxWithTaxOver0.TaxTotalAmount -= totalAmountOfTaxes - _accCanApplyDiscountsTotal;
-                        taxWithTaxOver0.TaxIncidenceAmount = Math.Round(taxWithTaxOver0.TaxTotalAmount / (1 + taxWithTaxOver0.Tax / 100), _document.Currency.DecimalPlaces, MidpointRounding.AwayFromZero);
+                        taxWithTaxOver0.TaxIncidenceAmount = Math.Round(taxWithTaxOver0.TaxTotalAmount / (1 + (taxWithTaxOver0.Tax + taxWithTaxOver0.SecondaryTax) / 100), _document.Currency.DecimalPlaces, MidpointRounding.AwayFromZero);
                         taxWithTaxOver0.TaxAmount = taxWithTaxOver0.TaxTotalAmount - taxWithTaxOver0.TaxIncidenceAmount;
+                        taxWithTaxOver0.MainTaxAmount = Math.Round(taxWithTaxOver0.TaxIncidenceAmount * (taxWithTaxOver0.Tax / 100), _document.Currency.DecimalPlaces, MidpointRounding.AwayFromZero);
+                        taxWithTaxOver0.SecondaryTaxAmount = taxWithTaxOver0.TaxAmount - taxWithTaxOver0.MainTaxAmount;
 
                         taxWithTaxOver0.TotalRoundValue = previousTotal - taxWithTaxOver0.TaxTotalAmount;
                         taxWithTaxOver0.NetRoundValue = previousNet - taxWithTaxOver0.TaxIncidenceAmount;
