@@ -157,7 +157,7 @@ namespace RalnoRa.Business
                 {
                     foreach (var item in incomingDetails)
                     {
-                        if (item.OriginWarehouse != _document.OriginWarehouse.Id)
+                        if (item.OriginWarehouse != _document.OriginWarehouse?.Id)
                         {
                             if (MessageDispatcher.Show(Language.Translate("XD1775501528"), Language.Translate("XD1256705345"), MessageButton.YesNo, MessageImage.Question, MessageResult.Yes) == MessageResult.Yes)
                             {
@@ -247,6 +247,7 @@ namespace RalnoRa.Business
                             _detailManager.Init(newDetail, false, false);
                             _detailManager.UpdateDetailStock(newDetail);
                             finalList.Add(newDetail);
+                            currentItems[newDetail.GetUniqueKey(false, true, false)] = newDetail;
                         }
                         else if (repeatedItemOption == OptionRepeatItemStock.AddQuantityToNewItem)
                         {
@@ -287,6 +288,7 @@ namespace RalnoRa.Business
                             _detailManager.Init(newDetail, false, false);
                             _detailManager.UpdateDetailStock(newDetail);
                             finalList.Add(newDetail);
+                            currentItems[newDetail.GetUniqueKey(false, true, false)] = newDetail;
                         }
                         else if (repeatedItemOption == OptionRepeatItemStock.AddQuantityToOldItem)
                         {
