@@ -688,7 +688,7 @@ namespace RalnoRa.Business
 
                     if (ic.ComplementType == ComplementType.EcoTax && (this.IsSale || (this.IsPurchase && FlagSettingsManager.HasFlag(AdvancedFlags.EcoTaxesInPurchases))))
                     {
-                        if ((this.IsSale && GlobalVars.GlobalDictionaryItemEcoTax.ContainsKey(ic.ComplementKeyId) && this._document.Entity != null && this._document.Entity.ApplyEcoTaxOnSale) || GlobalVars.GlobalXConfigBE.OtherConfigurations.AllowSalesWithEcoTax)
+                        if (GlobalVars.GlobalDictionaryItemEcoTax.ContainsKey(ic.ComplementKeyId) && ((this.IsSale && this._document.Entity != null && this._document.Entity.ApplyEcoTaxOnSale) || GlobalVars.GlobalXConfigBE.OtherConfigurations.AllowSalesWithEcoTax))
                         {
                             var ecoTax = GlobalVars.GlobalDictionaryItemEcoTax[ic.ComplementKeyId].Clone();
                             var ecoTaxFormula = new ExpressionEvaluator(ecoTax.Formula);
