@@ -761,12 +761,12 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// The type applied is the value already stored in _tempDefaultType. tempType is stored
-        /// only when that call reports a change.
+        /// The type applied is tempType. It is stored in _tempDefaultType only when that call
+        /// reports a change.
         /// </summary>
         public void SetTempDefaultType(int tempType)
         {
-            if (this.SetType(_tempDefaultType))
+            if (this.SetType(tempType))
             {
                 _tempDefaultType = tempType;
             }
