@@ -564,7 +564,7 @@ namespace RalnoRa.Business
                 else
                 {
                     // Itens PLU tem um range onde só pode haver itens PLU, evitar de imprimir itens desse range e de tipo UN
-                    if (codigoItem >= 9000 && codigoItem <= 9099)
+                    if (codigoItem >= 9000 && codigoItem <= 9099 && item.ItemType != (int)ItemType.Weight)
                         continue;
                 }
 
