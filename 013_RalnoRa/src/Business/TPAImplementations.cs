@@ -286,7 +286,23 @@ namespace RalnoRa.Business
             try
             {
                 var worker = new BackgroundWorker();
-                worker.DoWork += (_, __) => doTpaWork();
+                worker.DoWork += (_, __) =>
+                {
+                    try
+                    {
+                        doTpaWork();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(ex);
+                        if (!transactionState.OperationCompleted)
+                        {
+                            transactionState.FinalMessage = ex.Message;
+                            transactionState.OperationCompleted = true;
+                        }
+                        tcs.TrySetResult(true);
+                    }
+                };
                 worker.RunWorkerAsync();
                 tcs.Task.GetAwaiter().GetResult();
             }
@@ -357,15 +373,16 @@ namespace RalnoRa.Business
             }
 
             // For a failed purchase that allows checking, the user may verify the last
-            // transaction. Either answer returns without completing, so a later final event must
-            // finish the operation.
+            // transaction. Verifying returns without completing, so a later final event must
+            // finish the operation; declining fails it.
             if (!e.Successfully && e.AskVerifyOperation && isPurchase)
             {
                 if (MessageDispatcher.Show(Language.Translate(47395, e.Message),
-                    Language.Translate(47396), MessageButton.YesNo, MessageImage.Question) != MessageResult.Yes)
+                    Language.Translate(47396), MessageButton.YesNo, MessageImage.Question) == MessageResult.Yes)
+                {
+                    tpaMachine.VerifyLastTransaction();
                     return;
-                tpaMachine.VerifyLastTransaction();
-                return;
+                }
             }
 
             // Plain failures, and any refund failure, complete the operation with the terminal
