@@ -322,6 +322,7 @@ namespace RalnoRa.Business
 
         private bool TestFtpCredentials(BackupTaskSettings settings)
         {
+            RemoteCertificateValidationCallback previousCallback = ServicePointManager.ServerCertificateValidationCallback;
             try
             {
                 string url = $"{settings.Server}:{settings.Port}/{settings.DestinationPath}";
@@ -361,6 +362,10 @@ namespace RalnoRa.Business
             {
                 return false;
             }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = previousCallback;
+            }
         }
 
         private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
@@ -372,7 +377,7 @@ namespace RalnoRa.Business
 
             if (chain != null && chain.ChainStatus.Length == 1 && chain.ChainStatus[0].Status == X509ChainStatusFlags.UntrustedRoot)
             {
-                return true;
+                return false;
             }
 
             return false;
