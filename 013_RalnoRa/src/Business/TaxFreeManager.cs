@@ -777,7 +777,7 @@ namespace RalnoRa.Business
             // Eligible lines are taken again from the document by group classification and item
             // type, so the surety line is excluded. The general classification is not consulted
             // here.
-            var eligibleProducts = document.Details.Where(x => (x.ItemGroup.TaxFreeClassification != TaxFreeClassification.NotElegible) && x.Item.ItemType != TypeOfItem.Other).ToList();
+            var eligibleProducts = document.Details.Where(x => x.ItemGroup != null && (x.ItemGroup.TaxFreeClassification != TaxFreeClassification.NotElegible) && x.Item.ItemType != TypeOfItem.Other).ToList();
 
             #region "Product List"
             foreach (var detail in eligibleProducts)
