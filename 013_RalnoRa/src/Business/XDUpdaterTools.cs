@@ -113,6 +113,7 @@ namespace RalnoRa.Business
         {
             foreach (var downloadedFile in updatedDownloaderFiles)
             {
+                string backupFileName = null;
                 if (File.Exists(downloadedFile.FileName))
                 {
                     var sameFileWithCheckSumFileName = downloadedFile.FileName + "." + packCheckSum;
@@ -121,11 +122,27 @@ namespace RalnoRa.Business
                         File.Delete(sameFileWithCheckSumFileName);
                     }
                     File.Move(downloadedFile.FileName, sameFileWithCheckSumFileName);
+                    backupFileName = sameFileWithCheckSumFileName;
                 }
 
-                using (WebClient downloadClient = new WebClient())
+                try
                 {
-                    await downloadClient.DownloadFileTaskAsync(new Uri(downloadedFile.Url), downloadedFile.FileName);
+                    using (WebClient downloadClient = new WebClient())
+                    {
+                        await downloadClient.DownloadFileTaskAsync(new Uri(downloadedFile.Url), downloadedFile.FileName);
+                    }
+                }
+                catch
+                {
+                    if (backupFileName != null)
+                    {
+                        if (File.Exists(downloadedFile.FileName))
+                        {
+                            File.Delete(downloadedFile.FileName);
+                        }
+                        File.Move(backupFileName, downloadedFile.FileName);
+                    }
+                    throw;
                 }
             }
         }
