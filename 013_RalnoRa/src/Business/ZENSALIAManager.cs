@@ -173,7 +173,7 @@ namespace RalnoRa.Business
                 _subscriptionsProvider.Save(new B2BSubscription
                 {
                     KeyId = entityKeyId,
-                    Vat = entity.Vat,
+                    Vat = entity.Vat.GetAlphaNumeric(),
                     SubscriptionState = B2BSubscriptionState.Pendding
                 }, true);
             }
@@ -554,7 +554,7 @@ namespace RalnoRa.Business
             if (subscriptions is null || subscriptions.Count == 0)
                 return entities.ToList();
 
-            return entities.Where(e => !subscriptions.Exists(s => s.Vat == e.Vat)).ToList();
+            return entities.Where(e => !subscriptions.Exists(s => s.Vat == e.Vat.GetAlphaNumeric())).ToList();
         }
 
         /// <summary>
@@ -608,7 +608,7 @@ namespace RalnoRa.Business
         /// <returns>Returns true of document conditions upholds, otherwise returns false.</returns>
         private bool IsDocumentEligibleForSending(ItemTransactionDocument document)
         {
-            int[] documentTypesToSend = _b2bConfig.DocumentMappingSettings.DocumentTypesToSend;
+            int[] documentTypesToSend = _b2bConfig?.DocumentMappingSettings?.DocumentTypesToSend;
             // Check if document type should be sent
             if (document.ExtraInfo.B2BSent || (documentTypesToSend?.Contains(document.Type) != true))
                 return false;
