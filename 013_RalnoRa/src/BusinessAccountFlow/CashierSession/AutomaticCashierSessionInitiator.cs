@@ -38,9 +38,12 @@ namespace RalnoRa.BusinessAccountFlow.CashierSession {
                 return response;
             }
 
-            // The result of saving the session is not checked; only a failed ledger save is
-            // reported. The session can therefore exist without its float entry.
-            _cashierAccountSessionProvider.Save(CreateCashierAccountSession(cashierAccount), true);
+            // A failed session save is reported and stops before the float is recorded; a failed
+            // ledger save is also reported. The session can therefore exist without its float entry.
+            if (!_cashierAccountSessionProvider.Save(CreateCashierAccountSession(cashierAccount), true)) {
+                response.AppendError(Language.Translate(46355, cashierAccount.ToString()));
+                return response;
+            }
             if (!_businessAccountLedgerProvider.Save(CreateAutomaticOpeningLedger(cashierAccount), true)) {
                 response.AppendError(Language.Translate(46355, cashierAccount.ToString()));
             }
