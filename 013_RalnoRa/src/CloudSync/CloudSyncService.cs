@@ -138,13 +138,18 @@ namespace RalnoRa.CloudSync
         }
 
         /// <summary>
-        /// Cancelling the token does not stop the timers at once; each timer disposes itself on its
-        /// next tick when it sees the cancellation.
+        /// Cancels the token and disposes both timers at once, so a later Start creates new ones;
+        /// a tick already queued sees the cancellation and returns.
         /// </summary>
         public void Stop()
         {
             if (_timerToken != null)
                 _timerToken.Cancel();
+
+            _timerAccumulatedValues?.Dispose();
+            _timerAccumulatedValues = null;
+            _timerEntities?.Dispose();
+            _timerEntities = null;
 
             if (_worker != null)
             {
@@ -325,45 +330,54 @@ namespace RalnoRa.CloudSync
                 return false;
             }
 
-            // If any step below throws, _recalculating stays true and every later call returns
-            // false.
+            // If any step below throws, _recalculating is still reset in the finally block.
             _recalculating = true;
 
-            var db = Db.CurrentDatabase.Clone();
+            try
+            {
+                var db = Db.CurrentDatabase.Clone();
 
-            var accTotalProvider = new AccumulatedTotalProvider(db);
-            var entitiesSyncProvider = new CloudEntitiesSyncProvider(db);
-            var accumulatedTotalsUpdateService = new BulkUpdateService();
-            var accumulatedTotalsUpdateManager = new AccumulatedTotalsUpdateManager();
+                var accTotalProvider = new AccumulatedTotalProvider(db);
+                var entitiesSyncProvider = new CloudEntitiesSyncProvider(db);
+                var accumulatedTotalsUpdateService = new BulkUpdateService();
+                var accumulatedTotalsUpdateManager = new AccumulatedTotalsUpdateManager();
 
-            //Years marked in sync for delete
-            await _entitiesSyncManager.Value.ClearDocumentsBetweenDates(startDate, endDate);
+                //Years marked in sync for delete
+                await _entitiesSyncManager.Value.ClearDocumentsBetweenDates(startDate, endDate);
 
-            NotifyInformation(Language.Translate(45663, startDate.ToString("d"), endDate.ToString("d")), CloudSyncServiceCategory.Recalculation);
+                NotifyInformation(Language.Translate(45663, startDate.ToString("d"), endDate.ToString("d")), CloudSyncServiceCategory.Recalculation);
 
-            entitiesSyncProvider.MarkDocumentsForSyncBetweenDates(startDate, endDate);
+                entitiesSyncProvider.MarkDocumentsForSyncBetweenDates(startDate, endDate);
 
-            NotifyInformation(Language.Translate(45664, startDate.ToString("d"), endDate.ToString("d")), CloudSyncServiceCategory.Recalculation);
+                NotifyInformation(Language.Translate(45664, startDate.ToString("d"), endDate.ToString("d")), CloudSyncServiceCategory.Recalculation);
 
-            // The bulk total update service is stopped for the duration, so it does not write
-            // totals while they are being cleared and rebuilt.
-            accumulatedTotalsUpdateService.Stop(false);
+                // The bulk total update service is stopped for the duration, so it does not write
+                // totals while they are being cleared and rebuilt.
+                accumulatedTotalsUpdateService.Stop(false);
 
-            // Order matters: cloud totals are cleared first, then local totals are forced to
-            // recalculate, then they are rebuilt for sending.
-            await _accumulatedTotalSyncManager.Value.ClearAccumulatedTotalsBetweenDates(startDate, endDate);
+                try
+                {
+                    // Order matters: cloud totals are cleared first, then local totals are forced to
+                    // recalculate, then they are rebuilt for sending.
+                    await _accumulatedTotalSyncManager.Value.ClearAccumulatedTotalsBetweenDates(startDate, endDate);
 
-            accTotalProvider.ForceRecalcBetweenDates(startDate, endDate);
+                    accTotalProvider.ForceRecalcBetweenDates(startDate, endDate);
 
-            // En este caso, como se hace un sync, no nos interesa
-            // filtrar por la hora de las compras acumuladas
-            await accumulatedTotalsUpdateManager.UpdateAllTotals(db, GetIncludeTodayFlag(GlobalVars.SpecialSettings.IncludeCurrentDateAccumulatedTotalsUpdate, db), true);
+                    // En este caso, como se hace un sync, no nos interesa
+                    // filtrar por la hora de las compras acumuladas
+                    await accumulatedTotalsUpdateManager.UpdateAllTotals(db, GetIncludeTodayFlag(GlobalVars.SpecialSettings.IncludeCurrentDateAccumulatedTotalsUpdate, db), true);
+                }
+                finally
+                {
+                    accumulatedTotalsUpdateService.Start();
+                }
 
-            accumulatedTotalsUpdateService.Start();
-
-            NotifyInformation(Language.Translate(45665, startDate.ToString("d"), endDate.ToString("d")), CloudSyncServiceCategory.Recalculation);
-
-            _recalculating = false;
+                NotifyInformation(Language.Translate(45665, startDate.ToString("d"), endDate.ToString("d")), CloudSyncServiceCategory.Recalculation);
+            }
+            finally
+            {
+                _recalculating = false;
+            }
 
             return true;
         }
@@ -467,8 +481,7 @@ namespace RalnoRa.CloudSync
                 var syncAccumulatedIntervalTime = IniFile.CloudAccSyncInterval > 0 ? IniFile.CloudAccSyncInterval : 5;
                 var syncEntitiesIntervalTime = IniFile.CloudSyncInterval > 0 ? IniFile.CloudSyncInterval : 5;
 
-                // A timer is created only if the previous one has already disposed itself; a timer
-                // still waiting for its cancelled tick is not replaced.
+                // A timer is created only if none exists; Stop disposes the previous ones.
                 if (_timerAccumulatedValues == null)
                 {
                     // First tick after 240 s, then every interval in minutes; the entities timer
@@ -526,8 +539,6 @@ namespace RalnoRa.CloudSync
 
             if (ct.IsCancellationRequested)
             {
-                _timerAccumulatedValues.Dispose();
-                _timerAccumulatedValues = null;
                 return;
             }
 
@@ -548,8 +559,6 @@ namespace RalnoRa.CloudSync
 
             if (ct.IsCancellationRequested)
             {
-                _timerEntities.Dispose();
-                _timerEntities = null;
                 return;
             }
 
