@@ -72,7 +72,9 @@ namespace RalnoRa.Cloudware
                 Parameter loc = response.Headers.FirstOrDefault(header => header.Name == "Location");
                 if (loc != null)
                 {
-                    NameValueCollection results = HttpUtility.ParseQueryString(response.ResponseUri.Query);
+                    String location = loc.Value.ToString();
+                    int queryStart = location.IndexOf('?');
+                    NameValueCollection results = HttpUtility.ParseQueryString(queryStart >= 0 ? location.Substring(queryStart + 1) : "");
                     // A single query parameter is taken to be the code. Any other count is read as
                     // an error reply with error and error_description.
                     if (results.Count == 1)
@@ -252,8 +254,9 @@ namespace RalnoRa.Cloudware
                     foreach (JToken customer in jsonObj["data"])
                     {
                         String tax_registration_number = customer["attributes"]["tax_registration_number"].ToString();
+                        JToken main_address_id = customer.SelectToken("relationships.main_address.data.id");
                         if (!dic.ContainsKey(tax_registration_number))
-                            dic.Add(tax_registration_number, new Tuple<String, String>(customer["id"].ToString(), customer["relationships"]["main_address"]["data"]["id"].ToString()));
+                            dic.Add(tax_registration_number, new Tuple<String, String>(customer["id"].ToString(), main_address_id != null ? main_address_id.ToString() : null));
                     }
                     if (dic.Count > 0)
                         return dic;
