@@ -75,7 +75,7 @@ namespace XRest
                         if (summaryColumns == null)
                         {
                             summaryColumns = new List<BasicColumn>();
-                            foreach (DataColumn column in dataTable.Columns)
+                            foreach (DataColumn column in dataTableSummary.Columns)
                             {
                                 summaryColumns.Add((BasicColumn)column);
                             }
@@ -84,7 +84,7 @@ namespace XRest
                         if (summaryColumnsFormats == null)
                         {
                             summaryColumnsFormats = new Dictionary<string, string>();
-                            foreach (DataColumn column in dataTable.Columns)
+                            foreach (DataColumn column in dataTableSummary.Columns)
                             {
                                 if (typeof(decimal).Equals(column.DataType))
                                     summaryColumnsFormats[column.ColumnName] = "2";
@@ -103,11 +103,12 @@ namespace XRest
                         XCPrinter printerX = new XCPrinter(GlobalVars.GlobalListPrintersREPORTS[i].TerminalId, GlobalVars.GlobalListPrintersREPORTS[i].PrinterId,
                            GlobalVars.GlobalListPrintersREPORTS[i].PrinterDriver, GlobalVars.GlobalListPrintersREPORTS[i].PrinterDriverId, GlobalVars.GlobalListPrintersREPORTS[i].PrinterPort, documentName);
 
-                        // A port starting with "XCOM" (case-insensitive) ends the whole method at
-                        // that point, not just this printer's turn.
+                        // A port starting with "XCOM" (case-insensitive) skips only this printer's
+                        // turn; the remaining printers still print.
                         if (printerX.PrinterPort.Trim() != "" && printerX.PrinterPort.ToUpper().StartsWith("XCOM"))
                         {
-                            return;
+                            printerX.Dispose();
+                            continue;
                         }
 
                         printerX.PrintingVars.Add(new PrinterVars("APPNAME", Constant.ApplicationName));
