@@ -188,15 +188,15 @@ namespace RalnoRa.Data
                 if (dt.Rows.Count > 0)
                 {
                     Entities.AppointmentBE entity = null;
-                    // Only the first row builds the entity. Every later row, even one from another
-                    // appointment with the same guid, only adds its ResourceIds.
+                    // Only the first row builds the entity. Every later row of that same appointment
+                    // only adds its ResourceIds; rows of other appointments with the same guid are skipped.
                     foreach (DataRow r in dt.Rows)
                     {
                         try
                         {
                             if (entity != null)
                             {
-                                if (!r.IsNull("ResourceIds"))
+                                if (!r.IsNull("ResourceIds") && !r.IsNull("Id") && Convert.ToInt32(r["Id"].ToString()) == entity.Id)
                                 {
                                     if (entity.ResourceIds != null)
                                     {
@@ -595,7 +595,7 @@ namespace RalnoRa.Data
 
                 var obj = _currentDb.GetDataRow(sqlCmd, pars);
 
-                return obj != null ? false : true;
+                return obj != null ? true : false;
             }
             catch (Exception ex)
             {
