@@ -3,8 +3,8 @@ using System.Diagnostics;
 
 namespace RalnoRa.Data {
     /// <summary>
-    /// If contextCall throws, DisposeWithHint is skipped and the pooled context stays registered
-    /// under its hint.
+    /// If contextCall throws, DisposeWithHint still runs and the pooled context is removed
+    /// from its hint.
     /// </summary>
     public static class DbWrapper {
         public static T WrapWithContext<T>(Func<T> contextCall) {
@@ -17,10 +17,12 @@ namespace RalnoRa.Data {
             // make sure we have a dbContext
             DbContexts.AddToPoolWithHint(hint, Db.CurrentDatabase.Clone().GetUnderlyingConnection());
             // execute function
-            var returnObj = contextCall();
-            // dispose
-            DbContexts.DisposeWithHint(hint);
-            return returnObj;
+            try {
+                return contextCall();
+            } finally {
+                // dispose
+                DbContexts.DisposeWithHint(hint);
+            }
         }
         public static void WrapWithContext(Action contextCall) {
             var method = new StackTrace(false).GetFrame(1).GetMethod();
@@ -28,9 +30,12 @@ namespace RalnoRa.Data {
             // make sure we have a dbContext
             DbContexts.AddToPoolWithHint(hint, Db.CurrentDatabase.Clone().GetUnderlyingConnection());
             // execute function
-            contextCall();
-            // dispose
-            DbContexts.DisposeWithHint(hint);
+            try {
+                contextCall();
+            } finally {
+                // dispose
+                DbContexts.DisposeWithHint(hint);
+            }
         }
         /// <summary>
         /// If contextCall throws, no new transaction is started afterwards.
