@@ -39,9 +39,8 @@ namespace RalnoRa.Data
         public InvoicePaymentDetailsBE Get(int invoicePaymentDetailId)
         {
             // IsChange is cast to int through DbUtil so the flag reads the same way on each
-            // database type. Id is not selected here, so the returned entity gets the fallback Id
-            // of 0 from GetFromDataRow.
-            var query = @"Select InvoiceNumber, SerieId, DocumentTypeId, CurrencyId, CurrencyRate, PaymentTypeId, Total, PaymentMechanism, " + DbUtil.CastToInt(_currentDb.DbType, "IsChange", 0) + @" as IsChange, TipValue, ChildGuid, IsCheckingAccount From InvoicePaymentDetails Where Id = @p_id;";
+            // database type. Id is selected too, so the returned entity carries its real Id.
+            var query = @"Select Id, InvoiceNumber, SerieId, DocumentTypeId, CurrencyId, CurrencyRate, PaymentTypeId, Total, PaymentMechanism, " + DbUtil.CastToInt(_currentDb.DbType, "IsChange", 0) + @" as IsChange, TipValue, ChildGuid, IsCheckingAccount From InvoicePaymentDetails Where Id = @p_id;";
             try
             {
                 var pId = _currentDb.CreateParameter("@p_id", invoicePaymentDetailId);
