@@ -535,9 +535,9 @@ namespace RalnoRa.Data
 
                     so.StockBehaviour = (StockBehaviour)docType.StockBehaviour;
                     so.Quantity = Math.Abs(detail.Quantity);
-                    // The origin leg is stamped with the current time, while the destination leg
-                    // below uses the line's tax point date.
-                    so.OperationDate = DateTime.Now;
+                    // The origin leg, like the destination leg below, uses the line's tax point
+                    // date.
+                    so.OperationDate = detail.TaxPointDate;
 
                     so.DetailGuid = detail.Guid;
                     so.DocumentGuid = CurrentTransactionGuid;
