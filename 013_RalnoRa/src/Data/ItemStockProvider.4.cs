@@ -368,7 +368,7 @@ namespace RalnoRa.Data
                                     DocumentsBodys db on ic.ItemKeyId = db.ItemKeyId
 						        inner join 
                                     XConfigDocumentsTypes on db.DocumentTypeId = XConfigDocumentsTypes.Id
-                                " + (afterInventory ? "LEFT JOIN LastInventory ON ic.CompositionKeyId = LastInventory.ItemKeyID AND db.originWarehouse = LastInventory.WarehouseId" : string.Empty) + @"
+                                " + (afterInventory ? "LEFT JOIN (SELECT ItemKeyId, WarehouseId, MIN(TaxPointDate) AS TaxPointDate FROM LastInventory GROUP BY ItemKeyId, WarehouseId) AS LastInventory ON ic.CompositionKeyId = LastInventory.ItemKeyID AND db.originWarehouse = LastInventory.WarehouseId" : string.Empty) + @"
 						        left join 
                                     DocumentsReferences on db.Guid = documentsreferences.DestinationBodyGuid AND documentsreferences.RelationType = 2
 						where
