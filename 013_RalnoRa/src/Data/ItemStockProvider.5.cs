@@ -416,9 +416,8 @@ namespace RalnoRa.Data
 
                             // For document types with StockFlow 3, only the ingoing movement
                             // writes the line's prices; other movements of such lines are left
-                            // out. documentTypeInfo is read here without the null check used
-                            // above.
-                            if (!(documentTypeInfo.StockFlow == 3 && stock.StockFlow != StockFlow.ingoing))
+                            // out. Lines with no known document type are written.
+                            if (!(documentTypeInfo != null && documentTypeInfo.StockFlow == 3 && stock.StockFlow != StockFlow.ingoing))
                             {
                                 if (updateAveragePrice)
                                 {
