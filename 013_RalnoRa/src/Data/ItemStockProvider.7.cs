@@ -232,7 +232,7 @@ namespace RalnoRa.Data
 
                 // With nothing to replay, the totals already rebuilt by the commands above are
                 // final.
-                if (dtq.Rows.Count == 0)
+                if (dtq.Rows.Count == 0 && string.IsNullOrEmpty(itemKeyId))
                 {
                     return;
                 }
@@ -426,7 +426,7 @@ namespace RalnoRa.Data
                                         else if (current.AvailableQuantity + so.Quantity > 0)
                                         {
                                             if (discount == 100) {
-                                                newCACP = ((current.AvailableQuantity * 0) + (so.LastCostPrice * so.Quantity)) /
+                                                newCACP = ((current.AvailableQuantity * newCACP) + (so.LastCostPrice * 0)) /
                                                           (current.AvailableQuantity + so.Quantity);
                                             }
                                             else {
