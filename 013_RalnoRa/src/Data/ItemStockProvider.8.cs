@@ -146,29 +146,29 @@ namespace RalnoRa.Data
                     update itemstock	
 							SET 
 							    AvailableQuantity = ifnull((select 
-							    	case when ISO.StockFlow = 1 THEN ISO.Quantity else
-							    	case when ISO.stockFlow = 2 THEN -1 * ISO.Quantity else 0.00 END END 
-							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate),0),
+							    	sum(case when ISO.StockFlow = 1 THEN ISO.Quantity else
+							    	case when ISO.stockFlow = 2 THEN -1 * ISO.Quantity else 0.00 END END) 
+							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate and ISO.ItemKeyId = itemstock.ItemKeyId and ISO.WarehouseId = itemstock.WarehouseId),0),
 							    CustomerOrderQuantity = ifnull((select 
-							    	case when ISO.StockFlow = 1 THEN ISO.CustomerOrderQuantity else
-							    	case when ISO.stockFlow = 2 THEN -1 * ISO.CustomerOrderQuantity else 0.00 END END 
-							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate),0),
+							    	sum(case when ISO.StockFlow = 1 THEN ISO.CustomerOrderQuantity else
+							    	case when ISO.stockFlow = 2 THEN -1 * ISO.CustomerOrderQuantity else 0.00 END END) 
+							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate and ISO.ItemKeyId = itemstock.ItemKeyId and ISO.WarehouseId = itemstock.WarehouseId),0),
 							    CustomerConsignmentQuantity = ifnull((select 
-							    	case when ISO.StockFlow = 1 THEN ISO.CustomerConsignmentQuantity else
-							    	case when ISO.stockFlow = 2 THEN -1 * ISO.CustomerConsignmentQuantity else 0.00 END END 
-							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate),0), 
+							    	sum(case when ISO.StockFlow = 1 THEN ISO.CustomerConsignmentQuantity else
+							    	case when ISO.stockFlow = 2 THEN -1 * ISO.CustomerConsignmentQuantity else 0.00 END END) 
+							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate and ISO.ItemKeyId = itemstock.ItemKeyId and ISO.WarehouseId = itemstock.WarehouseId),0), 
 							    SupplierOrderQuantity = ifnull((select 
-							    	case when ISO.StockFlow = 1 THEN ISO.SupplierOrderQuantity else
-							    	case when ISO.stockFlow = 2 THEN -1 * ISO.SupplierOrderQuantity else 0.00 END END 
-							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate),0), 
+							    	sum(case when ISO.StockFlow = 1 THEN ISO.SupplierOrderQuantity else
+							    	case when ISO.stockFlow = 2 THEN -1 * ISO.SupplierOrderQuantity else 0.00 END END) 
+							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate and ISO.ItemKeyId = itemstock.ItemKeyId and ISO.WarehouseId = itemstock.WarehouseId),0), 
 							    SupplierConsignmentQuantity = ifnull((select 
-							    	case when ISO.StockFlow = 1 THEN ISO.SupplierConsignmentQuantity else
-							    	case when ISO.stockFlow = 2 THEN -1 * ISO.SupplierConsignmentQuantity else 0.00 END END 
-							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate),0),
-							    LastEntrance = (select max(TaxPointDate) from itemstockorders where StockFlow = 1 and TaxPointDate < @p_taxpointdate),
-							    LastExit = (select max(TaxPointDate) from itemstockorders where StockFlow =2 and TaxPointDate < @p_taxpointdate),
-							    LastCostPrice = ifnull((select lastcostprice from documentsbodys inner join itemstockorders on documentsbodys.guid = itemstockorders.detailguid where itemstockorders.detailguid = documentsbodys.guid and itemstockorders.TaxPointDate < @p_taxpointdate),0),
-							    AverageCostPrice = ifnull((select averagecostprice from documentsbodys inner join itemstockorders on documentsbodys.guid = itemstockorders.detailguid where itemstockorders.detailguid = documentsbodys.guid and itemstockorders.TaxPointDate < @p_taxpointdate),0)";
+							    	sum(case when ISO.StockFlow = 1 THEN ISO.SupplierConsignmentQuantity else
+							    	case when ISO.stockFlow = 2 THEN -1 * ISO.SupplierConsignmentQuantity else 0.00 END END) 
+							    	from itemstockorders as ISO Inner Join documentsbodys AS DB On ISO.DetailGuid=DB.Guid where ISO.TaxPointDate < @p_taxpointdate and ISO.ItemKeyId = itemstock.ItemKeyId and ISO.WarehouseId = itemstock.WarehouseId),0),
+							    LastEntrance = (select max(TaxPointDate) from itemstockorders where StockFlow = 1 and TaxPointDate < @p_taxpointdate and itemstockorders.ItemKeyId = itemstock.ItemKeyId and itemstockorders.WarehouseId = itemstock.WarehouseId),
+							    LastExit = (select max(TaxPointDate) from itemstockorders where StockFlow =2 and TaxPointDate < @p_taxpointdate and itemstockorders.ItemKeyId = itemstock.ItemKeyId and itemstockorders.WarehouseId = itemstock.WarehouseId),
+							    LastCostPrice = ifnull((select lastcostprice from documentsbodys inner join itemstockorders on documentsbodys.guid = itemstockorders.detailguid where itemstockorders.detailguid = documentsbodys.guid and itemstockorders.TaxPointDate < @p_taxpointdate and itemstockorders.ItemKeyId = itemstock.ItemKeyId and itemstockorders.WarehouseId = itemstock.WarehouseId order by itemstockorders.TaxPointDate desc, documentsbodys.CloseDate desc, documentsbodys.Id desc limit 1),0),
+							    AverageCostPrice = ifnull((select averagecostprice from documentsbodys inner join itemstockorders on documentsbodys.guid = itemstockorders.detailguid where itemstockorders.detailguid = documentsbodys.guid and itemstockorders.TaxPointDate < @p_taxpointdate and itemstockorders.ItemKeyId = itemstock.ItemKeyId and itemstockorders.WarehouseId = itemstock.WarehouseId order by itemstockorders.TaxPointDate desc, documentsbodys.CloseDate desc, documentsbodys.Id desc limit 1),0)";
 			
 			//Query para restruturar o stock a partir da data escolhida e que passa posteriormente para cada um dos artigos
 			var query3 = @"
