@@ -93,11 +93,11 @@ namespace RalnoRa.Data {
 										items.StockControl = 1 and
 										od.TaxPointDate <= cast('" + endDate.ToString("yyyy-MM-dd") + @"  23:59:59' as datetime) ";
 
-            // Any nonzero warehouseId narrows only the movement branch, and it uses the terminal's
-            // default warehouse, not the value passed in. The zero-quantity branch below is never
+            // Any nonzero warehouseId narrows only the movement branch to the warehouse passed in.
+            // The zero-quantity branch below is never
             // filtered by warehouse.
             if (warehouseId != 0) {
-                text += @" and warehouseid = " + IniFile.TerminalConfiguration.DefaultWarehouseId.ToString();
+                text += @" and warehouseid = " + warehouseId.ToString();
             }
             // Items with no movements still appear once, with quantity 0, because this
             // zero-quantity branch is grouped together with the movement rows by item.
@@ -194,9 +194,9 @@ namespace RalnoRa.Data {
                     while (dataReader.Read()) {
                         DocumentBodyBE documentBodyBE = new DocumentBodyBE {
                             CreationDate = dataReader.GetDateTime(dataReader.GetOrdinal("CreationDate")),
-                            DocumentTypeShortDescriptionHolder = dataReader.GetString(dataReader.GetOrdinal("KeyId")),
-                            SerieId = dataReader.GetInt32(dataReader.GetOrdinal("SerieId")),
-                            Number = dataReader.GetInt32(dataReader.GetOrdinal("Number")),
+                            DocumentTypeShortDescriptionHolder = dataReader.IsDBNull(dataReader.GetOrdinal("KeyId")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("KeyId")),
+                            SerieId = dataReader.IsDBNull(dataReader.GetOrdinal("SerieId")) ? 0 : dataReader.GetInt32(dataReader.GetOrdinal("SerieId")),
+                            Number = dataReader.IsDBNull(dataReader.GetOrdinal("Number")) ? 0 : dataReader.GetInt32(dataReader.GetOrdinal("Number")),
                             Quantity = dataReader.GetDecimal(dataReader.GetOrdinal("Quantity"))
                         };
                         documentBodyBE.DocumentTypeShortDescriptionHolder += " " + documentBodyBE.SerieId.ToString() + "/" + documentBodyBE.Number.ToString();
