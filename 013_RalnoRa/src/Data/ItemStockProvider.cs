@@ -640,12 +640,15 @@ namespace RalnoRa.Data
                     objeto.AvailableQuantity = StringUtils.StringToDecimal(row[2]);
 
                     uniqueKey = objeto.GetUniqueKey(false);
-                    // Several document lines can produce the same item and attribute key. Only the
-                    // first row for a key is kept, and later rows with that key are not added to
-                    // it.
+                    // Several document lines can produce the same item and attribute key. The
+                    // quantities of later rows with that key are added to the first row.
                     if (!resultado.ContainsKey(uniqueKey))
                     {
                         resultado.Add(uniqueKey, objeto);
+                    }
+                    else
+                    {
+                        resultado[uniqueKey].AvailableQuantity += objeto.AvailableQuantity;
                     }
 
                 }
@@ -691,12 +694,12 @@ namespace RalnoRa.Data
                                 AND itemstockorders.WarehouseId = DocumentsBodys.OriginWarehouse
                             WHERE
                                 itemstockorders.TaxPointDate < documentsbodys.TaxPointdate AND DocumentsBodys.DocumentGuid = @p_guid
-                            GROUP BY ItemKeyId, Attributecode) AS iso
+                            GROUP BY ItemKeyId, WarehouseId, Attributecode) AS iso
                                 INNER JOIN
                             ItemStock ON iso.ItemKeyId = ItemStock.ItemKeyId
                                 AND iso.WarehouseId = ItemStock.WarehouseId
                                 AND IFNULL(iso.AttributeCode, '') = ItemStock.AttributeCode
-                        GROUP BY iso.ItemKeyId, iso.AttributeCode;"
+                        GROUP BY iso.ItemKeyId, iso.WarehouseId, iso.AttributeCode;"
                         :
                         @"SELECT 
                             ItemStock.* 
