@@ -341,6 +341,7 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
+                        FreeUpdateControl();
                         throw new Exception(Language.Translate(39231));
                     }
 
@@ -356,6 +357,7 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
+                        FreeUpdateControl();
                         throw new Exception(Language.Translate(39232));
                     }
 
@@ -373,6 +375,7 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
+                        FreeUpdateControl();
                         throw new Exception(Language.Translate(39233));
                     }
                     IniFile.DbCommandTimeout = commandTimeOut;
@@ -701,6 +704,7 @@ namespace RalnoRa.Data
             }
             catch (CountersNotSignedException)
             {
+                FreeUpdateControl();
                 throw;
             }
             catch (MySqlServerInvalidVersionException)
