@@ -188,8 +188,8 @@ namespace RalnoRa.Data.Providers
     }
 
     /// <summary>
-    /// ExternalDocumentGuid, ExternalDocumentIdentifier and EntityKeyId are written but not read
-    /// back here, so entities loaded through this provider leave them at their defaults.
+    /// All stored columns are read back here, so entities loaded through this provider can be saved
+    /// again without losing values.
     /// </summary>
     private B2BDocumentOperationHistory GetFromDataRow(DataRow dr)
     {
@@ -203,6 +203,9 @@ namespace RalnoRa.Data.Providers
         StatusId = (B2BDocumentOperationStatus)dr.GetValueOrFallback<int>("StatusId"),
         UserId = dr.GetValueOrFallback<int>("UserId"),
         TerminalId = dr.GetValueOrFallback<int>("TerminalId"),
+        ExternalDocumentGuid = dr.GetValueOrFallback<string>("ExternalDocumentGuid"),
+        ExternalDocumentIdentifier = dr.GetValueOrFallback<string>("ExternalDocumentIdentifier"),
+        EntityKeyId = dr.GetValueOrFallback<string>("EntityKeyId"),
       };
       return history;
     }
