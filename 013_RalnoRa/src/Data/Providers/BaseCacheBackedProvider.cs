@@ -97,9 +97,9 @@ namespace  RalnoRa.Data.Providers
 
         public bool Save(T entity, bool isNew)
         {
-            // When the base save reports failure, the method still returns true, and the cache and
+            // When the base save reports failure, the method returns false, and the cache and
             // listeners are left untouched.
-            if (!base.Save(entity, isNew)) return true;
+            if (!base.Save(entity, isNew)) return false;
             
             UpdateLocalCache(CacheAction.Save, entity);
             if (isNew) DataOperationsManager.OnCreate(entity);
@@ -130,8 +130,8 @@ namespace  RalnoRa.Data.Providers
 
         public void LoadOrCreateLocalCache(bool loadFromDataBase = false)
         {
-            // Keeps any entries already in memory. A second load therefore adds on top of them,
-            // and Add throws if a key is already there.
+            // Keeps any entries already in memory when loading from the file, where Add throws if
+            // a key is already there. A database load replaces them.
             MemoryCache ??= [];
             if (!Directory.Exists(CacheLocation))
                 Directory.CreateDirectory(CacheLocation);
@@ -157,6 +157,7 @@ namespace  RalnoRa.Data.Providers
             if (loadFromDataBase)
             {
                 var values = base.GetAll();
+                MemoryCache.Clear();
                 foreach (var value in values)
                     MemoryCache.Add(GetIdValue(value), value);
 
@@ -309,8 +310,7 @@ namespace  RalnoRa.Data.Providers
 
         void InMemoryOperationProvider.ReloadList()
         {
-            // Passing true forces a database read, but entries already in memory are kept, so
-            // duplicate keys make Add throw.
+            // Passing true forces a database read, which replaces the entries already in memory.
             LoadOrCreateLocalCache(true);
         }
 
