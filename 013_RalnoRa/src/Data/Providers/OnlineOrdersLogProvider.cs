@@ -36,8 +36,7 @@ namespace RalnoRa.Data.Providers
         /// </summary>
         public void Save(OnlineOrdersLog item)
         {
-            // Failures are logged and swallowed, so callers get no signal that the row was not
-            // written.
+            // Failures are logged and rethrown, so callers know when the row was not written.
             try
             {
                 // Upsert keyed on the table's unique key (presumably OrderId plus
@@ -70,6 +69,7 @@ namespace RalnoRa.Data.Providers
             catch (Exception ex)
             {
                 Log.Write(ex);
+                throw;
             }
         }
 
