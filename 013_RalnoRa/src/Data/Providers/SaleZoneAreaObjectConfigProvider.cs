@@ -218,9 +218,9 @@ namespace RalnoRa.Data.Providers
                         = new RalnoRa.Entities.SaleZoneAreaObjectConfigBE();
 
                     saleZoneAreaObjectConfig.Id = Convert.ToInt32(dtSaleZoneAreaObjectConfig.Rows[i]["id"].ToString());
-                    // Unlike Get, this loop has no IsNull checks. Every column is converted as it
-                    // comes, so a null in any row is left to DbUtil.GetBoolean or Convert to
-                    // handle. One failing row discards the whole list.
+                    // Unlike Get, this loop checks only the printer ids for null. Every other column
+                    // is converted as it comes, so a null there is left to DbUtil.GetBoolean or
+                    // Convert to handle. One failing row discards the whole list.
                     saleZoneAreaObjectConfig.XPrinter1 = DbUtil.GetBoolean(dtSaleZoneAreaObjectConfig.Rows[i]["XPrinter1"]);
                     saleZoneAreaObjectConfig.XPrinter2 = DbUtil.GetBoolean(dtSaleZoneAreaObjectConfig.Rows[i]["XPrinter2"]);
                     saleZoneAreaObjectConfig.XPrinter3 = DbUtil.GetBoolean(dtSaleZoneAreaObjectConfig.Rows[i]["XPrinter3"]);
@@ -243,10 +243,12 @@ namespace RalnoRa.Data.Providers
                     saleZoneAreaObjectConfig.XPrinter20 = DbUtil.GetBoolean(dtSaleZoneAreaObjectConfig.Rows[i]["XPrinter20"]);
                     // The column is named "ScontaPrinterId" here but "SContaPrinterId" in Get.
                     // DataRow lookup by name falls back to a case-insensitive match, so both
-                    // resolve to the same column. A null value becomes an empty string, and
-                    // Convert.ToInt32 then throws, which sends the whole call to the catch.
-                    saleZoneAreaObjectConfig.SContaPrinterId = Convert.ToInt32(dtSaleZoneAreaObjectConfig.Rows[i]["ScontaPrinterId"].ToString());
-                    saleZoneAreaObjectConfig.FContaPrinterId = Convert.ToInt32(dtSaleZoneAreaObjectConfig.Rows[i]["FcontaPrinterId"].ToString());
+                    // resolve to the same column. A null value is skipped, leaving the entity's
+                    // default in place, as in Get.
+                    if (!dtSaleZoneAreaObjectConfig.Rows[i].IsNull("ScontaPrinterId"))
+                        saleZoneAreaObjectConfig.SContaPrinterId = Convert.ToInt32(dtSaleZoneAreaObjectConfig.Rows[i]["ScontaPrinterId"].ToString());
+                    if (!dtSaleZoneAreaObjectConfig.Rows[i].IsNull("FcontaPrinterId"))
+                        saleZoneAreaObjectConfig.FContaPrinterId = Convert.ToInt32(dtSaleZoneAreaObjectConfig.Rows[i]["FcontaPrinterId"].ToString());
 
                     saleZoneAreaObjectConfigList.Add(saleZoneAreaObjectConfig);
                 }
