@@ -239,7 +239,6 @@ namespace RalnoRa.Data.Providers
                 StartTime = @p_StartTime,
                 EndDate = @p_EndDate,
                 Settings = @p_Settings,
-                EmailToNotify = @p_EmailToNotify,
                 Frequency = @p_Frequency,
                 DaysOfWeek = @p_DaysOfWeek,
                 DaysOfMonth = @p_DaysOfMonth,
