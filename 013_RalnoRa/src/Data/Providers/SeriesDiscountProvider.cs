@@ -476,8 +476,9 @@ namespace RalnoRa.Data.Providers
             catch (Exception ex)
             {
                 Log.Write(ex);
-                // Any error is logged and reported as "not in use".
-                return false;
+                // Any error is logged and reported as "in use", so the series is never reported as
+                // unused by mistake.
+                return true;
             }
         }
 
