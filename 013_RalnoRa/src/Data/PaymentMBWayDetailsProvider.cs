@@ -66,6 +66,12 @@ namespace RalnoRa.Data
             return _currentDb.ExecuteCommand(sql, parameters) > 0;
         }
 
+        public bool Delete(PaymentMBWayDetail detail)
+        {
+            _currentDb.ExecuteCommand("DELETE FROM MbwayPaymentDetails WHERE Guid = @p_guid;", _currentDb.CreateParameter("@p_guid", detail.Guid.ToString()));
+            return true;
+        }
+
         private static PaymentMBWayDetail FromRow(DataRow row)
         {
             if (row == null)

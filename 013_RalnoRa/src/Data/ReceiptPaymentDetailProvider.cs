@@ -238,13 +238,19 @@ namespace RalnoRa.Data
 
                 _currentDb.ExecuteCommand(commandDelete, param);
 
-                // Only the bank detail is removed along with the row. Voucher, TPA and MB Way
-                // details are left untouched here.
+                // The bank, voucher and MB Way details are removed along with the row. A TPA
+                // detail is left untouched here.
                 if(receiptPaymentDetail.PaymentBankDetail != null)
                 {
                     PaymentBankDetailsProvider paymentBankDetailsProvider = new PaymentBankDetailsProvider(_currentDb);
                     paymentBankDetailsProvider.Delete(receiptPaymentDetail.PaymentBankDetail);
                 }
+
+                if (receiptPaymentDetail.VoucherPaymentDetail != null)
+                    (new VoucherPaymentDetailProvider(_currentDb)).Delete(receiptPaymentDetail.VoucherPaymentDetail);
+
+                if (receiptPaymentDetail.PaymentMBWayDetail != null)
+                    (new PaymentMBWayDetailsProvider(_currentDb)).Delete(receiptPaymentDetail.PaymentMBWayDetail);
 
                 return true;
             }
@@ -357,8 +363,8 @@ namespace RalnoRa.Data
         /// </summary>
         private bool Update(ReceiptPaymentDetailBE receiptPaymentDetail)
         {
-            // An update is a delete followed by a fresh insert. The row and any attached bank
-            // detail are removed, then the row and every child detail with a non-empty Guid are
+            // An update is a delete followed by a fresh insert. The row and any attached bank,
+            // voucher or MB Way detail are removed, then the row and every child detail with a non-empty Guid are
             // written again as new. Id is not in the insert column list, so Insert never writes
             // it. Save runs only if Delete returned true, and Delete otherwise throws.
             return Delete(receiptPaymentDetail) && Save(receiptPaymentDetail, true);
