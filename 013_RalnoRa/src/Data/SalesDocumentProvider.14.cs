@@ -70,6 +70,10 @@ namespace RalnoRa.Data
 
                 List<SalesDocumentDetail> stockOrderDetails = new List<SalesDocumentDetail>();
 
+                List<StockOperation> stocksToDelete = new List<StockOperation>();
+                List<ItemBatchStockOrders> batchOrdersToDelete = new List<ItemBatchStockOrders>();
+                List<ItemIssueStockOrders> issueOrdersToDelete = new List<ItemIssueStockOrders>();
+
                 // Transfer and InExWr documents generate no orders here, so stocks and the batch
                 // and issue lists stay empty for them. Transfers are reversed inside the
                 // transaction from the orders stored under the document guid.
@@ -105,15 +109,15 @@ namespace RalnoRa.Data
                     
                     // The same linked details are generated twice with opposite third arguments.
                     // The first set is kept and applied after the bodies are moved. The second set
-                    // is deleted at once, before StartTransaction.
+                    // is deleted at the start of the transaction.
                     stocks.AddRange(itemStockProvider.GenerateStockOrders(salesDocument.Guid, stockDetailsTarget, false, salesDocument.TypeEntity, true));
-                    itemStockProvider.DeleteStockOrders(itemStockProvider.GenerateStockOrders(salesDocument.Guid, stockDetailsTarget, true, salesDocument.TypeEntity, true));
+                    stocksToDelete.AddRange(itemStockProvider.GenerateStockOrders(salesDocument.Guid, stockDetailsTarget, true, salesDocument.TypeEntity, true));
 
                     itemBatchStockOrders.AddRange(itemBatchStockOrdersProvider.GenerateBatchOrders(stockDetailsTarget, salesDocument.TypeEntity, false, true));
-                    itemBatchStockOrdersProvider.DeleteStockOrders(itemBatchStockOrdersProvider.GenerateBatchOrders(stockDetailsTarget, salesDocument.TypeEntity, true, true));
+                    batchOrdersToDelete.AddRange(itemBatchStockOrdersProvider.GenerateBatchOrders(stockDetailsTarget, salesDocument.TypeEntity, true, true));
 
                     itemItemIssueOrders.AddRange(itemIssueStockOrdersProvider.GenerateItemIssueOrders(stockDetailsTarget, salesDocument.TypeEntity, false, true));
-                    itemIssueStockOrdersProvider.DeleteStockOrders(itemIssueStockOrdersProvider.GenerateItemIssueOrders(stockDetailsTarget, salesDocument.TypeEntity, true, true));
+                    issueOrdersToDelete.AddRange(itemIssueStockOrdersProvider.GenerateItemIssueOrders(stockDetailsTarget, salesDocument.TypeEntity, true, true));
 
                     // Orders for this document's own details are added after the linked ones.
                     List<StockOperation> shipmentCostsDistributions = itemStockProvider.GenerateStockOrders(salesDocument.Guid, stockOrderDetails, true, salesDocument.TypeEntity, true);
@@ -137,6 +141,10 @@ namespace RalnoRa.Data
 
                 try
                 {
+                    if (stocksToDelete.Count > 0) { itemStockProvider.DeleteStockOrders(stocksToDelete); }
+                    if (batchOrdersToDelete.Count > 0) { itemBatchStockOrdersProvider.DeleteStockOrders(batchOrdersToDelete); }
+                    if (issueOrdersToDelete.Count > 0) { itemIssueStockOrdersProvider.DeleteStockOrders(issueOrdersToDelete); }
+
                     documentHeader.StatusReason = salesDocument.StatusReason;
                     documentHeader.Deleted = true;
                     documentHeader.CloseDate = DateTime.Now;
