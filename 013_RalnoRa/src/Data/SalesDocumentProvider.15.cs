@@ -215,7 +215,7 @@ namespace RalnoRa.Data
                     // therefore the sum of the new TotalIncome and TotalTaxes. Example: Quantity
                     // 2, RetailPrice 12.30, taxes 23, Discount 10 give TotalIncome 20 - 2.00 = 18,
                     // TotalTaxes 4.60 - 0.46 = 4.14 and Total 22.14.
-                    sql = @"UPDATE   DocumentsBodys SET   TotalIncome = (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue)/ 100)),   TotalIncome = TotalIncome - round((TotalIncome * (cast(discount as decimal(18,6))) / 100),2),   TotalTaxes = (Quantity * RetailPrice) - (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue)/ 100)),   TotalTaxes = TotalTaxes - (TotalTaxes * (cast(Discount as decimal(18,6)) / 100)),   TotalDiscounts = (Quantity * RetailPrice) * (cast(discount as decimal(18,6)) / 100),   TotalDiscounts = ((Quantity * RetailPrice) - TotalDiscounts) * (ifnull(DiscountValue,0) / 100),   Total = TotalIncome + TotalTaxes ";
+                    sql = @"UPDATE   DocumentsBodys SET   TotalIncome = (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue)/ 100)),   TotalIncome = TotalIncome - round((TotalIncome * (cast(discount as decimal(18,6))) / 100),2),   TotalTaxes = (Quantity * RetailPrice) - (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue)/ 100)),   TotalTaxes = TotalTaxes - (TotalTaxes * (cast(Discount as decimal(18,6)) / 100)),   TotalDiscounts = (Quantity * RetailPrice) * (cast(discount as decimal(18,6)) / 100),   TotalDiscounts = TotalDiscounts + ((Quantity * RetailPrice) - TotalDiscounts) * (ifnull(DiscountValue,0) / 100),   Total = TotalIncome + TotalTaxes ";
 
                     whereClause = "WHERE ";
                     if (documentTypeId > 0)
