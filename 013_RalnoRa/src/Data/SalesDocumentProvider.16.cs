@@ -47,9 +47,12 @@ namespace RalnoRa.Data
             {
                 string command = "";
                 string commandItemAttributeDetails = "";
-                // INSERT IGNORE skips a row that clashes with an existing key instead of failing
-                // the whole batch.
-                var seed = " Insert ignore into detailitemattributesmapping (DocumentGuid, DetailGuid, ItemKeyId, AttributeId, AttributeValueId, ValueOrder) values (";
+                // INSERT IGNORE (ON CONFLICT DO NOTHING on PostgreSQL) skips a row that clashes with
+                // an existing key instead of failing the whole batch.
+                var seed = _currentDb.DbType == DatabaseType.PostgreSQL
+                    ? " Insert into detailitemattributesmapping (DocumentGuid, DetailGuid, ItemKeyId, AttributeId, AttributeValueId, ValueOrder) values ("
+                    : " Insert ignore into detailitemattributesmapping (DocumentGuid, DetailGuid, ItemKeyId, AttributeId, AttributeValueId, ValueOrder) values (";
+                var seedEnd = _currentDb.DbType == DatabaseType.PostgreSQL ? ") on conflict do nothing; " : "); ";
                 // Each attribute takes six parameters, so three attributes need 18 slots, from
                 // @p_0DocumentGuid to @p_2ValueOrder. The p counter must stay in step with the six
                 // CreateParameter calls in the loop.
@@ -59,7 +62,7 @@ namespace RalnoRa.Data
                 {
                     // Each attribute adds its own INSERT to one batch. The "@p_{i}" prefix keeps
                     // parameter names unique inside that batch.
-                    command += seed + $"@p_{i}DocumentGuid, @p_{i}DetailGuid, @p_{i}ItemKeyId, @p_{i}AttributeId, @p_{i}AttributeValueId, @p_{i}ValueOrder); ";
+                    command += seed + $"@p_{i}DocumentGuid, @p_{i}DetailGuid, @p_{i}ItemKeyId, @p_{i}AttributeId, @p_{i}AttributeValueId, @p_{i}ValueOrder" + seedEnd;
                     parameters[p++] = _currentDb.CreateParameter("@p_" + i.ToString() + "DocumentGuid", detail.DocumentGuid);
                     parameters[p++] = _currentDb.CreateParameter("@p_" + i.ToString() + "DetailGuid", detail.Guid);
                     parameters[p++] = _currentDb.CreateParameter("@p_" + i.ToString() + "ItemKeyId", detail.ItemKeyId);
@@ -126,9 +129,9 @@ namespace RalnoRa.Data
                     commandItemAttributeDetails = @"INSERT INTO ItemAttributeDetails ( DocumentGuid, DetailGuid,AttributeCode, StockAttributeCode ) 
                                      SELECT attribs.DocumentGuid,
                                             attribs.DetailGuid,
-                                            GROUP_CONCAT( '{' || attribs.Attributeid || ',' || attribs.attributevalueid || '}', ';' ) AS AttributeCode,
+                                            GROUP_CONCAT( '{' || attribs.Attributeid || ',' || attribs.attributevalueid || '}', ';' ORDER BY attribs.Attributeid ) AS AttributeCode,
                                             ( 
-                                                SELECT GROUP_CONCAT( '{' || attribs2.Attributeid || ',' || attribs2.attributevalueid || '}', ';' ) AS AttributeCode2
+                                                SELECT GROUP_CONCAT( '{' || attribs2.Attributeid || ',' || attribs2.attributevalueid || '}', ';' ORDER BY attribs2.Attributeid ) AS AttributeCode2
                                                   FROM DetailItemAttributesMapping AS attribs2
                                                             LEFT JOIN 
                                                        ItemAttributeMapping AS iam2 ON attribs2.ItemKeyId = iam2.ItemKeyId 
@@ -139,21 +142,19 @@ namespace RalnoRa.Data
                                                        AND attribs2.DocumentGuid = attribs.DocumentGuid 
                                                        AND attribs2.DetailGuid = attribs.DetailGuid
                                                  GROUP BY attribs2.DocumentGuid, attribs2.DetailGuid
-                                                 ORDER BY attribs2.Attributeid
                                             ) 
                                             AS StockAttributeCode
                                        FROM DetailItemAttributesMapping AS attribs
                                             LEFT JOIN ItemAttributeMapping AS iam
                                                    ON attribs.ItemKeyId = iam.ItemKeyId AND attribs.AttributeId = iam.AttributeId AND attribs.AttributeValueId = iam.AttributeValueId
                                       WHERE attribs.DocumentGuid = @p_0DocumentGuid and attribs.detailGuid = @p_0DetailGuid
-                                      GROUP BY attribs.DocumentGuid, attribs.DetailGuid
-                                      ORDER BY attribs.Attributeid;";
+                                      GROUP BY attribs.DocumentGuid, attribs.DetailGuid;";
                 }
                 // The mapping rows must be written first, because the summary statement reads them
-                // back from detailitemattributesmapping. The value returned is only the row count
-                // of the summary statement.
-                _currentDb.ExecuteCommand(command, parameters);
-                return _currentDb.ExecuteCommand(commandItemAttributeDetails, parameters);
+                // back from detailitemattributesmapping. The value returned is the row count of
+                // both statements together.
+                var rowsMapping = _currentDb.ExecuteCommand(command, parameters);
+                return rowsMapping + _currentDb.ExecuteCommand(commandItemAttributeDetails, parameters);
             }
             catch (Exception ex)
             {
@@ -241,7 +242,7 @@ namespace RalnoRa.Data
 
             // Success means at least as many affected rows as attribute choices. With no
             // attributes at all, 0 rows still counts as success.
-            return rowsAffected >= detail.AttributesInfo.Attributes.Count;
+            return detail.AttributesInfo == null || rowsAffected >= detail.AttributesInfo.Attributes.Count;
         }
 
 
@@ -636,6 +637,10 @@ namespace RalnoRa.Data
                 // is accepted and 20.01 is rejected.
                 if (paymentMBWayDetail != null && amount > paymentMBWayDetail.Amount)
                     throw new DocumentValidationException("Valor Superior");
+            }
+            catch (DocumentValidationException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
