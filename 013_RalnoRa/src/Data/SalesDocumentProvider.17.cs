@@ -347,7 +347,7 @@ namespace RalnoRa.Data {
                     // This splits the forced amount by each body's share of the whole table.
                     // Example: a body of 30 in a table of 120 is 25%, so a forced value of 8 gives
                     // 2.00. The share is stored on the body.
-                    decimal percentageOfTotalInTable = totalInBody / totalInTable;
+                    decimal percentageOfTotalInTable = totalInTable == decimal.Zero ? decimal.Zero : totalInBody / totalInTable;
                     docBody.ServiceTaxValue = percentageOfTotalInTable * GlobalVars.ForcedServiceTaxValue;
                     serviceTaxValue += docBody.ServiceTaxValue;
                     if (updateList) {
