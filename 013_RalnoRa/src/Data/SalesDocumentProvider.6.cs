@@ -789,9 +789,14 @@ namespace RalnoRa.Data
                 T doc = new T();
                 try
                 {
-                    // Null is passed for the bodies, so the documents built here carry header data
-                    // only. The first build failure discards the list and returns null.
-                    doc = BuildFromOldEntities<T>(h, null, false, false);
+                    // Bodies are read only when LoadFullData is set; otherwise the documents built
+                    // here carry header data only. The first failure discards the list and returns null.
+                    List<DocumentBodyBE> bodys = null;
+                    if (LoadFullData)
+                    {
+                        bodys = GetAllDocumentBodyOf(h.DocumentTypeId, h.SerieId, h.Number, "DocumentsBodys");
+                    }
+                    doc = BuildFromOldEntities<T>(h, bodys, LoadFullData, false);
                 }
                 catch (Exception ex)
                 {
