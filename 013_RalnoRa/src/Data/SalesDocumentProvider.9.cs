@@ -864,7 +864,7 @@ namespace RalnoRa.Data
                                 && auxDocument.InvoiceType != "FR" //Fatura Recibo
                                 && auxDocument.InvoiceType != "NC") //Nota de Crédito sem Referências a Fatura
                             {
-                                if (int.TryParse(plugin.SubEntity, out int subEntity))
+                                if (!int.TryParse(plugin.SubEntity, out int subEntity))
                                 {
                                     subEntity = 0;
                                 }
