@@ -53,6 +53,9 @@ namespace RalnoRa.Data
                 return new XConfigTaxGroupBE
                 {
                     Id = id,
+                    TaxCodeId = rowGroup.IsNull("TaxCodeId") ? 0 : Convert.ToInt32(rowGroup["TaxCodeId"]),
+                    TaxTypeKeyId = rowGroup.IsNull("TaxTypeKeyId") ? null : rowGroup["TaxTypeKeyId"].ToString(),
+                    RegionId = rowGroup.IsNull("RegionId") ? 0 : Convert.ToInt32(rowGroup["RegionId"]),
                     TaxId = rowGroup.IsNull("TaxId") ? 0 : Convert.ToInt32(rowGroup["TaxId"])
                 };
             }
