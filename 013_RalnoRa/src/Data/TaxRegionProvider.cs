@@ -196,7 +196,7 @@ namespace RalnoRa.Data
 			var parameters = new DbParameter[4];
 
 			// Id is not inserted. The database assigns it, and the trailing select reads back the
-			// highest id as the new region's Id.
+			// highest id with this KeyId and CountryId as the new region's Id.
 			var command = @"insert into xconfigregions
 					          (
 					KeyId, CountryId, Description
@@ -204,7 +204,7 @@ namespace RalnoRa.Data
 					          values
 					          (
 					@p_keyId, @p_countryId, @p_description
-					          );select max(id) from xconfigregions;";
+					          );select max(id) from xconfigregions where KeyId = @p_keyId and CountryId = @p_countryId;";
 			try
 			{
 				parameters[0] = _currentDb.CreateParameter("@p_id", region.Id);
