@@ -136,10 +136,10 @@ public class TefHistoryProvider : IEntityProvider<Transaction, string>
         // open session, the list is empty.
         const string query = @"
                 SELECT SUM(b.Amount) as Total, b.PaymentTypeId as PaymentTypeId 
-                FROM tefhistory tf
-                INNER JOIN businessaccountledger b ON b.DocumentGuid = tf.DocumentGuid
-                INNER JOIN cashieraccountsession c ON c.EndDate IS NULL 
-                    AND b.CreationDate >= c.StartDate
+                FROM businessaccountledger b
+                WHERE EXISTS (SELECT 1 FROM tefhistory tf WHERE tf.DocumentGuid = b.DocumentGuid)
+                    AND EXISTS (SELECT 1 FROM cashieraccountsession c WHERE c.EndDate IS NULL 
+                        AND b.CreationDate >= c.StartDate)
                 GROUP BY b.PaymentTypeId;
             ";
 
