@@ -290,15 +290,14 @@ namespace RalnoRa.Data
 
         public List<(int paymentType, decimal amount)> GetTefTotalsByPaymentType()
         {
-            // Sums the ledger amounts, not the TEF amounts, for documents that have any TEF row. A
-            // document with two TEF rows joins its ledger lines twice and is counted twice. If
-            // more than one session is open, the join counts each line once per open session.
+            // Sums the ledger amounts, not the TEF amounts, for documents that have any TEF row.
+            // Each ledger line is counted once, however many TEF rows or open sessions match it.
             const string query = @"
     SELECT SUM(b.Amount) as Total, b.PaymentTypeId as PaymentTypeId 
-    FROM teftransactiondetails td
-    INNER JOIN businessaccountledger b ON b.DocumentGuid = td.DocumentGuid
-    INNER JOIN cashieraccountsession c ON c.EndDate IS NULL 
-        AND b.CreationDate >= c.StartDate
+    FROM businessaccountledger b
+    WHERE EXISTS (SELECT 1 FROM teftransactiondetails td WHERE td.DocumentGuid = b.DocumentGuid)
+    AND EXISTS (SELECT 1 FROM cashieraccountsession c WHERE c.EndDate IS NULL 
+        AND b.CreationDate >= c.StartDate)
     GROUP BY b.PaymentTypeId;";
 
             var result = new List<(int paymentType, decimal amount)>();
