@@ -52,17 +52,15 @@ namespace RalnoRa.Data.UpdateScript
                 if (string.IsNullOrEmpty(columnDataType))
                     return;
 
-                // Se não é INT, alterar apenas o tipo da coluna
-                if (!IsMySqlIntegerType(columnDataType))
+                // Se já é INT, não é necessário fazer nada
+                if (IsMySqlIntegerType(columnDataType))
                 {
-                    // A non-int column, for example one holding letters, is converted in place
-                    // with MODIFY, and the script returns without running the letter-to-number
-                    // CASE mapping below.
-                    database.ExecuteCommand("ALTER TABLE AgtTransactionHistory MODIFY COLUMN DocStatus INT NOT NULL DEFAULT 0;");
+                    // An int column already holds numeric codes, so the letter-to-number
+                    // CASE mapping below is not needed.
                     return;
                 }
 
-                // Coluna DocStatus é inteiro
+                // Coluna DocStatus não é inteiro
                 database.ExecuteCommand("ALTER TABLE AgtTransactionHistory ADD COLUMN DocStatusMigrate INT NOT NULL DEFAULT 0;");
 
                 // The CASE maps I->0, V->1, P->2, A->3 and D->4. Text made only of digits is kept
