@@ -548,8 +548,8 @@ WHERE
 
         /// <summary>
         /// Recomputes SpentValue as the sum of this voucher's payment detail amounts. The subquery
-        /// is grouped, so a voucher with no detail rows yields no group and SpentValue becomes NULL
-        /// rather than 0. GetVoucher then leaves SpentValue at the entity's default.
+        /// is grouped, so a voucher with no detail rows yields no group and SpentValue is then set
+        /// to 0.
         /// </summary>
         public void UpdateSpentValueFromDetails(Entities.Voucher voucher)
         {
@@ -560,13 +560,13 @@ WHERE
             var query = @"
                 UPDATE voucher 
                 SET 
-                    voucher.spentvalue = (SELECT 
+                    voucher.spentvalue = COALESCE((SELECT 
                             SUM(voucherpaymentdetail.amount)
                         FROM
                             voucherpaymentdetail
                         WHERE
                             voucherpaymentdetail.voucherguid = @p_guid
-                        GROUP BY voucherpaymentdetail.voucherguid)
+                        GROUP BY voucherpaymentdetail.voucherguid), 0)
                 WHERE
                     voucher.Guid = @p_guid;";
 
