@@ -1037,6 +1037,7 @@ namespace RalnoRa.Entities.AirMenu
             // before "item" because it contains that word. Any relation containing "item",
             // including "complementItem", is taken by the item branch before the complement test
             // is reached.
+            if (jsonResponse["childs"] == null) { return; }
             foreach (var child in jsonResponse["childs"])
             {
                 if (((JValue)child["menuRelation"]).ToString().Contains("enterprise") || ((JValue)child["menuRelation"]).ToString().Contains("division"))
@@ -1273,11 +1274,12 @@ namespace RalnoRa.Entities.AirMenu
 
                         List<KeyValuePair<string, string>> subs = localApi.GetEnterpriseDivisionIds(mainEnterpriseAPI.SessionId, item.Key);
 
-                        // The builder is cleared per location, while the writer over it is reused.
+                        // The builder is cleared per location and per division, while the writer over it is reused.
                         sb.Clear();
 
                         foreach (KeyValuePair<string, string> subItem in subs)
                         {
+                            sb.Clear();
                             // Cash and debit card are sent as enterprise forms, which are deleted
                             // when inactive. Every other method goes through ConfigurePayment, is
                             // disabled when inactive, and overrides the parent's setting.
