@@ -160,9 +160,9 @@ namespace RalnoRa.Entities.AirMenu
                 s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                 s.SendTimeout = 30000;
 
-                // Only the first resolved address is tried. The socket is IPv4, so an IPv6 first
-                // entry would fail to connect.
-                var hostIpAddress = Dns.GetHostAddresses(host)[0];
+                // Only the first resolved IPv4 address is tried, since the socket is IPv4.
+                var hostAddresses = Dns.GetHostAddresses(host);
+                var hostIpAddress = Array.Find(hostAddresses, a => a.AddressFamily == AddressFamily.InterNetwork) ?? hostAddresses[0];
                 var hostPort = port;
                 var remoteEP = new IPEndPoint(hostIpAddress, hostPort);
                 s.Connect(remoteEP);
