@@ -36,7 +36,7 @@ namespace RalnoRa.Entities.Brazil.AnotaAi
             // Only digits and a dot are accepted, so "50.00" gives 50, while "50,00" or "-5" gives
             // 0.
             get => decimal.TryParse(ChangeForHolder, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out decimal a) ? a : decimal.Zero;
-            set => ChangeForHolder = value.ToString();
+            set => ChangeForHolder = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         [JsonProperty(PropertyName = "prepaid")]
