@@ -88,7 +88,7 @@ namespace RalnoRa.Entities.Brazil.Keeta
 
                 if (timePeriodsJArray != null)
                 {
-                    return timePeriodsJArray.ToObject<KeetaTimePeriod>();
+                    return timePeriodsJArray.Count > 0 ? timePeriodsJArray[0].ToObject<KeetaTimePeriod>() : null;
                 }
 
                 return ((JObject)TimePeriodsRaw).ToObject<KeetaTimePeriod>();
