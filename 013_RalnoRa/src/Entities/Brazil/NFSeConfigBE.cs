@@ -64,9 +64,9 @@ namespace RalnoRa.Entities.Brazil
             // anything.
             if (deserialized != null)
             {
-                // CertificateGuid is not copied here, so it keeps its previous value after
-                // loading.
+                // Every persisted value, CertificateGuid included, is copied onto this instance.
                 this._ambientType = deserialized.AmbientType;
+                this._certificateGuid = deserialized.CertificateGuid;
                 this._certificateSerialNumber = deserialized.CertificateSerialNumber;
                 this._certificateKey = deserialized.CertificateKey;
                 this._certificateBase64 = deserialized.CertificateBase64;
@@ -155,7 +155,7 @@ namespace RalnoRa.Entities.Brazil
                 // access, uncached.
                 if (!string.IsNullOrEmpty(_certificateBase64))
                 {
-                    return new X509Certificate2(Convert.FromBase64String(_certificateBase64), _certificateKey, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                    return new X509Certificate2(Convert.FromBase64String(_certificateBase64), _certificateKey, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
                 }
 
                 // A store lookup runs only once per process; later reads reuse the static cache
