@@ -64,6 +64,7 @@ namespace RalnoRa.Entities.Brazil
             if (temp != null)
             {
                 _ambientType = temp.AmbientType;
+                _certificateGuid = temp.CertificateGuid;
                 _certificateSerialNumber = temp.CertificateSerialNumber;
                 _certificateKey = temp.CertificateKey;
                 _certificateBase64 = temp.CertificateBase64;
@@ -104,7 +105,7 @@ namespace RalnoRa.Entities.Brazil
             {
                 if (!String.IsNullOrEmpty(_certificateBase64))
                 {
-                    var certificate = new X509Certificate2(Convert.FromBase64String(_certificateBase64), _certificateKey, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                    var certificate = new X509Certificate2(Convert.FromBase64String(_certificateBase64), _certificateKey, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
                     return certificate;
                 }
 
