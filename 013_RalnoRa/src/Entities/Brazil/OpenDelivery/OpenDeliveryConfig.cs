@@ -179,11 +179,14 @@ namespace RalnoRa.Entities.Brazil.OpenDelivery
           public DateTime ClosingTime
           {
                get => OpeningTime.AddMinutes(DurationMinutes);
-               // The absolute value means a closing time earlier than the opening time is stored
-               // as a forward duration. Example: open 10:00 and close 09:00 is stored as 60
-               // minutes, so it reads back as 11:00. Set OpeningTime first, because the duration
-               // is measured from the current start.
-               set => DurationMinutes = Math.Abs((int)(value - OpeningTime).TotalMinutes);
+               // A closing time earlier than the opening time is taken as the next day. Example:
+               // open 22:00 and close 02:00 is stored as 240 minutes, so it reads back as 02:00.
+               // Set OpeningTime first, because the duration is measured from the current start.
+               set
+               {
+                    var minutes = (int)(value - OpeningTime).TotalMinutes;
+                    DurationMinutes = minutes < 0 ? minutes + 24 * 60 : minutes;
+               }
           }
 
           public OpenDeliveryScheduleInterval()
@@ -371,10 +374,11 @@ namespace RalnoRa.Entities.Brazil.OpenDelivery
                     if (TryGetMethodKey(methodValue, out methodKey))
                     {
                          // "Not applicable" maps to null and "any" maps to the empty key. Any
-                         // other brand is compared in upper case, so the display label has to
-                         // match its key, for example "Visa" becomes "VISA".
+                         // other brand is looked up by its display label, and a label not in the
+                         // brand list is compared in upper case.
                          brandKey = _na.Equals(brandValue) ? null :
-                              _any.Equals(brandValue) ? string.Empty : brandValue.ToUpperInvariant();
+                              _any.Equals(brandValue) ? string.Empty :
+                              _brands.FirstOrDefault(x => x.Value.Equals(brandValue)).Key ?? brandValue.ToUpperInvariant();
                          return _matches[typeKey][methodKey].Contains(brandKey);
                     }
                }
