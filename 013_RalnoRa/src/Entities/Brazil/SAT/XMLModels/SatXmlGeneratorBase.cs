@@ -463,10 +463,10 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
                         ICMS = GetICMS(itemService),
 
                         // PIS (Código Tributação do PIS)
-                        PIS = GetPIS(itemService, new DocumentBodyBE { Quantity = 1 }),
+                        PIS = GetPIS(itemService, new DocumentBodyBE { Quantity = 1, TotalAmount = docHeader.TotalServiceTax, RetailPrice = docHeader.TotalServiceTax }),
 
                         // COFINS (Código Tributação do COFINS)
-                        COFINS = GetCOFINS(itemService, new DocumentBodyBE { Quantity = 1 })
+                        COFINS = GetCOFINS(itemService, new DocumentBodyBE { Quantity = 1, TotalAmount = docHeader.TotalServiceTax, RetailPrice = docHeader.TotalServiceTax })
                     }
                 };
             }
@@ -538,14 +538,14 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
             return original.Replace(".", "").Replace("-", "").Replace("/", "");
         }
         /// <summary>
-        /// A VAT longer than 11 characters is treated as a CNPJ, and anything else as a CPF;
+        /// A VAT longer than 11 characters once punctuation is removed is treated as a CNPJ, and anything else as a CPF;
         /// "999999990" counts as no customer.
         /// </summary>
         private void GetEntityData(DocumentHeaderBE docHeader, ref string ClienteCnpj, ref string ClienteCpf)
         {
             if (!string.IsNullOrEmpty(docHeader.EntityVat) && !docHeader.EntityVat.Equals("999999990"))
             {
-                if (docHeader.EntityVat.Length > 11)
+                if (CleanCNPJ(docHeader.EntityVat).Length > 11)
                 {
                     var limpo = docHeader.EntityVat.Replace(".", "");
                     limpo = limpo.Replace("-", "");
