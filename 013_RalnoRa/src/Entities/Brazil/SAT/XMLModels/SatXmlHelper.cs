@@ -570,7 +570,7 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
 
         /// <summary>
         /// Only the subtotal discount or surcharge block is filled. With UseItemForService set, the
-        /// block stays empty.
+        /// block carries only the document discount.
         /// </summary>
         private static envCFeCFeInfCFeTotal Fill(this envCFeCFeInfCFeTotal xml, DocumentHeaderBE docHeader, SatConfigBE satConfig)
         {
@@ -579,9 +579,14 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
                 DescAcrEntr = new envCFeCFeInfCFeTotalDescAcrEntr()                
             };
 
-            // When the service charge is sent as its own line, the subtotal adjustment is left
-            // empty so the charge is not counted twice.
-            if (!satConfig.UseItemForService)
+            // When the service charge is sent as its own line, the subtotal adjustment holds only
+            // the discount so the charge is not counted twice.
+            if (satConfig.UseItemForService)
+            {
+                if (docHeader.TotalDiscounts > 0)
+                    xml.DescAcrEntr.vDescSubtot = docHeader.TotalDiscounts.ToString("0.00").Replace(",", ".");
+            }
+            else
             {
                 // Service charge and discounts are netted into one subtotal adjustment. Service
                 // 5.00 with discounts 8.00 gives -3.00, written as vDescSubtot "3.00". Service
