@@ -164,7 +164,8 @@ namespace RalnoRa.Entities.Brazil
 
         /// <summary>
         /// fileName is passed without extension, so "envio" matches "&lt;key&gt;-envio.xml". Model
-        /// 65 is searched under NFCePath and every other model under NFePath. The month folder must
+        /// 65 is searched under NFCePath, model 10 from March 2019 on under NFSePath and every other
+        /// model under NFePath. The month folder must
         /// exist, because GetFiles throws otherwise.
         /// </summary>
         public static void DeleteUnusedDoc(SalesDocument salesDocument, SalesNFCeBE salesNfce, String fileName)
@@ -176,7 +177,7 @@ namespace RalnoRa.Entities.Brazil
                 currentPath = System.IO.Path.Combine(NFCePath, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString());
                 sourceFolder = new DirectoryInfo(currentPath);
             } else { 
-                currentPath = System.IO.Path.Combine(NFePath, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString());
+                currentPath = System.IO.Path.Combine((salesNfce.DocumentType == BRDocumentType.NFSe && salesDocument.OsDate.Ticks >= 636869952000000000L) ? NFSePath : NFePath, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString());
                 sourceFolder = new DirectoryInfo(currentPath);
             }
             foreach (var file in sourceFolder.GetFiles())
@@ -187,12 +188,12 @@ namespace RalnoRa.Entities.Brazil
                 }
             }
             // For every model, the backup copy is searched in BackupLocation\year\month using the
-            // NFCe settings. Only the backup root is checked for existence.
+            // NFCe settings. A missing year or month folder under the backup root is skipped.
             if (GlobalVars.GlobalNfceConfig != null && !String.IsNullOrEmpty(GlobalVars.GlobalNfceConfig.BackupLocation) && Directory.Exists(GlobalVars.GlobalNfceConfig.BackupLocation))
             {
                 currentPath = System.IO.Path.Combine(GlobalVars.GlobalNfceConfig.BackupLocation, salesDocument.OsDate.Year.ToString(), salesDocument.OsDate.Month.ToString());
                 sourceFolder = new DirectoryInfo(currentPath);
-                foreach (var file in sourceFolder.GetFiles())
+                foreach (var file in (sourceFolder.Exists ? sourceFolder.GetFiles() : new FileInfo[0]))
                 {
                     if (file.Name == salesNfce.AccessKey + "-" + fileName + ".xml")
                     {
