@@ -15,7 +15,7 @@ namespace RalnoRa.Entities
         /// </summary>
         public EmployeeCheckingBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
             _syncStamp = DateTime.Now;
         }
         #endregion
@@ -57,9 +57,23 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
             { return true; }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + _date.GetHashCode();
+                hash = hash * 31 + _hours.GetHashCode();
+                hash = hash * 31 + _employeeId;
+                hash = hash * 31 + _movimentType.GetHashCode();
+                return hash;
+            }
         }
         #endregion
     }
