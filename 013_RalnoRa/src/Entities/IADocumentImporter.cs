@@ -276,9 +276,12 @@ namespace RalnoRa.Entities
         public override bool IsEqual(object obj)
         {
             if(!(obj is IADocumentImporter documentImporter))
-                return true;
+                return false;
 
-            return false;
+            return Active == documentImporter.Active && Username == documentImporter.Username && Password == documentImporter.Password
+                && AttachImportedFilesToDigititalArchive == documentImporter.AttachImportedFilesToDigititalArchive && UseIncomingDescription == documentImporter.UseIncomingDescription
+                && ChangePriceWhenChangingProduct == documentImporter.ChangePriceWhenChangingProduct && ChangeTaxRateWhenChangingProduct == documentImporter.ChangeTaxRateWhenChangingProduct
+                && SearchDocumentForTheSupplierSKU == documentImporter.SearchDocumentForTheSupplierSKU;
         }
 
         /// <summary>
