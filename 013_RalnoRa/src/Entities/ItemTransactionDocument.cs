@@ -471,8 +471,10 @@ namespace RalnoRa.Entities {
                 foreach (var item in Details) {
                     var cloneDet = item.Clone(generateNewGuids, true, keepReferences);
                     clone.Details.Add(cloneDet);
-                    foreach (var cloneChild in Details.Where(x => x.ParentGuid == item.Guid && x.Item.ItemType == (int)ItemTypeEnum.BundleChildren)) {
-                        cloneChild.ParentGuid = cloneDet.Guid;
+                }
+                for (int i = 0; i < Details.Count; i++) {
+                    foreach (var cloneChild in clone.Details.Where(x => x.ParentGuid == Details[i].Guid && x.Item.ItemType == (int)ItemTypeEnum.BundleChildren)) {
+                        cloneChild.ParentGuid = clone.Details[i].Guid;
                     }
                 }
             }
@@ -583,7 +585,7 @@ namespace RalnoRa.Entities {
         public decimal TotalCashierItems {
             // Cash-out lines subtract and other cashier lines add. Example: a cash-in of 50 and a
             // cash-out of 20 give 30.
-            get => Details.Where (x => x.Item.ItemType.IsCashierItem ()).Sum (x => x.Item.ItemType == (int)ItemTypeEnum.OutCashier ? -x.TotalAmount : x.TotalAmount);
+            get => Details.Where (x => x.Item != null && x.Item.ItemType.IsCashierItem ()).Sum (x => x.Item.ItemType == (int)ItemTypeEnum.OutCashier ? -x.TotalAmount : x.TotalAmount);
         }
 
         [DBField (false)]
