@@ -270,12 +270,12 @@ namespace RalnoRa.Entities
                 if (OfferItemMayNotBePresent)
                 {
                     //Example 3x2
-                    offerQuantity = (totalMatchQuantity / TriggerAmount) * OfferAmount;
+                    offerQuantity = Math.Floor(totalMatchQuantity / TriggerAmount) * OfferAmount;
                 }
                 else
                 {
                     //Example 2x1
-                    offerQuantity = (totalMatchQuantity / (TriggerAmount + OfferAmount)) * OfferAmount;
+                    offerQuantity = Math.Floor(totalMatchQuantity / (TriggerAmount + OfferAmount)) * OfferAmount;
                 }
 
                 eligibleOfferQuantity = offerQuantity;
@@ -287,19 +287,19 @@ namespace RalnoRa.Entities
                     if (OfferItemMayNotBePresent)
                     {
                         //Example 3x2
-                        offerQuantity = (totalAvailableOfferQuantity / TriggerAmount) * OfferAmount;
+                        offerQuantity = Math.Floor(totalAvailableOfferQuantity / TriggerAmount) * OfferAmount;
                     }
                     else
                     {
                         //Example 2x1
-                        offerQuantity = (totalAvailableOfferQuantity / (TriggerAmount + OfferAmount)) * OfferAmount;
+                        offerQuantity = Math.Floor(totalAvailableOfferQuantity / (TriggerAmount + OfferAmount)) * OfferAmount;
                     }
                 }
                 else
                 {
                     // Groups of other items earn free units from their own quantity. They are then
                     // paid out of the offered item's pool.
-                    offerQuantity = (totalMatchQuantity / TriggerAmount) * OfferAmount;
+                    offerQuantity = Math.Floor(totalMatchQuantity / TriggerAmount) * OfferAmount;
                 }
 
                 // Only the paid-out part is capped by the pool. offerQuantity keeps the full
@@ -316,7 +316,7 @@ namespace RalnoRa.Entities
         /// </summary>
         private bool GroupIsEligible(IGrouping<string, DocumentBodyBE> group)
         {
-            if (!GlobalVars.GlobalDictionaryItems.TryGetValue(group.Key, out var item))
+            if (EligibleIdList == null || !GlobalVars.GlobalDictionaryItems.TryGetValue(group.Key, out var item))
             {
                 return false;
             }
