@@ -17,11 +17,11 @@ namespace RalnoRa.Entities.SAFT.SAFTMZ
         [XmlElement("Numero")]
         public Int32 Number { set; get; }
         /// <summary>
-        /// Read-only, so XmlSerializer writes it as "Series/Number", for example series 3, number
-        /// 17 gives "3/17", but skips it when reading back.
+        /// Derived value with an empty setter, so XmlSerializer writes it as "Series/Number", for
+        /// example series 3, number 17 gives "3/17", but discards it when reading back.
         /// </summary>
         [XmlElement("Numero_Serie")]
-        public String SeriesNumber => String.Format("{0}/{1}", Series, Number);
+        public String SeriesNumber { get { return String.Format("{0}/{1}", Series, Number); } set { } }
         [XmlElement("Referencia")]
         public String DocReference { set; get; }
         [XmlElement("Data_Emissao")]
