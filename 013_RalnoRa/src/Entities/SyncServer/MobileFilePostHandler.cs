@@ -69,7 +69,7 @@ namespace RalnoRa.Entities.SyncServer
                 baseFullPath += Path.DirectorySeparatorChar;
             }
 
-            var filePath = Path.Combine(Constant.PathLog, filename);
+            var filePath = Path.Combine(basePath, filename);
             var fullFilePath = Path.GetFullPath(Path.Combine(basePath, filename));
             // Names containing ".." or a rooted path that resolve outside the log folder are
             // rejected.
