@@ -23,6 +23,7 @@ namespace RalnoRa.Entities.SyncServer
             TransactionId = Guid.NewGuid();
             ServerIdentity = NetworkSyncUtils.MakeSelfIdentifier(false);
             _responseList = new System.Collections.Generic.List<object>();
+            _continueProcessing = true;
         }
 
         /// <summary>
