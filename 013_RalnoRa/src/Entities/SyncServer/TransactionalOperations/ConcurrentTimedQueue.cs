@@ -41,7 +41,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
                 // The head-changed event only fires when this item became the only entry. The
                 // count is read without a lock, so two enqueues racing each other can both miss
                 // it.
-                if (_queue.Count == 1)
+                if (_map.Count == 1)
                 { 
                     _headChangedHandler?.Invoke(this, item);
                 }
@@ -87,13 +87,16 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
         /// </summary>
         public bool TryDequeue(out T result)
         {
-            while (_queue.TryDequeue(out var item))
+            lock (_queue)
             {
-                if (!_map.ContainsKey(item.Item1.TransactionId)) continue;
-                if (_map.TryRemove(item.Item1.TransactionId, out result))
+                while (_queue.TryDequeue(out var item))
                 {
-                    _headChangedHandler?.Invoke(this, item.Item1);
-                    return true;
+                    if (!_map.ContainsKey(item.Item1.TransactionId)) continue;
+                    if (_map.TryRemove(item.Item1.TransactionId, out result))
+                    {
+                        _headChangedHandler?.Invoke(this, item.Item1);
+                        return true;
+                    }
                 }
             }
 
@@ -111,16 +114,19 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
         /// </summary>
         public T First()
         {
-            if (_queue.Count > 0)
+            lock (_queue)
             {
-                if (_map.ContainsKey(_queue.First().Item1.TransactionId))
+                if (_queue.Count > 0)
                 {
-                    return _map[_queue.First().Item1.TransactionId];
-                }
+                    if (_map.TryGetValue(_queue.First().Item1.TransactionId, out var value))
+                    {
+                        return value;
+                    }
 
-                if (_queue.TryDequeue(out var first))
-                {
-                    return First();
+                    if (_queue.TryDequeue(out var first))
+                    {
+                        return First();
+                    }
                 }
             }
             
@@ -128,13 +134,21 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
         }
 
         /// <summary>
-        /// Restarts the timer for the front tuple only, and that tuple may be a stale one.
+        /// Discards stale tuples at the front, then restarts the timer of the first live tuple only.
         /// </summary>
         public void ExtendLife(TimeSpan time)
         {
-            if (_queue.Count > 0)
+            lock (_queue)
             {
-                _queue.First().Item2.Change(time, new TimeSpan(-1));
+                while (_queue.TryPeek(out var head) && !_map.ContainsKey(head.Item1.TransactionId))
+                {
+                    _queue.TryDequeue(out var dummy);
+                }
+
+                if (_queue.TryPeek(out var live))
+                {
+                    live.Item2.Change(time, new TimeSpan(-1));
+                }
             }
         }
 
