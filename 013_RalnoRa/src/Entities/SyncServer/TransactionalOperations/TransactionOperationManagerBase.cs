@@ -176,9 +176,9 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
                 if (message.OperationType == TransactionalOperationType.Commit)
                 {
 
-                    // A commit that does not come from the head transaction is ignored without a
-                    // reply. First throws if the queue is empty.
-                    if (!_queue.First().Equals(detail)) return;
+                    // A commit that does not come from the head transaction, or that arrives on an
+                    // empty queue, is ignored without a reply.
+                    if (_queue.Count <= 0 || !_queue.First().Equals(detail)) return;
                     if (!_queue.TryDequeue(out var op))
                     {
                         ErrorResponse(message, "Failed to commit");
