@@ -12,6 +12,7 @@ namespace RalnoRa.Entities
     public class TimedBlockingQueue<T> : BlockingCollection<T>
     {
         readonly ConcurrentDictionary<T, System.DateTime> objectEntry = new ConcurrentDictionary<T, System.DateTime>();
+        readonly object takeLock = new object();
         System.Timers.Timer ttlTimer;
         int _ttl = 10000;
         public TimedBlockingQueue()
@@ -25,6 +26,10 @@ namespace RalnoRa.Entities
 
         private void ttlTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
+            if(!System.Threading.Monitor.TryEnter(takeLock))
+                return;
+            try
+            {
             if(this.Count > 0)
             {
                 System.DateTime _objDate;
@@ -35,10 +40,16 @@ namespace RalnoRa.Entities
                 // removed on the next tick.
                 if(System.DateTime.Now > _objDate.AddMilliseconds(this.Ttl))
                 {
-                    this.Take();
+                    T _taken;
                     System.DateTime time;
-                    objectEntry.TryRemove(_first, out time);
+                    if(base.TryTake(out _taken))
+                        objectEntry.TryRemove(_taken, out time);
                 }
+            }
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(takeLock);
             }
         }
 
@@ -66,7 +77,12 @@ namespace RalnoRa.Entities
 
         public new void Take()
         {
-            base.Take();
+            lock(takeLock)
+            {
+                T item = base.Take();
+                System.DateTime time;
+                objectEntry.TryRemove(item, out time);
+            }
         }
 
         public void Start()
