@@ -37,8 +37,8 @@ namespace RalnoRa.Entities
         public TimedScriptBE()
         {
             // HasChanges compares the current hash against the one taken here. The other
-            // constructors leave it at zero.
-            _initialHashCode = this.GetHashCode();
+            // constructors take it once their fields are set.
+            _initialHashCode = ComputeStateHash();
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace RalnoRa.Entities
                 _runThread = new Timer(cb, null, runAtTime - DateTime.Now, TimeSpan.FromHours(24));
             }
 
-
+            _initialHashCode = ComputeStateHash();
         }
 
         public TimedScriptBE(string path, DateTime runAtTime)
@@ -81,6 +81,7 @@ namespace RalnoRa.Entities
                 runAtTime = runAtTime.AddDays(1);
                 _runThread = new Timer(cb, null, runAtTime - DateTime.Now, TimeSpan.FromHours(24));
             }
+            _initialHashCode = ComputeStateHash();
         }
 
         public TimedScriptBE(string path, int frequency, FrequencyType fType)
@@ -100,6 +101,7 @@ namespace RalnoRa.Entities
             TimerCallback tcb = ProcessInterval;
             // A due time of 0 runs the script immediately, then once every period.
             _runThread = new Timer(tcb, null, 0, seconds);
+            _initialHashCode = ComputeStateHash();
         }
 
         private void ProcessEveryDay(object obj)
@@ -179,8 +181,27 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode()) return true;
+            if (_initialHashCode != ComputeStateHash()) return true;
             else return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (_path == null ? 0 : _path.GetHashCode());
+                if (_runOnDay != null)
+                {
+                    hash = hash * 31 + _runOnDay.Length;
+                    foreach (bool day in _runOnDay) hash = hash * 31 + (day ? 1 : 2);
+                }
+                hash = hash * 31 + _runAtTime.GetHashCode();
+                hash = hash * 31 + _frequency;
+                hash = hash * 31 + (int)_frequencyUnit;
+                hash = hash * 31 + (int)_runType;
+                return hash;
+            }
         }
 
     }
