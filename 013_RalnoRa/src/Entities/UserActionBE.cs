@@ -21,7 +21,7 @@ namespace RalnoRa.Entities
 
         public UserActionBE()
         {
-            _initialHashCode = this.GetHashCode();
+            _initialHashCode = ComputeContentHash();
 
             // ChildActions starts empty rather than null. Clone still tolerates null if it is set
             // that way later.
@@ -65,13 +65,25 @@ namespace RalnoRa.Entities
                     clone.ChildActions.Add(this.ChildActions[i].Clone());
                 }
             }
+            clone._initialHashCode = clone.ComputeContentHash();
             return clone;
         }
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode()) return true;
+            if (_initialHashCode != ComputeContentHash()) return true;
             else return false;
+        }
+
+        private int ComputeContentHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (_id != null ? _id.GetHashCode() : 0);
+                hash = hash * 31 + (_description != null ? _description.GetHashCode() : 0);
+                return hash;
+            }
         }
 
         #endregion
