@@ -23,7 +23,7 @@ namespace RalnoRa.Entities
         public UserActionConfigBE()
         {
             // HasChanges compares the current hash against the one taken here.
-            _initialHashCode = this.GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         #endregion
@@ -67,12 +67,24 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
-        /// True when GetHashCode now differs from the hash captured at construction.
+        /// True when the hash of GroupId, ActionId and ActionKey now differs from the one captured at construction.
         /// </summary>
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode()) return true;
+            if (_initialHashCode != ComputeStateHash()) return true;
             else return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _groupId;
+                hash = hash * 31 + _actionId;
+                hash = hash * 31 + (_actionKey == null ? 0 : _actionKey.GetHashCode());
+                return hash;
+            }
         }
 
         #endregion
