@@ -116,7 +116,7 @@ namespace RalnoRa.Entities.WooCommerce
 
             // A "Privado" visibility setting hides every product. Otherwise only discontinued
             // items are hidden.
-            if(config.ProductVisibility == "Privado")
+            if(config != null && config.ProductVisibility == "Privado")
             {
                 product.status = "private";
             } else
@@ -189,13 +189,13 @@ namespace RalnoRa.Entities.WooCommerce
 
             // This sets manage_stock for stock-controlled items when a warehouse is configured,
             // including items with attributes that skip the stock block below.
-            if(item.StockControl && generalConfig.DefaultWarehouse != 0)
+            if(item.StockControl && generalConfig != null && generalConfig.DefaultWarehouse != 0)
             {
                 product.manage_stock = true;
             }
 
 
-            if(item.StockControl)
+            if(item.StockControl && generalConfig != null)
             {
                 // Stock is read only for items without attributes. Variable products have no
                 // single quantity here.
@@ -231,12 +231,12 @@ namespace RalnoRa.Entities.WooCommerce
             // Measure1 to Measure3 map to height, length and width, in that order.
             product.dimensions = new WooCommerceProductDimension()
             {
-                height = item.Measure1.ToString("0.00"),
-                length = item.Measure2.ToString("0.00"),
-                width = item.Measure3.ToString("0.00")
+                height = item.Measure1.ToString("0.00").Replace(",", "."),
+                length = item.Measure2.ToString("0.00").Replace(",", "."),
+                width = item.Measure3.ToString("0.00").Replace(",", ".")
             };
 
-            product.weight = item.FixedWeight.ToString("0.00");
+            product.weight = item.FixedWeight.ToString("0.00").Replace(",", ".");
 
             return product;
         }
