@@ -36,10 +36,10 @@ namespace RalnoRa.Entities
         /// </summary>
         public XConfigDocumentsPrintersBE()
         {
-            _initialHashCode = GetHashCode();
             _syncStamp = DateTime.Now;
             _functionParameter = "";
             MobileDeviceData = null;
+            _initialHashCode = ComputeStateHash();
         }
 
 
@@ -184,10 +184,32 @@ namespace RalnoRa.Entities
         /// <returns></returns>
         public bool HasChanges()
         {
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
                 return true;
             else
                 return false;
+        }
+
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_functionName == null ? 0 : _functionName.GetHashCode());
+                hash = hash * 31 + _printerId;
+                hash = hash * 31 + _terminalId;
+                hash = hash * 31 + (_report == null ? 0 : _report.GetHashCode());
+                hash = hash * 31 + (_printerDriver == null ? 0 : _printerDriver.GetHashCode());
+                hash = hash * 31 + _printerDriverId;
+                hash = hash * 31 + (_printerPort == null ? 0 : _printerPort.GetHashCode());
+                hash = hash * 31 + _syncStamp.GetHashCode();
+                hash = hash * 31 + (_functionParameter == null ? 0 : _functionParameter.GetHashCode());
+                hash = hash * 31 + _numberCopiesHolder;
+                hash = hash * 31 + (_printerDriverDescriptionHolder == null ? 0 : _printerDriverDescriptionHolder.GetHashCode());
+                return hash;
+            }
         }
 
 
