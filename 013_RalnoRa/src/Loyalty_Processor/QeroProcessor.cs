@@ -481,9 +481,8 @@ namespace RalnoRa.Loyalty_Processor
                     MessageDispatcher.Show(exception.Message, Language.Translate(41005));
 
                     // On failure the form is shown again, pre-filled with what was entered, and
-                    // runs recursively. Execution then continues below with qeroSubscriber still
-                    // null, so the path without a local customer can fail on SecundaryId.
-                    CreateSubscriptionCustomer(dbContext, ref actualEntity, ref customerIdentifier, tempEntity, createXDCustomer);
+                    // runs recursively. Its result is returned.
+                    return CreateSubscriptionCustomer(dbContext, ref actualEntity, ref customerIdentifier, tempEntity, createXDCustomer);
                 }
 
                 if (createXDCustomer)
@@ -523,8 +522,8 @@ namespace RalnoRa.Loyalty_Processor
                 else
                 {
                     tempEntity.QeroSubscriber = true;
-                    tempEntity.MobilePhone1 = qeroSubscriber.SecundaryId;
-                    customerIdentifier = qeroSubscriber.SecundaryId;
+                    tempEntity.MobilePhone1 = qeroSubscriber?.SecundaryId ?? tempEntity.MobilePhone1;
+                    customerIdentifier = tempEntity.MobilePhone1;
                 }
 
                 if (cancellationToken != null)
