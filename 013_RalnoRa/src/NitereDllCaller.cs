@@ -101,13 +101,17 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
         /// Random.Next excludes its upper bound, so session numbers run from 1 to 99998.
         /// </summary>
         public int GeraNumeroSessaoInt()
         {
-            Random r = new Random();
-            return r.Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         public string AtivarSatStr(int nSessao, int subComando, string codigoDeAtivacao, string CNPJ, int cUF)
