@@ -532,9 +532,9 @@ namespace RalnoRa.PosDevices.Brazil.Tef
          GetTefResponseIfTransactionFailed(RalnoRa.Entities.Brazil.TEF.TefGeneric.Transaction currentTransaction,
              int resumeSiTefFunctionResponse, string commandProcessingInternalError)
      {
-         // Returns null when the result is 0, which the caller treats as success. Any other final
-         // code becomes an error with isValid false.
-         if (resumeSiTefFunctionResponse != 0)
+         // Returns null when the result is 0 and no internal error was recorded, which the caller
+         // treats as success. Any other outcome becomes an error with isValid false.
+         if (resumeSiTefFunctionResponse != 0 || commandProcessingInternalError != null)
          {
              return new TefFunctionResponse<(RalnoRa.Entities.Brazil.TEF.TefGeneric.Transaction transaction, bool isValid)>
                  {
