@@ -73,9 +73,9 @@ namespace RalnoRa.PosDevices.Brazil.Tef
             }
 
             var res = _currentCliSiTefNative.ContinuaFuncaoSiTefInterativoImpl(out command, out fieldType, out minBufferSize, out maxBufferSize, castedBuffer, castedBuffer.Length, @continue);
-            // The whole array is decoded and nulls are stripped, so bytes left over from the input
-            // past the reply can remain in the result.
-            buffer = Encoding.UTF8.GetString(castedBuffer).Replace("\0", "").Trim();
+            // The array is decoded up to the reply's first null terminator.
+            var replyLength = Array.IndexOf(castedBuffer, (byte)0);
+            buffer = Encoding.UTF8.GetString(castedBuffer, 0, replyLength < 0 ? castedBuffer.Length : replyLength).Trim();
             return res;
         }
 
