@@ -403,6 +403,8 @@ internal class CashArmour : ICashMachine
                 var lastTransaction = await GetValidatedTransactionAsync();
                 if (lastTransaction == null)
                 {
+                    SetResponseArgs(args, false, Language.Translate(47227));
+                    OnResponseReceived(this, args);
                     return;
                 }
 
@@ -421,6 +423,9 @@ internal class CashArmour : ICashMachine
             catch (Exception ex)
             {
                 Logger.Error(ex, "An error occurred during dispense operation");
+                var errorArgs = new ResponseArgs { OperationIdentifier = operationIdentifier };
+                SetResponseArgs(errorArgs, false, Language.Translate(47227));
+                OnResponseReceived(this, errorArgs);
                 Logger.Debug("OnExceptionLaunched fired");
             }
         };
@@ -447,6 +452,7 @@ internal class CashArmour : ICashMachine
         }
         else if (operationType == (int)OperationTypes.Refund)
         {
+            args.SuccessfullOperation = true;
             args.TotalOwed = amount;
             args.TotalPaidOut = lastTransaction.Data.TotalToPay.Value;
             args.Type = ResponseArgs.TransactionType.Payment;
