@@ -203,6 +203,8 @@ namespace RalnoRa.PosDevices
                 lock (SocketLock)
                 {
                     Logger.Debug("Client trying to reconnect");
+                    _tcpClient?.Close();
+                    _tcpClient = new System.Net.Sockets.TcpClient();
                     _tcpClient.Connect(_ip, _port);
                     Logger.Debug("Client reconnected");
                 }
@@ -617,20 +619,21 @@ namespace RalnoRa.PosDevices
                                 if (response != null && !response.Success)
                                 {
                                     BusinessRuleFailureResponding(response);
-                                    // Returning here skips the status switch and this sale's own
-                                    // ResponseReceived. The caller only gets the failure event
-                                    // raised by BusinessRuleFailureResponding, and its sender is
-                                    // null.
-                                    return;
+                                    // The failed booking is reported by the event raised by
+                                    // BusinessRuleFailureResponding, whose sender is null. The
+                                    // status switch and this sale's own ResponseReceived still
+                                    // follow.
                                 }
-
-                                var roArgs = new CROperationArgs
+                                else
                                 {
-                                    Operation = response.PrincipalOperationResult.FirstOrDefault()
-                                };
+                                    var roArgs = new CROperationArgs
+                                    {
+                                        Operation = response.PrincipalOperationResult.FirstOrDefault()
+                                    };
 
-                                OnCashRegisterOperationReceived(this, roArgs);
-                                Logger.Debug("OnCashRegisterOperationReceived fired");
+                                    OnCashRegisterOperationReceived(this, roArgs);
+                                    Logger.Debug("OnCashRegisterOperationReceived fired");
+                                }
                             }
                         }
                     }
