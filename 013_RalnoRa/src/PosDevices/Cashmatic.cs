@@ -35,14 +35,14 @@ namespace RalnoRa.PosDevices
             var configProvider = new ConfigProvider();
             var created = configProvider.Get(_config);
 
-            if (!created) return;
-
             var handler = new HttpClientHandler
             {
                 ServerCertificateCustomValidationCallback = ValidateHTTPSCertificate
             };
 
             HttpClient = new HttpClient(handler);
+
+            if (!created) return;
 
         }
 
@@ -614,6 +614,14 @@ namespace RalnoRa.PosDevices
 
                     TransactionDetails transactionDetails = await LastTransactionAsync();
 
+                    if (transactionDetails?.Data == null)
+                    {
+                        args.ExtraData = extra;
+                        args.SuccessfullOperation = false;
+                        OnResponseReceived(this, args);
+                        return;
+                    }
+
                     args.ExtraData = extra;
                     args.SuccessfullOperation = true;
                     args.TotalOwed = (decimal)transactionDetails.Data.Requested / 100;
@@ -636,6 +644,13 @@ namespace RalnoRa.PosDevices
                 catch (Exception e)
                 {
                     Logger.Error(e, "An error occurred during dispense operation");
+
+                    OnResponseReceived(this, new ResponseArgs
+                    {
+                        OperationIdentifier = operationIdentifier,
+                        SuccessfullOperation = false,
+                        ExtraData = new ExtraData { Data = e.Message }
+                    });
 
                     Logger.Debug("OnExceptionLaunched fired");
                 }
