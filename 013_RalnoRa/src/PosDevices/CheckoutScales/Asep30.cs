@@ -24,7 +24,7 @@ namespace RalnoRa.PosDevices.CheckoutScales
                         OwnSerialPort.Write("<$>(0x24, 36d)\n");
                         // The whole raw reply is returned as it is, framing included; no trimming
                         // is done.
-                        weight = OwnSerialPort.ReadExisting();
+                        weight += (char)OwnSerialPort.ReadChar() + OwnSerialPort.ReadExisting();
                         System.Console.WriteLine(weight);
                     }
                     catch (Exception) { }
