@@ -33,16 +33,15 @@ namespace RalnoRa.PosDevices.CheckoutScales
                         read += OwnSerialPort.ReadExisting();
                         if (read.Contains("\r\n"))
                         {
-                            // Splitting on '\r' and '\n' separately leaves empty entries, and read
-                            // is cut to entry i, so the buffered data is lost.
-                            read = read.Split("\r\n".ToCharArray())[i];
+                            // read is cut to its first non-empty line.
+                            read = read.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? "";
 
                             if (read.Length > 8)
                             {
                                 Log.Write(read);
-                                // Any line of 9 or more characters gives a 7-character slice, or
-                                // throws when it has only 9.
-                                string appro = read.Substring(3, 7);
+                                // A line of 10 or more characters gives a 7-character slice; a
+                                // shorter one gives a shorter slice and is skipped.
+                                string appro = read.Substring(3, Math.Min(7, read.Length - 3));
 
                                 if (appro.Length == 7)
                                 {
