@@ -1708,7 +1708,7 @@ namespace RalnoRa.Business.Brazil
 						}
 
 						xmlPathNFe = GlobalVars.GlobalNfeConfig.BackupLocation;
-						for ( DateTime i = initialDate; i <= finalDate; i = i.AddMonths( 1 ) )
+						for ( DateTime i = new DateTime( initialDate.Year, initialDate.Month, 1 ); i <= finalDate; i = i.AddMonths( 1 ) )
 						{
 							string theMonthPath = xmlPathNFe;
 							theMonthPath += "\\" + i.Year;
@@ -1742,7 +1742,7 @@ namespace RalnoRa.Business.Brazil
 						// a trailing separator is ensured.
 						xmlPathSAT += "SAT_CONTADOR";
 
-						for ( DateTime i = initialDate; i <= finalDate; i = i.AddMonths( 1 ) )
+						for ( DateTime i = new DateTime( initialDate.Year, initialDate.Month, 1 ); i <= finalDate; i = i.AddMonths( 1 ) )
 						{
 							string theMonthPath = xmlPathSAT + "\\" + i.Year + "\\" + i.Month;
 							if ( !Directory.Exists( theMonthPath ) )
@@ -1762,7 +1762,7 @@ namespace RalnoRa.Business.Brazil
 				        }
 
 				        xmlPathNFSe = GlobalVars.GlobalNfseConfig.BackupLocation;
-				        for (DateTime i = initialDate; i <= finalDate; i = i.AddMonths(1))
+				        for (DateTime i = new DateTime(initialDate.Year, initialDate.Month, 1); i <= finalDate; i = i.AddMonths(1))
 				        {
 					        string theMonthPath = xmlPathNFSe;
 					        theMonthPath += "\\" + i.Year;
