@@ -811,7 +811,7 @@ namespace RalnoRa.Business.Brazil
 						{
 							var nfceDocumentStatus = CheckDocumentStatus(resp.infProt.chNFe);
 
-							if (nfceDocumentStatus != null)
+							if (nfceDocumentStatus != null && nfceDocumentStatus.protNFe != null)
 							{
 								resp = nfceDocumentStatus.protNFe;
 								foundProtNFe = true;
