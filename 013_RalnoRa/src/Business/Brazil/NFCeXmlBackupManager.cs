@@ -38,18 +38,18 @@ namespace RalnoRa.Business.Brazil
                     Directory.GetParent(backupLocation).Create();
                 }
 
-                // Any file with the target's name is deleted first, because File.Copy without
-                // overwrite throws if the target exists.
-                var files = Directory.EnumerateFiles(Path.GetDirectoryName(backupLocation), fileToSearch);
-                foreach (var existingFile in files)
-                {
-                    File.Delete(existingFile);
-                }
-
-                
+                // The source is copied to a temporary file first; only then is any file with the
+                // target's name deleted, because File.Move throws if the target exists.
                 if (File.Exists(xmlLocation))
                 {
-                    File.Copy(xmlLocation, backupLocation);
+                    var tempLocation = backupLocation + ".tmp";
+                    File.Copy(xmlLocation, tempLocation, true);
+                    var files = Directory.EnumerateFiles(Path.GetDirectoryName(backupLocation), fileToSearch);
+                    foreach (var existingFile in files)
+                    {
+                        File.Delete(existingFile);
+                    }
+                    File.Move(tempLocation, backupLocation);
                 }
 
 
