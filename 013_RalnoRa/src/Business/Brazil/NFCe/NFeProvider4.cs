@@ -1120,7 +1120,7 @@ namespace RalnoRa.Business.Brazil.NFCe
             // 43 digits. ToSize pads but never cuts, so longer values lengthen the key.
             string accessKeyPureNumbers = document.Info.Description.UFCode.ToString().Replace("Item", "") +
                                       salesDoc.OsDate.ToString("yyMM") +
-                                      document.Info.Issuer.Item +
+                                      ToSize(14, document.Info.Issuer.Item) +
                                       document.Info.Description.DocumentModel.ToString().Replace("Item", "") +
                                       ToSize(3, document.Info.Description.Serie) +
                                       ToSize(9, document.Info.Description.NFNumber) +
