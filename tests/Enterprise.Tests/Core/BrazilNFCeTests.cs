@@ -119,7 +119,7 @@ namespace Enterprise.Tests.Core
         /// </summary>
         private static string ExpectedKey(string issueType, string numericCode)
         {
-            string key = "35" + "2503" + GlobalVars.GlobalBrazilFiscalConfig.CPFOrCNPJ + "65" + "001" + "000000007" + issueType + numericCode;
+            string key = "35" + "2503" + GlobalVars.GlobalBrazilFiscalConfig.CPFOrCNPJ.PadLeft(14, '0') + "65" + "001" + "000000007" + issueType + numericCode;
             int sum = key.Reverse().Select((c, i) => (c - '0') * (2 + i % 8)).Sum();
             int remainder = sum % 11;
             return key + (remainder < 2 ? 0 : 11 - remainder);

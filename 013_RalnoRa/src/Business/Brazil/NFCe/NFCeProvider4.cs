@@ -1090,7 +1090,7 @@ namespace RalnoRa.Business.Brazil.NFCe
             // "Item" prefix, which is removed to keep only the code.
             var NF = document.Info.Description.UFCode.ToString().Replace("Item", "") +
                      salesDoc.OsDate.ToString("yyMM") +
-                     document.Info.Issuer.Item +
+                     ToSize(14, document.Info.Issuer.Item) +
                      document.Info.Description.DocumentModel.ToString().Replace("Item", "") +
                      ToSize(3, document.Info.Description.Serie) +
                      ToSize(9, document.Info.Description.NFNumber) +
