@@ -8,6 +8,7 @@ using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
+using RalnoRa.Business.Brazil;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
@@ -84,7 +85,9 @@ namespace Enterprise.Tests.Core
         /// <summary>
         /// Two pizzas at 12.50 on the Fatura-Recibo (type 3) number 7 of series 1, paid in cash.
         /// </summary>
-        private XDocument IssueSale(bool offline)
+        private XDocument IssueSale(bool offline) => XDocument.Parse(BuildSale(offline, out _).ToXMLString());
+
+        private NFCeDelivery4 BuildSale(bool offline, out SalesDocument sale)
         {
             var header = new DocumentHeaderBE
             {
@@ -97,11 +100,11 @@ namespace Enterprise.Tests.Core
                 Guid = Guid.NewGuid(), DocumentGuid = header.Guid, ItemKeyId = "10", Quantity = 2, RetailPrice = 12.5m, Total = 25m, TotalAmount = 25m, TotalNetAmount = 21.19m
             };
 
-            SalesDocument sale = new SalesDocumentProvider(_db).BuildFromOldEntities<SalesDocument>(header, new List<DocumentBodyBE> { body });
+            sale = new SalesDocumentProvider(_db).BuildFromOldEntities<SalesDocument>(header, new List<DocumentBodyBE> { body });
             var delivery = new NFeElementFactory(GlobalVars.GlobalBrazilFiscalConfig, GlobalVars.GlobalNfceConfig).Create<TEnviNFe, NFCeDelivery4>();
             delivery.LotId = "1";
             delivery.Documents = new List<NFCeDocument4> { NFCeDocument4.FromSalesDocument<TEnviNFe>(_db, sale, delivery, offline) };
-            return XDocument.Parse(delivery.ToXMLString());
+            return delivery;
         }
 
         private static string Value(XContainer element, string path)
@@ -190,6 +193,29 @@ namespace Enterprise.Tests.Core
             Assert.Equal("20.00", Value(infNFe, "ICMSSN900/vBC"));
             Assert.Equal("3.60", Value(infNFe, "ICMSSN900/vICMS"));
             Assert.Equal("3.60", Value(infNFe, "ICMSTot/vICMS"));
+        }
+
+        /// <summary>
+        /// A single NFC-e answered with an asynchronous receipt (103) is kept as Unknown with the
+        /// receipt number, so its status can be fetched later.
+        /// </summary>
+        [Fact]
+        public void AsynchronousReceiptIsStoredAsUnknownWithItsReceiptNumber()
+        {
+            NFCeDelivery4 delivery = BuildSale(false, out SalesDocument sale);
+            var record = new SalesNFCeBE
+            {
+                AccessKey = delivery.Documents[0].Info.Id.Replace("NFe", ""), DocumentGuid = sale.Guid.ToString(), Status = BRFiscalDocumentStatus.None,
+                ReceiptNumber = "", DocumentType = BRDocumentType.NFCe, IssueType = TNFeInfNFeIdeTpEmis.Item1, TryCount = 1
+            };
+            new SalesNFCeBO(_db).Save(record, true);
+            var reply = new TRetEnviNFe { cStat = "103", xMotivo = "Lote recebido com sucesso", dhRecbto = "2025-03-14T12:00:05-03:00", Item = new TRetEnviNFeInfRec { nRec = "351000000012345" } };
+
+            NFCeBO.Version4.SentNormal(_db, delivery, new List<SalesNFCeBE> { record }, new List<SalesDocument> { sale }, GlobalVars.GlobalNfceConfig, reply, "NFe.xml", true);
+
+            SalesNFCeBE stored = new SalesNFCeBO(_db).Get(sale.Guid, TNFeInfNFeIdeTpEmis.Item1);
+            Assert.Equal(BRFiscalDocumentStatus.Unknown, stored.Status);
+            Assert.Equal("351000000012345", stored.ReceiptNumber);
         }
 
         /// <summary>
