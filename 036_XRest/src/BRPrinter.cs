@@ -288,11 +288,10 @@ namespace XRest
                         vendaItem = VenderItem(printerName, doc.ItemKeyId, doc.ItemDescription, doc.Quantity, doc.RetailPrice, doc.TaxId);
                         totalSemDesconto += doc.Total;
 
-                        // Every sold line must have a matching item in GlobalListItemBE. A missing
-                        // item makes the NCM lookup throw while the NCM list is loaded.
+                        // A line whose item is not in GlobalListItemBE adds no tax.
                         RalnoRa.Entities.ItemBE item = GlobalVars.GlobalListItemBE.Find(i => { return i.KeyId == doc.ItemKeyId; });
 
-                        NcmBE ncm = GlobalVars.GlobalListNcmBE?.Find(l => { return l.Code == item.NcmCode; });
+                        NcmBE ncm = item == null ? null : GlobalVars.GlobalListNcmBE?.Find(l => { return l.Code == item.NcmCode; });
                         if (ncm != null)
                         {
                             // NcmRegion 0 selects the national rate, and any other value selects
@@ -1680,7 +1679,7 @@ namespace XRest
             {
                 var item = GlobalVars.GlobalListItemBE.Find(i => { return i.KeyId == doc.ItemKeyId; });
 
-                NcmBE ncm = GlobalVars.GlobalListNcmBE?.Find(l => { return l.Code == item.NcmCode; });
+                NcmBE ncm = item == null ? null : GlobalVars.GlobalListNcmBE?.Find(l => { return l.Code == item.NcmCode; });
                 if (ncm != null)
                 {
                     decimal percentageTax = item.NcmRegion == 0 ? ncm.NationalTax : ncm.ImportedTax;
