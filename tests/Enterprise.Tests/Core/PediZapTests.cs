@@ -162,6 +162,35 @@ namespace Enterprise.Tests.Core
             Assert.DoesNotContain(_requests, x => x.Contains("(no key)") && !x.Contains("WRONG"));
         }
 
+        /// <summary>
+        /// An order's pizza (35.00) with an add-on of 5.00 that the site gave 1.00 off, accepted:
+        /// the pizza line carries the price, the add-on's line is at no charge.
+        /// </summary>
+        [Fact]
+        public void PizzaWithADiscountedAddOnIsAcceptedWithTheAddOnAtNoCharge()
+        {
+            const string order = "{\"id\":\"103\",\"status\":1,\"dataCriacao\":\"2026-01-10T12:00:00\",\"dataPedido\":\"2026-01-10T12:30:00\",\"tipoPagamento\":\"online\",\"formaPagamento\":\"credito\",\"bandeira\":\"visa\",\"nomeCliente\":\"Ana\"}";
+            const string detail = "{\"id\":\"103\",\"cliente\":{\"id\":\"c1\",\"nome\":\"Ana\",\"email\":\"ana@x.br\",\"celular\":\"11999990000\",\"cpfCnpj\":\"\"}," +
+                                  "\"tipoEntrega\":\"retirar_loja\",\"taxaEntrega\":0,\"subtotal\":35,\"desconto\":0,\"total\":35,\"totalDescricao\":\"R$ 35,00\"," +
+                                  "\"itens\":[{\"codigoExterno\":\"P\",\"descricao\":\"Pizza\",\"quantidade\":1,\"preco\":35,\"itens\":[{\"codigoExterno\":\"B\",\"descricao\":\"Item B\",\"quantidade\":1,\"preco\":5,\"desconto\":1}]}]}";
+            _answer = request =>
+                request.StartsWith("GET /api/pedido?") ? Tuple.Create(200, "{\"pagina\":1,\"totalPaginas\":1,\"totalRegistros\":1,\"pedidos\":{\"pedido\":[" + order + "]}}")
+                : request.StartsWith("GET /api/pedido/103") ? Tuple.Create(200, "{\"totalRegistros\":1,\"pedidos\":{\"pedido\":[" + detail + "]}}")
+                : Tuple.Create(200, "{}");
+            SaveConfig(active: true);
+            IniFile.TerminalConfiguration = IniFile.TerminalConfiguration ?? new TerminalBE();
+            Assert.True(new ItemProvider(_db.Context).Save(new ItemBE { KeyId = "P", Description = "Pizza", ItemType = (int)ItemType.Pizza, RetailPrice1 = 35m, Tax1 = 1, GroupId = 1 }, true));
+            GlobalVars.LoadListItemBE();
+
+            var manager = new PediZapManager();
+            DeliveryExtenderManager.AddExtender(new PlatformScreen(manager));
+            manager.StartPooling();
+
+            Assert.True(manager.Confirmation("103"));
+            Assert.Equal(35m, Convert.ToDecimal(_db.Context.ExecuteScalarCommand("SELECT SUM(RetailPrice) FROM TmpDocumentsBodys1 WHERE ItemKeyId = 'P';")));
+            Assert.Equal(0m, Convert.ToDecimal(_db.Context.ExecuteScalarCommand("SELECT SUM(RetailPrice) FROM TmpDocumentsBodys1 WHERE ItemKeyId = 'B';")));
+        }
+
         private class PlatformScreen : IDeliveryExtenderUI
         {
             public PlatformScreen(IDeliveryExtender extender) { Extender = extender; }
