@@ -191,6 +191,28 @@ namespace Enterprise.Tests.Core
             Assert.Equal(0m, Convert.ToDecimal(_db.Context.ExecuteScalarCommand("SELECT SUM(RetailPrice) FROM TmpDocumentsBodys1 WHERE ItemKeyId = 'B';")));
         }
 
+        /// <summary>
+        /// A menu upload whose update of an item's existing category fails on the site: the
+        /// category is not deleted at the end of the upload.
+        /// </summary>
+        [Fact]
+        public void CategoryWhoseUpdateFailsIsNotDeletedByTheMenuUpload()
+        {
+            _answer = request =>
+                request.StartsWith("GET /api/categoria") ? Tuple.Create(200, "{\"categoria\":[{\"id\":\"c1\",\"codigoExterno\":\"1\",\"nome\":\"Group 1\"}]}")
+                : request.StartsWith("PUT /api/categoria/c1") ? Tuple.Create(500, "{}")
+                : Tuple.Create(200, "{}");
+            SaveConfig(active: true);
+            GlobalVars.GlobalListItemGroups = new List<ItemGroupBE> { new ItemGroupBE { Id = 1, Description = "Group 1" } };
+
+            new PediZapManager().UploadMenu(new List<ItemBE> { GlobalVars.GlobalDictionaryItems["A"] });
+            for (int i = 0; i < 200 && RalnoRa.Utils.BackgroundProcess.BackgroundProcessManager.Exists(PediZapMenu.UploadProcessId); i++)
+                System.Threading.Thread.Sleep(50);
+
+            Assert.Contains(_requests, x => x.StartsWith("PUT /api/categoria/c1"));
+            Assert.DoesNotContain(_requests, x => x.StartsWith("DELETE /api/categoria/c1"));
+        }
+
         private class PlatformScreen : IDeliveryExtenderUI
         {
             public PlatformScreen(IDeliveryExtender extender) { Extender = extender; }
