@@ -328,8 +328,7 @@ namespace RalnoRa.Business.SIBS
                     };
 
                     // This uses the content-reading request path, unlike the other calls; on an
-                    // exception the previous list is returned unchanged, with its old Success
-                    // value.
+                    // exception an empty list is returned, with Success false.
                     _transactionsList = await _api.ExecuteRequestContentAsync<TransactionList>(options, headers);
                     _transactionsList.Success = true;
                 }
@@ -337,6 +336,7 @@ namespace RalnoRa.Business.SIBS
             catch (Exception e)
             {
                 Log.Write($"Error: {e.Message}");
+                _transactionsList = new TransactionList();
             }
 
             return _transactionsList;
