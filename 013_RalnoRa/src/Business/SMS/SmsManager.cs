@@ -130,7 +130,7 @@ namespace RalnoRa.Business.SMS {
             // does not exit until after the callback is called.
             requestState.Done.WaitOne();
 
-            response = JsonConvert.DeserializeObject<SmsCreditsResponse>(requestState.RequestData.ToString());
+            response = JsonConvert.DeserializeObject<SmsCreditsResponse>(requestState.RequestData.ToString()) ?? response;
             requestState.Response.Close();
           } else {
             response.ErrorCode = 14;
@@ -178,7 +178,7 @@ namespace RalnoRa.Business.SMS {
             // does not exit until after the callback is called.
             requestState.Done.WaitOne();
 
-            response = JsonConvert.DeserializeObject<SmsGetMBRefsResponse>(requestState.RequestData.ToString());
+            response = JsonConvert.DeserializeObject<SmsGetMBRefsResponse>(requestState.RequestData.ToString()) ?? response;
             requestState.Response.Close();
           } else {
             response.ErrorCode = 14;
@@ -257,7 +257,7 @@ namespace RalnoRa.Business.SMS {
             // does not exit until after the callback is called.
             requestState.Done.WaitOne();
 
-            response = JsonConvert.DeserializeObject<SmsSendResponse>(requestState.RequestData.ToString());
+            response = JsonConvert.DeserializeObject<SmsSendResponse>(requestState.RequestData.ToString()) ?? response;
             requestState.Response.Close();
           } else {
             response = new SmsSendResponse();
@@ -304,7 +304,7 @@ namespace RalnoRa.Business.SMS {
         // does not exit until after the callback is called.
         requestState.Done.WaitOne();
 
-        response = JsonConvert.DeserializeObject<SmsMBPaymentsResponse>(requestState.RequestData.ToString());
+        response = JsonConvert.DeserializeObject<SmsMBPaymentsResponse>(requestState.RequestData.ToString()) ?? response;
         requestState.Response.Close();
       } catch (Exception e) {
         Log.Write(e);
@@ -344,7 +344,7 @@ namespace RalnoRa.Business.SMS {
             // does not exit until after the callback is called.
             requestState.Done.WaitOne();
 
-            response = JsonConvert.DeserializeObject<SmsChangePasswordResponse>(requestState.RequestData.ToString());
+            response = JsonConvert.DeserializeObject<SmsChangePasswordResponse>(requestState.RequestData.ToString()) ?? response;
             requestState.Response.Close();
           } else {
             response.ErrorCode = 14;
@@ -392,7 +392,7 @@ namespace RalnoRa.Business.SMS {
           // does not exit until after the callback is called.
           requestState.Done.WaitOne();
 
-          response = JsonConvert.DeserializeObject<SmsCreateAccountResponse>(requestState.RequestData.ToString());
+          response = JsonConvert.DeserializeObject<SmsCreateAccountResponse>(requestState.RequestData.ToString()) ?? response;
           requestState.Response.Close();
         } else {
           response.ErrorCode = 88;
@@ -436,7 +436,7 @@ namespace RalnoRa.Business.SMS {
             // does not exit until after the callback is called.
             requestState.Done.WaitOne();
 
-            response = JsonConvert.DeserializeObject<SmsTransferCreditsResponse>(requestState.RequestData.ToString());
+            response = JsonConvert.DeserializeObject<SmsTransferCreditsResponse>(requestState.RequestData.ToString()) ?? response;
             requestState.Response.Close();
           } else {
             response.ErrorCode = 14;
