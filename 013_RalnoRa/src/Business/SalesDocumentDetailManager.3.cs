@@ -583,8 +583,11 @@ namespace RalnoRa.Business
 
             decimal discountedNetAmount = 0;
             // The margin check uses the discounted net amount for the whole quantity.
-            CalculateTotalNetAmount(netPrice, out _, out _, out discountedNetAmount,
+            CalculateTotalNetAmount(netPrice, out _, out decimal lineNetAmount, out discountedNetAmount,
                 _detail.Quantity, _detail.TotalDiscountPercent);
+            // Returns and items that cannot take a discount get no header discount.
+            if (!((ItemType) _detail.Item.ItemType).CanApplyDiscount() || _detail.IsReturn)
+                discountedNetAmount = lineNetAmount;
 
             //Validate if item has no margin for this price
             if (!ItemTransactionValidator.ValidateItemPrice(_detail.Item.BlockSalesBelowCostPrice,
