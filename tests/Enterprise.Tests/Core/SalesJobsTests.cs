@@ -69,6 +69,27 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// On a sale with net prices, a line marked as returned takes no share of a 5% document
+        /// discount: its net stays at the price of A (8.13).
+        /// </summary>
+        [Fact]
+        public void NetPriceSaleLeavesTheHeaderDiscountOffAReturnedLine()
+        {
+            SalesDocumentManager manager = NewSale(_db.Context);
+            manager.UseTaxIncludedPrices(false);
+            manager.SetHeaderDiscountPercentage(5m);
+            SalesDocumentDetailManager lines = manager.DetailManager;
+            lines.Init(false, true);
+            lines.SetItem(GlobalVars.GlobalDictionaryItems["A"], null, ItemDetailAdditionFlags.validate | ItemDetailAdditionFlags.noValidateItemType);
+            lines.CurrentDetail.IsReturn = true;
+            lines.Commit(false, true, false);
+            manager.Calculate();
+
+            SalesDocumentDetail a = manager.CurrentDocument.Details.Single(x => x.ItemKeyId == "A");
+            Assert.Equal(new[] { 0m, 8.13m }, new[] { a.HeaderDiscountAmount, a.TotalNetAmount });
+        }
+
+        /// <summary>
         /// An invoice-receipt (FR) is paid when issued: sending it to the customer's account is refused.
         /// </summary>
         [Fact]
