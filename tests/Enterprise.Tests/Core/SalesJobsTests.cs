@@ -90,6 +90,16 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A document discount given as an amount on a sale with no lines has no base to share: it
+        /// is refused.
+        /// </summary>
+        [Fact]
+        public void CompoundDiscountAmountOnAnEmptySaleIsRefused()
+        {
+            Assert.False(NewSale(_db.Context).SetHeaderDiscountAmountCompound(5m));
+        }
+
+        /// <summary>
         /// An invoice-receipt (FR) is paid when issued: sending it to the customer's account is refused.
         /// </summary>
         [Fact]
