@@ -1922,7 +1922,7 @@ namespace XRest
                     else
                         dokFile = dokFileName;
                     XP = new XCPrinter(mGlobalListPrintersREPORTS[i], dokFile);
-                    if (XP.PrinterPort.Trim() != "" && XP.PrinterPort.ToUpper().StartsWith("XCOM")) return;
+                    if (XP.PrinterPort.Trim() != "" && XP.PrinterPort.ToUpper().StartsWith("XCOM")) continue;
                     XP.PrintingVars.Add(new PrinterVars("APPNAME", Constant.ApplicationName));
                     XP.PrintingVars.Add(new PrinterVars("PRINTERDRIVER", mGlobalListPrintersREPORTS[i].PrinterDriver));
                     XP.PrintingVars.Add(new PrinterVars("PRINTERDRIVERID", mGlobalListPrintersREPORTS[i].PrinterDriverId.ToString()));
