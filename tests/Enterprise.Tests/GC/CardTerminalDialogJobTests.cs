@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using RalnoRa.Business;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
@@ -21,6 +22,8 @@ namespace Enterprise.Tests.GC
         private sealed class AnsweringTerminal : ITpaMachine
         {
             public bool Accept;
+            public bool AskVerify;
+            public bool Unreachable;
             public string DriverDescription => "test terminal";
             public BasicCommand ShowConfigOperation => null;
             public BasicCommand StartupOperation => null;
@@ -29,7 +32,12 @@ namespace Enterprise.Tests.GC
             public event EventHandler<TpaMachineFinalCommunicationEventArgs> RequestFinalCommunication;
             public event EventHandler<TpaMachineIntermediateCommunicationEventArgs> RequestIntermediateCommunication;
             public event EventHandler<TpaMachineReceiptCommunicationEventArgs> RequestReceiptCommunication;
-            public void Purchase(decimal total) => RequestFinalCommunication?.Invoke(this, new TpaMachineFinalCommunicationEventArgs(Accept, Accept ? "ID-" + total : "refused"));
+            public void Purchase(decimal total)
+            {
+                if (Unreachable)
+                    throw new InvalidOperationException("terminal unreachable");
+                RequestFinalCommunication?.Invoke(this, new TpaMachineFinalCommunicationEventArgs(Accept, Accept ? "ID-" + total : "refused") { AskVerifyOperation = AskVerify });
+            }
             public void Refund(decimal total, string operationIdentification) => Purchase(total);
             public void TerminalStatus() { }
             public void VerifyLastTransaction() { }
@@ -61,6 +69,36 @@ namespace Enterprise.Tests.GC
                 refused.Purchase();
                 Assert.True(cancelled);
                 Assert.Null(refused.TPAPaymentDetail);
+            }
+            finally
+            {
+                TpaMachine.Current = previousMachine;
+                MessageDispatcher.Dispatcher = previousDispatcher;
+            }
+        }
+
+        /// <summary>
+        /// A charge the terminal cannot answer (it throws, or it refuses and offers a check of the
+        /// last transaction that the cashier declines) closes the dialog cancelled instead of
+        /// waiting for ever.
+        /// </summary>
+        [Theory]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void AChargeThatEndsWithoutAnAnswerClosesTheDialogCancelled(bool unreachable, bool askVerify)
+        {
+            IMessageDispatcher previousDispatcher = MessageDispatcher.Dispatcher;
+            ITpaMachine previousMachine = TpaMachine.Current;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher { Answer = MessageResult.No };
+            try
+            {
+                using var database = new Core.SalesDatabase();
+                TpaMachine.Current = new AnsweringTerminal { Unreachable = unreachable, AskVerify = askVerify };
+                var dialog = new TPAIngenicoCommunicationViewModel(new InvoicePaymentDetailsBE { Total = 5m }, null);
+                bool? cancelled = null;
+                dialog.CloseWindowRequest += (sender, e) => cancelled = e.Cancel;
+                Assert.True(Task.Run(dialog.Purchase).Wait(TimeSpan.FromSeconds(30)));
+                Assert.True(cancelled);
             }
             finally
             {
