@@ -278,8 +278,10 @@ namespace RalnoRa.Cloudware
             {
                 JObject jsonObj = JObject.Parse(response.Content);
                 // The local address id is set to the main_address id the service returns, so it
-                // matches the server's link.
-                customer.Address.Id = jsonObj["data"]["relationships"]["main_address"]["data"]["id"].ToString();
+                // matches the server's link. A customer written with no address link returns none.
+                JToken main_address_id = jsonObj.SelectToken("data.relationships.main_address.data.id");
+                if (main_address_id != null)
+                    customer.Address.Id = main_address_id.ToString();
                 return jsonObj["data"]["id"].ToString();
             }
             return null;
