@@ -66,14 +66,17 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
-        /// Random.Next excludes the upper bound, so the range is 1 to 999998. A new Random per call
-        /// is seeded from the clock, so two calls within the same tick return the same number.
+        /// Random.Next excludes the upper bound, so the range is 1 to 999998.
         /// </summary>
         public int GeraNumeroSessaoInt()
         {
-            Random generator = new Random();
-            return generator.Next(1, 999999);
+            lock (_sessionRandom)
+            {
+                return _sessionRandom.Next(1, 999999);
+            }
         }
 
         public string AtivarSatStr(int nSessao, int subComando, string codigoDeAtivacao, string CNPJ, int cUF)
