@@ -67,15 +67,18 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
         /// The upper bound is exclusive, giving 1 to 99998, a narrower range than the Bematech
-        /// wrapper. A fresh clock-seeded Random per call means calls within one tick repeat the
-        /// same number.
+        /// wrapper.
         /// </summary>
         public int GeraNumeroSessaoInt()
         {
-            Random generator = new Random();
-            return generator.Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         public string AtivarSatStr(int nSessao, int subComando, string codigoDeAtivacao, string CNPJ, int cUF)
