@@ -139,17 +139,19 @@ namespace RalnoRa
 
         #region Generic DLL Functions
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
         /// Realiza a geração do número da sessão, este número será utilizado quando for chamado alguma função da dll.
         /// </summary>
         /// <returns></returns>
         public int GeraNumeroSessaoInt()
         {
-            // A new Random is created on every call, so nothing ties one session number to the
-            // ones handed out before it.
-            Random rnd = new Random();
-            // Next excludes its upper bound, so results run from 1 to 99998 and zero never occurs.
-            return rnd.Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                // Next excludes its upper bound, so results run from 1 to 99998 and zero never occurs.
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         /// <summary>
