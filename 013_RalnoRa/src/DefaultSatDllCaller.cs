@@ -207,18 +207,20 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
         /// Realiza a geração do número da sessão, este número será utilizado quando for chamado alguma função da dll.
         /// </summary>
         /// <returns></returns>
         public int GeraNumeroSessaoInt()
         {
-            // A fresh Random is built on each call, so no state carries over between generated
-            // session numbers.
-            Random rnd = new Random();
-            // The upper bound of Next is exclusive, so numbers fall in 1 to 99998; zero and 99999
-            // are never produced.
-            return rnd.Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                // The upper bound of Next is exclusive, so numbers fall in 1 to 99998; zero and 99999
+                // are never produced.
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         /// <summary>
