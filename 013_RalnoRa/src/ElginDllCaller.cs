@@ -103,10 +103,15 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         public int GeraNumeroSessaoInt()
         {
             // Random.Next's upper bound is exclusive, so results run from 1 to 99998.
-            return new Random().Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         public string AtivarSatStr(int nSessao, int subComando, string codigoDeAtivacao, string CNPJ, int cUF)
