@@ -105,14 +105,18 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
         /// Makes a session number for the nSessao argument of the other calls.
         /// </summary>
         public Int32 GeraNumeroSessaoInt()
         {
-            Random rn = new Random();
-            // The upper bound of Next is exclusive, so results run from 1 to 99998 inclusive.
-            return rn.Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                // The upper bound of Next is exclusive, so results run from 1 to 99998 inclusive.
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         /// <summary>
