@@ -110,14 +110,18 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(GertecDllCaller.TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
         /// Supplies a value for nSessao in the calls below.
         /// </summary>
         public Int32 GeraNumeroSessaoInt()
         {
-            Random rn = new Random();
-            // Because the upper limit of Next is excluded, the value is between 1 and 99998.
-            return rn.Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                // Because the upper limit of Next is excluded, the value is between 1 and 99998.
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         public String AtivarSatStr(Int32 nSessao, Int32 subComando, String codigoDeAtivacao, String CNPJ, Int32 cUF)
