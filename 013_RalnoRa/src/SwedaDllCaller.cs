@@ -92,13 +92,17 @@ namespace RalnoRa
             return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, ConverterToUTF8(CodigoAtivacao), opcao, novoCodigo, ConverterToUTF8(confNovoCodigo)));
         }
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
         /// The upper bound is excluded, so session numbers run from 1 to 999998.
         /// </summary>
         public int GeraNumeroSessaoInt()
         {
-            Random r = new Random();
-            return r.Next(1, 999999);
+            lock (_sessionRandom)
+            {
+                return _sessionRandom.Next(1, 999999);
+            }
         }
 
         public string AtivarSatStr(int nSessao, int subComando, string codigoDeAtivacao, string CNPJ, int cUF)
