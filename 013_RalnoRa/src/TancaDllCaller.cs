@@ -90,14 +90,17 @@ namespace RalnoRa
         public string TrocarCodigoDeAtivacaoStr(int nSessao, string CodigoAtivacao, int opcao, string novoCodigo, string confNovoCodigo)
             => Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, CodigoAtivacao, opcao, novoCodigo, confNovoCodigo));
 
+        private static readonly Random _sessionRandom = new Random();
+
         /// <summary>
-        /// The upper bound of Next is exclusive, so the session number ranges from 1 to 99998. A
-        /// new Random per call is seeded from the system clock.
+        /// The upper bound of Next is exclusive, so the session number ranges from 1 to 99998.
         /// </summary>
         public int GeraNumeroSessaoInt()
         {
-            var rand = new Random();
-            return rand.Next(1, 99999);
+            lock (_sessionRandom)
+            {
+                return _sessionRandom.Next(1, 99999);
+            }
         }
 
         /// <summary>
