@@ -119,14 +119,16 @@ namespace XDElgin2Bridge
             return Marshal.PtrToStringAnsi(ptr);
         }
         
+        private static readonly Random _sessionRandom = new Random();
+
         public int GeraNumeroSessaoInt()
         {
-            // A new Random is seeded from the clock on each call, so two calls close together can
-            // return the same number.
-            Random rnd = new Random();
-            // The upper bound is exclusive, giving values from 1 to 99998.
-            int nSessao = rnd.Next(1, 99999);
-            return nSessao;
+            lock (_sessionRandom)
+            {
+                // The upper bound is exclusive, giving values from 1 to 99998.
+                int nSessao = _sessionRandom.Next(1, 99999);
+                return nSessao;
+            }
         }
 
         public string AtivarSatStr(Int32 nSessao, Int32 subComando, string codigoDeAtivacao, string CNPJ , Int32 cUF)
