@@ -56,5 +56,26 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// Buy 2, get 1 on item A: four units hold one whole group of three, so one unit is offered.
+        /// </summary>
+        [Fact]
+        public void AnOfferGivesOnlyWholeGroupsFreeUnits()
+        {
+            Dictionary<string, ItemBE> items = GlobalVars.GlobalDictionaryItems;
+            GlobalVars.GlobalDictionaryItems = new Dictionary<string, ItemBE>(StringComparer.InvariantCultureIgnoreCase) { { "A", new ItemBE { KeyId = "A" } } };
+            try
+            {
+                var template = new OffersTemplate { TriggerAmount = 2, OfferAmount = 1, EligibleIdList = new List<string> { "A" } };
+                var line = new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "A", Quantity = 4 };
+                AdvancedDiscountSettings offered = Assert.Single(template.ApplyDiscount(new DocumentHeaderBE(), new List<DocumentBodyBE> { line }));
+                Assert.Equal(1m, offered.Amount);
+            }
+            finally
+            {
+                GlobalVars.GlobalDictionaryItems = items;
+            }
+        }
     }
 }
