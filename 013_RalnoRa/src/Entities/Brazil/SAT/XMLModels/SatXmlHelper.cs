@@ -270,8 +270,8 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
                         {
                             vItem12741 = "1.00",
                             ICMS = new envCFeCFeInfCFeDetImpostoICMS().Fill(item),
-                            PIS = new envCFeCFeInfCFeDetImpostoPIS().Fill(item, new DocumentBodyBE() { Quantity = 1 }),
-                            COFINS = new envCFeCFeInfCFeDetImpostoCOFINS().Fill(item, new DocumentBodyBE() { Quantity = 1 })
+                            PIS = new envCFeCFeInfCFeDetImpostoPIS().Fill(item, new DocumentBodyBE() { Quantity = 1, TotalAmount = docHeader.TotalServiceTax, RetailPrice = docHeader.TotalServiceTax }),
+                            COFINS = new envCFeCFeInfCFeDetImpostoCOFINS().Fill(item, new DocumentBodyBE() { Quantity = 1, TotalAmount = docHeader.TotalServiceTax, RetailPrice = docHeader.TotalServiceTax })
                         }
                     };
             }
