@@ -716,10 +716,10 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
             // document is written.
             if (!string.IsNullOrEmpty(docHeader.EntityVat) && !docHeader.EntityVat.Equals("999999990"))
             {
-                // Length is counted before punctuation is removed. More than 11 characters is
+                // Length is counted once punctuation is removed. More than 11 characters is
                 // taken as a CNPJ, with dots, dashes and slashes stripped. Anything shorter is
                 // taken as a CPF, with dots and dashes stripped.
-                if (docHeader.EntityVat.Length > 11)
+                if (docHeader.EntityVat.Replace(".", "").Replace("-", "").Replace("/", "").Length > 11)
                 {
                     string entityAux = docHeader.EntityVat.Replace(".", "");
                     entityAux = entityAux.Replace("-", "");
