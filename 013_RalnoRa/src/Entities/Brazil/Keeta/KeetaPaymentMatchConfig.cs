@@ -116,10 +116,11 @@ namespace RalnoRa.Entities.Brazil.Keeta
                 }
                 else if (TryGetMethodKey(methodValue, out methodKey))
                 {
-                    // A real brand label is upper-cased to form its key, e.g. "Visa" becomes
-                    // "VISA".
+                    // A real brand label is looked up in the brand list, and a label not in it is
+                    // upper-cased to form its key, e.g. "American Express" gives "AMEX".
                     brandKey = _na.Equals(brandValue) ? null :
-                        _any.Equals(brandValue) ? string.Empty : brandValue.ToUpperInvariant();
+                        _any.Equals(brandValue) ? string.Empty :
+                        _brands.FirstOrDefault(x => x.Value.Equals(brandValue)).Key ?? brandValue.ToUpperInvariant();
 
                     return _matches[typeKey][methodKey].Contains(brandKey);
                 }
