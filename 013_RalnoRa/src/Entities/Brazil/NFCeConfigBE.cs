@@ -164,7 +164,7 @@ namespace RalnoRa.Entities.Brazil
         public X509Certificate2 Certificate
         {
             // A base64 certificate is decoded on every call and never cached, and its key is
-            // persisted in the machine key store. Otherwise the store lookup by serial number is
+            // not persisted in the machine key store. Otherwise the store lookup by serial number is
             // cached. Any exception is swallowed and the cached value is returned, which may be
             // null.
             get
@@ -173,7 +173,7 @@ namespace RalnoRa.Entities.Brazil
                 {
                     if (!String.IsNullOrEmpty(_certificateBase64))
                     {
-                        var certificate = new X509Certificate2(Convert.FromBase64String(_certificateBase64), _certificateKey, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                        var certificate = new X509Certificate2(Convert.FromBase64String(_certificateBase64), _certificateKey, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
                         return certificate;
                     }
                     else
