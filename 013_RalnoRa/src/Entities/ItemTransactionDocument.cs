@@ -602,7 +602,7 @@ namespace RalnoRa.Entities {
         [DBField (false)]
         [Browsable (false)]
         public decimal TotalPaymentFees {
-            get => Details.Where (x => x.Item.ItemType.IsPaymentFee ()).Sum (x => x.TotalAmount);
+            get => Details.Where (x => x.Item != null && x.Item.ItemType.IsPaymentFee ()).Sum (x => x.TotalAmount);
         }
 
         [Browsable (false)]
