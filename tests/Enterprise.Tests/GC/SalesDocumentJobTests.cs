@@ -199,6 +199,25 @@ namespace Enterprise.Tests.GC
         }
 
         /// <summary>
+        /// A document with a bundle line and its child, duplicated as the screen duplicates it (Clone with lines and new
+        /// Guids): the copy's child points at the copy's bundle line and the original's child still at the original's.
+        /// </summary>
+        [Fact]
+        public void DuplicatingADocumentWithABundleLeavesTheOriginalsChildOnItsBundle()
+        {
+            var bundle = new SalesDocumentDetail { Guid = Guid.NewGuid(), Item = new ItemBE { ItemType = (int)ItemTypeEnum.BundleRelationship } };
+            var child = new SalesDocumentDetail { Guid = Guid.NewGuid(), ParentGuid = bundle.Guid, Item = new ItemBE { ItemType = (int)ItemTypeEnum.BundleChildren } };
+            var original = new SalesDocument();
+            original.Details.Add(bundle);
+            original.Details.Add(child);
+
+            ItemTransactionDocument duplicate = original.Clone(true, true, false);
+
+            Assert.Equal(bundle.Guid, child.ParentGuid);
+            Assert.Equal(duplicate.Details[0].Guid, duplicate.Details[1].ParentGuid);
+        }
+
+        /// <summary>
         /// The payment request answered as SalesDocumentView's handler answers it: the payment dialog on the screen's
         /// document, where cashier 1 and cash (payment type 1) are chosen, which fills in what is missing, and confirmed.
         /// </summary>
