@@ -121,6 +121,28 @@ namespace Enterprise.Tests.Core
             }
         }
 
+        /// <summary>
+        /// A MariaDB database whose AGT history still keeps DocStatus as text letters, as MySqlInit202314 made it, is
+        /// brought to version 440: the column becomes a number and a validated (V) and a cancelled (A) status stay 1 and 3.
+        /// </summary>
+        [Fact]
+        public void AgtHistoryWithLetterStatusesKeepsThemWhenTheColumnBecomesANumber()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            {
+                db.Context.ExecuteCommand("DROP TABLE IF EXISTS AgtTransactionHistory;");
+                db.Context.ExecuteCommand("CREATE TABLE AgtTransactionHistory (DocId INT(11) NULL, DocStatus VARCHAR(255) NULL, DocumentGuid VARCHAR(50) NULL);");
+                db.Context.ExecuteCommand("INSERT INTO AgtTransactionHistory (DocId, DocStatus) VALUES (1, 'V'), (2, 'A');");
+
+                ((MySqlDA)db.Context.Connection()).RunUpdateScripts(439);
+
+                Assert.Equal(new[] { 1, 3 }, db.Context.GetDataTable("SELECT DocStatus FROM AgtTransactionHistory ORDER BY DocId;")
+                    .Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToInt32(r[0])));
+            }
+        }
+
         private void CreateAndRoundTrip()
         {
             Db.Configure();
