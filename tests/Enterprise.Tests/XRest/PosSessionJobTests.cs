@@ -166,6 +166,23 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The card total that the cashier closing prefills (CashierClosingUI, from TefTransactionDetailProvider's totals
+        /// per payment type): a card payment of 30.00 that took two TEF transactions counts once.
+        /// </summary>
+        [Fact]
+        public void CardPaymentOfTwoTefTransactionsIsPrefilledOnceAtTheClosing()
+        {
+            string document = Guid.NewGuid().ToString();
+            _db.Context.ExecuteCommand("INSERT INTO CashierAccountSession (StartDate) VALUES (@p_start);", _db.Context.CreateParameter("@p_start", DateTime.Now.AddHours(-1)));
+            _db.Context.ExecuteCommand("INSERT INTO BusinessAccountLedger (CreationDate, Amount, PaymentTypeId, DocumentGuid) VALUES (@p_now, 30, 3, @p_doc);",
+                _db.Context.CreateParameter("@p_now", DateTime.Now), _db.Context.CreateParameter("@p_doc", document));
+            _db.Context.ExecuteCommand("INSERT INTO TefTransactionDetails (DocumentGuid, Amount, PaymentTypeId) VALUES (@p_doc, 10, 3), (@p_doc, 20, 3);", _db.Context.CreateParameter("@p_doc", document));
+
+            var total = Assert.Single(new RalnoRa.Data.TefTransactionDetailProvider(_db.Context).GetTefTotalsByPaymentType());
+            Assert.Equal((3, 30m), total);
+        }
+
+        /// <summary>
         /// The start leaves the sale panel on the terminal's initial page, which the controller's
         /// buttons act on: Employees asks it for the employees' page (1001, which the shipped pages
         /// lack: message 2205) and Home for the initial page; a table touched on the table map
