@@ -5,9 +5,9 @@ namespace RalnoRa.Entities
     /// </summary>
     public enum FiscalDocumentStatus
     {
-        P,
-        V,
         I,
+        V,
+        P,
         A,
         D,
         H,
