@@ -618,10 +618,9 @@ namespace RalnoRa.Data {
 									where
 										od.TaxPointDate <= datetime('" + endDate.ToString("yyyy-MM-dd") + @" 23:59:59') ";
 
-				// A non-zero WarehouseId only switches the filter on. The value compared is the
-				// terminal's configured default warehouse, not the argument passed in.
+				// A non-zero WarehouseId narrows the movements to the warehouse passed in.
 				if (WarehouseId != 0) {
-					sql += " and warehouseid = " + IniFile.TerminalConfiguration.DefaultWarehouseId.ToString();
+					sql += " and warehouseid = " + WarehouseId.ToString();
 				}
 
 				// Stock items are limited to these ItemType values. Keys 9000 to 9099 are kept out
