@@ -353,6 +353,7 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
+                        FreeUpdateControl();
                         throw new Exception(Language.Translate("Erro ao criar índices."));
                     }
 
@@ -368,6 +369,7 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
+                        FreeUpdateControl();
                         throw new Exception(Language.Translate("Erro ao criar chaves de integridade."));
                     }
 
@@ -386,6 +388,7 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
+                        FreeUpdateControl();
                         throw new Exception(Language.Translate("Erro ao criar vistas."));
                     }
 
@@ -666,6 +669,7 @@ namespace RalnoRa.Data
             }
             catch (CountersNotSignedException)
             {
+                FreeUpdateControl();
                 throw;
             }
             catch (MySqlServerInvalidVersionException)
