@@ -101,7 +101,7 @@ namespace XRest
                     // discount taken off; reordering these pairs changes the results. Example:
                     // quantity 2, price 12.30, taxes 23 and 0, discount 0 gives TotalIncome 24.60
                     // / 1.23 = 20.00 and TotalTaxes 4.60, so Total is 24.60.
-                    sql = "UPDATE   DocumentsBodys SET   TotalIncome = (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue) / 100)),   TotalIncome = TotalIncome - round((TotalIncome * (cast(discount as decimal(18,6))) / 100),2),   TotalTaxes = (Quantity * RetailPrice) - (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue) / 100)),   TotalTaxes = TotalTaxes - (TotalTaxes * (cast(Discount as decimal(18,6)) / 100)),   TotalDiscounts = (Quantity * RetailPrice) * (cast(discount as decimal(18,6)) / 100),   TotalDiscounts = ((Quantity * RetailPrice) - TotalDiscounts) * (ifnull(DiscountValue,0) / 100),   Total = TotalIncome + TotalTaxes ";
+                    sql = "UPDATE   DocumentsBodys SET   TotalIncome = (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue) / 100)),   TotalIncome = TotalIncome - round((TotalIncome * (cast(discount as decimal(18,6))) / 100),2),   TotalTaxes = (Quantity * RetailPrice) - (Quantity * RetailPrice) / (1 + ((taxvalue + secondtaxvalue) / 100)),   TotalTaxes = TotalTaxes - (TotalTaxes * (cast(Discount as decimal(18,6)) / 100)),   TotalDiscounts = (Quantity * RetailPrice) * (cast(discount as decimal(18,6)) / 100),   TotalDiscounts = TotalDiscounts + ((Quantity * RetailPrice) - TotalDiscounts) * (ifnull(DiscountValue,0) / 100),   Total = TotalIncome + TotalTaxes ";
                     u = "WHERE ";
                     if (documentTypeId > 0)
                         u += "  DocumentTypeId = <<DOCUMENTTYPEID>> "
