@@ -138,6 +138,38 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// The stock rebuilt from a date (ItemStockProvider.RebuildItemStockOrders, on SQLite) starts
+        /// each item from its own movements before that date: 3 of A and 1 of B sold the day before
+        /// and 1 of A sold on the day leave A at -4 and B at -1 in warehouse 1.
+        /// </summary>
+        [Fact]
+        public void StockRebuiltFromADateStartsEachItemFromItsOwnEarlierMovements()
+        {
+            _db.Context.ExecuteCommand("UPDATE Items SET StockControl = 1;");
+            GlobalVars.GlobalDictionaryItems["A"].StockControl = GlobalVars.GlobalDictionaryItems["B"].StockControl = true;
+            SalesDocumentManager manager = NewSale(_db.Context);
+            AddLine(manager, "A", 3, 0m);
+            AddLine(manager, "B", 1, 0m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            Assert.True(manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(manager.Save());
+            // That sale was made the day before.
+            _db.Context.ExecuteCommand("UPDATE DocumentsBodys SET TaxPointDate = @p_date; UPDATE ItemStockOrders SET TaxPointDate = @p_date;",
+                _db.Context.CreateParameter("@p_date", DateTime.Today.AddDays(-1)));
+            manager = NewSale(_db.Context);
+            AddLine(manager, "A", 1, 0m);
+            manager.SetPaymentType(GlobalVars.GlobalListPaymentType.Find(x => x.Id == 2));
+            manager.Calculate();
+            Assert.True(manager.Validate(false, false, true, false, false, false, false, true, false));
+            Assert.True(manager.Save());
+
+            var stock = new ItemStockProvider(_db.Context);
+            stock.RebuildItemStockOrders(DateTime.Today, null);
+            Assert.Equal(new[] { -4m, -1m }, new[] { stock.Get("A", 1).AvailableQuantity, stock.Get("B", 1).AvailableQuantity });
+        }
+
+        /// <summary>
         /// A bank receipt settles an open invoice of the customer (BankReceiptProvider, as the back
         /// office marks it): marked paid, the invoice owes nothing and the customer's account,
         /// debited by the invoice, is back to nothing; taken back, both are open again.
