@@ -176,6 +176,35 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A payment line paid by MB Way, written and then saved again as an existing line, keeps its
+        /// one MB Way detail (MariaDB, where the details are kept).
+        /// </summary>
+        [Fact]
+        public void PaymentLineSavedAgainKeepsItsOneMBWayDetail()
+        {
+            _db.CheckAlsoOnMariaDb(database =>
+            {
+                if (database != "MariaDB")
+                    return;
+                var payment = new ReceiptPaymentDetailBE
+                {
+                    Guid = Guid.NewGuid(),
+                    DocumentGuid = Guid.NewGuid(),
+                    PaymentTypeId = 1,
+                    CurrencyId = 1,
+                    CurrencyRate = 1,
+                    NetAmount = 10m,
+                    PaymentMechanism = "MB",
+                    PaymentMBWayDetail = new PaymentMBWayDetail { Guid = Guid.NewGuid(), PhoneNumber = "912345678", TransactionId = "T1", Amount = 10m }
+                };
+                var payments = new ReceiptPaymentDetailProvider(Db.CurrentDatabase);
+                Assert.True(payments.Save(payment, true));
+                Assert.True(payments.Save(payment, false));
+                Assert.Equal(1, Convert.ToInt32(Db.CurrentDatabase.ExecuteScalarCommand("SELECT COUNT(*) FROM MbwayPaymentDetails;")));
+            });
+        }
+
+        /// <summary>
         /// A receipt without lines or type is not written; cancelling one that was never stored
         /// says so.
         /// </summary>
