@@ -143,6 +143,32 @@ namespace Enterprise.Tests.Core
             }
         }
 
+        /// <summary>
+        /// A new MariaDB database of a Portuguese client is refused at its first start (its document
+        /// counters are not signed); the mark this terminal set while starting is taken off, so the
+        /// other terminals are not told that it is still updating the database.
+        /// </summary>
+        [Fact]
+        public void RefusedPortugueseMySqlDatabaseLeavesNoUpdateMark()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            _mySqlDatabase = "ralnora_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            IniFile.DbType = DatabaseType.MySql;
+            IniFile.DbServer = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER");
+            IniFile.DbPort = Convert.ToInt32(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PORT") ?? "3306");
+            IniFile.DbUser = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_USER") ?? "root";
+            IniFile.DbPassword = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PASSWORD") ?? string.Empty;
+            IniFile.DbName = _mySqlDatabase;
+            Db.Configure();
+            Assert.Equal(0, Db.Connect());
+            GlobalVars.GlobalShownMySqlVersionCheck = true;
+
+            Assert.Throws<RalnoRa.Exceptions.CountersNotSignedException>(() =>
+                Db.CurrentDatabase.InitializeDatabase(null, true, SolroMex.XDProgram, CountryCode.Portugal, string.Empty));
+            Assert.Equal(0, Convert.ToInt32(Db.CurrentDatabase.ExecuteScalarCommand("SELECT COUNT(*) FROM updatecheck;")));
+        }
+
         private void CreateAndRoundTrip()
         {
             Db.Configure();
