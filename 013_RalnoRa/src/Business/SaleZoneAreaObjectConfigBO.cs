@@ -101,10 +101,12 @@ namespace RalnoRa.Business
                         entity.XPrinter19 = DbUtil.GetBoolean(dt.Rows[i]["XPrinter19"]);
                         entity.XPrinter20 = DbUtil.GetBoolean(dt.Rows[i]["XPrinter20"]);
                         // The column name's case differs from the property name. A DataRow lookup
-                        // falls back to a case-insensitive match. A NULL value becomes "" and
-                        // fails Convert.ToInt32.
-                        entity.SContaPrinterId = Convert.ToInt32(dt.Rows[i]["ScontaPrinterId"].ToString());
-                        entity.FContaPrinterId = Convert.ToInt32(dt.Rows[i]["FcontaPrinterId"].ToString());
+                        // falls back to a case-insensitive match. A NULL value is skipped, leaving
+                        // the entity's default in place.
+                        if (!dt.Rows[i].IsNull("ScontaPrinterId"))
+                            entity.SContaPrinterId = Convert.ToInt32(dt.Rows[i]["ScontaPrinterId"].ToString());
+                        if (!dt.Rows[i].IsNull("FcontaPrinterId"))
+                            entity.FContaPrinterId = Convert.ToInt32(dt.Rows[i]["FcontaPrinterId"].ToString());
                         list.Add(entity);
                     }
                 }
