@@ -27,6 +27,7 @@ namespace Enterprise.Tests.GC
         private sealed class AnsweringMachine : ICashMachine
         {
             public bool Accept = true;
+            public bool Fails;
             public decimal Requested;
             public string DriverDescription => "test machine";
             public BasicCommand ShowConfigOperation => null;
@@ -39,6 +40,8 @@ namespace Enterprise.Tests.GC
             public string RequestSaleWithValue(decimal value, RalnoRa.Data.DbUniversal dbContext = null)
             {
                 Requested = value;
+                if (Fails)
+                    throw new InvalidOperationException("no answer from the machine");
                 string id = Guid.NewGuid().ToString();
                 Task.Delay(100).ContinueWith(t => ResponseReceived?.Invoke(this, new ResponseArgs
                 {
@@ -89,6 +92,25 @@ namespace Enterprise.Tests.GC
             {
                 CashMachine.Current = previous;
                 GlobalVars.GlobalListPaymentType = previousTypes;
+            }
+        }
+
+        /// <summary>A machine whose driver fails on the request stops the save as a refusal does.</summary>
+        [Fact]
+        public void AMachineThatFailsOnTheRequestStopsTheSave()
+        {
+            ICashMachine previous = CashMachine.Current;
+            try
+            {
+                using var database = new Core.SalesDatabase();
+                CashMachine.Current = new AnsweringMachine { Fails = true };
+                var manager = new CashMachineTransactionManager(database.Context);
+                manager.Sale(10m);
+                Assert.False(manager.WaitForCompletion());
+            }
+            finally
+            {
+                CashMachine.Current = previous;
             }
         }
     }
