@@ -38,5 +38,25 @@ namespace Enterprise.Tests.GC
                 Assert.Equal(new object[] { "Week", "A", 10m }, new object[] { campaign.Description, line.Id, line.Percentage });
             }
         }
+
+        /// <summary>
+        /// 10% off A from the third unit on an order of A lines of 1, 3 and 1: only the line that
+        /// crosses the quantity is split (1 at the normal price, 2 at the campaign's); the last
+        /// line stays whole.
+        /// </summary>
+        [Fact]
+        public void AnAfterQuantityCampaignSplitsOnlyTheLineThatCrossesItsQuantity()
+        {
+            using (var database = new SalesDatabase())
+            {
+                ItemBE item = GlobalVars.GlobalDictionaryItems["A"];
+                var campaign = new PromoItemBE { Type = PromoType.Item, Id = "A", Percentage = 10m, Quantity = 3m, AfterQuantity = true };
+                var lines = new[] { 1m, 3m, 1m }.Select(quantity => new DocumentBodyBE { ItemKeyId = "A", SortLevel = 1, Quantity = quantity, RetailPrice = 10m }).ToList();
+
+                new RalnoRa.Business.CampaignManager(database.Context).ApplyCampaignToList(campaign, item, ref lines);
+
+                Assert.Equal(new[] { 1m, 1m, 1m, 2m }, lines.Select(body => body.Quantity));
+            }
+        }
     }
 }
