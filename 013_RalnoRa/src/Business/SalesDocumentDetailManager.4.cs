@@ -410,7 +410,7 @@ namespace RalnoRa.Business
                 // With net prices, the totals are built from the net amount and tax is added
                 // afterwards, so total and totalAmount are the rounded gross values.
                 CalculateTotalNetAmount(detail.Price.NetPrice, out tempDiscountAmount, out totalIncome,
-                    out totalNetAmount, detail.Quantity, detail.TotalDiscountPercent);
+                    out _, detail.Quantity, detail.TotalDiscountPercent);
                 totalNetAmount = Math.Round(totalIncome - totalIncome * (headerDiscountPerc / 100),
                     _documentManager.CurrentDocument.Currency.DecimalPlaces, MidpointRounding.AwayFromZero);
 

@@ -375,11 +375,6 @@ namespace RalnoRa.Business
                 return true;
             }
 
-            if (chain != null && chain.ChainStatus.Length == 1 && chain.ChainStatus[0].Status == X509ChainStatusFlags.UntrustedRoot)
-            {
-                return false;
-            }
-
             return false;
         }
 

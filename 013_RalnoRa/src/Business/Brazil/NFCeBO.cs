@@ -1673,6 +1673,9 @@ namespace RalnoRa.Business.Brazil
 					string xmlPathNFe = null;
 					string xmlPathNFCe = null;
 					string xmlPathNFSe = null;
+					// Steps whole months from the first day of initialDate's month, so every
+					// month up to and including finalDate's is covered.
+					DateTime firstMonth = new DateTime( initialDate.Year, initialDate.Month, 1 );
 
 					if ( zipNFCe )
 					{
@@ -1683,9 +1686,7 @@ namespace RalnoRa.Business.Brazil
 						}
 
 						xmlPathNFCe = GlobalVars.GlobalNfceConfig.BackupLocation;
-						// Steps whole months from the first day of initialDate's month, so every
-						// month up to and including finalDate's is covered.
-						for ( DateTime i = new DateTime( initialDate.Year, initialDate.Month, 1 ); i <= finalDate; i = i.AddMonths( 1 ) )
+						for ( DateTime i = firstMonth; i <= finalDate; i = i.AddMonths( 1 ) )
 						{
 							string theMonthPath = xmlPathNFCe;
 							theMonthPath += "\\" + i.Year;
@@ -1708,7 +1709,7 @@ namespace RalnoRa.Business.Brazil
 						}
 
 						xmlPathNFe = GlobalVars.GlobalNfeConfig.BackupLocation;
-						for ( DateTime i = new DateTime( initialDate.Year, initialDate.Month, 1 ); i <= finalDate; i = i.AddMonths( 1 ) )
+						for ( DateTime i = firstMonth; i <= finalDate; i = i.AddMonths( 1 ) )
 						{
 							string theMonthPath = xmlPathNFe;
 							theMonthPath += "\\" + i.Year;
@@ -1742,7 +1743,7 @@ namespace RalnoRa.Business.Brazil
 						// a trailing separator is ensured.
 						xmlPathSAT += "SAT_CONTADOR";
 
-						for ( DateTime i = new DateTime( initialDate.Year, initialDate.Month, 1 ); i <= finalDate; i = i.AddMonths( 1 ) )
+						for ( DateTime i = firstMonth; i <= finalDate; i = i.AddMonths( 1 ) )
 						{
 							string theMonthPath = xmlPathSAT + "\\" + i.Year + "\\" + i.Month;
 							if ( !Directory.Exists( theMonthPath ) )
@@ -1762,7 +1763,7 @@ namespace RalnoRa.Business.Brazil
 				        }
 
 				        xmlPathNFSe = GlobalVars.GlobalNfseConfig.BackupLocation;
-				        for (DateTime i = new DateTime(initialDate.Year, initialDate.Month, 1); i <= finalDate; i = i.AddMonths(1))
+				        for (DateTime i = firstMonth; i <= finalDate; i = i.AddMonths(1))
 				        {
 					        string theMonthPath = xmlPathNFSe;
 					        theMonthPath += "\\" + i.Year;

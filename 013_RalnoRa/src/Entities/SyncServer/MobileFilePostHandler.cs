@@ -70,7 +70,7 @@ namespace RalnoRa.Entities.SyncServer
             }
 
             var filePath = Path.Combine(basePath, filename);
-            var fullFilePath = Path.GetFullPath(Path.Combine(basePath, filename));
+            var fullFilePath = Path.GetFullPath(filePath);
             // Names containing ".." or a rooted path that resolve outside the log folder are
             // rejected.
             if (!fullFilePath.StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase))

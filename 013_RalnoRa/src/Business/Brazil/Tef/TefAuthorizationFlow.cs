@@ -15,7 +15,6 @@ namespace RalnoRa.Business.Brazil.Tef
 
         private readonly PosDevices.Brazil.Tef.ITefClient _tefClient;
         private TefTransactionStatus _status;
-        private bool _hasAttemptedFinalization;
 
         public TefAuthorizationFlow(TefTransactionDetail authorizedTransaction, PosDevices.Brazil.Tef.ITefClient tefClient)
         {
@@ -25,7 +24,6 @@ namespace RalnoRa.Business.Brazil.Tef
             // AuthorizedAt is the moment this flow was built, not a time reported by the client.
             AuthorizedAt = DateTime.Now;
             _status = TefTransactionStatus.Pending;
-            _hasAttemptedFinalization = false;
         }
 
         public TefTransactionDetail AuthorizedTransaction { get; }
@@ -40,9 +38,6 @@ namespace RalnoRa.Business.Brazil.Tef
                 return validationResponse;
             }
 
-            // The flag is set before the client call, so a repeat call after any outcome is
-            // answered by the validation step.
-            _hasAttemptedFinalization = true;
             var response = _tefClient.Confirm(AuthorizedTransaction);
 
             // A failed confirmation still leaves the flow non-pending, so it cannot be retried
@@ -61,7 +56,6 @@ namespace RalnoRa.Business.Brazil.Tef
                 return validationResponse;
             }
 
-            _hasAttemptedFinalization = true;
             var response = _tefClient.Reverse(AuthorizedTransaction);
             _status = response.Success ? TefTransactionStatus.Reversed : TefTransactionStatus.ReversalFailed;
             RaiseFinalizationEvent(response);

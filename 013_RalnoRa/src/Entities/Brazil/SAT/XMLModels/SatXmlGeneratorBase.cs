@@ -545,12 +545,10 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
         {
             if (!string.IsNullOrEmpty(docHeader.EntityVat) && !docHeader.EntityVat.Equals("999999990"))
             {
-                if (CleanCNPJ(docHeader.EntityVat).Length > 11)
+                var cnpj = CleanCNPJ(docHeader.EntityVat);
+                if (cnpj.Length > 11)
                 {
-                    var limpo = docHeader.EntityVat.Replace(".", "");
-                    limpo = limpo.Replace("-", "");
-                    limpo = limpo.Replace("/", "");
-                    ClienteCnpj = limpo;
+                    ClienteCnpj = cnpj;
                 }
                 else
                 {

@@ -719,12 +719,10 @@ namespace RalnoRa.Entities.Brazil.SAT.XMLModels
                 // Length is counted once punctuation is removed. More than 11 characters is
                 // taken as a CNPJ, with dots, dashes and slashes stripped. Anything shorter is
                 // taken as a CPF, with dots and dashes stripped.
-                if (docHeader.EntityVat.Replace(".", "").Replace("-", "").Replace("/", "").Length > 11)
+                string cnpj = docHeader.EntityVat.Replace(".", "").Replace("-", "").Replace("/", "");
+                if (cnpj.Length > 11)
                 {
-                    string entityAux = docHeader.EntityVat.Replace(".", "");
-                    entityAux = entityAux.Replace("-", "");
-                    entityAux = entityAux.Replace("/", "");
-                    ClienteCnpj = entityAux;
+                    ClienteCnpj = cnpj;
                 }
                 else
                 {
