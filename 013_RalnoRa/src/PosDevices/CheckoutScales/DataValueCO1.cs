@@ -24,12 +24,12 @@ namespace RalnoRa.PosDevices.CheckoutScales
                     {
                         Thread.Sleep(100);
                         read += OwnSerialPort.ReadExisting();
-                        // read is cut down to a single line here, so the next attempt appends new
-                        // data after line i instead of keeping the whole buffer.
-                        read = read.Split("\r\n".ToCharArray())[i];
-                        // Lines under 10 characters throw ArgumentOutOfRangeException, which
-                        // escapes the IOException handler.
-                        string appro = read.Substring(3, 7);
+                        // read keeps the whole buffer; the first line long enough to hold a
+                        // weight is taken from it.
+                        string[] lines = read.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        string line = Array.Find(lines, l => l.Length >= 10) ?? "";
+                        // Until a line of at least 10 characters has arrived, nothing is taken.
+                        string appro = line.Length >= 10 ? line.Substring(3, 7) : "";
 
                         if (appro.Length == 7)
                         {
