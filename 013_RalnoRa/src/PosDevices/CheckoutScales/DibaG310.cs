@@ -26,9 +26,8 @@ namespace RalnoRa.PosDevices.CheckoutScales
                         Thread.Sleep(1250);
 
                         string read = OwnSerialPort.ReadExisting();
-                        // Substring throws ArgumentOutOfRangeException on a reply under 8
-                        // characters, which escapes the IOException handler.
-                        read = read.Substring(2, 6);
+                        // A reply under 8 characters is discarded and the attempt is repeated.
+                        read = read.Length >= 8 ? read.Substring(2, 6) : "";
 
                         if (read.Length == 6)
                         {
