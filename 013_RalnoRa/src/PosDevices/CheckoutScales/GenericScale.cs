@@ -60,6 +60,8 @@ namespace RalnoRa.PosDevices.CheckoutScales
             {
                 Log.Write(e);
                 Console.WriteLine(e.Message.ToString());
+                if (OwnSerialPort != null && OwnSerialPort.IsOpen)
+                    OwnSerialPort.Close();
             }
 
             // Any minus sign in the raw reply, even from noise, yields a zero weight instead of a
@@ -151,13 +153,13 @@ namespace RalnoRa.PosDevices.CheckoutScales
         {
             Console.WriteLine("Scale Read:" + valueString);
             valueString = Regex.Replace(valueString, "[^\\d]", "");
-            // A short reading gets ScaleReadLen zeros appended, not just the missing count, so it
-            // ends up longer than ScaleReadLen.
+            // A short reading is padded with zeros on its high-order side up to ScaleReadLen.
             if (valueString.Length > IniFile.ScaleReadLen)
                 valueString = valueString.Substring(0, IniFile.ScaleReadLen);
             else if (valueString.Length < IniFile.ScaleReadLen)
-                for (int i = 0; i < IniFile.ScaleReadLen; i++)
-                    valueString = valueString + "0";
+                valueString = IniFile.ScaleReverse
+                    ? valueString.PadRight(IniFile.ScaleReadLen, '0')
+                    : valueString.PadLeft(IniFile.ScaleReadLen, '0');
             if (IniFile.ScaleReverse)
             {
                 try
