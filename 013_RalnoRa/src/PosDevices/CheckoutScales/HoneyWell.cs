@@ -1,5 +1,6 @@
 using System.IO;
 using System.IO.Ports;
+using System.Globalization;
 using System.Threading;
 
 namespace RalnoRa.PosDevices.CheckoutScales
@@ -52,7 +53,7 @@ namespace RalnoRa.PosDevices.CheckoutScales
                             {
                                 // Example: "01250" becomes 1250 / 1000, formatted "001.250",
                                 // already seven characters long.
-                                weight = (pounde / 1000).ToString("000.000");
+                                weight = (pounde / 1000).ToString("000.000", CultureInfo.InvariantCulture);
                             }
                         }
                     }
