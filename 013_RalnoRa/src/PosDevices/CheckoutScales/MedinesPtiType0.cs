@@ -25,11 +25,10 @@ namespace RalnoRa.PosDevices.CheckoutScales
                     {
                         Thread.Sleep(200);
                         // Attempt i looks only at entry i of the current read; a read too short
-                        // for that index throws an exception the IOException handler does not
-                        // catch.
+                        // for that index is skipped.
                         string[] reads = OwnSerialPort.ReadExisting().Split("\r\n".ToCharArray());
 
-                        if (reads[i].Length == 7)
+                        if (i < reads.Length && reads[i].Length == 7)
                         {
                             weight = reads[i];
                         }
