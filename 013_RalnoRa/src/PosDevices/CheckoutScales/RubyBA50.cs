@@ -24,10 +24,9 @@ namespace RalnoRa.PosDevices.CheckoutScales
                     {
                         Thread.Sleep(150);
                         // Indexing reads[i] means attempt i looks only at line i of the latest
-                        // read, and a shorter read throws IndexOutOfRangeException, which the
-                        // IOException handler does not catch.
+                        // read; a read with fewer lines than that is skipped.
                         string[] reads = OwnSerialPort.ReadExisting().Split('\n');
-                        if (reads[i].Length == 8)
+                        if (i < reads.Length && reads[i].Length == 8)
                         {
                             // From an 8-character line, six characters are kept, which already
                             // include the decimal point.
