@@ -27,9 +27,9 @@ namespace RalnoRa.PosDevices.CheckoutScales
                         Thread.Sleep(100);
 
                         buffer += OwnSerialPort.ReadExisting();
-                        // When the buffer has fewer than i+1 tokens this throws
-                        // IndexOutOfRangeException, which is not caught, so it escapes GetWeight.
-                        read = buffer.Split(' ')[i];
+                        // When the buffer has fewer than i+1 tokens this attempt reads nothing.
+                        var tokens = buffer.Split(' ');
+                        read = i < tokens.Length ? tokens[i] : "";
                         if (read.Length == 7)
                         {
                             // A 7-character token holds four reversed digits from offset 3.
