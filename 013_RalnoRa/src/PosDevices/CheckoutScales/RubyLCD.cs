@@ -29,9 +29,9 @@ namespace RalnoRa.PosDevices.CheckoutScales
                         Thread.Sleep(100);
 
                         buffer += OwnSerialPort.ReadExisting();
-                        // Throws when there are fewer tokens than i+1; the exception is not an
-                        // IOException.
-                        read = buffer.Split(' ')[i];
+                        // Yields an empty token when there are fewer tokens than i+1.
+                        string[] tokens = buffer.Split(' ');
+                        read = i < tokens.Length ? tokens[i] : "";
 
                         if (read.Length == 7)
                         {
