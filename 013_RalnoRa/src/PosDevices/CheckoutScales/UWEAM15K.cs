@@ -29,9 +29,8 @@ namespace RalnoRa.PosDevices.CheckoutScales
                         read += OwnSerialPort.ReadExisting();
                         string[] messages = read.Split(new string[] { "\r\r\n" }, StringSplitOptions.None);
 
-                        // An index past the last frame throws, and that exception is not caught
-                        // here.
-                        if (messages[i].Length == 7)
+                        // An attempt whose frame has not arrived yet is skipped.
+                        if (i < messages.Length && messages[i].Length == 7)
                         {
                             weight = messages[i];
                         }
