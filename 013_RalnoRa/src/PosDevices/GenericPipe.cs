@@ -28,8 +28,8 @@ namespace RalnoRa.PosDevices
 				{
 					using (var pipeClient = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut))
 					{
-						// ConnectAsync without a timeout waits until the pipe server accepts.
-						await pipeClient.ConnectAsync();
+						// ConnectAsync waits at most 5 seconds for the server to accept.
+						await pipeClient.ConnectAsync(5000);
 						using (StreamWriter writer = new StreamWriter(pipeClient))
 						{
 							writer.AutoFlush = true;
