@@ -86,8 +86,8 @@ namespace RalnoRa.PosDevices.MobilePrinter
                     barcodeType = "ean13";
                     break;
                 case 13:
-                    // The thirteen-character case is also verified against the EAN_8 format.
-                    if (BarcodeGenerator.Verify(BarCodeFormat.EAN_8, newScriptValue))
+                    // The thirteen-character case is verified against the EAN_13 format.
+                    if (BarcodeGenerator.Verify(BarCodeFormat.EAN_13, newScriptValue))
                     {
                         barcodeType = "ean13";
                     }
