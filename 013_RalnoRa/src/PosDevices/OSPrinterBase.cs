@@ -644,9 +644,9 @@ namespace RalnoRa.PosDevices
             foreach (char ch in word)
             {
                 // Characters are added one at a time, and the loop stops at the first one that
-                // would push the measured width past the area.
+                // would push the measured width past the area. The first character is always kept.
                 string tempLine = lineBuilder.ToString() + ch;
-                if (graphics.MeasureString(tempLine, _printingFont).Width > printWidthArea)
+                if (lineBuilder.Length > 0 && graphics.MeasureString(tempLine, _printingFont).Width > printWidthArea)
                 {
                     break;
                 }
