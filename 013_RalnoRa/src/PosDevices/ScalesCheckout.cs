@@ -259,8 +259,10 @@ namespace RalnoRa.PosDevices
                         try
                         {
                             port.Write("<$>(0x24, 36d)\n");
-                            // The reply is read straight after the write with no wait, so only
-                            // what has already arrived is seen.
+                            // The reply is read after the ScaleReadTimeout wait, or 500 ms when
+                            // that is zero or less.
+                            if (RalnoRa.Utils.IniFile.ScaleReadTimeout <= 0) Thread.Sleep(500);
+                            else Thread.Sleep(RalnoRa.Utils.IniFile.ScaleReadTimeout);
                             weight = port.ReadExisting();
 
                             Console.WriteLine(weight);
@@ -367,6 +369,7 @@ namespace RalnoRa.PosDevices
 
                         }
                         catch (System.IO.IOException) { }
+                        catch (IndexOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -664,6 +667,7 @@ namespace RalnoRa.PosDevices
 
                         }
                         catch (System.IO.IOException) { }
+                        catch (IndexOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -1010,6 +1014,7 @@ namespace RalnoRa.PosDevices
 
                         }
                         catch (System.IO.IOException) { }
+                        catch (IndexOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -1067,6 +1072,7 @@ namespace RalnoRa.PosDevices
                             }
                         }
                         catch (System.IO.IOException) { }
+                        catch (ArgumentOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -1120,7 +1126,7 @@ namespace RalnoRa.PosDevices
 
                     String temp = "";
 
-                    while (attemps < attempts && weight.Length != 6)
+                    while (attemps < attempts && weight.Length != 7)
                     {
                         try
                         {
@@ -1139,6 +1145,7 @@ namespace RalnoRa.PosDevices
 
                         }
                         catch (System.IO.IOException) { }
+                        catch (IndexOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -1198,6 +1205,8 @@ namespace RalnoRa.PosDevices
 
                         }
                         catch (System.IO.IOException) { }
+                        catch (IndexOutOfRangeException) { }
+                        catch (ArgumentOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -1272,6 +1281,7 @@ namespace RalnoRa.PosDevices
                             }
                         }
                         catch (System.IO.IOException) { }
+                        catch (IndexOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -1325,6 +1335,7 @@ namespace RalnoRa.PosDevices
 
                         }
                         catch (System.IO.IOException) { }
+                        catch (IndexOutOfRangeException) { }
 
                         attemps++;
                     }
@@ -1561,10 +1572,13 @@ namespace RalnoRa.PosDevices
                 }
                 catch (Exception ex)
                 {
-                    // After any failure the remaining tokens, including any <<CLOSE>>, are
-                    // skipped, and the result is built from what was read up to that point.
+                    // After any failure the remaining tokens are skipped, except that a <<CLOSE>>
+                    // in the script still closes the port, and the result is built from what was
+                    // read up to that point.
                     RalnoRa.Utils.Log.Write(ex);
                     Console.WriteLine(ex.Message.ToString());
+                    if (scaleCmd != null && scaleCmd.ToUpper().Contains("<<CLOSE"))
+                        ExecuteCommand(port, "<<CLOSE>>");
                 }
 
                 if (sr.Contains("-"))
@@ -1670,13 +1684,11 @@ namespace RalnoRa.PosDevices
                 }
                 else if (valueString.Length < RalnoRa.Utils.IniFile.ScaleReadLen)
                 {
-                    // This appends ScaleReadLen zeros rather than padding up to that length. With
-                    // ScaleReadLen 6, the digits "123" become "123000000", and the decimal step
-                    // below splits this longer string.
-                    for (int i = 0; i < RalnoRa.Utils.IniFile.ScaleReadLen; i++)
-                    {
-                        valueString += "0";
-                    }
+                    // This pads with zeros up to ScaleReadLen on the high-order side. With
+                    // ScaleReadLen 6, the digits "123" become "000123" (reversed: "123000").
+                    valueString = RalnoRa.Utils.IniFile.ScaleReverse
+                        ? valueString.PadRight(RalnoRa.Utils.IniFile.ScaleReadLen, '0')
+                        : valueString.PadLeft(RalnoRa.Utils.IniFile.ScaleReadLen, '0');
                 }
 
                 //Reverse String
