@@ -300,6 +300,11 @@ namespace RalnoRa.Scales
                         }
                     }
 
+                    if (ticket == null)
+                    {
+                        continue;
+                    }
+
                     tickets.Add(ticket);
                     File.Delete(fileName);
                 }
