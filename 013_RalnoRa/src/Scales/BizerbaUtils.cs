@@ -84,7 +84,7 @@ public static class BizerbaUtils
         {
           FileName = "net",
           Arguments = "start Retail_Connect",
-          UseShellExecute = false,
+          UseShellExecute = true,
           Verb = "runas"
         });
 
