@@ -262,7 +262,7 @@ namespace RalnoRa.Scales
             // the edited fields are saved.
             Action act = () =>
             {
-                driver.Config(scaleConfig.ScaleGuid);
+                driver?.Config(scaleConfig.ScaleGuid);
             };
             items.Add("ShowConfig", new RequestItem<Action>(Language.Translate(44012), act) { Caption = Language.Translate(44012), ItemSize = DataRequestItemHeight.Dynamic, Template = ItemTemplate.Button });
             RequestItemGroup[] items2 = new RequestItemGroup[]
@@ -274,7 +274,7 @@ namespace RalnoRa.Scales
                 Content = new List<BaseRequestItem>() }
             };
 
-            if (driver.ScaleFunctions != null && driver.ScaleFunctions.Count > 0)
+            if (driver != null && driver.ScaleFunctions != null && driver.ScaleFunctions.Count > 0)
             {
                 // Only functions implementing IListableScaleFunction get a button. The same loop
                 // is repeated in both ShowScaleFunctions overloads.
@@ -400,7 +400,7 @@ namespace RalnoRa.Scales
                 Content = new List<BaseRequestItem>() };
 
 
-            if (driver.ScaleFunctions != null && driver.ScaleFunctions.Count > 0)
+            if (driver != null && driver.ScaleFunctions != null && driver.ScaleFunctions.Count > 0)
             {
                 foreach (IListableScaleFunction function in driver.ScaleFunctions.Where(func => func is IListableScaleFunction).ToList())
                 {
@@ -481,10 +481,10 @@ namespace RalnoRa.Scales
             List<BaseRequestItem> items2 = new List<BaseRequestItem>();
             foreach(ScaleDriverConfig scaleConfig in Scales)
             {
-                // Every scale's driver is looked up here and used without a null check, unlike the
-                // barcode, weight and reset loops.
+                // Every scale's driver is looked up here. A scale whose driver is missing gets no
+                // group.
                 IScaleDriver driver = GetDriverForId(scaleConfig.IdDriver);
-                if (driver.ScaleFunctions != null && driver.ScaleFunctions.Count > 0)
+                if (driver != null && driver.ScaleFunctions != null && driver.ScaleFunctions.Count > 0)
                 {
                     RequestItemGroup itemGroup = new RequestItemGroup(scaleConfig.ScaleName)
                     {
@@ -807,9 +807,13 @@ namespace RalnoRa.Scales
                     FunctionResponse<ScaleResponse> externResponse = ExecuteExternaly(scaleDC.IdDriver, scaleDC.ScaleGuid, ExecutionType.Reset);
                     if (externResponse.Success)
                     {
-                        // When the external call itself fails, functionResponse keeps its initial
-                        // success value.
+                        // When the external call itself fails, functionResponse is marked as
+                        // failed.
                         functionResponse = JsonConvert.DeserializeObject<FunctionResponse>(externResponse.ResponseData.Data);
+                    }
+                    else
+                    {
+                        functionResponse.Success = false;
                     }
                 }
                 else
