@@ -58,6 +58,7 @@ namespace RalnoRa.Scales
 				functionResponse.AppendError(Language.Translate(45628));
 				return functionResponse;
 			}
+			bool maximaOpened = false;
 			try
 			{
 				bool sectionCommunicated = false;
@@ -67,6 +68,7 @@ namespace RalnoRa.Scales
 					functionResponse.AppendError(Language.Translate(45640));
 					return functionResponse;
 				}
+				maximaOpened = true;
 				FunctionResponse<ScaleResponse> sectionResponse = new FunctionResponse<ScaleResponse>();
 				foreach (ScaleSection listSection in scaleConfiguration.ListSections)
 				{
@@ -78,8 +80,9 @@ namespace RalnoRa.Scales
 						functionResponse.Merge(sectionResponse);
 					}
 				}
-				// Reached only when no section threw; an exception goes to the catch without this
-				// call.
+				// Reached only when no section threw; on an exception the catch closes the
+				// session instead.
+				maximaOpened = false;
 				MaximaUtils.CloseMaxima(scaleConfiguration);
 				if (sectionCommunicated)
 				{
@@ -93,6 +96,17 @@ namespace RalnoRa.Scales
 			catch (Exception ex)
 			{
 				functionResponse.AppendError(ex.ToString());
+				if (maximaOpened)
+				{
+					try
+					{
+						MaximaUtils.CloseMaxima(scaleConfiguration);
+					}
+					catch (Exception closeEx)
+					{
+						functionResponse.AppendError(closeEx.ToString());
+					}
+				}
 			}
 			return functionResponse;
 		}
