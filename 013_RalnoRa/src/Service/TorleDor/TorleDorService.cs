@@ -238,6 +238,8 @@ namespace RalnoRa.Service.TorleDor
             _logger.InfoSolo("Start", nameof(OnValidateCredentials));
             HubConnection tempConnection = null;
             var token = new CancellationTokenSource();
+            // Validation gives up once the first failure would be logged, about 10 seconds.
+            token.CancelAfter(TimeSpan.FromSeconds(10));
 
             try
             {
