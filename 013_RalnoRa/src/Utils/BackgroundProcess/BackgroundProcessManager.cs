@@ -182,7 +182,7 @@ namespace RalnoRa.Utils.BackgroundProcess
             if (process == null)
                 return;
 
-            if (Dictionary.ContainsKey(process.Id) || process.Status != ProcessStatus.Running)
+            if (Dictionary.ContainsKey(process.Id) && process.Status != ProcessStatus.Running)
             {
                 Dictionary[process.Id].EventArgs = e;
 
@@ -199,15 +199,24 @@ namespace RalnoRa.Utils.BackgroundProcess
                     
                     var task = new Task(() => {
                         RegisterStartProcessMessage(process);
-                        process.DoWork(process, Dictionary[process.Id].EventArgs);
+                        Exception error = null;
+                        try
+                        {
+                            process.DoWork(process, e);
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex;
+                        }
                         // Status must be set before RegisterEndProcessMessage, which reads it to
                         // choose the message.
-                        process.Status = Dictionary[process.Id].EventArgs.CancellationPending ? ProcessStatus.Canceled : ProcessStatus.Finish;
+                        process.Status = e.CancellationPending ? ProcessStatus.Canceled : ProcessStatus.Finish;
                         process.EndDateTime = DateTime.Now;
-                        RegisterEndProcessMessage(process, Dictionary[process.Id].EventArgs.HasErrors);
+                        RegisterEndProcessMessage(process, e.HasErrors || error != null);
                         ProcessCompletedEventArgs processCompletedEventArgs = new ProcessCompletedEventArgs()
                         {
-                            Cancelled = Dictionary[process.Id].EventArgs.CancellationPending,
+                            Cancelled = e.CancellationPending,
+                            Error = error,
                             Result = null,
                         };
                         //Check if process exists, if it doesn't it means that it was dismissed, if it's not dismissed then retrieve result else Result is null
