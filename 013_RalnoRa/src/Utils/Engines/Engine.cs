@@ -322,7 +322,7 @@ namespace RalnoRa.Utils.Engines
 
             if (objType == typeof(DataView))
             {
-                toReturn = Collections.ToList((obj as DataView).Table, out objType);
+                toReturn = Collections.ToList((obj as DataView).ToTable(), out objType);
             }
             else if (objType.BaseType == typeof(GenericReport))
             {
