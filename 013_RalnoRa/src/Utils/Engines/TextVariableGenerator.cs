@@ -187,6 +187,7 @@ namespace RalnoRa.Utils.Engines
                         case "Int32":
                         case "Int64":
                         case "Float":
+                        case "Single":
                         case "DateTime":
                         case "Date":
                             FillObjectVariables(obj, currentProp, currentObjectKey, retVars, variable, node);
@@ -540,7 +541,7 @@ namespace RalnoRa.Utils.Engines
 
                         default:
 
-                            PropertyInfo pi = currentProp.ComponentType.GetProperty(currentProp.PropertyType.Name);
+                            PropertyInfo pi = currentProp.ComponentType.GetProperty(currentProp.Name, currentProp.PropertyType);
 
                             if (pi == null)
                             {
