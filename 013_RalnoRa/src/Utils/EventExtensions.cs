@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.ComponentModel;
 
 namespace RalnoRa.Utils
 {
@@ -15,6 +16,16 @@ namespace RalnoRa.Utils
             FieldInfo eventField = GetEventField(obj.GetType(), eventName);
             if (eventField == null) // event not found
                 return;
+
+            // A key field holds no handlers itself; they sit in the component's handler list under that key.
+            if (!typeof(Delegate).IsAssignableFrom(eventField.FieldType))
+            {
+                PropertyInfo eventsProp = obj.GetType().GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance);
+                EventHandlerList events = eventsProp == null ? null : eventsProp.GetValue(obj, null) as EventHandlerList;
+                if (events != null)
+                    events[eventField.GetValue(obj)] = null;
+                return;
+            }
 
             // Setting the backing field to null drops every handler at once; nothing happens when
             // no field is found.
