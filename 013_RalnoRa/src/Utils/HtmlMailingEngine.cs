@@ -1027,7 +1027,7 @@ namespace RalnoRa.Utils
                 const string PR_ATTACH_MIME_TAG = "http://schemas.microsoft.com/mapi/proptag/0x370E001F";
                 const string PR_ATTACH_CONTENT_ID = "http://schemas.microsoft.com/mapi/proptag/0x3712001F";
 
-                var attachment = message.Attachments.Add(tempFile, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, null, "");
+                var attachment = message.Attachments.Add(tempFile, Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue, null, "");
                 // The MIME tag and content id MAPI properties let the cid: references in the HTML
                 // body find these attachments.
                 attachment.PropertyAccessor.SetProperty(PR_ATTACH_MIME_TAG, imageExtension);
