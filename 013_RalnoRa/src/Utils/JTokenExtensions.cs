@@ -22,7 +22,7 @@ namespace RalnoRa.Utils
             var areEqual = false;
             if (expected.Contains(expectedKey))
             {
-                areEqual = expected.Value<T>(expectedKey).Equals(expectedValue);
+                areEqual = expected.SelectToken(expectedKey).Value<T>().Equals(expectedValue);
             }
 
             return areEqual;
@@ -34,7 +34,7 @@ namespace RalnoRa.Utils
             if (expected.Contains(expectedKey))
             {
                 // Prefix match ignores case using invariant culture.
-                areEqual = expected.Value<String>(expectedKey).StartsWith(expectedValue, StringComparison.InvariantCultureIgnoreCase);
+                areEqual = expected.SelectToken(expectedKey).Value<String>().StartsWith(expectedValue, StringComparison.InvariantCultureIgnoreCase);
             }
 
             return areEqual;
