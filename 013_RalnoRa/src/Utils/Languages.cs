@@ -196,7 +196,7 @@ namespace RalnoRa.Utils {
                     while (it.MoveNext()) {
                         if (replaceChairs) {
                             phrase = it.Current.Value.Replace(" Mesa", " Cadeira")
-                                                     .Replace(" mesa ", " cadeira")
+                                                     .Replace(" mesa ", " cadeira ")
                                                      .Replace("Mesa ", "Cadeira ")
                                                      .Replace(" Mesas", " Cadeiras")
                                                      .Replace(" mesas ", " cadeiras ");
@@ -270,7 +270,7 @@ namespace RalnoRa.Utils {
                             // For example, "Abrir Mesa" becomes "Abrir Cadeira" and "Mesa 5"
                             // becomes "Cadeira 5".
                             phrase = it.Current.Value.Replace(" Mesa", " Cadeira")
-                                                     .Replace(" mesa ", " cadeira")
+                                                     .Replace(" mesa ", " cadeira ")
                                                      .Replace("Mesa ", "Cadeira ")
                                                      .Replace(" Mesas", " Cadeiras")
                                                      .Replace(" mesas ", " cadeiras ");
