@@ -113,7 +113,7 @@ namespace RalnoRa.Utils
 
             if (encode != Encoding.UTF8)
             {
-                StreamReader sr = new StreamReader(path);
+                StreamReader sr = new StreamReader(path, Encoding.GetEncoding(1252));
                 while ((content = sr.ReadLine()) != null)
                 {
                     Encoding srcEncodingFormat = Encoding.GetEncoding(1252);
