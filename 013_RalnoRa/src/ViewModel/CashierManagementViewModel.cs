@@ -693,7 +693,7 @@ namespace RalnoRa.ViewModel
             {
                 fr.AppendError(Language.Translate(46942)/*You can only edit values on closed Cashier Sessions.*/);
             }
-            else if (!SystemSettings.CurrentUser.CheckActionPermission(_permissionToValidate))
+            else if (_shouldValidatePermission && !SystemSettings.CurrentUser.CheckActionPermission(_permissionToValidate))
             {
                 fr.AppendError(Language.Translate(46944)/*You cannot edit values on a closed Cashier Session.*/);
             }
