@@ -143,6 +143,7 @@ namespace RalnoRa.ViewModel
                 result.Add(new SeriesCommunicationWizardViewModel.DocSerieCommunicationConfig()
                 {
                     Doc = doc.DocId,
+                    Nature = doc.ATNatureKeyId ?? string.Empty,
                     Serie = docSerie
                 });
             }
@@ -154,7 +155,7 @@ namespace RalnoRa.ViewModel
                 foreach (var r in result)
                 {
                     var serie = r.Serie.Serie;
-                    // Nature is read from the new entry, whose Nature is never set above.
+                    // Nature is read from the new entry, set above from the selected type's AT code.
                     var nature = r.Nature;
                     var docId = r.Doc;
 
