@@ -115,9 +115,9 @@ namespace RalnoRa.ViewModel
         {
             get
             {
-                // A new config has no stored choice, so the first enum value becomes the default
-                // and is also written into the config, so Save stores it.
-                if (_isNewConfig)
+                // A new config whose value matches no option gets the first enum value as the
+                // default, which is also written into the config, so Save stores it.
+                if (_isNewConfig && !PrintStoreCouponOptions.Any(x => (int)x.Key == _siTefConfig.PrintStoreCouponOption))
                 {
                     var defaultOption = PrintStoreCouponOptions.First();
                     _siTefConfig.PrintStoreCouponOption = (int)defaultOption.Key;
@@ -138,7 +138,7 @@ namespace RalnoRa.ViewModel
         {
             get
             {
-                if (_isNewConfig)
+                if (_isNewConfig && !PrintClientCouponOptions.Any(x => (int)x.Key == _siTefConfig.PrintClientCouponOption))
                 {
                     var defaultOption = PrintClientCouponOptions.First();
                     _siTefConfig.PrintClientCouponOption = (int)defaultOption.Key;
