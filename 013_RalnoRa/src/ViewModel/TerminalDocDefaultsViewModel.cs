@@ -95,9 +95,8 @@ namespace RalnoRa.ViewModel
             // Entry 0 with Id 0 stands for no series; Save stores 0 when it is chosen.
             DocumentSeries.Insert(0, new XConfigDocumentsSeriesBE { Id = 0, Description = Language.Translate(4317) });
 
-            // Here a stored id not in the list gives null, unlike UpdateSelectedSeries, which
-            // falls back to entry 0.
-            SelectedDocumentSeries = this.Data.ContainsKey(SelectedDocumentType.Id) ? DocumentSeries.FirstOrDefault(s => s.Id == this.Data[SelectedDocumentType.Id].SerieId) : DocumentSeries[0];
+            // Here a stored id not in the list falls back to entry 0, as in UpdateSelectedSeries.
+            SelectedDocumentSeries = this.Data.ContainsKey(SelectedDocumentType.Id) ? DocumentSeries.FirstOrDefault(s => s.Id == this.Data[SelectedDocumentType.Id].SerieId) ?? DocumentSeries[0] : DocumentSeries[0];
 
             SaveCommand = new DelegateCommand<CommandParameter>("save", param => Save());
         }
