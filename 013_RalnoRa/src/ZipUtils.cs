@@ -19,7 +19,7 @@ namespace RalnoRa
 
                 // The zip is written next to the source with the extension swapped, e.g.
                 // C:\data\report.csv becomes C:\data\report.zip.
-                string zipedFile = Path.Combine(fileInfo.Directory.FullName, fileInfo.Name.Replace(fileInfo.Extension, ".zip"));
+                string zipedFile = Path.Combine(fileInfo.Directory.FullName, Path.ChangeExtension(fileInfo.Name, ".zip"));
 
                 using(Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
                 {
@@ -83,9 +83,9 @@ namespace RalnoRa
             {
                 if (outputDirectoryPath == null)
                 {
-                    // Every ".zip" in the path is removed, e.g. C:\out\data.zip extracts into
+                    // The archive's extension is removed, e.g. C:\out\data.zip extracts into
                     // C:\out\data.
-                    zip.ExtractAll(zipFilePath.Replace(".zip", ""), ExtractExistingFileAction.OverwriteSilently);
+                    zip.ExtractAll(Path.ChangeExtension(zipFilePath, null), ExtractExistingFileAction.OverwriteSilently);
                 }
                 else
                 {
