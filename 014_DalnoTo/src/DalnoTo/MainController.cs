@@ -58,7 +58,7 @@ namespace DalnoTo
 
 		    try
 		    {
-		        using (System.IO.StreamReader readFile = new System.IO.StreamReader("/Users/galmenix/Desktop/brazil.csv"))
+		        using (System.IO.StreamReader readFile = new System.IO.StreamReader(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "brazil.csv")))
 		        {
 		            string line;
 		            while ((line = readFile.ReadLine()) != null)
