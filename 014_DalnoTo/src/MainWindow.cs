@@ -60,13 +60,16 @@ public class MainWindow : Gtk.Window {
 				// 2*60*1000 = 120000 ms, matching the "Auto Save [2min]" label. The check box is
 				// read only on waking, so ticking it takes effect at the next tick.
 				Thread.Sleep(2*60*1000);
-				if (chkAutoSave.Active)
+				Gtk.Application.Invoke(delegate
 				{
-					Console.WriteLine("Saving...");
-					// Autosave calls PhrasesController.SavePhrasesToFile, which is not the
-					// SaveLanguageStructure call made by the Guardar button.
-					mainController.PhrasesController.SavePhrasesToFile();
-				}
+					if (chkAutoSave.Active)
+					{
+						Console.WriteLine("Saving...");
+						// Autosave calls PhrasesController.SavePhrasesToFile, which is not the
+						// SaveLanguageStructure call made by the Guardar button.
+						mainController.PhrasesController.SavePhrasesToFile();
+					}
+				});
 			}
 		});
 		autoSave.Start();
