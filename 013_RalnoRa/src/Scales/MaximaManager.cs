@@ -212,13 +212,13 @@ namespace RalnoRa.Scales
 
         /// <summary>
         /// The buffer holds 22 bytes for each register up to finalReg. With the default 0..3 that
-        /// is 88 bytes, and finalReg 0 gives an empty buffer.
+        /// is 88 bytes, and finalReg 0 gives 22 bytes.
         /// </summary>
         public string GetTaxgroups(int initialReg, int finalReg)
         {
             int returnValue = 0;
             string returnData = string.Empty;
-            byte[] buffer = new byte[22 * finalReg];
+            byte[] buffer = new byte[22 * (finalReg + 1)];
 
             returnValue = Init();
 
