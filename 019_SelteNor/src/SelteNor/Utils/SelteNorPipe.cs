@@ -30,6 +30,7 @@ namespace SelteNor.Utils
 
         private NamedPipeClientStream _pipeClient;
         private List<SchedulerPipeMessage> _messages = new List<SchedulerPipeMessage>();
+        private bool _sending;
 
         public void OnCreate(Object entity)
         {
@@ -101,13 +102,19 @@ namespace SelteNor.Utils
             // Exceptions are swallowed so that a failed send never reaches the data layer.
             try
             {
+                bool startLoop = false;
                 lock (_messages)
                 {
                     _messages.Add(message);
+                    if (!_sending)  //Check if there is no other connection running
+                    {
+                        _sending = true;
+                        startLoop = true;
+                    }
                 }
                 // If a send loop is already running, it picks this message up from the list, so
                 // only one loop drains the list at a time.
-                if (_pipeClient == null && _messages.Count >= 1)  //Check if there is no other connection running, and if has messages to send
+                if (startLoop)
                     SendMessage();
             }
             catch { }
@@ -167,11 +174,18 @@ namespace SelteNor.Utils
                     // enqueue starts a new loop.
                     forceClose = true;
                 }
-            } while (!forceClose && (_messages.Count > 0));
-
-            // Null marks that no loop is running, which lets the next ProcessMessagesToSend start
-            // one.
-            _pipeClient = null;
+                lock (_messages)
+                {
+                    if (forceClose || _messages.Count == 0)
+                    {
+                        // Clearing the flag marks that no loop is running, which lets the next
+                        // ProcessMessagesToSend start one.
+                        _pipeClient = null;
+                        _sending = false;
+                        break;
+                    }
+                }
+            } while (true);
         }
     }
 
