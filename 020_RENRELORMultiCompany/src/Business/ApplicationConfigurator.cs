@@ -12,9 +12,8 @@ public static class ApplicationConfigurator
         {
             IniFile.Load();
 
-            // The key path is resolved two directories above the current working directory, not
-            // the executable folder.
-            Constant.TorveVoPublicKey = Path.Combine(Path.GetFullPath(@"..//..//"), "cfg", "xd.pem");
+            // The key path is resolved two directories above the executable folder.
+            Constant.TorveVoPublicKey = Path.Combine(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, @"..//..//")), "cfg", "xd.pem");
         }
         catch (Exception ex)
         {
