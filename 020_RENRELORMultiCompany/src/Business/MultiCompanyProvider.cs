@@ -56,9 +56,16 @@ public class MultiCompanyProvider : IEntityProvider<Company>, IEntityProvider<Co
     /// </summary>
     public Company Get(string companyId)
     {
-        // Address, contact, commercial name and MaxTerminalNumber are not selected, so those
-        // properties come back as empty strings or zero.
+        // Every column that an update writes is selected, so the entity can be saved back as is.
         var query = @"SELECT CompanyId, 
+                               commercialName,
+                               address,
+                               postalCode,
+                               country,
+                               city,
+                               email,
+                               phoneNumber,
+                               maxTerminalNumber,
                                vat, 
                                companyName, 
                                licenceId, 
@@ -151,6 +158,7 @@ public class MultiCompanyProvider : IEntityProvider<Company>, IEntityProvider<Co
                 CompanyId, 
                 vat, 
                 companyName, 
+                commercialName,
                 licenceId, 
                 useBackOffice, 
                 useRetail, 
