@@ -46,7 +46,7 @@ namespace RENRELOR.MultiCompany.ViewModel
 			var (databaseHelper, doesDatabaseExist) = CreateDatabaseHelperHandlerAndCheckExistence("information_schema");
 			if (databaseHelper == null)
 			{
-				_isConfigFileCreated = true;
+				RaiseDatabaseInitError("Não foi possível conectar ao servidor.");
 			}
 			else
             {
