@@ -135,6 +135,7 @@ namespace RENRELOR.MultiCompany.ViewModel
 		{
 			IsButtonTestVisible = _isNew;
 			_server = new ServerConfigData();
+			MainViewModel = new MainViewModel();
 			LoadInitialXmlConfigData();			
 		}
 
