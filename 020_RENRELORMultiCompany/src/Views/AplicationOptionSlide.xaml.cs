@@ -82,8 +82,8 @@ namespace RENRELOR.MultiCompany.Views
             }
             else
             {
-                // IsMySqlSelected is not reset here, so a previous true value stays beside
-                // IsSQLiteSelected.
+                // IsMySqlSelected is cleared here, so only IsSQLiteSelected remains chosen.
+                _obj.ViewModel.IsMySqlSelected = false;
                 _obj.ViewModel.IsSQLiteSelected = true;
                 _obj.ViewModel.IsSQLiteEnabled = true;
             }
