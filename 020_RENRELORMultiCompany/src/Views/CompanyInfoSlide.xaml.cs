@@ -113,11 +113,12 @@ namespace RENRELOR.MultiCompany.Views
             Validate(PhoneNumber, null);
             Validate(Email, null);
 
-            // Address is validated above but not included in this check.
+            // Every field validated above is included in this check.
             return !ComercialName.HasValidationError &&
                    !TaxNumer.HasValidationError &&
                    !Nif.HasValidationError &&
                    !PostCode.HasValidationError &&
+                   !Address.HasValidationError &&
                    !Country.HasValidationError &&
                    !City.HasValidationError &&
                    !PhoneNumber.HasValidationError &&
