@@ -101,7 +101,7 @@ namespace RENRELOR.MultiCompany.Views
             {
                 ButtonNext.Visibility = _manager.ButtonNextVisibility;
                 ButtonFinish.Visibility = _manager.ButtonFinishVisibility;
-                ButtonCancel.Visibility = _manager.ButtonFinishVisibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
+                ButtonCancel.Visibility = _allowCancel && _manager.ButtonFinishVisibility != Visibility.Visible ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -144,7 +144,7 @@ namespace RENRELOR.MultiCompany.Views
             {
                 // The list may grow to the slide height plus the taller of the two bottom panels
                 // plus the 10 top margin of the button row, so it never stretches the window.
-                SlideSequence.MaxHeight = slide.Height + ((NavigationPanel.ActualHeight >= ExtraPanel.ActualHeight ? NavigationPanel.ActualHeight : ExtraPanel.ActualHeight)) + 10;
+                SlideSequence.MaxHeight = _slideHeight + ((NavigationPanel.ActualHeight >= ExtraPanel.ActualHeight ? NavigationPanel.ActualHeight : ExtraPanel.ActualHeight)) + 10;
                 SlideSequencePanel.Visibility = Visibility.Visible;
             }
 
@@ -457,13 +457,12 @@ namespace RENRELOR.MultiCompany.Views
 
         private void FinishWizard(object sender, EventArgs e)
         {
-            // DialogResult is set before the close check, so a refused close still leaves it true.
+            // DialogResult is set only after the close check passes, since setting it closes a modal window.
             if (_manager.OnWizarFinish())
             {
-                DialogResult = true;
-
                 if (_manager.OnClose(false))
                 {
+                    DialogResult = true;
                     Close();
                 }
             }
