@@ -33,6 +33,7 @@ namespace RalnoRa.GC
             // Progress can be reported from another thread, so the handler marshals to the UI
             // thread.
             _viewModel.ProgressChanged += WorkerProgressChanged;
+            Closed += (s, e) => ViewClosed?.Invoke(this, new ViewClosedEventArgs(((IView)this).ViewId));
             VerifySpyPlugin();
         }
 
@@ -70,8 +71,8 @@ namespace RalnoRa.GC
 
         event EventHandler<ViewClosedEventArgs> IView.ViewClosed
         {
-            add { if (ViewClosed != null) lock (ViewClosed) ViewClosed += value; }
-            remove { if (ViewClosed != null) lock (ViewClosed) ViewClosed -= value; }
+            add { ViewClosed += value; }
+            remove { ViewClosed -= value; }
         }
 
         object IView.Ribbon
