@@ -206,6 +206,10 @@ namespace RalnoRa.GC
                     // shows 6 of 6.
                     Business.OfflineDatabaseManager.StatusChanged += (o, e) =>
                     {
+                        if (syncProgressBar == null)
+                        {
+                            return;
+                        }
                         status = RalnoRa.Business.OfflineDatabaseManager.GetStatusMessage(e.Status);
                         // The step value is captured by the lambda and incremented after use, so
                         // the bar shows the count of status changes seen so far in this run, not a
@@ -225,6 +229,7 @@ namespace RalnoRa.GC
                         uploadManager.ExportOfflineDocuments();
 
                         syncProgressBar.CloseProgressBarView();
+                        syncProgressBar = null;
 
                         RalnoRa.Framework.MessageDispatcher.ViewMessage(RalnoRa.Utils.Localization.Language.Translate(38619), RalnoRa.Utils.Localization.Language.Translate(38620));
                     }));
@@ -269,6 +274,10 @@ namespace RalnoRa.GC
                     // per status change.
                     Business.OfflineDatabaseManager.StatusChanged += (o, e) =>
                     {
+                        if (syncProgressBar == null)
+                        {
+                            return;
+                        }
                         status = RalnoRa.Business.OfflineDatabaseManager.GetStatusMessage(e.Status);
                         syncProgressBar.SetCurrentProgressValue(step++, 6, status);
                     };
@@ -284,6 +293,7 @@ namespace RalnoRa.GC
                         manager.Start();
 
                         syncProgressBar.CloseProgressBarView();
+                        syncProgressBar = null;
 
                         // Only the Successful status counts as success; any other final status is
                         // reported through its own status message.
