@@ -210,12 +210,14 @@ namespace RalnoRa.GC
             // if we don't wait all the application 
             // views needed model will be create later on the process
             BackgroundWorker worker = new BackgroundWorker();
-            // Runs on a background thread. Each view model is created in order and its flag set
-            // before its event is signalled, so the UI thread below can skip waiting once the flag
+            // Runs on a background thread. Each view model is created in order and its event
+            // signalled before its flag is set, so the UI thread below can skip waiting once the flag
             // is true. The null checks matter because the UI thread disposes each event and sets
             // it to null after it has passed its wait.
             worker.DoWork += delegate
             {
+                try
+                {
                 SensitiveDataManager.Load();
                 GlobalVars.LoadUserTasksPermissions();
                 GlobalVars.LoadFilterAndViewsSettings();
@@ -229,22 +231,22 @@ namespace RalnoRa.GC
                 if (SIBS != null) GlobalVars.GlobalListMBReferenceService.Add(SIBS);
 
                 userTasksVM = new UserTasksViewModel();
-                userTasksVM_Processed = true;
                 if (userTasksVM_wait != null)
                     userTasksVM_wait.Set();
+                userTasksVM_Processed = true;
 
                 schedulerVM = new SchedulerViewModel();
-                schedulerVM_Processed = true;
                 if (schedulerVM_wait != null)
                     schedulerVM_wait.Set();
+                schedulerVM_Processed = true;
 
                 // The main view model takes the scheduler and task view models as arguments, so it
                 // must be built after both. The UI thread waits on it before WireViewsToViewModels
                 // and BuildRibbon use viewModel.Menu.
                 viewModel = new RalnoRa.GC.Core.ViewModel.MainWindowViewModel(this, schedulerVM, userTasksVM);
-                viewModel_Processed = true;
                 if (viewModel_wait != null)
                     viewModel_wait.Set();
+                viewModel_Processed = true;
 
                 if (userTasksVM != null && userTasksVM.LoadDataTableReminders())
                     userTasksVM.LoadDataTableResources();
@@ -267,6 +269,22 @@ namespace RalnoRa.GC
                 all_Processed = true;
                 if (App.StartUp.MainThread != null)
                     App.StartUp.MainThread.Set();
+                }
+                catch (Exception ex)
+                {
+                    Log.Write(ex);
+                }
+                finally
+                {
+                    if (!userTasksVM_Processed && userTasksVM_wait != null)
+                        userTasksVM_wait.Set();
+                    if (!schedulerVM_Processed && schedulerVM_wait != null)
+                        schedulerVM_wait.Set();
+                    if (!viewModel_Processed && viewModel_wait != null)
+                        viewModel_wait.Set();
+                    if (!all_Processed && App.StartUp.MainThread != null)
+                        App.StartUp.MainThread.Set();
+                }
             };
             worker.RunWorkerAsync();
 
