@@ -20,12 +20,12 @@ namespace MyChart
 
                         { DiagramType.Cartesian2d, new ObservableCollection<SeriesType>() { SeriesType.AreaSideBySide,
                             SeriesType.AreaStacked, SeriesType.AreaFullStacked,
-                            SeriesType.Radar, SeriesType.RadarArea, SeriesType.BarSideBySide, SeriesType.BarSideBySideStacked,
+                            SeriesType.Radar, SeriesType.Area, SeriesType.BarSideBySide, SeriesType.BarSideBySideStacked,
                             SeriesType.BarSideBySideFullStacked, SeriesType.BarStacked, SeriesType.BarFullStacked, SeriesType.RangeBarSideBySide,
                             SeriesType.RangeBarOverlapped, SeriesType.Bubble, SeriesType.Line, SeriesType.LineStacked, SeriesType.LineFullStacked,
                             SeriesType.LineStep, SeriesType.LineScatter, SeriesType.Point, SeriesType.Stock, SeriesType.CandleStick } }, 
                         
-                        { DiagramType.Radar2d, new ObservableCollection<SeriesType>() { SeriesType.Area, SeriesType.RadarLine, SeriesType.RadarPoint } }, 
+                        { DiagramType.Radar2d, new ObservableCollection<SeriesType>() { SeriesType.RadarArea, SeriesType.RadarLine, SeriesType.RadarPoint } }, 
                         { DiagramType.Radar3d, new ObservableCollection<SeriesType>() { SeriesType.PolarArea, SeriesType.PolarLine, SeriesType.PolarPoint } }, 
                         { DiagramType.Simple3d, new ObservableCollection<SeriesType>() { SeriesType.Pie2d, SeriesType.Donut2d } }, 
         { DiagramType.Cartesian3d, new ObservableCollection<SeriesType>() { SeriesType.AreaSideBySide, SeriesType.AreaStacked,
