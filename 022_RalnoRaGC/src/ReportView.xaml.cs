@@ -949,11 +949,11 @@ namespace RalnoRa.GC
                             {
                                 if (ReportList.View is TableView)
                                 {
-                                    (ReportList.View as TableView).ExportToPdf(path);
+                                    (ReportList.View as TableView).ExportToHtml(path);
                                 }
                                 else if (ReportList.View is TreeListView)
                                 {
-                                    (ReportList.View as TreeListView).ExportToPdf(path);
+                                    (ReportList.View as TreeListView).ExportToHtml(path);
                                 }
                                 break;
                             }
@@ -1418,11 +1418,10 @@ namespace RalnoRa.GC
                 }
                 else
                 {
-                    // When the search panel is shown and does not have focus, a key whose name
-                    // starts with a printable character moves focus to the search box. Only the
-                    // first character of the key name is checked, so keys like Enter or Tab also
-                    // qualify.
-                    if (!Char.IsControl(e.Key.ToString().ToCharArray(0, 1)[0]))
+                    // When the search panel is shown and does not have focus, a letter or digit
+                    // key moves focus to the search box; navigation keys such as arrows, Enter or
+                    // Tab stay with the grid.
+                    if ((e.Key >= Key.A && e.Key <= Key.Z) || (e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
                     {
                         Keyboard.Focus(_reportListSearchBox);
                     }
