@@ -15,6 +15,7 @@ namespace RalnoRa.GC
         private Views.StartupFakeView _fakeview;
         private StartupView _view;
         private bool _canLoadView;
+        private readonly object _canLoadViewLock = new object();
         private bool _result;
         private bool _isLoggedIn;
         private bool _fromLauncher;
@@ -55,13 +56,16 @@ namespace RalnoRa.GC
                  _fakeview = new Views.StartupFakeView();
                  _fakeview.WindowLoaded.Completed += (a, b) =>
                  {
-                     if (_canLoadView)
+                     bool canLoad;
+                     lock (_canLoadViewLock)
+                     {
+                         canLoad = _canLoadView;
+                         _canLoadView = true;
+                     }
+
+                     if (canLoad)
                      {
                          loadView();
-                     }
-                     else
-                     {
-                         _canLoadView = true;
                      }
                  };
 
@@ -111,17 +115,20 @@ namespace RalnoRa.GC
 
         public void Start()
         {
-            if (_canLoadView)
+            bool canLoad;
+            lock (_canLoadViewLock)
+            {
+                canLoad = _canLoadView;
+                _canLoadView = true;
+            }
+
+            if (canLoad)
             {
                 // Runs on the splash thread because loadView reads the splash window's position.
                 _fakeview.Dispatcher.Invoke(() =>
                 {
                      loadView();
                 });
-            }
-            else
-            {
-                _canLoadView = true;
             }
         }
 
