@@ -900,7 +900,8 @@ public partial class StartupView : Window
         }
 
         UpdateSelectorView.OPERATION_COMPLETED = true;
-        DialogResult = false;
+        if (IsVisible)
+            DialogResult = false;
     }
 
     private void buttonCancelUpdate_Click(object sender, RoutedEventArgs e)
