@@ -415,6 +415,10 @@ namespace RalnoRa.GC.Utils
                             ContentControl contentControl = layoutPannel.Content as ContentControl;
                             if (contentControl != null)
                             {
+                                if (layoutPannel.Name == "MainPanel" && !(contentControl is ScrollViewer))
+                                {
+                                    contentControl.IsEnabled = true;
+                                }
                                 UIElement content = contentControl.Content as UIElement;
                                 if (content != null)
                                 {
