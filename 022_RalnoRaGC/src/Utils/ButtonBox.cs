@@ -38,7 +38,7 @@ namespace RalnoRa.GC.Utils
             };
             if (GlyphKind == GlyphKind.Down)
             {
-                GlyphKind = GlyphKind.Apply;
+                b.GlyphKind = GlyphKind.Apply;
             }
             else if (GlyphKind == GlyphKind.Right
                 && ImgButtonSource != null)
