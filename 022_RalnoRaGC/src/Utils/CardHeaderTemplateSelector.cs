@@ -23,10 +23,10 @@ namespace RalnoRa.GC.Utils
                 try
                 {
                     // The key is the member name plus "_CardHeaderTemplate", e.g.
-                    // "Name_CardHeaderTemplate". If the lookup throws, the generic
+                    // "Name_CardHeaderTemplate". If the lookup finds nothing or throws, the generic
                     // "CardHeaderTemplate" is used instead.
                     if(value != null)
-                        return (DataTemplate)loResourceDictionaryAux[((MemberInfo)(value)).Name + "_CardHeaderTemplate"];
+                        return (DataTemplate)(loResourceDictionaryAux[((MemberInfo)(value)).Name + "_CardHeaderTemplate"] ?? loResourceDictionaryAux["CardHeaderTemplate"]);
                 }
                 catch (Exception ex)
                 {
