@@ -6,7 +6,7 @@ namespace RalnoRa.GC.Utils
   public class ColumnGeneratorStyle : Style
   {
     #region Members        
-    private static string _fieldName;
+    private string _fieldName;
     private string _header;
     private string _visible;
     private string _readOnly;
@@ -23,9 +23,20 @@ namespace RalnoRa.GC.Utils
       // The target type must be GridColumn because every setter targets a GridColumn dependency
       // property.
       TargetType = typeof(GridColumn);
-      Setters.Add(new Setter(GridColumn.FieldNameProperty, _fieldName));
-      Setters.Add(new Setter(GridColumn.HeaderProperty, _header));
-      Setters.Add(new Setter(GridColumn.WidthProperty, _width));
+    }
+
+    private void UpdateSetter(DependencyProperty property, object value)
+    {
+      foreach (SetterBase setterBase in Setters)
+      {
+        Setter setter = setterBase as Setter;
+        if (setter != null && setter.Property == property)
+        {
+          setter.Value = value;
+          return;
+        }
+      }
+      Setters.Add(new Setter(property, value));
     }
     #endregion
 
@@ -39,6 +50,7 @@ namespace RalnoRa.GC.Utils
       set
       {
         _fieldName = value;
+        UpdateSetter(GridColumn.FieldNameProperty, _fieldName);
       }
     }
     public string Header
@@ -50,6 +62,7 @@ namespace RalnoRa.GC.Utils
       set
       {
         _header = value;
+        UpdateSetter(GridColumn.HeaderProperty, _header);
       }
     }
     public string Width
@@ -61,6 +74,7 @@ namespace RalnoRa.GC.Utils
       set
       {
         _width = value;
+        UpdateSetter(GridColumn.WidthProperty, _width);
       }
     } 
     #endregion
