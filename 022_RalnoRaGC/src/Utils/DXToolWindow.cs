@@ -325,11 +325,19 @@ namespace RalnoRa.GC.Utils
         public Tuple<double, double> GetScreenFrom(Window window)
         {
             // A window that is not shown yet has a zero handle, and Screen.FromHandle then gives
-            // the primary screen. The working area is in device pixels, not WPF units.
+            // the primary screen. The working area is in device pixels; once the window has a
+            // presentation source it is converted to WPF units.
             var windowInteropHelper = new WindowInteropHelper(window);
             if (windowInteropHelper != null)
             {
                 var screen = System.Windows.Forms.Screen.FromHandle(windowInteropHelper.Handle);
+                var source = PresentationSource.FromVisual(window);
+                if (source?.CompositionTarget != null)
+                {
+                    var fromDevice = source.CompositionTarget.TransformFromDevice;
+                    return new Tuple<double, double>(screen.WorkingArea.Width * fromDevice.M11,
+                        screen.WorkingArea.Height * fromDevice.M22);
+                }
                 return new Tuple<double, double>(screen.WorkingArea.Width, screen.WorkingArea.Height);
             }
 
