@@ -17,11 +17,11 @@ namespace RalnoRa.GC.Utils
         {
             _command = command;
             _parameter = parameter;
-            _command.CanExecuteChanged += CanExecuteChanged;
+            _command.CanExecuteChanged += OnCommandCanExecuteChanged;
         }
         ~DelegateCommandConverter()
         {
-            _command.CanExecuteChanged -= CanExecuteChanged;
+            _command.CanExecuteChanged -= OnCommandCanExecuteChanged;
         }
         public DelegateCommand<CommandParameter> DelegateCommand => _command;
 
@@ -36,6 +36,12 @@ namespace RalnoRa.GC.Utils
         }
 
         public event EventHandler CanExecuteChanged;
+
+        private void OnCommandCanExecuteChanged(object sender, EventArgs e)
+        {
+            CanExecuteChanged?.Invoke(this, e);
+        }
+
         public void Execute(object parameter)
         {
             var command = new CommandParameter("DelegateCommandConverter") { ExtraData = _parameter };
