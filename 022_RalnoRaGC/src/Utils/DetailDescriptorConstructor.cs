@@ -200,14 +200,24 @@ namespace RalnoRa.GC.Utils
                     TableView.RowIndicatorContentTemplateProperty,
                 RowIndicatorContent.ContentTemplate(detailGrid, ApplicationThemeHelper.ApplicationThemeName, true, false));
                 // The row indicator template is rebuilt on every application theme change so that
-                // it follows the new theme. The handler keeps detailView and detailGrid reachable
-                // from ThemeManager.
-                ThemeManager.ApplicationThemeChanged += delegate (DependencyObject sender, ThemeChangedRoutedEventArgs e)
+                // it follows the new theme. The detail grid is only the pattern of the shown detail
+                // grids and is never loaded itself, so the handler holds it weakly and leaves
+                // ThemeManager once the grid is collected.
+                WeakReference<GridControl> detailGridRef = new WeakReference<GridControl>(detailGrid);
+                ThemeChangedRoutedEventHandler themeChanged = null;
+                themeChanged = delegate (DependencyObject sender, ThemeChangedRoutedEventArgs e)
                 {
-                    detailView.SetValue(
+                    GridControl grid;
+                    if (!detailGridRef.TryGetTarget(out grid))
+                    {
+                        ThemeManager.ApplicationThemeChanged -= themeChanged;
+                        return;
+                    }
+                    grid.View.SetValue(
                         TableView.RowIndicatorContentTemplateProperty,
-                    RowIndicatorContent.ContentTemplate(detailGrid, ApplicationThemeHelper.ApplicationThemeName, true, false));
+                    RowIndicatorContent.ContentTemplate(grid, ApplicationThemeHelper.ApplicationThemeName, true, false));
                 };
+                ThemeManager.ApplicationThemeChanged += themeChanged;
             }
             // The filter is two-way and updates on every change. A filter set in the detail grid
             // is stored in AppliedFilter, and a stored filter is restored when the grid is built.
