@@ -19,8 +19,11 @@ namespace RalnoRa.GC.Utils
             string ret = null;
             if(value != null && value is int i)
             {
-                if (parameter != null && parameter is Type t)
+                if (parameter != null && parameter is Type t && t != _enumType)
+                {
                     _enumType = t;
+                    _enumDic = null;
+                }
                 if (_enumDic == null && _enumType != null)
                 {                                        
                     EnumTypeConverter c = new EnumTypeConverter(_enumType);
@@ -31,8 +34,7 @@ namespace RalnoRa.GC.Utils
                 // Lists every name whose bits are all set in the value, so a member worth 0 always
                 // matches and a combined member matches alongside its parts. For flags 1, 2, 4 and
                 // a value of 5, the result is the names of 1 and 4 joined by ", ". The name table
-                // is built once, so a type passed later as parameter reuses the first type's
-                // names.
+                // is rebuilt when a different type is passed as parameter.
                 ret = string.Join(", ", _enumDic.Where(x => ((int)value & x.Key) == x.Key).Select(x => x.Value));
             }
             return ret;
