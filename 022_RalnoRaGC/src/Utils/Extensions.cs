@@ -191,9 +191,9 @@ namespace RalnoRa.GC.Utils
                     if (elemntWithFocus != null)
                     {
                         // Leaving the focused element triggers its LostFocus binding update.
-                        // Moving back to Previous restores focus where the user was.
+                        // Focusing the element again restores focus where the user was.
                         elemntWithFocus.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
-                        elemntWithFocus.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                        elemntWithFocus.Focus();
                     }
                 }
 
