@@ -22,6 +22,11 @@ namespace RalnoRa.GC.Utils
         public static DependencyProperty CurrentEntityProperty = DependencyProperty.Register("CurrentEntity",
           typeof(object), typeof(ExtraFieldEntityLookup));
 
+        public ExtraFieldEntityLookup()
+        {
+            Loaded += ExtraFieldEntityLookup_Loaded;
+        }
+
         public object CurrentEntity
         {
             get
@@ -219,6 +224,7 @@ namespace RalnoRa.GC.Utils
                                     catch (Exception ex)
                                     {
                                         RalnoRa.Utils.Log.Write(ex);
+                                        CurrentEntity = null;
                                     }
                                 }
                                 else
