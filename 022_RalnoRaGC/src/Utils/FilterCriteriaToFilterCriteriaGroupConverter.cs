@@ -19,10 +19,10 @@ namespace RalnoRa.GC.Utils
             CriteriaOperator criteriaOperator = null;
             if (value is FilterCriteriaGroup filterGroup && filterGroup.Criterias != null)
             {
-                // A Not or IsNull group is unwrapped: only its first criterion is converted, so
-                // the negation itself is dropped at the top level, and any further criteria in the
+                // An IsNull group is unwrapped: only its first criterion is converted, since that
+                // criterion already holds the null check, and any further criteria in the
                 // group are ignored.
-                if ((filterGroup.LogicOperator == null || filterGroup.LogicOperator.Equals("Not") || filterGroup.LogicOperator.Equals("IsNull")) && filterGroup.Criterias.Count > 0)
+                if ((filterGroup.LogicOperator == null || filterGroup.LogicOperator.Equals("IsNull")) && filterGroup.Criterias.Count > 0)
                     criteriaOperator = GetCriteriaOperatorFrom(filterGroup.Criterias[0]);
                 else
                     criteriaOperator = GetCriteriaOperatorFrom(filterGroup);
@@ -73,8 +73,7 @@ namespace RalnoRa.GC.Utils
             else if (value is UnaryOperator una)
             {
                 // For a top-level unary operator the type name becomes the group's logic operator.
-                // Convert then unwraps Not and IsNull groups again, so that negation is not
-                // restored.
+                // Convert then rebuilds a Not group as a negation and unwraps an IsNull group.
                 filterCriteriaGroup.LogicOperator = una.OperatorType.ToString();
                 var item = una.Operand;
                 var filterCriteria = item is FunctionOperator func1 ? GetFilterCriteriaFrom(func1) :
@@ -116,11 +115,9 @@ namespace RalnoRa.GC.Utils
             // The property text comes from ToString with the square brackets removed, so "[Price]"
             // is stored as "Price".
             filterCriteriaOperator.VariableName = functionOperator.Operands[i++].ToString().Replace("[", "").Replace("]", "");
-            // Operands.Count > 1 decides whether a value exists, but i may already be 1 for
-            // Custom. A Custom function with only a name and a property would then read index 2
-            // past the end and throw. A right operand that is neither OperandValue nor
-            // OperandProperty fails the cast.
-            filterCriteriaOperator.Value = functionOperator.Operands.Count > 1 ? ((functionOperator.Operands[i].GetType() == typeof(OperandValue)) ? (object)((OperandValue)functionOperator.Operands[i]).Value : (object)((OperandProperty)functionOperator.Operands[i]).PropertyName) : null;
+            // Operands.Count > i decides whether a value exists after the property. A right
+            // operand that is neither OperandValue nor OperandProperty fails the cast.
+            filterCriteriaOperator.Value = functionOperator.Operands.Count > i ? ((functionOperator.Operands[i].GetType() == typeof(OperandValue)) ? (object)((OperandValue)functionOperator.Operands[i]).Value : (object)((OperandProperty)functionOperator.Operands[i]).PropertyName) : null;
             return filterCriteriaOperator;
         }
 
@@ -134,8 +131,8 @@ namespace RalnoRa.GC.Utils
             return new FilterCriteriaOperator
             {
                 VariableName = betweenOperator.TestExpression.ToString().Replace("[", "").Replace("]", ""),
-                Value = betweenOperator.BeginExpression != null ? (betweenOperator.BeginExpression.GetType() == typeof(OperandValue) ? (object)((OperandValue)betweenOperator.BeginExpression).Value : (object)((OperandProperty)betweenOperator.BeginExpression).PropertyName) : null,
-                LeftValue = betweenOperator.EndExpression != null ? (betweenOperator.EndExpression.GetType() == typeof(OperandValue) ? (object)((OperandValue)betweenOperator.EndExpression).Value : (object)((OperandProperty)betweenOperator.EndExpression).PropertyName) : null,
+                Value = betweenOperator.BeginExpression is OperandValue beginValue ? beginValue.Value : betweenOperator.BeginExpression is OperandProperty beginProperty ? (object)beginProperty.PropertyName : betweenOperator.BeginExpression?.ToString(),
+                LeftValue = betweenOperator.EndExpression is OperandValue endValue ? endValue.Value : betweenOperator.EndExpression is OperandProperty endProperty ? (object)endProperty.PropertyName : betweenOperator.EndExpression?.ToString(),
                 FunctionName = "IsBetween"
             };
         }
@@ -154,8 +151,8 @@ namespace RalnoRa.GC.Utils
         }
         /// <summary>
         /// Every operand of the list must be an OperandValue or the cast throws. An empty list is
-        /// stored as an empty ValueList. No FunctionName is set here, and the property text keeps
-        /// its square brackets.
+        /// stored as an empty ValueList. The FunctionName is IsAnyOf, and the property text has
+        /// its square brackets removed.
         /// </summary>
         private FilterCriteriaOperator GetFilterCriteriaFrom(InOperator inOperator)
         {
@@ -171,8 +168,9 @@ namespace RalnoRa.GC.Utils
             }
             return new FilterCriteriaOperator
             {
-                VariableName = inOperator.LeftOperand.ToString(),
-                ValueList = valueList
+                VariableName = inOperator.LeftOperand.ToString().Replace("[", "").Replace("]", ""),
+                ValueList = valueList,
+                FunctionName = "IsAnyOf"
             };
         }
         /// <summary>
@@ -265,7 +263,7 @@ namespace RalnoRa.GC.Utils
             {
                 VariableName = binaryOperator.LeftOperand.ToString().Replace("[", "").Replace("]", ""),
                 Operation = operation,
-                Value = (binaryOperator.RightOperand.GetType() == typeof(OperandValue)) ? ((OperandValue)binaryOperator.RightOperand).Value : ((OperandProperty)binaryOperator.RightOperand).PropertyName
+                Value = binaryOperator.RightOperand is OperandValue rightValue ? rightValue.Value : binaryOperator.RightOperand is OperandProperty rightProperty ? (object)rightProperty.PropertyName : binaryOperator.RightOperand?.ToString()
             };
         }
 
@@ -287,9 +285,9 @@ namespace RalnoRa.GC.Utils
                     // UnaryOperator holds at most one criterion, so nothing more is expected here.
                     case "Not": return new UnaryOperator(UnaryOperatorType.Not, array[0]);
                     case "BitwiseNot": return new UnaryOperator(UnaryOperatorType.BitwiseNot, array[0]);
-                    // A stored IsNull group is rebuilt as Not rather than IsNull, so it reloads as
-                    // the negation of its first child.
-                    case "IsNull": return new UnaryOperator(UnaryOperatorType.Not, array[0]);
+                    // A stored IsNull group already holds the null check as its first child, so
+                    // that child is returned as it is.
+                    case "IsNull": return array[0];
                     // NotAnd and NotOr keep only the first operand under Not; the other operands
                     // in the group are discarded.
                     case "NotAnd": return new UnaryOperator(UnaryOperatorType.Not, new GroupOperator(array).Operands.FirstOrDefault());
