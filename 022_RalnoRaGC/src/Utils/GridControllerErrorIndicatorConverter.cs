@@ -98,7 +98,7 @@ namespace RalnoRa.GC.Utils
                 {
                     return (BaseValidationError)values[0];
                 }
-                else if (values[1] != null && values[1] is string) //Montar Erro
+                else if (values[1] != null && values[1] is string && String.IsNullOrEmpty(values[1].ToString()) == false) //Montar Erro
                 {
                     string lcErroText = values[1].ToString();
 
