@@ -32,9 +32,9 @@ namespace RalnoRa.GC.Utils
             if (e.Key == Key.Up || e.Key == Key.Down)
             {
                 e.Handled = true;
-                // The key-up is also re-raised as KeyDown, so parents receive two KeyDown events
-                // per arrow press.
-                KeyEventArgs arg = new KeyEventArgs(e.KeyboardDevice, e.InputSource, e.Timestamp, e.Key) { RoutedEvent = MyTextEdit.KeyDownEvent };
+                // The key-up is re-raised as KeyUp, so parents receive the release of the arrow
+                // key.
+                KeyEventArgs arg = new KeyEventArgs(e.KeyboardDevice, e.InputSource, e.Timestamp, e.Key) { RoutedEvent = MyTextEdit.KeyUpEvent };
                 base.RaiseEvent(arg);
             }
             else
