@@ -8,6 +8,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.ComponentModel;
 using System.Threading;
+using System.Windows.Threading;
 
 namespace RalnoRa.GC.Utils.NotifyMessage
 {
@@ -203,6 +204,7 @@ namespace RalnoRa.GC.Utils.NotifyMessage
         {
             // Fade-out and move-out both last 1 s. The move-out slides the window 20 down, undoing
             // the 20-up fly-in.
+            if (PopUp.IsMouseOver) return;
             fadeOutAnimation.Begin(this, true);
             moveOutAnimation = PopUp.Resources["moveOutStoryboard"] as Storyboard;
             moveOutAnimation.Begin(this, true);
@@ -229,11 +231,17 @@ namespace RalnoRa.GC.Utils.NotifyMessage
         private void PopUp_MouseLeave(object sender, MouseEventArgs e)
         {
 
-            Thread.Sleep(500);
-            fadeOutAnimation = PopUp.Resources["fadeOutStoryboard"] as Storyboard;
-            fadeOutAnimation.Begin(this, true);
-            moveOutAnimation = PopUp.Resources["moveOutStoryboard"] as Storyboard;
-            moveOutAnimation.Begin(this, true);
+            var delay = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+            delay.Tick += (s, a) =>
+            {
+                delay.Stop();
+                if (PopUp.IsMouseOver) return;
+                fadeOutAnimation = PopUp.Resources["fadeOutStoryboard"] as Storyboard;
+                fadeOutAnimation.Begin(this, true);
+                moveOutAnimation = PopUp.Resources["moveOutStoryboard"] as Storyboard;
+                moveOutAnimation.Begin(this, true);
+            };
+            delay.Start();
         }
 
         /// <summary>
