@@ -91,7 +91,7 @@ namespace RalnoRa.GC.Utils.PreviewFile.Controls
                     {
                         pdfView.pdf.Select(new PdfDocumentArea(searchResults.PageNumber, 
                             new PdfRectangle(oRectangle.BoundingRectangle.Left, oRectangle.BoundingRectangle.Bottom,
-                                oRectangle.BoundingRectangle.Left*100, oRectangle.BoundingRectangle.Top)));
+                                oRectangle.BoundingRectangle.Right, oRectangle.BoundingRectangle.Top)));
                     }
                 }
             }
