@@ -284,7 +284,7 @@ namespace RalnoRa.GC.Utils
                         if (more_type == typeof(Document))
                         {
                             // For Document, the concrete entity type comes from the document-type
-                            // configuration, read here as a numeric Id from a DataRowView column.
+                            // configuration, read here as a KeyId string from a DataRowView column.
                             if (!string.IsNullOrEmpty(parameters.DocumentTypeField) && parameters.DocumentFieldType == DocTypeField.KeyId && grid_data.Row is DataRowView)
                             {
                                 DataRowView data_row = (DataRowView)grid_data.Row;
@@ -293,9 +293,8 @@ namespace RalnoRa.GC.Utils
                                 if (col_index >= 0 && data_row.Row[col_index] != null)
                                     doc_type_value = data_row.Row[col_index].ToString();
 
-                                int id = -1;
-                                if (doc_type_value != null && int.TryParse(doc_type_value, out id))
-                                    document_type = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.Id == id);
+                                if (doc_type_value != null)
+                                    document_type = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.KeyId == doc_type_value);
 
                                 if (document_type != null)
                                 {
@@ -606,13 +605,15 @@ namespace RalnoRa.GC.Utils
                     ViewHelper view_helper = new ViewHelper();
 
                     // The cast requires a string key. With several CRM records allowed, a known
-                    // key opens the CRM view; an unknown one opens nothing because the else branch
-                    // is skipped.
+                    // key opens the CRM view; an unknown one opens the normal entity view.
                     if (GlobalVars.GlobalDictionaryEntities.ContainsKey((string)keyIdValue))
                     {
                         view_helper.ShowView(new CommandParameter(typeof(Core.ViewModel.CrmViewModel)) { ExtraData = GlobalVars.GlobalDictionaryEntities[(string)keyIdValue] });
                         return;
                     }
+
+                    ShowEntityLink(entityType, keyIdValue);
+                    return;
                 }
                 else
                 {
