@@ -38,7 +38,7 @@ namespace RalnoRa.GC.Utils
             DependencyProperty.RegisterAttached("IsColumn", typeof(bool),
                 typeof(SensitiveDataXaml), new PropertyMetadata(false));
 
-        public static void SetIsColumn(DependencyObject element, Type value)
+        public static void SetIsColumn(DependencyObject element, bool value)
         {
             element.SetValue(IsColumnProperty, value);
         }
@@ -180,10 +180,10 @@ namespace RalnoRa.GC.Utils
                     FrameworkElement frameworkElement = d as FrameworkElement;
                     if (frameworkElement != null)
                     {
+                        frameworkElement.SetValue(IsSensitiveDataSetProperty, true);
+
                         if (frameworkElement.GetBindingExpression(IsSensitiveDataProperty) == null)
                         {
-                            frameworkElement.SetValue(IsSensitiveDataSetProperty, true);
-
                             SensitiveDataManager.BindingKick sensitiveDataBinding =
                                 SensitiveDataManager.GetBindingKick(tp, field);
 
