@@ -492,7 +492,6 @@ namespace RalnoRa.GC.Utils
         /// </summary>
         public void UpdateDictionaryShortcutKeys(Dictionary<string, ShortcutKeysBE> shortcutKeys)
         {
-            myShortcutKeys.Clear();
             // The JSON round trip builds new dictionary and ShortcutKeysBE objects, so later edits
             // to the caller's dictionary do not change the active shortcuts.
             myShortcutKeys = JsonConvert.DeserializeObject<Dictionary<string, ShortcutKeysBE>>(JsonConvert.SerializeObject(shortcutKeys));
