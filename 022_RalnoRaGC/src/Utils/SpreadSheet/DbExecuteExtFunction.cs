@@ -77,7 +77,11 @@ namespace RalnoRa.GC.Utils.SpreadSheet
 							queryString = queryString.Replace("@" + i, parameters[i].NumericValue.ToString(CultureInfo.InvariantCulture));
 						}
 						if (parameters[i].IsText) {
-							queryString = queryString.Replace("@" + i, parameters[i].TextValue);
+							// MySQL also reads a backslash as an escape inside quotes.
+							string text = parameters[i].TextValue;
+							if (GlobalVars.GlobalDictionaryExtConn[connString].ConnType == ExtConnType.MySQL)
+								text = text.Replace("\\", "\\\\");
+							queryString = queryString.Replace("@" + i, text.Replace("'", "''"));
 						}
 					}
 
@@ -93,10 +97,11 @@ namespace RalnoRa.GC.Utils.SpreadSheet
 
 					try {
 						if (conn != null) {
-							DbCommand com = conn.CreateCommand();
-							com.CommandText = queryString;
+							using (DbCommand com = conn.CreateCommand()) {
+								com.CommandText = queryString;
 
-							result = com.ExecuteScalar();
+								result = com.ExecuteScalar();
+							}
 
 							conn.Close();
 						}
@@ -104,6 +109,10 @@ namespace RalnoRa.GC.Utils.SpreadSheet
 					} catch (Exception ex) {
 						Log.Write(ex);
 						result = "#" + Language.Translate(43553) + ": " + ex.Message + "#";
+					} finally {
+						if (conn != null) {
+							conn.Dispose();
+						}
 					}
 				}
 			}
