@@ -70,7 +70,11 @@ namespace RalnoRa.GC.Utils.SpreadSheet
 						queryString = queryString.Replace("@" + i, parameters[i].NumericValue.ToString(CultureInfo.InvariantCulture));
 					}
 					if (parameters[i].IsText) {
-						queryString = queryString.Replace("@" + i, parameters[i].TextValue);
+						// MySQL also reads a backslash as an escape inside quotes.
+						string text = parameters[i].TextValue ?? "";
+						if (Db.CurrentDatabase.DbType == DbTypes.MYSQL)
+							text = text.Replace("\\", "\\\\");
+						queryString = queryString.Replace("@" + i, text.Replace("'", "''"));
 					}
 				}
 
