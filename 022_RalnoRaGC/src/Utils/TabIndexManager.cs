@@ -132,6 +132,10 @@ namespace RalnoRa.GC.Utils
 
         public void Refresh()
         {
+            for (int i = 0; i < _originalIndexes.Count; i++)
+            {
+                _originalIndexes[i].Key.TabIndex = _originalIndexes[i].Value;
+            }
             GetOriginalIndexes();
             SetupTabIndexes();
         }
