@@ -148,7 +148,7 @@ namespace RalnoRa.GC.Utils
         /// <summary>
         /// On losing focus, text that differs from the last in-range value is reverted and pushed
         /// to the binding source. _oldText stays null until a first in-range value is typed, so
-        /// nothing is reverted before then. base.OnLostFocus is not called.
+        /// nothing is reverted before then. base.OnLostFocus is called afterwards.
         /// </summary>
         protected override void OnLostFocus(RoutedEventArgs e)
         {
@@ -165,6 +165,8 @@ namespace RalnoRa.GC.Utils
                         oBin.UpdateSource();
                 }
             }
+
+            base.OnLostFocus(e);
         }
 
         protected string _oldText = null;
