@@ -49,14 +49,13 @@ namespace RalnoRa.GC.Utils
 		}
 		
         /// <summary>
-        /// Bindings and styles set the property without calling the CLR setter, so the setter is
-        /// invoked here to raise Translate. Its SetValue repeats the same value, so this callback
-        /// does not run again.
+        /// Bindings and styles set the property without calling the CLR setter, so Translate is
+        /// raised here directly, leaving the binding or style value in place.
         /// </summary>
         private static void OnPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
 	        TranslationLabel label = (TranslationLabel)obj;
-	        typeof(TranslationLabel).GetProperty(e.Property.Name).SetValue(label, e.NewValue, null);
+	        label.RaiseEvent(new RoutedEventArgs(TranslateEvent));
         }
 	}
 }
