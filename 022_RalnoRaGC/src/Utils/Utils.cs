@@ -650,8 +650,8 @@ namespace RalnoRa.GC.Utils
                 for (int i = 0; i < guids.Count; i++)
                 {
                     string reportGuid = guids[i];
-                    // Assumes every entry has a non-null ReportGuid. A null one would throw here.
-                    viewModel.ReportSettings.EntityReports.RemoveAll(x => x.ReportGuid.Equals(reportGuid));
+                    // Entries with a null ReportGuid, such as type-based reports, are skipped.
+                    viewModel.ReportSettings.EntityReports.RemoveAll(x => x.ReportGuid != null && x.ReportGuid.Equals(reportGuid));
                 }
             }
         }
