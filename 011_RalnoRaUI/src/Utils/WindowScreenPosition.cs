@@ -73,12 +73,12 @@ namespace RalnoRa.GC.Utils
 
                 // Left shifts by half the width change: growing from 400 to 600 adds 100.
                 if (e.WidthChanged && actualWidthBefore > 0 && actualWidthAfter > 0 && actualWidthBefore != actualWidthAfter)
-                    if (actualWidthBefore == window.Left)
+                    if (actualWidthAfter == window.ActualWidth)
                         window.Left = window.Left + ((actualWidthAfter - actualWidthBefore) / 2);
 
                 // Same rule for Top: shrinking from 300 to 200 subtracts 50.
                 if (e.HeightChanged && actualHeightBefore > 0 && actualHeightAfter > 0 && actualHeightBefore != actualHeightAfter)
-                    if (actualHeightBefore == window.Top)
+                    if (actualHeightAfter == window.ActualHeight)
                         window.Top = window.Top + ((actualHeightAfter - actualHeightBefore) / 2);
             }
         }
