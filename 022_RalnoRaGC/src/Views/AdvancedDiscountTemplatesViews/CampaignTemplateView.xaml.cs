@@ -308,10 +308,10 @@ namespace Views.AdvancedDiscountTemplatesViews {
                     string _column = e.Value.ToString();
                     string _existMessage = Localization.Language.Translate(30439);
                     string _familyExistMessage = Localization.Language.Translate(30440);
-                    if (_viewModel.PromoDetails.Count > 0) {
-                        // The last row in the list is taken as the one being edited before the Id
+                    if (e.Row is PromoItemBE _editedRow) {
+                        // The row being edited is taken as the selected one before the Id
                         // is checked.
-                        _viewModel.PromoDetails_SelectedPromoDetail = _viewModel.PromoDetails[_viewModel.PromoDetails.Count - 1];
+                        _viewModel.PromoDetails_SelectedPromoDetail = _editedRow;
                     }
                     if (_viewModel.PromoDetails_SelectedPromoDetail is not null) {
                         if (_viewModel.PromoDetails_SelectedPromoDetail.Type == PromoType.Item) {
