@@ -46,6 +46,8 @@ namespace RalnoRa.GC.Views
             // Copies the execution date through its ticks and adds one day, for example an
             // execution at 10:00 on the 5th gives 10:00 on the 6th.
             _reScheduleDate = new DateTime(_currentTask.ExecutionDate.Ticks).AddDays(1);
+            this.DataContext = null;
+            this.DataContext = this;
         }
 
         public string LabelContent { get { return string.Format(Language.Translate(43718), _currentTask.Description, _currentTask.ExecutionDate.ToString()); } }
