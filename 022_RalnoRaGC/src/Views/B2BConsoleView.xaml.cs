@@ -666,11 +666,11 @@ namespace RalnoRa.GC.Views
 
                     if (levels > 1)
                     {
-                        // If a row has no detail GridControl yet, the loop stops for the remaining
-                        // rows of this grid, not just this one.
+                        // If a row has no detail GridControl yet, only that row is skipped and the
+                        // remaining rows of this grid are still visited.
                         if (!(grid.GetDetail(rowHandle, null) is GridControl detailGrid))
                         {
-                            break;
+                            continue;
                         }
 
                         ToggleGridDetailsToLevel(detailGrid, levels - 1, level - 1);
