@@ -163,7 +163,7 @@ namespace RalnoRa.GC.Views
                             return;
                         }
 
-                        this.BarcodeMaskGrid.CurrentColumn = this.BarcodeMaskGrid.Columns[nextColumn.FieldName];
+                        this.BarcodeMaskGrid.CurrentColumn = currentColumn;
                         tableView.ShowEditor();
                         e.Handled = true;
                         return;
@@ -180,15 +180,15 @@ namespace RalnoRa.GC.Views
 
         #region Methods
         /// <summary>
-        /// Takes the last mask's id plus one, so ids follow list order rather than the largest id:
-        /// with ids 5 then 2 the result is 3.
+        /// Takes the largest mask id plus one, so ids do not depend on list order:
+        /// with ids 5 then 2 the result is 6.
         /// </summary>
         private int GenNewMaskId()
         {
             // An empty list starts numbering at 1.
             if (_viewModel.BarcodeMasks.Count() > 0)
             {
-                return this._viewModel.BarcodeMasks[this._viewModel.BarcodeMasks.Count() - 1].MaskId + 1;
+                return this._viewModel.BarcodeMasks.Max(x => x.MaskId) + 1;
             } else
             {
                 return 1;
