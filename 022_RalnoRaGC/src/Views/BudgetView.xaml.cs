@@ -440,7 +440,11 @@ namespace RalnoRa.GC.Views
 
         private void btNew_KeyDown(object sender, KeyEventArgs e)
         {
-            // Any key pressed on the button creates a new budget with the "save" parameter.
+            // The Enter key pressed on the button creates a new budget with the "save" parameter.
+            if (e.Key != Key.Enter)
+            {
+                return;
+            }
             _viewModel.CreateNewBudget(new CommandParameter("save"));
         }
 
