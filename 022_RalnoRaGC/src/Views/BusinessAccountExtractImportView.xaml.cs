@@ -93,7 +93,7 @@ namespace RalnoRa.GC.Views
 
         private void btCancel_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = true;
+            this.DialogResult = false;
         }
 
         /// <summary>
@@ -421,9 +421,12 @@ namespace RalnoRa.GC.Views
             {
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    // Only the panel and this grid are restored when the work completes.
+                    // The panel, this grid and the buttons are restored when the work completes.
                     ProgressBarOldMovementsPanel.Visibility = System.Windows.Visibility.Collapsed;
                     GridOldLedgerDocuments.IsEnabled = true;
+                    btOk.IsEnabled = true;
+                    btCancel.IsEnabled = true;
+                    btModelConfig.IsEnabled = true;
                 }
                 )); //closing brack for Invoke
             }
@@ -472,6 +475,9 @@ namespace RalnoRa.GC.Views
                 {
                     ProgressBarNewMovementsPanel.Visibility = System.Windows.Visibility.Collapsed;
                     GridNewLedgerDocuments.IsEnabled = true;
+                    btOk.IsEnabled = true;
+                    btCancel.IsEnabled = true;
+                    btModelConfig.IsEnabled = true;
                 }
                 )); //closing brack for Invoke
             }
