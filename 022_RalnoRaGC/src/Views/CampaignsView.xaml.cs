@@ -672,10 +672,12 @@ namespace RalnoRa.GC.Views
                         string tmpStr = Language.Translate(30439);
                         string tmpStr2 = Language.Translate(30440);
 
-                        // The row being validated is taken to be the last detail in the list,
-                        // because new rows are appended at the bottom. The Item or Family checks
-                        // below depend on that row's Type.
-                        if (_viewModel.PromoDetails.Count>0)
+                        // The Item or Family checks below depend on the Type of the row being
+                        // validated. The last detail in the list is used only when that row is
+                        // not available.
+                        if (e.Row is PromoItemBE)
+                            _viewModel.PromoDetails_SelectedPromoDetail = (PromoItemBE)e.Row;
+                        else if (_viewModel.PromoDetails.Count>0)
                             _viewModel.PromoDetails_SelectedPromoDetail = _viewModel.PromoDetails[_viewModel.PromoDetails.Count-1];
                        
                         if (_viewModel.PromoDetails_SelectedPromoDetail!=null) {
