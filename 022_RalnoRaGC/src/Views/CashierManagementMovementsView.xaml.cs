@@ -144,7 +144,7 @@ namespace RalnoRa.GC.Views
                     if (pAccOpt.PrintToPrinter)
                     {
                         printSetting.PrintMode = PrintingMode.Immediately;
-                        DoMovementPrintWork(pAccOpt.Layout, printSetting);
+                        DoMovementPrintWork(layout, printSetting);
                     }
                 }
             }
