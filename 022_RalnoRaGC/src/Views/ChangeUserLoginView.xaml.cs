@@ -192,8 +192,8 @@ namespace RalnoRa.GC.Views
                     _viewModel.StartupPresenter.CurrentUser.Password != "")
                 {
                     // With GDPR rules active, a correct password that scores below the minimum
-                    // still forces a change before login. In this branch CanLogin is not set and
-                    // the user id is not saved.
+                    // still forces a change before login. In switch-user mode a successful change
+                    // sets CanLogin and saves the user id.
                     if (GlobalVars.GDPR.Active && PasswordAdvisor.CheckStrength(textboxPassword.Text) < GlobalVars.GDPR.MinimumPasswordScore)
                     {
                         ChangePasswordUserView changePass = new ChangePasswordUserView(true, true);
@@ -201,6 +201,11 @@ namespace RalnoRa.GC.Views
 
                         if (changePass.CanLogin)
                         {
+                            if (_changeUser)
+                            {
+                                _viewModel.SaveInitialUserIdSettings();
+                                CanLogin = true;
+                            }
                             DialogResult = true;
                         }
                     }
