@@ -214,9 +214,9 @@ namespace RalnoRa.GC.Views
 
             if (e.Key == Key.Return)
             {
-                // The direct cast assumes CurrentColumn is always set when Return is pressed; with
-                // no current column, col is null and the next line throws.
+                // With no current column set, Return is left to the grid and nothing else happens.
                 GridColumn col = (GridColumn)gcItems.CurrentColumn;
+                if (col == null) return;
                 string colFieldName = col.FieldName;
                 Column column = null;
                 // Unlike the other handlers, any DataContext that is not the generic view model is
@@ -324,6 +324,7 @@ namespace RalnoRa.GC.Views
                         (this.DataContext as CovenantsAgreementViewModel).ChangePriceType = true;
                     handleSelection = false;
                     CBUseValue.EditValue = e.NewValue;
+                    handleSelection = true;
                     return;
                 }
             }
