@@ -82,8 +82,17 @@ namespace RalnoRa.GC.Views
         private void Window_UnLoaded(object sender, RoutedEventArgs e)
         {
             Unloaded -= Window_UnLoaded;
+            Loaded += Window_ReLoaded;
             MainWindowViewModel.CovenantsAgreementDebitVM = null;
             RequestNavigate.LinkDataClick -= EditSaleDocument;
+        }
+
+        private void Window_ReLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= Window_ReLoaded;
+            Unloaded += Window_UnLoaded;
+            RequestNavigate.LinkDataClick += EditSaleDocument;
+            MainWindowViewModel.CovenantsAgreementDebitVM = _viewModel;
         }
 
         private void EditSaleDocument(object sender, RequestNavigateLinkDataEventArgs e)
