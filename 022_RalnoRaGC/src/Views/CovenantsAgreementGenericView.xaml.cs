@@ -38,6 +38,10 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~CovenantsAgreementGenericView()
         {
+            if (_viewModel == null)
+            {
+                return;
+            }
             _viewModel.AssignCovenantToCustomersRequest -= AssignCovenantToCustomersRequest;
             _viewModel.SelectItemAttributeRequest -= _viewModel_SelectItemAttributeRequest;
         }
