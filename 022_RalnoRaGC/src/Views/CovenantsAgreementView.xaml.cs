@@ -265,9 +265,9 @@ namespace RalnoRa.GC.Views
             _viewModel.CalcNextDate = false;
             CovenantsAgreement obj = e.NewItem as CovenantsAgreement;
             _viewModel.CovenantsAgreement = obj;
-            // The view model's agreement is the object just assigned, so this is dereferenced
-            // before the null check and a null selection, such as after clearing it, throws here.
-            if (_viewModel.CovenantsAgreement.PeriodicityValue == 0 && obj != null)
+            // The view model's agreement is the object just assigned, so it is checked for null
+            // first and a null selection, such as after clearing it, skips this.
+            if (obj != null && _viewModel.CovenantsAgreement.PeriodicityValue == 0)
                 _viewModel.CovenantsAgreement.PeriodicityValue = obj.PeriodicityValue;
             _viewModel.CalcNextDate = true;
         }
