@@ -18,7 +18,7 @@ namespace RalnoRa.GC.Views
 
 		/// <summary>
 		/// The string must be XAML whose root is a FlowDocument; parse or cast errors are logged
-		/// and the window is closed.
+		/// and the window is closed once it has loaded.
 		/// </summary>
 		public CrmPrintPreView(string document)
         {
@@ -36,7 +36,7 @@ namespace RalnoRa.GC.Views
             catch (Exception ex)
 			{
 				RalnoRa.Utils.Log.Write(ex);
-                this.Close();
+                this.Loaded += (s, args) => this.Close();
             }
         }
 
