@@ -22,11 +22,12 @@ namespace RalnoRa.GC.Views
         private bool _withTax;
         private CrmSummaryViewModel _viewModel;
         /// <summary>
-        /// Assigned on a worker thread inside DoWork and read back in RunWorkerCompleted on the UI
+        /// Built on a worker thread inside DoWork and assigned in RunWorkerCompleted on the UI
         /// thread.
         /// </summary>
         private ChartReportViewModel salesChartViewModel;
         private ChartReportViewModel receiptsChartViewModel;
+        private int _refreshVersion;
 
         public CrmSummaryView()
         {
@@ -45,7 +46,7 @@ namespace RalnoRa.GC.Views
             DataContext = _viewModel;
 
             // CustomerChanged is a static event, so every CrmSummaryView built with a view model
-            // hears every raise. This includes raises from other instances' checkboxes and
+            // hears every raise until it is closed. This includes raises from other instances' checkboxes and
             // visibility changes.
             CrmSummaryViewModel.CustomerChanged += CrmSummaryViewModel_CustomerChanged;
 
@@ -72,6 +73,8 @@ namespace RalnoRa.GC.Views
             {
                 System.ComponentModel.BackgroundWorker chartWorker = new System.ComponentModel.BackgroundWorker();
                 TotalSalesByMonthForCustomerChartReport model = null;
+                ChartReportViewModel salesResult = null;
+                int version = ++_refreshVersion;
                 // The report is built and refreshed off the UI thread because Refresh queries
                 // data. Controls must not be touched here, only in RunWorkerCompleted.
                 chartWorker.DoWork += (a, b) => 
@@ -86,8 +89,8 @@ namespace RalnoRa.GC.Views
                     {
                         model = new TotalSalesByMonthForCustomerChartReport(_viewModel.DocType, _withTax);
                     }
-                    salesChartViewModel = new ChartReportViewModel(model);
-                    salesChartViewModel.Model.Refresh();
+                    salesResult = new ChartReportViewModel(model);
+                    salesResult.Model.Refresh();
                 };
                 chartWorker.RunWorkerAsync();
                 // BackgroundWorker raises RunWorkerCompleted on the thread that called
@@ -97,12 +100,18 @@ namespace RalnoRa.GC.Views
                 {
                     // The chart shows sales only. The receipts report feeds the receipts table and
                     // is never charted.
+                    if(b.Error != null || version != _refreshVersion)
+                    {
+                        return;
+                    }
+                    salesChartViewModel = salesResult;
                     BuildChart(salesChartViewModel);
                     FillSalesFields(model.Series);
                 };
 
                 System.ComponentModel.BackgroundWorker chartWorkerReceipts = new System.ComponentModel.BackgroundWorker();
                 TotalReceiptsByMonthForCustomerChartReport modelReceipts = null;
+                ChartReportViewModel receiptsResult = null;
                 chartWorkerReceipts.DoWork += (a, b) => 
                 {
                     if(_viewModel.Customer != null)
@@ -115,12 +124,17 @@ namespace RalnoRa.GC.Views
                     {
                         modelReceipts = new TotalReceiptsByMonthForCustomerChartReport(_viewModel.DocType);
                     }
-                    receiptsChartViewModel = new ChartReportViewModel(modelReceipts);
-                    receiptsChartViewModel.Model.Refresh();
+                    receiptsResult = new ChartReportViewModel(modelReceipts);
+                    receiptsResult.Model.Refresh();
                 };
                 chartWorkerReceipts.RunWorkerAsync();
                 chartWorkerReceipts.RunWorkerCompleted += (a, b) => 
                 {
+                    if(b.Error != null || version != _refreshVersion)
+                    {
+                        return;
+                    }
+                    receiptsChartViewModel = receiptsResult;
                     FillReceiptsFields(modelReceipts.Series);
                 };
             }
@@ -434,6 +448,7 @@ namespace RalnoRa.GC.Views
 
             // The view model is told first, then subscribers to ViewClosed receive this view's
             // ViewId.
+            CrmSummaryViewModel.CustomerChanged -= CrmSummaryViewModel_CustomerChanged;
             _viewModel.OnViewClosed();
             OnViewClosed();
         }
