@@ -165,7 +165,7 @@ namespace RalnoRa.GC.Views
             RibbonControl rac = this.Ribbon as RibbonControl;
 
             if (!string.IsNullOrEmpty(e.ViewId) && _loadedViews.ContainsKey(e.ViewId))
-                if ((rac = _loadedViews[e.ViewId].Ribbon as RibbonControl) == null)
+                if ((rac = _loadedViews[e.ViewId]?.Ribbon as RibbonControl) == null)
                     return;
 
             rac.Refresh(e.ChangedMenu, new Tuple<string, string>(e.ViewId, sender == null ? string.Empty : sender.GetType().GetClassDisplayName()));
