@@ -25,6 +25,8 @@ namespace RalnoRa.GC.Views.CustomControls
                 {
                     // The image is reloaded from its URI text, so Source must be a URI-based
                     // image.
+                    if (grayableImage.Source == null)
+                        return;
                     BitmapImage colorImage = new BitmapImage(new System.Uri(grayableImage.Source.ToString()));
 
                     grayableImage.Source = new FormatConvertedBitmap(colorImage, PixelFormats.Gray32Float, null, 0);
@@ -34,9 +36,11 @@ namespace RalnoRa.GC.Views.CustomControls
                 }
                 else
                 {
-                    // Assumes the image was greyed before; enabling one whose Source is not a
-                    // FormatConvertedBitmap throws.
-                    grayableImage.Source = ((FormatConvertedBitmap)grayableImage.Source).Source;
+                    // Restores the colour image only when the Source is still the greyed
+                    // FormatConvertedBitmap; any other Source is kept as it is.
+                    var greyImage = grayableImage.Source as FormatConvertedBitmap;
+                    if (greyImage != null)
+                        grayableImage.Source = greyImage.Source;
                     grayableImage.OpacityMask = null;
                 }
             }
