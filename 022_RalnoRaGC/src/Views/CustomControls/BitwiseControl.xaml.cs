@@ -221,9 +221,10 @@ namespace RalnoRa.GC.Views.CustomControls
                 _values = null;
                 useGroups = false;
             }
-            // The editor is only rebuilt when none exists yet or when the grouped and flat layouts
-            // swap; otherwise the new items go into the current editor.
-            if (this._uiControl == null || _useGroups != useGroups)
+            // The editor is only rebuilt when none exists yet, when the grouped and flat layouts
+            // swap, or when the grouped drop-down's popup template must take the new items;
+            // otherwise the new items go into the current editor.
+            if (this._uiControl == null || _useGroups != useGroups || (useGroups && _useComboBox))
             {
                 _useGroups = useGroups;
                 SetInplaceControl((bool)GetValue(UseComboBoxProperty));
@@ -235,6 +236,9 @@ namespace RalnoRa.GC.Views.CustomControls
             }
             else
                 _uiControl.ItemsSource = _values;
+            // The editor starts with nothing ticked, so the current value is applied again.
+            _value = 0;
+            SetEditValue(EditValue);
         }
 
         private void SetEditValue(long value)
@@ -483,6 +487,11 @@ namespace RalnoRa.GC.Views.CustomControls
             private List<long> _editValue;
             private StackPanel _uiSearchPanel;
 
+            public BitwiseGroupControl()
+                : this(null)
+            {
+            }
+
             public BitwiseGroupControl(Thickness? parentPadding = null)
             {
                 this.MinWidth = 170;
@@ -651,6 +660,10 @@ namespace RalnoRa.GC.Views.CustomControls
                 {
                     var dicts = (Tuple<Dictionary<string, HashSet<long>>, Dictionary<long, Tuple<string, string>>>) value;
                     _values = dicts.Item2;
+                    if (_uiValues != null)
+                        foreach (CheckEdit oldValue in _uiValues.Keys)
+                            oldValue.EditValueChanged -= uiEditValueChanged;
+                    this.Children.Clear();
                     _uiValues = new Dictionary<CheckEdit, long>();
                     _panels = new List<GroupControl>();
 
