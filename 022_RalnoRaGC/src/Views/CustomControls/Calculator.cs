@@ -210,8 +210,9 @@ namespace RalnoRa.GC.Views.CustomControls
                     decimal val = Calc.Value;
                     if (val != 0)
                     {
-                        Calc.ButtonClickCommand.Execute(DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Add);
-                        SendNumberToCalculator(val * iva / 100);
+                        decimal amount = val * iva / 100;
+                        Calc.ButtonClickCommand.Execute(amount < 0 ? DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Sub : DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Add);
+                        SendNumberToCalculator(Math.Abs(amount));
                         Calc.ButtonClickCommand.Execute(DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Equal);
                     }
 
@@ -242,11 +243,12 @@ namespace RalnoRa.GC.Views.CustomControls
                     decimal val = Calc.Value;
                     if (val != 0)
                     {
-                        Calc.ButtonClickCommand.Execute(DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Sub);
+                        decimal amount = (val * iva / 100) / ((iva / 100) + 1);
+                        Calc.ButtonClickCommand.Execute(amount < 0 ? DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Add : DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Sub);
 
                         // This equals val * iva / (100 + iva). With 121 and rate 21, it subtracts
                         // 21 and shows 100.
-                        SendNumberToCalculator((val * iva / 100) / ((iva / 100) + 1));
+                        SendNumberToCalculator(Math.Abs(amount));
                         Calc.ButtonClickCommand.Execute(DevExpress.Xpf.Editors.CalculatorStandardView.ButtonType.Equal);
                     }
 
