@@ -196,8 +196,8 @@ namespace RalnoRa.GC.Views.CustomControls
             set
             {
                 _isBirthday = value;
-                BuildCriteria();
                 CheckEnables();
+                BuildCriteria();
                 RaisePropertyChanged("IsBirthday");
             }
         }
@@ -648,7 +648,7 @@ namespace RalnoRa.GC.Views.CustomControls
                                             // parsed, the date becomes DateTime.MinValue.
                                             DateTime.TryParse(s, out _selectedDate);
                                             RaisePropertyChanged("SelectedDate");
-                                            MaskType = MaskType.DateTime;
+                                            SetMask(false);
                                         }
                                     }
                                 }
