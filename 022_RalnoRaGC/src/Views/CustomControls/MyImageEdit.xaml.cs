@@ -112,7 +112,15 @@ namespace RalnoRa.GC.Views.CustomControls
             if (Guid.Empty.Equals(PictureGuid) && this.EditValue != null)
             {
                 // The stream is disposed as soon as Show returns.
-                using (var memoryStream = new MemoryStream((byte[])this.EditValue))
+                var bytes = this.EditValue as byte[];
+                if (bytes == null)
+                {
+                    var stream = (Stream)this.EditValue;
+                    if (stream.CanSeek)
+                        stream.Position = 0;
+                    bytes = StreamExtension.GetDataFromStream(stream);
+                }
+                using (var memoryStream = new MemoryStream(bytes))
                 {
                     PictureViewer pictureViewer = new PictureViewer(memoryStream);
                     pictureViewer.Show();
