@@ -254,7 +254,8 @@ namespace RalnoRa.GC.Views.CustomControls
             }
 
             //VERIFY LAYOUT
-            plo.Layout = plo.LayoutsList.FirstOrDefault(x => x.Guid == plo.Layout.Guid);
+            if (plo.LayoutsList != null && plo.Layout != null)
+                plo.Layout = plo.LayoutsList.FirstOrDefault(x => x.Guid == plo.Layout.Guid);
 
             // The lookup above swaps the layout for the instance with the same Guid held in
             // LayoutsList. When that Guid is absent, the first layout is used, or null if the list
@@ -265,7 +266,8 @@ namespace RalnoRa.GC.Views.CustomControls
             }
 
             //VERIFY HTML LAYOUT
-            plo.HtmlLayout = plo.HtmlLayoutsList.FirstOrDefault(x => x.Guid == plo.HtmlLayout.Guid);
+            if (plo.HtmlLayoutsList != null && plo.HtmlLayout != null)
+                plo.HtmlLayout = plo.HtmlLayoutsList.FirstOrDefault(x => x.Guid == plo.HtmlLayout.Guid);
 
             // Same rule for the HTML layout: match by Guid in HtmlLayoutsList, else the first
             // entry, else null.
@@ -500,7 +502,7 @@ namespace RalnoRa.GC.Views.CustomControls
                 HtmlLayoutsList = _htmlLayoutsList,
                 PrintersList = _printersList,
                 CupponPrintersList = _cupponPrintersList,
-                AdicionalFlags = _aditionalFlags
+                AdicionalFlags = _aditionalFlags == null ? null : new ObservableCollection<PrintLayoutOptFlag>(_aditionalFlags.Select(f => f.Clone()))
             });
 
             // These getters depend on the job count, which their bindings do not observe, so both
