@@ -19,7 +19,8 @@ namespace RalnoRa.GC.Views.CustomControls
         private SafeConfigViewModel _viewModel = new SafeConfigViewModel();
 
         /// <summary>
-        /// Opens the dialog modeless, so the caller does not wait for it to close.
+        /// Opens the dialog modally (GenericDialogView.Show calls ShowDialog), so the caller waits
+        /// for it to close.
         /// </summary>
         public static void Show()
         {
