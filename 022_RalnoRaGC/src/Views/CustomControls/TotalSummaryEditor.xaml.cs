@@ -69,7 +69,13 @@ namespace RalnoRa.GC.Views.CustomControls
 
             if (col != null)
             {
+                // The editor is built while the grid has no summaries so it starts empty; the
+                // grid's summaries are put back until Apply.
+                var savedSummaries = new List<GridSummaryItem>(_grid.TotalSummary);
+                _grid.TotalSummary.Clear();
                 _editors.Add(col, new GridColumnTotalSummaryHelper(_grid.View, () => col).Editor);
+                foreach (var item in savedSummaries)
+                    _grid.TotalSummary.Add(item);
                 TotalSummaryEditorPanel.Content = _editors[col];
             }
         }
