@@ -50,7 +50,11 @@ namespace RalnoRa.GC.Views.CustomControls
                 this.DialogResult = true;
                 this.Close();
             }
-            catch { }
+            catch (System.Exception ex)
+            {
+                System.Exception cause = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
+                MessageBox.Show(this, cause.Message);
+            }
         }
 
         private void Button_Cancel(object sender, RoutedEventArgs e)
