@@ -41,6 +41,7 @@ namespace RalnoRa.GC.Views.CustomControls
             {
                 wb.Visibility = Visibility.Visible;
 
+                wb.NavigationStarting -= Custom_WebBrowser_Navigating;
                 wb.NavigationStarting += Custom_WebBrowser_Navigating;
 
             };
@@ -450,6 +451,7 @@ namespace RalnoRa.GC.Views.CustomControls
             {
                 GC_WebBrowser.Visibility = Visibility.Visible;
 
+                GC_WebBrowser.NavigationStarting -= WebBrowser_Navigating;
                 GC_WebBrowser.NavigationStarting += WebBrowser_Navigating;
 
             };
