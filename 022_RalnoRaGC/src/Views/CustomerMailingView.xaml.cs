@@ -21,6 +21,8 @@ namespace RalnoRa.GC.Views
 
         private RalnoRa.GC.Core.ViewModel.CustomerMailingViewModel _viewModel;
 
+        private readonly object _viewClosedLock = new object();
+
         /// <summary>
         /// The answers of the folder dialog (MainWindowViewModel.ShowFolderBrowserDialog): inside the window the name
         /// DialogResult would be the window's own result.
@@ -61,6 +63,7 @@ namespace RalnoRa.GC.Views
                 ConfigHelper.Save("CustomerMailingDueValues", _viewModel.OnlyIncludeWithDueValues);
                 ConfigHelper.Save("GenerateMBReference", _viewModel.GenerateMBReference);
             };
+            this.Closed += (sender, args) => ViewClosed?.Invoke(this, new ViewClosedEventArgs(((IView)this).ViewId));
 
             // Runs after InitializeComponent, so the right-click handler is attached to a fully
             // built window.
@@ -135,27 +138,24 @@ namespace RalnoRa.GC.Views
         #region IView Members
 
         /// <summary>
-        /// The add and remove accessors do nothing while no handler is attached, so the first
-        /// subscription through IView is dropped and the event stays null.
+        /// The add and remove accessors forward subscriptions through IView to the backing event
+        /// under a dedicated lock.
         /// </summary>
         private event EventHandler<ViewClosedEventArgs> ViewClosed;
         event EventHandler<ViewClosedEventArgs> IView.ViewClosed
         {
             add
             {
-                if (ViewClosed != null)
+                lock (_viewClosedLock)
                 {
-                    lock (ViewClosed)
-                    {
-                        ViewClosed += value;
-                    }
+                    ViewClosed += value;
                 }
             }
             remove
             {
                 if (ViewClosed != null)
                 {
-                    lock (ViewClosed)
+                    lock (_viewClosedLock)
                     {
                         ViewClosed -= value;
                     }
