@@ -201,7 +201,10 @@ namespace RalnoRa.GC.Views
                                 configuration.Id = item.Key;
                             }
 
-                            ((DashboardChartView) widget.Content).ChartConfig = config;
+                            if (widget.Content is DashboardChartView chartView)
+                                chartView.ChartConfig = config;
+                            else
+                                add = false;
 
                             if (add)
                             {
@@ -1135,9 +1138,9 @@ namespace RalnoRa.GC.Views
             layoutPanel.Content = widget.Content;
             layoutPanel.AllowSizing = AllowEdit;
             layoutPanel.ShowBorder = true;
-            // The panel name is a new guid, not the widget guid passed in, so
-            // AbsoluteRoot_DockItemClosed cannot find the widget config through this name.
-            layoutPanel.SetNameFromGuid(Guid.NewGuid());
+            // The panel name is the widget guid passed in, so
+            // AbsoluteRoot_DockItemClosed can find the widget config through this name.
+            layoutPanel.SetNameFromGuid(guid);
 
             Image settingsImg = new Image();
             settingsImg.Source = new BitmapImage(RalnoRa.Resources.ResourceManager.GetImage("16x16/gear.png"));
@@ -2272,9 +2275,9 @@ namespace RalnoRa.GC.Views
             }
 
             Guid guid = Guid.Empty;
-            // Only panels whose name parses as a guid have their preferences entry and config
-            // removed. The config is queued for deletion at the next save, not deleted now.
-            if (Guid.TryParse(lPanel.Name, out guid))
+            // Only panels named from a guid (SetNameFromGuid) have their preferences entry and
+            // config removed. The config is queued for deletion at the next save, not deleted now.
+            if (lPanel.TryGetGuidFromName(out guid))
             {
                 currentDashboardPrefs.PanelGuids.Remove(guid);
 
@@ -2597,7 +2600,7 @@ namespace RalnoRa.GC.Views
                     {
                         configId = (new_configuration as ChartWithParamWidgetConfig).Id = (old_config as ChartWidgetConfig).Id;
                         (new_configuration as ChartWithParamWidgetConfig).ChartPalette = (old_config as ChartWidgetConfig).ChartPalette;
-                        (new_configuration as ChartWithParamWidgetConfig).ChartType = (old_config as ChartWidgetConfig).ChartPalette;
+                        (new_configuration as ChartWithParamWidgetConfig).ChartType = (old_config as ChartWidgetConfig).ChartType;
                         (new_configuration as ChartWithParamWidgetConfig).RefreshRate = (old_config as ChartWidgetConfig).RefreshRate;
                         (new_configuration as ChartWithParamWidgetConfig).ShowLegend = (old_config as ChartWidgetConfig).ShowLegend;
                         (new_configuration as ChartWithParamWidgetConfig).ShowValues = (old_config as ChartWidgetConfig).ShowValues;
@@ -2610,7 +2613,7 @@ namespace RalnoRa.GC.Views
                         {
                             DynamicChartDataGuid = (old_config as ChartWidgetConfig).DynamicChartDataGuid,
                             ChartPalette = (old_config as ChartWidgetConfig).ChartPalette,
-                            ChartType = (old_config as ChartWidgetConfig).ChartPalette,
+                            ChartType = (old_config as ChartWidgetConfig).ChartType,
                             RefreshRate = (old_config as ChartWidgetConfig).RefreshRate,
                             ShowLegend = (old_config as ChartWidgetConfig).ShowLegend,
                             ShowValues = (old_config as ChartWidgetConfig).ShowValues,
