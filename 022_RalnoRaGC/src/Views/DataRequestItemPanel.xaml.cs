@@ -132,7 +132,10 @@ namespace RalnoRa.GC.Views
                     this._valuesDictionary.Add(item.Key, Convert.ChangeType((item.Value as DataRequestItem)?.Value, (item.Value as DataRequestItem).ValueType));
                 }
 
-                result.Add(itemResult);
+                if (itemResult != null)
+                {
+                    result.Add(itemResult);
+                }
             }
 
             return result;
