@@ -76,7 +76,7 @@ namespace RalnoRa.GC.Views
                         // only stored on the property. It is read later when a view model is built
                         // from FolderIdentifier or FolderDigitalArchive.
                         if (view.DataContext != null && view.DataContext is DigitalArchiveViewModel)
-                            ((DigitalArchiveViewModel)view.DataContext).Editable = !(bool)e.NewValue;
+                            ((DigitalArchiveViewModel)view.DataContext).Editable = (bool)e.NewValue;
                     }
                 }));
 
@@ -477,7 +477,7 @@ namespace RalnoRa.GC.Views
                     {
                         if (listbox.SelectedItems != null && listbox.SelectedItems.Count > 0)
                         {
-                            var listData = new ObservableCollection<object>();
+                            var listData = new ObservableCollection<object>(listbox.SelectedItems.Cast<object>());
 
                             if (listData.Count > 0)
                             {
@@ -488,7 +488,7 @@ namespace RalnoRa.GC.Views
                                     var data = new DataObject();
 
                                     //copiando os dados dos arquivos a serem movidos para a pasta selecionada
-                                    data.SetData(typeof(System.Collections.IList), listbox.SelectedItems);
+                                    data.SetData(typeof(ObservableCollection<object>), listData);
 
                                     //informando a origem da operação
                                     data.SetData("dragSource", this);
