@@ -616,12 +616,12 @@ namespace RalnoRa.GC.Views
             if (args.Row.Path.Equals("Name"))
             { 
                 // Names that are null, empty or only whitespace are rejected, as are names with
-                // invalid path characters. _kickFlag tells SelectionChanged whether the last Name
+                // invalid file name characters. _kickFlag tells SelectionChanged whether the last Name
                 // edit failed.
                 if (!string.IsNullOrEmpty(args.NewValue as string) && !string.IsNullOrWhiteSpace(args.NewValue as string))
                 {
                     string nameFile = args.NewValue as string;
-                    char[] invalidChars = System.IO.Path.GetInvalidPathChars();
+                    char[] invalidChars = System.IO.Path.GetInvalidFileNameChars();
                     if (nameFile.IndexOfAny(invalidChars) >= 0)
 
                     {
