@@ -236,8 +236,11 @@ namespace RalnoRa.GC.Views
             {
                 decimal rate;
 
-                // The sum of net amounts must be nonzero, because decimal division by zero throws.
+                // A zero sum of net amounts leaves the lines as they are, because decimal division
+                // by zero throws.
                 decimal totalNetAmount = _allDetails.Sum(x => x.TotalNetAmount);
+                if (totalNetAmount == 0)
+                    return;
                 foreach(SalesDocumentDetail detail in _allDetails)
                 {
                     rate = detail.TotalNetAmount / totalNetAmount;
@@ -268,8 +271,11 @@ namespace RalnoRa.GC.Views
             {
                 decimal rate;
 
-                // The sum of quantities must be nonzero, because decimal division by zero throws.
+                // A zero sum of quantities leaves the lines as they are, because decimal division
+                // by zero throws.
                 decimal sumQuantity = _allDetails.Sum(x => x.Quantity);
+                if (sumQuantity == 0)
+                    return;
                 foreach (SalesDocumentDetail detail in _allDetails)
                 {
                     rate = detail.Quantity / sumQuantity;
