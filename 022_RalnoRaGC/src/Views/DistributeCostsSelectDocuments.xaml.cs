@@ -107,7 +107,7 @@ namespace RalnoRa.GC.Views {
                     ButtonInfo btInfo;
                     btInfo = new ButtonInfo {
                         GlyphKind = GlyphKind.Delete,
-                        Content = Language.Translate(37409)
+                        Content = global::RalnoRa.Utils.Localization.Language.Translate(37409)
                     };
                     btInfo.Click += new RoutedEventHandler(btInfo_DeleteSelectedDocuments);
 
