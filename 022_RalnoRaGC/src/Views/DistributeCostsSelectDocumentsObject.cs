@@ -381,7 +381,7 @@ namespace RalnoRa.GC.Views {
         }
 
         public Type GetSlideType() {
-            return typeof(DistributeCostsSelectOptionView);
+            return typeof(DistributeCostsSelectDocuments);
         }
 
         #endregion
