@@ -41,8 +41,9 @@ namespace RalnoRa.GC.Views
 
         private void DXWindow_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Ctrl+Enter is left to the focused control and does not move focus.
-            if (e.Key == Key.Enter && Keyboard.Modifiers == ModifierKeys.Control)
+            // Ctrl+Enter, and Shift+Enter in the notes, are left to the focused control and do not move focus.
+            if (e.Key == Key.Enter && (Keyboard.Modifiers == ModifierKeys.Control
+                || (Keyboard.Modifiers == ModifierKeys.Shift && txtObservations.IsKeyboardFocusWithin)))
                 return;
             
             if (e.Key == Key.Enter)
