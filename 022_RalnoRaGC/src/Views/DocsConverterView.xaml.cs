@@ -349,7 +349,7 @@ namespace RalnoRa.GC.Views
         private void UnitPrice_Validate(object sender, GridCellValidationEventArgs e)
         {
             decimal val = -1;
-            if (decimal.TryParse(e.Value.ToString(), out val) && val >= 0)
+            if (decimal.TryParse(Convert.ToString(e.Value), out val) && val >= 0)
             {
                 e.IsValid = true;
             }
@@ -383,7 +383,7 @@ namespace RalnoRa.GC.Views
 
 
             decimal val = -1;
-            if (decimal.TryParse(e.Value.ToString(), out val) && val > 0 && maxValue > 0 && val <= maxValue)
+            if (decimal.TryParse(Convert.ToString(e.Value), out val) && val > 0 && maxValue > 0 && val <= maxValue)
             {
                 e.IsValid = true;
             }
