@@ -175,7 +175,7 @@ namespace RalnoRa.GC.Views
 
         void IView.Show()
         {
-            this.Show();
+            this.ShowDialog();
         }
 
 
