@@ -106,7 +106,16 @@ namespace RalnoRa.GC.Views
                     // The file content replaces the current design: NewEntity resets the view
                     // model before the restored chart is applied, and SetIsNew marks it unsaved so
                     // saving creates a new record.
-                    var dynamicChart = JsonConvert.DeserializeObject<DynamicChartData>(System.IO.File.ReadAllText(saveFileDialog.FileName));
+                    DynamicChartData dynamicChart;
+                    try
+                    {
+                        dynamicChart = JsonConvert.DeserializeObject<DynamicChartData>(System.IO.File.ReadAllText(saveFileDialog.FileName));
+                    }
+                    catch (JsonException ex)
+                    {
+                        System.Windows.MessageBox.Show(ex.Message);
+                        return;
+                    }
                     _viewModel.NewEntity(null);
                     _viewModel.SetDynamicChart(dynamicChart);
                     _viewModel.SetIsNew();
