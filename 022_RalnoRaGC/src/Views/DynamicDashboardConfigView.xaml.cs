@@ -337,6 +337,7 @@ namespace RalnoRa.GC.Views
             {
                 Log.Write(ex);
                 e.Handle = false;
+                return;
             }
 
 
@@ -978,7 +979,16 @@ namespace RalnoRa.GC.Views
                 {
                     // The custom converter is needed to read the widget config dictionary back
                     // into its concrete config types.
-                    DynamicDashboardData dynamicDashData = JsonConvert.DeserializeObject<DynamicDashboardData>(File.ReadAllText(dlg.FileName), new DynamicDashboardConfigsConverter());
+                    DynamicDashboardData dynamicDashData;
+                    try
+                    {
+                        dynamicDashData = JsonConvert.DeserializeObject<DynamicDashboardData>(File.ReadAllText(dlg.FileName), new DynamicDashboardConfigsConverter());
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(ex);
+                        return;
+                    }
 
                     // The entity is reset first, then filled from the file and marked as new, so
                     // saving creates a separate dashboard rather than overwriting the one that is
@@ -1048,13 +1058,13 @@ namespace RalnoRa.GC.Views
                     {
                         if (item.WidgetType == WidgetTypeId.ReportWidget || item.WidgetType == WidgetTypeId.ChartWidget)
                         {
-                            ChartReportView chartView = null;
+                            DashboardChartView chartView = null;
                             ChartReportViewModel chartVM = null;
                             if (item.Content != null)
                             {
-                                chartView = item.Content as ChartReportView;
+                                chartView = item.Content as DashboardChartView;
                             }
-                            if (chartView.ViewModel != null)
+                            if (chartView != null && chartView.ViewModel != null)
                             {
                                 chartVM = chartView.ViewModel as ChartReportViewModel;
                             }
@@ -1261,7 +1271,7 @@ namespace RalnoRa.GC.Views
         {
             try
             {
-                DocumentPreviewWindow window = null;
+                DocumentPreviewWindow window = new DocumentPreviewWindow() { WindowState = System.Windows.WindowState.Maximized, Title = Language.Translate(37233) };
                 // Grids and charts are collected as separate links and merged into one preview
                 // document.
                 List<TemplatedLink> rlinks = new List<TemplatedLink>();
@@ -1801,11 +1811,12 @@ namespace RalnoRa.GC.Views
                     // zero. For 9 panels that is 3, giving rows of 3, 3 and 3. For 7 panels,
                     // sqrt(7) ≈ 2.65 rounds to 3, giving rows of 3, 3 and 1.
                     int panelsCount = (int)Math.Round(Math.Sqrt(items.Count), 0, MidpointRounding.AwayFromZero);
+                    int rowsCount = (items.Count + panelsCount - 1) / panelsCount;
                     LayoutGroup layoutRoot = new LayoutGroup();
                     LayoutRoot.Orientation = Orientation.Vertical;
 
                     //rows
-                    for (int i = 0; i < panelsCount; i++)
+                    for (int i = 0; i < rowsCount; i++)
                     {
                         //cols
                         LayoutGroup layoutGroup = new LayoutGroup() { Orientation = Orientation.Horizontal };
