@@ -385,16 +385,19 @@ namespace RalnoRa.GC.Views
 				try
 				{
 					// The restore runs inside a data update so the grid does not recalc per column
-					// change; a failed decode or restore leaves EndDataUpdate uncalled.
+					// change; EndDataUpdate runs even when the decode or restore fails.
 					reportList.BeginDataUpdate();
 					// The saved grid layout is stored as a Base64 string.
 					MemoryStream stream = new MemoryStream(Convert.FromBase64String(gridLayout));
 					stream.Seek(0, SeekOrigin.Begin);
 
 					reportList.RestoreLayoutFromStream(stream);
-					reportList.EndDataUpdate();
 				}
 				catch { }
+				finally
+				{
+					reportList.EndDataUpdate();
+				}
 			}
 		}
 
