@@ -89,22 +89,23 @@ namespace RalnoRa.GC.Views
 
                 ExpressionEditorControl editor = new ExpressionEditorControl(col);
                 // Runs when the editor closes: the expression is copied back only on OK, the
-                // temporary column is removed in every case, and this window is shown again.
+                // temporary column is removed in every case, and this window is enabled again.
                 DialogClosedDelegate dialogClosed = (dialogResult) =>
                     {
                         if (dialogResult == true)
                             _viewModel.FieldExpression = editor.Expression;
                         if (removeCol)
                             (_dataViewBase.DataControl as GridControl).Columns.Remove(col);
-                        // The window was hidden, not closed, so ShowDialog brings it back modally
+                        // The window stayed open, only disabled, so re-enabling it brings it back
                         // with its state intact.
-                        this.ShowDialog();
+                        this.IsEnabled = true;
+                        this.Activate();
                     };
 
                 ExpressionEditorHelper.ShowExpressionEditor(editor, _dataViewBase.DataControl, dialogClosed);
-                // Hiding only after the editor is shown keeps the editor from appearing on top of
-                // this dialog.
-                this.Hide();
+                // Disabling instead of hiding keeps the caller's modal wait on this dialog intact
+                // while the editor is open.
+                this.IsEnabled = false;
             }
             else
             {
@@ -136,9 +137,9 @@ namespace RalnoRa.GC.Views
                     uiFieldName.Focus();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, RalnoRa.Utils.Localization.Language.Translate(41308), ex.Message);
             }
         }
 
