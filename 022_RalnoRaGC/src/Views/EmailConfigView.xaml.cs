@@ -77,7 +77,7 @@ namespace RalnoRa.GC.Views
                 var insertAt = textEdit.CaretIndex;
 
                 textEdit.Text = textEdit.Text.Insert(insertAt, Environment.NewLine);
-                textEdit.CaretIndex = insertAt + 1;
+                textEdit.CaretIndex = insertAt + Environment.NewLine.Length;
             }
         }
 
