@@ -631,23 +631,26 @@ namespace RalnoRa.GC.Views
 			// below must not touch controls.
 			var layoutSettings = SaveGridLayoutToBase64();
 			var labelInfoHeight = EntityListParent.RowDefinitions[2].ActualHeight;
+			var appliedView = _viewModel.AppliedView;
+			var modelTypeName = _viewModel.ModelType.Name;
+			var defaultView = "0".Equals(appliedView) ? _viewModel.Views.SingleOrDefault(v => v.ViewID.Equals("0")) : null;
 
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += new DoWorkEventHandler(
 			            delegate (object o, DoWorkEventArgs args)
 						{
-							if (!String.IsNullOrEmpty(_viewModel.AppliedView))
+							if (!String.IsNullOrEmpty(appliedView))
 							{
 								// View "0" is the default view and is stored in DefaultViewConfig;
 								// every other view is stored through
 								// FilterAndViewSettingsPresenter.
-								if (_viewModel.AppliedView.Equals("0"))
+								if (appliedView.Equals("0"))
 								{
-									var defView = _viewModel.Views.SingleOrDefault(v => v.ViewID.Equals("0"));
+									var defView = defaultView;
 									if (defView != null)
 									{
 										defView.LayoutSettings = layoutSettings;
-										DefaultViewConfig dvc = new DefaultViewConfig(_viewModel.ModelType.Name + ".EntityList.DefaultView");
+										DefaultViewConfig dvc = new DefaultViewConfig(modelTypeName + ".EntityList.DefaultView");
 										dvc.ViewData = JsonConvert.SerializeObject(defView);
 
 										DefaultViewConfigPresenter dvcp = new DefaultViewConfigPresenter();
@@ -657,7 +660,7 @@ namespace RalnoRa.GC.Views
 								else
 								{
 									var presenter = new FilterAndViewSettingsPresenter();
-									var view = presenter.Get(_viewModel.AppliedView);
+									var view = presenter.Get(appliedView);
 									if (view != null)
 									{
 										RalnoRa.GC.Core.Model.LayoutView layoutView = JsonConvert.DeserializeObject<RalnoRa.GC.Core.Model.LayoutView>(view.FilterAndViewData);
