@@ -97,6 +97,14 @@ namespace RalnoRa.GC.Views
             Unloaded -= Window_UnLoaded;
 
             RequestNavigate.LinkDataClick -= EditSaleDocument;
+            Loaded += Window_ReLoaded;
+        }
+
+        private void Window_ReLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= Window_ReLoaded;
+            RequestNavigate.LinkDataClick += EditSaleDocument;
+            Unloaded += Window_UnLoaded;
         }
 
         /*Collegamento: cliccandolo apre il documento di vendita */
@@ -140,7 +148,7 @@ namespace RalnoRa.GC.Views
 
         void ColumnChooserViewRequest(object sender, ColumnChooserViewModelArgs e)
         {
-            // The dialog is not shown here. e.Handle is read as it stands after the view is built.
+            // The view shows itself as a dialog while it is built; e.Handle is read after it closes.
             var columnChooserView = new ColumnChooserView(e);
 
             if (e.Handle)
