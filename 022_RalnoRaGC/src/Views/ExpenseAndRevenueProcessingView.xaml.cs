@@ -179,11 +179,12 @@ namespace RalnoRa.GC.Views
                             int.TryParse(((OperandValue)binaryOp.RightOperand).Value.ToString(),out BA_id);
 
                             BusinessAccount baSelected = GlobalVars.GlobalListBusinessAccount.FirstOrDefault(x => x.Id == BA_id);
-                            this.BusinessAccountComboBox.SelectedIndex = this._viewModel.BusinessAccounts.IndexOf(baSelected);
                             // Setting SelectedIndex raises EditValueChanged; this flag makes
                             // ComboFilterValueChanged skip rebuilding the grid filter, which would
                             // otherwise feed back into this handler.
                             filtertoCombo = true;
+                            this.BusinessAccountComboBox.SelectedIndex = this._viewModel.BusinessAccounts.IndexOf(baSelected);
+                            filtertoCombo = false;
                         }
 
                         if (((OperandProperty)binaryOp.LeftOperand).PropertyName == "AccountHeadingId")
@@ -192,8 +193,9 @@ namespace RalnoRa.GC.Views
                             int.TryParse(((OperandValue)binaryOp.RightOperand).Value.ToString(), out AH_id);
 
                             AccountHeadingBE aSelected = GlobalVars.GlobalListAccountHeading.FirstOrDefault(x => x.Id == AH_id);
-                            this.AccountHeadingComboBox.SelectedIndex = this._viewModel.AccountHeadings.IndexOf(aSelected);
                             filtertoCombo = true;
+                            this.AccountHeadingComboBox.SelectedIndex = this._viewModel.AccountHeadings.IndexOf(aSelected);
+                            filtertoCombo = false;
                         }
 
                         if (((OperandProperty)binaryOp.LeftOperand).PropertyName == "AccountCategoryId")
@@ -202,8 +204,9 @@ namespace RalnoRa.GC.Views
                             int.TryParse(((OperandValue)binaryOp.RightOperand).Value.ToString(), out AC_id);
 
                             AccountCategoriesBE acSelected = GlobalVars.GlobalListAccountCategories.FirstOrDefault(x => x.Id == AC_id);
-                            this.AccountCategoryComboBox.SelectedIndex = this._viewModel.AccountCategories.IndexOf(acSelected);
                             filtertoCombo = true;
+                            this.AccountCategoryComboBox.SelectedIndex = this._viewModel.AccountCategories.IndexOf(acSelected);
+                            filtertoCombo = false;
                         }
                     }
                 }
@@ -218,8 +221,9 @@ namespace RalnoRa.GC.Views
                     int.TryParse(((OperandValue)binaryOp.RightOperand).Value.ToString(), out BA_id);
 
                     BusinessAccount baSelected = GlobalVars.GlobalListBusinessAccount.FirstOrDefault(x => x.Id == BA_id);
-                    this.BusinessAccountComboBox.SelectedIndex = this._viewModel.BusinessAccounts.IndexOf(baSelected);
                     filtertoCombo = true;
+                    this.BusinessAccountComboBox.SelectedIndex = this._viewModel.BusinessAccounts.IndexOf(baSelected);
+                    filtertoCombo = false;
                 }
 
                 if (((OperandProperty)binaryOp.LeftOperand).PropertyName == "AccountHeadingId")
@@ -228,8 +232,9 @@ namespace RalnoRa.GC.Views
                     int.TryParse(((OperandValue)binaryOp.RightOperand).Value.ToString(), out AH_id);
 
                     AccountHeadingBE aSelected = GlobalVars.GlobalListAccountHeading.FirstOrDefault(x => x.Id == AH_id);
-                    this.AccountHeadingComboBox.SelectedIndex = this._viewModel.AccountHeadings.IndexOf(aSelected);
                     filtertoCombo = true;
+                    this.AccountHeadingComboBox.SelectedIndex = this._viewModel.AccountHeadings.IndexOf(aSelected);
+                    filtertoCombo = false;
                 }
 
                 if (((OperandProperty)binaryOp.LeftOperand).PropertyName == "AccountCategoryId")
@@ -238,8 +243,9 @@ namespace RalnoRa.GC.Views
                     int.TryParse(((OperandValue)binaryOp.RightOperand).Value.ToString(), out AC_id);
 
                     AccountCategoriesBE acSelected = GlobalVars.GlobalListAccountCategories.FirstOrDefault(x => x.Id == AC_id);
-                    this.AccountCategoryComboBox.SelectedIndex = this._viewModel.AccountCategories.IndexOf(acSelected);
                     filtertoCombo = true;
+                    this.AccountCategoryComboBox.SelectedIndex = this._viewModel.AccountCategories.IndexOf(acSelected);
+                    filtertoCombo = false;
                 }
             }
 
