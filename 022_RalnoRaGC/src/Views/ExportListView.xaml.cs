@@ -106,13 +106,13 @@ namespace RalnoRa.GC.Views
             // current tick count, for example "Export_638000000000000000".
             if (string.IsNullOrEmpty(newFileName) == false && fileName.HasValidationError == false)
             {
-                // The folder text is joined directly with no separator, so it must already end
-                // with one for the file to land inside it.
-                Path = backupPathSelector.Text + newFileName;
+                // The folder text is joined with a separator added when it does not already end
+                // with one, so the file lands inside it.
+                Path = System.IO.Path.Combine(backupPathSelector.Text, newFileName);
             }
             else
             {
-                Path = backupPathSelector.Text + "Export_" + DateTime.Now.Ticks;
+                Path = System.IO.Path.Combine(backupPathSelector.Text, "Export_" + DateTime.Now.Ticks);
             }
             Close();
 
@@ -122,10 +122,10 @@ namespace RalnoRa.GC.Views
         {
             nsForms.SaveFileDialog dialog = new nsForms.SaveFileDialog();
             // The Windows Forms DialogResult is compared by its enum name, so only "OK" takes the
-            // chosen file name.
+            // chosen file's folder.
             string dialogResult = dialog.ShowDialog().ToString();
             if (dialogResult == "OK")
-                backupPathSelector.Text = dialog.FileName;
+                backupPathSelector.Text = System.IO.Path.GetDirectoryName(dialog.FileName);
         }
 
         private void btCancelar_Click(object sender, RoutedEventArgs e)
