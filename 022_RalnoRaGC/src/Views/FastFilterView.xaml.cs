@@ -546,7 +546,7 @@ namespace RalnoRa.GC.Views
                 }
             }
 
-            if (_columnType == typeof(string))
+            if (_enum == null && _columnType == typeof(string))
             {
                 // Strings count as nullable. An empty value still builds a filter, and
                 // getTypedFieldValue passes the value through unconverted.
@@ -556,7 +556,7 @@ namespace RalnoRa.GC.Views
                 TextBoxValue1.MaskType = DevExpress.Xpf.Editors.MaskType.None;
                 TextBoxValue2.MaskType = DevExpress.Xpf.Editors.MaskType.None;
             }
-            else if (_columnType == typeof(Int32) || _columnType == typeof(Decimal))
+            else if (_enum == null && (_columnType == typeof(Int32) || _columnType == typeof(Decimal)))
             {
                 _filterFieldDesign = _filterFieldDesignType.TextBox;
                 ComboCondition.ItemsSource = _conditionInt;
@@ -565,20 +565,27 @@ namespace RalnoRa.GC.Views
                 TextBoxValue1.MaskType = DevExpress.Xpf.Editors.MaskType.Numeric;
                 TextBoxValue2.MaskType = DevExpress.Xpf.Editors.MaskType.Numeric;
             }
-            else if (_columnType == typeof(Boolean))
+            else if (_enum == null && _columnType == typeof(Boolean))
             {
                 _filterFieldDesign = _filterFieldDesignType.CheckBox;
                 ComboCondition.ItemsSource = _conditionBool;
             }
-            else if (_columnType == typeof(DateTime))
+            else if (_enum == null && _columnType == typeof(DateTime))
             {
                 _filterFieldDesign = _filterFieldDesignType.DatePicker;
                 ComboCondition.ItemsSource = _conditionDate;
             }
-            else if (_columnType == _enum)
+            else if (_enum != null)
             {
                 _filterFieldDesign = _filterFieldDesignType.ComboBox;
                 ComboCondition.ItemsSource = _conditionEnum;
+            }
+            else
+            {
+                _filterFieldDesign = _filterFieldDesignType.TextBox;
+                ComboCondition.ItemsSource = _conditionBool;
+                TextBoxValue1.MaskType = DevExpress.Xpf.Editors.MaskType.None;
+                TextBoxValue2.MaskType = DevExpress.Xpf.Editors.MaskType.None;
             }
             // Always starts on the first condition after a column change.
             ComboCondition.SelectedIndex = 0;
@@ -881,7 +888,7 @@ namespace RalnoRa.GC.Views
                     {
                         if (_filterValue1 == null)
                         {
-                            var result = CriteriaOperator.TryParse("[" + FilterFieldName + "] Is Null");
+                            var result = CriteriaOperator.TryParse("[" + FilterFieldName + "] Is Not Null");
                             return result;
                         }
                         else
@@ -955,8 +962,8 @@ namespace RalnoRa.GC.Views
                         var v1 = getTypedFieldValue(_filterValue1, FilterFieldType);
                         var v2 = getTypedFieldValue(_filterValue2, FilterFieldType);
                         // Expressed as an Or of two comparisons. For example, 10 and 20 give [F]
-                        // <= 10 Or [F] >= 20.
-                        var result = new BinaryOperator(FilterFieldName, v1, BinaryOperatorType.LessOrEqual) | new BinaryOperator(FilterFieldName, v2, BinaryOperatorType.GreaterOrEqual);
+                        // < 10 Or [F] > 20.
+                        var result = new BinaryOperator(FilterFieldName, v1, BinaryOperatorType.Less) | new BinaryOperator(FilterFieldName, v2, BinaryOperatorType.Greater);
                         return result;
                     }
                 default:
