@@ -43,7 +43,7 @@ namespace RalnoRa.GC.Views
             {
                 // A missing or locked file lands in the catch, leaving stream null so no worker is
                 // started and the error text is shown instead.
-                stream = File.Open(_filePath, FileMode.Open);
+                stream = File.Open(_filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             }
             catch (Exception ex)
             {
