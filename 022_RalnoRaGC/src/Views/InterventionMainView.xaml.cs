@@ -725,7 +725,7 @@ namespace RalnoRa.GC.Views
                             }
                             else
                             {
-                                DetailsGrid.CurrentColumn = DetailsGrid.Columns[nextColumn.FieldName];
+                                DetailsGrid.CurrentColumn = DetailsGrid.Columns[column.FieldName];
                                 tableView.ShowEditor();
                                 e.Handled = true;
                             }
