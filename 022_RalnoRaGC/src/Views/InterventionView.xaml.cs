@@ -614,7 +614,7 @@ namespace RalnoRa.GC.Views
                         GridColumn column = this.DetailsGrid.Columns.GetColumnByFieldName("UnitPrice");
                         // Only a visible column still using the combo editor is filled, so a
                         // user-hidden price column is left untouched.
-                        if (column.Visible && column.EditSettings is ComboBoxEditSettings)
+                        if (column != null && column.Visible && column.EditSettings is ComboBoxEditSettings)
                         {
                             object unitPrices;
                             if (_viewModel.HasTaxIncludedPrices)
