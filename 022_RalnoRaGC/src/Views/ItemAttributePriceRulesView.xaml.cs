@@ -21,6 +21,7 @@ namespace RalnoRa.GC.Views
         #region Variaveis
 
         private ItemAttributePriceRulesViewModel _viewModel;
+        private bool _routingReturn;
         #endregion
         
         #region Contrutor
@@ -84,8 +85,23 @@ namespace RalnoRa.GC.Views
         {
             if (e.Key == Key.Return)
             {
+                if (_routingReturn)
+                    return;
                 // Return works like Tab across the window. The per-control PreviewKeyDown handlers
-                // mark the key handled when they need a different action.
+                // get the key first and mark it handled when they need a different action.
+                var source = e.OriginalSource as IInputElement;
+                if (source != null)
+                {
+                    var args = new KeyEventArgs(e.KeyboardDevice, e.InputSource, e.Timestamp, e.Key) { RoutedEvent = Keyboard.PreviewKeyDownEvent };
+                    _routingReturn = true;
+                    try { source.RaiseEvent(args); }
+                    finally { _routingReturn = false; }
+                    if (args.Handled)
+                    {
+                        e.Handled = true;
+                        return;
+                    }
+                }
                 Utils.Utils.FocusNext();
                 e.Handled = true;
             }
