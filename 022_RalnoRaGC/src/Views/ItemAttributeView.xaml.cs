@@ -175,7 +175,7 @@ namespace RalnoRa.GC.Views
 
         private void ItemAttributeValuesGridView_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Ctrl+Delete removes the selected value directly from the collection. It does not go
+            // Ctrl+Delete removes the selected value directly from the collection. It goes
             // through CanEditDeleteAttributeValue the way the delete button does.
             if (e.Key == Key.Delete && Keyboard.Modifiers == ModifierKeys.Control)
             {
@@ -183,9 +183,13 @@ namespace RalnoRa.GC.Views
                 {
                     ItemAttributeValuesGrid.View.CancelRowEdit();
                 }
-                else
+                else if (_viewModel.CanEditDeleteAttributeValue())
                 {
                     _viewModel.ItemAttribute.Values.Remove(_viewModel.SelectedItemAttributeValue);
+                }
+                else
+                {
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(41321), Language.Translate(41367));
                 }
             }
             else if (e.Key == Key.Return && ItemAttributeValuesGrid.View.ActiveEditor != null && ItemAttributeValuesGrid.CurrentColumn.FieldName == "Value")
