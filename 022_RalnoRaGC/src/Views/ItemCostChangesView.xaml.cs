@@ -55,11 +55,13 @@ namespace RalnoRa.GC.Views
     }
 
     /// <summary>
-    /// Unsubscribing in the finalizer assumes the constructor that takes a view model was used.
-    /// With the parameterless constructor, _viewModel is null here.
+    /// With the parameterless constructor, _viewModel is null and there is nothing to
+    /// unsubscribe.
     /// </summary>
     ~ItemCostChangesView()
     {
+      if (_viewModel == null)
+        return;
       _viewModel.FilterDataUpdated -= _viewModel_FilterDataUpdated;
       _viewModel.ShenenigansRequest -= _viewModel_ShenenigansRequest;
       _viewModel.ItemCostDataChanged -= _viewModel_ItemCostDataChanged;
@@ -104,6 +106,7 @@ namespace RalnoRa.GC.Views
       var guiScheduler = new StaTaskScheduler(1);
       Task _task = null;
       ItemPriceChangesProgressDialog dialog = null;
+      bool cancelled = false;
       Action showDialog = () =>
       {
         dialog = new ItemPriceChangesProgressDialog(e);
@@ -113,17 +116,22 @@ namespace RalnoRa.GC.Views
         _viewModel.ReportProgressRequest += dialog.ViewModel_ProgressChanged;
         _viewModel.SetProgressMaximum += dialog.ViewModel_SetProgressMaximum;
 
-        dialog.ShowDialog();
+        if (!cancelled)
+          dialog.ShowDialog();
+
+        _viewModel.ReportProgressRequest -= dialog.ViewModel_ProgressChanged;
+        _viewModel.SetProgressMaximum -= dialog.ViewModel_SetProgressMaximum;
       };
       Action closeDialog = () =>
       {
+        cancelled = true;
         if (dialog != null)
         {
           dialog.Dispatcher.BeginInvoke(new Action(delegate { dialog.Close(); }), new object[] { });
         }
         else if (_task != null)
         {
-          _task.Dispose();
+          _task.ContinueWith(t => t.Dispose());
         }
       };
       Action<Task> onTaskCompleted = (task) =>
@@ -139,7 +147,7 @@ namespace RalnoRa.GC.Views
       var token = tokenSource.Token;
 
       // Cancelling the token closes the dialog on its own dispatcher. If the dialog hasn't been
-      // created yet, the pending task is disposed instead.
+      // created yet, it is not shown and the pending task is disposed once it completes.
       token.Register(closeDialog);
       // The view model receives the token source so it can end the dialog when the work finishes
       // or is cancelled.
@@ -264,11 +272,14 @@ namespace RalnoRa.GC.Views
     {
       var entityList = new List<ItemCostChange>();
 
-      foreach (int handle in GetDataRowHandles())
+      uiItemCostGrid.Dispatcher.Invoke(new Action(() =>
       {
-        var row = (ItemCostChange)uiItemCostGrid.GetRow(handle);
-        entityList.Add(row);
-      }
+        foreach (int handle in GetDataRowHandles())
+        {
+          var row = (ItemCostChange)uiItemCostGrid.GetRow(handle);
+          entityList.Add(row);
+        }
+      }));
 
       return entityList;
     }
