@@ -652,7 +652,7 @@ namespace RalnoRa.GC.Views
                     AlternativeProductsGridC.View.CancelRowEdit();
                 }
                 else
-                    _viewModel.AssociatedProducts.Remove(_viewModel.SelectedAssociatedProducts);
+                    _viewModel.AlternativeProducts.Remove(_viewModel.SelectedAlternativeProduct);
             }
         }
 
@@ -1523,7 +1523,7 @@ namespace RalnoRa.GC.Views
                     EcoTaxProductsGridC.View.CancelRowEdit();
                 }
                 else
-                    _viewModel.AssociatedProducts.Remove(_viewModel.SelectedAssociatedProducts);
+                    _viewModel.EcoTaxes.Remove(_viewModel.SelectedEcoTax);
             }
         }
 
