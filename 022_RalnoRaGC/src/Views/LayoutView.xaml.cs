@@ -884,7 +884,14 @@ namespace RalnoRa.GC.Views
                     var result = MessageDispatcher.Show(Language.Translate(35860), Language.Translate(35861), MessageButton.YesNo, MessageImage.Information);
                     if(result == MessageResult.Yes)
                     {
-                        _viewModel.ImportLayout(Path.Combine(path, Path.GetFileName(filenames[0])));
+                        var fileStreams = (MemoryStream[])outlookDataObject.GetData("FileContents");
+                        var filePath = Path.Combine(path, Path.GetFileName(filenames[0]));
+                        var file = File.Create(filePath);
+
+                        fileStreams[0].WriteTo(file);
+                        file.Close();
+
+                        _viewModel.ImportLayout(filePath);
                     }
                 }
                 else
