@@ -81,7 +81,7 @@ namespace RalnoRa.GC.Views
                 _selectedFilter = null;
                 _allResults.Clear();
                 SearchResults.Clear();
-                SearchResultFilter.Clear();
+                if (SearchResultFilter != null) SearchResultFilter.Clear();
                 Clear();
             };
 
