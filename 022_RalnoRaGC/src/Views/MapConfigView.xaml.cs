@@ -83,6 +83,11 @@ namespace RalnoRa.GC.Views
                 // still stored but tags nothing.
                 if (!string.IsNullOrEmpty(value))
                 {
+                    var oldField = _report.Fields.FirstOrDefault(x => x.Name == _latitudeField);
+                    if (oldField != null && oldField.EntityType == typeof(RalnoRa.Utils.Latitude))
+                    {
+                        oldField.EntityType = null;
+                    }
                     var crtField = _report.Fields.FirstOrDefault(x => x.Name == value);
                     if (crtField != null)
                     {
@@ -112,6 +117,11 @@ namespace RalnoRa.GC.Views
             {
                 if (!string.IsNullOrEmpty(value))
                 {
+                    var oldField = _report.Fields.FirstOrDefault(x => x.Name == _longitudeField);
+                    if (oldField != null && oldField.EntityType == typeof(RalnoRa.Utils.Longitude))
+                    {
+                        oldField.EntityType = null;
+                    }
                     var crtField = _report.Fields.FirstOrDefault(x => x.Name == value);
                     if (crtField != null)
                     {
