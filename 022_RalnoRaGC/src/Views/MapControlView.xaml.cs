@@ -220,11 +220,12 @@ namespace RalnoRa.GC.Views
 
         /// <summary>
         /// Builds one pushpin per record, then centres and zooms the map to the spread of the
-        /// points. This code treats GetX as latitude and GetY as longitude throughout.
+        /// points. The corners are GeoPoint(latitude, longitude), that is (GetY, GetX); the
+        /// distances and MidPoint below treat GetX as latitude and GetY as longitude.
         /// </summary>
         private void FillLayerData(MapPushPinLayer pushpinLayer, VectorLayer dxVectorLayer)
         {
-            if (pushpinLayer.Qualifier != null)
+            if (pushpinLayer.Qualifier != null && pushpinLayer.Qualifier.Ranges != null)
             {
                 int sp = pushpinLayer.Qualifier.Ranges.Count();
             }
@@ -235,9 +236,9 @@ namespace RalnoRa.GC.Views
                 // All four corners start at the first record. With a single record they stay
                 // equal, every distance is 0, and the zoom falls to 10.
                 DevExpress.Map.CoordPoint topLeft = new GeoPoint(pushpinLayer.DataSource.ElementAt(0).Latitude, pushpinLayer.DataSource.ElementAt(0).Longitude);
-                DevExpress.Map.CoordPoint topRight = new GeoPoint(topLeft.GetX(), topLeft.GetY());    //Leave same values as topLeft in case the only record is the one used as topLeft.
-                DevExpress.Map.CoordPoint botLeft = new GeoPoint(topLeft.GetX(), topLeft.GetY());     //Leave same values as topLeft in case the only record is the one used as topLeft.
-                DevExpress.Map.CoordPoint botRight = new GeoPoint(topLeft.GetX(), topLeft.GetY());    //Leave same values as topLeft in case the only record is the one used as topLeft.
+                DevExpress.Map.CoordPoint topRight = new GeoPoint(topLeft.GetY(), topLeft.GetX());    //Leave same values as topLeft in case the only record is the one used as topLeft.
+                DevExpress.Map.CoordPoint botLeft = new GeoPoint(topLeft.GetY(), topLeft.GetX());     //Leave same values as topLeft in case the only record is the one used as topLeft.
+                DevExpress.Map.CoordPoint botRight = new GeoPoint(topLeft.GetY(), topLeft.GetX());    //Leave same values as topLeft in case the only record is the one used as topLeft.
 
                 MapItemStorage dxStorage = new MapItemStorage();
 
@@ -251,23 +252,11 @@ namespace RalnoRa.GC.Views
                         ,
                         ToolTipData = (crtLocation as RalnoRa.Entities.IMapPushpinLocation).ToolTipData
                     };
-                    // Each corner moves only when a point beats it on both axes at once.
-                    if (crtPushpin.Location.GetX() > topLeft.GetX() && crtPushpin.Location.GetY() < topLeft.GetY())
-                    {
-                        topLeft = crtPushpin.Location;
-                    }
-                    if (crtPushpin.Location.GetX() > topRight.GetX() && crtPushpin.Location.GetY() > topRight.GetY())
-                    {
-                        topRight = crtPushpin.Location;
-                    }
-                    if (crtPushpin.Location.GetX() < botLeft.GetX() && crtPushpin.Location.GetY() < botLeft.GetY())
-                    {
-                        botLeft = crtPushpin.Location;
-                    }
-                    if (crtPushpin.Location.GetX() < botRight.GetX() && crtPushpin.Location.GetY() > botRight.GetY())
-                    {
-                        botRight = crtPushpin.Location;
-                    }
+                    // Each corner takes the extreme value on each of its axes independently.
+                    topLeft = new GeoPoint(Math.Min(crtPushpin.Location.GetY(), topLeft.GetY()), Math.Max(crtPushpin.Location.GetX(), topLeft.GetX()));
+                    topRight = new GeoPoint(Math.Max(crtPushpin.Location.GetY(), topRight.GetY()), Math.Max(crtPushpin.Location.GetX(), topRight.GetX()));
+                    botLeft = new GeoPoint(Math.Min(crtPushpin.Location.GetY(), botLeft.GetY()), Math.Min(crtPushpin.Location.GetX(), botLeft.GetX()));
+                    botRight = new GeoPoint(Math.Max(crtPushpin.Location.GetY(), botRight.GetY()), Math.Min(crtPushpin.Location.GetX(), botRight.GetX()));
 
                     //https://docs.devexpress.com/WPF/29465/controls-and-libraries/maps/functionality-examples/populate-vector-layer-with-data
                     //https://docs.devexpress.com/WPF/DevExpress.Xpf.Map.MapColorizer.GetColor(System.Object,System.Boolean)
@@ -277,9 +266,9 @@ namespace RalnoRa.GC.Views
                         crtPushpin.Brush = new SolidColorBrush(Color.FromArgb(crtColor.A, crtColor.R, crtColor.G, crtColor.B));
                     }
 
-                    // Entity tooltip data is read as an Account, and its KeyId and Name replace
+                    // Account tooltip data supplies its KeyId and Name, which replace
                     // the qualifier text in Information.
-                    if (crtPushpin.ToolTipData != null && crtPushpin.ToolTipData is RalnoRa.Entities.Entity)
+                    if (crtPushpin.ToolTipData != null && crtPushpin.ToolTipData is RalnoRa.Entities.Account)
                     {
                         RalnoRa.Entities.Entity entPushpin = (RalnoRa.Entities.Entity)crtPushpin.ToolTipData;
                         crtPushpin.Information = (entPushpin as RalnoRa.Entities.Account).KeyId + " - " + (entPushpin as RalnoRa.Entities.Account).Name;
