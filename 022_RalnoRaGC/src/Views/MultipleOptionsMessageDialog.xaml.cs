@@ -94,9 +94,9 @@ namespace RalnoRa.GC.Views
 
             if (this._forceClose)
             {
-                // Closing inside the constructor means a caller that shows this dialog with no
+                // Closing once the window has loaded means a caller that shows this dialog with no
                 // options gets it closed before it ever waits for input.
-                this.Close();
+                this.Loaded += (s, e) => this.Close();
             }
         }
 
