@@ -293,12 +293,21 @@ namespace RalnoRa.GC.Views
 
             List<Point> listaCordenadas = new List<Point>();
 
-            if (_viewModel.AllTerminals != null && _viewModel.AllTerminals.Count > 1)
+            int outerCount = 0;
+            if (_viewModel.AllTerminals != null)
             {
-                // Step is 2π/(n−1) for n terminals, so n−1 points are evenly spaced; with 5
-                // terminals the angles are 0, 90, 180 and 270 degrees. Floating point accumulation
-                // can yield one extra point near 2π.
-                for (double i = 0; i < (2 * Math.PI); i = i + ((2 * Math.PI) / (this._viewModel.AllTerminals.Count - 1)))
+                foreach (TerminalBE terminal in _viewModel.AllTerminals)
+                {
+                    if (_viewModel.MyTerminal == null || terminal.Id != _viewModel.MyTerminal.Id) outerCount++;
+                }
+            }
+
+            if (outerCount > 0)
+            {
+                // Step is 2π/m for m terminals other than the local one, so m points are evenly
+                // spaced; with 4 such terminals the angles are 0, 90, 180 and 270 degrees. Floating
+                // point accumulation can yield one extra point near 2π.
+                for (double i = 0; i < (2 * Math.PI); i = i + ((2 * Math.PI) / outerCount))
                 {
                     // Radius is 90% of the centre coordinate, so with centre 400 x 200 the ring
                     // spans x 40–760 and y 20–380, an ellipse rather than a circle.
