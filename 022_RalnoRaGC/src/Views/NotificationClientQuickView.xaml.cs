@@ -49,7 +49,7 @@ namespace RalnoRa.GC.Views
                 if (notificationGridView != null)
                 {
                     Storyboard outStoryBoard = new Storyboard();
-                    DoubleAnimation outAnimation = new DoubleAnimation(0, 1, new System.TimeSpan(0, 0, 0, 0, 250), FillBehavior.HoldEnd);
+                    DoubleAnimation outAnimation = new DoubleAnimation(1, 0, new System.TimeSpan(0, 0, 0, 0, 250), FillBehavior.HoldEnd);
 
                     outAnimation.FillBehavior = FillBehavior.HoldEnd;
                     // The exit fade and slide start 3.25 s after the exit storyboard begins,
@@ -149,7 +149,7 @@ namespace RalnoRa.GC.Views
                 if (notificationGridView != null)
                 {
                     Storyboard outStoryBoard = new Storyboard();
-                    DoubleAnimation outAnimation = new DoubleAnimation(0, 1, new System.TimeSpan(0, 0, 0, 0, 200), FillBehavior.HoldEnd);
+                    DoubleAnimation outAnimation = new DoubleAnimation(1, 0, new System.TimeSpan(0, 0, 0, 0, 200), FillBehavior.HoldEnd);
 
                     outAnimation.FillBehavior = FillBehavior.HoldEnd;
 
