@@ -51,6 +51,7 @@ namespace RalnoRa.GC.Views
             // OfflineDatabaseManager until the handler is removed.
             OfflineDatabaseManager.StatusChanged += this.OfflineDatabaseManager_StatusChanged;
             _viewModel.ProgressBarImportCloseRequest += _viewModel_ProgressBarImportCloseRequest;
+            Closed += (s, e) => ViewClosed?.Invoke(this, new ViewClosedEventArgs(((IView)this).ViewId));
         }
 
         #region Implementation of IView
@@ -61,13 +62,12 @@ namespace RalnoRa.GC.Views
         {
             add
             {
-                // Handlers are only added or removed once ViewClosed already has a subscriber, so
-                // while it is null every add is ignored.
-                if (ViewClosed != null)
-                    lock (ViewClosed)
-                    {
-                        ViewClosed += value;
-                    }
+                // Handlers are always added, under a lock on this window; they are only removed
+                // once ViewClosed already has a subscriber.
+                lock (this)
+                {
+                    ViewClosed += value;
+                }
             }
             remove
             {
