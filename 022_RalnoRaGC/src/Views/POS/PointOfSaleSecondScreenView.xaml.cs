@@ -41,6 +41,7 @@ namespace RalnoRa.GC.Views.POS
             ConfigureResponsiveLayoutForSecondScreen();
 
             this.Loaded += PointOfSaleSecondScreenView_Loaded;
+            this.Closed += PointOfSaleSecondScreenView_Closed;
             this.DataContext = _viewModel;
             _viewModel.PlayNextMediaRequest += PlayNextMediaRequest;
             _viewModel.ResetLeftPanelMarginRequest += ResetLeftPanelMarginResquest;
@@ -110,6 +111,22 @@ namespace RalnoRa.GC.Views.POS
         private void CloseViewRequest(object sender, EventArgs e)
         {
             this.Close();
+        }
+
+        private void PointOfSaleSecondScreenView_Closed(object sender, EventArgs e)
+        {
+            _viewModel.PlayNextMediaRequest -= PlayNextMediaRequest;
+            _viewModel.ResetLeftPanelMarginRequest -= ResetLeftPanelMarginResquest;
+            _viewModel.FontResizeRequest -= OnTotalFontResizeRequest;
+            _viewModel.StopFullScreenApplyIntervalTimerRequest -= StopFullScreenApplyIntervalTimerRequest;
+            PointOfSaleViewModel.CloseSecondScreenViewRequest -= CloseViewRequest;
+            SalesDocumentManager.SecondScreenDetailsAndTotalsRequest -= SecondScreenDetailsAndTotalsRequest;
+            SystemEvents.DisplaySettingsChanged -= OnDisplaySettingsChanged;
+            if (_timer != null)
+            {
+                _timer.Stop();
+                _timer.Tick -= OnTimerTick;
+            }
         }
 
         private void ConfigureResponsiveLayoutForSecondScreen()
