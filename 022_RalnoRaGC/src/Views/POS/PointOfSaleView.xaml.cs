@@ -121,7 +121,7 @@ namespace RalnoRa.GC.Views.POS
             
             _viewModel.ReceiptDocumentViewModel.PaymentDetailsPresenter.DocumentPaymentBankDetailsRequest += _presenter_ReceiptDocumentDocumentPaymentBankDetailsRequest;
             _viewModel.ReceiptDocumentViewModel.PaymentDetailsPresenter.DocumentPaymentMBWayDetailsRequest += _presenter_ReceiptDocumentDocumentPaymentMBWayDetailsRequest;
-            _viewModel.ReceiptDocumentViewModel.PaymentDetailsPresenter.DocumentPaymentGuitaDetailsRequest += PresenterDocumentPaymentGuitaDetailsRequest;
+            _viewModel.ReceiptDocumentViewModel.PaymentDetailsPresenter.DocumentPaymentGuitaDetailsRequest += PresenterReceiptDocumentPaymentGuitaDetailsRequest;
 
             _viewModel.ReceiptDocumentViewModel.CashDroRequest += Receipt_CashDroRequest;
 
@@ -928,7 +928,7 @@ namespace RalnoRa.GC.Views.POS
         {
             PaymentMBWayDetailsViewModel viewModel = new PaymentMBWayDetailsViewModel(_viewModel.PaymentDetailsPresenter.PaymentDetail,
                                                                                       0,
-                                                                                      _viewModel.ReceiptDocumentViewModel.CurrentReceiptDocumentDetail.Document.StringIdentifier,
+                                                                                      _presenter.CurrentDocument.DocumentIdentifier,
                                                                                       null);
 
             var view = new PaymentMBWayDetailsView(viewModel);
@@ -966,6 +966,22 @@ namespace RalnoRa.GC.Views.POS
         {
             // Load GuitaViewModel
             PaymentGuitaDetailsViewModel viewModel = new PaymentGuitaDetailsViewModel(_viewModel.PaymentDetailsPresenter.PaymentDetail, 0);
+
+            var view = new PaymentGuitaView(viewModel);
+
+            if (view.ShowDialog() == true)
+            {
+                e.Handled = true;
+                e.PaymentGuitaDetail = viewModel.PaymentGuitaDetail;
+            }
+
+            view.Close();
+        }
+
+        // Request the document receipt Guita payment details.
+        private void PresenterReceiptDocumentPaymentGuitaDetailsRequest(object sender, DocumentPaymentGuitaDetailsRequestEventArgs e)
+        {
+            PaymentGuitaDetailsViewModel viewModel = new PaymentGuitaDetailsViewModel(_viewModel.ReceiptDocumentViewModel.PaymentDetailsPresenter.PaymentDetail, 0);
 
             var view = new PaymentGuitaView(viewModel);
 
