@@ -145,7 +145,11 @@ namespace RalnoRa.GC.Views.POS
         private void uiGridControlCommands_Loaded(object sender, RoutedEventArgs e)
         {
 
-            // Requires a non-empty list; selecting the first command highlights rCommand1.
+            // With a non-empty list, selecting the first command highlights rCommand1.
+            if (_commandsConfig.ListCommands.Count == 0)
+            {
+                return;
+            }
             _selectedCommand = _commandsConfig.ListCommands[0];
             uiGridControlCommands.SelectedItem = _selectedCommand;
             uiGridControlCommands.CurrentItem = _selectedCommand;
