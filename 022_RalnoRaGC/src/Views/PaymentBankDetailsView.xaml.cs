@@ -137,7 +137,7 @@ namespace RalnoRa.GC.Views
             }
             else if (e.Key == Key.System && Keyboard.IsKeyDown(Key.F10))
             {
-                DialogResult = true;
+                Ok_Click(sender, e);
             }
         }
 
