@@ -662,8 +662,8 @@ namespace RalnoRa.GC.Views
         private void PaymentLisBox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Clicking another row while the current line has an amount but no required details
-            // opens the matching details dialog first. The MW and GA checks look at
-            // PaymentBankDetail, just like CH and TB.
+            // opens the matching details dialog first. The MW and GA checks look at their own
+            // details, as CH and TB look at PaymentBankDetail.
             if (_presenter.PaymentDetail.Total != 0)
             {
                 if ((_presenter.PaymentDetail.PaymentMechanism.Equals("CH") ||
@@ -677,16 +677,16 @@ namespace RalnoRa.GC.Views
             }
 
             if (_presenter.PaymentDetail.Total != 0 && _presenter.PaymentDetail.PaymentMechanism.Equals("MW") &&
-              (_presenter.PaymentDetail.PaymentBankDetail == null ||
-              _presenter.PaymentDetail.PaymentBankDetail.Amount == 0))
+              (_presenter.PaymentDetail.PaymentMBWayDetail == null ||
+              _presenter.PaymentDetail.PaymentMBWayDetail.Amount == 0))
             {
                 _presenter.ShowPaymentMBWayDetail(true);
                 return;
             }
 
             if (_presenter.PaymentDetail.Total != 0 && _presenter.PaymentDetail.PaymentMechanism.Equals("GA") &&
-                (_presenter.PaymentDetail.PaymentBankDetail == null ||
-                _presenter.PaymentDetail.PaymentBankDetail.Amount == 0))
+                (_presenter.PaymentDetail.PaymentGuitaDetail == null ||
+                _presenter.PaymentDetail.PaymentGuitaDetail.Amount == 0))
             {
                 _presenter.ShowPaymentGuitaDetail(true);
                 return;
