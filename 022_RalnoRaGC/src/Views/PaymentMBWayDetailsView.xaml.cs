@@ -32,6 +32,7 @@ namespace RalnoRa.GC.Views
             _viewModel.RequestTimerStopTimer += StopTimer;
 
             _viewModel.RequestCancelClicked += CancelMbwayPayment;
+            Closed += (s, e) => { if (dispatcherTimer != null) dispatcherTimer.Stop(); };
 
 
             // The phone field gets focus only for MBWay payments. Select(0,0) puts the caret at
