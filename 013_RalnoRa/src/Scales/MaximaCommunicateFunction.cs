@@ -55,6 +55,7 @@ namespace RalnoRa.Scales
 				functionResponse.AppendError(Language.Translate(45628));
 				return functionResponse;
 			}
+			bool maximaOpened = false;
 			try
 			{
 				bool sectionCommunicated = false;
@@ -68,9 +69,11 @@ namespace RalnoRa.Scales
 					functionResponse.AppendError(Language.Translate(45640));
 					return functionResponse;
 				}
+				maximaOpened = true;
 				// The section's response replaces the initial one, so its success alone decides
 				// the result.
 				functionResponse = MaximaUtils.CommunicateSection(sectionConfiguration, scaleConfiguration, out sectionCommunicated);
+				maximaOpened = false;
 				MaximaUtils.CloseMaxima(scaleConfiguration);
 				if (sectionCommunicated)
 				{
@@ -84,6 +87,8 @@ namespace RalnoRa.Scales
 			catch (Exception ex)
 			{
 				functionResponse.AppendError(ex.ToString());
+				if (maximaOpened)
+					MaximaUtils.CloseMaxima(scaleConfiguration);
 			}
 			return functionResponse;
 		}
