@@ -185,6 +185,9 @@ namespace RalnoRa.PosDevices
                     try
                     {
                         port.Write("<$>(0x24, 36d)\n");
+                        // The reply is read after the ScaleReadTimeout wait, or 500 ms when
+                        // that is zero or less.
+                        System.Threading.Thread.Sleep(Utils.IniFile.ScaleReadTimeout <= 0 ? 500 : Utils.IniFile.ScaleReadTimeout);
 
                         scale_val = port.ReadExisting();
                         Console.WriteLine(scale_val);
@@ -312,6 +315,7 @@ namespace RalnoRa.PosDevices
 				{
 
 				}
+				catch (System.IndexOutOfRangeException) { }
 			}
 			
 			port.Close();
@@ -647,6 +651,7 @@ namespace RalnoRa.PosDevices
 				{
 					
 				}
+				catch (System.IndexOutOfRangeException) { }
 			}
 			
 			port.Close();
@@ -940,6 +945,7 @@ namespace RalnoRa.PosDevices
 				{
 					
 				}
+				catch (System.IndexOutOfRangeException) { }
 			}
 			
 			port.Close();
@@ -992,8 +998,8 @@ namespace RalnoRa.PosDevices
 					// seconds.
 					System.Threading.Thread.Sleep(1250);
 					string temp_scale_val = port.ReadExisting();
-					// A reply shorter than eight characters makes Substring throw. That exception
-					// is not an IOException.
+					// A reply shorter than eight characters makes Substring throw, and the
+					// attempt is repeated.
 					temp_scale_val = temp_scale_val.Substring(2, 6);
 					if (temp_scale_val.Length == 6)
 						scale_val = temp_scale_val;
@@ -1003,6 +1009,7 @@ namespace RalnoRa.PosDevices
 				{
 				
 				}
+				catch (System.ArgumentOutOfRangeException) { }
 			}
 			
 			port.Close();
@@ -1054,7 +1061,7 @@ namespace RalnoRa.PosDevices
                      {
 			port.Open();
 			string finalstring = "";
-			for (int i = 0; i < attempts && scale_val.Length != 6; ++i)
+			for (int i = 0; i < attempts && scale_val.Length != 7; ++i)
 			{
 					try
 					{
@@ -1071,6 +1078,7 @@ namespace RalnoRa.PosDevices
 				{
 						
 				}
+				catch (System.IndexOutOfRangeException) { }
 			}
 			
 			port.Close();
@@ -1120,14 +1128,15 @@ namespace RalnoRa.PosDevices
                             // The accumulated buffer is replaced by the i-th split entry, so the
                             // next attempt appends new data onto that entry only.
                             finalstring = split[i];
-                            // Substring throws on a short entry, and that exception is not an
-                            // IOException.
+                            // Substring throws on a short entry, and the attempt is repeated.
                             string temp_scale_val = finalstring.Substring(3, 7);
                             if (temp_scale_val.Length == 7)
                                 scale_val = temp_scale_val;
                         } catch (System.IO.IOException) {
 
                         }
+                        catch (System.IndexOutOfRangeException) { }
+                        catch (System.ArgumentOutOfRangeException) { }
                     }
 			
 			port.Close();
@@ -1201,6 +1210,7 @@ namespace RalnoRa.PosDevices
                             catch (System.IO.IOException) {
 
                             }
+                            catch (System.IndexOutOfRangeException) { }
                     }
 			
 			port.Close();
@@ -1266,6 +1276,7 @@ namespace RalnoRa.PosDevices
 				{
 					
 				}
+				catch (System.IndexOutOfRangeException) { }
 			}
 			
 			port.Close();
@@ -1561,6 +1572,8 @@ namespace RalnoRa.PosDevices
             {
                 Log.Write(ex);
                 Console.WriteLine(ex.Message.ToString());
+                if (commandString != null && commandString.ToUpper().Contains("<<CLOSE"))
+                    this.ExecuteCommand(port, "<<CLOSE>>");
             }
             // Configuração para enviar o peso 0000.00kg na tela, assim o sistema trata do
             // comportamento da balança para não permitir enviar items até que o 
@@ -1674,13 +1687,13 @@ namespace RalnoRa.PosDevices
             // Remove not digits chars from the string, letters for sample.
             valueString = System.Text.RegularExpressions.Regex.Replace(valueString, @"[^\d]", "");
 
-            // A string longer than ScaleReadLen is truncated to that length. A shorter one gets
-            // ScaleReadLen zeros appended, not only enough to reach it. With a length of 6 and the
-            // input "123", the result is "123000000".
+            // A string longer than ScaleReadLen is truncated to that length. A shorter one is
+            // padded with zeros up to it on the high-order side. With a length of 6 and the
+            // input "123", the result is "000123" (reversed: "123000").
             if (valueString.Length > Utils.IniFile.ScaleReadLen)
                 valueString = valueString.Substring(0, Utils.IniFile.ScaleReadLen);
             else if (valueString.Length < Utils.IniFile.ScaleReadLen)
-                for (int i = 0; i < Utils.IniFile.ScaleReadLen; i++) { valueString += "0"; }
+                valueString = Utils.IniFile.ScaleReverse ? valueString.PadRight(Utils.IniFile.ScaleReadLen, '0') : valueString.PadLeft(Utils.IniFile.ScaleReadLen, '0');
 
             // Reversal happens after truncation or padding, so any padding zeros end up at the
             // front of the reversed string.
