@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using RalnoRa.Entities;
+using RalnoRa.PosDevices;
 using RalnoRa.Scales;
 using RalnoRa.Utils;
 using Xunit;
@@ -114,6 +115,29 @@ namespace Enterprise.Tests.Core
             int closedPort = ((IPEndPoint)closed.LocalEndpoint).Port;
             closed.Stop();
             Assert.Empty(ReadTickets(Guid.NewGuid(), closedPort));
+        }
+
+        [Fact]
+        public void AShortGenericScaleReadingKeepsItsWeight()
+        {
+            // 1.250 kg sent without its leading zeros, first in reading order, then by a scale
+            // that sends its digits lowest first: both are filled up to ScaleReadLen on the
+            // high-order side before the point goes after the third digit.
+            int readLen = IniFile.ScaleReadLen;
+            bool reverse = IniFile.ScaleReverse;
+            try
+            {
+                IniFile.ScaleReadLen = 6;
+                IniFile.ScaleReverse = false;
+                Assert.Equal("001.250", ScalesCheckout.GenericScale.BuildScaleValueString("1.250", 3));
+                IniFile.ScaleReverse = true;
+                Assert.Equal("001.250", ScalesCheckout.GenericScale.BuildScaleValueString("052.1", 3));
+            }
+            finally
+            {
+                IniFile.ScaleReadLen = readLen;
+                IniFile.ScaleReverse = reverse;
+            }
         }
     }
 }
