@@ -10,6 +10,7 @@ using System.Threading;
 using Enterprise.Tests.Core;
 using Newtonsoft.Json;
 using RalnoRa.Data;
+using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Scales;
 using RalnoRa.Utils;
@@ -90,6 +91,54 @@ namespace Enterprise.Tests.GenericScales
                     new XDGenericScalesPipe().TurnOffServer();
                     foreach (var host in Platform.GetProcessesByName("RalnoRa.GenericScales"))
                         host.WaitForExit(10000);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The close of the day resets the Ruby Maxima scale through the scale host; where the host
+        /// cannot be started, the reset fails and the scale's stored tickets stay.
+        /// </summary>
+        [Fact]
+        public void AResetThatFailsKeepsTheScalesTickets()
+        {
+            using (new MachineLock("generic-scales"))
+            using (var db = new SalesDatabase())
+            {
+                string previous = Directory.GetCurrentDirectory();
+                string noHost = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralnora-nohost-" + Guid.NewGuid().ToString("N"))).FullName;
+                try
+                {
+                    new XDGenericScalesPipe().TurnOffServer();
+                    foreach (var host in Platform.GetProcessesByName("RalnoRa.GenericScales"))
+                        host.WaitForExit(10000);
+                    Directory.SetCurrentDirectory(noHost);
+
+                    var scale = new ScaleDriverConfig { IdDriver = "RubyMaxima", ScaleGuid = Guid.NewGuid(), ScaleName = "Counter", ResetOnClose = true };
+                    int shop = IniFile.TerminalConfiguration.IdShop;
+                    new ScaleTicketProvider(db.Context).Save(new ScaleTicket
+                    {
+                        Guid = Guid.NewGuid(),
+                        Id = new ScaleTicketId { ScaleGuid = scale.ScaleGuid, IdShop = shop, TicketNumber = 42 },
+                        IssueDate = DateTime.Now,
+                        Total = 12.50m
+                    });
+                    GenericScaleManager.AvailableDrivers = new CompositionContainer(new AssemblyCatalog(typeof(RubyMaxima).Assembly))
+                        .GetExports<IScaleDriver, Dictionary<string, object>>().ToList();
+                    GenericScaleManager.LoadedDrivers = null;
+                    var manager = new GenericScaleManager(db.Context);
+                    manager.SetScales(new List<ScaleDriverConfig> { scale });
+
+                    FunctionResponse<List<ScaleTicket>> reset = manager.ResetScales();
+
+                    Assert.False(reset.Success);
+                    Assert.Empty(reset.ResponseData);
+                    Assert.Equal(42, Assert.Single(new ScaleTicketProvider(db.Context).GetAllTicketsNotProcessed(scale.ScaleGuid, shop)).Id.TicketNumber);
+                }
+                finally
+                {
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(noHost, true);
                 }
             }
         }
