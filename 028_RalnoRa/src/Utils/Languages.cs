@@ -126,7 +126,7 @@ namespace RalnoRa.Utils {
 				{
 					if (replaceInClientiz) {
 
-						langText = iter.Current.Value.Replace(" Mesa", " Cadeira").Replace(" mesa ", " cadeira").Replace("Mesa ", "Cadeira ").Replace(" Mesas", " Cadeiras").Replace(" mesas ", " cadeiras ");
+						langText = iter.Current.Value.Replace(" Mesa", " Cadeira").Replace(" mesa ", " cadeira ").Replace("Mesa ", "Cadeira ").Replace(" Mesas", " Cadeiras").Replace(" mesas ", " cadeiras ");
 						if (langText.ToUpper() == "MESA") {
 							langText = "Cadeira";
 						}
