@@ -183,6 +183,7 @@ namespace RalnoRa.Utils.Engines
                     case "Int32":
                     case "Int64":
                     case "Float":
+                    case "Single":
                     case "Boolean":
                     case "DateTime":
                     case "Date":
