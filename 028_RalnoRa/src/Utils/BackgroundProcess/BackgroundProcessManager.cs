@@ -176,7 +176,7 @@ namespace  RalnoRa.Utils.BackgroundProcess
         {
             BackgroundProcess _process = sender as BackgroundProcess;
 
-            if (_processes.ContainsKey(_process.Id) || _process.Status != ProcessStatus.Running)
+            if (_processes.ContainsKey(_process.Id) && _process.Status != ProcessStatus.Running)
             {
                 // These start arguments are the object that both DoWork and the cancel command
                 // see, so cancellation checks go through it.
