@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Text;
 using RalnoRa.Utils;
 using Xunit;
 
@@ -66,5 +68,19 @@ namespace Enterprise.Tests.Core
                 Assert.Equal("3", reader.GetValueOrFallback<string>("qty"));
             }
         }
+
+        [Fact]
+        public void AWindows1252XmlFileIsReadWithItsAccents()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(path, Encoding.GetEncoding(1252).GetBytes(
+                    "<?xml version=\"1.0\" encoding=\"Windows-1252\"?>\n<string>Café à la carte</string>"));
+                Assert.Equal("Café à la carte", Serialize.DeserializeFromXmlUtf8<string>(path));
+            }
+            finally { File.Delete(path); }
+        }
+
     }
 }
