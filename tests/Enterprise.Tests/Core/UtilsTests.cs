@@ -2,7 +2,9 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Threading;
 using RalnoRa.Utils;
+using RalnoRa.Utils.BackgroundProcess;
 using Xunit;
 
 namespace Enterprise.Tests.Core
@@ -82,5 +84,27 @@ namespace Enterprise.Tests.Core
             finally { File.Delete(path); }
         }
 
+        /// <summary>
+        /// The process is asked to start again while it runs, with the progress window (which
+        /// StartProcess then only shows): its work runs once.
+        /// </summary>
+        [Fact]
+        public void ARunningBackgroundProcessIsNotStartedAgain()
+        {
+            int runs = 0;
+            var release = new ManualResetEventSlim();
+            var completed = new ManualResetEventSlim();
+            var process = new BackgroundProcess(Guid.NewGuid(), (s, e) => { Interlocked.Increment(ref runs); release.Wait(5000); }, (s, e) => completed.Set());
+            BackgroundProcessManager.Register(process);
+
+            BackgroundProcessManager.StartProcess(process.Id, null);
+            BackgroundProcessManager.StartProcess(process.Id, null, true);
+            release.Set();
+
+            Assert.True(completed.Wait(5000));
+            Thread.Sleep(500);
+            Assert.Equal(1, runs);
+            Assert.Equal(ProcessStatus.Finish, process.Status);
+        }
     }
 }
