@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using DalnoTo;
 using Xunit;
 
@@ -41,6 +43,26 @@ namespace Enterprise.Tests.DalnoTo
                 Assert.Equal("Imprimir", reloaded.ListPhrases[0].Phrases["br"]);
             }
             finally { File.Delete(path); }
+        }
+
+        public class Note
+        {
+            public string Title { get; set; }
+            public string Remark { get; set; }
+        }
+
+        /// <summary>
+        /// A grid that shows one property of its rows' objects; the other one is empty (null). A
+        /// value written through the grid's manager, as the edited cell writes it, is redrawn.
+        /// </summary>
+        [Fact]
+        public void EditedRowWithAnEmptyHiddenValueIsRedrawn()
+        {
+            Gtk.Application.Init();
+            var grid = new DataGridList<Note>(new List<Note> { new Note { Title = "Pay" } }, "Title,Title");
+            var manager = (TableComponentManager)typeof(TableComponent).GetField("bManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid);
+            manager.Rows[0][manager.Columns["Title"].index] = "Payment";
+            Assert.Equal("Payment", grid.ConvertToDataTable().Rows[0][0]);
         }
     }
 }
