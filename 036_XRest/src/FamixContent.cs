@@ -666,7 +666,7 @@ namespace XRest
 
 				System.IO.FileInfo fileInfo = new System.IO.FileInfo(path);
 				string fName = fileInfo.Name;
-				buttonBE.Image = (fName.Replace(fileInfo.Extension.ToString(), ""));
+				buttonBE.Image = System.IO.Path.GetFileNameWithoutExtension(fName);
 				itemImageBE = new CustomButtonCC.ItemImageBE(path, targetImageWidth, targetImageHeight, displaySettings.ImagePosition);
 			}
 			else if (displaySettings.ImagePath != "[ Select ]")
