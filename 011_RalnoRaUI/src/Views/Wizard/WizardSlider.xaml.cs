@@ -113,11 +113,11 @@ namespace RalnoRa.GC.Views.Wizard
             {
                 ButtonNext.Visibility = _manager.ButtonNextVisibility;
                 ButtonFinish.Visibility = _manager.ButtonFinishVisibility;
-                // Cancel and Finish are never shown together; when Finish is visible, Cancel is
-                // collapsed.
-                ButtonCancel.Visibility = _manager.ButtonFinishVisibility == Visibility.Visible
-                    ? Visibility.Collapsed
-                    : Visibility.Visible;
+                // Cancel and Finish are never shown together; when Finish is visible, or cancel is
+                // not allowed, Cancel is collapsed.
+                ButtonCancel.Visibility = _allowCancel && _manager.ButtonFinishVisibility != Visibility.Visible
+                    ? Visibility.Visible
+                    : Visibility.Collapsed;
             }
         }
 
@@ -169,7 +169,7 @@ namespace RalnoRa.GC.Views.Wizard
             {
                 // The step list is capped at the slide height plus the taller of the two button
                 // panels plus 10, e.g. 400 + 30 + 10 = 440, so it never stretches the window.
-                SlideSequence.MaxHeight = slide.Height +
+                SlideSequence.MaxHeight = _slideHeight +
                                           (NavigationPanel.ActualHeight >= ExtraPanel.ActualHeight
                                               ? NavigationPanel.ActualHeight
                                               : ExtraPanel.ActualHeight) + 10;
