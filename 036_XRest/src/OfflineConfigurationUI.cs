@@ -537,6 +537,8 @@ namespace XRest
             progressBar.ShowAll();
             OfflineDatabaseManager.StatusChanged += (o, e) =>
             {
+                if (progressBar == null)
+                    return;
                 string statusMessage = OfflineDatabaseManager.GetStatusMessage(e.Status);
                 progressBar.Increment(1, statusMessage);
             };
@@ -557,6 +559,7 @@ namespace XRest
                 Application.Invoke((a, b) =>
                 {
                     progressBar.Destroy();
+                    progressBar = null;
                     // An error is shown when there is one, and the completion message follows it
                     // in both cases.
                     if(args.Error != null && !String.IsNullOrEmpty(args.Error.Message))
