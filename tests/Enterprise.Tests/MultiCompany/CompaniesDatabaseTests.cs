@@ -4,6 +4,7 @@ using System.Linq;
 using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Utils;
+using RENRELOR.MultiCompany.Business;
 using RENRELOR.MultiCompany.Data;
 using RENRELOR.MultiCompany.Entities;
 using RENRELOR.MultiCompany.Utils;
@@ -84,6 +85,40 @@ namespace Enterprise.Tests.MultiCompany
                 MySqlConnector.MySqlConnection.ClearAllPools();
                 Directory.Delete(Constant.PathConfig, true);
                 Constant.PathConfig = pathConfig;
+            }
+        }
+
+        /// <summary>A company's commercial name read back with the companies, so an edit saved from the list keeps it.</summary>
+        [Fact]
+        public void CommercialNameIsKeptWhenAListedCompanyIsEdited()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            ServerInfoHandler.ServerName = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER");
+            ServerInfoHandler.Port = Convert.ToInt32(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PORT") ?? "3306");
+            ServerInfoHandler.User = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_USER") ?? "root";
+            ServerInfoHandler.Password = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PASSWORD") ?? string.Empty;
+            ServerInfoHandler.DataBaseName = "companies_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var server = new DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, "information_schema", ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
+            server.Open();
+            try
+            {
+                new DatabaseHelperHandler(server).CreateDatabase();
+                var db = new DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, ServerInfoHandler.DataBaseName, ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
+                db.Open();
+                Assert.True(new DatabaseHelperHandler(db).CreateTables());
+                var provider = new MultiCompanyProvider();
+                provider.Save(new Company { CompanyName = "Empresa", CommercialName = "Loja", Vat = "500000001", LicenseId = "L1", Terminal = 1 }, true);
+
+                Company listed = provider.GetAll().Single();
+                listed.City = "Porto";
+                provider.Save(listed, false);
+                Assert.Equal("Loja", provider.GetAll().Single().CommercialName);
+            }
+            finally
+            {
+                server.ExecuteCommand("DROP DATABASE IF EXISTS `" + ServerInfoHandler.DataBaseName + "`");
+                MySqlConnector.MySqlConnection.ClearAllPools();
             }
         }
     }
