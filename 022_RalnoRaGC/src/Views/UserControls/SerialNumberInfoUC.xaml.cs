@@ -98,7 +98,7 @@ namespace RalnoRa.GC.Views.UserControls
                 // Moving focus away and back makes the focused editor lose focus, which lets a
                 // value still being typed reach its binding before AutoFill reads the view model.
                 focusedElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
-                focusedElement.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                focusedElement.Focus();
             }
 
             var token = _viewModel.AutoFill();
