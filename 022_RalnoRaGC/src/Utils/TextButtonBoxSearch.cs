@@ -654,8 +654,8 @@ namespace RalnoRa.GC.Utils
         }
 
         /// <summary>
-        /// Returns true when the check does not apply (EntityField, Presenter or
-        /// EntityDescriptionField missing). Matching is by string equality of the key property
+        /// Returns true when the check does not apply (EntityField, Presenter,
+        /// EntityDescriptionField or GlobalList missing). Matching is by string equality of the key property
         /// against Text, and only against GlobalList. With no match, the text binding is pushed to
         /// its source and the method returns false. A list item with a null key never matches.
         /// </summary>
@@ -689,6 +689,10 @@ namespace RalnoRa.GC.Utils
                     {
                         be.UpdateSource();
                     }
+                }
+                else if ( GlobalList == null )
+                {
+                    return true;
                 }
             }
             else
