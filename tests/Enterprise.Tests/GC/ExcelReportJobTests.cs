@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DevExpress.Spreadsheet.Functions;
 using Enterprise.Tests.Core;
+using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Utils.SpreadSheet;
 using RalnoRa.Utils;
 using RalnoRa.ViewModel;
 using Xunit;
@@ -47,6 +50,23 @@ namespace Enterprise.Tests.GC
             {
                 Services.ViewFactoryService.Unregister<SpreadSheetViewModel>();
                 MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        [Fact]
+        public void ASheetQueryReturnsATextParameterAsTyped()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (new SalesDatabase(DatabaseType.MySql))
+            {
+                IFunction dbExecute = new DbExecuteFunction();
+                var result = dbExecute.Evaluate(new List<ParameterValue>
+                {
+                    new ParameterValue { TextValue = "SELECT '@1'" },
+                    new ParameterValue { TextValue = @"O'Brien, C:\Docs" }
+                }, new EvaluationContext());
+                Assert.Equal(@"O'Brien, C:\Docs", result.TextValue);
             }
         }
 
