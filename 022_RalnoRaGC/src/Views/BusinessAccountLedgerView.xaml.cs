@@ -70,6 +70,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~BusinessAccountLedgerView()
         {
+            if (_viewModel == null) return;
             _viewModel.RequestFocusNewForm -= new EventHandler<RalnoRa.Utils.RequestEventArgsViewModel>(RequestFocusNewForm);
             _viewModel.NewPrintLayoutRequest -= new EventHandler<NewPrintLayoutEventArgs>(viewModel_NewPrintLayoutRequest);
             _viewModel.RequestBusinessAccountSelection -= new EventHandler<RequestBusinessAccountSelectionEventArgs>(viewModel_RequestBusinessAccountSelection);
