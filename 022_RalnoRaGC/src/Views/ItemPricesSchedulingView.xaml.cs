@@ -55,8 +55,9 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~ItemPricesSchedulingView()
         {
-            // The finalizer runs on the GC finalizer thread, not the UI thread, and throws if
-            // _viewModel was never set.
+            // The finalizer runs on the GC finalizer thread, not the UI thread, and does nothing
+            // if _viewModel was never set.
+            if (_viewModel == null) return;
             _viewModel.ItemTempPricesDataChanged -= _viewModel_ItemTempPricesDataChanged;
             _viewModel.ScheduledDataChanged -= _viewModel_ScheduledDataChanged;
         }
