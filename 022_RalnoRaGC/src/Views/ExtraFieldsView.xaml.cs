@@ -80,6 +80,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~ExtraFieldsView()
         {
+            if (_viewModel == null) return;
             _viewModel.ViewClosureRequest -= _viewModel_ViewClosureRequest;
             _viewModel.NewRegistryCreated -= _viewModel_NewRegistryCreated;
         }
