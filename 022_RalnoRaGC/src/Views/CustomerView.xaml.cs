@@ -161,6 +161,7 @@ namespace RalnoRa.GC.Views
         {
             // The finalizer only runs once nothing references the view, so it cannot be relied on
             // to unhook these events; Close does the timely unhooking of UpdateBinding.
+            if (_viewModel == null) return;
             _viewModel.UpdateBinding -= _viewModel_UpdateBinding;
             _viewModel.OpenSensitiveDataConfigViewRequest -= ViewModel_OpenSensitiveDataConfigViewRequest;
             _viewModel.OpenShowSensitiveDataViewRequest -= ViewModel_OpenShowSensitiveDataViewRequest;
