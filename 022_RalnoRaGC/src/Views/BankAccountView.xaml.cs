@@ -45,6 +45,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~BankAccountView()
         {
+            if (_viewModel == null) return;
             _viewModel.RefreshDirectDebits -= _viewModel_RefreshDirectDebits;
         }
 
