@@ -44,6 +44,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~EquipmentTypeView() 
         {
+            if (_viewModel == null) return;
             _viewModel.EditAccessoriesRequest -= EditAccessoryList;
             AccessoriesView.RefreshAccessories -= AccessoriesView_RefreshAccessories;
         }
