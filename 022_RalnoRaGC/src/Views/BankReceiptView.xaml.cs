@@ -104,6 +104,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~BankReceiptView()
         {
+            if (_viewModel == null) return;
             _viewModel.ViewBankReceiptHistory -= viewModelViewBankReceiptHistory;
             _viewModel.PrintLayoutOptsRequest -= _viewModel_PrintLayoutOptsRequest;
             _viewModel.RequestMailSelection -= _viewModel_RequestMailSelection;
