@@ -162,6 +162,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~ReceiptDocumentView()
         {
+            if (_viewModel == null) return;
             _presenter.DocumentPaymentDetailsRequest -= _presenter_DocumentPaymentDetailsRequest;
 
             _viewModel.CashDroRequest -= _presenter_CashDroRequest;
