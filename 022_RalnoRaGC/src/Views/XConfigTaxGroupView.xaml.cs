@@ -50,6 +50,7 @@ namespace RalnoRa.GC.Views
 
         ~XConfigTaxGroupView()
         {
+            if (_viewModel == null) return;
             _viewModel.RefreshListRequest -= new EventHandler<EventArgs>(_viewModel_RefreshListRequest);
         }
 
