@@ -57,6 +57,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~ManualCheckingAccountView()
         {
+            if (_viewModel == null) return;
             _viewModel.RequestMailSelection -= _viewModel_RequestMailSelection;
             _viewModel.ShowSwiftImportRequest -= ShowSwiftImportRequest;
             _viewModel.ManualCADataChanged -= _viewModel_ManualCADataChanged;
