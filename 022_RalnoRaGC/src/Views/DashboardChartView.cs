@@ -85,6 +85,7 @@ namespace RalnoRa.GC.Views
 		{
 			// This finalizer runs only after the view is unreachable. While the view model still
 			// holds this handler through RefreshRequest, the view stays reachable.
+			if (_viewModel == null) return;
 			_viewModel.RefreshRequest -= viewModel_RefreshRequest;
 		}
 
