@@ -55,6 +55,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~QuameVelView()
         {
+            if (_viewModel == null) return;
             _viewModel.ShowSendSmsViewRequest -= new EventHandler(_viewModel_ShowSendSmsViewRequest);
         }
 
