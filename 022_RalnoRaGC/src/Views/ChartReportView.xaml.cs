@@ -52,6 +52,7 @@ namespace RalnoRa.GC.Views
 		/// </summary>
 		~ChartReportView()
 		{
+			if (this._viewModel == null) return;
 			this._viewModel.RefreshRequest -= this.viewModel_RefreshRequest;
 			this._viewModel.PreviewRequest -= this.viewModel_PreviewRequest;
 		}
