@@ -86,6 +86,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~BankRemittanceView()
         {
+            if (_viewModel == null) return;
             _viewModel.RefreshListRequest -= this._viewModel_RefreshListRequest;
             _viewModel.PrintLayoutOptsRequest -= this._viewModel_PrintLayoutOptsRequest;
             _viewModel.ShowExportDialogRequest -= this._viewModel_ShowExportDialogRequest;
