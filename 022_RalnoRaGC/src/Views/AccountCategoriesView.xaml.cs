@@ -64,6 +64,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~AccountCategoriesView()
         {
+            if (_viewModel == null) return;
             _viewModel.NewPrintLayoutRequest -= viewModel_NewPrintLayoutRequest;
         }
        
