@@ -72,11 +72,12 @@ namespace RalnoRa.GC.Views
 
         /// <summary>
         /// The finalizer only runs once nothing references this view, so these unsubscriptions
-        /// cannot stop the view model from keeping the view alive. It also assumes the view-model
-        /// constructor was used, because _viewModel is null after the parameterless one.
+        /// cannot stop the view model from keeping the view alive. It does nothing when _viewModel is
+        /// null, as after the parameterless constructor.
         /// </summary>
         ~TerminalView()
         {
+            if (_viewModel == null) return;
             _viewModel.RequestShortcutKeys -= RequestShortcutKeys;
             _viewModel.RequestTPAIngenicoConfig -= RequestTPAIngenicoConfig;
         }
