@@ -109,6 +109,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
     /// </summary>
     ~SpreadSheetView()
     {
+        if (_viewModel == null) return;
         workbook.DocumentLoaded -= workbook_DocumentLoaded;
         workbook.EmptyDocumentCreated -= workbook_EmptyDocumentCreated;
         _viewModel.ImportXLS -= ImportXLS;
