@@ -29,6 +29,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~ProductionOrderView()
         {
+            if (_viewModel == null) return;
             RequestItemCompositeInfo -= MainWindowViewModel.RequestItemCompositeInfo;
             _viewModel.RaiseCompositeDetailsSelection -= _viewModelRaiseCompositeDetailsSelection;
             _viewModel.RaiseCompositeDetailsGridFocus -= _viewModelRaiseCompositeDetailsGridFocus;
