@@ -48,6 +48,7 @@ namespace RalnoRa.GC.Views
 
         ~EquipmentView()
         {
+            if (_viewModel == null) return;
             _viewModel.ForceCommitEditing -= ForceCommitEditing;
         }
 
