@@ -65,6 +65,7 @@ namespace RalnoRa.GC.Views {
 
         ~UserGroupView()
         {
+            if (_viewModel == null) return;
             _viewModel.ActivateCustomeNodeFilterRequest -= _viewModel_ActivateCustomeNodeFilterRequest;
         }
 
