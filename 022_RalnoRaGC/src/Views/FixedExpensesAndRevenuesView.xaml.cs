@@ -46,6 +46,7 @@ namespace RalnoRa.GC.Views
 
         ~FixedExpensesAndRevenuesView()
         {
+            if (_viewModel == null) return;
             _viewModel.RequestFocusNewForm -= RequestFocusNewForm;
             _viewModel.RequestPasswordSelection -= RequestPasswordSelection;
             _viewModel.ProgressBar -= ProgressBarAction;
