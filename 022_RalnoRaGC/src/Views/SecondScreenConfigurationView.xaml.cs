@@ -36,6 +36,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~SecondScreenConfigurationView()
         {
+            if (_viewModel == null) return;
             _viewModel.CloseViewRequest -= CloseViewRequest;
         }
 
