@@ -169,6 +169,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~PivotReportView()
         {
+            if (_viewModel == null) return;
             _viewModel.ExportRequest -= new EventHandler<ExportEventArgs>(viewModel_ExportRequest);
             _viewModel.PreviewRequest -= new EventHandler<EventArgs>(viewModel_PreviewRequest);
             _viewModel.MenuChanged -= new EventHandler<ReportMenuChangedEventArgs>(viewModel_MenuChanged);
