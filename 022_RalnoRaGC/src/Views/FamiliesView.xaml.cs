@@ -60,6 +60,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~FamiliesView()
         {
+            if (this._viewModel == null) return;
             this._viewModel.NewPrintLayoutRequest -= new EventHandler<NewPrintLayoutEventArgs>(this.viewModel_NewPrintLayoutRequest);
             this._viewModel.ShowSwiftImportRequest -= new EventHandler<EventArgs>(this._viewModel_ShowSwiftImportRequest);
         }
