@@ -71,6 +71,7 @@ namespace RalnoRa.GC.Views
         // This destructor is called when the object is going to be destroyed.
         ~CampaignsView()
         {
+            if (_viewModel == null) return;
             _viewModel.RequestPDTDocumentDefinition -= RequestPDTDocumentDefinition;
             _viewModel.RequestSelectPDTFile -= _viewModel_RequestSelectPDTFile;
             _viewModel.ImportItemsRequest -= _viewModel_ImportItemsRequest;
