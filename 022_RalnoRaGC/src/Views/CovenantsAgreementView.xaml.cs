@@ -55,6 +55,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~CovenantsAgreementView()
         {
+            if (_viewModel == null) return;
             _viewModel.RemoveSelectedItemRequest -= _viewModel_RemoveSelectedItemRequest;
             _viewModel.SelectItemAttributeRequest -= _viewModel_SelectItemAttributeRequest;
         }
