@@ -68,6 +68,7 @@ namespace RalnoRa.GC.Views
        
         ~B2BConsoleView()
         {
+            if (_viewModel == null) return;
             _viewModel.MenuChanged -= new EventHandler<EntityListMenuChangedEventArgs>(MenuChanged);
 
             _viewModel.SetGridSettings -= new EventHandler(SetGridSettings);
