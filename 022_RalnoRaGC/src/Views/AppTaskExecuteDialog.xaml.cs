@@ -41,6 +41,8 @@ namespace RalnoRa.GC.Views
             : this()
         {
             _appTask = appTask;
+            this.DataContext = null;
+            this.DataContext = this;
             Loaded += AppTaskExecuteDialog_Loaded;
         }
 
