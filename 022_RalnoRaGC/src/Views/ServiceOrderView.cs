@@ -850,7 +850,7 @@ namespace RalnoRa.GC.Views
 
             // Ctrl+Return is checked before the plain Return branch so that it searches with the
             // text typed so far instead of moving to the next column.
-            if (e.Key == Key.Return && Keyboard.Modifiers == ModifierKeys.Control && currentGridColumn.FieldName == "ItemKeyId")
+            if (e.Key == Key.Return && Keyboard.Modifiers == ModifierKeys.Control && currentGridColumn?.FieldName == "ItemKeyId")
             {
                 string userText = "";
                 if (DetailsGrid.View.ActiveEditor != null)
