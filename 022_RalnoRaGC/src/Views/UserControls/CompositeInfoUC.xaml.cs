@@ -57,6 +57,16 @@ namespace RalnoRa.GC.Views.UserControls
             _viewModel.RequestGridUpdate -= _viewModel_RequestGridUpdate;
             Loaded -= View_Loaded;
             Unloaded -= CompositeInfoUC_Unloaded;
+            Loaded += CompositeInfoUC_ReLoaded;
+        }
+
+        private void CompositeInfoUC_ReLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= CompositeInfoUC_ReLoaded;
+            Unloaded += CompositeInfoUC_Unloaded;
+            _viewModel.RequestOkButton += _viewModel_requestOkButton;
+            _viewModel.RequestItemAttributes += _viewModel_RequestItemAttributes;
+            _viewModel.RequestGridUpdate += _viewModel_RequestGridUpdate;
         }
 
         ~CompositeInfoUC()
