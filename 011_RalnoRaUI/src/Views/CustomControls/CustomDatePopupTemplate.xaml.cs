@@ -136,8 +136,8 @@ namespace RalnoRa.UI.Views.CustomControls
             set
             {
                 _isBirthday = value;
-                BuildCriteria();
                 CheckEnables();
+                BuildCriteria();
                 RaisePropertyChanged("IsBirthday");
             }
         }
@@ -472,7 +472,7 @@ namespace RalnoRa.UI.Views.CustomControls
                             DateTime.TryParse(fnc, out _selectedDate);
                             RaisePropertyChanged("SelectedDate");
 
-                            MaskType = MaskType.DateTime;
+                            SetMask(false);
                         }
                     }
 
