@@ -199,6 +199,25 @@ namespace Enterprise.Tests.GC
         }
 
         /// <summary>
+        /// A purchase's shipment cost spread by value over its lines as the distribute costs wizard spreads it
+        /// (DistributeCostsDetailsObject, filled as DistributeCostsWizardManager fills it): lines whose net amounts add up
+        /// to nothing keep their costs.
+        /// </summary>
+        [Fact]
+        public void AShipmentCostSpreadByValueOverLinesWithoutNetAmountLeavesTheirCosts()
+        {
+            using (new SalesDatabase())
+            {
+                var details = new RalnoRa.GC.Views.DistributeCostsDetailsObject(new RalnoRa.GC.Views.Wizard.WizardBarItem("distributeByDetails"));
+                details.SelectedOption = RalnoRa.GC.Core.Model.DistributeCostsWizardOption.ShipmentCost;
+                details.AllDetails = new System.Collections.ObjectModel.ObservableCollection<SalesDocumentDetail> { new SalesDocumentDetail { Quantity = 1m }, new SalesDocumentDetail { Quantity = 2m } };
+                details.TotalCost = 10m;
+                details.DistributeCostsSettings = new DistributeCostsSettings { DistributeCostsOption = 0 };
+                Assert.Equal(new[] { 0m, 0m }, details.AllDetails.Select(x => x.ExtraCost));
+            }
+        }
+
+        /// <summary>
         /// A document with a bundle line and its child, duplicated as the screen duplicates it (Clone with lines and new
         /// Guids): the copy's child points at the copy's bundle line and the original's child still at the original's.
         /// </summary>
