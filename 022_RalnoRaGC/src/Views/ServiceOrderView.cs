@@ -997,9 +997,9 @@ namespace RalnoRa.GC.Views
                             }
                             else
                             {
-                                // Here gridColumn is null, so indexing Columns by its FieldName
-                                // throws; this branch cannot complete normally.
-                                DetailsGrid.CurrentColumn = DetailsGrid.Columns[gridColumn.FieldName];
+                                // No editable column at all: the editor reopens on the current
+                                // column.
+                                DetailsGrid.CurrentColumn = DetailsGrid.Columns[currentGridColumn.FieldName];
                                 detailsView.ShowEditor();
                                 e.Handled = true; return;
                             }
