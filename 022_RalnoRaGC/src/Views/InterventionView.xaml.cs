@@ -843,7 +843,7 @@ namespace RalnoRa.GC.Views
                         }
                         else
                         {
-                            DetailsGrid.CurrentColumn = DetailsGrid.Columns[next.FieldName];
+                            DetailsGrid.CurrentColumn = DetailsGrid.Columns[column.FieldName];
                             tw.ShowEditor();
                             e.Handled = true;
                             return;
