@@ -514,7 +514,7 @@ namespace RalnoRa.GC.Views
                 if (detail.ItemKeyId != null)
                 {
                     GridColumn column = DetailsGrid.Columns.GetColumnByFieldName("UnitPrice");
-                    if (column.Visible && column.EditSettings is ComboBoxEditSettings)
+                    if (column != null && column.Visible && column.EditSettings is ComboBoxEditSettings)
                     {
                         object comboItemSource;
                         if (_viewModel.HasTaxIncludedPrices)
