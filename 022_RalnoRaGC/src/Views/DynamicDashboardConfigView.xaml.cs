@@ -705,10 +705,13 @@ namespace RalnoRa.GC.Views
                     MemoryStream MS = new MemoryStream(Convert.FromBase64String(gridLayout));
                     MS.Seek(0, SeekOrigin.Begin);
                     reportList.RestoreLayoutFromStream(MS);
-                    reportList.EndDataUpdate();
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    reportList.EndDataUpdate();
                 }
             }
         }
