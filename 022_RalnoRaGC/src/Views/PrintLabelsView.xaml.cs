@@ -80,6 +80,7 @@ namespace RalnoRa.GC.Views
             StaTaskScheduler _sta = new StaTaskScheduler(1);
             Task _task = null;
             ItemPriceChangesProgressDialog _dialog = null;
+            bool cancelled = false;
 
             // The dialog is created inside the task so it belongs to the STA thread's dispatcher;
             // it subscribes to the view model's progress events before showing, so no report after
@@ -89,7 +90,11 @@ namespace RalnoRa.GC.Views
                 _dialog = new ItemPriceChangesProgressDialog(e);
                 _viewModel.ReportProgressRequest += _dialog.ViewModel_ProgressChanged;
                 _viewModel.SetProgressMaximum += _dialog.ViewModel_SetProgressMaximum;
-                _dialog.ShowDialog();
+                if (!cancelled)
+                    _dialog.ShowDialog();
+
+                _viewModel.ReportProgressRequest -= _dialog.ViewModel_ProgressChanged;
+                _viewModel.SetProgressMaximum -= _dialog.ViewModel_SetProgressMaximum;
             };
 
             // Runs when the view model cancels the token it received in e. Close must be
@@ -97,6 +102,7 @@ namespace RalnoRa.GC.Views
             // thread, not on the caller's thread.
             Action close = () =>
             {
+                cancelled = true;
                 if (_dialog != null)
                 {                    
                     _dialog.Dispatcher.BeginInvoke(new Action(() =>
@@ -108,7 +114,7 @@ namespace RalnoRa.GC.Views
                 {
                     if(_task != null)
                     {
-                        _task.Dispose();
+                        _task.ContinueWith(t => t.Dispose());
                     }
                 }
             };
