@@ -186,20 +186,26 @@ namespace RalnoRa.GC.Views
             StaTaskScheduler scheduler = new StaTaskScheduler(1);
             System.Threading.Tasks.Task _task = null;
             SwiftImportApplyProgressView dialog = null;
+            bool cancelled = false;
             Action action = () =>
             {
                 dialog = new SwiftImportApplyProgressView(e);
-                // These subscriptions are attached inside the task and are never removed in the
-                // code shown, so each Apply adds another pair.
+                // These subscriptions are attached inside the task and removed once the dialog
+                // closes.
                 _viewModel.ReportProgressRequest += dialog.ViewModel_ProgressChanged;
                 _viewModel.SetProgressMaximum += dialog.ViewModel_SetProgressMaximum;
-                dialog.ShowDialog();
+                if (!cancelled)
+                    dialog.ShowDialog();
+
+                _viewModel.ReportProgressRequest -= dialog.ViewModel_ProgressChanged;
+                _viewModel.SetProgressMaximum -= dialog.ViewModel_SetProgressMaximum;
             };
 
             // Runs on the thread that cancels the token. The close is sent through the dialog's
             // own dispatcher because the dialog belongs to the STA thread.
             Action cancel = () =>
             {
+                cancelled = true;
                 Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
                 {
                     if (dialog != null)
@@ -214,7 +220,7 @@ namespace RalnoRa.GC.Views
                         Log.Write("Waiting Dialog is null");
                         if (_task != null)
                         {
-                            _task.Dispose();
+                            _task.ContinueWith(t => t.Dispose());
                         }
                         else
                         {
