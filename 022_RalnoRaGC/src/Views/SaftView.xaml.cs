@@ -62,6 +62,7 @@ namespace RalnoRa.GC.Views
             this._viewModel.FixSaftRequest += _viewModel_FixSaftRequest;
             this._viewModel.SupportRequest += _viewModel_SupportRequest;
             this._viewModel.ValidationDataBaseRequest += _viewModel_ValidationDataBaseRequest;
+            this.Closed += (s, e) => this.ViewClosed?.Invoke(this, new ViewClosedEventArgs(((IView)this).ViewId));
 
 		}
 		protected void _viewModel_SupportRequest(string fullPath, string error)
@@ -144,13 +145,10 @@ namespace RalnoRa.GC.Views
 		{
 			add
 			{
-				// Handlers are only added or removed when the backing event already has a
-				// subscriber; with none, an add does nothing.
-				if (this.ViewClosed != null)
-				{
-					lock (this.ViewClosed)
-						this.ViewClosed += value;
-				}
+				// Handlers are always added; they are only removed when the backing event
+				// already has a subscriber.
+				lock (this)
+					this.ViewClosed += value;
 			}
 			remove
 			{
