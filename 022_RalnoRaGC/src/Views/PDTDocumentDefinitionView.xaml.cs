@@ -71,21 +71,16 @@ namespace RalnoRa.GC.Views
 
         event EventHandler<RalnoRa.Framework.ViewClosedEventArgs> ViewClosed;
         /// <summary>
-        /// Both accessors do nothing while ViewClosed is null, so the first subscriber is never
-        /// added and ViewClosed always stays null through this interface.
+        /// Handlers are always added; they are only removed once ViewClosed already has a
+        /// subscriber.
         /// </summary>
         event EventHandler<RalnoRa.Framework.ViewClosedEventArgs> IView.ViewClosed
         {
             add
             {
-                if (ViewClosed != null)
+                lock (this)
                 {
-                    // Locks on the delegate instance, which += and -= replace, so later callers
-                    // can lock a different object.
-                    lock (ViewClosed)
-                    {
-                        ViewClosed += value;
-                    }
+                    ViewClosed += value;
                 }
             }
             remove
