@@ -531,7 +531,7 @@ namespace RalnoRa.GC.Views
                             return;
                         }
 
-                        AlternativeProductsGridC.CurrentColumn = AlternativeProductsGridC.Columns[nextEditableColumn.FieldName];
+                        AlternativeProductsGridC.CurrentColumn = AlternativeProductsGridC.Columns[currentColumn.FieldName];
                         currentGView.ShowEditor();
                         e.Handled = true;
                         return;
@@ -852,7 +852,7 @@ namespace RalnoRa.GC.Views
                             return;
                         }
 
-                        AssociatedProductsGridC.CurrentColumn = AssociatedProductsGridC.Columns[nextEditableColumn.FieldName];
+                        AssociatedProductsGridC.CurrentColumn = AssociatedProductsGridC.Columns[currentColumn.FieldName];
                         currentGView.ShowEditor();
                         e.Handled = true;
                         return;
@@ -1169,7 +1169,7 @@ namespace RalnoRa.GC.Views
                             return;
                         }
 
-                        FactsheetGridC.CurrentColumn = FactsheetGridC.Columns[nextEditableColumn.FieldName];
+                        FactsheetGridC.CurrentColumn = FactsheetGridC.Columns[currentColumn.FieldName];
                         currentGView.ShowEditor();
                         e.Handled = true;
                         return;
@@ -1632,7 +1632,7 @@ namespace RalnoRa.GC.Views
                             return;
                         }
 
-                        EcoTaxProductsGridC.CurrentColumn = EcoTaxProductsGridC.Columns[nextEditableColumn.FieldName];
+                        EcoTaxProductsGridC.CurrentColumn = EcoTaxProductsGridC.Columns[currentColumn.FieldName];
                         currentGView.ShowEditor();
                         e.Handled = true;
                         return;
