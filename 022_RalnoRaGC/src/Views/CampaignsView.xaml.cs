@@ -252,7 +252,7 @@ namespace RalnoRa.GC.Views
                         
                     }
 
-                    PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[nextEditableColumn.FieldName];
+                    PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[column.FieldName];
                     dataview.ShowEditor();
                     e.Handled = true;
                 }
@@ -563,7 +563,7 @@ namespace RalnoRa.GC.Views
                             
                         }
 
-                        PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[nextEditableColumn.FieldName];
+                        PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[column.FieldName];
                         dataview.ShowEditor();
                         e.Handled = true;
                     }
