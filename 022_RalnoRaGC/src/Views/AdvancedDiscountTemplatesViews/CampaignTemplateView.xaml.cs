@@ -231,9 +231,9 @@ namespace Views.AdvancedDiscountTemplatesViews {
                                 PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns["Type"];
                             }
                         } else {
-                            // This branch runs only when _nextColumn is null, so indexing by its
-                            // FieldName fails here.
-                            PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[_nextColumn.FieldName];
+                            // No editable column at all: the editor reopens on the current
+                            // column.
+                            PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[_column.FieldName];
                             _tableView.ShowEditor();
                             e.Handled = true;
                         }
@@ -426,7 +426,7 @@ namespace Views.AdvancedDiscountTemplatesViews {
                             PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns["Type"];
                         }
                     } else {
-                        PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[_nextColumn.FieldName];
+                        PromoDetailsGrid.CurrentColumn = PromoDetailsGrid.Columns[_column.FieldName];
                         _tableView.ShowEditor();
                         e.Handled = true;
                     }
