@@ -1537,7 +1537,7 @@ namespace RalnoRa.GC.Views.POS
                         // The price list is offered only when UnitPrice is visible and edited
                         // through a combo. It holds five values: tax-included retail prices when
                         // the document uses tax-included prices, net prices otherwise.
-                        if (itemUnitPirceColumn.Visible && itemUnitPirceColumn.EditSettings is ComboBoxEditSettings)
+                        if (itemUnitPirceColumn != null && itemUnitPirceColumn.Visible && itemUnitPirceColumn.EditSettings is ComboBoxEditSettings)
                         {
                             decimal[] itemVariablePericeList = null;
                             if (_presenter.CurrentDocument.HasTaxIncludedPrices)
