@@ -46,6 +46,10 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~ExpenseAndRevenueProcessingView()
         {
+            if (_viewModel == null)
+            {
+                return;
+            }
             this._viewModel.QuickFilterRequest -= QuickFilterRequest;
             this._viewModel.ManageFiltersRequest -= ManageFiltersRequest;
             this._viewModel.SortColumnsRequest -= SortColumnsRequest;
