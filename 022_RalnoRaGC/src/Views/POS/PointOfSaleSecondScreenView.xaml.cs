@@ -58,6 +58,10 @@ namespace RalnoRa.GC.Views.POS
         /// </summary>
         ~PointOfSaleSecondScreenView()
         {
+            if (_viewModel == null)
+            {
+                return;
+            }
             _viewModel.PlayNextMediaRequest -= PlayNextMediaRequest;
             _viewModel.ResetLeftPanelMarginRequest -= ResetLeftPanelMarginResquest;
             _viewModel.FontResizeRequest -= OnTotalFontResizeRequest;
