@@ -84,6 +84,10 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~DynamicDashboardConfigView()
         {
+            if (_viewModel == null)
+            {
+                return;
+            }
             _viewModel.ClearDashboardRequest -= _viewModel_ClearDashboardRequest;
             _viewModel.BackupRequest -= _viewModel_BackupRequest;
             _viewModel.RestoreRequest -= _viewModel_RestoreRequest;
