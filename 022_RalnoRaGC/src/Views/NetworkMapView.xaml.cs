@@ -67,6 +67,10 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~NetworkMapView()
         {
+            if (_viewModel == null)
+            {
+                return;
+            }
             _viewModel.RequestAvailableServers -= new EventHandler<EventArgs>(RequestAvailableServers);
         }
 
