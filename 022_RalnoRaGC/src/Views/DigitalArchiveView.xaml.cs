@@ -103,6 +103,10 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~DigitalArchiveView()
         {
+            if (_viewModel == null)
+            {
+                return;
+            }
             _viewModel.AddFileRequest -= new EventHandler<EventArgs>(_viewModel_AddFileRequest);
             _viewModel.TakePhotoRequest -= new EventHandler<EventArgs>(_viewModel_TakePhotoRequest);
             _viewModel.ScanDocRequest -= new EventHandler<EventArgs>(_viewModel_ScanDocRequest);
