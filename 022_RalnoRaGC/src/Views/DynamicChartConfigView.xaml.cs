@@ -53,6 +53,10 @@ namespace RalnoRa.GC.Views
         /// </summary>
         ~DynamicChartConfigView()
         {
+            if (_viewModel == null)
+            {
+                return;
+            }
             _viewModel.ClearChartRequest -= _viewModel_ClearChartRequest;
             _viewModel.BackupRequest -= _viewModel_BackupRequest;
             _viewModel.RestoreRequest -= _viewModel_RestoreRequest;
