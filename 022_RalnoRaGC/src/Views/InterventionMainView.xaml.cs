@@ -596,7 +596,7 @@ namespace RalnoRa.GC.Views
                     _viewModel.RemoveDetail(itemToRemove);
                 }
             }
-            else if (e.Key == Key.Return && Keyboard.Modifiers == ModifierKeys.Control && column.FieldName == "ItemKeyId")
+            else if (e.Key == Key.Return && Keyboard.Modifiers == ModifierKeys.Control && column?.FieldName == "ItemKeyId")
             {
                 string itemKeyId = "";
                 if (DetailsGrid.View.ActiveEditor != null)
