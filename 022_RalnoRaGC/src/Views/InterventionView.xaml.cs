@@ -693,7 +693,7 @@ namespace RalnoRa.GC.Views
                 this._viewModel.RemoveDetail(detail);
             }
             else if(e.Key == System.Windows.Input.Key.Return && System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Control
-                     && column.FieldName == "ItemKeyId")
+                     && column?.FieldName == "ItemKeyId")
             {
                 // The typed code is passed to the search as a filter.
                 string val = "";
