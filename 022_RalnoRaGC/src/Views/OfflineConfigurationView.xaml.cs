@@ -48,10 +48,11 @@ namespace RalnoRa.GC.Views
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             // Subscribes to a static event, so this window stays reachable from
-            // OfflineDatabaseManager until the handler is removed.
+            // OfflineDatabaseManager until the handler is removed when the window closes.
             OfflineDatabaseManager.StatusChanged += this.OfflineDatabaseManager_StatusChanged;
             _viewModel.ProgressBarImportCloseRequest += _viewModel_ProgressBarImportCloseRequest;
             Closed += (s, e) => ViewClosed?.Invoke(this, new ViewClosedEventArgs(((IView)this).ViewId));
+            Closed += (s, e) => OfflineDatabaseManager.StatusChanged -= this.OfflineDatabaseManager_StatusChanged;
         }
 
         #region Implementation of IView
