@@ -1216,7 +1216,7 @@ namespace RalnoRa.GC.Views
 		}
 
 		/// <summary>
-		/// A printable key typed in the grid, with no Alt or Ctrl held, moves focus to the search
+		/// A letter or digit typed in the grid, with no Alt or Ctrl held, moves focus to the search
 		/// box so typing starts a search. Enter in the search box returns focus to the grid.
 		/// </summary>
 		private void EntityList_KeyDown(object sender, KeyEventArgs e)
@@ -1251,9 +1251,9 @@ namespace RalnoRa.GC.Views
 						e.Key != Key.F11 &&
 						e.Key != Key.F12)
 					{
-						// This checks the first character of the key's enum name, not the typed
-						// character.
-						if (!char.IsControl(e.Key.ToString().ToCharArray(0, 1)[0]) &&
+						// Only a letter or digit key moves focus; navigation keys such as arrows,
+						// Enter or Tab stay with the grid.
+						if (((e.Key >= Key.A && e.Key <= Key.Z) || (e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)) &&
 						    !Keyboard.IsKeyDown(Key.LeftAlt) &&
                             !Keyboard.IsKeyDown(Key.RightAlt) &&
                             !Keyboard.IsKeyDown(Key.LeftCtrl) &&
