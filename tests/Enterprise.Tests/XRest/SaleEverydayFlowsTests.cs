@@ -106,12 +106,22 @@ namespace Enterprise.Tests.XRest
             _amounts = new[] { "20" };
             main.itemsSelectionWT.MULTIPAYMENT();
             Printed(port, "MODE Pronto pagamento", 1);
-            long copies = Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT NumberCopies FROM DocumentsHeaders;"));
+            long copies = Copies(1);
             Press(main, "SEGVIA");
             Widgets(Window.ListToplevels().OfType<SecondInvoicePrintDG>().Single(w => w.Visible)).OfType<XDctrButtonWT>().Single(b => b.ButtonType == ButtonType.Print).Click();
 
             Printed(port, "MODE Pronto pagamento", 2);
-            Assert.Equal(copies + 1, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT NumberCopies FROM DocumentsHeaders;")));
+            Assert.Equal(copies + 1, Copies(copies + 1));
+        }
+
+        /// <summary>The invoice's printed copies once they reach the count given (the printer saves it just after printing), or after 10 s.</summary>
+        private long Copies(long atLeast)
+        {
+            long copies = 0;
+            for (int wait = 0; wait < 100 && (copies = Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT NumberCopies FROM DocumentsHeaders;"))) < atLeast; wait++, System.Threading.Thread.Sleep(100))
+                while (Application.EventsPending())
+                    Application.RunIteration();
+            return copies;
         }
 
         /// <summary>The terminal's invoice printer (its port a file), printing the document, its payment mode and total.</summary>
