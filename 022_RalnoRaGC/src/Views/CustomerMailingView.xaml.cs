@@ -21,8 +21,6 @@ namespace RalnoRa.GC.Views
 
         private RalnoRa.GC.Core.ViewModel.CustomerMailingViewModel _viewModel;
 
-        private readonly object _viewClosedLock = new object();
-
         /// <summary>
         /// The answers of the folder dialog (MainWindowViewModel.ShowFolderBrowserDialog): inside the window the name
         /// DialogResult would be the window's own result.
@@ -138,24 +136,21 @@ namespace RalnoRa.GC.Views
         #region IView Members
 
         /// <summary>
-        /// The add and remove accessors forward subscriptions through IView to the backing event
-        /// under a dedicated lock.
+        /// Handlers are always added; they are only removed once ViewClosed already has a
+        /// subscriber.
         /// </summary>
         private event EventHandler<ViewClosedEventArgs> ViewClosed;
         event EventHandler<ViewClosedEventArgs> IView.ViewClosed
         {
             add
             {
-                lock (_viewClosedLock)
-                {
-                    ViewClosed += value;
-                }
+                ViewClosed += value;
             }
             remove
             {
                 if (ViewClosed != null)
                 {
-                    lock (_viewClosedLock)
+                    lock (ViewClosed)
                     {
                         ViewClosed -= value;
                     }

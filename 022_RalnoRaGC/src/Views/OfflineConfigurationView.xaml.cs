@@ -63,12 +63,9 @@ namespace RalnoRa.GC.Views
         {
             add
             {
-                // Handlers are always added, under a lock on this window; they are only removed
-                // once ViewClosed already has a subscriber.
-                lock (this)
-                {
-                    ViewClosed += value;
-                }
+                // Handlers are always added; they are only removed once ViewClosed already has a
+                // subscriber.
+                ViewClosed += value;
             }
             remove
             {

@@ -78,10 +78,7 @@ namespace RalnoRa.GC.Views
         {
             add
             {
-                lock (this)
-                {
-                    ViewClosed += value;
-                }
+                ViewClosed += value;
             }
             remove
             {

@@ -147,8 +147,7 @@ namespace RalnoRa.GC.Views
 			{
 				// Handlers are always added; they are only removed when the backing event
 				// already has a subscriber.
-				lock (this)
-					this.ViewClosed += value;
+				this.ViewClosed += value;
 			}
 			remove
 			{
