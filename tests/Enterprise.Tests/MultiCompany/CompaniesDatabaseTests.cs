@@ -27,11 +27,7 @@ namespace Enterprise.Tests.MultiCompany
         {
             if (!SalesDatabase.MySqlConfigured())
                 return;
-            ServerInfoHandler.ServerName = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER");
-            ServerInfoHandler.Port = Convert.ToInt32(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PORT") ?? "3306");
-            ServerInfoHandler.User = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_USER") ?? "root";
-            ServerInfoHandler.Password = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PASSWORD") ?? string.Empty;
-            ServerInfoHandler.DataBaseName = "companies_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            UseTestServer();
             var db = new DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, ServerInfoHandler.DataBaseName, ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
             var server = new DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, "information_schema", ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
             string pathConfig = Constant.PathConfig;
@@ -94,11 +90,7 @@ namespace Enterprise.Tests.MultiCompany
         {
             if (!SalesDatabase.MySqlConfigured())
                 return;
-            ServerInfoHandler.ServerName = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER");
-            ServerInfoHandler.Port = Convert.ToInt32(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PORT") ?? "3306");
-            ServerInfoHandler.User = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_USER") ?? "root";
-            ServerInfoHandler.Password = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PASSWORD") ?? string.Empty;
-            ServerInfoHandler.DataBaseName = "companies_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            UseTestServer();
             var server = new DbUniversal(1, ServerInfoHandler.User, ServerInfoHandler.Password, "information_schema", ServerInfoHandler.ServerName, ServerInfoHandler.Port, string.Empty, string.Empty);
             server.Open();
             try
@@ -120,6 +112,16 @@ namespace Enterprise.Tests.MultiCompany
                 server.ExecuteCommand("DROP DATABASE IF EXISTS `" + ServerInfoHandler.DataBaseName + "`");
                 MySqlConnector.MySqlConnection.ClearAllPools();
             }
+        }
+
+        /// <summary>The companies' server settings pointed at the test server, on a new Companies database name.</summary>
+        private static void UseTestServer()
+        {
+            ServerInfoHandler.ServerName = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_SERVER");
+            ServerInfoHandler.Port = Convert.ToInt32(Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PORT") ?? "3306");
+            ServerInfoHandler.User = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_USER") ?? "root";
+            ServerInfoHandler.Password = Environment.GetEnvironmentVariable("RALNORA_TEST_MYSQL_PASSWORD") ?? string.Empty;
+            ServerInfoHandler.DataBaseName = "companies_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         }
     }
 }
