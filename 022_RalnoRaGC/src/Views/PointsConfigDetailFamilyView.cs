@@ -16,7 +16,7 @@ namespace RalnoRa.GC.Views
         }
 
         /// <summary>
-        /// Requires a PointsViewModel DataContext. Enter with an empty code clears the item. Focus
+        /// Requires a PointsViewModel DataContext. Enter with an empty code clears the family. Focus
         /// moves on only when the code matches a family, so an unknown code leaves the cursor in
         /// the box.
         /// </summary>
@@ -26,7 +26,7 @@ namespace RalnoRa.GC.Views
             {
                 if (string.IsNullOrEmpty(this.uiFamilyIdValue.Text))
                 {
-                    (this.DataContext as PointsViewModel).SetItem(null);
+                    (this.DataContext as PointsViewModel).SetFamily(null);
                     return;
                 }
 
