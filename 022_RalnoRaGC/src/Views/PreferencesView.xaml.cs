@@ -166,10 +166,10 @@ namespace RalnoRa.GC.Views {
                 }
             }
             catch(Exception) {
-                // When loading throws, _oldPreferences stays null, so SaveSettings would throw at
-                // the LockViewPanels comparison; that lands in its catch and the save reports a
-                // warning and returns false.
+                // When loading throws, the defaults below also become the baseline that
+                // SaveSettings compares LockViewPanels against.
                 _viewModel.Preferences = new Preferences() { CanColapseMenu = false, ShowDocumentsByNature = false, ShowWebHyperLink = true, ShowMailToLink = true, AnimateCharts = true, EditModeColorBackground= "#FFD1BC36" };
+                _oldPreferences = _viewModel.Preferences.Clone();
             }
         }
 
