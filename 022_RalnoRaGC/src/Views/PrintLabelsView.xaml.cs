@@ -88,6 +88,8 @@ namespace RalnoRa.GC.Views
             Action show = () =>
             {
                 _dialog = new ItemPriceChangesProgressDialog(e);
+                if (e.CancellationToken.IsCancellationRequested)
+                    return;
                 _viewModel.ReportProgressRequest += _dialog.ViewModel_ProgressChanged;
                 _viewModel.SetProgressMaximum += _dialog.ViewModel_SetProgressMaximum;
                 if (!cancelled)
@@ -112,7 +114,7 @@ namespace RalnoRa.GC.Views
                 }
                 else
                 {
-                    if(_task != null)
+                    if(_task != null && _task.IsCompleted)
                     {
                         _task.ContinueWith(t => t.Dispose());
                     }
@@ -193,6 +195,7 @@ namespace RalnoRa.GC.Views
             // Every column shares one validation handler, which switches on the field name.
             foreach (GridColumn grid_Column in GridListPrintItems.Columns)
             {
+                grid_Column.Validate -= CellValueValidate;
                 grid_Column.Validate += CellValueValidate;
             }
         }
@@ -677,9 +680,9 @@ namespace RalnoRa.GC.Views
                         {
                             _viewModel.SelectedPrintItem.IsChecked = false;
                         }
-                        // The visible list is reset to all lines before the header state is worked
-                        // out again.
-                        _viewModel.VisiblePrintItems = _viewModel.ListPrintItems.ToList();
+                        // The visible list is rebuilt from the grid's filtered rows before the header
+                        // state is worked out again.
+                        GridPrintItems_FilterChanged(GridListPrintItems, null);
                         _viewModel.RefreshGridHeaderIsChecked();
                         GridListPrintItems.CurrentColumn = null;
                         return;
