@@ -698,7 +698,8 @@ namespace RalnoRa.GC.Views
                     else
                     {
                         itemKeyId = ((string)value).ToUpper();
-                        CompositeItemsListGrid.View.ActiveEditor.EditValue = itemKeyId;
+                        if (CompositeItemsListGrid.View.ActiveEditor != null)
+                            CompositeItemsListGrid.View.ActiveEditor.EditValue = itemKeyId;
                         CompositeItemsListGrid.View.ValidateEditor();
                         if (CompositeItemsListGrid.View.ValidationError == null)
                         {
@@ -976,9 +977,10 @@ namespace RalnoRa.GC.Views
                 {
                     _viewModel.NextWastedDetail();
                 }
-                // If no column in columnList qualifies at all, this recursion does not end, so at
-                // least one editable column must be allowed by CanEditField.
-                SelectNextValidCell(null, grid, columnList);
+                // The search restarts from the start of the row only when some column in
+                // columnList qualifies there.
+                if (column != null && GetNextEditableColumn(grid.Name, "", columnList) != null)
+                    SelectNextValidCell(null, grid, columnList);
             }
         }
         /// <summary>
