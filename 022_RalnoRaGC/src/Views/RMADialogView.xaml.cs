@@ -124,6 +124,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         private void _viewModel_OnEntitySavedEvent(object sender, EntitySavedEventArgs<RMA> e)
         {
+            _args.WasSaved = true;
             DialogResult = true;
         }
 
