@@ -297,12 +297,22 @@ namespace RalnoRa.GC.Views
             if (Application.Current.Dispatcher.CheckAccess())
             {
                 RecalculationCompleted();
+                if (e.Error != null)
+                {
+                    LabelActionResult.Visibility = Visibility.Collapsed;
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(44318), e.Error.Message);
+                }
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     RecalculationCompleted();
+                    if (e.Error != null)
+                    {
+                        LabelActionResult.Visibility = Visibility.Collapsed;
+                        MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(44318), e.Error.Message);
+                    }
                 }));
             }
         }
@@ -364,6 +374,14 @@ namespace RalnoRa.GC.Views
         /// </summary>
         private void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MainST.IsEnabled = true;
+                ProgressPanel.Visibility = Visibility.Collapsed;
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(44318), e.Error.Message);
+                return;
+            }
+
             if (_provider.ExistsExtraCosts())
             {
                 _worker = new BackgroundWorker();
