@@ -488,8 +488,8 @@ namespace RalnoRa.GC.Views
 
         private void DocumentList_CellValueChanging(object sender, DevExpress.Xpf.Grid.CellValueChangedEventArgs e)
         {
-            // This runs while the checkbox is still being edited, so the change goes to the first
-            // selected row at once and the editor is closed to commit it.
+            // This runs while the checkbox is still being edited, so the change goes to the edited
+            // row at once and the editor is closed to commit it.
             if (e.Value != null && e.Column.FieldName.Equals("MarkedForPayment"))
             {
                 TableView view = sender as TableView;
@@ -497,9 +497,9 @@ namespace RalnoRa.GC.Views
                 {
                     if (DocumentList.SelectedRows != null && DocumentList.SelectedRows.Count > 0)
                     {
-                        // Only the first selected row is updated, even when several rows are
+                        // Only the edited row is updated, even when several rows are
                         // selected.
-                        _viewModel.CurrentReceiptDocumentDetail = (RalnoRa.Entities.ReceiptDocumentDetail)DocumentList.SelectedRows[0];
+                        _viewModel.CurrentReceiptDocumentDetail = (RalnoRa.Entities.ReceiptDocumentDetail)e.Row;
                         _presenter.ReceiptManager.SetOtherValues(decimal.Zero);
                         _presenter.ReceiptManager.SetMarkedForPaymentFlag((bool)e.Value);
 
