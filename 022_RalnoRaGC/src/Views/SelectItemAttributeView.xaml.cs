@@ -114,6 +114,10 @@ namespace RalnoRa.GC.Views
             {
                 _args.ItemAttributesCode = ItemAttributeElement.GetKey(ItemAttributesResult);
             }
+            else
+            {
+                _args.ItemAttributesCode = null;
+            }
 
             // An empty code is refused unless "All" is allowed; the dialog stays open with a
             // warning.
