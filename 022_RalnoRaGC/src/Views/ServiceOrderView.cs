@@ -1099,8 +1099,8 @@ namespace RalnoRa.GC.Views
                 {
                     GridColumn column = DetailsGrid.Columns.GetColumnByFieldName("UnitPrice");
                     // GetColumnByFieldName can return null if the layout has no UnitPrice column,
-                    // and that case is not checked here.
-                    if (column.Visible
+                    // and then nothing is filled.
+                    if (column != null && column.Visible
                         && column.EditSettings is ComboBoxEditSettings)
                     {
                         object data;
