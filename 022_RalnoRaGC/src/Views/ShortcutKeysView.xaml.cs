@@ -38,6 +38,7 @@ namespace RalnoRa.GC.Views
         /// </summary>
         List<KeyValuePair<char, string>> _pressedKeys = new List<KeyValuePair<char, string>>();
         private bool _isModePOS;
+        private bool _saveFailed;
         /// <summary>
         /// The terminal whose shortcuts are edited comes from e.TerminalId; isModePOS locks the
         /// window to a single screen type.
@@ -116,6 +117,10 @@ namespace RalnoRa.GC.Views
             if (result == MessageResult.Yes || (!SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation))
             {
                 SaveSettings();
+                if (_saveFailed)
+                {
+                    return;
+                }
                 // Marks the request handled only on save; Cancel or a No answer leave Handled
                 // false.
                 _e.Handled = true;
@@ -454,10 +459,10 @@ namespace RalnoRa.GC.Views
         /// </summary>
         public void SaveSettings()
         {
+            _saveFailed = false;
             try
             {
-                // Failures are swallowed, so OK closes the window even when the write did not
-                // succeed.
+                // Failures are reported and keep the window open so the edits are not lost.
                 ConfigHelper.Save(typeof(ShortcutKeysBE).Name, Convert.ToString(_e.TerminalId), _viewModel.DictionaryShortcutKeys, false);
 
                 // The live shortcut table is refreshed only when the edited terminal is the one
@@ -467,8 +472,10 @@ namespace RalnoRa.GC.Views
                     GlobalVars.DictionaryShortcutKeys.UpdateDictionaryShortcutKeys(_viewModel.DictionaryShortcutKeys);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _saveFailed = true;
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, this.Title, ex.Message);
             }
         }
         /// <summary>
