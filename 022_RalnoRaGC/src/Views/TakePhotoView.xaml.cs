@@ -195,6 +195,8 @@ namespace RalnoRa.GC.Views
         /// </summary>
         private void buttonTakePhoto_Click(object sender, RoutedEventArgs e)
         {
+            if (timer == null || _capture == null)
+                return;
             acceptPhoto.Visibility = Visibility.Visible;
             removePhoto.Visibility = Visibility.Visible;
             buttonTakePhoto.Visibility = Visibility.Hidden;
@@ -240,6 +242,14 @@ namespace RalnoRa.GC.Views
 
         private void dXWindow_Closed(object sender, EventArgs e)
         {
+            if (timer != null)
+            {
+                timer.Stop();
+            }
+            if (_capture != null)
+            {
+                _capture.Dispose();
+            }
             Application.Current.MainWindow.IsEnabled = true;
             Application.Current.MainWindow.Opacity = 1.0;
         }
