@@ -133,8 +133,8 @@ namespace RalnoRa.GC.Views.UserControls
         {
             if (e.Key == Key.Return)
             {
-                // The cast assumes EditValue is a boxed decimal; a null or other type throws here.
-                if ((decimal)((TextEdit)sender).EditValue > 0)
+                // A null or non-decimal EditValue compares as not greater than zero and shows the warning.
+                if ((((TextEdit)sender).EditValue as decimal?) > 0)
                 {
                     _viewModel.CheckQuantity();
 
