@@ -35,8 +35,8 @@ namespace RalnoRa.GC.Views.UserControls
             // bindings in the XAML resolve against it as soon as they are created.
             this.DataContext = _viewModel = new ItemCompositeViewModel(e.Item, e.OriginalDetail, e.AttributeKeySuggestion, e.AllowEditAfterValidated);
             InitializeComponent();
-            // This is a static event and it is never unsubscribed in Unloaded, so the handler
-            // keeps this control reachable for as long as the event source lives.
+            // This is a static event; it is unsubscribed in Unloaded so the handler does not
+            // keep this control reachable for as long as the event source lives.
             RalnoRa.GC.Utils.Utils.PreviewKeyboardFocus += Utils_PreviewKeyboardFocus;
             _viewModel.RequestOkButton += _viewModel_requestOkButton;
             _viewModel.RequestItemAttributes += _viewModel_RequestItemAttributes;
@@ -52,6 +52,7 @@ namespace RalnoRa.GC.Views.UserControls
         /// </summary>
         private void CompositeInfoUC_Unloaded(object sender, RoutedEventArgs e)
         {
+            RalnoRa.GC.Utils.Utils.PreviewKeyboardFocus -= Utils_PreviewKeyboardFocus;
             _viewModel.RequestOkButton -= _viewModel_requestOkButton;
             _viewModel.RequestItemAttributes -= _viewModel_RequestItemAttributes;
             _viewModel.RequestGridUpdate -= _viewModel_RequestGridUpdate;
@@ -64,6 +65,7 @@ namespace RalnoRa.GC.Views.UserControls
         {
             Loaded -= CompositeInfoUC_ReLoaded;
             Unloaded += CompositeInfoUC_Unloaded;
+            RalnoRa.GC.Utils.Utils.PreviewKeyboardFocus += Utils_PreviewKeyboardFocus;
             _viewModel.RequestOkButton += _viewModel_requestOkButton;
             _viewModel.RequestItemAttributes += _viewModel_RequestItemAttributes;
             _viewModel.RequestGridUpdate += _viewModel_RequestGridUpdate;
@@ -561,11 +563,15 @@ namespace RalnoRa.GC.Views.UserControls
                 else
                 {
                     CompositeDetailsGrid.View.PostEditor();
+                    int previousRowHandle = CompositeDetailsGrid.View.FocusedRowHandle;
                     CompositeDetailsGrid.View.FocusedRowHandle++;
                     // This recursion ends because an empty name returns the first editable column,
                     // or null. If that null persists through repeated failed validations, each
-                    // call moves down one more row.
-                    SelecteNextEditableCell("");
+                    // call moves down one more row until the focused row no longer moves.
+                    if (CompositeDetailsGrid.View.FocusedRowHandle != previousRowHandle)
+                    {
+                        SelecteNextEditableCell("");
+                    }
                 }
             }
         }
