@@ -562,8 +562,11 @@ namespace RalnoRa.GC.Views
             RaisePropertyChanged(nameof(Reminder));
             RaisePropertyChanged(nameof(AllDay));
             RaisePropertyChanged(nameof(Label));
+            RaisePropertyChanged(nameof(LabelId));
+            RaisePropertyChanged(nameof(EstimatedDays));
             RaisePropertyChanged(nameof(Location));
             RaisePropertyChanged(nameof(PercentComplete));
+            RaisePropertyChanged(nameof(TaskNotCompleted));
             RaisePropertyChanged("RecurrenceInfo");
             RaisePropertyChanged(nameof(EventType));
             RaisePropertyChanged(nameof(AssignTo));
@@ -683,7 +686,7 @@ namespace RalnoRa.GC.Views
         }
 
         /// <summary>
-        /// With unsaved edits, the row is removed from the table. Without edits, the row is only
+        /// With unsaved edits, the row is marked deleted directly. Without edits, the row is only
         /// marked deleted, and only if it is found in the table. Both confirmed paths return true,
         /// so the caller goes on to close.
         /// </summary>
@@ -696,7 +699,7 @@ namespace RalnoRa.GC.Views
                 if (MessageBox.Show(Language.Translate(39055), Language.Translate(39053), MessageBoxButton.YesNo) ==
                     MessageBoxResult.Yes)
                 {
-                    _e.ViewModel.UserTasksDataSet.Tasks.RemoveTasksRow(_e.Task);
+                    _e.Task.Delete();
                     _e.ViewModel.AfterDeleteUserTask();
                     _e.ViewModel.RefreshDataRequest(UserTasksRefreshType.UserTasksRestricted, null);
                     return true;
