@@ -83,6 +83,12 @@ namespace RalnoRa.GC.Views
             this.InitializeComponent();
 
             UserTasksPresenter.OutSideRefreshRequest += RefreshDataFromOutSide;
+            Loaded += (s, e) =>
+            {
+                UserTasksPresenter.OutSideRefreshRequest -= RefreshDataFromOutSide;
+                UserTasksPresenter.OutSideRefreshRequest += RefreshDataFromOutSide;
+            };
+            Unloaded += (s, e) => UserTasksPresenter.OutSideRefreshRequest -= RefreshDataFromOutSide;
 
             _viewModel.RefreshDataRequest += RefreshData;
             _viewModel.RefreshViewRequest += RefreshView;
