@@ -108,8 +108,8 @@ namespace RalnoRa.GC.Views.Widgets
 
             _chartConfig.RefreshDivider = timeDivider;
             // Seconds per unit times 1000 gives milliseconds, e.g. 2 Horas is 2 * 1000 * 3600 =
-            // 7200000. The product is int, so large values with Semanas or Meses overflow.
-            _chartConfig.RefreshRate = refreshRate * 1000 * timeDivider;
+            // 7200000. The product is computed as long and capped at int.MaxValue milliseconds.
+            _chartConfig.RefreshRate = (int)Math.Min((long)refreshRate * 1000 * timeDivider, int.MaxValue);
             // IsChecked is bool?; .Value throws if a checkbox is ever in the indeterminate state.
             _chartConfig.ShowLegend = ckLegend.IsChecked.Value;
             _chartConfig.ShowValues = ckValues.IsChecked.Value;
