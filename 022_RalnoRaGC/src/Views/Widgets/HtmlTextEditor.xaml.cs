@@ -116,6 +116,7 @@ namespace RalnoRa.GC.Views.Widgets
                 fromOutside = false;
                 _htmlText = richEdit.HtmlText;
                 HtmlText = _htmlText;
+                fromOutside = true;
             }
             else
                 richEdit.Text = "";
@@ -128,6 +129,7 @@ namespace RalnoRa.GC.Views.Widgets
                 fromOutside = false;
                 _htmlText = richEdit.HtmlText;
                 HtmlText = _htmlText;
+                fromOutside = true;
             }
             else
                 richEdit.Text = "";
