@@ -212,7 +212,7 @@ namespace RalnoRa.GC.Views.Widgets
             // With no selected item the previous ContextMenu stays in place.
             if (node == null)
                 return;
-            if(GlobalVars.MenuFavoritesConfig.Buttons.ContainsKey(node.CommandId))
+            if(node.CommandId != null && GlobalVars.MenuFavoritesConfig.Buttons.ContainsKey(node.CommandId))
             {
                 icon = new System.Windows.Media.Imaging.BitmapImage(RalnoRa.Resources.ResourceManager.GetImage("16x16/favorite_remove.png"));
                 var image = new Image();
