@@ -124,7 +124,7 @@ namespace RalnoRa.GC.Views.Widgets
             int timeDivider = (int)cbTimeConfig.SelectedItem;
             this._reportConfig.RefreshDivider = timeDivider;
             // Stored in milliseconds, e.g. 2 hours is 2 * 1000 * 3600 = 7200000.
-            this._reportConfig.RefreshRate = refresh * 1000 * timeDivider;
+            this._reportConfig.RefreshRate = (int)Math.Min((long)refresh * 1000 * timeDivider, int.MaxValue);
 
             // Rebuilt from scratch, so names no longer present in the groups are dropped from the
             // saved values.
