@@ -31,7 +31,7 @@ namespace RalnoRa.GC.Views.Widgets
             // Only WebBrowser targets react. Every change renders the new string in place of the
             // current page.
             if (dependencyObject is WebBrowser browser)
-                browser.NavigateToString(e.NewValue as string);
+                browser.NavigateToString(string.IsNullOrEmpty(e.NewValue as string) ? " " : (string)e.NewValue);
         }
     }
 
