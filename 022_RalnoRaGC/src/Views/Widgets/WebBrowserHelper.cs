@@ -23,9 +23,9 @@ namespace RalnoRa.GC.Views.Widgets
                                                typeof(BrowserNavigation),
                                                typeof(WebBrowserHelper),
                                                new PropertyMetadata(OnNavigationChanged));
-        public static string GetNavigation(DependencyObject dependencyObject)
+        public static BrowserNavigation GetNavigation(DependencyObject dependencyObject)
         {
-            return (string)dependencyObject.GetValue(NavigationProperty);
+            return (BrowserNavigation)dependencyObject.GetValue(NavigationProperty);
         }
 
         public static void SetNavigation(DependencyObject dependencyObject, BrowserNavigation navigation)
