@@ -31,6 +31,7 @@ namespace RalnoRa.GC.Views.Wizard
         List<Entity> _selectedEntities;
         BackgroundActionsWorker _worker;
         BackgroundWorker _checkCovenantsModel = new BackgroundWorker();
+        ManualResetEvent _checkCovenantsModelDone = new ManualResetEvent(false);
         HashSet<string> _customerCovenantsModelVerified;
         List<string> _customerCovenantsModelVerifiedList;
         MessageResult _excludeSameModel;
@@ -51,6 +52,8 @@ namespace RalnoRa.GC.Views.Wizard
 
             _checkCovenantsModel.DoWork += (s, e) =>
             {
+                try
+                {
                 CovenantsAgreementPresenter cap = new CovenantsAgreementPresenter();
                 // Gets the KeyIds of customers that already hold this template; both the warning
                 // list and the chooser filter use them.
@@ -58,6 +61,11 @@ namespace RalnoRa.GC.Views.Wizard
                 // Builds "KeyId - Name" lines for the warning dialog shown when leaving the filter
                 // slides.
                 _customerCovenantsModelVerifiedList = _customers.Where(x => _customerCovenantsModelVerified.Contains(((Account)x).KeyId)).Select(y => ((Account)y).KeyId + " - " + ((Account)y).Name).ToList();
+                }
+                finally
+                {
+                    _checkCovenantsModelDone.Set();
+                }
             };
             _checkCovenantsModel.Disposed += (s, e) =>
             {
@@ -120,7 +128,7 @@ namespace RalnoRa.GC.Views.Wizard
                         // Blocks the UI thread until the background check finishes, because the
                         // warning below needs its result; after Dispose the Disposed handler sets
                         // the field to null, so later passes skip this wait.
-                        while (_checkCovenantsModel.IsBusy)
+                        while (!_checkCovenantsModelDone.WaitOne(0))
                         {
                             Thread.Sleep(100);
                         }
