@@ -79,8 +79,8 @@ namespace RalnoRa.GC.Views.Wizard
 
             if (_isProcessing)
             {
-                // The shared-code path starts a task without creating a new token source, so this
-                // may be null or left over from an earlier run.
+                // The shared-code run takes no token and clears the source, so Back is refused
+                // while it runs; the other runs create their own source.
                 if (_cancellationTokenSource == null) return;
 
                 _cancellationTokenSource.Cancel();
@@ -270,8 +270,9 @@ namespace RalnoRa.GC.Views.Wizard
 
             ExtraPanel.Children.Add(GetSpinner(Utils.Localization.Language.Translate(46504)));
 
-            // No new cancellation token source is created here, so a later cancellation check may
-            // read the source from an earlier run.
+            // The call below takes no token, so the source of an earlier run is cleared: its
+            // cancellation can no longer drop this result.
+            _cancellationTokenSource = null;
             _task = System.Threading.Tasks.Task.Run(() =>
             {
                 var response = new FunctionResponse();
