@@ -97,12 +97,12 @@ namespace RalnoRa.GC.Views.Wizard
             {
                 List<SeriesCommunicationWizardViewModel.DocSerieCommunicationConfig> result = new List<SeriesCommunicationWizardViewModel.DocSerieCommunicationConfig>();
 
-                // Only rows the grid currently shows are collected, so rows hidden by a filter or
-                // under a collapsed node are left out. Series and nature lines have a null Value
+                // Every row of the source list is collected, including rows hidden by a filter or
+                // under a collapsed node. Series and nature lines have a null Value
                 // and are skipped.
-                for (int i = 0; i < (((DataControlBase)this.ListControl).VisibleRowCount); i++)
+                System.Collections.IEnumerable rows = this.ListControl.ItemsSource as System.Collections.IEnumerable ?? new object[0];
+                foreach (object row in rows)
                 {
-                    object row = ((DataControlBase)this.ListControl).GetRow(this.ListControl.GetRowHandleByVisibleIndex(i));
                     if (row != null && row is TreeLine<SeriesCommunicationWizardViewModel.DocSerieCommunicationConfig>)
                     {
                         TreeLine<SeriesCommunicationWizardViewModel.DocSerieCommunicationConfig> line = (TreeLine<SeriesCommunicationWizardViewModel.DocSerieCommunicationConfig>)row;
