@@ -285,8 +285,8 @@ namespace RalnoRa.GC.Views.Wizard
                     /// new serie
                     root = new FrameworkElementFactory(typeof(TextEdit));
                     // Accepts only whole numbers without a leading zero. For example, "7" and "10"
-                    // pass, while "0" and "05" do not. The validate handler casts the value to
-                    // int.
+                    // pass, while "0" and "05" do not. The validate handler reads the value as
+                    // an int.
                     root.SetValue(TextEdit.MaskProperty, "[1-9]+\\d*");
                     root.SetValue(TextEdit.MaskTypeProperty, MaskType.RegEx);
                     root.SetValue(TextEdit.MaskUseAsDisplayFormatProperty, true);
@@ -542,7 +542,7 @@ namespace RalnoRa.GC.Views.Wizard
 
         /// <summary>
         /// Same two-pass scheme as ComboBox_Validate, applied to the new series number. The value
-        /// is cast to int, which the cell mask makes possible.
+        /// is read as an int, and an empty or non-numeric cell is passed as 0.
         /// </summary>
         private void NewSerie_Validate(object sender, ValidationEventArgs e)
         {
@@ -574,6 +574,9 @@ namespace RalnoRa.GC.Views.Wizard
                                             this._newSerieEditors[treeLine.Value] = te;
                                         }
 
+                                        int newSerie;
+                                        int.TryParse(Convert.ToString(e.Value), out newSerie);
+
                                         if ((bool)te.Tag)
                                         {
                                             te.Tag = false;
@@ -583,7 +586,7 @@ namespace RalnoRa.GC.Views.Wizard
                                             // The number is checked against the view model, for
                                             // example for clashes with other counters. Failure is
                                             // shown as a critical error.
-                                            if (!this._viewmodel.ValidateSelectedCounterNewSerie(treeLine.Value, (int)e.Value, out error))
+                                            if (!this._viewmodel.ValidateSelectedCounterNewSerie(treeLine.Value, newSerie, out error))
                                             {
                                                 e.SetError(error, DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical);
                                             }
@@ -591,7 +594,7 @@ namespace RalnoRa.GC.Views.Wizard
                                         else
                                         {
                                             string temp;
-                                            this._viewmodel.ValidateSelectedCounterNewSerie(treeLine.Value, (int)e.Value, out temp);
+                                            this._viewmodel.ValidateSelectedCounterNewSerie(treeLine.Value, newSerie, out temp);
 
                                             this.ListControl.Dispatcher.BeginInvoke((Action)(() =>
                                             {
