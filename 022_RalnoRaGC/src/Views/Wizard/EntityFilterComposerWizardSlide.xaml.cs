@@ -103,9 +103,8 @@ namespace RalnoRa.GC.Views.Wizard
                     if (_filter != null)
                     {
 
-                        // An existing group gets the new operands appended in place. Its own
-                        // operator type, And or Or, then applies to them as well.
-                        if (_filter is GroupOperator)
+                        // An existing And group gets the new operands appended in place.
+                        if (_filter is GroupOperator && ((GroupOperator)_filter).OperatorType == GroupOperatorType.And)
                         {
 
                             ((GroupOperator)_filter).Operands.AddRange(go.Operands);
@@ -114,8 +113,8 @@ namespace RalnoRa.GC.Views.Wizard
                         else if (_filter != null)
                         {
 
-                            // A single non-group criterion is wrapped into the new And group, so
-                            // it is still required alongside the user's choices.
+                            // Any other criterion, including an Or group, is wrapped into the new
+                            // And group, so it is still required alongside the user's choices.
                             go.Operands.Add(_filter);
                             _filter = go;
 
