@@ -315,9 +315,9 @@ namespace RalnoRa.GC.Views.Wizard
                 {
                     SetSlide = ObjectsList[slideIndex].CreateNew();
 
-                    // The last index removed is slideIndex + 1; the stale slide at slideIndex
-                    // itself is not removed, and the new slide is appended after it.
-                    for (int index = SlidesList.Count - 1; index > slideIndex; index--)
+                    // The last index removed is slideIndex; the stale slide at slideIndex
+                    // is removed too, and the new slide takes its place.
+                    for (int index = SlidesList.Count - 1; index >= slideIndex; index--)
                         SlidesList.RemoveAt(index);
                     SlidesList.Add(Slide);
                 }
