@@ -54,7 +54,7 @@ namespace RalnoRa.GC.Views.Wizard
 
                     // A Dictionary key is never null, so any matching entry differs from the
                     // default pair; only the no-match result equals it.
-                    HasAttributes = !_list.FirstOrDefault(x => x.Key.Attributes != null && x.Key.Attributes.Count > 0).Equals(default(KeyValuePair<ItemDetailImport, string>));
+                    HasAttributes = _list != null && !_list.FirstOrDefault(x => x.Key.Attributes != null && x.Key.Attributes.Count > 0).Equals(default(KeyValuePair<ItemDetailImport, string>));
                 }
                 else
                 {
