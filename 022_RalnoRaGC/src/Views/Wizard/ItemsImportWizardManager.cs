@@ -854,9 +854,13 @@ namespace RalnoRa.GC.Views.Wizard
                                 _filterByCodeChanged = true;
                             }
 
-                            // The all-attributes choice alone does not raise a change flag; only
-                            // the with/without switches and the picked values do.
-                            _allAttributes = __result.Value.Item3;
+                            // The all-attributes choice raises a change flag, as do the
+                            // with/without switches and the picked values.
+                            if (__result.Value.Item3 != _allAttributes)
+                            {
+                                _allAttributes = __result.Value.Item3;
+                                _filterByCodeChanged = true;
+                            }
 
                             // Null entries in the new list are left out of the comparison but kept
                             // when the list is stored.
