@@ -169,12 +169,13 @@ namespace RalnoRa.GC.Views.Wizard.Managers
         }
 
         /// <summary>
-        /// Re-authenticates only when the type is 1 and the stored Password is empty, copying that
-        /// empty value into MainPassword first.
+        /// Re-authenticates only when the type is 1 and the stored Password is set, copying that
+        /// value into MainPassword first. On the login slide the password the user typed is used
+        /// instead, so it is not overwritten there.
         /// </summary>
         public async Task ProcessSIBSConfigurationAsync()
         {
-            if (_settings.XDSIBSType == 1 && string.IsNullOrEmpty(_settings.SIBS.Password))
+            if (_settings.XDSIBSType == 1 && !string.IsNullOrEmpty(_settings.SIBS.Password) && this.Slide.KeyId != "sibs_register")
             {
                 _settings.SIBS.MainPassword = _settings.SIBS.Password;
                 await AuthenticationAsync(_settings.SIBS.MainName, _settings.SIBS.MainPassword);
@@ -237,9 +238,9 @@ namespace RalnoRa.GC.Views.Wizard.Managers
             {
                 cancellationToken = WaitingDialog.ShowWaitingDialog(Language.Translate(44282), true, null);
                 var createResponse = await _sibsManager.CreateAccountAsync(_settings.SIBS.Name, _settings.SIBS.Nif, _settings.SIBS.Password);
-                // The outer await covers only the dispatch of this async lambda, not its body, so
-                // the finally block can cancel the waiting dialog before the login finishes.
-                await Application.Current.Dispatcher.BeginInvoke(new Action(async () =>
+                // The awaits cover both the dispatch of this async lambda and its body, so the
+                // finally block cancels the waiting dialog after the login finishes.
+                await await Application.Current.Dispatcher.InvokeAsync(async () =>
                 {
                     if (createResponse == null || createResponse.StatusCode == 0)
                     {
@@ -255,7 +256,7 @@ namespace RalnoRa.GC.Views.Wizard.Managers
                         MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32275), createResponse.Report[0]?.ToString());
                         DisposeCancellationToken();
                     }
-                }));
+                }).Task;
 
             }
             catch (Exception ex)
