@@ -249,7 +249,7 @@ namespace RalnoRa.GC.Views.Wizard
                     {
                         for (int i = 0; i < MainGrid.VisibleRowCount; i++)
                         {
-                            CheckablePOInfo docInfo = MainGrid.GetRow(i) as CheckablePOInfo;
+                            CheckablePOInfo docInfo = MainGrid.GetRow(MainGrid.GetRowHandleByVisibleIndex(i)) as CheckablePOInfo;
                             if (docInfo != null)
                                 docInfo.IsChecked = true;
                         }
