@@ -553,7 +553,7 @@ namespace RalnoRa.GC.Views.Wizard
                 }
             }
 
-            if (success)
+            if (success && documents.Count > 0)
             {
                 _log.Add(new TasksProcessLogLine(Language.Translate(44185), Language.Translate(44196),
                     Language.Translate(40426), documents[0].Item.KeyId + " - " + documents[0].Item.Description,
