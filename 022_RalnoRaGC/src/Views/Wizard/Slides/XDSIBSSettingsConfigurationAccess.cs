@@ -373,7 +373,7 @@ namespace RalnoRa.GC.Views.Wizard.Slides
 
             // ValidateSIBSRequest is raised for its side effects, and its Cancel value does not
             // change the result.
-            if (_objSettings.ValidateSIBSFieldRequest == null) 
+            if (_objSettings.ValidateSIBSRequest == null) 
                 return true;
 
             var pArgs = new System.ComponentModel.CancelEventArgs() { };
