@@ -49,7 +49,7 @@ namespace RalnoRa.GC.Views.Wizard
 
         public Type GetSlideType()
         {
-            return typeof(XDTaskSchedulerFrequencySlide);
+            return typeof(XDTaskSchedulerNotifySettingsSlide);
         }
 
         public string SlideTitle
