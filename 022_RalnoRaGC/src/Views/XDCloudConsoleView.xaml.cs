@@ -96,8 +96,8 @@ namespace RalnoRa.GC.Views
                 dialog.Cancel_Button.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
             };
 
-            // Show is not modal and returns at once.
-            dialog.Show();
+            // ShowDialog is modal and returns when the dialog closes.
+            dialog.ShowDialog();
         }
         #endregion
 
