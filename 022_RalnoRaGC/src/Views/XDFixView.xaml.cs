@@ -53,8 +53,14 @@ namespace RalnoRa.GC.Views
                 return;
             }
 
-            // Non-numeric or out-of-range text throws here, since only emptiness is checked above.
-            int queryId = Convert.ToInt32(txQueryId.Text);
+            // Non-numeric or out-of-range text is reported the same way as an empty id.
+            int queryId;
+            if (!int.TryParse(txQueryId.Text, out queryId))
+            {
+                System.Windows.MessageBox.Show(Language.Translate(37310),
+                    Language.Translate(37311), MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
 
             XDFixProvider provider = new XDFixProvider(Db.CurrentDatabase);
 
