@@ -183,11 +183,11 @@ namespace AlriMex
 			database.CloseConnection();
 			// NOTE: set entry price when the card is activated
 			InsertEntryPrice iep = new InsertEntryPrice();
-			// Runs after the connection is closed and even when activation failed or the customer
-			// was already registered.
-			iep.InsertInto(cardNumber);
+			// Runs after the connection is closed, only when the card was activated.
+			if (null == cmoe)
+				iep.InsertInto(cardNumber);
 			
-			// Deferred so the connection and entry price step happen before the error propagates.
+			// Deferred so the connection is closed before the error propagates.
 			if (null != cmoe)
 				throw cmoe;
 		}
@@ -220,11 +220,12 @@ namespace AlriMex
 			}
 			else
 			{
-				// Only the failure path closes the connection before throwing.
+				// The connection is closed before throwing.
 				database.CloseConnection();
 				throw new NoCardNumberForCustomerException();
 			}
 			
+			database.CloseConnection();
 			return result;
 		}
 	}
