@@ -52,7 +52,7 @@ namespace AlriMex
                         as Total
                         FROM XConfigSaleZonesAreaObjects as SZH
                         LEFT JOIN DocumentsHeaders as DH ON DH.SaleZoneAreaObjectId = SZH.Id and date(DH.CreationDate) = date('{0}')
-                        left join SeriesDiscount as SD ON SZH.Id > SD.StartSerie AND SZH.Id < SD.EndSerie
+                        left join SeriesDiscount as SD ON SZH.Id >= SD.StartSerie AND SZH.Id <= SD.EndSerie
                         Group by  SZH.Id", AlriMex.Controller.MainController.Singleton.SessionDate.ToString("yyyy-MM-dd"));
 
 				try {
@@ -182,11 +182,12 @@ namespace AlriMex
 					else
 						result[i] = -1;
 				}
+				database.CloseConnection();
 			}
 			else
 			{
 				// Closes the connection here because the throw skips normal cleanup; on success
-				// the connection stays open.
+				// the connection is closed after the loop.
 				database.CloseConnection();
 				throw new NoCardNumberForCustomerException();
 			}
