@@ -134,9 +134,8 @@ namespace AlriMex.Controller {
                 }
                 SessionDate = config.SessionDate;
                 CardPrefix = config.CardPrefix;
-                // CardSuffix is assigned from config.CardPrefix, so both fields hold the same
-                // value.
-                CardSuffix = config.CardPrefix;
+                // The card suffix is kept in config.ItemPrefix, where the POS's settings save it.
+                CardSuffix = config.ItemPrefix;
             }
             catch (Exception e)
             {
