@@ -128,9 +128,9 @@ namespace AlriMex
 				}
 				else
 				{
-					// Throws on a null cache or an Id missing from it, after the database was
-					// already changed.
-					Cache.Where(o => o.Id == customerUnBanned.Id).LastOrDefault().EndDate = customerUnBanned.EndDate;
+					// Updates the cached entry only when the cache is loaded and holds this Id.
+					var cached = Cache?.Where(o => o.Id == customerUnBanned.Id).LastOrDefault();
+					if (cached != null) cached.EndDate = customerUnBanned.EndDate;
 				}
 			}
 			else
