@@ -130,9 +130,13 @@ namespace AlriMex
 				}
 				else
 				{
-					// Updates the cached entry in place. This throws if the cache is null or has
-					// no row with that Id, even though the database change has already been made.
-					Cache.Where(o => o.Id == customerUnBanned.Id).LastOrDefault().EndDate = customerUnBanned.EndDate;
+					// Updates the cached entry in place. Nothing is changed when the cache is null or
+					// has no row with that Id.
+					var cached = Cache == null ? null : Cache.Where(o => o.Id == customerUnBanned.Id).LastOrDefault();
+					if (cached != null)
+					{
+						cached.EndDate = customerUnBanned.EndDate;
+					}
 				}
 			}
 			else
