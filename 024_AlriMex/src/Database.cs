@@ -154,6 +154,7 @@ namespace AlriMex
 			catch( Exception e )
 			{
 				Console.WriteLine( e );
+				throw;
 			}
 		}
 
