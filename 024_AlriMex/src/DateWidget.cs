@@ -218,6 +218,11 @@ namespace AlriMex
 					entrywidget1.entry.Text = "";
 				}
 			}
+			else
+			{
+				date = new DateTime(1, 1, 1);
+				day = -1;
+			}
 		}
 
 		public delegate void HandleDateChanged(DateTime datetime);
@@ -246,10 +251,10 @@ namespace AlriMex
 				day = date.Day;
 				year = date.Year;
 				month = date.Month;
-				// Day and month are written without zero padding, so 5 March shows as "5" and "3";
+				// Day and month are zero padded, so 5 March shows as "05" and "03";
 				// the key handlers only act on exactly two characters.
-				entrywidget1.entry.Text = date.Day.ToString();
-				entrywidget2.entry.Text = date.Month.ToString();
+				entrywidget1.entry.Text = date.Day.ToString("00");
+				entrywidget2.entry.Text = date.Month.ToString("00");
 				entrywidget3.entry.Text = date.Year.ToString();
 			}
 		}
