@@ -109,7 +109,7 @@ namespace AlriMex
 			// moved only by InsertText. Moving the cursor in the field afterwards does not change
 			// where typed text goes. The single-argument constructor never sets iniPos, so typing
 			// there starts at offset 0.
-			this.iniPos = entry.CursorPosition + 1;
+			this.iniPos = entry.CursorPosition;
 
 			this.ModifyEntry = entry;
 
