@@ -16,8 +16,8 @@ namespace AlriMex
 		}
 
 		/// <summary>
-		/// Returns the first lock row for the card, or null if none. A failed query also gives
-		/// null, so the card is reported as not locked.
+		/// Returns the first lock row for the card, or null if none. A failed query throws,
+		/// so the card is not reported as not locked.
 		/// </summary>
 		public override LockedCardsBE IsCardLocked(int cardNumber)
 		{
@@ -30,10 +30,16 @@ namespace AlriMex
 				"from LockedCards where keyid = '" + cardNumber.ToString() + "'";
 			try
 			{
-				locked = DataTableToList(database.GetDataTable(query));
+				// GetDataTable gives null when the query fails.
+				System.Data.DataTable result = database.GetDataTable(query);
+				if (result == null)
+					throw new Exception("The locked cards could not be read.");
+				locked = DataTableToList(result);
 			}
 			catch (Exception)
 			{
+				database.CloseConnection();
+				throw;
 			}
 			database.CloseConnection();
 			if (locked != null && locked.Count > 0)
