@@ -46,17 +46,19 @@ namespace AlriMex
         {
             try
             {
+                // The image is read first, so a file that does not load leaves the button as it was.
+                Gdk.Pixbuf pixbuf = new Gdk.Pixbuf(imagePath, width, height, false);
                 if (this.img != null)
                 {
-                    this.Remove(fx);
+                    fx.Remove(this.img);
                 }
                 if (this.DisplayLabel != null)
                 {
-                    this.Remove(DisplayLabel);
+                    fx.Remove(DisplayLabel);
                 }
                 _Path = imagePath;
                 img = new Gtk.Image();
-                img.Pixbuf = new Gdk.Pixbuf(imagePath, width, height, false);
+                img.Pixbuf = pixbuf;
                 fx.Put(img, 0, 0);
                 DisplayLabel.SetSizeRequest(width,15);
                 fx.Put(DisplayLabel, 0, height);
