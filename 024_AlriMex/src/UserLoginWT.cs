@@ -94,7 +94,7 @@ namespace AlriMex
 
 
                 this.globalUserId = employeeNumber;
-                UserBE user = userList.FirstOrDefault(o => o.Id == this.globalUserId);
+                UserBE user = userList == null ? null : userList.FirstOrDefault(o => o.Id == this.globalUserId);
                 if (user != null)
                 {
                     UserButton aditionalButton = new UserButton(user.Name);
