@@ -1277,7 +1277,9 @@ namespace AlriMex.View
             if (timerControl <= 0)
             {
                 System.Console.WriteLine("TimerSearch is going to search!");
-                ExecuteSearchCustomer();
+                Gtk.Application.Invoke(delegate {
+                    ExecuteSearchCustomer();
+                });
                 timerSearchCustomers.Enabled = false;
                 timerControl = 1;
             }
@@ -1500,7 +1502,7 @@ namespace AlriMex.View
         /// </summary>
         Entity FindCustomerByVat(string rg)
         {
-            SimpleEntity simple = customersDGL.DocumentList.Where(o => o.IdentificationNumber.Equals(rg)).LastOrDefault();
+            SimpleEntity simple = customersDGL.DocumentList.Where(o => string.Equals(o.IdentificationNumber, rg)).LastOrDefault();
             if(simple != null)
             {
                 return simple.Entity;
@@ -2514,7 +2516,7 @@ namespace AlriMex.View
                 if (serie != null)
                 {
                     //Verificar se a chave de identificação, que se encontra na caixa de texto de texto de identificação, encontra-se na lista negra.
-                    if (RetrieveBlacklistedCustomers(false).Where(o => o.CustomerKeyId.Equals(currentCustomer.KeyId)).LastOrDefault() == null)
+                    if (currentCustomer == null || RetrieveBlacklistedCustomers(false).Where(o => o.CustomerKeyId.Equals(currentCustomer.KeyId)).LastOrDefault() == null)
                     {
                         if (currentCustomer != null)
                         {
@@ -2682,7 +2684,7 @@ namespace AlriMex.View
                         // True only when the loaded customer already holds a card in this session.
                         // A customer with no card yet keeps the newly read number without the form
                         // being reloaded.
-                        bool customerHasAnyCards = currentCustomer != null && allSessionCards.Any(k => k.CustomerKeyId.Equals(currentCustomer.KeyId));
+                        bool customerHasAnyCards = currentCustomer != null && allSessionCards.Any(k => string.Equals(k.CustomerKeyId, currentCustomer.KeyId));
 
                         // If the card is already in the session, LoadCard runs only when the
                         // customer already holds cards and no new customer is being added. That
