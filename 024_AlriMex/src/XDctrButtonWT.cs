@@ -33,6 +33,7 @@ namespace AlriMex
         private int _fontSize = 11;
         private string _font = "Calibre";
         private bool _buttonPressFlag;
+        private bool _releasePressFlag;
         private bool _isLabelWraped;
         private bool _useSecondBorderLineColor;
 
@@ -487,21 +488,21 @@ namespace AlriMex
                 if (ImageClicked != null)
                     ImageClicked(this);
             };
-            // This is a second press handler on the same box. It sets the same flag again, then
-            // raises Pressed with null args.
+            // This is a second press handler on the same box. It sets the same flag again and the
+            // release flag, then raises Pressed with null args.
             ebBackground.ButtonPressEvent += (a, c) =>
             {
                 _buttonPressFlag = true;
+                _releasePressFlag = true;
                 if (Pressed != null)
                     Pressed(this, null);
             };
-            // Released uses the same flag as Clicked above. If the earlier handler already cleared
-            // it on this release, Released is not raised.
+            // Released uses its own flag, so clearing the Clicked flag above does not stop it.
             ebBackground.ButtonReleaseEvent += (a, c) =>
             {
-                if (Released != null && _buttonPressFlag)
+                if (Released != null && _releasePressFlag)
                 {
-                    _buttonPressFlag = false;
+                    _releasePressFlag = false;
                     Released(this, null);
                 }
             };
