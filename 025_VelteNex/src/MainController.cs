@@ -207,6 +207,7 @@ namespace VelteNex
             catch (Exception e)
             {
                 // Database is not assigned on this path, so on first construction it stays null.
+                Function.Log("Error loading preferences or database: " + e.Message);
                 Preferences = new PreferencesBE();
             }
             
