@@ -81,7 +81,7 @@ namespace VelteNex
                 //Get Series Online            
                 query = "SELECT " +
                         "    SD.Name AS SerieName, " +
-                        "    ifnull(Count(XC.Id), 0) AS SerieCards, " +
+                        "    ifnull(Count(DISTINCT XC.Id), 0) AS SerieCards, " +
                         "    (ifnull(SUM(DH.Total), 0)) As SerieTotal " +
                         "FROM " + xcardDataTable + " AS XC " + 
                         "INNER JOIN seriesdiscount as SD " +
