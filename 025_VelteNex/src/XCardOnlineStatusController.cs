@@ -194,7 +194,7 @@ namespace VelteNex
 
             dbHelper.OpenConnection();
 
-            bodyTable = dbHelper.GetDataTable("SELECT * FROM DocumentsBodys");
+            bodyTable = dbHelper.GetDataTable("SELECT * FROM DocumentsBodys WHERE SaleZoneAreaObjectId = " + cardId.ToString());
 
             body = CollectionsUtil.DatatableToList(bodyTable);
             
