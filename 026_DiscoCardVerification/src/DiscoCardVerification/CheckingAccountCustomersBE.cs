@@ -37,9 +37,9 @@ namespace DiscoCardVerification
 
     public CheckingAccountCustomersBE()
     {
-      // The hash is taken once at construction for HasChanges to compare with later; GetHashCode
-      // is not overridden here, so it stays the same when properties change.
-      _initialHashCode = GetHashCode();
+      // The hash is taken once at construction for HasChanges to compare with later; it is built
+      // from the property values, so it changes when properties change.
+      _initialHashCode = ComputeHash();
       // Stamped with local time when created, not when saved.
       _syncStamp = DateTime.Now;
     }
@@ -187,10 +187,8 @@ namespace DiscoCardVerification
 
     public string RegisterHourHolder
     {
-      // Takes whatever follows the first space in the current culture's default date-time text; a
-      // format with no space throws IndexOutOfRange, and one with an AM/PM marker drops the
-      // marker.
-      get { return _registerDate.ToString().Split(' ')[1]; }
+      // Uses the current culture's long time format, including any AM/PM marker.
+      get { return _registerDate.ToLongTimeString(); }
     }
 
     public string ExpirationDateHolder
@@ -200,7 +198,7 @@ namespace DiscoCardVerification
 
     public string ExpirationHourHolder
     {
-      get { return _expirationDate.ToString().Split(' ')[1]; }
+      get { return _expirationDate.ToLongTimeString(); }
     }
 
     public string TotalHolder
@@ -226,13 +224,37 @@ namespace DiscoCardVerification
 
     /// <summary>
     /// True only if this object's hash differs from the one taken in the constructor; property
-    /// setters do not change it.
+    /// setters change it.
     /// </summary>
     public bool HasChanges()
     {
-      if (_initialHashCode != GetHashCode())
+      if (_initialHashCode != ComputeHash())
         return true;
       return false;
+    }
+
+    private int ComputeHash()
+    {
+      unchecked
+      {
+        int h = 17;
+        h = h * 31 + _id;
+        h = h * 31 + (_customerKeyId == null ? 0 : _customerKeyId.GetHashCode());
+        h = h * 31 + (_customerName == null ? 0 : _customerName.GetHashCode());
+        h = h * 31 + _registerDate.GetHashCode();
+        h = h * 31 + _expirationDate.GetHashCode();
+        h = h * 31 + _serieId;
+        h = h * 31 + _docNumber;
+        h = h * 31 + _internalNumber;
+        h = h * 31 + (_description == null ? 0 : _description.GetHashCode());
+        h = h * 31 + _total.GetHashCode();
+        h = h * 31 + (_type == null ? 0 : _type.GetHashCode());
+        h = h * 31 + _currencyId;
+        h = h * 31 + _documentTypeId;
+        h = h * 31 + _currencyRate.GetHashCode();
+        h = h * 31 + DiscountValue.GetHashCode();
+        return h;
+      }
     }
   }
 }
