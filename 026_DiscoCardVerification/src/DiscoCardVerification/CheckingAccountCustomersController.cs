@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace DiscoCardVerification
 {
@@ -23,8 +24,8 @@ namespace DiscoCardVerification
 
         /// <summary>
         /// Builds the insert as one literal statement. Text fields go through EscapeText, dates use
-        /// a fixed yyyy-MM-dd HH:mm:ss form, and numbers use their default ToString. Returns the
-        /// row count from ExecuteCommand.
+        /// a fixed yyyy-MM-dd HH:mm:ss form, whole numbers use their default ToString and the two
+        /// decimals the invariant culture. Returns the row count from ExecuteCommand.
         /// </summary>
         public int InsertMinimumConsumption(CheckingAccountCustomersBE cheackingAccountCustomerBE)
         {
@@ -53,11 +54,11 @@ namespace DiscoCardVerification
                              " + cheackingAccountCustomerBE.DocNumber.ToString() + @", 
                              " + cheackingAccountCustomerBE.InternalNumber.ToString() + @", 
                              '" + EscapeText(cheackingAccountCustomerBE.Description) + @"', 
-                             " + cheackingAccountCustomerBE.Total.ToString() + @", 
+                             " + cheackingAccountCustomerBE.Total.ToString(CultureInfo.InvariantCulture) + @", 
                              '" + EscapeText(cheackingAccountCustomerBE.Type) + @"', 
                              " + cheackingAccountCustomerBE.CurrencyId.ToString() + @", 
                              " + cheackingAccountCustomerBE.DocumentTypeId.ToString() + @", 
-                             " + cheackingAccountCustomerBE.CurrencyRate.ToString() + @", 
+                             " + cheackingAccountCustomerBE.CurrencyRate.ToString(CultureInfo.InvariantCulture) + @", 
                              '" + cheackingAccountCustomerBE.SyncStamp.ToString("yyyy-MM-dd HH:mm:ss") + @"');";
             // The connection is opened and closed around this single command, so each call stands
             // alone.
