@@ -48,7 +48,7 @@ namespace DiscoCardVerification
 
     public DocumentBodyBE()
     {
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeValuesHash();
     }
 
     public int Id
@@ -385,9 +385,29 @@ namespace DiscoCardVerification
     /// </summary>
     public bool HasChanges()
     {
-      if (_initialHashCode != GetHashCode())
+      if (_initialHashCode != ComputeValuesHash())
         return true;
       return false;
+    }
+
+    private int ComputeValuesHash()
+    {
+      unchecked
+      {
+        int hash = 17;
+        object[] values =
+        {
+          _id, _session, _shift, _saleZoneAreaObjectId, _serieId, _terminal, _numDocCX, _number,
+          _orderNumber, _sessionDate, _creationUserId, _creationDate, _closeUserId, _closedDate,
+          _sortNumber, _sortLevel, _entityKeyId, _itemKeyId, _itemGroupId, _itemDescription,
+          _itemType, _quantity, _retailPrice, _taxId, _taxValue, _discount, _discountValue,
+          _totalIncome, _totalTaxes, _totalDiscounts, _total, _paymentType, _deleted,
+          _deletedDate, _bar, _documentTypeId
+        };
+        foreach (object value in values)
+          hash = hash * 31 + (value == null ? 0 : value.GetHashCode());
+        return hash;
+      }
     }
   }
 }
