@@ -1225,7 +1225,7 @@ namespace DiscoCardVerification
 
         /// <summary>
         /// This tests the SQLite file in the URI entry and copies the configured card prefix and
-        /// suffix into the current preferences.
+        /// suffix into the prefix and suffix entries.
         /// </summary>
         void TestConnectionAndRetrievePrefixes()
         {
@@ -1249,8 +1249,8 @@ namespace DiscoCardVerification
                 else
                 {
                     // Success
-                    preferences.CardPrefix = result.Rows[0][0].ToString();
-                    preferences.CardSufix = result.Rows[0][1].ToString();
+                    this.txtPrefix.Text = result.Rows[0][0].ToString();
+                    this.txtSufix.Text = result.Rows[0][1].ToString();
                     // The success dialog is shown only after both prefix values were copied.
                     UIUtils.ShowMessageDialog(_parentWindow, Functions.Lang.Translate(14482));
                 }
@@ -1320,7 +1320,7 @@ namespace DiscoCardVerification
                 // An open failure falls to the catch below and shows the failure dialog.
                 db.OpenConnection();
                 // This uses the same query and result handling as the SQLite test. The first row's
-                // two columns become the card prefix and suffix in the controller's preferences.
+                // two columns become the card prefix and suffix in the prefix and suffix entries.
                 result = db.GetDataTable("SELECT CardPrefix, ItemPrefix FROM XConfig");
                 // A null result and an empty result both end in the failure dialog. The empty case
                 // reaches it through the exception from Rows[0].
@@ -1331,8 +1331,8 @@ namespace DiscoCardVerification
                 else
                 {
                     // Success
-                    preferences.CardPrefix = result.Rows[0][0].ToString();
-                    preferences.CardSufix = result.Rows[0][1].ToString();
+                    this.txtPrefix.Text = result.Rows[0][0].ToString();
+                    this.txtSufix.Text = result.Rows[0][1].ToString();
                     // The success dialog follows copying both values.
                     UIUtils.ShowMessageDialog(_parentWindow, Functions.Lang.Translate(14482));
                 }
