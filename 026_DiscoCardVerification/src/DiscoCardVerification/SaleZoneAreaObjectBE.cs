@@ -12,7 +12,7 @@ namespace DiscoCardVerification
 
     public SaleZoneAreaObjectBE()
     {
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeStateHash();
     }
     public int Id { get; set; }
     public int SaleZoneAreaId { get; set; }
@@ -31,9 +31,17 @@ namespace DiscoCardVerification
     /// </summary>
     public bool HasChanges()
     {
-      if (_initialHashCode != GetHashCode())
+      if (_initialHashCode != ComputeStateHash())
         return true;
       return false;
+    }
+
+    private int ComputeStateHash()
+    {
+      unchecked
+      {
+        return (Status.GetHashCode() * 397) ^ Total.GetHashCode();
+      }
     }
   }
 }
