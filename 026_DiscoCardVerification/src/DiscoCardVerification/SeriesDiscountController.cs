@@ -23,8 +23,7 @@ namespace DiscoCardVerification
 			try
 			{
                 database.OpenConnection();
-                // Only active series are loaded; any failure returns whatever rows were read
-                // before it.
+                // Only active series are loaded; any failure is passed on to the caller.
                 dataTable = database.GetDataTable("SELECT * FROM SeriesDiscount where Active=1");
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
@@ -57,6 +56,7 @@ namespace DiscoCardVerification
 			}
 			catch (Exception exception)
 			{
+                throw;
 			}
             return listSeriesDiscountBE;
         }
