@@ -924,7 +924,7 @@ namespace ZennoVex
                             documentBodyList = _controller.RetrieveClosedDocumentBodyListForCard(cardNumber);
                             // Only series without OpenTablesOnce remove the paid card after it is
                             // shown as closed.
-                            if (!serieDiscountBE.OpenTablesOnce)
+                            if (!(serieDiscountBE?.OpenTablesOnce ?? false))
                             {
                                 new XCardController(this._controller.Database).RemovePayedCard(cardNumber, -1);
                             }
@@ -1700,6 +1700,21 @@ namespace ZennoVex
                 videoPresented = true;
                 inactivityTimer.Interval = _controller.Preferences.TimeoutInactivityDelay * 1000;
                 inactivityTimer.Start();
+                if (VideoProcess != null)
+                {
+                    try
+                    {
+                        if (!VideoProcess.HasExited)
+                        {
+                            VideoProcess.Kill();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    VideoProcess.Dispose();
+                    VideoProcess = null;
+                }
                 _socket.Destroy();
             }
         }
