@@ -92,25 +92,39 @@ namespace XDElgin2Bridge
             StreamReader reader = new StreamReader(pipeServer);
             StreamWriter writer = new StreamWriter(pipeServer);
 
-            // Must come before any read; the reader and writer are only constructed above and do
-            // no I/O until then.
-            pipeServer.EndWaitForConnection(ar);
+            try
+            {
+                // Must come before any read; the reader and writer are only constructed above and do
+                // no I/O until then.
+                pipeServer.EndWaitForConnection(ar);
 
-            // One request per connection: a single line is read, so the client must send the JSON
-            // on one line ending with a newline.
-            String instructionData= reader.ReadLine();
-            Console.WriteLine(instructionData);
-            String result = SatInstructionsBroker.Execute(instructionData);
+                // One request per connection: a single line is read, so the client must send the JSON
+                // on one line ending with a newline.
+                String instructionData= reader.ReadLine();
+                Console.WriteLine(instructionData);
+                String result = SatInstructionsBroker.Execute(instructionData);
 
-            // String.Join with one argument returns it unchanged; an empty result still writes a
-            // bare newline.
-            writer.WriteLine(String.Join("", result));
-            writer.Flush();
-            pipeServer.Close();
+                // String.Join with one argument returns it unchanged; an empty result still writes a
+                // bare newline.
+                writer.WriteLine(String.Join("", result));
+                writer.Flush();
+            }
+            catch (IOException e)
+            {
+                Log.Write(e);
+            }
+            catch (ObjectDisposedException e)
+            {
+                Log.Write(e);
+            }
+            finally
+            {
+                pipeServer.Close();
+            }
             pipeServer = null;
 
-            // Re-arms the listener so the next client can connect; an exception earlier in this
-            // callback skips this and no further connections are accepted.
+            // Re-arms the listener so the next client can connect; an exception from the broker
+            // earlier in this callback skips this and no further connections are accepted.
             pipeServer = new NamedPipeServerStream("ELGIN2PIPE",
                 PipeDirection.InOut, 1, PipeMode, PipeOptions.Asynchronous);
             pipeServer.BeginWaitForConnection(WaitForConnectionCallBack, pipeServer);
