@@ -120,7 +120,7 @@ namespace XDElgin2Bridge
         {
             try
             {
-
+                currentComand = null;
                 // Null or empty input deserializes to null, so the next line throws and the catch
                 // returns an empty string.
                 currentComand = Newtonsoft.Json.JsonConvert.DeserializeObject<SatInstruction>(instruction);
@@ -133,9 +133,8 @@ namespace XDElgin2Bridge
             catch(Exception e)
             {
                 Log.Write(e);
-                // Holds the last successfully parsed command; if deserialization failed, this
-                // still refers to the previous request and its method is echoed back with the
-                // error.
+                // Holds the command parsed for this request; if deserialization failed, this
+                // is null and an empty string is returned.
                 if (currentComand != null)
                 {
                     // Example: Content ["abc"] for ConsultarSatStr gives the FormatException text
