@@ -1210,8 +1210,7 @@ namespace RalnoRa
             }
 
             // The first call is made with command "00", which must open the sequence. Its output
-            // is only logged here; the loop that follows makes the next call before any subfield
-            // is inspected.
+            // is logged here, and its subfields are handled in the first pass of the loop below.
             CTFClientDll.continuaTransacaoCTF(return_code, command, subfield_id, subfield_data, subfield_length, aux_field);
 
             if (return_code.ToString().Equals("99")) {
@@ -1227,9 +1226,14 @@ namespace RalnoRa
 
             // Each "99" means the command just returned must be acted on here and answered by
             // another call to continuaTransacaoCTF. The loop ends on any other code. The checks
-            // below always read what the call at the top of the same pass returned.
+            // below read the first call's response on the first pass, and afterwards what the call
+            // at the top of the same pass returned.
+            bool first_pass = true;
             while (return_code.ToString().Equals("99")) {
-                CTFClientDll.continuaTransacaoCTF(return_code, command, subfield_id, subfield_data, subfield_length, aux_field);
+                if (!first_pass) {
+                    CTFClientDll.continuaTransacaoCTF(return_code, command, subfield_id, subfield_data, subfield_length, aux_field);
+                }
+                first_pass = false;
                 Console.WriteLine("comando: " + command.ToString());
                 Console.WriteLine("num_sc: " + subfield_id.ToString(0, 4));
                 Console.WriteLine("p_sc: " + subfield_data.ToString());
@@ -1315,14 +1319,13 @@ namespace RalnoRa
                     transaction.PendingData.SubFieldData = new StringBuilder();
                     transaction.PendingData.SubFieldData.Append("9002");
 
+                    // Checking is set before the message event is raised, so a confirmation made
+                    // synchronously inside that handler is not overwritten.
+                    PrintingStatus = AuttarPrintingFlags.Checking;
+
                     ResponseArgs evt = new ResponseArgs();
                     evt.Transaction = transaction;
                     OnMessageRequestReceived(this, evt);
-
-                    // Checking is set after the message event returns. A confirmation made
-                    // synchronously inside that handler is therefore overwritten, and the wait
-                    // below needs a second ConfirmPrintSuccess or ConfirmPrintFailure.
-                    PrintingStatus = AuttarPrintingFlags.Checking;
                 }
 
                 while (PrintingStatus == AuttarPrintingFlags.Checking) {
@@ -1347,10 +1350,10 @@ namespace RalnoRa
                 }
             }
 
-            // Status becomes Successful whenever the loop ends without a break, whatever code
-            // ended it. Result carries that final code for the caller.
+            // When the loop ends without a break, Status becomes Successful if code "00" ended it,
+            // and Error otherwise. Result carries that final code for the caller.
             if (transaction.Status == TransactionStatus.Ongoing) {
-                transaction.Status = TransactionStatus.Successful;
+                transaction.Status = return_code.ToString().Equals("00") ? TransactionStatus.Successful : TransactionStatus.Error;
             }
             transaction.Result = return_code;
 
