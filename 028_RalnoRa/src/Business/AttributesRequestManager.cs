@@ -493,7 +493,7 @@ namespace RalnoRa.Business
                 // yields null.
                 ItemBE item = GlobalVars.GlobalListItemBE.FirstOrDefault(x => x.KeyId == body.ItemKeyId);
 
-                if(item.AttributeInfo.HasAttributes == true)
+                if(item != null && item.AttributeInfo.HasAttributes == true)
                 {
                     if (body.AttributesInfo == null || body.AttributesInfo.Attributes == null || body.AttributesInfo.Attributes.Count == 0)
                     {
