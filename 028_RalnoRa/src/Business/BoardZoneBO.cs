@@ -168,8 +168,8 @@ namespace RalnoRa.Business
             try
             {
                 // Replaces every stored zone: all rows are deleted first, then each entry is
-                // inserted. An exception is only logged, so a failure part way through leaves just
-                // the zones inserted before it.
+                // inserted. An exception is logged and rethrown; a failure part way through leaves
+                // just the zones inserted before it.
                 Db.CurrentDatabase.ExecuteCommand("Delete from BoardZones;");
                 foreach (var zone in boardZones)
                 {
@@ -179,6 +179,7 @@ namespace RalnoRa.Business
             catch (Exception ex)
             {
                 Log.Write(ex);
+                throw;
             }
         }
 
