@@ -277,9 +277,9 @@ namespace RalnoRa.Business
                     if (settingsAccount == "")
                     {
                         if(detail.Item.ItemType == (int)ItemTypes.Service)
-                            settingsAccount = GetAccountSetting(typeof(ContaPlusAccountsEnum), ContaPlusAccountsEnum.ServiceSaleAccount.ToString(), detail.ItemKeyId, settingsList);
+                            settingsAccount = GetAccountSetting(typeof(ContaPlusAccountsEnum), ContaPlusAccountsEnum.ServiceSaleAccount.ToString(), settingsList);
                         else if (detail.Item.ItemType == (int)ItemTypes.Freight)
-                            settingsAccount = GetAccountSetting(typeof(ContaPlusAccountsEnum), ContaPlusAccountsEnum.FreightSaleAccount.ToString(), detail.ItemKeyId, settingsList);
+                            settingsAccount = GetAccountSetting(typeof(ContaPlusAccountsEnum), ContaPlusAccountsEnum.FreightSaleAccount.ToString(), settingsList);
 
                         if (settingsAccount == "")
                         {
