@@ -661,7 +661,7 @@ namespace RalnoRa.Business
 	 union all  
 	select Id from docheadersmanual where EntityVat = '" + vat + @"'
    union all 
-    select Id from receiptsheaders where EntityKeyId = '" + vat + @"') as tab";
+    select Id from receiptsheaders where EntityVat = '" + vat + @"') as tab";
 
                 var dr = Db.CurrentDatabase.GetDataRow(query);
                 int quant = Convert.ToInt32(dr[0].ToString());
