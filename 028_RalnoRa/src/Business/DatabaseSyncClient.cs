@@ -37,7 +37,14 @@ namespace RalnoRa.Business
                         tsbe.Terminal = t.Id;
                         tsbe.Flag = delivMessage.PrepMessage;
 
-                        tsp.Save(tsbe, true);
+                        try
+                        {
+                            tsp.Save(tsbe, true);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            Log.Write(ex);
+                        }
                     }
                 };
                 work.RunWorkerAsync();
@@ -82,9 +89,16 @@ namespace RalnoRa.Business
             List<TerminalIdentification> terms = GlobalVars.GlobalListTerminals;
             TerminalSyncProvider tsp = new TerminalSyncProvider();
 
-            tsp.DeleteMyOldMessages();
+            try
+            {
+                tsp.DeleteMyOldMessages();
 
-            tsp.InsertAll(terms, delivMsg.PrepMessage);
+                tsp.InsertAll(terms, delivMsg.PrepMessage);
+            }
+            catch (System.Exception ex)
+            {
+                Log.Write(ex);
+            }
         };
     }
 }
