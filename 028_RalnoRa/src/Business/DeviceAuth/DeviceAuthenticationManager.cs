@@ -123,7 +123,18 @@ namespace RalnoRa.Business.DeviceAuth
                         if (json.StartsWith("SMARTRECON"))
                         {
                             json = json.Replace("SMARTRECON", "");
-                            RalnoRa.Entities.SmartReconnect smartReconnect = JsonConvert.DeserializeObject<RalnoRa.Entities.SmartReconnect>(json);
+                            RalnoRa.Entities.SmartReconnect smartReconnect = null;
+                            try
+                            {
+                                smartReconnect = JsonConvert.DeserializeObject<RalnoRa.Entities.SmartReconnect>(json);
+                            }
+                            catch (JsonException e)
+                            {
+                                Log.Write(e);
+                            }
+
+                            if (smartReconnect == null)
+                                continue;
 
                             NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.ReceivedSmartReconnectObject, SerializeWithoutSecrets(smartReconnect));
 
@@ -148,7 +159,18 @@ namespace RalnoRa.Business.DeviceAuth
                         }
                         else
                         {
-                            RalnoRa.Entities.DeviceAuth.DeviceAuthenticationRequest deviceAuthRequest = JsonConvert.DeserializeObject<RalnoRa.Entities.DeviceAuth.DeviceAuthenticationRequest>(json);
+                            RalnoRa.Entities.DeviceAuth.DeviceAuthenticationRequest deviceAuthRequest = null;
+                            try
+                            {
+                                deviceAuthRequest = JsonConvert.DeserializeObject<RalnoRa.Entities.DeviceAuth.DeviceAuthenticationRequest>(json);
+                            }
+                            catch (JsonException e)
+                            {
+                                Log.Write(e);
+                            }
+
+                            if (deviceAuthRequest == null)
+                                continue;
 
                             //Find a free credentials for this terminal
                             RalnoRa.Entities.TorveVoCredentials currentCredentials = MatchAuthorizationCode(deviceAuthRequest.AuthorizationCode);
