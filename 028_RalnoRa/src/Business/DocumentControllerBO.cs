@@ -450,7 +450,7 @@ namespace RalnoRa.Business
                         return;
 
                     // The cancellation is fully absorbed. Example: cancel -2 then add 3: the
-                    // cancel row is deleted, a clone with quantity 3 joins the grouped parent's
+                    // cancel row is deleted, a clone with quantity 2 joins the grouped parent's
                     // ChildList, and 1 is left to add normally.
                     if (Math.Abs(checkBodyTemp.Quantity) <= body.Quantity)
                     {
@@ -460,7 +460,7 @@ namespace RalnoRa.Business
                         DocumentBodyBE bodyTempNew = checkBodyTemp.Clone(); //cria um novo body para a nova cancela não ficar ligada ao body antigo (cancela) quando fica sem quantidade.
                         bodyTempNew.ChildList = new List<DocumentBodyBE>();
                         bodyTempNew.Id = 0; //Gera novo Id
-                        bodyTempNew.Quantity = body.Quantity;//verifica qual as rela quantidade a cancelar TR
+                        bodyTempNew.Quantity = Math.Abs(checkBodyTemp.Quantity);//verifica qual as rela quantidade a cancelar TR
 
                         DocumentBodyBE founBody = _groupedList.LastOrDefault(o => o.ItemKeyId == body.ItemKeyId); //procura o body associado a cancela TR
 
@@ -1690,9 +1690,9 @@ namespace RalnoRa.Business
                             }
                             else if (ItemQnatity + totalQuantity > Offer.MaxQuantity)
                             {
-                                // totalQuantity + qty - (totalQuantity + qty - MaxQuantity) comes
-                                // to MaxQuantity. Example: 3 already, 4 more, maximum 5 gives 5.
-                                FinalQuatity = (int)totalQuantity + ItemQnatity - ((int)totalQuantity + ItemQnatity - Offer.MaxQuantity);
+                                // Only what is left under MaxQuantity is offered. Example: 3
+                                // already, 4 more, maximum 5 gives 2.
+                                FinalQuatity = Offer.MaxQuantity - totalQuantity;
                             }
 
                         }
@@ -1749,7 +1749,7 @@ namespace RalnoRa.Business
                                 }
                                 if (FinalQuatity + totalManualQuantity > Offer.MaxQuantity)
                                 {
-                                    // As above, this comes to Offer.MaxQuantity.
+                                    // This comes to Offer.MaxQuantity.
                                     FinalQuatity = totalManualQuantity + ItemQnatity - (totalManualQuantity + ItemQnatity - Offer.MaxQuantity);
                                 }
                                 
@@ -2973,6 +2973,9 @@ namespace RalnoRa.Business
         // ECOTAXA
         public void ApplyEcotaxToBody(DocumentBodyBE body, ItemBE item)
         {
+            if (item == null)
+                return;
+
             var _itemComplementProvider = new ItemComplementProvider();
             // Each eco-tax complement of the item adds a type 15 line through AddDocumentBody.
             // That call applies eco-tax again for the eco-tax item, which only stops when that
@@ -3142,7 +3145,14 @@ namespace RalnoRa.Business
                     // An end not later than the start is moved to the next day, for windows past
                     // midnight. Example: 22:00–02:00 checked at 23:00 matches.
                     if (_dtStart.CompareTo(_dtEnd) >= 0)
+                    {
                         _dtEnd = _dtEnd.AddDays(1);
+                        if (happyHourDate.CompareTo(_dtStart) < 0)
+                        {
+                            _dtStart = _dtStart.AddDays(-1);
+                            _dtEnd = _dtEnd.AddDays(-1);
+                        }
+                    }
 
                     if (happyHourDate.CompareTo(_dtStart) >= 0 && happyHourDate.CompareTo(_dtEnd) <= 0
                     && IniFile.Terminal >= _happyhour.StartTerminal &&
