@@ -253,6 +253,7 @@ namespace RalnoRa.Business
                 }
 
                 Boolean success = SendEmail(emailConfigurationBE, DecorateMessage(emailConfigurationBE.EmailSubject, GlobalVars.GlobalDicUserVars), GetBodyMimePartFromString(DecorateMessage(emailConfigurationBE.EmailBody, GlobalVars.GlobalDicUserVars)), attachmentList);
+                DisposeAttachments(attachmentList);
                 return success;
             }
             catch (Exception e)
@@ -286,8 +287,7 @@ namespace RalnoRa.Business
                     }
                     documents += pdfAttachment[i];
                 }
-                SendFcontaEmail(email, documents, receiptmentEmail, email.EmailSubject, email.EmailBody);
-                return true;
+                return SendFcontaEmail(email, documents, receiptmentEmail, email.EmailSubject, email.EmailBody);
 
             }
             catch (Exception ex)
@@ -329,6 +329,7 @@ namespace RalnoRa.Business
                 }
 
                 Boolean success = SendEmail(emailConfigurationBE, new string[] { emailConfigurationBE.SenderEmail }, new string[] { receiptmentEmail }, subject, GetBodyMimePartFromString(DecorateMessage(body)), attachmentList);
+                DisposeAttachments(attachmentList);
                 return success;
             }
             catch (Exception ex)
@@ -431,8 +432,8 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
-        /// Opens the file stream here. The stream is not disposed in this class, so it stays open
-        /// after sending. A missing file throws to the caller.
+        /// Opens the file stream here. The PDF send methods of this class dispose it after
+        /// sending. A missing file throws to the caller.
         /// </summary>
         public static MimePart GetMimePartFromFileForAttach(string filename, string mediaType, string mediaSubtype)
         {
@@ -451,6 +452,15 @@ namespace RalnoRa.Business
             catch (Exception)
             {
                 throw;
+            }
+        }
+
+        private static void DisposeAttachments(MimePart[] attachmentList)
+        {
+            foreach (MimePart part in attachmentList)
+            {
+                if (part != null && part.Content != null && part.Content.Stream != null)
+                    part.Content.Stream.Dispose();
             }
         }
 
