@@ -317,7 +317,7 @@ namespace RalnoRa.Business.Exportation
 						}
 						else
 						{
-							XmlWriter.WriteElementString("AddressDetail", invoice.UnloadPlaceDescription.Length >= 100 ? invoice.UnloadPlaceDescription.Trim().Substring(0, 100) : invoice.UnloadPlaceDescription.Trim());
+							XmlWriter.WriteElementString("AddressDetail", invoice.UnloadPlaceDescription.Trim().Length >= 100 ? invoice.UnloadPlaceDescription.Trim().Substring(0, 100) : invoice.UnloadPlaceDescription.Trim());
 							XmlWriter.WriteElementString("City", "Desconhecido");
 							XmlWriter.WriteElementString("PostalCode", "Desconhecido");
 							XmlWriter.WriteElementString("Country", "PT");
@@ -391,7 +391,7 @@ namespace RalnoRa.Business.Exportation
 
 						else
 						{
-							XmlWriter.WriteElementString("AddressDetail", invoice.LoadPlaceDescription.Length >= 100 ? invoice.LoadPlaceDescription.Trim().Substring(0, 100) : invoice.LoadPlaceDescription.Trim());
+							XmlWriter.WriteElementString("AddressDetail", invoice.LoadPlaceDescription.Trim().Length >= 100 ? invoice.LoadPlaceDescription.Trim().Substring(0, 100) : invoice.LoadPlaceDescription.Trim());
 							XmlWriter.WriteElementString("City", "Desconhecido");
 							XmlWriter.WriteElementString("PostalCode", "Desconhecido");
 							XmlWriter.WriteElementString("Country", "PT");
@@ -764,7 +764,7 @@ namespace RalnoRa.Business.Exportation
 							{
 								// Payments sent to a checking account, or whose mechanism contains
 								// NA, are not written.
-								if (!tempPayment.SendToCheckingAccountHolder && !tempPayment.PaymentMechanism.Contains("NA"))
+								if (!tempPayment.SendToCheckingAccountHolder && !(tempPayment.PaymentMechanism ?? string.Empty).Contains("NA"))
 								{
 									XmlWriter.WriteStartElement("Payment");
 									
@@ -790,7 +790,7 @@ namespace RalnoRa.Business.Exportation
 									XmlWriter.WriteElementString("PaymentAmount", (tempPayment.Total / tempPayment.CurrencyRate).ToString("0.00").Replace(",", "."));
 
 									// Data do valor de acordo com o documento
-									if (invoice.DueDate.ToString("yyyy-MM-dd") == "0001-01-01")
+									if (invoice.DueDate.ToString("yyyy-MM-dd") != "0001-01-01")
 									{
 										XmlWriter.WriteElementString("PaymentDate", invoice.DueDate.ToString("yyyy-MM-dd"));
 									}
