@@ -268,10 +268,8 @@ namespace RalnoRa.Business.Exportation
 
                             if (!string.IsNullOrEmpty(stockMovement.UnloadPlaceDescription))
                             {
-                                // The length check uses the untrimmed text but the cut is made
-                                // after Trim. Text whose trimmed length is under 100 can make
-                                // Substring throw.
-                                XmlWriter.WriteElementString("AddressDetail", stockMovement.UnloadPlaceDescription.Length >= 100 ? stockMovement.UnloadPlaceDescription.Trim().Substring(0, 100) : stockMovement.UnloadPlaceDescription.Trim());
+                                // The trimmed text is cut to 100 characters.
+                                XmlWriter.WriteElementString("AddressDetail", stockMovement.UnloadPlaceDescription.Trim().Length >= 100 ? stockMovement.UnloadPlaceDescription.Trim().Substring(0, 100) : stockMovement.UnloadPlaceDescription.Trim());
                             }
                             else
                             {
@@ -345,7 +343,7 @@ namespace RalnoRa.Business.Exportation
 
                             if (!string.IsNullOrEmpty(stockMovement.LoadPlaceDescription))
                             {
-                                XmlWriter.WriteElementString("AddressDetail", stockMovement.LoadPlaceDescription.Length >= 100 ? stockMovement.LoadPlaceDescription.Trim().Substring(0, 100) : stockMovement.LoadPlaceDescription.Trim());
+                                XmlWriter.WriteElementString("AddressDetail", stockMovement.LoadPlaceDescription.Trim().Length >= 100 ? stockMovement.LoadPlaceDescription.Trim().Substring(0, 100) : stockMovement.LoadPlaceDescription.Trim());
                             }
                             else
                             {
