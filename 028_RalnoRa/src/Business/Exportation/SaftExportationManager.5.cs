@@ -143,11 +143,11 @@ namespace RalnoRa.Business.Exportation
 
                         try
                         {
-                            // Any non-negative mechanism satisfies Value >= change.Value, so this
-                            // picks the first mechanism that is not negative. If none remains,
-                            // payment.Key is null, the indexer throws and the catch swallows it,
-                            // leaving the negative amount dropped from the output.
-                            var payment = paymentMechanism.FirstOrDefault(x => x.Value >= change.Value);
+                            // This picks the first mechanism whose value covers the negative
+                            // amount. If none does, payment.Key is null, the indexer throws and
+                            // the catch swallows it, leaving the negative amount dropped from the
+                            // output.
+                            var payment = paymentMechanism.FirstOrDefault(x => x.Value >= -change.Value);
                             string paymentMechKey = payment.Key;
                             paymentMechanism[paymentMechKey] += change.Value;
                         }
@@ -155,16 +155,19 @@ namespace RalnoRa.Business.Exportation
                         { }
                     }
 
+                    decimal remainingDiscount = invoice.DiscountValue;
                     foreach (KeyValuePair<string, decimal> item in paymentMechanism)
                     {
                         XmlWriter.WriteStartElement("PaymentMethod");
                         XmlWriter.WriteElementString("PaymentMechanism", item.Key);
-                        // The receipt discount is subtracted from every mechanism, not shared
-                        // between them; when that would go below zero the undiscounted value is
-                        // written instead. Example: 10.00 with a 3.00 discount writes 7.00, while
-                        // 2.00 with the same discount writes 2.00.
-                        if (item.Value - invoice.DiscountValue >= 0)
-                            XmlWriter.WriteElementString("PaymentAmount", ((item.Value - invoice.DiscountValue).ToString("0.00").Replace(",", ".")));
+                        // The receipt discount is subtracted once, from the first mechanism that
+                        // covers it; other mechanisms are written undiscounted. Example: 2.00 then
+                        // 10.00 with a 3.00 discount write 2.00 and 7.00.
+                        if (item.Value - remainingDiscount >= 0)
+                        {
+                            XmlWriter.WriteElementString("PaymentAmount", ((item.Value - remainingDiscount).ToString("0.00").Replace(",", ".")));
+                            remainingDiscount = 0;
+                        }
                         else
                             XmlWriter.WriteElementString("PaymentAmount", (item.Value).ToString("0.00").Replace(",", "."));
                         XmlWriter.WriteElementString("PaymentDate", invoice.CreationDate.ToString("yyyy-MM-dd"));
