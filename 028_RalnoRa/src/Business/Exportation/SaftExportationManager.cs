@@ -59,15 +59,15 @@ namespace RalnoRa.Business.Exportation
                     if (!invoice.Deleted && invoice.InvoiceType != "NC")
                     {
                         // Net after the header discount percentage, in document currency. The
-                        // division by CurrencyRate binds only to the discount term, not to
-                        // TotalIncome, so the order of operations matters here. Cancelled
+                        // division by CurrencyRate applies to the whole net amount, as on the
+                        // lines, so the order of operations matters here. Cancelled
                         // documents count in neither total, but they are still counted in
                         // NumberOfEntries.
-                        totalCredit += invoice.TotalIncome - invoice.TotalIncome * (invoice.DiscountValue / 100) / invoice.CurrencyRate;
+                        totalCredit += (invoice.TotalIncome - invoice.TotalIncome * (invoice.DiscountValue / 100)) / invoice.CurrencyRate;
                     }
                     else if (!invoice.Deleted)
                     {
-                        totalDebit += invoice.TotalIncome - invoice.TotalIncome * (invoice.DiscountValue / 100) / invoice.CurrencyRate;
+                        totalDebit += (invoice.TotalIncome - invoice.TotalIncome * (invoice.DiscountValue / 100)) / invoice.CurrencyRate;
                     }
                 }
 
