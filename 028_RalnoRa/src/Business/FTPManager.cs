@@ -74,12 +74,13 @@ namespace RalnoRa.Business
         /// </summary>
         public Boolean MakeDir(String pathToCreate)
         {
-            // Builds each segment on the server root, not under Folder or under the segment before
-            // it, so "a/b" creates "a" and "b" side by side.
+            // Builds each segment from the server root, under the segment before it, so "a/b"
+            // creates "b" inside "a". Callers pass Folder itself as the path.
             FtpWebRequest reqFTP = null;
             Stream ftpStream = null;
 
             string[] subDirs = pathToCreate.Split('/');
+            string currentDir = this.Server;
 
             // An empty segment from a leading, trailing or doubled slash still sends a request,
             // and any failure, including a directory that already exists, returns false at once
@@ -88,7 +89,8 @@ namespace RalnoRa.Business
             {
                 try
                 {
-                    reqFTP = (FtpWebRequest)FtpWebRequest.Create(this.Server + "/" + subDir);
+                    currentDir = currentDir + "/" + subDir;
+                    reqFTP = (FtpWebRequest)FtpWebRequest.Create(currentDir);
                     reqFTP.Method = WebRequestMethods.Ftp.MakeDirectory;
                     reqFTP.UseBinary = true;
                     reqFTP.Credentials = new NetworkCredential(Username, Password);
@@ -153,7 +155,8 @@ namespace RalnoRa.Business
                 // A separate SIZE request runs first because the download stream gives no length;
                 // a file of 2 GB or more overflows the int cast, and a size of zero makes the
                 // percentage infinite.
-                dataLength = (int)fwr.GetResponse().ContentLength;
+                using (WebResponse sizeResponse = fwr.GetResponse())
+                    dataLength = (int)sizeResponse.ContentLength;
 
                 FtpWebRequest ftpRequest = (System.Net.FtpWebRequest)WebRequest.Create(fullServerPath + "/" + filename);
                 ftpRequest.Method = WebRequestMethods.Ftp.DownloadFile;
