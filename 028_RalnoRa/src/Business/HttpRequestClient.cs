@@ -36,10 +36,10 @@ namespace RalnoRa.Business
 
                 if (headerCollection != null)
                 {
-                    // Replaces the whole header collection, so it is set before ContentType is
-                    // changed only in Delete; in Post the already set ContentType is overwritten
-                    // by the supplied collection.
+                    // Replaces the whole header collection, which drops the ContentType set
+                    // above, so ContentType is set again after the supplied collection.
                     req.Headers = headerCollection;                    
+                    req.ContentType = contentType;
                 }
 
                 
@@ -65,6 +65,12 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
+                WebException webException = ex as WebException;
+                if (webException != null && webException.Response != null)
+                {
+                    webException.Response.Close();
+                }
+
                 requestResult.ResponseCode = 900;
                 // Holds an empty string unless the error happened after the body was read.
                 requestResult.Response = responseContent;
@@ -89,6 +95,7 @@ namespace RalnoRa.Business
                 if (headerCollection != null)
                 {
                     req.Headers = headerCollection;
+                    req.ContentType = contentType;
                 }
                                 
                 using (var streamWriter = new StreamWriter(req.GetRequestStream()))
@@ -113,6 +120,12 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
+                WebException webException = ex as WebException;
+                if (webException != null && webException.Response != null)
+                {
+                    webException.Response.Close();
+                }
+
                 requestResult.ResponseCode = 900;
                 requestResult.Response = responseContent;
                 requestResult.ErrorDescription = ex.Message;
@@ -140,6 +153,7 @@ namespace RalnoRa.Business
                 if (headerCollection != null)
                 {
                     req.Headers = headerCollection;
+                    req.ContentType = contentType;
                 }
 
                 // Get Response
@@ -166,6 +180,12 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
+                WebException webException = ex as WebException;
+                if (webException != null && webException.Response != null)
+                {
+                    webException.Response.Close();
+                }
+
                 requestResult.ResponseCode = 900;
                 requestResult.Response = responseContent;
                 requestResult.ErrorDescription = ex.Message;
@@ -196,6 +216,7 @@ namespace RalnoRa.Business
                 HttpWebResponse webResponse = (HttpWebResponse)req.GetResponse();
                 
                 requestResult.ResponseCode = (int)webResponse.StatusCode;
+                webResponse.Close();
                 requestResult.Response = "";
                 requestResult.ErrorDescription = "";
 
@@ -203,6 +224,12 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
+                WebException webException = ex as WebException;
+                if (webException != null && webException.Response != null)
+                {
+                    webException.Response.Close();
+                }
+
                 requestResult.ResponseCode = 900;
                 requestResult.Response = "";
                 requestResult.ErrorDescription = ex.Message;
