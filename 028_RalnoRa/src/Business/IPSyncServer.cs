@@ -376,6 +376,12 @@ namespace RalnoRa.Business
                                         parsed = this.ParsedAsMobile(stream, tempDataStore);
                                     }
 
+                                    if (parsed)
+                                    {
+                                        data = "";
+                                        tempDataStore = "";
+                                    }
+
 
                                     if (!parsed)
                                     {
