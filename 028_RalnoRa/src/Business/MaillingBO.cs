@@ -657,6 +657,8 @@ namespace RalnoRa.Business
 												MailAddressList addressesCC = null,
 												MailAddressList addressesBCC = null)
 		{
+			SmtpClient SmtpServer = null;
+			System.Net.Mail.MailMessage mail = null;
 			try
 			{
 				// This uses the provider's current MessageParameters, so the values left by the
@@ -664,14 +666,14 @@ namespace RalnoRa.Business
 				string emailSubject = _emailConfigurationProvider.DecorateMessage(emailConfiguration.EmailSubject);
 				string emailBody = _emailConfigurationProvider.DecorateMessage(emailConfiguration.EmailBody);
 
-				SmtpClient SmtpServer = new SmtpClient(emailConfiguration.SmtpServer, emailConfiguration.SmtpPort);
+				SmtpServer = new SmtpClient(emailConfiguration.SmtpServer, emailConfiguration.SmtpPort);
 				SmtpServer.Credentials = new NetworkCredential(emailConfiguration.SenderEmail, emailConfiguration.SmtpPassword);
 				SmtpServer.Port = emailConfiguration.SmtpPort;
 				SmtpServer.Host = emailConfiguration.SmtpServer;
 				SmtpServer.EnableSsl = emailConfiguration.UseSSL;
 				SmtpServer.Timeout = 60000;
 
-				System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage();
+				mail = new System.Net.Mail.MailMessage();
 
 				String senderEmailAddress = emailConfiguration.SenderEmail;
 				// When no sender address is configured, the SMTP user name is used as the From
@@ -736,6 +738,13 @@ namespace RalnoRa.Business
 				Log.Write(ex);
 				// The exception is logged here and rethrown. Callers also log it and return false.
 				throw ex;
+			}
+			finally
+			{
+				if (mail != null)
+					mail.Dispose();
+				if (SmtpServer != null)
+					SmtpServer.Dispose();
 			}
 		}
 
