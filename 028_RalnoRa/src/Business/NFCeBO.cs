@@ -385,7 +385,7 @@ namespace RalnoRa.Business
                 var sales = repo.Get<SalesDocument>(Guid.Parse(nfce.DocumentGuid));
                 if (sales != null)
                 {
-                    documents.Add(sales);
+                    documents.Insert(0, sales);
                 }
                 else
                 {
