@@ -34,7 +34,10 @@ namespace RalnoRa.Business
                 {
                     if (s != null)
                     {
-                        return new Bitmap(s);
+                        using (Bitmap decoded = new Bitmap(s))
+                        {
+                            return new Bitmap(decoded);
+                        }
                     }
                     else
                     {
