@@ -24,6 +24,7 @@ namespace RalnoRa.Business
         public void CheckConfigList()
         {
             OrderedConfigs = new List<PointsConfig>();
+            Evaluators.Clear();
             foreach (var item in GlobalVars.GlobalPointSystemSettings.ConfigList)
             {
                 if (item.Active && item.StartDate <= DateTime.Now && item.EndDate >= DateTime.Now)
