@@ -181,7 +181,7 @@ namespace RalnoRa.Business
             if (CheckIfPrinterIdExists(printer.Id))
             {
                 printInsert = "Update XConfigPrinters Set ConfigId = <<CONFIGID>>, Driver = '<<DRIVER>>', Port = '<<PORT>>', UsePrinter = 1, Terminal = <<TERMINAL>>, ReportConfiguration = '<<REPORT>>',InvertPrinting = 0, DriverId = <<DRIVERID>>, NumberCopies = <<NUMBERCOPIES>> Where Id = <<PRINTERID>>;";
-                printDocumentInsert = "Update XConfigDocumentsPrinters Set FunctionName = '<<FUNCTIONNAME>>', PrinterID = <<PRINTERID>>, TerminalId = <<TERMINALID>>, Report = '<<REPORT>>' Where PrinterID = <<PRINTERID>> and ifnull(FunctionParameter,'') = '';";
+                printDocumentInsert = "Update XConfigDocumentsPrinters Set FunctionName = '<<FUNCTIONNAME>>', PrinterID = <<PRINTERID>>, TerminalId = <<TERMINALID>>, Report = '<<REPORT>>' Where PrinterID = <<PRINTERID>> and FunctionName = '<<FUNCTIONNAME>>' and ifnull(FunctionParameter,'') = '';";
             }
             else
             {
@@ -286,7 +286,7 @@ namespace RalnoRa.Business
                     // (CAIXAFECHO) gets the cashier-closure report instead of the
                     // cashier-operation one, and index 0 (FDIA) takes this printer's own map. The
                     // change stays on the singleton for later calls.
-                    listOthersReports[1] = Constant.DOKDayClose;
+                    listOthersReports[1] = Constant.DOKDayCloseConsult;
                     listOthersReports[2] = Constant.DOKTablesInfo;
                     listOthersReports[3] = Constant.DOKCashierOperation;
                     listOthersReports[4] = Constant.DOKCashierClosure;
