@@ -70,6 +70,9 @@ namespace RalnoRa.Business
 			// built-in driver list.
 			if (printerType == 1)
 			{
+				if (_osPrinter == null)
+					_osPrinter = new OSPrinter(null, string.Empty);
+				
 				string[] printers = _osPrinter.GetInstalledPrinters();
 				
 				PrinterDriverBE[] drivers = new PrinterDriverBE[printers.Length];
