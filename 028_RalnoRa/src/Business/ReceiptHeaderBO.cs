@@ -101,7 +101,7 @@ namespace RalnoRa.Business
 					receiptHeaderBE.DocumentTypeShortDescriptionHolder = dt.Rows[i]["DocumentTypeKeyId"].ToString();
 					receiptHeaderBE.SerieId = Convert.ToInt32(dt.Rows[i]["SerieId"].ToString());
 					receiptHeaderBE.Number =  Convert.ToInt32(dt.Rows[i]["Number"].ToString());
-					receiptHeaderBE.OsDate = Convert.ToDateTime(dt.Rows[i]["CreationDate"].ToString());
+					receiptHeaderBE.OsDate = Convert.ToDateTime(dt.Rows[i]["OsDate"].ToString());
 					receiptHeaderBE.CreationDate = Convert.ToDateTime(dt.Rows[i]["CreationDate"].ToString());
 					receiptHeaderBE.EntityKeyId = Convert.ToString(dt.Rows[i]["EntityKeyId"].ToString());
 					receiptHeaderBE.EntityDescription = dt.Rows[i]["EntityDescription"].ToString();
@@ -132,6 +132,9 @@ namespace RalnoRa.Business
 		public void MarkAsDeleted(ReceiptHeaderBE receipt)
 		{
 			string statusReason = receipt.StatusReason == null ? null : receipt.StatusReason.Replace("'", "''");
+			// MySQL reads a backslash inside a string literal as an escape, so it is doubled there.
+			if (statusReason != null && IniFile.DbType == (int)Constant.DbType.MySql)
+				statusReason = statusReason.Replace("\\", "\\\\");
 			Db.CurrentDatabase.ExecuteCommand("update ReceiptsHeaders set Deleted=1, StatusReason = '" + statusReason + "' where Id = " + receipt.Id + ";");
 		}
 		
