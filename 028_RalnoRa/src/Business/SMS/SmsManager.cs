@@ -98,6 +98,8 @@ namespace RalnoRa.Business.SMS
                          new AsyncCallback(ResponseCallBack), state);
 
                     state.Done.WaitOne();
+                    if (state.Error != null)
+                        throw state.Error;
                     rspData = JsonConvert.DeserializeObject<SmsGetApiResponse>(state.RequestData.ToString());
 
                     if (state.Response != null) 
@@ -150,6 +152,8 @@ namespace RalnoRa.Business.SMS
                                  new AsyncCallback(ResponseCallBack), state);
 
                             state.Done.WaitOne();
+                            if (state.Error != null)
+                                throw state.Error;
                             rspData = JsonConvert.DeserializeObject<SmsCreditsResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -210,6 +214,8 @@ namespace RalnoRa.Business.SMS
                                  new AsyncCallback(ResponseCallBack), state);
 
                             state.Done.WaitOne();
+                            if (state.Error != null)
+                                throw state.Error;
                             rspData = JsonConvert.DeserializeObject<SmsGetMBRefsResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -292,6 +298,8 @@ namespace RalnoRa.Business.SMS
                                  new AsyncCallback(ResponseCallBack), state);
 
                             state.Done.WaitOne();
+                            if (state.Error != null)
+                                throw state.Error;
                             rspData = JsonConvert.DeserializeObject<SmsSendResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -349,6 +357,8 @@ namespace RalnoRa.Business.SMS
                             new AsyncCallback(ResponseCallBack), state);
 
                     state.Done.WaitOne();
+                    if (state.Error != null)
+                        throw state.Error;
                     rspData = JsonConvert.DeserializeObject<SmsMBPaymentsResponse>(state.RequestData.ToString());
 
                     if (state.Response != null)
@@ -397,6 +407,8 @@ namespace RalnoRa.Business.SMS
                                     new AsyncCallback(ResponseCallBack), state);
 
                             state.Done.WaitOne();
+                            if (state.Error != null)
+                                throw state.Error;
                             rspData = JsonConvert.DeserializeObject<SmsChangePasswordResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -440,7 +452,7 @@ namespace RalnoRa.Business.SMS
                 if (RalnoRa.Utils.NetworkUtils.CheckForInternetConnection())
                 {
                     string strData = string.Format("account={0}&licensekey={1}&username={2}&name={3}&nif={4}&address={5}&password={6}"
-                        , _account, _apiKey, userName, RalnoRa.Utils.SolroMex.ClientComercialName, RalnoRa.Utils.SolroMex.ClientVat, RalnoRa.Utils.SolroMex.ClientAddress, Uri.EscapeDataString(password ?? string.Empty));
+                        , _account, _apiKey, Uri.EscapeDataString(userName ?? string.Empty), Uri.EscapeDataString(RalnoRa.Utils.SolroMex.ClientComercialName ?? string.Empty), RalnoRa.Utils.SolroMex.ClientVat, Uri.EscapeDataString(RalnoRa.Utils.SolroMex.ClientAddress ?? string.Empty), Uri.EscapeDataString(password ?? string.Empty));
 
                     HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(_createAccountUrl);
                     httpRequest.Method = "POST";
@@ -462,6 +474,8 @@ namespace RalnoRa.Business.SMS
                                 new AsyncCallback(ResponseCallBack), state);
 
                         state.Done.WaitOne();
+                        if (state.Error != null)
+                            throw state.Error;
                         rspData = JsonConvert.DeserializeObject<SmsCreateAccountResponse>(state.RequestData.ToString());
 
                         if (state.Response != null) 
@@ -517,6 +531,8 @@ namespace RalnoRa.Business.SMS
                                     new AsyncCallback(ResponseCallBack), state);
 
                             state.Done.WaitOne();
+                            if (state.Error != null)
+                                throw state.Error;
                             rspData = JsonConvert.DeserializeObject<SmsTransferCreditsResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -570,6 +586,9 @@ namespace RalnoRa.Business.SMS
             catch (Exception ex)
             {
                 RalnoRa.Utils.Log.Write(ex);
+                RequestState state = (RequestState)asynchronousResult.AsyncState;
+                state.Error = ex;
+                state.Done.Set();
             }
         }
 
@@ -594,6 +613,9 @@ namespace RalnoRa.Business.SMS
             catch (Exception ex)
             {
                 RalnoRa.Utils.Log.Write(ex);
+                RequestState state = (RequestState)asyncResult.AsyncState;
+                state.Error = ex;
+                state.Done.Set();
             }
         }
 
@@ -610,6 +632,7 @@ namespace RalnoRa.Business.SMS
         public Stream ResponseStream;
         public StringBuilder RequestData;
         public ManualResetEvent Done = new ManualResetEvent(false);
+        public Exception Error;
 
         public RequestState()
         {
