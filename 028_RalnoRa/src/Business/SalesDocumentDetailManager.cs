@@ -230,7 +230,7 @@ namespace RalnoRa.Business
                 if (string.IsNullOrEmpty(_detail.ItemKeyId))
                 {
                     oldPrice = _detail.UnitPrice;
-                    _detail.ItemKeyId = _detail.Item.KeyId;
+                    _detail.ItemKeyId = item.KeyId;
                 }
                 _detail.Item = originalItemReference;
                 _detail.AttributesInfo = null; //limpar os atributos do detalhe apenas depois de colocar o código do artigo 
@@ -324,7 +324,9 @@ namespace RalnoRa.Business
                     //Para artigos de peso aparece automaticamente a quantidade igual ao peso aferido na balança
                     if (_detail.Item.QuantityFromBalance == true && _documentManager.IsSale && (flags.CheckFlag(ItemDetailAdditionFlags.fromScale) == false))
                     {
-                        _detail.Quantity = GetScaleWeight(_detail.Item);
+                        decimal scaleWeight = GetScaleWeight(_detail.Item);
+                        if (scaleWeight >= 0)
+                            _detail.Quantity = scaleWeight;
                     }
 
                     // Calcula se tiver campanhas promocionais ativas;
@@ -748,6 +750,8 @@ namespace RalnoRa.Business
             {
                 // Define o produto no detalhe caso exista
                 ItemDetailAdditionFlags flags = ItemDetailAdditionFlags.validate | ItemDetailAdditionFlags.updateStock | ItemDetailAdditionFlags.resetChildDetails;
+                if (fromScale)
+                    flags |= ItemDetailAdditionFlags.fromScale;
                 return SetItem(item, null, flags).Success;
             }
             return false;
@@ -1243,11 +1247,11 @@ namespace RalnoRa.Business
             if (elements == null || elements.Count == 0)
                 return false;
 
-            bool validAttributes = false;
+            bool validAttributes = true;
             List<ItemAttribute> attributes = _detail.Item.AttributeInfo.Attributes;
             foreach (ItemAttributeElement element in elements)
             {
-                validAttributes |= elements.FirstOrDefault<ItemAttributeElement>(x => x.ItemAttributeId == element.ItemAttributeId && x.ItemAttributeValueId == element.ItemAttributeValueId) != null;
+                validAttributes &= attributes.Any(a => a.Id == element.ItemAttributeId && a.Values.Any(v => v.Id == element.ItemAttributeValueId));
             }
 
             return validAttributes && SetItemAttributes(elements);
@@ -1779,6 +1783,7 @@ namespace RalnoRa.Business
         public bool SetTaxPointDate(DateTime taxPointDate, bool recalculateQuantity)
         {
             DateTime tmpTaxDate = _detail.TaxPointDate;
+            DateTime previousTaxDate = _detail.TaxPointDate;
 
             if (SetProperty<DateTime>(ref tmpTaxDate, taxPointDate))
             {
@@ -1787,7 +1792,7 @@ namespace RalnoRa.Business
                 if (recalculateQuantity)
                 {
                     //Se alterei a data para uma anterior tenho que ver se não vendi mais do que o que tinha se a data for anterior à data do último fecho
-                    ItemStock itemStock = stockProvider.Get(_detail.ItemKeyId, _detail.OriginWarehouse, tmpTaxDate.MinDate(taxPointDate), tmpTaxDate.MaxDate(taxPointDate));
+                    ItemStock itemStock = stockProvider.Get(_detail.ItemKeyId, _detail.OriginWarehouse, previousTaxDate.MinDate(taxPointDate), previousTaxDate.MaxDate(taxPointDate));
                     _detail.Quantity += itemStock.AvailableQuantity;
                 }
 
@@ -3954,7 +3959,7 @@ namespace RalnoRa.Business
                             }
                             else
                             {
-                                _detail.StockFlow = StockFlow.none;
+                                newComponent.StockFlow = StockFlow.none;
                             }
 
                             if (tmpHeaderDetail.Components == null)
