@@ -269,6 +269,9 @@ namespace RalnoRa.Business
 
             if (SolroMex.ClientCountryCode == (int)CountryCode.Portugal)
             {
+                if (_document.Entity == null)
+                    _document.Entity = new Entity();
+
                 // The series certification number must equal the software's certificate number.
                 // This applies only when validateProgram is set.
                 if (_document.SeriesEntity.CertificationNumber != Convert.ToInt32(Constant.SoftwareCertificateNumber))
