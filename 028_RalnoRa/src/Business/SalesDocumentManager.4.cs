@@ -113,6 +113,7 @@ namespace RalnoRa.Business
                             _document.DocumentReferences.RemoveAll(x => x.DestinationBodyGuid == eventArgs.CurrentDetail.Guid);
 
                             details.Add(newDetail);
+                            existentItems[itemUniqueKey] = newDetail;
                         }
                         else if (option == OptionRepeatItemStock.AddQuantityToNewItem)
                         {
@@ -137,6 +138,7 @@ namespace RalnoRa.Business
                                 _detailManager.UpdateDetailStock(newDetail);
 
                             details.Add(newDetail);
+                            existentItems[itemUniqueKey] = newDetail;
                         }
                         else if (option == OptionRepeatItemStock.AddQuantityToOldItem)
                         {
@@ -272,6 +274,7 @@ namespace RalnoRa.Business
                             if (d.StockFlow != StockFlow.none)
                                 _detailManager.UpdateDetailStock(d);
                             details.Add(d);
+                            existentItems[d.GetUniqueKey(false)] = d;
                         }
                         else if (option == OptionRepeatItemStock.AddQuantityToNewItem)
                         {
@@ -293,6 +296,7 @@ namespace RalnoRa.Business
                             if (d.StockFlow != StockFlow.none)
                                 _detailManager.UpdateDetailStock(d);
                             details.Add(d);
+                            existentItems[d.GetUniqueKey(false)] = d;
                         }
                         else if (option == OptionRepeatItemStock.AddQuantityToOldItem)
                         {
@@ -340,6 +344,8 @@ namespace RalnoRa.Business
                         for (int i = 0; i < details.Count; i++)
                         {
                             detToAssociateTo = details[i];
+                            if (!DetailsToAppend.Contains(detToAssociateTo))
+                                continue;
                             detToAssociateTo.ChildDetails.Clear();
                             _detailManager.HandleAssociatedItems(detToAssociateTo, true, false);
 
@@ -362,7 +368,7 @@ namespace RalnoRa.Business
                 else
                     this.Calculate();
             }
-            catch { }
+            catch (Exception ex) { errorMessages.Add(ex.Message); }
             finally { waitDialog.Cancel(); waitDialog.Dispose(); }
 
             this.RaisePropertyChanged("CanChangeTaxCalculationType");
