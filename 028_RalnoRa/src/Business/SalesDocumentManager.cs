@@ -86,7 +86,7 @@ namespace RalnoRa.Business
                     foreach (var taxValue in detail.TaxValues)
                         detailTaxValues.Add(taxValue.Clone());
                 }
-                else
+                else if (detail.TaxValue != null)
                     detailTaxValues.Add(detail.TaxValue.Clone());
 
                 // Calculos do Resumo de Impostos
@@ -210,9 +210,9 @@ namespace RalnoRa.Business
                         var toSumTotalAmount = taxValues[0].TaxTotalAmount;
                         var toSumValueWithoutTaxes = taxValues[0].TaxIncidenceAmount;
                         // Shifts the whole gap onto the first rate. Its incidence is then derived
-                        // from the main Tax only, not Tax + SecondaryTax.
+                        // from Tax + SecondaryTax.
                         taxValues[0].TaxTotalAmount -= totalResult - newTotalAmount;
-                        taxValues[0].TaxIncidenceAmount = Math.Round(taxValues[0].TaxTotalAmount / (1 + (taxValues[0].Tax / 100)),
+                        taxValues[0].TaxIncidenceAmount = Math.Round(taxValues[0].TaxTotalAmount / (1 + ((taxValues[0].Tax + taxValues[0].SecondaryTax) / 100)),
                                         _document.Currency.DecimalPlaces, MidpointRounding.AwayFromZero);
                         taxValues[0].TaxAmount = taxValues[0].TaxTotalAmount - taxValues[0].TaxIncidenceAmount;
                         // Resets the first rate's residues to the amount its totals moved, so the
