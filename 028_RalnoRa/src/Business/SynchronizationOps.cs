@@ -243,6 +243,10 @@ namespace RalnoRa.Business
                         Utils.Log.Write(e);
                     }
                 }
+                catch (System.IO.IOException e)
+                {
+                    Utils.Log.Write(e);
+                }
             }));
             t.Start();
             threadList.Add(t);
