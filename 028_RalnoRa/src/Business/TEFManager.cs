@@ -63,8 +63,10 @@ namespace RalnoRa.Business
                 return;
             }
 
-            // These subscriptions are added on every call that gets past init, and nothing here
-            // removes them.
+            // These subscriptions are renewed on every call that gets past init, so each handler
+            // is attached once.
+            this.ctf.MessageRequestReceived -= Ctf_MessageRequestReceived;
+            this.ctf.PrintingRequestReceived -= Ctf_PrintingRequestReceived;
             this.ctf.MessageRequestReceived += Ctf_MessageRequestReceived;
             this.ctf.PrintingRequestReceived += Ctf_PrintingRequestReceived;
 
@@ -80,14 +82,15 @@ namespace RalnoRa.Business
                 if (response.PendingData == null)
                 {
                     response.PendingData = new AuttarCTF.PendingTransactionData();
+                    response.PendingData.SubFieldData = new StringBuilder();
                 }
 
                 StringBuilder errorText = new StringBuilder();
 
                 errorText.AppendLine("Ocorreu um erro a iniciar a transação:");
 
-                // SubFieldData is read here without a null check, so a PendingData created just
-                // above would throw at this point.
+                // SubFieldData is read here without a null check; a PendingData created just
+                // above starts with an empty one.
                 errorText.AppendLine(response.PendingData.SubFieldData.ToString() + " " + AuttarCTF.GetMessageForErrorCode(response.PendingData.SubFieldData.ToString()));
 
                 errorText.AppendLine("Retorno " + response.Result.ToString() + ": " + AuttarCTF.GetMessageForReturnCode(response.Result.ToString()));
@@ -114,6 +117,7 @@ namespace RalnoRa.Business
                     if (transactionTemp.PendingData == null)
                     {
                         transactionTemp.PendingData = new AuttarCTF.PendingTransactionData();
+                        transactionTemp.PendingData.SubFieldData = new StringBuilder();
                     }
 
                     StringBuilder errorText = new StringBuilder();
@@ -147,13 +151,14 @@ namespace RalnoRa.Business
                     if (transactionEnded.PendingData == null)
                     {
                         transactionEnded.PendingData = new AuttarCTF.PendingTransactionData();
+                        transactionEnded.PendingData.SubFieldData = new StringBuilder();
                     }
 
                     StringBuilder errorText = new StringBuilder();
 
                     errorText.AppendLine("Ocorreu um erro a finalizar a transação:");
 
-                    errorText.AppendLine(transactionTemp.PendingData.SubFieldData.ToString() + " - " + AuttarCTF.GetMessageForErrorCode(transactionTemp.PendingData.SubFieldData.ToString()));
+                    errorText.AppendLine(transactionEnded.PendingData.SubFieldData.ToString() + " - " + AuttarCTF.GetMessageForErrorCode(transactionEnded.PendingData.SubFieldData.ToString()));
 
                     transactionEnded.PendingData.SubFieldData = errorText;
 
