@@ -142,6 +142,10 @@ namespace RalnoRa.Business
         /// </summary>
         public void Remove(Guid uid)
         {
+            if (_temporaryOrdersList == null)
+            {
+                LoadAll();
+            }
             foreach (TmpBodyBE o in _temporaryOrdersList)
             {
                 if (o.Uid == uid)
