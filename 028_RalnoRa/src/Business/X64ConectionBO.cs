@@ -12,7 +12,7 @@ namespace RalnoRa.Business
 		}
 		
 		public X64ConectionBO(X64ConectionBE x64Conection) {
-			_x64Conection = new X64ConectionBE();
+			_x64Conection = x64Conection;
 		}
 		
 		/// <summary>
