@@ -288,7 +288,8 @@ namespace RalnoRa.Business
 
 			string sqlUpdateLock = "update XConfigDocumentsCounters set ExclusiveTerminal = " + IniFile.Terminal +
 					" where DocumentId = " + documentTypeId.ToString() +
-					" and SerieId = " + serieId.ToString() + ";";
+					" and SerieId = " + serieId.ToString() +
+					" and (ifnull(ExclusiveTerminal,0) = 0 or ExclusiveTerminal = " + IniFile.Terminal + ");";
 
 			// This polls every 300 ms until the counter is free. It has no timeout, so it waits
 			// for as long as another terminal holds the lock.
@@ -307,7 +308,8 @@ namespace RalnoRa.Business
 					else
 					{
 						Db.CurrentDatabase.ExecuteCommand( sqlUpdateLock );
-						notFindLock = true;
+						r = Db.CurrentDatabase.GetDataRow( sqlLock );
+						notFindLock = r == null || Convert.ToInt32( r[ 0 ].ToString() ) == IniFile.Terminal;
 					}
 				}
 				else
