@@ -34,7 +34,7 @@ namespace RalnoRa
         parameters[1] = _currentDb.CreateParameter("@p_terminal", terminal);
         // When no rows match, the NULL result makes the cast throw; it is logged and 0 is
         // returned, as it also is for any other database error.
-        retVal = (double)_currentDb.ExecuteScalarCommand(sql,parameters);
+        retVal = Convert.ToDouble(_currentDb.ExecuteScalarCommand(sql,parameters));
       }
       catch (Exception ex)
       {
