@@ -306,7 +306,7 @@ namespace RalnoRa.Data
         public bool HasDocumentsAssociated(int creationAccountId)
         {
             // Counts only BusinessAccountLedger rows that reference the heading. Any error,
-            // including a bad connection, returns false, which reads the same as "not in use".
+            // including a bad connection, is logged and rethrown.
             try
             {
                 var dbParameters = new DbParameter[1];
@@ -330,7 +330,8 @@ namespace RalnoRa.Data
             }
             catch(Exception ex) 
             {
-                return false; 
+                Log.Write(ex);
+                throw ex;
             }
         }
 
