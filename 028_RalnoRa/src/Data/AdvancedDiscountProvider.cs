@@ -65,8 +65,7 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// Returns null when no row matches, because GetFromDataRow maps a null row to null. This
-        /// select omits Id, so the returned discount keeps an empty Guid rather than the requested
-        /// id.
+        /// select includes Id, so the returned discount carries its stored id.
         /// </summary>
         public AdvancedDiscount Get(string id)
         {
@@ -76,7 +75,7 @@ namespace RalnoRa.Data
 
             string sqlSelect =
                 @"Select
-                        Active, Description, IncludedTerminals, DiscountOrder,
+                        Id, Active, Description, IncludedTerminals, DiscountOrder,
                         Cumulative, StartDate, EndDate, Target,
                         HasPreCompiledObject, PreCompiledObjectType, Object, AppliedTo, 
                         WeekDaysAvailability, TargetObject 
@@ -137,8 +136,8 @@ namespace RalnoRa.Data
             {
                 AdvancedDiscount discount = new AdvancedDiscount();
 
-                // Id is tested for absence as well as null because the select in Get does not
-                // include this column.
+                // Id is tested for absence as well as null so rows from a select without this
+                // column still map.
                 if (!dr.IsNullOrNotExists("Id"))
                     discount.Id = new Guid(dr["Id"].ToString());
 
