@@ -34,7 +34,7 @@ namespace RalnoRa.Data
         /// <param name="db">Data base object to use during DB operation.</param>
         public BankAccountProvider(DbUniversal db)
         {
-            // Every method except GetNextSugestedBankAccountId runs against this database.
+            // Every method runs against this database.
             _currentDb = db;
         }
         #endregion
@@ -516,10 +516,9 @@ namespace RalnoRa.Data
                 // into 0 + 1. With ids 1, 2 and 7 the result is 8; with no rows it is 1. Gaps are
                 // never reused, and two callers asking before either saves get the same number.
                 string sql = @"Select ifnull(max(Id),0) + 1 from BankAccounts;";
-                // Unlike every other method, this query goes to Db.CurrentDatabase rather than
-                // _currentDb, so a provider built with its own DbUniversal still takes its
-                // suggestion from the current database.
-                DataRow data = Db.CurrentDatabase.GetDataRow(sql);
+                // Like every other method, this query goes to _currentDb, so a provider built
+                // with its own DbUniversal takes its suggestion from that database.
+                DataRow data = _currentDb.GetDataRow(sql);
                 if (data != null)
                     nextSugestedId = Convert.ToInt32(data[0].ToString());
                 
