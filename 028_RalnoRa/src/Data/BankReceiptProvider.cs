@@ -548,7 +548,7 @@ namespace RalnoRa.Data
                 if(isNew)
                     DataOperationsManager.OnCreate(Entity);
                 else
-                    DataOperationsManager.OnDelete(Entity);
+                    DataOperationsManager.OnUpdate(Entity);
 
                 // The commit happens only after the data-operation notification has been raised,
                 // so a failure in a listener also rolls back the save.
