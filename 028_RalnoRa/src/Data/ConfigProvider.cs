@@ -354,14 +354,13 @@ Where
 
         /// <summary>
         /// Goes through InsertUpdate, which swallows its own errors and returns false. This method
-        /// ignores that result and always returns true.
+        /// returns that result.
         /// </summary>
         public bool Save(IConfig config)
         {
             try
             {
-                this.InsertUpdate(config);                
-                return true;
+                return this.InsertUpdate(config);
             }
             catch (Exception ex)
             {
@@ -697,7 +696,17 @@ ON DUPLICATE KEY UPDATE Id = @p_id, SecondaryId = @p_secondaryId, Data = @p_data
 					parameters[2] = _currentDb.CreateParameter ("@p_data", config.Serialize ());
                 }
                 
-                _currentDb.ExecuteCommand(cmd, parameters);
+                _currentDb.StartTransaction();
+                try
+                {
+                    _currentDb.ExecuteCommand(cmd, parameters);
+                    _currentDb.CommitTransaction();
+                }
+                catch
+                {
+                    _currentDb.RollbackTransaction();
+                    throw;
+                }
                 
                 return true;
             }
