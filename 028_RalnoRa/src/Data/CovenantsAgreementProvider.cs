@@ -64,11 +64,11 @@ namespace RalnoRa.Data
                 parameters[2] = _currentDb.CreateParameter("@p_processDate", processDate.Date);
 
                 // SELECT * merges three tables, so columns with the same name in CA, CCA and ENT
-                // collide. That is why the assignment Id and the assignment's
+                // collide. That is why the assignment Id and the assignment's PaymentMode and
                 // IgnoreCustomerDiscount get explicit aliases. Unaliased shared names such as
                 // Name, Description or Inactive are read below by whichever column the data table
                 // resolves first.
-                string sql = @"SELECT *, CCA.Id as CustomerCovenantId, CCA.IgnoreCustomerDiscount as CCAIgnoreCustomerDiscount 
+                string sql = @"SELECT *, CCA.Id as CustomerCovenantId, CCA.PaymentMode as CCAPaymentMode, CCA.IgnoreCustomerDiscount as CCAIgnoreCustomerDiscount 
                                           FROM CovenantsAgreement AS CA 
                                             INNER JOIN CustomerCovenantAgreements AS CCA ON CA.ID = CCA.CovenantId
                                             INNER JOIN Entities AS ENT ON CCA.EntityKeyId = ENT.KeyId
@@ -138,6 +138,7 @@ namespace RalnoRa.Data
                     if (!dr.IsNull("PeriodicityType")) item.PeriodicityType = Convert.ToInt32(dr["PeriodicityType"].ToString());
                     if (!dr.IsNull("PeriodicityValue")) item.PeriodicityValue = Convert.ToInt32(dr["PeriodicityValue"].ToString());
                     if (!dr.IsNull("PaymentMode")) item.PaymentMode = Convert.ToInt32(dr["PaymentMode"].ToString());
+                    if (!dr.IsNull("CCAPaymentMode")) item.PaymentMode = Convert.ToInt32(dr["CCAPaymentMode"].ToString());
                     // The database column is spelled InicialDate, and that spelling must be kept
                     // in all SQL and column reads.
                     if (!dr.IsNull("InicialDate")) item.InitialDate = Convert.ToDateTime(dr["InicialDate"].ToString());
@@ -188,7 +189,7 @@ namespace RalnoRa.Data
             {
                 DataTable dt;
 
-                string sql = @"SELECT *, CCA.Id as CustomerCovenantId, CCA.IgnoreCustomerDiscount as CCAIgnoreCustomerDiscount 
+                string sql = @"SELECT *, CCA.Id as CustomerCovenantId, CCA.PaymentMode as CCAPaymentMode, CCA.IgnoreCustomerDiscount as CCAIgnoreCustomerDiscount 
                                           FROM CovenantsAgreement AS CA 
                                             INNER JOIN CustomerCovenantAgreements AS CCA ON CA.ID = CCA.CovenantId
                                             INNER JOIN Entities AS ENT ON CCA.EntityKeyId = ENT.KeyId
@@ -224,6 +225,7 @@ namespace RalnoRa.Data
                     if (!dr.IsNull("PeriodicityType")) item.PeriodicityType = Convert.ToInt32(dr["PeriodicityType"].ToString());
                     if (!dr.IsNull("PeriodicityValue")) item.PeriodicityValue = Convert.ToInt32(dr["PeriodicityValue"].ToString());
                     if (!dr.IsNull("PaymentMode")) item.PaymentMode = Convert.ToInt32(dr["PaymentMode"].ToString());
+                    if (!dr.IsNull("CCAPaymentMode")) item.PaymentMode = Convert.ToInt32(dr["CCAPaymentMode"].ToString());
                     if (!dr.IsNull("InicialDate")) item.InitialDate = Convert.ToDateTime(dr["InicialDate"].ToString());
                     if (!dr.IsNull("FinalDate")) item.FinalDate = Convert.ToDateTime(dr["FinalDate"].ToString());
                     if (!dr.IsNull("NextDate")) item.NextDate = Convert.ToDateTime(dr["NextDate"].ToString());
