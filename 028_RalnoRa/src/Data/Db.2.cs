@@ -1224,13 +1224,14 @@ namespace RalnoRa.Data
         {
             try
             {
-                // Failures are only logged. The method is void, so a caller cannot learn that the
-                // lines were not moved.
+                // Failures are logged and rethrown, so a caller learns that the lines were not
+                // moved.
                 CurrentDatabase.MoveBodysToFinalTable(doc, destinationTable, xconfig, docType);
             }
             catch (Exception e)
             {
                 Log.Write(e);
+                throw;
             }
         }
 
