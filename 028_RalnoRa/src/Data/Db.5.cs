@@ -392,9 +392,10 @@ namespace RalnoRa.Data
             CurrentDatabase.CancelPayment(cancelObject, destinationTable, headerTable, bodyTable, sendToTempTable);
         }catch (Exception exception)
         {
-            // Failures are only logged. The method returns void, so callers get no signal that the
-            // cancellation did not happen.
+            // Failures are logged and then rethrown, so callers know the cancellation did not
+            // happen.
             Log.Write(exception);
+            throw;
         }
     }
 
