@@ -5517,5 +5517,26 @@ KeyId = @p_KeyId, Description = @p_Description
 
             return ret;
         }
+
+        public int XConfigTaxTypeDelete(XConfigTaxTypeBE taxType)
+        {
+            int ret;
+            MySqlParameter[] parms = new MySqlParameter[1];
+
+            string sql = @"delete from xconfigtaxestypes Where KeyId = @p_KeyId;";
+
+            try
+            {
+                parms[0] = new MySqlParameter("@p_KeyId", taxType.KeyId);
+                ret = this.ExecuteCommand(sql, parms);
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex);
+                throw ex;
+            }
+
+            return ret;
+        }
     }
 }

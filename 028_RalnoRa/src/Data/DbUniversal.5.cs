@@ -1070,9 +1070,9 @@ namespace RalnoRa.Data
                 switch (_dbType)
                 {
                     case (int)DbTypes.MYSQL:
-                        return _mySql.XConfigTaxTypeUpdate(taxType);
+                        return _mySql.XConfigTaxTypeDelete(taxType);
                     case (int)DbTypes.SQLITE:
-                        return _sqlite.XConfigTaxTypeUpdate(taxType);
+                        return _sqlite.XConfigTaxTypeDelete(taxType);
                     case (int)DbTypes.ORACLE:
                         throw new NotImplementedException();
                     case (int)DbTypes.POSTGRES:
