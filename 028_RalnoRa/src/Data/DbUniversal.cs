@@ -309,8 +309,7 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
-        /// Switches the target database on the already open connection for types 1, 2, 4 and 5.
-        /// Type 3 calls the SQLite field, which Open() leaves null when the type is 3.
+        /// Switches the target database on the already open connection for types 1 to 5.
         /// </summary>
         public void SetCurrentDatabase(string databaseName)
         {
@@ -325,7 +324,7 @@ namespace RalnoRa.Data
                         _sqlite.SetCurrentDatabase(databaseName);
                         break;
                     case 3:
-                        _sqlite.SetCurrentDatabase(databaseName);
+                        _sqlAzure.SetCurrentDatabase(databaseName);
                         break;
                     case 4:
                         _pgsql.SetCurrentDatabase(databaseName);
