@@ -2,6 +2,7 @@ namespace RalnoRa.Data
 {
     using System;
     using System.Data;
+    using System.Globalization;
     using System.Linq;
     using System.Text;
     using MySql.Data.MySqlClient;
@@ -95,7 +96,7 @@ namespace RalnoRa.Data
             }
             else
             {
-                sqlStmt = " cast(ifnull(" + columnName + ", " + defaultValue + ") as integer) ";
+                sqlStmt = " cast(coalesce(" + columnName + ", " + defaultValue + ") as integer) ";
             }
             return sqlStmt;
         }
@@ -112,13 +113,13 @@ namespace RalnoRa.Data
                 // The MySQL precision is whole plus decimal digits, for example 10 and 2 give
                 // decimal(12,2); the other branch passes wholeDigits alone as precision.
                 sqlStmt =
-                    " cast(ifnull(" + columnName + ", " + defaultValue + ") as decimal(" +
+                    " cast(ifnull(" + columnName + ", " + defaultValue.ToString(CultureInfo.InvariantCulture) + ") as decimal(" +
                                    (wholeDigits + decimalDigits) + "," + decimalDigits + ")) ";
             }
             else
             {
                 sqlStmt =
-                    " cast(ifnull(" + columnName + ", " + defaultValue + ") as decimal(" +
+                    " cast(coalesce(" + columnName + ", " + defaultValue.ToString(CultureInfo.InvariantCulture) + ") as decimal(" +
                                    (wholeDigits) + "," + decimalDigits + ")) ";
             }
             return sqlStmt;
