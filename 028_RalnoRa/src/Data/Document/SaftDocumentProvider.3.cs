@@ -482,15 +482,15 @@ namespace RalnoRa.Data.Document
 
                             // A non-empty DocReference on the origin header comes first. It is
                             // parsed into key, series and number, giving "KeyId Series/Number".
-                            // OrderDate is parsed from text here. A NULL OrderDate turns into an
-                            // empty string that Convert.ToDateTime cannot read, and that exception
-                            // ends the whole read with null.
+                            // OrderDate is parsed from text here. A NULL OrderDate leaves
+                            // OrderDate unset.
                             if ((!reader.IsDBNull(nOrd)) && (!string.IsNullOrEmpty(reader.GetString(nOrd)))) {
                                 CommonStructures.ExternalDocumentPrimaryKey pk;
                                 pk = new CommonStructures.ExternalDocumentPrimaryKey();
                                 pk.ConcatenatedString = reader["OriginDocReference"].ToString();
                                 item.OriginatingON = pk.KeyId + " " + pk.Series + "/" + pk.Number;
-                                item.OrderDate = Convert.ToDateTime(reader["OrderDate"].ToString());
+                                if (!reader.IsDBNull(nOrdOrderDate))
+                                    item.OrderDate = Convert.ToDateTime(reader["OrderDate"].ToString());
                             } else {
                                
                                 // Without a header reference, the origin body columns are used.
