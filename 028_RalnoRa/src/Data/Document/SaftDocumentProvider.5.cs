@@ -292,7 +292,7 @@ namespace RalnoRa.Data.Document
                        @"			or invoicetype = 'GA' " +
                        @"			or invoicetype = 'GC' " +
                        @"			or invoicetype = 'GD' " +
-                       @"			or invoicetype = 'GAF' or invoicetype = 'GDF' or invoicetype = 'NGT') " +
+                       @"			or invoiceType = 'GRF' or invoicetype = 'GTF' or invoicetype = 'GCF' or invoicetype = 'GAF' or invoicetype = 'GDF' or invoicetype = 'NGT') " +
                        @"			) as Mov " +
                        @"	ORDER BY DocumentTypeId , Cast(SerieId as char) , Cast(Number as Integer); ";
 				// The certification number arrives as text but is written into the SQL as a
