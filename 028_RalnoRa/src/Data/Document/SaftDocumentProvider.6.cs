@@ -703,9 +703,9 @@ namespace RalnoRa.Data.Document
                                 kid.ConcatenatedString = dtr["OriginDocReference"].ToString();
                                 dadosCorpo.OriginatingON = kid.KeyId + " " + kid.Series + "/" + kid.Number;
                                 // OrderDate comes from OriginDB, which can be NULL when only a
-                                // header matched. Convert.ToDateTime on an empty string throws,
-                                // and the throw sends the read to the catch block.
-                                dadosCorpo.OrderDate = Convert.ToDateTime(dtr["OrderDate"].ToString());
+                                // header matched. In that case OrderDate is left unset.
+                                if (!dtr.IsDBNull(OrderDate))
+                                    dadosCorpo.OrderDate = Convert.ToDateTime(dtr["OrderDate"].ToString());
                             }
                             else if(!dtr.IsDBNull(OriginXDTKeyId) && !dtr.IsDBNull(OriginDBDocumentTypeId) && !dtr.IsDBNull(OriginDBSerieId) && !dtr.IsDBNull(OriginDBNumber) && !dtr.IsDBNull(OrderDate))
                             {
