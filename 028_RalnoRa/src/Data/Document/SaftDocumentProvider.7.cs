@@ -141,7 +141,7 @@ namespace RalnoRa.Data.Document
                 sQLComm = sQLComm.Replace("<<CASHREGIME>>", isSimplifiedSAFT ? "and XConfigDocumentsSeries.CashRegime = 1" : "");
                 // The series must carry this certification number. A receipt from any other series
                 // is left out even if it falls inside the date range.
-                sQLComm = sQLComm.Replace("<<CERTIFICATIONNUMBER>>", " and xconfigdocumentsseries.CertificationNumber = " + safeCertificationNumber);
+                sQLComm = sQLComm.Replace("<<CERTIFICATIONNUMBER>>", " and xconfigdocumentsseries.CertificationNumber = " + (safeCertificationNumber.Length > 0 ? safeCertificationNumber : "''"));
 
                 // The whole result is loaded into memory before any row is processed. Memory use
                 // grows with the date range and the join fan-out.
