@@ -28,7 +28,7 @@ namespace RalnoRa.Data.Document
 			// The reader is declared outside try so the catch block can still reach it.
 			DbDataReader DB_Reader = null;
 			// Any failure, whether while building the query, running it or reading rows, is logged
-			// and turned into an empty list. Callers therefore cannot tell "no parties" apart from
+			// and rethrown. Callers can therefore tell "no parties" apart from
 			// an error.
 			try
 			{
@@ -234,7 +234,7 @@ namespace RalnoRa.Data.Document
 		                                // EntityDescription, EntityAddress, EntityPostalCode,
 		                                // EntityState, EntityCity, EntityCountry and EntityType.
 		                                // GetOrdinal throws if one is missing, and the catch then
-		                                // turns the whole call into an empty list.
+		                                // logs and rethrows the error.
 		                                SQL_SEL =
 		                                " SELECT distinct(UPPER(CustomerView.CustomerID)) as CustomerID," +
 		                                "        CustomerView.EntityKeyId," +
@@ -451,8 +451,8 @@ namespace RalnoRa.Data.Document
 					    SQL_SEL = SQL_SEL.Replace("<<CERTIFICATIONNUMBER>>", " AND xconfigdocumentsseries.CertificationNumber = " + safeCertificationNumber);
 					}
 
-				// This list is only returned when reading succeeds; the catch block returns a
-				// separate empty list.
+				// This list is only returned when reading succeeds; the catch block rethrows
+				// the error.
 				List<Entity> EntityItems = new List<Entity>();
 				// The reader is disposed by the using block when the loop ends normally. It is
 				// also stored in DB_Reader so the catch block can close it when the query or a
@@ -552,11 +552,10 @@ namespace RalnoRa.Data.Document
 					DB_Reader.Close();
 					DB_Reader.Dispose();
 				}
-				// The exception is logged before the empty list is returned and is not rethrown.
+				// The exception is logged and then rethrown.
 				Log.Write(Ex);
-				// A fresh empty list is returned, not the partly filled one, so rows read before
-				// the failure are dropped.
-				return new List<Entity>();
+				// No list is returned, so rows read before the failure are dropped.
+				throw;
 			}
 		}
 
