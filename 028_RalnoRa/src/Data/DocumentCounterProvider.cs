@@ -689,12 +689,13 @@ namespace RalnoRa.Data
 
             string docAccess = "update XConfigDocumentsCounters set ExclusiveTerminal = " + IniFile.Terminal + "" +
                                "     where DocumentId = " + documentTypeId + "" +
-                               "     and SerieId = " + serieId + ";";
+                               "     and SerieId = " + serieId + "" +
+                               "     and ifnull(ExclusiveTerminal,0) in (0, " + IniFile.Terminal + ");";
 
             // This polls every 300 ms with no timeout until the counter is free (0) or already
             // held by this terminal, so a lock left by a crashed terminal blocks here until
-            // someone clears it. The read and the following update are separate statements, so two
-            // terminals can both see 0 and both write.
+            // someone clears it. The update only takes a free lock, and the value is read back to
+            // confirm this terminal holds it.
             while (!ready)
             {
                 // Ids are concatenated into the SQL. They are ints, so only numeric text can end
@@ -707,7 +708,8 @@ namespace RalnoRa.Data
                     else
                     {
                         this._currentDb.ExecuteCommand(docAccess);
-                        ready = true;
+                        row = this._currentDb.GetDataRow(query);
+                        ready = row == null || Convert.ToInt32(row[0].ToString()) == IniFile.Terminal;
                     }
                 }
                 else
