@@ -348,9 +348,8 @@ namespace RalnoRa.Data
         {
             DbParameter[] spParams = new DbParameter[6];
 
-            // The WHERE uses only the origin document and origin line. Every link from that origin
-            // line is rewritten to the same destination, quantity and relation type, so one origin
-            // line feeding several destinations ends up with identical rows.
+            // The WHERE matches the link by all four Guids, so only that link's quantity and
+            // relation type are rewritten.
             String SQL = @"
                     update DocumentsReferences
                     set
@@ -360,7 +359,9 @@ namespace RalnoRa.Data
                         RelationType = @p_relationType
                     where  
                         OriginDocumentGuid = @p_originDocumentGuid and
-                        OriginBodyGuid = @p_originBodyGuid;";
+                        OriginBodyGuid = @p_originBodyGuid and
+                        DestinationDocumentGuid = @p_destinationDocumentGuid and
+                        DestinationBodyGuid = @p_destinationBodyGuid;";
 
             try
             {
