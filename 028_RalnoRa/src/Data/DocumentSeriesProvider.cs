@@ -595,7 +595,7 @@ namespace RalnoRa.Data
                     // The same series shows up once per document type in the uncertified list,
                     // because rows are (documentId, serieId). The certifications found for each
                     // type are merged. Two different non-zero numbers mark the series with -1.
-                    // Otherwise the latest number, which may be 0, replaces the stored one.
+                    // Otherwise a non-zero latest number replaces the stored one.
                     if (seriesCertified.ContainsKey(kp.Value))
                     {
                         int actualCert = 0;
@@ -605,7 +605,7 @@ namespace RalnoRa.Data
                             //Existe uma faturação não certificada!
                             seriesCertified[kp.Value] = -1;
                         }
-                        else
+                        else if (currentCertificationNumber != 0)
                         {
                             //Não existe alteração na certificação da serie, mantem a actual
                             seriesCertified[kp.Value] = currentCertificationNumber;
@@ -679,12 +679,12 @@ namespace RalnoRa.Data
                     }
                 }
             }
-            // Walks backwards from the second-to-last item down to index 1, so list[0] is never
+            // Walks backwards from the second-to-last item down to index 0, so list[0] is also
             // checked in this loop. Each item is verified against previousSignature, which starts
             // as the last item's SignatureHashPT and moves one step back after each match. An
             // empty previousSignature is not verified; the walk instead takes that item's
             // signature as the starting link.
-            for (int hl= list.Count-2; hl > 0; hl--)
+            for (int hl= list.Count-2; hl >= 0; hl--)
             {
                 if (previousSignature == "")
                 {
