@@ -1133,7 +1133,7 @@ namespace RalnoRa.Data
                 // Matches any bracketed token with no whitespace inside, e.g. "[TOTAL]". The match
                 // runs on the message after the MessageParameters replacements, so a parameter
                 // value that itself contains a bracketed name can be expanded too.
-                Regex r = new Regex(@"(\[)\S*(\])");
+                Regex r = new Regex(@"(\[)\S*?(\])");
                 Match m = r.Match(message);
                 while (m.Success)
                 {
@@ -1143,8 +1143,8 @@ namespace RalnoRa.Data
                     // The lookup uses the name as written inside the brackets, but the replacement
                     // targets the upper-cased form. For "[total]" the key "total" is looked up and
                     // "[TOTAL]" is replaced, so a lower-case token in the text stays as it is.
-                    if (GlobalVars.GlobalDicUserVars.ContainsKey(varname))
-                        DecoratedMessage = DecoratedMessage.Replace("[" + varname.ToUpper() + "]", GetVarValue(GlobalVars.GlobalDicUserVars[varname]));
+                    if (emailVars.ContainsKey(varname))
+                        DecoratedMessage = DecoratedMessage.Replace("[" + varname.ToUpper() + "]", GetVarValue(emailVars[varname]));
                     m = m.NextMatch();
                 }
             }
