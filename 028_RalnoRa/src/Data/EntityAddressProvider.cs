@@ -297,13 +297,13 @@ namespace RalnoRa.Data
                         _currentDb.CreateParameter("@p_longitude", Entity.Longitude)
                     };
 
-                    // The second statement in the batch returns the largest Id in the table, which
-                    // is taken as the Id of the row just inserted.
+                    // The second statement in the batch returns the id of the row just inserted on
+                    // this connection, which is taken as its Id.
                     sql = "INSERT INTO EntityAddresses " +
                                 "(AddressType, EntityType, EntityKeyId, AddressLine1, AddressLine2, City, State, PostalCode, Country, " +
                                 "Latitude, Longitude) " +
                                 "values(@p_addressType, @p_entityType, @p_entityKeyId, @p_addressLine1, @p_addressLine2, @p_city, @p_state, " +
-                                "@p_postalCode, @p_country, @p_latitude, @p_longitude); select max(ifnull(id,0)) from EntityAddresses;";
+                                "@p_postalCode, @p_country, @p_latitude, @p_longitude); select " + (_currentDb.DbType == (int)DataBaseType.MYSQL ? "LAST_INSERT_ID()" : "last_insert_rowid()") + ";";
                     dr = _currentDb.GetDataRow(sql, dbParams);
 
                     if (dr != null)
