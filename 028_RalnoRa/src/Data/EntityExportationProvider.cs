@@ -234,9 +234,8 @@ namespace RalnoRa.Data
             throw new NotSupportedException();
         }
         /// <summary>
-        /// If no row is found or the date cannot be parsed, the error is logged and the returned
-        /// object keeps default keys and the current time as its date, so callers cannot tell a
-        /// miss from a hit.
+        /// If no row is found or the date cannot be parsed, the error is logged and null is
+        /// returned, so callers can tell a miss from a hit.
         /// </summary>
         public DocumentExportation Get(int Number, int SeriesId, int DocumentTypeId)
         {
@@ -265,7 +264,7 @@ namespace RalnoRa.Data
             catch (Exception ex)
             {
                 Log.Write(ex);
-                return lResult;
+                return null;
             }
         }
 
