@@ -84,7 +84,7 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// Discount documents are stored with the sign flipped, so they reduce the balance: a
-        /// PointsMovement of 50 is stored as -50. This runs outside a transaction, and a row is
+        /// PointsMovement of 50 is stored as -50. This runs in one transaction, and a row is
         /// inserted even when the value is zero.
         /// </summary>
         public void Save(PointsDiscountDocument document)
@@ -103,8 +103,18 @@ namespace RalnoRa.Data
             insertParams[3] = _currentDb.CreateParameter("@p_entityKeyId", document.EntityId);
             insertParams[4] = _currentDb.CreateParameter("@p_isDocVoid", document.Deleted);
 
-            _currentDb.ExecuteCommand(queryDelete, deleteParams);
-            _currentDb.ExecuteCommand(queryInsert, insertParams);
+            _currentDb.StartTransaction();
+            try
+            {
+                _currentDb.ExecuteCommand(queryDelete, deleteParams);
+                _currentDb.ExecuteCommand(queryInsert, insertParams);
+                _currentDb.CommitTransaction();
+            }
+            catch (Exception)
+            {
+                _currentDb.RollbackTransaction();
+                throw;
+            }
         }
 
         /// <summary>
