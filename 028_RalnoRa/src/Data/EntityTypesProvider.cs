@@ -338,7 +338,7 @@ namespace RalnoRa.Data
 
                         int tempUseConfig = dr.GetOrdinal("UseConfig");
                         if (!dr.IsDBNull(tempUseConfig))
-                            et.UseConfig = dr.GetBoolean(tempUseConfig);
+                            et.UseConfig = DbUtil.GetBoolean(_currentDb.DbType, dr.GetValue(tempUseConfig));
 
                         int tempPrefix = dr.GetOrdinal("Prefix");
                         if (!dr.IsDBNull(tempPrefix))
