@@ -41,8 +41,8 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
-        /// The query always runs on Db.CurrentDatabase, even when this provider was built with a
-        /// different context. Errors are logged and yield null, the same result as a missing row,
+        /// The query runs on this provider's database context. Errors are logged and yield null,
+        /// the same result as a missing row,
         /// so callers cannot tell the two apart.
         /// </summary>
         public Equipment Get(int id)
@@ -71,7 +71,7 @@ namespace RalnoRa.Data
                     _currentDb.CreateParameter("@p_id", id)                     
                 };
 
-                DataRow dr = Db.CurrentDatabase.GetDataRow(stmt, parameters);
+                DataRow dr = _currentDb.GetDataRow(stmt, parameters);
 
                 if (dr == null) return null;
 
@@ -108,7 +108,7 @@ namespace RalnoRa.Data
                             ON eqModel.KeyId = eq.ModelKeyId
                         ;";
 
-                DataTable dt = Db.CurrentDatabase.GetDataTable(stmt);
+                DataTable dt = _currentDb.GetDataTable(stmt);
 
                 if (dt != null)
                 {
@@ -521,7 +521,7 @@ namespace RalnoRa.Data
                             equipments
                        ;";
 
-                DataRow dr = Db.CurrentDatabase.GetDataRow(stmt);
+                DataRow dr = _currentDb.GetDataRow(stmt);
 
                 int.TryParse(dr[0].ToString(), out result);
             }
