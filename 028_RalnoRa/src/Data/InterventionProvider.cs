@@ -1225,7 +1225,7 @@ namespace RalnoRa.Data
                 string query = @"
                     Select SEC_TO_TIME(secondsdiffs.seconds) as TimeDiff
                     from(
-                      SELECT  SUM( TIMEDIFF(ClosureTime,OpeningTime) ) as seconds 
+                      SELECT  SUM( TIME_TO_SEC(TIMEDIFF(ClosureTime,OpeningTime)) ) as seconds 
                       from interventionhourslog
                       where ClosureTime IS NOT NULL and interventionGuid = @p_interventionGuid
                     ) as secondsdiffs ;";
@@ -1292,8 +1292,8 @@ namespace RalnoRa.Data
             // EntityContractHours is the intervention's DiscountTime minus the quantities invoiced
             // from it. DiscountTime is counted only when the intervention is Concluded, otherwise
             // it counts as 0. For example, a concluded intervention with 5 hours and 2 invoiced
-            // gives 3. When several references exist, the join yields one row per reference and
-            // only the first row returned is read.
+            // gives 3. When several references exist, their quantities are summed into one row
+            // per intervention.
             var query = @"Select
 	                           i.Id as InterventionId,
                                i.DiscountTime as TotalHours,
@@ -1304,10 +1304,10 @@ namespace RalnoRa.Data
                            from intervention as i
                            left join (
 	                           Select
-		                           DestinationBodyGuid,
-		                           Quantity as InvoiceHours,
+		                           SUM(Quantity) as InvoiceHours,
                                    OriginBodyGuid
 	                           from documentsreferences
+	                           group by OriginBodyGuid
                            ) as refs on OriginBodyGuid = i.Guid
                            left join(
 	                           Select
