@@ -141,11 +141,11 @@ namespace RalnoRa.Data
                         ipdBE.TipValue = StringUtils.StringToDecimal(result["TipValue"].ToString());
                     }
 
-                    // Unlike GetAllForDocument, an empty string here reaches the Guid constructor
-                    // and throws a FormatException, which is logged and rethrown.
+                    // As in GetAllForDocument, an empty string in ChildGuid maps to Guid.Empty
+                    // instead of making the Guid constructor throw.
                     if (!result.IsNull("ChildGuid"))
                     {
-                        ipdBE.ChildGuid = new Guid(result["ChildGuid"].ToString());
+                        ipdBE.ChildGuid = string.IsNullOrEmpty(result["ChildGuid"].ToString()) ? Guid.Empty : new Guid(result["ChildGuid"].ToString());
                     }
 
                     return ipdBE;
