@@ -24,9 +24,8 @@ namespace RalnoRa.Data
             DbParameter[] _parameters = new DbParameter[1];
 
             // The whole category map is loaded before the query on every call and is later looked
-            // up by the KeyId argument as passed in. When searching by barcode that argument holds
-            // the barcode, so the lookup only finds categories if the map also has an entry under
-            // that string.
+            // up by the KeyId read from the row, so a search by barcode still finds the item's
+            // categories.
             var categoriesProvider = new ItemCategoriesProvider(_currentDb);
             var categories = categoriesProvider.GetItemCategories();
 
@@ -516,8 +515,8 @@ namespace RalnoRa.Data
                     }
 
                     // Load Categories, if any
-                    if (categories.ContainsKey(KeyId))
-                        _item.Categories = categories[KeyId];
+                    if (categories.ContainsKey(_item.KeyId))
+                        _item.Categories = categories[_item.KeyId];
 
                     if (!_r.IsNull("CompositeType"))
                     {
