@@ -1077,10 +1077,9 @@ namespace RalnoRa.Data
 
 						if (!currentRow.IsNull("TaxInclude"))
 						{
-							// Convert.ToBoolean on a string accepts only "True" or "False",
-							// ignoring case and surrounding spaces. Stored text such as "1" or "0"
-							// throws, and that sends the whole load to the catch block.
-							item.TaxInclude = Convert.ToBoolean(currentRow["TaxInclude"].ToString());
+							// Read through DbUtil.GetBoolean like the other boolean columns, so
+							// backends that store the flag as an integer are handled too.
+							item.TaxInclude = DbUtil.GetBoolean(_currentDb.DbType, currentRow["TaxInclude"]);
 						}
 						else
 						{
