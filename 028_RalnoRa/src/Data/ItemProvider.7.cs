@@ -169,7 +169,7 @@ namespace RalnoRa.Data
                 if (this._currentDb.DbType == RalnoRa.Utils.DbTypes.MySql)
                 {
                     commandText = @"
-					select 	concat(@p_prefix,ifnull(max(replace(keyid,@p_prefix,'')),0) + 1) as KeyId
+					select 	concat(@p_prefix,ifnull(max(cast(replace(keyid,@p_prefix,'') as signed)),0) + 1) as KeyId
 					from 
 					Items
 					where 
@@ -494,8 +494,8 @@ namespace RalnoRa.Data
 						from ItemsBarcodes
 						Where
 							(ItemsBarcodes.Barcode like @p_barcode) or
-							(substr((ItemsBarcodes.Barcode + '       '),0,7) like
-							substr((@p_barcode + '       '),0,7));
+							(substr((ItemsBarcodes.Barcode || '       '),1,7) like
+							substr((@p_barcode || '       '),1,7));
 				";
             }
             else
