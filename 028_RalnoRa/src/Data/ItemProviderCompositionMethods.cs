@@ -412,13 +412,14 @@ namespace RalnoRa.Data
 				parameters[2] = _currentDb.CreateParameter("@p_keyId", currentItem.KeyId);
 				return Db.CurrentDatabase.ExecuteCommand(query2, parameters);
 			}
-			else
+			else if (itemBeforeUpdate.RetailPrice1 != currentItem.RetailPrice1)
 			{
 				IDbDataParameter[] parameters = new IDbDataParameter[2];
 				parameters[0] = _currentDb.CreateParameter("@p_newPrice", currentItem.RetailPrice1);
 				parameters[1] = _currentDb.CreateParameter("@p_keyId", currentItem.KeyId);
 				return Db.CurrentDatabase.ExecuteCommand("update pizzaconfigitem set price = @p_newPrice where price > 0 and ItemKeyId = @p_keyId;", parameters);
 			}
+			return 0;
 		}
 
 		/// <summary>
