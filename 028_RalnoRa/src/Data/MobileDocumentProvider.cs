@@ -349,7 +349,8 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// Inserts the header, then replaces all of its lines. Nothing wraps the statements in a
-        /// transaction, so a failure part way leaves the header without some or all of its lines. A
+        /// transaction; a failure while saving the lines removes the header, its lines and serial
+        /// numbers again before the exception is rethrown. A
         /// Guid that already exists fails on the insert when the table enforces a unique key.
         /// </summary>
         public void Save(MobileDocument mobileInventory)
@@ -381,7 +382,15 @@ namespace RalnoRa.Data
 
             _currentDb.ExecuteCommand(command, parameters);
 
-            SaveItems(mobileInventory.Guid, mobileInventory.Id, mobileInventory.Items);
+            try
+            {
+                SaveItems(mobileInventory.Guid, mobileInventory.Id, mobileInventory.Items);
+            }
+            catch
+            {
+                Delete(mobileInventory.Guid);
+                throw;
+            }
         }
 
         /// <summary>
