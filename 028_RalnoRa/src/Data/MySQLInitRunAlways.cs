@@ -77,7 +77,7 @@ namespace RalnoRa.Data
             // fail because the new key already exists.
             if(_executeIndexDrop)
             {
-                query += "alter table xconfigterminalversion drop index UK_XConfigTerminalVersion;";
+                query += "alter table XConfigTerminalVersion drop index UK_XConfigTerminalVersion;";
                 query += "alter table XConfigTerminalVersion add constraint UK_XConfigTerminalVersion unique (terminal, version, licencenumber,licencetype, osType, dbType);";
 
             }
