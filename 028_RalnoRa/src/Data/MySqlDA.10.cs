@@ -192,9 +192,9 @@ namespace RalnoRa.Data
 
         #region Methods MoveTablesTmp
         /// <summary>
-        /// Copies every line in TmpDocumentsTables into DocumentsBodysOpen and then empties
-        /// TmpDocumentsTables. Errors are logged and not raised, so the caller cannot tell if the
-        /// move failed.
+        /// Copies the lines present in TmpDocumentsTables at the start of the call into
+        /// DocumentsBodysOpen and then deletes those lines from TmpDocumentsTables. Errors are
+        /// logged and not raised, so the caller cannot tell if the move failed.
         /// </summary>
         public void MoveToDocumentsBodysOpen()
         {
@@ -218,17 +218,24 @@ namespace RalnoRa.Data
                     }
                 }
 
-                string sql = "INSERT INTO DocumentsBodysOpen ( <<BODYFILDS>> ) SELECT <<BODYFILDS>> FROM TmpDocumentsTables;";
+                DataTable maxData = Db.CurrentDatabase.GetDataTable("SELECT MAX(Id) FROM TmpDocumentsTables;");
+                if (maxData == null || maxData.Rows.Count == 0 || maxData.Rows[0].IsNull(0))
+                {
+                    return;
+                }
+                long maxId = Convert.ToInt64(maxData.Rows[0][0]);
+
+                string sql = "INSERT INTO DocumentsBodysOpen ( <<BODYFILDS>> ) SELECT <<BODYFILDS>> FROM TmpDocumentsTables WHERE Id <= @p_maxId;";
 
                 sql = sql.Replace("<<BODYFILDS>>", colsStr);
 
-                Db.CurrentDatabase.ExecuteCommand(sql);
+                Db.CurrentDatabase.ExecuteCommand(sql, new MySqlParameter("@p_maxId", maxId));
 
                 // This runs as a separate command after the insert. If the delete fails after the
                 // insert succeeded, the lines will be copied again on the next call.
-                string delSql = "DELETE FROM TmpDocumentsTables;";
+                string delSql = "DELETE FROM TmpDocumentsTables WHERE Id <= @p_maxId;";
 
-                Db.CurrentDatabase.ExecuteCommand(delSql);
+                Db.CurrentDatabase.ExecuteCommand(delSql, new MySqlParameter("@p_maxId", maxId));
             }
             catch (Exception er)
             {
