@@ -344,7 +344,8 @@ namespace RalnoRa.Data
                         "   Total = @p_total" + i.ToString() + ", " +
                         "   PaymentMechanism = @p_paymentMechanism" + i.ToString() + ", " +
                         "   IsChange = @p_isChange" + i.ToString() + ", " +
-                        "   TipValue = @p_tipvalue" + i.ToString() + ";";
+                        "   TipValue = @p_tipvalue" + i.ToString() + " " +
+                        "Where Id = @p_id" + i.ToString() + ";";
 
                     commandParameters.Add(new MySqlParameter("@p_invoiceNumber" + i.ToString(), (object)payment.InvoiceNumber));
                     commandParameters.Add(new MySqlParameter("@p_serieId" + i.ToString(), (object)payment.SerieId));
@@ -356,6 +357,7 @@ namespace RalnoRa.Data
                     commandParameters.Add(new MySqlParameter("@p_paymentMechanism" + i.ToString(), (object)payment.PaymentMechanism));
                     commandParameters.Add(new MySqlParameter("@p_isChange" + i.ToString(), (object)payment.IsChange));
                     commandParameters.Add(new MySqlParameter("@p_tipvalue" + i.ToString(), (object)payment.TipValue));
+                    commandParameters.Add(new MySqlParameter("@p_id" + i.ToString(), (object)payment.Id));
 
                     i++;
                 }
