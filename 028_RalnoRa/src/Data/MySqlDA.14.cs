@@ -464,9 +464,8 @@ namespace RalnoRa.Data
 
 					xconfigTax.Id = Convert.ToInt32 (xconfigtaxesBE.Rows [row] ["Id"].ToString ());
 					xconfigTax.Description = xconfigtaxesBE.Rows [row] ["Description"].ToString ();
-					// Tax is parsed as an integer before being cast to decimal, so a value with a
-					// fractional part in text form fails to convert here.
-					xconfigTax.Tax = (decimal)Convert.ToInt32 (xconfigtaxesBE.Rows [row] ["Tax"].ToString ());
+					// Tax is parsed from text with StringToDecimal, so a fractional part is kept.
+					xconfigTax.Tax = xconfigtaxesBE.Rows [row] ["Tax"].ToString ().StringToDecimal ();
 					xconfigTax.DocumentDescription = xconfigtaxesBE.Rows [row] ["DocumentDescription"].ToString ();
 					xconfigTax.TaxCode = xconfigtaxesBE.Rows [row] ["TaxCode"].ToString ();
 					xconfigTax.TaxType = xconfigtaxesBE.Rows [row] ["TaxType"].ToString ();
@@ -514,7 +513,7 @@ namespace RalnoRa.Data
 					+ "    , @p_syncStamp, @p_salesMan"
 					+ "    , @p_gender, @p_customerCardNumber, @p_customerCardExpirationDate, @p_customerCardDays, @p_carrierDescription, @p_webSite, @p_faceBook, @p_linkedIn, @p_skype, @p_cashRegime, @p_customerCard, @p_regionId, @p_priceLine, @p_identificationNumber, @p_inactive, @p_grouping, @p_pictureId, @p_thumbid, @p_schedulerResource"
 					+ "    , @p_deliveryOccurrence, @p_bioGuid, @p_salesZoneId, @p_entityType, @p_bankAccount, @p_insurance, @p_entityGuid"
-					+ " ); SELECT MAX(Id) FROM Entities;";
+					+ " ); SELECT LAST_INSERT_ID();";
 
 			try {
 				lstParameters [0] = new MySqlParameter ("@p_id", MySqlDbType.Decimal);
@@ -609,9 +608,8 @@ namespace RalnoRa.Data
 					new SchedulerResourceProvider().InsertSchedulerResource(customer.SchedulerResource, customer.Name, customer.ThumbId, typeof(Entity));
 				}
 
-				// The insert and SELECT MAX(Id) run as one batch, so the returned row holds the
-				// highest Id in Entities. That is the new customer's Id only while no other insert
-				// lands between the two statements.
+				// The insert and SELECT LAST_INSERT_ID() run as one batch on one connection, so the
+				// returned row holds the Id generated for this customer.
 				var data = GetDataRow (strCommand, lstParameters);
 				customer.IsNew = false;
 
