@@ -24,6 +24,7 @@ namespace RalnoRa.Data
             Entity entity;
 
             List<Entity> entities = new List<Entity>();
+            List<MySqlParameter> keyParameters = new List<MySqlParameter>();
             try
             {
                 // GROUP BY yields each CustomerKeyId once, so the IN list holds no duplicates even
@@ -46,17 +47,17 @@ namespace RalnoRa.Data
                 {
                     if (bookmarks.Length == 0)
                     {
-                        // Any single quote in a key is doubled so the value stays inside its SQL
-                        // literal. For example, O'Neil becomes 'O''Neil'. The whole list is
-                        // spliced into the second query as text, not bound as parameters.
-                        bookmarks = "'" + Convert.ToString(dt.Rows[i][0]).Replace("'", "''") + "'";
+                        // Each key gets its own placeholder and is bound as a parameter, so its
+                        // text never becomes part of the SQL.
+                        bookmarks = "@p_key" + i;
                     }
                     else
                     {
-                        // Every key after the first gets a leading comma. Three keys A, B and C
-                        // give 'A','B','C', which becomes the body of the IN clause.
-                        bookmarks += ",'" + Convert.ToString(dt.Rows[i][0]).Replace("'", "''") + "'";
+                        // Every key after the first gets a leading comma. Three keys give
+                        // @p_key0,@p_key1,@p_key2, which becomes the body of the IN clause.
+                        bookmarks += ",@p_key" + i;
                     }
+                    keyParameters.Add(new MySqlParameter("@p_key" + i, Convert.ToString(dt.Rows[i][0])));
                 }
 
                 String str = "Select " +
@@ -67,7 +68,7 @@ namespace RalnoRa.Data
                 "	WHERE KeyId IN (" + bookmarks + ") " +
                 "  ORDER by Id ;";
 
-                dt = Db.CurrentDatabase.GetDataTable(str);
+                dt = Db.CurrentDatabase.GetDataTable(str, keyParameters.ToArray());
                 // A null table here also yields null, matching the empty-key case above.
                 if (dt != null)
                 {
