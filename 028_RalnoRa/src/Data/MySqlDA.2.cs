@@ -43,11 +43,11 @@ namespace RalnoRa.Data
                 conditions.Add(string.Format("Number <= {0}", criteria.FinalNumber));
 
             if (criteria.InitialEntity != null && criteria.FinalEntity != null)
-                conditions.Add(string.Format("EntityKeyId BETWEEN {0} AND {1}", criteria.InitialEntity, criteria.FinalEntity));
+                conditions.Add(string.Format("EntityKeyId BETWEEN '{0}' AND '{1}'", criteria.InitialEntity.ToString().Replace("'", "''"), criteria.FinalEntity.ToString().Replace("'", "''")));
             else if (criteria.InitialEntity != null)
-                conditions.Add(string.Format("EntityKeyId >= {0}", criteria.InitialEntity));
+                conditions.Add(string.Format("EntityKeyId >= '{0}'", criteria.InitialEntity.ToString().Replace("'", "''")));
             else if (criteria.FinalEntity != null)
-                conditions.Add(string.Format("EntityKeyId <= {0}", criteria.FinalEntity));
+                conditions.Add(string.Format("EntityKeyId <= '{0}'", criteria.FinalEntity.ToString().Replace("'", "''")));
 
             if (criteria.InitialSalesman != null && criteria.FinalSalesman != null)
                 conditions.Add(string.Format("CreationUserId BETWEEN {0} AND {1}", criteria.InitialSalesman, criteria.FinalSalesman));
