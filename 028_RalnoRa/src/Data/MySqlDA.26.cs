@@ -717,8 +717,15 @@ namespace RalnoRa.Data
                         objItem.VisibleOnFamiN= DbUtil.GetBoolean(objRow["VisibleOnFamiN"]);
                     }
                     
-                    objItem.AlternativeTaxId = Convert.ToInt32(objRow["AlternativeTaxId"].ToString());
-                    objItem.VisibleOnMobile = Convert.ToInt32(objRow["VisibleOnMobile"].ToString());
+                    if (!objRow.IsNull("AlternativeTaxId"))
+                    {
+                        objItem.AlternativeTaxId = Convert.ToInt32(objRow["AlternativeTaxId"].ToString());
+                    }
+
+                    if (!objRow.IsNull("VisibleOnMobile"))
+                    {
+                        objItem.VisibleOnMobile = Convert.ToInt32(objRow["VisibleOnMobile"].ToString());
+                    }
                     
                     return objItem;
                 }
