@@ -278,7 +278,7 @@ namespace RalnoRa.Data
                 // Strips the prefix from each matching code, takes the highest remainder plus one
                 // and puts the prefix back in front. With prefix "P" and no matching rows, IFNULL
                 // turns the missing maximum into 0, which gives "P1".
-                query = @"select 	concat('" + prefix + @"',ifnull(max(replace(keyid,'" +    prefix + @"','')),0) + 1) as KeyId 
+                query = @"select 	concat('" + prefix + @"',ifnull(max(cast(replace(keyid,'" +    prefix + @"','') as signed)),0) + 1) as KeyId 
 	from Items 
 	where 	KeyId like '" + prefix + @"%';";
 }
