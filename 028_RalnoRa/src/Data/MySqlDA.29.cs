@@ -1646,9 +1646,8 @@ namespace RalnoRa.Data
                 
                 case Utils.ReportType.TotalCustomerHoldingTaxes:
                     // Holding taxes per customer and rate over the window. Only rows with a
-                    // positive HoldingTaxValue count. The inner SELECT has already truncated
-                    // CloseDate to a date, so the TIME tests compare against 00:00:00. A time
-                    // window that does not start at midnight therefore drops every row.
+                    // positive HoldingTaxValue count. The inner SELECT keeps the full
+                    // CloseDate, so both the DATE and the TIME tests apply to it.
                     query = 
                         "Select " +
                         "    EntityKeyId,   " +
@@ -1660,7 +1659,7 @@ namespace RalnoRa.Data
                         "		 ELSE 0.000" +
                         "	END )  AS TotalHoldingTaxes from (" +
                         "	Select  " +
-                        "		DATE(CloseDate) AS CloseDate," +
+                        "		CloseDate AS CloseDate," +
                         "		EntityKeyId," +
                         "		EntityDescription," +
                         "		HoldingTaxValue," +
@@ -1671,7 +1670,7 @@ namespace RalnoRa.Data
                         "		DocumentsHeaders as DB" +
                         "	UNION ALL" +
                         "	Select " +
-                        "		DATE(CloseDate) AS CloseDate," +
+                        "		CloseDate AS CloseDate," +
                         "		EntityKeyId," +
                         "		EntityDescription," +
                         "		HoldingTaxValue," +
@@ -2204,7 +2203,7 @@ namespace RalnoRa.Data
 						              IPD.CurrencyRate,
 						              IPD.PaymentMechanism,
 						              CASE WHEN IPD.PaymentTypeId IS NULL THEN DHM.PaymentType ELSE IPD.PaymentTypeId END AS PaymentTypeId,
-						              CASE WHEN IPD.Total IS NULL THEN Round(DHM.Total / IPD.CurrencyRate, 2) ELSE Round(IPD.Total / IPD.CurrencyRate, 2) END AS Total,
+						              CASE WHEN IPD.Total IS NULL THEN Round(DHM.Total, 2) ELSE Round(IPD.Total / IPD.CurrencyRate, 2) END AS Total,
 						              0 AS ReceiptTotal,
 						              CASE WHEN IPD.Total IS NULL THEN Round(DHM.Total, 2) ELSE Round(IPD.Total, 2) END AS SubTotal
 						         FROM (
@@ -2246,9 +2245,9 @@ namespace RalnoRa.Data
 						"	              IPD.CurrencyRate," +
 						"	              IPD.PaymentMechanism," +
 						"	              0 AS PaymenttypeId," +
-						"	              IPD.TipValue + 0 AS Total," +
+						"	              (IPD.TipValue / IPD.CurrencyRate) + 0 AS Total," +
 						"	              0 AS ReceiptTotal," +
-						"	              (IPD.TipValue / IPD.CurrencyRate) + 0 AS SubTotal" +
+						"	              IPD.TipValue + 0 AS SubTotal" +
 						"      FROM DocumentsHeaders AS DH      LEFT JOIN invoicepaymentdetails AS IPD ON DH.Number = IPD.InvoiceNumber AND" +
 						"							 DH.SerieId = IPD.SerieId AND" +
 						"							 DH.DocumentTypeId = IPD.DocumentTypeId WHERE "+
