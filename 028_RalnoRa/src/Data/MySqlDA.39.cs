@@ -226,7 +226,7 @@ namespace RalnoRa.Data
         /// </summary>
         public int LoadUnloadPlaceInsert(LoadUnloadPlaceBE loadUnloadPlace)
         {
-            // Two statements run in one call. The trailing "select max(id)" supplies the row
+            // Two statements run in one call. The trailing "select last_insert_id()" supplies the row
             // GetDataRow reads, and its first column becomes the new Id.
             const string query =
                 "Insert into LoadUnloadPlace( " +
@@ -243,7 +243,7 @@ namespace RalnoRa.Data
                 " @p_postalCode," +
                 " @p_country," +
                 "@p_warehouseId" +
-                ");select max(id) from LoadUnloadPlace;";
+                ");select last_insert_id();";
 
             try
             {
@@ -1001,10 +1001,8 @@ namespace RalnoRa.Data
                     barPricesBE = new BarPricesBE();
 
                     barPricesBE.Id = Convert.ToInt32(dataTable.Rows[i]["Id"].ToString());
-                    // PriceId is read without a null check or a default. A NULL becomes an empty
-                    // string, which Convert.ToInt32 rejects with a FormatException.
-                    // BarPricesSelect maps NULL to 1 instead.
-                    barPricesBE.PriceId = Convert.ToInt32(dataTable.Rows[i]["PriceId"].ToString());
+                    // A NULL PriceId is read as 1, as BarPricesSelect does.
+                    barPricesBE.PriceId = dataTable.Rows[i].IsNull("PriceId") ? 1 : Convert.ToInt32(dataTable.Rows[i]["PriceId"].ToString());
 
                     barPricesBEList.Add(barPricesBE);
                 }
