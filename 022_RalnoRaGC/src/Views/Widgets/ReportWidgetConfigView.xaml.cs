@@ -85,9 +85,9 @@ namespace RalnoRa.GC.Views.Widgets
             int.TryParse(txRefresh.Text, out refresh);
             int timeDivider= (int)cbTimeConfig.SelectedItem;
             this._reportConfig.RefreshDivider = timeDivider;
-            // Stored in milliseconds: 5 minutes is 5 * 1000 * 60 = 300000. The product fits in an
-            // int only while refresh * divider stays at or below 2147483.
-            this._reportConfig.RefreshRate = refresh * 1000 * timeDivider;
+            // Stored in milliseconds: 5 minutes is 5 * 1000 * 60 = 300000. The product is computed
+            // as long and capped at int.MaxValue milliseconds.
+            this._reportConfig.RefreshRate = (int)Math.Min((long)refresh * 1000 * timeDivider, int.MaxValue);
             this.DialogResult = true;
         }
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)
