@@ -2598,7 +2598,7 @@ namespace RalnoRa.GC.Views.POS
                 {
                     if (TBReceiptDocument.SelectedRows != null && TBReceiptDocument.SelectedRows.Count > 0)
                     {
-                        _viewModel.ReceiptDocumentViewModel.CurrentReceiptDocumentDetail = (ReceiptDocumentDetail)TBReceiptDocument.SelectedRows[0];
+                        _viewModel.ReceiptDocumentViewModel.CurrentReceiptDocumentDetail = (ReceiptDocumentDetail)e.Row;
                         _viewModel.ReceiptDocumentViewModel.ReceiptPresenter.ReceiptManager.SetOtherValues(0);
                         _viewModel.ReceiptDocumentViewModel.ReceiptPresenter.ReceiptManager.SetMarkedForPaymentFlag((bool)e.Value);
                         ((TableView)sender).CloseEditor();
