@@ -482,8 +482,11 @@ namespace RalnoRa.GC.Views.Wizard
             // with a true result.
             if (_manager.OnWizarFinish())
             {
-                DialogResult = true;
-                if (_manager.OnClose(false)) Close();
+                if (_manager.OnClose(false))
+                {
+                    DialogResult = true;
+                    Close();
+                }
             }
         }
 
