@@ -163,9 +163,9 @@ namespace RalnoRa.GC.Views.Wizard.Slides
 
             _objRegister.UserValidation = false;
 
-            // With no field validator attached, registration passes. Otherwise the request handler
+            // With no request handler attached, registration passes. Otherwise the request handler
             // accepts by setting Cancel to true.
-            if (_objRegister.ValidateSIBSFieldRequest == null) _objRegister.UserValidation = true;
+            if (_objRegister.ValidateSIBSRequest == null) _objRegister.UserValidation = true;
             else
             {
                 var pArgs = new System.ComponentModel.CancelEventArgs() { };
