@@ -40,6 +40,7 @@ namespace XRest
         private string _font = "Calibre";
 
         private bool _buttonPressFlag;
+        private bool _releasePressFlag;
         private bool _isLabelWraped;
 
         public XDctrButtonWT()
@@ -369,10 +370,9 @@ namespace XRest
 
                                                   // Clicked fires only when a press on this widget
                                                   // came first, so a release that started outside the
-                                                  // button does not click it. Clearing the flag here
-                                                  // means that when Clicked has a subscriber, the
-                                                  // Released handler below finds the flag cleared and
-                                                  // does not fire for the same release.
+                                                  // button does not click it. Released below has a
+                                                  // flag of its own, so it still fires for the same
+                                                  // release.
                                                   if (Clicked != null && _buttonPressFlag)
                                                   {
                                                       _buttonPressFlag = false;
@@ -412,6 +412,7 @@ namespace XRest
             ebBackground.ButtonPressEvent += (a, b) =>
                                            {
                                                _buttonPressFlag = true;
+                                               _releasePressFlag = true;
 
                                                if (Pressed != null)
                                                Pressed(this, null);
@@ -419,9 +420,9 @@ namespace XRest
 
             ebBackground.ButtonReleaseEvent += (a, b) =>
                                               {
-                                                  if (Released != null && _buttonPressFlag)
+                                                  if (Released != null && _releasePressFlag)
                                                   {
-                                                      _buttonPressFlag = false;
+                                                      _releasePressFlag = false;
                                                       Released(this, null);
                                                   }
 
