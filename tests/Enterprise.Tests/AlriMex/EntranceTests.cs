@@ -162,6 +162,39 @@ namespace Enterprise.Tests.AlriMex
             }
         }
 
+        /// <summary>
+        /// Series 100-199 charges an entry fee of 10.00. Card 150 is activated for a customer and
+        /// charged; card 151 is refused for a customer who already holds card 160, and nothing is
+        /// charged on it.
+        /// </summary>
+        [Fact]
+        public void SecondCardRefusedForARegisteredCustomerIsNotCharged()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            {
+                try
+                {
+                    new SeriesDiscountProvider(db.Context).Save(new SeriesDiscountBE { Id = 1, Name = "Pista", Observation = "", StartSerie = 100, EndSerie = 199, EntryPrice = 10m, Active = true }, true);
+                    MainController controller = MainController.Singleton;
+                    controller.Configuration = new ConfigurationModel { DatabaseType = Enums.DatabaseType.MYSQL };
+                    controller.Database = new MySQL(IniFile.DbServer, IniFile.DbPort, IniFile.DbUser, IniFile.DbPassword, IniFile.DbName);
+
+                    controller.Database.CardsModel.ActivateCard(150, "C2", 1);
+                    db.Context.ExecuteCommand("INSERT INTO XConfigSaleZonesAreaObjects (Id, SaleZoneAreaId, Description, CustomerKeyId, Status, Total) VALUES (160, 1, '160', 'C1', 4, 0)");
+                    Assert.Throws<CustomerAlreadyRegisteredException>(() => controller.Database.CardsModel.ActivateCard(151, "C1", 1));
+
+                    Func<int, decimal> charged = card => Convert.ToDecimal(db.Context.GetDataTable("SELECT IFNULL(SUM(Total), 0) FROM TmpDocumentsTables WHERE ItemKeyId = '9016' AND SaleZoneAreaObjectId = " + card).Rows[0][0]);
+                    Assert.Equal((10m, 0m), (charged(150), charged(151)));
+                }
+                finally
+                {
+                    typeof(MainController).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                }
+            }
+        }
+
         /// <summary>The card reader: the number in the card box, then Enter.</summary>
         private static void ReadCard(MainView view, string number)
         {
