@@ -766,7 +766,9 @@ namespace RalnoRa.Business
             // bulk and NotUseScales additions keep their quantity.
             if (_detail.Item.QuantityFromBalance && _documentManager.IsSale && !flags.CheckFlag(ItemDetailAdditionFlags.fromScale) && !flags.CheckFlag(ItemDetailAdditionFlags.isBulkOperation) && !flags.CheckFlag(ItemDetailAdditionFlags.NotUseScales))
             {
-                _detail.Quantity = GetScaleWeight(_detail.Item);
+                decimal scaleWeight = GetScaleWeight(_detail.Item);
+                if (scaleWeight >= 0)
+                    _detail.Quantity = scaleWeight;
             }
         }
     }
