@@ -95,14 +95,14 @@ namespace RalnoRa.Business
                 {
                     decimal detTaxTotalAmount, detTaxIncidenceAmount, taxDiscountPercentage = 0;
                     List<TaxValue> detailTaxes = new List<TaxValue>();
-                    // Outside tax-over-profit sales, only detail.TaxValue is used and its Clone is
-                    // called, so such a line needs a tax value here.
+                    // Outside tax-over-profit sales, only detail.TaxValue is used; a line without
+                    // one adds nothing to the tax summary.
                     if (detail.Item.TaxOverProfit && IsSale)
                     {
                         foreach (TaxValue taFr in detail.TaxValues)
                             detailTaxes.Add(taFr.Clone());
                     }
-                    else
+                    else if (detail.TaxValue != null)
                         detailTaxes.Add(detail.TaxValue.Clone());
 
                     foreach (TaxValue ta in detailTaxes)
