@@ -533,13 +533,15 @@ namespace RalnoRa.Business
                 if (details.Count > 0 & hasEcotax)
                 {
                     SalesDocumentDetail current = null;
-                    // Rebuilds the ecotax child lines of every line and inserts them right after
-                    // their parent. For [A, B], where A gets two children, the list becomes [A,
-                    // a1, a2, B]. Adding the child count to i makes the next pass land on B and
-                    // not on a child.
+                    // Rebuilds the ecotax child lines of every appended line and inserts them
+                    // right after their parent; lines already on the document keep theirs. For
+                    // [A, B], where A gets two children, the list becomes [A, a1, a2, B]. Adding
+                    // the child count to i makes the next pass land on B and not on a child.
                     for (var i = 0; i < details.Count; i++)
                     {
                         current = details[i];
+                        if (!DetailsToAppend.Contains(current))
+                            continue;
                         current.ChildDetails.Clear();
                         _detailManager.HandleEcotaxes(current, false);
                         for (var j = 0; j < current.ChildDetails.Count; j++)
