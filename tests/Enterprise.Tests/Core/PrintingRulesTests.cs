@@ -68,6 +68,33 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// Saving a terminal's closure printer (code 3) that two tables also use as their bill
+        /// printer keeps its document rows and updates each one for its own function: the day
+        /// close (FDIA) takes the printer's layout and the cashier report (CAIXA) its own.
+        /// </summary>
+        [Fact]
+        public void SharedClosurePrinterKeepsOneRowPerFunction()
+        {
+            using (var database = new SalesDatabase())
+            {
+                database.Context.ExecuteCommand("insert into XConfigPrinters (Id, ConfigId, Driver, Port, ReportConfiguration, UsePrinter, InvertPrinting, Terminal, DriverId, NumberCopies) " +
+                    "values (40, 1, 'EPSONTM', '/dev/usb/lp0', '', 1, 0, 1, " + (int)Constant.DriversId.EPSONTM + ", 1);");
+                database.Context.ExecuteCommand("insert into XConfigDocumentsPrinters (FunctionName, PrinterID, TerminalId, Report) values ('FDIA', 40, 1, 'old.dok');");
+                database.Context.ExecuteCommand("insert into XConfigDocumentsPrinters (FunctionName, PrinterID, TerminalId, Report) values ('CAIXA', 40, 1, 'old.dok');");
+                database.Context.ExecuteCommand("insert into XConfigSaleZonesAreaObjects (Id, Description, SContaPrinterId) values (901, 'T1', 40);");
+                database.Context.ExecuteCommand("insert into XConfigSaleZonesAreaObjects (Id, Description, SContaPrinterId) values (902, 'T2', 40);");
+
+                new PrinterFixedBO(database.Context).SavePrintingInformation(new PrinterFixedBE
+                {
+                    Id = 40, TerminalId = 1, Driver = "EPSONTM", DriverId = (int)Constant.DriversId.EPSONTM, Port = "/dev/usb/lp0", PrinterMap = "day.dok", NumberCopies = 1
+                }, 3);
+
+                var rows = database.Context.GetDataTable("select FunctionName, Report from XConfigDocumentsPrinters where PrinterID = 40 order by FunctionName;").Rows;
+                Assert.Equal(new[] { "CAIXA " + Constant.DOKCashierOperation, "FDIA day.dok" }, rows.Cast<System.Data.DataRow>().Select(r => r[0] + " " + r[1]).ToArray());
+            }
+        }
+
+        /// <summary>
         /// A coupon prints the lines of an item that groups on the account once per price,
         /// discount and tax, with quantities and amounts added, in the place of the first; lines of
         /// other items, and a grouping item's line at another discount, are printed as they are.
