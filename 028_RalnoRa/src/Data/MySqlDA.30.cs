@@ -45,6 +45,7 @@ namespace RalnoRa.Data
             int i = 0;
 
             bool isStructure = false;
+            bool updateControlTaken = false;
 
             try
             {
@@ -171,8 +172,9 @@ namespace RalnoRa.Data
 
                 // Runs before any structure change, so two terminals do not upgrade the same
                 // database at once. FreeUpdateControl releases this control after the structure
-                // phase.
+                // phase, or in the finally below when anything fails before that.
                 CheckIfOtherTerminalIsUpdatingDatabase();
+                updateControlTaken = true;
 
                 if (GlobalVars.GlobalShownCountersMessage == false)
                 {
@@ -353,7 +355,6 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
-                        FreeUpdateControl();
                         throw new Exception(Language.Translate("Erro ao criar índices."));
                     }
 
@@ -369,7 +370,6 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
-                        FreeUpdateControl();
                         throw new Exception(Language.Translate("Erro ao criar chaves de integridade."));
                     }
 
@@ -388,7 +388,6 @@ namespace RalnoRa.Data
                     catch (Exception ex)
                     {
                         Log.Write(ex);
-                        FreeUpdateControl();
                         throw new Exception(Language.Translate("Erro ao criar vistas."));
                     }
 
@@ -396,6 +395,7 @@ namespace RalnoRa.Data
                     IniFile.DbConnectionLifetime = myConnectionLifeTime;
                 }
 
+                updateControlTaken = false;
                 FreeUpdateControl();
 
                 incremenetSplashArgs.Message = Language.Translate("Refreshing database structure");
@@ -669,7 +669,6 @@ namespace RalnoRa.Data
             }
             catch (CountersNotSignedException)
             {
-                FreeUpdateControl();
                 throw;
             }
             catch (MySqlServerInvalidVersionException)
@@ -703,6 +702,13 @@ namespace RalnoRa.Data
                     Log.Write(execute_init_sql[i]);
                 }
                 throw (ex);
+            }
+            finally
+            {
+                if (updateControlTaken)
+                {
+                    FreeUpdateControl();
+                }
             }
         }
     }
