@@ -1829,7 +1829,7 @@ namespace RalnoRa.Data
         /// <summary>
         /// Returns the references where the given document is either the origin or the destination,
         /// with the type, series and number of the headers joined in. Only references whose origin
-        /// has a header are returned, because of the inner joins.
+        /// and destination both have a header are returned, because of the inner joins.
         /// </summary>
         public List<DocumentReferenceBE> DocumentReferenceSelect(Guid originDocumentGuid, DocumentRelationType relationType)
         {
@@ -1848,7 +1848,7 @@ namespace RalnoRa.Data
                                Destination.SerieId AS DestinationSerieId,
                                Destination.Number AS DestinationNumber
                         From (documentsreferences INNER JOIN DocumentsHeaders AS Origin ON documentsreferences.OriginDocumentGuid = Origin.Guid)
-                             INNER JOIN DocumentsHeaders AS Destination ON documentsreferences.OriginDocumentGuid = Destination.Guid
+                             INNER JOIN DocumentsHeaders AS Destination ON documentsreferences.DestinationDocumentGuid = Destination.Guid
                         Where Origin.Guid<>'00000000-0000-0000-0000-000000000000' AND (documentsreferences.OriginDocumentGuid = @p_originDocumentGuid OR documentsreferences.DestinationDocumentGuid = @p_originDocumentGuid)
                                 <<RELATIONTYPE>>;";
 
