@@ -13,8 +13,8 @@ namespace RalnoRa.Data
         /// Builds the WHERE clause for a partial document query from the selection criteria. Each
         /// criterion that is set adds one condition, and the conditions are joined with AND. If no
         /// criterion is set, it returns null rather than an empty string, so callers must check for
-        /// null before appending. Numeric values are written into the SQL text as they format. Only
-        /// invoice types are quoted and escaped.
+        /// null before appending. Numeric values are written into the SQL text as they format.
+        /// Entity keys and invoice types are quoted and escaped.
         /// </summary>
         internal String GetHeaderConditions(RalnoRa.Entities.DocumentSelectionCriteria criteria)
         {
@@ -59,19 +59,19 @@ namespace RalnoRa.Data
             if ((criteria.InitialEntity != null) && (criteria.FinalEntity != null))
             {
 
-                conditionList.Add(string.Format("EntityKeyId BETWEEN {0} AND {1}", criteria.InitialEntity, criteria.FinalEntity));
+                conditionList.Add(string.Format("EntityKeyId BETWEEN '{0}' AND '{1}'", criteria.InitialEntity.Replace("'", "''"), criteria.FinalEntity.Replace("'", "''")));
 
             }
             else if (criteria.InitialEntity != null)
             {
 
-                conditionList.Add(string.Format("EntityKeyId >= {0}", criteria.InitialEntity));
+                conditionList.Add(string.Format("EntityKeyId >= '{0}'", criteria.InitialEntity.Replace("'", "''")));
 
             }
             else if (criteria.FinalEntity != null)
             {
 
-                conditionList.Add(string.Format("EntityKeyId <= {0}", criteria.FinalEntity));
+                conditionList.Add(string.Format("EntityKeyId <= '{0}'", criteria.FinalEntity.Replace("'", "''")));
 
             }
 
