@@ -304,14 +304,14 @@ namespace RalnoRa.Data
 					if(!rs.IsNull("IpiCode")){result.IpiCode = Convert.ToInt32(rs["IpiCode"].ToString());}
 					if(!rs.IsNull("IpiTax")){result.IpiTax = StringUtils.StringToDecimal(rs["IpiTax"].ToString());}
 					if(!rs.IsNull("Cfop")){result.Cfop = Convert.ToInt32(rs["Cfop"].ToString());}
-					// These six columns are read without a null check, so a NULL in any of them
+					// These four columns are read without a null check, so a NULL in any of them
 					// makes Convert throw and the whole load fails instead of leaving a default.
 					result.VisibleOnFamiX = Convert.ToInt32(rs["VisibleOnFamiX"].ToString());
 					result.VisibleOnAutoPLU = Convert.ToInt32(rs["VisibleOnAutoPLU"].ToString());
 					result.VisibleOnDelivery = Convert.ToInt32(rs["VisibleOnDelivery"].ToString());
 					result.VisibleOnFamiN = DbUtil.GetBoolean(rs["VisibleOnFamiN"]);
-					result.VisibleOnMobile = Convert.ToInt32(rs["VisibleOnMobile"].ToString());
-					result.AlternativeTaxId = Convert.ToInt32(rs["AlternativeTaxId"].ToString());
+					if(!rs.IsNull("VisibleOnMobile")){result.VisibleOnMobile = Convert.ToInt32(rs["VisibleOnMobile"].ToString());}
+					if(!rs.IsNull("AlternativeTaxId")){result.AlternativeTaxId = Convert.ToInt32(rs["AlternativeTaxId"].ToString());}
 				}
 			}
 			catch(Exception error)
