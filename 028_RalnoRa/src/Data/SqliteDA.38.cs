@@ -672,7 +672,10 @@ namespace RalnoRa.Data
                     // VisibleOnFamiN is read through DbUtil.GetBoolean, not Convert, so it is a
                     // bool while its neighbours are ints.
                     item.VisibleOnFamiN = DbUtil.GetBoolean(dr["VisibleOnFamiN"]);
-                    item.VisibleOnMobile = Convert.ToInt32(dr["VisibleOnMobile"].ToString());
+                    if (!dr.IsNull("VisibleOnMobile"))
+                    {
+                        item.VisibleOnMobile = Convert.ToInt32(dr["VisibleOnMobile"].ToString());
+                    }
                     return item;
                 }
                 return null;
