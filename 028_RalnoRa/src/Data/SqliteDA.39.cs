@@ -479,7 +479,9 @@ namespace RalnoRa.Data {
 					// This one is read through DbUtil.GetBoolean rather than as an int like its
 					// siblings.
 					item.VisibleOnFamiN = DbUtil.GetBoolean(dr["VisibleOnFamiN"]);
-					item.VisibleOnMobile = Convert.ToInt32(dr["VisibleOnMobile"].ToString());
+					if (!dr.IsNull("VisibleOnMobile")) {
+						item.VisibleOnMobile = Convert.ToInt32(dr["VisibleOnMobile"].ToString());
+					}
 
 
 					res.Add(item);
