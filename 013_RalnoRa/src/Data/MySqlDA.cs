@@ -851,7 +851,10 @@ namespace RalnoRa.Data
         {
             var terminalUpdating = ExecuteScalarCommand(string.Format(@"
                 create table if not exists updatecheck (terminalnumber int);
-                select distinct terminalnumber from updatecheck where terminalnumber <> {0} limit 1;",
+                lock tables updatecheck write, updatecheck as u read;
+                select distinct terminalnumber from updatecheck where terminalnumber <> {0} limit 1;
+                insert into updatecheck (terminalnumber) select {0} from dual where not exists (select 1 from updatecheck as u where u.terminalnumber <> {0});
+                unlock tables;",
                 IniFile.Terminal));
 
             if (terminalUpdating != null)
