@@ -2094,7 +2094,7 @@ namespace RalnoRa.Data
                         "                   IPD.CurrencyRate, " +
                         "                   IPD.PaymentMechanism, " +
                         "                   CASE WHEN IPD.PaymentTypeId IS NULL THEN DHM.PaymentType ELSE IPD.PaymentTypeId END AS PaymentTypeId, " +
-                        "                   CASE WHEN IPD.Total IS NULL THEN Round(DHM.Total / IPD.CurrencyRate, 2) ELSE Round(IPD.Total / IPD.CurrencyRate, 2) END AS Total, " +
+                        "                   CASE WHEN IPD.Total IS NULL THEN Round(DHM.Total, 2) ELSE Round(IPD.Total / IPD.CurrencyRate, 2) END AS Total, " +
                         "                   0 AS ReceiptTotal, " +
                         "                   CASE WHEN IPD.Total IS NULL THEN Round(DHM.Total, 2) ELSE Round(IPD.Total, 2) END AS SubTotal " +
                         "              FROM (" +
@@ -2151,9 +2151,9 @@ namespace RalnoRa.Data
                         "                   IPD.CurrencyRate, " +
                         "                   IPD.PaymentMechanism, " +
                         "                   0 AS PaymenttypeId, " +
-                        "                   IPD.TipValue + 0 AS Total, " +
+                        "                   (IPD.TipValue / IPD.CurrencyRate) + 0 AS Total, " +
                         "                   0 AS ReceiptTotal, " +
-                        "                   (IPD.TipValue / IPD.CurrencyRate) + 0 AS SubTotal " +
+                        "                   IPD.TipValue + 0 AS SubTotal " +
                         "              FROM DocumentsHeaders AS DH " +
                         "                   LEFT JOIN " +
                         "                   InvoicePaymentDetails AS IPD ON DH.Number = IPD.InvoiceNumber AND " +
