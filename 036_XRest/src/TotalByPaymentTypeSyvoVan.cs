@@ -239,9 +239,9 @@ namespace XRest
                     IPD.CurrencyRate,
                     IPD.PaymentMechanism,
                     case when ipd.PaymentMechanism = 'NU' then 0 else -1 end AS PaymenttypeId,
-                    IPD.TipValue + 0 AS Total,
+                    (IPD.TipValue / IPD.CurrencyRate) + 0 AS Total,
                     0 AS ReceiptTotal,
-                    (IPD.TipValue / IPD.CurrencyRate) + 0 AS SubTotal
+                    IPD.TipValue + 0 AS SubTotal
                FROM DocumentsHeaders AS DH
                     INNER JOIN
                     InvoicePaymentDetails AS IPD ON DH.Number = IPD.InvoiceNumber AND
@@ -379,9 +379,9 @@ namespace XRest
                     IPD.CurrencyRate,
                     IPD.PaymentMechanism,
                     0 AS PaymenttypeId,
-                    IPD.TipValue + 0 AS Total,
+                    (IPD.TipValue / IPD.CurrencyRate) + 0 AS Total,
                     case when ipd.PaymentMechanism = 'NU' then 0 else -1 end AS ReceiptTotal,
-                    (IPD.TipValue / IPD.CurrencyRate) + 0 AS SubTotal
+                    IPD.TipValue + 0 AS SubTotal
                FROM DocumentsHeaders AS DH
                     INNER JOIN
                     InvoicePaymentDetails AS IPD ON DH.Number = IPD.InvoiceNumber AND
