@@ -185,6 +185,19 @@ namespace Enterprise.Tests.XRest
         }
 
         [Fact]
+        public void PizzaPricesStayWhenOnlyTheIngredientsDescriptionChanges()
+        {
+            _db.Context.ExecuteCommand("INSERT INTO PizzaConfig (Id, ItemKeyId) VALUES (1, 'A');");
+            _db.Context.ExecuteCommand("INSERT INTO PizzaConfigItem (PizzaConfigId, ItemKeyId, ItemDescription, Description, Price, Type) VALUES (1, 'B', 'Item B', 'Cheese', 1.5, 1);");
+            var items = new ItemProvider(_db.Context);
+
+            items.UpdatePizzaItem(new ItemBE { KeyId = "B", Description = "Item B (new)", RetailPrice1 = 5m }, new ItemBE { KeyId = "B", Description = "Item B", RetailPrice1 = 5m });
+            System.Data.DataTable related = items.GetRelatedPizza("B");
+            Assert.Equal(1.5m, Convert.ToDecimal(related.Rows[0]["Price"]));
+            Assert.Equal("Item B (new)", related.Rows[0]["ItemDescription"].ToString());
+        }
+
+        [Fact]
         public void LastCashMovementOfACashier()
         {
             var ledger = new BusinessAccountLedgerProvider(_db.Context);
