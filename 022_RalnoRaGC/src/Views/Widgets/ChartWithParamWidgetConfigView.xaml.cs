@@ -145,8 +145,9 @@ namespace RalnoRa.GC.Views.Widgets
             int timeDivider = (int)cbTimeConfig.SelectedItem;
 
             _chartConfig.RefreshDivider = timeDivider;
-            // Same millisecond conversion and int overflow limit as the plain chart dialog.
-            _chartConfig.RefreshRate = refreshRate * 1000 * timeDivider;
+            // Same millisecond conversion as the plain chart dialog, computed as long and capped at
+            // int.MaxValue milliseconds.
+            _chartConfig.RefreshRate = (int)Math.Min((long)refreshRate * 1000 * timeDivider, int.MaxValue);
             _chartConfig.ShowLegend = ckLegend.IsChecked.Value;
             _chartConfig.ShowValues = ckValues.IsChecked.Value;
 
