@@ -34,6 +34,9 @@ namespace RalnoRa.Business
     /// <param name="item"></param>
     public void ApplyEcotaxToBody(DocumentBodyBE body, ItemBE item)
     {
+      if (item == null)
+        return;
+
       //Obter complementos associados ao artigo e verificar se tem Taxa Ecológica
       ItemComplementProvider icProvider = new ItemComplementProvider();
       List<ItemComplementBE> itemComplements = icProvider.GetAll(item.KeyId, ComplementType.EcoTax);
