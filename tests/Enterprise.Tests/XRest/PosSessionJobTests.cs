@@ -493,6 +493,25 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// With eco taxes allowed, a line whose item is not in the catalogue (key Z) is added to table 1's order.
+        /// </summary>
+        [Fact]
+        public void LineOfAnItemNotInTheCatalogueIsAddedWithEcoTaxesAllowed()
+        {
+            PosWindow main = StartPos();
+            GlobalVars.GlobalXConfigBE.OtherConfigurations.AllowSalesWithEcoTax = true;
+            main.itemsSelectionWT.MESA_N("1");
+            main.itemsSelectionWT.documentController.AddDocumentBody(new DocumentBodyBE
+            {
+                Guid = Guid.NewGuid(), SaleZoneAreaObjectId = 1, ItemKeyId = "Z", ItemDescription = "Z", Quantity = 1, RetailPrice = 2m,
+                EntityKeyId = "0", SortLevel = 1, CurrencyId = 1, CurrencyRate = 1, SessionDate = DateTime.Today
+            });
+            Assert.Equal(new[] { "Z" }, main.itemsSelectionWT.documentController.GetList().Select(b => b.ItemKeyId));
+            // Table 1's order is left on the table: the next POS starts with none waiting.
+            GlobalVars.GlobalStartRequest = false;
+        }
+
+        /// <summary>
         /// After the start the sale panel's header gives the session's date (XConfig's SessionDate of the new database); the
         /// payment mode window, as the payment window's account payment opens it, at its first mode, refuses a due date chosen
         /// on its calendar the day before the session's with message 15027 and takes the day after it.
