@@ -46,5 +46,46 @@ namespace Enterprise.Tests.XDElgin2Bridge
                 }
             }
         }
+
+        /// <summary>
+        /// A caller that connects and goes away without a request: the bridge still answers the
+        /// next caller.
+        /// </summary>
+        [Fact]
+        public void CallerLeavingWithoutARequestDoesNotStopTheBridge()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XDElgin2Bridge.exe");
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                WorkingDirectory = Path.GetTempPath()
+            };
+            using (var bridge = Process.Start(start))
+            {
+                try
+                {
+                    using (var pipe = new NamedPipeClientStream(".", "ELGIN2PIPE", PipeDirection.InOut))
+                        pipe.Connect(20000);
+                    // Time for the bridge to open its pipe again.
+                    System.Threading.Thread.Sleep(2000);
+                    string answer;
+                    using (var pipe = new NamedPipeClientStream(".", "ELGIN2PIPE", PipeDirection.InOut))
+                    {
+                        pipe.Connect(20000);
+                        var writer = new StreamWriter(pipe);
+                        writer.WriteLine("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"]}");
+                        writer.Flush();
+                        answer = new StreamReader(pipe).ReadLine();
+                    }
+                    Assert.Equal("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"],\"Response\":\"42|08000|SAT em operacao\"}", answer);
+                }
+                finally
+                {
+                    if (!bridge.HasExited) bridge.Kill();
+                }
+            }
+        }
     }
 }
