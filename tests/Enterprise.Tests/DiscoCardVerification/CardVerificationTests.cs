@@ -106,6 +106,37 @@ namespace Enterprise.Tests.DiscoCardVerification
         }
 
         /// <summary>
+        /// A closed card whose number is in no series, on SQLite and on MariaDB: the consultation terminal shows it
+        /// as closed and removes the paid card.
+        /// </summary>
+        [Fact]
+        public void ClosedCardOfNoSeriesIsShownAndRemoved()
+        {
+            string previous = Directory.GetCurrentDirectory();
+            using (var db = new SalesDatabase())
+                db.CheckAlsoOnMariaDb(name =>
+                {
+                    string terminal = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zennovex-" + Guid.NewGuid().ToString("N"))).FullName;
+                    try
+                    {
+                        IniFile.Save();
+                        Directory.SetCurrentDirectory(terminal);
+                        db.Context.ExecuteCommand("INSERT INTO XConfigSaleZonesAreaObjects (Id, SaleZoneAreaId, Description, Status, Total) VALUES (302, 1, '302', 2, 0)");
+                        CardVerificatorDG view = ConsultationTerminal(name == "SQLite" ? Enums.DatabaseType.SQLITE : Enums.DatabaseType.MYSQL);
+                        Type(view, "302");
+                        Assert.Contains(Functions.Lang.Translate(14478), Texts(view));
+                        Assert.Equal(0, db.Context.GetDataTable("SELECT Id FROM XConfigSaleZonesAreaObjects WHERE Id = 302").Rows.Count);
+                        view.Destroy();
+                    }
+                    finally
+                    {
+                        Directory.SetCurrentDirectory(previous);
+                        Directory.Delete(terminal, true);
+                    }
+                });
+        }
+
+        /// <summary>
         /// The card series as the terminal reads them at its start, on SQLite and on MariaDB: one with "initialised
         /// cards only" and "open tables once" off and one with both on are read back as stored.
         /// </summary>
