@@ -333,10 +333,8 @@ namespace RalnoRa.Entities
       {
         if (_registerDate == default(DateTime))
           return "";
-        // Takes the text after the first space of the current culture's default date format. For
-        // "25/03/2024 14:05:00" this gives "14:05:00". The result depends on the culture's
-        // pattern.
-        return _registerDate.ToString().Split(' ')[1];
+        // Uses the current culture's long time format, including any AM/PM marker.
+        return _registerDate.ToLongTimeString();
       }
     }
 
@@ -356,7 +354,7 @@ namespace RalnoRa.Entities
       {
         if (_expirationDate == default(DateTime))
           return "";
-        return _expirationDate.ToString().Split(' ')[1];
+        return _expirationDate.ToLongTimeString();
       }
     }
 
