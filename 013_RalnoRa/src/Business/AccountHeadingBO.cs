@@ -112,7 +112,7 @@ namespace RalnoRa.Business
 
         /// <summary>
         /// Same check as for categories, but matches AccountHeadingId. Any failure, including a
-        /// missing row, returns false.
+        /// missing row, is rethrown.
         /// </summary>
         public bool HasDocumentsAssociated(int creationAccountId)
         {
@@ -138,7 +138,7 @@ namespace RalnoRa.Business
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
         }
 
