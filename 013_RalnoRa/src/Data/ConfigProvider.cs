@@ -877,7 +877,17 @@ namespace RalnoRa.Data
                     parameters[3] = _currentDb.CreateParameter("@p_syncStamp", DateTime.Now);
                 }
 
-                _currentDb.ExecuteCommand(sql, parameters);
+                _currentDb.StartTransaction();
+                try
+                {
+                    _currentDb.ExecuteCommand(sql, parameters);
+                    _currentDb.CommitTransaction();
+                }
+                catch
+                {
+                    _currentDb.RollbackTransaction();
+                    throw;
+                }
 
                 return true;
             }
