@@ -549,9 +549,8 @@ Group By documentsreferences.OriginBodyGuid";
         {
             DbParameter[] parameters = new DbParameter[7];
 
-            // Rows are matched only by origin document and origin line, so every link leaving that
-            // line gets the same destination, quantity, relation type and tag. With two links from
-            // one order line, updating one rewrites both.
+            // The link is matched by all four Guids, so only its quantity, relation type and tag
+            // are rewritten; other links leaving the same origin line keep theirs.
             string sqlUpdate = @"
                     update DocumentsReferences
                     set
@@ -562,7 +561,9 @@ Group By documentsreferences.OriginBodyGuid";
                         Tag = @p_tag
                     where  
                         OriginDocumentGuid = @p_originDocumentGuid and
-                        OriginBodyGuid = @p_originBodyGuid;";
+                        OriginBodyGuid = @p_originBodyGuid and
+                        DestinationDocumentGuid = @p_destinationDocumentGuid and
+                        DestinationBodyGuid = @p_destinationBodyGuid;";
 
             try
             {
