@@ -391,17 +391,16 @@ namespace RalnoRa.Utils
 
             if (emailVars != null)
             {
-                // emailVars only switches this step on; the values come from
-                // GlobalVars.GlobalDicUserVars. Tokens are found in the text after parameter
-                // replacement and looked up as written, but the text searched for is the
-                // upper-case token.
-                Regex r = new Regex(@"(\[)\S*(\])", RegexOptions.None, new TimeSpan(0, 0, 5));
+                // The values come from emailVars. Each bracketed token is matched on its own, and
+                // tokens are found in the text after parameter replacement and looked up as
+                // written, but the text searched for is the upper-case token.
+                Regex r = new Regex(@"(\[)\S*?(\])", RegexOptions.None, new TimeSpan(0, 0, 5));
                 for (Match x = r.Match(message); x.Success; x = x.NextMatch())
                 {
                     string varName = x.Value.Replace("[", string.Empty).Replace("]", string.Empty);
-                    if (GlobalVars.GlobalDicUserVars.ContainsKey(varName))
+                    if (emailVars.ContainsKey(varName))
                     {
-                        modfiedText = modfiedText.Replace("[" + varName.ToUpper() + "]", GetVarValue(GlobalVars.GlobalDicUserVars[varName]));
+                        modfiedText = modfiedText.Replace("[" + varName.ToUpper() + "]", GetVarValue(emailVars[varName]));
                     }
                 }
             }
