@@ -3212,9 +3212,9 @@ namespace RalnoRa.Data
 						{
 							obj = new DocumentBodyBE();
 							obj.CreationDate = dr.GetDateTime(dr.GetOrdinal("CreationDate"));
-							obj.DocumentTypeShortDescriptionHolder = dr.GetString(dr.GetOrdinal("KeyId"));
-							obj.SerieId = dr.GetInt32(dr.GetOrdinal("SerieId"));
-							obj.Number = dr.GetInt32(dr.GetOrdinal("Number"));
+							obj.DocumentTypeShortDescriptionHolder = dr.IsDBNull(dr.GetOrdinal("KeyId")) ? string.Empty : dr.GetString(dr.GetOrdinal("KeyId"));
+							obj.SerieId = dr.IsDBNull(dr.GetOrdinal("SerieId")) ? 0 : dr.GetInt32(dr.GetOrdinal("SerieId"));
+							obj.Number = dr.IsDBNull(dr.GetOrdinal("Number")) ? 0 : dr.GetInt32(dr.GetOrdinal("Number"));
 							obj.Quantity = dr.GetDecimal(dr.GetOrdinal("Quantity"));
 							obj.DocumentTypeShortDescriptionHolder = obj.DocumentTypeShortDescriptionHolder + " " + obj.SerieId + "/" + obj.Number;
 							
