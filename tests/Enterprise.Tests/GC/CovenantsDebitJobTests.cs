@@ -49,5 +49,29 @@ namespace Enterprise.Tests.GC
                 Assert.Equal("A", database.Context.ExecuteScalarCommand("SELECT ItemKeyId FROM DocumentsBodys WHERE DocumentTypeId = 1;").ToString());
             }
         }
+
+        /// <summary>
+        /// C1's agreement on a template paid in mode 1, with C1's own payment mode 2, is listed for its debit with mode 2.
+        /// </summary>
+        [Fact]
+        public void TheCustomersOwnPaymentModeIsTheOneDebited()
+        {
+            using (new SalesDatabase())
+            {
+                var agreement = new CovenantsAgreement
+                {
+                    Id = Guid.NewGuid(), CustomerCovenantAgreementId = Guid.NewGuid(), Name = "Monthly", Description = "Monthly", EntityKeyId = "C1", DocumentType = 1, DocumentSerie = 1,
+                    PeriodicityType = 3, PeriodicityValue = 1, PaymentMode = 1, PriceType = CovenantAgreementPrices.Indifferent, WithTax = true,
+                    InitialDate = DateTime.Today.AddMonths(-1), FinalDate = DateTime.Today.AddYears(1), NextDate = DateTime.Today, NextDateOriginal = DateTime.Today,
+                    ItemList = new List<CovenantAgreementItem> { new CovenantAgreementItem { ItemKeyId = "A", Description = "A", Quantity = 2, UnitPrice = 10, TaxIncludedPrice = 10 } }
+                };
+                Assert.True(new CovenantsAgreementPresenter("C1").Save(agreement, true));
+                agreement.PaymentMode = 2;
+                Assert.True(new CovenantsAgreementProvider().Save(agreement, false, true));
+                GlobalVars.LoadListEntities();
+
+                Assert.Equal(2, Assert.Single(new CovenantsAgreementDebitViewModel().CovenantAgreements).PaymentMode);
+            }
+        }
     }
 }
