@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
 using RalnoRa.Data;
@@ -96,6 +98,31 @@ namespace Enterprise.Tests.Reports
                 Assert.True(customer["EntityKeyId"].ToString() == "C1" && Convert.ToDecimal(customer["Total"]) == 10m, database + " " + customer["Total"]);
             }
             _db.CheckAlsoOnMariaDb(Check);
+        }
+
+        /// <summary>
+        /// The cashier totals by payment type (TotalCashierByPaymentTypeSyvoVan) run under the Portuguese number format
+        /// that the POS sets for a Portuguese client, on SQLite and on MariaDB.
+        /// </summary>
+        [Fact]
+        public void CashierTotalsByPaymentTypeRunWithThePortugueseNumberFormat()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-PT");
+            try
+            {
+                _db.CheckAlsoOnMariaDb(database =>
+                {
+                    var report = new TotalCashierByPaymentTypeSyvoVan();
+                    report.VerifyParameters();
+                    report.Refresh();
+                    Assert.True(report.ValuesTable != null, database);
+                });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
