@@ -63,7 +63,7 @@ namespace RalnoRa.Data.Document
                 // For example, "Nº 123/AT" becomes "123". A null certification number is treated
                 // like text with no digits.
                 string safeCertificationNumber = new string((certificationNumber ?? string.Empty).Where(ch => ch >= '0' && ch <= '9').ToArray());
-                query = query.Replace("<<CERTIFICATIONNUMBER>>", " and xconfigdocumentsseries.CertificationNumber = " + safeCertificationNumber);
+                query = query.Replace("<<CERTIFICATIONNUMBER>>", " and xconfigdocumentsseries.CertificationNumber = " + (safeCertificationNumber.Length > 0 ? safeCertificationNumber : "''"));
 
 
                 List<DocumentBodyBE> res = new List<DocumentBodyBE>();
