@@ -576,7 +576,7 @@ namespace RalnoRa.Data
                     }
 
                     if (!_r.IsNull("TaxInclude"))
-                        _item.TaxInclude = Convert.ToBoolean(_r["TaxInclude"].ToString());
+                        _item.TaxInclude = DbUtil.GetBoolean(_currentDb.DbType, _r["TaxInclude"]);
 
                     // Load ContractDetails, if any
                     if (_item.ItemType == (int)RalnoRa.Utils.ItemType.Contract)
