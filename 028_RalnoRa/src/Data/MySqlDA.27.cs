@@ -230,11 +230,8 @@ namespace RalnoRa.Data
                     // VisibleOnFamiN is read as a flag, while the other VisibleOn columns are read
                     // as integers.
                     if (!row.IsNull("VisibleOnFamiN")) item.VisibleOnFamiN = DbUtil.GetBoolean(row["VisibleOnFamiN"]);
-                    // VisibleOnMobile and AlternativeTaxId are converted without a NULL check. A
-                    // NULL in either gives "" and a FormatException, which ends up in the catch
-                    // below.
-                    item.VisibleOnMobile = Convert.ToInt32(row["VisibleOnMobile"].ToString());
-                    item.AlternativeTaxId = Convert.ToInt32(row["AlternativeTaxId"].ToString());
+                    if (!row.IsNull("VisibleOnMobile")) item.VisibleOnMobile = Convert.ToInt32(row["VisibleOnMobile"].ToString());
+                    if (!row.IsNull("AlternativeTaxId")) item.AlternativeTaxId = Convert.ToInt32(row["AlternativeTaxId"].ToString());
 
                     return item;
                 }
