@@ -19,6 +19,18 @@ namespace RalnoRa.Business
         }
 
         /// <summary>
+        /// Closes the error response a WebException carries, so its connection is released.
+        /// </summary>
+        private static void CloseErrorResponse(Exception ex)
+        {
+            WebException webException = ex as WebException;
+            if (webException != null && webException.Response != null)
+            {
+                webException.Response.Close();
+            }
+        }
+
+        /// <summary>
         /// Sends data as the body with a 5 second timeout. A non-2xx HTTP status makes GetResponse
         /// throw, so it comes back as 900, not as the real status.
         /// </summary>
@@ -65,11 +77,7 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
-                WebException webException = ex as WebException;
-                if (webException != null && webException.Response != null)
-                {
-                    webException.Response.Close();
-                }
+                CloseErrorResponse(ex);
 
                 requestResult.ResponseCode = 900;
                 // Holds an empty string unless the error happened after the body was read.
@@ -120,11 +128,7 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
-                WebException webException = ex as WebException;
-                if (webException != null && webException.Response != null)
-                {
-                    webException.Response.Close();
-                }
+                CloseErrorResponse(ex);
 
                 requestResult.ResponseCode = 900;
                 requestResult.Response = responseContent;
@@ -180,11 +184,7 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
-                WebException webException = ex as WebException;
-                if (webException != null && webException.Response != null)
-                {
-                    webException.Response.Close();
-                }
+                CloseErrorResponse(ex);
 
                 requestResult.ResponseCode = 900;
                 requestResult.Response = responseContent;
@@ -224,11 +224,7 @@ namespace RalnoRa.Business
             }
             catch (Exception ex)
             {
-                WebException webException = ex as WebException;
-                if (webException != null && webException.Response != null)
-                {
-                    webException.Response.Close();
-                }
+                CloseErrorResponse(ex);
 
                 requestResult.ResponseCode = 900;
                 requestResult.Response = "";
