@@ -376,12 +376,6 @@ namespace RalnoRa.Business
                                         parsed = this.ParsedAsMobile(stream, tempDataStore);
                                     }
 
-                                    if (parsed)
-                                    {
-                                        data = "";
-                                        tempDataStore = "";
-                                    }
-
 
                                     if (!parsed)
                                     {
@@ -400,14 +394,15 @@ namespace RalnoRa.Business
                                             }
                                         }
 
-                                        data = "";
-                                        tempDataStore = "";
-
                                         // Message is to be delivered... Return message ok..
                                         finalMessage = "MESSAGEOK";
                                         sendData = Encoding.ASCII.GetBytes(finalMessage);
                                         stream.Write(sendData, 0, sendData.Length);
                                     }
+
+                                    // Parsed or delivered, the message is done with, so the next one starts from empty.
+                                    data = "";
+                                    tempDataStore = "";
 
                                 }
                             }
