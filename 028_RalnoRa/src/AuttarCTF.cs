@@ -1210,19 +1210,8 @@ namespace RalnoRa
             }
 
             // The first call is made with command "00", which must open the sequence. Its output
-            // is logged here, and its subfields are handled in the first pass of the loop below.
+            // is logged and handled in the first pass of the loop below.
             CTFClientDll.continuaTransacaoCTF(return_code, command, subfield_id, subfield_data, subfield_length, aux_field);
-
-            if (return_code.ToString().Equals("99")) {
-                Console.WriteLine("comando: " + command.ToString());
-                // ToString(0, 4) throws ArgumentOutOfRangeException if fewer than 4 characters
-                // were returned in num_sc.
-                Console.WriteLine("num_sc: " + subfield_id.ToString(0, 4));
-                Console.WriteLine("p_sc: " + subfield_data.ToString());
-                Console.WriteLine("tam_sc: " + subfield_length.ToString());
-                Console.WriteLine("aux: " + aux_field.ToString());
-                Console.WriteLine("==============================================");
-            }
 
             // Each "99" means the command just returned must be acted on here and answered by
             // another call to continuaTransacaoCTF. The loop ends on any other code. The checks
@@ -1235,6 +1224,8 @@ namespace RalnoRa
                 }
                 first_pass = false;
                 Console.WriteLine("comando: " + command.ToString());
+                // ToString(0, 4) throws ArgumentOutOfRangeException if fewer than 4 characters
+                // were returned in num_sc.
                 Console.WriteLine("num_sc: " + subfield_id.ToString(0, 4));
                 Console.WriteLine("p_sc: " + subfield_data.ToString());
                 Console.WriteLine("tam_sc: " + subfield_length.ToString());
