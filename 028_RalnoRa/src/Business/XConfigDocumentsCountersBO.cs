@@ -279,48 +279,8 @@ namespace RalnoRa.Business
 		/// </summary>
 		public void VerifyAndLockCounter( Int32 documentTypeId, Int32 serieId )
 		{
-			DataRow r;
-			Boolean notFindLock = false;
-
-			string sqlLock = "select ifnull(ExclusiveTerminal,0) from XConfigDocumentsCounters " +
-				" where DocumentId = " + documentTypeId.ToString() +
-				" and SerieId = " + serieId.ToString() + ";";
-
-			string sqlUpdateLock = "update XConfigDocumentsCounters set ExclusiveTerminal = " + IniFile.Terminal +
-					" where DocumentId = " + documentTypeId.ToString() +
-					" and SerieId = " + serieId.ToString() +
-					" and (ifnull(ExclusiveTerminal,0) = 0 or ExclusiveTerminal = " + IniFile.Terminal + ");";
-
-			// This polls every 300 ms until the counter is free. It has no timeout, so it waits
-			// for as long as another terminal holds the lock.
-			while( !notFindLock )
-			{
-				r = Db.CurrentDatabase.GetDataRow( sqlLock );
-				if( r != null )
-				{
-					// A null ExclusiveTerminal reads as 0, which means free. A lock already held
-					// by this terminal also counts as free, so locking twice from the same till
-					// does not block.
-					if( Convert.ToInt32( r[ 0 ].ToString() ) != 0 && Convert.ToInt32( r[ 0 ].ToString() ) != IniFile.Terminal  )
-					{
-						System.Threading.Thread.Sleep( 300 );
-					}
-					else
-					{
-						Db.CurrentDatabase.ExecuteCommand( sqlUpdateLock );
-						r = Db.CurrentDatabase.GetDataRow( sqlLock );
-						notFindLock = r == null || Convert.ToInt32( r[ 0 ].ToString() ) == IniFile.Terminal;
-					}
-				}
-				else
-				{
-					// With no row yet, the update matches nothing and the loop simply ends. The
-					// caller must lock again once the row exists.
-					Db.CurrentDatabase.ExecuteCommand( sqlUpdateLock );
-					notFindLock = true;
-				}
-
-			}
+			// The provider polls, locks and reads the lock back on the same current database.
+			new DocumentCounterProvider().VerifyAndLockCounter( documentTypeId, serieId );
 		}
 
 		/// <summary>
