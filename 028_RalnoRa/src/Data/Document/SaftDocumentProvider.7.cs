@@ -132,7 +132,8 @@ namespace RalnoRa.Data.Document
                               @"        <<CERTIFICATIONNUMBER>>" +
                               @"    order by ReceiptsHeaders.DocumentTypeId, ReceiptsHeaders.SerieId, ReceiptsHeaders.Number, ReceiptsBodys.Id; ";
 
-                // Only digits survive, so the text spliced into the query is a bare number. For
+                // Only digits survive, so the text spliced into the query is a bare number, or '' when
+                // there are none. For
                 // example, "12A-3" becomes "123", and null is treated as an empty string.
                 var safeCertificationNumber = new string((certificationNumber ?? string.Empty).Where(char.IsDigit).ToArray());
 

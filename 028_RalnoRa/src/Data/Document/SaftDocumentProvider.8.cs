@@ -415,8 +415,10 @@ namespace RalnoRa.Data.Document
 
 					// The certification number is spliced straight into the SQL text, so only its
 					// digits are kept; a null number becomes an empty string. For example "12/AT"
-					// becomes "12". If it has no digits at all, nothing follows the equals sign.
+					// becomes "12". If it has no digits at all, it is compared with ''.
 					string safeCertificationNumber = new string((certificationNumber ?? "").Where(char.IsDigit).ToArray());
+					if (safeCertificationNumber.Length == 0)
+						safeCertificationNumber = "''";
 
 					// The movement-of-goods mode takes precedence: when both flags are set,
 					// isSimplifiedSAFT is ignored.
@@ -428,7 +430,7 @@ namespace RalnoRa.Data.Document
 						// This clause is appended right after the WHERE clause from the line
 						// above. That is why it opens with "and" and not with WHERE. The same
 						// order holds in every branch, so each branch must fill both placeholders.
-						SQL_SEL = SQL_SEL.Replace("<<CERTIFICATIONNUMBER>>", " and xconfigdocumentsseries.CertificationNumber = " + (safeCertificationNumber.Length > 0 ? safeCertificationNumber : "''"));
+						SQL_SEL = SQL_SEL.Replace("<<CERTIFICATIONNUMBER>>", " and xconfigdocumentsseries.CertificationNumber = " + safeCertificationNumber);
 					}
 					else if (isSimplifiedSAFT)
 					{
@@ -437,7 +439,7 @@ namespace RalnoRa.Data.Document
 						SQL_SEL = SQL_SEL.Replace("<<WHERE>>", " WHERE (InvoiceType = 'FT' or InvoiceType = 'VD' or InvoiceType = 'NC' or InvoiceType = 'ND' or InvoiceType = 'FS' or InvoiceType = 'FR'  or InvoiceType = 'DC' or InvoiceType = 'RE')");
 						// The certification clause is appended after the WHERE text, exactly as in
 						// the other branches.
-						SQL_SEL = SQL_SEL.Replace("<<CERTIFICATIONNUMBER>>", " AND xconfigdocumentsseries.CertificationNumber = " + (safeCertificationNumber.Length > 0 ? safeCertificationNumber : "''"));
+						SQL_SEL = SQL_SEL.Replace("<<CERTIFICATIONNUMBER>>", " AND xconfigdocumentsseries.CertificationNumber = " + safeCertificationNumber);
 					}
 					else
 					{
@@ -448,7 +450,7 @@ namespace RalnoRa.Data.Document
 					    SQL_SEL = SQL_SEL.Replace("<<WHERE>>", " WHERE (InvoiceType = 'FT' or InvoiceType = 'VD' or InvoiceType = 'NC' or InvoiceType = 'ND' or InvoiceType = 'FS' or InvoiceType = 'FR'  or InvoiceType = 'DC' or invoicetype = 'FC' or InvoiceType = 'RE' or  invoiceType = 'GR' OR invoicetype = 'GT' OR invoicetype = 'GA' OR invoicetype = 'GC' OR invoicetype = 'GD' OR invoicetype = 'GAF' OR invoicetype = 'GDF' OR invoicetype = 'NGT' " + ((saftVersion != SaftPTVersion.Version_1_04 ) ? "" : " or invoicetype = 'NE' or invoicetype = 'ORC' or invoicetype = 'FPF' ") + ")");
 					    // The certification filter applies in every mode, so documents in series
 					    // with another number are never listed.
-					    SQL_SEL = SQL_SEL.Replace("<<CERTIFICATIONNUMBER>>", " AND xconfigdocumentsseries.CertificationNumber = " + (safeCertificationNumber.Length > 0 ? safeCertificationNumber : "''"));
+					    SQL_SEL = SQL_SEL.Replace("<<CERTIFICATIONNUMBER>>", " AND xconfigdocumentsseries.CertificationNumber = " + safeCertificationNumber);
 					}
 
 				// This list is only returned when reading succeeds; the catch block rethrows
