@@ -859,8 +859,6 @@ namespace RalnoRa.Data
 
             if (terminalUpdating != null)
                 throw new ApplicationIsAlreadyUpdatingException(Convert.ToInt32(terminalUpdating));
-
-            ExecuteCommand(string.Format("insert into updatecheck (terminalnumber) values ({0});", IniFile.Terminal));
         }
 
         /// <summary>

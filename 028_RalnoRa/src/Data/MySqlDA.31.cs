@@ -22,9 +22,6 @@ namespace RalnoRa.Data
 
             if (result != null)
                 throw new ApplicationIsAlreadyUpdatingException(Convert.ToInt32(result));
-
-            ExecuteCommand(String.Format("insert into updatecheck (terminalnumber) values ({0});",IniFile.Terminal));
-
         }
 
         public void FreeUpdateControl()
