@@ -38,7 +38,6 @@ namespace RalnoRa.GC.Views
         /// </summary>
         List<KeyValuePair<char, string>> _pressedKeys = new List<KeyValuePair<char, string>>();
         private bool _isModePOS;
-        private bool _saveFailed;
         /// <summary>
         /// The terminal whose shortcuts are edited comes from e.TerminalId; isModePOS locks the
         /// window to a single screen type.
@@ -116,8 +115,7 @@ namespace RalnoRa.GC.Views
             // in preferences.
             if (result == MessageResult.Yes || (!SystemSettings.CurrentUser.Preferences.AskUpdateConfirmation))
             {
-                SaveSettings();
-                if (_saveFailed)
+                if (!SaveSettings())
                 {
                     return;
                 }
@@ -457,9 +455,8 @@ namespace RalnoRa.GC.Views
         /// <summary>
         /// Sauvergarde les Settings de l'utilisateur dans un JSON.
         /// </summary>
-        public void SaveSettings()
+        public bool SaveSettings()
         {
-            _saveFailed = false;
             try
             {
                 // Failures are reported and keep the window open so the edits are not lost.
@@ -471,11 +468,12 @@ namespace RalnoRa.GC.Views
                 {
                     GlobalVars.DictionaryShortcutKeys.UpdateDictionaryShortcutKeys(_viewModel.DictionaryShortcutKeys);
                 }
+                return true;
             }
             catch (Exception ex)
             {
-                _saveFailed = true;
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, this.Title, ex.Message);
+                return false;
             }
         }
         /// <summary>
