@@ -296,33 +296,28 @@ namespace RalnoRa.GC.Views
         {
             if (Application.Current.Dispatcher.CheckAccess())
             {
-                RecalculationCompleted();
-                if (e.Error != null)
-                {
-                    LabelActionResult.Visibility = Visibility.Collapsed;
-                    MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(44318), e.Error.Message);
-                }
+                RecalculationCompleted(e.Error);
             }
             else
             {
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
-                    RecalculationCompleted();
-                    if (e.Error != null)
-                    {
-                        LabelActionResult.Visibility = Visibility.Collapsed;
-                        MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(44318), e.Error.Message);
-                    }
+                    RecalculationCompleted(e.Error);
                 }));
             }
         }
 
-        private void RecalculationCompleted()
+        private void RecalculationCompleted(Exception error)
         {
             MainST.IsEnabled = true;
             ProgressPanel.Visibility = Visibility.Collapsed;
             LabelActionResult.Visibility = Visibility.Visible;
             LabelActionResult.Content = Language.Translate(44315);
+            if (error != null)
+            {
+                LabelActionResult.Visibility = Visibility.Collapsed;
+                MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(44318), error.Message);
+            }
         }
 
 
