@@ -183,13 +183,11 @@ namespace AlriMex
 			database.CloseConnection();
 			// NOTE: set entry price when the card is activated
 			InsertEntryPrice iep = new InsertEntryPrice();
-			// Runs after the connection is closed, only when the card was activated.
-			if (null == cmoe)
-				iep.InsertInto(cardNumber);
-			
-			// Deferred so the connection is closed before the error propagates.
+			// Deferred so the connection is closed before the error propagates; the entry price
+			// is set, after the connection is closed, only when the card was activated.
 			if (null != cmoe)
 				throw cmoe;
+			iep.InsertInto(cardNumber);
 		}
 		
 		public override int[] GetCustomerCardNumber(string customerKeyId)
@@ -205,6 +203,8 @@ namespace AlriMex
                 where customerkeyid = '" + safeCustomerKeyId + "';";
 
 			DataTable	CardsDataTable = database.GetDataTable(qryCustomerCardNumber);
+			// The table is read whole, so the connection is closed before either outcome.
+			database.CloseConnection();
 			
 			if (CardsDataTable != null && CardsDataTable.Rows.Count > 0)
 			{
@@ -220,12 +220,9 @@ namespace AlriMex
 			}
 			else
 			{
-				// The connection is closed before throwing.
-				database.CloseConnection();
 				throw new NoCardNumberForCustomerException();
 			}
 			
-			database.CloseConnection();
 			return result;
 		}
 	}

@@ -169,6 +169,8 @@ namespace AlriMex
                 where customerkeyid = '" + safeCustomerKeyId + "';";
 
 			DataTable	CardsDataTable = database.GetDataTable(qryCustomerCardNumber);
+			// The table is read whole, so the connection is closed before either outcome.
+			database.CloseConnection();
 			
 			if (CardsDataTable != null && CardsDataTable.Rows.Count > 0)
 			{
@@ -182,13 +184,9 @@ namespace AlriMex
 					else
 						result[i] = -1;
 				}
-				database.CloseConnection();
 			}
 			else
 			{
-				// Closes the connection here because the throw skips normal cleanup; on success
-				// the connection is closed after the loop.
-				database.CloseConnection();
 				throw new NoCardNumberForCustomerException();
 			}
 			
