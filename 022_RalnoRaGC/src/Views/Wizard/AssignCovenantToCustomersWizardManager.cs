@@ -128,10 +128,7 @@ namespace RalnoRa.GC.Views.Wizard
                         // Blocks the UI thread until the background check finishes, because the
                         // warning below needs its result; after Dispose the Disposed handler sets
                         // the field to null, so later passes skip this wait.
-                        while (!_checkCovenantsModelDone.WaitOne(0))
-                        {
-                            Thread.Sleep(100);
-                        }
+                        _checkCovenantsModelDone.WaitOne();
                         _checkCovenantsModel.Dispose();
                     }
                     // Relies on the background check having filled the list; if it threw, the list
