@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MySql.Data.MySqlClient;
 using System.Data;
 using RalnoRa.Entities;
@@ -43,22 +44,14 @@ namespace RalnoRa.Data
                     return null;
                 }
 
+                // Each key gets its own placeholder and is bound as a parameter, so its text never
+                // becomes part of the SQL. Three keys give @p_key0,@p_key1,@p_key2, which becomes
+                // the body of the IN clause.
                 for (var i = 0; i < dt.Rows.Count; i++)
                 {
-                    if (bookmarks.Length == 0)
-                    {
-                        // Each key gets its own placeholder and is bound as a parameter, so its
-                        // text never becomes part of the SQL.
-                        bookmarks = "@p_key" + i;
-                    }
-                    else
-                    {
-                        // Every key after the first gets a leading comma. Three keys give
-                        // @p_key0,@p_key1,@p_key2, which becomes the body of the IN clause.
-                        bookmarks += ",@p_key" + i;
-                    }
                     keyParameters.Add(new MySqlParameter("@p_key" + i, Convert.ToString(dt.Rows[i][0])));
                 }
+                bookmarks = string.Join(",", keyParameters.Select(p => p.ParameterName));
 
                 String str = "Select " +
                 "		Id, KeyId, Name, Address, PostalCode, City, State, Country, Vat, BankName, BankIdentifierCode, BankIBAN, BankCardNumber" +
