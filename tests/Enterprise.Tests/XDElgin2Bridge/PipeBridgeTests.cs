@@ -15,28 +15,11 @@ namespace Enterprise.Tests.XDElgin2Bridge
         [Fact]
         public void InstructionSentOverThePipeIsAnsweredByTheDeviceLibrary()
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XDElgin2Bridge.exe");
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-                WorkingDirectory = Path.GetTempPath()
-            };
-            using (var bridge = Process.Start(start))
+            using (var bridge = StartBridge())
             {
                 try
                 {
-                    string answer;
-                    using (var pipe = new NamedPipeClientStream(".", "ELGIN2PIPE", PipeDirection.InOut))
-                    {
-                        pipe.Connect(20000);
-                        var writer = new StreamWriter(pipe);
-                        writer.WriteLine("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"]}");
-                        writer.Flush();
-                        answer = new StreamReader(pipe).ReadLine();
-                    }
-                    Assert.Equal("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"],\"Response\":\"42|08000|SAT em operacao\"}", answer);
+                    Assert.Equal("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"],\"Response\":\"42|08000|SAT em operacao\"}", AskSatStatus());
                     bridge.StandardInput.WriteLine("quit");
                     Assert.True(bridge.WaitForExit(10000));
                 }
@@ -54,15 +37,7 @@ namespace Enterprise.Tests.XDElgin2Bridge
         [Fact]
         public void CallerLeavingWithoutARequestDoesNotStopTheBridge()
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XDElgin2Bridge.exe");
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\"")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-                WorkingDirectory = Path.GetTempPath()
-            };
-            using (var bridge = Process.Start(start))
+            using (var bridge = StartBridge())
             {
                 try
                 {
@@ -70,21 +45,39 @@ namespace Enterprise.Tests.XDElgin2Bridge
                         pipe.Connect(20000);
                     // Time for the bridge to open its pipe again.
                     System.Threading.Thread.Sleep(2000);
-                    string answer;
-                    using (var pipe = new NamedPipeClientStream(".", "ELGIN2PIPE", PipeDirection.InOut))
-                    {
-                        pipe.Connect(20000);
-                        var writer = new StreamWriter(pipe);
-                        writer.WriteLine("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"]}");
-                        writer.Flush();
-                        answer = new StreamReader(pipe).ReadLine();
-                    }
-                    Assert.Equal("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"],\"Response\":\"42|08000|SAT em operacao\"}", answer);
+                    Assert.Equal("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"],\"Response\":\"42|08000|SAT em operacao\"}", AskSatStatus());
                 }
                 finally
                 {
                     if (!bridge.HasExited) bridge.Kill();
                 }
+            }
+        }
+
+        private static Process StartBridge()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XDElgin2Bridge.exe");
+            return Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+                WorkingDirectory = Path.GetTempPath()
+            });
+        }
+
+        /// <summary>
+        /// Sends one ConsultarSatStr instruction over ELGIN2PIPE and returns the answer line.
+        /// </summary>
+        private static string AskSatStatus()
+        {
+            using (var pipe = new NamedPipeClientStream(".", "ELGIN2PIPE", PipeDirection.InOut))
+            {
+                pipe.Connect(20000);
+                var writer = new StreamWriter(pipe);
+                writer.WriteLine("{\"Method\":\"ConsultarSatStr\",\"Content\":[\"42\"]}");
+                writer.Flush();
+                return new StreamReader(pipe).ReadLine();
             }
         }
     }
