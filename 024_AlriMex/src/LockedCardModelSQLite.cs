@@ -36,12 +36,10 @@ namespace AlriMex
 					throw new Exception("The locked cards could not be read.");
 				locked = DataTableToList(result);
 			}
-			catch (Exception)
+			finally
 			{
 				database.CloseConnection();
-				throw;
 			}
-			database.CloseConnection();
 			if (locked != null && locked.Count > 0)
 			{
 				card = locked[0];

@@ -123,8 +123,8 @@ namespace XDElgin2Bridge
             }
             pipeServer = null;
 
-            // Re-arms the listener so the next client can connect; an exception from the broker
-            // earlier in this callback skips this and no further connections are accepted.
+            // Re-arms the listener so the next client can connect; an exception other than the two
+            // caught above skips this and no further connections are accepted.
             pipeServer = new NamedPipeServerStream("ELGIN2PIPE",
                 PipeDirection.InOut, 1, PipeMode, PipeOptions.Asynchronous);
             pipeServer.BeginWaitForConnection(WaitForConnectionCallBack, pipeServer);
