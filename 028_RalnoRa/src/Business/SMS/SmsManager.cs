@@ -97,9 +97,7 @@ namespace RalnoRa.Business.SMS
                       (IAsyncResult)httpRequest.BeginGetResponse(
                          new AsyncCallback(ResponseCallBack), state);
 
-                    state.Done.WaitOne();
-                    if (state.Error != null)
-                        throw state.Error;
+                    state.Wait();
                     rspData = JsonConvert.DeserializeObject<SmsGetApiResponse>(state.RequestData.ToString());
 
                     if (state.Response != null) 
@@ -151,9 +149,7 @@ namespace RalnoRa.Business.SMS
                               (IAsyncResult)httpRequest.BeginGetResponse(
                                  new AsyncCallback(ResponseCallBack), state);
 
-                            state.Done.WaitOne();
-                            if (state.Error != null)
-                                throw state.Error;
+                            state.Wait();
                             rspData = JsonConvert.DeserializeObject<SmsCreditsResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -213,9 +209,7 @@ namespace RalnoRa.Business.SMS
                               (IAsyncResult)httpRequest.BeginGetResponse(
                                  new AsyncCallback(ResponseCallBack), state);
 
-                            state.Done.WaitOne();
-                            if (state.Error != null)
-                                throw state.Error;
+                            state.Wait();
                             rspData = JsonConvert.DeserializeObject<SmsGetMBRefsResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -297,9 +291,7 @@ namespace RalnoRa.Business.SMS
                               (IAsyncResult)httpRequest.BeginGetResponse(
                                  new AsyncCallback(ResponseCallBack), state);
 
-                            state.Done.WaitOne();
-                            if (state.Error != null)
-                                throw state.Error;
+                            state.Wait();
                             rspData = JsonConvert.DeserializeObject<SmsSendResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -356,9 +348,7 @@ namespace RalnoRa.Business.SMS
                         (IAsyncResult)httpRequest.BeginGetResponse(
                             new AsyncCallback(ResponseCallBack), state);
 
-                    state.Done.WaitOne();
-                    if (state.Error != null)
-                        throw state.Error;
+                    state.Wait();
                     rspData = JsonConvert.DeserializeObject<SmsMBPaymentsResponse>(state.RequestData.ToString());
 
                     if (state.Response != null)
@@ -406,9 +396,7 @@ namespace RalnoRa.Business.SMS
                                 (IAsyncResult)httpRequest.BeginGetResponse(
                                     new AsyncCallback(ResponseCallBack), state);
 
-                            state.Done.WaitOne();
-                            if (state.Error != null)
-                                throw state.Error;
+                            state.Wait();
                             rspData = JsonConvert.DeserializeObject<SmsChangePasswordResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -473,9 +461,7 @@ namespace RalnoRa.Business.SMS
                             (IAsyncResult)httpRequest.BeginGetResponse(
                                 new AsyncCallback(ResponseCallBack), state);
 
-                        state.Done.WaitOne();
-                        if (state.Error != null)
-                            throw state.Error;
+                        state.Wait();
                         rspData = JsonConvert.DeserializeObject<SmsCreateAccountResponse>(state.RequestData.ToString());
 
                         if (state.Response != null) 
@@ -530,9 +516,7 @@ namespace RalnoRa.Business.SMS
                                 (IAsyncResult)httpRequest.BeginGetResponse(
                                     new AsyncCallback(ResponseCallBack), state);
 
-                            state.Done.WaitOne();
-                            if (state.Error != null)
-                                throw state.Error;
+                            state.Wait();
                             rspData = JsonConvert.DeserializeObject<SmsTransferCreditsResponse>(state.RequestData.ToString());
 
                             if (state.Response != null) 
@@ -640,6 +624,16 @@ namespace RalnoRa.Business.SMS
             ResponseStream = null;
             BufferRead = new byte[BUFFER_SIZE];
             RequestData = new StringBuilder("");
+        }
+
+        /// <summary>
+        /// Waits for the response to be read, and throws the error that ended it, if any.
+        /// </summary>
+        public void Wait()
+        {
+            Done.WaitOne();
+            if (Error != null)
+                throw Error;
         }
     }
 }
