@@ -265,7 +265,7 @@ namespace RalnoRa.Data
                                                     where
                                                         XConfigDocumentsPrinters.FunctionName like @p_functionName AND
                                                         XConfigDocumentsPrinters.PrinterId = " + PrinterUtils.GetPrinterCode(terminalId, functionName) + @" and
-                                                        XConfigDocumentsPrinters.Functionparameter = @p_functionParameter
+                                                        ifnull(XConfigDocumentsPrinters.Functionparameter,'') = @p_functionParameter
                                                 ) tabX
                                             Group By
                                                 FunctionName,
