@@ -18,21 +18,25 @@ namespace RalnoRa.Data
         {
             MySqlParameter[] dbPars = new MySqlParameter[1];
 
-            // The new Id is taken as max(id) in the same batch, which assumes no other insert into
-            // ReasonsCancellation lands between the two statements.
+            // The new Id is taken as LAST_INSERT_ID() in the same batch, which is scoped to this
+            // connection.
             const String queryInsert = @"Insert into ReasonsCancellation(
 							Description)values(
-							@p_description);select max(id) from ReasonsCancellation;";
+							@p_description);select LAST_INSERT_ID();";
 
             try
             {
                 ExtendableObjectDataProvider<ReasonsCancellationBE> eodp = new ExtendableObjectDataProvider<ReasonsCancellationBE>();
-                // The extended-object save runs before the SQL insert, so the object still has no
-                // database Id at that point.
-                eodp.Save(reasonsCancellation, false); 
+                // The extended-object save runs after the SQL insert, once the object has its
+                // database Id.
                 dbPars[0] = new MySqlParameter("@p_description", reasonsCancellation.Description);
                 DataRow drTemp = GetDataRow(queryInsert, dbPars);
-                if (drTemp != null) return Convert.ToInt32(drTemp[0].ToString());
+                if (drTemp != null)
+                {
+                    reasonsCancellation.Id = Convert.ToInt32(drTemp[0].ToString());
+                    eodp.Save(reasonsCancellation, false); 
+                    return reasonsCancellation.Id;
+                }
                 else return -1;
              
             }
