@@ -360,8 +360,7 @@ namespace RalnoRa.Data
         return returnValue;
     }
     /// <summary>
-    /// Rows are matched on the Name column using the entity's Name. Every task sharing that name is
-    /// removed.
+    /// Removes the task whose Id matches. Only Id is read from the entity.
     /// </summary>
     public Int32 CRM_TaskDelete(CRM_TaskBE crm_Task)
     {
@@ -374,9 +373,9 @@ namespace RalnoRa.Data
             sqlParams = new MySqlParameter[1];
             sqlCmd = @"Delete from CRM_Task
                     Where
-                        Name = @p_id;";
+                        Id = @p_id;";
 
-            sqlParams[0] = new MySqlParameter("@p_id", crm_Task.Name);
+            sqlParams[0] = new MySqlParameter("@p_id", crm_Task.Id);
 
             returnValue = this.ExecuteCommand(sqlCmd, sqlParams);
         }
