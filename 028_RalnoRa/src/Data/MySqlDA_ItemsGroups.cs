@@ -433,6 +433,8 @@ namespace RalnoRa.Data
 		{
 			// Returns false if making destinationGroup the parent of originalGroup would create a
 			// cycle. It walks up from destinationGroup one query per level.
+			if(originalGroup == destinationGroup)
+				return false;
 			string sql = "select id,ifnull(idparent,0) as idparent from ItemsGroups where id = " + destinationGroup.ToString() + ";";
 													
 			DataTable dt = Db.CurrentDatabase.GetDataTable(sql);
@@ -446,8 +448,8 @@ namespace RalnoRa.Data
 					idpai = Convert.ToInt32(dt.Rows[i]["idparent"].ToString());
 					// Stops when a group names itself as parent, or when originalGroup turns up
 					// among the ancestors. Example: with 5 under 3 and 3 under 1, moving 1 under 5
-					// walks 5 to 3 to 1 and fails. Moving a group under itself directly is not
-					// caught here, since its own Id is never compared with the parent found.
+					// walks 5 to 3 to 1 and fails. Moving a group under itself directly is refused
+					// before the walk starts.
 					if((idpai == destinationGroup) || (originalGroup == idpai)) 					
 						return false;
 					else
@@ -484,10 +486,9 @@ namespace RalnoRa.Data
             DataTable dt = null;
             try
             {
-                // Lists groups that have at least one product, grouped by IdParent, so only one
-                // row per parent comes back and the Id and Description in it are whichever row
-                // MySQL picks. Returns null on failure.
-                dt = Db.CurrentDatabase.GetDataTable("SELECT  ItemsGroups.Id, ItemsGroups.Description, ItemsGroups.IdParent FROM ItemsGroups INNER JOIN Items ON ItemsGroups.Id = Items.GroupId GROUP BY ItemsGroups.IdParent ");
+                // Lists groups that have at least one product, grouped by Id, so one row per
+                // group comes back. Returns null on failure.
+                dt = Db.CurrentDatabase.GetDataTable("SELECT  ItemsGroups.Id, ItemsGroups.Description, ItemsGroups.IdParent FROM ItemsGroups INNER JOIN Items ON ItemsGroups.Id = Items.GroupId GROUP BY ItemsGroups.Id ");
                 return dt;
             }
             catch (Exception ex)
