@@ -111,7 +111,7 @@ namespace RalnoRa.Data
                             AttributeId         INTEGER         NOT NULL,
                             AttributeValueId    INTEGER         NOT NULL,
                             ValueOrder          INTEGER         NOT NULL DEFAULT 0,
-                            PRIMARY KEY (ItemKeyId, AttributeId, AttributeValueId),
+                            PRIMARY KEY (DetailGuid, ItemKeyId, AttributeId, AttributeValueId),
                             INDEX `DetailGuidX` (`DetailGuid` ASC)
                         ); ";
 
