@@ -78,9 +78,11 @@ namespace RalnoRa.Data
             if(Database.ColumnExists("ServiceOrderDetails", "Guid") == false)
             {
                 // Runs before the column additions. Adding a NOT NULL primary key to a table that
-                // already has rows requires unique values, so it works as written only on a table
-                // with at most one row.
-                query += "ALTER TABLE ServiceOrderDetails ADD COLUMN Guid VARCHAR(50) NOT NULL PRIMARY KEY FIRST;";
+                // already has rows requires unique values, so existing rows get a generated value
+                // before the key is declared.
+                query += "ALTER TABLE ServiceOrderDetails ADD COLUMN Guid VARCHAR(50) NULL FIRST;";
+                query += "UPDATE ServiceOrderDetails SET Guid = UUID();";
+                query += "ALTER TABLE ServiceOrderDetails MODIFY COLUMN Guid VARCHAR(50) NOT NULL, ADD PRIMARY KEY (Guid);";
             }
 
 
