@@ -34,7 +34,7 @@ namespace RalnoRa.Data
             AddDatabaseColumn(new DbTimeStamp("emailconfiguration", "SyncStamp", true, ""));
             AddDatabaseColumn(new DbText("emailconfiguration", "EmailSubject", true, ""));     // Email subject
             AddDatabaseColumn(new DbText("emailconfiguration", "EmailBody", true, ""));        // Email Body
-            AddDatabaseColumn(new DbText("emailconfiguration", "ClientType", true, ""));
+            AddDatabaseColumn(new DbInt("emailconfiguration", "ClientType", true, ""));
 
             // Existing rows receive 1 as their shift.
             AddDatabaseColumn(new DbInt("XConfig", "Shift", true, "1"));
