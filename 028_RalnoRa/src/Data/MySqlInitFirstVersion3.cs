@@ -371,26 +371,26 @@ namespace RalnoRa.Data
             {
                 // The currency is picked by the licensed country code. Codes 55, 44 and 244 get
                 // their own currency, and every other code falls back to the euro. Id is forced to
-                // 1 on every row, and the Date value comes from the local clock at the moment the
+                // 1 on the row with the lowest Id, and the Date value comes from the local clock at the moment the
                 // script is built.
                 if (RalnoRa.Utils.SolroMex.ClientCountryCode == 55)
                 {
                     // DateTime.Now.ToString uses the current culture for its separators. The SQL
                     // date() function keeps only the day part of the value, so "yyyy-MM-dd HH:mm"
                     // is stored with the time removed.
-                    commands += "update XConfigCurrency Set Id = 1, Description = 'Real', EuroConvertionRate = 1, Symbol = 'R$', SymbolPosition = 0, KeyId = 'BRL',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "');";
+                    commands += "update XConfigCurrency Set Id = 1, Description = 'Real', EuroConvertionRate = 1, Symbol = 'R$', SymbolPosition = 0, KeyId = 'BRL',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "') order by Id limit 1;";
                 }
                 else if (RalnoRa.Utils.SolroMex.ClientCountryCode == 44)
                 {
-                    commands += "update XConfigCurrency Set Id = 1, Description = 'Pound', EuroConvertionRate = 1, Symbol = '£', SymbolPosition = 0, KeyId = 'GBP',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "');";
+                    commands += "update XConfigCurrency Set Id = 1, Description = 'Pound', EuroConvertionRate = 1, Symbol = '£', SymbolPosition = 0, KeyId = 'GBP',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "') order by Id limit 1;";
                 }
                 else if (RalnoRa.Utils.SolroMex.ClientCountryCode == 244)
                 {
-                    commands += "update XConfigCurrency Set Id = 1, Description = 'Kwanza', EuroConvertionRate = 1, Symbol = 'Kz', SymbolPosition = 1, KeyId = 'KWZ',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "');";
+                    commands += "update XConfigCurrency Set Id = 1, Description = 'Kwanza', EuroConvertionRate = 1, Symbol = 'Kz', SymbolPosition = 1, KeyId = 'KWZ',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "') order by Id limit 1;";
                 }
                 else
                 {
-                    commands += "update XConfigCurrency Set Id = 1, Description = 'Euro', EuroConvertionRate = 1, Symbol = '€', SymbolPosition = 1, KeyId = 'EUR',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "');";
+                    commands += "update XConfigCurrency Set Id = 1, Description = 'Euro', EuroConvertionRate = 1, Symbol = '€', SymbolPosition = 1, KeyId = 'EUR',Date = date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "') order by Id limit 1;";
                 }
             }
 
