@@ -108,8 +108,8 @@ namespace RalnoRa.Data
 
                             rename table customers to backup_customers;");
                 } catch (MySql.Data.MySqlClient.MySqlException ex) {
-                    // Recovery for a batch that failed after the copy: when Entities holds rows
-                    // and no backup_customers exists yet, only the rename is repeated; in every
+                    // Recovery for a batch that failed after the copy: when Entities holds every
+                    // Customers row and no backup_customers exists yet, only the rename is repeated; in every
                     // other case the original exception is thrown again.
                     if (this.Database.TableExists("Entities")) {
                         object result = this.Database.ExecuteScalarCommand("Select count(*) from Entities");
@@ -123,7 +123,8 @@ namespace RalnoRa.Data
                         } else {
                             recordCount = Convert.ToInt32(result);
                         }
-                        if (recordCount > 0 && !this.Database.TableExists("backup_customers")) {
+                        object missing = this.Database.ExecuteScalarCommand("Select count(*) from customers c left join Entities e on e.Id = c.Id and e.KeyId <=> c.KeyId where e.Id is null");
+                        if (recordCount > 0 && Convert.ToInt32(missing) == 0 && !this.Database.TableExists("backup_customers")) {
                             this.Database.ExecuteCommand("rename table customers to backup_customers;");
                         } else {
                             // "throw ex" resets the stack trace to this line.
