@@ -129,13 +129,13 @@ namespace RalnoRa.Data
             // TotalNetAmount, and the sign is applied once. For example, with Commission 5 and a
             // net amount of 150, CommissionNetAmount is 7.5, or -7.5 on a CashierFlow 2 document.
             sqlcreateClosedDoctypes += "CREATE OR REPLACE VIEW AllSalesDetailsView AS " +
-                                    "   SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocumentsBodys " +
+                                    "   SELECT AllSales.* FROM ( SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocumentsBodys " +
                                     "   UNION ALL " +
                                     "   SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(1 AS UNSIGNED) AS Deleted,Commission FROM DocBodysCanceled " +
                                     "   UNION ALL " +
-                                    "   SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocBodysManual " +
+                                    "   SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocBodysManual ) AS AllSales " +
                                     "   LEFt JOIN XConfigDocumentsTypes as doctype " +
-                                        "   ON doctype.Id = DocumentTypeId" +
+                                        "   ON doctype.Id = AllSales.DocumentTypeId" +
                                     "   WHERE doctype.DocumentType = 0; " +
                                     "CREATE OR REPLACE VIEW SalesDocumentsReportView AS " +
                                     "SELECT    Terminal,    TableId,    CloseDate,    AllSalesDetailsView.CreationDate AS CreationDate,    DocType.KeyId AS DocumentKeyId,    DocType.Description AS DocumentDescription,    SerieId,    Number,    EntityKeyId,    Cust.Name AS EntityName,    Cust.Vat AS EntityVat,    CreationUserId,    ItemKeyId,    ItemDescription,    ItemGroupId,    ItemType,    Quantity,    RetailPrice,    DiscountValue,    TotalDiscounts,    TaxId,    Taxes.Description AS TaxDescription,    TaxValue,    CASE          WHEN DocType.CashierFlow = 1 THEN ( AllSalesDetailsView.TotalNetAmount ) " +
@@ -331,7 +331,7 @@ namespace RalnoRa.Data
             // user, document type or item row exists, but the joined columns are then NULL.
             sqlcreateClosedDoctypes += "CREATE OR REPLACE VIEW DocumentsDetailsReportView AS " +
                                 "SELECT DocumentLineId, Terminal, Number, SerieId, DocumentTypeId, CreationUserId,  " +
-                                "       EntityKeyId, ItemKeyId, CloseDate, CurrencyId, TotalTaxAmount, " +
+                                "       EntityKeyId, ItemKeyId, CloseDate, CurrencyId, CASE WHEN DocType.CashierFlow = 1 THEN ( DocBodys.TotalTaxAmount ) WHEN DocType.CashierFlow = 2 THEN ( (-1) * DocBodys.TotalTaxAmount ) ELSE 0.000 END AS TotalTaxAmount, " +
                                 "       User.Id AS UserId, User.Name AS UserName, User.Commission AS UserCommision, " +
                                 "       Item.PurchasePrice AS ItemPurchasePrice, Item.PurchaseNetPrice AS ItemPurchaseNetPrice,  " +
                                 "       Item.GroupId AS ItemGroupId, Item.Description AS ItemDescription, " +
