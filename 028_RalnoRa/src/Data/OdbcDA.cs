@@ -291,7 +291,7 @@ namespace RalnoRa.Data
                     throw new ArgumentException("Invalid database name.", "databaseName");
                 }
                 this.ExecuteCommand("create database " + databaseName + ";");
-                this.ExecuteCommand("use database " + databaseName + ";");
+                this.SetCurrentDatabase(databaseName);
             }
             catch(Exception ex)
             {
