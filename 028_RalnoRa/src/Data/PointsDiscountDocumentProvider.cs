@@ -569,9 +569,9 @@ namespace RalnoRa.Data
             if (loadFullData)
             {
                 document.Entity = (new EntityProvider(_currentDb)).Get(entityKeyId);
-                document.Currency = (new CurrencyProvider(_currentDb)).Get(entityKeyId);
-                document.TypeEntity = (new DocumentTypeProvider(_currentDb)).Get(entityKeyId);
-                document.SeriesEntity = (new DocumentSeriesProvider(_currentDb)).Get(entityKeyId);
+                document.Currency = (new CurrencyProvider(_currentDb)).Get(currencyId);
+                document.TypeEntity = (new DocumentTypeProvider(_currentDb)).Get(document.Type);
+                document.SeriesEntity = (new DocumentSeriesProvider(_currentDb)).Get(document.Series);
             }
             else
             {
