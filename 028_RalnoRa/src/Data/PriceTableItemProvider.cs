@@ -289,6 +289,10 @@ namespace RalnoRa.Data
                         this.Save(itemLine.Value, true);                        
                     }
                 }
+                else
+                {
+                    return false;
+                }
             }
             return true;
         }
