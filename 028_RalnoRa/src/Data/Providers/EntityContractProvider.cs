@@ -760,7 +760,7 @@ namespace RalnoRa.Data.Providers
                             from
 	                            entitycontract as ec
 		                            Left join
-	                            intervention as it on ec.id = it.EntityContractId  <<!Quote>>
+	                            intervention as it on ec.id = it.EntityContractId AND (it.ServiceOrderGuid IS NULL OR it.ServiceOrderGuid != @p_ServiceOrderGuid) <<!Quote>>
 		                            Left join 
 	                            serviceorder as so on so.Guid = it.ServiceOrderGuid AND so.guid != @p_ServiceOrderGuid
 		                            Left join
