@@ -293,7 +293,7 @@ namespace RalnoRa.Data.Providers
                     // The query's key columns are still built from T's keys, not T1's, because
                     // getTableQuery reads typeof(T) for them. Only the extra tables and the
                     // property lookup use T1.
-                    string xs_sql = this.getTableQuery(entityTableName, out FieldCols, out keyCols, null);
+                    string xs_sql = this.getTableQuery(entityTableName, out FieldCols, out keyCols, typeof(T1));
                     if (xs_sql != null)
                     {
                         if (whereClause != null)
@@ -388,10 +388,10 @@ namespace RalnoRa.Data.Providers
                     if (attr != null)
                     {
                         // Keys with a DBField attribute select the column name but alias it under
-                        // the property name. keyCols, however, records the column name, and the
-                        // DataRow is indexed by that.
+                        // the property name. keyCols records the same alias, and the DataRow is
+                        // indexed by that.
                         colHeader += string.Format(" {0}.{1} AS '{0}.{2}', ", entityTableName, attr.FieldName,key);
-                        keyCols.Add(string.Format("{0}.{1}", entityTableName, attr.FieldName));
+                        keyCols.Add(string.Format("{0}.{1}", entityTableName, key));
                     }
                     else
                     {
@@ -859,8 +859,10 @@ namespace RalnoRa.Data.Providers
                             {
                                 // The new Id is MAX(Id)+1, read just before the insert. Two
                                 // concurrent saves can pick the same Id. A failed read returns 0,
-                                // which is then inserted as the Id.
+                                // and then the save stops without inserting.
                                 record.Id = GetNextFreeId(tableKey);
+                                if (record.Id == 0)
+                                    throw new InvalidOperationException("Could not obtain a new Id for " + tableKey);
                                 // The Id is written back, so a later Save on the same object
                                 // updates the row instead of inserting it again.
                                 eo.CustomValues[prefix + ".Id"] = record.Id;
