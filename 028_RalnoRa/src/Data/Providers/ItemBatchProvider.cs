@@ -34,12 +34,12 @@ namespace RalnoRa.Data.Providers
       {
         // The delete matches on KeyId, item and attribute code together, so the same KeyId under
         // another item or attribute code is kept.
-        string sql = "DELETE FROM ItemBatch WHERE KeyId = @p_keyId AND ItemKeyId = @p_itemKeyId AND AttributeCode = @p_attributeCode";
+        string sql = "DELETE FROM ItemBatch WHERE KeyId = @p_keyId AND ItemKeyId = @p_itemKeyId AND ifnull(AttributeCode,'') = @p_attributeCode";
 
         DbParameter[] param = new DbParameter[3];
         param[0] = _currentDb.CreateParameter("@p_keyId", itemBatch.KeyId);
         param[1] = _currentDb.CreateParameter("@p_itemKeyId", itemBatch.ItemKeyId);
-        param[2] = _currentDb.CreateParameter("@p_attributeCode", itemBatch.AttributeCode);
+        param[2] = _currentDb.CreateParameter("@p_attributeCode", itemBatch.AttributeCode ?? "");
 
         _currentDb.ExecuteCommand(sql, param);
 
@@ -119,7 +119,7 @@ namespace RalnoRa.Data.Providers
                            WHERE
                                ItemBatch.KeyId = @p_keyId 
                                AND ItemBatch.ItemKeyId = @p_itemKeyId 
-                               AND ItemBatch.AttributeCode = @p_attributeCode
+                               AND ifnull(ItemBatch.AttributeCode,'') = @p_attributeCode
                                AND (((db.StockFlow = 1 OR db.StockFlow = 2 OR db.StockFlow = 3)
                                AND NOT BatchDetail.ItemBatchKeyId IS NULL)
                                OR (db.StockFlow = 5))
@@ -130,7 +130,7 @@ namespace RalnoRa.Data.Providers
 
         parameters[0] = _currentDb.CreateParameter("@p_keyId", keyId);
         parameters[1] = _currentDb.CreateParameter("@p_itemKeyId", itemKeyId);
-        parameters[2] = _currentDb.CreateParameter("@p_attributeCode", attributeCode);
+        parameters[2] = _currentDb.CreateParameter("@p_attributeCode", attributeCode != null ? attributeCode : "");
 
         DataTable table = _currentDb.GetDataTable(sql, parameters);
         List<ItemBatch> listBatchQ = new List<ItemBatch>();
@@ -475,9 +475,10 @@ namespace RalnoRa.Data.Providers
 
       // Only the first entry's batch type decides the sort order, and every entry is ordered by
       // that one rule. With two or more entries and no batch type, or a suggestion that is none of
-      // the four, the result list stays empty.
+      // the four, the entries are returned unsorted.
       if (dicBatchesWarehouse.Count > 1)
       {
+        listBatches = dicBatchesWarehouse.Values.ToList();
         if (dicBatchesWarehouse.First().Value.BatchType != null)
         {
           Utils.BatchMovementSuggestion suggestion = dicBatchesWarehouse.First().Value.BatchType.MovementSuggestion;
