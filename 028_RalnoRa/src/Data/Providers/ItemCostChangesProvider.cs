@@ -95,10 +95,10 @@ namespace RalnoRa.Data.Providers
             param.Add(_currentDb.CreateParameter("@p_initialDate", criteria.DocDateFilterMin.ToString("yyyy-MM-dd H:mm:ss")));
             param.Add(_currentDb.CreateParameter("@p_finalDate", criteria.DocDateFilterMax.ToString("yyyy-MM-dd H:mm:ss")));
 
-            // The series and document type filters go in a HAVING clause appended after GROUP BY,
-            // because the WHERE placeholder is already filled by the family, number, date, item
-            // and entity conditions.
-            String orderFilter = "HAVING (";
+            // The series and document type filters are appended to the WHERE clause after the
+            // family, number, date, item and entity conditions, so they apply to every document
+            // line before GROUP BY.
+            String orderFilter = " AND (";
 
             for (int i = 0; i < criteria.SelectedSeriesIds.Count; i++)
             {
@@ -106,7 +106,7 @@ namespace RalnoRa.Data.Providers
 
                 // The closing parenthesis is written when the value equals the list's last value,
                 // not when the index is last, so a repeated id that matches the last one closes
-                // the group early. An empty list leaves "HAVING (" open and the SQL cannot run, so
+                // the group early. An empty list leaves " AND (" open and the SQL cannot run, so
                 // at least one series and one document type must be selected.
                 if (serieId.Equals(criteria.SelectedSeriesIds.Last()))
                     orderFilter += string.Format(" DB.SerieId = @p_serieId{0} )", i);
@@ -186,7 +186,7 @@ namespace RalnoRa.Data.Providers
                                 items.Tax1
                             FROM
                                 items) AS items ON items.KeyId = DB.ItemKeyId <<WHERE>> 
-                        GROUP BY DB.ItemKeyId " + orderFilter;
+                        GROUP BY DB.ItemKeyId ";
 
             // Dates are compared by DATE() on both sides, so the time part of the criteria is
             // ignored and both bounds are inclusive days. For example, a range of 2-Mar 18:00 to
@@ -251,7 +251,7 @@ namespace RalnoRa.Data.Providers
 
             // The placeholder must stay in the SQL text. If it is missing, Replace does nothing
             // and the filters are silently dropped.
-            sql = sql.Replace("<<WHERE>>", whereClause);
+            sql = sql.Replace("<<WHERE>>", whereClause + orderFilter);
 
             var dt = _currentDb.GetDataTable(sql, param.ToArray());
 
