@@ -158,8 +158,8 @@ namespace RalnoRa.Data.Providers
                     rd.DocumentTypeDescription = rb.DocumentTypeDescription;
                     rd.DueDate = rb.DueDate;
                     rd.DueValue = rb.DueValue;
-                    // The Guid is always a new empty Guid here, not the stored row Guid.
-                    rd.Guid = new Guid();
+                    // The Guid is the stored row Guid.
+                    rd.Guid = rb.Guid;
                     rd.HeaderId = rb.IdHeader;
                     rd.HoldingTaxAmount = rb.TotalHoldingTaxes;
                     rd.HoldingTaxPercentage = rb.HoldingTaxValue;
