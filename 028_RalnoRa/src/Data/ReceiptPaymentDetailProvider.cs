@@ -251,13 +251,25 @@ namespace RalnoRa.Data
             {
                 p_arrParam[0] = _currentDb.CreateParameter("@p_guid", receiptPaymentDetail.Guid.ToString());
                 // The payment row is removed before its bank detail. A failure deleting the bank
-                // detail leaves the payment row already gone. Voucher details are not deleted
-                // here.
+                // detail leaves the payment row already gone. A voucher detail is deleted too and
+                // its amount is taken back off the voucher's spent value.
                 _currentDb.ExecuteCommand(sqlCommand, p_arrParam);
 
                 if (receiptPaymentDetail.PaymentBankDetail != null)
                 {
                     new PaymentBankDetailsProvider(_currentDb).Delete(receiptPaymentDetail.PaymentBankDetail);
+                }
+
+                if (receiptPaymentDetail.VoucherPaymentDetail != null &&
+                    receiptPaymentDetail.VoucherPaymentDetail.Guid != Guid.Empty)
+                {
+                    new VoucherPaymentDetailProvider(_currentDb).Delete(receiptPaymentDetail.VoucherPaymentDetail);
+
+                    if (receiptPaymentDetail.VoucherPaymentDetail.Voucher != null)
+                    {
+                        receiptPaymentDetail.VoucherPaymentDetail.Voucher.SpentValue = receiptPaymentDetail.VoucherPaymentDetail.Voucher.SpentValue - receiptPaymentDetail.VoucherPaymentDetail.Amount;
+                        new VoucherProvider(_currentDb).Save(receiptPaymentDetail.VoucherPaymentDetail.Voucher, false);
+                    }
                 }
 
                 // Returns true whenever no exception is thrown, including when no row matched the
@@ -383,9 +395,8 @@ namespace RalnoRa.Data
             try
             {
                 // Update is a delete followed by a fresh insert under the same Guid. Delete
-                // removes the bank detail row too, and Insert writes it again. The voucher detail
-                // is not deleted first, so each update inserts it again and adds its amount to the
-                // voucher's spent value once more.
+                // removes the bank and voucher detail rows too, and Insert writes them again. The
+                // voucher's spent value is reduced by Delete and raised again by Insert.
                 if (Delete(receiptPaymentDetail))
                 {
                     return Save(receiptPaymentDetail, true);
