@@ -122,7 +122,7 @@ namespace RalnoRa.Data
 							customerLedger.DocumentTypeId = transaction.Type;
 							customerLedger.EntityKeyId = transaction.EntityId;
 							customerLedger.EntityType = transaction.Entity.EntityType;
-							if (pbd.DeferredDate > customerLedger.PaymentDate)
+							if (pbd.DeferredDate > customerLedger.CreationDate)
 								customerLedger.IsPending = true;
 							baLedgerProvider.Save(customerLedger, true);
 						}
