@@ -70,7 +70,7 @@ namespace RalnoRa.Data
                 if (dt != null)
                 {
                     // The list is created before the rows are read. If a conversion throws
-                    // partway, the lines already added are still returned by the empty catch.
+                    // partway, the error is logged and null is returned.
                     result = new List<DocumentBodyBE>();
 
                     DocumentBodyBE newLine;
@@ -80,7 +80,7 @@ namespace RalnoRa.Data
                         DataRow row = dt.Rows[i];
 
                         // Id is converted without a null check, so a null Id raises an error and
-                        // ends the loop with the lines read so far.
+                        // ends the loop.
                         newLine.Id = Convert.ToInt32(row["Id"]);
 
                         if (!row.IsNull("Session"))
@@ -366,9 +366,12 @@ namespace RalnoRa.Data
                     }
                 }
             }
-            catch { }
-            // Any exception inside the block is swallowed, so callers receive null or a partial
-            // list and no error.
+            catch (Exception ex)
+            {
+                Utils.Log.Write(ex);
+                result = null;
+            }
+            // Any exception inside the block is logged and callers receive null.
             return result;
         }
 
