@@ -114,7 +114,9 @@ namespace RalnoRa.Data
                     if (dr != null && dr.Read())
                     {
                         num = dr.GetInt32(0);
-                        createDate = dr.GetDateTime(1);
+                        // A counter row that was never incremented has no LastIncrementDate.
+                        if (!dr.IsDBNull(1))
+                            createDate = dr.GetDateTime(1);
 
                         // The returned date is never earlier than today. A LastIncrementDate later
                         // than today is kept as it is.
@@ -129,6 +131,7 @@ namespace RalnoRa.Data
             {
                 //Write on the log
                 RalnoRa.Utils.Log.Write(ex);
+                throw;
             }
 
             return num;
