@@ -277,13 +277,13 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// Next Id is the largest Id plus one, with 1 for an empty table; for example Ids 1, 2 and
-        /// 5 give 6. Two callers reading at the same time can get the same value. IFNULL is MySQL
+        /// 5 give 6. Two callers reading at the same time can get the same value. COALESCE is standard
         /// syntax.
         /// </summary>
         public Int32 GetNextId()
         {
             Int32 _nextId = 0;
-            string query = "select (IFNULL(Max(Id),0) + 1) as NextId from SalesZone;";
+            string query = "select (COALESCE(Max(Id),0) + 1) as NextId from SalesZone;";
 
             try
             {
