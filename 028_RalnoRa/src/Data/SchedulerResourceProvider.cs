@@ -269,11 +269,12 @@ namespace RalnoRa.Data
                 }
                 else
                 {
-                    DbParameter[] parameters = new DbParameter[9];
+                    DbParameter[] parameters = new DbParameter[10];
                     string query = @"update scheduler_resources 
                                       set
                                               Name = @p_name, 
                                               ImageId = @p_imageId,
+                                              EntityType = COALESCE(@p_entityType, EntityType),
                                               HasWorkTime = @p_hasWorkTime,
                                               HasWorkDays = @p_hasWorkDays,
                                               WorkDays = @p_workDays,
@@ -292,6 +293,7 @@ namespace RalnoRa.Data
                     parameters[6] = _currentDb.CreateParameter("@p_workTimeStart", Entity.WorkTimeStart);
                     parameters[7] = _currentDb.CreateParameter("@p_workTimeEnd", Entity.WorkTimeEnd);
                     parameters[8] = _currentDb.CreateParameter("@p_groupName", Entity.Group);
+                    parameters[9] = _currentDb.CreateParameter("@p_entityType", Entity.EntityType != null ? (object)Entity.EntityType.FullName : DBNull.Value);
                     _currentDb.ExecuteCommand(query, parameters);
                 }
                 return true;
@@ -363,9 +365,8 @@ namespace RalnoRa.Data
                     if (EntityType != item.EntityType) { isThereAnyChange = true; }
                     if (isThereAnyChange)
                     {
-                        // Built from scratch, so work days and work hours go back to their
-                        // defaults and the update writes those defaults to the row.
-                        SchedulerResourceBE newItem = new SchedulerResourceBE() { Id = item.Id, KeyId = SchedulerResource, Name = Name, ImageId = ImageId, EntityType = EntityType };
+                        // Work days, work hours and group are carried over from the existing entry.
+                        SchedulerResourceBE newItem = new SchedulerResourceBE() { Id = item.Id, KeyId = SchedulerResource, Name = Name, ImageId = ImageId, EntityType = EntityType, HasWorkDays = item.HasWorkDays, WorkDays = item.WorkDays, HasWorkTime = item.HasWorkTime, WorkTimeStart = item.WorkTimeStart, WorkTimeEnd = item.WorkTimeEnd, Group = item.Group };
                         if (this.Save(newItem, false))
                         {
                             GlobalVars.GlobalListSchedulerResources[pos] = newItem;
@@ -392,9 +393,10 @@ namespace RalnoRa.Data
                     SchedulerResourceBE newItem = new SchedulerResourceBE() { KeyId = SchedulerResource, Name = Name, ImageId = ImageId, EntityType = EntityType };
                     // The row may already be in the table even when it is not in the list, so this
                     // checks and picks update or insert to avoid a duplicate insert. If the list
-                    // was never created, Add throws a NullReferenceException.
+                    // was never created, it is created here.
                     if (this.Save(newItem, (this.Get(SchedulerResource.ToString()) != null) ? false : true))
                     {
+                        if (GlobalVars.GlobalListSchedulerResources == null) { GlobalVars.GlobalListSchedulerResources = new System.ComponentModel.BindingList<SchedulerResourceBE>(); }
                         GlobalVars.GlobalListSchedulerResources.Add(Get(SchedulerResource.ToString()));
                     }
                 }
