@@ -255,9 +255,9 @@ namespace RalnoRa.Data
             try
             {
                 string strSql = string.Format(" Select Max("+DbUtil.CastToInt(this._currentDb.DbType, "{0}", 0) + ") + 1 as Counter From {1};", this._default.PrimaryKeys[0], this._default.TableName);
-                // This queries Db.CurrentDatabase, not the provider's own context, so a provider
-                // built with another context still reads the counter from the current database.
-                var drCounter = Db.CurrentDatabase.GetDataRow(strSql);
+                // This queries the provider's own context, so a provider built with another
+                // context reads the counter from that database.
+                var drCounter = this._currentDb.GetDataRow(strSql);
                 string strResult = drCounter[0].ToString();
                 result = strResult;
             }
