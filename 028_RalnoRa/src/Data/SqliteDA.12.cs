@@ -614,11 +614,9 @@ namespace RalnoRa.Data
 
             DataTable data; 
             SqliteParameter[] parameters = new SqliteParameter[3];
-            // The FROM clause joins headers and bodies with a comma, a cross join, and the WHERE
-            // matches the number in either table. If one of the two tables has no rows at all, the
-            // join yields no rows and the method returns false even when the other table holds the
-            // number. With data in both, a match in either one is enough.
-            String sql = " select  distinct 1  from " + headers + ", " + bodys + "   where  (  <<TABLEHEADERS>>.Number = @p_number and  <<TABLEHEADERS>>.DocumentTypeid = @p_documentTypeId and  <<TABLEHEADERS>>.SerieId = @p_serieId  )  or  (  <<TABLEBODYS>>.Number = @p_number and  <<TABLEBODYS>>.DocumentTypeid = @p_documentTypeId and  <<TABLEBODYS>>.SerieId = @p_serieId  ); ";
+            // The headers and bodies are searched separately and the results combined with a
+            // union, so a match in either table is enough, even when the other table is empty.
+            String sql = " select  distinct 1  from " + headers + "   where  <<TABLEHEADERS>>.Number = @p_number and  <<TABLEHEADERS>>.DocumentTypeid = @p_documentTypeId and  <<TABLEHEADERS>>.SerieId = @p_serieId  union  select  1  from " + bodys + "   where  <<TABLEBODYS>>.Number = @p_number and  <<TABLEBODYS>>.DocumentTypeid = @p_documentTypeId and  <<TABLEBODYS>>.SerieId = @p_serieId ; ";
 
             // The placeholders are swapped for table names taken only from the fixed pairs chosen
             // above, never from tableName itself. The pair must stay matched, since a header table
