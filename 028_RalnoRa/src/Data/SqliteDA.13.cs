@@ -16,8 +16,8 @@ namespace RalnoRa.Data {
             // This array holds indices 0 through 73. A new column needs a larger size here and a
             // new slot below; assigning index 74 into this array throws IndexOutOfRangeException.
             SqliteParameter[] dbParameters = new SqliteParameter[74];
-			// dataTable appears twice in this text, once for the insert and once for the max(Id)
-			// query, so both statements address the same table. The column list and the values
+			// dataTable appears once in this text, in the insert; the select that follows reads the
+			// rowid this connection just inserted. The column list and the values
 			// list must stay in the same order, because SQL pairs them by position.
 			string strInsert = "Insert into "+dataTable+
                 "(     Session, Shift, SaleZoneAreaObjectId, SerieId, Number, SessionDate, CreationUserId, CreationDate, CloseUserId, CloseDate" +
@@ -44,7 +44,7 @@ namespace RalnoRa.Data {
                 "    , @p_commission " +
                 "    , @p_stockFlow, @p_stockBehavior, @p_lastCostPrice, @p_averageCostPrice,@p_taxAmount, @p_secondTaxAmount, @p_secondTaxId, @p_secondTaxValue, @p_measure1, @p_measure2, @p_measure3 " +
                 ");"+
-                "select ifnull(max(Id),0) as Id from "+dataTable+" ;";
+                "select last_insert_rowid() as Id ;";
 
             try
             {
@@ -222,10 +222,9 @@ namespace RalnoRa.Data {
                 dbParameters[73].Value = documentBody.Measure3;
                 dbParameters[73].Size = 12;
 
-                // The insert and the select run in one round trip, insert first, so max(Id)
-                // already includes the new row. Example: with Ids 1 to 41 in the table and the new
-                // row given 42, the returned row holds 42. ifnull gives 0 only when no row has an
-                // Id.
+                // The insert and the select run in one round trip, insert first, so
+                // last_insert_rowid() returns the Id this connection just gave the new row, even
+                // when other connections insert into the same table at the same time.
                 DataRow scopeRow = GetDataRow(strInsert, dbParameters);
                 // The first column is read through its string form and converted to Int32. A value
                 // above Int32.MaxValue throws OverflowException here, which the catch logs and
