@@ -298,6 +298,9 @@ namespace RalnoRa.Data
 					if (!tDataRow.IsNull("HeaderDiscountAmount"))
 						tEntity.HeaderDiscountAmount = StringUtils.StringToDecimal(tDataRow["HeaderDiscountAmount"].ToString());
 
+					if (!tDataRow.IsNull("Commission"))
+						tEntity.Commission = StringUtils.StringToDecimal(tDataRow["Commission"].ToString());
+
 					if (!tDataRow.IsNull("StockFlow"))
 						tEntity.StockFlow = Convert.ToInt32(tDataRow["StockFlow"].ToString());
 					
