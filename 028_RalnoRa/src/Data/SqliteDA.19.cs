@@ -725,7 +725,7 @@ namespace RalnoRa.Data
 							"SELECT sum( RetailPrice ) " +
 							"FROM TmpDocumentsTables x " +
 							"WHERE x.ItemType <> 4 " +
-							"AND x.SortLevel = TmpDocumentsTables.SortLevel " +
+							"AND x.SortLevel = TmpDocumentsTables.SortLevel and x.SaleZoneAreaObjectId = " + boardNumber + " " +
 							"GROUP BY SortLevel " +
 							"),0 " +
 							")) * Quantity) / (1+ ((TaxValue + SecondTaxValue) * 0.01))) + 0.000000, 6)" +
@@ -746,7 +746,7 @@ namespace RalnoRa.Data
 							"SELECT sum( RetailPrice ) " +
 							"FROM TmpDocumentsTables x " +
 							"WHERE x.ItemType <> 4 " +
-							"AND x.SortLevel = TmpDocumentsTables.SortLevel " +
+							"AND x.SortLevel = TmpDocumentsTables.SortLevel and x.SaleZoneAreaObjectId = " + boardNumber + " " +
 							"GROUP BY SortLevel " +
 							"), 0 " +
 							")) * Quantity) " +
@@ -756,7 +756,7 @@ namespace RalnoRa.Data
 							"SELECT sum( RetailPrice ) " +
 							"FROM TmpDocumentsTables x " +
 							"WHERE x.ItemType <> 4 " +
-							"AND x.SortLevel = TmpDocumentsTables.SortLevel " +
+							"AND x.SortLevel = TmpDocumentsTables.SortLevel and x.SaleZoneAreaObjectId = " + boardNumber + " " +
 							"GROUP BY SortLevel " +
 							"), 0) " +
 							") * Quantity) / (1+ ((TaxValue + SecondTaxValue)* 0.01)))) + 0.000000, 6) " +
@@ -770,9 +770,9 @@ namespace RalnoRa.Data
 							" 			discountvalue = ifnull((SELECT " +
 							" 			discountvalue " +
 							" 			FROM " +
-							" 			tmpdocumentstables " +
+							" 			tmpdocumentstables y " +
 							" 			WHERE " +
-							" 			SortLevel = tmpdocumentstables.SortLevel " +
+							" 			y.SortLevel = tmpdocumentstables.SortLevel " +
 							" 			AND ItemType = 4 " +
 							" 			AND SalezoneAreaObjectId = " + boardNumber + "),0) " +
 							" 			WHERE " +
@@ -843,7 +843,7 @@ namespace RalnoRa.Data
 							"SELECT sum( RetailPrice ) " +
 							"FROM TmpDocumentsTables x " +
 							"WHERE x.ItemType <> 4 " +
-							"AND x.SortLevel = TmpDocumentsTables.SortLevel " +
+							"AND x.SortLevel = TmpDocumentsTables.SortLevel and x.SaleZoneAreaObjectId = " + boardNumber + " " +
 							"GROUP BY SortLevel " +
 							"),0 " +
 							")) * Quantity) / (1+ ((TaxValue + SecondTaxValue) * 0.01))) + 0.000000, 6)" +
@@ -864,7 +864,7 @@ namespace RalnoRa.Data
 							"SELECT sum( RetailPrice ) " +
 							"FROM TmpDocumentsTables x " +
 							"WHERE x.ItemType <> 4 " +
-							"AND x.SortLevel = TmpDocumentsTables.SortLevel " +
+							"AND x.SortLevel = TmpDocumentsTables.SortLevel and x.SaleZoneAreaObjectId = " + boardNumber + " " +
 							"GROUP BY SortLevel " +
 							"), 0 " +
 							")) * Quantity) " +
@@ -874,7 +874,7 @@ namespace RalnoRa.Data
 							"SELECT sum( RetailPrice ) " +
 							"FROM TmpDocumentsTables x " +
 							"WHERE x.ItemType <> 4 " +
-							"AND x.SortLevel = TmpDocumentsTables.SortLevel " +
+							"AND x.SortLevel = TmpDocumentsTables.SortLevel and x.SaleZoneAreaObjectId = " + boardNumber + " " +
 							"GROUP BY SortLevel " +
 							"), 0) " +
 							") * Quantity) / (1+ ((TaxValue + SecondTaxValue) * 0.01)))) + 0.000000, 6) " +
@@ -888,9 +888,9 @@ namespace RalnoRa.Data
 							" 			discountvalue = ifnull((SELECT " +
 							" 			discountvalue " +
 							" 			FROM " +
-							" 			tmpdocumentstables " +
+							" 			tmpdocumentstables y " +
 							" 			WHERE " +
-							" 			SortLevel = tmpdocumentstables.SortLevel " +
+							" 			y.SortLevel = tmpdocumentstables.SortLevel " +
 							" 			AND ItemType = 4 " +
 							" 			AND SalezoneAreaObjectId = " + boardNumber + "),0) " +
 							" 			WHERE " +
