@@ -394,7 +394,7 @@ namespace RalnoRa.Data
                 "update XConfigSaleZonesAreaObjects " +
                 "    set " +
                 "		 Status = 1, " +
-                "        Total = Total + ( select Sum(Total) from <<MAINTABLE>> where SaleZoneAreaObjectId = <<DESTINATIONTABLE>>), " +
+                "        Total = Total + ( select Sum(Total) from <<MAINTABLE>> where SaleZoneAreaObjectId = <<DESTINATIONTABLE>> and Number = <<NUMBER>> and SerieId = <<SERIE>> and DocumentTypeId = <<TYPE>>), " +
                 "        NumberPersons = "+cancelObject.NumberPersons+
                 "	Where " +
                 "        Id = <<DESTINATIONTABLE>>; " +
@@ -502,7 +502,9 @@ namespace RalnoRa.Data
                 " FROM CheckingAccountCustomers AS CAC"+
                 " WHERE CAC.CustomerKeyId = '<<ENTITYKEYID>>'" +
                 " )"+
-                " WHERE KeyId = '<<ENTITYKEYID>>'; ";
+                " WHERE KeyId = '<<ENTITYKEYID>>'; " +
+
+                "delete from entitypointsledger where docguid = '<<DOCGUID>>'; ";
 
             // CancelSql runs in this order: mark the header deleted, copy it, then delete it, and
             // the same again for the bodies. The update has to come first so the archived copies
