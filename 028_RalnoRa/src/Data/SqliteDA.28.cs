@@ -146,8 +146,7 @@ namespace RalnoRa.Data
         }
 
          /// <summary>
-         /// Removes task rows by matching on the task's Name, so every row with that name is
-         /// deleted.
+         /// Removes the task row whose Id matches. No match deletes nothing.
          /// </summary>
          public int CRM_TaskDelete(CRM_TaskBE crm_Task)
          {
@@ -155,12 +154,12 @@ namespace RalnoRa.Data
 
       const string sql = "Delete from CRM_Task " +
              "    Where " +
-             "        Name = @p_id";
+             "        Id = @p_id";
 
             try
             {
-                parametros[0] = new SqliteParameter("@p_id", DbType.String);
-                parametros[0].Value = crm_Task.Name;
+                parametros[0] = new SqliteParameter("@p_id", DbType.Int32);
+                parametros[0].Value = crm_Task.Id;
 
                 return ExecuteCommand(sql, parametros);
             }
