@@ -139,10 +139,10 @@ namespace RalnoRa.Data
 							oItemsGroup.VisibleOnAUTOPLU = Convert.ToBoolean(row["VisibleOnAUTOPLU"].ToString());
 						if (!row.IsNull("VisibleOnDELIVERY"))
 							oItemsGroup.VisibleOnDELIVERY = Convert.ToBoolean(row["VisibleOnDELIVERY"].ToString());
-						// Unlike the other visibility columns this one has no null check, so a
-						// null VisibleOnMobile makes Convert.ToBoolean throw on an empty string
-						// and the whole load returns null through the catch.
-						oItemsGroup.VisibleOnMobile = Convert.ToBoolean(row["VisibleOnMobile"].ToString());
+						// Like the other visibility columns, a null VisibleOnMobile leaves the
+						// property at its initial value.
+						if (!row.IsNull("VisibleOnMobile"))
+							oItemsGroup.VisibleOnMobile = Convert.ToBoolean(row["VisibleOnMobile"].ToString());
 						// Extra configuration is built only when a joined row carries Data;
 						// otherwise ExtraConfigData stays as the entity created it.
 						if (!row.IsNull("Data")) {
@@ -179,9 +179,9 @@ namespace RalnoRa.Data
 					", Printer4, Printer5, Printer6, Printer7, Printer8, Printer9, Printer10, Printer11, Printer12, Printer13" + 
 					", Printer14, Printer15, Printer16, Printer17, Printer18, Printer19, Printer20, Remote1, Remote2, Remote3" + 
 					", Remote4, Remote5, StockControl, Calories, Proteins, Fats, CarbonHydrates, Image, Video, ExtraDescription, SyncStamp" +
-				    ", ifnull(cast(VisibleOnFAMIX,1) as integer) as VisibleOnFAMIX" +
-				    ", ifnull(cast(VisibleOnAUTOPLU,1) as integer) as VisibleOnAUTOPLU" +
-				    ", ifnull(cast(VisibleOnDELIVERY,1) as integer) as VisibleOnDELIVERY" +
+				    ", ifnull(cast(VisibleOnFAMIX as integer),1) as VisibleOnFAMIX" +
+				    ", ifnull(cast(VisibleOnAUTOPLU as integer),1) as VisibleOnAUTOPLU" +
+				    ", ifnull(cast(VisibleOnDELIVERY as integer),1) as VisibleOnDELIVERY" +
 				    ", cast(VisibleOnMobile as Integer) as VisibleOnMobile " +
 					"From ItemsGroups Order by Id ;";
 			try {
@@ -409,8 +409,7 @@ namespace RalnoRa.Data
 		public DataTable GetDataTableOfAllGroupsWithProducts() {
 			DataTable dataReaderItems = null;
 			try	{				
-				// Grouping by IdParent returns only one row per parent group, so sibling groups
-				// that all hold products collapse into a single arbitrary row.
+				// Grouping by Id returns one row per group that holds products.
 				dataReaderItems = Db.CurrentDatabase.GetDataTable("SELECT " +
 						"ItemsGroups.Id, " +
 						"ItemsGroups.Description, " +
@@ -419,7 +418,7 @@ namespace RalnoRa.Data
 						"ItemsGroups " +
 						"INNER JOIN Items ON ItemsGroups.Id = Items.GroupId " +
 					"GROUP BY " +
-						"ItemsGroups.IdParent ");
+						"ItemsGroups.Id ");
 			} catch (Exception ex) {
 				Log.Write(ex);
 			}
