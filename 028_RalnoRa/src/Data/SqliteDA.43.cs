@@ -39,8 +39,8 @@ namespace RalnoRa.Data
 				case RalnoRa.Utils.ReportType.DeliveryByDeliveryMan:
 
 						// The date and the time of day are compared separately, so a row counts
-						// only if its date is in range and its time of day is also within the two
-						// times; a range from 22:00 one day to 02:00 the next matches nothing.
+						// if its date is in range and its time of day is within the two times; a
+						// final time before the initial one runs over midnight (22:00 to 02:00).
 						SQLCommand = @" SELECT 	
 										DL.DeliveryEmployeeId AS DeliveryEmployeeId, 
 										US.Name as DeliveryEmployeeName, 
@@ -55,9 +55,9 @@ namespace RalnoRa.Data
 										 		AND bodys.DocumentTypeId = DL.DocumentTypeId
 										 LEFT JOIN Users as US
 												ON DL.DeliveryEmployeeId = US.Id
-										WHERE DATE( DL.CreationDate ) >= DATE(@p_InitialDate) AND TIME( DL.CreationDate ) >= TIME(@p_InitialTime) 
+										WHERE DATE( DL.CreationDate ) >= DATE(@p_InitialDate) AND DATE( DL.CreationDate ) <= DATE(@p_FinalDate) 
        									AND 
-       									DATE( DL.CreationDate ) <= DATE(@p_FinalDate) AND TIME( DL.CreationDate ) <= TIME(@p_FinalTime) 
+       									( TIME( DL.CreationDate ) >= TIME(@p_InitialTime) AND TIME( DL.CreationDate ) <= TIME(@p_FinalTime) OR TIME(@p_InitialTime) > TIME(@p_FinalTime) AND ( TIME( DL.CreationDate ) >= TIME(@p_InitialTime) OR TIME( DL.CreationDate ) <= TIME(@p_FinalTime) ) ) 
 										GROUP BY DL.DeliveryEmployeeId; ";
 
 						// Second result table, one row per delivery, keyed by MotoBoyId so it can
@@ -77,9 +77,9 @@ namespace RalnoRa.Data
 								AND bodys.DocumentTypeId = del.DocumentTypeId
 						WHERE del.Id IS NOT NULL
        						AND 
-       						DATE( del.CreationDate ) >= DATE(@p_InitialDate) AND TIME( del.CreationDate ) >= TIME(@p_InitialTime) 
+       						DATE( del.CreationDate ) >= DATE(@p_InitialDate) AND DATE( del.CreationDate ) <= DATE(@p_FinalDate) 
        						AND 
-       						DATE( del.CreationDate ) <= DATE(@p_FinalDate) AND TIME( del.CreationDate ) <= TIME(@p_FinalTime) 
+       						( TIME( del.CreationDate ) >= TIME(@p_InitialTime) AND TIME( del.CreationDate ) <= TIME(@p_FinalTime) OR TIME(@p_InitialTime) > TIME(@p_FinalTime) AND ( TIME( del.CreationDate ) >= TIME(@p_InitialTime) OR TIME( del.CreationDate ) <= TIME(@p_FinalTime) ) ) 
 						GROUP BY del.Id; ";
 
 				break;
