@@ -118,6 +118,7 @@ namespace RalnoRa.Data
                 {
                     XConfigRegionBE region = new XConfigRegionBE();
 
+                    region.Id = id;
                     region.KeyId = row["KeyId"].ToString();
                     // CountryId is read through its text form. A NULL column gives an empty
                     // string, and the conversion then throws.
@@ -360,7 +361,7 @@ namespace RalnoRa.Data
         {
             string commandText = @"
                 insert into XConfigTaxesLinks (TaxCodeKeyId, TaxTypeKeyId)    
-                select
+                select distinct
                     XConfigTaxesGroups.TaxCodeKeyId,
                     XConfigTaxesGroups.TaxTypeKeyId
                     from XConfigTaxesGroups
