@@ -93,7 +93,10 @@ namespace RalnoRa.Data
                                             FROM ( 
                                                 SELECT lower( hex(randomblob( 16 )  )  ) AS u,
                                                              substr( '89ab', abs( random(  )  ) % 4 + 1, 1 ) AS v
-                                                where <<BODYS>>.Id = <<BODYS>>.Id ));";
+                                                where <<BODYS>>.Id = <<BODYS>>.Id ))
+                        where 
+                            guid is null or
+                            guid = '00000000-0000-0000-0000-000000000000';";
 
             // Table names cannot be bound as parameters, so they are inserted as quoted
             // identifiers.
@@ -685,6 +688,7 @@ namespace RalnoRa.Data
         public DbDataReader GetDataReader(string sqlCommandText, IDbDataParameter[] parameters)
         {
             SqliteCommand cmd = new SqliteCommand();
+            SqliteConnection connection = null;
 
             try
             {
@@ -694,17 +698,21 @@ namespace RalnoRa.Data
                     cmd.Parameters.AddRange(parameters);
                 }
 
-                SqliteConnection connection = new SqliteConnection(_connectionString);
+                connection = new SqliteConnection(_connectionString);
                 connection.Open();
 
                 cmd.Connection = connection;
 
-                DbDataReader dr = cmd.ExecuteReader();
+                DbDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 
                 return dr;
             }
             catch (Exception ex)
             {
+                if (connection != null)
+                {
+                    connection.Dispose();
+                }
                 Log.Write(ex);
                 throw ex;
             }
