@@ -158,10 +158,10 @@ namespace RalnoRa.Data
 				}
 				else
 				{
-					// This branch also runs when no transaction exists, so an unmatched commit
-					// drives the counter below zero, and a later start then will not reach 1 to
-					// begin a transaction.
-					_transactionCounter--;
+					// This branch also runs when no transaction exists; the counter is never
+					// lowered below zero, so a later start still reaches 1 and begins a transaction.
+					if (_transactionCounter > 0)
+						_transactionCounter--;
 				}
 			}
 		}
