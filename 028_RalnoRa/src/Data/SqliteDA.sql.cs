@@ -590,17 +590,18 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
-        /// The statement filters on Id, which must be bound for the update to match a row.
+        /// The statement filters on KeyId (the table's key), which must be bound for the update
+        /// to match a row.
         /// </summary>
         public int XConfigTaxTypeUpdate(XConfigTaxTypeBE taxType)
         {
             int ret;
-            SqliteParameter[] parms = new SqliteParameter[2];
+            SqliteParameter[] parms = new SqliteParameter[3];
 
             string sql = @"update xconfigtaxestypes
           set
 KeyId = @p_KeyId, Description = @p_Description
-          Where Id = @p_Id;";
+          Where KeyId = @p_Id;";
 
             try
             {
@@ -609,6 +610,8 @@ KeyId = @p_KeyId, Description = @p_Description
 
                 parms[1] = new SqliteParameter("@p_Description", DbType.String);
                 parms[1].Value = taxType.Description;
+
+                parms[2] = new SqliteParameter("@p_Id", taxType.KeyId);
 
                 ret = this.ExecuteCommand(sql, parms);
             }
