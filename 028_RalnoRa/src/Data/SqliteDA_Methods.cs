@@ -71,6 +71,7 @@ namespace RalnoRa.Data
                     if (!dr.IsNull("Number")) { bankDetail.Number = Convert.ToInt32(dr["Number"].ToString()); }
                     if (!dr.IsNull("SerieId")) { bankDetail.SerieId = Convert.ToInt32(dr["SerieId"].ToString()); }
                     if (!dr.IsNull("DocumentTypeId")) { bankDetail.DocumentTypeId = Convert.ToInt32(dr["DocumentTypeId"].ToString()); }
+                    if (!dr.IsNull("PaymenttypeId")) { bankDetail.PaymenTypeId = Convert.ToInt32(dr["PaymenttypeId"].ToString()); }
                     if (!dr.IsNull("PaymentMechanism")) { bankDetail.PaymentMechanism = dr["PaymentMechanism"].ToString(); }
                     if (!dr.IsNull("DeferredDate")) { bankDetail.DeferredDate = Convert.ToDateTime(dr["DeferredDate"].ToString()); }
                     if (!dr.IsNull("AccountNumber")) { bankDetail.AccountNumber = dr["AccountNumber"].ToString(); }
@@ -145,9 +146,9 @@ namespace RalnoRa.Data
                     entity = new XConfigTaxesBE();
                     entity.Id = Convert.ToInt32(dt.Rows[i]["Id"].ToString());
                     entity.Description = dt.Rows[i]["Description"].ToString();
-                    // Tax is parsed as a whole number, so a stored rate with a fractional part
-                    // fails the conversion instead of rounding.
-                    entity.Tax = (decimal)Convert.ToInt32(dt.Rows[i]["Tax"].ToString());
+                    // Tax goes through the shared decimal parser, so a stored rate with a
+                    // fractional part keeps its fraction.
+                    entity.Tax = StringUtils.StringToDecimal(dt.Rows[i]["Tax"].ToString());
                     entity.DocumentDescription = dt.Rows[i]["DocumentDescription"].ToString();
                     entity.TaxCode = dt.Rows[i]["TaxCode"].ToString();
                     entity.TaxType = dt.Rows[i]["TaxType"].ToString();
