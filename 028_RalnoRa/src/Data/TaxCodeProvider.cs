@@ -524,9 +524,9 @@ namespace RalnoRa.Data
 	/// <returns>The next sugested Id.</returns>
 	public int GetNextSugestedIdTaxeCode(){
 
-		// Max throws on an empty cached list. Example: cached ids 1, 2 and 5 give 6; gaps are not
+		// An empty cached list gives 1. Example: cached ids 1, 2 and 5 give 6; gaps are not
 		// reused.
-		var maxId = GlobalVars.GlobalListTaxesCodes.Max(x => x.Id) + 1;
+		var maxId = (GlobalVars.GlobalListTaxesCodes.Max(x => (int?)x.Id) ?? 0) + 1;
 	
       	return maxId;
   
