@@ -53,6 +53,11 @@ namespace RalnoRa
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+
             // the below variables will hold the decimal values as we read the values from the JSON object
             decimal readPercentage1 = 0;
             decimal readPercentage2 = 0;
