@@ -47,6 +47,11 @@ namespace RalnoRa
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+
             // the below variables will hold the int values as we read the values from the JSON object
             int readNumber = 0;
             int readSeries = 0;
