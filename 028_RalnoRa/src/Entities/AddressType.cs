@@ -17,7 +17,7 @@ namespace RalnoRa.Entities
 
 		public AddressType()
 	    {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
 	    }
 
 		#region Properties
@@ -50,13 +50,24 @@ namespace RalnoRa.Entities
 
         #region HasChanges
         /// <summary>
-        /// True only when GetHashCode now differs from the value taken at construction.
+        /// True only when the hash of the current field values differs from the value taken at construction.
         /// </summary>
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != this.ComputeStateHash())
                 return true;
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id.GetHashCode();
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                return hash;
+            }
         }
         #endregion
 	}
