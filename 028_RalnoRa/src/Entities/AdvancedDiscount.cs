@@ -187,7 +187,7 @@ namespace RalnoRa.Entities
         {
             get
             {
-                Type t = Type.GetType(_preCompiledObjectType);
+                Type t = _preCompiledObjectType == null ? null : Type.GetType(_preCompiledObjectType);
                 if (t != null)
                 {
                     return t.GetClassDisplayName(false);
