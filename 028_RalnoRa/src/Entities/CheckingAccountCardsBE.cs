@@ -20,7 +20,7 @@ namespace RalnoRa.Entities
 
     public CheckingAccountCardsBE()
     {
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeValueHash();
       // MinValue means no expiration date has been set. Code that reads ExpirationDate has to
       // handle this sentinel.
       _expirationDate = DateTime.MinValue;
@@ -140,9 +140,26 @@ namespace RalnoRa.Entities
     public bool HasChanges()
     {
       // Compares the current hash against the one captured in the constructor.
-      if (_initialHashCode != this.GetHashCode())
+      if (_initialHashCode != ComputeValueHash())
         return true;
       return false;
+    }
+
+    private int ComputeValueHash()
+    {
+      unchecked
+      {
+        int hash = 17;
+        hash = hash * 31 + _id;
+        hash = hash * 31 + _cardNumber;
+        hash = hash * 31 + _creationDate.GetHashCode();
+        hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+        hash = hash * 31 + _flow;
+        hash = hash * 31 + (_flowType == null ? 0 : _flowType.GetHashCode());
+        hash = hash * 31 + _amount.GetHashCode();
+        hash = hash * 31 + _expirationDate.GetHashCode();
+        return hash;
+      }
     }
   }
 }
