@@ -38,7 +38,7 @@ namespace RalnoRa.Entities
       _syncStamp = DateTime.Now;
       // The list starts empty so OriginalCurrency can loop over it without a null check.
       CurrencyList = new List<DocumentCurrencyBE>();
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeStateHash();
     }
    
 
@@ -461,9 +461,38 @@ namespace RalnoRa.Entities
 
     public bool HasChanges()
     {
-      if (_initialHashCode != this.GetHashCode())
+      if (_initialHashCode != ComputeStateHash())
         return true;
       return false;
+    }
+
+    private int ComputeStateHash()
+    {
+      unchecked
+      {
+        int hash = 17;
+        hash = hash * 31 + _id;
+        hash = hash * 31 + (_customerKeyId ?? "").GetHashCode();
+        hash = hash * 31 + (_customerName ?? "").GetHashCode();
+        hash = hash * 31 + _registerDate.GetHashCode();
+        hash = hash * 31 + _expirationDate.GetHashCode();
+        hash = hash * 31 + _serieId;
+        hash = hash * 31 + _docNumber;
+        hash = hash * 31 + _internalNumber;
+        hash = hash * 31 + (_description ?? "").GetHashCode();
+        hash = hash * 31 + _total.GetHashCode();
+        hash = hash * 31 + (_type ?? "").GetHashCode();
+        hash = hash * 31 + _currencyId;
+        hash = hash * 31 + _documentTypeId;
+        hash = hash * 31 + _currencyRate.GetHashCode();
+        hash = hash * 31 + _syncStamp.GetHashCode();
+        hash = hash * 31 + (_itemkeyId ?? "").GetHashCode();
+        hash = hash * 31 + _quantity.GetHashCode();
+        hash = hash * 31 + _retailPrice.GetHashCode();
+        hash = hash * 31 + _terminalId;
+        hash = hash * 31 + _userId;
+        return hash;
+      }
     }
   }
 }
