@@ -17,7 +17,7 @@ namespace RalnoRa.Entities
 
     public CloakRoomBE()
     {
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeStateHash();
     }
     #region Get/Set
 
@@ -66,9 +66,22 @@ namespace RalnoRa.Entities
     }
     public bool HasChanges()
     {
-      if (_initialHashCode != this.GetHashCode())
+      if (_initialHashCode != ComputeStateHash())
         return true;
       return false;
+    }
+    private int ComputeStateHash()
+    {
+      unchecked
+      {
+        int hash = 17;
+        hash = hash * 31 + _id;
+        hash = hash * 31 + _cardNumber;
+        hash = hash * 31 + _employeeId;
+        hash = hash * 31 + _syncStamp.GetHashCode();
+        hash = hash * 31 + (_employeeDescriptionHolder == null ? 0 : _employeeDescriptionHolder.GetHashCode());
+        return hash;
+      }
     }
   }
 }
