@@ -74,7 +74,7 @@ namespace RalnoRa.Entities
                         _componentKeyId = DetailItemKey;
                     }
 
-                    if (GlobalVars.GlobalDictionaryItems.ContainsKey(_componentKeyId))
+                    if (_componentKeyId != null && GlobalVars.GlobalDictionaryItems.ContainsKey(_componentKeyId))
                     {
                         return GlobalVars.GlobalDictionaryItems[_componentKeyId].Description;
                     }
