@@ -27,7 +27,7 @@ namespace RalnoRa.Entities
 
     public DeliveryBE()
     {
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeStateHash();
     }
 
     #region Get/Set
@@ -176,9 +176,33 @@ namespace RalnoRa.Entities
 
     public bool HasChanges()
     {
-      if (_initialHashCode != this.GetHashCode())
+      if (_initialHashCode != ComputeStateHash())
         return true;
       return false;
+    }
+
+    private int ComputeStateHash()
+    {
+      unchecked
+      {
+        int hash = 17;
+        hash = hash * 31 + _id;
+        hash = hash * 31 + _terminalId;
+        hash = hash * 31 + (_customerId != null ? _customerId.GetHashCode() : 0);
+        hash = hash * 31 + (CustomerName != null ? CustomerName.GetHashCode() : 0);
+        hash = hash * 31 + _employeeId;
+        hash = hash * 31 + _deliveryEmployeeId;
+        hash = hash * 31 + (DeliveryEmployeeName != null ? DeliveryEmployeeName.GetHashCode() : 0);
+        hash = hash * 31 + _documentNumber;
+        hash = hash * 31 + _total.GetHashCode();
+        hash = hash * 31 + _creationDate.GetHashCode();
+        hash = hash * 31 + _closeDate.GetHashCode();
+        hash = hash * 31 + _deliveryTaxItemId;
+        hash = hash * 31 + _status;
+        hash = hash * 31 + _documentTypeId;
+        hash = hash * 31 + _serieId;
+        return hash;
+      }
     }
   }
 }
