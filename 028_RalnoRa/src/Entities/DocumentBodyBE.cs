@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using RalnoRa.Business;
 using RalnoRa.Utils;
 using System.Xml.Serialization;
@@ -14,7 +15,7 @@ namespace RalnoRa.Entities
     public partial class DocumentBodyBE
     {
         /// <summary>
-        /// Snapshot used by HasChanges. MemberwiseClone copies it into clones unchanged.
+        /// Snapshot used by HasChanges. Clone captures it again for the copy.
         /// </summary>
         private int _initialHashCode;
 		private int _id ;
@@ -103,9 +104,6 @@ namespace RalnoRa.Entities
 
         public DocumentBodyBE()
         {
-            // Captured before any field is set below, so this is the baseline HasChanges compares
-            // against.
-            _initialHashCode = this.GetHashCode();
             _currencyId = 1;
             _currencyRate = 1;
             // The default entity key is "0", and the default currency and rate are 1, so
@@ -117,6 +115,22 @@ namespace RalnoRa.Entities
 			// A value of zero or less means "not set", so AmAuxPriceHolder falls back to
 			// RetailPrice.
 			_amAuxPriceHolder = -1;
+            // Captured after the defaults above are set, so this is the baseline HasChanges
+            // compares against.
+            _initialHashCode = this.ComputeStateHash();
+        }
+
+        private int ComputeStateHash()
+        {
+            int hash = 17;
+            foreach (FieldInfo field in typeof(DocumentBodyBE).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.Name == "_initialHashCode")
+                    continue;
+                object value = field.GetValue(this);
+                hash = unchecked(hash * 31 + (value != null ? value.GetHashCode() : 0));
+            }
+            return hash;
         }
 
 		#region public fields
@@ -1007,6 +1021,8 @@ namespace RalnoRa.Entities
 			if (generateNewGuid)
 				newClass.Guid = Guid.NewGuid();
 
+			newClass._initialHashCode = newClass.ComputeStateHash();
+
 			return newClass;
 		}
 
@@ -1052,9 +1068,9 @@ namespace RalnoRa.Entities
 
 		public bool HasChanges()
 		{
-			// Compares the current hash code with the one captured in the constructor, so the
-			// result depends only on what GetHashCode returns for this instance at each point.
-			if (this._initialHashCode != this.GetHashCode())
+			// Compares the current state hash with the one captured in the constructor or Clone,
+			// so the result depends on the field values of this instance at each point.
+			if (this._initialHashCode != this.ComputeStateHash())
 				return true;
 
 			return false;
