@@ -11,10 +11,10 @@ namespace RalnoRa.Entities
         private Type _reportType;
 
         /// <summary>
-        /// Keeps the default reference hash code; HasChanges compares against it.
+        /// Keeps a hash of the initial property values; HasChanges compares against it.
         /// </summary>
         public DocumentNature(){
-           _initialHashCode = this.GetHashCode();
+           _initialHashCode = ComputeStateHash();
 
         }
         #region Propiedades
@@ -54,15 +54,29 @@ namespace RalnoRa.Entities
 
         #endregion Propiedades
         /// <summary>
-        /// GetHashCode is not overridden here, so the hash stays the same when properties change
-        /// and this returns false after any edit.
+        /// Compares a hash of the current property values with the initial one,
+        /// so this returns true after an edit.
         /// </summary>
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode() )
+            if (_initialHashCode != ComputeStateHash() )
                 return true;
             else
                 return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                string shortDescription = string.IsNullOrEmpty(_shortDescription) ? _description : _shortDescription;
+                int hash = 17;
+                hash = hash * 31 + (_keyId == null ? 0 : _keyId.GetHashCode());
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + (shortDescription == null ? 0 : shortDescription.GetHashCode());
+                hash = hash * 31 + (_reportType == null ? 0 : _reportType.GetHashCode());
+                return hash;
+            }
         }
     }
 }
