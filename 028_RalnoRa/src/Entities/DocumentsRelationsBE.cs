@@ -20,7 +20,7 @@ namespace RalnoRa.Entities
     public DocumentsRelationsBE()
     {
       // The hash is captured once at construction. HasChanges compares against it.
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeStateHash();
     }
 
         #region Get/Set
@@ -93,9 +93,27 @@ namespace RalnoRa.Entities
     /// <returns></returns>
     public bool HasChanges()
     {
-      if (_initialHashCode != this.GetHashCode())
+      if (_initialHashCode != this.ComputeStateHash())
         return true;
       return false;
+    }
+
+    private int ComputeStateHash()
+    {
+      unchecked
+      {
+        int hash = 17;
+        hash = hash * 31 + _id;
+        hash = hash * 31 + _documentTypeId;
+        hash = hash * 31 + _serieId;
+        hash = hash * 31 + _number;
+        hash = hash * 31 + _relatedDocumentTypeId;
+        hash = hash * 31 + _relatedSerieId;
+        hash = hash * 31 + _relatedNumber;
+        hash = hash * 31 + (RelatedKeyId == null ? 0 : RelatedKeyId.GetHashCode());
+        hash = hash * 31 + RelatedCreationDate.GetHashCode();
+        return hash;
+      }
     }
     #endregion
   }
