@@ -59,15 +59,14 @@ namespace RalnoRa.Entities
 		}
 
 		
-		// Reads through the contract entity with no null check, so a contract without an entity
-		// throws here when this column is listed.
+		// Reads through the contract entity; a contract without an entity yields null here.
 		[ColumnWidth(120)]
 		[DisplayNameLocalized(4251)]
 		[BrowsableFlags(BrowsableFlagTypes.Editable | BrowsableFlagTypes.ShowInList | BrowsableFlagTypes.Searchable)]
 		[JsonIgnore]
 		[EntityModelIgnore]
 		public String ContractEntityKeyId {
-			get { return _contractEntity.KeyId; }
+			get { return _contractEntity == null ? null : _contractEntity.KeyId; }
 		}
 
 		[ColumnWidth(75)]
@@ -76,8 +75,8 @@ namespace RalnoRa.Entities
 		[JsonIgnore]
 		[EntityModelIgnore]
 		public String ContractEntityName {
-			// Same as ContractEntityKeyId: throws when ContractEntity is null.
-			get { return _contractEntity.Name; }
+			// Same as ContractEntityKeyId: yields null when ContractEntity is null.
+			get { return _contractEntity == null ? null : _contractEntity.Name; }
 		}
 
 		[ColumnWidth(75)]
