@@ -180,24 +180,23 @@ namespace RalnoRa.Entities
             switch (ConnType)
             {
                 case ExtConnType.MySQL:
-                    connString = string.Format("server={0};port={1};uid={2};pwd={3};database={4};", Server, Port, User, Password, DbName);
+                    connString = BuildConnectionString("server", Server, "port", Port, "uid", User, "pwd", Password, "database", DbName);
                     dbcon = new MySqlConnection(connString);
                     break;
                 case ExtConnType.SQLServer:
                     string connectionString = string.Empty;
                     if (_authenticationMode == AuthenticationMode.WindowsAuthentication)// Windows Authentication
                     {
-                        connectionString = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=SSPI", Server, DbName);
+                        connectionString = BuildConnectionString("Data Source", Server, "Initial Catalog", DbName, "Integrated Security", "SSPI");
                     }
                     else if (_authenticationMode == AuthenticationMode.MixedMode)//Mixed mode Anthentication
                     {
-                        // With Integrated Security set, SqlClient uses Windows credentials and the
-                        // user id and password are ignored.
-                        connectionString = string.Format("Data Source={0};Initial Catalog={1};User id={2};Password={3};Integrated Security=SSPI;", Server, DbName, User, Password);
+                        // The configured user id and password are used for the SQL Server login.
+                        connectionString = BuildConnectionString("Data Source", Server, "Initial Catalog", DbName, "User id", User, "Password", Password);
                     }
                     else //SQL Server authentication
                     {
-                        connectionString = string.Format("Data Source={0};Initial Catalog={1};User id={2};Password={3};", Server, DbName, User, Password);
+                        connectionString = BuildConnectionString("Data Source", Server, "Initial Catalog", DbName, "User id", User, "Password", Password);
                     }
                     dbcon = new SqlConnection(connectionString);
                     break;
@@ -227,6 +226,16 @@ namespace RalnoRa.Entities
         public ExternalConnectionConfig Clone()
         {
             return (ExternalConnectionConfig)this.MemberwiseClone();
+        }
+
+        private static string BuildConnectionString(params object[] pairs)
+        {
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+            for (int i = 0; i + 1 < pairs.Length; i += 2)
+            {
+                builder[(string)pairs[i]] = pairs[i + 1];
+            }
+            return builder.ConnectionString;
         }
     }
 }
