@@ -15,7 +15,7 @@ namespace RalnoRa.Entities
         {
             // Snapshot taken before any property is set, so HasChanges compares against the
             // freshly constructed state.
-            _initialHashCode = this.GetHashCode();
+            _initialHashCode = this.ComputeStateHash();
         }
         #endregion
 
@@ -143,14 +143,25 @@ namespace RalnoRa.Entities
 
         #region HasChanges
         /// <summary>
-        /// Reports a change only when GetHashCode differs from the value captured in the
-        /// constructor.
+        /// Reports a change only when the hash of the stored property values differs from the
+        /// value captured in the constructor.
         /// </summary>
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != this.ComputeStateHash())
                 return true;
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                foreach (object value in new object[] { _guid, _userId, _data, _typeName, _description, _permissionType, _assetsType, _allowInDocuments, _ownerType })
+                    hash = hash * 31 + (value != null ? value.GetHashCode() : 0);
+                return hash;
+            }
         }
         #endregion
 
