@@ -136,6 +136,7 @@ namespace RalnoRa.Entities
                 UserId = c.UserId;
                 PermissionType = c.PermissionType;
                 Buttons = c.Buttons;
+                Description = c.Description;
 
                 return true;
             }
