@@ -19,7 +19,7 @@ namespace RalnoRa.Entities
         {
             // Captured before any property is assigned, so later comparisons are against the
             // empty, just-constructed object.
-            _initialHashCode = this.GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
         #endregion
 
@@ -100,13 +100,30 @@ namespace RalnoRa.Entities
         #region HasChanges
 
         /// <summary>
-        /// True only when the current GetHashCode no longer equals the constructor-time value.
+        /// True only when the current state hash no longer equals the constructor-time value.
         /// </summary>
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
                 return true;
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (_guid == null ? 0 : _guid.GetHashCode());
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + _userId;
+                hash = hash * 31 + (_typeName == null ? 0 : _typeName.GetHashCode());
+                hash = hash * 31 + _permissionType;
+                hash = hash * 31 + (_filterAndViewData == null ? 0 : _filterAndViewData.GetHashCode());
+                hash = hash * 31 + _assetsType.GetHashCode();
+                hash = hash * 31 + (_saveId == null ? 0 : _saveId.GetHashCode());
+                return hash;
+            }
         }
         #endregion
 
