@@ -8,7 +8,7 @@ namespace RalnoRa.Entities
 
     public FunctionPasswordsBE()
     {
-      _initialHashCode = GetHashCode();
+      _initialHashCode = ComputeValueHash();
     }
 
     #region Get/Set
@@ -38,9 +38,19 @@ namespace RalnoRa.Entities
 
     public bool HasChanges()
     {
-      if (_initialHashCode != this.GetHashCode())
+      if (_initialHashCode != this.ComputeValueHash())
         return true;
       return false;
+    }
+
+    private int ComputeValueHash()
+    {
+      unchecked
+      {
+        int hash = (_function ?? string.Empty).GetHashCode();
+        hash = (hash * 397) ^ (_password ?? string.Empty).GetHashCode();
+        return hash;
+      }
     }
   }
 }
