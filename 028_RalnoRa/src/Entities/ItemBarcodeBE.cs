@@ -246,10 +246,11 @@ namespace RalnoRa.Entities
                             desc += ", " + attsf.Name + " - ";
 
                         // FirstOrDefault gives null when the value id is not among the attribute's
-                        // values, and the next line then reads Value from it.
+                        // values, and then no value text is added.
                         var attv = attsf.Values.FirstOrDefault(x => x.Id == ascorrente.ItemAttributeValueId);
 
-                        desc += attv.Value;
+                        if (attv != null)
+                            desc += attv.Value;
                     }
                 }
 
