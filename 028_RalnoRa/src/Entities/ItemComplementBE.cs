@@ -15,7 +15,7 @@ namespace RalnoRa.Entities {
 
         public ItemComplementBE() {
             // The hash is captured once here so that HasChanges can compare against it later.
-            _initialHashCode = this.GetHashCode();
+            _initialHashCode = this.ComputeStateHash();
         }
 
         public string ItemKeyId {
@@ -86,13 +86,24 @@ namespace RalnoRa.Entities {
         }
 
         /// <summary>
-        /// Reports a change only when the current GetHashCode differs from the value captured in
+        /// Reports a change only when the current state hash differs from the value captured in
         /// the constructor.
         /// </summary>
         public bool HasChanges() {
-            if (this._initialHashCode != this.GetHashCode())
+            if (this._initialHashCode != this.ComputeStateHash())
                 return true;
             return false;
+        }
+
+        private int ComputeStateHash() {
+            unchecked {
+                int h = 17;
+                h = h * 31 + (_itemKeyId == null ? 0 : _itemKeyId.GetHashCode());
+                h = h * 31 + (_complementKeyId == null ? 0 : _complementKeyId.GetHashCode());
+                h = h * 31 + _complementType.GetHashCode();
+                h = h * 31 + _quantity.GetHashCode();
+                return h;
+            }
         }
         
     }
