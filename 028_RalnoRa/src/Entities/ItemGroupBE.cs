@@ -798,9 +798,9 @@ namespace RalnoRa.Entities
         [Browsable(false)]
         public bool StockControl
         {
-            // Unlike the other inherited settings, this reads the parent's raw field and not its
-            // property. It therefore looks only one level up. For example, if a grandparent has
-            // true and the parent has false, this group reads false.
+            // Like the other inherited settings, this reads the parent's property. It therefore
+            // looks all the way up. For example, if a grandparent has true and the parent has
+            // false, this group reads true.
             get
             {
                 bool sc = false;
@@ -811,7 +811,7 @@ namespace RalnoRa.Entities
                 else
                 {
                     if (this.ParentGroup != null)
-                        sc = this.ParentGroup._stockControl;
+                        sc = this.ParentGroup.StockControl;
                     return sc;
                 }
             }
