@@ -14,7 +14,7 @@ namespace RalnoRa.Entities {
         private string _descriptionHolder;
 
         public ItemGroupComplementBE() {
-            _initialHashCode = this.GetHashCode();
+            _initialHashCode = this.ComputeValueHash();
         }
 
         public int GroupId {
@@ -40,9 +40,19 @@ namespace RalnoRa.Entities {
         }
 
         public bool HasChanges() {
-            if (this._initialHashCode != this.GetHashCode())
+            if (this._initialHashCode != this.ComputeValueHash())
                 return true;
             return false;
+        }
+
+        private int ComputeValueHash() {
+            unchecked {
+                int hash = 17;
+                hash = hash * 31 + _groupId;
+                hash = hash * 31 + (_complementKeyId == null ? 0 : _complementKeyId.GetHashCode());
+                hash = hash * 31 + (_descriptionHolder == null ? 0 : _descriptionHolder.GetHashCode());
+                return hash;
+            }
         }
 
     }
