@@ -69,6 +69,7 @@ namespace RalnoRa.Entities
             set
             {
                 _supplierId = value;
+                _supplierName = null;
             }
         }
         // Marked editable although there is no setter; the value comes only from the global entity
@@ -80,9 +81,8 @@ namespace RalnoRa.Entities
         {
             get
             {
-                // The name is looked up lazily and cached in the field; once found, a later change
-                // of SupplierId keeps showing the old name because the cache is not cleared by the
-                // setter.
+                // The name is looked up lazily and cached in the field; the SupplierId setter
+                // clears the cache, so the next read looks the name up again.
                 if (string.IsNullOrEmpty(_supplierName))
                 {
                     // Matches on the raw field, so a null supplier id only matches an entity whose
