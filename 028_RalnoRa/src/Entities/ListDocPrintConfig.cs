@@ -84,7 +84,10 @@ namespace RalnoRa.Entities
 					ListPrintConfig = new List<DocPrintConfig> ();
 				}
 
-				_secundaryId = config.SecondaryId;
+				if (config.SecondaryId != null)
+				{
+					_secundaryId = config.SecondaryId;
+				}
 				
 				return true;
 			}
