@@ -25,7 +25,7 @@ namespace RalnoRa.Entities
 
         public LockedCardsBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         #endregion
@@ -83,11 +83,24 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
             {
                 return true;
             }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_keyId == null ? 0 : _keyId.GetHashCode());
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + _lockedDate.GetHashCode();
+                return hash;
+            }
         }
 
         #endregion
