@@ -67,7 +67,7 @@ namespace RalnoRa.Entities
             }
             get
             {
-                return this.Account.KeyId;
+                return this.Account != null ? this.Account.KeyId : null;
             }
         }
 
@@ -77,7 +77,7 @@ namespace RalnoRa.Entities
         public string EntityName
         {
             set { this.Account.Name = value; }
-            get { return this.Account.Name; }
+            get { return this.Account != null ? this.Account.Name : null; }
         }
 
         [BrowsableFlags(BrowsableFlagTypes.IgnoreInList)]
