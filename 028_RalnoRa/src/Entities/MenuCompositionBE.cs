@@ -40,15 +40,16 @@ namespace RalnoRa.Entities
         #region Constructors
 
         /// <summary>
-        /// Only this constructor records the change-tracking baseline. The other two leave it at 0.
+        /// Records the change-tracking baseline, as the other two constructors do.
         /// </summary>
         public MenuCompositionBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         /// <summary>
-        /// Builds a row with only its keys and position set. Change tracking is not initialised.
+        /// Builds a row with only its keys and position set. The change-tracking baseline is
+        /// taken after them.
         /// </summary>
         public MenuCompositionBE(string menuId, string itemId, int lineLevel, int linePosition, bool isFamiNZeroPrice)
         {
@@ -57,6 +58,7 @@ namespace RalnoRa.Entities
             _lineLevel = lineLevel;
             _linePosition = linePosition;
             _isFamiNZeroPrice = isFamiNZeroPrice;
+            _initialHashCode = ComputeStateHash();
         }
 
         public MenuCompositionBE(string menuId, string itemId, int lineLevel, int linePosition)
@@ -65,6 +67,7 @@ namespace RalnoRa.Entities
             _itemId = itemId;
             _lineLevel = lineLevel;
             _linePosition = linePosition;
+            _initialHashCode = ComputeStateHash();
         }
 
         #endregion
@@ -206,11 +209,37 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != this.ComputeStateHash())
             {
                 return true;
             }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (_menuId == null ? 0 : _menuId.GetHashCode());
+                hash = hash * 31 + (_menuImage == null ? 0 : _menuImage.GetHashCode());
+                hash = hash * 31 + _menuQuantity.GetHashCode();
+                hash = hash * 31 + (_lineHeader == null ? 0 : _lineHeader.GetHashCode());
+                hash = hash * 31 + _lineLevel.GetHashCode();
+                hash = hash * 31 + _linePosition.GetHashCode();
+                hash = hash * 31 + (_itemId == null ? 0 : _itemId.GetHashCode());
+                hash = hash * 31 + (_itemDescription == null ? 0 : _itemDescription.GetHashCode());
+                hash = hash * 31 + _itemPrice.GetHashCode();
+                hash = hash * 31 + _itemRequired.GetHashCode();
+                hash = hash * 31 + (_itemImage == null ? 0 : _itemImage.GetHashCode());
+                hash = hash * 31 + _itemOrder.GetHashCode();
+                hash = hash * 31 + _lineItems.GetHashCode();
+                hash = hash * 31 + _isFamiN.GetHashCode();
+                hash = hash * 31 + _isFamiNZeroPrice.GetHashCode();
+                hash = hash * 31 + _realItemPrice.GetHashCode();
+                hash = hash * 31 + (_complementsList == null ? 0 : _complementsList.GetHashCode());
+                return hash;
+            }
         }
 
         #endregion
