@@ -60,7 +60,7 @@ namespace RalnoRa.Entities.NFCe.Messages
 			// start and end numbers padded to 9 digits each. For example, series "1" and numbers
 			// "5" to "12" become "001", "000000005" and "000000012". Year must have at least four
 			// characters, or Substring throws.
-			rep.infInut.Id = rep.infInut.cUF + rep.infInut.ano.Substring(2, 2) + rep.infInut.CNPJ + rep.infInut.mod.ToString().Replace("Item", "") + rep.infInut.serie.PadLeft(3, '0') + rep.infInut.nNFIni.PadLeft(9, '0') + rep.infInut.nNFFin.PadLeft(9, '0');
+			rep.infInut.Id = rep.infInut.cUF.ToString().Replace("Item", "") + rep.infInut.ano.Substring(2, 2) + rep.infInut.CNPJ + rep.infInut.mod.ToString().Replace("Item", "") + rep.infInut.serie.PadLeft(3, '0') + rep.infInut.nNFIni.PadLeft(9, '0') + rep.infInut.nNFFin.PadLeft(9, '0');
 
 			return rep;
 		}
