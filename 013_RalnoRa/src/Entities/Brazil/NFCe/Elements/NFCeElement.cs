@@ -136,6 +136,8 @@ namespace RalnoRa.Entities.Brazil.NFCe.Elements
 
             rs.Schemas = xsdMarkup;
 
+            strErrorMsg = null;
+
             using (var r = XmlReader.Create(xmlLocation, rs))
             {
                 while (r.Read())
@@ -146,8 +148,7 @@ namespace RalnoRa.Entities.Brazil.NFCe.Elements
                 }
             }
 
-            // Null when validation raised nothing; the text accumulates across calls on the same
-            // instance because it is never reset.
+            // Null when validation raised nothing; the text is reset at the start of each call.
             return strErrorMsg;
         }
 
