@@ -20,7 +20,7 @@ namespace RalnoRa.Entities.Brazil
         public NcmBE()
         {
             // Stores the starting hash code so HasChanges can compare against it later.
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         public int Code
@@ -85,16 +85,32 @@ namespace RalnoRa.Entities.Brazil
         }
 
         /// <summary>
-        /// GetHashCode is not overridden here, so the hash is tied to the object's identity, and
-        /// changing a field does not alter it.
+        /// Compares a hash of the current field values against the one taken at construction.
         /// </summary>
         public bool HasChanges()
         {
-            if (this._initialHashCode != this.GetHashCode())
+            if (this._initialHashCode != this.ComputeStateHash())
             {
                 return true;
             }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _code.GetHashCode();
+                hash = hash * 31 + (_ex == null ? 0 : _ex.GetHashCode());
+                hash = hash * 31 + _table.GetHashCode();
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + _nationalTax.GetHashCode();
+                hash = hash * 31 + _importedTax.GetHashCode();
+                hash = hash * 31 + _stateTax.GetHashCode();
+                hash = hash * 31 + _municipalTax.GetHashCode();
+                return hash;
+            }
         }
     }
 }
