@@ -166,7 +166,7 @@ namespace RalnoRa.Entities
 			decimal eligibleTotalQty = eligibleLines.Sum (x => x.Quantity);
 
 			//Testar se o TriggerAmount existe no DOcumento
-			if (eligibleTotalQty >= this.TriggerAmount) {
+			if (eligibleTotalQty >= this.TriggerAmount && (int)this.TriggerAmount > 0) {
 				//Testar se degraus completos de items acrescidos pelo OfferAmount fixo
 				int numberOfTimes = (int)eligibleTotalQty / (int)this.TriggerAmount;
 
