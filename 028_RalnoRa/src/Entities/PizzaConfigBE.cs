@@ -37,7 +37,7 @@ namespace RalnoRa.Entities
         public PizzaConfigBE()
         {
             // Baseline for HasChanges, taken at construction.
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         #endregion
@@ -85,13 +85,38 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != this.ComputeStateHash())
             {
                 return true;
             }
             else
             {
                 return false;
+            }
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_itemKeyId == null ? 0 : _itemKeyId.GetHashCode());
+                hash = hash * 31 + _numberItems;
+                hash = hash * 31 + _minimumPrice.GetHashCode();
+                hash = hash * 31 + _maximumItems;
+                hash = hash * 31 + _sellingRules;
+                hash = hash * 31 + _payBorder.GetHashCode();
+                hash = hash * 31 + _numberFreeItems;
+                hash = hash * 31 + _free.GetHashCode();
+                hash = hash * 31 + _isTablet.GetHashCode();
+                hash = hash * 31 + (_tabletTerminals == null ? 0 : _tabletTerminals.GetHashCode());
+                hash = hash * 31 + _closeAfterFlavor.GetHashCode();
+                hash = hash * 31 + _numberFreeIngredients;
+                hash = hash * 31 + _groupIdForObservations;
+                hash = hash * 31 + _pvpForObservations;
+                hash = hash * 31 + (_listConfigItems == null ? 0 : _listConfigItems.GetHashCode());
+                return hash;
             }
         }
 
