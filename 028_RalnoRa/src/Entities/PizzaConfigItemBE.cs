@@ -26,7 +26,7 @@ namespace RalnoRa.Entities
         public PizzaConfigItemBE()
         {
             // Baseline for HasChanges, taken at construction.
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         #endregion
@@ -57,13 +57,29 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != this.ComputeStateHash())
             {
                 return true;
             }
             else
             {
                 return false;
+            }
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + _pizzaConfigId;
+                hash = hash * 31 + (_itemKeyId == null ? 0 : _itemKeyId.GetHashCode());
+                hash = hash * 31 + (_itemDescription == null ? 0 : _itemDescription.GetHashCode());
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + _price.GetHashCode();
+                hash = hash * 31 + _type;
+                return hash;
             }
         }
 
