@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace RalnoRa.Entities
@@ -39,7 +40,7 @@ namespace RalnoRa.Entities
             expression.AppendLine("{");
             expression.AppendLine("     if(Document.Details[0].ItemKeyId == item.KeyId)");
             expression.AppendLine("     {");
-            expression.AppendLine("         TotalPoints+=" + Value + "*Document.Details[0].Quantity;");
+            expression.AppendLine("         TotalPoints+=" + Value.ToString(CultureInfo.InvariantCulture) + "m*Document.Details[0].Quantity;");
             expression.AppendLine("         Console.WriteLine(\"Criteria Value ( " + Value + " ) Times ( * ) Quantity ( \" + Document.Details[0].Quantity + \" )\");");
             expression.AppendLine("     }");
             expression.AppendLine("}");
