@@ -130,9 +130,16 @@ namespace RalnoRa.Entities
                 {
                     continue;
                 }
-                // SYNCVERSION is not read here, so a parsed message always has SyncVersion 0.
+                // SYNCVERSION is read when its value parses as an integer; otherwise SyncVersion stays 0.
                 switch (kv[0])
                 {
+                    case "SYNCVERSION":
+                        int syncVersion;
+                        if (int.TryParse(kv[1], out syncVersion))
+                        {
+                            msg.SyncVersion = syncVersion;
+                        }
+                        break;
                     case "OBJECTTYPE":
                         typeString = kv[1];
                         break;
