@@ -134,7 +134,7 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
             {
                 return true;
             }
@@ -147,7 +147,29 @@ namespace RalnoRa.Entities
         /// </summary>
         public void MarkForChanges()
         {
-            _initialHashCode = this.GetHashCode();
+            _initialHashCode = ComputeStateHash();
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + _configId;
+                hash = hash * 31 + _driverId;
+                hash = hash * 31 + (_driver == null ? 0 : _driver.GetHashCode());
+                hash = hash * 31 + (_port == null ? 0 : _port.GetHashCode());
+                hash = hash * 31 + (_reportConfiguration == null ? 0 : _reportConfiguration.GetHashCode());
+                hash = hash * 31 + _redirected;
+                hash = hash * 31 + _usePrinter.GetHashCode();
+                hash = hash * 31 + _invertPrinting.GetHashCode();
+                hash = hash * 31 + _terminal;
+                hash = hash * 31 + _numberCopies;
+                hash = hash * 31 + _syncStamp.GetHashCode();
+                return hash;
+            }
         }
 
         #endregion
