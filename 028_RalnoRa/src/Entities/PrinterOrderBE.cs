@@ -28,7 +28,7 @@ namespace RalnoRa.Entities {
         #region Class constructors.
         public PrinterOrderBE() {
             // Records the hash code at construction so HasChanges can compare against it later.
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
         #endregion
 
@@ -106,10 +106,23 @@ namespace RalnoRa.Entities {
         public bool HasChanges() {
             // Reports a change only when the current hash code differs from the one recorded in
             // the constructor.
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
                 return true;
 
             return false;
+        }
+
+        private int ComputeStateHash() {
+            unchecked {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + _printerId;
+                hash = hash * 31 + _terminalId;
+                hash = hash * 31 + _copies;
+                hash = hash * 31 + (_toPrint ? 1 : 0);
+                hash = hash * 31 + _userId;
+                return hash;
+            }
         }
         #endregion
     }
