@@ -24,7 +24,7 @@ namespace RalnoRa.Entities {
         #region Class constructors.
         public PrinterQueueBE() {
             // Baseline hash code for HasChanges, taken when the object is created.
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
         #endregion
 
@@ -65,12 +65,22 @@ namespace RalnoRa.Entities {
         /// Method to check for any object change after it has been initialize.
         /// </summary>
         public bool HasChanges() {
-            // True only when GetHashCode now returns a value other than the one captured in the
+            // True only when the field-based hash now differs from the one captured in the
             // constructor.
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
                 return true;
 
             return false;
+        }
+
+        private int ComputeStateHash() {
+            unchecked {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + _printerOrderId;
+                hash = hash * 31 + (_printText == null ? 0 : _printText.GetHashCode());
+                return hash;
+            }
         }
         #endregion
     }
