@@ -111,9 +111,13 @@ namespace RalnoRa.Entities
                 if (Type == PromoType.Family && !string.IsNullOrEmpty(Id)) 
                 {
                     // For a family, Id is compared as text with the group identifier.
-                    return GlobalVars.GlobalListItemGroups.Find(delegate (ItemGroupBE i) { 
+                    ItemGroupBE group = GlobalVars.GlobalListItemGroups.Find(delegate (ItemGroupBE i) { 
                         return (i.Id.ToString() == Id);
-                    }).Description;
+                    });
+                    if (group != null)
+                    {
+                        return group.Description;
+                    }
                 }
                 return "";
             } 
