@@ -46,7 +46,7 @@ namespace RalnoRa.Entities {
 
         public ReceiptPaymentDetailBE() {
             // Baseline hash code for HasChanges.
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         #region Public properties.
@@ -147,11 +147,31 @@ namespace RalnoRa.Entities {
         /// Method to check for any object change after it has been initialize.
         /// </summary>
         public bool HasChanges() {
-            // True only if the hash code differs from the one taken in the constructor.
-            if (_initialHashCode != GetHashCode())
+            // True only if the state hash differs from the one taken in the constructor.
+            if (_initialHashCode != ComputeStateHash())
                 return true;
 
             return false;
+        }
+
+        private int ComputeStateHash() {
+            unchecked {
+                int hash = 17;
+                hash = hash * 31 + _id.GetHashCode();
+                hash = hash * 31 + _idBody.GetHashCode();
+                hash = hash * 31 + _paymentTypeId.GetHashCode();
+                hash = hash * 31 + _currencyId.GetHashCode();
+                hash = hash * 31 + _currencyRate.GetHashCode();
+                hash = hash * 31 + _netAmount.GetHashCode();
+                hash = hash * 31 + (_paymentMechanism == null ? 0 : _paymentMechanism.GetHashCode());
+                hash = hash * 31 + _isChange.GetHashCode();
+                hash = hash * 31 + _childGuid.GetHashCode();
+                hash = hash * 31 + _documentGuid.GetHashCode();
+                hash = hash * 31 + _guid.GetHashCode();
+                hash = hash * 31 + (_paymentBankDetail == null ? 0 : _paymentBankDetail.GetHashCode());
+                hash = hash * 31 + (_voucherPaymentDetail == null ? 0 : _voucherPaymentDetail.GetHashCode());
+                return hash;
+            }
         }
         #endregion
     }
