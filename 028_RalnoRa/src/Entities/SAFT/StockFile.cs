@@ -158,9 +158,9 @@ namespace RalnoRa.Entities.SAFT
                 foreach (var item in Stock)
                 {
                     sb.AppendLine(item.ProductCategory + ";" +
-                                  item.ProductCode + ";" +
-                                  item.ProductDescription + ";" +
-                                  item.ProductNumberCode + ";" +
+                                  CsvField(item.ProductCode) + ";" +
+                                  CsvField(item.ProductDescription) + ";" +
+                                  CsvField(item.ProductNumberCode) + ";" +
                                   item.ClosingStockQuantity.ToString().Replace(".",",") + ";" +
                                   item.UnitOfMeasure
                     );
@@ -179,6 +179,14 @@ namespace RalnoRa.Entities.SAFT
             {
                 return false;
             }
+        }
+
+        private static string CsvField(object value)
+        {
+            string text = Convert.ToString(value);
+            if (string.IsNullOrEmpty(text) || text.IndexOfAny(new[] { ';', '"' }) < 0)
+                return text;
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
 
