@@ -140,7 +140,7 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
-        /// Compares every public property by its ToString text. It throws ArgumentException when
+        /// Compares every public property by its ToString text, and the maps by their entries. It throws ArgumentException when
         /// the types differ, and a NullReferenceException when comparisonObject is null.
         /// </summary>
         public bool PropertiesEqual(object comparisonObject)
@@ -161,7 +161,7 @@ namespace RalnoRa.Entities
                     if (myModelType.GetProperty(p.Name).GetValue(this, null) == null || comparisonObjectType.GetProperty(p.Name).GetValue(comparisonObject, null) == null)
                         return false;
 
-                    if (!(myModelType.GetProperty(p.Name).GetValue(this, null).ToString() == comparisonObjectType.GetProperty(p.Name).GetValue(comparisonObject, null).ToString()))
+                    if (!(ValueText(myModelType.GetProperty(p.Name).GetValue(this, null)) == ValueText(comparisonObjectType.GetProperty(p.Name).GetValue(comparisonObject, null))))
                         return false;
                 }
             }
@@ -169,6 +169,18 @@ namespace RalnoRa.Entities
                 throw new ArgumentException("Comparison object must be of the same type.", "comparisonObject");
 
             return true;
+        }
+
+        private static string ValueText(object value)
+        {
+            System.Collections.IDictionary map = value as System.Collections.IDictionary;
+            if (map == null)
+                return value.ToString();
+            List<string> entries = new List<string>();
+            foreach (System.Collections.DictionaryEntry entry in map)
+                entries.Add(JsonConvert.SerializeObject(entry.Key) + ":" + JsonConvert.SerializeObject(entry.Value));
+            entries.Sort(StringComparer.Ordinal);
+            return string.Join(",", entries.ToArray());
         }
     }
 }
