@@ -17,7 +17,7 @@ namespace RalnoRa.Entities
         {
             // Same change tracking as SalePointBE: the hash code taken here is the baseline for
             // HasChanges.
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         public int Id {
@@ -62,10 +62,22 @@ namespace RalnoRa.Entities
 
         public Boolean HasChanges()
         {
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
                 return true;
 
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + _saleZoneId;
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                return hash;
+            }
         }
     }
 
@@ -79,7 +91,7 @@ namespace RalnoRa.Entities
         private String _description;
 
         public SaleZoneBE() {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         public int Id {
@@ -111,10 +123,19 @@ namespace RalnoRa.Entities
         }
 
         public Boolean HasChanges() {
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
                 return true;
 
             return false;
+        }
+
+        private int ComputeStateHash() {
+            unchecked {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                return hash;
+            }
         }
     }
 }
