@@ -71,7 +71,7 @@ namespace RalnoRa.Entities
 			{
 				detail.Item.Description = body.ItemDescription;
 			}
-			else
+			else if (item != null)
 			{
 				detail.Item.Description = item.Description;
 			}
@@ -108,7 +108,7 @@ namespace RalnoRa.Entities
 			detail.DiscountPercent = dp;
             // The discount amount is only derived when there is a discount; otherwise it keeps its
             // default. This branch reads document.Currency, so it needs a non-null document.
-            if (dp.TotalPercentage>0)
+            if (dp.TotalPercentage>0 && document != null)
             {
                  decimal discountBase1;
                  // Discounted total is rounded to the currency's decimal places. For example,
@@ -399,9 +399,8 @@ namespace RalnoRa.Entities
 			body.ItemGroupId = component.Item.GroupId;
 			body.RetailPrice = component.Price.TaxIncludedPrice;
 			body.NetPrice = component.Price.NetPrice;
-			// This multiplies by the quantity already in this body, not the parent's quantity, so
-			// the result depends on what the body held before the call.
-			body.Quantity = component.Quantity * body.Quantity;
+			// This multiplies the per-unit quantity by the parent's quantity.
+			body.Quantity = component.Quantity * parent.Quantity;
 			body.VolumeCount = component.Quantity;
 			body.CurrencyId = parent.CurrencyId;
 			body.CurrencyRate = parent.CurrencyRate;
@@ -429,7 +428,7 @@ namespace RalnoRa.Entities
 
 		/// <summary>
 		/// With addingFirstTime the body is a new line and takes the component's quantity as it
-		/// is; otherwise the component's quantity multiplies the quantity the body holds.
+		/// is; otherwise the component's quantity multiplies the parent's quantity.
 		/// </summary>
 		public static void FillFromBodyComponent(this RalnoRa.Entities.DocumentBodyBE body, RalnoRa.Entities.SalesDocumentDetailComponent component, RalnoRa.Entities.DocumentBodyBE parent, bool addingFirstTime)
 		{
