@@ -25,12 +25,12 @@ namespace RalnoRa.Entities
         }
 
         [DisplayNameLocalized(31630)]
-        [BrowsableFlags(BrowsableFlagTypes.KeyField & BrowsableFlagTypes.InForms)]
+        [BrowsableFlags(BrowsableFlagTypes.KeyField | BrowsableFlagTypes.InForms)]
         public int Id { set; get; }
 
         [DisplayNameLocalized(31631)]
         [ColumnWidth(180)]
-        [BrowsableFlags(BrowsableFlagTypes.InForms & BrowsableFlagTypes.KeyField)]
+        [BrowsableFlags(BrowsableFlagTypes.InForms | BrowsableFlagTypes.KeyField)]
         public string Description { set; get; }
 
         [DisplayNameLocalized(31632)]
