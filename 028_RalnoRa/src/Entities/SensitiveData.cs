@@ -186,8 +186,8 @@ namespace RalnoRa.Entities
 
         /// <summary>
         /// Adds nested field paths as "prefix.Field", e.g. prefix "Customer" and column "Name" give
-        /// "Customer.Name"; recursion extends the prefix one level per nested type, and a type that
-        /// refers back to itself would recurse without end.
+        /// "Customer.Name"; recursion extends the prefix one level per nested type, and a cycle
+        /// through two or more nested types would recurse without end.
         /// </summary>
         private void AddExtraProps(List<string> props, Type type, string propPrefix)
         {
@@ -205,8 +205,8 @@ namespace RalnoRa.Entities
                     {
                         if (!attr.SensitiveDataParameters.IgnoreAsSensitive)
                         {
-                            // Compares against the outer _type, not the nested type being walked.
-                            if (attr.SensitiveDataParameters.DataType == null || attr.SensitiveDataParameters.DataType == _type)
+                            // Compares against both the nested type being walked and the outer _type.
+                            if (attr.SensitiveDataParameters.DataType == null || attr.SensitiveDataParameters.DataType == type || attr.SensitiveDataParameters.DataType == _type)
                             {
                                 if (attr.SensitiveDataParameters.Property != null && !props.Contains(propPrefix + "." + attr.SensitiveDataParameters.Property))
                                 {
