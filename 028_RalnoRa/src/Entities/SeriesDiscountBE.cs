@@ -36,7 +36,7 @@ namespace RalnoRa.Entities
         /// </summary>
         public SeriesDiscountBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         public int Id
@@ -206,11 +206,38 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
             {
                 return true;
             }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_name == null ? 0 : _name.GetHashCode());
+                hash = hash * 31 + _startSerie;
+                hash = hash * 31 + _endSerie;
+                hash = hash * 31 + _minConsumption.GetHashCode();
+                hash = hash * 31 + _maxConsumption.GetHashCode();
+                hash = hash * 31 + _price;
+                hash = hash * 31 + (_observation == null ? 0 : _observation.GetHashCode());
+                hash = hash * 31 + _reservedToTables.GetHashCode();
+                hash = hash * 31 + _prepaidCards.GetHashCode();
+                hash = hash * 31 + _entryPrice.GetHashCode();
+                hash = hash * 31 + _entryPriceAsConsumption.GetHashCode();
+                hash = hash * 31 + _internalConsumption.GetHashCode();
+                hash = hash * 31 + _openTablesOnce.GetHashCode();
+                hash = hash * 31 + _initializedCardsOnly.GetHashCode();
+                hash = hash * 31 + _active.GetHashCode();
+                hash = hash * 31 + _serieType.GetHashCode();
+                hash = hash * 31 + _closeOnDayclose.GetHashCode();
+                return hash;
+            }
         }
     }
 }
