@@ -23,15 +23,15 @@ namespace RalnoRa.Entities
         private string _printerDriverDescriptionHolder;
 
         /// <summary>
-        /// The hash snapshot is taken first. SyncStamp and FunctionParameter are then given
-        /// defaults, so FunctionParameter starts as an empty string rather than null.
+        /// SyncStamp and FunctionParameter are given defaults first, so FunctionParameter starts
+        /// as an empty string rather than null. The hash snapshot is then taken.
         /// </summary>
         public XConfigDocumentsPrintersBE()
         {
-            _initialHashCode = GetHashCode();
             // Uses local time, not UTC.
             _syncStamp = DateTime.Now;
             _functionParameter = "";
+            _initialHashCode = ComputeContentHash();
         }
 
         public int Id
@@ -121,13 +121,32 @@ namespace RalnoRa.Entities
         }
 
         /// <summary>
-        /// Returns true only when GetHashCode now differs from the constructor snapshot.
+        /// Returns true only when the content hash now differs from the constructor snapshot.
         /// </summary>
         public bool HasChanges()
         {
-            if (_initialHashCode != GetHashCode()) return true;
+            if (_initialHashCode != ComputeContentHash()) return true;
             return false;
 
+        }
+
+        private int ComputeContentHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_functionName == null ? 0 : _functionName.GetHashCode());
+                hash = hash * 31 + _printerId;
+                hash = hash * 31 + _terminalId;
+                hash = hash * 31 + (_report == null ? 0 : _report.GetHashCode());
+                hash = hash * 31 + (_printerDriver == null ? 0 : _printerDriver.GetHashCode());
+                hash = hash * 31 + _printerDriverId;
+                hash = hash * 31 + (_printerPort == null ? 0 : _printerPort.GetHashCode());
+                hash = hash * 31 + _syncStamp.GetHashCode();
+                hash = hash * 31 + (_functionParameter == null ? 0 : _functionParameter.GetHashCode());
+                return hash;
+            }
         }
         #endregion
     }
