@@ -26,12 +26,12 @@ namespace RalnoRa.Entities
         #endregion
 
         /// <summary>
-        /// Captures the hash code at construction so HasChanges can compare against it later. It is
-        /// only meaningful if GetHashCode reflects field values.
+        /// Captures the hash code at construction so HasChanges can compare against it later. The
+        /// hash is computed from the field values.
         /// </summary>
         public XConfigExtraPrintersBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         #region System properties - Do NOT change the getters/setters since this are used by reflection
@@ -131,9 +131,26 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != this.ComputeStateHash())
                 return true;
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + _configId;
+                hash = hash * 31 + _terminalId;
+                hash = hash * 31 + (_driver == null ? 0 : _driver.GetHashCode());
+                hash = hash * 31 + (_port == null ? 0 : _port.GetHashCode());
+                hash = hash * 31 + (_functionName == null ? 0 : _functionName.GetHashCode());
+                hash = hash * 31 + (_report == null ? 0 : _report.GetHashCode());
+                hash = hash * 31 + _printerId;
+                return hash;
+            }
         }
 
     }
