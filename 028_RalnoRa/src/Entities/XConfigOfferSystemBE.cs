@@ -43,7 +43,7 @@ namespace RalnoRa.Entities
 
         public XConfigOfferSystemBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         #region System properties - Do NOT change the getters/setters since this are used by reflection
@@ -180,9 +180,35 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != ComputeStateHash())
                 return true;
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int h = 17;
+                h = h * 31 + _id;
+                h = h * 31 + _number;
+                h = h * 31 + _minCard;
+                h = h * 31 + _mAxCard;
+                h = h * 31 + _maxQuantity;
+                h = h * 31 + _value.GetHashCode();
+                h = h * 31 + (_SerieId == null ? 0 : _SerieId.GetHashCode());
+                h = h * 31 + (_groupId == null ? 0 : _groupId.GetHashCode());
+                h = h * 31 + (_itemKeyId == null ? 0 : _itemKeyId.GetHashCode());
+                h = h * 31 + (_description == null ? 0 : _description.GetHashCode());
+                h = h * 31 + (_excludedBars == null ? 0 : _excludedBars.GetHashCode());
+                h = h * 31 + (_excludedGroups == null ? 0 : _excludedGroups.GetHashCode());
+                h = h * 31 + (_excludedItems == null ? 0 : _excludedItems.GetHashCode());
+                h = h * 31 + _type.GetHashCode();
+                h = h * 31 + _plafond.GetHashCode();
+                h = h * 31 + _active.GetHashCode();
+                h = h * 31 + _excessPlafond.GetHashCode();
+                return h;
+            }
         }
 
 
