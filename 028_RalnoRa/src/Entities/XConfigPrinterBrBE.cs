@@ -28,7 +28,23 @@ namespace RalnoRa.Entities
         /// </summary>
         public XConfigPrinterBrBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + _informCpfBeforeInvoice;
+                hash = hash * 31 + _includeTaxWaiter;
+                hash = hash * 31 + _taxWaiterType;
+                hash = hash * 31 + _paperCutAutomatically;
+                hash = hash * 31 + _reductionZonClosingDay;
+                hash = hash * 31 + _includeOrderNumber;
+                return hash;
+            }
         }
 
         #region System properties - Do NOT change the getters/setters since this are used by reflection
@@ -87,7 +103,7 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (_initialHashCode != this.GetHashCode())
+            if (_initialHashCode != this.ComputeStateHash())
                 return true;
             return false;
         }
