@@ -14,7 +14,7 @@ namespace RalnoRa.Entities
 		{
 			// Snapshot taken once at construction. HasChanges compares the current hash against
 			// it.
-			_initialHashCode = GetHashCode();
+			_initialHashCode = GetStateHashCode();
 		}
         #endregion
 
@@ -73,12 +73,23 @@ namespace RalnoRa.Entities
 		/// <returns>bool true if anything changed...</returns>
 		public bool HasChanges()
 		{
-			// This class has no GetHashCode override, so the object default is used.
-			if(_initialHashCode != GetHashCode())
+			// The hash is computed from the current KeyId and Description values.
+			if(_initialHashCode != GetStateHashCode())
 			{
 				return true;
 			}
 			return false;
+		}
+
+		private int GetStateHashCode()
+		{
+			unchecked
+			{
+				int hash = 17;
+				hash = hash * 31 + (_keyId == null ? 0 : _keyId.GetHashCode());
+				hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+				return hash;
+			}
 		}
 		#endregion
 	}
