@@ -163,6 +163,7 @@ namespace RalnoRa.Framework
         private void OnDoWork(object sender, DoWorkEventArgs e)
         {
             int currentAction = 0;
+            Exception firstError = null;
             int count = _actions.Count;
 
             // Runs on the worker thread, so started and completed events are raised on that
@@ -184,6 +185,7 @@ namespace RalnoRa.Framework
                     catch (Exception ex)
                     {
                         t.ErrorMessage = ex.Message;
+                        if (firstError == null) firstError = ex;
                     }
                 }
                 else
@@ -198,6 +200,9 @@ namespace RalnoRa.Framework
 
                 currentAction++;
             }
+
+            // Reported through RunWorkerCompletedEventArgs.Error once the remaining actions have run.
+            if (firstError != null) throw new Exception(firstError.Message, firstError);
         }
         /// <summary>
         /// Called when [worker completed] is triggered by BackgroundWorker
