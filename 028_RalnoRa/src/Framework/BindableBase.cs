@@ -81,10 +81,10 @@ namespace RalnoRa.Framework
         /// </summary>
         public bool SetProperty(ref string storage, string value, string propertyName)
         {
-            // Case-insensitive, so changing only the casing ("abc" to "ABC") keeps the old text
-            // and raises nothing. A null storage always counts as a change, even when the new
+            // Case-sensitive, so changing only the casing ("abc" to "ABC") stores the new text
+            // and raises the event. A null storage always counts as a change, even when the new
             // value is also null.
-            if (storage == null || !storage.Equals(value, StringComparison.InvariantCultureIgnoreCase))
+            if (storage == null || !storage.Equals(value, StringComparison.Ordinal))
             {
                 storage = value;
                 RaisePropertyChanged(propertyName);
