@@ -174,7 +174,7 @@ namespace RalnoRa.Framework
 					_editableDefault = value;
 				}
 				_editable = value;
-				OnPropertyChanged ("Visible");
+				OnPropertyChanged ("Editable");
 			}
 		}
 
