@@ -334,8 +334,8 @@ namespace RalnoRa.Framework
         }
 
         /// <summary>
-        /// Secondary ids follow the same modes as Save, except that the fallback case keys on both
-        /// terminal and user. Terminal 3 with user 12 gives "LAYOUT_3_12".
+        /// Secondary ids follow the same modes as Save, including the per-user fallback. User 12
+        /// gives "LAYOUT_-1_12".
         /// </summary>
         public static T Load<T>(string primaryId, SecondaryIdMode idMode)
         {
@@ -363,7 +363,7 @@ namespace RalnoRa.Framework
                         secondaryId = "LAYOUT_" + IniFile.Terminal.ToString() + "_-1";
                         break;
                     default:
-                        secondaryId = "LAYOUT_" + IniFile.Terminal.ToString() + "_" + (SystemSettings.CurrentUser != null ? SystemSettings.CurrentUser.Id.ToString() : "0").ToString();
+                        secondaryId = "LAYOUT_-1_" + (SystemSettings.CurrentUser != null ? SystemSettings.CurrentUser.Id.ToString() : "0").ToString();
                         break;
                 }
 
@@ -453,7 +453,7 @@ namespace RalnoRa.Framework
 
         /// <summary>
         /// Builds the same keys as Load&lt;T&gt;(string, SecondaryIdMode), including the
-        /// terminal-plus-user fallback.
+        /// per-user fallback.
         /// </summary>
         public static bool Delete<T>(string primaryId, SecondaryIdMode idMode)
         {
@@ -481,7 +481,7 @@ namespace RalnoRa.Framework
                         secondaryId = "LAYOUT_" + IniFile.Terminal.ToString() + "_-1";
                         break;
                     default:
-                        secondaryId = "LAYOUT_" + IniFile.Terminal.ToString() + "_" + (SystemSettings.CurrentUser != null ? SystemSettings.CurrentUser.Id.ToString() : "0").ToString();
+                        secondaryId = "LAYOUT_-1_" + (SystemSettings.CurrentUser != null ? SystemSettings.CurrentUser.Id.ToString() : "0").ToString();
                         break;
                 }
 
