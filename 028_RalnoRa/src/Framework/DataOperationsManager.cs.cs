@@ -240,11 +240,11 @@ namespace RalnoRa.Framework
             else if (operation == DataOperations.Delete) index = DELETE;
             else if (operation == DataOperations.Read) index = READ;
 
-            // Returns the live list, so a listener that registers or unregisters during
-            // notification for that type changes the list being enumerated and the foreach throws.
+            // Returns a copy, so a listener that registers or unregisters during notification
+            // for that type does not change the list being enumerated.
             if (_listeners != null && _listeners[index].ContainsKey(t))
             {
-                return _listeners[index][t];
+                return new List<DataOperationListener>(_listeners[index][t]);
             }
             else
             {
