@@ -261,9 +261,9 @@ namespace RalnoRa.Framework
         /// <returns>Return if User O.S. is Windows7 or above</returns>
         public static Boolean IsWindowsVersionAboveWin7()
         {
-            // Needs major 6 or higher and minor 2 or higher. For example, version 6.2 gives true
+            // Needs major above 6, or major 6 with minor 2 or higher. For example, version 6.2 gives true
             // and 6.1 gives false.
-            if (Environment.OSVersion.Version.Major >= 6 && !(Environment.OSVersion.Version.Minor < 2))
+            if (Environment.OSVersion.Version.Major > 6 || (Environment.OSVersion.Version.Major == 6 && !(Environment.OSVersion.Version.Minor < 2)))
             {
                 return true;
             }
