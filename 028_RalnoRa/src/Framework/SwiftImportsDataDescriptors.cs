@@ -147,9 +147,9 @@ namespace RalnoRa.Framework
 
                     foreach (string line in lines)
                     {
-                        // Trim also removes leading and trailing tabs, so empty first or last
-                        // cells are lost and the cells of that row shift.
-                        string tempLine = line.Trim();
+                        // Trailing whitespace, tabs included, is removed, so empty last cells
+                        // are lost. Leading tabs are kept so empty first cells do not shift.
+                        string tempLine = line.TrimEnd().TrimStart(' ');
                         if (!string.IsNullOrWhiteSpace(tempLine))
                         {
                             if (tempLine.EndsWith("\r"))
