@@ -22,7 +22,7 @@ namespace RalnoRa
 		{
 			// Records the hash code at construction time so that HasChanges can compare against it
 			// later.
-			_initialHashCode = this.GetHashCode();
+			_initialHashCode = ComputeContentHash();
 		}
 
 		public string SaleArea
@@ -100,8 +100,27 @@ namespace RalnoRa
 		/// </summary>
 		public bool HasChanges()
 		{
-			if(_initialHashCode != this.GetHashCode()) return true;
+			if(_initialHashCode != ComputeContentHash()) return true;
 			return false;
+		}
+
+		private int ComputeContentHash()
+		{
+			unchecked
+			{
+				int h = 17;
+				h = h * 31 + (saleArea == null ? 0 : saleArea.GetHashCode());
+				h = h * 31 + (saleDate == null ? 0 : saleDate.GetHashCode());
+				h = h * 31 + saleNumber.GetHashCode();
+				h = h * 31 + (itemKeyId == null ? 0 : itemKeyId.GetHashCode());
+				h = h * 31 + (itemDescription == null ? 0 : itemDescription.GetHashCode());
+				h = h * 31 + itemQuantity.GetHashCode();
+				h = h * 31 + (itemUnit == null ? 0 : itemUnit.GetHashCode());
+				h = h * 31 + userId.GetHashCode();
+				h = h * 31 + (userName == null ? 0 : userName.GetHashCode());
+				h = h * 31 + (movementType == null ? 0 : movementType.GetHashCode());
+				return h;
+			}
 		}
 	}
 }
