@@ -37,9 +37,10 @@ namespace RalnoRa.PosDevices
             mOrder.OrderId = Convert.ToInt32(dtOrders.Rows[0]["OrderNumber"].ToString());
             mOrder.TableNumber = Convert.ToInt32(dtOrders.Rows[0]["SaleZoneAreaObjectId"].ToString());
             mOrder.UserId = Convert.ToInt32(dtOrders.Rows[0]["CreationUserId"].ToString());
-            // Throws if the creation user is not in the global employee list, because
-            // FirstOrDefault then returns null.
-            mOrder.UserName = GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Id.Equals(mOrder.UserId)).Name;
+            // The user name is left empty if the creation user is not in the global employee
+            // list, because FirstOrDefault then returns null.
+            var employee = GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Id.Equals(mOrder.UserId));
+            mOrder.UserName = employee != null ? employee.Name : String.Empty;
             mOrder.TerminalId = Convert.ToInt32(dtOrders.Rows[0]["Terminal"].ToString());
             // The decimal is built from its parts: 2294 with scale 3 gives 2.294.
             mOrder.ApplicationVersion = new Decimal(2294, 0, 0, false, 3);
