@@ -76,6 +76,8 @@ namespace RalnoRa.PosDevices
                     port.Open();
                 }
 
+                string buffer = "";
+
                 while (port.IsOpen)
                 {
                     Thread.Sleep(100);
@@ -85,7 +87,7 @@ namespace RalnoRa.PosDevices
                         string data = port.ReadExisting();
                         if (!string.IsNullOrEmpty(data))
                         {
-                            Port_DataReceived(data);
+                            buffer = ProcessBuffer(buffer + data);
                         }
                     }
                 }
@@ -113,6 +115,35 @@ namespace RalnoRa.PosDevices
             if (thread != null)
             {
                 thread.Abort();
+            }
+        }
+
+        private string ProcessBuffer(string buffer)
+        {
+            while (true)
+            {
+                int removeIndex = buffer.IndexOf(RemoveData, StringComparison.Ordinal);
+                int preIndex = buffer.IndexOf(PreAmble, StringComparison.Ordinal);
+                if (removeIndex >= 0 && (preIndex < 0 || removeIndex < preIndex || (removeIndex == preIndex && RemoveData.Length > PreAmble.Length)))
+                {
+                    Port_DataReceived(RemoveData);
+                    buffer = buffer.Substring(removeIndex + RemoveData.Length);
+                }
+                else if (preIndex >= 0)
+                {
+                    int postIndex = buffer.IndexOf(PostAmble, preIndex + PreAmble.Length, StringComparison.Ordinal);
+                    if (postIndex < 0)
+                    {
+                        return buffer.Substring(preIndex);
+                    }
+                    Port_DataReceived(buffer.Substring(preIndex, postIndex + PostAmble.Length - preIndex));
+                    buffer = buffer.Substring(postIndex + PostAmble.Length);
+                }
+                else
+                {
+                    int keep = Math.Max(PreAmble.Length, RemoveData.Length) - 1;
+                    return buffer.Length > keep ? buffer.Substring(buffer.Length - keep) : buffer;
+                }
             }
         }
 
