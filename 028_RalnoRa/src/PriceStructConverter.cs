@@ -51,6 +51,11 @@ namespace RalnoRa
             bool foundNetPrice = false;
             bool foundTaxIncludedPrice = false;
 
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+
             // read while there's still information in the stream you're reading from
             while (reader.Read())
             {
