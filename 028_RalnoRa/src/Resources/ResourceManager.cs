@@ -18,9 +18,9 @@ namespace RalnoRa.Resources
         public static Uri GetUri(string relativepath)
         {
             Assembly assembly = GetResourcesAssembly();
-            // Pack URI into the separately loaded resources assembly; it uses the full display
-            // name from GetName, not just the simple name.
-            return new Uri("pack://application:,,,/" + assembly.GetName() + ";component/" + relativepath, UriKind.RelativeOrAbsolute);
+            // Pack URI into the separately loaded resources assembly; it uses the simple
+            // assembly name from GetName.
+            return new Uri("pack://application:,,,/" + assembly.GetName().Name + ";component/" + relativepath, UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>
