@@ -92,9 +92,9 @@ namespace RalnoRa
 		}
 		public string TrocarCodigoDeAtivacaoStr(int nSessao, string CodigoAtivacao, int opcao, string novoCodigo, string confNovoCodigo)
 		{
-			// Only the current code and the confirmation pass through ConverterToUTF8; novoCodigo
-			// is passed as given.
-			IntPtr intPtr = SwedaDllCaller.TrocarCodigoDeAtivacao (nSessao, ConverterToUTF8 (CodigoAtivacao), opcao, novoCodigo, ConverterToUTF8(confNovoCodigo));
+			// The current code, the new code and the confirmation all pass through
+			// ConverterToUTF8.
+			IntPtr intPtr = SwedaDllCaller.TrocarCodigoDeAtivacao (nSessao, ConverterToUTF8 (CodigoAtivacao), opcao, ConverterToUTF8 (novoCodigo), ConverterToUTF8(confNovoCodigo));
 			return Marshal.PtrToStringAnsi (intPtr);
 		}
 
