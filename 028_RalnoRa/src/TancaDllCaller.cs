@@ -48,10 +48,10 @@ namespace RalnoRa
         private static extern IntPtr EnviarDadosVenda(int nSessao, string codigoDeAtivacao, string dadosVenda);
 
         /// <summary>
-        /// Unlike the Cdecl imports around it, this one is declared StdCall. The convention has to
+        /// Like the imports around it, this one is declared Cdecl. The convention has to
         /// match the native export, or the stack is left unbalanced.
         /// </summary>
-        [DllImport ("../../dep/sat/TANCADLL.dll", CallingConvention = CallingConvention.StdCall, EntryPoint="CancelarUltimaVenda")]
+        [DllImport ("../../dep/sat/TANCADLL.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint="CancelarUltimaVenda")]
         private static extern IntPtr CancelarUltimaVenda(int sessao, string cod, string chave, string dadoscancel);
 
         /// <summary>
