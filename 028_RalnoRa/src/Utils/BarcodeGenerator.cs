@@ -56,9 +56,11 @@ namespace RalnoRa.Utils
             if (prefix == null)
             {
                 prefix = CountryBarCodePrefix().ToString();
-                // Overwrites as many leading digits as the prefix has. For example,
-                // "1234567890128" with prefix "560" gives "5604567890128".
-                barcode = String.Format("{0}{1}", prefix, barcode.Substring(prefix.Length));                
+                // Overwrites as many leading digits as the prefix has and recomputes the check
+                // digit. For example, "1234567890128" with prefix "560" gives "560456789012"
+                // followed by its check digit.
+                barcode = String.Format("{0}{1}", prefix, barcode.Substring(prefix.Length, barcode.Length - prefix.Length - 1));
+                barcode += CalculateCheckDigit(barcode);
             }
 
             return barcodeId;
@@ -132,6 +134,13 @@ namespace RalnoRa.Utils
 
             // The last character must equal the check digit computed from all the characters
             // before it.
+            foreach (char c in code)
+            {
+                if (c < '0' || c > '9')
+                {
+                    return false;
+                }
+            }
             return (code.Substring(code.Length - 1, 1) == CalculateCheckDigit(code.Substring(0, code.Length - 1)));
         }
 
@@ -175,7 +184,9 @@ namespace RalnoRa.Utils
             }
 
             Random rnd;
-            rnd = new Random(DateTime.Now.Millisecond);
+            rnd = new Random(Guid.NewGuid().GetHashCode());
+            if (number.Length < 7)
+            {
             // Highest number that fits the free positions. With no prefix this is 9999999, and
             // Next's upper bound is exclusive.
             int maxValue = (int)(Math.Pow(10, 7 - number.Length)) - 1;
@@ -184,6 +195,7 @@ namespace RalnoRa.Utils
             // its check digit.
             string rnd_str = String.Format("{0:D" + (7 - number.Length).ToString() + "}", rnd_number);
             number += rnd_str;
+            }
             number += CalculateCheckDigit(number);
 
             return number;
