@@ -177,7 +177,7 @@ namespace RalnoRa.Utils
                     // With a first interval of 30 and a second of 15, 50 minutes leaves 20
                     // remaining, which gives 20/15+1 = 2 extra intervals. An exact multiple still
                     // adds one: 30 remaining gives 3.
-                    int intervalCount = remainingMinutes / item.SecondIntervalTime + 1;
+                    int intervalCount = item.SecondIntervalTime != 0 ? remainingMinutes / item.SecondIntervalTime + 1 : 0;
                     // Tax is added per interval price before multiplying, so rounding happens once
                     // per unit price.
                     if (item.SecondIntervalPriceLine != 0)
@@ -193,7 +193,7 @@ namespace RalnoRa.Utils
                         price = item.NetPrice1;
                     int remainingMinutes = minutesSpent;
                     remainingMinutes -= item.FirstIntervalTime;
-                    int intervalCount = remainingMinutes / item.SecondIntervalTime + 1;
+                    int intervalCount = item.SecondIntervalTime != 0 ? remainingMinutes / item.SecondIntervalTime + 1 : 0;
                     if (item.SecondIntervalPriceLine != 0)
                         price = price + item.NetPrice(item.SecondIntervalPriceLine) * intervalCount;
                     else
