@@ -34,7 +34,7 @@ namespace RalnoRa.Utils
                 }
                 else
                 {
-                    table.Columns.Add(prop.Name, prop.PropertyType);
+                    table.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
                 }
             }
 
