@@ -267,7 +267,7 @@ namespace RalnoRa.Utils
         /// _pathImage would still be null and Path.Combine would throw. Later changes to PathImage
         /// or CurrentSkinFolder do not update this value.
         /// </summary>
-        public static string PathSkinConfigFile = Path.Combine(PathCurrentSkin, "skin.cfg") + Path.DirectorySeparatorChar;
+        public static string PathSkinConfigFile = Path.Combine(PathCurrentSkin, "skin.cfg");
         public static string PathECF = Path.Combine(GetApplicationPath(), "docECF") + Path.DirectorySeparatorChar;
         /// <summary>
         /// Left empty here; nothing in this class fills it.
