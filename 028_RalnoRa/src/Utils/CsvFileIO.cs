@@ -31,10 +31,10 @@ namespace RalnoRa.Utils
             {
                 // Add separator if this isn't the first value
                 if (!firstColumn)
-                    builder.Append(',');
-                // Implement special handling for values that contain comma or quote
+                    builder.Append(';');
+                // Implement special handling for values that contain semicolon or quote
                 // Enclose in quotes and double up any double quotes
-                if (value.IndexOfAny(new char[] { '"', ',' }) != -1)
+                if (value.IndexOfAny(new char[] { '"', ';' }) != -1)
                     builder.AppendFormat("\"{0}\"", value.Replace("\"", "\"\""));
                 else
                     builder.Append(value);
