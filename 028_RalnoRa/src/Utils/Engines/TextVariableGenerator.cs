@@ -238,9 +238,9 @@ namespace RalnoRa.Utils.Engines
                                 {
                                     try
                                     {
-                                        // With obj null, GetValue throws and the catch below drops
-                                        // this property altogether.
-                                        object value = currentProp.GetValue(obj, null);
+                                        // With obj null, no value is read and the property is
+                                        // listed from its type alone.
+                                        object value = obj != null ? currentProp.GetValue(obj, null) : null;
 
                                         if (currentProp.PropertyType.IsEnum)
                                         {
