@@ -1246,6 +1246,10 @@ namespace RalnoRa.Utils
                     return "pt-BR";
                 case "ES":
                     return "es";
+                case "RU":
+                    return "ru-RU";
+                case "FR":
+                    return "fr-FR";
                 case "AO":
                     return "pt-PT";
                 case "MZ":
