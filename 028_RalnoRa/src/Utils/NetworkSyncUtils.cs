@@ -584,7 +584,7 @@ namespace RalnoRa.Utils
             Ping ping = new Ping();
             ping.PingCompleted += (object sender, PingCompletedEventArgs pingCompletedEventArgs) =>
             {
-                if (pingCompletedEventArgs.Reply.Status == IPStatus.Success)
+                if (pingCompletedEventArgs.Reply != null && pingCompletedEventArgs.Reply.Status == IPStatus.Success)
                 {
                     tcs.SetResult(ip.ToString());   
                 }
@@ -753,17 +753,18 @@ namespace RalnoRa.Utils
             /// <param name="brm">AddMeKitchenMessage.</param>
             public static void AddListeningServerFromAddMeKitchenMessage(AddMeKitchenMessage brm)
             {
-                foreach (var server in _availableServers)
-                {
-                    if (server.IP == brm.Identifier.IP)
-                    {
-                        return;
-                    }
-                }
-
-                var sv = MobileServerIdentifier.ToIdentifier(brm.Identifier);
+                ServerIdentifier sv;
                 lock (ListLock)
                 {
+                    foreach (var server in _availableServers)
+                    {
+                        if (server.IP == brm.Identifier.IP)
+                        {
+                            return;
+                        }
+                    }
+
+                    sv = MobileServerIdentifier.ToIdentifier(brm.Identifier);
                     _availableServers.Add(sv);
                 }
                 NetworkDebugLog.WriteLine(NetworkDebugLog.EntryType.LogAddedServerToList, JsonConvert.SerializeObject(sv));
