@@ -123,13 +123,13 @@ namespace RalnoRa.Utils
                     this.priceConfig = new PriceConfiguration();
                     if (!File.Exists("SageConfig.json"))
                     {
-                        // These defaults differ from the other constructor: Price0 stays 0,
-                        // Price1..Price4 map to slots 1..4, and Price5 wraps to slot 0.
+                        // As in the other constructor, Price0 stays 0 and Price1..Price5 map to
+                        // slots 1..5.
                         priceConfig.Price1 = 1;
                         priceConfig.Price2 = 2;
                         priceConfig.Price3 = 3;
                         priceConfig.Price4 = 4;
-                        priceConfig.Price5 = 0;
+                        priceConfig.Price5 = 5;
                         priceConfig.WorkstationId = 1;
                     }
                     else
@@ -154,7 +154,7 @@ namespace RalnoRa.Utils
                     // the next run uses the old stamp and resends the same window; CustomerExists
                     // and ItemExists stop customers and items from being duplicated.
                     insertSageDocuments();
-                    Config.LastSync = DateTime.Now;
+                    Config.LastSync = documentsWindowEnd;
                     ConfigProvider prov = new ConfigProvider();
                     prov.Save(Config, false);
                 }
@@ -193,10 +193,12 @@ namespace RalnoRa.Utils
 
         private PriceConfiguration priceConfig;
 
+        private DateTime documentsWindowEnd;
+
         /// <summary>
         /// Pushes local customers changed since the last sync that are not yet in the back office.
         /// Changes to customers that already exist there are not sent. Errors are logged and
-        /// swallowed, so a failure here does not stop the rest of the sync.
+        /// rethrown, so a failure here stops the rest of the sync.
         /// </summary>
         public void insertSageCustomers()
         {
@@ -222,6 +224,7 @@ namespace RalnoRa.Utils
             catch (Exception ex)
             {
                 Log.Write(ex);
+                throw ex;
             }
         }
 
@@ -613,7 +616,8 @@ namespace RalnoRa.Utils
             SageDatabase sbase = new SageDatabase(Config);
 
 
-            var headers = prov.GetAllHeaders(Config.LastSync, DateTime.Now, true);
+            documentsWindowEnd = DateTime.Now;
+            var headers = prov.GetAllHeaders(Config.LastSync, documentsWindowEnd, true);
             foreach (var header in headers)
             {
                 var body = prov.GetAllDocumentBodyOf(header.DocumentTypeId, header.SerieId, header.Number, "DocumentsBodys");
