@@ -333,7 +333,7 @@ namespace RalnoRa.Utils
                     section = Convert.ToInt32(barcode.Substring(indexOfStringFormat, lastIndexOfStringFormat - indexOfStringFormat + 1));
                 }
 
-                MaximaTicket ticket = GetTicketFromDataBase(terminal, ticketNumber, section);
+                MaximaTicket ticket = GetTicketFromDataBase(terminal, section, ticketNumber);
                 // On a miss, the tickets are pulled from the scale into the database and the
                 // lookup is retried once; a failed read returns null.
                 if (ticket == null)
@@ -341,7 +341,7 @@ namespace RalnoRa.Utils
                     //não encontrou na base de dados! Vou ao terminal ler os tickets e depois tento novamente
                     if (ReadTicketsFromScaleAndSave())
                     {
-                        ticket = GetTicketFromDataBase(terminal, ticketNumber, section);
+                        ticket = GetTicketFromDataBase(terminal, section, ticketNumber);
                         return ticket;
                     }
                 }
