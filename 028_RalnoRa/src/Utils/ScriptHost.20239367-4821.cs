@@ -27,6 +27,7 @@ namespace RalnoRa.Utils
 
         public void StartForTray(string script)
         {
+            needsPrepending = false;
             //if the specified script is not the fill path, let's look for it in scripts directory
             if (!script.Contains("/") && !script.Contains("\\"))
             {
@@ -156,6 +157,7 @@ namespace RalnoRa.Utils
 
         public void Start(string script)
         {
+            needsPrepending = false;
             //if the specified script is not the fill path, let's look for it in scripts directory
             if (!script.Contains("/") && !script.Contains("\\"))
             {
@@ -398,7 +400,7 @@ namespace RalnoRa.Entities
 
         public TimedScriptBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ContentHash();
         }
 
         public TimedScriptBE(string path, bool[] runOnDay, DateTime runAtTime)
@@ -415,9 +417,10 @@ namespace RalnoRa.Entities
             }
             else
             {
-                runAtTime = runAtTime.AddDays(1);
+                runAtTime = runAtTime.AddDays(Math.Floor((DateTime.Now - runAtTime).TotalDays) + 1);
                 _runThread = new System.Threading.Timer(timerDelegate, null, (TimeSpan)runAtTime.Subtract(DateTime.Now), new TimeSpan(24, 0, 0));
             }
+            _initialHashCode = ContentHash();
         }
 
         public TimedScriptBE(string path, DateTime runAtTime)
@@ -433,9 +436,10 @@ namespace RalnoRa.Entities
             }
             else
             {
-                runAtTime = runAtTime.AddDays(1);
+                runAtTime = runAtTime.AddDays(Math.Floor((DateTime.Now - runAtTime).TotalDays) + 1);
                 _runThread = new System.Threading.Timer(timerDelegate, null, (TimeSpan)runAtTime.Subtract(DateTime.Now), new TimeSpan(24, 0, 0));
             }
+            _initialHashCode = ContentHash();
         }
 
         public TimedScriptBE(string path, int frequency, FrequencyType fType)
@@ -464,6 +468,7 @@ namespace RalnoRa.Entities
 
             System.Threading.TimerCallback timerDelegate = new System.Threading.TimerCallback(ProcessInterval);
             _runThread = new System.Threading.Timer(timerDelegate, null, 0, timerInterval);
+            _initialHashCode = ContentHash();
         }
 
         private void ProcessEveryDay(object obj)
@@ -535,9 +540,31 @@ namespace RalnoRa.Entities
             return (TimedScriptBE)this.MemberwiseClone();
         }
 
+        private int ContentHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (_path == null ? 0 : _path.GetHashCode());
+                hash = hash * 31 + _runAtTime.GetHashCode();
+                hash = hash * 31 + _frequency;
+                hash = hash * 31 + (int)_frequencyUnit;
+                hash = hash * 31 + (int)_runType;
+                hash = hash * 31 + (_runThread == null ? 0 : _runThread.GetHashCode());
+                if (_runOnDay != null)
+                {
+                    foreach (bool day in _runOnDay)
+                    {
+                        hash = hash * 31 + (day ? 1 : 2);
+                    }
+                }
+                return hash;
+            }
+        }
+
         public bool HasChanges()
         {
-            if (_initialHashCode != GetHashCode())
+            if (_initialHashCode != ContentHash())
             {
                 return true;
             }
