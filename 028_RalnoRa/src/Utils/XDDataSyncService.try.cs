@@ -240,6 +240,10 @@ namespace RalnoRa.Utils {
 
                             if (entityTemp != null) {
                                 GlobalVars.GlobalListItemBarcodeBE.Remove(entityTemp);
+
+                                if (!string.IsNullOrEmpty(entityTemp.Barcode)) {
+                                    GlobalVars.GlobalDictionaryItemBarcodes.Remove(entityTemp.Barcode.GetNormalizedBarcode());
+                                }
                             }
                         }
 
@@ -250,8 +254,16 @@ namespace RalnoRa.Utils {
                             GlobalVars.GlobalListItemBarcodeBE.Remove(entityTemp);
                         }
 
+                        if (!string.IsNullOrEmpty(entity.Barcode)) {
+                            GlobalVars.GlobalDictionaryItemBarcodes.Remove(entity.Barcode.GetNormalizedBarcode());
+                        }
+
                         if (message.Operation != SyncMessage.OperationType.Delete) {
                             GlobalVars.GlobalListItemBarcodeBE.Add(entity);
+
+                            if (!string.IsNullOrEmpty(entity.Barcode)) {
+                                GlobalVars.GlobalDictionaryItemBarcodes[entity.Barcode.GetNormalizedBarcode()] = entity;
+                            }
                         }
                     }
                 }
