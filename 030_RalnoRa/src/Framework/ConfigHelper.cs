@@ -190,7 +190,7 @@ namespace RalnoRa.Framework
         /// <para><b>User</b>Data depends on the user which is currently logged in</para>
         /// <para><b>Terminal</b>Data depends on the Terminal (ID in File: ralnora.ini)</para>
         /// <para><b>Type</b>Data is an individual data for all users/terminals, the data is saved ones and available for all all users/terminals</para>
-        /// <para><b>Default</b>Data depends on the current user</para></param>
+        /// <para><b>Default</b>Data depends both on current user and terminal</para></param>
         /// <exception cref="Exception">Throws if save fails</exception>
         public static void Save<T>(string primaryId, T data, SecondaryIdMode idMode)
         {
@@ -224,7 +224,7 @@ namespace RalnoRa.Framework
                         secondaryId = "LAYOUT_" + IniFile.Terminal + "_" + "-1";
                         break;
                     default:
-                        secondaryId = "LAYOUT_" + "-1" + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
+                        secondaryId = "LAYOUT_" + IniFile.Terminal.ToString() + "_" + (SystemSettings.CurrentUser == null ? "0" : SystemSettings.CurrentUser.Id.ToString()).ToString();
                         break;
                 }
 
