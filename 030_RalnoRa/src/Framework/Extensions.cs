@@ -801,7 +801,7 @@ namespace RalnoRa.Framework
                 {
                     // Once a segment is not found, currentType becomes null and the remaining
                     // segments are skipped.
-                    if (currentType == null)
+                    if (currentType == null || currentValue == null)
                         break;
                     p1 = currentType.GetProperty(families[i]);
                     if (p1 != null)
@@ -845,7 +845,7 @@ namespace RalnoRa.Framework
                 String[] families = path.Split('.');
                 for (int i = 0; i < families.Length; i++)
                 {
-                    if (currentType == null)
+                    if (currentType == null || currentValue == null)
                         break;
                     p1 = currentType.GetProperty(families[i]);
                     if (p1 != null)
