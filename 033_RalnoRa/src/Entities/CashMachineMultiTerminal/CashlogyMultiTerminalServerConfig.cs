@@ -14,8 +14,7 @@ namespace RalnoRa.Entities.CashMachineMultiTerminal
 
 		/// <summary>
 		/// JsonIgnore properties never enter or leave the JSON form, so after Deserialize they keep
-		/// the values of the instance that gave the JSON string, which is normally the constructor
-		/// defaults.
+		/// the values this instance already held.
 		/// </summary>
 		[JsonIgnore]
 		public int InitializationResponseDelayInSeconds { get; set; } = 10;
@@ -97,7 +96,8 @@ namespace RalnoRa.Entities.CashMachineMultiTerminal
 
 			// Copying onto this instance keeps existing references to it valid instead of swapping
 			// in the parsed object.
-			Copy(config);
+			Culture = config.Culture;
+			CopyRealTimeProperties(config);
 			return true;
 		}
 
