@@ -26,10 +26,10 @@ namespace RalnoRa.PosDevices.CashlogyMultiTerminal.Commands
         public const string CommandPaymentCurrentInsertedValue = "#Q#";
         public const string CommandPaymentEnd = "#J#";
 
-        public const string CommandServerConfigurationGet = "#{_CommandServerConfigurationGetStripped}#";
+        public const string CommandServerConfigurationGet = "#" + CommandServerConfigurationGetStripped + "#";
         public const string CommandServerConfigurationGetStripped = "XD:CONFIGGET";
 
-        public const string CommandServerConfigurationSave = "#{CommandServerConfigurationSaveStripped}#";
+        public const string CommandServerConfigurationSave = "#" + CommandServerConfigurationSaveStripped + "#";
         public const string CommandServerConfigurationSaveStripped = "XD:CONFIGSAVE";
 
         public const string CommandCancelPayment = "#XD:!#";
