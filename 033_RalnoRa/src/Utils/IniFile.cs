@@ -216,6 +216,7 @@ namespace RalnoRa.Utils {
                 } else {
                     iniFileLines.Add("[" + section + "]");
                     lastLine = iniFileLines.Count;
+                    firstLine = lastLine;
                 }
             }
 
@@ -291,8 +292,7 @@ namespace RalnoRa.Utils {
 
                 for (int i = firstLine; i < lastLine; i++) {
                     if (GetVariableName(iniFileLines[i]) == varName) {
-                        // The value keeps its surrounding spaces; for "Port = 80" the result is "
-                        // 80".
+                        // One space after '=' is dropped; for "Port = 80" the result is "80".
                         return GetVariableValue(iniFileLines[i]);
                     }
                 }
@@ -390,8 +390,15 @@ namespace RalnoRa.Utils {
             string value = string.Empty;
 
             for (int i = 1; i < variable.Length; i++) {
-                // Pieces are joined without the '=' characters, so "K=a=b" yields "ab".
+                // Pieces are rejoined with the '=' characters, so "K=a=b" yields "a=b".
+                if (i > 1) {
+                    value += "=";
+                }
                 value += variable[i];
+            }
+
+            if (value.StartsWith(" ")) {
+                value = value.Substring(1);
             }
 
             return value;
