@@ -19,6 +19,8 @@ namespace RalnoRa.Views.RallaRa
 		/// </summary>
 		private ChargeWindowViewModel _viewModel;
 
+		private bool _allowClose;
+
 		public ChargeWindow()
 		{
 			InitializeComponent();
@@ -29,6 +31,7 @@ namespace RalnoRa.Views.RallaRa
 			// Prevent closing by user - minimize instead
 			Closing += (s, e) =>
 			{
+				if (_allowClose) return;
 				e.Cancel = true;
 				Minimize();
 			};
@@ -88,6 +91,7 @@ namespace RalnoRa.Views.RallaRa
 		// Public API: close the window
 		public void CloseWindow()
 		{
+			_allowClose = true;
 			Close();
 		}
 
