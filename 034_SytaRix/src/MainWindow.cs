@@ -299,9 +299,9 @@ namespace SytaRix
             uint columnsToCreate = 3;
 
             int boardsCount = tablesDictionary.Count;
-            // The grid is sized from unfinished tables only, while RebuildTableBoxes fills boards
-            // from the full dictionary.
-            boardsCount = tablesDictionary.Where(o => !o.Value.IsFinished).Count();
+            // The grid is sized from the full dictionary, as RebuildTableBoxes fills boards
+            // from it by position.
+            boardsCount = tablesDictionary.Count();
 
             // Three boards per row, with at least 4 rows (12 boards). Above 12 the row count is
             // the ceiling of boards / 3. For example, 13 boards gives 4.33, so 5 rows; 15 boards
@@ -990,6 +990,8 @@ namespace SytaRix
                     return;
                 }
 
+                Application.Invoke(delegate
+                {
                 foreach (var box in tables)
                 {
                     int number = box.BoardNumber;
@@ -1047,6 +1049,7 @@ namespace SytaRix
                 }
                 while (Gtk.Application.EventsPending())
                     Gtk.Application.RunIteration();
+                });
 
             }, null, 1000, 1000);
 
@@ -1070,6 +1073,7 @@ namespace SytaRix
 
                 });
 
+                saveStateThread.IsBackground = true;
                 saveStateThread.Start();
 
                 if (System.IO.File.Exists(Constants.TempMapUri))
