@@ -294,9 +294,9 @@ namespace SytaRix
 			bool seA=double.TryParse(valA,out da);
 			bool seB=double.TryParse(valB,out db);
 			// Both values parse as numbers, so "10" sorts after "9"; if either fails, both are
-			// compared as text. Casting to decimal throws OverflowException for values beyond the
-			// decimal range, such as 1e30.
-			if (seA && seB) return decimal.Compare((decimal)da, (decimal)db);
+			// compared as text. NaN sorts before every other number, and infinities sort at the
+			// ends.
+			if (seA && seB) return da.CompareTo(db);
 			else  return string.Compare(valA, valB);
 		}
 
