@@ -188,8 +188,8 @@ namespace XRest
                 FrmFixed.Put(image, ViewUtils.scale(20), ViewUtils.scaleHeight(120));
                 FrmFixed.Put(label1, ViewUtils.scale(140), ViewUtils.scaleHeight(120));
                 FrmFixed.Put(label2, ViewUtils.scale(140), ViewUtils.scaleHeight(145));
-                FrmFixed.Put(label4, ViewUtils.scale(140), ViewUtils.scaleHeight(260));
-                FrmFixed.Put(label3, ViewUtils.scale(140), ViewUtils.scaleHeight(345));
+                FrmFixed.Put(label4, ViewUtils.scale(0), ViewUtils.scaleHeight(260));
+                FrmFixed.Put(label3, ViewUtils.scale(0), ViewUtils.scaleHeight(345));
             }
             else
             {
