@@ -138,8 +138,8 @@ namespace XRest
 		
 		void BtnSave_Clicked (XDctrButtonWT sender)
 		{
-			// Both fields must be filled; otherwise the id box is refilled with the next free id
-			// and a warning is shown, and nothing is saved.
+			// Both fields must be filled; otherwise, for a new record, the id box is refilled with
+			// the next free id, and a warning is shown, and nothing is saved.
 			if (!string.IsNullOrEmpty (this.entryDescription.Text) && !string.IsNullOrEmpty (this.entryId.Text)) {
 				currentAddressType = new AddressType ();
 				currentAddressType.Description = this.entryDescription.Text;
@@ -156,7 +156,8 @@ namespace XRest
 				}
             } else
             {
-				entryId.Text = GetNewId().ToString();
+				if (_isNewAddressType)
+					entryId.Text = GetNewId().ToString();
 				MessageDG.ShowExclamation(_parentWindow, Language.Translate(63),Language.Translate(46037));
 			}
 			
