@@ -111,7 +111,7 @@ namespace XRest
                                         }
                                     }
                                 }
-                                else
+                                else if (docBody != null)
                                 {
                                     //Mantem o registo atual mas retira a quantidade de oferta
                                     if (docBody.Quantity - setting.Amount > 0)
@@ -175,7 +175,8 @@ namespace XRest
                                     // Vouchers from threshold rules are merged into one document
                                     // voucher rather than kept separately.
                                     MergeVoucherAdvancedDiscount(setting);
-                                    UpdateAlreadyApplied(docBody1.Guid, setting.Id);
+                                    if (docBody1 != null)
+                                        UpdateAlreadyApplied(docBody1.Guid, setting.Id);
                                 }
                                 #endregion
                                 break;
@@ -218,7 +219,8 @@ namespace XRest
                                     #region Desconto valor na venda
                                     // A fixed amount becomes a percentage of the document total,
                                     // rounded to 2 places. For example, 5 off a total of 40 gives
-                                    // 12.5. A total of zero throws.
+                                    // 12.5. A total of zero skips the rule.
+                                    if (_document.Total == 0) break;
                                     GlobalVars.GlobalDiscountPercentage = Math.Round((setting.Amount * 100) / _document.Total, 2, MidpointRounding.AwayFromZero);
                                     _discountUpdaterCallback(_boardNumber);
                                     #endregion
@@ -390,8 +392,8 @@ namespace XRest
             decimal bodyGrossAmount = Math.Round((body.RetailPrice * body.Quantity), GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
             decimal bodyLiquidAmount = Math.Round(bodyGrossAmount - ((bodyGrossAmount) * (documentDiscount / 100)), GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
 
-            // Compares the per-unit amount in setting.Amount with the whole line's net value.
-            if (setting.Amount > bodyLiquidAmount) return false;
+            // Compares setting.Amount (times the quantity for amount discounts) with the whole line's net value.
+            if ((setting.Changes == AdvancedDiscountSettings.ChangeType.DiscountAmount ? setting.Amount * body.Quantity : setting.Amount) > bodyLiquidAmount) return false;
             // Returns true without setting a discount on zero-total lines. This also avoids
             // dividing by a zero gross.
             if (body.TotalAmount == 0) return true;
@@ -462,7 +464,7 @@ namespace XRest
                 _voucher.UsageDate = vusage;
             }
             DateTime validity = _voucher.UsageDate.AddDays(setting.VoucherData.ExpiresAfterNumberOfDays).Date;
-            if (_voucher.UsageDate > validity)
+            if (_voucher.ExpirationDate < validity)
             {
                 _voucher.ExpirationDate = validity;
             }
