@@ -150,11 +150,12 @@ namespace XRest
 
             // This is created after the PropertyChanged handler is attached, but the handler only
             // reads it when Value changes. If Value changes before this point, the handler
-            // dereferences a null field. It has no initial Value set here, so it keeps the type
-            // default until the checkbox changes.
+            // dereferences a null field. Its initial Value is int.MinValue, which matches the
+            // checkbox's initial true state.
             _zeroBalance = new ReportParameter<decimal>
             {
                 Name = "ZeroBalance",
+                Value = int.MinValue,
                 ParamHolder = "@zeroBalance",
                 IsVisible = false
             };
@@ -392,8 +393,8 @@ namespace XRest
         {
             // The SQLite version takes the whole-day difference as julianday(date) -
             // julianday(ExpirationDate) cast to Integer, with the same bucket edges as the MySQL
-            // query. The customer range uses a plain BETWEEN with no padding, so keys compare as
-            // raw text here. "10" sorts before "9", unlike in the padded MySQL comparison.
+            // query. The customer range left-pads keys and bounds to 20 with '0', as the MySQL
+            // query does.
             return @"SELECT 
                          EntityKeyId, 
                          EntityDescription,                          
@@ -537,7 +538,8 @@ namespace XRest
                         LEFT JOIN Entities as cust
                         	    ON cust.KeyId = View1.EntityKeyId 
                         WHERE View1.EntityKeyId <> '0' 
-                            AND View1.EntityKeyId BETWEEN @initialCustomer AND @finalCustomer
+                            AND substr('00000000000000000000' || View1.EntityKeyId, -20, 20) >= substr('00000000000000000000' || @initialCustomer, -20, 20)
+                            AND substr('00000000000000000000' || View1.EntityKeyId, -20, 20) <= substr('00000000000000000000' || @finalCustomer, -20, 20)
                         GROUP BY View1.EntityKeyId Having round(Total, 2) <> @zeroBalance
                         ) as View1
                         ORDER BY Total Desc; ";
