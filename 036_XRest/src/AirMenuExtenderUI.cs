@@ -156,9 +156,10 @@ namespace XRest
                 }
                 else
                 {
-                    // An item at another level resets the level, but the last menu item stays as
-                    // the parent.
+                    // An item at another level resets the level and ends the last menu item's
+                    // children.
                     level = 0;
+                    parent = null;
                 }
             }
         }
