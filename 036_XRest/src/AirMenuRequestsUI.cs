@@ -346,7 +346,8 @@ namespace XRest
                             // The order is processed before the board is opened, so the board
                             // shows the newly added lines. The customer is set last so it applies
                             // to that opened board.
-                            new AirMenuOperations().ProcessOrder(_order);
+                            if (!new AirMenuOperations().ProcessOrder(_order))
+                                return;
                             ItemsSelectionWT.GetInstance().mainWindow.SetBoardNumber(_order.Table.Number, false, true);
                             if (_order.ExtraInfo != null && !string.IsNullOrEmpty(_order.ExtraInfo.KeyId))
                             {
@@ -613,6 +614,7 @@ namespace XRest
         /// </summary>
         private void BindOrder(Order order)
         {
+            ClearUp();
             _txtOrderNumber.Text = order.OrderId.ToString();
             _txtOrderDate.Text = order.OrderDate.ToString("yyyy-MM-dd HH:mm");
             _txtUsername.Text = order.UserName;
