@@ -149,6 +149,8 @@ namespace XRest
 					_progressBar.Increment(1, "Download Menu");
 					new Thread(new ParameterizedThreadStart((o) =>
 					{
+						try
+						{
 						JObject menu = _airMenuAPI.DownloadMenu(_airMenuAPI.SessionId, _airMenuAPI.EnterpriseId, divisionId);
 						Gtk.Application.Invoke(delegate
 						{
@@ -166,7 +168,22 @@ namespace XRest
 							_progressBar.Increment(1, "Complete");
 							_btUpLoad.Sensitive = true;
 							_btDownLoad.Sensitive = true;
+							_btUploadImage.Sensitive = true;
 						});
+						}
+						catch (Exception ex)
+						{
+							Gtk.Application.Invoke(delegate
+							{
+								Log.Write(ex);
+								_progressBar?.Destroy();
+
+								_btUpLoad.Sensitive = true;
+								_btDownLoad.Sensitive = true;
+								_btUploadImage.Sensitive = true;
+								MessageDG.ShowError(this, "AIRMENU", Language.Translate(14382));
+							});
+						}
 					})).Start();
 				}
 				else if (divisions != null)
@@ -193,6 +210,7 @@ namespace XRest
 								_progressBar.Increment(1, "Complete");
 								_btUpLoad.Sensitive = true;
 								_btDownLoad.Sensitive = true;
+								_btUploadImage.Sensitive = true;
 							});
 						}
 						catch (Exception ex)
@@ -212,6 +230,13 @@ namespace XRest
 							});
 						}
 					})).Start();
+				}
+				else
+				{
+					_btUpLoad.Sensitive = true;
+					_btDownLoad.Sensitive = true;
+					_btUploadImage.Sensitive = true;
+					MessageDG.ShowError(this, "AIRMENU", Language.Translate(14382));
 				}
 			}
 			catch (Exception ex)
