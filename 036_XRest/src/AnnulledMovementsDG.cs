@@ -227,7 +227,10 @@ namespace XRest
             catch (Exception ex)
             {
                 Log.Write(ex);
-                this.Destroy();
+                Application.Invoke(delegate
+                {
+                    this.Destroy();
+                });
                 return;
             }
         }
@@ -387,6 +390,8 @@ namespace XRest
             // A null list in the callback means that layout was not changed. Config is saved only
             // if at least one list changed, and the grid is refreshed only when the view columns
             // changed.
+            if (_grid == null)
+                return;
             _grid.ShowColumnsConfig(_gridDefaultViewColumns, _gridDefaultPrintColumns, _gridPrintColumns, (gridViewColumns, gridPrintColumns) =>
             {
                 bool modified1 = true;
@@ -419,6 +424,8 @@ namespace XRest
         /// </summary>
         protected void HandlePrintButtonClicked(XDctrButtonWT button)
         {
+            if (_grid == null)
+                return;
             var dataTable = _grid.VisibleRows;
             if (dataTable.Rows.Count > 0)
             {
@@ -472,6 +479,8 @@ namespace XRest
         {
             // Export uses a cloned settings object with a fixed font size of 10, so the on-screen
             // grid is not changed.
+            if (_grid == null)
+                return;
             var internalSetting = _grid.Settings.Clone();
             internalSetting.HeaderFontSize = 10;
             internalSetting.RowFontSize = 10;
