@@ -305,11 +305,12 @@ namespace XRest
 
                 // The label is updated through Application.Invoke so the change runs on the GTK UI
                 // thread.
+                // SingleOrDefault can return null here; the resulting exception falls to the
+                // catch, which shows the date alone.
+                var workingDateText = xconfig.SessionDate.ToString("dd-MM-yyyy") + " [" + IniFile.TerminalConfiguration.DefaultSerieId + " / " + documentType.KeyId + "]";
                 Application.Invoke(new EventHandler(delegate
                 {
-                    // SingleOrDefault can return null here; the resulting exception falls to the
-                    // catch, which shows the date alone.
-                    ItemsSelectionWT.GetInstance().labelWorkingDate.Text = xconfig.SessionDate.ToString("dd-MM-yyyy") + " [" + IniFile.TerminalConfiguration.DefaultSerieId + " / " + documentType.KeyId + "]";
+                    ItemsSelectionWT.GetInstance().labelWorkingDate.Text = workingDateText;
                 }));
             }
             catch (Exception ex)
