@@ -174,11 +174,11 @@ namespace XRest
 					
 					System.Data.DataTable[] dataTables = new System.Data.DataTable[2]{dt1, dt2};
 					
-					// Both of these lookups use comboEmployee.Active directly and fail if it is
-					// -1.
+					// The id is the one used for the search; the name is empty when no employee
+					// is selected in the combo.
 					List<PrinterVars> parameters = new List<PrinterVars>{
-						new PrinterVars("EMPLOYEEID", _listEmployee[comboEmployee.Active].Id.ToString()),
-						new PrinterVars("EMPLOYEENAME", _listEmployee[comboEmployee.Active].Name),
+						new PrinterVars("EMPLOYEEID", _currentEmployeeId.ToString()),
+						new PrinterVars("EMPLOYEENAME", comboEmployee.Active >= 0 ? _listEmployee[comboEmployee.Active].Name : string.Empty),
 						new PrinterVars("INITIALDATE", comboInitialDate.Value.ToString("yyyy-MM-dd")),
 						new PrinterVars("FINALDATE", comboFinalDate.Value.ToString("yyyy-MM-dd")),
 					};
