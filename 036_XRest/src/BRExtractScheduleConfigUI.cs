@@ -116,7 +116,7 @@ namespace XRest
 
             // Without accounting recipients, scheduling, saving and the sample send are all
             // disabled and cannot be used.
-            if (emailAccount == null || emailAccount.Recipients?.Count <= 0)
+            if (emailAccount == null || emailAccount.Recipients == null || emailAccount.Recipients.Count <= 0)
             {
                 emailLabel.LabelProp = "Não está configurado o destinatário deste e-mail. Antes de continuar, defina-o.\n\nPoderá fazê-lo em:\nConfigurações Gerais -> Configuração do serviço de e-mail -> Função: Contabilidade";
                 this.scheduleMonthly.Active = false;
