@@ -337,11 +337,10 @@ namespace XRest
                     if (board == null)
                         board = SaleZoneAreaObjectBO.GetInstance().DbSelect(docHeader.SaleZoneAreaObjectId);
 
-                    // When no board is found, board is null here, so the else branch throws on
-                    // board.CardSerieId.
+                    // When no board is found, no minimum is looked up and discount stays null.
                     if (board != null && board.CardSerieId > 0)
                         Function.VerifyMinimumPrice(board, ref discount);
-					else
+					else if (board != null)
 						Function.VerifyMinimumPrice(board.CardSerieId, ref discount);
 
                     if (discount != null)
@@ -466,9 +465,8 @@ namespace XRest
                 int PrintNumPedido = ReturnSucess;
 
                 // The ratio is approximate tax over the pre-discount item total. If no item had a
-                // positive total, totalSemDesconto is zero, this division throws, and the outer
-                // catch then skips closing the receipt.
-                decimal percentage = GetCurrectTaxPercent(vlrAproxTributo / totalSemDesconto);
+                // positive total, totalSemDesconto is zero and the percentage is 0.
+                decimal percentage = GetCurrectTaxPercent(totalSemDesconto <= 0 ? 0 : vlrAproxTributo / totalSemDesconto);
 
                 if (GlobalVars.GlobalXConfigPrinterBrBE.IncludeOrderNumber == 1)
                 {
