@@ -7477,7 +7477,7 @@ values(
                                                     where
                                                         XConfigDocumentsPrinters.FunctionName like @p_functionName AND
                                                         XConfigDocumentsPrinters.PrinterId = " + PrinterUtils.GetPrinterCode(terminalId, functionName) + @" and
-                                                        XConfigDocumentsPrinters.Functionparameter = @p_functionParameter
+                                                        ifnull(XConfigDocumentsPrinters.Functionparameter,'') = @p_functionParameter
                                                 ) tabX
                                             Group By
                                                 FunctionName,
