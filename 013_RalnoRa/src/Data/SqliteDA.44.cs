@@ -5645,13 +5645,14 @@ values(
 				" from XConfig " +
 				" left join XConfigSalePoints on " +
 				" 	XConfig.Id = XConfigSalePoints.ConfigId and " +
-				" 	@p_id = XConfigSalePoints.Id; ";
+				" 	@p_id = XConfigSalePoints.Id " +
+				" where XConfig.Id = @p_configId; ";
 
 			try
 			{
 				myParms[0] = new SqliteParameter("@p_id", salePointId);
 				myParms[1] = new SqliteParameter("@p_configId", configId);
-				// Both parameters are passed, but the query text above only uses @p_id.
+				// Both parameters are passed and both are used by the query text above.
 				dr = GetDataRow(sqlComm, myParms);
 				// No row means no settings could be read, and the caller gets null rather than an
 				// object with defaults.
