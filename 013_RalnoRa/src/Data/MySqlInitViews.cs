@@ -111,13 +111,13 @@ namespace RalnoRa.Data
             $@"    FROM ReceiptsHeaders WHERE Deleted = 0; " +
                                   
             $@"CREATE OR REPLACE VIEW AllSalesDetailsView AS " +
-            $@"  SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocumentsBodys " +
+            $@"  SELECT AllSales.* FROM ( SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocumentsBodys " +
             $@"      UNION ALL " +
             $@"  SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(1 AS UNSIGNED) AS Deleted,Commission FROM DocBodysCanceled " +
             $@"      UNION ALL " +
-            $@"  SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocBodysManual " +
+            $@"  SELECT Terminal, SaleZoneAreaObjectId AS TableId, CloseDate, CreationDate, DocumentTypeId, SerieId, Number, EntityKeyId, CreationUserId, ItemKeyId, ItemDescription, ItemGroupId,ItemType,Quantity,RetailPrice,DiscountValue,TotalDiscounts,TaxId,TaxValue,TotalNetAmount,TotalTaxAmount,TotalAmount,IsOffer,CAST(0 AS UNSIGNED) AS Deleted,Commission FROM DocBodysManual ) AS AllSales " +
             $@"      LEFt JOIN XConfigDocumentsTypes as doctype " +
-            $@"            ON doctype.Id = DocumentTypeId " +
+            $@"            ON doctype.Id = AllSales.DocumentTypeId " +
             $@"    WHERE doctype.DocumentType = 0; " +
 
             $@"CREATE OR REPLACE VIEW SalesDocumentsReportView AS " +
@@ -321,7 +321,7 @@ namespace RalnoRa.Data
             $@"      ON Entity.KeyId = AllDocumentsHeadersView.EntityKeyId ;" +
 
             $@"CREATE OR REPLACE VIEW DocumentsDetailsReportView AS SELECT DocumentLineId, Terminal, Number, SerieId, DocumentTypeId, CreationUserId, " +
-            $@"       EntityKeyId, ItemKeyId, CloseDate, CurrencyId, TotalTaxAmount, " +
+            $@"       EntityKeyId, ItemKeyId, CloseDate, CurrencyId, CASE WHEN DocType.CashierFlow = 1 THEN ( DocBodys.TotalTaxAmount ) WHEN DocType.CashierFlow = 2 THEN ( (-1) * DocBodys.TotalTaxAmount ) ELSE 0.000 END AS TotalTaxAmount, " +
             $@"       User.Id AS UserId, User.Name AS UserName, User.Commission AS UserCommision, " +
             $@"       Item.PurchasePrice AS ItemPurchasePrice, Item.PurchaseNetPrice AS ItemPurchaseNetPrice, " +
             $@"       Item.GroupId AS ItemGroupId, Item.Description AS ItemDescription, " +
