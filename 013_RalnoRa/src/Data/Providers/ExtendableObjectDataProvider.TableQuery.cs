@@ -20,7 +20,7 @@ namespace RalnoRa.Data.Providers
         /// <summary>
         /// Builds "SELECT keys, extra columns FROM base LEFT JOIN extra ON keys". Key columns are
         /// aliased "base.property" and extra columns "extraTableName.field", the keys the object's
-        /// CustomValues use; keyCols gets "base.column" and fieldCols the extra aliases. Only the
+        /// CustomValues use; keyCols gets the key aliases and fieldCols the extra aliases. Only the
         /// extra tables with one registry per record and at least one field are joined; with none,
         /// the result is null.
         /// </summary>
@@ -46,7 +46,7 @@ namespace RalnoRa.Data.Providers
                 DBField attr = pi.GetCustomAttributes(typeof(DBField), false).FirstOrDefault() as DBField;
                 string column = attr != null ? attr.FieldName : key;
                 columns.Add(string.Format("{0}.{1} AS '{0}.{2}'", entityTableName, column, key));
-                keyCols.Add(entityTableName + "." + column);
+                keyCols.Add(entityTableName + "." + key);
                 keyColumns.Add(column);
             }
 
