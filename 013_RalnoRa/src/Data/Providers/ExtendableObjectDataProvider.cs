@@ -1345,6 +1345,8 @@ namespace RalnoRa.Data.Providers
             if (record.Id == 0)
             {
                 record.Id = GetNextFreeId(fullTableName);
+                if (record.Id == 0)
+                    throw new InvalidOperationException("Could not obtain a new Id for " + fullTableName);
                 // The allocated Id is written back under "<table>.Id", so a later Save on the same
                 // object finds a non-zero Id and updates the row instead of inserting it again.
                 extObject.CustomValues[tableName + ".Id"] = record.Id;
@@ -1414,8 +1416,8 @@ namespace RalnoRa.Data.Providers
                 if (row != null)
                     return Convert.ToInt32(row[0].ToString());
 
-                // Returns 0 when no row comes back or the query fails. The caller then inserts
-                // with Id 0 rather than getting an exception.
+                // Returns 0 when no row comes back or the query fails. The caller then stops
+                // without inserting.
                 return 0;
             }
             catch (Exception ex)
