@@ -101,5 +101,43 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// On MariaDB, deleting one of two categories of the same name through the category screen
+        /// removes that one only.
+        /// </summary>
+        [Fact]
+        public void DeletingACategoryKeepsAnotherOfTheSameName()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
+                    GlobalVars.LoadCrmCategories();
+
+                    var categories = new CrmCategoryViewModel();
+                    categories.NewEntity(new CommandParameter("new"));
+                    int kept = categories.Category.Id;
+                    categories.Category.Name = "Reclamação";
+                    categories.SaveEntity(new CommandParameter("save"));
+                    categories.NewEntity(new CommandParameter("new"));
+                    int deleted = categories.Category.Id;
+                    categories.Category.Name = "Reclamação";
+                    categories.SaveEntity(new CommandParameter("save"));
+
+                    categories.DeleteEntity(new CommandParameter("delete"));
+                    Assert.Equal(new[] { kept }, new CrmUtilitiesProvider().GetAllTasks().Where(x => x.Id == kept || x.Id == deleted).Select(x => x.Id).ToArray());
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }
