@@ -137,7 +137,7 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// Reads the counter without incrementing it, e.g. a stored Counter of 41 returns 42. With
-        /// no counter row, or on any logged error, the result is 1 and today's date.
+        /// no counter row the result is 1 and today's date; a failed read is logged and thrown.
         /// </summary>
         public int GetNextNumber(int seriesId, int docType, out DateTime createDate)
         {
@@ -151,7 +151,8 @@ namespace RalnoRa.Data
                     if (dr != null && dr.Read())
                     {
                         nextDefaultNumber = dr.GetInt32(0);
-                        createDate = dr.GetDateTime(1);
+                        // A counter row that was never incremented has no LastIncrementDate.
+                        if (!dr.IsDBNull(1)) createDate = dr.GetDateTime(1);
                         // The creation date is never earlier than today, while a LastIncrementDate
                         // in the future is kept.
                         if (createDate < DateTime.Now.Date) createDate = DateTime.Now.Date;
@@ -161,6 +162,7 @@ namespace RalnoRa.Data
             catch (Exception e)
             {
                 Log.Write(e);
+                throw;
             }
 
             return nextDefaultNumber;
