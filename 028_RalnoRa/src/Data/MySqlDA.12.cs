@@ -36,8 +36,8 @@ namespace RalnoRa.Data
             // First batch, always run. It copies the document's lines into docTable under the
             // destination as SaleZoneAreaObjectId, leaving out lines whose ItemKeyId is '9002'. It
             // creates the destination's zone object row if there is none. It marks the destination
-            // in use (Status = 1) and raises its Total by the sum of every line now held for that
-            // destination in docTable, not only the lines just copied. It clears a 100
+            // in use (Status = 1) and raises its Total by the sum of the lines just copied for that
+            // destination in docTable, not of the lines it already held. It clears a 100
             // DiscountValue on non-offer lines there, and drops the points ledger rows of the
             // cancelled document.
             string stm3 = @"insert into <<MAINTABLE>>
@@ -68,7 +68,7 @@ namespace RalnoRa.Data
 update XConfigSaleZonesAreaObjects 
 		     set 
 				Status = 1,
-				Total = Total + ( select Sum(Total) from <<MAINTABLE>> where SaleZoneAreaObjectId = <<DESTINATIONTABLE>>),
+				Total = Total + ( select Sum(Total) from <<MAINTABLE>> where SaleZoneAreaObjectId = <<DESTINATIONTABLE>> and Number = @p_number and SerieId = @p_serieId and DocumentTypeId = @p_documentTypeId),
 				NumberPersons = " + cancelObject.NumberPersons +
 		@"	Where
 				Id = <<DESTINATIONTABLE>>;
