@@ -204,7 +204,8 @@ namespace XRest
             // Two statements are run in one batch. Result set 0 holds the per-employee totals and
             // result set 1 the per-delivery totals, and the reader above depends on that order.
             // The date and the time of day are checked separately, so a delivery counts only if
-            // its time falls inside the time window on every day of the date range.
+            // its time falls inside the hours on a day of the date range; hours that run over
+            // midnight are taken in the two windows of SyvoVanBase.
             return
 @"SELECT 
 	  DL.DeliveryEmployeeId AS DeliveryEmployeeId, 
@@ -221,10 +222,10 @@ namespace XRest
   LEFT JOIN Users as US
          ON DL.DeliveryEmployeeId = US.Id
 WHERE DATE( DL.CreationDate ) >= DATE(@initialDate) 
-      AND TIME( DL.CreationDate ) >= TIME(@initialTime)
+      AND ( TIME( DL.CreationDate ) >= TIME(@initialTime) AND TIME( DL.CreationDate ) <= TIME(@initialSecondTime)
+      OR TIME( DL.CreationDate ) >= TIME(@finalSecondTime) AND TIME( DL.CreationDate ) <= TIME(@finalTime) )
       AND 
       DATE( DL.CreationDate ) <= DATE(@finalDate) 
-      AND TIME( DL.CreationDate ) <= TIME(@finalTime)
       AND DL.DeliveryEmployeeId > 0
 GROUP BY DL.DeliveryEmployeeId;
 
@@ -243,10 +244,10 @@ FROM     documentsbodys AS bodys
 WHERE del.Id IS NOT NULL
       AND 
 	   DATE( del.CreationDate ) >= DATE(@initialDate) 
-      AND TIME( del.CreationDate ) >= TIME(@initialTime)
+      AND ( TIME( del.CreationDate ) >= TIME(@initialTime) AND TIME( del.CreationDate ) <= TIME(@initialSecondTime)
+      OR TIME( del.CreationDate ) >= TIME(@finalSecondTime) AND TIME( del.CreationDate ) <= TIME(@finalTime) )
       AND 
       DATE( del.CreationDate ) <= DATE(@finalDate) 
-      AND TIME( del.CreationDate ) <= TIME(@finalTime)
       AND del.DeliveryEmployeeId > 0
 GROUP BY del.Id; ";
         }
@@ -270,10 +271,10 @@ GROUP BY del.Id; ";
   LEFT JOIN Users as US
          ON DL.DeliveryEmployeeId = US.Id
 WHERE DATE( DL.CreationDate ) >= DATE(@initialDate) 
-      AND TIME( DL.CreationDate ) >= TIME(@initialTime)
+      AND ( TIME( DL.CreationDate ) >= TIME(@initialTime) AND TIME( DL.CreationDate ) <= TIME(@initialSecondTime)
+      OR TIME( DL.CreationDate ) >= TIME(@finalSecondTime) AND TIME( DL.CreationDate ) <= TIME(@finalTime) )
       AND 
       DATE( DL.CreationDate ) <= DATE(@finalDate) 
-      AND TIME( DL.CreationDate ) <= TIME(@finalTime)
       AND DL.DeliveryEmployeeId > 0
 GROUP BY DL.DeliveryEmployeeId; 
 
@@ -292,10 +293,10 @@ FROM     documentsbodys AS bodys
 WHERE del.Id IS NOT NULL
       AND 
 	   DATE( del.CreationDate ) >= DATE(@initialDate) 
-      AND TIME( del.CreationDate ) >= TIME(@initialTime)
+      AND ( TIME( del.CreationDate ) >= TIME(@initialTime) AND TIME( del.CreationDate ) <= TIME(@initialSecondTime)
+      OR TIME( del.CreationDate ) >= TIME(@finalSecondTime) AND TIME( del.CreationDate ) <= TIME(@finalTime) )
       AND 
       DATE( del.CreationDate ) <= DATE(@finalDate) 
-      AND TIME( del.CreationDate ) <= TIME(@finalTime)
       AND del.DeliveryEmployeeId > 0
 GROUP BY del.Id; ";
         }
