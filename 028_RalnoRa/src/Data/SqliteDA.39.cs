@@ -520,8 +520,8 @@ namespace RalnoRa.Data {
 						"    from ItemsBarcodes " +
 						"    Where " +
 						"		(ItemsBarcodes.Barcode like '<<BARCODE>>') or " +
-						"        (substr((ItemsBarcodes.Barcode + '       '),0,7) like " +
-						"             substr(('<<BARCODE>>' + '       '),0,7)); ";
+						"        (substr((ItemsBarcodes.Barcode || '       '),0,7) like " +
+						"             substr(('<<BARCODE>>' || '       '),0,7)); ";
 
 			// Single quotes are doubled so the barcode stays inside its SQL string literal. No
 			// other characters are escaped.
