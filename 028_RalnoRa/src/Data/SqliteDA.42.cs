@@ -1973,7 +1973,7 @@ namespace RalnoRa.Data
                     "                AND " +
                     "                DATE( CXMovDate ) >= DATE( '" + InicialDateDay + "' ) AND TIME( CXMovDate ) >= TIME('" + InicialDateHour + "')" +
                     "                AND " +
-                    "                DATE( CXMovDate ) <= DATE( '" + FinalDateDay + "' ) AND TIME( CXMovDate ) >= TIME('" + InicialDateHour + "')" +
+                    "                DATE( CXMovDate ) <= DATE( '" + FinalDateDay + "' ) AND TIME( CXMovDate ) <= TIME('" + FinalDateHour + "')" +
                     "    ) " +
                     "     AS View1" +
                     "     LEFT JOIN XConfigPaymentTypes AS pt" +
@@ -2039,7 +2039,7 @@ namespace RalnoRa.Data
 								left join itemsgroups ig on
 									items.GroupId = ig.Id
 								where
-									date(iso.taxpointdate) <= date('" + FinalDateDay + @"') and time(iso.taxpointdate) <= time('" + FinalDateHour + @"')
+									(date(iso.taxpointdate) < date('" + FinalDateDay + @"') or (date(iso.taxpointdate) = date('" + FinalDateDay + @"') and time(iso.taxpointdate) <= time('" + FinalDateHour + @"')))
 									and iso.warehouseid = " + IniFile.TerminalConfiguration.DefaultWarehouseId + @" 
 						union all
 							select
@@ -2209,7 +2209,7 @@ namespace RalnoRa.Data
                         "        XConfigTerminals ON XConfigTerminals.Id = GlobalView.Terminal" +
                         "        LEFT JOIN" +
                         "        XConfigCurrency ON XConfigCurrency.Id = GlobalView.CurrencyId" +
-                        "  WHERE (xconfigdocumentstypes.DocumentType = " + ((int)range) + " OR xconfigdocumentstypes.InvoiceType = 'RE') and xconfigpaymenttypes.SendToCheckingAccount <> 1  <<CERTIFICATIONNUMBER>> " +
+                        "  WHERE (xconfigdocumentstypes.DocumentType = " + ((int)range) + " OR xconfigdocumentstypes.InvoiceType = 'RE') and ifnull(xconfigpaymenttypes.SendToCheckingAccount, 0) <> 1  <<CERTIFICATIONNUMBER>> " +
 
                         "  GROUP BY GlobalView.PaymentTypeId," +
                         "           GlobalView.CurrencyId ";
@@ -2589,12 +2589,12 @@ namespace RalnoRa.Data
                     "       docs.CreationUserName AS CreationUserName, " +
                     "	sum(CASE " +
                     "	WHEN CashierFlow = 1 THEN ( Quantity + 0.000000 ) " +
-                    "	WHEN CashierFlow = 2 THEN ( Quantity + 0.000000) " +
+                    "	WHEN CashierFlow = 2 THEN ( -1 * ( Quantity + 0.000000) ) " +
                     "	ELSE 0.000000 " +
                     "	END) AS Quantity, " +
                     "	sum(CASE " +
                     "	WHEN CashierFlow = 1 THEN ( TotalAmount + 0.000000 ) " +
-                    "	WHEN CashierFlow = 2 THEN ( TotalAmount + 0.000000) " +
+                    "	WHEN CashierFlow = 2 THEN ( -1 * ( TotalAmount + 0.000000) ) " +
                     "	ELSE 0.000000 " +
                     "	END) AS TotalAmount, " +
                     "	sum(CASE " +
@@ -2652,12 +2652,12 @@ namespace RalnoRa.Data
                     "   SUser.name AS CreationUserName,\n " +
                 "   sum(CASE " +
                 "	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( Quantity + 0.000000 ) " +
-                "	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( Quantity + 0.000000) " +
+                "	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * ( Quantity + 0.000000) ) " +
                 "	ELSE 0.000000 " +
                 "	END) AS Quantity, " +
                 "	sum(CASE " +
                 "	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( TotalAmount + 0.000000 ) " +
-                "	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( TotalAmount + 0.000000) " +
+                "	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * ( TotalAmount + 0.000000) ) " +
                 "	ELSE 0.000000 " +
                 "	END) AS TotalAmount, " +
                 "	sum(CASE " +
