@@ -144,7 +144,7 @@ namespace XRest
 								left join itemsgroups ig on
 									items.GroupId = ig.Id
 								where
-									date(iso.taxpointdate) <= date(@finalDate) and time(iso.taxpointdate) <= time(@finalTime) and items.StockControl = 1
+									(date(iso.taxpointdate) < date(@finalDate) or (date(iso.taxpointdate) = date(@finalDate) and time(iso.taxpointdate) <= time(@finalTime))) and items.StockControl = 1
 									and iso.warehouseid = " + IniFile.TerminalConfiguration.DefaultWarehouseId.ToString () + @" 
 						union all
 							select
@@ -221,7 +221,7 @@ namespace XRest
 								left join itemsgroups ig on
 									items.GroupId = ig.Id
 								where
-									date(iso.taxpointdate) <= date(@finalDate) and time(iso.taxpointdate) <= time(@finalTime) and items.StockControl = 1
+									(date(iso.taxpointdate) < date(@finalDate) or (date(iso.taxpointdate) = date(@finalDate) and time(iso.taxpointdate) <= time(@finalTime))) and items.StockControl = 1
 									and iso.warehouseid = " + IniFile.TerminalConfiguration.DefaultWarehouseId.ToString () + @" 
 						union all
 							select
