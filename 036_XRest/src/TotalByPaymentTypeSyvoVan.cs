@@ -435,7 +435,7 @@ namespace XRest
          XConfigTerminals ON XConfigTerminals.Id = GlobalView.Terminal
          LEFT JOIN
          XConfigCurrency ON XConfigCurrency.Id = GlobalView.CurrencyId
-   WHERE (xconfigdocumentstypes.DocumentType = " + ((int)_documentType).ToString() + @" OR xconfigdocumentstypes.InvoiceType = 'RE') and xconfigpaymenttypes.SendToCheckingAccount <> 1 AND xconfigdocumentstypes.CashierFlow <> 0 " +
+   WHERE (xconfigdocumentstypes.DocumentType = " + ((int)_documentType).ToString() + @" OR xconfigdocumentstypes.InvoiceType = 'RE') and ifnull(xconfigpaymenttypes.SendToCheckingAccount,0) <> 1 AND xconfigdocumentstypes.CashierFlow <> 0 " +
               " <<CERTIFICATIONNUMBER>> " +
         @"  GROUP BY GlobalView.PaymentTypeId,
             GlobalView.CurrencyId ";
