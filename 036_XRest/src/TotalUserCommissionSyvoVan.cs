@@ -79,8 +79,8 @@ namespace XRest
         }
 
         /// <summary>
-        /// CashierFlow 1 rows add to every sum, while CashierFlow 2 rows add their quantity and
-        /// amount but subtract their commission; any other flow, or a missing document type,
+        /// CashierFlow 1 rows add to every sum, while CashierFlow 2 rows (returns) subtract their
+        /// quantity, amount and commission; any other flow, or a missing document type,
         /// contributes zero.
         /// </summary>
         private string GetMySql()
@@ -90,8 +90,8 @@ namespace XRest
             if (_comission.Value == 0)
                 return $@"SELECT 	cast(CreationUserId as char(11)) as CreationUserId,    
 	CreationUserName,   
-	sum(CASE  	WHEN CashierFlow = 1 THEN ( Quantity ) 	WHEN CashierFlow = 2 THEN ( Quantity ) 	ELSE 0.000000 	END) AS Quantity,  
-	sum(CASE  	WHEN CashierFlow = 1 THEN ( TotalAmount ) 	WHEN CashierFlow = 2 THEN ( TotalAmount ) 	ELSE 0.000000 	END) AS TotalAmount,  
+	sum(CASE  	WHEN CashierFlow = 1 THEN ( Quantity ) 	WHEN CashierFlow = 2 THEN ( -1 * Quantity ) 	ELSE 0.000000 	END) AS Quantity,  
+	sum(CASE  	WHEN CashierFlow = 1 THEN ( TotalAmount ) 	WHEN CashierFlow = 2 THEN ( -1 * TotalAmount ) 	ELSE 0.000000 	END) AS TotalAmount,  
 	sum(CASE  	WHEN CashierFlow = 1 THEN ( ( Commission / 100 ) * TotalAmount ) 	WHEN CashierFlow = 2 THEN ( -1 * ( ( Commission / 100 ) * TotalAmount ) ) 	ELSE 0.000000 	END) AS CommissionAmount,  
 	sum(CASE    WHEN CashierFlow = 1 THEN ( ( Commission / 100 ) * TotalNetAmount )    
 	WHEN CashierFlow = 2 THEN ( -1 * ( ( Commission / 100 ) * TotalNetAmount ) )  ELSE 0.000000  END) AS CommissionNetAmount 
@@ -120,14 +120,14 @@ namespace XRest
                                    usr.Name           AS CreationUserName,
                                    Sum(CASE
                                          WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( Quantity )
-                                         WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( Quantity )
+                                         WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * Quantity )
                                          ELSE 0.000000
                                        end)           AS Quantity,
                                    Sum(CASE
                                          WHEN xconfigdocumentstypes.CashierFlow = 1 AND PaymentDivisionDiscount > 0 THEN ( Total )
                                          WHEN xconfigdocumentstypes.CashierFlow = 1 AND PaymentDivisionDiscount <= 0 THEN ( TotalAmount )
-                                         WHEN xconfigdocumentstypes.CashierFlow = 2 AND PaymentDivisionDiscount > 0 THEN ( Total )
-                                         WHEN xconfigdocumentstypes.CashierFlow = 2 AND PaymentDivisionDiscount <= 0 THEN ( TotalAmount )
+                                         WHEN xconfigdocumentstypes.CashierFlow = 2 AND PaymentDivisionDiscount > 0 THEN ( -1 * Total )
+                                         WHEN xconfigdocumentstypes.CashierFlow = 2 AND PaymentDivisionDiscount <= 0 THEN ( -1 * TotalAmount )
                                          ELSE 0.000000
                                        end)           AS TotalAmount,
                                    Sum(CASE
@@ -158,11 +158,11 @@ namespace XRest
             // The "+ 0.000" and "100.00" terms make SQLite use real arithmetic; Commission 5
             // stored as an integer and divided by 100 would otherwise truncate to 0.
             if (_comission.Value == 0)
-                return $@"SELECT cast(docs.CreationUserId as char(11)) AS CreationUserId,        docs.CreationUserName AS CreationUserName,  sum(CASE  	WHEN CashierFlow = 1 THEN ( Quantity + 0.000000 ) 	WHEN CashierFlow = 2 THEN ( Quantity + 0.000000) 	ELSE 0.000000 	END) AS Quantity,  sum(CASE  	WHEN CashierFlow = 1 THEN ( TotalAmount + 0.000000 ) 	WHEN CashierFlow = 2 THEN ( TotalAmount + 0.000000) 	ELSE 0.000000 	END) AS TotalAmount,  sum(CASE  	WHEN CashierFlow = 1 THEN ( ( (Commission + 0.000) / 100.00 ) * TotalAmount + 0.000000 ) 	WHEN CashierFlow = 2 THEN ( -1 * ( ( (Commission + 0.000) / 100.00 ) * TotalAmount + 0.000000 ) ) 	ELSE 0.000000 	END) AS CommissionAmount,  sum(CASE    WHEN CashierFlow = 1 THEN ( ( (Commission + 0.000) / 100.00 ) * TotalNetAmount + 0.000000 ) 
+                return $@"SELECT cast(docs.CreationUserId as char(11)) AS CreationUserId,        docs.CreationUserName AS CreationUserName,  sum(CASE  	WHEN CashierFlow = 1 THEN ( Quantity + 0.000000 ) 	WHEN CashierFlow = 2 THEN ( -1 * ( Quantity + 0.000000) ) 	ELSE 0.000000 	END) AS Quantity,  sum(CASE  	WHEN CashierFlow = 1 THEN ( TotalAmount + 0.000000 ) 	WHEN CashierFlow = 2 THEN ( -1 * ( TotalAmount + 0.000000) ) 	ELSE 0.000000 	END) AS TotalAmount,  sum(CASE  	WHEN CashierFlow = 1 THEN ( ( (Commission + 0.000) / 100.00 ) * TotalAmount + 0.000000 ) 	WHEN CashierFlow = 2 THEN ( -1 * ( ( (Commission + 0.000) / 100.00 ) * TotalAmount + 0.000000 ) ) 	ELSE 0.000000 	END) AS CommissionAmount,  sum(CASE    WHEN CashierFlow = 1 THEN ( ( (Commission + 0.000) / 100.00 ) * TotalNetAmount + 0.000000 ) 
     WHEN CashierFlow = 2 THEN ( -1 * ( ( (Commission + 0.000) / 100.00 ) * TotalNetAmount + 0.000000 ) )  ELSE 0.000000  END) AS CommissionNetAmount FROM ( 	SELECT 		CreationUserId,        usr.Name AS CreationUserName,  		Quantity, 		TotalAmount, 		( CASE 			WHEN IFNULL(it.Commission, 0) > {0} THEN it.Commission 			WHEN IFNULL(itg.Commission,0) > {0} THEN itg.Commission 			WHEN IFNULL(usr.Commission,0) > {0} THEN usr.Commission 			ELSE 0 		END ) AS Commission, 		TotalNetAmount,        xconfigdocumentstypes.CashierFlow as CashierFlow 	FROM documentsbodys AS doc	LEFT JOIN Items AS it 		   ON It.KeyId = doc.ItemKeyId 	LEFT JOIN ItemsGroups AS itg 		   ON itg.Id = doc.ItemGroupId 	LEFT JOIN Users AS usr 		   ON usr.Id = doc.CreationUserId     LEFT JOIN xconfigdocumentstypes          ON xconfigdocumentstypes.id = doc.documenttypeid WHERE  (  	(DATE(doc.CloseDate) >= DATE(@initialDate) AND DATE(doc.CloseDate) <= DATE(@finalDate))  	AND   	(  		TIME(doc.CloseDate) >= TIME(@initialTime) and TIME(doc.CloseDate) <= TIME(@initialSecondTime)  		OR  		TIME(doc.CloseDate) >= TIME(@finalSecondTime) and TIME(doc.CloseDate) <= TIME(@finalTime)  	)  ) 	AND xconfigdocumentstypes.DocumentType = {(int)_documentType}
 		AND Deleted = 0 ) AS docs WHERE 	docs.Commission <> 0 GROUP BY docs.CreationUserId;";
             else
-                return $@"SELECT 	cast(doc.CreationUserId as char(11)) AS CreationUserId,    usr.Name AS CreationUserName,   sum(CASE  	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( Quantity + 0.000000 ) 	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( Quantity + 0.000000) 	ELSE 0.000000 	END) AS Quantity,  sum(CASE  	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( TotalAmount + 0.000000 ) 	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( TotalAmount + 0.000000) 	ELSE 0.000000 	END) AS TotalAmount,  sum(CASE  	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( ( (doc.Commission + 0.00) / 100.00 ) * TotalAmount + 0.000000 ) 	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * ( ( (doc.Commission + 0.00) / 100.00 ) * TotalAmount + 0.000000 ) ) 	ELSE 0.000000 	END) AS CommissionAmount,  sum(CASE    WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( ( ( doc.Commission + 0.000) / 100.00 ) * TotalNetAmount + 0.000000 ) 
+                return $@"SELECT 	cast(doc.CreationUserId as char(11)) AS CreationUserId,    usr.Name AS CreationUserName,   sum(CASE  	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( Quantity + 0.000000 ) 	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * ( Quantity + 0.000000) ) 	ELSE 0.000000 	END) AS Quantity,  sum(CASE  	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( TotalAmount + 0.000000 ) 	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * ( TotalAmount + 0.000000) ) 	ELSE 0.000000 	END) AS TotalAmount,  sum(CASE  	WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( ( (doc.Commission + 0.00) / 100.00 ) * TotalAmount + 0.000000 ) 	WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * ( ( (doc.Commission + 0.00) / 100.00 ) * TotalAmount + 0.000000 ) ) 	ELSE 0.000000 	END) AS CommissionAmount,  sum(CASE    WHEN xconfigdocumentstypes.CashierFlow = 1 THEN ( ( ( doc.Commission + 0.000) / 100.00 ) * TotalNetAmount + 0.000000 ) 
     WHEN xconfigdocumentstypes.CashierFlow = 2 THEN ( -1 * ( ( (doc.Commission + 0.000) / 100.00 ) * TotalNetAmount + 0.000000 ) )  ELSE 0.000000  END) AS CommissionNetAmount FROM documentsbodys AS doc LEFT JOIN Users AS usr 	   ON usr.Id = doc.CreationUserId LEFT JOIN xconfigdocumentstypes       ON xconfigdocumentstypes.id = doc.documenttypeid WHERE  (  	(DATE(doc.CloseDate) >= DATE(@initialDate) AND DATE(doc.CloseDate) <= DATE(@finalDate))  	AND   	(  		TIME(doc.CloseDate) >= TIME(@initialTime) and TIME(doc.CloseDate) <= TIME(@initialSecondTime)  		OR  		TIME(doc.CloseDate) >= TIME(@finalSecondTime) and TIME(doc.CloseDate) <= TIME(@finalTime)  	)  ) 	AND xconfigdocumentstypes.DocumentType = {(int)_documentType}
 	AND doc.Commission <> 0 	AND doc.Deleted = 0  GROUP BY CreationUserId;";
         }
