@@ -103,35 +103,32 @@ namespace Enterprise.Tests.GC
         }
 
         /// <summary>
-        /// On MariaDB, deleting one of two categories of the same name through the category screen
-        /// removes that one only.
+        /// Of two categories of one name, the one deleted through the screen goes and the other
+        /// stays (SQLite, and MariaDB when one is set).
         /// </summary>
         [Fact]
-        public void DeletingACategoryKeepsAnotherOfTheSameName()
+        public void ADeletedCategoryLeavesAnotherOfTheSameName()
         {
-            if (!SalesDatabase.MySqlConfigured())
-                return;
             IMessageDispatcher previous = MessageDispatcher.Dispatcher;
             MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
             try
             {
-                using (new SalesDatabase(DatabaseType.MySql))
+                foreach (int type in SalesDatabase.MySqlConfigured() ? new[] { DatabaseType.SQLite, DatabaseType.MySql } : new[] { DatabaseType.SQLite })
+                using (new SalesDatabase(type))
                 {
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
                     GlobalVars.LoadCrmCategories();
 
                     var categories = new CrmCategoryViewModel();
-                    categories.NewEntity(new CommandParameter("new"));
-                    int kept = categories.Category.Id;
-                    categories.Category.Name = "Reclamação";
-                    categories.SaveEntity(new CommandParameter("save"));
-                    categories.NewEntity(new CommandParameter("new"));
-                    int deleted = categories.Category.Id;
-                    categories.Category.Name = "Reclamação";
-                    categories.SaveEntity(new CommandParameter("save"));
-
+                    for (int i = 0; i < 2; i++)
+                    {
+                        categories.NewEntity(new CommandParameter("new"));
+                        categories.Category.Name = "Visita";
+                        categories.SaveEntity(new CommandParameter("save"));
+                    }
+                    categories.Category = categories.CategoryList.First(x => x.Name == "Visita");
                     categories.DeleteEntity(new CommandParameter("delete"));
-                    Assert.Equal(new[] { kept }, new CrmUtilitiesProvider().GetAllTasks().Where(x => x.Id == kept || x.Id == deleted).Select(x => x.Id).ToArray());
+                    Assert.Single(new CrmUtilitiesProvider().GetAllTasks(), x => x.Name == "Visita");
                 }
             }
             finally
