@@ -5145,6 +5145,7 @@ WHERE
                 {
                     XConfigRegionBE region = new XConfigRegionBE();
 
+                    region.Id = id;
                     region.KeyId = row["KeyId"].ToString();
                     // CountryId is read through its text form. A NULL column gives an empty
                     // string, and the conversion then throws.
