@@ -5490,17 +5490,18 @@ WHERE
         }
 
         /// <summary>
-        /// The statement filters on Id, which must be bound for the update to match a row.
+        /// The statement filters on KeyId (the table's key), which must be bound for the update
+        /// to match a row.
         /// </summary>
         public int XConfigTaxTypeUpdate(XConfigTaxTypeBE taxType)
         {
             int ret;
-            MySqlParameter[] parms = new MySqlParameter[2];
+            MySqlParameter[] parms = new MySqlParameter[3];
 
             string sql = @"update xconfigtaxestypes
           set
 KeyId = @p_KeyId, Description = @p_Description
-          Where Id = @p_Id;";
+          Where KeyId = @p_Id;";
 
             try
             {
@@ -5509,6 +5510,8 @@ KeyId = @p_KeyId, Description = @p_Description
 
                 parms[1] = new MySqlParameter("@p_Description", null) { DbType = System.Data.DbType.String };
                 parms[1].Value = taxType.Description;
+
+                parms[2] = new MySqlParameter("@p_Id", taxType.KeyId);
 
                 ret = this.ExecuteCommand(sql, parms);
             }
