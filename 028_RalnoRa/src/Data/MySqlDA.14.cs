@@ -59,6 +59,10 @@ namespace RalnoRa.Data
 						paymentBankDetail.DocumentTypeId = Convert.ToInt32 (data ["DocumentTypeId"].ToString ());
 					}
 
+					if (!data.IsNull ("PaymenttypeId")) {
+						paymentBankDetail.PaymenTypeId = Convert.ToInt32 (data ["PaymenttypeId"].ToString ());
+					}
+
 					if (!data.IsNull ("PaymentMechanism")) {
 						paymentBankDetail.PaymentMechanism = data ["PaymentMechanism"].ToString ();
 					}
