@@ -235,8 +235,10 @@ namespace RalnoRa.Data
 				        XConfigTaxesGroups.TaxTypeKeyId = XConfigTaxesLinks.TaxTypeKeyId 
 				    where
 				        XConfigTaxesLinks.Id is null
+				    group by
+				        XConfigTaxesGroups.TaxCodeKeyId, XConfigTaxesGroups.TaxTypeKeyId
 					order by
-						XConfigTaxesGroups.TaxId
+						min(XConfigTaxesGroups.TaxId)
 				;");
         }
 
