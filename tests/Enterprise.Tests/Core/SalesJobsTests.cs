@@ -203,5 +203,25 @@ namespace Enterprise.Tests.Core
             Assert.Equal(10m, sales.Get<SalesDocument>(invoice).DueValue);
             Assert.Equal(-10m, accounts.GetCustomerBalance("C1"));
         }
+
+        /// <summary>
+        /// On SQLite, a part of a save that is undone (a nested rollback) and the save's own commit
+        /// after it leave the next save able to be undone: a change made in the next transaction and
+        /// rolled back is gone.
+        /// </summary>
+        [Fact]
+        public void AfterANestedRollbackAndItsOuterCommitTheNextTransactionCanBeUndone()
+        {
+            DbUniversal db = _db.Context;
+            db.StartTransaction();
+            db.StartTransaction();
+            db.RollbackTransaction();
+            db.CommitTransaction();
+
+            db.StartTransaction();
+            db.ExecuteCommand("UPDATE Items SET Description = 'Changed' WHERE KeyId = 'A';");
+            db.RollbackTransaction();
+            Assert.Equal("Item A", Convert.ToString(db.ExecuteScalarCommand("SELECT Description FROM Items WHERE KeyId = 'A';")));
+        }
     }
 }
