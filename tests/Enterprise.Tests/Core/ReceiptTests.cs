@@ -205,6 +205,34 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A payment line paid by cheque, read back with its details, keeps the cheque's payment
+        /// type (SQLite and MariaDB).
+        /// </summary>
+        [Fact]
+        public void PaymentLinePaidByChequeKeepsTheChequesPaymentType()
+        {
+            _db.CheckAlsoOnMariaDb(database =>
+            {
+                var cheque = new PaymentBankDetail { Guid = Guid.NewGuid(), PaymenTypeId = 2, PaymentMechanism = "CH", DeferredDate = DateTime.Today, AccountNumber = "", CheckSequenceNumber = "123", Amount = 10m, Observation = "", BankKeyId = "", BankDescription = "" };
+                var payment = new ReceiptPaymentDetailBE
+                {
+                    Guid = Guid.NewGuid(),
+                    DocumentGuid = Guid.NewGuid(),
+                    PaymentTypeId = 2,
+                    CurrencyId = 1,
+                    CurrencyRate = 1,
+                    NetAmount = 10m,
+                    PaymentMechanism = "CH",
+                    ChildGuid = cheque.Guid,
+                    PaymentBankDetail = cheque
+                };
+                var payments = new ReceiptPaymentDetailProvider(Db.CurrentDatabase);
+                Assert.True(payments.Save(payment, true));
+                Assert.Equal(2, payments.Get(payment.Guid, true).PaymentBankDetail.PaymenTypeId);
+            });
+        }
+
+        /// <summary>
         /// A receipt without lines or type is not written; cancelling one that was never stored
         /// says so.
         /// </summary>
