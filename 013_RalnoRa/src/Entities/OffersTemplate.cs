@@ -139,6 +139,12 @@ namespace RalnoRa.Entities
             decimal totalAvailableOfferQuantity = 0;
             IEnumerable<DocumentBodyBE> availableOfferLines = null;
 
+            // Without a trigger quantity the offer grants nothing (the steps below divide by it).
+            if (TriggerAmount == 0)
+            {
+                return settings;
+            }
+
             if (!isSameOfferItem)
             {
                 // An offer item that is not in the item cache yields no settings.
