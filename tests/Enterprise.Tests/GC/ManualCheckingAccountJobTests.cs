@@ -51,5 +51,25 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// On the suppliers' screen the supplier's document reference may be typed before the
+        /// supplier is chosen: the new entry has no account yet, and the reference is kept.
+        /// </summary>
+        [Fact]
+        public void ASupplierReferenceTypedBeforeTheSupplierIsKept()
+        {
+            using (var database = new SalesDatabase())
+            {
+                SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                UpdateScripts.CreateManualCheckingAccountDocTypes(database.Context);
+
+                var screen = new ManualCheckingAccountViewModel((int)EntityBaseType.Supplier);
+                screen.Type = screen.DocumentTypesList.Single(x => x.KeyId == "CCF").Id;
+                screen.ExtraDocReference = "FT 2024/17";
+
+                Assert.Equal("FT 2024/17", screen.ExtraDocReference);
+            }
+        }
     }
 }
