@@ -572,6 +572,12 @@ namespace RalnoRa.Entities
 
                         objectCompressed = Int32.Parse(p[1]) == 0 ? false : true;
                         break;
+                    case "SYNCVERSION":
+
+                        int syncVersion;
+                        if (Int32.TryParse(p[1], out syncVersion))
+                            mepMsg.SyncVersion = syncVersion;
+                        break;
                 }
             }
 
