@@ -431,7 +431,7 @@ namespace RalnoRa.Entities
 
         public XConfigTaxTypeBE()
         {
-            _initialHashCode = GetHashCode();
+            _initialHashCode = ComputeStateHash();
         }
 
         [BrowsableFlags(BrowsableFlagTypes.InLists | BrowsableFlagTypes.InQuicksearches)]
@@ -471,11 +471,22 @@ namespace RalnoRa.Entities
 
         public bool HasChanges()
         {
-            if (this._initialHashCode != this.GetHashCode())
+            if (this._initialHashCode != this.ComputeStateHash())
             {
                 return true;
             }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (this._keyId == null ? 0 : this._keyId.GetHashCode());
+                hash = hash * 31 + (this._description == null ? 0 : this._description.GetHashCode());
+                return hash;
+            }
         }
     }
 }
