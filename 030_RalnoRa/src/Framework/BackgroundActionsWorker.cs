@@ -122,6 +122,7 @@ namespace RalnoRa.Framework
         private void OnDoWork(object sender, DoWorkEventArgs e)
         {
             var i = 0;
+            Exception firstError = null;
             // Taken before dequeuing so every event reports this run's total, not what is left.
             var count = _actions.Count;
             while (_actions.Count > 0)
@@ -138,9 +139,11 @@ namespace RalnoRa.Framework
                     }
                     catch (Exception ex)
                     {
-                        // The failure is kept only on the dequeued action object. No completed
-                        // event is raised for it.
+                        // The failure is kept on the dequeued action object, and the first one
+                        // is reported through RunWorkerCompletedEventArgs.Error once the
+                        // remaining actions have run. No completed event is raised for it.
                         action.ErrorMessage = ex.Message;
+                        if (firstError == null) firstError = ex;
                     }
                 }
                 else
@@ -156,7 +159,8 @@ namespace RalnoRa.Framework
                 }
                 i++;
             }
-            
+
+            if (firstError != null) throw new Exception(firstError.Message, firstError);
         }
 
         private void OnWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
