@@ -1411,10 +1411,9 @@ namespace RalnoRa.PosDevices
 
 							if (scales.Length >= 2)
 							{
-								// string.Replace is a literal replacement, not a regex, so this
-								// pattern changes nothing unless the exact text "[^\d]" appears.
-								scales[0] = scales[0].Replace("[^\\d]", "");
-								scales[1] = scales[1].Replace("[^\\d]", "");
+								// Every non-digit is removed before the values are parsed.
+								scales[0] = Regex.Replace(scales[0], "[^\\d]", "");
+								scales[1] = Regex.Replace(scales[1], "[^\\d]", "");
 
 								int scaleA = 0;
 								int scaleB = 0;
