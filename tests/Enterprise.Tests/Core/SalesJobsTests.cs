@@ -138,6 +138,28 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// A kit ordered from a handheld (036 MobileOperationsCommon) gets a line per component, a
+        /// new body filled from the kit's line (FillFromBodyComponent): 2 per kit on an order of 3
+        /// kits is a line of 6 that keeps the 2 per kit, and selling it leaves -6 in warehouse 1.
+        /// </summary>
+        [Fact]
+        public void AComponentOfAnOrderedKitMovesItsUnitsTimesTheKits()
+        {
+            GlobalVars.GlobalDictionaryItems["S"] = new ItemBE { KeyId = "S", Description = "Stocked", StockControl = true };
+            var invoice = GlobalVars.GlobalListXConfigDocumentsTypes.Find(x => x.KeyId == "FT");
+            var kit = new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "K", Quantity = 3, OriginWarehouse = 1, TaxPointDate = DateTime.Now };
+            var component = new SalesDocumentDetailComponent { Guid = Guid.NewGuid(), ItemKeyId = "S", Item = GlobalVars.GlobalDictionaryItems["S"], Quantity = 2, ComponentUnits = 2, VolumeCount = 2 };
+
+            var line = new DocumentBodyBE();
+            line.FillFromBodyComponent(component, kit, false);
+
+            Assert.Equal(new[] { 6m, 2m }, new[] { line.Quantity, line.VolumeCount });
+            var stock = new ItemStockProvider(_db.Context);
+            stock.ApplyStockOrders(stock.GenerateStockOrders(Guid.NewGuid(), new List<DocumentBodyBE> { line }, false, invoice), false, false);
+            Assert.Equal(-6m, new ItemStockProvider(_db.Context).Get("S", 1).AvailableQuantity);
+        }
+
+        /// <summary>
         /// The stock rebuilt from a date (ItemStockProvider.RebuildItemStockOrders, on SQLite) starts
         /// each item from its own movements before that date: 3 of A and 1 of B sold the day before
         /// and 1 of A sold on the day leave A at -4 and B at -1 in warehouse 1.
