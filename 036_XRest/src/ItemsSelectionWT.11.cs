@@ -181,7 +181,8 @@ namespace XRest
 							case AdvancedDiscountSettings.ChangeType.Amount:
 								// The amount is turned into a percentage of the header total, so
 								// the header discount is always a percentage: 5 off a total of 40
-								// gives 12.5. A zero total makes the division throw.
+								// gives 12.5. A zero total skips the rule.
+								if (advancedDiscountsHeader.Total == 0) break;
 								advancedDiscountsHeader.DiscountValue = Math.Round(setting.Amount * 100 / advancedDiscountsHeader.Total, 2,MidpointRounding.AwayFromZero);
 								break;
 						}
