@@ -45,5 +45,22 @@ namespace Enterprise.Tests.XRest
                 AdvancedDiscountManager.Discounts = null;
             }
         }
+
+        /// <summary>
+        /// A line promotion of 2.00 off each unit (the line template's amount type) on 3 units of an item at 1.50: the
+        /// 6.00 it would take is more than the line's 4.50, so the line keeps its discount (none), not 133.33%, which
+        /// would make its price negative.
+        /// </summary>
+        [Fact]
+        public void AmountOffEachUnitAboveTheItemsPriceLeavesTheLineUndiscounted()
+        {
+            var template = new DiscountInDocumentLineTemplate { SelectedCalcType = AdvancedDiscountSettings.ChangeType.DiscountAmount, Discount = 2m };
+            var header = new DocumentHeaderBE { HasTaxIncludedPrices = true, OriginalCurrency = new DocumentCurrencyBE { DecimalItemPlaces = 2 } };
+            var line = new DocumentBodyBE { Guid = Guid.NewGuid(), ItemKeyId = "A", Quantity = 3, RetailPrice = 1.5m, TotalAmount = 4.5m, Discount = "0" };
+            AdvancedDiscountSettings setting = Assert.Single(template.ApplyDiscount(header, new List<DocumentBodyBE> { line }));
+
+            Assert.False(AdvancedDiscountSettingsChanges.DetailDiscountAmountAdvancedDiscount(header, line, setting));
+            Assert.Equal("0", line.Discount);
+        }
     }
 }
