@@ -27,6 +27,8 @@ namespace RalnoRa.Utils
 
         private PriceConfiguration priceConfig;
 
+        private DateTime documentsWindowEnd;
+
         public struct PriceConfiguration
         {
             public int Price0 { get; set; }
@@ -67,7 +69,7 @@ namespace RalnoRa.Utils
 
                 // Only entities changed since the last sync are considered, and only those missing
                 // in Sage are added, so existing Sage customers are never updated. Errors are
-                // logged and not rethrown, so the later sync steps still run.
+                // logged and rethrown, so the sync stops before LastSync is saved.
                 foreach (var item in entities)
                 {
                     //check if is for update
@@ -83,6 +85,7 @@ namespace RalnoRa.Utils
             catch (Exception e)
             {
                 Log.Write(e);
+                throw e;
             }
         }
 
@@ -570,7 +573,8 @@ namespace RalnoRa.Utils
             // Takes the headers from the last sync up to now. Each document goes through a chain
             // of steps, and each step runs only when the one before it succeeded. Nothing here
             // catches exceptions, so one failing document stops all the ones after it.
-            List<DocumentHeaderBE> headers = docProvider.GetAllHeaders(Config.LastSync, DateTime.Now, true);
+            documentsWindowEnd = DateTime.Now;
+            List<DocumentHeaderBE> headers = docProvider.GetAllHeaders(Config.LastSync, documentsWindowEnd, true);
 
             foreach (var drow in headers)
             {
@@ -726,7 +730,7 @@ namespace RalnoRa.Utils
                     priceConfig.Price2 = 2;
                     priceConfig.Price3 = 3;
                     priceConfig.Price4 = 4;
-                    priceConfig.Price5 = 0;
+                    priceConfig.Price5 = 5;
                     priceConfig.WorkstationId = 1;                   
                 }
                 else
@@ -748,7 +752,7 @@ namespace RalnoRa.Utils
 
 
                 //Update the config last sync
-                Config.LastSync = DateTime.Now;
+                Config.LastSync = documentsWindowEnd;
                 // LastSync is saved only after every step above has returned without an exception.
                 ConfigProvider provider = new ConfigProvider();
                 provider.Save(Config, false);
