@@ -54,14 +54,14 @@ namespace RalnoRa.Entities
 
             TimerCallback cb = ProcessSelectedDay;
 
-            // The first run is at runAtTime if it is still ahead, otherwise one day later; after
-            // that it runs every 24 hours. Example: created at 14:00 for 09:00 today, the first
-            // run comes in 19 hours.
+            // The first run is at runAtTime if it is still ahead, otherwise at the same time on the
+            // first day still ahead; after that it runs every 24 hours. Example: created at 14:00
+            // for 09:00 today, the first run comes in 19 hours.
             if (DateTime.Now < runAtTime) _runThread = new Timer(cb, null, runAtTime - DateTime.Now, TimeSpan.FromHours(24));
             else
             {
                 // Only the local copy moves forward, so RunAtTime keeps the value passed in.
-                runAtTime = runAtTime.AddDays(1);
+                runAtTime = runAtTime.AddDays(Math.Floor((DateTime.Now - runAtTime).TotalDays) + 1);
                 _runThread = new Timer(cb, null, runAtTime - DateTime.Now, TimeSpan.FromHours(24));
             }
 
@@ -78,7 +78,7 @@ namespace RalnoRa.Entities
             if (DateTime.Now < runAtTime) _runThread = new Timer(cb, null, runAtTime - DateTime.Now, TimeSpan.FromHours(24));
             else
             {
-                runAtTime = runAtTime.AddDays(1);
+                runAtTime = runAtTime.AddDays(Math.Floor((DateTime.Now - runAtTime).TotalDays) + 1);
                 _runThread = new Timer(cb, null, runAtTime - DateTime.Now, TimeSpan.FromHours(24));
             }
             _initialHashCode = ComputeStateHash();
