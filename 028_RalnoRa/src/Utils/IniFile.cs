@@ -589,8 +589,8 @@ namespace RalnoRa.Utils {
 		}
 
 		/// <summary>
-		/// Returns the raw text after the first '=', untrimmed, with any further '=' removed. An
-		/// unknown section makes the search cover the whole file. A missing variable returns "".
+		/// Returns the text after the first '=', less the one space the add method writes after it.
+		/// An unknown section makes the search cover the whole file. A missing variable returns "".
 		/// </summary>
 		public static string GetVariableValueFromIniFile(string fileName, string section, string varName) {
 			if (string.IsNullOrEmpty(varName))
@@ -688,10 +688,13 @@ namespace RalnoRa.Utils {
 				return "";
 
 			string[] parts = line.Split('=');
-			// The pieces are joined without '=', so "a=b=c" gives "bc".
+			// The pieces are joined with '=' again, so "a=b=c" gives "b=c"; the space after the
+			// first '=' is dropped, so "Port = 80" gives "80".
 			string value = "";
 			for (int i = 1; i < parts.Length; i++)
-				value += parts[i];
+				value += (i > 1 ? "=" : "") + parts[i];
+			if (value.StartsWith(" "))
+				value = value.Substring(1);
 			return value;
 		}
 
