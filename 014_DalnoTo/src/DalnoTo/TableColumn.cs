@@ -389,7 +389,7 @@ namespace DalnoTo
 			bool isNum2 = double.TryParse (valB, out n2);
 
 			if (isNum1 && isNum2)
-				return ((decimal)n1).CompareTo ((decimal)n2);
+				return n1.CompareTo (n2);
 			else
 				return String.Compare (valA, valB);
 		}
