@@ -1068,11 +1068,10 @@ namespace XRest
 			double doubleA;
 			double doubleB;
 			// If both values read as numbers, they are compared as numbers, so "10" comes after
-			// "9". Otherwise they are compared as strings. Casting to decimal throws for doubles
-			// outside decimal's range.
+			// "9". Otherwise they are compared as strings.
 			if (valA.TryGetDouble(out doubleA) && valB.TryGetDouble(out doubleB))
 			{
-				return decimal.Compare((decimal)doubleA, (decimal)doubleB);
+				return doubleA.CompareTo(doubleB);
 			}
 			else
 			{
