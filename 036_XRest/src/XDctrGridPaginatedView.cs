@@ -733,7 +733,7 @@ namespace XRest
             // When both values parse as numbers they are compared numerically, so "9" sorts before
             // "10". Otherwise ordinal string rules of the current culture apply.
             if (isNumA & isNumB) {
-                return decimal.Compare((decimal)a, (decimal)b);
+                return a.CompareTo(b);
             } else {
                 return string.Compare(valA, valB);
             }
