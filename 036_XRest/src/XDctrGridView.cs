@@ -849,7 +849,7 @@ namespace XRest
             valB = valB.Trim();
             double a, b;
             if (StringUtils.TryGetDouble(valA, out a) && StringUtils.TryGetDouble(valB, out b))
-                return decimal.Compare((decimal)a, (decimal)b);
+                return a.CompareTo(b);
             else
                 return string.Compare(valA, valB);
         }
