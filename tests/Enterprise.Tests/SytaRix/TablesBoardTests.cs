@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using DalnoTo;
@@ -80,6 +81,100 @@ namespace Enterprise.Tests.SytaRix
                     Directory.Delete(board, true);
                 }
             }
+        }
+
+        /// <summary>
+        /// Thirteen open tables fill five rows of boards; the first is closed, and stays on the board
+        /// map as a finished table while its lines are still open at the POS. Every other table keeps
+        /// a board on the grid.
+        /// </summary>
+        [Fact]
+        public void BoardKeepsEveryOpenTableAfterOneIsClosed()
+        {
+            RunBoard(Enumerable.Range(1, 13).Select(table => (table, "A")), () =>
+            {
+                MainController controller = MainController.Singleton;
+                var window = controller.View;
+                int first = controller.Database.DocumentsBodysModel.Map.Keys.First();
+                Press(((Fixed)Boards(window).Single(grid => grid.DocumentList.Any(line => line.SaleZoneAreaObjectId == first)).Parent).Children.OfType<EventBox>().Last());
+                Press(Widgets(window).OfType<EventBox>().Single(box => box.Child is Image image && image.WidthRequest == 30));
+                Widgets(window).OfType<Button>().Single(button => button.Label == global::SytaRix.Functions.Lang.Translate(20124)).Click();
+                Assert.True(controller.Database.DocumentsBodysModel.Map[first].IsFinished);
+
+                Assert.Equal(Enumerable.Range(1, 13).Where(table => table != first),
+                    Boards(window).SelectMany(grid => grid.DocumentList.Select(line => line.SaleZoneAreaObjectId)).Distinct().OrderBy(table => table));
+                window.timer.Dispose();
+                controller.ExitApplication();
+                window.Destroy();
+            });
+        }
+
+        /// <summary>
+        /// The board started as Main starts it, on a POS database of its own holding the given open
+        /// lines (table, item); use runs once its window is up.
+        /// </summary>
+        private static void RunBoard(IEnumerable<(int Table, string Key)> open, System.Action use)
+        {
+            // A process starts one board: its controller (read from the working folder's config.xml)
+            // is made anew for this one and dropped after it.
+            FieldInfo controller = typeof(MainController).GetField("singleton", BindingFlags.NonPublic | BindingFlags.Static);
+            controller.SetValue(null, null);
+            string previous = Directory.GetCurrentDirectory();
+            string board = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sytarix-" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var db = new SalesDatabase())
+            {
+                DocumentCurrencyBE currency = GlobalVars.GlobalActualCurrency;
+                List<PaymentTypeBE> paymentTypes = GlobalVars.GlobalListPaymentType;
+                try
+                {
+                    var lines = new SalesDocumentProvider(db.Context);
+                    foreach (var line in open)
+                        lines.DocumentBodyInsert(new DocumentBodyBE { SaleZoneAreaObjectId = line.Table, ItemKeyId = line.Key, ItemDescription = "Item " + line.Key, Quantity = 1, TaxId = 1, Terminal = 1 }, "TmpDocumentsTables");
+                    Directory.SetCurrentDirectory(board);
+                    XmlSerializable.SerializeToXML(Constants.ConfigurationFileUri, new ConfigurationModel { DatabaseURI = IniFile.DbName, NotifyXD = true });
+                    db.Context.Close();
+                    GlobalVars.GlobalActualCurrency = null;
+                    GlobalVars.GlobalListPaymentType = null;
+                    ExceptionDispatchInfo failure = null;
+                    uint steps = GLib.Idle.Add(() =>
+                    {
+                        try
+                        {
+                            use();
+                        }
+                        catch (Exception e)
+                        {
+                            failure = ExceptionDispatchInfo.Capture(e);
+                            Application.Quit();
+                        }
+                        return false;
+                    });
+                    try
+                    {
+                        MainClass.Main(new string[0]);
+                    }
+                    catch
+                    {
+                        GLib.Source.Remove(steps);
+                        throw;
+                    }
+                    failure?.Throw();
+                }
+                finally
+                {
+                    GlobalVars.GlobalActualCurrency = currency;
+                    GlobalVars.GlobalListPaymentType = paymentTypes;
+                    Directory.SetCurrentDirectory(previous);
+                    Directory.Delete(board, true);
+                    controller.SetValue(null, null);
+                }
+            }
+        }
+
+        /// <summary>The boards on the grid (and the list of the chosen table's items).</summary>
+        private static List<DataGridList<DocumentBodyBE>> Boards(Widget window)
+        {
+            return Widgets(window).OfType<DataGridList<DocumentBodyBE>>().ToList();
         }
 
         private static void UseBoard(SalesDatabase db)
