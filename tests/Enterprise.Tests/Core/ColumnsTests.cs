@@ -84,5 +84,23 @@ namespace Enterprise.Tests.Core
             Assert.All(log, c => Assert.True(c.Visible));
             Assert.Equal(new double[] { 28, 100, 50 }, log.Select(c => c.Width));
         }
+
+        [Fact]
+        public void ADottedColumnOfAnUnsetObjectHasNoValue()
+        {
+            var groups = GlobalVars.GlobalListItemGroups;
+            GlobalVars.GlobalListItemGroups = new System.Collections.Generic.List<ItemGroupBE>();
+            try
+            {
+                // An item of no known group: its group's description column reads empty.
+                var item = new ItemBE { KeyId = "A", Description = "Coffee" };
+                Assert.Null(new Column { FieldName = "ItemGroup.Description" }.GetColumnValue(item));
+                Assert.Null(typeof(ItemBE).GetValue("ItemGroup.Description", item));
+            }
+            finally
+            {
+                GlobalVars.GlobalListItemGroups = groups;
+            }
+        }
     }
 }
