@@ -32,7 +32,7 @@ namespace RalnoRa.Resources
             // Without the resources assembly next to the program (a service, a test) the address
             // still names it: the image is looked up only when a screen shows it.
             Assembly info = GetResourcesAssembly();
-            string assemblyName = info != null ? info.GetName().ToString() : "RalnoRa.Resources";
+            string assemblyName = info != null ? info.GetName().Name : "RalnoRa.Resources";
             return new Uri("pack://application:,,,/" + assemblyName + ";component/" + relativepath, UriKind.RelativeOrAbsolute);
         }
 
