@@ -89,7 +89,7 @@ namespace RalnoRa
 
         public string TrocarCodigoDeAtivacaoStr(int nSessao, string CodigoAtivacao, int opcao, string novoCodigo, string confNovoCodigo)
         {
-            return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, ConverterToUTF8(CodigoAtivacao), opcao, novoCodigo, ConverterToUTF8(confNovoCodigo)));
+            return Marshal.PtrToStringAnsi(TrocarCodigoDeAtivacao(nSessao, ConverterToUTF8(CodigoAtivacao), opcao, ConverterToUTF8(novoCodigo), ConverterToUTF8(confNovoCodigo)));
         }
 
         private static readonly Random _sessionRandom = new Random();
