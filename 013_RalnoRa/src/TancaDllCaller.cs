@@ -33,10 +33,10 @@ namespace RalnoRa
         private static extern IntPtr EnviarDadosVenda(int nSessao, string codigoDeAtivacao, string dadosVenda);
 
         /// <summary>
-        /// This import is declared StdCall while the other string-returning imports are Cdecl. The
+        /// Like the other string-returning imports, this one is declared Cdecl. The
         /// convention has to match how the library exports each function.
         /// </summary>
-        [DllImport(_dllName, CallingConvention = CallingConvention.StdCall)]
+        [DllImport(_dllName, CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr CancelarUltimaVenda(int sessao, string cod, string chave, string dadoscancel);
 
         [DllImport(_dllName)]
