@@ -139,7 +139,7 @@ namespace  RalnoRa.Utils.BackgroundProcess
             //If the key is not found, the exception message does not provide a clear enough description of the problem.
             if (_processes.ContainsKey(processId) && _processes[processId].EventArgs != null)
             {
-                _processes[processId].EventArgs.Cancel = true;
+                _processes[processId].EventArgs.CancellationPending = true;
                 return true;
             }
             
@@ -320,7 +320,8 @@ namespace  RalnoRa.Utils.BackgroundProcess
         {
             // Only raises the flag; DoWork must poll CancellationPending, through the arguments or
             // IsCancellationPending, and set Cancel itself. Before start EventArgs is null.
-            this.EventArgs.CancellationPending = true;
+            if (this.EventArgs != null)
+                this.EventArgs.CancellationPending = true;
         }
 
         private void ShowLogCommandAction(CommandParameter obj)
