@@ -120,16 +120,15 @@ namespace RalnoRa.Utils.BackgroundProcess
         }
 
         /// <summary>
-        /// Sets Cancel, not CancellationPending. In the BackgroundWorker path, Cancel is copied
-        /// into the worker's result, which marks the run Canceled. Throws for unknown or
-        /// never-started processes.
+        /// Sets CancellationPending, the flag the work polls, as the cancel command does. Throws
+        /// for unknown or never-started processes.
         /// </summary>
         public static bool CancelProcess(Guid processId)
         {
             if (!Dictionary.ContainsKey(processId) || Dictionary[processId].EventArgs == null )
                 throw new KeyNotFoundException("the given process id (Guid) wasn't found in the registered processes");
 
-            Dictionary[processId].EventArgs.Cancel = true;
+            Dictionary[processId].EventArgs.CancellationPending = true;
 
             return true;
         }
