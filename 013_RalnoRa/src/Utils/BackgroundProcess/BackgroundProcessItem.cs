@@ -40,7 +40,8 @@ namespace RalnoRa.Utils.BackgroundProcess
         /// </summary>
         private void CancelCommandAction(CommandParameter obj)
         {
-            EventArgs.CancellationPending = true;
+            if (EventArgs != null)
+                EventArgs.CancellationPending = true;
         }
 
         /// <summary>
