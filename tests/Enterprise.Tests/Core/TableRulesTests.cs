@@ -141,6 +141,30 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// An order taken by a user who is not in the employee list (user 5) goes to the kitchen
+        /// displays like any other: sending it does not fail.
+        /// </summary>
+        [Fact]
+        public void OrderOfAUserMissingFromTheEmployeeListGoesThrough()
+        {
+            using (var database = new SalesDatabase())
+            {
+                AddTable(database.Context, 9, 0);
+                var line = new DocumentBodyBE { Guid = Guid.NewGuid(), SaleZoneAreaObjectId = 9, OrderNumber = 31, CreationUserId = 5, ItemKeyId = "A", ItemDescription = "Item A", Quantity = 1, Terminal = 2 };
+                System.Data.DataTable table = new List<DocumentBodyBE> { line }.ToDataTable();
+                table.Columns.Add("FollowItem");
+                for (int j = 1; j <= 20; j++)
+                {
+                    table.Columns.Add("Printer" + j);
+                    table.Columns.Add("XTPrinter" + j);
+                    table.Columns.Add("XUPrinter" + j);
+                }
+
+                Assert.Null(Record.Exception(() => KitchenDisplay.SendOrders(table)));
+            }
+        }
+
+        /// <summary>
         /// The table discount the lines carry is the last ordinary line's: shipment costs (10)
         /// and type 23 lines don't carry it; no lines, no discount.
         /// </summary>
