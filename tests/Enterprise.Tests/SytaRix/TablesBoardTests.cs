@@ -29,58 +29,7 @@ namespace Enterprise.Tests.SytaRix
         [Fact]
         public void BoardShowsTablesMarksPreparedAndClosesTable()
         {
-            string previous = Directory.GetCurrentDirectory();
-            string board = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sytarix-" + Guid.NewGuid().ToString("N"))).FullName;
-            using (var db = new SalesDatabase())
-            {
-                DocumentCurrencyBE currency = GlobalVars.GlobalActualCurrency;
-                List<PaymentTypeBE> paymentTypes = GlobalVars.GlobalListPaymentType;
-                try
-                {
-                    var lines = new SalesDocumentProvider(db.Context);
-                    foreach (var line in new[] { (Table: 5, Key: "A"), (Table: 5, Key: "B"), (Table: 7, Key: "A") })
-                        lines.DocumentBodyInsert(new DocumentBodyBE { SaleZoneAreaObjectId = line.Table, ItemKeyId = line.Key, ItemDescription = "Item " + line.Key, Quantity = 1, TaxId = 1, Terminal = 1 }, "TmpDocumentsTables");
-                    Directory.SetCurrentDirectory(board);
-                    XmlSerializable.SerializeToXML(Constants.ConfigurationFileUri, new ConfigurationModel { DatabaseURI = IniFile.DbName, NotifyXD = true });
-
-                    // The board starts as its own process (Main): no connection open, the core's lists not loaded yet;
-                    // the steps below run once its window is up.
-                    db.Context.Close();
-                    GlobalVars.GlobalActualCurrency = null;
-                    GlobalVars.GlobalListPaymentType = null;
-                    ExceptionDispatchInfo failure = null;
-                    uint steps = GLib.Idle.Add(() =>
-                    {
-                        try
-                        {
-                            UseBoard(db);
-                        }
-                        catch (Exception e)
-                        {
-                            failure = ExceptionDispatchInfo.Capture(e);
-                            Application.Quit();
-                        }
-                        return false;
-                    });
-                    try
-                    {
-                        MainClass.Main(new string[0]);
-                    }
-                    catch
-                    {
-                        GLib.Source.Remove(steps);
-                        throw;
-                    }
-                    failure?.Throw();
-                }
-                finally
-                {
-                    GlobalVars.GlobalActualCurrency = currency;
-                    GlobalVars.GlobalListPaymentType = paymentTypes;
-                    Directory.SetCurrentDirectory(previous);
-                    Directory.Delete(board, true);
-                }
-            }
+            RunBoard(new[] { (Table: 5, Key: "A"), (Table: 5, Key: "B"), (Table: 7, Key: "A") }, UseBoard);
         }
 
         /// <summary>
@@ -91,7 +40,7 @@ namespace Enterprise.Tests.SytaRix
         [Fact]
         public void BoardKeepsEveryOpenTableAfterOneIsClosed()
         {
-            RunBoard(Enumerable.Range(1, 13).Select(table => (table, "A")), () =>
+            RunBoard(Enumerable.Range(1, 13).Select(table => (table, "A")), db =>
             {
                 MainController controller = MainController.Singleton;
                 var window = controller.View;
@@ -113,7 +62,7 @@ namespace Enterprise.Tests.SytaRix
         /// The board started as Main starts it, on a POS database of its own holding the given open
         /// lines (table, item); use runs once its window is up.
         /// </summary>
-        private static void RunBoard(IEnumerable<(int Table, string Key)> open, System.Action use)
+        private static void RunBoard(IEnumerable<(int Table, string Key)> open, System.Action<SalesDatabase> use)
         {
             // A process starts one board: its controller (read from the working folder's config.xml)
             // is made anew for this one and dropped after it.
@@ -132,6 +81,9 @@ namespace Enterprise.Tests.SytaRix
                         lines.DocumentBodyInsert(new DocumentBodyBE { SaleZoneAreaObjectId = line.Table, ItemKeyId = line.Key, ItemDescription = "Item " + line.Key, Quantity = 1, TaxId = 1, Terminal = 1 }, "TmpDocumentsTables");
                     Directory.SetCurrentDirectory(board);
                     XmlSerializable.SerializeToXML(Constants.ConfigurationFileUri, new ConfigurationModel { DatabaseURI = IniFile.DbName, NotifyXD = true });
+
+                    // The board starts as its own process (Main): no connection open, the core's lists not loaded yet;
+                    // the steps below run once its window is up.
                     db.Context.Close();
                     GlobalVars.GlobalActualCurrency = null;
                     GlobalVars.GlobalListPaymentType = null;
@@ -140,7 +92,7 @@ namespace Enterprise.Tests.SytaRix
                     {
                         try
                         {
-                            use();
+                            use(db);
                         }
                         catch (Exception e)
                         {
@@ -181,7 +133,7 @@ namespace Enterprise.Tests.SytaRix
         {
             MainController controller = MainController.Singleton;
             var window = controller.View;
-            var grids = Widgets(window).OfType<DataGridList<DocumentBodyBE>>().ToList();
+            var grids = Boards(window);
             DataGridList<DocumentBodyBE> table5 = grids.Single(grid => grid.DocumentList.Any(line => line.SaleZoneAreaObjectId == 5));
             Assert.Equal(new[] { "Item A", "Item B" }, table5.DocumentList.Select(line => line.ItemDescription));
             Assert.Contains(grids, grid => grid.DocumentList.Select(line => line.SaleZoneAreaObjectId).SequenceEqual(new[] { 7 }));
