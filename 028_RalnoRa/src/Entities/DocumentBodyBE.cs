@@ -120,13 +120,14 @@ namespace RalnoRa.Entities
             _initialHashCode = this.ComputeStateHash();
         }
 
+        /// <summary>The fields whose values make the state hash: every instance field but the snapshot itself.</summary>
+        private static readonly FieldInfo[] StateFields = typeof(DocumentBodyBE).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(field => field.Name != "_initialHashCode").ToArray();
+
         private int ComputeStateHash()
         {
             int hash = 17;
-            foreach (FieldInfo field in typeof(DocumentBodyBE).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            foreach (FieldInfo field in StateFields)
             {
-                if (field.Name == "_initialHashCode")
-                    continue;
                 object value = field.GetValue(this);
                 hash = unchecked(hash * 31 + (value != null ? value.GetHashCode() : 0));
             }
