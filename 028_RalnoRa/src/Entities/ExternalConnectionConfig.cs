@@ -189,12 +189,7 @@ namespace RalnoRa.Entities
                     {
                         connectionString = BuildConnectionString("Data Source", Server, "Initial Catalog", DbName, "Integrated Security", "SSPI");
                     }
-                    else if (_authenticationMode == AuthenticationMode.MixedMode)//Mixed mode Anthentication
-                    {
-                        // The configured user id and password are used for the SQL Server login.
-                        connectionString = BuildConnectionString("Data Source", Server, "Initial Catalog", DbName, "User id", User, "Password", Password);
-                    }
-                    else //SQL Server authentication
+                    else //SQL Server and mixed mode authentication: the configured user id and password are the login
                     {
                         connectionString = BuildConnectionString("Data Source", Server, "Initial Catalog", DbName, "User id", User, "Password", Password);
                     }
