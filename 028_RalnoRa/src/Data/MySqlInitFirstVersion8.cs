@@ -123,8 +123,8 @@ namespace RalnoRa.Data
                         } else {
                             recordCount = Convert.ToInt32(result);
                         }
-                        object missing = this.Database.ExecuteScalarCommand("Select count(*) from customers c left join Entities e on e.Id = c.Id and e.KeyId <=> c.KeyId where e.Id is null");
-                        if (recordCount > 0 && Convert.ToInt32(missing) == 0 && !this.Database.TableExists("backup_customers")) {
+                        if (recordCount > 0 && !this.Database.TableExists("backup_customers")
+                            && Convert.ToInt32(this.Database.ExecuteScalarCommand("Select count(*) from customers c left join Entities e on e.Id = c.Id and e.KeyId <=> c.KeyId where e.Id is null")) == 0) {
                             this.Database.ExecuteCommand("rename table customers to backup_customers;");
                         } else {
                             // "throw ex" resets the stack trace to this line.
