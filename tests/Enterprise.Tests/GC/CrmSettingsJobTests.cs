@@ -113,8 +113,8 @@ namespace Enterprise.Tests.GC
             MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
             try
             {
-                foreach (int type in SalesDatabase.MySqlConfigured() ? new[] { DatabaseType.SQLite, DatabaseType.MySql } : new[] { DatabaseType.SQLite })
-                using (new SalesDatabase(type))
+                using (var database = new SalesDatabase())
+                database.CheckAlsoOnMariaDb(name =>
                 {
                     SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences { ShowInfoMessages = true } };
                     GlobalVars.LoadCrmCategories();
@@ -129,7 +129,7 @@ namespace Enterprise.Tests.GC
                     categories.Category = categories.CategoryList.First(x => x.Name == "Visita");
                     categories.DeleteEntity(new CommandParameter("delete"));
                     Assert.Single(new CrmUtilitiesProvider().GetAllTasks(), x => x.Name == "Visita");
-                }
+                });
             }
             finally
             {
