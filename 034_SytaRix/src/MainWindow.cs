@@ -298,10 +298,9 @@ namespace SytaRix
             uint linesToCreate = 4;
             uint columnsToCreate = 3;
 
-            int boardsCount = tablesDictionary.Count;
             // The grid is sized from the full dictionary, as RebuildTableBoxes fills boards
             // from it by position.
-            boardsCount = tablesDictionary.Count();
+            int boardsCount = tablesDictionary.Count;
 
             // Three boards per row, with at least 4 rows (12 boards). Above 12 the row count is
             // the ceiling of boards / 3. For example, 13 boards gives 4.33, so 5 rows; 15 boards
