@@ -157,6 +157,8 @@ namespace XRest
 
             _MainVBox.PackStart(titleBox, true, true, 3);
             _MainVBox.PackStart(InformCpfBeforeInvoiceHBox, true, true, 3);
+            _MainVBox.PackStart(IncludeTaxWaiterHBox, true, true, 3);
+            _MainVBox.PackStart(taxWaiterHBox, true, true, 3);
             _MainVBox.PackStart(IncludeOrderNumberHBox, true, true, 3);
             _MainVBox.PackStart(PaperCutAutomaticallyHBox, true, true, 3);
             _MainVBox.PackStart(ReductionZonClosingDayHBox, true, true, 3);
