@@ -1208,7 +1208,8 @@ namespace XRest
         {
             // The quantity is sent with 3 implied decimals and the price with 2, so 1.5 units at
             // 12.50 become "1500" and "1250". These decimal counts must match FormatQuantity and
-            // FormatPrice. The total is sent in the unit-price argument.
+            // FormatPrice. BRPrinter passes the line's unit price (RetailPrice) in total, which
+            // goes in the unit-price argument.
             return EPSON_Fiscal_Vender_Item(itemId, FormatDescription(itemDescricao), FormatQuantity(quantidade), 3, MainWindow.GetUnitOfSaleFromItem(itemId, false), FormatPrice(total), 2, Function.GetTaxDescription(taxaId), 1);
         }
 
@@ -1528,10 +1529,9 @@ namespace XRest
                 string strSub = sub.ToString();
                 string str = strSub.Substring(0, strSub.Length - 2);
                 string centavos = strSub.Substring(strSub.Length - 2, 2);
-                // Joining with '.' and using Convert.ToDecimal depends on the current culture
-                // reading '.' as the decimal mark. In a culture whose decimal mark is ',', the
-                // string is parsed differently.
-                subTotal = Convert.ToDecimal(str + "." + centavos);
+                // The joined string is parsed with the invariant culture, so '.' is always read
+                // as the decimal mark.
+                subTotal = Convert.ToDecimal(str + "." + centavos, CultureInfo.InvariantCulture);
             }
             return subTotal;
         }
