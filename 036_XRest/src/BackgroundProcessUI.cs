@@ -134,7 +134,7 @@ namespace XRest
 			}
 			else
 			{
-				process.Process.PropertyChanged += (object sender, PropertyChangedEventArgs e) =>
+				PropertyChangedEventHandler onPropertyChanged = (object sender, PropertyChangedEventArgs e) =>
 				{
 					// Ignores notifications with no property name or from a sender that is not a
 					// BackgroundProcess.
@@ -184,6 +184,8 @@ namespace XRest
 						}
 					}
 				};
+				process.Process.PropertyChanged += onPropertyChanged;
+				itemMainVBox.Destroyed += (s, args) => process.Process.PropertyChanged -= onPropertyChanged;
 			}
 
 			itemMainVBox.PackStart(new HSeparator(), false, true, 0);
