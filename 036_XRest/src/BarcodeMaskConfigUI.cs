@@ -110,7 +110,7 @@ namespace XRest
 			controlVBox.PackStart(controlHBox1, false, false, 0);
 			controlHBox1.PackStart(GetNewLabel(Language.Translate(4251), 110, 0f, true, SkinUtilsUI.Font.FontSize.Paragraph1), false, false, 0);
 			entryMaskId = GetNewEntryInt(0);
-			entryMaskId.Changed += (sender, e) => ClearUI(true);
+			entryMaskId.Changed += (sender, e) => { _currentGCMask = null; ClearUI(true); };
 			entryMaskId.KeyPressEvent += OnEntryMaskIdKeyPress;
 			controlHBox1.PackStart(entryMaskId, true, true, 0);
 
@@ -293,9 +293,9 @@ namespace XRest
 		{
 			try
 			{
-				// Saving is refused only when name, mask, prefix and type are all empty together.
-				// A mask with any one of them filled gets through.
-				if (MaskAppearsEmpty())
+				// Saving is refused when name, mask, prefix and type are all empty together, or when no type is chosen.
+				// A mask with any one of them filled and a type chosen gets through.
+				if (MaskAppearsEmpty() || comboMaksTypes.Active < 0)
 				{
 					MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(46062));
 					return;
@@ -437,7 +437,7 @@ namespace XRest
 			try
 			{
 				// If no attribute is chosen, ActiveNode is assumed to fail here, and the exception
-				// is rethrown to the caller. LoadDataRow keyed on Id updates a row that already
+				// is logged. LoadDataRow keyed on Id updates a row that already
 				// exists instead of adding a duplicate.
 				var selectedAttribute = comboAttributes.ActiveNode.Content[1] as ItemAttribute;
 
@@ -452,7 +452,7 @@ namespace XRest
 			}
 			catch (Exception e)
 			{
-				throw e;
+				Log.Write(e);
 			}
 		}
 
