@@ -138,6 +138,7 @@ namespace XRest
 
                         this.RefreshGrid();
                         this.GenerateNew();
+                        this.RaiseProperties();
                     }
                 }
                 else
@@ -285,6 +286,8 @@ namespace XRest
         private void EntryIdChanged(object sender, EventArgs e)
         {
             var batchId = this._entryId.GetInteger();
+            if (_currentBatchType != null && batchId == _currentBatchType.Id)
+                return;
             if (batchId > 0 && batchId != _currentBatchType.Id && GlobalVars.GlobalBatchTypes.ContainsKey(batchId))
             {
                 // The record is looked up in the grid list, not the dictionary; if the grid lacks
