@@ -147,9 +147,9 @@ namespace XRest
 		{
 			try 
 			{
-                // Birthdays are compared by moving month and day into year 1900, which ignores the
+                // Birthdays are compared by moving month and day into the leap year 2000, which ignores the
                 // birth year. Because the window end is today plus N days, a window that crosses
-                // New Year rolls into 1901 and will not match January birthdays. The day count is
+                // New Year rolls into 2001, so birthdays are also checked in 2001. The day count is
                 // an int, so splicing it into the SQL text adds only digits.
                 DataTable dt = Db.CurrentDatabase.GetDataTable(@"
 					SELECT 
@@ -158,11 +158,17 @@ namespace XRest
 					FROM
 					    Entities
 					WHERE
-					    DATE(CONCAT('1900-', MONTH(DateOfBirth), '-', DAY(DateOfBirth))) 
+					    (DATE(CONCAT('2000-', MONTH(DateOfBirth), '-', DAY(DateOfBirth))) 
 					    BETWEEN 
-					    DATE(CONCAT('1900-', MONTH(NOW()), '-', DAY(NOW())))
+					    DATE(CONCAT('2000-', MONTH(NOW()), '-', DAY(NOW())))
 					    AND
-					    DATE_ADD(DATE(CONCAT('1900-', MONTH(NOW()), '-', DAY(NOW()))),INTERVAL <<DAYS>> DAY)
+					    DATE_ADD(DATE(CONCAT('2000-', MONTH(NOW()), '-', DAY(NOW()))),INTERVAL <<DAYS>> DAY)
+					    OR
+					    DATE(CONCAT('2001-', MONTH(DateOfBirth), '-', DAY(DateOfBirth))) 
+					    BETWEEN 
+					    DATE(CONCAT('2000-', MONTH(NOW()), '-', DAY(NOW())))
+					    AND
+					    DATE_ADD(DATE(CONCAT('2000-', MONTH(NOW()), '-', DAY(NOW()))),INTERVAL <<DAYS>> DAY))
 					ORDER BY DateOfBirth;
 				".Replace("<<DAYS>>", _numberDays.ToString()));
 
