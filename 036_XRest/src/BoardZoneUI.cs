@@ -338,6 +338,7 @@ namespace XRest
                             // An invalid pattern aborts the whole save before any zone is written.
                             // The message gives the accepted form, for example 1,3,7..10.
                             MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(4220) + "1." + "\n" + Language.Translate(4221) + "\n" + Language.Translate(4222) + " 1,3,7..10");
+                            GlobalVars.GlobalListBoardZone = new BoardZoneProvider().GetAll();
                             return;
                         }
                         else
@@ -350,6 +351,7 @@ namespace XRest
                         if (!Function.ValidateBoardEmployeePatternString((eTerminal as EntryXD).Text))
                         {
                             MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(38397) + "1." + "\n" + Language.Translate(38398) + "\n" + Language.Translate(4222) + " 1,3,7..10");
+                            GlobalVars.GlobalListBoardZone = new BoardZoneProvider().GetAll();
                             return;
                         }
                         else
@@ -381,11 +383,10 @@ namespace XRest
                 {
                     manager.Save(z, z.IsNew);
                 }
-                // Stored zones past the number of kept rows are deleted by position. For example,
-                // with 8 stored zones and 5 kept rows, stored zones 5 to 7 are deleted.
-                if (this.listBoardZone.Count < GlobalVars.GlobalListBoardZone.Count)
+                // Stored zones whose rows were not kept are deleted.
+                for (int j = 0; j < GlobalVars.GlobalListBoardZone.Count; j++)
                 {
-                    for (int j = this.listBoardZone.Count; j < GlobalVars.GlobalListBoardZone.Count; j++)
+                    if (!this.listBoardZone.Contains(GlobalVars.GlobalListBoardZone[j]))
                     {
                         manager.Delete(GlobalVars.GlobalListBoardZone[j]);
                     }
@@ -430,6 +431,14 @@ namespace XRest
             {
                 Log.Write(ex);
                 MessageDG.ShowInfo(this, Constant.ApplicationName, ex.Message);
+                try
+                {
+                    GlobalVars.GlobalListBoardZone = new BoardZoneProvider().GetAll();
+                }
+                catch (Exception reloadEx)
+                {
+                    Log.Write(reloadEx);
+                }
             }
 
 
@@ -446,9 +455,8 @@ namespace XRest
 
         public override void FormButtonNew_Clicked(XDctrButtonWT button)
         {
-            // The new row's index is the previous count, which keeps names continuous. LoadPages
-            // then runs again and rewrites rows that match stored zones, replacing unsaved edits
-            // in them.
+            // The new row's index is the previous count, which keeps names continuous. Its start
+            // follows the previous row's end, and other rows keep their current values.
             nZones++;
             AddNewZone(nZones - 1);
         }
@@ -619,7 +627,11 @@ namespace XRest
             this._contentVBox.PackStart(zone, false, false, 5);
 
             this._contentVBox.ShowAll();
-            LoadPages();
+            if (zoneNumber > 0)
+            {
+                Widget prevFin = WidgetUtil.GetElementByName(_contentVBox, "entryfin" + (zoneNumber - 1).ToString());
+                if (prevFin != null && prevFin.GetType() == typeof(EntryXD) && (prevFin as EntryXD).GetInteger() > 0) entryini.Text = ((prevFin as EntryXD).GetInteger() + 1).ToString();
+            }
 
         }
 
