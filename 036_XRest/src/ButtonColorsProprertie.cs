@@ -20,9 +20,8 @@ namespace XRest
 		{
 			_text = SkinUtilsUI.LoadedSkin.SkinFontColor;
 			_background = SkinUtilsUI.LoadedSkin.SkinButton.ImageBackgroundColorMouseOut;
-			// The border uses the skin's mouse-over border colour, the same as the click-effect
-			// default.
-			_border = SkinUtilsUI.LoadedSkin.SkinButton.BorderColorMouseOver;
+			// The border uses the skin's mouse-out border colour, matching the resting state.
+			_border = SkinUtilsUI.LoadedSkin.SkinButton.BorderColorMouseOut;
 		}
 		public ButtonColorsProprertie(Gdk.Color text, Gdk.Color background, Gdk.Color border){
 			this._text = text;
