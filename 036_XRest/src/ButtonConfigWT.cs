@@ -74,14 +74,13 @@ namespace XRest
         }
 
         /// <summary>
-        /// The supplied settings are assigned only after the chained constructor has built
-        /// everything, so the widgets and preview still show the defaults until SetDisplaySettings
-        /// or another reload runs.
+        /// The supplied settings are applied through SetDisplaySettings after the chained
+        /// constructor has built everything, so the widgets and preview show a copy of them.
         /// </summary>
         public ButtonConfigWT(Window parentWindow, Type displaySettingType, DisplaySettings displaySettings) :
             this(parentWindow, displaySettingType)
         {
-            _displaySettings = displaySettings;
+            SetDisplaySettings(displaySettings);
         }
 
         private void Build(Window parentWindow)
@@ -437,15 +436,14 @@ namespace XRest
 
         protected void OnColorButtonColorSet(object sender, EventArgs e)
         {
-            // This checks the stored colour against white rather than against the newly picked
-            // colour, so the change flag depends on the old colour and not on whether the colour
-            // actually changed.
-            if (_displaySettings.FontColor != new MyColor(0xFFFF, 0xFFFF, 0xFFFF))
+            // This checks the stored colour against the newly picked colour.
+            MyColor newColor = new MyColor(_colorButton.Color.Red, _colorButton.Color.Green, _colorButton.Color.Blue, _colorButton.Color.Pixel);
+            if (_displaySettings.FontColor.Red != newColor.Red || _displaySettings.FontColor.Green != newColor.Green || _displaySettings.FontColor.Blue != newColor.Blue)
             {
                 _settingsHasChanged = true;
             }
 
-            _displaySettings.FontColor = new MyColor(_colorButton.Color.Red, _colorButton.Color.Green, _colorButton.Color.Blue, _colorButton.Color.Pixel);
+            _displaySettings.FontColor = newColor;
             LoadButtonPreview();
         }
 
@@ -585,8 +583,8 @@ namespace XRest
                 {
                     File.Copy(pathname, nome);
                     // Only the copied file is renamed to .png. The combo entry and thumbnail
-                    // lookup use the original file name minus four characters, which is not passed
-                    // through GetClearString.
+                    // lookup use the cleaned file name minus four characters, matching the copy.
+                    filename = StringUtils.GetClearString(filename);
                     filename = filename.Substring(0, filename.Length - 4);
                     Pixbuf pix = Function.GetThumbForCombo(Constant.PathUserButtonThumbs + filename + ".png");
 
@@ -636,6 +634,7 @@ namespace XRest
                 if (!File.Exists(nome))
                 {
                     File.Copy(pathname, nome);
+                    filename = StringUtils.GetClearString(filename);
                     filename = filename.Substring(0, filename.Length - 4);
                     Pixbuf pix = Function.GetThumbForCombo(Constant.PathUserItemThumbs + filename + ".png");
 
