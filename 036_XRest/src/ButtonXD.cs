@@ -56,7 +56,7 @@ namespace XRest
 		private Boolean _isToggleButton;
 		private Boolean _toggleValue;
 		private Boolean _restorBorde;
-		private int _border = 5;
+		private int _border = 10;
 		private String _backgroundPath;
 		private String _text = "";
 		private String _originalText = "";
@@ -470,11 +470,11 @@ namespace XRest
 				}
 			}
 			 
-			 if (BackgroundImage.Pixbuf != null) {
+			 if (BackgroundImage.Pixbuf != null || !string.IsNullOrEmpty(_backgroundPath)) {
  		         if (height > 0 && width > 0) {
 					// The image is reloaded from the file at the new size only when it differs,
 					// and only if a path exists and resizing is on.
-					if(BackgroundImage.Pixbuf.Height != height || BackgroundImage.Pixbuf.Width != width){
+					if(BackgroundImage.Pixbuf == null || BackgroundImage.Pixbuf.Height != height || BackgroundImage.Pixbuf.Width != width){
 						if (!string.IsNullOrEmpty(_backgroundPath) && _resizeImage) {
 							BackgroundImage.Pixbuf = new Gdk.Pixbuf(_backgroundPath, width, height, false);
 						}
