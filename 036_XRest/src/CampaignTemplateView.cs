@@ -183,10 +183,12 @@ namespace XRest
                 if (gridFamilies.DocumentList.Any(x => x.Id == adItemdg.PromoItem.Id && x.Type == adItemdg.PromoItem.Type))
                 {
                     gridFamilies.DocumentList.RemoveAll(x => x.Id == adItemdg.PromoItem.Id && x.Type == adItemdg.PromoItem.Type);
+                    foreach (var old in _campaignTemplate.CampaignItems.Where(x => x.Id == adItemdg.PromoItem.Id && x.Type == adItemdg.PromoItem.Type).ToList())
+                        _campaignTemplate.CampaignItems.Remove(old);
                 }
                 gridFamilies.AddDocument (adItemdg.PromoItem);
-                // The replaced entry is removed only from the grid, not from CampaignItems, so the
-                // template list keeps both.
+                // The replaced entry is removed from both the grid and CampaignItems, so the
+                // template list keeps only the new one.
                 _campaignTemplate.CampaignItems.Add(adItemdg.PromoItem);
             }
 			// The dialog is destroyed and disposed whether or not it was accepted.
@@ -227,6 +229,8 @@ namespace XRest
                 if (grid.DocumentList.Any(x => x.Id == adItemdg.PromoItem.Id && x.Type == adItemdg.PromoItem.Type))
                 {
                     grid.DocumentList.RemoveAll(x => x.Id == adItemdg.PromoItem.Id && x.Type == adItemdg.PromoItem.Type);
+                    foreach (var old in _campaignTemplate.CampaignItems.Where(x => x.Id == adItemdg.PromoItem.Id && x.Type == adItemdg.PromoItem.Type).ToList())
+                        _campaignTemplate.CampaignItems.Remove(old);
                 }
 
                 grid.AddDocument(adItemdg.PromoItem);
