@@ -355,6 +355,7 @@ namespace XRest
 		public void SetDestinationCard(string cardNumber)
 		{
 			int cID = Function.GetCardNumber(cardNumber);
+			_currentDestinationCard = null;
 			
 			if (! TableManager.GetInstance().VerifyCardActivated(cID))
 			{
@@ -406,6 +407,7 @@ namespace XRest
 			// refused here.
 			if (_currentDestinationCard == null || _currentDestinationCard.Id == _currentCard.Id)
 			{
+				_currentDestinationCard = null;
 				MessageDG.ShowExclamation (this, RalnoRa.Utils.Constant.ApplicationName, Language.Translate (14313));
 				return;
 			}
