@@ -202,6 +202,8 @@ namespace XRest
                         WHERE c.Id = sales.SessionId
                     )
                 ) AND b.MovementType = 6 AND b.PaymentTypeId = 0
+                    AND b.BusinessAccountId = sales.BusinessAccountId
+                ORDER BY b.CreationDate
                 LIMIT 1
             ";
 
