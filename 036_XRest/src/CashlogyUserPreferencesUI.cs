@@ -41,11 +41,10 @@ namespace XRest
         private RalnoRa.Data.ConfigProvider ConfigProvider = new RalnoRa.Data.ConfigProvider();
         private Dictionary<int, int> ComboIndexToUserIdDictionary = new Dictionary<int, int>();
         /// <summary>
-        /// This is the same dictionary object held by the global config, not a copy, so every Add
-        /// or assignment below changes the live global permissions at once, even if the dialog is
-        /// later closed with Exit.
+        /// This is a copy of the dictionary held by the global config, so every Add or assignment
+        /// below stays local to this dialog until Save puts it into the global config.
         /// </summary>
-        private Dictionary<int, CashlogyPermissions> permissions = GlobalVars.GlobalCashlogyPermissionsConfig.UserPermissions;
+        private Dictionary<int, CashlogyPermissions> permissions = new Dictionary<int, CashlogyPermissions>(GlobalVars.GlobalCashlogyPermissionsConfig.UserPermissions);
 
         public CashlogyUserPreferencesUI(Gtk.Window parentWindow) : base(Gtk.WindowType.Toplevel)
         {
@@ -263,8 +262,8 @@ namespace XRest
         }
 
         /// <summary>
-        /// Closes without saving to disk, but ticks already stored by switching employees stay in
-        /// the shared global dictionary for the rest of the session.
+        /// Closes without saving to disk; ticks stored by switching employees are discarded with
+        /// the local copy.
         /// </summary>
         private void ButtonExit_ButtonClicked(object sender, EventArgs args)
         {
@@ -300,8 +299,8 @@ namespace XRest
                 permissions[currentUserId] = currentPermissions;
             }
 
-            // permissions is already the dictionary held here, so this assignment puts back the
-            // same object.
+            // permissions is a local copy, so this assignment makes the edits live in the global
+            // config.
             GlobalVars.GlobalCashlogyPermissionsConfig.UserPermissions = permissions;
             this.ConfigProvider.Save(GlobalVars.GlobalCashlogyPermissionsConfig);
             this.Destroy();
