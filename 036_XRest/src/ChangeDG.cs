@@ -410,6 +410,7 @@ namespace XRest
             }
             // The next key starts a fresh amount instead of appending to the advance.
             _firstValue = true;
+            _tipValue = 0;
 
             // The suggestion is rebuilt because a manual tip may have cleared it.
             if (GlobalVars.CanUseSuggestedTip && GlobalVars.GlobalXConfigBE.OtherConfigurations.SuggestedTipPercent > 0)
@@ -539,9 +540,10 @@ namespace XRest
                 return;
             }
 
-            // The amount handed over is compared only to the total here. The check against the
-            // advance lives in Recalc.
-            if (_entryScreenDelivered.Text.Length == 0 || _delivered < Math.Round(_total, 2))
+            // The amount handed over may be less than neither the total nor the advance, as in
+            // Recalc.
+            if (_entryScreenDelivered.Text.Length == 0 || _delivered < Math.Round(_total, 2)
+                || _delivered < Math.Round(_nonFiscalAdvance, 2, MidpointRounding.AwayFromZero))
             {
                 _entryScreenDelivered.Color = new Color(255, 100, 100);
                 _entryScreenDelivered.GetFocus();
