@@ -575,6 +575,7 @@ namespace XRest
             }
 
             // Register documents relationships that should appear on card extract.
+            var laterNccReferences = new List<DocumentReferenceBE>();
             if (prePaymentParams.NccList != null)
             {
                 if (GlobalVars.GlobalDictionaryDocumentReferences == null)
@@ -585,15 +586,21 @@ namespace XRest
                 foreach (var ncc in prePaymentParams.NccList)
                 {
                     // These references are what make the NCCs show on the card extract against
-                    // this new FCR line.
-                    GlobalVars.GlobalDictionaryDocumentReferences.Add(bodyBE.Guid, new DocumentReferenceBE
+                    // this new FCR line. The invoice saves one reference per line, keyed by the
+                    // line's Guid, so the references of further NCCs (a transfer that drained two
+                    // FCRs) are saved once the FCR exists.
+                    var reference = new DocumentReferenceBE
                     {
                         OriginDocumentGuid = ncc.DocumentGuid,
                         OriginBodyGuid = ncc.Guid,
                         Quantity = ncc.Quantity,
                         DestinationBodyGuid = bodyBE.Guid,
                         RelationType = DocumentRelationType.CreditNoteClosure
-                    });
+                    };
+                    if (GlobalVars.GlobalDictionaryDocumentReferences.ContainsKey(bodyBE.Guid))
+                        laterNccReferences.Add(reference);
+                    else
+                        GlobalVars.GlobalDictionaryDocumentReferences.Add(bodyBE.Guid, reference);
                 }
             }
 
@@ -625,6 +632,15 @@ namespace XRest
                 ItemsSelectionWT.GetInstance().FECHA_CONTA_N(props);
 
                 var registeredDocument = props.OutputBoardInvoiceDetails?.InvoiceHeader;
+                if (registeredDocument != null && laterNccReferences.Count > 0)
+                {
+                    var documentReferenceProvider = new DocumentReferenceProvider(this._currentDb);
+                    foreach (var reference in laterNccReferences)
+                    {
+                        reference.DestinationDocumentGuid = registeredDocument.Guid;
+                        documentReferenceProvider.Save(reference, true);
+                    }
+                }
                 // Set the board back to cashier table
                 tableProvider.TouchTable(prePaymentParams.CardNumber);
                 // After the FCR is issued the card goes back to cashier-table status. The card is
