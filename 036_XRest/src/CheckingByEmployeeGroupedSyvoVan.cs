@@ -101,15 +101,18 @@ GROUP BY EmployeeId , EmployeeName;";
 
 		string GetSqlLite ()
 		{
-			// This variant filters on the single day of @initialDate instead of the date range,
-			// and it returns zero as TotalTime. It also pairs with a check-out that is greater
-			// than or equal to the check-in, not strictly greater.
+			// This variant sums, per employee, the seconds from each check-in to its check-out (zero
+			// without one). It pairs with a check-out that is greater than or equal to the check-in,
+			// not strictly greater.
 			return @"SELECT 
+    EmployeeId,
+    EmployeeName,
+    printf('%02d:%02d:%02d', SUM(Seconds) / 3600, SUM(Seconds) / 60 % 60, SUM(Seconds) % 60) AS TotalTime
+FROM
+    (SELECT 
     CAST(View1.EmployeeId AS CHAR (11)) AS EmployeeId,
     Usr.Name AS EmployeeName,
-    View1.EnterDate AS CheckIn,
-    MIN(empChk.Date) AS CheckOut,
-    0 AS TotalTime
+    IFNULL(strftime('%s', MIN(empChk.Date)) - strftime('%s', View1.EnterDate), 0) AS Seconds
 FROM
     (SELECT 
         EmployeeChecking.Id AS Id,
@@ -119,7 +122,8 @@ FROM
     FROM
         employeechecking
     WHERE
-        DATE(EmployeeChecking.date) = DATE(@initialDate)
+        DATE(EmployeeChecking.date) >= DATE(@initialDate)
+            AND DATE(EmployeeChecking.date) <= DATE(@finalDate)
             AND MovementType = 1) AS View1
         LEFT JOIN
     employeechecking AS empChk ON empChk.EmployeeId = View1.EmployeeId
@@ -127,7 +131,8 @@ FROM
         AND empChk.MovementType = 2
         LEFT JOIN
     Users AS Usr ON Usr.Id = View1.EmployeeId
-GROUP BY View1.EmployeeId;";
+GROUP BY View1.Id)
+GROUP BY EmployeeId , EmployeeName;";
 		}
 	}
 }
