@@ -132,14 +132,14 @@ ORDER BY taby.Checkin;";
 
 		string GetSqlLite ()
 		{
-			// This variant lists only check-ins on the day of @initialDate and groups by employee,
-			// so each employee gets at most one row. TotalTime is always zero here.
+			// This variant lists check-ins from @initialDate to @finalDate, one row per check-in,
+			// and TotalTime is the time between check-in and check-out, or zero without a check-out.
 			return @"SELECT 
     View1.EmployeeId AS EmployeeId,
     Usr.Name AS EmployeeName,
     View1.EnterDate AS CheckIn,
     MIN(empChk.Date) AS CheckOut,
-    0 AS TotalTime
+    TIME(IFNULL(strftime('%s', MIN(empChk.Date)) - strftime('%s', View1.EnterDate), 0), 'unixepoch') AS TotalTime
 FROM
     (SELECT 
         EmployeeChecking.Id AS Id,
@@ -149,7 +149,8 @@ FROM
     FROM
         employeechecking
     WHERE
-        DATE(employeechecking.date) = DATE(@initialDate)
+        DATE(employeechecking.date) >= DATE(@initialDate)
+            AND DATE(employeechecking.date) <= DATE(@finalDate)
             AND MovementType = 1) AS View1
         LEFT JOIN
     employeechecking AS empChk ON empChk.EmployeeId = View1.EmployeeId
@@ -157,7 +158,7 @@ FROM
         AND empChk.MovementType = 2
         LEFT JOIN
     Users AS Usr ON Usr.Id = View1.EmployeeId
-GROUP BY View1.EmployeeId;";
+GROUP BY View1.Id;";
 		}
 	}
 }
