@@ -167,11 +167,17 @@ namespace XRest
 			switch (args.Event.Key)
 			{
 				case Gdk.Key.F5:
-					OnButtonFreePositionClicked (null);					
+					if (buttonFreePosition.Sensitive)
+					{
+						OnButtonFreePositionClicked (null);
+					}
 					break;
 
 				case Gdk.Key.F6:					
-					OnButtonPositionClicked (null);
+					if (buttonPosition.Sensitive)
+					{
+						OnButtonPositionClicked (null);
+					}
 					break;
 
 				case Gdk.Key.F7:
@@ -342,7 +348,7 @@ namespace XRest
 				return;
 			}		
 			
-			_cloakRoomProvider.GetAllForCard(_listCloakRoom[0].CardNumber);
+			_cloakRoomProvider.DeleteAll(_listCloakRoom[0].CardNumber);
 
 			CleanUp();
 		}
