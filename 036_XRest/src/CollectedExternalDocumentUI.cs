@@ -44,6 +44,7 @@ namespace XRest
             if (!this.LoadCurrentSeries())
             {
                 this.OnCancelclickedHandler(null);
+                return;
             }
 
             MyBuild();
@@ -254,6 +255,7 @@ namespace XRest
             catch (Exception ex)
             {
                 Log.Write(ex);
+                return;
             };
 
             this.Respond(ResponseType.Ok);
