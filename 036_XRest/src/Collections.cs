@@ -288,6 +288,10 @@ namespace XRest
                     // In the middle
                     for (int i = 1; i < colPath.Length - 1; i++)
                     {
+                        if (obj == null)
+                        {
+                            break;
+                        }
                         prevPath = objPath;
                         objPath = objPath + "." + colPath[i];
 
@@ -344,6 +348,11 @@ namespace XRest
                         }
                     }
 
+                    if (colPath.Length > 1)
+                    {
+                        prevPath = objPath;
+                    }
+
                     // A null anywhere along the path leaves the cell DBNull instead of throwing.
                     if (obj != null)
                     {
@@ -362,7 +371,7 @@ namespace XRest
                                 if (ce.CustomValues.ContainsKey(innerKey))
                                 {
                                     row[col.ColumnName] = ce[innerKey];
-                                    entityDict.Add(objPath, row[col.ColumnName]);
+                                    entityDict[col.ColumnName] = ce[innerKey];
                                 }
                             }
                         }
