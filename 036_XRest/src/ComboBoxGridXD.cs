@@ -294,8 +294,7 @@ namespace XRest
 					
 					// The grid is rebuilt for the new item type, so its handlers and the
 					// completion model have to be attached again to the new instance.
-					_grid.Destroy();
-					_grid = new XDctrGridView<T>(items, _gridSettings, _gridColumns, false, false);
+					ReplaceGrid(new XDctrGridView<T>(items, _gridSettings, _gridColumns, false, false));
 					_grid.SelectedItemChanged += (a, b) =>
 					{
 						this.PopupClose();
@@ -311,14 +310,24 @@ namespace XRest
 			else if (_items != null)
 			{
 				_items = null;
-				_grid.Destroy();
-				_grid = new XDctrGridView(null, _gridSettings, _gridColumns, false, false);
+				ReplaceGrid(new XDctrGridView(null, _gridSettings, _gridColumns, false, false));
 				_grid.ExposeEvent += _grid_ExposeEvent;
 				
 				((EntryCompletionXD)_mainEntry.Completion).Model = null;
-				// Clearing the items moves the index down by one; it is only used as text state,
-				// because Selected returns null when there are no items.
-				UpdateValues(_currentIndex - 1);
+				// Clearing the items clears the selection.
+				UpdateValues(-1);
+			}
+		}
+
+		private void ReplaceGrid(XDctrGridView grid)
+		{
+			var box = _grid.Parent as Box;
+			_grid.Destroy();
+			_grid = grid;
+			if (box != null)
+			{
+				box.PackStart(_grid, true, true, 0);
+				box.ReorderChild(_grid, 1);
 			}
 		}
 
@@ -348,7 +357,7 @@ namespace XRest
 			string value = "";
 			object selected = this.Selected;
 
-			if (selected != null)
+			if (selected != null && _gridColumns != null)
 			{
 				List<object> listStrs = new List<object>();
 				
@@ -397,8 +406,8 @@ namespace XRest
 
 		private void BuildListWindow()
 		{
-			// The window is built only once and reused, so the grid packed into it here is the one
-			// held in the field at the first opening.
+			// The window is built only once and reused; a grid made later by SetItemsSource is put
+			// in its place by ReplaceGrid.
 			if (_calWin == null)
 			{
 				// Width is the sum of the fixed column widths plus 10 scaled pixels, but never
