@@ -504,7 +504,7 @@ namespace XRest
 			}
 
 			// Se o combo for criado apartir de um array de objetos
-			else if(this.Nodes != null && this.Nodes.Count > this._currentIndex)
+			else if(this.Nodes != null && this._currentIndex != -1 && this.Nodes.Count > this._currentIndex)
 			{
 				this._mainLabel.Text = this.Nodes[this._currentIndex].Content[0].ToString();
 			}
@@ -785,6 +785,10 @@ namespace XRest
 
 				this.Nodes = new List<Node>();
 
+				this.Content = null;
+
+				this._contentType = 2;
+
 				// A null list leaves the store empty, but _selection keeps the old store and iters
 				// because ChangeStore is skipped.
 				if(newNodes == null)
@@ -820,8 +824,10 @@ namespace XRest
 				var allIters = new List<TreeIter>();
 
 				// Clearing Nodes makes OnScrollEvent and GetListWindSize fall back to Content.
-				// _contentType is not changed here.
+				// _contentType is set to string content here.
 				this.Nodes = null;
+
+				this._contentType = 1;
 
 				this.Content = null;
 
@@ -955,6 +961,9 @@ namespace XRest
 				// Every row starts unselected whenever the store is replaced. A previous selection
 				// is never carried over.
 				this._selectionStatus = this._selectionIndexes.ToDictionary(x => x, y => false);
+				this.IsAllSelected = false;
+				this.IsAllUnselected = true;
+				this.UpdateAllIter();
 			}
 
 			public bool SetSelectedIndexes(IList<int> indexes)
