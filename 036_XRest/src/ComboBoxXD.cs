@@ -47,6 +47,7 @@ namespace XRest
 					
 					mainHBox.PackStart (mainLabel, true, true, 3);
 					mainHBox.ReorderChild (mainLabel, 0);
+					mainLabel.Show ();
 				}
 			}
 		}
@@ -474,15 +475,26 @@ namespace XRest
 		}
 
 		/// <summary>
-		/// Mouse-wheel steps the position index by one, clamped to 0..count-1, updating only the
-		/// texts; no events fire and iter and path stay as they were.
+		/// Mouse-wheel steps the position index by one, clamped to 0..count-1. For strings only the
+		/// texts change and no events fire; for Nodes the neighbouring node is chosen as in the popup,
+		/// with Changed and EditValueChanged carrying the Nodes.
 		/// </summary>
 		protected void OnScrollEvent(object o, ScrollEventArgs args)
 		{
+			if (_content == null && Nodes != null) {
+				int pos = Nodes.FindIndex(n => n.Id == _currentIndex) + (args.Event.Direction == Gdk.ScrollDirection.Down ? 1 : -1);
+				if (pos >= 0 && pos < Nodes.Count) {
+					Node oldNode = Nodes.FirstOrDefault(n => n.Id == _currentIndex);
+					EditValue = Nodes[pos];
+					Changed?.Invoke(this, null);
+					EditValueChanged?.Invoke(this, new EditValueChangedEventArgs(Nodes[pos], oldNode));
+				}
+				return;
+			}
 			if (args.Event.Direction == Gdk.ScrollDirection.Down) {
                 _currentIndex++;
-				// In Node mode this counts list positions, not Node.Id as used by Active.
-				if (_currentIndex >= (_content != null ? _content.Length : Nodes.Count))
+				// Counts positions in the string list.
+				if (_currentIndex >= (_content != null ? _content.Length : (Nodes?.Count ?? 0)))
                     _currentIndex--;
 			}
 			else {
@@ -496,18 +508,19 @@ namespace XRest
 			if (_content != null && _currentIndex != -1) {
 				mainEntry.Text = _content [_currentIndex];
 				mainLabel.Text = _content [_currentIndex];
-			} else if(Nodes != null)
-            {
-                if(Nodes.Count > _currentIndex)
-                {
-				    mainEntry.Text = Nodes [_currentIndex].Content [0].ToString ();
-				    mainLabel.Text = Nodes [_currentIndex].Content [0].ToString ();
-			    }
 			}
 		}
 
 		protected void HandleButtonReleaseEvent (object o, ButtonReleaseEventArgs args)
 		{
+			TreePath clickPath;
+			TreeViewColumn clickColumn;
+			TreeIter clickIter;
+			// A click left of the cell of a row with children is on its expander arrow.
+			if (_tree.GetPathAtPos ((int)args.Event.X, (int)args.Event.Y, out clickPath, out clickColumn)
+				&& args.Event.X < _tree.GetCellArea (clickPath, clickColumn).X
+				&& dataListStore.GetIter (out clickIter, clickPath) && dataListStore.IterHasChild (clickIter))
+				return;
 			PopDown ();
 		}
 
@@ -610,9 +623,9 @@ namespace XRest
             if(oldIndex != _currentIndex)
             {
                 Changed?.Invoke(this, null);
-                // In Node mode the old value is looked up by list position using the previous Id,
-                // and is null when that is out of range.
-                EditValueChanged?.Invoke(this, objectTmp?.GetType() == typeof(Node) ? new EditValueChangedEventArgs(objectTmp, oldIndex >= 0 && oldIndex < Nodes.Count ? Nodes[oldIndex] : null) : new EditValueChangedEventArgs(_currentIndex, oldIndex));
+                // In Node mode the old value is the Node whose Id matches the previous index,
+                // and is null when none does.
+                EditValueChanged?.Invoke(this, objectTmp?.GetType() == typeof(Node) ? new EditValueChangedEventArgs(objectTmp, Nodes.FirstOrDefault(n => n.Id == oldIndex)) : new EditValueChangedEventArgs(_currentIndex, oldIndex));
             }
 		}
 
@@ -710,6 +723,7 @@ namespace XRest
 			dataListStore = new TreeStore (typeof(Node));
 			
 			Nodes = new List<Node> ();
+			_content = null;
 
 			// A null list leaves an empty Nodes, so the control stays in Node mode.
 			if (newNodes == null)
@@ -769,8 +783,8 @@ namespace XRest
                 {
                     if (value is Node node && Nodes.Contains(node))
                     {
-                        // Unlike Active, this stores the list position, not Node.Id.
-                        _currentIndex = Nodes.IndexOf(node);
+                        // Like Active, this stores Node.Id.
+                        _currentIndex = node.Id;
                         _currentIter = node.Iter;
                         _currentPath = dataListStore.GetPath(node.Iter);
                         mainLabel.Text = node.Content[0].ToString();
@@ -782,7 +796,7 @@ namespace XRest
                     // No match leaves the previous selection in place.
                     if (item == null)
                         return;
-                    _currentIndex = Nodes.IndexOf(item);
+                    _currentIndex = item.Id;
                     _currentIter = item.Iter;
                     _currentPath = dataListStore.GetPath(item.Iter);
                     mainLabel.Text = item.Content[0].ToString();
