@@ -152,14 +152,14 @@ namespace XRest
                var itemBarcode = CommandReceiver.ShowRequestWindow(this.mainWindow, Language.Translate(44522), 20);
                if (itemBarcode.Trim().Length > 0)
                {
-                  var item = mainWindow.GetListItemBE().SingleOrDefault(l => l.KeyId.ToUpper().Trim() == itemBarcode.ToUpper().Trim());
+                  var item = mainWindow.GetListItemBE().FirstOrDefault(l => l.KeyId.ToUpper().Trim() == itemBarcode.ToUpper().Trim());
 
                   if (item == null)
-                     item = GlobalVars.GlobalListItemBE.Where(i => i.Barcode != null && i.Barcode.ToUpper().Equals(itemBarcode.ToUpper())).SingleOrDefault();
+                     item = GlobalVars.GlobalListItemBE.Where(i => i.Barcode != null && i.Barcode.ToUpper().Equals(itemBarcode.ToUpper())).FirstOrDefault();
 
                   if (item == null && itemBarcode.Length >= 7)
                      item = mainWindow.GetListItemBE().Where(t => (t.Barcode + "       ").Substring(0, 7).ToUpper() ==
-                                      itemBarcode.Substring(0, 7).ToUpper()).SingleOrDefault();
+                                      itemBarcode.Substring(0, 7).ToUpper()).FirstOrDefault();
 
                   if (item != null)
                   {
@@ -319,19 +319,25 @@ namespace XRest
 
                   var oldQuantity = GlobalVars.GlobalQuantity;
                   var oldPrice = GlobalVars.GetGlobalPrice(out _);
-                  foreach (ScaleTicketDetail detail in ticket.Details)
+                  try
                   {
-                     if (detail.Plu > 0)
+                     foreach (ScaleTicketDetail detail in ticket.Details)
                      {
-                        item = GlobalVars.GlobalListItemBE.Find(o => o.PLU == detail.Plu);
-                        GlobalVars.GlobalQuantity = (double)detail.Weight;
-                        GlobalVars.SetGlobalPrice(detail.Price, false);
-                        ItemsSelectionWT.GetInstance().ITEM_N(mainWindow.GetCurrentBoardNumber(), mainWindow.GetCurrentEmployeeNumber(),
-                                                              item.KeyId, mainWindow, item.Description, null, true);
+                        if (detail.Plu > 0)
+                        {
+                           item = GlobalVars.GlobalListItemBE.Find(o => o.PLU == detail.Plu);
+                           GlobalVars.GlobalQuantity = (double)detail.Weight;
+                           GlobalVars.SetGlobalPrice(detail.Price, false);
+                           ItemsSelectionWT.GetInstance().ITEM_N(mainWindow.GetCurrentBoardNumber(), mainWindow.GetCurrentEmployeeNumber(),
+                                                                 item.KeyId, mainWindow, item.Description, null, true);
+                        }
                      }
                   }
-                  GlobalVars.GlobalQuantity = oldQuantity;
-                  GlobalVars.SetGlobalPrice(oldPrice, false);
+                  finally
+                  {
+                     GlobalVars.GlobalQuantity = oldQuantity;
+                     GlobalVars.SetGlobalPrice(oldPrice, false);
+                  }
 
                   MainWindow.GlobalListScaleTickets.Add(ticket.Guid);
 
