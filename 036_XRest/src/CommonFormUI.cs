@@ -543,9 +543,9 @@ namespace XRest
             foreach (string value in values)
             {
                 String[] columnDef = value.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                // Enum.Parse here is case-sensitive, while GetDataGridColumnDefinition writes the
+                // Enum.Parse here ignores case, since GetDataGridColumnDefinition writes the
                 // name in lower case ("right").
-                DataGridColumnAlignment alignment = (DataGridColumnAlignment)Enum.Parse(typeof(DataGridColumnAlignment), columnDef[2]);
+                DataGridColumnAlignment alignment = (DataGridColumnAlignment)Enum.Parse(typeof(DataGridColumnAlignment), columnDef[2], true);
                 XDctrGridViewColumn.HAlignment hAlignment;
 
                 switch (alignment)
