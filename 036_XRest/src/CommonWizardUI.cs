@@ -79,6 +79,12 @@ namespace XRest
 		public void RemovePage(int pageNumber)
 		{
 			_noteBookPages.RemovePage (pageNumber);
+			int index = pageNumber < 0 ? _subTitlesArray.Count - 1 : pageNumber;
+			if (index >= 0 && index < _subTitlesArray.Count) {
+				_subTitlesArray.RemoveAt (index);
+				_pixBufArray.RemoveAt (index);
+			}
+			UpdateSubTitle ();
 			UpdateButtonsVisibility ();
 		}
 
