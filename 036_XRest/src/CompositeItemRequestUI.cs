@@ -131,10 +131,11 @@ namespace XRest
 				temp.Quantity = temp.Quantity / _item.CompositeNeededComponents;
 			}
 
-			// The row object is found again by reference each time, so this handler relies on temp
-			// still being in the list; after the row is deleted IndexOf returns -1.
+			// The row object is found again by reference each time; a row that validation dropped
+			// from the list is added back when it is edited.
 			spQuantity.ValueChanged += (sender, e) => {
 										int index = _compositeDetails.IndexOf(temp);
+										if (index < 0) { _compositeDetails.Add(temp); index = _compositeDetails.Count - 1; }
 										_compositeDetails[index].Quantity = (decimal) spQuantity.Value;
 			};
 
@@ -153,7 +154,8 @@ namespace XRest
 						{
 						    int index = _compositeDetails.IndexOf(temp);
 						    temp.DetailItemKey = item.KeyId;
-							_compositeDetails[index] = temp;
+							if (index < 0) _compositeDetails.Add(temp);
+							else _compositeDetails[index] = temp;
 							txtKeyId.Text = temp.DetailItemKey;
 							txtDescription.Text = temp.Description;
 							spQuantity.Value = (double) temp.Quantity;
@@ -265,16 +267,14 @@ namespace XRest
 			if (String.IsNullOrEmpty(error))
 			{
 				decimal price = 0;
+				int initialComponentCount = _detail.Components == null ? 0 : _detail.Components.Count;
 			    int priceLineToUse = -1;
                 bool calculateCompositePriceWithAttributes = false;
 				foreach (CompositeDetail selected in _compositeDetails)
 				{
-					// If the sale line has attributes, attribute price lines are used for every
-					// component that follows in this loop.
-					if (_detail.AttributesInfo != null)
-					{
-                        calculateCompositePriceWithAttributes = true;
-					}
+					// If the sale line has attributes, attribute price lines are used for each
+					// component that has an attributes key.
+					calculateCompositePriceWithAttributes = _detail.AttributesInfo != null && !String.IsNullOrWhiteSpace(selected.AttributesKey);
 					
 					var component = new SalesDocumentDetailComponent
 					{
@@ -299,8 +299,8 @@ namespace XRest
                         }
 
 						// The attribute dialog runs for each component that has an attributes key.
-						// Cancelling it aborts the whole OK action, but the components already
-						// added to _detail stay there.
+						// Cancelling it aborts the whole OK action, and the components already
+						// added to _detail in this run are removed again.
 						var attributesSelectUI = new AttributesSelectUI(this, component.Item) {UseNetPrice = useNetPrice};
 					    if (attributesSelectUI.Run() == (int) ResponseType.Accept)
 						{
@@ -311,6 +311,7 @@ namespace XRest
 						else
 						{
 							MessageDG.ShowExclamation(this, "", Language.Translate(40896));
+							if (_detail.Components != null) _detail.Components.RemoveRange(initialComponentCount, _detail.Components.Count - initialComponentCount);
 							return;
 						}
 					}
