@@ -196,9 +196,8 @@ namespace XRest
 						entityExportation.ExportKey = item.ExportKey;
 						entityExportation.XDKey = item.XDKey;
 						// Save converts the display label back to the stored type name. A row
-						// whose label is not in the dictionary ends the whole save at this point,
-						// so earlier deletes stay done, nothing is added, and neither staged list
-						// is cleared.
+						// whose label is not in the dictionary still holds its stored name and
+						// is sent as it is.
 						string temp = "";
 						if(dicEntityTranslation.TryGetValue(item.Type, out temp))
 						{
@@ -206,7 +205,7 @@ namespace XRest
 						}
 						else
 						{
-							return;
+							entityExportation.Type = item.Type;
 						}
 						entityExportationProvider.Delete(entityExportation);
 					}
@@ -255,10 +254,10 @@ namespace XRest
 			{
 				if(grEntityList.GetSelectedDocument() != null )
 				{
-					// The row is staged for deletion even if it was added in this session and
-					// never saved, so it stays in addedList as well. Save then deletes it and
-					// inserts it again.
-					removedList.Add(grEntityList.GetSelectedDocument());
+					// A row added in this session and never saved is only taken out of
+					// addedList; any other row is staged for deletion.
+					if(!addedList.Remove(grEntityList.GetSelectedDocument()))
+						removedList.Add(grEntityList.GetSelectedDocument());
 					grEntityList.RemoveDocument();
 				}
 			}
