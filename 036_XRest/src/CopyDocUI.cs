@@ -395,10 +395,15 @@ namespace XRest
 						return;
 					}
 					
-					// Find returns null when no customer matches the document's EntityKeyId, and
-					// Clone would then throw; this code does not guard against that.
-					_currentEntity = GlobalVars.GlobalListEntity.Find(n => string.Equals(n.KeyId.Trim(), _currentDocumentHeader.EntityKeyId.Trim(),
-					                                                                     StringComparison.OrdinalIgnoreCase)).Clone();
+					// Find returns null when no customer matches the document's EntityKeyId; the
+					// current customer is then left as it is.
+					Entity foundEntity = GlobalVars.GlobalListEntity.Find(n => string.Equals(n.KeyId.Trim(), _currentDocumentHeader.EntityKeyId.Trim(),
+					                                                                     StringComparison.OrdinalIgnoreCase));
+					if (foundEntity == null)
+					{
+						return;
+					}
+					_currentEntity = foundEntity.Clone();
 					_customerEntry.Text = _currentEntity.KeyId;
 					_entryCustomerName.Text = _currentEntity.Name;
 					return;
@@ -562,11 +567,11 @@ namespace XRest
 				    .Exists(x => x.Signed == true))
 				{
 					
-					// The copied lines are attached to the table identified by the source
-					// document's SaleZoneAreaObjectId; when no such row exists, a new one is
+					// The copied lines are attached to the current table identified by
+					// GlobalVars.GlobalBoardNumber; when no such row exists, a new one is
 					// created and saved first so that the later Save at the end has a persisted
 					// row to update.
-					board = SaleZoneAreaObjectBO.GetInstance().DbSelect(_currentDocumentHeader.SaleZoneAreaObjectId);
+					board = SaleZoneAreaObjectBO.GetInstance().DbSelect(GlobalVars.GlobalBoardNumber);
 					
 					if (board == null)
 					{
@@ -794,20 +799,15 @@ namespace XRest
 					{
 						if (entry.Name == "Num")
 						{
-							System.Data.DataRow boDtRow = null;
-							int docNumber;
-							if (int.TryParse(_numEntry.Text, out docNumber))
-							{
-								// The notes are looked up by number alone, with no type or series,
-								// and the first matching row is used.
-								boDtRow = Db.CurrentDatabase.GetDataRow(@"Select ifnull(Obs, '') as Obs from documentsheaders where number = '" + docNumber + "'");
-							}
+							// The document is loaded from the selected type, series and number,
+							// and its notes are shown.
+							LoadDocument();
 							
-							if (boDtRow != null)
+							if (_currentDocumentHeader != null)
 							{
-								if (!boDtRow.IsNull("Obs"))
+								if (!string.IsNullOrEmpty(_currentDocumentHeader.Obs))
 								{
-									tv.Buffer.Text = boDtRow["Obs"].ToString();
+									tv.Buffer.Text = _currentDocumentHeader.Obs;
 								}
 								
 								_customerEntry.GrabFocus();
