@@ -440,7 +440,7 @@ namespace XRest
             {
                 // The Bold markup uses the raw text with no leading-space padding, and it is
                 // applied before StringWraper so wrapping works on the final text.
-                this.label.Markup = "<b>" + itemTextBE.Text + "</b>";
+                this.label.Markup = "<b>" + GLib.Markup.EscapeText(itemTextBE.Text) + "</b>";
             }
 
             System.Drawing.Font fontDrawing = XRest.Util.FontConversionUtil.GetSystemFontFromPangoDescription(itemTextBE.Font);
@@ -572,8 +572,9 @@ namespace XRest
                      heigthP = (int)(pixBuf.Height * percet);
                 }
 
-                // If either size is 0 and the box is not fitted, ScaleSimple receives 0 here.
-                pixBuf = pixBuf.ScaleSimple(widthP, heigthP , Gdk.InterpType.Bilinear);
+                // If either size is 0, the image keeps its own size.
+                if (widthP > 0 && heigthP > 0)
+                    pixBuf = pixBuf.ScaleSimple(widthP, heigthP , Gdk.InterpType.Bilinear);
             }
             else if (itemImageBE.Width == 0 && itemImageBE.Height == 0)
             {
@@ -582,7 +583,7 @@ namespace XRest
                     pixBuf = Function.GetThumbForCombo(itemImageBE.File);
                     if (pixBuf != null)
                     {
-                        pixBuf = pixBuf.ScaleSimple(itemImageBE.Width, itemImageBE.Height, Gdk.InterpType.Tiles);
+                        pixBuf = pixBuf.ScaleSimple(pixBuf.Width, pixBuf.Height, Gdk.InterpType.Tiles);
                     }
                 }
                 else
@@ -877,6 +878,7 @@ namespace XRest
 
         protected override void OnPressed()
         {
+            this._timerControl = 0;
             this._timer.Start();
             base.OnPressed();
         }
@@ -910,7 +912,9 @@ namespace XRest
 
         public void OnLongPress(CustomButtonCC button)
         {
-            this._timerControl = 0;
+            // The click that ends the press is swallowed only where a long press is handled and
+            // the terminal uses long press; otherwise the button still clicks.
+            this._timerControl = this.LongPress != null && RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.UseButtonLongPress && !RalnoRa.Utils.GlobalVars.IsOffline ? this._timerLimit : 0;
             this._timer.Stop();
 
             if (this.LongPress != null)
