@@ -116,11 +116,11 @@ namespace XRest
         }
 
         /// <summary>
-        /// Only the rows are cleared. ItemsPosition keeps its entries, so Count still reports old
-        /// items and re-adding the same texts is ignored.
+        /// The rows and the ItemsPosition entries are cleared.
         /// </summary>
         public void Clear()
         {
+            this.ItemsPosition.Clear();
             this.store = new ListStore(typeof(Gdk.Pixbuf), typeof(string), typeof(int));
             combo.Model = this.store;
         }
