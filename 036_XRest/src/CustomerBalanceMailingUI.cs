@@ -319,7 +319,7 @@ namespace XRest
                 _tv.Sensitive = false;
                 _cancelButton.Sensitive = true;
 
-                worker = new BackgroundWorker();
+                worker = new BackgroundWorker { WorkerSupportsCancellation = true };
                 // Both attachment sets are generated for the whole range first, then mails are
                 // sent one by one, so a customer with no or invalid email still gets PDFs
                 // generated.
@@ -343,7 +343,16 @@ namespace XRest
 
                     for (int i = 0; i < _customers.Count; i++)
                     {
-                        _lbProgress.Text = Language.Translate(12232) + " " + _customers[i].Name + "\n" + (i + 1).ToString() + "/" + _customers.Count.ToString();
+                        if (worker.CancellationPending)
+                        {
+                            break;
+                        }
+
+                        int index = i;
+                        Application.Invoke(delegate
+                        {
+                            _lbProgress.Text = Language.Translate(12232) + " " + _customers[index].Name + "\n" + (index + 1).ToString() + "/" + _customers.Count.ToString();
+                        });
                         List<string> attachment = new List<string>();
 
                         // A customer is given only the attachments whose PDF generation succeeded
