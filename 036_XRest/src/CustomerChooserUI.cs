@@ -164,12 +164,12 @@ namespace XRest
 			AddButton();
 
 			buttonOk.Clicked += OnButtonOkClicked;
-			// The handler names are crossed over: the final-customer button opens the
-			// temporary-customer form, and the temp-customer button picks the walk-in customer.
-			buttonFinalCustomer.Clicked += OnButtonTempCustomerClicked;
+			// The final-customer button picks the walk-in customer, and the temp-customer
+			// button opens the temporary-customer form.
+			buttonFinalCustomer.Clicked += OnButtonFinalCustomerClicked;
 			buttonClear.Clicked += OnButtonClearCustomerClicked;
 			buttonCancel.Clicked += OnButtonCancelClicked;
-			buttonTempCustomer.Clicked += OnButtonFinalCustomerClicked;
+			buttonTempCustomer.Clicked += OnButtonTempCustomerClicked;
 			vboxBack.PackStart(_hButtonBox, false, false, 0);
 
 			this._backgroudFixed.Put(vboxBack, 5, 5);
