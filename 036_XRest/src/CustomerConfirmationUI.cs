@@ -20,10 +20,10 @@ namespace XRest
 		private Gtk.Window _parentWindow = null;
 		private Entity _currentEntity = null;
 		/// <summary>
-		/// Starts false, and each button sets it before destroying. If the window is closed by any
-		/// other path, the value stays false and reads as a confirmation.
+		/// Starts true, and each button sets it before destroying. If the window is closed by any
+		/// other path, the value stays true and reads as a cancellation.
 		/// </summary>
-		public bool SelectionCanceled = false;
+		public bool SelectionCanceled = true;
 		
 		private Fixed fix = null;
 		private VBox mainVBox = null;
