@@ -1135,14 +1135,14 @@ namespace XRest
             }
 
             // An unknown series falls back to the first one and becomes the session series. With
-            // no series at all, the else branch indexes the empty list.
+            // no series at all, no current series is set.
             if (tempSelectedSerie < 0 && _listDocSeries.Count > 0)
             {
                 currentDocumentSerie = _listDocSeries[0];
                 GlobalVars.GlobalSelectedSerieId = currentDocumentSerie.Id;
                 tempSelectedSerie = 0;
             }
-            else
+            else if (_listDocSeries.Count > 0)
             {
                 currentDocumentSerie = _listDocSeries[tempSelectedSerie];
             }
@@ -2053,8 +2053,12 @@ namespace XRest
                 DocDefaultsConfig defaultConfig = IniFile.TerminalConfiguration.DicDocDefaultsConfig[currentDocumentType.Id];
                 if (defaultConfig.SerieId != 0)
                 {
-                    currentDocumentSerie = _listDocSeries.FirstOrDefault(s => s.Id == defaultConfig.SerieId);
-                    cmbSerie.Active = _listDocSeries.FindIndex(s => s.Id == defaultConfig.SerieId);
+                    int defaultSerieIndex = _listDocSeries.FindIndex(s => s.Id == defaultConfig.SerieId);
+                    if (defaultSerieIndex >= 0)
+                    {
+                        currentDocumentSerie = _listDocSeries[defaultSerieIndex];
+                        cmbSerie.Active = defaultSerieIndex;
+                    }
                 }
             }
 
@@ -3082,9 +3086,9 @@ namespace XRest
 
         private void ProcessInvoiceAndRelatedDocs(List<DocumentHeaderBE> listRelatedDocs, DocumentHeaderBE tmpRelatedDoc)
         {
-            // Only the first document linked to a credit note is considered. Its first payment
-            // detail must exist, because index 0 is read directly.
-            if (InvoiceHelperGuitaPaymentDetails.Counter == 0 && !listRelatedDocs.Any() && currentDocumentType.InvoiceType == "NC" && tmpRelatedDoc.GetInvoicePaymentDetails[0].PaymentMechanism == "GA")
+            // Only the first document linked to a credit note is considered. A document without
+            // payment details is skipped.
+            if (InvoiceHelperGuitaPaymentDetails.Counter == 0 && !listRelatedDocs.Any() && currentDocumentType.InvoiceType == "NC" && tmpRelatedDoc.GetInvoicePaymentDetails.Count > 0 && tmpRelatedDoc.GetInvoicePaymentDetails[0].PaymentMechanism == "GA")
             {
                 InvoiceHelperGuitaPaymentDetails.Counter++;
                 InvoiceHelperGuitaPaymentDetails.IsVerificationSuccessful = true;
@@ -3098,7 +3102,7 @@ namespace XRest
             // document after Guita state is set, is refused.
             if (listRelatedDocs.DocumentList.Count > 0 && listRelatedDocs.DocumentList[0].GetInvoicePaymentDetails.Count > 0)
             {
-                if (tmpRelatedDoc.GetInvoicePaymentDetails[0].PaymentMechanism == "GA" || 
+                if ((tmpRelatedDoc.GetInvoicePaymentDetails.Count > 0 && tmpRelatedDoc.GetInvoicePaymentDetails[0].PaymentMechanism == "GA") || 
                  InvoiceHelperGuitaPaymentDetails.Counter != 0)
                 {
                     MessageDG.ShowExclamation(
