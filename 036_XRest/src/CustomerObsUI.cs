@@ -335,7 +335,7 @@ namespace XRest
             }
 
             // Imprimir
-            XCPrintSystem.PrintOBS(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber, RalnoRa.Utils.GlobalVars.GlobalCustomer, text);
+            XCPrintSystem.PrintOBS(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber, _customer, text);
         }
         
         /// <summary>
