@@ -463,6 +463,7 @@ namespace XRest {
                 
             }
             else {
+                DataTable tmpDataTabel = this.tmpDataTabel.Copy();
                 tmpDataTabel.Columns[0].ColumnName = "CUSTOMERID";
                 tmpDataTabel.Columns[1].ColumnName = "NAME";
                 tmpDataTabel.Columns[2].ColumnName = "PLU";
@@ -526,9 +527,12 @@ namespace XRest {
                     ButtonExport.Sensitive = false;
                     ButtonTable.ToggleValue = false;
                     _ViewInGraf = true;
-                    Tabel1.Hide();
-                    Tabel1.Destroy();
-                    Tabel1.Dispose();
+                    if (Tabel1 != null) {
+                        Tabel1.Hide();
+                        Tabel1.Destroy();
+                        Tabel1.Dispose();
+                        Tabel1 = null;
+                    }
                     ImageGraf.Show();
                     ImageGraf.PixbufAnimation = new PixbufAnimation(Constant.PathImageControls + "spinner.gif");
                     
@@ -559,7 +563,9 @@ namespace XRest {
                 else {
                     ButtonGraphic.ToggleValue = true;                    
                     _ViewInGraf = true;
-                    Tabel1.Hide();
+                    if (Tabel1 != null) {
+                        Tabel1.Hide();
+                    }
                     ImageGraf.Show();
                     ImageGraf.PixbufAnimation = new PixbufAnimation(Constant.PathImage + "spinner.gif");
                     thViewResult = new Thread(delegate(object _) {
