@@ -465,6 +465,10 @@ namespace XRest
             XDctrButtonWT buttonObs = GetNewButton(Language.Translate(827), -1, ButtonType.LeftArrow);
             buttonObs.Clicked += delegate (XDctrButtonWT a)
              {
+                 if (_currentCustomer == null)
+                 {
+                     _currentCustomer = new Entity();
+                 }
                  CustomerObsUI customerObsUI = new CustomerObsUI(this, _currentCustomer, false);
                  customerObsUI.Destroyed += delegate (object sender, EventArgs b)
                  {
@@ -482,8 +486,9 @@ namespace XRest
                 XConfigMemoryHelper xConfigMemory = new XConfigMemoryHelper();
                 _xconfig = xConfigMemory.Get(IniFile.ConfigID);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Write(ex);
             }
 
             ShowAll();
@@ -719,6 +724,13 @@ namespace XRest
                             GlobalVars.AddEntityToMemory(_currentCustomer);
                             terminalProvider.NotifyTerminals_Configuration();
                         }
+                        else
+                        {
+                            MessageDG.ShowError(this, Constant.ApplicationName, "Não foi possível gravar o cliente.");
+                            _entityObs = _currentCustomer.Obs;
+                            _currentCustomer.KeyId = string.Empty;
+                            return;
+                        }
                     }
                     else if (_currentCustomer.KeyId != "0")
                     {
@@ -766,9 +778,9 @@ namespace XRest
 
         private bool Validate()
         {
-            // _xconfig is loaded in Build inside an empty catch. If that load failed, it is null
-            // here and this line throws.
-            if (_xconfig.CustomerFields && RalnoRa.Utils.Localization.GetISO31661Alpha2().Keys.ElementAtOrDefault(entryComboCountry.Active) == "PT")
+            // _xconfig is loaded in Build. If that load failed, it is null here and the global
+            // configuration is used instead.
+            if ((_xconfig != null ? _xconfig.CustomerFields : GlobalVars.GlobalXConfigBE.CustomerFields) && RalnoRa.Utils.Localization.GetISO31661Alpha2().Keys.ElementAtOrDefault(entryComboCountry.Active) == "PT")
             {
                 return this.ValidateCommonEntityProperties();
             }
@@ -838,12 +850,12 @@ namespace XRest
                     foreach (Entity entity in GlobalVars.GlobalListEntity)
                     {
 
-                        // Without a prefix, only keys whose length equals Padding and that parse
-                        // as integers count. For example, with Padding 5, "00042" counts and "42"
-                        // does not.
+                        // Without a prefix, only keys at least Padding long that parse as
+                        // integers count. For example, with Padding 5, "00042" and "100000" count
+                        // and "42" does not.
                         if (string.IsNullOrEmpty(entityTypes.Prefix) || string.IsNullOrWhiteSpace(entityTypes.Prefix))
                         {
-                            if (entity.KeyId.Length == entityTypes.Padding && int.TryParse(entity.KeyId, out currentValue))
+                            if (entity.KeyId.Length >= entityTypes.Padding && int.TryParse(entity.KeyId, out currentValue))
                             {
                                 if (maxValue < currentValue)
                                 {
