@@ -199,7 +199,9 @@ namespace XRest
                    "          DATE (CreationDate) <= DATE(@finalDate)" +
                    "          AND" +
                    "          EntityKeyId > 0 " +
-                   "	GROUP BY EntityKeyId ) AS View1 WHERE 	cast(View1.Total as decimal(18,6)) >= @limitValue; ";
+                   "          AND" +
+                   "          DocumentType = '0' " +
+                   "	GROUP BY EntityKeyId ) AS View1 WHERE 	cast(View1.Total as decimal(18,6)) >= @limitValue ORDER BY View1.Total DESC; ";
         }
     }
 }
