@@ -431,13 +431,10 @@ namespace XRest
 		{
 			try
 			{
-				// Entry validation runs only when there is no customer.
-				if (customer == null)
+				// Nothing is saved without a customer or when an entry is invalid.
+				if (customer == null || HasInvalidEntrysAddress())
 				{
-					if (HasInvalidEntrysAddress())
-					{
-						return;
-					}
+					return;
 				}
 
 				// A null CurrentEntityAddress means the form was opened with Add, so a new record
