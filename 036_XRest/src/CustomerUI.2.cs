@@ -525,7 +525,7 @@ public partial class CustomerUI : Gtk.Window {
     private void OnButtonQeroSubscriberClientClicked(XDctrButtonWT button) {
         // The configured prefix is added in upper case when the typed number lacks it, so the
         // lookup uses the same key format as saved customers.
-        if (IniFile.CustomersPrefix.Trim() != "" && !entryNumber.Text.Trim().StartsWith(IniFile.CustomersPrefix)) {
+        if (IniFile.CustomersPrefix.Trim() != "" && !entryNumber.Text.Trim().ToUpper().StartsWith(IniFile.CustomersPrefix.Trim().ToUpper())) {
             entryNumber.Text = IniFile.CustomersPrefix.Trim().ToUpper() + entryNumber.Text.Trim().ToUpper();
         }
 
@@ -603,9 +603,9 @@ public partial class CustomerUI : Gtk.Window {
     private void SendEmail(Entity customer) {
         HtmlMailingEngine htmlMailingEngine = new(FunctionsMailling.NewPublicDocumentValidation, null);
         htmlMailingEngine.AddMessageParameter("[DOCUMENT_DESCRIPTION]", Localization.Language.Translate(43372));
-        // The customer name comes from GlobalVars.GlobalCustomer, not from the customer parameter,
-        // so the message shows whichever customer is stored globally.
-        htmlMailingEngine.AddMessageParameter("[CUSTOMER_NAME]", GlobalVars.GlobalCustomer.Name);
+        // The customer name comes from the customer parameter, so the message shows the
+        // statement's customer.
+        htmlMailingEngine.AddMessageParameter("[CUSTOMER_NAME]", customer.Name);
         // Sending runs on a separate thread so the window stays responsive; the worker receives
         // object[] { customer, engine } in that order.
         Thread thread = new Thread(SendEmailWorker);
