@@ -269,7 +269,7 @@ namespace XRest
             // A configured prefix is added, upper-cased, only when the typed number does not
             // already start with it. For example, prefix "C" and input "12" become "C12", while
             // "C12" stays as it is.
-            if (IniFile.CustomersPrefix.Trim() != "" && !entryNumber.Text.Trim().StartsWith(IniFile.CustomersPrefix))
+            if (IniFile.CustomersPrefix.Trim() != "" && !entryNumber.Text.Trim().ToUpper().StartsWith(IniFile.CustomersPrefix.Trim().ToUpper()))
                 entryNumber.Text = IniFile.CustomersPrefix.Trim().ToUpper() + entryNumber.Text.Trim().ToUpper();
             // An existing customer found by number is edited in place. A new entity is created
             // only when the lookup returns null.
@@ -360,7 +360,7 @@ namespace XRest
             // Text that is not a number leaves cardId at 0.
             int.TryParse(entryCustomerCardNumber.Text, out cardId);
 
-            if (customer.CustomerCardNumber != 0 || customer.CustomerCardNumber != -1)
+            if (customer.CustomerCardNumber != 0 && customer.CustomerCardNumber != -1)
             {
                 if (customer.CustomerCardNumber != cardId)
                 {
