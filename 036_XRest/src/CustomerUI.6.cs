@@ -491,7 +491,7 @@ namespace XRest
 						currentFocusedObjectAux.Text=value.ToString();
 					}
 
-					if (currentFocusedObjectAux.Name == "entryNumero") {
+					if (currentFocusedObjectAux.Name == "entryNumero" && keyboard != null) {
 						keyboard.OnEnterKeyPress+= new KeyboardWT.EnterKeyPressHandler(()=>{
 							OnKeyIDTextInsert(this,new EventArgs());
 						});
