@@ -80,13 +80,13 @@ namespace XRest
                         keyId += _customerType.Prefix;
                     
                     // The highest existing number is found by scanning every loaded entity.
-                    // Without a prefix, only keys whose length equals Padding and that parse as
-                    // integers count, so keys of other lengths never raise the maximum.
+                    // Without a prefix, only keys at least Padding long that parse as integers
+                    // count, so shorter keys never raise the maximum.
                     foreach (Entity entity in GlobalVars.GlobalListEntity)
                     {
                         if (string.IsNullOrWhiteSpace(_customerType.Prefix))
                         {
-                            if (entity.KeyId.Length == _customerType.Padding)
+                            if (entity.KeyId.Length >= _customerType.Padding)
                                 if (int.TryParse(entity.KeyId, out currentTemp))
                                     if (current < currentTemp)
                                         current = currentTemp;
@@ -134,8 +134,8 @@ namespace XRest
         }
 
         /// <summary>
-        /// This uses the same key-matching rules as GetNextFreeCustomerId, so both agree on which
-        /// keys hold a number. On false, currentNumber is always 0.
+        /// This uses key-matching rules like GetNextFreeCustomerId's, except that without a prefix
+        /// the key length must equal Padding. On false, currentNumber is always 0.
         /// </summary>
         private bool GetActualCustomerNumber(string keyId, out int currentNumber)
         {
@@ -435,8 +435,8 @@ namespace XRest
 			RemoveMunicipalCodeWidgets();
 			entryCity.WidthRequest = 0;   //This is the way we found to keep widget with from mistake - needs to make this way - we tried before doing in other ways and this is the one that worked
 			cbMunicipalCode.WidthRequest = 0;  //This is the way we found to keep widget with from mistake - needs to make this way - we tried before doing in other ways and this is the one that worked
-			hbMunicipalCode.PackStart(entryEntityAddressCity, true, true, 0);
-			hbMunicipalCode.PackStart(cbEntityAddressCity, true, true, 0);
+			hbMunicipalCode.PackStart(entryCity, true, true, 0);
+			hbMunicipalCode.PackStart(cbMunicipalCode, true, true, 0);
 			hbMunicipalCode.ShowAll();
 		}
 
