@@ -263,7 +263,11 @@ namespace XRest
 			            // Records that refer to the old key are moved to the new one before the
 			            // entity itself is saved under the new key. Changing KeyId first would
 			            // lose the old value needed for that update.
-			            UpdateCustomersKeyId(client.KeyId, dialog.Number);
+			            if (!UpdateCustomersKeyId(client.KeyId, dialog.Number))
+			            {
+			                MessageDG.ShowError(this, Constant.ApplicationName, "Não foi possível alterar o número");
+			                return;
+			            }
 
 			            client.KeyId = dialog.Number;
 
