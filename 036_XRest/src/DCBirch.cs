@@ -21,9 +21,9 @@ namespace XRest
         /// </summary>
         protected override void PrintPageCommandQRCode(ref string scriptValue)
         {
-            // The store command's length field counts the data bytes plus the 2 bytes for '1' and
-            // 'P'. It is split into low and high bytes, e.g. 300 + 2 = 302 gives 46 and 1.
-            int length = scriptValue.Length + 2;
+            // The store command's length field counts the data bytes plus the 3 bytes for '1',
+            // 'P' and '0'. It is split into low and high bytes, e.g. 300 + 3 = 303 gives 47 and 1.
+            int length = scriptValue.Length + 3;
             _printingBuffer.Add(new PrinterBuffer
             {
                 BufferType = 1,
@@ -49,7 +49,7 @@ namespace XRest
             _printingBuffer.Add(new PrinterBuffer
             {
                 BufferType = 1,
-                BufferByte = new byte[] { 0X1D, (byte)'(', (byte)'k', (byte)(length % 256), (byte)(length / 256), (byte)'1', (byte)'P' } // Store the data in the symbol storage area
+                BufferByte = new byte[] { 0X1D, (byte)'(', (byte)'k', (byte)(length % 256), (byte)(length / 256), (byte)'1', (byte)'P', (byte)'0' } // Store the data in the symbol storage area
             });
 
             // ASCII encoding turns any non-ASCII character into '?', which keeps the byte count
