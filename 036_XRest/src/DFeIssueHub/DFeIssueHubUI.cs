@@ -2188,6 +2188,7 @@ namespace XRest.DFeIssueHub
 
             SetUpGeneralCfopsList();
             CreateCFOPFromItemComboBox();
+            _comboBoxCFOPFromItem.Changed += OnComboBoxCFOPFromItem_Changed;
 
             LoadSelectedSerie();
             cmbSerie.Active = tempSelectedSerie;
@@ -3471,7 +3472,7 @@ namespace XRest.DFeIssueHub
             }
             else
             {
-                currentDocumentSerie = _listDocSeries[tempSelectedSerie];
+                currentDocumentSerie = tempSelectedSerie >= 0 ? _listDocSeries[tempSelectedSerie] : null;
             }
         }
 
