@@ -165,10 +165,10 @@ namespace XRest
 
                 //if generalLog not selected
                 bool logFull = (bool)treeTable.Rows[i + 5][0];
-                // The general flag is read at row i, the operation flags at rows i+2 to i+4 and
+                // The general flag is read at row i+1, the operation flags at rows i+2 to i+4 and
                 // the full flag at i+5. An unchecked general flag removes the type's config
                 // entirely.
-                if (!(bool)treeTable.Rows[i][0])
+                if (!(bool)treeTable.Rows[i + 1][0])
                 {
                     //delete configuration
                     var config = new DataOperationLogConfig() { EntityType = configType };
