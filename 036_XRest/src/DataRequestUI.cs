@@ -599,6 +599,7 @@ namespace XRest
 							// or the overall rule.
 							if (tmpItem.Template == ItemTemplate.ButtonClosesWindow)
 							{
+								SetValues(this._data);
 								Respond(Gtk.ResponseType.Ok);
 								Destroy();
 							}
