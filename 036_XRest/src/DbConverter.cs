@@ -485,9 +485,11 @@ namespace XRest
                                     // limpeza ficheiros csv
                                     try
                                     {
-                                        // Every *.csv in the working folder is deleted, including
-                                        // files this run did not create.
-                                        string[] files = Directory.GetFiles(".", "*.csv");
+                                        // Every *.csv in the working folder except the NCM and CEST
+                                        // data files is deleted, including other files this run did not create.
+                                        string[] files = Directory.GetFiles(".", "*.csv").Where(name =>
+                                            !Regex.IsMatch(System.IO.Path.GetFileName(name),@"^NCM_?([a-zA-Z]+)?[0-9]{0,2}\.csv",RegexOptions.IgnoreCase)
+                                            && !System.IO.Path.GetFileName(name).Equals("CEST.csv",StringComparison.CurrentCultureIgnoreCase)).ToArray();
                                         foreach(string fp in files)
                                         {
                                             File.Delete(fp);
