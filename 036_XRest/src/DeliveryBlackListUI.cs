@@ -381,10 +381,9 @@ namespace XRest
                 }
                 else
                 {
-                    // Edit replaces the row the grid has selected, not the one matched by the Id
-                    // in entryId. If the selection moved after the double click, a different row
-                    // leaves the list while the edited one stays, until the list is reloaded.
-                    listBlackList.Remove(this.gridBlackList.SelectedItem);
+                    // Edit replaces the row matched by the Id in entryId, whatever the grid has
+                    // selected now.
+                    listBlackList.RemoveAll(x => x.Id == Convert.ToInt32(entryId.Text));
                     DeliveryBlackListBE oldBLItem = new DeliveryBlackListBE();
                     // entryId is insensitive and only filled from a selected row's Id, so here it
                     // holds a number produced by Id.ToString().
