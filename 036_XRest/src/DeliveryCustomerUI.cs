@@ -489,21 +489,21 @@ namespace XRest
         }
 
         /// <summary>
-        /// The neighborhood is matched against regions before the found neighborhood is written, so
-        /// the region reflects the previous text. A complement is appended to the street as " -
+        /// The neighborhood is matched against regions after the found neighborhood is written, so
+        /// the region reflects the new text. A complement is appended to the street as " -
         /// complement".
         /// </summary>
         private void GetEntryValues(RalnoRa.Entities.EntityAddress entityAddress)
         {
             try
             {
-                OnNeighborFocusOut(null, null);
-
                 _entryNumber.GrabFocus();
                 _entryPostalCode.Text = !string.IsNullOrEmpty(entityAddress.PostalCode) ? entityAddress.PostalCode : _entryPostalCode.Text;
                 _entryAddress.Text = $"{entityAddress.Address}{(string.IsNullOrEmpty(entityAddress.Complement) ? string.Empty : " - " + entityAddress.Complement)}";
                 _entryCity.Text = entityAddress.City;
                 _entryNeighborhood.Text = entityAddress.Neighborhood;
+
+                OnNeighborFocusOut(null, null);
             }
             catch (Exception ex)
             {
@@ -1233,13 +1233,13 @@ namespace XRest
         /// <summary>
         /// Matching is by substring, so typing "912" lists every customer whose phone contains
         /// "912". The exact-match list is stored separately so save can ask only about identical
-        /// numbers. Nothing is searched once _customer is set.
+        /// numbers. Nothing is searched once an existing customer is loaded.
         /// </summary>
         private bool ValidateBtShowExistingPhoneVisibility()
         {
             System.Collections.Generic.List<RalnoRa.Entities.Entity> existingEntities = null;
 
-            if (_customer is null && !string.IsNullOrEmpty(_entryPhone.Text))
+            if (IsNewEntity() && !string.IsNullOrEmpty(_entryPhone.Text))
             {
                 existingEntities = RalnoRa.Utils.GlobalVars.GlobalListEntity.Where(x => !string.IsNullOrEmpty(x.Phone1) && x.Phone1.Contains(_entryPhone.Text)).ToList();
             }
@@ -1264,7 +1264,7 @@ namespace XRest
         {
             System.Collections.Generic.List<RalnoRa.Entities.Entity> existingEntities = null;
 
-            if (_customer is null && !string.IsNullOrEmpty(_entryMobile.Text))
+            if (IsNewEntity() && !string.IsNullOrEmpty(_entryMobile.Text))
             {
                 existingEntities = RalnoRa.Utils.GlobalVars.GlobalListEntity.Where(x => !string.IsNullOrEmpty(x.MobilePhone1) && x.MobilePhone1.Contains(_entryMobile.Text)).ToList();
             }
@@ -1286,7 +1286,7 @@ namespace XRest
         {
             System.Collections.Generic.List<RalnoRa.Entities.Entity> existingEntities = null;
 
-            if (_customer is null && !string.IsNullOrEmpty(_entryCPF.Text))
+            if (IsNewEntity() && !string.IsNullOrEmpty(_entryCPF.Text))
             {
                 existingEntities = RalnoRa.Utils.GlobalVars.GlobalListEntity.Where(x => !string.IsNullOrEmpty(x.Vat) && x.Vat.Contains(_entryCPF.Text)).ToList();
             }
@@ -1306,7 +1306,7 @@ namespace XRest
         /// </summary>
         private bool ValidateBtShowExisting(XDctrButtonWT button, string message = null)
         {
-            if (_customer is null && button.Visible && button.Data["ExistingEntities"] != null && button.Data["ExistingEntities"] is System.Collections.Generic.List<RalnoRa.Entities.Entity>)
+            if (IsNewEntity() && button.Visible && button.Data["ExistingEntities"] != null && button.Data["ExistingEntities"] is System.Collections.Generic.List<RalnoRa.Entities.Entity>)
             {
                 if (string.IsNullOrEmpty(message) || (button.Data["ExistingEntitiesFullMatch"] != null && button.Data["ExistingEntitiesFullMatch"] is System.Collections.Generic.List<RalnoRa.Entities.Entity>))
                 {
