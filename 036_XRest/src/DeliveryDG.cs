@@ -87,6 +87,10 @@ namespace XRest
         /// are 0, 10, 20 and so on.
         /// </summary>
         private int recipesIndex;
+        /// <summary>
+        /// Counts history loads; only the result of the most recent one is shown.
+        /// </summary>
+        private int recipesRequest;
         private XDctrButtonWT btnRealizarEncomendaSFactura;
         private XDctrButtonWT btnRealizarEncomendaCFactura;
         private Gtk.Label lblTotal;
@@ -921,6 +925,7 @@ namespace XRest
             {
                 this.SetCustomerDetails(customersDGL.DataGrid.GetSelectedDocument());
                 this.recipesIndex = 1;
+                int request = ++this.recipesRequest;
                 List<DocumentHeaderBE> documentsHeaders = null;
                 // Avoids stacking the loading suffix when selections change faster than loads
                 // finish.
@@ -939,7 +944,7 @@ namespace XRest
                     if (documentsHeaders == null) { documentsHeaders = new List<DocumentHeaderBE>(); }
                     Gtk.Application.Invoke(delegate
                     {
-                        customerRecipesDGL.ModifyList(documentsHeaders);
+                        if (request == this.recipesRequest) { customerRecipesDGL.ModifyList(documentsHeaders); }
                         if (lblHistorico.Text.Contains(" (" + Language.Translate(3) + ")"))
                         {
                             lblHistorico.Text += " (" + Language.Translate(3) + ")";
@@ -1032,6 +1037,7 @@ namespace XRest
             {
                 // For example, from the initial 1 one click gives 11, which is sent as 10.
                 this.recipesIndex += 10;
+                int request = ++this.recipesRequest;
                 List<DocumentHeaderBE> documentsHeaders = null;
                 System.Threading.Thread customersThread = new System.Threading.Thread(delegate ()
                 {
@@ -1039,6 +1045,7 @@ namespace XRest
                     if (documentsHeaders == null) { documentsHeaders = new List<DocumentHeaderBE>(); }
                     Gtk.Application.Invoke(delegate
                     {
+                        if (request != this.recipesRequest) { return; }
                         customerRecipesDGL.ModifyList(documentsHeaders);
                     });
                 });
