@@ -267,12 +267,15 @@ namespace XRest
                 
                 deliveryEmployee = userProvider.Get(delivery.DeliveryEmployeeId);
                 
-                // header is used on the next line and only checked for null after that, so a
-                // missing header throws before the check.
+                // A missing header means nothing is printed.
                 DocumentHeaderBE header = headerProvider.Get(delivery.DocumentNumber,
                                                              delivery.SerieId,
                                                              delivery.DocumentTypeId,
                                                              "DocumentsHeaders");
+                if (header == null)
+                {
+                    return;
+                }
                 
                 header.PaymentTypeEntity = new PaymentTypeProvider().Get(header.PaymentType);
                 
@@ -606,10 +609,9 @@ namespace XRest
             btnFreePromotionalUp.Clicked += delegate(object sender, EventArgs e) {
 
                 CancelDocumentsUI cancelForm;
-                // The promotional path uses the row selected in the deliveries tab, but the cancel
-                // form and the row removed from the list both use the delivery passed in. If
-                // nothing is selected there, the window just closes.
-                DeliveryBE selectedDelivery = deliveryDeliverysDGL.GetSelectedDocument();
+                // The promotional path, the cancel form and the row removed from the list all use
+                // the delivery passed in. If there is none, the window just closes.
+                DeliveryBE selectedDelivery = delivery;
 
                 if (selectedDelivery != null)
                 {
@@ -803,11 +805,15 @@ namespace XRest
 		private void BtnSendRequest(object sender, EventArgs e) 
         {
 			// Sending needs all four steps done: customer, courier, products and fee. It then
-			// reads deliveryEmployee and the selected expedition, so it throws if no expedition
-			// row is selected.
+			// reads deliveryEmployee and the selected expedition, and shows an error if no
+			// expedition row is selected.
 			if (btnCustomer.IsFunctionReady && btnServiceDeliveryEmployee.IsFunctionReady && btnServiceProducts.IsFunctionReady && btnServiceTax.IsFunctionReady) {
 				btnSend.IsFunctionReady = true;
 				var expedition = deliveryExpeditionsDGL.GetSelectedDocument();
+				if (expedition == null) {
+					MessageDG.ShowError(Constant.ApplicationName, Language.Translate(13524));
+					return;
+				}
 				expedition.DeliveryEmployeeId = deliveryEmployee.Id;
 				// Status 1 moves the row from the expeditions tab (0) to the deliveries tab.
 				// RefreshDeliveryQueue splits the rows by this value.
@@ -915,10 +921,10 @@ namespace XRest
 		private void HandleTaxSelectedRow(object o, EventArgs args)
         {
             // The old fee line is taken out of this list before the new item goes onto the board.
-            // If DeliveryDocumentBodys is null, this throws outside the try block.
+            // If DeliveryDocumentBodys is null, there is no old fee line to take out.
             List<DocumentBodyBE> deliveryBodys = DeliveryDocumentBodys;
             
-            var tax = deliveryBodys.Where(k => k.ItemGroupId == DeliveryTaxesGroupId).LastOrDefault();
+            var tax = deliveryBodys?.Where(k => k.ItemGroupId == DeliveryTaxesGroupId).LastOrDefault();
             
             if (tax != null) {
                 
