@@ -290,10 +290,9 @@ namespace XRest
 				regBE.Id = lastId;
 				GlobalVars.GlobalListDeliveryRegion.Add (regBE);
 			} else {
-				// Edit path: the old entry is dropped by reference from the selected grid row and
-				// a new object is added, so the cache keeps one entry per Id only while the grid
-				// selection is still the row loaded into the form.
-				GlobalVars.GlobalListDeliveryRegion.Remove(gridRegion.GetSelectedDocument ());
+				// Edit path: the old entry is dropped by the Id loaded into the form and a new
+				// object is added, so the cache keeps one entry per Id whatever row is selected.
+				GlobalVars.GlobalListDeliveryRegion.RemoveAll(l => l.Id == Convert.ToInt32 (entryId.Text));
 				DeliveryRegionBE regBE = new DeliveryRegionBE();
 				regBE.Id = Convert.ToInt32 (entryId.Text);
 				regBE.Description = StringUtils.GetClearString (entryDescription.Text);
