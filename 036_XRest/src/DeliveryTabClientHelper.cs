@@ -262,7 +262,7 @@ namespace XRest
                     // With more than one address, the default shipment address wins over the
                     // primary one; the list is only those addresses that pass the address-type
                     // filter in GetListAddress.
-                    DeliveryHelper.Get().CurrentAddress = listAddress.Exists(x => x.DefaultShipmentAddress) ? listAddress.First(x => x.DefaultShipmentAddress) : listAddress.First(x => x.PrimaryAddress);
+                    DeliveryHelper.Get().CurrentAddress = listAddress.Exists(x => x.DefaultShipmentAddress) ? listAddress.First(x => x.DefaultShipmentAddress) : listAddress.FirstOrDefault(x => x.PrimaryAddress);
                 }
                 else // se nao seleciona o primeiro
                 {
