@@ -202,6 +202,7 @@ namespace XRest
             {
                 SetDeliveryTaxes(win, 0);
                 SetUseTaxes(win, false);
+                SetDiscount(win, 0);
                 SetTotalValueT3(win);
                 // First the fee and taxes are cleared and the total recalculated. The discount is
                 // then set to that total, so the final recalculation gives a total of 0.
@@ -755,7 +756,7 @@ namespace XRest
             // entry is forced to 100% and the label shows the cap.
             if (StringUtils.StringToDecimal(discountValue) > totalWithDeliveryTax)
             {
-                Discount = 100;
+                Discount = totalWithDeliveryTax;
                 win.entryT3Discount.Text = "100";
                 win.labelT3Discount.Text = totalWithDeliveryTax.ToString("0.00");
             }
