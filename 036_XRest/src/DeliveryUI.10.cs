@@ -8,6 +8,7 @@ namespace XRest
     {
         private List<RalnoRa.Entities.DeliveryItemBE> PrepareListToSend(RalnoRa.Entities.MenuCompositionBE menuBE, int boardNumber)
         {
+            var sentItems = new List<RalnoRa.Entities.DeliveryItemBE>();
             try
             {
                 var i = 0;
@@ -95,7 +96,7 @@ namespace XRest
                     {
                         // The item after a "9018" line supplies the group id. A "9018" line in
                         // last position would index past the end, and the exception lands in the
-                        // catch, which returns an empty list.
+                        // catch, which returns the lines inserted so far.
                         var nextKeyId = i + 1;
                         var gropPizza = RalnoRa.Utils.GlobalVars.GlobalListItemBE.FindAll(l => l.KeyId == listItemsToSend[nextKeyId].ItemKeyId);
                         groupPizzaId = gropPizza[0].GroupId;
@@ -197,6 +198,7 @@ namespace XRest
                         item.DetailGuid = mainWindow.NewList[mainWindow.NewList.Count - 1].Guid;
                     }
                     _deliveryItemProvider.Insert(item);
+                    sentItems.Add(item);
                     i++;
                     c++;
                 }
@@ -205,10 +207,10 @@ namespace XRest
             }
             catch (System.Exception ex)
             {
-                // On any failure only the message is logged and an empty list is returned. Lines
-                // already inserted before the failure stay inserted.
+                // On any failure only the message is logged and the lines already inserted before
+                // the failure are returned. Those lines stay inserted.
                 RalnoRa.Utils.Log.Write("[Delivery] PrepareListToSend, erro: " + ex.Message);
-                return new List<RalnoRa.Entities.DeliveryItemBE>();
+                return sentItems;
             }
         }
 
