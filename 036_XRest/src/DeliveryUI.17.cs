@@ -140,11 +140,12 @@ namespace XRest
 				invoice.SerieId = currentDocumentHeader.SerieId;
 				invoice.DocumentTypeId = currentDocumentHeader.DocumentTypeId;
 
-				// The whole tip goes on every card row ("CC" or "CD"). Two card payments would
-				// each carry the full tip.
+				// The whole tip goes on the first card row ("CC" or "CD"). Later card rows
+				// carry no tip.
 				if ((invoice.PaymentMechanism == "CC" || invoice.PaymentMechanism == "CD" ) && tips > 0)
 				{
 					invoice.TipValue = tips;
+					tips = 0;
 				}
 
 				invoices.Add(invoice);
