@@ -140,13 +140,16 @@ namespace XRest
                     DeliveryConfigBE deliveryConfigBE = this._deliveryConfiguration;
                     // The warning needs a configuration with ForceUseDeliveryRegion on and a
                     // positive DefaultDeliveryRegion; if that id is not in
-                    // GlobalListDeliveryRegion, the lookup below returns null and reading
-                    // Description throws.
+                    // GlobalListDeliveryRegion, the lookup below returns null and no warning
+                    // is shown.
                     bool flag = deliveryConfigBE != null && deliveryConfigBE.ForceUseDeliveryRegion && _deliveryConfiguration.DefaultDeliveryRegion > 0;
                     if (flag)
                     {
                         DeliveryRegionBE deliveryRegionBE = GlobalVars.GlobalListDeliveryRegion.Find(l => l.Id == _deliveryConfiguration.DefaultDeliveryRegion);
-                        MessageDG.ShowInfo(this, Language.Translate(63), Language.Translate(46594, deliveryRegionBE.Description));
+                        if (deliveryRegionBE != null)
+                        {
+                            MessageDG.ShowInfo(this, Language.Translate(63), Language.Translate(46594, deliveryRegionBE.Description));
+                        }
                     }
                 }
                 DeliveryHelper.Get().TakeAway = false;
