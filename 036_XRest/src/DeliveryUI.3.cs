@@ -517,12 +517,12 @@ namespace XRest
                     // Group tiles never show a price.
                     if (showPrice == false || entityBanner.Type == "[G]")
                     {
-                        // Descriptions go into Pango markup without escaping.
-                        label.LabelProp = "<span font_desc=\"" + fontHeigthProduct + "\"><b>" + List[i].Description + "</b></span>";
+                        // Descriptions are escaped before going into Pango markup.
+                        label.LabelProp = "<span font_desc=\"" + fontHeigthProduct + "\"><b>" + GLib.Markup.EscapeText(List[i].Description ?? "") + "</b></span>";
                     }
                     else
                     {
-                        label.LabelProp = "<span font_desc=\"" + fontHeigthProduct + "\"><b>" + List[i].Description + "\n[" + List[i].Price + "] </b></span>";
+                        label.LabelProp = "<span font_desc=\"" + fontHeigthProduct + "\"><b>" + GLib.Markup.EscapeText(List[i].Description ?? "") + "\n[" + List[i].Price + "] </b></span>";
                     }
 
                     Function.StringWraper(label, new System.Drawing.Font("Arial", ViewUtils.scaleHeight(fontHeigthProduct), System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point));
