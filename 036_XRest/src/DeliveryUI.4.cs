@@ -123,8 +123,7 @@ namespace XRest
             }))
             {
                 // ids is filled for every matching group, visible or not, and before sorting.
-                // Groups are matched to ids by index further down, so a hidden group or a reorder
-                // by Sort lines a group up with another group's id.
+                // Groups are matched to ids further down by the group key in each id.
                 ids.Add(_group.ItemId);
 
                 var _g = _group.ItemId.Split('_');
@@ -207,7 +206,7 @@ namespace XRest
                 deliveryItem.Type = "[MG]";
                 // FamiItemIdDH holds the composition ItemId and goes into the tile name as the
                 // part after the "|".
-                deliveryItem.FamiItemIdDH = ids[i];
+                deliveryItem.FamiItemIdDH = ids.Find(id => groups[i].KeyId.Equals(id.Split('_')[1]));
                 itemsList.Add(deliveryItem);
             }
 
@@ -250,9 +249,9 @@ namespace XRest
 
                 // Groups never show a price, even when showPrice is true.
                 if (showPrice == false || itemsList[i].Type == "[MG]")
-                    _label.LabelProp = "<span font_desc=\"9\"><b>" + itemsList[i].Description + "</b></span>";
+                    _label.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(itemsList[i].Description) + "</b></span>";
                 else
-                    _label.LabelProp = "<span font_desc=\"9\"><b>" + itemsList[i].Description + "\n[" +
+                    _label.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(itemsList[i].Description) + "\n[" +
                                        itemsList[i].Price + "] </b></span>";
 
 
@@ -356,7 +355,7 @@ namespace XRest
 
             labelInformation.UseMarkup = true;
             labelInformation.ModifyFg(Gtk.StateType.Normal, new Gdk.Color(0, 0, 0));
-            labelInformation.LabelProp = "<span font_desc=\"9\"><b>" + title_menu + "\n" + MenuLine + "</b></span>";
+            labelInformation.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(title_menu) + "\n" + MenuLine + "</b></span>";
             buttonInformation.Add(labelInformation);
 
             buttonInformation.Name = "Botao";
