@@ -121,11 +121,11 @@ namespace XRest
 
 				if (!showPrice)
 				{
-					l.LabelProp = "<span font_desc=\"9\"><b>" + _deliveryItems[c].Description + "</b></span>";
+					l.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(_deliveryItems[c].Description ?? "") + "</b></span>";
 				}
 				else
 				{
-					l.LabelProp = "<span font_desc=\"9\"><b>" + _deliveryItems[c].Description + "\n[" + _deliveryItems[c].Price + "] </b></span>";
+					l.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(_deliveryItems[c].Description ?? "") + "\n[" + _deliveryItems[c].Price + "] </b></span>";
 				}
 				Function.StringWraper(l, new System.Drawing.Font("Arial", ViewUtils.scaleHeight(9), System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point));
 				l.Justify = Gtk.Justification.Center;
@@ -337,9 +337,9 @@ namespace XRest
 				_itemBEs = _itemBEs.FindAll(l => (l.Description ?? "").Contains(filter, StringComparison.InvariantCultureIgnoreCase));
 			}
 
-			// Sorting calls CompareTo on Description, so an item with a null description throws
-			// here.
-			_itemBEs.Sort((X, Y) => X.Description.CompareTo(Y.Description));
+			// Sorting compares Descriptions with String.Compare, which orders a null description
+			// first.
+			_itemBEs.Sort((X, Y) => String.Compare(X.Description, Y.Description));
 			count = _itemBEs.Count;
 			for (int c = 0; c < count; c++)
 			{
@@ -349,7 +349,7 @@ namespace XRest
 				l.UseMarkup = true;
 				l.WidthRequest = ViewUtils.scale(80);
 				l.ModifyFg(Gtk.StateType.Normal, new Gdk.Color(255, 255, 255));
-				l.LabelProp = "<span font_desc=\"9\"><b>" + _itemBEs[c].Description + "</b></span>";
+				l.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(_itemBEs[c].Description ?? "") + "</b></span>";
 				Function.StringWraper(l, new System.Drawing.Font("Arial", ViewUtils.scaleHeight(9), System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point));
 				l.Justify = Gtk.Justification.Center;
 
