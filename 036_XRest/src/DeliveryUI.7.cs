@@ -70,11 +70,13 @@ namespace XRest
                 }
                 catch (NoStockException ex)
                 {
+                    _globalQuantity = 1;
                     MessageDG.ShowError(this, Constant.ApplicationName, ex.Message);
                     return;
                 }
                 catch (Exception ex)
                 {
+                    _globalQuantity = 1;
                     MessageDG.ShowError(this, Constant.ApplicationName, ex.Message);
                     return;
                 }
