@@ -96,6 +96,7 @@ namespace XRest
                     //encontrar o próximo MenuItem de Familia de produto a partir do FamiId
                     if (String.IsNullOrWhiteSpace(menuComboFamiId))
                     {
+                        var levelBeforeSearch = menuComboLevel;
                         do
                         {
                             // Searches composition rows whose ItemId has the form
@@ -109,13 +110,23 @@ namespace XRest
                             }
 
                             // Once the level passes the menu's highest LineLevel the loop stops,
-                            // and newMenuComposition can still be null when control reaches the
-                            // price lookup below.
+                            // and newMenuComposition can still be null; the level is then put back
+                            // and nothing is added.
                             if(menuComboLevel > maxLineLevel)
                             {
                                 break;
                             }
                         } while (newMenuComposition == null);
+
+                        if (newMenuComposition == null)
+                        {
+                            menuComboLevel = levelBeforeSearch;
+                            return null;
+                        }
+
+                        // The pick goes on the level found, so the quantity already chosen is
+                        // that level's.
+                        currentLevelQuantity = listT2Products.Where(l => l.GroupNumber == currentGroupNumber && l.MenuItemLevelHolder == menuComboLevel).Sum(x => x.QuantityDecimal);
                     }
                     else
                     {
@@ -152,9 +163,9 @@ namespace XRest
                 // last level only checks the limit and never moves menuComboLevel forward.
                 if (maxLineLevel > menuComboLevel)
                 {
-                    // The pick is refused when the level is already full or when this pick alone
-                    // exceeds LineItems. Returning null tells the caller that nothing was added.
-                    if (currentLevelQuantity >= newMenuComposition.LineItems || (Convert.ToDecimal(newDeliveryItem.Quantity) > newMenuComposition.LineItems))
+                    // The pick is refused when the level is already full or when this pick would
+                    // take the level past LineItems. Returning null tells the caller that nothing was added.
+                    if (currentLevelQuantity >= newMenuComposition.LineItems || (currentLevelQuantity + Convert.ToDecimal(newDeliveryItem.Quantity) > newMenuComposition.LineItems))
                     {
                         MessageDG.ShowExclamation(this, "Delivery", Language.Translate(40756, item.KeyId, ((int)newMenuComposition.LineItems).ToString()));
 
@@ -196,7 +207,7 @@ namespace XRest
                 }
                 else
                 {
-                    if (currentLevelQuantity >= newMenuComposition.LineItems || Convert.ToDecimal(newDeliveryItem.Quantity) > newMenuComposition.LineItems)
+                    if (currentLevelQuantity >= newMenuComposition.LineItems || currentLevelQuantity + Convert.ToDecimal(newDeliveryItem.Quantity) > newMenuComposition.LineItems)
                     {
                         MessageDG.ShowExclamation(this,
                                                          Language.Translate(14043),
@@ -686,7 +697,7 @@ namespace XRest
 
                     string flavorQuantity = null;
 
-                    foreach (var item2 in listT2Products.FindAll(x => x.ItemKeyId == product.ItemKeyId && x.Type == product.Type))
+                    foreach (var item2 in listT2Products.FindAll(x => x != product && ((x.ItemKeyId == product.ItemKeyId && x.Type == product.Type) || ((product.Type.Equals("[M]") || product.Type.Equals("[PZ]")) && x.GroupNumber == product.GroupNumber && (x.Type.Equals("[MP]") || x.Type.Equals("[MG]") || x.Type.Equals("[PP]"))))))
                     {
                         if (item2.Description.Trim().StartsWith("[S") && item2.Type.Equals("[PP]"))
                         {
@@ -807,13 +818,13 @@ namespace XRest
                     product = clonedProduct;
                 }
 
-                // This compares the component's new total quantity against the menu's highest
-                // LineLevel, not against LineItems. The result decides when the combo moves on to
-                // the next level.
-                if (currentItemQty >= maxLineLevel)
+                // This compares the component's new total quantity against the level's LineItems,
+                // or the menu's highest LineLevel when no composition row is found. The result
+                // decides when the combo moves on to the next level.
+                if (currentItemQty >= (menuItem != null ? menuItem.LineItems : maxLineLevel))
                 {
                     menuComboFamiId = "";
-                    countItensMenuCombo = 0;
+                    countItensMenuCombo = 1;
 
                     //verifica se tem item obrigatório que deve ser adicionado automaticamente
                     if(GetAutomaticMenuItem(menuComboKeyId) != null)
