@@ -549,7 +549,7 @@ namespace XRest
 
 			// A stored fee that no longer matches the percentage of the stored subtotal is
 			// returned as it stands, so a fee set on the status overrides the region rate.
-			if (statusBE != null && region.Value * (decimal)0.01 * statusBE.SubtotalValue != statusBE.DeliveryTaxValue)
+			if (statusBE != null && statusBE.SubtotalValue * (1 + region.Value * (decimal)0.01 + (decimal)0.000001) - statusBE.SubtotalValue != statusBE.DeliveryTaxValue)
 			{
 				return statusBE.DeliveryTaxValue;
 			}
@@ -686,14 +686,14 @@ namespace XRest
 		{
 			// Each fractioned line gets a prefix such as "   1/3 " for three fractions; the
 			// Remove(0, 6) below expects the old prefix to be at least six characters long.
-			var qntCalculo = "   1/" + listItem.FindAll(l => l.Type.Equals("[F]") && !l.ItemKeyId.Equals("9018") && l.GroupNumber == group).Count.ToString() + " ";
+			var qntCalculo = "   1/" + listItem.FindAll(l => l.Type.Equals("[F]") && !l.ItemKeyId.Equals("9018") && l.GroupNumber == group && l.Status != "P_CANCELAR" && l.Status != "P_CANCELADO").Count.ToString() + " ";
 			decimal price = 0;
 			decimal factionedsValue = 0;
 			int countFractioned = 0;
 			List<DeliveryItemBE> updateList = new();
 			foreach (var item in listT2Products)
 			{
-				if (item.Type.Equals("[F]") && !item.ItemKeyId.Equals("9018") && item.GroupNumber == group)
+				if (item.Type.Equals("[F]") && !item.ItemKeyId.Equals("9018") && item.GroupNumber == group && item.Status != "P_CANCELAR" && item.Status != "P_CANCELADO")
 				{
 					var description = item.Description.Remove(0, 6).Trim();
 					item.Description = qntCalculo + description;
