@@ -523,9 +523,15 @@ namespace XRest
             var lastServiceTax = GlobalVars.GlobalCalculateServiceTax;
             GlobalVars.GlobalCalculateServiceTax = true;
             GlobalVars.GlobalServiceTaxPrice = deliveryTax;
-            ItemsSelectionWT.GetInstance().SCONTA(_currentDb, boardId, userId, true, terminalId, deliveryPrinter);
-            GlobalVars.GlobalCalculateServiceTax = lastServiceTax;
-            GlobalVars.GlobalServiceTaxPrice = 0;
+            try
+            {
+                ItemsSelectionWT.GetInstance().SCONTA(_currentDb, boardId, userId, true, terminalId, deliveryPrinter);
+            }
+            finally
+            {
+                GlobalVars.GlobalCalculateServiceTax = lastServiceTax;
+                GlobalVars.GlobalServiceTaxPrice = 0;
+            }
         }
 
         private bool ValidateEditMode()
