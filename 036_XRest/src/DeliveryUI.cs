@@ -395,12 +395,15 @@ namespace XRest
 				DeliveryExtenderManager.OnShowNotification(false);
 			}
 
-			if (tabMain.CurrentTab != (int) DeliveryUITabs.Orderlist)
+			WidgetUtil.Invoke(this, () =>
 			{
-				tabMain.CurrentTab = (int) DeliveryUITabs.Orderlist;
-			}
+				if (tabMain.CurrentTab != (int) DeliveryUITabs.Orderlist)
+				{
+					tabMain.CurrentTab = (int) DeliveryUITabs.Orderlist;
+				}
 
-			LoadDeliveryStatusGrid(null, null);
+				LoadDeliveryStatusGrid(null, null);
+			});
 		}
 
 		private void DeliveryExtenderOrderCanceled(object sender, OrderReceivedEventArgs e)
