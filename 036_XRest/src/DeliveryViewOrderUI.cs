@@ -115,12 +115,11 @@ namespace XRest
 
                 VBox vboxInfos = new VBox();
 
-                // Find throws if no account in GlobalListEntity has this customer's KeyId, because
-                // AllAddressList is then read on null. A missing address only yields null, and the
-                // address rows are skipped below.
+                // If no account in GlobalListEntity has this customer's KeyId, or the account lacks
+                // the address, the address is null and the address rows are skipped below.
                 EntityAddress address = GlobalVars.GlobalListEntity
                     .Find(entity => ((Account)entity).KeyId == delivery.CustomerKeyId)
-                    .AllAddressList
+                    ?.AllAddressList
                     .Find(addr => addr.Id == delivery.CustomerAddressId);
 
                 // Items come sorted by order number and then group number, so each production
@@ -464,10 +463,10 @@ namespace XRest
 
             var order = Newtonsoft.Json.JsonConvert.DeserializeObject<OpenDeliveryOrder>(onlineOrderLog.OrderDetails);
 
-            // A discount total of zero or less ends the method with no rows. If order, Total or
-            // Discount is null, the lifted comparison is false and execution goes on, so
-            // order.Discounts below must not assume a non-null order.
-            if (order?.Total?.Discount?.Value <= 0)
+            // A discount total of zero or less ends the method with no rows. A null order also
+            // ends it. If Total or Discount is null, the lifted comparison is false and execution
+            // goes on.
+            if (order == null || order.Total?.Discount?.Value <= 0)
             {
                 return;
             }
