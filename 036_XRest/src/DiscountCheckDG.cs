@@ -172,8 +172,8 @@ namespace XRest {
             else
             {
 
-                // Here the service charge is added on top of the already-inclusive total.
-                tx_tot.Text = (totalValue - StringUtils.StringToDecimal(tx_dis.Text) + totalServiceTaxes).ToString("0.00"); ;
+                // Here the service charge is already part of the inclusive total.
+                tx_tot.Text = (totalValue - StringUtils.StringToDecimal(tx_dis.Text)).ToString("0.00"); ;
 
             }
 
