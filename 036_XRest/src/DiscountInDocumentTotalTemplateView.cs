@@ -168,7 +168,7 @@ namespace XRest
 		
 		private void DiscountInDocumentTotalTemplateView_Realized(object sender, EventArgs e)
 		{
-			if(_cmbOfferType.Active == 2 || _cmbOfferType.Active == 3)
+			if(ConvertOfferTypeEnum(_cmbTypes.Active) == AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE || ConvertOfferTypeEnum(_cmbTypes.Active) == AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT)
 			{
 				_entryVoucherValidate.Visible = true;
 				_lbVoucherValidate.Visible = true;
@@ -203,7 +203,7 @@ namespace XRest
 		
 		private void _cmbOfferType_Changed(object sender, EventArgs e)
 		{
-			if((sender as ComboBox).Active == 2 || (sender as ComboBox).Active == 3)
+			if(ConvertOfferTypeEnum(_cmbTypes.Active) == AdvancedDiscountSettings.ChangeType.VOUCHER_VALUE || ConvertOfferTypeEnum(_cmbTypes.Active) == AdvancedDiscountSettings.ChangeType.VOUCHER_PERCENT)
 			{
 				_entryVoucherValidate.Visible = true;
 				_lbVoucherValidate.Visible = true;
