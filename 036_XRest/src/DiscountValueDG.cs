@@ -103,8 +103,7 @@ namespace XRest
 				if (!string.IsNullOrEmpty(tx_totalValue.Text))
 				{
 					// The Brazil branch compares against _totalValue alone. The other branch
-					// allows up to _totalValue plus service taxes rounded to two places, and
-					// subtracts those taxes from the discount as well.
+					// allows up to _totalValue plus service taxes rounded to two places.
 					if (SolroMex.ClientCountryCode == Convert.ToInt32(CountryCode.Brazil))
 					{
 						// A new total above the order total would give a negative discount, so the
@@ -121,7 +120,7 @@ namespace XRest
 						System.Console.WriteLine("tx_Totalvalue.text=" + tx_totalValue.Text);
 						System.Console.WriteLine("totalValue=" + _totalValue.ToString());
 						if (StringUtils.StringToDecimal(tx_totalValue.Text) <= StringUtils.StringToDecimal(_totalValue) + Math.Round(_totalServiceTaxes, 2, MidpointRounding.AwayFromZero))
-							tx_value.Text = (_totalValue + _totalServiceTaxes - StringUtils.StringToDecimal(tx_totalValue.Text)).ToString("0.00");
+							tx_value.Text = (_totalValue - StringUtils.StringToDecimal(tx_totalValue.Text)).ToString("0.00");
 						else
 							tx_totalValue.Text = "";
 					}
