@@ -325,10 +325,10 @@ namespace XRest
 			TerminalUI._initialDisplayMessage = entryInitialMessage.Text;
 			TerminalUI._finalDisplayMessage = entryFinalMessage.Text;
 
-			// TryParse sets its out value to 0 on failure. Text that does not parse, such as "" or
-			// "abc", therefore stores 0, not 10000. The initial 10000 is always overwritten.
+			// Text that does not parse, such as "" or "abc", falls back to 10000.
 			int timout = 10000;
-			int.TryParse(entryTimout.Text, out timout);
+			if (!int.TryParse(entryTimout.Text, out timout))
+				timout = 10000;
 			TerminalUI._displayTimout = timout;
 
 			TerminalUI._dspLicenceMsg = chkDspMsg.Active;
