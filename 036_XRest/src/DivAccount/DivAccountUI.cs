@@ -2089,7 +2089,7 @@ namespace XRest.DivAccount
                                 if (exchangeRead > 0)
                                     invoicePaymentDetailsList.Add(new InvoicePaymentDetailsBE(0, 0, 0,
                                         GlobalVars.GlobalActualCurrency.Id,
-                                        GlobalVars.GlobalActualCurrency.Id, 
+                                        GlobalVars.GlobalActualCurrency.EuroConvertionRate,
                                         currentPaymentTypeObject.Id,
                                         -1 * exchangeRead,
                                         string.IsNullOrEmpty(currentPaymentTypeObject.PaymentMechanism)
@@ -2119,7 +2119,7 @@ namespace XRest.DivAccount
                                         GlobalVars.GlobalActualCurrency.Id,
                                         GlobalVars.GlobalActualCurrency.EuroConvertionRate,
                                         currentPaymentTypeObject.Id,
-                                        data.Details.Sum(x => x.TotalAmount),
+                                        totalAmount,
                                         string.IsNullOrEmpty(currentPaymentTypeObject.PaymentMechanism)
                                         ? "NU"
                                         : currentPaymentTypeObject.PaymentMechanism, false,
@@ -2276,12 +2276,12 @@ namespace XRest.DivAccount
                                    tempCalculo;
                         // The total and the delivered amount both drop by the removed share, so
                         // the missing amount stays the same.
-                        entryTotal.Text = tempCont.ToString("N2");
+                        entryTotal.Text = tempCont.ToString("0.00");
 
                         tempCont = StringUtils.StringToDecimal(entryEntregue.Text.Replace(".",
                                     CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator)) -
                                    tempCalculo;
-                        entryEntregue.Text = tempCont.ToString("N2");
+                        entryEntregue.Text = tempCont.ToString("0.00");
 
                         entryFalta.Text = (StringUtils.StringToDecimal(entryTotal.Text) - StringUtils.StringToDecimal(entryEntregue.Text)).ToString("0.00");
 
