@@ -880,11 +880,11 @@ namespace XRest
 
 									if (GlobalVars.GlobalCalculateServiceTax && RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Data.Generic.CountryCode.Brazil)
 									{
-										// With Brazilian service tax on, the amount on every tax
-										// line is set to the whole entered value net of the
+										// With Brazilian service tax on, each tax line gets its
+										// rate's share of the entered value net of the
 										// service-tax percentage, replacing the proportional
 										// amount.
-										valueHolder = Math.Round((StringUtils.StringToDecimal(((Entry)x).Text) / (1 + (GlobalVars.GlobalServiceTax / 100))), 2, MidpointRounding.AwayFromZero);
+										valueHolder = Math.Round(listTotalsByTax[i].Total * (StringUtils.StringToDecimal(((Entry)x).Text) / (1 + (GlobalVars.GlobalServiceTax / 100))) / totalHolder, 2, MidpointRounding.AwayFromZero);
 									}
 
 									headerBodiesCopy[i].RetailPrice = valueHolder;
@@ -973,10 +973,17 @@ namespace XRest
 				if (doneAccountSplits > 0 && nDiv - doneAccountSplits > 0) {
 				
 					if (headerBodiesCopy != null && (headerBodiesCopy.Count > 0)) {
+						var unpaidShareValues = vboxVal.Children.OfType<Entry>().Where(e => e.Text != "" && ContainsNumber(e.Text) && StringUtils.StringToDecimal(e.Text) != 0).Select(e => StringUtils.StringToDecimal(e.Text)).Skip(doneAccountSplits).ToList();
 						DocumentBodyBO.GetInstance().DeleteAllTableDocuments("TmpDocumentsTables", BoardNumber);
 						for (int i = 0; i < (nDiv - doneAccountSplits); i++) {
+							decimal shareValue = unpaidShareValues.ElementAtOrDefault(i);
 							foreach (var doc in headerBodiesCopy) {
                                 DocumentBodyBE docBe = doc.Clone(true);
+                                decimal rateTotal = listTotalsByTax[headerBodiesCopy.IndexOf(doc)].Total;
+                                docBe.RetailPrice = GlobalVars.GlobalCalculateServiceTax && RalnoRa.Utils.SolroMex.ClientCountryCode == (int)RalnoRa.Data.Generic.CountryCode.Brazil
+                                    ? Math.Round(rateTotal * (shareValue / (1 + (GlobalVars.GlobalServiceTax / 100))) / totalHolder, 2, MidpointRounding.AwayFromZero)
+                                    : rateTotal * shareValue / (totalHolder + serviceTaxValue);
+                                DocumentBodyBO.GetInstance().CalculateBody(docBe, true);
                                 tmpSalesDocProvider.DocumentBodyInsert(docBe, "TmpDocumentsTables");
 							}
 						}
@@ -1546,7 +1553,7 @@ namespace XRest
         private List<PartialAccountData> FillDocumentsPaymentInfo(XConfigDocumentsTypesBE currentDocumentTypeObject, Dictionary<int, PartialAccountData> processList, List<string> entryNames)
 		{
 			List<PartialAccountData> dataToIssueDocuments = new List<PartialAccountData>();
-			int counter = 0;
+			int counter = processList.Count - entryNames.Count;
 			foreach (var entryName in entryNames)
 			{
 				PartialAccountData accountData = processList[counter];
@@ -1749,9 +1756,9 @@ namespace XRest
 							if (paymentModeCode == -3)
 							{
 								paymentModeId = paymentUI.PaymentModeId;
-								// The checking-account amount is the lines' total alone, without
-								// service tax or rounding.
-								payments.Add(new InvoicePaymentDetailsBE(0, 0, 0, GlobalVars.GlobalActualCurrency.Id, GlobalVars.GlobalActualCurrency.EuroConvertionRate, currentPaymentTypeObject.Id, accountData.Details.Sum(x => x.TotalAmount), string.IsNullOrEmpty(currentPaymentTypeObject.PaymentMechanism) ? "NU" : currentPaymentTypeObject.PaymentMechanism, false, currentPaymentTypeObject.SendToCheckingAccount, 0));
+								// The checking-account amount is the share's full total, service
+								// tax and rounding included.
+								payments.Add(new InvoicePaymentDetailsBE(0, 0, 0, GlobalVars.GlobalActualCurrency.Id, GlobalVars.GlobalActualCurrency.EuroConvertionRate, currentPaymentTypeObject.Id, currentAmountToPay, string.IsNullOrEmpty(currentPaymentTypeObject.PaymentMechanism) ? "NU" : currentPaymentTypeObject.PaymentMechanism, false, currentPaymentTypeObject.SendToCheckingAccount, 0));
 							}
 							else
 							{
