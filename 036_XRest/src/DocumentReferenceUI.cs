@@ -43,6 +43,7 @@ public class DocumentReferenceUI : Dialog
 		// Both calendars start on the session date, so the first load covers that single day; with
 		// no matching document the dialog destroys itself before the caller can run it.
 		ReferenceDocumentStructList = LoadGlobalDocuments(iniCalendar.Value, finCalendar.Value);
+		dataGridList.ModifyList(ReferenceDocumentStructList);
 		if (ReferenceDocumentStructList == null || ReferenceDocumentStructList.Count == 0)
 		{
 			Destroy();
