@@ -110,7 +110,7 @@ namespace XRest
 			labelSelectionDisplay.UseMarkup = true;
 			// The description goes into Pango markup unescaped, so characters like < or & in it
 			// would break the label.
-			labelSelectionDisplay.LabelProp = "<b>" + _docSerie.Id.ToString() + " - " + _docSerie.Description + "</b>";
+			labelSelectionDisplay.LabelProp = _docSerie == null ? string.Empty : "<b>" + _docSerie.Id.ToString() + " - " + _docSerie.Description + "</b>";
 			vbox3.Add(labelSelectionDisplay);
 			Box.BoxChild w2 = ((Box.BoxChild)(vbox3[labelSelectionDisplay]));
 			SkinUtilsUI.Font.SetLabelFont(labelSelectionDisplay, false, SkinUtilsUI.Font.FontSize.Paragraph1);
