@@ -330,8 +330,8 @@ namespace XRest
                     return;
                 }
 
-                // ValidateBackupSettings has already parsed this text with Convert.ToInt32, so it
-                // is treated as numeric here. A null text gives 0.
+                // ValidateBackupSettings has already checked that this text is numeric, so it is
+                // treated as numeric here. A null text gives 0.
                 _dropboxBackupConfig.BackupEveryNDays = Convert.ToInt32(_entrySchedule.Text?.Trim());
                 // The stored path is the value EnsureFolderPathExistsAsync returns, which may
                 // differ from what was typed.
@@ -475,17 +475,22 @@ namespace XRest
         /// </summary>
         private bool ValidateBackupSettings()
         {
+            if (!int.TryParse(_entrySchedule.Text ?? "0", out var days))
+            {
+                MessageDG.ShowExclamation(this, "Dropbox", Language.Translate(40280));
+                return false;
+            }
             if (_checkBoxBackupDatabase.Active || _checkBoxBackupDocLayouts.Active || _checkBoxBackupUserImages.Active)
             {
-                // Convert.ToInt32 throws FormatException on non-numeric text, and a null or empty
-                // string is not treated as 0 here.
-                if (Convert.ToInt32(_entrySchedule.Text) <= 0)
+                // Non-numeric or empty text has already been rejected above; a null text counts
+                // as 0 here.
+                if (days <= 0)
                 {
                     MessageDG.ShowExclamation(this, "Dropbox", Language.Translate(40280));
                     return false;
                 }
             }
-            if (_checkBoxBackupDatabase.Active == false && _checkBoxBackupDocLayouts.Active == false && _checkBoxBackupUserImages.Active == false && Convert.ToInt32(_entrySchedule.Text) > 0)
+            if (_checkBoxBackupDatabase.Active == false && _checkBoxBackupDocLayouts.Active == false && _checkBoxBackupUserImages.Active == false && days > 0)
             {
                 MessageDG.ShowExclamation(this, "Dropbox", Language.Translate(40281));
                 return false;
