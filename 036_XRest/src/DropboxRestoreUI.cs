@@ -126,8 +126,20 @@ namespace XRest
             // it is shown.
             Task.Factory.StartNew(async () => 
             {
-                var listBackups = await new DropboxBackupManager().ListBackupsAsync();
-                var restoreObjectFiles = listBackups.Select(x => new RestoreObject() { Value = x}).ToList();
+                var restoreObjectFiles = new System.Collections.Generic.List<RestoreObject>();
+                try
+                {
+                    var listBackups = await new DropboxBackupManager().ListBackupsAsync();
+                    restoreObjectFiles = listBackups.Select(x => new RestoreObject() { Value = x}).ToList();
+                }
+                catch (Exception ex)
+                {
+                    Application.Invoke((a, b) =>
+                    {
+                        labelProgressStatus.Text = ex.Message;
+                    });
+                    return;
+                }
                 
                 Application.Invoke((a, b) =>
                 {
@@ -149,9 +161,8 @@ namespace XRest
             // not pass through this handler; the label is set explicitly above instead.
             backupsDataGrid.DataGrid.TreeView.CursorChanged += (sender, args) =>
             {
-                // isRestoring is static and never reset here, so once a restore starts the status
-                // label keeps showing restore messages instead of the selected name, even in a
-                // later dialog.
+                // isRestoring is static; while a restore runs the status label keeps showing
+                // restore messages instead of the selected name.
                 if (isRestoring) return;
                     
                 selectedItem = backupsDataGrid.DataGrid.GetSelectedDocument();
@@ -173,13 +184,28 @@ namespace XRest
             if (selectedItem.Value != null)
             {
                 isRestoring = true;
+                buttonSave.Sensitive = false;
                 DropboxBackupManager manager = new DropboxBackupManager();
                 // Both handlers must be attached before RestoreAsync so the first status and
                 // progress events reach the UI.
                 manager.CurrentOperation += RestoreManager_CurrentOperation;
                 manager.CurrentProgress += RestoreManager_CurrentProgress;
                 
-                if(await manager.RestoreAsync(selectedItem.Value))
+                bool restored;
+                try
+                {
+                    restored = await manager.RestoreAsync(selectedItem.Value);
+                }
+                finally
+                {
+                    isRestoring = false;
+                    Application.Invoke((a, b) =>
+                    {
+                        buttonSave.Sensitive = true;
+                    });
+                }
+                
+                if(restored)
                 {
                     // The success dialog and restart run on the GTK thread because the
                     // continuation after the await may not be on it.
