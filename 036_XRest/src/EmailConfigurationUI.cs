@@ -415,16 +415,19 @@ namespace XRest
 							success = false;
 						}
 
-						if (success)
+						Gtk.Application.Invoke(delegate
 						{
-							btnSendTestEmail.Sensitive = true;
-							btnSendTestEmail.Text = Language.Translate(12226);
-						}
-						else
-						{
-							btnSendTestEmail.Sensitive = true;
-							btnSendTestEmail.Text = Language.Translate(12231);
-						}
+							if (success)
+							{
+								btnSendTestEmail.Sensitive = true;
+								btnSendTestEmail.Text = Language.Translate(12226);
+							}
+							else
+							{
+								btnSendTestEmail.Sensitive = true;
+								btnSendTestEmail.Text = Language.Translate(12231);
+							}
+						});
 					});
 					// The button is disabled and relabelled before the worker starts, and the
 					// worker re-enables it whichever way the send ends. This prevents a second
@@ -581,7 +584,7 @@ namespace XRest
 			txtUser.Text = _model.SmtpUser;
 			// A stored password is decrypted only when it holds non-blank text; a null, empty or
 			// all-space value leaves the password box empty.
-			if (_model.SmtpPassword.PadRight(12).Trim().Length > 0)
+			if (!string.IsNullOrWhiteSpace(_model.SmtpPassword))
 				txtPassword.Text = SimpleCrypt.Decrypt(_model.SmtpPassword, _model.SmtpUser).PadRight(12);
 			else
 				txtPassword.Text = "";
