@@ -85,9 +85,11 @@ namespace XRest
    FROM employeechecking
    LEFT JOIN Users As Usr
         ON Usr.Id = EmployeeId
-  WHERE DATE( Date ) >= DATE(@initialDate) AND TIME( Date ) >= TIME(@initialTime)
+  WHERE DATE( Date ) >= DATE(@initialDate) AND DATE( Date ) <= DATE(@finalDate)
        AND
-       DATE( Date ) <= DATE(@finalDate) AND TIME( Date ) <= TIME(@finalTime);";
+       (TIME( Date ) >= TIME(@initialTime) AND TIME( Date ) <= TIME(@initialSecondTime)
+        OR
+        TIME( Date ) >= TIME(@finalSecondTime) AND TIME( Date ) <= TIME(@finalTime));";
 
 			return query;
 		}
@@ -103,9 +105,11 @@ namespace XRest
    FROM employeechecking
    LEFT JOIN Users As Usr
         ON Usr.Id = EmployeeId
-  WHERE DATE( Date ) >= DATE(@initialDate) AND TIME( Date ) >= TIME(@initialTime)
+  WHERE DATE( Date ) >= DATE(@initialDate) AND DATE (Date ) <= DATE(@finalDate)
         AND
-        DATE (Date ) <= DATE(@finalDate) AND TIME( Date ) <= TIME(@finalTime) ";
+        (TIME( Date ) >= TIME(@initialTime) AND TIME( Date ) <= TIME(@initialSecondTime)
+         OR
+         TIME( Date ) >= TIME(@finalSecondTime) AND TIME( Date ) <= TIME(@finalTime)) ";
 			return Query;
 		}
 
