@@ -248,8 +248,8 @@ namespace XRest
         }
 
         /// <summary>
-        /// Checks only the first character of the inserted text. Password, and any format not
-        /// listed, rejects every character.
+        /// Checks only the first character of the inserted text. Password accepts every character;
+        /// any format not listed rejects every character.
         /// </summary>
         private bool CharValidator(FormatType ValType, string Text)
         {
@@ -270,6 +270,7 @@ namespace XRest
                         return true;
                     }
                     return false;
+                case FormatType.Password:
                 case FormatType.Text:
                     return true;
                 default:
