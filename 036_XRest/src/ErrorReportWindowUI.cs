@@ -178,13 +178,12 @@ namespace XRest
                         IniFile.TerminalConfiguration.BackupPath = backupPath;
                         new TerminalProvider(Db.CurrentDatabase.Clone()).Save(IniFile.TerminalConfiguration, false);
                     }
-                    // The handler is attached after the backup starts and is added again on every
-                    // click. A second click therefore runs the corrections once per handler
-                    // attached so far.
-                    BackupUtil.StartEventBackup(backupPath, this);
-
-                    BackupUtil.BackupCompleted += (sender, e) =>
+                    // The handler is attached before the backup starts and removes itself when
+                    // the backup completes, so each click runs the corrections once.
+                    EventHandler<BackupUtilCLR.ReturnCodeArgs> backupCompleted = null;
+                    backupCompleted = (sender, e) =>
                     {
+                        BackupUtil.BackupCompleted -= backupCompleted;
                         // Corrections run only after a successful backup. Any other status leaves
                         // the dialog unchanged.
                         if (e.Code == BackupUtilCLR.BackupCompletedStatus.Successfull)
@@ -238,6 +237,8 @@ namespace XRest
                             });
                         }
                     };
+                    BackupUtil.BackupCompleted += backupCompleted;
+                    BackupUtil.StartEventBackup(backupPath, this);
                 }
             }
             catch (Exception e)
