@@ -579,7 +579,7 @@ namespace XRest
 					}
 					else if (GlobalVars.GlobalListItemBE.Any(x => !string.IsNullOrEmpty(x.Barcode.Trim()) && String.Equals(x.Barcode.Trim(), this._itemList[i].Barcode.Trim(), StringComparison.InvariantCultureIgnoreCase)))
 					{
-						ItemBE currentItem = GlobalVars.GlobalListItemBE.FirstOrDefault(x => x.Barcode == this._itemList[i].Barcode);
+						ItemBE currentItem = GlobalVars.GlobalListItemBE.FirstOrDefault(x => !string.IsNullOrEmpty(x.Barcode.Trim()) && String.Equals(x.Barcode.Trim(), this._itemList[i].Barcode.Trim(), StringComparison.InvariantCultureIgnoreCase));
 						if (currentItem != null)
 						{
 							// From here on, the line refers to the existing item's KeyId, not the
@@ -898,6 +898,7 @@ namespace XRest
 				// the document is still built.
 				try
 				{
+					currentItem = null;
 					if (GlobalVars.GlobalDictionaryItems.ContainsKey(this._itemList[i].KeyId))
 					{
 						currentItem = GlobalVars.GlobalDictionaryItems[this._itemList[i].KeyId];
@@ -923,7 +924,7 @@ namespace XRest
 				this.labelProgress.Text = RalnoRa.Utils.Localization.Language.Translate(20349) + " ...";
 			});
 			// Calculate must run before Validate so that totals exist. A validation or save
-			// failure is logged here and does not reach the worker's completion handler.
+			// failure is logged here and rethrown to the worker's completion handler.
 			try
 			{
 				mgr.Calculate();
@@ -944,6 +945,7 @@ namespace XRest
 			{
 				Log.Write(ex);
 				Console.WriteLine(ex.Message);
+				throw;
 			}
 		}
 	}
