@@ -1560,6 +1560,7 @@ namespace XRest
                 transferDb.RollbackTransaction();
                 Log.Write(ex);
                 MessageDG.ShowError(this, Constant.ApplicationName, Language.Translate(4121));
+                throw;
             }
             finally
             {
