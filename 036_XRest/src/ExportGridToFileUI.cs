@@ -178,9 +178,9 @@ namespace XRest
 						}
 						else
 						{
-							// In the DataTable path only _gridSettings supplies the title, so it
-							// must be non-null when PDF or Excel is chosen.
-							filePath = PathDialog.SaveFile(_parent, null, _gridSettings.Title, "pdf");
+							// In the DataTable path only _gridSettings supplies the title; without
+							// it no title is suggested.
+							filePath = PathDialog.SaveFile(_parent, null, _gridSettings != null ? _gridSettings.Title : null, "pdf");
 
 							if (string.IsNullOrEmpty(filePath))
 							{
@@ -211,7 +211,7 @@ namespace XRest
 						}
 						else
 						{
-							filePath = PathDialog.SaveFile(_parent, null, _gridSettings.Title, "xls");
+							filePath = PathDialog.SaveFile(_parent, null, _gridSettings != null ? _gridSettings.Title : null, "xls");
 
 							if (string.IsNullOrEmpty(filePath))
 							{
