@@ -369,9 +369,11 @@ namespace XRest
             catch (Exception ex)
             {
                 Log.Write(ex);
+                MessageDG.ShowExclamation(this, Constant.ApplicationName, ex.Message);
+                return;
             }
 
-            // The window closes whether or not the save succeeded; a failure is only logged.
+            // The window closes only after the save succeeded; on failure the user is told and it stays open.
             this.Destroy();
         }
 
