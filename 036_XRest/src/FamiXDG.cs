@@ -1011,9 +1011,9 @@ namespace XRest
 		/// </summary>
 		private void MoveContent (MovingOrientation orientation)
 		{
+			isThreadMovingRunning = true;
 			if (orientation == MovingOrientation.LEFT_RIGHT) {
 				demoThread = new Thread (() => {
-					isThreadMovingRunning = true;
 					while (isThreadMovingRunning) {
 						Thread.Sleep (30);
 						if (subFamiliesActive) {
@@ -1043,7 +1043,6 @@ namespace XRest
 				});
 			} else if (orientation == MovingOrientation.RIGHT_LEFT) {
 				demoThread = new Thread (() => {
-					isThreadMovingRunning = true;
 					while (isThreadMovingRunning) {
 						Thread.Sleep (30);
 						Application.Invoke (
