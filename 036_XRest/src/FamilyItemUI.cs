@@ -356,11 +356,11 @@ namespace XRest
 			// filtra os itens, pesquisando nos ItemDocument o texto digitado, verificando na descricao e no KeyId
 			try
 			{
-				// Case-insensitive match on the description or KeyId; a null description throws,
-				// and the catch then leaves an empty result.
+				// Case-insensitive match on the description or KeyId; a null description is
+				// searched as empty text.
 				string text = entrySearch.Text.ToLower();
 				itemsFiltered = ListItem.Where(item =>
-					item.Description.ToLower().Contains(text) || item.KeyId.ToLower().Contains(text)).ToList();
+					(item.Description ?? "").ToLower().Contains(text) || item.KeyId.ToLower().Contains(text)).ToList();
 			}
 			catch (Exception ex) { }
 
