@@ -118,7 +118,7 @@ namespace XRest
 				firstRootFamily =
 					(from f in GlobalVars.GlobalListItemGroups.OrderBy(f => f.Description)
 						where f.IdParent == 0 && f.IsVisibleOnCurrentTerminal()
-						select f).First();
+						select f).FirstOrDefault();
 			}
 			else
 			{
