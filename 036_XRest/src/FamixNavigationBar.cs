@@ -608,11 +608,14 @@ public class FamixNavigationBar : BinContainer
                         }
                         else
                         {
-                            // Reloads the inherited settings for this sibling's parent before the
-                            // shared object's Text is overwritten.
+                            // Loads the inherited settings for this sibling's parent into their own
+                            // object, keeping the current level's settings in place.
+                            var currentSettings = _currentItemGroupDisplaySettings;
                             GetParentDisplaySettingsRecursive(_firstLevelFamilys[i].IdParent);
-                            _currentItemGroupDisplaySettings.Text = _firstLevelFamilys[i].Description;
-                            ButtonBE button = GetItemButton(new Decimal(0.5), _currentItemGroupDisplaySettings, _firstLevelFamilys[i].Id.ToString(), _firstLevelFamilys[i].Description, string.Empty);
+                            var siblingSettings = _currentItemGroupDisplaySettings;
+                            _currentItemGroupDisplaySettings = currentSettings;
+                            siblingSettings.Text = _firstLevelFamilys[i].Description;
+                            ButtonBE button = GetItemButton(new Decimal(0.5), siblingSettings, _firstLevelFamilys[i].Id.ToString(), _firstLevelFamilys[i].Description, string.Empty);
                             _navigationTreeSubLevelBox.PackStart(button.Button, false, false, 0);
                         }
 
@@ -1216,6 +1219,36 @@ public class FamixNavigationBar : BinContainer
             treeMode.Activated += NavigationOptions;
             tree2Level.Activated += NavigationOptions;
             treeTwoLevelsMode.Activated += NavigationOptions;
+
+            showMonetaryCost.Activated += (a, b) =>
+            {
+                IniFile.TerminalConfiguration.TerminalMisc.ShowPriceInItemsButtons =
+                !IniFile.TerminalConfiguration.TerminalMisc.ShowPriceInItemsButtons;
+
+                var provider = new ConfigProvider();
+                provider.Save(IniFile.TerminalConfiguration.TerminalMisc, false);
+
+                RefreshNavigationTree(0);
+                if (Init != null)
+                {
+                    Init(this, null);
+                }
+            };
+
+            showMonetaryCostInCurrencySecondary.Activated += (a, b) =>
+            {
+                IniFile.TerminalConfiguration.TerminalMisc.ShowCurrencyPriceInItemsButtons =
+                !IniFile.TerminalConfiguration.TerminalMisc.ShowCurrencyPriceInItemsButtons;
+
+                var provider = new ConfigProvider();
+                provider.Save(IniFile.TerminalConfiguration.TerminalMisc, false);
+
+                RefreshNavigationTree(0);
+                if (Init != null)
+                {
+                    Init(this, null);
+                }
+            };
 
             sortElements.Activated += (a, b) =>
             {
