@@ -149,11 +149,11 @@ namespace XRest
             _txtEntryFilter1.WidthRequest = ViewUtils.scale(150);
             // Both entries start with the selected object's current value of that property, so
             // opening the dialog from a cell filters on that cell's value.
-            _txtEntryFilter1.Text = (_selectedProperty != null) ? _selectedProperty.GetValue(_selectedObject, null).ToString() : string.Empty;
+            _txtEntryFilter1.Text = (_selectedProperty != null) ? _selectedProperty.GetValue(_selectedObject, null)?.ToString() ?? string.Empty : string.Empty;
 
             _txtEntryFilter2 = new Entry();
             _txtEntryFilter2.WidthRequest = ViewUtils.scale(150);
-            _txtEntryFilter2.Text = (_selectedProperty != null) ? _selectedProperty.GetValue(_selectedObject, null).ToString() : string.Empty;
+            _txtEntryFilter2.Text = (_selectedProperty != null) ? _selectedProperty.GetValue(_selectedObject, null)?.ToString() ?? string.Empty : string.Empty;
 
             var btKeyboard = new XDctrButtonWT(ButtonType.Keyboard);
             btKeyboard.Clicked += BtKeyboard_Clicked;
@@ -329,15 +329,32 @@ namespace XRest
                             _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && (e.GetType().GetProperty(propertyName).GetValue(e, null).ToString().EndsWith(filterValue1, StringComparison.InvariantCultureIgnoreCase))).ToList();
                             break;
                         case "greaterthan":
-                            // Both sides go through StringToDecimal on their ToString form, so the
-                            // comparison is numeric: "9" is less than "10" here, unlike in a text
-                            // comparison.
+                            // Dates are compared as dates. Otherwise both sides go through
+                            // StringToDecimal on their ToString form, so the comparison is
+                            // numeric: "9" is less than "10" here, unlike in a text comparison.
+                            if (conditions == _conditionDate)
+                            {
+                                DateTime.TryParse(filterValue1, out DateTime lowerDate);
+                                _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && ((DateTime)e.GetType().GetProperty(propertyName).GetValue(e, null) > lowerDate)).ToList();
+                                break;
+                            }
                             _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && (e.GetType().GetProperty(propertyName).GetValue(e, null).ToString().StringToDecimal() > filterValue1.StringToDecimal())).ToList();
                             break;
                         case "lessthan":
+                            if (conditions == _conditionDate)
+                            {
+                                DateTime.TryParse(filterValue1, out DateTime upperDate);
+                                _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && ((DateTime)e.GetType().GetProperty(propertyName).GetValue(e, null) < upperDate)).ToList();
+                                break;
+                            }
                             _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && (e.GetType().GetProperty(propertyName).GetValue(e, null).ToString().StringToDecimal() < filterValue1.StringToDecimal())).ToList();
                             break;
                         case "between":
+                            if (conditions == _conditionInt)
+                            {
+                                _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && (e.GetType().GetProperty(propertyName).GetValue(e, null).ToString().StringToDecimal() > filterValue1.StringToDecimal()) && (e.GetType().GetProperty(propertyName).GetValue(e, null).ToString().StringToDecimal() < filterValue2.StringToDecimal())).ToList();
+                                break;
+                            }
                             DateTime propDate = new DateTime();
                             DateTime valueDate1 = new DateTime();
                             DateTime.TryParse(filterValue1, out valueDate1);
@@ -350,6 +367,11 @@ namespace XRest
                             _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && (DateTime.TryParse(e.GetType().GetProperty(propertyName).GetValue(e, null).ToString(), out propDate)) && (propDate > valueDate1) && (propDate < valueDate2)).ToList();
                             break;
                         case "notbetween":
+                            if (conditions == _conditionInt)
+                            {
+                                _filterList = _objectList.Where(e => (e.GetType().GetProperty(propertyName).GetValue(e, null) != null) && ((e.GetType().GetProperty(propertyName).GetValue(e, null).ToString().StringToDecimal() < filterValue1.StringToDecimal()) || (e.GetType().GetProperty(propertyName).GetValue(e, null).ToString().StringToDecimal() > filterValue2.StringToDecimal()))).ToList();
+                                break;
+                            }
                             propDate = new DateTime();
                             valueDate1 = new DateTime();
                             DateTime.TryParse(filterValue1, out valueDate1);
