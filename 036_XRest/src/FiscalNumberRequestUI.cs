@@ -115,10 +115,16 @@ namespace XRest
 			ExitFormInfo_VatSecondScreen();
 
             if (args.Event.Key == Gdk.Key.Return)
+            {
+                args.RetVal = true;
                 HandleClicked(o);
+            }
 
             if (args.Event.Key == Gdk.Key.Escape)
+            {
+                args.RetVal = true;
                 HandleClickedSair(o);
+            }
 		}
 		protected void HandleClickedSair(object sender)
         {
@@ -276,7 +282,7 @@ namespace XRest
                 // If the sale already has a loaded customer whose tax number is empty or the fixed
                 // value, only its tax number is replaced, and the new entity is not set on the
                 // main window.
-                if (GlobalVars.GlobalCustomer != null && !GlobalVars.GlobalCustomer.KeyId.Equals("0") && (GlobalVars.GlobalCustomer.Vat.Equals("999999990") || string.IsNullOrEmpty(GlobalVars.GlobalCustomer.Vat))) {
+                if (GlobalVars.GlobalCustomer != null && !GlobalVars.GlobalCustomer.KeyId.Equals("0") && ("999999990".Equals(GlobalVars.GlobalCustomer.Vat) || string.IsNullOrEmpty(GlobalVars.GlobalCustomer.Vat))) {
                     GlobalVars.GlobalCustomer.Vat = customerVat;
 				}
 				else
