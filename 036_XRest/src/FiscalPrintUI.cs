@@ -213,8 +213,8 @@ namespace XRest
                     XConfigDocumentsSeriesBE lastDocSerieBE = documentSeriesProvider.Get(selectedHeader.LastSerieId);
                     SalesDocumentProvider salesProv = new SalesDocumentProvider();
                     // Document types with PrintSystemType 1 are printed through a custom report,
-                    // and the return below means the standard FCONTA print path never runs for
-                    // them.
+                    // and the standard FCONTA print path below is skipped for each document whose
+                    // type uses it.
                     if (firstDocumentTypeObject.PrintSystemType == 1)
                     {
                         try
@@ -228,18 +228,31 @@ namespace XRest
                             SyvoVansUtil.Print(report, firstHeader
                                 , salesProv.GetAllDocumentBodyOf(firstHeader.DocumentTypeId, firstHeader.SerieId, firstHeader.Number, firstHeader.Deleted ? "DocBodysCanceled" : "DocumentsBodys")
                                 , firstDocumentTypeObject, firstDocSerieBE, true, null, false, null, false, false);
-                            SyvoVansUtil.Print(report, lastHeader
-                                , salesProv.GetAllDocumentBodyOf(lastHeader.DocumentTypeId, lastHeader.SerieId, lastHeader.Number, lastHeader.Deleted ? "DocBodysCanceled" : "DocumentsBodys")
-                                , firstDocumentTypeObject, lastDocSerieBE, true, null, false, null, false, false);
                         }
                         catch (Exception ex)
                         {
                             Log.Write(ex);
                         }
-                        return;
+                    }
+                    if (lastDocumentTypeObject.PrintSystemType == 1)
+                    {
+                        try
+                        {
+                            RalnoRa.Entities.ReportBE lastReport = new RalnoRa.Data.Providers.ReportProvider().GetAll(RalnoRa.Utils.IniFile.Terminal)
+                                .LastOrDefault(r => r.Name.Equals("FCONTA," + lastDocumentTypeObject.KeyId) && r.Visible);
+
+                            SyvoVansUtil.Print(lastReport, lastHeader
+                                , salesProv.GetAllDocumentBodyOf(lastHeader.DocumentTypeId, lastHeader.SerieId, lastHeader.Number, lastHeader.Deleted ? "DocBodysCanceled" : "DocumentsBodys")
+                                , lastDocumentTypeObject, lastDocSerieBE, true, null, false, null, false, false);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Write(ex);
+                        }
                     }
                     // The first and last documents each have their own try block, so if printing
                     // the first one throws, the last one is still attempted.
+                    if (firstDocumentTypeObject.PrintSystemType != 1)
                     try
                     {
                         // A deleted header is reprinted from the canceled tables, with the text
@@ -285,6 +298,7 @@ namespace XRest
 
                     // Same rule as for the first document: the Deleted flag picks the canceled
                     // tables and the 5040 text.
+                    if (lastDocumentTypeObject.PrintSystemType != 1)
                     try
                     {
                         if (lastHeader.Deleted)
