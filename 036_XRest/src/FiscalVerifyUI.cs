@@ -222,21 +222,21 @@ namespace XRest
             dh.EntityDescription AS CustomerName,
             dh.EntityVat AS CustomerVat
        FROM documentsheaders AS dh
-      GROUP BY dh.EntityKeyId
+      GROUP BY dh.EntityKeyId, date( dh.creationdate )
      UNION ALL
      SELECT dm.creationdate AS CreationDate,
             dm.EntityKeyId AS CustomerKeyId,
             dm.EntityDescription AS CustomerName,
             dm.EntityVat AS CustomerVat
        FROM docHeadersManual AS dm
-      GROUP BY dm.EntityKeyId
+      GROUP BY dm.EntityKeyId, date( dm.creationdate )
      UNION ALL
      SELECT dc.creationdate AS CreationDate,
             dc.EntityKeyId AS CustomerKeyId,
             dc.EntityDescription AS CustomerName,
             dc.EntityVat AS CustomerVat
        FROM docHeadersCanceled AS dc
-      GROUP BY dc.EntityKeyId ) AS DAll
+      GROUP BY dc.EntityKeyId, date( dc.creationdate ) ) AS DAll
         LEFT JOIN Entities 
                ON Entities.keyid = DAll.CustomerKeyId
   WHERE Entities.keyid IS NULL
@@ -245,7 +245,8 @@ namespace XRest
         AND
         date( DAll.creationdate ) <= date( '" + finCalendar.Value.ToString("yyyy-MM-dd") + @"' )
         AND
-        DAll.CustomerKeyId != '999'; ";
+        DAll.CustomerKeyId != '999'
+  GROUP BY DAll.CustomerKeyId; ";
 				dt = Db.CurrentDatabase.GetDataTable(sql);
 				if (dt != null && dt.Rows.Count != 0)
 				{
