@@ -318,7 +318,7 @@ namespace XRest
             {
                 // The error is logged and not rethrown, so the worker thread goes on to the
                 // remaining checked tasks.
-                DestroySpin();
+                Gtk.Application.Invoke(delegate (object sender, EventArgs e) { DestroySpin(); });
                 Log.Write(ex);
             }
         }
@@ -335,7 +335,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                DestroySpin();
+                Gtk.Application.Invoke(delegate (object sender, EventArgs e) { DestroySpin(); });
                 Log.Write(ex);
             }
         }
@@ -395,10 +395,13 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                DestroySpin();
                 Log.Write(ex);
                 // Unlike the other two repairs, a failure here is also shown to the user.
-                MessageDG.ShowError(this, Constant.ApplicationName, Language.Translate(14322));
+                Gtk.Application.Invoke(delegate (object sender, EventArgs e)
+                {
+                    DestroySpin();
+                    MessageDG.ShowError(this, Constant.ApplicationName, Language.Translate(14322));
+                });
             }
         }
 
@@ -479,7 +482,14 @@ namespace XRest
                 {
                     // MinValue makes the stock orders rebuild from the earliest date, not from a
                     // chosen one.
-                    new ItemStockProvider().RebuildItemStockOrders(DateTime.MinValue);
+                    try
+                    {
+                        new ItemStockProvider().RebuildItemStockOrders(DateTime.MinValue);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(ex);
+                    }
                     Gtk.Application.Invoke(delegate (object sender, EventArgs e)
                     {
                         this.chkStock.Active = false;
@@ -532,6 +542,7 @@ namespace XRest
             {
                 dialog.Destroy();
                 dialog.Dispose();
+                dialog = null;
             }
         }
     }
