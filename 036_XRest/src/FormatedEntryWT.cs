@@ -173,13 +173,13 @@ namespace XRest
                         if (entry1.Text.Length == 2) {
                             tmpINT = 2;
                             entry1.InsertText(":", ref tmpINT);
-                            // This moves the cursor so the next digit is typed after the
-                            // separator.
-                            entry1.Position = entry1.Text.Length - 1;
+                            // The insert position handed back to GTK moves the cursor past the
+                            // separator, so the next digit is typed after it.
+                            args.Position = entry1.Text.Length;
                         } else if (entry1.Text.Length == 5) {
                             tmpINT = 5;
                             entry1.InsertText(":", ref tmpINT);
-                            entry1.Position = entry1.Text.Length - 1;
+                            args.Position = entry1.Text.Length;
                         }
                         break;
 
@@ -190,11 +190,11 @@ namespace XRest
                         if (entry1.Text.Length == 4) {
                             tmpINT = 4;
                             entry1.InsertText("-", ref tmpINT);
-                            entry1.Position = entry1.Text.Length - 1;
+                            args.Position = entry1.Text.Length;
                         } else if (entry1.Text.Length == 7) {
                             tmpINT = 7;
                             entry1.InsertText("-", ref tmpINT);
-                            entry1.Position = entry1.Text.Length - 1;
+                            args.Position = entry1.Text.Length;
                         }
                         break;
 
@@ -348,7 +348,7 @@ namespace XRest
 		/// <param name="email">Email.</param>
 		public static bool emailRegex(string email)
 		{
-			string _phoenPattern = @"^[a-zA-Z]+(([\'\,\.\- ][a-zA-Z ])?[a-zA-Z]*)*\s+&lt;(\w[-._\w]*\w@\w[-._\w]*\w\.\w{2,3})&gt;$|^(\w[-._\w]*\w@\w[-._\w]*\w\.\w{2,3})$";
+			string _phoenPattern = @"^[a-zA-Z]+(([\'\,\.\- ][a-zA-Z ])?[a-zA-Z]*)*\s+<(\w[-._\w]*\w@\w[-._\w]*\w\.\w{2,})>$|^(\w[-._\w]*\w@\w[-._\w]*\w\.\w{2,})$";
 			return System.Text.RegularExpressions.Regex.Match(email, _phoenPattern).Success;
 		}
 
