@@ -311,11 +311,12 @@ namespace XRest
                                 {
                                     if (dataColumnList.Any(o => o.ColumnName == currentStringValue))
                                     {
-                                        // Repeated header names get a suffix from how many columns
-                                        // already carry that exact name, so two "Qty" headers
-                                        // become "Qty" and "Qty2"; a third makes "Qty2" again and
-                                        // DataColumn rejects the duplicate.
-                                        currentStringValue += (dataColumnList.Count(x => x.ColumnName == currentStringValue) + 1).ToString();
+                                        // Repeated header names get the lowest numeric suffix from 2
+                                        // not already taken, so three "Qty" headers become "Qty",
+                                        // "Qty2" and "Qty3".
+                                        var suffix = dataColumnList.Count(x => x.ColumnName == currentStringValue) + 1;
+                                        while (dataColumnList.Any(x => x.ColumnName == currentStringValue + suffix)) suffix++;
+                                        currentStringValue += suffix.ToString();
                                     }
                                 }
                                 dataColumnList.Add(new DataColumn(currentStringValue));
