@@ -107,10 +107,10 @@ namespace XRest
 								endHour = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, happyHour.EndHour.Hour, happyHour.EndHour.Minute, happyHour.EndHour.Second);
 							}else {
 								// For a same-day window the second range reuses the start hour, so
-								// both bounds of the active range are start and end on the session
-								// date.
+								// both bounds of the active range are start and end on the start
+								// hour's day.
 								CurrentSaleHourAdjusted = startHour;
-								endHour = new DateTime (configDate.Year, configDate.Month, configDate.Day, 
+								endHour = new DateTime (startHour.Year, startHour.Month, startHour.Day, 
 									happyHour.EndHour.Hour, happyHour.EndHour.Minute, happyHour.EndHour.Second);
 							}
 
