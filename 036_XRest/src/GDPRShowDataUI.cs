@@ -143,9 +143,9 @@ namespace XRest
 
                     try
                     {
-                        // The second argument appends, so choosing an existing file adds the JSON
-                        // after its current contents rather than replacing them.
-                        using (System.IO.StreamWriter file = new System.IO.StreamWriter(filename, true))
+                        // The second argument overwrites, so choosing an existing file replaces
+                        // its current contents with the JSON.
+                        using (System.IO.StreamWriter file = new System.IO.StreamWriter(filename, false))
                         {
                             file.WriteLine(RalnoRa.Utils.Extensions.ToJson(this._personalDataFile));
                         }
