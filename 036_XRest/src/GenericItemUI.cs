@@ -195,7 +195,7 @@ namespace XRest
 			this.comboboxTax.WidthRequest = 240;
 			this.comboboxTax.HeightRequest = 45;
 			this.comboboxTax.Name = "comboboxTax";
-			hbox6.PackStart(comboboxTax);
+			hbox3.PackStart(comboboxTax);
 
 			this.cmbItemGroup = new HComboTree();
 			this.cmbItemGroup.WidthRequest = 240;
@@ -204,7 +204,7 @@ namespace XRest
 			this.cmbItemGroup.Name = "cmbItemGroup";
 			// A drop-down height of 0 is passed to HComboTree as given.
 			this.cmbItemGroup.DropDownHeight = 0;
-			hbox3.PackStart(cmbItemGroup);
+			hbox6.PackStart(cmbItemGroup);
 			
 			this.keyboardButton = new XDctrButtonWT(RalnoRa.Utils.ButtonType.Keyboard);
 			this.keyboardButton.Name = "buttonKeyboard";
@@ -302,8 +302,9 @@ namespace XRest
 				this.GroupId = Convert.ToInt32(GetGroupId(this.cmbItemGroup.Tree.SelectedNode));
 				// comboboxTax rows are appended in the same order as listXConfigTaxesBE, so the
 				// active index maps straight to an entry of that list; with no taxes loaded,
-				// Active is -1 and this indexing throws.
-				this.Tax = listXConfigTaxesBE[this.comboboxTax.Active].Id;
+				// Active is -1 and Tax keeps its current value.
+				if (this.comboboxTax.Active >= 0 && this.comboboxTax.Active < listXConfigTaxesBE.Count)
+					this.Tax = listXConfigTaxesBE[this.comboboxTax.Active].Id;
 
 				// Index 0 of cbTaxIncluded keeps the typed price as is; any other index applies
 				// the tax factor below.
