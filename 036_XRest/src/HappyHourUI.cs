@@ -54,6 +54,7 @@ namespace XRest
         private CheckButton checkSunday;
 
         private HappyHourBE _currentHappyHour;
+        private bool _populatingWeekDays;
         private DateTime _defaultInitialHour = new DateTime(1900, 1, 1, 8, 0, 0);
 
         private int labelSize = 80;
@@ -403,6 +404,8 @@ namespace XRest
             {
                 _currentHappyHour.StartTerminal = 1;
                 _currentHappyHour.EndTerminal = Int32.MaxValue;
+                entryStartTerminal.Text = "1";
+                entryEndTerminal.Text = Int32.MaxValue.ToString();
                 hboxTerminals.Visible = false;
             }
             else
@@ -517,6 +520,9 @@ namespace XRest
         /// </summary>
         private void OnCheckValueChanged(object sender, EventArgs args)
         {
+            if (_populatingWeekDays)
+                return;
+
             if (!checkMonday.Active && !checkTuesday.Active && !checkWednesday.Active && !checkThursday.Active && !checkFriday.Active && !checkSaturday.Active && !checkSunday.Active)
             {
                 // Recovers automatically all weekdays if all have been unchecked
@@ -564,6 +570,7 @@ namespace XRest
             entryEndTerminal.Text = _currentHappyHour.EndTerminal.ToString();
             comboPriceLine.Active = GetListIndexByPriceTableId(_currentHappyHour.Price);
             checkOSDate.Active = _currentHappyHour.UseOSDate;
+            _populatingWeekDays = true;
             checkMonday.Active = _currentHappyHour.IsWeekDayActive(WeekDay.Monday);
             checkTuesday.Active = _currentHappyHour.IsWeekDayActive(WeekDay.Tuesday);
             checkWednesday.Active = _currentHappyHour.IsWeekDayActive(WeekDay.Wednesday);
@@ -571,6 +578,7 @@ namespace XRest
             checkFriday.Active = _currentHappyHour.IsWeekDayActive(WeekDay.Friday);
             checkSaturday.Active = _currentHappyHour.IsWeekDayActive(WeekDay.Saturday);
             checkSunday.Active = _currentHappyHour.IsWeekDayActive(WeekDay.Sunday);
+            _populatingWeekDays = false;
 
             entryId.Changed += OnEntryIdChanged; // Event Active to detect changes
             entryId.Sensitive = _isNew;
@@ -660,8 +668,8 @@ namespace XRest
         public void SetNew()
         {
             _currentHappyHour = new HappyHourBE();
-            // The next id is the cached count plus one, e.g. 3 cached promotions give id 4.
-            _currentHappyHour.Id = GlobalVars.GlobalListHappyHour.Count + 1; // Defaulting to next id
+            // The next id is one above the highest cached id, e.g. cached ids 1, 2 and 5 give id 6.
+            _currentHappyHour.Id = GlobalVars.GlobalListHappyHour.Select(o => o.Id).DefaultIfEmpty(0).Max() + 1; // Defaulting to next id
             _currentHappyHour.Name = String.Empty;
             _currentHappyHour.StartDate = Function.GetSessionDateTime();
             _currentHappyHour.EndDate = _currentHappyHour.StartDate.AddDays(7.0d);
@@ -710,7 +718,7 @@ namespace XRest
 
             if (_isNew && _currentHappyHour.Id <= 0)
             {
-                _currentHappyHour.Id = GlobalVars.GlobalListHappyHour.Count + 1;
+                _currentHappyHour.Id = GlobalVars.GlobalListHappyHour.Select(o => o.Id).DefaultIfEmpty(0).Max() + 1;
             }
             else if (!_isNew && _currentHappyHour.Id <= 0)
             {
