@@ -127,7 +127,7 @@ namespace XRest
 
 		private void SoportButtonButtonClicked(object sender, EventArgs args)
 		{
-			new SupportUtil(this, String.Format(Language.Translate(38508), this._documentList[0].Item1, this._documentList[0].Item2), null);
+			new SupportUtil(this, String.Format(Language.Translate(38508), this._documentList[0].Item2, this._documentList[0].Item1), null);
 		}
 		#endregion
 	}
