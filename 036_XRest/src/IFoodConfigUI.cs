@@ -408,6 +408,12 @@ namespace XRest
 						UpdateStatus();
 					};
 					_statusTimer.Enabled = true;
+
+					Destroyed += delegate
+					{
+						_statusTimer.Stop();
+						_statusTimer.Dispose();
+					};
 				}
 			}
 		}
@@ -430,9 +436,8 @@ namespace XRest
 				}
 				else
 				{
-					var isRunning = _iFoodManager.IsRunning;
-					_btOpen.Sensitive = !isRunning;
-					_btClose.Sensitive = isRunning;
+					_btOpen.Sensitive = !status.Value;
+					_btClose.Sensitive = status.Value;
 					lbStatus.Text = status.Value ? "Estado: Aberto" : "Estado: Fechado";
 				}
 			});
@@ -694,8 +699,8 @@ namespace XRest
 					return;
 				}
 
-				// Both buttons stay disabled until UpdateStatus sets them again from the manager's
-				// running state.
+				// Both buttons stay disabled until UpdateStatus sets them again from the merchant
+				// status.
 				_btOpen.Sensitive = _btClose.Sensitive = false;
 				_waiting.Start();
 
