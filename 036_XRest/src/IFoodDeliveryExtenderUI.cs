@@ -564,7 +564,7 @@ namespace XRest
 
             if (_manager == null ||
                 !DeliveryExtenderManager.HasNewOrders("IFood") ||
-                string.IsNullOrEmpty(iFOODOrder.Detail.Reference))
+                string.IsNullOrEmpty(iFOODOrder.Detail?.Reference))
                 return false;
 
             if (iFOODOrder == null || (!iFOODOrder.FullCode.Equals(IFoodOrderFullCode.PLACED) && !iFOODOrder.FullCode.Equals(IFoodOrderFullCode.ORDER_TO_BE_POSTPONED)))
