@@ -197,8 +197,8 @@ namespace XRest
 
             // The check uses the typed text rather than the spin's clamped value, so a value
             // outside 1..20 is rejected here instead of being adjusted silently.
-            int initialNumberIndexReaderValue = int.Parse(this.spinInitialNumberIndexReader.Text);
-            if (minNumberInitiaIndexReader > initialNumberIndexReaderValue || initialNumberIndexReaderValue > maxNumberInitiaIndexReader)
+            int initialNumberIndexReaderValue;
+            if (!int.TryParse(this.spinInitialNumberIndexReader.Text, out initialNumberIndexReaderValue) || minNumberInitiaIndexReader > initialNumberIndexReaderValue || initialNumberIndexReaderValue > maxNumberInitiaIndexReader)
             {
                 MessageDG.ShowExclamation(this, Language.Translate(63), string.Format("O índice de leitura tem que ser um número maior ou igual a {0} e menor ou igual {1}", minNumberInitiaIndexReader, maxNumberInitiaIndexReader));
                 return;
@@ -235,8 +235,8 @@ namespace XRest
 
 		    // Same parsing and range rule as in Test. An out-of-range value stops the save before
 		    // anything is stored.
-		    int initialNumberIndexReaderValue = int.Parse(this.spinInitialNumberIndexReader.Text);
-		    if (minNumberInitiaIndexReader > initialNumberIndexReaderValue || initialNumberIndexReaderValue > maxNumberInitiaIndexReader)
+		    int initialNumberIndexReaderValue;
+		    if (!int.TryParse(this.spinInitialNumberIndexReader.Text, out initialNumberIndexReaderValue) || minNumberInitiaIndexReader > initialNumberIndexReaderValue || initialNumberIndexReaderValue > maxNumberInitiaIndexReader)
 		    {
                 MessageDG.ShowExclamation(this, Language.Translate(63), string.Format("O índice de leitura tem que ser um número maior ou igual a {0} e menor ou igual {1}", minNumberInitiaIndexReader, maxNumberInitiaIndexReader));
                 return;
