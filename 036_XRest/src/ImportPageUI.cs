@@ -284,6 +284,13 @@ namespace XRest
 				return false;
 			}
 			
+			int pageTargetValue;
+			if (!int.TryParse(entryPageTarget.Text, out pageTargetValue))
+			{
+				MessageDG.ShowInfo(this, Constant.ApplicationName, Language.Translate(328));
+				return false;
+			}
+			
 			// As páginas de 1000 a 1100 são reservadas, exceto a página do FamixPlus
 			if (((Convert.ToInt32(entryPageTarget.Text) >= 1000) && (Convert.ToInt32(entryPageTarget.Text) <= 1100)) && 
 			    (Convert.ToInt32(entryPageTarget.Text) != GlobalVars.FamixPlus_PageNumber))
