@@ -133,13 +133,13 @@ namespace XRest
 
         void OnButtonOkClickEvent(XDctrButtonWT button)
         {
-            this.Destroy();
+            this.Respond(ResponseType.Ok);
         }
 
         public int GetLicenseIndex()
         {
-            // Blocks until the dialog closes; the OK handler destroys it, and the combo selection
-            // is read afterwards.
+            // Blocks until the dialog closes; the OK handler ends the run, the combo selection
+            // is read afterwards and the dialog is destroyed before returning.
             this.Run();
 
             if (RalnoRa.Utils.Platform.IsX11)
@@ -177,7 +177,9 @@ namespace XRest
                 }
             }
 
-            return comboLanguage.Active;
+            int index = comboLanguage.Active;
+            this.Destroy();
+            return index;
         }
 
         /// <summary>
