@@ -20,8 +20,8 @@ namespace XRest.InjectedFunctions
             BusinessAccountProvider provider = new BusinessAccountProvider();
 
             // Only online cashiers that the current user is authorized for are offered; GetAll
-            // returning null leaves the list null.
-            List<BusinessAccount> cashierAccounts = provider.GetAll()?.FindAll(x => x.IsOnlineCashier() && UserHasAccessToAccount(x, user));
+            // returning null leaves the list empty.
+            List<BusinessAccount> cashierAccounts = provider.GetAll()?.FindAll(x => x.IsOnlineCashier() && UserHasAccessToAccount(x, user)) ?? new List<BusinessAccount>();
 
             // A numeric button parameter selects the cashier directly without a dialog; a
             // non-numeric one is rejected.
