@@ -20,7 +20,9 @@ namespace XRest.InjectedFunctions
             var tefGateway = new TefGateway();
             // Waits for the async reprint while keeping the UI message loop running.
             var response = MessagePumpParallelWaiter.WaitFor(tefGateway.ReprintLastTefAsync());
-            // A null response passes this check and reaches the print call below.
+            // A null response returns before this check and does not reach the print call below.
+            if (response == null)
+                return;
             if (response != null && !response.Success)
             {
                 response.ShowErrorMessage();
