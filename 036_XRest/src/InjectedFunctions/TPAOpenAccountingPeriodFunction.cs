@@ -42,15 +42,24 @@ namespace XRest.InjectedFunctions
                 var waitingMessage = FeedbackDialogHandler.Show(Language.Translate(LanguageIndex.TPA_MENU_OPENINGDAY), null);
 
                 var backgroundWorker = new BackgroundWorker();
+                var finished = false;
                 // Terminal communication runs on a worker thread so the interface stays
                 // responsive.
                 backgroundWorker.DoWork += (s, a) =>
                 {
                     var tpaCommunication = TpaMachine.Current;
-                    // Handlers are added on every press and never removed here.
-                    tpaCommunication.RequestIntermediateCommunication += (sender, e) => waitingMessage.ChangeWaitingMessage(e.Message);
+                    // Handlers are added on every press and never removed here; those of a
+                    // finished press do nothing.
+                    tpaCommunication.RequestIntermediateCommunication += (sender, e) =>
+                    {
+                        if (!finished)
+                            waitingMessage.ChangeWaitingMessage(e.Message);
+                    };
                     tpaCommunication.RequestFinalCommunication += (sender, e) =>
                     {
+                        if (finished)
+                            return;
+                        finished = true;
                         if (e != null)
                         {
                             waitingMessage.ChangeWaitingMessage(e.Successfully ? Language.Translate(LanguageIndex.MESSAGE_SUCCESSFULLY) : e.Message);
@@ -62,6 +71,18 @@ namespace XRest.InjectedFunctions
                     };
 
                     tpaAccounting.OpenAccountingPeriod();
+                };
+                backgroundWorker.RunWorkerCompleted += (s, a) =>
+                {
+                    if (a.Error != null)
+                    {
+                        if (!finished)
+                        {
+                            finished = true;
+                            waitingMessage.EndWaiting();
+                        }
+                        MessageDispatcher.Show(a.Error.Message, Language.Translate(LanguageIndex.MESSAGE_TITLE_WARNING), MessageButton.OK, MessageImage.Warning);
+                    }
                 };
                 backgroundWorker.RunWorkerAsync();
             }
