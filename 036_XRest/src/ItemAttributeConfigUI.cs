@@ -266,10 +266,12 @@ namespace XRest
 		private void _grid_RowActivated(object o, RowActivatedArgs args)
 		{
 			// Unsaved edits to the current attribute are offered for saving before it is replaced.
+			// The row is read first, as a save refreshes the grid and loses its selection.
+			ItemAttribute selected = _grid.GetSelectedDocument();
 			CheckPendingChanges();
 
 			_isNew = false;
-			_selectedItemAttribute = _grid.GetSelectedDocument();
+			_selectedItemAttribute = selected;
 			_modelHash = Utils.ComputeHash(_selectedItemAttribute);
 
 			// Values is read without a null check here. Grid rows are assumed to come with a
@@ -302,11 +304,12 @@ namespace XRest
 			{
 				// The pending-changes check must run before the provider lookup overwrites
 				// _selectedItemAttribute.
+				int requestedId = (int)_spId.Value;
 				CheckPendingChanges();
 
 				ItemAttributeProvider p = new ItemAttributeProvider();
 
-				_selectedItemAttribute = p.Get((int)_spId.Value);
+				_selectedItemAttribute = p.Get(requestedId);
 				// A missing id yields a null attribute. GenerateNew then replaces it and retakes
 				// the hash.
 				_modelHash = Utils.ComputeHash(_selectedItemAttribute);
@@ -377,10 +380,13 @@ namespace XRest
 
 		private void CheckPendingChanges()
 		{
-			// Any difference from the stored hash, including a changed value list, counts as a
-			// pending change. Answering No keeps the in-memory edits unsaved and they are
-			// discarded when the selection changes.
-			if (_modelHash != Utils.ComputeHash(_selectedItemAttribute))
+			// Any difference from the stored hash, including a changed value list, or an edited
+			// name or digits field, counts as a pending change. Answering No keeps the in-memory
+			// edits unsaved and they are discarded when the selection changes.
+			if (_modelHash != Utils.ComputeHash(_selectedItemAttribute)
+				|| (_selectedItemAttribute != null
+					&& (_txtDescription.Text != (_selectedItemAttribute.Name ?? string.Empty)
+						|| _cmbNumberOfDigits.Active + 1 != _selectedItemAttribute.BarcodeDigits)))
 			{
 				if (MessageDG.ShowQuestionYesNo(this, Language.Translate(63), Language.Translate(42497)) == MessageDG.MessageResponse.Yes)
 				{
@@ -541,11 +547,11 @@ namespace XRest
 		{
 			if (_selectedItemAttribute != null)
 			{
-				_spId.Value = _selectedItemAttribute.Id;
 				_txtDescription.Text = _selectedItemAttribute.Name ?? string.Empty;
 				// Assumes BarcodeDigits is 1 to 3 so the index lands on one of the three combo
 				// entries.
 				_cmbNumberOfDigits.Active = _selectedItemAttribute.BarcodeDigits - 1;
+				_spId.Value = _selectedItemAttribute.Id;
 				if (_selectedItemAttribute.Values != null)
 				{
 					_valuesGrid.ModifyList(_selectedItemAttribute.Values.ToList());
