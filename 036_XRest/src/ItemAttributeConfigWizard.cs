@@ -148,7 +148,7 @@ namespace XRest
 		{
 			// The result is rebuilt from the controls on screen, taking each attribute's chosen
 			// values, instead of reusing the working list.
-			_selectedAttributes = new List<ItemAttribute>();
+			List<ItemAttribute> result = new List<ItemAttribute>();
 			string error = string.Empty;
 			foreach (ItemAttributeGridControl ia in _vboxAttributes.AllChildren)
 			{
@@ -161,11 +161,12 @@ namespace XRest
 				}
 				else
 				{
-					_selectedAttributes.Add(ia.GetSelectedItemAttribute);
+					result.Add(ia.GetSelectedItemAttribute);
 				}
 			}
 			if (string.IsNullOrEmpty(error))
 			{
+				_selectedAttributes = result;
 				Respond(ResponseType.Accept);
 				Destroy();
 			}
