@@ -989,11 +989,13 @@ namespace XRest
             TaxCodeProvider taxCodeProvider = new TaxCodeProvider();
 
             var selectedTax = taxCodeProvider.GetPrimaryTax(_item.Tax1, GlobalVars.GlobalXConfigBE.RegionId);
-            // If no primary tax is found, the item's existing price list is left as it was and an
-            // empty list is returned.
+            // If no primary tax is found, the rate stays 0, as in the constructor.
             if (selectedTax != null)
             {
                 taxRate = selectedTax.Tax;
+            }
+
+            {
 
                 // The item's stored prices are cleared before the new list is built. The returned
                 // list is not added back to the item here, so the caller must store it.
