@@ -87,7 +87,7 @@ namespace XRest
 
       Gtk.CheckButton cbTaxes = new Gtk.CheckButton(Language.Translate(33775)); //Mostrar preços sem imposto
       SkinUtilsUI.Font.SetLabelFont(cbTaxes.Children[0] as Gtk.Label, false, SkinUtilsUI.Font.FontSize.Paragraph1);
-      cbTaxes.Active = true;
+      cbTaxes.Active = false;
       cbTaxes.Toggled += CbTaxes_Toggled;
 
       mainContainer.PackStart(_grid, true, true, 5);
@@ -160,7 +160,7 @@ namespace XRest
     {
       // The checkbox state is read before converting, because CheckAttributePrices picks the
       // direction from this field.
-      _taxIncludedPrices = (sender as Gtk.CheckButton).Active;
+      _taxIncludedPrices = !(sender as Gtk.CheckButton).Active;
       CheckAttributePrices();
       RaiseGridProperties(_priceConfigs);
     }
@@ -181,8 +181,8 @@ namespace XRest
         decimal makPrice5 = (decimal)log["Price5"];
         decimal cost = (decimal)log["PurchasePrice"];
 
-        // The checkbox starts checked while _taxIncludedPrices starts true, so the first uncheck
-        // converts the shown prices to net and checking again converts them back to tax-included.
+        // The checkbox starts unchecked while _taxIncludedPrices starts true, so the first check
+        // converts the shown prices to net and unchecking again converts them back to tax-included.
         if (_taxIncludedPrices)
         {
           log["Price1"] = Calculate.CalculateTaxIncludedPrice(makPrice, _currentItemTax);
