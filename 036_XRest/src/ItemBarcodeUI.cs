@@ -491,16 +491,17 @@ namespace XRest
         {
             CleanUp();
 
+            string code = entryCodBar.Text.Trim();
             threadSearch = new Thread(() =>
             {
-                LoadBarcodeItem();
+                LoadBarcodeItem(code);
             });
 
             threadSearch.Start();
         }
 
         /// <summary>
-        /// Restores the form's defaults: type 0, item price on, quantity 0.000, delete disabled,
+        /// Restores the form's defaults: type 0, item price on, quantity 1.000, delete disabled,
         /// and every attribute combo on its empty option. It may be called from any thread because
         /// the work goes through Application.Invoke.
         /// </summary>
@@ -511,7 +512,7 @@ namespace XRest
                 checkUseItemPrice.Active = true;
                 cmbCodBarType.Active = 0;
                 entryDescription.Text = "";
-                entryQuantity.Text = "0.000";
+                entryQuantity.Text = "1.000";
                 entryRetailPrice.Text = _currentItem.RetailPrice1.ToString("N2");
                 entryRetailPrice.Sensitive = false;
                 buttonDelete.Sensitive = false;
@@ -537,26 +538,37 @@ namespace XRest
         /// </summary>
         public void LoadBarcodeItem()
         {
+            LoadBarcodeItem(entryCodBar.Text.Trim());
+        }
+
+        private void LoadBarcodeItem(string code)
+        {
             ItemBarcodeBE itemBarcode;
 
-            if (entryCodBar.Text.Trim() != "")
+            if (code != "")
             {
-                itemBarcode = _itemBarcodeControl.Get(_currentItem.KeyId, entryCodBar.Text.Trim());
+                itemBarcode = _itemBarcodeControl.Get(_currentItem.KeyId, code);
                 if (itemBarcode != null)
                 {
-                    // Delete acts on this barcode.
-                    _currentItemBarcode = itemBarcode;
-
                     Gtk.Application.Invoke(delegate
                     {
+                        // Only the lookup for the code now in the entry is applied.
+                        if (entryCodBar.Text.Trim() != code)
+                        {
+                            return;
+                        }
+
+                        // Delete acts on this barcode.
+                        _currentItemBarcode = itemBarcode;
+
+                        // Setting Active raises OnCmbBarTypeChanged, which applies the type's
+                        // field rules.
+                        cmbCodBarType.Active = itemBarcode.BarcodeType;
                         checkUseItemPrice.Active = itemBarcode.UseItemPrice;
                         entryDescription.Text = itemBarcode.Description;
                         entryQuantity.Text = itemBarcode.Quantity.ToString("N3");
                         entryRetailPrice.Text = itemBarcode.RetailPrice.ToString("N2");
-                        entryRetailPrice.Sensitive = !itemBarcode.UseItemPrice;
-                        // Setting Active raises OnCmbBarTypeChanged, which applies the type's
-                        // field rules.
-                        cmbCodBarType.Active = itemBarcode.BarcodeType;
+                        entryRetailPrice.Sensitive = !itemBarcode.UseItemPrice && checkUseItemPrice.Sensitive;
                         buttonDelete.Sensitive = true;
 
                         if (_currentItem.AttributeInfo != null && _currentItem.AttributeInfo.HasAttributes &&
@@ -592,12 +604,23 @@ namespace XRest
                     return;
                 }
 
-                CleanUp();
+                CleanUpIfCurrent(code);
                 return;
             }
 
-            CleanUp();
+            CleanUpIfCurrent(code);
 
+        }
+
+        private void CleanUpIfCurrent(string code)
+        {
+            Gtk.Application.Invoke(delegate
+            {
+                if (entryCodBar.Text.Trim() == code)
+                {
+                    CleanUp();
+                }
+            });
         }
 
         #region Controle de Botões
