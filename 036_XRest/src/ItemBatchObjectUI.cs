@@ -235,6 +235,7 @@ namespace XRest
                 if (allowContinue)
                 {
                     _batch.Guid = selectedItemBatch.Guid;
+                    _batch.IsNew = false;
                     _batch.KeyId = selectedItemBatch.KeyId;
                     // Only the dates the line's batch type tracks are copied from the chosen
                     // batch.
