@@ -125,7 +125,8 @@ namespace XRest
             // ShowAll above makes every child visible, including hboxCest, which GetCestHBox hid.
             // Refreshing afterwards hides the CEST row again while the NCM entry is empty, so this
             // call has to stay after ShowAll.
-            RefreshCestFields();
+            if (entryNCM != null)
+                RefreshCestFields();
         }
 
         protected void OnDeleteEvent(object o, DeleteEventArgs args)
@@ -1197,7 +1198,7 @@ namespace XRest
                 // is Active - 1. With the placeholder (Active 0) or no row (Active -1),
                 // ElementAtOrDefault gets index -1 or -2 and returns null, so the CST becomes -1.
                 // For example, Active 3 maps to _ibsCbsCstCodeList[2].
-                var cstCode = _ibsCbsCstCodeList.ElementAtOrDefault(_cmbIbsCbsCstCode.Active - 1)?.Code ?? -1;
+                var cstCode = _ibsCbsCstCodeList?.ElementAtOrDefault(_cmbIbsCbsCstCode.Active - 1)?.Code ?? -1;
                 var classificationCode = default(int);
 
                 // A classification is only looked up when a real CST is chosen. Otherwise, or when
