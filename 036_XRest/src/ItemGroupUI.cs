@@ -1347,6 +1347,8 @@ public class ItemGroupUI : Gtk.Window
 		txtGroupId.Text = _itemGroupProvider.GetNextSugestedId().ToString();
 		
 		txtDescription.Text = "";
+
+		txtCommission.Text = "0.00";
 		
 		txtDocumentsPrintingOrder.Text = "0";
 
@@ -1423,7 +1425,7 @@ public class ItemGroupUI : Gtk.Window
 					if(_itemgroupSettings != null && _itemGroupDisplaySettings != null)
 					{
 						var configProvider = new ConfigProvider();
-						var result = configProvider.Delete(_itemGroupDisplaySettings);
+						var result = configProvider.Delete(new ItemGroupDisplaySettings(tempGroup.Id));
 						
 						if(result)
 						{
@@ -1659,6 +1661,7 @@ public class ItemGroupUI : Gtk.Window
             // The clone is loaded from storage only to learn whether a row exists and to keep that
             // group's own ImagePath, so a shared style never replaces each group's image.
             var tempStyle = style.Clone();
+            tempStyle.ImagePath = null;
 			var isNew = !configProvider.Get(tempStyle);
 			style.ImagePath = tempStyle.ImagePath;
 
