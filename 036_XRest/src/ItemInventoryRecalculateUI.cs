@@ -262,6 +262,13 @@ namespace XRest
             // RunWorkerCompleted may not arrive on the GTK thread here, so all widget access is
             // marshalled through Application.Invoke.
             Application.Invoke(delegate(object sender2, EventArgs e2) {
+                if (e.Error != null)
+                {
+                    labelProgress.Text = e.Error.Message;
+                    buttonCancel.Sensitive = true;
+                    return;
+                }
+
                 labelProgress.Text = Language.Translate(14390);
 
                 if (_currentSelection >= 1 && _currentSelection <= 2)
@@ -273,10 +280,10 @@ namespace XRest
                     }
 
                     Destroy();
+                    return;
                 }
 
-                // Still reached after Destroy in auto mode, so it touches a widget of a destroyed
-                // window.
+                // Only reached when the window stays open.
                 buttonCancel.Sensitive = true;
             });
         }
