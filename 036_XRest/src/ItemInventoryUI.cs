@@ -609,10 +609,10 @@ namespace XRest
                         currentItem.Barcode = listStock[i].ProductNumberCode;
                         provider.Save(currentItem, true);
                         GlobalVars.GlobalListItemBE.Add(currentItem);
-                        // New items are added to GlobalListItemBE but not to
-                        // GlobalDictionaryItems. A ProductCode repeated in the file (e.g. counted
-                        // on two dates) is therefore saved as a new item again for every row after
-                        // the first.
+                        GlobalVars.GlobalDictionaryItems[listStock[i].ProductCode] = currentItem;
+                        // New items are added to GlobalListItemBE and GlobalDictionaryItems, so a
+                        // ProductCode repeated in the file (e.g. counted on two dates) matches the
+                        // item created for its first row.
                         DataOperationsManager.OnCreate(currentItem);
                     }
                     else
@@ -756,9 +756,8 @@ namespace XRest
             try
             {
                 business.Calculate();
-                // When Validate returns false, doneIn stays empty and the caller counts the
-                // document as saved even though Save was never called.
-                if (business.Validate() && !business.Save())
+                // When Validate returns false, Save is not called and doneIn holds a message.
+                if (!business.Validate() || !business.Save())
                 {
                     doneIn = Language.Translate(30392);
                 }
