@@ -482,7 +482,8 @@ namespace XRest
 			if(itemComplement.Delete(item, ComplementType.ECO))
 			{
 				// Reload the list
-				dataGridItemEcoTax.ModifyList(itemComplement.GetAll(_currentItem.KeyId, ComplementType.ECO));
+				_listItemEcoTax = itemComplement.GetAll(_currentItem.KeyId, ComplementType.ECO);
+				dataGridItemEcoTax.ModifyList(_listItemEcoTax);
 			}
 		}
 
