@@ -389,7 +389,7 @@ public partial class ItemUI : Gtk.Window
 
                     dlg.OnEnterKeyPress += delegate
                     {
-                        if (txtKeyId.Text.Trim() != "")
+                        if (temp3.Name.ToUpper().Contains("TXTKEYID") && txtKeyId.Text.Trim() != "")
                         {
                             tItemSearch = new Thread(delegate ()
                             {
