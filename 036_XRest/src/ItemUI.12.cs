@@ -29,8 +29,8 @@ namespace XRest
                 ItemProvider icProvider = new ItemProvider();
 
                 // A recipe may not contain its own item. This check compares an upper-cased key
-                // with the trimmed entry text as typed.
-                if (_currentItem.KeyId.ToUpper() == _entryItemCompositionKeyId.Text.Trim())
+                // with the trimmed, upper-cased entry text.
+                if (_currentItem.KeyId.ToUpper() == _entryItemCompositionKeyId.Text.Trim().ToUpper())
                 {
                     ok = false;
                 }
