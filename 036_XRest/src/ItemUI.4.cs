@@ -504,12 +504,14 @@ namespace XRest
 
             // This handler is added to cmbItemType.Changed, which the pizza, contract and freight
             // setups also subscribe to. Each handler only shows or hides its own widgets. The menu
-            // type packs the button; the two other listed types only enable chkFollowItem.
+            // type packs the button; the two other listed types take it out and enable
+            // chkFollowItem.
             cmbItemType.Changed += delegate (object sender, EventArgs e) {
                 if (((ComboBoxXD)sender).ActiveText.Equals(Language.Translate(4194))) {
                     hbox5.PackEnd(btnMenu);
                     btnMenu.Show();
                 } else if (((ComboBoxXD)sender).ActiveText.Equals(Language.Translate(4193)) || ((ComboBoxXD)sender).ActiveText.Equals(Language.Translate(14075))) {
+                    hbox5.Remove(btnMenu);
                     chkFollowItem.Sensitive = true;
                 } else {
                     // Switching to the menu type and back again repeats PackEnd and Remove on the
