@@ -274,6 +274,7 @@ namespace XRest
                 valuesLine.PackStart(cmbInPis, false, false, 3);
                 valuesLine.PackStart(inPisValue, false, false, 3);
                 valuesLine.PackStart(txtInPis, false, false, 3);
+                test.PackStart(valuesLine, false, false, 5);
                 framePis.WidthRequest = BrazilFiscalFrameWidth;
 
                 Gtk.HBox valuesLine2 = new Gtk.HBox();
@@ -356,6 +357,7 @@ namespace XRest
                 valuesLine.PackStart(cmbInCofins, false, false, 3);
                 valuesLine.PackStart(inCofinsValue, false, false, 3);
                 valuesLine.PackStart(txtInCofins, false, false, 3);
+                test.PackStart(valuesLine, false, false, 5);
                 Gtk.HBox valuesLine2 = new Gtk.HBox();
                 valuesLine2.PackStart(outCofinsLabel, false, false, 3);
                 valuesLine2.PackStart(cmbOutCofins, false, false, 3);
