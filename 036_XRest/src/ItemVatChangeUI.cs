@@ -118,6 +118,7 @@ namespace XRest
                 Language.Translate(44041) + ",TaxCodeDescriptionHolder,left,120"});
             dataGridList.MultiSelect = true;
             dataGridList.RowActivated += new RowActivatedHandler(OnDataGridListRowActivated);
+            dataGridList.TreeView.Selection.Changed += delegate { VerifyCanExecute(); };
 
             #region Controls
             mainVBox.PackStart(dataGridList, true, true, 6);
