@@ -247,6 +247,15 @@ namespace XRest
 			if (LoyaltyProcessor.Current != null && LoyaltyProcessor.Current.ValidateSubscriber(customerEntity) &&
 			    LoyaltyProcessor.Current.HasDiscounts() && documentHeader != null)
 			{
+				if (documentAdvancedSettings == null)
+				{
+					DocumentBodyBO.GetInstance().GetHeaderAndBodysFromTable(mainWindow.GetCurrentBoardNumber(),
+						0, 0,
+						ref documentHeaderOfAll, out listAllBody, listAllDocumentCashMovements, new List<DocumentBodyBE>());
+
+					documentAdvancedSettings = new List<AdvancedDiscountSettings>();
+				}
+
 				LoyaltyProcessor.Current.SetDiscountsToAdvancedDiscountSettings(documentAdvancedSettings, documentHeader, listDocumentTable);
 			}
 
