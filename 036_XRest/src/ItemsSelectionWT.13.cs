@@ -160,12 +160,14 @@ namespace XRest
 
 			UpdateDiscounts(boardNumber, Db.CurrentDatabase);
 
-			var szao = new SaleZoneAreaObjectBE();
+			// The stored table is updated, so its zone and printers are kept with the new total.
+			var szao = _szaoProvider.Get(boardNumber) ?? new SaleZoneAreaObjectBE();
 			szao.Id = boardNumber;
 			szao.Status = Convert.ToInt32(BoardStatus.Available);
 			// Example: total 30.00, shipping 5.00, 20% gives 30.00 - (25.00 × 0.20) = 25.00.
 			szao.Total = Math.Round((docTotal - ((docTotal - docShippingTotal) * (discount / 100))), GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
 
+			DataOperationsManager.Save(_szaoProvider, szao);
 			var tmpdocTotal = szao.Total;
 		}
 
@@ -467,12 +469,16 @@ namespace XRest
 				{
 					var keyboard = new XDctrNumericKeyboardWT(mainWindow, Language.Translate(4300) + " " + Language.Translate(100), false, "");
 					// The keypad result is converted with Convert.ToInt32. A value above 50 is
-					// rejected. Unlike DIVCONTA_N, 0 is not rejected here.
+					// rejected. As in DIVCONTA_N, 0 ends the command without a split.
 					var numberOfDivisions = Convert.ToInt32(keyboard.Run());
 
 					if (numberOfDivisions > 50)
 					{
 						MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(5063));
+						return;
+					}
+					else if (numberOfDivisions == 0)
+					{
 						return;
 					}
 					// Advance lines block the split. Non-fiscal advances are passed separately to
