@@ -142,9 +142,7 @@ namespace XRest
 
             label1.ModifyFg(StateType.Normal, new Gdk.Color(byte.MaxValue, byte.MaxValue, byte.MaxValue));
 
-            // Flavor is inserted into markup as is, so any markup characters in the name are read
-            // as markup.
-            label1.Markup = "<b>" + label1.Text + "</b>";
+            label1.Markup = "<b>" + GLib.Markup.EscapeText(label1.Text) + "</b>";
             
             vboxControls.PackStart(label1, expand: false, fill: false, 3u);
             
