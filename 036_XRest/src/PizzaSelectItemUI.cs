@@ -337,7 +337,7 @@ namespace XRest
 			lblProductor.SetAlignment(0, (float)0.5);
 			lblProductor.ModifyFont(Pango.FontDescription.FromString("Cambria 18"));
 			lblProductor.ModifyFg(Gtk.StateType.Normal, new Gdk.Color(255, 255, 255));
-			lblProductor.Markup = "<b>" + lblProductor.Text + "</b>";
+			lblProductor.Markup = "<b>" + GLib.Markup.EscapeText(lblProductor.Text) + "</b>";
 
 			Gtk.Label lbl = new Gtk.Label();
 			lbl.Text = "Sabor " + NumberFlavor + "       ";
