@@ -378,6 +378,74 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A scale's ticket read at the sale panel (its Dibal barcode handed to the CommandReceiver) whose line is of a PLU
+        /// that no item has: item A sold next is charged at its own price and quantity (10.00), not at the ticket's weight
+        /// and price.
+        /// </summary>
+        [Fact]
+        public void ScaleTicketOfAnUnknownPluLeavesTheNextSaleAtItsPrice()
+        {
+            PosWindow main = TableWithTwoItems();
+            var drivers = RalnoRa.Scales.GenericScaleManager.AvailableDrivers;
+            var loaded = RalnoRa.Scales.GenericScaleManager.LoadedDrivers;
+            try
+            {
+                var scale = new RalnoRa.Scales.ScaleDriverConfig { IdDriver = "Dibal", ScaleGuid = Guid.NewGuid(), ScaleName = "Counter" };
+                var ticket = new RalnoRa.Scales.ScaleTicket
+                {
+                    Guid = Guid.NewGuid(),
+                    Id = new RalnoRa.Scales.ScaleTicketId { ScaleGuid = scale.ScaleGuid, IdShop = IniFile.TerminalConfiguration.IdShop, TicketNumber = 42 },
+                    IssueDate = DateTime.Now,
+                    Total = 3.5m
+                };
+                ticket.Details.Add(new RalnoRa.Scales.ScaleTicketDetail { Guid = Guid.NewGuid(), Plu = 999, Weight = 0.5m, Price = 7m });
+                new RalnoRa.Data.Providers.ScaleTicketProvider(_db.Context).Save(ticket);
+                RalnoRa.Scales.GenericScaleManager.AvailableDrivers = new System.ComponentModel.Composition.Hosting.CompositionContainer(
+                    new System.ComponentModel.Composition.Hosting.AssemblyCatalog(typeof(RalnoRa.Scales.Dibal).Assembly))
+                    .GetExports<RalnoRa.Scales.IScaleDriver, Dictionary<string, object>>().ToList();
+                RalnoRa.Scales.GenericScaleManager.LoadedDrivers = null;
+                new RalnoRa.Scales.GenericScaleManager(_db.Context).SetScales(new List<RalnoRa.Scales.ScaleDriverConfig> { scale });
+
+                main.commandReceiver.SearchItem("2500042012501");
+                main.itemsSelectionWT.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), "A", main);
+
+                Assert.Equal(25m, main.itemsSelectionWT.documentController.VirtualTotal);
+            }
+            finally
+            {
+                RalnoRa.Scales.GenericScaleManager.AvailableDrivers = drivers;
+                RalnoRa.Scales.GenericScaleManager.LoadedDrivers = loaded;
+                new RalnoRa.Scales.GenericScaleManager(_db.Context).SetScales(null);
+            }
+        }
+
+        /// <summary>
+        /// Table 1's bill paid, then its lines copied on table 2 from the document (COPYDOC's CopyDocUI, the number typed and
+        /// OK pressed): table 2 is the one marked occupied with the order's total (15.00); table 1 stays free.
+        /// </summary>
+        [Fact]
+        public void LinesCopiedFromAnotherTablesDocumentOccupyTheCurrentTable()
+        {
+            PosWindow main = TableWithTwoItems();
+            _amounts = new[] { "15" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+            new RalnoRa.Business.SaleZoneAreaObjectBO(_db.Context).DbInsert(new RalnoRa.Entities.SaleZoneAreaObjectBE { Id = 2, Description = "2", CustomerKeyId = "0" });
+            object number = _db.Context.ExecuteScalarCommand("SELECT Number FROM DocumentsHeaders;");
+            main.itemsSelectionWT.MESA_N("2");
+
+            main.itemsSelectionWT.COPYDOC();
+            CopyDocUI copy = Window.ListToplevels().OfType<CopyDocUI>().Single(w => w.Visible);
+            PosSessionJobTests.Field<Entry>(copy, "_numEntry").Text = number.ToString();
+            typeof(CopyDocUI).GetMethod("LoadDocument", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(copy, null);
+            PosSessionJobTests.Field<XDctrButtonWT>(copy, "okButton").Click();
+
+            Assert.Equal(new[] { "A", "B" }, main.itemsSelectionWT.documentController.GetList().Select(b => b.ItemKeyId));
+            System.Data.DataRow table2 = _db.Context.GetDataTable("SELECT Status, Total FROM XConfigSaleZonesAreaObjects WHERE Id = 2;").Rows[0];
+            Assert.Equal((1, 15m), (Convert.ToInt32(table2["Status"]), Convert.ToDecimal(table2["Total"])));
+            Assert.Equal(0, Convert.ToInt32(_db.Context.ExecuteScalarCommand("SELECT Status FROM XConfigSaleZonesAreaObjects WHERE Id = 1;")));
+        }
+
+        /// <summary>
         /// The day's documents (TOTDIA, pressed on the sale panel) after the bill is paid, exported from their list as
         /// its Export button and the chooser's PDF button export them: the file chosen in the save dialog is written, and
         /// the POS says so.
