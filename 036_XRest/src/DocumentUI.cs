@@ -2102,7 +2102,7 @@ namespace XRest
             if (IniFile.TerminalConfiguration.DicDocDefaultsConfig.ContainsKey(currentDocumentType.Id)) {
                 var docDefaultConfig = IniFile.TerminalConfiguration.DicDocDefaultsConfig[currentDocumentType.Id];
 
-                if (docDefaultConfig.SerieId != 0) {
+                if (docDefaultConfig.SerieId != 0 && listDocSerie.Any(s => s.Id == docDefaultConfig.SerieId)) {
                     currentDocumentSerie = listDocSerie.FirstOrDefault(s => s.Id == docDefaultConfig.SerieId);
                     cmbSerie.Active = listDocSerie.FindIndex(s => s.Id == docDefaultConfig.SerieId);
                 }
