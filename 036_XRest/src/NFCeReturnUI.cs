@@ -916,7 +916,7 @@ namespace XRest
 				currentDocumentSerie = _listDocSeries [0];
 				GlobalVars.GlobalSelectedSerieId = currentDocumentSerie.Id;
 				tempSelectedSerie = 0;
-			} else {
+			} else if (_listDocSeries.Count > 0) {
 				currentDocumentSerie = _listDocSeries [tempSelectedSerie];
 			}
 
