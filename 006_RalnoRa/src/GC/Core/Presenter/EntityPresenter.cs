@@ -986,13 +986,13 @@ namespace RalnoRa.GC.Core.Presenter
                 else
                 {
                     // Scans the in-memory list instead of the database. Without a prefix, only
-                    // keys whose length equals Padding and that parse as integers count: with
-                    // padding 5, "00042" counts but "42" does not.
+                    // keys at least Padding long that parse as integers count: with padding 5,
+                    // "00042" and "100000" count but "42" does not.
                     foreach (var entity in RalnoRa.Utils.GlobalVars.GlobalListEntity)
                     {
                         if (string.IsNullOrEmpty(entityType.Prefix) || string.IsNullOrWhiteSpace(entityType.Prefix))
                         {
-                            if ((entity.KeyId.Length == entityType.Padding) && int.TryParse(entity.KeyId, out nr))
+                            if ((entity.KeyId.Length >= entityType.Padding) && int.TryParse(entity.KeyId, out nr))
                             {
                                 if (lastNumber < nr)
                                     lastNumber = nr;
