@@ -17,7 +17,7 @@ namespace RalnoRa.Data
 
         /// <summary>
         /// The highest number among the codes of the entity type's numbering: the codes that start
-        /// with its prefix (without one, those of exactly its padding that are numbers); 0 if none.
+        /// with its prefix (without one, those at least its padding long that are numbers); 0 if none.
         /// </summary>
         public int GetEntityKeyIdForEntityType(EntityTypes entityType)
         {
@@ -28,7 +28,7 @@ namespace RalnoRa.Data
             foreach (DataRow row in table.Rows)
             {
                 string keyId = row["KeyId"].ToString();
-                string number = string.IsNullOrWhiteSpace(prefix) ? (keyId.Length == entityType.Padding ? keyId : null) : keyId.Substring(prefix.Trim().Length);
+                string number = string.IsNullOrWhiteSpace(prefix) ? (keyId.Length >= entityType.Padding ? keyId : null) : keyId.Substring(prefix.Trim().Length);
                 if (number != null && int.TryParse(number, out int value) && value > last)
                     last = value;
             }
