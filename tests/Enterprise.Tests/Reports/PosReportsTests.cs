@@ -25,13 +25,13 @@ namespace Enterprise.Tests.Reports
         public void Dispose() => _db.Dispose();
 
         /// <summary>A closed document's header as the POS's invoicing writes it (type 2 a simplified invoice, 4 a credit note).</summary>
-        private void Document(int type, int number, DateTime closed, decimal total)
+        private void Document(int type, int number, DateTime closed, decimal total, string customer = "0")
         {
             Assert.Equal(0, new DocumentHeaderBO(_db.Context).DbInsert(new DocumentHeaderBE
             {
                 Guid = Guid.NewGuid(), DocumentTypeId = type, InvoiceType = type == 4 ? "NC" : "FS", DocumentKeyId = type == 4 ? "NC" : "FS",
                 CashierFlow = type == 4 ? 2 : 1, SerieId = 1, Number = number, Terminal = 1, CloseUserId = 1, CreationUserId = 1,
-                CreationDate = closed, CloseDate = closed, EntityKeyId = "0", PaymentType = 1, CurrencyId = 1, CurrencyRate = 1,
+                CreationDate = closed, CloseDate = closed, EntityKeyId = customer, PaymentType = 1, CurrencyId = 1, CurrencyRate = 1,
                 Total = total, PaidAmount = total
             }, "DocumentsHeaders"));
         }
@@ -78,6 +78,27 @@ namespace Enterprise.Tests.Reports
             Assert.Equal(25m, Convert.ToDecimal(Assert.Single(report.ValuesTable.Rows.Cast<DataRow>())["Total"]));
             using (System.Drawing.Image chart = report.Chart)
                 Assert.True(chart.Width > 0 && chart.Height > 0);
+        }
+
+        /// <summary>
+        /// The customers' totals (CustomerTotalSummarySyvoVan) over a limit of 0 count their sales only, the highest
+        /// total first: a purchase document of the period for one of them is left out.
+        /// </summary>
+        [Fact]
+        public void CustomerTotalsCountTheirSalesOnlyHighestFirst()
+        {
+            _db.Context.ExecuteCommand("INSERT INTO XConfigDocumentsTypes (Id, KeyId, Description, DocumentType, CashierFlow, InvoiceType) VALUES (904, 'TP', 'Purchase', 1, 1, 'FT');");
+            Document(2, 1, DateTime.Today.AddHours(9), 100m, "1");
+            Document(2, 2, DateTime.Today.AddHours(10), 300m, "2");
+            Document(904, 1, DateTime.Today.AddHours(11), 999m, "1");
+
+            var report = new CustomerTotalSummarySyvoVan();
+            report.VerifyParameters();
+            report.ParameterGroups.SelectMany(g => g.Parameters).Single(p => p.ParamHolder == "@limitValue").SetParameterValue(0m, true);
+            report.Refresh();
+
+            Assert.Equal(new[] { "2 300", "1 100" },
+                report.ValuesTable.Rows.Cast<DataRow>().Select(r => r["EntityKeyId"] + " " + Convert.ToDecimal(r["Total"]).ToString("0")));
         }
 
         /// <summary>
