@@ -107,6 +107,24 @@ namespace Enterprise.Tests.XRest
             }
         }
 
+        /// <summary>
+        /// A record type's operation log configured without the full log (Create and Update) is kept as it is when its
+        /// screen (DataOperationLogConfigUI) is confirmed unchanged.
+        /// </summary>
+        [Fact]
+        public void OperationLogSettingsAreKeptWhenTheirScreenIsConfirmed()
+        {
+            OnPosScreens(pos =>
+            {
+                new ConfigProvider().Save(new DataOperationLogConfig { EntityType = typeof(Entity), OperationFlags = (int)(DataOperations.Create | DataOperations.Update), FullOperationLog = false });
+                var screen = new global::XRest.DataOperationLogConfigUI(pos);
+                screen.FormButtonOK.Click();
+
+                DataOperationLogConfig kept = Assert.Single(new ConfigProvider().GetAll<DataOperationLogConfig>("DataOperationLog"), c => c.EntityType == typeof(Entity));
+                Assert.Equal(((int)(DataOperations.Create | DataOperations.Update), false), (kept.OperationFlags, kept.FullOperationLog));
+            });
+        }
+
         [Fact]
         public void BusinessAccountWithAPasswordOpensOnlyWithIt()
         {
