@@ -51,5 +51,28 @@ namespace Enterprise.Tests.XRest
             Assert.Equal("Call", saved.TaskDescription);
             Assert.Equal(DateTime.Today, saved.Date);
         }
+
+        /// <summary>
+        /// With the customers numbered without a prefix on 2 digits, the customers screen offers the number after the
+        /// highest one also once the numbers have grown past 2 digits (100 saved, 101 offered), not a number in use.
+        /// </summary>
+        [Fact]
+        public void CustomersScreenOffersTheNumberAfterTheHighestPastItsPadding()
+        {
+            var types = new RalnoRa.Data.EntityTypesProvider();
+            EntityTypes customers = types.Get(0);
+            bool isNew = customers == null;
+            customers = customers ?? new EntityTypes { Id = 0, Description = "Clientes" };
+            customers.UseConfig = true;
+            customers.Prefix = "";
+            customers.StartingNumber = 1;
+            customers.Padding = 2;
+            Assert.True(types.Save(customers, isNew));
+            foreach (string key in new[] { "99", "100" })
+                new RalnoRa.Data.EntityProvider().Save(new Entity { KeyId = key, Name = "Customer " + key }, true);
+
+            var screen = new CustomerUI(StartPos());
+            Assert.Equal("101", Field<Entry>(screen, "entryNumber").Text);
+        }
     }
 }
