@@ -74,5 +74,18 @@ namespace Enterprise.Tests.XRest
             var screen = new CustomerUI(StartPos());
             Assert.Equal("101", Field<Entry>(screen, "entryNumber").Text);
         }
+
+        /// <summary>
+        /// The customer chooser's final-customer button gives the walk-in customer (key 0) and opens no other form.
+        /// </summary>
+        [Fact]
+        public void CustomerChooserFinalCustomerButtonGivesTheWalkInCustomer()
+        {
+            var chooser = new CustomerChooserUI("", StartPos(), true, DialogFlags.DestroyWithParent);
+            Widgets(chooser).OfType<XDctrButtonWT>().Single(b => b.Text == Localization.Language.Translate(Constant.FINAL_CUSTOMER)).Click();
+
+            Assert.Equal("0", chooser.Entity?.KeyId);
+            Assert.DoesNotContain(Window.ListToplevels(), w => w is CustomerTempUI && w.Visible);
+        }
     }
 }
