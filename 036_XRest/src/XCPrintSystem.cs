@@ -3591,7 +3591,7 @@ namespace XRest
 
                 DeliveryPrintBE deliveryPrinter = null;
                 // On delivery boards the slip carries the customer address. A customer missing
-                // from the cache throws, and the catch below logs it.
+                // from the cache leaves the address out.
                 if (documentBody.SaleZoneAreaObjectId > GlobalVars.GlobalDeliveryBoard)
                 {
                     DeliveryStatusBE deliveryStatus = deliveryProvider.GetByBoardNumber(documentBody.SaleZoneAreaObjectId);
@@ -3599,7 +3599,7 @@ namespace XRest
                     {
                         EntityAddress deliveryAddress = GlobalVars.GlobalListEntity
                             .Find(x => x.KeyId == deliveryStatus.CustomerKeyId)
-                            .AllAddressList
+                            ?.AllAddressList
                             .Find(x => x.Id == deliveryStatus.CustomerAddressId);
 
                         deliveryPrinter = DeliveryPrintBE.FromDeliveryStatus(deliveryStatus, deliveryAddress);
