@@ -33,10 +33,10 @@ namespace XRest
                 if (e.DeliveryStatus.IsDelivery != 0)
                 {
                     // A negative address id means the order carries no stored customer address, so
-                    // the helper's current address is used. First throws if no account matches the
-                    // key, which lands in the catch below.
+                    // the helper's current address is used. An account missing for the key leaves
+                    // the address out.
                     if (e.DeliveryStatus.CustomerAddressId >= 0)
-                        address = GlobalVars.GlobalListEntity.First(x => ((Account)x).KeyId == e.DeliveryStatus.CustomerKeyId).AllAddressList.FirstOrDefault(x => x.Id == e.DeliveryStatus.CustomerAddressId);
+                        address = GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == e.DeliveryStatus.CustomerKeyId)?.AllAddressList.FirstOrDefault(x => x.Id == e.DeliveryStatus.CustomerAddressId);
                     else if (DeliveryHelper.Get().CurrentAddress != null)
                         address = DeliveryHelper.Get().CurrentAddress;
                 }
@@ -57,8 +57,7 @@ namespace XRest
             }
             catch (Exception ex)
             {
-                // Any failure, including a missing account, is shown to staff and logged instead
-                // of being raised to the caller.
+                // Any failure is shown to staff and logged instead of being raised to the caller.
                 ShowExclamation(null, Language.Translate(63), ex.Message);
                 Log.Write(ex);
             }
