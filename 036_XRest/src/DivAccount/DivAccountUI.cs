@@ -1071,11 +1071,11 @@ namespace XRest.DivAccount
 
                                     if (GlobalVars.GlobalCalculateServiceTax && SolroMex.ClientCountryCode == 55)
                                     {
-                                        // The scaled decimal is 100.00, so the price is the share
-                                        // divided by 1 + tax/100, which overrides the per-tax
+                                        // The scaled decimal is 100.00, so the group's part of the
+                                        // share is taken net of 1 + tax/100, which overrides the
                                         // proportion above.
-                                        tempRetailPrice = decimal.Round(StringUtils.StringToDecimal((w as Entry).Text) /
-                                            (1 + GlobalVars.GlobalServiceTax / new decimal(10000, 0, 0, false, 2)), 2, MidpointRounding.AwayFromZero);
+                                        tempRetailPrice = decimal.Round(listTotalsByTax[i].Total * StringUtils.StringToDecimal((w as Entry).Text) /
+                                            (1 + GlobalVars.GlobalServiceTax / new decimal(10000, 0, 0, false, 2)) / totalHolder, 2, MidpointRounding.AwayFromZero);
                                     }
 
                                     listDocumentBodies[i].RetailPrice = tempRetailPrice;
@@ -1160,17 +1160,24 @@ namespace XRest.DivAccount
                 MessageDG.ShowInfo(this, "", ex.Message);
 
                 // After a mid-way failure, the table's lines are replaced by one set of per-tax
-                // lines for each unpaid share.
+                // lines for each unpaid share, priced from that share's amount as above.
                 if (countedDocQt > 0 && (nDiv - countedDocQt) > 0)
                 {
                     if (listDocumentBodies is {Count: > 0})
                     {
+                        var unpaidShares = vboxVal.Children.OfType<Entry>().Where(e => e.Text != "" && ContainsNumber(e.Text))
+                            .Select(e => StringUtils.StringToDecimalIgnoreErrors(e.Text)).Where(v => v != 0).Skip(countedDocQt).ToList();
                         DocumentBodyBO.GetInstance().DeleteAllTableDocuments("TmpDocumentsTables", BoardNumber);
                         for (int i = 0; i < nDiv - countedDocQt; i++)
                         {
-                            foreach (var body in listDocumentBodies)
+                            var share = unpaidShares.ElementAtOrDefault(i);
+                            for (int j = 0; j < listDocumentBodies.Count; j++)
                             {
-                                var documentbody1 = body.Clone(true);
+                                var documentbody1 = listDocumentBodies[j].Clone(true);
+                                documentbody1.RetailPrice = GlobalVars.GlobalCalculateServiceTax && SolroMex.ClientCountryCode == 55
+                                    ? decimal.Round(listTotalsByTax[j].Total * share / (1 + GlobalVars.GlobalServiceTax / new decimal(10000, 0, 0, false, 2)) / totalHolder, 2, MidpointRounding.AwayFromZero)
+                                    : listTotalsByTax[j].Total * share / (totalHolder + serviceTaxValue);
+                                DocumentBodyBO.GetInstance().CalculateBody(documentbody1, true);
                                 sdProv.DocumentBodyInsert(documentbody1, "TmpDocumentsTables");
                             }
                         }
