@@ -7,6 +7,7 @@ using System.Threading;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
 using RalnoRa.Data;
+using RalnoRa.GC.Reports.Model;
 using RalnoRa.Utils;
 using XRest;
 using Xunit;
@@ -98,6 +99,43 @@ namespace Enterprise.Tests.Reports
                 Assert.True(customer["EntityKeyId"].ToString() == "C1" && Convert.ToDecimal(customer["Total"]) == 10m, database + " " + customer["Total"]);
             }
             _db.CheckAlsoOnMariaDb(Check);
+        }
+
+        /// <summary>
+        /// The employees' check-ins report (EmployeeCheckingSyvoVan) of yesterday and today from 20:00 to 08:00, on SQLite
+        /// and on MariaDB: the hours run over midnight, so the check-in at 22:00 and the check-out at 06:00 are reported,
+        /// the one at 12:00 is not.
+        /// </summary>
+        [Fact]
+        public void EmployeeCheckingsOverMidnightAreReported()
+        {
+            DateTime from = SyvoVanBase.InitialDate, to = SyvoVanBase.FinalDate;
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            void Check(string database)
+            {
+                foreach (DateTime moment in new[] { yesterday.AddHours(12), yesterday.AddHours(22), DateTime.Today.AddHours(6) })
+                    Db.CurrentDatabase.ExecuteCommand("INSERT INTO EmployeeChecking (Date, Hours, EmployeeId, MovementType) VALUES (@p_moment, @p_moment, 1, 1);",
+                        Db.CurrentDatabase.CreateParameter("@p_moment", moment));
+                var report = new EmployeeCheckingSyvoVan();
+                report.VerifyParameters();
+                List<ReportParameter> parameters = report.ParameterGroups.SelectMany(g => g.Parameters).ToList();
+                parameters.Single(p => p.Name == "InitialDate").SetParameterValue(yesterday, true);
+                parameters.Single(p => p.Name == "FinalDate").SetParameterValue(DateTime.Today, true);
+                parameters.Single(p => p.Name == "InitialTime").SetParameterValue(DateTime.Today.AddHours(20), true);
+                parameters.Single(p => p.Name == "FinalTime").SetParameterValue(DateTime.Today.AddHours(8), true);
+                report.Refresh();
+                var hours = report.ValuesTable.Rows.Cast<DataRow>().Select(r => r["Hours"].ToString()).OrderBy(h => h).ToList();
+                Assert.True(hours.Count == 2 && hours[0].StartsWith("06:00") && hours[1].StartsWith("22:00"), database + ": " + string.Join(" ", hours));
+            }
+            try
+            {
+                _db.CheckAlsoOnMariaDb(Check);
+            }
+            finally
+            {
+                SyvoVanBase.InitialDate = from;
+                SyvoVanBase.FinalDate = to;
+            }
         }
 
         /// <summary>
