@@ -129,5 +129,29 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(2m, Assert.Single(lines).Quantity);
             Assert.Equal(20m, header.Total);
         }
+
+        /// <summary>
+        /// A delivery order whose customer this POS's customer list does not hold (C9, saved by another terminal after this
+        /// one loaded its list) opens in its view as the orders tab opens it (DeliveryViewOrderUI), without the address.
+        /// </summary>
+        [Fact]
+        public void DeliveryOrderOfACustomerNotListedOpensInItsView()
+        {
+            var deliveries = new DeliveryProvider(_database.Context);
+            deliveries.CreateNewOrder(out int id, out int number, out int board);
+            deliveries.Update(new DeliveryStatusBE
+            {
+                Id = id, BoardNumber = board, DocOrderNumber = number, OrderDate = DateTime.Now, SessionDate = DateTime.Today, IsDelivery = 1,
+                CustomerKeyId = "C9", CustomerName = "Rui Sousa", CustomerAddressId = 1, CustomerAddress = "Rua Velha 3", TotalValue = 10m,
+                TerminalId = IniFile.Terminal, DeliveryStatus = Convert.ToInt32(DeliveryOrderStatus.CREATED), PaymentTypeId = "1", PaymentTypeValue = "10",
+                PaymentObs = "", CustomerPhone = "", CustomerObs = "", CustomerVat = "", EmployeeName = "Admin", DeliveryEmployeeName = ""
+            });
+            Assert.DoesNotContain(GlobalVars.GlobalListEntity, e => e.KeyId == "C9");
+
+            var parent = new Gtk.Window("POS");
+            var view = new DeliveryViewOrderUI(new System.Collections.Generic.List<DeliveryStatusBE> { deliveries.GetByBoardNumber(board) }, "", parent, Gtk.DialogFlags.DestroyWithParent);
+            Assert.True(view.Visible);
+            parent.Destroy();
+        }
     }
 }
