@@ -592,11 +592,12 @@ namespace XRest
 				{
 					Directory.CreateDirectory(backupPath);
 				}
-				// The completion handler is subscribed after the backup has started and is never
-				// removed, so each Yes adds another handler to the static event.
-				BackupUtil.StartEventBackup(backupPath, mainWindow, true);
-				BackupUtil.BackupCompleted += (sender, e) =>
+				// The completion handler is subscribed before the backup starts and removes itself
+				// when the backup completes, so each Yes restores once.
+				EventHandler<RalnoRa.Utils.BackupUtilCLR.ReturnCodeArgs> backupCompleted = null;
+				backupCompleted = (sender, e) =>
 				{
+					BackupUtil.BackupCompleted -= backupCompleted;
 					if((int)e.Code == (int)RalnoRa.Utils.BackupUtilCLR.BackupCompletedStatus.SUCCESS)
 					{
 						Application.Invoke(delegate
@@ -618,6 +619,8 @@ namespace XRest
 						});
 					}
 				};
+				BackupUtil.BackupCompleted += backupCompleted;
+				BackupUtil.StartEventBackup(backupPath, mainWindow, true);
 			}
 			else if (response == MessageDG.MessageResponse.No)
 			{
