@@ -99,10 +99,11 @@ namespace XRest
 				return;
 			}
 
-			BackupUtil.StartEventBackup(tx_path.Text, parentWindow, false);
-			// Subscribed after starting; every close path unsubscribes so a finished backup does
-			// not destroy a dialog that is already gone.
+			// Subscribed before starting, so a backup that ends at once still closes the dialog;
+			// every close path unsubscribes so a finished backup does not destroy a dialog that is
+			// already gone.
 			BackupUtil.BackupCompleted += BackupUtil_BackupCompleted;
+			BackupUtil.StartEventBackup(tx_path.Text, parentWindow, false);
         }
 
 		void BackupUtil_BackupCompleted (object sender, ReturnCodeArgs e)
