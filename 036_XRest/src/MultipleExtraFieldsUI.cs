@@ -456,7 +456,7 @@ namespace XRest
 
         /// <summary>
         /// Collects every input into one registry and inserts or updates it depending on
-        /// IsNewRegistry. Errors are only logged, so a failed save leaves the form as it was.
+        /// IsNewRegistry. A failed save is logged and shown, and leaves the form as it was.
         /// </summary>
         protected void OnSaveButtonClicked(XDctrButtonWT button)
         {
@@ -556,6 +556,7 @@ namespace XRest
             catch (Exception e)
             {
                 Log.Write(e);
+                MessageDG.ShowExclamation(this, Constant.ApplicationName, e.Message);
             }
         }
 
