@@ -58,6 +58,31 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A birth date typed key by key in the users screen's date entry gets each dash after the digits before it,
+        /// and the user is saved with that date.
+        /// </summary>
+        [Fact]
+        public void BirthDateTypedKeyByKeyOnTheUsersScreenIsSaved()
+        {
+            PosWindow main = StartPos();
+            var users = new UserUI(main);
+            Field<FormatedEntryWT>(users, "entryNome").Text = "Ana";
+            var date = (Entry)Field<FormatedEntryWT>(users, "entryDataNascimento").Child;
+            foreach (char digit in "19800315")
+            {
+                Gdk.Event key = Gdk.EventHelper.New(Gdk.EventType.KeyPress);
+                System.Runtime.InteropServices.Marshal.WriteIntPtr(key.Handle, IntPtr.Size, date.GdkWindow.Handle); // GdkEventKey.window
+                System.Runtime.InteropServices.Marshal.WriteInt32(key.Handle, 2 * IntPtr.Size + 12, digit); // GdkEventKey.keyval
+                date.ProcessEvent(key);
+            }
+            Assert.Equal("1980-03-15", date.Text);
+
+            Field<XDctrButtonWT>(users, "btSave").Click();
+            Field<XDctrButtonWT>(users, "btClose").Click();
+            Assert.Equal(new DateTime(1980, 3, 15), new RalnoRa.Data.UserProvider().Get(2).BirthDate.Date);
+        }
+
+        /// <summary>
         /// The clock-in and clock-out functions of the sale panel, pressed twice each by the employee logged in,
         /// store his four movements.
         /// </summary>
