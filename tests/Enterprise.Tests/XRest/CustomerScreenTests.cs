@@ -87,5 +87,37 @@ namespace Enterprise.Tests.XRest
             Assert.Equal("0", chooser.Entity?.KeyId);
             Assert.DoesNotContain(Window.ListToplevels(), w => w is CustomerTempUI && w.Visible);
         }
+
+        /// <summary>
+        /// The filter of the customer lists (FilterRuleUI), opened on the empty city of the chosen customer as on a
+        /// cell of his: it shows, and keeps the customer whose credit limit lies between 100 and 300 and the one born
+        /// after 1990.
+        /// </summary>
+        [Fact]
+        public void CustomerFilterOpensOnAnEmptyCellAndComparesAmountsAndDates()
+        {
+            var customers = new List<Entity>
+            {
+                new Entity { KeyId = "C1", Name = "Ana", LimitCredit = 50m, DateOfBirth = new DateTime(1980, 5, 1) },
+                new Entity { KeyId = "C2", Name = "Rui", LimitCredit = 200m, DateOfBirth = new DateTime(1995, 5, 1) },
+                new Entity { KeyId = "C3", Name = "Eva", LimitCredit = 500m, DateOfBirth = new DateTime(1985, 5, 1) }
+            };
+            Assert.Equal(new[] { "C2" }, Filter(customers, "LimitCredit", "between", "100", "300"));
+            Assert.Equal(new[] { "C2" }, Filter(customers, "DateOfBirth", "greaterthan", "1990-01-01", ""));
+        }
+
+        private static IEnumerable<string> Filter(List<Entity> customers, string property, string condition, string from, string to)
+        {
+            var filter = new FilterRuleUI<Entity>(null, customers, customers[0], typeof(Entity).GetProperty("City"));
+            Assert.True(filter.Visible);
+            Field<ComboBox>(filter, "_cbProperty").Active = Field<Dictionary<string, string>>(filter, "properties").Keys.ToList().IndexOf(property);
+            var conditions = (Dictionary<string, string>)typeof(FilterRuleUI<Entity>).GetMethod("GetConditionDictionary", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(filter, new object[] { typeof(Entity).GetProperty(property) });
+            Field<ComboBox>(filter, "_cbCondition").Active = conditions.Keys.ToList().IndexOf(condition);
+            Field<Entry>(filter, "_txtEntryFilter1").Text = from;
+            Field<Entry>(filter, "_txtEntryFilter2").Text = to;
+            Widgets(filter).OfType<XDctrButtonWT>().Single(b => b.ButtonType == RalnoRa.Utils.ButtonType.OK).Click();
+            return filter.FilterList.Select(c => c.KeyId);
+        }
     }
 }
