@@ -131,6 +131,15 @@ namespace XRest
 				};
 				tpaIngenico.Purchase(tpaPaymentDetail.Amount);
 			};
+			// A terminal call that throws ends the wait below as a failure with its message.
+			purchaseThread.RunWorkerCompleted += delegate (object _, RunWorkerCompletedEventArgs e)
+			{
+				if (e.Error != null && !operationCompleted)
+				{
+					finalMessage = e.Error.Message;
+					operationCompleted = true;
+				}
+			};
 			purchaseThread.RunWorkerAsync();
 
 			// Blocks the calling GTK thread until a final terminal callback sets
@@ -401,6 +410,14 @@ namespace XRest
 								}
 							};
 							tpaIngenico.Refund(tpaPaymentDetail.Amount, tpaPaymentDetail.PaymentIdentification);
+						};
+						refundThread.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs e)
+						{
+							if (e.Error != null && !operationCompleted)
+							{
+								finalMessage = e.Error.Message;
+								operationCompleted = true;
+							}
 						};
 						refundThread.RunWorkerAsync();
 
