@@ -5,10 +5,12 @@ using System.Linq;
 using System.Reflection;
 using Enterprise.Tests.Core;
 using Gtk;
+using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using XRest;
 using Xunit;
+using PosWindow = XRest.MainWindow;
 
 namespace Enterprise.Tests.XRest
 {
@@ -69,5 +71,38 @@ namespace Enterprise.Tests.XRest
             }
             Assert.True(faults.Count == 0, string.Join("\n", faults));
         }
+
+        /// <summary>
+        /// On the happy hours screen (HappyHourUI) of the started POS, promotion 1 of three is deleted (its question
+        /// answered Yes) and a new one saved: it takes id 4 and the others stay as they were. Promotion 3, for terminals 1
+        /// to 2, saved with the all-terminals box ticked is stored for all terminals.
+        /// </summary>
+        [Fact]
+        public void HappyHourSavedAfterADeleteTakesAFreeIdAndAllTerminalsIsStored()
+        {
+            new RalnoRa.Data.PriceTableProvider().Save(new PriceTable { Id = 6, Description = "Happy hour", StartDate = DateTime.Today, EndDate = DateTime.MaxValue }, true);
+            var promotions = new HappyHourProvider();
+            for (int number = 1; number <= 3; number++)
+                promotions.Save(new HappyHourBE { Id = number, Name = "Happy " + number, StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(7), StartHour = new DateTime(1900, 1, 1, 17, 0, 0),
+                    EndHour = new DateTime(1900, 1, 1, 19, 0, 0), StartTerminal = 1, EndTerminal = 2, Price = 6, WeekDays = WeekDay.All }, true);
+            PosWindow main = StartPos();
+            GlobalVars.GlobalListHappyHour = promotions.GetAll();
+            var screen = new HappyHourUI(main, null);
+            var id = Field<EntryXD>(screen, "entryId");
+
+            id.Text = "1";
+            screen.FormButtonDelete.Click();
+            Field<EntryXD>(screen, "entryDescription").Text = "Evening";
+            Field<ComboBox>(screen, "comboPriceLine").Active = Field<List<PriceTable>>(screen, "_priceTableList").FindIndex(t => t.Id == 6);
+            screen.FormButtonSave.Click();
+            Assert.Equal(new[] { "2 Happy 2", "3 Happy 3", "4 Evening" }, promotions.GetAll().Select(h => h.Id + " " + h.Name).OrderBy(h => h));
+
+            id.Text = "3";
+            Field<CheckButton>(screen, "checkAllTerminals").Active = true;
+            screen.FormButtonSave.Click();
+            Assert.Equal((1, int.MaxValue), (promotions.Get(3).StartTerminal, promotions.Get(3).EndTerminal));
+            screen.Destroy();
+        }
+
     }
 }
