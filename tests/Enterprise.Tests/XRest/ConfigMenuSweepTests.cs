@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using DalnoTo;
 using Enterprise.Tests.Core;
 using Gtk;
 using RalnoRa.Data.Providers;
@@ -104,5 +105,50 @@ namespace Enterprise.Tests.XRest
             screen.Destroy();
         }
 
+        /// <summary>
+        /// On the item attributes screen (ItemAttributeConfigUI) of the started POS, the name of attribute 1 edited and
+        /// another id chosen asks to save (answered Yes): the edit is saved and the attribute chosen is loaded. Its name
+        /// edited in turn and attribute 1's row activated on the grid saves it the same way and loads attribute 1 (no Gtk
+        /// callback throws, which ends the POS).
+        /// </summary>
+        [Fact]
+        public void ItemAttributeEditedIsSavedWhenAnotherIsChosen()
+        {
+            foreach (var (number, description, value) in new[] { (1, "Size", "S"), (2, "Colour", "Red") })
+            {
+                var attribute = new ItemAttribute { Id = number, Name = description, BarcodeDigits = 2 };
+                attribute.Values.Add(new ItemAttributeValue { Id = 1, ItemAttributeId = number, Value = value, Order = 1 });
+                new ItemAttributeProvider(_db.Context.Clone()).Save(attribute, true);
+            }
+            var attributes = new ItemAttributeProvider();
+            var faults = new List<string>();
+            GLib.UnhandledExceptionHandler caught = e => { faults.Add(e.ExceptionObject.ToString()); e.ExitApplication = false; };
+            GLib.ExceptionManager.UnhandledException += caught;
+            try
+            {
+                var screen = new ItemAttributeConfigUI(StartPos());
+                var id = Field<SpinButton>(screen, "_spId");
+                var name = Field<EntryXD>(screen, "_txtDescription");
+                id.Value = 1;
+                // Typed in the name's field, which keeps the focus.
+                name.GrabFocus();
+                name.Text = "Sizes";
+                id.Value = 2;
+                Assert.Equal(("Sizes", "Colour"), (attributes.Get(1).Name, name.Text));
+
+                name.Text = "Colours";
+                var grid = Field<DataGridList<ItemAttribute>>(screen, "_grid");
+                var row = new TreePath(grid.DocumentList.FindIndex(a => a.Id == 1).ToString());
+                grid.TreeView.SetCursor(row, null, false);
+                grid.TreeView.ActivateRow(row, grid.TreeView.Columns[0]);
+                Assert.Equal(("Colours", "Sizes", 1), (attributes.Get(2).Name, name.Text, id.ValueAsInt));
+                screen.Destroy();
+            }
+            finally
+            {
+                GLib.ExceptionManager.UnhandledException -= caught;
+            }
+            Assert.True(faults.Count == 0, string.Join("\n", faults));
+        }
     }
 }
