@@ -27,11 +27,15 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             FunctionResponse<InvoiceStepSummary> response = InvoicingEngineResponses.DefaultSuccess();
 
             // Only a validated subscriber with available discounts gets them, and they are
-            // appended to the list built by the advanced discount step, which must run before this
-            // one.
+            // appended to the list built by the advanced discount step, or to a new list when
+            // that step did not run.
             if (LoyaltyProcessor.Current.ValidateSubscriber(_properties.Customer) && LoyaltyProcessor.Current.HasDiscounts())
+            {
+                if (_advancedDiscountProperties.Settings == null)
+                    _advancedDiscountProperties.Settings = new System.Collections.Generic.List<AdvancedDiscountSettings>();
                 LoyaltyProcessor.Current.SetDiscountsToAdvancedDiscountSettings(_advancedDiscountProperties.Settings,
                     _invoiceDetails.InvoiceHeader, _invoiceDetails.InvoiceDetails);
+            }
 
             return response;
         }
