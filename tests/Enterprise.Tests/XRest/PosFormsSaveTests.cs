@@ -200,13 +200,16 @@ namespace Enterprise.Tests.XRest
 
         /// <summary>
         /// The item form's alternative barcodes button on item A, taxed at 23 %: a barcode typed in its window
-        /// (ItemBarcodeUI) with its own price 12.30 and saved stores the net price 10.00.
+        /// (ItemBarcodeUI) with its own price 12.30 and saved stores the net price 10.00, and the quantity 1 that the
+        /// window shows for a new barcode.
         /// </summary>
         [Fact]
         public void AlternativeBarcodeStoresItsPriceWithoutTax()
         {
             SaveAlternativeBarcodeOfItemA("12.30");
-            Assert.Equal(10.00m, new ItemBarcodeProvider().GetAll("A").Single().NetPrice);
+            ItemBarcodeBE stored = new ItemBarcodeProvider().GetAll("A").Single();
+            Assert.Equal(10.00m, stored.NetPrice);
+            Assert.Equal(1m, stored.Quantity);
         }
 
         /// <summary>
