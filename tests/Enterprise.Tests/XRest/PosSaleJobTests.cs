@@ -330,6 +330,24 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A 10 % discount given with DESCONTO_P on table 1 sent to the kitchen (15.00): the table's stored total becomes
+        /// 13.50, and the table stays in its zone.
+        /// </summary>
+        [Fact]
+        public void PercentDiscountIsStoredAsTheTablesTotal()
+        {
+            PosWindow main = TableWithTwoItems();
+            ItemsSelectionWT sale = main.itemsSelectionWT;
+            sale.ENVIA(RalnoRa.Data.Db.CurrentDatabase.Clone(), main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), false, false, IniFile.Terminal);
+            sale.MESA_N("1");
+            sale.ButtonClicked(new KeyboardFunctionStruct { Function = "DESCONTO_P", Parameter = "10" }, EventArgs.Empty);
+
+            System.Data.DataRow table = _db.Context.GetDataTable("SELECT SaleZoneAreaId, Total FROM XConfigSaleZonesAreaObjects WHERE Id = 1;").Rows[0];
+            Assert.Equal(13.50m, Convert.ToDecimal(table["Total"]));
+            Assert.Equal(1L, Convert.ToInt64(table["SaleZoneAreaId"]));
+        }
+
+        /// <summary>
         /// With the captions that ship (036's cfg/xd.lng), the payment window for table 1's 15.00 as MULTIPAYMENT makes it, 20 typed
         /// and given in cash: its total and the amount given show their words, whole inside their boxes and the window.
         /// </summary>
