@@ -401,11 +401,11 @@ namespace XRest
 				invoice = CreateInvoice(pTypIds[i], pTypValue[i]);
 				invoiceList.Add(invoice);
 
-				// The tip is attached to every card line (CC or CD), so the full tip value repeats
-				// on each card line when there is more than one.
+				// The tip is attached to the first card line (CC or CD) only, so it is counted once
+				// when there is more than one.
 				if (invoice.PaymentMechanism == "CC" || invoice.PaymentMechanism == "CD")
 				{
-					if (item.RepiqueValue > 0)
+					if (item.RepiqueValue > 0 && !invoiceList.Exists(x => x.TipValue > 0))
 					{
 						invoice.TipValue = item.RepiqueValue;
 					}
