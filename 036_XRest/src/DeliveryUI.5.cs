@@ -83,9 +83,9 @@ namespace XRest
                 label.WidthRequest = ViewUtils.scale(80);
                 label.ModifyFg(StateType.Normal, new Gdk.Color(0xFF, 0xFF, 0xFF));
                 if (!showPrice)
-                    label.LabelProp = "<span font_desc=\"9\"><b>" + ListItemTable[i].Description + "</b></span>";
+                    label.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(ListItemTable[i].Description) + "</b></span>";
                 else
-                    label.LabelProp = "<span font_desc=\"9\"><b>" + ListItemTable[i].Description + "\n" + '[' + ListItemTable[i].Price + "] " + "</b></span>";
+                    label.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(ListItemTable[i].Description) + "\n" + '[' + ListItemTable[i].Price + "] " + "</b></span>";
 
 
                 Function.StringWraper(label, new Font("Arial", (float)ViewUtils.scaleHeight(9), FontStyle.Regular, GraphicsUnit.Point));
@@ -223,7 +223,7 @@ namespace XRest
             labelInfo.UseMarkup = true;
 
             labelInfo.ModifyFg(StateType.Normal, new Gdk.Color(0x00, 0x00, 0x00));
-            labelInfo.LabelProp = "<span font_desc=\"11\"><b>" + groupDescription + @"</b></span>";
+            labelInfo.LabelProp = "<span font_desc=\"11\"><b>" + GLib.Markup.EscapeText(groupDescription) + @"</b></span>";
             buttonInformation.Add(labelInfo);
             buttonInformation.Name = "Botao";
 
@@ -408,7 +408,7 @@ namespace XRest
                 label.UseMarkup = true;
                 label.WidthRequest = ViewUtils.scale(80);
                 label.ModifyFg(StateType.Normal, new Gdk.Color(0xFF, 0xFF, 0xFF));
-                label.LabelProp = "<span font_desc=\"9\"><b>" + ListItemTable[i].Description + "</b></span>";
+                label.LabelProp = "<span font_desc=\"9\"><b>" + GLib.Markup.EscapeText(ListItemTable[i].Description) + "</b></span>";
 
                 Function.StringWraper(label, new Font("Arial", (float)ViewUtils.scaleHeight(9), FontStyle.Regular, GraphicsUnit.Point));
                 label.Justify = Justification.Center;
@@ -466,7 +466,7 @@ namespace XRest
             labelInfo.UseMarkup = true;
 
             labelInfo.ModifyFg(StateType.Normal, new Gdk.Color(0x00, 0x00, 0x00));
-            labelInfo.LabelProp = "<span font_desc=\"11\"><b>" + pizzaItem.Description + @"</b></span>";
+            labelInfo.LabelProp = "<span font_desc=\"11\"><b>" + GLib.Markup.EscapeText(pizzaItem.Description) + @"</b></span>";
             buttonInformation.Add(labelInfo);
             buttonInformation.Name = "Botao";
 
