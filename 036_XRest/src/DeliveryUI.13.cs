@@ -513,13 +513,9 @@ namespace XRest
 		private bool FECHA_CONTA(DeliveryStatusBE item, List<InvoicePaymentDetailsBE> listInvoiceDetails,
 			DeliveryPrintBE deliveryPrinter, BusinessAccount selectedCashier)
 		{
-			// The service-tax globals are forced to the order's delivery tax only for this call
-			// and then restored. The early return after a failed terminal purchase skips the
-			// restore, as does any exception, so the forced values stay in place.
+			// The service-tax globals are forced to the order's delivery tax only for the close
+			// below and are restored after it, whether it returns or throws.
 			bool oldCalculateServiceTax = GlobalVars.GlobalCalculateServiceTax;
-
-			GlobalVars.GlobalCalculateServiceTax = true;
-			GlobalVars.GlobalServiceTaxPrice = item.DeliveryTaxValue;
 
 			// The total passed on includes the change and the tip. For example, 20 plus 5 change
 			// plus 1 tip gives 26.
@@ -582,15 +578,25 @@ namespace XRest
 				return false;
 			}
 
-			// The payment type comes from the first payment line, which must exist at this point.
-			var result = ItemsSelectionWT.GetInstance().FECHA_CONTA_N(
-				item.BoardNumber, item.EmployeeId,
-				MainWindow.GeneratePaymentTypeBE(listInvoiceDetails[0].PaymentTypeId), true, item.TerminalId, 1,
-				listInvoiceDetails, false, false, true, item.ExchangeValue, totalValue, 0, customer,
-				selectedCashier, deliveryPrinter, null, null, null, true, true);
+			GlobalVars.GlobalCalculateServiceTax = true;
+			GlobalVars.GlobalServiceTaxPrice = item.DeliveryTaxValue;
 
-			GlobalVars.GlobalCalculateServiceTax = oldCalculateServiceTax;
-			GlobalVars.GlobalServiceTaxPrice = 0;
+			// The payment type comes from the first payment line, which must exist at this point.
+			bool result;
+			try
+			{
+				result = ItemsSelectionWT.GetInstance().FECHA_CONTA_N(
+					item.BoardNumber, item.EmployeeId,
+					MainWindow.GeneratePaymentTypeBE(listInvoiceDetails[0].PaymentTypeId), true, item.TerminalId, 1,
+					listInvoiceDetails, false, false, true, item.ExchangeValue, totalValue, 0, customer,
+					selectedCashier, deliveryPrinter, null, null, null, true, true);
+			}
+			finally
+			{
+				GlobalVars.GlobalCalculateServiceTax = oldCalculateServiceTax;
+				GlobalVars.GlobalServiceTaxPrice = 0;
+			}
+
 			GlobalVars.GlobalTmpBrazilVat = null;
 
 			return result;
