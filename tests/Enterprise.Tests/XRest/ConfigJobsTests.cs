@@ -321,6 +321,38 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The delivery regions screen (DeliveryRegionUI): NORTE's row activated, then SUL's row selected before NORTE's
+        /// fee, changed, is saved. The regions the POS takes its delivery fees from (GlobalListDeliveryRegion) hold NORTE,
+        /// with its new fee, and SUL, each once.
+        /// </summary>
+        [Fact]
+        public void DeliveryRegionSavedWithAnotherRowSelectedKeepsEachRegionOnce()
+        {
+            var stored = new RalnoRa.Data.Providers.DeliveryRegionProvider();
+            stored.Insert(new DeliveryRegionBE { Description = "NORTE", Value = 2m, Type = 0 });
+            stored.Insert(new DeliveryRegionBE { Description = "SUL", Value = 3m, Type = 0 });
+            List<DeliveryRegionBE> regions = GlobalVars.GlobalListDeliveryRegion;
+            try
+            {
+                OnPosScreens(pos =>
+                {
+                    var screen = new global::XRest.DeliveryRegionUI(string.Empty, pos, Gtk.DialogFlags.DestroyWithParent);
+                    var grid = screen.gridRegion;
+                    Activate(grid, grid.DocumentList.Single(r => r.Description == "NORTE"));
+                    grid.SelectedRow = grid.DocumentList.FindIndex(r => r.Description == "SUL");
+                    PosSessionJobTests.Field<Gtk.Entry>(screen, "entryValue").Text = "2.50";
+                    typeof(global::XRest.DeliveryRegionUI).GetMethod("OnButtonSaveClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(screen, new object[] { null });
+                    Assert.Equal(new[] { ("NORTE", 2.5m), ("SUL", 3m) }, GlobalVars.GlobalListDeliveryRegion.Select(r => (r.Description, r.Value)));
+                    screen.Destroy();
+                });
+            }
+            finally
+            {
+                GlobalVars.GlobalListDeliveryRegion = regions;
+            }
+        }
+
+        /// <summary>
         /// The job on the POS's screens (the shipped images, the skin), with a window as their parent; a Gtk callback that
         /// throws (which ends the POS) fails the test.
         /// </summary>
