@@ -76,6 +76,45 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A delivery for a new customer while the delivery settings force a default region that is no longer among the
+        /// regions (ForceUseDeliveryRegion on, DefaultDeliveryRegion 99, no region stored): once the customer form the phone
+        /// search opens is saved, the order tab opens on its item groups and takes item A.
+        /// </summary>
+        [Fact]
+        public void DeliveryOrderTabOpensWhenTheForcedDefaultRegionIsGone()
+        {
+            uint answering = Answer<DeliveryCustomerUI>(form =>
+            {
+                Field<Entry>(form, "_entryName").Text = "Ana Lima";
+                Field<Entry>(form, "_entryAddress").Text = "Rua Nova";
+                Field<Entry>(form, "_entryNumber").Text = "12";
+                form.FormButtonOK.Click();
+            });
+            new RalnoRa.Data.ItemGroupProvider().Save(new ItemGroupBE { Id = 1, Description = "Bebidas" }, true);
+            _db.Context.ExecuteCommand("UPDATE DeliveryConfig SET ForceUseDeliveryRegion = 1, DefaultDeliveryRegion = 99;");
+            try
+            {
+                PosWindow main = StartPos();
+                main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "DELIVERY_NOVO", Parameter = "" }, EventArgs.Empty);
+                DeliveryUI delivery = Window.ListToplevels().OfType<DeliveryUI>().Single(w => w.Visible && w.TransientFor == main);
+                Named<XDctrButtonWT>(delivery, "TabExpeditionBtnT4New").Click();
+                Named<Entry>(delivery, "TabClientEntryT1Phone").Text = "912345678";
+                Named<XDctrButtonWT>(delivery, "TabClientBtnT1FindByPhone").Click();
+                EventBox group = Widgets(delivery).OfType<EventBox>().FirstOrDefault(b => b.Name.StartsWith("[G]"));
+                Assert.True(group != null, string.Join("|", _messages));
+                PosSaleJobTests.Release(group);
+                PosSaleJobTests.Release(Named<EventBox>(delivery, "[P]A"));
+                Assert.Equal("A", Assert.Single(delivery.gridT2Products.DocumentList).ItemKeyId);
+            }
+            finally
+            {
+                GLib.Source.Remove(answering);
+                DeliveryHelper.Get().ClearVariables();
+                GlobalVars.GlobalStartRequest = false;
+            }
+        }
+
+        /// <summary>
         /// ADIANTAMENTO on table 1 with items A and B: the amount typed on its keypad (5) and the cash payment type
         /// chosen on its payment methods dialog, with the cashier, are taken on the table as the advance line (item
         /// 9017) of that amount and type.
