@@ -88,7 +88,7 @@ namespace XRest
             cmbCodBarType.Changed += new EventHandler(OnCmbBarTypeChanged);
 
             lblKeyId.LabelProp = "<b>" + _currentItem.KeyId + "</b>";
-            lbItemDescription.LabelProp = "<b>" + _currentItem.Description + "</b>";
+            lbItemDescription.LabelProp = "<b>" + GLib.Markup.EscapeText(_currentItem.Description) + "</b>";
 
             // Starts with an empty barcode so the price check handler always has a barcode to read
             // from.
