@@ -1937,10 +1937,11 @@ namespace XRest
                 { /*First part: Show if is not already in the folder*/
 
                     File.Copy(newImagePath, auxImageName);
+                    imageName = RalnoRa.Utils.StringUtils.GetClearString(imageName);
                     imageName = imageName.Substring(0, imageName.Length - 4);
-                    // The thumbnail is looked up by the name without its last four characters, as
-                    // it stands and without the clearing applied to the copied file. A missing
-                    // thumbnail shows an error, but the combo is still positioned.
+                    // The thumbnail is looked up by the cleared name without its last four
+                    // characters, as the file was copied. A missing thumbnail shows an error, but
+                    // the combo is still positioned.
                     Gdk.Pixbuf image = Function.GetThumbForCombo(Constant.PathUserButtonThumbs + imageName + ".png");
                     if (image != null)
                         MainWindow.ComboButtonBackground.AddItem(image, imageName, MainWindow.ComboButtonBackground.Count());
@@ -1988,6 +1989,7 @@ namespace XRest
                 if (!File.Exists(auxImageName))
                 {/*First part: To show the image if is not already in the folder*/
                     File.Copy(newImagePath, auxImageName);
+                    imageName = RalnoRa.Utils.StringUtils.GetClearString(imageName);
                     imageName = imageName.Substring(0, imageName.Length - 4);
                     Gdk.Pixbuf image = Function.GetThumbForCombo(Constant.PathUserItemThumbs + imageName + ".png");
                     if (image != null)
