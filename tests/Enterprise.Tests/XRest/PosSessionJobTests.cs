@@ -378,6 +378,27 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The table zones screen (BoardZoneUI) with three stored zones (tables 1-10, 11-20, 21-30): the middle row's name
+        /// cleared and saved deletes that zone and keeps the other two as they were.
+        /// </summary>
+        [Fact]
+        public void ZoneClearedOnTheZonesScreenIsTheOneDeleted()
+        {
+            var zones = new RalnoRa.Data.Providers.BoardZoneProvider();
+            foreach (var (name, first) in new[] { ("Sala", 1), ("Bar", 11), ("Esplanada", 21) })
+                zones.Save(new BoardZoneBE { Terminal = 1, Description = name, InitialValue = first, FinalValue = first + 9, AuthorizedEmployees = "", AuthorizedTerminals = "" }, true);
+            PosWindow main = StartPos();
+            // The zones as the start reads them when it has none yet.
+            PosWindow.LoadListBoardZone();
+            var screen = new BoardZoneUI(main);
+            Widgets(screen).OfType<EntryXD>().Single(e => e.Name == "entryZona1").Text = "";
+            screen.FormButtonSave.Click();
+
+            string stored = string.Join(", ", zones.GetAll().Select(z => z.Description + " " + z.InitialValue + "-" + z.FinalValue));
+            Assert.True(stored == "Sala 1-10, Esplanada 21-30", stored + " " + string.Join("|", _messages));
+        }
+
+        /// <summary>
         /// The price tables screen (ItemPriceTableUI, in the configuration menu behind its licence module) lists the
         /// table its New saved at 10 %, which is chosen again to edit and then deleted from the list.
         /// </summary>
