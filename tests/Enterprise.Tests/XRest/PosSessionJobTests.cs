@@ -399,6 +399,22 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The cloakroom of card 5 (CloakRoomUI) holding positions 1 and 2: Deliver all, confirmed, gives both back, so the
+        /// card holds none.
+        /// </summary>
+        [Fact]
+        public void CloakroomDeliverAllGivesBackEveryPositionOfTheCard()
+        {
+            var cloakroom = new RalnoRa.Data.Providers.CloakRoomProvider();
+            cloakroom.Save(new CloakRoomBE { Id = 1, CardNumber = 5, EmployeeId = 1 }, true);
+            cloakroom.Save(new CloakRoomBE { Id = 2, CardNumber = 5, EmployeeId = 1 }, true);
+            var screen = new CloakRoomUI(StartPos(), 5);
+            Field<XDctrButtonWT>(screen, "buttonDeliverAll").Click();
+
+            Assert.Empty(cloakroom.GetAllForCard(5));
+        }
+
+        /// <summary>
         /// The price tables screen (ItemPriceTableUI, in the configuration menu behind its licence module) lists the
         /// table its New saved at 10 %, which is chosen again to edit and then deleted from the list.
         /// </summary>
