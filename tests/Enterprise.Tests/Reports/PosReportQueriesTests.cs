@@ -83,6 +83,38 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The check-ins by employee reports of yesterday and today on SQLite: employee 1 in from 9:00 to 13:00 yesterday and
+        /// from 14:00 to 18:30 today is listed once a check-in, each with its time (CheckingByEmployeeSyvoVan), and with the
+        /// 8:30 of both in the totals by employee (CheckingByEmployeeGroupedSyvoVan).
+        /// </summary>
+        [Fact]
+        public void CheckInsByEmployeeListEachCheckInOfThePeriodWithItsTime()
+        {
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            var checkings = new RalnoRa.Data.Repository.EmployeeCheckingRepository();
+            foreach (var (time, movement) in new[] { (yesterday.AddHours(9), EmployeMovementType.InMovement), (yesterday.AddHours(13), EmployeMovementType.OutMovement),
+                (DateTime.Today.AddHours(14), EmployeMovementType.InMovement), (DateTime.Today.AddHours(18.5), EmployeMovementType.OutMovement) })
+                checkings.CreateAsync(new RalnoRa.Entities.EmployeeCheckingBE { Date = time, EmployeeId = 1, MovementType = movement }).Wait();
+            DateTime start = SyvoVanBase.InitialDate;
+            SyvoVanBase.InitialDate = yesterday;
+            try
+            {
+                var report = new CheckingByEmployeeSyvoVan();
+                report.VerifyParameters();
+                report.Refresh();
+                Assert.Equal(new[] { "04:00:00", "04:30:00" }, report.ValuesTable.Rows.Cast<DataRow>().Select(r => r["TotalTime"].ToString()));
+                var totals = new CheckingByEmployeeGroupedSyvoVan();
+                totals.VerifyParameters();
+                totals.Refresh();
+                Assert.Equal("08:30:00", Assert.Single(totals.ValuesTable.Rows.Cast<DataRow>())["TotalTime"].ToString());
+            }
+            finally
+            {
+                SyvoVanBase.InitialDate = start;
+            }
+        }
+
+        /// <summary>
         /// The age balances report (AgeBalancesSyvoVan) of a sale on the customer's account, on SQLite and on MariaDB:
         /// the customer owes the sale's total.
         /// </summary>
