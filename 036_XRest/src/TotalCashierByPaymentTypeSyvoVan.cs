@@ -67,8 +67,8 @@ namespace XRest
             // When set, opening-payment movements are left out of the sales sums.
             bool hideOpeningCash = IniFile.TerminalConfiguration.TerminalMisc.HideCashierOpeningValue;
             // Template for a scalar subquery: it fetches one column of the first movement-type-6
-            // entry with payment type 0 inside the session's time span. It fills in the row's
-            // Date, Hours and Terminal.
+            // entry with payment type 0 of the session's account inside the session's time span.
+            // It fills in the row's Date, Hours and Terminal.
             string baseLedgerQuery = @"
                 SELECT
                     {0}
@@ -84,6 +84,8 @@ namespace XRest
                         WHERE c.Id = cxConference.SessionId
                     )
                 ) AND b.MovementType = 6 AND b.PaymentTypeId = 0
+                    AND b.BusinessAccountId = cxConference.BusinessAccountId
+                ORDER BY b.CreationDate
                 LIMIT 1
             ";
 
