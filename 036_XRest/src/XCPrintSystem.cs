@@ -3591,7 +3591,7 @@ namespace XRest
 
                 DeliveryPrintBE deliveryPrinter = null;
                 // On delivery boards the slip carries the customer address. A customer missing
-                // from the cache leaves the address out.
+                // from the cache gets the ticket's own address text, without its details.
                 if (documentBody.SaleZoneAreaObjectId > GlobalVars.GlobalDeliveryBoard)
                 {
                     DeliveryStatusBE deliveryStatus = deliveryProvider.GetByBoardNumber(documentBody.SaleZoneAreaObjectId);
