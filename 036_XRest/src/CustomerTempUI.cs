@@ -688,6 +688,7 @@ namespace XRest
                     }
 
 
+                    Entity contactsUsed = _currentCustomerContacts;
                     if (_currentCustomerContacts != null)
                     {
                         _currentCustomer.ContactName = _currentCustomerContacts.ContactName;
@@ -729,6 +730,7 @@ namespace XRest
                             MessageDG.ShowError(this, Constant.ApplicationName, "Não foi possível gravar o cliente.");
                             _entityObs = _currentCustomer.Obs;
                             _currentCustomer.KeyId = string.Empty;
+                            _currentCustomerContacts = contactsUsed;
                             return;
                         }
                     }
