@@ -610,10 +610,12 @@ namespace XRest
                 try
                 {
                     // On a save failure the temporary orders file is deleted and the save is
-                    // retried once with default arguments. If the retry fails too, its own catch
-                    // writes the failure message, and that failure is not logged here.
+                    // retried once. If the retry fails too, both failures are logged and the
+                    // failure message is written.
                     File.Delete(Constant.PathXml + "TemporaryOrders.xml");
-                    GRAVATMP();
+                    documentController.SaveNewToTemporaryOrders();
+                    APAGAT();
+                    SetTotalValue(Language.Translate(8652), 25);
                     return;
                 }
                 catch (Exception ex2)
