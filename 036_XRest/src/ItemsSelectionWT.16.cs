@@ -297,12 +297,14 @@ namespace XRest
 			{
 				quantity = advQuantity;
 			}
+			var startQuantity = quantity;
 			var advPrice = documentBody.RetailPrice;
 			var price = documentBody.RetailPrice;
 			if (!decimal.TryParse(string.Format("{0:" + GlobalVars.GlobalActualCurrency.MaskCurrency(false, false) + "}", price), out price))
 			{
 				price = advPrice;
 			}
+			var startPrice = price;
 
 			CommonFormUI edition = new CommonFormUI(mainWindow, ViewUtils.scale(450), ViewUtils.scaleHeight(250), "EDITA_LINHA", documentBody.ItemKeyId + " - " + documentBody.ItemDescription);
 			edition.Initialize(CommonFormUI.FormType.OkCancelForm, true);
@@ -346,9 +348,9 @@ namespace XRest
 			edition.FormButtonOK.Clicked += delegate
 			{
 				edition.FormButtonExit_Clicked(null);
-				if (advQuantity != quantity)
+				if (startQuantity != quantity)
 					TROCA_QNT(mainWindow, quantity);
-				if (advPrice != price)
+				if (startPrice != price)
 					TROCA_PRECO(mainWindow, price);
 			};
 			edition.ShowAll();
