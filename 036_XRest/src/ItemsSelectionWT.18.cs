@@ -668,13 +668,26 @@ namespace XRest
 					var dataTable = new DataTable();
 					// The query runs on the BackgroundWorker thread, and the per-terminal table
 					// name follows the same pattern as in TAXFREE. An exception thrown inside
-					// DoWork is not caught by the surrounding catch, which only covers creating
-					// and starting the worker.
+					// DoWork is logged and shown by RunWorkerCompleted; the surrounding catch
+					// only covers creating and starting the worker.
 					dataTable = Db.CurrentDatabase.GetDataTable($@"SELECT ItemKeyId, ItemDescription, Quantity, OrderNumber, CreationUserId, SaleZoneAreaObjectId, Deleted
 																	FROM TmpDocumentsBodys{IniFile.Terminal.ToString()}
 																	ORDER BY ItemDescription;");
 
 					XCPrintSystem.PrintFunctionENVIA(IniFile.Terminal, dataTable, null, GlobalVars.GlobalEmployeeNumber, null);
+				};
+				t.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
+				{
+					if (e.Error != null)
+					{
+						Log.Write(e.Error);
+						Gtk.Application.Invoke(delegate
+						{
+							MessageDG.ShowError(mainWindow,
+								Constant.ApplicationName,
+								Language.Translate(2011) + e.Error.Message);
+						});
+					}
 				};
 				t.RunWorkerAsync();
 			}
@@ -769,13 +782,26 @@ namespace XRest
 
                     // This block sits outside the inner try. The flag is cleared only after
                     // PrintCouponOffer returns, so if the offer print throws, the flag stays set
-                    // for the next bill.
+                    // for the next bill, and RunWorkerCompleted logs and shows the error.
                     if (GlobalVars.GlobalCouponOffer)
                     {
                         SecondInvoicePrintDG.PrintCouponOffer(document, GlobalVars.GlobalListEmployee.FirstOrDefault(o => o.Id == document.CloseUserId));
                         GlobalVars.GlobalCouponOffer = false;
                     }
                 };
+				t.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
+				{
+					if (e.Error != null)
+					{
+						Log.Write(e.Error);
+						Gtk.Application.Invoke(delegate
+						{
+							MessageDG.ShowError(mainWindow,
+								Constant.ApplicationName,
+								Language.Translate(2011) + e.Error.Message);
+						});
+					}
+				};
 				t.RunWorkerAsync();
 			}
 			catch (Exception ex)
