@@ -232,11 +232,10 @@ namespace XRest
             if (advanceValue > 0 && advanceTypeId > 0)
             {
                 var documentBodyController = new DocumentBodyBO(Db.CurrentDatabase.Clone());
-                // The advance is applied to the current global table, not the boardNumber
-                // parameter that was validated above.
-                documentBodyController.ApplyNonFiscalAdvancedPayment(GlobalVars.GlobalBoardNumber, advanceValue, advanceTypeId, this.documentController.CurrentUserId);
+                // The advance is applied to the boardNumber parameter that was validated above.
+                documentBodyController.ApplyNonFiscalAdvancedPayment(boardNumber, advanceValue, advanceTypeId, this.documentController.CurrentUserId);
 
-                ENVIA(documentBodyController.CurrentDb, GlobalVars.GlobalBoardNumber, GlobalVars.GlobalEmployeeNumber, false, false, IniFile.Terminal, GlobalVars.GlobalXConfigBE);
+                ENVIA(documentBodyController.CurrentDb, boardNumber, GlobalVars.GlobalEmployeeNumber, false, false, IniFile.Terminal, GlobalVars.GlobalXConfigBE);
             }
 
         }
