@@ -436,10 +436,9 @@ namespace XRest
 
 
 
-					// If the combined tax is zero, the net price plus a zero tax is used.
-					// Otherwise the tax-included price is used. A customer from another region
-					// only gets the net price when the item has no tax.
-					if (taxPercentag == 0)
+					// If the combined tax is non-zero, the regional tax is added to the net price.
+					// Otherwise the net price is used as it is.
+					if (taxPercentag != 0)
 					{
 						itemTax = Math.Round(
 						   price * (taxPercentag / 100)
@@ -448,7 +447,7 @@ namespace XRest
 					}
 					else
 					{
-						price = priceAndDiscounts.Prices.TaxIncludedPrice;
+						price = priceAndDiscounts.Prices.NetPrice;
 					}
 				}
 				else
@@ -975,7 +974,7 @@ namespace XRest
 					var quantityInTable = documentController.GetBoardQuantityOfItemByKeyId(boardNumber, itemBeInMemory, documentBody.AttributesInfo);
 
 					// The stock check covers the quantity already on the table plus this line.
-					if (!VerifyStock(mainWindow, itemBeInMemory, documentBody, (quantityInTable + lineQuantity), false, dbContext))
+					if (!VerifyStock(mainWindow, itemBeInMemory, documentBody, (quantityInTable + documentBody.Quantity), false, dbContext))
 					{
 						return;
 					}
