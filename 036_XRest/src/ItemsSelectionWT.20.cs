@@ -151,7 +151,7 @@ namespace XRest
                     if (currentDocType.StockFlow != 2)
                         return true;
 
-                bool allowedMinStock = true;
+                bool allowedMinStock = item.MinimumStockWarning != 2;
                 // NegativeStockPermission 2 forbids negative stock and 0 defers to the warehouse.
                 // MinimumStockWarning 0 defers to the warehouse and 2 turns the warning off.
                 bool allowedNegStock = item.NegativeStockPermission != 2;
@@ -239,6 +239,7 @@ namespace XRest
 					if (GlobalVars.GlobalDictionaryItems.ContainsKey (itemComp.CompositionKeyId) && GlobalVars.GlobalDictionaryItems [itemComp.CompositionKeyId].StockControl) {
 						DocumentBodyBE bodyClone = body.Clone ();
 
+						bodyClone.Components = new List<SalesDocumentDetailComponent>();
 						bodyClone.ItemKeyId = itemComp.CompositionKeyId;
 						bodyClone.ItemDescription = itemComp.Description;
 						bodyClone.Quantity = body.Quantity * itemComp.Quantity;
