@@ -691,7 +691,7 @@ namespace XRest
                         MainWindow.SetCustomerLabel(GlobalVars.GlobalCustomer);
                     }
                 }
-                else if (saleZoneAreaObjectBeza != null && !string.IsNullOrEmpty(saleZoneAreaObjectBeza.CustomerKeyId) && !EntityDiscounts.AreTheSameFor(GlobalVars.GlobalCustomer, GlobalVars.GlobalDictionaryEntities[saleZoneAreaObjectBeza.CustomerKeyId]))
+                else if (saleZoneAreaObjectBeza != null && !string.IsNullOrEmpty(saleZoneAreaObjectBeza.CustomerKeyId) && (!GlobalVars.GlobalDictionaryEntities.TryGetValue(saleZoneAreaObjectBeza.CustomerKeyId, out Entity storedCustomer) || !EntityDiscounts.AreTheSameFor(GlobalVars.GlobalCustomer, storedCustomer)))
                 {
                     MainWindow.SetCustomer(saleZoneAreaObjectBeza.CustomerKeyId, dbContext);
                 }
