@@ -480,6 +480,8 @@ namespace XRest
 
                 cashierClosingUI.ShowAll();
                 cashierClosingUI.Run();
+
+                openSessionCashiers = GlobalVars.GlobalListBusinessAccount.FindAll(predicate);
             }
 
             // The list is re-read after every closing dialog because the user may close only some
