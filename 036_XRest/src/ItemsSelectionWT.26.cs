@@ -674,9 +674,9 @@ namespace XRest
 
                 Gdk.Pixbuf imageOriginal = new Gdk.Pixbuf(imagePath);
 
-                // widthImage and heightImage are still 0 when this test runs.
-                if (imageOriginal.Width < ViewUtils.scale(widthImage) - ViewUtils.scale(20) &&
-                    imageOriginal.Height < ViewUtils.scaleHeight(heightImage) - ViewUtils.scaleHeight(50))
+                // An image smaller than the button less the margins keeps its natural size.
+                if (imageOriginal.Width < (Int32)buttonNew.Width - ViewUtils.scale(20) &&
+                    imageOriginal.Height < (Int32)buttonNew.Height - ViewUtils.scaleHeight(50))
                 {
                     widthImage = imageOriginal.Width;
                     heightImage = imageOriginal.Height;
