@@ -330,7 +330,7 @@ namespace XRest
 													// voucher on a 25.00 total adds a line of -5.00.
 													if (voucherPayment.Amount > documentController.VirtualTotal)
 													{
-														Details.Add(new InvoicePaymentDetailsBE(0, 0, 0, paymentTypeBE.CurrencyId, paymentTypeBE.Currency().EuroConvertionRate, paymentTypeBE.Id, -1 * (voucherPayment.Amount - documentController.Total), paymentTypeBE.PaymentMechanism, true, paymentTypeBE.SendToCheckingAccount, 0));
+														Details.Add(new InvoicePaymentDetailsBE(0, 0, 0, paymentTypeBE.CurrencyId, paymentTypeBE.Currency().EuroConvertionRate, paymentTypeBE.Id, -1 * (voucherPayment.Amount - documentController.VirtualTotal), paymentTypeBE.PaymentMechanism, true, paymentTypeBE.SendToCheckingAccount, 0));
 													}
 
 													// A voucher worth less than the bill opens the
@@ -772,16 +772,20 @@ namespace XRest
 					ShowSpin();
 					// The daily close runs off the UI thread. The follow-up file task is started
 					// first and awaited last, so both run at the same time. If the close throws,
-					// only the spinner is removed and the error is not shown.
+					// the error is logged, the spinner is removed and the error is shown.
 					t = new Thread(new ParameterizedThreadStart(data => {
                         var taskVerifyFollowUpFFile = FollowUpFileFunctions.VerifyAndCreateFollowUpErp(Db.CurrentDatabase.Clone());
                         try
                         {
                             FDIA(Db.CurrentDatabase.Clone(), TipoFecho.DayMovement, true, true);
                         }
-                        catch(Exception)
+                        catch(Exception ex)
                         {
+                            Log.Write(ex);
                             DialogDestroy();
+                            Gtk.Application.Invoke(delegate {
+                                MessageDG.ShowError(mainWindow, Constant.ApplicationName, ex.Message);
+                            });
                         }
 
                         taskVerifyFollowUpFFile.Wait();
@@ -1408,6 +1412,7 @@ namespace XRest
 						{
 							entity = new Entity();
 							entity.KeyId = "0";
+							entity.Vat = cc.Vat;
 							entity.Name = cc.Name;
 							entity.Address = cc.Address;
 							entity.City = cc.City;
@@ -1577,6 +1582,8 @@ namespace XRest
 				}
 				catch(Exception ex)
 				{
+					Log.Write(ex);
+					MessageDG.ShowError(mainWindow, Constant.ApplicationName, ex.Message);
 				}				
 			}
 			else if(Localization.PTFunction(buttonBE.Function).Equals("ADIANTAMENTO"))
