@@ -224,7 +224,7 @@ namespace XRest
             {
                 // In Brazil a table can have its service charge cancelled or suspended. If so, no
                 // charge line is added.
-                var saleZoneAreaObject = SaleZoneAreaObjectBO.GetInstance().DbSelect(GlobalVars.GlobalBoardNumber);
+                var saleZoneAreaObject = SaleZoneAreaObjectBO.GetInstance().DbSelect(boardNumber);
                 if (saleZoneAreaObject != null)
                 {
                     if (saleZoneAreaObject.ServiceTxCanceled || saleZoneAreaObject.ServiceTxSuspended)
