@@ -662,8 +662,8 @@ namespace XRest
                                 {
                                     if (DeliveryModuleDG is null)
                                     {
-                                        // boardBE is dereferenced here without a null check.
-                                        if (!boardBE.PrintOrderOnCloseAccount && !IniFile.TerminalConfiguration.TerminalMisc.PrintOrderOnCloseAccount)
+                                        // A table with no stored record is treated as not printing on close.
+                                        if ((boardBE is null || !boardBE.PrintOrderOnCloseAccount) && !IniFile.TerminalConfiguration.TerminalMisc.PrintOrderOnCloseAccount)
                                         {
                                             XCPrintSystem.PrintFunctionENVIA(IniFile.Terminal, dtdeleted, boardBE, employeeNumber, deliveryPrint);
                                             XCPrintSystem.PrintFunctionENVIA(IniFile.Terminal, dtnotdeleted, boardBE, employeeNumber, deliveryPrint);
@@ -1008,6 +1008,11 @@ namespace XRest
 
                     Log.Write(ex.Message);
                 });
+
+                if (fromExternalDevice)
+                {
+                    throw;
+                }
             }
             finally
             {
