@@ -807,6 +807,8 @@ namespace XRest
 						}
 					} catch (Exception ex) {
 						Log.Write(ex);
+						MessageDG.ShowError(mainWindow, Language.Translate(63), Language.Translate(38350) + "\n" + ex.Message);
+						return;
 					}
 				}
 
