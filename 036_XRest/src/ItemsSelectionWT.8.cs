@@ -40,11 +40,13 @@ namespace XRest
 
             FDiaBO fDiaBo = new FDiaBO(dbContext);
             DayCloseManager dayCloseManager = new DayCloseManager(dbContext);
+            DateTime? sessionDateBefore = null;
 
             try
             {
                 //Gets the Config
                 xconf = configHelper.Get(IniFile.ConfigID);
+                sessionDateBefore = xconf.SessionDate;
 
                 #region close session
                 // With auto-close enabled, every close that is not a shift close goes to CDIA
@@ -433,7 +435,7 @@ namespace XRest
                 #region special sort automatic close days
 
                 // After a day close, the config is read again to pick up the new session date. If
-                // that weekday is flagged as closed, the day is closed silently with no empty
+                // the date moved and that weekday is flagged as closed, the day is closed silently with no empty
                 // print, and the same check runs again. Consecutive flagged days are therefore
                 // closed one after another.
                 if (tipoDeFecho == TipoFecho.DayMovement)
@@ -442,6 +444,7 @@ namespace XRest
                     // used for this check.
                     var gr = configHelper.Get(IniFile.ConfigID);
 
+                    if (sessionDateBefore != null && gr.SessionDate != sessionDateBefore)
                     switch (gr.SessionDate.DayOfWeek)
                     {
                         case System.DayOfWeek.Monday:
