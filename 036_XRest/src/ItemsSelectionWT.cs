@@ -360,6 +360,7 @@ namespace XRest
 
 				var initialTable = SaleZoneAreaObjectBO.GetInstance().DbSelect(mainWindow.GetCurrentBoardNumber());
 				var finalTable = SaleZoneAreaObjectBO.GetInstance().DbSelect(tableId);
+				var keepFinalCustomer = false;
 
 				//BEGIN VALIDATE AND CONFIRM WITH THE CUSTOMER
 				if (initialTable != null && finalTable != null
@@ -370,12 +371,10 @@ namespace XRest
 				{
 					// Both tables already have a real customer (not empty and not "0"), so the
 					// operator must confirm before the source customer overwrites the destination
-					// one. Answering No returns after the lines have already been moved, so the
-					// lines end up on the destination while the source table record is still not
-					// freed.
+					// one. Answering No completes the transfer but keeps the destination customer.
 					if (MessageDG.ShowQuestionYesNo(mainWindow, Constant.ApplicationName, Language.Translate(44443)) == MessageDG.MessageResponse.No)
 					{
-						return;
+						keepFinalCustomer = true;
 					}
 				}
 				//END VALIDATE AND CONFIRM WITH THE CUSTOMER
@@ -447,14 +446,14 @@ namespace XRest
 						}
 					}
 
-					if (IniFile.TerminalConfiguration.TerminalMisc.NameTableWithCustomer && !string.IsNullOrEmpty(initialTable.CustomerKeyId) && initialTable.CustomerKeyId != "0")
+					if (IniFile.TerminalConfiguration.TerminalMisc.NameTableWithCustomer && !string.IsNullOrEmpty(initialTable.CustomerKeyId) && initialTable.CustomerKeyId != "0" && !keepFinalCustomer)
 					{
 						finalTableBE.CustomerKeyId = customerKeyId;
 						finalTableBE.Description = description;
 						SaleZoneAreaObjectBO.GetInstance().UpdateTableCustomer(tableId, initialTable.CustomerKeyId, initialTable.Description);
 						SaleZoneAreaObjectBO.GetInstance().UpdateTableCustomer(initialTable.Id, "", "");
 					}
-					else
+					else if (!keepFinalCustomer && !string.IsNullOrEmpty(customerKeyId) && customerKeyId != "0")
 					{
 						finalTableBE.CustomerKeyId = customerKeyId;
 					}
