@@ -189,6 +189,9 @@ namespace XRest
         {
             // The config is reloaded from the provider before the check, so the answer follows the
             // stored Active flag rather than the value read in the constructor.
+            if (_config == null)
+                return false;
+
             var config = new ConfigProvider();
             config.Get(_config);
 
