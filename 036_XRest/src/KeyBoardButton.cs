@@ -92,8 +92,8 @@ namespace XRest
                 h = height;
                 // A button holds only one child, so the previous Fixed is removed before the new
                 // one is added.
-                if(this.img != null){
-                    this.Remove(fx);
+                if(this.Child != null){
+                    this.Remove(this.Child);
                 }
                 img = new Image();
                 // The image is stretched to width x height without keeping aspect ratio; a missing
