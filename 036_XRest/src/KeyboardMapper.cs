@@ -361,12 +361,12 @@ namespace XRest
         }
 
         /// <summary>
-        /// Static so other screens can flip the mode too. The flag is inverted again here, so after
+        /// Static so other screens can flip the mode too. The flag is cleared here, so after
         /// the chord it returns to false and the next chord can fire.
         /// </summary>
         public static void ToggleKeyboardOnly()
         {
-            _toggleKeyboardOnly = !_toggleKeyboardOnly;
+            _toggleKeyboardOnly = false;
             try
             {
                 // The setting flips in memory before saving; if a database write throws, memory
