@@ -280,10 +280,10 @@ namespace XRest
             catch(Exception ex1)
             {
                 Log.Write(ex1);
+                return;
             }
 
-            // Errors while saving are only logged, and the window still closes and refreshes the
-            // mapper as if the save had succeeded.
+            // Errors while saving are logged and the window stays open with the edits kept.
             this.mainWindow.ShowAll();
 
             // Reloads the active shortcuts so the saved changes take effect without restarting.
