@@ -272,8 +272,8 @@ namespace XRest.LR_Business
 
             //perform transfer with an update query
             _currentDb.ExecuteCommand(
-                "update TmpDocumentsTables set SaleZoneAreaObjectId = <<DESTINATION>> where " +
-                "ItemKeyId = '9014' and SaleZoneAreaObjectId = <<SOURCE>>;"
+                ("update TmpDocumentsTables set SaleZoneAreaObjectId = <<DESTINATION>> where " +
+                "ItemKeyId = '9014' and SaleZoneAreaObjectId = <<SOURCE>>;")
                     .Replace("<<DESTINATION>>", destinationCard.Id.ToString())
                     .Replace("<<SOURCE>>", cloak.CardNumber.ToString()));
 
