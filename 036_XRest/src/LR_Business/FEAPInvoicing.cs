@@ -41,11 +41,12 @@ namespace XRest.LR_Business
                 var waitingCancelationToken = MessageDispatcher.ShowWaitingDialog($"A submeter o documento para plataforma {feapBroker.Name}", true);
                 try
                 {
-                    // Waits for the PDF to be ready before attaching it. There is no timeout, so a
-                    // file that never becomes ready blocks here.
+                    // Waits for the PDF to be ready before attaching it, for 30 seconds at most; a file
+                    // still held then is submitted as it is, and one that cannot be read fails below.
                     if (!string.IsNullOrWhiteSpace(documentPath) && !PublicEntitiesDocumentSubmissionManager.Config.DoNotAttachPdfFile)
                     {
-                        while (!Utils.IsFileReady(documentPath))
+                        var readyBy = System.DateTime.Now.AddSeconds(30);
+                        while (!Utils.IsFileReady(documentPath) && System.DateTime.Now < readyBy)
                         {
                             Thread.Sleep(100);
                         }
