@@ -73,7 +73,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 			// The fee line is skipped for country code 55 or a zero delivery fee.
 			if ( SolroMex.ClientCountryCode != 55 && delivery.DeliveryTaxValue != decimal.Zero)
 			{
-				decimal tax = _properties.DeliveryPrinter.Tax;
+				decimal tax = delivery.DeliveryTaxValue;
 
 				ItemBE specialItem = null;
 
@@ -137,7 +137,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
 				DocumentHeaderBO headerBo = new DocumentHeaderBO( db );
 				headerBo.CalculateHeader( _invoiceDetails.InvoiceHeader, _invoiceDetails.InvoiceDetails );
-				// PaidAmount grows by the printer's tax value, not by the computed line total.
+				// PaidAmount grows by the delivery's fee value, not by the computed line total.
 				_invoiceDetails.InvoiceHeader.PaidAmount += tax;
 
 			}
