@@ -57,8 +57,9 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
             var result = MessageDG.ShowQuestionYesNo(WidgetUtil.GetActiveWindow(), Constant.ApplicationName, Language.Translate(14459));
             if (result == MessageDG.MessageResponse.No || result == default(MessageDG.MessageResponse))
             {
-                // This return skips resetting FCONTA_FLAG, so it stays false.
+                // Restore FCONTA_FLAG before leaving without printing.
                 _printingProperties.ToPrint = false;
+                MainWindow.FCONTA_FLAG = true;
                 return;
             }
 
