@@ -173,9 +173,9 @@ namespace XRest.LR_Business
 
         private RalnoRa.Entities.FunctionResponse RefundPayment(DocumentHeaderBE documentHeader)
         {
-            // This dereferences PaymentTypeEntity, which LoadPaymentDetails sets from the global
-            // list. That step must run first, and the payment type must exist in that list.
-            switch (documentHeader.PaymentTypeEntity.PaymentMechanism)
+            // This reads PaymentTypeEntity, which LoadPaymentDetails sets from the global
+            // list. That step must run first. A payment type missing from that list passes through.
+            switch (documentHeader.PaymentTypeEntity?.PaymentMechanism)
             {
                 case "MW":
                     return RefundPaymentMBWay(documentHeader);
@@ -243,7 +243,7 @@ namespace XRest.LR_Business
                 // which RefundTransactionProcessor sets as a side effect.
                 if (!RefundTransactionProcessor(paymentDetail.TransactionId.ToString()).Result)
                 {
-                    response.AppendError($"{_transactionDataResponse.StatusReason.Description}. {_transactionDataResponse.StatusReason.Message}");
+                    response.AppendError(_transactionDataResponse?.StatusReason != null ? $"{_transactionDataResponse.StatusReason.Description}. {_transactionDataResponse.StatusReason.Message}" : Language.Translate(46095));
                     return response;
                 }
             }
@@ -282,6 +282,7 @@ namespace XRest.LR_Business
         private async Task<bool> RefundTransactionProcessor(string parentTransactionId)
         {
             RalnoRa.Business.Guita.ApiManager apiManager = new RalnoRa.Business.Guita.ApiManager();
+            _transactionDataResponse = null;
 
             try
             {
