@@ -112,6 +112,9 @@ namespace XRest
                 
                 (renderer as CellRendererToggle).Toggled += (sender, e) =>
                 {
+                    TreeIter toggledIter;
+                    if (_store.GetIter(out toggledIter, new TreePath(e.Path)))
+                        _store.SetValue(toggledIter, 0, !(bool)_store.GetValue(toggledIter, 0));
                     if (ValueChanged != null)
                         ValueChanged(this, new EventArgs());
                 };
