@@ -178,11 +178,13 @@ public partial class ListViewWT : Fixed	{
 
 
 	/// <summary>
-	/// Throws if selectedItem is null, for example just after Remove.
+	/// selectedItem may be null, for example just after Remove.
 	/// </summary>
 	public void SetSelected(int line){
 		if(line >= 0 && line < adapter.List.Count){
-			((Widget)selectedItem).ModifyBg(StateType.Normal, new Gdk.Color(255,255,255));
+			if(selectedItem != null){
+				((Widget)selectedItem).ModifyBg(StateType.Normal, new Gdk.Color(255,255,255));
+			}
 			selectedItem = adapter.List[line];
 			((Widget)selectedItem).ModifyBg(StateType.Normal, new Gdk.Color(160,200,255));
 			if(RowSelectionChanged!= null){
@@ -300,9 +302,11 @@ public partial class ListViewWT
         }
         adapter.List.RemoveRange(index,count);
         adapter.Data.RemoveRange(index,count);
-        // Needs index >= 1; removing from the top of the list throws here.
-        selectedItem = adapter.List[index - 1];
-        SetSelected(index - 1);
+        // The row above the removed range is selected when there is one.
+        if(index >= 1){
+            selectedItem = adapter.List[index - 1];
+            SetSelected(index - 1);
+        }
     }
 }
 }
