@@ -616,7 +616,7 @@ namespace XRest
 
 		protected void HandleCancelButtonClicked(XDctrButtonWT button)
 		{
-			Respond(Gtk.ResponseType.Accept);
+			Respond(Gtk.ResponseType.Cancel);
 
 			HandleDeleteEvent(null, null);
 		}
