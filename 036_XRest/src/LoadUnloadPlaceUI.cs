@@ -448,16 +448,16 @@ namespace XRest
 						return;
 					}
 
-					currentLoadUnloadPlace = new LoadUnloadPlaceBE();
+					LoadUnloadPlaceBE newLoadUnloadPlace = new LoadUnloadPlaceBE();
 
-					currentLoadUnloadPlace.Description = textviewPlace.Buffer.Text;
-					currentLoadUnloadPlace.City = txtCity.Text;
-					currentLoadUnloadPlace.PostalCode = txtPostalCode.Text;
-					currentLoadUnloadPlace.Country = countryDic.ElementAt(cbCountry.Active).Key;
+					newLoadUnloadPlace.Description = textviewPlace.Buffer.Text;
+					newLoadUnloadPlace.City = txtCity.Text;
+					newLoadUnloadPlace.PostalCode = txtPostalCode.Text;
+					newLoadUnloadPlace.Country = countryDic.ElementAt(cbCountry.Active).Key;
 
 					// true saves a new record. The Id is never set here; reloading with GetAll is
 					// what brings the new row, with its Id, into the grid.
-					loadUnloadProvider.Save(currentLoadUnloadPlace, true);
+					loadUnloadProvider.Save(newLoadUnloadPlace, true);
 					dataGrid.ModifyList(loadUnloadProvider.GetAll());
 					dataGrid.ReConnectData();
 				}
