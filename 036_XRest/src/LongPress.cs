@@ -14,7 +14,7 @@ namespace XRest
     {
         private bool            _canExecute => IniFile.TerminalConfiguration.TerminalMisc.UseButtonLongPress && !GlobalVars.IsOffline;
         /// <summary>
-        /// System.Timers fires on a pool thread, so the action does not run on the GTK thread.
+        /// System.Timers fires on a pool thread, so the action is passed to the GTK thread.
         /// </summary>
         private Timer           _timer      = new Timer(1000);
         private Action          _action;
@@ -70,6 +70,7 @@ namespace XRest
         void Stop(object sender, EventArgs e)
         {
             _timer.Stop();
+            _doubleClick = false;
         }
 
         private void Execute(object sender, EventArgs e)
@@ -77,12 +78,15 @@ namespace XRest
             _timer.Stop();
             // The check is repeated when the timer fires, since the setting or online state may
             // have changed while the button was held.
-            if (_canExecute && !_doubleClick)
+            Gtk.Application.Invoke(delegate
             {
-                _action.Invoke();
-            } 
-            // Cleared after every tick, so one activation cancels only one long press.
-            _doubleClick = false;
+                if (_action != null && _canExecute && !_doubleClick)
+                {
+                    _action.Invoke();
+                } 
+                // Cleared after every tick, so one activation cancels only one long press.
+                _doubleClick = false;
+            });
         }
 
         /// <summary>
