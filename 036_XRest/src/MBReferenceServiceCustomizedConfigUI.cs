@@ -30,6 +30,8 @@ namespace XRest
 			_uiEntityValue.MaxLength = 5;
 			if (entityValue == -1 || entityValue == 0) {
 				_uiEntityValue.Text = "";
+			} else {
+				_uiEntityValue.Text = _config.Settings.Entity;
 			}
 
 			int subentityValue = -1;
@@ -39,6 +41,8 @@ namespace XRest
 			_uiSubEntityValue.MaxLength = 7;
 			if (subentityValue == -1 || subentityValue == 0) {
 				_uiSubEntityValue.Text = "";
+			} else {
+				_uiSubEntityValue.Text = _config.Settings.SubEntity;
 			}
 			Table table = new Table (2, 100, true);
 
