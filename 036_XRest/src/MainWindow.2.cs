@@ -240,16 +240,16 @@ namespace XRest
                     {
                         InboxBE message = messages[i];
                         messageTitle = Language.Translate(14413, Language.Translate(20038), message.Sender.ToString());
+                        string dialogTitle = messageTitle;
                         // The message timer is stopped before each dialog is queued, so the next
                         // tick cannot stack more dialogs while one is open. It is re-enabled only
                         // when the dialog returns Ok, or when the priority is unrecognised.
                         timerMessage.Enabled = false;
-                        // The lambda captures the per-iteration message, but messageTitle is a
-                        // variable shared outside the loop. If several messages are processed in
-                        // one pass, the invoked dialogs read whatever title was assigned last.
+                        // The lambda captures the per-iteration message and its own copy of the
+                        // title, so each invoked dialog shows the title of its own message.
                         Application.Invoke((a, b) =>
                         {
-                            if (ShowInboxMessage(message.Priority, messageTitle, message.Message))
+                            if (ShowInboxMessage(message.Priority, dialogTitle, message.Message))
                                 timerMessage.Enabled = true;
                         });
                         // The message is deleted right after its dialog is queued, without waiting
