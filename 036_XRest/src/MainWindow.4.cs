@@ -31,7 +31,14 @@ namespace XRest
 
             // ShowHome calls this again, so the previous panel is destroyed before a new one is
             // built. Otherwise a second panel would stack inside vboxController.
-            if (fixedController != null) fixedController.Destroy();
+            if (fixedController != null)
+            {
+                foreach (Gtk.Label label in new Gtk.Label[] { labelBoardNumber, labelEmployeeNumber, labelCustomer, labelVersionInfo, labelPrintSystemTick, labelX64Tick })
+                {
+                    if (label.Parent == fixedController) fixedController.Remove(label);
+                }
+                fixedController.Destroy();
+            }
 
             fixedController = new Fixed();
             fixedController.SetSizeRequest(250.Scale(), 768.ScaleHeight());
@@ -106,10 +113,10 @@ namespace XRest
             EventBox ebGraph = new EventBox();
 
             eventBoxDeliveryAnimation = new EventBox();
-            Sensitive = false;
+            eventBoxDeliveryAnimation.Sensitive = false;
 
             eventBoxNotificationIcon = new EventBox();
-            Sensitive = false;
+            eventBoxNotificationIcon.Sensitive = false;
 
 
             ebBoards.SetSizeRequest(61.Scale(), 57.ScaleHeight());
@@ -296,8 +303,8 @@ namespace XRest
                         } else 
                         {
                            // An existing request window is shown again rather than recreated. This
-                           // call is not marshalled like the creation path.
-                           _onlineOrderRequestUI.ShowAll();
+                           // call is marshalled like the creation path.
+                           WidgetUtil.Invoke(ItemsSelectionWT.GetInstance(), () => _onlineOrderRequestUI?.ShowAll());
                         }
 
                     } 
@@ -305,8 +312,14 @@ namespace XRest
                     {
                         // When ShowView is false, the window is destroyed and the field cleared,
                         // so the next request builds a fresh one.
-                        _onlineOrderRequestUI.Destroy();
-						_onlineOrderRequestUI = null;
+                        WidgetUtil.Invoke(ItemsSelectionWT.GetInstance(), () =>
+                        {
+                            if (_onlineOrderRequestUI != null)
+                            {
+                                _onlineOrderRequestUI.Destroy();
+                                _onlineOrderRequestUI = null;
+                            }
+                        });
                     }
 				}
                 catch (Exception e) 
