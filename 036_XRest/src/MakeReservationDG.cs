@@ -425,11 +425,14 @@ namespace XRest
 				int year = int.Parse (this.txtYear.Text);
 				DateTime date = new DateTime(year,month,day);
 				// Only the time of day matters here, so both hours are placed on the same fixed
-				// date and compared directly. The combo text is split on the first character of
-				// the currency decimal separator, the same separator used to build the entries.
+				// date, and an end at midnight after a later start falls on the next day. The combo
+				// text is split on the first character of the currency decimal separator, the same
+				// separator used to build the entries.
 				// For example, "13,30" gives hour 13 and minute 30.
 				DateTime startDateTime = new DateTime(1990,1,1,int.Parse (cmbStartHour.ActiveText.Split(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator[0])[0]),int.Parse (cmbStartHour.ActiveText.Split(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator[0])[1]),0);
 				DateTime endDateTime = new DateTime(1990,1,1,int.Parse (cmbFinishHour.ActiveText.Split(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator[0])[0]),int.Parse (cmbFinishHour.ActiveText.Split(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator[0])[1]),0);
+				if (endDateTime.Hour == 0 && startDateTime.Hour != 0)
+					endDateTime = endDateTime.AddDays(1);
 				int idClient = int.Parse(cmbCliente.ActiveText.Split('-')[0]);
 				int tableNumber = int.Parse (txtTable.Text);
 				int numberOfPersons = int.Parse(txtNumberOfPersons.Text);
