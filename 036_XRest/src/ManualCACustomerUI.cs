@@ -576,9 +576,9 @@ namespace XRest
         protected void OnNcamApplyButtonClicked(object sender, EventArgs e, CheckingAccountCustomersBE NewLine)
         {
             _cAProvider.Save(NewLine, true);
-            // The Id shown is read back as max(id)+1 after the save. It matches the saved row only
+            // The Id shown is read back as max(id) after the save. It matches the saved row only
             // if no other insert happens in between.
-            NewLine.Id = Convert.ToInt32(Db.CurrentDatabase.GetDataRow("select (max(id) + 1) as NewID from CheckingAccountCustomers;")["NewID"]);
+            NewLine.Id = Convert.ToInt32(Db.CurrentDatabase.GetDataRow("select max(id) as NewID from CheckingAccountCustomers;")["NewID"]);
             DocList.Add(NewLine);
             // LoadInfo rebuilds DocList from DocList itself, so the new line is placed by date and
             // the running balances are recomputed.
