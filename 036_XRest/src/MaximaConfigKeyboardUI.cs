@@ -128,11 +128,10 @@ namespace XRest
         /// </summary>
         public void Refresh()
         {
-            // Only level 1 (Active 0) shows just its own keys. Any higher level shows the range
-            // from the second level up to the last key, which covers more buttons than the grid
-            // has cells.
-            int initial = comboKeyLevel.Active == 0 ? 0 : _totalSectionButtons;
-            int final = comboKeyLevel.Active == 0 ? (_totalSectionButtons-1) : (_totalButtons - 1);
+            // Each level shows just its own keys, one grid's worth of buttons starting at that
+            // level's first key.
+            int initial = comboKeyLevel.Active * _totalSectionButtons;
+            int final = initial + _totalSectionButtons - 1;
             int increment = 1;
 
             if (Section.ScaleKeyboardKeyOrientation == KeyOrientation.HorizontalBottomToTop ||
