@@ -239,6 +239,7 @@ namespace XRest
                 // parse correctly.
                 int line = Convert.ToInt32(((Gtk.Entry)o).Name[9].ToString());
                 int position = Convert.ToInt32(((Gtk.Entry)o).Name[14].ToString());
+                this.ListController.RemoveAll(x => x.LineLevel == line && x.LinePosition == position);
                 this.ListController.Add(new MenuCompositionBE(MenuId, tmpItem.KeyId, line, position));
             }
 
