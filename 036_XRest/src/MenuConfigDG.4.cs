@@ -80,6 +80,8 @@ namespace XRest
             if ((ResponseType)keyboard.Run() == ResponseType.Accept)
                 ((Gtk.Entry)o).Text = keyboard.Value.ToString("0");
 
+            keyboard.Destroy();
+            keyboard.Dispose();
             this.Focus = entryFixEventFocus;
         }
 
@@ -224,11 +226,11 @@ namespace XRest
                         }
                     }
                 }
-            }
 
-            // Drops every ListController entry whose LineLevel equals the line number read from
-            // the widget name.
-            ListController.RemoveAll(l => l.LineLevel == lineNumber);
+                // Drops every ListController entry whose LineLevel equals the line number read from
+                // the widget name.
+                ListController.RemoveAll(l => l.LineLevel == lineNumber);
+            }
         }
 
         private void GetList()
@@ -662,6 +664,7 @@ namespace XRest
             {
 				// Only the exception message is written to the log.
 				Log.Write(ex.Message);
+				return;
             }
 
             MessageDG.ShowSuccess(parent, Language.Translate(4194), Language.Translate(10473));
