@@ -1274,6 +1274,7 @@ namespace XRest
                         // Copies the complements before the old row's list is cleared below. The
                         // replacement item keeps them this way.
                         List<ItemBE> list_ = new List<ItemBE>(((MenuListItemWT)list.Selected).Item.ComplementsList);
+                        MenuCompositionBE previousItem = ((MenuListItemWT)list.Selected).Item;
                         var origin = list.Adapter.Data.FindIndex(p => p == ((MenuListItemWT)list.Selected).Item);
                         ((MenuListItemWT)list.Selected).Item.MenuQuantity = 0;
 
@@ -1288,7 +1289,7 @@ namespace XRest
                         // ComplementsList entry. This has to run before that list is cleared.
                         RemoveObservationAndComplementsFromListView(wt);
 
-                        wt.Item.ComplementsList?.Clear();
+                        previousItem.ComplementsList?.Clear();
 
                         if (previousLevel < CurrentListLevel.Count)
                             CurrentLevel = previousLevel;
@@ -1662,7 +1663,7 @@ namespace XRest
                         if (campaign != null)
                         {
                             // The menuComponent.Quantity is 1, here we need that the quantity for the campaign be the total, to verify, for exemple, one menu equal to 2 units.
-                            decimal offerQuantity = (decimal)menuCompositionBE.MenuQuantity;
+                            decimal offerQuantity = (decimal)originalQuantities[menuCompositionBE];
 
                             campaignManagerBO.ApplyCampaign(campaign, GlobalVars.GlobalDictionaryItems[menuCompositionBE.ItemId], offerQuantity, GlobalVars.GlobalBoardNumber, null);
 
@@ -2640,7 +2641,7 @@ namespace XRest
 
                 ProcessMenuItemForSeparatedStructure(item, itemList, newSeparatedMenuHeaders, newSeparatedMenuChildren, originalQuantities, currenMenuBEId);
             }
-            RegisterRemainingQuantities(newSeparatedMenuHeaders, newSeparatedMenuChildren, differenceQuantities, itemList, differenceQuantity, maunualOffer);
+            RegisterRemainingQuantities(newSeparatedMenuHeaders, newSeparatedMenuChildren, originalQuantities, itemList, differenceQuantity, maunualOffer);
 
             // Only applies when there were more than two menus. Per-menu quantities go back to one
             // header with its proportional shares.
