@@ -193,6 +193,7 @@ namespace XRest
 			};
 			hBoxTypePassword.PackStart(entryBox, false, false, 5);
 
+			Dialog passwordWin = win;
 			_keyboardButton = new XDctrButtonWT(ButtonType.Keyboard);
 			_keyboardButton.CanFocus = true;
 			_keyboardButton.Name = "keyboardButton";
@@ -203,8 +204,8 @@ namespace XRest
 				if(_currentFocusedObject != null && _currentFocusedObject.GetType() == typeof(Gtk.Entry))
 				{
 					Gtk.Entry e = _currentFocusedObject as Gtk.Entry;
-					KeyboardWT k = new KeyboardWT(win, ref e, false, true);
-					win.ShowAll();
+					KeyboardWT k = new KeyboardWT(passwordWin, ref e, false, true);
+					passwordWin.ShowAll();
 				}
 			};
 			hBoxTypePassword.PackStart (_keyboardButton, false, false, 5);
@@ -221,13 +222,15 @@ namespace XRest
 			// when Run returns. This handler pops and destroys the dialog directly rather than
 			// going through ButtonOk_Click.
 			buttonOk.Clicked += (object a, EventArgs b) => { 
+				ResetAutoSendTimer();
 				PasswordHolder = entryBox.Text;
 				this._returnValue = MessageController.MessageResponse.Ok;
 				if(dialogStack.Count > 0)
 				{
 					dialogStack.Pop();
 				}
-				win.Destroy();
+				passwordWin.Destroy();
+				DecrementCounter();
 			};
 			this.NotifyWithSound();
 			IncrementCounter();
@@ -302,6 +305,7 @@ namespace XRest
 				StopAutoSendTimer();
 			}
 			_returnValue = MessageController.MessageResponse.NoResponse;
+			MessageController.MessageDGType previousType = DGType;
 			DGType = dgType;
 			if(dialogStack.Count > 0)
 			{
@@ -420,6 +424,7 @@ namespace XRest
 			if(blocksCodeExecution)
 			{
 				win.Run();
+				DGType = previousType;
 			}
 			return this._returnValue;
 		}
