@@ -404,23 +404,23 @@ namespace XRest
 					txtBackgroundColor5.Text = "#" + txtBackgroundColor5.Text;
 				}
 
-				if (configOrders.BackgroundColor1.Length != 7 && configOrders.BackgroundColor1.Length != 9){
+				if (txtBackgroundColor1.Text.Length != 7 && txtBackgroundColor1.Text.Length != 9){
 					
 					throw new Exception(string.Format(Language.Translate(42905),Language.Translate(42910)));
 				}
-				if (configOrders.BackgroundColor2.Length != 7 && configOrders.BackgroundColor2.Length != 9){
+				if (txtBackgroundColor2.Text.Length != 7 && txtBackgroundColor2.Text.Length != 9){
 					
 					throw new Exception(string.Format(Language.Translate(42905),Language.Translate(42911)));
 				}
-				if (configOrders.BackgroundColor3.Length != 7 && configOrders.BackgroundColor3.Length != 9){
+				if (txtBackgroundColor3.Text.Length != 7 && txtBackgroundColor3.Text.Length != 9){
 					
 					throw new Exception(string.Format(Language.Translate(42905),Language.Translate(42912)));
 				}
-				if (configOrders.BackgroundColor4.Length != 7 && configOrders.BackgroundColor4.Length != 9){
+				if (txtBackgroundColor4.Text.Length != 7 && txtBackgroundColor4.Text.Length != 9){
 					
 					throw new Exception(string.Format(Language.Translate(42905),Language.Translate(42913)));
 				}
-				if (configOrders.BackgroundColor5.Length != 7 && configOrders.BackgroundColor5.Length != 9){
+				if (txtBackgroundColor5.Text.Length != 7 && txtBackgroundColor5.Text.Length != 9){
 					
 					throw new Exception(string.Format(Language.Translate(42905),Language.Translate(42914)));
 				}
