@@ -23,6 +23,7 @@ namespace XRest
     /// </summary>
     public class MobileEntitiesProvider
     {
+        [ThreadStatic]
         private static List<MobileServerSettings> _mobileServerSettings;
 
         private static byte[] imageToByteArray(Image imageIn)
@@ -139,7 +140,11 @@ namespace XRest
                     {
                         if (File.Exists(b.ImageTag))
                         {
-                            aux.Image = Convert.ToBase64String(imageToByteArray(Image.FromFile(b.ImageTag).ResizeImage(300, 300)));
+                            using (Image img = Image.FromFile(b.ImageTag))
+                            using (Image resized = img.ResizeImage(300, 300))
+                            {
+                                aux.Image = Convert.ToBase64String(imageToByteArray(resized));
+                            }
                         }
                         retVal.Add(aux);
                     }
@@ -201,7 +206,11 @@ namespace XRest
                 aux.MenuId = be.MenuId;
                 if (File.Exists(be.MenuImage))
                 {
-                    aux.MenuImage = Convert.ToBase64String(imageToByteArray(Image.FromFile(be.MenuImage).ResizeImage(300, 300)));
+                    using (Image img = Image.FromFile(be.MenuImage))
+                    using (Image resized = img.ResizeImage(300, 300))
+                    {
+                        aux.MenuImage = Convert.ToBase64String(imageToByteArray(resized));
+                    }
                 }
                 retVal.Add(aux);
             }
@@ -350,11 +359,19 @@ namespace XRest
                         aux.CanRenameTable = u.CheckActionPermission("xdpos_mobile_renametable");
                         if (File.Exists(Constant.PathImageUsers + u.ImagePath))
                         {
-                            aux.Image = Convert.ToBase64String(imageToByteArray(Image.FromFile(Constant.PathImageUsers + u.ImagePath).ResizeImage(300, 300)));
+                            using (Image img = Image.FromFile(Constant.PathImageUsers + u.ImagePath))
+                            using (Image resized = img.ResizeImage(300, 300))
+                            {
+                                aux.Image = Convert.ToBase64String(imageToByteArray(resized));
+                            }
                         }
                         else if (File.Exists(Constant.PathImageUsers + "default.png"))
                         {
-                            aux.Image = Convert.ToBase64String(imageToByteArray(Image.FromFile(Constant.PathImageUsers + "default.png").ResizeImage(300, 300)));
+                            using (Image img = Image.FromFile(Constant.PathImageUsers + "default.png"))
+                            using (Image resized = img.ResizeImage(300, 300))
+                            {
+                                aux.Image = Convert.ToBase64String(imageToByteArray(resized));
+                            }
                         }
 
                         retVal.Add(aux);
@@ -749,6 +766,7 @@ namespace XRest
                         if (bodyItem.ParentPosition != -1)
                         {
                             bodyItem.Ratio = (int)Math.Round(bodyItem.Quantity / bodyList[bodyItem.ParentPosition].Quantity);
+                            bodyItem.ParentPosition = GetContentPosition(bodyList, bodyItem.ParentPosition);
                         }
 
                         if (calculateIsComplete)
@@ -756,8 +774,8 @@ namespace XRest
                             bodyItem.Completed = statusProv.IsCompleted(detail.Guid);
                         }
 
-                        bodyItem.IsServiceTaxFree = !GlobalVars.GlobalListItemBE.First(x => x.KeyId == detail.ItemKeyId)
-                            .ServiceTxAuto;
+                        bodyItem.IsServiceTaxFree = !(GlobalVars.GlobalListItemBE.FirstOrDefault(x => x.KeyId == detail.ItemKeyId)
+                            ?.ServiceTxAuto ?? true);
 
                         aux.Content.Add(bodyItem);
                     }
@@ -766,10 +784,10 @@ namespace XRest
                 if (requestType == RequestType.Cooking)
                 {
                     decimal total = GetSubtotal(boardId);
-                    total -= bodyList.Where(x => x.ItemKeyId == "9017").Sum(x => x.Total);
+                    total -= (bodyList ?? new List<DocumentBodyBE>()).Where(x => x.ItemKeyId == "9017").Sum(x => x.Total);
                     aux.Total = total;
                     aux.GlobalDiscount = GetGlobalDiscount(boardId);
-                    decimal creditNoteValue = bodyList.Where(x => x.ItemType == (int)ItemType.ReferencedCreditNote)
+                    decimal creditNoteValue = (bodyList ?? new List<DocumentBodyBE>()).Where(x => x.ItemType == (int)ItemType.ReferencedCreditNote)
                         .Sum(x => x.Quantity * x.RetailPrice);
                     if (creditNoteValue > aux.Total)
                     {
@@ -807,6 +825,12 @@ namespace XRest
             }
 
             return aux;
+        }
+
+        private static int GetContentPosition(List<DocumentBodyBE> bodyList, int bodyIndex)
+        {
+            return bodyList.Take(bodyIndex).Count(x => !(GlobalVars.GlobalDictionaryItems.ContainsKey(x.ItemKeyId)
+                && (GlobalVars.GlobalDictionaryItems[x.ItemKeyId].IsInformativeEcoTax() || GlobalVars.GlobalDictionaryItems[x.ItemKeyId].IsUndeductableEcoTax())));
         }
 
         public static List<MobileEntity> GetEntities(GetCustomerInfoMessage getCustomerInfoMessage)
