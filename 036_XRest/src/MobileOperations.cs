@@ -250,6 +250,7 @@ namespace XRest
                     throw new MobileException(810, string.Empty, action.Guid, action.Table);
 
                 decimal tableTotal = 0;
+                decimal nonDiscountableTotal = 0;
 
                 var items = dp.GetAllTableDocuments("TmpDocumentsTables", action.Table, false);
                 if (items != null)
@@ -262,6 +263,8 @@ namespace XRest
                         dp.DocumentBodyUpdate(items[i], "TmpDocumentsTables");
                         tableTotal += items[i].Total;
                     }
+                    else
+                        nonDiscountableTotal += items[i].Total;
                 }
 
                 items = dp.GetAllTableDocuments("TmpDocumentsBodys" + IniFile.Terminal, action.Table, false);
@@ -275,9 +278,11 @@ namespace XRest
                         dp.DocumentBodyUpdate(items[i], "TmpDocumentsBodys" + IniFile.Terminal);
                         tableTotal += items[i].Total;
                     }
+                    else
+                        nonDiscountableTotal += items[i].Total;
                 }
 
-                tableTotal = Math.Round(tableTotal - (tableTotal * (discountPercent / 100)), GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
+                tableTotal = Math.Round(tableTotal - (tableTotal * (discountPercent / 100)) + nonDiscountableTotal, GlobalVars.GlobalActualCurrency.DecimalPlaces, MidpointRounding.AwayFromZero);
 
                 table.Total = tableTotal;
 
