@@ -623,8 +623,11 @@ namespace XRest
             {
                 // Runs even when an exception happens, so the temporary board and its copied lines
                 // never remain. If CreateTmpTable threw, szao is still null here.
-                RalnoRa.Business.DocumentBodyBO.GetInstance().DeleteFromTemporaryTable("TmpDocumentsTables", szao.Id);
-                RalnoRa.Business.SaleZoneAreaObjectBO.GetInstance().DbDelete(szao);
+                if (szao != null)
+                {
+                    RalnoRa.Business.DocumentBodyBO.GetInstance().DeleteFromTemporaryTable("TmpDocumentsTables", szao.Id);
+                    RalnoRa.Business.SaleZoneAreaObjectBO.GetInstance().DbDelete(szao);
+                }
                 Logger.Debug("{Method}: Completed", "OnButtonScontaUnicCliked");
             }
         }
@@ -1049,6 +1052,7 @@ namespace XRest
                                     // back. Merged copies are dropped, and each board's own rows
                                     // stay where they were.
                                     ResetDocuments(boardIdToVerifySeriesDiscount, firstDocumentBodyBEList, bp.NumberPersons, employeeNumber);
+                                    MainWindow.PCONSUMO_FLAG = false;
                                     return;
                                 }
                                 MainWindow.PCONSUMO_FLAG = false;
@@ -1153,11 +1157,6 @@ namespace XRest
                         this.Destroy();
                     }
                 }
-
-                GlobalVars.GlobalTmpServiceTaxes = 0;
-                GlobalVars.GlobalTmpMinimumPrice = 0;
-                GlobalVars.GlobalTmpBrazilVat = null;
-                GlobalVars.GlobalPaymany = false;
             }
             catch (Exception ex)
             {
@@ -1166,6 +1165,10 @@ namespace XRest
             }
             finally
             {
+                GlobalVars.GlobalTmpServiceTaxes = 0;
+                GlobalVars.GlobalTmpMinimumPrice = 0;
+                GlobalVars.GlobalTmpBrazilVat = null;
+                GlobalVars.GlobalPaymany = false;
                 Logger.Debug("{Method}: Completed", "OnButtonPayUnicClicked");
             }
         }
@@ -1312,7 +1315,10 @@ namespace XRest
                                 0, 0, 0, customer, ItemsSelectionWT.GetInstance().GetTotalValue(), paymentMethod.CashierAccount, null, this, null, null, true, true);
                             invoicePros.ResetAllFlagsSetup.ReleaseBoardsLockForTerminalBeforeSettingNewLock = false;
 
-                            ItemsSelectionWT.GetInstance().FECHA_CONTA_N(invoicePros);
+                            if (ItemsSelectionWT.GetInstance().FECHA_CONTA_N(invoicePros) == false)
+                            {
+                                return;
+                            }
                         }
                         // Each board's total is added to the main screen's running sale value.
                         ItemsSelectionWT.GetInstance().totalPriceValue += t.Total;
@@ -1321,11 +1327,6 @@ namespace XRest
                     TableUnlockAll();
                     this.Destroy();
                 }
-
-                GlobalVars.GlobalTmpServiceTaxes = 0;
-                GlobalVars.GlobalTmpMinimumPrice = 0;
-                GlobalVars.GlobalTmpBrazilVat = null;
-                GlobalVars.GlobalPaymany = false;
             }
             catch (Exception ex)
             {
@@ -1334,6 +1335,10 @@ namespace XRest
             }
             finally
             {
+                GlobalVars.GlobalTmpServiceTaxes = 0;
+                GlobalVars.GlobalTmpMinimumPrice = 0;
+                GlobalVars.GlobalTmpBrazilVat = null;
+                GlobalVars.GlobalPaymany = false;
                 Logger.Debug("{Method}: Completed", "OnButtonPaySeparateClicked");
             }
         }
