@@ -1367,7 +1367,9 @@ namespace XRest
 							docReference.DestinationBodyGuid = newDocBody.Guid;
 							docReference.RelationType = DocumentRelationType;
 
-							item.Cfop = detail.CFOP;
+							if (item != null) {
+								item.Cfop = detail.CFOP;
+							}
 							GlobalVars.GlobalDictionaryDocumentReferences.Add (newDocBody.Guid, docReference);
 
 							ItemsSelectionWT.GetInstance().mainWindow.SetStartRequest(true);
@@ -1520,8 +1522,8 @@ namespace XRest
 			}
 
 			criteria.InitialDate = filterCalendar.Value;
-			// The date range runs from the filter date to the session date.
-			criteria.FinalDate = _xconfig.SessionDate;
+			// The date range runs from the filter date to the session date, or to now when no config was loaded.
+			criteria.FinalDate = _xconfig != null ? _xconfig.SessionDate : DateTime.Now;
 
 			// The search is limited to the current customer unless the chosen reference type is
 			// global.
@@ -1736,7 +1738,7 @@ namespace XRest
 					List<ExtendedDocumentBodyBE> extendedRelatedBodys = new List<ExtendedDocumentBodyBE>();
 
 					newBodys.ForEach(x => extendedUnRelatedBodys.Add(new ExtendedDocumentBodyBE { DocumentBodyBE = x }));
-					othrBodys.ForEach(x => extendedUnRelatedBodys.Add(new ExtendedDocumentBodyBE { DocumentBodyBE = x }));
+					othrBodys.ForEach(x => extendedRelatedBodys.Add(new ExtendedDocumentBodyBE { DocumentBodyBE = x }));
 
 					if (newBodys.Count > 0)
 					{
