@@ -644,7 +644,7 @@ namespace XRest
 					}
 					// Send is called before the local save. If the save then returns false, no
 					// relations are written, nothing is printed and the counters are not
-					// resynchronised, and no message is shown.
+					// resynchronised, and an error message is shown.
 					RalnoRa.Entities.Brazil.NFe.Messages.NFeDelivery4 result = RalnoRa.Business.Brazil.NFeBO.Send((SalesDocument)documentManager.CurrentDocument, CFOP);
 
 					RalnoRa.Data.Providers.DocumentHeaderProvider docHeaderProvider = new RalnoRa.Data.Providers.DocumentHeaderProvider(db);
@@ -691,6 +691,10 @@ namespace XRest
 
 						MessageDG.ShowSuccess(this, "Sucesso", "Documento NFe gerado.");
 					}
+					else
+					{
+						throw new Exception("O documento NFe foi enviado mas não foi possível gravá-lo localmente.");
+					}
 				}
 			}
 			catch (Exception ex)
@@ -723,16 +727,14 @@ namespace XRest
 				// Every refresh rebuilds both lists from the store and discards the current
 				// selection. Passing a null customer key means no customer is chosen.
 				invoiceAvailableList = invoiceBO.GetAll(documentSelectionCriteria, RalnoRa.Entities.Brazil.BRDocumentType.NFCe, this.currentCustomer != null ? currentCustomer.KeyId : null);
-				// AddRange is called on the result before the null check below, so a null from
-				// GetAll would throw here. That exception is only logged, and both lists are left
-				// as they were before the refresh.
-				invoiceAvailableList.AddRange(satProvider.GetAll(documentSelectionCriteria, this.currentCustomer != null ? currentCustomer.KeyId : null));
-				invoiceSelectedList = new List<DocumentHeaderBE>();
-
+				// A null from GetAll is replaced by an empty list before AddRange is called.
 				if (invoiceAvailableList == null)
 				{
 					invoiceAvailableList = new List<DocumentHeaderBE>();
 				}
+
+				invoiceAvailableList.AddRange(satProvider.GetAll(documentSelectionCriteria, this.currentCustomer != null ? currentCustomer.KeyId : null));
+				invoiceSelectedList = new List<DocumentHeaderBE>();
 
 				// Only authorised, cancelled or denied documents are kept, and each one starts
 				// unticked, so leftover Signed flags from earlier moves do not carry over into a
