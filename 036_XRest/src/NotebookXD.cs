@@ -329,8 +329,9 @@ namespace XRest
 			if ( IsFirstTab )
 			{
 				newTab.LabelColor = SkinUtilsUI.LoadedSkin.SkinFontColor;
-				// This overload adds content directly, without the null check of the Tab overload.
-				EvBackGround.Add( content );
+				// This overload adds content directly, when it exists.
+				if ( content != null )
+					EvBackGround.Add( content );
 				eventForTabSelectedEvenBox.VisibleWindow = true;
 				eventBoxForTab.VisibleWindow = true;
 				IsFirstTab = false;
@@ -347,7 +348,7 @@ namespace XRest
 		{
 			// Removes the widget from the view only when that tab is showing. Otherwise only the
 			// stored reference is cleared.
-			if ( _currentTab == tabIndex )
+			if ( _currentTab == tabIndex && EvBackGround.Children.Length > 0 )
 				EvBackGround.Remove( EvBackGround.Children[0] );
 
 			_tabList[tabIndex].TabContent = null;
@@ -440,7 +441,8 @@ namespace XRest
 		{
 			set
 			{
-				_tabTitle.ModifyFg( StateType.Normal, value );
+				if ( _tabTitle != null )
+					_tabTitle.ModifyFg( StateType.Normal, value );
 			}
 		}
 
@@ -470,9 +472,8 @@ namespace XRest
 		{
 			this.BorderWidth = 2;
 			this.Name = "Tab";
-			// An empty or whitespace title creates no label. TabTitle, LabelColor and the
-			// null-image branch then fail, because _tabTitle and _titleControler stay null.
-			// OnTabClicked also sets LabelColor, so a tab needs a title.
+			// An empty or whitespace title creates no label. TabTitle then fails, because
+			// _tabTitle stays null.
 			if ( !title.Trim().Equals( "" ) )
 			{
 				_tabTitle = new Label();
@@ -499,7 +500,7 @@ namespace XRest
 				_imageControler.Fill = true;
 				_imageControler.Position = 0;
 			}
-			else
+			else if ( _titleControler != null )
 			{
 				_titleControler.Position = 0;
 			}
