@@ -240,7 +240,7 @@ namespace XRest
                 cbSerie.Name = "cbSeries" + docSerie.Id.ToString();
                 // Active is set before Toggled is attached, so this initial state does not run
                 // CbSeries_Toggled.
-                if (_currentTerminal.TerminalMisc.ListOfflineSeries.Contains(docSerie.Id)) cbSerie.Active = true;
+                if (_currentTerminal != null && _currentTerminal.TerminalMisc.ListOfflineSeries.Contains(docSerie.Id)) cbSerie.Active = true;
                 else cbAll.Active = false;
                 cbSerie.Toggled += CbSeries_Toggled;
                 vboxList.PackStart(cbSerie, true, true, 0);
@@ -540,7 +540,7 @@ namespace XRest
                 if (progressBar == null)
                     return;
                 string statusMessage = OfflineDatabaseManager.GetStatusMessage(e.Status);
-                progressBar.Increment(1, statusMessage);
+                Application.Invoke((a, b) => progressBar.Increment(1, statusMessage));
             };
 
             var worker = new System.ComponentModel.BackgroundWorker();
