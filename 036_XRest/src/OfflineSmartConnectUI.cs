@@ -120,7 +120,8 @@ namespace XRest
         {
             // If the constructor's try failed after creating the manager, this still stops it; if
             // construction of the manager itself threw, the field is null here.
-            smartConnectManager.StopListeningForOfflineDevice();
+            if (smartConnectManager != null)
+                smartConnectManager.StopListeningForOfflineDevice();
 
             SmartConnectManager.OfflineDeviceAuthenticated -= SmartConnectManager_OfflineDeviceAuthenticated;
 
