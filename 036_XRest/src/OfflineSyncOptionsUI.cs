@@ -31,8 +31,8 @@ namespace XRest
             this.TypeHint = Gdk.WindowTypeHint.Dialog;
             this.MyBuild();
 
-            // The handler subscribes to a static event and is never removed here, so after the
-            // dialog is destroyed it keeps receiving status changes and keeps this instance alive.
+            // The handler subscribes to a static event and is removed again when the dialog is
+            // closed with the exit button.
             OfflineDatabaseManager.StatusChanged += new EventHandler<OfflineProgressArgs>(OfflineDatabaseManager_StatusChanged);
         }
 
@@ -96,8 +96,15 @@ namespace XRest
                 // be touched again inside Application.Invoke.
                 new Thread(() => 
                 {
-                    OfflineDatabaseManager offlineDatabaseManager = new OfflineDatabaseManager();
-                    offlineDatabaseManager.ExportOfflineDocuments();
+                    try
+                    {
+                        OfflineDatabaseManager offlineDatabaseManager = new OfflineDatabaseManager();
+                        offlineDatabaseManager.ExportOfflineDocuments();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(ex);
+                    }
 
                     // The bar is destroyed and the button re-enabled on the GTK main loop once the
                     // export returns.
@@ -127,11 +134,18 @@ namespace XRest
                 downloadBt.Sensitive = false;
                 new Thread(() =>
                 {
-                    OfflineDatabaseManager offlineDatabaseManager = new OfflineDatabaseManager();
-                    // The offline database is initialized before Start so the download has a
-                    // database to fill.
-                    offlineDatabaseManager.InitializeOfflineDatabase();   
-                    offlineDatabaseManager.Start();
+                    try
+                    {
+                        OfflineDatabaseManager offlineDatabaseManager = new OfflineDatabaseManager();
+                        // The offline database is initialized before Start so the download has a
+                        // database to fill.
+                        offlineDatabaseManager.InitializeOfflineDatabase();
+                        offlineDatabaseManager.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(ex);
+                    }
 
                     Gtk.Application.Invoke(delegate
                     {
@@ -152,15 +166,18 @@ namespace XRest
 
         protected void ExitBt_Clicked(XDctrButtonWT button)
         {
+            OfflineDatabaseManager.StatusChanged -= OfflineDatabaseManager_StatusChanged;
             this.Destroy(); 
         }
 
         /// <summary>
-        /// Raised from the worker thread that does the transfer, so the progress bar is updated
-        /// from outside the GTK main loop.
+        /// Raised from the worker thread that does the transfer, so the progress bar update is
+        /// handed to the GTK main loop.
         /// </summary>
         protected void OfflineDatabaseManager_StatusChanged(object sender, OfflineProgressArgs e)
         {
+            Gtk.Application.Invoke(delegate
+            {
             try
             {
                 string message = OfflineDatabaseManager.GetStatusMessage(e.Status);
@@ -175,6 +192,7 @@ namespace XRest
                     _progressBar.Destroy();
                 Log.Write(ex);
             }
+            });
         }
     }
 }
