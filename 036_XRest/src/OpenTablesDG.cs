@@ -69,7 +69,7 @@ namespace XRest
 				_spinImage.WidthRequest = ViewUtils.scale(1024);
 				_mainFixed.Put (_spinImage, 0, 0);
 				_spinImage.PixbufAnimation = new Gdk.PixbufAnimation (Constant.PathImageControls + "spinner.gif");
-				// ViewTabel runs off the GTK thread. Only the widget swap is marshalled back, so
+				// ViewTabel runs off the GTK thread. Only the grid creation and widget swap are marshalled back, so
 				// _gridList stays null until that callback runs.
 				new System.Threading.Thread (delegate(object obj) {
 					ViewTabel ();
@@ -105,6 +105,9 @@ namespace XRest
 			}
 			List<TabelStruct> tabels = GetOpenTabels (date);
 
+			if (_gridList == null) {
+				return;
+			}
 			if (tabels != null) {
 				_gridList.ModifyList (tabels);
 			} else {
@@ -115,7 +118,7 @@ namespace XRest
 		{
 			// _myDataTable holds whatever the last GetOpenTabels query returned, so printing
 			// reflects the date currently chosen on the calendar.
-			if (_myDataTable.Rows.Count <= 0) {
+			if (_myDataTable == null || _myDataTable.Rows.Count <= 0) {
 				MessageDG.ShowExclamation (this, Language.Translate (30334), Language.Translate (12236));
 				return;
 			}
@@ -138,18 +141,17 @@ namespace XRest
 										Language.Translate (1102)+",Description,left",
 										Language.Translate (10203)+",Total,right"};
 
-				_gridList = new DataGridList<TabelStruct> (tabels, header);
-				_gridList.SetDataGridLines (Gtk.TreeViewGridLines.Both);
-				_gridList.SetTextMargin (ViewUtils.scaleHeight(50));
-				_gridList.SetTextFont ("Bold "+ViewUtils.scale(15).ToString());
-				_gridList.HeightRequest = ViewUtils.scaleHeight(630);
-				_gridList.WidthRequest = ViewUtils.scale(974);
-				_gridList.SetSortableAndReordenable (true, true);
-				_gridList.SetScrollBarPolicy (Gtk.PolicyType.Always, Gtk.PolicyType.Always);
-
-				// Removing the spinner, disposing it and putting the grid must happen on the GTK
-				// main thread.
+				// Creating the grid, removing the spinner, disposing it and putting the grid must
+				// happen on the GTK main thread.
 				Gtk.Application.Invoke (delegate {
+					_gridList = new DataGridList<TabelStruct> (tabels, header);
+					_gridList.SetDataGridLines (Gtk.TreeViewGridLines.Both);
+					_gridList.SetTextMargin (ViewUtils.scaleHeight(50));
+					_gridList.SetTextFont ("Bold "+ViewUtils.scale(15).ToString());
+					_gridList.HeightRequest = ViewUtils.scaleHeight(630);
+					_gridList.WidthRequest = ViewUtils.scale(974);
+					_gridList.SetSortableAndReordenable (true, true);
+					_gridList.SetScrollBarPolicy (Gtk.PolicyType.Always, Gtk.PolicyType.Always);
 					_mainFixed.Remove (_spinImage);
 					_spinImage.Dispose ();
 					_mainFixed.Put (_gridList, ViewUtils.scale(30), ViewUtils.scaleHeight(40));
