@@ -139,17 +139,17 @@ namespace XRest
 					ButtonXD button = new ButtonXD ();
 					button.Name = "btOption_" + linha;
 					button.IsToggleButton = true;
-					// The label is Pango markup, so option text containing '<' or '&' would break
-					// the formatting.
-					button.Label = "<span  weight=\"bold\">" + opt.Option + "</span>\n" + opt.Description;
+					// The label is Pango markup, so the option text is escaped before it is inserted.
+					button.Label = "<span  weight=\"bold\">" + System.Security.SecurityElement.Escape (opt.Option) + "</span>\n" + System.Security.SecurityElement.Escape (opt.Description);
 					button.LabelJustify = WTK.Justification.Left;
 					button.Tag = opt;
 					button.SetSizeRequest (560,70);
 					button.Clicked += HandleButtonOptionClicked;
-					// This only marks the button visually. SelectedOption stays unset until a
-					// click, so OK rejects a preselected option that the user never clicked.
+					// The preselected option is marked and also set as SelectedOption, so OK
+					// accepts it without a further click.
 					if (selected != null && selected == opt) {
 						button.ToggleValue = true;
+						SelectedOption = opt;
 					}
 
 					_allToggleButtons.Add (button);
