@@ -268,7 +268,7 @@ namespace XRest
                     // identifier.
                     AddTableConfiguration(tableConfig);
                 }
-                else if (!_tableConfig.TryGetValue(tableIdentifier, out tableConfig))
+                else if (tableIdentifier == null || !_tableConfig.TryGetValue(tableIdentifier, out tableConfig))
                 {
                     // An identifier with no configuration of its own is drawn with the "Base"
                     // style.
@@ -278,7 +278,7 @@ namespace XRest
                 if (_tableConfig.ContainsKey(tableConfig.TableIdentifier))
                 {
                     tableConfig = _tableConfig[tableConfig.TableIdentifier];
-                    if (tableConfig.ColumnsConfig != null)
+                    if (tableConfig.ColumnsConfig != null && columns != null)
                     {
                         foreach (var columnConfig in tableConfig.ColumnsConfig)
                         {
