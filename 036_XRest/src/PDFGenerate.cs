@@ -87,13 +87,9 @@ namespace XRest
 					onSamePage = true;
 
 					// When the first chunk fills the space left on the current page, the remaining
-					// rows may need another page, so one is added. With 100 rows and 10 lines
-					// used, endRow is 25 and 75 / 35 + 0.5 rounds to 3, so pageNumber rises from 3
-					// to 4.
-					if ((int)Math.Round((double)(datatable.Rows.Count - endRow) / MAX_ROWS_PER_PAGE + 0.5D, MidpointRounding.AwayFromZero) >= 2)
-					{
-						pageNumber++;
-					}
+					// rows take as many further pages as they need. With 100 rows and 10 lines
+					// used, endRow is 25 and the other 75 rows need 3 pages, so pageNumber is 4.
+					pageNumber = 1 + (datatable.Rows.Count - endRow + MAX_ROWS_PER_PAGE - 1) / MAX_ROWS_PER_PAGE;
 				}
 				else
 				{
@@ -193,9 +189,9 @@ namespace XRest
 							this._startYPosition = 50;
 							this._CurrentLine = 0;
 							pageTable = this.GenerateTable(datatable, columnConfiguration, out tableHeight, num1, num2);
-							// flag is always true, so this branch never runs and continuation
-							// pages get no title.
-							if (!flag)
+							// The title is drawn here only when no rows were drawn on the previous
+							// page; continuation pages get no title.
+							if (num1 == 0)
 							{
 								textElement.coordY = this.YCoor + (textElement.height - 7);
 								this._myFirstPage.addElement(textElement);
@@ -451,9 +447,8 @@ namespace XRest
 				newFormats = null;
 			}
 			this._CurrentLine = 0;
-			// Pages are counted at 40 rows each, with 0.5 added and then banker's rounding: 100
-			// rows gives 2.5 + 0.5 = 3; 80 rows gives 2.5, which rounds to 2.
-			this._PageNumber = Math.Round((double)((decimal)datatabel.Rows.Count / 40.0M) + 0.5);
+			// Pages are counted with 40 rows on the first page and 44 on each later page.
+			this._PageNumber = datatabel.Rows.Count <= 40 ? (datatabel.Rows.Count + 39) / 40 : 1 + (datatabel.Rows.Count - 40 + 43) / 44;
 			int page = 0;
 			pdfTable table = new pdfTable(this._myDoc);
 			// The loop runs _PageNumber + 1 times because each pass first writes out the table
@@ -482,6 +477,10 @@ namespace XRest
 					{
 						this._myFirstPage = this._myDoc.addPage(sharpPDF.Enumerators.predefinedPageSize.a4Portrait);
 						table = new pdfTable(this._myDoc);
+					}
+					else
+					{
+						break;
 					}
 				}
 				table.borderSize = 1;
@@ -544,9 +543,9 @@ namespace XRest
 						}
 						else if (type.Equals(typeof(decimal)) || type.Equals(typeof(double)))
 						{
-							// This direct cast throws for double columns and DBNull cells, and the
-							// exception is not caught here.
-							columnValue = ((Decimal)datatabel.Rows[this._CurrentLine][l]).ToString("N2");
+							// Double columns are converted to decimal, and DBNull cells print empty.
+							object cell = datatabel.Rows[this._CurrentLine][l];
+							columnValue = cell is DBNull ? "" : Convert.ToDecimal(cell).ToString("N2");
 						}
 						else
 						{
