@@ -242,7 +242,7 @@ LEFT JOIN XConfigDocumentsSeries
         private string GetSqlLite()
         {
             // Same shape as the MySQL query, but signed by CashierFlow with 1 positive and 2
-            // negative. It groups per day and description, not per key. Adding 0.000000 makes
+            // negative. It groups per day and item key. Adding 0.000000 makes
             // SQLite sum as a real number. Day comes back as text such as '07', which the table
             // step converts to an integer.
             return (
@@ -267,7 +267,7 @@ LEFT JOIN XConfigDocumentsSeries
         cast(strftime( '%Y', DocumentsBodys.CloseDate ) as integer) = @year 
   AND DocType.DocumentType = " + ((int)_documentType).ToString() + @" <<CERTIFICATIONNUMBER>> 
  GROUP BY strftime( '%d', DocumentsBodys.CloseDate ),
-           DocumentsBodys.ItemDescription
+           DocumentsBodys.ItemKeyId
  ORDER BY " + DbUtil.GetSQLOrderBy("DocumentsBodys.ItemKeyId") + "; ").
                     Replace("<<CERTIFICATIONNUMBER>>", !string.IsNullOrEmpty(IniFile.TerminalConfiguration.TerminalMisc.TerminalAplicationSeriesCriteria) ? " and xconfigdocumentsseries.CertificationNumber = " + IniFile.TerminalConfiguration.TerminalMisc.TerminalAplicationSeriesCriteria : "");
         }
