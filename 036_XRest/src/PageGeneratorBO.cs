@@ -503,7 +503,7 @@ namespace XRest
                                 right++;
                             }
                         }
-                        pg += ((nRow * nColumns) - nColumns);
+                        pg += (nRow * nColumns);
                         if (pg > ItemsList.Count)
                         {
                             pg = ItemsList.Count;
