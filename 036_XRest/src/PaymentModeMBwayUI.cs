@@ -440,7 +440,22 @@ namespace XRest
             // prefilled one, and the shared value is cleared so it is not reused next time.
             if (InvoiceHelperMbwayPaymentDetails.PhoneNumber != null)
             {
-                _entryContact = GetNewEntryText(InvoiceHelperMbwayPaymentDetails.PhoneNumber, -1, 100, true);
+                string phoneDigits = string.Empty;
+
+                foreach (char c in InvoiceHelperMbwayPaymentDetails.PhoneNumber)
+                {
+                    if (char.IsDigit(c))
+                    {
+                        phoneDigits += c.ToString();
+                    }
+                }
+
+                if (phoneDigits.Length > 9)
+                {
+                    phoneDigits = phoneDigits.Substring(phoneDigits.Length - 9);
+                }
+
+                _entryContact = GetNewEntryText(phoneDigits, -1, 100, true);
 
                 InvoiceHelperMbwayPaymentDetails.PhoneNumber = null;
             }
@@ -449,7 +464,7 @@ namespace XRest
 
             _entryCountry.SetSizeRequest(50, 50);
 
-            // Subscribed after any prefill, so a prefilled number is not cleaned by Entry_Changed.
+            // Subscribed after any prefill; a prefilled number is cleaned above to its last nine digits.
             _entryContact.Changed += Entry_Changed;
             
             b.PackStart(label3, expand: true, fill: true, 5u);
