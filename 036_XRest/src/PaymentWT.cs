@@ -1471,6 +1471,8 @@ namespace XRest
 					if (string.IsNullOrEmpty (_tmpDelivered))
 						_tmpDelivered = string.Empty;
 
+					_tmpDelivered = _tmpDelivered.Replace (System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator, ".");
+
 					// Test if there're more than 2 decimal on the string (because the user typed)
 					var decimals = _tmpDelivered.Split ('.');
 
