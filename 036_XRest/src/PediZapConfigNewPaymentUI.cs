@@ -137,9 +137,9 @@ namespace XRest
             _cbPayment = new ComboBoxXD(GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.GiftCard.ToString()))
                                             .Select(x => new Node(x.Id, 0, $"{x.Id}-{x.Description}")).ToList())
             {
-                // The lowest payment id is preselected, including a gift-card id that is not in
-                // the list.
-                Active = GlobalVars.GlobalListPaymentType.Min(x => x.Id),
+                // The lowest payment id among the listed (non gift-card) payments is preselected.
+                Active = GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.GiftCard.ToString()))
+                            .Select(x => x.Id).DefaultIfEmpty(GlobalVars.GlobalListPaymentType.Min(x => x.Id)).Min(),
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };
