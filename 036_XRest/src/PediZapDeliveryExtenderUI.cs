@@ -495,9 +495,9 @@ namespace XRest
             }
 
             // Acceptance needs at least one pending order for this extender and a Detail with an
-            // Id. A null Detail throws here rather than returning false.
+            // Id. A null Detail returns false.
             if (_manager == null || !DeliveryExtenderManager.HasNewOrders(ExtenderId) ||
-                string.IsNullOrEmpty(pediZapOrder.Detail.Id))
+                string.IsNullOrEmpty(pediZapOrder.Detail?.Id))
             {
                 return false;
             }
@@ -760,9 +760,8 @@ namespace XRest
                 try
                 {
                     // Bodies whose item key is not in the global dictionary are skipped without a
-                    // stock check. A null ItemKeyId makes TryGetValue throw ArgumentNullException,
-                    // which this catch does not handle.
-                    if (GlobalVars.GlobalDictionaryItems != null &&
+                    // stock check. A body with a null ItemKeyId is skipped as well.
+                    if (GlobalVars.GlobalDictionaryItems != null && body.ItemKeyId != null &&
                         GlobalVars.GlobalDictionaryItems.TryGetValue(body.ItemKeyId, out ItemBE itemDetail))
                     {
                         ItemsSelectionWT.GetInstance().VerifyStock(itemDetail, body, body.Quantity, true, dbContext);
