@@ -236,6 +236,10 @@ namespace XRest
                 if (aFileChooser.Run() == (int)ResponseType.Accept)
                 {
                     var certificateBytes = File.ReadAllBytes(aFileChooser.Filename);
+                    // The pfx is opened with the typed key before anything is assigned, so an
+                    // unopenable file leaves the current certificate untouched.
+                    var probeCertificate = new X509Certificate2(certificateBytes, txtCertificateKey.Text);
+                    probeCertificate.Reset();
                     // The cached certificate is cleared before the new bytes are stored, so the
                     // Certificate read below is built from the chosen file and not from a
                     // certificate held from an earlier load.
@@ -247,8 +251,8 @@ namespace XRest
                     _pixConfig.CertificateSerialNumber = null;
                     // Reading Certificate opens the pfx with the stored key; a wrong password
                     // surfaces as a CryptographicException and is reported as a key problem. The
-                    // key and bytes have already been assigned to _pixConfig by then, so a failed
-                    // import still leaves them in the object until the next import or save.
+                    // file was opened above before assignment, so a wrong password does not
+                    // reach _pixConfig.
                     LoadCertificateInfo(_pixConfig.Certificate);
                 }
             }
