@@ -457,7 +457,14 @@ namespace XRest
 			{
 				if (!String.IsNullOrEmpty(entryComment.Text))
 				{
-					AddCommentOnList(entryComment.Text);
+					if (NumberFlavor >= 10)
+					{
+						AddCommentOnProduct(entryComment.Text);
+					}
+					else
+					{
+						AddCommentOnList(entryComment.Text);
+					}
 				}
 			};
 		}
