@@ -229,7 +229,13 @@ namespace XRest
 
 			// Only the neighbours of the new tier are compared, so the rule holds for the whole
 			// list only while the stored list is already ascending in both Points and Value.
-			var indexAdded = listTmp.FindIndex(x => x.Points == _configDiscount.Points);
+			var indexAdded = listTmp.FindIndex(x => ReferenceEquals(x, _configDiscount));
+
+			if(listTmp.Count(x => x.Points == _configDiscount.Points) > 1)
+			{
+				MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(44253));
+				return false;
+			}
 
 			if(indexAdded == 0 && listTmp.Count >= 2)
 			{
