@@ -687,15 +687,16 @@ namespace XRest
                 bool thisItemOreder = false;
 
                 // Renumber every other plan so the edited plan keeps the priority typed for it.
-                // Plans with the same Order that sort ahead of it are pushed down one step each.
+                // Each other plan takes its position among the other plans, pushed down one step
+                // once that position reaches the edited plan's priority.
                 // Example: stored A=1, B=2, C=3, and a new plan X saved with priority 2. After the
-                // add and the sort the list is A1, B2, X2, C3. Then A stays 1, B becomes 1+1+1=3,
-                // X is left at 2, and C becomes 3+1+0=4. The final sort gives A1, X2, B3, C4.
+                // add and the sort the list is A1, B2, X2, C3. Then A stays 1, B becomes 2+1=3,
+                // X is left at 2, and C becomes 3+1=4. The final sort gives A1, X2, B3, C4.
                 for (int i = 0; i < _pointsControl.ConfigList.Count; i ++)
                 {
                     // Matching is by Id, not by reference. Once the edited plan is reached,
-                    // thisItemOreder stays true and pendingItems is reset, so later plans only get
-                    // their list position plus one.
+                    // thisItemOreder stays true and pendingItems is reset, so later plans no
+                    // longer count the edited plan's slot in their position.
                     if (_pointsControl.ConfigList[i].Id == _pointsConfig.Id)
                     {
                         thisItemOreder = true;
@@ -713,12 +714,14 @@ namespace XRest
                     // priority the user entered.
                     if (_pointsControl.ConfigList[i].Id != _pointsConfig.Id)
                     {
-                        if (_pointsControl.ConfigList[i].Order == _pointsConfig.Order && !thisItemOreder)
+                        int position = thisItemOreder ? i : i + 1;
+
+                        if (position >= _pointsConfig.Order)
                         {
-                            pendingItems++;
+                            pendingItems = 1;
                         }
 
-                        _pointsControl.ConfigList[i].Order = i + 1 + pendingItems;
+                        _pointsControl.ConfigList[i].Order = position + pendingItems;
                     }
                 }
 
@@ -903,13 +906,13 @@ namespace XRest
             DateTime StartDate;
             DateTime EndDate;
 
-            // The period is checked as the calendar value plus the selected hour and minute. No
-            // time is stripped here, unlike in SetObjectValues.
-            StartDate = entryFrom.Value;
+            // The period is checked as the calendar day plus the selected hour and minute, with
+            // the time of day stripped as in SetObjectValues.
+            StartDate = entryFrom.Value.Date;
             StartDate = StartDate.AddHours(comboHourFrom.Active);
             StartDate = StartDate.AddMinutes(comboMinuteFrom.Active);
 
-            EndDate = entryTo.Value;
+            EndDate = entryTo.Value.Date;
             EndDate = EndDate.AddHours(comboHourTo.Active);
             EndDate = EndDate.AddMinutes(comboMinuteTo.Active);
 
