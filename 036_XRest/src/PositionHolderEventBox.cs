@@ -161,8 +161,8 @@ namespace XRest
 
         public override void Destroy()
         {
-            stateEmptyImage.Pixbuf.Dispose();
-            stateFullImage.Pixbuf.Dispose();
+            stateEmptyImage.Clear();
+            stateFullImage.Clear();
             stateEmptyImage.Dispose();
             stateFullImage.Dispose();
             base.Destroy();
