@@ -197,7 +197,7 @@ namespace XRest
 
             // The single print button does two jobs. On tab 0 it reprints the selected receipt,
             // and it stays hidden in simplified mode. On any other tab it prints the details
-            // report. Its visibility is not reset on the other tab.
+            // report. It is shown again on the other tab.
             notebook.SwitchPage += (a, b) =>
             {
                 if (notebook.CurrentTab == 0)
@@ -208,6 +208,7 @@ namespace XRest
                 else
                 {
                     buttonPrint.Text = Language.Translate(30027);
+                    buttonPrint.Visible = true;
                 }
             };
 
