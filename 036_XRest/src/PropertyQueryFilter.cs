@@ -525,6 +525,8 @@ namespace XRest
                     {
                         store.AppendValues(option);
                     }
+                    if (store.IterNChildren() > 0)
+                        (comboCondition as Gtk.ComboBox).Active = 0;
                 }
             }
             catch(Exception ex)
@@ -604,6 +606,7 @@ namespace XRest
             _allConditions.Add("greaterthanorequal", "Maior ou igual");
             _allConditions.Add("lessthan", Language.Translate(33152));
             _allConditions.Add("lessthanorequal", "Menor ou igual");
+            _allConditions.Add("notequal", Language.Translate(33148));
         }
 
         /// <summary>
