@@ -70,6 +70,7 @@ namespace XRest{
 					finalDate.Sensitive = true;
 				} else {
 					finalDate.Sensitive = false;
+					finalDate.Value = initialDate.Value;
 				}
 			};
 
@@ -316,7 +317,7 @@ namespace XRest{
 
 				decimal totalSalesCashierDocuments = dayCloseManager.TotalSalesCashierDocuments;
 
-				xfdiaBO.GetDailyTotalPersons(date, date, TipoFecho.Day, xconf.Shift, out totalPersons);
+				xfdiaBO.GetDailyTotalPersons(date, date, TipoFecho.Shift, xconf.Shift, out totalPersons);
 
                 // Tables are added in a fixed order, and the print call receives them as one list.
                 // Inserting, removing or reordering an entry changes what sits at every later
@@ -519,7 +520,7 @@ namespace XRest{
 				         select x).CopyToDataTable() : dtDailyTotalPLUMenu.Clone()));
 					
 				DataTable dtDradwerAccesses = dayCloseManager.GetDrawerAccesses(
-				    xconf.SessionDate, TipoFecho.Shift, xconf.Shift);
+				    date, TipoFecho.Shift, xconf.Shift);
 				DataTableList.Add(dtDradwerAccesses);
 
 				DataTable dtDailyCxMovementsGrouped = dayCloseManager.GetDailyCxMovementsGrouped(
