@@ -85,7 +85,7 @@ namespace XRest
 			txtRoomName.ModifyFont(Pango.FontDescription.FromString("Arial "+ViewUtils.scaleHeight(10)));
 			txtRoomNumber.ModifyFont(Pango.FontDescription.FromString("Arial "+ViewUtils.scaleHeight(10)));
 
-			btnClose.HeightRequest=ViewUtils.scaleHeight(btnClose.Allocation.Height);
+			btnClose.HeightRequest=ViewUtils.scaleHeight(btnClose.SizeRequest().Height);
 		}
 
 		/// <summary>
@@ -337,6 +337,10 @@ namespace XRest
 			{
 				GTKViewUtils.ShowMessageDialog(windowContext, Language.Translate(44466));
 				windowContext.roomsPanels[windowContext.selectedRoom].Room.TableStartNumber=0;
+			}
+			catch(OverflowException)
+			{
+				GTKViewUtils.ShowMessageDialog(windowContext, Language.Translate(44467));
 			}
 
 			// Order matters. The room is stored under its index first, and then the whole set is
