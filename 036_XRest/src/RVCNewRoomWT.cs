@@ -64,17 +64,19 @@ namespace XRest
 		{
 			imageUri = Constant.PathRVCImages + "room//geral_interno.png";
 			txtRoomName.Text = "";
-			// "0" keeps the number field parseable by Int32.Parse when the form is saved
+			// "0" keeps the number field parseable as an integer when the form is saved
 			// untouched.
 			txtRoomNumber.Text = "0";
 		}
 
 		protected void OnEvtSaveRoomButtonPressEvent (object o, ButtonPressEventArgs args)
 		{
-			// The new room's id is the panel count before adding, and Int32.Parse throws
-			// FormatException on empty or non-numeric text or OverflowException on too large a
-			// number.
-			RVCRoomBE room = new RVCRoomBE (windowContext.roomsPanels.Count, txtRoomName.Text, new List<RVCRoomBE.Table> (), new List<RVCRoomBE.Object> (), imageUri, Int32.Parse(txtRoomNumber.Text));
+			// The new room's id is the panel count before adding; a number field that is empty,
+			// non-numeric or too large leaves the form open without creating a room.
+			int roomNumber;
+			if (!Int32.TryParse (txtRoomNumber.Text, out roomNumber))
+				return;
+			RVCRoomBE room = new RVCRoomBE (windowContext.roomsPanels.Count, txtRoomName.Text, new List<RVCRoomBE.Table> (), new List<RVCRoomBE.Object> (), imageUri, roomNumber);
 			RVCRoomPanelWT roomPanel = new RVCRoomPanelWT (windowContext, room);
 			
 			windowContext.roomsPanels.Add (roomPanel);
