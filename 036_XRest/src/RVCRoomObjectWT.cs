@@ -35,13 +35,15 @@ namespace XRest
 			imgObject.Pixbuf.RotateSimple (rotation);
 			imgObject.Pixbuf = imgObject.Pixbuf.RotateSimple (rotation);
 			
-			// Every call swaps width and height, even for PixbufRotation.None, so a None call
-			// followed by a quarter turn leaves the sizes as for one quarter turn.
-			this.WidthRequest = ObjectRoom.Height;
-			this.HeightRequest = ObjectRoom.Width;
-			var aux = ObjectRoom.Height;
-			ObjectRoom.Height = ObjectRoom.Width;
-			ObjectRoom.Width = aux;
+			// Only a quarter turn swaps width and height.
+			if(rotation == Gdk.PixbufRotation.Clockwise || rotation == Gdk.PixbufRotation.Counterclockwise)
+			{
+				this.WidthRequest = ObjectRoom.Height;
+				this.HeightRequest = ObjectRoom.Width;
+				var aux = ObjectRoom.Height;
+				ObjectRoom.Height = ObjectRoom.Width;
+				ObjectRoom.Width = aux;
+			}
 			
 			this.Show ();
 			
@@ -102,17 +104,17 @@ namespace XRest
 				};
 			
 			rotatedBy90.Activated += delegate(object sender, EventArgs e) {
-				RotateObject (Gdk.PixbufRotation.None, false);
+				RotateObject ((Gdk.PixbufRotation)((360 - (int)objectRoom.Rotation) % 360), false);
 				RotateObject (Gdk.PixbufRotation.Counterclockwise, true);
 			};
 			
 			rotatedBy180.Activated += delegate(object sender, EventArgs e) {
-				RotateObject (Gdk.PixbufRotation.None, true);
+				RotateObject ((Gdk.PixbufRotation)((360 - (int)objectRoom.Rotation) % 360), false);
 				RotateObject (Gdk.PixbufRotation.Upsidedown, true);
 			};
 			
 			rotatedBy270.Activated += delegate(object sender, EventArgs e) {
-				RotateObject (Gdk.PixbufRotation.None, true);
+				RotateObject ((Gdk.PixbufRotation)((360 - (int)objectRoom.Rotation) % 360), false);
 				RotateObject (Gdk.PixbufRotation.Clockwise, true);
 			};
 			
