@@ -472,7 +472,7 @@ namespace XRest
 		{
 			// Release commits the final position to the model, then ends the drag and discards the
 			// clone so the next drag builds a new one.
-			if (a.Event.Button == 1 && editionEnabled) {
+			if (a.Event.Button == 1 && editionEnabled && currCtrl != null) {
 				MoveControl (currCtrl, a.Event.X, a.Event.Y, false);
 				isDragged = false;
 				currCtrl = null;
