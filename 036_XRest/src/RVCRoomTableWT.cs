@@ -310,16 +310,14 @@ namespace XRest
             // A 0 or 180 turn keeps the orientation. A 90 or 270 turn swaps width and height, and
             // the child positions below depend on the swapped values.
             if (rotationDegrees == PixbufRotation.None || rotationDegrees == PixbufRotation.Upsidedown) {
-                this.WidthRequest = ViewUtils.scale(tableRoom.Width);
-                this.HeightRequest = ViewUtils.scaleHeight(tableRoom.Height);
-                tableRoom.Width = ViewUtils.scale(tableRoom.Width);
-                tableRoom.Height = ViewUtils.scaleHeight(tableRoom.Height);
+                this.WidthRequest = tableRoom.Width;
+                this.HeightRequest = tableRoom.Height;
             }
             else {
-                this.WidthRequest = ViewUtils.scale(tableRoom.Height);
-                this.HeightRequest = ViewUtils.scaleHeight(tableRoom.Width);
-                var actualWidth = ViewUtils.scaleHeight(tableRoom.Height);
-                tableRoom.Height = ViewUtils.scaleHeight(tableRoom.Width);
+                this.WidthRequest = tableRoom.Height;
+                this.HeightRequest = tableRoom.Width;
+                var actualWidth = tableRoom.Height;
+                tableRoom.Height = tableRoom.Width;
                 tableRoom.Width = actualWidth;
             }
             // Child 0 is the background picture and is kept. The light and the text box are taken
