@@ -115,7 +115,8 @@ namespace XRest
 		{
 			if (_selectedReason == null)
 			{
-				_error.Text = Language.Translate(45708);
+				if (_error != null)
+					_error.Text = Language.Translate(45708);
 				return;
 			}
 
