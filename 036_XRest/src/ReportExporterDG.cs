@@ -139,8 +139,8 @@ namespace XRest
                                         CodePage = CultureInfo.CurrentCulture.TextInfo.ANSICodePage
                                     };
                                     doc.WriteDataTabel(_dtExport, true);
-                                    // FileMode.OpenOrCreate does not truncate an existing file.
-                                    doc.Save(fileName, FileMode.OpenOrCreate);
+                                    // FileMode.Create truncates an existing file.
+                                    doc.Save(fileName, FileMode.Create);
                                 }
 							#endregion
 							
