@@ -213,7 +213,9 @@ namespace XRest {
 			if(_currentTab == tabIndex)
 			{
 				// Assumes the current tab's content is the frame's only child.
-				EvBackGround.Remove (EvBackGround.Children[0]);
+				if(EvBackGround.Children.Length > 0){
+					EvBackGround.Remove (EvBackGround.Children[0]);
+				}
 			}
 			_tabList[tabIndex].TabContent = null;
 			
@@ -240,8 +242,15 @@ namespace XRest {
 				{
 					if(_currentTab == 0)
 					{
-						// Needs at least two tabs; with only one this index is out of range.
-						OnTabClicked(TabHBox.Children[1], new ButtonPressEventArgs());
+						// With only one tab there is no other tab to select, so it is just hidden.
+						if(_tabList.Count > 1)
+						{
+							OnTabClicked(TabHBox.Children[1], new ButtonPressEventArgs());
+						}
+						else
+						{
+							TabHBox.Children[index].Visible = false;
+						}
 					}
 					else
 					{
