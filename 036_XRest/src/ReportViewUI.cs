@@ -48,6 +48,7 @@ namespace XRest
 		
 		public void SetDataSource(DataTable dataTable)
 		{
+			_dataTable = dataTable ?? new DataTable();
 			_dataListDataTable.ModifyDataTable(dataTable);
 		}
 		
