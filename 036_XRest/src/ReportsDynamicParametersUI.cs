@@ -187,6 +187,7 @@ namespace XRest
 				{
 					widget = new Entry();
 					widget.HeightRequest = 40;
+					parameter.Value = "''";
 					(widget as Entry).Changed += ((x, y) =>
 						{
 							// Single quotes are doubled and the text is wrapped in quotes, so
