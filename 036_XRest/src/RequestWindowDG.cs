@@ -272,10 +272,14 @@ namespace XRest
 			EntryXD origine = sender as EntryXD;
 			if(_parameters.ContainsKey(origine.Name)) {
 				// Converts the typed text back to the type the parameter started with, so a
-				// decimal stays a decimal; text that does not parse in that type throws here on
-				// every keystroke.
-				_parameters[origine.Name].Value = Convert.ChangeType (
-					origine.Text, _parameters[origine.Name].Value.GetType());
+				// decimal stays a decimal; text that does not parse in that type leaves the
+				// previous value in place.
+				try {
+					_parameters[origine.Name].Value = Convert.ChangeType (
+						origine.Text, _parameters[origine.Name].Value.GetType());
+				} catch (FormatException) {
+				} catch (OverflowException) {
+				}
 			}
 		}
 
@@ -545,20 +549,21 @@ namespace XRest
 
 				keyboard.OnOKClickedEvent += delegate(double Value) {
 					int val = 0;
-					// The keyboard reports a double; its ToString of a value with a fraction fails
-					// Int32.TryParse, leaving val at 0, so only whole numbers reach the entry.
+					// The keyboard reports a double; outside decimal mode its ToString of a value with
+					// a fraction fails Int32.TryParse, leaving val at 0, so only whole numbers reach the entry.
 					Int32.TryParse(Value.ToString(), out val);
+					string txt = (_textEntryFormat == TextEntryFormar.DecimalValues) ? Value.ToString() : val.ToString();
 					if(MainNumberEntry != null)
 					{
-						MainNumberEntry.Text = val.ToString();
+						MainNumberEntry.Text = txt;
 					}
 					else if(Win != null && Win.Focus != null && Win.Focus is EntryXD)
 					{
-						(Win.Focus as EntryXD).Text = val.ToString();
+						(Win.Focus as EntryXD).Text = txt;
 					}
 					else if (Dlg != null && Dlg.Focus != null && Dlg.Focus is EntryXD)
 					{
-						(Dlg.Focus as EntryXD).Text = val.ToString();
+						(Dlg.Focus as EntryXD).Text = txt;
 					}
 				};
 
