@@ -1116,6 +1116,10 @@ namespace XRest
                             }
                         }
                     }
+                    else if (!File.Exists(_fullPath))
+                    {
+                        ShowMissingFileError();
+                    }
                     else
                     {
                         // Save SAFT export control only on success
@@ -1235,8 +1239,8 @@ namespace XRest
                 var worker = new BackgroundWorker();
                 worker.DoWork += (a, b) =>
                 {
-                    // When the simplified flag is false the worker does nothing, yet the
-                    // completion handler still validates and reports on the file.
+                    // When the simplified flag is false the worker does nothing, and the
+                    // completion handler reports the missing file.
                     if (_isMZSales)
                         manager.ExportSalesAuditFile();
                 };
@@ -1794,10 +1798,11 @@ namespace XRest
         public void SubmitSaft(string fullPath)
         {
             ShowSpin();
-            // On a missing file the method returns while the controls are still disabled by
-            // ShowSpin.
+            // On a missing file the controls disabled by ShowSpin are re-enabled before the
+            // method returns.
             if (!File.Exists(fullPath))
             {
+                InitWindow();
                 MessageDG.ShowExclamation(this, Language.Translate(47161), Language.Translate(47160));
                 return;
             }
