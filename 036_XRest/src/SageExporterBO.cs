@@ -118,10 +118,9 @@ namespace XRest
         public List<SageObject> GetObjectsFromDatabase()
         {
             // Headers and bodies are joined on Number alone, and series and document type are not
-            // compared. No ORDER BY is given, so the row order the exporter relies on comes from
-            // the database. The unit price excluding tax is line TotalIncome divided by Quantity.
-            // For example, 10.00 over 4 gives 2.50. A zero quantity makes that division fail or
-            // return null, depending on the database.
+            // compared. Rows are ordered by document type, series and number, so the rows of one
+            // document are adjacent. The unit price excluding tax is line TotalIncome divided by Quantity.
+            // For example, 10.00 over 4 gives 2.50. A zero quantity gives a unit price of 0.
             string sqlString = @"select 
 					    DT.KeyId as DocumentType,
 					    DH.Number as Number,
@@ -134,7 +133,7 @@ namespace XRest
 					    DB.ItemKeyId as ItemKeyId,
 					    DB.ItemDescription as Description,
 					    DB.Quantity as Quantity,
-					    (DB.TotalIncome / DB.Quantity) as UnitPriceSIVA,
+					    (case when DB.Quantity = 0 then 0 else DB.TotalIncome / DB.Quantity end) as UnitPriceSIVA,
 					    DB.TotalTaxes as BodyTaxes,
 					    DB.Total as BodyTotal
 					from
@@ -144,6 +143,7 @@ namespace XRest
 					where
 					    DH.Number = DB.Number
 					        and DT.Id = DH.DocumentTypeId
+					order by DH.DocumentTypeId, DH.SerieId, DH.Number
 				";
             try
             {
