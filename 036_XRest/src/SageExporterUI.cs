@@ -159,10 +159,11 @@ namespace XRest
             catch (Exception ex)
             {
                 Log.Write(ex);
+                MessageDG.ShowError(this, Constant.ApplicationName, ex.Message);
             }
 
-            // Runs whether the export succeeded, failed or was skipped. A failure is only logged,
-            // so the user sees no error before the window closes.
+            // Runs whether the export succeeded, failed or was skipped. A failure is logged and
+            // shown to the user before the window closes.
             this.Destroy();
         }
     }
