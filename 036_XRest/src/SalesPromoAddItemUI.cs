@@ -396,9 +396,9 @@ namespace XRest
 			{
 				return false;
 			}
-			// Campaign templates skip the overlap check, since they have no sale or terminals to
-			// compare against.
-			if (_forCampaignTemplate)
+			// Campaign templates and dialogs without a current sale skip the overlap check, since
+			// they have no sale or terminals to compare against.
+			if (_forCampaignTemplate || _currentSale == null)
 			{
 				return true;
 			}
@@ -425,7 +425,7 @@ namespace XRest
 			{
 				return false;
 			}
-			if (_forCampaignTemplate)
+			if (_forCampaignTemplate || _currentSale == null)
 			{
 				return true;
 			}
@@ -512,9 +512,9 @@ namespace XRest
 			{
 				return;
 			}
-			// The overlap check runs on the raw typed text before any barcode is resolved to its
-			// item key.
-			if (!ValidateItem(entryKeyId.Text))
+			// For items the overlap check runs on the resolved item key, so a typed barcode is
+			// checked as its item; otherwise it runs on the raw typed text.
+			if (!ValidateItem((_promType == PromoType.Item) ? (FindItemByKeyIdOrBarcode(entryKeyId.Text.Trim())?.KeyId ?? entryKeyId.Text) : entryKeyId.Text))
 			{
 				MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(224));
 				return;
