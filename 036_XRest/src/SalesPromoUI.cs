@@ -272,7 +272,13 @@ namespace XRest
 			
 			// Family rows have no fixed price, so zero is passed where item rows pass FixedPrice.
 			SalesPromoAddItemUI adItemdg = new SalesPromoAddItemUI(this, PromoType.Family, promoItem.Id, promoItem.Percentage, promoItem.Quantity, promoItem.AfterQuantity, promoItem.DiscountType, promoItem.PriceLine, decimal.Zero);
-			RunAddItem(adItemdg);
+			if (adItemdg.Run() == (int) ResponseType.Ok)
+			{
+				gridFamilies.DocumentList.RemoveAll(x => x.Id == adItemdg.PromoItem.Id && x.Type == adItemdg.PromoItem.Type);
+				gridFamilies.AddDocument(adItemdg.PromoItem);
+			}
+			adItemdg.Destroy();
+			adItemdg.Dispose();
 		}
 
 		protected void OnDataGridItemsRowActivated(object o, RowActivatedArgs args)
@@ -487,6 +493,7 @@ namespace XRest
 			{
 				// currentSale is deleted even when it is a new, never-saved promotion.
 				campaignProvider.Delete(currentSale, true);
+				SalesPromoBE deletedSale = currentSale;
 				
 				GlobalVars.GlobalListCampaign.RemoveAll(z => z.Id == currentSale.Id);
 				
@@ -497,9 +504,9 @@ namespace XRest
 				gridItems.ModifyList(new List<PromoItemBE>());
 				gridFamilies.ModifyList(new List<PromoItemBE>());
 
-				// OnDelete receives currentSale, which still holds the deleted promotion, because
-				// the form reset above does not replace it.
-				DataOperationsManager.OnDelete(currentSale);
+				// OnDelete receives the deleted promotion, kept aside before the form reset above
+				// replaces currentSale.
+				DataOperationsManager.OnDelete(deletedSale);
 			}
 			catch (Exception ex)
 			{
@@ -606,10 +613,10 @@ namespace XRest
             {
                 if (clPromoEndDate.Value > GlobalVars.GlobalXConfigBE.SessionDate)
                 {
-                    // The window test compares the other promotion's end with the session date,
-                    // not with this promotion's start, so a promotion that ends before this one
-                    // begins still counts as overlapping while it is running.
+                    // The other promotion must still be running at the session date and its dates
+                    // must overlap this promotion's dates.
                     var items = GlobalVars.GlobalListCampaign.Where(x => x.EndDate >= GlobalVars.GlobalXConfigBE.SessionDate &&
+                                                                         x.EndDate >= currentPromo.InitialDate &&
                                                                          x.InitialDate <= currentPromo.EndDate &&
                                                                         !x.Id.Equals(currentPromo.Id)).ToList();
                     foreach (var item in items)
@@ -653,8 +660,7 @@ namespace XRest
 		
 		/// <summary>
 		/// Adding a line whose Id and Type already exist replaces it rather than adding a
-		/// duplicate. Both row editing and Add Item route here, so edited rows always go to the
-		/// item grid.
+		/// duplicate. Item row editing and Add Item route here, so lines go to the item grid.
 		/// </summary>
 		private void RunAddItem(SalesPromoAddItemUI adItemdg)
 		{
