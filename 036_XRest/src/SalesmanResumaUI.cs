@@ -191,6 +191,10 @@ namespace XRest
             catch ( Exception ex )
             {
                 Log.Write( ex );
+                if ( this._reportData == null )
+                {
+                    this._reportData = new List<ShortItem>();
+                }
                 MessageDG.ShowError( this, Constant.ApplicationName, ex.Message );
             }   
         }
