@@ -15,7 +15,7 @@ namespace XRest
 
         public void Start(string script)
         {
-            if (!script.Contains("/") && !script.Contains("\\"))
+            if (!script.Split(',')[0].Contains("/") && !script.Split(',')[0].Contains("\\"))
                 script = System.IO.Path.GetFullPath("..//..//scripts//") + script;
 
             string[] arguments = script.Split(',');
