@@ -583,25 +583,25 @@ namespace XRest
             // The combo position is saved, not its text. Both are the same because entry i holds
             // the string of i.
             xmlconf.Screen = screenCombo.Active;
-            // These conversions run before the try block, so an exception from them is not caught
-            // by the handler below.
-            xmlconf.Timeout = Convert.ToInt32(timeoutEntry.Text);
-            xmlconf.TotalFontSize = Convert.ToInt32(txFontSize.Text);
-            xmlconf.PauseTime = Convert.ToInt32(pauseEntry.Text);
-            xmlconf.PauseActive = pauseCheck.Active;
-            // The channel order here must match LoadConfig: index 0 red, 1 green, 2 blue.
-            xmlconf.FontColor = new ushort[] { btFontColor.Color.Red, btFontColor.Color.Green, btFontColor.Color.Blue };
-            xmlconf.BackgroundPicturePath = txBackPath.Text;
-            xmlconf.UseBackgroundPicture = ckUseBgPicture.Active;
-            xmlconf.BackgroundColor = new ushort[] { btBgColor.Color.Red, btBgColor.Color.Green, btBgColor.Color.Blue };
-            xmlconf.UseTransparentLabel = ckTransparentTotal.Active;
-            xmlconf.LabelBackgroundColor = new ushort[] { btTotalColor.Color.Red, btTotalColor.Color.Green, btTotalColor.Color.Blue };
-            xmlconf.HideDataGrid = ckHideGrid.Active;
-            xmlconf.UseVideoPlayer = videoCheck.Active;
-
-            RalnoRa.Data.ConfigProvider cp = new ConfigProvider();
             try
             {
+                // These conversions run inside the try block, so an exception from them is caught
+                // by the handler below.
+                xmlconf.Timeout = Convert.ToInt32(timeoutEntry.Text);
+                xmlconf.TotalFontSize = Convert.ToInt32(txFontSize.Text);
+                xmlconf.PauseTime = Convert.ToInt32(pauseEntry.Text);
+                xmlconf.PauseActive = pauseCheck.Active;
+                // The channel order here must match LoadConfig: index 0 red, 1 green, 2 blue.
+                xmlconf.FontColor = new ushort[] { btFontColor.Color.Red, btFontColor.Color.Green, btFontColor.Color.Blue };
+                xmlconf.BackgroundPicturePath = txBackPath.Text;
+                xmlconf.UseBackgroundPicture = ckUseBgPicture.Active;
+                xmlconf.BackgroundColor = new ushort[] { btBgColor.Color.Red, btBgColor.Color.Green, btBgColor.Color.Blue };
+                xmlconf.UseTransparentLabel = ckTransparentTotal.Active;
+                xmlconf.LabelBackgroundColor = new ushort[] { btTotalColor.Color.Red, btTotalColor.Color.Green, btTotalColor.Color.Blue };
+                xmlconf.HideDataGrid = ckHideGrid.Active;
+                xmlconf.UseVideoPlayer = videoCheck.Active;
+
+                RalnoRa.Data.ConfigProvider cp = new ConfigProvider();
                 // Get is called on a throwaway instance only to learn whether a stored config
                 // already exists. Its answer picks the second Save argument, false when one was
                 // found and true when none was.
@@ -694,7 +694,7 @@ namespace XRest
             {
                 timer.Stop();
                 timer.Dispose();
-                win.Destroy();
+                Gtk.Application.Invoke((s, e) => win.Destroy());
             };
             timer.Interval = 5000;
             timer.Enabled = true;
