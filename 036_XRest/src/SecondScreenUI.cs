@@ -425,7 +425,7 @@ namespace XRest
             {
                 // On X11 the system mplayer is used. If neither path exists, the method returns
                 // and the process is created but never started.
-                theArguments = "-wid " + mplayerId + " -vo x11 -loop 0 -slave −nocolorkey -xineramascreen " + ScreenIndex + " -framedrop -really-quiet -msglevel all=-1 \"" + Path.GetFullPath (ConfigurablePictureDirectory) + "\\*\"";
+                theArguments = "-wid " + mplayerId + " -vo x11 -loop 0 -slave -nocolorkey -xineramascreen " + ScreenIndex + " -framedrop -really-quiet -msglevel all=-1 \"" + Path.GetFullPath (ConfigurablePictureDirectory) + "/*\"";
                 if (File.Exists ("/usr/bin/mplayer")) {
                     VideoProcess.StartInfo.FileName = "/usr/bin/mplayer";
                 } else if (File.Exists ("/usr/local/bin/mplayer")) {
@@ -486,7 +486,7 @@ namespace XRest
                 }
                 else
                 {
-                    scaleFactor = pixWidth / (double)imageArea.WidthRequest;
+                    scaleFactor = imageArea.WidthRequest / (double)pixWidth;
                 }
             }
             else
@@ -497,7 +497,7 @@ namespace XRest
                 }
                 else
                 {
-                    scaleFactor = pixHeight / (double)imageArea.HeightRequest;
+                    scaleFactor = imageArea.HeightRequest / (double)pixHeight;
                 }
             }
             return scaleFactor;
@@ -530,10 +530,14 @@ namespace XRest
                 SetElementFullScreen(visualmedia);
             }
             else {
-                // The original size is restored only when the media is actually full screen, so
-                // repeated activity does not restart the timer each time.
+                // The original size is restored only when the media is actually full screen;
+                // otherwise activity restarts the inactivity timer.
                 if(FullScreen)
                     RestoreOriginalSize();
+                else {
+                    InactivityTimer.Stop();
+                    InactivityTimer.Start();
+                }
             }                   
         }
 
@@ -613,12 +617,15 @@ namespace XRest
         {
             if (picturePaths[picIndex].EndsWith(".gif", StringComparison.InvariantCultureIgnoreCase))
             { 
-                //This is a method to allow error-free replacement of the animation
-                while (Gtk.Application.EventsPending())
-                {
-                    Gtk.Application.RunIteration();
-                }
-                imageArea.PixbufAnimation = pixBufAnims[picIndex];
+                int gifIndex = picIndex;
+                Gtk.Application.Invoke(delegate (object a, EventArgs b) {
+                    //This is a method to allow error-free replacement of the animation
+                    while (Gtk.Application.EventsPending())
+                    {
+                        Gtk.Application.RunIteration();
+                    }
+                    imageArea.PixbufAnimation = pixBufAnims[gifIndex];
+                });
             }
             else
             {
@@ -789,7 +796,7 @@ namespace XRest
         void OnVatRequest (object obj, OnVatChangedArgs args)
         {
             // The tax-number panel is used only when this flag is set.
-            if (RalnoRa.Business.FlagSettingsManager.HasFlag (AdvancedFlags.SHOW_SPECTRUM_BALANCE)) {
+            if (!HideDataGrid && RalnoRa.Business.FlagSettingsManager.HasFlag (AdvancedFlags.SHOW_SPECTRUM_BALANCE)) {
                 if (!args.IsClosedVatScreen) {
                     bgBoxWhite.VisibleWindow = true;
                     bgBoxShowVat.VisibleWindow = true;
