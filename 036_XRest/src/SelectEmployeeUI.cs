@@ -150,7 +150,7 @@ namespace XRest
 
 
             // The grid is padded to a whole number of rows of four: 3 people give 4 buttons, 9
-            // give 12. Past 12 it stays at 16, so from the 17th employee on nobody gets a button.
+            // give 12. Past 12 it keeps rounding up to the next whole row of four.
             if (maxCount <= 4)
                 numButtons = 4;
             if (maxCount > 4 && maxCount <= 8)
@@ -158,7 +158,7 @@ namespace XRest
             if (maxCount > 8 && maxCount <= 12)
                 numButtons = 12;
             if (maxCount > 12)
-                numButtons = 16;
+                numButtons = ((maxCount + 3) / 4) * 4;
 
 			for (int count=0; count<numButtons; count++)
             {
