@@ -27,6 +27,7 @@ namespace XRest
 						{
 							do
 							{
+								pipeServer = null;
 								// One server instance at a time; each pass accepts one client,
 								// reads its message, then disposes the pipe and opens a new one
 								// for the next client.
@@ -80,12 +81,19 @@ namespace XRest
 							// RunWorkerCompleted does not restart.
 							bw = null;
 						}
-						catch { }
+						catch (Exception ex)
+						{
+							Console.WriteLine(ex.Message);
+							// A pipe that could not be created stays unavailable on an immediate
+							// retry, so the server does not restart in that case.
+							if (pipeServer == null)
+								bw = null;
+						}
 					};
 					bw.RunWorkerCompleted += (sender, e) =>
 					{
-						// bw is still set only when the loop ended through the empty catch, so the
-						// server restarts itself.
+						// bw is still set only when the loop ended through an error after the pipe
+						// was created, so the server restarts itself.
 						if (bw != null)
 						{
 							bw = null;
