@@ -176,6 +176,9 @@ namespace XRest
 
             using (Cairo.Context cr = Gdk.CairoHelper.Create(pixMap))
             {
+                cr.SetSourceRGB(0, 0, 0);
+                cr.Paint();
+
                 cr.LineWidth = 2.0;
 
                 double[] c = ColorUtils.GetColorFromLevel(levelStatus, SensitiveData.MaxSensitiveLevel, false);
@@ -196,7 +199,7 @@ namespace XRest
                 cr.Fill();                
             }
 
-            // AddAlpha makes pure black transparent, so the pixmap's unpainted corners vanish
+            // AddAlpha makes pure black transparent, so the pixmap's black corners vanish
             // around the circle once it is scaled.
             return Gdk.Pixbuf.FromDrawable(pixMap, Gdk.Colormap.System, 0, 0, 0, 0, ww, hh).AddAlpha(
               true, 0, 0, 0).ScaleSimple(16, 16, Gdk.InterpType.Bilinear);
