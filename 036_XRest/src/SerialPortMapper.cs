@@ -74,6 +74,8 @@ namespace XRest
         {
             try
             {
+                if (timerToRead != null)
+                    timerToRead.Stop();
                 if (_scannerSerialPort != null)
                     _scannerSerialPort.Close();
             }
@@ -128,14 +130,14 @@ namespace XRest
                             }
                             Thread.Sleep(IniFile.ScannerReadTimeOut);
                             string serialStr = _scannerSerialPort.ReadExisting();
-                            if (!string.IsNullOrWhiteSpace(serialStr))
+                            if (!string.IsNullOrEmpty(serialStr))
                             {
                                 tempString += serialStr;
                                 if (serialStr.Contains("\n") || serialStr.Contains("\r"))
                                 {
                                     tempString = tempString.Replace("\r", "").Replace("\n", "");
 
-                                    if (BarcodeReadCompleted != null)
+                                    if (BarcodeReadCompleted != null && tempString != string.Empty)
                                     {
                                         BarcodeReadCompleted(tempString);
                                     }
@@ -216,7 +218,7 @@ namespace XRest
                             }
                             Console.WriteLine("END---------------------------------");
 
-                            while (true)
+                            while (!_closePort)
                             {
                                 if (_scannerSerialPort.BytesToRead > 0)
                                 {
@@ -251,7 +253,7 @@ namespace XRest
                                 tempString = tempString.Replace("\r", "");
 
                                 if (tempTerminator != null)
-                                    tempString = tempString.Replace(tempTerminator.ToString(), "");
+                                    tempString = tempString.TrimEnd(tempTerminator[tempTerminator.Length - 1]);
 
                                 if (BarcodeReadCompleted != null)
                                 {
@@ -356,6 +358,7 @@ namespace XRest
                             {
                                 try
                                 {
+                                    content = content.TrimStart('\r', '\n');
                                     if (content.IndexOf('\n') >= 0)
                                         content = content.Substring(0, content.IndexOf('\n'));
                                     if (content.IndexOf('\r') >= 0)
