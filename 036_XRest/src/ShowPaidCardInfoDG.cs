@@ -328,7 +328,7 @@ namespace XRest
                     // at 0 because temporary documents have no invoice yet.
                     string m_SQL =
                         "Select " +
-                            "ifnull(sum(round(Total,0)),0) as Total," +
+                            "ifnull(sum(Total),0) as Total," +
                             "0 as SerieId, " +
                             "0 as Number " +
                             "from TmpDocumentsTables " +
