@@ -101,8 +101,6 @@ namespace XRest
 						((IDisposable)cr.Target).Dispose ();
 						((IDisposable)cr).Dispose ();
 					}
-					
-					fxd.GdkWindow.Hide();
 				};
 			}
 
