@@ -556,12 +556,12 @@ namespace XRest
                 // the page is never locked, so the wait loop ends at once and the stale false flag
                 // fails validation.
                 MainAccountValidation(null, null);
-                // Busy-waits on the UI thread until the worker calls LockPage3(false). That unlock
-                // is called from RunWorkerCompleted, before the image update is marshalled back
-                // with Application.Invoke, so the flag is already final when the loop exits.
+                // Pumps GTK events on the UI thread until the worker's completion, marshalled back
+                // with Application.Invoke, calls LockPage3(false). The flag is already final when
+                // the loop exits.
                 while (IsPage3Locked())
                 {
-                    Thread.Sleep(300);
+                    Application.RunIteration();
                 }
                 validation = _mainStoreValidated;
             }
@@ -573,7 +573,7 @@ namespace XRest
                 AccountValidation(null, null);
                 while (IsPage3Locked())
                 {
-                    Thread.Sleep(300);
+                    Application.RunIteration();
                 }
                 validation = _storeValidated;
             }
@@ -713,9 +713,9 @@ namespace XRest
 
                 backgroundWorker.RunWorkerCompleted += (a, b) =>
                 {
-                    LockPage3(false);
                     Application.Invoke((o, c) =>
                     {
+                        LockPage3(false);
                         _mainAccountValidation.Remove(_imgMainAccountValidationSpinner);
 
                         if (_mainStoreValidated)
@@ -816,9 +816,9 @@ namespace XRest
 
                 backgroundWorker.RunWorkerCompleted += (a, b) =>
                 {
-                    LockPage3(false);
                     Application.Invoke((o, c) =>
                     {
+                        LockPage3(false);
                         _accountValidation.Remove(_imgAccountValidationSpinner);
 
                         if (_storeValidated)
@@ -880,23 +880,31 @@ namespace XRest
         #region UpdateProcessStatusFinished
 
         /// <summary>
-        /// Runs even when a step failed; it marks the wizard Processed and re-enables only Exit.
+        /// Runs even when a step failed; it sets Processed to whether every step succeeded and
+        /// re-enables only Exit.
         /// Back and Finish stay disabled.
         /// </summary>
         private void UpdateProcessStatusFinished()
         {
             try
             {
-                _lbProcess.Text = Language.Translate(40431);
-                _lbProcessDescription.Text = "";
-                _lbProcessStatus.Text = "";
-                _progressBar.Adjustment.Value = _progressBar.Adjustment.Upper;
+                if (_processStatus)
+                {
+                    _lbProcess.Text = Language.Translate(40431);
+                    _lbProcessDescription.Text = "";
+                    _lbProcessStatus.Text = "";
+                    _progressBar.Adjustment.Value = _progressBar.Adjustment.Upper;
+                }
+                else
+                {
+                    SkinUtilsUI.Font.SetLabelFontColor(_lbProcess, "#F00");
+                }
                 FormButtonExit.Sensitive = true;
             }
             catch { }
 
             // Set outside the try, so they are updated even if a widget update throws.
-            Processed = true;
+            Processed = _processStatus;
             _isProcessing = false;
         }
 
