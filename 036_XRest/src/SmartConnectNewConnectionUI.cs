@@ -127,8 +127,8 @@ namespace XRest
                     Language.Translate(40723),
                 });
             }
-            // Maps the stored type to a combo index matching the lists above; REMOTE_MANAGER and
-            // any other type leave Active at -1, and GetCredentialType then falls to its default
+            // Maps the stored type to a combo index matching the lists above; any other type
+            // leaves Active at -1, and GetCredentialType then falls to its default
             // of SMART_CONNECT.
             switch (_credentialsConfig.Credentials.Type)
             {
@@ -142,6 +142,9 @@ namespace XRest
                     // SMART_CONNECT sits at index 3 in the four-item list but at index 0 in the
                     // two-item list.
                     _cbConnectionType.Active = FunctionValidation.CanUseXDOrdersModule() ? 3 : 0;
+                    break;
+                case RalnoRa.Entities.SmartConnectionType.REMOTE_MANAGER:
+                    _cbConnectionType.Active = FunctionValidation.CanUseXDOrdersModule() ? 2 : 1;
                     break;
             }
             _cbConnectionType.WidthRequest = _topInteractiveFieldsCommonWidth;
@@ -166,9 +169,8 @@ namespace XRest
             }
             _cbConnectionTerminal = new Gtk.ComboBox(terminais);
             // FindIndex gives -1 when the stored terminal is not in the list, leaving nothing
-            // selected so OK shows the terminal warning. This line reads GlobalListTerminals
-            // without the null check used above.
-            _cbConnectionTerminal.Active = GlobalVars.GlobalListTerminals.FindIndex(x => x.Id == _credentialsConfig.Credentials.Terminal);
+            // selected so OK shows the terminal warning. A null GlobalListTerminals also gives -1.
+            _cbConnectionTerminal.Active = GlobalVars.GlobalListTerminals != null ? GlobalVars.GlobalListTerminals.FindIndex(x => x.Id == _credentialsConfig.Credentials.Terminal) : -1;
             _cbConnectionTerminal.WidthRequest = _topInteractiveFieldsCommonWidth;
             HBox.PackStart(LabelConnectionTerminal, false, false, 0);
             HBox.PackStart(_cbConnectionTerminal, false, false, 0);
