@@ -165,9 +165,10 @@ namespace XRest
 			Entry entryPass = GetNewEntryText(_qero.MainPassword, -1, 100, true);
 			entryPass.WidthRequest = inputWidth - miscWidth;
 			entryPass.Visibility = false;
-			// This entry is read-only. ValidateMainAccountFields needs a MainPassword of at least
-			// 8 characters.
-			entryPass.Sensitive = false;
+			// This entry writes back into the clone on every change. ValidateMainAccountFields
+			// needs a MainPassword of at least 8 characters.
+			entryPass.Sensitive = true;
+			entryPass.Changed += (sender, e) => _qero.MainPassword = entryPass.Text;
 			EventBox eventBoxPass = new EventBox {WidthRequest = miscWidth, VisibleWindow = false};
 			eventBoxPass.Add(ResourceManagerUtil.GetImage("diverse.view_image.png"));
 			eventBoxPass.ButtonReleaseEvent += (sender, e) => entryPass.Visibility = !entryPass.Visibility;
