@@ -361,10 +361,17 @@ namespace XRest
         {
             Response<SIBSSettings> response;
 
+            System.Guid parsedClientId;
+            if (!System.Guid.TryParse(_sibs.ClientId, out parsedClientId))
+            {
+                MessageDispatcher.Show("Invalid ClientId", Language.Translate(32275), icon: MessageImage.Error);
+                return false;
+            }
+
             SIBSSettings _settings = new SIBSSettings
             {
                 Token = _sibs.SibsToken,
-                ClientId = System.Guid.Parse(_sibs.ClientId),
+                ClientId = parsedClientId,
                 TerminalId = _sibs.TerminalId,
                 Entity = _sibs.Entity,
                 SecretKey = _sibs.SecretKey,
