@@ -658,6 +658,7 @@ namespace XRest
 			};
 			var hboxPass = new HBox(false, ViewUtils.scale(5));
 			hboxPass.PackStart(lblPassword, true, true , 0);
+			(_entryPassword.Parent as Container)?.Remove(_entryPassword);
 			hboxPass.PackStart(_entryPassword, true, true , 0);
 			hboxPass.PackStart(eventBoxEntryPass, true, true, 0);
 			
@@ -672,6 +673,7 @@ namespace XRest
 			};
 			var boxPassConfirm = new HBox(false, ViewUtils.scale(5));
 			boxPassConfirm.PackStart(lblPasswordConfirmation, true, true, 0);
+			(_entryConfirmPassword.Parent as Container)?.Remove(_entryConfirmPassword);
 			boxPassConfirm.PackStart(_entryConfirmPassword, true, true , 0);
 			boxPassConfirm.PackStart(eventBoxConfirmEntryPass, true, true, 0);
 			
@@ -818,10 +820,9 @@ namespace XRest
 						_processDialog.Cancel();
 						_sibs.ConfigurationCard = true;
 						_sibs.LoginCard = false;
-						// Rebuilds page 1 and re-enters the modal loop for the configuration step.
-						WizardBuildSecondPage();
+						// Rebuilds page 1 for the configuration step.
+						_refreshPage();
 						ShowAll();
-						Run();
 					}
 					else
 					{
@@ -1110,9 +1111,8 @@ namespace XRest
 					_sibs.ConfigurationCard = true;
 					FormButtonFinish.Sensitive = true;
 					_sibs.Password = string.Empty;
-                    WizardBuildSecondPage();
+                    _refreshPage();
 					ShowAll();
-					Run();	
 				}
 				else
 				{
@@ -1268,7 +1268,7 @@ namespace XRest
 			_paymentType.Description = Language.Translate(46068); 
 			_paymentType.RequiresExchange = false;
 			_paymentType.SendToCheckingAccount = false;
-			_paymentType.Inactive = false;
+			_paymentType.Inactive = !_sibs.IsMBWayActive;
 			_paymentType.VisibleDelivery = true;
 			_paymentType.Group = 2; 
 			_paymentType.CurrencyId = 1;
