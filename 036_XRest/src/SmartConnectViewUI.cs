@@ -446,7 +446,7 @@ namespace XRest
 				// one extra handler per reload.
 				RalnoRa.Business.SmartConnectManager.DeviceAuthenticated -= OfflineConnect_OfflineConnectionReceived;
 				// DeviceAuthenticated is static, so this subscription keeps the dialog reachable
-				// until BtExit_Clicked removes it.
+				// until OnDeleteEvent removes it when the dialog closes.
 				RalnoRa.Business.SmartConnectManager.DeviceAuthenticated += OfflineConnect_OfflineConnectionReceived;
 			} catch (Exception ex) {
 				RalnoRa.Utils.Log.Write (ex);
@@ -705,7 +705,7 @@ namespace XRest
 										m_smsConfig.Password = quamevelPassword;
 										m_smsConfig.PasswordHash = Hash.GetHash(quamevelPassword, Hash.HashType.SHA256, new ASCIIEncoding());
 										RalnoRa.Data.ConfigProvider configProvider = new RalnoRa.Data.ConfigProvider ();
-										configProvider.Save (GlobalVars.GlobalSMSConfig);
+										configProvider.Save (m_smsConfig);
 										m_hasSmsAccount = true;
 									}
 								}
@@ -1120,6 +1120,7 @@ namespace XRest
 		{
 			// Destroy closes the dialog directly, so delete-event handling never falls through to
 			// the default.
+			RalnoRa.Business.SmartConnectManager.DeviceAuthenticated -= OfflineConnect_OfflineConnectionReceived;
 			this.Destroy ();
 		}
 		/// <summary>
