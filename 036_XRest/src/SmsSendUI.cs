@@ -451,9 +451,10 @@ namespace XRest
             // AlfaSender of a fresh QuameVel.
             txtAlfaSender.Text = (_quameVel != null ? _quameVel.AlfaSender : string.Empty);
             Gtk.ComboBox ttlList = new Gtk.ComboBox(_ttlList.Select(x => x.ToString() + " " + Language.Translate(5045)).ToArray()); //Horas
-            // With TTL 48 this selects index 0. The combo's selection is never read back, so
-            // _quameVel.TTL stays 48.
+            // With TTL 48 this selects index 0. A change of selection is copied into
+            // _quameVel.TTL.
             ttlList.Active = _ttlList.IndexOf(_quameVel.TTL);
+            ttlList.Changed += (s, e) => { if (ttlList.Active >= 0) _quameVel.TTL = _ttlList[ttlList.Active]; };
             ttlList.WidthRequest = RalnoRa.Utils.ViewUtils.scale(100);
             hboxDestino.PackStart(txtAlfaSender, false, false, 5);
             hboxDestino.PackStart(ttlList, false, false, 5);
