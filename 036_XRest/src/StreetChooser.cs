@@ -21,7 +21,9 @@ namespace XRest
         public string ChooseStreet(List<EntityAddress> listEntityAddress)
         {
             var wndAddressChooser = new StreetChooserUI(listEntityAddress);
-            if (wndAddressChooser.Run() == (int)ResponseType.Ok)
+            int response = wndAddressChooser.Run();
+            wndAddressChooser.Destroy();
+            if (response == (int)ResponseType.Ok)
             {
                 return wndAddressChooser.StreetChosen;
             }
@@ -226,7 +228,7 @@ namespace XRest
             private void OnButtonOkClicked(XDctrButtonWT button)
             {
                 // The street text is read from the first element of the grid's selected item.
-                string street = _gridview.SelectedItem[0].ToString();
+                string street = _gridview.SelectedItem?[0]?.ToString();
                 if (street == null)
                 {
                     MessageDispatcher.Show("Selecione um endereço.");
