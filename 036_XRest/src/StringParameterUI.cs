@@ -169,11 +169,20 @@ namespace XRest
             MyBuild();
 
             // With forceOpenKeyBoard set, this call happens before any focus event, so
-            // currentFocusedObject is normally still null and no keyboard opens.
+            // the entry is recorded as the focused object before the keyboard opens.
             if (forceOpenKeyBoard)
+            {
+                currentFocusedObject = txtValue;
                 OpenKeyboard(null);
+            }
 
-            this.Run();
+            int response = this.Run();
+            if (response == (int)ResponseType.DeleteEvent)
+            {
+                _userCanceled = true;
+                _userValue = "";
+                this.Destroy();
+            }
 
             
             return _userValue;
