@@ -33,9 +33,10 @@ namespace XRest
 
             
 
-				if (linesPerPage > bodys.Count)
+				int rowCount = bodys.Count + (currentDocumentSeries.CashRegime == 1 ? bodys.Sum(b => b.ReceiptTaxDetailList.Count) : 0);
+				if (linesPerPage > rowCount)
 				{
-					int c = (linesPerPage - bodys.Count);
+					int c = (linesPerPage - rowCount);
 
 					// Adds c - 1 blank rows, not c, so the detail area ends one row short of full.
 					// Example: 20 rows fit and 5 exist, so 14 are added and there are 19 rows.
@@ -254,8 +255,10 @@ namespace XRest
 						} 
 
 						}
-				} catch (Exception) {
-				
+				} catch (Exception ex) {
+					// With MonoSafePrint off this runs on PrintRecipe's own thread, where a rethrow ends the program.
+					Log.Write(ex);
+					Gtk.Application.Invoke(delegate { MessageDG.ShowError(Constant.ApplicationName, Language.Translate(40102) + " \n" + ex.Message); });
 				}
 	    }
         
