@@ -313,7 +313,7 @@ namespace XRest
             // with 25 rows available and 10 lines, 14 fillers are appended.
             if(itensDocCount > bodys.Count)
             {
-                for(int i = 0; i < itensDocCount - bodys.Count - 1; i++)
+                for(int i = 0, fillerCount = itensDocCount - bodys.Count - 1; i < fillerCount; i++)
                 {                   
                     DocumentBodyBE fillerBody = new DocumentBodyBE();
                     // Id -1 marks a filler row so it can be recognised and skipped later.
