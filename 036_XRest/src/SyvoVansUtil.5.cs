@@ -332,7 +332,7 @@ namespace XRest
 			PrintOrViewReport(printReport, name, openFile);
 			// The flag file takes the PDF name with ".pdf" removed, so "sales.pdf" creates
 			// "sales".
-			if (createFinishFileFlag) File.Create(Path.Combine(new string[] { name.Replace(".pdf", "") })).Close();
+			if (createFinishFileFlag) File.Create(Path.Combine(new string[] { name.Substring(0, name.Length - 4) })).Close();
 		}
 
 
@@ -474,7 +474,7 @@ namespace XRest
 				return;
 			}
 
-			if (open == true)
+			if (open || print)
 			{
 				Process myProcess = new Process();
 				myProcess.StartInfo = new ProcessStartInfo();
