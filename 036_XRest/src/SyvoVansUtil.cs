@@ -139,6 +139,10 @@ namespace XRest
 			// Opens no viewer and forces PDF export.
 			Print(report, documentHeader, documentsBodys, docTypeObject, xconfigDocumentSeries, false, invoicePaymentDetailsList, false, null, true, useContinuousPage);
 
+			// With MonoSafePrint off, Print works on a thread; wait for it to write the file.
+			if (!IniFile.MonoSafePrint && mainThread != null)
+				mainThread.Join();
+
 			// Only the expected file path is built here; whether the file exists is not checked.
 			var reportFileName = string.Format("{0}-{1}-{2}-original.pdf", docTypeObject.KeyId, xconfigDocumentSeries.Id, documentHeader.Number);
 
@@ -690,6 +694,7 @@ namespace XRest
 				catch (Exception ex)
 				{
 					Console.WriteLine(ex);
+					throw;
 				}
 
 				if (report.Name.StartsWith("Reports"))
