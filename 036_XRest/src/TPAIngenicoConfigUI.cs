@@ -65,8 +65,8 @@ namespace XRest
 
 			// Get TPA existe config
 			if (null != _currentTerminal.TerminalMisc) {
-				// When TerminalMisc is null, _tpaConfig stays null, the UI keeps its defaults and
-				// FillTPAObject would then fail when it assigns to the config.
+				// When TerminalMisc is null, _tpaConfig stays null and the UI keeps its defaults;
+				// FillTPAObject then creates a new config.
 				if (null != _currentTerminal.TerminalMisc.TPAIngenicoConfig)
 					_tpaConfig = _currentTerminal.TerminalMisc.TPAIngenicoConfig;
 				else {
@@ -397,7 +397,7 @@ namespace XRest
 				return;
 			}
 			// Called without validation here, so an empty port is saved as is. A combo left at -1
-			// would make the list lookups throw.
+			// keeps the config's current value for that field.
 			if (FillTPAObject ()) {
 				TerminalProvider provider = new TerminalProvider (RalnoRa.Data.Db.CurrentDatabase.Clone ());
 				try {
@@ -423,18 +423,24 @@ namespace XRest
 				MessageDG.ShowExclamation (this, Constant.ApplicationName, "É necessário indicar um tipo de pagamento.");
 				return false;
 			}
+			if (null == _tpaConfig)
+				_tpaConfig = new TPAIngenicoConfig ();
 			_tpaConfig.UseTPAConfiguration = checkBoxUse.Active;
 			_tpaConfig.Port = comboPort.ActiveText;
 			// comboBaud.Active is a row index; for example row 1 maps to 9600.
-			_tpaConfig.Baud = _listBaud [comboBaud.Active];
-			_tpaConfig.DataBits = _listDataBits [comboDataBits.Active];
+			if (comboBaud.Active >= 0)
+				_tpaConfig.Baud = _listBaud [comboBaud.Active];
+			if (comboDataBits.Active >= 0)
+				_tpaConfig.DataBits = _listDataBits [comboDataBits.Active];
 			_tpaConfig.Parity = comboParity.Active;
 			_tpaConfig.StopBits = comboStopBits.Active;
 			_tpaConfig.PrintMode = (TPAPrintOption)comboPrintOption.Active;
 			_tpaConfig.PrintMerchantReceiptOption = (TPAPrintMerchantReceiptOption)comboPrintMerchantReceiptOption.Active;
 			/// Tipo Pagamento
-			PaymentTypeBE payment = _paymentTypes [comboPaymentType.Active];
-			_tpaConfig.PaymentTypeId = payment.Id;
+			if (comboPaymentType.Active >= 0) {
+				PaymentTypeBE payment = _paymentTypes [comboPaymentType.Active];
+				_tpaConfig.PaymentTypeId = payment.Id;
+			}
 			return true;
 		}
 
