@@ -103,8 +103,8 @@ namespace XRest
 						// PaymentIdentification comes from the final message on success; Refund
 						// later requires it to be non-empty before it will contact the terminal.
 						tpaPaymentDetail.PaymentIdentification = e.Message;
-						operationCompleted = true;
 						successfullyOperation = true;
+						operationCompleted = true;
 						waitingNotifier.EndWaiting();
 						MessageDispatcher.Show(e.StaticMessage, "Pagamento por TPA", MessageButton.OK, MessageImage.Info);
 					}
@@ -112,8 +112,8 @@ namespace XRest
 					{
 						PrintMerchantReceipt(e, tpaPaymentDetail);
 						tpaPaymentDetail.PaymentIdentification = e.Message;
-						operationCompleted = true;
 						successfullyOperation = true;
+						operationCompleted = true;
 					}
 					else if (!e.Successfully && e.AskVerifyOperation)
 					{
@@ -121,6 +121,11 @@ namespace XRest
 											  "Pagamento Falhou", MessageButton.YesNo, MessageImage.Question) == MessageResult.Yes)
 						{
 							tpaIngenico.VerifyLastTransaction();
+						}
+						else
+						{
+							finalMessage = e.Message;
+							operationCompleted = true;
 						}
 					}
 					else
@@ -390,8 +395,8 @@ namespace XRest
 										// refund's own identification before SaveReceipt stores
 										// the detail.
 										tpaPaymentDetail.PaymentIdentification = e.Message;
-										operationCompleted = true;
 										successfullyOperation = true;
+										operationCompleted = true;
 										waitingNotifier.ChangeWaitingMessage("Operação efectuada");
 										MessageDG.ShowInfo(WidgetUtil.GetActiveWindow(), "Pagamento por TPA", e.StaticMessage);
 									}
@@ -399,8 +404,8 @@ namespace XRest
 									{
 										PrintMerchantReceipt(e, tpaPaymentDetail);
 										tpaPaymentDetail.PaymentIdentification = e.Message;
-										operationCompleted = true;
 										successfullyOperation = true;
+										operationCompleted = true;
 									}
 									else
 									{
