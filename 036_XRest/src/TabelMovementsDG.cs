@@ -118,8 +118,8 @@ namespace XRest
             try
             {
                 // Loading runs on a separate thread so the window and spinner appear at once. The
-                // buttons' handlers use Tabel1, which is only assigned once this thread reaches
-                // the end of ViewTabel.
+                // buttons' handlers do nothing until Tabel1 is assigned, on the main loop once
+                // this thread has loaded the lines.
                 ThreadStart dataViewThread = delegate { ViewTabel(); };
                 thViewResult = new Thread((dataViewThread));
                 thViewResult.Start();
@@ -135,6 +135,7 @@ namespace XRest
             // The lists are reloaded from storage on every click, so each view reflects what has
             // been entered since the window opened. Each reload also resets Total and Quantity to
             // their absolute values.
+            if (Tabel1 == null) return;
             LoadLists();
             // Lines whose CreationDate is not later than DateTime.MinValue count as new, meaning
             // the date was never set. This is the exact complement of the registered filter, so
@@ -145,6 +146,7 @@ namespace XRest
 
         private void OnButtonViewRegistered(XDctrButtonWT button)
         {
+            if (Tabel1 == null) return;
             LoadLists();
             // Lines with a real CreationDate count as registered. The comparison mirrors the
             // new-items filter, so no line can appear in both views.
@@ -154,6 +156,7 @@ namespace XRest
 
         private void OnButtonViewAllClicked(XDctrButtonWT button)
         {
+            if (Tabel1 == null) return;
             LoadLists();
             Tabel1.ModifyList(tmpList);
             Tabel1.ReConnectData();
@@ -203,8 +206,8 @@ namespace XRest
                 return;
             }
 
-            // The grid is built off the main thread while the spinner keeps animating, and only
-            // the final swap is posted to the main loop.
+            // The data is loaded off the main thread while the spinner keeps animating, and the
+            // grid is built and swapped in on the main loop.
             LoadLists();
             string[] headers;
             // Each header entry has the form "caption,property name,alignment". The Bar program
@@ -259,19 +262,18 @@ namespace XRest
                               Language.Translate(10311) + ",Shift,right"
                           };
             }
-            Tabel1 = new DataGridList<DocumentBodyBE>(tmpList, headers);
-            Tabel1.HeightRequest = ViewUtils.scaleHeight(650);
-            Tabel1.WidthRequest = ViewUtils.scale(974);
-            Tabel1.SetTextFont("Arial " + ViewUtils.scale(18));
-            Tabel1.SetDataGridLines(TreeViewGridLines.Both);
-            Tabel1.SetSortableAndReordenable(true, true);
-            Tabel1.SetColumnsResizable(true);
-            Tabel1.SetScrollBarPolicy(PolicyType.Automatic, PolicyType.Automatic);
-
-            // The spinner is removed and disposed before the grid is put in its place. This runs
-            // on the main loop because Gtk widget changes must happen there.
+            // The grid is created, and the spinner is removed and disposed before the grid is put
+            // in its place. This runs on the main loop because Gtk widget changes must happen there.
             Application.Invoke(delegate
                                {
+                                   Tabel1 = new DataGridList<DocumentBodyBE>(tmpList, headers);
+                                   Tabel1.HeightRequest = ViewUtils.scaleHeight(650);
+                                   Tabel1.WidthRequest = ViewUtils.scale(974);
+                                   Tabel1.SetTextFont("Arial " + ViewUtils.scale(18));
+                                   Tabel1.SetDataGridLines(TreeViewGridLines.Both);
+                                   Tabel1.SetSortableAndReordenable(true, true);
+                                   Tabel1.SetColumnsResizable(true);
+                                   Tabel1.SetScrollBarPolicy(PolicyType.Automatic, PolicyType.Automatic);
                                    _MainFixed.Remove(_SpinImage);
                                    _SpinImage.Dispose();
                                    _MainFixed.Put(Tabel1, ViewUtils.scale(30), ViewUtils.scaleHeight(40));
@@ -302,10 +304,9 @@ namespace XRest
                 // not round up.
                 tmpList[j].Total = Math.Round(Math.Abs(listBody.Total), 2);
                 tmpList[j].Quantity = Math.Abs(listBody.Quantity);
-                // First throws when no employee matches CreationUserId, which ends the loop and
-                // the whole load. Each line's creator must therefore exist in
-                // GlobalVars.GlobalListEmployee.
-                string username = GlobalVars.GlobalListEmployee.First(u => u.Id == tmpList[j].CreationUserId).Name;
+                // A line whose creator is not in GlobalVars.GlobalListEmployee gets no name here,
+                // and so receives the placeholder below.
+                string username = GlobalVars.GlobalListEmployee.Where(u => u.Id == tmpList[j].CreationUserId).Select(u => u.Name).FirstOrDefault();
                 // An employee who exists but has an empty name still gets a placeholder, so the
                 // EMP column is never blank.
                 if (string.IsNullOrEmpty(username))
