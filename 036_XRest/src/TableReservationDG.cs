@@ -470,7 +470,7 @@ namespace XRest
 					}
 					// The cell for slot j must exist in reservationsMap. PopulateMaps only fills
 					// columns 1..10 and rows 2..49.
-					for(int j = etapaInicial; j < etapaInicial+etapasTempo; j ++ ) {
+					for(int j = Math.Max(etapaInicial, 2); j < etapaInicial+etapasTempo && j < 50; j ++ ) {
 						// A cell keeps the last reservation written to it. Where bookings overlap,
 						// the later one in the list wins.
 						PositionHolderEventBox eventBox = (PositionHolderEventBox)reservationsMap[item.TableNumber,j];
