@@ -205,12 +205,13 @@ namespace XRest
 					}
 
 					// The free filter shows only ids that have no record. Each hidden id raises
-					// max by one, so the page still fills with later ids. This extension has no
-					// cap.
+					// max by one, so the page still fills with later ids. This extension stops at
+					// the last zone's FinalValue.
 					if(saleZoneAreaObjectBE1!=null)
 					{
 						countSquare=false;
-						max++;
+						if(max<list.Last().FinalValue)
+							max++;
 					}
 					else
 					{
@@ -229,15 +230,15 @@ namespace XRest
 					{
 					}
 
-					// In the open filter, a table with no Open or Partial record is hidden. Up to
-					// 70 hidden ids each extend max, so the visible page can reach past the
-					// requested range.
+					// In the open filter, a table with no Open or Partial record is hidden. Each
+					// hidden id extends max, up to the last zone's FinalValue, so the visible page
+					// can reach past the requested range.
 					if(saleZoneAreaObjectBE1==null)
 					{
 						countSquare=false;
 						countOpen++;
 
-						if(countOpen<=70)
+						if(max<list.Last().FinalValue)
 						{
 							max++;
 						}
@@ -268,7 +269,7 @@ namespace XRest
 						countSquare=false;
 						countOpen++;
 
-						if(countOpen<=70)
+						if(max<list.Last().FinalValue)
 						{
 							max++;
 						}
@@ -543,6 +544,7 @@ namespace XRest
 					(item as CustomButtonCC).AddItemTextBE(itemTextBE1);
 					(item as CustomButtonCC).AddItemTextBE(itemTextBE2);
 					(item as CustomButtonCC).Id=boardNumber.ToString();
+					(item as CustomButtonCC).Clicked-=new EventHandler(OnButtonBoardClick);
 					(item as CustomButtonCC).Clicked+=new EventHandler(OnButtonBoardClick);
 
 					table.ShowAll();
