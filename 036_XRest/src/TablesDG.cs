@@ -552,12 +552,12 @@ namespace XRest
                 }
 
                 BoardZoneBE boardZoneBE = MainWindow.GetZoneByBoardNumber(tmpAllZone.InitialValue);
-                // This walk relies on the zones being contiguous. The walk stops as soon as no
-                // zone is found for the next number, so tables after a gap in the zone ranges are
-                // never listed.
+                // Numbers that belong to no zone are skipped, and the walk picks up the next zone
+                // where its range begins.
                 for (int i = 1; i <= tmpAllZone.FinalValue; i++)
                 {
-                    if (boardZoneBE == null) break;
+                    if (boardZoneBE == null) boardZoneBE = MainWindow.GetZoneByBoardNumber(i);
+                    if (boardZoneBE == null) continue;
                     /* Checa se pula para a proxima zona */
                     if (i == boardZoneBE.InitialValue)
                     {
@@ -630,9 +630,10 @@ namespace XRest
                     // Each later page starts right after the previous one and stops at the zone's
                     // FinalValue.
                     max = min + (_maxbut - 1) < board.FinalValue ? min + (_maxbut - 1) : board.FinalValue;
-                    // Paging stops once a page end passes GlobalMaxBoardNumber, so a zone reaching
-                    // past that limit gets fewer pages than length.
-                    if (max > GlobalVars.GlobalMaxBoardNumber) break;
+                    // Page ends are clamped to GlobalMaxBoardNumber, and paging stops once a page
+                    // would start past that limit, so such a zone gets fewer pages than length.
+                    if (min > GlobalVars.GlobalMaxBoardNumber) break;
+                    max = max > GlobalVars.GlobalMaxBoardNumber ? GlobalVars.GlobalMaxBoardNumber : max;
                 }
             }
 
