@@ -104,7 +104,8 @@ namespace XRest
                 // The combo index is cast directly to the enum, so the combo entries must stay in
                 // enum declaration order starting at zero.
                 _taxFreeSettings.TransactionType = (TaxFreeTransactionType)_cmbTransationType.Active;
-                RaiseProperties();
+                _cmbExemptionTax.Sensitive = (_taxFreeSettings.TransactionType == TaxFreeTransactionType.ReceiptWithExemptTax || _taxFreeSettings.TransactionType == TaxFreeTransactionType.ReceiptWithExemptTaxAndSureties);
+                _cmbSuretyTax.Sensitive = _taxFreeSettings.TransactionType == TaxFreeTransactionType.ReceiptWithExemptTaxAndSureties;
             }   
         }
 
@@ -233,7 +234,7 @@ namespace XRest
             if (_taxFreeSettings != null)
             {
                 // Setting Active here raises Changed again, which writes the same type back and
-                // calls this method again. The second pass makes no further change.
+                // updates the combo sensitivity. That makes no further change.
                 _cmbTransationType.Active = (int)_taxFreeSettings.TransactionType;
                 _txtDirectoryPath.Text = _taxFreeSettings.DefaultFilePath;
                 _txtCompany.Text = _taxFreeSettings.RefundableCompany;
