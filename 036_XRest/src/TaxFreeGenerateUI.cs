@@ -51,7 +51,8 @@ namespace XRest
                 Country = entity.Country,
                 Vat = entity.Vat,
                 DocId = entity.IdentificationNumber,
-                DocCountry = entity.IdentificationIssuerCountry
+                DocCountry = entity.IdentificationIssuerCountry,
+                DateOfBirth = entity.DateOfBirth
             };
             var settings = new TaxFreeSettings();
             var prov = new ConfigProvider();
@@ -388,6 +389,7 @@ namespace XRest
                 _taxFreeSummaryData.Address = _tvAddress.Buffer.Text;
                 _taxFreeSummaryData.State = _txtState.Text;
                 _taxFreeSummaryData.PostalCode = _txtPostalCode.Text;
+                _taxFreeSummaryData.DateOfBirth = _cmbBirthDate.CurrentDate;
             }
             catch (Exception ex)
             {
