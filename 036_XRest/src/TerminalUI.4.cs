@@ -346,6 +346,8 @@ namespace XRest
                 _terminal.GridTextSize = Convert.ToInt32(entryGridTextSize.Text);
                 _terminal.GridCellHeight = Convert.ToInt32(entryGridCellHeight.Text);
 
+                if (IniFile.Terminal == terminalId)
+                {
                 //atualiza o tamanho da linha e letra da grelha em tempo real
                 ItemsSelectionWT.GetInstance().dataGridListView.SetTextFont(@"Bold " +
                     ViewUtils.scaleHeight(_terminal.GridTextSize));
@@ -359,6 +361,7 @@ namespace XRest
                 // These live changes are applied before the save. A later return or exception
                 // leaves them in effect even though the terminal is not stored.
                 IniFile.TerminalConfiguration.ShowTableTime = _terminal.ShowTableTime;
+                }
 
                 _terminal.FontSizePizzaItems = Convert.ToInt32(entryFontSizePizzaItems.Text);
 
@@ -452,17 +455,19 @@ namespace XRest
                     return;
                 }
 
-                // Index 0 stores currency id 1 and makes the first list entry the current
-                // currency.
+                // Index 0 stores currency id 1 and, for the local terminal, makes the first list
+                // entry the current currency.
                 if (cmbDefaultCurrency.Active <= 0)
                 {
                     _terminal.DefaultCurrency = 1;
-                    GlobalVars.GlobalActualCurrency = GlobalVars.GlobalCurrencyList[0];
+                    if (IniFile.Terminal == terminalId)
+                        GlobalVars.GlobalActualCurrency = GlobalVars.GlobalCurrencyList[0];
                 }
                 else
                 {
                     _terminal.DefaultCurrency = GlobalVars.GlobalCurrencyList[cmbDefaultCurrency.Active].Id;
-                    GlobalVars.GlobalActualCurrency = GlobalVars.GlobalCurrencyList[cmbDefaultCurrency.Active];
+                    if (IniFile.Terminal == terminalId)
+                        GlobalVars.GlobalActualCurrency = GlobalVars.GlobalCurrencyList[cmbDefaultCurrency.Active];
                 }
                 UpdateSessionDateView(_terminal.Id, _terminal.DefaultSerieId, _terminal.DefaultDocumentTypeId);
                
@@ -577,7 +582,7 @@ namespace XRest
                 // pedidos na backoffice
                 DeliveryPrinterConfig deliveryPrinterConfig = new DeliveryPrinterConfig
                 {
-                    SecondaryId = IniFile.Terminal.ToString()
+                    SecondaryId = terminalId.ToString()
                 };
 
                 // Delivery printers get their ids from GetDeliveryPrinterId. They go through the
