@@ -603,7 +603,7 @@ namespace XRest {
         // cbCashMachine.Active was set to 0 just above, so only the first listed driver decides
         // whether the configure button starts enabled. A null ShowConfigOperation on that driver
         // leaves the button disabled; the check is not repeated here when the selection changes.
-        if (CashMachine.AllMachines != null && CashMachine.AllMachines[cbCashMachine.Active].ShowConfigOperation == null) {
+        if (CashMachine.AllMachines != null && CashMachine.AllMachines.Count > 0 && CashMachine.AllMachines[cbCashMachine.Active].ShowConfigOperation == null) {
           btCashMachine.Sensitive = false;
         }
         machineHBox.PackStart(machineLabel, false, false, 0);
@@ -632,7 +632,7 @@ namespace XRest {
         btTpaMachine = new XDctrButtonWT(ButtonType.ConfigOperation, 40, 35);
         // As for the cash machine row, Active is 0 at this point, so the first TPA driver's
         // ShowConfigOperation alone decides the configure button's starting state.
-        if (TpaMachine.AllMachines != null && TpaMachine.AllMachines[cbTpaMachine.Active].ShowConfigOperation == null) {
+        if (TpaMachine.AllMachines != null && TpaMachine.AllMachines.Count > 0 && TpaMachine.AllMachines[cbTpaMachine.Active].ShowConfigOperation == null) {
           btTpaMachine.Sensitive = false;
         }
         // Padding 40 around the label, plus the centring Alignment below, makes this row sit
