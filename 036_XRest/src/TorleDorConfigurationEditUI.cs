@@ -302,33 +302,41 @@ namespace XRest
         /// <summary>
         /// The object is filled from the controls before the credentials are checked, because the
         /// service validates the configuration object itself rather than the raw input. The waiting
-        /// dialog is cancelled on both return paths. If an exception escapes, it is not cancelled
-        /// here.
+        /// dialog is cancelled on both return paths, and also when an exception escapes before the
+        /// exception is passed on.
         /// </summary>
         private async Task<bool> UpdateConfigurationAndSave()
         {
             var processDialogToken = MessageDispatcher.ShowWaitingDialog(Language.Translate(30511));
-            UpdateConfigurationObject();
+            try
+            {
+                UpdateConfigurationObject();
 
-            var validCredentials = await ValidateCredentials(_credentialsConfig);
+                var validCredentials = await ValidateCredentials(_credentialsConfig);
 
-            if (!validCredentials)
+                if (!validCredentials)
+                {
+                    processDialogToken.Cancel();
+                    return false;
+                }
+
+                // IsNew selects between inserting and updating the record.
+                Processed = DataOperationsManager.Save(new TorleDorConfigurationProvider(), _credentialsConfig, _credentialsConfig.IsNew);
+
+                if (!Processed)
+                {
+                    MessageDispatcher.ViewMessage(ViewMessageImage.Error, Constant.ApplicationName, Language.Translate(37889));
+                }
+
+                processDialogToken.Cancel();
+
+                return Processed;
+            }
+            catch
             {
                 processDialogToken.Cancel();
-                return false;
+                throw;
             }
-
-            // IsNew selects between inserting and updating the record.
-            Processed = DataOperationsManager.Save(new TorleDorConfigurationProvider(), _credentialsConfig, _credentialsConfig.IsNew);
-
-            if (!Processed)
-            {
-                MessageDispatcher.ViewMessage(ViewMessageImage.Error, Constant.ApplicationName, Language.Translate(37889));
-            }
-
-            processDialogToken.Cancel();
-
-            return Processed;
         }
 
         /// <summary>
