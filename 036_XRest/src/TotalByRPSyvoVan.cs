@@ -142,7 +142,7 @@ namespace XRest
 									s.Status <> 2 " + filter2 + @"
 							) tabx
 							group by RpId, RpName
-							order by CreationDate, RpId
+							order by min(CreationDate), RpId
 						"
 
             };
