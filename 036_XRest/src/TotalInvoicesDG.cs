@@ -366,6 +366,7 @@ namespace XRest
                 }
                 catch (Exception ex)
                 {
+                    MainWindow.SEGVIA_FLAG = false;
                     MessageDG.ShowError(this,Constant.ApplicationName, Language.Translate(2011/*Erro ao ler a venda!*/));
                     Log.Write(ex);
                 }
