@@ -344,9 +344,9 @@ namespace XRest
                             {
                                 // An item's share is of its own group's total, and that total
                                 // already includes every sub-group beneath it. Example: item 30,
-                                // group total 120 gives 25. A zero or negative total gives 0
+                                // group total 120 gives 25. A zero total gives 0
                                 // instead of dividing.
-                                dtRowTotal.Item1["Percentage"] = parentTotalValue > 0 ? ((dtRowTotal.Item2 * 100) / parentTotalValue) : 0;
+                                dtRowTotal.Item1["Percentage"] = parentTotalValue != 0 ? ((dtRowTotal.Item2 * 100) / parentTotalValue) : 0;
                             }
                         }
                         #endregion
@@ -359,7 +359,7 @@ namespace XRest
                         // A group row's share is of the combined total of its siblings at this
                         // level. Top-level groups share the grand total. Example: totals 300 and
                         // 100 give 75 and 25.
-                        tupleTotals.Item1["Percentage"] = TotalValue > 0 ? ((tupleTotals.Item2 * 100) / TotalValue) : 0;
+                        tupleTotals.Item1["Percentage"] = TotalValue != 0 ? ((tupleTotals.Item2 * 100) / TotalValue) : 0;
                     }
                 }
             }
@@ -380,7 +380,7 @@ namespace XRest
 
             // CashierFlow 1 adds and 2 subtracts. The WHERE clause keeps only the flow of the
             // current view, 1 for Sales and 2 for Returns. Rows with no group fall into id 9999.
-            // The date and the time bounds are compared separately.
+            // The hours are taken in SyvoVanBase's two windows, so a period over midnight is kept.
             return $@"SELECT
 	IFNULL(IG.Id,9999) AS ItemGroupId,
 	IFNULL(IG.Description,'Desconhecido') AS ItemGroupDescription,
@@ -414,9 +414,10 @@ LEFT JOIN XConfigDocumentsTypes AS DocType
 LEFT JOIN XConfigDocumentsSeries
       ON XConfigDocumentsSeries.Id = DocBody.SerieId
 Where DocBody.ItemKeyId <> '9000' AND 
-    DATE( DocBody.CloseDate ) >= DATE(@initialDate) AND TIME( DocBody.CloseDate ) >= TIME(@initialTime)
+    DATE( DocBody.CloseDate ) >= DATE(@initialDate) AND ( TIME( DocBody.CloseDate ) >= TIME(@initialTime) AND TIME( DocBody.CloseDate ) <= TIME(@initialSecondTime)
+        OR TIME( DocBody.CloseDate ) >= TIME(@finalSecondTime) AND TIME( DocBody.CloseDate ) <= TIME(@finalTime) )
     AND
-        DATE( DocBody.CloseDate ) <= DATE(@finalDate) AND TIME( DocBody.CloseDate ) <= TIME(@finalTime)
+        DATE( DocBody.CloseDate ) <= DATE(@finalDate)
     {sqlTerminals} {sqlItemGroups}
     AND
         DocType.CashierFlow = {(_view.Value == 1 ? "2" : "1")}
