@@ -300,8 +300,8 @@ namespace XRest
               "        (IsOffer = 1 OR IsOffer = 2 OR DiscountValue = 100)" +
               " GROUP BY DocumentsBodys.Terminal , DocumentsBodys.ItemKeyId , DiscountValue, " +
               "        (CASE " +
-              "              WHEN (IsOffer = 1 and RetailPrice = 0) THEN ('" + EscapeSqlText(Language.Translate(10446)) + "')" +
-              "              WHEN (IsOffer = 1 and RetailPrice > 0) THEN ('" + EscapeSqlText(Language.Translate(10474)) + "')" +
+              "              WHEN (IsOffer = 1) THEN ('" + EscapeSqlText(Language.Translate(10446)) + "')" +
+              "              WHEN (IsOffer = 2) THEN ('" + EscapeSqlText(Language.Translate(10474)) + "')" +
               "              ELSE '" + EscapeSqlText(Language.Translate(403)) + "' " +
               "          END), " +
               "          DocumentsBodys.DocumentTypeId, " +
