@@ -189,12 +189,12 @@ namespace XRest
                 decimal total = StringUtils.StringToDecimal(row["Total"].ToString());
                 decimal totalnc = StringUtils.StringToDecimal(row["TotalCashier"].ToString());
 
-                // An empty description becomes a null key, and the flag records that one was seen.
-                // Once the flag is set, no later register key is added to zones, even for named
-                // zones.
+                // An empty description becomes an empty key, and the flag records that one was seen.
+                // The register key of that empty zone is not added to zones; its column is built
+                // at the end.
                 if (string.IsNullOrEmpty(zone))
                 {
-                    zone = null;
+                    zone = string.Empty;
                     hasNoDescriptionRows = true;
                 }
 
@@ -219,7 +219,7 @@ namespace XRest
                 {
                     rows[date].Add(key, totalnc);
 
-                    if (!hasNoDescriptionRows && !zones.Contains(key))
+                    if (zone.Length > 0 && !zones.Contains(key))
                         zones.Add(key);
                 }
 
@@ -235,10 +235,10 @@ namespace XRest
             table.Columns.Add(_gridColumns[1].Field, _gridColumns[1].DataType);
             table.Columns.Add(_gridColumns[2].Field, _gridColumns[2].DataType);
 
-            // The null zone is taken out here because it cannot be captioned through LastIndexOf.
-            // It is added back at the end after its own columns.
+            // The empty zone is taken out here so it gets its own columns.
+            // It is placed at the end of the fill order after its own columns.
             if (hasNoDescriptionRows)
-                zones.Remove(null);
+                zones.Remove(string.Empty);
 
             int index = 1;
             foreach (string zbc in zones)
@@ -262,21 +262,27 @@ namespace XRest
                 table.Columns.Add(column.Field, column.DataType);
             }
 
+            List<string> zoneOrder = new List<string>(zones);
+
             if (hasNoDescriptionRows)
             {
-                // Column for rows without a zone description. The same settings object is added
-                // twice, so two grid entries share one field.
+                // Column for rows without a zone description, followed by a second column with
+                // its own field for their register totals.
                 XDctrGridViewColumn.Settings column = _baseColumns[_baseColumnZoneIndex+1].Clone();
                                    
                 _gridColumns.Add(column);
                 table.Columns.Add(column.Field, column.DataType);
 
-                _gridColumns.Add(column);
-                table.Columns.Add(column.Field, column.DataType);
+                XDctrGridViewColumn.Settings registerColumn = _baseColumns[_baseColumnZoneIndex+1].Clone();
+                registerColumn.Field = registerColumn.Field + index;
+                registerColumn.Caption = registerColumn.Caption + " - " + zoneComplement;
+                _gridColumns.Add(registerColumn);
+                table.Columns.Add(registerColumn.Field, registerColumn.DataType);
 
                 // Re-added last so the fill loop below reaches the no-description columns after
                 // all named zones.
-                zones.Add(null);
+                zoneOrder.Add(string.Empty);
+                zoneOrder.Add(string.Empty + " - " + zonesDesc_SEP);
             }
 
             foreach (KeyValuePair<string, Dictionary<string, decimal>> pair in rows)
@@ -291,7 +297,7 @@ namespace XRest
                 DataRow row = table.NewRow();
                 row[_gridColumns[0].Field] = pair.Key;
 
-                foreach (string zba in zones)
+                foreach (string zba in zoneOrder)
                 {
                     if (pair.Value.ContainsKey(zba))
                     {
