@@ -138,9 +138,9 @@ namespace XRest
                                          ELSE 0.000000
                                        end)           AS CommissionAmount,
                                    Sum(CASE
-                                         WHEN xconfigdocumentstypes.CashierFlow = 1 AND PaymentDivisionDiscount > 0 THEN (( doc.Commission / 100 ) * Total )
+                                         WHEN xconfigdocumentstypes.CashierFlow = 1 AND PaymentDivisionDiscount > 0 THEN (( doc.Commission / 100 ) * round(TotalIncome,2) )
                                          WHEN xconfigdocumentstypes.CashierFlow = 1 AND PaymentDivisionDiscount <= 0 THEN (( doc.Commission / 100 ) * TotalNetAmount )
-                                         WHEN xconfigdocumentstypes.CashierFlow = 2 AND PaymentDivisionDiscount > 0 THEN ( -1 * (( doc.Commission / 100 ) * Total ) )
+                                         WHEN xconfigdocumentstypes.CashierFlow = 2 AND PaymentDivisionDiscount > 0 THEN ( -1 * (( doc.Commission / 100 ) * round(TotalIncome,2) ) )
                                          WHEN xconfigdocumentstypes.CashierFlow = 2 AND PaymentDivisionDiscount <= 0 THEN ( -1 * (( doc.Commission / 100 ) * TotalNetAmount ) )
                                          ELSE 0.000000
                                        end)           AS CommissionNetAmount
