@@ -200,13 +200,12 @@ namespace XRest
             {
                 Item = new GridItem();
 
-                // Only the time of day is compared, so on a multi-day range, moves on different
-                // days with matching tables and clock times can merge. A move earlier in the day
-                // gives a negative gap, which counts as within the window.
-                TimeSpan timePassed = new TimeSpan(dtStart.Hour, dtStart.Minute, dtStart.Second);
-                TimeSpan timeTransaction = new TimeSpan(item.Date.Hour, item.Date.Minute, item.Date.Second);
+                // The full date and time are compared, so moves on different days do not merge.
+                // A move earlier than the group's first move starts a new block.
+                TimeSpan timePassed = new TimeSpan(dtStart.Ticks);
+                TimeSpan timeTransaction = new TimeSpan(item.Date.Ticks);
 
-                if (previousTableFrom != item.InitialTable || timeTransaction - timePassed > new TimeSpan(0, 0, 10) || previousTableTo != item.FinalTable)
+                if (previousTableFrom != item.InitialTable || timeTransaction - timePassed > new TimeSpan(0, 0, 10) || timeTransaction < timePassed || previousTableTo != item.FinalTable)
                 {
                     // Top Space
                     if (previousTableFrom != 0 || dtStart != DateTime.MinValue)
@@ -300,8 +299,8 @@ namespace XRest
                     string lookup = entrySearch.Text.ToLower();
                     if (SolroMex.XDProgram == XDProg.RestBack)
                     {
-                        filteredTransHistory = ListTransactionHistory.Where(item => item.EntityKeyId.ToLower() == lookup ||
-                item.EntityDescription.ToLower().Contains(lookup)).ToList();
+                        filteredTransHistory = ListTransactionHistory.Where(item => (item.EntityKeyId ?? string.Empty).ToLower() == lookup ||
+                (item.EntityDescription ?? string.Empty).ToLower().Contains(lookup)).ToList();
                     }
                     else
                     {
