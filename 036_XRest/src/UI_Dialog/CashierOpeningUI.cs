@@ -304,6 +304,7 @@ namespace XRest.UI_Dialog
                     _observationTextView.Buffer.Text = openingMovement.Comments;
                     _amountEntryXD.Text = openingMovement.Amount.ToString("N2");
                     _isNew = false;
+                    _isSessionOpenWithoutOpeningMovement = false;
                 }
                 else
                 {
@@ -385,6 +386,11 @@ namespace XRest.UI_Dialog
                 if (openingAndOriginCashierMovement != null && openingAndOriginCashierMovement.Value.Item1 == null)
                 {
                     MessageDG.ShowError(Language.Translate(65), Language.Translate(46253));
+                }
+                else if (openingAndOriginCashierMovement != null && !SystemSettings.CurrentUser.CheckActionPermission("xdpos_operations_editcashieropening"))
+                {
+                    MessageDG.ShowExclamation(this, Language.Translate(63), Language.Translate(46429));
+                    _cashierToOpenComboBox.Active = -1;
                 }
                 else if (openingAndOriginCashierMovement != null)
                 {
