@@ -504,16 +504,26 @@ namespace XRest.UI_Forms
                 // sent. The start date from the first calendar goes along with them.
                 List<InvoiceStatusData> lines = _selectLine.Count > 0 ? _selectLine : _invoiceStatusGridList.ObjectList;
                 var result = await _agtInvoiceDocumentManager.SendDocumentWithoutRequestID(lines, _initialCalendar.Value);
-                if(!result.Success)
+                Application.Invoke((sender, args) =>
                 {
-                    MessageDG.ShowExclamation(null, Language.Translate(41021),
-                        result.GetErrorMessage());
-                }
+                    try
+                    {
+                        if(!result.Success)
+                        {
+                            MessageDG.ShowExclamation(null, Language.Translate(41021),
+                                result.GetErrorMessage());
+                        }
 
-                // The grid is refreshed even when sending failed, so any row data the manager
-                // changed is still shown.
-                _invoiceStatusGridList?.ModifyList(UpdateDataInGrid(_invoiceStatusGridList.ObjectList,
-                    lines));
+                        // The grid is refreshed even when sending failed, so any row data the manager
+                        // changed is still shown.
+                        _invoiceStatusGridList?.ModifyList(UpdateDataInGrid(_invoiceStatusGridList.ObjectList,
+                            lines));
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(ex);
+                    }
+                });
             }
             catch (Exception ex)
             {
@@ -610,6 +620,7 @@ namespace XRest.UI_Forms
                 // A null result is treated as an empty list, so the Count check and the mapping
                 // below always have a list to work on.
                 _statusInfoList = found ?? new List<InvoiceStatusData>();
+                _selectLine = new List<InvoiceStatusData>();
                 // Null text fields become empty strings for the grid. DocumentGuid is copied as-is
                 // because UpdateDataInGrid and rectification match and parse it.
                 _invoiceStatusList = _statusInfoList
