@@ -71,7 +71,7 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
             // ConfigProvider.Get.
             _anotaAiConfig = new AnotaAiConfig
             {
-                SecondaryId = IniFile.Terminal.ToString()
+                SecondaryId = this._terminalId.ToString()
             };
 
             LoadConfig();
@@ -363,8 +363,8 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
                     return;
                 }
 
-                // The secondary id is rewritten from the terminal id passed in, replacing the
-                // value taken from the ini file at construction.
+                // The secondary id is rewritten from the terminal id passed in, the same value
+                // used to load the config at construction.
                 this._anotaAiConfig.SecondaryId = this._terminalId.ToString();
                 this._anotaAiConfig.Active = this._cxActivate.Active;
                 this._anotaAiConfig.BeepOnNewOrder = _cbBeepOnNewOrder.Active;
