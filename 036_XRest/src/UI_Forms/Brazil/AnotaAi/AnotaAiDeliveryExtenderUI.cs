@@ -3,6 +3,7 @@ using Gtk;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using NLog;
 using RalnoRa.Business;
 using RalnoRa.Business.Brazil.AnotaAi;
@@ -358,9 +359,9 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
                     {
                         valueScheduledOrderDate.Text = anotaAiOrder.DeliveryDate.ToString("yyyy-MM-dd HH:mm");
                     }
-                    valueName.Text = anotaAiOrder.Detail.Customer.Name ?? string.Empty;
-                    valueMerchant.Text = anotaAiOrder.Detail.Merchant.Name ?? string.Empty;
-                    string type = anotaAiOrder.Detail.Payments[0].Type;
+                    valueName.Text = anotaAiOrder.Detail.Customer?.Name ?? string.Empty;
+                    valueMerchant.Text = anotaAiOrder.Detail.Merchant?.Name ?? string.Empty;
+                    string type = anotaAiOrder.Detail.Payments?.FirstOrDefault()?.Type ?? string.Empty;
                     valuePayment.Text =type;
                     if (anotaAiOrder.Detail.Customer != null)
                         valueContact.Text = anotaAiOrder.Detail.Customer.Phone ?? string.Empty;
@@ -554,7 +555,7 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
                 eventBox.Add(fixedWidget);
 
                 lblOrderType.Text = anotaAiOrder.DeliveryType;
-                lblOrderCode.Text = anotaAiOrder.Detail.ShortReference;
+                lblOrderCode.Text = anotaAiOrder.Detail?.ShortReference ?? string.Empty;
                 if(anotaAiOrder.ScheduleOrder != null)
                 {
                     // The scheduled time is converted to local time for the tile. OrderDate is
@@ -593,7 +594,7 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
             if (anotaAiOrder == null)
                 return false;
 
-            if (_manager == null || DeliveryExtenderManager.HasNewOrders(ExtenderId) == false || string.IsNullOrEmpty(anotaAiOrder.Detail.Id))
+            if (_manager == null || DeliveryExtenderManager.HasNewOrders(ExtenderId) == false || string.IsNullOrEmpty(anotaAiOrder.Detail?.Id))
                 return false;
 
             if (anotaAiOrder == null || anotaAiOrder.Status.Equals(AnotaAiOrderStatus.WaitingConfirmation) == false)
