@@ -64,9 +64,9 @@ namespace XRest.UI_Forms.Brazil.Keeta
                     .Select(x => new Node(x.Id, 0, string.Format("{0}-{1}", x.Id, x.Description)))
                     .ToList())
             {
-                // Active takes the lowest payment Id from the unfiltered list, used as a position
-                // in the filtered list; it only matches when Ids line up with list positions.
-                Active = GlobalVars.GlobalListPaymentType.Min(x => x.Id),
+                // Active is a position in the filtered list, so the first listed payment is
+                // preselected.
+                Active = 0,
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };
