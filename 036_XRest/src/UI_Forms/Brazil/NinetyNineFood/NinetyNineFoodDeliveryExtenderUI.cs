@@ -123,6 +123,7 @@ public class NinetyNineFoodDeliveryExtenderUI : DeliveryExtenderUIBase, IDeliver
 
     public bool CanBeLoaded()
     {
+        if (_config == null) return false;
         var data = new ConfigProvider();
         data.Get(_config);
         if (!_config.Active) return false;
