@@ -52,7 +52,8 @@ namespace XRest.UI_Forms.Brazil.OpenDelivery
             Label identifier = GetNewLabel("Pagamento XD:");
             // Payment types whose mechanism is "NA" are left out of the choices.
             var paymentTypes = GlobalVars.GlobalListPaymentType.FindAll(x => !x.PaymentMechanism.Equals("NA")).Select(x => new Node (x.Id, 0, new []{$"{x.Id}-{x.Description}" })).ToList();
-            _cbPayment = new ComboBoxXD(paymentTypes) { Active = GlobalVars.GlobalListPaymentType.Min(x => x.Id), HasEntry = false, WidthRequest = ViewUtils.scale(200) };
+            var minPaymentId = paymentTypes.Select(x => x.Id).DefaultIfEmpty().Min();
+            _cbPayment = new ComboBoxXD(paymentTypes) { Active = paymentTypes.FindIndex(x => x.Id == minPaymentId), HasEntry = false, WidthRequest = ViewUtils.scale(200) };
 
             _lbError = GetNewLabel($"Este mapeamento já existe.");
             _lbError.SetLabelFontColor("#FF0000");
