@@ -57,8 +57,8 @@ namespace XRest.UI_Forms.ColumnsSettings
         private static string ItemAttributeDisplayFormat(DataRow line, XDctrGridViewColumn.Settings column)
         {
             // DataRow indexing returns DBNull rather than null for empty cells, so this test
-            // matches only a null value.
-            if (line[column.Field] == null || line["ItemKeyId"] == null)
+            // checks for both.
+            if (line[column.Field] == null || line[column.Field] is DBNull || line["ItemKeyId"] == null)
             {
                 return null;
             }
