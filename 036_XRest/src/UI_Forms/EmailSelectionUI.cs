@@ -43,7 +43,7 @@ namespace XRest.UI_Forms
             {
                 if (!string.IsNullOrWhiteSpace(email))
                 {
-                    // Each entry is shown as "label - address"; OnConfirm splits on the first dash
+                    // Each entry is shown as "label - address"; OnConfirm splits on the last " - "
                     // to recover the address.
                     emails.Add(label + " - " + email.Trim());
                 }
@@ -179,13 +179,13 @@ namespace XRest.UI_Forms
 
         private void OnConfirm()
         {
-            // Remove the label prefix before the first dash, if present
+            // Remove the label prefix before the last " - " separator, if present
             SelectedEmails = _emailChecks
                 .Where(c => c.Active)
                 .Select(c =>
                 {
-                    var parts = c.Label.Split(new[] { '-' }, 2);
-                    return parts.Length == 2 ? parts[1].Trim() : c.Label.Trim();
+                    var idx = c.Label.LastIndexOf(" - ", StringComparison.Ordinal);
+                    return idx >= 0 ? c.Label.Substring(idx + 3).Trim() : c.Label.Trim();
                 })
                 .ToList();
 
