@@ -548,6 +548,12 @@ namespace XRest.UI_Forms {
                 }
             } catch (Exception ex) {
                 Log.Write(ex);
+                if (_isContactEntered) {
+                    ShowErrorMessage("Desculpe-nos, mas enfrentamos um problema ao processar seu pagamento. Por favor, faça outra tentativa. Agradecemos sua compreensão");
+                    Error = true;
+                    Processed = false;
+                    btnSave.Sensitive = true;
+                }
                 
             }
         }
