@@ -70,12 +70,13 @@ namespace XRest.UI_Forms
             buttonClose.Clicked += (button) =>
             {
                 Text = entryBox.Buffer.Text;
-                win.Destroy();
+                win.Respond(ResponseType.Close);
             };
 
             win.ShowAll();
             // Run blocks until the dialog ends, so callers can read Text as soon as it returns.
             win.Run();
+            win.Destroy();
         }
 
         /// <summary>
