@@ -110,9 +110,10 @@ namespace XRest.UI_Forms.UpdateWizards
 				if ((int)args.Event.Key == 65421 || (int)args.Event.Key == 65293)
 				{
 					var id = txtId.GetInteger();
-					// Rejects ids already in the global list and empty descriptions; ids added
-					// only in this grid are not checked here.
+					// Rejects ids already in the global list or among the series added here, and
+					// empty descriptions.
 					if (!GlobalVars.GlobalListXConfigDocumentsSeries.Exists(x => x.Id == id) &&
+					!_allSeries.Exists(x => x.Item1 && x.Item2.Id == id) &&
 					!string.IsNullOrEmpty(txtDescription.Text))
 					{
 						var newDocumentSeries = new XConfigDocumentsSeriesBE
@@ -142,6 +143,7 @@ namespace XRest.UI_Forms.UpdateWizards
 			{
 				var id = txtId.GetInteger();
 				if (!GlobalVars.GlobalListXConfigDocumentsSeries.Exists(x => x.Id == id) &&
+				!_allSeries.Exists(x => x.Item1 && x.Item2.Id == id) &&
 				!string.IsNullOrEmpty(txtDescription.Text))
 				{
 					var newDocumentSeries = new XConfigDocumentsSeriesBE
