@@ -75,15 +75,24 @@ namespace XRest.UI_Widget.Bindable.WidgetGenerator
                 dataBindingControl.PropagateUiChange(dataPropSelectedName, raisedObject);
             };
             WidgetHandlers.Register(combo, "Changed", BindingControl);
-            // Activates the first row; with an empty store the iterator is invalid.
-            comboStore.IterChildren(out var selectedIter);
-            combo.SetActiveIter(selectedIter);
+            // Activates the row matching the current selection, or the first row when nothing is
+            // selected; with an empty store the iterator is invalid.
+            var currentSelected = dataBindingControl.GetPropertyValue(dataPropSelectedName);
+            if (currentSelected != null)
+            {
+                SetActiveIter(combo, currentSelected);
+            }
+            else
+            {
+                comboStore.IterChildren(out var selectedIter);
+                combo.SetActiveIter(selectedIter);
+            }
         }
         private ListStore GenerateListStore(IEnumerable raisedObject)
         {
-            // Column type is the collection's first generic argument, so a non-generic collection
-            // gives null here.
-            var comboStore = new ListStore(raisedObject.GetType().GetGenericArguments().FirstOrDefault());
+            // Column type is the array element type or the collection's first generic argument,
+            // otherwise object.
+            var comboStore = new ListStore(raisedObject.GetType().GetElementType() ?? raisedObject.GetType().GetGenericArguments().FirstOrDefault() ?? typeof(object));
             foreach(var item in raisedObject)
             {
                 comboStore.AppendValues(item);
