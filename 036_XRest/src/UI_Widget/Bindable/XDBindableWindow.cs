@@ -150,7 +150,8 @@ namespace XRest.UI_Widget.Bindable
 
             // When no configuration matches primaryCommandName, defaultButton is still null at
             // this point.
-            _buttonBox.PackEnd(defaultButton, false, false, 0);
+            if (defaultButton != null)
+                _buttonBox.PackEnd(defaultButton, false, false, 0);
 
             if (!hasExitButton)
                 return;
