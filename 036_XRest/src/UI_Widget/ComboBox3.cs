@@ -64,11 +64,11 @@ namespace XRest.UI_Widget
 
 		public TEntity Selected
 		{
-			// Reads the row at _currentPath, which is set only by the popup's cursor changes.
-			// Before any popup it is null.
+			// Reads the row at _popupTargetPath, which is set whenever Selected or Collection is
+			// assigned.
 			get
 			{
-				dataListStore.GetIter(out _currentIter, _currentPath);
+				dataListStore.GetIter(out _currentIter, _popupTargetPath);
 				return (TEntity)dataListStore.GetValue(_currentIter, 0);
 			}
 			set
@@ -361,7 +361,7 @@ namespace XRest.UI_Widget
 			if (args.Event.Direction == Gdk.ScrollDirection.Down)
 			{
 				// Undo the increment at the end of the list so the index stays on the last item.
-				if (++_currentIndex >= _content.Count) _currentIndex--;
+				if (_content != null && ++_currentIndex >= _content.Count) _currentIndex--;
 			}
 			else
 			if (--_currentIndex < 0)
