@@ -87,6 +87,8 @@ namespace XRest
 			// inside the queued work, so it alternates between 0 and 1 while the widget lives.
 			Application.Invoke((a, b) =>
 			{
+				if (_messageLabelBgColor == -1)
+					return;
 
 				if (_messageLabelBgColor == 0)
 				{
