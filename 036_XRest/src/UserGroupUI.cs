@@ -50,6 +50,7 @@ namespace XRest
 
 
             MyBuild();
+            RefreshData();
         }
 
         public void InitializeData()
@@ -237,6 +238,7 @@ namespace XRest
         {
 
             treePermissions.Nodes.Clear();
+            _currentRGPDLevel = 0;
             _dictionaryConfig = new Dictionary<string, UserActionConfigBE>();
             _userList = new List<UserBE>();
             dataGridUsers.ModifyList(_userList);
@@ -290,6 +292,7 @@ namespace XRest
                         if (aux.Length == 3)
                         {
                             _mainNode.Icon = (Convert.ToInt32(aux[2]) == 0) ? null : SensitiveDataWT.GetPixbuf(Convert.ToInt32(aux[2]));
+                            _currentRGPDLevel = Convert.ToInt32(aux[2]);
 
                         }
                     }
@@ -354,7 +357,7 @@ namespace XRest
         private void SaveActionIfRequired(HTreeNode node)
         {
             // A ticked sensitive-data node stores an extra row whose key carries the level, taken
-            // from _currentRGPDLevel as last set by the level dialog.
+            // from _currentRGPDLevel as loaded for the group or last set by the level dialog.
             if (_dictionaryCurrent[node].Equals("SensitiveData_Show") && node.Checked)
             {
                 UserActionConfigBE userAction = new UserActionConfigBE();
