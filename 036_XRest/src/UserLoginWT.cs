@@ -145,9 +145,8 @@ namespace XRest
 
             // The preselected employee is applied only after ShowAll, so OnUserClickedHandler
             // fills a realized header area and may open the change-password dialog over this one.
-            this.globalUserId = employeeNumber;
             this.globalForceFixedUser = forceFixedUser;
-            UserBE u = userProvider.Get(this.globalUserId);
+            UserBE u = userProvider.Get(employeeNumber);
             if (u != null)
             {
                 UserButton ub = new UserButton(u.Name);
@@ -163,6 +162,8 @@ namespace XRest
                 // same click path as a grid selection, including the forced password change.
                 OnUserClickedHandler(ub, new EventArgs());
             }
+            else
+                this.globalUserId = employeeNumber;
 
             keyboardMapper = new KeyboardMapper(this);
             keyboardMapper.ReadBarcodes = true;
@@ -1027,7 +1028,18 @@ namespace XRest
             {
                 Application.Invoke(new EventHandler(delegate
                 {
-                    _instance.SearchEmployee(salesKeyId, true);
+                    UserLoginWT dlg = _instance;
+                    if (dlg == null)
+                        return;
+                    try
+                    {
+                        dlg.SearchEmployee(salesKeyId, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Write(ex);
+                        MessageDG.ShowInfo(dlg, "", ex.Message);
+                    }
                 }));
             }
         }
