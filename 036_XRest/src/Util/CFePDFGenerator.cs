@@ -345,7 +345,7 @@ namespace XRest.Util
             // The overall figure is the plain sum of the four region totals.
             total = totalNational + totalImported + totalState + totalMunicipal;
             _pdfGenerate.AddString($"Tributos Aprox. {_documentHeader.ActualCurrencySymbol} {total:0.00}", ColumnHorizontalContentAlignment.Left, 10, false, 0, 0);
-            _pdfGenerate.AddString($"Est. {_documentHeader.ActualCurrencySymbol} {totalState:0.00} Fed. {_documentHeader.ActualCurrencySymbol} {totalMunicipal:0.00}", ColumnHorizontalContentAlignment.Left, 10, false, 0, 0);
+            _pdfGenerate.AddString($"Est. {_documentHeader.ActualCurrencySymbol} {totalState:0.00} Mun. {_documentHeader.ActualCurrencySymbol} {totalMunicipal:0.00}", ColumnHorizontalContentAlignment.Left, 10, false, 0, 0);
             _pdfGenerate.AddString($"Nac. {_documentHeader.ActualCurrencySymbol} {totalNational:0.00} imp. {_documentHeader.ActualCurrencySymbol} {totalImported:0.00}", ColumnHorizontalContentAlignment.Left, 10, false, 0, 0);
             _pdfGenerate.AddString("Fonte: IBPT - conforme Lei Fed. 12.741 / 2012", ColumnHorizontalContentAlignment.Left, 10, false, 0, 0);
             _pdfGenerate.AddString(" ", ColumnHorizontalContentAlignment.Right, 10, false, 0, 0);
