@@ -271,6 +271,33 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Item A (8.13 before tax) sold to a customer of region 2 (the terminal's is 1), whose tax for A's tax code is
+        /// 16 %: the line is 8.13 and that region's tax, 9.43, beside the table's 15.00.
+        /// </summary>
+        [Fact]
+        public void CustomerOfAnotherRegionPaysThatRegionsTax()
+        {
+            PosWindow main = TableWithTwoItems();
+            List<RalnoRa.Entities.XConfigTaxesBE> taxes = GlobalVars.GlobalListTaxes;
+            List<RalnoRa.Entities.XConfigTaxGroupBE> groups = GlobalVars.GlobalListTaxesGroups;
+            GlobalVars.GlobalListTaxes = new List<RalnoRa.Entities.XConfigTaxesBE>(taxes) { new RalnoRa.Entities.XConfigTaxesBE { Id = 99, Tax = 16m } };
+            GlobalVars.GlobalListTaxesGroups = new List<RalnoRa.Entities.XConfigTaxGroupBE>(groups) { new RalnoRa.Entities.XConfigTaxGroupBE { TaxCodeId = 1, RegionId = 2, TaxId = 99 } };
+            GlobalVars.GlobalCustomer = new RalnoRa.Entities.Entity { KeyId = "C1", RegionId = 2 };
+            try
+            {
+                Assert.Equal(1, GlobalVars.GlobalXConfigBE.RegionId);
+                main.itemsSelectionWT.ITEM_N(main.GetCurrentBoardNumber(), main.GetCurrentEmployeeNumber(), "A", main);
+                Assert.Equal(24.43m, main.itemsSelectionWT.documentController.VirtualTotal);
+            }
+            finally
+            {
+                GlobalVars.GlobalCustomer = null;
+                GlobalVars.GlobalListTaxes = taxes;
+                GlobalVars.GlobalListTaxesGroups = groups;
+            }
+        }
+
+        /// <summary>
         /// Where the licence is not Brazil's, a new database's service tax (10 %) is not charged (the first commit charges it in
         /// Brazil only): item A ticked for it x2 and B x3 on table 1 are 35.00 on the panel (with no service row), asked and paid
         /// in cash (40.00 given), on the invoice-receipt and in the cashier's ledger; so is a second sale after CANCEL_SERVICE_TAX
