@@ -415,6 +415,28 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Position 1 of card 5 with its cloakroom line (item 9014) on the card: Transfer (CloakRoomManager.CloakTransfer,
+        /// as the cloakroom screen's Transfer runs it) to card 6 moves both the position and the line to card 6.
+        /// </summary>
+        [Fact]
+        public void CloakroomTransferMovesThePositionAndItsLineToTheOtherCard()
+        {
+            StartPos();
+            var cloakroom = new RalnoRa.Data.Providers.CloakRoomProvider();
+            var cloak = new CloakRoomBE { Id = 1, CardNumber = 5, EmployeeId = 1 };
+            cloakroom.Save(cloak, true);
+            new RalnoRa.Data.SalesDocumentProvider(_db.Context).DocumentBodyInsert(new DocumentBodyBE
+            {
+                Guid = Guid.NewGuid(), SaleZoneAreaObjectId = 5, ItemKeyId = "9014", Quantity = 1, RetailPrice = 1, TotalAmount = 1,
+                EntityKeyId = "0", SortLevel = 1, CurrencyId = 1, CurrencyRate = 1, SessionDate = DateTime.Today
+            }, "TmpDocumentsTables");
+
+            Assert.True(new global::XRest.LR_Business.CloakRoomManager(_db.Context).CloakTransfer(cloak, new SaleZoneAreaObjectBE { Id = 6 }));
+            Assert.Equal(6L, Convert.ToInt64(_db.Context.ExecuteScalarCommand("SELECT SaleZoneAreaObjectId FROM TmpDocumentsTables WHERE ItemKeyId = '9014';")));
+            Assert.Single(cloakroom.GetAllForCard(6));
+        }
+
+        /// <summary>
         /// The price tables screen (ItemPriceTableUI, in the configuration menu behind its licence module) lists the
         /// table its New saved at 10 %, which is chosen again to edit and then deleted from the list.
         /// </summary>
