@@ -437,6 +437,27 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Table 4 reserved on the reservation form (MakeReservationDG) from 20.00 to the list's midnight (00.00, after
+        /// 23.30) is saved, four hours long.
+        /// </summary>
+        [Fact]
+        public void ReservationEndingAtMidnightIsSavedFourHoursLong()
+        {
+            PosWindow main = StartPos();
+            var form = new MakeReservationDG(new TableReservationDG(main), 4, DateTime.Today.AddDays(2).AddHours(20));
+            var finish = Field<ComboBox>(form, "cmbFinishHour");
+            string midnight = "00" + System.Globalization.NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator + "00";
+            for (int i = 0; i < 60 && finish.ActiveText != midnight; i++)
+                finish.Active = i;
+            Field<ComboBox>(form, "cmbCliente").Active = 0;
+            Field<Entry>(form, "txtNumberOfPersons").Text = "2";
+            typeof(MakeReservationDG).GetMethod("OnButton1Clicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(form, new object[] { null });
+
+            ReservationBE saved = Assert.Single(new RalnoRa.Data.ReservationProvider(_db.Context).GetAll());
+            Assert.Equal(TimeSpan.FromHours(4), saved.EndHour - saved.StartHour);
+        }
+
+        /// <summary>
         /// The price tables screen (ItemPriceTableUI, in the configuration menu behind its licence module) lists the
         /// table its New saved at 10 %, which is chosen again to edit and then deleted from the list.
         /// </summary>
