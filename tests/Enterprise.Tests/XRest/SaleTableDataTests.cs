@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using Enterprise.Tests.Core;
 using RalnoRa.Business;
@@ -73,6 +74,31 @@ namespace Enterprise.Tests.XRest
                 GlobalVars.GlobalServiceTax = serviceTax;
                 GlobalVars.GlobalXConfigBE.UsingServiceTax = usingServiceTax;
             }
+        }
+
+        /// <summary>
+        /// A handheld opens a table holding item A with a free-text note on it (a composition line
+        /// "_..." that is no item, 036 MobileEntitiesProvider.GetBoardInfo): both lines come, the
+        /// note under A and without an item.
+        /// </summary>
+        [Fact]
+        public void HandheldGetsATableWhoseLineHasAFreeTextNote()
+        {
+            var lines = new SalesDocumentProvider(_db.Context);
+            foreach (var (item, type) in new[] { ("A", ItemType.Normal), ("_No salt", ItemType.OldComposition) })
+            {
+                lines.DocumentBodyInsert(new DocumentBodyBE
+                {
+                    Guid = Guid.NewGuid(), SaleZoneAreaObjectId = 14, ItemKeyId = item, ItemDescription = item.TrimStart('_'), ItemType = (int)type,
+                    Quantity = 1, RetailPrice = 10, TotalAmount = 10, EntityKeyId = "0", SortLevel = 1, SortKey = 1, CurrencyId = 1, CurrencyRate = 1, SessionDate = DateTime.Today
+                }, "TmpDocumentsTables");
+            }
+
+            BoardInfo board = global::XRest.MobileEntitiesProvider.GetBoardInfo(14, RequestType.TableContent, 0);
+
+            Assert.Equal(2, board.Content.Count);
+            Assert.Equal(new[] { -1, 0 }, board.Content.Select(x => x.ParentPosition));
+            Assert.Equal("No salt", board.Content[1].AdditionalInfo);
         }
 
         [Fact]
