@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Enterprise.Tests.Core;
@@ -99,6 +100,39 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(2, board.Content.Count);
             Assert.Equal(new[] { -1, 0 }, board.Content.Select(x => x.ParentPosition));
             Assert.Equal("No salt", board.Content[1].AdditionalInfo);
+        }
+
+        /// <summary>
+        /// A handheld gives a table of item A (10.00) and a returnable package (2.00) a 10% discount
+        /// (036 MobileOperations.Discount): the package takes none and stays in the table's total.
+        /// </summary>
+        [Fact]
+        public void HandheldDiscountOnATableKeepsTheLinesThatTakeNoneInItsTotal()
+        {
+            new SaleZoneAreaObjectBO(_db.Context).DbInsert(new SaleZoneAreaObjectBE { Id = 15, Description = "Mesa 15", Status = 1, CustomerKeyId = "0" });
+            var lines = new SalesDocumentProvider(_db.Context);
+            foreach (var (item, type, price) in new[] { ("A", ItemType.Normal, 10m), ("B", ItemType.ReturnablePackage, 2m) })
+            {
+                lines.DocumentBodyInsert(new DocumentBodyBE
+                {
+                    Guid = Guid.NewGuid(), SaleZoneAreaObjectId = 15, ItemKeyId = item, ItemType = (int)type, Quantity = 1, RetailPrice = price, TotalAmount = price, Total = price,
+                    EntityKeyId = "0", SortLevel = 1, CurrencyId = 1, CurrencyRate = 1, SessionDate = DateTime.Today
+                }, "TmpDocumentsTables");
+            }
+
+            var action = new MobileAction { Action = MobileAction.ActionType.Discount, Table = 15, EmployeeId = 1, AdditionalInfo = "10", Guid = Guid.NewGuid().ToString() };
+            List<BoardZoneBE> zones = GlobalVars.GlobalListBoardZone;
+            try
+            {
+                GlobalVars.GlobalListBoardZone = new List<BoardZoneBE>();
+                typeof(global::XRest.MobileEntitiesProvider).Assembly.GetType("XRest.MobileOperations").GetMethod("Discount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { action });
+            }
+            finally
+            {
+                GlobalVars.GlobalListBoardZone = zones;
+            }
+
+            Assert.Equal(11.00m, new SaleZoneAreaObjectBO(_db.Context).DbSelect(15).Total);
         }
 
         [Fact]
