@@ -404,6 +404,31 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Under a culture whose decimal separator is a comma (pt-PT), 12.5 typed on the payment screen's keypad for table
+        /// 1's 15.00, the dot pressed again and then 3: the amount given is 12.53, the second dot left out.
+        /// </summary>
+        [Fact]
+        public void KeypadAmountKeepsOneDecimalSeparatorUnderACommaCulture()
+        {
+            PosWindow main = TableWithTwoItems();
+            ItemsSelectionWT sale = main.itemsSelectionWT;
+            var payment = new PaymentWT(main, main.GetCurrentBoardNumber(), sale.documentController.VirtualTotal, false, sale.documentController.InvoicePaymentDetailsList);
+            _answered.Add(payment);
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pt-PT");
+            try
+            {
+                foreach (char key in "12.5.3")
+                    Widgets(payment).OfType<KeyBoardButton>().First(b => b.Caracter == key.ToString()).Click();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(12.53m, PosSessionJobTests.Field<decimal>(payment, "_currentDelivered"));
+        }
+
+        /// <summary>
         /// On a terminal that reads codes directly, codes typed on the sale panel as the keyboard reader hands them on
         /// (its CommandReceiver): item A's code adds A to the table (25.00), an unknown code is refused with message 44528.
         /// </summary>
