@@ -81,6 +81,25 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The month's quantities per item (PLUTotalByMonthSyvoVan): items A and B of the same description, sold the same
+        /// day, keep their own quantities (2 and 3), each under its key.
+        /// </summary>
+        [Fact]
+        public void MonthlyQuantitiesKeepItemsOfTheSameDescriptionApart()
+        {
+            foreach (var (key, quantity) in new[] { ("A", 2m), ("B", 3m) })
+                _db.Context.ExecuteCommand("INSERT INTO DocumentsBodys (Guid, DocumentTypeId, SerieId, Number, CloseDate, ItemKeyId, ItemDescription, ItemType, Quantity, Deleted) VALUES (@g, 2, 1, 1, @d, @k, 'Coffee', 1, @q, 0);",
+                    new IDbDataParameter[] { _db.Context.CreateParameter("@g", Guid.NewGuid().ToString()), _db.Context.CreateParameter("@d", DateTime.Today.AddHours(9)), _db.Context.CreateParameter("@k", key), _db.Context.CreateParameter("@q", quantity) });
+
+            var report = new PLUTotalByMonthSyvoVan();
+            report.VerifyParameters();
+            report.Refresh();
+
+            Assert.Equal(new[] { "A 2", "B 3" },
+                report.ValuesTable.Rows.Cast<DataRow>().Select(r => r["ItemKeyId"] + " " + Convert.ToDecimal(r["Total"]).ToString("0")).OrderBy(r => r));
+        }
+
+        /// <summary>
         /// The customers' totals (CustomerTotalSummarySyvoVan) over a limit of 0 count their sales only, the highest
         /// total first: a purchase document of the period for one of them is left out.
         /// </summary>
