@@ -145,6 +145,41 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The points plan form (PointsConfigEditUI) on stored plans A, B and C of priorities 1, 2 and 3: A saved with
+        /// priority 3 is stored as B 1, C 2, A 3.
+        /// </summary>
+        [Fact]
+        public void PointsPlanMovedDownLeavesOnePlanPerPriority()
+        {
+            var settings = new PointSystemSettings();
+            foreach (var (name, order) in new[] { ("A", 1), ("B", 2), ("C", 3) })
+                settings.ConfigList.Add(new PointsConfig { Description = name, Order = order, Criteria = new DefaultHeaderCriteria { PointsBase = 1 } });
+            new ConfigProvider().Save(settings);
+
+            // On a copy of the program's images, as OnItemForm opens the item form.
+            string images = Constant.PathImage, copy = Path.Combine(Path.GetTempPath(), "xrest-images-" + Guid.NewGuid().ToString("N"));
+            PosSaleJobTests.CopyFolder(Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images"), copy);
+            Constant.PathImage = copy + Path.DirectorySeparatorChar;
+            try
+            {
+                Gtk.Application.Init();
+                SkinBO.GetInstance().LoadSkin();
+                var form = new PointsConfigEditUI(null, settings.ConfigList[0]);
+                ((Gtk.Entry)typeof(PointsConfigEditUI).GetField("entryOrder", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Text = "3";
+                typeof(PointsConfigEditUI).GetMethod("OnButtonSaveClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+            finally
+            {
+                Constant.PathImage = images;
+                Directory.Delete(copy, true);
+            }
+
+            var stored = new PointSystemSettings();
+            new ConfigProvider().Get(stored);
+            Assert.Equal(new[] { "B 1", "C 2", "A 3" }, stored.ConfigList.OrderBy(x => x.Order).Select(x => x.Description + " " + x.Order));
+        }
+
+        /// <summary>
         /// ConfigUI's item button opens the item form (ItemUI) on the stored units of sale, the first one chosen.
         /// </summary>
         [Fact]
