@@ -13,6 +13,8 @@ namespace XRest
 	{
 		private Window _parentWin;
 
+		private DateTime _initialDate;
+
 		private DateTime _endDate;
 
 		private bool _forCampaignTemplate;
@@ -102,10 +104,11 @@ namespace XRest
 		public SalesPromoAddItemUI(Window parentWin, PromoType promType, SalesPromoBE currentSale)
 			: base(Language.Translate(210), parentWin, DialogFlags.DestroyWithParent)
 		{
-			// The end date is only taken from a SalesPromoUI parent; with any other parent it
-			// stays at its default value.
+			// The start and end dates are only taken from a SalesPromoUI parent; with any other
+			// parent they stay at their default value.
 			if (parentWin is SalesPromoUI)
 			{
+				_initialDate = (parentWin as SalesPromoUI).InitialDate;
 				_endDate = (parentWin as SalesPromoUI).EndDate;
 			}
 			_parentWin = parentWin;
@@ -119,6 +122,7 @@ namespace XRest
 		{
 			if (parentWin is SalesPromoUI)
 			{
+				_initialDate = (parentWin as SalesPromoUI).InitialDate;
 				_endDate = (parentWin as SalesPromoUI).EndDate;
 			}
 			_parentWin = parentWin;
@@ -407,9 +411,9 @@ namespace XRest
 			{
 				// The key is rejected when any campaign already holds the same id and promotion
 				// type, shares at least one terminal with the current sale, has not ended by the
-				// session date and starts on or before this promotion's end date.
+				// session date nor before this promotion's start, and starts on or before its end date.
 				result = !(from x in GlobalVars.GlobalListCampaign
-					where x.PromoItems.Any((PromoItemBE y) => y.Id == itemKeyId.Trim() && y.Type == _promType) && x.TerminalList.Intersect(_currentSale.TerminalList).Any() && x.EndDate >= GlobalVars.GlobalXConfigBE.SessionDate && x.InitialDate <= _endDate
+					where x.PromoItems.Any((PromoItemBE y) => y.Id == itemKeyId.Trim() && y.Type == _promType) && x.TerminalList.Intersect(_currentSale.TerminalList).Any() && x.EndDate >= GlobalVars.GlobalXConfigBE.SessionDate && x.EndDate >= _initialDate && x.InitialDate <= _endDate
 					select x).Any();
 			}
 			catch (Exception ex)
@@ -434,7 +438,7 @@ namespace XRest
 			{
 				// Same overlap rule as ValidateItem, matched on the family id as text.
 				result = !(from x in GlobalVars.GlobalListCampaign
-					where x.PromoItems.Any((PromoItemBE y) => y.Id == itemGroup.Id.ToString() && y.Type == _promType) && x.TerminalList.Intersect(_currentSale.TerminalList).Any() && x.EndDate >= GlobalVars.GlobalXConfigBE.SessionDate && x.InitialDate <= _endDate
+					where x.PromoItems.Any((PromoItemBE y) => y.Id == itemGroup.Id.ToString() && y.Type == _promType) && x.TerminalList.Intersect(_currentSale.TerminalList).Any() && x.EndDate >= GlobalVars.GlobalXConfigBE.SessionDate && x.EndDate >= _initialDate && x.InitialDate <= _endDate
 					select x).Any();
 			}
 			catch (Exception ex)
