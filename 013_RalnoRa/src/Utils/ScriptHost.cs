@@ -46,7 +46,7 @@ namespace RalnoRa.Utils
         {
             // A bare name, with no slash or backslash, is looked up in a scripts folder two levels
             // above the current directory, which is created if missing.
-            if (!script.Contains("/") && !script.Contains("\\"))
+            if (!script.Split(',')[0].Contains("/") && !script.Split(',')[0].Contains("\\"))
             {
                 string scriptPath = Path.GetFullPath("..//..//scripts//");
                 if (!Directory.Exists(scriptPath))
@@ -218,7 +218,7 @@ namespace RalnoRa.Utils
             // and the script loads with debug on.
             BuildScriptHeader();
             #endregion
-            if (!script.Contains("/") && !script.Contains("\\"))
+            if (!script.Split(',')[0].Contains("/") && !script.Split(',')[0].Contains("\\"))
             {
                 string scriptPath = Path.GetFullPath("..//..//scripts//");
                 if (!Directory.Exists(scriptPath))
