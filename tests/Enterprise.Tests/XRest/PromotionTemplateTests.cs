@@ -4,6 +4,7 @@ using System.Linq;
 using Gtk;
 using RalnoRa.Business;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
 using XRest;
 using Xunit;
 
@@ -43,6 +44,39 @@ namespace Enterprise.Tests.XRest
             finally
             {
                 AdvancedDiscountManager.Discounts = null;
+            }
+        }
+
+        /// <summary>
+        /// On the campaigns screen (SalesPromoUI) of the started POS, a campaign for terminal 1 on item A from in 5 days to in
+        /// 10 days is saved while campaign 1, for the same terminal and item, runs until in 2 days: the two never meet, so it
+        /// is stored, not refused as overlapping.
+        /// </summary>
+        [Fact]
+        public void CampaignStartingAfterARunningOneEndsIsSaved()
+        {
+            var main = StartPos();
+            DateTime today = GlobalVars.GlobalXConfigBE.SessionDate.Date;
+            var campaigns = new RalnoRa.Data.CampaignProvider();
+            campaigns.Save(new SalesPromoBE { Id = 1, Description = "Running", InitialDate = today.AddDays(-5), EndDate = today.AddDays(2), TerminalList = new[] { "1" },
+                PromoItems = new List<PromoItemBE> { new PromoItemBE { Id = "A", Type = PromoType.Item, Percentage = 10 } } }, true, true);
+            List<SalesPromoBE> loaded = GlobalVars.GlobalListCampaign;
+            var screen = new SalesPromoUI(main);
+            try
+            {
+                Field<EntryXD>(screen, "txPromoDescription").Text = "Next week";
+                Field<XDctrDateCalendarWT>(screen, "clPromoInitialDate").Value = today.AddDays(5);
+                Field<XDctrDateCalendarWT>(screen, "clPromoEndDate").Value = today.AddDays(10);
+                Field<SalesPromoBE>(screen, "currentSale").TerminalList = new[] { "1" };
+                Field<global::DalnoTo.DataGridList<PromoItemBE>>(screen, "gridItems").AddDocument(new PromoItemBE { Id = "A", Type = PromoType.Item, Percentage = 20 });
+                Field<XDctrButtonWT>(screen, "btSave").Click();
+                Assert.True(campaigns.Get(2)?.Description == "Next week", string.Join("|", _messages));
+            }
+            finally
+            {
+                // The screen loads the campaigns into the program's list; the next tests sell A without them.
+                screen.Destroy();
+                GlobalVars.GlobalListCampaign = loaded;
             }
         }
 
