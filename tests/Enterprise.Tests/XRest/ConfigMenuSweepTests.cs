@@ -106,6 +106,20 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// On the second screen's settings (SecondScreenConfigUI, opened from a terminal's screen) of the started POS, the
+        /// timeout emptied and Save pressed: the save-failed message (14312) is shown, and nothing throws (which ends the POS).
+        /// </summary>
+        [Fact]
+        public void SecondScreenSettingsSavedWithAnEmptyTimeoutShowTheSaveFailedMessage()
+        {
+            var screen = new SecondScreenConfigUI(StartPos());
+            Field<EntryXD>(screen, "timeoutEntry").Text = "";
+            Exception thrown = Record.Exception(() => Field<XDctrButtonWT>(screen, "saveButton").Click());
+            Assert.True(thrown == null && _messages.Contains(Localization.Language.Translate(14312)), thrown + " " + string.Join("|", _messages));
+            screen.Destroy();
+        }
+
+        /// <summary>
         /// On the item attributes screen (ItemAttributeConfigUI) of the started POS, the name of attribute 1 edited and
         /// another id chosen asks to save (answered Yes): the edit is saved and the attribute chosen is loaded. Its name
         /// edited in turn and attribute 1's row activated on the grid saves it the same way and loads attribute 1 (no Gtk
