@@ -241,6 +241,28 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The information of a locked card (ShowPaidCardInfoDG, as the sale panel opens it) totals the card's open lines as
+        /// they are: two of 2.50 make 5.00.
+        /// </summary>
+        [Fact]
+        public void LockedCardInformationTotalsItsLinesWithTheirCents()
+        {
+            foreach (int line in new[] { 1, 2 })
+                new RalnoRa.Data.SalesDocumentProvider(_db.Context).DocumentBodyInsert(new RalnoRa.Entities.DocumentBodyBE
+                {
+                    Guid = Guid.NewGuid(), SaleZoneAreaObjectId = 8, ItemKeyId = "B", Quantity = 1, RetailPrice = 2.50m, Total = 2.50m, TotalAmount = 2.50m,
+                    EntityKeyId = "0", SortLevel = line, CurrencyId = 1, CurrencyRate = 1, SessionDate = DateTime.Today
+                }, "TmpDocumentsTables");
+            Application.Init();
+            SkinBO.GetInstance().LoadSkin();
+            SkinUtilsUI.LoadedSkin = SkinBO.GetInstance().SkinBE;
+            _answering = GLib.Timeout.Add(50, AnswerDialogs);
+
+            var info = new ShowPaidCardInfoDG(new Window("POS"), new RalnoRa.Entities.SaleZoneAreaObjectBE { Id = 8 }, true);
+            Assert.Equal(5.00m, (decimal)typeof(ShowPaidCardInfoDG).GetField("_cardTotal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(info));
+        }
+
+        /// <summary>
         /// On a new database the first administrator sells item A to a customer given a price table at 10 % (9.00 beside the
         /// table's 15.00) and is paid: the discount is within what the user may give.
         /// </summary>
