@@ -353,6 +353,28 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A stored remote manager connection opened in the smart connection form (SmartConnectNewConnectionUI) and
+        /// confirmed as it is keeps its type.
+        /// </summary>
+        [Fact]
+        public void RemoteManagerConnectionConfirmedAsItIsKeepsItsType()
+        {
+            GlobalVars.LoadListTerminals();
+            OnPosScreens(parent =>
+            {
+                var connection = new TorveVoSmartConnectionConfiguration
+                {
+                    Credentials = new TorveVoCredentials { Type = SmartConnectionType.REMOTE_MANAGER, Password = "secret", Terminal = IniFile.Terminal }
+                };
+                var form = new global::XRest.SmartConnectNewConnectionUI(parent, 600, 400, "SmartConnect", "SmartConnect", connection);
+                SmartConnectionType? saved = null;
+                form.OnDataEnter += config => saved = config.Credentials.Type;
+                form.FormButtonOK_Clicked(null);
+                Assert.Equal(SmartConnectionType.REMOTE_MANAGER, saved);
+            });
+        }
+
+        /// <summary>
         /// The job on the POS's screens (the shipped images, the skin), with a window as their parent; a Gtk callback that
         /// throws (which ends the POS) fails the test.
         /// </summary>
