@@ -175,9 +175,8 @@ namespace XRest
                 WHERE
                     ba.Type = 1
 	                AND DATE(bal.ApplicationSessionDate) >= DATE(@initialDate)
-	                AND TIME(bal.CreationDate) >= TIME(@initialTime)
+	                AND ( TIME(bal.CreationDate) >= TIME(@initialTime) AND TIME(bal.CreationDate) <= TIME(@initialSecondTime) OR TIME(bal.CreationDate) >= TIME(@finalSecondTime) AND TIME(bal.CreationDate) <= TIME(@finalTime) )
 	                AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)
-	                AND TIME(bal.CreationDate) <= TIME(@finalTime)
                     AND bal.MovementType != 5
 					AND (bal.MovementType != 6 OR bal.PaymentTypeId != 0)
                 {(sqlAsUnion ? " UNION ALL " : "ORDER BY cas.Id;" )}
@@ -271,9 +270,8 @@ namespace XRest
                     WHERE 
                         ba.Type = 1
 	                    AND DATE(bal.ApplicationSessionDate) >= DATE(@initialDate)
-	                    AND TIME(bal.CreationDate) >= TIME(@initialTime)
+	                    AND ( TIME(bal.CreationDate) >= TIME(@initialTime) AND TIME(bal.CreationDate) <= TIME(@initialSecondTime) OR TIME(bal.CreationDate) >= TIME(@finalSecondTime) AND TIME(bal.CreationDate) <= TIME(@finalTime) )
 	                    AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)
-	                    AND TIME(bal.CreationDate) <= TIME(@finalTime)
                         AND bal.MovementType = 5
                     GROUP BY
                         MovObs,
