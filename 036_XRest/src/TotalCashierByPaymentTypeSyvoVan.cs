@@ -149,8 +149,8 @@ namespace XRest
                     LEFT JOIN xconfigterminals ON xconfigterminals.Id = bal.Terminal
                     WHERE
     	                ba.Type = {12}
-                        AND DATE(bal.ApplicationSessionDate) >= DATE(@initialDate)  AND TIME(bal.CreationDate) >= TIME(@initialTime)
-                        AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)  AND TIME(bal.CreationDate) <= TIME(@finalTime)
+                        AND DATE(bal.ApplicationSessionDate) >= DATE(@initialDate)  AND ( TIME(bal.CreationDate) >= TIME(@initialTime) AND TIME(bal.CreationDate) <= TIME(@initialSecondTime) OR TIME(bal.CreationDate) >= TIME(@finalSecondTime) AND TIME(bal.CreationDate) <= TIME(@finalTime) )
+                        AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)
                         AND (bal.MovementType != {13} OR bal.PaymentTypeId != 0)
                         {14}
                     GROUP BY
@@ -175,8 +175,8 @@ namespace XRest
                                 AND ((c.EndDate IS NOT NULL AND bal.CreationDate BETWEEN c.StartDate AND c.EndDate)
     		                        OR (c.EndDate IS NULL AND bal.CreationDate >= c.StartDate))
 	                        WHERE
-                                DATE(bal.ApplicationSessionDate) >= DATE(@initialDate) AND TIME(bal.CreationDate) >= TIME(@initialTime)
-                                AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate) AND TIME(bal.CreationDate) <= TIME(@finalTime)
+                                DATE(bal.ApplicationSessionDate) >= DATE(@initialDate) AND ( TIME(bal.CreationDate) >= TIME(@initialTime) AND TIME(bal.CreationDate) <= TIME(@initialSecondTime) OR TIME(bal.CreationDate) >= TIME(@finalSecondTime) AND TIME(bal.CreationDate) <= TIME(@finalTime) )
+                                AND DATE(bal.ApplicationSessionDate) <= DATE(@finalDate)
                         ) sessions 
                         INNER JOIN cashieraccountsession c2 ON c2.Id = sessions.SessionId
                         INNER JOIN cashieraccountsessiondeclarations c ON c2.Guid = c.CashierAccountSessionGuid
