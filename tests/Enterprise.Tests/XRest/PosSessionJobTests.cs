@@ -342,6 +342,22 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// On the terminals screen, a second terminal saved from this one keeps its delivery printers under its own
+        /// number (2), not under this terminal's.
+        /// </summary>
+        [Fact]
+        public void OtherTerminalKeepsItsDeliveryPrintersUnderItsNumber()
+        {
+            var screen = new TerminalUI(StartPos());
+            Field<SpinButton>(screen, "txtTerminalId").Value = 2;
+            Field<XDctrTextWT>(screen, "txtDescription").Text = "Esplanada";
+            Field<XDctrButtonWT>(screen, "buttonSave").Click();
+
+            Assert.True(new RalnoRa.Data.ConfigProvider().Get(new DeliveryPrinterConfig { SecondaryId = "2" }), string.Join("|", _messages));
+            Assert.False(new RalnoRa.Data.ConfigProvider().Get(new DeliveryPrinterConfig { SecondaryId = "1" }));
+        }
+
+        /// <summary>
         /// On the terminals screen, the number of a terminal not yet stored typed in shows a blank terminal of that
         /// number to fill in (no message 4101).
         /// </summary>
