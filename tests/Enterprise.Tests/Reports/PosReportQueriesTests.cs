@@ -171,6 +171,37 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The items by group report (TotalItemsByItemGroupSyvoVan) of yesterday and today from 20:00 to 08:00: the hours
+        /// run over midnight, so item B sold yesterday at 22:00 is reported.
+        /// </summary>
+        [Fact]
+        public void ItemsByGroupOverMidnightKeepTheNightsSale()
+        {
+            DateTime from = SyvoVanBase.InitialDate, to = SyvoVanBase.FinalDate;
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            Sale(("B", 1.5m, 10m));
+            Db.CurrentDatabase.ExecuteCommand("UPDATE DocumentsBodys SET CloseDate = @p_moment;", Db.CurrentDatabase.CreateParameter("@p_moment", yesterday.AddHours(22)));
+            try
+            {
+                var report = new TotalItemsByItemGroupSyvoVan();
+                report.VerifyParameters();
+                List<ReportParameter> parameters = report.ParameterGroups.SelectMany(g => g.Parameters).ToList();
+                parameters.Single(p => p.Name == "InitialDate").SetParameterValue(yesterday, true);
+                parameters.Single(p => p.Name == "FinalDate").SetParameterValue(DateTime.Today, true);
+                parameters.Single(p => p.Name == "InitialTime").SetParameterValue(DateTime.Today.AddHours(20), true);
+                parameters.Single(p => p.Name == "FinalTime").SetParameterValue(DateTime.Today.AddHours(8), true);
+                report.Refresh();
+                DataRow b = report.ValuesTable.Rows.Cast<DataRow>().SingleOrDefault(r => r["ItemKeyId"].ToString() == "B");
+                Assert.True(b != null && Convert.ToDecimal(b["ItemQuantity"]) == 1.5m, report.ValuesTable.Rows.Count + " rows");
+            }
+            finally
+            {
+                SyvoVanBase.InitialDate = from;
+                SyvoVanBase.FinalDate = to;
+            }
+        }
+
+        /// <summary>
         /// The cashier totals by payment type (TotalCashierByPaymentTypeSyvoVan) run under the Portuguese number format
         /// that the POS sets for a Portuguese client, on SQLite and on MariaDB.
         /// </summary>
