@@ -202,6 +202,23 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// The totals per zone report (TotalPerSoneSyvoVan) of a sale (10.00) on table 5 of a zone stored without a name
+        /// gives the day's total.
+        /// </summary>
+        [Fact]
+        public void TotalsPerZoneTakeTheSaleOfAZoneWithoutName()
+        {
+            Sale(("A", 1m, 0m));
+            new RalnoRa.Data.Providers.BoardZoneProvider().Save(new RalnoRa.Entities.BoardZoneBE { Terminal = 1, Description = "", InitialValue = 1, FinalValue = 10, AuthorizedEmployees = "", AuthorizedTerminals = "" }, true);
+            Db.CurrentDatabase.ExecuteCommand("UPDATE DocumentsHeaders SET SaleZoneAreaObjectId = 5;");
+            var report = new TotalPerSoneSyvoVan();
+            report.VerifyParameters();
+            report.Refresh();
+            DataRow day = Assert.Single(report.ValuesTable.Rows.Cast<DataRow>());
+            Assert.Equal(10m, Convert.ToDecimal(day["Total"]) + Convert.ToDecimal(day["TotalCashier"]));
+        }
+
+        /// <summary>
         /// The cashier totals by payment type (TotalCashierByPaymentTypeSyvoVan) run under the Portuguese number format
         /// that the POS sets for a Portuguese client, on SQLite and on MariaDB.
         /// </summary>
