@@ -126,9 +126,9 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
             _cbPayment = new ComboBoxXD(GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.NA.ToString()))
                                                                          .Select(x => new Node(x.Id, 0, x.Id.ToString() + "-" + x.Description)).ToList())
             {
-                // Active is set from the smallest payment Id, which is treated as an index, so Id
-                // 1 selects the second entry and an empty global list would throw in Min.
-                Active = GlobalVars.GlobalListPaymentType.Min(x => x.Id),
+                // Active is a position in the filtered list, so the first listed payment is
+                // preselected.
+                Active = 0,
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };
