@@ -258,7 +258,9 @@ namespace XRest
         /// </summary>
         void LoadConfig()
         {
-            PediZapManager.GetConfig(out _config);
+            // Read for the terminal being edited, the one SaveConfig writes under.
+            _config = new PediZapConfig { SecondaryId = _terminal.ToString() };
+            new ConfigProvider(DbContexts.NetworkSync ?? Db.CurrentDatabase).Get(_config);
 
             _lbStatus.Text = _config.Active ? "Estado: Ativo" : "Estado: Desativo";
             _cbProtocol.Active = _config.Protocol == "https" ? 1 : 0;
