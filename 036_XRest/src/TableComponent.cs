@@ -572,7 +572,9 @@ namespace XRest {
 			TableColumn gridColumn = gridColumns[gridColumnEdited];
 			int sourceCol = gridColumn.SourceColumn;
             // args.Path is a view path, so it is mapped back to a source row before writing.
-            int sourceRow = Sort(new TreePath(args.Path)).Indices[0];
+            TreePath storePath = Sort(new TreePath(args.Path));
+            // A child row has no row of its own in the source list, so only a top-level path maps to one.
+            int sourceRow = storePath.Depth == 1 ? storePath.Indices[0] : -1;
 			// != on object compares references, so boxed values that are equal still count as
 			// changed and are written.
 			if (sourceRow >= 0 && sourceCol >= 0 && bManager.Rows[sourceRow][sourceCol] != gridColumn.CellToObject(args.NewText))
