@@ -378,9 +378,9 @@ namespace XRest
                     IPD.CurrencyId,
                     IPD.CurrencyRate,
                     IPD.PaymentMechanism,
-                    0 AS PaymenttypeId,
+                    case when ipd.PaymentMechanism = 'NU' then 0 else -1 end AS PaymenttypeId,
                     (IPD.TipValue / IPD.CurrencyRate) + 0 AS Total,
-                    case when ipd.PaymentMechanism = 'NU' then 0 else -1 end AS ReceiptTotal,
+                    0 AS ReceiptTotal,
                     IPD.TipValue + 0 AS SubTotal
                FROM DocumentsHeaders AS DH
                     INNER JOIN
@@ -435,7 +435,7 @@ namespace XRest
          XConfigTerminals ON XConfigTerminals.Id = GlobalView.Terminal
          LEFT JOIN
          XConfigCurrency ON XConfigCurrency.Id = GlobalView.CurrencyId
-   WHERE (xconfigdocumentstypes.DocumentType = " + ((int)_documentType).ToString() + @" OR xconfigdocumentstypes.InvoiceType = 'RE') and ifnull(xconfigpaymenttypes.SendToCheckingAccount,0) <> 1 AND xconfigdocumentstypes.CashierFlow <> 0 " +
+   WHERE (xconfigdocumentstypes.DocumentType = " + ((int)_documentType).ToString() + @" OR xconfigdocumentstypes.InvoiceType = 'RE' OR xconfigdocumentstypes.IsAdvancement = 1) and ifnull(xconfigpaymenttypes.SendToCheckingAccount,0) <> 1 AND xconfigdocumentstypes.CashierFlow <> 0 " +
               " <<CERTIFICATIONNUMBER>> " +
         @"  GROUP BY GlobalView.PaymentTypeId,
             GlobalView.CurrencyId ";
