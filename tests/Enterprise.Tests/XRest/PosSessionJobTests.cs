@@ -373,6 +373,23 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The AnotaAi settings of the terminals screen's second terminal (AnotaAiConfigUI), confirmed unchanged on this
+        /// one, keep that terminal's access key (the restart it then offers is refused).
+        /// </summary>
+        [Fact]
+        public void AnotaAiSettingsOfAnotherTerminalKeepItsAccessKey()
+        {
+            PosWindow main = StartPos();
+            new RalnoRa.Data.ConfigProvider().Save(new RalnoRa.Entities.Brazil.AnotaAi.AnotaAiConfig { SecondaryId = "2", Token = "T2" });
+            _refused = "Para terminar o serviço AnotaAi é necessário reniciar a aplicação.\nReiniciar agora?";
+            new global::XRest.UI_Forms.Brazil.AnotaAi.AnotaAiConfigUI(main, 2).FormButtonOK.Click();
+
+            var kept = new RalnoRa.Entities.Brazil.AnotaAi.AnotaAiConfig { SecondaryId = "2" };
+            new RalnoRa.Data.ConfigProvider().Get(kept);
+            Assert.True(kept.Token == "T2", string.Join("|", _messages));
+        }
+
+        /// <summary>
         /// The POS started as a terminal the database has not stored yet (its second terminal) stores it with its
         /// defaults and starts on it.
         /// </summary>
