@@ -565,8 +565,8 @@ namespace XRest {
             // "BackSpace" is a sentinel value on the button, not text to insert.
             if (auxButton.Caracter != "BackSpace" && ((auxButton.ShiftCaracter != "BackSpace")))
             {
-                // Every Enter key has "\n" as Caracter and ShiftCaracter, and either one is
-                // checked. An Entry cannot take a newline, so Enter closes the
+                // The numeric pad's Enter key has Caracter "\n" and ShiftCaracter "Enter", so
+                // either one must be checked. An Entry cannot take a newline, so Enter closes the
                 // keyboard instead.
                 if ((auxButton.Caracter == "\n" || auxButton.ShiftCaracter == "\n") && ModifyTextView == null)
                 {
@@ -583,7 +583,8 @@ namespace XRest {
                     if (onlyDigits && !int.TryParse(auxButton.Caracter, out aux))
                         return;
                     
-                    if (shiftActivated)
+                    // An Enter key inserts its Caracter "\n" with or without shift.
+                    if (shiftActivated && auxButton.Caracter != "\n")
                     {
                         if (ModifyEntry != null)
                         {
@@ -977,9 +978,9 @@ namespace XRest {
             enter.Path1 = directory + "numenter.png";
             enter.Path2 = directory + "numenter.png";
             // Caracter "\n" makes this Enter act like the letter layout's Enter. ShiftCaracter is
-            // also "\n", so shift does not change what it does.
+            // "Enter", which line 430 also accepts.
             enter.Caracter = "\n";
-            enter.ShiftCaracter = "\n";
+            enter.ShiftCaracter = "Enter";
             enter.SetImage(enter.Path1, ViewUtils.scale(60), ViewUtils.scaleHeight(125));
             enter.StateChanged += enter.changeImage;
             enter.SetSizeRequest(ViewUtils.scale(60), ViewUtils.scaleHeight(125));
