@@ -457,6 +457,8 @@ namespace XRest
 					{
 						finalTableBE.CustomerKeyId = customerKeyId;
 					}
+					if (keepFinalCustomer && IniFile.TerminalConfiguration.TerminalMisc.NameTableWithCustomer)
+						SaleZoneAreaObjectBO.GetInstance().UpdateTableCustomer(initialTable.Id, "", "");
 
 					finalTableBE.LoginDate = loginDate;
 					mainWindow.UpdateBoards(tableId, finalTableBE.Total, BoardStatus.WithConsumption);
