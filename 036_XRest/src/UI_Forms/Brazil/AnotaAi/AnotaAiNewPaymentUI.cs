@@ -126,9 +126,8 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
             _cbPayment = new ComboBoxXD(GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.NA.ToString()))
                                                                          .Select(x => new Node(x.Id, 0, x.Id.ToString() + "-" + x.Description)).ToList())
             {
-                // Active is a position in the filtered list, so the first listed payment is
-                // preselected.
-                Active = 0,
+                // Active is a Node Id: the lowest listed payment id is preselected.
+                Active = GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.NA.ToString())).Select(x => x.Id).DefaultIfEmpty().Min(),
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };

@@ -64,9 +64,8 @@ namespace XRest.UI_Forms.Brazil.Keeta
                     .Select(x => new Node(x.Id, 0, string.Format("{0}-{1}", x.Id, x.Description)))
                     .ToList())
             {
-                // Active is a position in the filtered list, so the first listed payment is
-                // preselected.
-                Active = 0,
+                // Active is a Node Id: the lowest listed payment id is preselected.
+                Active = GlobalVars.GlobalListPaymentType.FindAll(x => !x.PaymentMechanism.Equals("NA")).Select(x => x.Id).DefaultIfEmpty().Min(),
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };

@@ -53,7 +53,7 @@ namespace XRest.UI_Forms.Brazil.OpenDelivery
             // Payment types whose mechanism is "NA" are left out of the choices.
             var paymentTypes = GlobalVars.GlobalListPaymentType.FindAll(x => !x.PaymentMechanism.Equals("NA")).Select(x => new Node (x.Id, 0, new []{$"{x.Id}-{x.Description}" })).ToList();
             var minPaymentId = paymentTypes.Select(x => x.Id).DefaultIfEmpty().Min();
-            _cbPayment = new ComboBoxXD(paymentTypes) { Active = paymentTypes.FindIndex(x => x.Id == minPaymentId), HasEntry = false, WidthRequest = ViewUtils.scale(200) };
+            _cbPayment = new ComboBoxXD(paymentTypes) { Active = minPaymentId, HasEntry = false, WidthRequest = ViewUtils.scale(200) };
 
             _lbError = GetNewLabel($"Este mapeamento já existe.");
             _lbError.SetLabelFontColor("#FF0000");
