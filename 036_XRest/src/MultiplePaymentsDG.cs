@@ -1307,7 +1307,10 @@ namespace XRest
                             // board is closed.
                             pconsumoExtraParameters.ResetAllFlagsSetup.ReleaseBoardsLockForTerminalBeforeSettingNewLock = false;
 
-                            ItemsSelectionWT.GetInstance().PCONSUMO(RalnoRa.Data.Db.CurrentDatabase.Clone(), t.BoardNumber, t.EmployeeNumber, paymentMethod.Return, true, pconsumoAmounts, pconsumoExtraParameters);
+                            if (ItemsSelectionWT.GetInstance().PCONSUMO(RalnoRa.Data.Db.CurrentDatabase.Clone(), t.BoardNumber, t.EmployeeNumber, paymentMethod.Return, true, pconsumoAmounts, pconsumoExtraParameters) == false)
+                            {
+                                return;
+                            }
                         }
                         else
                         {
