@@ -260,7 +260,14 @@ namespace XRest
         {
             // Read for the terminal being edited, the one SaveConfig writes under.
             _config = new PediZapConfig { SecondaryId = _terminal.ToString() };
-            new ConfigProvider(DbContexts.NetworkSync ?? Db.CurrentDatabase).Get(_config);
+            try
+            {
+                new ConfigProvider(DbContexts.NetworkSync ?? Db.CurrentDatabase).Get(_config);
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
 
             _lbStatus.Text = _config.Active ? "Estado: Ativo" : "Estado: Desativo";
             _cbProtocol.Active = _config.Protocol == "https" ? 1 : 0;
