@@ -164,7 +164,6 @@ namespace XRest
 						this.MAX_ROWS_PER_PAGE = 35;
 						pdfTable pageTable;
 						int num1 = 0;
-						bool flag = true;
 						int num2 = datatable.Rows.Count;
 						// num3 is the number of rows that still fit on the current page. If it is
 						// zero or less, nothing is drawn here and all rows go to a new page.
