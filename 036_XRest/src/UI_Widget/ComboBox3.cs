@@ -64,8 +64,8 @@ namespace XRest.UI_Widget
 
 		public TEntity Selected
 		{
-			// Reads the row at _popupTargetPath, which is set whenever Selected or Collection is
-			// assigned.
+			// Reads the row at _popupTargetPath, which Collection sets and Selected moves when a
+			// row matches.
 			get
 			{
 				dataListStore.GetIter(out _currentIter, _popupTargetPath);
