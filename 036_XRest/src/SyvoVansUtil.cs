@@ -703,7 +703,7 @@ namespace XRest
 
 					// After showing the PDF, creates an empty file named like the report without
 					// ".pdf".
-					File.Create(Path.Combine(Constant.GlobalApplicationBinaryFolder, report.Name.Replace(".pdf", ""))).Close();
+					File.Create(Path.Combine(Constant.GlobalApplicationBinaryFolder, Path.ChangeExtension(report.Name, null))).Close();
 				}
 				else
 				{
