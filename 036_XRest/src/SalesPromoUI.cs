@@ -600,7 +600,8 @@ namespace XRest
 		
 		/// <summary>
 		/// Refuses the save when another promotion still running at the session date, other than
-		/// this one, starts on or before this promotion's end, shares at least one terminal, and
+		/// this one, starts on or before this promotion's end and ends on or after its start, shares
+		/// at least one terminal, and
 		/// lists the same product or group (same Id and Type). Promotions ending on or before the
 		/// session date skip the check entirely. Returns true when an exception is thrown, so a
 		/// failed check never blocks the save.
