@@ -390,6 +390,40 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The Keeta new payment form (KeetaConfigNewPaymentUI) over payment types whose lowest id is one it leaves out
+        /// (mechanism NA): OK keeps the lowest listed payment, the one chosen when it opens.
+        /// </summary>
+        [Fact]
+        public void KeetaNewPaymentKeepsTheLowestListedPayment()
+        {
+            PosWindow main = StartPos();
+            List<PaymentTypeBE> payments = GlobalVars.GlobalListPaymentType;
+            GlobalVars.GlobalListPaymentType = new List<PaymentTypeBE> { new PaymentTypeBE { Id = 1, Description = "None", PaymentMechanism = "NA" }, new PaymentTypeBE { Id = 2, Description = "Cash", PaymentMechanism = "NU" } };
+            uint answering = Answer<global::XRest.UI_Forms.Brazil.Keeta.KeetaConfigNewPaymentUI>(form =>
+            {
+                try
+                {
+                    form.FormButtonOK.Click();
+                }
+                finally
+                {
+                    if (form.Visible)
+                        form.FormButtonExit.Click();
+                }
+            });
+            try
+            {
+                var form = new global::XRest.UI_Forms.Brazil.Keeta.KeetaConfigNewPaymentUI(main, new List<RalnoRa.Entities.Brazil.Keeta.KeetaPaymentMatch>());
+                Assert.True(form.PaymentMatch?.PaymentId == 2, string.Join("|", _messages));
+            }
+            finally
+            {
+                GLib.Source.Remove(answering);
+                GlobalVars.GlobalListPaymentType = payments;
+            }
+        }
+
+        /// <summary>
         /// The POS started as a terminal the database has not stored yet (its second terminal) stores it with its
         /// defaults and starts on it.
         /// </summary>
