@@ -238,7 +238,7 @@ namespace XRest.Util.MobileOrders
                         throw new MobileException((int)ErrorCode.TableDoesNotHaveItems, string.Empty, action.Guid, action.Table);
                     // Change is recalculated against the table total after PCONSUMO may have added
                     // minimum-consumption charges, e.g. 50 delivered, tip 5 and total 40 give 5.
-                    pConsumoAmounts.ExchangeValue = Math.Max(0, deliveredValue - tipAmount - currentSaleZoneAreaObject.Total);
+                    pConsumoAmounts.ExchangeValue = Math.Max(0, deliveredValue - tipAmount - tableTotal);
                 }
 
                 var invoicePaymentDetailsBE = action.PaymentDetails.ToInvoicePaymentDetails();
@@ -520,9 +520,9 @@ namespace XRest.Util.MobileOrders
                                                  }
                                          };
 
-            // Matches the first entity whose VAT contains the given text, ignoring case. A match
+            // Matches the first entity whose VAT equals the given text, ignoring case. A match
             // is cloned so the global list is never changed.
-            Entity entity = GlobalVars.GlobalListEntity.Find(x => x.Vat.Contains(vat, StringComparison.InvariantCultureIgnoreCase));
+            Entity entity = GlobalVars.GlobalListEntity.Find(x => string.Equals(x.Vat, vat, StringComparison.InvariantCultureIgnoreCase));
             if (entity == null)
             {
                 entity = new Entity();
@@ -1026,9 +1026,8 @@ namespace XRest.Util.MobileOrders
                     if (paymentDetails.PaymentMechanism.Equals(PaymentMechanism.MW.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
                         // HandheldTerminalsPayUsingMbway is async, so .Result blocks this thread
-                        // until the wallet request settles. Only the listed statuses abort the
-                        // payment; Accepted and any unlisted status fall through to issuing and
-                        // saving the document.
+                        // until the wallet request settles. Only Accepted falls through to issuing
+                        // and saving the document; any other status aborts the payment.
                         var mbwayStatus = HandheldTerminalsPayUsingMbway(customer.MobilePhone1, paymentDetails, documentManager.CurrentDocument, currentDocumentType, xconfigDocumentSerie);
 
                         switch (mbwayStatus.Result)
@@ -1041,6 +1040,10 @@ namespace XRest.Util.MobileOrders
                                 throw new MobileException((int)ErrorCode.NullResponse, Language.Translate(46083), action.Guid, action.Table);
                             case EnumSIBSTransactionStatus.Declined:
                             case EnumSIBSTransactionStatus.TimedOut:
+                                throw new MobileException((int)ErrorCode.GenericError, Language.Translate(46426), action.Guid, action.Table);
+                            case EnumSIBSTransactionStatus.Accepted:
+                                break;
+                            default:
                                 throw new MobileException((int)ErrorCode.GenericError, Language.Translate(46426), action.Guid, action.Table);
                         }
                     }
@@ -1501,7 +1504,8 @@ namespace XRest.Util.MobileOrders
                                 for (int k = j; k < action.Orders.Count; k++)
                                 {
                                     MobileOrder child = action.Orders[k];
-                                    child.ParentPosition--;
+                                    if (child.ParentPosition > j)
+                                        child.ParentPosition--;
                                 }
                             }
                         }
@@ -1523,7 +1527,8 @@ namespace XRest.Util.MobileOrders
                                 for (int k = j; k < action.Orders.Count; k++)
                                 {
                                     MobileOrder child = action.Orders[k];
-                                    child.ParentPosition--;
+                                    if (child.ParentPosition > j)
+                                        child.ParentPosition--;
                                 }
                             }
                         }
