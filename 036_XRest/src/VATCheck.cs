@@ -39,13 +39,13 @@ namespace XRest
                     bool valid;
                     string name;
                     string address;
-                    VATNumber = visService.checkVat(ref strCountry, ref strVat, out valid, out name, out address);
+                    RetDate = visService.checkVat(ref strCountry, ref strVat, out valid, out name, out address);
 
                     IsValid = valid;
                     Name = name;
                     Address = address;
-                    CountryCode = strVat;
-                    RetDate = strCountry;
+                    CountryCode = strCountry;
+                    VATNumber = strVat;
                 }), 5000) && IsValid;
             }
             catch (Exception e)
@@ -96,11 +96,11 @@ namespace XRest
             address += addressList[count];
 
             //get everything after to the end
-            string state = addressList[count + 1];
+            string state = addressList.Length > 2 ? addressList[count + 1] : String.Empty;
 
             string postalCode;
             //Get zip code from the last line of address
-            string lastLine = addressList[count + 2];
+            string lastLine = addressList.Length > 1 ? addressList[addressList.Length - 1] : String.Empty;
             // The postal line is split at its first space. "1234 Some City" gives postal code
             // "1234" and city "Some City". With no space, the whole line becomes the postal code
             // and the city stays empty.
