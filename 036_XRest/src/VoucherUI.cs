@@ -36,6 +36,7 @@ namespace XRest
         private PointsDiscountManager pointsDiscountManager;
         private Voucher _voucher;
         private decimal _total;
+        private bool _suppressLookup;
 
         public Voucher Voucher
         {
@@ -98,9 +99,8 @@ namespace XRest
                 Label lbUsername = new Label();
                 SkinUtilsUI.Font.SetLabelFont(lbUsername, false, SkinUtilsUI.Font.FontSize.H2);
                 lbUsername.WidthRequest = ViewUtils.scale(250);
-                // This reads _entity without a null check, so a null entity ends MyBuild inside
-                // the catch before the dialog is shown.
-                lbUsername.Text = _entity.Name;
+                // With no entity, the customer name is left empty.
+                lbUsername.Text = _entity?.Name ?? string.Empty;
                 // ======================================================
                 Label lbAvailable = new Label(Localization.Language.Translate(33693) + ": ");
                 SkinUtilsUI.Font.SetLabelFont(lbAvailable, false, SkinUtilsUI.Font.FontSize.Paragraph1);
@@ -654,11 +654,19 @@ namespace XRest
 
                 // The type combo is matched by entity KeyId, while the series is matched by Id. A
                 // type that is not in _documentsList leaves the combo at -1.
-                cbDocumentType.Active = _documentsList.IndexOf(_documentsList.FirstOrDefault(x => x.KeyId == _voucher.TypeEntity.KeyId));
-
-                if (_seriesList != null)
+                _suppressLookup = true;
+                try
                 {
-                    cbDocumentSerie.Active = _seriesList.IndexOf(_seriesList.FirstOrDefault(x => x.Id == _voucher.DocSerieId));
+                    cbDocumentType.Active = _documentsList.IndexOf(_documentsList.FirstOrDefault(x => x.KeyId == _voucher.TypeEntity.KeyId));
+
+                    if (_seriesList != null)
+                    {
+                        cbDocumentSerie.Active = _seriesList.IndexOf(_seriesList.FirstOrDefault(x => x.Id == _voucher.DocSerieId));
+                    }
+                }
+                finally
+                {
+                    _suppressLookup = false;
                 }
                 txtNumber.Text = _voucher.DocNumber.ToString();
                 if (GlobalVars.GlobalActualCurrency.SymbolPosition == 0)
@@ -763,6 +771,10 @@ namespace XRest
                 execute = true;
             }
             if (_voucher != null && _voucher.TotalToSpend > 0)
+            {
+                execute = false;
+            }
+            if (_suppressLookup)
             {
                 execute = false;
             }
