@@ -145,6 +145,7 @@ namespace XRest
             _pies = null;
             zgc.GraphPane.CurveList.Clear();
             zgc.GraphPane.GraphObjList.Clear();
+            zgc.GraphPane.Legend.IsVisible = true;
 
             return bitmapPath;
         }
