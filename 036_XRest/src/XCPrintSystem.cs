@@ -3151,6 +3151,8 @@ namespace XRest
                     Guid lastScaleGuid = Guid.NewGuid();
                     foreach (ScaleTicket ticket in listTickets)
                     {
+                        // Ticket totals are accumulated only on the first printer pass.
+                        if (i == 0)
                         foreach (var detail in ticket.Details)
                         {
                             // Each line is rounded half away from zero to the item decimal places,
