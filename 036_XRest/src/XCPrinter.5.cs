@@ -48,9 +48,9 @@ namespace XRest
                 // Description falls back to an empty string when no configured payment type
                 // matches the grouped id, and each currency column falls back to an empty string
                 // when the payment type has no currency.
-                row["CURRENCYSYMBOL"] = paymentType.Currency() != null ? paymentType.Currency().Symbol : "";
-                row["CURRENCYKEYID"] = paymentType.Currency() != null ? paymentType.Currency().KeyId : "";
-                row["CURRENCYSYMBOLPOSITION"] = paymentType.Currency() != null ? paymentType.Currency().SymbolPosition.ToString() : "";
+                row["CURRENCYSYMBOL"] = paymentType != null && paymentType.Currency() != null ? paymentType.Currency().Symbol : "";
+                row["CURRENCYKEYID"] = paymentType != null && paymentType.Currency() != null ? paymentType.Currency().KeyId : "";
+                row["CURRENCYSYMBOLPOSITION"] = paymentType != null && paymentType.Currency() != null ? paymentType.Currency().SymbolPosition.ToString() : "";
                 dtReceiptPayment.Rows.Add(row);
             }
 
