@@ -595,9 +595,18 @@ namespace XRest
                     _dcEpsonTm.AddDataTable(datatable);
                     _dcEpsonTm.PrinterOrder = _printerOrder;
                     _dcEpsonTm.PrintFromFile(Constant.PathDocLayout + report.ToLower());
-                    // Only the in-memory ToPrint flag is set in this branch.
-                    if (!_dcEpsonTm.PrintToPrinter) _printerOrder.ToPrint = true;
-                    else _printerOrder.ToPrint = false;
+                    // A spooled order is saved as ToPrint and a printed one is deleted, unless
+                    // the queue is kept in files.
+                    if (!_dcEpsonTm.PrintToPrinter)
+                    {
+                        _printerOrder.ToPrint = true;
+                        if (!GlobalVars.PrintQueueToFiles) _printerOrderControl.Update(_printerOrder);
+                    }
+                    else
+                    {
+                        _printerOrder.ToPrint = false;
+                        if (!GlobalVars.PrintQueueToFiles) _printerOrderControl.Delete(_printerOrder);
+                    }
                     break;
                 case "ESCPOS":
                     if ((IniFile.Terminal == _printerTerminal || _printerTerminal == 0) && !forceSpooler)
@@ -613,8 +622,16 @@ namespace XRest
                     _dcEpsonTm.AddDataTable(datatable);
                     _dcEpsonTm.PrinterOrder = _printerOrder;
                     _dcEpsonTm.PrintFromFile(Constant.PathDocLayout + report.ToLower());
-                    if (!_dcEpsonTm.PrintToPrinter) _printerOrder.ToPrint = true;
-                    else _printerOrder.ToPrint = false;
+                    if (!_dcEpsonTm.PrintToPrinter)
+                    {
+                        _printerOrder.ToPrint = true;
+                        if (!GlobalVars.PrintQueueToFiles) _printerOrderControl.Update(_printerOrder);
+                    }
+                    else
+                    {
+                        _printerOrder.ToPrint = false;
+                        if (!GlobalVars.PrintQueueToFiles) _printerOrderControl.Delete(_printerOrder);
+                    }
                     break;
                 case "ZEBRATLP":
                     if ((IniFile.Terminal == _printerTerminal || _printerTerminal == 0) && !forceSpooler)
@@ -631,8 +648,15 @@ namespace XRest
                     _dcZebraTlp.PrinterOrder = _printerOrder;
                     _dcZebraTlp.PrintFromFile(Constant.PathDocLayout + report.ToLower());
                     if (!_dcZebraTlp.PrintToPrinter)
-                    _printerOrder.ToPrint = true;
-                    else _printerOrder.ToPrint = false;
+                    {
+                        _printerOrder.ToPrint = true;
+                        if (!GlobalVars.PrintQueueToFiles) _printerOrderControl.Update(_printerOrder);
+                    }
+                    else
+                    {
+                        _printerOrder.ToPrint = false;
+                        if (!GlobalVars.PrintQueueToFiles) _printerOrderControl.Delete(_printerOrder);
+                    }
                     break;
                 default:
                     if ((IniFile.Terminal == _printerTerminal || _printerTerminal == 0) && !forceSpooler)
