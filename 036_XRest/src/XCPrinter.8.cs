@@ -178,16 +178,24 @@ namespace XRest
 					_dcEpsonTm.PrintToPrinter = false;
 				}
 				_dcEpsonTm.PrinterOrder = _printerOrder;
-				// Only the system printer branch below writes ToPrint back to the queue record. In
-				// the ESC/POS and label branches the inserted order row stays as first inserted.
+				// Each branch writes ToPrint back to the queue record, or deletes it after a
+				// direct print.
 				_dcEpsonTm.PrintFromFile(Constant.PathDocLayout + Constant.DOKUserCheck.ToLower());
 				if (!_dcEpsonTm.PrintToPrinter)
 				{
 					_printerOrder.ToPrint = true;
+					if (!GlobalVars.PrintQueueToFiles)
+					{
+						_printerOrderControl.Update(_printerOrder);
+					}
 				}
 				else
 				{
 					_printerOrder.ToPrint = false;
+					if (!GlobalVars.PrintQueueToFiles)
+					{
+						_printerOrderControl.Delete(_printerOrder);
+					}
 				}
 				break;
 			case "ZEBRATLP":
@@ -206,10 +214,18 @@ namespace XRest
 				if (!_dcZebraTlp.PrintToPrinter)
 				{
 					_printerOrder.ToPrint = true;
+					if (!GlobalVars.PrintQueueToFiles)
+					{
+						_printerOrderControl.Update(_printerOrder);
+					}
 				}
 				else
 				{
 					_printerOrder.ToPrint = false;
+					if (!GlobalVars.PrintQueueToFiles)
+					{
+						_printerOrderControl.Delete(_printerOrder);
+					}
 				}
 				break;
 			default:
@@ -379,17 +395,23 @@ namespace XRest
 				}
 				_osPrinter.PrinterOrder = _printerOrder;
 				_osPrinter.PrintFromFile(Constant.PathDocLayout + report.ToLower().ToLower());
-				// This branch updates or deletes the queue record without checking
-				// PrintQueueToFiles.
+				// In file-queue mode the order has no database row, so it is neither updated
+				// nor deleted.
 				if (!_osPrinter.PrintToPrinter)
 				{
 					_printerOrder.ToPrint = true;
-					_printerOrderControl.Update(_printerOrder);
+					if (!GlobalVars.PrintQueueToFiles)
+					{
+						_printerOrderControl.Update(_printerOrder);
+					}
 				}
 				else
 				{
 					_printerOrder.ToPrint = false;
-					_printerOrderControl.Delete(_printerOrder);
+					if (!GlobalVars.PrintQueueToFiles)
+					{
+						_printerOrderControl.Delete(_printerOrder);
+					}
 				}
 				break;
 			}
