@@ -795,9 +795,9 @@ namespace XRest
 						this._dcEpsonTm.AddDataTable(dtGlobalDocumentCashRegAdd);
 						this._dcEpsonTm.AddDataTable(dtGlobalDocumentFuelTax);
 						// Brazil swaps QRCODE for an image tag built from the fiscal QR file name.
-						// Unlike the default driver, BrFiscalDocumentInfo is not checked for null
-						// here.
-						var templateVarsList = SolroMex.ClientCountryCode != 55 ? null : new Dictionary<string, string> { { "QRCODE", "<<IMAGE=" + document.BrFiscalDocumentInfo.QRCodeFileName + ">>" } };
+						// As in the default driver, this is skipped when BrFiscalDocumentInfo is
+						// null.
+						var templateVarsList = (SolroMex.ClientCountryCode != 55 || document.BrFiscalDocumentInfo == null) ? null : new Dictionary<string, string> { { "QRCODE", "<<IMAGE=" + document.BrFiscalDocumentInfo.QRCodeFileName + ">>" } };
 						var reportPath = Constant.PathDocLayout + report.ToLower();
 						if (!string.IsNullOrEmpty(IniFile.DokDebug) && IniFile.DokDebug.ToUpper() == "ON")
 						{
