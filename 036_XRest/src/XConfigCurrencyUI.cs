@@ -73,11 +73,11 @@ namespace XRest
 
 			// Stays disabled until an entry that supports the on-screen keyboard takes focus.
 			keyboardButton.Sensitive = false;
-			// This adds a second Clicked handler besides the one in MyBuild, so OpenKeyboard runs
-			// twice per click.
+			// Replaces the Clicked handler added in MyBuild, so OpenKeyboard runs once per click.
+			this.keyboardButton.Clicked -= new XDctrButtonWT.XDctrButtonClickedEventHandler (OpenKeyboard);
 			this.keyboardButton.Clicked += new XDctrButtonWT.XDctrButtonClickedEventHandler (OpenKeyboard);
 		
-			this.DeleteEvent += new DeleteEventHandler(this.OnDeleteEvent);
+			this.DeleteEvent += delegate(object o, DeleteEventArgs args) { GlobalVars.GlobalCurrencyList = this.documentCurrencyList; };
 			
 			this.ShowAll();
 		}
@@ -581,8 +581,7 @@ namespace XRest
 
 		protected void OnButtonDeleteClicked(object sender)
 		{
-			// Passes null arguments, so the delete logic must not touch args; closing the window
-			// through the window manager runs this same delete logic.
+			// Passes null arguments, so the delete logic must not touch args.
 			this.OnDeleteEvent(this, null);
 		}
 		#endregion
