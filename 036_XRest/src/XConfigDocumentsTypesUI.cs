@@ -1868,6 +1868,7 @@ namespace XRest
           this.txtId.GrabFocus();
           return;
         }
+        this._doctype = temp;
         this.txtId.Text = keyId;
         this.txtDescription.Text = temp.Description;
         this.chkInactive.Active = temp.Inactive;
