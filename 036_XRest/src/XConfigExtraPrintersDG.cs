@@ -142,8 +142,9 @@ namespace XRest
                     cmbPort.Entry.Text = _printer.Port;
 
                     // Setting Active raises Changed, which refills the report entry from the
-                    // function index.
+                    // function index. The stored report name is then put back.
                     cmbFunction.Active = Convert.ToInt32(_printer.FunctionName);
+                    cmbReport.Entry.Text = _printer.Report;
 
                     // Delete is enabled only once an existing row has been loaded.
                     buttonDelete.Sensitive = true;
