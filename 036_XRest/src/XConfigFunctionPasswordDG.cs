@@ -218,6 +218,8 @@ namespace XRest
                 _controler.Delete(functionGridList.GetSelectedDocument());
                 functionGridList.RemoveDocument(functionGridList.GetSelectedDocument());
                 functionGridList.ReConnectData();
+                IsUpdate = false;
+                CurrentIndex = -1;
             }
         }
 
@@ -243,7 +245,8 @@ namespace XRest
 
 
 
-                if (functionGridList.DocumentList.Any(a => a.Function.Equals(FunctionComboBox.ActiveText)) && !IsUpdate)
+                bool editing = IsUpdate && CurrentIndex != -1 && functionGridList.DocumentList[CurrentIndex].Function.Equals(FunctionComboBox.ActiveText);
+                if (functionGridList.DocumentList.Any(a => a.Function.Equals(FunctionComboBox.ActiveText)) && !editing)
                 {
                     MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(5065));
                     return;
@@ -254,7 +257,7 @@ namespace XRest
                     return;
                 }
 
-                if (IsUpdate && CurrentIndex != -1)
+                if (editing)
                 {
                     functionGridList.DocumentList[CurrentIndex].Password = Hash.GetHash(PasswordEntry.Text, Hash.HashType.SHA1, null);
                     this.Focus = PasswordEntry;
@@ -272,6 +275,7 @@ namespace XRest
 
                 MessageDG.ShowSuccess(this, Constant.ApplicationName, Language.Translate(10473));
                 IsUpdate = false;
+                CurrentIndex = -1;
                 ClearForm();
 
             }
