@@ -428,6 +428,13 @@ namespace XRest
 					MessageDG.ShowExclamation(parentWindow, Language.Translate(40644), Language.Translate(42269));
                     return;
                 }
+                decimal maxQuantity, maxValue;
+                if (!decimal.TryParse(this.TextItemContractDetailMaxQuantity.Text, out maxQuantity)
+                    || !decimal.TryParse(this.TextItemContractDetailMaxValue.Text, out maxValue))
+                {
+					MessageDG.ShowExclamation(parentWindow, Language.Translate(14049), Language.Translate(44347));
+                    return;
+                }
                 // A new Guid links this model detail to its grid row; removal depends on it.
                 ItemContractDetail detail = new ItemContractDetail()
                 {
@@ -435,8 +442,8 @@ namespace XRest
                     ItemKeyId = this._item.KeyId,
                     ComponentKeyId = this.TextItemContractDetailKeyId.Text,
                     DetailType = (ItemContractDetailType)this.ComboItemContractDetailType.Active,
-                    MaxQuantity = Convert.ToDecimal(this.TextItemContractDetailMaxQuantity.Text),
-                    MaxValue = Convert.ToDecimal(this.TextItemContractDetailMaxValue.Text)
+                    MaxQuantity = maxQuantity,
+                    MaxValue = maxValue
                 };
 
                 // Grid row built from the detail: the type is shown by display name and the
