@@ -603,9 +603,8 @@ namespace XRest
                 if (!paymentMechanismVisible)
                     continue;
 
-                // The label starts with the enum name. Save takes its first two characters as the
-                // stored code, and GetPaymentMechanistIndex compares against ToString(), so both
-                // depend on enum names being two-character codes.
+                // The label starts with the enum name. Save stores the enum name as the code, and
+                // GetPaymentMechanistIndex compares against ToString().
                 dict.Add(paymentMechanism, $"{paymentMechanism} - {displayNameCode}");
             }
 
@@ -806,11 +805,11 @@ namespace XRest
                 _paymentType.BrPaymentTypeDescription = txtBrPaymentTypeDescription.Text;
             }
 
-            // The stored code is the first two characters of the label, for example "CC - ..."
+            // The stored code is the enum name of the selected mechanism, for example "CC - ..."
             // gives "CC". Labels shorter than two characters store an empty code.
             if (!string.IsNullOrEmpty(cbPaymentMechanism.ActiveText) && cbPaymentMechanism.ActiveText.Length > 1)
             {
-                _paymentType.PaymentMechanism = cbPaymentMechanism.ActiveText.Substring(0, 2);
+                _paymentType.PaymentMechanism = GetSelectedPaymentMechanism().ToString();
             }
             else
             {
@@ -1061,10 +1060,18 @@ namespace XRest
                         chkInactive.Active = _paymentType.Inactive;
                         _visibleOnDeliveryCheckBox.Active = _paymentType.VisibleDelivery;
                         this._visibleOnXDOrdersCheckBox.Active = this._paymentType.VisibleOnXDOrders;
-                        // Unlike row activation, the account rows are not refreshed explicitly
-                        // here. They update only if this assignment changes the combo and raises
-                        // the Changed handler. The fiscal fields are not loaded on this path.
+                        // As with row activation, the account rows are refreshed explicitly
+                        // after the mechanism is set, and the fiscal fields are loaded.
                         cbPaymentMechanism.Active = GetPaymentMechanistIndex(_paymentType.PaymentMechanism);
+                        ControlBusinessAccountAppearance();
+                        ControlVisibleOnXDOrdersAppearance();
+
+                        if (GlobalVars.GlobalIsBrazil)
+                        {
+                            _cbBrPaymentType.Active = _brazilFiscalPaymentMethods.Keys.ToList().FindIndex(x => x == _paymentType.BrPaymentTypeId);
+                            _cbBrPaymentTypeProvider.Active = _brazilFiscalCardBrands.Keys.ToList().FindIndex(x => x == _paymentType.BrPaymentTypeProviderId);
+                            txtBrPaymentTypeDescription.Text = _paymentType.BrPaymentTypeDescription;
+                        }
                         cbPgroup.Active = _paymentType.Group;
                         cbCurrency.Active = GlobalVars.GlobalCurrencyList != null ? GlobalVars.GlobalCurrencyList.IndexOf(_paymentType.Currency()) : 0;
                         txtSortOrder.Text = _paymentType.SortOrder.ToString();
