@@ -299,12 +299,11 @@ namespace XRest
                 comboCountry.Active = 0;
             }
 
-            // The lookup uses the GlobalVars lists, which only change after a save reloads them.
-            // The index into GlobalListCountries is assumed to match the combo order from
-            // _listCountries. SingleOrDefault throws if the same KeyId and country pair appears
-            // twice.
+            // The lookup uses the GlobalVars region list, which only changes after a save or delete
+            // reloads it. The country comes from _listCountries, which matches the combo order.
+            // SingleOrDefault throws if the same KeyId and country pair appears twice.
             _currentRegion = GlobalVars.GlobalListRegions.SingleOrDefault(o => o.KeyId == txtKeyId.Text.Trim().ToUpper() &&
-                                                                                        o.CountryId == GlobalVars.GlobalListCountries[comboCountry.Active].Id);
+                                                                                        o.CountryId == _listCountries[comboCountry.Active].Id);
             if (_currentRegion != null)
             {
                 txtDescription.Text = _currentRegion.Description;
@@ -373,6 +372,7 @@ namespace XRest
             new XConfigCountryUI(this) { Modal = true }.Run();
             LoadComboCountry();
             CleanUp();
+            comboCountry.Active = 0;
             for (int i = 0; i < _listCountries.Count; i++)
             {
                 if(_listCountries[i].Id == SolroMex.ClientCountryCode)
@@ -481,9 +481,10 @@ namespace XRest
                     }
 
                     // This refresh also runs when Delete has failed, so the grid always shows what
-                    // is actually stored. The global region list is not reloaded here.
+                    // is actually stored. The global region list is reloaded as well.
                     CleanUp();
                     ReloadGrid();
+                    GlobalVars.LoadListRegions();
                     RalnoRa.Utils.GlobalVars.LoadTaxes();
                 }
             }
