@@ -538,6 +538,7 @@ namespace XRest {
 			comboCodes.Active = -1;
 			comboRegions.Active = -1;
 			comboTypes.Active = -1;
+			_currentGroup = null;
 			buttonDelete.Sensitive = false;
 			LoadComboTaxes();
 		}
