@@ -571,13 +571,20 @@ namespace XRest
 				if (!string.IsNullOrEmpty(_tax.TaxCode))
 				{
 					// IndexOf returns -1 for a code not in the current country's list, which
-					// leaves the combo with no active item. An empty code keeps the value CleanUp
-					// left.
+					// leaves the combo with no active item. An empty code selects the first entry.
 					cbxTaxCode.Active = _taxCodes.IndexOf(_tax.TaxCode);
+				}
+				else
+				{
+					cbxTaxCode.Active = 0;
 				}
 				if (!string.IsNullOrEmpty(_tax.TaxType))
 				{
 					cbxTaxType.Active = _taxTypes.IndexOf(_tax.TaxType);
+				}
+				else
+				{
+					cbxTaxType.Active = 0;
 				}
 				buttonDelete.Sensitive = true;
 			}
