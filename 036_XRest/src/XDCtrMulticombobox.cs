@@ -303,6 +303,9 @@ namespace XRest
 			// and content.
 			if (_refresh) {
  			    if (Win != null) {
+					if (ObjectInWin != null && ObjectInWin.Parent == viewPort) {
+						viewPort.Remove (ObjectInWin);
+					}
 					Win.Destroy ();
 					Win.Dispose ();
 				}
