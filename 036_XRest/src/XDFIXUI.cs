@@ -67,6 +67,7 @@ public class XDFIXUI : Dialog
         SkinUtilsUI.Font.SetLabelFont(lblPassword, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 
         txtPassword = new Entry();
+        txtPassword.Visibility = false;
         hBox.PackStart(lblPassword, false, false, 5);
         hBox.PackStart(txtPassword, false, true, 5);
 
@@ -90,7 +91,8 @@ public class XDFIXUI : Dialog
 
         // Focus events open the on-screen keyboard, but only when the sender is exactly an Entry;
         // a subtype does not match.
-        FocusInEvent += new FocusInEventHandler(XDFIXUI_FocusInEvent);
+        txtCmdId.FocusInEvent += new FocusInEventHandler(XDFIXUI_FocusInEvent);
+        txtPassword.FocusInEvent += new FocusInEventHandler(XDFIXUI_FocusInEvent);
     }
 
     protected void XDFIXUI_FocusInEvent(object o, FocusInEventArgs args)
