@@ -134,7 +134,7 @@ namespace XRest
             {
                 // The selected filter's extension is appended when missing, so "menu" with ".txt"
                 // opens "menu.txt". Nonexistent results become null.
-                if (!filePath.EndsWith(ext, StringComparison.OrdinalIgnoreCase))
+                if (ext != "." && !filePath.EndsWith(ext, StringComparison.OrdinalIgnoreCase))
                 {
                     filePath += ext.ToLower();
                 }
