@@ -37,15 +37,17 @@ namespace XRest {
             }
 
             T selectedItem = default;
+            var dialogOpen = true;
             var parentWin = WidgetUtil.GetActiveWindow();
             WidgetUtil.Invoke(parentWin, () => {
                 var ui = new QuickListSearchUI<T>(parentWin, list, QuickSearchTypes.AmEnterprises,
                                        800, 600, columnsSetting);
                 selectedItem = ui.GetSelectedItem();
+                dialogOpen = false;
             });
-            // The loop ends only once a non-null item is returned, so a pick list that yields null
-            // keeps pumping events and never returns.
-            while (selectedItem == null) {
+            // The loop ends once the pick list has returned, so a pick list that yields null
+            // returns null.
+            while (dialogOpen) {
                 ForceGtkEventsToCatchUp();
             }
             return selectedItem;
@@ -81,10 +83,11 @@ namespace XRest {
                 var r = MessageDG.ShowInfo(tmpActive, Constant.ApplicationName, messageBoxText);
                 if (r == MessageDG.MessageResponse.Ok) {
                     result = MessageResult.OK;
+                } else {
+                    result = MessageResult.Cancel;
                 }
             });
-            // The result changes only when ShowInfo returns Ok, so any other response leaves this
-            // loop spinning.
+            // Any response from ShowInfo sets the result and ends this loop.
             while (result == MessageResult.NoResponse) {
                 ForceGtkEventsToCatchUp();
             }
@@ -98,6 +101,8 @@ namespace XRest {
                 var r = MessageDG.ShowInfo(tmpActive, caption, messageBoxText);
                 if (r == MessageDG.MessageResponse.Ok) {
                     result = MessageResult.OK;
+                } else {
+                    result = MessageResult.Cancel;
                 }
             });
             while (result == MessageResult.NoResponse) {
@@ -153,7 +158,9 @@ namespace XRest {
         private MessageResult ShowWithNoDefault(string messageBoxText, string caption, MessageButton button, MessageImage icon) {
             var result = MessageResult.NoResponse;
             var tmpWindow = WidgetUtil.GetActiveWindow();
+            var dialogDone = false;
             WidgetUtil.Invoke(tmpWindow, () => {
+                try {
                 switch (button) {
                     case MessageButton.OK:
                         switch (icon) {
@@ -236,10 +243,13 @@ namespace XRest {
                         }
                         break;
                 }
+                } finally {
+                    dialogDone = true;
+                }
             });
-            // The loop only ends once a result is set. A combination that sets none keeps this
-            // loop pumping events and never returns.
-            while (result == MessageResult.NoResponse) {
+            // The loop ends once the dialog code has run. A combination that sets no result
+            // returns NoResponse.
+            while (!dialogDone) {
                 ForceGtkEventsToCatchUp();
             }
             return result;
