@@ -267,6 +267,16 @@ namespace XRest
                         progressbar1.Fraction = Math.Min(1.0, x.ProgressPercentage / 100.0);
                     });
                 };
+                bgWorker.RunWorkerCompleted += delegate (object sd, RunWorkerCompletedEventArgs x)
+                {
+                    if (x.Error != null)
+                    {
+                        Gtk.Application.Invoke(delegate
+                        {
+                            MessageDG.ShowError("Skins", x.Error.Message);
+                        });
+                    }
+                };
                 bgWorker.RunWorkerAsync();
             }
             catch (Exception ex)
@@ -281,7 +291,7 @@ namespace XRest
             long num = 0L;
             if (theEntry.IsFile)
             {
-                if (theEntry.Name != "")
+                if (theEntry.Name != "" && IsUnderSkins(pathSkins + theEntry.Name))
                 {
                     string strNewFile = pathSkins + theEntry.Name;
                     string[] array = theEntry.Name.Split(System.IO.Path.DirectorySeparatorChar);
@@ -337,7 +347,7 @@ namespace XRest
                 {
                     txtViewSkinLoadDetails.Buffer.InsertAtCursor("Adding: " + fileName + "...\n");
                 });
-                if (!Directory.Exists(path))
+                if (IsUnderSkins(path) && !Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
@@ -348,13 +358,17 @@ namespace XRest
 
         protected void OnBtnCloseWindowClicked(XDctrButtonWT sender)
         {
-            if (!string.IsNullOrEmpty(pathImportedSkinPath))
+            if (!string.IsNullOrEmpty(pathImportedSkinPath) && IsUnderSkins(System.IO.Path.Combine(Constant.PathSkins, pathImportedSkinPath)))
             {
                 try
                 {
                     Directory.Delete(System.IO.Path.Combine(Constant.PathSkins, pathImportedSkinPath), recursive: true);
                 }
                 catch (UnauthorizedAccessException exception)
+                {
+                    MessageDG.ShowError(ParentWindow, Constant.ApplicationName, exception.Message);
+                }
+                catch (IOException exception)
                 {
                     MessageDG.ShowError(ParentWindow, Constant.ApplicationName, exception.Message);
                 }
@@ -366,6 +380,13 @@ namespace XRest
         protected void OnBtnAddSkinClicked(XDctrButtonWT sender)
         {
             CloseWindow();
+        }
+
+        private static bool IsUnderSkins(string path)
+        {
+            string root = System.IO.Path.GetFullPath(Constant.PathSkins).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            string full = System.IO.Path.GetFullPath(path).TrimEnd(System.IO.Path.DirectorySeparatorChar);
+            return full.StartsWith(root, StringComparison.Ordinal);
         }
 
         private void CloseWindow()
