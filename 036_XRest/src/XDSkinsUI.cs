@@ -4,6 +4,7 @@ using Gtk;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 using RalnoRa.Utils;
 using static RalnoRa.Utils.Localization;
@@ -381,10 +382,12 @@ namespace XRest
 		{
 			SkinUtilsUI.LoadedSkin.SkinName = this.txtSkinName.Text;
 			SkinUtilsUI.LoadedSkin.SkinCreatorName = this.txtCreatorName.Text;
-			// The text after the last space is removed, because the font button's name ends with a
-			// size. For example, "Arial Bold 12" becomes "Arial Bold". A name with no space, such
-			// as "Arial", is kept whole.
-			SkinUtilsUI.LoadedSkin.SkinFontName = this.fbBox.FontName.Substring(0, (fbBox.FontName.LastIndexOf(' ') == -1) ? this.fbBox.FontName.Length : this.fbBox.FontName.LastIndexOf(' '));
+			// The text after the last space is removed when it is a number, because the font
+			// button's name may end with a size. For example, "Arial Bold 12" becomes "Arial Bold".
+			// A name with no trailing size, such as "Arial" or "DejaVu Sans", is kept whole.
+			int sizeIndex = this.fbBox.FontName.LastIndexOf(' ');
+			double fontSize;
+			SkinUtilsUI.LoadedSkin.SkinFontName = (sizeIndex == -1 || !double.TryParse(this.fbBox.FontName.Substring(sizeIndex + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out fontSize)) ? this.fbBox.FontName : this.fbBox.FontName.Substring(0, sizeIndex);
 			SkinUtilsUI.LoadedSkin.SkinFontColor = this.cbBoxFontColor1.Color;
 			SkinUtilsUI.LoadedSkin.SkinFontColor2 = this.cbBoxFontColor2.Color;
 			// ValueAsInt rounds the spin value. With digits and step both 1, the value is already
