@@ -199,6 +199,7 @@ namespace XRest
                 // intended only while UseMarkup is on.
                 if (BindingKey != null && !string.IsNullOrEmpty(BindingKey.KeyText) && !btLabel.LabelProp.Contains(BindingKey.KeyText))
                 {
+                    btLabel.UseMarkup = true;
                     btLabel.LabelProp = "<span size=\"x-small\">" + BindingKey.KeyText + "</span>" + "\n" + value;
                 }
 
