@@ -199,8 +199,8 @@ namespace XRest
 		
 		/// <summary>
 		/// A new popup and a new calendar are built on each open, so the sizing options and _value
-		/// apply only from the next open. _calVbox and _calHbox are created once per control and
-		/// are re-added to every new popup.
+		/// apply only from the next open. _calVbox and _calHbox are created anew for every new
+		/// popup.
 		/// </summary>
 		private void BuildCalWin()
 		{
@@ -219,6 +219,8 @@ namespace XRest
 			this.calWin.DestroyWithParent = true;
 			this.calWin.SkipPagerHint = true;
 			this.calWin.SkipTaskbarHint = true;
+			this._calVbox = new VBox();
+			this._calHbox = new HBox();
 			this.calWin.Add(this._calVbox);
 			this._calVbox.PackStart(this._calHbox, true, true, 0);
 			//
@@ -629,10 +631,9 @@ namespace XRest
 			get {return Value;}
 			set
 			{
-				// Compares boxed objects by reference, so this is almost always unequal, and the
-				// event then fires. A value that is not a DateTime throws at the cast after the
-				// event.
-				if(EditValue != value)
+				// Compares the values, and the event fires only when they differ. A value that is
+				// not a DateTime throws at the cast after the event.
+				if(!object.Equals(EditValue, value))
 				if (EditValueChanged != null){EditValueChanged(this, new EditValueChangedEventArgs (value, Value));}
 				Value = (DateTime)value;
 			}
