@@ -85,9 +85,9 @@ namespace XRest
 			get{return _enabled;}
 			set{
 				_enabled=value;
-				// When _enabled is true the entries become insensitive and grey (208,208,208).
-				// When it is false they become sensitive and white.
-				if(_enabled)
+				// When _enabled is false the entries become insensitive and grey (208,208,208).
+				// When it is true they become sensitive and white.
+				if(!_enabled)
 				{
 					_EntryYear.Sensitive = false;
 					_EntryMonth.Sensitive = false;
@@ -247,10 +247,8 @@ namespace XRest
 
 		private void TextInserted(object o, TextInsertedArgs args)
 		{
-			// Runs after the insertion, so it checks the whole field text, not the inserted text.
-			// The check only matches one-character strings, so a rejected symbol is caught only
-			// when it is the first character in an empty field; longer text always passes.
-			if(!ValidateChar((o as Entry).Text))
+			// Runs after the insertion, so it checks the character just before the insert position.
+			if(!ValidateChar((o as Entry).GetChars(args.Position-1, args.Position)))
 				(o as Entry).DeleteText(args.Position-1, args.Position);
 
 		}
@@ -435,11 +433,17 @@ namespace XRest
 			   _EntryMonth.Text.Length == 2 &&
 			   _EntryYear.Text.Length == 4)
 			{
-				// Convert.ToInt32 throws on text it cannot parse, such as a character that
-				// ValidateChar did not reject.
-				int day = Convert.ToInt32(_EntryDay.Text),
-					month = Convert.ToInt32(_EntryMonth.Text),
-					year = Convert.ToInt32(_EntryYear.Text);
+				// Text that cannot be parsed as a number, such as a character that ValidateChar
+				// did not reject, is shown as an error.
+				int day, month, year;
+				if(!int.TryParse(_EntryDay.Text, out day) ||
+				   !int.TryParse(_EntryMonth.Text, out month) ||
+				   !int.TryParse(_EntryYear.Text, out year))
+				{
+					ImageFlag.Pixbuf = _ErrorImage;
+					_isValid = false;
+					return;
+				}
 				bool isValidDate = false;
 				bool isLeapYear=DateTime.IsLeapYear(year);
 				// Checks each month's length by hand. For example, 2023-02-29 fails because 2023
