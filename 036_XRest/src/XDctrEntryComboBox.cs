@@ -356,7 +356,7 @@ namespace XRest
 			{
 				int headRoom = _y1;
 				if ( _popVBox.Children.Length * 31 > headRoom )
-					_scrWindow.HeightRequest = headRoom - _entry.Allocation.Y + 40;
+					_scrWindow.HeightRequest = headRoom - _entry.Allocation.Height - 40;
 				else if ( _popVBox.Children.Length != 0 )
 					_scrWindow.HeightRequest = _popVBox.Children.Length * 31;
 				else
@@ -419,7 +419,7 @@ namespace XRest
 				_isUp = true;
 				int headRoom = _y1;
 				if ( GetPopWindowHeight () > headRoom )
-					_scrWindow.HeightRequest = headRoom - _entry.Allocation.Y + 40;
+					_scrWindow.HeightRequest = headRoom - _entry.Allocation.Height - 40;
 				// When opening upward, the window is placed so that its bottom edge sits above the
 				// entry.
 				_y1 = ( headRoom - _scrWindow.HeightRequest ) - _entry.Allocation.Height;
@@ -483,10 +483,9 @@ namespace XRest
 				}
 				else
 				{
-					// The prefix test uses the upper-cased entry text, so an item matches only if
-					// its start is in upper case.
+					// The prefix test ignores case, so an item matches whatever case is typed.
 					_tmpContentList = _contentList.FindAll (delegate (string l) {
-						return l.StartsWith (_entry.Text.ToUpper ());
+						return l.StartsWith (_entry.Text, StringComparison.OrdinalIgnoreCase);
 					});
 					foreach ( string v in _tmpContentList )
 					{
