@@ -385,7 +385,7 @@ namespace XRest
                                 values.Add(column.ViewValues[value], value);
                         }
 
-                        XDctrGridViewColumn.Settings otherColumn = _mainNote.CurrentTab == 0 ? _viewColumnsGrid.SelectedItem as XDctrGridViewColumn.Settings : (_mainNote.CurrentTab == 1 ? _printColumnsGrid.SelectedItem as XDctrGridViewColumn.Settings : null);
+                        XDctrGridViewColumn.Settings otherColumn = _viewColumnsGrid == null ? (_printColumnsGrid != null ? _printColumnsGrid.SelectedItem as XDctrGridViewColumn.Settings : null) : (_mainNote.CurrentTab == 0 ? _viewColumnsGrid.SelectedItem as XDctrGridViewColumn.Settings : (_mainNote.CurrentTab == 1 ? _printColumnsGrid.SelectedItem as XDctrGridViewColumn.Settings : null));
                         if (otherColumn != null && otherColumn.DataType != null)
                         {
                             if (XDctrGridView._canSum.Contains(otherColumn.DataType))
