@@ -87,7 +87,7 @@ namespace XRest
             { XDGridColumnFilter.FilterType.NotEqual, "{0} <> {1}" },
             { XDGridColumnFilter.FilterType.GreaterThan, "{0} > {1}" },
             { XDGridColumnFilter.FilterType.LessThan, "{0} < {1}" },
-            { XDGridColumnFilter.FilterType.Between, "{0} > {1} AND {0} < {2}" },
+            { XDGridColumnFilter.FilterType.Between, "{0} >= {1} AND {0} <= {2}" },
             { XDGridColumnFilter.FilterType.NotBetween, "({0} < {1} OR {0} > {2})" }
         };
 
@@ -96,7 +96,7 @@ namespace XRest
             { XDGridColumnFilter.FilterType.NotEqual, "{0} <> #{1}#" },
             { XDGridColumnFilter.FilterType.GreaterThan, "{0} > #{1}#" },
             { XDGridColumnFilter.FilterType.LessThan, "{0} < #{1}#" },
-            { XDGridColumnFilter.FilterType.Between, "{0} > #{1}# AND {0} < #{2}#" },
+            { XDGridColumnFilter.FilterType.Between, "{0} >= #{1}# AND {0} <= #{2}#" },
             { XDGridColumnFilter.FilterType.NotBetween, "({0} < #{1}# OR {0} > #{2}#)" }
         };
 
@@ -1506,9 +1506,9 @@ namespace XRest
                         // An int given for an enum column is stored as it is, without
                         // Convert.ChangeType.
                         if (column.DataType.IsEnum && value is int) {
-                            _dv.Table.Rows[index][column.ColumnId] = value;
+                            _dv.Table.Rows[index][column.Field] = value;
                         } else {
-                            _dv.Table.Rows[index][column.ColumnId] = Convert.ChangeType(value, column.DataType);
+                            _dv.Table.Rows[index][column.Field] = Convert.ChangeType(value, column.DataType);
                         }
                         return column.DataType;
                     }
