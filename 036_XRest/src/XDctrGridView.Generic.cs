@@ -458,10 +458,10 @@ namespace XRest {
                     return typeof(bool);
                 }
                 if (this._list != null && _selectedProps != null && this._dataSource != null && column != null && value != null) {
-                    // ColumnId indexes _selectedProps directly here, and all intermediate objects
-                    // on the path are read so that the last property is set on the innermost
-                    // object. A null value is never written.
-                    var selectedProps = this._selectedProps[column.ColumnId];
+                    // ColumnId, less one when the checkbox column sits at 0, indexes _selectedProps,
+                    // and all intermediate objects on the path are read so that the last property
+                    // is set on the innermost object. A null value is never written.
+                    var selectedProps = this._selectedProps[this._multiSelection ? column.ColumnId - 1 : column.ColumnId];
                     var path = this._dataSource.GetPath(iter);
                     if (path != null && path.Indices.Any()) {
                         PropertyDescriptor propDescriptor = selectedProps[0];
@@ -520,7 +520,7 @@ namespace XRest {
                         return null;
                     }
 
-                var selectedProps = this._selectedProps[col.ColumnId];
+                var selectedProps = this._selectedProps[this._multiSelection ? col.ColumnId - 1 : col.ColumnId];
                 if (selectedProps.Count == 0) {
                     return null;
                 }
@@ -587,7 +587,7 @@ namespace XRest {
                     return null;
                 }
 
-                var selectedProps = this._selectedProps[col.ColumnId];
+                var selectedProps = this._selectedProps[this._multiSelection ? col.ColumnId - 1 : col.ColumnId];
                 if (selectedProps.Count == 0) {
                     return null;
                 }
@@ -741,7 +741,7 @@ namespace XRest {
                     return null;
                 }
 
-                var selectedProps = this._selectedProps[col.ColumnId];
+                var selectedProps = this._selectedProps[this._multiSelection ? col.ColumnId - 1 : col.ColumnId];
                 if (selectedProps.Count == 0) {
                     return null;
                 }
