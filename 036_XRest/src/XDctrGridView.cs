@@ -146,8 +146,8 @@ namespace XRest
                     _tree.Selection.UnselectAll();
                     if (value != null)
                     {
-                        if (_dt != null && _dt.Rows.Contains(value))
-                            SetRow(value);
+                        if (_dt != null && _dt.Rows.IndexOf(value) >= 0)
+                            SetRowIndex(_dt.Rows.IndexOf(value));
                     }
                     _canFireSelectionChanged = true;
                     RaiseSelectedItemChanged();
@@ -166,6 +166,16 @@ namespace XRest
                     if (_dt != null)
                     {
                         returnValue = _dt.Clone();
+                        TreeIter iter;
+                        if (_dataSource != null && _dataSource.GetIterFirst(out iter))
+                        {
+                            do
+                            {
+                                object o = _dataSource.GetValue(iter, 0);
+                                if (o is bool && (bool)o)
+                                    returnValue.ImportRow(_dt.Rows[_dataSource.GetPath(iter).Indices[0]]);
+                            } while (_dataSource.IterNext(ref iter));
+                        }
                     }
                     else if (dqa != null && _listType != null)
                     {
@@ -180,6 +190,23 @@ namespace XRest
                                 caption = col.Caption;
 
                             returnValue.Columns.Add(new DataColumn(properties[i].Name, properties[i].PropertyType) { Caption = caption });
+                        }
+
+                        TreeIter iter;
+                        if (_dataSource != null && _dataSource.GetIterFirst(out iter))
+                        {
+                            do
+                            {
+                                object o = _dataSource.GetValue(iter, 0);
+                                if (o is bool && (bool)o)
+                                {
+                                    object item = dqa[_dataSource.GetPath(iter).Indices[0]];
+                                    object[] line = new object[properties.Count];
+                                    for (int i = 0; i < line.Length; i++)
+                                        line[i] = properties[i].GetValue(item);
+                                    returnValue.Rows.Add(line);
+                                }
+                            } while (_dataSource.IterNext(ref iter));
                         }
                     }
                     SetAliasExtraColumns(returnValue);
@@ -454,7 +481,7 @@ namespace XRest
         /// <param name="columns">Colunas da grid.</param>
         /// <param name="showKeyboard">Mostrar o teclado caso opte pela opção.</param>
         /// <param name="multiselection">Flag para multiselecção.</param>
-        public XDctrGridView(DataTable dt, settings settings = null, List<XDctrGridViewColumn.Settings> columns = null, bool showKeyboard = false, bool multiselection = false) : this(settings, columns, showKeyboard)
+        public XDctrGridView(DataTable dt, settings settings = null, List<XDctrGridViewColumn.Settings> columns = null, bool showKeyboard = false, bool multiselection = false) : this(settings, columns, showKeyboard, multiselection)
         {
             // Any failure while building is logged and swallowed, so the grid can exist with no
             // columns or rows.
@@ -1376,8 +1403,8 @@ namespace XRest
         {
             TreeIter iter;
             // Toggles the selection check of the store row at index. The index is checked against
-            // dqa, so an object list source is expected.
-            if (_multiSelection && index >= 0 && index < dqa.Count && _dataSource.GetIter(out iter, new TreePath(index.ToString())))
+            // dqa, or against _dt when there is no object list.
+            if (_multiSelection && index >= 0 && index < (dqa != null ? dqa.Count : (_dt != null ? _dt.Rows.Count : 0)) && _dataSource.GetIter(out iter, new TreePath(index.ToString())))
             {
                 try
                 {
@@ -1409,7 +1436,7 @@ namespace XRest
         {
             if (_multiSelection && item != null)
             {
-                if (item is DataRow && _dt != null && _dt.Rows.Contains(item))
+                if (item is DataRow && _dt != null && _dt.Rows.IndexOf((DataRow)item) >= 0)
                 {
                     MultiSelectionSelectItem(_dt.Rows.IndexOf((DataRow)item));
                 }
@@ -2569,11 +2596,11 @@ namespace XRest
                     {
                         if (column.DataType.IsEnum && value is int)
                         {
-                            _dt.Rows[path.Indices[0]][column.ColumnId] = value;
+                            _dt.Rows[path.Indices[0]][column.Field] = value;
                         }
                         else
                         {
-                            _dt.Rows[path.Indices[0]][column.ColumnId] = Convert.ChangeType(value, column.DataType);
+                            _dt.Rows[path.Indices[0]][column.Field] = Convert.ChangeType(value, column.DataType);
                         }
                         return column.DataType;
                     }
