@@ -356,8 +356,8 @@ namespace XRest
             if (this.Cell is CellRendererText)
                 ((CellRendererText)this.Cell).Height = gridSettings.RowHeight;
             this.SetStyleSettings(gridSettings);
-            // Sort id 0 disables the column's own sort when sorting is switched off.
-            this.SortColumnId = gridSettings.CanSort ? this._columnId : 0;
+            // Sort id -1 disables the column's own sort when sorting is switched off.
+            this.SortColumnId = gridSettings.CanSort ? this._columnId : -1;
             this.SortIndicator = gridSettings.CanSort;
             this.Clickable = gridSettings.CanSort || gridSettings.CanFilter;
             // Columns with a pinned width cannot be resized; 1 marks a free-width column, as set
@@ -366,20 +366,20 @@ namespace XRest
 
 
 
-            if (this._filter.Header != null && this._filter.Header != null)
+            if (this._header != null && this._filter.Header != null)
             {
                 if (gridSettings.CanFilter)
                 {
-                    if (!((HBox)_filter.Header).Children.Contains(_filter.Header))
+                    if (!((HBox)_header).Children.Contains(_filter.Header))
                     {
-                        ((HBox)_filter.Header).PackStart(this._filter.Header);
+                        ((HBox)_header).PackStart(this._filter.Header);
                     }
                 }
                 else
                 {
-                    if (((HBox)_filter.Header).Children.Contains(_filter.Header))
+                    if (((HBox)_header).Children.Contains(_filter.Header))
                     {
-                        ((HBox)_filter.Header).Remove(this._filter.Header);
+                        ((HBox)_header).Remove(this._filter.Header);
                     }
                 }
             }
@@ -661,7 +661,7 @@ namespace XRest
                     // A non-null callback must return typeof(Boolean) to accept the toggle; any
                     // other return leaves the model unchanged. The selection callback still runs
                     // whether or not the value was written.
-                    if (setSourceCellValue == null || setSourceCellValue(column, iter, newValue).Equals(typeof(Boolean)))
+                    if (setSourceCellValue == null || typeof(Boolean).Equals(setSourceCellValue(column, iter, newValue)))
                     {
                         args.RetVal = newValue;
                         dataSource.SetValue(iter, column.ColumnId, newValue);
