@@ -160,7 +160,7 @@ namespace XRest
 									pi = _fieldsProperties[field];
 								else
 								{
-									pi = pi.PropertyType.GetProperty(columnFields[i]);
+									pi = pi == null ? null : pi.PropertyType.GetProperty(columnFields[i]);
 									if (pi == null)
 										break;
 
@@ -251,6 +251,9 @@ namespace XRest
 
 						for (int j = 1; j < columnFields.Length - 1; j++)
 						{
+							if (output == null)
+								break;
+
 							bfield = field;
 							field = field + "." + columnFields[j];
 
@@ -319,18 +322,17 @@ namespace XRest
 							{
 								values[i] = _fieldsProperties[column.Field].GetValue(output, null);
 							}
-							else if (_fieldsTypes.ContainsKey(bfield))
+							else if (_fieldsTypes.ContainsKey(field))
 							{
-								if (typeof(XPeople.Entities.ExtendableObject).IsAssignableFrom(_fieldsTypes[bfield]))
+								if (typeof(XPeople.Entities.ExtendableObject).IsAssignableFrom(_fieldsTypes[field]))
 								{
 									string lastField = columnFields[columnFields.Length - 1];
 									XPeople.Entities.ExtendableObject ext = (XPeople.Entities.ExtendableObject)output;
 									if (ext.CustomValues.ContainsKey(lastField))
 									{
 										values[i] = ext[lastField];
-										// The value is cached under the parent path, not under the
-										// full path.
-										_objmemory.Add(field, values[i]);
+										// The value is cached under the full path.
+										_objmemory[column.Field] = values[i];
 									}
 								}
 							}
@@ -425,13 +427,16 @@ namespace XRest
 						{
 							if (!string.IsNullOrEmpty(columnFields[i]))
 							{
+								var pfield = field;
 								field = field + "." + columnFields[i];
 
 								if (_lastProperties.ContainsKey(field))
 									pi = _lastProperties[field];
-								else if (_typesOfColumns.ContainsKey(field))
+								else if (_typesOfColumns.ContainsKey(pfield))
 								{
-									pi = _typesOfColumns[field].GetProperty(columnFields[i]);
+									pi = _typesOfColumns[pfield].GetProperty(columnFields[i]);
+									if (pi == null)
+										break;
 
 									_lastProperties.Add(field, pi);
 									_typesOfColumns.Add(field, pi.PropertyType);
@@ -493,6 +498,9 @@ namespace XRest
 								{
 									for (int j = 1; j < columnFields.Length - 1; j++)
 									{
+										if (o == null)
+											break;
+
 										bfield = field;
 										field = field + "." + columnFields[j];
 
@@ -552,16 +560,16 @@ namespace XRest
 										{
 											values[i] = _lastProperties[column.Field].GetValue(o, null);
 										}
-										else if (_typesOfColumns.ContainsKey(bfield))
+										else if (_typesOfColumns.ContainsKey(field))
 										{
-											if (typeof(XPeople.Entities.ExtendableObject).IsAssignableFrom(_typesOfColumns[bfield]))
+											if (typeof(XPeople.Entities.ExtendableObject).IsAssignableFrom(_typesOfColumns[field]))
 											{
 												string lastField = columnFields[columnFields.Length - 1];
 												XPeople.Entities.ExtendableObject ext = (XPeople.Entities.ExtendableObject)o;
 												if (ext.CustomValues.ContainsKey(lastField))
 												{
 													values[i] = ext[lastField];
-													_objmemory.Add(field, values[i]);
+													_objmemory[column.Field] = values[i];
 												}
 											}
 										}
