@@ -91,15 +91,16 @@ namespace XRest
         /// <param name="value"></param>
         protected void OnRowChangeEvent(int line, int column, Object value)
         {
-            // Only ToDataTable trims the property name. Here it is used as written, so a space
-            // after the comma makes the lookup find nothing.
-            String colName = _columns[column].Split(',')[1];
+            // The property name is trimmed, as in ToDataTable, so a space after the comma is
+            // ignored.
+            String colName = _columns[column].Split(',')[1].Trim();
             // Edits to read-only properties are dropped without raising ObjectChange.
             if (!_props[colName].IsReadOnly)
             {
-                // Convert.ChangeType throws for text it cannot parse and for Nullable target
-                // types, so such columns fail here.
-                _props[colName].SetValue(_list[line], Convert.ChangeType(value, _props[colName].PropertyType));
+                // Convert.ChangeType throws for text it cannot parse. Nullable target types are
+                // converted through their underlying type.
+                Type targetType = Nullable.GetUnderlyingType(_props[colName].PropertyType) ?? _props[colName].PropertyType;
+                _props[colName].SetValue(_list[line], Convert.ChangeType(value, targetType));
                 if (objectChange != null)
                 {
                     objectChange(line, colName, _list[line]);
@@ -180,7 +181,7 @@ namespace XRest
             object[] values = new object[colums.Length];
             for (int i = 0; i < colums.Length; i++)
             {
-                propName = colums[i].Split(',')[1];
+                propName = colums[i].Split(',')[1].Trim();
                 pd = props[propName];
                 if (pd != null)
                 {
@@ -213,7 +214,7 @@ namespace XRest
             PropertyDescriptorCollection props = TypeDescriptor.GetProperties(typeof(T));
             PropertyDescriptor pd;
 
-            String propName = _columns[column].Split(',')[1];
+            String propName = _columns[column].Split(',')[1].Trim();
 
             pd = props[propName];
             if (pd != null)
