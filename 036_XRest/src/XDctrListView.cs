@@ -354,15 +354,15 @@ namespace XRest
 				_columns = new Dictionary<string, XDctrListViewColumn>();
 
 				TreeViewColumn column;
-				Type[] dataTypes = new Type[columnsCount];
+				Type[] dataTypes = new Type[dt.Columns.Count];
 				CellRendererText cellText;
 				CellRendererToggle cellBool;
 
-				// The column index in the DataTable is used as the store and sort column. The type
-				// array is sized one smaller when LineSensitive exists, so these only line up when
-				// LineSensitive is the last column.
+				// The column index in the DataTable is used as the store and sort column. The store
+				// keeps every DataTable column, LineSensitive included, so these always line up.
 				for (int i = 0; i < dt.Columns.Count; i++)
 				{
+					dataTypes[i] = dt.Columns[i].DataType;
 					if (dt.Columns[i].ColumnName != "LineSensitive")
 					{
 						column = new TreeViewColumn();
@@ -375,10 +375,6 @@ namespace XRest
 						column.Clicked += OnTreeColumnClicked;
 
 						_tree.AppendColumn(column);
-
-						// dataTypes is sized without LineSensitive, so the type index equals the
-						// table index only for columns before it.
-						dataTypes[i] = dt.Columns[i].DataType;
 
 
 						_columns.Add(dt.Columns[i].ColumnName, new XDctrListViewColumn()
@@ -401,7 +397,7 @@ namespace XRest
 
 				// Ordedar colunas, nesca ordem: http://www.mono-project.com/GtkSharp_TreeView_Tutorial#TreeView.2C_TreeModelSort.2C_and_ListStore
 
-				sortModel = new TreeModelSort(dataListStore);
+				filter = new TreeModelFilter(dataListStore, null);
 				// GTK's built-in search is turned off. Typed keys go to the popup entry through
 				// OnTreeViewKeyPress instead.
 				_tree.EnableSearch = false;
@@ -427,11 +423,10 @@ namespace XRest
 
 
 				_tree.KeyPressEvent += OnTreeViewKeyPress;
-				// A filter is built on sortModel, but the flat view shows sortModel. So the search
-				// text does not hide rows in this view.
-				filter = new TreeModelFilter(sortModel, null);
-
+				// The filter sits on the store and sortModel sits on the filter, so the flat view
+				// shows both the search and the sort.
 				filter.VisibleFunc = FilterTree;
+				sortModel = new TreeModelSort(filter);
 				_tree.Model = sortModel;
 
 
@@ -448,8 +443,8 @@ namespace XRest
 							cellBool.Activatable = true;
 							cellBool.Toggled += OnToggleCellToggled;
 
-							_tree.Columns[i].PackStart(cellBool, true);
-							_tree.Columns[i].SetCellDataFunc(cellBool, CellDataFunction);
+							_columns[dt.Columns[i].ColumnName].Column.PackStart(cellBool, true);
+							_columns[dt.Columns[i].ColumnName].Column.SetCellDataFunc(cellBool, CellDataFunction);
 
 						}
 						else
@@ -461,8 +456,8 @@ namespace XRest
 							cellText.Editable = false;
 							cellText.Edited += OnCellEdited;
 
-							_tree.Columns[i].PackStart(cellText, true);
-							_tree.Columns[i].SetCellDataFunc(cellText, CellDataFunction);
+							_columns[dt.Columns[i].ColumnName].Column.PackStart(cellText, true);
+							_columns[dt.Columns[i].ColumnName].Column.SetCellDataFunc(cellText, CellDataFunction);
 						}
 					}
 				}
@@ -717,13 +712,13 @@ namespace XRest
 					{
 						return;
 					}
-					object value = Convert.ChangeType(dataTreeStore.GetValue(args.Iter, focusColumn.SortColumnId), _dt.Columns[focusColumn.SortColumnId].DataType);
+					object value = Convert.ChangeType(dataTreeStore.GetValue(args.Iter, focusColumn.SortColumnId), _dt.Columns[GetTableColumn(focusColumn.SortColumnId)].DataType);
 					if (value != null)
 					{
 						// Tree paths are nested, so the DataTable row is found by walking nodeList
 						// rather than by taking Indices[0].
 						int line = getInxedFromPathIndices(args.Path.Indices);
-						_dt.Rows[line][focusColumn.SortColumnId] = value;
+						_dt.Rows[line][GetTableColumn(focusColumn.SortColumnId)] = value;
 
 						if (rowChange != null)
 							rowChange(line, focusColumn.SortColumnId, value);
@@ -734,9 +729,9 @@ namespace XRest
 
 		private int getInxedFromPathIndices(int[] indices)
 		{
-			// The walk starts from the first node in nodeList and uses its children as the first
-			// level. Each later path index picks a child of the node reached so far.
-			Node temp = nodeList[0];
+			// The first path index picks a root, in the order WriteNode added them. Each later
+			// path index picks a child of the node reached so far.
+			Node temp = nodeList.FindAll(x => x.ParentId <= 0)[indices[0]];
 			List<Node> lastList = nodeList.FindAll(x => (x.ParentId == temp.Id));
 
 			for (int i = 1; i < indices.Length; i++)
@@ -745,6 +740,24 @@ namespace XRest
 				lastList = nodeList.FindAll(x => (x.ParentId == temp.Id));
 			}
 			return nodeList.IndexOf(temp);
+		}
+
+		private int GetTableColumn(int treeColumnId)
+		{
+			int count = -1;
+			for (int i = 0; i < _dt.Columns.Count; i++)
+			{
+				if (_dt.Columns[i].ColumnName == "LineSensitive" || i == _columnRowId || i == _parentRowColumnId)
+				{
+					continue;
+				}
+				count++;
+				if (count == treeColumnId)
+				{
+					return i;
+				}
+			}
+			return -1;
 		}
 
 
@@ -780,7 +793,7 @@ namespace XRest
 
 			// Toggle paths come from the view, whose model is sortModel in the flat view. They are
 			// converted back to the ListStore path before it is written.
-			if (dataListStore != null && dataListStore.GetIter(out iter, sortModel.ConvertPathToChildPath(new TreePath(args.Path))))
+			if (dataListStore != null && dataListStore.GetIter(out iter, filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(new TreePath(args.Path)))))
 			{
 				bool value = (bool)dataListStore.GetValue(iter, focusedColumn.SortColumnId);
 				dataListStore.SetValue(iter, focusedColumn.SortColumnId, !value);
@@ -882,7 +895,7 @@ namespace XRest
 			try
 			{
 				object value = Convert.ChangeType(args.NewText, _dt.Columns[focusedColumn.SortColumnId].DataType);
-				if (dataListStore.GetIter(out iter, sortModel.ConvertPathToChildPath(new TreePath(args.Path))) && (value != null))
+				if (dataListStore.GetIter(out iter, filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(new TreePath(args.Path)))) && (value != null))
 				{
 					dataListStore.SetValue(iter, focusedColumn.SortColumnId, value);
 				}
@@ -963,9 +976,10 @@ namespace XRest
 
 					if (_lineSensitiveColumn >= 0)
 					{
-						// Only the top path index is used. For child rows in the tree view, this
-						// reads LineSensitive from the parent row's index.
-						int line = _tree.Model.GetPath(iter).Indices[0];
+						// In the flat view the view path is mapped back to the store, whose rows
+						// follow the table. In the tree view the row is found through nodeList.
+						TreePath linePath = _tree.Model.GetPath(iter);
+						int line = dataListStore != null ? filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(linePath)).Indices[0] : getInxedFromPathIndices(linePath.Indices);
 
 						// LineSensitive decides if the whole row is enabled. A disabled toggle
 						// also cannot be clicked.
@@ -1201,9 +1215,8 @@ namespace XRest
 			int index = _dt.Rows.IndexOf(row);
 			_dt.Rows.Remove(row);
 			TreePath focusedPath;
-			 // GetPathAtPos takes pixel coordinates. The row index is passed as y, so the path
-			 // found depends on row height and scroll position.
-			 _tree.GetPathAtPos(0, index, out focusedPath);
+			// Store rows follow the table order, so the table index is also the store path.
+			focusedPath = new TreePath(index.ToString());
 			if(focusedPath!=null)
 			{
 				TreeIter iter;
@@ -1221,10 +1234,11 @@ namespace XRest
 			{
 				// Update on TreeView
 				TreeIter iter;
+				selectedPath = filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(selectedPath));
 				dataListStore.GetIter(out iter, selectedPath);
 				dataListStore.Remove(ref iter);
-				// The store row is removed using the cursor path and the table row by its first
-				// index. Both assume the view order matches the table order.
+				// The cursor path is mapped back to the store, whose rows follow the table order,
+				// so the same index removes the table row.
 				_dt.Rows.RemoveAt(selectedPath.Indices[0]);
 			}
 		}
