@@ -100,7 +100,7 @@ namespace XRest
 				{
 					case "int": case "Int16": case "Int32": case "Int64":
 					case "float": case "Float": case "decimal": case "Decimal":
-					case "long": case "Long":
+					case "long": case "Long": case "Double": case "Single":
 						_filterConditions = _conditionNumeric; break;
 					case "string": case "String":
 						_filterConditions = _conditionString; break; ;
@@ -179,7 +179,7 @@ namespace XRest
 				case "int": case "Int16": case "Int32": case "Int64":
 					retWidget = new EntryXD{ Format = EntryXD.FormatType.Integer }; break;
 				case "float": case "Float": case "decimal": case "Decimal":
-				case "long": case "Long":
+				case "long": case "Long": case "Double": case "Single":
 					retWidget = new EntryXD{ Format = EntryXD.FormatType.Decimal }; break;
 				case "Date":
 					retWidget = new XDctrDateCalendarWT(); break;
@@ -426,7 +426,7 @@ namespace XRest
 			{
 				case "int": case "Int16": case "Int32": case "Int64":
 				case "float": case "Float": case "decimal": case "Decimal":
-				case "long": case "Long":
+				case "long": case "Long": case "Double": case "Single":
 					double fA, fB;
 
 					// Text that cannot be parsed leaves the out value at its TryGetDouble result,
