@@ -359,13 +359,13 @@ namespace XRest
 			KeyboardShortcutBE configuration = new KeyboardShortcutBE();
 			configuration.CommandName = tempFunc.Content;
 			configuration.Parameters = txtParameter.Text;
-			configuration.Keys = btnFunctionKeySelection.Label;
+			configuration.Keys = tempFunc.KeyBoardCommand;
 			// This is only the hash set by BtnInserPasswordClickHandler, or a preset one. A plain
 			// password is never stored.
 			configuration.Password = tempFunc.KeyboardShortcutPassword;
-			// The shortcut goes into the caller's dictionary, keyed by the key-combination label.
+			// The shortcut goes into the caller's dictionary, keyed by the chosen key combination.
 			// The caller sees it because the dictionary is shared, not copied.
-			commandList.Add(btnFunctionKeySelection.Label, configuration);
+			commandList.Add(tempFunc.KeyBoardCommand, configuration);
 
 		}
 
