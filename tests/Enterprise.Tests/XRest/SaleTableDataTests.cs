@@ -135,6 +135,30 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(11.00m, new SaleZoneAreaObjectBO(_db.Context).DbSelect(15).Total);
         }
 
+        /// <summary>
+        /// A handheld closes a bill for the tax number 501234567 (036 MobileOperationsCommon.LoadEntity)
+        /// while customer 1 holds 5012345678 and customer 2 holds 501234567: the bill goes to customer 2.
+        /// </summary>
+        [Fact]
+        public void HandheldBillGoesToTheCustomerOfThatTaxNumberNotOneThatContainsIt()
+        {
+            var action = new MobileAction { Table = 16, EmployeeId = 1, CustomerData = new MobileCustomerData { VATNumber = "501234567", Name = "Handheld" } };
+            List<Entity> customers = GlobalVars.GlobalListEntity;
+            Entity customer;
+            try
+            {
+                GlobalVars.GlobalListEntity = new List<Entity> { new Entity { KeyId = "1", Name = "One", Vat = "5012345678" }, new Entity { KeyId = "2", Name = "Two", Vat = "501234567" } };
+                customer = (Entity)typeof(global::XRest.MobileEntitiesProvider).Assembly.GetType("XRest.Util.MobileOrders.MobileOperationsCommon")
+                    .GetMethod("LoadEntity", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { action });
+            }
+            finally
+            {
+                GlobalVars.GlobalListEntity = customers;
+            }
+
+            Assert.Equal("2", customer.KeyId);
+        }
+
         [Fact]
         public void CancelledLineGrowsItsRecordedQuantity()
         {
