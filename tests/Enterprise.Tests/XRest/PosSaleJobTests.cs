@@ -512,6 +512,43 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A scale's ticket of one line (0.5 kg at 7.00) printed, as the scales' reset prints it, on the two day-close
+        /// printers (FDIA, their ports files): each prints the ticket's total, 3.50.
+        /// </summary>
+        [Fact]
+        public void ScaleTicketsPrintTheirTotalOnEachDayClosePrinter()
+        {
+            TableWithTwoItems();
+            List<RalnoRa.Entities.XConfigDocumentsPrintersBE> printers = GlobalVars.GlobalListPrintersFDIA;
+            var scale = new RalnoRa.Scales.ScaleDriverConfig { IdDriver = "Dibal", ScaleGuid = Guid.NewGuid(), ScaleName = "Counter" };
+            var ticket = new RalnoRa.Scales.ScaleTicket { Guid = Guid.NewGuid(), Id = new RalnoRa.Scales.ScaleTicketId { ScaleGuid = scale.ScaleGuid, TicketNumber = 42 }, IssueDate = DateTime.Now };
+            ticket.Details.Add(new RalnoRa.Scales.ScaleTicketDetail { Guid = Guid.NewGuid(), Plu = 1, Weight = 0.5m, Price = 7m });
+            File.WriteAllText(_folder + "scale_tickets.dok", "TOTAL [$TOTAL]\n");
+            Constant.PathDocLayout = _folder;
+            string[] ports = { _folder + "FDIA1", _folder + "FDIA2" };
+            try
+            {
+                new RalnoRa.Scales.GenericScaleManager(_db.Context).SetScales(new List<RalnoRa.Scales.ScaleDriverConfig> { scale });
+                GlobalVars.GlobalListPrintersFDIA = ports.Select((port, i) =>
+                {
+                    File.WriteAllBytes(port, new byte[0]);
+                    return new RalnoRa.Entities.XConfigDocumentsPrintersBE { PrinterId = i + 1, TerminalId = 0, PrinterDriver = "EPSONTM", PrinterPort = port };
+                }).ToList();
+
+                XCPrintSystem.PrintFunctionScaleTickets(new List<RalnoRa.Scales.ScaleTicket> { ticket });
+                RalnoRa.PosDevices.PrintJobQueueService.Instance.EnqueueTask(() => { }).Wait();
+
+                Assert.Equal(new[] { 3.5m.ToString("0.00"), 3.5m.ToString("0.00") },
+                    ports.Select(port => System.Text.RegularExpressions.Regex.Match(Printed(port), @"TOTAL (\S+)").Groups[1].Value));
+            }
+            finally
+            {
+                GlobalVars.GlobalListPrintersFDIA = printers;
+                new RalnoRa.Scales.GenericScaleManager(_db.Context).SetScales(null);
+            }
+        }
+
+        /// <summary>
         /// Table 1's bill paid, then its lines copied on table 2 from the document (COPYDOC's CopyDocUI, the number typed and
         /// OK pressed): table 2 is the one marked occupied with the order's total (15.00); table 1 stays free.
         /// </summary>
