@@ -263,6 +263,26 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A payment type saved on the payment types screen with a mechanism whose name is longer than two letters (mobile
+        /// online payment) is stored with that mechanism.
+        /// </summary>
+        [Fact]
+        public void PaymentTypeIsSavedWithItsLongMechanism()
+        {
+            OnPosScreens(pos =>
+            {
+                var screen = new global::XRest.XConfigPaymentTypesUI(pos);
+                var mechanisms = PosSessionJobTests.Field<Dictionary<PaymentMechanism, string>>(screen, "_paymentMechanisms");
+                PosSessionJobTests.Field<global::XRest.EntryXD>(screen, "txtId").Text = "90";
+                PosSessionJobTests.Field<Gtk.Entry>(screen, "txtDescription").Text = "MB Way";
+                PosSessionJobTests.Field<global::XRest.ComboBoxXD>(screen, "cbPaymentMechanism").Active = mechanisms.Keys.ToList().IndexOf(PaymentMechanism.MobileOnlinePayment);
+                PosSessionJobTests.Field<global::XRest.XDctrButtonWT>(screen, "buttonSave").Click();
+                Assert.Equal(PaymentMechanism.MobileOnlinePayment.ToString(), new PaymentTypeProvider().Get(90).PaymentMechanism);
+                screen.Destroy();
+            });
+        }
+
+        /// <summary>
         /// The regions screen (XConfigRegionUI) of a new database shows its region PT in its country (351, which a new
         /// database has); the row activated loads its code, country and description, and a description changed and saved
         /// updates the row.
