@@ -302,6 +302,37 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A currency selected on the currencies' form (its row activated) is kept when the form is closed by the window
+        /// manager (its delete event).
+        /// </summary>
+        [Fact]
+        public void CurrencySelectedIsKeptWhenItsFormIsClosed()
+        {
+            List<DocumentCurrencyBE> currencies = GlobalVars.GlobalCurrencyList;
+            try
+            {
+                var form = new XConfigCurrencyUI(StartPos());
+                Field<Entry>(form, "entryCod").Text = "USD";
+                Field<Entry>(form, "entryDescription").Text = "Dolar";
+                Field<Entry>(form, "entryExchangeValor").Text = "1.1";
+                Field<XDctrButtonWT>(form, "buttonSave").Click();
+                var grid = Field<DataGridList<DocumentCurrencyBE>>(form, "dataGrid");
+                var row = new TreePath(grid.DocumentList.FindIndex(c => c.KeyId == "USD").ToString());
+                grid.TreeView.SetCursor(row, null, false);
+                grid.TreeView.ActivateRow(row, grid.TreeView.Columns[0]);
+                Gdk.Event close = Gdk.EventHelper.New(Gdk.EventType.Delete);
+                System.Runtime.InteropServices.Marshal.WriteIntPtr(close.Handle, IntPtr.Size, form.GdkWindow.Handle); // GdkEventAny.window
+                form.ProcessEvent(close);
+
+                Assert.Contains(new RalnoRa.Data.CurrencyProvider().GetAll(), c => c.KeyId == "USD");
+            }
+            finally
+            {
+                GlobalVars.GlobalCurrencyList = currencies;
+            }
+        }
+
+        /// <summary>
         /// Two reports with rows shown one after the other on one reports screen (the items list, then the sales by
         /// hour of the day): the second report's rows are shown under its own columns.
         /// </summary>
