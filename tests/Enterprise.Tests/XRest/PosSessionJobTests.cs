@@ -333,6 +333,23 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A detail of a contract item (XConfigItemContractUI) added with its quantity limit left empty is refused with a
+        /// message, not added.
+        /// </summary>
+        [Fact]
+        public void ContractDetailWithAnEmptyLimitIsRefused()
+        {
+            var item = new ItemBE { KeyId = "CONTRATO" };
+            var form = new XConfigItemContractUI(StartPos(), item);
+            Field<Entry>(form, "TextItemContractDetailKeyId").Text = "CAFE";
+            Field<Entry>(form, "TextItemContractDetailMaxQuantity").Text = "";
+            Field<XDctrButtonWT>(form, "AddDetailButton").Click();
+
+            Assert.Empty(form.Item.ItemContractDetails ?? new List<ItemContractDetail>());
+            Assert.Contains(Localization.Language.Translate(44347), _messages);
+        }
+
+        /// <summary>
         /// Two reports with rows shown one after the other on one reports screen (the items list, then the sales by
         /// hour of the day): the second report's rows are shown under its own columns.
         /// </summary>
