@@ -216,6 +216,50 @@ namespace Enterprise.Tests.XRest
             Assert.Contains(ButtonType.Query.ToString(), buttons);
         }
 
+        /// <summary>
+        /// The delivery orders grid (DeliveryUI's XDctrGridView of DeliveryStatusBE) with multiple selection on, as the
+        /// delivery settings' AllowMultiSelection make it, and a sum chosen for its value column: the totals the grid
+        /// gives for its export add up the orders' values (12.50 and 7.50 to 20.00).
+        /// </summary>
+        [Fact]
+        public void MultiSelectionGridSumsTheColumnTheSumIsChosenFor()
+        {
+            Application.Init();
+            // The shipped images (the selection column's check boxes).
+            string images = Constant.PathImage, style = Constant.PathStyle;
+            Constant.PathImage = Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images") + Path.DirectorySeparatorChar;
+            Constant.PathStyle = Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images", "common", "style") + Path.DirectorySeparatorChar;
+            // The POS's settings and texts, as it starts.
+            var db = new SalesDatabase();
+            try
+            {
+                // Run once the settings are there (the grid's columns read the texts as they load).
+                new System.Action(() =>
+                {
+                    var columns = new List<XDctrGridViewColumn.Settings>
+                    {
+                        new XDctrGridViewColumn.Settings("TotalValue") { Caption = "Value", Format = "0.00", Summaries = XDctrGridViewColumn.Summary.sum },
+                        new XDctrGridViewColumn.Settings("DocOrderNumber") { Caption = "Order" }
+                    };
+                    var orders = new List<RalnoRa.Entities.DeliveryStatusBE>
+                    {
+                        new RalnoRa.Entities.DeliveryStatusBE { DocOrderNumber = 1, TotalValue = 12.5m },
+                        new RalnoRa.Entities.DeliveryStatusBE { DocOrderNumber = 2, TotalValue = 7.5m }
+                    };
+                    var grid = new XDctrGridView<RalnoRa.Entities.DeliveryStatusBE>(orders, null, columns, false, true);
+                    var totals = grid.GetSummariesFromColumns(columns);
+                    Assert.True(totals != null && totals.ContainsKey("Value"), "no totals");
+                    Assert.Equal(20m.ToString("0.00"), totals["Value"][XDctrGridViewColumn.SummaryLabels[XDctrGridViewColumn.Summary.sum]]);
+                })();
+            }
+            finally
+            {
+                db.Dispose();
+                Constant.PathImage = images;
+                Constant.PathStyle = style;
+            }
+        }
+
         private static void Flush()
         {
             while (Application.EventsPending())
