@@ -395,6 +395,32 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// On the general settings screen (XConfigUI), with the session date filled in, a letter typed after a digit into
+        /// its day is taken out of the field, and no Gtk callback throws (which ends the POS).
+        /// </summary>
+        [Fact]
+        public void LetterTypedIntoTheSessionDayIsTakenOut()
+        {
+            OnPosScreens(pos =>
+            {
+                var screen = new global::XRest.XConfigUI(pos);
+                try
+                {
+                    Gtk.Entry day = PosSessionJobTests.Field<global::XRest.XDctrDateWT>(screen, "txtSessionDate").EntryDay;
+                    day.Text = "";
+                    int position = 0;
+                    day.InsertText("1", ref position);
+                    day.InsertText("a", ref position);
+                    Assert.Equal("1", day.Text);
+                }
+                finally
+                {
+                    screen.Destroy();
+                }
+            });
+        }
+
+        /// <summary>
         /// The job on the POS's screens (the shipped images, the skin), with a window as their parent; a Gtk callback that
         /// throws (which ends the POS) fails the test.
         /// </summary>
