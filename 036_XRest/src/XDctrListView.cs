@@ -343,12 +343,7 @@ namespace XRest
 
 				Add(_tree);
 
-				int columnsCount = dt.Columns.Count;
 				_lineSensitiveColumn = dt.Columns.IndexOf("LineSensitive");
-				if (_lineSensitiveColumn >= 0)
-				{
-					columnsCount--;
-				}
 
 
 				_columns = new Dictionary<string, XDctrListViewColumn>();
@@ -742,6 +737,15 @@ namespace XRest
 			return nodeList.IndexOf(temp);
 		}
 
+		/// <summary>
+		/// Maps a path of the flat view (sortModel over filter) back to the ListStore, whose rows
+		/// follow the table.
+		/// </summary>
+		private TreePath GetStorePath(TreePath viewPath)
+		{
+			return filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(viewPath));
+		}
+
 		private int GetTableColumn(int treeColumnId)
 		{
 			int count = -1;
@@ -793,7 +797,7 @@ namespace XRest
 
 			// Toggle paths come from the view, whose model is sortModel in the flat view. They are
 			// converted back to the ListStore path before it is written.
-			if (dataListStore != null && dataListStore.GetIter(out iter, filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(new TreePath(args.Path)))))
+			if (dataListStore != null && dataListStore.GetIter(out iter, GetStorePath(new TreePath(args.Path))))
 			{
 				bool value = (bool)dataListStore.GetValue(iter, focusedColumn.SortColumnId);
 				dataListStore.SetValue(iter, focusedColumn.SortColumnId, !value);
@@ -895,7 +899,7 @@ namespace XRest
 			try
 			{
 				object value = Convert.ChangeType(args.NewText, _dt.Columns[focusedColumn.SortColumnId].DataType);
-				if (dataListStore.GetIter(out iter, filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(new TreePath(args.Path)))) && (value != null))
+				if (dataListStore.GetIter(out iter, GetStorePath(new TreePath(args.Path))) && (value != null))
 				{
 					dataListStore.SetValue(iter, focusedColumn.SortColumnId, value);
 				}
@@ -979,7 +983,7 @@ namespace XRest
 						// In the flat view the view path is mapped back to the store, whose rows
 						// follow the table. In the tree view the row is found through nodeList.
 						TreePath linePath = _tree.Model.GetPath(iter);
-						int line = dataListStore != null ? filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(linePath)).Indices[0] : getInxedFromPathIndices(linePath.Indices);
+						int line = dataListStore != null ? GetStorePath(linePath).Indices[0] : getInxedFromPathIndices(linePath.Indices);
 
 						// LineSensitive decides if the whole row is enabled. A disabled toggle
 						// also cannot be clicked.
@@ -1234,7 +1238,7 @@ namespace XRest
 			{
 				// Update on TreeView
 				TreeIter iter;
-				selectedPath = filter.ConvertPathToChildPath(sortModel.ConvertPathToChildPath(selectedPath));
+				selectedPath = GetStorePath(selectedPath);
 				dataListStore.GetIter(out iter, selectedPath);
 				dataListStore.Remove(ref iter);
 				// The cursor path is mapped back to the store, whose rows follow the table order,
