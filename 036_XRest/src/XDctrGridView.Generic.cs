@@ -42,6 +42,15 @@ namespace XRest {
         }
         
         List<List<PropertyDescriptor>> _selectedProps;        
+
+        /// <summary>
+        /// The property path of a data column: its ColumnId, less one when the multiselection
+        /// checkbox occupies column 0.
+        /// </summary>
+        private List<PropertyDescriptor> GetSelectedProps(XDctrGridViewColumn column) {
+            return this._selectedProps[this._multiSelection ? column.ColumnId - 1 : column.ColumnId];
+        }
+
         #region overrides
         /// <summary>
         /// Builds the view columns and, in parallel, _selectedProps, the property path used to read
@@ -461,7 +470,7 @@ namespace XRest {
                     // ColumnId, less one when the checkbox column sits at 0, indexes _selectedProps,
                     // and all intermediate objects on the path are read so that the last property
                     // is set on the innermost object. A null value is never written.
-                    var selectedProps = this._selectedProps[this._multiSelection ? column.ColumnId - 1 : column.ColumnId];
+                    var selectedProps = GetSelectedProps(column);
                     var path = this._dataSource.GetPath(iter);
                     if (path != null && path.Indices.Any()) {
                         PropertyDescriptor propDescriptor = selectedProps[0];
@@ -520,7 +529,7 @@ namespace XRest {
                         return null;
                     }
 
-                var selectedProps = this._selectedProps[this._multiSelection ? col.ColumnId - 1 : col.ColumnId];
+                var selectedProps = GetSelectedProps(col);
                 if (selectedProps.Count == 0) {
                     return null;
                 }
@@ -587,7 +596,7 @@ namespace XRest {
                     return null;
                 }
 
-                var selectedProps = this._selectedProps[this._multiSelection ? col.ColumnId - 1 : col.ColumnId];
+                var selectedProps = GetSelectedProps(col);
                 if (selectedProps.Count == 0) {
                     return null;
                 }
@@ -741,7 +750,7 @@ namespace XRest {
                     return null;
                 }
 
-                var selectedProps = this._selectedProps[this._multiSelection ? col.ColumnId - 1 : col.ColumnId];
+                var selectedProps = GetSelectedProps(col);
                 if (selectedProps.Count == 0) {
                     return null;
                 }

@@ -162,20 +162,24 @@ namespace XRest
                 if (_multiSelection)
                 {
                     DataTable returnValue = null;
+                    // The source indexes of the rows whose check (store column 0) is on.
+                    List<int> checkedRows = new List<int>();
+                    TreeIter iter;
+                    if (_dataSource != null && _dataSource.GetIterFirst(out iter))
+                    {
+                        do
+                        {
+                            object o = _dataSource.GetValue(iter, 0);
+                            if (o is bool && (bool)o)
+                                checkedRows.Add(_dataSource.GetPath(iter).Indices[0]);
+                        } while (_dataSource.IterNext(ref iter));
+                    }
 
                     if (_dt != null)
                     {
                         returnValue = _dt.Clone();
-                        TreeIter iter;
-                        if (_dataSource != null && _dataSource.GetIterFirst(out iter))
-                        {
-                            do
-                            {
-                                object o = _dataSource.GetValue(iter, 0);
-                                if (o is bool && (bool)o)
-                                    returnValue.ImportRow(_dt.Rows[_dataSource.GetPath(iter).Indices[0]]);
-                            } while (_dataSource.IterNext(ref iter));
-                        }
+                        foreach (int index in checkedRows)
+                            returnValue.ImportRow(_dt.Rows[index]);
                     }
                     else if (dqa != null && _listType != null)
                     {
@@ -192,21 +196,12 @@ namespace XRest
                             returnValue.Columns.Add(new DataColumn(properties[i].Name, properties[i].PropertyType) { Caption = caption });
                         }
 
-                        TreeIter iter;
-                        if (_dataSource != null && _dataSource.GetIterFirst(out iter))
+                        foreach (int index in checkedRows)
                         {
-                            do
-                            {
-                                object o = _dataSource.GetValue(iter, 0);
-                                if (o is bool && (bool)o)
-                                {
-                                    object item = dqa[_dataSource.GetPath(iter).Indices[0]];
-                                    object[] line = new object[properties.Count];
-                                    for (int i = 0; i < line.Length; i++)
-                                        line[i] = properties[i].GetValue(item);
-                                    returnValue.Rows.Add(line);
-                                }
-                            } while (_dataSource.IterNext(ref iter));
+                            object[] line = new object[properties.Count];
+                            for (int i = 0; i < line.Length; i++)
+                                line[i] = properties[i].GetValue(dqa[index]);
+                            returnValue.Rows.Add(line);
                         }
                     }
                     SetAliasExtraColumns(returnValue);
