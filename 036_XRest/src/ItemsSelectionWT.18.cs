@@ -676,19 +676,7 @@ namespace XRest
 
 					XCPrintSystem.PrintFunctionENVIA(IniFile.Terminal, dataTable, null, GlobalVars.GlobalEmployeeNumber, null);
 				};
-				t.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
-				{
-					if (e.Error != null)
-					{
-						Log.Write(e.Error);
-						Gtk.Application.Invoke(delegate
-						{
-							MessageDG.ShowError(mainWindow,
-								Constant.ApplicationName,
-								Language.Translate(2011) + e.Error.Message);
-						});
-					}
-				};
+				t.RunWorkerCompleted += ShowPrintWorkerError;
 				t.RunWorkerAsync();
 			}
 			catch (Exception ex)
@@ -789,19 +777,7 @@ namespace XRest
                         GlobalVars.GlobalCouponOffer = false;
                     }
                 };
-				t.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
-				{
-					if (e.Error != null)
-					{
-						Log.Write(e.Error);
-						Gtk.Application.Invoke(delegate
-						{
-							MessageDG.ShowError(mainWindow,
-								Constant.ApplicationName,
-								Language.Translate(2011) + e.Error.Message);
-						});
-					}
-				};
+				t.RunWorkerCompleted += ShowPrintWorkerError;
 				t.RunWorkerAsync();
 			}
 			catch (Exception ex)
@@ -811,6 +787,23 @@ namespace XRest
 					MessageDG.ShowError(mainWindow,
 										Constant.ApplicationName,
 										Language.Translate(2011) + ex.Message.ToString());
+				});
+			}
+		}
+
+		/// <summary>
+		/// Logs and shows an exception thrown in a print worker's DoWork.
+		/// </summary>
+		private void ShowPrintWorkerError(object sender, RunWorkerCompletedEventArgs e)
+		{
+			if (e.Error != null)
+			{
+				Log.Write(e.Error);
+				Gtk.Application.Invoke(delegate
+				{
+					MessageDG.ShowError(mainWindow,
+						Constant.ApplicationName,
+						Language.Translate(2011) + e.Error.Message);
 				});
 			}
 		}
