@@ -64,7 +64,8 @@ namespace XRest {
 			Gtk.Label lb4 = GetNewLabel ("Pagamento:");
 			SkinUtilsUI.Font.SetLabelFont (lb4, false, SkinUtilsUI.Font.FontSize.Paragraph1);
 
-			_cbPayment = new ComboBoxXD (GlobalVars.GlobalListPaymentType.FindAll (pay => !pay.PaymentMechanism.Equals (PaymentMechanism.NA.ToString ())).Select (x => new Node (x.Id, 0, x.Id.ToString () + "-" + x.Description)).ToList ()) { Active = GlobalVars.GlobalListPaymentType.FindAll (pay => !pay.PaymentMechanism.Equals (PaymentMechanism.NA.ToString ())).Select (x => x.Id).DefaultIfEmpty ().Min (), HasEntry = false, WidthRequest = ViewUtils.scale (200) };
+			var paymentTypes = GlobalVars.GlobalListPaymentType.FindAll (pay => !pay.PaymentMechanism.Equals (PaymentMechanism.NA.ToString ())).Select (x => new Node (x.Id, 0, x.Id.ToString () + "-" + x.Description)).ToList ();
+			_cbPayment = new ComboBoxXD (paymentTypes) { Active = paymentTypes.Select (x => x.Id).DefaultIfEmpty ().Min (), HasEntry = false, WidthRequest = ViewUtils.scale (200) };
 
 			Gtk.HBox hbox3 = new Gtk.HBox ();
 			hbox3.PackStart (lb4, false, false, 10);

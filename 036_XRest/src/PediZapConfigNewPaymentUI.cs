@@ -134,12 +134,12 @@ namespace XRest
             var lbPayment = GetNewLabel("Pagamento:", -1, 0f, true, FontSize.Paragraph1);
             Font.SetLabelFont(lbPayment, false, FontSize.Paragraph1);
             // Gift-card payment kinds are excluded from the choices.
-            _cbPayment = new ComboBoxXD(GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.GiftCard.ToString()))
-                                            .Select(x => new Node(x.Id, 0, $"{x.Id}-{x.Description}")).ToList())
+            var paymentTypes = GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.GiftCard.ToString()))
+                                            .Select(x => new Node(x.Id, 0, $"{x.Id}-{x.Description}")).ToList();
+            _cbPayment = new ComboBoxXD(paymentTypes)
             {
                 // The lowest payment id among the listed (non gift-card) payments is preselected.
-                Active = GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.GiftCard.ToString()))
-                            .Select(x => x.Id).DefaultIfEmpty(GlobalVars.GlobalListPaymentType.Min(x => x.Id)).Min(),
+                Active = paymentTypes.Select(x => x.Id).DefaultIfEmpty(GlobalVars.GlobalListPaymentType.Min(x => x.Id)).Min(),
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };

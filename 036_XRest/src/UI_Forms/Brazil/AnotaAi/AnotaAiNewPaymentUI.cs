@@ -123,11 +123,12 @@ namespace XRest.UI_Forms.Brazil.AnotaAi
 
             // Payment types whose mechanism is None are left out; each node shows "Id-Description"
             // and carries the Id used as PaymentId.
-            _cbPayment = new ComboBoxXD(GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.NA.ToString()))
-                                                                         .Select(x => new Node(x.Id, 0, x.Id.ToString() + "-" + x.Description)).ToList())
+            var paymentTypes = GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.NA.ToString()))
+                                                                         .Select(x => new Node(x.Id, 0, x.Id.ToString() + "-" + x.Description)).ToList();
+            _cbPayment = new ComboBoxXD(paymentTypes)
             {
                 // Active is a Node Id: the lowest listed payment id is preselected.
-                Active = GlobalVars.GlobalListPaymentType.FindAll(pay => !pay.PaymentMechanism.Equals(PaymentMechanism.NA.ToString())).Select(x => x.Id).DefaultIfEmpty().Min(),
+                Active = paymentTypes.Select(x => x.Id).DefaultIfEmpty().Min(),
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };

@@ -58,14 +58,14 @@ namespace XRest.UI_Forms.Brazil.Keeta
             _cbBrand = new ComboBoxXD { HasEntry = true, WidthRequest = ViewUtils.scale(200) };
 
             var lbPayment = GetNewLabel("Pagamento XD:");
-            _cbPayment = new ComboBoxXD(
-                GlobalVars.GlobalListPaymentType
+            var paymentTypes = GlobalVars.GlobalListPaymentType
                     .FindAll(x => !x.PaymentMechanism.Equals("NA"))
                     .Select(x => new Node(x.Id, 0, string.Format("{0}-{1}", x.Id, x.Description)))
-                    .ToList())
+                    .ToList();
+            _cbPayment = new ComboBoxXD(paymentTypes)
             {
                 // Active is a Node Id: the lowest listed payment id is preselected.
-                Active = GlobalVars.GlobalListPaymentType.FindAll(x => !x.PaymentMechanism.Equals("NA")).Select(x => x.Id).DefaultIfEmpty().Min(),
+                Active = paymentTypes.Select(x => x.Id).DefaultIfEmpty().Min(),
                 HasEntry = false,
                 WidthRequest = ViewUtils.scale(200)
             };
