@@ -12,7 +12,7 @@ namespace XRest
     public partial class ButtonBO
     {
         // A new page button answers the sale screen's touches (ItemsSelectionWT.GetActiveButton); the
-        // main window's part of this class (MainWindow.8.cs) attaches it.
+        // main window's part of this class (MainWindow.PrintQueueAndDallasKey.cs) attaches it.
         static partial void AttachToSaleScreen(CustomButtonCC button);
 
         private static ButtonBO _instance;

@@ -13,7 +13,7 @@ namespace XRest
 	public partial class MessageController
 	{
 		// The main window's auto-send timer is stopped while a message is shown and started again
-		// after it (implemented in the main window's part of this class, MainWindow.8.cs).
+		// after it (implemented in the main window's part of this class, MainWindow.PrintQueueAndDallasKey.cs).
 		static partial void StopAutoSendTimer();
 		static partial void ResetAutoSendTimer();
 

@@ -108,7 +108,7 @@ namespace XRest
         }
 
         // The application's own windows are known to the main window's part of this class
-        // (MainWindow.8.cs): the dialogs that take priority over the window stack, the main window,
+        // (MainWindow.PrintQueueAndDallasKey.cs): the dialogs that take priority over the window stack, the main window,
         // the windows that are never stacked, and the order list that takes the keys typed on the
         // sale screen's buttons.
         static partial void FindPriorityWindow(ref Window window);

@@ -1,18 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Data.Common;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
-using System.Runtime.InteropServices;
+using MySql.Data;
+using System;
+using System.Data;
+using System.Collections.Generic;
 
 namespace RalnoRa.Data
 {
     /// <summary>
-    /// Stores tasks of type T in the shared AppTasks table, told apart by the TaskType column. T
-    /// needs a public parameterless constructor for Activator.CreateInstance.
+    /// Reads and writes rows of the AppTasks table, keyed by the task Guid stored as text. The
+    /// TaskType column holds the bare class name, which FillData resolves inside the
+    /// RalnoRa.Entities namespace.
     /// </summary>
-    public class AppTaskProvider<T> where T : BaseAppTask
+    public class AppTaskProvider
     {
         private DbUniversal _currentDb;
 
@@ -27,129 +27,277 @@ namespace RalnoRa.Data
         }
 
         /// <summary>
-        /// Looks up by Guid only, without filtering on TaskType. A row written for another task
-        /// type is still loaded into a T. Returns null when no row matches.
+        /// Returns NotExecuted when the row's Status is null. The cast on the raw column value only
+        /// works if the provider returns a boxed int, because unboxing a long or decimal to the
+        /// enum throws.
         /// </summary>
-        public T Get(string guid)
+        public AppTaskStatus GetStatus(string AppTaskGuid)
         {
-            DbParameter[] localParameters = new DbParameter[1];
-            string sql = @"SELECT * FROM AppTasks WHERE Guid = @p_guid ";
-            localParameters[0] = _currentDb.CreateParameter("@p_guid", guid);
-            DataRow dataRow = _currentDb.GetDataRow(sql, localParameters);
-            T task = Activator.CreateInstance<T>();
-            if (dataRow != null)
+            var parameters = new System.Data.Common.DbParameter[] 
             {
-                FillData(dataRow, task);
-                return task;
-            }
-            return null;
+                _currentDb.CreateParameter("@p_guid", AppTaskGuid)
+            };
+
+            string sql = " SELECT Status FROM AppTasks WHERE Guid = @p_guid ";
+
+            DataRow dr = _currentDb.GetDataRow(sql, parameters);
+
+            AppTaskStatus appTaskStatus = AppTaskStatus.NotExecuted;
+
+            // A DBNull value is not null, so this check does not filter it. A Status stored as
+            // NULL reaches the cast below and throws.
+            if (dr["Status"] != null)
+                appTaskStatus = (AppTaskStatus)dr["Status"];
+
+            return appTaskStatus;
         }
 
-        public List<T> GetAll()
+        public void SetStatus(string AppTaskGuid, AppTaskStatus status)
         {
-            List<T> taskList = new List<T>();
-            DbParameter[] localParameters = new DbParameter[1];
-            // Rows are selected by the simple class name of T, so a renamed task class no longer
-            // finds its saved rows.
-            string sql = @"SELECT * FROM AppTasks WHERE TaskType = @p_taskType ";
-            localParameters[0] = _currentDb.CreateParameter("@p_taskType", typeof(T).Name);
-            DataTable dataTable = _currentDb.GetDataTable(sql, localParameters);
-            if (dataTable != null)
+            var parameters = new System.Data.Common.DbParameter[] 
             {
-                foreach (DataRow item in dataTable.Rows)
-                {
-                    // A row that fails to load is logged and skipped, so one bad row does not hide
-                    // the others.
-                    try
-                    {
-                        T task = Activator.CreateInstance<T>();
-                        FillData(item, task);
-                        taskList.Add(task);
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.Write(ex.Message);
-                    }
-                }
-            }
-            return taskList;
+                _currentDb.CreateParameter("@p_guid", AppTaskGuid),
+                _currentDb.CreateParameter("@p_status", status)
+            };
+
+            // Updates nothing, and raises no error, when no row has this Guid.
+            string sql = " UPDATE AppTasks SET Status = @p_status WHERE Guid = @p_guid ";
+
+            _currentDb.ExecuteCommand(sql, parameters);
         }
 
-        public void Save(T Entity, bool isNew)
+        public void Delete(string AppTaskGuid)
+        {
+            var parameters = new System.Data.Common.DbParameter[]
+            {
+                _currentDb.CreateParameter("@p_guid", AppTaskGuid)
+            };
+
+            string sql = "DELETE FROM AppTasks WHERE Guid =@p_guid";
+
+            _currentDb.ExecuteCommand(sql, parameters);
+        }
+
+        /// <summary>
+        /// isNew picks INSERT or UPDATE. The caller must know whether the row exists, because an
+        /// insert of an existing Guid or an update of a missing one is not detected here.
+        /// </summary>
+        public void Save(BaseAppTask appTask, bool isNew)
         {
             if (isNew)
             {
-                DbParameter[] localParameters = new DbParameter[7];
-                string sql = @"INSERT INTO AppTasks (Guid, Description, TaskType, ExecutionDate, Data, Status, Notify) VALUES (@p_guid, @p_description, @p_taskType, @p_executionDate, @p_data, @p_status, @p_notify)";
-                localParameters[0] = _currentDb.CreateParameter("@p_guid", Entity.TaskGuid);
-                localParameters[1] = _currentDb.CreateParameter("@p_description", Entity.Description);
-                // TaskType.Name is stored, and it has to equal typeof(T).Name for GetAll to find
-                // the row again.
-                localParameters[2] = _currentDb.CreateParameter("@p_taskType", Entity.TaskType.Name);
-                localParameters[3] = _currentDb.CreateParameter("@p_executionDate", Entity.ExecutionDate);
-                localParameters[4] = _currentDb.CreateParameter("@p_data", Entity.TaskData);
-                localParameters[5] = _currentDb.CreateParameter("@p_status", Entity.Status);
-                localParameters[6] = _currentDb.CreateParameter("@p_notify", Entity.IsNotify);
-                _currentDb.ExecuteCommand(sql, localParameters);
+                var parameters = new System.Data.Common.DbParameter[] 
+                {
+                    _currentDb.CreateParameter("@p_guid", appTask.TaskGuid),
+                    _currentDb.CreateParameter("@p_description", appTask.Description),
+                    _currentDb.CreateParameter("@p_taskType", appTask.TaskType.Name),
+                    _currentDb.CreateParameter("@p_executionDate", appTask.ExecutionDate),
+                    _currentDb.CreateParameter("@p_data", appTask.TaskData),
+                    _currentDb.CreateParameter("@p_status", appTask.Status),
+                    _currentDb.CreateParameter("@p_notify", appTask.IsNotify)
+                };
+
+                string sqlInsert = " INSERT INTO AppTasks (Guid, Description, TaskType, ExecutionDate, Data, Status, Notify) " +
+                                   " VALUES (@p_guid, @p_description, @p_taskType, @p_executionDate, @p_data, @p_status, @p_notify)";
+
+                _currentDb.ExecuteCommand(sqlInsert, parameters);
             }
             else
             {
-                DbParameter[] localParameters = new DbParameter[7];
-                // Matches on the Guid stored in the row. Updating a task that was never inserted
-                // changes nothing and raises no error.
-                string sql = @"UPDATE AppTasks SET Guid = @p_guid, Description = @p_description, TaskType = @p_taskType, ExecutionDate = @p_executionDate, Data = @p_data, Status = @p_status, Notify = @p_notify WHERE Guid =@p_guid ";
-                localParameters[0] = _currentDb.CreateParameter("@p_guid", Entity.TaskGuid);
-                localParameters[1] = _currentDb.CreateParameter("@p_description", Entity.Description);
-                localParameters[2] = _currentDb.CreateParameter("@p_taskType", Entity.TaskType.Name);
-                localParameters[3] = _currentDb.CreateParameter("@p_executionDate", Entity.ExecutionDate);
-                localParameters[4] = _currentDb.CreateParameter("@p_data", Entity.TaskData);
-                localParameters[5] = _currentDb.CreateParameter("@p_status", Entity.Status);
-                localParameters[6] = _currentDb.CreateParameter("@p_notify", Entity.IsNotify);
-                _currentDb.ExecuteCommand(sql, localParameters);
+                var parameters = new System.Data.Common.DbParameter[]               
+                {
+                    _currentDb.CreateParameter("@p_guid", appTask.TaskGuid),
+                    _currentDb.CreateParameter("@p_description", appTask.Description),
+                    _currentDb.CreateParameter("@p_taskType", appTask.TaskType.Name),
+                    _currentDb.CreateParameter("@p_executionDate", appTask.ExecutionDate),
+                    _currentDb.CreateParameter("@p_data", appTask.TaskData),
+                    _currentDb.CreateParameter("@p_status", appTask.Status),
+                    _currentDb.CreateParameter("@p_notify", appTask.IsNotify)           
+                };
+
+                // The Guid is both set and matched from the same parameter, so the key itself
+                // never changes through this update.
+                string sqlUpdate = " UPDATE AppTasks SET Guid = @p_guid, Description = @p_description, TaskType = @p_taskType, " +
+                                   " ExecutionDate = @p_executionDate, Data = @p_data, Status = @p_status, Notify = @p_notify WHERE Guid =@p_guid ";
+
+                _currentDb.ExecuteCommand(sqlUpdate, parameters);
             }
         }
 
-        public void Delete(T Entity)
+        public List<BaseAppTask> GetAll()
         {
-            DbParameter[] localParameters = new DbParameter[1];
-            string sql = "DELETE FROM AppTasks WHERE Guid =@p_guid";
-            localParameters[0] = _currentDb.CreateParameter("@p_guid", Entity.TaskGuid);
-            _currentDb.ExecuteCommand(sql, localParameters);
+            var tasks = new List<BaseAppTask>();
+
+            // One bad row is logged and skipped in the loop below, so the returned list can be
+            // shorter than the table.
+            string sqlUpdate = "SELECT * FROM AppTasks";
+
+            var tableTask = _currentDb.GetDataTable(sqlUpdate);
+            if (tableTask != null)
+            {
+                foreach (DataRow dr in tableTask.Rows)
+                {
+                    try
+                    {
+                        // FillData returns null for an unknown or missing TaskType, so the list
+                        // may contain null entries.
+                        tasks.Add(this.FillData(dr));
+                    }
+                    catch (Exception ex)
+                    {
+                        Utils.Log.Write(ex.Message);
+                    }
+                }
+            }
+            return tasks;
         }
 
-        private static void FillData(DataRow dr, T dataObject)
+        public List<UpdatePricesTask> GetUpdatePricesTasks()
         {
-            // A missing or unparsable Guid leaves Guid.Empty. TryParse's result is ignored, so a
-            // malformed value is not an error.
-            Guid guid = new Guid();
-            if (!(dr.IsNull("Guid")))
-            {                
-                Guid.TryParse(dr["Guid"].ToString(), out guid);
-            }
-            if (!(dr.IsNull("Description")))
+            var tasks = new List<UpdatePricesTask>();
+            DataTable tableTask;
+            UpdatePricesTask appTask = null;
+            // Unlike FillData, this maps every row to UpdatePricesTask directly and never reads
+            // the Data column. TaskData stays unset on the tasks it returns.
+            string sqlDataTable = "SELECT * FROM AppTasks where TaskType = 'UpdatePricesTask';";
+            try
             {
-                dataObject.Description = dr["Description"].ToString();
+                tableTask = _currentDb.GetDataTable(sqlDataTable);
+                if (tableTask != null)
+                {
+                    for(int i=0;i<tableTask.Rows.Count;i++){
+                        appTask = new UpdatePricesTask();
+                        // Any unparsable Guid, date, status or null column aborts the whole read
+                        // rather than skipping the row. A DBNull Notify converts to an empty
+                        // string, and Convert.ToBoolean throws on it.
+                        appTask.TaskGuid = Guid.Parse(tableTask.Rows[i]["Guid"].ToString());
+                        appTask.Description = tableTask.Rows[i]["Description"].ToString();
+                        appTask.ExecutionDate = Convert.ToDateTime(tableTask.Rows[i]["ExecutionDate"].ToString());
+                        appTask.Status = (AppTaskStatus)Convert.ToInt32(tableTask.Rows[i]["Status"].ToString());
+                        appTask.IsNotify = Convert.ToBoolean(tableTask.Rows[i]["Notify"].ToString());
+                        tasks.Add(appTask);
+                    }  
+                }
             }
-            dataObject.TaskGuid = guid;
-            if (!(dr.IsNull("ExecutionDate")))
+            catch (Exception ex)
             {
-                dataObject.ExecutionDate = Convert.ToDateTime(dr["ExecutionDate"]);
+                Log.Write(ex);
+                throw ex;
             }
-            if (!(dr.IsNull("Data")))
+            return tasks;
+        }
+
+        public List<UpdateItemsTaxesTask> GetUpdateItemsTaxesTasks()
+        {
+            var tasks = new List<UpdateItemsTaxesTask>();
+            DataTable tableTask;
+            UpdateItemsTaxesTask appTask = null;
+            // Same mapping as GetUpdatePricesTasks, with the same all-or-nothing error handling
+            // and no TaskData.
+            string sqlDataTable = "SELECT * FROM AppTasks where TaskType = 'UpdateItemsTaxesTask';";
+            try
             {
-                dataObject.TaskData = dr["Data"].ToString();
+                tableTask = _currentDb.GetDataTable(sqlDataTable);
+                if (tableTask != null)
+                {
+                    for (int i = 0; i < tableTask.Rows.Count; i++)
+                    {
+                        appTask = new UpdateItemsTaxesTask();
+                        appTask.TaskGuid = Guid.Parse(tableTask.Rows[i]["Guid"].ToString());
+                        appTask.Description = tableTask.Rows[i]["Description"].ToString();
+                        appTask.ExecutionDate = Convert.ToDateTime(tableTask.Rows[i]["ExecutionDate"].ToString());
+                        appTask.Status = (AppTaskStatus)Convert.ToInt32(tableTask.Rows[i]["Status"].ToString());
+                        appTask.IsNotify = Convert.ToBoolean(tableTask.Rows[i]["Notify"].ToString());
+                        tasks.Add(appTask);
+                    }
+                }
             }
-            if (!(dr.IsNull("Status")))
+            catch (Exception ex)
             {
-                // This direct cast only works when the provider returns the column boxed as Int32,
-                // matching the enum's underlying type. A long or string value throws
-                // InvalidCastException.
-                dataObject.Status = (AppTaskStatus)dr["Status"];
+                Log.Write(ex);
+                throw ex;
             }
-            if (!(dr.IsNull("Notify")))
+            return tasks;
+        }
+
+        public List<BaseAppTask> GetFromType(Type appTaskType)
+        {
+            var tasks = new List<BaseAppTask>();
+
+            // The name is embedded with single quotes doubled rather than passed as a parameter. A
+            // name such as O'x becomes 'O''x'.
+            string sqlUpdate = "SELECT * FROM AppTasks WHERE TaskType = '" + appTaskType.Name.Replace("'", "''") + "'";
+
+            var tableTask = _currentDb.GetDataTable(sqlUpdate);
+            if (tableTask != null)
             {
-                dataObject.IsNotify = Convert.ToBoolean(dr["Notify"]);
+                foreach (DataRow dr in tableTask.Rows)
+                {
+                    try
+                    {
+                        tasks.Add(this.FillData(dr));
+                    }
+                    catch (Exception ex)
+                    {
+                        Utils.Log.Write(ex.Message);
+                    }
+                }
             }
+            return tasks;
+        }
+
+
+        private BaseAppTask FillData(DataRow dr)
+        {
+            if (!dr.IsNull("TaskType"))
+            {
+                string taskType = dr["TaskType"].ToString();
+                // Type.GetType with a namespace-qualified name and no assembly finds only types in
+                // the calling assembly or mscorlib. Task classes defined elsewhere yield null, and
+                // the row is skipped.
+                var type = Type.GetType("RalnoRa.Entities."+taskType);
+                if(type != null)
+                {
+                    // Needs a public parameterless constructor on the task type. Otherwise the
+                    // exception is caught and logged by the caller.
+                    var appTask = (BaseAppTask)Activator.CreateInstance(type);
+                    Guid AppTaskGuid;
+                    // Defaults to Guid.Empty. A missing or unparsable Guid leaves the task with
+                    // the empty Guid instead of failing.
+                    AppTaskGuid = new Guid();
+                    if (!dr.IsNull("Guid"))
+                    {
+                        Guid.TryParse(dr["Guid"].ToString(), out AppTaskGuid);
+                    }
+                    if (!dr.IsNull("Description"))
+                    {
+                        appTask.Description = dr["Description"].ToString();
+                    }
+                    appTask.TaskGuid = AppTaskGuid;
+                    if (!dr.IsNull("ExecutionDate"))
+                    {
+                        appTask.ExecutionDate = Convert.ToDateTime(dr["ExecutionDate"]);
+                    }
+                    if (!dr.IsNull("Data"))
+                    {
+                        appTask.TaskData = dr["Data"].ToString();
+                    }
+                    if (!dr.IsNull("Status"))
+                    {
+                        // Direct unbox, with the same provider integer-width requirement as
+                        // GetStatus.
+                        appTask.Status = (AppTaskStatus)dr["Status"];
+                    }
+                    if (!dr.IsNull("Notify"))
+                    {
+                        appTask.IsNotify = Convert.ToBoolean(dr["Notify"]);
+                    }
+                    return appTask;
+                }
+                return null;
+            }
+            return null;
         }
     }
+
 }

@@ -1,74 +1,107 @@
 namespace RalnoRa.Business.Maxima
 {
+    using System.IO;
+    using System.Diagnostics;
+    using Newtonsoft.Json;
     using Utils;
-    using System.Collections.Generic;
-	using RalnoRa.Data;
+    using RalnoRa.Entities;
+    using RalnoRa.Data;
 
     /// <summary>
-    /// Sends advertising data to the scale; success means a reply whose return value is 0.
+    /// Runs a scale function by handing configuration and function to an external helper through a
+    /// temporary file.
     /// </summary>
-
-    /// <summary>
-    /// Sends barcode format settings; the parameter list is passed through unchanged.
-    /// </summary>
-
-    /// <summary>
-    /// Sends family data; succeeds only on a return value of 0.
-    /// </summary>
-
-    /// <summary>
-    /// Sends PLU records, such as strings built from MaximaPLU, as the parameter list.
-    /// </summary>
-
-    /// <summary>
-    /// Sends PLU key records, such as strings built from MaximaPLUKey.
-    /// </summary>
-
-    /// <summary>
-    /// Sends salesman data; succeeds only on a return value of 0.
-    /// </summary>
-
-    /// <summary>
-    /// Sends tax groups; succeeds only on a return value of 0.
-    /// </summary>
-
-    /// <summary>
-    /// Sends ticket headers; succeeds only on a return value of 0.
-    /// </summary>
-
-    /// <summary>
-    /// Takes no parameters, so Parameters stays null in the serialized function.
-    /// </summary>
-    public class ScaleTestConnection : ScaleFunctionHandler
+    public class ScaleManager
     {
-        private ScaleFunction _function;
+        #region Members
+
+        private ConfigProvider _configProvider;
+
+        private ScaleConfiguration _config = new ScaleConfiguration();
+
+        #endregion
+        
+        #region Constructors
+
+        public ScaleManager()
+        {
+            _configProvider = new ConfigProvider();
+            _configProvider.Get(_config);
+        }
 
         /// <summary>
-        /// Only the function id is set; the scale's reply decides whether the connection works.
+        /// This constructor uses the given configuration and does not create a config provider.
         /// </summary>
-        public ScaleTestConnection()
+        public ScaleManager(ScaleConfiguration config)
         {
-            _function = new ScaleFunction();
-            _function.Id = ScaleFunctionId.TestConnection;
+            _config = config;
         }
 
-        public override ScaleFunction Function
+        #endregion
+
+        #region Public Methods
+
+        public static bool HasConfig()
         {
-            get
+            return true;
+        }
+
+        public ScaleResponse Execute(ScaleFunction function)
+        {
+            // The file name is fixed, so concurrent calls on one machine share and overwrite the
+            // same temporary file.
+            string tempFile = Path.Combine(Path.GetTempPath(), "CommunicationRubyMaxima.txt");
+            ScaleResponse response = new ScaleResponse();
+            ScaleMessage message = new ScaleMessage();
+
+            message.ScalesConfiguration = _config;
+            message.ScaleFunction = function;
+
+            var process = new ProcessStartInfo();
+            process.FileName = Path.Combine(Directory.GetCurrentDirectory(), "RalnoRa.Scales.exe");
+            // The helper receives the file path as Base64-encoded JSON rather than the message
+            // itself.
+            process.Arguments = JsonConvert.SerializeObject(tempFile).ToBase64();
+            // The file must be written before the helper starts; the helper later overwrites it
+            // with its reply.
+            File.WriteAllText(tempFile, JsonConvert.SerializeObject(message).ToBase64());
+            process.RedirectStandardInput = true;
+            process.WindowStyle = ProcessWindowStyle.Hidden;
+            process.CreateNoWindow = true;
+            process.UseShellExecute = false;
+            process.RedirectStandardOutput = true;
+
+            try
             {
-                return _function;
+                using (var process1 = Process.Start(process))
+                {
+                    using (var processReader = process1.StandardOutput)
+                    {
+                        var result = processReader.ReadToEnd();
+
+                        // Only the exact output "True" is success; any other output, including
+                        // trailing whitespace, yields -1.
+                        if (result == "True")
+                        {
+                            var r = File.ReadAllText(tempFile);
+                            response = JsonConvert.DeserializeObject<ScaleResponse>(r.FromBase64());
+                            return response;
+                        }
+                        else
+                        {
+                            response.ReturnValue = -1;
+                            return response;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                response.ReturnValue = -1;
+                return response;
             }
         }
 
-        public override bool HandleResponse(ScaleResponse response)
-        {
-            if (response != null
-                && response.ReturnValue == 0)
-            {
-                return true;
-            }
-
-            return false;
-        }
+        #endregion
     }
 }
