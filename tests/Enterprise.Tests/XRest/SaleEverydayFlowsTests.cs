@@ -201,13 +201,13 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
-        /// The buttons of the screens the sale panel opens show what they are (issue 60): a question's Yes and No, the
+        /// The buttons of the screens the sale panel opens show what they are: a question's Yes and No, the
         /// delivery screen's (its client tab's, its back and edit buttons), TOTDIA's grid columns, the cancel screen's OK,
         /// the customers screen's image buttons and the adds of its pages, the payment window's tiles; the item form's on
-        /// every tab (issue 63). None is left an empty box or squeezed, and a Yes/No/Cancel question's three read apart.
+        /// every tab. None is left an empty box or squeezed, and a Yes/No/Cancel question's three read apart.
         /// With the captions that ship (036's cfg/xd.lng), the item form's footer, the barcode masks screen, the price table form,
         /// the function passwords, the customers' task window, the user groups screen and its edit window and RESTORE's path
-        /// chooser leave each of their buttons and entries a click (issue 66); so does the item form's Labels window (issue 69).
+        /// chooser leave each of their buttons and entries a click; so does the item form's Labels window.
         /// </summary>
         [Fact]
         public void SalePanelScreensDrawTheirButtons()

@@ -14,7 +14,7 @@ namespace Enterprise.Tests.XRest
     public partial class PosSessionJobTests
     {
         /// <summary>
-        /// The sale panel's functions that ended the POS (issue 49), each pressed as a button with that function and
+        /// The sale panel's functions that ended the POS, each pressed as a button with that function and
         /// no parameter (ItemsSelectionWT.ButtonClicked), on the POS with items A and B on table 1, a second customer and
         /// the cashier's session open. None throws, in the press or in a Gtk callback while its windows are open, and
         /// the delivery screen opens (its handler only prints what it throws). The messages are answered and every
