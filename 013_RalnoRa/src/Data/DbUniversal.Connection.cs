@@ -42,9 +42,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql;
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite;
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -68,9 +68,9 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.TransactionCount;
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.TransactionCount;
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -85,10 +85,10 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     _mySql.InitializeDatabase(logic, skipWindows, program, countryCode, clientVat);
                     break;
-                case 2:
+                case DbTypes.SQLITE:
                     _sqlite.InitializeDatabase(logic, skipWindows, program, countryCode, clientVat);
                     break;
                 default:
@@ -104,10 +104,10 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     _mySql.ClearAllData(keepCounters, keepATSeries);
                     break;
-                case 2:
+                case DbTypes.SQLITE:
                     _sqlite.ClearAllData(keepCounters, keepATSeries);
                     break;
                 default:

@@ -17,9 +17,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BarPricesDelete(barPrice);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BarPricesDelete(barPrice);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -30,9 +30,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BarPricesInsert(barPrice);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BarPricesInsert(barPrice);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -43,9 +43,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BarPricesSelect(barPriceId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BarPricesSelect(barPriceId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -56,9 +56,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BarPricesUpdate(barPrice);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BarPricesUpdate(barPrice);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -69,9 +69,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BoardZoneDelete(boardZone);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BoardZoneDelete(boardZone);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -82,9 +82,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BoardZoneInsert(boardZone);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BoardZoneInsert(boardZone);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -95,9 +95,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BoardZoneSelect(boardZoneId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BoardZoneSelect(boardZoneId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -108,9 +108,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BoardZoneSelectAll();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BoardZoneSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -121,9 +121,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.BoardZoneUpdate(boardZone);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.BoardZoneUpdate(boardZone);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -134,9 +134,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_HistoryDelete(cRM_Histor);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_HistoryDelete(cRM_Histor);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -147,9 +147,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_HistoryInsert(cRM_Histor);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_HistoryInsert(cRM_Histor);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -160,9 +160,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_HistorySelect(cRM_HistorId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_HistorySelect(cRM_HistorId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -173,9 +173,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_HistoryUpdate(cRM_Histor);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_HistoryUpdate(cRM_Histor);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -186,9 +186,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_TaskDelete(crm_Task);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_TaskDelete(crm_Task);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -199,9 +199,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_TaskInsert(crm_Task);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_TaskInsert(crm_Task);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -212,9 +212,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_TaskSelect(crm_TaskId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_TaskSelect(crm_TaskId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -225,9 +225,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CRM_TaskUpdate(crm_Task);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CRM_TaskUpdate(crm_Task);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -238,9 +238,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CXLogDelete(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CXLogDelete(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -251,9 +251,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CXLogInsert(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CXLogInsert(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -264,9 +264,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CXLogSelect(ndoc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CXLogSelect(ndoc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -277,9 +277,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CXLogUpdate(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CXLogUpdate(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -290,9 +290,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CacExtractInsert(checkingAccountCustomer);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CacExtractInsert(checkingAccountCustomer);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -303,10 +303,10 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     _mySql.CancelPayment(cancelObject, destinationTable, headerTable, bodyTable, sendToTempTable);
                     break;
-                case 2:
+                case DbTypes.SQLITE:
                     _sqlite.CancelPayment(cancelObject, destinationTable, sendToTempTable);
                     break;
                 default:
@@ -318,10 +318,10 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     _mySql.CancelPayment(cancelObject, destinationTable, sendToTempTable);
                     break;
-                case 2:
+                case DbTypes.SQLITE:
                     _sqlite.CancelPayment(cancelObject, destinationTable, sendToTempTable);
                     break;
                 default:
@@ -333,9 +333,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CashRegAddDelete(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CashRegAddDelete(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -346,9 +346,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CashRegAddInsert(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CashRegAddInsert(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -359,9 +359,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CashRegAddSelect(ndoc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CashRegAddSelect(ndoc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -372,9 +372,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CashRegAddUpdate(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CashRegAddUpdate(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -385,9 +385,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CheckingAccountCustomerSelectAll();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CheckingAccountCustomerSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -398,9 +398,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CheckingAccountCustomersDelete(checkingAccountCustomer);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CheckingAccountCustomersDelete(checkingAccountCustomer);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -411,9 +411,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CheckingAccountCustomersDelete(number, serieId, documentTypeId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CheckingAccountCustomersDelete(number, serieId, documentTypeId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -424,9 +424,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CheckingAccountCustomersInsert(checkingAccountCustomer);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CheckingAccountCustomersInsert(checkingAccountCustomer);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -437,9 +437,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CheckingAccountCustomersSelect(checkingAccountCustomerId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CheckingAccountCustomersSelect(checkingAccountCustomerId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -450,9 +450,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CheckingAccountCustomersSelect(CustomerKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CheckingAccountCustomersSelect(CustomerKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -463,9 +463,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.CheckingAccountCustomersUpdate(checkingAccountCustomer);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.CheckingAccountCustomersUpdate(checkingAccountCustomer);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -476,9 +476,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryBlackListDelete(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryBlackListDelete(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -489,9 +489,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryBlackListInsert(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryBlackListInsert(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -502,9 +502,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryBlackListUpdate(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryBlackListUpdate(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -515,9 +515,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryDelete(delivery);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryDelete(delivery);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -528,9 +528,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryInsert(delivery);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryInsert(delivery);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -541,9 +541,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryItemDelete(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryItemDelete(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -554,9 +554,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryItemInsert(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryItemInsert(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -567,9 +567,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryItemSelect(entityId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryItemSelect(entityId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -580,9 +580,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryItemSelectAll(strSelect, strWhere);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryItemSelectAll(strSelect, strWhere);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -593,9 +593,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryItemUpdate(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryItemUpdate(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -606,9 +606,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryRegionDelete(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryRegionDelete(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -619,9 +619,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryRegionInsert(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryRegionInsert(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -632,9 +632,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryRegionSelect(Id);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryRegionSelect(Id);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -645,9 +645,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryRegionSelectAll();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryRegionSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -658,9 +658,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryRegionUpdate(entity);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryRegionUpdate(entity);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -671,9 +671,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliverySelect(deliveryId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliverySelect(deliveryId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -684,9 +684,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryStatusSelectAll(strWhere, strOrder);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryStatusSelectAll(strWhere, strOrder);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -697,9 +697,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DeliveryUpdate(delivery);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DeliveryUpdate(delivery);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -710,9 +710,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentReferenceDelete(doc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentReferenceDelete(doc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -723,9 +723,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentReferenceInsert(doc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentReferenceInsert(doc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -736,9 +736,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentReferenceSelect(originDocumentGuid, relationType);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentReferenceSelect(originDocumentGuid, relationType);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -749,9 +749,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentReferenceUpdate(doc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentReferenceUpdate(doc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -762,9 +762,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentsRelationsDelete(documentsRelation);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentsRelationsDelete(documentsRelation);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -775,9 +775,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentsRelationsInsert(documentsRelation);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentsRelationsInsert(documentsRelation);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -788,9 +788,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentsRelationsSelect(documentsRelationId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentsRelationsSelect(documentsRelationId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -801,9 +801,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.DocumentsRelationsUpdate(documentsRelation);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.DocumentsRelationsUpdate(documentsRelation);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -814,9 +814,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EmployeeCheckingDelete(employeeCheckin);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EmployeeCheckingDelete(employeeCheckin);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -827,9 +827,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EmployeeCheckingInsert(employeeCheckin);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EmployeeCheckingInsert(employeeCheckin);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -840,9 +840,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EmployeeCheckingSelect(employeeCheckinId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EmployeeCheckingSelect(employeeCheckinId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -853,9 +853,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EmployeeCheckingUpdate(employeeCheckin);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EmployeeCheckingUpdate(employeeCheckin);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -866,9 +866,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EntityContactsDelete(entityContact);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EntityContactsDelete(entityContact);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -879,9 +879,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EntityContactsInsert(entityContact);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EntityContactsInsert(entityContact);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -892,9 +892,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EntityContactsSelect(entityContactId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EntityContactsSelect(entityContactId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -905,9 +905,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.EntityContactsUpdate(entityContact);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.EntityContactsUpdate(entityContact);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -918,9 +918,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.FunctionPasswordsDelete(functionPassword);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.FunctionPasswordsDelete(functionPassword);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -931,9 +931,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.FunctionPasswordsInsert(functionPassword);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.FunctionPasswordsInsert(functionPassword);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -944,9 +944,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.FunctionPasswordsSelect(function);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.FunctionPasswordsSelect(function);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -957,9 +957,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.FunctionPasswordsUpdate(functionPassword);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.FunctionPasswordsUpdate(functionPassword);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -970,9 +970,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllAccountingDocuments(StartDate, EndDate);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllAccountingDocuments(StartDate, EndDate);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -983,9 +983,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllBarPrices();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllBarPrices();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -996,9 +996,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllCustomerWithCA();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllCustomerWithCA();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1009,9 +1009,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllDetailedFromCustomer(customerKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllDetailedFromCustomer(customerKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1022,9 +1022,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllFromCusmore(customerKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllFromCusmore(customerKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1035,9 +1035,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllItemsExtraFields();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllItemsExtraFields();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1048,9 +1048,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllItemsExtraFields(itemsKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllItemsExtraFields(itemsKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1061,9 +1061,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllRelationsOf(documentTypeId, serieId, number);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllRelationsOf(documentTypeId, serieId, number);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1074,9 +1074,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetAllSeriesDiscount();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetAllSeriesDiscount();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1087,9 +1087,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetCXMovements(terminal, ndoc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetCXMovements(terminal, ndoc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1100,9 +1100,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetCancelObjectsList(terminalOnly, userOnly, table);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetCancelObjectsList(terminalOnly, userOnly, table);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1113,9 +1113,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetDataSetReportInfo(reptype, InicialDate, FinalDate, parameters);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetDataSetReportInfo(reptype, InicialDate, FinalDate, parameters);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1126,9 +1126,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetDateOfOpening(terminal, ndoc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetDateOfOpening(terminal, ndoc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1139,9 +1139,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetDocumentsRelationBetween(initialDate, finalDate);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetDocumentsRelationBetween(initialDate, finalDate);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1152,9 +1152,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetHeaderDocumentRelationList(number, serieId, documentTypeId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetHeaderDocumentRelationList(number, serieId, documentTypeId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1165,9 +1165,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetOpening(terminal, ndoc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetOpening(terminal, ndoc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1178,9 +1178,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetReportInfo(reptype, InicialDate, FinalDate, out reportQuery, filterParameters);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetReportInfo(reptype, InicialDate, FinalDate, out reportQuery, filterParameters);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1191,9 +1191,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetSalesByPaymentType(terminal, ndoc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetSalesByPaymentType(terminal, ndoc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1204,9 +1204,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.GetSalesSum(terminal, ndoc);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.GetSalesSum(terminal, ndoc);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1217,9 +1217,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.InboxSelect(inboxId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.InboxSelect(inboxId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1230,9 +1230,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.InboxSelectMessages(receiver, messageType);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.InboxSelectMessages(receiver, messageType);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1243,9 +1243,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.InvoicePaymentDetailsDelete(invoicePaymentDetail);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.InvoicePaymentDetailsDelete(invoicePaymentDetail);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1256,9 +1256,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.InvoicePaymentDetailsInsert(invoicePaymentDetail);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.InvoicePaymentDetailsInsert(invoicePaymentDetail);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1269,9 +1269,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.InvoicePaymentDetailsSelect(invoicePaymentDetailId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.InvoicePaymentDetailsSelect(invoicePaymentDetailId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1282,9 +1282,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.InvoicePaymentDetailsUpdate(invoicePaymentDetail);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.InvoicePaymentDetailsUpdate(invoicePaymentDetail);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1295,9 +1295,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemBarcodeDelete(itemBarcode);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemBarcodeDelete(itemBarcode);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1308,9 +1308,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemBarcodeInsert(itemBarcode);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemBarcodeInsert(itemBarcode);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1321,9 +1321,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemBarcodeSelect(itemBarcodeId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemBarcodeSelect(itemBarcodeId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1334,9 +1334,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemBarcodeSelect(itemKeyId, barcode);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemBarcodeSelect(itemKeyId, barcode);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1347,9 +1347,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemBarcodeSelectAll(itemKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemBarcodeSelectAll(itemKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1360,9 +1360,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemBarcodeUpdate(itemBarcode);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemBarcodeUpdate(itemBarcode);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1373,9 +1373,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemComplementDelete(itemComplement, complementType);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemComplementDelete(itemComplement, complementType);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1386,9 +1386,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemComplementDeleteAllItemKeyId(itemKeyId, complementType);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemComplementDeleteAllItemKeyId(itemKeyId, complementType);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1399,9 +1399,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemComplementInsert(itemComplement);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemComplementInsert(itemComplement);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1412,9 +1412,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemsExtraFieldsDelete(itemsExtraField);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemsExtraFieldsDelete(itemsExtraField);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1425,9 +1425,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemsExtraFieldsInsert(itemsExtraField);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemsExtraFieldsInsert(itemsExtraField);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1438,9 +1438,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemsExtraFieldsSelect(itemKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemsExtraFieldsSelect(itemKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1451,9 +1451,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ItemsExtraFieldsUpdate(itemsExtraField);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ItemsExtraFieldsUpdate(itemsExtraField);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1464,9 +1464,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LoadUnloadPlaceDelete(loadUnloadPlace);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LoadUnloadPlaceDelete(loadUnloadPlace);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1477,9 +1477,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LoadUnloadPlaceInsert(loadUnloadPlace);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LoadUnloadPlaceInsert(loadUnloadPlace);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1490,9 +1490,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LoadUnloadPlaceSelect(loadUnloadPlaceId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LoadUnloadPlaceSelect(loadUnloadPlaceId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1503,9 +1503,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LoadUnloadPlaceSelectAll();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LoadUnloadPlaceSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1516,9 +1516,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LoadUnloadPlaceUpdate(loadUnloadPlace);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LoadUnloadPlaceUpdate(loadUnloadPlace);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1529,9 +1529,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LockOpenCards();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LockOpenCards();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1542,9 +1542,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LockOpenCardsCustomers(lockDescription);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LockOpenCardsCustomers(lockDescription);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1555,9 +1555,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LockedCardsDelete(lockedCard);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LockedCardsDelete(lockedCard);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1568,9 +1568,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LockedCardsInsert(lockedCard);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LockedCardsInsert(lockedCard);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1581,9 +1581,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LockedCardsSelect(lockedCardId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LockedCardsSelect(lockedCardId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1594,9 +1594,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LockedCardsSelect(lockedCardKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LockedCardsSelect(lockedCardKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1607,9 +1607,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.LockedCardsUpdate(lockedCard);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.LockedCardsUpdate(lockedCard);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1620,9 +1620,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.MenuCompositionCopy(fromKeyId, toKeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.MenuCompositionCopy(fromKeyId, toKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1633,9 +1633,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.MenuCompositionDelete(menuComposition);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.MenuCompositionDelete(menuComposition);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1646,9 +1646,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.MenuCompositionInsert(menuComposition);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.MenuCompositionInsert(menuComposition);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1659,9 +1659,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.MenuCompositionSelect(menuComposition);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.MenuCompositionSelect(menuComposition);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1672,9 +1672,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.MenuCompositionUpdate(menuComposition);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.MenuCompositionUpdate(menuComposition);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1685,9 +1685,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PaymentBankDetailDelete(number, serieId, DocumentTypeId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PaymentBankDetailDelete(number, serieId, DocumentTypeId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1698,9 +1698,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PaymentBankDetailDelete(bankDetail);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PaymentBankDetailDelete(bankDetail);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1711,9 +1711,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PaymentBankDetailInsert(bankDetail);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PaymentBankDetailInsert(bankDetail);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1724,9 +1724,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PaymentBankDetailSelect(guid);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PaymentBankDetailSelect(guid);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1737,9 +1737,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PaymentBankDetailUpdate(bankDetail);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PaymentBankDetailUpdate(bankDetail);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1750,9 +1750,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigDelete(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigDelete(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1763,9 +1763,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigInsert(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigInsert(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1776,9 +1776,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigItemDelete(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigItemDelete(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1789,9 +1789,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigItemInsert(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigItemInsert(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1802,9 +1802,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigItemSelect(entityID);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigItemSelect(entityID);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1815,9 +1815,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigItemSelectAll(pizzaConfigId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigItemSelectAll(pizzaConfigId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1828,9 +1828,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigItemSelectAll();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigItemSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1841,9 +1841,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigItemUpdate(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigItemUpdate(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1854,9 +1854,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigSelect(itemkeyId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigSelect(itemkeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1867,9 +1867,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.PizzaConfigUpdate(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.PizzaConfigUpdate(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1880,9 +1880,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReasonsCancellationDelete(reasonsCancellation);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReasonsCancellationDelete(reasonsCancellation);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1893,9 +1893,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReasonsCancellationInsert(reasonsCancellation);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReasonsCancellationInsert(reasonsCancellation);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1906,9 +1906,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReasonsCancellationSelect(reasonsCancellationId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReasonsCancellationSelect(reasonsCancellationId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1919,9 +1919,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReasonsCancellationSelectAll();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReasonsCancellationSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1932,9 +1932,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReasonsCancellationUpdate(reasonsCancellation);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReasonsCancellationUpdate(reasonsCancellation);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1945,9 +1945,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReportDelete(report);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReportDelete(report);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1958,9 +1958,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReportInsert(report);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReportInsert(report);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1971,9 +1971,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReportSelect(reportId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReportSelect(reportId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1984,9 +1984,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.ReportUpdate(report);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.ReportUpdate(report);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -1997,10 +1997,10 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     _mySql.SaveSeriesDiscountHistory(sessionDate, saleZoneAreaObjectId, serie, documentGuid);
                     break;
-                case 2:
+                case DbTypes.SQLITE:
                     _sqlite.SaveSeriesDiscountHistory(sessionDate, saleZoneAreaObjectId, serie, documentGuid);
                     break;
                 default:
@@ -2012,9 +2012,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.SelectInvoicePaymentDetailsHeaderList(invoiceNumber, invoiceSerieId, invoiceDocumentTypeId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.SelectInvoicePaymentDetailsHeaderList(invoiceNumber, invoiceSerieId, invoiceDocumentTypeId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2025,9 +2025,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TansactionHistorySelectAll(initialDate, finalDate);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TansactionHistorySelectAll(initialDate, finalDate);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2038,9 +2038,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TerminalSyncDelete(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TerminalSyncDelete(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2051,9 +2051,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TerminalSyncInsert(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TerminalSyncInsert(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2064,9 +2064,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TerminalSyncSelect(terminal, flag);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TerminalSyncSelect(terminal, flag);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2077,9 +2077,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TerminalSyncUpdate(item);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TerminalSyncUpdate(item);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2090,9 +2090,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TransactionHistoryDelete(transactionHistor);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TransactionHistoryDelete(transactionHistor);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2103,9 +2103,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TransactionHistoryInsert(transactionHistor);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TransactionHistoryInsert(transactionHistor);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2116,9 +2116,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TransactionHistorySelect(transactionHistorId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TransactionHistorySelect(transactionHistorId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2129,9 +2129,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.TransactionHistoryUpdate(transactionHistor);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.TransactionHistoryUpdate(transactionHistor);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2142,9 +2142,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.X64ConectionDelete(x64Conection);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.X64ConectionDelete(x64Conection);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2155,9 +2155,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.X64ConectionInsert(x64Conection);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.X64ConectionInsert(x64Conection);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2168,9 +2168,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.X64ConectionSelect(x64ConectionIDX64);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.X64ConectionSelect(x64ConectionIDX64);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2181,9 +2181,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.X64ConectionSelectAll();
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.X64ConectionSelectAll();
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2194,9 +2194,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.X64ConectionUpdate(x64Conection);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.X64ConectionUpdate(x64Conection);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2207,9 +2207,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigExtraPrintersDelete(xConfigExtraPrinter);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigExtraPrintersDelete(xConfigExtraPrinter);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2220,9 +2220,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigExtraPrintersInsert(xConfigExtraPrinter);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigExtraPrintersInsert(xConfigExtraPrinter);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2233,9 +2233,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigExtraPrintersSelect(xConfigExtraPrinterId);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigExtraPrintersSelect(xConfigExtraPrinterId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2246,9 +2246,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigExtraPrintersUpdate(xConfigExtraPrinter);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigExtraPrintersUpdate(xConfigExtraPrinter);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2259,9 +2259,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigOfferSystemDelete(xConfigOfferSystem);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigOfferSystemDelete(xConfigOfferSystem);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2272,9 +2272,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigOfferSystemInsert(xConfigOfferSystem);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigOfferSystemInsert(xConfigOfferSystem);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2285,9 +2285,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigOfferSystemSelect(Id);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigOfferSystemSelect(Id);
                 default:
                     throw new Exception("DbUniversal not Initialized");
@@ -2298,9 +2298,9 @@ namespace RalnoRa.Data
         {
             switch (_dbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     return _mySql.XConfigOfferSystemUpdate(xConfigOfferSystem);
-                case 2:
+                case DbTypes.SQLITE:
                     return _sqlite.XConfigOfferSystemUpdate(xConfigOfferSystem);
                 default:
                     throw new Exception("DbUniversal not Initialized");

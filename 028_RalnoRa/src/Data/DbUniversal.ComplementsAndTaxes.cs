@@ -24,23 +24,23 @@ namespace RalnoRa.Data
             // three stock reads further down, which swallow failures.
             try
             {
-                // _dbType is held as an int, so each case casts a DbTypes member to int for the
-                // comparison. Supporting another store means adding a case to every method here,
+                // _dbType is held as an int and each case names one of the int constants of
+                // DbTypes. Supporting another store means adding a case to every method here,
                 // including the ones in other files of this partial class.
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemComplementSelect(itemComplementItemKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemComplementSelect(itemComplementItemKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         // Oracle, Postgres and SQL Server are recognised values. They throw
                         // NotImplementedException instead of falling into default, so a caller can
                         // tell a known but unsupported store from an unset or unknown one.
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         // This is reached for any _dbType value outside the five cases above.
@@ -63,15 +63,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemComplementSelectAll(itemKeyId,complementType);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemComplementSelectAll(itemKeyId, complementType);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -92,15 +92,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAllItemsComplements();
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAllItemsComplements();
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -122,15 +122,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAllItemComplement(itemBE, recursive, complementType, showGroupComplements);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAllItemComplement(itemBE, recursive, complementType, showGroupComplements);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -152,15 +152,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAvaiableItemComplement(itemBE);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAvaiableItemComplement(itemBE);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -183,15 +183,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAvaiableConfiguredItemsComplements(itemBE);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAvaiableConfiguredItemsComplements(itemBE);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -213,15 +213,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemComplementCopy(fromItem, toItem);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemComplementCopy(fromItem, toItem);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -246,15 +246,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupComplementInsert(itemGroupComplement);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupComplementInsert(itemGroupComplement);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -272,15 +272,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupComplementDelete(itemGroupComplement);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupComplementDelete(itemGroupComplement);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -301,15 +301,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupComplementSelect(itemGroupComplementGroupId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupComplementSelect(itemGroupComplementGroupId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -330,15 +330,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAllItemGroupComplement(itemGroupBE);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAllItemGroupComplement(itemGroupBE);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -360,15 +360,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAvaiableItemGroupComplement(itemGroupBE);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAvaiableItemGroupComplement(itemGroupBE);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -414,15 +414,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAvaiableConfiguredItemsGroupComplements(itemGroupBE);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAvaiableConfiguredItemsGroupComplements(itemGroupBE);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -444,15 +444,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupComplementCopy(fromItemGroupId, toItemGroupId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupComplementCopy(fromItemGroupId, toItemGroupId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -476,15 +476,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.CloakRoomInsert(cloakroom);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.CloakRoomInsert(cloakroom);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -502,15 +502,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.CloakRoomUpdate(cloakroom);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.CloakRoomUpdate(cloakroom);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -528,15 +528,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.CloakRoomDelete(cloakroom);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.CloakRoomDelete(cloakroom);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -557,15 +557,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.CloakRoomSelect(cloakroomId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.CloakRoomSelect(cloakroomId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -587,15 +587,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.CloakRoomSelectAll(cardNumber);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.CloakRoomSelectAll(cardNumber);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -620,15 +620,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemCompositionInsert(itemComposition);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemCompositionInsert(itemComposition);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -646,15 +646,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemCompositionUpdate(itemComposition);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemCompositionUpdate(itemComposition);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -672,15 +672,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemCompositionDelete(itemComposition);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemCompositionDelete(itemComposition);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -702,15 +702,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.DeleteAll(itemKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.DeleteAll(itemKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -732,15 +732,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemCompositionSelect(itemKeyId, itemCompositionKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemCompositionSelect(itemKeyId, itemCompositionKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -762,15 +762,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemCompositionSelectAll(itemKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemCompositionSelectAll(itemKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -788,15 +788,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemCompositionSelectAll();
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemCompositionSelectAll();
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -822,19 +822,19 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         _mySql.ApplyStock(documentTypeId, serieId, number);
                         // The break is required, because C# does not allow control to fall through
                         // from one case into the next.
                         break;
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         _sqlite.ApplyStock(documentTypeId, serieId, number);
                         break;
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -856,17 +856,17 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         _mySql.ApplyStock(itemKeyId, fromDate);
                         break;
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         _sqlite.ApplyStock(itemKeyId, fromDate);
                         break;
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -887,17 +887,17 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         _mySql.ApplyStock(fromDate);
                         break;
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         _sqlite.ApplyStock(fromDate);
                         break;
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -920,15 +920,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetCurrentStock(itemKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetCurrentStock(itemKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -952,15 +952,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetInventoryCheckList(endDate, warehouseId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetInventoryCheckList(endDate, warehouseId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -983,15 +983,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.GetBodiesStockMovements(itemKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetBodiesStockMovements(itemKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1015,15 +1015,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxTypeInsert(taxType);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxTypeInsert(taxType);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1044,15 +1044,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxTypeUpdate(taxType);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxTypeUpdate(taxType);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1069,15 +1069,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxTypeDelete(taxType);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxTypeDelete(taxType);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1097,15 +1097,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxTypeSelect(taxTypeKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxTypeSelect(taxTypeKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1129,15 +1129,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxExemptionInsert(taxExemption);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxExemptionInsert(taxExemption);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1155,15 +1155,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxExemptionUpdate(taxExemption);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxExemptionUpdate(taxExemption);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1181,15 +1181,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxExemptionDelete(taxExemption);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxExemptionDelete(taxExemption);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1210,15 +1210,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxExemptionSelect(taxExemptionKeyId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxExemptionSelect(taxExemptionKeyId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1243,15 +1243,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigCountryInsert(country);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigCountryInsert(country);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1269,15 +1269,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigCountryUpdate(country);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigCountryUpdate(country);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1295,15 +1295,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigCountryDelete(country);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigCountryDelete(country);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1324,15 +1324,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigCountrySelect(countryId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigCountrySelect(countryId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1357,15 +1357,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigRegionInsert(region);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigRegionInsert(region);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1383,15 +1383,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigRegionUpdate(region);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigRegionUpdate(region);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1409,15 +1409,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigRegionDelete(region);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigRegionDelete(region);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1439,15 +1439,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigRegionSelect(keyId, countryId);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigRegionSelect(keyId, countryId);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1472,15 +1472,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.InboxInsert(inbox);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.InboxInsert(inbox);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1498,15 +1498,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.InboxUpdate(inbox);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.InboxUpdate(inbox);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1524,15 +1524,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case (int)DbTypes.MYSQL:
+                    case DbTypes.MYSQL:
                         return _mySql.InboxDelete(inbox);
-                    case (int)DbTypes.SQLITE:
+                    case DbTypes.SQLITE:
                         return _sqlite.InboxDelete(inbox);
-                    case (int)DbTypes.ORACLE:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
-                    case (int)DbTypes.POSTGRES:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case (int)DbTypes.SQLSERVER:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
@@ -26,9 +27,9 @@ namespace RalnoRa.Data
 				// compile.
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.CustomerSelect(customerKeyId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.CustomerSelect(customerKeyId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -54,9 +55,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.CustomerSelectAll();
-					case 2:
+					case DbTypes.SQLITE:
 						// The SQLite method takes two extra arguments that the MySQL one does not.
 						// Passing null for both is the only form used here. Passing anything else
 						// would make this path behave differently from the MySQL path.
@@ -82,9 +83,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.GetNextFreeCustomerId();
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.GetNextFreeCustomerId();
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -108,9 +109,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.GetCustomerOverDueDocuments(customerKeyId, inicialDate, finalDate, notOverDueDocuments);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.GetCustomerOverDueDocuments(customerKeyId, inicialDate, finalDate, notOverDueDocuments);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -132,9 +133,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.GetCustomerBalance(customerKeyId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.GetCustomerBalance(customerKeyId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -156,9 +157,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.GetCustomerBalance(customerKeyId, balanceDate);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.GetCustomerBalance(customerKeyId, balanceDate);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -184,9 +185,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerInsertOrUpdate(printer);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerInsertOrUpdate(printer);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -204,9 +205,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerDelete(printer);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerDelete(printer);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -228,9 +229,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerSelect(printerId, configId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerSelect(printerId, configId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -248,9 +249,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerSelectTerminalPrinters(terminalId, configId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerSelectTerminalPrinters(terminalId, configId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -268,9 +269,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerSelectPrinterName(printerId, configId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerSelectPrinterName(printerId, configId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -288,9 +289,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerGetActivePrinterOrders(printerId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerGetActivePrinterOrders(printerId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -312,9 +313,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerGetActivePrinterOrdersFromPrintersList(listPrinters);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerGetActivePrinterOrdersFromPrintersList(listPrinters);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -335,9 +336,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterManagerGetQueueText(orderId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterManagerGetQueueText(orderId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -360,11 +361,11 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						// The out argument is forwarded directly, so the value the caller receives
 						// is whatever this back end writes.
 						return _mySql.CheckIfPrinterExists(printer, configId, out printerId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.CheckIfPrinterExists(printer, configId, out printerId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -390,9 +391,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigLanguageInsertOrUpdate(configId, lang);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigLanguageInsertOrUpdate(configId, lang);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -410,9 +411,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigLanguageDelete(configId, lang);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigLanguageDelete(configId, lang);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -434,9 +435,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigLanguageSelect(printerId, configId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigLanguageSelect(printerId, configId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -462,9 +463,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterQueueInsert(printerQueue);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterQueueInsert(printerQueue);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -482,9 +483,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterQueueUpdate(printerQueue);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterQueueUpdate(printerQueue);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -502,9 +503,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterQueueDelete(printerQueue);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterQueueDelete(printerQueue);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -522,9 +523,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterQueueSelect(printerQueueId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterQueueSelect(printerQueueId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -546,9 +547,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterOrderInsert(printerOrder);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterOrderInsert(printerOrder);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -566,9 +567,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterOrderUpdate(printerOrder);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterOrderUpdate(printerOrder);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -586,9 +587,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterOrderDelete(printerOrder);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterOrderDelete(printerOrder);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -606,9 +607,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterOrderSelect(printerOrderId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterOrderSelect(printerOrderId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -630,9 +631,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.PrinterOrderNewId(order);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.PrinterOrderNewId(order);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -654,9 +655,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigDocumentsPrintersInsert(xConfigDocumentsPrinter);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigDocumentsPrintersInsert(xConfigDocumentsPrinter);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -674,9 +675,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigDocumentsPrintersUpdate(xConfigDocumentsPrinter);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigDocumentsPrintersUpdate(xConfigDocumentsPrinter);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -694,9 +695,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigDocumentsPrintersDelete(xConfigDocumentsPrinter);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigDocumentsPrintersDelete(xConfigDocumentsPrinter);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -714,9 +715,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigDocumentsPrintersSelect(xConfigDocumentsPrinterId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigDocumentsPrintersSelect(xConfigDocumentsPrinterId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -738,9 +739,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigDocumentsPrintersGetDocumentsPrinters(functionName, functionParameter, terminalId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigDocumentsPrintersGetDocumentsPrinters(functionName, functionParameter, terminalId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -762,9 +763,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.XConfigDocumentsPrintersGetFunctionConfig(functionName);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.XConfigDocumentsPrintersGetFunctionConfig(functionName);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -786,9 +787,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.HappyHourInsert(happyHour);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.HappyHourInsert(happyHour);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -806,9 +807,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.HappyHourUpdate(happyHour);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.HappyHourUpdate(happyHour);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -826,9 +827,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.HappyHourDelete(happyHour);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.HappyHourDelete(happyHour);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -846,9 +847,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.HappyHourSelect(happyHourId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.HappyHourSelect(happyHourId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -873,9 +874,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.EmailConfigurationInsert(reservation);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.EmailConfigurationInsert(reservation);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -893,9 +894,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.EmailConfigurationUpdate(reservation);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.EmailConfigurationUpdate(reservation);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -913,9 +914,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.EmailConfigurationDelete(reservation);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.EmailConfigurationDelete(reservation);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -938,9 +939,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.EmailConfigurationSelect(UserId,TerminalId,FunctionId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.EmailConfigurationSelect(UserId,TerminalId,FunctionId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -958,9 +959,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.EmailConfigurationSelectAll();
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.EmailConfigurationSelectAll();
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -981,9 +982,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.EmailConfigurationSelectAllOfTerminal(terminal);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.EmailConfigurationSelectAllOfTerminal(terminal);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -1000,9 +1001,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.EmailConfigurationSelectAllOfUser(userId);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.EmailConfigurationSelectAllOfUser(userId);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -1023,9 +1024,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.ReservationInsert(reservation);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.ReservationInsert(reservation);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -1043,9 +1044,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.ReservationUpdate(reservation);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.ReservationUpdate(reservation);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -1063,9 +1064,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.ReservationDelete(reservation);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.ReservationDelete(reservation);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -1086,9 +1087,9 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return _mySql.ReservationSelect(reservation);
-					case 2:
+					case DbTypes.SQLITE:
 						return _sqlite.ReservationSelect(reservation);
 			        default:
 				        throw new Exception("DbUniversal not Initialized");
@@ -1113,9 +1114,9 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SeriesDiscountInsert(seriesDiscount);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SeriesDiscountInsert(seriesDiscount);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1133,9 +1134,9 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SeriesDiscountUpdate(seriesDiscount);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SeriesDiscountUpdate(seriesDiscount);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1153,9 +1154,9 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SeriesDiscountDelete(seriesDiscount);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SeriesDiscountDelete(seriesDiscount);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1173,9 +1174,9 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SeriesDiscountSelect(seriesDiscountId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SeriesDiscountSelect(seriesDiscountId);
                     default:
                         throw new Exception("DbUniversal not Initialized");

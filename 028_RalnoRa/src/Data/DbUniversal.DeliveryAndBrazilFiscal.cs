@@ -3,6 +3,7 @@ using MySql.Data.MySqlClient;
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using RalnoRa.Entities.Brazil;
+using RalnoRa.Utils;
 #pragma warning disable 618
 
 namespace RalnoRa.Data
@@ -23,19 +24,19 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.DeliveryBlackListSelectAll(phoneNumber);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.DeliveryBlackListSelectAll(phoneNumber);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         // Cases 3 to 5 are kept apart from default so that a configured but
                         // unsupported engine gives a different exception type from a missing
                         // configuration. Callers can catch NotImplementedException to tell the two
                         // apart.
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         // Reaching default means _dbType was never given a known value. The
@@ -61,15 +62,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CustomerAddressInsert(entity);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CustomerAddressInsert(entity);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -93,15 +94,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CustomerAddressUpdate(entity);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CustomerAddressUpdate(entity);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -124,15 +125,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CustomerAddressDelete(entity);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CustomerAddressDelete(entity);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -154,15 +155,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CustomerAddressSelect(entityId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CustomerAddressSelect(entityId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -185,15 +186,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CustomerAddressSelectAll(WHERE);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CustomerAddressSelectAll(WHERE);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -217,7 +218,7 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         // The four ref strings are handed to the engine as they are, so whatever
                         // the engine writes into them reaches the caller. When the lookup throws,
                         // they may keep their incoming values or hold partial ones.
@@ -244,15 +245,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.DeliveryConfigInsert(entity);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.DeliveryConfigInsert(entity);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -272,15 +273,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.DeliveryConfigUpdate(entity);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.DeliveryConfigUpdate(entity);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -299,15 +300,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.DeliveryConfigSelect(entityId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.DeliveryConfigSelect(entityId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -331,15 +332,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.FiscalTaxesBrazilSelect(strWhere);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.FiscalTaxesBrazilSelect(strWhere);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -362,15 +363,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.FiscalTaxesBrazilGet(position, whereCriteria);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.FiscalTaxesBrazilGet(position, whereCriteria);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -393,15 +394,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.InsertOrUpdateSalesSat(entity);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.InsertOrUpdateSalesSat(entity);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -425,15 +426,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SelectListSalesSat(strWhere);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SelectListSalesSat(strWhere);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -457,15 +458,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetTableColumns(tableName);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetTableColumns(tableName);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");

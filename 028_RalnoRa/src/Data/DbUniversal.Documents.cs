@@ -23,15 +23,15 @@ namespace RalnoRa.Data
 				// calls to the other backend without moving any data between them.
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAlternativeBarcodes(barcode);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAlternativeBarcodes(barcode);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						// This message is the only sign that initialization never set a recognised
@@ -59,15 +59,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetNewSugestedKeyIdGenericItem();
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetNewSugestedKeyIdGenericItem();
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -89,15 +89,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllItemsStock(endDate, WarehouseId);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllItemsStock(endDate, WarehouseId);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -118,17 +118,17 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						this._mySql.ActivateStockControl(option);
 						break;
-					case 2:
+					case DbTypes.SQLITE:
 						this._sqlite.ActivateStockControl(option);
 						break;
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -149,15 +149,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentHeaderInsert(documentHeader, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentHeaderInsert(documentHeader, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -176,15 +176,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentHeaderUpdate(documentHeader, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentHeaderUpdate(documentHeader, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -206,15 +206,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentHeaderUpdateNumberCopies(documentHeader, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentHeaderUpdateNumberCopies(documentHeader, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -233,15 +233,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentHeaderDelete(documentHeader, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentHeaderDelete(documentHeader, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -260,15 +260,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentHeaderSelect(documentHeaderId, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentHeaderSelect(documentHeaderId, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -290,15 +290,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentHeaderSelect(documentGuid, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentHeaderSelect(documentGuid, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -320,15 +320,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentHeaderSelect(number, serieId, documenttypeId, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentHeaderSelect(number, serieId, documenttypeId, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -346,15 +346,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllDocumentHeader(dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllDocumentHeader(dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -378,15 +378,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllHeaders(initialDate,finalDate, documentTypeId, serieId, entityKeyId);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllHeaders(initialDate, finalDate, true);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -407,15 +407,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllHeaders(initialDate, finalDate, filterDate);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllHeaders(initialDate, finalDate, filterDate);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -437,15 +437,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllHeaders(criteria);
-					case 2:
+					case DbTypes.SQLITE:
 						throw new NotImplementedException();
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -467,15 +467,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllHeaderIds(criteria);
-					case 2:
+					case DbTypes.SQLITE:
 						throw new NotImplementedException();
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -497,15 +497,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetDocumentIdentifiers(criteria);
-					case 2:
+					case DbTypes.SQLITE:
 						throw new NotImplementedException();
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -527,15 +527,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetInventoryCountHeaders();
-					case 2:
+					case DbTypes.SQLITE:
 						throw new NotImplementedException();
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -557,15 +557,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetDayDocumentHeader(tableName, xconf);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetDayDocumentHeader(tableName, xconf);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -587,15 +587,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllDayDocumentHeader(tableName, boardNumber);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllDayDocumentHeader(tableName, boardNumber);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -620,15 +620,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentAlreadyExistsInDatabase(documentTypeId, serieId, number, tableName);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentAlreadyExistsInDatabase(documentTypeId, serieId, number, tableName);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -649,15 +649,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentBodyInsert(documentBody, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentBodyInsert(documentBody, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -676,15 +676,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentBodyUpdate(documentBody, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentBodyUpdate(documentBody, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -703,15 +703,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentBodyDelete(documentBody, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentBodyDelete(documentBody, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -730,15 +730,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentBodySelect(documentBodyId, dataTable, bodyFilter);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentBodySelect(documentBodyId, dataTable, bodyFilter);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -756,15 +756,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.DocumentBodySelect(documentBodyGuid, table);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.DocumentBodySelect(documentBodyGuid, table);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -782,15 +782,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllDocumentBody(dataTable, boardNumber);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllDocumentBody(dataTable, boardNumber);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -812,15 +812,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllTableDocuments(dataTable, table, withoutComplements);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllTableDocuments(dataTable, table, withoutComplements);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -844,17 +844,17 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						this._mySql.GetHeaderAndBodysFromTable(table, documentTypeId, serieId, ref docHeader, out docBodys, documentsTable, groupOnAccount, listCashMovements);
 						break;
-					case 2:
+					case DbTypes.SQLITE:
 						this._sqlite.GetHeaderAndBodysFromTable(table, documentTypeId, serieId, ref docHeader, out docBodys, documentsTable, groupOnAccount, listCashMovements);
 						break;
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -876,15 +876,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetItemDocument(dataTable, table, itemKeyId);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetItemDocument(dataTable, table, itemKeyId);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -906,15 +906,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetItemSortkey(tableNumber, userId, bar, itemKeyId, retailPrice, discount, tableName);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetItemSortkey(tableNumber, userId, bar, itemKeyId, retailPrice, discount, tableName);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -936,15 +936,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllDocumentBodyOf(documentType, serieId, Number, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllDocumentBodyOf(documentType, serieId, Number, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -966,15 +966,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllDocumentBodyFromDestination(destinationDocumentGuid);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllDocumentBodyFromDestination(destinationDocumentGuid);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -993,15 +993,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllDayDocumentBody(dataTable, criteria);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllDayDocumentBody(dataTable, criteria);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1024,15 +1024,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetKitchenWeightDocumentBody(currentDate, familiesFilter);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetKitchenWeightDocumentBody(currentDate, familiesFilter);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1050,15 +1050,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetMenuComposition(datatable,menuId);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetMenuComposition(datatable,menuId);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1081,15 +1081,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.ENVIA(boardNumber, userId, entityKeyId, ref xconf, terminal);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.ENVIA(boardNumber, userId, entityKeyId, ref xconf, terminal);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1111,15 +1111,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.MoveBodysToFinalTable(doc, destinationTable, xconfig, docType);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.MoveBodysToFinalTable(doc, destinationTable, xconfig, docType);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1143,15 +1143,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.AdjustMatchDocumentBody(header, taxValueList, tableName);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.AdjustMatchDocumentBody(header, taxValueList, tableName);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1173,15 +1173,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.RollBackDocumentsBodys(fromTableName, doc, toTableName);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.RollBackDocumentsBodys(fromTableName, doc, toTableName);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1202,17 +1202,17 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						this._mySql.MoveToDocumentsBodysOpen();
 						break;
-					case 2:
+					case DbTypes.SQLITE:
 						this._sqlite.MoveToDocumentsBodysOpen();
 						break;
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1233,17 +1233,17 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						this._mySql.MoveFromTablesToTmp(terminal);
 						break;
-					case 2:
+					case DbTypes.SQLITE:
 						this._sqlite.MoveFromTablesToTmp(terminal);
 						break;
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1261,15 +1261,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.GetAllHeaderDocumentBody(documentType, serieId, Number, dataTable);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.GetAllHeaderDocumentBody(documentType, serieId, Number, dataTable);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1291,17 +1291,17 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						this._mySql.UpdateHoldingTaxes(document, tableName);
 						break;
-					case 2:
+					case DbTypes.SQLITE:
 						this._sqlite.UpdateHoldingTaxes(document, tableName);
 						break;
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1320,15 +1320,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.CustomerInsert(customer);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.CustomerInsert(customer);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1347,15 +1347,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.CustomerUpdate(customer);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.CustomerUpdate(customer);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1374,15 +1374,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.CustomerDelete(customer);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.CustomerDelete(customer);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");
@@ -1401,15 +1401,15 @@ namespace RalnoRa.Data
 			{
 				switch (_dbType)
 				{
-					case 1:
+					case DbTypes.MYSQL:
 						return this._mySql.CustomerSelect(customerId);
-					case 2:
+					case DbTypes.SQLITE:
 						return this._sqlite.CustomerSelect(customerId);
-					case 3:
+					case DbTypes.SQLSERVER:
 						throw new NotImplementedException();
-					case 4:
+					case DbTypes.POSTGRES:
 						throw new NotImplementedException();
-					case 5:
+					case DbTypes.ORACLE:
 						throw new NotImplementedException();
 					default:
 						throw new Exception("DbUniversal not Initialized");

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using RalnoRa.Entities;
 using System.Data;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
@@ -33,17 +34,17 @@ namespace RalnoRa.Data
                     // To add an engine, give it a case in every switch of this class. A number
                     // above 5 that one method lacks falls to default there, and that method then
                     // reports the class as not initialized.
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserInsert(user);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserInsert(user);
                     // Cases 3 to 5 throw a different exception type from default. This lets a
                     // caller tell a reserved engine number from an unset one.
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     // Reached for 0, negative numbers and anything above 5. The type is the base
                     // Exception, so the message text is the only thing that sets this failure
@@ -70,15 +71,15 @@ namespace RalnoRa.Data
                 // with the id of the user passed in.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserUpdate(user);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserUpdate(user);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -102,15 +103,15 @@ namespace RalnoRa.Data
                 // exists; UserAlreadyExists is the check a caller can run first.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserDelete(user);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserDelete(user);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -134,15 +135,15 @@ namespace RalnoRa.Data
                 // by the engine layer, not here.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserSelect(userId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserSelect(userId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -169,15 +170,15 @@ namespace RalnoRa.Data
 				// producing the same names.
 				switch (_dbType)
 				{
-				case 1:
+				case DbTypes.MYSQL:
 					return _mySql.UserSelectAll();
-				case 2:
+				case DbTypes.SQLITE:
 					return _sqlite.UserSelectAll();
-				case 3:	/* Not yet implemented */
+				case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw(new NotImplementedException());
-				case 4:	/* Not yet implemented */
+				case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw(new NotImplementedException());
-				case 5:	/* Not yet implemented */
+				case DbTypes.ORACLE:	/* Not yet implemented */
                         throw(new NotImplementedException());
 				default:
 					throw(new Exception("DbUniversal not Initialized"));
@@ -204,15 +205,15 @@ namespace RalnoRa.Data
                 // action string appears at most once and membership tests are cheap.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SelectUserActions(groupId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SelectUserActions(groupId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -238,15 +239,15 @@ namespace RalnoRa.Data
                 // the row. This method only forwards the call and writes nothing itself.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetNextFreeUserId();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetNextFreeUserId();
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -270,15 +271,15 @@ namespace RalnoRa.Data
                 // test it here first, including one taken from GetNextFreeUserId.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserAlreadyExists(userId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserAlreadyExists(userId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -309,15 +310,15 @@ namespace RalnoRa.Data
                 // interpreting it.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxesInsert(xconfigTaxes);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxesInsert(xconfigTaxes);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -341,15 +342,15 @@ namespace RalnoRa.Data
                 // comes from the engine layer unchanged.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxesUpdate(xconfigTaxes);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxesUpdate(xconfigTaxes);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -373,15 +374,15 @@ namespace RalnoRa.Data
                 // is up to the engine layer or the caller.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxesDelete(xconfigTaxes);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxesDelete(xconfigTaxes);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -405,15 +406,15 @@ namespace RalnoRa.Data
                 // the engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigTaxesSelect(xconfigTaxesId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigTaxesSelect(xconfigTaxesId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -439,15 +440,15 @@ namespace RalnoRa.Data
 				// the engine layer treats as available.
 				switch (_dbType)
 				{
-				case 1:
+				case DbTypes.MYSQL:
 					return _mySql.XConfigTaxesSelectAll();
-				case 2:
+				case DbTypes.SQLITE:
 					return _sqlite.XConfigTaxesSelectAll();
-				case 3:	/* Not yet implemented */
+				case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw(new NotImplementedException());
-				case 4:	/* Not yet implemented */
+				case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw(new NotImplementedException());
-				case 5:	/* Not yet implemented */
+				case DbTypes.ORACLE:	/* Not yet implemented */
                         throw(new NotImplementedException());
 				default:
 					throw(new Exception("DbUniversal not Initialized"));
@@ -473,15 +474,15 @@ namespace RalnoRa.Data
                 // and SQLite layers must apply the same rule, or the list differs between engines.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
 						return _mySql.XConfigTaxesSelectAvailable();
-                    case 2:
+                    case DbTypes.SQLITE:
 						return _sqlite.XConfigTaxesSelectAvailable();
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw(new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw(new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw(new NotImplementedException());
                     default:
                         throw(new Exception("DbUniversal not Initialized"));
@@ -511,15 +512,15 @@ namespace RalnoRa.Data
 				// engine layer gives it.
 				switch (_dbType)
 				{
-				case 1:
+				case DbTypes.MYSQL:
 					return _mySql.UserActionConfigInsert(userActionConfig);
-				case 2:
+				case DbTypes.SQLITE:
 					return _sqlite.UserActionConfigInsert(userActionConfig);
-				case 3:	/* Not yet implemented */
+				case DbTypes.SQLSERVER:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 4:	/* Not yet implemented */
+				case DbTypes.POSTGRES:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 5:	/* Not yet implemented */
+				case DbTypes.ORACLE:	/* Not yet implemented */
                     throw(new NotImplementedException());
 				default:
 					throw(new Exception("DbUniversal not Initialized"));
@@ -543,15 +544,15 @@ namespace RalnoRa.Data
 				// existing row is made here.
 				switch (_dbType)
 				{
-				case 1:
+				case DbTypes.MYSQL:
 					return _mySql.UserActionConfigUpdate(userActionConfig);
-				case 2:
+				case DbTypes.SQLITE:
 					return _sqlite.UserActionConfigUpdate(userActionConfig);
-				case 3:	/* Not yet implemented */
+				case DbTypes.SQLSERVER:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 4:	/* Not yet implemented */
+				case DbTypes.POSTGRES:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 5:	/* Not yet implemented */
+				case DbTypes.ORACLE:	/* Not yet implemented */
                     throw(new NotImplementedException());
 				default:
 					throw(new Exception("DbUniversal not Initialized"));
@@ -575,15 +576,15 @@ namespace RalnoRa.Data
 				// this class.
 				switch (_dbType)
 				{
-				case 1:
+				case DbTypes.MYSQL:
 					return _mySql.UserActionConfigDelete(userActionConfig);
-				case 2:
+				case DbTypes.SQLITE:
 					return _sqlite.UserActionConfigDelete(userActionConfig);
-				case 3:	/* Not yet implemented */
+				case DbTypes.SQLSERVER:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 4:	/* Not yet implemented */
+				case DbTypes.POSTGRES:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 5:	/* Not yet implemented */
+				case DbTypes.ORACLE:	/* Not yet implemented */
                     throw(new NotImplementedException());
 				default:
 					throw(new Exception("DbUniversal not Initialized"));
@@ -607,15 +608,15 @@ namespace RalnoRa.Data
 				// engine layer.
 				switch (_dbType)
 				{
-				case 1:
+				case DbTypes.MYSQL:
 					return _mySql.UserActionConfigSelect(userActionConfigId);
-				case 2:
+				case DbTypes.SQLITE:
 					return _sqlite.UserActionConfigSelect(userActionConfigId);
-				case 3:	/* Not yet implemented */
+				case DbTypes.SQLSERVER:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 4:	/* Not yet implemented */
+				case DbTypes.POSTGRES:	/* Not yet implemented */
                     throw(new NotImplementedException());
-				case 5:	/* Not yet implemented */
+				case DbTypes.ORACLE:	/* Not yet implemented */
                     throw(new NotImplementedException());
 				default:
 					throw(new Exception("DbUniversal not Initialized"));
@@ -646,15 +647,15 @@ namespace RalnoRa.Data
                 // from the engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneInsert(saleZone);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneInsert(saleZone);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -678,15 +679,15 @@ namespace RalnoRa.Data
                 // are not touched by this class.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneUpdate(saleZone);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneUpdate(saleZone);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -710,15 +711,15 @@ namespace RalnoRa.Data
                 // zone's areas or objects; that is up to the engine layer or the caller.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneDelete(saleZone);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneDelete(saleZone);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -742,15 +743,15 @@ namespace RalnoRa.Data
                 // engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneSelect(saleZoneId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneSelect(saleZoneId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -782,15 +783,15 @@ namespace RalnoRa.Data
                 // back as the engine layer gives it.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaInsert(saleZoneArea);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaInsert(saleZoneArea);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -814,15 +815,15 @@ namespace RalnoRa.Data
                 // exists.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaUpdate(saleZoneArea);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaUpdate(saleZoneArea);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -847,15 +848,15 @@ namespace RalnoRa.Data
                 // no separate delete for them.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaDelete(saleZoneArea);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaDelete(saleZoneArea);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -879,15 +880,15 @@ namespace RalnoRa.Data
                 // engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaSelect(saleZoneAreaId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaSelect(saleZoneAreaId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -919,15 +920,15 @@ namespace RalnoRa.Data
                 // in this class.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectInsert(saleZoneAreaObject);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectInsert(saleZoneAreaObject);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -951,15 +952,15 @@ namespace RalnoRa.Data
                 // layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectUpdate(saleZoneAreaObject);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectUpdate(saleZoneAreaObject);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -983,15 +984,15 @@ namespace RalnoRa.Data
                 // table instead.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectDelete(saleZoneAreaObject);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectDelete(saleZoneAreaObject);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1015,15 +1016,15 @@ namespace RalnoRa.Data
                 // engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectSelect(saleZoneAreaObjectId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectSelect(saleZoneAreaObjectId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1047,15 +1048,15 @@ namespace RalnoRa.Data
                 // reports.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectDeleteOrClear();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectDeleteOrClear();
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1086,15 +1087,15 @@ namespace RalnoRa.Data
                 // engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectConfigInsert(saleZoneAreaObjectConfig);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectConfigInsert(saleZoneAreaObjectConfig);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1118,15 +1119,15 @@ namespace RalnoRa.Data
                 // stored row.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectConfigUpdate(saleZoneAreaObjectConfig);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectConfigUpdate(saleZoneAreaObjectConfig);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1150,15 +1151,15 @@ namespace RalnoRa.Data
                 // not touched here.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectConfigDelete(saleZoneAreaObjectConfig);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectConfigDelete(saleZoneAreaObjectConfig);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1182,15 +1183,15 @@ namespace RalnoRa.Data
                 // engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SaleZoneAreaObjectConfigSelect(saleZoneAreaObjectConfigId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SaleZoneAreaObjectConfigSelect(saleZoneAreaObjectConfigId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1221,15 +1222,15 @@ namespace RalnoRa.Data
                 // elsewhere. Each throws NotImplementedException.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupInsert(itemGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupInsert(itemGroup);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw (new NotImplementedException());
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw (new NotImplementedException());
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1253,15 +1254,15 @@ namespace RalnoRa.Data
                 // CheckIfItemGroupIsPossible is the separate test a caller can run before a move.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupUpdate(itemGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupUpdate(itemGroup);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw (new NotImplementedException());
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw (new NotImplementedException());
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1285,15 +1286,15 @@ namespace RalnoRa.Data
                 // children from being deleted runs that check before this one.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupDelete(itemGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupDelete(itemGroup);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw (new NotImplementedException());
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw (new NotImplementedException());
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1317,15 +1318,15 @@ namespace RalnoRa.Data
                 // engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemGroupSelect(itemGroupId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemGroupSelect(itemGroupId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw (new NotImplementedException());
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw (new NotImplementedException());
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1351,15 +1352,15 @@ namespace RalnoRa.Data
                 // them in an untyped ArrayList.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAllItemsGroup();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAllItemsGroup();
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw (new NotImplementedException());
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw (new NotImplementedException());
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1384,15 +1385,15 @@ namespace RalnoRa.Data
                 // ArrayList is untyped, so each element has to be cast by the caller.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetItemsGroupsArrayList();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetItemsGroupsArrayList();
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw (new NotImplementedException());
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw (new NotImplementedException());
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1419,15 +1420,15 @@ namespace RalnoRa.Data
                 // the top of the tree is decided by the engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetItemsGroupsTreeList(parentGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetItemsGroupsTreeList(parentGroup);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1453,15 +1454,15 @@ namespace RalnoRa.Data
                 // caller who passes it to ItemGroupInsert.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetItemsGroupsNextSugestedId();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetItemsGroupsNextSugestedId();
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1489,15 +1490,15 @@ namespace RalnoRa.Data
                 // target, and both engine layers receive them in that order.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CheckIfItemGroupIsPossible(originalGroup, destinationGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CheckIfItemGroupIsPossible(originalGroup, destinationGroup);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1524,15 +1525,15 @@ namespace RalnoRa.Data
                 // engine layer found the group deletable.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CanDeleteItemGroup(itemGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CanDeleteItemGroup(itemGroup);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1558,15 +1559,15 @@ namespace RalnoRa.Data
                 // in each, used for statistics. That column is built by the engine layer.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataTableOfAllGroupsWithProducts();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataTableOfAllGroupsWithProducts();
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw (new NotImplementedException());
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw (new NotImplementedException());
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1598,15 +1599,15 @@ namespace RalnoRa.Data
                 // a string, set separately from this int.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemInsert(item);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemInsert(item);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1630,15 +1631,15 @@ namespace RalnoRa.Data
                 // exists.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemUpdate(item);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemUpdate(item);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1662,15 +1663,15 @@ namespace RalnoRa.Data
                 // may point at the item.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemDelete(item);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemDelete(item);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1695,15 +1696,15 @@ namespace RalnoRa.Data
                 // up by key id or barcode.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemSelect(itemId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemSelect(itemId);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1728,15 +1729,15 @@ namespace RalnoRa.Data
                 // The string is passed unchanged, so no trimming or padding happens here.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemSelect(itemKeyId, isBarcode);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemSelect(itemKeyId, isBarcode);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1762,15 +1763,15 @@ namespace RalnoRa.Data
                 // parsing before any numeric comparison.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetNewSugestedKeyId();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetNewSugestedKeyId();
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1796,15 +1797,15 @@ namespace RalnoRa.Data
                 // the table.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAllItems();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAllItems();
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));
@@ -1831,15 +1832,15 @@ namespace RalnoRa.Data
                 // an empty string returns, are decided there.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetItemsSearchList(searchCriteria);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetItemsSearchList(searchCriteria);
-                    case 3:	/* Not yet implemented */
+                    case DbTypes.SQLSERVER:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 4:	/* Not yet implemented */
+                    case DbTypes.POSTGRES:	/* Not yet implemented */
                         throw (new NotImplementedException());
-                    case 5:	/* Not yet implemented */
+                    case DbTypes.ORACLE:	/* Not yet implemented */
                         throw (new NotImplementedException());
                     default:
                         throw (new Exception("DbUniversal not Initialized"));

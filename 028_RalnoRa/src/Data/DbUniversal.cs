@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using MySql.Data.MySqlClient;
 using Mono.Data.Sqlite;
 using RalnoRa.Entities;
+using RalnoRa.Utils;
 
 namespace RalnoRa.Data
 {
@@ -158,23 +159,23 @@ namespace RalnoRa.Data
                 // and extra options. Only SqlAzureDA and ODBC receive the driver.
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql = new MySqlDA(_userName, _password, _database, _server, _port, _extraOptions);
                         _mySql.Open();
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite = new SqliteDA(_database, _extraOptions);
                         _sqlite.Open();
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         _sqlAzure = new SqlAzureDA(_userName, _password, _database, _server, _port, _extraOptions, _driver);
                         _sqlAzure.Open();
                         break;
-                    case 4:
+                    case DbTypes.POSTGRES:
                         _pgsql = new PgSqlDA(_userName, _password, _database, _server, _port, _extraOptions);
                         _pgsql.Open();
                         break;
-                    case 5:
+                    case DbTypes.ORACLE:
                         _odbc = new OdbcDA(_userName, _password, _database, _server, _port, _extraOptions, _driver);
                         _odbc.Open();
                         break;
@@ -201,19 +202,19 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.Close();
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.Close();
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         _sqlAzure.Close();
                         break;
-                    case 4:
+                    case DbTypes.POSTGRES:
                         _pgsql.Close();
                         break;
-                    case 5:
+                    case DbTypes.ORACLE:
                         _odbc.Close();
                         break;
                     default:
@@ -236,15 +237,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.DatabaseExists(databaseName);
-                    case 2:
+                    case DbTypes.SQLITE:
                         throw new NotImplementedException();
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -266,15 +267,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CurrentDatabase();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CurrentDatabase();
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.CurrentDatabase();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.CurrentDatabase();
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.CurrentDatabase();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -296,7 +297,7 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CurrentConnection();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -317,19 +318,19 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.SetCurrentDatabase(databaseName);
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.SetCurrentDatabase(databaseName);
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         _sqlAzure.SetCurrentDatabase(databaseName);
                         break;
-                    case 4:
+                    case DbTypes.POSTGRES:
                         _pgsql.SetCurrentDatabase(databaseName);
                         break;
-                    case 5:
+                    case DbTypes.ORACLE:
                         _odbc.SetCurrentDatabase(databaseName);
                         break;
                     default:
@@ -353,17 +354,17 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.StartTransaction();
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.StartTransaction();
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -385,17 +386,17 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.CommitTransaction();
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.CommitTransaction();
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -417,17 +418,17 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.RollbackTransaction();
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.RollbackTransaction();
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -450,15 +451,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.CreateParameter(ParameterName, ParameterValue);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.CreateParameter(ParameterName, ParameterValue);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -480,19 +481,19 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.InitializeDatabase(logic, skipWindows, Utils.SolroMex.XDProgram, (Utils.CountryCode)Utils.SolroMex.ClientCountryCode, Utils.SolroMex.ClientVat);
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.InitializeDatabase(logic);
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         _sqlAzure.InitializeDatabase();
                         break;
-                    case 4:
+                    case DbTypes.POSTGRES:
                         _pgsql.InitializeDatabase();
                         break;
-                    case 5:
+                    case DbTypes.ORACLE:
                         _odbc.InitializeDatabase();
                         break;
                     default:
@@ -514,17 +515,17 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.VerifyDatabase();
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.VerifyDatabase();
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -546,17 +547,17 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         _mySql.ClearAllData();
                         break;
-                    case 2:
+                    case DbTypes.SQLITE:
                         _sqlite.ClearAllData();
                         break;
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -595,15 +596,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ExecuteCommand(sqlCommandText);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ExecuteCommand(sqlCommandText);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.ExecuteCommand(sqlCommandText);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.ExecuteCommand(sqlCommandText);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.ExecuteCommand(sqlCommandText);                   
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -624,9 +625,9 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ExecuteScalarCommand(sqlCommandText);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ExecuteScalarCommand(sqlCommandText);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -648,9 +649,9 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ExecuteScalarCommand(sqlCommandText, parameters);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ExecuteScalarCommand(sqlCommandText, parameters);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -672,15 +673,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ExecuteCommand(sqlCommandText, parameters);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ExecuteCommand(sqlCommandText, parameters);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.ExecuteCommand(sqlCommandText, parameters);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.ExecuteCommand(sqlCommandText, parameters);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.ExecuteCommand(sqlCommandText, parameters);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -702,15 +703,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataSet(sqlCommandText);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataSet(sqlCommandText);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.GetDataSet(sqlCommandText);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.GetDataSet(sqlCommandText);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.GetDataSet(sqlCommandText);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -731,15 +732,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataSet(sqlCommandText, parameters);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataSet(sqlCommandText, parameters);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.GetDataSet(sqlCommandText, parameters);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.GetDataSet(sqlCommandText, parameters);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.GetDataSet(sqlCommandText, parameters);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -760,15 +761,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataTable(sqlCommandText);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataTable(sqlCommandText);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.GetDataTable(sqlCommandText);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.GetDataTable(sqlCommandText);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.GetDataTable(sqlCommandText);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -790,15 +791,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataReader(sqlCommandText);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataReader(sqlCommandText);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -819,15 +820,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataReader(sqlCommandText, parameters);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataReader(sqlCommandText, parameters);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -848,15 +849,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataTable(sqlCommandText, parameters);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataTable(sqlCommandText, parameters);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.GetDataTable(sqlCommandText, parameters);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.GetDataTable(sqlCommandText, parameters);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.GetDataTable(sqlCommandText, parameters);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -878,15 +879,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataRow(sqlCommandText);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataRow(sqlCommandText);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.GetDataRow(sqlCommandText);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.GetDataRow(sqlCommandText);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.GetDataRow(sqlCommandText);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -907,15 +908,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetDataRow(sqlCommandText, parameters);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetDataRow(sqlCommandText, parameters);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         return _sqlAzure.GetDataRow(sqlCommandText, parameters);
-                    case 4:
+                    case DbTypes.POSTGRES:
                         return _pgsql.GetDataRow(sqlCommandText, parameters);
-                    case 5:
+                    case DbTypes.ORACLE:
                         return _odbc.GetDataRow(sqlCommandText, parameters);
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -937,15 +938,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAllXConfigTaxesBE();
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAllXConfigTaxesBE();
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -968,15 +969,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigInsert(xconf);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigInsert(xconf);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -994,15 +995,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigUpdate(xconf);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigUpdate(xconf);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1020,15 +1021,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigDelete(xconf);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigDelete(xconf);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1049,15 +1050,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigSelect(xconfId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigSelect(xconfId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1079,15 +1080,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.XConfigIncrementCounter(xconf, counterType);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.XConfigIncrementCounter(xconf, counterType);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1111,15 +1112,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ConfigInsert(config);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ConfigInsert(config);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1137,15 +1138,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ConfigUpdate(config);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ConfigUpdate(config);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1163,15 +1164,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ConfigDelete(config);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ConfigDelete(config);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1193,15 +1194,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ConfigSelect(config);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ConfigSelect(config);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1222,15 +1223,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ConfigExists(config);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ConfigExists(config);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1252,15 +1253,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.GetAll<T>(userToFilter);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.GetAll<T>();
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1284,15 +1285,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserGroupInsert(userGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserGroupInsert(userGroup);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1310,15 +1311,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserGroupUpdate(userGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserGroupUpdate(userGroup);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1336,15 +1337,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserGroupDelete(userGroup);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserGroupDelete(userGroup);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1365,15 +1366,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.UserGroupSelect(userGroupId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.UserGroupSelect(userGroupId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1396,15 +1397,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemTypeInsert(itemType);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemTypeInsert(itemType);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1422,15 +1423,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemTypeUpdate(itemType);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemTypeUpdate(itemType);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1448,15 +1449,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemTypeDelete(itemType);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemTypeDelete(itemType);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1477,15 +1478,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.ItemTypeSelect(itemTypeId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.ItemTypeSelect(itemTypeId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1508,15 +1509,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.WarehouseInsert(warehouse);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.WarehouseInsert(warehouse);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1534,15 +1535,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.WarehouseUpdate(warehouse);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.WarehouseUpdate(warehouse);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1560,15 +1561,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.WarehouseDelete(warehouse);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.WarehouseDelete(warehouse);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1589,15 +1590,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.WarehouseSelect(warehouseId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.WarehouseSelect(warehouseId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1621,15 +1622,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SalePointInsertOrUpdate(salePoint);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SalePointInsertOrUpdate(salePoint);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1647,15 +1648,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SalePointDelete(salePoint);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SalePointDelete(salePoint);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
@@ -1677,15 +1678,15 @@ namespace RalnoRa.Data
             {
                 switch (_dbType)
                 {
-                    case 1:
+                    case DbTypes.MYSQL:
                         return _mySql.SalePointSelect(salePointId, configId);
-                    case 2:
+                    case DbTypes.SQLITE:
                         return _sqlite.SalePointSelect(salePointId, configId);
-                    case 3:
+                    case DbTypes.SQLSERVER:
                         throw new NotImplementedException();
-                    case 4:
+                    case DbTypes.POSTGRES:
                         throw new NotImplementedException();
-                    case 5:
+                    case DbTypes.ORACLE:
                         throw new NotImplementedException();
                     default:
                         throw new Exception("DbUniversal not Initialized");
