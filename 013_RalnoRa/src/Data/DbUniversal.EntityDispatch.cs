@@ -1018,14 +1018,14 @@ namespace RalnoRa.Data
             }
         }
 
-        public List<CheckingAccountCustomersBE> GetAllFromCusmore(string customerKeyId)
+        public List<CheckingAccountCustomersBE> GetAllFromCustomer(string customerKeyId)
         {
             switch (_dbType)
             {
                 case DbTypes.MYSQL:
                     return _mySql.GetAllFromCusmore(customerKeyId);
                 case DbTypes.SQLITE:
-                    return _sqlite.GetAllFromCusmore(customerKeyId);
+                    return _sqlite.GetAllFromCustomer(customerKeyId);
                 default:
                     throw new Exception("DbUniversal not Initialized");
             }

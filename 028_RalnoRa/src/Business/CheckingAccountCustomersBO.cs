@@ -94,7 +94,7 @@ namespace RalnoRa.Business
 
         public List<CheckingAccountCustomersBE> GetAllFromCustomer(string customerKeyId)
         {
-            return Db.CurrentDatabase.GetAllFromCusmore(customerKeyId);
+            return Db.CurrentDatabase.GetAllFromCustomer(customerKeyId);
         }
 
         public List<CheckingAccountCustomersBE> GetAllDetailedFromCustomer(string entityKeyId)
@@ -104,7 +104,7 @@ namespace RalnoRa.Business
 
         public List<CheckingAccountCustomersBE> GetAllFromCustomer(string customerKeyId, bool rebuildTotals)
         {
-            List<CheckingAccountCustomersBE> list = Db.CurrentDatabase.GetAllFromCusmore(customerKeyId);
+            List<CheckingAccountCustomersBE> list = Db.CurrentDatabase.GetAllFromCustomer(customerKeyId);
 
             // An empty list is returned as is, without rebuilding.
             if (list.Count > 0)
@@ -120,7 +120,7 @@ namespace RalnoRa.Business
 
         public List<CheckingAccountCustomersBE> GetAllFromCustomer(string customerKeyId,DateTime startDate,DateTime endDate)
         {
-            List<CheckingAccountCustomersBE> list = Db.CurrentDatabase.GetAllFromCusmore(customerKeyId);
+            List<CheckingAccountCustomersBE> list = Db.CurrentDatabase.GetAllFromCustomer(customerKeyId);
 
             if (list.Count > 0)
             {

@@ -399,13 +399,13 @@ namespace RalnoRa.Data
         }
     }
 
-    public static List<CheckingAccountCustomersBE> GetAllFromCusmore(string customerKeyId)
+    public static List<CheckingAccountCustomersBE> GetAllFromCustomer(string customerKeyId)
     {
         try
         {
             // Returns null after logging any failure. An empty list and a failure are therefore
             // reported differently.
-            return CurrentDatabase.GetAllFromCusmore(customerKeyId);
+            return CurrentDatabase.GetAllFromCustomer(customerKeyId);
         }catch(Exception exception)
         {
             Log.Write(exception);

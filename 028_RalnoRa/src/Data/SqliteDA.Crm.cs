@@ -443,7 +443,7 @@ const string sql = "Update CRM_History " +
 		/// so callers cannot tell an error from a missing table. No matching rows give an empty
 		/// list.
 		/// </summary>
-		public List<CheckingAccountCustomersBE> GetAllFromCusmore(string customerKeyId)
+		public List<CheckingAccountCustomersBE> GetAllFromCustomer(string customerKeyId)
         {
             string sql = "SELECT Id, " +
                                 "       CustomerKeyId, " +
