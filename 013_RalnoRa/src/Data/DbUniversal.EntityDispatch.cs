@@ -2021,14 +2021,14 @@ namespace RalnoRa.Data
             }
         }
 
-        public List<TransactionHistoryBE> TansactionHistorySelectAll(DateTime initialDate, DateTime finalDate)
+        public List<TransactionHistoryBE> TransactionHistorySelectAll(DateTime initialDate, DateTime finalDate)
         {
             switch (_dbType)
             {
                 case DbTypes.MYSQL:
-                    return _mySql.TansactionHistorySelectAll(initialDate, finalDate);
+                    return _mySql.TransactionHistorySelectAll(initialDate, finalDate);
                 case DbTypes.SQLITE:
-                    return _sqlite.TansactionHistorySelectAll(initialDate, finalDate);
+                    return _sqlite.TransactionHistorySelectAll(initialDate, finalDate);
                 default:
                     throw new Exception("DbUniversal not Initialized");
             }

@@ -619,13 +619,13 @@ namespace RalnoRa.Data
 				return null;
 			}
 		}
-		public static List<TransactionHistoryBE> TansactionHistorySelectAll (
+		public static List<TransactionHistoryBE> TransactionHistorySelectAll (
 			DateTime initialDate, DateTime finalDate)
 		{
 			try {
 				// The date range is forwarded unchanged, with no ordering or inclusivity check
 				// here. Any exception yields null rather than an empty list.
-				return CurrentDatabase.TansactionHistorySelectAll (initialDate, finalDate);
+				return CurrentDatabase.TransactionHistorySelectAll (initialDate, finalDate);
 			} catch (Exception exception) {
 				Log.Write (exception);
 				return null;

@@ -740,7 +740,7 @@ namespace RalnoRa.Data
         /// Lists history entries. The date filter applies only when both dates are set. If either
         /// one is DateTime.MinValue, every row is returned.
         /// </summary>
-        public List<TransactionHistoryBE> TansactionHistorySelectAll(DateTime initialDate, DateTime finalDate)
+        public List<TransactionHistoryBE> TransactionHistorySelectAll(DateTime initialDate, DateTime finalDate)
         {
             string strSubQuery = "";
             if (initialDate != DateTime.MinValue && finalDate != DateTime.MinValue)

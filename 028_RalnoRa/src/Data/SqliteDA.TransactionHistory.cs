@@ -211,7 +211,7 @@ namespace RalnoRa.Data
 
 		// Summary
 		// 	Get all Transaction History  in database table (TransactionHistory)
-        public List<TransactionHistoryBE> TansactionHistorySelectAll(DateTime initialDate, DateTime finalDate) 
+        public List<TransactionHistoryBE> TransactionHistorySelectAll(DateTime initialDate, DateTime finalDate) 
 		{
 			var transactionHistor = new TransactionHistoryBE();
             var transactionHistoryBEList = new List<TransactionHistoryBE>();

@@ -45,7 +45,7 @@ namespace RalnoRa.Data.Providers
         /// <summary>The records dated from initialDate up to finalDate.</summary>
         public List<TransactionHistoryBE> GetAll(DateTime initialDate, DateTime finalDate)
         {
-            return _currentDb.TansactionHistorySelectAll(initialDate, finalDate);
+            return _currentDb.TransactionHistorySelectAll(initialDate, finalDate);
         }
     }
 }
