@@ -3312,19 +3312,19 @@ values(
                         entidade = new CheckingAccountCustomersBE();
                         entidade.Id = Convert.ToInt32(registo["Id"].ToString());
                         if (!registo.IsNull("Id")) entidade.Id = Convert.ToInt32(registo["Id"].ToString());
-                        if (!registo.IsNull("CustomerKeyId")) entidade.CustomerKeyId = registo["CustomerKeyId"].ToString().ToString();
-                        if (!registo.IsNull("CustomerName")) entidade.CustomerName = registo["CustomerName"].ToString().ToString();
+                        if (!registo.IsNull("CustomerKeyId")) entidade.CustomerKeyId = registo["CustomerKeyId"].ToString();
+                        if (!registo.IsNull("CustomerName")) entidade.CustomerName = registo["CustomerName"].ToString();
                         if (!registo.IsNull("RegisterDate")) entidade.RegisterDate = Convert.ToDateTime(registo["RegisterDate"].ToString());
                         if (!registo.IsNull("ExpirationDate")) entidade.ExpirationDate = Convert.ToDateTime(registo["ExpirationDate"].ToString());
                         if (!registo.IsNull("SerieId")) entidade.SerieId = Convert.ToInt32(registo["SerieId"].ToString());
                         if (!registo.IsNull("DocNumber")) entidade.DocNumber = Convert.ToInt32(registo["DocNumber"].ToString());
                         if (!registo.IsNull("InternalNumber")) entidade.InternalNumber = Convert.ToInt32(registo["InternalNumber"].ToString());
-                        if (!registo.IsNull("Description")) entidade.Description = registo["Description"].ToString().ToString();
+                        if (!registo.IsNull("Description")) entidade.Description = registo["Description"].ToString();
                         // Total is rounded to 2 decimals with halves away from zero, e.g. 12.345
                         // becomes 12.35 and -12.345 becomes -12.35.
                         // CheckingAccountCustomerSelectAll does not round.
                         if (!registo.IsNull("Total")) entidade.Total = Math.Round(RalnoRa.Utils.StringUtils.StringToDecimal(registo["Total"].ToString()), 2, MidpointRounding.AwayFromZero);
-                        if (!registo.IsNull("Type")) entidade.Type = registo["Type"].ToString().ToString();
+                        if (!registo.IsNull("Type")) entidade.Type = registo["Type"].ToString();
                         if (!registo.IsNull("CurrencyId")) entidade.CurrencyId = Convert.ToInt32(registo["CurrencyId"].ToString());
                         if (!registo.IsNull("DocumentTypeId")) entidade.DocumentTypeId = Convert.ToInt32(registo["DocumentTypeId"].ToString());
                         if (!registo.IsNull("CurrencyRate")) entidade.CurrencyRate = StringUtils.StringToDecimal(registo["CurrencyRate"].ToString());

@@ -51,8 +51,8 @@ namespace RalnoRa.Data
                         entidade = new CheckingAccountCustomersBE();
                         entidade.Id = Convert.ToInt32(registo["Id"].ToString());
                         if (!registo.IsNull("Id")) entidade.Id = Convert.ToInt32(registo["Id"].ToString());
-                        if (!registo.IsNull("CustomerKeyId")) entidade.CustomerKeyId = registo["CustomerKeyId"].ToString().ToString();
-                        if (!registo.IsNull("CustomerName")) entidade.CustomerName = registo["CustomerName"].ToString().ToString();
+                        if (!registo.IsNull("CustomerKeyId")) entidade.CustomerKeyId = registo["CustomerKeyId"].ToString();
+                        if (!registo.IsNull("CustomerName")) entidade.CustomerName = registo["CustomerName"].ToString();
                         // Dates are parsed from their string form with the current culture's
                         // rules.
                         if (!registo.IsNull("RegisterDate")) entidade.RegisterDate = Convert.ToDateTime(registo["RegisterDate"].ToString());
@@ -60,11 +60,11 @@ namespace RalnoRa.Data
                         if (!registo.IsNull("SerieId")) entidade.SerieId = Convert.ToInt32(registo["SerieId"].ToString());
                         if (!registo.IsNull("DocNumber")) entidade.DocNumber = Convert.ToInt32(registo["DocNumber"].ToString());
                         if (!registo.IsNull("InternalNumber")) entidade.InternalNumber = Convert.ToInt32(registo["InternalNumber"].ToString());
-                        if (!registo.IsNull("Description")) entidade.Description = registo["Description"].ToString().ToString();
+                        if (!registo.IsNull("Description")) entidade.Description = registo["Description"].ToString();
                         // Total and CurrencyRate are parsed from their text form with StringUtils,
                         // so they depend on how that helper reads the decimal separator.
                         if (!registo.IsNull("Total")) entidade.Total = StringUtils.StringToDecimal(registo["Total"].ToString());
-                        if (!registo.IsNull("Type")) entidade.Type = registo["Type"].ToString().ToString();
+                        if (!registo.IsNull("Type")) entidade.Type = registo["Type"].ToString();
                         if (!registo.IsNull("CurrencyId")) entidade.CurrencyId = Convert.ToInt32(registo["CurrencyId"].ToString());
                         if (!registo.IsNull("DocumentTypeId")) entidade.DocumentTypeId = Convert.ToInt32(registo["DocumentTypeId"].ToString());
                         if (!registo.IsNull("CurrencyRate")) entidade.CurrencyRate = StringUtils.StringToDecimal(registo["CurrencyRate"].ToString());
@@ -198,7 +198,7 @@ namespace RalnoRa.Data
                 {
                     entidade = new CRM_TaskBE();
                     if (!dt.IsNull("Id")) entidade.Id = Convert.ToInt32(dt["Id"].ToString());
-                    if (!dt.IsNull("Name")) entidade.Name = dt["Name"].ToString().ToString();
+                    if (!dt.IsNull("Name")) entidade.Name = dt["Name"].ToString();
                     
 
                     return entidade;
@@ -410,11 +410,11 @@ const string sql = "Update CRM_History " +
                 {
                     entidade = new CRM_HistoryBE();
                     if (!dt.IsNull("Id")) entidade.Id = Convert.ToInt32(dt["Id"].ToString());
-                    if (!dt.IsNull("CustomerKeyId")) entidade.CustomerKeyId = dt["CustomerKeyId"].ToString().ToString();
+                    if (!dt.IsNull("CustomerKeyId")) entidade.CustomerKeyId = dt["CustomerKeyId"].ToString();
                     if (!dt.IsNull("Date")) entidade.Date = Convert.ToDateTime(dt["Date"].ToString());
                     if (!dt.IsNull("Task_Id")) entidade.Task_Id = Convert.ToInt32(dt["Task_Id"].ToString());
                     if (!dt.IsNull("User")) entidade.User = Convert.ToInt32(dt["User"].ToString());
-                    if (!dt.IsNull("Obs")) entidade.Obs = dt["Obs"].ToString().ToString();
+                    if (!dt.IsNull("Obs")) entidade.Obs = dt["Obs"].ToString();
                     if (!dt.IsNull("incharge_user_id")) entidade.InChargeUserId = Convert.ToInt32(dt["incharge_user_id"].ToString());
                     if (!dt.IsNull("state_id")) entidade.StateId = Convert.ToInt32(dt["state_id"].ToString());
                     if (!dt.IsNull("priority_id")) entidade.PriorityId = Convert.ToInt32(dt["priority_id"].ToString());
@@ -481,19 +481,19 @@ const string sql = "Update CRM_History " +
                         entidade = new CheckingAccountCustomersBE();
                         entidade.Id = Convert.ToInt32(registo["Id"].ToString());
                         if (!registo.IsNull("Id")) entidade.Id = Convert.ToInt32(registo["Id"].ToString());
-                        if (!registo.IsNull("CustomerKeyId")) entidade.CustomerKeyId = registo["CustomerKeyId"].ToString().ToString();
-                        if (!registo.IsNull("CustomerName")) entidade.CustomerName = registo["CustomerName"].ToString().ToString();
+                        if (!registo.IsNull("CustomerKeyId")) entidade.CustomerKeyId = registo["CustomerKeyId"].ToString();
+                        if (!registo.IsNull("CustomerName")) entidade.CustomerName = registo["CustomerName"].ToString();
                         if (!registo.IsNull("RegisterDate")) entidade.RegisterDate = Convert.ToDateTime(registo["RegisterDate"].ToString());
                         if (!registo.IsNull("ExpirationDate")) entidade.ExpirationDate = Convert.ToDateTime(registo["ExpirationDate"].ToString());
                         if (!registo.IsNull("SerieId")) entidade.SerieId = Convert.ToInt32(registo["SerieId"].ToString());
                         if (!registo.IsNull("DocNumber")) entidade.DocNumber = Convert.ToInt32(registo["DocNumber"].ToString());
                         if (!registo.IsNull("InternalNumber")) entidade.InternalNumber = Convert.ToInt32(registo["InternalNumber"].ToString());
-                        if (!registo.IsNull("Description")) entidade.Description = registo["Description"].ToString().ToString();
+                        if (!registo.IsNull("Description")) entidade.Description = registo["Description"].ToString();
                         // Total is rounded to 2 decimals with halves away from zero, e.g. 12.345
                         // becomes 12.35 and -12.345 becomes -12.35.
                         // CheckingAccountCustomerSelectAll does not round.
                         if (!registo.IsNull("Total")) entidade.Total = Math.Round(RalnoRa.Utils.StringUtils.StringToDecimal(registo["Total"].ToString()), 2, MidpointRounding.AwayFromZero);
-                        if (!registo.IsNull("Type")) entidade.Type = registo["Type"].ToString().ToString();
+                        if (!registo.IsNull("Type")) entidade.Type = registo["Type"].ToString();
                         if (!registo.IsNull("CurrencyId")) entidade.CurrencyId = Convert.ToInt32(registo["CurrencyId"].ToString());
                         if (!registo.IsNull("DocumentTypeId")) entidade.DocumentTypeId = Convert.ToInt32(registo["DocumentTypeId"].ToString());
                         if (!registo.IsNull("CurrencyRate")) entidade.CurrencyRate = StringUtils.StringToDecimal(registo["CurrencyRate"].ToString());
@@ -587,8 +587,8 @@ const string sql = "Update CRM_History " +
                         if (!registo.IsNull("Id")) entidade.Id = Convert.ToInt32(registo["Id"].ToString());
                         if (!registo.IsNull("CreationDate")) entidade.RegisterDate = Convert.ToDateTime(registo["CreationDate"].ToString());
                         if (!registo.IsNull("ExpirationDate")) entidade.ExpirationDate = Convert.ToDateTime(registo["ExpirationDate"].ToString());
-                        if (!registo.IsNull("ItemKeyId")) entidade.ItemKeyId = registo["ItemKeyId"].ToString().ToString();
-                        if (!registo.IsNull("ItemDescription")) entidade.Description = registo["ItemDescription"].ToString().ToString();
+                        if (!registo.IsNull("ItemKeyId")) entidade.ItemKeyId = registo["ItemKeyId"].ToString();
+                        if (!registo.IsNull("ItemDescription")) entidade.Description = registo["ItemDescription"].ToString();
                         if (!registo.IsNull("Quantity")) entidade.Quantity = StringUtils.StringToDecimal(registo["Quantity"].ToString());
                         if (!registo.IsNull("RetailPrice")) entidade.RetailPrice = StringUtils.StringToDecimal(registo["RetailPrice"].ToString());
                         // TotalAmount fills Total here, so callers read line amounts and movement
@@ -596,7 +596,7 @@ const string sql = "Update CRM_History " +
                         if (!registo.IsNull("TotalAmount")) entidade.Total = StringUtils.StringToDecimal(registo["TotalAmount"].ToString());
                         if (!registo.IsNull("Terminal")) entidade.TerminalId = Convert.ToInt32(registo["Terminal"].ToString());
                         if (!registo.IsNull("Userid")) entidade.UserId = Convert.ToInt32(registo["Userid"].ToString());
-                        if (!registo.IsNull("MovementType")) entidade.Type = registo["MovementType"].ToString().ToString();
+                        if (!registo.IsNull("MovementType")) entidade.Type = registo["MovementType"].ToString();
                         if (!registo.IsNull("CurrencyId")) entidade.CurrencyId = Convert.ToInt32(registo["CurrencyId"].ToString());
                         if (!registo.IsNull("DocumentTypeId")) entidade.DocumentTypeId = Convert.ToInt32(registo["DocumentTypeId"].ToString());
                         if (!registo.IsNull("CurrencyRate")) entidade.CurrencyRate = StringUtils.StringToDecimal(registo["CurrencyRate"].ToString());
