@@ -116,7 +116,7 @@ namespace RalnoRa.Data
             }
             catch (Exception ex)
             {
-                Log.Write(ex as Exception);
+                Log.Write(ex);
                 throw ex;
             }
         }
@@ -233,7 +233,7 @@ namespace RalnoRa.Data
             }
             catch (Exception ex)
             {
-                Log.Write(ex as Exception);
+                Log.Write(ex);
                 return null;
             }
         }
@@ -308,7 +308,7 @@ namespace RalnoRa.Data
             }
             catch (Exception ex)
             {
-                Log.Write(ex as Exception);
+                Log.Write(ex);
                 result = -1;
             }
 
@@ -367,7 +367,7 @@ namespace RalnoRa.Data
             }
             catch (Exception ex)
             {
-                Log.Write(ex as Exception);
+                Log.Write(ex);
                 result = -1;
             }
 
@@ -404,7 +404,7 @@ namespace RalnoRa.Data
             }
             catch (Exception ex)
             {
-                Log.Write(ex as Exception);
+                Log.Write(ex);
                 result = -1;
             }
 
