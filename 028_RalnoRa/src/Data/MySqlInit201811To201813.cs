@@ -18,8 +18,7 @@ namespace RalnoRa.Data
 		/// </summary>
 		public override string GetExecuteCommands()
 		{
-			string _ = string.Empty;
-			return _;
+			return string.Empty;
 		}
 
 		/// <summary>
@@ -45,8 +44,7 @@ namespace RalnoRa.Data
 
 		public override string GetExecuteCommands()
 		{
-			string _ = string.Empty;
-			return _;
+			return string.Empty;
 		}
 
 		public override System.Collections.Generic.Dictionary<string, string> GetColumnCreationDictionary()
@@ -71,8 +69,7 @@ namespace RalnoRa.Data
 
 		public override string GetExecuteCommands()
 		{
-			string _ = string.Empty;
-			return _;
+			return string.Empty;
 		}
 
 		public override System.Collections.Generic.Dictionary<string, string> GetColumnCreationDictionary()
