@@ -110,7 +110,7 @@ namespace RalnoRa.Data
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     // The query selects only Header.Id, so column 0 is the id.
-                    list.Add(Convert.ToInt32(dt.Rows[i][00]));
+                    list.Add(Convert.ToInt32(dt.Rows[i][0]));
                 }
             }
 
