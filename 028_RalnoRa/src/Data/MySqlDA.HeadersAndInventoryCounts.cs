@@ -372,7 +372,7 @@ namespace RalnoRa.Data
 		public System.Collections.Generic.List<RalnoRa.Entities.DocumentHeaderBE> GetInventoryCountHeaders()
 		{
 			string str = "select \r\n                                DH . *\r\n                            from\r\n                                DocumentsHeaders as DH\r\n                                    left join\r\n                                DocumentsReferences as DR ON DH.guid = DR.OriginDocumentGuid\r\n                                    left join\r\n                                xconfigdocumentstypes ON DH.DocumentTypeId = xconfigdocumentstypes.id\r\n                            where\r\n                                DR.OriginDocumentGuid is null\r\n                                    and xconfigdocumentstypes.StockFlow = ";
-			int num = 4;
+			int num = (int)StockFlow.count;
 			string sql = str + num.ToString() + ";";
 			System.Collections.Generic.List<RalnoRa.Entities.DocumentHeaderBE> list = new System.Collections.Generic.List<RalnoRa.Entities.DocumentHeaderBE>();
 			System.Collections.Generic.List<RalnoRa.Entities.DocumentHeaderBE> result;
