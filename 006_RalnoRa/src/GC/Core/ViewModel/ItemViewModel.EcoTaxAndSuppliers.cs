@@ -826,7 +826,7 @@ namespace RalnoRa.GC.Core.ViewModel
 		/// </summary>
 		public bool TaxesEnabled
 		{
-			get { return this._item.ItemType != 12; }
+			get { return this._item.ItemType != (int)RalnoRa.Utils.ItemType.comment; }
 		}
 
 		public override bool AllowEntityModel

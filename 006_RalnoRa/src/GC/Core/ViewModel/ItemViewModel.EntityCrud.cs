@@ -49,7 +49,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
 
             // DESA-62151; Caso seja um item do tipo Key Code ; O IVA referente ao artigo tem que ser 0
-            if (_item.ItemType == 12 && _item.Tax1 != 0)
+            if (_item.ItemType == (int)RalnoRa.Utils.ItemType.comment && _item.Tax1 != 0)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(37797), Language.Translate(42255));
                 return;

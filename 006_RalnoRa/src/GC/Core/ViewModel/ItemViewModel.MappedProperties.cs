@@ -197,7 +197,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     case "Tax":
                         // A tax of zero or less is an error unless the item is type 12, which the
                         // ItemType setter forces to zero.
-                        if (_item != null && _item.Tax1 <= 0 && _item.ItemType != 12)
+                        if (_item != null && _item.Tax1 <= 0 && _item.ItemType != (int)RalnoRa.Utils.ItemType.comment)
                         {
                             result = Language.Translate(32347);
                         }
@@ -503,7 +503,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 _item.ItemType = value;
                 // Type 12 zeroes the tax. This matches the Tax validation, which exempts type 12
                 // from the positive-tax rule.
-                if (value == 12)
+                if (value == (int)RalnoRa.Utils.ItemType.comment)
                 {
                         Tax = 0;
                         base.RaisePropertyChanged("Tax");
