@@ -116,7 +116,7 @@ namespace RalnoRa.GC.Core.ViewModel
         #region Menu commands
 
         /// <summary>A print button per layout of the service order (and its labels).</summary>
-        private void BuldPrintMenu()
+        private void BuildPrintMenu()
         {
             var buttons = new List<MenuButton>();
             int i = 0;

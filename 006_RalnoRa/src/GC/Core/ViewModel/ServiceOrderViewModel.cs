@@ -126,7 +126,7 @@ namespace RalnoRa.GC.Core.ViewModel
               
             _layoutProvider = new LayoutProvider();
             _layouts = _layoutProvider.GetLayoutsForPath(Utils.Extensions.GetLayoutPath(typeof(ServiceOrder)), false, true, true, true, true);    
-            BuldPrintMenu();
+            BuildPrintMenu();
 
             //Search bar code
             MenuGroup searcheBarCodehGroup = new MenuGroup("SearchGroup", Language.Translate(40182));
@@ -300,7 +300,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             _layoutProvider = new LayoutProvider();
             _layouts = _layoutProvider.GetAll(typeof(ServiceOrder), true, false, false);
-            BuldPrintMenu();
+            BuildPrintMenu();
 
             //Search bar code
             MenuGroup searcheBarCodehGroup = new MenuGroup("SearchGroup", Language.Translate(40182));
