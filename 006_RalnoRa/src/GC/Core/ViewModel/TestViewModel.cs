@@ -200,7 +200,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
         public string getUrlFileBunker(string docKeyId, string docSerie, string docNumber)
         {
-            String dataStr = Newtonsoft.Json.Linq.JObject.FromObject(new u<string, string, string>(docKeyId, docSerie, docNumber)).ToJson();
+            String dataStr = Newtonsoft.Json.Linq.JObject.FromObject(new LinkPayload<string, string, string>(docKeyId, docSerie, docNumber)).ToJson();
 
             // PadLeft only lengthens the key string, never shortens it. With single-byte
             // Encoding.Default a 32-character string gives the 32 bytes a 256-bit key needs. A
@@ -383,9 +383,9 @@ namespace RalnoRa.GC.Core.ViewModel
         }
     }
     /// <summary>Three values of a link's payload (getUrlFileBunker: the document's type, series and number).</summary>
-    public class u<T1, T2, T3>
+    public class LinkPayload<T1, T2, T3>
     {
-        public u(T1 item1, T2 item2, T3 item3)
+        public LinkPayload(T1 item1, T2 item2, T3 item3)
         {
             Item1 = item1;
             Item2 = item2;
