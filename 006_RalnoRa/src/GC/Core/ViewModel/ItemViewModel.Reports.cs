@@ -20,7 +20,7 @@ namespace RalnoRa.GC.Core.ViewModel
 {
     /// <summary>
     /// The item's reports: the ribbon's report buttons and the traceability reports. They wait
-    /// with the report classes of the back office's report menu (issue 16).
+    /// with the report classes of the back office's report menu.
     /// </summary>
     public partial class ItemViewModel
     {
