@@ -227,15 +227,15 @@ namespace GardeRel.Data
                             manager.DefaultTaxPointDate = taxPointDate;
                             manager.CurrentDocument.ExtraDocReference = extraDocReference;
 
-                            // Flow 3 moves stock from the outgoing to the receiving warehouse, and
-                            // flow 2 only takes stock out of the outgoing one. Every other flow, 5
+                            // A transfer moves stock from the outgoing to the receiving warehouse, and an
+                            // outgoing flow only takes stock out of the outgoing one. Every other flow, inventory
                             // included, posts to the receiving warehouse with no destination.
-                            if (manager.CurrentDocument.TypeEntity.StockFlow == 3)
+                            if (manager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.transfer)
                             {
                                 manager.DefaultWarehouseId = origWareHouseId;
                                 manager.DestinationWarehouseId = desWareHouseId;
                             }
-                            else if (manager.CurrentDocument.TypeEntity.StockFlow == 2)
+                            else if (manager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing)
                             {
                                 manager.DefaultWarehouseId = origWareHouseId;
                                 manager.DestinationWarehouseId = 0;
@@ -355,11 +355,11 @@ namespace GardeRel.Data
 
                                         manager.CurrentDocument.Details.Add(detail);
 
-                                        // Only stock documents whose type has stock flow 5 record
+                                        // Only stock documents whose type has the inventory flow record
                                         // which items they move. An empty set means no
                                         // zero-quantity lines are added further down, so other
                                         // flows keep just the source lines.
-                                        if (manager.IsStock && manager.CurrentDocument.TypeEntity.StockFlow == 5)
+                                        if (manager.IsStock && manager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.inventory)
                                         {
                                             if (!itemsWithMovements.Contains(itemId))
                                             {
