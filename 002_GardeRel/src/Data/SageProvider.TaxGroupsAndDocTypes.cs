@@ -691,8 +691,8 @@ modifiedSelect, docTypes.Length == 0 ? "NULL" : docTypes, modifiedHaving);
                 DataTable dataTable = GetDataTable(query);
                 foreach (DataRow row in dataTable.Rows)
                 {
-                    int trimestre = Convert.ToInt32(row["Years"].ToString());
-                    years.Add(trimestre);
+                    int year = Convert.ToInt32(row["Years"].ToString());
+                    years.Add(year);
                 }
 
 
