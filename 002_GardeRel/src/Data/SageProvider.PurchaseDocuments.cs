@@ -150,9 +150,9 @@ namespace GardeRel.Data
                             decimal shippingNotIncluded = StringUtils.StringToDecimal(row["TotalFreightAmount"].ToString());
                             shippingNotIncluded = decimal.Divide(shippingNotIncluded, currency);
 
-                            decimal HeaderDimension = StringUtils.StringToDecimal(row["TotalAdjustmentAmount"].ToString());
+                            decimal roundingAmount = StringUtils.StringToDecimal(row["TotalAdjustmentAmount"].ToString());
 
-                            HeaderDimension = decimal.Divide(HeaderDimension, currency);
+                            roundingAmount = decimal.Divide(roundingAmount, currency);
 
                             int shippingTax = Convert.ToInt32(row["FreightTaxableGroupID"].ToString());
 
@@ -170,7 +170,7 @@ namespace GardeRel.Data
                             docManager.DefaultWarehouseId = defaultWarehouse;
                             docManager.CurrentDocument.ExtraDocReference = contractNumber;
                             docManager.DefaultTaxPointDate = actualDeliveryDate;
-                            docManager.CurrentDocument.RoundValue = HeaderDimension;
+                            docManager.CurrentDocument.RoundValue = roundingAmount;
                             docManager.CurrentDocument.CreateDate = docCreateDate;
                             bool valid = true;
                             Entity entity;
