@@ -52,9 +52,9 @@ namespace GardeRel.Data
                     }
 
                     XConfigDocumentsTypesBE docType = null;
-                    XConfigDocumentsTypesBE docTypeMore = null;
+                    XConfigDocumentsTypesBE customerDebitDocType = null;
                     XConfigDocumentsTypesBE purDocType = null;
-                    XConfigDocumentsTypesBE purDocTypeMore = null;
+                    XConfigDocumentsTypesBE supplierCreditDocType = null;
                     if (entityType == RalnoRa.Utils.EntityBaseType.Customer)
                     {
                         docType = docTypeProvider.Get("CCC"); //Cobrança diversa
@@ -66,11 +66,11 @@ namespace GardeRel.Data
                             UpdateScripts.CreateManualCheckingAccountDocTypes(sageCloneDb);
                             docType = docTypeProvider.Get("CCC");
                         }
-                        docTypeMore = docTypeProvider.Get("CCD"); //Débito de cliente
-                        if (docTypeMore == null)
+                        customerDebitDocType = docTypeProvider.Get("CCD"); //Débito de cliente
+                        if (customerDebitDocType == null)
                         {//criar
                             UpdateScripts.CreateMoreManualCheckingAccountDocTypes(sageCloneDb);
-                            docTypeMore = docTypeProvider.Get("CCD");
+                            customerDebitDocType = docTypeProvider.Get("CCD");
                         }
                     }
                     else
@@ -81,11 +81,11 @@ namespace GardeRel.Data
                             UpdateScripts.CreateManualCheckingAccountDocTypes(sageCloneDb);
                             purDocType = docTypeProvider.Get("CCF");
                         }
-                        purDocTypeMore = docTypeProvider.Get("CFC"); //Crédito de cliente
-                        if (purDocTypeMore == null)
+                        supplierCreditDocType = docTypeProvider.Get("CFC"); //Crédito de cliente
+                        if (supplierCreditDocType == null)
                         {//criar
                             UpdateScripts.CreateMoreManualCheckingAccountDocTypes(sageCloneDb);
-                            purDocTypeMore = docTypeProvider.Get("CFC");
+                            supplierCreditDocType = docTypeProvider.Get("CFC");
                         }
                     }
 
@@ -150,15 +150,15 @@ namespace GardeRel.Data
                             // Only ledger rules 2 and 3 set a document type. Any other value keeps
                             // the type left by Init.
                             if (tenderType == 2) manager.SetType(docType.Id); //ccc
-                            else if (tenderType == 3) manager.SetType(docTypeMore.Id); //ccd
+                            else if (tenderType == 3) manager.SetType(customerDebitDocType.Id); //ccd
                         }
                         else
                         {
                             // For suppliers the mapping is reversed compared with customers. Rule
-                            // 2 selects the "more" type (CFC) and rule 3 selects the plain type
+                            // 2 selects the credit type (CFC) and rule 3 selects the plain type
                             // (CCF). A rule other than 2 or 3 leaves the type as it was after
                             // Init.
-                            if (tenderType == 2) manager.SetType(purDocTypeMore.Id); //pen CFC
+                            if (tenderType == 2) manager.SetType(supplierCreditDocType.Id); //pen CFC
                             else if (tenderType == 3) manager.SetType(purDocType.Id); //ded CCF
                         }
 
