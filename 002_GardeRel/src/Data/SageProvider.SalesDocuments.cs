@@ -29,7 +29,7 @@ namespace GardeRel.Data
 
             // Work runs on a clone of the current database, so both the normal return and the
             // outer catch must close it.
-            RalnoRa.Data.DbUniversal imported = RalnoRa.Data.Db.CurrentDatabase.Clone();
+            RalnoRa.Data.DbUniversal importDb = RalnoRa.Data.Db.CurrentDatabase.Clone();
             // Reset on every call, so only the keys of documents saved in this run are held.
             _importedDocuments = new HashSet<string>();
 
@@ -38,7 +38,7 @@ namespace GardeRel.Data
             decimal factor = 1;
             try
             {
-                int imported_id = 0;
+                int importedCount = 0;
                 if (documentsTypes.Count > 0)
                 {
                     // Maps the source payment id to a key of listPayMode, which is keyed by
@@ -46,7 +46,7 @@ namespace GardeRel.Data
                     Dictionary<int, int> paymentMethods = GetPayments();
                     DataTable dtDocumentos = GetSalesDocuments(documentsTypes.Keys, year);
 
-                    RalnoRa.Business.SalesDocumentManager sdm = new RalnoRa.Business.SalesDocumentManager(imported, default(RalnoRa.Entities.EDocumentType), true);
+                    RalnoRa.Business.SalesDocumentManager sdm = new RalnoRa.Business.SalesDocumentManager(importDb, default(RalnoRa.Entities.EDocumentType), true);
                     if (dtDocumentos != null && dtDocumentos.Rows.Count > 0)
                     {
                         // Payment modes keyed by their increment in days. When two modes share the
@@ -168,11 +168,11 @@ namespace GardeRel.Data
                             // a progress report.
                             if (!documentsTypes.ContainsKey(keydocumento)) continue;
 
-                            int docndicator = documentsTypes[keydocumento];
+                            int documentTypeId = documentsTypes[keydocumento];
 
                             // Init resets the manager for each document. Every property set below
                             // must come after this call.
-                            sdm.Init(docndicator, SeriesId);
+                            sdm.Init(documentTypeId, SeriesId);
                             sdm.CurrentDocument.HasTaxIncludedPrices = invoicePricesIncludeTax;
                             sdm.DefaultWarehouseId = warehouseId;
 
@@ -1152,7 +1152,7 @@ namespace GardeRel.Data
                                         sdm.Void();
                                     }
 
-                                    imported_id++;
+                                    importedCount++;
                                 }
                                 else
                                 {
@@ -1180,15 +1180,15 @@ namespace GardeRel.Data
                     }
                 }
 
-                imported.Close();
-                imported = null;
+                importDb.Close();
+                importDb = null;
 
-                return imported_id;
+                return importedCount;
             }
             catch (Exception _e)
             {
-                imported.Close();
-                imported = null;
+                importDb.Close();
+                importDb = null;
 
                 // Reports the last document reached, which may not be the one that caused the
                 // failure.
