@@ -133,9 +133,9 @@ namespace GardeRel.Data
             int sageTransactionNature = 0;
 
             // Each stock import works on its own clone of the current database connection, which
-            // is closed on both the normal and the failure path. The local shadows the class field
-            // of the same name, so other provider calls in this method still use the field.
-            var _currentDb = Db.CurrentDatabase.Clone();
+            // is closed on both the normal and the failure path. Other provider calls in this method
+            // still use the class field _currentDb.
+            var cloneDb = Db.CurrentDatabase.Clone();
 
             try
             {
@@ -150,7 +150,7 @@ namespace GardeRel.Data
                     //obter documentos para importar
                     DataTable dt = GetStockDocuments(documentsTypes.Keys, year);
 
-                    SalesDocumentManager manager = new SalesDocumentManager(_currentDb, EDocumentType.Sales, true);
+                    SalesDocumentManager manager = new SalesDocumentManager(cloneDb, EDocumentType.Sales, true);
 
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -441,15 +441,15 @@ namespace GardeRel.Data
                     }
                 }
 
-                _currentDb.Close();
-                _currentDb = null;
+                cloneDb.Close();
+                cloneDb = null;
 
                 return imported;
             }
             catch (Exception ex)
             {
-                _currentDb.Close();
-                _currentDb = null;
+                cloneDb.Close();
+                cloneDb = null;
                 errorList.Add(string.Format("Erro ao importar {0} {1}/{2}.", sageDocId, sageDocSerial, sageDocNumber));
                 Log.Write(ex);
                 throw ex;
@@ -502,7 +502,7 @@ namespace GardeRel.Data
             string sageDocSerial = string.Empty;
             int sageDocNumber = 0;
 
-            var _currentDb = Db.CurrentDatabase.Clone();
+            var cloneDb = Db.CurrentDatabase.Clone();
 
             try
             {
@@ -511,7 +511,7 @@ namespace GardeRel.Data
                 if (documentsTypes.Count > 0)
                 {
                     //Verificar tipos de documento e se não existir criar
-                    DocumentTypeProvider docTypeProv = new DocumentTypeProvider(_currentDb);
+                    DocumentTypeProvider docTypeProv = new DocumentTypeProvider(cloneDb);
                     XConfigDocumentsTypesBE ldocTypeIn = null;
                     XConfigDocumentsTypesBE ldocTypeOut = null;
 
@@ -521,14 +521,14 @@ namespace GardeRel.Data
                     // Indica que os tipos de documento não existem e tem que os criar
                     if (ldocTypeIn == null)
                     {
-                        UpdateScripts.CreateManualCheckingAccountDocTypes(_currentDb);
+                        UpdateScripts.CreateManualCheckingAccountDocTypes(cloneDb);
                         ldocTypeIn = docTypeProv.Get("CCC");
                     }
 
                     ldocTypeOut = docTypeProv.Get("CCD");
                     if (ldocTypeOut == null)
                     {
-                        UpdateScripts.CreateMoreManualCheckingAccountDocTypes(_currentDb);
+                        UpdateScripts.CreateMoreManualCheckingAccountDocTypes(cloneDb);
                         ldocTypeOut = docTypeProv.Get("CCD");
                     }
 
@@ -697,16 +697,16 @@ namespace GardeRel.Data
 
                     // The connection is closed here only when document types were given. With an
                     // empty map, the clone is left open when the method returns.
-                    _currentDb.Close();
-                    _currentDb = null;
+                    cloneDb.Close();
+                    cloneDb = null;
                 }
 
                 return result;
             }
             catch (Exception ex)
             {
-                _currentDb.Close();
-                _currentDb = null;
+                cloneDb.Close();
+                cloneDb = null;
                 errorList.Add(string.Format("Erro ao importar Acerto Conta Corrente {0} {1}/{2}. Detalhes em baixo", sageDocId, sageDocSerial, sageDocNumber));
                 Log.Write(ex);
                 throw ex;
