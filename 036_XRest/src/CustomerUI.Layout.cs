@@ -919,9 +919,9 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.AlertCredit), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLimitAlert, new List<Widget>(1) { _entryLimitAlert }));
 			creditLimitOptionsVbox.Add(hbAlertCredit);
-			// cjw adds the row to the container at position pos and advances pos. The same ref
+			// PackChildAtPosition adds the row to the container at position pos and advances pos. The same ref
 			// counter keeps the rows in insertion order.
-			cjw(creditLimitOptionsVbox, hbAlertCredit, ref pos);
+			PackChildAtPosition(creditLimitOptionsVbox, hbAlertCredit, ref pos);
 
 			// TIPOS DE LIMITE DE CRÉDITO
 			HBox hbCreditLimitTpes = new HBox();
@@ -938,7 +938,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.LimitCreditType), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveCrediLimitTypes, new List<Widget>(1) { _cbCreditLimitTypes }));
 			creditLimitOptionsVbox.Add(hbCreditLimitTpes);
-			cjw(creditLimitOptionsVbox, hbCreditLimitTpes, ref pos);
+			PackChildAtPosition(creditLimitOptionsVbox, hbCreditLimitTpes, ref pos);
 
 			// LIMITE DE CRÉDITO
 			HBox hbLimitCredit = new HBox();
@@ -964,18 +964,18 @@ namespace XRest
 			hbLimitCredit.PackStart(labelDaysLimit, false, false, 8);
 			hbLimitCredit.PackStart(_entryDaysLimit, false, false, 0);
 			creditLimitOptionsVbox.Add(hbLimitCredit);
-			cjw(creditLimitOptionsVbox, hbLimitCredit, ref pos);
+			PackChildAtPosition(creditLimitOptionsVbox, hbLimitCredit, ref pos);
 
 			var creditLimitOptionsHBox = new HBox();
 			creditLimitOptionsHBox.Name = nameof(creditLimitOptionsHBox);
 			var creditLimitOptionsNotebookPos = 0;
-			cjw(creditLimitOptionsHBox, creditLimitOptionsVbox, ref creditLimitOptionsNotebookPos);
+			PackChildAtPosition(creditLimitOptionsHBox, creditLimitOptionsVbox, ref creditLimitOptionsNotebookPos);
 			var crediLimitOptionsNotebook = new NotebookXD();
 			crediLimitOptionsNotebook.Name = "crediLimitOptionsNotebook";
 			crediLimitOptionsNotebook.AddNewTab(Language.Translate(46776), null, creditLimitOptionsHBox);
 			
 			vbox5.PackStart(crediLimitOptionsNotebook, false, false, 8);
-			cjv(vbox5, crediLimitOptionsNotebook, 0);
+			MoveChildToPosition(vbox5, crediLimitOptionsNotebook, 0);
 			// The credit-limit fields start disabled until a credit-limit type is chosen;
 			// OnCbCreditLimitTypesChanged reacts to later choices.
 			DisableCreditLimitTypesOptions();
@@ -1006,7 +1006,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.BankIBAN), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataNib, new List<Widget>() { entryNib }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//LAST PURCHASE
 
@@ -1027,7 +1027,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.LastPurchase), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLastPurchase, new List<Widget>() { entryLastPurchase }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//BALANCE
 			hb1 = new HBox ();
@@ -1047,7 +1047,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.Balance), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataBalance, new List<Widget>() { entryBalance }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//POINTS
 			hb1 = new HBox ();
@@ -1067,7 +1067,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add("Points", new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPoints, new List<Widget>() { entryPoints }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//DISCOUNT
 			hb1 = new HBox ();
@@ -1087,7 +1087,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.Discount), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataDiscount, new List<Widget>() { entryDiscount }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//PASSWORD
 			hb1 = new HBox ();
@@ -1112,7 +1112,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.Password), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataPassword, new List<Widget>() { entryPassword }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//OBS
 			hb1 = new HBox ();
@@ -1140,7 +1140,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.Obs), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataObs, new List<Widget>() { textViewObservations }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//CONTACT NAME
 			hb1 = new HBox ();
@@ -1160,7 +1160,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.ContactName), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactName, new List<Widget>() { entryContactName }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//CONTACT PHONE
 			hb1 = new HBox ();
@@ -1187,7 +1187,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.ContactPhone), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactPhone, new List<Widget>() { entryContactPhone, ImgPhone }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//CONTACT EMAIL
 			hb1 = new HBox ();
@@ -1211,7 +1211,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.ContactEmail), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataContactEmail, new List<Widget>() { entryContactEmail, contactEmailBt }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//WEB SITE
 			hb1 = new HBox ();
@@ -1238,7 +1238,7 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.WebSite), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataWebSite, new List<Widget>() { entryWebSite, webSiteBt }));
 
-			cjw(otherInformationVBox, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(otherInformationVBox, hb1, ref otherInformationNotebookPos);
 
 			//Insurance
 			HBox hbInsurance = new HBox();
@@ -1315,7 +1315,7 @@ namespace XRest
 			// The social-media rows keep advancing otherInformationNotebookPos, the counter used
 			// for otherInformationVBox. Positions in webSocialMedia therefore start after the
 			// other-information rows.
-			cjw(webSocialMedia, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(webSocialMedia, hb1, ref otherInformationNotebookPos);
 
 
 			//LINKEDIN
@@ -1343,11 +1343,11 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.LinkedIn), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataLinkedIn, new List<Widget>() { entryLinkedIn, linkedInBt }));
 
-			// This row is added with Add and then again through cjw. A widget can have only one
-			// parent, so the second add relies on cjw handling that.
+			// This row is added with Add and then again through PackChildAtPosition. A widget can have only one
+			// parent, so the second add relies on PackChildAtPosition handling that.
 			webSocialMedia.Add (hb1);
 
-			cjw(webSocialMedia, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(webSocialMedia, hb1, ref otherInformationNotebookPos);
 			//---
 			
 			//SKYPE
@@ -1372,22 +1372,22 @@ namespace XRest
 
 			_sensitiveEntityDataDictionary.Add(nameof(Entity.Skype), new Tuple<SensitiveDataWT, List<Widget>>(sensitiveDataSkype, new List<Widget>() { entrySkype }));
 
-			cjw(webSocialMedia, hb1, ref otherInformationNotebookPos);
+			PackChildAtPosition(webSocialMedia, hb1, ref otherInformationNotebookPos);
 			
 			//---
 			var otherInformationNotebook =  hbox4;
 			var otherInformationNotebookNextCount = 0;
 			// A fresh counter starts at zero, so otherInformationVBox goes first in hbox4.
-			cjw(otherInformationNotebook, otherInformationVBox, ref otherInformationNotebookNextCount);
+			PackChildAtPosition(otherInformationNotebook, otherInformationVBox, ref otherInformationNotebookNextCount);
 			notebook7.AddNewTab(Language.Translate(4044), null, hbox4);
 			vbox5.PackStart (notebook7, false, false, 0);
-			cjv(vbox5, notebook7, 1);
+			MoveChildToPosition(vbox5, notebook7, 1);
 			notebookSocialMedia.AddNewTab (Language.Translate(45856), null, webSocialMedia);
 			vbox5.PackStart (notebookSocialMedia, false, false, 0);
-			cjv(vbox5, notebookSocialMedia, 2);
+			MoveChildToPosition(vbox5, notebookSocialMedia, 2);
 
 			customerMainHBox.Add (vbox5);
-			cjv(customerMainHBox, vbox5, 1);
+			MoveChildToPosition(customerMainHBox, vbox5, 1);
 
 			notebook1.AddNewTab (Language.Translate(1057), null, customerMainHBox);
 

@@ -22,7 +22,7 @@ namespace XRest
         /// Puts a row at position pos of its box (packing it first when it is not in the box yet,
         /// without expanding) and moves pos on, so rows keep the order they are built in.
         /// </summary>
-        private static void cjw(Container container, Widget child, ref int pos)
+        private static void PackChildAtPosition(Container container, Widget child, ref int pos)
         {
             if (child.Parent != container)
             {
@@ -35,14 +35,14 @@ namespace XRest
                     container.Add(child);
                 }
             }
-            cjv(container, child, pos);
+            MoveChildToPosition(container, child, pos);
             pos++;
         }
 
         /// <summary>
         /// Moves a packed child to the given position of its box.
         /// </summary>
-        private static void cjv(Container container, Widget child, int position)
+        private static void MoveChildToPosition(Container container, Widget child, int position)
         {
             if (container is Box box)
             {
