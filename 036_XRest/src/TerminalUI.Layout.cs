@@ -2444,15 +2444,15 @@ namespace XRest {
 
       // Container child vbox8.Gtk.Box+BoxChild
       Gtk.VBox vboxAllConfiguration = new Gtk.VBox();
-      Gtk.Expander plugo3mExpander = new Gtk.Expander(Language.Translate(20504));
+      Gtk.Expander inputOptionsExpander = new Gtk.Expander(Language.Translate(20504));
       // Every expander label uses a bold 10-point Sans font and starts expanded, so all options
       // are visible when the window opens.
-      plugo3mExpander.LabelWidget.ModifyFont(FontDescription.FromString("Sans Bold 10"));
-      plugo3mExpander.UseUnderline = true;
-      plugo3mExpander.Expanded = true;
-      Gtk.VBox plugo3mExpanderContent = new Gtk.VBox();
-      plugo3mExpanderContent.BorderWidth = 10;
-      plugo3mExpander.Add(plugo3mExpanderContent);
+      inputOptionsExpander.LabelWidget.ModifyFont(FontDescription.FromString("Sans Bold 10"));
+      inputOptionsExpander.UseUnderline = true;
+      inputOptionsExpander.Expanded = true;
+      Gtk.VBox inputOptionsExpanderContent = new Gtk.VBox();
+      inputOptionsExpanderContent.BorderWidth = 10;
+      inputOptionsExpander.Add(inputOptionsExpanderContent);
       // Check button
       chkDirectBarcode = new Gtk.CheckButton();
       chkDirectBarcode.CanFocus = true;
@@ -2464,7 +2464,7 @@ namespace XRest {
       // Attached during construction, so the handler runs on any later change of Active, including
       // changes made from code when settings are loaded, not only on user clicks.
       chkDirectBarcode.Toggled += HandleChkDirectBarcodehandleToggled;
-      plugo3mExpanderContent.PackStart(chkDirectBarcode, false, false, 0);
+      inputOptionsExpanderContent.PackStart(chkDirectBarcode, false, false, 0);
 
       // Check button
       chkAltBarcode = new Gtk.CheckButton();
@@ -2474,7 +2474,7 @@ namespace XRest {
       chkAltBarcode.DrawIndicator = true;
       chkAltBarcode.UseUnderline = true;
       chkAltBarcode.BorderWidth = 3;
-      plugo3mExpanderContent.PackStart(chkAltBarcode, false, false, 0);
+      inputOptionsExpanderContent.PackStart(chkAltBarcode, false, false, 0);
 
       // Check button
       chkHideBCInput = new Gtk.CheckButton();
@@ -2484,7 +2484,7 @@ namespace XRest {
       chkHideBCInput.DrawIndicator = true;
       chkHideBCInput.UseUnderline = true;
       chkHideBCInput.BorderWidth = 3;
-      plugo3mExpanderContent.PackStart(chkHideBCInput, false, false, 0);
+      inputOptionsExpanderContent.PackStart(chkHideBCInput, false, false, 0);
 
       // Check button
       chkReadNumberOnly = new Gtk.CheckButton();
@@ -2494,7 +2494,7 @@ namespace XRest {
       chkReadNumberOnly.DrawIndicator = true;
       chkReadNumberOnly.UseUnderline = true;
       chkReadNumberOnly.BorderWidth = 3;
-      plugo3mExpanderContent.PackStart(chkReadNumberOnly, false, false, 0);
+      inputOptionsExpanderContent.PackStart(chkReadNumberOnly, false, false, 0);
 
       // Check button
       chkOnlyKeyboard = new Gtk.CheckButton();
@@ -2504,7 +2504,7 @@ namespace XRest {
       chkOnlyKeyboard.DrawIndicator = true;
       chkOnlyKeyboard.UseUnderline = true;
       chkOnlyKeyboard.BorderWidth = 3;
-      plugo3mExpanderContent.PackStart(chkOnlyKeyboard, false, false, 0);
+      inputOptionsExpanderContent.PackStart(chkOnlyKeyboard, false, false, 0);
 
       chkAutoShowVirtualKeyboard = new CheckButton() {
         CanFocus = true,
@@ -2514,9 +2514,9 @@ namespace XRest {
         UseUnderline = true,
         BorderWidth = 3
       };
-      plugo3mExpanderContent.PackStart(chkAutoShowVirtualKeyboard, false, false, 0);
+      inputOptionsExpanderContent.PackStart(chkAutoShowVirtualKeyboard, false, false, 0);
 
-      vboxAllConfiguration.PackStart(plugo3mExpander, false, false, 3);
+      vboxAllConfiguration.PackStart(inputOptionsExpander, false, false, 3);
       Gtk.Expander ordersExpander = new Gtk.Expander(Language.Translate(20505));
       ordersExpander.LabelWidget.ModifyFont(FontDescription.FromString("Sans Bold 10"));
       ordersExpander.UseUnderline = true;
@@ -3015,10 +3015,10 @@ namespace XRest {
       hboxa.PackStart(vboxAllConfiguration, false, false, 0);
       hboxa.PackStart(vboxRightConfiguration, false, false, 0);
 
-      var pontua3m = new NotebookXD();
-      pontua3m.AddNewTab(Language.Translate(4097), null, hboxa);
+      var configurationNotebook = new NotebookXD();
+      configurationNotebook.AddNewTab(Language.Translate(4097), null, hboxa);
 
-      vbox8.Add(pontua3m);
+      vbox8.Add(configurationNotebook);
       Gtk.Box.BoxChild w306 = ((Gtk.Box.BoxChild)(vbox8[notebook6]));
       w306.Position = 2;
       w306.Expand = false;
