@@ -19,8 +19,7 @@ namespace XRest
 
 			internal bool IsCustomer(Entity entity)
 			{
-				// Casts without a check, so a non-Account entity throws InvalidCastException.
-				return ((Account) entity).KeyId == item.CustomerKeyId;
+				return entity.KeyId == item.CustomerKeyId;
 			}
 
 			internal bool IsAddress(EntityAddress x)
@@ -35,7 +34,7 @@ namespace XRest
 
 			internal bool IsCustomer(Entity x)
 			{
-				return ((Account) x).KeyId == item.CustomerKeyId;
+				return x.KeyId == item.CustomerKeyId;
 			}
 
 			internal bool IsAddress(EntityAddress x)

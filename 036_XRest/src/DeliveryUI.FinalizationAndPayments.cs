@@ -25,7 +25,7 @@ namespace XRest
 		private void LoadDataT5(DeliveryStatusBE deliveryStatysBE)
 		{
 			DeliveryHelper.Get().CurrentDeliveryStatusBE = deliveryStatysBE;
-			DeliveryHelper.Get().CurrentCustomer = GlobalVars.GlobalListEntity.Find(l => ((Account)l).KeyId == deliveryStatysBE.CustomerKeyId);
+			DeliveryHelper.Get().CurrentCustomer = GlobalVars.GlobalListEntity.Find(l => l.KeyId == deliveryStatysBE.CustomerKeyId);
 
 			labelT5OrderNumber.Text = DeliveryHelper.Get().CurrentDeliveryStatusBE.DocOrderNumber.ToString();
 			labelT5ClientName.Text = DeliveryHelper.Get().CurrentDeliveryStatusBE.CustomerName;
@@ -240,7 +240,7 @@ namespace XRest
 					var aux = Math.Round(newPaidAmount + valueLeftCheckingAccount - curHeader.PaidAmount, 2, MidpointRounding.AwayFromZero);
 					var isCreditedPayment = aux < 0;
 					
-					var senderEntity = GlobalVars.GlobalListEntity.FirstOrDefault(o => ((Account)o).KeyId == curHeader.EntityKeyId);
+					var senderEntity = GlobalVars.GlobalListEntity.FirstOrDefault(o => o.KeyId == curHeader.EntityKeyId);
 					var ipdList = GetUpdatedInvoicePaymentDetailsAfterFinishOrder(curHeader);
 					// The document's payment type becomes the last non-zero payment button. It
 					// stays 0 if that id is not numeric.
@@ -313,7 +313,7 @@ namespace XRest
 				DeliveryHelper.Get().CurrentCustomer.DeliveryOccurrence = textviewT5Occurrence.Buffer.Text;
 				var account = DeliveryHelper.Get().CurrentCustomer;
 				// Customer "0" has no stored entity, so its occurrence note is not saved.
-				if (account != null && ((Account)account).KeyId != "0")
+				if (account != null && account.KeyId != "0")
 				{
 					var curCustomerProvider = new EntityProvider(_currentDb);
 					curCustomerProvider.Save(DeliveryHelper.Get().CurrentCustomer, false);

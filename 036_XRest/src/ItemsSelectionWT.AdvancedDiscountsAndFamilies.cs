@@ -232,7 +232,7 @@ namespace XRest
 			documentBodyBO.GetHeaderAndBodysFromTable(boardNumber, 1, 1, ref documentHeader, out listDocumentTable);
 			// Falls back from the given entity to the global customer and finally to "0" so the
 			// header always has an entity key for discount rules.
-			documentHeader.EntityKeyId = ((Account)(entity))?.KeyId ?? ((Account)(GlobalVars.GlobalCustomer))?.KeyId ?? "0";
+			documentHeader.EntityKeyId = entity?.KeyId ?? GlobalVars.GlobalCustomer?.KeyId ?? "0";
 			documentHeader.CurrencyId = GlobalVars.GlobalActualCurrency.Id;
 			documentHeader.CurrencyRate = GlobalVars.GlobalActualCurrency.EuroConvertionRate;
 

@@ -166,7 +166,7 @@ namespace XRest
                     // The customer defaults to the one on screen. An external device sending for a
                     // different table uses that table's stored customer, or an empty string when
                     // the table is not found.
-                    string codCustomer = ((Account)GlobalVars.GlobalCustomer).KeyId;
+                    string codCustomer = GlobalVars.GlobalCustomer.KeyId;
                     if (fromExternalDevice && GlobalVars.GlobalBoardNumber != boardNumber)
                     {
                         SaleZoneAreaObjectBE z = boBO1.DbSelect(boardNumber);

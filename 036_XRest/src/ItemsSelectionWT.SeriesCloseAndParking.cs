@@ -32,7 +32,7 @@ namespace XRest
             {
                 // The parameter is matched against customer key ids in the global list; no match
                 // leaves the current customer unchanged without any message.
-                var customer = GlobalVars.GlobalListEntity.Find(l => ((Account)l).KeyId == parameter);
+                var customer = GlobalVars.GlobalListEntity.Find(l => l.KeyId == parameter);
                 if (customer != null)
                 {
                     MainWindow.SetCustomer(customer);

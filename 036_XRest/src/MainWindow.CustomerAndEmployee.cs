@@ -36,7 +36,7 @@ namespace XRest
 				// Customer-specific pricing applies when a real account is chosen (KeyId other
 				// than "0") and the terminal recalculates documents automatically, or whenever the
 				// customer carries a discount of its own.
-				usePriceTable = (((Account)customer).KeyId != "0" && IniFile.TerminalConfiguration.AutoRecalculateDocument) || customer.Discount > 0;
+				usePriceTable = (customer.KeyId != "0" && IniFile.TerminalConfiguration.AutoRecalculateDocument) || customer.Discount > 0;
 				GlobalVars.GlobalQuantity = 1;
 				GlobalVars.SetGlobalPrice(0);
 
@@ -63,18 +63,18 @@ namespace XRest
 				// For country code 351, the generic VAT number still counts as a named customer
 				// when the account name is not "CONSUMIDOR FINAL", so it is shown and gets
 				// discounts like any other account.
-				if (SolroMex.ClientCountryCode == 351 && GlobalVars.GlobalCustomer.Vat == "999999990" && ((Account)GlobalVars.GlobalCustomer).Name.ToUpper().Trim() != "CONSUMIDOR FINAL")
+				if (SolroMex.ClientCountryCode == 351 && GlobalVars.GlobalCustomer.Vat == "999999990" && GlobalVars.GlobalCustomer.Name.ToUpper().Trim() != "CONSUMIDOR FINAL")
 				{
 					pulaClienteConFinal = true;
 				}
 
 				// The label and discounts are skipped only for the generic VAT account with KeyId
 				// "0"; that case leaves customerKeyId empty.
-				if (((GlobalVars.GlobalCustomer.Vat != "999999990") || (((Account)GlobalVars.GlobalCustomer).KeyId != "0")) || pulaClienteConFinal)
+				if (((GlobalVars.GlobalCustomer.Vat != "999999990") || (GlobalVars.GlobalCustomer.KeyId != "0")) || pulaClienteConFinal)
 				{
-					if (!string.IsNullOrEmpty(((Account)GlobalVars.GlobalCustomer).Name))
+					if (!string.IsNullOrEmpty(GlobalVars.GlobalCustomer.Name))
 					{
-						customerKeyId = ((Account)GlobalVars.GlobalCustomer).Name;
+						customerKeyId = GlobalVars.GlobalCustomer.Name;
 					}
 					else
 					{
@@ -98,7 +98,7 @@ namespace XRest
 					Decimal discountPercentage;
 					// A bar-specific customer discount, when found, takes priority over the
 					// customer's own discount percentage.
-					if (GlobalVars.GlobalXConfigBE.OtherConfigurations.UsingCustomerBarDiscount && DocumentControllerBO.GetCustomerBarDiscount(dbContext, ((Account)GlobalVars.GlobalCustomer).KeyId, IniFile.TerminalConfiguration.Bar, out discountPercentage))
+					if (GlobalVars.GlobalXConfigBE.OtherConfigurations.UsingCustomerBarDiscount && DocumentControllerBO.GetCustomerBarDiscount(dbContext, GlobalVars.GlobalCustomer.KeyId, IniFile.TerminalConfiguration.Bar, out discountPercentage))
 					{
 						GlobalVars.GlobalDiscountPercentage = discountPercentage;
 						if (GlobalVars.GlobalBoardNumber > 0)
@@ -154,7 +154,7 @@ namespace XRest
 			{
 				// With no customer the table is stored against KeyId "0" and an empty display
 				// name.
-				new SaleZoneAreaObjectBO(dbContext).UpdateTableCustomer(GlobalVars.GlobalBoardNumber, GlobalVars.GlobalCustomer != null ? ((Account)GlobalVars.GlobalCustomer).KeyId : "0", customerKeyId);
+				new SaleZoneAreaObjectBO(dbContext).UpdateTableCustomer(GlobalVars.GlobalBoardNumber, GlobalVars.GlobalCustomer != null ? GlobalVars.GlobalCustomer.KeyId : "0", customerKeyId);
 			}
 		}
 
@@ -178,7 +178,7 @@ namespace XRest
 		{
 			labelCustomer.ModifyFont(Function.GetFont(12, true));
 			labelCustomer.UseMarkup = true;
-			labelCustomer.LabelProp = String.Format("[{0}] {1}", ((Account)customer).KeyId, string.IsNullOrEmpty(((Account)customer).Name) ? customer.Vat : ((Account)customer).Name);
+			labelCustomer.LabelProp = String.Format("[{0}] {1}", customer.KeyId, string.IsNullOrEmpty(customer.Name) ? customer.Vat : customer.Name);
 			// GTK colour channels are 16-bit; shifting right by 8 keeps the high byte, so 0xFFFF
 			// becomes FF in the hex string.
 			String strChangeBackground = String.Format("#{0:X2}{1:X2}{2:X2}", (byte)(SkinBO.GetInstance().SkinBE.SkinButton.LabelFontColor.Red >> 8), (byte)(SkinBO.GetInstance().SkinBE.SkinButton.LabelFontColor.Green >> 8), (byte)(SkinBO.GetInstance().SkinBE.SkinButton.LabelFontColor.Blue >> 8));
