@@ -216,8 +216,7 @@ namespace XRest
             // When no state is selected the default pair has a null Value, so the second
             // ElementAtOrDefault is called on null; callers should only use this with a state
             // chosen.
-            var city = BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbEntityAddressState.Active).Value.ElementAtOrDefault(cbEntityAddressCity.Active);
-            return city;
+            return BrazilFiscalConfigBE.UFCodes.ElementAtOrDefault(cbEntityAddressState.Active).Value.ElementAtOrDefault(cbEntityAddressCity.Active);
         }
         private Tuple<int, string> GetSelectedStateInCbEntityAddressState()
         {
