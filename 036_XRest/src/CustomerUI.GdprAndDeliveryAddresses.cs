@@ -114,7 +114,7 @@ namespace XRest
 
 			// The box is detached from the notebook and emptied before it is rebuilt, so repeated
 			// calls do not pile up old labels and links.
-			_gdrpNotebook.Remove(_gdprVBox);
+			_gdprNotebook.Remove(_gdprVBox);
 
 			foreach (Gtk.Widget child in _gdprVBox.AllChildren)
 			{

@@ -1849,16 +1849,16 @@ namespace XRest
 
 			vbox7.PackStart (notebookDoc, false, false, 0);
 
-			_gdrpNotebook = new NotebookXD();
+			_gdprNotebook = new NotebookXD();
 			_gdprVBox = new VBox();
 
-			_gdrpNotebook.AddNewTab(Language.Translate(39917), null, _gdprVBox);
+			_gdprNotebook.AddNewTab(Language.Translate(39917), null, _gdprVBox);
 
 			// The GDPR tab is built always, but packed only when GDPR is active and the
 			// SensitiveData module is licensed.
 			if ( GlobalVars.GDPR.Active && SolroMex.IsModuleActive(LicenseModules.SensitiveData))
 			{
-				vbox7.PackStart(_gdrpNotebook, false, false, 0);
+				vbox7.PackStart(_gdprNotebook, false, false, 0);
 			}
 						
 			mainCustomerContactsVBox = new VBox();

@@ -480,7 +480,7 @@ namespace XRest
         /// Starts false and is read as a flag.
         /// </summary>
         private bool _clearSentiveData = false;
-        private NotebookXD _gdrpNotebook;
+        private NotebookXD _gdprNotebook;
         private VBox _gdprVBox;
 
         UserBE _currentUser;

@@ -22,10 +22,10 @@ namespace XRest
 		/// ids and values, matched by position. Each matching button is replaced by a selected copy
 		/// that carries its value.
 		/// </summary>
-		private void LoadDataT5(DeliveryStatusBE deliveryStatysBE)
+		private void LoadDataT5(DeliveryStatusBE deliveryStatusBE)
 		{
-			DeliveryHelper.Get().CurrentDeliveryStatusBE = deliveryStatysBE;
-			DeliveryHelper.Get().CurrentCustomer = GlobalVars.GlobalListEntity.Find(l => l.KeyId == deliveryStatysBE.CustomerKeyId);
+			DeliveryHelper.Get().CurrentDeliveryStatusBE = deliveryStatusBE;
+			DeliveryHelper.Get().CurrentCustomer = GlobalVars.GlobalListEntity.Find(l => l.KeyId == deliveryStatusBE.CustomerKeyId);
 
 			labelT5OrderNumber.Text = DeliveryHelper.Get().CurrentDeliveryStatusBE.DocOrderNumber.ToString();
 			labelT5ClientName.Text = DeliveryHelper.Get().CurrentDeliveryStatusBE.CustomerName;

@@ -365,7 +365,7 @@ namespace XRest
         private List<DocumentBodyBE> GetDocumentBodyListFromDeliveryItemList(List<DeliveryItemBE> deliveryItemList)
         {
             var bodyList = new List<DocumentBodyBE>();
-            var sortLevelByGroupNumberDictionary = GetSortLeveToGroupNumberDictionary(deliveryItemList);
+            var sortLevelByGroupNumberDictionary = GetSortLevelByGroupNumberDictionary(deliveryItemList);
 
             foreach (var deliveryItem in deliveryItemList)
                 bodyList.Add(new DocumentBodyBE
@@ -389,7 +389,7 @@ namespace XRest
         /// This maps each group number to a sort level. Level 1 marks a group led by a main item,
         /// and every other group gets a unique level so it is never merged with another.
         /// </summary>
-        private Dictionary<int, int> GetSortLeveToGroupNumberDictionary(List<DeliveryItemBE> deliveryItemList)
+        private Dictionary<int, int> GetSortLevelByGroupNumberDictionary(List<DeliveryItemBE> deliveryItemList)
         {
             var insertLevelOneOffset = 0;
             const int mainItemFirstLevel = 1;
