@@ -24,18 +24,18 @@ namespace XRest
 		/// </summary>
 		private string GetEntityFolder(string KeyId, string caption = null)
 		{
-			string edp = "";
+			string entityFolderPath = "";
 
 			Type entityTipe = typeof(Entity);
-			RalnoRa.Data.DigitalArchiveDirectoryProvider dad = new RalnoRa.Data.DigitalArchiveDirectoryProvider();
-			List<DigitalArchiveDirectory> addrd = dad.GetEntityList(entityTipe, KeyId, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId);
+			RalnoRa.Data.DigitalArchiveDirectoryProvider directoryProvider = new RalnoRa.Data.DigitalArchiveDirectoryProvider();
+			List<DigitalArchiveDirectory> entityDirectories = directoryProvider.GetEntityList(entityTipe, KeyId, SystemSettings.CurrentUser.Id, SystemSettings.CurrentUser.GroupId);
 
 			// No folder exists for the entity type yet, so the parent "Entidades" system folder is
 			// created first and the entity folder is placed under it.
-			if (addrd.Count == 0)
+			if (entityDirectories.Count == 0)
 			{
 				DigitalArchiveDirectory systemDir = new DigitalArchiveDirectory();
-				systemDir.Id = dad.GetNextSugestedId();
+				systemDir.Id = directoryProvider.GetNextSugestedId();
 				systemDir.FolderIdentifier = Guid.NewGuid();
 				systemDir.Name = "Entidades";
 				systemDir.Caption = "Entidades";
@@ -45,7 +45,7 @@ namespace XRest
 				systemDir.Path = "XD - Gestão Comercial/Pasta de Sistema/" + systemDir.FolderIdentifier.ToString();
 				systemDir.Type = entityTipe;
 				systemDir.CreationUserId = -1;
-				dad.Save(systemDir, true);
+				directoryProvider.Save(systemDir, true);
 
 				DigitalArchiveDirectory childSystemDir = new DigitalArchiveDirectory();
 				// The child Id is the parent Id plus one rather than a fresh suggestion, because
@@ -65,14 +65,14 @@ namespace XRest
 				childSystemDir.Path = systemDir.Path + "/" + childSystemDir.FolderIdentifier.ToString();
 				childSystemDir.Type = entityTipe;
 				childSystemDir.CreationUserId = -1;
-				dad.Save(childSystemDir, true);
+				directoryProvider.Save(childSystemDir, true);
 
-				edp = childSystemDir.Path;
+				entityFolderPath = childSystemDir.Path;
 			}
-			else if (addrd.Count == 1)
+			else if (entityDirectories.Count == 1)
 			{
 				DigitalArchiveDirectory childSystemDir = new DigitalArchiveDirectory();
-				childSystemDir.Id = dad.GetNextSugestedId();
+				childSystemDir.Id = directoryProvider.GetNextSugestedId();
 				childSystemDir.FolderIdentifier = Guid.NewGuid();
 				childSystemDir.Name = KeyId;
 				if (String.IsNullOrEmpty(caption))
@@ -83,22 +83,22 @@ namespace XRest
 				{
 					childSystemDir.Caption = caption;
 				}
-				childSystemDir.IdParent = addrd[0].Id;
-				childSystemDir.Path = addrd[0].Path + "/" + childSystemDir.FolderIdentifier.ToString();
+				childSystemDir.IdParent = entityDirectories[0].Id;
+				childSystemDir.Path = entityDirectories[0].Path + "/" + childSystemDir.FolderIdentifier.ToString();
 				childSystemDir.Type = entityTipe;
 				childSystemDir.CreationUserId = -1;
-				dad.Save(childSystemDir, true);
+				directoryProvider.Save(childSystemDir, true);
 
-				edp = childSystemDir.Path;
+				entityFolderPath = childSystemDir.Path;
 			}
 			else
 			{
 				// With two or more folders the one whose Name matches KeyId is used, compared
 				// ignoring case; if none matches, Find returns null and reading Path throws.
-				edp = addrd.Find(x => x.Name.Equals(KeyId, StringComparison.InvariantCultureIgnoreCase)).Path;
+				entityFolderPath = entityDirectories.Find(x => x.Name.Equals(KeyId, StringComparison.InvariantCultureIgnoreCase)).Path;
 			}
 
-			return edp;
+			return entityFolderPath;
 		}
 
 		private void LoadGDPRPanel()
