@@ -126,7 +126,7 @@ namespace XRest
 						// including this line. Otherwise nothing is added.
 						if (discountSeries.PrepaidCards && CheckingAccountCardsBO.GetInstance().GetBalance(boardNumber) < totalValue)
 						{
-							if (GlobalVars.GlobalInitialPageNumber == 1003 || (famiXDG != null && famiXDG.Visible))
+							if (GlobalVars.GlobalInitialPageNumber == (int)Pages.FamixChargePage || (famiXDG != null && famiXDG.Visible))
 								MessageDG.ShowError(famiXDG, Constant.ApplicationName, Language.Translate(14140));
 							else MessageDG.ShowError(mainWindow, Constant.ApplicationName, Language.Translate(14140));
 							return;
@@ -135,7 +135,7 @@ namespace XRest
 						// skip the prepaid balance check above.
 						if (discountSeries.MaxConsumption < totalValue && !DisableCardSeriesLimit)
 						{
-							if (GlobalVars.GlobalInitialPageNumber == 1003 || (famiXDG != null && famiXDG.Visible))
+							if (GlobalVars.GlobalInitialPageNumber == (int)Pages.FamixChargePage || (famiXDG != null && famiXDG.Visible))
 								MessageDG.ShowError(famiXDG, Constant.ApplicationName, Language.Translate(12281));
 							else MessageDG.ShowError(mainWindow, Constant.ApplicationName, Language.Translate(12281));
 							return;

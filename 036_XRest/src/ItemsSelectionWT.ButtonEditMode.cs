@@ -291,7 +291,7 @@ namespace XRest
 
                     // famiXDG is shown or hidden together with the main window only when
                     // pageNumber is 1003 and famiXDG exists.
-                    if (famiXDG != null && pageNumber == 1003)
+                    if (famiXDG != null && pageNumber == (int)Pages.FamixChargePage)
                     {
                         famiXDG.ShowAll();
                     }
@@ -305,7 +305,7 @@ namespace XRest
                 menu.Add(itemHide);
                 itemHide.Activated += (a, b) =>
                 {
-                    if (famiXDG != null && pageNumber == 1003)
+                    if (famiXDG != null && pageNumber == (int)Pages.FamixChargePage)
                     {
                         famiXDG.HideAll();
                     }

@@ -74,8 +74,8 @@ namespace XRest
             Load();
             Inicialize(_numRows, _numColumns, _pageNumber);
             // Page 1003 opens with page 1001's content.
-            if (_pageNumber == 1003) {
-                if (!LoadPage(1001, "")) {
+            if (_pageNumber == (int)Pages.FamixChargePage) {
+                if (!LoadPage((int)Pages.ItemSelectionWT, "")) {
 					MessageDG.ShowError(Constant.ApplicationName, Language.Translate(2059));
                 }
             } else if (!LoadPage(_pageNumber, "")) {

@@ -1337,7 +1337,7 @@ namespace XRest
 			else if(Localization.PTFunction(buttonBE.Function).Equals("FAMI_X"))
 			{
 				ButtonBE buttonBE_New = GetButton(sender, args);
-				LoadPage(1003, buttonBE_New.Parameter);
+				LoadPage((int)Pages.FamixChargePage, buttonBE_New.Parameter);
 			}
 			else if(Localization.PTFunction(buttonBE.Function).Equals("FAMI_XPLUS"))
 			{

@@ -736,7 +736,7 @@ namespace XRest
 						// does not, the sale is aborted before any line is added.
 						if (tableSeries.PrepaidCards && new CheckingAccountCardsBO(dbContext).GetBalance(boardNumber) < expectedTotal)
 						{
-							if (GlobalVars.GlobalInitialPageNumber == 1003 || famiXDG != null && famiXDG.Visible)
+							if (GlobalVars.GlobalInitialPageNumber == (int)Pages.FamixChargePage || famiXDG != null && famiXDG.Visible)
 							{
 								MessageDG.ShowError(famiXDG, Constant.ApplicationName, Language.Translate(14140));
 							}
@@ -750,7 +750,7 @@ namespace XRest
 
 						if (maxConsumption < expectedTotal && !DisableCardSeriesLimit && !MainWindow.PCONSUMO_FLAG)
 						{
-							if (GlobalVars.GlobalInitialPageNumber == 1003 || famiXDG != null && famiXDG.Visible)
+							if (GlobalVars.GlobalInitialPageNumber == (int)Pages.FamixChargePage || famiXDG != null && famiXDG.Visible)
 							{
 								MessageDG.ShowError(famiXDG, Constant.ApplicationName, Language.Translate(12281));
 								mainWindow.SetBoardNumber(0, false, true, dbContext);

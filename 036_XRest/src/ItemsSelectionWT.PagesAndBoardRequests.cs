@@ -215,12 +215,12 @@ namespace XRest
 
             // Page 1003 is the family browser page; its dialog is hidden on any other page and
             // shown, filled with the requested or configured initial family group, on 1003.
-            if (this.famiXDG != null && pageNumber != 1003)
+            if (this.famiXDG != null && pageNumber != (int)Pages.FamixChargePage)
             {
                 this.famiXDG.HideAll();
             }
 
-            if (famiXDG != null && pageNumber == 1003)
+            if (famiXDG != null && pageNumber == (int)Pages.FamixChargePage)
             {
                 if (int.TryParse(parameter, out int famiglia))
                     famiXDG.AddFamilies(parameter);
@@ -231,7 +231,7 @@ namespace XRest
             }
             // If the family browser cannot be opened, fall back to the employee page, or page 1
             // when that number is not positive.
-            if (famiXDG == null && pageNumber == 1003 && !FAMI_X(parameter))
+            if (famiXDG == null && pageNumber == (int)Pages.FamixChargePage && !FAMI_X(parameter))
             {
                 var gbp = int.Parse(GlobalVars.GlobalEmployeePageNumber);
                 pageNumber = gbp > 0 ? gbp : 1;

@@ -698,7 +698,7 @@ namespace XRest
 		{
 			// Page 1003 shows the famiXDG dialog as its own window, which has to be hidden and
 			// restored together with the main window.
-			if(famiXDG != null && pageNumber == 1003)
+			if(famiXDG != null && pageNumber == (int)Pages.FamixChargePage)
 			{
 				famiXDG.HideAll();
 			}
@@ -735,14 +735,14 @@ namespace XRest
 					if(!mainWindow.Visible)
 					{
 						mainWindow.Show();
-						if(famiXDG != null && pageNumber == 1003){
+						if(famiXDG != null && pageNumber == (int)Pages.FamixChargePage){
 
 							famiXDG.ShowAll();
 						}
 					}
 					else
 					{
-						if(famiXDG != null && pageNumber == 1003)
+						if(famiXDG != null && pageNumber == (int)Pages.FamixChargePage)
 						{
 							famiXDG.HideAll();
 						}

@@ -736,7 +736,7 @@ namespace XRest
 
 				// Page 1003 has the family dialog on top, so that dialog is hidden before another
 				// page loads.
-				if (pageNumber == 1003 && famiXDG != null)
+				if (pageNumber == (int)Pages.FamixChargePage && famiXDG != null)
 				{
 					famiXDG.HideAll();
 				}

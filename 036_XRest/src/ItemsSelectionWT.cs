@@ -508,7 +508,7 @@ namespace XRest
 					{
 						// With initial page 1003 the family dialog is created once and reused.
 						// Otherwise a new dialog is created on every call.
-						if (IniFile.TerminalConfiguration.InitialPage == 1003 && famiXDG != null)
+						if (IniFile.TerminalConfiguration.InitialPage == (int)Pages.FamixChargePage && famiXDG != null)
 						{
 							famiXDG.ShowAll();
 						}
