@@ -44,7 +44,7 @@ namespace XRest
         /// caller learns through shouldReadWeightAgain whether the user chose Retry, so the caller
         /// owns the retry loop.
         /// </summary>
-        string ReadScaleWeight(ref ScaleWeightReading a) {
+        string ReadScaleWeight(ref ScaleWeightReading reading) {
             try {
                 if (IniFile.TerminalConfiguration.TradeBalanceDriver == 30
                     || !string.IsNullOrEmpty(IniFile.TerminalConfiguration.TradeBalancePort)) {
@@ -52,13 +52,13 @@ namespace XRest
                     // Driver 30 reads without a configured port; every other driver needs
                     // TradeBalancePort set, otherwise "0" is returned. The item price goes to the
                     // driver with every reading.
-                    string curWeight = new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, 10, a.itemPrice);
+                    string curWeight = new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, 10, reading.itemPrice);
                     //Verify twice reading in read mode
                     if (IniFile.ScaleVerify > 0 && !string.IsNullOrEmpty(curWeight)) {
                         string secWeight = null;
                         for (int i = 0; i < IniFile.ScaleVerify; i++) {
-                            curWeight = new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, 10, a.itemPrice);
-                            secWeight = new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, 10, a.itemPrice);
+                            curWeight = new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, 10, reading.itemPrice);
+                            secWeight = new WeighingScaleManager().ReadWeight(IniFile.TerminalConfiguration.TradeBalanceDriver, 10, reading.itemPrice);
                             // Each pass takes two readings and stops as soon as they match; if
                             // every pass disagrees, the last pair is what gets compared below.
                             // With ScaleVerify = 3, up to six extra readings are taken after the
@@ -73,7 +73,7 @@ namespace XRest
                         // A retry is offered when the last two readings differ, or when
                         // ScaleVerifyAfter is set and the weight is above it. Cancel leaves
                         // shouldReadWeightAgain false, and the last reading is returned anyway.
-                        a.shouldReadWeightAgain = (curWeight != secWeight || (IniFile.ScaleVerifyAfter > 0 && weight > IniFile.ScaleVerifyAfter))
+                        reading.shouldReadWeightAgain = (curWeight != secWeight || (IniFile.ScaleVerifyAfter > 0 && weight > IniFile.ScaleVerifyAfter))
                             && MessageDG.ShowQuestionRetryCancel(mainWindow, Constant.ApplicationName, Language.Translate(38522) + "\n\n" + weight.ToString("0.000")) == MessageDG.MessageResponse.Retry;
                     }
 
@@ -82,9 +82,9 @@ namespace XRest
                     return "0";
                 }
             } catch (UnstableWeightReadingException) {
-                a.shouldReadWeightAgain = MessageDG.ShowQuestionRetryCancel(mainWindow, Constant.ApplicationName,Language.Translate(38518)) == MessageDG.MessageResponse.Retry;
+                reading.shouldReadWeightAgain = MessageDG.ShowQuestionRetryCancel(mainWindow, Constant.ApplicationName,Language.Translate(38518)) == MessageDG.MessageResponse.Retry;
             } catch (Exception ex) {
-                a.shouldReadWeightAgain = MessageDG.ShowQuestionRetryCancel(mainWindow, Constant.ApplicationName, ex.Message) == MessageDG.MessageResponse.Retry;
+                reading.shouldReadWeightAgain = MessageDG.ShowQuestionRetryCancel(mainWindow, Constant.ApplicationName, ex.Message) == MessageDG.MessageResponse.Retry;
             }
             return "0";
         }
