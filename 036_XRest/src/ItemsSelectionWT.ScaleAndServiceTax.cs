@@ -46,7 +46,7 @@ namespace XRest
         /// </summary>
         string ReadScaleWeight(ref ScaleWeightReading reading) {
             try {
-                if (IniFile.TerminalConfiguration.TradeBalanceDriver == 30
+                if (IniFile.TerminalConfiguration.TradeBalanceDriver == (int)WeighingScaleManager.ScaleDriver.MercuryAPIScale
                     || !string.IsNullOrEmpty(IniFile.TerminalConfiguration.TradeBalancePort)) {
 
                     // Driver 30 reads without a configured port; every other driver needs
