@@ -687,10 +687,10 @@ namespace RalnoRa.GC
 		}
 		private void CheckOfflineDocuments()
 		{
-			OfflineDatabaseManager licenceManager = new OfflineDatabaseManager();
-			if (licenceManager.OfflineDocumentsAvailable() && MessageDispatcher.Show(Language.Translate(38821), Language.Translate(41027), MessageButton.YesNo, MessageImage.Question, MessageResult.Yes) == MessageResult.Yes)
+			OfflineDatabaseManager offlineDatabaseManager = new OfflineDatabaseManager();
+			if (offlineDatabaseManager.OfflineDocumentsAvailable() && MessageDispatcher.Show(Language.Translate(38821), Language.Translate(41027), MessageButton.YesNo, MessageImage.Question, MessageResult.Yes) == MessageResult.Yes)
 			{
-                Utils.ProgressDialog.ProgressDialog.Execute(App.ContextWindow(), Language.Translate(38820), () => { licenceManager.ExportOfflineDocuments(); });
+                Utils.ProgressDialog.ProgressDialog.Execute(App.ContextWindow(), Language.Translate(38820), () => { offlineDatabaseManager.ExportOfflineDocuments(); });
 			}
 		}
 

@@ -135,20 +135,20 @@ namespace RalnoRa.GC
         /// </summary>
         private bool HasPendingUpdates()
         {
-            bool hasExtentedResources = false;
+            bool hasDirtyView = false;
 
             foreach (IView view in _loadedViews.Values)
             {
                 if (view.ViewModel != null && view.ViewModel.IsDirty())
                 {
-                    hasExtentedResources = true;
+                    hasDirtyView = true;
                     // The first dirty view is enough to decide, so the scan stops there.
                     break;
                 }
             }
 
 
-            if (hasExtentedResources)
+            if (hasDirtyView)
                 return true;
 
             return false;

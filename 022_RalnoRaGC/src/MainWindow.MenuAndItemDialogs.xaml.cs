@@ -520,10 +520,10 @@ namespace RalnoRa.GC
 
         private void MainWindowViewModel_ShowAppTaskExecuteDialogRequest(object sender, RalnoRa.Utils.AppTaskExecuteEventArgs e)
         {
-            AppTaskExecuteDialog excuteAppTaskDialog = new AppTaskExecuteDialog(e.AppTask);
-            excuteAppTaskDialog.ShowDialog();
+            AppTaskExecuteDialog executeAppTaskDialog = new AppTaskExecuteDialog(e.AppTask);
+            executeAppTaskDialog.ShowDialog();
             // The error is copied back only after the modal dialog closes.
-            e.Error = excuteAppTaskDialog.Error;
+            e.Error = executeAppTaskDialog.Error;
         }
 
         private void MainWindowViewModel_ShowEntityModelManagerView(object sender, EntityModelManagerEventArgs e)
@@ -578,10 +578,10 @@ namespace RalnoRa.GC
 
         private void ShowItemBatchDialog(object sender, ItemBatchInfoEventArgs e)
         {
-            BatchInfoDialog serialNumberInfo = new BatchInfoDialog(e);
+            BatchInfoDialog batchInfoDialog = new BatchInfoDialog(e);
             // A null ShowDialog result is treated as acceptance, so only an explicit false result
             // cancels the batch request.
-            if (serialNumberInfo.ShowDialog().GetValueOrDefault(true))
+            if (batchInfoDialog.ShowDialog().GetValueOrDefault(true))
             {
                 e.Cancel = false;
             }

@@ -399,14 +399,14 @@ namespace RalnoRa.GC
             // These handlers let a click outside the panel or the Escape key close it. Each one
             // unsubscribes itself when it fires.
             this.MouseDown += MainWindowMouseDown_ForNotificationPanelClose;
-            this.KeyDown += MainWindowKeyDawn_ForNotificationPanelClose;
+            this.KeyDown += MainWindowKeyDown_ForNotificationPanelClose;
         }
 
-        private void MainWindowKeyDawn_ForNotificationPanelClose(object sender, KeyEventArgs e)
+        private void MainWindowKeyDown_ForNotificationPanelClose(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
-                this.KeyDown -= MainWindowKeyDawn_ForNotificationPanelClose;
+                this.KeyDown -= MainWindowKeyDown_ForNotificationPanelClose;
                 this.notificationClientView.Close();
             }
         }
