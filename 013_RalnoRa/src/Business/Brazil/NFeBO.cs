@@ -117,7 +117,7 @@ namespace RalnoRa.Business.Brazil
 
                 //need to kick the counter, pointing to the next available number.
                 if (document.TypeEntity.InvoiceType == "NC")
-                    KickNCCounter(document);
+                    SetNCCounterFromNFECounter(document);
 
                 // Built after the counter step, because the number set there goes into the
                 // generated document and its key.
@@ -362,7 +362,7 @@ namespace RalnoRa.Business.Brazil
                             int nextInt = counter.Counter + 1;
 
                             counter.Counter = nextInt;
-                            KickNFECounter(counter, documents[0].Series);
+                            SetNFECounter(counter, documents[0].Series);
                         }
                     }
                     else if (protocol.infProt.cStat != null && protocol.infProt.xMotivo != null)
@@ -1162,7 +1162,7 @@ namespace RalnoRa.Business.Brazil
         /// the NFE value and the document number is left as it is. A missing NFE counter is created
         /// starting at 1.
         /// </summary>
-        public static void KickNCCounter(SalesDocument document)
+        public static void SetNCCounterFromNFECounter(SalesDocument document)
         {
             var nfeType = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.KeyId == "NFE");
             if (nfeType == null)
@@ -1197,10 +1197,10 @@ namespace RalnoRa.Business.Brazil
         }
 
         /// <summary>
-        /// Sets the NFE counter of the series to the given counter's value. Unlike KickNCCounter,
+        /// Sets the NFE counter of the series to the given counter's value. Unlike SetNCCounterFromNFECounter,
         /// it does not create a missing counter, so one must already exist.
         /// </summary>
-        public static void KickNFECounter(XConfigDocumentsCountersBE baseCounter, int serieId)
+        public static void SetNFECounter(XConfigDocumentsCountersBE baseCounter, int serieId)
         {
             var nfeType = GlobalVars.GlobalListXConfigDocumentsTypes.FirstOrDefault(x => x.KeyId == "NFE");
             if (nfeType == null)
