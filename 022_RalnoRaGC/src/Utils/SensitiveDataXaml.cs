@@ -163,8 +163,8 @@ namespace RalnoRa.GC.Utils
                     // An IsSensitiveData binding already set in XAML is left in place.
                     if (frameworkContentElement.GetBindingExpression(IsSensitiveDataProperty) == null)
                     {
-                        SensitiveDataManager.BindingKick sensitiveDataBinding =
-                            SensitiveDataManager.GetBindingKick(tp, field);
+                        SensitiveDataManager.SensitiveFlag sensitiveDataBinding =
+                            SensitiveDataManager.GetSensitiveFlag(tp, field);
 
                         // If the manager has no binding for this type and field, IsSensitiveData
                         // keeps its default of false.
@@ -184,8 +184,8 @@ namespace RalnoRa.GC.Utils
 
                         if (frameworkElement.GetBindingExpression(IsSensitiveDataProperty) == null)
                         {
-                            SensitiveDataManager.BindingKick sensitiveDataBinding =
-                                SensitiveDataManager.GetBindingKick(tp, field);
+                            SensitiveDataManager.SensitiveFlag sensitiveDataBinding =
+                                SensitiveDataManager.GetSensitiveFlag(tp, field);
 
                             if (sensitiveDataBinding != null)
                             {

@@ -18,7 +18,7 @@ namespace RalnoRa.Framework
         /// A per-property flag that UI bindings observe. It only notifies on a real change, to
         /// avoid needless rebinding.
         /// </summary>
-        public class BindingKick : INotifyPropertyChanged
+        public class SensitiveFlag : INotifyPropertyChanged
         {
             private bool _isSensitive;
 
@@ -66,7 +66,7 @@ namespace RalnoRa.Framework
         }
 
         private static readonly Dictionary<Type, SensitiveData> _dictionary = new Dictionary<Type, SensitiveData>();
-        private static readonly Dictionary<Type, Dictionary<string, BindingKick>> _bindingKick = new Dictionary<Type, Dictionary<string, BindingKick>>();
+        private static readonly Dictionary<Type, Dictionary<string, SensitiveFlag>> _sensitiveFlags = new Dictionary<Type, Dictionary<string, SensitiveFlag>>();
 
         /// <summary>
         /// The first call builds the per-type data and flags. Later calls only re-raise the change
@@ -92,7 +92,7 @@ namespace RalnoRa.Framework
                         var props = GetAllPropsThatCanBeSensitive(type, out propsWithDescription);
                         var ok = new SensitiveData(type, props, propsWithDescription);
                         _dictionary.Add(type, ok);
-                        _bindingKick.Add(type, new Dictionary<string, BindingKick>());
+                        _sensitiveFlags.Add(type, new Dictionary<string, SensitiveFlag>());
                         ok.PropertiesChanged += PropertiesChanged;
                         // Raising right after subscribing sets the initial flag values for this type.
                         ok.RaisePropertiesChanged();
@@ -155,10 +155,10 @@ namespace RalnoRa.Framework
         /// </summary>
         public static void RefreshBruteForce(Type t)
         {
-            if (_bindingKick.ContainsKey(t))
+            if (_sensitiveFlags.ContainsKey(t))
             {
-                foreach (var kick in _bindingKick[t].Values)
-                    kick.RaisePropertyChanged("IsSensitive");
+                foreach (var flag in _sensitiveFlags[t].Values)
+                    flag.RaisePropertyChanged("IsSensitive");
             }
         }
 
@@ -185,9 +185,9 @@ namespace RalnoRa.Framework
         /// </summary>
         public static void ClearSensitiveDataToExport(Type t, System.Collections.IEnumerable rows)
         {
-            if (rows == null || !TypeHasSensitiveData(t) || !_bindingKick.ContainsKey(t))
+            if (rows == null || !TypeHasSensitiveData(t) || !_sensitiveFlags.ContainsKey(t))
                 return;
-            var masked = _bindingKick[t].Where(k => k.Value.IsSensitive).Select(k => t.GetProperty(k.Key)).Where(p => p != null && p.CanWrite).ToList();
+            var masked = _sensitiveFlags[t].Where(k => k.Value.IsSensitive).Select(k => t.GetProperty(k.Key)).Where(p => p != null && p.CanWrite).ToList();
             foreach (object row in rows)
                 if (t.IsInstanceOfType(row))
                     masked.ForEach(p => p.SetValue(row, p.PropertyType.IsValueType ? Activator.CreateInstance(p.PropertyType) : null));
@@ -197,16 +197,16 @@ namespace RalnoRa.Framework
         /// Creates flags lazily for any property name asked for, so the UI can bind before the
         /// flags are computed. Types not loaded return null.
         /// </summary>
-        public static BindingKick GetBindingKick(Type t, string prop)
+        public static SensitiveFlag GetSensitiveFlag(Type t, string prop)
         {
-            if (_bindingKick.ContainsKey(t))
+            if (_sensitiveFlags.ContainsKey(t))
             {
-                if (!_bindingKick[t].ContainsKey(prop))
+                if (!_sensitiveFlags[t].ContainsKey(prop))
                 {
-                    _bindingKick[t].Add(prop, new BindingKick());
+                    _sensitiveFlags[t].Add(prop, new SensitiveFlag());
                 }
 
-                return _bindingKick[t][prop];
+                return _sensitiveFlags[t][prop];
             }
 
             return null;
@@ -229,7 +229,7 @@ namespace RalnoRa.Framework
                     {
                         // A permitted user unmasks everything, and every listed property gets an
                         // unmasked flag so that later bindings find one.
-                        foreach (var kdata in _bindingKick[data.Type])
+                        foreach (var kdata in _sensitiveFlags[data.Type])
                         {
                             if (kdata.Value.IsSensitive)
                             {
@@ -238,9 +238,9 @@ namespace RalnoRa.Framework
                         }
                         foreach (var prop in e.Props.Keys)
                         {
-                            if (!_bindingKick[data.Type].ContainsKey(prop))
+                            if (!_sensitiveFlags[data.Type].ContainsKey(prop))
                             {
-                                _bindingKick[data.Type].Add(prop, new BindingKick() {IsSensitive = false});
+                                _sensitiveFlags[data.Type].Add(prop, new SensitiveFlag() {IsSensitive = false});
                             }
                         }
                     }
@@ -249,7 +249,7 @@ namespace RalnoRa.Framework
                         // A user without permission sees listed properties masked and all other
                         // tracked properties unmasked. Flags are changed only when they differ, to
                         // limit notifications.
-                        foreach (var kdata in _bindingKick[data.Type])
+                        foreach (var kdata in _sensitiveFlags[data.Type])
                         {
                             if (e.Props.ContainsKey(kdata.Key))
                             {
@@ -270,9 +270,9 @@ namespace RalnoRa.Framework
                         // while it is enumerated.
                         foreach (var prop in e.Props.Keys)
                         {
-                            if (!_bindingKick[data.Type].ContainsKey(prop))
+                            if (!_sensitiveFlags[data.Type].ContainsKey(prop))
                             {
-                                _bindingKick[data.Type].Add(prop, new BindingKick() { IsSensitive = true });
+                                _sensitiveFlags[data.Type].Add(prop, new SensitiveFlag() { IsSensitive = true });
                             }
                         }
                     }
