@@ -55,8 +55,8 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
 
         // Runs before InitializeComponent so Tag holds a theme name from the start. Later theme
         // changes reach it through the static event.
-        ExcelThemeKick(null, null);
-        ThemeManager.ApplicationThemeChanged += ExcelThemeKick;
+        ApplyExcelTheme(null, null);
+        ThemeManager.ApplicationThemeChanged += ApplyExcelTheme;
 
 
 
@@ -515,7 +515,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
     {
         // ApplicationThemeChanged is static, so this subscription keeps the view reachable until
         // it is removed.
-        ThemeManager.ApplicationThemeChanged -= this.ExcelThemeKick;
+        ThemeManager.ApplicationThemeChanged -= this.ApplyExcelTheme;
 
         if (ViewClosed != null)
         {
@@ -547,7 +547,7 @@ public partial class SpreadSheetView : UserControl, IView<SpreadSheetViewModel>
     /// When the theme name contains "Office2007", Tag receives the matching "Office2010" name.
     /// Other names pass through unchanged, and a null or empty name is copied as is.
     /// </summary>
-    private void ExcelThemeKick(DependencyObject sender, ThemeChangedRoutedEventArgs e)
+    private void ApplyExcelTheme(DependencyObject sender, ThemeChangedRoutedEventArgs e)
     {
         if (string.IsNullOrEmpty(ThemeManager.ActualApplicationThemeName))
         {
