@@ -367,9 +367,9 @@ namespace RalnoRa.GC.Core.ViewModel
 
         /// <summary>
         /// True while a sales document hands its object over (the values are then only read, the
-        /// document's own change tracking is not kicked).
+        /// document's own change tracking is not triggered).
         /// </summary>
-        public bool SalesDocumentKickEnabled { get; set; }
+        public bool SuppressWriteBackToObject { get; set; }
 
         public ExtendableObject ExtObject
         {
@@ -393,7 +393,7 @@ namespace RalnoRa.GC.Core.ViewModel
             set
             {
                 _values[fieldName] = value;
-                if (!SalesDocumentKickEnabled)
+                if (!SuppressWriteBackToObject)
                     UpdateObjectValues();
                 RaisePropertyChanged("Values");
             }

@@ -571,11 +571,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         ExtendableExtraFieldsViewModel viewModel = (ExtendableExtraFieldsViewModel)HeaderExtraFields.ExtraFieldsViewModels[table.Name];
 
-                        // SalesDocumentKickEnabled is true only while ExtObject is assigned, and
+                        // SuppressWriteBackToObject is true only while ExtObject is assigned, and
                         // is set back to false before validation runs.
-                        viewModel.SalesDocumentKickEnabled = true;
+                        viewModel.SuppressWriteBackToObject = true;
                         viewModel.ExtObject = _headerExtraFields.Document;
-                        viewModel.SalesDocumentKickEnabled = false;
+                        viewModel.SuppressWriteBackToObject = false;
                         // Errors from every table are gathered. Validation does not stop at the
                         // first table that fails.
                         var tempResponse = viewModel.ValidateExtraFields();
