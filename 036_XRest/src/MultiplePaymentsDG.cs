@@ -1058,7 +1058,7 @@ namespace XRest
                                 MainWindow.PCONSUMO_FLAG = false;
                                 if (GlobalVars.GlobalLastSaleInformation != null)
                                 {
-                                    RalnoRa.Business.DocumentBodyBO.GetInstance().PaymanyBodyTablesKick(GlobalVars.GlobalLastSaleInformation.DocumentGuid);
+                                    RalnoRa.Business.DocumentBodyBO.GetInstance().RemovePaidLinesFromTables(GlobalVars.GlobalLastSaleInformation.DocumentGuid);
                                 }
                             }
                             else
@@ -1078,7 +1078,7 @@ namespace XRest
 
                                 if (GlobalVars.GlobalLastSaleInformation != null)
                                 {
-                                    RalnoRa.Business.DocumentBodyBO.GetInstance().PaymanyBodyTablesKick(GlobalVars.GlobalLastSaleInformation.DocumentGuid);
+                                    RalnoRa.Business.DocumentBodyBO.GetInstance().RemovePaidLinesFromTables(GlobalVars.GlobalLastSaleInformation.DocumentGuid);
                                 }
                             }
 

@@ -238,7 +238,7 @@ namespace RalnoRa.Business
 
         /// <summary>
         /// Copies the lines of a table to another table (the tables paid together in one bill): the
-        /// copies keep the lines' Guids, so that once the bill is saved PaymanyBodyTablesKick takes
+        /// copies keep the lines' Guids, so that once the bill is saved RemovePaidLinesFromTables takes
         /// the paid lines off their own tables.
         /// </summary>
         public void CopyToTemporaryTable(string tableName, int sourceTableNumber, int destinationTableNumber)
@@ -255,7 +255,7 @@ namespace RalnoRa.Business
         /// Takes off the open tables the lines that the saved document paid (those with its lines'
         /// Guids), after several tables were paid in one bill.
         /// </summary>
-        public void PaymanyBodyTablesKick(Guid documentGuid)
+        public void RemovePaidLinesFromTables(Guid documentGuid)
         {
             _currentDb.ExecuteCommand("DELETE FROM TmpDocumentsTables WHERE Guid IN (SELECT Guid FROM DocumentsBodys WHERE DocumentGuid = @p_guid)",
                 Parameter("@p_guid", documentGuid.ToString()));
