@@ -792,7 +792,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             {
                                 var entityToInvoice = docToConvert.Doc.ExtraInfo.InvoiceEntity;
                                 docToConvert.Doc.Entity = entityToInvoice;
-                                docToConvert.Doc.Account = this.KickEntityToAccount(entityToInvoice);
+                                docToConvert.Doc.Account = this.CopyEntityToAccount(entityToInvoice);
                                 docToConvert.Doc.ExtraInfo.InvoiceEntity = null;
                                 if (entityToInvoice.RegionId == 0)
                                 {
@@ -843,7 +843,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         {
                             var entityToInvoice = docToConvert.Doc.ExtraInfo.InvoiceEntity;
                             docToConvert.Doc.Entity = entityToInvoice;
-                            docToConvert.Doc.Account = this.KickEntityToAccount(entityToInvoice);
+                            docToConvert.Doc.Account = this.CopyEntityToAccount(entityToInvoice);
                             var address = new Address
                             {
                                 Line1 = entityToInvoice.Address,
@@ -864,7 +864,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         var entityToInvoice = docToConvert.Doc.ExtraInfo.InvoiceEntity;
                         docToConvert.Doc.Entity = entityToInvoice;
-                        docToConvert.Doc.Account = this.KickEntityToAccount(entityToInvoice);
+                        docToConvert.Doc.Account = this.CopyEntityToAccount(entityToInvoice);
                         docToConvert.Doc.ExtraInfo.InvoiceEntity = null;
                         var address = new Address
                         {
@@ -994,7 +994,7 @@ namespace RalnoRa.GC.Core.ViewModel
         /// <summary>
         /// Only the listed entity members are carried into the account.
         /// </summary>
-        private Account KickEntityToAccount(Entity entity)
+        private Account CopyEntityToAccount(Entity entity)
         {
             var account = new Account
             {
