@@ -620,7 +620,7 @@ namespace RalnoRa.GC.Views
             if (args.Row.Path.Equals("Name"))
             { 
                 // Names that are null, empty or only whitespace are rejected, as are names with
-                // invalid file name characters. _kickFlag tells SelectionChanged whether the last Name
+                // invalid file name characters. _nameEditRejected tells SelectionChanged whether the last Name
                 // edit failed.
                 if (!string.IsNullOrEmpty(args.NewValue as string) && !string.IsNullOrWhiteSpace(args.NewValue as string))
                 {
@@ -631,21 +631,21 @@ namespace RalnoRa.GC.Views
                     {
                         args.ValidationException = new Exception(RalnoRa.Utils.Localization.Language.Translate(37935));
                         args.Handled = false;
-                        _kickFlag = true;
+                        _nameEditRejected = true;
                         return;
                     }
                     else
                     {
                         args.ValidationException = null;
                         args.Handled = true;
-                        _kickFlag = false;
+                        _nameEditRejected = false;
                     }
                 }
                 else
                 {
                     args.ValidationException = new Exception(RalnoRa.Utils.Localization.Language.Translate(37935));
                     args.Handled = false;
-                    _kickFlag = true;
+                    _nameEditRejected = true;
                 }
             }
         }
@@ -774,7 +774,7 @@ namespace RalnoRa.GC.Views
            TakePhoto();
         }
 
-        private bool _kickFlag = false; 
+        private bool _nameEditRejected = false; 
         private void DigitalArchiveListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // With no selected archive, the rejection flag is reset and an open preview is
@@ -782,7 +782,7 @@ namespace RalnoRa.GC.Views
             // must not read sender or e.
             if (_viewModel.DigitalArchive == null)
             {
-                _kickFlag = false;
+                _nameEditRejected = false;
                 if (!((DevExpress.Xpf.Docking.LayoutPanel)this.LayoutViewPanel3).Closed)
                     previewControl.FileName = "";
                 return;
@@ -798,10 +798,10 @@ namespace RalnoRa.GC.Views
                 previewControl.SetPreview(name, _viewModel.DigitalArchive.Content,true);
             }
 
-            // _kickFlag is set by ValidateCell when a Name edit is rejected. Clearing
+            // _nameEditRejected is set by ValidateCell when a Name edit is rejected. Clearing
             // DigitalArchive here drops the selection, so the rejected value is not kept on the
             // item.
-            if (_kickFlag)
+            if (_nameEditRejected)
             {
                 _viewModel.DigitalArchive = null;
                 return;
