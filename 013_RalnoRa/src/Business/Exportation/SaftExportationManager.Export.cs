@@ -40,8 +40,8 @@ namespace RalnoRa.Business.Exportation
 
         private int currentProgress;
         private string progressStatus;
-        private SaftExportationProgressEventHandler aty;
-        private SaftExportationTotalDocumentsEventHandler atz;
+        private SaftExportationProgressEventHandler _saftExportationProgress;
+        private SaftExportationTotalDocumentsEventHandler _saftExportationTotalDocuments;
 
         private List<DocumentBodyBE> _invoicesBodysList = new List<DocumentBodyBE>();
         private List<CommonStructures.NegativeLinesStruct> _negativeLinesStructList = new List<CommonStructures.NegativeLinesStruct>();
@@ -64,8 +64,8 @@ namespace RalnoRa.Business.Exportation
         /// </summary>
         public event SaftExportationProgressEventHandler SaftExportationProgress
         {
-            add { aty += value; }
-            remove { aty -= value; }
+            add { _saftExportationProgress += value; }
+            remove { _saftExportationProgress -= value; }
         }
 
         /// <summary>
@@ -73,8 +73,8 @@ namespace RalnoRa.Business.Exportation
         /// </summary>
         public event SaftExportationTotalDocumentsEventHandler SaftExportationTotalDocuments
         {
-            add { atz += value; }
-            remove { atz -= value; }
+            add { _saftExportationTotalDocuments += value; }
+            remove { _saftExportationTotalDocuments -= value; }
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace RalnoRa.Business.Exportation
                 fullPath = Path.Combine(fullPath, "SAFT_" + (_companyId ?? string.Empty).Trim() + "_" + _initialDate.ToString("yyyyMMdd") + "_" + _finalDate.ToString("yyyyMMdd") + ".xml");
             _fullPath = fullPath;
 
-            atz?.Invoke(8, "Loading Documents");
+            _saftExportationTotalDocuments?.Invoke(8, "Loading Documents");
             LoadDocuments(certificationNumber);
 
             using (XmlWriter = new XmlTextWriter(_fullPath, new UTF8Encoding(false)))
@@ -158,7 +158,7 @@ namespace RalnoRa.Business.Exportation
         {
             progressStatus = status;
             currentProgress++;
-            aty?.Invoke(currentProgress, progressStatus);
+            _saftExportationProgress?.Invoke(currentProgress, progressStatus);
         }
 
         private void LoadDocuments(string certificationNumber)

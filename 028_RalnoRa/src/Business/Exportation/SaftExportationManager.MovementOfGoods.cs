@@ -547,7 +547,7 @@ namespace RalnoRa.Business.Exportation
                     progressStatus = "Exporting MovementOfGoods";
                     currentProgress++;
                     // Progress advances once for each document written.
-                    aty(currentProgress, progressStatus);
+                    _saftExportationProgress(currentProgress, progressStatus);
                     }
                     #endregion
 

@@ -402,7 +402,7 @@ namespace RalnoRa.Business.Exportation
                     currentProgress++;
                     // This is called without a null check, unlike ExportStock, so the progress
                     // delegate must be set before Payments runs.
-                    aty(currentProgress, progressStatus);
+                    _saftExportationProgress(currentProgress, progressStatus);
                 }
 
                 XmlWriter.WriteEndElement();
@@ -449,10 +449,10 @@ namespace RalnoRa.Business.Exportation
 
             try
             {
-                if (atz != null)
+                if (_saftExportationTotalDocuments != null)
                 {
                     progressStatus = "Loading Documents";
-                    atz(2, progressStatus);
+                    _saftExportationTotalDocuments(2, progressStatus);
                 }
 
                 // The extension is added only when the path does not already contain it anywhere,
@@ -474,11 +474,11 @@ namespace RalnoRa.Business.Exportation
                 // written.
                 _fullPath = fileName;
 
-                if (aty != null)
+                if (_saftExportationProgress != null)
                 {
                     progressStatus = "Calculating stock ...";
                     currentProgress++;
-                    aty(currentProgress, progressStatus);
+                    _saftExportationProgress(currentProgress, progressStatus);
                 }
 
                 StockFile stockFile = new StockFile();
@@ -515,11 +515,11 @@ namespace RalnoRa.Business.Exportation
                     }
                 }
 
-                if (aty != null)
+                if (_saftExportationProgress != null)
                 {
                     progressStatus = "Exporting ...";
                     currentProgress++;
-                    aty(currentProgress, progressStatus);
+                    _saftExportationProgress(currentProgress, progressStatus);
                 }
 
                 if (fileVersion == ExportStockFileVersion.csv)

@@ -842,7 +842,7 @@ namespace RalnoRa.Business.Exportation
 					// Progress is reported once for each invoice written.
 					progressStatus = "Exporting Invoices";
 					currentProgress++;
-					aty?.Invoke(currentProgress, progressStatus);
+					_saftExportationProgress?.Invoke(currentProgress, progressStatus);
 				}
 				XmlWriter.WriteEndElement();
 

@@ -8,8 +8,8 @@ namespace RalnoRa.Business.Exportation
     public partial class SaftExportationManager
     {
         /// <summary>
-        /// Raised through aty with the running total and a status text; both delegates share the
-        /// (int, string) shape.
+        /// Raised through _saftExportationTotalDocuments with the number of steps the export will report and a
+        /// status text; both delegates share the (int, string) shape.
         /// </summary>
         public delegate void SaftExportationTotalDocumentsEventHandler(int totalDocuments, string progressStatus);
 
@@ -26,16 +26,16 @@ namespace RalnoRa.Business.Exportation
             {
                 throw new Exception("Verifique o Directorio Final");
             }
-            if (this.aty != null)
+            if (this._saftExportationProgress != null)
             {
                 this.progressStatus = "Validating";
-                this.aty(this.currentProgress, this.progressStatus);
+                this._saftExportationProgress(this.currentProgress, this.progressStatus);
             }
             string str = (new SaftBO()).ValidateSaft(fullPath);
-            if (this.aty != null)
+            if (this._saftExportationProgress != null)
             {
                 this.progressStatus = "Validating";
-                this.aty(this.currentProgress, this.progressStatus);
+                this._saftExportationProgress(this.currentProgress, this.progressStatus);
             }
             // An empty result string means the file passed; any other text is the validation
             // message.
@@ -59,10 +59,10 @@ namespace RalnoRa.Business.Exportation
         /// </summary>
         public bool ValidateStock(string fullPath)
         {
-            if (this.aty != null)
+            if (this._saftExportationProgress != null)
             {
                 this.progressStatus = "Validating";
-                this.aty(this.currentProgress, this.progressStatus);
+                this._saftExportationProgress(this.currentProgress, this.progressStatus);
             }
             string str = (new SaftBO()).ValidateStock(fullPath);
             if (str.Length == 0)

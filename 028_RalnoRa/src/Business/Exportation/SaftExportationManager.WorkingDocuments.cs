@@ -371,7 +371,7 @@ namespace RalnoRa.Business.Exportation
                     progressStatus = "Exporting WorkingDocuments";
                     // Progress advances by one for each exported document.
                     currentProgress++;
-                    aty(currentProgress, progressStatus);
+                    _saftExportationProgress(currentProgress, progressStatus);
                 }
                 this.XmlWriter.WriteEndElement();
             }
