@@ -218,7 +218,7 @@ namespace RalnoRa.Business.Exportation
                         }
                         // Quantity is always written as a positive number, because the sign is
                         // dropped.
-                        this.XmlWriter.WriteElementString("Quantity", Math.Abs((decimal)line.Quantity).ToString("0.000000").Replace(",", "."));
+                        this.XmlWriter.WriteElementString("Quantity", Math.Abs(line.Quantity).ToString("0.000000").Replace(",", "."));
                         this.XmlWriter.WriteElementString("UnitOfMeasure", line.UnitOfMeasure);
 
                         // UnitPrice is the net amount divided by the absolute quantity and by the
@@ -347,9 +347,9 @@ namespace RalnoRa.Business.Exportation
                     this.XmlWriter.WriteStartElement("DocumentTotals");
                     // Each total is converted by the document's currency rate and rounded to 2
                     // places, with midpoints rounded away from zero.
-                    this.XmlWriter.WriteElementString("TaxPayable", Math.Round( (decimal)invoice.TotalTaxAmount / invoice.CurrencyRate, 2 , MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", "."));
-                    this.XmlWriter.WriteElementString("NetTotal", Math.Round( (decimal)invoice.TotalNetAmount / invoice.CurrencyRate, 2 , MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", "."));
-                    this.XmlWriter.WriteElementString("GrossTotal", Math.Round( (decimal)invoice.Total / invoice.CurrencyRate, 2 , MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", "."));
+                    this.XmlWriter.WriteElementString("TaxPayable", Math.Round(invoice.TotalTaxAmount / invoice.CurrencyRate, 2 , MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", "."));
+                    this.XmlWriter.WriteElementString("NetTotal", Math.Round(invoice.TotalNetAmount / invoice.CurrencyRate, 2 , MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", "."));
+                    this.XmlWriter.WriteElementString("GrossTotal", Math.Round(invoice.Total / invoice.CurrencyRate, 2 , MidpointRounding.AwayFromZero).ToString("0.00").Replace(",", "."));
 
                     // A Currency block is written only when the original currency is not EUR.
                     // CurrencyAmount holds the unconverted total, next to the rate used.
