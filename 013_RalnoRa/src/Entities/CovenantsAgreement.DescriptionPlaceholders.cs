@@ -218,9 +218,9 @@ namespace RalnoRa.Entities
                         {
                             key = key + finalVal[0] + "]";
 
-                            Int32 month = processDate.Year + value;
+                            Int32 year = processDate.Year + value;
 
-                            description = description.Replace(key, month.ToString());
+                            description = description.Replace(key, year.ToString());
                         }
                         else
                         {
@@ -260,9 +260,9 @@ namespace RalnoRa.Entities
                         {
                             key = key + finalVal[0] + "]";
 
-                            Int32 month = processDate.Year - value;
+                            Int32 year = processDate.Year - value;
 
-                            description = description.Replace(key, month.ToString());
+                            description = description.Replace(key, year.ToString());
                         }
                         else
                         {
