@@ -354,7 +354,7 @@ namespace RalnoRa.Utils
         public static void LoadListKitchenWeight()
         {
             GlobalListKitchenWeight = Db.GetKitchenWeightDocumentBody(DateTime.Now, string.Empty)
-                .Where(line => line.ItemType == 1)
+                .Where(line => line.ItemType == (int)ItemType.Weight)
                 .Select(line => new KitchenWeightBE
                 {
                     BoardNumber = line.SaleZoneAreaObjectId,
