@@ -168,7 +168,7 @@ namespace RalnoRa.Business
         {
             engine.AddMessageParameter("[DOWNLOAD_URL]", downloadUrl ?? string.Empty);
             engine.AddMessageParameter("[DOCUMENT_IDENTIFIER]", documentHeader?.DocumentIdentifier ?? string.Empty);
-            engine.AddMessageParameter("[CUSTOMER_NAME]", ((Account)customer)?.Name ?? string.Empty);
+            engine.AddMessageParameter("[CUSTOMER_NAME]", customer?.Name ?? string.Empty);
         }
 
         private Layout GetLayout(Guid layoutGuid)
