@@ -50,7 +50,7 @@ namespace RalnoRa.Framework
 
         #region Messaging Members
 
-        private EntityCheckMessage msg;
+        private EntityCheckMessage _entityCheckMessage;
 
         /// <summary>
         /// Only the latest check is listened to: the handler is unhooked from the previous message
@@ -60,23 +60,23 @@ namespace RalnoRa.Framework
         {
             #region Unbind and Discard Previous Responses
 
-            if (msg != null)
-                msg.ResponseReceived -= msg_ResponseReceived;
+            if (_entityCheckMessage != null)
+                _entityCheckMessage.ResponseReceived -= EntityCheckMessage_ResponseReceived;
             #endregion
             #region Rebind and build new responses
-            msg = new EntityCheckMessage();
-            msg.EntityType = typeof(T);
-            msg.EntityKey = keyId;
+            _entityCheckMessage = new EntityCheckMessage();
+            _entityCheckMessage.EntityType = typeof(T);
+            _entityCheckMessage.EntityKey = keyId;
             // RequiresResponse is set before the handler is hooked and the message sent, so a
             // reply is expected and can be received.
-            msg.RequiresResponse = true;
-            msg.ResponseReceived += msg_ResponseReceived;
-            DataOperationsManager.OnCheckEntityEdition(msg);
+            _entityCheckMessage.RequiresResponse = true;
+            _entityCheckMessage.ResponseReceived += EntityCheckMessage_ResponseReceived;
+            DataOperationsManager.OnCheckEntityEdition(_entityCheckMessage);
 
             #endregion
         }
 
-        void msg_ResponseReceived(object sender, ResponseReceivedEventArgs e)
+        void EntityCheckMessage_ResponseReceived(object sender, ResponseReceivedEventArgs e)
         {
             this.ResponseReceived(e);
         }
@@ -100,9 +100,9 @@ namespace RalnoRa.Framework
                         e.ResponseMessage.ServerIdentity.TerminalId);
                     // After the editing notice the handler is unhooked from the replying message,
                     // so a repeated reply from it does not show the message again.
-                    if (e.ResponseMessage is EntityCheckMessage)
+                    if (e.ResponseMessage is EntityCheckMessage checkMessage)
                     {
-                        (e.ResponseMessage as EntityCheckMessage).ResponseReceived -= msg_ResponseReceived;
+                        checkMessage.ResponseReceived -= EntityCheckMessage_ResponseReceived;
                     }
                 }
                 else
@@ -120,10 +120,10 @@ namespace RalnoRa.Framework
         /// </summary>
         public new void Dispose()
         {
-            if (msg != null)
+            if (_entityCheckMessage != null)
             {
-                msg.ResponseReceived -= msg_ResponseReceived;
-                msg = null;
+                _entityCheckMessage.ResponseReceived -= EntityCheckMessage_ResponseReceived;
+                _entityCheckMessage = null;
             }
             base.Dispose();
         }
