@@ -191,7 +191,7 @@ namespace RalnoRa.Business
             {
                 // A purchase with no matching supplier keeps 0, so it uses the item's purchase
                 // price. Items with a fixed cost price also stay on 0.
-                ItemSupplier itemSupplier = GetItemSupllier(item, itemSupplierData, itemAttributes);
+                ItemSupplier itemSupplier = GetItemSupplier(item, itemSupplierData, itemAttributes);
 
                 if (itemSupplier != null)
                 {
@@ -211,7 +211,7 @@ namespace RalnoRa.Business
         /// Returns null outside purchases or without supplier data. A match on the item's supplier
         /// code wins over a match on item key plus attribute key. Both comparisons ignore case.
         /// </summary>
-        private ItemSupplier GetItemSupllier(ItemBE item, List<ItemSupplier> itemSupplierData, List<ItemAttributeElement> itemAttributes)
+        private ItemSupplier GetItemSupplier(ItemBE item, List<ItemSupplier> itemSupplierData, List<ItemAttributeElement> itemAttributes)
         {
             if (_documentManager.IsPurchase && itemSupplierData != null && itemSupplierData.Count > 0)
             {

@@ -275,7 +275,7 @@ namespace RalnoRa.Business
                                 _detail.StockFlow = StockFlow.none;
                             }
 
-                            var itemSupplier = GetItemSupllier(_detail.Item, _documentManager.ItemSupplierData, _detail.ItemAttributes);
+                            var itemSupplier = GetItemSupplier(_detail.Item, _documentManager.ItemSupplierData, _detail.ItemAttributes);
                             if (itemSupplier != null)
                             {
                                 _detail.SupplierItemKeyId = itemSupplier.SupplierItemId;
