@@ -369,7 +369,7 @@ namespace RalnoRa.Business
             }
         }
 
-        public void SetAdvandedDiscountLineSettingToReferences(SalesDocumentDetail detail)
+        public void SetAdvancedDiscountLineSettingToReferences(SalesDocumentDetail detail)
         {
             // Unlike SetAdvancedDiscountLineSetting, this does not check the document type.
             if (!detail.DiscountWasEvaluated)

@@ -594,7 +594,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // value, so pricing does not replace it.
                     if (_applyCurrentDiscounts && detail.DiscountPercent.TotalPercentage != 0)
                     {
-                        this._manager.DetailManager.SetAdvandedDiscountLineSettingToReferences(detail);
+                        this._manager.DetailManager.SetAdvancedDiscountLineSettingToReferences(detail);
                     }
                     else
                     {

@@ -1415,7 +1415,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				// caso o artigo tenha vindo de uma conversão, anteriormente aos seus detalhes deverão ser mapeadas as referências de cada artigo que deu origem ao original em questão (down the line)
 				if (_presenter.SalesManager.IsSale && _documentRelationType == DocumentRelationType.Conversion)
 				{
-					_presenter.SalesManager.DetailManager.SetAdvandedDiscountLineSettingToReferences(detail);
+					_presenter.SalesManager.DetailManager.SetAdvancedDiscountLineSettingToReferences(detail);
 				}
 				var detailAux = detail.Clone(false, false, true);
 				detailAux.Guid = Guid.NewGuid();
