@@ -18,7 +18,7 @@ namespace RalnoRa.Business
         /// - Offer.Type = 2 (Mesmo PLU do item no CCF)(Do CCF corrente; vendo pedidos da mesa e também os do documento a ser fechado) Verifica o total de pedidos e a faixa contemplada; e entrega
         /// </summary>
         /// <returns>True entrega os itens as,sim signioca que estão contemplados por ofertas</returns>
-        public bool ValidateOffer(ItemBE item, decimal ItemPrice, out decimal FinalValue, decimal ItemQnatity, out decimal FinalQuatity)
+        public bool ValidateOffer(ItemBE item, decimal ItemPrice, out decimal FinalValue, decimal ItemQuantity, out decimal FinalQuantity)
         {
             // Lines already saved for the table plus lines added in this session. Offers are
             // evaluated against both.
@@ -34,7 +34,7 @@ namespace RalnoRa.Business
             decimal valuePlusCurrentItem = ItemPrice;
             decimal sale_atual_plu_on_list_paid_too = 0;
             FinalValue = new decimal(0, 0, 0, false, 2);
-            FinalQuatity = new decimal(0, 0, 0, false, 2);
+            FinalQuantity = new decimal(0, 0, 0, false, 2);
             var offerList = new List<XConfigOfferSystemBE>();
             // Offers are evaluated only for the People program. Every other program gets false
             // with zero outputs.
@@ -89,45 +89,45 @@ namespace RalnoRa.Business
                     }
 
                     var preValidated = true;
-                    if (ItemQnatity > 1) 
+                    if (ItemQuantity > 1) 
                     {
                         // For multiple units, at least one unit must fit under the plafond and the
-                        // quantity limit. FinalQuatity is still 0 here.
-                        if (!(valuePlusCurrentItem * 1.0m + valoratual <= offer.Plafond) || !((decimal)sale_atual_quant_on_table + FinalQuatity + 1 <= offer.MaxQuantity))
+                        // quantity limit. FinalQuantity is still 0 here.
+                        if (!(valuePlusCurrentItem * 1.0m + valoratual <= offer.Plafond) || !((decimal)sale_atual_quant_on_table + FinalQuantity + 1 <= offer.MaxQuantity))
                         {
                             preValidated = false;
                         } 
                     }
 
-                    if (ItemQnatity > 1 && preValidated)
+                    if (ItemQuantity > 1 && preValidated)
                     {
 
                         // Counts how many units fit under both the plafond and MaxQuantity. For
                         // example, with an offered value of 4, valoratual 0, a plafond of 10, 0
                         // units on the table, MaxQuantity 5 and 5 units requested, the loop stops
                         // at 2 because 4*3 = 12 exceeds 10.
-                        if ((valuePlusCurrentItem * ItemQnatity + valoratual) >= offer.Plafond)
+                        if ((valuePlusCurrentItem * ItemQuantity + valoratual) >= offer.Plafond)
                         {
-                            FinalQuatity = 0;
+                            FinalQuantity = 0;
                             do
                             {
-                                FinalQuatity++;
-                                if (!(valuePlusCurrentItem * (FinalQuatity + 1) + valoratual <= offer.Plafond)) break;
-                            } while ((decimal)sale_atual_quant_on_table + FinalQuatity + 1 <= offer.MaxQuantity);
+                                FinalQuantity++;
+                                if (!(valuePlusCurrentItem * (FinalQuantity + 1) + valoratual <= offer.Plafond)) break;
+                            } while ((decimal)sale_atual_quant_on_table + FinalQuantity + 1 <= offer.MaxQuantity);
                         }
-                        else if (ItemQnatity + sale_atual_quant_on_table > offer.MaxQuantity)
+                        else if (ItemQuantity + sale_atual_quant_on_table > offer.MaxQuantity)
                         {
                             // Only the units still left under offer.MaxQuantity are free. For
                             // example, 3 units on the table, 4 requested and a maximum of 5 gives
                             // 5 - 3 = 2.
-                            FinalQuatity = offer.MaxQuantity - sale_atual_quant_on_table;
+                            FinalQuantity = offer.MaxQuantity - sale_atual_quant_on_table;
                         }
                     }
                     else
                     {
                         if (valoratual + valuePlusCurrentItem > offer.Plafond)
                         {
-                            FinalQuatity = 0;
+                            FinalQuantity = 0;
                             FinalValue = 0;
                             validated = false;
                             break;
@@ -144,7 +144,7 @@ namespace RalnoRa.Business
                     // Only every Number-th unit qualifies. With Number 3, the third, sixth and so
                     // on. Multi-unit requests always go on. An offer.Number of zero makes % and /
                     // throw DivideByZeroException.
-                    if ((sale_atual_quant_on_table + 1) % offer.Number == 0 || ItemQnatity > 1)
+                    if ((sale_atual_quant_on_table + 1) % offer.Number == 0 || ItemQuantity > 1)
                     {
                         var valoratual = allItemsInTable
                             .Where(a => a.IsOffer == OfferMethod.Manual || a.IsOffer == OfferMethod.Automatic)
@@ -166,15 +166,15 @@ namespace RalnoRa.Business
                             }
                         }
 
-                        if (ItemQnatity > 1)
+                        if (ItemQuantity > 1)
                         {
                             // Number of free units in the request. For example, 7 units with
                             // Number 3 gives floor(7/3) = 2.
-                            FinalQuatity = Convert.ToInt32(Math.Floor((ItemQnatity / (decimal)offer.Number)));
+                            FinalQuantity = Convert.ToInt32(Math.Floor((ItemQuantity / (decimal)offer.Number)));
 
-                            if (valuePlusCurrentItem * FinalQuatity + valoratual > offer.Plafond)
+                            if (valuePlusCurrentItem * FinalQuantity + valoratual > offer.Plafond)
                             {
-                                FinalQuatity = 0;
+                                FinalQuantity = 0;
                                 FinalValue = 0;
                                 validated = false;
                                 break;
@@ -182,11 +182,11 @@ namespace RalnoRa.Business
 
                             // Regist offers also count the table's units against MaxQuantity. Item
                             // offers count only units already offered.
-                            if (FinalQuatity + sale_atual_plu_on_list_paid_too + (offer.Type == OfferType.Regist ? sale_atual_quant_on_table : 0) > offer.MaxQuantity)
-                                FinalQuatity = sale_atual_plu_on_list_paid_too + ItemQnatity - (sale_atual_plu_on_list_paid_too + ItemQnatity - offer.MaxQuantity);
-                            else if (FinalQuatity == 0)
+                            if (FinalQuantity + sale_atual_plu_on_list_paid_too + (offer.Type == OfferType.Regist ? sale_atual_quant_on_table : 0) > offer.MaxQuantity)
+                                FinalQuantity = sale_atual_plu_on_list_paid_too + ItemQuantity - (sale_atual_plu_on_list_paid_too + ItemQuantity - offer.MaxQuantity);
+                            else if (FinalQuantity == 0)
                             {
-                                FinalQuatity = 0;
+                                FinalQuantity = 0;
                                 FinalValue = 0;
                                 validated = false;
                                 break;
@@ -194,7 +194,7 @@ namespace RalnoRa.Business
                         }
                         else if (valoratual + valuePlusCurrentItem > offer.Plafond)
                         {
-                            FinalQuatity = 0;
+                            FinalQuantity = 0;
                             FinalValue = 0;
                             validated = false;
                             break;
