@@ -5,7 +5,7 @@ namespace RalnoRa.Data
 {
     public partial class SalesDocumentProvider
     {
-    public System.Collections.Generic.List<RalnoRa.Entities.DocumentBodyBE> GetAllDocumentBodyFromDestination(System.Guid destinationDocumentGuid, bool JustConvertion)
+    public System.Collections.Generic.List<RalnoRa.Entities.DocumentBodyBE> GetAllDocumentBodyFromDestination(System.Guid destinationDocumentGuid, bool JustConversion)
     {
       System.Data.Common.DbParameter[] dbParams = new System.Data.Common.DbParameter[1];
       dbParams[0] = _currentDb.CreateParameter("@p_guid", destinationDocumentGuid);
@@ -15,7 +15,7 @@ namespace RalnoRa.Data
       string query = "SELECT DB.*, DR.Quantity AS OriginQuantity FROM DocumentsBodys AS DB INNER JOIN Documentsreferences AS DR ON DB.DocumentGuid=DR.OriginDocumentGuid AND DB.Guid=DR.OriginBodyGuid WHERE DR.DestinationDocumentGuid=@p_guid";
       // This appends a fixed literal only, so no caller data reaches the SQL text. The guid always
       // travels as a parameter.
-      if (JustConvertion)
+      if (JustConversion)
       {
         query += " AND DR.relationType=2";
       }
