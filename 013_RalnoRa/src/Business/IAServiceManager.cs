@@ -295,9 +295,9 @@ namespace RalnoRa.Business
             request.Headers.Add("X-Application-Secret", this._aplicationSecret);
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", this._authToken);
 
-            // The customer is wrapped before serialization, so the JSON body is whatever shape cd
+            // The customer is wrapped before serialization, so the JSON body is whatever shape ConnectRequest
             // gives it, not the bare customer object.
-            cd<Customer> requestCustomer = new cd<Customer>(customer);
+            ConnectRequest<Customer> requestCustomer = new ConnectRequest<Customer>(customer);
 
             request.Content = new StringContent(JsonConvert.SerializeObject(requestCustomer), Encoding.UTF8, "application/json");
 

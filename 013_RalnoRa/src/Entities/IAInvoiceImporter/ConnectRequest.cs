@@ -3,9 +3,9 @@ namespace RalnoRa.Entities.IAInvoiceImporter
     /// <summary>
     /// Body of the import service's connect call: the customer under the name "customer".
     /// </summary>
-    public class cd<T>
+    public class ConnectRequest<T>
     {
-        public cd(T customer)
+        public ConnectRequest(T customer)
         {
             Customer = customer;
         }
