@@ -565,7 +565,7 @@ namespace RalnoRa.GC
 	            // debugger is attached. A share version is used only when it is positive and newer
 	            // than the installed one. If no share version and no AutoPen are found, the update
 	            // selector is shown and the program always shuts down.
-	            if (!Debugger.IsAttached && GlobalVars.GlobalXConfigBE.Version > (decimal)(2.437))
+	            if (!Debugger.IsAttached && GlobalVars.GlobalXConfigBE.Version > 2.437m)
 	            {
 	                UpdateUtils updUtils = new UpdateUtils(UpdateUtils.StartupType.SpawnPrm);
 

@@ -14,7 +14,7 @@ using RalnoRa.Business;
 namespace RalnoRa.Utils
 {
     /// <summary>
-    /// The 2025 globals: fiscal configurations of Brazil and Angola, service-tax overrides,
+    /// The globals of fiscal configurations of Brazil and Angola, service-tax overrides,
     /// reference-payment services and the list loaders the start-up sequence calls.
     /// </summary>
     public static partial class GlobalVars
