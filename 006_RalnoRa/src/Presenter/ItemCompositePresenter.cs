@@ -22,9 +22,9 @@ namespace RalnoRa.Presenter
         public override List<RalnoRa.Entities.ItemBE> GetEntityList(bool LoadFullData = false)
         {
             if(this._onlyStockControllingItems)
-                return GlobalVars.GlobalListItemBE.FindAll(x => (x.ItemType != 15) && x.Discontinued == false && x.StockControl == true);
+                return GlobalVars.GlobalListItemBE.FindAll(x => (x.ItemType != (int)ItemType.EcoTax) && x.Discontinued == false && x.StockControl == true);
 
-            return GlobalVars.GlobalListItemBE.FindAll(x => (x.ItemType != 15) && x.Discontinued == false); 
+            return GlobalVars.GlobalListItemBE.FindAll(x => (x.ItemType != (int)ItemType.EcoTax) && x.Discontinued == false); 
         }
     }
 }

@@ -981,7 +981,7 @@ namespace RalnoRa.GC.Core.ViewModel {
             if (_detail.ItemKeyId == "") { return false; }
             // A negative quantity is allowed only for item type 13. Zero is never allowed, and the
             // price cannot be negative.
-            if (_detail.Quantity < 0 && _detail.Item.ItemType != 13) { return false; }
+            if (_detail.Quantity < 0 && _detail.Item.ItemType != (int)ItemType.ReturnablePackage) { return false; }
             if (_detail.Quantity == 0) { return false; }
             if (_detail.UnitPrice < 0) { return false; }
             if (string.IsNullOrEmpty(_detail.Description)) { return false; }
@@ -1309,7 +1309,7 @@ namespace RalnoRa.GC.Core.ViewModel {
         /// </summary>
         public bool SetTaxId(int taxId)
         {
-            if (_detail.Item.ItemType == 12 || _detail.Item.ItemType == 13)
+            if (_detail.Item.ItemType == (int)ItemType.comment || _detail.Item.ItemType == (int)ItemType.ReturnablePackage)
             {
                 if (taxId != 0)
                 {
@@ -1411,7 +1411,7 @@ namespace RalnoRa.GC.Core.ViewModel {
         /// </summary>
         public Boolean SetPrice(Decimal price)
         {
-            if (_detail != null && _detail.Item.ItemType == 12 && price != 0)
+            if (_detail != null && _detail.Item.ItemType == (int)ItemType.comment && price != 0)
             {
                 return false;
             }
@@ -1730,10 +1730,10 @@ namespace RalnoRa.GC.Core.ViewModel {
 
                 // Type 12 lines get price 0 and no tax. Type 13 lines skip the tax lookup but are
                 // priced. All others need a valid tax code from Tax1.
-                if (item.ItemType != 12)
+                if (item.ItemType != (int)ItemType.comment)
                 {
                     Boolean result = false;
-                    if (item.ItemType == 13)
+                    if (item.ItemType == (int)ItemType.ReturnablePackage)
                     {
                         result = true;
                     }

@@ -903,7 +903,7 @@ namespace RalnoRa.GC.Core.ViewModel
 		private bool VerifyReturnablePackageTax()
 		{
 			// Only item type 13 is restricted. Every other type passes without looking up the tax.
-			if(this._item.ItemType != 13)
+			if(this._item.ItemType != (int)RalnoRa.Utils.ItemType.ReturnablePackage)
             {
 				return true;
             }

@@ -36,7 +36,7 @@ namespace RalnoRa.GC.Core.ViewModel
             }
 
             // DESA-62977; Caso seja um item do tipo tara ; O IVA referente ao artigo tem que ser isento
-            if(this._item.ItemType == 20)
+            if(this._item.ItemType == (int)RalnoRa.Utils.ItemType.TaxFreeSurety)
             {
                 XConfigTaxesBE currentTax = this._presenter.GetTax(this.Tax, GlobalVars.GlobalXConfigBE.RegionId);
                 // Both conditions must hold: zero tax and exemption key "M99". A mismatch in
@@ -55,7 +55,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 return;
             }     
 
-            if (!_isnew && this._item.ItemType != 3 && this._item.ItemType != 8)
+            if (!_isnew && this._item.ItemType != (int)RalnoRa.Utils.ItemType.Complement && this._item.ItemType != (int)RalnoRa.Utils.ItemType.ComplementScreen)
             {
                 // An existing item, other than types 3 and 8, that another item lists as a
                 // Complement cannot be saved.
@@ -81,7 +81,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 return;
             }
 
-            if (this._item.ItemType == 18 && this._item.CompositeType == CompositeType.Composite && this._item.StockControl == true)
+            if (this._item.ItemType == (int)RalnoRa.Utils.ItemType.Composite && this._item.CompositeType == CompositeType.Composite && this._item.StockControl == true)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(32275), Language.Translate(42256));
                 return;
@@ -640,7 +640,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
             // Type 15 items cannot open the digital archive; the same type also disables
             // duplicate, alternative barcode and extra description below.
-            if (this._item != null && this._item.ItemType == 15 && param.Parameter1?.Name == "DigitalArchiveViewModel")
+            if (this._item != null && this._item.ItemType == (int)RalnoRa.Utils.ItemType.EcoTax && param.Parameter1?.Name == "DigitalArchiveViewModel")
                 return false;
 
             switch (param.Action)
@@ -663,7 +663,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 case "duplicate":
                 case "AlternativeBarcode":
                 case "itemExtraDescription":
-                    return this._item != null && !(this._item.ItemType == 15);
+                    return this._item != null && !(this._item.ItemType == (int)RalnoRa.Utils.ItemType.EcoTax);
                 default:
                     return true;
             }

@@ -485,7 +485,7 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 // Reading the type has side effects. Types 3 and 8 set ItemTypeNotComplement and
                 // force FollowItem off.
-                if (_item.ItemType == 3 || _item.ItemType == 8) //if it is ingri
+                if (_item.ItemType == (int)RalnoRa.Utils.ItemType.Complement || _item.ItemType == (int)RalnoRa.Utils.ItemType.ComplementScreen) //if it is ingri
                 {
                     _itemTypeNotComplement = true;
                     _item.FollowItem = false;

@@ -86,7 +86,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // amounts were zeroed before recalculating. The due value is taken from the payment
             // amount.
             _presenter.CurrentDocument.Details = new ObservableCollection<SalesDocumentDetail>(
-                _presenter.CurrentDocument.Details.Where(x => x.Item.ItemType != 9)
+                _presenter.CurrentDocument.Details.Where(x => x.Item.ItemType != (int)ItemType.Advance)
             );
             _presenter.CurrentDocument.TotalDueValue = _presenter.CurrentDocument.PaymentAmount;
             _presenter.Calculate();
@@ -345,11 +345,11 @@ namespace RalnoRa.GC.Core.ViewModel
             var ledgers = salesDocuments.SelectMany(s => s.Details, (s, detail) => new { SD = s, Detail = detail })
                 .Select(d => new BusinessAccountLedgerBE
                 {
-                    Amount = d.Detail.Item.ItemType == 16 ? d.Detail.Total : -d.Detail.Total,
+                    Amount = d.Detail.Item.ItemType == (int)ItemType.CashIn ? d.Detail.Total : -d.Detail.Total,
                     Comments = d.Detail.Item.Description,
                     CreationDate = d.SD.CreateDate,
                     ApplicationSessionDate = d.SD.CreateDate.Date,
-                    BalanceType = d.Detail.Item.ItemType == 16 ? BalanceTypes.credit : BalanceTypes.debit,
+                    BalanceType = d.Detail.Item.ItemType == (int)ItemType.CashIn ? BalanceTypes.credit : BalanceTypes.debit,
                     BusinessAccountId = d.SD.GetCurrentCashierInDocument()?.Id ?? 0,
                     CreationUserId = d.SD.CloseUserId,
                     DocumentGuid = d.SD.Guid,
@@ -359,7 +359,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     DocumentNumber = d.SD.Number,
                     DocumentSerieId = d.SD.Series,
                     DocumentTypeId = d.SD.TypeEntity.Id,
-                    MovementType = d.Detail.Item.ItemType == 16 ? CashierMovementType.Inlet : CashierMovementType.Outlet,
+                    MovementType = d.Detail.Item.ItemType == (int)ItemType.CashIn ? CashierMovementType.Inlet : CashierMovementType.Outlet,
                 }).ToList();
             return ledgers;
         }

@@ -574,7 +574,7 @@ namespace RalnoRa.GC.Core.ViewModel
             bool hasSachetsOnDetails = false;
 
             //Se tiver artigos do tipo sacos, opção deve ser para copiar tudo menos os sacos
-            if (original.Details.Any(x => x.Item.ItemType == 9))
+            if (original.Details.Any(x => x.Item.ItemType == (int)ItemType.Advance))
             {
                 MessageResult response = MessageDispatcher.Show(Language.Translate(45845), Language.Translate(40596),
                    MessageButton.YesNo, MessageImage.Information);
@@ -604,7 +604,7 @@ namespace RalnoRa.GC.Core.ViewModel
             duplicate.Closed = false;
 
             if (hasSachetsOnDetails)
-                duplicate.Details = new ObservableCollection<SalesDocumentDetail>(duplicate.Details.Where(x => x.Item.ItemType != 9));
+                duplicate.Details = new ObservableCollection<SalesDocumentDetail>(duplicate.Details.Where(x => x.Item.ItemType != (int)ItemType.Advance));
 
             // Cost prices are recalculated after filtering, so only the lines kept in the copy are
             // updated.

@@ -469,7 +469,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         {
                             ItemBE deductibleItem = GlobalVars.GlobalDictionaryItems[value];
 
-                            if(deductibleItem.ItemType == 14)
+                            if(deductibleItem.ItemType == (int)ItemType.InsuranceDeductible)
                             {
                                 // Choosing the item that is already set (KeyId compared ignoring
                                 // case) does nothing. This keeps an amount the user has edited
