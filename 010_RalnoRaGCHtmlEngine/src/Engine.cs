@@ -320,7 +320,7 @@ namespace RalnoRa.GC.HtmlEngine
                             saleDoc = (SalesDocument)saleDoc.Clone(true, false, true);
 
                             List<SalesDocumentDetail> deductionList = saleDoc.Details
-                                .Where(x => ((SalesDocumentDetail)x).Item.ItemType == 9)
+                                .Where(x => ((SalesDocumentDetail)x).Item.ItemType == (int)ItemType.Advance)
                                 .ToList();
 
                             for (int i = 0; i < deductionList.Count; i++)
@@ -342,12 +342,12 @@ namespace RalnoRa.GC.HtmlEngine
                         }
                         // Only lines of item type 13 or 15 with a negative total become
                         // deductions; positive lines of those types stay as details.
-                        if (saleDoc.Details.Any(x => (((SalesDocumentDetail)x).Item.ItemType == 15 || ((SalesDocumentDetail)x).Item.ItemType == 13) && ((SalesDocumentDetail)x).TotalAmount < 0))
+                        if (saleDoc.Details.Any(x => (((SalesDocumentDetail)x).Item.ItemType == (int)ItemType.EcoTax || ((SalesDocumentDetail)x).Item.ItemType == (int)ItemType.ReturnablePackage) && ((SalesDocumentDetail)x).TotalAmount < 0))
                         {
                             saleDoc = (SalesDocument)saleDoc.Clone(true, false, true);
 
                             List<SalesDocumentDetail> deductionList = saleDoc.Details
-                                .Where(x => (((SalesDocumentDetail)x).Item.ItemType == 15 || ((SalesDocumentDetail)x).Item.ItemType == 13) && ((SalesDocumentDetail)x).TotalAmount < 0)
+                                .Where(x => (((SalesDocumentDetail)x).Item.ItemType == (int)ItemType.EcoTax || ((SalesDocumentDetail)x).Item.ItemType == (int)ItemType.ReturnablePackage) && ((SalesDocumentDetail)x).TotalAmount < 0)
                                 .ToList();
                             for (int i = 0; i < deductionList.Count; i++)
                             {
