@@ -24,11 +24,11 @@ namespace RalnoRa.Business
 
                 // Menu lines (types 4 and 6) also lose their menu rows by sort level, and type 4
                 // lines lose their auxiliary menu data.
-                if (body.ItemType == 4 || body.ItemType == 6)
+                if (body.ItemType == (int)ItemType.Menu || body.ItemType == (int)ItemType.Pizza)
                 {
                     documentBodyBO.DeleteMenu("TmpDocumentsBodys" + IniFile.Terminal.ToString(), body.SortLevel);
 
-                    if (body.ItemType == 4)
+                    if (body.ItemType == (int)ItemType.Menu)
                     {
                         MenuAuxiliaryDataProvider mrp = new MenuAuxiliaryDataProvider(documentBodyBO.CurrentDb);
                         mrp.DeleteMenu(body);
@@ -36,7 +36,7 @@ namespace RalnoRa.Business
                 }
 
                 _newList.RemoveAt(index);
-                if (body.ItemType == 18 && body.Parent != null && body.Parent.Components != null)
+                if (body.ItemType == (int)ItemType.Composite && body.Parent != null && body.Parent.Components != null)
                 {
                     // Component rows are matched by item, description, sort key and the removed
                     // line's Guid, so components of other lines stay.
@@ -61,7 +61,7 @@ namespace RalnoRa.Business
                 // Sent menu items are cancelled only for menu lines with a sort level above 1.
                 if (body.SortLevel > 1)
                 {
-                    if (body.ItemType == 4 || body.ItemType == 6)
+                    if (body.ItemType == (int)ItemType.Menu || body.ItemType == (int)ItemType.Pizza)
                     {
                         documentBodyBO.CancelSentMenuItems(body.SortLevel, IniFile.Terminal);
                     }
@@ -187,7 +187,7 @@ namespace RalnoRa.Business
 
                     if (bodyOnDB_List.ChildrenMenu != null)
                     {
-                        if (bodyOnDB_List.ItemType == 4 || bodyOnDB_List.ItemType == 6)
+                        if (bodyOnDB_List.ItemType == (int)ItemType.Menu || bodyOnDB_List.ItemType == (int)ItemType.Pizza)
                         {
                             documentBodyBO.UpdateSentMenuItemsByQuantity(bodyOnDB_List.SortLevel, IniFile.Terminal, bodyOnDB_List.Quantity, qtyantes);
                         }
@@ -233,7 +233,7 @@ namespace RalnoRa.Business
                 // Type 18 copies keep their sort key and drop their component list, because
                 // RecalculateComponents reads the components from the source line. All other
                 // copies start with sort key 0.
-                if (body.ItemType == 18 && body.Components != null)
+                if (body.ItemType == (int)ItemType.Composite && body.Components != null)
                 {
                     bodyOnDB_List.Components = null;
                 }
@@ -283,7 +283,7 @@ namespace RalnoRa.Business
 
             intteste = (int)(body.Quantity - totalchilds);
 
-            if (body.ItemType == 4)
+            if (body.ItemType == (int)ItemType.Menu)
             {
                 foreach (var item in body.ChildrenMenu)
                 {
@@ -314,7 +314,7 @@ namespace RalnoRa.Business
         /// </summary>
         private void RecalculateComponents(DocumentBodyBO documentBodyBO, DocumentBodyBE body, DocumentBodyBE parent)
         {
-            if (body != null && parent != null && parent.ItemType == 18)
+            if (body != null && parent != null && parent.ItemType == (int)ItemType.Composite)
             {
                 if (parent.Parent != null)
                 {
@@ -426,7 +426,7 @@ namespace RalnoRa.Business
                     parentBodyOnList.ChildrenMenu.Remove(item);
                 }
 
-                List<DocumentBodyBE> lt = parentBodyOnList.ChildList.Where(o => o.SortKey == body.SortKey && (o.ItemType == 3 || o.ItemType == 8)).ToList();
+                List<DocumentBodyBE> lt = parentBodyOnList.ChildList.Where(o => o.SortKey == body.SortKey && (o.ItemType == (int)ItemType.Complement || o.ItemType == (int)ItemType.ComplementScreen)).ToList();
                 if (lt != null && lt.Count > 0)
                 {
                     foreach (DocumentBodyBE t in lt)
@@ -460,14 +460,14 @@ namespace RalnoRa.Business
         /// </summary>
         private void ReorderGroupedList()
         {
-            List<DocumentBodyBE> complistOrdered = _groupedList.Where(o => o.ItemType == 3 || o.ItemType == 8).ToList();
-            List<DocumentBodyBE> list = _groupedList.Where(o => o.ItemType != 3 && o.ItemType != 8).ToList();
+            List<DocumentBodyBE> complistOrdered = _groupedList.Where(o => o.ItemType == (int)ItemType.Complement || o.ItemType == (int)ItemType.ComplementScreen).ToList();
+            List<DocumentBodyBE> list = _groupedList.Where(o => o.ItemType != (int)ItemType.Complement && o.ItemType != (int)ItemType.ComplementScreen).ToList();
 
             List<DocumentBodyBE> nwlist = new List<DocumentBodyBE>();
 
             foreach (DocumentBodyBE l in list)
             {
-                if (l.SortLevel <= 1 || l.ItemType == 4)
+                if (l.SortLevel <= 1 || l.ItemType == (int)ItemType.Menu)
                 {
                     nwlist.Add(l);
 
@@ -549,7 +549,7 @@ namespace RalnoRa.Business
             {
                 DocumentBodyBE returnBody = originalBody.Clone();
 
-                if (returnBody.ItemType == 4 || returnBody.ItemType == 6)
+                if (returnBody.ItemType == (int)ItemType.Menu || returnBody.ItemType == (int)ItemType.Pizza)
                 {
                     returnBody.ChildrenMenu = originalBody.CloneChildrenMenu();
 

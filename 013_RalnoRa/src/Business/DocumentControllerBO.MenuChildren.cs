@@ -29,7 +29,7 @@ namespace RalnoRa.Business
             // A menu not yet sent is looked up in _newList, and a sent one in _groupedList. Both
             // are matched by SortLevel, a positive quantity and ItemType 4.
             var menuTemp = _newList.FirstOrDefault(o =>
-                o.SortLevel == child.SortLevel && o.Quantity > 0 && o.ItemType == 4);
+                o.SortLevel == child.SortLevel && o.Quantity > 0 && o.ItemType == (int)ItemType.Menu);
 
             if (menuTemp?.ChildrenMenu != null)
             {
@@ -41,7 +41,7 @@ namespace RalnoRa.Business
             }
 
             var menuSent = _groupedList.FirstOrDefault(o =>
-                o.SortLevel == child.SortLevel && o.Quantity > 0 && o.ItemType == 4);
+                o.SortLevel == child.SortLevel && o.Quantity > 0 && o.ItemType == (int)ItemType.Menu);
 
             if (menuSent?.ChildrenMenu != null)
             {
@@ -151,7 +151,7 @@ namespace RalnoRa.Business
 
             //menu new
             DocumentBodyBE menuTemp = _newList.FirstOrDefault(o =>
-                o.SortLevel == menuHeader.SortLevel && o.Quantity > 0 && o.ItemType == 4);
+                o.SortLevel == menuHeader.SortLevel && o.Quantity > 0 && o.ItemType == (int)ItemType.Menu);
             if (menuTemp?.ChildrenMenu != null)
             {
                 isNew = true;
@@ -160,7 +160,7 @@ namespace RalnoRa.Business
 
             DocumentBodyBE menuSent =
                 _groupedList.FirstOrDefault(o =>
-                    o.SortLevel == menuHeader.SortLevel && o.Quantity > 0 && o.ItemType == 4);
+                    o.SortLevel == menuHeader.SortLevel && o.Quantity > 0 && o.ItemType == (int)ItemType.Menu);
             if (menuSent?.ChildrenMenu != null)
             {
                 ProcessSentMenuHeaderRemoval(menuSent, menuHeader, quantityToRemove, removeAllItemMenu, isNew,
@@ -427,7 +427,7 @@ namespace RalnoRa.Business
                 return false;
             }
 
-            var menus = _groupedList.Where(x => x.ItemType == 4).ToList();
+            var menus = _groupedList.Where(x => x.ItemType == (int)ItemType.Menu).ToList();
             if (selectedParent != null && menus != null)
             {
                 // OrderByDescending on a bool puts the selected parent's menu first. The sort is
@@ -471,7 +471,7 @@ namespace RalnoRa.Business
                     {
                         // Lines of ItemType 3 or 8 that carry a ParentGuid do not use a menu
                         // place.
-                        if ((childMenu.ItemType == 3 || childMenu.ItemType == 8) &&
+                        if ((childMenu.ItemType == (int)ItemType.Complement || childMenu.ItemType == (int)ItemType.ComplementScreen) &&
                             childMenu.ParentGuid != Guid.Empty)
                         {
                             continue;

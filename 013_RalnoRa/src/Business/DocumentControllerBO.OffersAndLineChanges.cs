@@ -314,7 +314,7 @@ namespace RalnoRa.Business
             var dataProvider = new SalesDocumentProvider(Db.CurrentDatabase);
             DocumentBodyBO docBO = new DocumentBodyBO(Db.CurrentDatabase);
 
-            if (body.ItemType == 4) /* Menu Item */ 
+            if (body.ItemType == (int)ItemType.Menu) /* Menu Item */ 
             {
                 decimal totalValue = 0;
                 decimal finalValue = 0;
@@ -424,7 +424,7 @@ namespace RalnoRa.Business
             var dataProvider = new SalesDocumentProvider(Db.CurrentDatabase);
             DocumentBodyBO docBO = new DocumentBodyBO(Db.CurrentDatabase);
 
-            if (body.ItemType == 4) /* Menu Item */ 
+            if (body.ItemType == (int)ItemType.Menu) /* Menu Item */ 
             {
                 decimal finalValue = 0;
                 bool isNew = false;
@@ -593,8 +593,8 @@ namespace RalnoRa.Business
                 {
                     // Lines below the first sort level are skipped unless they are menus. Menus
                     // handle their own children.
-                    if (item.SortLevel > 1 && item.ItemType != 4) continue;
-                    if(item.ItemType == 4)
+                    if (item.SortLevel > 1 && item.ItemType != (int)ItemType.Menu) continue;
+                    if(item.ItemType == (int)ItemType.Menu)
                     {
                         //#13848 Desconto de Menu
                         // 1. Ajusta o desconto do item pai

@@ -102,7 +102,7 @@ namespace RalnoRa.Business
                 body.SaleZoneAreaObjectId = destinationBoardId;
 
                 // Exceptionally, if we just saved a menu this technique will duplicate the menu header, since we are not saving the entire menu
-                if (body.ItemType != 15)
+                if (body.ItemType != (int)ItemType.EcoTax)
                 {
                     this.AddDocumentBody(body, null);
                 }

@@ -693,7 +693,7 @@ namespace RalnoRa.Business
 
 			// For item type 9, only UnitPrice is editable, and ItemKeyId falls through to the
 			// normal rules below.
-			if (_detail.Item.ItemType == 9 && fieldName != "ItemKeyId")
+			if (_detail.Item.ItemType == (int)ItemType.Advance && fieldName != "ItemKeyId")
 			{
 				return fieldName == "UnitPrice";
 			}

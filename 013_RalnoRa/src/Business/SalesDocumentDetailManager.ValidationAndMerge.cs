@@ -418,12 +418,12 @@ namespace RalnoRa.Business
                 return true;
             }
 
-            if (detail.Item.ItemType == 13 && SolroMex.ClientCountryCode == 351)
+            if (detail.Item.ItemType == (int)ItemType.ReturnablePackage && SolroMex.ClientCountryCode == 351)
             {
                 return true;
             }
 
-            if (detail.Item.ItemType == 9)
+            if (detail.Item.ItemType == (int)ItemType.Advance)
             {
                 if (SolroMex.ClientCountryCode == 351 || SolroMex.ClientCountryCode == 244)
                 {

@@ -532,7 +532,7 @@ namespace RalnoRa.Business
             int row = 1;
             foreach (var detail in _document.Details)
             {
-                if (detail.State != DetailStateType.Removed && detail.Item.ItemType != 12)
+                if (detail.State != DetailStateType.Removed && detail.Item.ItemType != (int)ItemType.comment)
                 {
                     string uniqueKey = detail.GetUniqueKey(false, true, false);
                     if (!uniqueDetails.ContainsKey(uniqueKey))

@@ -514,10 +514,10 @@ namespace RalnoRa.Business
             // Details with these item types keep their supplier code unchanged.
             switch (detail.Item.ItemType)
             {
-                case 10:
-                case 12:
-                case 13:
-                case 15:
+                case (int)ItemType.ShipmentCosts:
+                case (int)ItemType.comment:
+                case (int)ItemType.ReturnablePackage:
+                case (int)ItemType.EcoTax:
                 case 22:
                 case 23:
                     return;

@@ -189,7 +189,7 @@ namespace RalnoRa.Business
                     }
 
                     // Calcular a quantidade correta
-                    if (addToTheList && item.ItemType != 12 && item.StockControl && !item.Discontinued)
+                    if (addToTheList && item.ItemType != (int)ItemType.comment && item.StockControl && !item.Discontinued)
                     {
                         try
                         {
@@ -547,8 +547,8 @@ namespace RalnoRa.Business
         {
             return _document.Details.FirstOrDefault(x => (x.Item.TaxOverProfit == true)
                 && x.Guid != currentDetailGuid
-                && x.Item.ItemType != 12
-                && !(x.Item.ItemType == 13))
+                && x.Item.ItemType != (int)ItemType.comment
+                && !(x.Item.ItemType == (int)ItemType.ReturnablePackage))
                 != null;
         }
 

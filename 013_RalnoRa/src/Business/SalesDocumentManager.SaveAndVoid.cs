@@ -143,7 +143,7 @@ namespace  RalnoRa.Business
                     // Only the first reference of each item-type-19 line is used. Lines without
                     // references, or with an empty origin Guid, are skipped.
                     IEnumerable<DocumentReferenceBE> enumerable = from x in CurrentDocument.Details
-                                                                  where x.Item.ItemType == 19 && x.DetailReferences?.Count >= 1 && x.DetailReferences[0].OriginDocumentGuid != Guid.Empty
+                                                                  where x.Item.ItemType == (int)ItemType.Contract && x.DetailReferences?.Count >= 1 && x.DetailReferences[0].OriginDocumentGuid != Guid.Empty
                                                                   select x.DetailReferences[0];
                     foreach (DocumentReferenceBE current in enumerable)
                     {

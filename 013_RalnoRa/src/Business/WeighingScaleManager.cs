@@ -135,13 +135,13 @@ namespace RalnoRa.Business
                     continue;
                 }
                 // Ids 9000 to 9099 are kept for weight (P) items; other items there are left out.
-                if (id < 9000 || id > 9099 || item.ItemType == 1)
+                if (id < 9000 || id > 9099 || item.ItemType == (int)ItemType.Weight)
                 {
                     // Each record is a 6-digit id, a P or U type flag, a 22-character description
                     // and the price without separator. Example: 12.5 gives "0000012.50", which
                     // becomes "000001250".
                     StringBuilder.Append(id.ToString("000000"));
-                    if (item.ItemType == 1)
+                    if (item.ItemType == (int)ItemType.Weight)
                     {
                         StringBuilder.Append("P"); // peso
                     }

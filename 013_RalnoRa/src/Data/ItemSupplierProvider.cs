@@ -55,10 +55,10 @@ namespace RalnoRa.Data
 
                 switch (detail.Item.ItemType)
                 {
-                    case 10:
-                    case 12:
-                    case 13:
-                    case 15:
+                    case (int)ItemType.ShipmentCosts:
+                    case (int)ItemType.comment:
+                    case (int)ItemType.ReturnablePackage:
+                    case (int)ItemType.EcoTax:
                     case 22:
                     case 23:
                         continue;

@@ -391,7 +391,7 @@ namespace RalnoRa.Data
           // absent from the result, stays top level. A line whose parent is itself nested also
           // stays top level, because only the top-level list is searched. Lines with ItemType 15
           // are never nested, even when they have a parent.
-          if (documentBody.ParentGuid != System.Guid.Empty && documentBody.ItemType != 15)
+          if (documentBody.ParentGuid != System.Guid.Empty && documentBody.ItemType != (int)RalnoRa.Utils.ItemType.EcoTax)
           {
             RalnoRa.Entities.DocumentBodyBE value2 = list.FirstOrDefault((RalnoRa.Entities.DocumentBodyBE x) => x.Guid == documentBody.ParentGuid);
             if (value2 != null)

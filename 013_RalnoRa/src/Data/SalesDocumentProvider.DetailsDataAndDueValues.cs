@@ -594,7 +594,7 @@ WHERE
 
 
                         //So fazer o procedimento para os artigo que na factura forem composto (Articulo) e que nao sejam do tipo 15(Servico).
-                        if (tempBody.ParentGuid != Guid.Empty && tempBody.ItemType != 15
+                        if (tempBody.ParentGuid != Guid.Empty && tempBody.ItemType != (int)ItemType.EcoTax
                         ) //Sub Documento, ChildDetail - Este é um detalhe com Parent
                         {
                             //Procurar o Pai a se somar este detalhe
@@ -604,7 +604,7 @@ WHERE
                                 // With a parent of item type 18, the child becomes a component
                                 // built from the parent's quantity. Its amounts are not added to
                                 // the parent's totals.
-                                if (Parent.ItemType == 18)
+                                if (Parent.ItemType == (int)ItemType.Composite)
                                 {
                                     //Componente de um detalhe
                                     var component = tempBody.ToDetailComponent(Parent.Quantity);
@@ -660,7 +660,7 @@ WHERE
                         if (parent != null)
                         {
                             // Same rules as the first pass; the two branches must be kept in step.
-                            if (parent.ItemType == 18)
+                            if (parent.ItemType == (int)ItemType.Composite)
                             {
                                 //Componente de um detalhe
                                 var component = orphan.ToDetailComponent(parent.Quantity);

@@ -309,7 +309,7 @@ namespace RalnoRa.Data {
                 decimal bodyTotal = docBody.Total;
                 // For menu bodies (ItemType 4), the eligible children's totals are added to the
                 // base.
-                if (docBody.ItemType == 4) {
+                if (docBody.ItemType == (int)ItemType.Menu) {
                     //We need to calculate ServiceTax related to childrenMenu as well
                     bodyTotal += GetTotalChildrenMenu(docBody, fromExternalDevice);
                 }
@@ -323,7 +323,7 @@ namespace RalnoRa.Data {
                 if (GlobalVars.ForcedServiceTaxValue == -1 || fromExternalDevice) {
                     decimal totalToTax = 0;
                     if (GlobalVars.GlobalXConfigBE.ServiceTaxAfterDiscount) {
-                        totalToTax = docBody.ItemType == 10 || docBody.ItemType == 23
+                        totalToTax = docBody.ItemType == (int)ItemType.ShipmentCosts || docBody.ItemType == 23
                             ? bodyTotal  //If it's a reference item or ignore tax items, taxation should account for the discount applied to their parent.
                             : Math.Round(bodyTotal - (bodyTotal * (docBody.DiscountValue / 100)), 2, MidpointRounding.AwayFromZero);
                     }

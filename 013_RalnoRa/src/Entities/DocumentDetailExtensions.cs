@@ -30,7 +30,7 @@ namespace RalnoRa.Entities
         {
             if (bodys == null)
                 return 0;
-            DocumentBodyBE last = bodys.LastOrDefault(b => b != null && b.ItemType != 10 && b.ItemType != 23);
+            DocumentBodyBE last = bodys.LastOrDefault(b => b != null && b.ItemType != (int)RalnoRa.Utils.ItemType.ShipmentCosts && b.ItemType != 23);
             return last == null ? 0 : last.DiscountValue;
         }
 

@@ -95,7 +95,7 @@ namespace RalnoRa.Scales
                     item.AdicionalText4 = 0;
                     item.ChangeBasePrice = BizerbaYesNo.Yes;
                     // ItemType 1 is sold by weight; every other value is sold by unit.
-                    if (itemBe.ItemType == 1)
+                    if (itemBe.ItemType == (int)ItemType.Weight)
                     {
                         item.ItemType = BizerbaItemType.Weight;
                     }

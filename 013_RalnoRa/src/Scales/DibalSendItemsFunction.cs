@@ -140,7 +140,7 @@ namespace RalnoRa.Scales
 					itemName = Utils.Utils.RemoveDiacritics(itemBE.Description);
 				}
 				// ItemType 1 maps to code 0 and every other type maps to 1.
-				if (itemBE.ItemType == 1)
+				if (itemBE.ItemType == (int)ItemType.Weight)
 				{
 					itemTypeCode = 0;
 				}

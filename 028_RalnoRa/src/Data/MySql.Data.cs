@@ -609,8 +609,8 @@ namespace RalnoRa.Data
 
                         // ItemType 16 and 17 lines go only to listCashMovements. They never reach
                         // docBodys and never add to the header totals.
-                        if (docBody.ItemType == 16
-                            || docBody.ItemType == 17)
+                        if (docBody.ItemType == (int)RalnoRa.Utils.ItemType.CashIn
+                            || docBody.ItemType == (int)RalnoRa.Utils.ItemType.CashOut)
                         {
                             listCashMovements.Add(docBody);
                         }
@@ -679,7 +679,7 @@ namespace RalnoRa.Data
                             #endregion
 
                             //Se nao for um movimento de caixa preenche o total do header
-                            if ((docBody.ItemType == 15
+                            if ((docBody.ItemType == (int)RalnoRa.Utils.ItemType.EcoTax
                                 || docBody.Quantity >= 0 && docBody.RetailPrice >= 0 && docBody.TotalIncome >= 0
                                 && docBody.TotalTaxes >= 0 && docBody.TotalDiscounts >= 0 && docBody.Total >= 0))
                             {

@@ -470,7 +470,7 @@ namespace RalnoRa.Data
 
                     // O tipo cash é adicionado à lista e é retirado da lista das linhas do documento, 
                     // porque o tipo Cash é apenas informativo
-                    if (line.ItemType == 16 || line.ItemType == 17)
+                    if (line.ItemType == (int)ItemType.CashIn || line.ItemType == (int)ItemType.CashOut)
                     {
                         // Lines of types 16 and 17 go only to the cash movement list. They never
                         // appear in docBodys or in the header totals, and they skip the attribute,
@@ -527,7 +527,7 @@ namespace RalnoRa.Data
 
                         // Apenas soma se o valor da quantidade, valor de retalho, valor de total de impostos, desconto total e o valor total forem maiores
                         // ou iguais a zero; o item "9016" entra sempre na lista
-                        if (line.ItemType == 15 ||
+                        if (line.ItemType == (int)ItemType.EcoTax ||
                             ((line.Quantity >= 0 && line.RetailPrice >= 0 && line.TotalIncome >= 0 && line.TotalTaxes >= 0 && line.TotalDiscounts >= 0 && line.Total >= 0)
                             || line.ItemKeyId == "9016"))
                         {

@@ -73,7 +73,7 @@ namespace RalnoRa.Business.Brazil
 
                 // Type 6 is a pizza. It is kept only when a pizza config exists, otherwise it is
                 // left out of every output.
-                if (item.ItemType == 6)
+                if (item.ItemType == (int)ItemType.Pizza)
                 {
                     var pizzaConfig = pizzaConfigProvider.DbSelect(item.KeyId, false);
                     if (pizzaConfig != null)

@@ -256,7 +256,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
 
                     // Types 16 and 17 are routed only to the cash-movement list. They never reach
                     // the totals, the kitchen list or the returned lines.
-                    if (documentBody.ItemType == 16 || documentBody.ItemType == 17)
+                    if (documentBody.ItemType == (int)ItemType.CashIn || documentBody.ItemType == (int)ItemType.CashOut)
                     {
                         listCashMovements.Add(documentBody);
                     }
@@ -273,7 +273,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
                             docHeader.TotalDiscounts += documentBody.TotalDiscounts;
                             // The header discount value follows the last valid line read that is
                             // not of type 10 or 23, so read order decides which discount wins.
-                            if (documentBody.ItemType != 10 && documentBody.ItemType != 23)
+                            if (documentBody.ItemType != (int)ItemType.ShipmentCosts && documentBody.ItemType != 23)
                             {
                                 docHeader.DiscountValue = documentBody.DiscountValue;
                             }
@@ -305,7 +305,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
 
                         // Type 8 lines never appear in the returned lines, though they may still
                         // be queued for the kitchen.
-                        if (documentBody.ItemType != 8)
+                        if (documentBody.ItemType != (int)ItemType.ComplementScreen)
                         {
                             docBodys.Add(documentBody);
                         }
@@ -366,7 +366,7 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
                 }
             }
 
-            if (documentBody.ItemKeyId == "9017" || (documentBody.ItemType == 8 && !bypassComplementScreenValidation))
+            if (documentBody.ItemKeyId == "9017" || (documentBody.ItemType == (int)ItemType.ComplementScreen && !bypassComplementScreenValidation))
             {
                 return false;
             }

@@ -765,7 +765,7 @@ namespace RalnoRa.Business.Brazil.IFood
                     ItemGroupBE itemGroup = GlobalVars.GlobalListItemGroups.FirstOrDefault(x => x.Id == item.GroupId);
                     if (itemGroup != null)
                     {
-                        if (item.ItemType == 6)
+                        if (item.ItemType == (int)ItemType.Pizza)
                         {
                             var pizzaConfig = pizzaConfigProvider.DbSelect(item.KeyId, false);
                             pizzas.Add(item.KeyId, new Tuple<ItemBE, PizzaConfigBE>(item, pizzaConfig));
@@ -945,7 +945,7 @@ namespace RalnoRa.Business.Brazil.IFood
             // Type 4 items are sent as menus built from their compositions, grouped by LineHeader.
             // Other items are sent with their complements, grouped by type, and only complements
             // present in the cache are included.
-            if (itemBE.ItemType == 4)
+            if (itemBE.ItemType == (int)ItemType.Menu)
             {
                 var compositions = GlobalVars.GlobalListMenuComposition.Where(x => x.MenuId == itemBE.KeyId).ToList();
                 var images = new Dictionary<string, Tuple<string, string>>();

@@ -261,7 +261,7 @@ namespace RalnoRa.Business.Brazil.NFCe
 
                 // Items of type 10 are skipped here and go into GetTransportation. nItem still
                 // uses the list index, so the numbering skips them.
-                if (item.Item.ItemType != 10)
+                if (item.Item.ItemType != (int)ItemType.ShipmentCosts)
                 {
                     // Tax data is looked up in order: data already on the item, then the provider
                     // by item key, then data derived from the item. The result is stored on the
@@ -920,7 +920,7 @@ namespace RalnoRa.Business.Brazil.NFCe
 
                 // Only type 10 items carry freight. Each one fills retTransp, so the last one
                 // processed wins.
-                if ((item.Item.ItemType == 10))
+                if ((item.Item.ItemType == (int)ItemType.ShipmentCosts))
                 {
                     // A second type 10 item throws only once modFrete has left Item9. When the
                     // first one keeps ShippingMod −1, a later one is still accepted.

@@ -348,7 +348,7 @@ namespace RalnoRa.Business.Brazil.NFCe
 
                 // Freight lines (ItemType 10) become no product line here; GetTransportation turns
                 // them into the transport group.
-                if (entityDetail.Item.ItemType == 10)
+                if (entityDetail.Item.ItemType == (int)ItemType.ShipmentCosts)
                     continue;
 
                 // Lookup order is the tax provider first, then values built from the item itself.
@@ -1046,7 +1046,7 @@ namespace RalnoRa.Business.Brazil.NFCe
             for (int i = 0; i < salesDoc.Details.Count && i < 990; i++) //NFCe Rules -> 990 Details!
             {
                 entityDetail = salesDoc.Details[i];
-                if (entityDetail.Item.ItemType == 10)
+                if (entityDetail.Item.ItemType == (int)ItemType.ShipmentCosts)
                 {
                     // A second freight line throws only if an earlier one changed modFrete. If
                     // ShippingMod was −1, or mapped to Item9 again, a later freight line is

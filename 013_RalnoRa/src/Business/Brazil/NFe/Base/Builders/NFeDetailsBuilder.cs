@@ -148,7 +148,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
 
             // Lines whose item type is 10 are excluded. Ordering by Guid gives a stable item
             // numbering across runs.
-            return orderedSales.Where(saleDoc => saleDoc.Item.ItemType != 10).OrderBy(s => s.Guid).ToList();
+            return orderedSales.Where(saleDoc => saleDoc.Item.ItemType != (int)ItemType.ShipmentCosts).OrderBy(s => s.Guid).ToList();
         }
 
 

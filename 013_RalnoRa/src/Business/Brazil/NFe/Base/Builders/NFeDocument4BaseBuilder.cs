@@ -196,7 +196,7 @@ namespace RalnoRa.Business.Brazil.NFe.Base.Builders
                 // Item type 10 marks a freight line. A second one throws, but only after the first
                 // has set a mode other than 9 (no freight); a freight item whose ShippingMod is -1
                 // leaves the mode at 9 and so is not counted.
-                if (det.Item.ItemType == 10)
+                if (det.Item.ItemType == (int)ItemType.ShipmentCosts)
                 {
                     if (transp.modFrete != TNFeInfNFeTranspModFrete.Item9)
                         throw new Exception("Só pode ter uma modalidade de frete por venda. Por favor valide.");
