@@ -1715,7 +1715,7 @@ namespace RalnoRa.GC.Views.POS
                             // calculator. Otherwise a unit of sale with a formula gets the unit
                             // calculator. In every other case the popup falls back to a plain
                             // calculator.
-                            if (detail.Item.ItemType == 1 &&
+                            if (detail.Item.ItemType == (int)ItemType.Weight &&
                                 detail.Item.QuantityCalcMode != ItemQuantityCalcMode.Default)
                             {
                                 viewModel = new CustomControls.ItemQuantityCalcTemplate(_presenter.SalesManager.DetailManager,
@@ -1865,7 +1865,7 @@ namespace RalnoRa.GC.Views.POS
                 }
                 else if (detail.Price.TaxIncludedPrice == 0 &&
                          detail.Item.AskingPrice &&
-                         detail.Item.ItemType != 12)
+                         detail.Item.ItemType != (int)ItemType.comment)
                 {
                     _viewModel.GetNumericValue(new CommandParameter("askingPrice"));
                 }

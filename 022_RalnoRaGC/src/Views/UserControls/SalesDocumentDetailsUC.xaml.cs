@@ -399,7 +399,7 @@ namespace RalnoRa.GC.Views.UserControls
 							// total-quantity calculator. Otherwise a sale unit with a non-empty
 							// formula gets the unit calculator. Anything else falls back to the
 							// plain calculator popup.
-							if (detail.Item.ItemType == 1 && detail.Item.QuantityCalcMode != ItemQuantityCalcMode.Never)
+							if (detail.Item.ItemType == (int)ItemType.Weight && detail.Item.QuantityCalcMode != ItemQuantityCalcMode.Never)
 							{
 								template = new ItemQuantityCalcTemplate(_presenter.SalesManager.DetailManager,
 									new ItemTotalQuantityEventArgs(detail, ItemTotalQuantityEventArgs.ChangedFields.TotalQuantity), popupCalcEdit,
