@@ -240,7 +240,7 @@ namespace XRest
         private string ProdutoComPrecoZero(ItemBE item, ref DeliveryItemBE produto)
         {
             var retorno = decimal.Zero;
-            if (GetRetailPrice(item) == 0 && item.ItemType != 3 && item.ItemType != 8 && item.AskingPrice)
+            if (GetRetailPrice(item) == 0 && item.ItemType != (int)ItemType.Complement && item.ItemType != (int)ItemType.ComplementScreen && item.AskingPrice)
             {
                 var keypad = new KeyboardDG(Language.Translate(71), "0", this, DialogFlags.Modal);
                 if (keypad.Run() == (int)Gtk.ResponseType.Accept)

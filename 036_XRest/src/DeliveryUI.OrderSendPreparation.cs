@@ -78,7 +78,7 @@ namespace XRest
                     var itemB = RalnoRa.Utils.GlobalVars.GlobalListItemBE.Find(l => l.KeyId == item.ItemKeyId);
                     // Item type 11 is handled as an "[F]" line from here on, whatever type the
                     // order line carried.
-                    if (itemB != null && itemB.ItemType == 11)
+                    if (itemB != null && itemB.ItemType == (int)RalnoRa.Utils.ItemType.Fractionated)
                     {
                         item.Type = "[F]";
                     }

@@ -248,7 +248,7 @@ namespace XRest
             // starts with "_". The precedence is (range || 11 || >= 16) && not-underscore. Call
             // this again after GlobalVars.GlobalListItemBE changes, because the local copy is a
             // snapshot taken with ToList.
-            _localItemList = GlobalVars.GlobalListItemBE.Where(o => (o.ItemType >= 0 && o.ItemType <= 8 || o.ItemType == 11 || o.ItemType >= 16) && o.KeyId.StartsWith("_") == false).ToList();
+            _localItemList = GlobalVars.GlobalListItemBE.Where(o => (o.ItemType >= 0 && o.ItemType <= 8 || o.ItemType == (int)ItemType.Fractionated || o.ItemType >= 16) && o.KeyId.StartsWith("_") == false).ToList();
         }
 
         private void OnKeyReleaseEvent(object o, KeyReleaseEventArgs args)

@@ -178,7 +178,7 @@ namespace XRest
             // restored before the message is shown.
             if (this.oldType == 3 || this.oldType == 8)
             {
-                if (_currentItem.ItemType != 3 && _currentItem.ItemType != 8)
+                if (_currentItem.ItemType != (int)ItemType.Complement && _currentItem.ItemType != (int)ItemType.ComplementScreen)
                 {
                     if (GlobalVars.GlobalListItemsComplements.Exists(p => p.ComplementKeyId == _currentItem.KeyId && p.ComplementType == ComplementType.NORMAL))
                     {
@@ -223,7 +223,7 @@ namespace XRest
             }
 
             // Copiar Menu aqui para que já fique Guardado com Save
-            if (!string.IsNullOrEmpty(_duplicateSourceKeyId) && _currentItem.ItemType == 4)
+            if (!string.IsNullOrEmpty(_duplicateSourceKeyId) && _currentItem.ItemType == (int)ItemType.Menu)
             {
                 _itemControl.CopyMenu(_duplicateSourceKeyId, _currentItem.KeyId);
             }
@@ -422,7 +422,7 @@ namespace XRest
 
             // A type 20 item requires its primary tax to have a rate of 0 with exemption code M99.
             // Any other tax aborts the save.
-            if (_currentItem.ItemType == 20) //Caução
+            if (_currentItem.ItemType == (int)ItemType.TaxFreeSurety) //Caução
             {
                 // if the tax is VAT the exemption code must be zero (valor 0 e codigo de isenção M99)
                 XConfigTaxesBE taxe = new TaxCodeProvider().GetPrimaryTax(_currentItem.Tax1, GlobalVars.GlobalXConfigBE.RegionId);

@@ -395,7 +395,7 @@ namespace XRest
 
             // Discontinued items and item types 3, 7, 8 and 15 are never offered. Adding by group
             // uses the same filter.
-            List<ItemBE> list = GlobalVars.GlobalListItemBE.Where(o => o.ItemType != 3 && o.ItemType != 8 && o.ItemType != 15 && o.ItemType != 7 && o.Discontinued == false).ToList();
+            List<ItemBE> list = GlobalVars.GlobalListItemBE.Where(o => o.ItemType != (int)ItemType.Complement && o.ItemType != (int)ItemType.ComplementScreen && o.ItemType != (int)ItemType.EcoTax && o.ItemType != (int)ItemType.PizzaSubtitle && o.Discontinued == false).ToList();
             QuickListSearchUI<ItemBE> ui = new QuickListSearchUI<ItemBE>(this, list, QuickSearchTypes.MultiSelection, 800, 600, columnSettings);
             
             ui.Run();
@@ -447,7 +447,7 @@ namespace XRest
                 {
                     // The same filter as when picking single items, narrowed to the group being
                     // processed. Items already in the list are skipped here too.
-                    itemList = GlobalVars.GlobalListItemBE.Where(o => o.ItemType != 3 && o.ItemType != 8 && o.ItemType != 15 && o.ItemType != 7 && o.Discontinued == false && o.GroupId == selectionList[i].Id).ToList();
+                    itemList = GlobalVars.GlobalListItemBE.Where(o => o.ItemType != (int)ItemType.Complement && o.ItemType != (int)ItemType.ComplementScreen && o.ItemType != (int)ItemType.EcoTax && o.ItemType != (int)ItemType.PizzaSubtitle && o.Discontinued == false && o.GroupId == selectionList[i].Id).ToList();
 
                     if (itemList != null)
                     {

@@ -158,7 +158,7 @@ namespace XRest
 
 				documentController.CurrentUserId = employeeNumber;
 
-				if (documentBody.ItemType == 4 || documentBody.ItemType == 6)
+				if (documentBody.ItemType == (int)ItemType.Menu || documentBody.ItemType == (int)ItemType.Pizza)
 				{
 					// Menus (item types 4 and 6) are expanded from the global board, employee and
 					// quantity rather than from the method's parameters. Every copied line is
@@ -407,7 +407,7 @@ namespace XRest
 				List<DocumentBodyBE> menuFromSortLevel = null;
 				// Menu components are read before RemoveFromDocumentBody runs, so the returned
 				// list describes the menu as it was before removal.
-				if (documentBody.ItemType == 4 || documentBody.ItemType == 6)
+				if (documentBody.ItemType == (int)ItemType.Menu || documentBody.ItemType == (int)ItemType.Pizza)
 					menuFromSortLevel = documentBodyBO.GetMenuItemsForSortLevel(documentBody.SortLevel, GlobalVars.GlobalBoardNumber, true);
 
 				documentController.RemoveFromDocumentBody(user, documentBody, (decimal)GlobalVars.GlobalQuantity, documentBodyBO);

@@ -105,7 +105,7 @@ namespace XRest
                     documentBodyController.GetHeaderAndBodysFromTable(boardNumber, 1, 1, ref headerController, out documentItemsList);
 
                     // Remove scan documents
-                    documentItemsList.RemoveAll(body => body.ItemType == 3);
+                    documentItemsList.RemoveAll(body => body.ItemType == (int)RalnoRa.Utils.ItemType.Complement);
 
                     // Remove payment fees document lines
                     if (!string.IsNullOrEmpty(extraParameters.PaymentFeeConfig?.LocalFees?.ProductSku))
@@ -291,7 +291,7 @@ namespace XRest
                         // For a valued type the bill is rejected when every line has price 0 and
                         // none has ItemType 12. An empty list also passes TrueForAll, but the
                         // empty-bill check above already threw for that case.
-                        if (documentItemsList.TrueForAll(body => body.RetailPrice == 0 && body.ItemType != 12))
+                        if (documentItemsList.TrueForAll(body => body.RetailPrice == 0 && body.ItemType != (int)RalnoRa.Utils.ItemType.comment))
                             throw new RalnoRa.Business.DocumentValidationException(RalnoRa.Utils.Localization.Language.Translate(34153));
                     }
                     

@@ -362,7 +362,7 @@ namespace XRest
 		private void DeleteComplementItems(SalesDocumentProvider salesDocumentProvider, int boardNumber, Guid parentGuid) {
 			// Removes only complement lines (ItemType 3) attached to the given parent line on that
 			// board.
-			salesDocumentProvider.GetAllDocumentBody("TmpDocumentsTables", boardNumber, null).Where((DocumentBodyBE b) => b.ItemType == 3 && b.ParentGuid == parentGuid).ToList()
+			salesDocumentProvider.GetAllDocumentBody("TmpDocumentsTables", boardNumber, null).Where((DocumentBodyBE b) => b.ItemType == (int)ItemType.Complement && b.ParentGuid == parentGuid).ToList()
 				.ForEach(delegate(DocumentBodyBE b)
 				{
 					salesDocumentProvider.DocumentBodyDelete(b, "TmpDocumentsTables");

@@ -193,7 +193,7 @@ namespace XRest
 
 				// With assignment to menus switched on, type 4 lines cannot have their quantity
 				// changed here.
-				if (documentBody != null && documentBody.ItemType == 4 && IniFile.TerminalConfiguration.TerminalMisc.AssignToMenu)
+				if (documentBody != null && documentBody.ItemType == (int)ItemType.Menu && IniFile.TerminalConfiguration.TerminalMisc.AssignToMenu)
 				{
 					var message = Language.Translate(45759, new string[] { Language.Translate(40309) });
 					Framework.MessageDispatcher.ViewMessage(Framework.ViewMessageImage.Exclamation, Language.Translate(32275), message);

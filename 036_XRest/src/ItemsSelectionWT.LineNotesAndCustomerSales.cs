@@ -261,7 +261,7 @@ namespace XRest
 
             // Lines of item types 16, 17, 22 and 23 cannot take a line discount.
             if (documentSelected != null
-                && ((documentSelected.ItemType == 16 || documentSelected.ItemType == 17)
+                && ((documentSelected.ItemType == (int)ItemType.CashIn || documentSelected.ItemType == (int)ItemType.CashOut)
                 || (documentSelected.ItemType == 22 || documentSelected.ItemType == 23)))
             {
                 MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(46789));

@@ -473,7 +473,7 @@ namespace XRest
             var selectedDocumentList = new List<DocumentBodyBE> { body };
             // Only composite items (ItemType 18, CompositeType None) with composite details get
             // component handling. When the added line is a child, the parent line is used instead.
-            if (item != null && item.ItemType == 18 && item.CompositeType == CompositeType.None && item.CompositeDetails != null)
+            if (item != null && item.ItemType == (int)ItemType.Composite && item.CompositeType == CompositeType.None && item.CompositeDetails != null)
             {
                 // O item é composto, está sendo adicionado pela primeira vez ao doc e não possui componentes
                 if (body.Parent != null)

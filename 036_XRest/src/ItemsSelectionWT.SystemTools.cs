@@ -176,7 +176,7 @@ namespace XRest
 									// Unlike the card-system branch, this also requires ItemType
 									// 0. If no item in the Id range has that type, the loop never
 									// ends.
-									while (itemsFound == null || itemsFound.ItemType != 0) {
+									while (itemsFound == null || itemsFound.ItemType != (int)ItemType.Normal) {
 										itemId = rnd.Next (firstItemId, lastItemId);
 										itemsFound = GlobalVars.GlobalListItemBE.FirstOrDefault (o_ => o_.Id == itemId);
 									}

@@ -252,7 +252,7 @@ public partial class ListViewWT
                     return true; //contains
                 }   
             }
-            else if(previousItem.IsItemObservation() || previousItemInfo?.ItemType == 3 || previousItemInfo?.ItemType == 8)
+            else if(previousItem.IsItemObservation() || previousItemInfo?.ItemType == (int)ItemType.Complement || previousItemInfo?.ItemType == (int)ItemType.ComplementScreen)
             {
                 continue;//keep going
             }

@@ -83,7 +83,7 @@ namespace XRest
             list.Clear();
             // Keeps only child bodies of a complement (type 3) not yet in the sent-orders table,
             // or observations (type 8). The same rule limits what edit mode can remove.
-            var children = menu.ChildrenMenu.Where(x => x.ParentGuid != Guid.Empty && ((x.ItemType == 3 && IsInEditModeBeforeSendingToKitchen(x.Guid)) || x.ItemType == 8)).ToList();
+            var children = menu.ChildrenMenu.Where(x => x.ParentGuid != Guid.Empty && ((x.ItemType == (int)ItemType.Complement && IsInEditModeBeforeSendingToKitchen(x.Guid)) || x.ItemType == (int)ItemType.ComplementScreen)).ToList();
             var w = new MenuCompositionBE
             {
                 ItemDescription = menu.ItemDescription,
@@ -629,7 +629,7 @@ namespace XRest
                         ib = GlobalVars.GlobalListItemBE.FirstOrDefault(o => o.KeyId.ToUpper() == item.ItemId.ToUpper());
 
                         // dont modify the original price - its must only be removed when production points and related items doesn't exists
-                        if (ib != null && (ib.ItemType == 3 || ib.ItemType == 8))
+                        if (ib != null && (ib.ItemType == (int)ItemType.Complement || ib.ItemType == (int)ItemType.ComplementScreen))
                         {
                             item.RealItemPrice = 0;
                             item.ItemPrice = 0;
@@ -721,7 +721,7 @@ namespace XRest
             foreach (ItemBE item in listMenuBoundary)
             {
                 // dont modify the original price - its must only be removed when production points and related items doesn't exists
-                if (item.ItemType == 3 || item.ItemType == 8)
+                if (item.ItemType == (int)ItemType.Complement || item.ItemType == (int)ItemType.ComplementScreen)
                 {
                     item.RetailPrice1 = 0;
                     item.RetailPrice2 = 0;
@@ -2342,7 +2342,7 @@ namespace XRest
 
         private void RemoveAssociatedObservationOnEdit(DocumentBodyBE body)
         {
-            foreach (var child in _editableMenu.ChildrenMenu.Where(x => x.ParentGuid == body.Guid && (x.ItemType == 3 || x.ItemType == 8)).ToList())
+            foreach (var child in _editableMenu.ChildrenMenu.Where(x => x.ParentGuid == body.Guid && (x.ItemType == (int)ItemType.Complement || x.ItemType == (int)ItemType.ComplementScreen)).ToList())
             {
                 _documentController.RemoveChild(child, 1, true);
             }

@@ -581,14 +581,14 @@ namespace XRest
 
             foreach (DocumentBodyBE body in bodyList)
             {
-                if (body.ItemType == 3 ||
-                (body.ItemType == 8 && bodyList.Count(x => x.SortKey == body.SortKey) != 1))
+                if (body.ItemType == (int)ItemType.Complement ||
+                (body.ItemType == (int)ItemType.ComplementScreen && bodyList.Count(x => x.SortKey == body.SortKey) != 1))
                 {
                     continue;
                 }
 
-                if (body.ItemType == 4 ||
-                    body.ItemType == 6 ||
+                if (body.ItemType == (int)ItemType.Menu ||
+                    body.ItemType == (int)ItemType.Pizza ||
                     body.SortLevel <= 1 && body.SortLevel >= 0)
                 {
                     sortedList.Add(body);
@@ -597,7 +597,7 @@ namespace XRest
 
             foreach (DocumentBodyBE body in bodyList)
             {
-                if (body.ItemType == 3 || body.ItemType == 8)
+                if (body.ItemType == (int)ItemType.Complement || body.ItemType == (int)ItemType.ComplementScreen)
                 {
                     int composition =
                         sortedList.FindLastIndex(
@@ -608,7 +608,7 @@ namespace XRest
                     }
                     
                 }
-                else if (body.ItemType != 4 && body.ItemType != 6)
+                else if (body.ItemType != (int)ItemType.Menu && body.ItemType != (int)ItemType.Pizza)
                 {
                     if (body.SortLevel > 1 || body.SortLevel < 0)
                     {

@@ -114,7 +114,7 @@ namespace XRest
                 }
 
                 //Obtém a lista de artigos que serão distribuídos pelas páginas. Visível e não descontinuado.
-                ALLItemsList = dp.GetAll().Where(v => !v.Discontinued && v.ItemType != 15).OrderBy(w => w.Description).ToList();
+                ALLItemsList = dp.GetAll().Where(v => !v.Discontinued && v.ItemType != (int)ItemType.EcoTax).OrderBy(w => w.Description).ToList();
                 //Apenas do tipo pai
                 List<ItemGroupBE> itemGroupList = listItemGroup.Where(n => n.IdParent == 0).ToList();
 
@@ -1218,7 +1218,7 @@ namespace XRest
                 }
 
                 //Obtém a lista de artigos que serão distribuídos pelas páginas. Visível e não descontinuado.
-                ALLItemsList = dp.GetAll().Where(v => !v.Discontinued && v.ItemType != 15).OrderBy(w => w.Description).ToList();
+                ALLItemsList = dp.GetAll().Where(v => !v.Discontinued && v.ItemType != (int)ItemType.EcoTax).OrderBy(w => w.Description).ToList();
                 //Apenas do tipo pai
                 List<ItemGroupBE> itemGroupList = listItemGroup.Where(n => n.IdParent == 0).ToList();
 

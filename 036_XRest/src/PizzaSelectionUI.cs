@@ -841,7 +841,7 @@ namespace XRest
 			// zero, unless its ItemType is 11. The lookup expects that key to be in
 			// GlobalListItemBE.
 			ItemBE item = GlobalVars.GlobalListItemBE.Find(l => l.KeyId == PizzaConfig.ItemKeyId);
-			if(item.RetailPrice1 > 0 && item.ItemType != 11)
+			if(item.RetailPrice1 > 0 && item.ItemType != (int)ItemType.Fractionated)
 			{
 				value += item.RetailPrice1;
 			}

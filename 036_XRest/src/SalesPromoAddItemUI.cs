@@ -583,7 +583,7 @@ namespace XRest
 		{
 			// Item types 16 and 17 are refused here and a warning is shown; true means the item
 			// must not be used.
-			if (item != null && (item.ItemType == 16 || item.ItemType == 17))
+			if (item != null && (item.ItemType == (int)ItemType.CashIn || item.ItemType == (int)ItemType.CashOut))
 			{
 				MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(47025));
 				return true;
@@ -629,7 +629,7 @@ namespace XRest
 				ItemBE selectedItem2 = quickListSearchUI2.GetSelectedItem();
 				// An item of type 4 is refused unless the first discount kind, percentage, is
 				// selected.
-				if (selectedItem2 != null && selectedItem2.ItemType == 4 && comboDiscountType.Active != 0)
+				if (selectedItem2 != null && selectedItem2.ItemType == (int)ItemType.Menu && comboDiscountType.Active != 0)
 				{
 					MessageDG.ShowExclamation(this, Constant.ApplicationName, Language.Translate(45746, selectedItem2.Description));
 				}

@@ -178,7 +178,7 @@ namespace XRest
                 tempList = new List<DocumentBodyBE> (DocumentControllerBO.GetInstance ().GetList());
                 // Item types 12, 3 and 8 are left out of the grid. The same filter is repeated in
                 // every handler below and must stay identical in each.
-                tempList = tempList.Where (x => x.ItemType != 12 && x.ItemType != 3 && x.ItemType != 8).ToList ();
+                tempList = tempList.Where (x => x.ItemType != (int)ItemType.comment && x.ItemType != (int)ItemType.Complement && x.ItemType != (int)ItemType.ComplementScreen).ToList ();
                 bgBox = new Gtk.EventBox ();
                 bgBox.WidthRequest = lbTotalWidth; //Largura equivalente ao menor tamanho possível no widget Client Spot
                 bgBox.HeightRequest = lbTotalHeight;
@@ -648,7 +648,7 @@ namespace XRest
         {
             List<DocumentBodyBE> tempList;
             tempList = new List<DocumentBodyBE> (DocumentControllerBO.GetInstance().GetList());
-            tempList = tempList.Where (x => x.ItemType != 12 && x.ItemType != 3 && x.ItemType != 8).ToList ();
+            tempList = tempList.Where (x => x.ItemType != (int)ItemType.comment && x.ItemType != (int)ItemType.Complement && x.ItemType != (int)ItemType.ComplementScreen).ToList ();
             // This call sets totalPriceValue, which the minimum calculation below reads, so it
             // must run first. On an empty list totalPriceValue keeps its previous value.
             int saleZoneAreaObjectId = GetSaleZoneAreaObjectIdFromDocuments (tempList);
@@ -733,7 +733,7 @@ namespace XRest
             List<DocumentBodyBE> tempList = new List<DocumentBodyBE> ();
 
             foreach (PaymanyStruct p in dic.Values)
-                tempList.AddRange (new List<DocumentBodyBE> (p.ListDocuments).Where (x => x.ItemType != 12 && x.ItemType != 3 && x.ItemType != 8).ToList ());
+                tempList.AddRange (new List<DocumentBodyBE> (p.ListDocuments).Where (x => x.ItemType != (int)ItemType.comment && x.ItemType != (int)ItemType.Complement && x.ItemType != (int)ItemType.ComplementScreen).ToList ());
 
             dgList.ModifyList (tempList);
             dgList.SelectedRow = tempList.Count - 1;
@@ -777,7 +777,7 @@ namespace XRest
             var newlist = new List<DocumentBodyBE> ();
             // A null list clears the grid instead of failing.
             if(list != null)
-                newlist.AddRange (new List<DocumentBodyBE> (list).Where (x => x.ItemType != 12 && x.ItemType != 3 && x.ItemType != 8).ToList ());
+                newlist.AddRange (new List<DocumentBodyBE> (list).Where (x => x.ItemType != (int)ItemType.comment && x.ItemType != (int)ItemType.Complement && x.ItemType != (int)ItemType.ComplementScreen).ToList ());
 
             dgList.ModifyList (newlist);
             dgList.SelectedRow = newlist.Count - 1;

@@ -330,7 +330,7 @@ namespace XRest
                 {
                     // Item type 10 lines are collected as discount lines and passed to the header
                     // parameters.
-                    if (bodys[i].ItemType == 10)
+                    if (bodys[i].ItemType == (int)ItemType.ShipmentCosts)
                     {
                         bodyDiscountList.Add(bodys[i]);
                     }

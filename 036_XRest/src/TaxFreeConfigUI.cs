@@ -167,7 +167,7 @@ namespace XRest
             if (GlobalVars.GlobalListItemBE != null)
             {
                 // Only items of ItemType 20 can be chosen as the surety item.
-                _suretyTaxItemList = GlobalVars.GlobalListItemBE.Where(x => x.ItemType == 20).ToList();
+                _suretyTaxItemList = GlobalVars.GlobalListItemBE.Where(x => x.ItemType == (int)ItemType.TaxFreeSurety).ToList();
             };
 
             TaxCodeProvider _taxCodeProvider = new TaxCodeProvider();

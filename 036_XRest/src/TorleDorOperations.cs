@@ -661,7 +661,7 @@ namespace XRest
             documentBodyBo.GetHeaderAndBodysFromTable(action.Table, 1, 1, ref docHeader, out docBodys, null, null);
 
             // Remove items of type 3
-            docBodys.RemoveAll(body => body.ItemType == 3);
+            docBodys.RemoveAll(body => body.ItemType == (int)ItemType.Complement);
 
             // Remove LocalFees SKU
             if (!string.IsNullOrEmpty(extraParameters.PaymentFeeConfig?.LocalFees?.ProductSku))

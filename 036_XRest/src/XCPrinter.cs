@@ -96,11 +96,11 @@ namespace XRest
 				{
 					// Item type 18 marks the sale as shipping. Item type 10 lines add to the
 					// shipment totals. A line can meet neither condition, or both.
-					if(body.ItemType == 18)
+					if(body.ItemType == (int)ItemType.Composite)
 					{
 						isShipping = true;
 					}
-					if(body.ItemType == 10)
+					if(body.ItemType == (int)ItemType.ShipmentCosts)
 					{
 						totalShipment += body.Total;
 						totalShipmentNetAmount += body.TotalIncome;
@@ -670,15 +670,15 @@ namespace XRest
 
                     foreach (var item in bodys)
                     {
-                        if (item.ItemType == 18 && !discountGuidList.Contains(item.Guid))
+                        if (item.ItemType == (int)ItemType.Composite && !discountGuidList.Contains(item.Guid))
                         {
                             discountGuidList.Add(item.Guid);
                         }
 
-                        if (item.ItemType != 12 && item.ItemType != 5 &&
-                            item.ItemType != 10 && item.ItemType != 13 &&
-                            item.ItemType != 15 && item.ItemType != 14 &&
-                            item.ItemType != 9 && item.ItemType != 22)
+                        if (item.ItemType != (int)ItemType.comment && item.ItemType != (int)ItemType.Service &&
+                            item.ItemType != (int)ItemType.ShipmentCosts && item.ItemType != (int)ItemType.ReturnablePackage &&
+                            item.ItemType != (int)ItemType.EcoTax && item.ItemType != (int)ItemType.InsuranceDeductible &&
+                            item.ItemType != (int)ItemType.Advance && item.ItemType != 22)
                         {
                             bool discountGuid = discountGuidList.Contains(item.ParentGuid);
 
@@ -687,7 +687,7 @@ namespace XRest
                                 // A type 1 line counts as one article whatever its quantity. Other
                                 // counted types add their quantity, and their discounted count is
                                 // truncated to whole units. For example, a quantity of 2.7 adds 2.
-                                if (item.ItemType == 1)
+                                if (item.ItemType == (int)ItemType.Weight)
                                 {
                                     numberOfArticles++;
 
@@ -720,7 +720,7 @@ namespace XRest
                 VariablesCollection.Add(new PrinterVars("PRODUCTSQNTWITHDISCOUNT", num_productsWitDesc.ToString()));
                 VariablesCollection.Add(new PrinterVars("PRODUCTSQNTWITHOUTDISCOUNT", (num_products - num_productsWitDesc).ToString()));
                 VariablesCollection.Add(new PrinterVars("TOTALPRODUCTSWITHDISCOUNT", totalOfArticles.ToString("N2")));
-                VariablesCollection.Add(new PrinterVars("SERVICESQNT", bodys == null ? "0" : bodys.Where(s => s.ItemType == 5).Sum(s => s.Quantity).ToString()));
+                VariablesCollection.Add(new PrinterVars("SERVICESQNT", bodys == null ? "0" : bodys.Where(s => s.ItemType == (int)ItemType.Service).Sum(s => s.Quantity).ToString()));
 				VariablesCollection.Add(new PrinterVars("SHIPMENTTOTALAMOUNT", totalShipment.ToString("N2")));
 				VariablesCollection.Add(new PrinterVars("SHIPMENTTOTALNETAMOUNT", totalShipmentNetAmount.ToString("N2")));
 				VariablesCollection.Add(new PrinterVars("GROSSTOTAL", grossTotal.ToString("N2")));

@@ -702,7 +702,7 @@ namespace XRest.DivAccount
                     {
                         // For these lines with children, price and totals become the sum of the
                         // children.
-                        if (documentBody.ItemType == 4 && documentBody.ChildrenMenu is {Count: > 0})
+                        if (documentBody.ItemType == (int)ItemType.Menu && documentBody.ChildrenMenu is {Count: > 0})
                         {
                             documentBody.RetailPrice = documentBody.ChildrenMenu.Sum(x => x.RetailPrice);
                             documentBody.NetPrice = documentBody.ChildrenMenu.Sum(x => x.NetPrice);

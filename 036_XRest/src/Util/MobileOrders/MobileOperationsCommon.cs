@@ -1458,7 +1458,7 @@ namespace XRest.Util.MobileOrders
 
                 // Free-text lines of type 3 or 8 create a new item on the fly. The key gets the
                 // terminal and a unique id, and the 1 ms sleep keeps consecutive ids apart.
-                if (string.IsNullOrEmpty(order.ItemId) && (order.ItemType == 3 || order.ItemType == 8))
+                if (string.IsNullOrEmpty(order.ItemId) && (order.ItemType == (int)ItemType.Complement || order.ItemType == (int)ItemType.ComplementScreen))
                 {
                     biEntity = new ItemBE();
                     biEntity.StockControl = false;
@@ -1648,7 +1648,7 @@ namespace XRest.Util.MobileOrders
                     }
                     else
                     {
-                        if ((biEntity.ItemType == 0 || biEntity.ItemType == 1 || biEntity.ItemType == 2 || biEntity.ItemType == 5) && TryGetMenuCompositionPrice(action, order, out decimal menuCompositionPrice))
+                        if ((biEntity.ItemType == (int)ItemType.Normal || biEntity.ItemType == (int)ItemType.Weight || biEntity.ItemType == (int)ItemType.Time || biEntity.ItemType == (int)ItemType.Service) && TryGetMenuCompositionPrice(action, order, out decimal menuCompositionPrice))
                         {
                             //skip for this one because it is a menu and we use the price from the global list
                             currentPrice = menuCompositionPrice;

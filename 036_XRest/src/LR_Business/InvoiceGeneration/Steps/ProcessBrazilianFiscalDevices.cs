@@ -117,7 +117,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
                         var detailItem = GlobalVars.GlobalListItemBE.Single(o => o.KeyId == _invoiceDetails.InvoiceDetails[0].ItemKeyId);
                         var descriptionItem = string.IsNullOrEmpty(detailItem.ExtraDescription) ? detailItem.Description : detailItem.ExtraDescription;
                         // Item type 5 is taken as service here; other types cannot go on an NFSe.
-                        if (detailItem.ItemType != 5)
+                        if (detailItem.ItemType != (int)ItemType.Service)
                         {
                             throw new Exception($"A NFSe só suporta produtos do tipo \"serviço\".");
                         }
