@@ -24,7 +24,7 @@ namespace RalnoRa
         {
             try
             {
-                if (IniFile.DbType == 1)
+                if (IniFile.DbType == DbTypes.MYSQL)
                 {
                     if (File.Exists(dumpFullPath))
                     {

@@ -240,7 +240,7 @@ namespace VelteNex
 
             // Only the value 2 selects SQLite. Every other value, including 0 and 3, builds a
             // MySQL connection.
-            if (MainController.DbType == 2)
+            if (MainController.DbType == RalnoRa.Utils.DbTypes.SQLITE)
             {
                 Database = new SQLite(MainController.DbName);
             }

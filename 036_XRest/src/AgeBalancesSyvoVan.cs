@@ -216,7 +216,7 @@ namespace XRest
             // Only a DbType of 2 selects the SQLite text; any other value runs the MySQL text. The
             // two queries must be kept in step by hand, since each one repeats the same buckets,
             // joins and filters in its own date syntax.
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
                 return new ReportQuery
                 {
                     Sql = GetSqlLite()

@@ -81,7 +81,7 @@ namespace XRest
 
             // DbType 2 uses the SQLite `||` concatenation. Any other type uses concat(), which
             // MySQL needs. Both build text like "FT 1/25".
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 conc = "(dh.documentkeyid || ' ' || dh.serieid || '/' || dh.number)";
             }

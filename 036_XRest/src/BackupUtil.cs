@@ -105,7 +105,7 @@ namespace XRest
                         }
                     };
 
-                    if (DbType == 2)
+                    if (DbType == DbTypes.SQLITE)
                     {
                         if (dbPath.Contains("..//"))
                         {

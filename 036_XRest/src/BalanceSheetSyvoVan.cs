@@ -133,7 +133,7 @@ namespace XRest
             _initialYear.Value = (Date)new DateTime(InitialDate.Year, 1, 1);
             _finalYear.Value = (Date)new DateTime(FinalDate.Year, 12, 31);
             
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new ReportQuery
                 {

@@ -517,7 +517,7 @@ namespace XRest
 						itemStockProvider.DeleteStockOrders(
 								documentHeaderBE.Guid);
 						// Batch stock is only maintained for database type 1.
-						if (Db.CurrentDatabase.DbType == 1)
+						if (Db.CurrentDatabase.DbType == DbTypes.MYSQL)
 						{
 							ItemBatchStockOrdersProvider
 										   itemBatchStockOrdersProvider =

@@ -96,7 +96,7 @@ namespace XRest
 		{
 			// The SQLite and MySQL paths currently return the same SQL, because every expression
 			// used is valid on both databases.
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return new ReportQuery()
 				{

@@ -53,7 +53,7 @@ namespace XRest
 
 		public override ReportQuery GetQuery()
 		{		
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 				return new ReportQuery()
 				{
 					Sql = this.GetSqlLite()
@@ -97,7 +97,7 @@ namespace XRest
 				DataTable salesTable = ds?.Tables[0];
 				
 				// 	Se for outro SGBD, junta os dois resultados.
-				if (IniFile.DbType != 2)
+				if (IniFile.DbType != DbTypes.SQLITE)
 				{
 					DataTable suppliesTable = ds?.Tables[1];
 

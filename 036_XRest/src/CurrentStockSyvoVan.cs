@@ -65,7 +65,7 @@ namespace XRest
 		public override ReportQuery GetQuery ()
 		{
 			// Database type 2 takes the SQLite query, and every other value takes the MySQL one.
-			if (IniFile.DbType == 2) {
+			if (IniFile.DbType == DbTypes.SQLITE) {
 				return new ReportQuery () {
 					Sql = GetSqlLite (), 
 				};

@@ -106,7 +106,7 @@ namespace XRest
 
 		public override ReportQuery GetQuery ()
 		{
-			if (IniFile.DbType == 2) {
+			if (IniFile.DbType == DbTypes.SQLITE) {
 				return new ReportQuery () {
 					Sql = GetSqlLite ()
 				};

@@ -115,7 +115,7 @@ namespace XRest
             // differ in string concatenation syntax and clause layout.
             switch (IniFile.DbType)
             {
-                case 2:
+                case DbTypes.SQLITE:
                     return new ReportQuery { Sql = GetSqlLite() };
 
                 default:

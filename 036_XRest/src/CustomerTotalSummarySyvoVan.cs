@@ -132,7 +132,7 @@ namespace XRest
         {
             switch (IniFile.DbType)
             {
-                case 2:
+                case DbTypes.SQLITE:
                     return new ReportQuery { Sql = GetSqlLite() };
 
                 default:

@@ -193,7 +193,7 @@ namespace XRest
         {
             // Only DbType 2 (SQLite) is accepted as the source, and versions above 2.437 are
             // refused.
-            if (IniFile.DbType != 2)
+            if (IniFile.DbType != DbTypes.SQLITE)
             {
                 MessageDG.ShowInfo(this, "XD", "Este conversor não suporta o tipo de base de dados configurado no seu sistema.");
                 this.Destroy();

@@ -214,7 +214,7 @@ namespace XRest
 
                                 // When DbType is 2, the database is compacted with VACUUM after
                                 // the row fixes.
-                                if (IniFile.DbType == 2)
+                                if (IniFile.DbType == DbTypes.SQLITE)
                                 {
                                     Db.CurrentDatabase.ExecuteCommand("VACUUM");
                                 }

@@ -448,7 +448,7 @@ namespace XRest
 									where xconfigdocumentsseries.CertificationNumber = '{Constant.SoftwareCertificateNumber}';";
 
 				// IDENTIFICADOR DO DOCUMENTO
-				if (IniFile.DbType == 1)
+				if (IniFile.DbType == DbTypes.MYSQL)
 				{
 					// DbType 1 uses concat() to build the identifier; any other database type uses
 					// the || operator. Either way the result is the document key, a space, the

@@ -128,7 +128,7 @@ namespace XRest
             {
                 // For any DbType other than 2, the rebuild is handed to the provider on a clone of
                 // the current database.
-                if (IniFile.DbType != 2)
+                if (IniFile.DbType != DbTypes.SQLITE)
                 {
                     new CheckingAccountCustomerProvider(Db.CurrentDatabase.Clone()).RebuildEntityCheckingAccount();
                 }
@@ -174,7 +174,7 @@ namespace XRest
 											       DH.DueDate,
 											       DH.Number,
 											       Case When XDT.InvoiceType = 'RE' or XDT.InvoiceType = 'PF' Then " +
-                                           (IniFile.DbType == 1 ? " Concat(XDT.Description," + "'" + descriptionSuffix + "')": 
+                                           (IniFile.DbType == DbTypes.MYSQL ? " Concat(XDT.Description," + "'" + descriptionSuffix + "')": 
 										   "XDT.Description||'" + 
                                            descriptionSuffix +
                                            "'") +
@@ -387,7 +387,7 @@ namespace XRest
                     }
                 }
                 
-                if (IniFile.DbType == 2)
+                if (IniFile.DbType == DbTypes.SQLITE)
                 {
                     // Runs only for DbType 2, after all the tables are renumbered.
                     Db.CurrentDatabase.ExecuteCommand("VACUUM;");

@@ -481,7 +481,7 @@ namespace XRest
                 // every other type uses STRFTIME; both give dd/mm/yyyy text. The row with KeyId
                 // '0' is always left out.
                 dtItemsGroups = Db.CurrentDatabase.GetDataTable("select KeyId, Name, Vat, IdentificationNumber, Address, Neighborhood, PortNumber, complement, State, City, Country, PostalCode, MobilePhone1, Phone1, Fax1, Email1, Obs," + 
-                    (Db.CurrentDatabase.DbType == 1 ? "DATE_FORMAT(DateOfBirth,'%d/%m/%Y') as DateOfBirth,": "STRFTIME('%d/%m/%Y', DateOfBirth) as DateOfBirth,")  + 
+                    (Db.CurrentDatabase.DbType == DbTypes.MYSQL ? "DATE_FORMAT(DateOfBirth,'%d/%m/%Y') as DateOfBirth,": "STRFTIME('%d/%m/%Y', DateOfBirth) as DateOfBirth,")  + 
                     " EntityType, HoldingTaxType, DefaultPaymentMode, SalesMan, Balance from Entities Where KeyId <> '0';");
 
                 // Sample customer for an empty table. DateOfBirth is text in dd/MM/yyyy, the same

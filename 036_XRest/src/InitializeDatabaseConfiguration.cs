@@ -333,7 +333,7 @@ namespace XRest
         {
             // DbType 2 maps to combo index 1 (SQLite); Spa has no SQLite entry, so it falls back
             // to MySQL even when the settings say 2.
-            if (IniFile.DbType == 2 && SolroMex.XDProgram != XDProg.Spa)
+            if (IniFile.DbType == DbTypes.SQLITE && SolroMex.XDProgram != XDProg.Spa)
             {
                 comboDbType.Active = 1;
             }

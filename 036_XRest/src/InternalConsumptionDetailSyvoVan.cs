@@ -69,7 +69,7 @@ namespace XRest
         {
 
             // A DbType of 2 selects the SQLite dialect; every other value gets the MySQL text.
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
                 return new ReportQuery() { Sql = GetSqlLite() };
 
             return new ReportQuery() { Sql = GetMySql() };

@@ -65,7 +65,7 @@ namespace XRest
         {
 
             // A DbType of 2 selects the SQLite dialect, and any other value falls back to MySQL.
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
                 return new ReportQuery() { Sql = GetSqlLite() };
 
             return new ReportQuery() { Sql = GetMySql() };

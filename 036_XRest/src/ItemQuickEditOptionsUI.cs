@@ -82,7 +82,7 @@ namespace XRest
 
             // The stock tab is skipped when the database type is 2 or there is no item; it is also
             // skipped when the provider returns null.
-            if (IniFile.DbType != 2 && CurrentItem != null)
+            if (IniFile.DbType != DbTypes.SQLITE && CurrentItem != null)
             {
                 List<ItemStock> list = new ItemStockProvider().GetAllForWareHouseAndAttributes(CurrentItem.KeyId);
 

@@ -2653,7 +2653,7 @@ namespace XRest
                 Localization.PTFunction(buttonBE.Function).Equals("POWERON"))
             {
                 // Offline sync options are offered only for database type 1.
-                if(IniFile.DbType == 1)
+                if(IniFile.DbType == DbTypes.MYSQL)
                 {
                     new OfflineSyncOptionsUI(mainWindow);
                 }

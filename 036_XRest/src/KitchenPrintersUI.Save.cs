@@ -70,7 +70,7 @@ namespace XRest {
 					// escaping. For example, \\srv\cozinha is stored in the SQL as
 					// \\\\srv\\cozinha, so that this database reads it back as the original text.
 					// Other database types take the backslashes as they are.
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort1.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort1.Entry.Text.Trim ()));
 					// The layout is written both here and, below, as the Report of the document
@@ -113,7 +113,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox2.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox2.Active));
 					// Backslashes are doubled for database type 1 only, as in slot 1.
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort2.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort2.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout2.Text.Trim ()));
@@ -138,7 +138,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox3.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox3.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort3.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort3.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout3.Text.Trim ()));
@@ -163,7 +163,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox4.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox4.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort4.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort4.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout4.Text.Trim ()));
@@ -188,7 +188,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox5.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox5.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort5.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort5.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout5.Text.Trim ()));
@@ -213,7 +213,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox6.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox6.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort6.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort6.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout6.Text.Trim ()));
@@ -238,7 +238,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox7.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox7.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort7.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort7.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout7.Text.Trim ()));
@@ -263,7 +263,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox8.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox8.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort8.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort8.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout8.Text.Trim ()));
@@ -288,7 +288,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox9.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox9.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort9.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort9.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout9.Text.Trim ()));
@@ -313,7 +313,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox10.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox10.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort10.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort10.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout10.Text.Trim ()));
@@ -338,7 +338,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox11.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox11.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort11.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort11.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout11.Text.Trim ()));
@@ -363,7 +363,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox12.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox12.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort12.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort12.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout12.Text.Trim ()));
@@ -388,7 +388,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox13.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox13.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort13.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort13.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout13.Text.Trim ()));
@@ -413,7 +413,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox14.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox14.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort14.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort14.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout14.Text.Trim ()));
@@ -438,7 +438,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox15.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox15.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort15.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort15.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout15.Text.Trim ()));
@@ -463,7 +463,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox16.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox16.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort16.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort16.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout16.Text.Trim ()));
@@ -488,7 +488,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox17.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox17.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort17.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort17.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout17.Text.Trim ()));
@@ -513,7 +513,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox18.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox18.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort18.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort18.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout18.Text.Trim ()));
@@ -538,7 +538,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox19.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox19.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort19.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort19.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout19.Text.Trim ()));
@@ -564,7 +564,7 @@ namespace XRest {
 					querySql = querySql.Replace ("<<CONFIGID>>", IniFile.ConfigID.ToString ());
 					querySql = querySql.Replace ("<<DRIVERID>>", combobox20.Active.ToString ());
 					querySql = querySql.Replace ("<<DRIVER>>", RalnoRa.Business.PrinterFixedBO.GetInstance ().GetPrinterDriverString (combobox20.Active));
-					if (IniFile.DbType == 1)
+					if (IniFile.DbType == DbTypes.MYSQL)
 						querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort20.Entry.Text.Trim ().Replace (@"\", @"\\")));
 					else querySql = querySql.Replace ("<<PORT>>", EscapeSqlText (cmbPort20.Entry.Text.Trim ()));
 					querySql = querySql.Replace ("<<REPORTCONFIGURATION>>", EscapeSqlText (txtLayout20.Text.Trim ()));

@@ -422,7 +422,7 @@ namespace XRest
                 return string.Empty;
 
             value = value.Replace("'", "''");
-            return IniFile.DbType == 1 ? value.Replace("\\", "\\\\") : value;
+            return IniFile.DbType == DbTypes.MYSQL ? value.Replace("\\", "\\\\") : value;
         }
         
         private void GeneralSumatory()
@@ -478,7 +478,7 @@ namespace XRest
 
                 // Only database types 1 and 2 get a query. For any other type, SQLQuery keeps its
                 // last value and that query runs again.
-                if (IniFile.DbType == 1) // MySql
+                if (IniFile.DbType == DbTypes.MYSQL) // MySql
                 {
                     SQLQuery = "SELECT CONCAT(XConfigDocumentsTypes.KeyId, ' ', SerieId,'/', Number) as DocId,date(CloseDate) as Date,date(DueDate) as DueDate," +
                                $"(select DATEDIFF(DueDate, date('{myDate2}'))) as Delay," +
@@ -499,7 +499,7 @@ namespace XRest
                     if (chkSortMode.Active)
                         SQLQuery += " ORDER BY DueDate ASC";
                 }
-                else if (IniFile.DbType == 2) // Sqlite
+                else if (IniFile.DbType == DbTypes.SQLITE) // Sqlite
                 {
                     SQLQuery = "SELECT (XConfigDocumentsTypes.KeyId || ' ' || SerieId  || '/' || Number) as DocId ,date(CloseDate) as Date,date(DueDate) as DueDate," +
                                $"(select cast((julianday(DueDate) - julianday('{myDate2}')) as integer)) as Delay," +

@@ -522,7 +522,7 @@ namespace XRest
 
             // With DbType 1 the print queue does not go to files. Every other DbType queues to
             // files.
-            if (IniFile.DbType == 1)
+            if (IniFile.DbType == DbTypes.MYSQL)
             {
                 GlobalVars.PrintQueueToFiles = false;
             }
@@ -592,7 +592,7 @@ namespace XRest
             // Any one of those conditions being different enables it.
             if(
                 GlobalVars.GlobalXConfigBE.OtherConfigurations.SyncType == 0 
-                && IniFile.DbType != 2 
+                && IniFile.DbType != DbTypes.SQLITE 
                 && !NFCeManager.IsActive
             )
             {

@@ -280,7 +280,7 @@ namespace XRest
                     // DbType 2 keeps jobs as files in the database folder named with the printer
                     // id as extension; any other type keeps them in the PrinterQueue and
                     // PrinterOrder tables.
-                    if (IniFile.DbType == 2)
+                    if (IniFile.DbType == DbTypes.SQLITE)
                     {
                         string[] filesToPrint = Directory.GetFiles(Constant.PathServerDatabase, "*." + InstalledPrinters[n].Id.ToString());
                         for (int i = 0; i < filesToPrint.Length; i++)

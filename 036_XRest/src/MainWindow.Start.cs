@@ -84,7 +84,7 @@ namespace XRest
 			var inboxConfig = new InboxConfigBE(false);
 			if (!new ConfigProvider().Get(inboxConfig))
 				inboxConfig = new InboxConfigBE(false);
-			timerMessage = new System.Timers.Timer(IniFile.DbType == 1 ? 3000 : 7000);
+			timerMessage = new System.Timers.Timer(IniFile.DbType == DbTypes.MYSQL ? 3000 : 7000);
 			timerMessage.Elapsed += OnTimerMessageElapsed;
 			timerMessage.Enabled = inboxConfig.ActivateInbox;
 

@@ -633,7 +633,7 @@ namespace XRest
             if (value == null)
                 return value;
 
-            if (IniFile.DbType == 1)
+            if (IniFile.DbType == DbTypes.MYSQL)
                 value = value.Replace("\\", "\\\\");
 
             return value.Replace("'", "''");
@@ -667,7 +667,7 @@ namespace XRest
                                                     "       date(CheckingAccountCustomers.RegisterDate) <= date('" + FinalDate.ToString("yyyy-MM-dd") + "')" +
                                                     "ORDER BY CheckingAccountCustomers.Id;";
 
-                if (IniFile.DbType == 1)
+                if (IniFile.DbType == DbTypes.MYSQL)
                 {
                     ret = ret.Replace("<<CONCAT>>", "Concat(ifnull(XConfigDocumentsTypes.KeyId,''), ' ', CheckingAccountCustomers.SerieId, '/', CheckingAccountCustomers.DocNumber) as DocumentIdentifier");
                     ret = ret.Replace("<<DATEFORMAT>>", "date_format(CheckingAccountCustomers.RegisterDate,'%Y-%m-%d')");
@@ -723,7 +723,7 @@ namespace XRest
 						date(RegisterDate) <= date('" + FinalDate.ToString("yyyy-MM-dd") + @"')
 					ORDER BY Id;";
 
-                if (IniFile.DbType == 1)
+                if (IniFile.DbType == DbTypes.MYSQL)
                 {
                     ret = ret.Replace("<<DATEFORMAT1>>", "date_format(CC.RegisterDate,'%Y-%m-%d')");
                     ret = ret.Replace("<<DATEFORMAT2>>", "date_format(DATE(db.CreationDate),'%Y-%m-%d')");
@@ -1468,7 +1468,7 @@ namespace XRest
             //Get sql query to print the table
             string sqlquery = "";
 
-            if (IniFile.DbType == 1)
+            if (IniFile.DbType == DbTypes.MYSQL)
                 sqlquery = "SELECT date_format(CheckingAccountCustomers.RegisterDate,'%Y-%m-%d') AS DATE, " +
                                                    "       CheckingAccountCustomers.DocNumber as NUMBER, " +
                                                    "       CheckingAccountCustomers.Description AS DESCRIPTION, " +

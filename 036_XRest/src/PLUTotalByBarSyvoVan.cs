@@ -90,7 +90,7 @@ namespace XRest
         public override ReportQuery GetQuery()
         {
             // Engine value 2 selects the SQLite dialect; any other value uses the MySQL query.
-            if ((IniFile.DbType == 2))
+            if ((IniFile.DbType == DbTypes.SQLITE))
             {
                 return new ReportQuery { Sql = this.GetSqlLite() };
             }

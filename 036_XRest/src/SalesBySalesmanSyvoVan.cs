@@ -144,7 +144,7 @@ namespace XRest
         public override ReportQuery GetQuery()
         {
             // DbType 2 selects the SQLite statement. Any other value uses the MySQL one.
-            return IniFile.DbType == 2
+            return IniFile.DbType == DbTypes.SQLITE
                 ? new ReportQuery { Sql = GetSqlLite() }
                 : new ReportQuery { Sql = GetMySql() };
         }

@@ -73,7 +73,7 @@ namespace XRest
         /// </summary>
         public override ReportQuery GetQuery()
         {
-            return IniFile.DbType == 2 
+            return IniFile.DbType == DbTypes.SQLITE 
                 ? new ReportQuery { Sql = GetSqlLite() }
                 : new ReportQuery { Sql = GetMySql() };
         }

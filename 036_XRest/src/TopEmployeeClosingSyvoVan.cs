@@ -134,7 +134,7 @@ namespace XRest
         {           
             // A DbType of 2 selects the SQLite text. Any other value falls through to the MySQL
             // text.
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new ReportQuery() { Sql = GetSqlLite() };
             }

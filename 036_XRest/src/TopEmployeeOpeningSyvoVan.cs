@@ -133,7 +133,7 @@ namespace XRest
         public override ReportQuery GetQuery()
         {
             // A DbType of 2 selects SQLite. Every other value uses the MySQL text.
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new ReportQuery() { Sql = GetSqlLite() };
             }

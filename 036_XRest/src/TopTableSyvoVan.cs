@@ -113,7 +113,7 @@ namespace XRest
         /// </summary>
         public override ReportQuery GetQuery()
         {
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new ReportQuery { Sql = this.GetSqlLite() };
             }

@@ -196,7 +196,7 @@ namespace XRest
 
             // On SQLite, " + 0.000000 " is appended to quantities so they sum as floating point;
             // MySQL gets an empty string.
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 dateColumn = " + 0.000000 ";
             }

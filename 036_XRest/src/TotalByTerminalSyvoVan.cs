@@ -118,7 +118,7 @@ namespace XRest
         public override ReportQuery GetQuery()
         {
             // DbType 2 selects the SQLite dialect; every other value uses the MySQL text.
-            if(IniFile.DbType == 2) // sqlite
+            if(IniFile.DbType == DbTypes.SQLITE) // sqlite
                 return new ReportQuery { Sql = GetSqlLite() };
 
             return new ReportQuery { Sql = GetMySql() };

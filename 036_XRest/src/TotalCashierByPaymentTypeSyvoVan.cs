@@ -52,7 +52,7 @@ namespace XRest
 
         public override ReportQuery GetQuery()
         {
-            if (IniFile.DbType == 2) // sqlite
+            if (IniFile.DbType == DbTypes.SQLITE) // sqlite
                 return new ReportQuery { Sql = GetSqlLite() };
 
             return new ReportQuery { Sql = GetMySql() };

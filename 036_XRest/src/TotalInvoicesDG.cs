@@ -389,7 +389,7 @@ namespace XRest
                 // the || operator and the two-argument GROUP_CONCAT. Both forms must be kept in
                 // step with each other.
                 string _sql = "SELECT  \r\n" +
-                                    "\t" + ((IniFile.DbType == 1) ? " CONCAT(documents.DocumentKeyId, ' ', documents.SerieId, '/', documents.Number)" : "documents.DocumentKeyId || ' ' || documents.SerieId || '/' || documents.Number") + " AS DocumentIdentifier, \r\n" +
+                                    "\t" + ((IniFile.DbType == DbTypes.MYSQL) ? " CONCAT(documents.DocumentKeyId, ' ', documents.SerieId, '/', documents.Number)" : "documents.DocumentKeyId || ' ' || documents.SerieId || '/' || documents.Number") + " AS DocumentIdentifier, \r\n" +
         @"                                documents.SaleZoneAreaObjectId,
                                     	XconfigTerminals.Description AS Terminal,
                                     	Users.Name AS CloseUser,
@@ -430,7 +430,7 @@ namespace XRest
                                     LEFT JOIN
                                     	(SELECT 
                                     		DocumentTypeId, SerieId, InvoiceNumber, Total, PaymentMechanism, 
-                                    		" + ((IniFile.DbType == 1) ? "GROUP_CONCAT(Payment SEPARATOR ' ')" : "GROUP_CONCAT(Payment, ' ')") + @" AS Payment 
+                                    		" + ((IniFile.DbType == DbTypes.MYSQL) ? "GROUP_CONCAT(Payment SEPARATOR ' ')" : "GROUP_CONCAT(Payment, ' ')") + @" AS Payment 
                                     	FROM
                                     		(SELECT 
                                     			InvoicePaymentDetails.DocumentTypeId,
@@ -438,7 +438,7 @@ namespace XRest
                                     			InvoicePaymentDetails.InvoiceNumber,
                                     			InvoicePaymentDetails.Total,
                                     			InvoicePaymentDetails.PaymentMechanism, " +
-                                                ((IniFile.DbType == 1) ? @"CASE
+                                                ((IniFile.DbType == DbTypes.MYSQL) ? @"CASE
                                                                 WHEN xconfigcurrency.SymbolPosition = 1 THEN CONCAT('(', ROUND(SUM(invoicepaymentdetails.total), 2), xconfigcurrency.Symbol, ') ', xconfigpaymenttypes.description)
                                                                 ELSE CONCAT('(', xconfigcurrency.Symbol, ROUND(SUM(invoicepaymentdetails.total), 2), ') ', xconfigpaymenttypes.description)
                                                             END AS Payment " : @"CASE

@@ -82,7 +82,7 @@ namespace XRest
     {
       // DbType 2 selects the SQLite text. Every other value gets the MySQL text, so a new engine
       // would silently receive MySQL syntax.
-      if (IniFile.DbType == 2)
+      if (IniFile.DbType == DbTypes.SQLITE)
       {
         return new ReportQuery()
         {

@@ -171,7 +171,7 @@ namespace XRest
         /// </summary>
         public override RalnoRa.GC.Reports.Model.ReportQuery GetQuery()
         {
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 return new RalnoRa.GC.Reports.Model.ReportQuery
                 {

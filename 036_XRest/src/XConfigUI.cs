@@ -1079,13 +1079,13 @@ namespace XRest{
 			this.chkPrintByFiles.Label = Language.Translate(15068);
 			// The print-by-files and average-price-by-composition options are shown only for
 			// database type 1.
-			if(RalnoRa.Utils.IniFile.DbType == 1) {
+			if(RalnoRa.Utils.IniFile.DbType == DbTypes.MYSQL) {
 				this.vbox8.PackEnd(this.chkPrintByFiles, false, false, 0);
 			}
 
 			this.chkCalculateItemAveragePriceByComposition = new Gtk.CheckButton();
 			this.chkCalculateItemAveragePriceByComposition.Label = Language.Translate(38611);
-			if(RalnoRa.Utils.IniFile.DbType == 1) {
+			if(RalnoRa.Utils.IniFile.DbType == DbTypes.MYSQL) {
 				this.vbox8.PackEnd(this.chkCalculateItemAveragePriceByComposition, false, false, 0);
 			}
 
@@ -1896,7 +1896,7 @@ namespace XRest{
 			notebookSync.AddNewTab(Language.Translate(20354), null, vboxSync);
 
 			// The sync tab is not shown for database type 2.
-			if(IniFile.DbType != 2) {
+			if(IniFile.DbType != DbTypes.SQLITE) {
 				vbox6.PackStart(notebookSync, false, false, 6);
 			}
 

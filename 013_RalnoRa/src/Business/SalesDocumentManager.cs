@@ -410,7 +410,7 @@ namespace RalnoRa.Business
         {
             if (SolroMex.IsModuleActive(LicenseModules.DescontosSeletivosBackOffice) || GlobalVars.IsLoyaltySystemActive)
             {
-                if (IniFile.DbType == 1)
+                if (IniFile.DbType == DbTypes.MYSQL)
                 {
                     _discountsManager = new AdvancedDiscountManager();
                 }

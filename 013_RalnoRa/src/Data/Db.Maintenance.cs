@@ -13,7 +13,7 @@ namespace RalnoRa.Data
         public static BDDiagnosis DiagnoseDatabase()
         {
             var diagnosis = new BDDiagnosis();
-            if (CurrentDatabase.DbType != 1)
+            if (CurrentDatabase.DbType != RalnoRa.Utils.DbTypes.MYSQL)
                 return diagnosis;
             string collation = DefaultCollation();
             DataTable tables = CurrentDatabase.GetDataTable("select TABLE_NAME, TABLE_COLLATION, ENGINE from information_schema.TABLES where TABLE_SCHEMA = DATABASE() and TABLE_TYPE = 'BASE TABLE';");
@@ -37,7 +37,7 @@ namespace RalnoRa.Data
         /// <summary>Converts the tables the diagnosis lists to the schema's character set and collation.</summary>
         public static void FixCollation()
         {
-            if (CurrentDatabase.DbType != 1)
+            if (CurrentDatabase.DbType != RalnoRa.Utils.DbTypes.MYSQL)
                 return;
             DataTable schema = CurrentDatabase.GetDataTable("select DEFAULT_CHARACTER_SET_NAME, DEFAULT_COLLATION_NAME from information_schema.SCHEMATA where SCHEMA_NAME = DATABASE();");
             string charset = schema.Rows[0][0].ToString(), collation = schema.Rows[0][1].ToString();
@@ -48,7 +48,7 @@ namespace RalnoRa.Data
         /// <summary>Moves the tables the diagnosis lists to the InnoDB engine.</summary>
         public static void FixEngine()
         {
-            if (CurrentDatabase.DbType != 1)
+            if (CurrentDatabase.DbType != RalnoRa.Utils.DbTypes.MYSQL)
                 return;
             foreach (string detail in DiagnoseDatabase().DetailsEngine)
                 CurrentDatabase.ExecuteCommand("alter table `" + TableOf(detail) + "` engine = InnoDB;");

@@ -615,7 +615,7 @@ namespace RalnoRa.Data
 			// Sets a composite item's average cost to the sum of component quantity times
 			// component average, per unit of the composite: 2 × 1.50 + 1 × 4.00 = 7.00. This
 			// UPDATE with a join is MySQL syntax that SQLite does not accept.
-			if(GlobalVars.GlobalXConfigBE.OtherConfigurations.CalculateItemAveragePriceByComposition && IniFile.DbType == 1)
+			if(GlobalVars.GlobalXConfigBE.OtherConfigurations.CalculateItemAveragePriceByComposition && IniFile.DbType == DbTypes.MYSQL)
 			{
 			query = @"
 						update items iu

@@ -21,7 +21,7 @@ namespace RalnoRa.Data
             taxPointDate = new DateTime(taxPointDate.Year, taxPointDate.Month, taxPointDate.Day, taxPointDate.Hour, taxPointDate.Minute, taxPointDate.Second);
 
             //Database type SQLITE -> use provider specific method
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 RebuildItemStockOrdersSQLITE(taxPointDate);
                 return;

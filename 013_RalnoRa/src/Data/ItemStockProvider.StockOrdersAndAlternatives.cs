@@ -329,8 +329,8 @@ namespace RalnoRa.Data
                                 {
                                     _currentDb.CreateParameter("@p_itemKeyId", op.ItemKeyId),
                                     _currentDb.CreateParameter("@p_warehouseId", op.WarehouseId),
-                                    IniFile.DbType == 2 ? _currentDb.CreateParameter("@p_documentGuid", op.DocumentGuid.ToString()) : _currentDb.CreateParameter("@p_documentGuid", op.DocumentGuid),
-                                    IniFile.DbType == 2 ? _currentDb.CreateParameter("@p_detailGuid", op.DetailGuid.ToString()) : _currentDb.CreateParameter("@p_detailGuid", op.DetailGuid),
+                                    IniFile.DbType == DbTypes.SQLITE ? _currentDb.CreateParameter("@p_documentGuid", op.DocumentGuid.ToString()) : _currentDb.CreateParameter("@p_documentGuid", op.DocumentGuid),
+                                    IniFile.DbType == DbTypes.SQLITE ? _currentDb.CreateParameter("@p_detailGuid", op.DetailGuid.ToString()) : _currentDb.CreateParameter("@p_detailGuid", op.DetailGuid),
                                     _currentDb.CreateParameter("@p_quantity", quantity ),
                                     _currentDb.CreateParameter("@p_customerOrderQuantity", coq) ,
                                     _currentDb.CreateParameter("@p_customerConsignmentQuantity",ccq) ,

@@ -228,7 +228,7 @@ namespace RalnoRa.Data
             var param = new DbParameter[3];
             // When DbType is 1, an index hint is added to the itemstockorders scan. Other database
             // types get the plain table reference.
-            var noThread = _currentDb.DbType == 1 ? " USE INDEX(idx_ItemKeyId, idx_TaxPointDate) " : string.Empty;
+            var noThread = _currentDb.DbType == DbTypes.MYSQL ? " USE INDEX(idx_ItemKeyId, idx_TaxPointDate) " : string.Empty;
             param[0] = _currentDb.CreateParameter("@p_itemKeyId", ItemKeyId);
             param[1] = _currentDb.CreateParameter("@p_warehouseId", WarehouseId);
             param[2] = _currentDb.CreateParameter("@p_taxPointDate", TaxPointDate);

@@ -472,7 +472,7 @@ namespace RalnoRa.Data
                         // Extended fields are filled only for this program on DbType 1 with full
                         // data loading. Suspended documents read them from the suspended body
                         // table.
-                        if (SolroMex.DefaultXDProg == XDProg.RalnoRa && _currentDb.DbType == 1 && LoadFullData)
+                        if (SolroMex.DefaultXDProg == XDProg.RalnoRa && _currentDb.DbType == DbTypes.MYSQL && LoadFullData)
                         {
                             var provider = new Providers.ExtendableObjectDataProvider<SalesDocumentDetail>(_currentDb);
                             if (wasSuspended)
@@ -488,7 +488,7 @@ namespace RalnoRa.Data
                             {
                                 SalesDocumentDetail detailChild = new SalesDocumentDetail();
                                 detailChild.FillFromBody(document, childbody, _currentDb);
-                                if (SolroMex.DefaultXDProg == XDProg.RalnoRa && _currentDb.DbType == 1 && LoadFullData)
+                                if (SolroMex.DefaultXDProg == XDProg.RalnoRa && _currentDb.DbType == DbTypes.MYSQL && LoadFullData)
                                 {
                                     var provider = new Providers.ExtendableObjectDataProvider<SalesDocumentDetail>(_currentDb);
                                     provider.Fill(ref detailChild);
@@ -546,7 +546,7 @@ namespace RalnoRa.Data
                 }
                 // The header's extended fields follow the same rule as the lines, reading from the
                 // suspended header table when wasSuspended is set.
-                if (SolroMex.DefaultXDProg == XDProg.RalnoRa && _currentDb.DbType == 1 && LoadFullData)
+                if (SolroMex.DefaultXDProg == XDProg.RalnoRa && _currentDb.DbType == DbTypes.MYSQL && LoadFullData)
                 {
                     var provider = new Providers.ExtendableObjectDataProvider<T>(_currentDb);
                     if (wasSuspended)

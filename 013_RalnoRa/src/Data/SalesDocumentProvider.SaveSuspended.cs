@@ -143,7 +143,7 @@ namespace RalnoRa.Data
                     // Extension data is written only for the Super program with DbType 1. Only
                     // sales and purchase documents get header extension data; other document types
                     // skip this block.
-                    if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == 1)
+                    if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == DbTypes.MYSQL)
                     {
                         if (transaction is SalesDocument)
                         {
@@ -165,7 +165,7 @@ namespace RalnoRa.Data
                 }
                 else
                 {
-                    if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == 1)
+                    if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == DbTypes.MYSQL)
                     {
                         if (transaction is SalesDocument)
                         {
@@ -283,7 +283,7 @@ namespace RalnoRa.Data
                     // save and the component loop below both read it.
                     detail.DocumentGuid = transaction.Guid;
 
-                    if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == 1)
+                    if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == DbTypes.MYSQL)
                     {
                         ExtendableObjectDataProvider<SalesDocumentDetail>
                          exProvider = new ExtendableObjectDataProvider<SalesDocumentDetail>(_currentDb);
@@ -522,7 +522,7 @@ namespace RalnoRa.Data
         {
             // Suspended extension details are removed only for the Super program with DbType 1,
             // the same condition under which SaveSuspended writes them.
-            if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == 1)
+            if (SolroMex.DefaultXDProg == XDProg.Super && _currentDb.DbType == DbTypes.MYSQL)
             {
                 ExtendableObjectDataProvider<SalesDocument>
                     exProvider = new ExtendableObjectDataProvider<SalesDocument>(_currentDb);
@@ -690,7 +690,7 @@ namespace RalnoRa.Data
             // For DbType 2 the row is deleted and reinserted instead of using ON DUPLICATE KEY
             // UPDATE, which is MySQL syntax. Every column is therefore replaced from extraInfo
             // either way.
-            if (_currentDb.DbType == 2)
+            if (_currentDb.DbType == DbTypes.SQLITE)
             {
                 query = @"DELETE FROM DocumentsHeadersExtraData WHERE GUID = @p_guid;
                     INSERT INTO DocumentsHeadersExtraData (

@@ -203,7 +203,7 @@ namespace RalnoRa.Business
             {
                 string DemoFileName;
                 // DbType 1 selects the MySQL script. Every other value falls back to SQLite.
-                if (IniFile.DbType == 1)
+                if (IniFile.DbType == DbTypes.MYSQL)
                 {
                     DemoFileName = "mysql.demo";
                 }
@@ -221,7 +221,7 @@ namespace RalnoRa.Business
                             // For MySQL, backslashes in the application path are doubled so they
                             // survive as literals inside MySQL string literals. For example,
                             // C:\App becomes C:\\App.
-                            if (IniFile.DbType == 1)
+                            if (IniFile.DbType == DbTypes.MYSQL)
                             {
                                 Line = Line.Replace("<<APPPATH>>", Constant.GetApplicationPath().Replace("\\", "\\\\"));
                             }

@@ -171,7 +171,7 @@ namespace RalnoRa.Business
                 // The two queries return the same column names in the same order, so one loop
                 // reads both. They differ only in how Total and the ServiceTxCanceled and Inactive
                 // flags are written for each database type.
-                if (IniFile.DbType == 2)
+                if (IniFile.DbType == DbTypes.SQLITE)
                 {
                     sql = "select Id, ifnull(DefaultSerieId,0) as DefaultSerieId,"
                         + " ifnull(defaultDocumentTypeId,0) as DefaultDocumentTypeId,"
@@ -701,7 +701,7 @@ namespace RalnoRa.Business
         {
             String sql = "";
 
-            if (IniFile.DbType == 2)
+            if (IniFile.DbType == DbTypes.SQLITE)
             {
                 // Creates the table row only if the id is not present: "insert or ignore" for
                 // DbType 2, "insert ignore" for the other engine. An existing row keeps its

@@ -147,7 +147,7 @@ namespace RalnoRa.Data
             // check. The next start goes back online unless it is set again, and a licence failure
             // leaves the flag cleared as well. Only DbType 1 honours the flag; other types ignore
             // it and keep the online settings.
-            if (IniFile.DbType == 1 && IniFile.IsOffline)
+            if (IniFile.DbType == DbTypes.MYSQL && IniFile.IsOffline)
             {
                 IniFile.IsOffline = false;
                 IniFile.Save();

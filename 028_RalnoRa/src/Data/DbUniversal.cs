@@ -140,7 +140,7 @@ namespace RalnoRa.Data
             // When the global setting is 2, the copy is returned with its SQLite connection still
             // open. For every other setting it is closed again, and the caller must call Open()
             // before use.
-            if (Utils.IniFile.DbType != 2)
+            if (Utils.IniFile.DbType != DbTypes.SQLITE)
             { //database sqlite has only one database, no need to be closed!
                 du.Close();
             }

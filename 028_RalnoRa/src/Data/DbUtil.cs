@@ -74,9 +74,9 @@ namespace RalnoRa.Data
             orderBy = orderBy.Replace("<<COLUMNNAME>>", columnName);
 
             // Use the right SQLConn...
-            if (IniFile.DbType == 1)
+            if (IniFile.DbType == DbTypes.MYSQL)
                 orderBy = orderBy.Replace("<<INTNAME>>", "SIGNED");
-            else if (IniFile.DbType == 2)
+            else if (IniFile.DbType == DbTypes.SQLITE)
                 orderBy = orderBy.Replace("<<INTNAME>>", "INTEGER");
 
             return orderBy;

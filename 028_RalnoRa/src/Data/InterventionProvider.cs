@@ -212,7 +212,7 @@ namespace RalnoRa.Data
 
                 parameters[0] = _currentDb.CreateParameter("@p_guid", intervention.Guid);
                 string sqlDelInterv = @"DELETE FROM Intervention WHERE Guid = @p_guid";
-                if (_currentDb.DbType == 1) // Extendable only for mysql
+                if (_currentDb.DbType == DbTypes.MYSQL) // Extendable only for mysql
                     new ExtendableObjectDataProvider<Intervention>(_currentDb).Delete(intervention);
                 if (_currentDb.ExecuteCommand(sqlDelInterv, parameters) > 0)
                 {
@@ -702,7 +702,7 @@ namespace RalnoRa.Data
             parameters[26] = _currentDb.CreateParameter("@p_toScheduler", intervention.ToScheduler);
 
             //Extended Data For MySql
-            if (_currentDb.DbType == 1) // Extendable data only for mysql
+            if (_currentDb.DbType == DbTypes.MYSQL) // Extendable data only for mysql
                 new RalnoRa.Data.Providers.ExtendableObjectDataProvider<RalnoRa.Entities.Intervention>(_currentDb).Save(intervention, false);
 
             DataRow dr = _currentDb.GetDataRow(query, parameters);
@@ -788,7 +788,7 @@ namespace RalnoRa.Data
             parameters[26] = _currentDb.CreateParameter("@p_toScheduler", intervention.ToScheduler);
 
             //Extended Data For MySql
-            if (_currentDb.DbType == 1) // Extendable data only for mysql
+            if (_currentDb.DbType == DbTypes.MYSQL) // Extendable data only for mysql
                 new RalnoRa.Data.Providers.ExtendableObjectDataProvider<RalnoRa.Entities.Intervention>(_currentDb).Save(intervention, false);
 
             // Updating a Guid that is not in the table affects no rows and throws nothing, yet the
@@ -990,7 +990,7 @@ namespace RalnoRa.Data
             intervention.Details = serviceOrderProvider.GetDocumentDetails(intervention.Guid);
             intervention.HoursLog = GetHoursLog(intervention.Guid);
             //Extended Data For MySql
-            if (_currentDb.DbType == 1) // Extendable data only for mysql
+            if (_currentDb.DbType == DbTypes.MYSQL) // Extendable data only for mysql
                 new RalnoRa.Data.Providers.ExtendableObjectDataProvider<RalnoRa.Entities.Intervention>(_currentDb).Fill(ref intervention);
 
             return intervention;

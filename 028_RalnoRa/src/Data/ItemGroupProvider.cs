@@ -1027,7 +1027,7 @@ namespace RalnoRa.Data
             {
                 // The extendable-object data is deleted before the main row. If the row delete
                 // then fails, that data is already gone.
-                if( _currentDb.DbType == 1 )
+                if( _currentDb.DbType == RalnoRa.Utils.DbTypes.MYSQL )
                     new Providers.ExtendableObjectDataProvider<ItemGroupBE>(_currentDb).Delete(itemGroup);
 
                 parameters[0] = _currentDb.CreateParameter("@p_id", itemGroup.Id);
@@ -1166,7 +1166,7 @@ namespace RalnoRa.Data
                 // The extendable-object data and the extra configuration are written before the
                 // main row. If the insert then fails, for example on a duplicate id, those rows
                 // remain without a group row.
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == RalnoRa.Utils.DbTypes.MYSQL)
                     new Providers.ExtendableObjectDataProvider<ItemGroupBE>(_currentDb).Save(itemGroup, false);
 
                 if (itemGroup.ExtraConfigData != null)
@@ -1273,7 +1273,7 @@ namespace RalnoRa.Data
 
                 // As in Insert, the side data is saved before the main statement. A failed update
                 // leaves those writes in place.
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == RalnoRa.Utils.DbTypes.MYSQL)
                     new Providers.ExtendableObjectDataProvider<ItemGroupBE>(_currentDb).Save(itemGroup, false);
 
                 if (itemGroup.ExtraConfigData != null)

@@ -33,7 +33,7 @@ namespace RalnoRa.Data
 			// When DbType is 2, every method of this provider does nothing and returns an empty
 			// result: null here, false from Delete, true from Save, an empty list from
 			// GetMyMessages.
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return null;
 			}
@@ -98,7 +98,7 @@ namespace RalnoRa.Data
         /// </summary>
         public Boolean Delete(TerminalSyncBE Entity)
         {
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return false;
 			}
@@ -137,7 +137,7 @@ namespace RalnoRa.Data
         /// </summary>
         public Boolean Save(TerminalSyncBE Entity, Boolean isNew)
         {
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return true;
 			}
@@ -160,7 +160,7 @@ namespace RalnoRa.Data
         }
 	    
 		public void InsertAll(List<TerminalIdentification> terminalList, string message) {
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return;
 			}
@@ -188,7 +188,7 @@ namespace RalnoRa.Data
 		/// </summary>
 		private void Insert(TerminalSyncBE Entity)
         {
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return;
 			}
@@ -227,7 +227,7 @@ namespace RalnoRa.Data
         /// </summary>
         private void Update(TerminalSyncBE Entity)
         {
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return;
 			}
@@ -266,7 +266,7 @@ namespace RalnoRa.Data
         {
             var list = new List<TerminalSyncBE>();
 
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return list;
 			}
@@ -391,7 +391,7 @@ namespace RalnoRa.Data
         {
 			// Removes everything queued for this terminal, including the update_config and
 			// update_lockedcards flags that GetMyMessages leaves behind. Errors are ignored.
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return;
 			}
@@ -421,7 +421,7 @@ namespace RalnoRa.Data
         public void DeleteExpiredObjects()
         {
 			// This cleanup applies to all terminals. Errors are ignored.
-			if (IniFile.DbType == 2)
+			if (IniFile.DbType == DbTypes.SQLITE)
 			{
 				return;
 			}

@@ -143,7 +143,7 @@ namespace RalnoRa.Data
             {
                 _currentDb.StartTransaction();
 
-				if (_currentDb.DbType == 1)
+				if (_currentDb.DbType == RalnoRa.Utils.DbTypes.MYSQL)
 				{
 					(new ExtendableObjectDataProvider<UserGroupBE>(_currentDb)).Delete(userGroup);
 				}
@@ -216,7 +216,7 @@ namespace RalnoRa.Data
                     {
                         userGroup.Id = 0;
                     }
-					if (_currentDb.DbType == 1)
+					if (_currentDb.DbType == RalnoRa.Utils.DbTypes.MYSQL)
 					{
 						new ExtendableObjectDataProvider<UserGroupBE>(_currentDb).Save(userGroup, false);
 					}
@@ -253,7 +253,7 @@ namespace RalnoRa.Data
                         parameters[1] = _currentDb.CreateParameter("@p_description",userGroup.Description);
                         _currentDb.StartTransaction();
 						
-						if (_currentDb.DbType == 1)
+						if (_currentDb.DbType == RalnoRa.Utils.DbTypes.MYSQL)
 						{
 							new ExtendableObjectDataProvider<UserGroupBE>(_currentDb).Save(userGroup, false);
 						}

@@ -840,7 +840,7 @@ namespace RalnoRa.Entities
         {
             get
             {
-                if (RalnoRa.Utils.IniFile.DbType == 1)
+                if (RalnoRa.Utils.IniFile.DbType == RalnoRa.Utils.DbTypes.MYSQL)
                 {
                     return true;
                 }

@@ -479,7 +479,7 @@ namespace RalnoRa.Utils
         {
             try
             {
-                if (IniFile.DbType != 1)
+                if (IniFile.DbType != DbTypes.MYSQL)
                     return;
 
                 string response0 = PerformRequest(OperationMethod.SELECT_DBDATA);
@@ -552,7 +552,7 @@ namespace RalnoRa.Utils
         {
             try
             {
-                if (IniFile.DbType != 1)
+                if (IniFile.DbType != DbTypes.MYSQL)
                     return;
 
                 string response0 = PerformRequest(OperationMethod.SELECT_DBDATA);
@@ -593,7 +593,7 @@ namespace RalnoRa.Utils
         {
             try
             {
-                if (IniFile.DbType != 1)
+                if (IniFile.DbType != DbTypes.MYSQL)
                     return;
 
                 Dictionary<string, string> dict = new Dictionary<string, string>();

@@ -847,7 +847,7 @@ namespace RalnoRa.Utils {
 
         public void Dispose() {            
             try{
-                if(IniFile.DbType == 1){
+                if(IniFile.DbType == DbTypes.MYSQL){
                     // Send shutdown message to all clients
                     this._client.SendMessage(new ShutdownMessage().MakeDeliverable());
                 }

@@ -779,7 +779,7 @@ namespace XRest.LR_Business
             provider.DeleteStockOrders(header.Guid);
 
             // Also update batch stock and clean leftovers
-            if (_currentDb.DbType == 1)
+            if (_currentDb.DbType == DbTypes.MYSQL)
             {
                 var batchProvider = new RalnoRa.Data.ItemBatchStockOrdersProvider(_currentDb);
 

@@ -550,7 +550,7 @@ WHERE ii.ItemKeyId = @p_itemKeyId AND
                 // followed by an UPDATE by Guid, so an existing row still gets its week, year and
                 // price refreshed. Under the ON DUPLICATE path, a duplicate on any unique key
                 // updates the existing row.
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == DbTypes.MYSQL)
                 {
                     // Every format slot receives the same index i; the separate placeholder
                     // numbers only satisfy string.Format.

@@ -223,11 +223,11 @@ namespace RalnoRa.Data.Document
 				" group by customerView.CustomerID, EntityType;";
 
 					// This replaces the whole MySQL text, not just part of it, so a column or
-					// table change must be made in both strings. The PostgreSQL text joins with
+					// table change must be made in both strings. The SQLite text joins with
 					// "||" instead of concat. Its inner SELECTs carry no Id column. Both texts
 					// keep the <<WHERE>> and <<CERTIFICATIONNUMBER>> markers for the later Replace
 					// calls.
-					if (IniFile.DbType == 2) // PostgreSQL
+					if (IniFile.DbType == DbTypes.SQLITE)
 					{
 		                                // Every branch must yield the columns the reader below
 		                                // asks for by name: CustomerID, EntityKeyId, EntityVat,

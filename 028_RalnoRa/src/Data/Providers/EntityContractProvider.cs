@@ -132,7 +132,7 @@ namespace RalnoRa.Data.Providers
 
                     // Extended fields are loaded only when DbType is 1. With any other value they
                     // stay unfilled.
-                    if (_currentDb.DbType == 1)
+                    if (_currentDb.DbType == DbTypes.MYSQL)
                     {
                         new ExtendableObjectDataProvider<EntityContract>(_currentDb).Fill(ref entity);
                     }
@@ -253,7 +253,7 @@ namespace RalnoRa.Data.Providers
 
                 // Extended fields are filled for the whole list in one call after the loop, rather
                 // than once per row.
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == DbTypes.MYSQL)
                 {
                     new ExtendableObjectDataProvider<EntityContract>(_currentDb).FillAll(entityList);
                 }
@@ -288,7 +288,7 @@ namespace RalnoRa.Data.Providers
                 parms[0] = _currentDb.CreateParameter("@p_id", entity.Id);
                 _currentDb.ExecuteCommand(query, parms);
 
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == DbTypes.MYSQL)
                 {
                     new ExtendableObjectDataProvider<EntityContract>(_currentDb).Delete(entity);
                 }
@@ -381,7 +381,7 @@ namespace RalnoRa.Data.Providers
 
                 // The extended data is saved before the commit, so it is committed or rolled back
                 // together with the contract row.
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == DbTypes.MYSQL)
                 {
                     new ExtendableObjectDataProvider<EntityContract>(_currentDb).Save(entity, false);
                 }
@@ -450,7 +450,7 @@ namespace RalnoRa.Data.Providers
 
                 // The extended data is saved before the update statement runs, but both happen in
                 // the same transaction, so a failure in either rolls back both.
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == DbTypes.MYSQL)
                 {
                     new ExtendableObjectDataProvider<EntityContract>(_currentDb).Save(entity, false);
                 }
@@ -563,7 +563,7 @@ namespace RalnoRa.Data.Providers
 
                 // Extended fields are filled for the whole list in one call, and only when DbType
                 // is 1.
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == DbTypes.MYSQL)
                 {
                     new ExtendableObjectDataProvider<EntityContract>(_currentDb).FillAll(entityList);
                 }
@@ -643,7 +643,7 @@ namespace RalnoRa.Data.Providers
 
                 entity.Canceled = DbUtil.GetBoolean(dr["canceled"]);
 
-                if (_currentDb.DbType == 1)
+                if (_currentDb.DbType == DbTypes.MYSQL)
                 {
                     new ExtendableObjectDataProvider<EntityContract>(_currentDb).Fill(ref entity);
                 }

@@ -1506,10 +1506,10 @@ namespace RalnoRa.GC.Core.ViewModel
             // visible.
             switch (RalnoRa.Utils.IniFile.DbType)
             {
-                case 1:
+                case DbTypes.MYSQL:
                     IsConfigMySqlVisible = true;
                     break;
-                case 2:
+                case DbTypes.SQLITE:
                     IsConfigSqliteVisible = true;
                     break;
             }
