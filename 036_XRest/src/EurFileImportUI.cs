@@ -185,7 +185,7 @@ namespace XRest
 		void ValidateDocumentType()
 		{
 			this._allDocumentTypes = GlobalVars.GlobalListXConfigDocumentsTypes
-				.Where(x => x.InvoiceType == "DI" && x.StockFlow == 1 && x.FullInfoLimit >= Convert.ToDecimal(2000)
+				.Where(x => x.InvoiceType == "DI" && x.StockFlow == (int)StockFlow.ingoing && x.FullInfoLimit >= Convert.ToDecimal(2000)
 					&& x.LimitValue >= Convert.ToDecimal(2000) && x.NifLimit >= Convert.ToDecimal(2000)
 					&& x.IsValued == true && x.IsTaxIncluded == false && x.CashierFlow == 0).ToList();
 
@@ -249,7 +249,7 @@ namespace XRest
 				// _documentTypes must stay index-aligned with _allDocumentTypes, because
 				// SaveDocument maps the combo's Active index back into that list.
 				this._allDocumentTypes = GlobalVars.GlobalListXConfigDocumentsTypes
-					.Where(x => x.InvoiceType == "DI" && x.StockFlow == 1 && x.FullInfoLimit >= Convert.ToDecimal(2000)
+					.Where(x => x.InvoiceType == "DI" && x.StockFlow == (int)StockFlow.ingoing && x.FullInfoLimit >= Convert.ToDecimal(2000)
 						&& x.LimitValue >= Convert.ToDecimal(2000) && x.NifLimit >= Convert.ToDecimal(2000)
 						&& x.IsValued == true && x.IsTaxIncluded == false && x.CashierFlow == 0).ToList();
 

@@ -148,7 +148,7 @@ namespace XRest
                 // once, so compositions and components are skipped as well. An unknown type falls
                 // through to the check.
                 if (currentDocType != null)
-                    if (currentDocType.StockFlow != 2)
+                    if (currentDocType.StockFlow != (int)StockFlow.outgoing)
                         return true;
 
                 bool allowedMinStock = item.MinimumStockWarning != 2;

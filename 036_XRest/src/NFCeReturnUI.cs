@@ -1356,7 +1356,7 @@ namespace XRest
 							// The tax point date is reset to the session date when the origin type
 							// has no stock flow, or when its stock flow or behaviour differs from
 							// the new document type.
-							if (docTypePrev.StockFlow == 0 || docTypePrev.StockFlow != currentDocumentType.StockFlow || docTypePrev.StockBehaviour != currentDocumentType.StockBehaviour) {
+							if (docTypePrev.StockFlow == (int)StockFlow.none || docTypePrev.StockFlow != currentDocumentType.StockFlow || docTypePrev.StockBehaviour != currentDocumentType.StockBehaviour) {
 								newDocBody.TaxPointDate = Function.GetSessionDateTime(_xconfig);
 							}
 

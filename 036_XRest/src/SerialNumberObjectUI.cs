@@ -201,12 +201,12 @@ namespace XRest
                     // When the item controls stock and StockFlow is 2, a serial with no available
                     // quantity (zero or negative) only shows a warning; the bound serial keeps its
                     // previous identifiers and Guid.
-                    if (_item.StockControl && _documentType.StockFlow == 2 && serial.AvailableQuantity <= 0)
+                    if (_item.StockControl && _documentType.StockFlow == (int)StockFlow.outgoing && serial.AvailableQuantity <= 0)
                     {
                         MessageDG.ShowExclamation(this._parentWindow, "", Language.Translate(39677).ToString());
                         //no hacemos nada...
                     }
-                    else if (_item.StockControl && _documentType.StockFlow == 1 && serial.AvailableQuantity >= 1)
+                    else if (_item.StockControl && _documentType.StockFlow == (int)StockFlow.ingoing && serial.AvailableQuantity >= 1)
                     {
                         MessageDG.ShowExclamation(this._parentWindow, "", Language.Translate(39678).ToString());
                     }

@@ -1196,7 +1196,7 @@ namespace XRest{
 				// Only document types with this nature are offered, and only those whose stock,
 				// checking account, cashier flow and entity type values equal the ones tested
 				// here. The combo shows each type's KeyId, and that KeyId is what gets saved.
-				listItemContractDocsTypes = GlobalVars.GlobalListXConfigDocumentsTypes.Where(x => x.Nature == Language.Translate(35308) && x.StockBehaviour == 0 && x.StockFlow == 2 && x.CheckingAccountFlow == 0 && x.CashierFlow == 0 && x.EntityType == 0).ToList();
+				listItemContractDocsTypes = GlobalVars.GlobalListXConfigDocumentsTypes.Where(x => x.Nature == Language.Translate(35308) && x.StockBehaviour == 0 && x.StockFlow == (int)StockFlow.outgoing && x.CheckingAccountFlow == 0 && x.CashierFlow == 0 && x.EntityType == 0).ToList();
 				var docsIDs = new string[listItemContractDocsTypes.Count];
 				for (int i = 0; i < listItemContractDocsTypes.Count; i++) {
 					docsIDs[i] = listItemContractDocsTypes[i].KeyId;

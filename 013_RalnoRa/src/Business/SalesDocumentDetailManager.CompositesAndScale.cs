@@ -339,9 +339,9 @@ namespace RalnoRa.Business
             // reversed: document flow 2 becomes ingoing and 1 becomes outgoing.
             if (this._documentManager.CurrentDocument.TypeEntity.StockBehaviour == 2 && this._documentManager.IsSale)
             {
-                if (this._documentManager.CurrentDocument.TypeEntity.StockFlow == 2)
+                if (this._documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.outgoing)
                     e.StockFlow = StockFlow.ingoing;
-                else if (this._documentManager.CurrentDocument.TypeEntity.StockFlow == 1)
+                else if (this._documentManager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.ingoing)
                     e.StockFlow = StockFlow.outgoing;
             }
             this.RequestItemIssueInfo((object)this, e);

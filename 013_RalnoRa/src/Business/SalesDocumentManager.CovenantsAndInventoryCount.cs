@@ -540,7 +540,7 @@ namespace RalnoRa.Business
 
                                 // atualizar o TaxPointDate
                                 if (convertedRow is not null &&
-                                    (convertedRow.StockFlow == 0 ||
+                                    (convertedRow.StockFlow == (int)StockFlow.none ||
                                     CurrentDocument.TypeEntity.StockFlow != convertedRow.StockFlow ||
                                     CurrentDocument.TypeEntity.StockBehaviour != convertedRow.StockBehaviour))
                                 {

@@ -84,7 +84,7 @@ namespace RalnoRa.Business
             for (int i = 0; i < _document.Details.Count; i++)
             {
                 var detail = _document.Details[i];
-                if (detail.State == DetailStateType.Removed || detail.StockFlow == 0)
+                if (detail.State == DetailStateType.Removed || detail.StockFlow == StockFlow.none)
                     continue;
 
                 // Stock is loaded lazily, so CurrentStock is filled before it is read below.

@@ -65,7 +65,7 @@ namespace  RalnoRa.Business
 
                 IssueContractConsumptionDocument();
 
-                if (_document.TypeEntity.StockFlow == 1 || _document.TypeEntity.StockFlow == 2 || _document.TypeEntity.StockFlow == 5)
+                if (_document.TypeEntity.StockFlow == (int)StockFlow.ingoing || _document.TypeEntity.StockFlow == (int)StockFlow.outgoing || _document.TypeEntity.StockFlow == (int)StockFlow.inventory)
                     DataOperationsManager.OnRefreshEntityList(typeof(ItemBE));
 
                 if (_document.TypeEntity.CheckingAccountFlow != 0)

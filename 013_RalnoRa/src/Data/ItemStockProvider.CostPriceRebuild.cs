@@ -417,7 +417,7 @@ namespace RalnoRa.Data
                             // For document types with StockFlow 3, only the ingoing movement
                             // writes the line's prices; other movements of such lines are left
                             // out. Lines with no known document type are written.
-                            if (!(documentTypeInfo != null && documentTypeInfo.StockFlow == 3 && stock.StockFlow != StockFlow.ingoing))
+                            if (!(documentTypeInfo != null && documentTypeInfo.StockFlow == (int)StockFlow.transfer && stock.StockFlow != StockFlow.ingoing))
                             {
                                 if (updateAveragePrice)
                                 {

@@ -287,7 +287,7 @@ namespace RalnoRa.Data
                                 // against null.
                                 so.LastCostPrice = itemStock.LastCostPrice; //only affects total documents not valued -> retain previous cost value
                             }
-                            else if (docType.StockFlow == 1)
+                            else if (docType.StockFlow == (int)StockFlow.ingoing)
                             {
                                 if (so.Quantity > 0)
                                 {

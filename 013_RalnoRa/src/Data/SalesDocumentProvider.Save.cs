@@ -957,7 +957,7 @@ namespace RalnoRa.Data
 
                     }
 
-                    if (detail.StockFlow != 0 && detail.Item.ItemType == (int)ItemType.Contract)
+                    if (detail.StockFlow != StockFlow.none && detail.Item.ItemType == (int)ItemType.Contract)
                     {
                         if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales || transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase)
                         {
@@ -1318,7 +1318,7 @@ namespace RalnoRa.Data
                     if (isNew
                         && transaction.TypeEntity.DocumentType == (int)EDocumentType.Sales
                         && transaction.TypeEntity.StockBehaviour == (int)StockBehaviour.Available
-                        && transaction.TypeEntity.StockFlow != 0)
+                        && transaction.TypeEntity.StockFlow != (int)StockFlow.none)
                     {
                         //Contrato de Artigos
                         if (SolroMex.IsModuleActive(License.LicenseModules.ItemContract) && detail.Item.ItemType == (int)ItemType.Contract)
@@ -1543,7 +1543,7 @@ namespace RalnoRa.Data
                 _currentDb.CommitTransaction();
 
                 //rebuild Last e Average Cost Price
-                if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase && transaction.TypeEntity.StockFlow != 0 ||
+                if (transaction.TypeEntity.DocumentType == (int)EDocumentType.Purchase && transaction.TypeEntity.StockFlow != (int)StockFlow.none ||
                     transaction.TypeEntity.DocumentType == (int)EDocumentType.Stock && transaction.TypeEntity.StockFlow != (int)StockFlow.none)
                 {
                     // A stock management inventory document still triggers the rebuild when it

@@ -143,7 +143,7 @@ namespace RalnoRa.Business
         private bool CheckItemMovementType(XConfigDocumentsTypesBE documentType, ItemMovementType movType)
         {
             // A document with no stock flow never asks for batches or serials.
-            if(documentType.StockFlow == 0)
+            if(documentType.StockFlow == (int)StockFlow.none)
             {
                 return false;  
             }
@@ -157,11 +157,11 @@ namespace RalnoRa.Business
             {
                 return true;
             }
-            if(documentType.StockFlow == 1 && movType == ItemMovementType.Entry)
+            if(documentType.StockFlow == (int)StockFlow.ingoing && movType == ItemMovementType.Entry)
             {
                 return true;
             }
-            if (documentType.StockFlow == 2 && movType == ItemMovementType.Exit)
+            if (documentType.StockFlow == (int)StockFlow.outgoing && movType == ItemMovementType.Exit)
             {
                 return true;
             }

@@ -1636,7 +1636,7 @@ namespace XRest.DFeIssueHub
 
                     // When the origin document moved no stock or moved it differently, the new
                     // body gets the session date as its tax point.
-                    if (currentDoc.StockFlow == 0 || currentDoc.StockFlow != _currentDocumentType.StockFlow ||
+                    if (currentDoc.StockFlow == (int)RalnoRa.Entities.StockFlow.none || currentDoc.StockFlow != _currentDocumentType.StockFlow ||
                         currentDoc.StockBehaviour != _currentDocumentType.StockBehaviour)
                     {
                         newDocumentBody.TaxPointDate = Function.GetSessionDateTime(_xconfig);

@@ -26,7 +26,7 @@ namespace RalnoRa.GC.Views.Helpers
                 attributesDlgTitle = string.Format(attributesDlgTitle, e.Item.KeyId, e.Item.Description);
                 // The fraction group shows for flow 5 only in stock documents, and for flow 4 in
                 // any document.
-                bool showFractionGroup = ( e.Manager.IsStock && e.Manager.CurrentDocument.TypeEntity.StockFlow == 5 ) || e.Manager.CurrentDocument.TypeEntity.StockFlow == 4;
+                bool showFractionGroup = ( e.Manager.IsStock && e.Manager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.inventory ) || e.Manager.CurrentDocument.TypeEntity.StockFlow == (int)StockFlow.count;
                 ItemAttributesQuantityAndPrice itemAttributesControl = new ItemAttributesQuantityAndPrice( e.Item, e.TaxIncluded, e.PriceLine, e.DetailManager, showFractionGroup, e.Manager.DocType, e.ItemSupplierData );
                 GenericDialogView dlg = new GenericDialogView( itemAttributesControl 
                     , attributesDlgTitle 

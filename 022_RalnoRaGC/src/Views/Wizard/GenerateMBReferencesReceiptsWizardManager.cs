@@ -489,7 +489,7 @@ namespace RalnoRa.GC.Views.Wizard
                         // purchase price. If the flow or behaviour changes, cost is refreshed, and
                         // the tax point only when the original's behaviour is 1. When both are the
                         // same, the stock check already done on the original is kept.
-                        if (original.TypeEntity.StockFlow == 0)
+                        if (original.TypeEntity.StockFlow == (int)StockFlow.none)
                         {
                             clone.TaxPointDate = date;
                             clone.LastCostPrice = clone.Item.PurchaseNetPrice;

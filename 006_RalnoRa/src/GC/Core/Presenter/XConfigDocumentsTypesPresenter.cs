@@ -315,7 +315,7 @@ namespace RalnoRa.GC.Core.Presenter
 
             // A value of -1 means the stock movement was not chosen. Stock documents (DocumentType
             // 3) must also move stock, so 0 is rejected for them as well.
-            if ((docType.StockFlow == -1) || (docType.StockFlow == 0 && docType.DocumentType == 3))
+            if ((docType.StockFlow == -1) || (docType.StockFlow == (int)StockFlow.none && docType.DocumentType == 3))
             {
                 response.ErrorList.Add(Language.Translate(10442)); // O movimento de stock é obrigatório.
                 response.Success = false;

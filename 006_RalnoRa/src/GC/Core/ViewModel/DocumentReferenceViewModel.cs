@@ -936,7 +936,7 @@ namespace RalnoRa.GC.Core.ViewModel
 						detail.StockFlow = (StockFlow) currentDocumentType.StockFlow;
 						detail.StockBehavior = (StockBehaviour) currentDocumentType.StockBehaviour;
 
-						if (currentDocumentType.StockFlow != 0 && currentDocumentType.StockBehaviour != 2 && currentDocumentType.StockFlow != 1 && currentDocumentType.StockBehaviour != 0)
+						if (currentDocumentType.StockFlow != (int)StockFlow.none && currentDocumentType.StockBehaviour != 2 && currentDocumentType.StockFlow != (int)StockFlow.ingoing && currentDocumentType.StockBehaviour != 0)
 						{
 							//iniciliza o stock para ser adquirido o correcto
 							//truque: coloca a quantidade a zero para ir buscar o stock para esse armazém independentemente da quantidade disponivel ser negativa

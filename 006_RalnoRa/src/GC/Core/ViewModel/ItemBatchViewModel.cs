@@ -117,7 +117,7 @@ namespace RalnoRa.GC.Core.ViewModel
                         {
                             //verificar se o documento tem permissão stock
                             if (dr.OriginDocIdentifier.TypeEntity.StockBehaviour != 1 &&
-                                dr.OriginDocIdentifier.TypeEntity.StockFlow != 0)
+                                dr.OriginDocIdentifier.TypeEntity.StockFlow != (int)StockFlow.none)
                             {
                                 _originBodyGuid = dr.OriginBodyGuid;
                             }

@@ -1017,7 +1017,7 @@ namespace RalnoRa.GC.Core.ViewModel
 		{
 			get
 			{
-				if (_docType.StockFlow == 0 || _selectedDocType == null || _selectedDocType.Id == EDocumentType.Stock)
+				if (_docType.StockFlow == (int)RalnoRa.Entities.StockFlow.none || _selectedDocType == null || _selectedDocType.Id == EDocumentType.Stock)
 				{
 					return false;
 				}
