@@ -205,7 +205,7 @@ namespace XRest
         {
             try
             {
-                if (_documentSeries.SourceBilling != 3 && _documentSeries.SourceBilling != 2)
+                if (_documentSeries.SourceBilling != (int)SourceBilling.D && _documentSeries.SourceBilling != (int)SourceBilling.M)
                 {
                     MessageDG.ShowExclamation(
                         this,
@@ -217,11 +217,11 @@ namespace XRest
 
                 _externalDocumentPrimaryKey = default(RalnoRa.Entities.CommonStructures.ExternalDocumentPrimaryKey);
 
-                if (_documentSeries.SourceBilling == 3)
+                if (_documentSeries.SourceBilling == (int)SourceBilling.D)
                 {
                     _externalDocumentPrimaryKey.SourceBilling = "D";
                 }
-                else if (_documentSeries.SourceBilling == 2)
+                else if (_documentSeries.SourceBilling == (int)SourceBilling.M)
                 {
                     _externalDocumentPrimaryKey.SourceBilling = "M";
                 }

@@ -164,8 +164,8 @@ namespace XRest
 			_listDocSeries = GlobalVars.GlobalListXConfigDocumentsSeries.Where(s => s.Offline == GlobalVars.IsOffline
 			                                                                   && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.
 			                                                                       ListOfflineSeries.Contains(s.Id) : true)
-			                                                                   && s.SourceBilling != 1
-			                                                                   && s.SourceBilling != 4).ToList();
+			                                                                   && s.SourceBilling != (int)SourceBilling.I
+			                                                                   && s.SourceBilling != (int)SourceBilling.Z).ToList();
 			
 			string[] comboBoxSerieItems = new string[_listDocSeries.Count];
 			

@@ -1101,7 +1101,7 @@ namespace XRest
                                                      (GlobalVars.IsOffline
                                                          ? IniFile.TerminalConfiguration.TerminalMisc
                                                              .ListOfflineSeries.Contains(s.Id)
-                                                         : true) && s.SourceBilling != 4).ToList();
+                                                         : true) && s.SourceBilling != (int)SourceBilling.Z).ToList();
 
             _listDocSeries = _listDocSeriesFull.Where(s => GlobalVars.IsOffline
                 ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id)

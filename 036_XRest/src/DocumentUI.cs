@@ -870,7 +870,7 @@ namespace XRest
 
 				// Offered series must be active and match the offline state. When offline they
 				// must also be in the terminal's offline list. SourceBilling 1 and 4 are excluded.
-				listDocSerie = GlobalVars.GlobalListXConfigDocumentsSeries.Where(s => !s.Inactive && s.Offline == GlobalVars.IsOffline && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true) && s.SourceBilling != 1 && s.SourceBilling != 4).ToList();
+				listDocSerie = GlobalVars.GlobalListXConfigDocumentsSeries.Where(s => !s.Inactive && s.Offline == GlobalVars.IsOffline && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true) && s.SourceBilling != (int)SourceBilling.I && s.SourceBilling != (int)SourceBilling.Z).ToList();
 				// Series priority follows the type: the global selection, then the passed series,
 				// then the per-type terminal default, then the terminal default. -1 means no
 				// series, which the combo shows as empty and Validate rejects.
@@ -1588,7 +1588,7 @@ namespace XRest
 						&& "RE".Equals(currentDocumentTypeClone.InvoiceType, StringComparison.InvariantCultureIgnoreCase)
 						&& currentDocumentTypeClone.DocumentType == 2
 						&& currentDocumentSerieClone != null
-						&& currentDocumentSerieClone.SourceBilling != 4) {
+						&& currentDocumentSerieClone.SourceBilling != (int)SourceBilling.Z) {
 
 					// With ATCUD validation in force, a receipt-type document of type 2 outside
 					// SourceBilling 4 needs a series in state Ativa with a DocumentSeriesId. After

@@ -361,13 +361,13 @@ namespace XRest
             }
 
             // Series with SourceBilling 1 or 4 cannot be selected from here.
-            if (serie.SourceBilling == 1)
+            if (serie.SourceBilling == (int)SourceBilling.I)
             {
                 MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(34149));
                 return;
             }
 
-            if (serie.SourceBilling == 4)
+            if (serie.SourceBilling == (int)SourceBilling.Z)
             {
                 MessageDG.ShowExclamation(mainWindow, Constant.ApplicationName, Language.Translate(38870));
                 return;

@@ -100,7 +100,7 @@ namespace XRest
             // series listed for offline use on this terminal.
             _listDocSeriesFull = new DocumentSeriesProvider().GetAll().Where(s => !s.Inactive
             && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true)
-                && (s.SourceBilling != 4)).ToList();
+                && (s.SourceBilling != (int)SourceBilling.Z)).ToList();
 
 
             // Repeats the offline filter already applied above, so _listDocSeries holds the same

@@ -899,7 +899,7 @@ namespace XRest
 
 		private void LoadVars ()
 		{
-			_listDocSeriesFull = new DocumentSeriesProvider ().GetAll ().Where (s => !s.Inactive && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains (s.Id) : true) && s.SourceBilling != 4).ToList ();
+			_listDocSeriesFull = new DocumentSeriesProvider ().GetAll ().Where (s => !s.Inactive && (GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains (s.Id) : true) && s.SourceBilling != (int)SourceBilling.Z).ToList ();
 			_listDocSeries = _listDocSeriesFull.Where (s => GlobalVars.IsOffline ? IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains (s.Id) : true).ToList ();
 			arraySeriesFull = _listDocSeriesFull.Select (s => s.Id.ToString () + " - " + s.Description).ToArray ();
 			arraySeries = _listDocSeries.Select (s => s.Id.ToString () + " - " + s.Description).ToArray ();

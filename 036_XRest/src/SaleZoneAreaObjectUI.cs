@@ -830,7 +830,7 @@ namespace XRest
 			_listDocType = _docTypesControl.GetAll();
 			// The filtered list order must stay fixed between filling the combo and reading it
 			// back on save, because combo positions are turned into ids by index alone.
-			_listDocSeries = _docSeriesControl.GetAll().Where (s => s.Inactive == false && s.Offline == false && s.SourceBilling != 1 && s.SourceBilling != 4).ToList();
+			_listDocSeries = _docSeriesControl.GetAll().Where (s => s.Inactive == false && s.Offline == false && s.SourceBilling != (int)SourceBilling.I && s.SourceBilling != (int)SourceBilling.Z).ToList();
 
 			cmbDocumentTypes.AppendText("(nenhum)");
 

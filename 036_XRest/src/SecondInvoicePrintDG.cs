@@ -163,7 +163,7 @@ namespace XRest
 
 			hboxDocSerie.PackStart(labelDocSerie, false, false, 6);
 
-			seriesBElist = new DocumentSeriesProvider().GetAll().Where(s => s.SourceBilling != 4).ToList();//We dont want the non sale documents
+			seriesBElist = new DocumentSeriesProvider().GetAll().Where(s => s.SourceBilling != (int)SourceBilling.Z).ToList();//We dont want the non sale documents
 			_series = seriesBElist.Select(s => s.Id.ToString() + " - " + s.Description.ToString()).ToArray();
 			_InvoiceSerieCombo = new ComboBox(_series);
 

@@ -722,7 +722,7 @@ namespace XRest
 				{
                     // For source billing 2 or 3, the external key expression is appended to the
                     // label when the key is valid.
-                    if (xconfigDocumentSerie.SourceBilling == 2 || xconfigDocumentSerie.SourceBilling == 3)
+                    if (xconfigDocumentSerie.SourceBilling == (int)SourceBilling.M || xconfigDocumentSerie.SourceBilling == (int)SourceBilling.D)
                     {
                         if (document.ExternalDocumentPrimaryKey.IsValid)
                         {

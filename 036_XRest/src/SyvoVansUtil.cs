@@ -207,7 +207,7 @@ namespace XRest
 											{
 												docType = FacDocumentType.CANCELADA;
 											}
-											else if (xconfigDocumentSerie.SourceBilling == 2 || xconfigDocumentSerie.SourceBilling == 3)
+											else if (xconfigDocumentSerie.SourceBilling == (int)SourceBilling.M || xconfigDocumentSerie.SourceBilling == (int)SourceBilling.D)
 											{
 												docType = FacDocumentType.SEGVIA;
 											}
@@ -236,7 +236,7 @@ namespace XRest
 													// above.
 													headerProvider.UpdateNumberCopies(documentHeader, "DocHeadersCanceled");
 												}
-												else if (xconfigDocumentSerie.SourceBilling == 2 || xconfigDocumentSerie.SourceBilling == 3)
+												else if (xconfigDocumentSerie.SourceBilling == (int)SourceBilling.M || xconfigDocumentSerie.SourceBilling == (int)SourceBilling.D)
 												{
 													// Source 2/3 documents are looked up in the manual
 													// table first. If no row there was updated, the main
@@ -322,7 +322,7 @@ namespace XRest
 												{
 													docType = FacDocumentType.CANCELADA;
 												}
-												else if (xconfigDocumentSerie.SourceBilling == 2 || xconfigDocumentSerie.SourceBilling == 3)
+												else if (xconfigDocumentSerie.SourceBilling == (int)SourceBilling.M || xconfigDocumentSerie.SourceBilling == (int)SourceBilling.D)
 												{
 													docType = FacDocumentType.SEGVIA;
 												}
@@ -346,7 +346,7 @@ namespace XRest
 													{
 														headerProvider.UpdateNumberCopies(documentHeader, "DocHeadersCanceled");
 													}
-													else if (xconfigDocumentSerie.SourceBilling == 2 || xconfigDocumentSerie.SourceBilling == 3)
+													else if (xconfigDocumentSerie.SourceBilling == (int)SourceBilling.M || xconfigDocumentSerie.SourceBilling == (int)SourceBilling.D)
 													{
 														if (headerProvider.UpdateNumberCopies(documentHeader, "DocHeaderManual") == 0)
 														{

@@ -600,8 +600,8 @@ namespace XRest
                 .GetAll()
                 .Where(s => s.Inactive == false
                     && s.Offline == false
-                    && s.SourceBilling != 1
-                    && s.SourceBilling != 4)
+                    && s.SourceBilling != (int)RalnoRa.Utils.SourceBilling.I
+                    && s.SourceBilling != (int)RalnoRa.Utils.SourceBilling.Z)
                 .ToList();
 
             cmbDefaultDocument.AppendText(Language.Translate(4109));

@@ -234,7 +234,7 @@ namespace XRest
 			XConfigDocumentsSeriesBE _serie = GlobalVars.GlobalListXConfigDocumentsSeries.FirstOrDefault(s => s.Id == _curSerieID);
 			// Invoices from a series whose SourceBilling is 4 cannot be reprinted from here; the
 			// double-click does nothing.
-			if (_serie != null && _serie.SourceBilling == 4)
+			if (_serie != null && _serie.SourceBilling == (int)SourceBilling.Z)
 			{
 				return;
 			}

@@ -3072,7 +3072,7 @@ namespace XRest
         {
             _listDocType = _docTypesControl.GetAll();
             _listDocSeries = _docSeriesControl.GetAll()
-                .Where(s=>!s.Inactive && !s.Offline && s.SourceBilling != 1 && s.SourceBilling != 4).ToList();
+                .Where(s=>!s.Inactive && !s.Offline && s.SourceBilling != (int)SourceBilling.I && s.SourceBilling != (int)SourceBilling.Z).ToList();
             cmbDocumentTypes.AppendText("(" + Language.Translate(10493) + ")"); //nenhum
             for (int i = 0; i < _listDocType.Count; i++)
             {

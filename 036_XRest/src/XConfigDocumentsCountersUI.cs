@@ -531,7 +531,7 @@ namespace XRest
 			}
 
 			// se a série é de documentos externos, não interessa comunicar...
-			if (foundSerie.SourceBilling == 4)
+			if (foundSerie.SourceBilling == (int)SourceBilling.Z)
 			{
 				MessageDispatcher.ViewMessage(ViewMessageImage.Error, "Atenção", "Não pode comunicar séries criadas para documentos externos para efeitos de consulta.");
 				return false;

@@ -289,7 +289,7 @@ namespace  RalnoRa.Business
         {
             // Series whose SourceBilling is 4 are never checked here.
             if (Utils.Utils.NeedATCUDValidation() &&
-                _document.TypeEntity.IsATCUDDocument() && _document.SeriesEntity.SourceBilling != 4)
+                _document.TypeEntity.IsATCUDDocument() && _document.SeriesEntity.SourceBilling != (int)SourceBilling.Z)
             {
                 if (counter.ATSeriesState != SeriesCommunicationState.Active || string.IsNullOrEmpty(counter.DocumentSeriesId))
                 {
@@ -723,7 +723,7 @@ namespace  RalnoRa.Business
             {
                 result.AppendError(Language.Translate(44948));
             }
-            else if (CurrentDocument.SeriesEntity?.SourceBilling == 1)
+            else if (CurrentDocument.SeriesEntity?.SourceBilling == (int)SourceBilling.I)
             {
                 result.AppendError(Language.Translate(45733));
             }

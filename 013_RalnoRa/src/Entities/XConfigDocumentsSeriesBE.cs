@@ -1279,7 +1279,7 @@ namespace RalnoRa.Entities
             // Offline true gives false. SourceBilling 1 gives false whatever the flags. A new
             // instance has SourceBilling 0 and both flags false, so it passes until something is
             // assigned.
-            return (SourceBilling == 0 || SourceBilling == 5) && Inactive == false && Offline == false;
+            return (SourceBilling == (int)RalnoRa.Utils.SourceBilling.P || SourceBilling == 5) && Inactive == false && Offline == false;
         }
 
         /// <summary>

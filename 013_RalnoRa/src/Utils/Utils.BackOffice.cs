@@ -16,7 +16,7 @@ namespace RalnoRa.Utils
             if (document?.TypeEntity == null || document.SeriesEntity == null)
                 return response;
 
-            if (NeedATCUDValidation() && document.TypeEntity.IsATCUDDocument() && document.SeriesEntity.SourceBilling != 4
+            if (NeedATCUDValidation() && document.TypeEntity.IsATCUDDocument() && document.SeriesEntity.SourceBilling != (int)SourceBilling.Z
                 && document.CreateDate >= Constant.ATCUD_DATE)
             {
                 var counter = new RalnoRa.Data.DocumentCounterProvider().Get(document.TypeEntity.Id, document.SeriesEntity.Id);

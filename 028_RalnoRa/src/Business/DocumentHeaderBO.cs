@@ -382,7 +382,7 @@ namespace RalnoRa.Business
             documentSerie = documentSerie ?? GlobalVars.GlobalListXConfigDocumentsSeries?.Find(s => s.Id == header.SerieId);
 
             if (!Utils.Utils.NeedATCUDValidation() || documentType == null || !documentType.IsATCUDDocument()
-                || (documentSerie != null && documentSerie.SourceBilling == 4))
+                || (documentSerie != null && documentSerie.SourceBilling == (int)SourceBilling.Z))
             {
                 return;
             }

@@ -232,7 +232,7 @@ namespace RalnoRa.Business
                 XConfigDocumentsSeriesBE serie = null;
                 if (lstDocumentSeries != null) serie = lstDocumentSeries.FirstOrDefault(x => x.Id == counter.SerieId);
                 if ((type != null && ( noConsecutiveInvoiceTypes.Contains(type.InvoiceType) || type.DocumentType == 4)) ||
-                    (serie != null && serie.SourceBilling == 4)) continue;
+                    (serie != null && serie.SourceBilling == (int)SourceBilling.Z)) continue;
 
                 if (counter.Id == 0) continue;
 
@@ -341,7 +341,7 @@ namespace RalnoRa.Business
                 XConfigDocumentsSeriesBE serie = null;
                 if (lstDocumentSeries != null) serie = lstDocumentSeries.FirstOrDefault(x => x.Id == counter.SerieId);
                 if ((type != null && (noConsecutiveInvoiceTypes.Contains(type.InvoiceType) || type.DocumentType == 4)) ||
-                    (serie != null && serie.SourceBilling == 4)) continue;
+                    (serie != null && serie.SourceBilling == (int)SourceBilling.Z)) continue;
 
                 if (counter.Id == 0) continue;
 

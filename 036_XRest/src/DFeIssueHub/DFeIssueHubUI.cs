@@ -1194,7 +1194,7 @@ namespace XRest.DFeIssueHub
             _listDocSeriesFull = new RalnoRa.Data.DocumentSeriesProvider().GetAll().Where(s =>
                     !s.Inactive
                     && (RalnoRa.Utils.GlobalVars.IsOffline ? RalnoRa.Utils.IniFile.TerminalConfiguration.TerminalMisc.ListOfflineSeries.Contains(s.Id) : true)
-                    && s.SourceBilling != 4)
+                    && s.SourceBilling != (int)RalnoRa.Utils.SourceBilling.Z)
                 .ToList();
 
             _listDocSeries = _listDocSeriesFull.Where(s =>

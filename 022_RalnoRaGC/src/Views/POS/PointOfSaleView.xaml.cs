@@ -458,7 +458,7 @@ namespace RalnoRa.GC.Views.POS
             List<XConfigDocumentsSeriesBE> listSeries = _viewModel.DocumentSeriesList;
             if (!e.AllowExternalConsultationSeries)
             {
-                listSeries = _viewModel.DocumentSeriesList.Where(x => x.SourceBilling != 4).ToList<XConfigDocumentsSeriesBE>();
+                listSeries = _viewModel.DocumentSeriesList.Where(x => x.SourceBilling != (int)SourceBilling.Z).ToList<XConfigDocumentsSeriesBE>();
             }
 
             DocumentSelectionView documentSelectionView = new DocumentSelectionView(e, list, listSeries);

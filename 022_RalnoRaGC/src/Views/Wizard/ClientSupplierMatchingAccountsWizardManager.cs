@@ -133,7 +133,7 @@ namespace RalnoRa.GC.Views.Wizard
       ObjectsList.Add(new ReceiptChooserWizardObject(BarItems[0])
       {
         ReceiptDocumentSeries = (from sr in _presenterRE.GetDocumentSeriesList()
-                                 where sr.CertificationNumber.ToString() == Constant.SoftwareCertificateNumber && sr.SourceBilling == 0 && !sr.Offline && !sr.Inactive
+                                 where sr.CertificationNumber.ToString() == Constant.SoftwareCertificateNumber && sr.SourceBilling == (int)SourceBilling.P && !sr.Offline && !sr.Inactive
                                  select sr).ToList(),
         ReceiptDocumentsRE = (from x in _presenterRE.ReceiptDocuments
                               where x.CheckingAccountFlow == 1 || x.CheckingAccountFlow == 2

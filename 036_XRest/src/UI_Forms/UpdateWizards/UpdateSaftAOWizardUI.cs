@@ -50,7 +50,7 @@ namespace XRest.UI_Forms.UpdateWizards
 		{
 			// Clones let the checkbox toggle Inactive on these copies without altering the global
 			// series list.
-			var existentSeriesList = GlobalVars.GlobalListXConfigDocumentsSeries.Where((x) => (!x.Offline && !x.Inactive && x.SourceBilling == 0)).Select(x => x.Clone()).ToList();
+			var existentSeriesList = GlobalVars.GlobalListXConfigDocumentsSeries.Where((x) => (!x.Offline && !x.Inactive && x.SourceBilling == (int)SourceBilling.P)).Select(x => x.Clone()).ToList();
 			_allSeries = existentSeriesList.Select(s => new Tuple<bool, XConfigDocumentsSeriesBE>(false, s)).ToList();
 
 			var columnsConfig = new string[]
@@ -201,7 +201,7 @@ namespace XRest.UI_Forms.UpdateWizards
 			var grid = (XDctrGridView<SerieUpdate>)WidgetUtil.GetElementByName(Content, "SeriesGrid");
 			// Reloaded from the provider; each old series gets the first new series as its default
 			// target.
-			var seriesList = new DocumentSeriesProvider().GetAll().Where(x => !x.Inactive && x.SourceBilling == 0).ToList();
+			var seriesList = new DocumentSeriesProvider().GetAll().Where(x => !x.Inactive && x.SourceBilling == (int)SourceBilling.P).ToList();
 			var newSeriesList = seriesList.Select(t => new SerieUpdate
 			{
 				Id = t.Id,
@@ -228,7 +228,7 @@ namespace XRest.UI_Forms.UpdateWizards
 		private void WizardBuildThirdPage()
 		{
 			var vbox = new VBox();
-			var seriesList = new DocumentSeriesProvider().GetAll().Where(x => !x.Inactive && x.SourceBilling == 0).ToList();
+			var seriesList = new DocumentSeriesProvider().GetAll().Where(x => !x.Inactive && x.SourceBilling == (int)SourceBilling.P).ToList();
 			var fileList = seriesList.Select(t => new SerieUpdate { Id = t.Id, Description = t.Description }).ToList();
 			var columns = new List<XDctrGridViewColumn.Settings>();
 			columns.Add(new XDctrGridViewColumn.Settings("Id", typeof(int), true, false)

@@ -529,7 +529,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 val = false;
             }
             // A series whose SourceBilling is 4 is always refused here.
-            if (_presenter.CurrentDocument.SeriesEntity.SourceBilling == 4)
+            if (_presenter.CurrentDocument.SeriesEntity.SourceBilling == (int)SourceBilling.Z)
             {
                 MessageDispatcher.ViewMessage(ViewMessageImage.Warning, "", Language.Translate(38870));
                 val = false;

@@ -602,7 +602,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				return false;
 			}
 
-			if (serie.SourceBilling == 4) // documentos externos p/ efeitos de consulta
+			if (serie.SourceBilling == (int)SourceBilling.Z) // documentos externos p/ efeitos de consulta
 			{
 				MessageDispatcher.ViewMessage(ViewMessageImage.Error, "Atenção", "Não pode realizar a operação para séries criadas para documentos externos para efeitos de consulta.");
 				return false;

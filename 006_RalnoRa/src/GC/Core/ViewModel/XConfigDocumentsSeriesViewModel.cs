@@ -550,7 +550,7 @@ namespace RalnoRa.GC.Core.ViewModel
             // licence country's list. For any other origin, a listed application is mandatory, so
             // 0 is refused. Angola licences use the Angola list and every other country the PT
             // list.
-            if(Serie.SourceBilling == 1)
+            if(Serie.SourceBilling == (int)RalnoRa.Utils.SourceBilling.I)
             {
                 if(_certificationApplicationFromList == 0)
                 {

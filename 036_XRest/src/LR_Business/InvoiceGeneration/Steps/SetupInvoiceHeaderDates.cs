@@ -47,8 +47,8 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 
             // Series with billing source 2, and source-3 series whose external document is marked
             // M or D, take their creation date from the external document.
-            if (_properties.DocumentSeries.SourceBilling == 2 ||
-                (_properties.DocumentSeries.SourceBilling == 3 && _invoiceDetails.InvoiceHeader.ExternalDocumentPrimaryKey.IsValid
+            if (_properties.DocumentSeries.SourceBilling == (int)SourceBilling.M ||
+                (_properties.DocumentSeries.SourceBilling == (int)SourceBilling.D && _invoiceDetails.InvoiceHeader.ExternalDocumentPrimaryKey.IsValid
                 && !string.IsNullOrEmpty(_invoiceDetails.InvoiceHeader.ExternalDocumentPrimaryKey.SourceBilling) &&
                 (_invoiceDetails.InvoiceHeader.ExternalDocumentPrimaryKey.SourceBilling.Equals("M") ||
                 _invoiceDetails.InvoiceHeader.ExternalDocumentPrimaryKey.SourceBilling.Equals("D"))))
