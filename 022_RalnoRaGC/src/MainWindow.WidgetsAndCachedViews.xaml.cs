@@ -371,7 +371,7 @@ namespace RalnoRa.GC
         /// Returns a snapshot list, so callers can close views while iterating without changing the
         /// cache during enumeration.
         /// </summary>
-        public List<IView> GetLoadedViewes()
+        public List<IView> GetLoadedViews()
         {
             return _loadedViews.Values.ToList();
         }

@@ -1053,7 +1053,7 @@ namespace RalnoRa.GC.Views
             }
         }
 
-        public List<IView> GetLoadedViewes()
+        public List<IView> GetLoadedViews()
         {
             return _loadedViews.Values.ToList();
         }

@@ -102,7 +102,7 @@ namespace RalnoRa.Framework
 		/// Re-keys a loaded view when its id changes, so later lookups by the new id find it.
 		/// </summary>
 		void ReplaceViewId(string oldViewId, string newViewId);
-		List<IView> GetLoadedViewes();
+		List<IView> GetLoadedViews();
 	}
 
 }

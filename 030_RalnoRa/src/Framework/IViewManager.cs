@@ -17,7 +17,7 @@ namespace RalnoRa.Framework
         void PreloadView(ViewModelBase ViewModel, IView view);
         void ShowCachedView(string ViewId, Object EntityObject = null);
         void ReplaceViewId(string oldViewId, string newViewId);
-        List<IView> GetLoadedViewes();
+        List<IView> GetLoadedViews();
 
     }
 }

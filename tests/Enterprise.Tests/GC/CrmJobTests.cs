@@ -161,7 +161,7 @@ namespace Enterprise.Tests.GC
 
             public void ReplaceViewId(string oldViewId, string newViewId) { }
 
-            public List<IView> GetLoadedViewes() => new List<IView>();
+            public List<IView> GetLoadedViews() => new List<IView>();
         }
 
         [Fact]

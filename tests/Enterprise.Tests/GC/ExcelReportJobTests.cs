@@ -83,7 +83,7 @@ namespace Enterprise.Tests.GC
             public void PreloadView(ViewModelBase viewModel, IView view) => Views.Add(view);
             public void ShowCachedView(string viewId, object entityObject = null) { }
             public void ReplaceViewId(string oldViewId, string newViewId) { }
-            public List<IView> GetLoadedViewes() => Views;
+            public List<IView> GetLoadedViews() => Views;
         }
 
         private sealed class FactoryStandIn : ViewFactory

@@ -122,7 +122,7 @@ namespace Enterprise.Tests.GC
             public void PreloadView(ViewModelBase viewModel, IView view) => RegisterView(view);
             public void ShowCachedView(string viewId, object entityObject = null) => ShowView(viewId, entityObject);
             public void ReplaceViewId(string oldViewId, string newViewId) { }
-            public List<IView> GetLoadedViewes() => new List<IView>(_views.Values);
+            public List<IView> GetLoadedViews() => new List<IView>(_views.Values);
         }
 
         private sealed class FactoryStandIn : ViewFactory

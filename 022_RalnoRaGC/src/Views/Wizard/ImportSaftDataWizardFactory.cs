@@ -393,7 +393,7 @@ namespace RalnoRa.GC.Views.Wizard
         /// </summary>
         private void FindOpenReportsWithItems()
         {
-            foreach(IView view in ViewFactoryService.GenericServiceProvider.ViewManager.GetLoadedViewes())
+            foreach(IView view in ViewFactoryService.GenericServiceProvider.ViewManager.GetLoadedViews())
             {
                 if(view.ViewModel is ReportViewModel)
                 {
