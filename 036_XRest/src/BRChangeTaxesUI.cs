@@ -315,7 +315,7 @@ namespace XRest
 		}
 		
 		
-		private void cek(double nValue)
+		private void ApplyRequestedTotal(double nValue)
 		{
 			// If the requested total is below the subtotal, the charge resets to zero instead of
 			// going negative.

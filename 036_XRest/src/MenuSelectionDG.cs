@@ -2743,7 +2743,7 @@ namespace XRest
             // throws when none exists.
             return menuItems.Last(i => i.ItemId == subItem.MenuId);
         }
-        private void cal(MenuListItemWT selectedItem, EventArgs args)
+        private void OnMenuListItemSelected(MenuListItemWT selectedItem, EventArgs args)
         {
             OrderNumber = selectedItem.Item.ItemOrder;
 
