@@ -309,7 +309,7 @@ namespace RalnoRa.Presenter
                 {
                     _entityKeyIdFilter = string.Empty;
                 }
-                else if (GlobalVars.GlobalListEntity.Find(x => ((Account)x).KeyId.Equals(EntityKeyId, System.StringComparison.InvariantCultureIgnoreCase)) != null)
+                else if (GlobalVars.GlobalListEntity.Find(x => x.KeyId.Equals(EntityKeyId, System.StringComparison.InvariantCultureIgnoreCase)) != null)
                 {
                     _entityKeyIdFilter = EntityKeyId;
                 }

@@ -158,8 +158,7 @@ namespace RalnoRa.Utils
     public static PrintEmailExport.Settings GetSettings(this ServiceOrder so, PrintLayoutOpt option, PrintingSetting printingSettings = null, string filePath = null, List<string> listEmailsToSend = null, bool notify = true)
     {
       string identifier = "SO " + so.SerieId.ToString() + "/" + so.Number.ToString();
-      // so.Entity must be an Account; otherwise the cast throws InvalidCastException.
-      return new PrintEmailExport.Settings(so, "tmpServiceOrders", identifier, null, option, printingSettings, FunctionsMailling.Documents, listEmailsToSend, notify) { FilePath = filePath, Client = new PrintEmailExport.Settings.EmailClient(((Account)so.Entity).KeyId, ((Account)so.Entity).Name, ((Account)so.Entity).Name, identifier) };
+      return new PrintEmailExport.Settings(so, "tmpServiceOrders", identifier, null, option, printingSettings, FunctionsMailling.Documents, listEmailsToSend, notify) { FilePath = filePath, Client = new PrintEmailExport.Settings.EmailClient(so.Entity.KeyId, so.Entity.Name, so.Entity.Name, identifier) };
     }
 
     /// <summary>

@@ -886,17 +886,17 @@ namespace RalnoRa.ViewModel
 
                     if (engine.Send(msg))
                     {
-                        logList.Add(Language.Translate(37319) + " - " + ((Account)entityList[i]).KeyId + ":" + ((Account)entityList[i]).Name);
+                        logList.Add(Language.Translate(37319) + " - " + entityList[i].KeyId + ":" + entityList[i].Name);
                     }
                     else
                     {
-                        logList.Add(Language.Translate(38168) + " - " + ((Account)entityList[i]).KeyId + ":" + ((Account)entityList[i]).Name + "\n\t" + engine.GetLog()?.ToString());
+                        logList.Add(Language.Translate(38168) + " - " + entityList[i].KeyId + ":" + entityList[i].Name + "\n\t" + engine.GetLog()?.ToString());
                     }
                 }
                 catch (Exception ex)
                 {
                     Log.Write(ex);
-                    logList.Add(Language.Translate(42134, ((Account)entityList[i]).KeyId, ((Account)entityList[i]).Name));
+                    logList.Add(Language.Translate(42134, entityList[i].KeyId, entityList[i].Name));
                 }
             }
         }

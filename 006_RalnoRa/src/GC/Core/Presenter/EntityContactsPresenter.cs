@@ -63,7 +63,7 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 _entityKeyId = value;
                 if (value != null && GlobalVars.GlobalDictionaryEntities.ContainsKey(value))
-                    _contactList = ((Account)GlobalVars.GlobalDictionaryEntities[value]).ContactList;
+                    _contactList = GlobalVars.GlobalDictionaryEntities[value].ContactList;
             }
         }
 
@@ -125,7 +125,7 @@ namespace RalnoRa.GC.Core.Presenter
 
                     if (id > 0 && GlobalVars.GlobalDictionaryEntities.ContainsKey(value.EntityKeyId))
                     {
-                        ((Account)GlobalVars.GlobalDictionaryEntities[value.EntityKeyId]).ContactList.Add(value);
+                        GlobalVars.GlobalDictionaryEntities[value.EntityKeyId].ContactList.Add(value);
 
                         GlobalVars.GlobalListAllEntityContacts.Add(value);
 
@@ -146,20 +146,20 @@ namespace RalnoRa.GC.Core.Presenter
                     // keeps the contact in place.
                     if (oldValue.EntityKeyId.Equals(value.EntityKeyId, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        int foundInLocalEntityListIndex = ((Account)GlobalVars.GlobalDictionaryEntities[value.EntityKeyId]).ContactList.FindIndex(x => x.Id == value.Id);
-                        ((Account)GlobalVars.GlobalDictionaryEntities[value.EntityKeyId]).ContactList[foundInLocalEntityListIndex] = value;
+                        int foundInLocalEntityListIndex = GlobalVars.GlobalDictionaryEntities[value.EntityKeyId].ContactList.FindIndex(x => x.Id == value.Id);
+                        GlobalVars.GlobalDictionaryEntities[value.EntityKeyId].ContactList[foundInLocalEntityListIndex] = value;
                     }
                     else
                     {
                         // Removing from the old company before adding to the new one keeps the
                         // contact in exactly one company list; both companies are notified.
                         Entity oldParent = GlobalVars.GlobalDictionaryEntities[oldValue.EntityKeyId];
-                        int oldParentLocalEntityListIndex = ((Account)oldParent).ContactList.FindIndex(x => x.Id == value.Id);
-                        ((Account)oldParent).ContactList.RemoveAt(oldParentLocalEntityListIndex);
+                        int oldParentLocalEntityListIndex = oldParent.ContactList.FindIndex(x => x.Id == value.Id);
+                        oldParent.ContactList.RemoveAt(oldParentLocalEntityListIndex);
                         DataOperationsManager.OnUpdate(oldParent);
 
                         Entity newParent = GlobalVars.GlobalDictionaryEntities[value.EntityKeyId];
-                        ((Account)newParent).ContactList.Add(value);
+                        newParent.ContactList.Add(value);
                         DataOperationsManager.OnUpdate(newParent);
                     }
 
@@ -213,9 +213,9 @@ namespace RalnoRa.GC.Core.Presenter
             {
                 if (_provider.Delete(value))
                 {
-                    EntityContactsBE entityContactEntity = ((Account)GlobalVars.GlobalDictionaryEntities[value.EntityKeyId]).ContactList.FirstOrDefault(x => x.Id == value.Id);
+                    EntityContactsBE entityContactEntity = GlobalVars.GlobalDictionaryEntities[value.EntityKeyId].ContactList.FirstOrDefault(x => x.Id == value.Id);
                     if (entityContactEntity != null)
-                        ((Account)GlobalVars.GlobalDictionaryEntities[value.EntityKeyId]).ContactList.Remove(entityContactEntity);
+                        GlobalVars.GlobalDictionaryEntities[value.EntityKeyId].ContactList.Remove(entityContactEntity);
 
                     EntityContactsBE entityContactsBEEntity = GlobalVars.GlobalListAllEntityContacts.FirstOrDefault(x => x.Id == value.Id);
                     if (entityContactsBEEntity != null)
@@ -280,7 +280,7 @@ namespace RalnoRa.GC.Core.Presenter
 
                 // Adiciona o contato na empresa relacionada, caso seja encontrada.
                 if (GlobalVars.GlobalDictionaryEntities.ContainsKey(contact.EntityKeyId))
-                    ((Account)GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId]).ContactList.Add(contact);
+                    GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId].ContactList.Add(contact);
             }
             catch (Exception) { }
         }
@@ -297,8 +297,8 @@ namespace RalnoRa.GC.Core.Presenter
                     GlobalVars.GlobalListAllEntityContacts[localIndex] = contact;
 
                 // Atualiza o contato na empresa relacionada.
-                int foundInLocalEntityListIndex = ((Account)GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId]).ContactList.FindIndex(x => x.Id == contact.Id);
-                ((Account)GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId]).ContactList[foundInLocalEntityListIndex] = contact;
+                int foundInLocalEntityListIndex = GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId].ContactList.FindIndex(x => x.Id == contact.Id);
+                GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId].ContactList[foundInLocalEntityListIndex] = contact;
             }
             catch (Exception) { }
         }
@@ -315,9 +315,9 @@ namespace RalnoRa.GC.Core.Presenter
                     GlobalVars.GlobalListAllEntityContacts.RemoveAt(localIndex);
 
                 // Remove o contato da empresa relacionada.
-                EntityContactsBE entityContactEntity = ((Account)GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId]).ContactList.FirstOrDefault(x => x.Id == contact.Id);
+                EntityContactsBE entityContactEntity = GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId].ContactList.FirstOrDefault(x => x.Id == contact.Id);
                 if (entityContactEntity != null)
-                    ((Account)GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId]).ContactList.Remove(entityContactEntity);
+                    GlobalVars.GlobalDictionaryEntities[contact.EntityKeyId].ContactList.Remove(entityContactEntity);
             }
             catch (Exception) { }
         }

@@ -74,7 +74,7 @@ namespace RalnoRa.GC.Core.Presenter
             if (_usePOSMode)
             {
                 // Null when no entity has KeyId "0", and InitializeNew then sets no entity.
-                _finalConsumer = GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == "0");
+                _finalConsumer = GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == "0");
             }
         }
         #endregion

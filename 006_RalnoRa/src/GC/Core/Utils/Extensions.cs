@@ -586,8 +586,7 @@ namespace RalnoRa.GC.Core.Utils
                 foreach (var cst in entities)
                 {
                     // An entity counts as missing only when every chosen contact is empty for it.
-                    // The Account cast runs only when Representative is chosen.
-                    if ((!contacts.HasFlag(SendEmailContacts.ContactEmail) || string.IsNullOrEmpty(((Account)cst).ContactEmail)) && 
+                    if ((!contacts.HasFlag(SendEmailContacts.ContactEmail) || string.IsNullOrEmpty(cst.ContactEmail)) && 
                         (!contacts.HasFlag(SendEmailContacts.Email1) || string.IsNullOrEmpty(cst.Email1)) && 
                         (!contacts.HasFlag(SendEmailContacts.Email2) || string.IsNullOrEmpty(cst.Email2)))
                     {
@@ -1479,17 +1478,16 @@ namespace RalnoRa.GC.Core.Utils
 
                                             if (layoutCustom.Subject != null)
                                             {
-                                                // doc.Entity must be an Account, since it is cast
-                                                // for its Name. The description placeholder takes
-                                                // docId, e.g. "OS 2/15".
-                                                layoutCustom.Subject = layoutCustom.Subject.Replace("[CUSTOMER_NAME]", ((Account)doc.Entity).Name);
-                                                layoutCustom.Subject = layoutCustom.Subject.Replace("[CUSTOMERNAME]", ((Account)doc.Entity).Name);
+                                                // The description placeholder takes docId, e.g.
+                                                // "OS 2/15".
+                                                layoutCustom.Subject = layoutCustom.Subject.Replace("[CUSTOMER_NAME]", doc.Entity.Name);
+                                                layoutCustom.Subject = layoutCustom.Subject.Replace("[CUSTOMERNAME]", doc.Entity.Name);
                                                 layoutCustom.Subject = layoutCustom.Subject.Replace("[DOCUMENT_DESCRIPTION]", docId);
                                             }
                                             if (layoutCustom.Content != null)
                                             {
-                                                layoutCustom.Content = layoutCustom.Content.Replace("[CUSTOMER_NAME]", ((Account)doc.Entity).Name);
-                                                layoutCustom.Content = layoutCustom.Content.Replace("[CUSTOMERNAME]", ((Account)doc.Entity).Name);
+                                                layoutCustom.Content = layoutCustom.Content.Replace("[CUSTOMER_NAME]", doc.Entity.Name);
+                                                layoutCustom.Content = layoutCustom.Content.Replace("[CUSTOMERNAME]", doc.Entity.Name);
                                                 layoutCustom.Content = layoutCustom.Content.Replace("[DOCUMENT_DESCRIPTION]", docId);
                                             }
                                         }

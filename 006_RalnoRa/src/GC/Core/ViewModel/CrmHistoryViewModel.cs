@@ -180,7 +180,7 @@ namespace RalnoRa.GC.Core.ViewModel
                             // DoWork runs on a pool thread. Only the result is assigned here, and
                             // CrmList is set in RunWorkerCompleted, which returns to the thread
                             // that started the worker.
-                            tempList = _presenter.GetFilteredForCustomer(((Account)_currentEntity).KeyId, _currentCrmQuery.Query);
+                            tempList = _presenter.GetFilteredForCustomer(_currentEntity.KeyId, _currentCrmQuery.Query);
                         };
                         w.RunWorkerCompleted += (a, b) =>
                         {
@@ -204,7 +204,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     int loadId = ++_loadId;
                     w.DoWork += (a, b) =>
                     {
-                        tempList = _presenter.GetAllForCustomer(((Account)_currentEntity).KeyId);
+                        tempList = _presenter.GetAllForCustomer(_currentEntity.KeyId);
                     };
                     w.RunWorkerCompleted += (a, b) =>
                     {
@@ -503,8 +503,8 @@ namespace RalnoRa.GC.Core.ViewModel
                 CRM_HistoryBE bE = new CRM_HistoryBE();
                 bE.User = GlobalVars.GlobalEmployeeNumber;
                 bE.InChargeUserId = GlobalVars.GlobalEmployeeNumber;
-                bE.CustomerKeyId = ((Account)_currentEntity).KeyId;
-                bE.CustomerName = ((Account)_currentEntity).Name;
+                bE.CustomerKeyId = _currentEntity.KeyId;
+                bE.CustomerName = _currentEntity.Name;
                 bE.Date = DateTime.Today;
                 bE.Time = DateTime.Now;
                 bE.EndDate = DateTime.Today;
@@ -588,11 +588,11 @@ namespace RalnoRa.GC.Core.ViewModel
                     {
                         // The list is reloaded synchronously and written to the field, then a
                         // single CrmList notification is raised below.
-                        _crmList = _presenter.GetFilteredForCustomer(((Account)_currentEntity).KeyId, _currentCrmQuery.Query);
+                        _crmList = _presenter.GetFilteredForCustomer(_currentEntity.KeyId, _currentCrmQuery.Query);
                     }
                     else
                     {
-                        _crmList = _presenter.GetAllForCustomer(((Account)_currentEntity).KeyId);
+                        _crmList = _presenter.GetAllForCustomer(_currentEntity.KeyId);
                     }
                 }
                 RaisePropertyChanged("CrmList");
@@ -629,15 +629,15 @@ namespace RalnoRa.GC.Core.ViewModel
                         // delete succeeded.
                         this.DeleteExtraFieldsRegistries();
 
-                        if (((Account)_currentEntity).KeyId != null)
+                        if (_currentEntity.KeyId != null)
                         {
                             if (_currentCrmQuery != null)
                             {
-                                _crmList = _presenter.GetFilteredForCustomer(((Account)_currentEntity).KeyId, _currentCrmQuery.Query);
+                                _crmList = _presenter.GetFilteredForCustomer(_currentEntity.KeyId, _currentCrmQuery.Query);
                             }
                             else
                             {
-                                _crmList = _presenter.GetAllForCustomer(((Account)_currentEntity).KeyId);
+                                _crmList = _presenter.GetAllForCustomer(_currentEntity.KeyId);
                             }
                         }
                         RaisePropertyChanged("CrmList");
@@ -705,7 +705,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     // as they are.
                     w.DoWork += (a, b) =>
                     {
-                        tempList = _presenter.GetAllForCustomer(((Account)_currentEntity).KeyId);
+                        tempList = _presenter.GetAllForCustomer(_currentEntity.KeyId);
                     };
                     w.RunWorkerCompleted += (a, b) =>
                     {

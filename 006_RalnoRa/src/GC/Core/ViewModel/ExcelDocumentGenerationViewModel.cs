@@ -1003,7 +1003,7 @@ namespace RalnoRa.GC.Core.ViewModel
 
 					// The action is queued before the helper is added to the list, and
 					// ProcessCompleted relies on the two staying in the same order.
-					_workerExcelDocuments.AddAction(GenerateSaleDocument, helper, string.Format(msgDoing, ((Account)helper.Entity).Name));
+					_workerExcelDocuments.AddAction(GenerateSaleDocument, helper, string.Format(msgDoing, helper.Entity.Name));
 
 					checkedDocumentGenerationSettingsHelper.Add(helper);
 				}
@@ -1116,7 +1116,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				else if (!ImportedDocumentsList[i].IsValid)
 				{
 					exists = true;
-					list.Add(Language.Translate(42102, ((Account)ImportedDocumentsList[i].Entity).Name));
+					list.Add(Language.Translate(42102, ImportedDocumentsList[i].Entity.Name));
 				}
 			}
 
@@ -1365,7 +1365,7 @@ namespace RalnoRa.GC.Core.ViewModel
 				else if (!ImportedDocumentsList[i].IsValid)
 				{
 					exists = true;
-					list.Add(Language.Translate(42109, ((Account)ImportedDocumentsList[i].Entity).KeyId, ImportedDocumentsList[i].Validate));
+					list.Add(Language.Translate(42109, ImportedDocumentsList[i].Entity.KeyId, ImportedDocumentsList[i].Validate));
 				}
 			}
 
@@ -1550,7 +1550,7 @@ namespace RalnoRa.GC.Core.ViewModel
 								ExportPath = exportPath
 							};
 
-							worker.AddAction(PrintDocument, po, string.Format(msgDoing, helper.Document.DocumentIdentifier, ((Account)helper.Entity).Name));
+							worker.AddAction(PrintDocument, po, string.Format(msgDoing, helper.Document.DocumentIdentifier, helper.Entity.Name));
 						}
 
 						if (worker.ActionCount > 0)
@@ -1606,14 +1606,14 @@ namespace RalnoRa.GC.Core.ViewModel
 					// Recipients come from the contact e-mail, Email1 and Email2 of the entity
 					// with the same key, each split on ';' with empty parts dropped. Repeated
 					// addresses are not removed.
-					Entity entity = GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == po.Doc.Account.KeyId);
+					Entity entity = GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == po.Doc.Account.KeyId);
 
 					List<string> emails = new List<string>();
 					if (entity != null)
 					{
-						if (!string.IsNullOrEmpty(((Account)entity).ContactEmail))
+						if (!string.IsNullOrEmpty(entity.ContactEmail))
 						{
-							emails.AddRange(((Account)entity).ContactEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+							emails.AddRange(entity.ContactEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 						}
 						if (!string.IsNullOrEmpty(entity.Email1))
 						{

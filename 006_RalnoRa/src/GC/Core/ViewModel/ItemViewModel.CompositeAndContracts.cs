@@ -1171,7 +1171,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 Entity tEntity;
                 if (!String.IsNullOrEmpty(_selectedSupplierKeyId) && GlobalVars.GlobalDictionaryEntities.TryGetValue(_selectedSupplierKeyId, out tEntity))
                 {
-                    SelectedSupplierName = ((Account)tEntity).Name;
+                    SelectedSupplierName = tEntity.Name;
                     _item.DefaultSupplierKeyId = _selectedSupplierKeyId.ToString();
                 }
                 else

@@ -336,7 +336,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 {
                     _currentRMA.Supplier = value;
                     if (_currentRMA.Supplier != null)
-                        _currentRMA.SupplierKey = ((Account)_currentRMA.Supplier).KeyId;
+                        _currentRMA.SupplierKey = _currentRMA.Supplier.KeyId;
                     else
                         _currentRMA.SupplierKey = string.Empty;
 

@@ -33,9 +33,8 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                // Customer must be an Account. Any other entity type throws InvalidCastException,
-                // and a null Customer throws NullReferenceException.
-                return ((Account)Customer).KeyId;
+                // A null Customer throws NullReferenceException.
+                return Customer.KeyId;
             }
         }
 
@@ -46,7 +45,7 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             get
             {
-                return ((Account)Customer).Name;
+                return Customer.Name;
             }
         }
 
