@@ -296,11 +296,11 @@ namespace RalnoRa.UI.Views
                     string strKeyId = value.ToString();
                     if (_selectedEntityType == typeof(Entity))
                     {
-                        Entity entity = ViewModel.Entities.FirstOrDefault(x => ((Account)x).KeyId == strKeyId);
+                        Entity entity = ViewModel.Entities.FirstOrDefault(x => x.KeyId == strKeyId);
                         this.Entity = entity;
-                        if (entity != null && !string.IsNullOrEmpty(((Account)entity).Name))
+                        if (entity != null && !string.IsNullOrEmpty(entity.Name))
                         {
-                            SelectedEntityName.Content = ((Account)entity).Name;
+                            SelectedEntityName.Content = entity.Name;
                         }
                         else
                         {
@@ -545,7 +545,7 @@ namespace RalnoRa.UI.Views
                 {
                     if (_selectedEntityType == typeof(Entity))
                     {
-                        uiEntitySearch.EditValue = ((Account)(Entity)args.Obj).KeyId;
+                        uiEntitySearch.EditValue = ((Entity)args.Obj).KeyId;
 
 
                         MoveFocusNextControl();

@@ -1687,14 +1687,14 @@ public partial class SchedulerView : UserControl
 
         _toolWindow = new ToolWindow();
 
-        // Only "CustomerHistory" with an Entity argument opens a window. The Entity is cast to
-        // Account to read its KeyId. Any other input just closes the waiting dialog.
+        // Only "CustomerHistory" with an Entity argument opens a window. Any other input just
+        // closes the waiting dialog.
         if (e is Entity)
         {
             if (windowFunction == "CustomerHistory" && e is Entity)
             {
                 _toolWindow.Title = Language.Translate(30486);
-                _viewModel.CustomerVM.KeyId = ((Account) (Entity) e).KeyId;
+                _viewModel.CustomerVM.KeyId = ((Entity)e).KeyId;
                 _toolWindow.SetIcon("customer");
                 _toolWindow.SetContent(new CustomerHistoryView(_toolWindow, uiScheduler, _viewModel, false));
                 if (GlobalVars.XDSpa)
