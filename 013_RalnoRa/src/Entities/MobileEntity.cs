@@ -20,7 +20,7 @@ namespace RalnoRa.Entities
             return new MobileEntity
             {
                 KeyId = entity.KeyId,
-                Name = ((Account)entity).Name,
+                Name = entity.Name,
                 Vat = entity.Vat,
                 Address = entity.Address,
                 PostalCode = entity.PostalCode,
