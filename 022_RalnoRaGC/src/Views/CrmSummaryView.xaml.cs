@@ -83,7 +83,7 @@ namespace RalnoRa.GC.Views
                     // model's document type instead of one account.
                     if(_viewModel.Customer != null)
                     {
-                        model = new TotalSalesByMonthForCustomerChartReport(((Account)_viewModel.Customer).KeyId, _withTax);
+                        model = new TotalSalesByMonthForCustomerChartReport(_viewModel.Customer.KeyId, _withTax);
                     }
                     else
                     {
@@ -118,7 +118,7 @@ namespace RalnoRa.GC.Views
                     {
                         // Unlike sales, receipts take no tax flag, so toggling the checkbox
                         // reloads receipts with unchanged figures.
-                        modelReceipts = new TotalReceiptsByMonthForCustomerChartReport(((Account)_viewModel.Customer).KeyId);
+                        modelReceipts = new TotalReceiptsByMonthForCustomerChartReport(_viewModel.Customer.KeyId);
                     }
                     else
                     {

@@ -110,7 +110,7 @@ namespace RalnoRa.GC.Views
                     switch (_entity.GetType().Name)
                     {
                         case "Entity":
-                            this._titleEntity = Language.Translate(44021, new[] { ((Account)((Entity)this._entity)).Name });
+                            this._titleEntity = Language.Translate(44021, new[] { ((Entity)this._entity).Name });
                             break;
                         case "UserBE":
                             this._titleEntity = Language.Translate(44021, new[] { ((UserBE)this._entity).Name });
@@ -139,7 +139,7 @@ namespace RalnoRa.GC.Views
                     switch (_entity.GetType().Name)
                     {
                         case "Entity":
-                            this._titleEntity = Language.Translate(36046, new[] { ((Account)((Entity)this._entity)).Name });
+                            this._titleEntity = Language.Translate(36046, new[] { ((Entity)this._entity).Name });
                             break;
                         case "UserBE":
                             this._titleEntity = Language.Translate(36046, new[] { ((UserBE)this._entity).Name });

@@ -658,7 +658,7 @@ namespace RalnoRa.GC.Views
         {
             // The report needs a saved customer with a KeyId; without one the link does nothing
             // and shows no message.
-            if (_viewModel.Model.Entity != null && _viewModel.Model.Entity.Id > 0 && !string.IsNullOrEmpty(((Account)_viewModel.Model.Entity).KeyId))
+            if (_viewModel.Model.Entity != null && _viewModel.Model.Entity.Id > 0 && !string.IsNullOrEmpty(_viewModel.Model.Entity.KeyId))
             {
                 if (SystemSettings.CurrentUser.CheckActionPermission("CustomerCheckingAccount"))
                 {
@@ -674,7 +674,7 @@ namespace RalnoRa.GC.Views
 
                         // The customer parameter is set after CreateParameters, so it overrides
                         // whatever value that call gave it.
-                        report.Customer.Value = ((Account)_viewModel.Model.Entity).KeyId;
+                        report.Customer.Value = _viewModel.Model.Entity.KeyId;
 
                         IView view = viewFactory.CreateOrAppendView(viewModel);
                         view.Show();

@@ -383,11 +383,10 @@ namespace RalnoRa.GC.Views.BulkPayment
                                 // dropped, so a value like "a@x;;b@x" gives two recipients.
                                 emailTo.AddRange(document.Entity.Email1.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                             }
-                            // Option 2 expects the document's entity to be an Account; any other
-                            // entity type fails here and is logged.
-                            if (opt.Id == 2 && !string.IsNullOrEmpty(((Account)document.Entity).ContactEmail))
+                            // Option 2 takes the entity's contact e-mail, split the same way.
+                            if (opt.Id == 2 && !string.IsNullOrEmpty(document.Entity.ContactEmail))
                             {
-                                emailTo.AddRange(((Account)document.Entity).ContactEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+                                emailTo.AddRange(document.Entity.ContactEmail.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                             }
                             if (opt.Id == 3 && !string.IsNullOrEmpty(document.Entity.Email2))
                             {

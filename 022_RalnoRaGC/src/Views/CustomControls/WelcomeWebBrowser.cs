@@ -378,7 +378,7 @@ namespace RalnoRa.GC.Views.CustomControls
                         // Entities are opened by their Account KeyId, not by the numeric id. If
                         // the id is not in the global list, the fallback below uses the number
                         // instead.
-                        keyid = ((Account)entity).KeyId;
+                        keyid = entity.KeyId;
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace RalnoRa.GC.Views.Wizard
                 _customerCovenantsModelVerified = cap.GetAllEntitiesWithGlobalCovenant(_ca.Id);
                 // Builds "KeyId - Name" lines for the warning dialog shown when leaving the filter
                 // slides.
-                _customerCovenantsModelVerifiedList = _customers.Where(x => _customerCovenantsModelVerified.Contains(((Account)x).KeyId)).Select(y => ((Account)y).KeyId + " - " + ((Account)y).Name).ToList();
+                _customerCovenantsModelVerifiedList = _customers.Where(x => _customerCovenantsModelVerified.Contains(x.KeyId)).Select(y => y.KeyId + " - " + y.Name).ToList();
                 }
                 finally
                 {
@@ -237,7 +237,7 @@ namespace RalnoRa.GC.Views.Wizard
                 {
                     // Flag is true only for customers that do not yet hold the template, so the
                     // Flag filter below hides those that already do.
-                    checkableEntity.Flag = !_customerCovenantsModelVerified.Contains(((Account)checkableEntity.Entity).KeyId);
+                    checkableEntity.Flag = !_customerCovenantsModelVerified.Contains(checkableEntity.Entity.KeyId);
                 }
 
                 // Adds the Flag condition to any filter already on the grid instead of replacing
@@ -283,8 +283,8 @@ namespace RalnoRa.GC.Views.Wizard
             // share a CustomerCovenantAgreementId.
             CovenantsAgreement cov = _ca.Clone();
             cov.CustomerCovenantAgreementId = Guid.NewGuid();
-            cov.EntityKeyId = ((Account)entity).KeyId;
-            cov.EntityName = ((Account)entity).Name;
+            cov.EntityKeyId = entity.KeyId;
+            cov.EntityName = entity.Name;
 
             // Logs one line per customer, marked success or failure according to what Save
             // returns; the summary counts those statuses.
@@ -295,8 +295,8 @@ namespace RalnoRa.GC.Views.Wizard
                     (_provider.Save(cov, true, true)
                         ? Language.Translate(40426)
                         : Language.Translate(40427)),
-                    ((Account)entity).KeyId,
-                    ((Account)entity).Name));
+                    entity.KeyId,
+                    entity.Name));
         }
 
         void WorkCompleted(object sender, EventArgs e)

@@ -152,14 +152,13 @@ namespace RalnoRa.GC.Views.Wizard
 
                     // Groups accounts by tax number, one Business per Vat. For example, accounts
                     // A1 and A2 with the same Vat give one Business whose Entities holds {A1:
-                    // name, A2: name}. The cast to Account throws if any entity is not an Account,
-                    // and that error goes to the catch.
+                    // name, A2: name}.
                     businesses = entities
                         .GroupBy(e => e.Vat)
                         .Select(g => new Business()
                         {
                             Vat = g.Key,
-                            Entities = g.ToDictionary(e => ((Account)e).KeyId, e => ((Account)e).Name),
+                            Entities = g.ToDictionary(e => e.KeyId, e => e.Name),
                         })
                         .ToList();
 
