@@ -114,9 +114,7 @@ namespace XRest
 
 			//Customer's Name
 			Label labelCustomerName = new Label();
-			// The cast assumes every Entity passed in is an Account, and it throws
-			// InvalidCastException otherwise.
-			labelCustomerName.LabelProp = ((Account)_currentEntity).Name;
+			labelCustomerName.LabelProp = _currentEntity.Name;
 			labelCustomerName.Xalign = 0;
 			SkinUtilsUI.Font.SetLabelFontColor(labelCustomerName, "");
 			SkinUtilsUI.Font.SetLabelFont(labelCustomerName, false, SkinUtilsUI.Font.FontSize.H2);

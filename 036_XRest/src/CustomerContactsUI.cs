@@ -137,7 +137,7 @@ namespace XRest
                 {
                     _customer.ContactName = entryContactName.Text;
                     _customer.ContactPhone = entryContactPhone.Text;
-                    ((Account)_customer).ContactEmail = entryContactEmail.Text;
+                    _customer.ContactEmail = entryContactEmail.Text;
                     _customer.Phone1 = entryPhone1.Text;
                     _customer.Phone2 = entryPhone2.Text;
                     _customer.MobilePhone1 = entryMobile1.Text;
@@ -160,7 +160,7 @@ namespace XRest
 				//Contact phone
 				entryContactPhone.Text = _customer.ContactPhone;
 				//Contact email
-				entryContactEmail.Text = ((Account)_customer).ContactEmail;
+				entryContactEmail.Text = _customer.ContactEmail;
 				//Customer phone 1 and 2
 				entryPhone1.Text = _customer.Phone1;
 				entryPhone2.Text = _customer.Phone2;

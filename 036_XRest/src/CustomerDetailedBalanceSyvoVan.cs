@@ -91,7 +91,7 @@ namespace XRest
         public override string Description => _entityParameter != null &&
                                                                 ((ReportParameter)_entityParameter).ParamValue != "0" &&
                                                                 GlobalVars.GlobalDictionaryEntities.ContainsKey(((ReportParameter)_entityParameter).ParamValue)
-                                                                ? Name + " (" + ((Account)GlobalVars.GlobalDictionaryEntities[((ReportParameter)_entityParameter).ParamValue]).Name + ")"
+                                                                ? Name + " (" + GlobalVars.GlobalDictionaryEntities[((ReportParameter)_entityParameter).ParamValue].Name + ")"
                                                                 : null;
 
         public override Tuple<string, string> MasterDetail => _masterDetail;
@@ -106,7 +106,7 @@ namespace XRest
                                 new Dictionary<string, string>
                                 {
                                 { "CUSTOMERKEYID", GlobalVars.GlobalDictionaryEntities.ContainsKey(((ReportParameter)_entityParameter).ParamValue) ? ((ReportParameter)_entityParameter).ParamValue : "" },
-                                { "CUSTOMERNAME", GlobalVars.GlobalDictionaryEntities.ContainsKey(((ReportParameter)_entityParameter).ParamValue) ? ((Account)GlobalVars.GlobalDictionaryEntities[((ReportParameter)_entityParameter).ParamValue]).Name : "" }
+                                { "CUSTOMERNAME", GlobalVars.GlobalDictionaryEntities.ContainsKey(((ReportParameter)_entityParameter).ParamValue) ? GlobalVars.GlobalDictionaryEntities[((ReportParameter)_entityParameter).ParamValue].Name : "" }
                                 };
 
         public override ReportQuery GetQuery()

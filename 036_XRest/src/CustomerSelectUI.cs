@@ -153,9 +153,7 @@ namespace XRest
 		{
 			if (DataGridCustomers.DataGrid.SelectedRow != -1)
 			{
-				// The selected document is cast to Account, so every row in either list must be an
-				// Account.
-				entry.Text = ((Account)DataGridCustomers.DataGrid.GetSelectedDocument()).KeyId;
+				entry.Text = DataGridCustomers.DataGrid.GetSelectedDocument().KeyId;
 			}
 
 			// Subscribers are raised even when no row is selected, in which case the entry text is
@@ -194,7 +192,7 @@ namespace XRest
 		{
 			if (DataGridCustomers.DataGrid.SelectedRow != -1)
 			{
-				entry.Text = ((Account)DataGridCustomers.DataGrid.GetSelectedDocument()).KeyId;
+				entry.Text = DataGridCustomers.DataGrid.GetSelectedDocument().KeyId;
 			}
 			if (OnOKClickEvent != null)
 			{

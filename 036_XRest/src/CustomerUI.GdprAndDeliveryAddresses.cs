@@ -344,7 +344,7 @@ namespace XRest
 				{
 					// The grid works on a copy of the customer's list, so changes to
 					// listOfEntityAddress do not change AddressList until it is assigned back.
-					listOfEntityAddress = new List<EntityAddress>(((Account)customer).AddressList.ToArray());
+					listOfEntityAddress = new List<EntityAddress>(customer.AddressList.ToArray());
 				}
 
 				if (listOfEntityAddress == null)
@@ -652,7 +652,7 @@ namespace XRest
 			{
 				// Reloads from the customer so the grid shows what was saved; without a customer
 				// the grid keeps its current list.
-				listOfEntityAddress = new List<EntityAddress>(((Account)customer).AddressList.ToArray());
+				listOfEntityAddress = new List<EntityAddress>(customer.AddressList.ToArray());
 				dataGridEntityAddress.ModifyList(listOfEntityAddress);
 			}
 			dataGridEntityAddress.ReConnectData();

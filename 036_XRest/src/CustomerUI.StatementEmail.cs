@@ -79,14 +79,14 @@ namespace XRest
 
                 // With no contact e-mail on the account, the documents are opened locally instead
                 // of being mailed.
-                if (!String.IsNullOrEmpty(((Account)account).ContactEmail))
+                if (!String.IsNullOrEmpty(account.ContactEmail))
                 {
                     MessageEntity message = new MessageEntity(emailUsage, RecipientType.Primary);
                     // Subject and body are filled with the current user variables before sending.
                     message.Layout.Subject = engine.DecorateMessage(message.Layout.Subject, GlobalVars.GlobalDicUserVars);
                     message.Layout.Content = engine.DecorateMessage(message.Layout.Content, GlobalVars.GlobalDicUserVars);
 
-                    message.AddRecipient(((Account)account).ContactEmail, RecipientType.Primary);
+                    message.AddRecipient(account.ContactEmail, RecipientType.Primary);
 
                     // Each attachment is checked on its own, so the mail still goes out with
                     // whatever files exist.

@@ -776,7 +776,7 @@ namespace XRest
                 return;
             }
 
-            MainWindow.SetCustomer(((Account)customersDGL.DataGrid.GetSelectedDocument()).KeyId);
+            MainWindow.SetCustomer(customersDGL.DataGrid.GetSelectedDocument().KeyId);
 
             CustomerDeliveryData customerAndRecipeData;
             customerAndRecipeData = new CustomerDeliveryData();
@@ -818,7 +818,7 @@ namespace XRest
             // a KeyId other than "0", are not inactive, and either have no types or include type
             // key 0.
             _listVisibleCustomers = GlobalVars.GlobalListEntity.Where(c =>
-                (c.IsCustomer && !String.IsNullOrEmpty(((Account)c).Name) && ((Account)c).KeyId != "0" &&
+                (c.IsCustomer && !String.IsNullOrEmpty(c.Name) && c.KeyId != "0" &&
                 (c.Types == null || c.Types.Count == 0 || c.Types.ContainsKey(0)) && !c.Inactive)).ToList();
             if (_listVisibleCustomers == null) { _listVisibleCustomers = new List<Entity>(); }
             // Each column spec is "caption,PropertyName". The final true is passed through to
@@ -1000,7 +1000,7 @@ namespace XRest
                 CustomerUI customerEdition;
                 if (customersDGL.DataGrid.GetSelectedDocument() != null)
                 {
-                    customerId = ((Account)customersDGL.DataGrid.GetSelectedDocument()).KeyId;
+                    customerId = customersDGL.DataGrid.GetSelectedDocument().KeyId;
                     customerEdition = new CustomerUI(this, customerId);
                 }
                 else
@@ -1011,7 +1011,7 @@ namespace XRest
                 {
                     if (customer != null)
                     {
-                        customersDGL.SearchEntry.Text = ((Account)customer).Name;
+                        customersDGL.SearchEntry.Text = customer.Name;
                     }
                     // Guarded because the filter may match no rows.
                     if (customersDGL.DataGrid.RowsCount > 0)
@@ -1071,22 +1071,22 @@ namespace XRest
         }
 
         /// <summary>
-        /// Expects a non-null customer of type Account. The value passed is recipesIndex minus one,
-        /// so 0 on the first page.
+        /// Expects a non-null customer. The value passed is recipesIndex minus one, so 0 on the
+        /// first page.
         /// </summary>
         private List<DocumentHeaderBE> PopulateRecipes(Entity customer)
         {
-            return DocumentHeaderBO.GetInstance().GetAllDocumentHeaderByCustomer(((Account)customer).KeyId, (this.recipesIndex - 1));
+            return DocumentHeaderBO.GetInstance().GetAllDocumentHeaderByCustomer(customer.KeyId, (this.recipesIndex - 1));
         }
 
         /// <summary>
-        /// Expects a non-null customer of type Account. The address box shows three lines: street,
+        /// Expects a non-null customer. The address box shows three lines: street,
         /// then postal code and city, then country.
         /// </summary>
         private void SetCustomerDetails(Entity customer)
         {
-            lblCustomerId.Text = ((Account)customer).KeyId;
-            txtName.Text = ((Account)customer).Name;
+            lblCustomerId.Text = customer.KeyId;
+            txtName.Text = customer.Name;
             txtPhone.Text = customer.Phone1;
             txtMobilePhone.Text = customer.MobilePhone1;
             txtAddress.Buffer.Text = customer.Address + "\n" + customer.PostalCode + " " + customer.City + "\n" + customer.Country;

@@ -36,7 +36,7 @@ namespace XRest
                     // the helper's current address is used. An account missing for the key leaves
                     // the address out.
                     if (e.DeliveryStatus.CustomerAddressId >= 0)
-                        address = GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == e.DeliveryStatus.CustomerKeyId)?.AllAddressList.FirstOrDefault(x => x.Id == e.DeliveryStatus.CustomerAddressId);
+                        address = GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == e.DeliveryStatus.CustomerKeyId)?.AllAddressList.FirstOrDefault(x => x.Id == e.DeliveryStatus.CustomerAddressId);
                     else if (DeliveryHelper.Get().CurrentAddress != null)
                         address = DeliveryHelper.Get().CurrentAddress;
                 }

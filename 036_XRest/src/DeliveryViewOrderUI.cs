@@ -118,7 +118,7 @@ namespace XRest
                 // If no account in GlobalListEntity has this customer's KeyId, or the account lacks
                 // the address, the address is null and the address rows are skipped below.
                 EntityAddress address = GlobalVars.GlobalListEntity
-                    .Find(entity => ((Account)entity).KeyId == delivery.CustomerKeyId)
+                    .Find(entity => entity.KeyId == delivery.CustomerKeyId)
                     ?.AllAddressList
                     .Find(addr => addr.Id == delivery.CustomerAddressId);
 

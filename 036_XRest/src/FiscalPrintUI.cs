@@ -271,7 +271,7 @@ namespace XRest
                             firstDocumentTypeObject,
                             SaleZoneAreaObjectBO.GetInstance().DbSelect(firstHeader.SaleZoneAreaObjectId),
                             MainWindow.GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber),
-                            GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == firstHeader.EntityKeyId),
+                            GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == firstHeader.EntityKeyId),
                             null, null, true, null);
                         }
                         else
@@ -287,7 +287,7 @@ namespace XRest
                             firstDocumentTypeObject,
                             SaleZoneAreaObjectBO.GetInstance().DbSelect(firstHeader.SaleZoneAreaObjectId),
                             MainWindow.GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber),
-                            GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == firstHeader.EntityKeyId),
+                            GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == firstHeader.EntityKeyId),
                             null, null, true, null);
                         }
                     }
@@ -314,7 +314,7 @@ namespace XRest
                                 lastDocumentTypeObject,
                                 SaleZoneAreaObjectBO.GetInstance().DbSelect(lastHeader.SaleZoneAreaObjectId),
                                 MainWindow.GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber),
-                                GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == lastHeader.EntityKeyId),
+                                GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == lastHeader.EntityKeyId),
                                 null, null, true, null);
                         }
                         else
@@ -330,7 +330,7 @@ namespace XRest
                                 lastDocumentTypeObject,
                                 SaleZoneAreaObjectBO.GetInstance().DbSelect(lastHeader.SaleZoneAreaObjectId),
                                 MainWindow.GetUserOnGlobalListEmployee(RalnoRa.Utils.GlobalVars.GlobalEmployeeNumber),
-                                GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == lastHeader.EntityKeyId),
+                                GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == lastHeader.EntityKeyId),
                                 null, null, true, null);
                         }
                     }

@@ -361,23 +361,22 @@ namespace XRest
                 // buttons, before the consent-status buttons exist.
                 if (_allRadioButton != null && _allRadioButton.Active)
                 {
-                    // Client entities with KeyId "0" are always excluded; each branch casts the
-                    // entity to Account to read that key.
+                    // Client entities with KeyId "0" are always excluded.
                     list.AddRange(GlobalVars.GlobalListEntity.Where(x => x.Types.ContainsKey(EntityType.Client) &&
                     (x.EntityConsentmentStatus == EntityConsentmentState.NotResponse || x.EntityConsentmentStatus == EntityConsentmentState.NotSend) &&
-                    ((Account)x).KeyId != "0"));
+                    x.KeyId != "0"));
                 }
                 else if (_onlyNotRespondRadioButton != null && _onlyNotRespondRadioButton.Active)
                 {
                     list.AddRange(GlobalVars.GlobalListEntity.Where(x => x.Types.ContainsKey(EntityType.Client) &&
                     x.EntityConsentmentStatus == EntityConsentmentState.NotResponse &&
-                    ((Account)x).KeyId != "0"));
+                    x.KeyId != "0"));
                 }
                 else if (_onlyNotSendRadioButton != null && _onlyNotSendRadioButton.Active)
                 {
                     list.AddRange(GlobalVars.GlobalListEntity.Where(x => x.Types.ContainsKey(EntityType.Client) &&
                     x.EntityConsentmentStatus == EntityConsentmentState.NotSend &&
-                    ((Account)x).KeyId != "0"));
+                    x.KeyId != "0"));
                 }
             }
             else

@@ -351,7 +351,7 @@ namespace XRest
 
             if (fchTSusers.Entity != null && customerEntryIni != null) {
                 currentCustomerIni = fchTSusers.Entity;
-                customerEntryIni.Text = ((Account) fchTSusers.Entity).KeyId;
+                customerEntryIni.Text = fchTSusers.Entity.KeyId;
                 GeneralSumatory ();
                 ViewResulInTable ();
 
@@ -369,7 +369,7 @@ namespace XRest
             fchTSusers.Run ();
 
             if (fchTSusers.Entity != null && customerEntryFin != null) {
-                customerEntryFin.Text = ((Account) fchTSusers.Entity).KeyId;
+                customerEntryFin.Text = fchTSusers.Entity.KeyId;
                 GeneralSumatory ();
                 ViewResulInTable ();
 

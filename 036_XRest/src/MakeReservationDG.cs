@@ -413,7 +413,7 @@ namespace XRest
 				{
 					// The row text must stay in the "Id-Name" form, because the phone lookup and
 					// saveReservation both take the id from the part before '-'.
-					cmbCliente.AppendText(user.Id + "-" + ((Account)user).Name );
+					cmbCliente.AppendText(user.Id + "-" + user.Name );
 				}
 			}
 		}

@@ -853,7 +853,7 @@ namespace XRest
                             .Where(e =>
                             {
                                 var vatContainsText = StringUtils.Contains(e.Vat, text, StringComparison.OrdinalIgnoreCase);
-                                var nameContainsText = StringUtils.Contains(((Account)e).Name, text, StringComparison.InvariantCultureIgnoreCase);
+                                var nameContainsText = StringUtils.Contains(e.Name, text, StringComparison.InvariantCultureIgnoreCase);
                                 return vatContainsText || nameContainsText;
                             })
                             .Take(20)
@@ -872,7 +872,7 @@ namespace XRest
                     entityTextComparator = e =>
                     {
                         var vatContainsText = StringUtils.Contains(e.Vat, searchValue, StringComparison.InvariantCultureIgnoreCase);
-                        var nameContainsText = StringUtils.Contains(((Account)e).Name, searchValue, StringComparison.InvariantCultureIgnoreCase);
+                        var nameContainsText = StringUtils.Contains(e.Name, searchValue, StringComparison.InvariantCultureIgnoreCase);
                         return vatContainsText || nameContainsText;
                     };
                     break;

@@ -144,7 +144,7 @@ namespace XRest
                     extraRegProvider = new ExtraFieldsRegistryProvider(table.GetFullTableName(), new List<string>() { "Entity_KeyId" });
                     // Only records whose Entity_KeyId matches the current customer are loaded, so
                     // this window works on one customer at a time.
-                    RecordTable = extraRegProvider.GetAll(new string[] { "Entity_KeyId" }, new string[] { ((Account)GlobalVars.GlobalCustomer).KeyId });
+                    RecordTable = extraRegProvider.GetAll(new string[] { "Entity_KeyId" }, new string[] { GlobalVars.GlobalCustomer.KeyId });
                     // With no records yet, the window starts in "new record" mode so the first
                     // save inserts.
                     if (RecordTable.Rows.Count == 0)
@@ -482,7 +482,7 @@ namespace XRest
                 extraReg.Values.Add("Id", id);
                 // The customer key is written with every save so the record stays tied to the
                 // customer RecordTable was filtered by.
-                extraReg.Values.Add("Entity_KeyId", ((Account)GlobalVars.GlobalCustomer).KeyId);
+                extraReg.Values.Add("Entity_KeyId", GlobalVars.GlobalCustomer.KeyId);
                 foreach (var extraField in DataIdentificationDictionary)
                 {
                     string dataColumn = "";

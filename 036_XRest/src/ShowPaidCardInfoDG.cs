@@ -599,7 +599,7 @@ namespace XRest
                         _worKPlaceDefinitions = GlobalVars.GlobalListBoardsBD.FirstOrDefault
                                 (o => o.Id == toPrintList[i].SaleZoneAreaObjectId);
 
-                        currentEntity = GlobalVars.GlobalListEntity.FirstOrDefault(o => ((Account)o).KeyId.Trim().ToUpper()
+                        currentEntity = GlobalVars.GlobalListEntity.FirstOrDefault(o => o.KeyId.Trim().ToUpper()
                             == toPrintList[i].EntityKeyId.Trim().ToUpper());
 
                         //print

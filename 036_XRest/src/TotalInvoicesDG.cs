@@ -351,7 +351,7 @@ namespace XRest
                         SaleZoneAreaObjectBE mesa = SaleZoneAreaObjectBO.GetInstance().DbSelect(_Doc.SaleZoneAreaObjectId);
                         // The amount handed over is rebuilt as Total plus Change, because only the
                         // change is stored with the document.
-                        XCPrintSystem.PrintFunctionFCONTA(IniFile.Terminal, _Doc, null, _Doc.Total + _Doc.Change, _Doc.Change, sorUsedDocumentsBodys, printTitle, _Doc.Deleted, sorUsedDocumentsHeaders, curDocSerie, currentDocumentTypeObject, mesa, _userTable, GlobalVars.GlobalListEntity.Find(x => ((Account)x).KeyId == _Doc.EntityKeyId));
+                        XCPrintSystem.PrintFunctionFCONTA(IniFile.Terminal, _Doc, null, _Doc.Total + _Doc.Change, _Doc.Change, sorUsedDocumentsBodys, printTitle, _Doc.Deleted, sorUsedDocumentsHeaders, curDocSerie, currentDocumentTypeObject, mesa, _userTable, GlobalVars.GlobalListEntity.Find(x => x.KeyId == _Doc.EntityKeyId));
                         // Voucher invoices also reprint their voucher after the invoice.
                         if (_Doc.InvoiceType.Equals("VCH"))
                         {

@@ -79,14 +79,14 @@ namespace XRest.Util.Presenters
 		}
 
 		/// <summary>
-		/// Every item in the list is cast to Account, so a non-Account entry throws.
+		/// A null item in the list throws.
 		/// </summary>
 		public Entity Find(Object parent, List<Entity> list, String searchString, out string entityKeyId, out String description)
 		{
 			Entity entity = null;
 			SearchEntityWT<Entity> searchControl = new SearchEntityWT<Entity>(list, false);
 
-			Entity query = list.FirstOrDefault(x => ((Account)x).KeyId == searchString);
+			Entity query = list.FirstOrDefault(x => x.KeyId == searchString);
 			if (query != null) {
 				_searchIndex = list.IndexOf(query);
 				// Preselection is deferred to the first expose, after the control is realized, and
@@ -110,8 +110,8 @@ namespace XRest.Util.Presenters
 			_searchIndex = -1;
 
 			if (entity != null) {
-				entityKeyId = ((Account)entity).KeyId;
-				description = ((Account)entity).Name;
+				entityKeyId = entity.KeyId;
+				description = entity.Name;
 				return entity;
 			} else {
 				entityKeyId = null;
@@ -125,12 +125,12 @@ namespace XRest.Util.Presenters
 			var keyId = entityKeyId;
 			// Null or empty keys skip the lookup and yield a null name.
 			if (!String.IsNullOrEmpty(keyId)) {
-				entity = GlobalVars.GlobalListEntity.FirstOrDefault(x => ((Account)x).KeyId == keyId);
+				entity = GlobalVars.GlobalListEntity.FirstOrDefault(x => x.KeyId == keyId);
 			} else {
 				entity = null;
 			}
 			if (entity != null) {
-				return ((Account)entity).Name;
+				return entity.Name;
 			} else {
 				return null;
 			}
@@ -139,8 +139,8 @@ namespace XRest.Util.Presenters
 		public void GetKeyAndDescription(Entity value, out string keyId, out String description)
 		{
 			if (value != null) {
-				keyId = ((Account)value).KeyId;
-				description = ((Account)value).Name;
+				keyId = value.KeyId;
+				description = value.Name;
 			} else {
 				keyId = null;
 				description = null;

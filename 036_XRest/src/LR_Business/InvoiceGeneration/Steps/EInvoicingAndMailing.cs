@@ -384,7 +384,7 @@ namespace XRest.LR_Business.InvoiceGeneration.Steps
 			// customer's stored contact e-mail is used, with no dialog.
 			if (!_isCustomerEmailRequest || _properties.FromXDOrders)
 			{
-				return ((Account)_properties.Customer)?.ContactEmail is { } email && !string.IsNullOrWhiteSpace(email) ? new List<string>(1) { email } : null;
+				return _properties.Customer?.ContactEmail is { } email && !string.IsNullOrWhiteSpace(email) ? new List<string>(1) { email } : null;
 			}
 
 			if ( _properties.Customer is null )
