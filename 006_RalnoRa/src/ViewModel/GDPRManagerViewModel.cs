@@ -876,9 +876,8 @@ namespace RalnoRa.ViewModel
                     // If the shortener returns null, the full link is used.
                     if (shortUrl != null) shortenUrl = shortUrl;
                     MessageEntity msg = new MessageEntity();
-                    // Each entity must be both IPersonalDataHolder and Account, since it is also
-                    // cast to Account for the log lines. A failed cast throws, and the catch
-                    // records it for that entity only.
+                    // Each entity must be an IPersonalDataHolder. A failed cast throws, and the
+                    // catch records it for that entity only.
                     msg.Entity = (IPersonalDataHolder)entityList[i];
                     // SITELINK is replaced in a per-recipient copy, so the body template stays
                     // intact for the next entity.

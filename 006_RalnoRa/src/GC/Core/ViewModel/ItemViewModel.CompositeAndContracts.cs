@@ -1160,8 +1160,7 @@ namespace RalnoRa.GC.Core.ViewModel
                 return _selectedSupplierKeyId;
             }
             // The raw value is always stored, but the name and the item's default supplier are set
-            // only for a key found among the cached entities. Otherwise both are cleared. A found
-            // entity must be an Account, or the cast throws.
+            // only for a key found among the cached entities. Otherwise both are cleared.
             set
             {
                 _selectedSupplierKeyId = value;
