@@ -222,7 +222,8 @@ namespace RalnoRa.Business
         /// <summary>
         /// A payment taken on the table before its bill (a non-fiscal advance, item 9017): a line of
         /// the value, of the payment type, that the bill's payment then counts (CalculateAdvanceForTableAmount)
-        /// and the table's totals leave out.
+        /// and the table's totals leave out. Its TotalAmount stays 0: the bill's header (CalculateHeader) sums
+        /// the lines' TotalAmount, and the advance is not one of the things sold.
         /// </summary>
         public void ApplyNonFiscalAdvancedPayment(int tableNumber, decimal value, int paymentTypeId, int userId)
         {
@@ -231,7 +232,6 @@ namespace RalnoRa.Business
                 : ItemProvider.CreateOrUpdateReservedItem(_currentDb, NonFiscalAdvanceItemKeyId, "Adiantamento", 0, new TaxProvider(_currentDb).GetDiscountTaxes());
             DocumentBodyBE body = GetDocumentBody(tableNumber, item, 1, value, userId);
             body.Total = value;
-            body.TotalAmount = value;
             body.PaymentType = paymentTypeId;
             DbInsert(body, "TmpDocumentsTables");
         }

@@ -355,6 +355,39 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// Table 1's 15.00 with an advance of 5.00 in cash taken on it (ADIANTAMENTO, its keypad and payment methods dialog),
+        /// paid with MULTIPAYMENT: the payment window holds the advance on its cash button, and 20.00 is typed there as the
+        /// bill's cash. The invoice-receipt's total is its lines' 15.00 (the advance is a payment, not a line), its payments
+        /// the 20.00 cash and the 5.00 change, and the cashier's ledger counts the 15.00 once.
+        /// </summary>
+        [Fact]
+        public void TableAdvanceIsCountedOnceInTheBill()
+        {
+            PosWindow main = TableWithTwoItems();
+            _answer = window => window is KeyboardDG keyboard ? (System.Action)(() =>
+                {
+                    foreach (string key in new[] { "5", "Enter" })
+                        Widgets(keyboard).OfType<KeyBoardButton>().First(b => b.Caracter == key).Click();
+                })
+                : window is PaymentMethodsUI methods ? () =>
+                {
+                    PosSessionJobTests.Field<ComboBoxXD>(methods, "_destinationCashierComboBox").Active = 1;
+                    PosSessionJobTests.Field<global::DalnoTo.DataGridList<RalnoRa.Entities.PaymentTypeBE>>(methods, "DataGrid").TreeView.SetCursor(new TreePath("0"), null, false);
+                    PosSessionJobTests.Field<XDctrButtonWT>(methods, "buttonOk").Click();
+                }
+                : (System.Action)null;
+            main.itemsSelectionWT.ButtonClicked(new KeyboardFunctionStruct { Function = "ADIANTAMENTO", Parameter = "" }, EventArgs.Empty);
+            // The advance sends the table: it is opened again to be paid.
+            main.itemsSelectionWT.MESA_N("1");
+            _amounts = new[] { "20" };
+            main.itemsSelectionWT.MULTIPAYMENT();
+
+            List<decimal> amounts = _db.Context.GetDataTable("SELECT Total FROM DocumentsHeaders UNION ALL SELECT Total FROM InvoicePaymentDetails"
+                + " UNION ALL SELECT COALESCE(SUM(Amount), 0) FROM BusinessAccountLedger;").Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToDecimal(r[0])).ToList();
+            Assert.True(amounts.SequenceEqual(new[] { 15m, 20m, -5m, 15m }), string.Join(" ", amounts) + "|" + string.Join("|", _messages));
+        }
+
+        /// <summary>
         /// With the captions that ship (036's cfg/xd.lng), a 10 % bill discount (DESCONTO pressed with 10) on table 1 sent to
         /// the kitchen and opened again: the information rows' subtotal, tax and discount amounts lie inside the sale panel.
         /// </summary>
