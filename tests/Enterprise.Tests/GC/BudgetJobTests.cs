@@ -97,6 +97,16 @@ namespace Enterprise.Tests.GC
                     BusinessAccountBudget safe = new BusinessAccountBudgetViewModel().BudgetEntriesList.Single(e => e.EntityId == 1);
                     Assert.Equal(40m, safe.M3);
                     Assert.Equal(2, safe.T3);
+
+                    // Without access (EntityAccessResult.None) the presenter takes the same own-movements path.
+                    var presenter = new BusinessAccountBudgetPresenter();
+                    var none = new BusinessAccountBudget { EntityId = 1 };
+                    var partial = new BusinessAccountBudget { EntityId = 1 };
+                    presenter.UpdateValuesFromLedger(none, 2025, EntityAccessResult.None);
+                    Assert.Equal(40m, none.M3);
+                    presenter.GetAverageMonthAmount(none, 1, EntityAccessResult.None);
+                    presenter.GetAverageMonthAmount(partial, 1, EntityAccessResult.Partial);
+                    Assert.Equal(partial.M3, none.M3);
                 }
             }
             finally

@@ -44,12 +44,12 @@ namespace RalnoRa.GC.Core.Presenter
           for (int i = 1; i <= 12; i++)
           {
             monthLimitStart = new DateTime(yearBudgetGen, i, 1, 0, 0, 0);
-            // Only Full and Partial access add a month total, and applyValuesAndTax needs all
-            // twelve. Partial access passes the SHA1 hash (as movements keep it in CreatedBy) of the current user's name to the ledger so
+            // Every access adds a month total, as applyValuesAndTax needs all twelve. Any access
+            // other than Full passes the SHA1 hash (as movements keep it in CreatedBy) of the current user's name to the ledger so
             // totals cover that user's own data.
             if (access == EntityAccessResult.Full)
               monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(item.EntityId, monthLimitStart));
-            else if (access == EntityAccessResult.Partial)
+            else
             monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(item.EntityId, monthLimitStart, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.SHA1, null)));
           }
           applyValuesAndTax(item, monthTotalAmount, 0);
@@ -71,11 +71,11 @@ namespace RalnoRa.GC.Core.Presenter
         {
           BusinessAccountLedgerProvider blp = new BusinessAccountLedgerProvider();
           // The capacity of 12 adds no elements; Count stays 0 until a branch assigns the
-          // provider's list. Only Full and Partial access assign one.
+          // provider's list. Full access assigns the whole account's, any other the user's own.
           List<decimal> monthAmount = new List<decimal>(12);
           if (access == EntityAccessResult.Full)
             monthAmount = blp.GetAverageMonthAccountAmount(EntityId);
-          else if (access == EntityAccessResult.Partial)
+          else
             monthAmount = blp.GetAverageMonthAccountAmount(EntityId, RalnoRa.Utils.Hash.GetHash(RalnoRa.Framework.SystemSettings.CurrentUser.Name, RalnoRa.Utils.Hash.HashType.SHA1, null));
 
           applyValuesAndTax(item, monthAmount, 0);
@@ -106,7 +106,7 @@ namespace RalnoRa.GC.Core.Presenter
         for (int i = 1; i <= 12; i++)
         {
           monthLimitStart = new DateTime(year, i, 1, 0, 0, 0);
-          // Unlike UpdateValuesFromLedger, every access value other than Full takes the
+          // As in UpdateValuesFromLedger, every access value other than Full takes the
           // hashed own-data path here.
           if (access == EntityAccessResult.Full)
           monthTotalAmount.Add(blp.GetTotalBalanceAccountMonth(EntityId, monthLimitStart));
