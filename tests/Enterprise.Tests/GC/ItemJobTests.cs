@@ -3,6 +3,7 @@ using Enterprise.Tests.Core;
 using RalnoRa.Data;
 using RalnoRa.Entities;
 using RalnoRa.Framework;
+using RalnoRa.GC.Core.Presenter;
 using RalnoRa.GC.Core.ViewModel;
 using RalnoRa.Utils;
 using Xunit;
@@ -98,6 +99,42 @@ namespace Enterprise.Tests.GC
                     screen.SaveEntity(null);
 
                     Assert.Equal(new[] { 1, 2 }, stocks.GetAllForItem("A").Select(x => x.WarehouseId));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        /// <summary>
+        /// The families screen (FamiliesViewModel): a family deleted starts a new one, which is saved under the deleted
+        /// family's parent, not under the deleted family.
+        /// </summary>
+        [Fact]
+        public void AFamilyStartedAfterADeleteIsNotSavedUnderTheDeletedOne()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var screen = new FamiliesViewModel();
+                    screen.NewEntity(null);
+                    int deletedId = screen.ItemGroup.Id = 90;
+                    screen.ItemGroup.Description = "Drinks";
+                    screen.SelectedFamily = screen.AllFamilies[0];
+                    screen.SaveEntity(null);
+                    screen.SelectedFamilyId(deletedId);
+                    screen.DeleteEntity(null);
+                    Assert.Null(new FamiliesPresenter().GetItemGroupByid(deletedId));
+
+                    int newId = screen.ItemGroup.Id;
+                    screen.ItemGroup.Description = "Snacks";
+                    screen.SaveEntity(null);
+                    Assert.Equal(0, new FamiliesPresenter().GetItemGroupByid(newId).IdParent);
                 }
             }
             finally

@@ -906,17 +906,20 @@ namespace RalnoRa.GC.Core.ViewModel
                     }
 
                     // After a successful delete, the extra fields, the tree entry and the budgets
-                    // stored under both "ItemsGroups" and "UserFamilies" are removed. A new family
-                    // is then started, so the form never shows the deleted record.
+                    // stored under both "ItemsGroups" and "UserFamilies" are removed, and a
+                    // selection on the deleted family moves to its parent. A new family is then
+                    // started, so the form never shows the deleted record.
                     if (_itemGroup != null && _presenter.Delete(_itemGroup))
                     {
                         DeleteExtraFieldsRegistries();
                         var index = _allFamilies.IndexOf(_allFamilies.FirstOrDefault(x => x.Id == _itemGroup.Id));
                         if (index > -1) { _allFamilies.RemoveAt(index); }
+                        if (_selectedFamily != null && _selectedFamily.Id == _itemGroup.Id) { _selectedFamily = _allFamilies.FirstOrDefault(x => x.Id == _itemGroup.IdParent); }
                         var budgetPresenter = new FamiliesBudgetPresenter();
                         budgetPresenter.DeleteByDescriptionEntityId(_itemGroup.Id, "ItemsGroups");
                         budgetPresenter.DeleteByDescriptionEntityId(_itemGroup.Id, "UserFamilies");
                         RaisePropertyChanged("AllFamilies");
+                        RaisePropertyChanged("SelectedFamily");
                         CommandParameter nParam = new CommandParameter("new");
                         this.NewEntity(nParam);
                     }
