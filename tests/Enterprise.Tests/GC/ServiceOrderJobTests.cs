@@ -170,5 +170,46 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// An intervention saved from its own screen (InterventionViewModel) stores its lines without the blank last
+        /// line the screen keeps for typing the next one.
+        /// </summary>
+        [Fact]
+        public void AnInterventionIsSavedWithoutItsBlankLastLine()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher { Answer = MessageResult.No };
+            try
+            {
+                using (var db = new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var screen = new InterventionViewModel();
+                    screen.NewEntity();
+                    Intervention intervention = screen.CurrentIntervention;
+                    intervention.Status = "Open";
+                    intervention.Type = "Visit";
+                    intervention.Description = "Visit";
+                    intervention.EntityKeyId = "C1";
+                    intervention.UserId = 1;
+                    screen.SelectNewDetail();
+                    Assert.True(screen.SetItem("A"));
+                    screen.CurrentDetail.State = DetailStateType.Edit;
+                    screen.SelectNewDetail();
+                    Assert.True(screen.Save());
+                    Assert.False(screen.IsNew);
+
+                    Assert.Equal(1L, System.Convert.ToInt64(db.Context.ExecuteScalarCommand("SELECT COUNT(*) FROM ServiceOrderDetails;")));
+                    Assert.Equal(2, screen.DetailsList.Count);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }

@@ -940,7 +940,7 @@ namespace RalnoRa.GC.Core.ViewModel {
                         }
                         else
                         {
-                            if (_presenter.Save(_currentIntervention, _isNew))
+                            if (_presenter.Save(tmp, _isNew))
                             {
                                 OnResponseSuccess();
                                 this.IsNew = false;
