@@ -46,5 +46,41 @@ namespace Enterprise.Tests.GC
                 MessageDispatcher.Dispatcher = previous;
             }
         }
+
+        /// <summary>
+        /// The payment modes screen (PaymentModeViewModel): the only mode without days, reached from a new record by
+        /// the navigation buttons, is known as the only one and is not deleted.
+        /// </summary>
+        [Fact]
+        public void TheOnlyModeWithoutDaysIsKeptWhenReachedFromANewRecord()
+        {
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (new SalesDatabase())
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var modes = new PaymentModeProvider();
+                    foreach (PaymentModeBE mode in modes.GetAll())
+                        modes.Delete(mode);
+                    Assert.True(modes.Save(new PaymentModeBE { Id = 1, Description = "Cash", IncrementDays = 0 }, true));
+                    GlobalVars.LoadListPaymentModes();
+
+                    var screen = new PaymentModeViewModel(false);
+                    Assert.NotNull(screen.Menu);
+                    screen.NewEntity(null);
+                    CommandBroker.Command("first", screen.ViewId).Execute(new CommandParameter("first"));
+                    Assert.Equal("Cash", screen.PaymentMode.Description);
+                    Assert.False(screen.MoreThanOneZeroDaysIncrement);
+                    screen.DeleteEntity(null);
+                    Assert.NotNull(modes.Get(1));
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
     }
 }

@@ -577,9 +577,9 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             if (_presenter.LastPaymentModeIndex >= 0)
             {
+                _isnew = false;
                 PaymentMode = _presenter.GetPaymentModeFromGlobalVars(0);
                 _currentIndex = 0;
-                _isnew = false;
                 RaisePropertyChanged("Title");
                 RaisePropertyChanged("KeyId");
             }
@@ -589,9 +589,9 @@ namespace RalnoRa.GC.Core.ViewModel
         {
             if (_presenter.LastPaymentModeIndex >= 0)
             {
+                _isnew = false;
                 PaymentMode = _presenter.GetPaymentModeFromGlobalVars(_presenter.LastPaymentModeIndex);
                 _currentIndex = _presenter.LastPaymentModeIndex;
-                _isnew = false;
                 RaisePropertyChanged("Title");
                 RaisePropertyChanged("KeyId");
             }
@@ -603,8 +603,8 @@ namespace RalnoRa.GC.Core.ViewModel
             if (_presenter.LastPaymentModeIndex >= 0 && _currentIndex < _presenter.LastPaymentModeIndex)
             {
                 _currentIndex++;
-                PaymentMode = _presenter.GetPaymentModeFromGlobalVars(_currentIndex);
                 _isnew = false;
+                PaymentMode = _presenter.GetPaymentModeFromGlobalVars(_currentIndex);
                 RaisePropertyChanged("Title");
                 RaisePropertyChanged("KeyId");
             }
@@ -620,8 +620,8 @@ namespace RalnoRa.GC.Core.ViewModel
             if (_presenter.LastPaymentModeIndex >= 0 && _currentIndex > 0)
             {
                 _currentIndex--;
-                PaymentMode = _presenter.GetPaymentModeFromGlobalVars(_currentIndex);
                 _isnew = false;
+                PaymentMode = _presenter.GetPaymentModeFromGlobalVars(_currentIndex);
                 RaisePropertyChanged("Title");
                 RaisePropertyChanged("KeyId");
             }
