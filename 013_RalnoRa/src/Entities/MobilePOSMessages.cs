@@ -586,7 +586,7 @@ namespace RalnoRa.Entities
                 return new PostDataListMessage();
             }
 
-            mepMsg.ObjectType = Type.GetType(objectTypeString);
+            mepMsg.ObjectType = typeof(PostDataListMessage).Assembly.GetType(objectTypeString, false);
 
             try
             {

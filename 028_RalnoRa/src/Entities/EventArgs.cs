@@ -257,7 +257,7 @@ namespace RalnoRa.Entities
             }
 
 
-            sm.ObjectType = Type.GetType(rObjectType);
+            sm.ObjectType = typeof(SyncMessage).Assembly.GetType(rObjectType, false);
             try
             {
                 byte[] toEncodeAsBytes = System.Convert.FromBase64String(rObject);
