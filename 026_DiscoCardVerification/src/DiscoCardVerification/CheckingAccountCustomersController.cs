@@ -23,9 +23,10 @@ namespace DiscoCardVerification
         #region Public Methods
 
         /// <summary>
-        /// Builds the insert as one literal statement. Text fields go through EscapeText, dates use
-        /// a fixed yyyy-MM-dd HH:mm:ss form, whole numbers use their default ToString and the two
-        /// decimals the invariant culture. Returns the row count from ExecuteCommand.
+        /// Builds the insert as one statement. Text fields are passed as parameters (null as an
+        /// empty text), dates use a fixed yyyy-MM-dd HH:mm:ss form, whole numbers use their default
+        /// ToString and the two decimals the invariant culture. Returns the row count from
+        /// ExecuteCommand.
         /// </summary>
         public int InsertMinimumConsumption(CheckingAccountCustomersBE cheackingAccountCustomerBE)
         {
@@ -46,16 +47,16 @@ namespace DiscoCardVerification
                              SyncStamp
                             )
                         values(
-                             '" + EscapeText(cheackingAccountCustomerBE.CustomerKeyId) + @"', 
-                             '" + EscapeText(cheackingAccountCustomerBE.CustomerName) + @"', 
+                             @p_customerKeyId, 
+                             @p_customerName, 
                              '" + cheackingAccountCustomerBE.RegisterDate.ToString("yyyy-MM-dd HH:mm:ss") + @"', 
                              '" + cheackingAccountCustomerBE.ExpirationDate.ToString("yyyy-MM-dd HH:mm:ss") + @"', 
                              " + cheackingAccountCustomerBE.SerieId.ToString() + @", 
                              " + cheackingAccountCustomerBE.DocNumber.ToString() + @", 
                              " + cheackingAccountCustomerBE.InternalNumber.ToString() + @", 
-                             '" + EscapeText(cheackingAccountCustomerBE.Description) + @"', 
+                             @p_description, 
                              " + cheackingAccountCustomerBE.Total.ToString(CultureInfo.InvariantCulture) + @", 
-                             '" + EscapeText(cheackingAccountCustomerBE.Type) + @"', 
+                             @p_type, 
                              " + cheackingAccountCustomerBE.CurrencyId.ToString() + @", 
                              " + cheackingAccountCustomerBE.DocumentTypeId.ToString() + @", 
                              " + cheackingAccountCustomerBE.CurrencyRate.ToString(CultureInfo.InvariantCulture) + @", 
@@ -63,7 +64,11 @@ namespace DiscoCardVerification
             // The connection is opened and closed around this single command, so each call stands
             // alone.
             this.database.OpenConnection();
-            int result = this.database.ExecuteCommand(sqlInsertCheckinAccountCustomer);
+            int result = this.database.ExecuteCommand(sqlInsertCheckinAccountCustomer,
+                this.database.CreateParameter("@p_customerKeyId", cheackingAccountCustomerBE.CustomerKeyId ?? string.Empty),
+                this.database.CreateParameter("@p_customerName", cheackingAccountCustomerBE.CustomerName ?? string.Empty),
+                this.database.CreateParameter("@p_description", cheackingAccountCustomerBE.Description ?? string.Empty),
+                this.database.CreateParameter("@p_type", cheackingAccountCustomerBE.Type ?? string.Empty));
             this.database.CloseConnection();
 
             return result;

@@ -86,17 +86,26 @@ namespace DiscoCardVerification
             }
         }
 		
+        public IDbDataParameter CreateParameter(string name, object value)
+        {
+            DbParameter parameter = dbFactory.CreateParameter();
+            parameter.ParameterName = name;
+            parameter.Value = value;
+            return parameter;
+        }
+
         /// <summary>
         /// Runs on the already opened connection; returns the affected row count, or -1 on any
         /// error.
         /// </summary>
-        public int ExecuteCommand(string sqlCommandText)
+        public int ExecuteCommand(string sqlCommandText, params IDbDataParameter[] param)
         {
             try
             {
                 DbCommand cmd = dbFactory.CreateCommand();
                 cmd.Connection = Connection;
                 cmd.CommandText = sqlCommandText;
+                cmd.Parameters.AddRange(param);
 
                 return cmd.ExecuteNonQuery();
             }

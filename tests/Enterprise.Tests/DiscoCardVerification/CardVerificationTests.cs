@@ -14,6 +14,7 @@ using RalnoRa.Entities;
 using RalnoRa.Utils;
 using Xunit;
 using ZennoVex;
+using CheckingAccountCustomersBE = DiscoCardVerification.CheckingAccountCustomersBE;
 using DocumentBodyBE = DiscoCardVerification.DocumentBodyBE;
 using Enums = DiscoCardVerification.Enums;
 
@@ -153,6 +154,24 @@ namespace Enterprise.Tests.DiscoCardVerification
                     Database database = name == "SQLite" ? new SQLite(IniFile.DbName) : (Database)new MySQL(IniFile.DbServer, IniFile.DbPort, IniFile.DbUser, IniFile.DbPassword, IniFile.DbName);
                     Assert.Equal(new[] { "100 False False", "200 True True" }, new SeriesDiscountController(database).RetrieveSeriesDiscount(null)
                         .Select(serie => $"{serie.StartSerie} {serie.InitializedCardsOnly} {serie.OpenTablesOnce}"));
+                });
+        }
+
+        /// <summary>
+        /// A customer's minimum consumption movement, on SQLite and on MariaDB: its name and description are stored
+        /// as typed, a quote and a backslash included.
+        /// </summary>
+        [Fact]
+        public void MinimumConsumptionMovementKeepsTheNameAndDescriptionAsTyped()
+        {
+            using (var db = new SalesDatabase())
+                db.CheckAlsoOnMariaDb(name =>
+                {
+                    IniFile.Save();
+                    Database database = name == "SQLite" ? new SQLite(IniFile.DbName) : (Database)new MySQL(IniFile.DbServer, IniFile.DbPort, IniFile.DbUser, IniFile.DbPassword, IniFile.DbName);
+                    var movements = new CheckingAccountCustomersController(database);
+                    Assert.Equal(1, movements.InsertMinimumConsumption(new CheckingAccountCustomersBE { CustomerKeyId = "C1", CustomerName = "Bar D'Ouro", Description = @"Mesa 5\6", Type = "D", InternalNumber = 7, RegisterDate = DateTime.Today, ExpirationDate = DateTime.Today }));
+                    Assert.Equal(new object[] { "Bar D'Ouro", @"Mesa 5\6" }, db.Context.GetDataTable("SELECT CustomerName, Description FROM CheckingAccountCustomers WHERE InternalNumber = 7").Rows[0].ItemArray);
                 });
         }
 
