@@ -605,7 +605,7 @@ namespace XDTaskScheduler
                     return GetPreviousExecutionDateThisMonth(executionDate, selectedDays, executionDate.Day, hour, minute);
                 }
             }
-            for (int month = 12; month > executionDate.Month; --month)
+            for (int month = 12; month >= executionDate.Month; --month)
             {
                 if (selectedMonths.HasFlag(GetMonth(month)))
                 {

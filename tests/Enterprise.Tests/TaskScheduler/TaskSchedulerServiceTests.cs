@@ -82,5 +82,21 @@ namespace Enterprise.Tests.TaskScheduler
                 }
             }
         }
+
+        /// <summary>
+        /// A monthly task of May alone, on the 20th at 08:00, on the 10th of May: its last run is
+        /// the 20th of May a year before and its next the 20th of this May, as the service works
+        /// them out when it takes the task.
+        /// </summary>
+        [Fact]
+        public void MonthlyTaskOfTheCurrentMonthAloneRunsOnItsDay()
+        {
+            var task = new AutomaticBackup(new BackupTaskSettings()) { Frequency = Frequency.Monthly, Months = Months.May, DaysOfMonth = 1 << 19, StartTime = new DateTime(2020, 1, 1, 8, 0, 0) };
+            var now = new DateTime(2025, 5, 10, 9, 0, 0);
+            MethodInfo Method(string name) => typeof(TaskExecutioner).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic);
+            var last = (DateTime)Method("GetPreviousExecutionTime").Invoke(null, new object[] { task, now });
+            Assert.Equal(new DateTime(2024, 5, 20, 8, 0, 0), last);
+            Assert.Equal(new DateTime(2025, 5, 20, 8, 0, 0), Method("GetNextExecutionTime").Invoke(null, new object[] { task, now, DateTime.MinValue, last }));
+        }
     }
 }
