@@ -1403,7 +1403,7 @@ namespace RalnoRa.GC.Printing
 		}
 		
 		
-		private static void AppendDeductionAndAdditions(SalesDocument saleDoc, bool shouldCloneSalesDoc = false)
+		private static SalesDocument AppendDeductionAndAdditions(SalesDocument saleDoc, bool shouldCloneSalesDoc = false)
 		{
 			void Clone()
 			{
@@ -1504,6 +1504,7 @@ namespace RalnoRa.GC.Printing
 			
 			if (saleDoc.InvoiceDeductions.Count == 0) saleDoc.InvoiceDeductions.Add(new InvoiceDeduction());
 			if (saleDoc.InvoiceAdditions.Count == 0) saleDoc.InvoiceAdditions.Add(new InvoiceDeduction());
+			return saleDoc;
 		}
 
 		private static void AppendFuelTaxDescriptors(SalesDocument saleDoc, Func<SalesDocumentDetail, bool> isValidFuelTaxDetail)
@@ -1579,7 +1580,7 @@ namespace RalnoRa.GC.Printing
 					//Handle the list of deductions
 					if (SolroMex.ClientCountryCode == 351)
 					{
-						AppendDeductionAndAdditions(saleDoc, true);
+						saleDoc = AppendDeductionAndAdditions(saleDoc, true);
 						saleDoc = (SalesDocument)saleDoc.Clone(true,false,true);
 						
 						//Handle the list of fuel taxes

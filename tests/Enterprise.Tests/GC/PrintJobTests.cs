@@ -1,11 +1,15 @@
 using System;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Enterprise.Tests.Core;
 using evrilix.ListLabel25;
+using RalnoRa.Business;
 using RalnoRa.Data;
+using RalnoRa.Entities;
 using RalnoRa.Framework;
 using RalnoRa.GC.Printing;
 using RalnoRa.GC.Reports.Model;
@@ -72,6 +76,46 @@ namespace Enterprise.Tests.GC
                 if (Directory.Exists(ListLabel.PrinterFolder))
                     Directory.Delete(ListLabel.PrinterFolder, true);
                 ListLabel.PrinterFolder = printers;
+            }
+        }
+
+        /// <summary>
+        /// A Portuguese sale of A with a cash-in of B, printed on a text layout (with the ATCUD and
+        /// QR code a signed document's layout needs) through the print queue: the cash-in is printed
+        /// among the document's additions, and its lines are A's alone.
+        /// </summary>
+        [Fact]
+        public void ACashInPrintsAsAnAdditionNotAsALine()
+        {
+            var country = typeof(SolroMex).GetField("_clientCountryCode", BindingFlags.Static | BindingFlags.NonPublic);
+            object was = country.GetValue(null);
+            country.SetValue(null, 351);
+            using (var database = new SalesDatabase())
+            {
+                IniFile.PrintSpooler = true;
+                try
+                {
+                    SalesDocumentManager sale = SalesJobsTests.NewSale(database.Context);
+                    SalesJobsTests.AddLine(sale, "A", 1, 0m);
+                    SalesJobsTests.AddLine(sale, "B", 1, 0m);
+                    SalesDocumentDetail cashIn = sale.CurrentDocument.Details.Single(x => x.ItemKeyId == "B");
+                    cashIn.Item = cashIn.Item.Clone();
+                    cashIn.Item.ItemType = (int)ItemType.CashIn;
+                    string blocks = "[$SalesDocument.ATCUD] [$SalesDocument.QRCode]\n" + string.Concat(Enumerable.Range(0, 60).Select(i => "<<DBVAL=BEGIN " + i + ">>\n[#ItemKeyId]=[#Description]\n<<DBVAL=END>>\n"));
+                    var layout = new Layout { ContentType = LayoutProjectType.Document, LayoutType = LayoutTypes.ListAndLabel, EntityType = typeof(SalesDocument), Content = new MemoryStream(Encoding.UTF8.GetBytes(blocks)) };
+
+                    Assert.True(PrintEngine.Print(sale.CurrentDocument, layout, new PrintingSetting { PrintMode = PrintingMode.Print, PrinterName = "Office" }));
+
+                    string printed = string.Concat(database.Context.GetDataTable("SELECT PrintText FROM PrinterQueue").Rows.Cast<DataRow>().Select(r => r[0]));
+                    Assert.Contains("A=Item A", printed);
+                    Assert.Contains("[#ItemKeyId]=Item B", printed);
+                    Assert.DoesNotContain("B=Item B", printed);
+                }
+                finally
+                {
+                    IniFile.PrintSpooler = false;
+                    country.SetValue(null, was);
+                }
             }
         }
     }
