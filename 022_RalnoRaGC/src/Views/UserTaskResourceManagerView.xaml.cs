@@ -300,12 +300,13 @@ namespace RalnoRa.GC.Views
 
 			if (childResource == null)
 			{
-				// Captured before the edited resource is set to null, for the permission cleanup
-				// below.
-				int updatedResourceId = _selectedForChangeUserTaskResource.Id;
-				if (!_selectedForChangeUserTaskResource.IsDepartment)
+				// The row to delete; its Id is captured before the row is deleted, for the permission
+				// cleanup below.
+				var selection = (UserTaskResource)((UserTasksDataSet.ResourcesRow)_selectedUserTaskResource.Row);
+				int updatedResourceId = selection.Id;
+				if (!selection.IsDepartment)
 				{
-					UserTaskResource department = _userTasksViewModel.GetDepartment(_selectedForChangeUserTaskResource.Id);
+					UserTaskResource department = _userTasksViewModel.GetDepartment(selection.Id);
 					if (department != null && !RalnoRa.Utils.Utils.UserTaskHasPermission(department.Id, UserTaskPermission.EditTasks))
 					{
 						MessageDispatcher.ViewMessage(ViewMessageImage.Warning, Language.Translate(39053), Language.Translate(39108, new[] { department.Description }));
