@@ -1159,6 +1159,7 @@ public partial class SchedulerView : UserControl
             if (ori.IsOccurrence)
             {
                 parent = uiScheduler.Storage.AppointmentStorage.Items.FirstOrDefault(x =>
+                                                                                         x.RecurrenceInfo != null &&
                                                                                          x.RecurrenceInfo.Id ==
                                                                                          ori.RecurrenceInfo.Id);
             }
