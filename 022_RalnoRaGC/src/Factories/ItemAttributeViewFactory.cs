@@ -7,10 +7,10 @@ using RalnoRa.ViewModel;
 namespace RalnoRa.GC.Factories
 {
     /// <summary>
-    /// Derives from the item factory, so it inherits its preload override, which builds an item
+    /// Keeps the base preload, which builds no view, as the item factory's would build an item
     /// view rather than an attribute view.
     /// </summary>
-    public class ItemAttributeViewFactory : ItemViewFactory
+    public class ItemAttributeViewFactory : ViewFactory
     {
         public ItemAttributeViewFactory(IViewManager manager)
             : base(manager) { }

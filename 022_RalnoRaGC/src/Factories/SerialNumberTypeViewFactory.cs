@@ -5,10 +5,7 @@ using RalnoRa.GC.Views;
 
 namespace RalnoRa.GC.Factories
 {
-    /// <summary>
-    /// Builds on ItemViewFactory rather than ViewFactory, unlike the other factories here.
-    /// </summary>
-    public class SerialNumberTypeViewFactory : ItemViewFactory
+    public class SerialNumberTypeViewFactory : ViewFactory
     {
         public SerialNumberTypeViewFactory(IViewManager manager) : base(manager) { }
 

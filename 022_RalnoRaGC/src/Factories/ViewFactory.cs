@@ -145,11 +145,7 @@ namespace RalnoRa.GC.Factories
         }
     }
 
-    /// <summary>
-    /// This factory derives from ItemViewFactory rather than ViewFactory, but creates its view the
-    /// same way as the others.
-    /// </summary>
-    public class BatchTypeViewFactory : ItemViewFactory
+    public class BatchTypeViewFactory : ViewFactory
     {
         public BatchTypeViewFactory(IViewManager manager)
             : base(manager)

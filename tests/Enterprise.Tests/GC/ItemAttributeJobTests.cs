@@ -65,5 +65,16 @@ namespace Enterprise.Tests.GC
                 GlobalVars.GlobalDicItemAttribute = attributes;
             }
         }
+
+        [Fact]
+        public void PreloadingTheAttributesScreenBuildsNoItemScreen()
+        {
+            using (new SalesDatabase())
+            {
+                // As the view manager preloads a cached screen (ViewHelper.CreateEntityView): through the factory the program registers.
+                var factory = new RalnoRa.GC.Factories.ItemAttributeViewFactory(null);
+                Assert.Null(factory.PreloadView(new ItemAttributeViewModel()));
+            }
+        }
     }
 }
