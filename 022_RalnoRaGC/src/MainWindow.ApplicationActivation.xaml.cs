@@ -561,11 +561,12 @@ namespace RalnoRa.GC
 	            if (GlobalVars.GlobalXConfigBE.OtherConfigurations.CheckForUpdatesOnStartup)
 	                this.ViewModel.AreAPIUpdatesAvailable();
 
-	            // The LAN update check runs only when the config version is above 2.437 and no
-	            // debugger is attached. A share version is used only when it is positive and newer
-	            // than the installed one. If no share version and no AutoPen are found, the update
-	            // selector is shown and the program always shuts down.
-	            if (!Debugger.IsAttached && GlobalVars.GlobalXConfigBE.Version > 2.437m)
+	            // The LAN update check runs only when the config's schema version (Version without
+	            // its update script part) is above 2.437, that is the database belongs to a newer
+	            // program, and no debugger is attached. A share version is used only when it is
+	            // positive and newer than the installed one. If no share version and no AutoPen are
+	            // found, the update selector is shown and the program always shuts down.
+	            if (!Debugger.IsAttached && Math.Truncate(GlobalVars.GlobalXConfigBE.Version * 1000m) / 1000m > 2.437m)
 	            {
 	                UpdateUtils updUtils = new UpdateUtils(UpdateUtils.StartupType.SpawnPrm);
 
