@@ -273,8 +273,7 @@ namespace MyChart
                     }
                 case DiagramType.PolarDiagram2D:
                     {
-                        // The polar diagram is drawn as a 2D radar diagram holding polar series.
-                        diagram = new RadarDiagram2D();
+                        diagram = new PolarDiagram2D();
                         foreach (MySeries s in mySeries)
                         {
                             Series ser = null;

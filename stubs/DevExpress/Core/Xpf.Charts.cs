@@ -84,6 +84,10 @@ namespace DevExpress.Xpf.Charts
     {
     }
 
+    public class PolarDiagram2D : Diagram2D
+    {
+    }
+
     public class Pane : FrameworkElement
     {
     }
