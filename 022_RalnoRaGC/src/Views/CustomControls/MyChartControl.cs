@@ -370,7 +370,7 @@ namespace RalnoRa.GC.Views.CustomControls
                 #region [   Polar XY Diagram   ]
                 case DiagramType.PolarDiagram2D:
 
-                    diagram = new RadarDiagram2D();
+                    diagram = new PolarDiagram2D();
 
                     foreach (var chSeries in cSeries)
                     {
