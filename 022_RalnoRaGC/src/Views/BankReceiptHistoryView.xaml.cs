@@ -37,15 +37,16 @@ namespace RalnoRa.GC.Views
         {
             new DXToolWindow(this, new DXToolWindowStyle { IconPath = "pack://application:,,,/RalnoRa.Resources;component/Images/16x16/history.png", IconPathType = UriKind.Absolute });
             InitializeComponent();
-            // The XAML binds ItemsSource to ListHistory with no source of its own, so it resolves
-            // against this window's properties.
-            DataContext = this;
             _bankReceipt = bankReceipt;
             FillColumns();
             // A null receipt or a receipt with a null Document throws here, before the window is
             // shown. The history is loaded once, so reopening the window is the only way to see
             // newer rows.
             _listHistory = _presenter.GetAllHistory(_bankReceipt.Document.Guid);
+            // The XAML binds ItemsSource to ListHistory with no source of its own, so it resolves
+            // against this window's properties; they raise no change, so it is set once they hold
+            // the history and columns.
+            DataContext = this;
             // Reads _bankReceipt through TitleHist, so it must stay after the field is set on line
             // 59.
             Title = TitleHist;
