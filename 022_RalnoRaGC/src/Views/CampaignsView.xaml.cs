@@ -64,7 +64,7 @@ namespace RalnoRa.GC.Views
             _viewModel.RequestSelectPDTFile += _viewModel_RequestSelectPDTFile;
             _viewModel.ImportItemsRequest += _viewModel_ImportItemsRequest;
             _viewModel.ProgressBarImportRequest += _viewModel_ProgressBarImportRequest;
-            _viewModel.ImportItemsRequest += _viewModel_ProgressBarImportCloseRequest;
+            _viewModel.ProgressBarImportCloseRequest += _viewModel_ProgressBarImportCloseRequest;
             this.Loaded += View_Loaded;
         }
 
@@ -76,7 +76,7 @@ namespace RalnoRa.GC.Views
             _viewModel.RequestSelectPDTFile -= _viewModel_RequestSelectPDTFile;
             _viewModel.ImportItemsRequest -= _viewModel_ImportItemsRequest;
             _viewModel.ProgressBarImportRequest -= _viewModel_ProgressBarImportRequest;
-            _viewModel.ImportItemsRequest -= _viewModel_ProgressBarImportCloseRequest;
+            _viewModel.ProgressBarImportCloseRequest -= _viewModel_ProgressBarImportCloseRequest;
         }
 
         private void View_Loaded(object sender, RoutedEventArgs e)

@@ -45,6 +45,7 @@ namespace RalnoRa.GC.Core.ViewModel
         public event EventHandler<RequestSelectPDTFileEventArgs> RequestSelectPDTFile;
         public event EventHandler ImportItemsRequest;
         public event EventHandler<ProgressBarEventArgs> ProgressBarImportRequest;
+        public event EventHandler ProgressBarImportCloseRequest;
 
         /// <summary>The campaign shown: its lines and terminals are taken into the screen.</summary>
         public SalesPromoBE SalePromo
@@ -194,6 +195,7 @@ namespace RalnoRa.GC.Core.ViewModel
                     PromoDetails.Add(new PromoItemBE { Type = PromoType.Item, Id = reference });
                 ProgressBarImportRequest?.Invoke(this, new ProgressBarEventArgs(i + 1, lines.Length));
             }
+            ProgressBarImportCloseRequest?.Invoke(this, EventArgs.Empty);
             PDTUtils.MoveFilePDT(path);
         }
     }
