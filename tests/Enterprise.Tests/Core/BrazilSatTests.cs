@@ -1,4 +1,7 @@
+using System;
+using System.Threading;
 using RalnoRa;
+using RalnoRa.Entities.SyncServer.TransactionalOperations;
 using RalnoRa.Utils;
 using Xunit;
 
@@ -40,6 +43,28 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// The SAT server's queue of transactions (ConcurrentTimedQueue, as TransactionOperationManagerBase keeps the
+        /// terminals' transactions): a transaction committed before its time runs out and started again under its id
+        /// stays queued when the first start's time runs out, and no timeout is raised for it.
+        /// </summary>
+        [Fact]
+        public void ATransactionStartedAgainAfterItsCommitOutlivesItsFirstStartsTime()
+        {
+            var queue = new ConcurrentTimedQueue<QueuedTransaction>();
+            int timeouts = 0;
+            queue.TimeoutHandler += (sender, transaction) => Interlocked.Increment(ref timeouts);
+            Guid id = Guid.NewGuid();
+
+            Assert.True(queue.TryEnqueue(new QueuedTransaction { TransactionId = id }, TimeSpan.FromMilliseconds(200)));
+            Assert.True(queue.TryDequeue(out _));
+            Assert.True(queue.TryEnqueue(new QueuedTransaction { TransactionId = id }, TimeSpan.FromMinutes(1)));
+            Thread.Sleep(600);
+
+            Assert.Equal(0, timeouts);
+            Assert.Equal(id, queue.First().TransactionId);
+        }
+
+        /// <summary>
         /// Every vendor's library path (each caller imports its own) is mapped to the device library;
         /// a vendor without a caller of its own gets the default one.
         /// </summary>
@@ -61,6 +86,11 @@ namespace Enterprise.Tests.Core
             ISatDllCall sat = SatDllCallFactory.GetInstance(vendor);
             int session = sat.GeraNumeroSessaoInt();
             Assert.Equal(session + "|08000|SAT em operacao", sat.ConsultarSatStr(session));
+        }
+
+        private class QueuedTransaction : IOperationDetail
+        {
+            public Guid TransactionId { get; set; }
         }
     }
 }

@@ -82,7 +82,8 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
 
 
         /// <summary>
-        /// Skips stale tuples and removes the first live item. The head-changed event is raised
+        /// Skips stale tuples and removes the first live item, whose timer is disposed so that it
+        /// cannot time out an item later queued under the same id. The head-changed event is raised
         /// with the removed item, not with the new head.
         /// </summary>
         public bool TryDequeue(out T result)
@@ -94,6 +95,7 @@ namespace RalnoRa.Entities.SyncServer.TransactionalOperations
                     if (!_map.ContainsKey(item.Item1.TransactionId)) continue;
                     if (_map.TryRemove(item.Item1.TransactionId, out result))
                     {
+                        item.Item2.Dispose();
                         _headChangedHandler?.Invoke(this, item.Item1);
                         return true;
                     }
