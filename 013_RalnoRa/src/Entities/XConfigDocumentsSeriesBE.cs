@@ -961,14 +961,14 @@ namespace RalnoRa.Entities
         /// </summary>
         public XConfigDocumentsSeriesBE()
         {
-            // The baseline is taken before any property is assigned. If the hash follows the field
-            // values, then filling the object after construction already counts as a change. That
-            // includes object-initializer syntax, which runs after this constructor.
-            _initialHashCode = this.GetHashCode();
             // DateTime.Now is local time, so each new instance is stamped with its creation moment
             // rather than left at DateTime.MinValue. Code that restores a stored stamp has to
             // assign SyncStamp after construction.
             _syncStamp = System.DateTime.Now;
+            // The baseline is the state of the new instance, stamp included, taken before any
+            // property is assigned. Filling the object after construction already counts as a
+            // change. That includes object-initializer syntax, which runs after this constructor.
+            _initialHashCode = ComputeStateHash();
         }
 
         /// <summary>
@@ -1288,24 +1288,47 @@ namespace RalnoRa.Entities
         public XConfigDocumentsSeriesBE Clone()
         {
             // _initialHashCode is copied as is, so the copy's HasChanges measures against the
-            // original's construction-time hash, not the moment of cloning. If GetHashCode is the
-            // default identity hash, the copy's hash differs from that baseline from the start.
+            // original's construction-time state, not the moment of cloning.
             return (XConfigDocumentsSeriesBE)this.MemberwiseClone();
         }
 
         /// <summary>
-        /// Returns true when the current hash code differs from the one captured in the
-        /// constructor. Only those two integers are compared; no field is inspected directly. The
-        /// result therefore depends entirely on how GetHashCode is computed for this type. If two
-        /// different states produce the same hash, the method returns false.
+        /// Returns true when the hash of the current field values differs from the one captured in
+        /// the constructor. Only those two integers are compared, so if two different states
+        /// produce the same hash, the method returns false.
         /// </summary>
         public bool HasChanges()
         {
             // _initialHashCode is private and assigned only in the constructor, so there is no way
             // to reset the baseline after loading or saving. Every call compares against the state
             // at construction time, or, for a clone, the original's construction time.
-            if (_initialHashCode != this.GetHashCode()) { return true; }
+            if (_initialHashCode != ComputeStateHash()) { return true; }
             return false;
+        }
+
+        private int ComputeStateHash()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + _id;
+                hash = hash * 31 + (_description == null ? 0 : _description.GetHashCode());
+                hash = hash * 31 + _manual.GetHashCode();
+                hash = hash * 31 + _inactive.GetHashCode();
+                hash = hash * 31 + _rectifying.GetHashCode();
+                hash = hash * 31 + _syncStamp.GetHashCode();
+                hash = hash * 31 + (_eACCode == null ? 0 : _eACCode.GetHashCode());
+                hash = hash * 31 + _cashRegime;
+                hash = hash * 31 + _sourceBilling;
+                hash = hash * 31 + ContingencyIndicator;
+                hash = hash * 31 + _certificationNumber;
+                hash = hash * 31 + (_ral == null ? 0 : _ral.GetHashCode());
+                hash = hash * 31 + _offline.GetHashCode();
+                hash = hash * 31 + _initialDate.GetHashCode();
+                hash = hash * 31 + _finalDate.GetHashCode();
+                hash = hash * 31 + _newSerieId;
+                return hash;
+            }
         }
 
         #endregion

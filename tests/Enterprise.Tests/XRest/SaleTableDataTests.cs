@@ -232,6 +232,16 @@ namespace Enterprise.Tests.XRest
             Assert.True(new XConfigDocumentsSeriesBE { InitialDate = DateTime.Today, FinalDate = DateTime.Today }.IsCurrentDocumentSerie);
         }
 
+        /// <summary>A series left as it was made reports no change; one whose description is then changed reports it.</summary>
+        [Fact]
+        public void ASeriesReportsTheChangeMadeToIt()
+        {
+            var series = new XConfigDocumentsSeriesBE();
+            Assert.False(series.HasChanges());
+            series.Description = "Nova";
+            Assert.True(series.HasChanges());
+        }
+
         [Fact]
         public void TheLastNumberedCounterIsCheckedAgainstTheLicenceAsEnviaChecksIt()
         {
