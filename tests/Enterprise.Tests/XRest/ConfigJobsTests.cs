@@ -395,6 +395,17 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// The table-ordering settings (XDSobaConfigurationProvider) filled before any were saved keep what they hold.
+        /// </summary>
+        [Fact]
+        public void TableOrderingSettingsFilledBeforeAnyAreSavedKeepTheirValues()
+        {
+            var settings = new XDSobaConfiguration(true) { TenantName = "Loja" };
+            new RalnoRa.Entities.XDSoba.XDSobaConfigurationProvider().Fill(settings);
+            Assert.Equal("Loja", settings.TenantName);
+        }
+
+        /// <summary>
         /// On the general settings screen (XConfigUI), with the session date filled in, a letter typed after a digit into
         /// its day is taken out of the field, and no Gtk callback throws (which ends the POS).
         /// </summary>

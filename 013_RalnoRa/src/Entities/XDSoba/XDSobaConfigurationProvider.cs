@@ -20,9 +20,13 @@ public class XDSobaConfigurationProvider : IEntityProvider<XDSobaConfiguration>
 
     /// <summary>
     /// Looks the entry up by entity.Id, which is always the same constant, so this reloads the
-    /// single stored configuration. A missing entry gives null to CopyFrom.
+    /// single stored configuration. A missing entry leaves the entity as it is.
     /// </summary>
-    public void Fill(XDSobaConfiguration entity) => entity.CopyFrom(Get(entity.Id));
+    public void Fill(XDSobaConfiguration entity)
+    {
+        var stored = Get(entity.Id);
+        if (stored != null) entity.CopyFrom(stored);
+    }
 
     /// <summary>
     /// Returns null when nothing has been saved yet.
