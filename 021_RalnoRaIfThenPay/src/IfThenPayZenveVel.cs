@@ -26,11 +26,13 @@ namespace RalnoRa.IfThenPay {
             Int32 chave2 = -1;
             Int32 chave3 = -1;
             Int32 chave4 = -1;
+            String[] chaveArr = new String[0];
             // A key without a hyphen is not split, so all four entries start from -1.
             if (!String.IsNullOrEmpty(settings.Chavebackoffice) && settings.Chavebackoffice.Contains('-')) {
-                String[] chaveArr = settings.Chavebackoffice.Split('-');
+                chaveArr = settings.Chavebackoffice.Split('-');
                 if (chaveArr != null) {
-                    // Parsing to an integer drops leading zeros, so a part 0042 comes back as 42.
+                    // Parsing to an integer drops leading zeros, so a part 0042 comes back as 42;
+                    // the entries below show a numeric part as it was saved.
                     if (chaveArr.Length > 0) Int32.TryParse(chaveArr[0], out chave1);
                     if (chaveArr.Length > 1) Int32.TryParse(chaveArr[1], out chave2);
                     if (chaveArr.Length > 2) Int32.TryParse(chaveArr[2], out chave3);
@@ -46,6 +48,8 @@ namespace RalnoRa.IfThenPay {
             // TryParse overwrites the -1 with 0 when the stored value is empty or not a number.
             int.TryParse(settings.Entidade, out entidade);
             var uiEntidadeControl = window.GetNewEntryInt(entidade);
+            // A number shows without its leading zeros, so a saved one is shown as it was saved.
+            if (int.TryParse(settings.Entidade, out _)) uiEntidadeControl.Text = settings.Entidade;
             // MaxLength caps typing at the required length, so the OK check only has to reject
             // shorter input.
             uiEntidadeControl.MaxLength = 5;
@@ -53,6 +57,7 @@ namespace RalnoRa.IfThenPay {
             var subentidade = -1;
             int.TryParse(settings.Subentidade, out subentidade);
             var uiSubEntidadeControl = window.GetNewEntryInt(subentidade);
+            if (int.TryParse(settings.Subentidade, out _)) uiSubEntidadeControl.Text = settings.Subentidade;
             uiSubEntidadeControl.MaxLength = 3;
 
             // One entry per four-digit group of the key, packed side by side with hyphen labels
@@ -65,6 +70,10 @@ namespace RalnoRa.IfThenPay {
             uiChavebackofficeControl3.MaxLength = 4;
             XRest.EntryXD uiChavebackofficeControl4 = window.GetNewEntryInt(chave4, width: 45);
             uiChavebackofficeControl4.MaxLength = 4;
+            if (chaveArr.Length > 0 && Int32.TryParse(chaveArr[0], out _)) uiChavebackofficeControl1.Text = chaveArr[0];
+            if (chaveArr.Length > 1 && Int32.TryParse(chaveArr[1], out _)) uiChavebackofficeControl2.Text = chaveArr[1];
+            if (chaveArr.Length > 2 && Int32.TryParse(chaveArr[2], out _)) uiChavebackofficeControl3.Text = chaveArr[2];
+            if (chaveArr.Length > 3 && Int32.TryParse(chaveArr[3], out _)) uiChavebackofficeControl4.Text = chaveArr[3];
 
             this._uiEntidadeValue = uiEntidadeControl;
             this._uiSubEntidadeValue = uiSubEntidadeControl;

@@ -97,5 +97,62 @@ namespace Enterprise.Tests.XRest
                 }
             }
         }
+
+        /// <summary>
+        /// The POS's settings dialog (IfThenPayZenveVel) reopened on saved settings whose key group and sub-entity
+        /// start with a zero shows them as saved, so OK pressed without retyping confirms them unchanged.
+        /// </summary>
+        [Fact]
+        public void SettingsSavedWithLeadingZerosAreConfirmedUnchanged()
+        {
+            using (new SalesDatabase())
+            {
+                string images = Constant.PathImage;
+                Constant.PathImage = Path.Combine(SalesDatabase.PartFolder("036_XRest"), "images") + Path.DirectorySeparatorChar;
+                Gtk.Application.Init();
+                global::XRest.SkinBO.GetInstance().LoadSkin();
+                global::XRest.SkinUtilsUI.LoadedSkin = global::XRest.SkinBO.GetInstance().SkinBE;
+                var answered = new HashSet<Gtk.Window>();
+                uint answering = GLib.Timeout.Add(50, () =>
+                {
+                    foreach (Gtk.Window window in Gtk.Window.ListToplevels().Where(w => w.Visible && !answered.Contains(w)))
+                    {
+                        answered.Add(window);
+                        if (window is global::XRest.CommonFormUI form)
+                            GLib.Idle.Add(() =>
+                            {
+                                form.FormButtonOK.Click();
+                                if (form.Visible)
+                                    form.FormButtonExit.Click();
+                                return false;
+                            });
+                        else if (window.GetType() == typeof(Gtk.Dialog))
+                            GLib.Idle.Add(() =>
+                            {
+                                Within(window).OfType<global::XRest.XDctrButtonWT>().First().Click();
+                                return false;
+                            });
+                    }
+                    return true;
+                });
+                try
+                {
+                    var settings = new RalnoRa.IfThenPay.IfThenPaySettings { Entidade = "11604", Subentidade = "012", Chavebackoffice = "0123-4567-8901-2345" };
+                    RalnoRa.IfThenPay.IfThenPaySettings confirmed = new RalnoRa.IfThenPay.IfThenPayZenveVel().Show(settings, null);
+                    Assert.NotNull(confirmed);
+                    Assert.Equal(new[] { "11604", "012", "0123-4567-8901-2345" }, new[] { confirmed.Entidade, confirmed.Subentidade, confirmed.Chavebackoffice });
+                }
+                finally
+                {
+                    GLib.Source.Remove(answering);
+                    Constant.PathImage = images;
+                }
+            }
+        }
+
+        private static IEnumerable<Gtk.Widget> Within(Gtk.Widget widget)
+        {
+            return new[] { widget }.Concat(widget is Gtk.Container container ? container.AllChildren.Cast<Gtk.Widget>().SelectMany(Within) : Enumerable.Empty<Gtk.Widget>());
+        }
     }
 }
