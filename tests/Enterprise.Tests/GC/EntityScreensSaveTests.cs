@@ -201,6 +201,44 @@ namespace Enterprise.Tests.GC
             }
         }
 
+        /// <summary>
+        /// A sales zone is saved with the salesman picked from its screen's sellers also when the employee list is not
+        /// loaded (the sellers are then the users read from the database).
+        /// </summary>
+        [Fact]
+        public void ASalesZoneIsSavedWithItsSalesmanWithoutTheEmployeeList()
+        {
+            if (!SalesDatabase.MySqlConfigured()) return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            UserBE previousUser = SystemSettings.CurrentUser;
+            List<UserBE> previousEmployees = GlobalVars.GlobalListEmployee;
+            MessageDispatcher.Dispatcher = new PlainMessageDispatcher();
+            try
+            {
+                using (var db = new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    new UserProvider().Save(new UserBE { Id = 41, Name = "Ana", Profile = UserProfile.Seller }, true);
+                    GlobalVars.GlobalListEmployee = null;
+
+                    var screen = new SalesZoneViewModel();
+                    screen.NewEntity(null);
+                    screen.SalesZone.Name = "North";
+                    screen.SalesZone.Description = "North zone";
+                    screen.DefaultSalesmanId = screen.ListSellers.Single(x => x.Name == "Ana").Id;
+                    screen.SaveEntity(null);
+
+                    Assert.Equal(41, new SalesZoneProvider(db.Context).GetAll().Single(x => x.Name == "North").DefaultSalesmanId);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+                SystemSettings.CurrentUser = previousUser;
+                GlobalVars.GlobalListEmployee = previousEmployees;
+            }
+        }
+
         /// <summary>A screen made without arguments, or with false where its only constructor takes a flag.</summary>
         private static ViewModelBase MakeScreen(Type screen) =>
             (ViewModelBase)(screen.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(screen) : Activator.CreateInstance(screen, false));

@@ -410,16 +410,12 @@ namespace RalnoRa.GC.Core.ViewModel
             {
                 if (this._model != null)
                 {
-                    if (RalnoRa.Utils.GlobalVars.GlobalListEmployee != null)
-                    {
-                        // The name resolves only from the global list, and only for an active user
-                        // who is not an Employee. If the global list is null the name is always
-                        // empty.
-                        UserBE userBE = RalnoRa.Utils.GlobalVars.GlobalListEmployee.FirstOrDefault(x => x.Id == _model.DefaultSalesmanId && x.Profile != UserProfile.User && !x.Inactive);
+                    // The name resolves from the seller list (the global list, or the users read
+                    // from the provider when it is not loaded), and only for an active user.
+                    UserBE userBE = ListSellers.FirstOrDefault(x => x.Id == _model.DefaultSalesmanId && !x.Inactive);
 
-                        if (userBE != null)
-                            return userBE.Name;
-                    }
+                    if (userBE != null)
+                        return userBE.Name;
                 }
                 return "";
             }
