@@ -802,10 +802,10 @@ namespace RalnoRa.ViewModel
 
                                     newT.OpeningTime = appointment.StartTime;
                                     newT.EstimatedConclusion = appointment.EndTime;
-                                    newT.EntityKeyId = appointment.EntityKeyId;
 
                                     if (appointment.EntityKeyId != newT.EntityKeyId && newT.EntityContractId != 0)
                                         result += Language.Translate(42771);
+                                    newT.EntityKeyId = appointment.EntityKeyId;
 
                                     if(result == string.Empty)
                                         interventionPro.Save(newT, false);

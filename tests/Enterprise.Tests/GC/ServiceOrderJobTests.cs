@@ -172,6 +172,45 @@ namespace Enterprise.Tests.GC
         }
 
         /// <summary>
+        /// An appointment of an intervention under a customer's contract, moved in the scheduler to another customer
+        /// (SchedulerViewModel.AppointmentsChanged), is warned of and leaves the intervention with its customer.
+        /// </summary>
+        [Fact]
+        public void AContractInterventionKeepsItsCustomerWhenItsAppointmentMovesToAnother()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            IMessageDispatcher previous = MessageDispatcher.Dispatcher;
+            var dispatcher = new PlainMessageDispatcher { Answer = MessageResult.No };
+            MessageDispatcher.Dispatcher = dispatcher;
+            try
+            {
+                using (var db = new SalesDatabase(DatabaseType.MySql))
+                {
+                    SystemSettings.CurrentUser = new UserBE { Id = 1, IsAdmin = true, Preferences = new Preferences() };
+                    var intervention = new Intervention { Status = "Open", Type = "Visit", Description = "Visit", EntityKeyId = "C1", UserId = 1, EntityContractId = 5,
+                        OpeningTime = System.DateTime.Today.AddHours(9), EstimatedConclusion = System.DateTime.Today.AddHours(10) };
+                    Assert.True(new InterventionProvider(db.Context).Save(intervention, true));
+                    new AppointmentProvider(db.Context).Save(new AppointmentBE { Subject = "Visit", StartTime = intervention.OpeningTime, EndTime = intervention.EstimatedConclusion,
+                        EntityKeyId = "C1", InterventionGuid = intervention.Guid }, true);
+
+                    var scheduler = new RalnoRa.ViewModel.SchedulerViewModel();
+                    scheduler.LoadAppointments(true);
+                    AppointmentBE moved = scheduler.AppointmentsData.Single();
+                    moved.EntityKeyId = "C2";
+                    Assert.True(scheduler.AppointmentsChanged(new System.Collections.Generic.List<int> { moved.Id }));
+
+                    Assert.Equal("C1", new InterventionProvider(db.Context).Get(intervention.Guid).EntityKeyId);
+                    Assert.NotEmpty(dispatcher.Messages);
+                }
+            }
+            finally
+            {
+                MessageDispatcher.Dispatcher = previous;
+            }
+        }
+
+        /// <summary>
         /// An intervention saved from its own screen (InterventionViewModel) stores its lines without the blank last
         /// line the screen keeps for typing the next one.
         /// </summary>
