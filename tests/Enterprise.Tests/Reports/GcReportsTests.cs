@@ -622,6 +622,54 @@ namespace Enterprise.Tests.Reports
         }
 
         /// <summary>
+        /// A report whose rows give their start and end as days (Date, which the scheduler's mapping accepts) shows each
+        /// row as an appointment from its day to its end day.
+        /// </summary>
+        [Fact]
+        public void ARowMappedByItsDaysShowsInTheScheduler()
+        {
+            if (!CreateMySqlDatabase())
+                return;
+            var viewModel = new RalnoRa.GC.Core.ViewModel.SchedulerReportViewModel(typeof(VisitDaysReport));
+            using (var shown = new System.Threading.ManualResetEventSlim())
+            {
+                viewModel.RaiseAppoitmentBEtoSchedulerAppointment += (s, e) => shown.Set();
+                viewModel.Refresh(null);
+                Assert.True(shown.Wait(TimeSpan.FromSeconds(30)));
+            }
+            SchedulerReportBaseData appointment = Assert.Single(viewModel.Appointments);
+            Assert.Equal(new object[] { "Visit", DateTime.Today, DateTime.Today.AddDays(1) }, new object[] { appointment.Subject, appointment.StartTime, appointment.EndTime });
+        }
+
+        [SchedulerReportMapping(nameof(Subject), nameof(Day), nameof(Until))]
+        public class VisitDayData
+        {
+            public string Subject { get; set; }
+
+            public Date Day { get; set; }
+
+            public Date Until { get; set; }
+        }
+
+        public class VisitDaysReport : ReportBase
+        {
+            private System.Collections.IList _values = new List<VisitDayData>();
+
+            public override string Name => "Visit days";
+
+            public override System.Collections.IList Values => _values;
+
+            public override Type ValuesType => typeof(VisitDayData);
+
+            public override ReportQuery GetQuery() => new ReportQuery { Sql = "SELECT 'Visit' AS Subject, CURDATE() AS Day, CURDATE() + INTERVAL 1 DAY AS Until;" };
+
+            public override System.Collections.IList GetValuesFromDataTable(System.Data.DataTable data) =>
+                data.Rows.Cast<System.Data.DataRow>().Select(r => new VisitDayData { Subject = (string)r["Subject"], Day = (DateTime)r["Day"], Until = (DateTime)r["Until"] }).ToList();
+
+            public override void SetValues(System.Collections.IList values) => _values = values;
+        }
+
+        /// <summary>
         /// A dynamic chart over a dynamic report, stored and read back as the dashboards read it, draws the report's rows:
         /// its argument and value columns as the chart's points, one series for each value of its series column.
         /// </summary>

@@ -477,11 +477,11 @@ namespace RalnoRa.GC.Core.ViewModel
                         {
                             // Unboxing a null value throws here. bw_DoWork catches it, so the
                             // refresh stops with the rows converted so far.
-                            sValue.StartTime = (DateTime)propValue;
+                            sValue.StartTime = propValue is RalnoRa.Framework.Date date ? date.DateTimeValue : (DateTime)propValue;
                         }
                         else if (propToSwitch.Equals(propAttribute.EndTime))
                         {
-                            sValue.EndTime = (DateTime)propValue;
+                            sValue.EndTime = propValue is RalnoRa.Framework.Date date ? date.DateTimeValue : (DateTime)propValue;
                         }
                         else if (propToSwitch.Equals(propAttribute.Subject))
                         {
