@@ -279,6 +279,7 @@ namespace RalnoRa.GC.Core.ViewModel
                                 MessageDispatcher.ViewMessage(Language.Translate(32296), Language.Translate(32437) + " \"" + _userGroup.Description + "\" " + Language.Translate(32439));
                             }
 
+                            _isnew = false;
                             _selectedUsers.Clear();
                         }
                         else
@@ -286,7 +287,6 @@ namespace RalnoRa.GC.Core.ViewModel
                             OnResponseUnsuccess(response);
                         }
                     }
-                    _isnew = false;
                     RaisePropertyChanged("ListUsers");
                     RaiseRefreshData();
                 }
