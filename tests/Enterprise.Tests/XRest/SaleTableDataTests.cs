@@ -78,6 +78,30 @@ namespace Enterprise.Tests.XRest
         }
 
         /// <summary>
+        /// A bill's rounding difference of its tax (0.02 of the total, 0.01 of the net) is taken by its line of 10.00 (8.13
+        /// net): the line's tax, discounts and header discount follow its adjusted totals, on SQLite as on MariaDB.
+        /// </summary>
+        [Fact]
+        public void RoundingDifferenceOfATaxIsTakenByALineWithItsTaxAndDiscounts()
+        {
+            _db.CheckAlsoOnMariaDb(database =>
+            {
+                new SalesDocumentProvider(Db.CurrentDatabase).DocumentBodyInsert(new DocumentBodyBE
+                {
+                    Guid = Guid.NewGuid(), DocumentTypeId = 1, SerieId = 1, Number = 7, TaxId = 1, ItemKeyId = "A", Quantity = 1, RetailPrice = 10, Total = 10,
+                    TotalAmount = 10, TotalNetAmount = 8.13m, TotalTaxAmount = 1.87m, TaxAmount = 1.87m, EntityKeyId = "0", SortLevel = 1, CurrencyId = 1,
+                    CurrencyRate = 1, SessionDate = DateTime.Today
+                }, "DocumentsBodys");
+
+                new DocumentBodyProvider(Db.CurrentDatabase).AdjustMatchDocumentBody(new DocumentHeaderBE { DocumentTypeId = 1, SerieId = 1, Number = 7 },
+                    new List<TaxValue> { new TaxValue { Id = 1, NetRoundValue = 0.01m, TotalRoundValue = 0.02m } }, "DocumentsBodys");
+
+                var line = Db.CurrentDatabase.GetDataTable("SELECT TotalAmount, TotalNetAmount, TotalTaxAmount, TaxAmount, TotalDiscounts, HeaderDiscountAmount FROM DocumentsBodys WHERE Number = 7;").Rows[0];
+                Assert.Equal(new[] { 9.98m, 8.12m, 1.86m, 1.86m, 0.02m, 0.02m }, line.ItemArray.Select(v => Math.Round(Convert.ToDecimal(v), 2)));
+            });
+        }
+
+        /// <summary>
         /// A handheld opens a table holding item A with a free-text note on it (a composition line
         /// "_..." that is no item, 036 MobileEntitiesProvider.GetBoardInfo): both lines come, the
         /// note under A and without an item.

@@ -1283,18 +1283,19 @@ FROM TmpDocumentsTables WHERE SaleZoneAreaObjectId = @TableNumber AND ItemType =
                 queryTableName = "";
             }
             
-            // The SET assignments read column values in sequence, so TotalTaxAmount uses the
-            // adjusted TotalAmount and TotalNetAmount, and TotalDiscounts uses the old
-            // HeaderDiscountAmount before it is recomputed. Reordering these lines changes the
-            // results. The WHERE clause only admits lines that stay positive with net not above
-            // gross after the adjustment.
+            // Every SET expression reads only columns that are assigned after it, so MySQL (which
+            // reads a column already assigned in the same SET as its new value) and SQLite (which
+            // reads the old one) agree: TotalTaxAmount and TaxAmount come from the adjusted
+            // TotalAmount and TotalNetAmount, and TotalDiscounts uses the old
+            // HeaderDiscountAmount before it is recomputed. The WHERE clause only admits lines that
+            // stay positive with net not above gross after the adjustment.
             string updateQuery = @"UPDATE " + tableName + @"
-    SET TotalAmount = TotalAmount -(@p_totalAmount),
-    TotalNetAmount = TotalNetAmount -(@p_totalNetamount),
-    TotalTaxAmount = TotalAmount - TotalNetAmount,
-    TaxAmount = TotalTaxAmount - SecondTaxAmount,
-    TotalDiscounts = (TotalDiscounts - HeaderDiscountAmount) + (Total - TotalAmount),
-    HeaderDiscountAmount = Total - TotalAmount
+    SET TaxAmount = (TotalAmount -(@p_totalAmount)) - (TotalNetAmount -(@p_totalNetamount)) - SecondTaxAmount,
+    TotalTaxAmount = (TotalAmount -(@p_totalAmount)) - (TotalNetAmount -(@p_totalNetamount)),
+    TotalDiscounts = (TotalDiscounts - HeaderDiscountAmount) + (Total - (TotalAmount -(@p_totalAmount))),
+    HeaderDiscountAmount = Total - (TotalAmount -(@p_totalAmount)),
+    TotalAmount = TotalAmount -(@p_totalAmount),
+    TotalNetAmount = TotalNetAmount -(@p_totalNetamount)
     " + queryTableName + @"
     WHERE 
     DocumentTypeId = @p_documentTypeId
