@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using RalnoRa.Data;
+using RalnoRa.Data.Providers;
 using RalnoRa.Entities;
 using RalnoRa.Utils;
 using Xunit;
@@ -140,6 +142,42 @@ namespace Enterprise.Tests.Core
 
                 Assert.Equal(new[] { 1, 3 }, db.Context.GetDataTable("SELECT DocStatus FROM AgtTransactionHistory ORDER BY DocId;")
                     .Rows.Cast<System.Data.DataRow>().Select(r => Convert.ToInt32(r[0])));
+            }
+        }
+
+        /// <summary>
+        /// A Brazilian MariaDB database whose items keep their ICMS tax as a position in the list of ICMS taxes (1 and 2,
+        /// ids 5 and 6): the 202107 step stops on item B's update (here a trigger refuses it) and runs again at the next start;
+        /// each item then holds its tax's id, none converted twice.
+        /// </summary>
+        [Fact]
+        public void ItemTaxesInterruptedWhileTurnedIntoIdsAreTurnedOnceAtTheNextStart()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            FieldInfo country = typeof(SolroMex).GetField("_clientCountryCode", BindingFlags.Static | BindingFlags.NonPublic);
+            object was = country.GetValue(null);
+            using (var db = new SalesDatabase(DatabaseType.MySql))
+            {
+                try
+                {
+                    country.SetValue(null, 55);
+                    db.Context.ExecuteCommand("DELETE FROM FiscalTaxesBrazil; INSERT INTO FiscalTaxesBrazil (Id, Code, Type, InOrOut) VALUES (5, '00', 'ICMS', 'A'), (6, '10', 'ICMS', 'A');");
+                    foreach (var (item, position) in new[] { ("A", 1), ("B", 2) })
+                        new ItemTaxesBrazilProvider(db.Context).InsertOrUpdateTaxesBrazil(new ItemTaxesBrazil { ItemKeyId = item, IcmsCode = position });
+                    var step = new MySqlInit202107((MySqlDA)db.Context.Connection());
+
+                    db.Context.ExecuteCommand("CREATE TRIGGER ItemBIsBusy BEFORE UPDATE ON Items FOR EACH ROW IF NEW.KeyId = 'B' THEN SIGNAL SQLSTATE '45000'; END IF;");
+                    Assert.ThrowsAny<Exception>(() => step.GetExecuteCommands());
+                    db.Context.ExecuteCommand("DROP TRIGGER ItemBIsBusy;");
+                    step.GetExecuteCommands();
+
+                    Assert.Equal(new[] { 5, 6 }, new[] { "A", "B" }.Select(item => new ItemTaxesBrazilProvider(db.Context).Get(item).IcmsCode));
+                }
+                finally
+                {
+                    country.SetValue(null, was);
+                }
             }
         }
 
