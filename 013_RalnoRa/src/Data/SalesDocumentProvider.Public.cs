@@ -444,11 +444,9 @@ namespace RalnoRa.Data {
                 if (row != null) {
                     PendingConversionDetail detail = new PendingConversionDetail();
                     if (!row.IsNullOrNotExists("Guid")) detail.DocumentBodyGuid = new Guid(row["Guid"].ToString());
-                    // Convert.ToInt32 rounds decimal quantities to the nearest even integer, so
-                    // 2.5 becomes 2 and 3.5 becomes 4.
-                    if (!row.IsNullOrNotExists("Quantity")) detail.Quantity = Convert.ToInt32(row["Quantity"]);
-                    if (!row.IsNullOrNotExists("RefQuant")) detail.RefQuantity = Convert.ToInt32(row["RefQuant"]);
-                    if (!row.IsNullOrNotExists("Available")) detail.Available = Convert.ToInt32(row["Available"]);
+                    if (!row.IsNullOrNotExists("Quantity")) detail.Quantity = Convert.ToDecimal(row["Quantity"]);
+                    if (!row.IsNullOrNotExists("RefQuant")) detail.RefQuantity = Convert.ToDecimal(row["RefQuant"]);
+                    if (!row.IsNullOrNotExists("Available")) detail.Available = Convert.ToDecimal(row["Available"]);
                     if (!row.IsNullOrNotExists("ItemKeyId")) detail.ItemKeyId = row["ItemKeyId"].ToString();
                     result.Add(detail.DocumentBodyGuid, detail);
                 }

@@ -98,9 +98,9 @@ namespace RalnoRa.Data {
         public struct PendingConversionDetail {
             public Guid DocumentBodyGuid { get; set; }
             public string ItemKeyId { get; set; }
-            public int Quantity { get; set; }
-            public int RefQuantity { get; set; }
-            public int Available { get; set; }
+            public decimal Quantity { get; set; }
+            public decimal RefQuantity { get; set; }
+            public decimal Available { get; set; }
         }
 
         /// <summary>

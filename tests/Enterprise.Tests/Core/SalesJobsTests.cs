@@ -227,6 +227,32 @@ namespace Enterprise.Tests.Core
         }
 
         /// <summary>
+        /// An order's line of 1.4 of which 1 was converted into an invoice: 0.4 of it is still to convert, as the
+        /// conversions read the order's open lines (MariaDB, where their query runs).
+        /// </summary>
+        [Fact]
+        public void FractionOfAConvertedLineIsStillToConvert()
+        {
+            _db.CheckAlsoOnMariaDb(database =>
+            {
+                if (database != "MariaDB")
+                    return;
+                Guid order = Guid.NewGuid(), line = Guid.NewGuid();
+                var sales = new SalesDocumentProvider(Db.CurrentDatabase);
+                sales.DocumentBodyInsert(new DocumentBodyBE
+                {
+                    Guid = line, DocumentGuid = order, ItemKeyId = "A", Quantity = 1.4m, RetailPrice = 10, TotalAmount = 14, EntityKeyId = "C1",
+                    SortLevel = 1, CurrencyId = 1, CurrencyRate = 1, SessionDate = DateTime.Today
+                }, "DocumentsBodys");
+                new DocumentReferenceProvider(Db.CurrentDatabase).Save(new DocumentReferenceBE(order, line, 1m, Guid.NewGuid(), Guid.NewGuid(), DocumentRelationType.Conversion), true);
+
+                SalesDocumentProvider.PendingConversionDetail pending = sales.GetPendingConversions(order, DocumentRelationType.Conversion)[line];
+                Assert.Equal(1.4m, pending.Quantity);
+                Assert.Equal(0.4m, pending.Available);
+            });
+        }
+
+        /// <summary>
         /// On SQLite, a part of a save that is undone (a nested rollback) and the save's own commit
         /// after it leave the next save able to be undone: a change made in the next transaction and
         /// rolled back is gone.
