@@ -68,7 +68,8 @@ namespace RalnoRa.CloudSync
 
             try
             {
-                var dataSet = _provider.Parameters != null ? _currentDb.GetDataSet(GenerateQuery(orderBy: _provider.OrderBy, filterByDate: date), _provider.Parameters) : _currentDb.GetDataSet(GenerateQuery(orderBy: _provider.OrderBy, filterByDate: date));
+                var parameters = new List<IDbDataParameter>(_provider.Parameters ?? new IDbDataParameter[0]) { _currentDb.CreateParameter("@p_syncDate", date.Date) };
+                var dataSet = _currentDb.GetDataSet(GenerateQuery(orderBy: _provider.OrderBy, filterByDate: date), parameters.ToArray());
                 cloudsyncData = FromDataSet(maxTableSize, dataSet);
                 dataSet.Dispose();
             }
@@ -297,6 +298,12 @@ namespace RalnoRa.CloudSync
             }
             else
             {
+                // The date filter (FillByDate) takes its date from the @p_syncDate parameter.
+                if (filterByDate.HasValue)
+                {
+                    mainSQLclause += (mainSQLclause != string.Empty ? " AND " : string.Empty) + "DATE(" + _provider.TableName + ".SyncDate) = DATE(@p_syncDate)";
+                }
+
                 string sMainQuery = @"SELECT " + _provider.TableName + ".* FROM " + _provider.TableName;
 
                 if (mainJoinClause != string.Empty)

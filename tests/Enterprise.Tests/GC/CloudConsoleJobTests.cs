@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using Enterprise.Tests.Core;
 using RalnoRa.CloudSync;
 using RalnoRa.Data;
@@ -66,6 +68,44 @@ namespace Enterprise.Tests.GC
             {
                 MessageDispatcher.Dispatcher = previous;
             }
+        }
+
+        /// <summary>
+        /// A day's item totals read for the cloud (FillByDate) through a table configuration without a query of its own:
+        /// only that day's row goes, not the day before's (MariaDB, where the totals tables are).
+        /// </summary>
+        [Fact]
+        public void ADaysTotalsAreReadWithoutTheOtherDays()
+        {
+            if (!SalesDatabase.MySqlConfigured())
+                return;
+            using (var database = new SalesDatabase(DatabaseType.MySql))
+            {
+                database.Context.ExecuteCommand("INSERT INTO itemaccumulatedtotal (SyncDate, ItemKeyId, Total) VALUES (@p_day, 'A', 10), (@p_before, 'A', 20);",
+                    new IDbDataParameter[] { database.Context.CreateParameter("@p_day", DateTime.Today), database.Context.CreateParameter("@p_before", DateTime.Today.AddDays(-1)) });
+
+                CloudSyncTable day = Assert.Single(new CloudSyncTableConfigManager(new ItemTotals()).FillByDate(500, DateTime.Today));
+                Assert.Single(day.Values);
+                Assert.Equal(10m, Convert.ToDecimal(day.GetValue(0, "Total")));
+            }
+        }
+
+        /// <summary>The item totals table as a cloud table configuration without a query of its own.</summary>
+        private class ItemTotals : ICloudTableConfigProvider
+        {
+            public string TypeName => "ItemAccumulatedTotal";
+            public string TableName => "itemaccumulatedtotal";
+            public string OrderBy => "SyncDate";
+            public string[] WhereClauses => new string[0];
+            public string CustomQuery => null;
+            public string SyncCollumnName => "SyncStamp";
+            public IDbDataParameter[] Parameters => null;
+            public List<TableRelation> TableRelations => new List<TableRelation>();
+            public Tuple<string, IDbDataParameter[]> GetSingleEntityParameters(object entity) => null;
+            public Tuple<string, object>[] GetDeleteEntityKeyValues(object entity) => null;
+            public string GetResetCloudSyncStampQuery() => string.Empty;
+            public Tuple<int, int> GetCloudSyncStatus(DbUniversal database) => null;
+            public bool UpdateCloudSyncStamp(CloudSyncTable entity, List<object> values, DbUniversal database) => false;
         }
     }
 }
