@@ -529,7 +529,14 @@ namespace RalnoRa.Business
             {
                 if (body.ChildList != null && body.ChildList.Count > 0)
                 {
-                    return GetMainItemBodyWithSortKey(body.ChildList, sortkeyToFind);
+                    // A line with children is searched through them; the next lines follow when
+                    // the sort key is not among them.
+                    DocumentBodyBE found = GetMainItemBodyWithSortKey(body.ChildList, sortkeyToFind);
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                    continue;
                 }
 
                 return list.LastOrDefault(o => o.SortKey == sortkeyToFind && o.ItemType != (int)ItemType.Complement && o.ItemType != (int)ItemType.ComplementScreen);

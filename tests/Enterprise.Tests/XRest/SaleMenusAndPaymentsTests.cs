@@ -132,6 +132,26 @@ namespace Enterprise.Tests.XRest
             Assert.True(copy.All(x => x.CreationUserId == 5 && x.SaleZoneAreaObjectId == 7));
         }
 
+        /// <summary>
+        /// Items A and B added to an order as the sale panel adds them (DocumentControllerBO): B's line is found by its
+        /// sort key among the order's lines, not only among A's.
+        /// </summary>
+        [Fact]
+        public void LineOfTheSecondItemIsFoundByItsSortKey()
+        {
+            var order = new DocumentControllerBO();
+            var bodies = new DocumentBodyBO(_db.Context);
+            foreach (string item in new[] { "A", "B" })
+            {
+                DocumentBodyBE line = bodies.GetDocumentBody(1, GlobalVars.GlobalDictionaryItems[item], 1m, GlobalVars.GlobalDictionaryItems[item].RetailPrice1, GlobalVars.GlobalEmployeeNumber);
+                line.SortLevel = 1;
+                order.AddDocumentBody(line, bodies);
+            }
+
+            DocumentBodyBE b = order.GetList().Single(x => x.ItemKeyId == "B");
+            Assert.Same(Assert.Single(b.ChildList), order.GetMainItemBodyWithSortKey(order.GetList(), b.SortKey));
+        }
+
         [Fact]
         public void CancellationReasonIsKeptAndMayGoWhileNoLineUsesIt()
         {
