@@ -129,7 +129,7 @@ namespace Enterprise.Tests.XRest
                         else if (window.GetType() == typeof(Gtk.Dialog))
                             GLib.Idle.Add(() =>
                             {
-                                Within(window).OfType<global::XRest.XDctrButtonWT>().First().Click();
+                                PosSaleJobTests.Widgets(window).OfType<global::XRest.XDctrButtonWT>().First().Click();
                                 return false;
                             });
                     }
@@ -148,11 +148,6 @@ namespace Enterprise.Tests.XRest
                     Constant.PathImage = images;
                 }
             }
-        }
-
-        private static IEnumerable<Gtk.Widget> Within(Gtk.Widget widget)
-        {
-            return new[] { widget }.Concat(widget is Gtk.Container container ? container.AllChildren.Cast<Gtk.Widget>().SelectMany(Within) : Enumerable.Empty<Gtk.Widget>());
         }
     }
 }

@@ -740,7 +740,7 @@ namespace Enterprise.Tests.XRest
             widget.ProcessEvent(Gdk.EventHelper.New(Gdk.EventType.ButtonRelease));
         }
 
-        private static List<Widget> Widgets(Widget widget)
+        internal static List<Widget> Widgets(Widget widget)
         {
             var found = new List<Widget> { widget };
             if (widget is Container container)
