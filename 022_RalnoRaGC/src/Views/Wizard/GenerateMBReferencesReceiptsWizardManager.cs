@@ -613,9 +613,9 @@ namespace RalnoRa.GC.Views.Wizard
                 _receiptManager.Calculate();
                 _receiptManager.SetPaymentType(_settings.ReceiptPaymentType);
 
-                // The save goes ahead when the manager's validation passes, or when the
-                // extension's validation does not succeed.
-                if (_receiptManager.Validate() || !_extensionManager.OnValidating(_receiptManager.CurrentDocument, true).Success)
+                // The save goes ahead only when both the manager's and the extension's
+                // validation pass; the extension is asked about a save, not a delete.
+                if (_receiptManager.Validate() && _extensionManager.OnValidating(_receiptManager.CurrentDocument, false).Success)
                 {
                     // The document save and the reference update share one transaction. The commit
                     // happens only when both succeed, so a reference is never left pointing at a
