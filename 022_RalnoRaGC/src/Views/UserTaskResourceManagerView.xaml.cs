@@ -356,11 +356,14 @@ namespace RalnoRa.GC.Views
 
 		#region Mouse Events
 		/// <summary>
-		/// Switches to edit mode on the selected row. Pending permissions are not replaced here.
+		/// Switches to edit mode on the selected row. Pending permissions, made for the resource
+		/// edited before, are dropped: Save writes only those chosen for this row in the permissions
+		/// dialog.
 		/// </summary>
 		private void TreeListTaskResources_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             _isNew = false;
+            _permissionsChanged = false;
 			_selectedForChangeUserTaskResource = (UserTaskResource)((UserTasksDataSet.ResourcesRow)_selectedUserTaskResource.Row);
 			OnPropertyChanged("SelectedForChangeUserTaskResource");
 			Add.IsEnabled = true;
