@@ -422,9 +422,9 @@ namespace RalnoRa.GC.Views
 						}
 						else
 						{
-							// Nothing covers the cursor, so jump to the next task that starts
+							// Nothing covers the cursor, so jump to the earliest task that starts
 							// later. If there is none, jump to the end to stop the sweep.
-							userTask = enumerable.FirstOrDefault((UserTask x) => x.StartTime > startDateGlobal);
+							userTask = enumerable.Where((UserTask x) => x.StartTime > startDateGlobal).OrderBy((UserTask x) => x.StartTime).FirstOrDefault();
 							if (userTask != null)
 							{
 								UserTask userTask3 = JsonConvert.DeserializeObject<UserTask>(JsonConvert.SerializeObject(userTask));
