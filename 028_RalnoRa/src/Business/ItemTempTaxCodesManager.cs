@@ -180,8 +180,8 @@ namespace RalnoRa.Business
 					// Saving
 					_itemProvider.Save(list[x], false);
 
-					// The global list is patched right after each save, so on a later rollback it
-					// keeps the values of the items already processed.
+					// The global list is patched right after each save; after a rollback it is
+					// read again from the database below.
 					itemGloporId = GlobalVars.GlobalListItemBE.FindIndex(o => o.KeyId == list[x].KeyId);
 
 					if (itemGloporId >= 0)
@@ -219,6 +219,10 @@ namespace RalnoRa.Business
 			catch (Exception)
 			{
 				_itemProvider.RollbackTransaction();
+				if (completeProcessArgs.ItemsProcessed > 0)
+				{
+					GlobalVars.LoadListItemBE();
+				}
 				throw;
 			}
 			

@@ -59,6 +59,25 @@ namespace Enterprise.Tests.XRest
             Assert.Equal(14m, settings.DeductibleTax);
         }
 
+        /// <summary>
+        /// The item VAT change screen's apply (ItemVatChangeUI, on copies of the items) that fails at item B leaves item A
+        /// in the POS's item list as the database still holds it.
+        /// </summary>
+        [Fact]
+        public void ItemTaxChangeThatFailsLeavesTheEarlierItemsAsStored()
+        {
+            XConfigTaxCodeBE other = GlobalVars.GlobalListTaxesCodes.First(code => code.Id != 1);
+            ItemBE b = GlobalVars.GlobalDictionaryItems["B"].Clone();
+            b.ExtraInfo = null;
+            var items = new List<ItemBE> { GlobalVars.GlobalDictionaryItems["A"].Clone(), b };
+
+            Assert.ThrowsAny<Exception>(() => new RalnoRa.Business.ItemTempTaxCodesManager().UpdateItemsTaxCodes(items, other, false));
+
+            ItemBE a = GlobalVars.GlobalListItemBE.Single(item => item.KeyId == "A");
+            Assert.Equal((1, 10m), (a.Tax1, a.RetailPrice1));
+            Assert.Equal(1L, Convert.ToInt64(Scalar("SELECT Tax1 FROM Items WHERE KeyId = 'A';")));
+        }
+
         [Fact]
         public void NewUserGroupsAreNumberedWithTheirOwnPermissions()
         {
