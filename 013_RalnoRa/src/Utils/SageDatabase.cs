@@ -357,6 +357,10 @@ namespace RalnoRa.Utils
             mConfig.XDToSageDocumentTypes.TryGetValue(documentHeader.DocumentKeyId, out sageDocumentType);
 
             string[] taxInfo = GetTaxInfoForZone(SageDefaultValues.Zone, taxDetails.TaxValue);
+            if (taxInfo.Length < 4)
+            {
+                return false;
+            }
 
             string sqlQuery = "INSERT INTO TAXTRANSACTION(TRANSSERIAL,TRANSDOCUMENT,TRANSDOCNUMBER,ZONETYPE,CREATEDATE,TAXGROUPID,TAXSEQUENCEID,TAXRATE,TOTALNETAMOUNT,TOTALTAXAMOUNT,CURRENCYID,CURRENCYEXCHANGE,CURRENCYFACTOR,COUNTRYID,TAXREGIONID,TOTALNETCHARGEABLEAMOUNT,TOTALTAXCHARGEABLEAMOUNT,WORKSTATIONID,DTALT,HRALT) VALUES('" + sageSerialNumber + "','" + sageDocumentType + "'," + documentHeader.Number.ToString() + ",0,'" + documentHeader.CreationDate.Date.ToString("yyyy-MM-dd") + "','" + taxInfo[1] + "'," + taxInfo[0] + "," + taxDetails.TaxValue.ToString(CultureInfo.GetCultureInfo("en-US")) + "," + taxDetails.TotalIncome.ToString(CultureInfo.GetCultureInfo("en-US")) + "," + taxDetails.TotalTaxes.ToString(CultureInfo.GetCultureInfo("en-US")) + ",'" + currency.KeyId + "'," + currency.EuroConvertionRate.ToString(CultureInfo.GetCultureInfo("en-US")) + ",1,'" + taxInfo[2] + "','" + taxInfo[3] + "'," + taxDetails.TotalIncome.ToString(CultureInfo.GetCultureInfo("en-US")) + "," + taxDetails.TotalTaxes.ToString(CultureInfo.GetCultureInfo("en-US")) + "," + priceConfig.WorkstationId.ToString() + ",'" + DateTime.Now.Date.ToString("yyyy-MM-dd") + "'," + Math.Abs(DateTime.Now.Date.ToOADate() - DateTime.Now.ToOADate()).ToString(CultureInfo.GetCultureInfo("en-US")) + ")";
 
@@ -426,6 +430,10 @@ namespace RalnoRa.Utils
             mConfig.XDToSageDocumentTypes.TryGetValue(documentHeader.DocumentKeyId, out sageDocumentType);
             mConfig.XDToSageTaxes.TryGetValue(documentBody.TaxId, out sageTaxableGroup);
             string[] taxInfo = GetTaxInfoForZone(SageDefaultValues.Zone, documentBody.TaxValue);
+            if (taxInfo.Length < 4)
+            {
+                return false;
+            }
             string itemKeyId = string.IsNullOrEmpty(documentBody.ItemKeyId) ? "" : documentBody.ItemKeyId.Replace("'", "''");
 
             string sqlQuery = "INSERT INTO TAXTRANSACTIONDETAIL (TRANSSERIAL,TRANSDOCUMENT,TRANSDOCNUMBER,CREATEDATE,LINEITEMID,LINEITEMSUBID,ITEMID,ZONETYPE,TAXGROUPID,TAXSEQUENCEID,TAXRATE,TOTALNETAMOUNT,TOTALTAXAMOUNT,CURRENCYID,CURRENCYEXCHANGE,CURRENCYFACTOR,COUNTRYID,TAXREGIONID,DTALT,HRALT) VALUES('" + sageSerialNumber + "','" + sageDocumentType + "'," + documentBody.Number.ToString() + ",'" + documentBody.CreationDate.Date.ToString("yyyy-MM-dd") + "'," + index.ToString() + ",0,'" + itemKeyId + "',0,'" + taxInfo[1] + "'," + sageTaxableGroup.ToString() + "," + documentBody.TaxValue.ToString(CultureInfo.GetCultureInfo("en-US")) + "," + documentBody.TotalIncome.ToString(CultureInfo.GetCultureInfo("en-US")) + "," + documentBody.TotalTaxes.ToString(CultureInfo.GetCultureInfo("en-US")) + ",'" + currency.KeyId + "'," + currency.EuroConvertionRate.ToString(CultureInfo.GetCultureInfo("en-US")) + ",1,'" + taxInfo[2] + "','" + taxInfo[3] + "','" + DateTime.Now.Date.ToString("yyyy-MM-dd") + "'," + Math.Abs(DateTime.Now.Date.ToOADate() - DateTime.Now.ToOADate()).ToString(CultureInfo.GetCultureInfo("en-US")) + ")";

@@ -364,6 +364,9 @@ namespace RalnoRa.Utils
 					mConfig.XDToSageSeries.TryGetValue (documentHeader.SerieId, out documentSerie);
 					mConfig.XDToSageDocumentTypes.TryGetValue (documentHeader.DocumentKeyId, out documentType);
 					taxConfig = GetTaxInfoForZone (SageDefaultValues.Zone, taxDetails.TaxValue);
+					if (taxConfig.Length < 4) {
+						return false;
+					}
 					string query = "INSERT INTO TAXTRANSACTION(TRANSSERIAL,TRANSDOCUMENT,TRANSDOCNUMBER,ZONETYPE,CREATEDATE,TAXGROUPID,TAXSEQUENCEID,TAXRATE,TOTALNETAMOUNT,TOTALTAXAMOUNT,CURRENCYID,CURRENCYEXCHANGE,CURRENCYFACTOR,COUNTRYID,TAXREGIONID,TOTALNETCHARGEABLEAMOUNT,TOTALTAXCHARGEABLEAMOUNT,WORKSTATIONID,DTALT,HRALT) VALUES('" + documentSerie + "','" + documentType + "'," + documentHeader.Number + ",0,'" + documentHeader.CreationDate.Date.ToString ("yyyy-MM-dd") + "','" + taxConfig [1] + "'," + taxConfig [0] + "," + taxDetails.TaxValue + "," + taxDetails.TotalIncome + "," + taxDetails.TotalTaxes + ",'" + currencyBE.KeyId + "'," + currencyBE.EuroConvertionRate + ",1,'" + taxConfig [2] + "','" + taxConfig [3] + "'," + taxDetails.TotalIncome + "," + taxDetails.TotalTaxes + "," + priceConfig.WorkstationId + ",'" + DateTime.Now.Date.ToString ("yyyy-MM-dd") + "'," + Math.Abs ((DateTime.Now.Date.ToOADate () - DateTime.Now.ToOADate ())) + ")";
 					try
 					{
@@ -426,6 +429,9 @@ namespace RalnoRa.Utils
 					mConfig.XDToSageTaxes.TryGetValue (documentBody.TaxId, out taxConfig);
 
 					taxConfiguration = GetTaxInfoForZone (SageDefaultValues.Zone, documentBody.TaxValue);
+					if (taxConfiguration.Length < 4) {
+						return false;
+					}
 
 					string itemKeyId = !string.IsNullOrEmpty (documentBody.ItemKeyId) ? documentBody.ItemKeyId.Replace ("'", "''") : "";
 					string query = "INSERT INTO TAXTRANSACTIONDETAIL (TRANSSERIAL,TRANSDOCUMENT,TRANSDOCNUMBER,CREATEDATE,LINEITEMID,LINEITEMSUBID,ITEMID,ZONETYPE,TAXGROUPID,TAXSEQUENCEID,TAXRATE,TOTALNETAMOUNT,TOTALTAXAMOUNT,CURRENCYID,CURRENCYEXCHANGE,CURRENCYFACTOR,COUNTRYID,TAXREGIONID,DTALT,HRALT) VALUES('" + documentSerie + "','" + documentType + "'," + documentBody.Number + ",'" + documentBody.CreationDate.Date.ToString ("yyyy-MM-dd") + "'," + index + ",0,'" + itemKeyId + "',0,'" + taxConfiguration [1] + "'," + taxConfig + "," + documentBody.TaxValue + "," + documentBody.TotalIncome + "," + documentBody.TotalTaxes + ",'" + currencyBE.KeyId + "'," + currencyBE.EuroConvertionRate + ",1,'" + taxConfiguration [2] + "','" + taxConfiguration [3] + "','" + DateTime.Now.Date.ToString ("yyyy-MM-dd") + "'," + Math.Abs ((DateTime.Now.Date.ToOADate () - DateTime.Now.ToOADate ())) + ")";
