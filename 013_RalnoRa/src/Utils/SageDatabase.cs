@@ -571,6 +571,10 @@ namespace RalnoRa.Utils
             mConfig.XDToSageDocumentTypes.TryGetValue(documentHeader.DocumentKeyId, out sageDocumentType);
 
             string[] stockConfiguration = GetStockConfiguration(sageDocumentType);
+            if (stockConfiguration.Length < 2)
+            {
+                return false;
+            }
 
             if (stockConfiguration[0].Equals("True"))
             {
@@ -611,6 +615,10 @@ namespace RalnoRa.Utils
             mConfig.XDToSageTaxes.TryGetValue(documentBody.TaxId, out sageTaxableGroup);
 
             string[] stockConfiguration = GetStockConfiguration(sageDocumentType);
+            if (stockConfiguration.Length < 2)
+            {
+                return false;
+            }
 
             if (stockConfiguration[0].Equals("True"))
             {

@@ -539,6 +539,9 @@ namespace RalnoRa.Utils
 					string documentType = "FS";
 					mConfig.XDToSageDocumentTypes.TryGetValue (documentHeader.DocumentKeyId, out documentType);
 					string[] stockConfig = GetStockConfiguration (documentType);
+					if (stockConfig.Length < 2) {
+						return false;
+					}
 					if (stockConfig [0].Equals ("True")) {
 						string query = "UPDATE STOCK SET AVAILABLEQTY = (AVAILABLEQTY - " + quantity + "), PHYSICALQTY = (PHYSICALQTY - " + quantity + ")  WHERE ITEMID = ? AND WAREHOUSEID = " + SageDefaultValues.Warehouse;
 
@@ -573,6 +576,9 @@ namespace RalnoRa.Utils
 					mConfig.XDToSageDocumentTypes.TryGetValue (documentHeader.DocumentKeyId, out documentType);
 					mConfig.XDToSageTaxes.TryGetValue (documentBody.TaxId, out taxConfig);
 					string [] stockConfig = GetStockConfiguration (documentType);
+					if (stockConfig.Length < 2) {
+						return false;
+					}
 					int operationId = 0;
 					if (stockConfig [0].Equals ("True")) {
 						operationId = GetOperationId (documentType);
