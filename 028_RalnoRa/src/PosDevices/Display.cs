@@ -198,6 +198,11 @@ namespace RalnoRa.PosDevices
                         }
                     }
                     catch { }
+                    _displaytimer.Start();
+                    if (_messageTimer != null)
+                    {
+                        _messageTimer.Start();
+                    }
                 }
             }
         }
