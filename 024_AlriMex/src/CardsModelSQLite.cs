@@ -41,6 +41,7 @@ namespace AlriMex
                         SZH.LoginDate,
                         SZH.LogoutDate,
                         SZH.Status, 
+                        CASE WHEN IFNULL(SZH.CardSerieId, 0) > 0 THEN SZH.CardSerieId ELSE ifnull(SD.Id, 0) END as CardSerieId,
                         (
                         CASE SZH.Status 
                         WHEN 0 THEN 0
@@ -78,7 +79,7 @@ namespace AlriMex
 			database.OpenConnection();
 			String qryGetAllPastCards =
 				    "SELECT SZH.Id,SZH.Description,SZH.CustomerKeyId, SZH.LoginDate," + 
-				    "SZH.LogoutDate,SZH.Status, SUM(DH.Total) as Total \r\n" +
+				    "SZH.LogoutDate,SZH.Status, SUM(DH.Total) as Total, ifnull(SZH.CardSerieId,0) as CardSerieId \r\n" +
 					"FROM XConfigSaleZonesAreaObjectsHistory as SZH\r\n" +
 					"\r\n" +
 					"LEFT JOIN DocumentsHeaders as DH ON DH.SaleZoneAreaObjectId = SZH.Id\r\n" +

@@ -195,6 +195,32 @@ namespace Enterprise.Tests.AlriMex
             }
         }
 
+        /// <summary>
+        /// On the POS's SQLite database, card 150 activated for a customer is among the session's
+        /// cards, of the series 100-199 that holds its number.
+        /// </summary>
+        [Fact]
+        public void CardActivatedOnSqliteIsAmongTheSessionsCards()
+        {
+            using (var db = new SalesDatabase())
+            {
+                try
+                {
+                    new SeriesDiscountProvider(db.Context).Save(new SeriesDiscountBE { Id = 1, Name = "Pista", Observation = "", StartSerie = 100, EndSerie = 199, Active = true }, true);
+                    MainController controller = MainController.Singleton;
+                    controller.Database = new SQLite(IniFile.DbName);
+
+                    controller.Database.CardsModel.ActivateCard(150, "C1", 1);
+                    SaleZoneAreaObjectBE card = controller.Database.CardsModel.GetPresentSessionCards(false).Single(c => c.Id == 150);
+                    Assert.Equal(("C1", 1), (card.CustomerKeyId, card.CardSerieId));
+                }
+                finally
+                {
+                    typeof(MainController).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                }
+            }
+        }
+
         /// <summary>The card reader: the number in the card box, then Enter.</summary>
         private static void ReadCard(MainView view, string number)
         {
