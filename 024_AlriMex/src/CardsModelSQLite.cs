@@ -3,6 +3,7 @@ using RalnoRa.Entities;
 using System.Linq;
 using System.Collections.Generic;
 using System.Data;
+using Mono.Data.Sqlite;
 
 namespace AlriMex
 {
@@ -133,16 +134,16 @@ namespace AlriMex
 					  
 						"Insert into XConfigSaleZonesAreaObjects" +
 						"(" +
-					    "    Id, SaleZoneAreaId, Description, LoginDate, CustomerKeyId, Status, Total" +
+					    "    Id, SaleZoneAreaId, Description, LoginDate, CustomerKeyId, Status, Total, CardSerieId" +
 						")" +
 					    "values(" +
 						" " + cardNumber.ToString() + ", " +
 						1.ToString() + ",'" + cardNumber.ToString() + "'," +
 					    "'" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") +"','" + safeCustomerKeyId + "'," +
 						4.ToString() + "," +
-						0.ToString() + ");";
+						0.ToString() + ", @p_cardSerieId);";
 				
-				if (database.ExecuteCommand(qryActivateCard) <= 0)
+				if (database.ExecuteCommand(qryActivateCard, new IDbDataParameter[] { new SqliteParameter("@p_cardSerieId", cardSerieId) }) <= 0)
 					cmoe = new CardsModelOperationException();
 			}
 			else

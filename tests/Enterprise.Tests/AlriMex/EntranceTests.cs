@@ -197,7 +197,8 @@ namespace Enterprise.Tests.AlriMex
 
         /// <summary>
         /// On the POS's SQLite database, card 150 activated for a customer is among the session's
-        /// cards, of the series 100-199 that holds its number.
+        /// cards, of the series 100-199 that holds its number; card 151, given the series 200-299 at
+        /// the entrance, keeps that series.
         /// </summary>
         [Fact]
         public void CardActivatedOnSqliteIsAmongTheSessionsCards()
@@ -207,12 +208,15 @@ namespace Enterprise.Tests.AlriMex
                 try
                 {
                     new SeriesDiscountProvider(db.Context).Save(new SeriesDiscountBE { Id = 1, Name = "Pista", Observation = "", StartSerie = 100, EndSerie = 199, Active = true }, true);
+                    new SeriesDiscountProvider(db.Context).Save(new SeriesDiscountBE { Id = 2, Name = "VIP", Observation = "", StartSerie = 200, EndSerie = 299, Active = true }, true);
                     MainController controller = MainController.Singleton;
                     controller.Database = new SQLite(IniFile.DbName);
 
                     controller.Database.CardsModel.ActivateCard(150, "C1", 1);
                     SaleZoneAreaObjectBE card = controller.Database.CardsModel.GetPresentSessionCards(false).Single(c => c.Id == 150);
                     Assert.Equal(("C1", 1), (card.CustomerKeyId, card.CardSerieId));
+                    controller.Database.CardsModel.ActivateCard(151, "C2", 2);
+                    Assert.Equal(2, controller.Database.CardsModel.GetPresentSessionCards(false).Single(c => c.Id == 151).CardSerieId);
                 }
                 finally
                 {
